@@ -1,0 +1,20 @@
+using Warehouse.Business;
+using Warehouse.Presentation;
+
+/// <summary>
+/// Registered through the Mono.Addins extension path. InstanceType gives the page type that the
+/// base startup page creates.
+/// </summary>
+[Mono.Addins.ExtensionAttribute("/Warehouse/Presentation/WorkBook")]
+sealed class PieChartStartupPage : StartupPage
+{
+	public PieChartStartupPage() : base(Translator.GetString("Dashboard", null), "html/main.html")
+	{
+	}
+
+	protected override System.Type InstanceType { 
+		get {
+			return typeof(DashboardPage);
+		}
+	}
+}

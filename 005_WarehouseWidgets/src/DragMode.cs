@@ -1,0 +1,12 @@
+namespace Warehouse.Widgets
+{
+	/// <summary>
+	/// Which drag action editing is in: none, moving or resizing.
+	/// </summary>
+	public enum DragMode
+	{
+		None,
+		Move,
+		Resize
+	}
+}

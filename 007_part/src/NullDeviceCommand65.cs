@@ -1,0 +1,11 @@
+using Warehouse.Data;
+
+/// <summary>
+/// Registers the command with no parameters and no action.
+/// </summary>
+internal sealed class NullDeviceCommand65 : DeviceCommandTable
+{
+	public NullDeviceCommand65 () : base (DeviceCommands.NullDevice)
+	{
+	}
+}

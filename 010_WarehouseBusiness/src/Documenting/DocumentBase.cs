@@ -1,0 +1,87 @@
+namespace Warehouse.Business.Documenting
+{
+    using System;
+    using System.IO;
+
+    using BusinessDomain = Domain.Domain;
+
+    /// <summary>
+    /// Holds the template file and the folder it lives in, and keeps the two in step when either
+    /// one changes.
+    /// </summary>
+    public abstract class DocumentBase : ICloneable
+    {
+        private string templateFile;
+        private string baseFolder;
+
+        public abstract string Name { get; }
+
+        public abstract string FileName { get; }
+
+        public abstract string FormName { get; }
+
+        public abstract object Clone();
+
+        public string TemplateFile
+        {
+            get
+            {
+                return this.templateFile;
+            }
+            set
+            {
+                this.templateFile = value;
+                if (this.templateFile != null && File.Exists(this.templateFile))
+                {
+                    // A template file that exists brings its own folder, so a folder cached
+                    // earlier is dropped and worked out again from the file.
+                    this.baseFolder = null;
+                }
+            }
+        }
+
+        public string BaseFolder
+        {
+            get
+            {
+                if (this.baseFolder != null)
+                {
+                    return this.baseFolder;
+                }
+                else if (this.templateFile != null && File.Exists(this.templateFile))
+                {
+                    // The folder is taken from the file once and then cached.
+                    return this.baseFolder = Path.GetDirectoryName(this.templateFile);
+                }
+                return null;
+            }
+            set
+            {
+                this.baseFolder = value;
+                if (this.templateFile != null && File.Exists(this.templateFile))
+                {
+                    // The file keeps its name but moves to the new folder. This only happens while
+                    // the old path still exists on disk.
+                    this.templateFile = Path.Combine(value, Path.GetFileName(this.templateFile));
+                }
+            }
+        }
+
+        public long? CurrencyId { get; set; }
+
+        public double? CurrencyRate { get; set; }
+
+        public DocumentBase SetTemplateFile(string templateFile)
+        {
+            this.TemplateFile = templateFile;
+            return this;
+        }
+
+        public DocumentBase SetBaseFolder(string baseFolder)
+        {
+            // A null folder falls back to the configured templates folder.
+            this.BaseFolder = baseFolder == null ? BusinessDomain.AppConfiguration.DocumentTemplatesFolder : baseFolder;
+            return this;
+        }
+    }
+}

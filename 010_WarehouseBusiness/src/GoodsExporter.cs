@@ -1,0 +1,247 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using System.Data;
+using System.Xml;
+using Gtk;
+using Mono.Addins;
+using Warehouse.Data;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+
+/*
+ * Группы товаров
+ * ID;Наименование;ID родительской группы;GUID
+ * 
+ * Товары
+ * ID;Код;Наименование;Единица измерения;Оптовая цена;Продажная цена;ID группы;GUID
+ * 
+ */
+namespace Warehouse.Business
+{
+	/// <summary>
+	/// Registered as a Mono.Addins extension at the data exchange path; it exports only goods
+	/// groups and goods, in text or XML.
+	/// </summary>
+	[Extension("/Warehouse/Business/Exchange")]
+	public class GoodsExporter: IDataExporter
+	{
+		private string exchangetype="Группы товаров, товары ";
+		public string ExchangeType { get {return exchangetype;} set {exchangetype=value;} }
+
+		private string[] filemasks={"*.*","*.txt","*.xml"};
+		public string[] FileMasks { get {return filemasks;} set {filemasks=value;} }
+		
+		private string defaultfileextension=".txt";
+		public string DefaultFileExtension { get {return defaultfileextension;} set {defaultfileextension=value;} }
+		
+		private bool isavailable=true;
+		public bool IsAvailable { get { return isavailable; } set {isavailable=value; } }		
+	
+		private bool usesfile=true;
+		public bool UsesFile { get { return usesfile; } set {usesfile=value; } }		
+		
+		public GoodsExporter ()
+		{
+		}
+		
+		public object GetCustomWidget(DataTable data)
+		{
+			return new Object();
+		}
+		
+		public bool SupportsType(Type type)
+		{
+			if (type==typeof(Goods))
+				return true;
+			else
+				return false;
+		}
+				
+		public void Export(string file, bool toFile, string email, string emailSubject, DataExchangeSet exportData)
+		{
+			FileInfo f=new FileInfo(file);
+			string ext=f.Extension.ToLower();
+			
+			string filegroup;
+            // The group file sits beside the target with "group" put before its name, so
+            // "/data/goods.txt" gives "/data/groupgoods.txt". A root directory name already ends
+            // in a separator, so none is added there.
+            if (f.Directory.Root.Name!=f.DirectoryName)
+                filegroup=f.DirectoryName+System.IO.Path.DirectorySeparatorChar+"group"+f.Name;
+            else
+                filegroup=f.DirectoryName+"group"+f.Name;
+			
+			// Any extension other than ".xml", including none, selects the semicolon text format.
+			if (ext!=".xml")
+			{
+              	FileStream fs;
+                // An existing file is truncated so a shorter export leaves no old lines behind;
+                // Append on a missing file simply creates it.
+                if (File.Exists(filegroup))    
+                {
+                    fs=File.Open(filegroup, FileMode.Truncate);
+                }
+              	else
+				{
+					fs=File.Open(filegroup, FileMode.Append);
+				}
+              	StreamWriter sw=new StreamWriter(fs);
+				List<GoodsGroup> l=new List<GoodsGroup>(BusinessDomain.DataAccessProvider.GetAllGoodsGroups<GoodsGroup>());
+                for(int i=0;i<l.Count;i++)
+                {
+                   int par=0;
+                    string parentcode=l[i].ParentCode;
+                    // Groups keep their parent as a code; the export writes the parent's numeric
+                    // Id instead, with 0 for a top-level group or a code that no longer resolves.
+                    if(parentcode!=string.Empty)
+                    {
+                        GoodsGroup gg = GoodsGroup.GetByCode(parentcode);
+                        if(gg!=null)
+                            par=gg.Id;
+                    }
+                    // Group line: Id;Name;ParentId;Guid. Names are written unescaped, so a name
+                    // that contains ';' shifts every later field.
+                    string str=l[i].Id.ToString()+";"+l[i].Name+";"+par.ToString()+";"+l[i].Guid;
+                   	sw.WriteLine(str);
+                }
+              	sw.Close();
+                if (File.Exists(file))    
+                {
+                    fs=File.Open(file, FileMode.Truncate);
+                }
+              	else
+				{
+					fs=File.Open(file, FileMode.Append);
+				}
+              	sw=new StreamWriter(fs);
+
+				// Only the Id column of this result is read; each product is then loaded on its
+				// own through Goods.GetById.
+				DataQueryResult res = BusinessDomain.DataAccessProvider.IdGoods(new DataQuery(), 0, "");
+              	int count= res.Result.Count;
+              	for (int i=0; i<count; i++)
+                {
+                    int goodid=(int)res.Result[i][0];
+                    Goods g = Goods.GetById(goodid);                  
+                    // Product line: Id;Code;Name;MUnit;TradePrice;RegularPrice;GroupId;Guid.
+                    // Prices use the current culture's number format.
+                    string str=g.Id.ToString()+";"+
+                    			g.Code+";"+
+                    			g.Name+";"+
+                    			g.MUnit+";"+
+                    			g.TradePrice.ToString()+";"+
+                    			g.RegularPrice.ToString()+";"+
+                   		 		g.GroupId.ToString()+";"+
+                    			g.Guid;
+                   	sw.WriteLine(str);
+                }
+              	sw.Close();
+			}
+			else
+            {                
+                // Writes an empty "head" root and loads it back so that blocks can be appended to
+                // DocumentElement; the file is then overwritten by Save.
+                XmlTextWriter w = new XmlTextWriter(filegroup,System.Text.Encoding.UTF8);
+                w.WriteStartDocument();
+                w.WriteStartElement("head");
+                w.WriteEndElement();
+                w.Close();
+                XmlDocument doc = new XmlDocument();
+                doc.Load(filegroup);
+
+				List<GoodsGroup> l=new List<GoodsGroup>(BusinessDomain.DataAccessProvider.GetAllGoodsGroups<GoodsGroup>());
+                for(int i=0;i<l.Count;i++)
+                {
+                   int par=0;
+                    string parentcode=l[i].ParentCode;
+                    if(parentcode!=string.Empty)
+                    {
+						GoodsGroup gg = GoodsGroup.GetByCode(parentcode);						
+                        if(gg!=null)
+                            par=gg.Id;
+                    }
+                    // Each group is a "blok" element with the Id as an attribute and Name,
+                    // ParentId and Guid as child elements.
+                    XmlNode node = doc.CreateElement("blok");
+                    doc.DocumentElement.AppendChild(node);
+
+                    XmlAttribute attr=doc.CreateAttribute("ID");
+                    attr.Value=l[i].Id.ToString();
+                    node.Attributes.Append(attr);
+
+                    XmlNode n=doc.CreateElement("Name");
+                    n.InnerText=l[i].Name;
+                    node.AppendChild(n);
+
+                    XmlNode p=doc.CreateElement("ParentId");
+                    p.InnerText=par.ToString();
+                    node.AppendChild(p);
+                    
+					XmlNode gw=doc.CreateElement("Guid");
+                    gw.InnerText=l[i].Guid;
+                    node.AppendChild(gw);
+                }
+                doc.Save(filegroup);
+                DataQueryResult res = BusinessDomain.DataAccessProvider.IdGoods(new DataQuery(), 0, "");
+                int count=res.Result.Count;
+
+                // The product file is built the same way: an empty "head" root, one "blok" per
+                // product.
+                XmlTextWriter w1 = new XmlTextWriter(file,System.Text.Encoding.UTF8);
+                w1.WriteStartDocument();
+                w1.WriteStartElement("head");
+                w1.WriteEndElement();
+                w1.Close();
+                XmlDocument doc1 = new XmlDocument();
+                doc1.Load(file);
+
+                for (int i=0; i<count; i++)
+                {
+                    int goodid=(int)res.Result[i][0];
+                    Goods g = Goods.GetById(goodid);
+
+                    XmlNode node = doc1.CreateElement("blok");
+                    doc1.DocumentElement.AppendChild(node);
+
+                    XmlAttribute attr=doc1.CreateAttribute("ID");
+                    string id= g.Id.ToString();
+                    attr.Value=id;
+                    node.Attributes.Append(attr);
+               
+                    XmlNode n=doc1.CreateElement("Code");
+                    n.InnerText=g.Code;
+                    node.AppendChild(n);
+
+                    XmlNode n1=doc1.CreateElement("Name");
+                    n1.InnerText=g.Name;
+                    node.AppendChild(n1);
+
+                    XmlNode a=doc1.CreateElement("MUnit");
+                    a.InnerText=g.MUnit;
+                    node.AppendChild(a);
+
+                    XmlNode b=doc1.CreateElement("TradePrice");
+                    string tr=g.TradePrice.ToString();
+                    b.InnerText=tr;
+                    node.AppendChild(b);
+
+                    XmlNode c=doc1.CreateElement("RegularPrice");
+                    string rg=g.RegularPrice.ToString();
+                    c.InnerText=rg;
+                    node.AppendChild(c);
+
+                    XmlNode d=doc1.CreateElement("GroupId");
+                    string grp=g.GroupId.ToString();
+                    d.InnerText=grp;
+                    node.AppendChild(d);
+
+                    XmlNode gq=doc1.CreateElement("Guid");
+                    gq.InnerText=g.Guid;
+                    node.AppendChild(gq);
+                 }
+                doc1.Save(file);
+              }
+		}
+	}
+}

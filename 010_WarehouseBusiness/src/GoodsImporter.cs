@@ -1,0 +1,287 @@
+using System;
+using System.Data;
+using Gtk;
+using Mono.Addins;
+using System.Xml;
+using Warehouse.Data;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using System.IO;
+
+namespace Warehouse.Business
+{
+	/// <summary>
+	/// Importer for the files GoodsExporter writes; groups are committed straight to storage, while
+	/// products are only returned as rows for the caller to apply.
+	/// </summary>
+	[Extension("/Warehouse/Business/Exchange")]
+	public class GoodsImporter: IDataImporter
+	{
+		private string exchangetype="Группы товаров, товары ";
+		public string ExchangeType { get {return exchangetype;} set {exchangetype=value;} }
+		
+		private string[] filemasks={"*.*","*.txt","*.xml"};
+		public string[] FileMasks { get {return filemasks;} set {filemasks=value;} }
+		
+		private string defaultfileextension=".txt";
+		public string DefaultFileExtension { get {return defaultfileextension;} set {defaultfileextension=value;} }
+		
+		private bool isavailable=true;
+		public bool IsAvailable { get { return isavailable; } set {isavailable=value; } }		
+		
+		private bool usesfile=true;
+		public bool UsesFile { get { return usesfile; } set {usesfile=value; } }		
+		
+		public GoodsImporter ()
+		{
+		}
+		
+		public object GetCustomWidget(DataTable data)
+		{
+			return new Object();
+		}
+		
+		public bool SupportsType(Type type)
+		{
+			if (type==typeof(Goods))
+				return true;
+			else
+				return false;
+		}
+		
+		public string[] GetDataHeaders(string file)
+		{
+			// Ten columns; the text rows and the XML rows are expected to follow this order, with
+			// the group Guid at index 8 and the product Guid at index 9.
+			string[] headers={"ID","Наименование","Наименование 2","Код","Единица измерения","Остаток на складе","Оптовая цена","Продажная цена","Группа (guid)","Товар(guid)"};
+			return headers;
+		}
+		
+		public void Import(string file, out string[][] data)
+		{
+			FileInfo f=new FileInfo(file);
+			string ext=f.Extension.ToLower();
+			
+			string filegroup;
+            if (f.Directory.Root.Name!=f.DirectoryName)
+                filegroup=f.DirectoryName+System.IO.Path.DirectorySeparatorChar+"group"+f.Name;
+            else
+                filegroup=f.DirectoryName+"group"+f.Name;
+	
+			// Starts empty, so a "No" answer on the missing-group prompt returns no rows.
+			data=new string[0][];
+	
+			if (ext!=".xml")
+			{
+               				//Загрузка групп товаров
+               if (File.Exists(filegroup)) 
+                {
+                	string[] f1 = File.ReadAllLines(filegroup);
+                	foreach(string str in f1)
+                	{
+						string[] arr=str.Split(new char[]{';'});							
+						// A group line is read as Id;Name;Guid;ParentGuid. A non-numeric Id
+						// throws, and a line with fewer than four fields throws
+						// IndexOutOfRangeException.
+						int id=int.Parse(arr[0]);
+						string nam=arr[1];
+						string gu=arr[2];
+						string par=arr[3];
+							
+						// The parent is looked up before this line's group is saved, so a parent
+						// listed later in the file is not found and the group is saved with no
+						// parent.
+						GoodsGroup g=GoodsGroup.GetByGuid(gu);
+						GoodsGroup pg=GoodsGroup.GetByGuid(par);
+							
+						// A match by Guid wins. Without one, a record with the same Id is reused
+						// and takes the incoming Guid, and only then is a new group made with the
+						// file's Id.
+						if (g==null)
+						{
+							g=GoodsGroup.GetById(id);
+							if (g==null)
+							{
+								g=new GoodsGroup();
+								g.Id=id;
+							}
+							g.Guid=gu;
+						}
+						g.Name=nam;
+						g.Parent=pg;
+						g.CommitChanges();
+					}
+				// The group cache is reloaded so that the later GetByGuid lookups and group ids
+				// see the groups just committed.
+				Goods.GroupsCache = GoodsGroup.GetAll();
+               }
+               else
+               {
+               	MessageDialog md=new MessageDialog(null
+							,DialogFlags.Modal
+							,MessageType.Question
+							,ButtonsType.YesNo
+							,"Файл "+filegroup+" отсутствует, продолжить ?");							
+				ResponseType res=(ResponseType)md.Run();
+				// Only an explicit "No" stops the import; closing the dialog any other way carries
+				// on without groups.
+				if ((int)res==(int)ResponseType.No)
+				{
+					md.Destroy();
+					return;
+				}
+				md.Destroy();
+				}
+				
+              				//Загрузка товаров
+		     	string[] lines = File.ReadAllLines(file);
+		     	int records = lines.Length;
+		     	data=new string[records][];
+		     	for (int i=0;i<records;i++)
+		     	{
+		     		data[i]=lines[i].Split(new char[]{';'});
+		     		// A text row needs at least ten fields, or this index throws.
+		     		string gu=data[i][9];
+					Goods g=Goods.GetByGuid(gu);
+					if (g!=null)
+					{
+						int id=g.Id;
+						// When the Guid matches a stored product, the file's Id is replaced with
+						// the local one, so the row updates that product and does not add a copy.
+						data[i][0]=id.ToString();
+					}
+
+		     		string group=data[i][8];
+		     		int idgroup=0;
+					GoodsGroup gg=GoodsGroup.GetByGuid(group);
+					if (gg!=null)   idgroup=gg.Id;
+					// The group Guid is turned into a local group Id, with 0 when no group has
+					// that Guid.
+					data[i][8]=idgroup.ToString();
+		     	}
+             }
+
+			 else
+       		 {
+           			//Загрузка групп 
+            if (File.Exists(filegroup))
+            {
+            	System.Xml.XmlDocument xdoc = new System.Xml.XmlDocument();    
+            	// With no resolver, external DTDs and entities are never fetched while the file
+            	// loads.
+            	xdoc.XmlResolver = null;
+                System.IO.FileStream fs = new System.IO.FileStream(filegroup, System.IO.FileMode.Open);
+                xdoc.Load(fs);
+                fs.Close();
+                XmlNodeList bloklist=xdoc.GetElementsByTagName("blok");
+                for (int i=0;i<bloklist.Count;i++)
+                {
+                	// The n-th Name, Guid and ParentGuid elements anywhere in the document are
+                	// paired with the n-th "blok", so each block needs exactly one of each. A
+                	// missing element makes later blocks take the wrong values, or throws at the
+                	// end.
+                	XmlElement blokelem=(XmlElement)xdoc.GetElementsByTagName("blok")[i];
+                	string _id=blokelem.GetAttribute("ID");
+                                     
+                    XmlElement nameelem=(XmlElement)xdoc.GetElementsByTagName("Name")[i];
+                 	XmlElement guidelem=(XmlElement)xdoc.GetElementsByTagName("Guid")[i];
+                	// The import reads ParentGuid, but GoodsExporter writes ParentId, so files
+                	// from that exporter make this lookup return null and the cast below throw.
+                	XmlElement pargelem=(XmlElement)xdoc.GetElementsByTagName("ParentGuid")[i];
+
+       				string nam=nameelem.InnerText;
+                	string gui=guidelem.InnerText;
+                	string pag=pargelem.InnerText;
+                	
+                	int id=int.Parse(_id);
+					GoodsGroup g=GoodsGroup.GetByGuid(gui);
+					GoodsGroup pg=GoodsGroup.GetByGuid(pag);
+											
+					if (g==null)
+					{
+						g=GoodsGroup.GetById(id);
+						if (g==null)
+						{
+							g=new GoodsGroup();
+							g.Id=id;
+						}
+						g.Guid=gui;
+					}
+					g.Name=nam;
+					g.Parent=pg;
+					g.CommitChanges();
+				}
+				Goods.GroupsCache = GoodsGroup.GetAll();
+            }
+            else
+            {
+               	MessageDialog md=new MessageDialog(null
+							,DialogFlags.Modal
+							,MessageType.Question
+							,ButtonsType.YesNo
+							,"Файл "+filegroup+" отсутствует, продолжить ?");							
+				ResponseType res=(ResponseType)md.Run();
+				if ((int)res==(int)ResponseType.No)
+				{
+					md.Destroy();
+					return;
+				}
+				md.Destroy();
+            }
+
+               //Импорт документа
+            System.Xml.XmlDocument xdoc1 = new System.Xml.XmlDocument();    
+            xdoc1.XmlResolver = null;
+            System.IO.FileStream fs1 = new System.IO.FileStream(file, System.IO.FileMode.Open);
+            xdoc1.Load(fs1);
+            fs1.Close();
+			XmlNodeList bloklist1=xdoc1.GetElementsByTagName("blok");
+			// Product XML is matched by position, the same as the groups: each block needs Name,
+			// Name2, Code, MUnit, Quantity, TradePrice, RegularPrice, GroupGuid and Guid.
+			data=new string[bloklist1.Count][];
+            for (int i=0;i<bloklist1.Count;i++)
+            {
+                XmlElement blokelem1=(XmlElement)xdoc1.GetElementsByTagName("blok")[i];
+                string id=blokelem1.GetAttribute("ID"); 
+      
+           		XmlElement nameelem=(XmlElement)xdoc1.GetElementsByTagName("Name")[i];
+				XmlElement actelem=(XmlElement)xdoc1.GetElementsByTagName("Name2")[i]; 
+				XmlElement codeelem=(XmlElement)xdoc1.GetElementsByTagName("Code")[i];
+				XmlElement unitelem=(XmlElement)xdoc1.GetElementsByTagName("MUnit")[i];
+				XmlElement ostatelem=(XmlElement)xdoc1.GetElementsByTagName("Quantity")[i];
+				XmlElement operelem=(XmlElement)xdoc1.GetElementsByTagName("TradePrice")[i];
+				XmlElement prodelem=(XmlElement)xdoc1.GetElementsByTagName("RegularPrice")[i];
+				XmlElement groupelem=(XmlElement)xdoc1.GetElementsByTagName("GroupGuid")[i];
+				// "Guid" is counted across the whole document; a GroupGuid element is not counted
+				// here because the tag name is matched exactly.
+				XmlElement guidelem=(XmlElement)xdoc1.GetElementsByTagName("Guid")[i];
+				
+				string nam=nameelem.InnerText;
+				string ac=actelem.InnerText;
+				string code=codeelem.InnerText;
+				string mu=unitelem.InnerText;
+				string qua=ostatelem.InnerText;
+				string trp=operelem.InnerText;
+				string rep=prodelem.InnerText;
+				string path=groupelem.InnerText;
+				int gidi=0;
+				GoodsGroup gr=GoodsGroup.GetByGuid(path);
+				if (gr!=null)   
+					gidi=gr.Id;
+				string grp=gidi.ToString();
+				
+				string gu=guidelem.InnerText;
+				Goods g=Goods.GetByGuid(gu);
+				if (g!=null)
+				{
+					int idg=g.Id;
+					id=idg.ToString();
+				}
+				// Row order has to match GetDataHeaders: the Id, the fields, the local group Id at
+				// index 8 and the product Guid at index 9.
+				data[i]=new string[]{id,nam,ac,code,mu,qua,trp,rep,grp,gu};
+			}
+           }
+		}
+	}
+}

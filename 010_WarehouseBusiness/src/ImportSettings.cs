@@ -1,0 +1,45 @@
+namespace Warehouse.Business
+{
+    /// <summary>
+    /// Informação extra para o import de dados, passada a IExportImportService quando o import e manual
+    /// e depende de informação que o utilizador tem de indicar, nao existe no ficheiro.
+    /// </summary>
+    public class ImportSettings
+    {
+        readonly object container;
+        readonly bool usesLocation;
+
+        /// <summary>Contentor (página/objeto) que pediu o import; null = sem contentor.</summary>
+        public object Container { get { return this.container; } }
+
+        /// <summary>Indica se o serviço que pede o import é orientado a Location.</summary>
+        public bool UsesLocation { get { return this.usesLocation; } }
+
+        /// <summary>Ficheiro escolhido pelo utilizador.</summary>
+        public string FileName { get; set; }
+
+        /// <summary>Location escolhido; null = nenhum.</summary>
+        public long? LocationId { get; set; }
+
+        /// <summary>
+        /// Sets only the Location flag. Container stays null.
+        /// </summary>
+        public ImportSettings(bool usesLocation)
+        {
+            this.usesLocation = usesLocation;
+        }
+
+        /// <summary>
+        /// Sets only the container. UsesLocation stays false.
+        /// </summary>
+        public ImportSettings(object container)
+        {
+            this.container = container;
+        }
+
+        /// <summary>
+        /// No container and not Location-oriented.
+        /// </summary>
+        public ImportSettings() { }
+    }
+}

@@ -1,0 +1,297 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Xml;
+using Gtk;
+using Mono.Addins;
+using Warehouse.Business.Entities;
+
+namespace Warehouse.Business
+{
+	/// <summary>
+	/// Add-in importer for points of sale. It applies the group file to the database immediately
+	/// and returns the point-of-sale rows for the caller to process.
+	/// </summary>
+	[Extension("/Warehouse/Business/Exchange")]
+	public class PointOfSaleImporter:IDataImporter, IDataExchanger
+	{
+		public PointOfSaleImporter ()
+		{
+		}
+		public object GetCustomWidget(DataTable data) {
+			return new object();
+		}
+		public bool SupportsType(Type type) {
+			if (type == typeof(PointOfSale))
+				return true;
+			else 
+				return false;
+		}
+		
+		#region IDataExchanger implementation
+
+		private string exchangetype = "Группы участков, участки ";
+		public string ExchangeType {
+			get {
+				return exchangetype;
+			}
+			set {
+				exchangetype = value;
+			}
+		}
+		private string[] filemasks = {"*.*","*.txt","*.xml"};
+		public string[] FileMasks {
+			get {
+				return filemasks;
+			}
+			set {
+				filemasks = value;
+			}
+		}
+		private string defaultfileextension = ".txt";
+		public string DefaultFileExtension {
+			get {
+				return defaultfileextension;
+			}
+			set {
+				defaultfileextension = value;
+			}
+		}
+		private bool isavailable = true;
+		public bool IsAvailable {
+			get {
+				return isavailable;
+			}
+			set {
+				isavailable = value;
+			}
+		}
+		private bool usesfile = true;
+		public bool UsesFile {
+			get {
+				return usesfile;
+			}
+			set {
+				usesfile = value;
+			}
+		}
+		public String[] GetDataHeaders(string file) {
+			// These six captions describe the columns of the returned rows, in order: id, name,
+			// code, group, price group, guid.
+			String[] caption ={"ID","Наименование","Код","Группа (guid)", "Ценовая группа", "Участок (guid)" };
+			return caption;
+		}
+		public void Import(string file, out string[][] data) {
+			
+			
+			FileInfo fi = new FileInfo(file);
+			string ext = fi.Extension.ToLower() ;
+			
+			String GroupFile;
+			if (fi.Directory.Root.Name!= fi.DirectoryName) 
+				GroupFile =fi.DirectoryName+ Path.DirectorySeparatorChar+"group"+fi.Name;
+			else 
+				GroupFile =fi.DirectoryName+"group"+ fi.Name;
+			
+			// If the user declines at a dialog, the method returns an empty array.
+			data = new string[][] {};
+			
+			if ((ext!=".xml")){
+				if (File.Exists(GroupFile)){
+					string[] fText = System.IO.File.ReadAllLines (GroupFile);
+					foreach (string string1 in fText) {
+						// The fields are read as id;name;guid;parentGuid. This differs from the
+						// exporter's Id;Name;ParentId;Guid order. A line with fewer than four
+						// fields throws.
+						string[] groups = string1.Split(';');
+						int id = int.Parse(groups[0] );
+						string name = groups[1];
+						string code = groups[2];
+						string parent = groups[3];
+						// A group is matched by guid first, then by id, and only then created. The
+						// guid is assigned only when the guid match fails.
+						PointsOfSaleGroup pg =  PointsOfSaleGroup.GetByGuid(code);
+						PointsOfSaleGroup pgp =  PointsOfSaleGroup.GetByGuid(parent);
+						if (pg == null ) {
+							pg = PointsOfSaleGroup.GetById( id);
+							if (pg == null ) {
+								pg = new PointsOfSaleGroup();
+								pg.Id  = id;
+							}
+							pg.Guid = code;
+						}
+						pg.Name = name;
+						// A parent guid that is not found sets Parent to null. A parent must
+						// already exist, or appear in an earlier line, to be linked.
+						pg.Parent = pgp;
+						pg.CommitChanges();
+					}
+					// The cache is refreshed so the group lookups below see the committed groups.
+					PointOfSale.GroupsCache = PointsOfSaleGroup.GetAll();
+
+				}else
+				{
+					// Without a group file, the user chooses whether to import points of sale
+					// against the groups already in the database.
+					MessageDialog md = new MessageDialog(null, 
+					                                     DialogFlags.Modal, 
+					                                     MessageType.Question, 
+					                                     ButtonsType.YesNo, 
+					                                     "Файл "+GroupFile+" отсутствует, продолжить ?");
+					ResponseType result = (ResponseType)md.Run ();
+					if (result== ResponseType.No ) {
+						md.Destroy();
+						return ;
+					}
+					md.Destroy();
+					
+				}
+				string[] fText1 = System.IO.File.ReadAllLines (file);
+				int count =fText1.Length ;
+				data = new string[count][];
+				for ( int i = 0; i< count  ;i++) {
+					// Column 5 is taken as the guid and column 3 as the group guid. A line with
+					// fewer than six fields throws.
+					data[i] = fText1[i].Split (';');
+					string code = data[i][5];
+					PointOfSale price = PointOfSale.GetByGuid(code);
+					// A known guid replaces the file id with the local id, so existing records are
+					// matched rather than duplicated.
+					if (price != null){
+						int id = price.Id;
+						data[i][0]= id.ToString();
+					}
+					string parent = data[i][3];
+					int partid =0;
+					PointsOfSaleGroup pgp =  PointsOfSaleGroup.GetByGuid(parent);
+					if (pgp != null )
+						partid = pgp.Id;
+					
+					// The group guid is replaced with the local group id. Zero means no matching
+					// group.
+					data[i][3]= partid.ToString();
+				}
+				
+			}else{
+				
+				if (File.Exists(GroupFile)){
+					XmlDocument xDoc = new XmlDocument();
+					xDoc.XmlResolver = null;
+					FileStream file1 = new FileStream(GroupFile, FileMode.Open);
+					xDoc.Load(file1);
+					file1.Close();
+					XmlNodeList xList = xDoc.GetElementsByTagName("blok");
+					for (int i = 0; i < xList.Count; i++)
+					{
+						// Child elements are matched to each "blok" by their index across the
+						// whole document. A missing element in one block shifts the pairing for
+						// every later block.
+						XmlElement xElement = (XmlElement)(xDoc.GetElementsByTagName("blok")[i]);
+						string xId = xElement.GetAttribute("ID");
+						XmlElement xName = (XmlElement)(xDoc.GetElementsByTagName("Name")[i]);
+						XmlElement xGuid = (XmlElement)(xDoc.GetElementsByTagName("Guid")[i]);
+						// This reads "ParentGuid", which must be present in every block. A missing
+						// one gives null and throws when its text is read.
+						XmlElement xParentGuid = (XmlElement)(xDoc.GetElementsByTagName("ParentGuid")[i]);
+						
+						
+						string name = xName.InnerText;
+						string code = xGuid.InnerText;
+						string parentguid = xParentGuid.InnerText;
+
+						int id = int.Parse (xId);
+
+						PointsOfSaleGroup pg =  PointsOfSaleGroup.GetByGuid(code);
+						PointsOfSaleGroup pgp =  PointsOfSaleGroup.GetByGuid(parentguid);
+						if (pg == null ) {
+							pg = PointsOfSaleGroup.GetById( id);
+							if (pg == null ) {
+								pg = new PointsOfSaleGroup();
+								pg.Id=id;
+							}
+							pg.Guid= code;
+						}
+
+						pg.Name=name;
+						pg.Parent=pgp;
+						pg.CommitChanges();
+
+
+
+
+						
+					}
+					PointOfSale.GroupsCache = PointsOfSaleGroup.GetAll();
+				}else
+				{
+					MessageDialog md = new MessageDialog(null, 
+					                                     DialogFlags.Modal, 
+					                                     MessageType.Question, 
+					                                     ButtonsType.YesNo, 
+					                                     "Файл "+GroupFile+" отсутствует, продолжить ?");
+					ResponseType result = (ResponseType)md.Run ();
+					if (result== ResponseType.No ) {
+						md.Destroy();
+						return ;
+					}
+					md.Destroy();
+					
+				}
+				
+				
+				
+				XmlDocument xDoc1 = new XmlDocument();
+				xDoc1.XmlResolver = null;
+				FileStream file2 = new FileStream(file, FileMode.Open);
+				xDoc1.Load(file2);
+				file2.Close();
+				XmlNodeList xList1 = xDoc1.GetElementsByTagName("blok");
+				data = new string[xList1.Count][];
+				for (int i = 0; i < xList1.Count; i++)
+				{
+					XmlElement xElement = (XmlElement)(xDoc1.GetElementsByTagName("blok")[i]);
+					string xId = xElement.GetAttribute("ID");
+					XmlElement xName = (XmlElement)(xDoc1.GetElementsByTagName("Name")[i]);
+					XmlElement xCode = (XmlElement)(xDoc1.GetElementsByTagName("Code")[i]);
+					// A "GroupGuid" element is required in every block. If it is absent, the cast
+					// result is null and reading its text throws.
+					XmlElement xGroup = (XmlElement)(xDoc1.GetElementsByTagName("GroupGuid")[i]);
+					XmlElement xPriceGr = (XmlElement)(xDoc1.GetElementsByTagName("PriceGroup")[i]);
+					XmlElement xGuid = (XmlElement)(xDoc1.GetElementsByTagName("Guid")[i]);
+					
+					
+					string name = xName.InnerText;
+					string code = xCode.InnerText;
+					string price = xPriceGr.InnerText;
+					string groupguid = xGroup.InnerText ;
+					
+					
+					int groupid = 0;
+					PointsOfSaleGroup pg =  PointsOfSaleGroup.GetByGuid(groupguid);
+					if (pg != null  ) 
+						groupid = pg.Id ;
+					
+					string groupid1 = groupid.ToString();
+					
+					
+					string guid = xGuid.InnerText;
+					
+					PointOfSale pgd =  PointOfSale.GetByGuid(guid);
+					if (pgd != null ) {
+						int id  = pgd.Id ;
+						xId = id.ToString();
+					}
+					
+					
+					// Each row is built as id, name, code, group id, price group, guid, matching
+					// the GetDataHeaders order.
+					data[i] = new string[]{xId,name,code,
+						groupid1,price,guid };
+					
+				}
+				
+			}
+		}
+		#endregion
+	}
+}

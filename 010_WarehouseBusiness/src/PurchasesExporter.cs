@@ -1,0 +1,353 @@
+using System;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using System.Xml;
+using System.IO;
+using Mono.Addins;
+
+using System.Data;
+using System.Data.SqlClient;
+using Warehouse.Data;
+
+using System.Security.Cryptography;
+
+
+namespace Warehouse.Business
+{
+    [Mono.Addins.Extension ("/Warehouse/Business/Exchange")]
+    public class PurchasesExporter: IDataExporter, IDataExchanger
+    {
+
+        private string exchangetype = "Документы покупки, детали ";
+
+                private string[] filemasks = { "*.*", "*.txt", "*.xml" };
+                private string defaultfileextension = ".txt";
+                private bool isavailable = true;
+                private bool usesfile = true;
+
+		#region Custom Widget
+        public object GetCustomWidget (DataTable data)
+        {
+            return new object ();
+        }
+        #endregion
+
+        public PurchasesExporter ()
+        {
+        }
+
+        public bool SupportsType (Type type)
+        {
+            if (type == typeof (Purchase))
+                return true;
+            else
+                return false;
+        }
+
+        public string ExchangeType {
+            get {
+                return exchangetype;
+            }
+            set {
+                exchangetype = value;
+            }
+        }
+
+        public string[] FileMasks {
+            get {
+                return filemasks;
+            }
+            set {
+                filemasks = value;
+            }
+        }
+
+        public string DefaultFileExtension {
+            get {
+                return defaultfileextension;
+            }
+            set {
+                defaultfileextension = value;
+            }
+        }
+
+        public bool IsAvailable {
+            get {
+                return isavailable;
+            }
+            set {
+                isavailable = value;
+            }
+        }
+
+        public bool UsesFile {
+            get {
+                return usesfile;
+            }
+            set {
+                usesfile = value;
+            }
+        }
+
+        public void Export (string file, bool toFile, string email, string emailSubject, DataExchangeSet exportData)
+        {
+			
+            // The detail file goes next to the main file, named as "det" plus the main file's
+            // name; for a main file in.txt the detail file is detin.txt.
+            System.IO.FileInfo fi = new FileInfo (file);
+            string file1 = fi.Extension.ToLower ();
+            string filedet;
+	
+            // A root directory name already ends with a separator, so the separator is added only
+            // when the file is not in the root. Otherwise the path would get a doubled one.
+            if (fi.Directory.Root.Name != fi.DirectoryName)
+	
+                filedet = fi.DirectoryName + System.IO.Path.DirectorySeparatorChar + "det" + fi.Name;
+            else
+                filedet = fi.DirectoryName + "det" + fi.Name;
+	
+	
+	
+            DataTable data = exportData.Contents;
+
+            
+
+            // The extension is compared in lowercase; only ".xml" selects XML, and every other
+            // extension, or none, produces semicolon-separated text.
+            if (file1 != ".xml") {
+
+
+                FileStream fs;
+	
+	
+                // Truncate fails on a missing file and Append creates one. The existence check
+                // picks whichever mode leaves an empty file to write into.
+                if (System.IO.File.Exists (file)) {
+                    fs = System.IO.File.Open (file, FileMode.Truncate); //Очищаем файл каждый раз при перезаписи
+                } else {
+                    fs = System.IO.File.Open (file, FileMode.Append); //Если файла нет, то создаем его	
+                }			
+
+
+
+                // Closing this writer also closes the underlying FileStream.
+                StreamWriter writer = new StreamWriter (fs);
+                string line;
+
+                foreach (DataRow row in data.Rows) {
+			
+                    // Column 0 of every selected row must be a boxed int purchase id; any other
+                    // type makes the cast throw.
+                    int opId = (int)row [0];
+                    Purchase op = Purchase.GetById (opId);
+                    //Записываем заголовок
+                    int opType = (int)op.OperationType;
+                    int pId = op.PartnerId;
+                    int posId = op.PointOfSaleId;
+                    DateTime opDate = op.Date;
+				
+				
+                    // Header line: id;type;partner;point of sale;date (day-month-year). Field
+                    // values are not escaped, so none may contain a semicolon.
+                    line = opId + ";" + opType + ";" + pId + ";" + posId + ";" + opDate.ToString ("dd-MM-yyyy");
+                    writer.WriteLine (line);
+				
+				
+			
+                }//foreach
+	
+
+                // The header file is closed before the detail file is opened. A failure in the
+                // detail pass leaves the header file complete.
+                writer.Close ();
+		
+		
+                FileStream fs1;
+	
+	
+                if (System.IO.File.Exists (filedet)) {
+                    fs1 = System.IO.File.Open (filedet, FileMode.Truncate); //Очищаем файл каждый раз при перезаписи
+                } else {
+                    fs1 = System.IO.File.Open (filedet, FileMode.Append); //Если файла нет, то создаем его	
+                }			
+
+
+
+                StreamWriter writer1 = new StreamWriter (fs1);
+		
+
+                // Each purchase is fetched again by id, so detail lines keep the row order of the
+                // header file.
+                foreach (DataRow row in data.Rows) {
+			
+                    int opId = (int)row [0];
+                    Purchase op = Purchase.GetById (opId);
+		
+		
+                    //Теперь детали
+                    int crows = op.Details.Count;
+						
+                    // A purchase with no detail lines writes nothing here; only its header line
+                    // shows it.
+                    for (int y = 0; y < crows;) {
+							
+							
+                        int goodsId = op.Details [y].GoodsId;
+                        int opType = (int)op.OperationType;
+                        double quantity = op.Details [y].Quantity;
+                        double cenaTotalVATnds = (double)op.Details [y].PriceIn;
+                        double cenaTotalVAT = (double)op.Details [y].PriceOut;
+						
+                        double discount = (double)op.Details [y].Discount;
+						
+                        // Purchase detail lines carry both prices: id;type;goods;quantity;price
+                        // in;price out;discount. That is one field more than the sales export. The
+                        // doubles follow the current culture's decimal separator.
+                        line = (int)opId + ";" + opType + ";" + goodsId + ";" + quantity + ";" + cenaTotalVATnds + ";" + cenaTotalVAT + ";" + discount;
+                        writer1.WriteLine (line);
+                        y++;
+                    }
+                }//foreach
+						
+
+                //1Закрываем файл
+                writer1.Close ();
+            } else {
+                // XmlTextWriter overwrites any existing file with an empty "head" root. The file
+                // is reloaded as a DOM so that "blok" elements can be appended under that root.
+                XmlTextWriter w = new XmlTextWriter (file, System.Text.Encoding.UTF8);
+		
+                w.WriteStartDocument ();
+                w.WriteStartElement ("head");
+                w.WriteEndElement ();
+                w.Close ();
+				
+                XmlDocument xDoc = new XmlDocument ();
+                xDoc.Load (file);
+		
+                foreach (DataRow row in data.Rows) {
+				
+                    int opId = (int)row [0];
+                    Purchase op = Purchase.GetById (opId);
+                    //Записываем заголовок
+                    int opType = (int)op.OperationType;
+                    int pId = op.PartnerId;
+                    int posId = op.PointOfSaleId;
+                    DateTime opDate = op.Date;
+                    XmlNode nd = xDoc.CreateElement ("blok");
+                    xDoc.DocumentElement.AppendChild (nd);
+                    XmlAttribute fff = xDoc.CreateAttribute ("ID");
+                    fff.Value = opId.ToString ();
+                    nd.Attributes.Append (fff);
+				
+                    XmlNode nd1 = xDoc.CreateElement ("Type");
+                    nd1.InnerText = opType.ToString ();
+                    nd.AppendChild (nd1);
+					
+                    XmlNode nd2 = xDoc.CreateElement ("PartnerId");
+                    nd2.InnerText = pId.ToString ();
+                    nd.AppendChild (nd2);
+					
+                    XmlNode nd3 = xDoc.CreateElement ("SkladId");
+                    nd3.InnerText = posId.ToString ();
+                    nd.AppendChild (nd3);
+					
+                    XmlNode nd4 = xDoc.CreateElement ("Date");
+                    nd4.InnerText = opDate.ToString ("dd-MM-yyyy");
+                    nd.AppendChild (nd4);
+				
+				
+					
+				
+                }//foreach
+		
+                // The header XML reaches disk only on this Save; until then the file holds just
+                // the empty root.
+                xDoc.Save (file);
+				
+				
+				
+                //-------------------DETAILS
+                //Создаем новый файл
+                w = new XmlTextWriter (filedet, System.Text.Encoding.UTF8);
+		
+                w.WriteStartDocument ();
+                w.WriteStartElement ("head");
+                w.WriteEndElement ();
+                w.Close ();
+				
+                xDoc = new XmlDocument ();
+                xDoc.Load (filedet);
+		
+                // This pass writes one "blok" per detail line, and each one repeats the purchase
+                // id and type so it can be matched to its header.
+                foreach (DataRow row in data.Rows) {
+				
+                    int opId = (int)row [0];
+                    Purchase op = Purchase.GetById (opId);
+                    int opType = (int)op.OperationType;
+		
+		
+		
+		
+		
+                    //Теперь детали
+                    int crows = op.Details.Count;
+						
+                    for (int y = 0; y < crows;) {
+							
+							
+                        int goodsId = op.Details [y].GoodsId;
+						
+                        double quantity = op.Details [y].Quantity;
+                        double cenaTotalVATnds = (double)op.Details [y].PriceIn;
+                        double cenaTotalVAT = (double)op.Details [y].PriceOut;
+						
+                        double discount = (double)op.Details [y].Discount;
+	  					
+                        //Вставляем строку с добавлением
+				
+                        XmlNode nd = xDoc.CreateElement ("blok");
+                        xDoc.DocumentElement.AppendChild (nd);
+                        XmlAttribute fff = xDoc.CreateAttribute ("ID");
+                        fff.Value = opId.ToString ();
+                        nd.Attributes.Append (fff);
+				
+                        XmlNode nd1 = xDoc.CreateElement ("Type");
+                        nd1.InnerText = opType.ToString ();
+                        nd.AppendChild (nd1);
+					
+                        XmlNode nd2 = xDoc.CreateElement ("GoodsId");
+                        nd2.InnerText = goodsId.ToString ();
+                        nd.AppendChild (nd2);
+					
+                        XmlNode nd3 = xDoc.CreateElement ("Quantity");
+                        nd3.InnerText = quantity.ToString ();
+                        nd.AppendChild (nd3);
+						
+                        // CenaIn and CenaOut appear in the same order as in the text format:
+                        // purchase price, then selling price.
+                        XmlNode nd5 = xDoc.CreateElement ("CenaIn");
+                        nd5.InnerText = cenaTotalVATnds.ToString ();
+                        nd.AppendChild (nd5);
+						
+                        XmlNode nd4 = xDoc.CreateElement ("CenaOut");
+                        nd4.InnerText = cenaTotalVAT.ToString ();
+                        nd.AppendChild (nd4);
+					
+                        XmlNode nd41 = xDoc.CreateElement ("Discount");
+                        nd41.InnerText = discount.ToString ();
+                        nd.AppendChild (nd41);
+                        y++;
+						
+                    }
+                }//foreach
+				
+                // Save replaces the placeholder file written by the XmlTextWriter above.
+                xDoc.Save (filedet);		
+
+            }		
+        }//method
+    }
+}

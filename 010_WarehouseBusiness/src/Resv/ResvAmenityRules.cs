@@ -1,0 +1,1 @@
+namespace Warehouse.Business.Resv;

@@ -1,0 +1,352 @@
+using System;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using System.Xml;
+using System.IO;
+using Mono.Addins;
+
+using System.Data;
+using System.Data.SqlClient;
+using Warehouse.Data;
+
+using System.Security.Cryptography;
+
+namespace Warehouse.Business
+{
+	[Mono.Addins.Extension ("/Warehouse/Business/Exchange")]
+	public class SalesExporter: IDataExporter, IDataExchanger
+	{
+
+		private string exchangetype = "Документы продажи, детали ";
+
+                private string[] filemasks = { "*.*", "*.txt", "*.xml" };
+                private string defaultfileextension = ".txt";
+                private bool isavailable = true;
+                private bool usesfile = true;
+
+		#region Custom Widget
+        public object GetCustomWidget (DataTable data)
+        {
+            return new object ();
+        }
+        #endregion
+
+        public SalesExporter ()
+        {
+        }
+
+        public bool SupportsType (Type type)
+        {
+            if (type == typeof (Sale))
+                return true;
+            else
+                return false;
+        }
+
+        public string ExchangeType {
+            get {
+                return exchangetype;
+            }
+            set {
+                exchangetype = value;
+            }
+        }
+
+        public string[] FileMasks {
+            get {
+                return filemasks;
+            }
+            set {
+                filemasks = value;
+            }
+        }
+
+        public string DefaultFileExtension {
+            get {
+                return defaultfileextension;
+            }
+            set {
+                defaultfileextension = value;
+            }
+        }
+
+        public bool IsAvailable {
+            get {
+                return isavailable;
+            }
+            set {
+                isavailable = value;
+            }
+        }
+
+        public bool UsesFile {
+            get {
+                return usesfile;
+            }
+            set {
+                usesfile = value;
+            }
+        }
+
+public void Export (string file, bool toFile, string email, string emailSubject, DataExchangeSet exportData)
+{
+	
+// The detail file goes next to the main file, named as "det" plus the main file's name; for a main
+// file report.txt the detail file is detreport.txt.
+System.IO.FileInfo fi =new FileInfo(file);
+string file1 = fi.Extension.ToLower();
+string filedet;
+	
+// A root directory name already ends with a separator, so the separator is added only when the
+// file is not directly in the root. Otherwise the path would get a doubled separator.
+if (fi.Directory.Root.Name != fi.DirectoryName)
+	
+filedet= fi.DirectoryName + System.IO.Path.DirectorySeparatorChar + "det" + fi.Name;
+else filedet=fi.DirectoryName + "det" + fi.Name;
+	
+	
+	
+            DataTable data = exportData.Contents;
+
+            
+
+            // The extension is lowercased first, so ".xml" and ".XML" both choose XML. Any other
+            // extension, or none, gives semicolon-separated text.
+            if (file1 != ".xml")
+            {
+	
+
+		FileStream fs;
+	
+	
+		// FileMode.Truncate throws if the file is missing, and Append creates it. The two are
+		// chosen by existence so that either way the writer starts on an empty file.
+		if (System.IO.File.Exists(file )) 
+											
+{
+	fs = System.IO.File.Open(file, FileMode.Truncate); //Очищаем файл каждый раз при перезаписи
+}
+else 
+{														
+	fs = System.IO.File.Open(file, FileMode.Append);//Если файла нет, то создаем его	
+}			
+
+
+
+		// The StreamWriter owns the stream, so closing the writer also closes the file.
+		StreamWriter writer = new StreamWriter(fs);
+		string line;
+
+		foreach (DataRow row in data.Rows) {
+			
+				// Column 0 of each selected row must hold a boxed int operation id; any other type
+				// makes this cast throw.
+				int opId = (int)row [0];
+				Sale op = Sale.GetById (opId);
+				//Записываем заголовок
+				int opType = (int)op.OperationType;
+				int pId = op.PartnerId;
+				int posId = op.PointOfSaleId;
+				DateTime opDate = op.Date;
+				
+				
+				// Header line: id;type;partner;point of sale;date, with the date as day-month-year
+				// joined by dashes. Nothing in a value is escaped, so every field must be free of
+				// semicolons.
+				line = opId +";"+ opType+";"+ pId +";"+ posId +";"+opDate.ToString( "dd-MM-yyyy");
+				writer.WriteLine(line);
+				
+				
+			
+	}//foreach
+	
+
+		// The header file is finished and closed before the detail file is opened. If the detail
+		// pass fails, a complete header file is still left on disk.
+		writer.Close ();
+		
+		
+		FileStream fs1;
+	
+	
+		if (System.IO.File.Exists(filedet )) 
+											
+{
+	fs1 = System.IO.File.Open(filedet, FileMode.Truncate); //Очищаем файл каждый раз при перезаписи
+}
+else 
+{														
+	fs1 = System.IO.File.Open(filedet, FileMode.Append);//Если файла нет, то создаем его	
+}			
+
+
+
+		StreamWriter writer1 = new StreamWriter(fs1);
+		
+
+		// Each operation is loaded again by id in this pass. The detail rows therefore follow the
+		// same row order as the header file.
+		foreach (DataRow row in data.Rows) {
+			
+			int opId = (int)row [0];
+				Sale op = Sale.GetById (opId);
+		
+		
+		//Теперь детали
+		int crows=op.Details.Count;
+						
+						for (int y=0;y<crows;)
+						{
+							
+							
+						int goodsId = op.Details[y].GoodsId;
+						int opType = (int)op.OperationType;
+						double quantity = op.Details[y].Quantity;
+						double cenaTotalVAT = (double)op.Details[y].PriceOut;
+						
+						double discount = (double)op.Details[y].Discount;
+						
+						// Detail line: id;type;goods;quantity;price out;discount. The doubles use
+						// the current culture, so the decimal separator can be a comma.
+						line = (int)opId + ";" + opType+";"+ goodsId +";" + quantity +";"+ cenaTotalVAT +";" + discount;
+						writer1.WriteLine(line);
+						y++;
+							}
+						}//foreach
+						
+
+				//1Закрываем файл
+		writer1.Close ();
+}
+else
+{
+	// XmlTextWriter creates or overwrites the file and writes only an empty "head" root. The file
+	// is then reloaded as a DOM, so that a "blok" element can be appended for each operation.
+	XmlTextWriter w = new XmlTextWriter(file, System.Text.Encoding.UTF8);
+		
+				w.WriteStartDocument();
+				w.WriteStartElement("head");
+				w.WriteEndElement();
+				w.Close();
+				
+				XmlDocument xDoc = new XmlDocument();
+				xDoc.Load(file);
+		
+			foreach (DataRow row in data.Rows) {
+				
+				int opId = (int)row [0];
+				Sale op = Sale.GetById (opId);
+				//Записываем заголовок
+				int opType = (int)op.OperationType;
+				int pId = op.PartnerId;
+				int posId = op.PointOfSaleId;
+				DateTime opDate = op.Date;
+		XmlNode nd=xDoc.CreateElement("blok");
+					xDoc.DocumentElement.AppendChild(nd);
+					XmlAttribute fff = xDoc.CreateAttribute("ID");
+					fff.Value = opId.ToString();
+					nd.Attributes.Append(fff);
+				
+					XmlNode nd1=xDoc.CreateElement("Type");
+					nd1.InnerText = opType.ToString();
+					nd.AppendChild(nd1);
+					
+					XmlNode nd2=xDoc.CreateElement("PartnerId");
+					nd2.InnerText = pId.ToString();
+					nd.AppendChild(nd2);
+					
+					XmlNode nd3=xDoc.CreateElement("SkladId");
+					nd3.InnerText = posId.ToString();
+					nd.AppendChild(nd3);
+					
+					XmlNode nd4=xDoc.CreateElement("Date");
+					nd4.InnerText = opDate.ToString("dd-MM-yyyy");
+					nd.AppendChild(nd4);
+				
+				
+					
+				
+		}//foreach
+		
+				// Nothing reaches the header XML file until this Save; an exception inside the
+				// loop leaves only the empty root.
+				xDoc.Save(file);
+				
+				
+				
+					//-------------------DETAILS
+					//Создаем новый файл
+				w = new XmlTextWriter(filedet, System.Text.Encoding.UTF8);
+		
+				w.WriteStartDocument();
+				w.WriteStartElement("head");
+				w.WriteEndElement();
+				w.Close();
+				
+				 xDoc = new XmlDocument();
+				xDoc.Load(filedet);
+		
+			// There is one "blok" per detail line, carrying its operation id. An operation with no
+			// details adds nothing here.
+			foreach (DataRow row in data.Rows) {
+				
+				int opId = (int)row [0];
+				Sale op = Sale.GetById (opId);
+				int opType = (int)op.OperationType;
+		
+		
+		
+		
+		
+		//Теперь детали
+		int crows=op.Details.Count;
+						
+						for (int y=0;y<crows;)
+						{
+							
+							
+						int goodsId = op.Details[y].GoodsId;
+						
+						double quantity = op.Details[y].Quantity;
+						double cenaTotalVAT = (double)op.Details[y].PriceOut;
+						
+						double discount = (double)op.Details[y].Discount;
+		XmlNode nd=xDoc.CreateElement("blok");
+					xDoc.DocumentElement.AppendChild(nd);
+					XmlAttribute fff = xDoc.CreateAttribute("ID");
+					fff.Value = opId.ToString();
+					nd.Attributes.Append(fff);
+				
+					XmlNode nd1=xDoc.CreateElement("Type");
+					nd1.InnerText = opType.ToString();
+					nd.AppendChild(nd1);
+					
+					XmlNode nd2=xDoc.CreateElement("GoodsId");
+					nd2.InnerText = goodsId.ToString();
+					nd.AppendChild(nd2);
+					
+					XmlNode nd3=xDoc.CreateElement("Quantity");
+					nd3.InnerText = quantity.ToString();
+					nd.AppendChild(nd3);
+					
+					XmlNode nd4=xDoc.CreateElement("Cena");
+					// Number text comes from the current culture, as in the text format.
+					nd4.InnerText = cenaTotalVAT.ToString();
+					nd.AppendChild(nd4);
+					
+					XmlNode nd41=xDoc.CreateElement("Discount");
+					nd41.InnerText = discount.ToString();
+					nd.AppendChild(nd41);
+						y++;
+							}
+						}//foreach
+				
+				// This Save replaces the detail file, which until now held only the empty root.
+				xDoc.Save(filedet);		
+
+}
+
+}//function
+	}
+}

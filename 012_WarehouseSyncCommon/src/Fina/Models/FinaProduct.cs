@@ -1,0 +1,23 @@
+using Newtonsoft.Json;
+
+namespace Warehouse.Sync.Common.Fina.Models
+{
+	/// <summary>
+	/// A product as listed by the service, matched by id or code.
+	/// </summary>
+	public class FinaProduct
+	{
+		public FinaProduct()
+		{
+		}
+
+		[JsonProperty("id")]
+		public int Id { get; set; }
+
+		[JsonProperty("code")]
+		public string Code { get; set; }
+		
+		[JsonProperty("name")]
+		public string Name { get; set; }
+	}
+}

@@ -1,0 +1,459 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Xml.Linq;
+
+using Gtk;
+using Glade;
+using Mono.Addins;
+
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Licensing;
+using Warehouse.Business.Operations;
+using Warehouse.Component;
+using Warehouse.Component.Printing;
+using Warehouse.Data;
+using Warehouse.Presentation;
+using Warehouse.Component.Documenting;
+using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.OS;
+using Warehouse.Presentation.Widgets;
+using Warehouse.BarcodePrinter;
+using Warehouse.DocumentDesigner;
+
+    /// <summary>
+    /// Settings page for choosing the label printer and the prompt and quantity defaults used when
+    /// barcodes are printed.
+    /// </summary>
+    [Extension("/Warehouse/Presentation/Settings")]
+    class BarcodeSettingsPage: SettingsPage
+    {
+		#region Fields (14)
+
+        [Widget] private Alignment algRoot;
+        [Widget] private CheckButton chkUseDefaultPrinter;
+        [Widget] private Alignment algPrinter;
+        [Widget] private Label lblPrinter;
+        [Widget] private ComboBox cboPrinter;
+        [Widget] private Alignment algAskToGenerate;
+        [Widget] private Label lblAskToGenerate;
+        [Widget] private ComboBox cboAskToGenerate;
+        [Widget] private Alignment algAskToPrintOnItemSalePriceChange;
+        [Widget] private Label lblAskToPrintOnItemSalePriceChange;
+        [Widget] private ComboBox cboAskToPrintOnItemSalePriceChange;
+        [Widget] private Alignment algDefaultQttyForBarcodes;
+        [Widget] private Label lblDefaultQttyForBarcodes;
+        [Widget] private ComboBox cboDefaultQttyForBarcodes;
+
+		#endregion Fields
+
+        #region Constructors (1)
+
+        public BarcodeSettingsPage()
+        {
+            ComponentHelper.LoadLocalGlade(this, "BarcodePrinter.BarcodePrinterConfigurationPage.glade", "algRoot");
+            Add(algRoot);
+        }
+
+		#endregion Constructors
+
+		#region Properties (2)
+
+        public override string PageTitle
+        {
+            get { return Translator.GetString("Barcode printer"); }
+        }
+
+        public override int Priority
+        {
+            get
+            {
+                return 40;
+            }
+        }
+
+		#endregion Properties
+
+		#region Methods (4)
+
+		#region Public methods (3)
+
+        public override void InitializeStrings(Warehouse.Presentation.Dialogs.Settings settings)
+        {
+            settings.AddToSearchIndexAndSetLabel(chkUseDefaultPrinter, Translator.GetString("Use the system default barcode printer"));
+            lblPrinter.SetText(Translator.GetString("Barcode printer"));
+            settings.AddToSearchIndex(algPrinter, Translator.GetString("Barcode printer"));
+            lblAskToGenerate.SetText(Translator.GetString("Ask before print generation"));
+            settings.AddToSearchIndex(algAskToGenerate, Translator.GetString("Ask before print generation"));
+            lblAskToPrintOnItemSalePriceChange.SetText(Translator.GetString("Ask for printing on item sale price change"));
+            settings.AddToSearchIndex(algAskToPrintOnItemSalePriceChange, Translator.GetString("Ask for printing on item sale price change"));
+            lblDefaultQttyForBarcodes.SetText(Translator.GetString("Default quantity for barcodes"));
+            settings.AddToSearchIndex(algDefaultQttyForBarcodes, Translator.GetString("Default quantity for barcodes"));
+        }
+
+        public override void LoadSettings(ConfigurationHolder settingsContainer, Workstation workstation)
+        {
+            BarcodePrinterConfig configuration = BarcodePrinterConfig.GetAddin(settingsContainer);
+            chkUseDefaultPrinter.Active = configuration.UseDefaultPrinter;
+            List<string> printersList = PrinterHelper.GetAllInstalledPrinters();
+            // With the default-printer option on, the combo preselects the system default printer
+            // rather than the stored one, so what the page shows matches what will actually be
+            // used.
+            string printer = configuration.UseDefaultPrinter ? PrinterHelper.GetDefaultPrinterName() : configuration.BarcodePrinter;
+            cboPrinter.Load(printersList, null, null, printer);
+
+            cboAskToGenerate.Load(Translator.GetAskDialogStates(), "Text", "Value", (int)configuration.AskBeforeBarcodeGeneration);
+            cboAskToPrintOnItemSalePriceChange.Load(Translator.GetAskDialogStates(), "Text", "Value", (int)configuration.AskToPrintOnItemSalePriceChange);
+
+            // Only two choices are offered, so the saved default quantity is always either Empty
+            // or One.
+            KeyValuePair<int, string>[] defaultQttyList = new KeyValuePair<int, string>[] {
+                    new KeyValuePair<int, string>((int)DefaultQuantityValue.Empty, Translator.GetString("Empty")),
+                    new KeyValuePair<int, string>((int)DefaultQuantityValue.One, Translator.GetString("One"))
+                    };
+            cboDefaultQttyForBarcodes.Load(defaultQttyList, "Text", "Value", (int)configuration.DefaultQttyForBarcodes);
+        }
+
+        public override bool SaveSettings(ConfigurationHolder settingsContainer)
+        {
+            BarcodePrinterConfig configuration = BarcodePrinterConfig.GetAddin(settingsContainer);
+
+            // The selected printer is stored even when the default-printer option is on, so
+            // turning that option off later brings back the last choice.
+            configuration.BarcodePrinter = (string)cboPrinter.GetSelectedValue();
+            configuration.UseDefaultPrinter = chkUseDefaultPrinter.Active;
+            configuration.AskBeforeBarcodeGeneration = (AskDialogState)cboAskToGenerate.GetSelectedValue();
+            configuration.AskToPrintOnItemSalePriceChange = (AskDialogState)cboAskToPrintOnItemSalePriceChange.GetSelectedValue();
+            configuration.DefaultQttyForBarcodes = (DefaultQuantityValue)cboDefaultQttyForBarcodes.GetSelectedValue();
+
+            return true;
+        }
+
+		#endregion Public methods
+
+		#region Private methods (1)
+
+        /// <summary>
+        /// Greys out the printer combo while the system default is in use. This takes effect only
+        /// if the handler is wired to the check button's toggle signal in the glade file.
+        /// </summary>
+        private void chkDefaultDocumentPrinter_Toggled(object o, EventArgs e)
+        {
+            cboPrinter.Sensitive = !chkUseDefaultPrinter.Active;
+        }
+
+		#endregion Private methods
+
+		#endregion Methods
+    }
+
+    /// <summary>
+    /// Designer for barcode label templates. Create hands the job and the items to the instance
+    /// through static fields, which InitializeForm then reads.
+    /// </summary>
+    class BarcodeTemplateDesigner : WbpDocumentDesigner
+    {
+		#region Fields (4)
+
+        /// <summary>
+        /// These are static because the constructor is private and takes no arguments. Create
+        /// stores the inputs here before constructing, and InitializeForm moves them into the
+        /// working fields.
+        /// </summary>
+        private static LabelPrintJob barcodePrinting;
+        private static IList<SaleDetail> barcodesPrintable;
+        private static LabelPrintJob barcode;
+        private static IList<SaleDetail> barcodesToPrint;
+
+		#endregion Fields
+
+		#region Constructors (1)
+
+        private BarcodeTemplateDesigner()
+        {
+            Notebook.DockLayoutFile = ConfigFileBackupPaths.GetSecondaryBackupPath();
+        }
+
+		#endregion Constructors
+
+		#region Properties (3)
+
+        public override string PageTitle
+        {
+            get
+            {
+                return "Barcode printer";
+            }
+        }
+
+        public override string PageDescription
+        {
+            get { return "This designer prepares barcode, that can be produced with the label printers"; }
+        }
+
+        public override string DefaultPrinter
+        {
+            get
+            {
+				return BarcodePrinterConfig.Addin.BarcodePrinter;
+			}
+		}
+
+		#endregion Properties
+
+		#region Methods (10)
+
+		#region Public methods (1)
+
+        /// <summary>
+        /// Call this before every use: InitializeForm reads barcode and clears it afterwards, so a
+        /// second instance built without calling Create again would hit a null job.
+        /// </summary>
+        public static BarcodeTemplateDesigner Create(LabelPrintJob barcode, IList<SaleDetail> barcodesToPrint)
+        {
+            BarcodeTemplateDesigner.barcode = barcode;
+            BarcodeTemplateDesigner.barcodesToPrint = barcodesToPrint;
+            return new BarcodeTemplateDesigner();
+        }
+
+		#endregion Public methods
+
+		#region Protected methods (9)
+
+		#region Methods inherited from WbpDocumentDesigner
+
+        protected override void InitializeForm()
+		{
+            // A fresh job is built from the last saved sheet and label, and then overwritten with
+            // the sheet, template and size of the job passed in. The passed-in design therefore
+            // takes precedence.
+            barcodePrinting = new LabelPrintJob(
+                () => PrintDocument,
+                BarcodePrinterConfig.Addin.LastSheet,
+                BarcodePrinterConfig.Addin.LastLabel);
+			barcodePrinting.GetSheet().CopyFrom(barcode.GetSheet());
+			barcodePrinting.GetLabel().Template = barcode.GetLabel().Template;
+			barcodePrinting.GetLabel().Size = barcode.GetLabel().Size;
+			// The static inputs are cleared once they have been copied, so they are not kept alive
+			// or reused by a later designer.
+			barcode = null;
+			barcodesPrintable = barcodesToPrint;
+			barcodesToPrint = null;
+            base.InitializeForm();
+            algImport.Visible = true;
+            btnReset.Visible = false;
+            algTemplate.Visible = false;
+            cboTemplate.Visible = false;
+		}
+
+        protected override GtkFormPrintDocument GetPrintDocument(string template = null)
+        {
+            Form formToPrint;
+            using (new DesignScope())
+                formToPrint = DocumentHelper.FormObjectCreator.CreateForm(barcodePrinting.GetLabel().Template, new PriceListItem());
+            barcodePrinting.GetLabel().LoadAttachments(formToPrint);
+
+            FullPagePrintDocument printDocument = new FullPagePrintDocument(formToPrint);
+            // The label size is divided by 1.3899 to turn label units into paper units. For
+            // example, a width of 139 becomes about 100.
+            printDocument.SetCustomPaperSize(barcodePrinting.GetLabel().Size.Width / 1.3899, barcodePrinting.GetLabel().Size.Height / 1.3899);
+            // The template is written back from the created form so that the label keeps whatever
+            // the form object serialises, attachment references included.
+            barcodePrinting.GetLabel().Template = formToPrint.GetXmlElement();
+            return printDocument;
+        }
+
+        protected override void OnDesignSurfacePropertyChanged(object o, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            // Only changes to the design form itself are handled. All other property changes are
+            // dropped here and never reach the base handler.
+            if (e.PropertyName != "DesignForm")
+                return;
+            base.OnDesignSurfacePropertyChanged(o, e);
+            barcodePrinting.GetLabel().Template = PrintDocument.FormToPrint.GetXmlElement();
+        }
+
+        protected override void RefreshPreview()
+        {
+            // The old preview's form and document are disposed before a new preview replaces them,
+            // so their resources are not left behind.
+            if (printPreview != null)
+            {
+                printPreview.Document.FormToPrint.Dispose();
+                printPreview.Document.Dispose();
+            }
+            // The preview shows only the first item. With an empty list the detail form gets null.
+            GtkFormPrintDocument printForm = new FullPagePrintDocument(barcodePrinting.CreateDetailForm(barcodesPrintable.FirstOrDefault()));
+
+            printForm.SetPrinterSettings(cboPrinter.GetSelectedText());
+            printForm.SetCustomPaperSize(barcodePrinting.GetLabel().Size.Width / 1.3899, barcodePrinting.GetLabel().Size.Height / 1.3899);
+            // The preview is placed in the second notebook page, and it is shown right away only
+            // when that page is the current one.
+            Widget target = Notebook.Notebook[1];
+
+            printPreview = CreatePrintPreview(printForm, (Container)target, (DesignerPages)Notebook.Notebook.CurrentPageIndex == DesignerPages.Preview);
+        }
+
+        protected override void btnSave_Clicked(object o, EventArgs e)
+        {
+            LicenseConsumer licenseManager = LicenseConsumer.Current();
+            // Saving, printing and exporting all require an activated license. Importing does not
+            // check it.
+            if (licenseManager == null || licenseManager.Status != LicenseConsumerStatus.Activated)
+            {
+                ErrorNotifier.ShowErrorMessage(Translator.GetString("One or more actions are not possible due to missing or invalid license"));
+                return;
+            }
+
+            // The existing label names go to the dialog, presumably so it can deal with name
+            // clashes.
+            IEnumerable<string> allTypes = BarcodeLabel.GetAll().Select(label => label.Name);
+            using (EnterNameDialog dlgSave = new EnterNameDialog(PrintDocument.FormToPrint.FormName, allTypes))
+            {
+                ResponseType result = (ResponseType)dlgSave.Run();
+                if (result == ResponseType.Ok)
+                {
+                    BarcodeLabel.Save(PrintDocument.FormToPrint, dlgSave.GetEnteredName());
+                    // The saved name becomes LastLabel, which InitializeForm uses to seed the next
+                    // designer.
+                    BarcodePrinterConfig.Addin.LastLabel = dlgSave.GetEnteredName();
+                    // Clearing Dirty only after a confirmed save means cancelling the dialog keeps
+                    // the unsaved state.
+                    designSurface.Dirty = false;
+                }
+            }
+
+        }
+
+        protected override void btnPrint_Clicked(object o, EventArgs e)
+        {
+            LicenseConsumer licenseManager = LicenseConsumer.Current();
+            if (licenseManager == null || licenseManager.Status != LicenseConsumerStatus.Activated)
+            {
+                ErrorNotifier.ShowErrorMessage(Translator.GetString("Unable to print within evaluation period"));
+                return;
+            }
+
+            FormHelper.PrintForm(PrintDocument.FormToPrint, PrintDocument.PrintSettings, barcodePrinting.GetSheet().Margins);
+        }
+
+        protected override void btnExport_Clicked(object o, EventArgs e)
+        {
+            LicenseConsumer licenseManager = LicenseConsumer.Current();
+            if (licenseManager == null || licenseManager.Status != LicenseConsumerStatus.Activated)
+            {
+                ErrorNotifier.ShowErrorMessage(Translator.GetString("One or more actions are not possible due to missing or invalid license"));
+                return;
+            }
+            // If the last export folder has been removed, this falls back to the user's personal
+            // folder.
+            string defaultFolder = System.IO.Directory.Exists(BarcodePrinterConfig.Addin.LastBarcodeTemplateExportFolder) ? BarcodePrinterConfig.Addin.LastBarcodeTemplateExportFolder : Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+
+            FileChooserFilter designerTemplateFilter = new FileChooserFilter { Name = "Templates Files (v5)", FileMasks = new string[] { "*.bctemplate" } };
+            string fileSelected;
+            if (!PresentationDomain.OSIntegration.ChooseFileForSave(Translator.GetString("Save designer template"), defaultFolder, "BarcodeTemplate", out fileSelected, designerTemplateFilter))
+                return;
+
+            // The folder is remembered before packaging, so it is kept even if the export then
+            // fails.
+            BarcodePrinterConfig.Addin.LastBarcodeTemplateExportFolder = System.IO.Path.GetDirectoryName(fileSelected);
+            XElement wbpTemplate = DocumentForm.GetXmlElement();
+            try
+            {
+                // Every Image element is scanned so that each attachment it references is packaged
+                // with the template.
+                List<XElement> imageElements = wbpTemplate.Descendants().Where(elem => elem.Name == "Image").ToList();
+                HashSet<string> attachmentKeys = new HashSet<string>();
+                foreach (XElement imageElem in imageElements)
+                {
+                    XAttribute keyOfAttachment = imageElem.Attribute("KeyAttachment");
+                    if (keyOfAttachment == null)
+                        continue;
+
+                    // Only the file name part of the key is kept, so any directory part stored in
+                    // the attribute is dropped.
+                    string imageFileName = System.IO.Path.GetFileName(keyOfAttachment.Value);
+                    attachmentKeys.Add(imageFileName);
+
+                    // Images that are already attached are not loaded a second time.
+                    if (!string.IsNullOrEmpty(imageFileName) && !DocumentForm.Attachments.Any(atch => atch.Key == imageFileName))
+                    {
+                        // Combining with an empty string leaves just the file name, so it is
+                        // looked up relative to the current working directory.
+                        string imagePath = System.IO.Path.Combine(String.Empty, imageFileName);
+                        if (System.IO.File.Exists(imagePath))
+                        {
+                            try
+                            {
+                                DocumentForm.Attachments.Add(Picture.GetAttachment(imagePath, new PixbufBitmap()));
+                            }
+                            catch (Exception ex)
+                            {
+                                // A single image that cannot be read is logged, and the export
+                                // carries on without it.
+                                ErrorHandling.LogException(ex);
+                            }
+                        }
+                    }
+                }
+                PackageTemplate(wbpTemplate, fileSelected, attachmentKeys);
+            }
+            catch (Exception ex)
+            {
+                MessageError.ShowDialog(Translator.GetString("Error exporting temaplate"), ErrorSeverity.Error, ex);
+            }
+        }
+
+        protected override void btnImport_Clicked(object o, EventArgs e)
+		{
+            string defaultFolder = System.IO.Directory.Exists(BarcodePrinterConfig.Addin.LastBarcodeTemplateExportFolder) ? BarcodePrinterConfig.Addin.LastBarcodeTemplateExportFolder : Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+
+            FileChooserFilter designerTemplateFilter = new FileChooserFilter { Name = "Templates Files (v5)", FileMasks = new string[] { "*.bctemplate" } };
+            string fileSelected;
+            if (!PresentationDomain.OSIntegration.ChooseFileForOpen(Translator.GetString("Import WBP designer template"), defaultFolder, out fileSelected, designerTemplateFilter))
+                return;
+
+            // Import and export share one remembered folder.
+            BarcodePrinterConfig.Addin.LastBarcodeTemplateExportFolder = System.IO.Path.GetDirectoryName(fileSelected);
+
+            List<FormAttachment> attachments = null;
+            try
+			{
+                // The expected type "BarcodeTemplate" is passed in. A null result is taken to mean
+                // the file is not a barcode template.
+                XElement template = WbpDocumentDesigner.UnpackageTemplate(out attachments, fileSelected, "BarcodeTemplate");
+                if (template == null)
+                {
+                    MessageError.ShowDialog(Translator.GetString("Selected file is not a Barcode Printer template"), ErrorSeverity.Error);
+                    return;
+                }
+                // Forms are created inside a DesignScope here and in GetPrintDocument, so they are
+                // built in design mode.
+                using (new DesignScope())
+                    LoadForm(DocumentHelper.FormObjectCreator.CreateForm(template, new PriceListItem()), attachments);
+			}
+			catch (Exception ex)
+			{
+                MessageError.ShowDialog(Translator.GetString("Error loading Barcode Printer template"), ErrorSeverity.Error, ex);
+			}
+        }
+
+        protected override void OnPageClose()
+        {
+            // The preview's form and document are disposed when the page closes. The same null
+            // test is done before each of the two disposals.
+            if (printPreview != null)
+                printPreview.Document.FormToPrint.Dispose();
+            if (printPreview != null)
+                printPreview.Document.Dispose();
+            base.OnPageClose();
+        }
+
+		#endregion Methods inherited from WbpDocumentDesigner
+
+		#endregion Protected methods
+
+		#endregion Methods
+	}

@@ -1,0 +1,17 @@
+using Warehouse.Business;
+using Warehouse.Business.Documents;
+using Mono.Addins;
+
+[Extension("/Warehouse/Business/Documenting/FormTemplate")]
+internal sealed class ConsignmentProtocolFormProvider : CustomFormProvider
+{
+	protected override DocumentBase CreateSampleDocument()
+	{
+		return new Warehouse.AdvancedOperations.Business.Documents.ConsignmentProtocol();
+	}
+
+	public override System.Xml.Linq.XElement GetFormRoot()
+	{
+		return BusinessHelper.LoadXML(typeof(Warehouse.AdvancedOperations.Business.Documents.ConsignmentProtocol).Assembly, "Warehouse.AdvancedOperations.Business.Documents.DocumentPrintForm.AdditionalDocuments.Consignment_Protocol.xml").Root;
+	}
+}

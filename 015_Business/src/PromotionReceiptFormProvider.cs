@@ -1,0 +1,34 @@
+using System.Text;
+using System.Xml;
+using System.Xml.Linq;
+using System.Data;
+
+
+using Newtonsoft.Json;
+
+using Warehouse.Business;
+using Warehouse.Business.Operations;
+using Warehouse.Business.Documents;
+using Warehouse.Business.Entities;
+using Warehouse.Data;
+using Documents = Warehouse.AdvancedOperations.Business.Documents;
+
+/// <summary>
+/// Discovered by the host through the form template extension point; the sample document supplies
+/// data for previewing the layout.
+/// </summary>
+[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Documenting/FormTemplate")]
+internal sealed class PromotionReceiptFormProvider : CustomFormProvider
+{
+  protected override DocumentBase CreateSampleDocument()
+  {
+    return (DocumentBase) new Documents.PromotionReceipt();
+  }
+
+  public override System.Xml.Linq.XElement GetFormRoot()
+  {
+    // The layout is read from an embedded resource in this assembly, and only its root element is
+    // returned.
+    return BusinessHelper.LoadXML(typeof (PromotionReceiptFormProvider).Assembly, ResourceStrings.GetString(-936509612)).Root;
+  }
+}

@@ -1,0 +1,35 @@
+using System.Text;
+using System.Xml;
+using System.Xml.Linq;
+using System.Data;
+
+
+using Newtonsoft.Json;
+
+using Warehouse.Data;
+using Warehouse.Business;
+using Warehouse.Business.Documents;
+using Warehouse.Business.Documenting;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using Documents = Warehouse.AdvancedOperations.Business.Documents;
+
+/// <summary>
+/// Discovered by the host through the form template extension point; the sample document supplies
+/// data for previewing the layout.
+/// </summary>
+[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Documenting/FormTemplate")]
+internal sealed class SalesOrderReceiptFormProvider : CustomFormProvider
+{
+  protected override DocumentBase CreateSampleDocument()
+  {
+    return (DocumentBase) new Documents.SalesOrderReceipt();
+  }
+
+  public override System.Xml.Linq.XElement GetFormRoot()
+  {
+    // The layout is read from an embedded resource in this assembly, and only its root element is
+    // returned to the host.
+    return BusinessHelper.LoadXML(typeof (SalesOrderReceiptFormProvider).Assembly, ResourceStrings.GetString(-936511145)).Root;
+  }
+}

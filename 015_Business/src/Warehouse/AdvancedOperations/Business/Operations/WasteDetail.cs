@@ -1,0 +1,33 @@
+namespace Warehouse.AdvancedOperations.Business.Operations
+{
+    using Warehouse.Business.Operations;
+    using Warehouse.Business;
+    using Warehouse.Business.Entities;
+    using Configuration;
+    using Data;
+
+    public class WasteDetail : PriceInOperationDetail
+    {
+        public WasteDetail()
+        {
+            // Waste lines always move stock out. With lots enabled they start with no lot,
+            // otherwise with the default lot.
+            this.sign = (int)MovementType.Out;
+            this.lotId = BusinessDomain.AppConfiguration.ItemsManagementUseLots ? Lot.NoLotId : Lot.DefaultId;
+        }
+
+        public override bool UsesSavedLots
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        public override bool GetUsePriceIn()
+        {
+            // When unset, purchase prices are used unless the logged-in user has them hidden.
+            return this.usePriceIn ?? !BusinessDomain.LoggedInUser.HideItemsPurchasePrice;
+        }
+    }
+}

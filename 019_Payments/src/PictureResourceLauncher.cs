@@ -1,0 +1,18 @@
+using System;
+
+using Warehouse.Business;
+using Warehouse.Business.BusinessDomain;
+using Warehouse.Component.Documenting.Picture;
+using Warehouse.Presentation;
+
+[Mono.Addins.Extension("/Warehouse/Presentation/StartUp")]
+internal sealed class PictureResourceLauncher : IStartupLauncher
+{
+	public void Launch(Action<string> splashInformation)
+	{
+		// Installs the payment prompt controller at startup before this assembly is added as a
+		// resource source.
+		PaymentPromptController.Install();
+		ResourceSources.Add(typeof(PictureResourceLauncher).Assembly.GetName().Name);
+	}
+}

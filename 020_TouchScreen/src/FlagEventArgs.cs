@@ -1,0 +1,12 @@
+using System;
+
+/// <summary>
+/// Carries one boolean for handlers to read or set. It starts as false.
+/// </summary>
+sealed class FlagEventArgs : EventArgs
+{
+	private bool flag;
+
+	public bool GetFlag() { return flag; }
+	public void SetFlag(bool value) { flag = value; }
+}

@@ -1,0 +1,579 @@
+using System;
+using System.Linq;
+using System.Timers;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Business.Devices;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using Warehouse.Component;
+using Warehouse.Component.WorkBook;
+using Warehouse.Data;
+using Warehouse.Data.Model;
+using Warehouse.Presentation;
+using Warehouse.Presentation.Dialogs;
+using Item = Warehouse.Business.Entities.Item;
+using Key = Gdk.Key;
+
+internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, IOperationSingletonPage
+{
+	private void UpdateTabVisibility()
+	{
+		var allowEdit = TouchScreenConfiguration.AllowUIEdit;
+		var hasLocation = currentLocation != null;
+		var hasCustomer = selectedCustomer != null;
+		// Tab indices are not in page-number order: page3 is Tabs[3] and page4 is Tabs[2], so each
+		// stage's visibility rules refer to these names, not to positions.
+		var page1 = pageBook.Tabs[0];
+		var page2 = pageBook.Tabs[1];
+		var page3 = pageBook.Tabs[3];
+		var page4 = pageBook.Tabs[2];
+		var page5 = pageBook.Tabs[4];
+		var page6 = pageBook.Tabs[5];
+		var page7 = pageBook.Tabs[6];
+		var page8 = pageBook.Tabs[7];
+		var page9 = pageBook.Tabs[8];
+		page1.Visible = hasCustomer;
+		// isLoaded guards against re-entry: SetMode or UpdateTabVisibility2 below can call back
+		// here, and a nested pass returns after refreshing only the customer tab.
+		if (isLoaded)
+		{
+			return;
+		}
+		try
+		{
+			// Cleared in the finally block, so an exception from a stage branch cannot leave later
+			// calls stuck on the early return.
+			isLoaded = true;
+			switch (editMode)
+			{
+			case OrderStage.OrderNumber:
+				page4.Visible = allowEdit;
+				page2.Visible = true;
+				page5.Visible = false;
+				page3.Visible = false;
+				page6.Visible = false;
+				page7.Visible = allowEdit;
+				page8.Visible = false;
+				page9.Visible = false;
+				SetMode(currentMode);
+				pageBook.CurrentPageIndex = 1;
+				break;
+			case OrderStage.Date:
+				page4.Visible = false;
+				page2.Visible = true;
+				page5.Visible = false;
+				page3.Visible = false;
+				page6.Visible = false;
+				page7.Visible = false;
+				page8.Visible = false;
+				page9.Visible = false;
+				SetMode(currentMode);
+				pageBook.CurrentPageIndex = 1;
+				break;
+			case OrderStage.OrderDetails:
+				page4.Visible = false;
+				page2.Visible = false;
+				// The edit tab needs UI editing rights and a chosen location, and it is never
+				// offered for plain restaurant orders.
+				page5.Visible = allowEdit && hasLocation && operationType != OperationType.RestaurantOrder;
+				page3.Visible = hasLocation;
+				page6.Visible = false;
+				page7.Visible = false;
+				page8.Visible = false;
+				page9.Visible = false;
+				// In the operation list and details states the order opens on Tabs[3] (page3). Any
+				// other state opens on Tabs[4] (page5), which may be hidden when editing is not
+				// allowed.
+				if (currentState == PageMode.OperationList || currentState == PageMode.OperationDetails)
+				{
+					pageBook.CurrentPageIndex = 3;
+				}
+				else
+				{
+					pageBook.CurrentPageIndex = 4;
+				}
+				break;
+			case OrderStage.Help:
+				page4.Visible = false;
+				page2.Visible = false;
+				page5.Visible = false;
+				page3.Visible = false;
+				page9.Visible = allowEdit;
+				UpdateTabVisibility2();
+				messageBanner.Text = Translator.GetString(StringDecoder.Decode(-56743629));
+				pageBook.CurrentPageIndex = 0;
+				break;
+			case OrderStage.Payment:
+				page4.Visible = false;
+				page2.Visible = false;
+				page5.Visible = false;
+				page3.Visible = false;
+				page6.Visible = false;
+				page7.Visible = false;
+				page8.Visible = false;
+				page9.Visible = allowEdit;
+				// The card and check pair is tested before cash, so a cash toggle that is also
+				// active does not change the banner while both card and check are on.
+				if (cardToggle.Active && checkToggle.Active)
+				{
+					messageBanner.Text = Translator.GetString(StringDecoder.Decode(-56743651));
+				}
+				else if (cashToggle.Active)
+				{
+					messageBanner.Text = Translator.GetString(StringDecoder.Decode(-56743604));
+				}
+				else
+				{
+					messageBanner.Text = Translator.GetString(StringDecoder.Decode(-56743493));
+				}
+				pageBook.CurrentPageIndex = 0;
+				break;
+			case OrderStage.Customers:
+				page4.Visible = false;
+				page2.Visible = false;
+				page5.Visible = false;
+				page3.Visible = false;
+				page6.Visible = false;
+				page7.Visible = false;
+				page8.Visible = false;
+				page9.Visible = allowEdit;
+				messageBanner.Text = string.Empty;
+				pageBook.CurrentPageIndex = 0;
+				break;
+			case OrderStage.None:
+				// Only the None stage hides the customer tab, overriding the hasCustomer value set
+				// above.
+				page1.Visible = false;
+				page4.Visible = false;
+				page2.Visible = false;
+				page5.Visible = false;
+				page3.Visible = false;
+				page6.Visible = false;
+				page7.Visible = false;
+				page8.Visible = false;
+				page9.Visible = false;
+				messageBanner.Text = string.Empty;
+				pageBook.CurrentPageIndex = 0;
+				break;
+			}
+		}
+		finally
+		{
+			isLoaded = false;
+		}
+	}
+
+	/// <summary>
+	/// ConnectBefore runs this handler ahead of the focused widget's default handling, so Return,
+	/// arrows and Backspace can be taken before child widgets consume them.
+	/// </summary>
+	[GLib.ConnectBefore]
+	private void OnKeyPress(object sender, KeyPressEventArgs args)
+	{
+		if (editMode == OrderStage.OrderDetails)
+		{
+			// Every key in the details stage restarts the scan debounce, so rapid scanner
+			// keystrokes are treated as one barcode.
+			scanDebounce.Signal();
+		}
+		switch (args.Event.Key)
+		{
+			case Key.Return:
+			case Key.KP_Enter:
+				if (editMode == OrderStage.Customers || inputBuffer.Length > 0)
+				{
+					// While the customer list is still applying its filter, the focused row may be
+					// stale, so no error is shown and the filter is kept when activation fails.
+					if (customerList == null || !customerList.AutoFilterDebouncing)
+					{
+						if (!TryActivateFocusedItem())
+						{
+							MessageError.ShowDialog(Translator.GetString("You don't have permission to do this.."), ErrorSeverity.Normal, null, MessageButtons.Close);
+						}
+						ClearFilter();
+					}
+					else if (TryActivateFocusedItem())
+					{
+						ClearFilter();
+					}
+					args.RetVal = true;
+					return;
+				}
+				// A buffer of three or more characters counts as a scanned code; Return runs the
+				// pending scan at once rather than waiting for the debounce.
+				if (editMode == OrderStage.OrderDetails && scanBuffer.Length > 2)
+				{
+					scanDebounce.ExecuteIfDebouncing();
+					args.RetVal = true;
+					return;
+				}
+				break;
+			case Key.BackSpace:
+				if (editMode == OrderStage.Customers)
+				{
+					if (inputBuffer.Length > 0)
+					{
+						inputBuffer.Remove(inputBuffer.Length - 1, 1);
+						RequestFilterRefresh();
+					}
+					else
+					{
+						ClearFilter();
+					}
+					args.RetVal = true;
+					return;
+				}
+				break;
+			case Key.Escape:
+				RequestClose();
+				args.RetVal = true;
+				return;
+			case Key.Down:
+			case Key.KP_Down:
+				if (editMode == OrderStage.Customers && customerList != null)
+				{
+					if (customerList.HasFocus)
+					{
+						// Returns without setting RetVal so the list moves its own selection once
+						// it already has focus.
+						return;
+					}
+					customerList.GrabFocus();
+					if (customerList.Model.Count > 0)
+					{
+						customerList.FocusRow(0, true);
+						customerList.Selection.Clear();
+						customerList.Selection.Select(0);
+					}
+				}
+				// Down is consumed in every stage, so it never reaches the shortcut handlers
+				// below.
+				args.RetVal = true;
+				return;
+			case Key.F9:
+				if (pageBook.Tabs[0].Visible && cancelButton2.SimulatePress())
+				{
+					return;
+				}
+				break;
+		}
+		// Order matters: typed text input comes first, then page keys, then quick item shortcuts,
+		// and generic shortcuts come last.
+		if (AppendKeyInput(args.Event))
+		{
+			args.RetVal = true;
+			return;
+		}
+		if (HandleKeyPress(args.Event))
+		{
+			args.RetVal = true;
+			return;
+		}
+		if (TryQuickItemShortcut(args.Event))
+		{
+			args.RetVal = true;
+			return;
+		}
+		FormHelper.TryHandleKeyPress(sender, args, GetShortcutTargets());
+	}
+
+	/// <summary>
+	/// Returns false only when correction rights are refused. Logging happens only for a dirty
+	/// order and does not block closing.
+	/// </summary>
+	private bool ConfirmPendingChanges(bool cleanup)
+	{
+		if (currentOrder2 != null && currentOrder2.IsDirty)
+		{
+			if (currentOrder2.Details.Count > 0 || (cleanup && operationType == OperationType.RestaurantOrder))
+			{
+				if (!CheckCorrectionAccess())
+				{
+					pageBook.CurrentPageIndex = 0;
+					return false;
+				}
+			}
+			if (hasUnsavedChanges || BusinessDomain.AppConfiguration.LogAllChangesInOperations || BusinessDomain.WorkflowManager.AlwaysLogAllChangesInOperations)
+			{
+				if (currentOrder2.State == OperationState.New)
+				{
+					// For a new operation, dirty lines are reset before logging: saved lines
+					// (DetailId >= 0) go back to their original quantity and unsaved lines go to
+					// 0.
+					foreach (var detail in currentOrder2.Details.Where(id => id.IsDirty))
+					{
+						detail.Quantity = detail.DetailId >= 0 ? detail.OriginalQuantity : 0;
+					}
+					currentOrder2.LogChanges(false, true);
+				}
+				else
+				{
+					currentOrder2.LogChanges(true, true);
+				}
+			}
+		}
+		return true;
+	}
+
+	protected override void OnPageCloseRequested(object sender, WorkBookPageCloseArgs e)
+	{
+		// Cleanup runs only when closing is allowed; a cancelled close keeps events, the card
+		// reader and timers attached.
+		if (!ConfirmPendingChanges(true))
+		{
+			e.Canceled = true;
+			return;
+		}
+		Operation.ExternalChange -= OnOperationExternalChange;
+		PresentationDomain.DisableCardReader(OnCardReaderRead);
+		autoSaveTimer?.Stop();
+		autoSaveTimer?.Dispose();
+		autoSaveTimer = null;
+		filterDebouncer?.Dispose();
+		filterDebouncer = null;
+		refreshDebounce?.Dispose();
+		refreshDebounce = null;
+		idleTimer?.Dispose();
+		idleTimer = null;
+		Warehouse.TouchScreen.Entity.Flush();
+		Warehouse.TouchScreen.ItemModifier.Flush();
+		TouchScreenDialogHooks.LeaveTouchScreenPage();
+	}
+
+	public override ViewProfile ViewProfile
+	{
+		get
+		{
+			// If no stored profile exists, a default one with toolbar, tabs and status bar hidden
+			// is built on each call. It is not saved.
+			var profile = ViewProfile.GetByName("OrderEntryTouchScreen");
+			if (profile == null)
+			{
+				profile = new ViewProfile();
+				profile.Name = "OrderEntryTouchScreen";
+				profile.ShowToolbar = false;
+				profile.ShowTabs = false;
+				profile.ShowStatusBar = false;
+			}
+			return profile;
+		}
+	}
+
+	public override string PageTitle
+	{
+		get { return pageTitleText; }
+	}
+
+	private void OnOperationExternalChange(object sender, OperationExternalChangeEventArgs e)
+	{
+		var types = e.ChangedOperationTypes;
+		if (types.Contains(OperationType.Sale)
+			|| types.Contains(OperationType.Sale_p1)
+			|| types.Contains(OperationType.Sale_p2)
+			|| types.Contains(OperationType.StockTransfer)
+			|| types.Contains(OperationType.StockTransfer_p1)
+			|| types.Contains(OperationType.StockTransfer_p2)
+			|| types.Contains(OperationType.PointOfSaleChit)
+			|| types.Contains(OperationType.PointOfSaleChit_p1)
+			|| types.Contains(OperationType.PointOfSaleChit_p2)
+			|| types.Contains(OperationType.RestaurantOrder)
+			|| types.Contains(OperationType.RestaurantOrder_p1)
+			|| types.Contains(OperationType.RestaurantOrder_p2)
+			|| types.Contains(OperationType.Reservation)
+			|| types.Contains(OperationType.Reservation_p1)
+			|| types.Contains(OperationType.Reservation_p2))
+		{
+			ScheduleRefresh(false);
+		}
+	}
+
+	private void StartStatusTimer()
+	{
+		if (autoSaveTimer != null)
+		{
+			return;
+		}
+		autoSaveTimer = new Timer();
+		// StatusRefresh is in seconds; for example, 5 gives a 5000 ms interval.
+		autoSaveTimer.Interval = TouchScreenConfig.Addin.StatusRefresh * 1000;
+		// System.Timers.Timer fires on a pool thread; ScheduleRefresh passes the work to the GTK
+		// main loop through GLib.Idle.
+		autoSaveTimer.Elapsed += (sender, e) => ScheduleRefresh(false);
+		autoSaveTimer.Start();
+	}
+
+	private void ScheduleRefresh(bool force)
+	{
+		if (!BusinessDomain.LoggedInUser.IsSaved)
+		{
+			return;
+		}
+		// Refreshes that are not forced are throttled to at most one every 2 seconds, whether they
+		// come from the timer or from external changes.
+		if (!force && lastRefreshTime != null && (lastRefreshTime.Value.AddSeconds(2) > DateTime.Now))
+		{
+			return;
+		}
+		lastRefreshTime = DateTime.Now;
+		GLib.Idle.Add(TryAutoSave);
+	}
+
+	public AutoSavePageState GetCurrentState()
+	{
+		Operation op;
+		if (currentOrder2 != null)
+		{
+			// The clone gets the original Id and the page's operation type back, so restoring can
+			// choose the right load path.
+			op = (Operation)currentOrder2.Clone();
+			op.Id = currentOrder2.Id;
+			op.OperationType = operationType;
+		}
+		else
+		{
+			op = new RestaurantOrder();
+		}
+		return new AutoSavePageState { ClassName = "OrderMainPage", Operation = op };
+	}
+
+	public void SetCurrentState(AutoSavePageState state)
+	{
+		if (state.Operation is Reservation reservation)
+		{
+			LoadReservation(reservation);
+			return;
+		}
+		// States that are neither a reservation nor a restaurant order with lines are ignored, so
+		// an empty autosave restores nothing.
+		if (!(state.Operation is RestaurantOrder gtkOperation)
+			|| gtkOperation.Details.Count == 0)
+		{
+			return;
+		}
+		if (gtkOperation.OperationType == OperationType.Sale)
+		{
+			SetMode(FilterMode.OperationDetails);
+			LoadSaleAsOrder(gtkOperation.Clone<Sale, SaleDetail>());
+		}
+		else if (gtkOperation.OperationType == OperationType.PointOfSaleChit)
+		{
+			SetMode(FilterMode.OperationList);
+			LoadOrderForLocation(gtkOperation, false);
+		}
+		else
+		{
+			SetMode(FilterMode.OperationDetails);
+			LoadOrderForLocation(gtkOperation, false);
+		}
+		// The receipt is copied after loading, since the load replaces currentOrder2.
+		currentOrder2.Receipt = gtkOperation.Receipt;
+	}
+
+	public override void OnSwitchToThisPage()
+	{
+		PresentationDomain.EnableBarcodeScanner(OnBarcodeScanned);
+		if (currentOrder2 != null)
+		{
+			DisplaySaleDetail(null);
+		}
+	}
+
+	public override void OnSwitchAwayFromThisPage()
+	{
+		PresentationDomain.DisableBarcodeScanner(OnBarcodeScanned);
+		BusinessDomain.DeviceManager.TryDeviceCommand(ShowRegisterStatusMessage, true, true);
+	}
+
+	private void OnBarcodeScanned(object sender, IdentificationReadArgs e)
+	{
+		if (ItemCardInput(e.Identification))
+		{
+			return;
+		}
+		if (!TryAddItemByBarcode(e.Identification))
+		{
+			MessageError.ShowDialog(Translator.GetString("You don't have permission to do this.."), ErrorSeverity.Normal, null, MessageButtons.Close);
+		}
+	}
+
+	private bool TryAddItemByBarcode(string sinput)
+	{
+		if (currentOrder2 == null)
+		{
+			// With no open order the scan counts as handled, so no permission error is shown.
+			return true;
+		}
+		var type = currentOrder2.OperationType;
+		// Stock transfers look up items with sale rules.
+		if (type == OperationType.StockTransfer)
+		{
+			type = OperationType.Sale;
+		}
+		if (editMode == OrderStage.Customers
+			&& inputBuffer.Length > 0)
+		{
+			// In the customers stage, text typed before the scan becomes a prefix of the code.
+			sinput = inputBuffer + sinput;
+		}
+		var scaled = false;
+		var quantity = 0d;
+		Lot lot = null;
+		var item = Item.GetByAny(sinput, ref scaled, ref quantity, ref lot, null, type);
+		if (item != null && item.HasAddonUnitItems)
+		{
+			item = item.GetForOperationType(type);
+		}
+		ClearFilter();
+
+		if (item == null)
+		{
+			// An unknown code may still be a loyalty code; applying it reruns the price rules on
+			// the order.
+			if (LoyaltyProvider.GetActive().CanApplyCode(currentOrder2, sinput))
+			{
+				PriceRule.ApplyBeforeOperationSaved<RestaurantOrderDetail, RestaurantOrderDetail>(currentOrder2, null, false, null);
+				return true;
+			}
+			BusinessDomain.DeviceManager.BarcodeScannerItemNotFound();
+			return false;
+		}
+		// A zero quantity from the lookup means the code carried none, so 1 is added.
+		AddItemToOrder(item, Number.IsZero(quantity) ? 1.0 : quantity, true, false, null, scaled);
+		return true;
+	}
+
+	public override void Dispose()
+	{
+		filterDebouncer?.Dispose();
+		filterDebouncer = null;
+		scanDebounce?.Dispose();
+		scanDebounce = null;
+		gtkDebounce?.Dispose();
+		gtkDebounce = null;
+		refreshDebounce?.Dispose();
+		refreshDebounce = null;
+		BusinessDomain.DeviceManager.ElectronicScaleChanged -= OnElectronicScaleChanged;
+		base.Dispose();
+	}
+
+	private BindingListModel<OrderRow> GetCustomersModel()
+	{
+		if (customerTabs == null)
+		{
+			LoadOrderCustomers();
+		}
+		return customerTabs;
+	}
+
+	private void LoadButtonImages()
+	{
+		btnCustomersFilterKeypad.SetChildImage(FormHelper.LoadImage(StringDecoder.Decode(-56699500)), null);
+		btnCustomersFilterClear.SetChildImage(FormHelper.LoadImage(StringDecoder.Decode(-56710228)), null);
+	}
+
+	private void SetSearchLabel()
+	{
+		lblCustomersSearch.SetText(Translator.GetString(StringDecoder.Decode(-56742365)));
+	}
+}

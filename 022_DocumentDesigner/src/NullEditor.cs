@@ -1,0 +1,21 @@
+using Warehouse.Component.Documenting;
+
+/// <summary>
+/// Editor for objects with no editable properties; a null widget makes the page hide its first tab.
+/// </summary>
+sealed class NullEditor:ComponentBinding<FormDrawableObject>
+{
+	public NullEditor()
+	{
+		
+	}
+	
+	public override Gtk.Widget GetHandlerWidget()
+	{
+		return null;
+	}
+
+	public override void Rebuild()
+	{
+	}
+}

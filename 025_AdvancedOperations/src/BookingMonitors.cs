@@ -1,0 +1,429 @@
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Warehouse.Business;
+using Warehouse.Component;
+using Warehouse.Component.ListView;
+using Warehouse.Data;
+using Warehouse.Data.Model;
+using Warehouse.Presentation;
+using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.Reporting;
+
+#region WorkBookPage
+
+[Mono.Addins.Extension("/Warehouse/Presentation/WorkBook")]
+internal sealed class WorkBookPage : StartupPage
+{
+  public WorkBookPage()
+    : base(Translator.GetString("Booking Confirmation"), "booking_confirmation")
+  {
+  }
+
+  protected override Type InstanceType
+  {
+    get { return typeof(PageSix); }
+  }
+}
+
+#endregion
+
+#region BookingStatusDialog
+
+internal sealed class BookingStatusDialog : Choose<KeyValuePair<int, string>>
+{
+  private readonly Warehouse.Data.BookingStatus select;
+
+  public BookingStatusDialog(Warehouse.Data.BookingStatus select)
+    : base(DocumentChoiceType.Document)
+  {
+    this.select = select;
+    Initialize();
+  }
+
+  protected override void InitializeForm()
+  {
+    base.InitializeForm();
+
+    var icon = FormHelper.LoadLocalImage("booking_status_48.png");
+
+    dlgChoose.IconList = new[]
+      {
+        icon.Pixbuf,
+        FormHelper.LoadLocalImage("booking_status_16.png").Pixbuf,
+        FormHelper.LoadLocalImage("booking_status_32.png").Pixbuf
+      };
+
+    algDialogIcon.Add(icon);
+    icon.Show();
+
+    lblGridWidth.WidthRequest = 100;
+
+    InitializeFormStrings();
+    InitializeGrid();
+  }
+
+  protected override ReportFilterDateRange GetDateRangeFilter()
+  {
+    return null;
+  }
+
+  protected override void InitializeFormStrings()
+  {
+    base.InitializeFormStrings();
+
+    dlgChoose.Title = Translator.GetString("Booking status");
+  }
+
+  protected override void InitializeGrid()
+  {
+    base.InitializeGrid();
+
+    GetEntities();
+    grid.ColumnController = new ColumnController
+      {
+        new Column(Translator.GetString("Name"), "Value", 1.0, "Value")
+          {
+            MinWidth = 70
+          }
+      };
+    grid.Model = entities;
+  }
+
+  protected override void GetEntities()
+  {
+    // Entities are rebuilt from the translated status list on every call, so the Value column
+    // always shows the current translation.
+    entities = new BindingListModel<KeyValuePair<int, string>>(Translator.GetAllBookingStatuses(false), true);
+    entities.FilterProperties.Add("Value");
+
+    base.GetEntities();
+
+    // Deferred to the GTK main loop so the preselection runs after the dialog and grid are
+    // realized; returning false removes the timeout, so it fires only once.
+    GLib.Timeout.Add(0, () =>
+      {
+        // Rows are matched by the integer value of the status enum, so the list keys must use the
+        // same numbering as BookingStatus.
+        var index = entities.IndexOf(p => p.Key == (int)select);
+
+        // A status missing from the list (index -1) leaves the selection as the base class set it,
+        // but focus still moves to the grid.
+        if (index >= 0)
+        {
+          grid.Selection.Clear();
+          grid.Selection.Select(index);
+          grid.FocusRow(index, true);
+        }
+
+        grid.GrabFocus();
+
+        return false;
+      });
+  }
+}
+
+#endregion
+
+#region KeyShortcuts
+
+[Mono.Addins.Extension("/Warehouse/Component/KeyShortcuts")]
+internal sealed class PrimaryKeyShortcut : ICustomKeyShortcut
+{
+  #region Instance Properties
+
+  public string Parent
+  {
+    get
+    {
+      return string.Empty;
+    }
+  }
+
+  public string Path
+  {
+    get
+    {
+      return "/Data/Accommodation/TripView/ToggleNavigationBar";
+    }
+  }
+
+  public string Type
+  {
+    get
+    {
+      // Type mirrors Parent, so this shortcut is registered with an empty type as well as an empty
+      // parent.
+      return Parent;
+    }
+  }
+
+  public string Label
+  {
+    get
+    {
+      return Translator.GetString("Toggle navigation bar");
+    }
+  }
+
+  public Gdk.Key DefaultKey
+  {
+    get
+    {
+      return Gdk.Key.F12;
+    }
+  }
+
+  public Gdk.ModifierType DefaultModifier
+  {
+    get
+    {
+      // On Windows the default adds Mod5Mask to F12; on every other platform F12 alone triggers
+      // the shortcut.
+      return PlatformHelper.Platform == PlatformTypes.Windows
+               ? Gdk.ModifierType.Mod5Mask
+               : Gdk.ModifierType.None;
+    }
+  }
+
+  public int Ordinal
+  {
+    get
+    {
+      // Ordinal 3 sets this shortcut's position relative to the other registered shortcuts.
+      return 3;
+    }
+  }
+
+  #endregion
+}
+
+[Mono.Addins.Extension("/Warehouse/Component/KeyShortcuts")]
+internal sealed class SecondaryKeyShortcut : ICustomKeyShortcut
+{
+  #region Instance Properties
+
+  public string Parent
+  {
+    get
+    {
+      return string.Empty;
+    }
+  }
+
+  public string Path
+  {
+    get
+    {
+      return "/Data/Bookings/ExpandMessageToCode";
+    }
+  }
+
+  public string Type
+  {
+    get
+    {
+      return "Data/Bookings";
+    }
+  }
+
+  public string Label
+  {
+    get
+    {
+      return Translator.GetString("Expand message to code");
+    }
+  }
+
+  public Gdk.Key DefaultKey
+  {
+    get
+    {
+      return Gdk.Key.F7;
+    }
+  }
+
+  public Gdk.ModifierType DefaultModifier
+  {
+    get
+    {
+      return Gdk.ModifierType.None;
+    }
+  }
+
+  public int Ordinal
+  {
+    get
+    {
+      // An ordinal of -1 sets this shortcut apart from the ones that use positive ordinals.
+      return -1;
+    }
+  }
+
+  #endregion
+}
+
+#endregion
+
+#region PrintMultipleInvoicesDialog
+
+internal sealed class PrintMultipleInvoicesDialog : PrintMultipleDocuments
+{
+  public PrintMultipleInvoicesDialog(params Warehouse.Business.Documents.Document[] documents)
+    : base(documents)
+  {
+  }
+  
+  protected override Gtk.Image GetDialogIcon()
+  {
+    // This icon comes from FormHelper.LoadImage, while the sales order receipts dialog uses
+    // LoadLocalImage for an icon with the same name.
+    return FormHelper.LoadImage("print_multiple_documents_dialog_48.png");
+  }
+
+  protected override void SetDialogTitle()
+  {
+    DialogControl.Title = Translator.GetString("Print multiple checkouts");
+  }
+
+  /// <summary>
+  /// Checkouts always default to currency id 1, and the matching setter discards the user's choice,
+  /// so it is never remembered.
+  /// </summary>
+  protected override long GetDefaultCurrencyId()
+  {
+    return 1;
+  }
+
+  protected override void SetDefaultCurrencyId(long id)
+  {
+  }
+
+  protected override string GetDefaultLocaleId()
+  {
+    // No default locale is given for checkouts, and the setter drops any selection.
+    return null;
+  }
+
+  protected override void SetDefaultLocaleId(string key)
+  {
+  }
+
+  protected override string GetErrorWhileGeneratingMessage()
+  {
+    return Translator.GetString("An error occurred while generating checkout.");
+  }
+}
+
+#endregion
+
+#region GuestInfo
+
+internal sealed class GuestInfo : ContentBlock
+{
+  [JsonProperty("folio")]
+  public string Folio { get; set; }
+
+  [JsonProperty("room")]
+  public string Room { get; set; }
+
+  /// <summary>
+  /// This JSON name is capitalized unlike the others, so serialized data must use "GuestID"
+  /// exactly.
+  /// </summary>
+  [JsonProperty("GuestID")]
+  public string GuestId { get; set; }
+
+  [JsonProperty("guest")]
+  public string Guest { get; set; }
+
+  public GuestInfo()
+  {
+  }
+}
+
+#endregion
+
+#region PrintMultipleSalesOrderReceiptsDialog
+
+internal sealed class PrintMultipleSalesOrderReceiptsDialog : PrintMultipleDocuments
+{
+  public PrintMultipleSalesOrderReceiptsDialog(params Warehouse.Business.Documents.Document[] documents)
+    : base(documents)
+  {
+  }
+
+  protected override Gtk.Image GetDialogIcon()
+  {
+    return FormHelper.LoadLocalImage("print_multiple_documents_dialog_48.png");
+  }
+
+  protected override void SetDialogTitle()
+  {
+    DialogControl.Title = Translator.GetString("Print multiple sales order receipts");
+  }
+
+  protected override long GetDefaultCurrencyId()
+  {
+    // Unlike checkouts, the currency and locale chosen here are read from and written back to the
+    // add-in configuration, so they persist between uses.
+    return Warehouse.AdvancedOperations.Business.Configuration.Addin.PrintMultipleSalesOrderReceiptsDefaultCurrencyId;
+  }
+
+  protected override void SetDefaultCurrencyId(long id)
+  {
+    Warehouse.AdvancedOperations.Business.Configuration.Addin.PrintMultipleSalesOrderReceiptsDefaultCurrencyId = id;
+  }
+
+  protected override string GetDefaultLocaleId()
+  {
+    return Warehouse.AdvancedOperations.Business.Configuration.Addin.PrintMultipleSalesOrderReceiptsDefaultLocaleId;
+  }
+
+  protected override void SetDefaultLocaleId(string key)
+  {
+    Warehouse.AdvancedOperations.Business.Configuration.Addin.PrintMultipleSalesOrderReceiptsDefaultLocaleId = key;
+  }
+
+  protected override string GetErrorWhileGeneratingMessage()
+  {
+    return Translator.GetString("An error occurred while generating a sales order receipt.");
+  }
+}
+
+#endregion
+
+[Mono.Addins.Extension("/Warehouse/Presentation/OperationPrinter")]
+internal sealed class PriceChangeOperationPrinter : IOperationPrinter
+{
+  public OperationType SupportedType
+  {
+    get
+    {
+      return OperationType.PriceChange;
+    }
+  }
+
+  public bool CanPrintOperation(SourceItemId itemId)
+  {
+    return BusinessDomain.RestrictionTree.HasAccess("Data/Accommodation/PriceChange");
+  }
+
+  public bool PrintOperations(IEnumerable<long> ids)
+  {
+    // Access is checked again here, so a caller that skips CanPrintOperation still gets false
+    // without printing.
+    if (!BusinessDomain.RestrictionTree.HasAccess("Data/Accommodation/PriceChange"))
+      return false;
+
+    // Each id is loaded as a price change, wrapped in a protocol document and passed to the
+    // multiple print dialog together with the others.
+    return
+      EntityPrinter.PrintOperations(
+        ids,
+        Warehouse.Business.Operations.PriceChange.GetById,
+        as_ => new Warehouse.AdvancedOperations.Business.Documents.PriceChangeProtocol(as_),
+        Translator.GetString("Print price change operations"),
+        d => new PrintMultiplePriceChangeProtocolsDialog(d));
+  }
+}

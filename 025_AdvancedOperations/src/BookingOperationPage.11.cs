@@ -1,0 +1,92 @@
+using System;
+using Warehouse.AdvancedOperations.Business.Bookings;
+using Warehouse.AdvancedOperations.Business.Operations;
+using Warehouse.Business.Entities;
+using Warehouse.Component.ListView;
+using Warehouse.Data;
+using Warehouse.Presentation;
+
+internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<Booking, BookingSaleDetail, BookingDetail>
+{
+	private sealed partial class LocationAssignContext
+	{
+		/// <summary>
+		/// Repeats at most once per new tag: a retry happens only when the detail's location maps
+		/// to a location type whose tag is found in the cache.
+		/// </summary>
+		internal void AssignLocationTag()
+		{
+			BookingDetail o = Owner.operation.AdditionalDetails[CellPosition.Row];
+			bool flag;
+			do
+			{
+				flag = false;
+				if (o.LocationTypeEvaluate(LocationTag))
+				{
+					Owner.itemModel = null;
+					// Keeps a location only if it is assigned to the chosen tag; otherwise the
+					// cell's location is cleared.
+					if (o.LocationId > 0L && !LocationsTag.ConnectionCache.CheckIfAssigned(o.LocationId, LocationTag.Id, TagConnectionType.LocationsAssigned))
+					{
+						Owner.SetLocationByText(CellPosition, null);
+					}
+					Owner.operation.AdjustSaleDetails(Owner.bookingProfile, o, null);
+				}
+				else if (o.LocationId > 0L)
+				{
+					long locationType = Owner.bookingProfile.GetLocationType(o.LocationId);
+					if (locationType > 0L)
+					{
+						LocationTag = LocationsTag.Cache.GetById(locationType);
+						if (LocationTag != null)
+						{
+							flag = true;
+						}
+					}
+				}
+			}
+			while (flag);
+		}
+	}
+
+	private sealed class DetailIdMatcher2
+	{
+		public object detailId;
+
+		/// <summary>
+		/// Unboxes detailId as long, so it must hold a boxed long; any other boxed type throws.
+		/// </summary>
+		internal bool MatchesDetailId(BookingDetail o)
+		{
+			return o.DetailId == (long)detailId;
+		}
+	}
+
+	private sealed class PriceRuleContext
+	{
+		public CellPosition cellPosition;
+		public BookingOperationPage owner;
+		public DateTime date;
+		public Func<bool> condition;
+	}
+
+	private sealed class RateTypeUpdate
+	{
+		public BookingOperationPage owner;
+		public BookingDetail detail;
+		public RateTypeSettings rateSettings;
+	}
+
+	private sealed class DateRetryContext
+	{
+		public BookingOperationPage owner;
+		public int hour;
+		public DateTime date;
+		public Func<bool> condition;
+	}
+
+	private sealed class TextHolder
+	{
+		public string text;
+	}
+}

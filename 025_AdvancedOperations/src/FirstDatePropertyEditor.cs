@@ -1,0 +1,115 @@
+using System;
+using System.Linq;
+using System.Text;
+using Mono.Addins;
+using Warehouse.Component.ListView;
+using Warehouse.Data;
+using Warehouse.Business;
+using Warehouse.Business.Operations;
+using Warehouse.Business.Entities;
+
+/// <summary>
+/// Free per-line date stored under the key "ItemCommentProperty", with the header "Comment".
+/// </summary>
+[Extension("/Warehouse/Presentation/OperationPropertyEditor")]
+sealed class FirstDatePropertyEditor : DateOperationPropertyEditor
+{
+	public override string Key
+	{
+        get { return "ItemCommentProperty"; }
+	}
+
+	public override string Name
+	{
+		get { return Translator.GetString ("Comment"); }
+	}
+
+	public override int Order
+	{
+		get { return 24; }
+	}
+
+    /// <summary>
+    /// Offered on every operation type except deliveries.
+    /// </summary>
+    public override bool CheckAvailableFor(OperationType o)
+    {
+        if (o == OperationType.Delivery)
+            return false;
+       return true;
+    }
+
+	public override Warehouse.Component.ListView.Column GetColumn (Warehouse.Presentation.GridNavigator o)
+	{
+	    Navigator = o;
+        
+		var cell = new CellText(string.Empty) { IsEditable = true };
+		cell.ObjectToStringRequest += (a,b) => {
+            // set general props to be added in operation 
+			var opDetail = (OperationDetail)b.Obj;
+			var prop = opDetail.Properties.FirstOrDefault(m => m.Key == this.Key);
+            // Adds the property on first display, so every shown row carries this key even if it
+            // was never edited.
+            if (prop == null)
+            {
+                prop = new OperationProperty { Key = this.Key };
+                opDetail.Properties.Add(prop);
+            }
+            b.Text = this.FormatDate (prop);
+		};
+        cell.ObjectToEditStringRequest += (a,b) =>
+        {
+            // set general props to be added in operation 
+            var opDetail = (OperationDetail)b.Obj;
+            var prop = opDetail.Properties.FirstOrDefault(m => m.Key == this.Key);
+            if (prop == null)
+            {
+                prop = new OperationProperty { Key = this.Key };
+                opDetail.Properties.Add(prop);
+            }
+            b.Text = this.FormatDate(prop);
+        };
+
+		var col = new Warehouse.Component.ListView.Column(Translator.GetString ("Comment"), cell, 0.1) { MinWidth = 70 };
+		col.KeyPressEvent += OnCellKeyPressed;
+        col.ButtonPressEvent += OnCellButtonClicked;
+        // A null value is parsed as an empty string.
+        col.CellEditEnd += (a, b) =>
+        {
+            b.Result = ParseCellDate(b.Cell,((object)b.NewValue ?? string.Empty).ToString());
+        };
+
+		return col;
+	}
+
+    /// <summary>
+    /// Keeps a time part along with the date.
+    /// </summary>
+    protected override bool UsesDateTime()
+    {
+        return true;
+    }
+
+	/// <summary>
+	/// Adds the property when it is missing and writes only DateValue to it.
+	/// </summary>
+	protected override void SetDateValue(int row, DateTime date)
+	{
+        var cModel = (OperationDetail)Navigator.Grid.Model [row];
+        var prop = cModel.Properties.FirstOrDefault(m => m.Key == this.Key);
+        if (prop == null)
+        {
+            prop = new OperationProperty { Key = this.Key };
+            cModel.Properties.Add(prop);
+        }
+        prop.DateValue = date;
+	}
+
+	/// <summary>
+	/// Stays editable even when the grid is set to read-only.
+	/// </summary>
+	public override void OnSetReadOnly (Warehouse.Component.ListView.Column o)
+	{
+		o.ListCell.IsEditable = true;
+	}
+}

@@ -1,0 +1,8 @@
+using Warehouse.Business;
+/// <summary>
+/// Plugs the inherited cost-recalculation command into sync handling.
+/// </summary>
+[Mono.Addins.Extension("/Warehouse/Business/SyncCommandHandler")]
+internal sealed class SyncCommandAddin : RecalculateCostsCommand, ISyncCommandAddin
+{
+}

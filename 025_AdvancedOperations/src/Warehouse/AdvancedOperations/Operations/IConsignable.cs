@@ -1,0 +1,10 @@
+namespace Warehouse.AdvancedOperations.Operations
+{
+    /// <summary>
+    /// Marks items that still hold a consigned balance.
+    /// </summary>
+    public interface IConsignable
+	{
+		double RemainingConsignedQuantity { get; set; }
+	}
+}

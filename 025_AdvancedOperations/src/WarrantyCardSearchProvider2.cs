@@ -1,0 +1,53 @@
+using System;
+using System.Linq;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Data;
+using Warehouse.Presentation;
+using Warehouse.Presentation.Reporting;
+using Warehouse.Presentation.Search;
+using Warehouse.AdvancedOperations.Business.Operations;
+
+/// <summary>
+/// Search provider for warranty cards, matched by number or partner and listed newest number first.
+/// </summary>
+sealed class WarrantyCardSearchProvider2 : SearchProviderBase
+{
+	public override SearchResult[] Search(string term, int limitResultsTo)
+	{
+		// A term the base rejects yields no results rather than querying every card.
+		if(!CanDoSearchForTerm(term))
+			return Array.Empty<SearchResult>();
+
+		DataQuery query = ReportProvider.CreateDataQuery(Array.Empty<DataFilter>());
+		// The row limit is applied to the query before filtering, so fewer than the limit may
+		// match the term.
+		query.RowsLimit = limitResultsTo;
+		var partnerReceipts = WarrantyCard.GetAll(query);
+		partnerReceipts.FilterProperties.Add(PROPERTY_NUMBER, PROPERTY_PARTNER);
+		partnerReceipts.SetFilter(term);
+		partnerReceipts.Sort(PROPERTY_NUMBER, SortDirection.Descending);
+
+		return partnerReceipts.Select(o => new SearchResult(
+			Translator.GetString("Partner Promotion Receipt") + " " + o.FormattedOperationNumber + " " + BusinessDomain.GetFormattedDate(o.Date))
+			.SetAction(Translator.GetString("Edit"), delegate {
+				EntityEditor.EditOperation(OperationType.WarrantyCard, o.Id);
+			})
+			.SetDescription(delegate {
+				// Details load only when a description is requested, not for every result in the
+				// list.
+				o.LoadDetails();
+				return new string[] {
+					Translator.GetString("Number:"),
+					o.FormattedOperationNumber,
+					Translator.GetString("Date:"),
+					BusinessDomain.GetFormattedDate(o.Date),
+					Translator.GetString("Partner:"),
+					Partner.Cache.GetById(o.PartnerId)?.Name,
+					Translator.GetString("User:"),
+					User.Cache.GetById(o.UserId)?.Name
+				};
+			})
+		).ToArray();
+	}
+}

@@ -1,0 +1,13 @@
+namespace Warehouse.Component.Barcodes
+{
+	/// <summary>
+	/// Pixel values are used as they are; the rest are scaled at 96 dpi.
+	/// </summary>
+	public enum BarCodeUnit
+	{
+		Centimeter,
+		Millimeter,
+		Inch,
+		Pixel
+	}
+}

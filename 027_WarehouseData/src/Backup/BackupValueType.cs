@@ -1,0 +1,23 @@
+using System;
+using System.IO.Compression;
+using Newtonsoft.Json;
+using Warehouse.Data;
+
+namespace Warehouse.Data.Backup
+{
+    /// <summary>
+    /// Names the kind of value a backup entry holds, so restore can rebuild it as the right type.
+    /// </summary>
+    public enum BackupValueType
+    {
+        String,
+        Int64,
+        Double,
+        Decimal,
+        Boolean,
+        DateTime,
+        Bytes,
+        Guid,
+        TimeSpan,
+    }
+}

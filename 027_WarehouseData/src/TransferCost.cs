@@ -1,0 +1,40 @@
+namespace Warehouse.Data;
+
+/// <summary>
+/// One cost booked against a transfer, the way a purchase's carrying costs are
+/// booked against the receipt.
+/// </summary>
+public class TransferCost
+{
+    /// <summary>
+    /// Defaults to Carrier.
+    /// </summary>
+    public TransferCostKind Kind { get; set; } = TransferCostKind.Carrier;
+
+    public long Id { get; set; }
+    public long Acct { get; set; }
+    public long PartnerId { get; set; }
+    public long LocationId { get; set; }
+    public long AccountId { get; set; }
+    public string Concept { get; set; } = string.Empty;
+    public double Amount { get; set; }
+    public long CurrencyId { get; set; }
+    public double CurrencyRate { get; set; } = 1;
+
+    /// <summary>How <see cref="Amount"/> was reached, so an
+    /// estimate can be told from a charge without guessing.</summary>
+    public int Basis { get; set; }
+
+    /// <summary>
+    /// Not nullable, so a cost with no invoice still holds a date.
+    /// </summary>
+    public DateTime InvoiceDate { get; set; }
+
+    /// <summary>
+    /// The revaluation and cash book entries this cost produced.
+    /// </summary>
+    public long RevaluationId { get; set; }
+    public long CashbookId { get; set; }
+    public DateTime CreatedAt { get; set; }
+    public long UserId { get; set; }
+}

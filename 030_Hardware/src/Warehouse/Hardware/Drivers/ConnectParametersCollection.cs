@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+using Warehouse.Hardware;
+
+namespace Warehouse.Hardware.Drivers
+{
+/// <summary>
+/// Maps each connection parameter to its value.
+/// </summary>
+public class ConnectParametersCollection : Dictionary<ConnectParameters, Object>
+{}
+}
