@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using AxisPOS.Addins;
-using AxisPOS.Addins.Description;
+using Mono.Addins;
+using Mono.Addins.Description;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
 

@@ -1,4 +1,4 @@
-using ValtaTro.Addins;
+using Mono.Addins;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data.DataBinding;

@@ -1,8 +1,5 @@
 namespace Warehouse.Business.Accounting;
 
-/// <summary>Tipo de fila del desglose: de entrada o ya calculada como suma de otras.</summary>
-public enum FpKind { Detail, Subtotal }
-
 /// <summary>Línea del desglose: de entrada (suma sus cuentas con su signo ±) o calculada como suma de otras filas.</summary>
 public sealed class FpLineDef
 {

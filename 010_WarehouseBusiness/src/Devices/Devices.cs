@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ValtaTro.Addins;
+using Mono.Addins;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Labels;
 using Warehouse.Business.Operations;

@@ -11,18 +11,6 @@ namespace Warehouse.Business.Journal
     }
 
     /// <summary>
-    /// How an amount is split between participants.
-    /// </summary>
-    public enum JournalDistribution
-    {
-        ExactFractional = 0,
-        EquitableIntegers = 1,
-        DivisibleByFive = 2,
-        DivisibleByTen = 3,
-        Manual = 4
-    }
-
-    /// <summary>
     /// Each value names the source and target of a money flow.
     /// </summary>
     public enum JournalFinancialFlow

@@ -43,9 +43,11 @@ namespace Warehouse.Business.Localization
             {
                 Write(stream, entries);
             }
-            // overwrite: true replaces an existing .mo; without it the Move would throw once a
-            // catalogue is already there.
-            File.Move(temporary, path, overwrite: true);
+            // An existing .mo is replaced in one step; a first catalogue is moved in place.
+            if (File.Exists(path))
+                File.Replace(temporary, path, null);
+            else
+                File.Move(temporary, path);
         }
 
         public static void Write(Stream stream, IEnumerable<PoEntry> entries)

@@ -1,0 +1,72 @@
+using Warehouse.Business.Entities;
+
+namespace Warehouse.Business
+{
+	/// <summary>
+	/// One restricted resource of the program (a menu, a command, a page), with the resources
+	/// under it.
+	/// </summary>
+	public class RestrictionNode
+	{
+		private readonly Func<string> text;
+		private readonly HashSet<UserLevel> restrictedLevels = new HashSet<UserLevel> ();
+
+		public string Name { get; }
+
+		public string Text => text?.Invoke () ?? Name;
+
+		public List<RestrictionNode> Children { get; } = new List<RestrictionNode> ();
+
+		public RestrictionNode (string name, Func<string> text)
+		{
+			Name = name;
+			this.text = text;
+		}
+
+		/// <summary>
+		/// Users of these levels have no access to this resource unless they are given it.
+		/// </summary>
+		public RestrictionNode RestrictByDefaultFor (params UserLevel [] levels)
+		{
+			restrictedLevels.UnionWith (levels);
+			return this;
+		}
+
+		public bool IsRestrictedFor (UserLevel level)
+		{
+			return restrictedLevels.Contains (level);
+		}
+
+		public RestrictionNode FindNode (string name)
+		{
+			if (Name == name)
+				return this;
+
+			return Children.Select (child => child.FindNode (name)).FirstOrDefault (node => node != null);
+		}
+	}
+
+	/// <summary>
+	/// Every restricted resource of the program, as the parts register them.
+	/// </summary>
+	public class RestrictionTree
+	{
+		public List<RestrictionNode> Nodes { get; } = new List<RestrictionNode> ();
+
+		public RestrictionNode FindNode (string name)
+		{
+			return Nodes.Select (node => node.FindNode (name)).FirstOrDefault (node => node != null);
+		}
+
+		/// <summary>
+		/// Whether the logged user may use the named resource: a resource no part registered is
+		/// free, and so is everything while nobody is logged in.
+		/// </summary>
+		public bool HasAccess (string name)
+		{
+			User user = BusinessDomain.LoggedUser;
+			RestrictionNode node = FindNode (name);
+			return user == null || node == null || !node.IsRestrictedFor (user.UserLevel);
+		}
+	}
+}

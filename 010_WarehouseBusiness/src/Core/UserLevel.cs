@@ -1,0 +1,21 @@
+namespace Warehouse.Business
+{
+	/// <summary>
+	/// A user's rights level, stored as a number with the user; a higher level has more rights.
+	/// </summary>
+	public enum UserLevel
+	{
+		Operator = 0,
+		Manager = 1,
+		Administrator = 2,
+		Owner = 3
+	}
+
+	public static class UserLevelExtensions
+	{
+		extension (UserLevel level)
+		{
+			public bool IsOwner => level == UserLevel.Owner;
+		}
+	}
+}

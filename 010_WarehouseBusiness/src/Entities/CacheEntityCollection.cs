@@ -1,0 +1,53 @@
+using System.Collections.Concurrent;
+using System.Reflection;
+
+namespace Warehouse.Business.Entities
+{
+	public interface IIdentifiableEntity
+	{
+		long Id { get; }
+	}
+
+	/// <summary>
+	/// An entity kept in a CacheEntityCollection; the class loads itself with a static GetById(long).
+	/// </summary>
+	public interface ICacheableEntity<T> : IIdentifiableEntity
+	{
+	}
+
+	/// <summary>
+	/// The entities of one class read so far, by id. An entity not cached yet is read with the
+	/// class's static GetById.
+	/// </summary>
+	public class CacheEntityCollection<T> where T : class, ICacheableEntity<T>
+	{
+		private readonly ConcurrentDictionary<long, T> entities = new ConcurrentDictionary<long, T> ();
+
+		public void Set (T entity)
+		{
+			if (entity != null)
+				entities [entity.Id] = entity;
+		}
+
+		public void Remove (long id)
+		{
+			entities.TryRemove (id, out _);
+		}
+
+		public T GetById (long id)
+		{
+			if (entities.TryGetValue (id, out T entity))
+				return entity;
+
+			MethodInfo load = typeof (T).GetMethod ("GetById", BindingFlags.Public | BindingFlags.Static, null, new [] { typeof (long) }, null);
+			entity = (T) load?.Invoke (null, new object [] { id });
+			Set (entity);
+			return entity;
+		}
+
+		public void Clear ()
+		{
+			entities.Clear ();
+		}
+	}
+}
