@@ -115,7 +115,7 @@ public class JournalTaskListRow
     public DateTime? SettledAt { get; set; }
 
     /// <summary>Settled (Complete) and Cancelled are the two final states.</summary>
-    public bool IsClosed => Status == (int)TaskStatus.Complete || Status == (int)TaskStatus.Cancelled;
+    public bool IsClosed => Status == (int)Warehouse.Business.Journal.JournalTaskStatus.Completed || Status == (int)Warehouse.Business.Journal.JournalTaskStatus.Canceled;
 }
 
 /// <summary>

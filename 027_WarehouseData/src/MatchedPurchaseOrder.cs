@@ -45,7 +45,7 @@ public class MatchedPurchaseOrder
     /// A changed fingerprint identifies a review to repeat.
     /// </summary>
     public string Fingerprint =>
-        string.Create(System.Globalization.CultureInfo.InvariantCulture,
+        FormattableString.Invariant(
             $"{OrderAcct}|{OrderLineCount}|{QuantityOrdered:F4}|{AmountOrdered:F4}|{ReceiptAcct}|{QuantityReceived:F4}|{AmountReceived:F4}|{SupplierInvoiceNumber ?? string.Empty}|{AmountPaid:F4}");
 
     /// <summary>

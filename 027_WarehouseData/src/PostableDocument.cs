@@ -47,6 +47,6 @@ public long Acct { get; set; }
     public int LineCount { get; set; }
 
     /// <summary>Everything a journal entry is derived from.</summary>
-    public string Hash => string.Create(System.Globalization.CultureInfo.InvariantCulture,
+    public string Hash => FormattableString.Invariant(
         $"{Acct}|{PartnerId}|{LocationId}|{Gross:F4}|{Net:F4}|{Vat:F4}|{Cost:F4}|{LineCount}|{Date:yyyy-MM-dd}");
 }

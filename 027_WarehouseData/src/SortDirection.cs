@@ -1,4 +1,4 @@
-namespace Warehouse.Data.Model
+namespace Warehouse.Data
 {
     // Enum used for values that can be in 3 states; asc or desc or not sorted.
     public enum SortDirection

@@ -1,0 +1,25 @@
+namespace Warehouse.Data;
+
+/// <summary>
+/// One condition of a query: the fields it looks at, how it compares them and its values.
+/// A filter that is not valid is left out of the query.
+/// </summary>
+public class DataFilter
+{
+    public DataFilterLogic Logic { get; set; }
+    public DbField[] FilteredFields { get; set; }
+    public object[] Values { get; set; } = new object[0];
+    public bool IsValid { get; set; }
+    /// <summary>Whether the filtered fields show as columns of the result.</summary>
+    public bool ShowColumns { get; set; } = true;
+
+    public DataFilter(params DbField[] fields)
+    {
+        FilteredFields = fields ?? new DbField[0];
+    }
+
+    public DataFilter(DataFilterLogic logic, params DbField[] fields) : this(fields)
+    {
+        Logic = logic;
+    }
+}

@@ -1,0 +1,48 @@
+using System.IO.Compression;
+using System.Reflection;
+
+namespace Warehouse.Data;
+
+/// <summary>
+/// The product's names and links, which each program's start sets, and small helpers the
+/// data layer shares.
+/// </summary>
+public static class DataHelper
+{
+    private static string productFullName;
+
+    public static string ProductName { get; set; } = "Warehouse";
+
+    /// <summary>The full name; the short name until a start sets one.</summary>
+    public static string ProductFullName
+    {
+        get => productFullName ?? ProductName;
+        set => productFullName = value;
+    }
+
+    public static string ProductSupportEmail { get; set; } = string.Empty;
+    public static string CompanyName { get; set; } = string.Empty;
+    public static string CompanyWebSite { get; set; } = string.Empty;
+    public static string DownloadsPage { get; set; } = string.Empty;
+
+    /// <summary>The assembly the product's images and layouts are embedded in.</summary>
+    public static Assembly ResourcesAssembly { get; set; } = typeof(DataHelper).Assembly;
+
+    /// <summary>Font family printed documents use when none is chosen.</summary>
+    public static string DefaultDocumentsFont { get; set; } = "Arial";
+
+    /// <summary>Runs the action on a pool thread and does not wait for it.</summary>
+    public static void FireAndForget(Action action)
+    {
+        ThreadPool.QueueUserWorkItem(_ => action());
+    }
+
+    /// <summary>Unpacks gzip data.</summary>
+    public static byte[] GUnZip(byte[] data)
+    {
+        using var input = new GZipStream(new MemoryStream(data), CompressionMode.Decompress);
+        using var output = new MemoryStream();
+        input.CopyTo(output);
+        return output.ToArray();
+    }
+}

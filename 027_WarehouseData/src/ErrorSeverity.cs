@@ -1,0 +1,48 @@
+namespace Warehouse.Data;
+
+/// <summary>
+/// How serious a reported error is.
+/// </summary>
+public enum ErrorSeverity
+{
+    Error,
+    Warning,
+    Information,
+    Critical,
+    Normal,
+    Important,
+    Low,
+    Medium,
+    None,
+    Unrecoverable,
+    Undefined,
+    Warn,
+    Info,
+    High,
+    Standard,
+    Major,
+    IsWarning,
+    Fatal,
+    ImportantWarning,
+    Handled,
+    NothingImportant,
+    Stop,
+    UserError,
+    Serious,
+    Recoverable,
+    FatalError,
+    NotificationWarning,
+    Notification,
+    ConfigurationError,
+    ExternalProblem,
+    SemiCritical,
+    Notice,
+    Informational,
+    JustAlert,
+    Violation,
+    ShowStopper,
+    MustInvestigate,
+    ShowToUser,
+    ERROR,
+    Uncaught,
+}

@@ -1,0 +1,111 @@
+using System.Collections;
+using System.ComponentModel;
+
+namespace Warehouse.Data.Model;
+
+/// <summary>
+/// A list whose rows are fetched when it is first read (or started), and fetched again on a
+/// restart; it tells its listeners with ListChanged.
+/// </summary>
+public class LazyListModel<T> : IList<T>, IDisposable
+{
+    private readonly Func<IEnumerable<T>> fetch;
+    private List<T> rows;
+
+    public event ListChangedEventHandler ListChanged;
+
+    public LazyListModel(Func<IEnumerable<T>> fetch)
+    {
+        this.fetch = fetch;
+    }
+
+    public LazyListModel(IEnumerable<T> rows)
+    {
+        this.rows = rows.ToList();
+    }
+
+    protected List<T> Rows
+    {
+        get
+        {
+            if (rows == null)
+                Start();
+            return rows;
+        }
+    }
+
+    /// <summary>Fetches the rows unless they are already here.</summary>
+    public void Start()
+    {
+        if (rows != null)
+            return;
+        rows = (fetch?.Invoke() ?? Enumerable.Empty<T>()).ToList();
+        OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
+    }
+
+    /// <summary>Fetches the rows again.</summary>
+    public void Restart()
+    {
+        rows = null;
+        Start();
+    }
+
+    protected void OnListChanged(ListChangedEventArgs args) => ListChanged?.Invoke(this, args);
+
+    public T this[int index]
+    {
+        get => Rows[index];
+        set
+        {
+            Rows[index] = value;
+            OnListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged, index));
+        }
+    }
+
+    public int Count => Rows.Count;
+    public bool IsReadOnly => false;
+
+    public void Add(T item)
+    {
+        Rows.Add(item);
+        OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, Rows.Count - 1));
+    }
+
+    public void Insert(int index, T item)
+    {
+        Rows.Insert(index, item);
+        OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, index));
+    }
+
+    public bool Remove(T item)
+    {
+        int index = Rows.IndexOf(item);
+        if (index < 0)
+            return false;
+        RemoveAt(index);
+        return true;
+    }
+
+    public void RemoveAt(int index)
+    {
+        Rows.RemoveAt(index);
+        OnListChanged(new ListChangedEventArgs(ListChangedType.ItemDeleted, index));
+    }
+
+    public void Clear()
+    {
+        Rows.Clear();
+        OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
+    }
+
+    public int IndexOf(T item) => Rows.IndexOf(item);
+    public bool Contains(T item) => Rows.Contains(item);
+    public void CopyTo(T[] array, int arrayIndex) => Rows.CopyTo(array, arrayIndex);
+    public IEnumerator<T> GetEnumerator() => Rows.GetEnumerator();
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+    public virtual void Dispose()
+    {
+        ListChanged = null;
+    }
+}

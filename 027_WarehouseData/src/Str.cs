@@ -1,0 +1,60 @@
+namespace Warehouse.Data;
+
+/// <summary>
+/// Text helpers for labels and fixed-width receipt lines.
+/// </summary>
+public static class Str
+{
+    public static bool IsEmpty(string value) => string.IsNullOrWhiteSpace(value);
+
+    public static string ToFirstUpper(string value) =>
+        string.IsNullOrEmpty(value) ? value : char.ToUpperInvariant(value[0]) + value.Substring(1);
+
+    public static string ToFirstLower(string value) =>
+        string.IsNullOrEmpty(value) ? value : char.ToLowerInvariant(value[0]) + value.Substring(1);
+
+    /// <summary>The first <paramref name="length"/> characters, or the whole text when shorter.</summary>
+    public static string First(string value, int length) =>
+        value == null || value.Length <= length ? value : value.Substring(0, length);
+
+    /// <summary>Shortens the text to the length; with an ellipsis the cut ends in "...".</summary>
+    public static string Trim(string value, int length, bool ellipsis = false)
+    {
+        if (value == null || value.Length <= length)
+            return value;
+
+        return ellipsis && length > 3 ? value.Substring(0, length - 3) + "..." : value.Substring(0, length);
+    }
+
+    /// <summary>Pads on the left, or cuts to the length.</summary>
+    public static string PadOrTrimLeft(string value, int length, char pad = ' ')
+    {
+        value ??= string.Empty;
+        return value.Length > length ? value.Substring(0, Math.Max(length, 0)) : value.PadLeft(length, pad);
+    }
+
+    /// <summary>Pads on the right, or cuts to the length.</summary>
+    public static string PadOrTrimRight(string value, int length, char pad = ' ')
+    {
+        value ??= string.Empty;
+        return value.Length > length ? value.Substring(0, Math.Max(length, 0)) : value.PadRight(length, pad);
+    }
+
+    public static string AlignCenter(string value, int length, char pad = ' ')
+    {
+        value ??= string.Empty;
+        if (value.Length >= length)
+            return value.Substring(0, Math.Max(length, 0));
+
+        int left = (length - value.Length) / 2;
+        return new string(pad, left) + value + new string(pad, length - value.Length - left);
+    }
+
+    public static string AlignRight(string value, int length, char pad = ' ') => PadOrTrimLeft(value, length, pad);
+
+    /// <summary>Keeps the characters the filter accepts.</summary>
+    public static string Filter(string value, Func<char, bool> accept) =>
+        value == null ? null : new string(value.Where(accept).ToArray());
+
+    public static string FilterControlCharacters(string value) => Filter(value, c => !char.IsControl(c));
+}
