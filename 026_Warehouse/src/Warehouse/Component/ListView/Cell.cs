@@ -1,0 +1,106 @@
+using System;
+using System.Reflection;
+using Gtk;
+
+namespace Warehouse.Component.ListView
+{
+    /// <summary>
+    /// Draws and edits the value that a column shows: the property named PropertyName of the
+    /// row's object in the ListView's model (or the object itself when the name is empty).
+    /// </summary>
+    public abstract class Cell
+    {
+        protected readonly string propertyName;
+        protected Column parentColumn;
+        protected object boundObject;
+        protected bool restartEdit;
+
+        protected Cell (string propertyName)
+        {
+            this.propertyName = propertyName ?? string.Empty;
+        }
+
+        public string PropertyName => propertyName;
+
+        public bool IsEditable { get; set; }
+
+        public Column ParentColumn
+        {
+            get { return parentColumn; }
+            internal set { parentColumn = value; }
+        }
+
+        /// <summary>
+        /// The value of the bound property in the row's object, or the object itself.
+        /// </summary>
+        public virtual object GetValue (int row)
+        {
+            object item = ParentColumn?.ParentListView?.GetRowObject (row);
+            if (item == null || propertyName.Length == 0)
+                return item;
+            PropertyInfo property = item.GetType ().GetProperty (propertyName);
+            return property != null ? property.GetValue (item, null) : item.GetType ().GetField (propertyName)?.GetValue (item);
+        }
+
+        /// <summary>
+        /// Writes the value into the bound property of the row's object.
+        /// </summary>
+        public virtual void SetValue (int row, object value)
+        {
+            object item = ParentColumn?.ParentListView?.GetRowObject (row);
+            if (item == null || propertyName.Length == 0)
+                return;
+            PropertyInfo property = item.GetType ().GetProperty (propertyName);
+            if (property != null && property.CanWrite)
+                property.SetValue (item, ConvertTo (value, property.PropertyType), null);
+        }
+
+        private static object ConvertTo (object value, Type type)
+        {
+            if (value == null || type.IsInstanceOfType (value))
+                return value;
+            Type target = Nullable.GetUnderlyingType (type) ?? type;
+            return Convert.ChangeType (value, target);
+        }
+
+        public void BindCell (int row)
+        {
+            boundObject = GetValue (row);
+        }
+
+        public virtual string ObjectToString (CellPosition position, object value)
+        {
+            return value?.ToString () ?? string.Empty;
+        }
+
+        public virtual string ObjectToEditString (CellPosition position, object value)
+        {
+            return ObjectToString (position, value);
+        }
+
+        public virtual object ParseObject (string text)
+        {
+            return text;
+        }
+
+        /// <summary>
+        /// The value in the cell's editor, or null when it is not edited.
+        /// </summary>
+        public abstract object EditValue { get; set; }
+
+        public abstract void Render (CellContext context, StateType state, double cellWidth, double cellHeight, CellPosition position);
+
+        /// <summary>
+        /// Puts an editor over the cell. False when the cell can't be edited.
+        /// </summary>
+        public virtual bool BeginCellEdit (CellEventArgs args)
+        {
+            if (!IsEditable)
+                return false;
+            restartEdit = true;
+            return true;
+        }
+
+        public abstract void ReleaseEditor ();
+    }
+}

@@ -1,0 +1,14 @@
+namespace Warehouse.Component.ListView
+{
+    /// <summary>
+    /// What a cell draws with: the Cairo context, a Pango layout and the cell's area.
+    /// </summary>
+    public class CellContext
+    {
+        public Cairo.Context Context { get; set; }
+        public Pango.Layout Layout { get; set; }
+        public Gdk.Rectangle Area { get; set; }
+        public bool Sensitive { get; set; } = true;
+        public Gtk.Widget Widget { get; set; }
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+
+namespace Warehouse.Component.ListView
+{
+    /// <summary>
+    /// A column of a ListView: its header, the cell that draws and edits its values, and its share
+    /// of the width. Key presses, clicks and the end of an edit in its cells are raised here.
+    /// </summary>
+    public class Column
+    {
+        private ListView parentListView;
+        private bool visible = true;
+
+        public Column (string headerText, Cell cell, double width, string name = null)
+        {
+            HeaderText = headerText;
+            ListCell = cell ?? throw new ArgumentNullException (nameof (cell));
+            Width = width;
+            Name = name;
+            cell.ParentColumn = this;
+        }
+
+        public string HeaderText { get; set; }
+        public string Name { get; set; }
+        public Cell ListCell { get; }
+        /// <summary>
+        /// The column's share of the width, weighed against the other visible columns.
+        /// </summary>
+        public double Width { get; set; }
+        public int MinWidth { get; set; }
+        public string FooterText { get; set; }
+
+        public bool Visible
+        {
+            get { return visible; }
+            set
+            {
+                visible = value;
+                parentListView?.QueueDraw ();
+            }
+        }
+
+        internal ColumnController Controller { get; set; }
+
+        public int Index => Controller?.IndexOf (this) ?? -1;
+
+        public ListView ParentListView
+        {
+            get { return parentListView; }
+            internal set { parentListView = value; }
+        }
+
+        public event EventHandler<CellKeyPressEventArgs> KeyPressEvent;
+        public event EventHandler<CellButtonPressEventArgs> ButtonPressEvent;
+        public event EventHandler<CellEditEndEventArgs> CellEditEnd;
+
+        internal void OnKeyPress (CellKeyPressEventArgs args) => KeyPressEvent?.Invoke (this, args);
+
+        internal void OnButtonPress (CellButtonPressEventArgs args) => ButtonPressEvent?.Invoke (this, args);
+
+        internal void OnCellEditEnd (CellEditEndEventArgs args) => CellEditEnd?.Invoke (this, args);
+
+        internal bool HasCellEditEnd => CellEditEnd != null;
+    }
+}

@@ -1,0 +1,492 @@
+using System;
+using System.Collections;
+using System.Linq;
+using Gdk;
+using Gtk;
+
+namespace Warehouse.Component.ListView
+{
+    /// <summary>
+    /// A grid of rows from Model and the columns of ColumnController, drawn with Cairo. One cell
+    /// has the focus (or one row, when CellsFucusable is off); arrow, page, Home and End keys move
+    /// it. An edited cell gets its editor laid over the cell; Enter ends the edit and Escape
+    /// cancels it. Keys and clicks on a cell go first to its column's events.
+    /// </summary>
+    public class ListView : Fixed
+    {
+        private IList model;
+        private ColumnController columnController;
+        private CellPosition focusedCell = CellPosition.Empty;
+        private CellPosition editedCell = CellPosition.Empty;
+        private int topRow;
+        private int rowHeight;
+
+        public ListView ()
+        {
+            HasWindow = true;
+            CanFocus = true;
+            Events |= EventMask.ButtonPressMask | EventMask.KeyPressMask | EventMask.ScrollMask;
+            ColumnController = new ColumnController ();
+        }
+
+        public IList Model
+        {
+            get { return model; }
+            set
+            {
+                CancelCellEdit ();
+                model = value;
+                Selection.QuietClear ();
+                topRow = 0;
+                focusedCell = CellPosition.Empty;
+                QueueDraw ();
+            }
+        }
+
+        public ColumnController ColumnController
+        {
+            get { return columnController; }
+            set
+            {
+                CancelCellEdit ();
+                if (columnController != null)
+                    columnController.ParentListView = null;
+                columnController = value ?? new ColumnController ();
+                columnController.ParentListView = this;
+                QueueDraw ();
+            }
+        }
+
+        public ListViewSelection Selection { get; } = new ListViewSelection ();
+
+        public bool CellsFucusable { get; set; }
+        public bool AllowSelect { get; set; } = true;
+        public bool AllowMultipleSelect { get; set; }
+        public bool RulesHint { get; set; }
+        public bool DisableEdit { get; set; }
+        public bool HeaderVisible { get; set; } = true;
+        public bool FooterVisible { get; set; }
+
+        public int RowCount => model?.Count ?? 0;
+
+        public object GetRowObject (int row) => model != null && row >= 0 && row < model.Count ? model [row] : null;
+
+        #region Focus and navigation
+
+        public CellPosition FocusedCell
+        {
+            get { return focusedCell; }
+            set
+            {
+                if (focusedCell == value)
+                    return;
+                focusedCell = value;
+                CellFocusIn?.Invoke (this, new CellEventArgs (value));
+                QueueDraw ();
+            }
+        }
+
+        public int FocusedRow => focusedCell.Row;
+
+        public event EventHandler<CellEventArgs> CellFocusIn;
+
+        /// <summary>
+        /// Gives the focus to <paramref name="row"/>, in the focused column, scrolling it into
+        /// view when asked.
+        /// </summary>
+        public void FocusRow (int row, bool scrollToRow = true)
+        {
+            if (row < 0 || row >= RowCount)
+                return;
+            int column = focusedCell.Column >= 0 ? focusedCell.Column : FirstVisibleColumn ();
+            FocusedCell = new CellPosition (Math.Max (column, 0), row);
+            if (scrollToRow)
+                ScrollToRow (row);
+        }
+
+        public void ScrollToRow (int row)
+        {
+            int visible = VisibleRowCount;
+            if (row < topRow)
+                topRow = row;
+            else if (visible > 0 && row >= topRow + visible)
+                topRow = row - visible + 1;
+            topRow = Math.Max (0, topRow);
+            QueueDraw ();
+        }
+
+        private int FirstVisibleColumn () => NextVisibleColumn (-1, 1);
+
+        /// <summary>
+        /// The index of the next visible column from <paramref name="from"/> in the direction
+        /// <paramref name="step"/>, or -1 when there is none.
+        /// </summary>
+        private int NextVisibleColumn (int from, int step)
+        {
+            for (int i = from + step; i >= 0 && i < columnController.Count; i += step)
+                if (columnController [i].Visible)
+                    return i;
+            return -1;
+        }
+
+        /// <summary>
+        /// Moves the focus for a navigation key; false for any other key or when the focus
+        /// can't move further.
+        /// </summary>
+        public bool MoveFocus (Gdk.Key key)
+        {
+            int rows = RowCount;
+            if (rows == 0)
+                return false;
+            CellPosition from = focusedCell.IsValid ? focusedCell : new CellPosition (FirstVisibleColumn (), -1);
+            int row = from.Row, column = from.Column;
+            int page = Math.Max (1, VisibleRowCount - 1);
+            switch (key) {
+            case Gdk.Key.Up:
+            case Gdk.Key.KP_Up:
+                row = Math.Max (0, row - 1);
+                break;
+            case Gdk.Key.Down:
+            case Gdk.Key.KP_Down:
+                row = Math.Min (rows - 1, row + 1);
+                break;
+            case Gdk.Key.Page_Up:
+                row = Math.Max (0, row - page);
+                break;
+            case Gdk.Key.Page_Down:
+                row = Math.Min (rows - 1, row + page);
+                break;
+            case Gdk.Key.Home:
+                row = 0;
+                break;
+            case Gdk.Key.End:
+                row = rows - 1;
+                break;
+            case Gdk.Key.Left:
+            case Gdk.Key.Right:
+                if (!CellsFucusable)
+                    return false;
+                int next = NextVisibleColumn (column, key == Gdk.Key.Left ? -1 : 1);
+                if (next < 0)
+                    return false;
+                column = next;
+                row = Math.Max (row, 0);
+                break;
+            default:
+                return false;
+            }
+            var target = new CellPosition (column, row);
+            if (target == focusedCell)
+                return false;
+            FocusedCell = target;
+            ScrollToRow (row);
+            if (AllowSelect && row != from.Row) {
+                Selection.QuietClear ();
+                Selection.Select (row);
+            }
+            return true;
+        }
+
+        #endregion
+
+        #region Editing
+
+        public CellPosition EditedCell => editedCell;
+
+        public object EditedCellValue => editedCell.IsValid ? columnController [editedCell.Column].ListCell.EditValue : null;
+
+        /// <summary>
+        /// Starts editing the named cell: false when editing is disabled, the cell is out of range
+        /// or its column's cell is not editable.
+        /// </summary>
+        public bool BeginCellEdit (CellEventArgs args)
+        {
+            CellPosition cell = args.Cell;
+            if (DisableEdit || cell.Row < 0 || cell.Row >= RowCount || cell.Column < 0 || cell.Column >= columnController.Count)
+                return false;
+            Column column = columnController [cell.Column];
+            if (!column.Visible || !column.ListCell.IsEditable)
+                return false;
+            if (editedCell.IsValid && editedCell != cell)
+                CancelCellEdit ();
+            editedCell = cell;
+            FocusedCell = cell;
+            ScrollToRow (cell.Row);
+            if (!column.ListCell.BeginCellEdit (args)) {
+                editedCell = CellPosition.Empty;
+                return false;
+            }
+            QueueDraw ();
+            return true;
+        }
+
+        /// <summary>
+        /// Ends the edit with <paramref name="newValue"/>. The column's CellEditEnd handlers store
+        /// the value; without handlers the cell writes it into the row's object. A false Result
+        /// keeps the edit going.
+        /// </summary>
+        public virtual bool EndCellEdit (object newValue)
+        {
+            if (!editedCell.IsValid)
+                return false;
+            CellPosition cell = editedCell;
+            Column column = columnController [cell.Column];
+            var args = new CellEditEndEventArgs (cell, newValue);
+            if (column.HasCellEditEnd)
+                column.OnCellEditEnd (args);
+            else
+                column.ListCell.SetValue (cell.Row, newValue);
+            if (!args.Result)
+                return false;
+            if (editedCell == cell)
+                StopEdit ();
+            return true;
+        }
+
+        public void CancelCellEdit ()
+        {
+            if (editedCell.IsValid)
+                StopEdit ();
+        }
+
+        private void StopEdit ()
+        {
+            Column column = columnController [editedCell.Column];
+            editedCell = CellPosition.Empty;
+            column.ListCell.ReleaseEditor ();
+            GrabFocus ();
+            QueueDraw ();
+        }
+
+        internal void AttachEditor (Widget editor) => Put (editor, 0, 0);
+
+        internal void DetachEditor (Widget editor) => Remove (editor);
+
+        internal void PlaceEditor (Widget editor, Gdk.Rectangle area)
+        {
+            Fixed.FixedChild child = (Fixed.FixedChild) this [editor];
+            if (child.X != area.X || child.Y != area.Y)
+                Move (editor, area.X, area.Y);
+            if (editor.WidthRequest != area.Width || editor.HeightRequest != area.Height)
+                editor.SetSizeRequest (area.Width, area.Height);
+        }
+
+        /// <summary>
+        /// A key in the editor of the edited cell: the column sees it first, then Enter ends the
+        /// edit and Escape cancels it.
+        /// </summary>
+        internal bool OnEditorKeyPress (EventKey eventKey, Entry entry)
+        {
+            if (!editedCell.IsValid)
+                return false;
+            var args = new CellKeyPressEventArgs (editedCell, eventKey, entry);
+            columnController [editedCell.Column].OnKeyPress (args);
+            if (args.RetVal != null)
+                return true;
+            switch (eventKey.Key) {
+            case Gdk.Key.Return:
+            case Gdk.Key.KP_Enter:
+                EndCellEdit (EditedCellValue);
+                return true;
+            case Gdk.Key.Escape:
+                CancelCellEdit ();
+                return true;
+            }
+            return false;
+        }
+
+        #endregion
+
+        #region Events
+
+        protected override bool OnKeyPressEvent (EventKey evnt)
+        {
+            if (focusedCell.IsValid && focusedCell.Column < columnController.Count) {
+                var args = new CellKeyPressEventArgs (focusedCell, evnt, null);
+                columnController [focusedCell.Column].OnKeyPress (args);
+                if (args.RetVal != null)
+                    return true;
+            }
+            return MoveFocus (evnt.Key) || base.OnKeyPressEvent (evnt);
+        }
+
+        protected override bool OnButtonPressEvent (EventButton evnt)
+        {
+            if (!HasFocus)
+                GrabFocus ();
+            CellPosition cell = CellAt ((int) evnt.X, (int) evnt.Y);
+            if (!cell.IsValid)
+                return base.OnButtonPressEvent (evnt);
+            var args = new CellButtonPressEventArgs (cell, evnt);
+            columnController [cell.Column].OnButtonPress (args);
+            if (args.RetVal != null)
+                return true;
+            if (editedCell.IsValid && editedCell != cell)
+                EndCellEdit (EditedCellValue);
+            FocusedCell = cell;
+            if (AllowSelect) {
+                bool add = AllowMultipleSelect && (evnt.State & ModifierType.ControlMask) != 0;
+                if (!add)
+                    Selection.QuietClear ();
+                if (add && Selection.Contains (cell.Row))
+                    Selection.Unselect (cell.Row);
+                else
+                    Selection.Select (cell.Row);
+            }
+            QueueDraw ();
+            return true;
+        }
+
+        protected override bool OnScrollEvent (EventScroll evnt)
+        {
+            int max = Math.Max (0, RowCount - VisibleRowCount);
+            topRow = Math.Min (max, Math.Max (0, topRow + (evnt.Direction == ScrollDirection.Up ? -3 : 3)));
+            QueueDraw ();
+            return true;
+        }
+
+        #endregion
+
+        #region Layout and drawing
+
+        private int RowHeight
+        {
+            get
+            {
+                if (rowHeight == 0) {
+                    using (var layout = new Pango.Layout (PangoContext)) {
+                        layout.SetText ("W");
+                        layout.GetPixelSize (out int _, out int height);
+                        rowHeight = height + 8;
+                    }
+                }
+                return rowHeight;
+            }
+        }
+
+        private int HeaderHeight => HeaderVisible ? RowHeight : 0;
+
+        private int FooterHeight => FooterVisible ? RowHeight : 0;
+
+        private int VisibleRowCount => Math.Max (0, (Allocation.Height - HeaderHeight - FooterHeight) / RowHeight);
+
+        /// <summary>
+        /// The x and width of each column: the visible columns share the width by their Width
+        /// weights and get at least their MinWidth; hidden columns get no width.
+        /// </summary>
+        public int [] GetColumnWidths (int totalWidth, out int [] offsets)
+        {
+            int count = columnController.Count;
+            var widths = new int [count];
+            offsets = new int [count];
+            double weights = columnController.Where (c => c.Visible).Sum (c => Math.Max (c.Width, 0));
+            int x = 0;
+            for (int i = 0; i < count; i++) {
+                Column column = columnController [i];
+                offsets [i] = x;
+                if (!column.Visible)
+                    continue;
+                int width = weights > 0 ? (int) (totalWidth * Math.Max (column.Width, 0) / weights) : 0;
+                widths [i] = Math.Max (width, column.MinWidth);
+                x += widths [i];
+            }
+            return widths;
+        }
+
+        /// <summary>
+        /// The cell under a point of the widget, or CellPosition.Empty.
+        /// </summary>
+        public CellPosition CellAt (int x, int y)
+        {
+            int row = y < HeaderHeight ? -1 : topRow + (y - HeaderHeight) / RowHeight;
+            if (row < 0 || row >= RowCount)
+                return CellPosition.Empty;
+            int [] widths = GetColumnWidths (Allocation.Width, out int [] offsets);
+            for (int i = 0; i < widths.Length; i++)
+                if (widths [i] > 0 && x >= offsets [i] && x < offsets [i] + widths [i])
+                    return new CellPosition (i, row);
+            return CellPosition.Empty;
+        }
+
+        protected override void OnSizeRequested (ref Requisition requisition)
+        {
+            base.OnSizeRequested (ref requisition);
+            requisition.Width = Math.Max (requisition.Width, columnController.Where (c => c.Visible).Sum (c => c.MinWidth));
+            requisition.Height = Math.Max (requisition.Height, HeaderHeight + FooterHeight + RowHeight);
+        }
+
+        protected override bool OnExposeEvent (EventExpose evnt)
+        {
+            if (evnt.Window != GdkWindow)
+                return base.OnExposeEvent (evnt);
+
+            int width = Allocation.Width, height = Allocation.Height;
+            int [] widths = GetColumnWidths (width, out int [] offsets);
+            using (Cairo.Context cr = Gdk.CairoHelper.Create (GdkWindow))
+            using (var layout = new Pango.Layout (PangoContext)) {
+                SetColor (cr, Style.Base (StateType.Normal));
+                cr.Paint ();
+
+                int y = HeaderHeight;
+                int last = Math.Min (RowCount, topRow + VisibleRowCount + 1);
+                for (int row = topRow; row < last; row++, y += RowHeight) {
+                    bool selected = Selection.Contains (row);
+                    StateType state = selected ? StateType.Selected : StateType.Normal;
+                    if (selected || (RulesHint && row % 2 == 1)) {
+                        SetColor (cr, selected ? Style.Base (StateType.Selected) : Style.Background (StateType.Normal));
+                        cr.Rectangle (0, y, width, RowHeight);
+                        cr.Fill ();
+                    }
+                    for (int i = 0; i < widths.Length; i++) {
+                        if (widths [i] == 0)
+                            continue;
+                        var position = new CellPosition (i, row);
+                        var area = new Gdk.Rectangle (offsets [i], y, widths [i], RowHeight);
+                        cr.Save ();
+                        cr.Rectangle (area.X, area.Y, area.Width, area.Height);
+                        cr.Clip ();
+                        columnController [i].ListCell.Render (new CellContext { Context = cr, Layout = layout, Area = area, Sensitive = Sensitive, Widget = this },
+                            state, area.Width, area.Height, position);
+                        cr.Restore ();
+                        if (CellsFucusable && position == focusedCell || !CellsFucusable && i == 0 && row == focusedCell.Row) {
+                            SetColor (cr, Style.Text (state));
+                            cr.LineWidth = 1;
+                            cr.Rectangle (CellsFucusable ? area.X + 0.5 : 0.5, area.Y + 0.5, (CellsFucusable ? area.Width : width) - 1, area.Height - 1);
+                            cr.Stroke ();
+                        }
+                    }
+                }
+
+                if (HeaderVisible)
+                    DrawLine (cr, layout, 0, widths, offsets, c => c.HeaderText);
+                if (FooterVisible)
+                    DrawLine (cr, layout, height - FooterHeight, widths, offsets, c => c.FooterText);
+            }
+            return base.OnExposeEvent (evnt);
+        }
+
+        private void DrawLine (Cairo.Context cr, Pango.Layout layout, int y, int [] widths, int [] offsets, Func<Column, string> text)
+        {
+            SetColor (cr, Style.Background (StateType.Active));
+            cr.Rectangle (0, y, Allocation.Width, RowHeight);
+            cr.Fill ();
+            for (int i = 0; i < widths.Length; i++) {
+                if (widths [i] == 0)
+                    continue;
+                layout.Width = (int) (Math.Max (widths [i] - 8, 1) * Pango.Scale.PangoScale);
+                layout.Ellipsize = Pango.EllipsizeMode.End;
+                layout.SetText (text (columnController [i]) ?? string.Empty);
+                SetColor (cr, Style.Foreground (StateType.Normal));
+                cr.MoveTo (offsets [i] + 4, y + 4);
+                Pango.CairoHelper.ShowLayout (cr, layout);
+            }
+        }
+
+        private static void SetColor (Cairo.Context cr, Gdk.Color color)
+        {
+            cr.SetSourceRGB (color.Red / 65535.0, color.Green / 65535.0, color.Blue / 65535.0);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,108 @@
+using System.Collections.Generic;
+using Gtk;
+using Warehouse.Component.ListView;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    public class WidgetsTests
+    {
+        public class Row
+        {
+            public string Name { get; set; }
+            public string Code { get; set; }
+        }
+
+        static WidgetsTests ()
+        {
+            Application.Init ();
+        }
+
+        private static ListView MakeListView (int rows, out List<Row> model)
+        {
+            model = new List<Row> ();
+            for (int i = 0; i < rows; i++)
+                model.Add (new Row { Name = "name" + i, Code = "code" + i });
+            var listView = new ListView { CellsFucusable = true };
+            listView.ColumnController.Add (new Column ("Name", new CellText ("Name") { IsEditable = true }, 1));
+            listView.ColumnController.Add (new Column ("Hidden", new CellText ("Code"), 1) { Visible = false });
+            listView.ColumnController.Add (new Column ("Code", new CellText ("Code"), 1));
+            listView.Model = model;
+            return listView;
+        }
+
+        [Fact]
+        public void ListViewFocusMovesOverVisibleColumnsAndStopsAtTheEdges ()
+        {
+            ListView listView = MakeListView (3, out _);
+            listView.FocusRow (0);
+            Assert.Equal (new CellPosition (0, 0), listView.FocusedCell);
+
+            Assert.True (listView.MoveFocus (Gdk.Key.Right));
+            Assert.Equal (2, listView.FocusedCell.Column);
+            Assert.False (listView.MoveFocus (Gdk.Key.Right));
+            Assert.True (listView.MoveFocus (Gdk.Key.End));
+            Assert.Equal (new CellPosition (2, 2), listView.FocusedCell);
+            Assert.False (listView.MoveFocus (Gdk.Key.Down));
+            Assert.Equal (new [] { 2 }, listView.Selection);
+
+            listView.CellsFucusable = false;
+            Assert.False (listView.MoveFocus (Gdk.Key.Left));
+            Assert.True (listView.MoveFocus (Gdk.Key.Home));
+            Assert.Equal (0, listView.FocusedRow);
+        }
+
+        [Fact]
+        public void ListViewEditsOnlyEditableCellsAndHandlersDecideTheValue ()
+        {
+            ListView listView = MakeListView (2, out List<Row> model);
+            Assert.False (listView.BeginCellEdit (new CellEventArgs (2, 0)));
+            Assert.False (listView.BeginCellEdit (new CellEventArgs (0, 5)));
+            listView.DisableEdit = true;
+            Assert.False (listView.BeginCellEdit (new CellEventArgs (0, 0)));
+            listView.DisableEdit = false;
+
+            Assert.True (listView.BeginCellEdit (new CellEventArgs (0, 1)));
+            Assert.Equal (new CellPosition (0, 1), listView.EditedCell);
+            Assert.Equal ("name1", listView.EditedCellValue);
+
+            bool accept = false;
+            listView.ColumnController [0].CellEditEnd += (s, e) => {
+                e.Result = accept;
+                if (accept)
+                    model [e.Cell.Row].Name = ((string) e.NewValue).ToUpper ();
+            };
+            Assert.False (listView.EndCellEdit ("changed"));
+            Assert.True (listView.EditedCell.IsValid);
+            accept = true;
+            Assert.True (listView.EndCellEdit ("changed"));
+            Assert.Equal ("CHANGED", model [1].Name);
+            Assert.False (listView.EditedCell.IsValid);
+        }
+
+        [Fact]
+        public void ListViewInWindowEditsTheModelThroughItsEntry ()
+        {
+            ListView listView = MakeListView (3, out List<Row> model);
+            var window = new Window ("list") { listView };
+            window.SetDefaultSize (300, 200);
+            window.ShowAll ();
+            while (Application.EventsPending ())
+                Application.RunIteration (false);
+
+            Assert.True (listView.BeginCellEdit (new CellEventArgs (0, 2)));
+            var cell = (CellText) listView.ColumnController [0].ListCell;
+            cell.Entry.Text = "typed";
+            listView.QueueDraw ();
+            while (Application.EventsPending ())
+                Application.RunIteration (false);
+            Assert.True (cell.Entry.Visible);
+            Assert.True (listView.EndCellEdit (listView.EditedCellValue));
+            Assert.Equal ("typed", model [2].Name);
+            Assert.Null (cell.Entry);
+            Assert.Equal (CellPosition.Empty, listView.CellAt (10, 1));
+            Assert.Equal (CellPosition.Empty, listView.CellAt (10, 199));
+            window.Destroy ();
+        }
+    }
+}
