@@ -1,4 +1,4 @@
-using AxisPOS.Addins;
+using Mono.Addins;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

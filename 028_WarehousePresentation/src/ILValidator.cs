@@ -1,4 +1,4 @@
-using AxisPOS.Addins;
+using Mono.Addins;
 
 namespace Warehouse.Presentation
 {

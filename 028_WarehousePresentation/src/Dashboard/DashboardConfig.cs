@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
-using AxisPOS.Addins;
+using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Reporting;

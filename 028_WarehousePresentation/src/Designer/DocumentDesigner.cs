@@ -1,4 +1,4 @@
-using AxisPOS.Addins;
+using Mono.Addins;
 using Warehouse.Business.Documenting;
 
 namespace Warehouse.Presentation.Designer

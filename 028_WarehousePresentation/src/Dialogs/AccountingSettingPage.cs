@@ -6,7 +6,7 @@ using Warehouse.Business.Operations;
 using Warehouse.Business.Reporting;
 using Warehouse.Component;
 using Warehouse.Data;
-using ValtaTro.Addins;
+using Mono.Addins;
 
 namespace Warehouse.Presentation.Dialogs
 {

@@ -1,4 +1,4 @@
-using AxisPOS.Addins;
+using Mono.Addins;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Warehouse.Data.DataBinding;

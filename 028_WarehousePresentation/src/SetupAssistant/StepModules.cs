@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using AxisPOS.Addins;
+using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Component;
 using Warehouse.Presentation.Widgets;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AxisPOS.Addins;
+using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Documenting;
 using Warehouse.Business.Entities;

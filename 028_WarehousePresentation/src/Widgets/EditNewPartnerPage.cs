@@ -1,4 +1,4 @@
-using AxisPOS.Addins;
+using Mono.Addins;
 using Gtk;
 
 namespace Warehouse.Presentation.Widgets

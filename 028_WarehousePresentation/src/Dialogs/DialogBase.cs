@@ -1,0 +1,87 @@
+using System;
+using Gtk;
+
+namespace Warehouse.Presentation.Dialogs
+{
+	/// <summary>
+	/// Base of the program's dialogs: a derived class loads its layout in InitializeForm, and
+	/// DialogControl hands the loaded Gtk.Dialog back to this class, which runs and destroys it.
+	/// </summary>
+	public abstract class DialogBase : IDisposable
+	{
+		public const int ResponseCode_OK = (int) ResponseType.Ok;
+		public const int ResponseCode_Cancel = (int) ResponseType.Cancel;
+
+		public abstract Dialog DialogControl { get; }
+
+		public virtual string HelpFile
+		{
+			get { return null; }
+		}
+
+		public virtual string KeyForKeyboardBingdings
+		{
+			get { return null; }
+		}
+
+		protected virtual bool SaveDialogSettings
+		{
+			get { return true; }
+		}
+
+		protected void Initialize ()
+		{
+			InitializeForm ();
+		}
+
+		protected virtual void InitializeForm ()
+		{
+			Dialog dialog = DialogControl;
+			if (dialog == null)
+				return;
+
+			FrmMain main = PresentationDomain.MainForm;
+			if (main != null && main.Window != null)
+				dialog.TransientFor = main.Window;
+			dialog.Modal = true;
+			dialog.WindowPosition = WindowPosition.CenterOnParent;
+			dialog.KeyPressEvent += Dialog_KeyPressEvent;
+		}
+
+		protected virtual void InitializeFormStrings ()
+		{
+		}
+
+		[GLib.ConnectBefore]
+		void Dialog_KeyPressEvent (object o, KeyPressEventArgs args)
+		{
+			string helpFile = HelpFile;
+			if (args.Event.Key != Gdk.Key.F1 || string.IsNullOrEmpty (helpFile) || PresentationDomain.Resources == null)
+				return;
+
+			PresentationDomain.Resources.ShowWindowHelp (helpFile);
+			args.RetVal = true;
+		}
+
+		public virtual int Run ()
+		{
+			Dialog dialog = DialogControl;
+			dialog.Show ();
+			int response = dialog.Run ();
+			if (response == (int) ResponseType.DeleteEvent)
+				OnClosing ();
+			return response;
+		}
+
+		protected virtual void OnClosing ()
+		{
+		}
+
+		public virtual void Dispose ()
+		{
+			Dialog dialog = DialogControl;
+			if (dialog != null)
+				dialog.Destroy ();
+		}
+	}
+}

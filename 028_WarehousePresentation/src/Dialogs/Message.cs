@@ -1,0 +1,151 @@
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Data;
+
+namespace Warehouse.Presentation.Dialogs
+{
+	/// <summary>
+	/// A dialog with a title, an icon and a message, answered with the buttons its MessageButtons
+	/// name. The button answers are the matching Gtk.ResponseType values.
+	/// </summary>
+	public class Message : DialogBase
+	{
+		readonly Dialog dlgMessage;
+		readonly Label lblMessage;
+		readonly HBox hbxButtons = new HBox (true, 6);
+		MessageButtons buttons;
+
+		public override Dialog DialogControl
+		{
+			get { return dlgMessage; }
+		}
+
+		public MessageButtons Buttons
+		{
+			get { return buttons; }
+			set
+			{
+				buttons = value;
+				foreach (Widget child in dlgMessage.ActionArea.Children)
+					dlgMessage.ActionArea.Remove (child);
+				// The order of the names in the value's enum name is the order of the buttons.
+				foreach (string name in value.ToString ().Split (',')) {
+					ResponseType response;
+					switch (name.Trim ().ToLowerInvariant ()) {
+					case "ok": response = ResponseType.Ok; break;
+					case "cancel": response = ResponseType.Cancel; break;
+					case "yes": response = ResponseType.Yes; break;
+					case "no": response = ResponseType.No; break;
+					case "yesno": AddButton (ResponseType.Yes); response = ResponseType.No; break;
+					case "noyes": AddButton (ResponseType.No); response = ResponseType.Yes; break;
+					case "okcancel": AddButton (ResponseType.Ok); response = ResponseType.Cancel; break;
+					default: continue;
+					}
+					AddButton (response);
+				}
+			}
+		}
+
+		public Message (string title, string icon, string message, string image)
+		{
+			dlgMessage = new Dialog { Title = title ?? string.Empty, BorderWidth = 6, Resizable = false };
+			if (!string.IsNullOrEmpty (icon))
+				dlgMessage.Icon = FormHelper.LoadImage (icon, 16, 16).Pixbuf;
+
+			HBox hbox = new HBox (false, 12) { BorderWidth = 6 };
+			if (!string.IsNullOrEmpty (image))
+				hbox.PackStart (FormHelper.LoadImage (image, 32, 32), false, false, 0);
+			lblMessage = new Label (message) { Wrap = true, Xalign = 0, Selectable = true, WidthRequest = 360 };
+			hbox.PackStart (lblMessage, true, true, 0);
+			dlgMessage.VBox.PackStart (hbox, true, true, 0);
+			dlgMessage.VBox.ShowAll ();
+			Initialize ();
+			Buttons = MessageButtons.OK;
+		}
+
+		public void SetButtonText (MessageButtons button, string text)
+		{
+			foreach (Widget child in dlgMessage.ActionArea.Children) {
+				Button btn = child as Button;
+				if (btn != null && btn.Name == button.ToString ())
+					btn.Label = text;
+			}
+		}
+
+		void AddButton (ResponseType response)
+		{
+			Button button = (Button) dlgMessage.AddButton (Translator.GetString (response.ToString ()), response);
+			button.Name = response == ResponseType.Ok ? MessageButtons.OK.ToString () : response.ToString ();
+		}
+
+		public static ResponseType ShowQuestionDialog (string title, string message, string details, string image, MessageButtons buttons, Window parent = null)
+		{
+			using (Message dialog = new Message (title, null, string.IsNullOrEmpty (details) ? message : message + "\n\n" + details, image)) {
+				dialog.Buttons = buttons;
+				if (parent != null)
+					dialog.DialogControl.TransientFor = parent;
+				return (ResponseType) dialog.Run ();
+			}
+		}
+
+		public static ResponseType ShowDialog (string title, string icon, string message, string image, MessageButtons buttons = MessageButtons.OK)
+		{
+			using (Message dialog = new Message (title, icon, message, image)) {
+				dialog.Buttons = buttons;
+				return (ResponseType) dialog.Run ();
+			}
+		}
+	}
+
+	public class MessageOkCancel : Message
+	{
+		public MessageOkCancel (string title, string icon, string message, string image)
+			: base (title, icon, message, image)
+		{
+			Buttons = MessageButtons.OK | MessageButtons.Cancel;
+		}
+	}
+
+	/// <summary>
+	/// An error or warning message; the severity chooses the title and the picture.
+	/// </summary>
+	public class MessageError : Message
+	{
+		public MessageError (string message, ErrorSeverity severity, System.Exception ex = null)
+			: this (message, null, severity, ex)
+		{
+		}
+
+		public MessageError (string message, string icon, ErrorSeverity severity, System.Exception ex = null)
+			: base (DataHelper.ProductFullName, icon, ex == null ? message : message + "\n\n" + ex.Message, GetImage (severity))
+		{
+		}
+
+		static string GetImage (ErrorSeverity severity)
+		{
+			switch (severity) {
+			case ErrorSeverity.Error:
+			case ErrorSeverity.Critical:
+			case ErrorSeverity.Stop:
+				return "Icons.Error32.png";
+			case ErrorSeverity.Warning:
+				return "Icons.Warning32.png";
+			default:
+				return "Icons.Info32.png";
+			}
+		}
+
+		public static ResponseType ShowDialog (string message, ErrorSeverity severity = ErrorSeverity.Error, System.Exception ex = null, MessageButtons buttons = MessageButtons.OK)
+		{
+			return ShowDialog (message, null, severity, ex, buttons);
+		}
+
+		public static ResponseType ShowDialog (string message, string icon, ErrorSeverity severity, System.Exception ex = null, MessageButtons buttons = MessageButtons.OK)
+		{
+			using (MessageError dialog = new MessageError (message, icon, severity, ex)) {
+				dialog.Buttons = buttons;
+				return (ResponseType) dialog.Run ();
+			}
+		}
+	}
+}

@@ -1,0 +1,61 @@
+using System;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Data;
+using Warehouse.Presentation.OS;
+
+namespace Warehouse.Presentation
+{
+	/// <summary>
+	/// The main window: the main menu, which the add-ins at /Warehouse/Presentation/Menu extend,
+	/// and the work book holding the open pages.
+	/// </summary>
+	public class FrmMain
+	{
+		readonly Window frmMain;
+		readonly MenuBar mnbMain = new MenuBar ();
+		readonly MenuItemCollectionBase mainMenu;
+
+		public Window Window
+		{
+			get { return frmMain; }
+		}
+
+		public MenuItemCollectionBase MainMenu
+		{
+			get { return mainMenu; }
+		}
+
+		public FrmMain ()
+		{
+			frmMain = new Window (DataHelper.ProductFullName) { Name = "frmMain" };
+			frmMain.SetDefaultSize (1000, 700);
+			frmMain.Icon = FormHelper.LoadImage ("Icons.AppMain32.png").Pixbuf;
+			frmMain.DeleteEvent += (o, args) => Application.Quit ();
+
+			mainMenu = new MenuItemCollectionBase (mnbMain);
+			OSIntegration os = PresentationDomain.OSIntegration;
+			MenuItemBase exit = os.CreateMenuItem ("mnuFileExit", () => Translator.GetString ("E_xit")).SetImage ("Exit.png");
+			exit.Activated += (sender, e) => Application.Quit ();
+			mainMenu.Add (os.CreateMenuItem ("mnuFile", () => Translator.GetString ("_File"), exit));
+			mainMenu.Add (os.CreateMenuItem ("mnuOperations", () => Translator.GetString ("_Operations")));
+			mainMenu.Add (os.CreateMenuItem ("mnuReports", () => Translator.GetString ("_Reports"), os.CreateSeparator ("mnuRepLast")));
+			mainMenu.Add (os.CreateMenuItem ("mnuTools", () => Translator.GetString ("_Tools")));
+			mainMenu.Add (os.CreateMenuItem ("mnuHelp", () => Translator.GetString ("_Help")));
+
+			VBox vbox = new VBox ();
+			vbox.PackStart (mnbMain, false, true, 0);
+			frmMain.Add (vbox);
+			vbox.ShowAll ();
+		}
+
+		public void Show ()
+		{
+			// Items whose parents gained sub-items only after the menu was made get their menus now.
+			foreach (MenuItemBase item in mainMenu)
+				item.SubItems.Attach ();
+			mainMenu.RefreshText ();
+			frmMain.Show ();
+		}
+	}
+}

@@ -1,0 +1,127 @@
+using System;
+using Gtk;
+
+namespace Warehouse.Presentation.OS
+{
+	/// <summary>
+	/// One entry of the main menu: its name (used by the add-ins to find it and by the
+	/// restriction tree), its translated text and its sub-items, shown through a Gtk menu item.
+	/// </summary>
+	public class MenuItemBase
+	{
+		readonly Func<string> text;
+		readonly MenuItemCollectionBase subItems;
+		MenuItem item;
+		string image;
+
+		public string Name { get; private set; }
+
+		public bool IsSeparator { get; private set; }
+
+		public event EventHandler Activated;
+
+		public MenuItemCollectionBase SubItems
+		{
+			get { return subItems; }
+		}
+
+		public bool Visible
+		{
+			get { return Item.Visible; }
+			set { Item.Visible = value; }
+		}
+
+		public bool Sensitive
+		{
+			get { return Item.Sensitive; }
+			set { Item.Sensitive = value; }
+		}
+
+		internal MenuItemBase (string name, Func<string> text, bool isSeparator, MenuItemBase [] subItems)
+		{
+			Name = name;
+			this.text = text;
+			IsSeparator = isSeparator;
+			this.subItems = new MenuItemCollectionBase (this);
+			if (subItems != null)
+				foreach (MenuItemBase subItem in subItems)
+					this.subItems.Add (subItem);
+		}
+
+		/// <summary>The Gtk menu item, made when it is first shown.</summary>
+		public MenuItem Item
+		{
+			get
+			{
+				if (item != null)
+					return item;
+
+				if (IsSeparator)
+					item = new SeparatorMenuItem ();
+				else {
+					ImageMenuItem imageItem = new ImageMenuItem (text == null ? Name : text ());
+					if (image != null)
+						imageItem.Image = FormHelper.LoadImage (image, 16, 16);
+					imageItem.Activated += (sender, e) => {
+						if (Activated != null && subItems.Count == 0)
+							Activated (this, e);
+					};
+					item = imageItem;
+				}
+				item.Name = Name ?? string.Empty;
+				item.Show ();
+				subItems.Attach ();
+				return item;
+			}
+		}
+
+		internal bool HasItem
+		{
+			get { return item != null; }
+		}
+
+		public MenuItemBase SetImage (string imageName)
+		{
+			image = imageName;
+			ImageMenuItem imageItem = item as ImageMenuItem;
+			if (imageItem != null)
+				imageItem.Image = FormHelper.LoadImage (imageName, 16, 16);
+			return this;
+		}
+
+		public MenuItemBase SetLocalImage (string imageName)
+		{
+			return SetImage (imageName);
+		}
+
+		public MenuItemBase SetToolbarImage (string imageName)
+		{
+			return this;
+		}
+
+		public MenuItemBase SetBigToolbarImage (string imageName)
+		{
+			return this;
+		}
+
+		public MenuItemBase SetBigToolbarLocalImage (string imageName)
+		{
+			return this;
+		}
+
+		public MenuItemBase OnActivated (EventHandler handler)
+		{
+			Activated += handler;
+			return this;
+		}
+
+		internal void RefreshText ()
+		{
+			Label label = item == null ? null : item.Child as Label;
+			if (label != null && text != null)
+				label.TextWithMnemonic = text ();
+			foreach (MenuItemBase subItem in subItems)
+				subItem.RefreshText ();
+		}
+	}
+}

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using Gtk;
+using Mono.Addins;
+using Warehouse.Business;
+using Warehouse.Data;
+using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.OS;
+using Warehouse.Presentation.Workflow;
+
+namespace Warehouse.Presentation
+{
+	/// <summary>
+	/// Starts the desktop program: the splash, the configuration, the add-ins, the database, the
+	/// login and the main window with the menus of the add-ins.
+	/// </summary>
+	public static class PresentationDomain
+	{
+		static readonly OSIntegration osIntegration = new OSIntegration ();
+
+		public static OSIntegration OSIntegration
+		{
+			get { return osIntegration; }
+		}
+
+		public static FrmMain MainForm { get; private set; }
+
+		public static UIWorkflowManagerBase WorkflowManager { get; private set; }
+
+		internal static ResourcesProviderBase Resources { get; private set; }
+
+		/// <summary>Starts Gtk; false when there is no display to run on.</summary>
+		public static bool PreInit (string [] args)
+		{
+			return Application.InitCheck (DataHelper.ProductName ?? "Warehouse", ref args);
+		}
+
+		/// <summary>
+		/// Runs the program until its main window closes. <paramref name="forExecutables"/> holds
+		/// the start's table of module signatures.
+		/// </summary>
+		public static void Run (ResourcesProviderBase resources, string pinStyleColor, string [] args, Dictionary<string, byte []> forExecutables)
+		{
+			if (!PreInit (args))
+				return;
+
+			Resources = resources;
+			FormHelper.Init (resources);
+			SplashScreen.ShowSplash (pinStyleColor);
+			SplashScreen.SetProgress ("Loading configuration...", 0.1);
+			BusinessDomain.InitAppConfiguration ();
+			Translator.Init (new Warehouse.Business.MOTranslator.MOTranslationProvider ());
+
+			SplashScreen.SetProgress (Translator.GetString ("Loading add-ins..."), 0.2);
+			BusinessDomain.InitAddins (null);
+			foreach (IStartupLauncher launcher in GetAddins<IStartupLauncher> ("/Warehouse/Presentation/StartUp"))
+				RunAddin (() => launcher.Launch (status => SplashScreen.SetProgress (status, 0.3)));
+
+			SplashScreen.SetProgress (Translator.GetString ("Connecting to database..."), 0.5);
+			if (!ConnectDatabase ()) {
+				SplashScreen.HideSplash ();
+				return;
+			}
+			WorkflowManager = UIWorkflowManagerBase.Create ();
+
+			SplashScreen.SetProgress (Translator.GetString ("Loading..."), 1);
+			SplashScreen.HideSplash ();
+			if (!Login ())
+				return;
+
+			MainForm = new FrmMain ();
+			foreach (IMenuLauncher launcher in GetAddins<IMenuLauncher> ("/Warehouse/Presentation/Menu"))
+				RunAddin (() => launcher.Initialize (MainForm));
+			MainForm.Show ();
+			Application.Run ();
+		}
+
+		static IEnumerable<T> GetAddins<T> (string path) where T : class
+		{
+			var found = new List<T> ();
+			foreach (TypeExtensionNode node in AddinManager.GetExtensionNodes (path)) {
+				T addin = null;
+				RunAddin (() => addin = node.CreateInstance () as T);
+				if (addin != null)
+					found.Add (addin);
+			}
+			return found;
+		}
+
+		/// <summary>An add-in that fails is logged and the program goes on without it.</summary>
+		static void RunAddin (System.Action action)
+		{
+			try {
+				action ();
+			} catch (Exception ex) {
+				ErrorHandling.LogException (ex);
+			}
+		}
+
+		static bool Login ()
+		{
+			using (UserLoginBase login = UserLoginBase.Create (UserLoginBase.LoginAction.Login)) {
+				if (login.Run () != (int) ResponseType.Ok)
+					return false;
+				BusinessDomain.LoggedUser = login.SelectedUser;
+				return true;
+			}
+		}
+
+		static bool ConnectDatabase ()
+		{
+			// Filled in once the data and business layers land.
+			return true;
+		}
+	}
+}
