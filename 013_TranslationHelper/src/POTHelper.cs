@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 using Mono.Cecil;
@@ -82,26 +83,26 @@ msgstr ""{1}""";
             {
                 // Files that cannot be loaded as assemblies are skipped silently, leaving the
                 // collected messages as they were.
-                assembly = AssemblyFactory.GetAssembly(fileName);
+                assembly = AssemblyDefinition.ReadAssembly(fileName);
             }
             catch (Exception)
             {
                 return messages;
             }
 
-            foreach (TypeDefinition type in assembly.MainModule.Types)
+            foreach (TypeDefinition type in assembly.MainModule.GetTypes())
             {
                 if (type.Name == "<Module>")
                 {
                     continue;
                 }
 
-                foreach (MethodDefinition ctor in type.Constructors)
+                foreach (MethodDefinition ctor in type.Methods.Where(m => m.IsConstructor))
                 {
                     GetMethodMessages(ctor, messages);
                 }
 
-                foreach (MethodDefinition method in type.Methods)
+                foreach (MethodDefinition method in type.Methods.Where(m => !m.IsConstructor))
                 {
                     GetMethodMessages(method, messages);
                 }
