@@ -41,8 +41,8 @@ namespace TranslationHelper
         private void LoadLocales()
         {
             Text = "Translation Helper - " + LocalConfig.ProjectName;
-            cmbLocale.Items.Clear();
             currentLocale = null;
+            cmbLocale.Items.Clear();
             if (Directory.Exists(LocalConfig.LocaleFolder))
             {
                 foreach (string folder in Directory.GetDirectories(LocalConfig.LocaleFolder).OrderBy(f => f, StringComparer.Ordinal))

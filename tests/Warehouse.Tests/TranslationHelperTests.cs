@@ -26,7 +26,7 @@ namespace Warehouse.Tests
   public class Page {
     public string Title = Translator.GetString (""Page title"");
     public string Open () { return Translator.GetString (""Open"", ""File menu"") + Translator.GetString (Title); }
-    public System.Func<string> Later () { return () => Translator.GetString (""Say \""hi\"""", ""Greeting""); }
+    public System.Func<string> Later (string who) { return () => who + Translator.GetString (""Say \""hi\"""", ""Greeting""); }
   }
 }";
             CompilerResults built = CodeDomProvider.CreateProvider ("CSharp").CompileAssemblyFromSource (
@@ -47,7 +47,8 @@ namespace Warehouse.Tests
             Assert.StartsWith ("# LANGUAGE translation of Demo.", text);
             Assert.Contains ("#: System.Void Demo.Page::.ctor()\nmsgid \"Page title\"\nmsgstr \"\"", text);
             Assert.Contains ("#: System.String Demo.Page::Open()\nmsgctxt \"File menu\"\nmsgid \"Open\"\nmsgstr \"\"", text);
-            Assert.Contains ("msgctxt \"Greeting\"\nmsgid \"Say \\\"hi\\\"\"", text);
+            // A capturing lambda lives in a type nested in Page.
+            Assert.Matches ("#: System.String Demo.Page/\\S+\nmsgctxt \"Greeting\"\nmsgid \"Say \\\\\"hi\\\\\"\"", text);
             Assert.Equal (4, text.Split (new [] { "msgid " }, StringSplitOptions.None).Length - 1);
         }
 
