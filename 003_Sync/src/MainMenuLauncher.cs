@@ -13,11 +13,11 @@ using Warehouse.Presentation.OS;
 /// entries.
 /// </summary>
 [Extension("/Warehouse/Presentation/Menu")]
-internal sealed class MainMenuLauncher : IMenuLauncher
+internal sealed class SyncMainMenuLauncher : IMenuLauncher
 {
 	private FrmMain main;
 
-	public MainMenuLauncher()
+	public SyncMainMenuLauncher()
 	{
 	}
 

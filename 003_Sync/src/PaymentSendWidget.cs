@@ -5,6 +5,7 @@ using Warehouse.Business;
 using Warehouse.Business.Operations;
 using Warehouse.Presentation;
 using Warehouse.Sync.Common;
+using Action = System.Action;
 
 [Extension("/Warehouse/Presentation/PaymentWidget")]
 internal sealed class PaymentSendWidget : IPaymentWidget

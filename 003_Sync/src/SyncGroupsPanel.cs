@@ -21,6 +21,7 @@ using Warehouse.Presentation.Widgets;
 using DialogBase = Warehouse.Presentation.Dialogs.DialogBase;
 using Viewport = Gtk.Viewport;
 using Warehouse.Licensing;
+using Timer = System.Timers.Timer;
 
 /// <summary>
 /// Panel with one notebook page per sync group, then a licensing page that is always appended last.

@@ -6,7 +6,7 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.OS;
 
 [Extension("/Warehouse/Presentation/Menu")]
-sealed class MainMenuLauncher : IMenuLauncher
+sealed class DashboardMainMenuLauncher : IMenuLauncher
 {
 	FrmMain main;
 

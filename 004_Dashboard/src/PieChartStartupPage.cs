@@ -5,7 +5,7 @@ using Warehouse.Presentation;
 /// Registered through the Mono.Addins extension path. InstanceType gives the page type that the
 /// base startup page creates.
 /// </summary>
-[Mono.Addins.ExtensionAttribute("/Warehouse/Presentation/WorkBook")]
+[Mono.Addins.Extension("/Warehouse/Presentation/WorkBook")]
 sealed class PieChartStartupPage : StartupPage
 {
 	public PieChartStartupPage() : base(Translator.GetString("Dashboard", null), "html/main.html")

@@ -8,7 +8,7 @@ using Res = Warehouse.Business.Resources;
 /// Adds a Licenses menu entry that opens the license list dialog.
 /// </summary>
 [Extension("/Warehouse/Presentation/Menu")]
-internal sealed class MainMenuLauncher : IMenuLauncher
+internal sealed class LicensingMainMenuLauncher : IMenuLauncher
 {
     private FrmMain _mainForm;
 

@@ -5,7 +5,7 @@ using Warehouse.Business;
 /// Registered at the business config extension path, so the add-on host creates the single instance
 /// that Addin and GetAddin look up by type.
 /// </summary>
-[ExtensionAttribute("/Warehouse/Business/Config")]
+[Extension("/Warehouse/Business/Config")]
 internal sealed class BarcodePrinterConfig : ConfigurationBase, IConfigurationAddin
 {
 	private string lastSheet;

@@ -5,7 +5,7 @@ using Mono.Addins;
 /// <summary>
 /// Wires the Barcode Printer config files into the backup system
 /// </summary>
-[ExtensionAttribute("/Warehouse/Data/ConfigFileBackupPaths")]
+[Extension("/Warehouse/Data/ConfigFileBackupPaths")]
 internal sealed class ConfigFileBackupPaths : IConfigFileBackupPathsProvider
 {
 	public IEnumerable<string> GetAll()

@@ -8,7 +8,7 @@ using Documents = Warehouse.AdvancedOperations.Business.Documents;
 /// Registered through the Mono.Addins extension path, so the host discovers this template without
 /// any explicit registration call.
 /// </summary>
-[ExtensionAttribute("/Warehouse/Business/Documenting/FormTemplate")]
+[Extension("/Warehouse/Business/Documenting/FormTemplate")]
 internal sealed class CreditCashOrderFormProvider : CustomFormProvider
 {
   protected override DocumentBase CreateSampleDocument()

@@ -15,7 +15,7 @@ using Documents = Warehouse.AdvancedOperations.Business.Documents;
 /// Discovered by the host through the form template extension point; the sample uses the base debit
 /// note, not the international variant.
 /// </summary>
-[ExtensionAttribute("/Warehouse/Business/Documenting/FormTemplate")]
+[Extension("/Warehouse/Business/Documenting/FormTemplate")]
 internal sealed class DebitNoteFormProvider : CustomFormProvider
 {
   protected override DocumentBase CreateSampleDocument()

@@ -8,7 +8,7 @@ using Warehouse.Business.Entities;
 /// Registered as a print template through the add-in extension path, so no explicit registration is
 /// needed.
 /// </summary>
-[ExtensionAttribute("/Warehouse/Business/Documenting/FormTemplate")]
+[Extension("/Warehouse/Business/Documenting/FormTemplate")]
 internal sealed class DocumentFormProvider : CustomFormProvider
 {
 	public DocumentFormProvider()

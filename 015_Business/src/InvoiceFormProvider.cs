@@ -16,7 +16,7 @@ using Warehouse.Business.Reviews;
 /// Discovered by the host through the form template extension point; the invoice sample supplies
 /// preview data for this layout.
 /// </summary>
-[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Documenting/FormTemplate")]
+[Mono.Addins.Extension("/Warehouse/Business/Documenting/FormTemplate")]
 internal sealed class InvoiceFormProvider : CustomFormProvider
 {
   protected override DocumentBase CreateSampleDocument()

@@ -17,7 +17,7 @@ using Documents = Warehouse.AdvancedOperations.Business.Documents;
 /// Discovered by the host through the form template extension point; the sample document supplies
 /// data for previewing the layout.
 /// </summary>
-[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Documenting/FormTemplate")]
+[Mono.Addins.Extension("/Warehouse/Business/Documenting/FormTemplate")]
 internal sealed class PriceChangeProtocolFormProvider : CustomFormProvider
 {
   protected override DocumentBase CreateSampleDocument()

@@ -7,7 +7,7 @@ using Mono.Addins;
 /// <summary>
 /// Registered as a print template through the add-in extension path.
 /// </summary>
-[ExtensionAttribute("/Warehouse/Business/Documenting/FormTemplate")]
+[Extension("/Warehouse/Business/Documenting/FormTemplate")]
 internal sealed class WasteProtocolFormProvider : CustomFormProvider
 {
 	public WasteProtocolFormProvider()

@@ -11,7 +11,7 @@ using Warehouse.Sync.Common;
 /// Sync command to check for update
 /// </summary>
 [Extension("/Warehouse/Business/SyncCommandHandler")]
-internal sealed class SyncCommandHandler : ISyncCommandHandler, ISyncCommandAddin
+internal sealed class UpdatesSyncCommandHandler : ISyncCommandHandler, ISyncCommandAddin
 {
 	public string CommandName
 	{

@@ -7,7 +7,7 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.SetupAssistant;
 using Warehouse.Updates;
 
-[ExtensionAttribute("/Warehouse/Presentation/StartUp")]
+[Extension("/Warehouse/Presentation/StartUp")]
 internal sealed class UpdateCheckStartup : IStartupLauncher
 {
     public UpdateCheckStartup() { }

@@ -6,14 +6,14 @@ using Warehouse.Business.Licensing;
 /// direct reference.
 /// </summary>
 [Mono.Addins.Extension("/Warehouse/Business/LicenseConsumer")]
-internal sealed class BusinessLicenseConsumer : ILicenseConsumer
+internal sealed class PaymentsBusinessLicenseConsumer : ILicenseConsumer
 {
     private License _license;
 
     /// <summary>
     /// Verification runs at construction, so Status is meaningful as soon as the add-in is loaded.
     /// </summary>
-    public BusinessLicenseConsumer() => Reinit();
+    public PaymentsBusinessLicenseConsumer() => Reinit();
 
     public string Name => ResourceStrings.GetLocalizedString(1533559605);
 

@@ -15,12 +15,12 @@ abstract class LicensedProcessorBase : PaymentProcessorBase
 	/// These static fields are shared by every processor, so the license warning appears at most
 	/// once per process until reset.
 	/// </summary>
-	private static BusinessLicenseConsumer licenseConsumer;
+	private static PaymentsBusinessLicenseConsumer licenseConsumer;
 	private static bool limitWarningShown;
 	
-	public static BusinessLicenseConsumer GetLicenseConsumer()
+	public static PaymentsBusinessLicenseConsumer GetLicenseConsumer()
 	{
-		return licenseConsumer ?? (licenseConsumer = BusinessDomain.GetLicenseConsumer<BusinessLicenseConsumer>());
+		return licenseConsumer ?? (licenseConsumer = BusinessDomain.GetLicenseConsumer<PaymentsBusinessLicenseConsumer>());
 	}
 	
 	public static bool IsLimitWarningShown()

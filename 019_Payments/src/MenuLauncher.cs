@@ -9,7 +9,7 @@ using Warehouse.Presentation;
 /// Loaded by Mono.Addins through this extension path when the main menu is built.
 /// </summary>
 [Extension("/Warehouse/Presentation/Menu")]
-internal sealed class MenuLauncher : IMenuLauncher
+internal sealed class PaymentsMenuLauncher : IMenuLauncher
 {
     FrmMain mainWindow;
 

@@ -14,6 +14,7 @@ using Warehouse.Component.Documenting;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Timer = System.Timers.Timer;
 
 internal sealed class MobileMoneyPaymentDialog : DialogBase
 {

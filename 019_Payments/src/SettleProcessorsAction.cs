@@ -5,7 +5,7 @@ using Warehouse.Business;
 using Warehouse.Business.Payments;
 using Warehouse.Presentation;
 
-[ExtensionAttribute("/Warehouse/Presentation/CustomEndOfDayAction")]
+[Extension("/Warehouse/Presentation/CustomEndOfDayAction")]
 internal sealed class SettleProcessorsAction : ICustomEndOfDayAction
 {
     public SettleProcessorsAction()

@@ -5,7 +5,7 @@ using Warehouse.Business.Payments;
 using Warehouse.Component;
 using Warehouse.Data;
 
-[ExtensionAttribute("/Warehouse/Business/PaymentProcessor")]
+[Extension("/Warehouse/Business/PaymentProcessor")]
 internal sealed class TerminalPaymentProcessor4 : TerminalPaymentProcessor
 {
     public TerminalPaymentProcessor4()

@@ -7,10 +7,6 @@ using Warehouse.TouchScreen;
 
 partial class DatabaseSeeder
 {
-	static readonly Entity[] StandardEntities;
-
-	static readonly Entity[] AlternateEntities;
-
 	/// <summary>
 	/// Replaces every entity stored under settingsDbName with fresh clones of the built-in layout;
 	/// a ThinClient database gets the alternate set.

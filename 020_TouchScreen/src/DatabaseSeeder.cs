@@ -4,7 +4,7 @@ partial class DatabaseSeeder
 
 {
     /// <summary>
-    /// Standard starter records; only declared here, filled nowhere in this part.
+    /// Standard starter records, filled by the static constructor in DatabaseSeeder.2.cs.
     /// </summary>
     static readonly Warehouse.TouchScreen.Entity[] StandardEntities;
     /// <summary>

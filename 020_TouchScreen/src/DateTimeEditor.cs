@@ -14,7 +14,7 @@ using Warehouse.Widgets.CustomDraw.Themes;
 /// Horizontal strip with a date button, up/down buttons for day, hour and minute, an order number
 /// clamped to 1..100, and a status message.
 /// </summary>
-sealed class DateTimeEditor : CustomDrawableContainer
+sealed class TouchScreenDateTimeEditor : CustomDrawableContainer
 {
 	private readonly CustomDrawButton buttonDate;
 	private readonly CustomDrawRepeaterButton buttonDayUp;
@@ -41,7 +41,7 @@ sealed class DateTimeEditor : CustomDrawableContainer
 	/// <summary>Raised when the value from the choose date control changes.</summary>
 	private EventHandler dateChanged;
 
-	public DateTimeEditor(object parent) : base(parent)
+	public TouchScreenDateTimeEditor(object parent) : base(parent)
 	{
 		Options.IsHorizontal = true;
 		Options.Spacing = 2;

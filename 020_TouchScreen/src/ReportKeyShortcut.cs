@@ -7,9 +7,9 @@ using Warehouse.Component;
 /// Registered with Mono.Addins as a key shortcut; the default is Ctrl-modifier plus Shift plus P.
 /// </summary>
 [Extension("/Warehouse/Component/KeyShortcuts")]
-sealed class ReportKeyShortcut : ICustomKeyShortcut
+sealed class TouchScreenReportKeyShortcut : ICustomKeyShortcut
 {
-    public ReportKeyShortcut()
+    public TouchScreenReportKeyShortcut()
     {
     }
 

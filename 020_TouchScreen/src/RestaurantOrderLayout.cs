@@ -120,7 +120,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 
 	private OrderDetailsDialog orderDetailsDialog;
 
-	private EventHandler<FlagEventArgs> paymentRequested;
+	private EventHandler<TouchScreenFlagEventArgs> paymentRequested;
 
 	private EventHandler orderClosed;
 
@@ -1099,29 +1099,29 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		SetEditMode(EditMode.Visibility);
 	}
 
-	public void AddPaymentRequested(EventHandler<FlagEventArgs> handler)
+	public void AddPaymentRequested(EventHandler<TouchScreenFlagEventArgs> handler)
 	{
 		// Lock-free add: the combined delegate is swapped in only if no other thread changed the
 		// field meanwhile; otherwise it retries.
-		EventHandler<FlagEventArgs> current = paymentRequested;
-		EventHandler<FlagEventArgs> previous;
+		EventHandler<TouchScreenFlagEventArgs> current = paymentRequested;
+		EventHandler<TouchScreenFlagEventArgs> previous;
 		do
 		{
 			previous = current;
-			EventHandler<FlagEventArgs> combined = (EventHandler<FlagEventArgs>)Delegate.Combine(previous, handler);
+			EventHandler<TouchScreenFlagEventArgs> combined = (EventHandler<TouchScreenFlagEventArgs>)Delegate.Combine(previous, handler);
 			current = Interlocked.CompareExchange(ref paymentRequested, combined, previous);
 		}
 		while (current != previous);
 	}
 
-	public void RemovePaymentRequested(EventHandler<FlagEventArgs> handler)
+	public void RemovePaymentRequested(EventHandler<TouchScreenFlagEventArgs> handler)
 	{
-		EventHandler<FlagEventArgs> current = paymentRequested;
-		EventHandler<FlagEventArgs> previous;
+		EventHandler<TouchScreenFlagEventArgs> current = paymentRequested;
+		EventHandler<TouchScreenFlagEventArgs> previous;
 		do
 		{
 			previous = current;
-			EventHandler<FlagEventArgs> remaining = (EventHandler<FlagEventArgs>)Delegate.Remove(previous, handler);
+			EventHandler<TouchScreenFlagEventArgs> remaining = (EventHandler<TouchScreenFlagEventArgs>)Delegate.Remove(previous, handler);
 			current = Interlocked.CompareExchange(ref paymentRequested, remaining, previous);
 		}
 		while (current != previous);
@@ -1163,7 +1163,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		}
 		isFinishing = true;
 		finishButton.Sensitive = false;
-		FlagEventArgs args = new FlagEventArgs();
+		TouchScreenFlagEventArgs args = new TouchScreenFlagEventArgs();
 		paymentRequested?.Invoke(this, args);
 		// A handler that sets the flag takes over payment, so this layout does nothing more.
 		if (args.GetFlag())

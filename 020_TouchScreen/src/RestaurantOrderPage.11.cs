@@ -673,7 +673,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 				Packing = {ExpandWidth = true}
 			};
 
-		reservationNotice = new DateTimeEditor(restaurantMenuOptionsPage);
+		reservationNotice = new TouchScreenDateTimeEditor(restaurantMenuOptionsPage);
 		reservationNotice.SetTheme(toggleTheme);
 		reservationNotice.Packing.ExpandWidth = true;
 		reservationNotice.AddChangedHandler(OnItemsFilterChanged);

@@ -15,6 +15,7 @@ using Warehouse.TouchScreen;
 using Warehouse.Widgets;
 using Warehouse.Widgets.CustomDraw;
 using Warehouse.Widgets.CustomDraw.Themes;
+using Action = System.Action;
 using Button = Gtk.Button;
 using Image = Gtk.Image;
 using Window = Gtk.Window;

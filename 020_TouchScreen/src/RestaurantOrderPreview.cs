@@ -9,6 +9,7 @@ using Warehouse.Business.Operations;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Presentation.Preview;
+using Object = System.Object;
 
 /// <summary>
 /// Used to preview a RestaurantOrder

@@ -12,6 +12,7 @@ using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Container = Gtk.Container;
 using Item = Warehouse.Business.Entities.Item;
 
 /// <summary>

@@ -420,7 +420,7 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 		try {
 			// Saves the printed receipt as JSON so PrintDuplicate can reprint it. Each closed
 			// receipt overwrites the one before.
-			System.IO.File.WriteAllText(ConfigBackupPathsProvider.GetSettingsBackupPath(), Newtonsoft.Json.JsonConvert.SerializeObject(_currentPrintData));
+			System.IO.File.WriteAllText(WarehouseConfigBackupPathsProvider.GetSettingsBackupPath(), Newtonsoft.Json.JsonConvert.SerializeObject(_currentPrintData));
 		}
 		catch(Exception ex) {
 			ErrorHandling.LogException(ex);
@@ -443,9 +443,9 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 
 	public override void PrintDuplicate() {
 		// If no saved receipt exists, nothing is printed and no error is raised.
-		if(System.IO.File.Exists(ConfigBackupPathsProvider.GetSettingsBackupPath())) {
+		if(System.IO.File.Exists(WarehouseConfigBackupPathsProvider.GetSettingsBackupPath())) {
 			try {
-				var json = System.IO.File.ReadAllText(ConfigBackupPathsProvider.GetSettingsBackupPath());
+				var json = System.IO.File.ReadAllText(WarehouseConfigBackupPathsProvider.GetSettingsBackupPath());
 				// The file is always read back as DefaultCashReceipt, whichever receipt type was
 				// saved, so only the members of that type survive the duplicate.
 				_currentPrintData = Newtonsoft.Json.JsonConvert.DeserializeObject<DefaultCashReceipt>(json);

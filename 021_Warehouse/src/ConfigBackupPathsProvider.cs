@@ -10,7 +10,7 @@ using Warehouse.Data;
 /// Found through the add-in extension path and asked for the settings files to back up.
 /// </summary>
 [Extension("/Warehouse/Data/ConfigFileBackupPaths")]
-internal sealed class ConfigBackupPathsProvider: IConfigFileBackupPathsProvider
+internal sealed class WarehouseConfigBackupPathsProvider: IConfigFileBackupPathsProvider
 {
 	public static string GetSettingsBackupPath()
 	{
@@ -33,7 +33,7 @@ internal sealed class ConfigBackupPathsProvider: IConfigFileBackupPathsProvider
 	}
 	#endregion
 
-	public ConfigBackupPathsProvider()
+	public WarehouseConfigBackupPathsProvider()
 	{
 	}
 }

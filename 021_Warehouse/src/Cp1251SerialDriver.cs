@@ -4,7 +4,7 @@ using Warehouse.Business.Devices;
 using Warehouse.Data;
 using Warehouse.Hardware;
 
-[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Drivers")]
+[Mono.Addins.Extension("/Warehouse/Business/Drivers")]
 internal sealed class Cp1251SerialDriver : LicensedPrinterDriver3<SerialDeviceConnector>
 {
 	/// <summary>

@@ -5,7 +5,7 @@ using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Hardware;
 
-[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Drivers")]
+[Mono.Addins.Extension("/Warehouse/Business/Drivers")]
 internal sealed class Cp866SerialDriver : LicensedPrinterDriver
 {
 	public Cp866SerialDriver()

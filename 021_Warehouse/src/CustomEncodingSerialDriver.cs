@@ -8,7 +8,7 @@ using Warehouse.Hardware;
 /// <summary>
 /// Registered as a driver add-in; it targets three device models over serial.
 /// </summary>
-[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Drivers")]
+[Mono.Addins.Extension("/Warehouse/Business/Drivers")]
 internal sealed class CustomEncodingSerialDriver : FiscalPrinterBase2, IAddinDriver
 {
 	public CustomEncodingSerialDriver()

@@ -7,7 +7,7 @@ using Warehouse.Hardware;
 /// <summary>
 /// Customer display driven through the fiscal printer connector base.
 /// </summary>
-[ExtensionAttribute( "/Warehouse/Business/Drivers" )]
+[Extension( "/Warehouse/Business/Drivers" )]
 internal sealed class CustomerDisplayDriver : ConnectorFiscalPrinter<SerialDeviceConnector>, IExternalDisplayController, IConnectableDevice, System.IDisposable {
     public CustomerDisplayDriver ( )
     {

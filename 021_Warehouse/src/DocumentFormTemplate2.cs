@@ -5,7 +5,7 @@ using Warehouse.Business.Documents;
 using Warehouse.Business.Geometry;
 
 [Extension("/Warehouse/Business/Documenting/FormTemplate")]
-sealed class DocumentFormTemplate2 : XmlFormProviderBase
+sealed class WarehouseDocumentFormTemplate2 : XmlFormProviderBase
 {
     /// <summary>
     /// The form data type depends on the localization code, and any code not matched here falls

@@ -4,7 +4,7 @@ using Mono.Addins;
 using Warehouse.Hardware;
 using System.IO.Ports;
 
-[ExtensionAttribute( "/Warehouse/Business/Drivers" )]
+[Extension( "/Warehouse/Business/Drivers" )]
 internal sealed class ErrorHandlingSerialDriver : BasicSerialDriver, IAddinDriver {
     public ErrorHandlingSerialDriver ( )
     {

@@ -6,7 +6,7 @@ using Warehouse.Business.Devices;
 using Warehouse.Data;
 using Warehouse.Hardware;
 
-[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Drivers")]
+[Mono.Addins.Extension("/Warehouse/Business/Drivers")]
 internal sealed class EthernetPrinterDriver3 : EscPosPrinterDriver<EthernetDeviceConnector>, IAddinDriver
 {
 	public EthernetPrinterDriver3()

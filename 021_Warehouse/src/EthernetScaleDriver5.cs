@@ -8,7 +8,7 @@ using Warehouse.Hardware;
 /// <summary>
 /// Registered under the drivers extension path so the add-in host can discover this scale driver.
 /// </summary>
-[ExtensionAttribute( "/Warehouse/Business/Drivers" )]
+[Extension( "/Warehouse/Business/Drivers" )]
 internal sealed class EthernetScaleDriver5 : TextCommandBase<EthernetDeviceConnector>, IAddinDriver {
     /// <summary>
     /// Georgian letters are replaced one for one by Latin letters before upload; several map to

@@ -9,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-[ExtensionAttribute( "/Warehouse/Business/Drivers" )]
+[Extension( "/Warehouse/Business/Drivers" )]
 internal sealed class FiscalPrinterDriver10 : ClPrinterDriverBase<SerialDeviceConnector>, IAddinDriver {
     private HashSet<DeviceCommands> supportedCommands;
     public FiscalPrinterDriver10 ( )

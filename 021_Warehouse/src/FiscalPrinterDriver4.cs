@@ -7,7 +7,7 @@ using Warehouse.Data;
 using Warehouse.Hardware;
 using Warehouse.Hardware.Drivers;
 
-[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Drivers")]
+[Mono.Addins.Extension("/Warehouse/Business/Drivers")]
 internal sealed class FiscalPrinterDriver4 : LicensedPrinterDriver3<SerialDeviceConnector>, IExternalDisplayController
 {
 	private HashSet<DeviceCommands> _supportedCommands;

@@ -2,7 +2,7 @@ using Warehouse.Business.Devices;
 using Warehouse.Data;
 using Mono.Addins;
 
-[ExtensionAttribute("/Warehouse/Business/Drivers")]
+[Extension("/Warehouse/Business/Drivers")]
 internal sealed class LegacyPrinterDriver : LineDisplayDriver, IAddinDriver
 {
 	public override SerializableDictionary<string, object> GetAttributes ()

@@ -8,7 +8,7 @@ using Warehouse.Presentation;
 /// Class responsible for the integration of the add-in menu items.
 /// </summary>
 [Extension("/Warehouse/Presentation/Menu")]
-sealed class MainMenuLauncher : IMenuLauncher
+sealed class WarehouseMainMenuLauncher : IMenuLauncher
 {
 	FrmMain main;
 

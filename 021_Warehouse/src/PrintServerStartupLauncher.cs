@@ -4,7 +4,7 @@ using System;
 using Warehouse.Business;
 using Warehouse.Hardware.Obrarix.PrintServer;
 
-[ExtensionAttribute( "/Warehouse/Presentation/StartUp" )]
+[Extension( "/Warehouse/Presentation/StartUp" )]
 internal sealed class PrintServerStartupLauncher : IStartupLauncher {
     public PrintServerStartupLauncher ( )
     {

@@ -5,7 +5,7 @@ using Warehouse.Data;
 using Warehouse.Hardware;
 using Warehouse.Hardware.Drivers;
 
-[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Drivers")]
+[Mono.Addins.Extension("/Warehouse/Business/Drivers")]
 internal sealed class SerialDisplayDriver : UsnFiscalPrinter2<SerialDeviceConnector>, IAddinDriver, IExternalDisplayController
 {
 	public SerialDisplayDriver()

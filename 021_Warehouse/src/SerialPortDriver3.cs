@@ -9,7 +9,7 @@ using Warehouse.Business.Entities;
 /// <summary>
 /// Registered fiscal and pre-check printer driver on a serial port.
 /// </summary>
-[ExtensionAttribute( "/Warehouse/Business/Drivers" )]
+[Extension( "/Warehouse/Business/Drivers" )]
 internal sealed class SerialPortDriver3 : LicensedPrinterDriver3<SerialDeviceConnector> {
     public SerialPortDriver3 ( )
     {

@@ -3,7 +3,7 @@ using Warehouse.Business.Devices;
 using Mono.Addins;
 using System;
 
-[ExtensionAttribute( "/Warehouse/Business/Drivers" )]
+[Extension( "/Warehouse/Business/Drivers" )]
 internal sealed class SerialPrinterDriver5 : TimedSerialDriverBase, IAddinDriver {
     public SerialPrinterDriver5 ( )
     {

@@ -7,7 +7,7 @@ using Warehouse.Data;
 using Warehouse.Hardware;
 using Mono.Addins;
 
-[ExtensionAttribute("/Warehouse/Business/Drivers")]
+[Extension("/Warehouse/Business/Drivers")]
 internal sealed class SerialReceiptPrinter : LicensedDriverBase<SerialDeviceConnector>, IAddinDriver
 {
 	/// <summary>

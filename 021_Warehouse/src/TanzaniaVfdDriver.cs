@@ -30,7 +30,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
     private NumberFormatInfo numberFormat = new NumberFormatInfo { NumberDecimalSeparator = ".", NumberGroupSeparator = string.Empty };
     private int fastRetries;
     protected RegistrationResponse registration;
-    protected TokenResponse authToken;
+    protected WarehouseTokenResponse authToken;
     private Thread workerThread;
     private bool stopRequested;
     private string deviceSerial;
@@ -1078,7 +1078,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
                 {
                     using (StreamReader sr = new StreamReader(responseStream))
                     {
-                        this.authToken = JsonConvert.DeserializeObject<TokenResponse>(sr.ReadToEnd());
+                        this.authToken = JsonConvert.DeserializeObject<WarehouseTokenResponse>(sr.ReadToEnd());
                     }
                 }
             }

@@ -6,7 +6,7 @@ using System.IO.Ports;
 /// <summary>
 /// Scale driver that reads fixed frames over serial.
 /// </summary>
-[ExtensionAttribute( "/Warehouse/Business/Drivers" )]
+[Extension( "/Warehouse/Business/Drivers" )]
 internal sealed class WeightScaleDriver : TimedSerialDriverBase, IAddinDriver {
     public WeightScaleDriver ( )
     {

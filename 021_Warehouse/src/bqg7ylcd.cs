@@ -16,7 +16,7 @@ using Warehouse.Hardware;
 using Warehouse.Hardware.Drivers;
 using Warehouse.Hardware.Obrarix.Tanzania;
 
-[ExtensionAttribute("/Warehouse/Business/Drivers")]
+[Extension("/Warehouse/Business/Drivers")]
 sealed class SerialPortDriver : LicensedPrinterBase<SerialDeviceConnector>
 {
 	private HashSet<DeviceCommands> supportedCommands;
@@ -77,10 +77,10 @@ sealed class SerialPortDriver : LicensedPrinterBase<SerialDeviceConnector>
 	}
 }
 
-[ExtensionAttribute("/Warehouse/Business/Documenting/FormTemplate")]
-sealed class DocumentFormTemplate : XmlFormProviderBase
+[Extension("/Warehouse/Business/Documenting/FormTemplate")]
+sealed class WarehouseDocumentFormTemplate : XmlFormProviderBase
 {
-	public DocumentFormTemplate()
+	public WarehouseDocumentFormTemplate()
 	{
 	}
 
@@ -344,7 +344,7 @@ class CashReceiptPrinterDriver2<T0> : LicensedPrinterDriver3<T0>
 	}
 }
 
-[ExtensionAttribute("/Warehouse/Business/Drivers")]
+[Extension("/Warehouse/Business/Drivers")]
 sealed class PasswordSerialDriver : LicensedPrinterDriver
 {
 	public PasswordSerialDriver()

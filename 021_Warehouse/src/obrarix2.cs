@@ -88,16 +88,6 @@ internal interface IReleasable
     void Release();
 }
 
-internal interface IEnumerableSource<T0> : IEnumeratorSource
-{
-    IRecordEnumerator<T0> GetEnumerator();
-}
-
-internal interface IEnumeratorSource
-{
-    IIterator GetIterator();
-}
-
 /// <summary>
 /// Covariant in T0 because the connector is only returned, never accepted.
 /// </summary>

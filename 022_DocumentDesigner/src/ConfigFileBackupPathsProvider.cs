@@ -6,7 +6,7 @@ using Warehouse.Data;
 using Warehouse.Presentation;
 
 [Extension("/Warehouse/Data/ConfigFileBackupPaths")]
-internal sealed class ConfigFileBackupPathsProvider : IConfigFileBackupPathsProvider
+internal sealed class DocumentDesignerConfigFileBackupPathsProvider : IConfigFileBackupPathsProvider
 {
     public static string GetUserBackupPath() => Path.Combine(StoragePaths.UserAppDataFolder, StringDecoder.Decode(-653584261));
     public IEnumerable<string> GetAll()

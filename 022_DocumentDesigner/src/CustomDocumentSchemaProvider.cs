@@ -53,7 +53,7 @@ sealed class CustomDocumentSchemaProvider : DocumentSchemaProvider
 
 	public override void OnFormLoaded (Warehouse.Component.Documenting.Form form, string templatesPath)
 	{
-		var licenseManager = BusinessLicenseConsumer.GetInstance ();
+		var licenseManager = DocumentDesignerBusinessLicenseConsumer.GetInstance ();
 		// Attachments are loaded only with a Licensed fallback status; otherwise the form's
 		// attachments stay untouched.
 		if (licenseManager == null || licenseManager.GetFallbackStatus () != LicenseConsumerStatus.Licensed)

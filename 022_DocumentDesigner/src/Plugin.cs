@@ -20,13 +20,13 @@ using ListView = Warehouse.Component.ListView.ListView;
 using Table = Warehouse.Component.Documenting.Table;
 
 [Extension("/Warehouse/Business/LicenseConsumer")]
-internal sealed class BusinessLicenseConsumer : ILicenseConsumer
+internal sealed class DocumentDesignerBusinessLicenseConsumer : ILicenseConsumer
 {
 	private License m_customLicense;
 	private License m_designerLicense;
-	private static BusinessLicenseConsumer m_instance;
+	private static DocumentDesignerBusinessLicenseConsumer m_instance;
 
-	public BusinessLicenseConsumer()
+	public DocumentDesignerBusinessLicenseConsumer()
 	{
 		Reinit();
 	}
@@ -86,11 +86,11 @@ internal sealed class BusinessLicenseConsumer : ILicenseConsumer
 	/// <returns>
 	/// A <see cref="BusinessLicenseConsumer"/>.
 	/// </returns>
-	public static BusinessLicenseConsumer GetInstance()
+	public static DocumentDesignerBusinessLicenseConsumer GetInstance()
 	{
 		// The instance is fetched from the business domain on first use and cached afterwards; a
 		// null result is not cached and is looked up again on the next call.
-		return m_instance ?? (m_instance = BusinessDomain.GetLicenseConsumer<BusinessLicenseConsumer>());
+		return m_instance ?? (m_instance = BusinessDomain.GetLicenseConsumer<DocumentDesignerBusinessLicenseConsumer>());
 	}
 }
 

@@ -8,7 +8,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Widgets;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Component;
 using Item = Warehouse.Business.Entities.Item;
 

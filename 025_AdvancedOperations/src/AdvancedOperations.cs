@@ -20,7 +20,7 @@ using Warehouse.Business.Documents;
 using Warehouse.Business.Licensing;
 using Warehouse.Presentation.Preview;
 
-[ExtensionAttribute("/Warehouse/Component/KeyShortcuts")]
+[Extension("/Warehouse/Component/KeyShortcuts")]
 internal sealed class ControlF7KeyShortcut : ICustomKeyShortcut
 {
 	public ControlF7KeyShortcut() : base()
@@ -84,7 +84,7 @@ internal sealed class ControlF7KeyShortcut : ICustomKeyShortcut
 	}
 }
 
-[ExtensionAttribute("/Warehouse/Presentation/OperationPrinter")]
+[Extension("/Warehouse/Presentation/OperationPrinter")]
 internal sealed class StockTakingPrinter : IOperationPrinter
 {
 	public StockTakingPrinter() : base()
@@ -202,7 +202,7 @@ internal sealed class WriteOffChooser : ChooseOperation<WriteOff>
 	}
 }
 
-[ExtensionAttribute("/Warehouse/Presentation/EditNewItemPage")]
+[Extension("/Warehouse/Presentation/EditNewItemPage")]
 internal sealed class EditNewItemPage2 : EventBox, IEditNewItemPage
 {
 	[WidgetAttribute()]
@@ -658,7 +658,7 @@ internal sealed class EditNewItemPage2 : EventBox, IEditNewItemPage
 	}
 }
 
-[ExtensionAttribute("/Warehouse/Component/KeyShortcuts")]
+[Extension("/Warehouse/Component/KeyShortcuts")]
 internal sealed class F8KeyShortcut : ICustomKeyShortcut
 {
 	public F8KeyShortcut() : base()
@@ -723,7 +723,7 @@ internal sealed class F8KeyShortcut : ICustomKeyShortcut
 	}
 }
 
-[ExtensionAttribute("/Warehouse/Business/LicenseConsumer")]
+[Extension("/Warehouse/Business/LicenseConsumer")]
 internal sealed class ProductLicenseConsumer : ILicenseConsumer
 {
 	private Warehouse.Business.Licensing.License license;

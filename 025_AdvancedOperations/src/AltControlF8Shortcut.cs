@@ -1,5 +1,5 @@
 using Gdk;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Business;
 using Warehouse.Component;
 using Warehouse.Presentation.Dialogs;

@@ -4,7 +4,7 @@ using System;
 using System.Linq;
 using Warehouse.AdvancedOperations.Business;
 using Warehouse.AdvancedOperations.Business.Bookings;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.AdvancedOperations.Business.Printing;
 using Warehouse.AdvancedOperations.Business.Printing.Verbose;

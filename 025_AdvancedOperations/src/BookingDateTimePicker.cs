@@ -9,6 +9,7 @@ using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Widgets;
+using Object = System.Object;
 using RepeaterButton = Warehouse.Widgets.RepeaterButton;
 
 /// <summary>

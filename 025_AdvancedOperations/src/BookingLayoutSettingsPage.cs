@@ -15,7 +15,7 @@ using Glade;
 /// Registered as a settings page extension; Mono.Addins instantiates it through the parameterless
 /// constructor.
 /// </summary>
-[ExtensionAttribute("/Warehouse/Presentation/Settings")]
+[Extension("/Warehouse/Presentation/Settings")]
 internal sealed class BookingLayoutSettingsPage : SettingsPage {
 	[ WidgetAttribute ]private Table tblBookingsSetupRoot;
 	[ WidgetAttribute ]private Alignment algLayoutStyle;

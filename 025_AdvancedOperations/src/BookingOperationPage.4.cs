@@ -15,6 +15,7 @@ using Warehouse.AdvancedOperations.Business.Bookings;
 using Warehouse.AdvancedOperations.Business.Operations;
 
 using Warehouse.AdvancedOperations.Business;
+using Object = System.Object;
 
 internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<Booking, BookingSaleDetail, BookingDetail>
 {

@@ -21,6 +21,7 @@ using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
+using Action = System.Action;
 using GtkResponseType = Gtk.ResponseType;
 using MessageButtons = Warehouse.Business.MessageButtons;
 

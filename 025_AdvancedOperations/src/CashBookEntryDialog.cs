@@ -9,7 +9,7 @@ using Gtk;
 using System;
 using Warehouse.Data;
 using System.Linq;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 
 /// <summary>
 /// Edits a CashBookEntry in place: OK writes the form values back into the same instance that

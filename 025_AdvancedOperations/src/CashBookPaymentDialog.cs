@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Glade;
 using Gtk;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component;

@@ -2,7 +2,7 @@ using Gtk;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Business;
 using Warehouse.Business.Operations;
 using Warehouse.Component;

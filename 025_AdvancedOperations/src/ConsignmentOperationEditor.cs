@@ -1,4 +1,4 @@
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.AdvancedOperations.Resources;
 using Warehouse.Business;

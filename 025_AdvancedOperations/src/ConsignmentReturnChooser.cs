@@ -3,7 +3,7 @@ using Warehouse.Business;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business;
 using Warehouse.Data;
 using Warehouse.Presentation.Preview;

@@ -1,5 +1,5 @@
 using Warehouse.Business.Documents;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Business;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation;

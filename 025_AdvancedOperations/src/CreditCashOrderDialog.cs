@@ -1,7 +1,7 @@
 using System;
 using Gtk;
 using Warehouse.AdvancedOperations.Business.Documents;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;

@@ -1,7 +1,7 @@
 using System;
 using Gtk;
 using Warehouse.AdvancedOperations.Business;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business.Exceptions;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;

@@ -8,7 +8,7 @@ using Warehouse.Presentation;
 /// <summary>
 /// Provides an editor for the operation 'CRM Activity'.
 /// </summary>
-[Mono.Addins.ExtensionAttribute( "/Warehouse/Presentation/OperationEditor" )]
+[Mono.Addins.Extension( "/Warehouse/Presentation/OperationEditor" )]
 internal sealed class CrmActivityOperationEditor : IOperationEditor
 {
 	/// <summary>

@@ -10,7 +10,7 @@ using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Presentation.Reporting;
 using Warehouse.AdvancedOperations.Business.Documents;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Data.Model;
 using Warehouse.Presentation.Preview;
 

@@ -6,10 +6,10 @@ using Warehouse.Component;
 /// Registers Shift+F6 as the default shortcut for the entry reservations command.
 /// </summary>
 [Mono.Addins.Extension(Path = "/Warehouse/Component/KeyShortcuts")]
-internal sealed class DefaultKeyShortcut : ICustomKeyShortcut
+internal sealed class AdvancedOperationsDefaultKeyShortcut : ICustomKeyShortcut
 {
 
-	public DefaultKeyShortcut()
+	public AdvancedOperationsDefaultKeyShortcut()
 	{ }
 
 	/// <summary>

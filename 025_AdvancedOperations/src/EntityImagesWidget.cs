@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Glade;
 using Warehouse.Presentation;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Widgets;
 using Warehouse.Business.Entities;
 using Warehouse.AdvancedOperations.Editors;

@@ -6,6 +6,7 @@ using Warehouse.Business;
 using Warehouse.Component;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Object = System.Object;
 
 /// <summary>
 /// Dialog that offers one button per given search type and closes with Ok once a type is picked.

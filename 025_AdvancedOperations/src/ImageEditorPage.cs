@@ -7,7 +7,7 @@ using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Widgets;
 

@@ -1,5 +1,5 @@
 using System;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Business.Entities;
 // ReSharper disable UnusedAnonymousMethodSignature
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using Gdk;
 using Gtk;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
@@ -13,6 +13,8 @@ using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
+using Action = System.Action;
+using Object = System.Object;
 using Item = Warehouse.Business.Entities.Item;
 
 // ReSharper disable UnusedAnonymousMethodSignature

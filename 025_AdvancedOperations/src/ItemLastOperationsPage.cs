@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Glade;
 using Gtk;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component;

@@ -9,7 +9,7 @@ using KeyShortcuts = Warehouse.Component.KeyShortcuts;
 /// point.
 /// </summary>
 [Extension("/Warehouse/Component/KeyShortcuts")]
-internal sealed class KeyShortcutProvider : ICustomKeyShortcut
+internal sealed class AdvancedOperationsKeyShortcutProvider : ICustomKeyShortcut
 {
     public string Parent => string.Empty;
     /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Gdk;
 using Gtk;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Editors;
 using Warehouse.Business.Entities;
 using Warehouse.Component;

@@ -19,7 +19,7 @@ using Warehouse.Presentation.SetupAssistant;
 /// group name or as several named types, each with a count and an adult capacity, and rebuilds the
 /// booking plans from them.
 /// </summary>
-internal sealed class LocationsSetupPage : LocationsSetup
+internal sealed class AdvancedOperationsLocationsSetupPage : LocationsSetup
 {
 	private Gtk.Table pageTable;
 	private Gtk.RadioButton singleGroupRadio;
@@ -56,7 +56,7 @@ internal sealed class LocationsSetupPage : LocationsSetup
 		(Translator.GetString("Parking lot"), 2)
 	};
 
-	public LocationsSetupPage()
+	public AdvancedOperationsLocationsSetupPage()
 	{
 	}
 

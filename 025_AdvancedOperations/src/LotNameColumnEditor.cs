@@ -1,7 +1,7 @@
 using Mono.Addins;
 using System.Collections.Generic;
 using System.Linq;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;

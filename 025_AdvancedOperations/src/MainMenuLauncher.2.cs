@@ -18,7 +18,7 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.OS;
 
-internal sealed partial class MainMenuLauncher : IMenuLauncher
+internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 {
     private FrmMain mainForm;
     private static readonly System.Collections.Generic.HashSet<string> itemNames = new System.Collections.Generic.HashSet<string>();

@@ -1,7 +1,7 @@
 using Gtk;
 using Warehouse.AdvancedOperations.Business;
 using Warehouse.AdvancedOperations.Business.Bookings;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.AdvancedOperations.Business.Entities;
 using Warehouse.AdvancedOperations.Business.Operations;
@@ -21,7 +21,7 @@ using System.Linq;
 using System.Threading;
 using Item = Warehouse.Business.Entities.Item;
 
-internal sealed partial class MainMenuLauncher : IMenuLauncher
+internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 {
 	private void PrintWriteOffReceipts(object o, EventArgs args)
 	{
@@ -30,7 +30,7 @@ internal sealed partial class MainMenuLauncher : IMenuLauncher
 		{
 			if (((DialogBase)chooser).Run() == ResponseType.Ok)
 			{
-				FormHelper.PrintSelectedOperations<WriteOff>(chooser, (WriteOff operation) => new WriteOffReceipt(operation), Translator.GetString(StringResolver.ResolveString(-1290999934), null), ((MainMenuLauncher.DelegateCache.Mapper10 == null) ? (MainMenuLauncher.DelegateCache.Mapper10 = new Func<Document[], DialogBase>(MainMenuLauncher.DelegateCache.Instance.CreateDocumentListDialog)) : MainMenuLauncher.DelegateCache.Mapper10));
+				FormHelper.PrintSelectedOperations<WriteOff>(chooser, (WriteOff operation) => new WriteOffReceipt(operation), Translator.GetString(StringResolver.ResolveString(-1290999934), null), ((AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper10 == null) ? (AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper10 = new Func<Document[], DialogBase>(AdvancedOperationsMainMenuLauncher.DelegateCache.Instance.CreateDocumentListDialog)) : AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper10));
 			}
 		}
 		finally
@@ -74,7 +74,7 @@ internal sealed partial class MainMenuLauncher : IMenuLauncher
 		{
 			if (((DialogBase)chooser).Run() == ResponseType.Ok)
 			{
-				FormHelper.PrintSelectedOperations<PurchaseOrder>(chooser, ((MainMenuLauncher.DelegateCache.Mapper21 == null) ? (MainMenuLauncher.DelegateCache.Mapper21 = new Func<PurchaseOrder, DocumentBase>(MainMenuLauncher.DelegateCache.Instance.CreatePurchaseOrderReceipt)) : MainMenuLauncher.DelegateCache.Mapper21), Translator.GetString(StringResolver.ResolveString(-1291000605), null), (Document[] documents) => new PurchaseOrderReceiptsPrintDialog(documents));
+				FormHelper.PrintSelectedOperations<PurchaseOrder>(chooser, ((AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper21 == null) ? (AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper21 = new Func<PurchaseOrder, DocumentBase>(AdvancedOperationsMainMenuLauncher.DelegateCache.Instance.CreatePurchaseOrderReceipt)) : AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper21), Translator.GetString(StringResolver.ResolveString(-1291000605), null), (Document[] documents) => new PurchaseOrderReceiptsPrintDialog(documents));
 			}
 		}
 		finally
@@ -92,7 +92,7 @@ internal sealed partial class MainMenuLauncher : IMenuLauncher
 		{
 			if (((DialogBase)chooser).Run() == ResponseType.Ok)
 			{
-				FormHelper.PrintSelectedOperations<Consignment>(chooser, (Consignment operation) => new ConsignmentProtocol(operation), Translator.GetString(StringResolver.ResolveString(-1291000800), null), ((MainMenuLauncher.DelegateCache.Mapper24 == null) ? (MainMenuLauncher.DelegateCache.Mapper24 = new Func<Document[], DialogBase>(MainMenuLauncher.DelegateCache.Instance.CreateTertiaryDialog)) : MainMenuLauncher.DelegateCache.Mapper24));
+				FormHelper.PrintSelectedOperations<Consignment>(chooser, (Consignment operation) => new ConsignmentProtocol(operation), Translator.GetString(StringResolver.ResolveString(-1291000800), null), ((AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper24 == null) ? (AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper24 = new Func<Document[], DialogBase>(AdvancedOperationsMainMenuLauncher.DelegateCache.Instance.CreateTertiaryDialog)) : AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper24));
 			}
 		}
 		finally
@@ -110,7 +110,7 @@ internal sealed partial class MainMenuLauncher : IMenuLauncher
 		{
 			if (((DialogBase)chooser).Run() == ResponseType.Ok)
 			{
-				FormHelper.PrintSelectedOperations<ConsignmentReturn>(chooser, (ConsignmentReturn operation) => new ConsignmentReturnProtocol(operation), Translator.GetString(StringResolver.ResolveString(-1291000414), null), ((MainMenuLauncher.DelegateCache.Mapper28 == null) ? (MainMenuLauncher.DelegateCache.Mapper28 = new Func<Document[], DialogBase>(MainMenuLauncher.DelegateCache.Instance.CreateQuaternaryDialog)) : MainMenuLauncher.DelegateCache.Mapper28));
+				FormHelper.PrintSelectedOperations<ConsignmentReturn>(chooser, (ConsignmentReturn operation) => new ConsignmentReturnProtocol(operation), Translator.GetString(StringResolver.ResolveString(-1291000414), null), ((AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper28 == null) ? (AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper28 = new Func<Document[], DialogBase>(AdvancedOperationsMainMenuLauncher.DelegateCache.Instance.CreateQuaternaryDialog)) : AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper28));
 			}
 		}
 		finally
@@ -128,7 +128,7 @@ internal sealed partial class MainMenuLauncher : IMenuLauncher
 		{
 			if (((DialogBase)chooser).Run() == ResponseType.Ok)
 			{
-				FormHelper.PrintSelectedOperations<WarrantyCard>(chooser, ((MainMenuLauncher.DelegateCache.Mapper29 == null) ? (MainMenuLauncher.DelegateCache.Mapper29 = new Func<WarrantyCard, DocumentBase>(MainMenuLauncher.DelegateCache.Instance.CreateWarrantyCardDocument)) : MainMenuLauncher.DelegateCache.Mapper29), Translator.GetString(StringResolver.ResolveString(-1291000332), null), (Document[] documents) => new PrintMultipleWarrantyCardsDialog(documents));
+				FormHelper.PrintSelectedOperations<WarrantyCard>(chooser, ((AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper29 == null) ? (AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper29 = new Func<WarrantyCard, DocumentBase>(AdvancedOperationsMainMenuLauncher.DelegateCache.Instance.CreateWarrantyCardDocument)) : AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper29), Translator.GetString(StringResolver.ResolveString(-1291000332), null), (Document[] documents) => new PrintMultipleWarrantyCardsDialog(documents));
 			}
 		}
 		finally
@@ -146,7 +146,7 @@ internal sealed partial class MainMenuLauncher : IMenuLauncher
 		{
 			if (((DialogBase)chooser).Run() == ResponseType.Ok)
 			{
-				FormHelper.PrintSelectedOperations<Promotion>(chooser, ((MainMenuLauncher.DelegateCache.Mapper31 == null) ? (MainMenuLauncher.DelegateCache.Mapper31 = new Func<Promotion, DocumentBase>(MainMenuLauncher.DelegateCache.Instance.CreatePromotionReceipt)) : MainMenuLauncher.DelegateCache.Mapper31), Translator.GetString(StringResolver.ResolveString(-1291000520), null), (Document[] documents) => new PromotionReceiptsPrintDialog(documents));
+				FormHelper.PrintSelectedOperations<Promotion>(chooser, ((AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper31 == null) ? (AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper31 = new Func<Promotion, DocumentBase>(AdvancedOperationsMainMenuLauncher.DelegateCache.Instance.CreatePromotionReceipt)) : AdvancedOperationsMainMenuLauncher.DelegateCache.Mapper31), Translator.GetString(StringResolver.ResolveString(-1291000520), null), (Document[] documents) => new PromotionReceiptsPrintDialog(documents));
 			}
 		}
 		finally
@@ -179,7 +179,7 @@ internal sealed partial class MainMenuLauncher : IMenuLauncher
 	{
 		// The current profile is captured once, before the chooser runs, and reused for every bill
 		// built from the selection.
-		MainMenuLauncher.BookingBillContext context = new MainMenuLauncher.BookingBillContext();
+		AdvancedOperationsMainMenuLauncher.BookingBillContext context = new AdvancedOperationsMainMenuLauncher.BookingBillContext();
 		context.BookingProfile = BookingProfile.GetCurrent();
 		BookingChoice chooser = new BookingChoice(DocumentChoiceType.Print, null, null, null);
 		try
@@ -319,7 +319,7 @@ internal sealed partial class MainMenuLauncher : IMenuLauncher
 	/// </summary>
 	private void RecalculateCosts(object o, EventArgs args)
 	{
-		MainMenuLauncher.FilterState filterState = new MainMenuLauncher.FilterState();
+		AdvancedOperationsMainMenuLauncher.FilterState filterState = new AdvancedOperationsMainMenuLauncher.FilterState();
 		if (BusinessDomain.AppConfiguration.ItemsManagementUseLots)
 		{
 			MessageError.ShowDialog(Translator.GetString(StringResolver.ResolveString(-1291001130), null), ErrorSeverity.Warning, null, MessageButtons.OK);
@@ -343,7 +343,7 @@ internal sealed partial class MainMenuLauncher : IMenuLauncher
 			filterState.LocationIds = new HashSet<long>(dialog.GetSelectedLocationIds());
 			// Each selected group id is expanded into its item ids. An empty selection leaves the
 			// set empty, which the filter then treats as no item restriction.
-			filterState.ItemIds = new HashSet<long>(dialog.GetSelectedItemGroupIds().SelectMany(((MainMenuLauncher.DelegateCache.Provider2 == null) ? (MainMenuLauncher.DelegateCache.Provider2 = new Func<long, IEnumerable<long>>(MainMenuLauncher.DelegateCache.Instance.GetItemIdsForPartner)) : MainMenuLauncher.DelegateCache.Provider2)));
+			filterState.ItemIds = new HashSet<long>(dialog.GetSelectedItemGroupIds().SelectMany(((AdvancedOperationsMainMenuLauncher.DelegateCache.Provider2 == null) ? (AdvancedOperationsMainMenuLauncher.DelegateCache.Provider2 = new Func<long, IEnumerable<long>>(AdvancedOperationsMainMenuLauncher.DelegateCache.Instance.GetItemIdsForPartner)) : AdvancedOperationsMainMenuLauncher.DelegateCache.Provider2)));
 			// A non-empty group selection that yields no items is stopped here, because an empty
 			// item set would otherwise widen the run to every item.
 			noItemsFound = dialog.GetSelectedItemGroupIds().Length > 0 && filterState.ItemIds.Count == 0;
@@ -372,13 +372,13 @@ internal sealed partial class MainMenuLauncher : IMenuLauncher
 		// Signalled by the progress dialog's response, which lets the calculator see a stop
 		// request. It is checked again after the job to tell cancellation from success.
 		filterState.Closed = new ManualResetEvent(false);
-		MainMenuLauncher.ProgressReporter reporter = new MainMenuLauncher.ProgressReporter();
+		AdvancedOperationsMainMenuLauncher.ProgressReporter reporter = new AdvancedOperationsMainMenuLauncher.ProgressReporter();
 		reporter.Filter = filterState;
 		reporter.Dialog = new MessageProgress(Translator.GetString(StringResolver.ResolveString(-1291001666), null), Translator.GetString(StringResolver.ResolveString(-1290967868), null), null, false);
 		DateTime? endDate;
 		try
 		{
-			MainMenuLauncher.RecalculationJob job = new MainMenuLauncher.RecalculationJob();
+			AdvancedOperationsMainMenuLauncher.RecalculationJob job = new AdvancedOperationsMainMenuLauncher.RecalculationJob();
 			job.Progress = reporter;
 			job.Progress.Dialog.CustomProgressText = true;
 			job.Progress.Dialog.Response += new ResponseHandler(job.Progress.Filter.OnClosed);
@@ -444,7 +444,7 @@ internal sealed partial class MainMenuLauncher : IMenuLauncher
 	/// </summary>
 	private void UpdateItemAvailability(object o, EventArgs args)
 	{
-		MainMenuLauncher.AvailabilityUpdateState state = new MainMenuLauncher.AvailabilityUpdateState();
+		AdvancedOperationsMainMenuLauncher.AvailabilityUpdateState state = new AdvancedOperationsMainMenuLauncher.AvailabilityUpdateState();
 		LicenseStatusConsumer consumer = LicenseStatusConsumer.GetInstance();
 		if (consumer == null || consumer.Status != LicenseConsumerStatus.Valid)
 		{
@@ -515,7 +515,7 @@ internal sealed partial class MainMenuLauncher : IMenuLauncher
 			int commandTimeout = dataAccessProvider.CommandTimeout;
 			try
 			{
-				MainMenuLauncher.LocationFilter2 locationFilter = new MainMenuLauncher.LocationFilter2();
+				AdvancedOperationsMainMenuLauncher.LocationFilter2 locationFilter = new AdvancedOperationsMainMenuLauncher.LocationFilter2();
 				// Raised for the duration of the rebuild and restored in the finally below, even
 				// after an error or a cancel.
 				dataAccessProvider.CommandTimeout = 100000;

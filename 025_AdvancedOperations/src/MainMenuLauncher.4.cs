@@ -13,10 +13,8 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.AdvancedOperations.Business.Operations;
 
-internal sealed partial class MainMenuLauncher : IMenuLauncher
+internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 {
-	private FrmMain mainForm;
-
 	#region Commands
 
 	/// <summary>

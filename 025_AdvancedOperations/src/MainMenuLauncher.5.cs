@@ -13,8 +13,8 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Mono.Addins;
 
-[ExtensionAttribute("/Warehouse/Presentation/Menu")]
-internal sealed partial class MainMenuLauncher : IMenuLauncher
+[Extension("/Warehouse/Presentation/Menu")]
+internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 {
     private sealed partial class DelegateCache
     {
@@ -378,12 +378,12 @@ internal sealed partial class MainMenuLauncher : IMenuLauncher
         internal string GetText41 () { return Translator.GetString (StringResolver.ResolveString (-1291008782), null); }
 
         /// <summary>
-        /// Does no work itself and only forwards to MainMenuLauncher.RegisterAddonForms. The sender
+        /// Does no work itself and only forwards to AdvancedOperationsMainMenuLauncher.RegisterAddonForms. The sender
         /// and event arguments are ignored.
         /// </summary>
         internal void RunCommand1 (object sender, EventArgs e)
         {
-            MainMenuLauncher.RegisterAddonForms ();
+            AdvancedOperationsMainMenuLauncher.RegisterAddonForms ();
         }
 
         internal string GetText42 () { return Translator.GetString (StringResolver.ResolveString (-1290941362), null); }

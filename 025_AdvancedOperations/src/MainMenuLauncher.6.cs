@@ -12,7 +12,7 @@ using Warehouse.Business.Operations;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 
-internal sealed partial class MainMenuLauncher : IMenuLauncher {
+internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher {
     private sealed partial class DelegateCache {
         /// <summary>
         /// Each pair carries the activity type's Id as an invariant-free ToString() key with its

@@ -19,7 +19,7 @@ using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.OS;
 using Warehouse.Presentation.Workflow;
 
-internal sealed partial class MainMenuLauncher : IMenuLauncher
+internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 {
     /// <summary>
     /// Builds every extended menu entry, restriction node and report node into the main form, in

@@ -9,6 +9,7 @@ using Warehouse.AdvancedOperations.Sync.Commands;
 using Mono.Addins;
 using Warehouse.Presentation;
 using Warehouse.Business;
+using Action = System.Action;
 
 [Extension ("/Warehouse/Presentation/OperationChoose/Customizer")]
 internal sealed class OperationChooseCustomizer: IOperationChooseCustomizer

@@ -16,7 +16,7 @@ using Warehouse.Presentation.Widgets;
 /// Grid column that lists the item's partner codes matching the partner of the operation being
 /// edited, joined with commas.
 /// </summary>
-[ExtensionAttribute("/Warehouse/Presentation/OperationPropertyEditor")]
+[Extension("/Warehouse/Presentation/OperationPropertyEditor")]
 internal sealed class OperationPartnerCodeEditor : OperationPropertyEditor
 {
 	private WbpOperationBase _operationDialog;

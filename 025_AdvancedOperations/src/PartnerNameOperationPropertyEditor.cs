@@ -13,7 +13,7 @@ using Warehouse.Presentation.Widgets;
 /// <summary>
 /// A free-text 'partner' operation property editor.
 /// </summary>
-[Mono.Addins.ExtensionAttribute( "/Warehouse/Presentation/OperationPropertyEditor" )]
+[Mono.Addins.Extension( "/Warehouse/Presentation/OperationPropertyEditor" )]
 internal sealed class PartnerNameOperationPropertyEditor : OperationPropertyEditor
 {
 	private WbpOperationBase page;

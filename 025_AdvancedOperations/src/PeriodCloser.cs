@@ -7,7 +7,7 @@ using Warehouse.Data;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 
 internal sealed partial class PeriodCloser
 {

@@ -13,7 +13,7 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Search;
 using Warehouse.Presentation.Preview;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 
 /// <summary>
 /// Chooser for price change documents. Partner, location and total columns are turned off, and

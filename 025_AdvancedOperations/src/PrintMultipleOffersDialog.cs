@@ -3,7 +3,7 @@ using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 
 /// <summary>
 /// Prints several offer receipts in one run; currency and locale defaults are kept in add-in

@@ -1,6 +1,6 @@
 using Gtk;
 
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Business;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;

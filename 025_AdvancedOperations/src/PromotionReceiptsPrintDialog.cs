@@ -3,7 +3,7 @@ using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 
 /// <summary>
 /// Batch print dialog for promotion receipts; the overrides keep its default currency and locale in

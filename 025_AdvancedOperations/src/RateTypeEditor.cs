@@ -15,6 +15,7 @@ using Warehouse.Presentation.Dialogs;
 using o = Warehouse.AdvancedOperations.Business.StringResources;
 using Warehouse.Business.Entities;
 using Warehouse.AdvancedOperations.Business.Bookings;
+using Object = System.Object;
 
 internal sealed class RateTypeEditor: DialogBase {
     [Widget]

@@ -6,7 +6,7 @@ using Warehouse.Presentation;
 /// main form exists.
 /// </summary>
 [Mono.Addins.Extension("/Warehouse/Presentation/StartUp")]
-internal sealed class StartupLauncher : IStartupLauncher
+internal sealed class AdvancedOperationsStartupLauncher : IStartupLauncher
 {
     public void Launch(Action<string> progressCallback)
     {

@@ -7,9 +7,9 @@ using Warehouse.Presentation.SetupAssistant;
 /// Setup assistant purpose; Ordinal places it among the other purposes.
 /// </summary>
 [Extension("/Warehouse/Presentation/SetupAssistant/Purpose")]
-internal sealed class StartupPagePurpose: PurposeBase
+internal sealed class AdvancedOperationsStartupPagePurpose: PurposeBase
 {
-	public StartupPagePurpose ()
+	public AdvancedOperationsStartupPagePurpose ()
 	{
 	}
 

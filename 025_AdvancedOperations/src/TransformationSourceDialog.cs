@@ -15,6 +15,7 @@ using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Preview;
+using Object = System.Object;
 
 /// <summary>
 /// Dialog for choosing one or more existing documents of the type picked in the combo as the source

@@ -11,7 +11,7 @@ using Warehouse.Widgets;
 using Warehouse.Widgets.Dialogs;
 using Configuration = Warehouse.AdvancedOperations.Business.Configuration;
 
-[ExtensionAttribute("/Warehouse/Presentation/EditNewUserMainWidget")]
+[Extension("/Warehouse/Presentation/EditNewUserMainWidget")]
 internal sealed class UserImageWidget : EditNewUserMainWidget
 {
 	private long userId;

@@ -1,6 +1,6 @@
 using System;
 using Gtk;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Entities;

@@ -5,7 +5,7 @@ using Warehouse.Presentation;
 /// <summary>
 /// Startup page registered through the WorkBook extension path. Opening it creates a DebitNotePage.
 /// </summary>
-[ExtensionAttribute("/Warehouse/Presentation/WorkBook")]
+[Extension("/Warehouse/Presentation/WorkBook")]
 internal sealed class WorkBookPage3 : StartupPage
 {
     public WorkBookPage3() : base(Translator.GetString(StringResolver.ResolveString(-1290978900)), StringResolver.ResolveString(-1291024714)) { }

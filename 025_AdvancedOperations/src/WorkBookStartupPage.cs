@@ -7,10 +7,10 @@ using Warehouse.Presentation;
 /// Startup page that opens the offer operation page.
 /// </summary>
 [Extension(Path = "/Warehouse/Presentation/WorkBook")]
-internal sealed class WorkBookStartupPage : StartupPage
+internal sealed class AdvancedOperationsWorkBookStartupPage : StartupPage
 {
 
-	public WorkBookStartupPage()
+	public AdvancedOperationsWorkBookStartupPage()
 		: base(Translator.GetString("Warehouse Plus"), "iconStartupBooking")
 	{ }
 

@@ -12,9 +12,9 @@ using Warehouse.Presentation;
 /// choosing it opens a sales order page.
 /// </summary>
 [Extension("/Warehouse/Presentation/WorkBook")]
-internal sealed class WorkBookStartupPage2 : StartupPage
+internal sealed class AdvancedOperationsWorkBookStartupPage2 : StartupPage
 {
-    public WorkBookStartupPage2()
+    public AdvancedOperationsWorkBookStartupPage2()
         : base(Translator.GetString("Resources in the object"), "Warehouse.Presentation.Images.StartPage.Initial.Preview._ReSoursesInTheObject.png")
     {
     }

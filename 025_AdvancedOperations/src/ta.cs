@@ -13,8 +13,9 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Permissions;
 using Warehouse.Component;
+using Key = Gdk.Key;
 
-[ExtensionAttribute("/Warehouse/Component/KeyShortcuts")]
+[Extension("/Warehouse/Component/KeyShortcuts")]
 internal sealed class DeletePeriodShortcut : ICustomKeyShortcut
 {
     public DeletePeriodShortcut() { }

@@ -26,7 +26,7 @@ namespace Warehouse.Exchange.Exchangers
 	/// Registered at this extension path so the host lists it among document exporters rather than
 	/// table exchangers.
 	/// </summary>
-	[Mono.Addins.ExtensionAttribute("/Warehouse/Component/DocumentExchange")]
+	[Mono.Addins.Extension("/Warehouse/Component/DocumentExchange")]
 	internal class ArmenianInvoiceExporter : ExchangerBase, IDocumentExporter
 	{
 		#region Constructors

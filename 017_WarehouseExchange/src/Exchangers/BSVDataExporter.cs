@@ -5,7 +5,7 @@ namespace Warehouse.Exchange.Exchangers
 	/// <summary>
 	/// BSV: semicolon-separated text; the shared export logic is in SVDataExporter.
 	/// </summary>
-	[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Exchange")]
+	[Mono.Addins.Extension("/Warehouse/Business/Exchange")]
 	internal class BSVDataExporter : SVDataExporter
 	{
 		/// <summary>

@@ -5,7 +5,7 @@ namespace Warehouse.Exchange.Exchangers
 	/// <summary>
 	/// BSV import: semicolon-separated text; parsing is in SVDataImporter.
 	/// </summary>
-	[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Exchange")]
+	[Mono.Addins.Extension("/Warehouse/Business/Exchange")]
 	internal class BSVDataImporter : SVDataImporter
 	{
 		/// <summary>

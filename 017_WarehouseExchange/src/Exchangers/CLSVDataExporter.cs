@@ -5,7 +5,7 @@ namespace Warehouse.Exchange.Exchangers
 	/// <summary>
 	/// CLSV: the comma-separated variant of the shared SV export logic.
 	/// </summary>
-	[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Exchange")]
+	[Mono.Addins.Extension("/Warehouse/Business/Exchange")]
 	internal class CLSVDataExporter : SVDataExporter
 	{
 		/// <summary>

@@ -5,7 +5,7 @@ namespace Warehouse.Exchange.Exchangers
 	/// <summary>
 	/// CLSV import: comma-separated text read through SVDataImporter.
 	/// </summary>
-	[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Exchange")]
+	[Mono.Addins.Extension("/Warehouse/Business/Exchange")]
 	internal class CLSVDataImporter : SVDataImporter
 	{
 		/// <summary>

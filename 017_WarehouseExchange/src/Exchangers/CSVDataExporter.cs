@@ -5,7 +5,7 @@ namespace Warehouse.Exchange.Exchangers
 	/// <summary>
 	/// CSV: semicolon-separated export through SVDataExporter.
 	/// </summary>
-	[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Exchange")]
+	[Mono.Addins.Extension("/Warehouse/Business/Exchange")]
 	internal class CSVDataExporter : SVDataExporter
 	{
 		/// <summary>

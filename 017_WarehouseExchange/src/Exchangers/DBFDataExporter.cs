@@ -13,7 +13,7 @@ using Warehouse.Licensing;
 
 namespace Warehouse.Exchange.Exchangers
 {
-	[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Exchange")]
+	[Mono.Addins.Extension("/Warehouse/Business/Exchange")]
 	internal partial class DBFDataExporter : ExchangerBase, IDataExporter
 	{
 		public DBFDataExporter() { }

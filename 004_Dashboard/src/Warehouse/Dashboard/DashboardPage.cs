@@ -16,6 +16,7 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Visualization;
 using Warehouse.Widgets;
+using Timer = System.Timers.Timer;
 
 using static Warehouse.Presentation.PresentationDomain;
 

@@ -12,6 +12,7 @@ using Warehouse.Component.ListView;
 using Warehouse.Data.Model;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation;
+using Object = System.Object;
 
 namespace Warehouse.TouchScreen
 {

@@ -144,7 +144,7 @@ namespace Warehouse.DocumentDesigner
 
 			// The XML tab is shown only when a license consumer instance exists and reports
 			// Licensed.
-			_notebook[2].Visible = BusinessLicenseConsumer.GetInstance()?.Status == LicenseConsumerStatus.Licensed;
+			_notebook[2].Visible = DocumentDesignerBusinessLicenseConsumer.GetInstance()?.Status == LicenseConsumerStatus.Licensed;
 
 			// Tree rows can be dragged only within this application and dropped only back onto the
 			// same tree view.
@@ -164,7 +164,7 @@ namespace Warehouse.DocumentDesigner
 			});
 		}
 
-		public string DockLayoutFile { get; set; } = ConfigFileBackupPathsProvider.GetUserBackupPath();
+		public string DockLayoutFile { get; set; } = DocumentDesignerConfigFileBackupPathsProvider.GetUserBackupPath();
 
 		public void LoadDocumentStructure()
 		{

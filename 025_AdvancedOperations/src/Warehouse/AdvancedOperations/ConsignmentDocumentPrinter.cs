@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.Business;
 using Warehouse.Business.Entities;

@@ -12,9 +12,9 @@ namespace Warehouse.AdvancedOperations
     using TreeView = Gtk.TreeView;
 
     [Mono.Addins.Extension("/Warehouse/Presentation/Menu")]
-    internal sealed partial class MainMenuLauncher : IMenuLauncher
+    internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
     {
-        public MainMenuLauncher() { }
+        public AdvancedOperationsMainMenuLauncher() { }
 
         /// <summary>
         /// Static, so every launcher sees the same instance.

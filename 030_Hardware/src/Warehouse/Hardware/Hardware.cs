@@ -93,7 +93,7 @@ public abstract class BimcoScale : ElectronicScaleBase
                 }
                 catch (TimeoutException)
                 { Thread.Sleep(MSG_SEND_RETRY_WAIT); }
-                catch (CommandNotAcknoledgedException)
+                catch (CommandNotAcknowledgedException)
                 { }
                 catch (System.IO.IOException)
                 {
@@ -136,7 +136,7 @@ public abstract class BimcoScale : ElectronicScaleBase
         // Anything short of the full 4 bytes counts as not acknowledged, which lets SendMessage
         // retry.
         if (response.Count != RESPONSE_SIZE)
-            throw new CommandNotAcknoledgedException("Unable to receive acknoledgement from the scale");
+            throw new CommandNotAcknowledgedException("Unable to receive acknoledgement from the scale");
         return response.ToArray();
     }
     private static Double DecodeValue(Byte[] bytes)
@@ -253,7 +253,7 @@ public abstract class MettlerToledoScale : ElectronicScaleBase
                 }
                 catch (TimeoutException)
                 { Thread.Sleep(MSG_SEND_RETRY_WAIT); }
-                catch (CommandNotAcknoledgedException)
+                catch (CommandNotAcknowledgedException)
                 { }
                 catch (System.IO.IOException)
                 {
@@ -293,7 +293,7 @@ public abstract class MettlerToledoScale : ElectronicScaleBase
         // least 29 bytes, so a short reply makes GetRange throw an ArgumentException, which no
         // catch in SendMessage handles.
         if (response.Count == 0)
-            throw new CommandNotAcknoledgedException("Unable to receive acknoledgement from the scale");
+            throw new CommandNotAcknowledgedException("Unable to receive acknoledgement from the scale");
         return response.ToArray();
     }
     private void UnpackMessage(IEnumerable<Byte> receivedMessage)
@@ -376,7 +376,7 @@ public abstract class VediaScale : ElectronicScaleBase
                 }
                 catch (TimeoutException)
                 { Thread.Sleep(MSG_SEND_RETRY_WAIT); }
-                catch (CommandNotAcknoledgedException)
+                catch (CommandNotAcknowledgedException)
                 { }
                 catch (System.IO.IOException)
                 {
@@ -414,7 +414,7 @@ public abstract class VediaScale : ElectronicScaleBase
             }
         }
         if (response.Count == 0)
-            throw new CommandNotAcknoledgedException("Unable to receive acknoledgement from the scale");
+            throw new CommandNotAcknowledgedException("Unable to receive acknoledgement from the scale");
         return response.ToArray();
     }
     private static Double DecodeValue(Byte[] bytes, int start, int size)

@@ -18,7 +18,7 @@ namespace Warehouse.Dashboard.Visualization {
     /// Registered as an add-in at this extension path so the dashboard can discover and create this
     /// visualizer.
     /// </summary>
-    [ExtensionAttribute("/Warehouse/Presentation/Visualization")]
+    [Extension("/Warehouse/Presentation/Visualization")]
     public class PieVisualizer : DataQueryVisualizer {
 
         private readonly LegendPanel              legend;

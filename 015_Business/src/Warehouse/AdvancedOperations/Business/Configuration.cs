@@ -14,7 +14,7 @@ namespace Warehouse.AdvancedOperations.Business
 	/// it. Each setting below is a property whose ConfigurationMember attribute gives its default
 	/// text, its storage key and its scope. The field beside each property holds the current value.
 	/// </summary>
-	[Mono.Addins.ExtensionAttribute("/Warehouse/Business/Config")]
+	[Mono.Addins.Extension("/Warehouse/Business/Config")]
 	public class Configuration : ConfigurationBase, IConfigurationAddin
 	{
 		private static Type dataAccessExtenderType;

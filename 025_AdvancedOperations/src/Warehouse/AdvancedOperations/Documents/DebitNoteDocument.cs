@@ -5,7 +5,7 @@ using Warehouse.Business.Entities;
 using Warehouse.AdvancedOperations.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Operations;
-using Configuration;
+using static Configuration;
 
 namespace Warehouse.AdvancedOperations.Documents
 {

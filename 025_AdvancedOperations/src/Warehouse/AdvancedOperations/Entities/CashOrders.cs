@@ -1,7 +1,7 @@
 using Warehouse.Business.Entities;
 using Warehouse.Business.Documenting;
 using Warehouse.Business;
-using Configuration;
+using static Configuration;
 
 namespace Warehouse.AdvancedOperations.Entities
 {

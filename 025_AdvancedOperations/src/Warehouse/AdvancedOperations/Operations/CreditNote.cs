@@ -7,7 +7,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Business;
 using Warehouse.Business.Operations;
 using Mono.Addins;
-using Configuration;
+using static Configuration;
 
 namespace Warehouse.AdvancedOperations.Operations
 {

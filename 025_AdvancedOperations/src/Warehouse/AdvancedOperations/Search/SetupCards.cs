@@ -39,7 +39,7 @@ namespace Warehouse.AdvancedOperations.Search
 
 		protected override LocationsSetup CreateLocationsSetup()
 		{
-			return new LocationsSetupPage();
+			return new AdvancedOperationsLocationsSetupPage();
 		}
 	}
 

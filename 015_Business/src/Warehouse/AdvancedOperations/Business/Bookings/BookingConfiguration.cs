@@ -8,7 +8,7 @@ namespace Warehouse.AdvancedOperations.Business.Bookings
     /// Picked up as a configuration add-in through the extension path; every setting is stored per
     /// workstation.
     /// </summary>
-    [ExtensionAttribute("/Warehouse/Business/Config")]
+    [Extension("/Warehouse/Business/Config")]
     public class BookingConfiguration : ConfigurationBase, IConfigurationAddin
     {
         #region Member variables

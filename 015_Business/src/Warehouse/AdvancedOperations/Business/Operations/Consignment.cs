@@ -14,7 +14,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations {
     /// Registered as a Mono.Addins extension under the business operations path so the host finds
     /// it as an additional operation type.
     /// </summary>
-    [ExtensionAttribute("/Warehouse/Business/Operations")]
+    [Extension("/Warehouse/Business/Operations")]
     public class Consignment : Operation<ConsignmentDetail>, IAdditionalOperation {
 
         public Consignment() {

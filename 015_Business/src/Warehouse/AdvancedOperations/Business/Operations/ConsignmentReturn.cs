@@ -8,7 +8,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations {
     using Warehouse.Business.Entities;
     using Warehouse.Business.Documents;
 
-    [ExtensionAttribute("/Warehouse/Business/Operations")]
+    [Extension("/Warehouse/Business/Operations")]
     public class ConsignmentReturn : Operation<ConsignmentReturnDetail>, IAdditionalOperation {
 
         public ConsignmentReturn() {

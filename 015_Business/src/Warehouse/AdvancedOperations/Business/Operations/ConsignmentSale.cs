@@ -9,7 +9,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations {
     /// <summary>
     /// Output of items from stock because of customer consignment
     /// </summary>
-    [ExtensionAttribute("/Warehouse/Business/Operations")]
+    [Extension("/Warehouse/Business/Operations")]
     public class ConsignmentSale : Sale<ConsignmentSaleDetail>, IAdditionalOperation {
 
         public ConsignmentSale() {

@@ -14,7 +14,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations {
     using Warehouse.AdvancedOperations.Business.Documents;
     using Mono.Addins;
 
-    [ExtensionAttribute("/Warehouse/Business/Operations")]
+    [Extension("/Warehouse/Business/Operations")]
     public partial class CreditNote : OperationWithPropertiesBase<CreditNoteDetail>, IAdditionalOperation, IReceiptOperation, ISignedOperation {
 
         public CreditNote() {

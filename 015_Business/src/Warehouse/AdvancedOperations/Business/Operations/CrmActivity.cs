@@ -14,7 +14,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
 	/// Registered as an add-in operation; the constructor fixes the operation type that GetById and
 	/// GetPending also query by.
 	/// </summary>
-	[ExtensionAttribute ("/Warehouse/Business/Operations")]
+	[Extension("/Warehouse/Business/Operations")]
 	public class CrmActivity: OperationWithPropertiesBase
 		<CrmActivityDetail>, IAdditionalOperation
 	{

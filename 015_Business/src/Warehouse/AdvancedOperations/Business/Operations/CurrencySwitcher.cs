@@ -6,7 +6,7 @@ using System.Threading;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
-using Configuration;
+using static Configuration;
 
 
 namespace Warehouse.AdvancedOperations.Business.Operations

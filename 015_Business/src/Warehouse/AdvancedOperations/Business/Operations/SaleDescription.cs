@@ -1,7 +1,7 @@
 namespace Warehouse.AdvancedOperations.Business.Operations
 {
     using Warehouse.Business.Operations;
-    using Configuration;
+    using static Configuration;
     using Data;
     using Warehouse.Data;
     using Warehouse.Data.Model;

@@ -2,7 +2,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
 {
     using Warehouse.Business.Operations;
     using Warehouse.Business.Entities;
-    using Configuration;
+    using static Configuration;
     using Data;
 
     public class SalesOrderDetail : PriceOutOperationDetail

@@ -3,7 +3,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
     using Warehouse.Business.Operations;
     using Mono.Addins;
     using Warehouse.Business;
-    using Configuration;
+    using static Configuration;
     using Data;
     using Warehouse.Data;
     using Warehouse.Data.Model;

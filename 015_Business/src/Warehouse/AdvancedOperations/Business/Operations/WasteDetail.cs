@@ -3,7 +3,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
     using Warehouse.Business.Operations;
     using Warehouse.Business;
     using Warehouse.Business.Entities;
-    using Configuration;
+    using static Configuration;
     using Data;
 
     public class WasteDetail : PriceInOperationDetail

@@ -5,7 +5,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
     using Warehouse.Business;
     using Warehouse.Business.Entities;
     using System.Linq;
-    using Configuration;
+    using static Configuration;
     using Data;
     using Warehouse.Data;
     using Warehouse.Data.Model;

@@ -1,5 +1,5 @@
 using Gtk;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Presentation;

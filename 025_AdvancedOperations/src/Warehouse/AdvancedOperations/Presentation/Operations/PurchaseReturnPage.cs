@@ -2,7 +2,7 @@ using Gtk;
 using System;
 using Newtonsoft.Json;
 using Warehouse.Presentation;
-using Warehouse.AdvancedOperations.Business.Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Operations;

@@ -5,7 +5,7 @@ using System;
 /// Token reply from the device service. The expiry is measured from when this object was created,
 /// not from when the server issued the token.
 /// </summary>
-internal sealed class TokenResponse
+internal sealed class WarehouseTokenResponse
 {
     [JsonProperty("access_token")]
     public string AccessToken { get; set; }

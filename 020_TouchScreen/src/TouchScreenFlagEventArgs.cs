@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Carries one boolean for handlers to read or set. It starts as false.
 /// </summary>
-sealed class FlagEventArgs : EventArgs
+sealed class TouchScreenFlagEventArgs : EventArgs
 {
 	private bool flag;
 

@@ -5,15 +5,15 @@ namespace Warehouse.Hardware.Drivers
     /// <summary>
     /// Raised when a scale's reply is missing or too short. The drivers catch it and retry.
     /// </summary>
-    public class CommandNotAcknoledgedException : SystemException
+    public class CommandNotAcknowledgedException : SystemException
     {
         #region Constructors
 
-        public CommandNotAcknoledgedException()
+        public CommandNotAcknowledgedException()
             : base()
         { }
 
-        public CommandNotAcknoledgedException(string message)
+        public CommandNotAcknowledgedException(string message)
             : base(message) { }
 
         #endregion
