@@ -11,7 +11,7 @@ public static class DataHelper
 {
     private static string productFullName;
 
-    public static string ProductName { get; set; } = "Warehouse";
+    public static string ProductName { get; set; }
 
     /// <summary>The full name; the short name until a start sets one.</summary>
     public static string ProductFullName

@@ -18,13 +18,13 @@ public static class StoragePaths
 
     public static string UserAppDataFolder
     {
-        get => userAppDataFolder ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), DataHelper.ProductName);
+        get => userAppDataFolder ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), DataHelper.ProductName ?? string.Empty);
         set => userAppDataFolder = value;
     }
 
     public static string CommonAppDataFolder
     {
-        get => commonAppDataFolder ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DataHelper.ProductName);
+        get => commonAppDataFolder ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DataHelper.ProductName ?? string.Empty);
         set => commonAppDataFolder = value;
     }
 

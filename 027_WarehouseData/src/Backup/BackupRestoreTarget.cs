@@ -20,7 +20,7 @@ namespace Warehouse.Data.Backup
             get { return connection; }
         }
         private DbConnection connection;
-        private DbTransaction transaction;
+        private System.Data.Common.DbTransaction transaction;
         private DbCommand insert;
         private string table;
         private int columnCount;

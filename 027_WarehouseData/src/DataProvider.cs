@@ -1,0 +1,358 @@
+using System.Data;
+using System.Data.Common;
+using System.Globalization;
+using System.Reflection;
+
+namespace Warehouse.Data;
+
+/// <summary>
+/// Access to the program's database. The SQL providers (MySQL and SQLite) supply the
+/// connections and the dialect; this class runs commands with their values as parameters, maps
+/// rows to objects and keeps each thread's transaction.
+/// </summary>
+public abstract class DataProvider : IDisposable
+{
+    private readonly object connectionsLock = new object();
+    private readonly Dictionary<int, DbConnection> connections = new();
+    private readonly Dictionary<int, TransactionState> transactions = new();
+    private string database;
+
+    /// <summary>Runs before a database's schema is upgraded, with the provider and the version it had.</summary>
+    public static Action<DataProvider, string> BeforeSchemaUpgrade { get; set; }
+
+    protected DataProvider(ITranslationProvider translator, string server, uint serverPort, string user, string password)
+    {
+        Translator = translator;
+        Server = server;
+        ServerPort = serverPort;
+        User = user;
+        Password = password;
+    }
+
+    /// <summary>Creates the provider whose type has the given full name.</summary>
+    public static DataProvider CreateProvider(string typeName, ITranslationProvider translator, string server, uint serverPort, string user, string password)
+    {
+        Type type = typeof(DataProvider).Assembly.GetType(typeName, false) ?? Type.GetType(typeName, false);
+        if (type == null || !typeof(DataProvider).IsAssignableFrom(type))
+            throw new ArgumentException("Unknown data provider: " + typeName, nameof(typeName));
+
+        return (DataProvider) Activator.CreateInstance(type, translator, server, serverPort, user, password);
+    }
+
+    public ITranslationProvider Translator { get; }
+    public string Server { get; }
+    public uint ServerPort { get; }
+    public string User { get; }
+    public string Password { get; }
+    /// <summary>Seconds a connection may take to open.</summary>
+    public int ConnectTimeout { get; set; } = 20;
+    /// <summary>Seconds a command may run.</summary>
+    public int CommandTimeout { get; set; } = 100;
+    public string TypeName => GetType().FullName;
+
+    /// <summary>The database the commands run in; changing it closes the open connections.</summary>
+    public string Database
+    {
+        get => database;
+        set
+        {
+            if (database == value)
+                return;
+            CloseConnections();
+            database = value;
+        }
+    }
+
+    /// <summary>Version of the schema this provider creates.</summary>
+    public virtual string ProviderVersion => "1.0";
+
+    public virtual bool SupportsBackup => false;
+
+    public bool IsDatabaseConnected
+    {
+        get
+        {
+            if (string.IsNullOrEmpty(Database) || !CheckDatabaseExists(Database))
+                return false;
+            try {
+                GetConnection();
+                return true;
+            } catch (DbException) {
+                return false;
+            }
+        }
+    }
+
+    #region What each SQL provider supplies
+
+    /// <summary>A new, closed connection to the database, or to the server when it is null.</summary>
+    protected abstract DbConnection CreateConnection(string databaseName);
+    public abstract bool CheckDatabaseExists(string databaseName);
+    /// <summary>Makes the empty database the schema is then created in.</summary>
+    protected abstract void CreateEmptyDatabaseCore(string databaseName);
+    public abstract void DropDatabase(string databaseName);
+    /// <summary>The schema's column type of an auto-increment primary key.</summary>
+    protected abstract string AutoIdColumn { get; }
+    protected abstract string LastAutoIdSql { get; }
+
+    #endregion
+
+    #region Databases
+
+    /// <summary>
+    /// Creates the database with the schema that ships with the program, and makes it the current one.
+    /// </summary>
+    public void CreateDatabase(string databaseName)
+    {
+        CreateEmptyDatabaseCore(databaseName);
+        Database = databaseName;
+        foreach (string statement in GetSchemaStatements())
+            ExecuteNonQuery(statement);
+        ExecuteNonQuery("INSERT INTO system (Version) VALUES (@version)", new DbParam("version", ProviderVersion));
+    }
+
+    /// <summary>The CREATE statements of the schema, in this provider's dialect.</summary>
+    public IEnumerable<string> GetSchemaStatements()
+    {
+        using Stream stream = typeof(DataProvider).Assembly.GetManifestResourceStream("Warehouse.Data.Schema.sql");
+        using var reader = new StreamReader(stream);
+        string schema = reader.ReadToEnd().Replace("{AUTO_ID}", AutoIdColumn);
+        return schema.Split(';')
+            .Select(s => string.Join("\n", s.Split('\n').Where(line => !line.TrimStart().StartsWith("--"))).Trim())
+            .Where(s => s.Length > 0);
+    }
+
+    #endregion
+
+    #region Commands
+
+    public int ExecuteNonQuery(string sql, params DbParam[] parameters)
+    {
+        using DbCommand command = CreateCommand(GetConnection(), sql, parameters);
+        return command.ExecuteNonQuery();
+    }
+
+    public object ExecuteScalar(string sql, params DbParam[] parameters)
+    {
+        using DbCommand command = CreateCommand(GetConnection(), sql, parameters);
+        object value = command.ExecuteScalar();
+        return value == DBNull.Value ? null : value;
+    }
+
+    public T ExecuteScalar<T>(string sql, params DbParam[] parameters) => ConvertValue<T>(ExecuteScalar(sql, parameters));
+
+    /// <summary>
+    /// A reader of the rows; outside a transaction it has a connection of its own, closed with the reader.
+    /// </summary>
+    public IDataReader ExecuteReader(string sql, params DbParam[] parameters)
+    {
+        DbConnection connection = CurrentTransaction?.Connection;
+        bool own = connection == null;
+        if (own) {
+            connection = CreateConnection(Database);
+            connection.Open();
+        }
+
+        DbCommand command = CreateCommand(connection, sql, parameters);
+        return command.ExecuteReader(own ? CommandBehavior.CloseConnection : CommandBehavior.Default);
+    }
+
+    /// <summary>The first row as a T, or default when there is none.</summary>
+    public T ExecuteObject<T>(string sql, params DbParam[] parameters) => ExecuteList<T>(sql, parameters).FirstOrDefault();
+
+    public List<T> ExecuteList<T>(string sql, params DbParam[] parameters)
+    {
+        var list = new List<T>();
+        using IDataReader reader = ExecuteReader(sql, parameters);
+        var map = new RowMapper(typeof(T), reader);
+        while (reader.Read())
+            list.Add((T) map.Read(reader));
+        return list;
+    }
+
+    public long GetLastAutoId() => ExecuteScalar<long>(LastAutoIdSql);
+
+    private DbCommand CreateCommand(DbConnection connection, string sql, DbParam[] parameters)
+    {
+        DbCommand command = connection.CreateCommand();
+        command.CommandText = sql;
+        command.CommandTimeout = CommandTimeout;
+        command.Transaction = CurrentTransaction?.Transaction;
+        foreach (DbParam param in parameters ?? new DbParam[0]) {
+            DbParameter parameter = command.CreateParameter();
+            parameter.ParameterName = "@" + param.ParameterName.TrimStart('@', '?', ':');
+            parameter.Value = ToDbValue(param.Value);
+            parameter.Direction = param.Direction;
+            command.Parameters.Add(parameter);
+        }
+        return command;
+    }
+
+    private static object ToDbValue(object value) => value switch {
+        null => DBNull.Value,
+        Enum e => Convert.ToInt64(e, CultureInfo.InvariantCulture),
+        _ => value
+    };
+
+    internal static T ConvertValue<T>(object value) => (T) ConvertValue(value, typeof(T));
+
+    internal static object ConvertValue(object value, Type type)
+    {
+        Type target = Nullable.GetUnderlyingType(type) ?? type;
+        if (value == null || value == DBNull.Value)
+            return type.IsValueType && Nullable.GetUnderlyingType(type) == null ? Activator.CreateInstance(type) : null;
+        if (target.IsInstanceOfType(value))
+            return value;
+        if (target.IsEnum)
+            return Enum.ToObject(target, Convert.ToInt64(value, CultureInfo.InvariantCulture));
+        if (target == typeof(bool) && value is string text)
+            return text == "1" || text.Equals("true", StringComparison.OrdinalIgnoreCase);
+        if (target == typeof(DateTime) && value is string date)
+            return DateTime.Parse(date, CultureInfo.InvariantCulture);
+        return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// Turns a row into a T: a single value, an ObjectsContainer filled by position, or an
+    /// object whose properties take the columns of their name or of their [DbColumn] field.
+    /// </summary>
+    private sealed class RowMapper
+    {
+        private readonly Type type;
+        private readonly bool single;
+        private readonly PropertyInfo[] properties;
+
+        public RowMapper(Type type, IDataRecord record)
+        {
+            this.type = type;
+            Type plain = Nullable.GetUnderlyingType(type) ?? type;
+            single = plain.IsPrimitive || plain.IsEnum || plain == typeof(string) || plain == typeof(decimal) ||
+                plain == typeof(DateTime) || plain == typeof(byte[]) || plain == typeof(object);
+            if (single)
+                return;
+
+            bool container = type.IsGenericType && type.Name.StartsWith("ObjectsContainer`", StringComparison.Ordinal);
+            properties = new PropertyInfo[record.FieldCount];
+            for (int i = 0; i < record.FieldCount; i++)
+                properties[i] = container ? type.GetProperty("Value" + (i + 1)) : FindProperty(record.GetName(i));
+        }
+
+        private PropertyInfo FindProperty(string column)
+        {
+            PropertyInfo[] all = type.GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            return all.FirstOrDefault(p => p.GetCustomAttributes<DbColumnAttribute>().Any(a =>
+                       string.Equals(a.FieldName ?? a.DbField.ToString(), column, StringComparison.OrdinalIgnoreCase))) ??
+                   all.FirstOrDefault(p => string.Equals(p.Name, column, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public object Read(IDataRecord record)
+        {
+            if (single)
+                return ConvertValue(record.GetValue(0), type);
+
+            object item = Activator.CreateInstance(type, true);
+            for (int i = 0; i < properties.Length; i++) {
+                PropertyInfo property = properties[i];
+                if (property != null && property.CanWrite)
+                    property.SetValue(item, ConvertValue(record.GetValue(i), property.PropertyType));
+            }
+            return item;
+        }
+    }
+
+    #endregion
+
+    #region Connections and transactions
+
+    private sealed class TransactionState
+    {
+        public DbConnection Connection;
+        public System.Data.Common.DbTransaction Transaction;
+        public int Depth;
+        public bool RollbackOnly;
+    }
+
+    private TransactionState CurrentTransaction
+    {
+        get
+        {
+            lock (connectionsLock)
+                return transactions.TryGetValue(Thread.CurrentThread.ManagedThreadId, out var state) ? state : null;
+        }
+    }
+
+    /// <summary>The calling thread's open connection to the database.</summary>
+    private DbConnection GetConnection()
+    {
+        TransactionState state = CurrentTransaction;
+        if (state != null)
+            return state.Connection;
+
+        int thread = Thread.CurrentThread.ManagedThreadId;
+        lock (connectionsLock) {
+            if (connections.TryGetValue(thread, out DbConnection connection) && connection.State == ConnectionState.Open)
+                return connection;
+
+            connection?.Dispose();
+            connection = CreateConnection(Database);
+            connection.Open();
+            connections[thread] = connection;
+            return connection;
+        }
+    }
+
+    /// <summary>Begins the thread's transaction, or joins the one it is already in.</summary>
+    internal void BeginTransaction(IsolationLevel isolation)
+    {
+        TransactionState state = CurrentTransaction;
+        if (state == null) {
+            DbConnection connection = GetConnection();
+            state = new TransactionState { Connection = connection, Transaction = connection.BeginTransaction(isolation) };
+            lock (connectionsLock)
+                transactions[Thread.CurrentThread.ManagedThreadId] = state;
+        }
+        state.Depth++;
+    }
+
+    /// <summary>
+    /// Ends one level of the thread's transaction; the outermost level commits, unless a level
+    /// inside it rolled back. Returns whether the work stands.
+    /// </summary>
+    internal bool EndTransaction(bool commit)
+    {
+        TransactionState state = CurrentTransaction;
+        if (state == null)
+            return false;
+
+        if (!commit)
+            state.RollbackOnly = true;
+        if (--state.Depth > 0)
+            return !state.RollbackOnly;
+
+        lock (connectionsLock)
+            transactions.Remove(Thread.CurrentThread.ManagedThreadId);
+        using (state.Transaction) {
+            if (state.RollbackOnly)
+                state.Transaction.Rollback();
+            else
+                state.Transaction.Commit();
+        }
+        return !state.RollbackOnly;
+    }
+
+    private void CloseConnections()
+    {
+        lock (connectionsLock) {
+            foreach (DbConnection connection in connections.Values)
+                connection.Dispose();
+            connections.Clear();
+        }
+    }
+
+    #endregion
+
+    public virtual void Dispose()
+    {
+        CloseConnections();
+    }
+}
