@@ -20,7 +20,7 @@ public abstract class DataProvider : IDisposable
     /// <summary>Runs before a database's schema is upgraded, with the provider and the version it had.</summary>
     public static Action<DataProvider, string> BeforeSchemaUpgrade { get; set; }
 
-    protected DataProvider(ITranslationProvider translator, string server, uint serverPort, string user, string password)
+    protected DataProvider(Warehouse.Business.ITranslationProvider translator, string server, uint serverPort, string user, string password)
     {
         Translator = translator;
         Server = server;
@@ -30,7 +30,7 @@ public abstract class DataProvider : IDisposable
     }
 
     /// <summary>Creates the provider whose type has the given full name.</summary>
-    public static DataProvider CreateProvider(string typeName, ITranslationProvider translator, string server, uint serverPort, string user, string password)
+    public static DataProvider CreateProvider(string typeName, Warehouse.Business.ITranslationProvider translator, string server, uint serverPort, string user, string password)
     {
         Type type = typeof(DataProvider).Assembly.GetType(typeName, false) ?? Type.GetType(typeName, false);
         if (type == null || !typeof(DataProvider).IsAssignableFrom(type))
@@ -39,7 +39,7 @@ public abstract class DataProvider : IDisposable
         return (DataProvider) Activator.CreateInstance(type, translator, server, serverPort, user, password);
     }
 
-    public ITranslationProvider Translator { get; }
+    public Warehouse.Business.ITranslationProvider Translator { get; }
     public string Server { get; }
     public uint ServerPort { get; }
     public string User { get; }
@@ -120,6 +120,22 @@ public abstract class DataProvider : IDisposable
         return schema.Split(';')
             .Select(s => string.Join("\n", s.Split('\n').Where(line => !line.TrimStart().StartsWith("--"))).Trim())
             .Where(s => s.Length > 0);
+    }
+
+    #endregion
+
+    #region Configuration
+
+    /// <summary>The value stored under the key for every user, or null when there is none.</summary>
+    public string GetConfigurationByKey(string key) =>
+        ExecuteScalar<string>("SELECT Value FROM configuration WHERE `Key` = @key AND UserID = -1", new DbParam("key", key));
+
+    /// <summary>Stores the value under the key, for the user or, with no user, for everyone.</summary>
+    public void SetConfiguration(string key, long? userId, string value)
+    {
+        var parameters = new[] { new DbParam("key", key), new DbParam("userId", userId ?? -1), new DbParam("value", value) };
+        if (ExecuteNonQuery("UPDATE configuration SET Value = @value WHERE `Key` = @key AND UserID = @userId", parameters) == 0)
+            ExecuteNonQuery("INSERT INTO configuration (`Key`, Value, UserID) VALUES (@key, @value, @userId)", parameters);
     }
 
     #endregion

@@ -90,6 +90,23 @@ public class DataTests
         }
     }
 
+    [Theory, MemberData(nameof(Providers))]
+    public void ConfigurationIsStoredOncePerKeyAndUser(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            Assert.Null(provider.GetConfigurationByKey("Setting"));
+            provider.SetConfiguration("Setting", null, "first");
+            provider.SetConfiguration("Setting", null, "second");
+            provider.SetConfiguration("Setting", 7, "user's");
+            Assert.Equal("second", provider.GetConfigurationByKey("Setting"));
+            Assert.Equal(2, provider.ExecuteScalar<int>("SELECT COUNT(*) FROM configuration"));
+        } finally {
+            Drop(provider);
+        }
+    }
+
     private static OperationType OperationTypeOf(int value) => (OperationType) value;
 
     private class Document
