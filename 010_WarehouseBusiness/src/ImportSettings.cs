@@ -21,6 +21,9 @@ namespace Warehouse.Business
         /// <summary>Location escolhido; null = nenhum.</summary>
         public long? LocationId { get; set; }
 
+        /// <summary>Encoding of the chosen file; null reads it as UTF-8.</summary>
+        public System.Text.Encoding Encoding { get; set; }
+
         /// <summary>
         /// Sets only the Location flag. Container stays null.
         /// </summary>

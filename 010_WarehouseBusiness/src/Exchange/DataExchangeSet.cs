@@ -1,0 +1,48 @@
+using System.Collections;
+using System.Data;
+using System.Globalization;
+using Warehouse.Data;
+
+namespace Warehouse.Business.Exchange
+{
+	/// <summary>
+	/// The data handed to an exporter: a titled table (its last row a footer when HasFooter),
+	/// the type of each column, the fields the columns show, and the entities the rows were made of.
+	/// </summary>
+	public class DataExchangeSet
+	{
+		public string Title { get; }
+		public DataTable Contents { get; }
+		public bool HasFooter { get; }
+		public DataType [] ColumnTypes { get; }
+		public IList Model { get; }
+		public DbField [] ColumnFields { get; }
+
+		public DataExchangeSet (string title, DataTable contents, bool hasFooter, DataType [] columnTypes = null, IList model = null, DbField [] columnFields = null)
+		{
+			Title = title;
+			Contents = contents;
+			HasFooter = hasFooter;
+			ColumnTypes = columnTypes;
+			Model = model;
+			ColumnFields = columnFields;
+		}
+
+		public IEnumerable<string> GetStringHeaderValues ()
+		{
+			return Contents.Columns.Cast<DataColumn> ().Select (column => column.Caption);
+		}
+
+		/// <summary>The row's values as text: dates without their time, an empty date as nothing.</summary>
+		public IEnumerable<string> GetStringRowValues (DataRow row)
+		{
+			for (int i = 0; i < Contents.Columns.Count; i++) {
+				object value = row [i];
+				if (value is DateTime date && ColumnTypes != null && i < ColumnTypes.Length && ColumnTypes [i] == DataType.Date)
+					yield return date == DateTime.MinValue ? string.Empty : date.ToString ("d", CultureInfo.CurrentCulture);
+				else
+					yield return Convert.ToString (value == DBNull.Value ? null : value, CultureInfo.CurrentCulture);
+			}
+		}
+	}
+}
