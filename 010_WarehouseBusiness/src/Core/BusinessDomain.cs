@@ -8,9 +8,19 @@ namespace Warehouse.Business
 	/// <summary>
 	/// Says whether a connected database is accepted; a handler sets Cancelled to refuse it.
 	/// </summary>
-	public class DatabaseConnectedEventArgs : EventArgs
+	public class DatabaseConnectedArgs : EventArgs
 	{
 		public bool Cancelled { get; set; }
+	}
+
+	/// <summary>
+	/// How connecting the configured database ended.
+	/// </summary>
+	public enum DatabaseConnectResult
+	{
+		Connected,
+		DatabaseNotFound,
+		CannotConnect
 	}
 
 	/// <summary>
@@ -32,7 +42,7 @@ namespace Warehouse.Business
 		/// <summary>
 		/// Raised after a database is connected; a handler may refuse it.
 		/// </summary>
-		public static event EventHandler<DatabaseConnectedEventArgs> DatabaseConnected;
+		public static event EventHandler<DatabaseConnectedArgs> DatabaseConnected;
 
 		/// <summary>
 		/// Raised after a new database is created and connected.
@@ -71,25 +81,83 @@ namespace Warehouse.Business
 			AddinManager.Registry.Update (null);
 		}
 
+		public static bool IsDatabaseConnected => DataAccessProvider != null && DataAccessProvider.IsDatabaseConnected;
+
+		/// <summary>
+		/// Makes the provider the configuration names and opens the configured database on it.
+		/// The provider is kept even when the database is missing, so that it can be created.
+		/// </summary>
+		public static DatabaseConnectResult InitDataAccessProvider ()
+		{
+			ConfigurationHolder config = AppConfiguration;
+			DataAccessProvider?.Dispose ();
+			DataAccessProvider = CreateProvider (config.DbProvider, config.DbServer, config.DbServerPort, config.DbUser, config.DbPassword);
+			try {
+				if (!DataAccessProvider.CheckDatabaseExists (config.DbDatabase))
+					return DatabaseConnectResult.DatabaseNotFound;
+
+				DataAccessProvider.Database = config.DbDatabase;
+				return DataAccessProvider.IsDatabaseConnected ? DatabaseConnectResult.Connected : DatabaseConnectResult.CannotConnect;
+			} catch (Exception ex) {
+				ErrorHandling.LogException (ex, ErrorSeverity.Warning);
+				return DatabaseConnectResult.CannotConnect;
+			}
+		}
+
+		/// <summary>
+		/// Whether the server answers with these settings and, when a database is named, holds it.
+		/// </summary>
+		public static bool TryConnect (string provider, string server, uint port, string user, string password, string database)
+		{
+			try {
+				using (DataProvider dataProvider = CreateProvider (provider, server, port, user, password))
+					return string.IsNullOrEmpty (database) ?
+						dataProvider.ExecuteScalar<int> ("SELECT 1") == 1 :
+						dataProvider.CheckDatabaseExists (database);
+			} catch (Exception ex) {
+				ErrorHandling.LogException (ex, ErrorSeverity.Information);
+				return false;
+			}
+		}
+
+		private static DataProvider CreateProvider (string provider, string server, uint port, string user, string password)
+		{
+			DataProvider dataProvider = DataProvider.CreateProvider (provider, Translator.GetHelper (), server, port, user, password);
+			dataProvider.ConnectTimeout = AppConfiguration.DbConnectTimeout;
+			dataProvider.CommandTimeout = AppConfiguration.DbCommandTimeout;
+			return dataProvider;
+		}
+
 		/// <summary>
 		/// Tells the handlers that a database was connected. Returns false when one refused it.
 		/// </summary>
 		public static bool OnDatabaseConnected ()
 		{
 			workflowManager = null;
-			var args = new DatabaseConnectedEventArgs ();
+			AppConfiguration.DatabaseLoad ();
+			var args = new DatabaseConnectedArgs ();
 			DatabaseConnected?.Invoke (null, args);
 			return !args.Cancelled;
 		}
 
+		/// <summary>
+		/// Puts in a new database what the first login needs (an owner without a password, a
+		/// location, a partner and a VAT group) and tells the handlers.
+		/// </summary>
 		public static void OnDatabaseCreated ()
 		{
+			new User { Name = Translator.GetString ("Owner"), UserLevel = UserLevel.Owner }.CommitChanges ();
+			new Location { Name = Translator.GetString ("Default location") }.CommitChanges ();
+			new Partner { Name = Translator.GetString ("Default partner") }.CommitChanges ();
+			new VATGroup { Name = Translator.GetString ("Default VAT group") }.CommitChanges ();
 			DatabaseCreated?.Invoke (null, EventArgs.Empty);
 		}
 
 		public static void Deinitialize ()
 		{
 			LoggedUser = null;
+			DataAccessProvider?.Dispose ();
+			DataAccessProvider = null;
 			if (AddinManager.IsInitialized)
 				AddinManager.Shutdown ();
 		}

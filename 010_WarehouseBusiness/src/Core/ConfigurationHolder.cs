@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Linq.Expressions;
 using System.Reflection;
+using Warehouse.Data;
 
 namespace Warehouse.Business
 {
@@ -34,7 +35,7 @@ namespace Warehouse.Business
 		public string DbServer { get; set; }
 
 		[ConfigurationMember ("3306")]
-		public int DbServerPort { get; set; }
+		public uint DbServerPort { get; set; }
 
 		[ConfigurationMember ("root")]
 		public string DbUser { get; set; }
@@ -159,11 +160,26 @@ namespace Warehouse.Business
 		public void ReloadDatabaseSetting<T> (Expression<Func<T>> setting)
 		{
 			PropertyInfo property = GetProperty (setting);
-			var member = property.GetCustomAttribute<ConfigurationMemberAttribute> ();
+			LoadDatabaseSetting (property, property.GetCustomAttribute<ConfigurationMemberAttribute> ());
+		}
+
+		/// <summary>
+		/// Reads every database setting from the connected database; a setting it does not hold
+		/// gets its default.
+		/// </summary>
+		public void DatabaseLoad ()
+		{
+			foreach (var member in Members)
+				LoadDatabaseSetting (member.Key, member.Value);
+		}
+
+		private void LoadDatabaseSetting (PropertyInfo property, ConfigurationMemberAttribute member)
+		{
 			if (member?.DbKey == null)
 				return;
 
-			string text = BusinessDomain.DataAccessProvider.GetConfigurationByKey (member.DbKey);
+			string text = BusinessDomain.DataAccessProvider.ExecuteScalar<string> (
+				"SELECT Value FROM configuration WHERE `Key` = @key AND UserID = -1", new DbParam ("key", member.DbKey));
 			SetText (property, text ?? member.DefaultValue);
 		}
 
@@ -175,10 +191,19 @@ namespace Warehouse.Business
 		{
 			PropertyInfo property = GetProperty (setting);
 			var member = property.GetCustomAttribute<ConfigurationMemberAttribute> ();
-			if (member?.DbKey != null)
-				BusinessDomain.DataAccessProvider.SetConfiguration (member.DbKey, null, GetText (property));
-			else
+			if (member?.DbKey == null) {
 				SaveConfigSetting (property);
+				return;
+			}
+
+			DataProvider provider = BusinessDomain.DataAccessProvider;
+			var key = new DbParam ("key", member.DbKey);
+			var value = new DbParam ("value", GetText (property));
+			using (var transaction = new DbTransaction (provider)) {
+				if (provider.ExecuteNonQuery ("UPDATE configuration SET Value = @value WHERE `Key` = @key AND UserID = -1", key, value) == 0)
+					provider.ExecuteNonQuery ("INSERT INTO configuration (`Key`, Value, UserID) VALUES (@key, @value, -1)", key, value);
+				transaction.Complete ();
+			}
 		}
 
 		/// <summary>

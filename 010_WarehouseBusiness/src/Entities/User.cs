@@ -1,6 +1,3 @@
-using Warehouse.Data;
-using Warehouse.Data.Model;
-
 namespace Warehouse.Business.Entities
 {
 	/// <summary>
@@ -10,32 +7,21 @@ namespace Warehouse.Business.Entities
 	{
 		public const long DefaultId = 1;
 
-		[DbColumn (DataField.UserId)]
+		private static readonly EntityTable<User> table = new EntityTable<User> ("users",
+			"Code", "Name", "Password", "UserLevel", "GroupID=GroupId", "Deleted");
+
 		public long Id { get; set; } = -1;
-
-		[DbColumn (DataField.UserCode, 255)]
 		public string Code { get; set; } = string.Empty;
-
-		[DbColumn (DataField.UserName, 255)]
 		public string Name { get; set; } = string.Empty;
-
-		[DbColumn (DataField.UserPassword, 255)]
 		public string Password { get; set; } = string.Empty;
-
-		[DbColumn (DataField.UserLevel)]
 		public UserLevel UserLevel { get; set; } = UserLevel.Operator;
-
-		[DbColumn (DataField.UserDeleted)]
+		public long GroupId { get; set; } = 1;
 		public bool Deleted { get; set; }
-
-		[DbColumn (DataField.UserHideItemsPurchasePrice)]
 		public bool HideItemsPurchasePrice { get; set; }
-
-		[DbColumn (DataField.UserLockedLocationId)]
+		/// <summary>The only location the user works in, or -1 for any.</summary>
 		public long LockedLocationId { get; set; } = -1;
 
-		private static readonly CacheEntityCollection<User> cache = new CacheEntityCollection<User> ();
-		public static CacheEntityCollection<User> Cache => cache;
+		public static CacheEntityCollection<User> Cache { get; } = new CacheEntityCollection<User> ();
 
 		/// <summary>
 		/// A user without a password logs in with an empty one.
@@ -47,21 +33,25 @@ namespace Warehouse.Business.Entities
 
 		public User CommitChanges ()
 		{
-			BusinessDomain.DataAccessProvider.AddUpdateUser (this);
-			cache.Set (this);
+			table.Save (this);
+			Cache.Set (this);
 			return this;
 		}
 
-		public static LazyListModel<User> GetAll ()
+		/// <summary>The users that are not deleted.</summary>
+		public static List<User> GetAll ()
 		{
-			return BusinessDomain.DataAccessProvider.GetAllUsers<User> ();
+			return table.GetAll ("Deleted = 0");
 		}
 
 		public static User GetById (long id)
 		{
-			User user = BusinessDomain.DataAccessProvider.GetUserById<User> (id);
-			cache.Set (user);
-			return user;
+			return table.GetById (id);
+		}
+
+		public static User GetByName (string name)
+		{
+			return table.GetFirst ("Name = @name AND Deleted = 0", new Warehouse.Data.DbParam ("name", name));
 		}
 
 		public override string ToString ()

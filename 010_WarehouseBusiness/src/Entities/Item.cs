@@ -1,0 +1,73 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// A good or a service that is bought, kept and sold.
+	/// </summary>
+	public class Item : ICacheableEntity<Item>
+	{
+		private static readonly EntityTable<Item> table = new EntityTable<Item> ("goods",
+			"Code", "BarCode1=BarCode", "Name", "Name2", "Measure1=MUnit", "Ratio=MUnitRatio", "PriceIn=Cost",
+			"PriceOut1=RetailPrice", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted");
+
+		public long Id { get; set; } = -1;
+		public string Code { get; set; } = string.Empty;
+		public string BarCode { get; set; } = string.Empty;
+		public string Name { get; set; } = string.Empty;
+		public string Name2 { get; set; } = string.Empty;
+		public string MUnit { get; set; } = string.Empty;
+		public double MUnitRatio { get; set; } = 1;
+		/// <summary>The purchase price.</summary>
+		public double Cost { get; set; }
+		public double RetailPrice { get; set; }
+		public long VatGroupId { get; set; } = VATGroup.DefaultVATGroupId;
+		public int Type { get; set; }
+		public long GroupId { get; set; } = 1;
+		public bool Deleted { get; set; }
+
+		public static CacheEntityCollection<Item> Cache { get; } = new CacheEntityCollection<Item> ();
+
+		public Item CommitChanges ()
+		{
+			table.Save (this);
+			Cache.Set (this);
+			return this;
+		}
+
+		public VATGroup GetVATGroup ()
+		{
+			return VATGroup.Cache.GetById (VatGroupId);
+		}
+
+		public static List<Item> GetAll ()
+		{
+			return table.GetAll ("Deleted = 0");
+		}
+
+		public static Item GetById (long id)
+		{
+			return table.GetById (id);
+		}
+
+		public static Item GetByCode (string code)
+		{
+			return table.GetFirst ("Code = @code AND Deleted = 0", new DbParam ("code", code));
+		}
+
+		public static Item GetByBarCode (string barCode)
+		{
+			return table.GetFirst ("BarCode1 = @barCode AND Deleted = 0", new DbParam ("barCode", barCode));
+		}
+
+		public static Item GetByName (string name)
+		{
+			return table.GetFirst ("Name = @name AND Deleted = 0", new DbParam ("name", name));
+		}
+
+		public override string ToString ()
+		{
+			return Name;
+		}
+	}
+}

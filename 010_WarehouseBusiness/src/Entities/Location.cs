@@ -1,0 +1,58 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// A place goods are kept and sold from: a store, a warehouse, a restaurant's hall.
+	/// </summary>
+	public class Location : ICacheableEntity<Location>
+	{
+		public const long DefaultId = 1;
+
+		private static readonly EntityTable<Location> table = new EntityTable<Location> ("objects",
+			"Code", "Name", "Name2", "PriceGroup", "GroupID=GroupId", "Deleted");
+
+		public long Id { get; set; } = -1;
+		public string Code { get; set; } = string.Empty;
+		public string Name { get; set; } = string.Empty;
+		public string Name2 { get; set; } = string.Empty;
+		public PriceGroup PriceGroup { get; set; } = PriceGroup.RetailPrice;
+		public long GroupId { get; set; } = 1;
+		public bool Deleted { get; set; }
+
+		public static CacheEntityCollection<Location> Cache { get; } = new CacheEntityCollection<Location> ();
+
+		public Location CommitChanges ()
+		{
+			table.Save (this);
+			Cache.Set (this);
+			return this;
+		}
+
+		public static List<Location> GetAll ()
+		{
+			return table.GetAll ("Deleted = 0");
+		}
+
+		public static Location GetById (long id)
+		{
+			return table.GetById (id);
+		}
+
+		public static Location GetByCode (string code)
+		{
+			return table.GetFirst ("Code = @code AND Deleted = 0", new DbParam ("code", code));
+		}
+
+		/// <summary>The first location that is not deleted.</summary>
+		public static long GetDefaultId ()
+		{
+			return table.GetFirst ("Deleted = 0")?.Id ?? DefaultId;
+		}
+
+		public override string ToString ()
+		{
+			return Name;
+		}
+	}
+}

@@ -1,0 +1,75 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// A customer or supplier.
+	/// </summary>
+	public class Partner : ICacheableEntity<Partner>
+	{
+		public const long DefaultId = 1;
+
+		private static readonly EntityTable<Partner> table = new EntityTable<Partner> ("partners",
+			"Code", "Company=Name", "MOL=LiablePerson", "City", "Address", "Phone=Telephone", "eMail=Email",
+			"TaxNo=TaxNumber", "Bulstat", "PriceGroup", "GroupID=GroupId", "Deleted");
+
+		public long Id { get; set; } = -1;
+		public string Code { get; set; } = string.Empty;
+		public string Name { get; set; } = string.Empty;
+		public string LiablePerson { get; set; } = string.Empty;
+		public string City { get; set; } = string.Empty;
+		public string Address { get; set; } = string.Empty;
+		public string Telephone { get; set; } = string.Empty;
+		public string Email { get; set; } = string.Empty;
+		public string TaxNumber { get; set; } = string.Empty;
+		public string Bulstat { get; set; } = string.Empty;
+		public PriceGroup PriceGroup { get; set; } = PriceGroup.RetailPrice;
+		public long GroupId { get; set; } = 1;
+		public bool Deleted { get; set; }
+
+		public static CacheEntityCollection<Partner> Cache { get; } = new CacheEntityCollection<Partner> ();
+
+		public Partner CommitChanges ()
+		{
+			table.Save (this);
+			Cache.Set (this);
+			return this;
+		}
+
+		public static List<Partner> GetAll ()
+		{
+			return table.GetAll ("Deleted = 0");
+		}
+
+		public static Partner GetById (long id)
+		{
+			return table.GetById (id);
+		}
+
+		public static Partner GetByCode (string code)
+		{
+			return table.GetFirst ("Code = @code AND Deleted = 0", new DbParam ("code", code));
+		}
+
+		public static Partner GetByName (string name)
+		{
+			return table.GetFirst ("Company = @name AND Deleted = 0", new DbParam ("name", name));
+		}
+
+		public static Partner GetByBulstat (string bulstat)
+		{
+			return table.GetFirst ("Bulstat = @bulstat AND Deleted = 0", new DbParam ("bulstat", bulstat));
+		}
+
+		/// <summary>The first partner that is not deleted.</summary>
+		public static long GetDefaultId ()
+		{
+			return table.GetFirst ("Deleted = 0")?.Id ?? DefaultId;
+		}
+
+		public override string ToString ()
+		{
+			return Name;
+		}
+	}
+}

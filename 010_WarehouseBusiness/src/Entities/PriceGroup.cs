@@ -1,0 +1,19 @@
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// Which of an item's prices a partner or a location sells at; stored as its number.
+	/// </summary>
+	public enum PriceGroup
+	{
+		RetailPrice,
+		WholesalePrice,
+		PriceGroup1,
+		PriceGroup2,
+		PriceGroup3,
+		PriceGroup4,
+		PriceGroup5,
+		PriceGroup6,
+		PriceGroup7,
+		PriceGroup8
+	}
+}

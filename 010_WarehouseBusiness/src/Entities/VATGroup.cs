@@ -1,0 +1,43 @@
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// A VAT rate that items are sold with.
+	/// </summary>
+	public class VATGroup : ICacheableEntity<VATGroup>
+	{
+		public const long DefaultVATGroupId = 1;
+
+		private static readonly EntityTable<VATGroup> table = new EntityTable<VATGroup> ("vatgroups",
+			"Code", "Name", "VATValue=VatValue");
+
+		public long Id { get; set; } = -1;
+		public string Code { get; set; } = string.Empty;
+		public string Name { get; set; } = string.Empty;
+		/// <summary>The rate in percent.</summary>
+		public double VatValue { get; set; }
+
+		public static CacheEntityCollection<VATGroup> Cache { get; } = new CacheEntityCollection<VATGroup> ();
+
+		public VATGroup CommitChanges ()
+		{
+			table.Save (this);
+			Cache.Set (this);
+			return this;
+		}
+
+		public static List<VATGroup> GetAll ()
+		{
+			return table.GetAll ();
+		}
+
+		public static VATGroup GetById (long id)
+		{
+			return table.GetById (id);
+		}
+
+		public override string ToString ()
+		{
+			return Name;
+		}
+	}
+}
