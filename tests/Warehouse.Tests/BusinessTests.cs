@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using Warehouse.Business;
+using Warehouse.Business.Entities;
 using Warehouse.Business.Localization;
 using Warehouse.Business.MOTranslator;
 using Warehouse.Data;
@@ -11,17 +13,138 @@ namespace Warehouse.Tests
 	{
 		private readonly string folder = Path.Combine (Path.GetTempPath (), "business-tests-" + Guid.NewGuid ().ToString ("N"));
 		private readonly string oldUserFolder = StoragePaths.UserAppDataFolder;
+		private readonly string oldConfigFile = StoragePaths.ConfigFile;
+
+		public static IEnumerable<object []> Providers => new [] { new object [] { "SQLite" }, new object [] { "MySQL" } };
 
 		public BusinessTests ()
 		{
 			StoragePaths.UserAppDataFolder = folder;
+			StoragePaths.ConfigFile = "business-tests.config";
+			ConfigurationProvider.CustomDefaults.Clear ();
+			BusinessDomain.InitAppConfiguration ();
 		}
 
 		public void Dispose ()
 		{
+			if (BusinessDomain.DataAccessProvider?.Database is string database)
+				BusinessDomain.DataAccessProvider.DropDatabase (database);
+			BusinessDomain.Deinitialize ();
 			StoragePaths.UserAppDataFolder = oldUserFolder;
+			StoragePaths.ConfigFile = oldConfigFile;
 			if (Directory.Exists (folder))
 				Directory.Delete (folder, true);
+		}
+
+		/// <summary>
+		/// Points the configuration at a new database of the kind and connects it as the program
+		/// does; false when no MySQL server is given for the tests.
+		/// </summary>
+		private static bool ConnectNewDatabase (string kind)
+		{
+			ConfigurationHolder config = BusinessDomain.AppConfiguration;
+			string name = "warehouse_test_" + Guid.NewGuid ().ToString ("N").Substring (0, 12);
+			if (kind == "SQLite") {
+				config.DbProvider = typeof (Warehouse.Data.SQLite.DataProvider).FullName;
+				config.DbDatabase = Path.Combine (Path.GetTempPath (), name + ".db3");
+			} else {
+				string [] server = Environment.GetEnvironmentVariable ("WAREHOUSE_TEST_MYSQL")?.Split (';');
+				if (server == null)
+					return false;
+				config.DbProvider = typeof (Warehouse.Data.MySQL.DataProvider).FullName;
+				config.DbServer = server [0];
+				config.DbServerPort = uint.Parse (server [1]);
+				config.DbUser = server [2];
+				config.DbPassword = server [3];
+				config.DbDatabase = name;
+			}
+
+			Assert.Equal (DatabaseConnectResult.DatabaseNotFound, BusinessDomain.InitDataAccessProvider ());
+			BusinessDomain.DataAccessProvider.CreateDatabase (config.DbDatabase);
+			BusinessDomain.OnDatabaseCreated ();
+			Assert.Equal (DatabaseConnectResult.Connected, BusinessDomain.InitDataAccessProvider ());
+			return BusinessDomain.OnDatabaseConnected ();
+		}
+
+		[Fact]
+		public void ConfigurationHasDefaultsAndKeepsSavedSettings ()
+		{
+			ConfigurationHolder config = BusinessDomain.AppConfiguration;
+			Assert.Equal ("Warehouse.Data.SQLite.DataProvider", config.DbProvider);
+			Assert.Equal (3306u, config.DbServerPort);
+			Assert.Equal (2, config.CurrencyPrecision);
+
+			config.DbServer = "db.example";
+			config.SaveSetting (() => config.DbServer);
+			ConfigurationProvider.CustomDefaults ["DbUser"] = "cashier";
+			BusinessDomain.InitAppConfiguration ();
+
+			Assert.Equal ("db.example", BusinessDomain.AppConfiguration.DbServer);
+			Assert.Equal ("cashier", BusinessDomain.AppConfiguration.DbUser);
+			Assert.True (File.Exists (Path.Combine (folder, "business-tests.config")));
+		}
+
+		[Theory, MemberData (nameof (Providers))]
+		public void DatabaseSettingsAreKeptInTheDatabase (string kind)
+		{
+			if (!ConnectNewDatabase (kind))
+				return;
+			ConfigurationHolder config = BusinessDomain.AppConfiguration;
+			config.VATIncluded = true;
+			config.SaveSetting (() => config.VATIncluded);
+			config.SaveSetting (() => config.VATIncluded);
+			config.VATIncluded = false;
+			config.ReloadDatabaseSetting (() => config.VATIncluded);
+
+			Assert.True (config.VATIncluded);
+			Assert.False (File.Exists (ConfigurationProvider.ConfigFilePath));
+		}
+
+		[Fact]
+		public void AHandlerOfDatabaseConnectedRefusesTheDatabase ()
+		{
+			EventHandler<DatabaseConnectedArgs> refuse = (sender, args) => args.Cancelled = true;
+			BusinessDomain.DatabaseConnected += refuse;
+			try {
+				Assert.False (ConnectNewDatabase ("SQLite"));
+			} finally {
+				BusinessDomain.DatabaseConnected -= refuse;
+			}
+			Assert.True (BusinessDomain.OnDatabaseConnected ());
+		}
+
+		[Theory, MemberData (nameof (Providers))]
+		public void ANewDatabaseHasAnOwnerToLogInWith (string kind)
+		{
+			if (!ConnectNewDatabase (kind))
+				return;
+			User owner = Assert.Single (User.GetAll ());
+
+			Assert.Equal (UserLevel.Owner, owner.UserLevel);
+			Assert.True (owner.CheckPassword (string.Empty));
+			Assert.Equal (User.DefaultId, owner.Id);
+			Assert.Equal (Location.DefaultId, Location.GetDefaultId ());
+			Assert.Equal (Partner.DefaultId, Partner.GetDefaultId ());
+			Assert.False (BusinessDomain.TryConnect (BusinessDomain.AppConfiguration.DbProvider, BusinessDomain.AppConfiguration.DbServer,
+				BusinessDomain.AppConfiguration.DbServerPort, BusinessDomain.AppConfiguration.DbUser, BusinessDomain.AppConfiguration.DbPassword, "no_such_database"));
+		}
+
+		[Theory, MemberData (nameof (Providers))]
+		public void EntitiesAreSavedAndLoaded (string kind)
+		{
+			if (!ConnectNewDatabase (kind))
+				return;
+			var item = new Item { Code = "A1", BarCode = "3800001", Name = "Coffee", MUnit = "pcs", Cost = 0.5, RetailPrice = 1.2 }.CommitChanges ();
+			var partner = new Partner { Name = "O'Hara Ltd", City = "Sofia", PriceGroup = PriceGroup.WholesalePrice }.CommitChanges ();
+			item.RetailPrice = 1.5;
+			item.CommitChanges ();
+			Item.Cache.Clear ();
+
+			Item loaded = Item.Cache.GetById (item.Id);
+			Assert.Equal (("A1", "Coffee", "pcs", 0.5, 1.5), (loaded.Code, loaded.Name, loaded.MUnit, loaded.Cost, loaded.RetailPrice));
+			Assert.Equal (item.Id, Item.GetByBarCode ("3800001").Id);
+			Assert.Equal (PriceGroup.WholesalePrice, Partner.GetByName ("O'Hara Ltd").PriceGroup);
+			Assert.Equal (2, Partner.GetAll ().Count);
 		}
 
 		[Fact]
