@@ -20,7 +20,7 @@ public abstract class DataProvider : IDisposable
     /// <summary>Runs before a database's schema is upgraded, with the provider and the version it had.</summary>
     public static Action<DataProvider, string> BeforeSchemaUpgrade { get; set; }
 
-    protected DataProvider(Warehouse.Business.ITranslationProvider translator, string server, uint serverPort, string user, string password)
+    protected DataProvider(ITranslationProvider translator, string server, uint serverPort, string user, string password)
     {
         Translator = translator;
         Server = server;
@@ -30,7 +30,7 @@ public abstract class DataProvider : IDisposable
     }
 
     /// <summary>Creates the provider whose type has the given full name.</summary>
-    public static DataProvider CreateProvider(string typeName, Warehouse.Business.ITranslationProvider translator, string server, uint serverPort, string user, string password)
+    public static DataProvider CreateProvider(string typeName, ITranslationProvider translator, string server, uint serverPort, string user, string password)
     {
         Type type = typeof(DataProvider).Assembly.GetType(typeName, false) ?? Type.GetType(typeName, false);
         if (type == null || !typeof(DataProvider).IsAssignableFrom(type))
@@ -39,7 +39,7 @@ public abstract class DataProvider : IDisposable
         return (DataProvider) Activator.CreateInstance(type, translator, server, serverPort, user, password);
     }
 
-    public Warehouse.Business.ITranslationProvider Translator { get; }
+    public ITranslationProvider Translator { get; }
     public string Server { get; }
     public uint ServerPort { get; }
     public string User { get; }

@@ -9,7 +9,7 @@ namespace Warehouse.Data.SQLite;
 /// </summary>
 public class DataProvider : Warehouse.Data.DataProvider
 {
-    public DataProvider(Warehouse.Business.ITranslationProvider translator, string server, uint serverPort, string user, string password)
+    public DataProvider(ITranslationProvider translator, string server, uint serverPort, string user, string password)
         : base(translator, server, serverPort, user, password)
     {
     }
