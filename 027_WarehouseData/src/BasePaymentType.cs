@@ -12,7 +12,6 @@ public enum BasePaymentType
     Coupon,
     BankTransfer,
     Check,
-    Cheque,
     Advance,
     Invoice,
     Other,
@@ -103,4 +102,6 @@ public enum BasePaymentType
     GiftCardPayment,
     OtherCredit,
     LoyaltyVoucherPayment,
+    // Other names of the types above, stored with the same value.
+    Cheque = Check,
 }
