@@ -163,3 +163,236 @@ CREATE TABLE kds_lines (
   State INT NOT NULL DEFAULT 0,
   ChangedAt DATETIME NULL
 );
+
+-- Human resources: the employee's file.
+CREATE TABLE hr_audit (
+  ID {AUTO_ID},
+  EmployeeID BIGINT NOT NULL,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  Operation VARCHAR(255) NOT NULL DEFAULT '',
+  Section VARCHAR(255) NOT NULL DEFAULT '',
+  Field VARCHAR(255) NULL,
+  OldValue TEXT NULL,
+  NewValue TEXT NULL,
+  At DATETIME NOT NULL
+);
+
+CREATE TABLE hr_contract_types (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE hr_contracts (
+  ID {AUTO_ID},
+  ContractTypeID BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_deduction_plans (
+  ID {AUTO_ID},
+  EmployeeID BIGINT NOT NULL,
+  ComponentID BIGINT NULL,
+  Concept VARCHAR(255) NOT NULL DEFAULT '',
+  TotalAmount DOUBLE NOT NULL DEFAULT 0,
+  Instalments INT NOT NULL DEFAULT 1,
+  MonthlyAmount DOUBLE NOT NULL DEFAULT 0,
+  FinalAmount DOUBLE NOT NULL DEFAULT 0,
+  StartDate DATETIME NULL,
+  Note TEXT NULL,
+  IsActive INT NOT NULL DEFAULT 1,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE hr_discipline (
+  ID {AUTO_ID},
+  EmployeeID BIGINT NOT NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  Date DATETIME NULL,
+  Cause TEXT NULL,
+  DocumentNumber VARCHAR(255) NULL,
+  Status INT NOT NULL DEFAULT 1,
+  AppealFiled INT NOT NULL DEFAULT 0,
+  AppealResult TEXT NULL,
+  Note TEXT NULL,
+  CreatedByUserID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE hr_education (
+  ID {AUTO_ID},
+  EmployeeID BIGINT NOT NULL,
+  Level INT NOT NULL DEFAULT 0,
+  Title VARCHAR(255) NOT NULL DEFAULT '',
+  Specialty VARCHAR(255) NULL,
+  Institution VARCHAR(255) NULL,
+  GraduationYear INT NOT NULL DEFAULT 0,
+  TitleNumber VARCHAR(255) NULL,
+  IssueDate DATETIME NULL,
+  Note TEXT NULL,
+  CreatedByUserID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE hr_evaluations (
+  ID {AUTO_ID},
+  EmployeeID BIGINT NOT NULL,
+  Period VARCHAR(255) NOT NULL DEFAULT '',
+  Date DATETIME NULL,
+  EvaluatorID BIGINT NULL,
+  Result INT NOT NULL DEFAULT 0,
+  Score DOUBLE NULL,
+  Note TEXT NULL,
+  CreatedByUserID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE hr_pay_authorisations (
+  ID {AUTO_ID},
+  RunID BIGINT NOT NULL DEFAULT 0,
+  EmployeeID BIGINT NOT NULL,
+  Number INT NOT NULL DEFAULT 0,
+  Date DATETIME NULL,
+  BearerName VARCHAR(255) NULL,
+  BearerIdCard VARCHAR(255) NULL,
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE hr_recognitions (
+  ID {AUTO_ID},
+  EmployeeID BIGINT NOT NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  Description TEXT NULL,
+  Date DATETIME NULL,
+  GrantedBy VARCHAR(255) NULL,
+  DocumentNumber VARCHAR(255) NULL,
+  Note TEXT NULL,
+  CreatedByUserID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE hr_training (
+  ID {AUTO_ID},
+  EmployeeID BIGINT NOT NULL,
+  CourseName VARCHAR(255) NOT NULL DEFAULT '',
+  Institution VARCHAR(255) NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  DateFrom DATETIME NULL,
+  DateTo DATETIME NULL,
+  Hours INT NOT NULL DEFAULT 0,
+  Result INT NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  CreatedByUserID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+-- Attendance terminals: commands waiting for a device, its users and their fingerprints.
+CREATE TABLE bio_commands (
+  ID {AUTO_ID},
+  DeviceID BIGINT NOT NULL,
+  Command TEXT NOT NULL,
+  State INT NOT NULL DEFAULT 0,
+  ReturnCode INT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  SentAt DATETIME NULL,
+  DoneAt DATETIME NULL
+);
+
+CREATE TABLE bio_device_users (
+  ID {AUTO_ID},
+  DeviceID BIGINT NOT NULL,
+  DeviceUserID VARCHAR(255) NOT NULL,
+  Hash VARCHAR(255) NOT NULL DEFAULT '',
+  UpdatedAt DATETIME NULL
+);
+
+CREATE TABLE bio_templates (
+  ID {AUTO_ID},
+  DeviceUserID VARCHAR(255) NOT NULL,
+  Finger INT NOT NULL DEFAULT 0,
+  Format VARCHAR(255) NOT NULL DEFAULT '',
+  Data TEXT NULL,
+  UpdatedAt DATETIME NULL
+);
+
+-- Investigations of inventory differences, with their board and documents.
+CREATE TABLE acc_investigations (
+  ID {AUTO_ID},
+  Kind INT NOT NULL DEFAULT 0,
+  SourceOperType INT NOT NULL DEFAULT 0,
+  SourceAcct BIGINT NOT NULL DEFAULT 0,
+  LocationID BIGINT NOT NULL DEFAULT 0,
+  Date DATETIME NULL,
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  DetectionEntryID BIGINT NULL,
+  ResolutionKind INT NULL,
+  ResolutionPartnerID BIGINT NULL,
+  ResolutionNote TEXT NULL,
+  ResolutionEntryID BIGINT NULL,
+  ResolvedAt DATETIME NULL,
+  CreatedByUserID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  Number INT NULL,
+  Year INT NULL,
+  Subject INT NULL,
+  AreaName VARCHAR(255) NULL,
+  Description TEXT NULL,
+  Circumstance TEXT NULL,
+  Units DOUBLE NULL,
+  ComplaintNumber VARCHAR(255) NULL,
+  ComplaintDate DATETIME NULL,
+  Findings TEXT NULL,
+  Observations TEXT NULL,
+  Measures TEXT NULL,
+  BoardMinute TEXT NULL,
+  BoardDate DATETIME NULL,
+  DueDate DATETIME NULL,
+  ApprovalState INT NULL,
+  RegisteredAccount VARCHAR(255) NULL,
+  OriginAccount VARCHAR(255) NULL
+);
+
+CREATE TABLE acc_investigation_members (
+  ID {AUTO_ID},
+  InvestigationID BIGINT NOT NULL,
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Position VARCHAR(255) NOT NULL DEFAULT '',
+  IsChair INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_investigation_documents (
+  ID {AUTO_ID},
+  InvestigationID BIGINT NOT NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  FileName VARCHAR(255) NOT NULL DEFAULT '',
+  ContentType VARCHAR(255) NULL,
+  Size BIGINT NOT NULL DEFAULT 0,
+  Data LONGBLOB NULL,
+  Hash VARCHAR(255) NOT NULL DEFAULT '',
+  Version INT NOT NULL DEFAULT 1,
+  DocumentDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 1,
+  Note TEXT NULL,
+  UploadedByUserID BIGINT NOT NULL DEFAULT 0,
+  UploadedAt DATETIME NULL
+);
+
+-- Requests that restaurant guests send from their table.
+CREATE TABLE rt_guest_requests (
+  ID {AUTO_ID},
+  ObjectID BIGINT NOT NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  State INT NOT NULL DEFAULT 0,
+  ClientRef VARCHAR(255) NULL,
+  ClientIp VARCHAR(64) NULL,
+  Payload TEXT NULL,
+  Note TEXT NULL,
+  CreatedAt DATETIME NULL,
+  HandledAt DATETIME NULL,
+  HandledBy BIGINT NOT NULL DEFAULT 0,
+  HandledNote TEXT NULL
+);
