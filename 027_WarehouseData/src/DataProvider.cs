@@ -10,7 +10,7 @@ namespace Warehouse.Data;
 /// connections and the dialect; this class runs commands with their values as parameters, maps
 /// rows to objects and keeps each thread's transaction.
 /// </summary>
-public abstract class DataProvider : IDisposable
+public abstract partial class DataProvider : IDisposable
 {
     private readonly object connectionsLock = new object();
     private readonly Dictionary<int, DbConnection> connections = new();

@@ -161,7 +161,14 @@ CREATE TABLE kds_lines (
   OperType INT NOT NULL,
   DetailID BIGINT NOT NULL,
   State INT NOT NULL DEFAULT 0,
-  ChangedAt DATETIME NULL
+  ChangedAt DATETIME NULL,
+  UserID BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE goodsgroups (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Code VARCHAR(255) NOT NULL DEFAULT ''
 );
 
 -- Human resources: the employee's file.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Warehouse.Data;
 using Xunit;
 
@@ -142,6 +143,42 @@ public class DataTests
                 transaction.Complete();
             }
             Assert.Equal("kept", provider.ExecuteScalar<string>("SELECT Name FROM goods"));
+        } finally {
+            Drop(provider);
+        }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void KitchenSeesOpenOrdersAndRecentSalesAndMarksThem(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.ExecuteNonQuery("INSERT INTO goodsgroups (Name, Code) VALUES ('Grill', '710')");
+            provider.ExecuteNonQuery("INSERT INTO goods (Name, GroupID) VALUES ('Steak', @group)", new DbParam("group", provider.GetLastAutoId()));
+            long item = provider.GetLastAutoId();
+            const string line = "INSERT INTO {0} (OperType, Acct, GoodID, Qtty, Date, UserRealTime) VALUES (@type, @acct, @item, 1, @at, @at)";
+            provider.ExecuteNonQuery(string.Format(line, "operationstemp"), new DbParam("type", 33), new DbParam("acct", 0), new DbParam("item", item), new DbParam("at", DateTime.Now.AddMinutes(-3)));
+            long order = provider.GetLastAutoId();
+            provider.ExecuteNonQuery(string.Format(line, "operationstemp"), new DbParam("type", 33), new DbParam("acct", 7), new DbParam("item", item), new DbParam("at", DateTime.Now));
+            provider.ExecuteNonQuery(string.Format(line, "operations"), new DbParam("type", 2), new DbParam("acct", 12), new DbParam("item", item), new DbParam("at", DateTime.Now));
+            provider.ExecuteNonQuery(string.Format(line, "operations"), new DbParam("type", 2), new DbParam("acct", 11), new DbParam("item", item), new DbParam("at", DateTime.Now.AddHours(-9)));
+
+            List<KdsRow> rows = provider.GetKdsRows(true, true, 8, 0);
+            Assert.Equal(new long[] { 0, 12 }, rows.ConvertAll(r => r.Acct));
+            Assert.All(rows, r => { Assert.Equal("710", r.GroupCode); Assert.False(r.Prepared); });
+            Assert.InRange(rows[0].AgeSeconds, 170, 400);
+            Assert.Empty(provider.GetKdsRows(true, false, 8, 99));
+
+            KdsMarkResult marked = provider.MarkKdsLines(33, new[] { order, order + 1000 }, true, 5);
+            Assert.Equal(1, marked.Updated);
+            Assert.Equal(1, marked.Refused);
+            Assert.Equal("-1", provider.ExecuteScalar<string>("SELECT Lot FROM operationstemp WHERE ID = @id", new DbParam("id", order)));
+            Assert.True(provider.GetKdsRows(true, false, 8, 0).Single().Prepared);
+            Assert.Equal(1, provider.MarkKdsLines(33, new[] { order }, true, 5).Refused);
+
+            provider.ExecuteNonQuery("UPDATE kds_lines SET State = @served", new DbParam("served", KdsRow.StateServed));
+            Assert.Empty(provider.GetKdsRows(true, false, 8, 0));
         } finally {
             Drop(provider);
         }
