@@ -4,6 +4,7 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Localization;
 using Warehouse.Business.MOTranslator;
+using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Xunit;
 
@@ -145,6 +146,40 @@ namespace Warehouse.Tests
 			Assert.Equal (item.Id, Item.GetByBarCode ("3800001").Id);
 			Assert.Equal (PriceGroup.WholesalePrice, Partner.GetByName ("O'Hara Ltd").PriceGroup);
 			Assert.Equal (2, Partner.GetAll ().Count);
+		}
+
+		[Theory, MemberData (nameof (Providers))]
+		public void OperationsAreSavedAndLoadedWithTheirDetailsAndPayments (string kind)
+		{
+			if (!ConnectNewDatabase (kind))
+				return;
+			new VATGroup { Name = "20%", VatValue = 20 }.CommitChanges ();
+			var coffee = new Item { Name = "Coffee", Cost = 0.5, RetailPrice = 1.25, VatGroupId = 2 }.CommitChanges ();
+			var tea = new Item { Name = "Tea", Cost = 0.2, RetailPrice = 0.8 }.CommitChanges ();
+			var purchase = new Purchase { Date = new DateTime (2026, 3, 1) };
+			purchase.AddNewDetail ().ItemEvaluate (coffee);
+			purchase.Details [0].Quantity = 10;
+			purchase.Commit ();
+			var sale = new Sale { Date = new DateTime (2026, 3, 2), Note = "table 4" };
+			sale.AddNewDetail ().ItemEvaluate (coffee);
+			sale.AddNewDetail ().ItemEvaluate (tea);
+			sale.Details [0].Quantity = 3;
+			sale.Details [1].Quantity = 2;
+			sale.Commit ();
+			new Payment (sale, PaymentMode.Paid) { Quantity = sale.TotalPlusVAT }.CommitChanges ();
+
+			Sale loaded = Sale.GetById (sale.Id);
+			Assert.NotEqual (purchase.Id, sale.Id);
+			Assert.Equal (new DateTime (2026, 3, 2), loaded.Date);
+			Assert.Equal (new [] { coffee.Id, tea.Id }, loaded.Details.Select (d => d.ItemId));
+			Assert.Equal ((5.35, 0.75, 6.1), (loaded.Total, loaded.VAT, loaded.TotalPlusVAT));
+			Assert.Equal (5, Purchase.GetById (purchase.Id).Total);
+			Assert.Null (Purchase.GetById (sale.Id));
+			Assert.Equal (6.1, Assert.Single (Payment.GetForOperation (loaded, PaymentMode.Paid)).Quantity);
+
+			loaded.Details.RemoveAt (1);
+			loaded.Commit ();
+			Assert.Single (Sale.GetById (sale.Id).Details);
 		}
 
 		[Fact]

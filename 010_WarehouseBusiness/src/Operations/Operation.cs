@@ -1,0 +1,225 @@
+using System.ComponentModel;
+using Warehouse.Business.Entities;
+using Warehouse.Data;
+
+namespace Warehouse.Business.Operations
+{
+	public enum SaveState
+	{
+		/// <summary>Not saved yet.</summary>
+		New,
+		/// <summary>Kept as a draft that is not saved yet.</summary>
+		TemporaryNew,
+		Saved
+	}
+
+	/// <summary>
+	/// A document that moves goods or money: a sale, a purchase, a transfer. It is stored as one
+	/// row of the operations table for each of its details, all with the operation's type and
+	/// number (Acct); the number is its Id.
+	/// </summary>
+	public abstract class Operation
+	{
+		protected long id = -1;
+		protected OperationType operationType;
+		protected DateTime date = BusinessDomain.Today;
+		protected long partnerId = Partner.DefaultId;
+		protected string partnerName;
+		protected string partnerName2;
+		protected long locationId = Entities.Location.DefaultId;
+		protected string location;
+		protected string location2;
+		protected long userId = User.DefaultId;
+		protected string userName;
+		protected string userName2;
+		protected long loggedUserId = User.DefaultId;
+		protected string loggedUserName;
+		protected string loggedUserName2;
+
+		public long Id { get => id; set => id = value; }
+		public OperationType OperationType { get => operationType; set => operationType = value; }
+		public DateTime Date { get => date; set => date = value; }
+		public DateTime TimeStamp { get; set; }
+		public string Note { get; set; }
+
+		public long PartnerId
+		{
+			get => partnerId;
+			set { partnerId = value; partnerName = null; }
+		}
+
+		public string PartnerName => partnerName ??= Partner.Cache.GetById (partnerId)?.Name;
+
+		public string PartnerName2 => partnerName2 ?? PartnerName;
+
+		public long LocationId
+		{
+			get => locationId;
+			set { locationId = value; location = null; }
+		}
+
+		public string Location => location ??= Entities.Location.Cache.GetById (locationId)?.Name;
+
+		public string Location2 => location2 ?? Location;
+
+		public long UserId
+		{
+			get => userId;
+			set { userId = value; userName = null; }
+		}
+
+		public string UserName => userName ??= User.Cache.GetById (userId)?.Name;
+
+		public string UserName2 => userName2 ?? UserName;
+
+		public long LoggedUserId
+		{
+			get => loggedUserId;
+			set { loggedUserId = value; loggedUserName = null; }
+		}
+
+		public string LoggedUserName => loggedUserName ??= User.Cache.GetById (loggedUserId)?.Name;
+
+		public string LoggedUserName2 => loggedUserName2 ?? LoggedUserName;
+
+		public SaveState State => id < 0 ? SaveState.New : SaveState.Saved;
+
+		public abstract double Total { get; }
+
+		public abstract double VAT { get; }
+
+		public double TotalPlusVAT => Total + VAT;
+
+		public virtual PriceType TotalsPriceType => PriceType.SaleTotal;
+
+		/// <summary>
+		/// 1 when the operation brings goods into its location, -1 when it takes them out.
+		/// </summary>
+		protected virtual int Sign => -1;
+
+		public abstract void Commit ();
+
+		public abstract void LoadDetails ();
+
+		/// <summary>The price group the operation is priced at: the partner's, or else the location's.</summary>
+		public PriceGroup GetPriceGroup ()
+		{
+			Partner partner = Partner.Cache.GetById (partnerId);
+			if (partner != null && partner.PriceGroup != PriceGroup.RetailPrice)
+				return partner.PriceGroup;
+
+			return Entities.Location.Cache.GetById (locationId)?.PriceGroup ?? PriceGroup.RetailPrice;
+		}
+
+		public string GetFormattedOperationNumber ()
+		{
+			return GetFormattedOperationNumber (id);
+		}
+
+		/// <summary>The number zero-padded to ten digits, as documents print it.</summary>
+		public static string GetFormattedOperationNumber (long number)
+		{
+			return number.ToString ("D10");
+		}
+
+		/// <summary>The next free operation number.</summary>
+		protected virtual long CreateNewId ()
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteScalar<long> ("SELECT COALESCE(MAX(Acct), 0) + 1 FROM operations");
+		}
+
+		public override string ToString ()
+		{
+			return $"{operationType} {GetFormattedOperationNumber ()}";
+		}
+	}
+
+	/// <summary>
+	/// An operation whose details are of type T.
+	/// </summary>
+	public abstract class Operation<T> : Operation where T : OperationDetail, new ()
+	{
+		private const string DetailColumns =
+			"ID AS Id, GoodID AS ItemId, Qtty AS Quantity, PriceIn, PriceOut, VATIn, VATOut, Discount, Lot, LotID AS LotId, Note";
+
+		protected BindingList<T> details = new BindingList<T> ();
+
+		public BindingList<T> Details => details;
+
+		public override double Total => Currency.Round (details.Sum (d => d.Total), TotalsPriceType);
+
+		public override double VAT => Currency.Round (details.Sum (d => d.TotalVAT), TotalsPriceType);
+
+		public virtual T AddNewDetail ()
+		{
+			var detail = new T ();
+			details.Add (detail);
+			return detail;
+		}
+
+		public virtual void ClearDetails (bool logChange = true)
+		{
+			details.Clear ();
+		}
+
+		public override void LoadDetails ()
+		{
+			details = new BindingList<T> (BusinessDomain.DataAccessProvider.ExecuteList<T> (
+				$"SELECT {DetailColumns} FROM operations WHERE OperType = @type AND Acct = @id ORDER BY ID",
+				new DbParam ("type", operationType), new DbParam ("id", id)));
+		}
+
+		public override void Commit ()
+		{
+			CommitOperation ();
+		}
+
+		/// <summary>
+		/// Saves the operation with its details in one transaction; a new operation gets its number.
+		/// The details' rows are written anew each time.
+		/// </summary>
+		protected void CommitOperation ()
+		{
+			DataProvider provider = BusinessDomain.DataAccessProvider;
+			if (TimeStamp == DateTime.MinValue)
+				TimeStamp = BusinessDomain.Now;
+
+			using (var transaction = new DbTransaction (provider)) {
+				transaction.SnapshotObject (this);
+				if (id < 0)
+					id = CreateNewId ();
+
+				provider.ExecuteNonQuery ("DELETE FROM operations WHERE OperType = @type AND Acct = @id",
+					new DbParam ("type", operationType), new DbParam ("id", id));
+				foreach (T detail in details) {
+					provider.ExecuteNonQuery (@"INSERT INTO operations (OperType, Acct, GoodID, PartnerID, ObjectID, OperatorID, Qtty, Sign,
+  PriceIn, PriceOut, VATIn, VATOut, Discount, Date, Lot, LotID, Note, UserID, UserRealTime)
+VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
+  @priceIn, @priceOut, @vatIn, @vatOut, @discount, @date, @lot, @lotId, @note, @user, @timeStamp)",
+						new DbParam ("type", operationType), new DbParam ("id", id), new DbParam ("item", detail.ItemId),
+						new DbParam ("partner", partnerId), new DbParam ("location", locationId), new DbParam ("operator", loggedUserId),
+						new DbParam ("quantity", detail.Quantity), new DbParam ("sign", Sign), new DbParam ("priceIn", detail.PriceIn),
+						new DbParam ("priceOut", detail.PriceOut), new DbParam ("vatIn", detail.VATIn), new DbParam ("vatOut", detail.VATOut),
+						new DbParam ("discount", detail.Discount), new DbParam ("date", date), new DbParam ("lot", detail.Lot),
+						new DbParam ("lotId", detail.LotId), new DbParam ("note", detail.Note), new DbParam ("user", userId),
+						new DbParam ("timeStamp", TimeStamp));
+					detail.Id = provider.GetLastAutoId ();
+				}
+				transaction.Complete ();
+			}
+		}
+
+		/// <summary>
+		/// The operation of this type and number with its details, or null.
+		/// </summary>
+		protected static TOperation GetById<TOperation> (OperationType type, long id) where TOperation : Operation<T>
+		{
+			var operation = BusinessDomain.DataAccessProvider.ExecuteObject<TOperation> (
+				@"SELECT Acct AS Id, OperType AS OperationType, PartnerID AS PartnerId, ObjectID AS LocationId, UserID AS UserId,
+  OperatorID AS LoggedUserId, Date, UserRealTime AS TimeStamp FROM operations WHERE OperType = @type AND Acct = @id ORDER BY ID",
+				new DbParam ("type", type), new DbParam ("id", id));
+			operation?.LoadDetails ();
+			return operation;
+		}
+	}
+}

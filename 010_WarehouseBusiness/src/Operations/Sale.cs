@@ -1,0 +1,24 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Operations
+{
+	public class SaleDetail : OperationDetail
+	{
+	}
+
+	/// <summary>
+	/// Goods sold to a partner from a location.
+	/// </summary>
+	public class Sale : Operation<SaleDetail>
+	{
+		public Sale ()
+		{
+			operationType = OperationType.Sale;
+		}
+
+		public static Sale GetById (long id)
+		{
+			return GetById<Sale> (OperationType.Sale, id);
+		}
+	}
+}
