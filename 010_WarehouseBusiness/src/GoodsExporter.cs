@@ -8,6 +8,7 @@ using Mono.Addins;
 using Warehouse.Data;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Exchange;
 
 /*
  * Группы товаров
@@ -24,7 +25,7 @@ namespace Warehouse.Business
 	/// groups and goods, in text or XML.
 	/// </summary>
 	[Extension("/Warehouse/Business/Exchange")]
-	public class GoodsExporter: IDataExporter
+	public class GoodsExporter: TextFileExporter, IDataExporter
 	{
 		private string exchangetype="Группы товаров, товары ";
 		public string ExchangeType { get {return exchangetype;} set {exchangetype=value;} }
@@ -58,7 +59,7 @@ namespace Warehouse.Business
 				return false;
 		}
 				
-		public void Export(string file, bool toFile, string email, string emailSubject, DataExchangeSet exportData)
+		public override void Export(string file, bool toFile, string email, string emailSubject, DataExchangeSet exportData)
 		{
 			FileInfo f=new FileInfo(file);
 			string ext=f.Extension.ToLower();

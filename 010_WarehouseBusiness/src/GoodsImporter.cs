@@ -7,6 +7,7 @@ using Warehouse.Data;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using System.IO;
+using Warehouse.Business.Exchange;
 
 namespace Warehouse.Business
 {
@@ -15,7 +16,7 @@ namespace Warehouse.Business
 	/// products are only returned as rows for the caller to apply.
 	/// </summary>
 	[Extension("/Warehouse/Business/Exchange")]
-	public class GoodsImporter: IDataImporter
+	public class GoodsImporter: TextFileImporter, IDataImporter
 	{
 		private string exchangetype="Группы товаров, товары ";
 		public string ExchangeType { get {return exchangetype;} set {exchangetype=value;} }
@@ -49,7 +50,7 @@ namespace Warehouse.Business
 				return false;
 		}
 		
-		public string[] GetDataHeaders(string file)
+		public override string[] GetDataHeaders(string file)
 		{
 			// Ten columns; the text rows and the XML rows are expected to follow this order, with
 			// the group Guid at index 8 and the product Guid at index 9.
@@ -57,7 +58,7 @@ namespace Warehouse.Business
 			return headers;
 		}
 		
-		public void Import(string file, out string[][] data)
+		public override void Import(string file, out string[][] data)
 		{
 			FileInfo f=new FileInfo(file);
 			string ext=f.Extension.ToLower();

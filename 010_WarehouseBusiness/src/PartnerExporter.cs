@@ -9,6 +9,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 using Mono.Addins;
+using Warehouse.Business.Exchange;
 
 
 namespace Warehouse.Business
@@ -20,7 +21,7 @@ namespace Warehouse.Business
 	/// partners and a companion file named "group" plus the same file name holds the groups.
 	/// </summary>
 	[Extension("/Warehouse/Business/Exchange")]
-	public class PartnerExporter:IDataExporter,  IDataExchanger 
+	public class PartnerExporter: TextFileExporter, IDataExporter,  IDataExchanger 
 	{
 		public PartnerExporter ()
 		{
@@ -100,7 +101,7 @@ namespace Warehouse.Business
 		/// toFile, email, emailSubject and exportData are not read. The data always comes from the
 		/// database, and both files are always written to disk.
 		/// </summary>
-		public void Export (String file, Boolean toFile, String email, String emailSubject, DataExchangeSet exportData)
+		public override void Export (String file, Boolean toFile, String email, String emailSubject, DataExchangeSet exportData)
 		{
 			FileInfo fi = new FileInfo(file);
 			string ext = fi.Extension.ToLower() ;

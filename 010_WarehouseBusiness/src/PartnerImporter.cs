@@ -7,6 +7,7 @@ using Warehouse.Data;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using System.IO;
+using Warehouse.Business.Exchange;
 
 namespace Warehouse.Business
 {
@@ -15,7 +16,7 @@ namespace Warehouse.Business
 	/// are returned as rows for the caller.
 	/// </summary>
 	[Extension("/Warehouse/Business/Exchange")]
-	public class PartnerImporter: IDataImporter
+	public class PartnerImporter: TextFileImporter, IDataImporter
 	{
 		private string exchangetype="Группы партнеров, партнеры ";
 		public string ExchangeType { get {return exchangetype;} set {exchangetype=value;} }
@@ -49,7 +50,7 @@ namespace Warehouse.Business
 				return false;
 		}
 
-		public string[] GetDataHeaders(string file)
+		public override string[] GetDataHeaders(string file)
 		{
 			// Eighteen columns; the partner group Guid is at index 16 and the partner Guid is at
 			// index 17.
@@ -57,7 +58,7 @@ namespace Warehouse.Business
 			return headers;
 		}
 		
-		public void Import(string file, out string[][] data)
+		public override void Import(string file, out string[][] data)
 		{
 			FileInfo f=new FileInfo(file);
 			string ext=f.Extension.ToLower();

@@ -11,11 +11,12 @@ using System.Data.SqlClient;
 using Warehouse.Data;
 
 using System.Security.Cryptography;
+using Warehouse.Business.Exchange;
 
 namespace Warehouse.Business
 {
 	[Mono.Addins.Extension ("/Warehouse/Business/Exchange")]
-	public class PaymentsExporter: IDataExporter, IDataExchanger
+	public class PaymentsExporter: TextFileExporter, IDataExporter, IDataExchanger
 	{
 
 		/// <summary>
@@ -93,7 +94,7 @@ namespace Warehouse.Business
             }
         }
 
-		public void Export (string file, bool toFile, string email, string emailSubject, DataExchangeSet exportData)
+		public override void Export (string file, bool toFile, string email, string emailSubject, DataExchangeSet exportData)
 		{
 			
 System.IO.FileInfo fi =new FileInfo(file);

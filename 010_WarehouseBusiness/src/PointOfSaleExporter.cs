@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using Warehouse.Business.Entities;
 using System.Xml;
 using Mono.Addins;
+using Warehouse.Business.Exchange;
 
 
 namespace Warehouse.Business
@@ -17,7 +18,7 @@ namespace Warehouse.Business
 	/// the chosen file name and sits in the same directory.
 	/// </summary>
 	[Extension("/Warehouse/Business/Exchange")]
-	public class PointOfSaleExporter:IDataExporter,  IDataExchanger 
+	public class PointOfSaleExporter: TextFileExporter, IDataExporter,  IDataExchanger 
 	{
 		public PointOfSaleExporter ()
 		{
@@ -87,7 +88,7 @@ namespace Warehouse.Business
 		/// toFile, email, emailSubject and exportData are not read. Both files are always written
 		/// from the database.
 		/// </summary>
-		public void Export (String file, Boolean toFile, String email, String emailSubject, DataExchangeSet exportData)
+		public override void Export (String file, Boolean toFile, String email, String emailSubject, DataExchangeSet exportData)
 		{
 			FileInfo fi = new FileInfo(file);
 			string ext = fi.Extension.ToLower() ;

@@ -5,6 +5,7 @@ using System.Xml;
 using Gtk;
 using Mono.Addins;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Exchange;
 
 namespace Warehouse.Business
 {
@@ -13,7 +14,7 @@ namespace Warehouse.Business
 	/// and returns the point-of-sale rows for the caller to process.
 	/// </summary>
 	[Extension("/Warehouse/Business/Exchange")]
-	public class PointOfSaleImporter:IDataImporter, IDataExchanger
+	public class PointOfSaleImporter: TextFileImporter, IDataImporter, IDataExchanger
 	{
 		public PointOfSaleImporter ()
 		{
@@ -75,13 +76,13 @@ namespace Warehouse.Business
 				usesfile = value;
 			}
 		}
-		public String[] GetDataHeaders(string file) {
+		public override String[] GetDataHeaders(string file) {
 			// These six captions describe the columns of the returned rows, in order: id, name,
 			// code, group, price group, guid.
 			String[] caption ={"ID","Наименование","Код","Группа (guid)", "Ценовая группа", "Участок (guid)" };
 			return caption;
 		}
-		public void Import(string file, out string[][] data) {
+		public override void Import(string file, out string[][] data) {
 			
 			
 			FileInfo fi = new FileInfo(file);

@@ -11,12 +11,13 @@ using System.Data.SqlClient;
 using Warehouse.Data;
 
 using System.Security.Cryptography;
+using Warehouse.Business.Exchange;
 
 
 namespace Warehouse.Business
 {
     [Mono.Addins.Extension ("/Warehouse/Business/Exchange")]
-    public class PurchasesExporter: IDataExporter, IDataExchanger
+    public class PurchasesExporter: TextFileExporter, IDataExporter, IDataExchanger
     {
 
         private string exchangetype = "Документы покупки, детали ";
@@ -90,7 +91,7 @@ namespace Warehouse.Business
             }
         }
 
-        public void Export (string file, bool toFile, string email, string emailSubject, DataExchangeSet exportData)
+        public override void Export (string file, bool toFile, string email, string emailSubject, DataExchangeSet exportData)
         {
 			
             // The detail file goes next to the main file, named as "det" plus the main file's

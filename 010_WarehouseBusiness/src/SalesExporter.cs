@@ -11,11 +11,12 @@ using System.Data.SqlClient;
 using Warehouse.Data;
 
 using System.Security.Cryptography;
+using Warehouse.Business.Exchange;
 
 namespace Warehouse.Business
 {
 	[Mono.Addins.Extension ("/Warehouse/Business/Exchange")]
-	public class SalesExporter: IDataExporter, IDataExchanger
+	public class SalesExporter: TextFileExporter, IDataExporter, IDataExchanger
 	{
 
 		private string exchangetype = "Документы продажи, детали ";
@@ -89,7 +90,7 @@ namespace Warehouse.Business
             }
         }
 
-public void Export (string file, bool toFile, string email, string emailSubject, DataExchangeSet exportData)
+public override void Export (string file, bool toFile, string email, string emailSubject, DataExchangeSet exportData)
 {
 	
 // The detail file goes next to the main file, named as "det" plus the main file's name; for a main
