@@ -124,6 +124,22 @@ public abstract class DataProvider : IDisposable
 
     #endregion
 
+    #region Configuration
+
+    /// <summary>The value stored under the key for every user, or null when there is none.</summary>
+    public string GetConfigurationByKey(string key) =>
+        ExecuteScalar<string>("SELECT Value FROM configuration WHERE `Key` = @key AND UserID = -1", new DbParam("key", key));
+
+    /// <summary>Stores the value under the key, for the user or, with no user, for everyone.</summary>
+    public void SetConfiguration(string key, long? userId, string value)
+    {
+        var parameters = new[] { new DbParam("key", key), new DbParam("userId", userId ?? -1), new DbParam("value", value) };
+        if (ExecuteNonQuery("UPDATE configuration SET Value = @value WHERE `Key` = @key AND UserID = @userId", parameters) == 0)
+            ExecuteNonQuery("INSERT INTO configuration (`Key`, Value, UserID) VALUES (@key, @value, @userId)", parameters);
+    }
+
+    #endregion
+
     #region Commands
 
     public int ExecuteNonQuery(string sql, params DbParam[] parameters)
