@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Linq.Expressions;
 using System.Reflection;
-using Warehouse.Data;
 
 namespace Warehouse.Business
 {
@@ -178,8 +177,7 @@ namespace Warehouse.Business
 			if (member?.DbKey == null)
 				return;
 
-			string text = BusinessDomain.DataAccessProvider.ExecuteScalar<string> (
-				"SELECT Value FROM configuration WHERE `Key` = @key AND UserID = -1", new DbParam ("key", member.DbKey));
+			string text = BusinessDomain.DataAccessProvider.GetConfigurationByKey (member.DbKey);
 			SetText (property, text ?? member.DefaultValue);
 		}
 
@@ -191,19 +189,10 @@ namespace Warehouse.Business
 		{
 			PropertyInfo property = GetProperty (setting);
 			var member = property.GetCustomAttribute<ConfigurationMemberAttribute> ();
-			if (member?.DbKey == null) {
+			if (member?.DbKey == null)
 				SaveConfigSetting (property);
-				return;
-			}
-
-			DataProvider provider = BusinessDomain.DataAccessProvider;
-			var key = new DbParam ("key", member.DbKey);
-			var value = new DbParam ("value", GetText (property));
-			using (var transaction = new DbTransaction (provider)) {
-				if (provider.ExecuteNonQuery ("UPDATE configuration SET Value = @value WHERE `Key` = @key AND UserID = -1", key, value) == 0)
-					provider.ExecuteNonQuery ("INSERT INTO configuration (`Key`, Value, UserID) VALUES (@key, @value, -1)", key, value);
-				transaction.Complete ();
-			}
+			else
+				BusinessDomain.DataAccessProvider.SetConfiguration (member.DbKey, null, GetText (property));
 		}
 
 		/// <summary>
