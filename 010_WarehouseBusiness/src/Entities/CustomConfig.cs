@@ -1,0 +1,69 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// A block of settings a part keeps in the database, found by category, profile, key and
+	/// sub-key, for everyone or for one user; Data holds it in the text Format names.
+	/// </summary>
+	public class CustomConfig : IIdentifiableEntity
+	{
+		private static readonly EntityTable<CustomConfig> table = new EntityTable<CustomConfig> ("customconfig",
+			"Category", "Profile", "ConfigKey=Key", "SubKey", "Format", "Data", "UserID=UserId");
+
+		public long Id { get; set; } = -1;
+		public string Category { get; set; } = string.Empty;
+		public string Profile { get; set; } = string.Empty;
+		public string Key { get; set; } = string.Empty;
+		public string SubKey { get; set; } = string.Empty;
+		public string Format { get; set; } = string.Empty;
+		public byte [] Data { get; set; }
+		/// <summary>The user the settings are for, or null for everyone.</summary>
+		public long? UserId { get; set; }
+
+		public CustomConfig CommitChanges ()
+		{
+			table.Save (this);
+			return this;
+		}
+
+		/// <summary>
+		/// The settings of the category; a null profile, key or sub-key matches any. Every call
+		/// reads the database, so <paramref name="reload"/> never has a cache to skip.
+		/// </summary>
+		public static List<CustomConfig> Get (string category, string profile = null, string key = null, string subKey = null, long? userId = null, bool reload = false)
+		{
+			var parameters = new List<DbParam> { new DbParam ("category", category) };
+			string where = "Category = @category";
+			foreach (var filter in new [] { ("Profile", profile), ("ConfigKey", key), ("SubKey", subKey) })
+				if (filter.Item2 != null) {
+					where += $" AND {filter.Item1} = @{filter.Item1}";
+					parameters.Add (new DbParam (filter.Item1, filter.Item2));
+				}
+			if (userId != null) {
+				where += " AND UserID = @user";
+				parameters.Add (new DbParam ("user", userId));
+			}
+			return table.GetAll (where, parameters.ToArray ());
+		}
+
+		public static void Delete (long id)
+		{
+			table.Delete (id);
+		}
+
+		/// <summary>The profiles that hold settings of the category.</summary>
+		public static string [] GetAllProfiles (string category)
+		{
+			return Get (category).Select (c => c.Profile).Distinct ().ToArray ();
+		}
+
+		/// <summary>
+		/// Asks the program's other stations to read the category again; they read the database
+		/// on every Get, so the next one already sees the change.
+		/// </summary>
+		public static void EnqueueRefreshRequest (string category)
+		{
+		}
+	}
+}
