@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Gtk;
 using Mono.Addins;
 using Warehouse.Business;
+using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.OS;
@@ -32,7 +33,10 @@ namespace Warehouse.Presentation
 		/// <summary>Starts Gtk; false when there is no display to run on.</summary>
 		public static bool PreInit (string [] args)
 		{
-			return Application.InitCheck (DataHelper.ProductName ?? "Warehouse", ref args);
+			if (!Application.InitCheck (DataHelper.ProductName ?? "Warehouse", ref args))
+				return false;
+			ComponentHelper.SetUIThread ();
+			return true;
 		}
 
 		/// <summary>

@@ -1,5 +1,6 @@
 using System;
 using Gtk;
+using Warehouse.Component;
 
 namespace Warehouse.Presentation.Dialogs
 {
@@ -40,9 +41,9 @@ namespace Warehouse.Presentation.Dialogs
 			if (dialog == null)
 				return;
 
-			FrmMain main = PresentationDomain.MainForm;
-			if (main != null && main.Window != null)
-				dialog.TransientFor = main.Window;
+			Window parent = ComponentHelper.TopWindow;
+			if (parent != null && parent != dialog)
+				dialog.TransientFor = parent;
 			dialog.Modal = true;
 			dialog.WindowPosition = WindowPosition.CenterOnParent;
 			dialog.KeyPressEvent += Dialog_KeyPressEvent;
@@ -67,7 +68,13 @@ namespace Warehouse.Presentation.Dialogs
 		{
 			Dialog dialog = DialogControl;
 			dialog.Show ();
-			int response = dialog.Run ();
+			ComponentHelper.PushModal (dialog);
+			int response;
+			try {
+				response = dialog.Run ();
+			} finally {
+				ComponentHelper.PopModal (dialog);
+			}
 			if (response == (int) ResponseType.DeleteEvent)
 				OnClosing ();
 			return response;
