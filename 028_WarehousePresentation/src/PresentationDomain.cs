@@ -111,10 +111,45 @@ namespace Warehouse.Presentation
 			}
 		}
 
+		/// <summary>
+		/// Connects the database the configuration names, creating it (with the data a first login
+		/// needs) when it does not exist yet. False when it cannot be reached or a handler of
+		/// BusinessDomain.DatabaseConnected refuses it.
+		/// </summary>
 		static bool ConnectDatabase ()
 		{
-			// Filled in once the data and business layers land.
-			return true;
+			ConfigurationHolder config = BusinessDomain.AppConfiguration;
+			try {
+				if (string.IsNullOrEmpty (config.DbDatabase)) {
+					config.DbDatabase = DataHelper.ProductName;
+					config.SaveSetting (() => config.DbDatabase);
+				}
+
+				DataProvider provider = DataProvider.CreateProvider (config.DbProvider, Translator.GetHelper (),
+					config.DbServer, config.DbServerPort, config.DbUser, config.DbPassword);
+				bool created = false;
+				if (!provider.CheckDatabaseExists (config.DbDatabase)) {
+					string creating = Translator.GetString ("Creating database...");
+					provider.CreateDatabase (config.DbDatabase, CreateDatabaseType.WithBasicInformation,
+						progress => SplashScreen.SetProgress (creating, 0.5 + progress / 250));
+					created = true;
+				}
+				provider.Database = config.DbDatabase;
+				BusinessDomain.DataAccessProvider = provider;
+				if (created)
+					BusinessDomain.OnDatabaseCreated ();
+			} catch (Exception ex) {
+				ErrorHandling.LogException (ex);
+				SplashScreen.HideSplash ();
+				MessageError.ShowDialog (string.Format (Translator.GetString ("Cannot connect to the database \"{0}\"!"), config.DbDatabase), ErrorSeverity.Error, ex);
+				return false;
+			}
+
+			if (BusinessDomain.OnDatabaseConnected ())
+				return true;
+
+			BusinessDomain.DataAccessProvider = null;
+			return false;
 		}
 	}
 }
