@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Gtk;
+using MonoDevelop.Components.Docking;
 using Warehouse.Component.ListView;
 using Xunit;
 
@@ -103,6 +106,59 @@ namespace Warehouse.Tests
             Assert.Equal (CellPosition.Empty, listView.CellAt (10, 1));
             Assert.Equal (CellPosition.Empty, listView.CellAt (10, 199));
             window.Destroy ();
+        }
+
+        private static DockFrame MakeDockFrame (out DockItem centre, out DockItem left, out DockItem tab)
+        {
+            var frame = new DockFrame ();
+            centre = frame.AddItem ("Designer");
+            centre.Expand = true;
+            centre.Content = new Label ("centre");
+            left = frame.AddItem ("Structure");
+            left.Content = new Label ("left");
+            left.DefaultLocation = "Designer/Left";
+            left.DefaultWidth = 80;
+            tab = frame.AddItem ("Palette");
+            tab.Content = new Label ("tab");
+            tab.DefaultLocation = "Structure/Center";
+            return frame;
+        }
+
+        [Fact]
+        public void DockFramePlacesItemsAndKeepsNamedLayoutsInAFile ()
+        {
+            DockFrame frame = MakeDockFrame (out DockItem centre, out DockItem left, out DockItem tab);
+            var window = new Window ("dock") { frame };
+            window.SetDefaultSize (400, 300);
+            window.ShowAll ();
+            while (Application.EventsPending ())
+                Application.RunIteration (false);
+
+            var paned = (HPaned) frame.Children.Single ();
+            var tabs = (Notebook) paned.Child1;
+            Assert.Equal (2, tabs.NPages);
+            Assert.Equal ("left", ((Label) ((Box) tabs.GetNthPage (0)).Children.Last ()).Text);
+            Assert.Equal ("centre", ((Label) ((Box) paned.Child2).Children.Last ()).Text);
+
+            frame.CreateLayout ("Normal", false);
+            frame.CurrentLayout = "Normal";
+            int changes = 0;
+            tab.VisibleChanged += (s, e) => changes++;
+            tab.Visible = false;
+            Assert.Equal (1, changes);
+            Assert.IsType<VBox> (((HPaned) frame.Children.Single ()).Child1);
+
+            string file = Path.Combine (Path.GetTempPath (), Path.GetRandomFileName (), "dock.xml");
+            frame.SaveWorkstationLayouts (file);
+            window.Destroy ();
+
+            DockFrame loaded = MakeDockFrame (out _, out _, out DockItem loadedTab);
+            loaded.LoadWorkstationLayouts (file);
+            Assert.True (loaded.HasLayout ("Normal"));
+            loaded.CurrentLayout = "Normal";
+            Assert.False (loadedTab.Visible);
+            loaded.DeleteLayout ("Normal");
+            Assert.False (loaded.HasLayout ("Normal"));
         }
     }
 }
