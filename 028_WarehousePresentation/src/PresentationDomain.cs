@@ -119,25 +119,21 @@ namespace Warehouse.Presentation
 		static bool ConnectDatabase ()
 		{
 			ConfigurationHolder config = BusinessDomain.AppConfiguration;
-			try {
-				if (string.IsNullOrEmpty (config.DbDatabase)) {
-					config.DbDatabase = DataHelper.ProductName;
-					config.SaveSetting (() => config.DbDatabase);
-				}
+			if (string.IsNullOrEmpty (config.DbDatabase)) {
+				config.DbDatabase = DataHelper.ProductName;
+				config.SaveSetting (() => config.DbDatabase);
+			}
 
-				DataProvider provider = DataProvider.CreateProvider (config.DbProvider, Translator.GetHelper (),
-					config.DbServer, config.DbServerPort, config.DbUser, config.DbPassword);
-				bool created = false;
-				if (!provider.CheckDatabaseExists (config.DbDatabase)) {
-					string creating = Translator.GetString ("Creating database...");
-					provider.CreateDatabase (config.DbDatabase, CreateDatabaseType.WithBasicInformation,
-						progress => SplashScreen.SetProgress (creating, 0.5 + progress / 250));
-					created = true;
-				}
-				provider.Database = config.DbDatabase;
-				BusinessDomain.DataAccessProvider = provider;
-				if (created)
+			try {
+				switch (BusinessDomain.InitDataAccessProvider ()) {
+				case DatabaseConnectResult.DatabaseNotFound:
+					SplashScreen.SetProgress (Translator.GetString ("Creating database..."), 0.6);
+					BusinessDomain.DataAccessProvider.CreateDatabase (config.DbDatabase);
 					BusinessDomain.OnDatabaseCreated ();
+					break;
+				case DatabaseConnectResult.CannotConnect:
+					throw new InvalidOperationException (config.DbProvider + ": " + config.DbServer);
+				}
 			} catch (Exception ex) {
 				ErrorHandling.LogException (ex);
 				SplashScreen.HideSplash ();
