@@ -11,6 +11,11 @@ namespace Warehouse.Tests
     /// </summary>
     public class StartTests
     {
+        // The starts build once MessageButtons (010), RectangleD (010, Warehouse.Business.Geometry) and the
+        // Cairo helpers GetRectangleD, RoundedRectangle and DisposeAll land; then MineLor and MineLor.SUPTO
+        // join Warehouse.sln and this skip goes.
+        const string WaitsForOwners = "MineLor.exe builds once MessageButtons, RectangleD and the Cairo helpers land";
+
         static readonly string root = Path.GetFullPath (Path.Combine (AppContext.BaseDirectory, "../../../../.."));
 
         /// <summary>
@@ -47,6 +52,66 @@ namespace Warehouse.Tests
             }
         }
 
+        [Fact (Skip = WaitsForOwners)]
+        public void MineLorCreatesSqliteDatabaseAndOpensMainWindowAfterLogin ()
+        {
+            string home = NewHome ();
+            string output = RunStart ("MineLor", WriteConfig (home, "MineLor", "MineLor.exe.config"), "ok");
+            Assert.Contains ("dialog dlgUserLogin", output);
+            Assert.Contains ("main window: mnuFile mnuOperations mnuReports mnuTools mnuHelp", output);
+            Assert.True (File.Exists (Path.Combine (home, "db.db3")), output);
+        }
+
+        [Fact (Skip = WaitsForOwners)]
+        public void MineLorRefusesDatabaseOfUnknownLocalization ()
+        {
+            string home = NewHome ();
+            using (Data.DataProvider provider = OpenDatabase (home, true))
+                provider.SetConfiguration ("LocalizationCode", null, "xx");
+            string output = RunStart ("MineLor", WriteConfig (home, "MineLor", "MineLor.exe.config"), "ok");
+            Assert.Contains ("This database is not compatible with MineLor Universal", output);
+            Assert.DoesNotContain ("dlgUserLogin", output);
+            Assert.DoesNotContain ("main window", output);
+        }
+
+        [Fact (Skip = WaitsForOwners)]
+        public void SuptoConvertsDatabaseOnlyAfterYesAndOwnerLogin ()
+        {
+            string home = NewHome ();
+            RunStart ("MineLor", WriteConfig (home, "MineLor", "MineLor.exe.config"), "cancel");
+            WriteConfig (home, "MineLor SUPTO", "MineLor.SUPTO.exe.config");
+
+            string output = RunStart ("MineLor.SUPTO", home, "no");
+            Assert.Contains ("Do you want to convert it?", output);
+            Assert.DoesNotContain ("main window", output);
+            using (Data.DataProvider provider = OpenDatabase (home, false))
+                Assert.NotEqual ("bg", provider.GetConfigurationByKey ("LocalizationCode"));
+
+            output = RunStart ("MineLor.SUPTO", home, "yes", "ok", "ok");
+            Assert.Contains ("main window", output);
+            using (Data.DataProvider provider = OpenDatabase (home, false))
+                Assert.Equal ("bg", provider.GetConfigurationByKey ("LocalizationCode"));
+        }
+
+        /// <summary>Points the program's configuration at the SQLite file db.db3 in the home folder.</summary>
+        static string WriteConfig (string home, string folder, string file)
+        {
+            string dir = Path.Combine (home, ".config", folder);
+            Directory.CreateDirectory (dir);
+            File.WriteAllText (Path.Combine (dir, file), $"<configuration><appSettings><add key=\"DbDatabase\" value=\"{Path.Combine (home, "db.db3")}\" /></appSettings></configuration>");
+            return home;
+        }
+
+        static Data.DataProvider OpenDatabase (string home, bool create)
+        {
+            string file = Path.Combine (home, "db.db3");
+            var provider = Data.DataProvider.CreateProvider ("Warehouse.Data.SQLite.DataProvider", null, "", 0, "", "");
+            if (create)
+                provider.CreateDatabase (file);
+            provider.Database = file;
+            return provider;
+        }
+
         static string NewHome ()
         {
             string home = Path.Combine (Path.GetTempPath (), "minelor-" + Guid.NewGuid ().ToString ("N"));
@@ -67,9 +132,10 @@ namespace Warehouse.Tests
                     if (dialog != null && dialog.Modal) {
                         Console.WriteLine ("dialog {0}: {1}", dialog.Name, Texts (dialog));
                         string answer = answers.Count > 0 ? answers.Dequeue () : "cancel";
-                        dialog.Respond (answer == "ok" && dialog.Name == "dlgUserLogin" ? ResponseType.None : (ResponseType) Enum.Parse (typeof (ResponseType), answer, true));
                         if (answer == "ok" && dialog.Name == "dlgUserLogin")
                             Descendants (dialog).OfType<Button> ().First (b => b.Name == "btnOK").Click ();
+                        else
+                            dialog.Respond ((ResponseType) Enum.Parse (typeof (ResponseType), answer, true));
                         return true;
                     }
                     if (window.Name == "frmMain") {
