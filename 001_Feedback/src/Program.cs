@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Feedback;
 using Warehouse.Business;
 using Warehouse.Component;
 using Warehouse.Data;

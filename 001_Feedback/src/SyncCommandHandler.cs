@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Warehouse.Business;
 using Warehouse.Sync.Common;
 
-[Extension("/Warehouse/Business/SyncCommandHandler")]
+[Extension("/Warehouse/Sync/Common")]
 internal sealed class SyncCommandHandler : ISyncCommandHandler, ISyncCommandAddin {
 	#region Properties
 	public string CommandName { get { return ResourceStrings.GetString(-484464669); } }

@@ -10,7 +10,7 @@ using Warehouse.Sync.Common;
 /// <summary>
 /// Sync command to check for update
 /// </summary>
-[Extension("/Warehouse/Business/SyncCommandHandler")]
+[Extension("/Warehouse/Sync/Common")]
 internal sealed class SyncCommandHandler : ISyncCommandHandler, ISyncCommandAddin
 {
 	public string CommandName
