@@ -2,6 +2,7 @@ using System;
 using Gdk;
 using Gtk;
 using Pango;
+using Color = Gdk.Color;
 
 namespace Warehouse.Widgets
 {

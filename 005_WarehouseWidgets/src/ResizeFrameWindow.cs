@@ -190,10 +190,10 @@ internal class ResizeFrameWindow : Gtk.Window
         switch (args.Event)
         {
             case EventCrossing crossing:
-                Console.WriteLine(aa.jl(1335494211), crossing.X, crossing.Y, crossing.XRoot, crossing.YRoot, crossing.Type, crossing.Mode, crossing.State);
+                Console.WriteLine(StringResolver.Lookup(1335494211), crossing.X, crossing.Y, crossing.XRoot, crossing.YRoot, crossing.Type, crossing.Mode, crossing.State);
                 break;
             default:
-                Console.WriteLine(aa.jl(1335494291), args.Event.Type, args.Event);
+                Console.WriteLine(StringResolver.Lookup(1335494291), args.Event.Type, args.Event);
                 break;
         }
     }
@@ -273,7 +273,7 @@ internal class ResizeFrameWindow : Gtk.Window
         var width = windowStart.Width + x - pointerStart.X;
         var height = windowStart.Height + y - pointerStart.Y;
 
-        Console.WriteLine(aa.jl(1335494383), width, height);
+        Console.WriteLine(StringResolver.Lookup(1335494383), width, height);
 
         Resize(width, height);
         QueueDraw();

@@ -1,3 +1,4 @@
+using System;
 using Gtk;
 
 namespace Warehouse.Component
@@ -17,6 +18,12 @@ namespace Warehouse.Component
             LineWrapMode = Pango.WrapMode.WordChar;
         }
 
+        /// <summary>
+        /// When set, the label asks only for the height of one line, so a long text does not make
+        /// its container taller; more lines show where the container gives room.
+        /// </summary>
+        public bool LimitHeight { get; set; }
+
         public new string Markup
         {
             get { return LabelProp; }
@@ -35,6 +42,11 @@ namespace Warehouse.Component
                 Layout.GetPixelSize (out int _, out int height);
                 requisition.Width = 1;
                 requisition.Height = height + Ypad * 2;
+            }
+            if (LimitHeight) {
+                Layout.GetPixelSize (out int _, out int height);
+                int lines = Math.Max (1, Layout.LineCount);
+                requisition.Height = height / lines + Ypad * 2;
             }
         }
 
