@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Gtk;
 using MonoDevelop.Components.Docking;
+using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Xunit;
 
@@ -106,6 +107,18 @@ namespace Warehouse.Tests
             Assert.Equal (CellPosition.Empty, listView.CellAt (10, 1));
             Assert.Equal (CellPosition.Empty, listView.CellAt (10, 199));
             window.Destroy ();
+        }
+
+        [Fact]
+        public void ComboBoxLoadedWithMembersGivesBackTheValueOfTheActiveItem ()
+        {
+            var combo = new ComboBox ();
+            var items = new [] { new KeyValuePair<int, string> (5, "five"), new KeyValuePair<int, string> (7, "seven") };
+            ComponentHelper.LoadComboBox (combo, items, "Key", "Value", 7);
+            Assert.Equal (1, combo.Active);
+            Assert.Equal (7, ComponentHelper.GetComboValue (combo));
+            combo.Active = 0;
+            Assert.Equal (5, ComponentHelper.GetComboValue (combo));
         }
 
         private static DockFrame MakeDockFrame (out DockItem centre, out DockItem left, out DockItem tab)
