@@ -5,5 +5,5 @@ namespace Warehouse.Data {
     /// </summary>
     public enum ApprovalAction { Approved, Rejected, Cancelled }
     public enum ApprovalStatus { Pending, Approved, Rejected, Cancelled }
-    public enum AssetMovementStatus { Pending, Approved, Rejected }
+    public enum AssetMovementStatus { Pending, Approved, Rejected, Waiting = Pending, Applied = Approved }
 }

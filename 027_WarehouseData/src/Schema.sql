@@ -414,3 +414,57 @@ CREATE TABLE rt_guest_requests (
   HandledBy BIGINT NOT NULL DEFAULT 0,
   HandledNote TEXT NULL
 );
+
+-- The fixed assets register, the depreciation of each month and the movements of the assets.
+CREATE TABLE fixed_assets (
+  ID {AUTO_ID},
+  Code VARCHAR(255) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  AcquisitionDate DATETIME NULL,
+  AcquisitionCost DOUBLE NOT NULL DEFAULT 0,
+  SalvageValue DOUBLE NOT NULL DEFAULT 0,
+  UsefulLifeMonths INT NOT NULL DEFAULT 0,
+  Method INT NOT NULL DEFAULT 0,
+  DecliningFactor DOUBLE NOT NULL DEFAULT 0,
+  InServiceDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  DisposalDate DATETIME NULL,
+  DisposalAmount DOUBLE NOT NULL DEFAULT 0,
+  LocationID BIGINT NOT NULL DEFAULT 0,
+  AreaName VARCHAR(255) NOT NULL DEFAULT '',
+  CustodianName VARCHAR(255) NOT NULL DEFAULT '',
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  UpdatedAt DATETIME NULL
+);
+
+CREATE TABLE fixed_asset_depreciation (
+  ID {AUTO_ID},
+  AssetID BIGINT NOT NULL,
+  Year INT NOT NULL,
+  Month INT NOT NULL,
+  Date DATETIME NULL,
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  AccumulatedAfter DOUBLE NOT NULL DEFAULT 0,
+  UserID BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE fixed_asset_movements (
+  ID {AUTO_ID},
+  AssetID BIGINT NOT NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  Date DATETIME NULL,
+  FromLocationID BIGINT NOT NULL DEFAULT 0,
+  FromArea VARCHAR(255) NOT NULL DEFAULT '',
+  FromCustodian VARCHAR(255) NOT NULL DEFAULT '',
+  ToLocationID BIGINT NOT NULL DEFAULT 0,
+  ToArea VARCHAR(255) NOT NULL DEFAULT '',
+  ToCustodian VARCHAR(255) NOT NULL DEFAULT '',
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  Reason TEXT NULL,
+  Status INT NOT NULL DEFAULT 0,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  ApprovedBy BIGINT NOT NULL DEFAULT 0,
+  ApprovedAt DATETIME NULL,
+  AppliedAt DATETIME NULL
+);

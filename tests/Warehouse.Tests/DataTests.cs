@@ -183,4 +183,48 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void FixedAssetKeepsItsRegisterDepreciationAndMovements(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.ExecuteNonQuery("INSERT INTO partners (Company) VALUES ('Supplier')");
+            var asset = new FixedAsset {
+                Code = "FA1", Name = "Van", AcquisitionDate = new DateTime(2026, 1, 5), AcquisitionCost = 1200, UsefulLifeMonths = 12,
+                Method = DepreciationMethod.DecliningBalance, DecliningFactor = 2, PartnerId = provider.GetLastAutoId()
+            };
+            provider.SaveFixedAsset(asset, 3);
+            Assert.True(asset.Id > 0);
+            asset.Status = FixedAssetStatus.InService;
+            asset.InServiceDate = new DateTime(2026, 2, 1);
+            provider.SaveFixedAsset(asset, 3);
+            provider.ExecuteNonQuery("INSERT INTO fixed_asset_depreciation (AssetID, Year, Month, Amount) VALUES (@id, 2026, 2, 100)", new DbParam("id", asset.Id));
+
+            FixedAsset read = provider.GetAllFixedAssets().Single();
+            Assert.Equal(new DateTime(2026, 2, 1), read.InServiceDate);
+            Assert.Equal(FixedAssetStatus.InService, read.Status);
+            Assert.Equal(DepreciationMethod.DecliningBalance, read.Method);
+            Assert.Null(read.DisposalDate);
+            Assert.Equal("Supplier", read.PartnerName);
+            Assert.Equal(1100, read.BookValue);
+            Assert.Equal(1, provider.GetDepreciationCount(asset.Id));
+
+            var movement = new AssetMovementRow { AssetId = asset.Id, Kind = AssetMovementKind.Transfer, Date = new DateTime(2026, 3, 1), ToArea = "Depot", Status = AssetMovementStatus.Waiting };
+            provider.InsertAssetMovement(movement);
+            provider.SetAssetMovementStatus(movement.Id, AssetMovementStatus.Applied, 4, new DateTime(2026, 3, 2));
+            AssetMovementRow stored = provider.GetAssetMovement(movement.Id);
+            Assert.Equal(AssetMovementKind.InternalTransfer, stored.Kind);
+            Assert.Equal("Depot", stored.ToArea);
+            Assert.Equal(AssetMovementStatus.Approved, stored.Status);
+            Assert.Equal(4, stored.ApprovedBy);
+            Assert.Equal(new DateTime(2026, 3, 2), stored.AppliedAt);
+
+            provider.DeleteFixedAsset(asset.Id);
+            Assert.Null(provider.GetFixedAssetById(asset.Id));
+        } finally {
+            Drop(provider);
+        }
+    }
 }
