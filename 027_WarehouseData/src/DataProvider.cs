@@ -68,6 +68,9 @@ public abstract partial class DataProvider : IDisposable
 
     public virtual bool SupportsBackup => false;
 
+    /// <summary>The newest patch of the schema this version knows; the schema has had none yet.</summary>
+    public virtual int LatestPatchVersion => 0;
+
     public bool IsDatabaseConnected
     {
         get

@@ -22,13 +22,18 @@ public class DataTests
         public int PriceGroup { get; set; }
     }
 
-    private static DataProvider NewDatabase(string kind)
+    private static string NewName(string kind)
     {
         string name = "warehouse_test_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+        return kind == "SQLite" ? Path.Combine(Path.GetTempPath(), name + ".db3") : name;
+    }
+
+    private static DataProvider NewDatabase(string kind)
+    {
+        string name = NewName(kind);
         DataProvider provider;
         if (kind == "SQLite") {
             provider = DataProvider.CreateProvider(typeof(Warehouse.Data.SQLite.DataProvider).FullName, null, string.Empty, 0, string.Empty, string.Empty);
-            name = Path.Combine(Path.GetTempPath(), name + ".db3");
         } else {
             string[] server = Environment.GetEnvironmentVariable("WAREHOUSE_TEST_MYSQL")?.Split(';');
             if (server == null)
@@ -224,6 +229,67 @@ public class DataTests
             provider.DeleteFixedAsset(asset.Id);
             Assert.Null(provider.GetFixedAssetById(asset.Id));
         } finally {
+            Drop(provider);
+        }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void BackupSnapshotRestoresIntoANewDatabase(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        string source = provider.Database, restored = NewName(kind);
+        try {
+            foreach (string name in new[] { "first", "second", "third" })
+                provider.ExecuteNonQuery("INSERT INTO partners (Company) VALUES (@name)", new DbParam("name", name));
+            provider.ExecuteNonQuery("DELETE FROM partners WHERE Company = 'third'");
+
+            var rows = new List<object[]>();
+            IList<string> columns;
+            using (Warehouse.Data.Backup.BackupSnapshot snapshot = provider.OpenBackupSnapshot()) {
+                Assert.Contains("partners", snapshot.GetTables());
+                Assert.Equal(2, snapshot.CountRows("partners"));
+                Assert.Equal(3, snapshot.GetLastIds()["partners"]);
+                Assert.NotEmpty(snapshot.GetCreateStatements("partners"));
+                Assert.Equal(provider.ProviderVersion, snapshot.GetSchemaVersion());
+                Assert.Equal(kind == "SQLite", snapshot.NativeFile != null && File.Exists(snapshot.NativeFile));
+                using (var reader = snapshot.ReadRows("partners")) {
+                    columns = Enumerable.Range(0, reader.FieldCount).Select(reader.GetName).ToList();
+                    while (reader.Read()) {
+                        var values = new object[reader.FieldCount];
+                        reader.GetValues(values);
+                        rows.Add(values);
+                    }
+                }
+            }
+
+            provider.CreateDatabaseForRestore(restored, 0, null, false);
+            using (Warehouse.Data.Backup.BackupRestoreTarget target = provider.OpenRestoreTarget(restored)) {
+                Assert.Contains("partners", target.GetTables());
+                target.Begin();
+                target.BeginTable("partners", columns);
+                rows.ForEach(target.AddRow);
+                target.Commit();
+                target.SetLastId("partners", 3);
+                Assert.Equal(2, target.CountRows("partners"));
+                Assert.Null(target.CheckIntegrity());
+            }
+
+            provider.Database = restored;
+            provider.ExecuteNonQuery("INSERT INTO partners (Company) VALUES ('fourth')");
+            Assert.Equal(new[] { "first", "second", "fourth" }, provider.ExecuteList<string>("SELECT Company FROM partners ORDER BY ID"));
+            Assert.Equal(4, provider.GetLastAutoId());
+            provider.ExecuteNonQuery("DROP TABLE kds_lines");
+            provider.UpgradeRestoredDatabase(restored);
+            Assert.Equal(0, provider.ExecuteScalar<int>("SELECT COUNT(*) FROM kds_lines"));
+
+            provider.ClearDatabase(restored);
+            using (Warehouse.Data.Backup.BackupRestoreTarget target = provider.OpenRestoreTarget(restored))
+                Assert.Empty(target.GetTables());
+        } finally {
+            provider.Database = source;
+            if (provider.CheckDatabaseExists(restored))
+                provider.DropDatabase(restored);
             Drop(provider);
         }
     }

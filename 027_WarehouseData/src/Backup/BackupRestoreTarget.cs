@@ -253,6 +253,15 @@ namespace Warehouse.Data.Backup
             return command;
         }
 
+        /// <summary>Drops every table of the database.</summary>
+        public void DropTables()
+        {
+            EnsureSession();
+
+            foreach (string tableName in GetTables())
+                Execute("DROP TABLE " + Quote(tableName));
+        }
+
         public void ClearTable(string tableName)
         {
             Execute("DELETE FROM " + Quote(tableName));

@@ -19,5 +19,8 @@ namespace Warehouse.Data.Backup
         Bytes,
         Guid,
         TimeSpan,
+        // Other names of the types above, with the same value.
+        Int = Int64,
+        Real = Double,
     }
 }

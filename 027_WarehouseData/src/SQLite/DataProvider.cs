@@ -1,5 +1,6 @@
 using System.Data.Common;
 using Mono.Data.Sqlite;
+using Warehouse.Data.Backup;
 
 namespace Warehouse.Data.SQLite;
 
@@ -40,4 +41,132 @@ public class DataProvider : Warehouse.Data.DataProvider
 
     protected override string AutoIdColumn => "INTEGER PRIMARY KEY AUTOINCREMENT";
     protected override string LastAutoIdSql => "SELECT last_insert_rowid()";
+
+    public override bool SupportsBackup => true;
+
+    private DbConnection OpenConnection(string databaseName)
+    {
+        DbConnection connection = CreateConnection(databaseName);
+        connection.Open();
+        return connection;
+    }
+
+    public override BackupSnapshot OpenBackupSnapshot() => new Snapshot(OpenConnection(Database), GetFileName(Database));
+
+    public override BackupRestoreTarget OpenRestoreTarget(string databaseName) => new RestoreTarget(OpenConnection(databaseName));
+
+    /// <summary>The native copy is the database file itself, taken as the new database's file.</summary>
+    public override bool CreateDatabaseFromNative(string databaseName, string nativeFile)
+    {
+        string file = GetFileName(databaseName);
+        if (File.Exists(file))
+            return false;
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.Copy(nativeFile, file);
+        return true;
+    }
+
+    private const string TablesSql = "SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' ORDER BY name";
+
+    private static List<string> ReadStrings(DbCommand command, string table = null)
+    {
+        var values = new List<string>();
+        using (command) {
+            if (table != null) {
+                DbParameter parameter = command.CreateParameter();
+                parameter.ParameterName = "@table";
+                parameter.Value = table;
+                command.Parameters.Add(parameter);
+            }
+            using DbDataReader reader = command.ExecuteReader();
+            while (reader.Read())
+                values.Add(reader.GetString(0));
+        }
+        return values;
+    }
+
+    /// <summary>
+    /// Reads the database inside one read transaction; the file copied while it holds its lock is
+    /// the native copy.
+    /// </summary>
+    private sealed class Snapshot : BackupSnapshot
+    {
+        public Snapshot(DbConnection connection, string file) : base(connection)
+        {
+            using (DbCommand begin = CreateCommand("BEGIN"))
+                begin.ExecuteNonQuery();
+            using (DbCommand read = CreateCommand("SELECT COUNT(*) FROM sqlite_master"))
+                read.ExecuteScalar();
+            NativeFile = Path.Combine(Path.GetTempPath(), "warehouse-snapshot-" + Guid.NewGuid().ToString("N") + ".db3");
+            File.Copy(file, NativeFile);
+        }
+
+        public override string Engine => "SQLite";
+
+        public override IList<string> GetTables() => ReadStrings(CreateCommand(TablesSql));
+
+        public override IList<string> GetCreateStatements(string table) =>
+            ReadStrings(CreateCommand("SELECT sql FROM sqlite_master WHERE tbl_name = @table AND sql IS NOT NULL ORDER BY type DESC"), table);
+
+        public override IDictionary<string, long> GetLastIds()
+        {
+            var ids = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
+            using DbCommand command = CreateCommand("SELECT name, seq FROM sqlite_sequence");
+            using DbDataReader reader = command.ExecuteReader();
+            while (reader.Read())
+                ids[reader.GetString(0)] = Convert.ToInt64(reader.GetValue(1));
+            return ids;
+        }
+
+        public override void Dispose()
+        {
+            if (Connection != null)
+                using (DbCommand command = CreateCommand("ROLLBACK"))
+                    command.ExecuteNonQuery();
+            base.Dispose();
+            File.Delete(NativeFile);
+        }
+    }
+
+    /// <summary>Writes into an SQLite database with the foreign keys off.</summary>
+    private sealed class RestoreTarget : BackupRestoreTarget
+    {
+        public RestoreTarget(DbConnection connection) : base(connection)
+        {
+        }
+
+        protected override int MaxRowsPerInsert => 500;
+
+        protected override void PrepareSession() => Execute("PRAGMA foreign_keys = OFF");
+
+        public override ISet<string> GetTables() => new HashSet<string>(ReadStrings(CreateCommand(TablesSql)), StringComparer.OrdinalIgnoreCase);
+
+        protected override string GetColumnType(BackupValueType type) => type switch {
+            BackupValueType.Int64 or BackupValueType.Boolean => "INTEGER NULL",
+            BackupValueType.Double => "REAL NULL",
+            BackupValueType.Decimal => "NUMERIC NULL",
+            BackupValueType.DateTime => "DATETIME NULL",
+            BackupValueType.Bytes => "BLOB NULL",
+            _ => "TEXT NULL"
+        };
+
+        public override void SetLastId(string tableName, long lastId)
+        {
+            using DbCommand update = CreateCommand("UPDATE sqlite_sequence SET seq = @id WHERE name = @table");
+            AddParameter(update, "id", lastId);
+            AddParameter(update, "table", tableName);
+            if (update.ExecuteNonQuery() > 0)
+                return;
+            using DbCommand insert = CreateCommand("INSERT INTO sqlite_sequence (name, seq) VALUES (@table, @id)");
+            AddParameter(insert, "id", lastId);
+            AddParameter(insert, "table", tableName);
+            insert.ExecuteNonQuery();
+        }
+
+        public override string CheckIntegrity()
+        {
+            string result = ReadStrings(CreateCommand("PRAGMA integrity_check")).FirstOrDefault();
+            return result == "ok" ? null : result;
+        }
+    }
 }
