@@ -29,7 +29,7 @@ namespace Warehouse.Business.Accounting
         /// </summary>
         public static bool IsDebitNature(int accountType)
         {
-            return IsDebitNature(accountType, (int)AccountNature.Auto);
+            return IsDebitNature(accountType, (int)AccountNature.NotSet);
         }
 
         /// <summary>A negative balance in the natural sense — the account is flipping into the opposite kind.</summary>
@@ -53,7 +53,7 @@ namespace Warehouse.Business.Accounting
         /// Builds the ledger report. <paramref name="movements"/> must be in chronological order.
         /// </summary>
         public static Report Build(IEnumerable<AccountLedgerRow> movements, double openingDebitMinusCredit,
-            int accountType, int nature = (int)AccountNature.Auto)
+            int accountType, int nature = (int)AccountNature.NotSet)
         {
             // Debit-nature accounts keep the raw debit-minus-credit sense (sign +1); credit-nature
             // ones flip it (sign -1), so the opening, every running balance and the closing are

@@ -154,7 +154,7 @@ namespace Warehouse.Business.Accounting
                         if (InRanges(kv.Key, l.Ranges)) pl += kv.Value;
                     // Liability and equity rows are negated so their credit balances show as
                     // positive.
-                    if (l.Section != BsSection.Assets) { ape = -ape; rea = -rea; }
+                    if (l.Section != BsSection.Asset) { ape = -ape; rea = -rea; }
                     // Only the plan column is negated here. The opening and real columns are
                     // flipped for Menos when the rows are written out below.
                     if (l.Menos) pl = -pl;

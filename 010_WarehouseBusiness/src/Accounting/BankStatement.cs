@@ -96,7 +96,7 @@ namespace Warehouse.Business.Accounting
 
         /// <summary>Mark a statement Closed.</summary>
         public static void Close(long id)
-            => BusinessDomain.DataAccessProvider.SetBankStatementStatus(id, (int)StatementStatus.Closed);
+            => BusinessDomain.DataAccessProvider.SetBankStatementStatus(id, (int)StatementStatus.Reconciled);
 
         /// <summary>Reopen a closed statement.</summary>
         public static void Reopen(long id)

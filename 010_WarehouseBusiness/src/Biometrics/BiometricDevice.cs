@@ -100,7 +100,7 @@ namespace Warehouse.Business.Biometrics
         /// <summary>
         /// True when the device is enabled and has been given a purpose.
         /// </summary>
-        public bool IsActive { get { return Enabled && Purpose != BiometricPurpose.None; } }
+        public bool IsActive { get { return Enabled && Purpose != BiometricPurpose.Unassigned; } }
 
         public string DisplayName
         {

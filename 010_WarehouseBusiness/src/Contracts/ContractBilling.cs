@@ -27,10 +27,10 @@ namespace Warehouse.Business.Contracts
                 return result;
             }
 
-            // A milestone is billed from the service rows and a period from the recurring rows;
+            // A milestone is billed from the one-off rows and a period from the recurring rows;
             // other kinds never take part.
             ContractLineKind wanted = entry.Kind == ContractScheduleKind.Milestone
-                ? ContractLineKind.Service : ContractLineKind.Recurring;
+                ? ContractLineKind.OneOff : ContractLineKind.Recurring;
             // Rows with no item or no positive quantity cannot become invoice lines, so they are
             // left out of the weights as well.
             List<ContractLine> source = lines.Where(l => l.IsActive && l.Kind == wanted && l.GoodId.HasValue && l.Quantity > 0).ToList();

@@ -32,7 +32,7 @@ namespace Warehouse.Business.Contracts
         public static double ApprovalAmount(Contract contract, IList<ContractLine> lines, IList<ContractScheduleEntry> milestones)
         {
             // An agreement that is not billed is worth zero, and no schedule is built for it.
-            if (contract.BillingMode == ContractBillingMode.NotBilled)
+            if (contract.BillingMode == ContractBillingMode.None)
             {
                 return 0;
             }

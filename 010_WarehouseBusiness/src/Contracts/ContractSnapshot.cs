@@ -75,13 +75,13 @@ namespace Warehouse.Business.Contracts
             contract.Renewal = (ContractRenewal)Renewal;
             contract.BillingMode = (ContractBillingMode)BillingMode;
             // A zero PeriodUnit or GenerateAs, for example in a snapshot missing those fields,
-            // falls back to Month and Invoice; other enums are cast as they are.
+            // falls back to Month and Sale; other enums are cast as they are.
             contract.PeriodUnit = PeriodUnit > 0 ? (ContractPeriodUnit)PeriodUnit : ContractPeriodUnit.Month;
             contract.PeriodCount = PeriodCount;
             contract.BillingDay = BillingDay;
             contract.BillingTiming = (ContractBillingTiming)BillingTiming;
             contract.Prorate = Prorate;
-            contract.GenerateAs = GenerateAs > 0 ? (ContractGenerateAs)GenerateAs : ContractGenerateAs.Invoice;
+            contract.GenerateAs = GenerateAs > 0 ? (ContractGenerateAs)GenerateAs : ContractGenerateAs.Sale;
             contract.PaymentDays = PaymentDays.GetValueOrDefault() > 0 ? PaymentDays : null;
             // Whitespace-only note and clauses become null; a note is trimmed, clauses are kept
             // verbatim.
@@ -101,7 +101,7 @@ namespace Warehouse.Business.Contracts
                          {
                              ContractId = contractId,
                              Seq = ++seq,
-                             Kind = l.Kind > 0 ? (ContractLineKind)l.Kind : ContractLineKind.Item,
+                             Kind = l.Kind > 0 ? (ContractLineKind)l.Kind : ContractLineKind.OneOff,
                              GoodId = l.GoodId.GetValueOrDefault() > 0 ? l.GoodId : null,
                              Description = (l.Description ?? string.Empty).Trim(),
                              Quantity = l.Quantity,

@@ -330,7 +330,7 @@ namespace Warehouse.Business.Manufacturing
                 // The suggested quantity can be larger than the net requirement. The surplus is
                 // carried into the next bucket's availability.
                 line.SuggestedQuantity = policy.OrderQuantityFor(itemId, line.NetRequirement);
-                line.Suggestion = canBeMade ? MrpAction.PlanWorkOrder : MrpAction.PlanPurchaseOrder;
+                line.Suggestion = canBeMade ? MrpAction.Make : MrpAction.Buy;
                 line.SupplierId = supplierId;
                 line.ReleaseDate = policy.ReleaseDateFor(itemId, line.BucketStart);
 

@@ -137,7 +137,7 @@ namespace Warehouse.Business.Operations
 	/// <summary>
 	/// An operation whose details are of type T.
 	/// </summary>
-	public abstract class Operation<T> : Operation where T : OperationDetail, new ()
+	public abstract class Operation<T> : Operation where T : OperationDetail
 	{
 		private const string DetailColumns =
 			"ID AS Id, GoodID AS ItemId, Qtty AS Quantity, PriceIn, PriceOut, VATIn, VATOut, Discount, Lot, LotID AS LotId, Note";
@@ -152,9 +152,7 @@ namespace Warehouse.Business.Operations
 
 		public virtual T AddNewDetail ()
 		{
-			var detail = new T ();
-			details.Add (detail);
-			return detail;
+			return details.AddNew ();
 		}
 
 		public virtual void ClearDetails (bool logChange = true)

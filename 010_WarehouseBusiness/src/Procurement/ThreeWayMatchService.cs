@@ -121,7 +121,7 @@ namespace Warehouse.Business.Procurement
 
             // The invoice is required only for orders within tolerance; an approved order returns
             // before this check.
-            result.Status = order.HasSupplierInvoice ? MatchStatus.Matched : MatchStatus.AwaitingInvoice;
+            result.Status = order.HasSupplierInvoice ? MatchStatus.Matched : MatchStatus.NotInvoiced;
             return result;
         }
 
