@@ -12,13 +12,33 @@ namespace Warehouse.Presentation.Dialogs
 	{
 		readonly Dialog dlgMessage;
 		readonly Label lblMessage;
-		readonly HBox hbxButtons = new HBox (true, 6);
+		readonly CheckButton chkRemember = new CheckButton (Translator.GetString ("Remember my choice"));
 		MessageButtons buttons;
 
 		public override Dialog DialogControl
 		{
 			get { return dlgMessage; }
 		}
+
+		/// <summary>The buttons in the order they show, with the answer each gives.</summary>
+		static readonly (MessageButtons button, ResponseType response) [] buttonResponses = {
+			(MessageButtons.Help, ResponseType.Help),
+			(MessageButtons.Copy, ResponseType.Accept),
+			(MessageButtons.Reset, ResponseType.Reject),
+			(MessageButtons.Abort, ResponseType.Cancel),
+			(MessageButtons.Ignore, ResponseType.Yes),
+			(MessageButtons.Retry, ResponseType.Ok),
+			(MessageButtons.Cancel, ResponseType.Cancel),
+			(MessageButtons.No, ResponseType.No),
+			(MessageButtons.NoAndChoose, ResponseType.Ok),
+			(MessageButtons.YesAndChoose, ResponseType.Yes),
+			(MessageButtons.Close, ResponseType.Close),
+			(MessageButtons.Delete, ResponseType.Yes),
+			(MessageButtons.Restart, ResponseType.Apply),
+			(MessageButtons.Apply, ResponseType.Apply),
+			(MessageButtons.Yes, ResponseType.Yes),
+			(MessageButtons.OK, ResponseType.Ok)
+		};
 
 		public MessageButtons Buttons
 		{
@@ -28,22 +48,18 @@ namespace Warehouse.Presentation.Dialogs
 				buttons = value;
 				foreach (Widget child in dlgMessage.ActionArea.Children)
 					dlgMessage.ActionArea.Remove (child);
-				// The order of the names in the value's enum name is the order of the buttons.
-				foreach (string name in value.ToString ().Split (',')) {
-					ResponseType response;
-					switch (name.Trim ().ToLowerInvariant ()) {
-					case "ok": response = ResponseType.Ok; break;
-					case "cancel": response = ResponseType.Cancel; break;
-					case "yes": response = ResponseType.Yes; break;
-					case "no": response = ResponseType.No; break;
-					case "yesno": AddButton (ResponseType.Yes); response = ResponseType.No; break;
-					case "noyes": AddButton (ResponseType.No); response = ResponseType.Yes; break;
-					case "okcancel": AddButton (ResponseType.Ok); response = ResponseType.Cancel; break;
-					default: continue;
+				foreach (var (button, response) in buttonResponses)
+					if ((value & button) == button) {
+						Widget added = dlgMessage.AddButton (Translator.GetString (button.ToString ()), response);
+						added.Name = button.ToString ();
 					}
-					AddButton (response);
-				}
+				chkRemember.Visible = (value & MessageButtons.Remember) != 0;
 			}
+		}
+
+		public bool RememberChoice
+		{
+			get { return chkRemember.Active; }
 		}
 
 		public Message (string title, string icon, string message, string image)
@@ -59,6 +75,7 @@ namespace Warehouse.Presentation.Dialogs
 			hbox.PackStart (lblMessage, true, true, 0);
 			dlgMessage.VBox.PackStart (hbox, true, true, 0);
 			dlgMessage.VBox.ShowAll ();
+			dlgMessage.VBox.PackStart (chkRemember, false, false, 0);
 			Initialize ();
 			Buttons = MessageButtons.OK;
 		}
@@ -70,12 +87,6 @@ namespace Warehouse.Presentation.Dialogs
 				if (btn != null && btn.Name == button.ToString ())
 					btn.Label = text;
 			}
-		}
-
-		void AddButton (ResponseType response)
-		{
-			Button button = (Button) dlgMessage.AddButton (Translator.GetString (response.ToString ()), response);
-			button.Name = response == ResponseType.Ok ? MessageButtons.OK.ToString () : response.ToString ();
 		}
 
 		public static ResponseType ShowQuestionDialog (string title, string message, string details, string image, MessageButtons buttons, Window parent = null)
