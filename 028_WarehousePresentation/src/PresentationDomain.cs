@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Gtk;
 using Mono.Addins;
 using Warehouse.Business;
+using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.OS;
@@ -32,7 +33,10 @@ namespace Warehouse.Presentation
 		/// <summary>Starts Gtk; false when there is no display to run on.</summary>
 		public static bool PreInit (string [] args)
 		{
-			return Application.InitCheck (DataHelper.ProductName ?? "Warehouse", ref args);
+			if (!Application.InitCheck (DataHelper.ProductName ?? "Warehouse", ref args))
+				return false;
+			ComponentHelper.SetUIThread ();
+			return true;
 		}
 
 		/// <summary>
@@ -107,10 +111,41 @@ namespace Warehouse.Presentation
 			}
 		}
 
+		/// <summary>
+		/// Connects the database the configuration names, creating it (with the data a first login
+		/// needs) when it does not exist yet. False when it cannot be reached or a handler of
+		/// BusinessDomain.DatabaseConnected refuses it.
+		/// </summary>
 		static bool ConnectDatabase ()
 		{
-			// Filled in once the data and business layers land.
-			return true;
+			ConfigurationHolder config = BusinessDomain.AppConfiguration;
+			if (string.IsNullOrEmpty (config.DbDatabase)) {
+				config.DbDatabase = DataHelper.ProductName;
+				config.SaveSetting (() => config.DbDatabase);
+			}
+
+			try {
+				switch (BusinessDomain.InitDataAccessProvider ()) {
+				case DatabaseConnectResult.DatabaseNotFound:
+					SplashScreen.SetProgress (Translator.GetString ("Creating database..."), 0.6);
+					BusinessDomain.DataAccessProvider.CreateDatabase (config.DbDatabase);
+					BusinessDomain.OnDatabaseCreated ();
+					break;
+				case DatabaseConnectResult.CannotConnect:
+					throw new InvalidOperationException (config.DbProvider + ": " + config.DbServer);
+				}
+			} catch (Exception ex) {
+				ErrorHandling.LogException (ex);
+				SplashScreen.HideSplash ();
+				MessageError.ShowDialog (string.Format (Translator.GetString ("Cannot connect to the database \"{0}\"!"), config.DbDatabase), ErrorSeverity.Error, ex);
+				return false;
+			}
+
+			if (BusinessDomain.OnDatabaseConnected ())
+				return true;
+
+			BusinessDomain.DataAccessProvider = null;
+			return false;
 		}
 	}
 }
