@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Warehouse.Business.Common;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 

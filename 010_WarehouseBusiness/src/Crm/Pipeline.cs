@@ -25,13 +25,13 @@ public class Pipeline
 
     public Pipeline CommitChanges()
     {
-        Domain.Domain.DataAccessProvider.AddUpdateCrmPipeline(this);
+        BusinessDomain.DataAccessProvider.AddUpdateCrmPipeline(this);
         return this;
     }
 
     public static LazyListModel<Pipeline> GetAll()
     {
-        return Domain.Domain.DataAccessProvider.GetAllCrmPipelines<Pipeline>();
+        return BusinessDomain.DataAccessProvider.GetAllCrmPipelines<Pipeline>();
     }
 
     /// <summary>
@@ -40,12 +40,12 @@ public class Pipeline
     /// </summary>
     public static DeletePermission RequestDelete(long id)
     {
-        return Domain.Domain.DataAccessProvider.CanDeleteCrmPipeline(id);
+        return BusinessDomain.DataAccessProvider.CanDeleteCrmPipeline(id);
     }
 
     public static void Delete(long id)
     {
-        Domain.Domain.DataAccessProvider.DeleteCrmPipeline(id);
+        BusinessDomain.DataAccessProvider.DeleteCrmPipeline(id);
     }
 }
 
@@ -83,13 +83,13 @@ public class Stage
 
     public Stage CommitChanges()
     {
-        Domain.Domain.DataAccessProvider.AddUpdateCrmStage(this);
+        BusinessDomain.DataAccessProvider.AddUpdateCrmStage(this);
         return this;
     }
 
     public static LazyListModel<Stage> GetAll()
     {
-        return Domain.Domain.DataAccessProvider.GetAllCrmStages<Stage>();
+        return BusinessDomain.DataAccessProvider.GetAllCrmStages<Stage>();
     }
 
     /// <summary>The first won stage of a pipeline, or of any pipeline when it has none.</summary>
@@ -105,12 +105,12 @@ public class Stage
 
     public static DeletePermission RequestDelete(long id)
     {
-        return Domain.Domain.DataAccessProvider.CanDeleteCrmStage(id);
+        return BusinessDomain.DataAccessProvider.CanDeleteCrmStage(id);
     }
 
     public static void Delete(long id)
     {
-        Domain.Domain.DataAccessProvider.DeleteCrmStage(id);
+        BusinessDomain.DataAccessProvider.DeleteCrmStage(id);
     }
 }
 
@@ -135,23 +135,23 @@ public class LostReason
 
     public LostReason CommitChanges()
     {
-        Domain.Domain.DataAccessProvider.AddUpdateCrmLostReason(this);
+        BusinessDomain.DataAccessProvider.AddUpdateCrmLostReason(this);
         return this;
     }
 
     public static LazyListModel<LostReason> GetAll()
     {
-        return Domain.Domain.DataAccessProvider.GetAllCrmLostReasons<LostReason>();
+        return BusinessDomain.DataAccessProvider.GetAllCrmLostReasons<LostReason>();
     }
 
     public static DeletePermission RequestDelete(long id)
     {
-        return Domain.Domain.DataAccessProvider.CanDeleteCrmLostReason(id);
+        return BusinessDomain.DataAccessProvider.CanDeleteCrmLostReason(id);
     }
 
     public static void Delete(long id)
     {
-        Domain.Domain.DataAccessProvider.DeleteCrmLostReason(id);
+        BusinessDomain.DataAccessProvider.DeleteCrmLostReason(id);
     }
 }
 
@@ -198,22 +198,22 @@ public class Contact
 
     public Contact CommitChanges()
     {
-        Domain.Domain.DataAccessProvider.AddUpdateCrmContact(this);
+        BusinessDomain.DataAccessProvider.AddUpdateCrmContact(this);
         return this;
     }
 
     public static LazyListModel<Contact> GetAll()
     {
-        return Domain.Domain.DataAccessProvider.GetAllCrmContacts<Contact>();
+        return BusinessDomain.DataAccessProvider.GetAllCrmContacts<Contact>();
     }
 
     public static DeletePermission RequestDelete(long id)
     {
-        return Domain.Domain.DataAccessProvider.CanDeleteCrmContact(id);
+        return BusinessDomain.DataAccessProvider.CanDeleteCrmContact(id);
     }
 
     public static void Delete(long id)
     {
-        Domain.Domain.DataAccessProvider.DeleteCrmContact(id);
+        BusinessDomain.DataAccessProvider.DeleteCrmContact(id);
     }
 }

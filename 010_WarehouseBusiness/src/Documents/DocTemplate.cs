@@ -2,7 +2,6 @@ namespace Warehouse.Business.Documents;
 
 using Warehouse.Business.Documenting;
 
-using BusinessDomain = Warehouse.Business.Domain.Domain;
 
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Warehouse.Business.Accounting;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Stampe;
 using Warehouse.Data;
 
 namespace Warehouse.Business.Journal

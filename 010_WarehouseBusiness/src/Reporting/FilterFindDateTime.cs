@@ -1,5 +1,4 @@
 using System;
-using Warehouse.Business.Entities.Util;
 using Warehouse.Data;
 
 namespace Warehouse.Business.Reporting

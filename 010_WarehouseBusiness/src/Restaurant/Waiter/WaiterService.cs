@@ -1,6 +1,5 @@
 using System.Text.Json.Serialization;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Operations.Receipts;
 using Warehouse.Business.Restaurant;
 using Warehouse.Data;
 
