@@ -183,6 +183,16 @@ namespace Warehouse.Tests
 		}
 
 		[Fact]
+		public void TheAddinHostHasWarehouseAsRootWithTheExchangePoint ()
+		{
+			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
+
+			Assert.True (Mono.Addins.AddinManager.IsInitialized);
+			Mono.Addins.Addin root = Assert.Single (Mono.Addins.AddinManager.Registry.GetAddinRoots (), a => a.LocalId == "Warehouse");
+			Assert.Contains (root.Description.ExtensionPoints.Cast<Mono.Addins.Description.ExtensionPoint> (), p => p.Path == "/Warehouse/Business/Exchange");
+		}
+
+		[Fact]
 		public void TranslatorReadsTheCompiledCatalogOfTheLanguage ()
 		{
 			MoWriter.Write (Path.Combine (StoragePaths.UserLocaleFolder, "bg", "LC_MESSAGES", "warehouse.mo"), new [] {
