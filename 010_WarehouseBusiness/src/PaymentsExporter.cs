@@ -147,8 +147,8 @@ else
 				int opid = (int)row [0];
 				int typ = (int)row[1];
 				
-				int pId=0;
-				int posId=0;
+				long pId=0;
+				long posId=0;
 				DateTime opDate = DateTime.MinValue;
 				double sum=0;
 				
@@ -159,7 +159,7 @@ else
 				{
 					Purchase op = Purchase.GetById (opid);
 					pId = op.PartnerId;
-				posId = op.PointOfSaleId;
+				posId = op.LocationId;
 			 sum=op.TotalPlusVAT;
 				 opDate = op.Date;
 				
@@ -169,7 +169,7 @@ else
 				{
 RetPurchase op = RetPurchase.GetById (opid);
 					pId = op.PartnerId;
-				posId = op.PointOfSaleId;
+				posId = op.LocationId;
 			sum=op.TotalPlusVAT;
 				 opDate = op.Date;
 				}
@@ -178,7 +178,7 @@ RetPurchase op = RetPurchase.GetById (opid);
 				{
 					Sale op = Sale.GetById (opid);
 					pId = op.PartnerId;
-				posId = op.PointOfSaleId;
+				posId = op.LocationId;
 			 sum=op.TotalPlusVAT;
 				 opDate = op.Date;
 				
@@ -188,7 +188,7 @@ RetPurchase op = RetPurchase.GetById (opid);
 				{
 RetSale op = RetSale.GetById (opid);
 					pId = op.PartnerId;
-				posId = op.PointOfSaleId;
+				posId = op.LocationId;
 			sum=op.TotalPlusVAT;
 				 opDate = op.Date;
 				}
@@ -330,8 +330,8 @@ else
 				int opid = (int)row [0];
 				int typ = (int)row[1];
 				
-				int pId=0;
-				int posId=0;
+				long pId=0;
+				long posId=0;
 				DateTime opDate = DateTime.MinValue;
 				double sum=0;
 				
@@ -339,7 +339,7 @@ else
 				{
 					Purchase op = Purchase.GetById (opid);
 					pId = op.PartnerId;
-				posId = op.PointOfSaleId;
+				posId = op.LocationId;
 			 sum=op.TotalPlusVAT;
 				 opDate = op.Date;
 				
@@ -349,7 +349,7 @@ else
 				{
 RetPurchase op = RetPurchase.GetById (opid);
 					pId = op.PartnerId;
-				posId = op.PointOfSaleId;
+				posId = op.LocationId;
 			sum=op.TotalPlusVAT;
 				 opDate = op.Date;
 				}
@@ -358,7 +358,7 @@ RetPurchase op = RetPurchase.GetById (opid);
 				{
 					Sale op = Sale.GetById (opid);
 					pId = op.PartnerId;
-				posId = op.PointOfSaleId;
+				posId = op.LocationId;
 			 sum=op.TotalPlusVAT;
 				 opDate = op.Date;
 				
@@ -368,7 +368,7 @@ RetPurchase op = RetPurchase.GetById (opid);
 				{
 RetSale op = RetSale.GetById (opid);
 					pId = op.PartnerId;
-				posId = op.PointOfSaleId;
+				posId = op.LocationId;
 			sum=op.TotalPlusVAT;
 				 opDate = op.Date;
 				}

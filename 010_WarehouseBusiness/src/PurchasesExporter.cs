@@ -144,8 +144,8 @@ namespace Warehouse.Business
                     Purchase op = Purchase.GetById (opId);
                     //Записываем заголовок
                     int opType = (int)op.OperationType;
-                    int pId = op.PartnerId;
-                    int posId = op.PointOfSaleId;
+                    long pId = op.PartnerId;
+                    long posId = op.LocationId;
                     DateTime opDate = op.Date;
 				
 				
@@ -194,7 +194,7 @@ namespace Warehouse.Business
                     for (int y = 0; y < crows;) {
 							
 							
-                        int goodsId = op.Details [y].GoodsId;
+                        long goodsId = op.Details [y].ItemId;
                         int opType = (int)op.OperationType;
                         double quantity = op.Details [y].Quantity;
                         double cenaTotalVATnds = (double)op.Details [y].PriceIn;
@@ -233,8 +233,8 @@ namespace Warehouse.Business
                     Purchase op = Purchase.GetById (opId);
                     //Записываем заголовок
                     int opType = (int)op.OperationType;
-                    int pId = op.PartnerId;
-                    int posId = op.PointOfSaleId;
+                    long pId = op.PartnerId;
+                    long posId = op.LocationId;
                     DateTime opDate = op.Date;
                     XmlNode nd = xDoc.CreateElement ("blok");
                     xDoc.DocumentElement.AppendChild (nd);
@@ -299,7 +299,7 @@ namespace Warehouse.Business
                     for (int y = 0; y < crows;) {
 							
 							
-                        int goodsId = op.Details [y].GoodsId;
+                        long goodsId = op.Details [y].ItemId;
 						
                         double quantity = op.Details [y].Quantity;
                         double cenaTotalVATnds = (double)op.Details [y].PriceIn;

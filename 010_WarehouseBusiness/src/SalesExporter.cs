@@ -147,8 +147,8 @@ else
 				Sale op = Sale.GetById (opId);
 				//Записываем заголовок
 				int opType = (int)op.OperationType;
-				int pId = op.PartnerId;
-				int posId = op.PointOfSaleId;
+				long pId = op.PartnerId;
+				long posId = op.LocationId;
 				DateTime opDate = op.Date;
 				
 				
@@ -201,7 +201,7 @@ else
 						{
 							
 							
-						int goodsId = op.Details[y].GoodsId;
+						long goodsId = op.Details[y].ItemId;
 						int opType = (int)op.OperationType;
 						double quantity = op.Details[y].Quantity;
 						double cenaTotalVAT = (double)op.Details[y].PriceOut;
@@ -240,8 +240,8 @@ else
 				Sale op = Sale.GetById (opId);
 				//Записываем заголовок
 				int opType = (int)op.OperationType;
-				int pId = op.PartnerId;
-				int posId = op.PointOfSaleId;
+				long pId = op.PartnerId;
+				long posId = op.LocationId;
 				DateTime opDate = op.Date;
 		XmlNode nd=xDoc.CreateElement("blok");
 					xDoc.DocumentElement.AppendChild(nd);
@@ -307,7 +307,7 @@ else
 						{
 							
 							
-						int goodsId = op.Details[y].GoodsId;
+						long goodsId = op.Details[y].ItemId;
 						
 						double quantity = op.Details[y].Quantity;
 						double cenaTotalVAT = (double)op.Details[y].PriceOut;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Exchange;
 using Warehouse.Business.Localization;
 using Warehouse.Business.MOTranslator;
 using Warehouse.Business.Operations;
@@ -190,6 +191,29 @@ namespace Warehouse.Tests
 			Assert.True (Mono.Addins.AddinManager.IsInitialized);
 			Mono.Addins.Addin root = Assert.Single (Mono.Addins.AddinManager.Registry.GetAddinRoots (), a => a.LocalId == "Warehouse");
 			Assert.Contains (root.Description.ExtensionPoints.Cast<Mono.Addins.Description.ExtensionPoint> (), p => p.Path == "/Warehouse/Business/Exchange");
+		}
+
+		[Fact]
+		public void TheRegisteredSalesExporterWritesTheSalesAndTheirDetails ()
+		{
+			Assert.True (ConnectNewDatabase ("SQLite"));
+			var item = new Item { Name = "Tea", RetailPrice = 0.8 }.CommitChanges ();
+			var sale = new Sale { Date = new DateTime (2026, 3, 2) };
+			sale.AddNewDetail ().ItemEvaluate (item);
+			sale.Details [0].Quantity = 2;
+			sale.Commit ();
+			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
+			IDataExporter exporter = Mono.Addins.AddinManager.GetExtensionObjects<IDataExchanger> ("/Warehouse/Business/Exchange")
+				.OfType<IDataExporter> ().Single (e => e.SupportsType (typeof (Sale)));
+			var table = new System.Data.DataTable ();
+			table.Columns.Add ("Id", typeof (int));
+			table.Rows.Add ((int) sale.Id);
+
+			string file = Path.Combine (folder, "sales.txt");
+			exporter.Export (new ExportSettings { FileName = file }, new DataExchangeSet ("Sales", table, false));
+
+			Assert.Equal ($"{sale.Id};2;{Partner.DefaultId};{Location.DefaultId};02-03-2026", Assert.Single (File.ReadAllLines (file)));
+			Assert.Equal ($"{sale.Id};2;{item.Id};2;{0.8};0", Assert.Single (File.ReadAllLines (Path.Combine (folder, "detsales.txt"))));
 		}
 
 		[Fact]
