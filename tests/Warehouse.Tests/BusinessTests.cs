@@ -216,6 +216,24 @@ namespace Warehouse.Tests
 			Assert.Equal ($"{sale.Id};2;{item.Id};2;{0.8};0", Assert.Single (File.ReadAllLines (Path.Combine (folder, "detsales.txt"))));
 		}
 
+		[Theory, MemberData (nameof (Providers))]
+		public void GuestSettingsAreKeptForEachSalonInTheCustomConfiguration (string kind)
+		{
+			if (!ConnectNewDatabase (kind))
+				return;
+			var settings = Warehouse.Business.Restaurant.Guest.GuestSettingsStore.Load (12);
+			settings.Enabled = true;
+			settings.RefreshSeconds = 1000;
+			Warehouse.Business.Restaurant.Guest.GuestSettingsStore.Save (12, settings);
+			Warehouse.Business.Restaurant.Guest.GuestSettingsStore.Save (12, settings);
+
+			var loaded = Warehouse.Business.Restaurant.Guest.GuestSettingsStore.Load (12);
+			Assert.True (loaded.Enabled);
+			Assert.Equal (60, loaded.RefreshSeconds);
+			Assert.False (Warehouse.Business.Restaurant.Guest.GuestSettingsStore.Load (13).Enabled);
+			Assert.Single (CustomConfig.Get ("restaurant"));
+		}
+
 		[Fact]
 		public void TranslatorReadsTheCompiledCatalogOfTheLanguage ()
 		{

@@ -21,7 +21,7 @@ namespace Warehouse.Business.Entities
 			this.columns = columns.Select (c => c.Split ('='))
 				.Select (c => new KeyValuePair<string, PropertyInfo> (c [0], typeof (T).GetProperty (c [c.Length - 1])))
 				.ToArray ();
-			select = "ID AS Id, " + string.Join (", ", this.columns.Select (c => c.Key + " AS " + c.Value.Name));
+			select = "ID AS Id, " + string.Join (", ", this.columns.Select (c => c.Key + " AS `" + c.Value.Name + "`"));
 		}
 
 		private static DataProvider Provider => BusinessDomain.DataAccessProvider;
