@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Xml;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
+using Object = System.Object;
 using Mono.Addins;
 using Warehouse.Data;
 using Warehouse.Business;
@@ -53,7 +55,7 @@ namespace Warehouse.Business
 		
 		public bool SupportsType(Type type)
 		{
-			if (type==typeof(Goods))
+			if (type==typeof(Item))
 				return true;
 			else
 				return false;
@@ -88,7 +90,7 @@ namespace Warehouse.Business
 					fs=File.Open(filegroup, FileMode.Append);
 				}
               	StreamWriter sw=new StreamWriter(fs);
-				List<GoodsGroup> l=new List<GoodsGroup>(BusinessDomain.DataAccessProvider.GetAllGoodsGroups<GoodsGroup>());
+				List<ItemsGroup> l=new List<ItemsGroup>(BusinessDomain.DataAccessProvider.GetAllGoodsGroups<ItemsGroup>());
                 for(int i=0;i<l.Count;i++)
                 {
                    int par=0;
@@ -97,9 +99,9 @@ namespace Warehouse.Business
                     // Id instead, with 0 for a top-level group or a code that no longer resolves.
                     if(parentcode!=string.Empty)
                     {
-                        GoodsGroup gg = GoodsGroup.GetByCode(parentcode);
+                        ItemsGroup gg = ItemsGroup.GetByCode(parentcode);
                         if(gg!=null)
-                            par=gg.Id;
+                            par=(int)gg.Id;
                     }
                     // Group line: Id;Name;ParentId;Guid. Names are written unescaped, so a name
                     // that contains ';' shifts every later field.
@@ -124,7 +126,7 @@ namespace Warehouse.Business
               	for (int i=0; i<count; i++)
                 {
                     int goodid=(int)res.Result[i][0];
-                    Goods g = Goods.GetById(goodid);                  
+                    Item g = Item.GetById(goodid);                  
                     // Product line: Id;Code;Name;MUnit;TradePrice;RegularPrice;GroupId;Guid.
                     // Prices use the current culture's number format.
                     string str=g.Id.ToString()+";"+
@@ -151,16 +153,16 @@ namespace Warehouse.Business
                 XmlDocument doc = new XmlDocument();
                 doc.Load(filegroup);
 
-				List<GoodsGroup> l=new List<GoodsGroup>(BusinessDomain.DataAccessProvider.GetAllGoodsGroups<GoodsGroup>());
+				List<ItemsGroup> l=new List<ItemsGroup>(BusinessDomain.DataAccessProvider.GetAllGoodsGroups<ItemsGroup>());
                 for(int i=0;i<l.Count;i++)
                 {
                    int par=0;
                     string parentcode=l[i].ParentCode;
                     if(parentcode!=string.Empty)
                     {
-						GoodsGroup gg = GoodsGroup.GetByCode(parentcode);						
+						ItemsGroup gg = ItemsGroup.GetByCode(parentcode);						
                         if(gg!=null)
-                            par=gg.Id;
+                            par=(int)gg.Id;
                     }
                     // Each group is a "blok" element with the Id as an attribute and Name,
                     // ParentId and Guid as child elements.
@@ -200,7 +202,7 @@ namespace Warehouse.Business
                 for (int i=0; i<count; i++)
                 {
                     int goodid=(int)res.Result[i][0];
-                    Goods g = Goods.GetById(goodid);
+                    Item g = Item.GetById(goodid);
 
                     XmlNode node = doc1.CreateElement("blok");
                     doc1.DocumentElement.AppendChild(node);

@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
+using Object = System.Object;
 using Mono.Addins;
 using System.Xml;
 using Warehouse.Data;
@@ -44,7 +46,7 @@ namespace Warehouse.Business
 		
 		public bool SupportsType(Type type)
 		{
-			if (type==typeof(Goods))
+			if (type==typeof(Item))
 				return true;
 			else
 				return false;
@@ -92,18 +94,18 @@ namespace Warehouse.Business
 						// The parent is looked up before this line's group is saved, so a parent
 						// listed later in the file is not found and the group is saved with no
 						// parent.
-						GoodsGroup g=GoodsGroup.GetByGuid(gu);
-						GoodsGroup pg=GoodsGroup.GetByGuid(par);
+						ItemsGroup g=ItemsGroup.GetByGuid(gu);
+						ItemsGroup pg=ItemsGroup.GetByGuid(par);
 							
 						// A match by Guid wins. Without one, a record with the same Id is reused
 						// and takes the incoming Guid, and only then is a new group made with the
 						// file's Id.
 						if (g==null)
 						{
-							g=GoodsGroup.GetById(id);
+							g=ItemsGroup.GetById(id);
 							if (g==null)
 							{
-								g=new GoodsGroup();
+								g=new ItemsGroup();
 								g.Id=id;
 							}
 							g.Guid=gu;
@@ -114,7 +116,7 @@ namespace Warehouse.Business
 					}
 				// The group cache is reloaded so that the later GetByGuid lookups and group ids
 				// see the groups just committed.
-				Goods.GroupsCache = GoodsGroup.GetAll();
+				Item.GroupsCache = ItemsGroup.GetAll();
                }
                else
                {
@@ -143,10 +145,10 @@ namespace Warehouse.Business
 		     		data[i]=lines[i].Split(new char[]{';'});
 		     		// A text row needs at least ten fields, or this index throws.
 		     		string gu=data[i][9];
-					Goods g=Goods.GetByGuid(gu);
+					Item g=Item.GetByGuid(gu);
 					if (g!=null)
 					{
-						int id=g.Id;
+						int id=(int)g.Id;
 						// When the Guid matches a stored product, the file's Id is replaced with
 						// the local one, so the row updates that product and does not add a copy.
 						data[i][0]=id.ToString();
@@ -154,8 +156,8 @@ namespace Warehouse.Business
 
 		     		string group=data[i][8];
 		     		int idgroup=0;
-					GoodsGroup gg=GoodsGroup.GetByGuid(group);
-					if (gg!=null)   idgroup=gg.Id;
+					ItemsGroup gg=ItemsGroup.GetByGuid(group);
+					if (gg!=null)   idgroup=(int)gg.Id;
 					// The group Guid is turned into a local group Id, with 0 when no group has
 					// that Guid.
 					data[i][8]=idgroup.ToString();
@@ -195,15 +197,15 @@ namespace Warehouse.Business
                 	string pag=pargelem.InnerText;
                 	
                 	int id=int.Parse(_id);
-					GoodsGroup g=GoodsGroup.GetByGuid(gui);
-					GoodsGroup pg=GoodsGroup.GetByGuid(pag);
+					ItemsGroup g=ItemsGroup.GetByGuid(gui);
+					ItemsGroup pg=ItemsGroup.GetByGuid(pag);
 											
 					if (g==null)
 					{
-						g=GoodsGroup.GetById(id);
+						g=ItemsGroup.GetById(id);
 						if (g==null)
 						{
-							g=new GoodsGroup();
+							g=new ItemsGroup();
 							g.Id=id;
 						}
 						g.Guid=gui;
@@ -212,7 +214,7 @@ namespace Warehouse.Business
 					g.Parent=pg;
 					g.CommitChanges();
 				}
-				Goods.GroupsCache = GoodsGroup.GetAll();
+				Item.GroupsCache = ItemsGroup.GetAll();
             }
             else
             {
@@ -266,16 +268,16 @@ namespace Warehouse.Business
 				string rep=prodelem.InnerText;
 				string path=groupelem.InnerText;
 				int gidi=0;
-				GoodsGroup gr=GoodsGroup.GetByGuid(path);
+				ItemsGroup gr=ItemsGroup.GetByGuid(path);
 				if (gr!=null)   
-					gidi=gr.Id;
+					gidi=(int)gr.Id;
 				string grp=gidi.ToString();
 				
 				string gu=guidelem.InnerText;
-				Goods g=Goods.GetByGuid(gu);
+				Item g=Item.GetByGuid(gu);
 				if (g!=null)
 				{
-					int idg=g.Id;
+					int idg=(int)g.Id;
 					id=idg.ToString();
 				}
 				// Row order has to match GetDataHeaders: the Id, the fields, the local group Id at

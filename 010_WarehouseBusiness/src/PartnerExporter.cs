@@ -5,6 +5,8 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Xml;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
+using Object = System.Object;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Warehouse.Data.Model;
@@ -144,7 +146,7 @@ namespace Warehouse.Business
 					{
 						partnersgroup = PartnersGroup.GetByCode(PG);
 						if (partnersgroup != null)
-							ParentId = partnersgroup.Id;
+							ParentId = (int)partnersgroup.Id;
 					}
 					// Group line layout: Id;Name;ParentId;Guid. Nothing is escaped, so a ';'
 					// inside a name shifts every later field.
@@ -209,7 +211,7 @@ namespace Warehouse.Business
 					{
 						partnersgroup = PartnersGroup.GetByCode(PG);
 						if (partnersgroup != null)
-							ParentId = partnersgroup.Id;
+							ParentId = (int)partnersgroup.Id;
 					}
 					
 					// Each group becomes a "blok" element with the Id as an attribute and Name,

@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
+using Object = System.Object;
 using Mono.Addins;
 using System.Xml;
 using Warehouse.Data;
@@ -142,7 +144,7 @@ namespace Warehouse.Business
 					Partner g=Partner.GetByGuid(gu);
 					if (g!=null)
 					{
-						int id=g.Id;
+						int id=(int)g.Id;
 						// The local Id replaces the file's Id when the partner Guid already
 						// exists, so the row becomes an update.
 						data[i][0]=id.ToString();
@@ -151,7 +153,7 @@ namespace Warehouse.Business
 		     		string group=data[i][16];
 		     		int idgroup=0;
 					PartnersGroup gg=PartnersGroup.GetByGuid(group);
-					if (gg!=null)   idgroup=gg.Id;
+					if (gg!=null)   idgroup=(int)gg.Id;
 					// Column 16 changes from a group Guid to a local group Id, with 0 when there
 					// is no match.
 					data[i][16]=idgroup.ToString();
@@ -276,13 +278,13 @@ namespace Warehouse.Business
 				int gidi=0;
 				PartnersGroup gr=PartnersGroup.GetByGuid(path);
 				if (gr!=null)
-				   gidi=gr.Id;
+				   gidi=(int)gr.Id;
 				string grp=gidi.ToString();
 				
 				Partner g=Partner.GetByGuid(gu);
 				if (g!=null)
 				{
-					int idg=g.Id;
+					int idg=(int)g.Id;
 					id=idg.ToString();
 				}
 				// Row order has to match GetDataHeaders, with the local group Id at index 16 and

@@ -30,7 +30,7 @@ namespace Warehouse.Business
 		/// Only PointOfSale is handled here.
 		/// </summary>
 		public bool SupportsType(Type type) {
-			if (type == typeof(PointOfSale))
+			if (type == typeof(Location))
 				return true;
 			else 
 				return false;
@@ -103,11 +103,11 @@ namespace Warehouse.Business
 
 			FileStream filestrem;
 			StreamWriter filestr ;
-			List<PointsOfSaleGroup> pgg;
+			List<LocationsGroup> pgg;
 			String PG;
 			int ParentId,i;
 			int countgr;
-			PointsOfSaleGroup pg;
+			LocationsGroup pg;
 			
 			if ((ext!=".xml")){
 				//test on exists group file
@@ -116,7 +116,7 @@ namespace Warehouse.Business
 				else
 					filestrem = File.Open(GroupFile, FileMode.Append);
 				filestr =new StreamWriter(filestrem);
-				pgg = new List<PointsOfSaleGroup>(BusinessDomain.DataAccessProvider.GetAllPointsOfSaleGroups<PointsOfSaleGroup>() );
+				pgg = new List<LocationsGroup>(BusinessDomain.DataAccessProvider.GetAllPointsOfSaleGroups<LocationsGroup>() );
 				countgr = pgg.Count;
 				for (i=0;i<countgr;i++)
 				{
@@ -126,9 +126,9 @@ namespace Warehouse.Business
 					PG=pgg[i].ParentCode;
 					if (PG!=String.Empty)
 					{
-						pg = PointsOfSaleGroup.GetByCode(PG);
+						pg = LocationsGroup.GetByCode(PG);
 						if (pg != null)
-							ParentId = pg.Id;
+							ParentId = (int)pg.Id;
 					}
 					// Group line layout: Id;Name;ParentId;Guid.
 					PG =pgg[i].Id + ";" + pgg[i].Name + ";"+ ParentId+";"+  pgg[i].Guid ;
@@ -151,7 +151,7 @@ namespace Warehouse.Business
 				for (i=0;i<countgr;i++){
 					
 					int id = dt[i];
-					PointOfSale pg1 =  PointOfSale.GetById(id);
+					Location pg1 =  Location.GetById(id);
 					
 					
 					// Point-of-sale line layout: Id;Code;Name;PriceGroup;GroupId;Guid. PriceGroup
@@ -174,7 +174,7 @@ namespace Warehouse.Business
 				XmlDocument ff = new XmlDocument ();
 				ff.Load(GroupFile);
 				
-				pgg = new List<PointsOfSaleGroup>(BusinessDomain.DataAccessProvider.GetAllPointsOfSaleGroups<PointsOfSaleGroup>() );
+				pgg = new List<LocationsGroup>(BusinessDomain.DataAccessProvider.GetAllPointsOfSaleGroups<LocationsGroup>() );
 				countgr = pgg.Count;
 				for (i=0;i<countgr;i++)
 				{
@@ -182,9 +182,9 @@ namespace Warehouse.Business
 					PG=pgg[i].ParentCode;
 					if (PG!=string.Empty)
 					{
-						PointsOfSaleGroup gg = PointsOfSaleGroup.GetByCode(PG);
+						LocationsGroup gg = LocationsGroup.GetByCode(PG);
 						if (gg != null)
-							ParentId = gg.Id;
+							ParentId = (int)gg.Id;
 					}
 					
 					// Each group element carries the Id as an attribute and Name, ParentId and
@@ -230,7 +230,7 @@ namespace Warehouse.Business
 				for (i=0;i<countgr;i++){
 					
 					int id = dt[i];
-					PointOfSale pg1 =  PointOfSale.GetById(id);
+					Location pg1 =  Location.GetById(id);
 					
 					XmlNode aa = ff.CreateElement("blok");
 					ff.DocumentElement.AppendChild (aa);

@@ -3,6 +3,8 @@ using System.Data;
 using System.IO;
 using System.Xml;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
+using Object = System.Object;
 using Mono.Addins;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Exchange;
@@ -23,7 +25,7 @@ namespace Warehouse.Business
 			return new object();
 		}
 		public bool SupportsType(Type type) {
-			if (type == typeof(PointOfSale))
+			if (type == typeof(Location))
 				return true;
 			else 
 				return false;
@@ -111,12 +113,12 @@ namespace Warehouse.Business
 						string parent = groups[3];
 						// A group is matched by guid first, then by id, and only then created. The
 						// guid is assigned only when the guid match fails.
-						PointsOfSaleGroup pg =  PointsOfSaleGroup.GetByGuid(code);
-						PointsOfSaleGroup pgp =  PointsOfSaleGroup.GetByGuid(parent);
+						LocationsGroup pg =  LocationsGroup.GetByGuid(code);
+						LocationsGroup pgp =  LocationsGroup.GetByGuid(parent);
 						if (pg == null ) {
-							pg = PointsOfSaleGroup.GetById( id);
+							pg = LocationsGroup.GetById( id);
 							if (pg == null ) {
-								pg = new PointsOfSaleGroup();
+								pg = new LocationsGroup();
 								pg.Id  = id;
 							}
 							pg.Guid = code;
@@ -128,7 +130,7 @@ namespace Warehouse.Business
 						pg.CommitChanges();
 					}
 					// The cache is refreshed so the group lookups below see the committed groups.
-					PointOfSale.GroupsCache = PointsOfSaleGroup.GetAll();
+					Location.GroupsCache = LocationsGroup.GetAll();
 
 				}else
 				{
@@ -155,18 +157,18 @@ namespace Warehouse.Business
 					// fewer than six fields throws.
 					data[i] = fText1[i].Split (';');
 					string code = data[i][5];
-					PointOfSale price = PointOfSale.GetByGuid(code);
+					Location price = Location.GetByGuid(code);
 					// A known guid replaces the file id with the local id, so existing records are
 					// matched rather than duplicated.
 					if (price != null){
-						int id = price.Id;
+						int id = (int)price.Id;
 						data[i][0]= id.ToString();
 					}
 					string parent = data[i][3];
 					int partid =0;
-					PointsOfSaleGroup pgp =  PointsOfSaleGroup.GetByGuid(parent);
+					LocationsGroup pgp =  LocationsGroup.GetByGuid(parent);
 					if (pgp != null )
-						partid = pgp.Id;
+						partid = (int)pgp.Id;
 					
 					// The group guid is replaced with the local group id. Zero means no matching
 					// group.
@@ -202,12 +204,12 @@ namespace Warehouse.Business
 
 						int id = int.Parse (xId);
 
-						PointsOfSaleGroup pg =  PointsOfSaleGroup.GetByGuid(code);
-						PointsOfSaleGroup pgp =  PointsOfSaleGroup.GetByGuid(parentguid);
+						LocationsGroup pg =  LocationsGroup.GetByGuid(code);
+						LocationsGroup pgp =  LocationsGroup.GetByGuid(parentguid);
 						if (pg == null ) {
-							pg = PointsOfSaleGroup.GetById( id);
+							pg = LocationsGroup.GetById( id);
 							if (pg == null ) {
-								pg = new PointsOfSaleGroup();
+								pg = new LocationsGroup();
 								pg.Id=id;
 							}
 							pg.Guid= code;
@@ -222,7 +224,7 @@ namespace Warehouse.Business
 
 						
 					}
-					PointOfSale.GroupsCache = PointsOfSaleGroup.GetAll();
+					Location.GroupsCache = LocationsGroup.GetAll();
 				}else
 				{
 					MessageDialog md = new MessageDialog(null, 
@@ -268,18 +270,18 @@ namespace Warehouse.Business
 					
 					
 					int groupid = 0;
-					PointsOfSaleGroup pg =  PointsOfSaleGroup.GetByGuid(groupguid);
+					LocationsGroup pg =  LocationsGroup.GetByGuid(groupguid);
 					if (pg != null  ) 
-						groupid = pg.Id ;
+						groupid = (int)pg.Id ;
 					
 					string groupid1 = groupid.ToString();
 					
 					
 					string guid = xGuid.InnerText;
 					
-					PointOfSale pgd =  PointOfSale.GetByGuid(guid);
+					Location pgd =  Location.GetByGuid(guid);
 					if (pgd != null ) {
-						int id  = pgd.Id ;
+						int id  = (int)pgd.Id ;
 						xId = id.ToString();
 					}
 					

@@ -25,8 +25,13 @@ namespace Warehouse.Business.Entities
 		public int Type { get; set; }
 		public long GroupId { get; set; } = 1;
 		public bool Deleted { get; set; }
+		/// <summary>Names the item to other databases, so that an import finds it again.</summary>
+		public string Guid { get; set; } = System.Guid.NewGuid ().ToString ();
 
 		public static CacheEntityCollection<Item> Cache { get; } = new CacheEntityCollection<Item> ();
+
+		/// <summary>The groups as an import last left them.</summary>
+		public static List<ItemsGroup> GroupsCache { get; set; }
 
 		public Item CommitChanges ()
 		{
@@ -63,6 +68,11 @@ namespace Warehouse.Business.Entities
 		public static Item GetByName (string name)
 		{
 			return table.GetFirst ("Name = @name AND Deleted = 0", new DbParam ("name", name));
+		}
+
+		public static Item GetByGuid (string guid)
+		{
+			return table.GetFirst ("Guid = @guid", new DbParam ("guid", guid));
 		}
 
 		public override string ToString ()

@@ -19,8 +19,13 @@ namespace Warehouse.Business.Entities
 		public PriceGroup PriceGroup { get; set; } = PriceGroup.RetailPrice;
 		public long GroupId { get; set; } = 1;
 		public bool Deleted { get; set; }
+		/// <summary>Names the location to other databases, so that an import finds it again.</summary>
+		public string Guid { get; set; } = System.Guid.NewGuid ().ToString ();
 
 		public static CacheEntityCollection<Location> Cache { get; } = new CacheEntityCollection<Location> ();
+
+		/// <summary>The groups as an import last left them.</summary>
+		public static List<LocationsGroup> GroupsCache { get; set; }
 
 		public Location CommitChanges ()
 		{
@@ -48,6 +53,11 @@ namespace Warehouse.Business.Entities
 		public static long GetDefaultId ()
 		{
 			return table.GetFirst ("Deleted = 0")?.Id ?? DefaultId;
+		}
+
+		public static Location GetByGuid (string guid)
+		{
+			return table.GetFirst ("Guid = @guid", new DbParam ("guid", guid));
 		}
 
 		public override string ToString ()

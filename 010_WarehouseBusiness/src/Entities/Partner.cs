@@ -23,11 +23,20 @@ namespace Warehouse.Business.Entities
 		public string Email { get; set; } = string.Empty;
 		public string TaxNumber { get; set; } = string.Empty;
 		public string Bulstat { get; set; } = string.Empty;
+		public string Fax { get; set; } = string.Empty;
+		public string BankName { get; set; } = string.Empty;
+		public string BankCode { get; set; } = string.Empty;
+		public string BankAccount { get; set; } = string.Empty;
 		public PriceGroup PriceGroup { get; set; } = PriceGroup.RetailPrice;
 		public long GroupId { get; set; } = 1;
 		public bool Deleted { get; set; }
+		/// <summary>Names the partner to other databases, so that an import finds it again.</summary>
+		public string Guid { get; set; } = System.Guid.NewGuid ().ToString ();
 
 		public static CacheEntityCollection<Partner> Cache { get; } = new CacheEntityCollection<Partner> ();
+
+		/// <summary>The groups as an import last left them.</summary>
+		public static List<PartnersGroup> GroupsCache { get; set; }
 
 		public Partner CommitChanges ()
 		{
@@ -65,6 +74,11 @@ namespace Warehouse.Business.Entities
 		public static long GetDefaultId ()
 		{
 			return table.GetFirst ("Deleted = 0")?.Id ?? DefaultId;
+		}
+
+		public static Partner GetByGuid (string guid)
+		{
+			return table.GetFirst ("Guid = @guid", new DbParam ("guid", guid));
 		}
 
 		public override string ToString ()
