@@ -293,4 +293,37 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    private class GroupRow
+    {
+        public long Id { get; set; }
+        public string Code { get; set; }
+        public string ParentCode { get; set; }
+        public string Guid { get; set; }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void ExchangeListsHoldGroupsAndTheRowsNotDeleted(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.ExecuteNonQuery("INSERT INTO partnersgroups (Code, Name, ParentCode, Guid) VALUES ('02', 'Child', '01', 'g2'), ('01', 'Top', '', 'g1')");
+            foreach (string table in new[] { "goods", "partners", "objects" })
+                provider.ExecuteNonQuery($"INSERT INTO {table} (Code, Deleted) VALUES ('a', 0), ('b', 1), ('c', 0)");
+
+            List<GroupRow> groups = provider.GetAllPartnersGroups<GroupRow>();
+            Assert.Equal(new[] { "01", "02" }, groups.ConvertAll(g => g.Code));
+            Assert.Equal("01", groups[1].ParentCode);
+            Assert.Equal("g2", groups[1].Guid);
+            Assert.Empty(provider.GetAllGoodsGroups<GroupRow>());
+
+            Assert.Equal(new[] { 1, 3 }, provider.GetAllPointsOfSaleIDs());
+            DataQueryResult goods = provider.IdGoods(new DataQuery(), 0, "");
+            Assert.Equal(new[] { 1, 3 }, goods.Result.Select(row => (int) row[0]));
+            Assert.Equal(2, provider.IdPartners(new DataQuery(), 0u).Result.Count);
+        } finally {
+            Drop(provider);
+        }
+    }
 }

@@ -1,0 +1,40 @@
+using Warehouse.Data.Model;
+
+namespace Warehouse.Data;
+
+/// <summary>
+/// The lists the exchangers walk: the groups of items, partners and locations, and the ids of
+/// the goods, partners and locations that are not deleted.
+/// </summary>
+public abstract partial class DataProvider
+{
+    private const string GroupColumns = "ID AS Id, Code, Name, ParentCode, Guid";
+
+    public List<T> GetAllGoodsGroups<T>() => ExecuteList<T>($"SELECT {GroupColumns} FROM goodsgroups ORDER BY Code, ID");
+
+    public List<T> GetAllPartnersGroups<T>() => ExecuteList<T>($"SELECT {GroupColumns} FROM partnersgroups ORDER BY Code, ID");
+
+    public List<T> GetAllPointsOfSaleGroups<T>() => ExecuteList<T>($"SELECT {GroupColumns} FROM objectsgroups ORDER BY Code, ID");
+
+    public List<int> GetAllPointsOfSaleIDs() => ExecuteList<int>("SELECT ID FROM objects WHERE Deleted = 0 ORDER BY ID");
+
+    /// <summary>
+    /// The ids of the goods that are not deleted, one column of ints. The schema keeps no
+    /// revisions or projects of the handheld sync, so every good is listed whatever
+    /// <paramref name="revision"/> and <paramref name="projects"/> say.
+    /// </summary>
+    public DataQueryResult IdGoods(DataQuery query, long revision, string projects) => Ids(query, "goods");
+
+    /// <summary>The ids of the partners that are not deleted, one column of ints; see <see cref="IdGoods"/>.</summary>
+    public DataQueryResult IdPartners(DataQuery query, uint revision) => Ids(query, "partners");
+
+    private DataQueryResult Ids(DataQuery query, string table)
+    {
+        List<LazyTableDataRow> rows = ExecuteList<int>($"SELECT ID FROM {table} WHERE Deleted = 0 ORDER BY ID")
+            .ConvertAll(id => new LazyTableDataRow(new object[] { id }));
+        return new DataQueryResult(query) {
+            Columns = new[] { new ColumnInfo { Name = "ID" } },
+            Result = new LazyTableModel(() => rows)
+        };
+    }
+}
