@@ -222,11 +222,6 @@ CREATE TABLE hr_contract_types (
   IsActive INT NOT NULL DEFAULT 1
 );
 
-CREATE TABLE hr_contracts (
-  ID {AUTO_ID},
-  ContractTypeID BIGINT NOT NULL DEFAULT 0
-);
-
 CREATE TABLE hr_deduction_plans (
   ID {AUTO_ID},
   EmployeeID BIGINT NOT NULL,
@@ -488,4 +483,271 @@ CREATE TABLE fixed_asset_movements (
   ApprovedBy BIGINT NOT NULL DEFAULT 0,
   ApprovedAt DATETIME NULL,
   AppliedAt DATETIME NULL
+);
+
+-- Human resources: the organisation, employees, leave, attendance, contracts, payroll and the punch clock.
+CREATE TABLE hr_attendance (
+  ID {AUTO_ID},
+  EmployeeId BIGINT NOT NULL DEFAULT 0,
+  Date DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  Hours DOUBLE NOT NULL DEFAULT 0,
+  OvertimeHours DOUBLE NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  Origin INT NOT NULL DEFAULT 0,
+  OpenDay INT NOT NULL DEFAULT 0,
+  MinutesLate INT NOT NULL DEFAULT 0,
+  ProposedOvertimeHours DOUBLE NOT NULL DEFAULT 0,
+  MorningIn VARCHAR(5) NULL,
+  MorningOut VARCHAR(5) NULL,
+  AfternoonIn VARCHAR(5) NULL,
+  AfternoonOut VARCHAR(5) NULL,
+  OvertimeIn VARCHAR(5) NULL,
+  OvertimeOut VARCHAR(5) NULL
+);
+
+CREATE TABLE hr_contracts (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  EmployeeId BIGINT NOT NULL DEFAULT 0,
+  ContractType INT NOT NULL DEFAULT 0,
+  ContractTypeId BIGINT NULL,
+  DateFrom DATETIME NULL,
+  DateTo DATETIME NULL,
+  BaseSalary DOUBLE NOT NULL DEFAULT 0,
+  PayFrequency INT NOT NULL DEFAULT 0,
+  WorkingHours DOUBLE NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_contract_components (
+  ID {AUTO_ID},
+  ContractId BIGINT NOT NULL DEFAULT 0,
+  ComponentId BIGINT NOT NULL DEFAULT 0,
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_departments (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_employees (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  FirstName VARCHAR(255) NULL,
+  LastName VARCHAR(255) NULL,
+  IdentityCard VARCHAR(50) NULL,
+  DepartmentId BIGINT NULL,
+  PositionId BIGINT NULL,
+  UserId BIGINT NULL,
+  HireDate DATETIME NULL,
+  EndDate DATETIME NULL,
+  Email VARCHAR(255) NULL,
+  Phone VARCHAR(50) NULL,
+  Note TEXT NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  ShiftId BIGINT NULL,
+  BirthDate DATETIME NULL,
+  BirthPlace VARCHAR(255) NULL,
+  Nationality VARCHAR(100) NULL,
+  Gender INT NOT NULL DEFAULT 0,
+  CivilStatus INT NOT NULL DEFAULT 0,
+  Address VARCHAR(255) NULL,
+  Province VARCHAR(100) NULL,
+  Municipality VARCHAR(100) NULL,
+  OccupationalCategory INT NOT NULL DEFAULT 0,
+  WorkSchedule INT NOT NULL DEFAULT 0,
+  ReportsToId BIGINT NULL,
+  LocationId BIGINT NULL,
+  TerminationType INT NOT NULL DEFAULT 0,
+  TerminationReason VARCHAR(255) NULL,
+  TerminationDocument VARCHAR(100) NULL,
+  PinHash VARCHAR(255) NULL
+);
+
+CREATE TABLE hr_leave (
+  ID {AUTO_ID},
+  EmployeeId BIGINT NOT NULL DEFAULT 0,
+  LeaveTypeId BIGINT NOT NULL DEFAULT 0,
+  DateFrom DATETIME NULL,
+  DateTo DATETIME NULL,
+  Days DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  Note TEXT NULL
+);
+
+CREATE TABLE hr_leave_types (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  IsPaid INT NOT NULL DEFAULT 0,
+  CountsAsVacation INT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_payroll_runs (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  PeriodFrom DATETIME NULL,
+  PeriodTo DATETIME NULL,
+  PayDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  TotalGross DOUBLE NOT NULL DEFAULT 0,
+  TotalDeductions DOUBLE NOT NULL DEFAULT 0,
+  TotalNet DOUBLE NOT NULL DEFAULT 0,
+  TotalEmployerCost DOUBLE NOT NULL DEFAULT 0,
+  JournalEntryId BIGINT NULL,
+  CreatedAt DATETIME NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  PayrollType INT NOT NULL DEFAULT 0,
+  PaidByCard INT NOT NULL DEFAULT 0,
+  ChequeInstrumentId BIGINT NULL,
+  ReturnNumber VARCHAR(50) NULL,
+  ReturnDate DATETIME NULL
+);
+
+CREATE TABLE hr_payslips (
+  ID {AUTO_ID},
+  RunId BIGINT NOT NULL DEFAULT 0,
+  EmployeeId BIGINT NOT NULL DEFAULT 0,
+  ContractId BIGINT NOT NULL DEFAULT 0,
+  Gross DOUBLE NOT NULL DEFAULT 0,
+  Deductions DOUBLE NOT NULL DEFAULT 0,
+  Net DOUBLE NOT NULL DEFAULT 0,
+  EmployerCost DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_payslip_lines (
+  ID {AUTO_ID},
+  PayslipId BIGINT NOT NULL DEFAULT 0,
+  LineNo INT NOT NULL DEFAULT 0,
+  ComponentId BIGINT NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  Description VARCHAR(255) NULL,
+  Amount DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_positions (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  ApprovedSlots INT NOT NULL DEFAULT 0,
+  Requirements TEXT NULL,
+  OccupationalCategory INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_punches (
+  ID {AUTO_ID},
+  EmployeeId BIGINT NOT NULL DEFAULT 0,
+  PointId BIGINT NOT NULL DEFAULT 0,
+  Direction INT NOT NULL DEFAULT 0,
+  Moment DATETIME NULL,
+  Ip VARCHAR(45) NULL,
+  UserAgent VARCHAR(255) NULL,
+  Latitude DOUBLE NULL,
+  Longitude DOUBLE NULL
+);
+
+CREATE TABLE hr_punch_points (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  Token VARCHAR(64) NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  AllowedIps TEXT NULL,
+  RequireLocation INT NOT NULL DEFAULT 0,
+  CenterLat DOUBLE NULL,
+  CenterLng DOUBLE NULL,
+  RadiusMeters INT NOT NULL DEFAULT 0,
+  RequirePhoto INT NOT NULL DEFAULT 0,
+  EntryOnly INT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE hr_salary_components (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  Method INT NOT NULL DEFAULT 0,
+  Rate DOUBLE NOT NULL DEFAULT 0,
+  IsBase INT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0,
+  Role INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_shifts (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  StartMinutes INT NOT NULL DEFAULT 0,
+  EndMinutes INT NOT NULL DEFAULT 0,
+  DaysOfWeek INT NOT NULL DEFAULT 0,
+  ToleranceMinutes INT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_punch_photos (
+  ID {AUTO_ID},
+  PunchId BIGINT NOT NULL,
+  Photo LONGBLOB NULL,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE hr_documents (
+  ID {AUTO_ID},
+  EmployeeID BIGINT NOT NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  FileName VARCHAR(255) NOT NULL DEFAULT '',
+  ContentType VARCHAR(255) NULL,
+  Size BIGINT NOT NULL DEFAULT 0,
+  Data LONGBLOB NULL,
+  Hash VARCHAR(255) NOT NULL DEFAULT '',
+  Version INT NOT NULL DEFAULT 1,
+  DocumentDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 1,
+  Note TEXT NULL,
+  UploadedByUserID BIGINT NOT NULL DEFAULT 0,
+  UploadedAt DATETIME NULL
+);
+
+CREATE TABLE hr_movements (
+  ID {AUTO_ID},
+  EmployeeID BIGINT NOT NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  Date DATETIME NULL,
+  FromPosition VARCHAR(255) NULL,
+  ToPosition VARCHAR(255) NULL,
+  FromDepartment VARCHAR(255) NULL,
+  ToDepartment VARCHAR(255) NULL,
+  Reason TEXT NULL,
+  DocumentNumber VARCHAR(255) NULL,
+  DocumentDate DATETIME NULL,
+  Note TEXT NULL,
+  CreatedByUserID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  StructureChangedOn DATETIME NULL,
+  FromStructureJson TEXT NULL,
+  ToStructureJson TEXT NULL
+);
+
+CREATE TABLE hr_vacation_ledger (
+  ID {AUTO_ID},
+  EmployeeID BIGINT NOT NULL,
+  Date DATETIME NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  RunID BIGINT NULL,
+  Reference VARCHAR(255) NULL,
+  Days DOUBLE NOT NULL DEFAULT 0,
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  BalanceDays DOUBLE NOT NULL DEFAULT 0,
+  BalanceAmount DOUBLE NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
 );

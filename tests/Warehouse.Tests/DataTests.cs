@@ -326,4 +326,57 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    private class HrDepartment
+    {
+        [DbColumn(DataField.DepartmentId)] public long Id { get; set; } = -1;
+        [DbColumn(DataField.DepartmentCode, 50)] public string Code { get; set; }
+        [DbColumn(DataField.DepartmentIsActive)] public bool IsActive { get; set; }
+    }
+
+    private class HrContract
+    {
+        [DbColumn(DataField.Contract1ID)] public long Id { get; set; } = -1;
+        [DbColumn(DataField.Contract2EmployeeID)] public long EmployeeId { get; set; }
+        [DbColumn(DataField.Contract6DateFrom)] public DateTime DateFrom { get; set; }
+        [DbColumn(DataField.Contract7DateTo)] public DateTime? DateTo { get; set; }
+        [DbColumn(DataField.Contract12IsActive)] public bool IsActive { get; set; } = true;
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void HrEntitiesAreSavedReadAndGuardedByTheirReferences(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            var department = new HrDepartment { Code = "HR", IsActive = true };
+            provider.AddUpdateHrDepartment(department);
+            department.Code = "FIN";
+            provider.AddUpdateHrDepartment(department);
+            HrDepartment stored = provider.GetAllHrDepartments<HrDepartment>().Single();
+            Assert.Equal((department.Id, "FIN", true), (stored.Id, stored.Code, stored.IsActive));
+
+            Assert.Equal(DeletePermission.Allowed, provider.CanDeleteHrDepartment(department.Id));
+            provider.ExecuteNonQuery("INSERT INTO hr_employees (Code, DepartmentId) VALUES ('E1', @department)", new DbParam("department", department.Id));
+            Assert.Equal(DeletePermission.InUse, provider.CanDeleteHrDepartment(department.Id));
+
+            foreach (var contract in new[] {
+                new HrContract { EmployeeId = 1, DateFrom = new DateTime(2025, 1, 1), DateTo = new DateTime(2025, 12, 31) },
+                new HrContract { EmployeeId = 1, DateFrom = new DateTime(2026, 1, 1) },
+                new HrContract { EmployeeId = 1, DateFrom = new DateTime(2026, 3, 1), IsActive = false } })
+                provider.AddUpdateHrContract(contract);
+            Assert.Equal(new DateTime(2025, 1, 1), provider.GetHrContractForDate<HrContract>(1, new DateTime(2025, 12, 31, 18, 0, 0)).DateFrom);
+            Assert.Equal(new DateTime(2026, 1, 1), provider.GetHrContractForDate<HrContract>(1, new DateTime(2026, 6, 1)).DateFrom);
+            Assert.Null(provider.GetHrContractForDate<HrContract>(1, new DateTime(2024, 6, 1)));
+
+            const string day = "INSERT INTO hr_attendance (EmployeeId, `Date`, Hours, OvertimeHours) VALUES (@employee, @date, 8, @overtime)";
+            provider.ExecuteNonQuery(day, new DbParam("employee", 1), new DbParam("date", new DateTime(2026, 2, 2)), new DbParam("overtime", 1));
+            provider.ExecuteNonQuery(day, new DbParam("employee", 1), new DbParam("date", new DateTime(2026, 2, 3)), new DbParam("overtime", 2));
+            provider.ExecuteNonQuery(day, new DbParam("employee", 1), new DbParam("date", new DateTime(2026, 2, 4)), new DbParam("overtime", 4));
+            ObjectsContainer<long, double, double> totals = provider.GetHrAttendanceTotals(new DateTime(2026, 2, 2), new DateTime(2026, 2, 3)).Single();
+            Assert.Equal((1L, 16.0, 3.0), (totals.Value1, totals.Value2, totals.Value3));
+        } finally {
+            Drop(provider);
+        }
+    }
 }

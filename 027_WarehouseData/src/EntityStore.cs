@@ -1,0 +1,83 @@
+using System.Collections.Concurrent;
+using System.Reflection;
+using Warehouse.Data.Model;
+
+namespace Warehouse.Data;
+
+/// <summary>
+/// Reads and writes entities whose properties carry [DbColumn]: each such property is the column
+/// of its own name in the entity's table, and the property Id is the table's ID.
+/// </summary>
+public abstract partial class DataProvider
+{
+    private sealed class EntityColumn
+    {
+        public PropertyInfo Property;
+        public string Column;
+        /// <summary>The name the column is selected under: the property's field, which the row mapper matches.</summary>
+        public string Alias;
+    }
+
+    private static readonly ConcurrentDictionary<Type, EntityColumn[]> entityColumns = new();
+
+    private static EntityColumn[] ColumnsOf(Type type) => entityColumns.GetOrAdd(type, t => t
+        .GetProperties(BindingFlags.Public | BindingFlags.Instance)
+        .Select(p => new { Property = p, Attribute = p.GetCustomAttributes<DbColumnAttribute>().FirstOrDefault() })
+        .Where(c => c.Attribute != null && c.Property.CanRead && c.Property.CanWrite)
+        .Select(c => new EntityColumn {
+            Property = c.Property,
+            Column = c.Property.Name == "Id" ? "ID" : c.Property.Name,
+            Alias = c.Attribute.FieldName ?? c.Attribute.DbField.ToString()
+        }).ToArray());
+
+    private static string EntitySelect(Type type, string table) =>
+        "SELECT " + string.Join(", ", ColumnsOf(type).Select(c => $"`{c.Column}` AS {c.Alias}")) + " FROM " + table;
+
+    /// <summary>The entities of the table, read when the list is first used.</summary>
+    protected LazyListModel<T> GetEntities<T>(string table, string where = null, string orderBy = "ID", params DbParam[] parameters)
+    {
+        string sql = EntitySelect(typeof(T), table) + (where == null ? string.Empty : " WHERE " + where) + " ORDER BY " + orderBy;
+        return new LazyListModel<T>(() => ExecuteList<T>(sql, parameters));
+    }
+
+    protected T GetEntity<T>(string table, string where, params DbParam[] parameters) =>
+        ExecuteObject<T>(EntitySelect(typeof(T), table) + " WHERE " + where + " ORDER BY ID", parameters);
+
+    protected T GetEntityById<T>(string table, long id) => GetEntity<T>(table, "ID = @id", new DbParam("id", id));
+
+    /// <summary>Inserts the entity and gives it the new Id.</summary>
+    protected long InsertEntity(string table, object entity)
+    {
+        EntityColumn[] columns = ColumnsOf(entity.GetType()).Where(c => c.Column != "ID").ToArray();
+        DbParam[] values = columns.Select((c, i) => new DbParam("p" + i, c.Property.GetValue(entity))).ToArray();
+        using var transaction = new DbTransaction(this);
+        ExecuteNonQuery($"INSERT INTO {table} ({string.Join(", ", columns.Select(c => "`" + c.Column + "`"))}) VALUES ({string.Join(", ", values.Select(v => "@" + v.ParameterName))})", values);
+        long id = GetLastAutoId();
+        entity.GetType().GetProperty("Id")?.SetValue(entity, id);
+        transaction.Complete();
+        return id;
+    }
+
+    /// <summary>Inserts an entity that has no Id yet, updates one that has.</summary>
+    protected void SaveEntity(string table, object entity)
+    {
+        long id = Convert.ToInt64(entity.GetType().GetProperty("Id").GetValue(entity));
+        if (id <= 0) {
+            InsertEntity(table, entity);
+            return;
+        }
+
+        EntityColumn[] columns = ColumnsOf(entity.GetType()).Where(c => c.Column != "ID").ToArray();
+        DbParam[] values = columns.Select((c, i) => new DbParam("p" + i, c.Property.GetValue(entity))).Append(new DbParam("id", id)).ToArray();
+        ExecuteNonQuery($"UPDATE {table} SET {string.Join(", ", columns.Select((c, i) => $"`{c.Column}` = @p{i}"))} WHERE ID = @id", values);
+    }
+
+    protected void DeleteEntity(string table, long id) => ExecuteNonQuery($"DELETE FROM {table} WHERE ID = @id", new DbParam("id", id));
+
+    /// <summary>InUse while a row of another table refers to the entity ("table.Column"), otherwise Allowed.</summary>
+    protected DeletePermission DeletePermissionByReferences(long id, params string[] references) =>
+        references.Any(reference => {
+            string[] parts = reference.Split('.');
+            return ExecuteScalar<long>($"SELECT COUNT(*) FROM {parts[0]} WHERE `{parts[1]}` = @id", new DbParam("id", id)) > 0;
+        }) ? DeletePermission.InUse : DeletePermission.Allowed;
+}
