@@ -31,7 +31,7 @@ public abstract partial class DataProvider
         }).ToArray());
 
     private static string EntitySelect(Type type, string table) =>
-        "SELECT " + string.Join(", ", ColumnsOf(type).Select(c => $"`{c.Column}` AS {c.Alias}")) + " FROM " + table;
+        "SELECT " + string.Join(", ", ColumnsOf(type).Select(c => $"`{c.Column}` AS `{c.Alias}`")) + " FROM " + table;
 
     /// <summary>The entities of the table, read when the list is first used.</summary>
     protected LazyListModel<T> GetEntities<T>(string table, string where = null, string orderBy = "ID", params DbParam[] parameters)

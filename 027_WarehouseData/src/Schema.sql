@@ -751,3 +751,89 @@ CREATE TABLE hr_vacation_ledger (
   UserID BIGINT NOT NULL DEFAULT 0,
   CreatedAt DATETIME NULL
 );
+
+-- Customer relations.
+CREATE TABLE crm_pipelines (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE crm_stages (
+  ID {AUTO_ID},
+  PipelineId BIGINT NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NULL,
+  Ordinal INT NOT NULL DEFAULT 0,
+  Probability DOUBLE NOT NULL DEFAULT 0,
+  IsWon INT NOT NULL DEFAULT 0,
+  IsLost INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE crm_lost_reasons (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE crm_contacts (
+  ID {AUTO_ID},
+  PartnerId BIGINT NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NULL,
+  Position VARCHAR(255) NULL,
+  Email VARCHAR(255) NULL,
+  Phone VARCHAR(50) NULL,
+  IsPrimary INT NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE crm_opportunities (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  PartnerId BIGINT NULL,
+  ContactId BIGINT NULL,
+  Title VARCHAR(255) NULL,
+  PipelineId BIGINT NOT NULL DEFAULT 0,
+  StageId BIGINT NOT NULL DEFAULT 0,
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  Probability DOUBLE NOT NULL DEFAULT 0,
+  ExpectedClose DATETIME NULL,
+  OwnerUserId BIGINT NULL,
+  Status INT NOT NULL DEFAULT 0,
+  Source VARCHAR(255) NULL,
+  OfferAcct BIGINT NULL,
+  SalesOrderAcct BIGINT NULL,
+  SaleAcct BIGINT NULL,
+  LeadCompany VARCHAR(255) NULL,
+  LeadName VARCHAR(255) NULL,
+  LeadPhone VARCHAR(50) NULL,
+  LeadEmail VARCHAR(255) NULL,
+  Note TEXT NULL,
+  LostReason VARCHAR(255) NULL,
+  LostReasonId BIGINT NULL,
+  CreatedAt DATETIME NULL,
+  ClosedAt DATETIME NULL
+);
+
+CREATE TABLE crm_stage_changes (
+  ID {AUTO_ID},
+  OpportunityId BIGINT NOT NULL DEFAULT 0,
+  FromStageId BIGINT NULL,
+  ToStageId BIGINT NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  ChangedAt DATETIME NULL,
+  ChangedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE crm_activities (
+  ID {AUTO_ID},
+  OpportunityId BIGINT NULL,
+  PartnerId BIGINT NULL,
+  DueDate DATETIME NULL,
+  CompletedAt DATETIME NULL,
+  OwnerUserId BIGINT NULL,
+  Type INT NOT NULL DEFAULT 0,
+  Subject VARCHAR(255) NULL,
+  Note TEXT NULL
+);

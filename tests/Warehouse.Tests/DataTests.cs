@@ -379,4 +379,50 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    private class CrmOpportunity
+    {
+        [DbColumn((DataField) 710)] public long Id { get; set; } = -1;
+        [DbColumn((DataField) 715)] public long PipelineId { get; set; }
+        [DbColumn((DataField) 720)] public long? OwnerUserId { get; set; }
+        [DbColumn((DataField) 721)] public int Status { get; set; }
+        [DbColumn((DataField) 725)] public DateTime CreatedAt { get; set; }
+    }
+
+    private class CrmStageChange
+    {
+        [DbColumn((DataField) 738)] public long Id { get; set; } = -1;
+        [DbColumn((DataField) 739)] public long OpportunityId { get; set; }
+        [DbColumn((DataField) 741)] public long ToStageId { get; set; }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void CrmOpportunitiesAreFoundByOwnerPipelineDaysAndStatus(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            var open = new CrmOpportunity { PipelineId = 1, OwnerUserId = 5, CreatedAt = new DateTime(2026, 3, 10, 17, 0, 0) };
+            foreach (var opportunity in new[] { open,
+                new CrmOpportunity { PipelineId = 1, OwnerUserId = 5, CreatedAt = new DateTime(2026, 3, 11), Status = 1 },
+                new CrmOpportunity { PipelineId = 2, OwnerUserId = 5, CreatedAt = new DateTime(2026, 3, 10) },
+                new CrmOpportunity { PipelineId = 1, OwnerUserId = 6, CreatedAt = new DateTime(2026, 3, 10) } })
+                provider.AddUpdateCrmOpportunity(opportunity);
+
+            Assert.Equal(new[] { open.Id }, provider.FindCrmOpportunities<CrmOpportunity>(5, 1, new DateTime(2026, 3, 10), new DateTime(2026, 3, 10), false).Select(o => o.Id));
+            Assert.Equal(2, provider.FindCrmOpportunities<CrmOpportunity>(5, 1, null, null, true).Count);
+            Assert.Equal(3, provider.FindCrmOpportunities<CrmOpportunity>(0, 0, null, new DateTime(2026, 3, 10), true).Count);
+
+            foreach (long stage in new long[] { 1, 2, 3 })
+                provider.AddCrmStageChange(new CrmStageChange { OpportunityId = open.Id, ToStageId = stage });
+            provider.AddCrmStageChange(new CrmStageChange { OpportunityId = open.Id + 1, ToStageId = 7 });
+            Assert.Equal(new long[] { 3, 7 }, provider.GetLatestCrmStageChanges<CrmStageChange>().Select(c => c.ToStageId));
+
+            provider.DeleteCrmOpportunity(open.Id);
+            Assert.Null(provider.GetCrmOpportunityById<CrmOpportunity>(open.Id));
+            Assert.Empty(provider.GetCrmStageChanges<CrmStageChange>(open.Id));
+        } finally {
+            Drop(provider);
+        }
+    }
 }
