@@ -837,3 +837,47 @@ CREATE TABLE crm_activities (
   Subject VARCHAR(255) NULL,
   Note TEXT NULL
 );
+
+-- Approval rules with their steps, the requests raised under them and the decisions taken.
+CREATE TABLE approval_definitions (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  TargetType VARCHAR(100) NOT NULL DEFAULT '',
+  Threshold DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE approval_steps (
+  ID {AUTO_ID},
+  DefinitionID BIGINT NOT NULL,
+  Sequence INT NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  SpecificUserID BIGINT NOT NULL DEFAULT 0,
+  MinAccessLevel INT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE approval_instances (
+  ID {AUTO_ID},
+  DefinitionID BIGINT NOT NULL DEFAULT 0,
+  TargetType VARCHAR(100) NOT NULL DEFAULT '',
+  TargetID BIGINT NOT NULL DEFAULT 0,
+  TargetDescription VARCHAR(255) NOT NULL DEFAULT '',
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  CurrentStep INT NOT NULL DEFAULT 0,
+  StartedAt DATETIME NULL,
+  StartedBy BIGINT NOT NULL DEFAULT 0,
+  CompletedAt DATETIME NULL
+);
+
+CREATE TABLE approval_actions (
+  ID {AUTO_ID},
+  InstanceID BIGINT NOT NULL,
+  StepSequence INT NOT NULL DEFAULT 0,
+  StepName VARCHAR(255) NOT NULL DEFAULT '',
+  Action INT NOT NULL DEFAULT 0,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  ActedAt DATETIME NULL,
+  Note TEXT NULL
+);

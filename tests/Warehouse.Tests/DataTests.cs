@@ -425,4 +425,37 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void ApprovalRequestsKeepTheirRuleStepsAndDecisions(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.ExecuteNonQuery("INSERT INTO users (Name) VALUES ('Boss')");
+            provider.ExecuteNonQuery("INSERT INTO approval_definitions (Name, TargetType, Threshold) VALUES ('Big purchases', 'Purchase', 1000)");
+            provider.ExecuteNonQuery("INSERT INTO approval_steps (DefinitionID, Sequence, Name, MinAccessLevel) VALUES (1, 20, 'Owner', 3), (1, 10, 'Manager', 2)");
+            ApprovalDefinition rule = provider.GetApprovalDefinitions("Purchase").Single();
+            Assert.Equal(new[] { 10, 20 }, rule.Steps.Select(s => s.Sequence));
+            Assert.Empty(provider.GetApprovalDefinitions("Sale"));
+
+            var first = new ApprovalInstance { DefinitionId = rule.Id, TargetType = "Purchase", TargetId = 7, Amount = 1500, CurrentStep = 10, StartedAt = new DateTime(2026, 3, 1, 9, 0, 0) };
+            provider.SaveApprovalInstance(first);
+            provider.SaveApprovalAction(new ApprovalActionRecord { InstanceId = first.Id, StepSequence = 10, Action = ApprovalAction.Reject, UserId = 1, ActedAt = new DateTime(2026, 3, 1, 10, 0, 0) });
+            first.Status = ApprovalStatus.Rejected;
+            provider.SaveApprovalInstance(first);
+            var second = new ApprovalInstance { DefinitionId = rule.Id, TargetType = "Purchase", TargetId = 7, CurrentStep = 10, StartedAt = new DateTime(2026, 3, 2) };
+            provider.SaveApprovalInstance(second);
+
+            ApprovalInstance latest = provider.GetApprovalInstance("Purchase", 7);
+            Assert.Equal((second.Id, ApprovalStatus.Pending, "Big purchases"), (latest.Id, latest.Status, latest.DefinitionName));
+            ApprovalActionRecord decision = provider.GetApprovalInstanceById(first.Id).Actions.Single();
+            Assert.Equal((ApprovalAction.Rejected, "Boss"), (decision.Action, decision.UserName));
+            Assert.Equal(new[] { second.Id }, provider.GetPendingApprovals(null).Select(i => i.Id));
+            Assert.Equal(ApprovalStatus.Pending, provider.GetApprovalStatuses("Purchase")[7]);
+            Assert.Equal(new[] { first.Id }, provider.GetApprovals(new DateTime(2026, 3, 1), new DateTime(2026, 3, 1), (int) ApprovalStatus.Rejected, "Purchase").Select(i => i.Id));
+        } finally {
+            Drop(provider);
+        }
+    }
 }
