@@ -235,6 +235,23 @@ namespace Warehouse.Tests
 		}
 
 		[Fact]
+		public void LayoutRectanglesAreCutAndSplitWithinTheirLimits ()
+		{
+			var panel = new Warehouse.Business.Geometry.RectangleD (0, 0, 100, 50);
+			var top = panel.CutFromTop (10);
+			var bottom = panel.CutFromBottom (5);
+
+			Assert.Equal ((0d, 10d), (top.Y, top.Height));
+			Assert.Equal ((45d, 5d), (bottom.Y, bottom.Height));
+			Assert.Equal ((10d, 35d), (panel.Y, panel.Height));
+			var columns = panel.SplitHorizontally (3, 5, i => i == 0 ? 40 : 0, i => i == 2 ? 10 : double.MaxValue);
+			Assert.Equal (new [] { 60d, 20d, 10d }, columns.Select (c => c.Width));
+			Assert.Equal (new [] { 0d, 65d, 90d }, columns.Select (c => c.X));
+			Gdk.Rectangle allocation = columns [1];
+			Assert.Equal (new Gdk.Rectangle (65, 10, 20, 35), allocation);
+		}
+
+		[Fact]
 		public void TranslatorReadsTheCompiledCatalogOfTheLanguage ()
 		{
 			MoWriter.Write (Path.Combine (StoragePaths.UserLocaleFolder, "bg", "LC_MESSAGES", "warehouse.mo"), new [] {

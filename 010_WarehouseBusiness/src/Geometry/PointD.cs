@@ -1,0 +1,16 @@
+namespace Warehouse.Business.Geometry
+{
+	public struct PointD
+	{
+		public double X { get; set; }
+		public double Y { get; set; }
+
+		public PointD (double x, double y)
+		{
+			X = x;
+			Y = y;
+		}
+
+		public override string ToString () => $"{X}, {Y}";
+	}
+}
