@@ -1,0 +1,24 @@
+namespace Warehouse.Business.Geometry
+{
+	/// <summary>A width and height in device or layout units.</summary>
+	public struct SizeD
+	{
+		public static readonly SizeD Empty = new SizeD ();
+
+		public double Width { get; set; }
+		public double Height { get; set; }
+
+		public bool IsEmpty => Width == 0 && Height == 0;
+
+		public SizeD (double width, double height)
+		{
+			Width = width;
+			Height = height;
+		}
+
+		public override string ToString ()
+		{
+			return $"{Width} x {Height}";
+		}
+	}
+}
