@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using Cairo;
+using Warehouse.Business.Geometry;
 
 namespace Warehouse.Component
 {
@@ -16,6 +17,68 @@ namespace Warehouse.Component
 
         [DllImport ("libcairo-2.dll")]
         private static extern void cairo_surface_destroy (IntPtr surface);
+
+        /// <summary>
+        /// Adds a rectangle to the path whose <paramref name="corners"/> are rounded with radius
+        /// <paramref name="r"/>. With <paramref name="topBottomFallsThrough"/>, a top or bottom
+        /// edge that has no rounded corner is left open and its sides run on by the radius, so
+        /// rows drawn one below another join into one shape.
+        /// </summary>
+        public static void RoundedRectangle (this Context cr, double x, double y, double w, double h, double r, CairoCorners corners = CairoCorners.All, bool topBottomFallsThrough = false)
+        {
+            if (topBottomFallsThrough && corners == CairoCorners.None) {
+                cr.MoveTo (x, y - r);
+                cr.LineTo (x, y + h + r);
+                cr.MoveTo (x + w, y - r);
+                cr.LineTo (x + w, y + h + r);
+                return;
+            }
+            if (r < 0.0001 || corners == CairoCorners.None) {
+                cr.Rectangle (x, y, w, h);
+                return;
+            }
+
+            bool top = (corners & CairoCorners.Top) != 0, bottom = (corners & CairoCorners.Bottom) != 0;
+            if (topBottomFallsThrough && !top) {
+                y -= r;
+                h += r;
+            }
+            if (topBottomFallsThrough && !bottom)
+                h += r;
+
+            cr.NewSubPath ();
+            if ((corners & CairoCorners.TopLeft) != 0)
+                cr.Arc (x + r, y + r, r, Math.PI, Math.PI * 1.5);
+            else
+                cr.MoveTo (x, y);
+            if ((corners & CairoCorners.TopRight) != 0)
+                cr.Arc (x + w - r, y + r, r, Math.PI * 1.5, Math.PI * 2);
+            else
+                cr.LineTo (x + w, y);
+            if ((corners & CairoCorners.BottomRight) != 0)
+                cr.Arc (x + w - r, y + h - r, r, 0, Math.PI * 0.5);
+            else
+                cr.LineTo (x + w, y + h);
+            if ((corners & CairoCorners.BottomLeft) != 0)
+                cr.Arc (x + r, y + h - r, r, Math.PI * 0.5, Math.PI);
+            else
+                cr.LineTo (x, y + h);
+            cr.ClosePath ();
+        }
+
+        public static void RoundedRectangle (this Context cr, RectangleD rectangle, double r, CairoCorners corners = CairoCorners.All, bool topBottomFallsThrough = false)
+        {
+            cr.RoundedRectangle (rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height, r, corners, topBottomFallsThrough);
+        }
+
+        /// <summary>
+        /// Releases a context made for one drawing together with the surface it draws on.
+        /// </summary>
+        public static void DisposeAll (this Context context)
+        {
+            using (Surface target = context.GetTarget ())
+                ((IDisposable) context).Dispose ();
+        }
 
         public static void SetColor (Context context, ColorD color)
         {
