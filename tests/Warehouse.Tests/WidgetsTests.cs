@@ -173,5 +173,47 @@ namespace Warehouse.Tests
             loaded.DeleteLayout ("Normal");
             Assert.False (loaded.HasLayout ("Normal"));
         }
+        class Page : Warehouse.Component.WorkBook.WorkBookPage
+        {
+            public bool KeepOpen;
+            public readonly List<string> Calls = new List<string> ();
+            public override string PageTitle => "page";
+            public override void OnPageAdding () { if (KeepOpen && Calls.Count > 0) throw new WorkPageAddException ("no"); Calls.Add ("adding"); }
+            public override void OnSwitchToThisPage () { Calls.Add ("to"); }
+            public override void OnSwitchAwayFromThisPage () { Calls.Add ("away"); }
+            protected override void OnPageCloseRequested (object sender, Warehouse.Component.WorkBook.WorkBookPageCloseArgs args) { args.Canceled = KeepOpen; }
+            protected override void OnPageClose () { Calls.Add ("close"); }
+        }
+
+        [Fact]
+        public void WorkBookSwitchesPagesAndClosesOnlyWhatThePageAllows ()
+        {
+            var book = new Warehouse.Component.WorkBook.WorkBook { NoPagesWidget = new Label ("none") };
+            var window = new Window ("book") { book };
+            window.ShowAll ();
+            Page first = new Page (), second = new Page { KeepOpen = true };
+            var changes = new List<Warehouse.Component.WorkBook.WorkBookPage> ();
+            book.CurrentPageChanged += (s, e) => changes.Add (e.PreviousPage);
+            book.AddPage (first);
+            Assert.False (book.NoPagesWidget.Visible);
+            book.AddPage (second);
+            Assert.Same (second, book.CurrentPage);
+            Assert.Equal (new [] { "adding", "to", "away" }, first.Calls);
+            Assert.Equal (new [] { null, first }, changes);
+            Assert.Throws<WorkPageAddException> (() => book.AddPage (second));
+
+            Assert.False (second.RequestClose ());
+            Assert.Equal (2, book.PagesCount);
+            book.CurrentPage = first;
+            Assert.True (first.RequestClose ());
+            Assert.Equal (new [] { "adding", "to", "away", "to", "close" }, first.Calls);
+            Assert.Same (second, book.GetPageAt (0));
+            Assert.Same (second, book.CurrentPage);
+            second.KeepOpen = false;
+            second.RequestClose ();
+            Assert.Equal (0, book.PagesCount);
+            Assert.True (book.NoPagesWidget.Visible);
+            window.Destroy ();
+        }
     }
 }
