@@ -1,7 +1,10 @@
 using System;
 using Gtk;
 using Warehouse.Business;
+using Warehouse.Component;
+using Warehouse.Component.WorkBook;
 using Warehouse.Data;
+using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.OS;
 
 namespace Warehouse.Presentation
@@ -15,6 +18,10 @@ namespace Warehouse.Presentation
 		readonly Window frmMain;
 		readonly MenuBar mnbMain = new MenuBar ();
 		readonly MenuItemCollectionBase mainMenu;
+		readonly WorkBook workBook = new WorkBook ();
+
+		/// <summary>Raised after the menus were shown or hidden by the logged user's restrictions.</summary>
+		public event EventHandler RestrictionsReloaded;
 
 		public Window Window
 		{
@@ -24,6 +31,11 @@ namespace Warehouse.Presentation
 		public MenuItemCollectionBase MainMenu
 		{
 			get { return mainMenu; }
+		}
+
+		public WorkBook WorkBook
+		{
+			get { return workBook; }
 		}
 
 		public FrmMain ()
@@ -45,6 +57,7 @@ namespace Warehouse.Presentation
 
 			VBox vbox = new VBox ();
 			vbox.PackStart (mnbMain, false, true, 0);
+			vbox.PackStart (workBook, true, true, 0);
 			frmMain.Add (vbox);
 			vbox.ShowAll ();
 		}
@@ -55,7 +68,37 @@ namespace Warehouse.Presentation
 			foreach (MenuItemBase item in mainMenu)
 				item.SubItems.Attach ();
 			mainMenu.RefreshText ();
+			RefreshRestrictions ();
 			frmMain.Show ();
+		}
+
+		/// <summary>
+		/// Opens <paramref name="page"/> in the work book; a page that refuses to open (it throws
+		/// WorkPageAddException) tells the user why.
+		/// </summary>
+		public void AddNewPage (WbpBase page, bool select = true)
+		{
+			try {
+				workBook.AddPage (page, select);
+			} catch (WorkPageAddException ex) {
+				MessageError.ShowDialog (ex.Message, ErrorSeverity.Warning);
+			}
+		}
+
+		/// <summary>Shows only the menu items the logged user may use.</summary>
+		public void RefreshRestrictions ()
+		{
+			RefreshRestrictions (mainMenu);
+			RestrictionsReloaded?.Invoke (this, EventArgs.Empty);
+		}
+
+		static void RefreshRestrictions (MenuItemCollectionBase items)
+		{
+			foreach (MenuItemBase item in items) {
+				if (!item.IsSeparator)
+					item.Visible = BusinessDomain.RestrictionTree.HasAccess (item.Name);
+				RefreshRestrictions (item.SubItems);
+			}
 		}
 	}
 }

@@ -79,6 +79,13 @@ namespace Warehouse.Presentation
 			Application.Run ();
 		}
 
+		/// <summary>Applies the logged user's restrictions to the main window's menus again.</summary>
+		public static void RefreshMainFormRestrictions (bool fullReload = false)
+		{
+			if (MainForm != null)
+				MainForm.RefreshRestrictions ();
+		}
+
 		static IEnumerable<T> GetAddins<T> (string path) where T : class
 		{
 			var found = new List<T> ();

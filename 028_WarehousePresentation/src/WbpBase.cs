@@ -1,0 +1,28 @@
+using Warehouse.Component.WorkBook;
+
+namespace Warehouse.Presentation
+{
+	/// <summary>
+	/// A page of the main window's work book (FrmMain.AddNewPage): its title on the tab, and the
+	/// description and type that tell it apart from other pages.
+	/// </summary>
+	public abstract class WbpBase : WorkBookPage
+	{
+		public virtual string PageDescription
+		{
+			get { return PageTitle; }
+		}
+
+		/// <summary>The kind of page; pages of one kind share their saved state.</summary>
+		protected virtual string PageType
+		{
+			get { return GetType ().FullName; }
+		}
+
+		/// <summary>Whether the page keeps the layout of its grids between runs.</summary>
+		protected virtual bool PersistGridsState
+		{
+			get { return false; }
+		}
+	}
+}
