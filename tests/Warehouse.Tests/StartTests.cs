@@ -11,11 +11,6 @@ namespace Warehouse.Tests
     /// </summary>
     public class StartTests
     {
-        // The starts build once MessageButtons (010), RectangleD (010, Warehouse.Business.Geometry) and the
-        // Cairo helpers GetRectangleD, RoundedRectangle and DisposeAll land; then MineLor and MineLor.SUPTO
-        // join Warehouse.sln and this skip goes.
-        const string WaitsForOwners = "MineLor.exe builds once MessageButtons, RectangleD and the Cairo helpers land";
-
         static readonly string root = Path.GetFullPath (Path.Combine (AppContext.BaseDirectory, "../../../../.."));
 
         /// <summary>
@@ -52,7 +47,7 @@ namespace Warehouse.Tests
             }
         }
 
-        [Fact (Skip = WaitsForOwners)]
+        [Fact]
         public void MineLorCreatesSqliteDatabaseAndOpensMainWindowAfterLogin ()
         {
             string home = NewHome ();
@@ -62,7 +57,7 @@ namespace Warehouse.Tests
             Assert.True (File.Exists (Path.Combine (home, "db.db3")), output);
         }
 
-        [Fact (Skip = WaitsForOwners)]
+        [Fact]
         public void MineLorRefusesDatabaseOfUnknownLocalization ()
         {
             string home = NewHome ();
@@ -74,7 +69,7 @@ namespace Warehouse.Tests
             Assert.DoesNotContain ("main window", output);
         }
 
-        [Fact (Skip = WaitsForOwners)]
+        [Fact]
         public void SuptoConvertsDatabaseOnlyAfterYesAndOwnerLogin ()
         {
             string home = NewHome ();
