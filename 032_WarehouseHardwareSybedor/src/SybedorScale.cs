@@ -35,7 +35,7 @@ namespace Warehouse.Hardware.Sybedor
         /// <summary>
         /// Lists the device commands that are supported by this device.
         /// </summary>
-        private List<DeviceCommands> _supportedCommands;
+        private HashSet<DeviceCommands> _supportedCommands;
         #endregion
 
         /// <summary>
@@ -67,11 +67,11 @@ namespace Warehouse.Hardware.Sybedor
         /// <value>
         /// A list of <see cref="DeviceCommands"/> members.
         /// </value>
-        public override List<DeviceCommands> SupportedCommands
+        public override HashSet<DeviceCommands> SupportedCommands
         {
             get
             {
-                return _supportedCommands ?? (_supportedCommands=new List<DeviceCommands>
+                return _supportedCommands ?? (_supportedCommands=new HashSet<DeviceCommands>
                     {
                         DeviceCommands.GetPrice,
                         DeviceCommands.GetAmount,

@@ -4,6 +4,7 @@ using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Warehouse.Business.Devices;
 using Warehouse.Data;
 
 namespace Warehouse.Hardware
@@ -168,9 +169,9 @@ namespace Drivers
 /// </summary>
 public abstract class CardReaderBase : DriverBase, ICardReaderController
 {
-    protected EventHandler<CardReadArgs> cardRecognized;
+    protected EventHandler<IdentificationReadArgs> cardRecognized;
     protected CardReaderBase() { }
-    public event EventHandler<CardReadArgs> CardRecognized
+    public event EventHandler<IdentificationReadArgs> CardRecognized
     { add { cardRecognized += value; } remove { cardRecognized -= value; } }
 }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Warehouse.Hardware;
 
-namespace Warehouse.Hardware.Drivers
+namespace Warehouse.Business.Devices
 {
 /// <summary>
 /// Maps each connection parameter to its value.

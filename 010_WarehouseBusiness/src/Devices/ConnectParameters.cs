@@ -1,0 +1,17 @@
+namespace Warehouse.Business.Devices
+{
+    /// <summary>
+    /// The settings a device is connected with, the keys of a ConnectParametersCollection.
+    /// </summary>
+    public enum ConnectParameters
+    {
+        Port,
+        BaudRate,
+        DataBits,
+        StopBits,
+        Parity,
+        NetworkAddress,
+        NetworkPort,
+        Password
+    }
+}

@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Warehouse.Data;
+
+namespace Warehouse.Business.Devices
+{
+    /// <summary>
+    /// What every driver shares: the commands it supports, the last error state it read, the
+    /// models and settings it lists to the host.
+    /// </summary>
+    public abstract class DriverBase : IConnectableDevice, IDisposable
+    {
+        public enum TextAlign
+        {
+            Left,
+            Center,
+            Right
+        }
+
+        protected readonly object syncRoot = new object ();
+        protected ErrorState lastErrorState = new ErrorState ();
+        protected Encoding defaultEnc = Encoding.ASCII;
+
+        public ErrorState LastErrorState => lastErrorState;
+
+        public virtual HashSet<DeviceCommands> SupportedCommands => new HashSet<DeviceCommands> ();
+
+        public virtual SerializableDictionary<string, object> GetAttributes ()
+        {
+            return new SerializableDictionary<string, object> ();
+        }
+
+        public virtual DeviceInfo [] GetSupportedDevices ()
+        {
+            return new DeviceInfo [0];
+        }
+
+        public abstract void Connect (ConnectParametersCollection parameters);
+
+        public virtual void Initialize ()
+        {
+        }
+
+        public virtual void Disconnect ()
+        {
+        }
+
+        protected void SetEncoding (int codePage)
+        {
+            defaultEnc = Encoding.GetEncoding (codePage);
+        }
+
+        protected byte [] GetTextBytes (string text)
+        {
+            return defaultEnc.GetBytes (text);
+        }
+
+        public void Dispose ()
+        {
+            Disconnect ();
+        }
+
+        /// <summary>
+        /// Pads the text with spaces to the width, on the side the alignment says; longer text is
+        /// cut to the width.
+        /// </summary>
+        public static string GetAlignedString (string text, int width, TextAlign align = TextAlign.Left)
+        {
+            text = text ?? string.Empty;
+            if (text.Length >= width)
+                return text.Substring (0, width);
+
+            switch (align) {
+                case TextAlign.Center:
+                    return text.PadLeft ((width + text.Length) / 2).PadRight (width);
+                case TextAlign.Right:
+                    return text.PadLeft (width);
+                default:
+                    return text.PadRight (width);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A driver that talks to its device over a connector of type T.
+    /// </summary>
+    public abstract class DriverBase<T> : DriverBase where T : DeviceConnector, new ()
+    {
+        public T Connector { get; protected set; } = new T ();
+
+        public override void Connect (ConnectParametersCollection parameters)
+        {
+            if (!Connector.IsConnected)
+                Connector.Connect ();
+        }
+
+        public override void Disconnect ()
+        {
+            Connector.Disconnect ();
+        }
+    }
+}

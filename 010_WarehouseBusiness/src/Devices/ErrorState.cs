@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Warehouse.Business.Devices
+{
+    /// <summary>
+    /// The errors, warnings and information that a device reported last. Each is a message or a
+    /// message key; a driver sets them while it reads the device's status and clears them first.
+    /// </summary>
+    public class ErrorState
+    {
+        public List<string> Errors { get; } = new List<string> ();
+
+        public List<string> Warnings { get; } = new List<string> ();
+
+        public List<string> Information { get; } = new List<string> ();
+
+        public HardwareErrorSeverity Severity { get; private set; }
+
+        public ErrorState ()
+        {
+        }
+
+        public ErrorState (string error, HardwareErrorSeverity severity)
+        {
+            Errors.Add (error);
+            Severity = severity;
+        }
+
+        public void SetError (string error)
+        {
+            if (!Errors.Contains (error))
+                Errors.Add (error);
+            if (Severity < HardwareErrorSeverity.Error)
+                Severity = HardwareErrorSeverity.Error;
+        }
+
+        public void SetWarning (string warning)
+        {
+            if (!Warnings.Contains (warning))
+                Warnings.Add (warning);
+        }
+
+        public void SetInformation (string information)
+        {
+            if (!Information.Contains (information))
+                Information.Add (information);
+        }
+
+        /// <summary>
+        /// Tells whether any of the given messages is set, as an error, a warning or information.
+        /// </summary>
+        public bool Check (params string [] messages)
+        {
+            return messages.Any (m => Errors.Contains (m) || Warnings.Contains (m) || Information.Contains (m));
+        }
+
+        public void Clear ()
+        {
+            Errors.Clear ();
+            Warnings.Clear ();
+            Information.Clear ();
+            Severity = HardwareErrorSeverity.Information;
+        }
+
+        public override string ToString ()
+        {
+            return string.Join ("; ", Errors.Concat (Warnings));
+        }
+    }
+}

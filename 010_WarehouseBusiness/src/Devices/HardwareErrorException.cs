@@ -1,0 +1,28 @@
+using System;
+
+namespace Warehouse.Business.Devices
+{
+    public enum HardwareErrorSeverity
+    {
+        Information,
+        Warning,
+        Error,
+        Critical,
+        CommunicationProblem,
+        LockingFailure
+    }
+
+    /// <summary>
+    /// A device failed; the error state says what happened and how bad it is.
+    /// </summary>
+    public class HardwareErrorException : Exception
+    {
+        public ErrorState Error { get; }
+
+        public HardwareErrorException (ErrorState error, Exception innerException = null)
+            : base (error?.ToString (), innerException)
+        {
+            Error = error;
+        }
+    }
+}

@@ -1,0 +1,123 @@
+using System;
+using System.IO.Ports;
+
+namespace Warehouse.Business.Devices
+{
+    /// <summary>
+    /// A device on a serial port. The port settings are taken when Connect opens the port.
+    /// </summary>
+    public class SerialDeviceConnector : DeviceConnector
+    {
+        private SerialPort port;
+
+        public string PortName { get; set; }
+
+        public int BaudRate { get; set; } = 9600;
+
+        public Parity Parity { get; set; } = Parity.None;
+
+        public byte ParityReplace { get; set; } = 63;
+
+        public int DataBits { get; set; } = 8;
+
+        public StopBits StopBits { get; set; } = StopBits.One;
+
+        public Handshake Handshake { get; set; } = Handshake.None;
+
+        public bool DtrEnable
+        {
+            get { return port != null && port.DtrEnable; }
+            set { CreatePort ().DtrEnable = value; }
+        }
+
+        public bool BreakState
+        {
+            get { return port != null && port.BreakState; }
+            set { port.BreakState = value; }
+        }
+
+        public override bool IsConnected => port != null && port.IsOpen;
+
+        public void SetPortName (ConnectParametersCollection parameters)
+        {
+            PortName = (string) parameters [ConnectParameters.Port];
+        }
+
+        public void SetBaudRate (ConnectParametersCollection parameters, int defaultRate = 9600)
+        {
+            BaudRate = parameters.TryGetValue (ConnectParameters.BaudRate, out object rate) && rate != null ?
+                Convert.ToInt32 (rate) : defaultRate;
+        }
+
+        public void SetDataBits (ConnectParametersCollection parameters, int defaultBits)
+        {
+            DataBits = parameters.TryGetValue (ConnectParameters.DataBits, out object bits) && bits != null ?
+                Convert.ToInt32 (bits) : defaultBits;
+        }
+
+        public void SetStopBits (ConnectParametersCollection parameters, StopBits defaultBits)
+        {
+            StopBits = parameters.TryGetValue (ConnectParameters.StopBits, out object bits) && bits != null ?
+                (StopBits) Convert.ToInt32 (bits) : defaultBits;
+        }
+
+        public void SetParity (ConnectParametersCollection parameters, Parity defaultParity)
+        {
+            Parity = parameters.TryGetValue (ConnectParameters.Parity, out object parity) && parity != null ?
+                (Parity) Convert.ToInt32 (parity) : defaultParity;
+        }
+
+        public override int BytesToRead => port != null && port.IsOpen ? port.BytesToRead : 0;
+
+        /// <summary>
+        /// Makes a new port object with the current settings, closing the old one.
+        /// </summary>
+        public SerialPort CreatePort ()
+        {
+            if (port != null && port.PortName == PortName && !port.IsOpen)
+                return port;
+
+            port?.Dispose ();
+            port = new SerialPort (PortName ?? "COM1", BaudRate, Parity, DataBits, StopBits);
+            port.DataReceived += (sender, e) => OnDataReceived ();
+            return port;
+        }
+
+        public override void Connect ()
+        {
+            CreatePort ();
+            port.BaudRate = BaudRate;
+            port.Parity = Parity;
+            port.ParityReplace = ParityReplace;
+            port.DataBits = DataBits;
+            port.StopBits = StopBits;
+            port.Handshake = Handshake;
+            port.ReadTimeout = ReadTimeout;
+            port.WriteTimeout = WriteTimeout;
+            port.Open ();
+            base.Connect ();
+        }
+
+        public override void Disconnect ()
+        {
+            if (port == null)
+                return;
+
+            if (port.IsOpen)
+                port.Close ();
+            port.Dispose ();
+            port = null;
+        }
+
+        protected override void Write (byte [] message)
+        {
+            port.Write (message, 0, message.Length);
+        }
+
+        protected override byte Read ()
+        {
+            port.ReadTimeout = ReadTimeout;
+            return (byte) port.ReadByte ();
+        }
+    }
+}
