@@ -55,14 +55,22 @@ namespace Warehouse.Business.Devices
 
         public abstract void Disconnect ();
 
-        public void SendMessage (byte [] message)
+        /// <summary>
+        /// Sends the bytes; false when the device did not take them within WriteTimeout.
+        /// </summary>
+        public bool SendMessage (byte [] message)
         {
             if (firstSend && WaitBeforeFirstSend > 0)
                 Thread.Sleep (WaitBeforeFirstSend);
             firstSend = false;
 
-            Write (message);
             LogData (">", message);
+            try {
+                Write (message);
+            } catch (TimeoutException) {
+                return false;
+            }
+            return true;
         }
 
         public byte ReceiveByte ()

@@ -18,6 +18,12 @@ namespace Warehouse.Business.Devices
             Right
         }
 
+        // The keys of the settings a driver lists in GetAttributes.
+        protected const string ATTRIBUTE_BAUD_RATE = "Default baud rate";
+        protected const string ATTRIBUTE_CASH_DRAWER_MANAGEMENT = "Cash drawer management";
+        protected const string ATTRIBUTE_OPEN_DRAWER_AFTER_PAYMENT = "Open drawer after payment";
+        protected const string ATTRIBUTE_USES_VAT_GROUP_LETTERS = "Uses VAT group letters";
+
         protected readonly object syncRoot = new object ();
         protected ErrorState lastErrorState = new ErrorState ();
         protected Encoding defaultEnc = Encoding.ASCII;
@@ -46,9 +52,17 @@ namespace Warehouse.Business.Devices
         {
         }
 
+        /// <summary>
+        /// Texts go to the device in this code page; a code page the system does not know leaves
+        /// the encoding as it was.
+        /// </summary>
         protected void SetEncoding (int codePage)
         {
-            defaultEnc = Encoding.GetEncoding (codePage);
+            try {
+                defaultEnc = Encoding.GetEncoding (codePage);
+            } catch (NotSupportedException) {
+            } catch (ArgumentException) {
+            }
         }
 
         protected byte [] GetTextBytes (string text)
