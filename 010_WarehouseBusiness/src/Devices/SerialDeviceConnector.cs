@@ -88,7 +88,9 @@ namespace Warehouse.Business.Devices
             CreatePort ();
             port.BaudRate = BaudRate;
             port.Parity = Parity;
-            port.ParityReplace = ParityReplace;
+            // Mono's port has no replacement byte to set; it is set only when a driver changed it.
+            if (ParityReplace != 63)
+                port.ParityReplace = ParityReplace;
             port.DataBits = DataBits;
             port.StopBits = StopBits;
             port.Handshake = Handshake;

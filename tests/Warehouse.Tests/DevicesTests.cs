@@ -1,0 +1,28 @@
+using System.IO;
+using System.Linq;
+using Mono.Addins;
+using Warehouse.Business;
+using Warehouse.Business.Devices;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    public class DevicesTests
+    {
+        // Mono's serial port sets the modem lines when it opens, which a pseudo-terminal refuses,
+        // so a fake serial device can't stand in here; the test stops at what the host reads.
+        [Fact]
+        public void AddinHostListsTheSerialCustomerDisplayDriverWithItsModelsAndSettings ()
+        {
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins-" + System.Guid.NewGuid ()));
+
+            IAddinDriver driver = AddinManager.GetExtensionObjects<IAddinDriver> ("/Warehouse/Business/Drivers")
+                .Single (d => d.GetSupportedDevices ().Any (i => i.Model == "EAMp rev 3.03.03"));
+
+            Assert.IsAssignableFrom<IExternalDisplayController> (driver);
+            Assert.Equal (3, driver.GetSupportedDevices ().Length);
+            Assert.Equal (9600, driver.GetAttributes () ["Default baud rate"]);
+            Assert.Equal (20, ((IExternalDisplayController) driver).DisplayCharsPerLine);
+        }
+    }
+}
