@@ -17,7 +17,7 @@ namespace Warehouse.Hardware.Generic
     /// </summary>
     public abstract class ISLPrinter : CashReceiptPrinterBase<SerialDeviceConnector>
     {
-        private List<DeviceCommands> supportedCommands;
+        private HashSet<DeviceCommands> supportedCommands;
         private bool receiptOpened;
         //Адрес на устройството
         protected string logicalAddress;
@@ -50,13 +50,13 @@ namespace Warehouse.Hardware.Generic
 
         #region Overrides
 
-        public override List<DeviceCommands> SupportedCommands
+        public override HashSet<DeviceCommands> SupportedCommands
         {
             get
             {
                 if (this.supportedCommands == null)
                 {
-                    this.supportedCommands = new List<DeviceCommands>();
+                    this.supportedCommands = new HashSet<DeviceCommands>();
 
                     #region Non Fiscal Commands
 
@@ -209,7 +209,7 @@ namespace Warehouse.Hardware.Generic
             receiptOpened = false;
         }
 
-        public override void AddItem(string itemCode, string itemName, double quantity, string measUnit, double price, double vatPercent, double extraPercent, FiscalPrinterTaxGroup taxGroup)
+        public override void AddItem(string itemCode, string itemName, double quantity, string measUnit, double price, double vatPercent, double extraPercent, FiscalPrinterTaxGroup taxGroup, long itemId = 0)
         {
             // Quantities or prices under 0.01 are silently skipped, so nothing reaches the printer
             // and no error is raised.
@@ -360,7 +360,7 @@ namespace Warehouse.Hardware.Generic
             SendCommand(CommandCodes.AddItemLong, GetTextBytes(sb.ToString()));
         }
 
-        public override void Payment(double amountPaid, BasePaymentType paymentMethod)
+        public override void Payment(double amountPaid, BasePaymentType paymentMethod, long paymentId = 0)
         {
             ISLPaymentMethod islPaymentMethod;
             switch (paymentMethod)
@@ -413,8 +413,9 @@ namespace Warehouse.Hardware.Generic
             this.SendCommand(CommandCodes.Total, args.ToArray());
         }
 
-        public override void CloseFiscal()
+        public override void CloseFiscal(out string message)
         {
+            message = string.Empty;
             if (!receiptOpened)
             {
                 this.SendZeroCommand();
@@ -600,7 +601,7 @@ namespace Warehouse.Hardware.Generic
             SendCommand(CommandCodes.Invoice, args.ToArray());
         }
 
-        public override void RegisterCash(double amount, string cashDescription, string reason)
+        public override void RegisterCash(double amount)
         {
             //DLE SOH ‘2’ LA1 LA2 O1 N10 N9 N8 N7 N6 N5 N4 N3 N2 N1 N0 CRC1 CRC2 ETX 
             StringBuilder args = new StringBuilder();

@@ -12,6 +12,7 @@ namespace Warehouse.Business.Devices
         Parity,
         NetworkAddress,
         NetworkPort,
-        Password
+        Password,
+        DeviceLogicalAddress
     }
 }

@@ -8,6 +8,7 @@ namespace Warehouse.Business.Devices
         Warning,
         Error,
         Critical,
+        Fatal,
         CommunicationProblem,
         LockingFailure
     }

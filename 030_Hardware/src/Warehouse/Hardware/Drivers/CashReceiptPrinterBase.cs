@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using Warehouse.Business.Devices;
+using Warehouse.Data;
+
+namespace Warehouse.Hardware.Drivers
+{
+    /// <summary>
+    /// A fiscal or receipt printer driver over a connector of type T. A driver overrides the
+    /// commands its printer has and lists them in SupportedCommands; the others throw
+    /// NotSupportedException.
+    /// </summary>
+    public abstract class CashReceiptPrinterBase<T> : DriverBase<T>, ICashReceiptPrinterController where T : DeviceConnector, new ()
+    {
+        protected const string ERR_IS_OFFLINE = "The device is off line or not connected.";
+        protected const string ERR_NOT_ACKNOWLEDGED = "The device did not acknowledge the command.";
+        protected const string ERR_CONTROL_NOT_EXECUTED = "The device did not execute the command.";
+        protected const string ERR_CONTROL_RESULT = "The device sent a reply that is not valid.";
+
+        protected int fiscalTextCharsPerLine = 32;
+        protected int nonFiscalTextCharsPerLine = 32;
+        protected int graphicalLogoWidth;
+        protected int graphicalLogoHeight;
+
+        public int FiscalTextCharsPerLine => fiscalTextCharsPerLine;
+
+        public int NonFiscalTextCharsPerLine => nonFiscalTextCharsPerLine;
+
+        public virtual void SetDateTime (DateTime date) => throw new NotSupportedException ();
+
+        public virtual void SetVATRates (double? vatA, double? vatB, double? vatC, double? vatD, double? vatE, double? vatF) => throw new NotSupportedException ();
+
+        public virtual void OpenNonFiscal (bool isKitchenReceipt) => throw new NotSupportedException ();
+
+        public virtual void PrintTextNonFiscal (string text) => throw new NotSupportedException ();
+
+        public virtual void CloseNonFiscal () => throw new NotSupportedException ();
+
+        public virtual void OpenFiscal () => throw new NotSupportedException ();
+
+        public virtual void AddItem (string itemCode, string itemName, double quantity, string measUnit, double price, double vatPercent,
+            double extraPercent, FiscalPrinterTaxGroup taxGroup, long itemId = 0) => throw new NotSupportedException ();
+
+        public virtual void SubTotal (bool print, bool display, double discount) => throw new NotSupportedException ();
+
+        public virtual void Payment (double amount, BasePaymentType paymentMethod, long paymentId = 0) => throw new NotSupportedException ();
+
+        public virtual void CloseFiscal (out string message) => throw new NotSupportedException ();
+
+        public virtual void PrintTextFiscal (string text, TextAlign align) => throw new NotSupportedException ();
+
+        public virtual void PrintDuplicate () => throw new NotSupportedException ();
+
+        public virtual void CancelFiscalOperation (out bool annulled) => throw new NotSupportedException ();
+
+        public virtual void GetStatus () => throw new NotSupportedException ();
+
+        public virtual void PaperFeed (int lines) => throw new NotSupportedException ();
+
+        public virtual void PaperCut () => throw new NotSupportedException ();
+
+        public virtual void GetFiscalReceiptStatus (bool includePaid, out bool fiscalOpened, out int lineCount, out double amount, out double paid) => throw new NotSupportedException ();
+
+        public virtual void GetVATRatesInfo (out Dictionary<FiscalPrinterTaxGroup, double> vatRates) => throw new NotSupportedException ();
+
+        public virtual void GetTaxNumber (out string taxNumber) => throw new NotSupportedException ();
+
+        public virtual void GetLastDocumentNumber (out string docNumber) => throw new NotSupportedException ();
+
+        public virtual void GetDateTime (out DateTime printerDateTime) => throw new NotSupportedException ();
+
+        public virtual void GetSerialNumbers (out string fpSerial, out string fiscalMemSerial) => throw new NotSupportedException ();
+
+        public virtual void DailyXReport (bool resetOperations, out string closure, out Dictionary<FiscalPrinterTaxGroup, double> amounts) => throw new NotSupportedException ();
+
+        public virtual void DailyZReport (bool resetOperations, out string closure, out Dictionary<FiscalPrinterTaxGroup, double> amounts) => throw new NotSupportedException ();
+
+        public virtual void DailyEJReport (bool resetOperations, out string closure, out Dictionary<FiscalPrinterTaxGroup, double> amounts) => throw new NotSupportedException ();
+
+        public virtual void DetailFMReportByNumbers (int start, int end) => throw new NotSupportedException ();
+
+        public virtual void ShortFMReportByNumbers (int start, int end) => throw new NotSupportedException ();
+
+        public virtual void DetailFMReportByDates (DateTime start, DateTime end) => throw new NotSupportedException ();
+
+        public virtual void ShortFMReportByDates (DateTime start, DateTime end) => throw new NotSupportedException ();
+
+        public virtual void OperatorsReport () => throw new NotSupportedException ();
+
+        public virtual void OpenCashDrawer () => throw new NotSupportedException ();
+
+        public virtual void RegisterCash (double amount) => throw new NotSupportedException ();
+    }
+}
