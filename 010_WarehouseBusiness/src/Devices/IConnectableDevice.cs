@@ -14,6 +14,7 @@ namespace Warehouse.Business.Devices
 
         void Connect (ConnectParametersCollection parameters);
 
+        [DeviceCommand (DeviceCommands.Initialize)]
         void Initialize ();
 
         void Disconnect ();

@@ -1,3 +1,5 @@
+using Warehouse.Data;
+
 namespace Warehouse.Business.Devices
 {
     /// <summary>
@@ -5,12 +7,16 @@ namespace Warehouse.Business.Devices
     /// </summary>
     public interface IElectronicScaleController : IConnectableDevice
     {
+        [DeviceCommand (DeviceCommands.GetWeight)]
         void GetWeight (out double weight);
 
+        [DeviceCommand (DeviceCommands.SetPrice)]
         void SetPrice (double price);
 
+        [DeviceCommand (DeviceCommands.GetPrice)]
         void GetPrice (out double price);
 
+        [DeviceCommand (DeviceCommands.GetAmount)]
         void GetAmount (out double amount);
 
         void GetWeightAndSetPrice (out double weight, double price);

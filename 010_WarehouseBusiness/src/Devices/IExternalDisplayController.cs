@@ -1,3 +1,5 @@
+using Warehouse.Data;
+
 namespace Warehouse.Business.Devices
 {
     /// <summary>
@@ -7,10 +9,13 @@ namespace Warehouse.Business.Devices
     {
         int DisplayCharsPerLine { get; }
 
+        [DeviceCommand (DeviceCommands.DisplayClear)]
         void DisplayClear ();
 
+        [DeviceCommand (DeviceCommands.DisplayUpperText)]
         void DisplayUpperText (string text);
 
+        [DeviceCommand (DeviceCommands.DisplayLowerText)]
         void DisplayLowerText (string text);
     }
 }
