@@ -222,7 +222,7 @@ namespace Warehouse.Hardware.Normevio
             SendMessage(CommandCodes.OpenFiscal, GetTextBytes(str.ToString()));
         }
 
-        public override void AddItem(string itemCode, string itemName, double quantity, string measUnit, double price, double vatPercent, double extraPercent, FiscalPrinterTaxGroup taxGroup)
+        public override void AddItem(string itemCode, string itemName, double quantity, string measUnit, double price, double vatPercent, double extraPercent, FiscalPrinterTaxGroup taxGroup, long itemId = 0)
         {
             itemName = Str.FilterControlCharacters(itemName);
             // The item name always takes exactly 36 characters, either padded or truncated.
@@ -281,7 +281,7 @@ namespace Warehouse.Hardware.Normevio
             SendMessage(CommandCodes.AddItem, GetTextBytes(str.ToString()));
         }
 
-        public override void Subtotal(bool print, bool display)
+        public override void SubTotal(bool print, bool display, double discount)
         {
             var str = new StringBuilder();
             str.Append(print ? "1" : "0");
@@ -290,7 +290,7 @@ namespace Warehouse.Hardware.Normevio
             SendMessage(CommandCodes.SubTotal, defaultEnc.GetBytes(str.ToString()));
         }
 
-        public override void Payment(double amountPaid, BasePaymentType paymentMethod)
+        public override void Payment(double amountPaid, BasePaymentType paymentMethod, long paymentId = 0)
         {
             var str = new StringBuilder();
             str.Append(GetPaymentMethodString(paymentMethod));
@@ -316,8 +316,9 @@ namespace Warehouse.Hardware.Normevio
             }
         }
 
-        public override void CloseFiscal()
+        public override void CloseFiscal(out string message)
         {
+            message = string.Empty;
             SendMessage(CommandCodes.CloseFiscal);
         }
 
@@ -430,7 +431,7 @@ namespace Warehouse.Hardware.Normevio
                 paid = 1;
             }
             Payment(paid, BasePaymentType.Cash);
-            CloseFiscal();
+            CloseFiscal(out _);
         }
 
         public override void GetStatus()
@@ -727,7 +728,7 @@ namespace Warehouse.Hardware.Normevio
             if (isCashBoxConnected) SendMessage(CommandCodes.OpenCashDrawer);
         }
 
-        public override void RegisterCash(double amount, string cashDescription, string reason)
+        public override void RegisterCash(double amount)
         {
             // Four zeros come before the operator password, as with opening a receipt.
             var str = new StringBuilder("0000");
@@ -876,11 +877,11 @@ namespace Warehouse.Hardware.Normevio
         {
             // Send and receive are done under one lock, so the reply and the shared received*
             // fields belong to this command and not to one sent from another thread.
+            bool driverTimeOut = false;
             lock (syncRoot) // because command and retCommand should be treated as atomic operations!
             {
                 // Build message and add required bytes
                 byte[] message = BuildMessage(command, commandArgs);
-                bool driverTimeOut = false;
                 for (int i = 0; i < Connector.MaxSendRetries; i++)
                 {
                     if (!Connector.IsConnected)
@@ -912,7 +913,7 @@ namespace Warehouse.Hardware.Normevio
                         // sequence number.
                         if (lastErrorState.Errors.Count > 0)
                         {
-                            throw new HardwareErrorException(lastErrorState, command);
+                            throw new HardwareErrorException(lastErrorState);
                         }
                         return; // Success, exit loop and method
                     }

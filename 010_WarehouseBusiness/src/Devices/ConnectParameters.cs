@@ -13,6 +13,7 @@ namespace Warehouse.Business.Devices
         NetworkAddress,
         NetworkPort,
         Password,
-        DeviceLogicalAddress
+        DeviceLogicalAddress,
+        IsCashBoxConnected
     }
 }

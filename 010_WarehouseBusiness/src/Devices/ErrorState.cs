@@ -17,6 +17,11 @@ namespace Warehouse.Business.Devices
 
         public HardwareErrorSeverity Severity { get; private set; }
 
+        /// <summary>
+        /// The command the device answered with these errors.
+        /// </summary>
+        public object Command { get; set; }
+
         public ErrorState ()
         {
         }
