@@ -1,5 +1,6 @@
 namespace Warehouse.Business.Geometry
 {
+	/// <summary>A point in device or layout units.</summary>
 	public struct PointD
 	{
 		public double X { get; set; }
@@ -11,6 +12,9 @@ namespace Warehouse.Business.Geometry
 			Y = y;
 		}
 
-		public override string ToString () => $"{X}, {Y}";
+		public override string ToString ()
+		{
+			return $"{X}, {Y}";
+		}
 	}
 }

@@ -1,9 +1,9 @@
+using System;
+using System.Linq;
+
 namespace Warehouse.Business.Geometry
 {
-	/// <summary>
-	/// A rectangle of a widget's or a page's layout. The methods that cut, inflate, offset or
-	/// unite change the rectangle itself; the cuts return the piece cut off.
-	/// </summary>
+	/// <summary>A rectangle in device or layout units: its top-left corner, width and height.</summary>
 	public struct RectangleD
 	{
 		public static readonly RectangleD Empty = new RectangleD ();
@@ -13,6 +13,24 @@ namespace Warehouse.Business.Geometry
 		public double Width { get; set; }
 		public double Height { get; set; }
 
+		public double Left => X;
+		public double Top => Y;
+		public double Right => X + Width;
+		public double Bottom => Y + Height;
+		public bool IsEmpty => Width <= 0 || Height <= 0;
+
+		public PointD Location
+		{
+			get { return new PointD (X, Y); }
+			set { X = value.X; Y = value.Y; }
+		}
+
+		public SizeD Size
+		{
+			get { return new SizeD (Width, Height); }
+			set { Width = value.Width; Height = value.Height; }
+		}
+
 		public RectangleD (double x, double y, double width, double height)
 		{
 			X = x;
@@ -21,18 +39,22 @@ namespace Warehouse.Business.Geometry
 			Height = height;
 		}
 
-		public RectangleD (PointD location, SizeD size) : this (location.X, location.Y, size.Width, size.Height)
+		public RectangleD (PointD location, SizeD size)
+			: this (location.X, location.Y, size.Width, size.Height)
 		{
 		}
 
-		public double Right => X + Width;
-		public double Bottom => Y + Height;
-		public SizeD Size => new SizeD (Width, Height);
+		public bool Contains (double x, double y)
+		{
+			return x >= X && x < X + Width && y >= Y && y < Y + Height;
+		}
 
-		/// <summary>Whether the point is inside; the right and bottom edges are outside.</summary>
-		public bool Contains (double x, double y) => x >= X && x < Right && y >= Y && y < Bottom;
+		public bool Contains (PointD point)
+		{
+			return Contains (point.X, point.Y);
+		}
 
-		/// <summary>Moves each side out by dx or dy; negative values move them in.</summary>
+		/// <summary>Grows the rectangle by <paramref name="dx"/> on the left and on the right and by <paramref name="dy"/> on the top and on the bottom; negative values shrink it.</summary>
 		public void Inflate (double dx, double dy)
 		{
 			X -= dx;
@@ -45,6 +67,13 @@ namespace Warehouse.Business.Geometry
 		{
 			X += dx;
 			Y += dy;
+		}
+
+		public static RectangleD Union (RectangleD a, RectangleD b)
+		{
+			double x = Math.Min (a.X, b.X);
+			double y = Math.Min (a.Y, b.Y);
+			return new RectangleD (x, y, Math.Max (a.Right, b.Right) - x, Math.Max (a.Bottom, b.Bottom) - y);
 		}
 
 		/// <summary>Grows this rectangle to the smallest one that holds both.</summary>
@@ -149,6 +178,29 @@ namespace Warehouse.Business.Geometry
 		public static implicit operator Cairo.Rectangle (RectangleD rectangle) =>
 			new Cairo.Rectangle (rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
 
-		public override string ToString () => $"{X}, {Y}, {Width} x {Height}";
+		public static bool operator == (RectangleD a, RectangleD b)
+		{
+			return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height;
+		}
+
+		public static bool operator != (RectangleD a, RectangleD b)
+		{
+			return !(a == b);
+		}
+
+		public override bool Equals (object obj)
+		{
+			return obj is RectangleD other && this == other;
+		}
+
+		public override int GetHashCode ()
+		{
+			return X.GetHashCode () ^ Y.GetHashCode () * 7 ^ Width.GetHashCode () * 31 ^ Height.GetHashCode () * 131;
+		}
+
+		public override string ToString ()
+		{
+			return $"{X}, {Y} {Width} x {Height}";
+		}
 	}
 }

@@ -1,14 +1,11 @@
-namespace Warehouse.Business
+namespace Warehouse.Business.Geometry
 {
-	/// <summary>
-	/// The unit page margins and sizes are given in.
-	/// </summary>
+	/// <summary>The unit of a length such as a margin.</summary>
 	public enum UnitType
 	{
 		Pixel,
 		Pixels = Pixel,
 		Millimeters,
-		/// <summary>The device's own measure (characters or dots).</summary>
 		Measure
 	}
 }
