@@ -251,6 +251,27 @@ namespace Warehouse.Tests
 			Assert.Equal (new Gdk.Rectangle (65, 10, 20, 35), allocation);
 		}
 
+		[Theory, MemberData (nameof (Providers))]
+		public void ThePointOfSaleImporterStoresTheGroupsAndMatchesTheRowsByGuid (string kind)
+		{
+			if (!ConnectNewDatabase (kind))
+				return;
+			Location shop = Location.GetById (Location.DefaultId);
+			Directory.CreateDirectory (folder);
+			File.WriteAllLines (Path.Combine (folder, "grouppos.txt"), new [] { "5;Shops;g-shops;", "6;City;g-city;g-shops" });
+			File.WriteAllLines (Path.Combine (folder, "pos.txt"), new [] { $"9;S1;Shop;g-city;0;{shop.Guid}", "10;S2;Kiosk;g-none;0;new-guid" });
+			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
+			IDataImporter importer = Mono.Addins.AddinManager.GetExtensionObjects<IDataExchanger> ("/Warehouse/Business/Exchange")
+				.OfType<IDataImporter> ().Single (e => e.SupportsType (typeof (Location)));
+
+			importer.ImportWithPropertyMap (new ImportSettings { FileName = Path.Combine (folder, "pos.txt") }, out string [] [] rows);
+
+			LocationsGroup city = LocationsGroup.GetByGuid ("g-city");
+			Assert.Equal ((6L, "City", "Shops"), (city.Id, city.Name, LocationsGroup.GetByGuid ("g-shops").Name));
+			Assert.Equal (new [] { shop.Id.ToString (), "6" }, new [] { rows [0] [0], rows [0] [3] });
+			Assert.Equal (new [] { "10", "0" }, new [] { rows [1] [0], rows [1] [3] });
+		}
+
 		[Fact]
 		public void TranslatorReadsTheCompiledCatalogOfTheLanguage ()
 		{

@@ -9,7 +9,7 @@ namespace Warehouse.Business.Entities
 	{
 		private static readonly EntityTable<Item> table = new EntityTable<Item> ("goods",
 			"Code", "BarCode1=BarCode", "Name", "Name2", "Measure1=MUnit", "Ratio=MUnitRatio", "PriceIn=Cost",
-			"PriceOut1=RetailPrice", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted");
+			"PriceOut1=RetailPrice", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted", "Guid");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;

@@ -10,7 +10,7 @@ namespace Warehouse.Business.Entities
 		public const long DefaultId = 1;
 
 		private static readonly EntityTable<Location> table = new EntityTable<Location> ("objects",
-			"Code", "Name", "Name2", "PriceGroup", "GroupID=GroupId", "Deleted");
+			"Code", "Name", "Name2", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;

@@ -11,7 +11,7 @@ namespace Warehouse.Business.Entities
 
 		private static readonly EntityTable<Partner> table = new EntityTable<Partner> ("partners",
 			"Code", "Company=Name", "MOL=LiablePerson", "City", "Address", "Phone=Telephone", "eMail=Email",
-			"TaxNo=TaxNumber", "Bulstat", "PriceGroup", "GroupID=GroupId", "Deleted");
+			"TaxNo=TaxNumber", "Bulstat", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
