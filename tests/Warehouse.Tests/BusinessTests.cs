@@ -270,6 +270,7 @@ namespace Warehouse.Tests
 			Assert.Equal ((6L, "City", "Shops"), (city.Id, city.Name, LocationsGroup.GetByGuid ("g-shops").Name));
 			Assert.Equal (new [] { shop.Id.ToString (), "6" }, new [] { rows [0] [0], rows [0] [3] });
 			Assert.Equal (new [] { "10", "0" }, new [] { rows [1] [0], rows [1] [3] });
+			Assert.Equal (7, new LocationsGroup { Name = "Next" }.CommitChanges ().Id);
 		}
 
 		[Fact]

@@ -46,16 +46,38 @@ namespace Warehouse.Business.Entities
 		/// </summary>
 		public void Save (T entity)
 		{
-			DbParam [] values = columns.Select ((c, i) => new DbParam ("p" + i, c.Value.GetValue (entity))).ToArray ();
-			if (entity.Id < 0) {
-				using (var transaction = new DbTransaction (Provider)) {
-					Provider.ExecuteNonQuery ($"INSERT INTO {table} ({string.Join (", ", columns.Select (c => c.Key))}) VALUES ({string.Join (", ", values.Select (v => "@" + v.ParameterName))})", values);
-					typeof (T).GetProperty ("Id").SetValue (entity, Provider.GetLastAutoId ());
-					transaction.Complete ();
-				}
-			} else
+			if (entity.Id < 0)
+				Insert (entity, false);
+			else
 				Provider.ExecuteNonQuery ($"UPDATE {table} SET {string.Join (", ", columns.Select ((c, i) => c.Key + " = @p" + i))} WHERE ID = @id",
+					Values (entity).Concat (new [] { new DbParam ("id", entity.Id) }).ToArray ());
+		}
+
+		/// <summary>
+		/// Inserts the entity; with <paramref name="keepId"/> it is stored under the Id it has,
+		/// else it gets the next one.
+		/// </summary>
+		public void Insert (T entity, bool keepId)
+		{
+			DbParam [] values = Values (entity);
+			string names = string.Join (", ", columns.Select (c => c.Key));
+			string parameters = string.Join (", ", values.Select (v => "@" + v.ParameterName));
+			if (keepId) {
+				Provider.ExecuteNonQuery ($"INSERT INTO {table} (ID, {names}) VALUES (@id, {parameters})",
 					values.Concat (new [] { new DbParam ("id", entity.Id) }).ToArray ());
+				return;
+			}
+
+			using (var transaction = new DbTransaction (Provider)) {
+				Provider.ExecuteNonQuery ($"INSERT INTO {table} ({names}) VALUES ({parameters})", values);
+				typeof (T).GetProperty ("Id").SetValue (entity, Provider.GetLastAutoId ());
+				transaction.Complete ();
+			}
+		}
+
+		private DbParam [] Values (T entity)
+		{
+			return columns.Select ((c, i) => new DbParam ("p" + i, c.Value.GetValue (entity))).ToArray ();
 		}
 
 		public void Delete (long id)

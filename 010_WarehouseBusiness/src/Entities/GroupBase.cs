@@ -34,14 +34,9 @@ namespace Warehouse.Business.Entities
 		public T CommitChanges ()
 		{
 			var group = (T) this;
-			if (Id > 0 && GetById (Id) == null) {
-				long id = Id;
-				Id = -1;
-				Table.Save (group);
-				BusinessDomain.DataAccessProvider.ExecuteNonQuery ($"UPDATE {TableName} SET ID = @id WHERE ID = @new",
-					new DbParam ("id", id), new DbParam ("new", Id));
-				Id = id;
-			} else
+			if (Id > 0 && GetById (Id) == null)
+				Table.Insert (group, true);
+			else
 				Table.Save (group);
 			Cache.Set (group);
 			return group;
