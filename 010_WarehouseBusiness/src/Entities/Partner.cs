@@ -23,10 +23,6 @@ namespace Warehouse.Business.Entities
 		public string Email { get; set; } = string.Empty;
 		public string TaxNumber { get; set; } = string.Empty;
 		public string Bulstat { get; set; } = string.Empty;
-		public string Fax { get; set; } = string.Empty;
-		public string BankName { get; set; } = string.Empty;
-		public string BankCode { get; set; } = string.Empty;
-		public string BankAccount { get; set; } = string.Empty;
 		public PriceGroup PriceGroup { get; set; } = PriceGroup.RetailPrice;
 		public long GroupId { get; set; } = 1;
 		public bool Deleted { get; set; }
