@@ -97,7 +97,7 @@ public sealed class AccountingPolicy
             Sector = ReadInt(KeySector) == 1
                 ? SectorReading.Private : SectorReading.Public,
             Chart = ReadText(KeyChart) == "0"
-                ? ChartEdition.Order95of1992 : ChartEdition.Proposal2026,
+                ? ChartEdition.Res494 : ChartEdition.Proposal2026,
             VatSettlementOnClose
                 = ReadText(KeyVatOnClose) != "0"
         };

@@ -37,6 +37,9 @@ namespace Warehouse.Business
 
 		public static User LoggedUser { get; set; }
 
+		/// <summary>The company the program works for: the database's default company.</summary>
+		public static CompanyRecord CurrentCompany => CompanyRecord.Default;
+
 		public static RestrictionTree RestrictionTree { get; } = new RestrictionTree ();
 
 		/// <summary>

@@ -42,5 +42,17 @@ namespace Warehouse.Business
 		{
 			return helper == null ? text : helper.GetString (text, context);
 		}
+
+		/// <summary>
+		/// The translated name of the operation type: the words of its name, such as "Purchase
+		/// order" for PurchaseOrder. Of the names a value has, the one not written in capitals is used.
+		/// </summary>
+		public static string GetOperationTypeGlobalName (OperationType type)
+		{
+			string name = Enum.GetNames (typeof (OperationType))
+				.FirstOrDefault (n => n != n.ToUpperInvariant () && Equals (Enum.Parse (typeof (OperationType), n), type)) ?? type.ToString ();
+			string words = System.Text.RegularExpressions.Regex.Replace (name, "(?<=[a-z])(?=[A-Z])", " ");
+			return GetString (words.Substring (0, 1) + words.Substring (1).ToLowerInvariant ());
+		}
 	}
 }

@@ -16,5 +16,11 @@ namespace Warehouse.Business.Entities
 		{
 			return Math.Round (value, GetPrecision (priceType), MidpointRounding.AwayFromZero);
 		}
+
+		/// <summary>The amount rounded and written with the precision of its kind of price.</summary>
+		public static string ToString (double value, PriceType priceType)
+		{
+			return Round (value, priceType).ToString ("N" + GetPrecision (priceType));
+		}
 	}
 }

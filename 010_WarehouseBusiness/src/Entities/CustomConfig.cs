@@ -52,6 +52,13 @@ namespace Warehouse.Business.Entities
 			table.Delete (id);
 		}
 
+		/// <summary>Deletes the settings that Get finds with the same filters.</summary>
+		public static void Delete (string category, string profile, string key, string subKey)
+		{
+			foreach (CustomConfig config in Get (category, profile, key, subKey))
+				Delete (config.Id);
+		}
+
 		/// <summary>The profiles that hold settings of the category.</summary>
 		public static string [] GetAllProfiles (string category)
 		{

@@ -123,7 +123,7 @@ public class Punch
 	{
 		Attendance current = Attendance.GetForDay(employeeId, date);
 		// A registered day is kept exactly as entered; punches never overwrite it.
-		if (current != null && current.Origin == AttendanceOrigin.Registered)
+		if (current != null && current.Origin == AttendanceOrigin.Manual)
 		{
 			return;
 		}
