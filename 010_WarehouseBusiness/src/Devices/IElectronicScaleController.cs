@@ -1,0 +1,24 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Devices
+{
+    /// <summary>
+    /// A scale that weighs, and may take a unit price and tell the price and amount.
+    /// </summary>
+    public interface IElectronicScaleController : IConnectableDevice
+    {
+        [DeviceCommand (DeviceCommands.GetWeight)]
+        void GetWeight (out double weight);
+
+        [DeviceCommand (DeviceCommands.SetPrice)]
+        void SetPrice (double price);
+
+        [DeviceCommand (DeviceCommands.GetPrice)]
+        void GetPrice (out double price);
+
+        [DeviceCommand (DeviceCommands.GetAmount)]
+        void GetAmount (out double amount);
+
+        void GetWeightAndSetPrice (out double weight, double price);
+    }
+}
