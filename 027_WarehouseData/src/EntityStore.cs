@@ -53,7 +53,8 @@ public abstract partial class DataProvider
         using var transaction = new DbTransaction(this);
         ExecuteNonQuery($"INSERT INTO {table} ({string.Join(", ", columns.Select(c => "`" + c.Column + "`"))}) VALUES ({string.Join(", ", values.Select(v => "@" + v.ParameterName))})", values);
         long id = GetLastAutoId();
-        entity.GetType().GetProperty("Id")?.SetValue(entity, id);
+        PropertyInfo key = entity.GetType().GetProperty("Id");
+        key?.SetValue(entity, ConvertValue(id, key.PropertyType));
         transaction.Complete();
         return id;
     }
