@@ -44,6 +44,7 @@ CREATE TABLE partners (
   City VARCHAR(255) NOT NULL DEFAULT '',
   Address VARCHAR(255) NOT NULL DEFAULT '',
   Phone VARCHAR(255) NOT NULL DEFAULT '',
+  Phone2 VARCHAR(255) NOT NULL DEFAULT '',
   eMail VARCHAR(255) NOT NULL DEFAULT '',
   TaxNo VARCHAR(255) NOT NULL DEFAULT '',
   Bulstat VARCHAR(255) NOT NULL DEFAULT '',
@@ -51,6 +52,32 @@ CREATE TABLE partners (
   GroupID BIGINT NOT NULL DEFAULT 1,
   Deleted INT NOT NULL DEFAULT 0,
   Guid VARCHAR(64) NULL
+);
+
+CREATE TABLE companies (
+  ID {AUTO_ID},
+  Code VARCHAR(255) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  MOL VARCHAR(255) NOT NULL DEFAULT '',
+  City VARCHAR(255) NOT NULL DEFAULT '',
+  Address VARCHAR(255) NOT NULL DEFAULT '',
+  Phone VARCHAR(255) NOT NULL DEFAULT '',
+  TaxNo VARCHAR(255) NOT NULL DEFAULT '',
+  Bulstat VARCHAR(255) NOT NULL DEFAULT '',
+  IsDefault INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE currencies (
+  ID {AUTO_ID},
+  Code VARCHAR(10) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  ExchangeRate DOUBLE NOT NULL DEFAULT 1
+);
+
+CREATE TABLE paymenttypes (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  PaymentMethod INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE vatgroups (
@@ -64,6 +91,8 @@ CREATE TABLE goods (
   ID {AUTO_ID},
   Code VARCHAR(255) NOT NULL DEFAULT '',
   BarCode1 VARCHAR(255) NOT NULL DEFAULT '',
+  BarCode2 VARCHAR(255) NOT NULL DEFAULT '',
+  BarCode3 VARCHAR(255) NOT NULL DEFAULT '',
   Name VARCHAR(255) NOT NULL DEFAULT '',
   Name2 VARCHAR(255) NOT NULL DEFAULT '',
   Measure1 VARCHAR(255) NOT NULL DEFAULT '',
@@ -150,6 +179,16 @@ CREATE TABLE operationstemp (
   ParentDetailID BIGINT NULL,
   ComboOptionID BIGINT NULL,
   CheckPriceRules INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE store (
+  ID {AUTO_ID},
+  ObjectID BIGINT NOT NULL,
+  GoodID BIGINT NOT NULL,
+  Qtty DOUBLE NOT NULL DEFAULT 0,
+  Price DOUBLE NOT NULL DEFAULT 0,
+  Lot VARCHAR(255) NOT NULL DEFAULT 'NA',
+  LotID BIGINT NOT NULL DEFAULT 1
 );
 
 CREATE TABLE payments (
@@ -324,6 +363,44 @@ CREATE TABLE hr_training (
 );
 
 -- Attendance terminals: commands waiting for a device, its users and their fingerprints.
+CREATE TABLE bio_devices (
+  ID {AUTO_ID},
+  Serial VARCHAR(100) NOT NULL,
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Kind INT NOT NULL DEFAULT 0,
+  Purpose INT NOT NULL DEFAULT 0,
+  PointID BIGINT NOT NULL DEFAULT 0,
+  DirectionMode INT NOT NULL DEFAULT 0,
+  Enabled INT NOT NULL DEFAULT 0,
+  SyncUsers INT NOT NULL DEFAULT 1,
+  Info TEXT NULL,
+  LastSeen DATETIME NULL,
+  LastIp VARCHAR(64) NOT NULL DEFAULT '',
+  AttStamp VARCHAR(50) NOT NULL DEFAULT '0',
+  OperStamp VARCHAR(50) NOT NULL DEFAULT '0',
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE bio_events (
+  ID {AUTO_ID},
+  DeviceID BIGINT NOT NULL,
+  DeviceUserID VARCHAR(255) NOT NULL DEFAULT '',
+  At DATETIME NOT NULL,
+  Status INT NOT NULL DEFAULT 0,
+  VerifyMode INT NOT NULL DEFAULT 0,
+  Result INT NOT NULL DEFAULT 0,
+  Message TEXT NULL,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE bio_identities (
+  ID {AUTO_ID},
+  DeviceUserID VARCHAR(255) NOT NULL,
+  PersonKind INT NOT NULL DEFAULT 0,
+  PersonID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
 CREATE TABLE bio_commands (
   ID {AUTO_ID},
   DeviceID BIGINT NOT NULL,
@@ -350,6 +427,24 @@ CREATE TABLE bio_templates (
   Format VARCHAR(255) NOT NULL DEFAULT '',
   Data TEXT NULL,
   UpdatedAt DATETIME NULL
+);
+
+-- Documents kept with a contract.
+CREATE TABLE ct_documents (
+  ID {AUTO_ID},
+  ContractID BIGINT NOT NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  FileName VARCHAR(255) NOT NULL DEFAULT '',
+  ContentType VARCHAR(255) NULL,
+  Size BIGINT NOT NULL DEFAULT 0,
+  Data LONGBLOB NULL,
+  Hash VARCHAR(255) NOT NULL DEFAULT '',
+  Version INT NOT NULL DEFAULT 1,
+  DocumentDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 1,
+  Note TEXT NULL,
+  UploadedByUserID BIGINT NOT NULL DEFAULT 0,
+  UploadedAt DATETIME NULL
 );
 
 -- Investigations of inventory differences, with their board and documents.
@@ -416,6 +511,17 @@ CREATE TABLE acc_investigation_documents (
 );
 
 -- Requests that restaurant guests send from their table.
+CREATE TABLE rt_guest_tokens (
+  ID {AUTO_ID},
+  ObjectID BIGINT NOT NULL,
+  Token VARCHAR(255) NULL,
+  CreatedAt DATETIME NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  RevokedAt DATETIME NULL,
+  PairCode VARCHAR(50) NULL,
+  PairCodeAt DATETIME NULL
+);
+
 CREATE TABLE rt_guest_requests (
   ID {AUTO_ID},
   ObjectID BIGINT NOT NULL,
@@ -880,4 +986,23 @@ CREATE TABLE approval_actions (
   UserID BIGINT NOT NULL DEFAULT 0,
   ActedAt DATETIME NULL,
   Note TEXT NULL
+);
+
+-- Waybills sent to the Georgian revenue service for operations, and their state.
+CREATE TABLE rsge_waybills (
+  ID {AUTO_ID},
+  OperType INT NOT NULL,
+  Acct BIGINT NOT NULL,
+  LocationID BIGINT NOT NULL DEFAULT 0,
+  State INT NOT NULL DEFAULT 0,
+  Action INT NOT NULL DEFAULT 0,
+  Attempts INT NOT NULL DEFAULT 0,
+  NextAttempt DATETIME NULL,
+  LockedBy VARCHAR(255) NOT NULL DEFAULT '',
+  LockedUntil DATETIME NULL,
+  WaybillID BIGINT NOT NULL DEFAULT 0,
+  WaybillNumber VARCHAR(255) NOT NULL DEFAULT '',
+  LastError TEXT NULL,
+  CreatedAt DATETIME NULL,
+  UpdatedAt DATETIME NULL
 );
