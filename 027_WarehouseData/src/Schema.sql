@@ -1006,3 +1006,111 @@ CREATE TABLE rsge_waybills (
   CreatedAt DATETIME NULL,
   UpdatedAt DATETIME NULL
 );
+
+-- Pictures of the goods and the log of what the users did.
+CREATE TABLE goodsimages (
+  ID {AUTO_ID},
+  GoodsID BIGINT NOT NULL,
+  Image LONGBLOB NULL
+);
+
+CREATE TABLE applicationlog (
+  ID {AUTO_ID},
+  UserID BIGINT NOT NULL DEFAULT 0,
+  UserRealTime DATETIME NULL,
+  Details TEXT NULL
+);
+
+-- The gym: its equipment, the exercises, and the training programs of its members.
+CREATE TABLE resv_equipment (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  TypeKey VARCHAR(100) NOT NULL DEFAULT '',
+  Zone VARCHAR(255) NOT NULL DEFAULT '',
+  Status INT NOT NULL DEFAULT 0,
+  StatusNote TEXT NULL,
+  StatusAt DATETIME NULL,
+  Note TEXT NULL,
+  SortOrder INT NOT NULL DEFAULT 0,
+  PublicToken VARCHAR(100) NULL,
+  IsActive INT NOT NULL DEFAULT 1,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE resv_equipment_photos (
+  ID {AUTO_ID},
+  EquipmentID BIGINT NOT NULL,
+  Photo LONGBLOB NULL,
+  ContentType VARCHAR(100) NULL
+);
+
+CREATE TABLE resv_exercises (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  MuscleGroup VARCHAR(100) NOT NULL DEFAULT '',
+  SecondaryMuscles VARCHAR(255) NOT NULL DEFAULT '',
+  EquipmentTypeKey VARCHAR(100) NOT NULL DEFAULT '',
+  MeasureKind INT NOT NULL DEFAULT 0,
+  DefaultUnit VARCHAR(50) NOT NULL DEFAULT '',
+  Level INT NOT NULL DEFAULT 0,
+  Instructions TEXT NULL,
+  VideoUrl VARCHAR(500) NULL,
+  SeedKey VARCHAR(100) NOT NULL DEFAULT '',
+  IsActive INT NOT NULL DEFAULT 1,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE resv_exercise_photos (
+  ID {AUTO_ID},
+  ExerciseID BIGINT NOT NULL,
+  Photo LONGBLOB NULL,
+  ContentType VARCHAR(100) NULL
+);
+
+CREATE TABLE resv_programs (
+  ID {AUTO_ID},
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  TrainerUserID BIGINT NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Weeks INT NOT NULL DEFAULT 0,
+  DaysPerWeek INT NOT NULL DEFAULT 0,
+  StartDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE resv_routines (
+  ID {AUTO_ID},
+  ProgramID BIGINT NOT NULL,
+  Week INT NOT NULL DEFAULT 0,
+  Day INT NOT NULL DEFAULT 0,
+  Title VARCHAR(255) NOT NULL DEFAULT '',
+  PlannedDate DATETIME NULL,
+  Note TEXT NULL,
+  SortOrder INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE resv_routine_exercises (
+  ID {AUTO_ID},
+  RoutineID BIGINT NOT NULL,
+  SortOrder INT NOT NULL DEFAULT 0,
+  ExerciseID BIGINT NOT NULL DEFAULT 0,
+  GroupNo INT NOT NULL DEFAULT 0,
+  Setup TEXT NULL,
+  Unit VARCHAR(50) NOT NULL DEFAULT '',
+  RestSec INT NOT NULL DEFAULT 0,
+  Note TEXT NULL
+);
+
+CREATE TABLE resv_routine_sets (
+  ID {AUTO_ID},
+  RoutineExerciseID BIGINT NOT NULL,
+  SortOrder INT NOT NULL DEFAULT 0,
+  Kind INT NOT NULL DEFAULT 0,
+  Weight DOUBLE NOT NULL DEFAULT 0,
+  RepsMin INT NOT NULL DEFAULT 0,
+  RepsMax INT NOT NULL DEFAULT 0,
+  DurationSec INT NOT NULL DEFAULT 0,
+  DistanceM DOUBLE NOT NULL DEFAULT 0
+);
