@@ -273,6 +273,20 @@ namespace Warehouse.Tests
 			Assert.Equal (7, new LocationsGroup { Name = "Next" }.CommitChanges ().Id);
 		}
 
+		[Theory, MemberData (nameof (Providers))]
+		public void ShiftSettingsKeepTheCashbookRoutesInTheDatabase (string kind)
+		{
+			if (!ConnectNewDatabase (kind))
+				return;
+			ShiftSettingsGlobalDB.SetCashbookRegister (2, 7);
+			ShiftSettingsGlobalDB.SetCashbookRegister (3, 8);
+			ShiftSettingsGlobalDB.SetCashbookRegister (2, 0);
+
+			ShiftSettingsGlobalDB loaded = ShiftSettingsGlobalDB.CurrentProfile (true);
+			Assert.Equal (new Dictionary<long, long> { { 3, 8 } }, loaded.PaymentsTypeCashBookEntity);
+			Assert.Single (CustomConfig.Get (ShiftSettingsGlobalDB.DEFAULT_CATEGORY_NAME));
+		}
+
 		[Fact]
 		public void TranslatorReadsTheCompiledCatalogOfTheLanguage ()
 		{

@@ -47,6 +47,31 @@ namespace Warehouse.Business.Entities
 			return table.GetAll (where, parameters.ToArray ());
 		}
 
+		/// <summary>The entities stored under the category and profile, in the order they were stored.</summary>
+		public static T [] Get<T> (string category, string profile) where T : XmlEntityBase<T>, new ()
+		{
+			return Get (category, profile).Where (c => c.Data != null)
+				.Select (c => XmlEntityBase<T>.FromXml (System.Xml.Linq.XElement.Parse (System.Text.Encoding.UTF8.GetString (c.Data))))
+				.ToArray ();
+		}
+
+		/// <summary>
+		/// Stores the entities under the category, profile and key in place of the ones stored
+		/// there; the null places of the list store nothing.
+		/// </summary>
+		public static void CommitChanges<T> (IEnumerable<T> entities, string category, string profile, string key = null, long? userId = null) where T : XmlEntityBase<T>, new ()
+		{
+			using (var transaction = new DbTransaction (BusinessDomain.DataAccessProvider)) {
+				Delete (category, profile, key ?? string.Empty, string.Empty);
+				foreach (T entity in entities.Where (e => e != null))
+					new CustomConfig {
+						Category = category, Profile = profile, Key = key ?? string.Empty, Format = "xml", UserId = userId,
+						Data = System.Text.Encoding.UTF8.GetBytes (entity.ToXml ().ToString ())
+					}.CommitChanges ();
+				transaction.Complete ();
+			}
+		}
+
 		public static void Delete (long id)
 		{
 			table.Delete (id);

@@ -1,0 +1,41 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// A way of paying (cash, a card, a bank transfer ...) with the kind of payment it is.
+	/// </summary>
+	public class PaymentType : ICacheableEntity<PaymentType>
+	{
+		private static readonly EntityTable<PaymentType> table = new EntityTable<PaymentType> ("paymenttypes",
+			"Name", "PaymentMethod=BaseType");
+
+		public long Id { get; set; } = -1;
+		public string Name { get; set; } = string.Empty;
+		public BasePaymentType BaseType { get; set; }
+
+		public static CacheEntityCollection<PaymentType> Cache { get; } = new CacheEntityCollection<PaymentType> ();
+
+		public PaymentType CommitChanges ()
+		{
+			table.Save (this);
+			Cache.Set (this);
+			return this;
+		}
+
+		public static List<PaymentType> GetAll ()
+		{
+			return table.GetAll ();
+		}
+
+		public static PaymentType GetById (long id)
+		{
+			return table.GetById (id);
+		}
+
+		public override string ToString ()
+		{
+			return Name;
+		}
+	}
+}
