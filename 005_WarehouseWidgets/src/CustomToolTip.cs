@@ -8,6 +8,8 @@ using Warehouse.Component;
 using Warehouse.Component.WorkBook;
 using Timeout = GLib.Timeout;
 using Window = Gtk.Window;
+using Timer = System.Timers.Timer;
+using WindowType = Gtk.WindowType;
 
 namespace Warehouse.Widgets {
 	
@@ -21,6 +23,12 @@ namespace Warehouse.Widgets {
 		private Timer slowShowTimer;
 		private int slowReactionInterval = 1000;
 		private Visible slowAfterVisible;
+
+		private enum Visible
+		{
+			Show,
+			Hide
+		}
 
 		public CustomToolTip(Container parent) : base(WindowType.Popup) {
 			parentControl = parent;

@@ -3,6 +3,7 @@ using Warehouse.Component;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Widgets;
 using Gtk;
+using Object = System.Object;
 
 namespace Warehouse.Widgets
 {

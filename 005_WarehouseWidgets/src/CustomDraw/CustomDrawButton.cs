@@ -17,6 +17,7 @@ using Point = Gdk.Point;
 using Rectangle = Warehouse.Business.Geometry.RectangleD;
 using Size = Warehouse.Business.Geometry.SizeI;
 using Timeout = GLib.Timeout;
+using PointD = Warehouse.Business.Geometry.PointD;
 
 namespace Warehouse.Widgets.CustomDraw
 {

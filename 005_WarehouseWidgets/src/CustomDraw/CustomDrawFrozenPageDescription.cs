@@ -2,6 +2,7 @@ namespace Warehouse.Widgets.CustomDraw
 {
     using System;
     using Business;
+    using Business.Geometry;
 
     /// <summary>
     /// Describes one book page's frozen placement and its weights in the frozen and unfrozen

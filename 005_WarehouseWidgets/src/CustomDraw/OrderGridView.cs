@@ -8,6 +8,7 @@ using Warehouse.Business.Geometry;
 using Warehouse.Component;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Action = System.Action;
 
 namespace Warehouse.Widgets.CustomDraw {
 	public class OrderGridView : CustomDrawable {

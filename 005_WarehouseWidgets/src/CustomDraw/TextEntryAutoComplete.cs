@@ -5,6 +5,7 @@ using Warehouse.Business;
 using Warehouse.Business.Geometry;
 using Warehouse.Component;
 using Warehouse.Component.Documenting;
+using Key = Gdk.Key;
 
 namespace Warehouse.Widgets.CustomDraw
 {

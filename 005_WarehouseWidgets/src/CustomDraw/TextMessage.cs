@@ -25,7 +25,7 @@ namespace Warehouse.Widgets.CustomDraw
 		VerticalAlignment verticalAlignment = VerticalAlignment.Center;
 		bool fitSize = true;
 
-		public TextMessage(object parent, string text = null) : base(parent, allowFocus: true)
+		public TextMessage(object parent, string text = null) : base(parent)
 		{
 			this.text = text;
 		}

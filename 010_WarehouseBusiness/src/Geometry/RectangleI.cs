@@ -68,13 +68,6 @@ namespace Warehouse.Business.Geometry
 			Y += dy;
 		}
 
-		public static RectangleI Union (RectangleI a, RectangleI b)
-		{
-			int x = Math.Min (a.X, b.X);
-			int y = Math.Min (a.Y, b.Y);
-			return new RectangleI (x, y, Math.Max (a.Right, b.Right) - x, Math.Max (a.Bottom, b.Bottom) - y);
-		}
-
 		public static bool operator == (RectangleI a, RectangleI b)
 		{
 			return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height;

@@ -16,6 +16,26 @@ namespace Warehouse.Business.Geometry
 			Height = height;
 		}
 
+		public static bool operator == (SizeD a, SizeD b)
+		{
+			return a.Width == b.Width && a.Height == b.Height;
+		}
+
+		public static bool operator != (SizeD a, SizeD b)
+		{
+			return !(a == b);
+		}
+
+		public override bool Equals (object obj)
+		{
+			return obj is SizeD other && this == other;
+		}
+
+		public override int GetHashCode ()
+		{
+			return Width.GetHashCode () * 31 ^ Height.GetHashCode ();
+		}
+
 		public override string ToString ()
 		{
 			return $"{Width} x {Height}";

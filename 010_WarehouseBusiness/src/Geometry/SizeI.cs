@@ -16,6 +16,26 @@ namespace Warehouse.Business.Geometry
 			Height = height;
 		}
 
+		public static bool operator == (SizeI a, SizeI b)
+		{
+			return a.Width == b.Width && a.Height == b.Height;
+		}
+
+		public static bool operator != (SizeI a, SizeI b)
+		{
+			return !(a == b);
+		}
+
+		public override bool Equals (object obj)
+		{
+			return obj is SizeI other && this == other;
+		}
+
+		public override int GetHashCode ()
+		{
+			return Width.GetHashCode () * 31 ^ Height.GetHashCode ();
+		}
+
 		public override string ToString ()
 		{
 			return $"{Width} x {Height}";

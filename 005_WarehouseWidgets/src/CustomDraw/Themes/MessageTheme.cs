@@ -1,5 +1,5 @@
 using Warehouse.Component;
-using static Warehouse.Widgets.RoundedMessage;
+using static Warehouse.Widgets.CustomDraw.RoundedMessage;
 
 namespace Warehouse.Widgets.CustomDraw.Themes
 {

@@ -20,6 +20,15 @@ namespace Warehouse.Component
             A = a;
         }
 
+        /// <summary>
+        /// An opaque colour from a packed value with red in the lowest byte, then green and blue,
+        /// the order of Gdk pixels.
+        /// </summary>
+        public ColorD (uint value)
+            : this ((byte) (value & 0xff), (byte) ((value >> 8) & 0xff), (byte) ((value >> 16) & 0xff))
+        {
+        }
+
         public ColorD (byte r, byte g, byte b, byte a = 255)
             : this (r / 255.0, g / 255.0, b / 255.0, a / 255.0)
         {
@@ -34,12 +43,17 @@ namespace Warehouse.Component
         /// <summary>
         /// True when the perceived brightness is below the middle, so light text reads on it.
         /// </summary>
-        public bool IsDark => 0.299 * R + 0.587 * G + 0.114 * B < 0.5;
+        public bool IsDark () => 0.299 * R + 0.587 * G + 0.114 * B < 0.5;
 
         /// <summary>
         /// The colour with its lightness and saturation multiplied by <paramref name="ratio"/>:
         /// below 1 darker, above 1 lighter. The alpha stays.
         /// </summary>
+        /// <summary>
+        /// The same colour with alpha <paramref name="alpha"/>.
+        /// </summary>
+        public ColorD SetAlpha (double alpha) => new ColorD (R, G, B, alpha);
+
         public ColorD ColorShade (double ratio)
         {
             double max = Math.Max (R, Math.Max (G, B));

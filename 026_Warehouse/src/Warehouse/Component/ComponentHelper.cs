@@ -299,11 +299,15 @@ namespace Warehouse.Component
 
         /// <summary>
         /// Runs <paramref name="action"/> every <paramref name="msInterval"/> milliseconds on the
-        /// main loop, until it throws.
+        /// main loop while it returns true; an exception in it is written to the error output and
+        /// stops the repeating.
         /// </summary>
-        public static uint SafeRepeat (Action action, int msInterval)
+        public static uint SafeRepeat (Func<bool> action, int msInterval)
         {
-            return GLib.Timeout.Add ((uint) msInterval, () => Run (action));
+            return GLib.Timeout.Add ((uint) msInterval, () => {
+                bool again = false;
+                return Run (() => again = action ()) && again;
+            });
         }
 
         private static bool Run (Action action)

@@ -7,6 +7,17 @@ namespace Warehouse.Component
 	/// </summary>
 	public static class GtkExtensions
 	{
+		/// <summary>
+		/// Redraws <paramref name="widget"/> once the main loop is idle.
+		/// </summary>
+		public static void QueueDrawIdle (this Gtk.Widget widget)
+		{
+			GLib.Idle.Add (() => {
+				widget.QueueDraw ();
+				return false;
+			});
+		}
+
 		public static RectangleD GetRectangleD (this Gdk.Rectangle rectangle)
 		{
 			return new RectangleD (rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);

@@ -33,7 +33,7 @@ namespace Warehouse.Component
             Huge
         }
 
-        private readonly bool escape = true;
+        private bool escape = true;
 
         public PangoStyle ()
         {
@@ -57,9 +57,19 @@ namespace Warehouse.Component
         public bool Underline { get; set; }
         public bool Strikethrough { get; set; }
 
-        public void SetText (string text)
+        public PangoStyle SetText (string text)
         {
             Text = text;
+            return this;
+        }
+
+        /// <summary>
+        /// Sets the text and whether it is escaped for markup (false for text that holds markup).
+        /// </summary>
+        public PangoStyle SetText (string text, bool escape)
+        {
+            this.escape = escape;
+            return SetText (text);
         }
 
         /// <summary>

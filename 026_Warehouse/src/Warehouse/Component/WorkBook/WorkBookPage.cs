@@ -12,6 +12,11 @@ namespace Warehouse.Component.WorkBook
 		public abstract string PageTitle { get; }
 
 		/// <summary>
+		/// Raised when the page has agreed to close.
+		/// </summary>
+		public event EventHandler PageClose;
+
+		/// <summary>
 		/// The book that holds the page, or null before it is added and after it is closed.
 		/// </summary>
 		public WorkBook WorkBook { get; internal set; }
@@ -61,6 +66,7 @@ namespace Warehouse.Component.WorkBook
 			if (args.Canceled)
 				return false;
 			OnPageClose ();
+			PageClose?.Invoke (this, EventArgs.Empty);
 			WorkBook?.RemovePage (this);
 			return true;
 		}

@@ -1,0 +1,10 @@
+namespace Warehouse.Component.Documenting
+{
+	public enum HorizontalAlignment
+	{
+		Left,
+		Center,
+		Right,
+		Justified
+	}
+}

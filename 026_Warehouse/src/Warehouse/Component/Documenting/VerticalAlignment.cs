@@ -1,0 +1,10 @@
+namespace Warehouse.Component.Documenting
+{
+	public enum VerticalAlignment
+	{
+		Top,
+		Center,
+		Middle = Center,
+		Bottom
+	}
+}

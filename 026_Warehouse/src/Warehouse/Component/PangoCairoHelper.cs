@@ -1,0 +1,23 @@
+using Cairo;
+
+namespace Warehouse.Component
+{
+	/// <summary>
+	/// Pango text on Cairo contexts.
+	/// </summary>
+	public static class PangoCairoHelper
+	{
+		public static Pango.Layout CreateLayout (Context context)
+		{
+			return Pango.CairoHelper.CreateLayout (context);
+		}
+
+		/// <summary>
+		/// Draws <paramref name="layout"/> with its top-left corner at the current point.
+		/// </summary>
+		public static void ShowLayout (Context context, Pango.Layout layout)
+		{
+			Pango.CairoHelper.ShowLayout (context, layout);
+		}
+	}
+}
