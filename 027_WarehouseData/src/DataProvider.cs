@@ -10,7 +10,7 @@ namespace Warehouse.Data;
 /// connections and the dialect; this class runs commands with their values as parameters, maps
 /// rows to objects and keeps each thread's transaction.
 /// </summary>
-public abstract class DataProvider : IDisposable
+public abstract partial class DataProvider : IDisposable
 {
     private readonly object connectionsLock = new object();
     private readonly Dictionary<int, DbConnection> connections = new();
@@ -67,6 +67,9 @@ public abstract class DataProvider : IDisposable
     public virtual string ProviderVersion => "1.0";
 
     public virtual bool SupportsBackup => false;
+
+    /// <summary>The newest patch of the schema this version knows; the schema has had none yet.</summary>
+    public virtual int LatestPatchVersion => 0;
 
     public bool IsDatabaseConnected
     {

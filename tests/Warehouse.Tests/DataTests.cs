@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Warehouse.Data;
 using Xunit;
 
@@ -21,13 +22,18 @@ public class DataTests
         public int PriceGroup { get; set; }
     }
 
-    private static DataProvider NewDatabase(string kind)
+    private static string NewName(string kind)
     {
         string name = "warehouse_test_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+        return kind == "SQLite" ? Path.Combine(Path.GetTempPath(), name + ".db3") : name;
+    }
+
+    private static DataProvider NewDatabase(string kind)
+    {
+        string name = NewName(kind);
         DataProvider provider;
         if (kind == "SQLite") {
             provider = DataProvider.CreateProvider(typeof(Warehouse.Data.SQLite.DataProvider).FullName, null, string.Empty, 0, string.Empty, string.Empty);
-            name = Path.Combine(Path.GetTempPath(), name + ".db3");
         } else {
             string[] server = Environment.GetEnvironmentVariable("WAREHOUSE_TEST_MYSQL")?.Split(';');
             if (server == null)
@@ -142,6 +148,180 @@ public class DataTests
                 transaction.Complete();
             }
             Assert.Equal("kept", provider.ExecuteScalar<string>("SELECT Name FROM goods"));
+        } finally {
+            Drop(provider);
+        }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void KitchenSeesOpenOrdersAndRecentSalesAndMarksThem(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.ExecuteNonQuery("INSERT INTO goodsgroups (Name, Code) VALUES ('Grill', '710')");
+            provider.ExecuteNonQuery("INSERT INTO goods (Name, GroupID) VALUES ('Steak', @group)", new DbParam("group", provider.GetLastAutoId()));
+            long item = provider.GetLastAutoId();
+            const string line = "INSERT INTO {0} (OperType, Acct, GoodID, Qtty, Date, UserRealTime) VALUES (@type, @acct, @item, 1, @at, @at)";
+            provider.ExecuteNonQuery(string.Format(line, "operationstemp"), new DbParam("type", 33), new DbParam("acct", 0), new DbParam("item", item), new DbParam("at", DateTime.Now.AddMinutes(-3)));
+            long order = provider.GetLastAutoId();
+            provider.ExecuteNonQuery(string.Format(line, "operationstemp"), new DbParam("type", 33), new DbParam("acct", 7), new DbParam("item", item), new DbParam("at", DateTime.Now));
+            provider.ExecuteNonQuery(string.Format(line, "operations"), new DbParam("type", 2), new DbParam("acct", 12), new DbParam("item", item), new DbParam("at", DateTime.Now));
+            provider.ExecuteNonQuery(string.Format(line, "operations"), new DbParam("type", 2), new DbParam("acct", 11), new DbParam("item", item), new DbParam("at", DateTime.Now.AddHours(-9)));
+
+            List<KdsRow> rows = provider.GetKdsRows(true, true, 8, 0);
+            Assert.Equal(new long[] { 0, 12 }, rows.ConvertAll(r => r.Acct));
+            Assert.All(rows, r => { Assert.Equal("710", r.GroupCode); Assert.False(r.Prepared); });
+            Assert.InRange(rows[0].AgeSeconds, 170, 400);
+            Assert.Empty(provider.GetKdsRows(true, false, 8, 99));
+
+            KdsMarkResult marked = provider.MarkKdsLines(33, new[] { order, order + 1000 }, true, 5);
+            Assert.Equal(1, marked.Updated);
+            Assert.Equal(1, marked.Refused);
+            Assert.Equal("-1", provider.ExecuteScalar<string>("SELECT Lot FROM operationstemp WHERE ID = @id", new DbParam("id", order)));
+            Assert.True(provider.GetKdsRows(true, false, 8, 0).Single().Prepared);
+            Assert.Equal(1, provider.MarkKdsLines(33, new[] { order }, true, 5).Refused);
+
+            provider.ExecuteNonQuery("UPDATE kds_lines SET State = @served", new DbParam("served", KdsRow.StateServed));
+            Assert.Empty(provider.GetKdsRows(true, false, 8, 0));
+        } finally {
+            Drop(provider);
+        }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void FixedAssetKeepsItsRegisterDepreciationAndMovements(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.ExecuteNonQuery("INSERT INTO partners (Company) VALUES ('Supplier')");
+            var asset = new FixedAsset {
+                Code = "FA1", Name = "Van", AcquisitionDate = new DateTime(2026, 1, 5), AcquisitionCost = 1200, UsefulLifeMonths = 12,
+                Method = DepreciationMethod.DecliningBalance, DecliningFactor = 2, PartnerId = provider.GetLastAutoId()
+            };
+            provider.SaveFixedAsset(asset, 3);
+            Assert.True(asset.Id > 0);
+            asset.Status = FixedAssetStatus.InService;
+            asset.InServiceDate = new DateTime(2026, 2, 1);
+            provider.SaveFixedAsset(asset, 3);
+            provider.ExecuteNonQuery("INSERT INTO fixed_asset_depreciation (AssetID, Year, Month, Amount) VALUES (@id, 2026, 2, 100)", new DbParam("id", asset.Id));
+
+            FixedAsset read = provider.GetAllFixedAssets().Single();
+            Assert.Equal(new DateTime(2026, 2, 1), read.InServiceDate);
+            Assert.Equal(FixedAssetStatus.InService, read.Status);
+            Assert.Equal(DepreciationMethod.DecliningBalance, read.Method);
+            Assert.Null(read.DisposalDate);
+            Assert.Equal("Supplier", read.PartnerName);
+            Assert.Equal(1100, read.BookValue);
+            Assert.Equal(1, provider.GetDepreciationCount(asset.Id));
+
+            var movement = new AssetMovementRow { AssetId = asset.Id, Kind = AssetMovementKind.Transfer, Date = new DateTime(2026, 3, 1), ToArea = "Depot", Status = AssetMovementStatus.Waiting };
+            provider.InsertAssetMovement(movement);
+            provider.SetAssetMovementStatus(movement.Id, AssetMovementStatus.Applied, 4, new DateTime(2026, 3, 2));
+            AssetMovementRow stored = provider.GetAssetMovement(movement.Id);
+            Assert.Equal(AssetMovementKind.InternalTransfer, stored.Kind);
+            Assert.Equal("Depot", stored.ToArea);
+            Assert.Equal(AssetMovementStatus.Approved, stored.Status);
+            Assert.Equal(4, stored.ApprovedBy);
+            Assert.Equal(new DateTime(2026, 3, 2), stored.AppliedAt);
+
+            provider.DeleteFixedAsset(asset.Id);
+            Assert.Null(provider.GetFixedAssetById(asset.Id));
+        } finally {
+            Drop(provider);
+        }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void BackupSnapshotRestoresIntoANewDatabase(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        string source = provider.Database, restored = NewName(kind);
+        try {
+            foreach (string name in new[] { "first", "second", "third" })
+                provider.ExecuteNonQuery("INSERT INTO partners (Company) VALUES (@name)", new DbParam("name", name));
+            provider.ExecuteNonQuery("DELETE FROM partners WHERE Company = 'third'");
+
+            var rows = new List<object[]>();
+            IList<string> columns;
+            using (Warehouse.Data.Backup.BackupSnapshot snapshot = provider.OpenBackupSnapshot()) {
+                Assert.Contains("partners", snapshot.GetTables());
+                Assert.Equal(2, snapshot.CountRows("partners"));
+                Assert.Equal(3, snapshot.GetLastIds()["partners"]);
+                Assert.NotEmpty(snapshot.GetCreateStatements("partners"));
+                Assert.Equal(provider.ProviderVersion, snapshot.GetSchemaVersion());
+                Assert.Equal(kind == "SQLite", snapshot.NativeFile != null && File.Exists(snapshot.NativeFile));
+                using (var reader = snapshot.ReadRows("partners")) {
+                    columns = Enumerable.Range(0, reader.FieldCount).Select(reader.GetName).ToList();
+                    while (reader.Read()) {
+                        var values = new object[reader.FieldCount];
+                        reader.GetValues(values);
+                        rows.Add(values);
+                    }
+                }
+            }
+
+            provider.CreateDatabaseForRestore(restored, 0, null, false);
+            using (Warehouse.Data.Backup.BackupRestoreTarget target = provider.OpenRestoreTarget(restored)) {
+                Assert.Contains("partners", target.GetTables());
+                target.Begin();
+                target.BeginTable("partners", columns);
+                rows.ForEach(target.AddRow);
+                target.Commit();
+                target.SetLastId("partners", 3);
+                Assert.Equal(2, target.CountRows("partners"));
+                Assert.Null(target.CheckIntegrity());
+            }
+
+            provider.Database = restored;
+            provider.ExecuteNonQuery("INSERT INTO partners (Company) VALUES ('fourth')");
+            Assert.Equal(new[] { "first", "second", "fourth" }, provider.ExecuteList<string>("SELECT Company FROM partners ORDER BY ID"));
+            Assert.Equal(4, provider.GetLastAutoId());
+            provider.ExecuteNonQuery("DROP TABLE kds_lines");
+            provider.UpgradeRestoredDatabase(restored);
+            Assert.Equal(0, provider.ExecuteScalar<int>("SELECT COUNT(*) FROM kds_lines"));
+
+            provider.ClearDatabase(restored);
+            using (Warehouse.Data.Backup.BackupRestoreTarget target = provider.OpenRestoreTarget(restored))
+                Assert.Empty(target.GetTables());
+        } finally {
+            provider.Database = source;
+            if (provider.CheckDatabaseExists(restored))
+                provider.DropDatabase(restored);
+            Drop(provider);
+        }
+    }
+
+    private class GroupRow
+    {
+        public long Id { get; set; }
+        public string Code { get; set; }
+        public string ParentCode { get; set; }
+        public string Guid { get; set; }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void ExchangeListsHoldGroupsAndTheRowsNotDeleted(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.ExecuteNonQuery("INSERT INTO partnersgroups (Code, Name, ParentCode, Guid) VALUES ('02', 'Child', '01', 'g2'), ('01', 'Top', '', 'g1')");
+            foreach (string table in new[] { "goods", "partners", "objects" })
+                provider.ExecuteNonQuery($"INSERT INTO {table} (Code, Deleted) VALUES ('a', 0), ('b', 1), ('c', 0)");
+
+            List<GroupRow> groups = provider.GetAllPartnersGroups<GroupRow>();
+            Assert.Equal(new[] { "01", "02" }, groups.ConvertAll(g => g.Code));
+            Assert.Equal("01", groups[1].ParentCode);
+            Assert.Equal("g2", groups[1].Guid);
+            Assert.Empty(provider.GetAllGoodsGroups<GroupRow>());
+
+            Assert.Equal(new[] { 1, 3 }, provider.GetAllPointsOfSaleIDs());
+            DataQueryResult goods = provider.IdGoods(new DataQuery(), 0, "");
+            Assert.Equal(new[] { 1, 3 }, goods.Result.Select(row => (int) row[0]));
+            Assert.Equal(2, provider.IdPartners(new DataQuery(), 0u).Result.Count);
         } finally {
             Drop(provider);
         }
