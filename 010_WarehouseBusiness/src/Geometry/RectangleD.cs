@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace Warehouse.Business.Geometry
 {
@@ -68,51 +69,50 @@ namespace Warehouse.Business.Geometry
 			Y += dy;
 		}
 
-		/// <summary>
-		/// Grows the rectangle to also cover <paramref name="other"/>.
-		/// </summary>
+		public static RectangleD Union (RectangleD a, RectangleD b)
+		{
+			double x = Math.Min (a.X, b.X);
+			double y = Math.Min (a.Y, b.Y);
+			return new RectangleD (x, y, Math.Max (a.Right, b.Right) - x, Math.Max (a.Bottom, b.Bottom) - y);
+		}
+
+		/// <summary>Grows this rectangle to the smallest one that holds both.</summary>
 		public void Union (RectangleD other)
 		{
-			double x = Math.Min (X, other.X);
-			double y = Math.Min (Y, other.Y);
-			Width = Math.Max (Right, other.Right) - x;
-			Height = Math.Max (Bottom, other.Bottom) - y;
-			X = x;
-			Y = y;
-		}
-
-		/// <summary>
-		/// Cuts a strip <paramref name="width"/> wide off the left and returns it; the rectangle keeps
-		/// the rest.
-		/// </summary>
-		public RectangleD CutFromLeft (double width)
-		{
-			var cut = new RectangleD (X, Y, Math.Min (width, Width), Height);
-			X += cut.Width;
-			Width -= cut.Width;
-			return cut;
-		}
-
-		public RectangleD CutFromRight (double width)
-		{
-			var cut = new RectangleD (Right - Math.Min (width, Width), Y, Math.Min (width, Width), Height);
-			Width -= cut.Width;
-			return cut;
+			double right = Math.Max (Right, other.Right);
+			double bottom = Math.Max (Bottom, other.Bottom);
+			X = Math.Min (X, other.X);
+			Y = Math.Min (Y, other.Y);
+			Width = right - X;
+			Height = bottom - Y;
 		}
 
 		public RectangleD CutFromTop (double height)
 		{
-			var cut = new RectangleD (X, Y, Width, Math.Min (height, Height));
-			Y += cut.Height;
-			Height -= cut.Height;
-			return cut;
+			var piece = new RectangleD (X, Y, Width, height);
+			Y += height;
+			Height -= height;
+			return piece;
 		}
 
 		public RectangleD CutFromBottom (double height)
 		{
-			var cut = new RectangleD (X, Bottom - Math.Min (height, Height), Width, Math.Min (height, Height));
-			Height -= cut.Height;
-			return cut;
+			Height -= height;
+			return new RectangleD (X, Bottom, Width, height);
+		}
+
+		public RectangleD CutFromLeft (double width)
+		{
+			var piece = new RectangleD (X, Y, width, Height);
+			X += width;
+			Width -= width;
+			return piece;
+		}
+
+		public RectangleD CutFromRight (double width)
+		{
+			Width -= width;
+			return new RectangleD (Right, Y, width, Height);
 		}
 
 		/// <summary>
@@ -131,78 +131,72 @@ namespace Warehouse.Business.Geometry
 		{
 			X += margins.Left;
 			Y += margins.Top;
-			Width = Math.Max (0, Width - margins.Horizontal);
-			Height = Math.Max (0, Height - margins.Vertical);
+			Width = Math.Max (0, Width - margins.Left - margins.Right);
+			Height = Math.Max (0, Height - margins.Top - margins.Bottom);
 		}
 
 		/// <summary>
-		/// Splits the width into <paramref name="count"/> cells side by side with
-		/// <paramref name="spacing"/> between them. Each cell gets at least its
-		/// <paramref name="minimum"/>; the width left over is shared evenly among the cells whose
-		/// <paramref name="maximum"/> is larger than that, up to their maximum. When the minimums do
-		/// not fit, all cells shrink in proportion. Without limits the cells are equal.
+		/// Splits the width into columns with the spacing between them. Each column gets at least
+		/// its minimum; the rest of the width is shared out evenly among the columns, none past
+		/// its maximum. Without a minimum and a maximum the columns are equal.
 		/// </summary>
-		public RectangleD [] SplitHorizontally (int count, double spacing = 0, Func<int, double> minimum = null, Func<int, double> maximum = null)
+		public RectangleD [] SplitHorizontally (int count, double spacing = 0, Func<int, double> minSize = null, Func<int, double> maxSize = null)
 		{
-			double [] sizes = Split (count, Width - spacing * Math.Max (0, count - 1), minimum, maximum);
-			var cells = new RectangleD [count];
+			double [] widths = Share (Width - spacing * (count - 1), count, minSize, maxSize);
+			var parts = new RectangleD [count];
 			double x = X;
 			for (int i = 0; i < count; i++) {
-				cells [i] = new RectangleD (x, Y, sizes [i], Height);
-				x += sizes [i] + spacing;
+				parts [i] = new RectangleD (x, Y, widths [i], Height);
+				x += widths [i] + spacing;
 			}
-			return cells;
+			return parts;
 		}
 
-		/// <summary>
-		/// Splits the height into <paramref name="count"/> cells one below another, the way
-		/// <see cref="SplitHorizontally"/> splits the width.
-		/// </summary>
-		public RectangleD [] SplitVertically (int count, double spacing = 0, Func<int, double> minimum = null, Func<int, double> maximum = null)
+		/// <summary>Splits the height into rows, as SplitHorizontally splits the width.</summary>
+		public RectangleD [] SplitVertically (int count, double spacing = 0, Func<int, double> minSize = null, Func<int, double> maxSize = null)
 		{
-			double [] sizes = Split (count, Height - spacing * Math.Max (0, count - 1), minimum, maximum);
-			var cells = new RectangleD [count];
+			double [] heights = Share (Height - spacing * (count - 1), count, minSize, maxSize);
+			var parts = new RectangleD [count];
 			double y = Y;
 			for (int i = 0; i < count; i++) {
-				cells [i] = new RectangleD (X, y, Width, sizes [i]);
-				y += sizes [i] + spacing;
+				parts [i] = new RectangleD (X, y, Width, heights [i]);
+				y += heights [i] + spacing;
 			}
-			return cells;
+			return parts;
 		}
 
-		private static double [] Split (int count, double available, Func<int, double> minimum, Func<int, double> maximum)
+		private static double [] Share (double total, int count, Func<int, double> minSize, Func<int, double> maxSize)
 		{
-			minimum = minimum ?? (i => 0);
-			maximum = maximum ?? (i => double.MaxValue);
 			var sizes = new double [count];
-			double total = 0;
-			for (int i = 0; i < count; i++)
-				total += sizes [i] = Math.Max (0, minimum (i));
-			double extra = available - total;
-			if (extra < 0) {
-				double factor = total > 0 && available > 0 ? available / total : 0;
-				for (int i = 0; i < count; i++)
-					sizes [i] *= factor;
-				return sizes;
+			var max = new double [count];
+			for (int i = 0; i < count; i++) {
+				sizes [i] = minSize?.Invoke (i) ?? 0;
+				max [i] = maxSize?.Invoke (i) ?? double.MaxValue;
 			}
-			while (extra > 0.001) {
-				int growing = 0;
-				for (int i = 0; i < count; i++)
-					if (maximum (i) > sizes [i])
-						growing++;
-				if (growing == 0)
-					break;
-				double share = extra / growing;
-				for (int i = 0; i < count; i++) {
-					double add = Math.Min (share, maximum (i) - sizes [i]);
-					if (add <= 0)
-						continue;
+
+			double rest = total - sizes.Sum ();
+			var open = Enumerable.Range (0, count).Where (i => sizes [i] < max [i]).ToList ();
+			while (rest > 1e-9 && open.Count > 0) {
+				double share = rest / open.Count;
+				foreach (int i in open.ToList ()) {
+					double add = Math.Min (share, max [i] - sizes [i]);
 					sizes [i] += add;
-					extra -= add;
+					rest -= add;
+					if (sizes [i] >= max [i])
+						open.Remove (i);
 				}
 			}
 			return sizes;
 		}
+
+		public static implicit operator RectangleD (Gdk.Rectangle rectangle) =>
+			new RectangleD (rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+
+		public static implicit operator Gdk.Rectangle (RectangleD rectangle) =>
+			new Gdk.Rectangle ((int) Math.Round (rectangle.X), (int) Math.Round (rectangle.Y), (int) Math.Round (rectangle.Width), (int) Math.Round (rectangle.Height));
+
+		public static implicit operator Cairo.Rectangle (RectangleD rectangle) =>
+			new Cairo.Rectangle (rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
 
 		public static bool operator == (RectangleD a, RectangleD b)
 		{

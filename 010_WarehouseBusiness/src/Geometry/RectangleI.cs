@@ -68,6 +68,19 @@ namespace Warehouse.Business.Geometry
 			Y += dy;
 		}
 
+		/// <summary>Grows this rectangle to the smallest one that holds both.</summary>
+		public void Union (RectangleI other)
+		{
+			this = Union (this, other);
+		}
+
+		public static RectangleI Union (RectangleI a, RectangleI b)
+		{
+			int x = Math.Min (a.X, b.X);
+			int y = Math.Min (a.Y, b.Y);
+			return new RectangleI (x, y, Math.Max (a.Right, b.Right) - x, Math.Max (a.Bottom, b.Bottom) - y);
+		}
+
 		public static bool operator == (RectangleI a, RectangleI b)
 		{
 			return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height;
