@@ -119,6 +119,11 @@ namespace Warehouse.Tests
             Assert.Equal (7, ComponentHelper.GetComboValue (combo));
             combo.Active = 0;
             Assert.Equal (5, ComponentHelper.GetComboValue (combo));
+            combo.SetSelection (7);
+            Assert.Equal ("seven", combo.GetSelectedText ());
+            Assert.Equal (7, combo.GetSelectedValue<int> ());
+            combo.SetSelection (9);
+            Assert.Equal (-1, combo.Active);
         }
 
         private static DockFrame MakeDockFrame (out DockItem centre, out DockItem left, out DockItem tab)

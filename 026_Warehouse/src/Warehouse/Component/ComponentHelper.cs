@@ -221,8 +221,13 @@ namespace Warehouse.Component
         public static object GetComboValue (ComboBox combo)
         {
             if (combo.GetActiveIter (out TreeIter iter))
-                return ((ComboItem) combo.Model.GetValue (iter, 1)).Value;
+                return GetComboValue (combo.Model, iter);
             return (combo as ComboBoxEntry)?.Entry.Text;
+        }
+
+        internal static object GetComboValue (TreeModel model, TreeIter iter)
+        {
+            return model.NColumns > 1 && model.GetValue (iter, 1) is ComboItem item ? item.Value : model.GetValue (iter, 0);
         }
 
         private static object GetMember (object item, string member)

@@ -1,3 +1,5 @@
+using System.Collections;
+using Gtk;
 using Warehouse.Business.Geometry;
 
 namespace Warehouse.Component
@@ -7,6 +9,125 @@ namespace Warehouse.Component
 	/// </summary>
 	public static class GtkExtensions
 	{
+		/// <summary>
+		/// Sets the text of a label, as markup or with a mnemonic when the label uses them.
+		/// </summary>
+		public static void SetText (this Label label, string text)
+		{
+			ComponentHelper.SetLabelText (label, text);
+		}
+
+		/// <summary>
+		/// Sets the text of the first label inside a button or other container;
+		/// <paramref name="useMnemonic"/> says whether an underscore marks the mnemonic key.
+		/// </summary>
+		public static void SetChildLabelText (this Container container, string text, bool useMnemonic = true)
+		{
+			Label label = FindChild<Label> (container);
+			if (label == null)
+				return;
+			label.UseUnderline = useMnemonic;
+			ComponentHelper.SetLabelText (label, text);
+		}
+
+		/// <summary>
+		/// Shows the picture of <paramref name="image"/> in the first image inside a button or
+		/// other container, or in the one named <paramref name="childName"/>.
+		/// </summary>
+		public static void SetChildImage (this Container container, Image image, string childName = null)
+		{
+			ComponentHelper.SetChildImage (container, childName, image);
+		}
+
+		/// <summary>
+		/// Fills a combo with <paramref name="items"/>, each shown by <paramref name="textMember"/>
+		/// and standing for <paramref name="valueMember"/>, and selects <paramref name="selected"/>.
+		/// </summary>
+		public static void Load (this ComboBox combo, IEnumerable items, string valueMember, string textMember, object selected = null)
+		{
+			ComponentHelper.LoadComboBox (combo, items, valueMember, textMember, selected);
+		}
+
+		public static object GetSelectedValue (this ComboBox combo)
+		{
+			return ComponentHelper.GetComboValue (combo);
+		}
+
+		public static T GetSelectedValue<T> (this ComboBox combo)
+		{
+			object value = ComponentHelper.GetComboValue (combo);
+			return value is T typed ? typed : default (T);
+		}
+
+		/// <summary>
+		/// Makes the item that stands for <paramref name="value"/> active; with no such item none is.
+		/// </summary>
+		public static void SetSelection (this ComboBox combo, object value)
+		{
+			int index = 0;
+			int found = -1;
+			combo.Model?.Foreach ((model, path, iter) => {
+				object itemValue = ComponentHelper.GetComboValue (model, iter);
+				if (Equals (itemValue, value) || itemValue != null && value != null && itemValue.ToString () == value.ToString ()) {
+					found = index;
+					return true;
+				}
+				index++;
+				return false;
+			});
+			combo.Active = found;
+		}
+
+		/// <summary>
+		/// The text shown by the active item of a combo.
+		/// </summary>
+		public static string GetSelectedText (this ComboBox combo)
+		{
+			if (!combo.GetActiveIter (out TreeIter iter))
+				return (combo as ComboBoxEntry)?.Entry.Text;
+			return combo.Model.GetValue (iter, 0) as string;
+		}
+
+		public static void SetEllipsize (this ComboBox combo, Pango.EllipsizeMode mode)
+		{
+			foreach (CellRenderer cell in combo.Cells)
+				if (cell is CellRendererText text)
+					text.Ellipsize = mode;
+		}
+
+		/// <summary>
+		/// Takes the child out of a bin and destroys it.
+		/// </summary>
+		public static void DestroyChild (this Bin bin)
+		{
+			Widget child = bin.Child;
+			if (child == null)
+				return;
+			bin.Remove (child);
+			child.Destroy ();
+		}
+
+		public static void DestroyChildren (this Container container)
+		{
+			foreach (Widget child in container.Children) {
+				container.Remove (child);
+				child.Destroy ();
+			}
+		}
+
+		private static T FindChild<T> (Widget widget) where T : Widget
+		{
+			if (widget is T found)
+				return found;
+			if (widget is Container container)
+				foreach (Widget child in container.Children) {
+					T result = FindChild<T> (child);
+					if (result != null)
+						return result;
+				}
+			return null;
+		}
+
 		/// <summary>
 		/// Redraws <paramref name="widget"/> once the main loop is idle.
 		/// </summary>
