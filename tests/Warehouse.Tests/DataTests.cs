@@ -326,4 +326,136 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    private class HrDepartment
+    {
+        [DbColumn(DataField.DepartmentId)] public long Id { get; set; } = -1;
+        [DbColumn(DataField.DepartmentCode, 50)] public string Code { get; set; }
+        [DbColumn(DataField.DepartmentIsActive)] public bool IsActive { get; set; }
+    }
+
+    private class HrContract
+    {
+        [DbColumn(DataField.Contract1ID)] public long Id { get; set; } = -1;
+        [DbColumn(DataField.Contract2EmployeeID)] public long EmployeeId { get; set; }
+        [DbColumn(DataField.Contract6DateFrom)] public DateTime DateFrom { get; set; }
+        [DbColumn(DataField.Contract7DateTo)] public DateTime? DateTo { get; set; }
+        [DbColumn(DataField.Contract12IsActive)] public bool IsActive { get; set; } = true;
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void HrEntitiesAreSavedReadAndGuardedByTheirReferences(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            var department = new HrDepartment { Code = "HR", IsActive = true };
+            provider.AddUpdateHrDepartment(department);
+            department.Code = "FIN";
+            provider.AddUpdateHrDepartment(department);
+            HrDepartment stored = provider.GetAllHrDepartments<HrDepartment>().Single();
+            Assert.Equal((department.Id, "FIN", true), (stored.Id, stored.Code, stored.IsActive));
+
+            Assert.Equal(DeletePermission.Allowed, provider.CanDeleteHrDepartment(department.Id));
+            provider.ExecuteNonQuery("INSERT INTO hr_employees (Code, DepartmentId) VALUES ('E1', @department)", new DbParam("department", department.Id));
+            Assert.Equal(DeletePermission.InUse, provider.CanDeleteHrDepartment(department.Id));
+
+            foreach (var contract in new[] {
+                new HrContract { EmployeeId = 1, DateFrom = new DateTime(2025, 1, 1), DateTo = new DateTime(2025, 12, 31) },
+                new HrContract { EmployeeId = 1, DateFrom = new DateTime(2026, 1, 1) },
+                new HrContract { EmployeeId = 1, DateFrom = new DateTime(2026, 3, 1), IsActive = false } })
+                provider.AddUpdateHrContract(contract);
+            Assert.Equal(new DateTime(2025, 1, 1), provider.GetHrContractForDate<HrContract>(1, new DateTime(2025, 12, 31, 18, 0, 0)).DateFrom);
+            Assert.Equal(new DateTime(2026, 1, 1), provider.GetHrContractForDate<HrContract>(1, new DateTime(2026, 6, 1)).DateFrom);
+            Assert.Null(provider.GetHrContractForDate<HrContract>(1, new DateTime(2024, 6, 1)));
+
+            const string day = "INSERT INTO hr_attendance (EmployeeId, `Date`, Hours, OvertimeHours) VALUES (@employee, @date, 8, @overtime)";
+            provider.ExecuteNonQuery(day, new DbParam("employee", 1), new DbParam("date", new DateTime(2026, 2, 2)), new DbParam("overtime", 1));
+            provider.ExecuteNonQuery(day, new DbParam("employee", 1), new DbParam("date", new DateTime(2026, 2, 3)), new DbParam("overtime", 2));
+            provider.ExecuteNonQuery(day, new DbParam("employee", 1), new DbParam("date", new DateTime(2026, 2, 4)), new DbParam("overtime", 4));
+            ObjectsContainer<long, double, double> totals = provider.GetHrAttendanceTotals(new DateTime(2026, 2, 2), new DateTime(2026, 2, 3)).Single();
+            Assert.Equal((1L, 16.0, 3.0), (totals.Value1, totals.Value2, totals.Value3));
+        } finally {
+            Drop(provider);
+        }
+    }
+
+    private class CrmOpportunity
+    {
+        [DbColumn((DataField) 710)] public long Id { get; set; } = -1;
+        [DbColumn((DataField) 715)] public long PipelineId { get; set; }
+        [DbColumn((DataField) 720)] public long? OwnerUserId { get; set; }
+        [DbColumn((DataField) 721)] public int Status { get; set; }
+        [DbColumn((DataField) 725)] public DateTime CreatedAt { get; set; }
+    }
+
+    private class CrmStageChange
+    {
+        [DbColumn((DataField) 738)] public long Id { get; set; } = -1;
+        [DbColumn((DataField) 739)] public long OpportunityId { get; set; }
+        [DbColumn((DataField) 741)] public long ToStageId { get; set; }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void CrmOpportunitiesAreFoundByOwnerPipelineDaysAndStatus(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            var open = new CrmOpportunity { PipelineId = 1, OwnerUserId = 5, CreatedAt = new DateTime(2026, 3, 10, 17, 0, 0) };
+            foreach (var opportunity in new[] { open,
+                new CrmOpportunity { PipelineId = 1, OwnerUserId = 5, CreatedAt = new DateTime(2026, 3, 11), Status = 1 },
+                new CrmOpportunity { PipelineId = 2, OwnerUserId = 5, CreatedAt = new DateTime(2026, 3, 10) },
+                new CrmOpportunity { PipelineId = 1, OwnerUserId = 6, CreatedAt = new DateTime(2026, 3, 10) } })
+                provider.AddUpdateCrmOpportunity(opportunity);
+
+            Assert.Equal(new[] { open.Id }, provider.FindCrmOpportunities<CrmOpportunity>(5, 1, new DateTime(2026, 3, 10), new DateTime(2026, 3, 10), false).Select(o => o.Id));
+            Assert.Equal(2, provider.FindCrmOpportunities<CrmOpportunity>(5, 1, null, null, true).Count);
+            Assert.Equal(3, provider.FindCrmOpportunities<CrmOpportunity>(0, 0, null, new DateTime(2026, 3, 10), true).Count);
+
+            foreach (long stage in new long[] { 1, 2, 3 })
+                provider.AddCrmStageChange(new CrmStageChange { OpportunityId = open.Id, ToStageId = stage });
+            provider.AddCrmStageChange(new CrmStageChange { OpportunityId = open.Id + 1, ToStageId = 7 });
+            Assert.Equal(new long[] { 3, 7 }, provider.GetLatestCrmStageChanges<CrmStageChange>().Select(c => c.ToStageId));
+
+            provider.DeleteCrmOpportunity(open.Id);
+            Assert.Null(provider.GetCrmOpportunityById<CrmOpportunity>(open.Id));
+            Assert.Empty(provider.GetCrmStageChanges<CrmStageChange>(open.Id));
+        } finally {
+            Drop(provider);
+        }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void ApprovalRequestsKeepTheirRuleStepsAndDecisions(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.ExecuteNonQuery("INSERT INTO users (Name) VALUES ('Boss')");
+            provider.ExecuteNonQuery("INSERT INTO approval_definitions (Name, TargetType, Threshold) VALUES ('Big purchases', 'Purchase', 1000)");
+            provider.ExecuteNonQuery("INSERT INTO approval_steps (DefinitionID, Sequence, Name, MinAccessLevel) VALUES (1, 20, 'Owner', 3), (1, 10, 'Manager', 2)");
+            ApprovalDefinition rule = provider.GetApprovalDefinitions("Purchase").Single();
+            Assert.Equal(new[] { 10, 20 }, rule.Steps.Select(s => s.Sequence));
+            Assert.Empty(provider.GetApprovalDefinitions("Sale"));
+
+            var first = new ApprovalInstance { DefinitionId = rule.Id, TargetType = "Purchase", TargetId = 7, Amount = 1500, CurrentStep = 10, StartedAt = new DateTime(2026, 3, 1, 9, 0, 0) };
+            provider.SaveApprovalInstance(first);
+            provider.SaveApprovalAction(new ApprovalActionRecord { InstanceId = first.Id, StepSequence = 10, Action = ApprovalAction.Reject, UserId = 1, ActedAt = new DateTime(2026, 3, 1, 10, 0, 0) });
+            first.Status = ApprovalStatus.Rejected;
+            provider.SaveApprovalInstance(first);
+            var second = new ApprovalInstance { DefinitionId = rule.Id, TargetType = "Purchase", TargetId = 7, CurrentStep = 10, StartedAt = new DateTime(2026, 3, 2) };
+            provider.SaveApprovalInstance(second);
+
+            ApprovalInstance latest = provider.GetApprovalInstance("Purchase", 7);
+            Assert.Equal((second.Id, ApprovalStatus.Pending, "Big purchases"), (latest.Id, latest.Status, latest.DefinitionName));
+            ApprovalActionRecord decision = provider.GetApprovalInstanceById(first.Id).Actions.Single();
+            Assert.Equal((ApprovalAction.Rejected, "Boss"), (decision.Action, decision.UserName));
+            Assert.Equal(new[] { second.Id }, provider.GetPendingApprovals(null).Select(i => i.Id));
+            Assert.Equal(ApprovalStatus.Pending, provider.GetApprovalStatuses("Purchase")[7]);
+            Assert.Equal(new[] { first.Id }, provider.GetApprovals(new DateTime(2026, 3, 1), new DateTime(2026, 3, 1), (int) ApprovalStatus.Rejected, "Purchase").Select(i => i.Id));
+        } finally {
+            Drop(provider);
+        }
+    }
 }
