@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Warehouse.Business;
+using Warehouse.Business.Devices;
 using Warehouse.Data;
 using Warehouse.Hardware;
 using Warehouse.Hardware.Drivers;

@@ -12,7 +12,7 @@ using Warehouse.Data;
 using Warehouse.Hardware.Drivers;
 
 [Mono.Addins.Extension("/Warehouse/Business/Drivers")]
-sealed class SerialFiscalPrinterDriver : Warehouse.Hardware.Drivers.CashReceiptPrinterBase<Warehouse.Hardware.SerialDeviceConnector>, Warehouse.Business.Licensing.ILicenseConsumer, Warehouse.Business.Devices.IAddinDriver, Warehouse.Business.Devices.IExternalDisplayController, Warehouse.Business.Devices.IConnectableDevice, System.IDisposable, Warehouse.Business.Devices.ICashDrawerController {
+sealed class SerialFiscalPrinterDriver : Warehouse.Hardware.Drivers.CashReceiptPrinterBase<Warehouse.Business.Devices.SerialDeviceConnector>, Warehouse.Business.Licensing.ILicenseConsumer, Warehouse.Business.Devices.IAddinDriver, Warehouse.Business.Devices.IExternalDisplayController, Warehouse.Business.Devices.IConnectableDevice, System.IDisposable, Warehouse.Business.Devices.ICashDrawerController {
 	string password;
 	byte[] responseBytes;
 	string response;

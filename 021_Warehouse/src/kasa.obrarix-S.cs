@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 
+using Warehouse.Business.Devices;
 using Warehouse.Data;
 using Warehouse.Component.Extensions;
 

@@ -1,5 +1,6 @@
 using Warehouse.Component.Extensions;
 
+using Warehouse.Business.Devices;
 using Warehouse.Data;
 using Warehouse.Hardware;
 using Warehouse.Business.Fiscal;

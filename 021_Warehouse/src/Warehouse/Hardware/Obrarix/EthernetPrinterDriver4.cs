@@ -8,7 +8,7 @@ using Warehouse.Data;
 namespace Warehouse.Hardware.Obrarix
 {
 	[Mono.Addins.Extension("/Warehouse/Business/Drivers")]
-	sealed class EthernetPrinterDriver4 : LicensedDriverBase<Hardware.EthernetDeviceConnector>, IAddinDriver
+	sealed class EthernetPrinterDriver4 : LicensedDriverBase<EthernetDeviceConnector>, IAddinDriver
 	{
 		HashSet<DeviceCommands> supportedCommands;
 		/// <summary>

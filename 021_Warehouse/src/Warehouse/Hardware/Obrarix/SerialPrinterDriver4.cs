@@ -9,7 +9,7 @@ namespace Warehouse.Hardware.Obrarix
 	/// Registered as a Mono.Addins driver extension.
 	/// </summary>
 	[Extension("/Warehouse/Business/Drivers")]
-	sealed class SerialPrinterDriver4 : LicensedPrinterDriver2<Hardware.SerialDeviceConnector>, IAddinDriver
+	sealed class SerialPrinterDriver4 : LicensedPrinterDriver2<SerialDeviceConnector>, IAddinDriver
 	{
 		HashSet<DeviceCommands> supportedCommands;
 		public override DeviceInfo[] GetSupportedDevices() {
