@@ -14,6 +14,7 @@ namespace Warehouse.Business.Devices
         NetworkPort,
         Password,
         DeviceLogicalAddress,
-        IsCashBoxConnected
+        IsCashBoxConnected,
+        EncodingCodePage
     }
 }

@@ -56,13 +56,22 @@ namespace Warehouse.Business.Devices
         /// Texts go to the device in this code page; a code page the system does not know leaves
         /// the encoding as it was.
         /// </summary>
-        protected void SetEncoding (int codePage)
+        protected virtual void SetEncoding (int codePage)
         {
             try {
                 defaultEnc = Encoding.GetEncoding (codePage);
             } catch (NotSupportedException) {
             } catch (ArgumentException) {
             }
+        }
+
+        /// <summary>
+        /// Takes the code page from the connection parameters, when they have one.
+        /// </summary>
+        protected void SetEncoding (ConnectParametersCollection parameters)
+        {
+            if (parameters.TryGetValue (ConnectParameters.EncodingCodePage, out object codePage) && codePage != null)
+                SetEncoding (Convert.ToInt32 (codePage));
         }
 
         protected byte [] GetTextBytes (string text)
