@@ -57,7 +57,9 @@ namespace Warehouse.Business.Devices
             int b;
             try {
                 b = stream.ReadByte ();
-            } catch (IOException ex) when (ex.InnerException is SocketException se && se.SocketErrorCode == SocketError.TimedOut) {
+            } catch (IOException ex) when (ex.InnerException is SocketException se &&
+                (se.SocketErrorCode == SocketError.TimedOut || se.SocketErrorCode == SocketError.WouldBlock)) {
+                // Mono reports a receive timeout as a read that would block.
                 throw new TimeoutException (ex.Message, ex);
             }
             if (b < 0)

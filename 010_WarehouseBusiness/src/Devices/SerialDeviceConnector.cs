@@ -27,7 +27,7 @@ namespace Warehouse.Business.Devices
         public bool DtrEnable
         {
             get { return port != null && port.DtrEnable; }
-            set { CreatePort ().DtrEnable = value; }
+            set { (port ?? CreatePort ()).DtrEnable = value; }
         }
 
         public bool BreakState
@@ -74,9 +74,6 @@ namespace Warehouse.Business.Devices
         /// </summary>
         public SerialPort CreatePort ()
         {
-            if (port != null && port.PortName == PortName && !port.IsOpen)
-                return port;
-
             port?.Dispose ();
             port = new SerialPort (PortName ?? "COM1", BaudRate, Parity, DataBits, StopBits);
             port.DataReceived += (sender, e) => OnDataReceived ();
@@ -85,7 +82,8 @@ namespace Warehouse.Business.Devices
 
         public override void Connect ()
         {
-            CreatePort ();
+            if (port == null || port.PortName != PortName)
+                CreatePort ();
             port.BaudRate = BaudRate;
             port.Parity = Parity;
             // Mono's port has no replacement byte to set; it is set only when a driver changed it.
