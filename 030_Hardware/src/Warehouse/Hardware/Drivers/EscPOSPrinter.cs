@@ -7,9 +7,10 @@ namespace Warehouse.Hardware.Drivers
 {
     /// <summary>
     /// A printer that takes ESC/POS commands over a connector of type T: text lines of
-    /// textCharsPerLine characters, paper feed and cut, and the printer status byte.
+    /// textCharsPerLine characters, paper feed and cut, and the printer status byte. Every driver on
+    /// it is an add-in driver, whether or not its own declaration names IAddinDriver.
     /// </summary>
-    public abstract class EscPOSPrinter<T> : DriverBase<T> where T : DeviceConnector, new ()
+    public abstract class EscPOSPrinter<T> : DriverBase<T>, IAddinDriver where T : DeviceConnector, new ()
     {
         private HashSet<DeviceCommands> supportedCommands;
         protected int textCharsPerLine = 42;
