@@ -11,7 +11,6 @@ using Mono.Addins;
 
 using Warehouse.Business;
 using Warehouse.Business.Devices;
-using Warehouse.Business.Managers;
 using Warehouse.Data;
 using Warehouse.Hardware.Drivers;
 using System.Management;
@@ -188,7 +187,7 @@ namespace Warehouse.Hardware.Normevio
         {
             // A non-fiscal receipt is an empty fiscal receipt closed with a zero cash payment.
             Payment(0, BasePaymentType.Cash);
-            CloseFiscal();
+            CloseFiscal(out _);
         }
 
         public override void OpenFiscal()
@@ -196,7 +195,7 @@ namespace Warehouse.Hardware.Normevio
             RequestSerialNumber();
             SendCommand(CommandCodes.OpenFiscal, new Byte[0]);
         }
-        public override void AddItem(string itemCode, string itemName, double quantity, string measUnit, double price, double vatPercent, double extraPercent, FiscalPrinterTaxGroup taxGroup)
+        public override void AddItem(string itemCode, string itemName, double quantity, string measUnit, double price, double vatPercent, double extraPercent, FiscalPrinterTaxGroup taxGroup, long itemId = 0)
         {
             var commandArgs = new List<Byte>();
             // Item names are always exactly 24 characters, cut or padded with spaces, and are sent
@@ -242,7 +241,7 @@ namespace Warehouse.Hardware.Normevio
 
             SendCommand(CommandCodes.AddItem, commandArgs.ToArray());
         }
-        public override void Payment(double amountPaid, BasePaymentType paymentMethod)
+        public override void Payment(double amountPaid, BasePaymentType paymentMethod, long paymentId = 0)
         {
             var commandArgs = new List<Byte>();
             commandArgs.AddRange(defaultEnc.GetBytes("0"));
@@ -265,8 +264,9 @@ namespace Warehouse.Hardware.Normevio
             SendCommand(CommandCodes.Payment, commandArgs.ToArray());
         }
 
-        public override void CloseFiscal()
+        public override void CloseFiscal(out string message)
         {
+            message = string.Empty;
             SendCommand(CommandCodes.CloseFiscal, new Byte[0]);
             // Wait 10 seconds for receipt printing
             receiptPrintedEvent.WaitOne(RECEIPT_GENERATE_WAIT, false);
