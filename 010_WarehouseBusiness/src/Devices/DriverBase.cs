@@ -79,7 +79,7 @@ namespace Warehouse.Business.Devices
             return defaultEnc.GetBytes (text);
         }
 
-        public void Dispose ()
+        public virtual void Dispose ()
         {
             Disconnect ();
         }

@@ -60,6 +60,17 @@ namespace Warehouse.Business.Devices
             return messages.Any (m => Errors.Contains (m) || Warnings.Contains (m) || Information.Contains (m));
         }
 
+        /// <summary>
+        /// Takes the message off, wherever it was set; false when it was not set.
+        /// </summary>
+        public bool Unset (string message)
+        {
+            bool wasSet = Errors.Remove (message);
+            wasSet |= Warnings.Remove (message);
+            wasSet |= Information.Remove (message);
+            return wasSet;
+        }
+
         public void Clear ()
         {
             Errors.Clear ();
