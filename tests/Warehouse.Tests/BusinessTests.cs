@@ -235,6 +235,45 @@ namespace Warehouse.Tests
 		}
 
 		[Fact]
+		public void LayoutRectanglesAreCutAndSplitWithinTheirLimits ()
+		{
+			var panel = new Warehouse.Business.Geometry.RectangleD (0, 0, 100, 50);
+			var top = panel.CutFromTop (10);
+			var bottom = panel.CutFromBottom (5);
+
+			Assert.Equal ((0d, 10d), (top.Y, top.Height));
+			Assert.Equal ((45d, 5d), (bottom.Y, bottom.Height));
+			Assert.Equal ((10d, 35d), (panel.Y, panel.Height));
+			var columns = panel.SplitHorizontally (3, 5, i => i == 0 ? 40 : 0, i => i == 2 ? 10 : double.MaxValue);
+			Assert.Equal (new [] { 60d, 20d, 10d }, columns.Select (c => c.Width));
+			Assert.Equal (new [] { 0d, 65d, 90d }, columns.Select (c => c.X));
+			Gdk.Rectangle allocation = columns [1];
+			Assert.Equal (new Gdk.Rectangle (65, 10, 20, 35), allocation);
+		}
+
+		[Theory, MemberData (nameof (Providers))]
+		public void ThePointOfSaleImporterStoresTheGroupsAndMatchesTheRowsByGuid (string kind)
+		{
+			if (!ConnectNewDatabase (kind))
+				return;
+			Location shop = Location.GetById (Location.DefaultId);
+			Directory.CreateDirectory (folder);
+			File.WriteAllLines (Path.Combine (folder, "grouppos.txt"), new [] { "5;Shops;g-shops;", "6;City;g-city;g-shops" });
+			File.WriteAllLines (Path.Combine (folder, "pos.txt"), new [] { $"9;S1;Shop;g-city;0;{shop.Guid}", "10;S2;Kiosk;g-none;0;new-guid" });
+			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
+			IDataImporter importer = Mono.Addins.AddinManager.GetExtensionObjects<IDataExchanger> ("/Warehouse/Business/Exchange")
+				.OfType<IDataImporter> ().Single (e => e.SupportsType (typeof (Location)));
+
+			importer.ImportWithPropertyMap (new ImportSettings { FileName = Path.Combine (folder, "pos.txt") }, out string [] [] rows);
+
+			LocationsGroup city = LocationsGroup.GetByGuid ("g-city");
+			Assert.Equal ((6L, "City", "Shops"), (city.Id, city.Name, LocationsGroup.GetByGuid ("g-shops").Name));
+			Assert.Equal (new [] { shop.Id.ToString (), "6" }, new [] { rows [0] [0], rows [0] [3] });
+			Assert.Equal (new [] { "10", "0" }, new [] { rows [1] [0], rows [1] [3] });
+			Assert.Equal (7, new LocationsGroup { Name = "Next" }.CommitChanges ().Id);
+		}
+
+		[Fact]
 		public void TranslatorReadsTheCompiledCatalogOfTheLanguage ()
 		{
 			MoWriter.Write (Path.Combine (StoragePaths.UserLocaleFolder, "bg", "LC_MESSAGES", "warehouse.mo"), new [] {

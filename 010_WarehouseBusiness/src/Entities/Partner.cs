@@ -11,7 +11,7 @@ namespace Warehouse.Business.Entities
 
 		private static readonly EntityTable<Partner> table = new EntityTable<Partner> ("partners",
 			"Code", "Company=Name", "MOL=LiablePerson", "City", "Address", "Phone=Telephone", "eMail=Email",
-			"TaxNo=TaxNumber", "Bulstat", "PriceGroup", "GroupID=GroupId", "Deleted");
+			"TaxNo=TaxNumber", "Bulstat", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
@@ -23,10 +23,6 @@ namespace Warehouse.Business.Entities
 		public string Email { get; set; } = string.Empty;
 		public string TaxNumber { get; set; } = string.Empty;
 		public string Bulstat { get; set; } = string.Empty;
-		public string Fax { get; set; } = string.Empty;
-		public string BankName { get; set; } = string.Empty;
-		public string BankCode { get; set; } = string.Empty;
-		public string BankAccount { get; set; } = string.Empty;
 		public PriceGroup PriceGroup { get; set; } = PriceGroup.RetailPrice;
 		public long GroupId { get; set; } = 1;
 		public bool Deleted { get; set; }

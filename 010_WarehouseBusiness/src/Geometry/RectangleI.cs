@@ -68,6 +68,12 @@ namespace Warehouse.Business.Geometry
 			Y += dy;
 		}
 
+		/// <summary>Grows this rectangle to the smallest one that holds both.</summary>
+		public void Union (RectangleI other)
+		{
+			this = Union (this, other);
+		}
+
 		public static RectangleI Union (RectangleI a, RectangleI b)
 		{
 			int x = Math.Min (a.X, b.X);

@@ -16,6 +16,11 @@ namespace Warehouse.Business.Geometry
 			Height = height;
 		}
 
+		public static bool operator == (SizeI a, SizeI b) => a.Width == b.Width && a.Height == b.Height;
+		public static bool operator != (SizeI a, SizeI b) => !(a == b);
+		public override bool Equals (object obj) => obj is SizeI other && this == other;
+		public override int GetHashCode () => Width * 397 ^ Height;
+
 		public override string ToString ()
 		{
 			return $"{Width} x {Height}";
