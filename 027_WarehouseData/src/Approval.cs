@@ -3,7 +3,7 @@ namespace Warehouse.Data {
     /// ApprovalAction has no Pending because it records a decision. ApprovalStatus starts at
     /// Pending (0).
     /// </summary>
-    public enum ApprovalAction { Approved, Rejected, Cancelled }
-    public enum ApprovalStatus { Pending, Approved, Rejected, Cancelled }
+    public enum ApprovalAction { Approved, Rejected, Cancelled, Approve = Approved, Reject = Rejected, Cancel = Cancelled }
+    public enum ApprovalStatus { Pending, Approved, Rejected, Cancelled, Accepted = Approved, Voided = Cancelled }
     public enum AssetMovementStatus { Pending, Approved, Rejected, Waiting = Pending, Applied = Approved }
 }
