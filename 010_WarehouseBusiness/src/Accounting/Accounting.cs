@@ -66,6 +66,7 @@ namespace Warehouse.Business.Accounting
     public enum ChartEdition
     {
         Res494 = 0,
+        Order95of1992 = Res494,
         Proposal2026 = 1
     }
 

@@ -168,7 +168,7 @@ namespace Warehouse.Business.Accounting
             {
                 // Recompute from the source of truth: whatever it shows now is what goes in,
                 // never a figure a caller typed or carried over the wire.
-                provider.DeleteJournalEntriesBySource( JournalEntrySource.VatSettlement, period.Id );
+                provider.DeleteJournalEntriesBySource( PostingSourceTypes.VatSettlement, period.Id );
 
                 // The old entry is deleted before the balances are read, so they do not include
                 // the settlement being replaced, and reposting gives the same result instead of
@@ -197,7 +197,7 @@ namespace Warehouse.Business.Accounting
                     period.DateTo,
                     period.Id,
                     string.Format( "{0} {1}", Translator.GetString( "VAT settlement" ), period.Code ),
-                    JournalEntrySource.VatSettlement,
+                    PostingSourceTypes.VatSettlement,
                     period.Id,
                     string.Empty,
                     null,
@@ -276,7 +276,7 @@ namespace Warehouse.Business.Accounting
             // The search window is the period's own date range; matching on Value1 against the
             // period id picks out this period's entry, and zero is returned when there is none.
             return provider.GetPostedDocumentEntries(
-                    Warehouse.Data.JournalEntrySource.VatSettlement,
+                    PostingSourceTypes.VatSettlement,
                     period.DateFrom, period.DateTo.Date.AddDays( 1 ) )
                 .Where( entry => entry.Value1 == period.Id )
                 .Select( entry => entry.Value2 )

@@ -1,0 +1,363 @@
+using Warehouse.Data.Model;
+
+namespace Warehouse.Data;
+
+/// <summary>Which account a partner group's postings go to instead of another.</summary>
+public class PartnerClassAccountRow
+{
+    public long GroupId { get; set; }
+    public long FromAccountId { get; set; }
+    public long ToAccountId { get; set; }
+}
+
+/// <summary>Which account a currency's postings go to instead of another.</summary>
+public class CurrencyAccountRow
+{
+    public long CurrencyId { get; set; }
+    public long FromAccountId { get; set; }
+    public long ToAccountId { get; set; }
+}
+
+/// <summary>The account a payment type's money is posted to.</summary>
+public class PaymentTypeAccountRow
+{
+    public long PaymentTypeId { get; set; }
+    public long AccountId { get; set; }
+}
+
+/// <summary>
+/// The general ledger: the chart of accounts, the periods, the posting rules, the journal's
+/// entries and lines with the reports read from them, budgets, bank accounts and statements.
+/// Amounts of an account are summed as debit minus credit unless a member says otherwise.
+/// </summary>
+public abstract partial class DataProvider
+{
+    private static readonly ModuleRowTable accAccounts = new("acc_accounts", "Code", "Name", "AccountType", "Nature", "ParentID=ParentId", "IsActive");
+    private static readonly ModuleRowTable accPeriods = new("acc_periods", "Code", "DateFrom", "DateTo", "Status");
+    private static readonly ModuleRowTable accPostingRules = new("acc_posting_rules", "OperType", "Leg", "AccountID=AccountId", "AmountKind",
+        "Priority", "PaymentMethod", "CurrencyID=CurrencyId", "IsActive", "ElementCode", "CostCenterID=CostCenterId");
+    private static readonly ModuleRowTable accBudgets = new("acc_budgets", "Name", "Year", "IsActive");
+    private static readonly ModuleRowTable accBudgetLines = new("acc_budget_lines", "BudgetID=BudgetId", "AccountID=AccountId", "Month", "Amount");
+    private static readonly ModuleRowTable accBankAccounts = new("acc_bank_accounts", "Name", "AccountID=AccountId", "Number", "OpeningBalance",
+        "OpeningDate", "IsActive");
+    private static readonly ModuleRowTable accBankStatements = new("acc_bank_statements", "BankAccountID=BankAccountId", "Reference", "DateFrom",
+        "DateTo", "ClosingBalance", "Status=StatusValue", "CreatedAt");
+    private static readonly ModuleRowTable accStatementLines = new("acc_statement_lines", "StatementID=StatementId", "Date", "Description",
+        "Reference", "Amount", "MatchedJournalLineID=MatchedJournalLineId");
+
+    #region Chart of accounts and periods
+
+    public void AddUpdateAccount(object account) => accAccounts.Save(this, account);
+    public LazyListModel<T> GetAllAccounts<T>() => LazyList<T>(accAccounts.Select(orderBy: "Code, ID"));
+    public T GetAccountById<T>(long id) => ExecuteObject<T>(accAccounts.Select("ID = @id"), new DbParam("id", id));
+    public T GetAccountByCode<T>(string code) => ExecuteObject<T>(accAccounts.Select("Code = @code"), new DbParam("code", code));
+    /// <summary>An account with journal lines, sub-accounts or posting rules stays.</summary>
+    public DeletePermission CanDeleteAccount(long id) => RestrictedWhenUsed(@"SELECT (SELECT COUNT(*) FROM acc_journal_lines WHERE AccountID = @id)
+        + (SELECT COUNT(*) FROM acc_accounts WHERE ParentID = @id) + (SELECT COUNT(*) FROM acc_posting_rules WHERE AccountID = @id)", id);
+    public void DeleteAccount(long id) => accAccounts.Delete(this, id);
+
+    public void AddUpdateAccountingPeriod(object period) => accPeriods.Save(this, period);
+    public LazyListModel<T> GetAllAccountingPeriods<T>() => LazyList<T>(accPeriods.Select(orderBy: "DateFrom, ID"));
+    public T GetAccountingPeriodById<T>(long id) => ExecuteObject<T>(accPeriods.Select("ID = @id"), new DbParam("id", id));
+    /// <summary>A period that journal entries post into stays.</summary>
+    public DeletePermission CanDeleteAccountingPeriod(long id) =>
+        RestrictedWhenUsed("SELECT COUNT(*) FROM acc_journal_entries WHERE PeriodID = @id", id);
+    public void DeleteAccountingPeriod(long id) => accPeriods.Delete(this, id);
+
+    /// <summary>The id and the status of the period the day falls in, or null when none holds it.</summary>
+    public ObjectsContainer<long, int> GetPeriodForDate(DateTime date) => ExecuteObject<ObjectsContainer<long, int>>(
+        "SELECT ID, Status FROM acc_periods WHERE DateFrom <= @day AND DateTo >= @day ORDER BY DateFrom DESC, ID", new DbParam("day", date.Date));
+
+    #endregion
+
+    #region Posting rules and runs
+
+    public void AddUpdatePostingRule(object rule) => accPostingRules.Save(this, rule);
+    public LazyListModel<T> GetAllPostingRules<T>() => LazyList<T>(accPostingRules.Select(orderBy: "OperType, Priority, ID"));
+    /// <summary>The active rules of the document type, by priority.</summary>
+    public List<T> GetPostingRulesByOperType<T>(int operType) =>
+        ExecuteList<T>(accPostingRules.Select("OperType = @type AND IsActive = 1", "Priority, ID"), new DbParam("type", operType));
+    public void DeletePostingRule(long id) => accPostingRules.Delete(this, id);
+
+    /// <summary>Records a posting run as started and returns its id.</summary>
+    public long CreatePostingRun(DateTime startedAt, DateTime dateFrom, DateTime dateTo, string operTypes, long userId)
+    {
+        using var transaction = new DbTransaction(this);
+        ExecuteNonQuery(@"INSERT INTO acc_posting_runs (StartedAt, DateFrom, DateTo, OperTypes, UserID, Status)
+            VALUES (@startedAt, @from, @to, @types, @userId, 0)", new DbParam("startedAt", startedAt), new DbParam("from", dateFrom),
+            new DbParam("to", dateTo), new DbParam("types", operTypes ?? string.Empty), new DbParam("userId", userId));
+        long id = GetLastAutoId();
+        transaction.Complete();
+        return id;
+    }
+
+    /// <summary>Closes a run with its counts, its status (1 done, 2 failed) and the error it failed with.</summary>
+    public void CompletePostingRun(long runId, DateTime finishedAt, int created, int updated, int reversed, int status, string error) =>
+        ExecuteNonQuery(@"UPDATE acc_posting_runs SET FinishedAt = @finishedAt, Created = @created, Updated = @updated, Reversed = @reversed,
+            Status = @status, Error = @error WHERE ID = @id", new DbParam("id", runId), new DbParam("finishedAt", finishedAt),
+            new DbParam("created", created), new DbParam("updated", updated), new DbParam("reversed", reversed), new DbParam("status", status),
+            new DbParam("error", error));
+
+    #endregion
+
+    #region Journal entries and lines
+
+    /// <summary>The number the next entry of the date's year takes.</summary>
+    public int GetNextJournalEntryNumber(DateTime date) => ExecuteScalar<int>(
+        "SELECT COALESCE(MAX(Number), 0) + 1 FROM acc_journal_entries WHERE Date >= @from AND Date < @to",
+        new DbParam("from", new DateTime(date.Year, 1, 1)), new DbParam("to", new DateTime(date.Year + 1, 1, 1)));
+
+    /// <summary>
+    /// Writes an entry's header and returns its id. The source is the type and the id of what the
+    /// entry was posted from; <paramref name="referenceType"/> holds the source's fingerprint, and
+    /// <paramref name="exchangeRateId"/> the posting run that wrote it, when there is one.
+    /// </summary>
+    public long InsertJournalEntry(int entryNumber, DateTime entryDate, long? periodId, string description, int operTypeId, long referenceId,
+        string referenceType, long? exchangeRateId, long createdBy)
+    {
+        using var transaction = new DbTransaction(this);
+        ExecuteNonQuery(@"INSERT INTO acc_journal_entries (Number, Date, PeriodID, Description, SourceOperType, SourceAcct, SourceHash, PostingRunID,
+            CreatedBy, CreatedAt) VALUES (@number, @date, @periodId, @description, @operType, @referenceId, @hash, @runId, @createdBy, @now)",
+            new DbParam("number", entryNumber), new DbParam("date", entryDate), new DbParam("periodId", periodId),
+            new DbParam("description", description ?? string.Empty), new DbParam("operType", operTypeId), new DbParam("referenceId", referenceId),
+            new DbParam("hash", referenceType ?? string.Empty), new DbParam("runId", exchangeRateId ?? 0), new DbParam("createdBy", createdBy),
+            new DbParam("now", DateTime.Now));
+        long id = GetLastAutoId();
+        transaction.Complete();
+        return id;
+    }
+
+    /// <summary>Writes one line of an entry; the storage point is the company the line is booked for.</summary>
+    public void InsertJournalLine(long entryId, int lineOrder, long accountId, double debit, double credit, long businesspartnerId, long itemId,
+        long storagePointId, long batchId, string memo, long currencyId = 0, double amountCurrency = 0, double exchangeRate = 0,
+        string elementCode = "", long costCenterId = 0) =>
+        ExecuteNonQuery(@"INSERT INTO acc_journal_lines (EntryID, LineNo, AccountID, Debit, Credit, PartnerID, ItemID, StoragePointID, BatchID, Note,
+            CurrencyID, AmountCurrency, CurrencyRate, ElementCode, CostCenterID) VALUES (@entryId, @lineNo, @accountId, @debit, @credit, @partnerId,
+            @itemId, @storagePointId, @batchId, @note, @currencyId, @amountCurrency, @rate, @element, @costCenter)",
+            new DbParam("entryId", entryId), new DbParam("lineNo", lineOrder), new DbParam("accountId", accountId), new DbParam("debit", debit),
+            new DbParam("credit", credit), new DbParam("partnerId", businesspartnerId), new DbParam("itemId", itemId),
+            new DbParam("storagePointId", storagePointId), new DbParam("batchId", batchId), new DbParam("note", memo ?? string.Empty),
+            new DbParam("currencyId", currencyId), new DbParam("amountCurrency", amountCurrency), new DbParam("rate", exchangeRate),
+            new DbParam("element", elementCode ?? string.Empty), new DbParam("costCenter", costCenterId));
+
+    /// <summary>The entry's id, date, number, source type and source id, or null when it is gone.</summary>
+    public ObjectsContainer<long, DateTime, int, int, long> GetJournalEntry(long entryId) =>
+        ExecuteObject<ObjectsContainer<long, DateTime, int, int, long>>(
+            "SELECT ID, Date, Number, SourceOperType, SourceAcct FROM acc_journal_entries WHERE ID = @id", new DbParam("id", entryId));
+
+    /// <summary>The entry's lines in order: account, debit, credit and note.</summary>
+    public List<ObjectsContainer<long, double, double, string>> GetJournalLines(long entryId) =>
+        ExecuteList<ObjectsContainer<long, double, double, string>>(
+            "SELECT AccountID, Debit, Credit, Note FROM acc_journal_lines WHERE EntryID = @id ORDER BY LineNo, ID", new DbParam("id", entryId));
+
+    /// <summary>The number of the manual entry that reverses the entry, or 0 when none does.</summary>
+    public int GetManualReversalNumber(long entryId) => ExecuteScalar<int>(
+        "SELECT COALESCE(MAX(Number), 0) FROM acc_journal_entries WHERE SourceOperType = @manual AND SourceAcct = @id",
+        new DbParam("manual", PostingSourceTypes.Manual), new DbParam("id", entryId));
+
+    /// <summary>The entries posted from documents of the type dated within the dates: source id, entry id and the source's fingerprint.</summary>
+    public List<ObjectsContainer<long, long, string>> GetPostedDocumentEntries(int operType, DateTime dateFrom, DateTime dateTo) =>
+        ExecuteList<ObjectsContainer<long, long, string>>(@"SELECT SourceAcct, ID, SourceHash FROM acc_journal_entries
+            WHERE SourceOperType = @type AND Date >= @from AND Date <= @to ORDER BY ID",
+            new DbParam("type", operType), new DbParam("from", dateFrom), new DbParam("to", dateTo));
+
+    public void DeleteJournalEntry(long entryId)
+    {
+        using var transaction = new DbTransaction(this);
+        ExecuteNonQuery("DELETE FROM acc_journal_lines WHERE EntryID = @id", new DbParam("id", entryId));
+        ExecuteNonQuery("DELETE FROM acc_journal_entries WHERE ID = @id", new DbParam("id", entryId));
+        transaction.Complete();
+    }
+
+    /// <summary>Deletes the entries posted from the source, with their lines.</summary>
+    public void DeleteJournalEntriesBySource(int operType, long referenceId)
+    {
+        var parameters = new[] { new DbParam("type", operType), new DbParam("id", referenceId) };
+        using var transaction = new DbTransaction(this);
+        ExecuteNonQuery(@"DELETE FROM acc_journal_lines WHERE EntryID IN
+            (SELECT ID FROM acc_journal_entries WHERE SourceOperType = @type AND SourceAcct = @id)", parameters);
+        ExecuteNonQuery("DELETE FROM acc_journal_entries WHERE SourceOperType = @type AND SourceAcct = @id", parameters);
+        transaction.Complete();
+    }
+
+    #endregion
+
+    #region Balances and reports
+
+    private const string LinesOfAccount = "FROM acc_journal_lines l JOIN acc_journal_entries e ON e.ID = l.EntryID";
+
+    /// <summary>The account's debit minus credit before the day; <paramref name="partnerId"/> narrows it to one partner when positive.</summary>
+    public double GetAccountBalanceBefore(long accountId, DateTime date, long partnerId) => ExecuteScalar<double>(
+        $"SELECT COALESCE(SUM(l.Debit - l.Credit), 0) {LinesOfAccount} WHERE l.AccountID = @account AND e.Date < @date AND (@partner <= 0 OR l.PartnerID = @partner)",
+        new DbParam("account", accountId), new DbParam("date", date), new DbParam("partner", partnerId));
+
+    /// <summary>
+    /// Each account with movements: id, code, name, the net of the dates and the net from
+    /// <paramref name="balanceFrom"/> to the end of the dates.
+    /// </summary>
+    public List<ObjectsContainer<long, string, string, double, double>> GetTrialBalance(DateTime dateFrom, DateTime dateTo, DateTime balanceFrom) =>
+        ExecuteList<ObjectsContainer<long, string, string, double, double>>($@"SELECT a.ID, a.Code, a.Name,
+            COALESCE(SUM(CASE WHEN e.Date >= @from THEN l.Debit - l.Credit ELSE 0 END), 0),
+            COALESCE(SUM(l.Debit - l.Credit), 0)
+            {LinesOfAccount} JOIN acc_accounts a ON a.ID = l.AccountID
+            WHERE e.Date >= @balanceFrom AND e.Date <= @to GROUP BY a.ID, a.Code, a.Name ORDER BY a.Code",
+            new DbParam("from", dateFrom), new DbParam("to", dateTo), new DbParam("balanceFrom", balanceFrom));
+
+    /// <summary>
+    /// Each income and expense account: id, code, name, type, and credit minus debit of the dates
+    /// and from <paramref name="accumulatedFrom"/> to the end of the dates.
+    /// </summary>
+    public List<ObjectsContainer<long, string, string, int, double, double>> GetIncomeStatement(DateTime dateFrom, DateTime dateTo, DateTime accumulatedFrom) =>
+        ExecuteList<ObjectsContainer<long, string, string, int, double, double>>($@"SELECT a.ID, a.Code, a.Name, a.AccountType,
+            COALESCE(SUM(CASE WHEN e.Date >= @from THEN l.Credit - l.Debit ELSE 0 END), 0),
+            COALESCE(SUM(l.Credit - l.Debit), 0)
+            {LinesOfAccount} JOIN acc_accounts a ON a.ID = l.AccountID
+            WHERE a.AccountType IN (4, 5) AND e.Date >= @accumulatedFrom AND e.Date <= @to
+            GROUP BY a.ID, a.Code, a.Name, a.AccountType ORDER BY a.Code",
+            new DbParam("from", dateFrom), new DbParam("to", dateTo), new DbParam("accumulatedFrom", accumulatedFrom));
+
+    /// <summary>Each income and expense account's credit minus debit within the dates, where it is not zero: id, code, amount.</summary>
+    public List<ObjectsContainer<long, string, double>> GetResultAccountBalances(DateTime dateFrom, DateTime dateTo) =>
+        ExecuteList<ObjectsContainer<long, string, double>>($@"SELECT a.ID, a.Code, SUM(l.Credit - l.Debit)
+            {LinesOfAccount} JOIN acc_accounts a ON a.ID = l.AccountID
+            WHERE a.AccountType IN (4, 5) AND e.Date >= @from AND e.Date <= @to
+            GROUP BY a.ID, a.Code HAVING SUM(l.Credit - l.Debit) <> 0 ORDER BY a.Code",
+            new DbParam("from", dateFrom), new DbParam("to", dateTo)).FindAll(row => Math.Abs(row.Value3) >= 0.005);
+
+    /// <summary>Each account's code, type, net before the dates and net to their end.</summary>
+    public List<ObjectsContainer<string, int, double, double>> GetBalanceSheetBalances(DateTime dateFrom, DateTime dateTo) =>
+        ExecuteList<ObjectsContainer<string, int, double, double>>($@"SELECT a.Code, a.AccountType,
+            COALESCE(SUM(CASE WHEN e.Date < @from THEN l.Debit - l.Credit ELSE 0 END), 0),
+            COALESCE(SUM(l.Debit - l.Credit), 0)
+            {LinesOfAccount} JOIN acc_accounts a ON a.ID = l.AccountID
+            WHERE e.Date <= @to GROUP BY a.Code, a.AccountType ORDER BY a.Code",
+            new DbParam("from", dateFrom), new DbParam("to", dateTo));
+
+    /// <summary>Each account's opening: its debit minus credit before the day, by partner when asked.</summary>
+    public List<AccountOpeningRow> GetAccountOpeningsBefore(DateTime date, bool byPartner) =>
+        ExecuteList<AccountOpeningRow>($@"SELECT a.ID AS AccountId, a.Code AS AccountCode, a.Name AS AccountName, a.AccountType, a.Nature AS AccountNature,
+            {(byPartner ? "l.PartnerID" : "0")} AS PartnerId, {(byPartner ? "COALESCE(MAX(p.Company), '')" : "''")} AS Partner,
+            SUM(l.Debit - l.Credit) AS DebitMinusCredit
+            {LinesOfAccount} JOIN acc_accounts a ON a.ID = l.AccountID LEFT JOIN partners p ON p.ID = l.PartnerID
+            WHERE e.Date < @date GROUP BY a.ID, a.Code, a.Name, a.AccountType, a.Nature{(byPartner ? ", l.PartnerID" : string.Empty)}
+            ORDER BY a.Code", new DbParam("date", date));
+
+    /// <summary>The lines on the account within the dates: line id, date, debit minus credit and the entry's description.</summary>
+    public List<ObjectsContainer<long, DateTime, double, string>> GetBankBookMovements(long accountId, DateTime dateFrom, DateTime dateTo) =>
+        ExecuteList<ObjectsContainer<long, DateTime, double, string>>($@"SELECT l.ID, e.Date, l.Debit - l.Credit, e.Description
+            {LinesOfAccount} WHERE l.AccountID = @account AND e.Date >= @from AND e.Date <= @to ORDER BY e.Date, l.ID",
+            new DbParam("account", accountId), new DbParam("from", dateFrom), new DbParam("to", dateTo));
+
+    #endregion
+
+    #region Budgets
+
+    public void AddUpdateBudget(object budget) => accBudgets.Save(this, budget);
+    public LazyListModel<T> GetAllBudgets<T>() => LazyList<T>(accBudgets.Select(orderBy: "Year, Name, ID"));
+
+    public void DeleteBudget(long id)
+    {
+        using var transaction = new DbTransaction(this);
+        ExecuteNonQuery("DELETE FROM acc_budget_lines WHERE BudgetID = @id", new DbParam("id", id));
+        accBudgets.Delete(this, id);
+        transaction.Complete();
+    }
+
+    public LazyListModel<T> GetBudgetLines<T>(long budgetId) =>
+        LazyList<T>(accBudgetLines.Select("BudgetID = @id", "AccountID, Month, ID"), new DbParam("id", budgetId));
+
+    /// <summary>Puts the lines in place of the budget's lines.</summary>
+    public void ReplaceBudgetLines<T>(long budgetId, IEnumerable<T> lines)
+    {
+        using var transaction = new DbTransaction(this);
+        ExecuteNonQuery("DELETE FROM acc_budget_lines WHERE BudgetID = @id", new DbParam("id", budgetId));
+        foreach (T line in lines) {
+            typeof(T).GetProperty("BudgetId")?.SetValue(line, budgetId);
+            accBudgetLines.Save(this, line, true);
+        }
+        transaction.Complete();
+    }
+
+    private List<ObjectsContainer<string, int, double>> BudgetByAccount(int year, int lastMonth) =>
+        ExecuteList<ObjectsContainer<string, int, double>>(@"SELECT a.Code, a.AccountType, SUM(bl.Amount)
+            FROM acc_budget_lines bl JOIN acc_budgets b ON b.ID = bl.BudgetID JOIN acc_accounts a ON a.ID = bl.AccountID
+            WHERE b.Year = @year AND b.IsActive = 1 AND bl.Month <= @month GROUP BY a.Code, a.AccountType ORDER BY a.Code",
+            new DbParam("year", year), new DbParam("month", lastMonth));
+
+    /// <summary>The active budgets of the year, summed by account: code, account type, amount.</summary>
+    public List<ObjectsContainer<string, int, double>> GetAnnualBudgetByAccount(int year) => BudgetByAccount(year, 12);
+
+    /// <summary>The same, for the months of the year up to and with the month.</summary>
+    public List<ObjectsContainer<string, int, double>> GetBudgetByAccountThroughMonth(int year, int month) => BudgetByAccount(year, month);
+
+    #endregion
+
+    #region Bank accounts and statements
+
+    public void AddUpdateBankAccount(object account) => accBankAccounts.Save(this, account);
+    public LazyListModel<T> GetAllBankAccounts<T>() => LazyList<T>(accBankAccounts.Select(orderBy: "Name, ID"));
+    public DeletePermission CanDeleteBankAccount(long id) =>
+        RestrictedWhenUsed("SELECT COUNT(*) FROM acc_bank_statements WHERE BankAccountID = @id", id);
+    public void DeleteBankAccount(long id) => accBankAccounts.Delete(this, id);
+
+    /// <summary>The statements of the bank account, or of every account when it is negative, latest first.</summary>
+    public LazyListModel<T> GetBankStatements<T>(long bankAccountId) => LazyList<T>(
+        accBankStatements.Select("@account < 0 OR BankAccountID = @account", "DateTo DESC, ID DESC"), new DbParam("account", bankAccountId));
+
+    public void AddBankStatement(object statement) => accBankStatements.Save(this, statement);
+
+    public void SetBankStatementStatus(long id, int status) =>
+        ExecuteNonQuery("UPDATE acc_bank_statements SET Status = @status WHERE ID = @id", new DbParam("id", id), new DbParam("status", status));
+
+    public void DeleteBankStatement(long id)
+    {
+        using var transaction = new DbTransaction(this);
+        ExecuteNonQuery("DELETE FROM acc_statement_lines WHERE StatementID = @id", new DbParam("id", id));
+        accBankStatements.Delete(this, id);
+        transaction.Complete();
+    }
+
+    public LazyListModel<T> GetStatementLines<T>(long statementId) =>
+        LazyList<T>(accStatementLines.Select("StatementID = @id", "Date, ID"), new DbParam("id", statementId));
+
+    /// <summary>Puts the lines in place of the statement's lines, each as a new row.</summary>
+    public void ReplaceStatementLines(long statementId, IEnumerable<object> lines)
+    {
+        using var transaction = new DbTransaction(this);
+        ExecuteNonQuery("DELETE FROM acc_statement_lines WHERE StatementID = @id", new DbParam("id", statementId));
+        foreach (object line in lines)
+            accStatementLines.Save(this, line, true);
+        transaction.Complete();
+    }
+
+    public void SetStatementLineMatch(long lineId, long? journalLineId) =>
+        ExecuteNonQuery("UPDATE acc_statement_lines SET MatchedJournalLineID = @match WHERE ID = @id",
+            new DbParam("id", lineId), new DbParam("match", journalLineId));
+
+    #endregion
+
+    #region Account mappings
+
+    public List<PartnerClassAccountRow> GetPartnerClassAccounts() => ExecuteList<PartnerClassAccountRow>(
+        "SELECT GroupID AS GroupId, FromAccountID AS FromAccountId, ToAccountID AS ToAccountId FROM acc_partner_class_accounts ORDER BY ID");
+
+    /// <summary>Each partner's group: partner id, group id.</summary>
+    public List<ObjectsContainer<long, long>> GetPartnerGroupIds() =>
+        ExecuteList<ObjectsContainer<long, long>>("SELECT ID, GroupID FROM partners ORDER BY ID");
+
+    /// <summary>The sub-accounts: parent account id, code and id.</summary>
+    public List<ObjectsContainer<long, string, long>> GetActorSubaccounts() => ExecuteList<ObjectsContainer<long, string, long>>(
+        "SELECT ParentID, Code, ID FROM acc_accounts WHERE ParentID IS NOT NULL AND ParentID > 0 ORDER BY Code");
+
+    /// <summary>The economic actor of each partner that has one: partner id, actor.</summary>
+    public List<ObjectsContainer<long, long>> GetPartnerEconomicActors() =>
+        ExecuteList<ObjectsContainer<long, long>>("SELECT PartnerID, Actor FROM acc_partner_actors ORDER BY ID");
+
+    public List<CurrencyAccountRow> GetCurrencyAccounts() => ExecuteList<CurrencyAccountRow>(
+        "SELECT CurrencyID AS CurrencyId, FromAccountID AS FromAccountId, ToAccountID AS ToAccountId FROM acc_currency_accounts ORDER BY ID");
+
+    public List<PaymentTypeAccountRow> GetPaymentTypeAccounts() => ExecuteList<PaymentTypeAccountRow>(
+        "SELECT PaymentTypeID AS PaymentTypeId, AccountID AS AccountId FROM acc_payment_type_accounts ORDER BY ID");
+
+    #endregion
+}
