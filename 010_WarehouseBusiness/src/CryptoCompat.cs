@@ -32,6 +32,9 @@ namespace Warehouse.Business
 
         /// <summary>PBKDF2 con SHA-256.</summary>
         public static byte[] Pbkdf2Sha256(string password, byte[] salt, int iterations, int length)
-            => Rfc2898DeriveBytes.Pbkdf2(password, salt, iterations, HashAlgorithmName.SHA256, length);
+        {
+            using (var kdf = new Rfc2898DeriveBytes(password, salt, iterations, HashAlgorithmName.SHA256))
+                return kdf.GetBytes(length);
+        }
     }
 }

@@ -73,7 +73,7 @@ namespace Warehouse.Business
                     // física + opciones con nombre): como un PrinterSettings
                     // por cada impresora instalada siempre hay una entrada por
                     // impresora real, las filas con instancia no son impresoras.
-                    if (dest.Instance == nint.Zero && !printers.Contains(name))
+                    if (dest.Instance == IntPtr.Zero && !printers.Contains(name))
                     {
                         printers.Add(name);
                     }
@@ -83,7 +83,7 @@ namespace Warehouse.Business
             {
                 // The array is freed even when reading an entry throws, using the same library
                 // that allocated it.
-                if (dests != nint.Zero)
+                if (dests != IntPtr.Zero)
                 {
                     if (macos)
                     {
