@@ -489,3 +489,22 @@ CREATE TABLE fixed_asset_movements (
   ApprovedAt DATETIME NULL,
   AppliedAt DATETIME NULL
 );
+
+-- Documents
+-- The printable document templates, their columns named after the templates' fields.
+CREATE TABLE doc_templates (
+  ID {AUTO_ID},
+  Kind INT NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Mode INT NOT NULL DEFAULT 0,
+  DataAsXML TEXT NULL,
+  Html TEXT NULL,
+  PageSize VARCHAR(16) NOT NULL DEFAULT 'A4',
+  Orientation VARCHAR(16) NOT NULL DEFAULT 'portrait',
+  Scope INT NOT NULL DEFAULT 0,
+  ScopeId BIGINT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 1,
+  DataAsJSON TEXT NULL,
+  LastUpdateDate DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0
+);
