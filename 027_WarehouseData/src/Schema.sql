@@ -508,3 +508,169 @@ CREATE TABLE doc_templates (
   LastUpdateDate DATETIME NULL,
   UserId BIGINT NOT NULL DEFAULT 0
 );
+
+-- Manufacturing
+-- Work centres, work orders with their lines and steps, shop-floor time, quality, planning, MRP runs and lot genealogy, the columns named after their fields.
+CREATE TABLE mfg_work_centers (
+  ID {AUTO_ID},
+  ManufacturingWorkCenterCode VARCHAR(50) NULL,
+  ManufacturingWorkCenterName VARCHAR(255) NULL,
+  ManufacturingWorkCenterCapacityHoursPerDay DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingWorkCenterCostPerHour DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingWorkCenterOverheadPerHour DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingWorkCenterActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_work_orders (
+  ID {AUTO_ID},
+  ManufacturingWorkOrderCode VARCHAR(50) NULL,
+  ManufacturingWorkOrderItem BIGINT NOT NULL DEFAULT 0,
+  ManufacturingWorkOrderWorkCenter BIGINT NULL,
+  ManufacturingWorkOrderLocation BIGINT NULL,
+  ManufacturingWorkOrderQuantity DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingWorkOrderProduced DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingWorkOrderScrap DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingScrapReason VARCHAR(255) NULL,
+  ManufacturingWorkOrderDueDate DATETIME NULL,
+  ManufacturingWorkOrderStatus INT NOT NULL DEFAULT 0,
+  ManufacturingWorkOrderProductionAcct BIGINT NULL,
+  ManufacturingWorkOrderReleasedAt DATETIME NULL,
+  ManufacturingWorkOrderNote VARCHAR(1000) NULL,
+  ManufacturingWorkOrderCreatedAt DATETIME NULL,
+  ManufacturingWorkOrderCreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_work_order_lines (
+  ID {AUTO_ID},
+  MfgWorkOrderId BIGINT NOT NULL DEFAULT 0,
+  MfgItemId BIGINT NOT NULL DEFAULT 0,
+  MfgPlannedQuantity DOUBLE NOT NULL DEFAULT 0,
+  MfgIssuedQuantity DOUBLE NOT NULL DEFAULT 0,
+  MfgScrapQuantity DOUBLE NOT NULL DEFAULT 0,
+  MfgUnitCost DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_routing_operations (
+  ID {AUTO_ID},
+  RoutingOperationItemId BIGINT NOT NULL DEFAULT 0,
+  RoutingOperationSequence INT NOT NULL DEFAULT 0,
+  RoutingOperationWorkCenterId BIGINT NULL,
+  RoutingOperationName VARCHAR(255) NULL,
+  RoutingOperationSetupHours DOUBLE NOT NULL DEFAULT 0,
+  RoutingOperationHoursPerUnit DOUBLE NOT NULL DEFAULT 0,
+  RoutingOperationIsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_work_order_operations (
+  ID {AUTO_ID},
+  WorkOrderOperationWorkOrderId BIGINT NOT NULL DEFAULT 0,
+  WorkOrderOperationSequence INT NOT NULL DEFAULT 0,
+  WorkOrderOperationWorkCenterId BIGINT NULL,
+  WorkOrderOperationCostPerHour DOUBLE NOT NULL DEFAULT 0,
+  WorkOrderOperationName VARCHAR(255) NULL,
+  WorkOrderOperationPlannedHours DOUBLE NOT NULL DEFAULT 0,
+  WorkOrderOperationActualHours DOUBLE NOT NULL DEFAULT 0,
+  WorkOrderOperationStatus INT NOT NULL DEFAULT 0,
+  WorkOrderOperationStartedAt DATETIME NULL,
+  WorkOrderOperationFinishedAt DATETIME NULL,
+  WorkOrderOperationCompletedQuantity DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_operation_time (
+  ID {AUTO_ID},
+  MfgOperationId BIGINT NOT NULL DEFAULT 0,
+  MfgEmployeeId BIGINT NOT NULL DEFAULT 0,
+  MfgStartedAt DATETIME NULL,
+  MfgFinishedAt DATETIME NULL,
+  MfgHours DOUBLE NOT NULL DEFAULT 0,
+  MfgQuantity DOUBLE NOT NULL DEFAULT 0,
+  MfgNote VARCHAR(255) NULL
+);
+
+CREATE TABLE mfg_inspections (
+  ID {AUTO_ID},
+  MfgInspectionOperType INT NOT NULL DEFAULT 0,
+  MfgInspectionAcct BIGINT NOT NULL DEFAULT 0,
+  MfgInspectionItemId BIGINT NOT NULL DEFAULT 0,
+  MfgInspectionLotId BIGINT NOT NULL DEFAULT 0,
+  MfgInspectionQuantity DOUBLE NOT NULL DEFAULT 0,
+  MfgInspectionSampled DOUBLE NOT NULL DEFAULT 0,
+  MfgInspectionDefective DOUBLE NOT NULL DEFAULT 0,
+  MfgInspectionStatus INT NOT NULL DEFAULT 0,
+  MfgInspectionInspectedAt DATETIME NULL,
+  MfgInspectionInspectedBy BIGINT NOT NULL DEFAULT 0,
+  MfgInspectionNote VARCHAR(1000) NULL
+);
+
+CREATE TABLE mfg_inspection_plans (
+  ID {AUTO_ID},
+  MfgInspectionPlanItemId BIGINT NOT NULL DEFAULT 0,
+  MfgInspectionPlanCharacteristic VARCHAR(255) NULL,
+  MfgInspectionPlanMinValue DOUBLE NULL,
+  MfgInspectionPlanMaxValue DOUBLE NULL,
+  MfgInspectionPlanSampleSize DOUBLE NOT NULL DEFAULT 0,
+  MfgInspectionPlanIsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_nonconformances (
+  ID {AUTO_ID},
+  MfgNonconformanceInspectionId BIGINT NOT NULL DEFAULT 0,
+  MfgNonconformanceItemId BIGINT NOT NULL DEFAULT 0,
+  MfgNonconformanceLotId BIGINT NOT NULL DEFAULT 0,
+  MfgNonconformanceQuantity DOUBLE NOT NULL DEFAULT 0,
+  MfgNonconformanceReason VARCHAR(255) NULL,
+  MfgNonconformanceDisposition INT NOT NULL DEFAULT 0,
+  MfgNonconformanceNote VARCHAR(1000) NULL,
+  MfgNonconformanceCreatedAt DATETIME NULL,
+  MfgNonconformanceCreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_item_planning (
+  ID {AUTO_ID},
+  MfgItemPlanningItemId BIGINT NOT NULL DEFAULT 0,
+  MfgItemPlanningSupplierId BIGINT NOT NULL DEFAULT 0,
+  MfgItemPlanningPlannerCode VARCHAR(50) NULL,
+  MfgItemPlanningLeadTimeDays INT NOT NULL DEFAULT 0,
+  MfgItemPlanningSafetyStock DOUBLE NOT NULL DEFAULT 0,
+  MfgItemPlanningReorderPoint DOUBLE NOT NULL DEFAULT 0,
+  MfgItemPlanningLotMultiple DOUBLE NOT NULL DEFAULT 0,
+  MfgItemPlanningMinOrderQty DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_mrp_runs (
+  ID {AUTO_ID},
+  ManufacturingMrpHorizon DATETIME NULL,
+  ManufacturingMrpBucketDays INT NOT NULL DEFAULT 0,
+  ManufacturingMrpCreatedAt DATETIME NULL,
+  ManufacturingMrpShortages INT NOT NULL DEFAULT 0,
+  ManufacturingMrpCreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_mrp_lines (
+  ID {AUTO_ID},
+  ManufacturingMrpRunLineRun BIGINT NOT NULL DEFAULT 0,
+  ManufacturingMrpLineItem BIGINT NOT NULL DEFAULT 0,
+  ManufacturingMrpLineBucketStart DATETIME NULL,
+  ManufacturingMrpLineGross DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingMrpLineOnHand DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingMrpLineOnOrder DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingMrpLineInProduction DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingMrpLineNet DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingMrpLineQuantity DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingMrpLineAction INT NOT NULL DEFAULT 0,
+  ManufacturingMrpLineReleaseDate DATETIME NULL,
+  ManufacturingMrpLineSupplier BIGINT NOT NULL DEFAULT 0,
+  ManufacturingMrpLineOrderedAcct BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_lot_genealogy (
+  ID {AUTO_ID},
+  ManufacturingLotProductionAcct BIGINT NOT NULL DEFAULT 0,
+  ManufacturingLotProducedItem BIGINT NOT NULL DEFAULT 0,
+  ManufacturingLotProducedLot BIGINT NOT NULL DEFAULT 0,
+  ManufacturingLotConsumedItem BIGINT NOT NULL DEFAULT 0,
+  ManufacturingLotConsumedLot BIGINT NOT NULL DEFAULT 0,
+  ManufacturingLotQuantity DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingLotAt DATETIME NULL
+);
+

@@ -231,9 +231,9 @@ namespace Warehouse.Business.Manufacturing
             }.CommitChanges();
 
             var operation = FindOperation(operationId);
-            // Only a NotStarted operation is promoted. An operation already InProgress or Done
+            // Only a Pending operation is promoted. An operation already InProgress or Done
             // keeps its status, so clocking onto a Done operation does not reopen it.
-            if (operation != null && operation.Status == WorkOrderOperationStatus.NotStarted)
+            if (operation != null && operation.Status == WorkOrderOperationStatus.Pending)
             {
                 operation.Status = WorkOrderOperationStatus.InProgress;
                 // An existing StartedAt is never overwritten, even when this clock-in is earlier.
