@@ -231,7 +231,7 @@ namespace Warehouse.Business.Manufacturing
             }.CommitChanges();
 
             var operation = FindOperation(operationId);
-            // Only a NotStarted operation is promoted. An operation already InProgress or Done
+            // Only a Pending operation is promoted. An operation already InProgress or Done
             // keeps its status, so clocking onto a Done operation does not reopen it.
             if (operation != null && operation.Status == WorkOrderOperationStatus.Pending)
             {
