@@ -504,4 +504,14 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    [Fact]
+    public void RunApplicationReturnsTheLastLineAndKeepsTheOutput()
+    {
+        var output = new System.Text.StringBuilder();
+        Assert.Equal("second", PlatformHelper.RunApplication("/bin/sh", "-c \"echo first; echo second\"", false, null, output, true));
+        Assert.Equal("first\nsecond\n", output.ToString());
+        Assert.Null(PlatformHelper.RunApplication("/bin/sh", "-c true", false, string.Empty, null, false));
+        Assert.Equal(PlatformTypes.Linux, PlatformHelper.Platform);
+    }
 }
