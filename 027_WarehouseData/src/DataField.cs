@@ -1239,4 +1239,5 @@ public enum DataField
     Comment2,
     PartnerPropertyValue,
     UserPropertyValue,
+    DeviceId,
 }
