@@ -6,7 +6,7 @@ namespace Warehouse.Data;
 /// A Flags enum: combine options with bitwise OR. None (0) means no option is set.
 /// </summary>
 [Flags]
-public enum CashbookTypeOption { None = 0, Transfer = 1 }
+public enum CashbookTypeOption { None = 0, Transfer = 1, Shift = 2, Normal = None }
 
 public enum CashbookTypeKind
 {

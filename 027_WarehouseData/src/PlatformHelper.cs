@@ -13,6 +13,7 @@ public enum PlatformTypes
     MacOSX,
     // Other names of the systems above, with the same value.
     Win = Windows,
+    Win32 = Windows,
     Unix = Linux,
     Mac = MacOSX,
     MacOS = MacOSX,

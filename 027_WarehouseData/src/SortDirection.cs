@@ -8,6 +8,10 @@ namespace Warehouse.Data
         /// </summary>
         None = 0,
         Ascending = 1,
-        Descending = 2
+        Descending = 2,
+        // Other names of the directions above, with the same value.
+        Asc = Ascending,
+        Along = Ascending,
+        Desc = Descending
     }
 }

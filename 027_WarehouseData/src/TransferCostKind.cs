@@ -17,4 +17,8 @@ public enum TransferCostKind
     /// Own vehicle or team; recorded as a handling cost rather than a bill.
     /// </summary>
     Internal = 3,    // own vehicle/own team — a booked handling cost (TransferPrevoz)
+    // Other names of the kinds above, with the same value.
+    Supplier = Carrier,
+    CashPaid = CashRegister,
+    Account = Internal,
 }
