@@ -184,13 +184,15 @@ namespace Warehouse.Tests
 		}
 
 		[Fact]
-		public void TheAddinHostHasWarehouseAsRootWithTheExchangePoint ()
+		public void TheAddinHostHasWarehouseAsRootWithTheBusinessExtensionPoints ()
 		{
 			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
 
 			Assert.True (Mono.Addins.AddinManager.IsInitialized);
 			Mono.Addins.Addin root = Assert.Single (Mono.Addins.AddinManager.Registry.GetAddinRoots (), a => a.LocalId == "Warehouse");
-			Assert.Contains (root.Description.ExtensionPoints.Cast<Mono.Addins.Description.ExtensionPoint> (), p => p.Path == "/Warehouse/Business/Exchange");
+			var paths = root.Description.ExtensionPoints.Cast<Mono.Addins.Description.ExtensionPoint> ().Select (p => p.Path).ToList ();
+			foreach (string path in new [] { "Exchange", "DBUpdaterAddin", "PaymentProcessorAddon", "SearchCatalogItemAddin", "SellExtenderAddin", "BottleOpeningExtenderAddin", "Devices/CollectOperationData" })
+				Assert.Contains ("/Warehouse/Business/" + path, paths);
 		}
 
 		[Fact]
