@@ -1,0 +1,19 @@
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// What money of a cash book entry type is: an expense or an income, and of which kind.
+	/// </summary>
+	public enum TurnoverType
+	{
+		Unknown,
+		Expense,
+		ExpensePurchase,
+		ExpenseConsumation,
+		ExpenseSalary,
+		ExpenseRent,
+		ExpenseFuel,
+		Income,
+		IncomeSale,
+		IncomeDeposit
+	}
+}
