@@ -3,8 +3,6 @@ namespace Warehouse.Business.Documenting
     using System;
     using System.IO;
 
-    using BusinessDomain = Domain.Domain;
-
     /// <summary>
     /// Holds the template file and the folder it lives in, and keeps the two in step when either
     /// one changes.
