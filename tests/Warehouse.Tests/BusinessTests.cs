@@ -290,6 +290,20 @@ namespace Warehouse.Tests
 		}
 
 		[Fact]
+		public void DatesAndTimesAreReadBackAsTheyAreShown ()
+		{
+			var moment = new DateTime (2026, 3, 2, 15, 5, 0);
+
+			Assert.Equal (moment.Date, BusinessDomain.GetDateValue (BusinessDomain.GetFormattedDate (moment)));
+			Assert.Equal (moment.TimeOfDay, BusinessDomain.GetTimeValue (BusinessDomain.GetFormattedTime (moment)));
+			Assert.Equal (moment, BusinessDomain.GetDateTimeValue (BusinessDomain.GetFormattedDateTime (moment)));
+			Assert.Equal (DateTime.MinValue, BusinessDomain.GetDateValue ("not a date"));
+			Assert.Equal (TimeSpan.Zero, BusinessDomain.GetTimeValue (string.Empty));
+			BusinessDomain.AppConfiguration.Mode24Hours = false;
+			Assert.Equal (moment.TimeOfDay, BusinessDomain.GetTimeValue (BusinessDomain.GetFormattedTime (moment.TimeOfDay)));
+		}
+
+		[Fact]
 		public void TranslatorReadsTheCompiledCatalogOfTheLanguage ()
 		{
 			MoWriter.Write (Path.Combine (StoragePaths.UserLocaleFolder, "bg", "LC_MESSAGES", "warehouse.mo"), new [] {

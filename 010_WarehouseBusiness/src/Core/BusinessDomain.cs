@@ -56,6 +56,50 @@ namespace Warehouse.Business
 
 		public static DateTime Today => DateTime.Today;
 
+		#region Dates and times as the user reads and types them
+
+		/// <summary>The short date of the interface language.</summary>
+		public static string GetFormattedDate (DateTime date)
+		{
+			return date.ToString ("d", System.Globalization.CultureInfo.CurrentCulture);
+		}
+
+		/// <summary>Hours and minutes, on a 24-hour clock or, when the settings say so, a 12-hour one.</summary>
+		public static string GetFormattedTime (DateTime time)
+		{
+			return time.ToString (AppConfiguration?.Mode24Hours == false ? "h:mm tt" : "HH:mm", System.Globalization.CultureInfo.CurrentCulture);
+		}
+
+		public static string GetFormattedTime (TimeSpan time)
+		{
+			return GetFormattedTime (DateTime.MinValue.Add (time));
+		}
+
+		public static string GetFormattedDateTime (DateTime dateTime)
+		{
+			return GetFormattedDate (dateTime) + " " + GetFormattedTime (dateTime);
+		}
+
+		/// <summary>The date typed in the short date of the interface language; DateTime.MinValue when the text is no date.</summary>
+		public static DateTime GetDateValue (string text)
+		{
+			return DateTime.TryParse (text, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out DateTime value) ? value.Date : DateTime.MinValue;
+		}
+
+		/// <summary>The time of day typed; zero when the text is no time.</summary>
+		public static TimeSpan GetTimeValue (string text)
+		{
+			return DateTime.TryParse (text, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out DateTime value) ? value.TimeOfDay : TimeSpan.Zero;
+		}
+
+		/// <summary>The date and time typed; DateTime.MinValue when the text is neither.</summary>
+		public static DateTime GetDateTimeValue (string text)
+		{
+			return DateTime.TryParse (text, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out DateTime value) ? value : DateTime.MinValue;
+		}
+
+		#endregion
+
 		/// <summary>
 		/// The workflow of the connected database, made on first use after connecting.
 		/// </summary>
