@@ -138,9 +138,9 @@ namespace Warehouse.Business.Contracts
             return this;
         }
 
-        public static LazyListModel<Contract> Find(ContractSide? side, ContractStatus? status, long partnerId)
+        public static LazyListModel<Contract> Find(ContractSide? side = null, ContractStatus? status = null, long partnerId = -1)
         {
-            // A -1 for side or status means no filter on it.
+            // A -1 for side, status or partner means no filter on it.
             return BusinessDomain.DataAccessProvider.GetContracts<Contract>(
                 side.HasValue ? (int)side.Value : -1,
                 status.HasValue ? (int)status.Value : -1,

@@ -84,6 +84,9 @@ namespace Warehouse.Business.Operations
 
 		public SaveState State => id < 0 ? SaveState.New : SaveState.Saved;
 
+		/// <summary>The details, whatever their type.</summary>
+		public abstract IEnumerable<OperationDetail> DetailsBase { get; }
+
 		public abstract double Total { get; }
 
 		public abstract double VAT { get; }
@@ -145,6 +148,8 @@ namespace Warehouse.Business.Operations
 		protected BindingList<T> details = new BindingList<T> ();
 
 		public BindingList<T> Details => details;
+
+		public override IEnumerable<OperationDetail> DetailsBase => details;
 
 		public override double Total => Currency.Round (details.Sum (d => d.Total), TotalsPriceType);
 
