@@ -347,7 +347,7 @@ namespace Warehouse.Business.Accounting
 
 			if (instance.Status == ApprovalStatus.Approved)
 				file.SetApprovalState(FileApprovalState.Approved);
-			else if (instance.Status == ApprovalStatus.Rejected || instance.Status == ApprovalStatus.Voided)
+			else if (instance.Status == ApprovalStatus.Rejected || instance.Status == ApprovalStatus.Cancelled)
 				file.SetApprovalState(FileApprovalState.Rejected);
 		}
 

@@ -141,7 +141,7 @@ namespace Warehouse.Business.Accounting
             // A null row yields DateTime.MinValue, so the caller's day count becomes very large
             // and the item lands in the over-90 bucket.
             if (row == null)
-                return (DateTime.MinValue, DueDateSource.DocumentDate);
+                return (DateTime.MinValue, DueDateSource.Document);
 
             if (row.DocumentDueDate.HasValue)
                 return (row.DocumentDueDate.Value.Date, DueDateSource.Document);
@@ -156,7 +156,7 @@ namespace Warehouse.Business.Accounting
 
             // With no terms at all the item is due on its document date, so it starts ageing the
             // day after issue.
-            return (row.DocumentDate.Date, DueDateSource.DocumentDate);
+            return (row.DocumentDate.Date, DueDateSource.Document);
         }
 
         /// <summary>

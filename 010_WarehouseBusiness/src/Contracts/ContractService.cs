@@ -211,7 +211,7 @@ namespace Warehouse.Business.Contracts
 			if (contract == null || contract.Status != ContractStatus.PendingApproval)
 				return;
 
-			if (instance.Status == ApprovalStatus.Accepted)
+			if (instance.Status == ApprovalStatus.Approved)
 			{
 				// The approval is noted before activation so the history reads Approved, then
 				// Activated.
@@ -360,7 +360,7 @@ namespace Warehouse.Business.Contracts
 			if (amendment == null || amendment.Status != ContractAmendmentStatus.PendingApproval)
 				return;
 
-			if (instance.Status == ApprovalStatus.Accepted)
+			if (instance.Status == ApprovalStatus.Approved)
 			{
 				ApplyAmendment(amendment, userId);
 				return;

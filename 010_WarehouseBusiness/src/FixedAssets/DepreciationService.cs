@@ -107,7 +107,7 @@ namespace Warehouse.Business.FixedAssets
                         }
 
                         // Counted as not due even when an in-service date is already set.
-                        if (asset.Status == FixedAssetStatus.UnderConstruction)
+                        if (asset.Status == FixedAssetStatus.Draft)
                         {
                             result.NotDue++;
                             continue;

@@ -73,7 +73,7 @@ public static class TransferCostService
             throw new ArgumentException(Translator.GetString("The invoice date is required."));
         // Only a cash-paid cost moves money out of a register, so only that kind needs a register;
         // account and supplier costs pass with none.
-        if (cost.Kind == TransferCostKind.CashPaid && cost.LocationId <= 0)
+        if (cost.Kind == TransferCostKind.CashRegister && cost.LocationId <= 0)
             throw new ArgumentException(Translator.GetString("Choose the cash register the cost was paid from."));
     }
 
@@ -135,7 +135,7 @@ public static class TransferCostService
 
         switch (cost.Kind)
         {
-            case TransferCostKind.CashPaid:
+            case TransferCostKind.CashRegister:
                 posting.SourceType = 9031;
                 // A cash-paid posting is placed at the register rather than at the target
                 // location, so it matches the register's cash account.
@@ -239,7 +239,7 @@ public static class TransferCostService
             outcome.AmountToStock = revaluation.AmountToStock;
             outcome.AmountToCogs = revaluation.AmountToCogs;
 
-            if (cost.Kind == TransferCostKind.CashPaid)
+            if (cost.Kind == TransferCostKind.CashRegister)
             {
                 // The cashbook row is planned only after the revaluation exists, because its stamp
                 // carries the revaluation Id.
