@@ -1034,9 +1034,13 @@ CREATE TABLE acc_payment_type_accounts (
   PaymentTypeID BIGINT NOT NULL DEFAULT 0,
   AccountID BIGINT NOT NULL DEFAULT 0
 );
+
 -- Documents
 -- The printable document templates, their columns named after the templates' fields.
 CREATE TABLE doc_templates (
+  ID {AUTO_ID},
+  Kind INT NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NOT NULL DEFAULT '',
   Mode INT NOT NULL DEFAULT 0,
   DataAsXML TEXT NULL,
   Html TEXT NULL,
@@ -1044,21 +1048,26 @@ CREATE TABLE doc_templates (
   Orientation VARCHAR(16) NOT NULL DEFAULT 'portrait',
   Scope INT NOT NULL DEFAULT 0,
   ScopeId BIGINT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 1,
   DataAsJSON TEXT NULL,
   LastUpdateDate DATETIME NULL,
   UserId BIGINT NOT NULL DEFAULT 0
+);
 
 -- Manufacturing
 -- Work centres, work orders with their lines and steps, shop-floor time, quality, planning, MRP runs and lot genealogy, the columns named after their fields.
 CREATE TABLE mfg_work_centers (
+  ID {AUTO_ID},
   ManufacturingWorkCenterCode VARCHAR(50) NULL,
   ManufacturingWorkCenterName VARCHAR(255) NULL,
   ManufacturingWorkCenterCapacityHoursPerDay DOUBLE NOT NULL DEFAULT 0,
   ManufacturingWorkCenterCostPerHour DOUBLE NOT NULL DEFAULT 0,
   ManufacturingWorkCenterOverheadPerHour DOUBLE NOT NULL DEFAULT 0,
   ManufacturingWorkCenterActive INT NOT NULL DEFAULT 0
+);
 
 CREATE TABLE mfg_work_orders (
+  ID {AUTO_ID},
   ManufacturingWorkOrderCode VARCHAR(50) NULL,
   ManufacturingWorkOrderItem BIGINT NOT NULL DEFAULT 0,
   ManufacturingWorkOrderWorkCenter BIGINT NULL,
@@ -1074,16 +1083,20 @@ CREATE TABLE mfg_work_orders (
   ManufacturingWorkOrderNote VARCHAR(1000) NULL,
   ManufacturingWorkOrderCreatedAt DATETIME NULL,
   ManufacturingWorkOrderCreatedBy BIGINT NOT NULL DEFAULT 0
+);
 
 CREATE TABLE mfg_work_order_lines (
+  ID {AUTO_ID},
   MfgWorkOrderId BIGINT NOT NULL DEFAULT 0,
   MfgItemId BIGINT NOT NULL DEFAULT 0,
   MfgPlannedQuantity DOUBLE NOT NULL DEFAULT 0,
   MfgIssuedQuantity DOUBLE NOT NULL DEFAULT 0,
   MfgScrapQuantity DOUBLE NOT NULL DEFAULT 0,
   MfgUnitCost DOUBLE NOT NULL DEFAULT 0
+);
 
 CREATE TABLE mfg_routing_operations (
+  ID {AUTO_ID},
   RoutingOperationItemId BIGINT NOT NULL DEFAULT 0,
   RoutingOperationSequence INT NOT NULL DEFAULT 0,
   RoutingOperationWorkCenterId BIGINT NULL,
@@ -1091,8 +1104,10 @@ CREATE TABLE mfg_routing_operations (
   RoutingOperationSetupHours DOUBLE NOT NULL DEFAULT 0,
   RoutingOperationHoursPerUnit DOUBLE NOT NULL DEFAULT 0,
   RoutingOperationIsActive INT NOT NULL DEFAULT 0
+);
 
 CREATE TABLE mfg_work_order_operations (
+  ID {AUTO_ID},
   WorkOrderOperationWorkOrderId BIGINT NOT NULL DEFAULT 0,
   WorkOrderOperationSequence INT NOT NULL DEFAULT 0,
   WorkOrderOperationWorkCenterId BIGINT NULL,
@@ -1104,8 +1119,10 @@ CREATE TABLE mfg_work_order_operations (
   WorkOrderOperationStartedAt DATETIME NULL,
   WorkOrderOperationFinishedAt DATETIME NULL,
   WorkOrderOperationCompletedQuantity DOUBLE NOT NULL DEFAULT 0
+);
 
 CREATE TABLE mfg_operation_time (
+  ID {AUTO_ID},
   MfgOperationId BIGINT NOT NULL DEFAULT 0,
   MfgEmployeeId BIGINT NOT NULL DEFAULT 0,
   MfgStartedAt DATETIME NULL,
@@ -1113,8 +1130,10 @@ CREATE TABLE mfg_operation_time (
   MfgHours DOUBLE NOT NULL DEFAULT 0,
   MfgQuantity DOUBLE NOT NULL DEFAULT 0,
   MfgNote VARCHAR(255) NULL
+);
 
 CREATE TABLE mfg_inspections (
+  ID {AUTO_ID},
   MfgInspectionOperType INT NOT NULL DEFAULT 0,
   MfgInspectionAcct BIGINT NOT NULL DEFAULT 0,
   MfgInspectionItemId BIGINT NOT NULL DEFAULT 0,
@@ -1126,16 +1145,20 @@ CREATE TABLE mfg_inspections (
   MfgInspectionInspectedAt DATETIME NULL,
   MfgInspectionInspectedBy BIGINT NOT NULL DEFAULT 0,
   MfgInspectionNote VARCHAR(1000) NULL
+);
 
 CREATE TABLE mfg_inspection_plans (
+  ID {AUTO_ID},
   MfgInspectionPlanItemId BIGINT NOT NULL DEFAULT 0,
   MfgInspectionPlanCharacteristic VARCHAR(255) NULL,
   MfgInspectionPlanMinValue DOUBLE NULL,
   MfgInspectionPlanMaxValue DOUBLE NULL,
   MfgInspectionPlanSampleSize DOUBLE NOT NULL DEFAULT 0,
   MfgInspectionPlanIsActive INT NOT NULL DEFAULT 0
+);
 
 CREATE TABLE mfg_nonconformances (
+  ID {AUTO_ID},
   MfgNonconformanceInspectionId BIGINT NOT NULL DEFAULT 0,
   MfgNonconformanceItemId BIGINT NOT NULL DEFAULT 0,
   MfgNonconformanceLotId BIGINT NOT NULL DEFAULT 0,
@@ -1145,8 +1168,10 @@ CREATE TABLE mfg_nonconformances (
   MfgNonconformanceNote VARCHAR(1000) NULL,
   MfgNonconformanceCreatedAt DATETIME NULL,
   MfgNonconformanceCreatedBy BIGINT NOT NULL DEFAULT 0
+);
 
 CREATE TABLE mfg_item_planning (
+  ID {AUTO_ID},
   MfgItemPlanningItemId BIGINT NOT NULL DEFAULT 0,
   MfgItemPlanningSupplierId BIGINT NOT NULL DEFAULT 0,
   MfgItemPlanningPlannerCode VARCHAR(50) NULL,
@@ -1155,15 +1180,19 @@ CREATE TABLE mfg_item_planning (
   MfgItemPlanningReorderPoint DOUBLE NOT NULL DEFAULT 0,
   MfgItemPlanningLotMultiple DOUBLE NOT NULL DEFAULT 0,
   MfgItemPlanningMinOrderQty DOUBLE NOT NULL DEFAULT 0
+);
 
 CREATE TABLE mfg_mrp_runs (
+  ID {AUTO_ID},
   ManufacturingMrpHorizon DATETIME NULL,
   ManufacturingMrpBucketDays INT NOT NULL DEFAULT 0,
   ManufacturingMrpCreatedAt DATETIME NULL,
   ManufacturingMrpShortages INT NOT NULL DEFAULT 0,
   ManufacturingMrpCreatedBy BIGINT NOT NULL DEFAULT 0
+);
 
 CREATE TABLE mfg_mrp_lines (
+  ID {AUTO_ID},
   ManufacturingMrpRunLineRun BIGINT NOT NULL DEFAULT 0,
   ManufacturingMrpLineItem BIGINT NOT NULL DEFAULT 0,
   ManufacturingMrpLineBucketStart DATETIME NULL,
@@ -1177,8 +1206,10 @@ CREATE TABLE mfg_mrp_lines (
   ManufacturingMrpLineReleaseDate DATETIME NULL,
   ManufacturingMrpLineSupplier BIGINT NOT NULL DEFAULT 0,
   ManufacturingMrpLineOrderedAcct BIGINT NOT NULL DEFAULT 0
+);
 
 CREATE TABLE mfg_lot_genealogy (
+  ID {AUTO_ID},
   ManufacturingLotProductionAcct BIGINT NOT NULL DEFAULT 0,
   ManufacturingLotProducedItem BIGINT NOT NULL DEFAULT 0,
   ManufacturingLotProducedLot BIGINT NOT NULL DEFAULT 0,
@@ -1186,4 +1217,4 @@ CREATE TABLE mfg_lot_genealogy (
   ManufacturingLotConsumedLot BIGINT NOT NULL DEFAULT 0,
   ManufacturingLotQuantity DOUBLE NOT NULL DEFAULT 0,
   ManufacturingLotAt DATETIME NULL
-
+);
