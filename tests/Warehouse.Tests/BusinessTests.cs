@@ -184,13 +184,15 @@ namespace Warehouse.Tests
 		}
 
 		[Fact]
-		public void TheAddinHostHasWarehouseAsRootWithTheExchangePoint ()
+		public void TheAddinHostHasWarehouseAsRootWithTheBusinessExtensionPoints ()
 		{
 			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
 
 			Assert.True (Mono.Addins.AddinManager.IsInitialized);
 			Mono.Addins.Addin root = Assert.Single (Mono.Addins.AddinManager.Registry.GetAddinRoots (), a => a.LocalId == "Warehouse");
-			Assert.Contains (root.Description.ExtensionPoints.Cast<Mono.Addins.Description.ExtensionPoint> (), p => p.Path == "/Warehouse/Business/Exchange");
+			var paths = root.Description.ExtensionPoints.Cast<Mono.Addins.Description.ExtensionPoint> ().Select (p => p.Path).ToList ();
+			foreach (string path in new [] { "Exchange", "DBUpdaterAddin", "PaymentProcessorAddon", "SearchCatalogItemAddin", "SellExtenderAddin", "BottleOpeningExtenderAddin", "Devices/CollectOperationData" })
+				Assert.Contains ("/Warehouse/Business/" + path, paths);
 		}
 
 		[Fact]
@@ -285,6 +287,20 @@ namespace Warehouse.Tests
 			ShiftSettingsGlobalDB loaded = ShiftSettingsGlobalDB.CurrentProfile (true);
 			Assert.Equal (new Dictionary<long, long> { { 3, 8 } }, loaded.PaymentsTypeCashBookEntity);
 			Assert.Single (CustomConfig.Get (ShiftSettingsGlobalDB.DEFAULT_CATEGORY_NAME));
+		}
+
+		[Fact]
+		public void DatesAndTimesAreReadBackAsTheyAreShown ()
+		{
+			var moment = new DateTime (2026, 3, 2, 15, 5, 0);
+
+			Assert.Equal (moment.Date, BusinessDomain.GetDateValue (BusinessDomain.GetFormattedDate (moment)));
+			Assert.Equal (moment.TimeOfDay, BusinessDomain.GetTimeValue (BusinessDomain.GetFormattedTime (moment)));
+			Assert.Equal (moment, BusinessDomain.GetDateTimeValue (BusinessDomain.GetFormattedDateTime (moment)));
+			Assert.Equal (DateTime.MinValue, BusinessDomain.GetDateValue ("not a date"));
+			Assert.Equal (TimeSpan.Zero, BusinessDomain.GetTimeValue (string.Empty));
+			BusinessDomain.AppConfiguration.Mode24Hours = false;
+			Assert.Equal (moment.TimeOfDay, BusinessDomain.GetTimeValue (BusinessDomain.GetFormattedTime (moment.TimeOfDay)));
 		}
 
 		[Fact]
