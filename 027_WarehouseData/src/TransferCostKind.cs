@@ -19,6 +19,5 @@ public enum TransferCostKind
     Internal = 3,    // own vehicle/own team — a booked handling cost (TransferPrevoz)
     // Other names of the kinds above, with the same value.
     Supplier = Carrier,
-    CashPaid = CashRegister,
     Account = Internal,
 }
