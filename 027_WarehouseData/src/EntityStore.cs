@@ -59,8 +59,11 @@ public abstract partial class DataProvider
         return id;
     }
 
-    /// <summary>Inserts an entity that has no Id yet, updates one that has.</summary>
-    protected void SaveEntity(string table, object entity)
+    /// <summary>
+    /// Inserts an entity that has no Id yet, updates one that has; with <paramref name="insertMissing"/>
+    /// an Id that no row has yet is inserted as it is.
+    /// </summary>
+    protected void SaveEntity(string table, object entity, bool insertMissing = false)
     {
         long id = Convert.ToInt64(entity.GetType().GetProperty("Id").GetValue(entity));
         if (id <= 0) {
@@ -70,7 +73,8 @@ public abstract partial class DataProvider
 
         EntityColumn[] columns = ColumnsOf(entity.GetType()).Where(c => c.Column != "ID").ToArray();
         DbParam[] values = columns.Select((c, i) => new DbParam("p" + i, c.Property.GetValue(entity))).Append(new DbParam("id", id)).ToArray();
-        ExecuteNonQuery($"UPDATE {table} SET {string.Join(", ", columns.Select((c, i) => $"`{c.Column}` = @p{i}"))} WHERE ID = @id", values);
+        if (ExecuteNonQuery($"UPDATE {table} SET {string.Join(", ", columns.Select((c, i) => $"`{c.Column}` = @p{i}"))} WHERE ID = @id", values) == 0 && insertMissing)
+            ExecuteNonQuery($"INSERT INTO {table} (ID, {string.Join(", ", columns.Select(c => "`" + c.Column + "`"))}) VALUES (@id, {string.Join(", ", columns.Select((c, i) => "@p" + i))})", values);
     }
 
     protected void DeleteEntity(string table, long id) => ExecuteNonQuery($"DELETE FROM {table} WHERE ID = @id", new DbParam("id", id));

@@ -1451,3 +1451,68 @@ CREATE TABLE mfg_lot_genealogy (
   ManufacturingLotQuantity DOUBLE NOT NULL DEFAULT 0,
   ManufacturingLotAt DATETIME NULL
 );
+
+-- What the handheld sales terminals work with: info cards, cash registers, terminals, projects, operators and goods prices.
+
+CREATE TABLE infkart (
+  ID {AUTO_ID},
+  CodKart VARCHAR(255) NULL,
+  Name VARCHAR(255) NULL,
+  IdVlad INT NOT NULL DEFAULT 0,
+  PartnerName VARCHAR(255) NULL,
+  Tipk INT NOT NULL DEFAULT 0,
+  Skid INT NOT NULL DEFAULT 0,
+  SumPokup INT NOT NULL DEFAULT 0,
+  BegDate DATETIME NULL,
+  EndDate DATETIME NULL,
+  Active INT NOT NULL DEFAULT 0,
+  Bonus INT NOT NULL DEFAULT 0,
+  Koment VARCHAR(255) NULL,
+  TextInCheck VARCHAR(255) NULL,
+  Deleted INT NOT NULL DEFAULT 0,
+  Nomrev INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE kassa (
+  ID {AUTO_ID},
+  Code VARCHAR(255) NULL,
+  Name VARCHAR(255) NULL,
+  IdRegistr INT NOT NULL DEFAULT 0,
+  IdSklad INT NOT NULL DEFAULT 0,
+  Summa INT NOT NULL DEFAULT 0,
+  Fiscal INT NOT NULL DEFAULT 0,
+  Proekts LONGBLOB NULL
+);
+
+CREATE TABLE posterm (
+  ID {AUTO_ID},
+  IdPOS VARCHAR(255) NULL,
+  Name VARCHAR(255) NULL,
+  IdFkassa INT NOT NULL DEFAULT 0,
+  IdnFkassa INT NOT NULL DEFAULT 0,
+  TabReviz LONGBLOB NULL
+);
+
+CREATE TABLE proekt (
+  ID {AUTO_ID},
+  Code VARCHAR(255) NULL,
+  Name VARCHAR(255) NULL
+);
+
+CREATE TABLE operpos (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  Passw VARCHAR(255) NULL,
+  Rights LONGBLOB NULL,
+  Deleted INT NOT NULL DEFAULT 0,
+  Nomrev INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE cenagoods (
+  ID {AUTO_ID},
+  TradePrice DOUBLE NOT NULL DEFAULT 0,
+  RegularPrice DOUBLE NOT NULL DEFAULT 0,
+  PlanDate DATETIME NULL,
+  Nomrev INT NOT NULL DEFAULT 0,
+  Peredal INT NOT NULL DEFAULT 0
+);

@@ -514,4 +514,32 @@ public class DataTests
         Assert.Null(PlatformHelper.RunApplication("/bin/sh", "-c true", false, string.Empty, null, false));
         Assert.Equal(PlatformTypes.Linux, PlatformHelper.Platform);
     }
+
+    private class TerminalPrices
+    {
+        [DbColumn(DataField.CenaGoodsId)] public int Id { get; set; }
+        [DbColumn(DataField.tradePrice)] public double TradePrice { get; set; }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void TerminalRecordsKeepTheIdsTheyAreGivenAndRegistersInUseStay(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.UpdateCenaGoods(new TerminalPrices { Id = 42, TradePrice = 1 });
+            Assert.Null(provider.GetCenaGoodsById<TerminalPrices>(42));
+            provider.AddUpdateCenaGoods(new TerminalPrices { Id = 42, TradePrice = 2 });
+            provider.AddUpdateCenaGoods(new TerminalPrices { Id = 42, TradePrice = 3 });
+            Assert.Equal(3, provider.GetCenaGoodsById<TerminalPrices>(42).TradePrice);
+            Assert.Equal(1, provider.ExecuteScalar<int>("SELECT COUNT(*) FROM cenagoods"));
+
+            provider.ExecuteNonQuery("INSERT INTO kassa (Code) VALUES ('K1'), ('K2')");
+            provider.ExecuteNonQuery("INSERT INTO posterm (IdPOS, IdFkassa) VALUES ('T1', 2)");
+            Assert.Equal(DeletePermission.Allowed, provider.CanDeleteKassa(1));
+            Assert.Equal(DeletePermission.InUse, provider.CanDeleteKassa(2));
+        } finally {
+            Drop(provider);
+        }
+    }
 }
