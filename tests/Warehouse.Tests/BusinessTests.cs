@@ -303,6 +303,61 @@ namespace Warehouse.Tests
 			Assert.Equal (moment.TimeOfDay, BusinessDomain.GetTimeValue (BusinessDomain.GetFormattedTime (moment.TimeOfDay)));
 		}
 
+		/// <summary>
+		/// Takes one e-mail on a loopback port as an SMTP server would, and gives back the lines
+		/// the client sent.
+		/// </summary>
+		private static System.Threading.Tasks.Task<string> ReceiveOneEmail (out int port)
+		{
+			var listener = new System.Net.Sockets.TcpListener (System.Net.IPAddress.Loopback, 0);
+			listener.Start ();
+			port = ((System.Net.IPEndPoint) listener.LocalEndpoint).Port;
+			return System.Threading.Tasks.Task.Run (() => {
+				using (var client = listener.AcceptTcpClient ())
+				using (var reader = new StreamReader (client.GetStream ()))
+				using (var writer = new StreamWriter (client.GetStream ()) { AutoFlush = true, NewLine = "\r\n" }) {
+					var received = new System.Text.StringBuilder ();
+					writer.WriteLine ("220 localhost");
+					bool data = false;
+					for (string line; (line = reader.ReadLine ()) != null;) {
+						received.AppendLine (line);
+						if (data) {
+							if (line == ".") {
+								data = false;
+								writer.WriteLine ("250 queued");
+							}
+						} else if (line.StartsWith ("DATA")) {
+							data = true;
+							writer.WriteLine ("354 go on");
+						} else if (line.StartsWith ("QUIT")) {
+							writer.WriteLine ("221 bye");
+							break;
+						} else
+							writer.WriteLine ("250 ok");
+					}
+					listener.Stop ();
+					return received.ToString ();
+				}
+			});
+		}
+
+		[Fact]
+		public void EmailIsSentThroughTheConfiguredSmtpServer ()
+		{
+			ConfigurationHolder config = BusinessDomain.AppConfiguration;
+			Assert.Equal (EmailResult.NoSmtpServer, EmailServer.SendEmail ("guest@example.com", "Hi", "Body", out _));
+			var received = ReceiveOneEmail (out int port);
+			config.SmtpServer = "127.0.0.1";
+			config.SmtpPort = port;
+			config.EmailSender = "shop@example.com";
+
+			Assert.Equal (EmailResult.Success, EmailServer.SendEmail ("guest@example.com", "Your card expires", "Body", out string error));
+			string dialogue = received.Result;
+			Assert.Contains ("RCPT TO:<guest@example.com>", dialogue);
+			Assert.Contains ("Subject: Your card expires", dialogue);
+			Assert.Equal (EmailResult.InvalidAddress, EmailServer.SendEmail ("not an address", "Hi", "Body", out error));
+		}
+
 		[Fact]
 		public void TranslatorReadsTheCompiledCatalogOfTheLanguage ()
 		{

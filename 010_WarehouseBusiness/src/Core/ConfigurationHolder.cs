@@ -102,6 +102,16 @@ namespace Warehouse.Business
 		[ConfigurationMember ("")]
 		public string BackupFolder { get; set; }
 
+		[ConfigurationMember ("")]
+		public string SmtpServer { get; set; }
+
+		[ConfigurationMember ("25")]
+		public int SmtpPort { get; set; }
+
+		/// <summary>The address e-mail is sent from.</summary>
+		[ConfigurationMember ("")]
+		public string EmailSender { get; set; }
+
 		#endregion
 
 		protected ConfigurationHolder ()

@@ -1,4 +1,5 @@
 using System;
+using Warehouse.Data;
 namespace Warehouse.Business.Operations
 { 
 	public class MessageEventArgs: EventArgs
