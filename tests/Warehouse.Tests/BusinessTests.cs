@@ -127,6 +127,9 @@ namespace Warehouse.Tests
 			Assert.Equal (User.DefaultId, owner.Id);
 			Assert.Equal (Location.DefaultId, Location.GetDefaultId ());
 			Assert.Equal (Partner.DefaultId, Partner.GetDefaultId ());
+			Assert.NotNull (BusinessDomain.CurrentCompany);
+			Assert.Equal (1, Currency.Default.ExchangeRate);
+			Assert.Equal (BasePaymentType.Cash, PaymentType.GetById (new Payment ().TypeId).BaseType);
 			Assert.False (BusinessDomain.TryConnect (BusinessDomain.AppConfiguration.DbProvider, BusinessDomain.AppConfiguration.DbServer,
 				BusinessDomain.AppConfiguration.DbServerPort, BusinessDomain.AppConfiguration.DbUser, BusinessDomain.AppConfiguration.DbPassword, "no_such_database"));
 		}

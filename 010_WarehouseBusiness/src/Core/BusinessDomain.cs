@@ -189,7 +189,8 @@ namespace Warehouse.Business
 
 		/// <summary>
 		/// Puts in a new database what the first login needs (an owner without a password, a
-		/// location, a partner and a VAT group) and tells the handlers.
+		/// location, a partner, a VAT group, the company, the base currency and the ways to pay,
+		/// cash first) and tells the handlers.
 		/// </summary>
 		public static void OnDatabaseCreated ()
 		{
@@ -197,6 +198,11 @@ namespace Warehouse.Business
 			new Location { Name = Translator.GetString ("Default location") }.CommitChanges ();
 			new Partner { Name = Translator.GetString ("Default partner") }.CommitChanges ();
 			new VATGroup { Name = Translator.GetString ("Default VAT group") }.CommitChanges ();
+			new CompanyRecord { Name = Translator.GetString ("Default company"), IsDefault = true }.CommitChanges ();
+			new Currency { Name = Translator.GetString ("Default currency"), ExchangeRate = 1 }.CommitChanges ();
+			new PaymentType { Name = Translator.GetString ("Cash"), BaseType = BasePaymentType.Cash }.CommitChanges ();
+			new PaymentType { Name = Translator.GetString ("Card"), BaseType = BasePaymentType.Card }.CommitChanges ();
+			new PaymentType { Name = Translator.GetString ("Bank transfer"), BaseType = BasePaymentType.BankTransfer }.CommitChanges ();
 			DatabaseCreated?.Invoke (null, EventArgs.Empty);
 		}
 
