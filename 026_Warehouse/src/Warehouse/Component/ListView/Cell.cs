@@ -24,6 +24,11 @@ namespace Warehouse.Component.ListView
 
         public bool IsEditable { get; set; }
 
+        /// <summary>
+        /// Styles the text of this cell's column; asked before the ListView's own provider.
+        /// </summary>
+        public CellStyleProvider CellStyleProvider { get; set; }
+
         public Column ParentColumn
         {
             get { return parentColumn; }
@@ -102,5 +107,35 @@ namespace Warehouse.Component.ListView
         }
 
         public abstract void ReleaseEditor ();
+
+        /// <summary>
+        /// A mouse press on a cell of this column; the column's ButtonPressEvent handlers see it.
+        /// </summary>
+        protected internal virtual void OnButtonPressEvent (CellButtonPressEventArgs args)
+        {
+            parentColumn?.OnButtonPress (args);
+        }
+
+        /// <summary>
+        /// A key pressed on a cell of this column, or in its editor; the column's KeyPressEvent
+        /// handlers see it.
+        /// </summary>
+        protected internal virtual void OnKeyPressEvent (CellKeyPressEventArgs args)
+        {
+            parentColumn?.OnKeyPress (args);
+        }
+
+        /// <summary>
+        /// Ends the edit of the ListView with <paramref name="newValue"/>; false when it refuses.
+        /// </summary>
+        public virtual bool EndCellEdit (object newValue)
+        {
+            return parentColumn?.ParentListView?.EndCellEdit (newValue) ?? false;
+        }
+
+        public virtual void CancelCellEdit ()
+        {
+            parentColumn?.ParentListView?.CancelCellEdit ();
+        }
     }
 }

@@ -1,17 +1,33 @@
 namespace Warehouse.Component.ListView
 {
     /// <summary>
-    /// A mouse button pressed on a cell.
+    /// A mouse button pressed on a cell. Setting RetVal marks the press as handled.
     /// </summary>
-    public class CellButtonPressEventArgs : CellEventArgs
+    public class CellButtonEventArgs : CellEventArgs
     {
         public Gdk.EventButton EventButton { get; }
         public object RetVal { get; set; }
 
-        public CellButtonPressEventArgs (CellPosition cell, Gdk.EventButton eventButton)
+        public CellButtonEventArgs (CellPosition cell, Gdk.EventButton eventButton)
             : base (cell)
         {
             EventButton = eventButton;
+        }
+    }
+
+    /// <summary>
+    /// The press that a ListView hands to the cell and the column under the pointer.
+    /// </summary>
+    public class CellButtonPressEventArgs : CellButtonEventArgs
+    {
+        public CellButtonPressEventArgs (CellPosition cell, Gdk.EventButton eventButton)
+            : base (cell, eventButton)
+        {
+        }
+
+        public CellButtonPressEventArgs (int column, int row, Gdk.EventButton eventButton)
+            : base (new CellPosition (column, row), eventButton)
+        {
         }
     }
 }

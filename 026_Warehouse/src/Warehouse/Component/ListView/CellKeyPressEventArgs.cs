@@ -9,8 +9,17 @@ namespace Warehouse.Component.ListView
     public class CellKeyPressEventArgs : CellEventArgs
     {
         public Gdk.EventKey EventKey { get; }
-        public Entry Entry { get; }
+        public Entry Entry { get; set; }
         public object RetVal { get; set; }
+        /// <summary>
+        /// The arguments of the Gtk key press that this one was made from, if any.
+        /// </summary>
+        public KeyPressEventArgs SignalArgs { get; set; }
+
+        public CellKeyPressEventArgs (int column, int row, Entry entry, Gdk.EventKey eventKey)
+            : this (new CellPosition (column, row), eventKey, entry)
+        {
+        }
 
         public CellKeyPressEventArgs (CellPosition cell, Gdk.EventKey eventKey, Entry entry)
             : base (cell)

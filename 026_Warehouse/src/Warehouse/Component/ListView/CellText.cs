@@ -1,3 +1,4 @@
+using System;
 using Gtk;
 
 namespace Warehouse.Component.ListView
@@ -18,6 +19,37 @@ namespace Warehouse.Component.ListView
         public CellText (string propertyName)
             : base (propertyName)
         {
+        }
+
+        public event EventHandler<TextRequestEventArgs> ObjectToStringRequest;
+        public event EventHandler<TextRequestEventArgs> ObjectToEditStringRequest;
+        public event EventHandler<TextRequestEventArgs> ParseTextRequest;
+
+        public override string ObjectToString (CellPosition position, object value)
+        {
+            if (ObjectToStringRequest == null)
+                return base.ObjectToString (position, value);
+            var args = new TextRequestEventArgs (position, value, base.ObjectToString (position, value));
+            ObjectToStringRequest (this, args);
+            return args.Text;
+        }
+
+        public override string ObjectToEditString (CellPosition position, object value)
+        {
+            if (ObjectToEditStringRequest == null)
+                return ObjectToString (position, value);
+            var args = new TextRequestEventArgs (position, value, base.ObjectToString (position, value));
+            ObjectToEditStringRequest (this, args);
+            return args.Text;
+        }
+
+        public override object ParseObject (string text)
+        {
+            if (ParseTextRequest == null)
+                return base.ParseObject (text);
+            var args = new TextRequestEventArgs (ParentColumn?.ParentListView?.EditedCell ?? CellPosition.Empty, text, text);
+            ParseTextRequest (this, args);
+            return args.Obj;
         }
 
         public override object EditValue
@@ -80,7 +112,7 @@ namespace Warehouse.Component.ListView
             layout.Width = (int) ((cellWidth - HPadding * 2) * Pango.Scale.PangoScale);
             layout.Ellipsize = EllipsizeMode;
             layout.Alignment = Alignment;
-            layout.SetText (text);
+            layout.SetMarkup (ParentColumn.ParentListView.QueryCellStyle (state, position).GetMarkup (text));
             layout.GetPixelSize (out int _, out int height);
 
             Gdk.Color color = context.Widget.Style.Text (state);

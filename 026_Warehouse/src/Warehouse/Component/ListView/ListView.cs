@@ -64,12 +64,29 @@ namespace Warehouse.Component.ListView
         public bool AllowMultipleSelect { get; set; }
         public bool RulesHint { get; set; }
         public bool DisableEdit { get; set; }
+        /// <summary>
+        /// When set, cells leave starting and ending edits to the ListView's owner.
+        /// </summary>
+        public bool ManualEditControl { get; set; }
+        public CellStyleProvider CellStyleProvider { get; set; }
         public bool HeaderVisible { get; set; } = true;
         public bool FooterVisible { get; set; }
 
         public int RowCount => model?.Count ?? 0;
 
         public object GetRowObject (int row) => model != null && row >= 0 && row < model.Count ? model [row] : null;
+
+        /// <summary>
+        /// The style of the text of <paramref name="cell"/>: the column cell's provider decides,
+        /// else the ListView's; without either the text is plain.
+        /// </summary>
+        public PangoStyle QueryCellStyle (StateType state, CellPosition cell)
+        {
+            var args = new CellStyleQueryEventArgs (state, cell) { RowObject = GetRowObject (cell.Row) };
+            CellStyleProvider provider = cell.Column >= 0 && cell.Column < columnController.Count ? columnController [cell.Column].ListCell.CellStyleProvider : null;
+            (provider ?? CellStyleProvider)?.Invoke (this, args);
+            return args.Style ?? new PangoStyle ();
+        }
 
         #region Focus and navigation
 
@@ -280,7 +297,7 @@ namespace Warehouse.Component.ListView
             if (!editedCell.IsValid)
                 return false;
             var args = new CellKeyPressEventArgs (editedCell, eventKey, entry);
-            columnController [editedCell.Column].OnKeyPress (args);
+            columnController [editedCell.Column].ListCell.OnKeyPressEvent (args);
             if (args.RetVal != null)
                 return true;
             switch (eventKey.Key) {
@@ -299,11 +316,20 @@ namespace Warehouse.Component.ListView
 
         #region Events
 
+        /// <summary>
+        /// Handles <paramref name="evnt"/> as if pressed on the ListView, e.g. an arrow key from a
+        /// cell's editor.
+        /// </summary>
+        public bool OnKeyPress (EventKey evnt)
+        {
+            return OnKeyPressEvent (evnt);
+        }
+
         protected override bool OnKeyPressEvent (EventKey evnt)
         {
             if (focusedCell.IsValid && focusedCell.Column < columnController.Count) {
                 var args = new CellKeyPressEventArgs (focusedCell, evnt, null);
-                columnController [focusedCell.Column].OnKeyPress (args);
+                columnController [focusedCell.Column].ListCell.OnKeyPressEvent (args);
                 if (args.RetVal != null)
                     return true;
             }
@@ -318,7 +344,7 @@ namespace Warehouse.Component.ListView
             if (!cell.IsValid)
                 return base.OnButtonPressEvent (evnt);
             var args = new CellButtonPressEventArgs (cell, evnt);
-            columnController [cell.Column].OnButtonPress (args);
+            columnController [cell.Column].ListCell.OnButtonPressEvent (args);
             if (args.RetVal != null)
                 return true;
             if (editedCell.IsValid && editedCell != cell)
