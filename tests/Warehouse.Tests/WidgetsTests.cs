@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -219,6 +220,62 @@ namespace Warehouse.Tests
             Assert.Equal (0, book.PagesCount);
             Assert.True (book.NoPagesWidget.Visible);
             window.Destroy ();
+        }
+        private static Gdk.EventKey MakeKey (Gdk.Key key)
+        {
+            Gdk.Event evnt = Gdk.EventHelper.New (Gdk.EventType.KeyPress);
+            // GdkEventKey: state and keyval follow type, window, send_event and time.
+            System.Runtime.InteropServices.Marshal.WriteInt32 (evnt.Handle, 2 * System.IntPtr.Size + 12, (int) key);
+            return new Gdk.EventKey (evnt.Handle);
+        }
+
+        [Fact]
+        public void GridNavigatorMovesTheEditOverEditableCellsAndKeepsRefusedValues ()
+        {
+            var model = new List<Row> { new Row { Name = "a", Code = "x" }, new Row { Name = "b", Code = "y" } };
+            var listView = new ListView { CellsFucusable = true };
+            listView.ColumnController.Add (new Column ("Name", new CellText ("Name") { IsEditable = true }, 1));
+            listView.ColumnController.Add (new Column ("Hidden", new CellText ("Code") { IsEditable = true }, 1) { Visible = false });
+            listView.ColumnController.Add (new Column ("Fixed", new CellText ("Code"), 1));
+            listView.ColumnController.Add (new Column ("Code", new CellText ("Code") { IsEditable = true }, 1));
+            listView.Model = model;
+            var nav = new GridNavigator (listView, (row, column) => listView.BeginCellEdit (new CellEventArgs (column, row)),
+                rowCreator: () => { model.Add (new Row ()); return true; });
+
+            Assert.True (nav.EditNext (0, 0, Gdk.Key.Return));
+            Assert.Equal (new CellPosition (3, 0), listView.EditedCell);
+            Assert.True (nav.EditNext (3, 0, Gdk.Key.Return));
+            Assert.Equal (new CellPosition (0, 1), listView.EditedCell);
+            nav.CanCreateNewRow = () => false;
+            Assert.False (nav.EditNext (3, 1, Gdk.Key.Return));
+            Assert.Equal (2, model.Count);
+            nav.CanCreateNewRow = null;
+            Assert.True (nav.EditNext (3, 1, Gdk.Key.Return));
+            Assert.Equal (new CellPosition (0, 2), listView.EditedCell);
+            Assert.True (nav.EditPrev (0, 2, Gdk.Key.Left));
+            Assert.Equal (new CellPosition (3, 1), listView.EditedCell);
+            Assert.False (nav.EditPrev (0, 0, Gdk.Key.Left));
+
+            listView.ColumnController [0].EditNext += (row, key) => row == 0;
+            Assert.True (nav.EditNext (0, 0, Gdk.Key.Return));
+            Assert.Equal (new CellPosition (3, 1), listView.EditedCell);
+
+            var cell = (CellText) listView.ColumnController [3].ListCell;
+            cell.Entry.Text = "bad";
+            var stored = new List<string> ();
+            Func<CellPosition, string, bool> evaluate = (position, text) => { stored.Add (text); return text != "bad"; };
+            var args = new CellKeyPressEventArgs (listView.EditedCell, MakeKey (Gdk.Key.Return), cell.Entry);
+            nav.ColumnKeyPress (args, evaluate);
+            Assert.Equal (new CellPosition (3, 1), listView.EditedCell);
+            Assert.NotNull (args.RetVal);
+            cell.Entry.Text = "bad";
+            string chosen = null;
+            nav.ColumnKeyPress (new CellKeyPressEventArgs (listView.EditedCell, MakeKey (Gdk.Key.Tab), cell.Entry), evaluate, (text, useCell) => chosen = text);
+            Assert.Equal ("bad", chosen);
+            cell.Entry.Text = "good";
+            nav.ColumnKeyPress (new CellKeyPressEventArgs (listView.EditedCell, MakeKey (Gdk.Key.Tab), cell.Entry), evaluate);
+            Assert.Equal (new CellPosition (0, 2), listView.EditedCell);
+            Assert.Equal (new [] { "bad", "bad", "good" }, stored);
         }
     }
 }

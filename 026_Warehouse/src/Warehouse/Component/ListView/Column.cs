@@ -54,6 +54,14 @@ namespace Warehouse.Component.ListView
         public event EventHandler<CellButtonPressEventArgs> ButtonPressEvent;
         public event EventHandler<CellEditEndEventArgs> CellEditEnd;
 
+        /// <summary>
+        /// Asked before the edit moves on from a cell of this column (row, key); true when the
+        /// handler moved it itself.
+        /// </summary>
+        public event Func<int, Gdk.Key, bool> EditNext;
+
+        internal bool OnEditNext (int row, Gdk.Key key) => EditNext?.Invoke (row, key) ?? false;
+
         internal void OnKeyPress (CellKeyPressEventArgs args) => KeyPressEvent?.Invoke (this, args);
 
         internal void OnButtonPress (CellButtonPressEventArgs args) => ButtonPressEvent?.Invoke (this, args);
