@@ -11,7 +11,7 @@ using Window = Gtk.Window;
 using Timer = System.Timers.Timer;
 using WindowType = Gtk.WindowType;
 
-namespace Warehouse.Widgets {
+namespace Warehouse.Component {
 	
 	public partial class CustomToolTip : Window {
 

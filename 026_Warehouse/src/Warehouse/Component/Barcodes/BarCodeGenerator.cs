@@ -11,7 +11,7 @@ using ZXing.QrCode;
 using ZXing.QrCode.Internal;
 using ZXing.Rendering;
 
-namespace Warehouse.Component.Barcodes
+namespace Warehouse.Component
 {
 	/// <summary>
 	/// Builds the barcode image.

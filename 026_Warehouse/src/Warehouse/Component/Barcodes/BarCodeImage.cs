@@ -1,6 +1,6 @@
 using Cairo;
 
-namespace Warehouse.Component.Barcodes
+namespace Warehouse.Component
 {
 	/// <summary>
 	/// A barcode, ready to be shown.

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using Cairo;
 
-namespace Warehouse.Component.Barcodes
+namespace Warehouse.Component
 {
 	/// <summary>
 	/// Everything that decides what a barcode looks like.

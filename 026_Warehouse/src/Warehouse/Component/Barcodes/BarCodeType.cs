@@ -1,4 +1,4 @@
-namespace Warehouse.Component.Barcodes
+namespace Warehouse.Component
 {
 	/// <summary>
 	/// Standard25 and PostNet always fail validation and cannot be drawn.

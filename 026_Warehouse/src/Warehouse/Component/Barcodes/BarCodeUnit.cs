@@ -1,4 +1,4 @@
-namespace Warehouse.Component.Barcodes
+namespace Warehouse.Component
 {
 	/// <summary>
 	/// Pixel values are used as they are; the rest are scaled at 96 dpi.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Warehouse.Component.Barcodes
+namespace Warehouse.Component
 {
 	[Flags]
 	public enum TextPosition
