@@ -221,6 +221,27 @@ namespace Warehouse.Tests
             Assert.True (book.NoPagesWidget.Visible);
             window.Destroy ();
         }
+        [Fact]
+        public void ListViewCellTextComesFromLookupsAndRequestsAndStyleFromTheCellFirst ()
+        {
+            var lookup = new CellTextLookup<string> ("Code") { Lookup = new Dictionary<string, string> { { "x", "ex" } } };
+            var name = new CellText ("Name");
+            name.ObjectToStringRequest += (s, e) => e.Text = e.Cell.Row + ":" + e.Text;
+            var listView = new ListView ();
+            listView.ColumnController.Add (new Column ("Name", name, 1));
+            listView.ColumnController.Add (new Column ("Code", lookup, 1));
+            listView.Model = new List<Row> { new Row { Name = "a", Code = "x" }, new Row { Name = "b", Code = "y" } };
+            Assert.Equal ("ex", lookup.ObjectToString (new CellPosition (1, 0), "x"));
+            Assert.Equal ("y", lookup.ObjectToString (new CellPosition (1, 1), "y"));
+            Assert.Equal ("1:b", name.ObjectToString (new CellPosition (0, 1), "b"));
+
+            listView.CellStyleProvider = (s, e) => e.Style = new PangoStyle { Bold = ((Row) e.RowObject).Name == "b" };
+            lookup.CellStyleProvider = (s, e) => e.Style = new PangoStyle { Italic = true };
+            Assert.True (listView.QueryCellStyle (StateType.Normal, new CellPosition (0, 1)).Bold);
+            Assert.False (listView.QueryCellStyle (StateType.Normal, new CellPosition (0, 0)).Bold);
+            Assert.True (listView.QueryCellStyle (StateType.Normal, new CellPosition (1, 1)).Italic);
+        }
+
         private static Gdk.EventKey MakeKey (Gdk.Key key)
         {
             Gdk.Event evnt = Gdk.EventHelper.New (Gdk.EventType.KeyPress);

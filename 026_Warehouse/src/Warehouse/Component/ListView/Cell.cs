@@ -114,6 +114,7 @@ namespace Warehouse.Component.ListView
         protected internal virtual void OnButtonPressEvent (CellButtonPressEventArgs args)
         {
             parentColumn?.OnButtonPress (args);
+            parentColumn?.ParentListView?.OnCellButtonPress (args);
         }
 
         /// <summary>
@@ -123,6 +124,7 @@ namespace Warehouse.Component.ListView
         protected internal virtual void OnKeyPressEvent (CellKeyPressEventArgs args)
         {
             parentColumn?.OnKeyPress (args);
+            parentColumn?.ParentListView?.OnCellKeyPress (args);
         }
 
         /// <summary>

@@ -1,5 +1,7 @@
 namespace Warehouse.Component.ListView
 {
+    public delegate void CellButtonPressEventHandler (object sender, CellButtonPressEventArgs args);
+
     /// <summary>
     /// A mouse button pressed on a cell. Setting RetVal marks the press as handled.
     /// </summary>

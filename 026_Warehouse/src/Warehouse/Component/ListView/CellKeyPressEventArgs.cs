@@ -2,6 +2,8 @@ using Gtk;
 
 namespace Warehouse.Component.ListView
 {
+    public delegate void CellKeyPressEventHandler (object sender, CellKeyPressEventArgs args);
+
     /// <summary>
     /// A key pressed on a cell, while it is edited (Entry is then its editor) or while it has the
     /// focus. Setting RetVal marks the key as handled.

@@ -50,8 +50,8 @@ namespace Warehouse.Component.ListView
             internal set { parentListView = value; }
         }
 
-        public event EventHandler<CellKeyPressEventArgs> KeyPressEvent;
-        public event EventHandler<CellButtonPressEventArgs> ButtonPressEvent;
+        public event CellKeyPressEventHandler KeyPressEvent;
+        public event CellButtonPressEventHandler ButtonPressEvent;
         public event EventHandler<CellEditEndEventArgs> CellEditEnd;
 
         /// <summary>

@@ -108,6 +108,16 @@ namespace Warehouse.Component.ListView
         public event EventHandler<CellEventArgs> CellFocusIn;
 
         /// <summary>
+        /// Keys and clicks on any cell, after the cell's column has seen them.
+        /// </summary>
+        public event CellKeyPressEventHandler CellKeyPressEvent;
+        public event CellButtonPressEventHandler CellButtonPressEvent;
+
+        internal void OnCellKeyPress (CellKeyPressEventArgs args) => CellKeyPressEvent?.Invoke (this, args);
+
+        internal void OnCellButtonPress (CellButtonPressEventArgs args) => CellButtonPressEvent?.Invoke (this, args);
+
+        /// <summary>
         /// Gives the focus to <paramref name="row"/>, in the focused column, scrolling it into
         /// view when asked.
         /// </summary>
