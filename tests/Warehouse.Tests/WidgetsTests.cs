@@ -242,6 +242,26 @@ namespace Warehouse.Tests
             Assert.True (listView.QueryCellStyle (StateType.Normal, new CellPosition (1, 1)).Italic);
         }
 
+        [Fact]
+        public void BarCodeGeneratorDrawsValidDataAndRefusesTheRest ()
+        {
+            var settings = new BarCodeSettings { Type = BarCodeType.Ean13, Data = "5901234123457" };
+            var generator = new BarCodeGenerator (settings);
+            Assert.Equal (95, generator.LinearModules (out bool [] guards, out _).Length);
+            Assert.True (guards [0] && guards [47] && !guards [10]);
+            using (var surface = new Cairo.ImageSurface (Cairo.Format.Argb32, 1, 1))
+            using (var context = new Cairo.Context (surface))
+            using (Pango.Layout layout = Pango.CairoHelper.CreateLayout (context)) {
+                BarCodeImage image = generator.GenerateImage (layout);
+                Assert.True (image.Width >= 95 && image.Height > 0);
+            }
+
+            settings.Data = "59012341234AB";
+            Assert.False (generator.TestRender (out string error));
+            Assert.NotNull (error);
+            Assert.Throws<FormatException> (() => generator.GenerateImage (null));
+        }
+
         private static Gdk.EventKey MakeKey (Gdk.Key key)
         {
             Gdk.Event evnt = Gdk.EventHelper.New (Gdk.EventType.KeyPress);

@@ -51,6 +51,7 @@ namespace Warehouse.Component
         /// A size in points that takes the place of Size.
         /// </summary>
         public float? ExactSize { get; set; }
+        public string FontFamily { get; set; }
         public ColorD? Color { get; set; }
         public bool Bold { get; set; }
         public bool Italic { get; set; }
@@ -101,6 +102,8 @@ namespace Warehouse.Component
         {
             string body = escape ? GLib.Markup.EscapeText (text ?? string.Empty) : text ?? string.Empty;
             var span = new StringBuilder ("<span");
+            if (!string.IsNullOrEmpty (FontFamily))
+                span.AppendFormat (" font_family=\"{0}\"", GLib.Markup.EscapeText (FontFamily));
             if (ExactSize.HasValue)
                 span.AppendFormat (CultureInfo.InvariantCulture, " size=\"{0}\"", (int) Math.Round (ExactSize.Value * 1024));
             else if (Size != TextSize.Default && Size != TextSize.Normal && Size != TextSize.Regular)

@@ -10,6 +10,7 @@ using ZXing.OneD;
 using ZXing.QrCode;
 using ZXing.QrCode.Internal;
 using ZXing.Rendering;
+using FormatException = System.FormatException;
 
 namespace Warehouse.Component
 {
