@@ -262,6 +262,18 @@ namespace Warehouse.Tests
             Assert.Throws<FormatException> (() => generator.GenerateImage (null));
         }
 
+        [Fact]
+        public void AvailableLocalesAreTheCultureFoldersHoldingThePackage ()
+        {
+            string folder = Path.Combine (Path.GetTempPath (), Path.GetRandomFileName ());
+            foreach (string [] file in new [] { new [] { "de", "pkg" }, new [] { "bg_BG", "pkg" }, new [] { "fr", "other" }, new [] { "qq-nothing", "pkg" } }) {
+                Directory.CreateDirectory (Path.Combine (folder, file [0], "LC_MESSAGES"));
+                File.WriteAllText (Path.Combine (folder, file [0], "LC_MESSAGES", file [1] + ".mo"), string.Empty);
+            }
+            Assert.Equal (new [] { "bg-BG", "de" }, ComponentHelper.GetAvailableLocales ("pkg", folder).Select (c => c.Name));
+            Assert.Empty (ComponentHelper.GetAvailableLocales ("pkg", Path.Combine (folder, "none")));
+        }
+
         private static Gdk.EventKey MakeKey (Gdk.Key key)
         {
             Gdk.Event evnt = Gdk.EventHelper.New (Gdk.EventType.KeyPress);

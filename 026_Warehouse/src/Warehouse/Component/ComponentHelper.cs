@@ -352,6 +352,28 @@ namespace Warehouse.Component
         #endregion
 
         /// <summary>
+        /// The cultures that <paramref name="folder"/> holds a translation of
+        /// <paramref name="packageName"/> for: folder/&lt;culture&gt;/LC_MESSAGES/&lt;package&gt;.mo.
+        /// Folders named after no known culture are skipped.
+        /// </summary>
+        public static IEnumerable<System.Globalization.CultureInfo> GetAvailableLocales (string packageName, string folder)
+        {
+            if (string.IsNullOrEmpty (folder) || !Directory.Exists (folder))
+                yield break;
+            foreach (string directory in Directory.GetDirectories (folder).OrderBy (d => d, StringComparer.Ordinal)) {
+                if (!File.Exists (Path.Combine (directory, "LC_MESSAGES", packageName + ".mo")))
+                    continue;
+                System.Globalization.CultureInfo culture;
+                try {
+                    culture = System.Globalization.CultureInfo.GetCultureInfo (Path.GetFileName (directory).Replace ('_', '-'));
+                } catch (System.Globalization.CultureNotFoundException) {
+                    continue;
+                }
+                yield return culture;
+            }
+        }
+
+        /// <summary>
         /// Closes every open dialog window, or only those transient for <paramref name="parent"/>.
         /// </summary>
         public static void CloseAllDialogs (Window parent = null)
