@@ -9,8 +9,16 @@ namespace Warehouse.Tests
     /// Runs a program start from its Main in a child process (Gtk# lives once a process), with its
     /// own home folder, and answers the dialogs the way a user would.
     /// </summary>
-    public class StartTests
+    public class StartTests : IDisposable
     {
+        readonly List<string> homes = new List<string> ();
+
+        public void Dispose ()
+        {
+            foreach (string home in homes)
+                Directory.Delete (home, true);
+        }
+
         static readonly string root = Path.GetFullPath (Path.Combine (AppContext.BaseDirectory, "../../../../.."));
 
         /// <summary>
@@ -107,10 +115,11 @@ namespace Warehouse.Tests
             return provider;
         }
 
-        static string NewHome ()
+        string NewHome ()
         {
             string home = Path.Combine (Path.GetTempPath (), "minelor-" + Guid.NewGuid ().ToString ("N"));
             Directory.CreateDirectory (home);
+            homes.Add (home);
             return home;
         }
 
