@@ -32,7 +32,8 @@ CREATE TABLE objects (
   PriceGroup INT NOT NULL DEFAULT 0,
   IsVeryUsed INT NOT NULL DEFAULT 0,
   GroupID BIGINT NOT NULL DEFAULT 1,
-  Deleted INT NOT NULL DEFAULT 0
+  Deleted INT NOT NULL DEFAULT 0,
+  Guid VARCHAR(64) NULL
 );
 
 CREATE TABLE partners (
@@ -48,7 +49,8 @@ CREATE TABLE partners (
   Bulstat VARCHAR(255) NOT NULL DEFAULT '',
   PriceGroup INT NOT NULL DEFAULT 0,
   GroupID BIGINT NOT NULL DEFAULT 1,
-  Deleted INT NOT NULL DEFAULT 0
+  Deleted INT NOT NULL DEFAULT 0,
+  Guid VARCHAR(64) NULL
 );
 
 CREATE TABLE vatgroups (
@@ -71,7 +73,8 @@ CREATE TABLE goods (
   TaxGroup BIGINT NOT NULL DEFAULT 1,
   Type INT NOT NULL DEFAULT 0,
   GroupID BIGINT NOT NULL DEFAULT 1,
-  Deleted INT NOT NULL DEFAULT 0
+  Deleted INT NOT NULL DEFAULT 0,
+  Guid VARCHAR(64) NULL
 );
 
 CREATE TABLE users (
@@ -178,8 +181,26 @@ CREATE TABLE kds_lines (
 
 CREATE TABLE goodsgroups (
   ID {AUTO_ID},
+  Code VARCHAR(255) NOT NULL DEFAULT '',
   Name VARCHAR(255) NOT NULL DEFAULT '',
-  Code VARCHAR(255) NOT NULL DEFAULT ''
+  ParentCode VARCHAR(255) NOT NULL DEFAULT '',
+  Guid VARCHAR(64) NULL
+);
+
+CREATE TABLE partnersgroups (
+  ID {AUTO_ID},
+  Code VARCHAR(255) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  ParentCode VARCHAR(255) NOT NULL DEFAULT '',
+  Guid VARCHAR(64) NULL
+);
+
+CREATE TABLE objectsgroups (
+  ID {AUTO_ID},
+  Code VARCHAR(255) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  ParentCode VARCHAR(255) NOT NULL DEFAULT '',
+  Guid VARCHAR(64) NULL
 );
 
 -- Human resources: the employee's file.
@@ -199,11 +220,6 @@ CREATE TABLE hr_contract_types (
   ID {AUTO_ID},
   Name VARCHAR(255) NOT NULL DEFAULT '',
   IsActive INT NOT NULL DEFAULT 1
-);
-
-CREATE TABLE hr_contracts (
-  ID {AUTO_ID},
-  ContractTypeID BIGINT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE hr_deduction_plans (
@@ -467,4 +483,738 @@ CREATE TABLE fixed_asset_movements (
   ApprovedBy BIGINT NOT NULL DEFAULT 0,
   ApprovedAt DATETIME NULL,
   AppliedAt DATETIME NULL
+);
+
+-- Human resources: the organisation, employees, leave, attendance, contracts, payroll and the punch clock.
+CREATE TABLE hr_attendance (
+  ID {AUTO_ID},
+  EmployeeId BIGINT NOT NULL DEFAULT 0,
+  Date DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  Hours DOUBLE NOT NULL DEFAULT 0,
+  OvertimeHours DOUBLE NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  Origin INT NOT NULL DEFAULT 0,
+  OpenDay INT NOT NULL DEFAULT 0,
+  MinutesLate INT NOT NULL DEFAULT 0,
+  ProposedOvertimeHours DOUBLE NOT NULL DEFAULT 0,
+  MorningIn VARCHAR(5) NULL,
+  MorningOut VARCHAR(5) NULL,
+  AfternoonIn VARCHAR(5) NULL,
+  AfternoonOut VARCHAR(5) NULL,
+  OvertimeIn VARCHAR(5) NULL,
+  OvertimeOut VARCHAR(5) NULL
+);
+
+CREATE TABLE hr_contracts (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  EmployeeId BIGINT NOT NULL DEFAULT 0,
+  ContractType INT NOT NULL DEFAULT 0,
+  ContractTypeId BIGINT NULL,
+  DateFrom DATETIME NULL,
+  DateTo DATETIME NULL,
+  BaseSalary DOUBLE NOT NULL DEFAULT 0,
+  PayFrequency INT NOT NULL DEFAULT 0,
+  WorkingHours DOUBLE NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_contract_components (
+  ID {AUTO_ID},
+  ContractId BIGINT NOT NULL DEFAULT 0,
+  ComponentId BIGINT NOT NULL DEFAULT 0,
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_departments (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_employees (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  FirstName VARCHAR(255) NULL,
+  LastName VARCHAR(255) NULL,
+  IdentityCard VARCHAR(50) NULL,
+  DepartmentId BIGINT NULL,
+  PositionId BIGINT NULL,
+  UserId BIGINT NULL,
+  HireDate DATETIME NULL,
+  EndDate DATETIME NULL,
+  Email VARCHAR(255) NULL,
+  Phone VARCHAR(50) NULL,
+  Note TEXT NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  ShiftId BIGINT NULL,
+  BirthDate DATETIME NULL,
+  BirthPlace VARCHAR(255) NULL,
+  Nationality VARCHAR(100) NULL,
+  Gender INT NOT NULL DEFAULT 0,
+  CivilStatus INT NOT NULL DEFAULT 0,
+  Address VARCHAR(255) NULL,
+  Province VARCHAR(100) NULL,
+  Municipality VARCHAR(100) NULL,
+  OccupationalCategory INT NOT NULL DEFAULT 0,
+  WorkSchedule INT NOT NULL DEFAULT 0,
+  ReportsToId BIGINT NULL,
+  LocationId BIGINT NULL,
+  TerminationType INT NOT NULL DEFAULT 0,
+  TerminationReason VARCHAR(255) NULL,
+  TerminationDocument VARCHAR(100) NULL,
+  PinHash VARCHAR(255) NULL
+);
+
+CREATE TABLE hr_leave (
+  ID {AUTO_ID},
+  EmployeeId BIGINT NOT NULL DEFAULT 0,
+  LeaveTypeId BIGINT NOT NULL DEFAULT 0,
+  DateFrom DATETIME NULL,
+  DateTo DATETIME NULL,
+  Days DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  Note TEXT NULL
+);
+
+CREATE TABLE hr_leave_types (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  IsPaid INT NOT NULL DEFAULT 0,
+  CountsAsVacation INT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_payroll_runs (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  PeriodFrom DATETIME NULL,
+  PeriodTo DATETIME NULL,
+  PayDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  TotalGross DOUBLE NOT NULL DEFAULT 0,
+  TotalDeductions DOUBLE NOT NULL DEFAULT 0,
+  TotalNet DOUBLE NOT NULL DEFAULT 0,
+  TotalEmployerCost DOUBLE NOT NULL DEFAULT 0,
+  JournalEntryId BIGINT NULL,
+  CreatedAt DATETIME NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  PayrollType INT NOT NULL DEFAULT 0,
+  PaidByCard INT NOT NULL DEFAULT 0,
+  ChequeInstrumentId BIGINT NULL,
+  ReturnNumber VARCHAR(50) NULL,
+  ReturnDate DATETIME NULL
+);
+
+CREATE TABLE hr_payslips (
+  ID {AUTO_ID},
+  RunId BIGINT NOT NULL DEFAULT 0,
+  EmployeeId BIGINT NOT NULL DEFAULT 0,
+  ContractId BIGINT NOT NULL DEFAULT 0,
+  Gross DOUBLE NOT NULL DEFAULT 0,
+  Deductions DOUBLE NOT NULL DEFAULT 0,
+  Net DOUBLE NOT NULL DEFAULT 0,
+  EmployerCost DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_payslip_lines (
+  ID {AUTO_ID},
+  PayslipId BIGINT NOT NULL DEFAULT 0,
+  LineNo INT NOT NULL DEFAULT 0,
+  ComponentId BIGINT NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  Description VARCHAR(255) NULL,
+  Amount DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_positions (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  ApprovedSlots INT NOT NULL DEFAULT 0,
+  Requirements TEXT NULL,
+  OccupationalCategory INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_punches (
+  ID {AUTO_ID},
+  EmployeeId BIGINT NOT NULL DEFAULT 0,
+  PointId BIGINT NOT NULL DEFAULT 0,
+  Direction INT NOT NULL DEFAULT 0,
+  Moment DATETIME NULL,
+  Ip VARCHAR(45) NULL,
+  UserAgent VARCHAR(255) NULL,
+  Latitude DOUBLE NULL,
+  Longitude DOUBLE NULL
+);
+
+CREATE TABLE hr_punch_points (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  Token VARCHAR(64) NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  AllowedIps TEXT NULL,
+  RequireLocation INT NOT NULL DEFAULT 0,
+  CenterLat DOUBLE NULL,
+  CenterLng DOUBLE NULL,
+  RadiusMeters INT NOT NULL DEFAULT 0,
+  RequirePhoto INT NOT NULL DEFAULT 0,
+  EntryOnly INT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE hr_salary_components (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  Method INT NOT NULL DEFAULT 0,
+  Rate DOUBLE NOT NULL DEFAULT 0,
+  IsBase INT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0,
+  Role INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_shifts (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  StartMinutes INT NOT NULL DEFAULT 0,
+  EndMinutes INT NOT NULL DEFAULT 0,
+  DaysOfWeek INT NOT NULL DEFAULT 0,
+  ToleranceMinutes INT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hr_punch_photos (
+  ID {AUTO_ID},
+  PunchId BIGINT NOT NULL,
+  Photo LONGBLOB NULL,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE hr_documents (
+  ID {AUTO_ID},
+  EmployeeID BIGINT NOT NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  FileName VARCHAR(255) NOT NULL DEFAULT '',
+  ContentType VARCHAR(255) NULL,
+  Size BIGINT NOT NULL DEFAULT 0,
+  Data LONGBLOB NULL,
+  Hash VARCHAR(255) NOT NULL DEFAULT '',
+  Version INT NOT NULL DEFAULT 1,
+  DocumentDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 1,
+  Note TEXT NULL,
+  UploadedByUserID BIGINT NOT NULL DEFAULT 0,
+  UploadedAt DATETIME NULL
+);
+
+CREATE TABLE hr_movements (
+  ID {AUTO_ID},
+  EmployeeID BIGINT NOT NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  Date DATETIME NULL,
+  FromPosition VARCHAR(255) NULL,
+  ToPosition VARCHAR(255) NULL,
+  FromDepartment VARCHAR(255) NULL,
+  ToDepartment VARCHAR(255) NULL,
+  Reason TEXT NULL,
+  DocumentNumber VARCHAR(255) NULL,
+  DocumentDate DATETIME NULL,
+  Note TEXT NULL,
+  CreatedByUserID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  StructureChangedOn DATETIME NULL,
+  FromStructureJson TEXT NULL,
+  ToStructureJson TEXT NULL
+);
+
+CREATE TABLE hr_vacation_ledger (
+  ID {AUTO_ID},
+  EmployeeID BIGINT NOT NULL,
+  Date DATETIME NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  RunID BIGINT NULL,
+  Reference VARCHAR(255) NULL,
+  Days DOUBLE NOT NULL DEFAULT 0,
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  BalanceDays DOUBLE NOT NULL DEFAULT 0,
+  BalanceAmount DOUBLE NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+-- Customer relations.
+CREATE TABLE crm_pipelines (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE crm_stages (
+  ID {AUTO_ID},
+  PipelineId BIGINT NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NULL,
+  Ordinal INT NOT NULL DEFAULT 0,
+  Probability DOUBLE NOT NULL DEFAULT 0,
+  IsWon INT NOT NULL DEFAULT 0,
+  IsLost INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE crm_lost_reasons (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE crm_contacts (
+  ID {AUTO_ID},
+  PartnerId BIGINT NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NULL,
+  Position VARCHAR(255) NULL,
+  Email VARCHAR(255) NULL,
+  Phone VARCHAR(50) NULL,
+  IsPrimary INT NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE crm_opportunities (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  PartnerId BIGINT NULL,
+  ContactId BIGINT NULL,
+  Title VARCHAR(255) NULL,
+  PipelineId BIGINT NOT NULL DEFAULT 0,
+  StageId BIGINT NOT NULL DEFAULT 0,
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  Probability DOUBLE NOT NULL DEFAULT 0,
+  ExpectedClose DATETIME NULL,
+  OwnerUserId BIGINT NULL,
+  Status INT NOT NULL DEFAULT 0,
+  Source VARCHAR(255) NULL,
+  OfferAcct BIGINT NULL,
+  SalesOrderAcct BIGINT NULL,
+  SaleAcct BIGINT NULL,
+  LeadCompany VARCHAR(255) NULL,
+  LeadName VARCHAR(255) NULL,
+  LeadPhone VARCHAR(50) NULL,
+  LeadEmail VARCHAR(255) NULL,
+  Note TEXT NULL,
+  LostReason VARCHAR(255) NULL,
+  LostReasonId BIGINT NULL,
+  CreatedAt DATETIME NULL,
+  ClosedAt DATETIME NULL
+);
+
+CREATE TABLE crm_stage_changes (
+  ID {AUTO_ID},
+  OpportunityId BIGINT NOT NULL DEFAULT 0,
+  FromStageId BIGINT NULL,
+  ToStageId BIGINT NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  ChangedAt DATETIME NULL,
+  ChangedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE crm_activities (
+  ID {AUTO_ID},
+  OpportunityId BIGINT NULL,
+  PartnerId BIGINT NULL,
+  DueDate DATETIME NULL,
+  CompletedAt DATETIME NULL,
+  OwnerUserId BIGINT NULL,
+  Type INT NOT NULL DEFAULT 0,
+  Subject VARCHAR(255) NULL,
+  Note TEXT NULL
+);
+
+-- Approval rules with their steps, the requests raised under them and the decisions taken.
+CREATE TABLE approval_definitions (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  TargetType VARCHAR(100) NOT NULL DEFAULT '',
+  Threshold DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE approval_steps (
+  ID {AUTO_ID},
+  DefinitionID BIGINT NOT NULL,
+  Sequence INT NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  SpecificUserID BIGINT NOT NULL DEFAULT 0,
+  MinAccessLevel INT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE approval_instances (
+  ID {AUTO_ID},
+  DefinitionID BIGINT NOT NULL DEFAULT 0,
+  TargetType VARCHAR(100) NOT NULL DEFAULT '',
+  TargetID BIGINT NOT NULL DEFAULT 0,
+  TargetDescription VARCHAR(255) NOT NULL DEFAULT '',
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  CurrentStep INT NOT NULL DEFAULT 0,
+  StartedAt DATETIME NULL,
+  StartedBy BIGINT NOT NULL DEFAULT 0,
+  CompletedAt DATETIME NULL
+);
+
+CREATE TABLE approval_actions (
+  ID {AUTO_ID},
+  InstanceID BIGINT NOT NULL,
+  StepSequence INT NOT NULL DEFAULT 0,
+  StepName VARCHAR(255) NOT NULL DEFAULT '',
+  Action INT NOT NULL DEFAULT 0,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  ActedAt DATETIME NULL,
+  Note TEXT NULL
+);
+
+-- Accounting
+CREATE TABLE acc_accounts (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  AccountType INT NOT NULL DEFAULT 0,
+  Nature INT NOT NULL DEFAULT 0,
+  ParentID BIGINT NULL,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE acc_periods (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NOT NULL DEFAULT '',
+  DateFrom DATETIME NULL,
+  DateTo DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_posting_rules (
+  ID {AUTO_ID},
+  OperType INT NOT NULL DEFAULT 0,
+  Leg INT NOT NULL DEFAULT 0,
+  AccountID BIGINT NOT NULL DEFAULT 0,
+  AmountKind INT NOT NULL DEFAULT 0,
+  Priority INT NOT NULL DEFAULT 0,
+  PaymentMethod INT NOT NULL DEFAULT 0,
+  CurrencyID BIGINT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 1,
+  ElementCode VARCHAR(50) NOT NULL DEFAULT '',
+  CostCenterID BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_posting_runs (
+  ID {AUTO_ID},
+  StartedAt DATETIME NULL,
+  FinishedAt DATETIME NULL,
+  DateFrom DATETIME NULL,
+  DateTo DATETIME NULL,
+  OperTypes VARCHAR(255) NOT NULL DEFAULT '',
+  UserID BIGINT NOT NULL DEFAULT 0,
+  Created INT NOT NULL DEFAULT 0,
+  Updated INT NOT NULL DEFAULT 0,
+  Reversed INT NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  Error TEXT NULL
+);
+
+CREATE TABLE acc_journal_entries (
+  ID {AUTO_ID},
+  Number INT NOT NULL DEFAULT 0,
+  Date DATETIME NULL,
+  PeriodID BIGINT NULL,
+  Description VARCHAR(255) NOT NULL DEFAULT '',
+  SourceOperType INT NOT NULL DEFAULT 0,
+  SourceAcct BIGINT NOT NULL DEFAULT 0,
+  SourceHash VARCHAR(255) NOT NULL DEFAULT '',
+  PostingRunID BIGINT NOT NULL DEFAULT 0,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE acc_journal_lines (
+  ID {AUTO_ID},
+  EntryID BIGINT NOT NULL DEFAULT 0,
+  LineNo INT NOT NULL DEFAULT 0,
+  AccountID BIGINT NOT NULL DEFAULT 0,
+  Debit DOUBLE NOT NULL DEFAULT 0,
+  Credit DOUBLE NOT NULL DEFAULT 0,
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  ItemID BIGINT NOT NULL DEFAULT 0,
+  StoragePointID BIGINT NOT NULL DEFAULT 0,
+  BatchID BIGINT NOT NULL DEFAULT 0,
+  Note VARCHAR(255) NOT NULL DEFAULT '',
+  CurrencyID BIGINT NOT NULL DEFAULT 0,
+  AmountCurrency DOUBLE NOT NULL DEFAULT 0,
+  CurrencyRate DOUBLE NOT NULL DEFAULT 0,
+  ElementCode VARCHAR(50) NOT NULL DEFAULT '',
+  CostCenterID BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_budgets (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Year INT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE acc_budget_lines (
+  ID {AUTO_ID},
+  BudgetID BIGINT NOT NULL DEFAULT 0,
+  AccountID BIGINT NOT NULL DEFAULT 0,
+  Month INT NOT NULL DEFAULT 0,
+  Amount DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_bank_accounts (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  AccountID BIGINT NOT NULL DEFAULT 0,
+  Number VARCHAR(100) NULL,
+  OpeningBalance DOUBLE NOT NULL DEFAULT 0,
+  OpeningDate DATETIME NULL,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE acc_bank_statements (
+  ID {AUTO_ID},
+  BankAccountID BIGINT NOT NULL DEFAULT 0,
+  Reference VARCHAR(255) NOT NULL DEFAULT '',
+  DateFrom DATETIME NULL,
+  DateTo DATETIME NULL,
+  ClosingBalance DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE acc_statement_lines (
+  ID {AUTO_ID},
+  StatementID BIGINT NOT NULL DEFAULT 0,
+  Date DATETIME NULL,
+  Description VARCHAR(255) NOT NULL DEFAULT '',
+  Reference VARCHAR(100) NULL,
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  MatchedJournalLineID BIGINT NULL
+);
+
+CREATE TABLE acc_partner_class_accounts (
+  ID {AUTO_ID},
+  GroupID BIGINT NOT NULL DEFAULT 0,
+  FromAccountID BIGINT NOT NULL DEFAULT 0,
+  ToAccountID BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_partner_actors (
+  ID {AUTO_ID},
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  Actor INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_currency_accounts (
+  ID {AUTO_ID},
+  CurrencyID BIGINT NOT NULL DEFAULT 0,
+  FromAccountID BIGINT NOT NULL DEFAULT 0,
+  ToAccountID BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_payment_type_accounts (
+  ID {AUTO_ID},
+  PaymentTypeID BIGINT NOT NULL DEFAULT 0,
+  AccountID BIGINT NOT NULL DEFAULT 0
+);
+
+-- Documents
+-- The printable document templates, their columns named after the templates' fields.
+CREATE TABLE doc_templates (
+  ID {AUTO_ID},
+  Kind INT NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Mode INT NOT NULL DEFAULT 0,
+  DataAsXML TEXT NULL,
+  Html TEXT NULL,
+  PageSize VARCHAR(16) NOT NULL DEFAULT 'A4',
+  Orientation VARCHAR(16) NOT NULL DEFAULT 'portrait',
+  Scope INT NOT NULL DEFAULT 0,
+  ScopeId BIGINT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 1,
+  DataAsJSON TEXT NULL,
+  LastUpdateDate DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0
+);
+
+-- Manufacturing
+-- Work centres, work orders with their lines and steps, shop-floor time, quality, planning, MRP runs and lot genealogy, the columns named after their fields.
+CREATE TABLE mfg_work_centers (
+  ID {AUTO_ID},
+  ManufacturingWorkCenterCode VARCHAR(50) NULL,
+  ManufacturingWorkCenterName VARCHAR(255) NULL,
+  ManufacturingWorkCenterCapacityHoursPerDay DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingWorkCenterCostPerHour DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingWorkCenterOverheadPerHour DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingWorkCenterActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_work_orders (
+  ID {AUTO_ID},
+  ManufacturingWorkOrderCode VARCHAR(50) NULL,
+  ManufacturingWorkOrderItem BIGINT NOT NULL DEFAULT 0,
+  ManufacturingWorkOrderWorkCenter BIGINT NULL,
+  ManufacturingWorkOrderLocation BIGINT NULL,
+  ManufacturingWorkOrderQuantity DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingWorkOrderProduced DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingWorkOrderScrap DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingScrapReason VARCHAR(255) NULL,
+  ManufacturingWorkOrderDueDate DATETIME NULL,
+  ManufacturingWorkOrderStatus INT NOT NULL DEFAULT 0,
+  ManufacturingWorkOrderProductionAcct BIGINT NULL,
+  ManufacturingWorkOrderReleasedAt DATETIME NULL,
+  ManufacturingWorkOrderNote VARCHAR(1000) NULL,
+  ManufacturingWorkOrderCreatedAt DATETIME NULL,
+  ManufacturingWorkOrderCreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_work_order_lines (
+  ID {AUTO_ID},
+  MfgWorkOrderId BIGINT NOT NULL DEFAULT 0,
+  MfgItemId BIGINT NOT NULL DEFAULT 0,
+  MfgPlannedQuantity DOUBLE NOT NULL DEFAULT 0,
+  MfgIssuedQuantity DOUBLE NOT NULL DEFAULT 0,
+  MfgScrapQuantity DOUBLE NOT NULL DEFAULT 0,
+  MfgUnitCost DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_routing_operations (
+  ID {AUTO_ID},
+  RoutingOperationItemId BIGINT NOT NULL DEFAULT 0,
+  RoutingOperationSequence INT NOT NULL DEFAULT 0,
+  RoutingOperationWorkCenterId BIGINT NULL,
+  RoutingOperationName VARCHAR(255) NULL,
+  RoutingOperationSetupHours DOUBLE NOT NULL DEFAULT 0,
+  RoutingOperationHoursPerUnit DOUBLE NOT NULL DEFAULT 0,
+  RoutingOperationIsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_work_order_operations (
+  ID {AUTO_ID},
+  WorkOrderOperationWorkOrderId BIGINT NOT NULL DEFAULT 0,
+  WorkOrderOperationSequence INT NOT NULL DEFAULT 0,
+  WorkOrderOperationWorkCenterId BIGINT NULL,
+  WorkOrderOperationCostPerHour DOUBLE NOT NULL DEFAULT 0,
+  WorkOrderOperationName VARCHAR(255) NULL,
+  WorkOrderOperationPlannedHours DOUBLE NOT NULL DEFAULT 0,
+  WorkOrderOperationActualHours DOUBLE NOT NULL DEFAULT 0,
+  WorkOrderOperationStatus INT NOT NULL DEFAULT 0,
+  WorkOrderOperationStartedAt DATETIME NULL,
+  WorkOrderOperationFinishedAt DATETIME NULL,
+  WorkOrderOperationCompletedQuantity DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_operation_time (
+  ID {AUTO_ID},
+  MfgOperationId BIGINT NOT NULL DEFAULT 0,
+  MfgEmployeeId BIGINT NOT NULL DEFAULT 0,
+  MfgStartedAt DATETIME NULL,
+  MfgFinishedAt DATETIME NULL,
+  MfgHours DOUBLE NOT NULL DEFAULT 0,
+  MfgQuantity DOUBLE NOT NULL DEFAULT 0,
+  MfgNote VARCHAR(255) NULL
+);
+
+CREATE TABLE mfg_inspections (
+  ID {AUTO_ID},
+  MfgInspectionOperType INT NOT NULL DEFAULT 0,
+  MfgInspectionAcct BIGINT NOT NULL DEFAULT 0,
+  MfgInspectionItemId BIGINT NOT NULL DEFAULT 0,
+  MfgInspectionLotId BIGINT NOT NULL DEFAULT 0,
+  MfgInspectionQuantity DOUBLE NOT NULL DEFAULT 0,
+  MfgInspectionSampled DOUBLE NOT NULL DEFAULT 0,
+  MfgInspectionDefective DOUBLE NOT NULL DEFAULT 0,
+  MfgInspectionStatus INT NOT NULL DEFAULT 0,
+  MfgInspectionInspectedAt DATETIME NULL,
+  MfgInspectionInspectedBy BIGINT NOT NULL DEFAULT 0,
+  MfgInspectionNote VARCHAR(1000) NULL
+);
+
+CREATE TABLE mfg_inspection_plans (
+  ID {AUTO_ID},
+  MfgInspectionPlanItemId BIGINT NOT NULL DEFAULT 0,
+  MfgInspectionPlanCharacteristic VARCHAR(255) NULL,
+  MfgInspectionPlanMinValue DOUBLE NULL,
+  MfgInspectionPlanMaxValue DOUBLE NULL,
+  MfgInspectionPlanSampleSize DOUBLE NOT NULL DEFAULT 0,
+  MfgInspectionPlanIsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_nonconformances (
+  ID {AUTO_ID},
+  MfgNonconformanceInspectionId BIGINT NOT NULL DEFAULT 0,
+  MfgNonconformanceItemId BIGINT NOT NULL DEFAULT 0,
+  MfgNonconformanceLotId BIGINT NOT NULL DEFAULT 0,
+  MfgNonconformanceQuantity DOUBLE NOT NULL DEFAULT 0,
+  MfgNonconformanceReason VARCHAR(255) NULL,
+  MfgNonconformanceDisposition INT NOT NULL DEFAULT 0,
+  MfgNonconformanceNote VARCHAR(1000) NULL,
+  MfgNonconformanceCreatedAt DATETIME NULL,
+  MfgNonconformanceCreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_item_planning (
+  ID {AUTO_ID},
+  MfgItemPlanningItemId BIGINT NOT NULL DEFAULT 0,
+  MfgItemPlanningSupplierId BIGINT NOT NULL DEFAULT 0,
+  MfgItemPlanningPlannerCode VARCHAR(50) NULL,
+  MfgItemPlanningLeadTimeDays INT NOT NULL DEFAULT 0,
+  MfgItemPlanningSafetyStock DOUBLE NOT NULL DEFAULT 0,
+  MfgItemPlanningReorderPoint DOUBLE NOT NULL DEFAULT 0,
+  MfgItemPlanningLotMultiple DOUBLE NOT NULL DEFAULT 0,
+  MfgItemPlanningMinOrderQty DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_mrp_runs (
+  ID {AUTO_ID},
+  ManufacturingMrpHorizon DATETIME NULL,
+  ManufacturingMrpBucketDays INT NOT NULL DEFAULT 0,
+  ManufacturingMrpCreatedAt DATETIME NULL,
+  ManufacturingMrpShortages INT NOT NULL DEFAULT 0,
+  ManufacturingMrpCreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_mrp_lines (
+  ID {AUTO_ID},
+  ManufacturingMrpRunLineRun BIGINT NOT NULL DEFAULT 0,
+  ManufacturingMrpLineItem BIGINT NOT NULL DEFAULT 0,
+  ManufacturingMrpLineBucketStart DATETIME NULL,
+  ManufacturingMrpLineGross DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingMrpLineOnHand DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingMrpLineOnOrder DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingMrpLineInProduction DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingMrpLineNet DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingMrpLineQuantity DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingMrpLineAction INT NOT NULL DEFAULT 0,
+  ManufacturingMrpLineReleaseDate DATETIME NULL,
+  ManufacturingMrpLineSupplier BIGINT NOT NULL DEFAULT 0,
+  ManufacturingMrpLineOrderedAcct BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_lot_genealogy (
+  ID {AUTO_ID},
+  ManufacturingLotProductionAcct BIGINT NOT NULL DEFAULT 0,
+  ManufacturingLotProducedItem BIGINT NOT NULL DEFAULT 0,
+  ManufacturingLotProducedLot BIGINT NOT NULL DEFAULT 0,
+  ManufacturingLotConsumedItem BIGINT NOT NULL DEFAULT 0,
+  ManufacturingLotConsumedLot BIGINT NOT NULL DEFAULT 0,
+  ManufacturingLotQuantity DOUBLE NOT NULL DEFAULT 0,
+  ManufacturingLotAt DATETIME NULL
 );

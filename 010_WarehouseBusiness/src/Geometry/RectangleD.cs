@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace Warehouse.Business.Geometry
 {
@@ -74,6 +75,128 @@ namespace Warehouse.Business.Geometry
 			double y = Math.Min (a.Y, b.Y);
 			return new RectangleD (x, y, Math.Max (a.Right, b.Right) - x, Math.Max (a.Bottom, b.Bottom) - y);
 		}
+
+		/// <summary>Grows this rectangle to the smallest one that holds both.</summary>
+		public void Union (RectangleD other)
+		{
+			double right = Math.Max (Right, other.Right);
+			double bottom = Math.Max (Bottom, other.Bottom);
+			X = Math.Min (X, other.X);
+			Y = Math.Min (Y, other.Y);
+			Width = right - X;
+			Height = bottom - Y;
+		}
+
+		public RectangleD CutFromTop (double height)
+		{
+			var piece = new RectangleD (X, Y, Width, height);
+			Y += height;
+			Height -= height;
+			return piece;
+		}
+
+		public RectangleD CutFromBottom (double height)
+		{
+			Height -= height;
+			return new RectangleD (X, Bottom, Width, height);
+		}
+
+		public RectangleD CutFromLeft (double width)
+		{
+			var piece = new RectangleD (X, Y, width, Height);
+			X += width;
+			Width -= width;
+			return piece;
+		}
+
+		public RectangleD CutFromRight (double width)
+		{
+			Width -= width;
+			return new RectangleD (Right, Y, width, Height);
+		}
+
+		/// <summary>
+		/// Moves the top edge up by <paramref name="height"/>, keeping the bottom edge.
+		/// </summary>
+		public void AddToTop (double height)
+		{
+			Y -= height;
+			Height += height;
+		}
+
+		/// <summary>
+		/// Takes <paramref name="margins"/> off the four edges.
+		/// </summary>
+		public void Exclude (MarginsD margins)
+		{
+			X += margins.Left;
+			Y += margins.Top;
+			Width = Math.Max (0, Width - margins.Left - margins.Right);
+			Height = Math.Max (0, Height - margins.Top - margins.Bottom);
+		}
+
+		/// <summary>
+		/// Splits the width into columns with the spacing between them. Each column gets at least
+		/// its minimum; the rest of the width is shared out evenly among the columns, none past
+		/// its maximum. Without a minimum and a maximum the columns are equal.
+		/// </summary>
+		public RectangleD [] SplitHorizontally (int count, double spacing = 0, Func<int, double> minSize = null, Func<int, double> maxSize = null)
+		{
+			double [] widths = Share (Width - spacing * (count - 1), count, minSize, maxSize);
+			var parts = new RectangleD [count];
+			double x = X;
+			for (int i = 0; i < count; i++) {
+				parts [i] = new RectangleD (x, Y, widths [i], Height);
+				x += widths [i] + spacing;
+			}
+			return parts;
+		}
+
+		/// <summary>Splits the height into rows, as SplitHorizontally splits the width.</summary>
+		public RectangleD [] SplitVertically (int count, double spacing = 0, Func<int, double> minSize = null, Func<int, double> maxSize = null)
+		{
+			double [] heights = Share (Height - spacing * (count - 1), count, minSize, maxSize);
+			var parts = new RectangleD [count];
+			double y = Y;
+			for (int i = 0; i < count; i++) {
+				parts [i] = new RectangleD (X, y, Width, heights [i]);
+				y += heights [i] + spacing;
+			}
+			return parts;
+		}
+
+		private static double [] Share (double total, int count, Func<int, double> minSize, Func<int, double> maxSize)
+		{
+			var sizes = new double [count];
+			var max = new double [count];
+			for (int i = 0; i < count; i++) {
+				sizes [i] = minSize?.Invoke (i) ?? 0;
+				max [i] = maxSize?.Invoke (i) ?? double.MaxValue;
+			}
+
+			double rest = total - sizes.Sum ();
+			var open = Enumerable.Range (0, count).Where (i => sizes [i] < max [i]).ToList ();
+			while (rest > 1e-9 && open.Count > 0) {
+				double share = rest / open.Count;
+				foreach (int i in open.ToList ()) {
+					double add = Math.Min (share, max [i] - sizes [i]);
+					sizes [i] += add;
+					rest -= add;
+					if (sizes [i] >= max [i])
+						open.Remove (i);
+				}
+			}
+			return sizes;
+		}
+
+		public static implicit operator RectangleD (Gdk.Rectangle rectangle) =>
+			new RectangleD (rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+
+		public static implicit operator Gdk.Rectangle (RectangleD rectangle) =>
+			new Gdk.Rectangle ((int) Math.Round (rectangle.X), (int) Math.Round (rectangle.Y), (int) Math.Round (rectangle.Width), (int) Math.Round (rectangle.Height));
+
+		public static implicit operator Cairo.Rectangle (RectangleD rectangle) =>
+			new Cairo.Rectangle (rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
 
 		public static bool operator == (RectangleD a, RectangleD b)
 		{

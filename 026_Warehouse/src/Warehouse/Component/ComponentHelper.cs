@@ -221,8 +221,13 @@ namespace Warehouse.Component
         public static object GetComboValue (ComboBox combo)
         {
             if (combo.GetActiveIter (out TreeIter iter))
-                return ((ComboItem) combo.Model.GetValue (iter, 1)).Value;
+                return GetComboValue (combo.Model, iter);
             return (combo as ComboBoxEntry)?.Entry.Text;
+        }
+
+        internal static object GetComboValue (TreeModel model, TreeIter iter)
+        {
+            return model.NColumns > 1 && model.GetValue (iter, 1) is ComboItem item ? item.Value : model.GetValue (iter, 0);
         }
 
         private static object GetMember (object item, string member)
@@ -299,11 +304,15 @@ namespace Warehouse.Component
 
         /// <summary>
         /// Runs <paramref name="action"/> every <paramref name="msInterval"/> milliseconds on the
-        /// main loop, until it throws.
+        /// main loop while it returns true; an exception in it is written to the error output and
+        /// stops the repeating.
         /// </summary>
-        public static uint SafeRepeat (Action action, int msInterval)
+        public static uint SafeRepeat (Func<bool> action, int msInterval)
         {
-            return GLib.Timeout.Add ((uint) msInterval, () => Run (action));
+            return GLib.Timeout.Add ((uint) msInterval, () => {
+                bool again = false;
+                return Run (() => again = action ()) && again;
+            });
         }
 
         private static bool Run (Action action)
