@@ -111,7 +111,7 @@ namespace Warehouse.Presentation
 		static bool Login ()
 		{
 			using (UserLoginBase login = UserLoginBase.Create (UserLoginBase.LoginAction.Login)) {
-				if (login.Run () != (int) ResponseType.Ok)
+				if (login.Run () != ResponseType.Ok)
 					return false;
 				BusinessDomain.LoggedUser = login.SelectedUser;
 				return true;

@@ -61,7 +61,7 @@ namespace MineLor.SUPTO
 					User user;
 					using(var dlg = UserLoginBase.Create(UserLoginBase.LoginAction.Login))
 					{
-						if(dlg.Run() != (int)ResponseType.Ok)
+						if(dlg.Run() != ResponseType.Ok)
 						{
 							a.Cancelled = true;
 							return;

@@ -64,18 +64,18 @@ namespace Warehouse.Presentation.Dialogs
 			args.RetVal = true;
 		}
 
-		public virtual int Run ()
+		public virtual ResponseType Run ()
 		{
 			Dialog dialog = DialogControl;
 			dialog.Show ();
 			ComponentHelper.PushModal (dialog);
-			int response;
+			ResponseType response;
 			try {
-				response = dialog.Run ();
+				response = (ResponseType) dialog.Run ();
 			} finally {
 				ComponentHelper.PopModal (dialog);
 			}
-			if (response == (int) ResponseType.DeleteEvent)
+			if (response == ResponseType.DeleteEvent)
 				OnClosing ();
 			return response;
 		}

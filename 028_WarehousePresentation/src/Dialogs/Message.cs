@@ -89,13 +89,13 @@ namespace Warehouse.Presentation.Dialogs
 			}
 		}
 
-		public static ResponseType ShowQuestionDialog (string title, string message, string details, string image, MessageButtons buttons, Window parent = null)
+		public static ResponseType ShowQuestionDialog (string title, string message, string details = null, string image = null, MessageButtons buttons = MessageButtons.YesNo, Window parent = null)
 		{
 			using (Message dialog = new Message (title, null, string.IsNullOrEmpty (details) ? message : message + "\n\n" + details, image)) {
 				dialog.Buttons = buttons;
 				if (parent != null)
 					dialog.DialogControl.TransientFor = parent;
-				return (ResponseType) dialog.Run ();
+				return dialog.Run ();
 			}
 		}
 
@@ -103,7 +103,7 @@ namespace Warehouse.Presentation.Dialogs
 		{
 			using (Message dialog = new Message (title, icon, message, image)) {
 				dialog.Buttons = buttons;
-				return (ResponseType) dialog.Run ();
+				return dialog.Run ();
 			}
 		}
 	}
@@ -155,7 +155,7 @@ namespace Warehouse.Presentation.Dialogs
 		{
 			using (MessageError dialog = new MessageError (message, icon, severity, ex)) {
 				dialog.Buttons = buttons;
-				return (ResponseType) dialog.Run ();
+				return dialog.Run ();
 			}
 		}
 	}
