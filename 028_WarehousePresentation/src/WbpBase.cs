@@ -1,12 +1,10 @@
-using Warehouse.Component.WorkBook;
-
 namespace Warehouse.Presentation
 {
 	/// <summary>
 	/// A page of the main window's work book (FrmMain.AddNewPage): its title on the tab, and the
 	/// description and type that tell it apart from other pages.
 	/// </summary>
-	public abstract class WbpBase : WorkBookPage
+	public abstract class WbpBase : Warehouse.Component.WorkBook.WorkBookPage
 	{
 		public virtual string PageDescription
 		{

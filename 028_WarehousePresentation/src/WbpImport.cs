@@ -155,7 +155,7 @@ namespace Warehouse.Presentation
             get { return "Report"; }
         }
 
-        protected override string PageDescription
+        public override string PageDescription
         {
             get { return this.PageTitle; }
         }
