@@ -40,5 +40,25 @@ namespace Warehouse.Tests
                 Assert.Equal ("Shop 2", dialog.Catalog);
             }
         }
+
+        [Fact]
+        public void MessageShowsTheAskedButtonsAndRemembersTheChoice ()
+        {
+            using (var dialog = new MessageYesNoRemember ("Title", null, "Print it?", null)) {
+                Button [] buttons = dialog.DialogControl.ActionArea.Children.OfType<Button> ().OrderBy (b => b.Name).ToArray ();
+                Assert.Equal (new [] { "No", "Yes" }, buttons.Select (b => b.Name).ToArray ());
+                var responses = new List<ResponseType> ();
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                Assert.False (dialog.RememberChoice);
+                Find<CheckButton> (dialog.DialogControl, "GtkCheckButton").Active = true;
+                buttons [1].Click ();
+                Assert.Equal (new [] { ResponseType.Yes }, responses.ToArray ());
+                Assert.True (dialog.RememberChoice);
+
+                dialog.Buttons = Business.MessageButtons.OKCancel;
+                Assert.Equal (new [] { "Cancel", "Ok" }, dialog.DialogControl.ActionArea.Children.Select (b => b.Name).OrderBy (n => n).ToArray ());
+                Assert.False (Find<CheckButton> (dialog.DialogControl, "GtkCheckButton").Visible);
+            }
+        }
     }
 }

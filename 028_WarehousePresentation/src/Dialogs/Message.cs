@@ -62,6 +62,12 @@ namespace Warehouse.Presentation.Dialogs
 			get { return chkRemember.Active; }
 		}
 
+		public string RememberChoiceText
+		{
+			get { return chkRemember.Label; }
+			set { chkRemember.Label = value; }
+		}
+
 		public Message (string title, string icon, string message, string image)
 		{
 			dlgMessage = new Dialog { Title = title ?? string.Empty, BorderWidth = 6, Resizable = false };
@@ -114,6 +120,16 @@ namespace Warehouse.Presentation.Dialogs
 			: base (title, icon, message, image)
 		{
 			Buttons = MessageButtons.OK | MessageButtons.Cancel;
+		}
+	}
+
+	/// <summary>A Yes/No question whose answer the user may ask to be remembered.</summary>
+	public class MessageYesNoRemember : Message
+	{
+		public MessageYesNoRemember (string title, string icon, string message, string image)
+			: base (title, icon, message, image)
+		{
+			Buttons = MessageButtons.YesNo | MessageButtons.Remember;
 		}
 	}
 
