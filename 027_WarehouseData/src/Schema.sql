@@ -44,6 +44,7 @@ CREATE TABLE partners (
   City VARCHAR(255) NOT NULL DEFAULT '',
   Address VARCHAR(255) NOT NULL DEFAULT '',
   Phone VARCHAR(255) NOT NULL DEFAULT '',
+  Phone2 VARCHAR(255) NOT NULL DEFAULT '',
   eMail VARCHAR(255) NOT NULL DEFAULT '',
   TaxNo VARCHAR(255) NOT NULL DEFAULT '',
   Bulstat VARCHAR(255) NOT NULL DEFAULT '',
@@ -51,6 +52,32 @@ CREATE TABLE partners (
   GroupID BIGINT NOT NULL DEFAULT 1,
   Deleted INT NOT NULL DEFAULT 0,
   Guid VARCHAR(64) NULL
+);
+
+CREATE TABLE companies (
+  ID {AUTO_ID},
+  Code VARCHAR(255) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  MOL VARCHAR(255) NOT NULL DEFAULT '',
+  City VARCHAR(255) NOT NULL DEFAULT '',
+  Address VARCHAR(255) NOT NULL DEFAULT '',
+  Phone VARCHAR(255) NOT NULL DEFAULT '',
+  TaxNo VARCHAR(255) NOT NULL DEFAULT '',
+  Bulstat VARCHAR(255) NOT NULL DEFAULT '',
+  IsDefault INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE currencies (
+  ID {AUTO_ID},
+  Code VARCHAR(10) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  ExchangeRate DOUBLE NOT NULL DEFAULT 1
+);
+
+CREATE TABLE paymenttypes (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  PaymentMethod INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE vatgroups (
@@ -64,6 +91,8 @@ CREATE TABLE goods (
   ID {AUTO_ID},
   Code VARCHAR(255) NOT NULL DEFAULT '',
   BarCode1 VARCHAR(255) NOT NULL DEFAULT '',
+  BarCode2 VARCHAR(255) NOT NULL DEFAULT '',
+  BarCode3 VARCHAR(255) NOT NULL DEFAULT '',
   Name VARCHAR(255) NOT NULL DEFAULT '',
   Name2 VARCHAR(255) NOT NULL DEFAULT '',
   Measure1 VARCHAR(255) NOT NULL DEFAULT '',
@@ -150,6 +179,16 @@ CREATE TABLE operationstemp (
   ParentDetailID BIGINT NULL,
   ComboOptionID BIGINT NULL,
   CheckPriceRules INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE store (
+  ID {AUTO_ID},
+  ObjectID BIGINT NOT NULL,
+  GoodID BIGINT NOT NULL,
+  Qtty DOUBLE NOT NULL DEFAULT 0,
+  Price DOUBLE NOT NULL DEFAULT 0,
+  Lot VARCHAR(255) NOT NULL DEFAULT 'NA',
+  LotID BIGINT NOT NULL DEFAULT 1
 );
 
 CREATE TABLE payments (
@@ -324,6 +363,44 @@ CREATE TABLE hr_training (
 );
 
 -- Attendance terminals: commands waiting for a device, its users and their fingerprints.
+CREATE TABLE bio_devices (
+  ID {AUTO_ID},
+  Serial VARCHAR(100) NOT NULL,
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Kind INT NOT NULL DEFAULT 0,
+  Purpose INT NOT NULL DEFAULT 0,
+  PointID BIGINT NOT NULL DEFAULT 0,
+  DirectionMode INT NOT NULL DEFAULT 0,
+  Enabled INT NOT NULL DEFAULT 0,
+  SyncUsers INT NOT NULL DEFAULT 1,
+  Info TEXT NULL,
+  LastSeen DATETIME NULL,
+  LastIp VARCHAR(64) NOT NULL DEFAULT '',
+  AttStamp VARCHAR(50) NOT NULL DEFAULT '0',
+  OperStamp VARCHAR(50) NOT NULL DEFAULT '0',
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE bio_events (
+  ID {AUTO_ID},
+  DeviceID BIGINT NOT NULL,
+  DeviceUserID VARCHAR(255) NOT NULL DEFAULT '',
+  At DATETIME NOT NULL,
+  Status INT NOT NULL DEFAULT 0,
+  VerifyMode INT NOT NULL DEFAULT 0,
+  Result INT NOT NULL DEFAULT 0,
+  Message TEXT NULL,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE bio_identities (
+  ID {AUTO_ID},
+  DeviceUserID VARCHAR(255) NOT NULL,
+  PersonKind INT NOT NULL DEFAULT 0,
+  PersonID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
 CREATE TABLE bio_commands (
   ID {AUTO_ID},
   DeviceID BIGINT NOT NULL,
@@ -350,6 +427,24 @@ CREATE TABLE bio_templates (
   Format VARCHAR(255) NOT NULL DEFAULT '',
   Data TEXT NULL,
   UpdatedAt DATETIME NULL
+);
+
+-- Documents kept with a contract.
+CREATE TABLE ct_documents (
+  ID {AUTO_ID},
+  ContractID BIGINT NOT NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  FileName VARCHAR(255) NOT NULL DEFAULT '',
+  ContentType VARCHAR(255) NULL,
+  Size BIGINT NOT NULL DEFAULT 0,
+  Data LONGBLOB NULL,
+  Hash VARCHAR(255) NOT NULL DEFAULT '',
+  Version INT NOT NULL DEFAULT 1,
+  DocumentDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 1,
+  Note TEXT NULL,
+  UploadedByUserID BIGINT NOT NULL DEFAULT 0,
+  UploadedAt DATETIME NULL
 );
 
 -- Investigations of inventory differences, with their board and documents.
@@ -416,6 +511,17 @@ CREATE TABLE acc_investigation_documents (
 );
 
 -- Requests that restaurant guests send from their table.
+CREATE TABLE rt_guest_tokens (
+  ID {AUTO_ID},
+  ObjectID BIGINT NOT NULL,
+  Token VARCHAR(255) NULL,
+  CreatedAt DATETIME NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  RevokedAt DATETIME NULL,
+  PairCode VARCHAR(50) NULL,
+  PairCodeAt DATETIME NULL
+);
+
 CREATE TABLE rt_guest_requests (
   ID {AUTO_ID},
   ObjectID BIGINT NOT NULL,
@@ -880,6 +986,133 @@ CREATE TABLE approval_actions (
   UserID BIGINT NOT NULL DEFAULT 0,
   ActedAt DATETIME NULL,
   Note TEXT NULL
+);
+
+-- Waybills sent to the Georgian revenue service for operations, and their state.
+CREATE TABLE rsge_waybills (
+  ID {AUTO_ID},
+  OperType INT NOT NULL,
+  Acct BIGINT NOT NULL,
+  LocationID BIGINT NOT NULL DEFAULT 0,
+  State INT NOT NULL DEFAULT 0,
+  Action INT NOT NULL DEFAULT 0,
+  Attempts INT NOT NULL DEFAULT 0,
+  NextAttempt DATETIME NULL,
+  LockedBy VARCHAR(255) NOT NULL DEFAULT '',
+  LockedUntil DATETIME NULL,
+  WaybillID BIGINT NOT NULL DEFAULT 0,
+  WaybillNumber VARCHAR(255) NOT NULL DEFAULT '',
+  LastError TEXT NULL,
+  CreatedAt DATETIME NULL,
+  UpdatedAt DATETIME NULL
+);
+
+-- Pictures of the goods and the log of what the users did.
+CREATE TABLE goodsimages (
+  ID {AUTO_ID},
+  GoodsID BIGINT NOT NULL,
+  Image LONGBLOB NULL
+);
+
+CREATE TABLE applicationlog (
+  ID {AUTO_ID},
+  UserID BIGINT NOT NULL DEFAULT 0,
+  UserRealTime DATETIME NULL,
+  Details TEXT NULL
+);
+
+-- The gym: its equipment, the exercises, and the training programs of its members.
+CREATE TABLE resv_equipment (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  TypeKey VARCHAR(100) NOT NULL DEFAULT '',
+  Zone VARCHAR(255) NOT NULL DEFAULT '',
+  Status INT NOT NULL DEFAULT 0,
+  StatusNote TEXT NULL,
+  StatusAt DATETIME NULL,
+  Note TEXT NULL,
+  SortOrder INT NOT NULL DEFAULT 0,
+  PublicToken VARCHAR(100) NULL,
+  IsActive INT NOT NULL DEFAULT 1,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE resv_equipment_photos (
+  ID {AUTO_ID},
+  EquipmentID BIGINT NOT NULL,
+  Photo LONGBLOB NULL,
+  ContentType VARCHAR(100) NULL
+);
+
+CREATE TABLE resv_exercises (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  MuscleGroup VARCHAR(100) NOT NULL DEFAULT '',
+  SecondaryMuscles VARCHAR(255) NOT NULL DEFAULT '',
+  EquipmentTypeKey VARCHAR(100) NOT NULL DEFAULT '',
+  MeasureKind INT NOT NULL DEFAULT 0,
+  DefaultUnit VARCHAR(50) NOT NULL DEFAULT '',
+  Level INT NOT NULL DEFAULT 0,
+  Instructions TEXT NULL,
+  VideoUrl VARCHAR(500) NULL,
+  SeedKey VARCHAR(100) NOT NULL DEFAULT '',
+  IsActive INT NOT NULL DEFAULT 1,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE resv_exercise_photos (
+  ID {AUTO_ID},
+  ExerciseID BIGINT NOT NULL,
+  Photo LONGBLOB NULL,
+  ContentType VARCHAR(100) NULL
+);
+
+CREATE TABLE resv_programs (
+  ID {AUTO_ID},
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  TrainerUserID BIGINT NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Weeks INT NOT NULL DEFAULT 0,
+  DaysPerWeek INT NOT NULL DEFAULT 0,
+  StartDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE resv_routines (
+  ID {AUTO_ID},
+  ProgramID BIGINT NOT NULL,
+  Week INT NOT NULL DEFAULT 0,
+  Day INT NOT NULL DEFAULT 0,
+  Title VARCHAR(255) NOT NULL DEFAULT '',
+  PlannedDate DATETIME NULL,
+  Note TEXT NULL,
+  SortOrder INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE resv_routine_exercises (
+  ID {AUTO_ID},
+  RoutineID BIGINT NOT NULL,
+  SortOrder INT NOT NULL DEFAULT 0,
+  ExerciseID BIGINT NOT NULL DEFAULT 0,
+  GroupNo INT NOT NULL DEFAULT 0,
+  Setup TEXT NULL,
+  Unit VARCHAR(50) NOT NULL DEFAULT '',
+  RestSec INT NOT NULL DEFAULT 0,
+  Note TEXT NULL
+);
+
+CREATE TABLE resv_routine_sets (
+  ID {AUTO_ID},
+  RoutineExerciseID BIGINT NOT NULL,
+  SortOrder INT NOT NULL DEFAULT 0,
+  Kind INT NOT NULL DEFAULT 0,
+  Weight DOUBLE NOT NULL DEFAULT 0,
+  RepsMin INT NOT NULL DEFAULT 0,
+  RepsMax INT NOT NULL DEFAULT 0,
+  DurationSec INT NOT NULL DEFAULT 0,
+  DistanceM DOUBLE NOT NULL DEFAULT 0
 );
 
 -- Accounting
