@@ -6,10 +6,17 @@ using Xunit;
 
 namespace Warehouse.Tests
 {
+    /// <summary>Gtk lives on one thread: these tests run alone, after the others.</summary>
+    [CollectionDefinition ("Presentation", DisableParallelization = true)]
+    public class PresentationCollection
+    {
+    }
+
     /// <summary>
     /// The dialogs and pages of Warehouse.Presentation, built from their layouts and driven
     /// through their own handlers.
     /// </summary>
+    [Collection ("Presentation")]
     public class PresentationTests
     {
         static PresentationTests ()
