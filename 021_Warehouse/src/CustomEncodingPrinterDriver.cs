@@ -1,6 +1,6 @@
 using Warehouse.Business;
 using Warehouse.Business.Devices;
-using Warehouse.Business.Devices.DriverBase;
+using static Warehouse.Business.Devices.DriverBase;
 using Warehouse.Business.Operations;
 using Warehouse.Business.Resources;
 using Warehouse.Data;

@@ -1,6 +1,6 @@
 using System;
 using Warehouse.Business.Devices;
-using Warehouse.Business.Devices.DriverBase;
+using static Warehouse.Business.Devices.DriverBase;
 using Warehouse.Data;
 
 /// <summary>

@@ -9,7 +9,7 @@ using Warehouse.Data;
 using Mono.Addins;
 using Warehouse.Hardware;
 using Warehouse.Hardware.Drivers;
-using Warehouse.Business.Devices.DriverBase;
+using static Warehouse.Business.Devices.DriverBase;
 
 [Extension(Path = "/Warehouse/Business/Drivers")]
 internal sealed class NarrowTextPrinterDriver : ClPrinterDriver<SerialDeviceConnector>, IAddinDriver

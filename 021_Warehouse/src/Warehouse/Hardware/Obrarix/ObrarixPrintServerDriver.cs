@@ -10,7 +10,7 @@ using Warehouse.Hardware.Drivers;
 using Warehouse.Hardware.Obrarix.PrintServer;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
-using Warehouse.Business.Devices.DriverBase;
+using static Warehouse.Business.Devices.DriverBase;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
