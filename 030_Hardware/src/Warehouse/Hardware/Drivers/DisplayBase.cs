@@ -1,3 +1,4 @@
+using System;
 using Warehouse.Business.Devices;
 
 namespace Warehouse.Hardware.Drivers
@@ -14,5 +15,13 @@ namespace Warehouse.Hardware.Drivers
         public abstract void DisplayUpperText (string text);
 
         public abstract void DisplayLowerText (string text);
+
+        /// <summary>
+        /// Shows the display's clock, on displays that have one.
+        /// </summary>
+        public virtual void DisplayShowDateTime ()
+        {
+            throw new NotSupportedException ();
+        }
     }
 }
