@@ -22,19 +22,22 @@ namespace Warehouse.Tests
         // Mono's serial port sets the modem lines when it opens, which a pseudo-terminal refuses,
         // so a fake serial device can't stand in here; the test stops at what the host reads.
         [Fact]
-        public void AddinHostListsTheSerialCustomerDisplayDriverWithItsModelsAndSettings ()
+        public void AddinHostListsTheDriversWithTheirModelsAndSettings ()
         {
             BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins-" + System.Guid.NewGuid ()));
 
-            IAddinDriver driver = AddinManager.GetExtensionObjects<IAddinDriver> ("/Warehouse/Business/Drivers")
-                .Single (d => d.GetSupportedDevices ().Any (i => i.Model == "EAMp rev 3.03.03"));
+            IAddinDriver [] drivers = AddinManager.GetExtensionObjects<IAddinDriver> ("/Warehouse/Business/Drivers");
+            string [] models = drivers.SelectMany (d => d.GetSupportedDevices ()).Select (i => i.Model).ToArray ();
+            Assert.Contains ("Obrarix OD-3", models);
+            Assert.Contains ("OBRARIX Omni", models);
+            Assert.Contains ("Fiscal memory and printer", models);
 
-            Assert.IsAssignableFrom<IExternalDisplayController> (driver);
-            Assert.Equal (3, driver.GetSupportedDevices ().Length);
-            Assert.Equal (9600, driver.GetAttributes () ["Default baud rate"]);
-            Assert.Equal (20, ((IExternalDisplayController) driver).DisplayCharsPerLine);
+            IAddinDriver display = drivers.Single (d => d.GetSupportedDevices ().Any (i => i.Model == "EAMp rev 3.03.03"));
+            Assert.Equal (3, display.GetSupportedDevices ().Length);
+            Assert.Equal (9600, display.GetAttributes () ["Default baud rate"]);
+            Assert.Equal (20, ((IExternalDisplayController) display).DisplayCharsPerLine);
         }
-    
+
         // The drivers retry on TimeoutException and give up on IOException, as a serial port
         // reports them; a device on the network must fail the same way.
         [Fact]

@@ -23,12 +23,25 @@ namespace Warehouse.Business.Devices
         protected const string ATTRIBUTE_CASH_DRAWER_MANAGEMENT = "Cash drawer management";
         protected const string ATTRIBUTE_OPEN_DRAWER_AFTER_PAYMENT = "Open drawer after payment";
         protected const string ATTRIBUTE_USES_VAT_GROUP_LETTERS = "Uses VAT group letters";
+        protected const string PortNameAttrName = "Port name";
+        protected const string BaudRateAttrName = ATTRIBUTE_BAUD_RATE;
+        protected const string DataBitsAttrName = "Default data bits";
+        protected const string StopBitsAttrName = "Default stop bits";
+        protected const string ParityAttrName = "Default parity";
 
         protected readonly object syncRoot = new object ();
         protected ErrorState lastErrorState = new ErrorState ();
         protected Encoding defaultEnc = Encoding.ASCII;
 
         public ErrorState LastErrorState => lastErrorState;
+
+        /// <summary>
+        /// The key of the flag that lets the user change the setting with the given key.
+        /// </summary>
+        protected static string GetDriverAttrName (string attrName)
+        {
+            return "Edit " + attrName;
+        }
 
         public virtual HashSet<DeviceCommands> SupportedCommands => new HashSet<DeviceCommands> ();
 

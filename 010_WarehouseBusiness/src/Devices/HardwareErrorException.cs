@@ -10,7 +10,8 @@ namespace Warehouse.Business.Devices
         Critical,
         Fatal,
         CommunicationProblem,
-        LockingFailure
+        LockingFailure,
+        TimeProblem
     }
 
     /// <summary>
