@@ -116,6 +116,26 @@ namespace Warehouse.Business.Geometry
 		}
 
 		/// <summary>
+		/// Moves the top edge up by <paramref name="height"/>, keeping the bottom edge.
+		/// </summary>
+		public void AddToTop (double height)
+		{
+			Y -= height;
+			Height += height;
+		}
+
+		/// <summary>
+		/// Takes <paramref name="margins"/> off the four edges.
+		/// </summary>
+		public void Exclude (MarginsD margins)
+		{
+			X += margins.Left;
+			Y += margins.Top;
+			Width = Math.Max (0, Width - margins.Left - margins.Right);
+			Height = Math.Max (0, Height - margins.Top - margins.Bottom);
+		}
+
+		/// <summary>
 		/// Splits the width into columns with the spacing between them. Each column gets at least
 		/// its minimum; the rest of the width is shared out evenly among the columns, none past
 		/// its maximum. Without a minimum and a maximum the columns are equal.
