@@ -9,7 +9,6 @@ namespace Warehouse.Business.Devices
         Error,
         Critical,
         Fatal,
-        CommunicationProblem,
         LockingFailure,
         TimeProblem
     }
