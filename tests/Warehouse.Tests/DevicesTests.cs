@@ -24,18 +24,26 @@ namespace Warehouse.Tests
         [Fact]
         public void AddinHostListsTheDriversWithTheirModelsAndSettings ()
         {
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins-" + System.Guid.NewGuid ()));
+            string registry = Path.Combine (Path.GetTempPath (), "warehouse-tests-addins-" + Guid.NewGuid ());
+            BusinessDomain.InitAddins (registry);
+            try {
+                IAddinDriver [] drivers = AddinManager.GetExtensionObjects<IAddinDriver> ("/Warehouse/Business/Drivers");
+                string [] models = drivers.SelectMany (d => d.GetSupportedDevices ()).Select (i => i.Model).ToArray ();
+                Assert.Contains ("Obrarix OD-3", models);
+                Assert.Contains ("OBRARIX Omni", models);
+                Assert.Contains ("Fiscal memory and printer", models);
 
-            IAddinDriver [] drivers = AddinManager.GetExtensionObjects<IAddinDriver> ("/Warehouse/Business/Drivers");
-            string [] models = drivers.SelectMany (d => d.GetSupportedDevices ()).Select (i => i.Model).ToArray ();
-            Assert.Contains ("Obrarix OD-3", models);
-            Assert.Contains ("OBRARIX Omni", models);
-            Assert.Contains ("Fiscal memory and printer", models);
-
-            IAddinDriver display = drivers.Single (d => d.GetSupportedDevices ().Any (i => i.Model == "EAMp rev 3.03.03"));
-            Assert.Equal (3, display.GetSupportedDevices ().Length);
-            Assert.Equal (9600, display.GetAttributes () ["Default baud rate"]);
-            Assert.Equal (20, ((IExternalDisplayController) display).DisplayCharsPerLine);
+                IAddinDriver display = drivers.Single (d => d.GetSupportedDevices ().Any (i => i.Model == "EAMp rev 3.03.03"));
+                Assert.Equal (3, display.GetSupportedDevices ().Length);
+                Assert.Equal (9600, display.GetAttributes () ["Default baud rate"]);
+                Assert.Equal (20, ((IExternalDisplayController) display).DisplayCharsPerLine);
+            } finally {
+                // Another test may have started the host first, on its own registry.
+                if (Directory.Exists (registry)) {
+                    AddinManager.Shutdown ();
+                    Directory.Delete (registry, true);
+                }
+            }
         }
 
         // The drivers retry on TimeoutException and give up on IOException, as a serial port
