@@ -3,7 +3,7 @@ namespace Warehouse.Data;
 /// <summary>
 /// Draft is 0, so a default-initialized status reads as Draft.
 /// </summary>
-public enum FixedAssetStatus { Draft = 0, InService = 1, Disposed = 2, Acquired = Draft, Active = InService }
+public enum FixedAssetStatus { Draft = 0, InService = 1, Disposed = 2, Acquired = Draft, Active = InService, UnderConstruction = Draft }
 public enum DepreciationMethod { StraightLine = 0, DecliningBalance = 1 }
 public enum AssetMovementKind { Commissioning = 1, Disposal = 2, InternalTransfer = 3, SentForRepair = 4, ReturnedFromRepair = 5, Sale = 6, Transfer = InternalTransfer }
 

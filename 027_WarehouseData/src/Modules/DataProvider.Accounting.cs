@@ -336,6 +336,68 @@ public abstract partial class DataProvider
 
     #endregion
 
+    #region Documents to post
+
+    /// <summary>Whether a posting source type is money settled against documents rather than a document of stock.</summary>
+    private static int SettledOperType(int operType) =>
+        operType == PostingSourceTypes.SaleSettlement ? (int) OperationType.Sale :
+        operType == PostingSourceTypes.PurchaseSettlement ? (int) OperationType.Purchase : 0;
+
+    /// <summary>
+    /// The documents of the type dated within the dates, with their totals and the tenders they
+    /// were paid with. A stock document is valued at its purchase prices when it is a purchase
+    /// and at its sale prices otherwise, the prices holding the VAT when
+    /// <paramref name="vatIncluded"/>. A receipt for a sale (9002) or a payment for a purchase
+    /// (9001) is one payment, posted whole in its payment type, whose id stands for its method.
+    /// </summary>
+    public List<PostableDocument> GetPostableDocuments(int operType, DateTime dateFrom, DateTime dateTo, bool vatIncluded)
+    {
+        var parameters = new[] { new DbParam("type", operType), new DbParam("from", dateFrom), new DbParam("to", dateTo),
+            new DbParam("settled", SettledOperType(operType)) };
+        List<PostableDocument> documents;
+        if (SettledOperType(operType) != 0) {
+            documents = ExecuteList<PostableDocument>(@"SELECT ID AS Acct, PartnerID AS PartnerId, ObjectID AS LocationId, Date, Qtty AS Gross,
+                Qtty AS Net, 1 AS LineCount FROM payments WHERE OperType = @settled AND Date >= @from AND Date <= @to ORDER BY Date, ID", parameters);
+            foreach (PostableDocument document in documents)
+                document.Tenders.AddRange(ExecuteList<TenderShare>(@"SELECT Type AS PaymentMethod, Type AS PaymentTypeId, Qtty AS Amount
+                    FROM payments WHERE ID = @id", new DbParam("id", document.Acct)));
+            return documents;
+        }
+
+        string price = operType == (int) OperationType.Purchase ? "PriceIn" : "PriceOut";
+        string vat = operType == (int) OperationType.Purchase ? "VATIn" : "VATOut";
+        string gross = vatIncluded ? $"SUM(Qtty * {price})" : $"SUM(Qtty * ({price} + {vat}))";
+        string net = vatIncluded ? $"SUM(Qtty * ({price} - {vat}))" : $"SUM(Qtty * {price})";
+        documents = ExecuteList<PostableDocument>($@"SELECT Acct, MAX(PartnerID) AS PartnerId, MAX(ObjectID) AS LocationId, MIN(Date) AS Date,
+            {gross} AS Gross, {net} AS Net, SUM(Qtty * {vat}) AS Vat, SUM(Qtty * PriceIn) AS Cost, COUNT(*) AS LineCount,
+            SUM(CASE WHEN PriceIn = 0 AND {price} = 0 THEN 1 ELSE 0 END) AS LinesWithoutCost
+            FROM operations WHERE OperType = @type AND Date >= @from AND Date <= @to GROUP BY Acct ORDER BY Acct", parameters);
+        foreach (PostableDocument document in documents)
+            document.Tenders.AddRange(ExecuteList<TenderShare>(@"SELECT Type AS PaymentMethod, Type AS PaymentTypeId, Qtty AS Amount
+                FROM payments WHERE OperType = @type AND Acct = @acct AND Qtty <> 0 ORDER BY ID",
+                new DbParam("type", operType), new DbParam("acct", document.Acct)));
+        return documents;
+    }
+
+    /// <summary>The rows behind the documents of <see cref="GetPostableDocuments"/>: document, row id.</summary>
+    public List<ObjectsContainer<long, long>> GetPostableSourceIds(int operType, DateTime dateFrom, DateTime dateTo) =>
+        ExecuteList<ObjectsContainer<long, long>>(SettledOperType(operType) != 0
+                ? "SELECT ID, ID FROM payments WHERE OperType = @settled AND Date >= @from AND Date <= @to ORDER BY ID"
+                : "SELECT Acct, ID FROM operations WHERE OperType = @type AND Date >= @from AND Date <= @to ORDER BY Acct, ID",
+            new DbParam("type", operType), new DbParam("from", dateFrom), new DbParam("to", dateTo), new DbParam("settled", SettledOperType(operType)));
+
+    /// <summary>
+    /// What each account holds in each foreign currency up to the moment: account, currency, the
+    /// amount in the currency (debit lines adding, credit lines taking away) and its book value.
+    /// </summary>
+    public List<ObjectsContainer<long, long, double, double>> GetCurrencyHoldings(DateTime asOf) =>
+        ExecuteList<ObjectsContainer<long, long, double, double>>($@"SELECT l.AccountID, l.CurrencyID,
+            SUM(CASE WHEN l.Debit > 0 THEN l.AmountCurrency ELSE -l.AmountCurrency END), SUM(l.Debit - l.Credit)
+            {LinesOfAccount} WHERE l.CurrencyID > 0 AND e.Date <= @asOf GROUP BY l.AccountID, l.CurrencyID ORDER BY l.AccountID, l.CurrencyID",
+            new DbParam("asOf", asOf));
+
+    #endregion
+
     #region Account mappings
 
     public List<PartnerClassAccountRow> GetPartnerClassAccounts() => ExecuteList<PartnerClassAccountRow>(
