@@ -1034,3 +1034,12 @@ CREATE TABLE acc_payment_type_accounts (
   PaymentTypeID BIGINT NOT NULL DEFAULT 0,
   AccountID BIGINT NOT NULL DEFAULT 0
 );
+
+-- Procurement
+CREATE TABLE proc_match_approvals (
+  ID {AUTO_ID},
+  OrderAcct BIGINT NOT NULL DEFAULT 0,
+  Fingerprint VARCHAR(255) NOT NULL DEFAULT '',
+  UserID BIGINT NOT NULL DEFAULT 0,
+  ApprovedAt DATETIME NULL
+);

@@ -186,7 +186,7 @@ namespace Warehouse.Business.Hr
                 WHERE p.RunID = @runId AND l.Kind = @employerKind AND c.Role <> 0
                 GROUP BY c.Role",
                 new DbParam("runId", runId),
-                new DbParam("employerKind", (int)PayslipLineKind.EmployerCost));
+                new DbParam("employerKind", (int)SalaryComponentKind.EmployerContribution));
             while (reader.Read())
             {
                 var role = (SalaryComponentRole)Convert.ToInt32(reader.GetValue(0));
