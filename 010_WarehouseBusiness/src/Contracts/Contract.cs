@@ -138,7 +138,7 @@ namespace Warehouse.Business.Contracts
             return this;
         }
 
-        public static LazyListModel<Contract> Find(ContractSide? side, ContractStatus? status, long partnerId)
+        public static LazyListModel<Contract> Find(ContractSide? side = null, ContractStatus? status = null, long partnerId = 0)
         {
             // A -1 for side or status means no filter on it.
             return BusinessDomain.DataAccessProvider.GetContracts<Contract>(

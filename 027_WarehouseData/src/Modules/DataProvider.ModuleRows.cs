@@ -28,18 +28,17 @@ public abstract partial class DataProvider
         public string Select(string where = null, string orderBy = "ID") =>
             $"SELECT {Columns} FROM {table}{(where == null ? string.Empty : " WHERE " + where)} ORDER BY {orderBy}";
 
-        /// <summary>Inserts a new row and gives it its Id, or updates a saved one.</summary>
+        /// <summary>Updates a saved row, or inserts a new row (or one no longer stored) and gives it its Id.</summary>
         public void Save(DataProvider provider, object row, bool alwaysInsert = false)
         {
             Type type = row.GetType();
             DbParam[] values = columns.Select((c, i) => new DbParam("p" + i, type.GetProperty(c.Value).GetValue(row))).ToArray();
             PropertyInfo idProperty = type.GetProperty("Id");
             long id = Convert.ToInt64(idProperty.GetValue(row));
-            if (id > 0 && !alwaysInsert) {
-                provider.ExecuteNonQuery($"UPDATE {table} SET {string.Join(", ", columns.Select((c, i) => c.Key + " = @p" + i))} WHERE ID = @id",
-                    values.Concat(new[] { new DbParam("id", id) }).ToArray());
+            if (id > 0 && !alwaysInsert && provider.ExecuteNonQuery(
+                    $"UPDATE {table} SET {string.Join(", ", columns.Select((c, i) => c.Key + " = @p" + i))} WHERE ID = @id",
+                    values.Concat(new[] { new DbParam("id", id) }).ToArray()) > 0)
                 return;
-            }
 
             using var transaction = new DbTransaction(provider);
             provider.ExecuteNonQuery($"INSERT INTO {table} ({string.Join(", ", columns.Select(c => c.Key))}) VALUES ({string.Join(", ", values.Select(v => "@" + v.ParameterName))})", values);

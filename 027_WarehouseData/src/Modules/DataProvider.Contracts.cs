@@ -1,0 +1,95 @@
+using Warehouse.Data.Model;
+
+namespace Warehouse.Data;
+
+/// <summary>Customer and vendor contracts: their lines, schedule, events, amendments and the prices applied from them.</summary>
+public abstract partial class DataProvider
+{
+    private static readonly ModuleRowTable contracts = new("ct_contracts", "Code", "Side", "PartnerID=PartnerId", "OpportunityID=OpportunityId",
+        "Title", "CurrencyID=CurrencyId", "LocationID=LocationId", "StartDate", "EndDate", "NoticeDays", "Renewal", "Status", "BillingMode",
+        "PeriodUnit", "PeriodCount", "BillingDay", "GenerateAs", "BillingTiming", "Prorate", "PaymentDays", "Note", "Clauses", "CreatedBy",
+        "CreatedAt", "UpdatedAt", "UserID=UserId", "ActivatedAt", "TerminatedAt", "TerminationReason");
+    private static readonly ModuleRowTable contractLines = new("ct_lines", "ContractID=ContractId", "Seq", "Kind", "GoodID=GoodId", "Description",
+        "Quantity", "Price", "Discount", "ValidFrom", "ValidTo", "IsActive", "MinQuantity");
+    private static readonly ModuleRowTable contractSchedule = new("ct_schedule", "ContractID=ContractId", "Seq", "Kind", "PeriodStart", "PeriodEnd",
+        "DueDate", "Description", "Amount", "SharePercent", "Status", "GeneratedOperType", "GeneratedAcct", "GeneratedAt", "GeneratedBy", "Note");
+    private static readonly ModuleRowTable contractEvents = new("ct_events", "ContractID=ContractId", "Kind", "At", "UserID=UserId", "Note", "Data");
+    private static readonly ModuleRowTable contractAmendments = new("ct_amendments", "ContractID=ContractId", "Seq", "AmendedAt", "Description",
+        "`Before`=Before", "`After`=After", "Status", "UserID=UserId", "AppliedAt", "AppliedBy");
+    private static readonly ModuleRowTable contractApplications = new("ct_applications", "ContractID=ContractId", "LineID=LineId",
+        "PartnerID=PartnerId", "GoodID=GoodId", "OperType", "Acct", "DetailSeq", "OperDate", "Quantity", "Price", "ListPrice", "Overridden",
+        "UserID=UserId", "AppliedAt");
+
+    public void AddUpdateContract(object contract) => contracts.Save(this, contract);
+
+    /// <summary>The contracts of the side, the status (each -1 for any) and the partner (any when not positive).</summary>
+    public LazyListModel<T> GetContracts<T>(int side, int status, long partnerId) => LazyList<T>(
+        contracts.Select("(@side < 0 OR Side = @side) AND (@status < 0 OR Status = @status) AND (@partner <= 0 OR PartnerID = @partner)", "Code, ID"),
+        new DbParam("side", side), new DbParam("status", status), new DbParam("partner", partnerId));
+
+    public T GetContractById<T>(long id) => ExecuteObject<T>(contracts.Select("ID = @id"), new DbParam("id", id));
+    public T GetContractByOpportunity<T>(long opportunityId) =>
+        ExecuteObject<T>(contracts.Select("OpportunityID = @opportunity"), new DbParam("opportunity", opportunityId));
+
+    /// <summary>Deletes the contract with its lines, schedule, events, amendments and applications.</summary>
+    public void DeleteContract(long id)
+    {
+        using var transaction = new DbTransaction(this);
+        foreach (string table in new[] { "ct_lines", "ct_schedule", "ct_events", "ct_amendments", "ct_applications" })
+            ExecuteNonQuery($"DELETE FROM {table} WHERE ContractID = @id", new DbParam("id", id));
+        contracts.Delete(this, id);
+        transaction.Complete();
+    }
+
+    public LazyListModel<T> GetContractLines<T>(long contractId) =>
+        LazyList<T>(contractLines.Select("ContractID = @id", "Seq, ID"), new DbParam("id", contractId));
+
+    /// <summary>Puts the lines in place of the contract's lines.</summary>
+    public void ReplaceContractLines(long contractId, IEnumerable<object> lines)
+    {
+        using var transaction = new DbTransaction(this);
+        ExecuteNonQuery("DELETE FROM ct_lines WHERE ContractID = @id", new DbParam("id", contractId));
+        foreach (object line in lines)
+            contractLines.Save(this, line, true);
+        transaction.Complete();
+    }
+
+    public void AddUpdateContractScheduleEntry(object entry) => contractSchedule.Save(this, entry);
+    public LazyListModel<T> GetContractSchedule<T>(long contractId) =>
+        LazyList<T>(contractSchedule.Select("ContractID = @id", "DueDate, Seq, ID"), new DbParam("id", contractId));
+    public T GetContractScheduleEntryById<T>(long id) => ExecuteObject<T>(contractSchedule.Select("ID = @id"), new DbParam("id", id));
+
+    /// <summary>
+    /// Puts the entries in place of the contract's planned instalments; the ones already
+    /// generated or skipped stay, and an entry among them is updated.
+    /// </summary>
+    public void ReplacePlannedContractSchedule(long contractId, IEnumerable<object> entries)
+    {
+        using var transaction = new DbTransaction(this);
+        ExecuteNonQuery("DELETE FROM ct_schedule WHERE ContractID = @id AND Status = 0", new DbParam("id", contractId));
+        foreach (object entry in entries)
+            contractSchedule.Save(this, entry);
+        transaction.Complete();
+    }
+
+    /// <summary>The planned instalments of the active contracts due by the end of the day, with their contracts' terms.</summary>
+    public List<T> GetDueContractSchedule<T>(DateTime date) => ExecuteList<T>(@"SELECT s.ID AS Id, s.ContractID AS ContractId, s.Seq,
+            c.Code AS ContractCode, c.PartnerID AS PartnerId, c.Side, c.Title AS ContractTitle, c.CurrencyID AS CurrencyId, c.LocationID AS LocationId,
+            c.GenerateAs, c.BillingMode, s.Kind, s.PeriodStart, s.PeriodEnd, s.DueDate, s.Description, s.Amount
+          FROM ct_schedule s JOIN ct_contracts c ON c.ID = s.ContractID
+         WHERE s.Status = 0 AND c.Status = 2 AND s.DueDate < @next ORDER BY s.DueDate, s.ContractID, s.Seq",
+        new DbParam("next", date.Date.AddDays(1)));
+
+    /// <summary>Appends the event to the contract's history.</summary>
+    public void AddContractEvent(object contractEvent) => contractEvents.Save(this, contractEvent, true);
+    public LazyListModel<T> GetContractEvents<T>(long contractId) =>
+        LazyList<T>(contractEvents.Select("ContractID = @id", "At, ID"), new DbParam("id", contractId));
+
+    public void AddUpdateContractAmendment(object amendment) => contractAmendments.Save(this, amendment);
+    public LazyListModel<T> GetContractAmendments<T>(long contractId) =>
+        LazyList<T>(contractAmendments.Select("ContractID = @id", "Seq, ID"), new DbParam("id", contractId));
+    public T GetContractAmendmentById<T>(long id) => ExecuteObject<T>(contractAmendments.Select("ID = @id"), new DbParam("id", id));
+
+    public LazyListModel<T> GetContractApplications<T>(long contractId) =>
+        LazyList<T>(contractApplications.Select("ContractID = @id", "AppliedAt, ID"), new DbParam("id", contractId));
+}
