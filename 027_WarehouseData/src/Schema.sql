@@ -1035,6 +1035,13 @@ CREATE TABLE acc_payment_type_accounts (
   AccountID BIGINT NOT NULL DEFAULT 0
 );
 
+CREATE TABLE acc_cost_centers (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Kind INT NOT NULL DEFAULT 0
+);
+
 -- Procurement
 CREATE TABLE proc_match_approvals (
   ID {AUTO_ID},

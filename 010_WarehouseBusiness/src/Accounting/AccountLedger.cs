@@ -52,7 +52,7 @@ namespace Warehouse.Business.Accounting
         /// <summary>
         /// Builds the ledger report. <paramref name="movements"/> must be in chronological order.
         /// </summary>
-        public static Report Build(IEnumerable<AccountLedgerRow> movements, double openingDebitMinusCredit,
+        public static Report Build(IEnumerable<JournalLineRow> movements, double openingDebitMinusCredit,
             int accountType, int nature = (int)AccountNature.NotSet)
         {
             // Debit-nature accounts keep the raw debit-minus-credit sense (sign +1); credit-nature
@@ -163,7 +163,7 @@ namespace Warehouse.Business.Accounting
 
         public sealed class Row
         {
-            public AccountLedgerRow Movement { get; set; }
+            public JournalLineRow Movement { get; set; }
             public double Balance { get; set; }
         }
 

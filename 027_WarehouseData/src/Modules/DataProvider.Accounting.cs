@@ -25,6 +25,35 @@ public class PaymentTypeAccountRow
     public long AccountId { get; set; }
 }
 
+/// <summary>A cost account's lines of one element and cost centre, summed.</summary>
+public class ExpenseLineSum
+{
+    public string AccountCode { get; set; } = string.Empty;
+    public string ElementCode { get; set; } = string.Empty;
+    public string CostCenterName { get; set; } = string.Empty;
+    public double Debit { get; set; }
+    public double Credit { get; set; }
+}
+
+/// <summary>What is still open of one partner's document on a control account, with the terms it is due by.</summary>
+public class OpenItemRow
+{
+    public long PartnerId { get; set; }
+    public string PartnerName { get; set; } = string.Empty;
+    public string GroupName { get; set; } = string.Empty;
+    public long Document { get; set; }
+    public DateTime DocumentDate { get; set; }
+    /// <summary>The document's own due date; documents keep none.</summary>
+    public DateTime? DocumentDueDate { get; set; }
+    public string AccountCode { get; set; } = string.Empty;
+    public string AccountName { get; set; } = string.Empty;
+    public double Outstanding { get; set; }
+    public string ContractCode { get; set; } = string.Empty;
+    public int? ContractPaymentDays { get; set; }
+    /// <summary>The partner's own payment days; partners keep none.</summary>
+    public int? PartnerPaymentDays { get; set; }
+}
+
 /// <summary>
 /// The general ledger: the chart of accounts, the periods, the posting rules, the journal's
 /// entries and lines with the reports read from them, budgets, bank accounts and statements.
@@ -395,6 +424,67 @@ public abstract partial class DataProvider
             SUM(CASE WHEN l.Debit > 0 THEN l.AmountCurrency ELSE -l.AmountCurrency END), SUM(l.Debit - l.Credit)
             {LinesOfAccount} WHERE l.CurrencyID > 0 AND e.Date <= @asOf GROUP BY l.AccountID, l.CurrencyID ORDER BY l.AccountID, l.CurrencyID",
             new DbParam("asOf", asOf));
+
+    #endregion
+
+    #region Cost and open items
+
+    /// <summary>
+    /// The lines on the cost accounts dated within the dates, summed by account, element and cost
+    /// centre. An account is a cost account when the number its code starts with falls in one of
+    /// the ranges.
+    /// </summary>
+    public List<ExpenseLineSum> GetExpenseLineSums(DateTime dateFrom, DateTime dateTo, (int From, int To)[] accountRanges) =>
+        ExecuteList<ExpenseLineSum>($@"SELECT a.Code AS AccountCode, l.ElementCode, COALESCE(MAX(c.Name), '') AS CostCenterName,
+            SUM(l.Debit) AS Debit, SUM(l.Credit) AS Credit
+            {LinesOfAccount} JOIN acc_accounts a ON a.ID = l.AccountID LEFT JOIN acc_cost_centers c ON c.ID = l.CostCenterID
+            WHERE e.Date >= @from AND e.Date <= @to GROUP BY a.Code, l.ElementCode, l.CostCenterID ORDER BY a.Code, l.ElementCode",
+            new DbParam("from", dateFrom), new DbParam("to", dateTo))
+            .FindAll(row => {
+                string digits = new string((row.AccountCode ?? string.Empty).TrimStart().TakeWhile(char.IsDigit).Take(3).ToArray());
+                return int.TryParse(digits, out int number) && (accountRanges ?? new (int, int)[0]).Any(r => number >= r.From && number <= r.To);
+            });
+
+    /// <summary>
+    /// What is open on the control account up to the moment, by partner and document: receivables
+    /// as debit minus credit, payables the other way. A receipt or payment (9002, 9001) settles
+    /// the document it was paid for; the terms are those of the partner's active contract on
+    /// the side, when it has one.
+    /// </summary>
+    public List<OpenItemRow> GetOpenItems(long controlAccountId, DateTime end, bool isReceivable, int operType)
+    {
+        int settled = isReceivable ? PostingSourceTypes.SaleSettlement : PostingSourceTypes.PurchaseSettlement;
+        List<OpenItemRow> rows = ExecuteList<OpenItemRow>(@"SELECT x.PartnerId, x.Document, MIN(x.Date) AS DocumentDate, SUM(x.Amount) AS Outstanding
+            FROM (SELECT l.PartnerID AS PartnerId, e.Date AS Date, (l.Debit - l.Credit) * @sign AS Amount,
+                    CASE WHEN e.SourceOperType = @settled THEN COALESCE((SELECT py.Acct FROM payments py WHERE py.ID = e.SourceAcct), e.SourceAcct)
+                         ELSE e.SourceAcct END AS Document
+                    FROM acc_journal_lines l JOIN acc_journal_entries e ON e.ID = l.EntryID
+                   WHERE l.AccountID = @account AND e.Date <= @end AND e.SourceOperType IN (@type, @settled)) x
+            GROUP BY x.PartnerId, x.Document HAVING ABS(SUM(x.Amount)) >= 0.005 ORDER BY MIN(x.Date), x.Document",
+            new DbParam("sign", isReceivable ? 1 : -1), new DbParam("settled", settled), new DbParam("account", controlAccountId),
+            new DbParam("end", end), new DbParam("type", operType));
+
+        var account = ExecuteObject<ObjectsContainer<string, string>>("SELECT Code, Name FROM acc_accounts WHERE ID = @id", new DbParam("id", controlAccountId));
+        foreach (OpenItemRow row in rows) {
+            row.AccountCode = account?.Value1 ?? string.Empty;
+            row.AccountName = account?.Value2 ?? string.Empty;
+            var partner = ExecuteObject<ObjectsContainer<string, string>>(@"SELECT p.Company, COALESCE(g.Name, '') FROM partners p
+                LEFT JOIN partnersgroups g ON g.ID = p.GroupID WHERE p.ID = @id", new DbParam("id", row.PartnerId));
+            row.PartnerName = partner?.Value1 ?? string.Empty;
+            row.GroupName = partner?.Value2 ?? string.Empty;
+            var contract = ExecuteObject<ObjectsContainer<string, int?>>(@"SELECT Code, PaymentDays FROM ct_contracts
+                WHERE PartnerID = @id AND Side = @side AND Status = 2 ORDER BY ID DESC", new DbParam("id", row.PartnerId),
+                new DbParam("side", isReceivable ? 1 : 2));
+            row.ContractCode = contract?.Value1 ?? string.Empty;
+            row.ContractPaymentDays = contract?.Value2;
+        }
+        return rows;
+    }
+
+    /// <summary>What went through the control account within the dates: its debits for receivables, its credits for payables.</summary>
+    public double GetControlAccountTurnover(long controlAccountId, DateTime dateFrom, DateTime end, bool isReceivable) => ExecuteScalar<double>(
+        $"SELECT COALESCE(SUM({(isReceivable ? "l.Debit" : "l.Credit")}), 0) {LinesOfAccount} WHERE l.AccountID = @account AND e.Date >= @from AND e.Date <= @end",
+        new DbParam("account", controlAccountId), new DbParam("from", dateFrom), new DbParam("end", end));
 
     #endregion
 
