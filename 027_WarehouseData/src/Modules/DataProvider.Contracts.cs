@@ -92,4 +92,24 @@ public abstract partial class DataProvider
 
     public LazyListModel<T> GetContractApplications<T>(long contractId) =>
         LazyList<T>(contractApplications.Select("ContractID = @id", "AppliedAt, ID"), new DbParam("id", contractId));
+
+    /// <summary>
+    /// The tariff lines in force on the day for the partner on the side: active lines of its
+    /// active contracts whose dates hold the day, the latest activated first.
+    /// </summary>
+    public List<T> GetContractTariffs<T>(int side, long partnerId, DateTime date) => ExecuteList<T>(@"SELECT l.ID AS LineId,
+            c.ID AS ContractId, c.Code AS ContractCode, l.GoodID AS GoodId, l.Price, l.Discount, l.MinQuantity, c.CurrencyID AS CurrencyId,
+            c.ActivatedAt
+          FROM ct_lines l JOIN ct_contracts c ON c.ID = l.ContractID
+         WHERE c.Side = @side AND c.PartnerID = @partner AND c.Status = 2 AND l.Kind = 1 AND l.IsActive = 1
+           AND c.StartDate <= @day AND (c.EndDate IS NULL OR c.EndDate >= @day)
+           AND (l.ValidFrom IS NULL OR l.ValidFrom <= @day) AND (l.ValidTo IS NULL OR l.ValidTo >= @day)
+         ORDER BY c.ActivatedAt DESC, c.ID DESC, l.Seq",
+        new DbParam("side", side), new DbParam("partner", partnerId), new DbParam("day", date.Date));
+
+    /// <summary>Forgets the prices applied from contracts to the operation.</summary>
+    public void DeleteContractApplications(int operType, long acct) => ExecuteNonQuery(
+        "DELETE FROM ct_applications WHERE OperType = @type AND Acct = @acct", new DbParam("type", operType), new DbParam("acct", acct));
+
+    public void AddContractApplication(object application) => contractApplications.Save(this, application, true);
 }

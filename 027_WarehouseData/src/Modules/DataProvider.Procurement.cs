@@ -46,4 +46,41 @@ public abstract partial class DataProvider
             approvals[row.Value1] = row.Value2;
         return approvals;
     }
+
+    /// <summary>What is in stock of the item at every location.</summary>
+    public double GetItemTotalStock(long itemId) =>
+        ExecuteScalar<double>("SELECT COALESCE(SUM(Qtty), 0) FROM store WHERE GoodID = @item", new DbParam("item", itemId));
+
+    /// <summary>Records a landed cost spread over a purchase and returns its id.</summary>
+    public long InsertRevaluation(DateTime date, DateTime createdAt, int srcOperType, long srcAcct, long partnerId, string concept, double amount,
+        int basis, double amountToStock, double amountToCogs, string note, long userId)
+    {
+        using var transaction = new DbTransaction(this);
+        ExecuteNonQuery(@"INSERT INTO proc_revaluations (Date, CreatedAt, SrcOperType, SrcAcct, PartnerID, Concept, Amount, Basis, AmountToStock,
+            AmountToCogs, Note, UserID) VALUES (@date, @createdAt, @srcType, @srcAcct, @partner, @concept, @amount, @basis, @toStock, @toCogs, @note, @user)",
+            new DbParam("date", date), new DbParam("createdAt", createdAt), new DbParam("srcType", srcOperType), new DbParam("srcAcct", srcAcct),
+            new DbParam("partner", partnerId), new DbParam("concept", concept ?? string.Empty), new DbParam("amount", amount), new DbParam("basis", basis),
+            new DbParam("toStock", amountToStock), new DbParam("toCogs", amountToCogs), new DbParam("note", note ?? string.Empty), new DbParam("user", userId));
+        long id = GetLastAutoId();
+        transaction.Complete();
+        return id;
+    }
+
+    /// <summary>Records one item's share of a landed cost, split between stock and the cost of goods sold.</summary>
+    public void InsertRevaluationLine(long revaluationId, long itemId, long locationId, long lotId, double quantityBought, double quantityOnHand,
+        double amountToStock, double amountToCogs, double oldUnitCost, double newUnitCost) =>
+        ExecuteNonQuery(@"INSERT INTO proc_revaluation_lines (RevaluationID, GoodID, ObjectID, LotID, QuantityBought, QuantityOnHand, AmountToStock,
+            AmountToCogs, OldUnitCost, NewUnitCost) VALUES (@id, @item, @location, @lot, @bought, @onHand, @toStock, @toCogs, @oldCost, @newCost)",
+            new DbParam("id", revaluationId), new DbParam("item", itemId), new DbParam("location", locationId), new DbParam("lot", lotId),
+            new DbParam("bought", quantityBought), new DbParam("onHand", quantityOnHand), new DbParam("toStock", amountToStock),
+            new DbParam("toCogs", amountToCogs), new DbParam("oldCost", oldUnitCost), new DbParam("newCost", newUnitCost));
+
+    /// <summary>Adds the amount to the cost of the item's stock: its unit cost rises by the amount over what is in stock.</summary>
+    public void RaiseItemCost(long itemId, double amount, DateTime date)
+    {
+        double onHand = GetItemTotalStock(itemId);
+        if (onHand <= 0)
+            return;
+        ExecuteNonQuery("UPDATE goods SET PriceIn = PriceIn + @raise WHERE ID = @item", new DbParam("raise", amount / onHand), new DbParam("item", itemId));
+    }
 }
