@@ -33,8 +33,8 @@ namespace Warehouse.Business
         /// <summary>PBKDF2 con SHA-256.</summary>
         public static byte[] Pbkdf2Sha256(string password, byte[] salt, int iterations, int length)
         {
-            using (var kdf = new Rfc2898DeriveBytes(password, salt, iterations, HashAlgorithmName.SHA256))
-                return kdf.GetBytes(length);
+            using (var pbkdf2 = new Rfc2898DeriveBytes(password, salt, iterations, HashAlgorithmName.SHA256))
+                return pbkdf2.GetBytes(length);
         }
     }
 }
