@@ -486,187 +486,187 @@ CREATE TABLE fixed_asset_movements (
 );
 
 -- Documents
--- The printable document templates, their columns named after the templates' fields.
+-- The printable document templates.
 CREATE TABLE doc_templates (
   ID {AUTO_ID},
   Kind INT NOT NULL DEFAULT 0,
-  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NULL,
   Mode INT NOT NULL DEFAULT 0,
-  DataAsXML TEXT NULL,
+  Definition TEXT NULL,
   Html TEXT NULL,
-  PageSize VARCHAR(16) NOT NULL DEFAULT 'A4',
-  Orientation VARCHAR(16) NOT NULL DEFAULT 'portrait',
+  PageSize VARCHAR(16) NULL,
+  Orientation VARCHAR(16) NULL,
   Scope INT NOT NULL DEFAULT 0,
   ScopeId BIGINT NOT NULL DEFAULT 0,
-  IsActive INT NOT NULL DEFAULT 1,
-  DataAsJSON TEXT NULL,
-  LastUpdateDate DATETIME NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  PreviousDefinition TEXT NULL,
+  UpdatedAt DATETIME NULL,
   UserId BIGINT NOT NULL DEFAULT 0
 );
 
 -- Manufacturing
--- Work centres, work orders with their lines and steps, shop-floor time, quality, planning, MRP runs and lot genealogy, the columns named after their fields.
+-- Work centres, work orders with their lines and steps, shop-floor time, quality, planning, MRP runs and lot genealogy.
 CREATE TABLE mfg_work_centers (
   ID {AUTO_ID},
-  ManufacturingWorkCenterCode VARCHAR(50) NULL,
-  ManufacturingWorkCenterName VARCHAR(255) NULL,
-  ManufacturingWorkCenterCapacityHoursPerDay DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingWorkCenterCostPerHour DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingWorkCenterOverheadPerHour DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingWorkCenterActive INT NOT NULL DEFAULT 0
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  CapacityHoursPerDay DOUBLE NOT NULL DEFAULT 0,
+  CostPerHour DOUBLE NOT NULL DEFAULT 0,
+  OverheadPerHour DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_work_orders (
   ID {AUTO_ID},
-  ManufacturingWorkOrderCode VARCHAR(50) NULL,
-  ManufacturingWorkOrderItem BIGINT NOT NULL DEFAULT 0,
-  ManufacturingWorkOrderWorkCenter BIGINT NULL,
-  ManufacturingWorkOrderLocation BIGINT NULL,
-  ManufacturingWorkOrderQuantity DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingWorkOrderProduced DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingWorkOrderScrap DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingScrapReason VARCHAR(255) NULL,
-  ManufacturingWorkOrderDueDate DATETIME NULL,
-  ManufacturingWorkOrderStatus INT NOT NULL DEFAULT 0,
-  ManufacturingWorkOrderProductionAcct BIGINT NULL,
-  ManufacturingWorkOrderReleasedAt DATETIME NULL,
-  ManufacturingWorkOrderNote VARCHAR(1000) NULL,
-  ManufacturingWorkOrderCreatedAt DATETIME NULL,
-  ManufacturingWorkOrderCreatedBy BIGINT NOT NULL DEFAULT 0
+  Code VARCHAR(50) NULL,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  WorkCenterId BIGINT NULL,
+  LocationId BIGINT NULL,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  ProducedQuantity DOUBLE NOT NULL DEFAULT 0,
+  ScrapQuantity DOUBLE NOT NULL DEFAULT 0,
+  ScrapReason VARCHAR(255) NULL,
+  DueDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  ProductionAcct BIGINT NULL,
+  ReleasedAt DATETIME NULL,
+  Note VARCHAR(1000) NULL,
+  CreatedAt DATETIME NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_work_order_lines (
   ID {AUTO_ID},
-  MfgWorkOrderId BIGINT NOT NULL DEFAULT 0,
-  MfgItemId BIGINT NOT NULL DEFAULT 0,
-  MfgPlannedQuantity DOUBLE NOT NULL DEFAULT 0,
-  MfgIssuedQuantity DOUBLE NOT NULL DEFAULT 0,
-  MfgScrapQuantity DOUBLE NOT NULL DEFAULT 0,
-  MfgUnitCost DOUBLE NOT NULL DEFAULT 0
+  WorkOrderId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  PlannedQuantity DOUBLE NOT NULL DEFAULT 0,
+  IssuedQuantity DOUBLE NOT NULL DEFAULT 0,
+  ScrapQuantity DOUBLE NOT NULL DEFAULT 0,
+  UnitCost DOUBLE NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_routing_operations (
   ID {AUTO_ID},
-  RoutingOperationItemId BIGINT NOT NULL DEFAULT 0,
-  RoutingOperationSequence INT NOT NULL DEFAULT 0,
-  RoutingOperationWorkCenterId BIGINT NULL,
-  RoutingOperationName VARCHAR(255) NULL,
-  RoutingOperationSetupHours DOUBLE NOT NULL DEFAULT 0,
-  RoutingOperationHoursPerUnit DOUBLE NOT NULL DEFAULT 0,
-  RoutingOperationIsActive INT NOT NULL DEFAULT 0
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Sequence INT NOT NULL DEFAULT 0,
+  WorkCenterId BIGINT NULL,
+  Name VARCHAR(255) NULL,
+  SetupHours DOUBLE NOT NULL DEFAULT 0,
+  HoursPerUnit DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_work_order_operations (
   ID {AUTO_ID},
-  WorkOrderOperationWorkOrderId BIGINT NOT NULL DEFAULT 0,
-  WorkOrderOperationSequence INT NOT NULL DEFAULT 0,
-  WorkOrderOperationWorkCenterId BIGINT NULL,
-  WorkOrderOperationCostPerHour DOUBLE NOT NULL DEFAULT 0,
-  WorkOrderOperationName VARCHAR(255) NULL,
-  WorkOrderOperationPlannedHours DOUBLE NOT NULL DEFAULT 0,
-  WorkOrderOperationActualHours DOUBLE NOT NULL DEFAULT 0,
-  WorkOrderOperationStatus INT NOT NULL DEFAULT 0,
-  WorkOrderOperationStartedAt DATETIME NULL,
-  WorkOrderOperationFinishedAt DATETIME NULL,
-  WorkOrderOperationCompletedQuantity DOUBLE NOT NULL DEFAULT 0
+  WorkOrderId BIGINT NOT NULL DEFAULT 0,
+  Sequence INT NOT NULL DEFAULT 0,
+  WorkCenterId BIGINT NULL,
+  CostPerHour DOUBLE NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NULL,
+  PlannedHours DOUBLE NOT NULL DEFAULT 0,
+  ActualHours DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  StartedAt DATETIME NULL,
+  FinishedAt DATETIME NULL,
+  CompletedQuantity DOUBLE NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_operation_time (
   ID {AUTO_ID},
-  MfgOperationId BIGINT NOT NULL DEFAULT 0,
-  MfgEmployeeId BIGINT NOT NULL DEFAULT 0,
-  MfgStartedAt DATETIME NULL,
-  MfgFinishedAt DATETIME NULL,
-  MfgHours DOUBLE NOT NULL DEFAULT 0,
-  MfgQuantity DOUBLE NOT NULL DEFAULT 0,
-  MfgNote VARCHAR(255) NULL
+  OperationId BIGINT NOT NULL DEFAULT 0,
+  EmployeeId BIGINT NOT NULL DEFAULT 0,
+  StartedAt DATETIME NULL,
+  FinishedAt DATETIME NULL,
+  Hours DOUBLE NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  Note VARCHAR(255) NULL
 );
 
 CREATE TABLE mfg_inspections (
   ID {AUTO_ID},
-  MfgInspectionOperType INT NOT NULL DEFAULT 0,
-  MfgInspectionAcct BIGINT NOT NULL DEFAULT 0,
-  MfgInspectionItemId BIGINT NOT NULL DEFAULT 0,
-  MfgInspectionLotId BIGINT NOT NULL DEFAULT 0,
-  MfgInspectionQuantity DOUBLE NOT NULL DEFAULT 0,
-  MfgInspectionSampled DOUBLE NOT NULL DEFAULT 0,
-  MfgInspectionDefective DOUBLE NOT NULL DEFAULT 0,
-  MfgInspectionStatus INT NOT NULL DEFAULT 0,
-  MfgInspectionInspectedAt DATETIME NULL,
-  MfgInspectionInspectedBy BIGINT NOT NULL DEFAULT 0,
-  MfgInspectionNote VARCHAR(1000) NULL
+  OperType INT NOT NULL DEFAULT 0,
+  Acct BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  LotId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  Sampled DOUBLE NOT NULL DEFAULT 0,
+  Defective DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  InspectedAt DATETIME NULL,
+  InspectedBy BIGINT NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL
 );
 
 CREATE TABLE mfg_inspection_plans (
   ID {AUTO_ID},
-  MfgInspectionPlanItemId BIGINT NOT NULL DEFAULT 0,
-  MfgInspectionPlanCharacteristic VARCHAR(255) NULL,
-  MfgInspectionPlanMinValue DOUBLE NULL,
-  MfgInspectionPlanMaxValue DOUBLE NULL,
-  MfgInspectionPlanSampleSize DOUBLE NOT NULL DEFAULT 0,
-  MfgInspectionPlanIsActive INT NOT NULL DEFAULT 0
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Characteristic VARCHAR(255) NULL,
+  `MinValue` DOUBLE NULL,
+  `MaxValue` DOUBLE NULL,
+  SampleSize DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_nonconformances (
   ID {AUTO_ID},
-  MfgNonconformanceInspectionId BIGINT NOT NULL DEFAULT 0,
-  MfgNonconformanceItemId BIGINT NOT NULL DEFAULT 0,
-  MfgNonconformanceLotId BIGINT NOT NULL DEFAULT 0,
-  MfgNonconformanceQuantity DOUBLE NOT NULL DEFAULT 0,
-  MfgNonconformanceReason VARCHAR(255) NULL,
-  MfgNonconformanceDisposition INT NOT NULL DEFAULT 0,
-  MfgNonconformanceNote VARCHAR(1000) NULL,
-  MfgNonconformanceCreatedAt DATETIME NULL,
-  MfgNonconformanceCreatedBy BIGINT NOT NULL DEFAULT 0
+  InspectionId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  LotId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  Reason VARCHAR(255) NULL,
+  Disposition INT NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL,
+  CreatedAt DATETIME NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_item_planning (
   ID {AUTO_ID},
-  MfgItemPlanningItemId BIGINT NOT NULL DEFAULT 0,
-  MfgItemPlanningSupplierId BIGINT NOT NULL DEFAULT 0,
-  MfgItemPlanningPlannerCode VARCHAR(50) NULL,
-  MfgItemPlanningLeadTimeDays INT NOT NULL DEFAULT 0,
-  MfgItemPlanningSafetyStock DOUBLE NOT NULL DEFAULT 0,
-  MfgItemPlanningReorderPoint DOUBLE NOT NULL DEFAULT 0,
-  MfgItemPlanningLotMultiple DOUBLE NOT NULL DEFAULT 0,
-  MfgItemPlanningMinOrderQty DOUBLE NOT NULL DEFAULT 0
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  SupplierId BIGINT NOT NULL DEFAULT 0,
+  PlannerCode VARCHAR(50) NULL,
+  LeadTimeDays INT NOT NULL DEFAULT 0,
+  SafetyStock DOUBLE NOT NULL DEFAULT 0,
+  ReorderPoint DOUBLE NOT NULL DEFAULT 0,
+  LotMultiple DOUBLE NOT NULL DEFAULT 0,
+  MinOrderQty DOUBLE NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_mrp_runs (
   ID {AUTO_ID},
-  ManufacturingMrpHorizon DATETIME NULL,
-  ManufacturingMrpBucketDays INT NOT NULL DEFAULT 0,
-  ManufacturingMrpCreatedAt DATETIME NULL,
-  ManufacturingMrpShortages INT NOT NULL DEFAULT 0,
-  ManufacturingMrpCreatedBy BIGINT NOT NULL DEFAULT 0
+  Horizon DATETIME NULL,
+  BucketDays INT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  Shortages INT NOT NULL DEFAULT 0,
+  CreatedBy BIGINT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_mrp_lines (
   ID {AUTO_ID},
-  ManufacturingMrpRunLineRun BIGINT NOT NULL DEFAULT 0,
-  ManufacturingMrpLineItem BIGINT NOT NULL DEFAULT 0,
-  ManufacturingMrpLineBucketStart DATETIME NULL,
-  ManufacturingMrpLineGross DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingMrpLineOnHand DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingMrpLineOnOrder DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingMrpLineInProduction DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingMrpLineNet DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingMrpLineQuantity DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingMrpLineAction INT NOT NULL DEFAULT 0,
-  ManufacturingMrpLineReleaseDate DATETIME NULL,
-  ManufacturingMrpLineSupplier BIGINT NOT NULL DEFAULT 0,
-  ManufacturingMrpLineOrderedAcct BIGINT NOT NULL DEFAULT 0
+  RunId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  BucketStart DATETIME NULL,
+  GrossRequirement DOUBLE NOT NULL DEFAULT 0,
+  OnHand DOUBLE NOT NULL DEFAULT 0,
+  OnOrder DOUBLE NOT NULL DEFAULT 0,
+  InProduction DOUBLE NOT NULL DEFAULT 0,
+  NetRequirement DOUBLE NOT NULL DEFAULT 0,
+  SuggestedQuantity DOUBLE NOT NULL DEFAULT 0,
+  Action INT NOT NULL DEFAULT 0,
+  ReleaseDate DATETIME NULL,
+  SupplierId BIGINT NOT NULL DEFAULT 0,
+  OrderedAcct BIGINT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_lot_genealogy (
   ID {AUTO_ID},
-  ManufacturingLotProductionAcct BIGINT NOT NULL DEFAULT 0,
-  ManufacturingLotProducedItem BIGINT NOT NULL DEFAULT 0,
-  ManufacturingLotProducedLot BIGINT NOT NULL DEFAULT 0,
-  ManufacturingLotConsumedItem BIGINT NOT NULL DEFAULT 0,
-  ManufacturingLotConsumedLot BIGINT NOT NULL DEFAULT 0,
-  ManufacturingLotQuantity DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingLotAt DATETIME NULL
+  ProductionAcct BIGINT NOT NULL DEFAULT 0,
+  ProducedItemId BIGINT NOT NULL DEFAULT 0,
+  ProducedLotId BIGINT NOT NULL DEFAULT 0,
+  ConsumedItemId BIGINT NOT NULL DEFAULT 0,
+  ConsumedLotId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  At DATETIME NULL
 );
 
 -- Human resources: the organisation, employees, leave, attendance, contracts, payroll and the punch clock.

@@ -86,8 +86,7 @@ public class ManufacturingTests
         try {
             WorkCenter press = new WorkCenter { Code = "P1", Name = "Press", CostPerHour = 40 }.CommitChanges();
             foreach (var (sequence, centre, active) in new[] { (2, press.Id, 1), (1, 0L, 1), (3, press.Id, 0) })
-                provider.ExecuteNonQuery(@"INSERT INTO mfg_routing_operations (RoutingOperationItemId, RoutingOperationSequence, RoutingOperationWorkCenterId,
-                    RoutingOperationName, RoutingOperationSetupHours, RoutingOperationHoursPerUnit, RoutingOperationIsActive) VALUES (5, @seq, @centre, 'Step', 2, 0.5, @active)",
+                provider.ExecuteNonQuery(@"INSERT INTO mfg_routing_operations (ItemId, Sequence, WorkCenterId, Name, SetupHours, HoursPerUnit, IsActive) VALUES (5, @seq, @centre, 'Step', 2, 0.5, @active)",
                     new DbParam("seq", sequence), new DbParam("centre", centre), new DbParam("active", active));
             WorkOrder order = new WorkOrder { Code = "WO-1", ItemId = 5, Quantity = 10, Status = WorkOrderStatus.Released }.CommitChanges();
 
@@ -98,7 +97,7 @@ public class ManufacturingTests
             Assert.Equal(new[] { 1, 2 }, steps.Select(s => s.Sequence));
             Assert.Equal("Press", steps[1].WorkCenterName);
             Assert.Equal(280, steps[1].PlannedCost);
-            Assert.Equal(DeletePermission.Restricted, WorkCenter.RequestDelete(press.Id));
+            Assert.Equal(DeletePermission.InUse, WorkCenter.RequestDelete(press.Id));
 
             WorkOrder.Delete(order.Id);
             Assert.Null(WorkOrder.GetById(order.Id));
