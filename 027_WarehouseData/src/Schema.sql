@@ -1065,3 +1065,26 @@ CREATE TABLE approval_actions (
   ActedAt DATETIME NULL,
   Note TEXT NULL
 );
+
+-- Restaurant
+-- The combo menus: the choice groups of a combo item and the options of each group.
+CREATE TABLE combo_groups (
+  ID {AUTO_ID},
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Name VARCHAR(100) NULL,
+  MinSelect INT NOT NULL DEFAULT 0,
+  MaxSelect INT NOT NULL DEFAULT 1,
+  HiddenDb INT NOT NULL DEFAULT 0,
+  SortOrder INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE combo_options (
+  ID {AUTO_ID},
+  GroupId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 1,
+  PriceModeDb INT NOT NULL DEFAULT 0,
+  Surcharge DOUBLE NOT NULL DEFAULT 0,
+  IsDefaultDb INT NOT NULL DEFAULT 0,
+  SortOrder INT NOT NULL DEFAULT 0
+);
