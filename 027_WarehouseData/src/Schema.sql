@@ -44,6 +44,7 @@ CREATE TABLE partners (
   City VARCHAR(255) NOT NULL DEFAULT '',
   Address VARCHAR(255) NOT NULL DEFAULT '',
   Phone VARCHAR(255) NOT NULL DEFAULT '',
+  Phone2 VARCHAR(255) NOT NULL DEFAULT '',
   eMail VARCHAR(255) NOT NULL DEFAULT '',
   TaxNo VARCHAR(255) NOT NULL DEFAULT '',
   Bulstat VARCHAR(255) NOT NULL DEFAULT '',
@@ -51,6 +52,32 @@ CREATE TABLE partners (
   GroupID BIGINT NOT NULL DEFAULT 1,
   Deleted INT NOT NULL DEFAULT 0,
   Guid VARCHAR(64) NULL
+);
+
+CREATE TABLE companies (
+  ID {AUTO_ID},
+  Code VARCHAR(255) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  MOL VARCHAR(255) NOT NULL DEFAULT '',
+  City VARCHAR(255) NOT NULL DEFAULT '',
+  Address VARCHAR(255) NOT NULL DEFAULT '',
+  Phone VARCHAR(255) NOT NULL DEFAULT '',
+  TaxNo VARCHAR(255) NOT NULL DEFAULT '',
+  Bulstat VARCHAR(255) NOT NULL DEFAULT '',
+  IsDefault INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE currencies (
+  ID {AUTO_ID},
+  Code VARCHAR(10) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  ExchangeRate DOUBLE NOT NULL DEFAULT 1
+);
+
+CREATE TABLE paymenttypes (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  PaymentMethod INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE vatgroups (
@@ -64,6 +91,8 @@ CREATE TABLE goods (
   ID {AUTO_ID},
   Code VARCHAR(255) NOT NULL DEFAULT '',
   BarCode1 VARCHAR(255) NOT NULL DEFAULT '',
+  BarCode2 VARCHAR(255) NOT NULL DEFAULT '',
+  BarCode3 VARCHAR(255) NOT NULL DEFAULT '',
   Name VARCHAR(255) NOT NULL DEFAULT '',
   Name2 VARCHAR(255) NOT NULL DEFAULT '',
   Measure1 VARCHAR(255) NOT NULL DEFAULT '',
@@ -150,6 +179,16 @@ CREATE TABLE operationstemp (
   ParentDetailID BIGINT NULL,
   ComboOptionID BIGINT NULL,
   CheckPriceRules INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE store (
+  ID {AUTO_ID},
+  ObjectID BIGINT NOT NULL,
+  GoodID BIGINT NOT NULL,
+  Qtty DOUBLE NOT NULL DEFAULT 0,
+  Price DOUBLE NOT NULL DEFAULT 0,
+  Lot VARCHAR(255) NOT NULL DEFAULT 'NA',
+  LotID BIGINT NOT NULL DEFAULT 1
 );
 
 CREATE TABLE payments (
@@ -324,6 +363,44 @@ CREATE TABLE hr_training (
 );
 
 -- Attendance terminals: commands waiting for a device, its users and their fingerprints.
+CREATE TABLE bio_devices (
+  ID {AUTO_ID},
+  Serial VARCHAR(100) NOT NULL,
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Kind INT NOT NULL DEFAULT 0,
+  Purpose INT NOT NULL DEFAULT 0,
+  PointID BIGINT NOT NULL DEFAULT 0,
+  DirectionMode INT NOT NULL DEFAULT 0,
+  Enabled INT NOT NULL DEFAULT 0,
+  SyncUsers INT NOT NULL DEFAULT 1,
+  Info TEXT NULL,
+  LastSeen DATETIME NULL,
+  LastIp VARCHAR(64) NOT NULL DEFAULT '',
+  AttStamp VARCHAR(50) NOT NULL DEFAULT '0',
+  OperStamp VARCHAR(50) NOT NULL DEFAULT '0',
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE bio_events (
+  ID {AUTO_ID},
+  DeviceID BIGINT NOT NULL,
+  DeviceUserID VARCHAR(255) NOT NULL DEFAULT '',
+  At DATETIME NOT NULL,
+  Status INT NOT NULL DEFAULT 0,
+  VerifyMode INT NOT NULL DEFAULT 0,
+  Result INT NOT NULL DEFAULT 0,
+  Message TEXT NULL,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE bio_identities (
+  ID {AUTO_ID},
+  DeviceUserID VARCHAR(255) NOT NULL,
+  PersonKind INT NOT NULL DEFAULT 0,
+  PersonID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
 CREATE TABLE bio_commands (
   ID {AUTO_ID},
   DeviceID BIGINT NOT NULL,
@@ -350,6 +427,24 @@ CREATE TABLE bio_templates (
   Format VARCHAR(255) NOT NULL DEFAULT '',
   Data TEXT NULL,
   UpdatedAt DATETIME NULL
+);
+
+-- Documents kept with a contract.
+CREATE TABLE ct_documents (
+  ID {AUTO_ID},
+  ContractID BIGINT NOT NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  FileName VARCHAR(255) NOT NULL DEFAULT '',
+  ContentType VARCHAR(255) NULL,
+  Size BIGINT NOT NULL DEFAULT 0,
+  Data LONGBLOB NULL,
+  Hash VARCHAR(255) NOT NULL DEFAULT '',
+  Version INT NOT NULL DEFAULT 1,
+  DocumentDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 1,
+  Note TEXT NULL,
+  UploadedByUserID BIGINT NOT NULL DEFAULT 0,
+  UploadedAt DATETIME NULL
 );
 
 -- Investigations of inventory differences, with their board and documents.
@@ -416,6 +511,17 @@ CREATE TABLE acc_investigation_documents (
 );
 
 -- Requests that restaurant guests send from their table.
+CREATE TABLE rt_guest_tokens (
+  ID {AUTO_ID},
+  ObjectID BIGINT NOT NULL,
+  Token VARCHAR(255) NULL,
+  CreatedAt DATETIME NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  RevokedAt DATETIME NULL,
+  PairCode VARCHAR(50) NULL,
+  PairCodeAt DATETIME NULL
+);
+
 CREATE TABLE rt_guest_requests (
   ID {AUTO_ID},
   ObjectID BIGINT NOT NULL,
@@ -483,190 +589,6 @@ CREATE TABLE fixed_asset_movements (
   ApprovedBy BIGINT NOT NULL DEFAULT 0,
   ApprovedAt DATETIME NULL,
   AppliedAt DATETIME NULL
-);
-
--- Documents
--- The printable document templates.
-CREATE TABLE doc_templates (
-  ID {AUTO_ID},
-  Kind INT NOT NULL DEFAULT 0,
-  Name VARCHAR(255) NULL,
-  Mode INT NOT NULL DEFAULT 0,
-  Definition TEXT NULL,
-  Html TEXT NULL,
-  PageSize VARCHAR(16) NULL,
-  Orientation VARCHAR(16) NULL,
-  Scope INT NOT NULL DEFAULT 0,
-  ScopeId BIGINT NOT NULL DEFAULT 0,
-  IsActive INT NOT NULL DEFAULT 0,
-  PreviousDefinition TEXT NULL,
-  UpdatedAt DATETIME NULL,
-  UserId BIGINT NOT NULL DEFAULT 0
-);
-
--- Manufacturing
--- Work centres, work orders with their lines and steps, shop-floor time, quality, planning, MRP runs and lot genealogy.
-CREATE TABLE mfg_work_centers (
-  ID {AUTO_ID},
-  Code VARCHAR(50) NULL,
-  Name VARCHAR(255) NULL,
-  CapacityHoursPerDay DOUBLE NOT NULL DEFAULT 0,
-  CostPerHour DOUBLE NOT NULL DEFAULT 0,
-  OverheadPerHour DOUBLE NOT NULL DEFAULT 0,
-  IsActive INT NOT NULL DEFAULT 0
-);
-
-CREATE TABLE mfg_work_orders (
-  ID {AUTO_ID},
-  Code VARCHAR(50) NULL,
-  ItemId BIGINT NOT NULL DEFAULT 0,
-  WorkCenterId BIGINT NULL,
-  LocationId BIGINT NULL,
-  Quantity DOUBLE NOT NULL DEFAULT 0,
-  ProducedQuantity DOUBLE NOT NULL DEFAULT 0,
-  ScrapQuantity DOUBLE NOT NULL DEFAULT 0,
-  ScrapReason VARCHAR(255) NULL,
-  DueDate DATETIME NULL,
-  Status INT NOT NULL DEFAULT 0,
-  ProductionAcct BIGINT NULL,
-  ReleasedAt DATETIME NULL,
-  Note VARCHAR(1000) NULL,
-  CreatedAt DATETIME NULL,
-  CreatedBy BIGINT NOT NULL DEFAULT 0
-);
-
-CREATE TABLE mfg_work_order_lines (
-  ID {AUTO_ID},
-  WorkOrderId BIGINT NOT NULL DEFAULT 0,
-  ItemId BIGINT NOT NULL DEFAULT 0,
-  PlannedQuantity DOUBLE NOT NULL DEFAULT 0,
-  IssuedQuantity DOUBLE NOT NULL DEFAULT 0,
-  ScrapQuantity DOUBLE NOT NULL DEFAULT 0,
-  UnitCost DOUBLE NOT NULL DEFAULT 0
-);
-
-CREATE TABLE mfg_routing_operations (
-  ID {AUTO_ID},
-  ItemId BIGINT NOT NULL DEFAULT 0,
-  Sequence INT NOT NULL DEFAULT 0,
-  WorkCenterId BIGINT NULL,
-  Name VARCHAR(255) NULL,
-  SetupHours DOUBLE NOT NULL DEFAULT 0,
-  HoursPerUnit DOUBLE NOT NULL DEFAULT 0,
-  IsActive INT NOT NULL DEFAULT 0
-);
-
-CREATE TABLE mfg_work_order_operations (
-  ID {AUTO_ID},
-  WorkOrderId BIGINT NOT NULL DEFAULT 0,
-  Sequence INT NOT NULL DEFAULT 0,
-  WorkCenterId BIGINT NULL,
-  CostPerHour DOUBLE NOT NULL DEFAULT 0,
-  Name VARCHAR(255) NULL,
-  PlannedHours DOUBLE NOT NULL DEFAULT 0,
-  ActualHours DOUBLE NOT NULL DEFAULT 0,
-  Status INT NOT NULL DEFAULT 0,
-  StartedAt DATETIME NULL,
-  FinishedAt DATETIME NULL,
-  CompletedQuantity DOUBLE NOT NULL DEFAULT 0
-);
-
-CREATE TABLE mfg_operation_time (
-  ID {AUTO_ID},
-  OperationId BIGINT NOT NULL DEFAULT 0,
-  EmployeeId BIGINT NOT NULL DEFAULT 0,
-  StartedAt DATETIME NULL,
-  FinishedAt DATETIME NULL,
-  Hours DOUBLE NOT NULL DEFAULT 0,
-  Quantity DOUBLE NOT NULL DEFAULT 0,
-  Note VARCHAR(255) NULL
-);
-
-CREATE TABLE mfg_inspections (
-  ID {AUTO_ID},
-  OperType INT NOT NULL DEFAULT 0,
-  Acct BIGINT NOT NULL DEFAULT 0,
-  ItemId BIGINT NOT NULL DEFAULT 0,
-  LotId BIGINT NOT NULL DEFAULT 0,
-  Quantity DOUBLE NOT NULL DEFAULT 0,
-  Sampled DOUBLE NOT NULL DEFAULT 0,
-  Defective DOUBLE NOT NULL DEFAULT 0,
-  Status INT NOT NULL DEFAULT 0,
-  InspectedAt DATETIME NULL,
-  InspectedBy BIGINT NOT NULL DEFAULT 0,
-  Note VARCHAR(1000) NULL
-);
-
-CREATE TABLE mfg_inspection_plans (
-  ID {AUTO_ID},
-  ItemId BIGINT NOT NULL DEFAULT 0,
-  Characteristic VARCHAR(255) NULL,
-  `MinValue` DOUBLE NULL,
-  `MaxValue` DOUBLE NULL,
-  SampleSize DOUBLE NOT NULL DEFAULT 0,
-  IsActive INT NOT NULL DEFAULT 0
-);
-
-CREATE TABLE mfg_nonconformances (
-  ID {AUTO_ID},
-  InspectionId BIGINT NOT NULL DEFAULT 0,
-  ItemId BIGINT NOT NULL DEFAULT 0,
-  LotId BIGINT NOT NULL DEFAULT 0,
-  Quantity DOUBLE NOT NULL DEFAULT 0,
-  Reason VARCHAR(255) NULL,
-  Disposition INT NOT NULL DEFAULT 0,
-  Note VARCHAR(1000) NULL,
-  CreatedAt DATETIME NULL,
-  CreatedBy BIGINT NOT NULL DEFAULT 0
-);
-
-CREATE TABLE mfg_item_planning (
-  ID {AUTO_ID},
-  ItemId BIGINT NOT NULL DEFAULT 0,
-  SupplierId BIGINT NOT NULL DEFAULT 0,
-  PlannerCode VARCHAR(50) NULL,
-  LeadTimeDays INT NOT NULL DEFAULT 0,
-  SafetyStock DOUBLE NOT NULL DEFAULT 0,
-  ReorderPoint DOUBLE NOT NULL DEFAULT 0,
-  LotMultiple DOUBLE NOT NULL DEFAULT 0,
-  MinOrderQty DOUBLE NOT NULL DEFAULT 0
-);
-
-CREATE TABLE mfg_mrp_runs (
-  ID {AUTO_ID},
-  Horizon DATETIME NULL,
-  BucketDays INT NOT NULL DEFAULT 0,
-  CreatedAt DATETIME NULL,
-  Shortages INT NOT NULL DEFAULT 0,
-  CreatedBy BIGINT NOT NULL DEFAULT 0
-);
-
-CREATE TABLE mfg_mrp_lines (
-  ID {AUTO_ID},
-  RunId BIGINT NOT NULL DEFAULT 0,
-  ItemId BIGINT NOT NULL DEFAULT 0,
-  BucketStart DATETIME NULL,
-  GrossRequirement DOUBLE NOT NULL DEFAULT 0,
-  OnHand DOUBLE NOT NULL DEFAULT 0,
-  OnOrder DOUBLE NOT NULL DEFAULT 0,
-  InProduction DOUBLE NOT NULL DEFAULT 0,
-  NetRequirement DOUBLE NOT NULL DEFAULT 0,
-  SuggestedQuantity DOUBLE NOT NULL DEFAULT 0,
-  Action INT NOT NULL DEFAULT 0,
-  ReleaseDate DATETIME NULL,
-  SupplierId BIGINT NOT NULL DEFAULT 0,
-  OrderedAcct BIGINT NOT NULL DEFAULT 0
-);
-
-CREATE TABLE mfg_lot_genealogy (
-  ID {AUTO_ID},
-  ProductionAcct BIGINT NOT NULL DEFAULT 0,
-  ProducedItemId BIGINT NOT NULL DEFAULT 0,
-  ProducedLotId BIGINT NOT NULL DEFAULT 0,
-  ConsumedItemId BIGINT NOT NULL DEFAULT 0,
-  ConsumedLotId BIGINT NOT NULL DEFAULT 0,
-  Quantity DOUBLE NOT NULL DEFAULT 0,
-  At DATETIME NULL
 );
 
 -- Human resources: the organisation, employees, leave, attendance, contracts, payroll and the punch clock.
@@ -1064,6 +986,470 @@ CREATE TABLE approval_actions (
   UserID BIGINT NOT NULL DEFAULT 0,
   ActedAt DATETIME NULL,
   Note TEXT NULL
+);
+
+-- Waybills sent to the Georgian revenue service for operations, and their state.
+CREATE TABLE rsge_waybills (
+  ID {AUTO_ID},
+  OperType INT NOT NULL,
+  Acct BIGINT NOT NULL,
+  LocationID BIGINT NOT NULL DEFAULT 0,
+  State INT NOT NULL DEFAULT 0,
+  Action INT NOT NULL DEFAULT 0,
+  Attempts INT NOT NULL DEFAULT 0,
+  NextAttempt DATETIME NULL,
+  LockedBy VARCHAR(255) NOT NULL DEFAULT '',
+  LockedUntil DATETIME NULL,
+  WaybillID BIGINT NOT NULL DEFAULT 0,
+  WaybillNumber VARCHAR(255) NOT NULL DEFAULT '',
+  LastError TEXT NULL,
+  CreatedAt DATETIME NULL,
+  UpdatedAt DATETIME NULL
+);
+
+-- Pictures of the goods and the log of what the users did.
+CREATE TABLE goodsimages (
+  ID {AUTO_ID},
+  GoodsID BIGINT NOT NULL,
+  Image LONGBLOB NULL
+);
+
+CREATE TABLE applicationlog (
+  ID {AUTO_ID},
+  UserID BIGINT NOT NULL DEFAULT 0,
+  UserRealTime DATETIME NULL,
+  Details TEXT NULL
+);
+
+-- The gym: its equipment, the exercises, and the training programs of its members.
+CREATE TABLE resv_equipment (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  TypeKey VARCHAR(100) NOT NULL DEFAULT '',
+  Zone VARCHAR(255) NOT NULL DEFAULT '',
+  Status INT NOT NULL DEFAULT 0,
+  StatusNote TEXT NULL,
+  StatusAt DATETIME NULL,
+  Note TEXT NULL,
+  SortOrder INT NOT NULL DEFAULT 0,
+  PublicToken VARCHAR(100) NULL,
+  IsActive INT NOT NULL DEFAULT 1,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE resv_equipment_photos (
+  ID {AUTO_ID},
+  EquipmentID BIGINT NOT NULL,
+  Photo LONGBLOB NULL,
+  ContentType VARCHAR(100) NULL
+);
+
+CREATE TABLE resv_exercises (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  MuscleGroup VARCHAR(100) NOT NULL DEFAULT '',
+  SecondaryMuscles VARCHAR(255) NOT NULL DEFAULT '',
+  EquipmentTypeKey VARCHAR(100) NOT NULL DEFAULT '',
+  MeasureKind INT NOT NULL DEFAULT 0,
+  DefaultUnit VARCHAR(50) NOT NULL DEFAULT '',
+  Level INT NOT NULL DEFAULT 0,
+  Instructions TEXT NULL,
+  VideoUrl VARCHAR(500) NULL,
+  SeedKey VARCHAR(100) NOT NULL DEFAULT '',
+  IsActive INT NOT NULL DEFAULT 1,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE resv_exercise_photos (
+  ID {AUTO_ID},
+  ExerciseID BIGINT NOT NULL,
+  Photo LONGBLOB NULL,
+  ContentType VARCHAR(100) NULL
+);
+
+CREATE TABLE resv_programs (
+  ID {AUTO_ID},
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  TrainerUserID BIGINT NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Weeks INT NOT NULL DEFAULT 0,
+  DaysPerWeek INT NOT NULL DEFAULT 0,
+  StartDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE resv_routines (
+  ID {AUTO_ID},
+  ProgramID BIGINT NOT NULL,
+  Week INT NOT NULL DEFAULT 0,
+  Day INT NOT NULL DEFAULT 0,
+  Title VARCHAR(255) NOT NULL DEFAULT '',
+  PlannedDate DATETIME NULL,
+  Note TEXT NULL,
+  SortOrder INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE resv_routine_exercises (
+  ID {AUTO_ID},
+  RoutineID BIGINT NOT NULL,
+  SortOrder INT NOT NULL DEFAULT 0,
+  ExerciseID BIGINT NOT NULL DEFAULT 0,
+  GroupNo INT NOT NULL DEFAULT 0,
+  Setup TEXT NULL,
+  Unit VARCHAR(50) NOT NULL DEFAULT '',
+  RestSec INT NOT NULL DEFAULT 0,
+  Note TEXT NULL
+);
+
+CREATE TABLE resv_routine_sets (
+  ID {AUTO_ID},
+  RoutineExerciseID BIGINT NOT NULL,
+  SortOrder INT NOT NULL DEFAULT 0,
+  Kind INT NOT NULL DEFAULT 0,
+  Weight DOUBLE NOT NULL DEFAULT 0,
+  RepsMin INT NOT NULL DEFAULT 0,
+  RepsMax INT NOT NULL DEFAULT 0,
+  DurationSec INT NOT NULL DEFAULT 0,
+  DistanceM DOUBLE NOT NULL DEFAULT 0
+);
+
+-- Accounting
+CREATE TABLE acc_accounts (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  AccountType INT NOT NULL DEFAULT 0,
+  Nature INT NOT NULL DEFAULT 0,
+  ParentID BIGINT NULL,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE acc_periods (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NOT NULL DEFAULT '',
+  DateFrom DATETIME NULL,
+  DateTo DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_posting_rules (
+  ID {AUTO_ID},
+  OperType INT NOT NULL DEFAULT 0,
+  Leg INT NOT NULL DEFAULT 0,
+  AccountID BIGINT NOT NULL DEFAULT 0,
+  AmountKind INT NOT NULL DEFAULT 0,
+  Priority INT NOT NULL DEFAULT 0,
+  PaymentMethod INT NOT NULL DEFAULT 0,
+  CurrencyID BIGINT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 1,
+  ElementCode VARCHAR(50) NOT NULL DEFAULT '',
+  CostCenterID BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_posting_runs (
+  ID {AUTO_ID},
+  StartedAt DATETIME NULL,
+  FinishedAt DATETIME NULL,
+  DateFrom DATETIME NULL,
+  DateTo DATETIME NULL,
+  OperTypes VARCHAR(255) NOT NULL DEFAULT '',
+  UserID BIGINT NOT NULL DEFAULT 0,
+  Created INT NOT NULL DEFAULT 0,
+  Updated INT NOT NULL DEFAULT 0,
+  Reversed INT NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  Error TEXT NULL
+);
+
+CREATE TABLE acc_journal_entries (
+  ID {AUTO_ID},
+  Number INT NOT NULL DEFAULT 0,
+  Date DATETIME NULL,
+  PeriodID BIGINT NULL,
+  Description VARCHAR(255) NOT NULL DEFAULT '',
+  SourceOperType INT NOT NULL DEFAULT 0,
+  SourceAcct BIGINT NOT NULL DEFAULT 0,
+  SourceHash VARCHAR(255) NOT NULL DEFAULT '',
+  PostingRunID BIGINT NOT NULL DEFAULT 0,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE acc_journal_lines (
+  ID {AUTO_ID},
+  EntryID BIGINT NOT NULL DEFAULT 0,
+  LineNo INT NOT NULL DEFAULT 0,
+  AccountID BIGINT NOT NULL DEFAULT 0,
+  Debit DOUBLE NOT NULL DEFAULT 0,
+  Credit DOUBLE NOT NULL DEFAULT 0,
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  ItemID BIGINT NOT NULL DEFAULT 0,
+  StoragePointID BIGINT NOT NULL DEFAULT 0,
+  BatchID BIGINT NOT NULL DEFAULT 0,
+  Note VARCHAR(255) NOT NULL DEFAULT '',
+  CurrencyID BIGINT NOT NULL DEFAULT 0,
+  AmountCurrency DOUBLE NOT NULL DEFAULT 0,
+  CurrencyRate DOUBLE NOT NULL DEFAULT 0,
+  ElementCode VARCHAR(50) NOT NULL DEFAULT '',
+  CostCenterID BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_budgets (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Year INT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE acc_budget_lines (
+  ID {AUTO_ID},
+  BudgetID BIGINT NOT NULL DEFAULT 0,
+  AccountID BIGINT NOT NULL DEFAULT 0,
+  Month INT NOT NULL DEFAULT 0,
+  Amount DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_bank_accounts (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  AccountID BIGINT NOT NULL DEFAULT 0,
+  Number VARCHAR(100) NULL,
+  OpeningBalance DOUBLE NOT NULL DEFAULT 0,
+  OpeningDate DATETIME NULL,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE acc_bank_statements (
+  ID {AUTO_ID},
+  BankAccountID BIGINT NOT NULL DEFAULT 0,
+  Reference VARCHAR(255) NOT NULL DEFAULT '',
+  DateFrom DATETIME NULL,
+  DateTo DATETIME NULL,
+  ClosingBalance DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE acc_statement_lines (
+  ID {AUTO_ID},
+  StatementID BIGINT NOT NULL DEFAULT 0,
+  Date DATETIME NULL,
+  Description VARCHAR(255) NOT NULL DEFAULT '',
+  Reference VARCHAR(100) NULL,
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  MatchedJournalLineID BIGINT NULL
+);
+
+CREATE TABLE acc_partner_class_accounts (
+  ID {AUTO_ID},
+  GroupID BIGINT NOT NULL DEFAULT 0,
+  FromAccountID BIGINT NOT NULL DEFAULT 0,
+  ToAccountID BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_partner_actors (
+  ID {AUTO_ID},
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  Actor INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_currency_accounts (
+  ID {AUTO_ID},
+  CurrencyID BIGINT NOT NULL DEFAULT 0,
+  FromAccountID BIGINT NOT NULL DEFAULT 0,
+  ToAccountID BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_payment_type_accounts (
+  ID {AUTO_ID},
+  PaymentTypeID BIGINT NOT NULL DEFAULT 0,
+  AccountID BIGINT NOT NULL DEFAULT 0
+);
+
+-- Documents
+-- The printable document templates.
+CREATE TABLE doc_templates (
+  ID {AUTO_ID},
+  Kind INT NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NULL,
+  Mode INT NOT NULL DEFAULT 0,
+  Definition TEXT NULL,
+  Html TEXT NULL,
+  PageSize VARCHAR(16) NULL,
+  Orientation VARCHAR(16) NULL,
+  Scope INT NOT NULL DEFAULT 0,
+  ScopeId BIGINT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0,
+  PreviousDefinition TEXT NULL,
+  UpdatedAt DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0
+);
+
+-- Manufacturing
+-- Work centres, work orders with their lines and steps, shop-floor time, quality, planning, MRP runs and lot genealogy.
+CREATE TABLE mfg_work_centers (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  CapacityHoursPerDay DOUBLE NOT NULL DEFAULT 0,
+  CostPerHour DOUBLE NOT NULL DEFAULT 0,
+  OverheadPerHour DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_work_orders (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  WorkCenterId BIGINT NULL,
+  LocationId BIGINT NULL,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  ProducedQuantity DOUBLE NOT NULL DEFAULT 0,
+  ScrapQuantity DOUBLE NOT NULL DEFAULT 0,
+  ScrapReason VARCHAR(255) NULL,
+  DueDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  ProductionAcct BIGINT NULL,
+  ReleasedAt DATETIME NULL,
+  Note VARCHAR(1000) NULL,
+  CreatedAt DATETIME NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_work_order_lines (
+  ID {AUTO_ID},
+  WorkOrderId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  PlannedQuantity DOUBLE NOT NULL DEFAULT 0,
+  IssuedQuantity DOUBLE NOT NULL DEFAULT 0,
+  ScrapQuantity DOUBLE NOT NULL DEFAULT 0,
+  UnitCost DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_routing_operations (
+  ID {AUTO_ID},
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Sequence INT NOT NULL DEFAULT 0,
+  WorkCenterId BIGINT NULL,
+  Name VARCHAR(255) NULL,
+  SetupHours DOUBLE NOT NULL DEFAULT 0,
+  HoursPerUnit DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_work_order_operations (
+  ID {AUTO_ID},
+  WorkOrderId BIGINT NOT NULL DEFAULT 0,
+  Sequence INT NOT NULL DEFAULT 0,
+  WorkCenterId BIGINT NULL,
+  CostPerHour DOUBLE NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NULL,
+  PlannedHours DOUBLE NOT NULL DEFAULT 0,
+  ActualHours DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  StartedAt DATETIME NULL,
+  FinishedAt DATETIME NULL,
+  CompletedQuantity DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_operation_time (
+  ID {AUTO_ID},
+  OperationId BIGINT NOT NULL DEFAULT 0,
+  EmployeeId BIGINT NOT NULL DEFAULT 0,
+  StartedAt DATETIME NULL,
+  FinishedAt DATETIME NULL,
+  Hours DOUBLE NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  Note VARCHAR(255) NULL
+);
+
+CREATE TABLE mfg_inspections (
+  ID {AUTO_ID},
+  OperType INT NOT NULL DEFAULT 0,
+  Acct BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  LotId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  Sampled DOUBLE NOT NULL DEFAULT 0,
+  Defective DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  InspectedAt DATETIME NULL,
+  InspectedBy BIGINT NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL
+);
+
+CREATE TABLE mfg_inspection_plans (
+  ID {AUTO_ID},
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Characteristic VARCHAR(255) NULL,
+  `MinValue` DOUBLE NULL,
+  `MaxValue` DOUBLE NULL,
+  SampleSize DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_nonconformances (
+  ID {AUTO_ID},
+  InspectionId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  LotId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  Reason VARCHAR(255) NULL,
+  Disposition INT NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL,
+  CreatedAt DATETIME NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_item_planning (
+  ID {AUTO_ID},
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  SupplierId BIGINT NOT NULL DEFAULT 0,
+  PlannerCode VARCHAR(50) NULL,
+  LeadTimeDays INT NOT NULL DEFAULT 0,
+  SafetyStock DOUBLE NOT NULL DEFAULT 0,
+  ReorderPoint DOUBLE NOT NULL DEFAULT 0,
+  LotMultiple DOUBLE NOT NULL DEFAULT 0,
+  MinOrderQty DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_mrp_runs (
+  ID {AUTO_ID},
+  Horizon DATETIME NULL,
+  BucketDays INT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  Shortages INT NOT NULL DEFAULT 0,
+  CreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_mrp_lines (
+  ID {AUTO_ID},
+  RunId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  BucketStart DATETIME NULL,
+  GrossRequirement DOUBLE NOT NULL DEFAULT 0,
+  OnHand DOUBLE NOT NULL DEFAULT 0,
+  OnOrder DOUBLE NOT NULL DEFAULT 0,
+  InProduction DOUBLE NOT NULL DEFAULT 0,
+  NetRequirement DOUBLE NOT NULL DEFAULT 0,
+  SuggestedQuantity DOUBLE NOT NULL DEFAULT 0,
+  Action INT NOT NULL DEFAULT 0,
+  ReleaseDate DATETIME NULL,
+  SupplierId BIGINT NOT NULL DEFAULT 0,
+  OrderedAcct BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_lot_genealogy (
+  ID {AUTO_ID},
+  ProductionAcct BIGINT NOT NULL DEFAULT 0,
+  ProducedItemId BIGINT NOT NULL DEFAULT 0,
+  ProducedLotId BIGINT NOT NULL DEFAULT 0,
+  ConsumedItemId BIGINT NOT NULL DEFAULT 0,
+  ConsumedLotId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  At DATETIME NULL
 );
 
 -- Restaurant
