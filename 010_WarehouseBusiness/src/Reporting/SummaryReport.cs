@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using Warehouse.Data;
 
 namespace Warehouse.Business.Reporting
 {
