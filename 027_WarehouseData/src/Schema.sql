@@ -1474,3 +1474,72 @@ CREATE TABLE combo_options (
   IsDefaultDb INT NOT NULL DEFAULT 0,
   SortOrder INT NOT NULL DEFAULT 0
 );
+
+-- Reservations
+-- The bookable resources and services, the bookings with their lines and the charges on a stay's folio.
+CREATE TABLE resv_resources (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  Capacity INT NOT NULL DEFAULT 0,
+  LocationId BIGINT NULL,
+  EmployeeId BIGINT NULL,
+  Color VARCHAR(20) NULL,
+  Ordinal INT NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  CommissionPercent DOUBLE NOT NULL DEFAULT 0,
+  CleanState INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE resv_services (
+  ID {AUTO_ID},
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  DurationMinutes INT NOT NULL DEFAULT 0,
+  BufferMinutes INT NOT NULL DEFAULT 0,
+  RequiredKind INT NOT NULL DEFAULT 0,
+  DepositPercent DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE resv_bookings (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  PartnerId BIGINT NOT NULL DEFAULT 0,
+  Kind INT NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  StartDate DATETIME NULL,
+  EndDate DATETIME NULL,
+  Persons INT NOT NULL DEFAULT 0,
+  SaleId BIGINT NULL,
+  AdvanceAmount DOUBLE NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL,
+  UserId BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  ModifiedAt DATETIME NULL
+);
+
+CREATE TABLE resv_booking_lines (
+  ID {AUTO_ID},
+  BookingId BIGINT NOT NULL DEFAULT 0,
+  ResourceId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  StartDate DATETIME NULL,
+  EndDate DATETIME NULL,
+  Qty DOUBLE NOT NULL DEFAULT 0,
+  Price DOUBLE NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL
+);
+
+CREATE TABLE resv_folio_charges (
+  ID {AUTO_ID},
+  BookingId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Qty DOUBLE NOT NULL DEFAULT 0,
+  Price DOUBLE NOT NULL DEFAULT 0,
+  At DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0,
+  Note VARCHAR(255) NULL
+);
+

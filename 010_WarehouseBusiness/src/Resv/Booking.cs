@@ -135,7 +135,7 @@ namespace Warehouse.Business.Resv
                 new KeyValuePair<int, string>((int)BookingStatus.Draft, Translator.GetString("Draft")),
                 new KeyValuePair<int, string>((int)BookingStatus.Confirmed, Translator.GetString("Confirmed")),
                 new KeyValuePair<int, string>((int)BookingStatus.CheckedIn, Translator.GetString("Checked in")),
-                new KeyValuePair<int, string>((int)BookingStatus.CheckedOut, Translator.GetString("Checked out")),
+                new KeyValuePair<int, string>((int)BookingStatus.Completed, Translator.GetString("Checked out")),
                 new KeyValuePair<int, string>((int)BookingStatus.Cancelled, Translator.GetString("Cancelled")),
                 new KeyValuePair<int, string>((int)BookingStatus.NoShow, Translator.GetString("No-show")),
             };

@@ -24,3 +24,13 @@ public interface IResvPhotoRow
     string? PhotoType { get; set; }
     long LocalId { get; set; }
 }
+
+/// <summary>A channel manager the hotel's rooms are sold through (its kind names the <see cref="IChannelManager"/> that serves it).</summary>
+public class HotelChannel
+{
+}
+
+/// <summary>What a channel manager returned on a fetch.</summary>
+public class ChannelFetch
+{
+}

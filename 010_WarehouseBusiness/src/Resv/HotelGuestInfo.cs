@@ -404,7 +404,7 @@ namespace Warehouse.Business.Resv
         public string RoomsText => Rooms.Count > 0 ? string.Join(", ", Rooms.Select(r => r.Name)) : "—";
         public double LodgingTotal { get { return Lines.Sum(l => l.Qty * l.Price); } }
 
-        public bool IsActive => Status == BookingStatus.NotConfirmed || Status == BookingStatus.Confirmed || Status == BookingStatus.CheckedIn;
+        public bool IsActive => Status == BookingStatus.Draft || Status == BookingStatus.Confirmed || Status == BookingStatus.CheckedIn;
         public bool IsInHouse => Status == BookingStatus.CheckedIn;
 
         /// <summary>

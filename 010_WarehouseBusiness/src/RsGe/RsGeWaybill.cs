@@ -198,7 +198,7 @@ namespace Warehouse.Business.RsGe
 				(OperType, Acct, LocationID, State, Action, Attempts, NextAttempt, LockedBy, WaybillID, WaybillNumber, LastError, CreatedAt, UpdatedAt)
 				VALUES (@type, @acct, @location, @state, @action, 0, @now, '', @waybillId, @number, '', @now, @now)",
 				new DbParam("type", (int)OperationType.Purchase), new DbParam("acct", acct), new DbParam("location", locationId),
-				new DbParam("state", (int)RsGeState.Active), new DbParam("action", (int)RsGeAction.CheckState), new DbParam("now", now),
+				new DbParam("state", (int)RsGeState.Active), new DbParam("action", (int)RsGeAction.Confirm), new DbParam("now", now),
 				new DbParam("waybillId", waybillId), new DbParam("number", waybillNumber ?? string.Empty));
 		}
 
