@@ -1829,3 +1829,278 @@ CREATE TABLE ct_applications (
   UserID BIGINT NOT NULL DEFAULT 0,
   AppliedAt DATETIME NULL
 );
+
+-- Documents
+-- The printable document templates.
+CREATE TABLE doc_templates (
+  ID {AUTO_ID},
+  Kind INT NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NULL,
+  Mode INT NOT NULL DEFAULT 0,
+  Definition TEXT NULL,
+  Html TEXT NULL,
+  PageSize VARCHAR(16) NULL,
+  Orientation VARCHAR(16) NULL,
+  Scope INT NOT NULL DEFAULT 0,
+  ScopeId BIGINT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0,
+  PreviousDefinition TEXT NULL,
+  UpdatedAt DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0
+);
+
+-- Manufacturing
+-- Work centres, work orders with their lines and steps, shop-floor time, quality, planning, MRP runs and lot genealogy.
+CREATE TABLE mfg_work_centers (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  CapacityHoursPerDay DOUBLE NOT NULL DEFAULT 0,
+  CostPerHour DOUBLE NOT NULL DEFAULT 0,
+  OverheadPerHour DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_work_orders (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  WorkCenterId BIGINT NULL,
+  LocationId BIGINT NULL,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  ProducedQuantity DOUBLE NOT NULL DEFAULT 0,
+  ScrapQuantity DOUBLE NOT NULL DEFAULT 0,
+  ScrapReason VARCHAR(255) NULL,
+  DueDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  ProductionAcct BIGINT NULL,
+  ReleasedAt DATETIME NULL,
+  Note VARCHAR(1000) NULL,
+  CreatedAt DATETIME NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_work_order_lines (
+  ID {AUTO_ID},
+  WorkOrderId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  PlannedQuantity DOUBLE NOT NULL DEFAULT 0,
+  IssuedQuantity DOUBLE NOT NULL DEFAULT 0,
+  ScrapQuantity DOUBLE NOT NULL DEFAULT 0,
+  UnitCost DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_routing_operations (
+  ID {AUTO_ID},
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Sequence INT NOT NULL DEFAULT 0,
+  WorkCenterId BIGINT NULL,
+  Name VARCHAR(255) NULL,
+  SetupHours DOUBLE NOT NULL DEFAULT 0,
+  HoursPerUnit DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_work_order_operations (
+  ID {AUTO_ID},
+  WorkOrderId BIGINT NOT NULL DEFAULT 0,
+  Sequence INT NOT NULL DEFAULT 0,
+  WorkCenterId BIGINT NULL,
+  CostPerHour DOUBLE NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NULL,
+  PlannedHours DOUBLE NOT NULL DEFAULT 0,
+  ActualHours DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  StartedAt DATETIME NULL,
+  FinishedAt DATETIME NULL,
+  CompletedQuantity DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_operation_time (
+  ID {AUTO_ID},
+  OperationId BIGINT NOT NULL DEFAULT 0,
+  EmployeeId BIGINT NOT NULL DEFAULT 0,
+  StartedAt DATETIME NULL,
+  FinishedAt DATETIME NULL,
+  Hours DOUBLE NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  Note VARCHAR(255) NULL
+);
+
+CREATE TABLE mfg_inspections (
+  ID {AUTO_ID},
+  OperType INT NOT NULL DEFAULT 0,
+  Acct BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  LotId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  Sampled DOUBLE NOT NULL DEFAULT 0,
+  Defective DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  InspectedAt DATETIME NULL,
+  InspectedBy BIGINT NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL
+);
+
+CREATE TABLE mfg_inspection_plans (
+  ID {AUTO_ID},
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Characteristic VARCHAR(255) NULL,
+  `MinValue` DOUBLE NULL,
+  `MaxValue` DOUBLE NULL,
+  SampleSize DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_nonconformances (
+  ID {AUTO_ID},
+  InspectionId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  LotId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  Reason VARCHAR(255) NULL,
+  Disposition INT NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL,
+  CreatedAt DATETIME NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_item_planning (
+  ID {AUTO_ID},
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  SupplierId BIGINT NOT NULL DEFAULT 0,
+  PlannerCode VARCHAR(50) NULL,
+  LeadTimeDays INT NOT NULL DEFAULT 0,
+  SafetyStock DOUBLE NOT NULL DEFAULT 0,
+  ReorderPoint DOUBLE NOT NULL DEFAULT 0,
+  LotMultiple DOUBLE NOT NULL DEFAULT 0,
+  MinOrderQty DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_mrp_runs (
+  ID {AUTO_ID},
+  Horizon DATETIME NULL,
+  BucketDays INT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  Shortages INT NOT NULL DEFAULT 0,
+  CreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_mrp_lines (
+  ID {AUTO_ID},
+  RunId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  BucketStart DATETIME NULL,
+  GrossRequirement DOUBLE NOT NULL DEFAULT 0,
+  OnHand DOUBLE NOT NULL DEFAULT 0,
+  OnOrder DOUBLE NOT NULL DEFAULT 0,
+  InProduction DOUBLE NOT NULL DEFAULT 0,
+  NetRequirement DOUBLE NOT NULL DEFAULT 0,
+  SuggestedQuantity DOUBLE NOT NULL DEFAULT 0,
+  Action INT NOT NULL DEFAULT 0,
+  ReleaseDate DATETIME NULL,
+  SupplierId BIGINT NOT NULL DEFAULT 0,
+  OrderedAcct BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE mfg_lot_genealogy (
+  ID {AUTO_ID},
+  ProductionAcct BIGINT NOT NULL DEFAULT 0,
+  ProducedItemId BIGINT NOT NULL DEFAULT 0,
+  ProducedLotId BIGINT NOT NULL DEFAULT 0,
+  ConsumedItemId BIGINT NOT NULL DEFAULT 0,
+  ConsumedLotId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  At DATETIME NULL
+);
+
+-- Restaurant
+-- The combo menus: the choice groups of a combo item and the options of each group.
+CREATE TABLE combo_groups (
+  ID {AUTO_ID},
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Name VARCHAR(100) NULL,
+  MinSelect INT NOT NULL DEFAULT 0,
+  MaxSelect INT NOT NULL DEFAULT 1,
+  HiddenDb INT NOT NULL DEFAULT 0,
+  SortOrder INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE combo_options (
+  ID {AUTO_ID},
+  GroupId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 1,
+  PriceModeDb INT NOT NULL DEFAULT 0,
+  Surcharge DOUBLE NOT NULL DEFAULT 0,
+  IsDefaultDb INT NOT NULL DEFAULT 0,
+  SortOrder INT NOT NULL DEFAULT 0
+);
+
+-- Reservations
+-- The bookable resources and services, the bookings with their lines and the charges on a stay's folio.
+CREATE TABLE resv_resources (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  Capacity INT NOT NULL DEFAULT 0,
+  LocationId BIGINT NULL,
+  EmployeeId BIGINT NULL,
+  Color VARCHAR(20) NULL,
+  Ordinal INT NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  CommissionPercent DOUBLE NOT NULL DEFAULT 0,
+  CleanState INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE resv_services (
+  ID {AUTO_ID},
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  DurationMinutes INT NOT NULL DEFAULT 0,
+  BufferMinutes INT NOT NULL DEFAULT 0,
+  RequiredKind INT NOT NULL DEFAULT 0,
+  DepositPercent DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE resv_bookings (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  PartnerId BIGINT NOT NULL DEFAULT 0,
+  Kind INT NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  StartDate DATETIME NULL,
+  EndDate DATETIME NULL,
+  Persons INT NOT NULL DEFAULT 0,
+  SaleId BIGINT NULL,
+  AdvanceAmount DOUBLE NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL,
+  UserId BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  ModifiedAt DATETIME NULL
+);
+
+CREATE TABLE resv_booking_lines (
+  ID {AUTO_ID},
+  BookingId BIGINT NOT NULL DEFAULT 0,
+  ResourceId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  StartDate DATETIME NULL,
+  EndDate DATETIME NULL,
+  Qty DOUBLE NOT NULL DEFAULT 0,
+  Price DOUBLE NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL
+);
+
+CREATE TABLE resv_folio_charges (
+  ID {AUTO_ID},
+  BookingId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Qty DOUBLE NOT NULL DEFAULT 0,
+  Price DOUBLE NOT NULL DEFAULT 0,
+  At DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0,
+  Note VARCHAR(255) NULL
+);
