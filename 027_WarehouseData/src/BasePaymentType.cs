@@ -88,6 +88,8 @@ public enum BasePaymentType
     ENet,
     OtherCredit,
     LoyaltyVoucherPayment,
+    Transfer,
+    WireTransfer,
     // Other names of the types above, stored with the same value.
     Cheque = Check,
     CashPayment = Cash,
@@ -98,8 +100,6 @@ public enum BasePaymentType
     CreditCard = Card,
     Coupun = Coupon,
     Coupons = Coupon,
-    WireTransfer = BankTransfer,
-    Transfer = BankTransfer,
     Certificates = Certificate,
     Advances = Advance,
     GiftCardPayment = GiftCard,
