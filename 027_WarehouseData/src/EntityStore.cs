@@ -20,15 +20,24 @@ public abstract partial class DataProvider
 
     private static readonly ConcurrentDictionary<Type, EntityColumn[]> entityColumns = new();
 
-    private static EntityColumn[] ColumnsOf(Type type) => entityColumns.GetOrAdd(type, t => t
-        .GetProperties(BindingFlags.Public | BindingFlags.Instance)
-        .Select(p => new { Property = p, Attribute = p.GetCustomAttributes<DbColumnAttribute>().FirstOrDefault() })
-        .Where(c => c.Attribute != null && c.Property.CanRead && c.Property.CanWrite)
-        .Select(c => new EntityColumn {
-            Property = c.Property,
-            Column = c.Property.Name == "Id" ? "ID" : c.Property.Name,
-            Alias = c.Attribute.FieldName ?? c.Attribute.DbField.ToString()
-        }).ToArray());
+    /// <summary>
+    /// The [DbColumn] properties of the type; a property bound to the same field as one before it
+    /// is selected under its own name, so each keeps its value.
+    /// </summary>
+    private static EntityColumn[] ColumnsOf(Type type) => entityColumns.GetOrAdd(type, t => {
+        var aliases = new HashSet<string>();
+        return t.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+            .Select(p => new { Property = p, Attribute = p.GetCustomAttributes<DbColumnAttribute>().FirstOrDefault() })
+            .Where(c => c.Attribute != null && c.Property.CanRead && c.Property.CanWrite)
+            .Select(c => {
+                string field = c.Attribute.FieldName ?? c.Attribute.DbField.ToString();
+                return new EntityColumn {
+                    Property = c.Property,
+                    Column = c.Property.Name == "Id" ? "ID" : c.Property.Name,
+                    Alias = aliases.Add(field) ? field : c.Property.Name
+                };
+            }).ToArray();
+    });
 
     private static string EntitySelect(Type type, string table) =>
         "SELECT " + string.Join(", ", ColumnsOf(type).Select(c => $"`{c.Column}` AS `{c.Alias}`")) + " FROM " + table;

@@ -1920,3 +1920,12 @@ CREATE TABLE resv_folio_charges (
   UserId BIGINT NOT NULL DEFAULT 0,
   Note VARCHAR(255) NULL
 );
+
+-- The types of cash book entries.
+CREATE TABLE cashbooktypes (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  Name2 VARCHAR(255) NULL,
+  BaseType INT NOT NULL DEFAULT 0,
+  TypeOption INT NOT NULL DEFAULT 0
+);

@@ -496,4 +496,29 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    private class CashbookKind
+    {
+        [DbColumn(DataField.CashbookTypeId)] public long Id { get; set; } = -1;
+        [DbColumn(DataField.CashbookTypeName, 255)] public string Name { get; set; }
+        [DbColumn(DataField.CashbookTypeName, 255)] public string Name2 { get; set; }
+        [DbColumn(DataField.CashbookTypeBaseType)] public int BaseType { get; set; }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void CashbookTypesKeepBothNamesBoundToOneField(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.AddUpdateCashbookType(new CashbookKind { Name = "Rent", Name2 = "Наем", BaseType = 4 });
+            provider.AddUpdateCashbookType(new CashbookKind { Name = "Sale", Name2 = "Продажба", BaseType = 7 });
+            CashbookKind rent = provider.GetCashbookTypesByName<CashbookKind>("Наем");
+            Assert.Equal(("Rent", "Наем"), (rent.Name, rent.Name2));
+            Assert.Equal(new[] { "Sale" }, provider.GetAllCashbookTypesByParentType<CashbookKind>(7).Select(t => t.Name));
+            Assert.Equal(new[] { "Rent" }, provider.GetAllCashbookTypes<CashbookKind>().FindAll(t => t.BaseType == 4).Select(t => t.Name));
+        } finally {
+            Drop(provider);
+        }
+    }
 }

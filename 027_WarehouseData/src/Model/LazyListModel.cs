@@ -98,6 +98,9 @@ public class LazyListModel<T> : IList<T>, IDisposable
         OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
     }
 
+    /// <summary>The rows that match, in their order.</summary>
+    public T[] FindAll(Predicate<T> match) => Rows.FindAll(match).ToArray();
+
     public int IndexOf(T item) => Rows.IndexOf(item);
     public bool Contains(T item) => Rows.Contains(item);
     public void CopyTo(T[] array, int arrayIndex) => Rows.CopyTo(array, arrayIndex);

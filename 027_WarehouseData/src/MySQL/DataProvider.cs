@@ -58,6 +58,9 @@ public class DataProvider : Warehouse.Data.DataProvider
     {
         if (databaseName == Database)
             Database = null;
+        // The pooled connections to the database would outlive it on the server.
+        using (var connection = (MySqlConnection) CreateConnection(databaseName))
+            MySqlConnection.ClearPool(connection);
         ExecuteOnServer($"DROP DATABASE IF EXISTS {Quote(databaseName)}", databaseName, false);
     }
 
