@@ -1929,3 +1929,26 @@ CREATE TABLE cashbooktypes (
   BaseType INT NOT NULL DEFAULT 0,
   TypeOption INT NOT NULL DEFAULT 0
 );
+
+-- Label templates and the symbols printed on labels.
+CREATE TABLE label_symbols (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  FileName VARCHAR(255) NULL,
+  Format VARCHAR(50) NULL,
+  Data LONGBLOB NULL,
+  UpdatedAt DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE label_templates (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  Source INT NOT NULL DEFAULT 0,
+  Width DOUBLE NOT NULL DEFAULT 0,
+  Height DOUBLE NOT NULL DEFAULT 0,
+  Definition MEDIUMTEXT NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  UpdatedAt DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0
+);

@@ -521,4 +521,26 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    private class LabelLayout
+    {
+        [DbColumn(DataField.LabelTemplate__Id)] public long Id { get; set; } = -1;
+        [DbColumn(DataField.LabelTemplate__Name, 255)] public string Name { get; set; }
+        [DbColumn(DataField.LabelTemplate__IsActive)] public bool IsActive { get; set; }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void InactiveLabelTemplatesAreListedOnlyWhenAskedFor(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.AddUpdateLabelTemplate(new LabelLayout { Name = "Shelf", IsActive = true });
+            provider.AddUpdateLabelTemplate(new LabelLayout { Name = "Old", IsActive = false });
+            Assert.Equal(new[] { "Shelf" }, provider.GetAllLabelTemplates<LabelLayout>(false).Select(t => t.Name));
+            Assert.Equal(new[] { "Old", "Shelf" }, provider.GetAllLabelTemplates<LabelLayout>(true).Select(t => t.Name));
+        } finally {
+            Drop(provider);
+        }
+    }
 }
