@@ -180,6 +180,8 @@ namespace Warehouse.Tests
 			Assert.Equal (5, Purchase.GetById (purchase.Id).Total);
 			Assert.Null (Purchase.GetById (sale.Id));
 			Assert.Equal (6.1, Assert.Single (Payment.GetForOperation (loaded, PaymentMode.Paid)).Quantity);
+			Assert.Equal (7, Item.GetAvailability (coffee.Id, Location.DefaultId));
+			Assert.Equal (-2, Item.GetAvailability (tea.Id, Location.DefaultId, 1));
 
 			loaded.Details.RemoveAt (1);
 			loaded.Commit ();

@@ -45,6 +45,17 @@ namespace Warehouse.Business.Entities
 			return VATGroup.Cache.GetById (VatGroupId);
 		}
 
+		/// <summary>
+		/// The quantity of the item in the location: what the operations brought in less what
+		/// they took out; with a lot, only that lot's.
+		/// </summary>
+		public static double GetAvailability (long itemId, long locationId, long lotId = -1)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteScalar<double> (
+				"SELECT COALESCE(SUM(Qtty * Sign), 0) FROM operations WHERE GoodID = @item AND ObjectID = @location AND (@lot < 0 OR LotID = @lot)",
+				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("lot", lotId));
+		}
+
 		public static List<Item> GetAll ()
 		{
 			return table.GetAll ("Deleted = 0");
