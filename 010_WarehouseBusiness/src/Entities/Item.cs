@@ -8,12 +8,14 @@ namespace Warehouse.Business.Entities
 	public class Item : ICacheableEntity<Item>
 	{
 		private static readonly EntityTable<Item> table = new EntityTable<Item> ("goods",
-			"Code", "BarCode1=BarCode", "Name", "Name2", "Measure1=MUnit", "Ratio=MUnitRatio", "PriceIn=Cost",
+			"Code", "BarCode1=BarCode", "BarCode2", "BarCode3", "Name", "Name2", "Measure1=MUnit", "Ratio=MUnitRatio", "PriceIn=Cost",
 			"PriceOut1=RetailPrice", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted", "Guid");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
 		public string BarCode { get; set; } = string.Empty;
+		public string BarCode2 { get; set; } = string.Empty;
+		public string BarCode3 { get; set; } = string.Empty;
 		public string Name { get; set; } = string.Empty;
 		public string Name2 { get; set; } = string.Empty;
 		public string MUnit { get; set; } = string.Empty;

@@ -10,7 +10,7 @@ namespace Warehouse.Business.Entities
 		public const long DefaultId = 1;
 
 		private static readonly EntityTable<Partner> table = new EntityTable<Partner> ("partners",
-			"Code", "Company=Name", "MOL=LiablePerson", "City", "Address", "Phone=Telephone", "eMail=Email",
+			"Code", "Company=Name", "MOL=LiablePerson", "City", "Address", "Phone=Telephone", "Phone2=Telephone2", "eMail=Email",
 			"TaxNo=TaxNumber", "Bulstat", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid");
 
 		public long Id { get; set; } = -1;
@@ -20,6 +20,7 @@ namespace Warehouse.Business.Entities
 		public string City { get; set; } = string.Empty;
 		public string Address { get; set; } = string.Empty;
 		public string Telephone { get; set; } = string.Empty;
+		public string Telephone2 { get; set; } = string.Empty;
 		public string Email { get; set; } = string.Empty;
 		public string TaxNumber { get; set; } = string.Empty;
 		public string Bulstat { get; set; } = string.Empty;
