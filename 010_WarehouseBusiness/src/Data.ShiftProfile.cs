@@ -271,11 +271,11 @@ namespace Warehouse.Business
         ///     Obtiene el perfil actual y refresca los datos de la base
         /// </summary>
         /// <returns></returns>
-        public static ShiftSettingsProfileDB CurrentProfile(bool reload = false)
+        public static ShiftSettingsProfileDB CurrentProfile(bool forceReload = false)
         {
             // The loaded profile is kept in a static and shared by all callers until reload is
             // requested.
-            if (reload || shiftProfile == null)
+            if (forceReload || shiftProfile == null)
             {
                 // Loads directly rather than through GetByName, so the static cache and the
                 // instance profiles field stay separate.

@@ -288,10 +288,10 @@ namespace Warehouse.Business
 		}
 
 		//Loads the current profiles.
-		public static ShiftSettingsGlobalDB CurrentProfile(Boolean reload = false) {
+		public static ShiftSettingsGlobalDB CurrentProfile(Boolean forceReload = false) {
 			// Always reads under NAME. The static cache is reused until reload is requested.
 			String profileName = NAME;
-			if (reload || shiftProfile == null) {
+			if (forceReload || shiftProfile == null) {
                 var configs = CustomConfig.Get<ShiftSettingsGlobalDB>(DEFAULT_CATEGORY_NAME, profileName);
                 if (configs == null || configs.Length == 0) {
                     // An empty store caches an unsaved default, so later calls return that same

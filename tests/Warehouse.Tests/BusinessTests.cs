@@ -290,7 +290,7 @@ namespace Warehouse.Tests
 			ShiftSettingsGlobalDB.SetCashbookRegister (3, 8);
 			ShiftSettingsGlobalDB.SetCashbookRegister (2, 0);
 
-			ShiftSettingsGlobalDB loaded = ShiftSettingsGlobalDB.CurrentProfile (true);
+			ShiftSettingsGlobalDB loaded = ShiftSettingsGlobalDB.CurrentProfile (forceReload: true);
 			Assert.Equal (new Dictionary<long, long> { { 3, 8 } }, loaded.PaymentsTypeCashBookEntity);
 			Assert.Single (CustomConfig.Get (ShiftSettingsGlobalDB.DEFAULT_CATEGORY_NAME));
 		}
