@@ -182,6 +182,7 @@ namespace Warehouse.Tests
 			Assert.Null (Purchase.GetById (sale.Id));
 			Assert.Equal (6.1, Assert.Single (Payment.GetForOperation (loaded, PaymentMode.Paid)).Quantity);
 			Assert.Equal (7, Item.GetAvailability (coffee.Id, Location.DefaultId));
+			Assert.Equal (1.5, coffee.GetPriceWithVAT (coffee.RetailPrice, PriceType.Sale));
 			Assert.Equal (-2, Item.GetAvailability (tea.Id, Location.DefaultId, 1));
 
 			loaded.Details.RemoveAt (1);

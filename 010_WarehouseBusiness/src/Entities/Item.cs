@@ -58,6 +58,18 @@ namespace Warehouse.Business.Entities
 				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("lot", lotId));
 		}
 
+		/// <summary>
+		/// The price with the VAT of the item's group on top, rounded as the kind of price is;
+		/// where prices are kept with VAT included, the price as it is.
+		/// </summary>
+		public double GetPriceWithVAT (double price, PriceType priceType)
+		{
+			if (BusinessDomain.AppConfiguration.VATIncluded)
+				return price;
+
+			return Currency.Round (price * (1 + (GetVATGroup ()?.VatValue ?? 0) / 100), priceType);
+		}
+
 		public static List<Item> GetAll ()
 		{
 			return table.GetAll ("Deleted = 0");
