@@ -151,6 +151,8 @@ namespace Warehouse.Tests
 			Assert.Equal ("3800003", loaded.BarCode3);
 			Assert.Equal (PriceGroup.WholesalePrice, Partner.GetByName ("O'Hara Ltd").PriceGroup);
 			Assert.Equal (2, Partner.GetAll ().Count);
+			Assert.Equal (PriceGroup.WholesalePrice, new Sale { PartnerId = partner.Id }.GetPriceGroup ());
+			Assert.Equal (PriceGroup.PriceGroup1, Operation.GetPriceGroup (PriceGroup.RetailPrice, PriceGroup.PriceGroup1));
 		}
 
 		[Theory, MemberData (nameof (Providers))]

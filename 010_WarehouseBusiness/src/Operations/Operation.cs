@@ -107,11 +107,20 @@ namespace Warehouse.Business.Operations
 		/// <summary>The price group the operation is priced at: the partner's, or else the location's.</summary>
 		public PriceGroup GetPriceGroup ()
 		{
-			Partner partner = Partner.Cache.GetById (partnerId);
-			if (partner != null && partner.PriceGroup != PriceGroup.RetailPrice)
-				return partner.PriceGroup;
+			return GetPriceGroup (partnerId, locationId);
+		}
 
-			return Entities.Location.Cache.GetById (locationId)?.PriceGroup ?? PriceGroup.RetailPrice;
+		/// <summary>The price group of the partner, or else of the location, that a sale is priced at.</summary>
+		public static PriceGroup GetPriceGroup (long partnerId, long locationId)
+		{
+			return GetPriceGroup (Partner.Cache.GetById (partnerId)?.PriceGroup ?? PriceGroup.RetailPrice,
+				Entities.Location.Cache.GetById (locationId)?.PriceGroup ?? PriceGroup.RetailPrice);
+		}
+
+		/// <summary>A partner's own price group wins; at retail prices the location's applies.</summary>
+		public static PriceGroup GetPriceGroup (PriceGroup partnerGroup, PriceGroup locationGroup)
+		{
+			return partnerGroup != PriceGroup.RetailPrice ? partnerGroup : locationGroup;
 		}
 
 		public string GetFormattedOperationNumber ()
