@@ -1267,187 +1267,660 @@ CREATE TABLE acc_payment_type_accounts (
   PaymentTypeID BIGINT NOT NULL DEFAULT 0,
   AccountID BIGINT NOT NULL DEFAULT 0
 );
-
 -- Documents
 -- The printable document templates, their columns named after the templates' fields.
+-- Manufacturing
+-- Work centres, work orders with their lines and steps, shop-floor time, quality, planning, MRP runs and lot genealogy, the columns named after their fields.
+
+-- What the handheld sales terminals work with: info cards, cash registers, terminals, projects, operators and goods prices.
+
+CREATE TABLE infkart (
+  ID {AUTO_ID},
+  CodKart VARCHAR(255) NULL,
+  Name VARCHAR(255) NULL,
+  IdVlad INT NOT NULL DEFAULT 0,
+  PartnerName VARCHAR(255) NULL,
+  Tipk INT NOT NULL DEFAULT 0,
+  Skid INT NOT NULL DEFAULT 0,
+  SumPokup INT NOT NULL DEFAULT 0,
+  BegDate DATETIME NULL,
+  EndDate DATETIME NULL,
+  Active INT NOT NULL DEFAULT 0,
+  Bonus INT NOT NULL DEFAULT 0,
+  Koment VARCHAR(255) NULL,
+  TextInCheck VARCHAR(255) NULL,
+  Deleted INT NOT NULL DEFAULT 0,
+  Nomrev INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE kassa (
+  ID {AUTO_ID},
+  Code VARCHAR(255) NULL,
+  Name VARCHAR(255) NULL,
+  IdRegistr INT NOT NULL DEFAULT 0,
+  IdSklad INT NOT NULL DEFAULT 0,
+  Summa INT NOT NULL DEFAULT 0,
+  Fiscal INT NOT NULL DEFAULT 0,
+  Proekts LONGBLOB NULL
+);
+
+CREATE TABLE posterm (
+  ID {AUTO_ID},
+  IdPOS VARCHAR(255) NULL,
+  Name VARCHAR(255) NULL,
+  IdFkassa INT NOT NULL DEFAULT 0,
+  IdnFkassa INT NOT NULL DEFAULT 0,
+  TabReviz LONGBLOB NULL
+);
+
+CREATE TABLE proekt (
+  ID {AUTO_ID},
+  Code VARCHAR(255) NULL,
+  Name VARCHAR(255) NULL
+);
+
+CREATE TABLE operpos (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  Passw VARCHAR(255) NULL,
+  Rights LONGBLOB NULL,
+  Deleted INT NOT NULL DEFAULT 0,
+  Nomrev INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE cenagoods (
+  ID {AUTO_ID},
+  TradePrice DOUBLE NOT NULL DEFAULT 0,
+  RegularPrice DOUBLE NOT NULL DEFAULT 0,
+  PlanDate DATETIME NULL,
+  Nomrev INT NOT NULL DEFAULT 0,
+  Peredal INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE acc_cost_centers (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Kind INT NOT NULL DEFAULT 0
+);
+
+-- Procurement
+CREATE TABLE proc_match_approvals (
+  ID {AUTO_ID},
+  OrderAcct BIGINT NOT NULL DEFAULT 0,
+  Fingerprint VARCHAR(255) NOT NULL DEFAULT '',
+  UserID BIGINT NOT NULL DEFAULT 0,
+  ApprovedAt DATETIME NULL
+);
+
+CREATE TABLE proc_revaluations (
+  ID {AUTO_ID},
+  Date DATETIME NULL,
+  CreatedAt DATETIME NULL,
+  SrcOperType INT NOT NULL DEFAULT 0,
+  SrcAcct BIGINT NOT NULL DEFAULT 0,
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  Concept VARCHAR(255) NOT NULL DEFAULT '',
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  Basis INT NOT NULL DEFAULT 0,
+  AmountToStock DOUBLE NOT NULL DEFAULT 0,
+  AmountToCogs DOUBLE NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  UserID BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE proc_revaluation_lines (
+  ID {AUTO_ID},
+  RevaluationID BIGINT NOT NULL DEFAULT 0,
+  GoodID BIGINT NOT NULL DEFAULT 0,
+  ObjectID BIGINT NOT NULL DEFAULT 0,
+  LotID BIGINT NOT NULL DEFAULT 0,
+  QuantityBought DOUBLE NOT NULL DEFAULT 0,
+  QuantityOnHand DOUBLE NOT NULL DEFAULT 0,
+  AmountToStock DOUBLE NOT NULL DEFAULT 0,
+  AmountToCogs DOUBLE NOT NULL DEFAULT 0,
+  OldUnitCost DOUBLE NOT NULL DEFAULT 0,
+  NewUnitCost DOUBLE NOT NULL DEFAULT 0
+);
+
+-- Journal
+CREATE TABLE jr_accounts (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Status INT NOT NULL DEFAULT 0,
+  FinancialFlow INT NOT NULL DEFAULT 0,
+  Total DOUBLE NOT NULL DEFAULT 0,
+  ApprovedDebt DOUBLE NOT NULL DEFAULT 0,
+  ApprovedByUserID BIGINT NULL,
+  TaskID BIGINT NULL,
+  PartnerID BIGINT NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE jr_payments (
+  ID {AUTO_ID},
+  AccountID BIGINT NOT NULL DEFAULT 0,
+  PaymentTypeID BIGINT NOT NULL DEFAULT 0,
+  CurrencyID BIGINT NOT NULL DEFAULT 0,
+  AmountReal DOUBLE NOT NULL DEFAULT 0,
+  AmountBase DOUBLE NOT NULL DEFAULT 0,
+  SnapshotRate DOUBLE NOT NULL DEFAULT 0,
+  SnapshotCoefficient DOUBLE NOT NULL DEFAULT 0,
+  IsApproved INT NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  UserID BIGINT NULL,
+  PartnerID BIGINT NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL
+);
+
+CREATE TABLE jr_incidents (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Description TEXT NULL,
+  Status INT NOT NULL DEFAULT 0,
+  Priority INT NOT NULL DEFAULT 0,
+  ResolvedAt DATETIME NULL,
+  Contact VARCHAR(255) NULL,
+  PartnerID BIGINT NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE jr_price_rules (
+  ID {AUTO_ID},
+  PaymentTypeID BIGINT NOT NULL DEFAULT 0,
+  CurrencyID BIGINT NOT NULL DEFAULT 0,
+  Coefficient DOUBLE NOT NULL DEFAULT 1,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE jr_recurring_payments (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Description TEXT NULL,
+  StartDate DATETIME NULL,
+  Periodicity INT NOT NULL DEFAULT 0,
+  ManualIntervalDays INT NULL,
+  Distribution INT NOT NULL DEFAULT 0,
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  IsInfinite INT NOT NULL DEFAULT 0,
+  DurationDays INT NULL,
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  ManualDistribution TEXT NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE jr_settlement_runs (
+  ID {AUTO_ID},
+  WalletID BIGINT NOT NULL DEFAULT 0,
+  Kind INT NOT NULL DEFAULT 0,
+  StartedAt DATETIME NULL,
+  FinishedAt DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  Error TEXT NULL,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  TotalBaseReceived DOUBLE NOT NULL DEFAULT 0,
+  TotalBaseApplied DOUBLE NOT NULL DEFAULT 0,
+  TotalBaseExcess DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE jr_tags (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  ColorHex VARCHAR(16) NULL,
+  TargetType INT NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE jr_tasks (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Description TEXT NULL,
+  Status INT NOT NULL DEFAULT 0,
+  Comments TEXT NULL,
+  ExecutionDate DATETIME NULL,
+  Contact VARCHAR(255) NULL,
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  AssignedUserID BIGINT NULL,
+  IncidentID BIGINT NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE jr_task_parts (
+  ID {AUTO_ID},
+  TaskID BIGINT NOT NULL DEFAULT 0,
+  GoodID BIGINT NOT NULL DEFAULT 0,
+  Quantity INT NOT NULL DEFAULT 0,
+  ItemBasePrice DOUBLE NOT NULL DEFAULT 0,
+  TotalCostBase DOUBLE NOT NULL DEFAULT 0,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE jr_wallets (
+  ID {AUTO_ID},
+  UserID BIGINT NULL,
+  PartnerID BIGINT NULL,
+  LastZeroBalanceDate DATETIME NULL
+);
+
+CREATE TABLE jr_transactions (
+  ID {AUTO_ID},
+  WalletID BIGINT NOT NULL DEFAULT 0,
+  PaymentID BIGINT NULL,
+  AmountBase DOUBLE NOT NULL DEFAULT 0,
+  Sign INT NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  AuthorizedByUserID BIGINT NOT NULL DEFAULT 0,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  HandoverRunID BIGINT NULL
+);
+
+CREATE TABLE jr_wallet_transfers (
+  ID {AUTO_ID},
+  FromUserID BIGINT NOT NULL DEFAULT 0,
+  ToUserID BIGINT NOT NULL DEFAULT 0,
+  AmountBase DOUBLE NOT NULL DEFAULT 0,
+  AuthorizedByUserID BIGINT NOT NULL DEFAULT 0,
+  RequestedBy BIGINT NOT NULL DEFAULT 0,
+  RequestedAt DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  RespondedAt DATETIME NULL,
+  Note TEXT NULL
+);
+
+-- Contracts
+CREATE TABLE ct_contracts (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NOT NULL DEFAULT '',
+  Side INT NOT NULL DEFAULT 0,
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  OpportunityID BIGINT NULL,
+  Title VARCHAR(255) NOT NULL DEFAULT '',
+  CurrencyID BIGINT NOT NULL DEFAULT 0,
+  LocationID BIGINT NULL,
+  StartDate DATETIME NULL,
+  EndDate DATETIME NULL,
+  NoticeDays INT NOT NULL DEFAULT 0,
+  Renewal INT NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  BillingMode INT NOT NULL DEFAULT 0,
+  PeriodUnit INT NOT NULL DEFAULT 0,
+  PeriodCount INT NOT NULL DEFAULT 0,
+  BillingDay INT NOT NULL DEFAULT 0,
+  GenerateAs INT NOT NULL DEFAULT 0,
+  BillingTiming INT NOT NULL DEFAULT 0,
+  Prorate INT NOT NULL DEFAULT 0,
+  PaymentDays INT NULL,
+  Note TEXT NULL,
+  Clauses TEXT NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  UpdatedAt DATETIME NULL,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  ActivatedAt DATETIME NULL,
+  TerminatedAt DATETIME NULL,
+  TerminationReason TEXT NULL
+);
+
+CREATE TABLE ct_lines (
+  ID {AUTO_ID},
+  ContractID BIGINT NOT NULL DEFAULT 0,
+  Seq INT NOT NULL DEFAULT 0,
+  Kind INT NOT NULL DEFAULT 0,
+  GoodID BIGINT NULL,
+  Description VARCHAR(255) NULL,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  Price DOUBLE NOT NULL DEFAULT 0,
+  Discount DOUBLE NOT NULL DEFAULT 0,
+  ValidFrom DATETIME NULL,
+  ValidTo DATETIME NULL,
+  IsActive INT NOT NULL DEFAULT 1,
+  MinQuantity DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ct_schedule (
+  ID {AUTO_ID},
+  ContractID BIGINT NOT NULL DEFAULT 0,
+  Seq INT NOT NULL DEFAULT 0,
+  Kind INT NOT NULL DEFAULT 0,
+  PeriodStart DATETIME NULL,
+  PeriodEnd DATETIME NULL,
+  DueDate DATETIME NULL,
+  Description VARCHAR(255) NULL,
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  SharePercent DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  GeneratedOperType INT NULL,
+  GeneratedAcct BIGINT NULL,
+  GeneratedAt DATETIME NULL,
+  GeneratedBy BIGINT NULL,
+  Note TEXT NULL
+);
+
+CREATE TABLE ct_events (
+  ID {AUTO_ID},
+  ContractID BIGINT NOT NULL DEFAULT 0,
+  Kind INT NOT NULL DEFAULT 0,
+  At DATETIME NULL,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  Note TEXT NULL,
+  Data TEXT NULL
+);
+
+CREATE TABLE ct_amendments (
+  ID {AUTO_ID},
+  ContractID BIGINT NOT NULL DEFAULT 0,
+  Seq INT NOT NULL DEFAULT 0,
+  AmendedAt DATETIME NULL,
+  Description TEXT NULL,
+  `Before` TEXT NULL,
+  `After` TEXT NULL,
+  Status INT NOT NULL DEFAULT 0,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  AppliedAt DATETIME NULL,
+  AppliedBy BIGINT NULL
+);
+
+CREATE TABLE ct_applications (
+  ID {AUTO_ID},
+  ContractID BIGINT NOT NULL DEFAULT 0,
+  LineID BIGINT NOT NULL DEFAULT 0,
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  GoodID BIGINT NOT NULL DEFAULT 0,
+  OperType INT NOT NULL DEFAULT 0,
+  Acct BIGINT NOT NULL DEFAULT 0,
+  DetailSeq INT NOT NULL DEFAULT 0,
+  OperDate DATETIME NULL,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  Price DOUBLE NOT NULL DEFAULT 0,
+  ListPrice DOUBLE NOT NULL DEFAULT 0,
+  Overridden INT NOT NULL DEFAULT 0,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  AppliedAt DATETIME NULL
+);
+
+-- Documents
+-- The printable document templates.
 CREATE TABLE doc_templates (
   ID {AUTO_ID},
   Kind INT NOT NULL DEFAULT 0,
-  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Name VARCHAR(255) NULL,
   Mode INT NOT NULL DEFAULT 0,
-  DataAsXML TEXT NULL,
+  Definition TEXT NULL,
   Html TEXT NULL,
-  PageSize VARCHAR(16) NOT NULL DEFAULT 'A4',
-  Orientation VARCHAR(16) NOT NULL DEFAULT 'portrait',
+  PageSize VARCHAR(16) NULL,
+  Orientation VARCHAR(16) NULL,
   Scope INT NOT NULL DEFAULT 0,
   ScopeId BIGINT NOT NULL DEFAULT 0,
-  IsActive INT NOT NULL DEFAULT 1,
-  DataAsJSON TEXT NULL,
-  LastUpdateDate DATETIME NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  PreviousDefinition TEXT NULL,
+  UpdatedAt DATETIME NULL,
   UserId BIGINT NOT NULL DEFAULT 0
 );
 
 -- Manufacturing
--- Work centres, work orders with their lines and steps, shop-floor time, quality, planning, MRP runs and lot genealogy, the columns named after their fields.
+-- Work centres, work orders with their lines and steps, shop-floor time, quality, planning, MRP runs and lot genealogy.
 CREATE TABLE mfg_work_centers (
   ID {AUTO_ID},
-  ManufacturingWorkCenterCode VARCHAR(50) NULL,
-  ManufacturingWorkCenterName VARCHAR(255) NULL,
-  ManufacturingWorkCenterCapacityHoursPerDay DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingWorkCenterCostPerHour DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingWorkCenterOverheadPerHour DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingWorkCenterActive INT NOT NULL DEFAULT 0
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  CapacityHoursPerDay DOUBLE NOT NULL DEFAULT 0,
+  CostPerHour DOUBLE NOT NULL DEFAULT 0,
+  OverheadPerHour DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_work_orders (
   ID {AUTO_ID},
-  ManufacturingWorkOrderCode VARCHAR(50) NULL,
-  ManufacturingWorkOrderItem BIGINT NOT NULL DEFAULT 0,
-  ManufacturingWorkOrderWorkCenter BIGINT NULL,
-  ManufacturingWorkOrderLocation BIGINT NULL,
-  ManufacturingWorkOrderQuantity DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingWorkOrderProduced DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingWorkOrderScrap DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingScrapReason VARCHAR(255) NULL,
-  ManufacturingWorkOrderDueDate DATETIME NULL,
-  ManufacturingWorkOrderStatus INT NOT NULL DEFAULT 0,
-  ManufacturingWorkOrderProductionAcct BIGINT NULL,
-  ManufacturingWorkOrderReleasedAt DATETIME NULL,
-  ManufacturingWorkOrderNote VARCHAR(1000) NULL,
-  ManufacturingWorkOrderCreatedAt DATETIME NULL,
-  ManufacturingWorkOrderCreatedBy BIGINT NOT NULL DEFAULT 0
+  Code VARCHAR(50) NULL,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  WorkCenterId BIGINT NULL,
+  LocationId BIGINT NULL,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  ProducedQuantity DOUBLE NOT NULL DEFAULT 0,
+  ScrapQuantity DOUBLE NOT NULL DEFAULT 0,
+  ScrapReason VARCHAR(255) NULL,
+  DueDate DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  ProductionAcct BIGINT NULL,
+  ReleasedAt DATETIME NULL,
+  Note VARCHAR(1000) NULL,
+  CreatedAt DATETIME NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_work_order_lines (
   ID {AUTO_ID},
-  MfgWorkOrderId BIGINT NOT NULL DEFAULT 0,
-  MfgItemId BIGINT NOT NULL DEFAULT 0,
-  MfgPlannedQuantity DOUBLE NOT NULL DEFAULT 0,
-  MfgIssuedQuantity DOUBLE NOT NULL DEFAULT 0,
-  MfgScrapQuantity DOUBLE NOT NULL DEFAULT 0,
-  MfgUnitCost DOUBLE NOT NULL DEFAULT 0
+  WorkOrderId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  PlannedQuantity DOUBLE NOT NULL DEFAULT 0,
+  IssuedQuantity DOUBLE NOT NULL DEFAULT 0,
+  ScrapQuantity DOUBLE NOT NULL DEFAULT 0,
+  UnitCost DOUBLE NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_routing_operations (
   ID {AUTO_ID},
-  RoutingOperationItemId BIGINT NOT NULL DEFAULT 0,
-  RoutingOperationSequence INT NOT NULL DEFAULT 0,
-  RoutingOperationWorkCenterId BIGINT NULL,
-  RoutingOperationName VARCHAR(255) NULL,
-  RoutingOperationSetupHours DOUBLE NOT NULL DEFAULT 0,
-  RoutingOperationHoursPerUnit DOUBLE NOT NULL DEFAULT 0,
-  RoutingOperationIsActive INT NOT NULL DEFAULT 0
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Sequence INT NOT NULL DEFAULT 0,
+  WorkCenterId BIGINT NULL,
+  Name VARCHAR(255) NULL,
+  SetupHours DOUBLE NOT NULL DEFAULT 0,
+  HoursPerUnit DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_work_order_operations (
   ID {AUTO_ID},
-  WorkOrderOperationWorkOrderId BIGINT NOT NULL DEFAULT 0,
-  WorkOrderOperationSequence INT NOT NULL DEFAULT 0,
-  WorkOrderOperationWorkCenterId BIGINT NULL,
-  WorkOrderOperationCostPerHour DOUBLE NOT NULL DEFAULT 0,
-  WorkOrderOperationName VARCHAR(255) NULL,
-  WorkOrderOperationPlannedHours DOUBLE NOT NULL DEFAULT 0,
-  WorkOrderOperationActualHours DOUBLE NOT NULL DEFAULT 0,
-  WorkOrderOperationStatus INT NOT NULL DEFAULT 0,
-  WorkOrderOperationStartedAt DATETIME NULL,
-  WorkOrderOperationFinishedAt DATETIME NULL,
-  WorkOrderOperationCompletedQuantity DOUBLE NOT NULL DEFAULT 0
+  WorkOrderId BIGINT NOT NULL DEFAULT 0,
+  Sequence INT NOT NULL DEFAULT 0,
+  WorkCenterId BIGINT NULL,
+  CostPerHour DOUBLE NOT NULL DEFAULT 0,
+  Name VARCHAR(255) NULL,
+  PlannedHours DOUBLE NOT NULL DEFAULT 0,
+  ActualHours DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  StartedAt DATETIME NULL,
+  FinishedAt DATETIME NULL,
+  CompletedQuantity DOUBLE NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_operation_time (
   ID {AUTO_ID},
-  MfgOperationId BIGINT NOT NULL DEFAULT 0,
-  MfgEmployeeId BIGINT NOT NULL DEFAULT 0,
-  MfgStartedAt DATETIME NULL,
-  MfgFinishedAt DATETIME NULL,
-  MfgHours DOUBLE NOT NULL DEFAULT 0,
-  MfgQuantity DOUBLE NOT NULL DEFAULT 0,
-  MfgNote VARCHAR(255) NULL
+  OperationId BIGINT NOT NULL DEFAULT 0,
+  EmployeeId BIGINT NOT NULL DEFAULT 0,
+  StartedAt DATETIME NULL,
+  FinishedAt DATETIME NULL,
+  Hours DOUBLE NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  Note VARCHAR(255) NULL
 );
 
 CREATE TABLE mfg_inspections (
   ID {AUTO_ID},
-  MfgInspectionOperType INT NOT NULL DEFAULT 0,
-  MfgInspectionAcct BIGINT NOT NULL DEFAULT 0,
-  MfgInspectionItemId BIGINT NOT NULL DEFAULT 0,
-  MfgInspectionLotId BIGINT NOT NULL DEFAULT 0,
-  MfgInspectionQuantity DOUBLE NOT NULL DEFAULT 0,
-  MfgInspectionSampled DOUBLE NOT NULL DEFAULT 0,
-  MfgInspectionDefective DOUBLE NOT NULL DEFAULT 0,
-  MfgInspectionStatus INT NOT NULL DEFAULT 0,
-  MfgInspectionInspectedAt DATETIME NULL,
-  MfgInspectionInspectedBy BIGINT NOT NULL DEFAULT 0,
-  MfgInspectionNote VARCHAR(1000) NULL
+  OperType INT NOT NULL DEFAULT 0,
+  Acct BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  LotId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  Sampled DOUBLE NOT NULL DEFAULT 0,
+  Defective DOUBLE NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  InspectedAt DATETIME NULL,
+  InspectedBy BIGINT NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL
 );
 
 CREATE TABLE mfg_inspection_plans (
   ID {AUTO_ID},
-  MfgInspectionPlanItemId BIGINT NOT NULL DEFAULT 0,
-  MfgInspectionPlanCharacteristic VARCHAR(255) NULL,
-  MfgInspectionPlanMinValue DOUBLE NULL,
-  MfgInspectionPlanMaxValue DOUBLE NULL,
-  MfgInspectionPlanSampleSize DOUBLE NOT NULL DEFAULT 0,
-  MfgInspectionPlanIsActive INT NOT NULL DEFAULT 0
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Characteristic VARCHAR(255) NULL,
+  `MinValue` DOUBLE NULL,
+  `MaxValue` DOUBLE NULL,
+  SampleSize DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_nonconformances (
   ID {AUTO_ID},
-  MfgNonconformanceInspectionId BIGINT NOT NULL DEFAULT 0,
-  MfgNonconformanceItemId BIGINT NOT NULL DEFAULT 0,
-  MfgNonconformanceLotId BIGINT NOT NULL DEFAULT 0,
-  MfgNonconformanceQuantity DOUBLE NOT NULL DEFAULT 0,
-  MfgNonconformanceReason VARCHAR(255) NULL,
-  MfgNonconformanceDisposition INT NOT NULL DEFAULT 0,
-  MfgNonconformanceNote VARCHAR(1000) NULL,
-  MfgNonconformanceCreatedAt DATETIME NULL,
-  MfgNonconformanceCreatedBy BIGINT NOT NULL DEFAULT 0
+  InspectionId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  LotId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  Reason VARCHAR(255) NULL,
+  Disposition INT NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL,
+  CreatedAt DATETIME NULL,
+  CreatedBy BIGINT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_item_planning (
   ID {AUTO_ID},
-  MfgItemPlanningItemId BIGINT NOT NULL DEFAULT 0,
-  MfgItemPlanningSupplierId BIGINT NOT NULL DEFAULT 0,
-  MfgItemPlanningPlannerCode VARCHAR(50) NULL,
-  MfgItemPlanningLeadTimeDays INT NOT NULL DEFAULT 0,
-  MfgItemPlanningSafetyStock DOUBLE NOT NULL DEFAULT 0,
-  MfgItemPlanningReorderPoint DOUBLE NOT NULL DEFAULT 0,
-  MfgItemPlanningLotMultiple DOUBLE NOT NULL DEFAULT 0,
-  MfgItemPlanningMinOrderQty DOUBLE NOT NULL DEFAULT 0
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  SupplierId BIGINT NOT NULL DEFAULT 0,
+  PlannerCode VARCHAR(50) NULL,
+  LeadTimeDays INT NOT NULL DEFAULT 0,
+  SafetyStock DOUBLE NOT NULL DEFAULT 0,
+  ReorderPoint DOUBLE NOT NULL DEFAULT 0,
+  LotMultiple DOUBLE NOT NULL DEFAULT 0,
+  MinOrderQty DOUBLE NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_mrp_runs (
   ID {AUTO_ID},
-  ManufacturingMrpHorizon DATETIME NULL,
-  ManufacturingMrpBucketDays INT NOT NULL DEFAULT 0,
-  ManufacturingMrpCreatedAt DATETIME NULL,
-  ManufacturingMrpShortages INT NOT NULL DEFAULT 0,
-  ManufacturingMrpCreatedBy BIGINT NOT NULL DEFAULT 0
+  Horizon DATETIME NULL,
+  BucketDays INT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  Shortages INT NOT NULL DEFAULT 0,
+  CreatedBy BIGINT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_mrp_lines (
   ID {AUTO_ID},
-  ManufacturingMrpRunLineRun BIGINT NOT NULL DEFAULT 0,
-  ManufacturingMrpLineItem BIGINT NOT NULL DEFAULT 0,
-  ManufacturingMrpLineBucketStart DATETIME NULL,
-  ManufacturingMrpLineGross DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingMrpLineOnHand DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingMrpLineOnOrder DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingMrpLineInProduction DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingMrpLineNet DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingMrpLineQuantity DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingMrpLineAction INT NOT NULL DEFAULT 0,
-  ManufacturingMrpLineReleaseDate DATETIME NULL,
-  ManufacturingMrpLineSupplier BIGINT NOT NULL DEFAULT 0,
-  ManufacturingMrpLineOrderedAcct BIGINT NOT NULL DEFAULT 0
+  RunId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  BucketStart DATETIME NULL,
+  GrossRequirement DOUBLE NOT NULL DEFAULT 0,
+  OnHand DOUBLE NOT NULL DEFAULT 0,
+  OnOrder DOUBLE NOT NULL DEFAULT 0,
+  InProduction DOUBLE NOT NULL DEFAULT 0,
+  NetRequirement DOUBLE NOT NULL DEFAULT 0,
+  SuggestedQuantity DOUBLE NOT NULL DEFAULT 0,
+  Action INT NOT NULL DEFAULT 0,
+  ReleaseDate DATETIME NULL,
+  SupplierId BIGINT NOT NULL DEFAULT 0,
+  OrderedAcct BIGINT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE mfg_lot_genealogy (
   ID {AUTO_ID},
-  ManufacturingLotProductionAcct BIGINT NOT NULL DEFAULT 0,
-  ManufacturingLotProducedItem BIGINT NOT NULL DEFAULT 0,
-  ManufacturingLotProducedLot BIGINT NOT NULL DEFAULT 0,
-  ManufacturingLotConsumedItem BIGINT NOT NULL DEFAULT 0,
-  ManufacturingLotConsumedLot BIGINT NOT NULL DEFAULT 0,
-  ManufacturingLotQuantity DOUBLE NOT NULL DEFAULT 0,
-  ManufacturingLotAt DATETIME NULL
+  ProductionAcct BIGINT NOT NULL DEFAULT 0,
+  ProducedItemId BIGINT NOT NULL DEFAULT 0,
+  ProducedLotId BIGINT NOT NULL DEFAULT 0,
+  ConsumedItemId BIGINT NOT NULL DEFAULT 0,
+  ConsumedLotId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 0,
+  At DATETIME NULL
+);
+
+-- Restaurant
+-- The combo menus: the choice groups of a combo item and the options of each group.
+CREATE TABLE combo_groups (
+  ID {AUTO_ID},
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Name VARCHAR(100) NULL,
+  MinSelect INT NOT NULL DEFAULT 0,
+  MaxSelect INT NOT NULL DEFAULT 1,
+  HiddenDb INT NOT NULL DEFAULT 0,
+  SortOrder INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE combo_options (
+  ID {AUTO_ID},
+  GroupId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Quantity DOUBLE NOT NULL DEFAULT 1,
+  PriceModeDb INT NOT NULL DEFAULT 0,
+  Surcharge DOUBLE NOT NULL DEFAULT 0,
+  IsDefaultDb INT NOT NULL DEFAULT 0,
+  SortOrder INT NOT NULL DEFAULT 0
+);
+
+-- Reservations
+-- The bookable resources and services, the bookings with their lines and the charges on a stay's folio.
+CREATE TABLE resv_resources (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(255) NULL,
+  Kind INT NOT NULL DEFAULT 0,
+  Capacity INT NOT NULL DEFAULT 0,
+  LocationId BIGINT NULL,
+  EmployeeId BIGINT NULL,
+  Color VARCHAR(20) NULL,
+  Ordinal INT NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  CommissionPercent DOUBLE NOT NULL DEFAULT 0,
+  CleanState INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE resv_services (
+  ID {AUTO_ID},
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  DurationMinutes INT NOT NULL DEFAULT 0,
+  BufferMinutes INT NOT NULL DEFAULT 0,
+  RequiredKind INT NOT NULL DEFAULT 0,
+  DepositPercent DOUBLE NOT NULL DEFAULT 0,
+  IsActive INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE resv_bookings (
+  ID {AUTO_ID},
+  Code VARCHAR(50) NULL,
+  PartnerId BIGINT NOT NULL DEFAULT 0,
+  Kind INT NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  StartDate DATETIME NULL,
+  EndDate DATETIME NULL,
+  Persons INT NOT NULL DEFAULT 0,
+  SaleId BIGINT NULL,
+  AdvanceAmount DOUBLE NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL,
+  UserId BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  ModifiedAt DATETIME NULL
+);
+
+CREATE TABLE resv_booking_lines (
+  ID {AUTO_ID},
+  BookingId BIGINT NOT NULL DEFAULT 0,
+  ResourceId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  StartDate DATETIME NULL,
+  EndDate DATETIME NULL,
+  Qty DOUBLE NOT NULL DEFAULT 0,
+  Price DOUBLE NOT NULL DEFAULT 0,
+  Note VARCHAR(1000) NULL
+);
+
+CREATE TABLE resv_folio_charges (
+  ID {AUTO_ID},
+  BookingId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Qty DOUBLE NOT NULL DEFAULT 0,
+  Price DOUBLE NOT NULL DEFAULT 0,
+  At DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0,
+  Note VARCHAR(255) NULL
 );
