@@ -543,4 +543,22 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void RestaurantSlipsAreNumberedOnceAndFoundForTheOpenOrder(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            Assert.Equal(new[] { "1", "2", "3" }, new[] { provider.GenerateNewRestaurantOrderId(), provider.GenerateNewRestaurantOrderId(), provider.GenerateNewRestaurantOrderId() });
+            const string line = "INSERT INTO operationstemp (OperType, Acct, PartnerID, ObjectID, OperatorID, OrderId) VALUES (33, @acct, 1, 2, 3, @order)";
+            provider.ExecuteNonQuery(line, new DbParam("acct", 9), new DbParam("order", "1"));
+            Assert.Null(provider.GetFirstRestaurantOrderId(1, 2, 3));
+            provider.ExecuteNonQuery(line, new DbParam("acct", 0), new DbParam("order", "3"));
+            Assert.Equal("3", provider.GetFirstRestaurantOrderId(1, 2, 3));
+            Assert.Null(provider.GetFirstRestaurantOrderId(1, 2, 4));
+        } finally {
+            Drop(provider);
+        }
+    }
 }
