@@ -1952,3 +1952,23 @@ CREATE TABLE label_templates (
   UpdatedAt DATETIME NULL,
   UserId BIGINT NOT NULL DEFAULT 0
 );
+
+-- The transport costs borne by transfers, spread over the transferred goods.
+CREATE TABLE transfer_costs (
+  ID {AUTO_ID},
+  Kind INT NOT NULL DEFAULT 1,
+  Acct BIGINT NOT NULL DEFAULT 0,
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  LocationID BIGINT NOT NULL DEFAULT 0,
+  AccountID BIGINT NOT NULL DEFAULT 0,
+  Concept VARCHAR(255) NOT NULL DEFAULT '',
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  CurrencyID BIGINT NOT NULL DEFAULT 0,
+  CurrencyRate DOUBLE NOT NULL DEFAULT 1,
+  Basis INT NOT NULL DEFAULT 0,
+  InvoiceDate DATETIME NULL,
+  RevaluationID BIGINT NOT NULL DEFAULT 0,
+  CashbookID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  UserID BIGINT NOT NULL DEFAULT 0
+);

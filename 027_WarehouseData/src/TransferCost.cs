@@ -38,3 +38,23 @@ public class TransferCost
     public DateTime CreatedAt { get; set; }
     public long UserId { get; set; }
 }
+
+public abstract partial class DataProvider
+{
+    /// <summary>Stores the cost borne by a transfer and returns its new id, which the cost takes too.</summary>
+    public long InsertTransferCost(TransferCost cost)
+    {
+        using var transaction = new DbTransaction(this);
+        ExecuteNonQuery(@"INSERT INTO transfer_costs (Kind, Acct, PartnerID, LocationID, AccountID, Concept, Amount, CurrencyID, CurrencyRate, Basis,
+                InvoiceDate, RevaluationID, CashbookID, CreatedAt, UserID)
+            VALUES (@kind, @acct, @partner, @location, @account, @concept, @amount, @currency, @rate, @basis, @invoiceDate, @revaluation, @cashbook, @createdAt, @user)",
+            new DbParam("kind", cost.Kind), new DbParam("acct", cost.Acct), new DbParam("partner", cost.PartnerId), new DbParam("location", cost.LocationId),
+            new DbParam("account", cost.AccountId), new DbParam("concept", cost.Concept ?? string.Empty), new DbParam("amount", cost.Amount),
+            new DbParam("currency", cost.CurrencyId), new DbParam("rate", cost.CurrencyRate), new DbParam("basis", cost.Basis),
+            new DbParam("invoiceDate", cost.InvoiceDate), new DbParam("revaluation", cost.RevaluationId), new DbParam("cashbook", cost.CashbookId),
+            new DbParam("createdAt", cost.CreatedAt), new DbParam("user", cost.UserId));
+        cost.Id = GetLastAutoId();
+        transaction.Complete();
+        return cost.Id;
+    }
+}
