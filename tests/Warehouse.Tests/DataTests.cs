@@ -561,4 +561,44 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    private class ShiftItem
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public string Name2 { get; set; }
+        public double Quantity { get; set; }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void ShiftReportsCountStockConsumptionAndPaymentsOfTheShift(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.ExecuteNonQuery("INSERT INTO goodsgroups (Name) VALUES ('Drinks')");
+            provider.ExecuteNonQuery("INSERT INTO goods (Name, GroupID) VALUES ('Water', 1), ('Bread', 0)");
+            provider.ExecuteNonQuery("INSERT INTO paymenttypes (Name) VALUES ('Cash'), ('Card')");
+            const string line = "INSERT INTO operations (OperType, Acct, ObjectID, GoodID, Qtty, Sign, Date, ShiftID) VALUES (@type, @acct, 1, @item, @qtty, @sign, @date, @shift)";
+            void Line(int type, long acct, long item, double qtty, int sign, int hour, long shift) =>
+                provider.ExecuteNonQuery(line, new DbParam("type", type), new DbParam("acct", acct), new DbParam("item", item), new DbParam("qtty", qtty),
+                    new DbParam("sign", sign), new DbParam("date", new DateTime(2026, 3, 2, hour, 0, 0)), new DbParam("shift", shift));
+            Line(1, 1, 1, 10, 1, 8, 0);
+            Line(1, 1, 2, 5, 1, 8, 0);
+            Line(2, 2, 1, 3, -1, 10, 7);
+            Line(2, 3, 2, 1, -1, 20, 8);
+            const string payment = "INSERT INTO payments (OperType, Acct, Qtty, Mode, Sign, Type) VALUES (2, @acct, @amount, 1, 1, @type)";
+            provider.ExecuteNonQuery(payment, new DbParam("acct", 2), new DbParam("amount", 6), new DbParam("type", 1));
+            provider.ExecuteNonQuery(payment, new DbParam("acct", 2), new DbParam("amount", 4), new DbParam("type", 2));
+            provider.ExecuteNonQuery(payment, new DbParam("acct", 3), new DbParam("amount", 9), new DbParam("type", 1));
+
+            List<ShiftItem> stock = provider.GetInventoryGroups<ShiftItem>(new DateTime(2026, 3, 2, 12, 0, 0), 1);
+            Assert.Equal(new[] { ("Bread", "", 5.0), ("Water", "Drinks", 7.0) }, stock.Select(i => (i.Name, i.Name2, i.Quantity)));
+            ShiftItem consumed = provider.GetConsumedItems<ShiftItem>(new DateTime(2026, 3, 2, 9, 0, 0), new DateTime(2026, 3, 2, 12, 0, 0), 1).Single();
+            Assert.Equal(("Water", 3.0), (consumed.Name, consumed.Quantity));
+            Assert.Equal(new[] { ("Card", 4.0), ("Cash", 6.0) }, provider.GetSalesByPaymentsShift(7).Select(p => (p.Value1, p.Value2)));
+        } finally {
+            Drop(provider);
+        }
+    }
 }
