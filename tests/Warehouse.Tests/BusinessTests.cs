@@ -151,6 +151,8 @@ namespace Warehouse.Tests
 			Assert.Equal ("3800003", loaded.BarCode3);
 			Assert.Equal (PriceGroup.WholesalePrice, Partner.GetByName ("O'Hara Ltd").PriceGroup);
 			Assert.Equal (2, Partner.GetAll ().Count);
+			new Kassa { Code = "K1", Name = "Till 1", Fiscal = 1 }.CommitChanges ();
+			Assert.Equal (("Till 1", (byte) 1), (Kassa.GetByCode ("K1").Name, Kassa.GetByCode ("K1").Fiscal));
 			Assert.Equal (PriceGroup.WholesalePrice, new Sale { PartnerId = partner.Id }.GetPriceGroup ());
 			Assert.Equal (PriceGroup.PriceGroup1, Operation.GetPriceGroup (PriceGroup.RetailPrice, PriceGroup.PriceGroup1));
 		}
