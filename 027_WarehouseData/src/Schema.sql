@@ -1267,10 +1267,6 @@ CREATE TABLE acc_payment_type_accounts (
   PaymentTypeID BIGINT NOT NULL DEFAULT 0,
   AccountID BIGINT NOT NULL DEFAULT 0
 );
--- Documents
--- The printable document templates, their columns named after the templates' fields.
--- Manufacturing
--- Work centres, work orders with their lines and steps, shop-floor time, quality, planning, MRP runs and lot genealogy, the columns named after their fields.
 
 -- What the handheld sales terminals work with: info cards, cash registers, terminals, projects, operators and goods prices.
 
@@ -1923,4 +1919,36 @@ CREATE TABLE resv_folio_charges (
   At DATETIME NULL,
   UserId BIGINT NOT NULL DEFAULT 0,
   Note VARCHAR(255) NULL
+);
+
+-- The types of cash book entries.
+CREATE TABLE cashbooktypes (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  Name2 VARCHAR(255) NULL,
+  BaseType INT NOT NULL DEFAULT 0,
+  TypeOption INT NOT NULL DEFAULT 0
+);
+
+-- Label templates and the symbols printed on labels.
+CREATE TABLE label_symbols (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  FileName VARCHAR(255) NULL,
+  Format VARCHAR(50) NULL,
+  Data LONGBLOB NULL,
+  UpdatedAt DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE label_templates (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  Source INT NOT NULL DEFAULT 0,
+  Width DOUBLE NOT NULL DEFAULT 0,
+  Height DOUBLE NOT NULL DEFAULT 0,
+  Definition MEDIUMTEXT NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  UpdatedAt DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0
 );
