@@ -274,6 +274,30 @@ namespace Warehouse.Tests
             Assert.Empty (ComponentHelper.GetAvailableLocales ("pkg", Path.Combine (folder, "none")));
         }
 
+        [Fact]
+        public void TouchFriendlyGrowsEachWidgetOnceAndSkipsDisabledOnes ()
+        {
+            var label = new Label ("text");
+            var kept = new Label ("kept");
+            var settings = new VBox { kept };
+            var button = new Button ("ok");
+            var box = new VBox { label, settings, button };
+            var window = new Window ("touch") { box };
+            window.ShowAll ();
+            ComponentHelper.DisableTouchFriendly (settings);
+            int size = label.Style.FontDescription.Size;
+
+            ComponentHelper.MakeTouchFriendly (box);
+            ComponentHelper.MakeTouchFriendly (box);
+            while (Application.EventsPending ())
+                Application.RunIteration (false);
+            Assert.Equal ((int) (size * 1.3), label.Style.FontDescription.Size);
+            Assert.True (button.HeightRequest >= 40);
+            Assert.False (ComponentHelper.GetIsTouchFriendly (kept));
+            Assert.Equal (size, kept.Style.FontDescription.Size);
+            window.Destroy ();
+        }
+
         private static Gdk.EventKey MakeKey (Gdk.Key key)
         {
             Gdk.Event evnt = Gdk.EventHelper.New (Gdk.EventType.KeyPress);

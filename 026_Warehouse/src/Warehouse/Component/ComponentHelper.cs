@@ -373,6 +373,58 @@ namespace Warehouse.Component
             }
         }
 
+        #region Touch screens
+
+        private const string TouchFriendlyKey = "TouchFriendly";
+        private const string TouchFriendlyDisabledKey = "TouchFriendlyDisabled";
+        private const double TouchFontScale = 1.3;
+        private const int TouchButtonHeight = 40;
+
+        public static bool GetIsTouchFriendly (Widget widget)
+        {
+            return widget.Data [TouchFriendlyKey] is bool value && value;
+        }
+
+        public static void SetIsTouchFriendly (Widget widget, bool value)
+        {
+            widget.Data [TouchFriendlyKey] = value;
+        }
+
+        /// <summary>
+        /// Keeps <paramref name="widget"/> and what it holds as they are when a dialog is made
+        /// touch friendly.
+        /// </summary>
+        public static void DisableTouchFriendly (Widget widget)
+        {
+            widget.Data [TouchFriendlyDisabledKey] = true;
+        }
+
+        /// <summary>
+        /// Makes the text of <paramref name="widget"/> and of what it holds larger and its buttons
+        /// taller, for fingers. Each widget is changed once; widgets added later are changed on the
+        /// next call.
+        /// </summary>
+        public static void MakeTouchFriendly (Widget widget)
+        {
+            if (widget == null || widget.Data [TouchFriendlyDisabledKey] is bool disabled && disabled)
+                return;
+            if (!GetIsTouchFriendly (widget)) {
+                if (widget is Label || widget is Entry || widget is TextView || widget is TreeView) {
+                    Pango.FontDescription font = widget.Style.FontDescription.Copy ();
+                    font.Size = (int) (font.Size * TouchFontScale);
+                    widget.ModifyFont (font);
+                }
+                if (widget is Button && widget.HeightRequest < TouchButtonHeight)
+                    widget.HeightRequest = TouchButtonHeight;
+                SetIsTouchFriendly (widget, true);
+            }
+            if (widget is Container container)
+                foreach (Widget child in container.Children)
+                    MakeTouchFriendly (child);
+        }
+
+        #endregion
+
         /// <summary>
         /// Closes every open dialog window, or only those transient for <paramref name="parent"/>.
         /// </summary>

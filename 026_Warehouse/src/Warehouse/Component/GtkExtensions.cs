@@ -17,6 +17,11 @@ namespace Warehouse.Component
 			ComponentHelper.SetLabelText (label, text);
 		}
 
+		public static void SetLabelText (this Label label, string text)
+		{
+			ComponentHelper.SetLabelText (label, text);
+		}
+
 		/// <summary>
 		/// Sets the text of the first label inside a button or other container;
 		/// <paramref name="useMnemonic"/> says whether an underscore marks the mnemonic key.

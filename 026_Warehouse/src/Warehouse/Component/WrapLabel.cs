@@ -24,6 +24,44 @@ namespace Warehouse.Component
         /// </summary>
         public bool LimitHeight { get; set; }
 
+        /// <summary>
+        /// Where the lines stand across the label: the alignment and justification of the text.
+        /// </summary>
+        public Documenting.HorizontalAlignment HorizontalAlignment
+        {
+            get { return Justify == Justification.Fill ? Documenting.HorizontalAlignment.Justified : Xalign >= 1 ? Documenting.HorizontalAlignment.Right : Xalign > 0 ? Documenting.HorizontalAlignment.Center : Documenting.HorizontalAlignment.Left; }
+            set
+            {
+                switch (value) {
+                case Documenting.HorizontalAlignment.Center:
+                    Xalign = 0.5f;
+                    Justify = Justification.Center;
+                    break;
+                case Documenting.HorizontalAlignment.Right:
+                    Xalign = 1;
+                    Justify = Justification.Right;
+                    break;
+                case Documenting.HorizontalAlignment.Justified:
+                    Xalign = 0;
+                    Justify = Justification.Fill;
+                    break;
+                default:
+                    Xalign = 0;
+                    Justify = Justification.Left;
+                    break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Where the text stands in the height the label is given.
+        /// </summary>
+        public Documenting.VerticalAlignment VerticalAlignment
+        {
+            get { return Yalign >= 1 ? Documenting.VerticalAlignment.Bottom : Yalign > 0 ? Documenting.VerticalAlignment.Center : Documenting.VerticalAlignment.Top; }
+            set { Yalign = value == Documenting.VerticalAlignment.Bottom ? 1 : value == Documenting.VerticalAlignment.Center ? 0.5f : 0; }
+        }
+
         public new string Markup
         {
             get { return LabelProp; }
