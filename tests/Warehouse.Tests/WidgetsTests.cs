@@ -234,6 +234,11 @@ namespace Warehouse.Tests
             Assert.Equal ("ex", lookup.ObjectToString (new CellPosition (1, 0), "x"));
             Assert.Equal ("y", lookup.ObjectToString (new CellPosition (1, 1), "y"));
             Assert.Equal ("1:b", name.ObjectToString (new CellPosition (0, 1), "b"));
+            var date = new CellTextDate ("Name");
+            var day = new DateTime (2024, 3, 5);
+            Assert.Equal (string.Empty, date.ObjectToString (CellPosition.Empty, DateTime.MinValue));
+            Assert.Equal (day, date.ParseObject (date.ObjectToString (CellPosition.Empty, day)));
+            Assert.Equal (DateTime.MinValue, date.ParseObject ("no date"));
 
             listView.CellStyleProvider = (s, e) => e.Style = new PangoStyle { Bold = ((Row) e.RowObject).Name == "b" };
             lookup.CellStyleProvider = (s, e) => e.Style = new PangoStyle { Italic = true };
