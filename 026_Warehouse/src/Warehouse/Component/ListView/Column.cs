@@ -30,6 +30,16 @@ namespace Warehouse.Component.ListView
         public int MinWidth { get; set; }
         public string FooterText { get; set; }
 
+        /// <summary>
+        /// The cell whose alignment the header text takes.
+        /// </summary>
+        public Cell HeaderCell { get; set; } = new CellText (string.Empty);
+
+        /// <summary>
+        /// The cell whose alignment the footer text takes; without one the footer is left-aligned.
+        /// </summary>
+        public Cell FooterCell { get; set; }
+
         public bool Visible
         {
             get { return visible; }

@@ -494,14 +494,14 @@ namespace Warehouse.Component.ListView
                 }
 
                 if (HeaderVisible)
-                    DrawLine (cr, layout, 0, widths, offsets, c => c.HeaderText);
+                    DrawLine (cr, layout, 0, widths, offsets, c => c.HeaderText, c => c.HeaderCell);
                 if (FooterVisible)
-                    DrawLine (cr, layout, height - FooterHeight, widths, offsets, c => c.FooterText);
+                    DrawLine (cr, layout, height - FooterHeight, widths, offsets, c => c.FooterText, c => c.FooterCell);
             }
             return base.OnExposeEvent (evnt);
         }
 
-        private void DrawLine (Cairo.Context cr, Pango.Layout layout, int y, int [] widths, int [] offsets, Func<Column, string> text)
+        private void DrawLine (Cairo.Context cr, Pango.Layout layout, int y, int [] widths, int [] offsets, Func<Column, string> text, Func<Column, Cell> cell)
         {
             SetColor (cr, Style.Background (StateType.Active));
             cr.Rectangle (0, y, Allocation.Width, RowHeight);
@@ -511,6 +511,7 @@ namespace Warehouse.Component.ListView
                     continue;
                 layout.Width = (int) (Math.Max (widths [i] - 8, 1) * Pango.Scale.PangoScale);
                 layout.Ellipsize = Pango.EllipsizeMode.End;
+                layout.Alignment = (cell (columnController [i]) as CellText)?.Alignment ?? Pango.Alignment.Left;
                 layout.SetText (text (columnController [i]) ?? string.Empty);
                 SetColor (cr, Style.Foreground (StateType.Normal));
                 cr.MoveTo (offsets [i] + 4, y + 4);
