@@ -6,6 +6,8 @@ using Gtk;
 
 namespace Warehouse.Component.ListView
 {
+    public delegate int ListViewRowHeightHandler (Widget container);
+
     /// <summary>
     /// A grid of rows from Model and the columns of ColumnController, drawn with Cairo. One cell
     /// has the focus (or one row, when CellsFucusable is off); arrow, page, Home and End keys move
@@ -64,6 +66,10 @@ namespace Warehouse.Component.ListView
         public bool AllowMultipleSelect { get; set; }
         public bool RulesHint { get; set; }
         public bool DisableEdit { get; set; }
+        /// <summary>
+        /// When set, a click on a cell leaves the focus and the selection to the ListView's owner.
+        /// </summary>
+        public bool ManualFocusChange { get; set; }
         /// <summary>
         /// When set, cells leave starting and ending edits to the ListView's owner.
         /// </summary>
@@ -359,6 +365,8 @@ namespace Warehouse.Component.ListView
                 return true;
             if (editedCell.IsValid && editedCell != cell)
                 EndCellEdit (EditedCellValue);
+            if (ManualFocusChange)
+                return true;
             FocusedCell = cell;
             if (AllowSelect) {
                 bool add = AllowMultipleSelect && (evnt.State & ModifierType.ControlMask) != 0;
@@ -385,10 +393,17 @@ namespace Warehouse.Component.ListView
 
         #region Layout and drawing
 
+        /// <summary>
+        /// Gives the height of the rows; without it a row is one line of text high.
+        /// </summary>
+        public ListViewRowHeightHandler RowHeightProvider { get; set; }
+
         private int RowHeight
         {
             get
             {
+                if (RowHeightProvider != null)
+                    return Math.Max (1, RowHeightProvider (this));
                 if (rowHeight == 0) {
                     using (var layout = new Pango.Layout (PangoContext)) {
                         layout.SetText ("W");
