@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Warehouse.Presentation;
 
-namespace Warehouse.Widgets {
+namespace Warehouse.Presentation.Widgets {
 	
 	/// <summary>
 	/// Non-generic form for books whose pages need no type more specific than EntityBookPage.
