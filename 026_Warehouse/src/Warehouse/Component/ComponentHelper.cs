@@ -296,7 +296,12 @@ namespace Warehouse.Component
         /// </summary>
         public static uint SafeTimeout (Action action, int msDelay)
         {
-            return GLib.Timeout.Add ((uint) msDelay, () => {
+            return SafeTimeout (action, (uint) msDelay);
+        }
+
+        public static uint SafeTimeout (Action action, uint msDelay)
+        {
+            return GLib.Timeout.Add (msDelay, () => {
                 Run (action);
                 return false;
             });
