@@ -35,6 +35,11 @@ namespace Warehouse.Component
             }
         }
 
+        /// <summary>
+        /// The program's windows on screen (pop-ups aside).
+        /// </summary>
+        public static IList<Window> Windows => Window.ListToplevels ().Where (w => w.Visible && w.Type == WindowType.Toplevel).ToList ();
+
         public static void PushModal (Window window)
         {
             modalWindows.Add (window);
