@@ -44,6 +44,21 @@ namespace Warehouse.Presentation
 			return new Image (LoadPixbuf (name, name, -1, -1));
 		}
 
+		/// <summary>An animated picture (a GIF); a missing one shows as a blank placeholder.</summary>
+		public static Image LoadAnimation (string name)
+		{
+			using (Stream stream = OpenResource (GetResourceName (name)) ?? OpenResource (PRESENTATION_NAMESPACE + ".Icons." + name) ?? OpenResource (name))
+				if (stream != null)
+					return new Image (new PixbufAnimation (stream));
+			return new Image (LoadPixbuf (name, name, -1, -1));
+		}
+
+		/// <summary>The file extensions of the picture formats Gdk can read, such as "png".</summary>
+		public static string [] GetAllSupportedPictureExtensions ()
+		{
+			return Pixbuf.Formats.SelectMany (format => format.Extensions).Distinct ().ToArray ();
+		}
+
 		public static Glade.XML LoadGladeXML (string file, string root)
 		{
 			using (Stream stream = OpenLayout (file))
