@@ -59,8 +59,8 @@ namespace Warehouse.Tests
         public void MineLorCreatesSqliteDatabaseAndOpensMainWindowAfterLogin ()
         {
             string home = NewHome ();
-            string output = RunStart ("MineLor", WriteConfig (home, "MineLor", "MineLor.exe.config"), "ok");
-            Assert.Contains ("dialog dlgUserLogin", output);
+            string output = RunStart ("MineLor", WriteConfig (home, "MineLor", "MineLor.exe.config"), "wrong", "ok");
+            Assert.Contains ("Invalid user name or password!", output);
             Assert.Contains ("main window: mnuFile mnuOperations mnuReports mnuTools mnuHelp", output);
             Assert.True (File.Exists (Path.Combine (home, "db.db3")), output);
         }
@@ -125,7 +125,7 @@ namespace Warehouse.Tests
 
         /// <summary>
         /// In the child: every half second the newest dialog is answered with the next answer
-        /// ("ok", "cancel", "yes", "no"); the main window is reported with its menus and closed.
+        /// ("ok", "cancel", "yes", "no"; "wrong" logs in with a wrong password); the main window is reported with its menus and closed.
         /// </summary>
         public static int DriveChild (string [] args)
         {
@@ -136,8 +136,10 @@ namespace Warehouse.Tests
                     if (dialog != null && dialog.Modal) {
                         Console.WriteLine ("dialog {0}: {1}", dialog.Name, Texts (dialog));
                         string answer = answers.Count > 0 ? answers.Dequeue () : "cancel";
-                        if (answer == "ok" && dialog.Name == "dlgUserLogin")
+                        if ((answer == "ok" || answer == "wrong") && dialog.Name == "dlgUserLogin") {
+                            Descendants (dialog).OfType<Entry> ().First ().Text = answer == "wrong" ? "wrong password" : "";
                             Descendants (dialog).OfType<Button> ().First (b => b.Name == "btnOK").Click ();
+                        }
                         else
                             dialog.Respond ((ResponseType) Enum.Parse (typeof (ResponseType), answer, true));
                         return true;

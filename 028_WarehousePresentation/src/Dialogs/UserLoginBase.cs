@@ -56,9 +56,10 @@ namespace Warehouse.Presentation.Dialogs
 			dlgUserLogin.VBox.PackStart (table, true, true, 0);
 			dlgUserLogin.VBox.ShowAll ();
 			dlgUserLogin.AddButton (Stock.Cancel, ResponseType.Cancel);
-			Button btnOK = (Button) dlgUserLogin.AddButton (Stock.Ok, ResponseType.None);
-			btnOK.Name = "btnOK";
-			btnOK.CanDefault = true;
+			// Not a response button: OK answers only once the password matches.
+			Button btnOK = new Button (Stock.Ok) { Name = "btnOK", CanDefault = true };
+			dlgUserLogin.ActionArea.PackStart (btnOK);
+			btnOK.Show ();
 			dlgUserLogin.Default = btnOK;
 			btnOK.Clicked += btnOK_Clicked;
 			Initialize ();
