@@ -9,8 +9,8 @@ namespace Warehouse.Business.Devices
         Error,
         Critical,
         Fatal,
-        CommunicationProblem,
-        LockingFailure
+        LockingFailure,
+        TimeProblem
     }
 
     /// <summary>
