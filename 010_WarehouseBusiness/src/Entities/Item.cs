@@ -8,12 +8,14 @@ namespace Warehouse.Business.Entities
 	public class Item : ICacheableEntity<Item>
 	{
 		private static readonly EntityTable<Item> table = new EntityTable<Item> ("goods",
-			"Code", "BarCode1=BarCode", "Name", "Name2", "Measure1=MUnit", "Ratio=MUnitRatio", "PriceIn=Cost",
+			"Code", "BarCode1=BarCode", "BarCode2", "BarCode3", "Name", "Name2", "Measure1=MUnit", "Ratio=MUnitRatio", "PriceIn=Cost",
 			"PriceOut1=RetailPrice", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted", "Guid");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
 		public string BarCode { get; set; } = string.Empty;
+		public string BarCode2 { get; set; } = string.Empty;
+		public string BarCode3 { get; set; } = string.Empty;
 		public string Name { get; set; } = string.Empty;
 		public string Name2 { get; set; } = string.Empty;
 		public string MUnit { get; set; } = string.Empty;
@@ -43,6 +45,17 @@ namespace Warehouse.Business.Entities
 		public VATGroup GetVATGroup ()
 		{
 			return VATGroup.Cache.GetById (VatGroupId);
+		}
+
+		/// <summary>
+		/// The quantity of the item in the location: what the operations brought in less what
+		/// they took out; with a lot, only that lot's.
+		/// </summary>
+		public static double GetAvailability (long itemId, long locationId, long lotId = -1)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteScalar<double> (
+				"SELECT COALESCE(SUM(Qtty * Sign), 0) FROM operations WHERE GoodID = @item AND ObjectID = @location AND (@lot < 0 OR LotID = @lot)",
+				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("lot", lotId));
 		}
 
 		public static List<Item> GetAll ()
