@@ -239,6 +239,9 @@ namespace Warehouse.Tests
             Assert.Equal (string.Empty, date.ObjectToString (CellPosition.Empty, DateTime.MinValue));
             Assert.Equal (day, date.ParseObject (date.ObjectToString (CellPosition.Empty, day)));
             Assert.Equal (DateTime.MinValue, date.ParseObject ("no date"));
+            var number = new CellTextDocumentNumber ("Name");
+            Assert.Equal ("0000000012", number.ObjectToString (CellPosition.Empty, 12L));
+            Assert.Equal (12L, number.ParseObject ("0000000012"));
 
             listView.CellStyleProvider = (s, e) => e.Style = new PangoStyle { Bold = ((Row) e.RowObject).Name == "b" };
             lookup.CellStyleProvider = (s, e) => e.Style = new PangoStyle { Italic = true };
