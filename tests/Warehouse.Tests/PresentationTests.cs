@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
+using Warehouse.Business;
 using Warehouse.Presentation.Dialogs;
 using Xunit;
 
@@ -59,6 +61,28 @@ namespace Warehouse.Tests
                 Assert.Equal (new [] { "Cancel", "Ok" }, dialog.DialogControl.ActionArea.Children.Select (b => b.Name).OrderBy (n => n).ToArray ());
                 Assert.False (Find<CheckButton> (dialog.DialogControl, "GtkCheckButton").Visible);
             }
+        }
+    
+        [Fact]
+        public void ChooseDateTimeAnswersTheDayAtTheSetTimeAndRejectsWithoutADay ()
+        {
+            if (BusinessDomain.AppConfiguration == null)
+                BusinessDomain.InitAppConfiguration ();
+            var responses = new List<ResponseType> ();
+            using (var dialog = new ChooseDateTime ("Valid until", new DateTime (2026, 3, 5, 8, 0, 0))) {
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                Assert.Equal (BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 5)), Find<Entry> (dialog.DialogControl, "txtDate").Text);
+                Find<SpinButton> (dialog.DialogControl, "spbHours").Value = 14;
+                Find<SpinButton> (dialog.DialogControl, "spbMinutes").Value = 30;
+                Find<SpinButton> (dialog.DialogControl, "spbSeconds").Value = 0;
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Equal (new DateTime (2026, 3, 5, 14, 30, 0), dialog.Date);
+            }
+            using (var dialog = new ChooseDateTime ("Valid until", DateTime.MinValue)) {
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+            }
+            Assert.Equal (new [] { ResponseType.Ok, ResponseType.Reject }, responses.ToArray ());
         }
     }
 }

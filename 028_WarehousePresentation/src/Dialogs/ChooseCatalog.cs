@@ -52,11 +52,11 @@ namespace Warehouse.Presentation.Dialogs
         protected override void InitializeForm()
 		{
 			FormHelper.LoadGlade(this, "Dialogs.ChooseCatalog.ui", "dlgChooseCatalog");
-            ComponentHelper.SetChildImage(btnOK, null, FormHelper.LoadImage("Ok.png", 24, 24));
-            ComponentHelper.SetChildImage(btnCancel, null, FormHelper.LoadImage("Cancel.png", 24, 24));
+            btnOK.SetChildImage(FormHelper.LoadImage("Ok.png", 24, 24));
+            btnCancel.SetChildImage(FormHelper.LoadImage("Cancel.png", 24, 24));
 
-            ComponentHelper.SetChildLabelText(btnOK, null, Translator.GetString("OK"));
-            ComponentHelper.SetChildLabelText(btnCancel, null, Translator.GetString("Cancel"));
+            btnOK.SetChildLabelText(Translator.GetString("OK"));
+            btnCancel.SetChildLabelText(Translator.GetString("Cancel"));
             
             // The base setup runs after LoadGlade, once the images and labels have been set on the
             // bound buttons.
@@ -67,7 +67,7 @@ namespace Warehouse.Presentation.Dialogs
 
         protected override void InitializeFormStrings()		
         {
-            ComponentHelper.SetLabelText(this.lblCatalog, Translator.GetString("Catalog:"));
+            this.lblCatalog.SetText(Translator.GetString("Catalog:"));
 
             dlgChooseCatalog.Title = Translator.GetString("Enter Catalog");
         }

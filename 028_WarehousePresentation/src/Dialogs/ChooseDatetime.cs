@@ -1,6 +1,7 @@
 using System;
 using Gdk;
 using Gtk;
+using Key = Gdk.Key;
 using Warehouse.Component;
 using Warehouse.Business;
 
