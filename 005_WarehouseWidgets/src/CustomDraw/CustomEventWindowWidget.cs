@@ -54,6 +54,11 @@ namespace Warehouse.Widgets.CustomDraw
 
 		protected override void OnRealized ()
 		{
+			// Read again here: a subclass may decide only after the base constructor has run.
+			if (UseNewGtkRealization)
+				WidgetFlags &= ~WidgetFlags.NoWindow;
+			else
+				WidgetFlags |= WidgetFlags.NoWindow;
 			WidgetFlags |= WidgetFlags.Realized;
 			var attributes = new WindowAttr {
 				WindowType = Gdk.WindowType.Child,
