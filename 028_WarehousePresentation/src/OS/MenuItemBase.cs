@@ -18,6 +18,19 @@ namespace Warehouse.Presentation.OS
 
 		public bool IsSeparator { get; private set; }
 
+		/// <summary>Whether the item is a check item, shown ticked while <see cref="Active"/>.</summary>
+		public bool IsCheck { get; internal set; }
+
+		public bool Active
+		{
+			get { return (Item as CheckMenuItem)?.Active ?? false; }
+			set
+			{
+				if (Item is CheckMenuItem check)
+					check.Active = value;
+			}
+		}
+
 		public event EventHandler Activated;
 
 		public MenuItemCollectionBase SubItems
@@ -59,14 +72,18 @@ namespace Warehouse.Presentation.OS
 				if (IsSeparator)
 					item = new SeparatorMenuItem ();
 				else {
-					ImageMenuItem imageItem = new ImageMenuItem (text == null ? Name : text ());
-					if (image != null)
-						imageItem.Image = FormHelper.LoadImage (image, 16, 16);
-					imageItem.Activated += (sender, e) => {
+					if (IsCheck)
+						item = new CheckMenuItem (text == null ? Name : text ());
+					else {
+						ImageMenuItem imageItem = new ImageMenuItem (text == null ? Name : text ());
+						if (image != null)
+							imageItem.Image = FormHelper.LoadImage (image, 16, 16);
+						item = imageItem;
+					}
+					item.Activated += (sender, e) => {
 						if (Activated != null && subItems.Count == 0)
 							Activated (this, e);
 					};
-					item = imageItem;
 				}
 				item.Name = Name ?? string.Empty;
 				item.Show ();

@@ -75,9 +75,10 @@ namespace Warehouse.Presentation.OS
 			InsertItem (index, item);
 		}
 
-		public void Add (MenuItemBase item, bool flag)
+		public MenuItemBase Add (MenuItemBase item, bool flag)
 		{
 			Add (item);
+			return item;
 		}
 
 		public MenuItemBase FindMenuItem (string name, bool recursive)
@@ -98,12 +99,12 @@ namespace Warehouse.Presentation.OS
 		/// Puts <paramref name="item"/> after the item called <paramref name="name"/>, in whichever
 		/// menu holds it; with no such item it goes at the end of this menu.
 		/// </summary>
-		public MenuItemBase InsertAfter (string name, MenuItemBase item, bool flag)
+		public MenuItemBase InsertAfter (string name, MenuItemBase item, bool flag = true)
 		{
 			return InsertBeside (name, item, 1);
 		}
 
-		public MenuItemBase InsertBefore (string name, MenuItemBase item, bool flag)
+		public MenuItemBase InsertBefore (string name, MenuItemBase item, bool flag = true)
 		{
 			return InsertBeside (name, item, 0);
 		}

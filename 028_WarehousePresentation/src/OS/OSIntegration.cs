@@ -13,6 +13,11 @@ namespace Warehouse.Presentation.OS
 			return new MenuItemBase (name, text, false, subItems);
 		}
 
+		public MenuItemBase CreateCheckMenuItem (string name, Func<string> text)
+		{
+			return new MenuItemBase (name, text, false, null) { IsCheck = true };
+		}
+
 		public MenuItemBase CreateSeparator (string name)
 		{
 			return new MenuItemBase (name, null, true, null);
