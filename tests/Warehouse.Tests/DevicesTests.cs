@@ -10,13 +10,6 @@ using Xunit;
 
 namespace Warehouse.Tests
 {
-    // The add-in engine hooks every assembly load while it starts, so it starts with no other test running.
-    [CollectionDefinition ("AddinHost", DisableParallelization = true)]
-    public class AddinHostCollection
-    {
-    }
-
-    [Collection ("AddinHost")]
     public class DevicesTests
     {
         // Mono's serial port sets the modem lines when it opens, which a pseudo-terminal refuses,
