@@ -25,6 +25,7 @@ namespace Warehouse.Tests
                 Assert.Contains ("Obrarix OD-3", models);
                 Assert.Contains ("OBRARIX Omni", models);
                 Assert.Contains ("Fiscal memory and printer", models);
+                Assert.Contains ("OBRARIX", models);
 
                 IAddinDriver display = drivers.Single (d => d.GetSupportedDevices ().Any (i => i.Model == "EAMp rev 3.03.03"));
                 Assert.Equal (3, display.GetSupportedDevices ().Length);

@@ -43,6 +43,11 @@ namespace Warehouse.Business.Devices
             return "Edit " + attrName;
         }
 
+        /// <summary>
+        /// False where the driver cannot work on this system.
+        /// </summary>
+        public virtual bool IsAvailable => true;
+
         public virtual HashSet<DeviceCommands> SupportedCommands => new HashSet<DeviceCommands> ();
 
         public virtual SerializableDictionary<string, object> GetAttributes ()
