@@ -17,6 +17,7 @@ namespace Warehouse.Business.Devices
         private int [] productIds = new int [0];
         private string productName;
         private FileStream stream;
+        private readonly Queue<byte> received = new Queue<byte> ();
 
         public void SetVendorId (int id)
         {
@@ -40,7 +41,7 @@ namespace Warehouse.Business.Devices
 
         public override bool IsConnected => stream != null;
 
-        public override int BytesToRead => 0;
+        public override int BytesToRead => received.Count;
 
         public override void Connect ()
         {
@@ -49,7 +50,9 @@ namespace Warehouse.Business.Devices
                 throw new IOException (string.Format ("No USB device {0:x4}:{1} is plugged in.", vendorId,
                     string.Join ("/", productIds.Select (id => id.ToString ("x4")))));
 
-            stream = new FileStream (node, FileMode.Open, FileAccess.ReadWrite);
+            // No buffer of the stream's own: a raw HID node gives a whole report to each read.
+            stream = new FileStream (node, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+            received.Clear ();
             base.Connect ();
         }
 
@@ -98,18 +101,24 @@ namespace Warehouse.Business.Devices
         }
 
         /// <summary>
-        /// Waits at most ReadTimeout for the device to send something.
+        /// Waits at most ReadTimeout for the device to send something; what one read brings is
+        /// handed out a byte at a time.
         /// </summary>
         protected override byte Read ()
         {
-            var poll = new [] { new Pollfd { fd = (int) stream.SafeFileHandle.DangerousGetHandle (), events = PollEvents.POLLIN } };
-            if (Syscall.poll (poll, ReadTimeout) <= 0)
-                throw new TimeoutException ();
+            if (received.Count == 0) {
+                var poll = new [] { new Pollfd { fd = (int) stream.SafeFileHandle.DangerousGetHandle (), events = PollEvents.POLLIN } };
+                if (Syscall.poll (poll, ReadTimeout) <= 0)
+                    throw new TimeoutException ();
 
-            int b = stream.ReadByte ();
-            if (b < 0)
-                throw new IOException ("The USB device was unplugged.");
-            return (byte) b;
+                var buffer = new byte [256];
+                int count = stream.Read (buffer, 0, buffer.Length);
+                if (count <= 0)
+                    throw new IOException ("The USB device was unplugged.");
+                for (int i = 0; i < count; i++)
+                    received.Enqueue (buffer [i]);
+            }
+            return received.Dequeue ();
         }
     }
 }
