@@ -1,0 +1,34 @@
+using System.Linq;
+using Warehouse.Business.Journal;
+using Warehouse.Data;
+using Xunit;
+
+/// <summary>The Journal's data on both providers: a finished task's account, what is paid on it, and the wallets.</summary>
+[Collection("ModulesDatabase")]
+public class JournalTests
+{
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void AFinishedTaskIsChargedAndStaysPendingUntilPaid(string kind)
+    {
+        DataProvider provider = ModulesDatabaseCollection.Connect(kind);
+        if (provider == null) return;
+        try {
+            var task = new JournalTask { Name = "Pump", PartnerId = 5, Comments = "Replaced the broken pump and tested it for an hour", ExecutionDate = System.DateTime.Today };
+            task.CommitChanges();
+            new JournalTaskPart { TaskId = task.Id, GoodId = 1, Quantity = 2, ItemBasePrice = 10, TotalCostBase = 20 }.CommitChanges();
+            new JournalTaskPart { TaskId = task.Id, GoodId = 2, Quantity = 1, TotalCostBase = 7, IsActive = false }.CommitChanges();
+            JournalAccount account = JournalTaskService.Finalize(task.Id, 1, false);
+            Assert.Equal(20m, account.Total);
+
+            JournalSettlementService.CollectAccount(account.Id, new[] { new JournalSettlementLine { AmountReal = 15, CurrencyId = 1, PaymentTypeId = 1 } }, 3);
+            provider.GetJournalAccountPaid(account.Id, out decimal paid, out decimal approved, out int approvedCount);
+            Assert.Equal(15m, paid);
+            Assert.Equal(account.Id, JournalAccount.GetPendingByPartner(5).Single().Id);
+            Assert.Equal(DeletePermission.Restricted, provider.CanDeleteJournalAccount(account.Id));
+            Assert.Equal(JournalWallet.EnsureForBusiness().Id, JournalWallet.EnsureForBusiness().Id);
+            Assert.NotEqual(JournalWallet.EnsureForUser(3).Id, JournalWallet.EnsureForPartner(3).Id);
+        } finally {
+            ModulesDatabaseCollection.Drop(provider);
+        }
+    }
+}
