@@ -1228,7 +1228,7 @@ CREATE TABLE acc_bank_statements (
   DateFrom DATETIME NULL,
   DateTo DATETIME NULL,
   ClosingBalance DOUBLE NOT NULL DEFAULT 0,
-  Status INT NOT NULL DEFAULT 0,
+  StatusValue INT NOT NULL DEFAULT 0,
   CreatedAt DATETIME NULL
 );
 

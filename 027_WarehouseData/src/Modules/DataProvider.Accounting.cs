@@ -61,37 +61,29 @@ public class OpenItemRow
 /// </summary>
 public abstract partial class DataProvider
 {
-    private static readonly ModuleRowTable accAccounts = new("acc_accounts", "Code", "Name", "AccountType", "Nature", "ParentID=ParentId", "IsActive");
-    private static readonly ModuleRowTable accPeriods = new("acc_periods", "Code", "DateFrom", "DateTo", "Status");
-    private static readonly ModuleRowTable accPostingRules = new("acc_posting_rules", "OperType", "Leg", "AccountID=AccountId", "AmountKind",
-        "Priority", "PaymentMethod", "CurrencyID=CurrencyId", "IsActive", "ElementCode", "CostCenterID=CostCenterId");
-    private static readonly ModuleRowTable accBudgets = new("acc_budgets", "Name", "Year", "IsActive");
-    private static readonly ModuleRowTable accBudgetLines = new("acc_budget_lines", "BudgetID=BudgetId", "AccountID=AccountId", "Month", "Amount");
-    private static readonly ModuleRowTable accBankAccounts = new("acc_bank_accounts", "Name", "AccountID=AccountId", "Number", "OpeningBalance",
-        "OpeningDate", "IsActive");
-    private static readonly ModuleRowTable accBankStatements = new("acc_bank_statements", "BankAccountID=BankAccountId", "Reference", "DateFrom",
-        "DateTo", "ClosingBalance", "Status=StatusValue", "CreatedAt");
-    private static readonly ModuleRowTable accStatementLines = new("acc_statement_lines", "StatementID=StatementId", "Date", "Description",
-        "Reference", "Amount", "MatchedJournalLineID=MatchedJournalLineId");
+
+    /// <summary>Restricted when the SQL counts any row of the modules that uses the record, else Allowed.</summary>
+    private DeletePermission RestrictedWhenUsed(string countSql, long id) =>
+        ExecuteScalar<long>(countSql, new DbParam("id", id)) > 0 ? DeletePermission.Restricted : DeletePermission.Allowed;
 
     #region Chart of accounts and periods
 
-    public void AddUpdateAccount(object account) => accAccounts.Save(this, account);
-    public LazyListModel<T> GetAllAccounts<T>() => LazyList<T>(accAccounts.Select(orderBy: "Code, ID"));
-    public T GetAccountById<T>(long id) => ExecuteObject<T>(accAccounts.Select("ID = @id"), new DbParam("id", id));
-    public T GetAccountByCode<T>(string code) => ExecuteObject<T>(accAccounts.Select("Code = @code"), new DbParam("code", code));
+    public void AddUpdateAccount(object account) => SaveEntity("acc_accounts", account);
+    public LazyListModel<T> GetAllAccounts<T>() => GetEntities<T>("acc_accounts", null, "Code, ID");
+    public T GetAccountById<T>(long id) => GetEntityById<T>("acc_accounts", id);
+    public T GetAccountByCode<T>(string code) => GetEntity<T>("acc_accounts", "Code = @code", new DbParam("code", code));
     /// <summary>An account with journal lines, sub-accounts or posting rules stays.</summary>
     public DeletePermission CanDeleteAccount(long id) => RestrictedWhenUsed(@"SELECT (SELECT COUNT(*) FROM acc_journal_lines WHERE AccountID = @id)
         + (SELECT COUNT(*) FROM acc_accounts WHERE ParentID = @id) + (SELECT COUNT(*) FROM acc_posting_rules WHERE AccountID = @id)", id);
-    public void DeleteAccount(long id) => accAccounts.Delete(this, id);
+    public void DeleteAccount(long id) => DeleteEntity("acc_accounts", id);
 
-    public void AddUpdateAccountingPeriod(object period) => accPeriods.Save(this, period);
-    public LazyListModel<T> GetAllAccountingPeriods<T>() => LazyList<T>(accPeriods.Select(orderBy: "DateFrom, ID"));
-    public T GetAccountingPeriodById<T>(long id) => ExecuteObject<T>(accPeriods.Select("ID = @id"), new DbParam("id", id));
+    public void AddUpdateAccountingPeriod(object period) => SaveEntity("acc_periods", period);
+    public LazyListModel<T> GetAllAccountingPeriods<T>() => GetEntities<T>("acc_periods", null, "DateFrom, ID");
+    public T GetAccountingPeriodById<T>(long id) => GetEntityById<T>("acc_periods", id);
     /// <summary>A period that journal entries post into stays.</summary>
     public DeletePermission CanDeleteAccountingPeriod(long id) =>
         RestrictedWhenUsed("SELECT COUNT(*) FROM acc_journal_entries WHERE PeriodID = @id", id);
-    public void DeleteAccountingPeriod(long id) => accPeriods.Delete(this, id);
+    public void DeleteAccountingPeriod(long id) => DeleteEntity("acc_periods", id);
 
     /// <summary>The id and the status of the period the day falls in, or null when none holds it.</summary>
     public ObjectsContainer<long, int> GetPeriodForDate(DateTime date) => ExecuteObject<ObjectsContainer<long, int>>(
@@ -101,12 +93,12 @@ public abstract partial class DataProvider
 
     #region Posting rules and runs
 
-    public void AddUpdatePostingRule(object rule) => accPostingRules.Save(this, rule);
-    public LazyListModel<T> GetAllPostingRules<T>() => LazyList<T>(accPostingRules.Select(orderBy: "OperType, Priority, ID"));
+    public void AddUpdatePostingRule(object rule) => SaveEntity("acc_posting_rules", rule);
+    public LazyListModel<T> GetAllPostingRules<T>() => GetEntities<T>("acc_posting_rules", null, "OperType, Priority, ID");
     /// <summary>The active rules of the document type, by priority.</summary>
     public List<T> GetPostingRulesByOperType<T>(int operType) =>
-        ExecuteList<T>(accPostingRules.Select("OperType = @type AND IsActive = 1", "Priority, ID"), new DbParam("type", operType));
-    public void DeletePostingRule(long id) => accPostingRules.Delete(this, id);
+        GetEntities<T>("acc_posting_rules", "OperType = @type AND IsActive = 1", "Priority, ID", new DbParam("type", operType)).ToList();
+    public void DeletePostingRule(long id) => DeleteEntity("acc_posting_rules", id);
 
     /// <summary>Records a posting run as started and returns its id.</summary>
     public long CreatePostingRun(DateTime startedAt, DateTime dateFrom, DateTime dateTo, string operTypes, long userId)
@@ -281,19 +273,19 @@ public abstract partial class DataProvider
 
     #region Budgets
 
-    public void AddUpdateBudget(object budget) => accBudgets.Save(this, budget);
-    public LazyListModel<T> GetAllBudgets<T>() => LazyList<T>(accBudgets.Select(orderBy: "Year, Name, ID"));
+    public void AddUpdateBudget(object budget) => SaveEntity("acc_budgets", budget);
+    public LazyListModel<T> GetAllBudgets<T>() => GetEntities<T>("acc_budgets", null, "Year, Name, ID");
 
     public void DeleteBudget(long id)
     {
         using var transaction = new DbTransaction(this);
         ExecuteNonQuery("DELETE FROM acc_budget_lines WHERE BudgetID = @id", new DbParam("id", id));
-        accBudgets.Delete(this, id);
+        DeleteEntity("acc_budgets", id);
         transaction.Complete();
     }
 
     public LazyListModel<T> GetBudgetLines<T>(long budgetId) =>
-        LazyList<T>(accBudgetLines.Select("BudgetID = @id", "AccountID, Month, ID"), new DbParam("id", budgetId));
+        GetEntities<T>("acc_budget_lines", "BudgetID = @id", "AccountID, Month, ID", new DbParam("id", budgetId));
 
     /// <summary>Puts the lines in place of the budget's lines.</summary>
     public void ReplaceBudgetLines<T>(long budgetId, IEnumerable<T> lines)
@@ -302,7 +294,7 @@ public abstract partial class DataProvider
         ExecuteNonQuery("DELETE FROM acc_budget_lines WHERE BudgetID = @id", new DbParam("id", budgetId));
         foreach (T line in lines) {
             typeof(T).GetProperty("BudgetId")?.SetValue(line, budgetId);
-            accBudgetLines.Save(this, line, true);
+            InsertEntity("acc_budget_lines", line);
         }
         transaction.Complete();
     }
@@ -323,31 +315,30 @@ public abstract partial class DataProvider
 
     #region Bank accounts and statements
 
-    public void AddUpdateBankAccount(object account) => accBankAccounts.Save(this, account);
-    public LazyListModel<T> GetAllBankAccounts<T>() => LazyList<T>(accBankAccounts.Select(orderBy: "Name, ID"));
+    public void AddUpdateBankAccount(object account) => SaveEntity("acc_bank_accounts", account);
+    public LazyListModel<T> GetAllBankAccounts<T>() => GetEntities<T>("acc_bank_accounts", null, "Name, ID");
     public DeletePermission CanDeleteBankAccount(long id) =>
         RestrictedWhenUsed("SELECT COUNT(*) FROM acc_bank_statements WHERE BankAccountID = @id", id);
-    public void DeleteBankAccount(long id) => accBankAccounts.Delete(this, id);
+    public void DeleteBankAccount(long id) => DeleteEntity("acc_bank_accounts", id);
 
     /// <summary>The statements of the bank account, or of every account when it is negative, latest first.</summary>
-    public LazyListModel<T> GetBankStatements<T>(long bankAccountId) => LazyList<T>(
-        accBankStatements.Select("@account < 0 OR BankAccountID = @account", "DateTo DESC, ID DESC"), new DbParam("account", bankAccountId));
+    public LazyListModel<T> GetBankStatements<T>(long bankAccountId) => GetEntities<T>("acc_bank_statements", "@account < 0 OR BankAccountID = @account", "DateTo DESC, ID DESC", new DbParam("account", bankAccountId));
 
-    public void AddBankStatement(object statement) => accBankStatements.Save(this, statement);
+    public void AddBankStatement(object statement) => SaveEntity("acc_bank_statements", statement);
 
     public void SetBankStatementStatus(long id, int status) =>
-        ExecuteNonQuery("UPDATE acc_bank_statements SET Status = @status WHERE ID = @id", new DbParam("id", id), new DbParam("status", status));
+        ExecuteNonQuery("UPDATE acc_bank_statements SET StatusValue = @status WHERE ID = @id", new DbParam("id", id), new DbParam("status", status));
 
     public void DeleteBankStatement(long id)
     {
         using var transaction = new DbTransaction(this);
         ExecuteNonQuery("DELETE FROM acc_statement_lines WHERE StatementID = @id", new DbParam("id", id));
-        accBankStatements.Delete(this, id);
+        DeleteEntity("acc_bank_statements", id);
         transaction.Complete();
     }
 
     public LazyListModel<T> GetStatementLines<T>(long statementId) =>
-        LazyList<T>(accStatementLines.Select("StatementID = @id", "Date, ID"), new DbParam("id", statementId));
+        GetEntities<T>("acc_statement_lines", "StatementID = @id", "Date, ID", new DbParam("id", statementId));
 
     /// <summary>Puts the lines in place of the statement's lines, each as a new row.</summary>
     public void ReplaceStatementLines(long statementId, IEnumerable<object> lines)
@@ -355,7 +346,7 @@ public abstract partial class DataProvider
         using var transaction = new DbTransaction(this);
         ExecuteNonQuery("DELETE FROM acc_statement_lines WHERE StatementID = @id", new DbParam("id", statementId));
         foreach (object line in lines)
-            accStatementLines.Save(this, line, true);
+            InsertEntity("acc_statement_lines", line);
         transaction.Complete();
     }
 

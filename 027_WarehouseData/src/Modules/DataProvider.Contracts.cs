@@ -5,31 +5,16 @@ namespace Warehouse.Data;
 /// <summary>Customer and vendor contracts: their lines, schedule, events, amendments and the prices applied from them.</summary>
 public abstract partial class DataProvider
 {
-    private static readonly ModuleRowTable contracts = new("ct_contracts", "Code", "Side", "PartnerID=PartnerId", "OpportunityID=OpportunityId",
-        "Title", "CurrencyID=CurrencyId", "LocationID=LocationId", "StartDate", "EndDate", "NoticeDays", "Renewal", "Status", "BillingMode",
-        "PeriodUnit", "PeriodCount", "BillingDay", "GenerateAs", "BillingTiming", "Prorate", "PaymentDays", "Note", "Clauses", "CreatedBy",
-        "CreatedAt", "UpdatedAt", "UserID=UserId", "ActivatedAt", "TerminatedAt", "TerminationReason");
-    private static readonly ModuleRowTable contractLines = new("ct_lines", "ContractID=ContractId", "Seq", "Kind", "GoodID=GoodId", "Description",
-        "Quantity", "Price", "Discount", "ValidFrom", "ValidTo", "IsActive", "MinQuantity");
-    private static readonly ModuleRowTable contractSchedule = new("ct_schedule", "ContractID=ContractId", "Seq", "Kind", "PeriodStart", "PeriodEnd",
-        "DueDate", "Description", "Amount", "SharePercent", "Status", "GeneratedOperType", "GeneratedAcct", "GeneratedAt", "GeneratedBy", "Note");
-    private static readonly ModuleRowTable contractEvents = new("ct_events", "ContractID=ContractId", "Kind", "At", "UserID=UserId", "Note", "Data");
-    private static readonly ModuleRowTable contractAmendments = new("ct_amendments", "ContractID=ContractId", "Seq", "AmendedAt", "Description",
-        "`Before`=Before", "`After`=After", "Status", "UserID=UserId", "AppliedAt", "AppliedBy");
-    private static readonly ModuleRowTable contractApplications = new("ct_applications", "ContractID=ContractId", "LineID=LineId",
-        "PartnerID=PartnerId", "GoodID=GoodId", "OperType", "Acct", "DetailSeq", "OperDate", "Quantity", "Price", "ListPrice", "Overridden",
-        "UserID=UserId", "AppliedAt");
 
-    public void AddUpdateContract(object contract) => contracts.Save(this, contract);
+    public void AddUpdateContract(object contract) => SaveEntity("ct_contracts", contract);
 
     /// <summary>The contracts of the side, the status (each -1 for any) and the partner (any when not positive).</summary>
-    public LazyListModel<T> GetContracts<T>(int side, int status, long partnerId) => LazyList<T>(
-        contracts.Select("(@side < 0 OR Side = @side) AND (@status < 0 OR Status = @status) AND (@partner <= 0 OR PartnerID = @partner)", "Code, ID"),
+    public LazyListModel<T> GetContracts<T>(int side, int status, long partnerId) => GetEntities<T>("ct_contracts", "(@side < 0 OR Side = @side) AND (@status < 0 OR Status = @status) AND (@partner <= 0 OR PartnerID = @partner)", "Code, ID",
         new DbParam("side", side), new DbParam("status", status), new DbParam("partner", partnerId));
 
-    public T GetContractById<T>(long id) => ExecuteObject<T>(contracts.Select("ID = @id"), new DbParam("id", id));
+    public T GetContractById<T>(long id) => GetEntityById<T>("ct_contracts", id);
     public T GetContractByOpportunity<T>(long opportunityId) =>
-        ExecuteObject<T>(contracts.Select("OpportunityID = @opportunity"), new DbParam("opportunity", opportunityId));
+        GetEntity<T>("ct_contracts", "OpportunityID = @opportunity", new DbParam("opportunity", opportunityId));
 
     /// <summary>Deletes the contract with its lines, schedule, events, amendments and applications.</summary>
     public void DeleteContract(long id)
@@ -37,12 +22,12 @@ public abstract partial class DataProvider
         using var transaction = new DbTransaction(this);
         foreach (string table in new[] { "ct_lines", "ct_schedule", "ct_events", "ct_amendments", "ct_applications" })
             ExecuteNonQuery($"DELETE FROM {table} WHERE ContractID = @id", new DbParam("id", id));
-        contracts.Delete(this, id);
+        DeleteEntity("ct_contracts", id);
         transaction.Complete();
     }
 
     public LazyListModel<T> GetContractLines<T>(long contractId) =>
-        LazyList<T>(contractLines.Select("ContractID = @id", "Seq, ID"), new DbParam("id", contractId));
+        GetEntities<T>("ct_lines", "ContractID = @id", "Seq, ID", new DbParam("id", contractId));
 
     /// <summary>Puts the lines in place of the contract's lines.</summary>
     public void ReplaceContractLines(long contractId, IEnumerable<object> lines)
@@ -50,14 +35,14 @@ public abstract partial class DataProvider
         using var transaction = new DbTransaction(this);
         ExecuteNonQuery("DELETE FROM ct_lines WHERE ContractID = @id", new DbParam("id", contractId));
         foreach (object line in lines)
-            contractLines.Save(this, line, true);
+            InsertEntity("ct_lines", line);
         transaction.Complete();
     }
 
-    public void AddUpdateContractScheduleEntry(object entry) => contractSchedule.Save(this, entry);
+    public void AddUpdateContractScheduleEntry(object entry) => SaveEntity("ct_schedule", entry);
     public LazyListModel<T> GetContractSchedule<T>(long contractId) =>
-        LazyList<T>(contractSchedule.Select("ContractID = @id", "DueDate, Seq, ID"), new DbParam("id", contractId));
-    public T GetContractScheduleEntryById<T>(long id) => ExecuteObject<T>(contractSchedule.Select("ID = @id"), new DbParam("id", id));
+        GetEntities<T>("ct_schedule", "ContractID = @id", "DueDate, Seq, ID", new DbParam("id", contractId));
+    public T GetContractScheduleEntryById<T>(long id) => GetEntityById<T>("ct_schedule", id);
 
     /// <summary>
     /// Puts the entries in place of the contract's planned instalments; the ones already
@@ -67,8 +52,13 @@ public abstract partial class DataProvider
     {
         using var transaction = new DbTransaction(this);
         ExecuteNonQuery("DELETE FROM ct_schedule WHERE ContractID = @id AND Status = 0", new DbParam("id", contractId));
-        foreach (object entry in entries)
-            contractSchedule.Save(this, entry);
+        foreach (object entry in entries) {
+            long id = Convert.ToInt64(entry.GetType().GetProperty("Id").GetValue(entry));
+            if (id > 0 && ExecuteScalar<long>("SELECT COUNT(*) FROM ct_schedule WHERE ID = @id", new DbParam("id", id)) > 0)
+                SaveEntity("ct_schedule", entry);
+            else
+                InsertEntity("ct_schedule", entry);
+        }
         transaction.Complete();
     }
 
@@ -81,17 +71,17 @@ public abstract partial class DataProvider
         new DbParam("next", date.Date.AddDays(1)));
 
     /// <summary>Appends the event to the contract's history.</summary>
-    public void AddContractEvent(object contractEvent) => contractEvents.Save(this, contractEvent, true);
+    public void AddContractEvent(object contractEvent) => InsertEntity("ct_events", contractEvent);
     public LazyListModel<T> GetContractEvents<T>(long contractId) =>
-        LazyList<T>(contractEvents.Select("ContractID = @id", "At, ID"), new DbParam("id", contractId));
+        GetEntities<T>("ct_events", "ContractID = @id", "At, ID", new DbParam("id", contractId));
 
-    public void AddUpdateContractAmendment(object amendment) => contractAmendments.Save(this, amendment);
+    public void AddUpdateContractAmendment(object amendment) => SaveEntity("ct_amendments", amendment);
     public LazyListModel<T> GetContractAmendments<T>(long contractId) =>
-        LazyList<T>(contractAmendments.Select("ContractID = @id", "Seq, ID"), new DbParam("id", contractId));
-    public T GetContractAmendmentById<T>(long id) => ExecuteObject<T>(contractAmendments.Select("ID = @id"), new DbParam("id", id));
+        GetEntities<T>("ct_amendments", "ContractID = @id", "Seq, ID", new DbParam("id", contractId));
+    public T GetContractAmendmentById<T>(long id) => GetEntityById<T>("ct_amendments", id);
 
     public LazyListModel<T> GetContractApplications<T>(long contractId) =>
-        LazyList<T>(contractApplications.Select("ContractID = @id", "AppliedAt, ID"), new DbParam("id", contractId));
+        GetEntities<T>("ct_applications", "ContractID = @id", "AppliedAt, ID", new DbParam("id", contractId));
 
     /// <summary>
     /// The tariff lines in force on the day for the partner on the side: active lines of its
@@ -111,5 +101,5 @@ public abstract partial class DataProvider
     public void DeleteContractApplications(int operType, long acct) => ExecuteNonQuery(
         "DELETE FROM ct_applications WHERE OperType = @type AND Acct = @acct", new DbParam("type", operType), new DbParam("acct", acct));
 
-    public void AddContractApplication(object application) => contractApplications.Save(this, application, true);
+    public void AddContractApplication(object application) => InsertEntity("ct_applications", application);
 }

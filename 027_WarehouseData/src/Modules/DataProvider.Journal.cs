@@ -8,49 +8,24 @@ namespace Warehouse.Data;
 /// </summary>
 public abstract partial class DataProvider
 {
-    private static readonly ModuleRowTable journalAccounts = new("jr_accounts", "Name", "Status", "FinancialFlow", "Total", "ApprovedDebt",
-        "ApprovedByUserID=ApprovedByUserId", "TaskID=TaskId", "PartnerID=PartnerId", "CreatedBy", "CreatedAt", "IsActive");
-    private static readonly ModuleRowTable journalIncidents = new("jr_incidents", "Name", "Description", "Status", "Priority", "ResolvedAt",
-        "Contact", "PartnerID=PartnerId", "CreatedBy", "CreatedAt", "IsActive");
-    private static readonly ModuleRowTable journalPayments = new("jr_payments", "AccountID=AccountId", "PaymentTypeID=PaymentTypeId",
-        "CurrencyID=CurrencyId", "AmountReal", "AmountBase", "SnapshotRate", "SnapshotCoefficient", "IsApproved", "Note", "UserID=UserId",
-        "PartnerID=PartnerId", "CreatedBy", "CreatedAt");
-    private static readonly ModuleRowTable journalPriceRules = new("jr_price_rules", "PaymentTypeID=PaymentTypeId", "CurrencyID=CurrencyId",
-        "Coefficient", "IsActive");
-    private static readonly ModuleRowTable journalRecurringPayments = new("jr_recurring_payments", "Name", "Description", "StartDate",
-        "Periodicity", "ManualIntervalDays", "Distribution", "PartnerID=PartnerId", "IsInfinite", "DurationDays", "Amount", "ManualDistribution",
-        "CreatedBy", "CreatedAt", "IsActive");
-    private static readonly ModuleRowTable journalSettlementRuns = new("jr_settlement_runs", "WalletID=WalletId", "Kind", "StartedAt",
-        "FinishedAt", "Status", "Error", "UserID=UserId", "TotalBaseReceived", "TotalBaseApplied", "TotalBaseExcess");
-    private static readonly ModuleRowTable journalTags = new("jr_tags", "Name", "ColorHex", "TargetType", "IsActive");
-    private static readonly ModuleRowTable journalTasks = new("jr_tasks", "Name", "Description", "Status", "Comments", "ExecutionDate",
-        "Contact", "PartnerID=PartnerId", "AssignedUserID=AssignedUserId", "IncidentID=IncidentId", "CreatedBy", "CreatedAt", "IsActive");
-    private static readonly ModuleRowTable journalTaskParts = new("jr_task_parts", "TaskID=TaskId", "GoodID=GoodId", "Quantity",
-        "ItemBasePrice", "TotalCostBase", "CreatedBy", "CreatedAt", "IsActive");
-    private static readonly ModuleRowTable journalTransactions = new("jr_transactions", "WalletID=WalletId", "PaymentID=PaymentId",
-        "AmountBase", "Sign", "Note", "AuthorizedByUserID=AuthorizedByUserId", "CreatedBy", "CreatedAt");
-    private static readonly ModuleRowTable journalWallets = new("jr_wallets", "UserID=UserId", "PartnerID=PartnerId", "LastZeroBalanceDate");
-    private static readonly ModuleRowTable journalWalletTransfers = new("jr_wallet_transfers", "FromUserID=FromUserId", "ToUserID=ToUserId",
-        "AmountBase", "AuthorizedByUserID=AuthorizedByUserId", "RequestedBy", "RequestedAt", "Status", "RespondedAt", "Note");
 
     #region Accounts and payments
 
-    public void AddUpdateJournalAccount(object account) => journalAccounts.Save(this, account);
-    public T GetJournalAccountById<T>(long id) => ExecuteObject<T>(journalAccounts.Select("ID = @id"), new DbParam("id", id));
+    public void AddUpdateJournalAccount(object account) => SaveEntity("jr_accounts", account);
+    public T GetJournalAccountById<T>(long id) => GetEntityById<T>("jr_accounts", id);
 
     /// <summary>The partner's active accounts not yet paid, oldest first.</summary>
-    public LazyListModel<T> GetJournalPendingAccounts<T>(long partnerId) => LazyList<T>(
-        journalAccounts.Select("PartnerID = @partner AND IsActive = 1 AND Status <> 2", "CreatedAt, ID"), new DbParam("partner", partnerId));
+    public LazyListModel<T> GetJournalPendingAccounts<T>(long partnerId) => GetEntities<T>("jr_accounts", "PartnerID = @partner AND IsActive = 1 AND Status <> 2", "CreatedAt, ID", new DbParam("partner", partnerId));
 
     /// <summary>An account with payments stays.</summary>
     public DeletePermission CanDeleteJournalAccount(long id) => RestrictedWhenUsed("SELECT COUNT(*) FROM jr_payments WHERE AccountID = @id", id);
-    public void DeleteJournalAccount(long id) => journalAccounts.Delete(this, id);
+    public void DeleteJournalAccount(long id) => DeleteEntity("jr_accounts", id);
 
-    public void AddUpdateJournalPayment(object payment) => journalPayments.Save(this, payment);
+    public void AddUpdateJournalPayment(object payment) => SaveEntity("jr_payments", payment);
     public LazyListModel<T> GetJournalPayments<T>(long accountId) =>
-        LazyList<T>(journalPayments.Select("AccountID = @account", "CreatedAt, ID"), new DbParam("account", accountId));
-    public T GetJournalPaymentById<T>(long id) => ExecuteObject<T>(journalPayments.Select("ID = @id"), new DbParam("id", id));
-    public void DeleteJournalPayment(long id) => journalPayments.Delete(this, id);
+        GetEntities<T>("jr_payments", "AccountID = @account", "CreatedAt, ID", new DbParam("account", accountId));
+    public T GetJournalPaymentById<T>(long id) => GetEntityById<T>("jr_payments", id);
+    public void DeleteJournalPayment(long id) => DeleteEntity("jr_payments", id);
 
     /// <summary>What was paid on the account in base currency, of it what was approved, and how many approved payments there are.</summary>
     public void GetJournalAccountPaid(long accountId, out decimal paid, out decimal approvedPaid, out int approvedCount)
@@ -72,16 +47,16 @@ public abstract partial class DataProvider
         "SELECT Coefficient FROM jr_price_rules WHERE PaymentTypeID = @type AND CurrencyID = @currency AND IsActive = 1 ORDER BY ID DESC",
         new DbParam("type", paymentTypeId), new DbParam("currency", currencyId)) ?? 1m;
 
-    public void AddUpdateJournalPriceRule(object rule) => journalPriceRules.Save(this, rule);
-    public LazyListModel<T> GetAllJournalPriceRules<T>() => LazyList<T>(journalPriceRules.Select());
-    public void DeleteJournalPriceRule(long id) => journalPriceRules.Delete(this, id);
+    public void AddUpdateJournalPriceRule(object rule) => SaveEntity("jr_price_rules", rule);
+    public LazyListModel<T> GetAllJournalPriceRules<T>() => GetEntities<T>("jr_price_rules", null, "ID");
+    public void DeleteJournalPriceRule(long id) => DeleteEntity("jr_price_rules", id);
 
-    public void AddUpdateJournalRecurringPayment(object payment) => journalRecurringPayments.Save(this, payment);
-    public LazyListModel<T> GetAllJournalRecurringPayments<T>() => LazyList<T>(journalRecurringPayments.Select(orderBy: "StartDate, ID"));
-    public T GetJournalRecurringPaymentById<T>(long id) => ExecuteObject<T>(journalRecurringPayments.Select("ID = @id"), new DbParam("id", id));
-    public void DeleteJournalRecurringPayment(long id) => journalRecurringPayments.Delete(this, id);
+    public void AddUpdateJournalRecurringPayment(object payment) => SaveEntity("jr_recurring_payments", payment);
+    public LazyListModel<T> GetAllJournalRecurringPayments<T>() => GetEntities<T>("jr_recurring_payments", null, "StartDate, ID");
+    public T GetJournalRecurringPaymentById<T>(long id) => GetEntityById<T>("jr_recurring_payments", id);
+    public void DeleteJournalRecurringPayment(long id) => DeleteEntity("jr_recurring_payments", id);
 
-    public void AddUpdateJournalSettlementRun(object run) => journalSettlementRuns.Save(this, run);
+    public void AddUpdateJournalSettlementRun(object run) => SaveEntity("jr_settlement_runs", run);
 
     /// <summary>The entry posted from the source, or 0 when none was.</summary>
     public long GetJournalEntryIdBySource(int sourceType, long sourceId) => ExecuteScalar<long>(
@@ -92,9 +67,9 @@ public abstract partial class DataProvider
 
     #region Tasks, parts, incidents and tags
 
-    public void AddUpdateJournalTask(object task) => journalTasks.Save(this, task);
-    public LazyListModel<T> GetAllJournalTasks<T>() => LazyList<T>(journalTasks.Select(orderBy: "ExecutionDate, ID"));
-    public T GetJournalTaskById<T>(long id) => ExecuteObject<T>(journalTasks.Select("ID = @id"), new DbParam("id", id));
+    public void AddUpdateJournalTask(object task) => SaveEntity("jr_tasks", task);
+    public LazyListModel<T> GetAllJournalTasks<T>() => GetEntities<T>("jr_tasks", null, "ExecutionDate, ID");
+    public T GetJournalTaskById<T>(long id) => GetEntityById<T>("jr_tasks", id);
 
     /// <summary>How many active tasks assigned to the user are pending or paused.</summary>
     public long GetJournalOpenTaskCountOfUser(long userId) => ExecuteScalar<long>(
@@ -103,44 +78,44 @@ public abstract partial class DataProvider
     /// <summary>A task with parts or accounts stays.</summary>
     public DeletePermission CanDeleteJournalTask(long id) => RestrictedWhenUsed(
         "SELECT (SELECT COUNT(*) FROM jr_task_parts WHERE TaskID = @id AND IsActive = 1) + (SELECT COUNT(*) FROM jr_accounts WHERE TaskID = @id)", id);
-    public void DeleteJournalTask(long id) => journalTasks.Delete(this, id);
+    public void DeleteJournalTask(long id) => DeleteEntity("jr_tasks", id);
 
-    public void AddUpdateJournalTaskPart(object part) => journalTaskParts.Save(this, part);
+    public void AddUpdateJournalTaskPart(object part) => SaveEntity("jr_task_parts", part);
     public LazyListModel<T> GetJournalTaskParts<T>(long taskId) =>
-        LazyList<T>(journalTaskParts.Select("TaskID = @task AND IsActive = 1"), new DbParam("task", taskId));
-    public void DeleteJournalTaskPart(long id) => journalTaskParts.Delete(this, id);
+        GetEntities<T>("jr_task_parts", "TaskID = @task AND IsActive = 1", "ID", new DbParam("task", taskId));
+    public void DeleteJournalTaskPart(long id) => DeleteEntity("jr_task_parts", id);
 
     /// <summary>What the task's active parts cost in base currency.</summary>
     public decimal GetJournalTaskPartsTotal(long taskId) => ExecuteScalar<decimal>(
         "SELECT COALESCE(SUM(TotalCostBase), 0) FROM jr_task_parts WHERE TaskID = @task AND IsActive = 1", new DbParam("task", taskId));
 
-    public void AddUpdateJournalIncident(object incident) => journalIncidents.Save(this, incident);
-    public LazyListModel<T> GetAllJournalIncidents<T>() => LazyList<T>(journalIncidents.Select(orderBy: "CreatedAt, ID"));
-    public T GetJournalIncidentById<T>(long id) => ExecuteObject<T>(journalIncidents.Select("ID = @id"), new DbParam("id", id));
+    public void AddUpdateJournalIncident(object incident) => SaveEntity("jr_incidents", incident);
+    public LazyListModel<T> GetAllJournalIncidents<T>() => GetEntities<T>("jr_incidents", null, "CreatedAt, ID");
+    public T GetJournalIncidentById<T>(long id) => GetEntityById<T>("jr_incidents", id);
     /// <summary>An incident that tasks came from stays.</summary>
     public DeletePermission CanDeleteJournalIncident(long id) => RestrictedWhenUsed("SELECT COUNT(*) FROM jr_tasks WHERE IncidentID = @id", id);
-    public void DeleteJournalIncident(long id) => journalIncidents.Delete(this, id);
+    public void DeleteJournalIncident(long id) => DeleteEntity("jr_incidents", id);
 
-    public void AddUpdateJournalTag(object tag) => journalTags.Save(this, tag);
-    public LazyListModel<T> GetAllJournalTags<T>() => LazyList<T>(journalTags.Select(orderBy: "Name, ID"));
-    public void DeleteJournalTag(long id) => journalTags.Delete(this, id);
+    public void AddUpdateJournalTag(object tag) => SaveEntity("jr_tags", tag);
+    public LazyListModel<T> GetAllJournalTags<T>() => GetEntities<T>("jr_tags", null, "Name, ID");
+    public void DeleteJournalTag(long id) => DeleteEntity("jr_tags", id);
 
     #endregion
 
     #region Wallets
 
-    public void AddUpdateJournalWallet(object wallet) => journalWallets.Save(this, wallet);
-    public T GetJournalWalletById<T>(long id) => ExecuteObject<T>(journalWallets.Select("ID = @id"), new DbParam("id", id));
+    public void AddUpdateJournalWallet(object wallet) => SaveEntity("jr_wallets", wallet);
+    public T GetJournalWalletById<T>(long id) => GetEntityById<T>("jr_wallets", id);
 
     /// <summary>The wallet found by the condition, made first when there is none.</summary>
     private T EnsureJournalWallet<T>(string where, long? userId, long? partnerId)
     {
         var parameters = new[] { new DbParam("user", userId), new DbParam("partner", partnerId) };
         using var transaction = new DbTransaction(this);
-        T wallet = ExecuteObject<T>(journalWallets.Select(where), parameters);
+        T wallet = GetEntity<T>("jr_wallets", where, parameters);
         if (wallet == null) {
             ExecuteNonQuery("INSERT INTO jr_wallets (UserID, PartnerID) VALUES (@user, @partner)", parameters);
-            wallet = ExecuteObject<T>(journalWallets.Select("ID = @id"), new DbParam("id", GetLastAutoId()));
+            wallet = GetEntity<T>("jr_wallets", "ID = @id", new DbParam("id", GetLastAutoId()));
         }
         transaction.Complete();
         return wallet;
@@ -159,9 +134,9 @@ public abstract partial class DataProvider
     public decimal GetJournalUserWalletBalance(long userId) => ExecuteScalar<decimal>(@"SELECT COALESCE(SUM(t.AmountBase * t.Sign), 0)
         FROM jr_transactions t JOIN jr_wallets w ON w.ID = t.WalletID WHERE w.UserID = @user", new DbParam("user", userId));
 
-    public void AddUpdateJournalTransaction(object transaction) => journalTransactions.Save(this, transaction);
+    public void AddUpdateJournalTransaction(object transaction) => SaveEntity("jr_transactions", transaction);
     public LazyListModel<T> GetJournalTransactions<T>(long walletId) =>
-        LazyList<T>(journalTransactions.Select("WalletID = @wallet", "CreatedAt, ID"), new DbParam("wallet", walletId));
+        GetEntities<T>("jr_transactions", "WalletID = @wallet", "CreatedAt, ID", new DbParam("wallet", walletId));
 
     /// <summary>The payments collected into the wallet and not yet handed over, oldest first: transaction id, base amount.</summary>
     public List<ObjectsContainer<long, decimal>> GetJournalUnhandedCollections(long walletId) =>
@@ -176,11 +151,11 @@ public abstract partial class DataProvider
             ExecuteNonQuery("UPDATE jr_transactions SET HandoverRunID = @run WHERE ID = @id", new DbParam("run", runId), new DbParam("id", id));
     }
 
-    public void AddUpdateJournalWalletTransfer(object transfer) => journalWalletTransfers.Save(this, transfer);
-    public T GetJournalWalletTransferById<T>(long id) => ExecuteObject<T>(journalWalletTransfers.Select("ID = @id"), new DbParam("id", id));
+    public void AddUpdateJournalWalletTransfer(object transfer) => SaveEntity("jr_wallet_transfers", transfer);
+    public T GetJournalWalletTransferById<T>(long id) => GetEntityById<T>("jr_wallet_transfers", id);
     /// <summary>The transfers to the user that wait for an answer, oldest first.</summary>
     public LazyListModel<T> GetPendingJournalWalletTransfers<T>(long toUserId) =>
-        LazyList<T>(journalWalletTransfers.Select("ToUserID = @user AND Status = 0", "RequestedAt, ID"), new DbParam("user", toUserId));
+        GetEntities<T>("jr_wallet_transfers", "ToUserID = @user AND Status = 0", "RequestedAt, ID", new DbParam("user", toUserId));
 
     #endregion
 }
