@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -219,6 +220,115 @@ namespace Warehouse.Tests
             Assert.Equal (0, book.PagesCount);
             Assert.True (book.NoPagesWidget.Visible);
             window.Destroy ();
+        }
+        [Fact]
+        public void ListViewCellTextComesFromLookupsAndRequestsAndStyleFromTheCellFirst ()
+        {
+            var lookup = new CellTextLookup<string> ("Code") { Lookup = new Dictionary<string, string> { { "x", "ex" } } };
+            var name = new CellText ("Name");
+            name.ObjectToStringRequest += (s, e) => e.Text = e.Cell.Row + ":" + e.Text;
+            var listView = new ListView ();
+            listView.ColumnController.Add (new Column ("Name", name, 1));
+            listView.ColumnController.Add (new Column ("Code", lookup, 1));
+            listView.Model = new List<Row> { new Row { Name = "a", Code = "x" }, new Row { Name = "b", Code = "y" } };
+            Assert.Equal ("ex", lookup.ObjectToString (new CellPosition (1, 0), "x"));
+            Assert.Equal ("y", lookup.ObjectToString (new CellPosition (1, 1), "y"));
+            Assert.Equal ("1:b", name.ObjectToString (new CellPosition (0, 1), "b"));
+
+            listView.CellStyleProvider = (s, e) => e.Style = new PangoStyle { Bold = ((Row) e.RowObject).Name == "b" };
+            lookup.CellStyleProvider = (s, e) => e.Style = new PangoStyle { Italic = true };
+            Assert.True (listView.QueryCellStyle (StateType.Normal, new CellPosition (0, 1)).Bold);
+            Assert.False (listView.QueryCellStyle (StateType.Normal, new CellPosition (0, 0)).Bold);
+            Assert.True (listView.QueryCellStyle (StateType.Normal, new CellPosition (1, 1)).Italic);
+        }
+
+        [Fact]
+        public void BarCodeGeneratorDrawsValidDataAndRefusesTheRest ()
+        {
+            var settings = new BarCodeSettings { Type = BarCodeType.Ean13, Data = "5901234123457" };
+            var generator = new BarCodeGenerator (settings);
+            Assert.Equal (95, generator.LinearModules (out bool [] guards, out _).Length);
+            Assert.True (guards [0] && guards [47] && !guards [10]);
+            using (var surface = new Cairo.ImageSurface (Cairo.Format.Argb32, 1, 1))
+            using (var context = new Cairo.Context (surface))
+            using (Pango.Layout layout = Pango.CairoHelper.CreateLayout (context)) {
+                BarCodeImage image = generator.GenerateImage (layout);
+                Assert.True (image.Width >= 95 && image.Height > 0);
+            }
+
+            settings.Data = "59012341234AB";
+            Assert.False (generator.TestRender (out string error));
+            Assert.NotNull (error);
+            Assert.Throws<FormatException> (() => generator.GenerateImage (null));
+        }
+
+        [Fact]
+        public void AvailableLocalesAreTheCultureFoldersHoldingThePackage ()
+        {
+            string folder = Path.Combine (Path.GetTempPath (), Path.GetRandomFileName ());
+            foreach (string [] file in new [] { new [] { "de", "pkg" }, new [] { "bg_BG", "pkg" }, new [] { "fr", "other" }, new [] { "qq-nothing", "pkg" } }) {
+                Directory.CreateDirectory (Path.Combine (folder, file [0], "LC_MESSAGES"));
+                File.WriteAllText (Path.Combine (folder, file [0], "LC_MESSAGES", file [1] + ".mo"), string.Empty);
+            }
+            Assert.Equal (new [] { "bg-BG", "de" }, ComponentHelper.GetAvailableLocales ("pkg", folder).Select (c => c.Name));
+            Assert.Empty (ComponentHelper.GetAvailableLocales ("pkg", Path.Combine (folder, "none")));
+        }
+
+        private static Gdk.EventKey MakeKey (Gdk.Key key)
+        {
+            Gdk.Event evnt = Gdk.EventHelper.New (Gdk.EventType.KeyPress);
+            // GdkEventKey: state and keyval follow type, window, send_event and time.
+            System.Runtime.InteropServices.Marshal.WriteInt32 (evnt.Handle, 2 * System.IntPtr.Size + 12, (int) key);
+            return new Gdk.EventKey (evnt.Handle);
+        }
+
+        [Fact]
+        public void GridNavigatorMovesTheEditOverEditableCellsAndKeepsRefusedValues ()
+        {
+            var model = new List<Row> { new Row { Name = "a", Code = "x" }, new Row { Name = "b", Code = "y" } };
+            var listView = new ListView { CellsFucusable = true };
+            listView.ColumnController.Add (new Column ("Name", new CellText ("Name") { IsEditable = true }, 1));
+            listView.ColumnController.Add (new Column ("Hidden", new CellText ("Code") { IsEditable = true }, 1) { Visible = false });
+            listView.ColumnController.Add (new Column ("Fixed", new CellText ("Code"), 1));
+            listView.ColumnController.Add (new Column ("Code", new CellText ("Code") { IsEditable = true }, 1));
+            listView.Model = model;
+            var nav = new GridNavigator (listView, (row, column) => listView.BeginCellEdit (new CellEventArgs (column, row)),
+                rowCreator: () => { model.Add (new Row ()); return true; });
+
+            Assert.True (nav.EditNext (0, 0, Gdk.Key.Return));
+            Assert.Equal (new CellPosition (3, 0), listView.EditedCell);
+            Assert.True (nav.EditNext (3, 0, Gdk.Key.Return));
+            Assert.Equal (new CellPosition (0, 1), listView.EditedCell);
+            nav.CanCreateNewRow = () => false;
+            Assert.False (nav.EditNext (3, 1, Gdk.Key.Return));
+            Assert.Equal (2, model.Count);
+            nav.CanCreateNewRow = null;
+            Assert.True (nav.EditNext (3, 1, Gdk.Key.Return));
+            Assert.Equal (new CellPosition (0, 2), listView.EditedCell);
+            Assert.True (nav.EditPrev (0, 2, Gdk.Key.Left));
+            Assert.Equal (new CellPosition (3, 1), listView.EditedCell);
+            Assert.False (nav.EditPrev (0, 0, Gdk.Key.Left));
+
+            listView.ColumnController [0].EditNext += (row, key) => row == 0;
+            Assert.True (nav.EditNext (0, 0, Gdk.Key.Return));
+            Assert.Equal (new CellPosition (3, 1), listView.EditedCell);
+
+            var cell = (CellText) listView.ColumnController [3].ListCell;
+            cell.Entry.Text = "bad";
+            var stored = new List<string> ();
+            Func<CellPosition, string, bool> evaluate = (position, text) => { stored.Add (text); return text != "bad"; };
+            var args = new CellKeyPressEventArgs (listView.EditedCell, MakeKey (Gdk.Key.Return), cell.Entry);
+            nav.ColumnKeyPress (args, evaluate);
+            Assert.Equal (new CellPosition (3, 1), listView.EditedCell);
+            Assert.NotNull (args.RetVal);
+            cell.Entry.Text = "bad";
+            string chosen = null;
+            nav.ColumnKeyPress (new CellKeyPressEventArgs (listView.EditedCell, MakeKey (Gdk.Key.Tab), cell.Entry), evaluate, (text, useCell) => chosen = text);
+            Assert.Equal ("bad", chosen);
+            cell.Entry.Text = "good";
+            nav.ColumnKeyPress (new CellKeyPressEventArgs (listView.EditedCell, MakeKey (Gdk.Key.Tab), cell.Entry), evaluate);
+            Assert.Equal (new CellPosition (0, 2), listView.EditedCell);
+            Assert.Equal (new [] { "bad", "bad", "good" }, stored);
         }
     }
 }

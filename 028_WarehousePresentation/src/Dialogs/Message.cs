@@ -62,6 +62,12 @@ namespace Warehouse.Presentation.Dialogs
 			get { return chkRemember.Active; }
 		}
 
+		public string RememberChoiceText
+		{
+			get { return chkRemember.Label; }
+			set { chkRemember.Label = value; }
+		}
+
 		public Message (string title, string icon, string message, string image)
 		{
 			dlgMessage = new Dialog { Title = title ?? string.Empty, BorderWidth = 6, Resizable = false };
@@ -89,13 +95,13 @@ namespace Warehouse.Presentation.Dialogs
 			}
 		}
 
-		public static ResponseType ShowQuestionDialog (string title, string message, string details, string image, MessageButtons buttons, Window parent = null)
+		public static ResponseType ShowQuestionDialog (string title, string message, string details = null, string image = null, MessageButtons buttons = MessageButtons.YesNo, Window parent = null)
 		{
 			using (Message dialog = new Message (title, null, string.IsNullOrEmpty (details) ? message : message + "\n\n" + details, image)) {
 				dialog.Buttons = buttons;
 				if (parent != null)
 					dialog.DialogControl.TransientFor = parent;
-				return (ResponseType) dialog.Run ();
+				return dialog.Run ();
 			}
 		}
 
@@ -103,7 +109,7 @@ namespace Warehouse.Presentation.Dialogs
 		{
 			using (Message dialog = new Message (title, icon, message, image)) {
 				dialog.Buttons = buttons;
-				return (ResponseType) dialog.Run ();
+				return dialog.Run ();
 			}
 		}
 	}
@@ -114,6 +120,16 @@ namespace Warehouse.Presentation.Dialogs
 			: base (title, icon, message, image)
 		{
 			Buttons = MessageButtons.OK | MessageButtons.Cancel;
+		}
+	}
+
+	/// <summary>A Yes/No question whose answer the user may ask to be remembered.</summary>
+	public class MessageYesNoRemember : Message
+	{
+		public MessageYesNoRemember (string title, string icon, string message, string image)
+			: base (title, icon, message, image)
+		{
+			Buttons = MessageButtons.YesNo | MessageButtons.Remember;
 		}
 	}
 
@@ -155,7 +171,7 @@ namespace Warehouse.Presentation.Dialogs
 		{
 			using (MessageError dialog = new MessageError (message, icon, severity, ex)) {
 				dialog.Buttons = buttons;
-				return (ResponseType) dialog.Run ();
+				return dialog.Run ();
 			}
 		}
 	}

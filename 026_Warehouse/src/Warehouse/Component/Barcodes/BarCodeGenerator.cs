@@ -10,8 +10,9 @@ using ZXing.OneD;
 using ZXing.QrCode;
 using ZXing.QrCode.Internal;
 using ZXing.Rendering;
+using FormatException = System.FormatException;
 
-namespace Warehouse.Component.Barcodes
+namespace Warehouse.Component
 {
 	/// <summary>
 	/// Builds the barcode image.
