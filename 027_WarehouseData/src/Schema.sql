@@ -1567,3 +1567,51 @@ CREATE TABLE label_symbols (
   UpdatedAt DATETIME NULL,
   UserId BIGINT NOT NULL DEFAULT 0
 );
+
+-- The gym: memberships, session passes, the weekly class schedule and the members' movements through the door.
+CREATE TABLE resv_memberships (
+  ID {AUTO_ID},
+  PartnerId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Periodicity INT NOT NULL DEFAULT 1,
+  StartDate DATETIME NULL,
+  PaidThrough DATETIME NULL,
+  Status INT NOT NULL DEFAULT 1,
+  Note TEXT NULL,
+  UserId BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  FrozenAt DATETIME NULL
+);
+
+CREATE TABLE resv_passes (
+  ID {AUTO_ID},
+  PartnerId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  TotalSessions INT NOT NULL DEFAULT 0,
+  UsedSessions INT NOT NULL DEFAULT 0,
+  PurchasedAt DATETIME NULL,
+  ExpiresAt DATETIME NULL,
+  Status INT NOT NULL DEFAULT 1,
+  SaleId BIGINT NULL,
+  UserId BIGINT NOT NULL DEFAULT 0,
+  Note TEXT NULL
+);
+
+CREATE TABLE resv_class_schedules (
+  ID {AUTO_ID},
+  ResourceId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  DayOfWeek INT NOT NULL DEFAULT 0,
+  StartMinutes INT NOT NULL DEFAULT 0,
+  DurationMinutes INT NOT NULL DEFAULT 60,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE resv_checkins (
+  ID {AUTO_ID},
+  PartnerId BIGINT NOT NULL DEFAULT 0,
+  MembershipId BIGINT NULL,
+  At DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0,
+  Note TEXT NULL
+);

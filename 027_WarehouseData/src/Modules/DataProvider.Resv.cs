@@ -78,4 +78,24 @@ public abstract partial class DataProvider
         GetEntities<T>("resv_folio_charges", "BookingId = @id", "At, ID", new DbParam("id", bookingId));
 
     public void DeleteResvFolioCharge(long id) => DeleteEntity("resv_folio_charges", id);
+
+    public void AddUpdateResvMembership<T>(T membership) => SaveEntity("resv_memberships", membership);
+
+    public LazyListModel<T> GetAllResvMemberships<T>() => GetEntities<T>("resv_memberships", null, "PartnerId, CreatedAt, ID");
+
+    public void AddUpdateResvPass<T>(T pass) => SaveEntity("resv_passes", pass);
+
+    public LazyListModel<T> GetAllResvPasses<T>() => GetEntities<T>("resv_passes", null, "PartnerId, PurchasedAt, ID");
+
+    public void AddUpdateResvClassSchedule<T>(T schedule) => SaveEntity("resv_class_schedules", schedule);
+
+    public LazyListModel<T> GetAllResvClassSchedules<T>() => GetEntities<T>("resv_class_schedules", null, "DayOfWeek, StartMinutes, ID");
+
+    public void DeleteResvClassSchedule(long id) => DeleteEntity("resv_class_schedules", id);
+
+    public void AddUpdateResvCheckIn<T>(T checkIn) => SaveEntity("resv_checkins", checkIn);
+
+    /// <summary>The movements at or after <paramref name="from"/> and before <paramref name="to"/>, in their order.</summary>
+    public LazyListModel<T> GetResvCheckIns<T>(DateTime from, DateTime to) =>
+        GetEntities<T>("resv_checkins", "At >= @from AND At < @to", "At, ID", new DbParam("from", from), new DbParam("to", to));
 }
