@@ -50,9 +50,17 @@ namespace Warehouse.Component.ListView
             internal set { parentListView = value; }
         }
 
-        public event EventHandler<CellKeyPressEventArgs> KeyPressEvent;
-        public event EventHandler<CellButtonPressEventArgs> ButtonPressEvent;
+        public event CellKeyPressEventHandler KeyPressEvent;
+        public event CellButtonPressEventHandler ButtonPressEvent;
         public event EventHandler<CellEditEndEventArgs> CellEditEnd;
+
+        /// <summary>
+        /// Asked before the edit moves on from a cell of this column (row, key); true when the
+        /// handler moved it itself.
+        /// </summary>
+        public event Func<int, Gdk.Key, bool> EditNext;
+
+        internal bool OnEditNext (int row, Gdk.Key key) => EditNext?.Invoke (row, key) ?? false;
 
         internal void OnKeyPress (CellKeyPressEventArgs args) => KeyPressEvent?.Invoke (this, args);
 
