@@ -1993,3 +1993,12 @@ CREATE TABLE resv_checkins (
   UserId BIGINT NOT NULL DEFAULT 0,
   Note TEXT NULL
 );
+
+-- The types of cash book entries.
+CREATE TABLE cashbooktypes (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  Name2 VARCHAR(255) NULL,
+  BaseType INT NOT NULL DEFAULT 0,
+  TypeOption INT NOT NULL DEFAULT 0
+);
