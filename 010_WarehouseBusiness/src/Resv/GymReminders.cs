@@ -344,7 +344,7 @@ public static class GymReminders
     private static string Replace(string text, string placeholder, string value)
     {
         // Placeholders match in any letter case, so {name} and {NAME} are filled as well.
-        return text.Replace(placeholder, value, StringComparison.OrdinalIgnoreCase);
+        return System.Text.RegularExpressions.Regex.Replace(text, System.Text.RegularExpressions.Regex.Escape(placeholder), (value ?? string.Empty).Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
     }
 }
 
