@@ -3,6 +3,7 @@ using System.Linq;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Hr;
 using Warehouse.Business.Resv;
+using Warehouse.Data;
 
 namespace Warehouse.Business.Biometrics
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Hr;
 using Warehouse.Business.Resv;
 
 namespace Warehouse.Business.Biometrics
