@@ -1920,31 +1920,8 @@ CREATE TABLE resv_folio_charges (
   UserId BIGINT NOT NULL DEFAULT 0,
   Note VARCHAR(255) NULL
 );
-
-
 -- Labels
 -- The label templates and the symbols (images) the labels print.
-CREATE TABLE label_templates (
-  ID {AUTO_ID},
-  Name VARCHAR(255) NULL,
-  Source INT NOT NULL DEFAULT 0,
-  Width DOUBLE NOT NULL DEFAULT 0,
-  Height DOUBLE NOT NULL DEFAULT 0,
-  Definition TEXT NULL,
-  IsActive INT NOT NULL DEFAULT 1,
-  UpdatedAt DATETIME NULL,
-  UserId BIGINT NOT NULL DEFAULT 0
-);
-
-CREATE TABLE label_symbols (
-  ID {AUTO_ID},
-  Name VARCHAR(255) NULL,
-  FileName VARCHAR(255) NULL,
-  Format VARCHAR(50) NULL,
-  Data LONGBLOB NULL,
-  UpdatedAt DATETIME NULL,
-  UserId BIGINT NOT NULL DEFAULT 0
-);
 
 -- The gym: memberships, session passes, the weekly class schedule and the members' movements through the door.
 CREATE TABLE resv_memberships (
