@@ -234,6 +234,14 @@ namespace Warehouse.Tests
             Assert.Equal ("ex", lookup.ObjectToString (new CellPosition (1, 0), "x"));
             Assert.Equal ("y", lookup.ObjectToString (new CellPosition (1, 1), "y"));
             Assert.Equal ("1:b", name.ObjectToString (new CellPosition (0, 1), "b"));
+            var date = new CellTextDate ("Name");
+            var day = new DateTime (2024, 3, 5);
+            Assert.Equal (string.Empty, date.ObjectToString (CellPosition.Empty, DateTime.MinValue));
+            Assert.Equal (day, date.ParseObject (date.ObjectToString (CellPosition.Empty, day)));
+            Assert.Equal (DateTime.MinValue, date.ParseObject ("no date"));
+            var number = new CellTextDocumentNumber ("Name");
+            Assert.Equal ("0000000012", number.ObjectToString (CellPosition.Empty, 12L));
+            Assert.Equal (12L, number.ParseObject ("0000000012"));
 
             listView.CellStyleProvider = (s, e) => e.Style = new PangoStyle { Bold = ((Row) e.RowObject).Name == "b" };
             lookup.CellStyleProvider = (s, e) => e.Style = new PangoStyle { Italic = true };
@@ -272,6 +280,30 @@ namespace Warehouse.Tests
             }
             Assert.Equal (new [] { "bg-BG", "de" }, ComponentHelper.GetAvailableLocales ("pkg", folder).Select (c => c.Name));
             Assert.Empty (ComponentHelper.GetAvailableLocales ("pkg", Path.Combine (folder, "none")));
+        }
+
+        [Fact]
+        public void TouchFriendlyGrowsEachWidgetOnceAndSkipsDisabledOnes ()
+        {
+            var label = new Label ("text");
+            var kept = new Label ("kept");
+            var settings = new VBox { kept };
+            var button = new Button ("ok");
+            var box = new VBox { label, settings, button };
+            var window = new Window ("touch") { box };
+            window.ShowAll ();
+            ComponentHelper.DisableTouchFriendly (settings);
+            int size = label.Style.FontDescription.Size;
+
+            ComponentHelper.MakeTouchFriendly (box);
+            ComponentHelper.MakeTouchFriendly (box);
+            while (Application.EventsPending ())
+                Application.RunIteration (false);
+            Assert.Equal ((int) (size * 1.3), label.Style.FontDescription.Size);
+            Assert.True (button.HeightRequest >= 40);
+            Assert.False (ComponentHelper.GetIsTouchFriendly (kept));
+            Assert.Equal (size, kept.Style.FontDescription.Size);
+            window.Destroy ();
         }
 
         private static Gdk.EventKey MakeKey (Gdk.Key key)
