@@ -601,4 +601,27 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    private class GoodsItem
+    {
+        public long Id { get; set; }
+        public string BarCode { get; set; }
+        public double RetailPrice { get; set; }
+        public bool Deleted { get; set; }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void ItemIsReadUnderItsPropertyNames(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.ExecuteNonQuery("INSERT INTO goods (Name, BarCode1, PriceOut1, Deleted) VALUES ('Tea', '380', 2.5, 1)");
+            GoodsItem item = provider.GetItemById<GoodsItem>(1);
+            Assert.Equal((1L, "380", 2.5, true), (item.Id, item.BarCode, item.RetailPrice, item.Deleted));
+            Assert.Null(provider.GetItemById<GoodsItem>(2));
+        } finally {
+            Drop(provider);
+        }
+    }
 }
