@@ -6,6 +6,8 @@ using Gtk;
 
 namespace Warehouse.Component.ListView
 {
+    public delegate int ListViewRowHeightHandler (Widget container);
+
     /// <summary>
     /// A grid of rows from Model and the columns of ColumnController, drawn with Cairo. One cell
     /// has the focus (or one row, when CellsFucusable is off); arrow, page, Home and End keys move
@@ -64,6 +66,10 @@ namespace Warehouse.Component.ListView
         public bool AllowMultipleSelect { get; set; }
         public bool RulesHint { get; set; }
         public bool DisableEdit { get; set; }
+        /// <summary>
+        /// When set, a click on a cell leaves the focus and the selection to the ListView's owner.
+        /// </summary>
+        public bool ManualFocusChange { get; set; }
         /// <summary>
         /// When set, cells leave starting and ending edits to the ListView's owner.
         /// </summary>
@@ -359,6 +365,8 @@ namespace Warehouse.Component.ListView
                 return true;
             if (editedCell.IsValid && editedCell != cell)
                 EndCellEdit (EditedCellValue);
+            if (ManualFocusChange)
+                return true;
             FocusedCell = cell;
             if (AllowSelect) {
                 bool add = AllowMultipleSelect && (evnt.State & ModifierType.ControlMask) != 0;
@@ -385,10 +393,17 @@ namespace Warehouse.Component.ListView
 
         #region Layout and drawing
 
+        /// <summary>
+        /// Gives the height of the rows; without it a row is one line of text high.
+        /// </summary>
+        public ListViewRowHeightHandler RowHeightProvider { get; set; }
+
         private int RowHeight
         {
             get
             {
+                if (RowHeightProvider != null)
+                    return Math.Max (1, RowHeightProvider (this));
                 if (rowHeight == 0) {
                     using (var layout = new Pango.Layout (PangoContext)) {
                         layout.SetText ("W");
@@ -494,14 +509,14 @@ namespace Warehouse.Component.ListView
                 }
 
                 if (HeaderVisible)
-                    DrawLine (cr, layout, 0, widths, offsets, c => c.HeaderText);
+                    DrawLine (cr, layout, 0, widths, offsets, c => c.HeaderText, c => c.HeaderCell);
                 if (FooterVisible)
-                    DrawLine (cr, layout, height - FooterHeight, widths, offsets, c => c.FooterText);
+                    DrawLine (cr, layout, height - FooterHeight, widths, offsets, c => c.FooterText, c => c.FooterCell);
             }
             return base.OnExposeEvent (evnt);
         }
 
-        private void DrawLine (Cairo.Context cr, Pango.Layout layout, int y, int [] widths, int [] offsets, Func<Column, string> text)
+        private void DrawLine (Cairo.Context cr, Pango.Layout layout, int y, int [] widths, int [] offsets, Func<Column, string> text, Func<Column, Cell> cell)
         {
             SetColor (cr, Style.Background (StateType.Active));
             cr.Rectangle (0, y, Allocation.Width, RowHeight);
@@ -511,6 +526,7 @@ namespace Warehouse.Component.ListView
                     continue;
                 layout.Width = (int) (Math.Max (widths [i] - 8, 1) * Pango.Scale.PangoScale);
                 layout.Ellipsize = Pango.EllipsizeMode.End;
+                layout.Alignment = (cell (columnController [i]) as CellText)?.Alignment ?? Pango.Alignment.Left;
                 layout.SetText (text (columnController [i]) ?? string.Empty);
                 SetColor (cr, Style.Foreground (StateType.Normal));
                 cr.MoveTo (offsets [i] + 4, y + 4);
