@@ -27,6 +27,8 @@ namespace Warehouse.Business.Entities
 		public int Type { get; set; }
 		public long GroupId { get; set; } = 1;
 		public bool Deleted { get; set; }
+		/// <summary>A quantity of the item that a list of items was read with, such as what a location holds; not kept with the item.</summary>
+		public double Quantity { get; set; }
 		/// <summary>Names the item to other databases, so that an import finds it again.</summary>
 		public string Guid { get; set; } = System.Guid.NewGuid ().ToString ();
 
