@@ -624,4 +624,32 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    private class Fruit
+    {
+        public string Name { get; set; }
+        public int Code { get; set; }
+    }
+
+    [Fact]
+    public void BindingListModelShowsTheItemsMatchingEveryWordInTheOrderAsked()
+    {
+        var source = new List<Fruit> { new Fruit { Name = "Red apple", Code = 1 }, new Fruit { Name = "Green apple", Code = 2 }, new Fruit { Name = "Red plum", Code = 3 } };
+        var model = new Warehouse.Data.Model.BindingListModel<Fruit>(source, true);
+        model.FilterProperties.Add("Name");
+        model.SetFilter("apple RED");
+        Assert.Equal(new[] { 1 }, model.Select(f => f.Code));
+
+        model.SetFilter("red");
+        model.Sort("Code", SortDirection.Descending);
+        Assert.Equal(new[] { 3, 1 }, model.Select(f => f.Code));
+
+        model.Add(new Fruit { Name = "Red currant", Code = 4 });
+        Assert.Equal(4, source.Count);
+        Assert.Equal(new[] { 4, 3, 1 }, model.Select(f => f.Code));
+
+        model.CustomFilterMatch = (fruit, words, properties) => fruit.Code % 2 == 0;
+        model.SetFilter("red");
+        Assert.Equal(new[] { 4, 2 }, model.Select(f => f.Code));
+    }
 }
