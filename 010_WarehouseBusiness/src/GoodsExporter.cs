@@ -134,7 +134,7 @@ namespace Warehouse.Business
                     			g.Name+";"+
                     			g.MUnit+";"+
                     			g.TradePrice.ToString()+";"+
-                    			g.RegularPrice.ToString()+";"+
+                    			g.RetailPrice.ToString()+";"+
                    		 		g.GroupId.ToString()+";"+
                     			g.Guid;
                    	sw.WriteLine(str);
@@ -230,7 +230,7 @@ namespace Warehouse.Business
                     node.AppendChild(b);
 
                     XmlNode c=doc1.CreateElement("RegularPrice");
-                    string rg=g.RegularPrice.ToString();
+                    string rg=g.RetailPrice.ToString();
                     c.InnerText=rg;
                     node.AppendChild(c);
 
