@@ -926,12 +926,12 @@ namespace Warehouse.DocumentDesigner
 			// placement.
 			switch (parent.ChildDistribution)
 			{
-			case ObjectStyle.ChildDistribution.Vertical:
+			case ObjectStyle.ChildDistribution.TopToBottom:
 				newItem.Style.RelativeWidth = 100;
 				newItem.Style.Height = 50;
 				break;
 
-			case ObjectStyle.ChildDistribution.Horizontal:
+			case ObjectStyle.ChildDistribution.LeftToRight:
 				newItem.Style.Width = 50;
 				newItem.Style.RelativeHeight = 100;
 				break;

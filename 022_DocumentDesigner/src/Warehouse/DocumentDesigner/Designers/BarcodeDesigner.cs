@@ -69,7 +69,7 @@ namespace Warehouse.DocumentDesigner.Designers
 			// added in SetSizeOnError.
 			RectangleD r=new RectangleD(new Cairo.PointD(contStart.X,contStart.Y+visSize.Height/2-10),visSize);
 			ObjectFont errorFont=new ObjectFont { Size=14,Bold=true };
-			DocumentHelper.DrawingProvider.DrawString(r,errorText,Colors.Red,errorFont,System.Drawing.StringTrimming.None,HorizontalAlignment.Center,true);
+			DocumentHelper.DrawingProvider.DrawString(r,errorText,Colors.Red,errorFont,TextTrimming.None,HorizontalAlignment.Center,true);
 		}
 		#region IDesignable Members
 		public string Name {
