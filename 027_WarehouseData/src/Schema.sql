@@ -1228,7 +1228,7 @@ CREATE TABLE acc_bank_statements (
   DateFrom DATETIME NULL,
   DateTo DATETIME NULL,
   ClosingBalance DOUBLE NOT NULL DEFAULT 0,
-  Status INT NOT NULL DEFAULT 0,
+  StatusValue INT NOT NULL DEFAULT 0,
   CreatedAt DATETIME NULL
 );
 
@@ -1267,10 +1267,6 @@ CREATE TABLE acc_payment_type_accounts (
   PaymentTypeID BIGINT NOT NULL DEFAULT 0,
   AccountID BIGINT NOT NULL DEFAULT 0
 );
--- Documents
--- The printable document templates, their columns named after the templates' fields.
--- Manufacturing
--- Work centres, work orders with their lines and steps, shop-floor time, quality, planning, MRP runs and lot genealogy, the columns named after their fields.
 
 -- What the handheld sales terminals work with: info cards, cash registers, terminals, projects, operators and goods prices.
 
@@ -1923,4 +1919,86 @@ CREATE TABLE resv_folio_charges (
   At DATETIME NULL,
   UserId BIGINT NOT NULL DEFAULT 0,
   Note VARCHAR(255) NULL
+);
+-- Labels
+-- The label templates and the symbols (images) the labels print.
+
+-- The gym: memberships, session passes, the weekly class schedule and the members' movements through the door.
+CREATE TABLE resv_memberships (
+  ID {AUTO_ID},
+  PartnerId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  Periodicity INT NOT NULL DEFAULT 1,
+  StartDate DATETIME NULL,
+  PaidThrough DATETIME NULL,
+  Status INT NOT NULL DEFAULT 1,
+  Note TEXT NULL,
+  UserId BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  FrozenAt DATETIME NULL
+);
+
+CREATE TABLE resv_passes (
+  ID {AUTO_ID},
+  PartnerId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  TotalSessions INT NOT NULL DEFAULT 0,
+  UsedSessions INT NOT NULL DEFAULT 0,
+  PurchasedAt DATETIME NULL,
+  ExpiresAt DATETIME NULL,
+  Status INT NOT NULL DEFAULT 1,
+  SaleId BIGINT NULL,
+  UserId BIGINT NOT NULL DEFAULT 0,
+  Note TEXT NULL
+);
+
+CREATE TABLE resv_class_schedules (
+  ID {AUTO_ID},
+  ResourceId BIGINT NOT NULL DEFAULT 0,
+  ItemId BIGINT NOT NULL DEFAULT 0,
+  DayOfWeek INT NOT NULL DEFAULT 0,
+  StartMinutes INT NOT NULL DEFAULT 0,
+  DurationMinutes INT NOT NULL DEFAULT 60,
+  IsActive INT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE resv_checkins (
+  ID {AUTO_ID},
+  PartnerId BIGINT NOT NULL DEFAULT 0,
+  MembershipId BIGINT NULL,
+  At DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0,
+  Note TEXT NULL
+);
+
+-- The types of cash book entries.
+CREATE TABLE cashbooktypes (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  Name2 VARCHAR(255) NULL,
+  BaseType INT NOT NULL DEFAULT 0,
+  TypeOption INT NOT NULL DEFAULT 0
+);
+
+-- Label templates and the symbols printed on labels.
+CREATE TABLE label_symbols (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  FileName VARCHAR(255) NULL,
+  Format VARCHAR(50) NULL,
+  Data LONGBLOB NULL,
+  UpdatedAt DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE label_templates (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  Source INT NOT NULL DEFAULT 0,
+  Width DOUBLE NOT NULL DEFAULT 0,
+  Height DOUBLE NOT NULL DEFAULT 0,
+  Definition MEDIUMTEXT NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  UpdatedAt DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0
 );

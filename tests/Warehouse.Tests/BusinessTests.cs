@@ -151,6 +151,10 @@ namespace Warehouse.Tests
 			Assert.Equal ("3800003", loaded.BarCode3);
 			Assert.Equal (PriceGroup.WholesalePrice, Partner.GetByName ("O'Hara Ltd").PriceGroup);
 			Assert.Equal (2, Partner.GetAll ().Count);
+			new Kassa { Code = "K1", Name = "Till 1", Fiscal = 1 }.CommitChanges ();
+			Assert.Equal (("Till 1", (byte) 1), (Kassa.GetByCode ("K1").Name, Kassa.GetByCode ("K1").Fiscal));
+			Assert.Equal (PriceGroup.WholesalePrice, new Sale { PartnerId = partner.Id }.GetPriceGroup ());
+			Assert.Equal (PriceGroup.PriceGroup1, Operation.GetPriceGroup (PriceGroup.RetailPrice, PriceGroup.PriceGroup1));
 		}
 
 		[Theory, MemberData (nameof (Providers))]
@@ -182,6 +186,7 @@ namespace Warehouse.Tests
 			Assert.Null (Purchase.GetById (sale.Id));
 			Assert.Equal (6.1, Assert.Single (Payment.GetForOperation (loaded, PaymentMode.Paid)).Quantity);
 			Assert.Equal (7, Item.GetAvailability (coffee.Id, Location.DefaultId));
+			Assert.Equal (1.5, coffee.GetPriceWithVAT (coffee.RetailPrice, PriceType.Sale));
 			Assert.Equal (-2, Item.GetAvailability (tea.Id, Location.DefaultId, 1));
 
 			loaded.Details.RemoveAt (1);

@@ -10,13 +10,6 @@ using Xunit;
 
 namespace Warehouse.Tests
 {
-    // The add-in engine hooks every assembly load while it starts, so it starts with no other test running.
-    [CollectionDefinition ("AddinHost", DisableParallelization = true)]
-    public class AddinHostCollection
-    {
-    }
-
-    [Collection ("AddinHost")]
     public class DevicesTests
     {
         // Mono's serial port sets the modem lines when it opens, which a pseudo-terminal refuses,
@@ -32,6 +25,7 @@ namespace Warehouse.Tests
                 Assert.Contains ("Obrarix OD-3", models);
                 Assert.Contains ("OBRARIX Omni", models);
                 Assert.Contains ("Fiscal memory and printer", models);
+                Assert.Contains ("OBRARIX", models);
 
                 IAddinDriver display = drivers.Single (d => d.GetSupportedDevices ().Any (i => i.Model == "EAMp rev 3.03.03"));
                 Assert.Equal (3, display.GetSupportedDevices ().Length);

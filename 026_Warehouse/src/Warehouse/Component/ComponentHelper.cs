@@ -35,6 +35,11 @@ namespace Warehouse.Component
             }
         }
 
+        /// <summary>
+        /// The program's windows on screen (pop-ups aside).
+        /// </summary>
+        public static IList<Window> Windows => Window.ListToplevels ().Where (w => w.Visible && w.Type == WindowType.Toplevel).ToList ();
+
         public static void PushModal (Window window)
         {
             modalWindows.Add (window);
@@ -296,7 +301,12 @@ namespace Warehouse.Component
         /// </summary>
         public static uint SafeTimeout (Action action, int msDelay)
         {
-            return GLib.Timeout.Add ((uint) msDelay, () => {
+            return SafeTimeout (action, (uint) msDelay);
+        }
+
+        public static uint SafeTimeout (Action action, uint msDelay)
+        {
+            return GLib.Timeout.Add (msDelay, () => {
                 Run (action);
                 return false;
             });
