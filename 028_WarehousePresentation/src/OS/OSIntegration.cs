@@ -1,4 +1,7 @@
 using System;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Component;
 
 namespace Warehouse.Presentation.OS
 {
@@ -21,6 +24,52 @@ namespace Warehouse.Presentation.OS
 		public MenuItemBase CreateSeparator (string name)
 		{
 			return new MenuItemBase (name, null, true, null);
+		}
+
+		/// <summary>Asks for an existing file; false when the user cancels.</summary>
+		public bool ChooseFileForOpen (string title, string folder, out string fileName, params FileChooserFilter [] filters)
+		{
+			return ChooseFile (title, FileChooserAction.Open, folder, null, out fileName, filters);
+		}
+
+		/// <summary>Asks where to save a file, proposing <paramref name="defaultName"/>.</summary>
+		public bool ChooseFileForSave (string title, string folder, string defaultName, out string fileName, params FileChooserFilter [] filters)
+		{
+			return ChooseFile (title, FileChooserAction.Save, folder, defaultName, out fileName, filters);
+		}
+
+		/// <summary>Asks for a folder; <paramref name="chosen"/> keeps its value when the user cancels.</summary>
+		public bool ChooseFolder (string title, string folder, ref string chosen)
+		{
+			string fileName;
+			if (!ChooseFile (title, FileChooserAction.SelectFolder, folder, null, out fileName))
+				return false;
+			chosen = fileName;
+			return true;
+		}
+
+		static bool ChooseFile (string title, FileChooserAction action, string folder, string defaultName, out string fileName, params FileChooserFilter [] filters)
+		{
+			fileName = null;
+			using (var dialog = new FileChooserDialog (title, ComponentHelper.TopWindow, action,
+				Translator.GetString ("Cancel"), ResponseType.Cancel, Translator.GetString ("OK"), ResponseType.Accept)) {
+				dialog.DoOverwriteConfirmation = action == FileChooserAction.Save;
+				if (!string.IsNullOrEmpty (folder) && System.IO.Directory.Exists (folder))
+					dialog.SetCurrentFolder (folder);
+				if (!string.IsNullOrEmpty (defaultName))
+					dialog.CurrentName = defaultName;
+				foreach (FileChooserFilter filter in filters ?? new FileChooserFilter [0]) {
+					var fileFilter = new FileFilter { Name = filter.Name };
+					foreach (string mask in filter.FileMasks ?? new string [0])
+						fileFilter.AddPattern (mask);
+					dialog.AddFilter (fileFilter);
+				}
+				bool chosen = dialog.Run () == (int) ResponseType.Accept;
+				if (chosen)
+					fileName = dialog.Filename;
+				dialog.Destroy ();
+				return chosen;
+			}
 		}
 	}
 }
