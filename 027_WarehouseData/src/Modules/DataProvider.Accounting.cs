@@ -358,6 +358,10 @@ public abstract partial class DataProvider
 
     #region Documents to post
 
+    /// <summary>A payment as a tender: the method of its payment type, the type and the amount.</summary>
+    private const string TenderSelect = @"SELECT COALESCE(t.PaymentMethod, 0) AS PaymentMethod, p.Type AS PaymentTypeId, p.Qtty AS Amount
+        FROM payments p LEFT JOIN paymenttypes t ON t.ID = p.Type";
+
     /// <summary>Whether a posting source type is money settled against documents rather than a document of stock.</summary>
     private static int SettledOperType(int operType) =>
         operType == PostingSourceTypes.SaleSettlement ? (int) OperationType.Sale :
@@ -368,7 +372,7 @@ public abstract partial class DataProvider
     /// were paid with. A stock document is valued at its purchase prices when it is a purchase
     /// and at its sale prices otherwise, the prices holding the VAT when
     /// <paramref name="vatIncluded"/>. A receipt for a sale (9002) or a payment for a purchase
-    /// (9001) is one payment, posted whole in its payment type, whose id stands for its method.
+    /// (9001) is one payment, posted whole in its payment type.
     /// </summary>
     public List<PostableDocument> GetPostableDocuments(int operType, DateTime dateFrom, DateTime dateTo, bool vatIncluded)
     {
@@ -379,8 +383,7 @@ public abstract partial class DataProvider
             documents = ExecuteList<PostableDocument>(@"SELECT ID AS Acct, PartnerID AS PartnerId, ObjectID AS LocationId, Date, Qtty AS Gross,
                 Qtty AS Net, 1 AS LineCount FROM payments WHERE OperType = @settled AND Date >= @from AND Date <= @to ORDER BY Date, ID", parameters);
             foreach (PostableDocument document in documents)
-                document.Tenders.AddRange(ExecuteList<TenderShare>(@"SELECT Type AS PaymentMethod, Type AS PaymentTypeId, Qtty AS Amount
-                    FROM payments WHERE ID = @id", new DbParam("id", document.Acct)));
+                document.Tenders.AddRange(ExecuteList<TenderShare>(TenderSelect + " WHERE p.ID = @id", new DbParam("id", document.Acct)));
             return documents;
         }
 
@@ -393,8 +396,7 @@ public abstract partial class DataProvider
             SUM(CASE WHEN PriceIn = 0 AND {price} = 0 THEN 1 ELSE 0 END) AS LinesWithoutCost
             FROM operations WHERE OperType = @type AND Date >= @from AND Date <= @to GROUP BY Acct ORDER BY Acct", parameters);
         foreach (PostableDocument document in documents)
-            document.Tenders.AddRange(ExecuteList<TenderShare>(@"SELECT Type AS PaymentMethod, Type AS PaymentTypeId, Qtty AS Amount
-                FROM payments WHERE OperType = @type AND Acct = @acct AND Qtty <> 0 ORDER BY ID",
+            document.Tenders.AddRange(ExecuteList<TenderShare>(TenderSelect + " WHERE p.OperType = @type AND p.Acct = @acct AND p.Qtty <> 0 ORDER BY p.ID",
                 new DbParam("type", operType), new DbParam("acct", document.Acct)));
         return documents;
     }
