@@ -139,7 +139,7 @@ namespace Warehouse.Tests
 		{
 			if (!ConnectNewDatabase (kind))
 				return;
-			var item = new Item { Code = "A1", BarCode = "3800001", Name = "Coffee", MUnit = "pcs", Cost = 0.5, RetailPrice = 1.2 }.CommitChanges ();
+			var item = new Item { Code = "A1", BarCode = "3800001", BarCode3 = "3800003", Name = "Coffee", MUnit = "pcs", Cost = 0.5, RetailPrice = 1.2 }.CommitChanges ();
 			var partner = new Partner { Name = "O'Hara Ltd", City = "Sofia", PriceGroup = PriceGroup.WholesalePrice }.CommitChanges ();
 			item.RetailPrice = 1.5;
 			item.CommitChanges ();
@@ -148,8 +148,13 @@ namespace Warehouse.Tests
 			Item loaded = Item.Cache.GetById (item.Id);
 			Assert.Equal (("A1", "Coffee", "pcs", 0.5, 1.5), (loaded.Code, loaded.Name, loaded.MUnit, loaded.Cost, loaded.RetailPrice));
 			Assert.Equal (item.Id, Item.GetByBarCode ("3800001").Id);
+			Assert.Equal ("3800003", loaded.BarCode3);
 			Assert.Equal (PriceGroup.WholesalePrice, Partner.GetByName ("O'Hara Ltd").PriceGroup);
 			Assert.Equal (2, Partner.GetAll ().Count);
+			new Kassa { Code = "K1", Name = "Till 1", Fiscal = 1 }.CommitChanges ();
+			Assert.Equal (("Till 1", (byte) 1), (Kassa.GetByCode ("K1").Name, Kassa.GetByCode ("K1").Fiscal));
+			Assert.Equal (PriceGroup.WholesalePrice, new Sale { PartnerId = partner.Id }.GetPriceGroup ());
+			Assert.Equal (PriceGroup.PriceGroup1, Operation.GetPriceGroup (PriceGroup.RetailPrice, PriceGroup.PriceGroup1));
 		}
 
 		[Theory, MemberData (nameof (Providers))]
@@ -180,6 +185,9 @@ namespace Warehouse.Tests
 			Assert.Equal (5, Purchase.GetById (purchase.Id).Total);
 			Assert.Null (Purchase.GetById (sale.Id));
 			Assert.Equal (6.1, Assert.Single (Payment.GetForOperation (loaded, PaymentMode.Paid)).Quantity);
+			Assert.Equal (7, Item.GetAvailability (coffee.Id, Location.DefaultId));
+			Assert.Equal (1.5, coffee.GetPriceWithVAT (coffee.RetailPrice, PriceType.Sale));
+			Assert.Equal (-2, Item.GetAvailability (tea.Id, Location.DefaultId, 1));
 
 			loaded.Details.RemoveAt (1);
 			loaded.Commit ();
@@ -287,7 +295,7 @@ namespace Warehouse.Tests
 			ShiftSettingsGlobalDB.SetCashbookRegister (3, 8);
 			ShiftSettingsGlobalDB.SetCashbookRegister (2, 0);
 
-			ShiftSettingsGlobalDB loaded = ShiftSettingsGlobalDB.CurrentProfile (true);
+			ShiftSettingsGlobalDB loaded = ShiftSettingsGlobalDB.CurrentProfile (forceReload: true);
 			Assert.Equal (new Dictionary<long, long> { { 3, 8 } }, loaded.PaymentsTypeCashBookEntity);
 			Assert.Single (CustomConfig.Get (ShiftSettingsGlobalDB.DEFAULT_CATEGORY_NAME));
 		}
