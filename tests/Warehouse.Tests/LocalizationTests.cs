@@ -1,0 +1,44 @@
+using System.Globalization;
+using System.IO;
+using NGettext;
+using Warehouse.Business.Localization;
+using Xunit;
+
+/// <summary>A translation catalog as the editor saves it compiles to a .mo that gettext reads back.</summary>
+public class LocalizationTests
+{
+    [Fact]
+    public void EditedCatalogCompilesToMoThatGettextReads()
+    {
+        PoFile po = PoFile.Parse(new StringReader(@"msgid """"
+msgstr ""Content-Type: text/plain; charset=UTF-8\n""
+
+msgid ""Save""
+msgstr ""Speichern""
+
+msgctxt ""Menu""
+msgid ""File""
+msgstr ""Datei""
+
+#, fuzzy
+msgid ""Close""
+msgstr ""Schließen""
+
+msgid ""Line\nbreak""
+msgstr ""Zeilen\numbruch""
+"));
+        po.GetOrAdd(null, "Open").MsgStr = "Öffnen";
+
+        var mo = new MemoryStream();
+        MoWriter.Write(mo, po.Entries);
+        mo.Position = 0;
+        var catalog = new Catalog(mo, new CultureInfo("de-DE"));
+
+        Assert.Equal("Speichern", catalog.GetString("Save"));
+        Assert.Equal("Öffnen", catalog.GetString("Open"));
+        Assert.Equal("Datei", catalog.GetParticularString("Menu", "File"));
+        Assert.Equal("Zeilen\numbruch", catalog.GetString("Line\nbreak"));
+        // A fuzzy entry is not used at runtime.
+        Assert.Equal("Close", catalog.GetString("Close"));
+    }
+}
