@@ -1228,7 +1228,7 @@ CREATE TABLE acc_bank_statements (
   DateFrom DATETIME NULL,
   DateTo DATETIME NULL,
   ClosingBalance DOUBLE NOT NULL DEFAULT 0,
-  Status INT NOT NULL DEFAULT 0,
+  StatusValue INT NOT NULL DEFAULT 0,
   CreatedAt DATETIME NULL
 );
 
@@ -1920,31 +1920,8 @@ CREATE TABLE resv_folio_charges (
   UserId BIGINT NOT NULL DEFAULT 0,
   Note VARCHAR(255) NULL
 );
-
-
 -- Labels
 -- The label templates and the symbols (images) the labels print.
-CREATE TABLE label_templates (
-  ID {AUTO_ID},
-  Name VARCHAR(255) NULL,
-  Source INT NOT NULL DEFAULT 0,
-  Width DOUBLE NOT NULL DEFAULT 0,
-  Height DOUBLE NOT NULL DEFAULT 0,
-  Definition TEXT NULL,
-  IsActive INT NOT NULL DEFAULT 1,
-  UpdatedAt DATETIME NULL,
-  UserId BIGINT NOT NULL DEFAULT 0
-);
-
-CREATE TABLE label_symbols (
-  ID {AUTO_ID},
-  Name VARCHAR(255) NULL,
-  FileName VARCHAR(255) NULL,
-  Format VARCHAR(50) NULL,
-  Data LONGBLOB NULL,
-  UpdatedAt DATETIME NULL,
-  UserId BIGINT NOT NULL DEFAULT 0
-);
 
 -- The gym: memberships, session passes, the weekly class schedule and the members' movements through the door.
 CREATE TABLE resv_memberships (
@@ -2001,4 +1978,27 @@ CREATE TABLE cashbooktypes (
   Name2 VARCHAR(255) NULL,
   BaseType INT NOT NULL DEFAULT 0,
   TypeOption INT NOT NULL DEFAULT 0
+);
+
+-- Label templates and the symbols printed on labels.
+CREATE TABLE label_symbols (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  FileName VARCHAR(255) NULL,
+  Format VARCHAR(50) NULL,
+  Data LONGBLOB NULL,
+  UpdatedAt DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE label_templates (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NULL,
+  Source INT NOT NULL DEFAULT 0,
+  Width DOUBLE NOT NULL DEFAULT 0,
+  Height DOUBLE NOT NULL DEFAULT 0,
+  Definition MEDIUMTEXT NULL,
+  IsActive INT NOT NULL DEFAULT 0,
+  UpdatedAt DATETIME NULL,
+  UserId BIGINT NOT NULL DEFAULT 0
 );

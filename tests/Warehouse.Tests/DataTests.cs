@@ -521,4 +521,44 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    private class LabelLayout
+    {
+        [DbColumn(DataField.LabelTemplate__Id)] public long Id { get; set; } = -1;
+        [DbColumn(DataField.LabelTemplate__Name, 255)] public string Name { get; set; }
+        [DbColumn(DataField.LabelTemplate__IsActive)] public bool IsActive { get; set; }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void InactiveLabelTemplatesAreListedOnlyWhenAskedFor(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.AddUpdateLabelTemplate(new LabelLayout { Name = "Shelf", IsActive = true });
+            provider.AddUpdateLabelTemplate(new LabelLayout { Name = "Old", IsActive = false });
+            Assert.Equal(new[] { "Shelf" }, provider.GetAllLabelTemplates<LabelLayout>(false).Select(t => t.Name));
+            Assert.Equal(new[] { "Old", "Shelf" }, provider.GetAllLabelTemplates<LabelLayout>(true).Select(t => t.Name));
+        } finally {
+            Drop(provider);
+        }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void RestaurantSlipsAreNumberedOnceAndFoundForTheOpenOrder(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            Assert.Equal(new[] { "1", "2", "3" }, new[] { provider.GenerateNewRestaurantOrderId(), provider.GenerateNewRestaurantOrderId(), provider.GenerateNewRestaurantOrderId() });
+            const string line = "INSERT INTO operationstemp (OperType, Acct, PartnerID, ObjectID, OperatorID, OrderId) VALUES (33, @acct, 1, 2, 3, @order)";
+            provider.ExecuteNonQuery(line, new DbParam("acct", 9), new DbParam("order", "1"));
+            Assert.Null(provider.GetFirstRestaurantOrderId(1, 2, 3));
+            provider.ExecuteNonQuery(line, new DbParam("acct", 0), new DbParam("order", "3"));
+            Assert.Equal("3", provider.GetFirstRestaurantOrderId(1, 2, 3));
+            Assert.Null(provider.GetFirstRestaurantOrderId(1, 2, 4));
+        } finally {
+            Drop(provider);
+        }
+    }
 }
