@@ -43,6 +43,6 @@ public abstract partial class DataProvider
 {
     /// <summary>The good with the id, as T with the item's property names; null when there is none.</summary>
     public T GetItemById<T>(long id) => ExecuteObject<T>(@"SELECT ID AS Id, Code, BarCode1 AS BarCode, BarCode2, BarCode3, Name, Name2, Measure1 AS MUnit,
-            Ratio AS MUnitRatio, PriceIn AS Cost, PriceOut1 AS RetailPrice, TaxGroup AS VatGroupId, Type, GroupID AS GroupId, Deleted, Guid
+            Ratio AS MUnitRatio, PriceIn AS Cost, PriceOut2 AS RetailPrice, TaxGroup AS VatGroupId, Type, GroupID AS GroupId, Deleted, Guid
           FROM goods WHERE ID = @id", new DbParam("id", id));
 }

@@ -139,7 +139,8 @@ namespace Warehouse.Tests
 		{
 			if (!ConnectNewDatabase (kind))
 				return;
-			var item = new Item { Code = "A1", BarCode = "3800001", BarCode3 = "3800003", Name = "Coffee", MUnit = "pcs", Cost = 0.5, RetailPrice = 1.2 }.CommitChanges ();
+			var item = new Item { Code = "A1", BarCode = "3800001", BarCode3 = "3800003", Name = "Coffee", MUnit = "pcs", Cost = 0.5, RetailPrice = 1.2,
+				WholesalePrice = 1.1, PriceGroup1 = 1.0, PriceGroup8 = 0.9 }.CommitChanges ();
 			var partner = new Partner { Name = "O'Hara Ltd", City = "Sofia", PriceGroup = PriceGroup.WholesalePrice }.CommitChanges ();
 			item.RetailPrice = 1.5;
 			item.CommitChanges ();
@@ -149,6 +150,8 @@ namespace Warehouse.Tests
 			Assert.Equal (("A1", "Coffee", "pcs", 0.5, 1.5), (loaded.Code, loaded.Name, loaded.MUnit, loaded.Cost, loaded.RetailPrice));
 			Assert.Equal (item.Id, Item.GetByBarCode ("3800001").Id);
 			Assert.Equal ("3800003", loaded.BarCode3);
+			Assert.Equal ((1.5, 1.1, 1.0, 0.9), (loaded.GetPriceGroupPrice (PriceGroup.RetailPrice), loaded.GetPriceGroupPrice (PriceGroup.WholesalePrice),
+				loaded.GetPriceGroupPrice (PriceGroup.PriceGroup1), loaded.GetPriceGroupPrice (PriceGroup.PriceGroup8)));
 			Assert.Equal (PriceGroup.WholesalePrice, Partner.GetByName ("O'Hara Ltd").PriceGroup);
 			Assert.Equal (2, Partner.GetAll ().Count);
 			new Kassa { Code = "K1", Name = "Till 1", Fiscal = 1 }.CommitChanges ();

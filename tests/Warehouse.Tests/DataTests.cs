@@ -616,7 +616,7 @@ public class DataTests
         DataProvider provider = NewDatabase(kind);
         if (provider == null) return;
         try {
-            provider.ExecuteNonQuery("INSERT INTO goods (Name, BarCode1, PriceOut1, Deleted) VALUES ('Tea', '380', 2.5, 1)");
+            provider.ExecuteNonQuery("INSERT INTO goods (Name, BarCode1, PriceOut2, Deleted) VALUES ('Tea', '380', 2.5, 1)");
             GoodsItem item = provider.GetItemById<GoodsItem>(1);
             Assert.Equal((1L, "380", 2.5, true), (item.Id, item.BarCode, item.RetailPrice, item.Deleted));
             Assert.Null(provider.GetItemById<GoodsItem>(2));

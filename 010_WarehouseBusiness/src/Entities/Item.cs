@@ -9,7 +9,9 @@ namespace Warehouse.Business.Entities
 	{
 		private static readonly EntityTable<Item> table = new EntityTable<Item> ("goods",
 			"Code", "BarCode1=BarCode", "BarCode2", "BarCode3", "Name", "Name2", "Measure1=MUnit", "Ratio=MUnitRatio", "PriceIn=Cost",
-			"PriceOut1=RetailPrice", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted", "Guid");
+			"PriceOut1=WholesalePrice", "PriceOut2=RetailPrice", "PriceOut3=PriceGroup1", "PriceOut4=PriceGroup2",
+			"PriceOut5=PriceGroup3", "PriceOut6=PriceGroup4", "PriceOut7=PriceGroup5", "PriceOut8=PriceGroup6", "PriceOut9=PriceGroup7",
+			"PriceOut10=PriceGroup8", "Weight", "Volume", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted", "Guid");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
@@ -23,6 +25,19 @@ namespace Warehouse.Business.Entities
 		/// <summary>The purchase price.</summary>
 		public double Cost { get; set; }
 		public double RetailPrice { get; set; }
+		public double WholesalePrice { get; set; }
+		public double PriceGroup1 { get; set; }
+		public double PriceGroup2 { get; set; }
+		public double PriceGroup3 { get; set; }
+		public double PriceGroup4 { get; set; }
+		public double PriceGroup5 { get; set; }
+		public double PriceGroup6 { get; set; }
+		public double PriceGroup7 { get; set; }
+		public double PriceGroup8 { get; set; }
+		/// <summary>The weight of one unit.</summary>
+		public double Weight { get; set; }
+		/// <summary>The volume of one unit.</summary>
+		public double Volume { get; set; }
 		public long VatGroupId { get; set; } = VATGroup.DefaultVATGroupId;
 		public int Type { get; set; }
 		public long GroupId { get; set; } = 1;
@@ -70,6 +85,32 @@ namespace Warehouse.Business.Entities
 				return price;
 
 			return Currency.Round (price * (1 + (GetVATGroup ()?.VatValue ?? 0) / 100), priceType);
+		}
+
+		/// <summary>
+		/// The price the item sells at in the price group. No price rules are held here, so the
+		/// price with them applied is the group's price and the promotion stays unnamed.
+		/// </summary>
+		public double GetPriceGroupPrice (PriceGroup priceGroup, bool applyPriceRules = false, long partnerId = 0, long locationId = 0)
+		{
+			string promotionDescription = null;
+			return GetPriceGroupPrice (priceGroup, applyPriceRules, partnerId, locationId, ref promotionDescription);
+		}
+
+		public double GetPriceGroupPrice (PriceGroup priceGroup, bool applyPriceRules, long partnerId, long locationId, ref string promotionDescription)
+		{
+			switch (priceGroup) {
+			case PriceGroup.WholesalePrice: return WholesalePrice;
+			case PriceGroup.PriceGroup1: return PriceGroup1;
+			case PriceGroup.PriceGroup2: return PriceGroup2;
+			case PriceGroup.PriceGroup3: return PriceGroup3;
+			case PriceGroup.PriceGroup4: return PriceGroup4;
+			case PriceGroup.PriceGroup5: return PriceGroup5;
+			case PriceGroup.PriceGroup6: return PriceGroup6;
+			case PriceGroup.PriceGroup7: return PriceGroup7;
+			case PriceGroup.PriceGroup8: return PriceGroup8;
+			default: return RetailPrice;
+			}
 		}
 
 		public static List<Item> GetAll ()

@@ -18,7 +18,8 @@ namespace Warehouse.Business.Entities
 	{
 		private static readonly EntityTable<Payment> table = new EntityTable<Payment> ("payments",
 			"Acct=OperationId", "OperType=OperationType", "PartnerID=PartnerId", "ObjectID=LocationId", "Qtty=Quantity",
-			"Mode", "Sign", "Date", "EndDate", "UserID=UserId", "Type=TypeId", "TransactionNumber");
+			"Mode", "Sign", "Date", "EndDate", "UserID=UserId", "Type=TypeId", "TransactionNumber",
+			"CurrencyID=CurrencyId", "CurrencyRate");
 
 		public long Id { get; set; } = -1;
 		public long OperationId { get; set; } = -1;
@@ -36,6 +37,11 @@ namespace Warehouse.Business.Entities
 		/// <summary>The payment type: 1 is cash.</summary>
 		public int TypeId { get; set; } = 1;
 		public string TransactionNumber { get; set; }
+		/// <summary>The currency the amount was paid in, and its rate to the base currency then.</summary>
+		public long CurrencyId { get; set; } = 1;
+		public double CurrencyRate { get; set; } = 1;
+		/// <summary>The name of that currency, as the payment was made; not kept with the payment.</summary>
+		public string CurrencyName { get; set; }
 
 		public Payment ()
 		{
