@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Gtk;
 using Warehouse.Business.Geometry;
 using Warehouse.Component.Documenting;
@@ -72,6 +74,53 @@ namespace Warehouse.Tests
                 Assert.Equal (1, form.GetPageRows ());
             }
             Assert.Null (DocumentHelper.DrawingProvider);
+        }
+
+        // Measures every character 10 wide and 10 high, and keeps what is drawn where.
+        private class DrawnText : IDrawingProvider
+        {
+            public readonly List<(RectangleD rect, string text)> Drawn = new List<(RectangleD, string)> ();
+            public SizeD MeasureString (string text, ObjectFont font) => new SizeD (10 * text.Length, 10);
+            public void DrawString (RectangleD rect, string text, Warehouse.Component.ColorD color, ObjectFont font, TextTrimming trimming, HorizontalAlignment alignment, bool wrap, bool clip) => Drawn.Add ((rect, text));
+        }
+
+        [Fact]
+        public void TemplateFormShowsItsFieldsWithHeaderAndFooterOnEveryPage ()
+        {
+            var root = XElement.Parse (@"<Form formName='Invoice'>
+                <Section type='PageHeader'><TextBox sourceField='title' style='height:20'/></Section>
+                <Section style='vpadding:5'><TextBox sourceField='total' sourceFormat='totalFormat' style='hpadding:3'/></Section>
+                <Section type='PageBreak'/>
+                <Section><HBox><TextBox text='left'/><TextBox text='right' style='width:50'/></HBox></Section>
+                <Section type='PageFooter'><TextBox sourceFormat='pageFormat' sourceField='%CurrentPage%'/></Section>
+              </Form>");
+            var fields = new BindableFieldsContainer { ["title"] = "Invoice 7", ["total"] = 12, ["totalFormat"] = "Total: {0}", ["pageFormat"] = "Page {0}" };
+            var drawn = new DrawnText ();
+            DocumentHelper.DrawingProvider = drawn;
+            try {
+                Form form = DocumentHelper.FormObjectCreator.CreateForm (root, fields);
+                form.PageWidth = 200;
+                form.PageHeight = 100;
+                Assert.Equal ("Invoice", form.FormName);
+                Assert.Equal (2, form.GetPageRows ());
+
+                form.Draw (0, new PointD ());
+                Assert.Equal (new [] { "Invoice 7", "Total: 12", "Page 1" }, drawn.Drawn.ConvertAll (d => d.text));
+                // the body's text box sits under the header, inside its section's and its own paddings
+                Assert.Equal (3, drawn.Drawn [1].rect.X);
+                Assert.Equal (25, drawn.Drawn [1].rect.Y);
+                // the footer sits at the bottom of the page
+                Assert.Equal (90, drawn.Drawn [2].rect.Y);
+
+                drawn.Drawn.Clear ();
+                form.Draw (1, new PointD ());
+                Assert.Equal (new [] { "Invoice 7", "left", "right", "Page 2" }, drawn.Drawn.ConvertAll (d => d.text));
+                // the box without a width takes what the fixed one leaves
+                Assert.Equal (150, drawn.Drawn [1].rect.Width);
+                Assert.Equal (150, drawn.Drawn [2].rect.X);
+            } finally {
+                DocumentHelper.DrawingProvider = null;
+            }
         }
     }
 }

@@ -13,5 +13,8 @@ namespace Warehouse.Component.Documenting
 	{
 		/// <summary>The surface form objects draw on now; a DrawingProviderCairo sets it while it lives.</summary>
 		public static IDrawingProvider DrawingProvider { get; set; }
+
+		/// <summary>Makes form objects from templates.</summary>
+		public static FormObjectCreator FormObjectCreator { get; set; } = new FormObjectCreator ();
 	}
 }

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using Warehouse.Business.Geometry;
 using Warehouse.Data.DataBinding;
 
@@ -11,10 +13,33 @@ namespace Warehouse.Component.Documenting
 
 		public ObjectStyle.ChildDistribution ChildDistribution { get; set; } = ObjectStyle.ChildDistribution.TopToBottom;
 
+		protected FormDrawableContainer ()
+		{
+		}
+
+		/// <summary>Makes the objects of the template element's children, through DocumentHelper.FormObjectCreator.</summary>
+		protected FormDrawableContainer (XElement element, BindableFieldsContainer fields) : base (element)
+		{
+			foreach (XElement child in element.Elements ()) {
+				FormObject formObject = DocumentHelper.FormObjectCreator.CreateObject (child, fields);
+				if (formObject != null)
+					Add (formObject);
+			}
+		}
+
 		public void Add (FormObject child)
 		{
 			child.Parent = this;
 			Children.Add (child);
+		}
+
+		protected FormDrawableContainer CloneInto (FormDrawableContainer clone)
+		{
+			clone.Style = Style.Clone ();
+			clone.ChildDistribution = ChildDistribution;
+			foreach (FormObject child in Children)
+				clone.Add ((FormObject) child.Clone ());
+			return clone;
 		}
 
 		public override void QueueCalculateDown (bool children = false)
@@ -39,7 +64,7 @@ namespace Warehouse.Component.Documenting
 			QueueAllocateDown (true);
 		}
 
-		protected System.Collections.Generic.IEnumerable<FormDrawableObject> DrawableChildren => Children.OfType<FormDrawableObject> ();
+		protected IEnumerable<FormDrawableObject> DrawableChildren => Children.OfType<FormDrawableObject> ();
 
 		protected override SizeD CalculateContentSize (double width)
 		{
@@ -51,13 +76,14 @@ namespace Warehouse.Component.Documenting
 			double fixedWidth = children.Where (c => c.Style.Width.HasValue).Sum (c => c.Style.Width.Value);
 			int free = children.Count (c => !c.Style.Width.HasValue);
 			double share = free > 0 ? (width - fixedWidth) / free : 0;
-			double height = 0;
-			foreach (FormDrawableObject child in children)
-				height = System.Math.Max (height, child.CalculateSize (child.Style.Width.HasValue ? width : share, 0).Height);
+			double height = children.Select (c => c.CalculateSize (c.Style.Width.HasValue ? width : share, 0).Height).DefaultIfEmpty ().Max ();
+			// children sized by a share of the height get it now that the height is known
+			foreach (FormDrawableObject child in children.Where (c => c.Style.RelativeHeight.HasValue))
+				child.CalculateSize (child.Style.Width.HasValue ? width : share, height);
 			return new SizeD (width, height);
 		}
 
-		public override void Draw (PointD start)
+		protected override void DrawContent (PointD start)
 		{
 			PointD point = start;
 			foreach (FormDrawableObject child in DrawableChildren) {

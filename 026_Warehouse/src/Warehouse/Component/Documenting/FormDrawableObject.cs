@@ -1,3 +1,4 @@
+using System.Xml.Linq;
 using Warehouse.Business.Geometry;
 
 namespace Warehouse.Component.Documenting
@@ -11,13 +12,26 @@ namespace Warehouse.Component.Documenting
 		protected bool calculated;
 		protected bool allocated;
 
+		protected FormDrawableObject ()
+		{
+		}
+
+		/// <summary>Takes the template element's style attribute.</summary>
+		protected FormDrawableObject (XElement element)
+		{
+			Style.LoadFromString ((string) element.Attribute ("style"));
+		}
+
 		public ObjectStyle Style { get; set; } = new ObjectStyle ();
 
-		/// <summary>The size the object's content needs, as last calculated.</summary>
+		/// <summary>The size the object takes, paddings included, as last calculated.</summary>
 		public SizeD ActualSize { get; protected set; }
 
 		/// <summary>The size the object was last laid out in.</summary>
 		public ObjectSize AllocatedSize { get; protected set; } = new ObjectSize ();
+
+		/// <summary>The room inside the paddings.</summary>
+		protected SizeD ContentSize => new SizeD (ActualSize.Width - 2 * Style.HPadding, ActualSize.Height - 2 * Style.VPadding);
 
 		/// <summary>Marks the size as out of date; with children, theirs too.</summary>
 		public virtual void QueueCalculateDown (bool children = false)
@@ -31,12 +45,12 @@ namespace Warehouse.Component.Documenting
 			allocated = false;
 		}
 
-		/// <summary>Works out ActualSize for the width the parent offers and returns it.</summary>
+		/// <summary>Works out ActualSize in the room the parent offers and returns it.</summary>
 		public SizeD CalculateSize (double parentWidth, double parentHeight)
 		{
 			double width = Style.Width ?? (Style.RelativeWidth.HasValue ? parentWidth * Style.RelativeWidth.Value / 100 : parentWidth);
-			SizeD content = CalculateContentSize (width);
-			double height = Style.Height ?? (Style.RelativeHeight.HasValue ? parentHeight * Style.RelativeHeight.Value / 100 : content.Height);
+			SizeD content = CalculateContentSize (width - 2 * Style.HPadding);
+			double height = Style.Height ?? (Style.RelativeHeight.HasValue ? parentHeight * Style.RelativeHeight.Value / 100 : content.Height + 2 * Style.VPadding);
 			ActualSize = new SizeD (width, height);
 			AllocatedSize.Width = width;
 			AllocatedSize.Height = height;
@@ -47,6 +61,12 @@ namespace Warehouse.Component.Documenting
 		protected abstract SizeD CalculateContentSize (double width);
 
 		/// <summary>Draws the object with its top left corner at start, in its ActualSize.</summary>
-		public abstract void Draw (PointD start);
+		public void Draw (PointD start)
+		{
+			DrawContent (new PointD (start.X + Style.HPadding, start.Y + Style.VPadding));
+		}
+
+		/// <summary>Draws what is inside the paddings, from its top left corner.</summary>
+		protected abstract void DrawContent (PointD start);
 	}
 }

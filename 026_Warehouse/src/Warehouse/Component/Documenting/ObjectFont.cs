@@ -1,3 +1,6 @@
+using System;
+using System.Globalization;
+
 namespace Warehouse.Component.Documenting
 {
 	/// <summary>The font a form object's text is drawn in.</summary>
@@ -7,6 +10,31 @@ namespace Warehouse.Component.Documenting
 		public double Size { get; set; } = 10;
 		public bool Bold { get; set; }
 		public bool Italic { get; set; }
+
+		/// <summary>Reads a template's font attribute, such as "size:8;italic:true".</summary>
+		public void LoadFromString (string font)
+		{
+			foreach (string pair in (font ?? string.Empty).Split (new [] { ';' }, StringSplitOptions.RemoveEmptyEntries)) {
+				string [] parts = pair.Split (':');
+				if (parts.Length != 2)
+					continue;
+				string value = parts [1].Trim ();
+				switch (parts [0].Trim ().ToLowerInvariant ()) {
+				case "name":
+					Name = value;
+					break;
+				case "size":
+					Size = double.Parse (value, CultureInfo.InvariantCulture);
+					break;
+				case "bold":
+					Bold = bool.Parse (value);
+					break;
+				case "italic":
+					Italic = bool.Parse (value);
+					break;
+				}
+			}
+		}
 
 		public Pango.FontDescription ToPangoFont ()
 		{

@@ -1,8 +1,11 @@
+using System;
+using System.Globalization;
+
 namespace Warehouse.Component.Documenting
 {
 	/// <summary>
 	/// The size a form object asks for: a fixed width or height, or a share (in percent) of its
-	/// parent's; unset ones take what the content needs.
+	/// parent's; unset ones take what the content needs. Paddings are kept inside that size.
 	/// </summary>
 	public class ObjectStyle
 	{
@@ -19,6 +22,40 @@ namespace Warehouse.Component.Documenting
 		public double? Height { get; set; }
 		public double? RelativeWidth { get; set; }
 		public double? RelativeHeight { get; set; }
+		public double HPadding { get; set; }
+		public double VPadding { get; set; }
+		public HorizontalAlignment HAlign { get; set; }
+
+		/// <summary>Reads a template's style attribute, such as "width:100%;height:50;hpadding:10;halign:center".</summary>
+		public void LoadFromString (string style)
+		{
+			foreach (string pair in (style ?? string.Empty).Split (new [] { ';' }, StringSplitOptions.RemoveEmptyEntries)) {
+				string [] parts = pair.Split (':');
+				if (parts.Length != 2)
+					continue;
+				string name = parts [0].Trim ().ToLowerInvariant (), value = parts [1].Trim ();
+				bool relative = value.EndsWith ("%");
+				double.TryParse (value.TrimEnd ('%'), NumberStyles.Float, CultureInfo.InvariantCulture, out double number);
+				switch (name) {
+				case "width":
+					if (relative) RelativeWidth = number; else Width = number;
+					break;
+				case "height":
+					if (relative) RelativeHeight = number; else Height = number;
+					break;
+				case "hpadding":
+					HPadding = number;
+					break;
+				case "vpadding":
+					VPadding = number;
+					break;
+				case "halign":
+					if (Enum.TryParse (value, true, out HorizontalAlignment align))
+						HAlign = align;
+					break;
+				}
+			}
+		}
 
 		public ObjectStyle Clone ()
 		{

@@ -1,0 +1,38 @@
+using System.Xml.Linq;
+
+namespace Warehouse.Component.Documenting
+{
+	/// <summary>
+	/// Makes a form's objects from its template, one for each element the template holds
+	/// (DocumentHelper.FormObjectCreator; the designer puts its own in place while it edits).
+	/// </summary>
+	public class FormObjectCreator
+	{
+		public virtual Form CreateForm (XElement root, BindableFieldsContainer fields)
+		{
+			return new Form (root, fields);
+		}
+
+		/// <summary>The object for a template element; null for kinds this creator doesn't make.</summary>
+		public virtual FormObject CreateObject (XElement element, BindableFieldsContainer fields)
+		{
+			switch (element.Name.LocalName) {
+			case "Section":
+				return new Section (element, fields);
+			case "VBox":
+				return new VBox (element, fields);
+			case "HBox":
+				return new HBox (element, fields);
+			case "TextBox":
+				return new TextBox (element, fields);
+			default:
+				return null;
+			}
+		}
+
+		public virtual TextBox CreateTextBox ()
+		{
+			return new TextBox ();
+		}
+	}
+}
