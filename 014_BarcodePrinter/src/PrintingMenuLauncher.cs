@@ -134,7 +134,7 @@ sealed partial class PrintingMenuLauncher : IMenuLauncher
 		currentPage.SetWindowVisible(dockableWindow, mi.Active);
 	}
 
-	private void WorkBook_CurrentPageChanged(object sender, WorkBook.CurrentPageChangedArgs e)
+	private void WorkBook_CurrentPageChanged(object sender, Warehouse.Component.WorkBook.CurrentPageChangedArgs e)
 	{
 		var pg = this.mainForm.WorkBook.CurrentPage as BarcodeSheetPreview;
 		OnEnableDisableMenuButton(pg != null);
@@ -157,7 +157,7 @@ sealed partial class PrintingMenuLauncher : IMenuLauncher
 	/// Every operation page added later gets the save hooks, so items can be captured before each
 	/// save.
 	/// </summary>
-	private void WorkBook_PageAdded(object sender, WorkBook.PageAddedArgs e)
+	private void WorkBook_PageAdded(object sender, Warehouse.Component.WorkBook.PageAddedArgs e)
 	{
 		if (e.Page is WbpOperationBase op)
 		{

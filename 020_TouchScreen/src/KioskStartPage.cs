@@ -175,7 +175,7 @@ internal sealed class KioskStartPage : WbpBase, IAutoSaveablePage, IOperationSin
 		OnPageAddingFinish();
 	}
 
-	protected override void OnPageCloseRequested(object sender, WorkBook.WorkBookPageCloseArgs args)
+	protected override void OnPageCloseRequested(object sender, Warehouse.Component.WorkBook.WorkBookPageCloseArgs args)
 	{
 		// Closing the page flushes the cached kiosk entities and stops kiosk mode.
 		KioskSettings.FlushEntityCache();
