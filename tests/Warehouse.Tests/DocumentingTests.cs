@@ -76,11 +76,11 @@ namespace Warehouse.Tests
             Assert.Null (DocumentHelper.DrawingProvider);
         }
 
-        // Measures every character 10 wide and 10 high, and keeps what is drawn where.
+        // Measures every character 10 wide and every line 10 high, and keeps what is drawn where.
         private class DrawnText : IDrawingProvider
         {
             public readonly List<(RectangleD rect, string text)> Drawn = new List<(RectangleD, string)> ();
-            public SizeD MeasureString (string text, ObjectFont font) => new SizeD (10 * text.Length, 10);
+            public SizeD MeasureString (string text, ObjectFont font) => new SizeD (10 * text.Length, 10 * text.Split ('\n').Length);
             public void DrawString (RectangleD rect, string text, Warehouse.Component.ColorD color, ObjectFont font, TextTrimming trimming, HorizontalAlignment alignment, bool wrap, bool clip) => Drawn.Add ((rect, text));
         }
 
@@ -118,6 +118,13 @@ namespace Warehouse.Tests
                 // the box without a width takes what the fixed one leaves
                 Assert.Equal (150, drawn.Drawn [1].rect.Width);
                 Assert.Equal (150, drawn.Drawn [2].rect.X);
+
+                // a text box bound to other values has the form laid out again
+                Assert.Equal (30, form.AllocatedSize.HeightValue);
+                var total = (TextBox) ((Section) form.Children [0]).Children [0];
+                total.RefreshBoundFields (new BindableFieldsContainer (fields) { ["total"] = "1\n2\n3" });
+                Assert.Equal (2, form.GetPageRows ());
+                Assert.Equal (50, form.AllocatedSize.HeightValue);
             } finally {
                 DocumentHelper.DrawingProvider = null;
             }

@@ -33,10 +33,12 @@ namespace Warehouse.Component.Documenting
 		/// <summary>The room inside the paddings.</summary>
 		protected SizeD ContentSize => new SizeD (ActualSize.Width - 2 * Style.HPadding, ActualSize.Height - 2 * Style.VPadding);
 
-		/// <summary>Marks the size as out of date; with children, theirs too.</summary>
+		/// <summary>Marks the size as out of date, and so the sizes of the containers it is in; with children, theirs too.</summary>
 		public virtual void QueueCalculateDown (bool children = false)
 		{
 			calculated = false;
+			for (FormDrawableContainer parent = Parent; parent != null; parent = parent.Parent)
+				parent.calculated = false;
 		}
 
 		/// <summary>Marks the layout as out of date; with children, theirs too.</summary>
