@@ -79,6 +79,12 @@ namespace Warehouse.Presentation
 			Application.Run ();
 		}
 
+		/// <summary>Runs <paramref name="action"/> on the Gtk thread and waits for it.</summary>
+		public static void Invoke (System.Action action)
+		{
+			ComponentHelper.Invoke (action);
+		}
+
 		/// <summary>Applies the logged user's restrictions to the main window's menus again.</summary>
 		public static void RefreshMainFormRestrictions (bool fullReload = false)
 		{
