@@ -62,10 +62,6 @@ public class OpenItemRow
 public abstract partial class DataProvider
 {
 
-    /// <summary>Restricted when the SQL counts any row of the modules that uses the record, else Allowed.</summary>
-    private DeletePermission RestrictedWhenUsed(string countSql, long id) =>
-        ExecuteScalar<long>(countSql, new DbParam("id", id)) > 0 ? DeletePermission.Restricted : DeletePermission.Allowed;
-
     #region Chart of accounts and periods
 
     public void AddUpdateAccount(object account) => SaveEntity("acc_accounts", account);
@@ -73,8 +69,8 @@ public abstract partial class DataProvider
     public T GetAccountById<T>(long id) => GetEntityById<T>("acc_accounts", id);
     public T GetAccountByCode<T>(string code) => GetEntity<T>("acc_accounts", "Code = @code", new DbParam("code", code));
     /// <summary>An account with journal lines, sub-accounts or posting rules stays.</summary>
-    public DeletePermission CanDeleteAccount(long id) => RestrictedWhenUsed(@"SELECT (SELECT COUNT(*) FROM acc_journal_lines WHERE AccountID = @id)
-        + (SELECT COUNT(*) FROM acc_accounts WHERE ParentID = @id) + (SELECT COUNT(*) FROM acc_posting_rules WHERE AccountID = @id)", id);
+    public DeletePermission CanDeleteAccount(long id) => DeletePermissionByReferences(id, "acc_journal_lines.AccountID", "acc_accounts.ParentID",
+        "acc_posting_rules.AccountID");
     public void DeleteAccount(long id) => DeleteEntity("acc_accounts", id);
 
     public void AddUpdateAccountingPeriod(object period) => SaveEntity("acc_periods", period);
@@ -82,7 +78,7 @@ public abstract partial class DataProvider
     public T GetAccountingPeriodById<T>(long id) => GetEntityById<T>("acc_periods", id);
     /// <summary>A period that journal entries post into stays.</summary>
     public DeletePermission CanDeleteAccountingPeriod(long id) =>
-        RestrictedWhenUsed("SELECT COUNT(*) FROM acc_journal_entries WHERE PeriodID = @id", id);
+        DeletePermissionByReferences(id, "acc_journal_entries.PeriodID");
     public void DeleteAccountingPeriod(long id) => DeleteEntity("acc_periods", id);
 
     /// <summary>The id and the status of the period the day falls in, or null when none holds it.</summary>
@@ -318,7 +314,7 @@ public abstract partial class DataProvider
     public void AddUpdateBankAccount(object account) => SaveEntity("acc_bank_accounts", account);
     public LazyListModel<T> GetAllBankAccounts<T>() => GetEntities<T>("acc_bank_accounts", null, "Name, ID");
     public DeletePermission CanDeleteBankAccount(long id) =>
-        RestrictedWhenUsed("SELECT COUNT(*) FROM acc_bank_statements WHERE BankAccountID = @id", id);
+        DeletePermissionByReferences(id, "acc_bank_statements.BankAccountID");
     public void DeleteBankAccount(long id) => DeleteEntity("acc_bank_accounts", id);
 
     /// <summary>The statements of the bank account, or of every account when it is negative, latest first.</summary>

@@ -18,7 +18,7 @@ public abstract partial class DataProvider
     public LazyListModel<T> GetJournalPendingAccounts<T>(long partnerId) => GetEntities<T>("jr_accounts", "PartnerID = @partner AND IsActive = 1 AND Status <> 2", "CreatedAt, ID", new DbParam("partner", partnerId));
 
     /// <summary>An account with payments stays.</summary>
-    public DeletePermission CanDeleteJournalAccount(long id) => RestrictedWhenUsed("SELECT COUNT(*) FROM jr_payments WHERE AccountID = @id", id);
+    public DeletePermission CanDeleteJournalAccount(long id) => DeletePermissionByReferences(id, "jr_payments.AccountID");
     public void DeleteJournalAccount(long id) => DeleteEntity("jr_accounts", id);
 
     public void AddUpdateJournalPayment(object payment) => SaveEntity("jr_payments", payment);
@@ -76,8 +76,7 @@ public abstract partial class DataProvider
         "SELECT COUNT(*) FROM jr_tasks WHERE AssignedUserID = @user AND IsActive = 1 AND Status IN (0, 2)", new DbParam("user", userId));
 
     /// <summary>A task with parts or accounts stays.</summary>
-    public DeletePermission CanDeleteJournalTask(long id) => RestrictedWhenUsed(
-        "SELECT (SELECT COUNT(*) FROM jr_task_parts WHERE TaskID = @id AND IsActive = 1) + (SELECT COUNT(*) FROM jr_accounts WHERE TaskID = @id)", id);
+    public DeletePermission CanDeleteJournalTask(long id) => DeletePermissionByReferences(id, "jr_task_parts.TaskID", "jr_accounts.TaskID");
     public void DeleteJournalTask(long id) => DeleteEntity("jr_tasks", id);
 
     public void AddUpdateJournalTaskPart(object part) => SaveEntity("jr_task_parts", part);
@@ -93,7 +92,7 @@ public abstract partial class DataProvider
     public LazyListModel<T> GetAllJournalIncidents<T>() => GetEntities<T>("jr_incidents", null, "CreatedAt, ID");
     public T GetJournalIncidentById<T>(long id) => GetEntityById<T>("jr_incidents", id);
     /// <summary>An incident that tasks came from stays.</summary>
-    public DeletePermission CanDeleteJournalIncident(long id) => RestrictedWhenUsed("SELECT COUNT(*) FROM jr_tasks WHERE IncidentID = @id", id);
+    public DeletePermission CanDeleteJournalIncident(long id) => DeletePermissionByReferences(id, "jr_tasks.IncidentID");
     public void DeleteJournalIncident(long id) => DeleteEntity("jr_incidents", id);
 
     public void AddUpdateJournalTag(object tag) => SaveEntity("jr_tags", tag);
