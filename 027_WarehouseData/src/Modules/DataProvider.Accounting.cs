@@ -61,7 +61,6 @@ public class OpenItemRow
 /// </summary>
 public abstract partial class DataProvider
 {
-
     #region Chart of accounts and periods
 
     public void AddUpdateAccount(object account) => SaveEntity("acc_accounts", account);
@@ -318,7 +317,8 @@ public abstract partial class DataProvider
     public void DeleteBankAccount(long id) => DeleteEntity("acc_bank_accounts", id);
 
     /// <summary>The statements of the bank account, or of every account when it is negative, latest first.</summary>
-    public LazyListModel<T> GetBankStatements<T>(long bankAccountId) => GetEntities<T>("acc_bank_statements", "@account < 0 OR BankAccountID = @account", "DateTo DESC, ID DESC", new DbParam("account", bankAccountId));
+    public LazyListModel<T> GetBankStatements<T>(long bankAccountId) => GetEntities<T>("acc_bank_statements",
+        "@account < 0 OR BankAccountID = @account", "DateTo DESC, ID DESC", new DbParam("account", bankAccountId));
 
     public void AddBankStatement(object statement) => SaveEntity("acc_bank_statements", statement);
 

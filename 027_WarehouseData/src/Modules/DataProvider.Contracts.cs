@@ -5,11 +5,11 @@ namespace Warehouse.Data;
 /// <summary>Customer and vendor contracts: their lines, schedule, events, amendments and the prices applied from them.</summary>
 public abstract partial class DataProvider
 {
-
     public void AddUpdateContract(object contract) => SaveEntity("ct_contracts", contract);
 
     /// <summary>The contracts of the side, the status (each -1 for any) and the partner (any when not positive).</summary>
-    public LazyListModel<T> GetContracts<T>(int side, int status, long partnerId) => GetEntities<T>("ct_contracts", "(@side < 0 OR Side = @side) AND (@status < 0 OR Status = @status) AND (@partner <= 0 OR PartnerID = @partner)", "Code, ID",
+    public LazyListModel<T> GetContracts<T>(int side, int status, long partnerId) => GetEntities<T>("ct_contracts",
+        "(@side < 0 OR Side = @side) AND (@status < 0 OR Status = @status) AND (@partner <= 0 OR PartnerID = @partner)", "Code, ID",
         new DbParam("side", side), new DbParam("status", status), new DbParam("partner", partnerId));
 
     public T GetContractById<T>(long id) => GetEntityById<T>("ct_contracts", id);

@@ -8,14 +8,14 @@ namespace Warehouse.Data;
 /// </summary>
 public abstract partial class DataProvider
 {
-
     #region Accounts and payments
 
     public void AddUpdateJournalAccount(object account) => SaveEntity("jr_accounts", account);
     public T GetJournalAccountById<T>(long id) => GetEntityById<T>("jr_accounts", id);
 
     /// <summary>The partner's active accounts not yet paid, oldest first.</summary>
-    public LazyListModel<T> GetJournalPendingAccounts<T>(long partnerId) => GetEntities<T>("jr_accounts", "PartnerID = @partner AND IsActive = 1 AND Status <> 2", "CreatedAt, ID", new DbParam("partner", partnerId));
+    public LazyListModel<T> GetJournalPendingAccounts<T>(long partnerId) => GetEntities<T>("jr_accounts",
+        "PartnerID = @partner AND IsActive = 1 AND Status <> 2", "CreatedAt, ID", new DbParam("partner", partnerId));
 
     /// <summary>An account with payments stays.</summary>
     public DeletePermission CanDeleteJournalAccount(long id) => DeletePermissionByReferences(id, "jr_payments.AccountID");
