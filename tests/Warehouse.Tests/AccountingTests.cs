@@ -39,6 +39,13 @@ public class AccountingTests
             Assert.True(month.IsBalanced);
             Assert.Equal(2, month.Rows.Count);
             Assert.Equal(0, provider.GetAccountBalanceBefore(cash.Id, new DateTime(2026, 4, 1), 0));
+
+            // A foreign-currency line is written as the posting engine writes it: currency, rate, amount in it.
+            long foreign = provider.InsertJournalEntry(3, new DateTime(2026, 3, 20), period.Id, "Dollars", PostingSourceTypes.Manual, 0, string.Empty, null, 1);
+            provider.InsertJournalLine(foreign, 1, cash.Id, 60, 0, 0, 0, 0, 0, string.Empty, 2, 1.5, 40);
+            var holding = provider.GetCurrencyHoldings(new DateTime(2026, 3, 31)).Single();
+            Assert.Equal(40, holding.Value3);
+            Assert.Equal(60, holding.Value4);
         } finally {
             ModulesDatabaseCollection.Drop(provider);
         }

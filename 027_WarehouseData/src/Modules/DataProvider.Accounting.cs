@@ -143,9 +143,12 @@ public abstract partial class DataProvider
         return id;
     }
 
-    /// <summary>Writes one line of an entry; the storage point is the company the line is booked for.</summary>
+    /// <summary>
+    /// Writes one line of an entry; the storage point is the company the line is booked for, and a
+    /// line in a foreign currency carries the currency, its rate and the amount in it.
+    /// </summary>
     public void InsertJournalLine(long entryId, int lineOrder, long accountId, double debit, double credit, long businesspartnerId, long itemId,
-        long storagePointId, long batchId, string memo, long currencyId = 0, double amountCurrency = 0, double exchangeRate = 0,
+        long storagePointId, long batchId, string memo, long currencyId = 0, double exchangeRate = 0, double amountCurrency = 0,
         string elementCode = "", long costCenterId = 0) =>
         ExecuteNonQuery(@"INSERT INTO acc_journal_lines (EntryID, LineNo, AccountID, Debit, Credit, PartnerID, ItemID, StoragePointID, BatchID, Note,
             CurrencyID, AmountCurrency, CurrencyRate, ElementCode, CostCenterID) VALUES (@entryId, @lineNo, @accountId, @debit, @credit, @partnerId,
