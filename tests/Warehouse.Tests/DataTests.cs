@@ -601,4 +601,55 @@ public class DataTests
             Drop(provider);
         }
     }
+
+    private class GoodsItem
+    {
+        public long Id { get; set; }
+        public string BarCode { get; set; }
+        public double RetailPrice { get; set; }
+        public bool Deleted { get; set; }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void ItemIsReadUnderItsPropertyNames(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.ExecuteNonQuery("INSERT INTO goods (Name, BarCode1, PriceOut1, Deleted) VALUES ('Tea', '380', 2.5, 1)");
+            GoodsItem item = provider.GetItemById<GoodsItem>(1);
+            Assert.Equal((1L, "380", 2.5, true), (item.Id, item.BarCode, item.RetailPrice, item.Deleted));
+            Assert.Null(provider.GetItemById<GoodsItem>(2));
+        } finally {
+            Drop(provider);
+        }
+    }
+
+    private class Fruit
+    {
+        public string Name { get; set; }
+        public int Code { get; set; }
+    }
+
+    [Fact]
+    public void BindingListModelShowsTheItemsMatchingEveryWordInTheOrderAsked()
+    {
+        var source = new List<Fruit> { new Fruit { Name = "Red apple", Code = 1 }, new Fruit { Name = "Green apple", Code = 2 }, new Fruit { Name = "Red plum", Code = 3 } };
+        var model = new Warehouse.Data.Model.BindingListModel<Fruit>(source, true);
+        model.FilterProperties.Add("Name");
+        model.SetFilter("apple RED");
+        Assert.Equal(new[] { 1 }, model.Select(f => f.Code));
+
+        model.SetFilter("red");
+        model.Sort("Code", SortDirection.Descending);
+        Assert.Equal(new[] { 3, 1 }, model.Select(f => f.Code));
+
+        model.Add(new Fruit { Name = "Red currant", Code = 4 });
+        Assert.Equal(4, source.Count);
+        Assert.Equal(new[] { 4, 3, 1 }, model.Select(f => f.Code));
+
+        model.CustomFilterMatch = (fruit, words, properties) => fruit.Code % 2 == 0;
+        model.SetFilter("red");
+        Assert.Equal(new[] { 4, 2 }, model.Select(f => f.Code));
+    }
 }
