@@ -652,4 +652,51 @@ public class DataTests
         model.SetFilter("red");
         Assert.Equal(new[] { 4, 2 }, model.Select(f => f.Code));
     }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void SummaryAddsUpSalesPaymentsReturnsAndStockPerLocation(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.ExecuteNonQuery("INSERT INTO objects (Name, GroupID) VALUES ('Shop', 5), ('Bar', 6)");
+            provider.ExecuteNonQuery("INSERT INTO goods (Name) VALUES ('Tea'), ('Cake')");
+            provider.ExecuteNonQuery("INSERT INTO paymenttypes (Name, PaymentMethod) VALUES ('Cash', @cash), ('Card', @card)",
+                new DbParam("cash", BasePaymentType.Cash), new DbParam("card", BasePaymentType.Card));
+            provider.ExecuteNonQuery("INSERT INTO operations (OperType, Acct, ObjectID, GoodID, Qtty, Sign, Date) VALUES (1, 9, 1, 1, 30, 1, @date), (1, 9, 2, 1, 100, 1, @date)",
+                new DbParam("date", new DateTime(2026, 1, 1)));
+            const string line = "INSERT INTO operations (OperType, Acct, ObjectID, GoodID, Qtty, PriceIn, PriceOut, VATOut, Discount, Date, UserRealTime) VALUES (@type, @acct, @location, @item, @qtty, 2, 8, 2, @discount, @date, @date)";
+            void Line(OperationType type, long acct, long location, long item, double qtty, double discount, DateTime date) =>
+                provider.ExecuteNonQuery(line, new DbParam("type", type), new DbParam("acct", acct), new DbParam("location", location),
+                    new DbParam("item", item), new DbParam("qtty", qtty), new DbParam("discount", discount), new DbParam("date", date));
+            var sunday = new DateTime(2026, 3, 1, 9, 30, 0);
+            Line(OperationType.Sale, 1, 1, 1, 3, 0, sunday);
+            Line(OperationType.Sale, 1, 1, 2, 1, 50, sunday);
+            Line(OperationType.Sale, 2, 2, 1, 1, 0, sunday.AddDays(1));
+            Line(OperationType.Return, 3, 1, 1, 1, 0, sunday);
+            Line(OperationType.WriteOff, 4, 1, 2, 2, 0, sunday);
+            Line(OperationType.Sale, 5, 1, 1, 9, 0, sunday.AddDays(-1));
+            const string payment = "INSERT INTO payments (OperType, Acct, Qtty, Mode, Sign, Type) VALUES (2, @acct, @amount, @mode, 1, @type)";
+            provider.ExecuteNonQuery(payment, new DbParam("acct", 1), new DbParam("amount", 25), new DbParam("mode", 1), new DbParam("type", 1));
+            provider.ExecuteNonQuery(payment, new DbParam("acct", 1), new DbParam("amount", 10), new DbParam("mode", 1), new DbParam("type", 2));
+            provider.ExecuteNonQuery(payment, new DbParam("acct", 1), new DbParam("amount", 5), new DbParam("mode", 0), new DbParam("type", 1));
+
+            SummaryData data = provider.GetSummaryData(sunday.Date, sunday.Date.AddDays(2).AddSeconds(-1), 0, null, false);
+            double[] shop = data.Entities[0];
+            Assert.Equal(new double[] { 1, 40, 25, 0, 10, 0, 35, 10, 8, 1, 10, 2, 4 }, shop);
+            Assert.Equal(2, data.Entities[1][SummaryColumns.EntityId]);
+            Assert.Equal(new[] { "Tea", "Cake" }, data.GoodsRanking.Select(g => g.Name));
+            Assert.Equal((4.0, 40.0), (data.TopGoods[0].Quantity, data.TopGoods[0].Amount));
+            Assert.Equal(50, data.GoodsTotalAmount);
+            Assert.Equal((1, 9, 40.0), (data.ByHour[0].Dow, data.ByHour[0].Hour, data.ByHour[0].Amount));
+            Assert.Equal(new[] { "Cash", "Card" }, data.PaymentMix.Select(p => p.Name));
+            Assert.Equal((130.0, 4.0), data.StockCover.Where(s => s.Name == "Tea").Select(s => (s.Stock, s.Sold)).Single());
+
+            SummaryData bar = provider.GetSummaryData(sunday.Date, sunday.Date.AddDays(2), 0, new List<long> { 6 }, true);
+            Assert.Equal(2, bar.Entities.Single()[SummaryColumns.EntityId]);
+            Assert.Empty(bar.GoodsRanking);
+        } finally {
+            Drop(provider);
+        }
+    }
 }
