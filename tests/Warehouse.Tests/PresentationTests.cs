@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Gtk;
 using Warehouse.Business;
+using Warehouse.Business.Entities;
 using Warehouse.Presentation.Dialogs;
 using Xunit;
 
@@ -12,8 +14,38 @@ namespace Warehouse.Tests
     /// The dialogs and pages of Warehouse.Presentation, built from their layouts and driven
     /// through their own handlers.
     /// </summary>
-    public class PresentationTests
+    public class PresentationTests : IDisposable
     {
+        string database;
+
+        /// <summary>Connects a new SQLite database, as the program does at its first start.</summary>
+        void ConnectNewDatabase ()
+        {
+            if (BusinessDomain.AppConfiguration == null)
+                BusinessDomain.InitAppConfiguration ();
+            ConfigurationHolder config = BusinessDomain.AppConfiguration;
+            config.DbProvider = typeof (Data.SQLite.DataProvider).FullName;
+            config.DbDatabase = database = Path.Combine (Path.GetTempPath (), "presentation-" + Guid.NewGuid ().ToString ("N") + ".db3");
+            BusinessDomain.InitDataAccessProvider ();
+            BusinessDomain.DataAccessProvider.CreateDatabase (database);
+            BusinessDomain.OnDatabaseCreated ();
+            Assert.Equal (DatabaseConnectResult.Connected, BusinessDomain.InitDataAccessProvider ());
+        }
+
+        public void Dispose ()
+        {
+            if (database == null)
+                return;
+            BusinessDomain.Deinitialize ();
+            File.Delete (database);
+        }
+
+        static List<ResponseType> Responses (DialogBase dialog)
+        {
+            var responses = new List<ResponseType> ();
+            dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+            return responses;
+        }
         static PresentationTests ()
         {
             Application.Init ();
@@ -83,6 +115,38 @@ namespace Warehouse.Tests
                 Find<Button> (dialog.DialogControl, "btnOK").Click ();
             }
             Assert.Equal (new [] { ResponseType.Ok, ResponseType.Reject }, responses.ToArray ());
+        }
+    
+        [Fact]
+        public void EditNewProektAnswersOkWithTheTrimmedProject ()
+        {
+            ConnectNewDatabase ();
+            using (var dialog = new EditNewProekt (null)) {
+                List<ResponseType> responses = Responses (dialog);
+                Find<Entry> (dialog.DialogControl, "txtCode").Text = " P1 ";
+                Find<Entry> (dialog.DialogControl, "txtName").Text = "Shop fitting";
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Equal (new [] { ResponseType.Ok }, responses.ToArray ());
+                Proekt proekt = dialog.GetProekt ().CommitChanges ();
+                Assert.Equal ("P1", Proekt.GetByCode ("P1").Code);
+                Assert.Equal ("Shop fitting", proekt.Name);
+            }
+        }
+
+        [Fact]
+        public void EditNewOperPOSAnswersOkWithTheOperator ()
+        {
+            ConnectNewDatabase ();
+            using (var dialog = new EditNewOperPOS (null)) {
+                List<ResponseType> responses = Responses (dialog);
+                Find<Entry> (dialog.DialogControl, "entname").Text = "Maria";
+                Find<Entry> (dialog.DialogControl, "entpassw").Text = "1234";
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Equal (new [] { ResponseType.Ok }, responses.ToArray ());
+                OperatorPOS oper = dialog.GetOperatorPOS ();
+                Assert.Equal ("Maria", oper.Name);
+                Assert.Equal ("1234", oper.Passw);
+            }
         }
     }
 }

@@ -7,6 +7,7 @@ namespace Warehouse.Presentation.Dialogs
 
 	using Warehouse.Business;
 	using Warehouse.Business.Entities;
+	using Warehouse.Data;
 	using Warehouse.Component;
 	
 	/// <summary>
@@ -38,8 +39,8 @@ namespace Warehouse.Presentation.Dialogs
 			Glade.XML gxml = FormHelper.LoadGladeXML("Dialogs.EditNewProekt.glade","dlgEditNewProekt");					
 			gxml.Autoconnect(this);
 			dlgEditNewProekt.Icon = FormHelper.LoadImage("Icons.VATGroup16.png").Pixbuf;
-			btnOK.SetChildImage(null, FormHelper.LoadImage("Icons.Ok24.png"));
-			btnCancel.SetChildImage(null, FormHelper.LoadImage("Icons.Cancel24.png"));
+			btnOK.SetChildImage(FormHelper.LoadImage("Icons.Ok24.png"));
+			btnCancel.SetChildImage(FormHelper.LoadImage("Icons.Cancel24.png"));
 			dlgEditNewProekt.Default = btnOK;
 			// Runs after Autoconnect so the widgets are already bound when the base setup uses
 			// them.
@@ -53,8 +54,8 @@ namespace Warehouse.Presentation.Dialogs
 		protected override void InitializeFormStrings()
 		{
 			base.InitializeFormStrings();
-			btnOK.SetChildLabelText(null, Translator.GetString("Save"));
-			btnCancel.SetChildLabelText(null, Translator.GetString("Cancel"));
+			btnOK.SetChildLabelText(Translator.GetString("Save"));
+			btnCancel.SetChildLabelText(Translator.GetString("Cancel"));
 		}
 		
 		protected virtual void InitializeEntries()

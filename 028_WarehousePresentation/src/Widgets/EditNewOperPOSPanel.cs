@@ -5,6 +5,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Widgets;
 using Warehouse.Business;
+using Warehouse.Data;
 using Warehouse.Component;
 using Warehouse.Presentation.Dialogs;
 
