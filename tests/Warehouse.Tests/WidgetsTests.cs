@@ -362,5 +362,25 @@ namespace Warehouse.Tests
             Assert.Equal (new CellPosition (0, 2), listView.EditedCell);
             Assert.Equal (new [] { "bad", "bad", "good" }, stored);
         }
+
+        [Fact]
+        public void EntryAutoCompleteLoadsItsModelOnceWhenTypedIn ()
+        {
+            int requests = 0;
+            var entry = new Entry ();
+            new EntryAutoComplete<string> ("names") {
+                Entry = entry,
+                OnModelRequested = () => { requests++; return new [] { "Apple", "Pear", "Grape" }; }
+            };
+            Assert.Equal (0, requests);
+
+            entry.Text = "ap";
+            entry.Text = "ape";
+            Assert.Equal (1, requests);
+            TreeModel model = entry.Completion.Model;
+            Assert.Equal (3, model.IterNChildren ());
+            model.IterNthChild (out TreeIter iter, 2);
+            Assert.Equal ("Grape", model.GetValue (iter, 0));
+        }
     }
 }

@@ -16,6 +16,9 @@ namespace Warehouse.Component.ListView
 
         public Entry Entry { get; private set; }
 
+        /// <summary>Suggestions shown under the entry the cell is edited in.</summary>
+        public EntryAutoComplete AutoComplete { get; set; }
+
         public CellText (string propertyName)
             : base (propertyName)
         {
@@ -71,6 +74,8 @@ namespace Warehouse.Component.ListView
                 Entry = new Entry { HasFrame = false };
                 Entry.KeyPressEvent += OnEntryKeyPress;
                 listView.AttachEditor (Entry);
+                if (AutoComplete != null)
+                    AutoComplete.Entry = Entry;
             }
             Entry.Text = ObjectToEditString (args.Cell, GetValue (args.Cell.Row));
             Entry.Show ();
@@ -93,6 +98,8 @@ namespace Warehouse.Component.ListView
                 return;
             Entry.Hide ();
             ParentColumn?.ParentListView?.DetachEditor (Entry);
+            if (AutoComplete != null)
+                AutoComplete.Entry = null;
             Entry.Destroy ();
             Entry = null;
         }
