@@ -107,6 +107,18 @@ namespace Warehouse.Tests
             Assert.Null (cell.Entry);
             Assert.Equal (CellPosition.Empty, listView.CellAt (10, 1));
             Assert.Equal (CellPosition.Empty, listView.CellAt (10, 199));
+
+            // the pointer moving over a cell names the cell
+            CellPosition moved = CellPosition.Empty;
+            listView.CellMotionNotifyEvent += (o, args) => moved = args.Cell;
+            int y = Enumerable.Range (0, 200).First (i => listView.CellAt (10, i).Row == 1);
+            Gdk.Event motion = Gdk.EventHelper.New (Gdk.EventType.MotionNotify);
+            // GdkEventMotion: x and y follow type, window, send_event and time
+            System.Runtime.InteropServices.Marshal.WriteInt64 (motion.Handle, 2 * System.IntPtr.Size + 8, System.BitConverter.DoubleToInt64Bits (10));
+            System.Runtime.InteropServices.Marshal.WriteInt64 (motion.Handle, 2 * System.IntPtr.Size + 16, System.BitConverter.DoubleToInt64Bits (y));
+            System.Runtime.InteropServices.Marshal.WriteIntPtr (motion.Handle, System.IntPtr.Size, listView.GdkWindow.Handle);
+            listView.ProcessEvent (motion);
+            Assert.Equal (new CellPosition (0, 1), moved);
             window.Destroy ();
         }
 

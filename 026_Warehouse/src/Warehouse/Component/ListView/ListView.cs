@@ -27,7 +27,7 @@ namespace Warehouse.Component.ListView
         {
             HasWindow = true;
             CanFocus = true;
-            Events |= EventMask.ButtonPressMask | EventMask.KeyPressMask | EventMask.ScrollMask;
+            Events |= EventMask.ButtonPressMask | EventMask.KeyPressMask | EventMask.ScrollMask | EventMask.PointerMotionMask;
             ColumnController = new ColumnController ();
         }
 
@@ -118,6 +118,7 @@ namespace Warehouse.Component.ListView
         /// </summary>
         public event CellKeyPressEventHandler CellKeyPressEvent;
         public event CellButtonPressEventHandler CellButtonPressEvent;
+        public event EventHandler<CellMotionEventArgs> CellMotionNotifyEvent;
 
         internal void OnCellKeyPress (CellKeyPressEventArgs args) => CellKeyPressEvent?.Invoke (this, args);
 
@@ -379,6 +380,14 @@ namespace Warehouse.Component.ListView
             }
             QueueDraw ();
             return true;
+        }
+
+        protected override bool OnMotionNotifyEvent (EventMotion evnt)
+        {
+            CellPosition cell = CellAt ((int) evnt.X, (int) evnt.Y);
+            if (cell.IsValid)
+                CellMotionNotifyEvent?.Invoke (this, new CellMotionEventArgs (cell, evnt));
+            return base.OnMotionNotifyEvent (evnt);
         }
 
         protected override bool OnScrollEvent (EventScroll evnt)
