@@ -107,6 +107,18 @@ namespace Warehouse.Tests
             Assert.Null (cell.Entry);
             Assert.Equal (CellPosition.Empty, listView.CellAt (10, 1));
             Assert.Equal (CellPosition.Empty, listView.CellAt (10, 199));
+
+            // the pointer moving over a cell names the cell
+            CellPosition moved = CellPosition.Empty;
+            listView.CellMotionNotifyEvent += (o, args) => moved = args.Cell;
+            int y = Enumerable.Range (0, 200).First (i => listView.CellAt (10, i).Row == 1);
+            Gdk.Event motion = Gdk.EventHelper.New (Gdk.EventType.MotionNotify);
+            // GdkEventMotion: x and y follow type, window, send_event and time
+            System.Runtime.InteropServices.Marshal.WriteInt64 (motion.Handle, 2 * System.IntPtr.Size + 8, System.BitConverter.DoubleToInt64Bits (10));
+            System.Runtime.InteropServices.Marshal.WriteInt64 (motion.Handle, 2 * System.IntPtr.Size + 16, System.BitConverter.DoubleToInt64Bits (y));
+            System.Runtime.InteropServices.Marshal.WriteIntPtr (motion.Handle, System.IntPtr.Size, listView.GdkWindow.Handle);
+            listView.ProcessEvent (motion);
+            Assert.Equal (new CellPosition (0, 1), moved);
             window.Destroy ();
         }
 
@@ -361,6 +373,26 @@ namespace Warehouse.Tests
             nav.ColumnKeyPress (new CellKeyPressEventArgs (listView.EditedCell, MakeKey (Gdk.Key.Tab), cell.Entry), evaluate);
             Assert.Equal (new CellPosition (0, 2), listView.EditedCell);
             Assert.Equal (new [] { "bad", "bad", "good" }, stored);
+        }
+
+        [Fact]
+        public void EntryAutoCompleteLoadsItsModelOnceWhenTypedIn ()
+        {
+            int requests = 0;
+            var entry = new Entry ();
+            new EntryAutoComplete<string> ("names") {
+                Entry = entry,
+                OnModelRequested = () => { requests++; return new [] { "Apple", "Pear", "Grape" }; }
+            };
+            Assert.Equal (0, requests);
+
+            entry.Text = "ap";
+            entry.Text = "ape";
+            Assert.Equal (1, requests);
+            TreeModel model = entry.Completion.Model;
+            Assert.Equal (3, model.IterNChildren ());
+            model.IterNthChild (out TreeIter iter, 2);
+            Assert.Equal ("Grape", model.GetValue (iter, 0));
         }
     }
 }
