@@ -411,5 +411,21 @@ namespace Warehouse.Tests
 				WorkflowManagerBase.LockedWorkflowManagerType = null;
 			}
 		}
+
+		[Fact]
+		public void DateTimeFilterGoesIntoTheQueryAndBack ()
+		{
+			var filter = new Warehouse.Business.Reporting.FilterFindDateTime (false, true, DataFilterLabel.DocumentDate, DataField.RetailDocumentDate);
+			DataFilter now = filter.GetDataFilter ();
+			Assert.True (now.IsValid);
+			Assert.Equal (DateTime.Today, ((DateTime) now.Values [0]).Date);
+			Assert.False (filter.ValidateFilter ("no date", false));
+
+			var saved = new DataFilter (DataFilterLogic.LessThan, DataField.RetailDocumentDate) { Values = new object [] { new DateTime (2026, 3, 4, 10, 30, 0) } };
+			var loaded = new Warehouse.Business.Reporting.FilterFindDateTime (false, true, DataFilterLabel.DocumentDate, DataField.RetailDocumentDate);
+			loaded.SetDataFilter (saved);
+			Assert.Equal (new DateTime (2026, 3, 4, 10, 30, 0), loaded.GetDataFilter ().Values [0]);
+			Assert.True (loaded.GetDataFilter ().IsValid);
+		}
 	}
 }

@@ -135,8 +135,8 @@ namespace Warehouse.Business.Reporting
 				return;
 			dateString = GetFieldText(dataFilter.Values[0]);
 			// Values[0] must be a DateTime, or this cast throws. The time of day is taken from it.
-			date = (DateTime?)dataFilter.Values[0];
-			time = date.Value.TimeOfDay;
+			date = ((DateTime)dataFilter.Values[0]).Date;
+			time = ((DateTime)dataFilter.Values[0]).TimeOfDay;
 			base.SetDataFilter(dataFilter);
 		}
 
