@@ -54,6 +54,8 @@ static class StringResolver
             return Resolve(key, true);
     }
 
+    internal static string GetString(int key) => Lookup(key);
+
     /// <summary>
     /// Reads and decodes one entry. It loops while entries redirect to other keys. The stream is
     /// read only under the cache lock, because the reader and its position are shared.

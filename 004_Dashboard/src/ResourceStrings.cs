@@ -49,6 +49,10 @@ internal static class ResourceStrings
 		return Decrypt(id, true);
 	}
 
+	internal static string Get(int id) => GetString(id);
+
+	internal static string afs(int id) => GetString(id);
+
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private static string Decrypt(int id, bool intern)
 	{
