@@ -61,11 +61,6 @@ public class OpenItemRow
 /// </summary>
 public abstract partial class DataProvider
 {
-
-    /// <summary>Restricted when the SQL counts any row of the modules that uses the record, else Allowed.</summary>
-    private DeletePermission RestrictedWhenUsed(string countSql, long id) =>
-        ExecuteScalar<long>(countSql, new DbParam("id", id)) > 0 ? DeletePermission.Restricted : DeletePermission.Allowed;
-
     #region Chart of accounts and periods
 
     public void AddUpdateAccount(object account) => SaveEntity("acc_accounts", account);
@@ -73,8 +68,8 @@ public abstract partial class DataProvider
     public T GetAccountById<T>(long id) => GetEntityById<T>("acc_accounts", id);
     public T GetAccountByCode<T>(string code) => GetEntity<T>("acc_accounts", "Code = @code", new DbParam("code", code));
     /// <summary>An account with journal lines, sub-accounts or posting rules stays.</summary>
-    public DeletePermission CanDeleteAccount(long id) => RestrictedWhenUsed(@"SELECT (SELECT COUNT(*) FROM acc_journal_lines WHERE AccountID = @id)
-        + (SELECT COUNT(*) FROM acc_accounts WHERE ParentID = @id) + (SELECT COUNT(*) FROM acc_posting_rules WHERE AccountID = @id)", id);
+    public DeletePermission CanDeleteAccount(long id) => DeletePermissionByReferences(id, "acc_journal_lines.AccountID", "acc_accounts.ParentID",
+        "acc_posting_rules.AccountID");
     public void DeleteAccount(long id) => DeleteEntity("acc_accounts", id);
 
     public void AddUpdateAccountingPeriod(object period) => SaveEntity("acc_periods", period);
@@ -82,7 +77,7 @@ public abstract partial class DataProvider
     public T GetAccountingPeriodById<T>(long id) => GetEntityById<T>("acc_periods", id);
     /// <summary>A period that journal entries post into stays.</summary>
     public DeletePermission CanDeleteAccountingPeriod(long id) =>
-        RestrictedWhenUsed("SELECT COUNT(*) FROM acc_journal_entries WHERE PeriodID = @id", id);
+        DeletePermissionByReferences(id, "acc_journal_entries.PeriodID");
     public void DeleteAccountingPeriod(long id) => DeleteEntity("acc_periods", id);
 
     /// <summary>The id and the status of the period the day falls in, or null when none holds it.</summary>
@@ -148,9 +143,12 @@ public abstract partial class DataProvider
         return id;
     }
 
-    /// <summary>Writes one line of an entry; the storage point is the company the line is booked for.</summary>
+    /// <summary>
+    /// Writes one line of an entry; the storage point is the company the line is booked for, and a
+    /// line in a foreign currency carries the currency, its rate and the amount in it.
+    /// </summary>
     public void InsertJournalLine(long entryId, int lineOrder, long accountId, double debit, double credit, long businesspartnerId, long itemId,
-        long storagePointId, long batchId, string memo, long currencyId = 0, double amountCurrency = 0, double exchangeRate = 0,
+        long storagePointId, long batchId, string memo, long currencyId = 0, double exchangeRate = 0, double amountCurrency = 0,
         string elementCode = "", long costCenterId = 0) =>
         ExecuteNonQuery(@"INSERT INTO acc_journal_lines (EntryID, LineNo, AccountID, Debit, Credit, PartnerID, ItemID, StoragePointID, BatchID, Note,
             CurrencyID, AmountCurrency, CurrencyRate, ElementCode, CostCenterID) VALUES (@entryId, @lineNo, @accountId, @debit, @credit, @partnerId,
@@ -318,11 +316,12 @@ public abstract partial class DataProvider
     public void AddUpdateBankAccount(object account) => SaveEntity("acc_bank_accounts", account);
     public LazyListModel<T> GetAllBankAccounts<T>() => GetEntities<T>("acc_bank_accounts", null, "Name, ID");
     public DeletePermission CanDeleteBankAccount(long id) =>
-        RestrictedWhenUsed("SELECT COUNT(*) FROM acc_bank_statements WHERE BankAccountID = @id", id);
+        DeletePermissionByReferences(id, "acc_bank_statements.BankAccountID");
     public void DeleteBankAccount(long id) => DeleteEntity("acc_bank_accounts", id);
 
     /// <summary>The statements of the bank account, or of every account when it is negative, latest first.</summary>
-    public LazyListModel<T> GetBankStatements<T>(long bankAccountId) => GetEntities<T>("acc_bank_statements", "@account < 0 OR BankAccountID = @account", "DateTo DESC, ID DESC", new DbParam("account", bankAccountId));
+    public LazyListModel<T> GetBankStatements<T>(long bankAccountId) => GetEntities<T>("acc_bank_statements",
+        "@account < 0 OR BankAccountID = @account", "DateTo DESC, ID DESC", new DbParam("account", bankAccountId));
 
     public void AddBankStatement(object statement) => SaveEntity("acc_bank_statements", statement);
 
