@@ -56,6 +56,10 @@ static class StringResolver
 
     internal static string GetString(int key) => Lookup(key);
 
+    internal static string ResolveString(int key) => Lookup(key);
+
+    internal static string GetResource(int key) => Lookup(key);
+
     /// <summary>
     /// Reads and decodes one entry. It loops while entries redirect to other keys. The stream is
     /// read only under the cache lock, because the reader and its position are shared.

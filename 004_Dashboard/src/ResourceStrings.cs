@@ -53,6 +53,10 @@ internal static class ResourceStrings
 
 	internal static string afs(int id) => GetString(id);
 
+	internal static string pu(int id) => GetString(id);
+
+	internal static string GetLocalizedString(int id) => GetString(id);
+
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private static string Decrypt(int id, bool intern)
 	{
