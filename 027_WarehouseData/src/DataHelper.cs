@@ -7,7 +7,7 @@ namespace Warehouse.Data;
 /// The product's names and links, which each program's start sets, and small helpers the
 /// data layer shares.
 /// </summary>
-public static class DataHelper
+public static partial class DataHelper
 {
     private static string productFullName;
 

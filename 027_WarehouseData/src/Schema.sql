@@ -157,7 +157,8 @@ CREATE TABLE operations (
   UnitRatio DOUBLE NULL,
   ParentDetailID BIGINT NULL,
   ComboOptionID BIGINT NULL,
-  CheckPriceRules INT NOT NULL DEFAULT 0
+  CheckPriceRules INT NOT NULL DEFAULT 0,
+  EnteredQtty DOUBLE NULL
 );
 
 CREATE TABLE operationstemp (

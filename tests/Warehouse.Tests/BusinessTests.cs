@@ -197,6 +197,35 @@ namespace Warehouse.Tests
 			Assert.Single (Sale.GetById (sale.Id).Details);
 		}
 
+		[Theory, MemberData (nameof (Providers))]
+		public void WasteAndStockTakingMoveTheStockAndAreLoadedBack (string kind)
+		{
+			if (!ConnectNewDatabase (kind))
+				return;
+			var coffee = new Item { Name = "Coffee", Cost = 0.5, RetailPrice = 1.25 }.CommitChanges ();
+			var purchase = new Purchase ();
+			purchase.AddNewDetail ().ItemEvaluate (coffee);
+			purchase.Details [0].Quantity = 10;
+			purchase.Commit ();
+			var waste = new Waste ();
+			waste.AddNewDetail ().ItemEvaluate (coffee);
+			waste.Details [0].Quantity = 2;
+			waste.Details [0].SetUsePriceIn (true);
+			waste.Commit ();
+			Assert.Equal ((8.0, 1.0), (Item.GetAvailability (coffee.Id, Location.DefaultId), waste.Total));
+			var count = new StockTakingOperation ();
+			StockTakingDetail line = count.AddNewDetail ();
+			line.ItemEvaluate (coffee);
+			line.ExpectedQuantity = 8;
+			line.EnteredQuantity = 5;
+			count.Commit ();
+
+			StockTakingDetail loaded = Assert.Single (StockTakingOperation.GetById (count.Id).Details);
+			Assert.Equal ((5.0, 8.0), (loaded.EnteredQuantity, loaded.ExpectedQuantity));
+			Assert.Equal (5, Item.GetAvailability (coffee.Id, Location.DefaultId));
+			Assert.Equal (2, Assert.Single (Waste.GetById (waste.Id).Details).Quantity);
+		}
+
 		[Fact]
 		public void TheAddinHostHasWarehouseAsRootWithTheBusinessExtensionPoints ()
 		{

@@ -37,6 +37,13 @@ namespace Warehouse.Business
 
 		public static User LoggedUser { get; set; }
 
+		/// <summary>The user who logged in, under the name most callers use; the same as LoggedUser.</summary>
+		public static User LoggedInUser
+		{
+			get { return LoggedUser; }
+			set { LoggedUser = value; }
+		}
+
 		/// <summary>The company the program works for: the database's default company.</summary>
 		public static CompanyRecord CurrentCompany => CompanyRecord.Default;
 

@@ -22,16 +22,67 @@ namespace Warehouse.Business.Operations
 		public long LotId { get; set; } = 1;
 		public string Note { get; set; }
 
-		public Item Item => Item.Cache.GetById (ItemId);
+		private Item item;
+		private string itemName;
+		private VATGroup vatGroup;
+		private bool usePriceIn;
 
-		public string ItemName => Item?.Name;
+		public Item Item
+		{
+			get { return item ?? Item.Cache.GetById (ItemId); }
+			set { item = value; }
+		}
+
+		public string ItemName
+		{
+			get { return itemName ?? Item?.Name; }
+			set { itemName = value; }
+		}
+
+		public VATGroup VatGroup
+		{
+			get { return vatGroup ?? Item?.GetVATGroup (); }
+			set { vatGroup = value; }
+		}
+
+		public long ItemGroupId { get; set; } = 1;
+		/// <summary>The purchase price the line was first given.</summary>
+		public double OriginalPriceIn { get; set; }
+		/// <summary>The prices the line had before it was edited.</summary>
+		public double OldPriceIn { get; set; }
+		public double OldPriceOut { get; set; }
 
 		/// <summary>
-		/// The price the operation is valued at: the sale price, or the purchase price in a purchase.
+		/// The price the operation is valued at: the sale price, or the purchase price in a purchase
+		/// and in a line set to use it.
 		/// </summary>
-		public virtual double Price => PriceOut;
+		public virtual double Price => usePriceIn ? PriceIn : PriceOut;
 
-		public virtual double VAT => VATOut;
+		public virtual double VAT => usePriceIn ? VATIn : VATOut;
+
+		/// <summary>Values the line at its purchase price, as goods that leave without a sale are.</summary>
+		public void SetUsePriceIn (bool value)
+		{
+			usePriceIn = value;
+		}
+
+		/// <summary>The price the line takes the item in at: its cost.</summary>
+		public double GetItemPriceIn (Item item)
+		{
+			return item.Cost;
+		}
+
+		/// <summary>The VAT of one unit at the sale price, by the line's VAT group.</summary>
+		public void VATEvaluate ()
+		{
+			VATOut = Currency.Round (PriceOut * (VatGroup?.VatValue ?? 0) / 100, PriceType.Sale);
+		}
+
+		/// <summary>The VAT of one unit at the purchase price, by the line's VAT group.</summary>
+		public void PriceInEvaluate ()
+		{
+			VATIn = Currency.Round (PriceIn * (VatGroup?.VatValue ?? 0) / 100, PriceType.Purchase);
+		}
 
 		public virtual PriceType TotalsPriceType => PriceType.SaleTotal;
 
