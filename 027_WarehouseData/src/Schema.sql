@@ -2036,3 +2036,35 @@ CREATE TABLE transfer_costs (
   CreatedAt DATETIME NULL,
   UserID BIGINT NOT NULL DEFAULT 0
 );
+
+-- Business: the cash book, and the accounts its movements and registers are posted to.
+CREATE TABLE cashbook (
+  ID {AUTO_ID},
+  Date DATETIME NULL,
+  Description VARCHAR(255) NOT NULL DEFAULT '',
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  Sign INT NOT NULL DEFAULT 1,
+  TurnoverType INT NOT NULL DEFAULT 0,
+  TypeID BIGINT NOT NULL DEFAULT 0,
+  ObjectID BIGINT NOT NULL DEFAULT 0,
+  RefObjectID BIGINT NOT NULL DEFAULT 0,
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  SrcDocID BIGINT NOT NULL DEFAULT 0,
+  IsTransfer INT NOT NULL DEFAULT 0,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  UserRealTime DATETIME NULL
+);
+
+CREATE TABLE acc_cashbook_type_accounts (
+  ID {AUTO_ID},
+  CashbookTypeID BIGINT NOT NULL DEFAULT 0,
+  AccountID BIGINT NOT NULL DEFAULT 0,
+  CostCenterID BIGINT NOT NULL DEFAULT 0,
+  ElementCode VARCHAR(50) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE acc_location_accounts (
+  ID {AUTO_ID},
+  LocationID BIGINT NOT NULL DEFAULT 0,
+  AccountID BIGINT NOT NULL DEFAULT 0
+);

@@ -226,6 +226,29 @@ namespace Warehouse.Tests
 			Assert.Equal (2, Assert.Single (Waste.GetById (waste.Id).Details).Quantity);
 		}
 
+		[Theory, MemberData (nameof (Providers))]
+		public void ApprovingAWasteBooksItOnItsOwnAndVoidsTheDraft (string kind)
+		{
+			if (!ConnectNewDatabase (kind))
+				return;
+			var coffee = new Item { Name = "Coffee", Cost = 0.5, RetailPrice = 1.25 }.CommitChanges ();
+			var draft = new Waste ();
+			draft.AddNewDetail ().ItemEvaluate (coffee);
+			draft.Details [0].Quantity = 3;
+			draft.Commit ();
+			DataProvider provider = BusinessDomain.DataAccessProvider;
+			provider.ExecuteNonQuery ("INSERT INTO approval_definitions (Name, TargetType, Threshold) VALUES ('Waste', 'Waste', 0)");
+			provider.ExecuteNonQuery ("INSERT INTO approval_steps (DefinitionID, Sequence, Name, MinAccessLevel) VALUES (1, 10, 'Manager', 0)");
+			var request = new Warehouse.Business.Approvals.ApprovalService ().Request ("Waste", draft.Id, "Coffee", 1.5, User.DefaultId);
+
+			var decision = Warehouse.Business.Approvals.ApprovalDecisions.Approve (request.Id, User.DefaultId, null);
+
+			Assert.True (decision.Success, decision.Error);
+			Assert.Equal (0, Waste.GetById (draft.Id).Details [0].Quantity);
+			Assert.Equal (-3, Item.GetAvailability (coffee.Id, Location.DefaultId));
+			Assert.Equal (2, provider.ExecuteScalar<long> ("SELECT COUNT(DISTINCT Acct) FROM operations WHERE OperType = @type", new DbParam ("type", OperationType.Waste)));
+		}
+
 		[Fact]
 		public void TheAddinHostHasWarehouseAsRootWithTheBusinessExtensionPoints ()
 		{
