@@ -198,7 +198,7 @@ namespace Warehouse.Tests
 		}
 
 		[Theory, MemberData (nameof (Providers))]
-		public void WasteAndStockTakingMoveTheStockAndAreLoadedBack (string kind)
+		public void WasteAndStockTakingMoveTheStockAndOrdersDoNot (string kind)
 		{
 			if (!ConnectNewDatabase (kind))
 				return;
@@ -224,6 +224,11 @@ namespace Warehouse.Tests
 			Assert.Equal ((5.0, 8.0), (loaded.EnteredQuantity, loaded.ExpectedQuantity));
 			Assert.Equal (5, Item.GetAvailability (coffee.Id, Location.DefaultId));
 			Assert.Equal (2, Assert.Single (Waste.GetById (waste.Id).Details).Quantity);
+			var order = new RestaurantOrder ();
+			order.AddNewDetail ().ItemEvaluate (coffee);
+			order.Details [0].Quantity = 4;
+			order.Commit ();
+			Assert.Equal ((4.0, 5.0), (Assert.Single (RestaurantOrder.GetById (order.Id).Details).Quantity, Item.GetAvailability (coffee.Id, Location.DefaultId)));
 		}
 
 		[Theory, MemberData (nameof (Providers))]
