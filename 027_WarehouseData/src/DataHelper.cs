@@ -32,6 +32,26 @@ public static partial class DataHelper
     public static string DefaultDocumentsFont { get; set; } = "Arial";
 
     /// <summary>Runs the action on a pool thread and does not wait for it.</summary>
+    /// <summary>Raised for each [DbColumn] field value read from the database; a handler may replace it.</summary>
+    public static event EventHandler<DbFieldEventArgs> GettingValueFromDb;
+    /// <summary>Raised for each [DbColumn] field value before it is written; a handler may replace it.</summary>
+    public static event EventHandler<DbFieldEventArgs> SettingValueToDb;
+    /// <summary>Raised where a field's value is compared with the stored one.</summary>
+    public static event EventHandler<DbFieldEventArgs> CheckingValueIsModified;
+
+    internal static object OnGettingValueFromDb(DbColumnAttribute column, object value) => Raise(GettingValueFromDb, column, value);
+
+    internal static object OnSettingValueToDb(DbColumnAttribute column, object value) => Raise(SettingValueToDb, column, value);
+
+    private static object Raise(EventHandler<DbFieldEventArgs> handler, DbColumnAttribute column, object value)
+    {
+        if (handler == null || column == null || column.FieldName != null)
+            return value;
+        var args = new DbFieldEventArgs(column.DbField, value, column.MaxLength > 0 ? column.MaxLength : null);
+        handler(null, args);
+        return args.Value;
+    }
+
     public static void FireAndForget(Action action)
     {
         ThreadPool.QueueUserWorkItem(_ => action());

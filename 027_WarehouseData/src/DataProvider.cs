@@ -273,7 +273,8 @@ public abstract partial class DataProvider : IDisposable
             for (int i = 0; i < properties.Length; i++) {
                 PropertyInfo property = properties[i];
                 if (property != null && property.CanWrite)
-                    property.SetValue(item, ConvertValue(record.GetValue(i), property.PropertyType));
+                    property.SetValue(item, ConvertValue(DataHelper.OnGettingValueFromDb(
+                        property.GetCustomAttributes<DbColumnAttribute>().FirstOrDefault(), record.GetValue(i)), property.PropertyType));
             }
             return item;
         }

@@ -16,6 +16,10 @@ public abstract partial class DataProvider
         public string Column;
         /// <summary>The name the column is selected under: the property's field, which the row mapper matches.</summary>
         public string Alias;
+        public DbColumnAttribute Attribute;
+
+        /// <summary>The entity's value as it is written.</summary>
+        public object ValueOf(object entity) => DataHelper.OnSettingValueToDb(Attribute, Property.GetValue(entity));
     }
 
     private static readonly ConcurrentDictionary<Type, EntityColumn[]> entityColumns = new();
@@ -34,7 +38,8 @@ public abstract partial class DataProvider
                 return new EntityColumn {
                     Property = c.Property,
                     Column = c.Property.Name == "Id" ? "ID" : c.Property.Name,
-                    Alias = aliases.Add(field) ? field : c.Property.Name
+                    Alias = aliases.Add(field) ? field : c.Property.Name,
+                    Attribute = c.Attribute
                 };
             }).ToArray();
     });
@@ -58,7 +63,7 @@ public abstract partial class DataProvider
     protected long InsertEntity(string table, object entity)
     {
         EntityColumn[] columns = ColumnsOf(entity.GetType()).Where(c => c.Column != "ID").ToArray();
-        DbParam[] values = columns.Select((c, i) => new DbParam("p" + i, c.Property.GetValue(entity))).ToArray();
+        DbParam[] values = columns.Select((c, i) => new DbParam("p" + i, c.ValueOf(entity))).ToArray();
         using var transaction = new DbTransaction(this);
         ExecuteNonQuery($"INSERT INTO {table} ({string.Join(", ", columns.Select(c => "`" + c.Column + "`"))}) VALUES ({string.Join(", ", values.Select(v => "@" + v.ParameterName))})", values);
         long id = GetLastAutoId();
@@ -81,7 +86,7 @@ public abstract partial class DataProvider
         }
 
         EntityColumn[] columns = ColumnsOf(entity.GetType()).Where(c => c.Column != "ID").ToArray();
-        DbParam[] values = columns.Select((c, i) => new DbParam("p" + i, c.Property.GetValue(entity))).Append(new DbParam("id", id)).ToArray();
+        DbParam[] values = columns.Select((c, i) => new DbParam("p" + i, c.ValueOf(entity))).Append(new DbParam("id", id)).ToArray();
         if (ExecuteNonQuery($"UPDATE {table} SET {string.Join(", ", columns.Select((c, i) => $"`{c.Column}` = @p{i}"))} WHERE ID = @id", values) == 0 && insertMissing)
             ExecuteNonQuery($"INSERT INTO {table} (ID, {string.Join(", ", columns.Select(c => "`" + c.Column + "`"))}) VALUES (@id, {string.Join(", ", columns.Select((c, i) => "@p" + i))})", values);
     }

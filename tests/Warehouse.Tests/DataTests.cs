@@ -522,6 +522,50 @@ public class DataTests
         }
     }
 
+    [Theory, MemberData(nameof(Providers))]
+    public void FieldHandlersReplaceValuesOnTheirWayToAndFromTheDatabase(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        EventHandler<DbFieldEventArgs> encrypt = (sender, e) => {
+            if (e.Field == DataField.CashbookTypeName && e.Value is string text && text.StartsWith("secret "))
+                e.Value = "ENC[" + text + "]";
+        };
+        EventHandler<DbFieldEventArgs> decrypt = (sender, e) => {
+            if (e.Field == DataField.CashbookTypeName && e.Value is string text && text.StartsWith("ENC["))
+                e.Value = text.Substring(4, text.Length - 5);
+        };
+        DataHelper.SettingValueToDb += encrypt;
+        DataHelper.GettingValueFromDb += decrypt;
+        try {
+            provider.AddUpdateCashbookType(new CashbookKind { Name = "secret rent", Name2 = "secret rent", BaseType = 4 });
+            Assert.Equal("ENC[secret rent]", provider.ExecuteScalar<string>("SELECT Name FROM cashbooktypes WHERE BaseType = @type", new DbParam("type", 4)));
+            Assert.Equal("secret rent", provider.GetAllCashbookTypes<CashbookKind>().Single(t => t.BaseType == 4).Name);
+        } finally {
+            DataHelper.SettingValueToDb -= encrypt;
+            DataHelper.GettingValueFromDb -= decrypt;
+            Drop(provider);
+        }
+    }
+
+    [Fact]
+    public void NumbersAreEditedAndTypedAsExpressionsInTheUsersCulture()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try {
+            Assert.Equal("1234,5", Number.ToEditString(1234.5));
+            Assert.Equal(8.0, Number.ParseExpression("2 * (3 + 1,5) - 1"), 6);
+            Assert.Equal(-0.75, Number.ParseExpression("-1.5/2"), 6);
+            Assert.True(Number.IsValidExpression("(1+2)*3"));
+            Assert.False(Number.IsValidExpression("2+"));
+            Assert.False(Number.IsValidExpression("1/0"));
+            Assert.Equal(0, Number.ParseExpression("(2"));
+        } finally {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
+
     private class LabelLayout
     {
         [DbColumn(DataField.LabelTemplate__Id)] public long Id { get; set; } = -1;

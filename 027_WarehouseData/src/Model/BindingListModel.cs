@@ -26,9 +26,8 @@ public class FilterProperties : List<string[]>
 }
 
 /// <summary>A list of entities that can be filtered and sorted, and tells its views of changes.</summary>
-public interface IManageableListModel<T> : IList<T>, ISortable, IFilterable
+public interface IManageableListModel<T> : IListModel<T>, ISortable, IFilterable
 {
-    event ListChangedEventHandler ListChanged;
 }
 
 /// <summary>

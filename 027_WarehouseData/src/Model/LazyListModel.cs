@@ -7,7 +7,7 @@ namespace Warehouse.Data.Model;
 /// A list whose rows are fetched when it is first read (or started), and fetched again on a
 /// restart; it tells its listeners with ListChanged.
 /// </summary>
-public class LazyListModel<T> : IList<T>, IDisposable
+public class LazyListModel<T> : IListModel<T>, IDisposable
 {
     private readonly Func<IEnumerable<T>> fetch;
     private List<T> rows;
@@ -106,6 +106,17 @@ public class LazyListModel<T> : IList<T>, IDisposable
     public void CopyTo(T[] array, int arrayIndex) => Rows.CopyTo(array, arrayIndex);
     public IEnumerator<T> GetEnumerator() => Rows.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+    object IList.this[int index] { get => this[index]; set => this[index] = (T) value; }
+    bool IList.IsFixedSize => false;
+    bool ICollection.IsSynchronized => false;
+    object ICollection.SyncRoot => this;
+    int IList.Add(object value) { Add((T) value); return Count - 1; }
+    bool IList.Contains(object value) => value is T item && Contains(item);
+    int IList.IndexOf(object value) => value is T item ? IndexOf(item) : -1;
+    void IList.Insert(int index, object value) => Insert(index, (T) value);
+    void IList.Remove(object value) { if (value is T item) Remove(item); }
+    void ICollection.CopyTo(Array array, int index) => ((ICollection) Rows).CopyTo(array, index);
 
     public virtual void Dispose()
     {
