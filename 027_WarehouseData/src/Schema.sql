@@ -2068,3 +2068,14 @@ CREATE TABLE acc_location_accounts (
   LocationID BIGINT NOT NULL DEFAULT 0,
   AccountID BIGINT NOT NULL DEFAULT 0
 );
+
+-- Business: the lots (batches and serials) that operation lines name by LotID.
+CREATE TABLE lots (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  SerialNumber VARCHAR(255) NULL,
+  ExpirationDate DATETIME NULL,
+  ProductionDate DATETIME NULL,
+  Location VARCHAR(255) NULL,
+  PriceIn DOUBLE NOT NULL DEFAULT 0
+);

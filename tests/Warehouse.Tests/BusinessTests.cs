@@ -254,6 +254,31 @@ namespace Warehouse.Tests
 			Assert.Equal (2, provider.ExecuteScalar<long> ("SELECT COUNT(DISTINCT Acct) FROM operations WHERE OperType = @type", new DbParam ("type", OperationType.Waste)));
 		}
 
+		[Theory, MemberData (nameof (Providers))]
+		public void AChosenLotGoesOnALineOnlyWhileTheLocationHoldsEnoughOfIt (string kind)
+		{
+			if (!ConnectNewDatabase (kind))
+				return;
+			var coffee = new Item { Name = "Coffee", Cost = 0.5 }.CommitChanges ();
+			BusinessDomain.DataAccessProvider.ExecuteNonQuery ("INSERT INTO lots (Name, PriceIn) VALUES ('B-7', 0.5)");
+			long lotId = BusinessDomain.DataAccessProvider.GetLastAutoId ();
+			var purchase = new Purchase ();
+			purchase.AddNewDetail ().ItemEvaluate (coffee);
+			purchase.Details [0].Quantity = 3;
+			purchase.Details [0].LotId = lotId;
+			purchase.Commit ();
+			var sale = new Sale ();
+			SaleDetail line = sale.AddNewDetail ();
+			line.ItemEvaluate (coffee);
+			line.Quantity = 5;
+
+			Assert.False (Warehouse.Business.ChosenLot.TryAssign (line, Location.DefaultId, lotId));
+			Assert.Equal (1, line.LotId);
+			line.Quantity = 2;
+			Assert.True (Warehouse.Business.ChosenLot.TryAssign (line, Location.DefaultId, lotId));
+			Assert.Equal ((lotId, "B-7"), (line.LotId, line.Lot));
+		}
+
 		[Fact]
 		public void TheAddinHostHasWarehouseAsRootWithTheBusinessExtensionPoints ()
 		{

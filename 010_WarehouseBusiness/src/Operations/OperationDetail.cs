@@ -66,6 +66,13 @@ namespace Warehouse.Business.Operations
 			usePriceIn = value;
 		}
 
+		/// <summary>Puts the lot on the line.</summary>
+		public void LotEvaluate (Lot lot)
+		{
+			LotId = lot.ID;
+			Lot = lot.Name;
+		}
+
 		/// <summary>The price the line takes the item in at: its cost.</summary>
 		public double GetItemPriceIn (Item item)
 		{

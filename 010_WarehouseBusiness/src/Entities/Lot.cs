@@ -1,0 +1,39 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// A batch or a serial of an item, with its dates, and what of it a location holds.
+	/// </summary>
+	public class Lot
+	{
+		public long ID { get; set; } = -1;
+		public string Name { get; set; } = string.Empty;
+		public string SerialNumber { get; set; }
+		public DateTime? ExpirationDate { get; set; }
+		public DateTime? ProductionDate { get; set; }
+		/// <summary>Where in the location the lot is kept.</summary>
+		public string Location { get; set; }
+		/// <summary>The price the lot came in at.</summary>
+		public double PriceIn { get; set; }
+		/// <summary>What the location holds of the lot, as it was read.</summary>
+		public double AvailableQuantity { get; set; }
+
+		/// <summary>
+		/// The lots of the item that the location holds some of: what the operations brought in
+		/// less what they took out, the oldest lot first.
+		/// </summary>
+		public static List<Lot> GetAvailable (long itemId, long locationId)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteList<Lot> (
+				@"SELECT l.ID AS ID, l.Name AS Name, l.SerialNumber AS SerialNumber, l.ExpirationDate AS ExpirationDate,
+  l.ProductionDate AS ProductionDate, l.Location AS Location, l.PriceIn AS PriceIn, SUM(o.Qtty * o.Sign) AS AvailableQuantity
+FROM operations o JOIN lots l ON l.ID = o.LotID
+WHERE o.GoodID = @item AND o.ObjectID = @location
+GROUP BY l.ID, l.Name, l.SerialNumber, l.ExpirationDate, l.ProductionDate, l.Location, l.PriceIn
+HAVING SUM(o.Qtty * o.Sign) > 0
+ORDER BY l.ID",
+				new DbParam ("item", itemId), new DbParam ("location", locationId));
+		}
+	}
+}
