@@ -133,7 +133,7 @@ namespace Warehouse.Business
                     			g.Code+";"+
                     			g.Name+";"+
                     			g.MUnit+";"+
-                    			g.TradePrice.ToString()+";"+
+                    			g.WholesalePrice.ToString()+";"+
                     			g.RetailPrice.ToString()+";"+
                    		 		g.GroupId.ToString()+";"+
                     			g.Guid;
@@ -225,7 +225,7 @@ namespace Warehouse.Business
                     node.AppendChild(a);
 
                     XmlNode b=doc1.CreateElement("TradePrice");
-                    string tr=g.TradePrice.ToString();
+                    string tr=g.WholesalePrice.ToString();
                     b.InnerText=tr;
                     node.AppendChild(b);
 

@@ -197,6 +197,24 @@ namespace Warehouse.Tests
 			Assert.Single (Sale.GetById (sale.Id).Details);
 		}
 
+		[Fact]
+		public void TheRegisteredPartnerExporterWritesThePartnersWithTheirBankAndType ()
+		{
+			Assert.True (ConnectNewDatabase ("SQLite"));
+			var partner = new Partner { Code = "P1", Name = "Ivanov", Fax = "555", BankName = "First", BankCode = "FB1", BankAccount = "40702", BusinessType = 2 }.CommitChanges ();
+			Partner.Cache.Clear ();
+			Assert.Equal (("555", "First", "FB1", "40702", 2), (Partner.GetById (partner.Id).Fax, Partner.GetById (partner.Id).BankName,
+				Partner.GetById (partner.Id).BankCode, Partner.GetById (partner.Id).BankAccount, Partner.GetById (partner.Id).BusinessType));
+			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
+			IDataExporter exporter = Mono.Addins.AddinManager.GetExtensionObjects<IDataExchanger> ("/Warehouse/Business/Exchange")
+				.OfType<IDataExporter> ().Single (e => e.SupportsType (typeof (Partner)));
+
+			string file = Path.Combine (folder, "partners.txt");
+			exporter.Export (new ExportSettings { FileName = file }, new DataExchangeSet ("Partners", new System.Data.DataTable (), false));
+
+			Assert.Contains (File.ReadAllLines (file), line => line.StartsWith ($"{partner.Id};P1;Ivanov;") && line.Contains (";555;") && line.Contains (";First;FB1;40702;0;2;"));
+		}
+
 		[Theory, MemberData (nameof (Providers))]
 		public void WasteAndStockTakingMoveTheStockAndOrdersDoNot (string kind)
 		{

@@ -11,7 +11,7 @@ namespace Warehouse.Business.Entities
 
 		private static readonly EntityTable<Partner> table = new EntityTable<Partner> ("partners",
 			"Code", "Company=Name", "MOL=LiablePerson", "City", "Address", "Phone=Telephone", "Phone2=Telephone2", "eMail=Email",
-			"TaxNo=TaxNumber", "Bulstat", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid");
+			"TaxNo=TaxNumber", "Bulstat", "Fax", "BankName", "BankCode", "BankAccount", "CardNumber", "BusinessType", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
@@ -24,6 +24,14 @@ namespace Warehouse.Business.Entities
 		public string Email { get; set; } = string.Empty;
 		public string TaxNumber { get; set; } = string.Empty;
 		public string Bulstat { get; set; } = string.Empty;
+		public string Fax { get; set; } = string.Empty;
+		public string BankName { get; set; } = string.Empty;
+		public string BankCode { get; set; } = string.Empty;
+		public string BankAccount { get; set; } = string.Empty;
+		/// <summary>The number of the partner's customer card.</summary>
+		public string CardNumber { get; set; } = string.Empty;
+		/// <summary>Whom the partner trades with us as: 0 both, 1 a supplier, 2 a customer.</summary>
+		public int BusinessType { get; set; }
 		public PriceGroup PriceGroup { get; set; } = PriceGroup.RetailPrice;
 		public long GroupId { get; set; } = 1;
 		public bool Deleted { get; set; }
