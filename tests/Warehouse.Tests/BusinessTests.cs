@@ -215,6 +215,21 @@ namespace Warehouse.Tests
 			Assert.Contains (File.ReadAllLines (file), line => line.StartsWith ($"{partner.Id};P1;Ivanov;") && line.Contains (";555;") && line.Contains (";First;FB1;40702;0;2;"));
 		}
 
+		[Fact]
+		public void TheRegisteredGoodsExporterWritesTheWholesaleAndRetailPrices ()
+		{
+			Assert.True (ConnectNewDatabase ("SQLite"));
+			var item = new Item { Code = "C1", Name = "Coffee", MUnit = "pcs", WholesalePrice = 1.5, RetailPrice = 2 }.CommitChanges ();
+			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
+			IDataExporter exporter = Mono.Addins.AddinManager.GetExtensionObjects<IDataExchanger> ("/Warehouse/Business/Exchange")
+				.OfType<IDataExporter> ().Single (e => e.SupportsType (typeof (Item)));
+
+			string file = Path.Combine (folder, "goods.txt");
+			exporter.Export (new ExportSettings { FileName = file }, new DataExchangeSet ("Goods", new System.Data.DataTable (), false));
+
+			Assert.Equal ($"{item.Id};C1;Coffee;pcs;{1.5};2;1;{item.Guid}", Assert.Single (File.ReadAllLines (file)));
+		}
+
 		[Theory, MemberData (nameof (Providers))]
 		public void WasteAndStockTakingMoveTheStockAndOrdersDoNot (string kind)
 		{
