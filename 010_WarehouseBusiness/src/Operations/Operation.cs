@@ -48,9 +48,17 @@ namespace Warehouse.Business.Operations
 			set { partnerId = value; partnerName = null; }
 		}
 
-		public string PartnerName => partnerName ??= Partner.Cache.GetById (partnerId)?.Name;
+		public string PartnerName
+		{
+			get => partnerName ??= Partner.Cache.GetById (partnerId)?.Name;
+			set => partnerName = value;
+		}
 
-		public string PartnerName2 => partnerName2 ?? PartnerName;
+		public string PartnerName2
+		{
+			get => partnerName2 ?? PartnerName;
+			set => partnerName2 = value;
+		}
 
 		public long LocationId
 		{
@@ -58,9 +66,17 @@ namespace Warehouse.Business.Operations
 			set { locationId = value; location = null; }
 		}
 
-		public string Location => location ??= Entities.Location.Cache.GetById (locationId)?.Name;
+		public string Location
+		{
+			get => location ??= Entities.Location.Cache.GetById (locationId)?.Name;
+			set => location = value;
+		}
 
-		public string Location2 => location2 ?? Location;
+		public string Location2
+		{
+			get => location2 ?? Location;
+			set => location2 = value;
+		}
 
 		public long UserId
 		{
@@ -68,9 +84,17 @@ namespace Warehouse.Business.Operations
 			set { userId = value; userName = null; }
 		}
 
-		public string UserName => userName ??= User.Cache.GetById (userId)?.Name;
+		public string UserName
+		{
+			get => userName ??= User.Cache.GetById (userId)?.Name;
+			set => userName = value;
+		}
 
-		public string UserName2 => userName2 ?? UserName;
+		public string UserName2
+		{
+			get => userName2 ?? UserName;
+			set => userName2 = value;
+		}
 
 		public long LoggedUserId
 		{
@@ -78,9 +102,17 @@ namespace Warehouse.Business.Operations
 			set { loggedUserId = value; loggedUserName = null; }
 		}
 
-		public string LoggedUserName => loggedUserName ??= User.Cache.GetById (loggedUserId)?.Name;
+		public string LoggedUserName
+		{
+			get => loggedUserName ??= User.Cache.GetById (loggedUserId)?.Name;
+			set => loggedUserName = value;
+		}
 
-		public string LoggedUserName2 => loggedUserName2 ?? LoggedUserName;
+		public string LoggedUserName2
+		{
+			get => loggedUserName2 ?? LoggedUserName;
+			set => loggedUserName2 = value;
+		}
 
 		public SaveState State => id < 0 ? SaveState.New : SaveState.Saved;
 
