@@ -376,11 +376,11 @@ namespace Warehouse.Tests
         }
 
         [Fact]
-        public void EntryAutoCompleteLoadsItsModelOnceWhenTypedIn ()
+        public void EntryAutoCompleteLoadsItsModelOnceWhenTypedInAndNamesThePickedEntity ()
         {
             int requests = 0;
             var entry = new Entry ();
-            new EntryAutoComplete<string> ("names") {
+            var autoComplete = new EntryAutoComplete<string> ("names") {
                 Entry = entry,
                 OnModelRequested = () => { requests++; return new [] { "Apple", "Pear", "Grape" }; }
             };
@@ -393,6 +393,16 @@ namespace Warehouse.Tests
             Assert.Equal (3, model.IterNChildren ());
             model.IterNthChild (out TreeIter iter, 2);
             Assert.Equal ("Grape", model.GetValue (iter, 0));
+
+            // picking a suggestion puts it in the entry and names its entity
+            string picked = null;
+            autoComplete.Selected += (o, args) => picked = args.SelectedEntity;
+            g_signal_emit_by_name (entry.Completion.Handle, "match-selected", model.Handle, ref iter, out bool _);
+            Assert.Equal ("Grape", picked);
+            Assert.Equal ("Grape", entry.Text);
         }
+
+        [System.Runtime.InteropServices.DllImport ("libgobject-2.0.so.0")]
+        private static extern void g_signal_emit_by_name (System.IntPtr instance, string signal, System.IntPtr model, ref TreeIter iter, out bool handled);
     }
 }

@@ -70,13 +70,27 @@ namespace Warehouse.Component
 
 		protected override EntryCompletion CreateCompletion ()
 		{
-			var completion = new EntryCompletion { Model = store, TextColumn = 0, MinimumKeyLength = 1 };
+			var completion = new Completion (this) { Model = store, TextColumn = 0, MinimumKeyLength = 1 };
 			completion.MatchFunc = (c, key, iter) => ((string) store.GetValue (iter, 0) ?? string.Empty).IndexOf (key, StringComparison.CurrentCultureIgnoreCase) >= 0;
-			completion.MatchSelected += (o, args) => {
-				OnSelected (entities [(int) args.Model.GetValue (args.Iter, 1)]);
-				args.RetVal = false;
-			};
 			return completion;
+		}
+
+		// The pick comes through the signal's class handler: Gtk#'s MatchSelected event isn't raised for it.
+		private class Completion : EntryCompletion
+		{
+			private readonly EntryAutoComplete<T> owner;
+
+			public Completion (EntryAutoComplete<T> owner)
+			{
+				this.owner = owner;
+			}
+
+			protected override bool OnMatchSelected (TreeModel model, TreeIter iter)
+			{
+				bool handled = base.OnMatchSelected (model, iter);
+				owner.OnSelected (owner.entities [(int) model.GetValue (iter, 1)]);
+				return handled;
+			}
 		}
 
 		protected override void OnEntryChanged (object sender, EventArgs e)
