@@ -67,7 +67,7 @@ internal sealed class LicenseListCell : Cell
         context.Layout.GetPixelSize(out _, out _actualHeight);
         context.Context.MoveTo(4.0, y);
         var color = context.Theme.Colors.GetWidgetColor(
-            context.TextAsForeground ? GtkColorClass.Fg : GtkColorClass.Text, state);
+            context.TextAsForeground ? GtkColorClass.Foreground : GtkColorClass.Text, state);
         color.A = context.Sensitive ? 1.0 : 0.3;
         context.Context.SetSourceRGBA(color.R, color.G, color.B, color.A);
         PangoCairoHelper.ShowLayout(context.Context, context.Layout);

@@ -128,7 +128,7 @@ sealed class OrderDetailCell : Warehouse.Component.ListView.Cell
         var restaurantItem = boundObject as RestaurantOrderDetail;
 
         uint paddingLeft = 4;
-        Color color = context.Theme.Colors.GetWidgetColor(context.TextAsForeground ? Warehouse.Component.ListView.GtkColorClass.FgColor : Warehouse.Component.ListView.GtkColorClass.TextColor, state);
+        Color color = context.Theme.Colors.GetWidgetColor(context.TextAsForeground ? Warehouse.Component.ListView.GtkColorClass.Foreground : Warehouse.Component.ListView.GtkColorClass.Text, state);
 
         if (restaurantItem != null && restaurantItem.ComboId > 0)
         {

@@ -61,7 +61,7 @@ sealed class PartnerCell : Cell
 
 		if (partner == null) return;
 		
-		Cairo.Color color = ctx.Theme.Colors.GetWidgetColor((ctx.TextAsForeground) ? GtkColorClass.Fg : GtkColorClass.Text, state);
+		Cairo.Color color = ctx.Theme.Colors.GetWidgetColor((ctx.TextAsForeground) ? GtkColorClass.Foreground : GtkColorClass.Text, state);
 		Single normalX, normalY;
 
 		//Set up text

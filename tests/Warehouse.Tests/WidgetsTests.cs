@@ -404,5 +404,30 @@ namespace Warehouse.Tests
 
         [System.Runtime.InteropServices.DllImport ("libgobject-2.0.so.0")]
         private static extern void g_signal_emit_by_name (System.IntPtr instance, string signal, System.IntPtr model, ref TreeIter iter, out bool handled);
+
+        private class ColorProbeCell : Cell
+        {
+            public Cairo.Color? Drawn;
+            public ColorProbeCell () : base ("Name") { }
+            public override void Render (CellContext context, StateType state, CellPosition position) => Drawn = context.Theme.Colors.GetWidgetColor (GtkColorClass.Text, StateType.Normal);
+        }
+
+        [Fact]
+        public void ListViewCellsDrawInTheColoursOfTheListViewsStyle ()
+        {
+            ListView listView = MakeListView (1, out List<Row> _);
+            var probe = new ColorProbeCell ();
+            listView.ColumnController.Add (new Column ("Probe", probe, 1));
+            listView.ModifyText (StateType.Normal, new Gdk.Color (255, 0, 0));
+            var window = new Window ("theme") { listView };
+            window.SetDefaultSize (300, 100);
+            window.ShowAll ();
+            listView.GdkWindow.ProcessUpdates (true);
+            while (Application.EventsPending ())
+                Application.RunIteration (false);
+            Assert.Equal (1, probe.Drawn.Value.R);
+            Assert.Equal (0, probe.Drawn.Value.G);
+            window.Destroy ();
+        }
     }
 }

@@ -10,7 +10,7 @@ namespace Warehouse.Component.ListView
     /// </summary>
     public abstract class Cell
     {
-        protected readonly string propertyName;
+        protected string propertyName;
         protected Column parentColumn;
         protected object boundObject;
         protected bool restartEdit;
@@ -20,7 +20,11 @@ namespace Warehouse.Component.ListView
             this.propertyName = propertyName ?? string.Empty;
         }
 
-        public string PropertyName => propertyName;
+        public virtual string PropertyName
+        {
+            get { return propertyName; }
+            set { propertyName = value ?? string.Empty; }
+        }
 
         public bool IsEditable { get; set; }
 
@@ -89,11 +93,18 @@ namespace Warehouse.Component.ListView
         }
 
         /// <summary>
-        /// The value in the cell's editor, or null when it is not edited.
+        /// The value in the cell's editor, or null when it is not edited (a cell without an editor has none).
         /// </summary>
-        public abstract object EditValue { get; set; }
+        public virtual object EditValue
+        {
+            get { return null; }
+            set { }
+        }
 
-        public abstract void Render (CellContext context, StateType state, double cellWidth, double cellHeight, CellPosition position);
+        /// <summary>
+        /// Draws the cell in context.Area.
+        /// </summary>
+        public abstract void Render (CellContext context, StateType state, CellPosition position);
 
         /// <summary>
         /// Puts an editor over the cell. False when the cell can't be edited.
@@ -106,7 +117,9 @@ namespace Warehouse.Component.ListView
             return true;
         }
 
-        public abstract void ReleaseEditor ();
+        public virtual void ReleaseEditor ()
+        {
+        }
 
         /// <summary>
         /// A mouse press on a cell of this column; the column's ButtonPressEvent handlers see it.

@@ -10,5 +10,8 @@ namespace Warehouse.Component.ListView
         public Gdk.Rectangle Area { get; set; }
         public bool Sensitive { get; set; } = true;
         public Gtk.Widget Widget { get; set; }
+        public Theme Theme { get; set; }
+        /// <summary>Text is drawn in the style's foreground colour rather than its text colour.</summary>
+        public bool TextAsForeground { get; set; }
     }
 }

@@ -104,7 +104,7 @@ namespace Warehouse.Component.ListView
             Entry = null;
         }
 
-        public override void Render (CellContext context, StateType state, double cellWidth, double cellHeight, CellPosition position)
+        public override void Render (CellContext context, StateType state, CellPosition position)
         {
             if (Entry != null && ParentColumn.ParentListView.EditedCell == position) {
                 ParentColumn.ParentListView.PlaceEditor (Entry, context.Area);
@@ -116,7 +116,7 @@ namespace Warehouse.Component.ListView
                 return;
 
             Pango.Layout layout = context.Layout;
-            layout.Width = (int) ((cellWidth - HPadding * 2) * Pango.Scale.PangoScale);
+            layout.Width = (int) ((context.Area.Width - HPadding * 2) * Pango.Scale.PangoScale);
             layout.Ellipsize = EllipsizeMode;
             layout.Alignment = Alignment;
             layout.SetMarkup (ParentColumn.ParentListView.QueryCellStyle (state, position).GetMarkup (text));
@@ -124,7 +124,7 @@ namespace Warehouse.Component.ListView
 
             Gdk.Color color = context.Widget.Style.Text (state);
             context.Context.SetSourceRGBA (color.Red / 65535.0, color.Green / 65535.0, color.Blue / 65535.0, context.Sensitive ? 1 : 0.3);
-            context.Context.MoveTo (context.Area.X + HPadding, context.Area.Y + ((int) cellHeight - height) / 2);
+            context.Context.MoveTo (context.Area.X + HPadding, context.Area.Y + (context.Area.Height - height) / 2);
             Pango.CairoHelper.ShowLayout (context.Context, layout);
         }
     }

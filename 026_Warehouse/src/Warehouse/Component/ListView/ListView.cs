@@ -22,6 +22,7 @@ namespace Warehouse.Component.ListView
         private CellPosition editedCell = CellPosition.Empty;
         private int topRow;
         private int rowHeight;
+        private readonly Theme theme;
 
         public ListView ()
         {
@@ -29,6 +30,7 @@ namespace Warehouse.Component.ListView
             CanFocus = true;
             Events |= EventMask.ButtonPressMask | EventMask.KeyPressMask | EventMask.ScrollMask | EventMask.PointerMotionMask;
             ColumnController = new ColumnController ();
+            theme = GtkTheme.CreateTheme (this);
         }
 
         public IList Model
@@ -505,8 +507,8 @@ namespace Warehouse.Component.ListView
                         cr.Save ();
                         cr.Rectangle (area.X, area.Y, area.Width, area.Height);
                         cr.Clip ();
-                        columnController [i].ListCell.Render (new CellContext { Context = cr, Layout = layout, Area = area, Sensitive = Sensitive, Widget = this },
-                            state, area.Width, area.Height, position);
+                        columnController [i].ListCell.Render (new CellContext { Context = cr, Layout = layout, Area = area, Sensitive = Sensitive, Widget = this, Theme = theme },
+                            state, position);
                         cr.Restore ();
                         if (CellsFucusable && position == focusedCell || !CellsFucusable && i == 0 && row == focusedCell.Row) {
                             SetColor (cr, Style.Text (state));
