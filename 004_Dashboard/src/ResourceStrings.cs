@@ -49,6 +49,14 @@ internal static class ResourceStrings
 		return Decrypt(id, true);
 	}
 
+	internal static string Get(int id) => GetString(id);
+
+	internal static string afs(int id) => GetString(id);
+
+	internal static string pu(int id) => GetString(id);
+
+	internal static string GetLocalizedString(int id) => GetString(id);
+
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private static string Decrypt(int id, bool intern)
 	{
