@@ -80,7 +80,7 @@ namespace Warehouse.Component
                 ((IDisposable) context).Dispose ();
         }
 
-        public static void SetColor (Context context, ColorD color)
+        public static void SetColor (this Context context, ColorD color)
         {
             context.SetSourceRGBA (color.R, color.G, color.B, color.A);
         }
