@@ -85,6 +85,34 @@ namespace Warehouse.Presentation
 			ComponentHelper.Invoke (action);
 		}
 
+		/// <summary>
+		/// The handlers that receive what a card reader recognises, and what a barcode scanner reads,
+		/// while the page or dialog that enabled them is open.
+		/// </summary>
+		public static event EventHandler<Warehouse.Business.Devices.IdentificationReadArgs> CardRead;
+
+		public static event EventHandler<Warehouse.Business.Devices.IdentificationReadArgs> BarcodeRead;
+
+		public static void EnableCardReader (EventHandler<Warehouse.Business.Devices.IdentificationReadArgs> handler)
+		{
+			CardRead += handler;
+		}
+
+		public static void DisableCardReader (EventHandler<Warehouse.Business.Devices.IdentificationReadArgs> handler)
+		{
+			CardRead -= handler;
+		}
+
+		public static void EnableBarcodeScanner (EventHandler<Warehouse.Business.Devices.IdentificationReadArgs> handler)
+		{
+			BarcodeRead += handler;
+		}
+
+		public static void DisableBarcodeScanner (EventHandler<Warehouse.Business.Devices.IdentificationReadArgs> handler)
+		{
+			BarcodeRead -= handler;
+		}
+
 		/// <summary>Applies the logged user's restrictions to the main window's menus again.</summary>
 		public static void RefreshMainFormRestrictions (bool fullReload = false)
 		{
@@ -92,7 +120,7 @@ namespace Warehouse.Presentation
 				MainForm.RefreshRestrictions ();
 		}
 
-		static IEnumerable<T> GetAddins<T> (string path) where T : class
+		internal static IEnumerable<T> GetAddins<T> (string path) where T : class
 		{
 			var found = new List<T> ();
 			foreach (TypeExtensionNode node in AddinManager.GetExtensionNodes (path)) {

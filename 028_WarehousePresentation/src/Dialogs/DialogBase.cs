@@ -15,6 +15,9 @@ namespace Warehouse.Presentation.Dialogs
 
 		public abstract Dialog DialogControl { get; }
 
+		/// <summary>Raised by each dialog once it is on the screen, before it runs.</summary>
+		public static event EventHandler DialogShown;
+
 		public virtual string HelpFile
 		{
 			get { return null; }
@@ -68,6 +71,7 @@ namespace Warehouse.Presentation.Dialogs
 		{
 			Dialog dialog = DialogControl;
 			dialog.Show ();
+			DialogShown?.Invoke (this, EventArgs.Empty);
 			ComponentHelper.PushModal (dialog);
 			ResponseType response;
 			try {

@@ -1,0 +1,16 @@
+using System;
+using Warehouse.Business.Operations;
+
+namespace Warehouse.Presentation
+{
+	/// <summary>The operation an operation page has just saved.</summary>
+	public class OperationSavedEventArgs : EventArgs
+	{
+		public Operation Operation { get; }
+
+		public OperationSavedEventArgs (Operation operation)
+		{
+			Operation = operation;
+		}
+	}
+}
