@@ -132,6 +132,15 @@ namespace Warehouse.Presentation.OS
 			return this;
 		}
 
+		/// <summary>What the main window's search finds for this menu's command.</summary>
+		public Warehouse.Presentation.Search.SearchProviderBase SearchProvider { get; private set; }
+
+		public MenuItemBase SetSearchProvider (Warehouse.Presentation.Search.SearchProviderBase provider)
+		{
+			SearchProvider = provider;
+			return this;
+		}
+
 		internal void RefreshText ()
 		{
 			Label label = item == null ? null : item.Child as Label;
