@@ -29,6 +29,9 @@ public static partial class DataHelper
     public static Assembly ResourcesAssembly { get; set; } = typeof(DataHelper).Assembly;
 
     /// <summary>Font family printed documents use when none is chosen.</summary>
+    /// <summary>The address of the online handbook.</summary>
+    public static string HelpUrl { get; set; }
+
     public static string DefaultDocumentsFont { get; set; } = "Arial";
 
     /// <summary>Runs the action on a pool thread and does not wait for it.</summary>

@@ -68,6 +68,14 @@ public abstract partial class DataProvider : IDisposable
 
     public virtual bool SupportsBackup => false;
 
+    /// <summary>Whether a backup is best restored over the current database rather than as a new one.</summary>
+    public virtual bool PrefersRestoreInPlace => false;
+
+    /// <summary>The names of the data fields in this provider's statements.</summary>
+    public abstract FieldTranslationCollection FieldsTable { get; }
+
+    public abstract SqlHelper GetSqlHelper();
+
     /// <summary>The newest patch of the schema this version knows; the schema has had none yet.</summary>
     public virtual int LatestPatchVersion => 0;
 

@@ -548,6 +548,55 @@ public class DataTests
         }
     }
 
+    [Theory, MemberData(nameof(Providers))]
+    public void DataQueriesFilterOrderAndLimitTheStatementsRows(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            foreach (string name in new[] { "Ann", "Bob", "Cid", "Dan" })
+                provider.ExecuteNonQuery("INSERT INTO partners (Company) VALUES (@name)", new DbParam("name", name));
+            string sql = "SELECT Company AS PartnerName, ID AS PartnerId FROM partners WHERE Company <> @skip";
+            var query = new DataQuery(new DataFilter(DataFilterLogic.Between, DataField.PartnerId) { Values = new object[] { 2, null }, IsValid = true },
+                new DataFilter(DataFilterLogic.Equals, DataField.PartnerName) { Values = new object[] { "x' OR 1=1 --" } }) {
+                OrderBy = DataField.PartnerName, OrderDirection = SortDirection.Descending, RowsLimit = 2
+            };
+            DataQueryResult result = provider.ExecuteDataQuery(query, sql, new DbParam("skip", "Cid"));
+            Assert.Equal(new DbField[] { DataField.PartnerName, DataField.PartnerId }, result.Columns.Select(c => c.Field));
+            Assert.Equal(new[] { "Dan", "Bob" }, result.Result.Select(r => (string) r[0]));
+
+            query.Filters[1].IsValid = true;
+            Assert.Empty(provider.ExecuteDataQuery(query, sql, new DbParam("skip", "Cid")).Result);
+        } finally {
+            Drop(provider);
+        }
+    }
+
+    private class SlipLine
+    {
+        [DbColumn(DataField.PartnerName)] public string Partner { get; set; }
+        [DbColumn(DataField.PartnerCode)] public int Group { get; set; }
+    }
+
+    [Fact]
+    public void SqlHelperReadsTheFieldsOfItsObjectsInOrder()
+    {
+        SqlHelper helper = new Warehouse.Data.SQLite.DataProvider(null, string.Empty, 0, string.Empty, string.Empty).GetSqlHelper();
+        helper.AddObject(new SlipLine { Partner = "Ann", Group = 2 });
+        helper.AddObject(new PartnerRowWithGroup { Group = 7 });
+        Assert.Equal(2, helper.GetObjectValue(DataField.PartnerCode));
+        Assert.Equal(new[] { ("PartnerName", (object) "Ann"), ("PartnerCode", 2) }, helper.Parameters.Select(p => (p.ParameterName, p.Value)));
+        helper.ChangeObject(new PartnerRowWithGroup { Group = 7 });
+        Assert.Equal(7, helper.GetObjectValue(DataField.PartnerCode));
+        Assert.Null(helper.GetObjectValue(DataField.PartnerName));
+        Assert.Equal("date('now', 'localtime')", helper.CurrentDateValue);
+    }
+
+    private class PartnerRowWithGroup
+    {
+        [DbColumn(DataField.PartnerCode)] public int Group { get; set; }
+    }
+
     [Fact]
     public void NumbersAreEditedAndTypedAsExpressionsInTheUsersCulture()
     {

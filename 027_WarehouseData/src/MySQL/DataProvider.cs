@@ -7,7 +7,7 @@ namespace Warehouse.Data.MySQL;
 /// <summary>
 /// The provider for a MySQL or MariaDB server.
 /// </summary>
-public class DataProvider : Warehouse.Data.DataProvider
+public class DataProvider : Warehouse.Data.SQL.DataProvider
 {
     public DataProvider(ITranslationProvider translator, string server, uint serverPort, string user, string password)
         : base(translator, server, serverPort, user, password)

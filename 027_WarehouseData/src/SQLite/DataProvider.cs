@@ -8,7 +8,7 @@ namespace Warehouse.Data.SQLite;
 /// The provider for a database in one SQLite file. The database is the file's path; a name
 /// without a folder is a file in the program's common data folder.
 /// </summary>
-public class DataProvider : Warehouse.Data.DataProvider
+public class DataProvider : Warehouse.Data.SQL.DataProvider
 {
     public DataProvider(ITranslationProvider translator, string server, uint serverPort, string user, string password)
         : base(translator, server, serverPort, user, password)
@@ -43,6 +43,22 @@ public class DataProvider : Warehouse.Data.DataProvider
     protected override string LastAutoIdSql => "SELECT last_insert_rowid()";
 
     public override bool SupportsBackup => true;
+
+    /// <summary>The program works on one database file, so a backup is restored over it.</summary>
+    public override bool PrefersRestoreInPlace => true;
+
+    public override SqlHelper GetSqlHelper() => new SqliteHelper(FieldsTable);
+
+    private sealed class SqliteHelper : SqlHelper
+    {
+        public SqliteHelper(FieldTranslationCollection fTrans) : base(fTrans)
+        {
+        }
+
+        public override string CurrentDateTimeFunction => "datetime('now', 'localtime')";
+
+        public override string CurrentDateFunction => "date('now', 'localtime')";
+    }
 
     private DbConnection OpenConnection(string databaseName)
     {
