@@ -198,7 +198,7 @@ namespace Warehouse.Tests
 		}
 
 		[Theory, MemberData (nameof (Providers))]
-		public void WasteAndStockTakingMoveTheStockAndAreLoadedBack (string kind)
+		public void WasteAndStockTakingMoveTheStockAndOrdersDoNot (string kind)
 		{
 			if (!ConnectNewDatabase (kind))
 				return;
@@ -224,6 +224,59 @@ namespace Warehouse.Tests
 			Assert.Equal ((5.0, 8.0), (loaded.EnteredQuantity, loaded.ExpectedQuantity));
 			Assert.Equal (5, Item.GetAvailability (coffee.Id, Location.DefaultId));
 			Assert.Equal (2, Assert.Single (Waste.GetById (waste.Id).Details).Quantity);
+			var order = new RestaurantOrder ();
+			order.AddNewDetail ().ItemEvaluate (coffee);
+			order.Details [0].Quantity = 4;
+			order.Commit ();
+			Assert.Equal ((4.0, 5.0), (Assert.Single (RestaurantOrder.GetById (order.Id).Details).Quantity, Item.GetAvailability (coffee.Id, Location.DefaultId)));
+		}
+
+		[Theory, MemberData (nameof (Providers))]
+		public void ApprovingAWasteBooksItOnItsOwnAndVoidsTheDraft (string kind)
+		{
+			if (!ConnectNewDatabase (kind))
+				return;
+			var coffee = new Item { Name = "Coffee", Cost = 0.5, RetailPrice = 1.25 }.CommitChanges ();
+			var draft = new Waste ();
+			draft.AddNewDetail ().ItemEvaluate (coffee);
+			draft.Details [0].Quantity = 3;
+			draft.Commit ();
+			DataProvider provider = BusinessDomain.DataAccessProvider;
+			provider.ExecuteNonQuery ("INSERT INTO approval_definitions (Name, TargetType, Threshold) VALUES ('Waste', 'Waste', 0)");
+			provider.ExecuteNonQuery ("INSERT INTO approval_steps (DefinitionID, Sequence, Name, MinAccessLevel) VALUES (1, 10, 'Manager', 0)");
+			var request = new Warehouse.Business.Approvals.ApprovalService ().Request ("Waste", draft.Id, "Coffee", 1.5, User.DefaultId);
+
+			var decision = Warehouse.Business.Approvals.ApprovalDecisions.Approve (request.Id, User.DefaultId, null);
+
+			Assert.True (decision.Success, decision.Error);
+			Assert.Equal (0, Waste.GetById (draft.Id).Details [0].Quantity);
+			Assert.Equal (-3, Item.GetAvailability (coffee.Id, Location.DefaultId));
+			Assert.Equal (2, provider.ExecuteScalar<long> ("SELECT COUNT(DISTINCT Acct) FROM operations WHERE OperType = @type", new DbParam ("type", OperationType.Waste)));
+		}
+
+		[Theory, MemberData (nameof (Providers))]
+		public void AChosenLotGoesOnALineOnlyWhileTheLocationHoldsEnoughOfIt (string kind)
+		{
+			if (!ConnectNewDatabase (kind))
+				return;
+			var coffee = new Item { Name = "Coffee", Cost = 0.5 }.CommitChanges ();
+			BusinessDomain.DataAccessProvider.ExecuteNonQuery ("INSERT INTO lots (Name, PriceIn) VALUES ('B-7', 0.5)");
+			long lotId = BusinessDomain.DataAccessProvider.GetLastAutoId ();
+			var purchase = new Purchase ();
+			purchase.AddNewDetail ().ItemEvaluate (coffee);
+			purchase.Details [0].Quantity = 3;
+			purchase.Details [0].LotId = lotId;
+			purchase.Commit ();
+			var sale = new Sale ();
+			SaleDetail line = sale.AddNewDetail ();
+			line.ItemEvaluate (coffee);
+			line.Quantity = 5;
+
+			Assert.False (Warehouse.Business.ChosenLot.TryAssign (line, Location.DefaultId, lotId));
+			Assert.Equal (1, line.LotId);
+			line.Quantity = 2;
+			Assert.True (Warehouse.Business.ChosenLot.TryAssign (line, Location.DefaultId, lotId));
+			Assert.Equal ((lotId, "B-7"), (line.LotId, line.Lot));
 		}
 
 		[Fact]
