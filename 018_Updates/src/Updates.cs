@@ -13,6 +13,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.SetupAssistant;
+using Assistant = Warehouse.Presentation.SetupAssistant.Assistant;
 using Warehouse.Component;
 using Warehouse.Updates;
 

@@ -5,7 +5,7 @@ using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Presentation;
 
-[Extension("/Warehouse/Presentation/CustomEndOfDayAction")]
+[Extension("/Warehouse/EndOfDayReport/Custom")]
 internal sealed class EndOfDayPaymentAction : ICustomEndOfDayAction
 {
 	public EndOfDayPaymentAction()

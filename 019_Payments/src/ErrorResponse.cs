@@ -199,7 +199,7 @@ internal sealed class CashmaticProcessorDescriptor : LicensedProcessorBase
     }
 }
 
-[Mono.Addins.Extension("/Warehouse/Presentation/CustomEndOfDayAction")]
+[Mono.Addins.Extension("/Warehouse/EndOfDayReport/Custom")]
 internal sealed class CashmaticEndOfDayAction : ICustomEndOfDayAction
 {
     public int Order => 5;

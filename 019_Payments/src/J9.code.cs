@@ -8,7 +8,7 @@ using Warehouse.Presentation;
 /// End-of-day action shown only when a serial terminal processor is configured, and only in manager
 /// reports.
 /// </summary>
-[Mono.Addins.Extension("/Warehouse/Presentation/CustomEndOfDayAction")]
+[Mono.Addins.Extension("/Warehouse/EndOfDayReport/Custom")]
 internal sealed class EndOfDayBatchAction : ICustomEndOfDayAction
 {
     public EndOfDayBatchAction()

@@ -4,7 +4,7 @@ using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Presentation;
 
-[Extension("/Warehouse/Presentation/CustomEndOfDayAction")]
+[Extension("/Warehouse/EndOfDayReport/Custom")]
 sealed class PaymentTerminalEndOfDayAction : ICustomEndOfDayAction
 {
 	public int Order => 6;

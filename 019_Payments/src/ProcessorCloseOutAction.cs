@@ -12,7 +12,7 @@ using Warehouse.Presentation;
 /// Registered through Mono.Addins at this extension path, so it appears among end-of-day actions
 /// without explicit wiring.
 /// </summary>
-[Extension("/Warehouse/Presentation/CustomEndOfDayAction")]
+[Extension("/Warehouse/EndOfDayReport/Custom")]
 internal sealed class ProcessorCloseOutAction : Warehouse.Presentation.ICustomEndOfDayAction
 {
 	public int Order

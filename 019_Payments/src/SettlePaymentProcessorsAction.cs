@@ -9,7 +9,7 @@ using System.Linq;
 /// <summary>
 /// Manager end-of-day step that settles payment terminals.
 /// </summary>
-[Extension("/Warehouse/Presentation/CustomEndOfDayAction")]
+[Extension("/Warehouse/EndOfDayReport/Custom")]
 internal sealed class SettlePaymentProcessorsAction : ICustomEndOfDayAction
 {
     public SettlePaymentProcessorsAction() {

@@ -5,7 +5,7 @@ using Warehouse.Business;
 using Warehouse.Business.Payments;
 using Warehouse.Presentation;
 
-[Extension("/Warehouse/Presentation/CustomEndOfDayAction")]
+[Extension("/Warehouse/EndOfDayReport/Custom")]
 internal sealed class SettleProcessorsAction : ICustomEndOfDayAction
 {
     public SettleProcessorsAction()

@@ -13,7 +13,7 @@ using Warehouse.Presentation;
 /// End-of-day step that sends a location's sales not yet marked as synced to the hotel link. It is
 /// offered only when a Vendus payment processor is configured, and only on the manager report.
 /// </summary>
-[Extension("/Warehouse/Presentation/CustomEndOfDayAction")]
+[Extension("/Warehouse/EndOfDayReport/Custom")]
 sealed class PaymentEndOfDayAction : ICustomEndOfDayAction
 {
     public int Order => 9;

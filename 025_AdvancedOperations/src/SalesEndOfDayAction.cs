@@ -8,7 +8,7 @@ using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation;
 
-[Extension("/Warehouse/Presentation/CustomEndOfDayAction")]
+[Extension("/Warehouse/EndOfDayReport/Custom")]
 internal sealed class SalesEndOfDayAction : ICustomEndOfDayAction
 {
 	public int Order

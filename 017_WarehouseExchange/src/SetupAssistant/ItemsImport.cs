@@ -13,6 +13,7 @@ namespace Warehouse.Exchange.SetupAssistant {
 	using Warehouse.Presentation.Dialogs;
 	using Warehouse.Presentation.OS;
 	using Warehouse.Presentation.SetupAssistant;
+	using Assistant = Warehouse.Presentation.SetupAssistant.Assistant;
 
 
 	/// <summary>

@@ -6,6 +6,7 @@ using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Business;
 using Warehouse.Presentation.SetupAssistant;
+using Assistant = Warehouse.Presentation.SetupAssistant.Assistant;
 
 namespace Warehouse.Sync
 {
