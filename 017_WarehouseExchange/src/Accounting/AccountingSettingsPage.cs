@@ -87,7 +87,7 @@ namespace Warehouse.Exchange.Accounting
 
 			// Exporters are collected once per page instance, so add-ins registered later are not
 			// shown until the page is created again.
-			exchangers = AddinManager.GetExtensionObjects <IAccountingExporter> ("/Warehouse/Data/Exchangers").ToList ();
+			exchangers = AddinManager.GetExtensionObjects <IAccountingExporter> ("/Warehouse/Business/AccountingExport").ToList ();
 		}
 
 		public override string PageTitle {

@@ -147,7 +147,7 @@ namespace Warehouse.Exchange.Accounting
 
             //Load current accounting configuration
             var configuration = AccountingConfiguration.Addin;
-            accountingExporter = AddinManager.GetExtensionObjects<IAccountingExporter>("/Warehouse/DataExchangers")
+            accountingExporter = AddinManager.GetExtensionObjects<IAccountingExporter>("/Warehouse/Business/AccountingExport")
                                .FirstOrDefault(a => a.ExchangeId == configuration.AccountingProgram)
                               ?? new AccountingExporterTelbebexDelta();
             //Set accounting program name
