@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Glade;
 using Gtk;
+using HBox = Gtk.HBox;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;

@@ -13,7 +13,7 @@ using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using Warehouse.Data;
-using Warehouse.Business.BusinessDomain;
+using static Warehouse.Business.BusinessDomain;
 
 sealed class MpesaPaymentProcessor : LicensedProcessorBase
 {

@@ -6,7 +6,7 @@ using Mono.Addins;
 using Newtonsoft.Json;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
-using Warehouse.Business.BusinessDomain;
+using static Warehouse.Business.BusinessDomain;
 using Warehouse.Business.Payments;
 using Warehouse.Component;
 using Warehouse.Data;

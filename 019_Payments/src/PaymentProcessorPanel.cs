@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
+using HBox = Gtk.HBox;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Payments;

@@ -1,7 +1,7 @@
 using System;
 
 using Warehouse.Business;
-using Warehouse.Business.BusinessDomain;
+using static Warehouse.Business.BusinessDomain;
 using Warehouse.Component.Documenting.Picture;
 using Warehouse.Presentation;
 

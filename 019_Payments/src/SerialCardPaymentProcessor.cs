@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 
 using Warehouse.Business;
-using Warehouse.Business.BusinessDomain;
+using static Warehouse.Business.BusinessDomain;
 using Warehouse.Business.Devices;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Payments;

@@ -11,7 +11,7 @@ using System.Threading;
 using Newtonsoft.Json;
 
 using Warehouse.Business;
-using Warehouse.Business.BusinessDomain;
+using static Warehouse.Business.BusinessDomain;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Payments;
 using Warehouse.Component;

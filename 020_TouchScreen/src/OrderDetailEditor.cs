@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Pango;
 using Warehouse.Business;
-using Warehouse.Business.BusinessDomain;
+using static Warehouse.Business.BusinessDomain;
 using Warehouse.Business.Devices;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Geometry;

@@ -3,6 +3,7 @@ using Gdk;
 
 using Warehouse.Business.Geometry;
 using Warehouse.Widgets.CustomDraw;
+using PointD = Warehouse.Business.Geometry.PointD;
 using Color = Cairo.Color;
 using Rectangle = Gdk.Rectangle;
 

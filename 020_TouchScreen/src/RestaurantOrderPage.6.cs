@@ -4,7 +4,7 @@ using System.Text;
 using Gtk;
 using Mono.Addins;
 using Warehouse.Business;
-using Warehouse.Business.BusinessDomain;
+using static Warehouse.Business.BusinessDomain;
 using Warehouse.Business.Devices;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Geometry;

@@ -1,5 +1,6 @@
 using System;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
 using System.Collections.Generic;
 using System.Linq;
 using Warehouse.Data;

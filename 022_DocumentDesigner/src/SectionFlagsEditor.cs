@@ -4,6 +4,7 @@ using Warehouse.Component;
 using Warehouse.Component.Documenting;
 using Warehouse.Data.DataBinding;
 using Gtk;
+using VBox = Gtk.VBox;
 
 /// <summary>
 /// Turns a form's page header and page footer on and off.

@@ -1,5 +1,6 @@
 using Warehouse.Presentation;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
 using Glade;
 using Warehouse.Business;
 using Warehouse.Business.Operations;

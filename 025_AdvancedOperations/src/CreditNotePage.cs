@@ -1,5 +1,6 @@
 using System;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
 using Warehouse.AdvancedOperations.Business;
 using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business.Exceptions;

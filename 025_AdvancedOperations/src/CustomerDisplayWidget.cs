@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using Cairo;
 using Gtk;
+using PointD = Warehouse.Business.Geometry.PointD;
 using Gdk;
 using System.Runtime.CompilerServices;
 using Warehouse.Business;

@@ -1,4 +1,5 @@
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
 using Glade;
 using System;
 using System.Text;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Glade;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
 using Mono.Addins;
 using Warehouse.AdvancedOperations.BusinessLogic;
 using Warehouse.Business;

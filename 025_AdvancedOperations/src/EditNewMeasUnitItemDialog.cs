@@ -4,6 +4,7 @@ using System.Linq;
 using Gdk;
 using Glade;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component;

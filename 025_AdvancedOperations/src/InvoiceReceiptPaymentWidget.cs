@@ -1,6 +1,8 @@
 using System;
 using Gdk;
 using Gtk;
+using HBox = Gtk.HBox;
+using VBox = Gtk.VBox;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Entities;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Glade;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
 using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Business;
 using Warehouse.Business.Entities;

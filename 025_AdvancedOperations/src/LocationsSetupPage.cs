@@ -6,7 +6,7 @@ using Gtk;
 using Warehouse.AdvancedOperations.Business.Bookings;
 using Warehouse.AdvancedOperations.Bookings;
 using Warehouse.Business;
-using Warehouse.Business.BusinessDomain;
+using static Warehouse.Business.BusinessDomain;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Views;
 using Warehouse.Data;

@@ -8,7 +8,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
-using Warehouse.Business.BusinessDomain;
+using static Warehouse.Business.BusinessDomain;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.ListGrid;

@@ -6,6 +6,7 @@ using Cairo;
 using Gdk;
 using GLib;
 using Gtk;
+using PointD = Warehouse.Business.Geometry.PointD;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Geometry;

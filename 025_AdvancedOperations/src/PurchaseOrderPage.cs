@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
 
 using Warehouse.AdvancedOperations;
 using Warehouse.Business;

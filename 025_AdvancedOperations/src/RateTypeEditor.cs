@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
 using Glade;
 using Warehouse.Business;
 using Warehouse.Data;

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using Gdk;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
 using Warehouse.AdvancedOperations;
 using Warehouse.Business;
 using Warehouse.Business.Entities;

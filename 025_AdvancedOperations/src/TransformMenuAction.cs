@@ -7,7 +7,7 @@ using Mono.Addins;
 using Gtk;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
-using Warehouse.Business.BusinessDomain;
+using static Warehouse.Business.BusinessDomain;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Operations;
 using Warehouse.Data;

@@ -9,6 +9,7 @@ using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Widgets;
 using Warehouse.Widgets.CustomDraw;
+using PointD = Warehouse.Business.Geometry.PointD;
 using Color = Cairo.Color;
 using Rectangle = Gdk.Rectangle;
 

@@ -3,7 +3,7 @@ using System.Data;
 using System.Text;
 using Warehouse.Data;
 using Warehouse.Business;
-using Warehouse.Business.BusinessDomain;
+using static Warehouse.Business.BusinessDomain;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Reporting;
 using Warehouse.AdvancedOperations.Business.Bookings;
