@@ -8,7 +8,6 @@ using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;
-using Res = Warehouse.Business.Resources;
 
 /// <summary>
 /// Helpers that classify a license by its product, dates, type text and usage limits. The usage
@@ -55,7 +54,7 @@ internal static class LicenseExtensions
 
         // Only machine-code challenges are validated. Any other challenge type is reported as
         // unsupported rather than as valid.
-        return license.ChallengeCodeType == ChallengeCodeType.MachineCode ? LicenseManager.ValidateMachineCode(license.ChallengeCode, null) : LicenseStatus.UnsupportedChallengeType;
+        return license.ChallengeCodeType == ChallengeCodeType.HarwareFingerprint1 ? LicenseManager.ValidateMachineCode(license.ChallengeCode, null) : LicenseStatus.UnsupportedChallengeType;
     }
 
     /// <summary>

@@ -102,7 +102,7 @@ internal sealed class LicenseListCell : Cell
         style2.Bold = false;
         switch (license.GetLicenseStatus())
         {
-            case LicenseStatus.Success:
+            case LicenseStatus.Valid:
                 Color statusColor;
                 string statusText;
                 // A missing updates date counts as today, so it is not treated as needing updates.
@@ -144,8 +144,8 @@ internal sealed class LicenseListCell : Cell
                     style2.Color = Colors.Red;
                 context.Layout.SetMarkup(style2.GetMarkup(Translator.GetString(Res.NotValid)));
                 break;
-            case LicenseStatus.Untrusted:
-            case LicenseStatus.EimUnknonwError:
+            case LicenseStatus.InvalidCode:
+            case LicenseStatus.ValidationError:
                 if (state != StateType.Selected)
                     style2.Color = Colors.DarkOrange;
                 context.Layout.SetMarkup(style2.GetMarkup(Translator.GetString(Res.Erroneous)));

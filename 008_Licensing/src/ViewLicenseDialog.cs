@@ -156,7 +156,7 @@ internal sealed class ViewLicenseDialog : DialogBase
         // there is nothing to report.
         switch (_license.GetLicenseStatus())
         {
-            case LicenseStatus.Success:
+            case LicenseStatus.Valid:
                 var limiterWarningMessage = _license.GetLimitWarning();
                 if (!string.IsNullOrWhiteSpace(limiterWarningMessage))
                 {
@@ -178,12 +178,12 @@ internal sealed class ViewLicenseDialog : DialogBase
             case LicenseStatus.Immature:
                 AddWarningMessage(Translator.GetString(Res.LicenseIsNotValid));
                 break;
-            case LicenseStatus.Untrusted:
-            case LicenseStatus.EimUnknonwError:
+            case LicenseStatus.InvalidCode:
+            case LicenseStatus.ValidationError:
                 AddWarningMessage(Translator.GetString(Res.YouHaveMadeAMistakeWhenTypingTheLicenseCode));
                 break;
-            case LicenseStatus.ChallengeRequired:
-                AddWarningMessage(_license.ChallengeCodeType == ChallengeCodeType.None
+            case LicenseStatus.ChallengeCodeMissing:
+                AddWarningMessage(_license.ChallengeCodeType == ChallengeCodeType.ComponentSpecific
                     ? Translator.GetString(Res.EnterAChallengeCodeToStartYourTrail)
                     : Translator.GetString(Res.EnterTheChallengeCodeYouHaveRecieved));
                 break;

@@ -27,7 +27,7 @@ namespace Warehouse.Business
 	/// The state the business layer shares: the settings, the add-in host, the database
 	/// connection and the logged user.
 	/// </summary>
-	public static class BusinessDomain
+	public static partial class BusinessDomain
 	{
 		private static WorkflowManagerBase workflowManager;
 

@@ -1,0 +1,49 @@
+using System.IO;
+using System.Linq;
+using Warehouse.Business;
+using Warehouse.Data;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+	public class LicensingTests : IDisposable
+	{
+		private readonly string folder = Path.Combine (Path.GetTempPath (), "licensing-tests-" + Guid.NewGuid ().ToString ("N"));
+		private readonly string commonFolder = StoragePaths.CommonAppDataFolder;
+
+		public LicensingTests ()
+		{
+			Directory.CreateDirectory (folder);
+			StoragePaths.CommonAppDataFolder = folder;
+		}
+
+		public void Dispose ()
+		{
+			StoragePaths.CommonAppDataFolder = commonFolder;
+			Directory.Delete (folder, true);
+		}
+
+		[Fact]
+		public void TheLicenceFilesAreTheLicenseDataFilesOfTheCommonFolderAndNoneIsThere ()
+		{
+			Assert.Empty (BusinessDomain.GetLicenseData ());
+
+			File.WriteAllBytes (Path.Combine (folder, "License(1.data"), new byte [] { 6, 1, 2 });
+			File.WriteAllText (Path.Combine (folder, "settings.xml"), "<a/>");
+
+			var data = Assert.Single (BusinessDomain.GetLicenseData ());
+			Assert.Equal ("License(1.data", Path.GetFileName (data.Key));
+			Assert.Equal (new byte [] { 6, 1, 2 }, data.Value);
+		}
+
+		[Fact]
+		public void TheLicenceConsumersAreTheAddinsAtTheirExtensionPoint ()
+		{
+			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
+
+			Mono.Addins.Addin root = Mono.Addins.AddinManager.Registry.GetAddinRoots ().Single (a => a.LocalId == "Warehouse");
+			Assert.Contains ("/Warehouse/Business/LicenseConsumer", root.Description.ExtensionPoints.Cast<Mono.Addins.Description.ExtensionPoint> ().Select (p => p.Path));
+			Assert.Equal (Mono.Addins.AddinManager.GetExtensionObjects<Warehouse.Business.Licensing.ILicenseConsumer> ().Length, BusinessDomain.AllLicenseConsumers.Count);
+		}
+	}
+}
