@@ -3,9 +3,13 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Linq;
+using System.Collections.Generic;
 using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
+using Warehouse.Data;
+using Warehouse.Hardware.Drivers;
+using Warehouse.Stubs;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -78,6 +82,86 @@ namespace Warehouse.Tests
             } finally {
                 connector.Disconnect ();
                 device.Stop ();
+            }
+        }
+
+        // The fiscal printer drivers all derive from ICLPrinter<T> through licence wrappers that
+        // wait for the licence classes, so a plain model on the ethernet connector stands for them.
+        private class IclModel : ICLPrinter<EthernetDeviceConnector>
+        {
+            public override void Connect (ConnectParametersCollection parameters)
+            {
+                Connector.SetNetworkAddress (parameters);
+                Connector.SetNetworkPort (parameters);
+                base.Connect (parameters);
+            }
+        }
+
+        private static IclModel ConnectTo (FakeIclPrinter device)
+        {
+            var printer = new IclModel ();
+            printer.Connect (new ConnectParametersCollection {
+                { ConnectParameters.NetworkAddress, "127.0.0.1" }, { ConnectParameters.NetworkPort, device.Port }
+            });
+            return printer;
+        }
+
+        [Fact]
+        public void IclPrinterSellsPaysClosesAndReportsTheDay ()
+        {
+            using (var device = new FakeIclPrinter ()) {
+                IclModel printer = ConnectTo (device);
+                try {
+                    printer.OpenFiscal ();
+                    printer.AddItem ("1", "Bread", 2, "pcs", 1.5, 0, 0, FiscalPrinterTaxGroup.A);
+                    printer.AddItem ("2", "Milk", 1, "l", 2, 0, 10, FiscalPrinterTaxGroup.B);
+                    printer.GetFiscalReceiptStatus (true, out bool opened, out int lines, out double amount, out double paid);
+                    Assert.True (opened);
+                    Assert.Equal (2, lines);
+                    Assert.Equal (4.8, amount, 2);
+                    Assert.Equal (4.8, printer.Balance, 2);
+                    Assert.Contains ("fiscal-receipt-open", printer.LastErrorState.Information);
+
+                    printer.Payment (10, BasePaymentType.Cash);
+                    printer.CloseFiscal (out string number);
+                    Assert.Equal ("1", number);
+                    printer.GetFiscalReceiptStatus (false, out opened, out lines, out amount, out paid);
+                    Assert.False (opened);
+
+                    printer.DailyZReport (true, out string closure, out Dictionary<FiscalPrinterTaxGroup, double> amounts);
+                    Assert.Equal ("0001", closure);
+                    Assert.Equal (3, amounts [FiscalPrinterTaxGroup.A], 2);
+                    Assert.Equal (1.8, amounts [FiscalPrinterTaxGroup.B], 2);
+                } finally {
+                    printer.Disconnect ();
+                }
+            }
+        }
+
+        [Fact]
+        public void IclPrinterResendsABrokenAnswerAndStopsOnTheStatusErrors ()
+        {
+            using (var device = new FakeIclPrinter ()) {
+                IclModel printer = ConnectTo (device);
+                try {
+                    device.CorruptNextAnswer = true;
+                    printer.OpenFiscal ();
+                    printer.AddItem ("1", "Bread", 1, "pcs", 1, 0, 0, FiscalPrinterTaxGroup.A);
+
+                    var error = Assert.Throws<HardwareErrorException> (() => printer.CloseFiscal (out string number));
+                    Assert.Contains ("command-not-permitted", error.Error.Errors);
+                    Assert.Equal (DeviceCommands.CloseFiscal, error.Error.Command);
+
+                    error = Assert.Throws<HardwareErrorException> (() => printer.PrintDuplicate ());
+                    Assert.Contains ("invalid-command", error.Error.Errors);
+
+                    printer.CancelFiscalOperation (out bool annulled);
+                    printer.GetFiscalReceiptStatus (false, out bool opened, out int lines, out double amount, out double paid);
+                    Assert.False (opened);
+                    Assert.Equal (0, device.Rejected);
+                } finally {
+                    printer.Disconnect ();
+                }
             }
         }
     }

@@ -1,0 +1,192 @@
+// Stand-in for a fiscal printer of the framed protocol that ICLPrinter<T> speaks, on a loopback
+// socket (the drivers' ethernet connector reaches it). It is no real printer: it checks each
+// frame's sum, keeps a receipt (open, lines, amount, paid, number) from the commands it gets and
+// answers each frame with the same sequence number and command, its data and six status bytes.
+// A frame sent again with the sequence number of the last gets the last answer; a wrong sum gets NAK; a command it does not know gets the invalid-command status bit.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace Warehouse.Stubs
+{
+    public sealed class FakeIclPrinter : IDisposable
+    {
+        private readonly TcpListener listener = new TcpListener (IPAddress.Loopback, 0);
+        private readonly Thread thread;
+        private bool receiptOpen;
+        private int lines;
+        private long amountCents;
+        private long paidCents;
+        private int receiptNumber;
+        private readonly Dictionary<char, long> turnover = new Dictionary<char, long> ();
+        private int closure;
+        private int lastSeq = -1;
+        private byte [] lastAnswer;
+
+        /// <summary>How many frames came with a wrong sum, answered with NAK.</summary>
+        public int Rejected { get; private set; }
+
+        /// <summary>When set, the next answer is sent once with the invalid-command bit flipped on the line, its sum left as it was.</summary>
+        public bool CorruptNextAnswer { get; set; }
+
+        public int Port => ((IPEndPoint) listener.LocalEndpoint).Port;
+
+        public FakeIclPrinter ()
+        {
+            listener.Start ();
+            thread = new Thread (Serve) { IsBackground = true };
+            thread.Start ();
+        }
+
+        private void Serve ()
+        {
+            try {
+                using (TcpClient client = listener.AcceptTcpClient ())
+                using (NetworkStream stream = client.GetStream ()) {
+                    while (true) {
+                        var frame = new List<byte> ();
+                        int b;
+                        while ((b = stream.ReadByte ()) != 0x01)
+                            if (b < 0)
+                                return;
+                        frame.Add (0x01);
+                        while ((b = stream.ReadByte ()) != 0x03) {
+                            if (b < 0)
+                                return;
+                            frame.Add ((byte) b);
+                        }
+                        frame.Add (0x03);
+                        byte [] answer = Answer (frame.ToArray ());
+                        stream.Write (answer, 0, answer.Length);
+                    }
+                }
+            } catch (Exception) {
+            }
+        }
+
+        private byte [] Answer (byte [] frame)
+        {
+            int end = frame.Length - 6;
+            int sum = frame.Skip (1).Take (end).Sum (x => x);
+            if (frame [end] != 0x05 || !frame.Skip (end + 1).Take (4).SequenceEqual (Nibbles (sum)) || frame [1] != 0x20 + end) {
+                Rejected++;
+                return new byte [] { 0x15 };
+            }
+
+            byte seq = frame [2], command = frame [3];
+            // A frame sent again with the same sequence number gets the answer it had, unrun.
+            if (seq == lastSeq && lastAnswer != null)
+                return lastAnswer;
+            string args = Encoding.ASCII.GetString (frame, 4, end - 4);
+            var status = new byte [6] { 0x80, 0x80, 0x80, 0x80, 0x80, 0x80 };
+            string data = Execute (command, args, status);
+            if (receiptOpen)
+                status [2] |= 1 << 3;
+
+            var answer = new List<byte> { 0x01, 0, seq, command };
+            answer.AddRange (Encoding.ASCII.GetBytes (data));
+            answer.Add (0x04);
+            answer.AddRange (status);
+            answer.Add (0x05);
+            answer [1] = (byte) (0x20 + answer.Count - 1);
+            answer.AddRange (Nibbles (answer.Skip (1).Sum (x => x)));
+            answer.Add (0x03);
+            lastSeq = seq;
+            lastAnswer = answer.ToArray ();
+            if (CorruptNextAnswer) {
+                CorruptNextAnswer = false;
+                answer [answer.Count - 12] ^= 0x02;
+            }
+            return new byte [] { 0x16, 0x16 }.Concat (answer).ToArray ();
+        }
+
+        private string Execute (byte command, string args, byte [] status)
+        {
+            switch (command) {
+                case 0x30:
+                    if (receiptOpen) {
+                        status [1] |= 1 << 1;
+                        return string.Empty;
+                    }
+                    receiptOpen = true;
+                    lines = 0;
+                    amountCents = paidCents = 0;
+                    return receiptNumber.ToString (CultureInfo.InvariantCulture);
+                case 0x31: {
+                    // name TAB group price * quantity [, percent]
+                    string [] parts = args.Split ('\t');
+                    if (!receiptOpen) {
+                        status [1] |= 1 << 1;
+                        return string.Empty;
+                    }
+                    if (parts.Length != 2) {
+                        status [0] |= 1;
+                        return string.Empty;
+                    }
+                    char group = parts [1] [0];
+                    string [] priced = parts [1].Substring (1).Split (',');
+                    string [] priceQuantity = priced [0].Split ('*');
+                    double price = double.Parse (priceQuantity [0], CultureInfo.InvariantCulture);
+                    double quantity = priceQuantity.Length > 1 ? double.Parse (priceQuantity [1], CultureInfo.InvariantCulture) : 1;
+                    double percent = priced.Length > 1 ? double.Parse (priced [1], CultureInfo.InvariantCulture) : 0;
+                    long cents = (long) Math.Round (price * quantity * (100 + percent), MidpointRounding.AwayFromZero);
+                    amountCents += cents;
+                    turnover [group] = (turnover.TryGetValue (group, out long t) ? t : 0) + cents;
+                    lines++;
+                    return string.Empty;
+                }
+                case 0x35: {
+                    if (!receiptOpen) {
+                        status [1] |= 1 << 1;
+                        return string.Empty;
+                    }
+                    string payment = args.TrimStart ('\t');
+                    paidCents += (long) Math.Round (double.Parse (payment.Substring (1), CultureInfo.InvariantCulture) * 100);
+                    long left = amountCents - paidCents;
+                    return (left > 0 ? "F" : left < 0 ? "R" : "D") + (Math.Abs (left) / 100.0).ToString ("F2", CultureInfo.InvariantCulture);
+                }
+                case 0x38:
+                    if (!receiptOpen || paidCents < amountCents) {
+                        status [1] |= 1 << 1;
+                        return string.Empty;
+                    }
+                    receiptOpen = false;
+                    receiptNumber++;
+                    return lines + "," + receiptNumber;
+                case 0x3C:
+                    receiptOpen = false;
+                    return string.Empty;
+                case 0x4A:
+                    return string.Empty;
+                case 0x4C:
+                    return string.Format (CultureInfo.InvariantCulture, "{0},{1},{2},{3}", receiptOpen ? 1 : 0, lines, amountCents, paidCents);
+                case 0x45: {
+                    string totals = string.Join (",", "ABCD".Select (g => turnover.TryGetValue (g, out long t) ? t : 0));
+                    if (args == "0") {
+                        closure++;
+                        turnover.Clear ();
+                    }
+                    return closure.ToString ("0000", CultureInfo.InvariantCulture) + "," + totals;
+                }
+                default:
+                    status [0] |= 1 << 1;
+                    return string.Empty;
+            }
+        }
+
+        private static byte [] Nibbles (int value)
+        {
+            return new [] { 12, 8, 4, 0 }.Select (s => (byte) (((value >> s) & 0x0F) + 0x30)).ToArray ();
+        }
+
+        public void Dispose ()
+        {
+            listener.Stop ();
+        }
+    }
+}
