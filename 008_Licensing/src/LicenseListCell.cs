@@ -67,7 +67,7 @@ internal sealed class LicenseListCell : Cell
         context.Layout.GetPixelSize(out _, out _actualHeight);
         context.Context.MoveTo(4.0, y);
         var color = context.Theme.Colors.GetWidgetColor(
-            context.TextAsForeground ? GtkColorClass.Fg : GtkColorClass.Text, state);
+            context.TextAsForeground ? GtkColorClass.Foreground : GtkColorClass.Text, state);
         color.A = context.Sensitive ? 1.0 : 0.3;
         context.Context.SetSourceRGBA(color.R, color.G, color.B, color.A);
         PangoCairoHelper.ShowLayout(context.Context, context.Layout);
@@ -102,7 +102,7 @@ internal sealed class LicenseListCell : Cell
         style2.Bold = false;
         switch (license.GetLicenseStatus())
         {
-            case LicenseStatus.Success:
+            case LicenseStatus.Valid:
                 Color statusColor;
                 string statusText;
                 // A missing updates date counts as today, so it is not treated as needing updates.
@@ -144,8 +144,8 @@ internal sealed class LicenseListCell : Cell
                     style2.Color = Colors.Red;
                 context.Layout.SetMarkup(style2.GetMarkup(Translator.GetString(Res.NotValid)));
                 break;
-            case LicenseStatus.Untrusted:
-            case LicenseStatus.EimUnknonwError:
+            case LicenseStatus.InvalidCode:
+            case LicenseStatus.ValidationError:
                 if (state != StateType.Selected)
                     style2.Color = Colors.DarkOrange;
                 context.Layout.SetMarkup(style2.GetMarkup(Translator.GetString(Res.Erroneous)));
