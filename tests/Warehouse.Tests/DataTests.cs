@@ -597,6 +597,25 @@ public class DataTests
         [DbColumn(DataField.PartnerCode)] public int Group { get; set; }
     }
 
+    [Theory, MemberData(nameof(Providers))]
+    public void AProductionsLotIsTheOneItGaveTheProduct(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.ExecuteNonQuery("INSERT INTO lots (Name) VALUES (@a)", new DbParam("a", "L-1"));
+            provider.ExecuteNonQuery("INSERT INTO lots (Name) VALUES (@a)", new DbParam("a", "L-2"));
+            Assert.Equal(new[] { "L-1", "L-2" }, provider.GetLotNames().Select(l => l.Value2));
+            foreach (var (acct, sign, lot) in new[] { (4L, -1, "M1"), (4L, 1, "P7"), (5L, 1, "P8") })
+                provider.ExecuteNonQuery("INSERT INTO operations (OperType, Acct, GoodID, Sign, Lot) VALUES (@type, @acct, 9, @sign, @lot)",
+                    new DbParam("type", OperationType.ComplexProduction), new DbParam("acct", acct), new DbParam("sign", sign), new DbParam("lot", lot));
+            Assert.Equal("P7", provider.GetProducedLot(4, 9));
+            Assert.Null(provider.GetProducedLot(4, 10));
+        } finally {
+            Drop(provider);
+        }
+    }
+
     [Fact]
     public void NumbersAreEditedAndTypedAsExpressionsInTheUsersCulture()
     {
