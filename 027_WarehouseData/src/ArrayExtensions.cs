@@ -21,4 +21,16 @@ public static class ArrayExtensions
         writer.Flush();
         return stream.ToArray();
     }
+
+    /// <summary>The index of the first item that matches, or -1.</summary>
+    public static int IndexOf<T>(this IList<T> list, Predicate<T> match)
+    {
+        for (int i = 0; i < list.Count; i++)
+            if (match(list[i]))
+                return i;
+        return -1;
+    }
+
+    /// <summary>Whether the value equals one of the values.</summary>
+    public static bool IsIn<T>(this T value, params T[] values) => values.Contains(value);
 }

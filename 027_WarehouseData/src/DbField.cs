@@ -8,6 +8,8 @@ public class DbField : IEquatable<DbField>
 {
     public DataField StrongField { get; }
 
+    public DataField Field => StrongField;
+
     public DbField(DataField field)
     {
         StrongField = field;
