@@ -20,6 +20,8 @@ namespace Warehouse.Business.Entities
 		public bool HideItemsPurchasePrice { get; set; }
 		/// <summary>The only location the user works in, or -1 for any.</summary>
 		public long LockedLocationId { get; set; } = -1;
+		/// <summary>The group of locations the user works in, or 0 for any.</summary>
+		public long LockedLocationGroupId { get; set; }
 
 		public static CacheEntityCollection<User> Cache { get; } = new CacheEntityCollection<User> ();
 

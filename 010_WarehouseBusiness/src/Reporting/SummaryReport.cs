@@ -200,7 +200,7 @@ namespace Warehouse.Business.Reporting
             {
                 return new List<long> { user.LockedLocationGroupId };
             }
-            return Warehouse.Business.Entities.LocationsGroup.GetAllFlat()
+            return Warehouse.Business.Entities.LocationsGroup.GetAll()
                 .Where(g => g.Code != null && g.Code.StartsWith(locked.Code, StringComparison.Ordinal))
                 .Select(g => g.Id)
                 .ToList();
