@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Xml.Linq;
 using Gtk;
 using Action = System.Action;
 
@@ -109,6 +110,53 @@ namespace Warehouse.Component
                     return found;
             }
             return null;
+        }
+
+        #endregion
+
+        #region Forms
+
+        /// <summary>The forms that parts add by their form name, used before the registered templates.</summary>
+        public static Dictionary<string, Warehouse.Business.Documents.CustomFormProvider> AddonForms { get; } = new Dictionary<string, Warehouse.Business.Documents.CustomFormProvider> ();
+
+        private static readonly Dictionary<string, XElement> formRoots = new Dictionary<string, XElement> ();
+
+        /// <summary>
+        /// The template root of a document's form: its template file if it has one (or one by its
+        /// file name in baseFolder), else the root of the form provider whose sample document has
+        /// the same form name (AddonForms first, then the add-ins at
+        /// /Warehouse/Business/Documenting/FormTemplate), which is handed out. A provider's root
+        /// is loaded once unless useCache is false. Null when no template is found.
+        /// </summary>
+        public static XElement GetFormXmlRoot (Warehouse.Business.Documenting.DocumentBase document, out Warehouse.Business.Documents.CustomFormProvider provider, string baseFolder = null, bool useCache = true)
+        {
+            string formName = document.FormName;
+            if (formName == null || !AddonForms.TryGetValue (formName, out provider))
+                provider = Mono.Addins.AddinManager.IsInitialized
+                    ? Mono.Addins.AddinManager.GetExtensionObjects<Warehouse.Business.Documents.CustomFormProvider> ("/Warehouse/Business/Documenting/FormTemplate")
+                        .FirstOrDefault (p => p.FormName == formName)
+                    : null;
+
+            string file = document.TemplateFile;
+            if ((file == null || !File.Exists (file)) && baseFolder != null && document.FileName != null)
+                file = Path.Combine (baseFolder, document.FileName);
+            if (file != null && File.Exists (file))
+                return XDocument.Load (file).Root;
+
+            if (provider == null)
+                return null;
+            if (!useCache || formName == null)
+                return provider.GetFormRoot ();
+            if (!formRoots.TryGetValue (formName, out XElement root))
+                formRoots [formName] = root = provider.GetFormRoot ();
+            return root == null ? null : new XElement (root);
+        }
+
+        /// <summary>The form of a document, from the given template root or else its own, showing the document's mapped members.</summary>
+        public static Documenting.Form LoadForm (Warehouse.Business.Documenting.DocumentBase document, XElement root = null, Warehouse.Business.Documents.CustomFormProvider provider = null)
+        {
+            root = root ?? GetFormXmlRoot (document, out provider) ?? throw new FileNotFoundException ("No form template for " + document.FormName);
+            return Documenting.DocumentHelper.FormObjectCreator.CreateForm (root, document);
         }
 
         #endregion

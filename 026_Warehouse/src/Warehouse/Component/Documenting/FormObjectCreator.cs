@@ -1,4 +1,5 @@
 using System.Xml.Linq;
+using Warehouse.Business.Documents;
 
 namespace Warehouse.Component.Documenting
 {
@@ -11,6 +12,12 @@ namespace Warehouse.Component.Documenting
 		public virtual Form CreateForm (XElement root, BindableFieldsContainer fields)
 		{
 			return new Form (root, fields);
+		}
+
+		/// <summary>The form of a template, its objects showing the document's mapped members.</summary>
+		public Form CreateForm (XElement root, object document)
+		{
+			return CreateForm (root, new BindableFieldsContainer (CustomFormProvider.GetFormFields (document)));
 		}
 
 		/// <summary>The object for a template element; null for kinds this creator doesn't make.</summary>

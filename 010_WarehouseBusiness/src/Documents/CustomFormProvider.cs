@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Xml.Linq;
+using Warehouse.Business.Documenting;
+
+namespace Warehouse.Business.Documents
+{
+    /// <summary>
+    /// A form that a part adds (registered at /Warehouse/Business/Documenting/FormTemplate or in
+    /// ComponentHelper.AddonForms): its template's root and a sample of the document it prints,
+    /// whose FormName names the form. GetFormFields maps a document onto the fields a form binds.
+    /// </summary>
+    public abstract class CustomFormProvider
+    {
+        private DocumentBase sampleDocument;
+
+        protected abstract DocumentBase CreateSampleDocument ();
+
+        public abstract XElement GetFormRoot ();
+
+        public DocumentBase SampleDocument => sampleDocument ?? (sampleDocument = CreateSampleDocument ());
+
+        public string FormName => SampleDocument?.FormName;
+
+        /// <summary>
+        /// The values of the document's mapped members (instance and static, inherited ones
+        /// too), by the form fields they feed; a member mapped to several fields feeds each.
+        /// </summary>
+        public static Dictionary<string, object> GetFormFields (object document)
+        {
+            Dictionary<string, object> fields = new Dictionary<string, object> ();
+            if (document == null)
+                return fields;
+
+            const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
+            foreach (MemberInfo member in document.GetType ().GetMembers (flags)) {
+                PropertyInfo property = member as PropertyInfo;
+                FieldInfo field = member as FieldInfo;
+                if (property == null && field == null || property != null && (!property.CanRead || property.GetIndexParameters ().Length > 0))
+                    continue;
+
+                FormMemberMappingAttribute [] mappings = (FormMemberMappingAttribute []) Attribute.GetCustomAttributes (member, typeof (FormMemberMappingAttribute), true);
+                if (mappings.Length == 0)
+                    continue;
+
+                object value = property != null ? property.GetValue (document, null) : field.GetValue (document);
+                foreach (FormMemberMappingAttribute mapping in mappings)
+                    fields [mapping.ReportField] = value;
+            }
+            return fields;
+        }
+    }
+}
