@@ -429,5 +429,62 @@ namespace Warehouse.Tests
             Assert.Equal (0, probe.Drawn.Value.G);
             window.Destroy ();
         }
+
+        public class SampleReceipt : Warehouse.Business.Documenting.DocumentBase
+        {
+            public override string Name => "Receipt";
+            public override string FileName => "Receipt.xml";
+            public override string FormName => "TestReceiptForm";
+            public override object Clone () => MemberwiseClone ();
+
+            [Warehouse.Business.Documents.FormMemberMapping ("title", Warehouse.Business.Documents.FormMemberType.Constant)]
+            public static string Title => "RECEIPT";
+
+            [Warehouse.Business.Documents.FormMemberMapping ("partner")]
+            [Warehouse.Business.Documents.FormMemberMapping ("partnerCopy")]
+            public string Partner { get; set; }
+        }
+
+        class SampleReceiptForm : Warehouse.Business.Documents.CustomFormProvider
+        {
+            protected override Warehouse.Business.Documenting.DocumentBase CreateSampleDocument () => new SampleReceipt ();
+
+            public override System.Xml.Linq.XElement GetFormRoot () => System.Xml.Linq.XElement.Parse (
+                "<Form formName='TestReceiptForm'><TextBox sourceField='title'/><TextBox sourceField='partnerCopy'/></Form>");
+        }
+
+        [Fact]
+        public void LoadForm_BindsTheDocumentsMappedMembersIntoTheFormOfItsProvider ()
+        {
+            ComponentHelper.AddonForms ["TestReceiptForm"] = new SampleReceiptForm ();
+            var form = ComponentHelper.LoadForm (new SampleReceipt { Partner = "ACME" });
+
+            var boxes = form.Children.OfType<Warehouse.Component.Documenting.TextBox> ().ToList ();
+            Assert.Equal ("TestReceiptForm", form.FormName);
+            Assert.Equal ("RECEIPT", boxes [0].BindableFields [boxes [0].SourceField]);
+            Assert.Equal ("ACME", boxes [1].BindableFields [boxes [1].SourceField]);
+        }
+
+        [Fact]
+        public void DebounceHelper_RunsOnceAfterTheLastSignalOfABurst_AndStopDropsIt ()
+        {
+            int runs = 0;
+            using (var debounce = new Warehouse.Business.DebounceHelper (() => System.Threading.Interlocked.Increment (ref runs), 100)) {
+                for (int i = 0; i < 5; i++) {
+                    debounce.Signal ();
+                    System.Threading.Thread.Sleep (30);
+                }
+                Assert.Equal (0, runs);
+                System.Threading.Thread.Sleep (300);
+                Assert.Equal (1, runs);
+                Assert.False (debounce.IsRunning);
+
+                debounce.Signal ();
+                debounce.Stop ();
+                debounce.ExecuteIfDebouncing ();
+                System.Threading.Thread.Sleep (200);
+                Assert.Equal (1, runs);
+            }
+        }
     }
 }
