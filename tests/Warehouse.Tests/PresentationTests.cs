@@ -96,6 +96,23 @@ namespace Warehouse.Tests
         }
     
         [Fact]
+        public void RunTellsEveryoneTheDialogIsShownAndAnswersItsResponse ()
+        {
+            using (var dialog = new MessageOkCancel ("Title", null, "Go on?", null)) {
+                object shown = null;
+                EventHandler onShown = (sender, e) => shown = shown ?? (sender == dialog ? sender : null);
+                DialogBase.DialogShown += onShown;
+                GLib.Timeout.Add (50, () => { dialog.DialogControl.Respond (ResponseType.Ok); return false; });
+                try {
+                    Assert.Equal (ResponseType.Ok, dialog.Run ());
+                } finally {
+                    DialogBase.DialogShown -= onShown;
+                }
+                Assert.Same (dialog, shown);
+            }
+        }
+
+        [Fact]
         public void ChooseDateTimeAnswersTheDayAtTheSetTimeAndRejectsWithoutADay ()
         {
             if (BusinessDomain.AppConfiguration == null)
