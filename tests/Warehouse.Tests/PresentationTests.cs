@@ -6,6 +6,7 @@ using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.Widgets;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -110,6 +111,27 @@ namespace Warehouse.Tests
                 }
                 Assert.Same (dialog, shown);
             }
+        }
+
+        sealed class BusyPage : EntityBookPage
+        {
+            public override bool RequestPageClose () => false;
+        }
+
+        [Fact]
+        public void EntityBookClosesTheLaterPagesUntilOneRefuses ()
+        {
+            var book = new CustomEntityBook { AutoRemovePages = true };
+            var pages = new EntityBookPage [] {
+                new EntityBookPage { PageTitle = "General" }, new BusyPage { PageTitle = "Unsaved" },
+                new EntityBookPage { PageTitle = "Details" } };
+            foreach (var page in pages)
+                book.AddPage (page, true);
+            Assert.Same (pages [1], book.FindPageByTitle ("Unsaved"));
+
+            pages [0].TabButton.Click ();
+            Assert.Equal (2, book.PagesCount);
+            Assert.Same (pages [1], book.CurrentPage);
         }
 
         [Fact]
