@@ -6,6 +6,7 @@ using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.Widgets;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -95,6 +96,44 @@ namespace Warehouse.Tests
             }
         }
     
+        [Fact]
+        public void RunTellsEveryoneTheDialogIsShownAndAnswersItsResponse ()
+        {
+            using (var dialog = new MessageOkCancel ("Title", null, "Go on?", null)) {
+                object shown = null;
+                EventHandler onShown = (sender, e) => shown = shown ?? (sender == dialog ? sender : null);
+                DialogBase.DialogShown += onShown;
+                GLib.Timeout.Add (50, () => { dialog.DialogControl.Respond (ResponseType.Ok); return false; });
+                try {
+                    Assert.Equal (ResponseType.Ok, dialog.Run ());
+                } finally {
+                    DialogBase.DialogShown -= onShown;
+                }
+                Assert.Same (dialog, shown);
+            }
+        }
+
+        sealed class BusyPage : EntityBookPage
+        {
+            public override bool RequestPageClose () => false;
+        }
+
+        [Fact]
+        public void EntityBookClosesTheLaterPagesUntilOneRefuses ()
+        {
+            var book = new CustomEntityBook { AutoRemovePages = true };
+            var pages = new EntityBookPage [] {
+                new EntityBookPage { PageTitle = "General" }, new BusyPage { PageTitle = "Unsaved" },
+                new EntityBookPage { PageTitle = "Details" } };
+            foreach (var page in pages)
+                book.AddPage (page, true);
+            Assert.Same (pages [1], book.FindPageByTitle ("Unsaved"));
+
+            pages [0].TabButton.Click ();
+            Assert.Equal (2, book.PagesCount);
+            Assert.Same (pages [1], book.CurrentPage);
+        }
+
         [Fact]
         public void ChooseDateTimeAnswersTheDayAtTheSetTimeAndRejectsWithoutADay ()
         {
