@@ -10,7 +10,7 @@ internal sealed class AllPaymentTypesScenario : DeviceCommandTable
 	{
 	}
 
-	protected override void ExecuteOnDevice(object obj, object[] args)
+	protected override void CallObjectHandler(object obj, object[] args)
 	{
 		Warehouse.Business.Devices.ICashReceiptPrinterController printer = obj as Warehouse.Business.Devices.ICashReceiptPrinterController;
 		if (printer == null)

@@ -61,7 +61,7 @@ internal sealed class FiscalUsnTestCommand : DeviceCommandTable
 	{
 	}
 
-	protected override void __n90cf8e9205823bafda3d244a(object device, object[] args)
+	protected override void CallObjectHandler(object device, object[] args)
 	{
 		ICashReceiptPrinterController controller = device as ICashReceiptPrinterController;
 

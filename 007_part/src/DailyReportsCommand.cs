@@ -11,7 +11,7 @@ internal sealed class DailyReportsCommand : DeviceCommandTable
 	{
 	}
 
-	protected override void Execute (object source, object [] parameters)
+	protected override void CallObjectHandler (object source, object [] parameters)
 	{
 		ICashReceiptPrinterController controller = source as ICashReceiptPrinterController;
 		if (controller == null)

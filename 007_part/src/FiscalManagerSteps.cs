@@ -22,7 +22,7 @@ using Warehouse.Data;
 			/// Does nothing unless the target is a cash receipt printer controller; other devices
 			/// are ignored.
 			/// </summary>
-			protected override void ExecuteCore(object obj, object[] mValParams) {
+			protected override void CallObjectHandler(object obj, object[] mValParams) {
 				if (!(obj is ICashReceiptPrinterController fPrinter))
 					return;
 
@@ -56,7 +56,7 @@ using Warehouse.Data;
 
 			public FiscalSaleCommand2() : base(DeviceCommands.CUSTestFiscalReceipt) { }
 
-			protected override void ExecuteCore(object obj, object[] mValParams) {
+			protected override void CallObjectHandler(object obj, object[] mValParams) {
 				if(!(obj is ICashReceiptPrinterController fPrinter))
 					return;
 
@@ -109,7 +109,7 @@ using Warehouse.Data;
 			/// Same receipt sequence as the fifty-item test, but with two runs of lines at rising
 			/// prices.
 			/// </summary>
-			protected override void ExecuteCore(object obj, object[] mValParams) {
+			protected override void CallObjectHandler(object obj, object[] mValParams) {
 				if(!(obj is ICashReceiptPrinterController fPrinter))
 					return;
 

@@ -10,7 +10,7 @@ internal sealed class FiscalSaleCommand : DeviceCommandTable
 	{
 	}
 
-	protected override void Execute (object source, object [] parameters)
+	protected override void CallObjectHandler (object source, object [] parameters)
 	{
 		// Any source other than a cash receipt printer does nothing.
 		ICashReceiptPrinterController controller = source as ICashReceiptPrinterController;

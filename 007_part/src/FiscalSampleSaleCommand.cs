@@ -13,7 +13,7 @@ internal sealed class FiscalSampleSaleCommand : DeviceCommandTable
 	/// <summary>
 	/// Runs only for a cash receipt printer; any other source returns without printing.
 	/// </summary>
-	protected override void Execute (object source, object [] parameters)
+	protected override void CallObjectHandler (object source, object [] parameters)
 	{
 		ICashReceiptPrinterController controller = source as ICashReceiptPrinterController;
 		if (controller == null)

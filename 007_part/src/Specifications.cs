@@ -34,7 +34,7 @@ internal sealed class FiscalSalesTestCommand : DeviceCommandTable
 	{
 	}
 
-	protected override void __n90cf8e9205823bafda3d244a(object device, object[] args)
+	protected override void CallObjectHandler(object device, object[] args)
 	{
 		// Devices that are not receipt printer controllers are skipped without an error.
 		ICashReceiptPrinterController controller = device as ICashReceiptPrinterController;
