@@ -522,6 +522,99 @@ public class DataTests
         }
     }
 
+    [Theory, MemberData(nameof(Providers))]
+    public void FieldHandlersReplaceValuesOnTheirWayToAndFromTheDatabase(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        EventHandler<DbFieldEventArgs> encrypt = (sender, e) => {
+            if (e.Field == DataField.CashbookTypeName && e.Value is string text && text.StartsWith("secret "))
+                e.Value = "ENC[" + text + "]";
+        };
+        EventHandler<DbFieldEventArgs> decrypt = (sender, e) => {
+            if (e.Field == DataField.CashbookTypeName && e.Value is string text && text.StartsWith("ENC["))
+                e.Value = text.Substring(4, text.Length - 5);
+        };
+        DataHelper.SettingValueToDb += encrypt;
+        DataHelper.GettingValueFromDb += decrypt;
+        try {
+            provider.AddUpdateCashbookType(new CashbookKind { Name = "secret rent", Name2 = "secret rent", BaseType = 4 });
+            Assert.Equal("ENC[secret rent]", provider.ExecuteScalar<string>("SELECT Name FROM cashbooktypes WHERE BaseType = @type", new DbParam("type", 4)));
+            Assert.Equal("secret rent", provider.GetAllCashbookTypes<CashbookKind>().Single(t => t.BaseType == 4).Name);
+        } finally {
+            DataHelper.SettingValueToDb -= encrypt;
+            DataHelper.GettingValueFromDb -= decrypt;
+            Drop(provider);
+        }
+    }
+
+    [Theory, MemberData(nameof(Providers))]
+    public void DataQueriesFilterOrderAndLimitTheStatementsRows(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            foreach (string name in new[] { "Ann", "Bob", "Cid", "Dan" })
+                provider.ExecuteNonQuery("INSERT INTO partners (Company) VALUES (@name)", new DbParam("name", name));
+            string sql = "SELECT Company AS PartnerName, ID AS PartnerId FROM partners WHERE Company <> @skip";
+            var query = new DataQuery(new DataFilter(DataFilterLogic.Between, DataField.PartnerId) { Values = new object[] { 2, null }, IsValid = true },
+                new DataFilter(DataFilterLogic.Equals, DataField.PartnerName) { Values = new object[] { "x' OR 1=1 --" } }) {
+                OrderBy = DataField.PartnerName, OrderDirection = SortDirection.Descending, RowsLimit = 2
+            };
+            DataQueryResult result = provider.ExecuteDataQuery(query, sql, new DbParam("skip", "Cid"));
+            Assert.Equal(new DbField[] { DataField.PartnerName, DataField.PartnerId }, result.Columns.Select(c => c.Field));
+            Assert.Equal(new[] { "Dan", "Bob" }, result.Result.Select(r => (string) r[0]));
+
+            query.Filters[1].IsValid = true;
+            Assert.Empty(provider.ExecuteDataQuery(query, sql, new DbParam("skip", "Cid")).Result);
+        } finally {
+            Drop(provider);
+        }
+    }
+
+    private class SlipLine
+    {
+        [DbColumn(DataField.PartnerName)] public string Partner { get; set; }
+        [DbColumn(DataField.PartnerCode)] public int Group { get; set; }
+    }
+
+    [Fact]
+    public void SqlHelperReadsTheFieldsOfItsObjectsInOrder()
+    {
+        SqlHelper helper = new Warehouse.Data.SQLite.DataProvider(null, string.Empty, 0, string.Empty, string.Empty).GetSqlHelper();
+        helper.AddObject(new SlipLine { Partner = "Ann", Group = 2 });
+        helper.AddObject(new PartnerRowWithGroup { Group = 7 });
+        Assert.Equal(2, helper.GetObjectValue(DataField.PartnerCode));
+        Assert.Equal(new[] { ("PartnerName", (object) "Ann"), ("PartnerCode", 2) }, helper.Parameters.Select(p => (p.ParameterName, p.Value)));
+        helper.ChangeObject(new PartnerRowWithGroup { Group = 7 });
+        Assert.Equal(7, helper.GetObjectValue(DataField.PartnerCode));
+        Assert.Null(helper.GetObjectValue(DataField.PartnerName));
+        Assert.Equal("date('now', 'localtime')", helper.CurrentDateValue);
+    }
+
+    private class PartnerRowWithGroup
+    {
+        [DbColumn(DataField.PartnerCode)] public int Group { get; set; }
+    }
+
+    [Fact]
+    public void NumbersAreEditedAndTypedAsExpressionsInTheUsersCulture()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try {
+            Assert.Equal("1234,5", Number.ToEditString(1234.5));
+            Assert.Equal(8.0, Number.ParseExpression("2 * (3 + 1,5) - 1"), 6);
+            Assert.Equal(-0.75, Number.ParseExpression("-1.5/2"), 6);
+            Assert.True(Number.IsValidExpression("(1+2)*3"));
+            Assert.False(Number.IsValidExpression("2+"));
+            Assert.False(Number.IsValidExpression("1/0"));
+            Assert.Equal(0, Number.ParseExpression("(2"));
+        } finally {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
+
     private class LabelLayout
     {
         [DbColumn(DataField.LabelTemplate__Id)] public long Id { get; set; } = -1;
