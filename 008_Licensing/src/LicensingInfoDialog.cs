@@ -303,8 +303,8 @@ internal sealed class LicensingInfoDialog : DialogBase
 
     private void BindLicenseConsumers()
     {
-        BindingListModel model
-            = new BindingListModel(BusinessDomain.AllLicenseConsumers);
+        BindingListModel<ILicenseConsumer> model
+            = new BindingListModel<ILicenseConsumer>(BusinessDomain.AllLicenseConsumers);
         // Sorting is done on the model, which makes the list show descriptions in descending
         // order.
         model.Sort("Description", SortDirection.Descending);
@@ -325,7 +325,7 @@ internal sealed class LicensingInfoDialog : DialogBase
         _installedLicenses.PruneLicenses();
 
         _listViewInstalledLicenses.Model
-            = new BindingListModel(_installedLicenses.GetLicenses());
+            = new BindingListModel<License>(_installedLicenses.GetLicenses());
 
         if (_listViewInstalledLicenses.IsRealized)
         {
