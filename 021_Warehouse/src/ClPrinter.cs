@@ -266,7 +266,7 @@ internal class ClPrinter<TConnector>: ICLPrinter<TConnector>, ILicenseConsumer w
 	/// <summary>
 	/// Licensed exactly while Reinit has produced a non-null license.
 	/// </summary>
-	public Warehouse.Business.Licensing.LicenseConsumerStatus Status => license is null ? LicenseConsumerStatus.Unlicensed : LicenseConsumerStatus.Licensed;
+	public Warehouse.Business.Licensing.LicenseConsumerStatus Status => license is null ? LicenseConsumerStatus.Invalid : LicenseConsumerStatus.Valid;
 
 	public void Reinit ()
 	{

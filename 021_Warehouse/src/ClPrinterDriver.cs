@@ -187,8 +187,8 @@ internal class ClPrinterDriver<T> : ICLPrinter<T>, ILicenseConsumer where T : De
 		get
 		{
 			if (license != null)
-				return LicenseConsumerStatus.Functional;
-			return LicenseConsumerStatus.Disfunctional;
+				return LicenseConsumerStatus.Valid;
+			return LicenseConsumerStatus.Invalid;
 		}
 	}
 

@@ -578,7 +578,7 @@ internal abstract class ClPrinterDriverBase<T>: ICLPrinter<T>, ILicenseConsumer
 
 	public LicenseConsumerStatus Status {
 		get {
-			return currentLicense == null ? LicenseConsumerStatus.NotRegistered : LicenseConsumerStatus.Ok;
+			return currentLicense == null ? LicenseConsumerStatus.Invalid : LicenseConsumerStatus.Valid;
 		}
 	}
 

@@ -81,7 +81,7 @@ internal sealed class EthernetReceiptPrinterDriver : CashReceiptPrinterBase<Ethe
 
 	public LicenseConsumerStatus Status
 	{
-		get { return license == null ? LicenseConsumerStatus.Blocked : LicenseConsumerStatus.Active; }
+		get { return license == null ? LicenseConsumerStatus.Invalid : LicenseConsumerStatus.Valid; }
 	}
 
 	public void Reinit() {

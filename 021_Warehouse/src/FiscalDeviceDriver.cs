@@ -184,7 +184,7 @@ internal sealed class FiscalDeviceDriver : DriverBase<EmptyDeviceConnector>, IAd
             }
             else
             {
-                return LicenseConsumerStatus.Absent;
+                return LicenseConsumerStatus.Invalid;
             }
         }
     }

@@ -46,9 +46,9 @@ internal abstract partial class FiscalPrinter : CashReceiptPrinterBase<SerialDev
 		{ 
 			if (license != null)
 			{
-				return Warehouse.Business.Licensing.LicenseConsumerStatus.Active;
+				return Warehouse.Business.Licensing.LicenseConsumerStatus.Valid;
 			}
-			return Warehouse.Business.Licensing.LicenseConsumerStatus.NotActive;
+			return Warehouse.Business.Licensing.LicenseConsumerStatus.Invalid;
 		}
 	}
 

@@ -789,9 +789,9 @@ internal abstract partial class FiscalPrinterBase<T>
 			// The status only checks that a licence object was loaded, not its contents.
 			if (currentLicense != null)
 			{
-				return LicenseConsumerStatus.Tested;
+				return LicenseConsumerStatus.Valid;
 			}
-			return LicenseConsumerStatus.NotValidated;
+			return LicenseConsumerStatus.Invalid;
 		}
 	}
 

@@ -1301,8 +1301,8 @@ internal abstract class FiscalPrinterBase2 : CashReceiptPrinterBase<SerialDevice
 			// The licence is only loaded by Reinit, so Status stays Inactive until Initialize has
 			// run.
 			return (this.license == null)
-				? Warehouse.Business.Licensing.LicenseConsumerStatus.Inactive
-				: Warehouse.Business.Licensing.LicenseConsumerStatus.Active;
+				? Warehouse.Business.Licensing.LicenseConsumerStatus.Invalid
+				: Warehouse.Business.Licensing.LicenseConsumerStatus.Valid;
 		}
 	}
 

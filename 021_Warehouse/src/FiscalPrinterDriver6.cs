@@ -1859,7 +1859,7 @@ internal abstract partial class FiscalPrinterDriver6<TDeviceConnector>
     public LicenseConsumerStatus Status
     {
         // The consumer status depends only on whether ActiveLicense is null.
-        get { return ActiveLicense == null ? LicenseConsumerStatus.OK : LicenseConsumerStatus.Error; }
+        get { return ActiveLicense == null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid; }
     }
 
     #endregion

@@ -631,7 +631,7 @@ internal class FiscalPrinterDriver8 : CashReceiptPrinterBase<SerialDeviceConnect
     {
         get
         {
-            return (license == null ? LicenseConsumerStatus.Unlicensed : LicenseConsumerStatus.Licensed);
+            return (license == null ? LicenseConsumerStatus.Invalid : LicenseConsumerStatus.Valid);
         }
     }
 

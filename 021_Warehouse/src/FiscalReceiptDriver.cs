@@ -107,7 +107,7 @@ sealed partial class FiscalReceiptDriver : CashReceiptPrinterBase<EmptyDeviceCon
     /// </summary>
     public LicenseConsumerStatus Status
     {
-        get { return this.license != null ? LicenseConsumerStatus.Ok : LicenseConsumerStatus.Absent; }
+        get { return this.license != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid; }
     }
 
     public void Reinit()

@@ -50,7 +50,7 @@ where T: DeviceConnector, new() {
 	public string Description => Translator.GetString("Kitchen printer");
 	public string LicenseType => Translator.GetString("Drivers", "License for driver type");
 
-	public LicenseConsumerStatus Status => license != null ? LicenseConsumerStatus.Licensed : LicenseConsumerStatus.Unlicensed;
+	public LicenseConsumerStatus Status => license != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid;
 
 
 	public void Reinit() { license = new LicenseFactory().GetLicense(false); }

@@ -20,7 +20,7 @@ internal sealed class LicenseConsumerInfo : ILicenseConsumer
     /// <summary>
     /// Any non-null license counts as valid; no further fields are checked here.
     /// </summary>
-    public LicenseConsumerStatus Status { get { return obrarixLicense != null ? LicenseConsumerStatus.LicenseOk : LicenseConsumerStatus.NoLicense; } }
+    public LicenseConsumerStatus Status { get { return obrarixLicense != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid; } }
     public void Reinit()
     {
         // Replaces the cached license, so Status follows the latest factory result.

@@ -39,7 +39,7 @@ internal class LicensedPrinter : ICLPrinter<SerialDeviceConnector>, IAddinDriver
     {
         get
         {
-            return (_licenseInfo != null) ? LicenseConsumerStatus.VALID : LicenseConsumerStatus.NO_VALID_LICENSE;
+            return (_licenseInfo != null) ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid;
         }
     }
 

@@ -45,7 +45,7 @@ internal class LicensedPrinterDriver :
 			if (license != null) {
 				return LicenseConsumerStatus.Valid;
 			}
-			return LicenseConsumerStatus.NotValid;
+			return LicenseConsumerStatus.Invalid;
 		}
 	}
 

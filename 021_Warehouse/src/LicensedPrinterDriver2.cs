@@ -72,7 +72,7 @@ internal abstract class LicensedPrinterDriver2<T> : ICLPrinter<T>, ILicenseConsu
     public string Name { get { return "ICLMQuatevan"; } }
     public string Description { get { return Translator.GetString("ICL Software"); } }
     public string LicenseType { get { return Translator.GetString("Other", "LicenseTypes"); } }
-    public LicenseConsumerStatus Status { get { return license == null ? LicenseConsumerStatus.Required : LicenseConsumerStatus.Licensed; } }
+    public LicenseConsumerStatus Status { get { return license == null ? LicenseConsumerStatus.Invalid : LicenseConsumerStatus.Valid; } }
     public void Reinit()
     {
         // A null licence from the factory switches on the demo limits in AddItem.

@@ -621,9 +621,9 @@ internal abstract class LicensedPrinterBase<T> : EscPOSPrinter<T>, IKitchenPrint
             // Licensed simply means a license object was obtained; no further check is made here.
             if (license != null)
             {
-                return LicenseConsumerStatus.Licensed;
+                return LicenseConsumerStatus.Valid;
             }
-            return LicenseConsumerStatus.Unlicensed;
+            return LicenseConsumerStatus.Invalid;
         }
     }
 

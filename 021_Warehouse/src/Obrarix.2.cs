@@ -346,9 +346,9 @@ internal sealed class OnlineFiscalDriver : DriverBase<EmptyDeviceConnector>, IAd
 		get
 		{
 			if(license != null)
-				return LicenseConsumerStatus.Active;
+				return LicenseConsumerStatus.Valid;
 			else
-				return LicenseConsumerStatus.NotActive;
+				return LicenseConsumerStatus.Invalid;
 		}
 	}
 

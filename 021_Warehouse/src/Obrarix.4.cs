@@ -68,7 +68,7 @@ internal abstract class LicensedDriverBase<T> : FiscalPrinterBase4<T>, ILicenseC
         get
         {
             // Enabled exactly when Reinit found an active or trial license.
-            return license != null ? LicenseConsumerStatus.Enabled : LicenseConsumerStatus.Disabled;
+            return license != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid;
         }
     }
 

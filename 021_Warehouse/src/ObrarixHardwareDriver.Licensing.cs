@@ -34,7 +34,7 @@ internal class LicensedPrinterDriver3<TConnector> : ICLPrinter<TConnector>, IAdd
 	/// Restricted exactly when Reinit found no license; CheckItemLimits applies its caps on the
 	/// same null test.
 	/// </summary>
-	public LicenseConsumerStatus Status { get { return this.license == null ? LicenseConsumerStatus.Restricted : LicenseConsumerStatus.Ok; } }
+	public LicenseConsumerStatus Status { get { return this.license == null ? LicenseConsumerStatus.Invalid : LicenseConsumerStatus.Valid; } }
 
 	/// <summary>
 	/// Called from Initialize and public, so the license can be reloaded without recreating the

@@ -88,7 +88,7 @@ internal static partial class PrintServerController {
             printServerConfiguration = PrintServerConfiguration.Addin;
 
             var licenseData = PrintServerConfiguration.GetLicenseConsumer();
-            if (licenseData == null || licenseData.Status != LicenseConsumerStatus.Properlylicensed) {
+            if (licenseData == null || licenseData.Status != LicenseConsumerStatus.Valid) {
                 // The license is not valid - do nothing
                 return;
             }

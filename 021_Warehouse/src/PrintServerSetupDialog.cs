@@ -177,7 +177,7 @@ internal sealed class PrintServerSetupDialog: DialogBase
 	private static void ShowLicenseLimitationWarning()
 	{
 		if( PrintServerConfiguration.LicenseLimitationWarningDisplayed ) return;
-		if( ( PrintServerConfiguration.GetLicenseConsumer()?.Status == LicenseConsumerStatus.Ok ) ) return;
+		if( ( PrintServerConfiguration.GetLicenseConsumer()?.Status == LicenseConsumerStatus.Valid ) ) return;
 
 		MessageError.ShowDialog( Translator.GetString( "MPHYBAAAACYAAAD5/iAQDPjUAgUAAAAAAAAAAAAAAAAAAAAAAAA=" ), ErrorSeverity.Warning );
 		PrintServerConfiguration.LicenseLimitationWarningDisplayed = true;

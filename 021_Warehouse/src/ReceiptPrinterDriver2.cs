@@ -655,8 +655,8 @@ internal abstract partial class ReceiptPrinterDriver2 : CashReceiptPrinterBase<S
 		get
 		{
 			if (m_license != null)
-				return LicenseConsumerStatus.Functional;
-			return LicenseConsumerStatus.Disfunctional;
+				return LicenseConsumerStatus.Valid;
+			return LicenseConsumerStatus.Invalid;
 		}
 	}
 

@@ -1763,7 +1763,7 @@ internal abstract class UsnFiscalPrinterDriver<T> : CashReceiptPrinterBase<T>, I
         {
             // Status depends only on whether Reinit obtained a license object. The same check
             // switches on the item limits in AddItem.
-            return License == null ? LicenseConsumerStatus.NoLicense : LicenseConsumerStatus.Licensed;
+            return License == null ? LicenseConsumerStatus.Invalid : LicenseConsumerStatus.Valid;
         }
     }
 

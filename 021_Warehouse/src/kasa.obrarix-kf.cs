@@ -460,10 +460,10 @@ internal class FiscalPrinterBase5<T0> : ICLPrinter<T0>, ILicenseConsumer where T
         get
         {
             if (this.license == null)
-                return LicenseConsumerStatus.NoLicenseFound;
+                return LicenseConsumerStatus.Invalid;
 
 
-            return LicenseConsumerStatus.Validated;
+            return LicenseConsumerStatus.Valid;
         }
     }
 

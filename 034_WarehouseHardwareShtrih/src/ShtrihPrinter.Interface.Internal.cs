@@ -36,7 +36,7 @@ namespace Warehouse.Hardware.Shtrih {
         /// </summary>
         public LicenseConsumerStatus Status {
             get {
-                return trialLicense != null ? LicenseConsumerStatus.Ok : LicenseConsumerStatus.MissingLicense;
+                return trialLicense != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid;
             }
         }
 

@@ -403,10 +403,10 @@ namespace Warehouse.Hardware.Obrarix
 				// replaces that object.
 				if (_license != null)
 				{
-					return LicenseConsumerStatus.Licensed;
+					return LicenseConsumerStatus.Valid;
 				}
 
-				return LicenseConsumerStatus.Unlicensed;
+				return LicenseConsumerStatus.Invalid;
 			}
 		}
 

@@ -978,7 +978,7 @@ internal abstract partial class FiscalPrinterDriver3 : CashReceiptPrinterBase<Se
     /// <summary>
     /// The printer counts as a demo whenever Reinit found no licence.
     /// </summary>
-    public LicenseConsumerStatus Status => license != null ? LicenseConsumerStatus.Normal : LicenseConsumerStatus.Demo;
+    public LicenseConsumerStatus Status => license != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid;
 
     /// <summary>
     /// The result of validation replaces the licence, so a later failed check returns the driver to

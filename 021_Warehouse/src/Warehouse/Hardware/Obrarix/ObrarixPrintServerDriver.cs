@@ -976,7 +976,7 @@ namespace Warehouse.Hardware.Obrarix
 		/// </summary>
 		public LicenseConsumerStatus Status
 		{
-			get { return license != null ? LicenseConsumerStatus.Licensed : LicenseConsumerStatus.Disabled; }
+			get { return license != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid; }
 		}
 
 		public void Reinit()
