@@ -866,7 +866,7 @@ internal abstract partial class FiscalPrinterDriver6<TDeviceConnector>
             case BarcodeType.Code128:
                 commandParameter = "0";
                 break;
-            case BarcodeType.EAN:
+            case BarcodeType.EAN13:
                 commandParameter = StringDecoder.GetString(442649316);
                 break;
             default:

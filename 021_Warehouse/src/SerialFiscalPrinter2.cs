@@ -468,7 +468,7 @@ internal sealed class SerialFiscalPrinter2 : LicensedPrinterDriver3<SerialDevice
 			case BarcodeType.EAN13:
 				kind = 1;
 				break;
-			case BarcodeType.CODE_128:
+			case BarcodeType.Code128:
 				kind = 2;
 				break;
 			default:

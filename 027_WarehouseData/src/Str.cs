@@ -14,7 +14,7 @@ public static class Str
         string.IsNullOrEmpty(value) ? value : char.ToLowerInvariant(value[0]) + value.Substring(1);
 
     /// <summary>The first <paramref name="length"/> characters, or the whole text when shorter.</summary>
-    public static string First(string value, int length) =>
+    public static string First(this string value, int length) =>
         value == null || value.Length <= length ? value : value.Substring(0, length);
 
     /// <summary>Shortens the text to the length; with an ellipsis the cut ends in "...".</summary>
@@ -27,14 +27,14 @@ public static class Str
     }
 
     /// <summary>Pads on the left, or cuts to the length.</summary>
-    public static string PadOrTrimLeft(string value, int length, char pad = ' ')
+    public static string PadOrTrimLeft(this string value, int length, char pad = ' ')
     {
         value ??= string.Empty;
         return value.Length > length ? value.Substring(0, Math.Max(length, 0)) : value.PadLeft(length, pad);
     }
 
     /// <summary>Pads on the right, or cuts to the length.</summary>
-    public static string PadOrTrimRight(string value, int length, char pad = ' ')
+    public static string PadOrTrimRight(this string value, int length, char pad = ' ')
     {
         value ??= string.Empty;
         return value.Length > length ? value.Substring(0, Math.Max(length, 0)) : value.PadRight(length, pad);

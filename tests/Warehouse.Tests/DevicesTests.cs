@@ -150,7 +150,7 @@ namespace Warehouse.Tests
 
                     var error = Assert.Throws<HardwareErrorException> (() => printer.CloseFiscal (out string number));
                     Assert.Contains ("command-not-permitted", error.Error.Errors);
-                    Assert.Equal (DeviceCommands.CloseFiscal, error.Error.Command);
+                    Assert.Equal (DeviceCommands.CloseFiscal, error.Error.DeviceCommand);
 
                     error = Assert.Throws<HardwareErrorException> (() => printer.PrintDuplicate ());
                     Assert.Contains ("invalid-command", error.Error.Errors);

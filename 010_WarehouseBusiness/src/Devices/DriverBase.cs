@@ -97,6 +97,20 @@ namespace Warehouse.Business.Devices
             return defaultEnc.GetBytes (text);
         }
 
+        /// <summary>
+        /// The text in the driver's encoding, with the characters the map names sent as its bytes.
+        /// </summary>
+        protected byte [] GetTextBytes (string text, Dictionary<char, byte> replacements)
+        {
+            if (replacements == null)
+                return GetTextBytes (text);
+
+            var bytes = new List<byte> ();
+            foreach (char c in text)
+                bytes.AddRange (replacements.TryGetValue (c, out byte b) ? new [] { b } : defaultEnc.GetBytes (c.ToString ()));
+            return bytes.ToArray ();
+        }
+
         public virtual void Dispose ()
         {
             Disconnect ();

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Warehouse.Data;
 
 namespace Warehouse.Business.Devices
 {
@@ -18,9 +19,14 @@ namespace Warehouse.Business.Devices
         public HardwareErrorSeverity Severity { get; private set; }
 
         /// <summary>
-        /// The command the device answered with these errors.
+        /// The device's own code of the command it answered with these errors.
         /// </summary>
         public object Command { get; set; }
+
+        /// <summary>
+        /// The command of the program that the device answered with these errors.
+        /// </summary>
+        public DeviceCommands DeviceCommand { get; set; }
 
         public ErrorState ()
         {

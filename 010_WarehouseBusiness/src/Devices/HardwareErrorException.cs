@@ -10,7 +10,8 @@ namespace Warehouse.Business.Devices
         Critical,
         Fatal,
         LockingFailure,
-        TimeProblem
+        TimeProblem,
+        BusinessError
     }
 
     /// <summary>

@@ -108,6 +108,9 @@ namespace Warehouse.Business.Devices
         [DeviceCommand (DeviceCommands.OperatorsReport)]
         void OperatorsReport ();
 
+        [DeviceCommand (DeviceCommands.PrintBarcode)]
+        void PrintBarcode (BarcodeType type, string code, bool printCode);
+
         [DeviceCommand (DeviceCommands.OpenCashDrawer)]
         void OpenCashDrawer ();
 

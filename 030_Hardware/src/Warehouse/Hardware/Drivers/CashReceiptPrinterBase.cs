@@ -38,6 +38,21 @@ namespace Warehouse.Hardware.Drivers
 
         public virtual void OpenFiscal () => throw new NotSupportedException ();
 
+        /// <summary>Opens a fiscal receipt that carries the sale's unique number (USN).</summary>
+        public virtual void OpenFiscalUSNSale (string uniqueSaleNumber) => throw new NotSupportedException ();
+
+        public virtual void OpenFiscalUSNReturn (string uniqueSaleNumber, string documentNumber, DateTime documentDate, string fiscalMemoryNumber) => throw new NotSupportedException ();
+
+        public virtual void OpenFiscalUSNAnnul (string uniqueSaleNumber, string documentNumber, DateTime documentDate, string fiscalMemoryNumber) => throw new NotSupportedException ();
+
+        public virtual void SetTextField (int fieldNumber, string text) => throw new NotSupportedException ();
+
+        public virtual void GetTextField (int fieldNumber, out string text) => throw new NotSupportedException ();
+
+        public virtual void SetPaymentName (BasePaymentType paymentType, string name) => throw new NotSupportedException ();
+
+        public virtual void GetPaymentName (BasePaymentType paymentType, out string name) => throw new NotSupportedException ();
+
         public virtual void AddItem (string itemCode, string itemName, double quantity, string measUnit, double price, double vatPercent,
             double extraPercent, FiscalPrinterTaxGroup taxGroup, long itemId = 0) => throw new NotSupportedException ();
 
@@ -86,6 +101,8 @@ namespace Warehouse.Hardware.Drivers
         public virtual void ShortFMReportByDates (DateTime start, DateTime end) => throw new NotSupportedException ();
 
         public virtual void OperatorsReport () => throw new NotSupportedException ();
+
+        public virtual void PrintBarcode (BarcodeType type, string code, bool printCode) => throw new NotSupportedException ();
 
         public virtual void OpenCashDrawer () => throw new NotSupportedException ();
 

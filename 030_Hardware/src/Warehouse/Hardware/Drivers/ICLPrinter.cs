@@ -56,6 +56,9 @@ namespace Warehouse.Hardware.Drivers
 
         public int TextCharsPerLine => textCharsPerLine;
 
+        /// <summary>The items added to the open receipt.</summary>
+        public int ItemCount { get; protected set; }
+
         public virtual int DisplayCharsPerLine => 20;
 
         public override HashSet<DeviceCommands> SupportedCommands => new HashSet<DeviceCommands> {
@@ -87,7 +90,7 @@ namespace Warehouse.Hardware.Drivers
 
         protected void SendMessage (CommandCodes commandType, DeviceCommands deviceCommand, byte [] arguments = null)
         {
-            SendMessage ((byte) commandType, deviceCommand, arguments);
+            SendMessage ((int) commandType, deviceCommand, arguments);
         }
 
         /// <summary>
@@ -95,15 +98,15 @@ namespace Warehouse.Hardware.Drivers
         /// receivedArguments; throws HardwareErrorException when the printer does not answer or its
         /// status holds an error.
         /// </summary>
-        protected void SendMessage (byte commandType, DeviceCommands deviceCommand, byte [] arguments = null)
+        protected void SendMessage (int commandType, DeviceCommands deviceCommand, byte [] arguments = null)
         {
             lock (syncRoot) {
                 frameSeqNumber = frameSeqNumber >= 0x7F ? 0x20 : frameSeqNumber + 1;
-                byte [] message = PackMessage (commandType, arguments);
+                byte [] message = PackMessage ((byte) commandType, arguments);
                 byte [] reply = null;
                 for (int attempt = 0; reply == null; attempt++) {
                     if (attempt > Connector.MaxSendRetries)
-                        throw new HardwareErrorException (new ErrorState (ERR_IS_OFFLINE, HardwareErrorSeverity.Fatal) { Command = deviceCommand });
+                        throw new HardwareErrorException (new ErrorState (ERR_IS_OFFLINE, HardwareErrorSeverity.Fatal) { DeviceCommand = deviceCommand });
 
                     try {
                         if (Connector.SendMessage (message))
@@ -114,10 +117,11 @@ namespace Warehouse.Hardware.Drivers
 
                 UnpackMessage (reply);
                 if (receivedCommand != commandType)
-                    throw new HardwareErrorException (new ErrorState (ERR_CONTROL_RESULT, HardwareErrorSeverity.Fatal) { Command = deviceCommand });
+                    throw new HardwareErrorException (new ErrorState (ERR_CONTROL_RESULT, HardwareErrorSeverity.Fatal) { DeviceCommand = deviceCommand });
 
                 if (lastErrorState.Errors.Count > 0) {
-                    lastErrorState.Command = deviceCommand;
+                    lastErrorState.Command = commandType;
+                    lastErrorState.DeviceCommand = deviceCommand;
                     throw new HardwareErrorException (lastErrorState);
                 }
             }
@@ -262,8 +266,16 @@ namespace Warehouse.Hardware.Drivers
 
         public override void OpenFiscal ()
         {
+            OpenFiscal (1, 1, false);
+        }
+
+        /// <summary>Opens a fiscal receipt for the operator at the till; an invoice receipt ends its arguments with I.</summary>
+        protected void OpenFiscal (int operatorNumber, int tillNumber, bool invoice)
+        {
             balance = 0;
-            SendMessage (0x30, DeviceCommands.OpenFiscal, defaultEnc.GetBytes ("1," + operatorPassword + ",1"));
+            ItemCount = 0;
+            SendMessage (0x30, DeviceCommands.OpenFiscal, defaultEnc.GetBytes (string.Format (CultureInfo.InvariantCulture, "{0},{1},{2}{3}",
+                operatorNumber, operatorPassword, tillNumber, invoice ? ",I" : string.Empty)));
         }
 
         public override void AddItem (string itemCode, string itemName, double quantity, string measUnit, double price, double vatPercent,
@@ -279,6 +291,7 @@ namespace Warehouse.Hardware.Drivers
                 text.Append (',').Append ((-discount).ToString ("F2", PriceFormat));
 
             IncrementBalance (quantity, price, discount, ref balance);
+            ItemCount++;
             SendMessage (0x31, DeviceCommands.AddItem, GetTextBytes (text.ToString ()));
         }
 
@@ -325,7 +338,16 @@ namespace Warehouse.Hardware.Drivers
             SendMessage (0x27, DeviceCommands.CloseNonFiscal);
         }
 
+        /// <summary>Annuls the open fiscal receipt; annulled is false when none was open.</summary>
         public override void CancelFiscalOperation (out bool annulled)
+        {
+            GetFiscalReceiptStatus (false, out bool opened, out int lines, out double amount, out double paid);
+            annulled = false;
+            if (opened)
+                CancelFiscalOperationWithAnnul (out annulled);
+        }
+
+        protected void CancelFiscalOperationWithAnnul (out bool annulled)
         {
             SendMessage (0x3C, DeviceCommands.CancelFiscalOperation);
             balance = 0;
@@ -341,7 +363,7 @@ namespace Warehouse.Hardware.Drivers
         {
             SendMessage (0x3E, DeviceCommands.GetDateTime);
             if (!DateTime.TryParseExact (defaultEnc.GetString (receivedArguments).Trim (), "dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out printerDateTime))
-                throw new HardwareErrorException (new ErrorState (ERR_CONTROL_RESULT, HardwareErrorSeverity.Error) { Command = DeviceCommands.GetDateTime });
+                throw new HardwareErrorException (new ErrorState (ERR_CONTROL_RESULT, HardwareErrorSeverity.Error) { DeviceCommand = DeviceCommands.GetDateTime });
         }
 
         public override void RegisterCash (double amount)
@@ -360,7 +382,7 @@ namespace Warehouse.Hardware.Drivers
             SendMessage (0x4C, DeviceCommands.GetFiscalReceiptStatus, includePaid ? defaultEnc.GetBytes ("T") : null);
             string [] fields = GetReceivedFields ();
             if (fields.Length < 3)
-                throw new HardwareErrorException (new ErrorState (ERR_CONTROL_RESULT, HardwareErrorSeverity.Error) { Command = DeviceCommands.GetFiscalReceiptStatus });
+                throw new HardwareErrorException (new ErrorState (ERR_CONTROL_RESULT, HardwareErrorSeverity.Error) { DeviceCommand = DeviceCommands.GetFiscalReceiptStatus });
 
             fiscalOpened = fields [0] == "1";
             lineCount = int.Parse (fields [1], CultureInfo.InvariantCulture);
@@ -368,13 +390,38 @@ namespace Warehouse.Hardware.Drivers
             paid = includePaid && fields.Length > 3 ? double.Parse (fields [3], CultureInfo.InvariantCulture) / 100 : 0;
         }
 
-        /// <summary>The diagnostic answer ends with the printer's and the fiscal memory's serial numbers.</summary>
+        /// <summary>
+        /// The diagnostic answer is "model,version date time,checksum,switches,serial,fiscal memory"
+        /// and, with a tax number, that number; ramReset asks the printer to clear its RAM too.
+        /// </summary>
+        public virtual void GetDiagnosticInfo (bool ramReset, out string fiscalPrinterModel, out DateTime fiscalPrinterTimestamp, out string fiscalPrinterVersion,
+            out int fiscalPrinterFlags, out string fiscalPrinterNumber, out string taxPayerNumber)
+        {
+            SendMessage (0x5A, DeviceCommands.GetDiagnosticInfo, defaultEnc.GetBytes (ramReset ? "1" : "0"));
+            string [] fields = GetReceivedFields ();
+            if (fields.Length < 6)
+                throw new HardwareErrorException (new ErrorState (ERR_CONTROL_RESULT, HardwareErrorSeverity.Error) { DeviceCommand = DeviceCommands.GetDiagnosticInfo });
+
+            fiscalPrinterModel = fields [0];
+            string [] version = fields [1].Split (new [] { ' ' }, 2);
+            fiscalPrinterVersion = version [0];
+            DateTime.TryParseExact (version.Length > 1 ? version [1] : string.Empty, new [] { "ddMMMyy HHmm", "dd-MM-yy HH:mm" },
+                CultureInfo.InvariantCulture, DateTimeStyles.None, out fiscalPrinterTimestamp);
+            int.TryParse (fields [3], NumberStyles.Integer, CultureInfo.InvariantCulture, out fiscalPrinterFlags);
+            fiscalPrinterNumber = fields [4];
+            taxPayerNumber = fields.Length > 6 ? fields [6] : string.Empty;
+        }
+
+        /// <summary>The serial numbers are the diagnostic answer's fifth and sixth fields.</summary>
         public override void GetSerialNumbers (out string fpSerial, out string fiscalMemSerial)
         {
-            SendMessage (0x5A, DeviceCommands.GetSerialNumbers, defaultEnc.GetBytes ("1"));
+            SendMessage (0x5A, DeviceCommands.GetSerialNumbers, defaultEnc.GetBytes ("0"));
             string [] fields = GetReceivedFields ();
-            fpSerial = fields.Length > 1 ? fields [fields.Length - 2] : string.Empty;
-            fiscalMemSerial = fields [fields.Length - 1];
+            if (fields.Length < 6)
+                throw new HardwareErrorException (new ErrorState (ERR_CONTROL_RESULT, HardwareErrorSeverity.Error) { DeviceCommand = DeviceCommands.GetSerialNumbers });
+
+            fpSerial = fields [4];
+            fiscalMemSerial = fields [5];
         }
 
         public override void GetVATRatesInfo (out Dictionary<FiscalPrinterTaxGroup, double> vatRates)
@@ -453,6 +500,30 @@ namespace Warehouse.Hardware.Drivers
         public override void ShortFMReportByDates (DateTime start, DateTime end)
         {
             SendMessage (0x4F, DeviceCommands.ShortFMReportByDates, defaultEnc.GetBytes (string.Format ("{0:ddMMyy},{1:ddMMyy}", start, end)));
+        }
+
+        #endregion
+
+        #region Customer display
+
+        public virtual void DisplayClear ()
+        {
+            SendMessage (0x21, DeviceCommands.DisplayClear);
+        }
+
+        public virtual void DisplayUpperText (string text)
+        {
+            SendMessage (0x2F, DeviceCommands.DisplayUpperText, GetTextBytes (DriverBase.GetAlignedString (text, DisplayCharsPerLine)));
+        }
+
+        public virtual void DisplayLowerText (string text)
+        {
+            SendMessage (0x23, DeviceCommands.DisplayLowerText, GetTextBytes (DriverBase.GetAlignedString (text, DisplayCharsPerLine)));
+        }
+
+        public virtual void DisplayShowDateTime ()
+        {
+            SendMessage (0x3F, DeviceCommands.DisplayShowDateTime);
         }
 
         #endregion
