@@ -443,6 +443,15 @@ namespace Warehouse.Tests
             [Warehouse.Business.Documents.FormMemberMapping ("partner")]
             [Warehouse.Business.Documents.FormMemberMapping ("partnerCopy")]
             public string Partner { get; set; }
+
+            [Warehouse.Business.Documents.FormMemberMapping ("lines", Warehouse.Business.Documents.FormMemberType.Table)]
+            public List<SampleLine> Lines { get; } = new List<SampleLine> ();
+        }
+
+        public class SampleLine
+        {
+            [Warehouse.Business.Documents.FormMemberMapping ("item")]
+            public string Item { get; set; }
         }
 
         class SampleReceiptForm : Warehouse.Business.Documents.CustomFormProvider
@@ -450,19 +459,27 @@ namespace Warehouse.Tests
             protected override Warehouse.Business.Documenting.DocumentBase CreateSampleDocument () => new SampleReceipt ();
 
             public override System.Xml.Linq.XElement GetFormRoot () => System.Xml.Linq.XElement.Parse (
-                "<Form formName='TestReceiptForm'><TextBox sourceField='title'/><TextBox sourceField='partnerCopy'/></Form>");
+                "<Form formName='TestReceiptForm'><TextBox sourceField='title'/><TextBox sourceField='partnerCopy'/><Table sourceTable='lines'/></Form>");
         }
 
         [Fact]
         public void LoadForm_BindsTheDocumentsMappedMembersIntoTheFormOfItsProvider ()
         {
             ComponentHelper.AddonForms ["TestReceiptForm"] = new SampleReceiptForm ();
-            var form = ComponentHelper.LoadForm (new SampleReceipt { Partner = "ACME" });
+            var receipt = new SampleReceipt { Partner = "ACME" };
+            receipt.Lines.Add (new SampleLine { Item = "Tea" });
+            var form = ComponentHelper.LoadForm (receipt);
 
             var boxes = form.Children.OfType<Warehouse.Component.Documenting.TextBox> ().ToList ();
             Assert.Equal ("TestReceiptForm", form.FormName);
             Assert.Equal ("RECEIPT", boxes [0].BindableFields [boxes [0].SourceField]);
             Assert.Equal ("ACME", boxes [1].BindableFields [boxes [1].SourceField]);
+
+            // the table: a header row naming the rows' mapped field, then a row for each line
+            var table = form.Children.OfType<Warehouse.Component.Documenting.Table> ().Single ();
+            var cells = table.Children.Cast<Warehouse.Component.Documenting.HBox> ().Select (row => (Warehouse.Component.Documenting.TextBox) row.Children.Single ()).ToList ();
+            Assert.Equal ("item", cells [0].Text);
+            Assert.Equal ("Tea", cells [1].BindableFields [cells [1].SourceField]);
         }
 
         [Fact]

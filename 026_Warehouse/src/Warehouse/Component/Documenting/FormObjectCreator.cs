@@ -32,6 +32,8 @@ namespace Warehouse.Component.Documenting
 				return new HBox (element, fields);
 			case "TextBox":
 				return new TextBox (element, fields);
+			case "Table":
+				return new Table (element, fields);
 			default:
 				return null;
 			}

@@ -1,0 +1,50 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
+using Warehouse.Business.Documents;
+
+namespace Warehouse.Component.Documenting
+{
+	/// <summary>
+	/// The rows of the collection that the field named by SourceTable holds, one under another,
+	/// under a header: a column for each form field that the rows' mapped members feed, all of
+	/// one width.
+	/// </summary>
+	public class Table : VBox
+	{
+		public string SourceTable { get; set; }
+
+		public Table ()
+		{
+		}
+
+		public Table (XElement element, BindableFieldsContainer fields) : base (element, fields)
+		{
+			SourceTable = (string) element.Attribute ("sourceTable");
+			List<BindableFieldsContainer> rows = ((fields? [SourceTable] as IEnumerable)?.Cast<object> () ?? Enumerable.Empty<object> ())
+				.Select (row => new BindableFieldsContainer (CustomFormProvider.GetFormFields (row))).ToList ();
+			List<string> columns = rows.SelectMany (row => row.Keys).Distinct ().ToList ();
+			if (columns.Count == 0)
+				return;
+
+			string cellStyle = "width:" + (100.0 / columns.Count).ToString (CultureInfo.InvariantCulture) + "%";
+			Add (CreateRow (columns.Select (column => new XElement ("TextBox", new XAttribute ("text", column), new XAttribute ("style", cellStyle))), null));
+			foreach (BindableFieldsContainer row in rows)
+				Add (CreateRow (columns.Select (column => new XElement ("TextBox", new XAttribute ("sourceField", column), new XAttribute ("style", cellStyle))), row));
+		}
+
+		private static HBox CreateRow (IEnumerable<XElement> cells, BindableFieldsContainer fields)
+		{
+			return new HBox (new XElement ("HBox", new XAttribute ("style", "width:100%"), cells), fields);
+		}
+
+		public override object Clone ()
+		{
+			Table clone = (Table) CloneInto (new Table ());
+			clone.SourceTable = SourceTable;
+			return clone;
+		}
+	}
+}
