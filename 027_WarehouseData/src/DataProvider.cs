@@ -68,6 +68,14 @@ public abstract partial class DataProvider : IDisposable
 
     public virtual bool SupportsBackup => false;
 
+    /// <summary>Whether a backup is best restored over the current database rather than as a new one.</summary>
+    public virtual bool PrefersRestoreInPlace => false;
+
+    /// <summary>The names of the data fields in this provider's statements.</summary>
+    public abstract FieldTranslationCollection FieldsTable { get; }
+
+    public abstract SqlHelper GetSqlHelper();
+
     /// <summary>The newest patch of the schema this version knows; the schema has had none yet.</summary>
     public virtual int LatestPatchVersion => 0;
 
@@ -273,7 +281,8 @@ public abstract partial class DataProvider : IDisposable
             for (int i = 0; i < properties.Length; i++) {
                 PropertyInfo property = properties[i];
                 if (property != null && property.CanWrite)
-                    property.SetValue(item, ConvertValue(record.GetValue(i), property.PropertyType));
+                    property.SetValue(item, ConvertValue(DataHelper.OnGettingValueFromDb(
+                        property.GetCustomAttributes<DbColumnAttribute>().FirstOrDefault(), record.GetValue(i)), property.PropertyType));
             }
             return item;
         }

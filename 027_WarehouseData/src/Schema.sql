@@ -48,6 +48,12 @@ CREATE TABLE partners (
   eMail VARCHAR(255) NOT NULL DEFAULT '',
   TaxNo VARCHAR(255) NOT NULL DEFAULT '',
   Bulstat VARCHAR(255) NOT NULL DEFAULT '',
+  Fax VARCHAR(255) NOT NULL DEFAULT '',
+  BankName VARCHAR(255) NOT NULL DEFAULT '',
+  BankCode VARCHAR(255) NOT NULL DEFAULT '',
+  BankAccount VARCHAR(255) NOT NULL DEFAULT '',
+  CardNumber VARCHAR(255) NOT NULL DEFAULT '',
+  BusinessType INT NOT NULL DEFAULT 0,
   PriceGroup INT NOT NULL DEFAULT 0,
   GroupID BIGINT NOT NULL DEFAULT 1,
   Deleted INT NOT NULL DEFAULT 0,
@@ -2035,4 +2041,47 @@ CREATE TABLE transfer_costs (
   CashbookID BIGINT NOT NULL DEFAULT 0,
   CreatedAt DATETIME NULL,
   UserID BIGINT NOT NULL DEFAULT 0
+);
+
+-- Business: the cash book, and the accounts its movements and registers are posted to.
+CREATE TABLE cashbook (
+  ID {AUTO_ID},
+  Date DATETIME NULL,
+  Description VARCHAR(255) NOT NULL DEFAULT '',
+  Amount DOUBLE NOT NULL DEFAULT 0,
+  Sign INT NOT NULL DEFAULT 1,
+  TurnoverType INT NOT NULL DEFAULT 0,
+  TypeID BIGINT NOT NULL DEFAULT 0,
+  ObjectID BIGINT NOT NULL DEFAULT 0,
+  RefObjectID BIGINT NOT NULL DEFAULT 0,
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  SrcDocID BIGINT NOT NULL DEFAULT 0,
+  IsTransfer INT NOT NULL DEFAULT 0,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  UserRealTime DATETIME NULL
+);
+
+CREATE TABLE acc_cashbook_type_accounts (
+  ID {AUTO_ID},
+  CashbookTypeID BIGINT NOT NULL DEFAULT 0,
+  AccountID BIGINT NOT NULL DEFAULT 0,
+  CostCenterID BIGINT NOT NULL DEFAULT 0,
+  ElementCode VARCHAR(50) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE acc_location_accounts (
+  ID {AUTO_ID},
+  LocationID BIGINT NOT NULL DEFAULT 0,
+  AccountID BIGINT NOT NULL DEFAULT 0
+);
+
+-- Business: the lots (batches and serials) that operation lines name by LotID.
+CREATE TABLE lots (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  SerialNumber VARCHAR(255) NULL,
+  ExpirationDate DATETIME NULL,
+  ProductionDate DATETIME NULL,
+  Location VARCHAR(255) NULL,
+  PriceIn DOUBLE NOT NULL DEFAULT 0
 );
