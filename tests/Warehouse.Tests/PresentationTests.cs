@@ -135,6 +135,31 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void BackupRestoreConfirmTakesOnlyAValidName ()
+        {
+            ConnectNewDatabase ();
+            var backup = new Business.Backup.BackupFileInfo {
+                Path = "/tmp/shop-backup.zip",
+                Manifest = new Business.Backup.BackupManifest { Database = "shop", Engine = "SQLite", CreatedAt = DateTime.Now }
+            };
+            using (var dialog = new BackupRestoreConfirm (backup)) {
+                var responses = Responses (dialog);
+                Assert.Contains ("shop-backup.zip", Find<Label> (dialog.DialogControl, "lblRestoreSummary").Text);
+                var name = Find<Entry> (dialog.DialogControl, "txtRestoreName");
+                var ok = Find<Button> (dialog.DialogControl, "btnRestoreOK");
+
+                name.Text = "  ";
+                Assert.False (ok.Sensitive);
+                Assert.NotEqual (string.Empty, Find<Label> (dialog.DialogControl, "lblRestoreNameError").Text);
+                name.Text = "restored_shop";
+                Assert.True (ok.Sensitive);
+                ok.Click ();
+                Assert.Equal (new [] { ResponseType.Ok }, responses.ToArray ());
+                Assert.Equal ("restored_shop", dialog.DatabaseName);
+            }
+        }
+
+        [Fact]
         public void ChooseDateTimeAnswersTheDayAtTheSetTimeAndRejectsWithoutADay ()
         {
             if (BusinessDomain.AppConfiguration == null)
