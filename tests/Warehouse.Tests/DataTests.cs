@@ -617,6 +617,27 @@ public class DataTests
     }
 
     [Fact]
+    public void BindManagerReadsAndWritesADataSetsTableAndPassesItsChangesOn()
+    {
+        var set = new System.Data.DataSet();
+        System.Data.DataTable table = set.Tables.Add("goods");
+        table.Columns.Add("Name", typeof(string));
+        table.Columns.Add("Price", typeof(double));
+        table.Rows.Add("tea", 2.5);
+        var manager = new Warehouse.Data.DataBinding.BindManager(set, "goods");
+        var changes = new List<System.ComponentModel.ListChangedType>();
+        manager.ListChanged += (sender, e) => changes.Add(e.ListChangedType);
+
+        Assert.Equal(1, manager.Columns["Price"].Index);
+        Assert.Equal(new object[] { "tea", 2.5 }, manager.Rows[0].ToArray());
+        manager.Rows[0][1] = 3.0;
+        Assert.Equal(3.0, table.Rows[0]["Price"]);
+        table.Rows.Add("coffee", 4.0);
+        Assert.Equal(2, manager.Rows.Count);
+        Assert.Contains(System.ComponentModel.ListChangedType.ItemAdded, changes);
+    }
+
+    [Fact]
     public void NumbersAreEditedAndTypedAsExpressionsInTheUsersCulture()
     {
         var culture = System.Globalization.CultureInfo.CurrentCulture;
