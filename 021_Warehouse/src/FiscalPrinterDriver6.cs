@@ -866,7 +866,7 @@ internal abstract partial class FiscalPrinterDriver6<TDeviceConnector>
             case BarcodeType.Code128:
                 commandParameter = "0";
                 break;
-            case BarcodeType.EAN:
+            case BarcodeType.EAN13:
                 commandParameter = StringDecoder.GetString(442649316);
                 break;
             default:
@@ -1859,7 +1859,7 @@ internal abstract partial class FiscalPrinterDriver6<TDeviceConnector>
     public LicenseConsumerStatus Status
     {
         // The consumer status depends only on whether ActiveLicense is null.
-        get { return ActiveLicense == null ? LicenseConsumerStatus.OK : LicenseConsumerStatus.Error; }
+        get { return ActiveLicense == null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid; }
     }
 
     #endregion

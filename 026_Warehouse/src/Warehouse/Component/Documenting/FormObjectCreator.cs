@@ -1,4 +1,5 @@
 using System.Xml.Linq;
+using Warehouse.Business.Documents;
 
 namespace Warehouse.Component.Documenting
 {
@@ -13,6 +14,12 @@ namespace Warehouse.Component.Documenting
 			return new Form (root, fields);
 		}
 
+		/// <summary>The form of a template, its objects showing the document's mapped members.</summary>
+		public Form CreateForm (XElement root, object document)
+		{
+			return CreateForm (root, new BindableFieldsContainer (CustomFormProvider.GetFormFields (document)));
+		}
+
 		/// <summary>The object for a template element; null for kinds this creator doesn't make.</summary>
 		public virtual FormObject CreateObject (XElement element, BindableFieldsContainer fields)
 		{
@@ -25,6 +32,8 @@ namespace Warehouse.Component.Documenting
 				return new HBox (element, fields);
 			case "TextBox":
 				return new TextBox (element, fields);
+			case "Table":
+				return new Table (element, fields);
 			default:
 				return null;
 			}
