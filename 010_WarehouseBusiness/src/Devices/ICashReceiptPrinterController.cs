@@ -116,5 +116,8 @@ namespace Warehouse.Business.Devices
 
         [DeviceCommand (DeviceCommands.RegisterCash)]
         void RegisterCash (double amount);
+
+        [DeviceCommand (DeviceCommands.RegisterCashExtended)]
+        void RegisterCashExtended (double amount, string description, string additionalData);
     }
 }

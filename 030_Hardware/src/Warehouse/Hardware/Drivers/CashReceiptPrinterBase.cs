@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Warehouse.Business.Devices;
+using Warehouse.Business.Operations;
 using Warehouse.Data;
 
 namespace Warehouse.Hardware.Drivers
@@ -107,5 +108,27 @@ namespace Warehouse.Hardware.Drivers
         public virtual void OpenCashDrawer () => throw new NotSupportedException ();
 
         public virtual void RegisterCash (double amount) => throw new NotSupportedException ();
+
+        /// <summary>Registers cash in or out with the cashier's name and the device's additional data.</summary>
+        public virtual void RegisterCashExtended (double amount, string description, string additionalData) => throw new NotSupportedException ();
+
+        /// <summary>Hands the printer the whole operation that the next receipt is for.</summary>
+        public virtual void SetOperation (Operation operation) => throw new NotSupportedException ();
+
+        public virtual void PaperFeed () => throw new NotSupportedException ();
+
+        public virtual void SetBarcodeHeight (int height) => throw new NotSupportedException ();
+
+        public virtual void GetBarcodeHeight (out int height) => throw new NotSupportedException ();
+
+        public virtual void SetGraphicalLogoBitmap (string fileName) => throw new NotSupportedException ();
+
+        public virtual void SetPrintFonts (bool large, bool bold) => throw new NotSupportedException ();
+
+        public virtual void GetConstants (out Dictionary<string, string> constants) => throw new NotSupportedException ();
+
+        public virtual void RAMResetsReport () => throw new NotSupportedException ();
+
+        public virtual void VATRateChangesReport () => throw new NotSupportedException ();
     }
 }
