@@ -597,6 +597,46 @@ public class DataTests
         [DbColumn(DataField.PartnerCode)] public int Group { get; set; }
     }
 
+    [Theory, MemberData(nameof(Providers))]
+    public void AProductionsLotIsTheOneItGaveTheProduct(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        try {
+            provider.ExecuteNonQuery("INSERT INTO lots (Name) VALUES (@a)", new DbParam("a", "L-1"));
+            provider.ExecuteNonQuery("INSERT INTO lots (Name) VALUES (@a)", new DbParam("a", "L-2"));
+            Assert.Equal(new[] { "L-1", "L-2" }, provider.GetLotNames().Select(l => l.Value2));
+            foreach (var (acct, sign, lot) in new[] { (4L, -1, "M1"), (4L, 1, "P7"), (5L, 1, "P8") })
+                provider.ExecuteNonQuery("INSERT INTO operations (OperType, Acct, GoodID, Sign, Lot) VALUES (@type, @acct, 9, @sign, @lot)",
+                    new DbParam("type", OperationType.ComplexProduction), new DbParam("acct", acct), new DbParam("sign", sign), new DbParam("lot", lot));
+            Assert.Equal("P7", provider.GetProducedLot(4, 9));
+            Assert.Null(provider.GetProducedLot(4, 10));
+        } finally {
+            Drop(provider);
+        }
+    }
+
+    [Fact]
+    public void BindManagerReadsAndWritesADataSetsTableAndPassesItsChangesOn()
+    {
+        var set = new System.Data.DataSet();
+        System.Data.DataTable table = set.Tables.Add("goods");
+        table.Columns.Add("Name", typeof(string));
+        table.Columns.Add("Price", typeof(double));
+        table.Rows.Add("tea", 2.5);
+        var manager = new Warehouse.Data.DataBinding.BindManager(set, "goods");
+        var changes = new List<System.ComponentModel.ListChangedType>();
+        manager.ListChanged += (sender, e) => changes.Add(e.ListChangedType);
+
+        Assert.Equal(1, manager.Columns["Price"].Index);
+        Assert.Equal(new object[] { "tea", 2.5 }, manager.Rows[0].ToArray());
+        manager.Rows[0][1] = 3.0;
+        Assert.Equal(3.0, table.Rows[0]["Price"]);
+        table.Rows.Add("coffee", 4.0);
+        Assert.Equal(2, manager.Rows.Count);
+        Assert.Contains(System.ComponentModel.ListChangedType.ItemAdded, changes);
+    }
+
     [Fact]
     public void NumbersAreEditedAndTypedAsExpressionsInTheUsersCulture()
     {
