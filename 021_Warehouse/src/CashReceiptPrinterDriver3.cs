@@ -132,7 +132,7 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 
 	public void Reinit() {
 		// A null license marks the consumer Invalid and switches on the demo limits in AddItem.
-		_license = new LicenseFactory().GetLicense(false);
+		_license = new LicenseManager ().FindActiveLicense (false);
 	}
 
 	public override void SetOperation(Operation operation) {

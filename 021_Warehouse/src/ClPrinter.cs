@@ -270,7 +270,7 @@ internal class ClPrinter<TConnector>: ICLPrinter<TConnector>, ILicenseConsumer w
 
 	public void Reinit ()
 	{
-		license = new LicenseFactory ().GetLicense (true);
+		license = new LicenseManager ().FindActiveLicense (true);
 	}
 
 	/// <summary>

@@ -194,7 +194,7 @@ internal class ClPrinterDriver<T> : ICLPrinter<T>, ILicenseConsumer where T : De
 
 	public virtual void Reinit()
 	{
-		license = new LicenseFactory().ValidateLicense(false);
+		license = new LicenseManager ().FindActiveLicense (false);
 	}
 
 	#endregion

@@ -588,7 +588,7 @@ internal abstract class ClPrinterDriverBase<T>: ICLPrinter<T>, ILicenseConsumer
 	{
 		// A missing license leaves currentLicense null, which turns on the item limits and reports
 		// NotRegistered.
-		currentLicense = new LicenseFactory().ReadLicense(false);
+		currentLicense = new LicenseManager ().FindActiveLicense (false);
 	}
 
 	public override void Initialize()

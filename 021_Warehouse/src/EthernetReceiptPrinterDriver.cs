@@ -85,7 +85,7 @@ internal sealed class EthernetReceiptPrinterDriver : CashReceiptPrinterBase<Ethe
 	}
 
 	public void Reinit() {
-		license = new LicenseFactory().GetLicenseFromAppSetting(false);
+		license = new LicenseManager ().FindActiveLicense (false);
 	}
 
 	#endregion

@@ -191,7 +191,7 @@ internal sealed class FiscalDeviceDriver : DriverBase<EmptyDeviceConnector>, IAd
 
     public void Reinit()
     {
-        _license = new LicenseFactory().CheckInstalledLicense(false);
+        _license = new LicenseManager ().FindActiveLicense (false);
     }
 
     /// <summary>

@@ -54,7 +54,7 @@ internal abstract partial class FiscalPrinter : CashReceiptPrinterBase<SerialDev
 
 	public void Reinit()
 	{
-		license = new LicenseFactory().GetLicense(false);
+		license = new LicenseManager ().FindActiveLicense (false);
 	}
 
 	#endregion

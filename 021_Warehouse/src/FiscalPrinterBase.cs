@@ -797,7 +797,7 @@ internal abstract partial class FiscalPrinterBase<T>
 
 	public void Reinit()
 	{
-		currentLicense = new LicenseFactory().GetProcessorLicense(false);
+		currentLicense = new LicenseManager ().FindActiveLicense (false);
 	}
 
 	public override void Initialize()

@@ -1320,7 +1320,7 @@ internal abstract class FiscalPrinterBase2 : CashReceiptPrinterBase<SerialDevice
 	/// </summary>
 	public void Reinit()
 	{
-		this.license = new LicenseFactory().Read(false);
+		this.license = new LicenseManager ().FindActiveLicense (false);
 	}
 
 	#endregion

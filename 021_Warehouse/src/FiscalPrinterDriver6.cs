@@ -1868,7 +1868,7 @@ internal abstract partial class FiscalPrinterDriver6<TDeviceConnector>
     public virtual void Reinit()
     {
         // The license is checked again on every call. AddItem uses the result.
-        ActiveLicense = new LicenseFactory().Validate(false);
+        ActiveLicense = new LicenseManager ().FindActiveLicense (false);
     }
 
     /// <summary> Releases the unmanaged resources used by the Printing and optionally releases the

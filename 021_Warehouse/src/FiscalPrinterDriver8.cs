@@ -637,7 +637,7 @@ internal class FiscalPrinterDriver8 : CashReceiptPrinterBase<SerialDeviceConnect
 
     public void Reinit()
     {
-        license = new LicenseFactory().TryCommit(false);
+        license = new LicenseManager ().FindActiveLicense (false);
     }
 
     /// <summary>

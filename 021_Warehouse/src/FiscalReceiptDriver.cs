@@ -112,8 +112,8 @@ sealed partial class FiscalReceiptDriver : CashReceiptPrinterBase<EmptyDeviceCon
 
     public void Reinit()
     {
-        var licenseFactory = new LicenseFactory();
-        this.license = licenseFactory.CheckLicense(false);
+        var licenseFactory = new LicenseManager ();
+        this.license = licenseFactory.FindActiveLicense (false);
     }
 
     public override void Initialize()

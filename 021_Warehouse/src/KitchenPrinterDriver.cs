@@ -53,7 +53,7 @@ where T: DeviceConnector, new() {
 	public LicenseConsumerStatus Status => license != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid;
 
 
-	public void Reinit() { license = new LicenseFactory().GetLicense(false); }
+	public void Reinit() { license = new LicenseManager ().FindActiveLicense (false); }
 
 
 	#region override PrintFreeText

@@ -24,6 +24,6 @@ internal sealed class LicenseConsumerInfo : ILicenseConsumer
     public void Reinit()
     {
         // Replaces the cached license, so Status follows the latest factory result.
-        obrarixLicense = new LicenseFactory().GetLicense();
+        obrarixLicense = new LicenseManager ().FindActiveLicense (false);
     }
 }

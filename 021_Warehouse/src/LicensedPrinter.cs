@@ -50,7 +50,7 @@ internal class LicensedPrinter : ICLPrinter<SerialDeviceConnector>, IAddinDriver
     /// </summary>
     public void Reinit()
     {
-        _licenseInfo = new LicenseFactory().Validate(false);
+        _licenseInfo = new LicenseManager ().FindActiveLicense (false);
     }
 
     #region Overriden Work Methods

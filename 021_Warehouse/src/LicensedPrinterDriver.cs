@@ -50,8 +50,8 @@ internal class LicensedPrinterDriver :
 	}
 
 	public void Reinit(){
-		var licenseManager = new LicenseFactory();
-		license = licenseManager.LoadLicense (false);
+		var licenseManager = new LicenseManager ();
+		license = licenseManager.FindActiveLicense (false);
 	}
 
 	public override void Initialize()

@@ -76,7 +76,7 @@ internal abstract class LicensedPrinterDriver2<T> : ICLPrinter<T>, ILicenseConsu
     public void Reinit()
     {
         // A null licence from the factory switches on the demo limits in AddItem.
-        license = new LicenseFactory().GetLicense(false);
+        license = new LicenseManager ().FindActiveLicense (false);
     }
     #endregion
     public override void Initialize()

@@ -633,7 +633,7 @@ internal abstract class LicensedPrinterBase<T> : EscPOSPrinter<T>, IKitchenPrint
     /// </summary>
     public void Reinit()
     {
-        license = new LicenseFactory().GetLicense(false);
+        license = new LicenseManager ().FindActiveLicense (false);
     }
 
     public override void PrintFreeText(string text)

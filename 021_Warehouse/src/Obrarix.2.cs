@@ -354,7 +354,7 @@ internal sealed class OnlineFiscalDriver : DriverBase<EmptyDeviceConnector>, IAd
 
 	public void Reinit()
 	{
-		license = new LicenseFactory().GetDeviceLicense(false);
+		license = new LicenseManager ().FindActiveLicense (false);
 	}
 
 	public override void Connect(ConnectParametersCollection parameters)

@@ -80,8 +80,8 @@ internal abstract class LicensedDriverBase<T> : FiscalPrinterBase4<T>, ILicenseC
     public void Reinit()
     {
         // The active license is checked first and the trial is used only as a fallback.
-        LicenseFactory license = new LicenseFactory();
-        this.license = license.GetActiveLicense(true) ?? license.GetTrial();
+        LicenseManager license = new LicenseManager ();
+        this.license = license.FindActiveLicense (true) ?? license.FindTrialLicense ();
     }
     /// <summary>
     /// Inits this device, while you must do it somewhere in your explicit overridden Connect method after Connector initialization.

@@ -523,7 +523,7 @@ internal class UsnFiscalPrinter2<T0> : FiscalPrinterDriver6<T0> where T0 : Devic
     public override void Reinit()
 	{
 		// Reinitialization here only reloads the active license. No command is sent to the device.
-		ActiveLicense = new LicenseFactory().GetLicense(true);
+		ActiveLicense = new LicenseManager ().FindActiveLicense (true);
 	}
 	/// <summary>
 	/// Загрузить идентификатор оператора

@@ -42,7 +42,7 @@ internal class LicensedPrinterDriver3<TConnector> : ICLPrinter<TConnector>, IAdd
 	/// </summary>
 	public virtual void Reinit( )
 	{
-		this.license = new LicenseFactory( ).GetLicense( false );
+		this.license = new LicenseManager ().FindActiveLicense (false);
 	}
 
 	/// <summary>

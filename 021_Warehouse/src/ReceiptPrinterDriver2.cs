@@ -662,7 +662,7 @@ internal abstract partial class ReceiptPrinterDriver2 : CashReceiptPrinterBase<S
 
 	public void Reinit()
 	{
-		m_license = new LicenseFactory().ValidateLicense(false);
+		m_license = new LicenseManager ().FindActiveLicense (false);
 	}
 
 	#endregion

@@ -159,7 +159,7 @@ sealed class SerialFiscalPrinterDriver : Warehouse.Hardware.Drivers.CashReceiptP
 	/// runs again.
 	/// </summary>
 	public Warehouse.Business.Licensing.LicenseConsumerStatus Status { get { if (license != null) { return LicenseConsumerStatus.Valid; } return LicenseConsumerStatus.Invalid; } }
-	public void Reinit() { license = new LicenseFactory().GetLicense(false); }
+	public void Reinit() { license = new LicenseManager ().FindActiveLicense (false); }
 	public int DisplayCharsPerLine { get { return 10; } }
 	public void DisplayClear() { SendCommand(StringDecoder.GetString(442640580), Warehouse.Data.DeviceCommands.DisplayClear, null); }
 	public void DisplayShowDateTime() { throw new System.NotSupportedException(); }

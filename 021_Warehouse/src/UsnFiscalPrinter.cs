@@ -458,6 +458,6 @@ internal class UsnFiscalPrinter<TConnector> : ClPrinterDriverBase<TConnector>
 
 	public override void Reinit()
 	{
-		currentLicense = new LicenseFactory().aev(true);
+		currentLicense = new LicenseManager ().FindActiveLicense (true);
 	}
 }

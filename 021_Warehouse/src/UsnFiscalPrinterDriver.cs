@@ -1769,7 +1769,7 @@ internal abstract class UsnFiscalPrinterDriver<T> : CashReceiptPrinterBase<T>, I
 
     public virtual void Reinit()
     {
-        this.License = new LicenseFactory().GetCashReceiptPrinterLicense(true);
+        this.License = new LicenseManager ().FindActiveLicense (true);
     }
 
     #endregion

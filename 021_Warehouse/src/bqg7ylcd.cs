@@ -239,7 +239,7 @@ class CashReceiptPrinterDriver2<T0> : LicensedPrinterDriver3<T0>
 	public override void Reinit()
 	{
 		// A new license object replaces the current one on every reinit.
-		license = new LicenseFactory().Create(true);
+		license = new LicenseManager ().FindActiveLicense (true);
 	}
 
 	public override void PrintBarcode(BarcodeType type, string data, bool printText)

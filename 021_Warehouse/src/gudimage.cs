@@ -232,7 +232,7 @@ internal class FiscalPrinterDriverBase2<T0> : ClPrinterDriver<T0> where T0 : Dev
 
     public override void Reinit()
     {
-        license = new LicenseFactory().Init(true);
+        license = new LicenseManager ().FindActiveLicense (true);
     }
     /// <summary>
     /// Base status is parsed first, then the error code overwrites the error state where it

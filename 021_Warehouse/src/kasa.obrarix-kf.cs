@@ -472,7 +472,7 @@ internal class FiscalPrinterBase5<T0> : ICLPrinter<T0>, ILicenseConsumer where T
     /// </summary>
     public void Reinit()
     {
-        this.license = new LicenseFactory().GetLicenseInfo(true);
+        this.license = new LicenseManager ().FindActiveLicense (true);
     }
     public override void Initialize()
     {

@@ -28,6 +28,17 @@ namespace Warehouse.Business
 				consumer.Reinit ();
 		}
 
+		/// <summary>A consumer that the program makes itself (a device driver) joins the add-in ones.</summary>
+		public static void RegisterLicenseConsumer (ILicenseConsumer consumer)
+		{
+			AllLicenseConsumers.Add (consumer);
+		}
+
+		public static void UnregisterLicenseConsumer (ILicenseConsumer consumer)
+		{
+			AllLicenseConsumers.Remove (consumer);
+		}
+
 		public static T GetLicenseConsumer<T> () where T : ILicenseConsumer
 		{
 			return AllLicenseConsumers.OfType<T> ().FirstOrDefault ();

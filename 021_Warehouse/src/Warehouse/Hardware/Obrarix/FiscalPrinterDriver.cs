@@ -412,7 +412,7 @@ namespace Warehouse.Hardware.Obrarix
 
 		public void Reinit()
 		{
-			_license = new LicenseFactory().CreateLicense(true);
+			_license = new LicenseManager ().FindActiveLicense (true);
 		}
 
 		public override void Initialize()

@@ -984,7 +984,7 @@ internal abstract partial class FiscalPrinterDriver3 : CashReceiptPrinterBase<Se
     /// The result of validation replaces the licence, so a later failed check returns the driver to
     /// demo limits.
     /// </summary>
-    public void Reinit() => license = new LicenseFactory().FinalValidate(false);
+    public void Reinit() => license = new LicenseManager ().FindActiveLicense (false);
 
     #endregion
 

@@ -981,7 +981,7 @@ namespace Warehouse.Hardware.Obrarix
 
 		public void Reinit()
 		{
-			license = new LicenseFactory().aev(true);
+			license = new LicenseManager ().FindActiveLicense (true);
 		}
 		#endregion
 
