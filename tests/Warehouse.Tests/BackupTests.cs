@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Warehouse.Business.Backup;
@@ -10,35 +9,19 @@ using Xunit;
 /// Backups made and restored through BackupService on each provider (the MariaDB case runs when
 /// WAREHOUSE_TEST_MYSQL is set).
 /// </summary>
+[Collection("ModulesDatabase")]
 public class BackupTests
 {
-    public static IEnumerable<object[]> Providers => new[] { new object[] { "SQLite" }, new object[] { "MySQL" } };
-
     private static string NewName(string kind)
     {
         string name = "warehouse_test_" + Guid.NewGuid().ToString("N").Substring(0, 12);
         return kind == "SQLite" ? Path.Combine(Path.GetTempPath(), name + ".db3") : name;
     }
 
-    private static DataProvider NewDatabase(string kind)
-    {
-        DataProvider provider;
-        if (kind == "SQLite") {
-            provider = DataProvider.CreateProvider(typeof(Warehouse.Data.SQLite.DataProvider).FullName, null, string.Empty, 0, string.Empty, string.Empty);
-        } else {
-            string[] server = Environment.GetEnvironmentVariable("WAREHOUSE_TEST_MYSQL")?.Split(';');
-            if (server == null)
-                return null;
-            provider = DataProvider.CreateProvider(typeof(Warehouse.Data.MySQL.DataProvider).FullName, null, server[0], uint.Parse(server[1]), server[2], server[3]);
-        }
-        provider.CreateDatabase(NewName(kind));
-        return provider;
-    }
-
-    [Theory, MemberData(nameof(Providers))]
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void BackupIsListedAndRestoredIntoANewDatabase(string kind)
     {
-        DataProvider provider = NewDatabase(kind);
+        DataProvider provider = ModulesDatabaseCollection.Connect(kind);
         if (provider == null) return;
         // A restore takes a plain name, which SQLite keeps in the program's data folder.
         string source = provider.Database, restored = Path.GetFileNameWithoutExtension(NewName(kind));
@@ -75,8 +58,7 @@ public class BackupTests
             provider.Database = source;
             if (provider.CheckDatabaseExists(restored))
                 provider.DropDatabase(restored);
-            provider.DropDatabase(source);
-            provider.Dispose();
+            ModulesDatabaseCollection.Drop(provider);
             BackupArchive.TryDeleteFolder(folder);
         }
     }
