@@ -9,7 +9,7 @@ namespace Warehouse.Widgets {
 	/// Positioned, sized, coloured entity. The self-referencing constraint lets Equals take the
 	/// concrete type.
 	/// </summary>
-	public abstract class EntityBase<T> : XmlEntityBase<T> where T : EntityBase<T> {
+	public abstract class EntityBase<T> : XmlEntityBase<T> where T : EntityBase<T>, new() {
 
 		private long entityId = -1;
 		private long? parentEntityId;

@@ -42,7 +42,7 @@ namespace Warehouse.Widgets
 			// The settings object receives the grid size and is committed by SaveSettings, so a
 			// null one is rejected before any cell is built.
 			if ((object)layoutSettings == null)
-				throw new ArgumentNullException(aa.jl(1335493923));
+				throw new ArgumentNullException(StringResolver.Lookup(1335493923));
 			this.layoutSettings = layoutSettings;
 			// Motion events are needed on the table itself, because OnMotionNotify drives both
 			// move and resize drags.

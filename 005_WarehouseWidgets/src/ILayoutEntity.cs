@@ -11,7 +11,7 @@ namespace Warehouse.Widgets
 	/// Layout item backed by the settings entity T. It exposes its geometry, appearance and the
 	/// drag and press modes.
 	/// </summary>
-	public interface ILayoutEntity<T> : INotifyPropertyChanged, IDisposable where T : EntityBase<T>
+	public interface ILayoutEntity<T> : INotifyPropertyChanged, IDisposable where T : EntityBase<T>, new()
 	{
 		T ButtonSettings { get; }
 

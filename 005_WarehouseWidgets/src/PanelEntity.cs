@@ -12,7 +12,7 @@ namespace Warehouse.Widgets
     /// and colour change back into that copy.
     /// </summary>
     public abstract class PanelEntity<T> : EventBox, ILayoutEntity<T>, INotifyPropertyChanged
-        where T : EntityBase<T>
+        where T : EntityBase<T>, new()
     {
         #region Members
         protected readonly T buttonSettings;

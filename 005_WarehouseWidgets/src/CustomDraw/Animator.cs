@@ -46,7 +46,7 @@ namespace Warehouse.Widgets.CustomDraw
                     catch (Exception exc)
                     {
                         animationsEnabled = false;
-                        exc.LogException("Error while drawing an animation.");
+                        ErrorHandling.LogException(exc, "Error while drawing an animation.");
                     }
                     // Clearing this makes the next draw start the timing from its own clock rather
                     // than a stale deadline.
@@ -95,7 +95,7 @@ namespace Warehouse.Widgets.CustomDraw
                     // Any drawing error turns animations off globally and releases the iterator,
                     // so a broken animation is not retried each frame.
                     animationsEnabled = false;
-                    exc.LogException("Error while drawing an animation.");
+                    ErrorHandling.LogException(exc, "Error while drawing an animation.");
                     ShutdownAnimation();
                 }
             }            

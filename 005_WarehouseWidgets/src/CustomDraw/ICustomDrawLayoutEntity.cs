@@ -7,7 +7,7 @@ namespace Warehouse.Widgets.CustomDraw
 	/// <summary>
 	/// Layout entity drawn onto a shared CustomDrawable rather than being its own widget.
 	/// </summary>
-	public interface ICustomDrawLayoutEntity<T> : ILayoutEntity<T> where T : EntityBase<T>
+	public interface ICustomDrawLayoutEntity<T> : ILayoutEntity<T> where T : EntityBase<T>, new()
 	{
 		event ButtonPressEventHandler Pressed;
 

@@ -13,7 +13,7 @@ namespace Warehouse.Business.Entities
 	/// elements of that name. The entities of a class live in the class's file (EntitiesFile),
 	/// or in a CustomConfig row when the class stores itself there.
 	/// </summary>
-	public abstract class XmlEntityBase<T> : IIdentifiableEntity where T : XmlEntityBase<T>, new ()
+	public abstract partial class XmlEntityBase<T> : IIdentifiableEntity where T : XmlEntityBase<T>, new ()
 	{
 		protected long id = -1;
 		protected bool isDirty;

@@ -8,6 +8,7 @@ using GLib;
 
 using Warehouse.Data;
 using Warehouse.Data.DataBinding;
+using RowActivatedArgs = Gtk.RowActivatedArgs;
 
 namespace Warehouse.Component
 {

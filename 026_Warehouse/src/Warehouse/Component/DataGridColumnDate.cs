@@ -1,6 +1,6 @@
 using System;
 using Gtk;
-using Warehouse.Data;
+using Warehouse.Business;
 
 namespace Warehouse.Component
 {
@@ -47,7 +47,7 @@ namespace Warehouse.Component
 			{
 				DateTime d = (DateTime) cellValue;
 				
-				return DataHelper.GetFormattedDate(d, nowEditing ? editModeFormat : viewModeFormat);
+				return BusinessDomain.GetFormattedDate(d, nowEditing ? editModeFormat : viewModeFormat);
 			}
 			catch
 			{
@@ -60,7 +60,7 @@ namespace Warehouse.Component
 		{
 			try
 			{
-				return DataHelper.GetDateValue(cellValue, editModeFormat);
+				return BusinessDomain.GetDateValue(cellValue, editModeFormat);
 			}
 			catch
 			{
@@ -71,11 +71,11 @@ namespace Warehouse.Component
 		
 		public override int Compare(string valA, string valB)
 		{
-			DateTime dateA = DataHelper.GetDateValue(valA, viewModeFormat);
+			DateTime dateA = BusinessDomain.GetDateValue(valA, viewModeFormat);
 			// A MinValue result on either side compares equal to anything.
 			if (dateA == DateTime.MinValue) return 0;
 			
-			DateTime dateB = DataHelper.GetDateValue(valB, viewModeFormat);
+			DateTime dateB = BusinessDomain.GetDateValue(valB, viewModeFormat);
 			if (dateB == DateTime.MinValue) return 0;
 			
 			if (dateA < dateB) return -1;

@@ -153,5 +153,16 @@ namespace Warehouse.Component
 		{
 			return new RectangleI (rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
 		}
+
+		/// <summary>A stored colour as a Gdk colour: each 0-255 channel fills the 16-bit range.</summary>
+		public static Gdk.Color ToGDKColor (this Warehouse.Business.ColorSetting color)
+		{
+			return new Gdk.Color (color.Red, color.Green, color.Blue);
+		}
+
+		public static Warehouse.Business.ColorSetting ToColorSetting (this Gdk.Color color)
+		{
+			return new Warehouse.Business.ColorSetting ((byte) (color.Red >> 8), (byte) (color.Green >> 8), (byte) (color.Blue >> 8));
+		}
 	}
 }
