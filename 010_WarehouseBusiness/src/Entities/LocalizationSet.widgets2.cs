@@ -1,0 +1,35 @@
+using System.Linq.Expressions;
+
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// The texts of an entity's properties in other languages. No such texts are stored in this
+	/// build (their store is not in the first commit), so a set gives the entity's own value, or
+	/// the suggested one, for every language.
+	/// </summary>
+	public class LocalizationSet
+	{
+		public static LocalizationSetCache Cache { get; } = new LocalizationSetCache ();
+
+		/// <summary>The property's text in the language; the entity's own value when there is none.</summary>
+		public string GetLocalizedPropertyValue<T> (T entity, Expression<Func<string>> property, string language)
+		{
+			return property.Compile () ();
+		}
+
+		/// <summary>The property's text in the language; the suggested text when there is none.</summary>
+		public string GetSuggestedPropertyValue (Expression<Func<string>> property, string suggested, string language)
+		{
+			return suggested;
+		}
+	}
+
+	/// <summary>The localization sets of entities, by entity class and id.</summary>
+	public class LocalizationSetCache
+	{
+		public LocalizationSet GetForEntity<T> (long id)
+		{
+			return new LocalizationSet ();
+		}
+	}
+}
