@@ -503,5 +503,175 @@ namespace Warehouse.Tests
                 Assert.Equal (1, runs);
             }
         }
-    }
+
+        private static void RunPending ()
+        {
+            while (Application.EventsPending ())
+                Application.RunIteration (false);
+        }
+
+        /// <summary>Presses and releases the pointer on the middle of a drawable of a custom-drawn layout.</summary>
+        private static void Click (Widget layout, Warehouse.Business.Geometry.RectangleD at)
+        {
+            foreach (Gdk.EventType type in new [] { Gdk.EventType.ButtonPress, Gdk.EventType.ButtonRelease }) {
+                Gdk.Event evnt = Gdk.EventHelper.New (type);
+                // GdkEventButton: window follows type, x and y follow send_event and time, button follows axes and state
+                System.Runtime.InteropServices.Marshal.WriteInt64 (evnt.Handle, 2 * System.IntPtr.Size + 8, System.BitConverter.DoubleToInt64Bits (at.X + at.Width / 2));
+                System.Runtime.InteropServices.Marshal.WriteInt64 (evnt.Handle, 2 * System.IntPtr.Size + 16, System.BitConverter.DoubleToInt64Bits (at.Y + at.Height / 2));
+                System.Runtime.InteropServices.Marshal.WriteInt32 (evnt.Handle, 3 * System.IntPtr.Size + 28, 1);
+                System.Runtime.InteropServices.Marshal.WriteIntPtr (evnt.Handle, System.IntPtr.Size, layout.GdkWindow.Handle);
+                layout.ProcessEvent (evnt);
+            }
+            RunPending ();
+        }
+
+        private static Window ShowLayout (Widget layout)
+        {
+            var window = new Window ("layout") { layout };
+            window.SetDefaultSize (400, 500);
+            window.ShowAll ();
+            RunPending ();
+            return window;
+        }
+
+        [Fact]
+        public void PinpadTypesPressedDigitsIntoItsEntry_BackDropsOne_ClearEmptiesThenCancels ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var entry = new Warehouse.Widgets.CustomDraw.TextEntry (layout) { OpenVirtualKeyboardOnClick = false };
+            var pinpad = new Warehouse.Widgets.CustomDraw.Pinpad (layout, "OK", "Cancel") { Entry = entry };
+            int ok = 0, cancel = 0;
+            pinpad.PositivePressed += (s, e) => ok++;
+            pinpad.NegativePressed += (s, e) => cancel++;
+            Window window = ShowLayout (layout);
+            var buttons = pinpad.Drawables.OfType<Warehouse.Widgets.CustomDraw.CustomDrawButton> ().ToList ();
+            Warehouse.Business.Geometry.RectangleD Key (string text) => buttons.Single (b => b.Text == text).Allocation;
+
+            foreach (string digit in new [] { "1", "9", "0", "5" })
+                Click (layout, Key (digit));
+            Assert.Equal ("1905", entry.Text);
+            // the key without text on the right of 0 takes the last digit back, the one on its left clears
+            Click (layout, buttons.Single (b => b.Text == null && b.Allocation.X > Key ("0").X).Allocation);
+            Assert.Equal ("190", entry.Text);
+            Click (layout, Key ("OK"));
+            Assert.Equal (1, ok);
+            var clear = buttons.Single (b => b.Text == null && b.Allocation.X < Key ("0").X).Allocation;
+            Click (layout, clear);
+            Assert.Equal (string.Empty, entry.Text);
+            Assert.Equal (0, cancel);
+            Click (layout, clear);
+            Assert.Equal (1, cancel);
+            window.Destroy ();
+        }
+
+        private class OrderLayout : Warehouse.Widgets.CustomDraw.LayoutBase
+        {
+            public readonly Warehouse.Widgets.CustomDraw.OrderListView List;
+
+            public OrderLayout () : base (false)
+            {
+                List = new Warehouse.Widgets.CustomDraw.OrderListView (this, 12);
+            }
+
+            protected override void OnDraw (Warehouse.Widgets.CustomDraw.CustomDrawContext context)
+            {
+                List.Allocation = Allocation.GetRectangleD ();
+                List.OnDraw (context);
+            }
+        }
+
+        [Fact]
+        public void OrderListViewShowsAnAddedLineFocused_AndATapActivatesTheTappedRow ()
+        {
+            Warehouse.Business.BusinessDomain.AppConfiguration ??= new Warehouse.Business.ConfigurationProvider ();
+            Warehouse.Business.Operations.OperationDetail Line (string name, double price) => new Warehouse.Business.Operations.OperationDetail {
+                Item = new Warehouse.Business.Entities.Item { Name = name, MUnit = "pcs" }, ItemName = name, ItemId = 1, Quantity = 2, PriceOut = price
+            };
+            var layout = new OrderLayout ();
+            var tea = Line ("Tea", 1.5);
+            var lines = new List<Warehouse.Business.Operations.OperationDetail> { tea };
+            layout.List.LoadSale (lines, tea, null);
+            Window window = ShowLayout (layout);
+
+            var cake = Line ("Cake", 4);
+            lines.Add (cake);
+            layout.List.LoadSale (lines, cake, null);
+            RunPending ();
+            Assert.Equal (2, layout.List.Items.Count);
+            Assert.Equal (1, layout.List.FocusedRow);
+            Assert.Same (cake, layout.List.FocusedItem.Detail);
+
+            int activated = 0;
+            layout.List.RowActivated += (s, e) => activated++;
+            Click (layout, layout.List.Items [0].Allocation);
+            Assert.Equal (1, activated);
+            Assert.Same (tea, layout.List.FocusedItem.Detail);
+            window.Destroy ();
+        }
+
+        public class PriceRow
+        {
+            public string Name { get; set; }
+            public double Price { get; set; }
+        }
+
+        [Fact]
+        public void DataGridMovesItsCursorOverColumnsAndRows_AndMapsSortedRowsToTheSource ()
+        {
+            var rows = new System.ComponentModel.BindingList<PriceRow> {
+                new PriceRow { Name = "pear", Price = 1234.5 }, new PriceRow { Name = "apple", Price = 2 }, new PriceRow { Name = "fig", Price = 0.25 }
+            };
+            var grid = new DataGrid { DataSource = rows };
+            grid.DataBind (new DataGridColumn [] {
+                new DataGridColumnText ("Name", "Fruit"), new DataGridColumnFloat ("Price", "Price") { FreezeFractionLength = true }
+            });
+            var window = new Window ("grid") { grid };
+            window.ShowAll ();
+            RunPending ();
+
+            Assert.Equal (1, grid.Columns [1].SourceColumn);
+            grid.SetCursor (2, 1, false);
+            grid.GetCursor (out int row, out int column);
+            Assert.Equal ((2, 1), (row, column));
+            grid.SetCursor (1, "Name", false);
+            grid.GetCursor (out row, out column);
+            Assert.Equal ((1, 0), (row, column));
+            grid.SelectedRow = 9;
+            Assert.Equal (2, grid.SelectedRow);
+
+            grid.SortColumn = 0;
+            RunPending ();
+            Assert.Equal (new object [] { "apple", "fig", "pear" }, grid.ToDataTable ().Rows.Cast<System.Data.DataRow> ().Select (r => r [0]));
+            Assert.Equal (1234.5.ToString ("N2"), grid.ToDataTable ().Rows [2] [1]);
+            grid.SelectedRow = 0;
+            Assert.Equal (1, grid.SelectedSourceRow);
+            Assert.Equal ("apple", grid.GetSourceRow (0) [0]);
+
+            // a change in the source reaches the shown text
+            rows [1].Name = "apricot";
+            rows.ResetItem (1);
+            Assert.Equal ("apricot", grid.ToDataTable ().Rows [0] [0]);
+            window.Destroy ();
+        }
+    
+        [Fact]
+        public void ImageViewerShowsTheImageWithItsDescription_AndCloseAnswersClose ()
+        {
+            byte [] png = new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 20, 10).SaveToBuffer ("png");
+            using (var viewer = new Warehouse.Widgets.Dialogs.ImageViewer (png, "a photo")) {
+                Dialog dialog = viewer.DialogControl;
+                Assert.Equal ("Image viewer", dialog.Title);
+                var all = new List<Widget> ();
+                void Walk (Widget w) { all.Add (w); if (w is Container c) foreach (Widget child in c.Children) Walk (child); }
+                Walk (dialog);
+                Assert.False (all.OfType<Warehouse.Widgets.ImageButtonWidget> ().Single ().Sensitive);
+                Assert.Contains (all.OfType<WrapLabel> (), l => l.Text == "a photo");
+
+                ResponseType response = ResponseType.None;
+                dialog.Response += (o, args) => response = args.ResponseId;
+                all.OfType<Button> ().Single (b => b.Name == "btnClose").Click ();
+                Assert.Equal (ResponseType.Close, response);
+            }
+        }
+}
 }
