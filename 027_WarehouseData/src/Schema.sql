@@ -2085,3 +2085,27 @@ CREATE TABLE lots (
   Location VARCHAR(255) NULL,
   PriceIn DOUBLE NOT NULL DEFAULT 0
 );
+
+-- Price rules
+-- The rules that change the prices of an operation's lines: each applies its actions where all its conditions hold.
+CREATE TABLE pricerules (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Enabled INT NOT NULL DEFAULT 1,
+  Priority INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE pricerule_conditions (
+  ID {AUTO_ID},
+  RuleID BIGINT NOT NULL,
+  Type INT NOT NULL DEFAULT 0,
+  Value1 DOUBLE NOT NULL DEFAULT 0,
+  Value2 DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE pricerule_actions (
+  ID {AUTO_ID},
+  RuleID BIGINT NOT NULL,
+  Type INT NOT NULL DEFAULT 0,
+  Value DOUBLE NOT NULL DEFAULT 0
+);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
+using Warehouse.Data;
 
 namespace Warehouse.Business.Labels
 {

@@ -1,0 +1,127 @@
+using Warehouse.Business.Operations;
+using Warehouse.Data;
+using Warehouse.Data.Model;
+
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// A rule that changes the price of an operation's lines: where all its conditions hold, its
+	/// actions apply, the rules of the highest priority first.
+	/// </summary>
+	public class PriceRule : IIdentifiableEntity
+	{
+		public enum ConditionType
+		{
+			/// <summary>The operation's partner is the one of Value1.</summary>
+			Partner,
+			/// <summary>The operation's partner is in the group of Value1.</summary>
+			PartnerGroup,
+			/// <summary>What the partner bought so far is between Value1 and Value2.</summary>
+			TurnoverSum,
+			PaymentSum,
+			UnpaidDocumentsSum,
+			PartnersBirthday,
+			PaymentTypeUsed,
+			/// <summary>The operation's total with VAT is between Value1 and Value2.</summary>
+			DocumentSum
+		}
+
+		public enum ActionType
+		{
+			/// <summary>The line sells at the price of Value.</summary>
+			Price,
+			/// <summary>The line's price is lowered by Value percent.</summary>
+			Discount
+		}
+
+		private static readonly EntityTable<PriceRule> table = new EntityTable<PriceRule> ("pricerules", "Name", "Enabled", "Priority");
+
+		public long Id { get; set; } = -1;
+		public string Name { get; set; } = string.Empty;
+		public bool Enabled { get; set; } = true;
+		public int Priority { get; set; }
+		public List<PriceRuleCondition> Conditions { get; } = new List<PriceRuleCondition> ();
+		public List<PriceRuleAction> Actions { get; } = new List<PriceRuleAction> ();
+
+		/// <summary>The rules with their conditions and actions.</summary>
+		public static IManageableListModel<PriceRule> GetAll ()
+		{
+			List<PriceRule> rules = table.GetAll ();
+			ILookup<long, PriceRuleCondition> conditions = PriceRuleCondition.Table.GetAll ().ToLookup (c => c.RuleId);
+			ILookup<long, PriceRuleAction> actions = PriceRuleAction.Table.GetAll ().ToLookup (a => a.RuleId);
+			foreach (PriceRule rule in rules) {
+				rule.Conditions.AddRange (conditions [rule.Id]);
+				rule.Actions.AddRange (actions [rule.Id]);
+			}
+			return new BindingListModel<PriceRule> (rules);
+		}
+
+		/// <summary>Whether every condition of the rule holds for the operation.</summary>
+		public bool CheckConditions (Operation operation)
+		{
+			return Conditions.All (c => c.Check (operation));
+		}
+	}
+
+	public class PriceRuleCondition : IIdentifiableEntity
+	{
+		internal static readonly EntityTable<PriceRuleCondition> Table = new EntityTable<PriceRuleCondition> ("pricerule_conditions",
+			"RuleID=RuleId", "Type", "Value1", "Value2");
+
+		public long Id { get; set; } = -1;
+		public long RuleId { get; set; }
+		public PriceRule.ConditionType Type { get; set; }
+		public double Value1 { get; set; }
+		public double Value2 { get; set; }
+
+		/// <summary>
+		/// Whether the condition holds for the operation. The payments, the unpaid documents and
+		/// the partners' birthdays are kept nowhere a rule can read, so those conditions never hold.
+		/// </summary>
+		public bool Check (Operation operation)
+		{
+			switch (Type) {
+			case PriceRule.ConditionType.Partner:
+				return operation.PartnerId == (long) Value1;
+			case PriceRule.ConditionType.PartnerGroup:
+				return Partner.Cache.GetById (operation.PartnerId)?.GroupId == (long) Value1;
+			case PriceRule.ConditionType.DocumentSum:
+				return InRange (operation.TotalPlusVAT);
+			case PriceRule.ConditionType.TurnoverSum:
+				return InRange (BusinessDomain.DataAccessProvider.ExecuteScalar<double> (
+					"SELECT COALESCE(SUM(Qtty * (PriceOut + VATOut)), 0) FROM operations WHERE OperType = @type AND PartnerID = @partner",
+					new DbParam ("type", OperationType.Sale), new DbParam ("partner", operation.PartnerId)));
+			default:
+				return false;
+			}
+		}
+
+		private bool InRange (double value)
+		{
+			return value >= Value1 && value <= Value2;
+		}
+	}
+
+	public class PriceRuleAction : IIdentifiableEntity
+	{
+		internal static readonly EntityTable<PriceRuleAction> Table = new EntityTable<PriceRuleAction> ("pricerule_actions",
+			"RuleID=RuleId", "Type", "Value");
+
+		public long Id { get; set; } = -1;
+		public long RuleId { get; set; }
+		public PriceRule.ActionType Type { get; set; }
+		public double Value { get; set; }
+
+		/// <summary>Sets the line's sale price as the action says, with its VAT.</summary>
+		public void Apply (OperationDetail detail)
+		{
+			if (Type == PriceRule.ActionType.Price)
+				detail.PriceOut = Value;
+			else {
+				detail.Discount = Value;
+				detail.PriceOut = Currency.Round (detail.PriceOut * (1 - Value / 100), PriceType.Sale);
+			}
+			detail.VATEvaluate ();
+		}
+	}
+}
