@@ -1,0 +1,123 @@
+using System.ComponentModel;
+using Warehouse.Business.Entities;
+using Warehouse.Data;
+
+namespace Warehouse.Business.Operations
+{
+	public class ComplexProductionDetail : OperationDetail
+	{
+		/// <summary>The recipe the line came from; its other lines follow the line's quantity.</summary>
+		public ComplexRecipe SourceRecipe { get; set; }
+
+		/// <summary>
+		/// Sets the quantity; a line from a recipe brings the production's other lines of that
+		/// recipe to the same proportion of the recipe.
+		/// </summary>
+		public void QuantityEvaluate (double quantity, ComplexProduction production)
+		{
+			ComplexRecipe recipe = SourceRecipe;
+			double recipeQuantity = recipe == null ? 0 : RecipeQuantity (recipe, production, this);
+			Quantity = quantity;
+			if (recipeQuantity <= 0)
+				return;
+
+			double factor = quantity / recipeQuantity;
+			foreach (ComplexProductionDetail line in production.DetailsMat.Concat (production.DetailsProd))
+				if (!ReferenceEquals (line, this) && ReferenceEquals (line.SourceRecipe, recipe))
+					line.Quantity = Number.Round (RecipeQuantity (recipe, production, line) * factor, 4);
+		}
+
+		/// <summary>What the recipe has of the line's item, among its products or its materials as the line is.</summary>
+		private static double RecipeQuantity (ComplexRecipe recipe, ComplexProduction production, ComplexProductionDetail line)
+		{
+			var lines = production.DetailsProd.Contains (line) ? recipe.DetailsProd : recipe.DetailsMat;
+			return lines.Where (l => l.ItemId == line.ItemId).Sum (l => l.Quantity);
+		}
+	}
+
+	/// <summary>
+	/// Materials turned into products at a location: the materials leave the stock as rows of type
+	/// 24 and the products enter it as rows of type 25, under the production's number.
+	/// </summary>
+	public class ComplexProduction : Operation<ComplexProductionDetail>
+	{
+		public const int MaterialType = 24;
+		public const int ProductType = 25;
+
+		private readonly BindingList<ComplexProductionDetail> detailsProd = new BindingList<ComplexProductionDetail> ();
+
+		public ComplexProduction ()
+		{
+			operationType = OperationType.ComplexProduction;
+		}
+
+		/// <summary>The materials; AddNewDetail adds to them.</summary>
+		public BindingList<ComplexProductionDetail> DetailsMat => details;
+
+		public BindingList<ComplexProductionDetail> DetailsProd => detailsProd;
+
+		/// <summary>Adds the recipe's materials and products, priced at the group; at the index, or at the end with -1.</summary>
+		public void AddRecipe (ComplexRecipe recipe, PriceGroup priceGroup, int index)
+		{
+			AddLines (recipe.DetailsMat, details, recipe, priceGroup, index);
+			AddLines (recipe.DetailsProd, detailsProd, recipe, priceGroup, index);
+		}
+
+		private static void AddLines (IEnumerable<ComplexRecipeDetail> from, BindingList<ComplexProductionDetail> to, ComplexRecipe recipe, PriceGroup priceGroup, int index)
+		{
+			int position = index < 0 || index > to.Count ? to.Count : index;
+			foreach (ComplexRecipeDetail line in from) {
+				var detail = new ComplexProductionDetail { SourceRecipe = recipe };
+				if (!detail.ItemEvaluate (Item.Cache.GetById (line.ItemId), priceGroup))
+					continue;
+				detail.Quantity = line.Quantity;
+				to.Insert (position++, detail);
+			}
+		}
+
+		/// <summary>The products take the cost of the materials, shared by their quantities.</summary>
+		public void RecalculatePrices ()
+		{
+			double cost = details.Sum (d => d.Quantity * d.PriceIn);
+			double produced = detailsProd.Sum (d => d.Quantity);
+			if (produced <= 0)
+				return;
+
+			foreach (ComplexProductionDetail product in detailsProd) {
+				product.PriceIn = Currency.Round (cost / produced, PriceType.Purchase);
+				product.PriceInEvaluate ();
+			}
+		}
+
+		/// <summary>Saves the materials and the products in one transaction; a new production gets its number.</summary>
+		public override void Commit ()
+		{
+			DataProvider provider = BusinessDomain.DataAccessProvider;
+			if (TimeStamp == DateTime.MinValue)
+				TimeStamp = BusinessDomain.Now;
+
+			using (var transaction = new DbTransaction (provider)) {
+				if (id < 0)
+					id = CreateNewId ();
+
+				provider.ExecuteNonQuery ("DELETE FROM operations WHERE OperType IN (@material, @product) AND Acct = @id",
+					new DbParam ("material", MaterialType), new DbParam ("product", ProductType), new DbParam ("id", id));
+				foreach (var (type, sign, lines) in new [] { (MaterialType, -1, details), (ProductType, 1, detailsProd) })
+					foreach (ComplexProductionDetail detail in lines) {
+						provider.ExecuteNonQuery (@"INSERT INTO operations (OperType, Acct, GoodID, PartnerID, ObjectID, OperatorID, Qtty, Sign,
+  PriceIn, PriceOut, VATIn, VATOut, Date, Lot, LotID, Note, UserID, UserRealTime)
+VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
+  @priceIn, @priceOut, @vatIn, @vatOut, @date, @lot, @lotId, @note, @user, @timeStamp)",
+							new DbParam ("type", type), new DbParam ("id", id), new DbParam ("item", detail.ItemId),
+							new DbParam ("partner", partnerId), new DbParam ("location", locationId), new DbParam ("operator", loggedUserId),
+							new DbParam ("quantity", detail.Quantity), new DbParam ("sign", sign), new DbParam ("priceIn", detail.PriceIn),
+							new DbParam ("priceOut", detail.PriceOut), new DbParam ("vatIn", detail.VATIn), new DbParam ("vatOut", detail.VATOut),
+							new DbParam ("date", date), new DbParam ("lot", detail.Lot), new DbParam ("lotId", detail.LotId),
+							new DbParam ("note", detail.Note), new DbParam ("user", userId), new DbParam ("timeStamp", TimeStamp));
+						detail.Id = provider.GetLastAutoId ();
+					}
+				transaction.Complete ();
+			}
+		}
+	}
+}
