@@ -3,6 +3,7 @@ using System.Linq;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Labels;
+using Warehouse.Business.Manufacturing;
 using Warehouse.Data;
 using Xunit;
 
@@ -52,5 +53,49 @@ public class Biz1Tests
         detail.ItemEvaluate(item, PriceGroup.RetailPrice);
         detail.ApplyPriceRules(PriceRule.GetAll(), sale, PriceGroup.RetailPrice, PriceGroup.RetailPrice);
         Assert.Equal(0.8, detail.PriceOut, 6);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void WorkOrderProducesFromItsRecipeAndKeepsToTheStock(string kind) => Run(kind, provider => {
+        Item bread = new Item { Name = "Bread" }.CommitChanges();
+        Item flour = new Item { Name = "Flour", Cost = 2 }.CommitChanges();
+        foreach (var (type, item, quantity, sign) in new[] { (22, flour.Id, 2.0, 0), (23, bread.Id, 1.0, 0), (1, flour.Id, 10.0, 1) })
+            provider.ExecuteNonQuery("INSERT INTO operations (OperType, Acct, GoodID, ObjectID, Qtty, Sign) VALUES (@type, 500, @item, 1, @qtty, @sign)",
+                new DbParam("type", type), new DbParam("item", item), new DbParam("qtty", quantity), new DbParam("sign", sign));
+        WorkOrder order = new WorkOrder { Code = "WO-9", ItemId = bread.Id, Quantity = 4, LocationId = 1, Status = WorkOrderStatus.Released }.CommitChanges();
+
+        var service = new WorkOrderProductionService();
+        var result = service.Produce(order, 3, 1);
+        Assert.Equal(4, Item.GetAvailability(flour.Id, 1));
+        Assert.Equal(3, Item.GetAvailability(bread.Id, 1));
+        Assert.Equal(4, provider.ExecuteScalar<double>("SELECT PriceIn FROM operations WHERE OperType = 25 AND Acct = @acct", new DbParam("acct", result.ProductionAcct)));
+        WorkOrder saved = WorkOrder.GetById(order.Id);
+        Assert.Equal(WorkOrderStatus.InProgress, saved.Status);
+        Assert.Equal(result.ProductionAcct, saved.ProductionAcct);
+
+        // The last unit needs 2 of flour; with less than that the run stops and nothing moves.
+        provider.ExecuteNonQuery("INSERT INTO operations (OperType, Acct, GoodID, ObjectID, Qtty, Sign) VALUES (20, 501, @item, 1, 3, -1)", new DbParam("item", flour.Id));
+        Assert.Throws<InvalidOperationException>(() => service.Produce(saved, 0, 1));
+        Assert.Equal(1, Item.GetAvailability(flour.Id, 1));
+        Assert.Equal(3, Item.GetAvailability(bread.Id, 1));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void MrpPlansAShortageAtTheSuppliersLeadTime(string kind) => Run(kind, provider => {
+        Item salt = new Item { Name = "Salt" }.CommitChanges();
+        Partner mill = new Partner { Name = "Mill", LeadTimeDays = 10 }.CommitChanges();
+        new ItemPlanning { ItemId = salt.Id, SupplierId = mill.Id }.CommitChanges();
+        provider.ExecuteNonQuery("INSERT INTO operations (OperType, Acct, GoodID, ObjectID, Qtty, Sign) VALUES (1, 1, @item, 1, 2, 1)", new DbParam("item", salt.Id));
+        provider.ExecuteNonQuery("INSERT INTO operations (OperType, Acct, GoodID, ObjectID, Qtty, Sign, Date) VALUES (19, 2, @item, 1, 5, 0, @date)",
+            new DbParam("item", salt.Id), new DbParam("date", DateTime.Today.AddDays(3)));
+
+        MrpResult result = new MrpService().Run(DateTime.Today.AddDays(14));
+        MrpRequirement shortage = Assert.Single(result.Shortages);
+        Assert.Equal(3, shortage.NetRequirement);
+        Assert.Equal(mill.Id, shortage.SupplierId);
+        Assert.True(shortage.Late);
+
+        MrpRun run = MrpRun.Save(result, 1);
+        Assert.Equal(3, Assert.Single(MrpRunLine.GetForRun(run.Id)).NetRequirement);
     });
 }
