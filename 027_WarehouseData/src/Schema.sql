@@ -57,7 +57,11 @@ CREATE TABLE partners (
   PriceGroup INT NOT NULL DEFAULT 0,
   GroupID BIGINT NOT NULL DEFAULT 1,
   Deleted INT NOT NULL DEFAULT 0,
-  Guid VARCHAR(64) NULL
+  Guid VARCHAR(64) NULL,
+  Company2 VARCHAR(255) NOT NULL DEFAULT '',
+  Address2 VARCHAR(255) NOT NULL DEFAULT '',
+  Note TEXT NULL,
+  Birthday DATETIME NULL
 );
 
 CREATE TABLE companies (
@@ -120,7 +124,16 @@ CREATE TABLE goods (
   Type INT NOT NULL DEFAULT 0,
   GroupID BIGINT NOT NULL DEFAULT 1,
   Deleted INT NOT NULL DEFAULT 0,
-  Guid VARCHAR(64) NULL
+  Guid VARCHAR(64) NULL,
+  Description TEXT NULL,
+  Catalog1 VARCHAR(255) NOT NULL DEFAULT '',
+  Catalog2 VARCHAR(255) NOT NULL DEFAULT '',
+  Catalog3 VARCHAR(255) NOT NULL DEFAULT '',
+  Measure2 VARCHAR(255) NOT NULL DEFAULT '',
+  MinQtty DOUBLE NOT NULL DEFAULT 0,
+  NomQtty DOUBLE NOT NULL DEFAULT 0,
+  ParentID BIGINT NOT NULL DEFAULT 0,
+  PresentationRatio DOUBLE NOT NULL DEFAULT 0
 );
 
 CREATE TABLE users (
@@ -130,7 +143,8 @@ CREATE TABLE users (
   Password VARCHAR(255) NOT NULL DEFAULT '',
   UserLevel INT NOT NULL DEFAULT 0,
   GroupID BIGINT NOT NULL DEFAULT 1,
-  Deleted INT NOT NULL DEFAULT 0
+  Deleted INT NOT NULL DEFAULT 0,
+  Name2 VARCHAR(255) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE operations (
@@ -1031,14 +1045,17 @@ CREATE TABLE rsge_waybills (
 CREATE TABLE goodsimages (
   ID {AUTO_ID},
   GoodsID BIGINT NOT NULL,
-  Image LONGBLOB NULL
+  Image LONGBLOB NULL,
+  Position INT NOT NULL DEFAULT 0,
+  IsThumbnail INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE applicationlog (
   ID {AUTO_ID},
   UserID BIGINT NOT NULL DEFAULT 0,
   UserRealTime DATETIME NULL,
-  Details TEXT NULL
+  Details TEXT NULL,
+  Message VARCHAR(255) NULL
 );
 
 -- The gym: its equipment, the exercises, and the training programs of its members.
@@ -2084,4 +2101,16 @@ CREATE TABLE lots (
   ProductionDate DATETIME NULL,
   Location VARCHAR(255) NULL,
   PriceIn DOUBLE NOT NULL DEFAULT 0
+);
+
+-- Devices, guests and reservations: the partners' pictures, such as the members' photos.
+CREATE TABLE partnersimages (
+  ID {AUTO_ID},
+  PartnerID BIGINT NOT NULL,
+  Position INT NOT NULL DEFAULT 0,
+  IsThumbnail INT NOT NULL DEFAULT 0,
+  Width INT NOT NULL DEFAULT 0,
+  Height INT NOT NULL DEFAULT 0,
+  Format VARCHAR(64) NULL,
+  Image LONGBLOB NULL
 );

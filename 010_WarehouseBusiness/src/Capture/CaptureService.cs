@@ -447,10 +447,10 @@ namespace Warehouse.Business.Capture
                     // The expected count is the stock at the document's time in 24-hour mode, and
                     // at its date otherwise. The entered count goes on the stock-taking detail,
                     // and quantity and price are not set.
-                    detail.ExpectedQuantity = Item.GetAvailabilityAtDate(
+                    ((StockTakingDetail)(object)detail).ExpectedQuantity = Item.GetAvailabilityAtDate(
                         item.Id, location.Id,
                         BusinessDomain.AppConfiguration.Mode24Hours ? operation.TimeStamp : operation.Date);
-                    ((StockTakingOperationDetail)(object)detail).EnteredQuantity = quantity;
+                    ((StockTakingDetail)(object)detail).EnteredQuantity = quantity;
                     continue;
                 }
 

@@ -5,13 +5,15 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A good or a service that is bought, kept and sold.
 	/// </summary>
-	public class Item : ICacheableEntity<Item>
+	public partial class Item : ICacheableEntity<Item>
 	{
 		private static readonly EntityTable<Item> table = new EntityTable<Item> ("goods",
 			"Code", "BarCode1=BarCode", "BarCode2", "BarCode3", "Name", "Name2", "Measure1=MUnit", "Ratio=MUnitRatio", "PriceIn=Cost",
 			"PriceOut1=WholesalePrice", "PriceOut2=RetailPrice", "PriceOut3=PriceGroup1", "PriceOut4=PriceGroup2",
 			"PriceOut5=PriceGroup3", "PriceOut6=PriceGroup4", "PriceOut7=PriceGroup5", "PriceOut8=PriceGroup6", "PriceOut9=PriceGroup7",
-			"PriceOut10=PriceGroup8", "Weight", "Volume", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted", "Guid");
+			"PriceOut10=PriceGroup8", "Weight", "Volume", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted", "Guid",
+			"Description", "Catalog1=Catalog", "Catalog2", "Catalog3", "Measure2=MUnit2", "MinQtty=MinimalQuantity", "NomQtty=NominalQuantity",
+			"ParentID=ParentId", "PresentationRatio");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
@@ -39,7 +41,7 @@ namespace Warehouse.Business.Entities
 		/// <summary>The volume of one unit.</summary>
 		public double Volume { get; set; }
 		public long VatGroupId { get; set; } = VATGroup.DefaultVATGroupId;
-		public int Type { get; set; }
+		public ItemType Type { get; set; }
 		public long GroupId { get; set; } = 1;
 		public bool Deleted { get; set; }
 		/// <summary>A quantity of the item that a list of items was read with, such as what a location holds; not kept with the item.</summary>

@@ -5,13 +5,14 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A customer or supplier.
 	/// </summary>
-	public class Partner : ICacheableEntity<Partner>
+	public partial class Partner : ICacheableEntity<Partner>
 	{
 		public const long DefaultId = 1;
 
 		private static readonly EntityTable<Partner> table = new EntityTable<Partner> ("partners",
 			"Code", "Company=Name", "MOL=LiablePerson", "City", "Address", "Phone=Telephone", "Phone2=Telephone2", "eMail=Email",
-			"TaxNo=TaxNumber", "Bulstat", "Fax", "BankName", "BankCode", "BankAccount", "CardNumber", "BusinessType", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid");
+			"TaxNo=TaxNumber", "Bulstat", "Fax", "BankName", "BankCode", "BankAccount", "CardNumber", "BusinessType", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid",
+			"Company2=Name2", "Address2", "Note", "Birthday");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;

@@ -3,12 +3,12 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A user of the program: logs in with a password and gets the rights of a level.
 	/// </summary>
-	public class User : ICacheableEntity<User>
+	public partial class User : ICacheableEntity<User>
 	{
 		public const long DefaultId = 1;
 
 		private static readonly EntityTable<User> table = new EntityTable<User> ("users",
-			"Code", "Name", "Password", "UserLevel", "GroupID=GroupId", "Deleted");
+			"Code", "Name", "Password", "UserLevel", "GroupID=GroupId", "Deleted", "Name2");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;

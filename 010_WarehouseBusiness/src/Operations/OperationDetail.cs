@@ -5,7 +5,7 @@ namespace Warehouse.Business.Operations
 	/// <summary>
 	/// One line of an operation: a quantity of an item at a price, with its VAT and discount.
 	/// </summary>
-	public class OperationDetail
+	public partial class OperationDetail
 	{
 		public long Id { get; set; } = -1;
 		public long ItemId { get; set; } = -1;

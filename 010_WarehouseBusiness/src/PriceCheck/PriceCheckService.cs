@@ -189,7 +189,7 @@ namespace Warehouse.Business.PriceCheck
                 return new PriceCheckResult();
             }
 
-            var priceGroup = Business.Operations.Operation.GetPriceGroup();
+            var priceGroup = Business.Operations.Operation.GetPriceGroup(Partner.DefaultId, Location.DefaultId);
             // An item without a VAT group is priced with a VAT rate of 0.
             var gross = GuestCatalog.GrossPrice(item.GetPriceGroupPrice(priceGroup), item.GetVATGroup()?.VatValue ?? 0, BusinessDomain.AppConfiguration.VATIncluded);
             var result = new PriceCheckResult

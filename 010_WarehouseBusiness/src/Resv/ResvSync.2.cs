@@ -1437,7 +1437,7 @@ namespace Warehouse.Business.Resv {
             result.UsedSessions = Math.Max(0, local.UsedSessions + remote.UsedSessions - merged);
             // A total of zero means the pass has no session limit, so it can never be marked
             // exhausted.
-            if (result.TotalSessions > 0 && result.UsedSessions >= result.TotalSessions) result.Status = (int) PassStatus.Exhausted;
+            if (result.TotalSessions > 0 && result.UsedSessions >= result.TotalSessions) result.Status = (int) PassStatus.UsedUp;
             result.Charged = local.Charged || remote.Charged;
             return result;
         }
@@ -1643,7 +1643,7 @@ namespace Warehouse.Business.Resv {
                 if (partnerCodes != null) return;
                 partnerCodes = new Dictionary<long, string>();
                 partnerIds = new Dictionary<string, long>();
-                foreach (Partner partner in Partner.GetAll(null)) {
+                foreach (Partner partner in Partner.GetAll()) {
                     // Partners without a code cannot travel, so they are left out of both maps.
                     if (string.IsNullOrEmpty(partner.Code)) continue;
                     partnerCodes[partner.Id] = partner.Code;
@@ -1707,7 +1707,7 @@ namespace Warehouse.Business.Resv {
                 if (locationCodes != null) return;
                 locationCodes = new Dictionary<long, string>();
                 locationIds = new Dictionary<string, long>();
-                foreach (Location location in Location.GetAll(null, false)) {
+                foreach (Location location in Location.GetAll()) {
                     if (string.IsNullOrEmpty(location.Code)) continue;
                     locationCodes[location.Id] = location.Code;
                     locationIds[location.Code] = location.Id;

@@ -1,0 +1,23 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// A line of the log of what the users did: a readable message and, for the code that reads
+	/// the log back, its details.
+	/// </summary>
+	public static class ApplicationLogEntry
+	{
+		/// <summary>Logs the message for the user, or for the logged in user with none.</summary>
+		public static void AddNew (string message, long userId = -1, string details = null)
+		{
+			if (userId < 0)
+				userId = BusinessDomain.LoggedUser?.Id ?? User.DefaultId;
+
+			BusinessDomain.DataAccessProvider.ExecuteNonQuery (
+				"INSERT INTO applicationlog (UserID, UserRealTime, Message, Details) VALUES (@user, @time, @message, @details)",
+				new DbParam ("user", userId), new DbParam ("time", BusinessDomain.Now), new DbParam ("message", message),
+				new DbParam ("details", details));
+		}
+	}
+}

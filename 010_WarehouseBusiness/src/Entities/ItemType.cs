@@ -1,0 +1,13 @@
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// What kind of item a good is; stored as its number in the goods' Type.
+	/// </summary>
+	[Flags]
+	public enum ItemType
+	{
+		None = 0,
+		/// <summary>A service: it is sold but never kept in stock.</summary>
+		Service = 1
+	}
+}

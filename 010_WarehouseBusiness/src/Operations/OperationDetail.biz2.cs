@@ -1,0 +1,138 @@
+using Warehouse.Business.Entities;
+
+namespace Warehouse.Business.Operations
+{
+	public partial class OperationDetail
+	{
+		private bool vatExempt;
+
+		/// <summary>The row of the saved line; negative while it is not saved.</summary>
+		public long DetailId
+		{
+			get { return Id; }
+			set { Id = value; }
+		}
+
+		/// <summary>Names the line while it is not saved, so that its combo children can point at it.</summary>
+		public Guid OperationDetailIdent { get; set; } = Guid.NewGuid ();
+
+		/// <summary>For a combo child, the ident of its parent line; else empty.</summary>
+		public Guid ParentIdent { get; set; }
+
+		/// <summary>For a combo child, the saved row of its parent line; else 0.</summary>
+		public long ParentDetailId { get; set; }
+
+		/// <summary>For a combo child, its parent line while both are in memory.</summary>
+		public OperationDetail ParentDetail { get; set; }
+
+		/// <summary>For a combo child, the option of the combo it was chosen as.</summary>
+		public long ComboOptionId { get; set; }
+
+		public bool IsComboChild => ParentIdent != Guid.Empty || ParentDetailId > 0;
+
+		public long LocationId { get; set; }
+
+		public DateTime TimeStamp { get; set; }
+
+		/// <summary>Whether the sale price was typed in rather than taken from the item.</summary>
+		public bool ManualSalePrice { get; set; }
+
+		/// <summary>Whether the line's modifiers (such as its combo's choices) changed since it was sent.</summary>
+		public bool IsDirtyModifier { get; set; }
+
+		/// <summary>The sale price before the line's discount.</summary>
+		public double OriginalPriceOut { get; set; }
+
+		/// <summary>The item the line is counted in, such as a package of the line's item; else the item itself.</summary>
+		public long UnitItemId { get; set; } = -1;
+
+		/// <summary>How many of the line's item one unit of the line holds.</summary>
+		public double UnitRatio { get; set; } = 1;
+
+		public bool UsesPresentation => UnitItemId > 0 && UnitItemId != ItemId;
+
+		public string UnitItemName => UsesPresentation ? Item.Cache.GetById (UnitItemId)?.Name ?? ItemName : ItemName;
+
+		public string ItemName2 => Item?.Name2 is { Length: > 0 } name2 ? name2 : ItemName;
+
+		/// <summary>The quantity in the line's unit; the quantity of the item is that many times the unit's ratio.</summary>
+		public double UnitQuantity
+		{
+			get { return Quantity / UnitRatio; }
+			set { Quantity = value * UnitRatio; }
+		}
+
+		private double VatRate => vatExempt ? 0 : (VatGroup?.VatValue ?? 0);
+
+		/// <summary>The sale price with VAT of one unit of the line.</summary>
+		public double UnitPriceOutPlusVAT => Currency.Round ((PriceOut + VATOut) * UnitRatio, PriceType.Sale);
+
+		/// <summary>The total with VAT at the price before the discount.</summary>
+		public double OriginalTotalPlusVAT => Currency.Round (Quantity * OriginalPriceOut * (1 + VatRate / 100), TotalsPriceType);
+
+		/// <summary>A line exempt of VAT carries none.</summary>
+		public void SetVATExempt (bool value)
+		{
+			vatExempt = value;
+			VATIn = vatExempt ? 0 : Currency.Round (PriceIn * VatRate / 100, PriceType.Purchase);
+			VATOut = vatExempt ? 0 : Currency.Round (PriceOut * VatRate / 100, PriceType.Sale);
+		}
+
+		/// <summary>Puts the item on the line and returns it.</summary>
+		public Item AssignItem (Item item)
+		{
+			Item = item;
+			ItemId = item.Id;
+			ItemName = item.Name;
+			VatGroup = item.GetVATGroup ();
+			ItemGroupId = item.GroupId;
+			return item;
+		}
+
+		/// <summary>
+		/// Puts the item on the line with, when asked, its cost and its price in the price group.
+		/// False when there is no item to put.
+		/// </summary>
+		public bool ItemEvaluate (Item item, PriceGroup priceGroup, bool updatePrices)
+		{
+			if (item == null || item.Deleted)
+				return false;
+
+			AssignItem (item);
+			if (updatePrices) {
+				OriginalPriceIn = PriceIn = item.Cost;
+				OriginalPriceOut = PriceOut = item.GetPriceGroupPrice (priceGroup);
+				SetVATExempt (vatExempt);
+			}
+			return true;
+		}
+
+		/// <summary>The purchase price becomes the line's price before discount, with its VAT.</summary>
+		public void OriginalPriceInEvaluate (double value, Operation operation)
+		{
+			OriginalPriceIn = PriceIn = value;
+			VATIn = Currency.Round (PriceIn * VatRate / 100, PriceType.Purchase);
+		}
+
+		/// <summary>The sale price becomes the line's price before discount, with its VAT.</summary>
+		public void PriceOutEvaluate ()
+		{
+			OriginalPriceOut = PriceOut;
+			VATOut = Currency.Round (PriceOut * VatRate / 100, PriceType.Sale);
+		}
+
+		/// <summary>Brings the sale price, and so the line's totals, down by its discount.</summary>
+		public void TotalEvaluate ()
+		{
+			PriceOut = Currency.Round (OriginalPriceOut * (100 - Discount) / 100, PriceType.Sale);
+			VATOut = Currency.Round (PriceOut * VatRate / 100, PriceType.Sale);
+		}
+
+		/// <summary>Takes the sale price as the price before discount and applies the discount.</summary>
+		public void PriceEvaluate ()
+		{
+			PriceOutEvaluate ();
+			TotalEvaluate ();
+		}
+	}
+}
