@@ -40,8 +40,14 @@ namespace Warehouse.Business.Operations
 		/// <summary>Whether the line's modifiers (such as its combo's choices) changed since it was sent.</summary>
 		public bool IsDirtyModifier { get; set; }
 
-		/// <summary>The sale price before the line's discount.</summary>
-		public double OriginalPriceOut { get; set; }
+		private double? originalPriceOut;
+
+		/// <summary>The sale price before the line's discount; the sale price until it is given.</summary>
+		public double OriginalPriceOut
+		{
+			get { return originalPriceOut ?? PriceOut; }
+			set { originalPriceOut = value; }
+		}
 
 		/// <summary>The item the line is counted in, such as a package of the line's item; else the item itself.</summary>
 		public long UnitItemId { get; set; } = -1;
@@ -89,24 +95,6 @@ namespace Warehouse.Business.Operations
 			return item;
 		}
 
-		/// <summary>
-		/// Puts the item on the line with, when asked, its cost and its price in the price group.
-		/// False when there is no item to put.
-		/// </summary>
-		public bool ItemEvaluate (Item item, PriceGroup priceGroup, bool updatePrices)
-		{
-			if (item == null || item.Deleted)
-				return false;
-
-			AssignItem (item);
-			if (updatePrices) {
-				OriginalPriceIn = PriceIn = item.Cost;
-				OriginalPriceOut = PriceOut = item.GetPriceGroupPrice (priceGroup);
-				SetVATExempt (vatExempt);
-			}
-			return true;
-		}
-
 		/// <summary>The purchase price becomes the line's price before discount, with its VAT.</summary>
 		public void OriginalPriceInEvaluate (double value, Operation operation)
 		{
@@ -124,6 +112,7 @@ namespace Warehouse.Business.Operations
 		/// <summary>Brings the sale price, and so the line's totals, down by its discount.</summary>
 		public void TotalEvaluate ()
 		{
+			OriginalPriceOut = OriginalPriceOut;
 			PriceOut = Currency.Round (OriginalPriceOut * (100 - Discount) / 100, PriceType.Sale);
 			VATOut = Currency.Round (PriceOut * VatRate / 100, PriceType.Sale);
 		}
