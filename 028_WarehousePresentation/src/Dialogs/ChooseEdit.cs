@@ -1,0 +1,279 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Component;
+using Warehouse.Component.ListView;
+using Warehouse.Data;
+using Warehouse.Data.Model;
+
+namespace Warehouse.Presentation.Dialogs
+{
+	/// <summary>
+	/// Base of the dialogs that list one kind of entity in a grid filtered by a text, and add, edit
+	/// and delete them through their own buttons; in pick mode OK answers with the selected
+	/// entities. A derived dialog sets pickMode and the allowed actions, then calls Initialize; its
+	/// InitializeForm calls InitializeFormStrings and InitializeGrid, whose btnGroups_Toggled call
+	/// loads the grid. TGroup is the kind of group the entities are sorted into (EmptyGroup for none).
+	/// </summary>
+	public abstract class ChooseEdit<T, TGroup> : DialogBase
+	{
+		protected Dialog dlgChooseEdit;
+		protected Alignment algDialogIcon;
+		protected Alignment algGridGroups;
+		protected Table tblFilter;
+		protected Label lblFilter;
+		protected Entry txtFilter;
+		protected ListView grid;
+		protected Viewport viewportHelp;
+		protected Label lblHelp;
+		protected Button btnNew;
+		protected Button btnEdit;
+		protected Button btnDelete;
+		protected ToggleButton btnGroups;
+		protected Button btnImport;
+		protected Button btnExport;
+		protected Button btnOK;
+		protected Button btnCancel;
+
+		protected BindingListModel<T> entities;
+		/// <summary>The id of the entity the grid selects when it is loaded again.</summary>
+		protected long? selectedId;
+		protected int? selectedGroupId;
+		protected bool pickMode;
+		protected bool newAllowed = true;
+		protected bool editAllowed = true;
+		protected bool deleteAllowed = true;
+		readonly string filter;
+
+		public override Dialog DialogControl
+		{
+			get { return dlgChooseEdit; }
+		}
+
+		/// <summary>The names of the selected entities, as a chooser's caller shows them.</summary>
+		public abstract string[] SelectedEntitiesText { get; }
+
+		/// <summary>The selected rows' entities, or the focused row's when none is selected.</summary>
+		public virtual T[] SelectedItems
+		{
+			get
+			{
+				if (entities == null)
+					return new T[0];
+				int[] rows = grid.Selection.Count > 0 ? grid.Selection.OrderBy (row => row).ToArray () :
+					grid.FocusedRow >= 0 ? new[] { grid.FocusedRow } : new int[0];
+				return rows.Where (row => row < entities.Count).Select (row => entities[row]).ToArray ();
+			}
+		}
+
+		protected ChooseEdit () : this (string.Empty)
+		{
+		}
+
+		/// <param name="filter">The text the list is filtered by when it opens.</param>
+		protected ChooseEdit (string filter)
+		{
+			this.filter = filter ?? string.Empty;
+		}
+
+		protected override void InitializeForm ()
+		{
+			dlgChooseEdit = new Dialog { Name = "dlgChooseEdit", BorderWidth = 6 };
+			algDialogIcon = new Alignment (0.5f, 0.5f, 0, 0) { Name = "algDialogIcon" };
+			lblFilter = new Label { Name = "lblFilter", Xalign = 0 };
+			txtFilter = new Entry { Name = "txtFilter", Text = filter };
+			txtFilter.Changed += txtFilter_Changed;
+			tblFilter = new Table (2, 3, false) { Name = "tblFilter", ColumnSpacing = 6, RowSpacing = 4 };
+			tblFilter.Attach (lblFilter, 0, 1, 0, 1, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			tblFilter.Attach (txtFilter, 1, 3, 0, 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			var hboTop = new HBox (false, 6);
+			hboTop.PackStart (algDialogIcon, false, false, 0);
+			hboTop.PackStart (tblFilter, true, true, 0);
+
+			algGridGroups = new Alignment (0, 0, 1, 1) { Name = "algGridGroups", NoShowAll = true };
+			grid = new ListView { Name = "grid", AllowMultipleSelect = true };
+			grid.CellButtonPressEvent += grid_CellButtonPressEvent;
+			var vbbButtons = new VButtonBox { Layout = ButtonBoxStyle.Start, Spacing = 4 };
+			btnNew = AddButton (vbbButtons, new Button (), "btnNew", btnNew_Clicked);
+			btnEdit = AddButton (vbbButtons, new Button (), "btnEdit", btnEdit_Clicked);
+			btnDelete = AddButton (vbbButtons, new Button (), "btnDelete", btnDelete_Clicked);
+			btnGroups = (ToggleButton) AddButton (vbbButtons, new ToggleButton (), "btnGroups", null);
+			btnGroups.Toggled += btnGroups_Toggled;
+			btnImport = AddButton (vbbButtons, new Button (), "btnImport", btnImport_Clicked);
+			btnExport = AddButton (vbbButtons, new Button (), "btnExport", btnExport_Clicked);
+			var hboGrid = new HBox (false, 6);
+			hboGrid.PackStart (algGridGroups, false, true, 0);
+			hboGrid.PackStart (new ScrolledWindow { grid }, true, true, 0);
+			hboGrid.PackStart (vbbButtons, false, false, 0);
+
+			lblHelp = new Label { Name = "lblHelp", Xalign = 0 };
+			viewportHelp = new Viewport { Name = "viewportHelp", NoShowAll = true };
+			viewportHelp.Add (lblHelp);
+			lblHelp.Show ();
+
+			dlgChooseEdit.VBox.Spacing = 6;
+			dlgChooseEdit.VBox.PackStart (hboTop, false, true, 0);
+			dlgChooseEdit.VBox.PackStart (hboGrid, true, true, 0);
+			dlgChooseEdit.VBox.PackStart (viewportHelp, false, true, 0);
+			dlgChooseEdit.VBox.ShowAll ();
+			// Not response buttons: OK answers only when something is selected.
+			btnCancel = AddButton (dlgChooseEdit.ActionArea, new Button (), "btnCancel", (o, args) => dlgChooseEdit.Respond (ResponseType.Cancel));
+			btnOK = AddButton (dlgChooseEdit.ActionArea, new Button (), "btnOK", btnOK_Clicked);
+			dlgChooseEdit.ActionArea.ShowAll ();
+			btnOK.Visible = pickMode;
+			base.InitializeForm ();
+		}
+
+		static Button AddButton (Box box, Button button, string name, EventHandler clicked)
+		{
+			button.Name = name;
+			button.Add (new Label ());
+			if (clicked != null)
+				button.Clicked += clicked;
+			box.PackStart (button, false, false, 0);
+			return button;
+		}
+
+		protected override void InitializeFormStrings ()
+		{
+			base.InitializeFormStrings ();
+			lblFilter.SetText (Translator.GetString ("Filter:"));
+			btnNew.SetChildLabelText (Translator.GetString ("New"));
+			btnEdit.SetChildLabelText (Translator.GetString ("Edit"));
+			btnDelete.SetChildLabelText (Translator.GetString ("Delete"));
+			btnGroups.SetChildLabelText (Translator.GetString ("Groups"));
+			btnImport.SetChildLabelText (Translator.GetString ("Import"));
+			btnExport.SetChildLabelText (Translator.GetString ("Export"));
+			btnOK.SetChildLabelText (Translator.GetString ("OK"));
+			btnCancel.SetChildLabelText (pickMode ? Translator.GetString ("Cancel") : Translator.GetString ("Close"));
+		}
+
+		protected virtual void InitializeGrid ()
+		{
+			grid.Model = null;
+		}
+
+		/// <summary>Fills <see cref="entities"/> with the entities of <see cref="selectedGroupId"/>.</summary>
+		protected abstract void GetAllEntities ();
+
+		/// <summary>Loads the entities again and selects the one of <see cref="selectedId"/>.</summary>
+		protected virtual void ReinitializeGrid (bool reinitGroups, int? selectedGroup)
+		{
+			selectedGroupId = selectedGroup;
+			GetAllEntities ();
+			if (entities != null) {
+				entities.SetFilter (txtFilter.Text);
+				grid.Model = entities;
+				SelectEntity ();
+			}
+			RefreshButtons ();
+		}
+
+		void SelectEntity ()
+		{
+			PropertyInfo id = typeof (T).GetProperty ("Id");
+			int row = entities.Count > 0 ? 0 : -1;
+			for (int i = 0; selectedId != null && id != null && i < entities.Count; i++)
+				if (Convert.ToInt64 (id.GetValue (entities[i])) == selectedId)
+					row = i;
+			grid.Selection.Clear ();
+			if (row < 0)
+				return;
+			grid.Selection.Select (row);
+			grid.FocusRow (row);
+		}
+
+		void RefreshButtons ()
+		{
+			bool any = entities != null && entities.Count > 0;
+			btnNew.Sensitive = newAllowed;
+			btnEdit.Sensitive = editAllowed && any;
+			btnDelete.Sensitive = deleteAllowed && any;
+			btnOK.Sensitive = any;
+		}
+
+		/// <summary>Called after entities were added, changed or deleted.</summary>
+		protected virtual void OnEntitiesChanged (int? groupId = null)
+		{
+			ReinitializeGrid (true, groupId);
+		}
+
+		void txtFilter_Changed (object sender, EventArgs e)
+		{
+			if (entities == null)
+				return;
+			entities.SetFilter (txtFilter.Text);
+			grid.Model = entities;
+			RefreshButtons ();
+		}
+
+		/// <summary>Shows or hides the groups beside the grid and loads the grid again.</summary>
+		protected void btnGroups_Toggled (object o, EventArgs args)
+		{
+			algGridGroups.Visible = btnGroups.Active;
+			ReinitializeGrid (true, null);
+		}
+
+		void grid_CellButtonPressEvent (object sender, CellButtonPressEventArgs args)
+		{
+			if (args.EventButton.Type != Gdk.EventType.TwoButtonPress)
+				return;
+			if (pickMode)
+				btnOK_Clicked (sender, args);
+			else if (btnEdit.Sensitive)
+				btnEdit_Clicked (sender, args);
+		}
+
+		void btnOK_Clicked (object o, EventArgs args)
+		{
+			if (SelectedItems.Length > 0)
+				dlgChooseEdit.Respond (ResponseType.Ok);
+		}
+
+		protected abstract void btnNew_Clicked (object o, EventArgs args);
+
+		protected abstract void btnEdit_Clicked (object o, EventArgs args);
+
+		protected virtual void btnDelete_Clicked (object o, EventArgs args)
+		{
+			DeleteSelectedEntities ();
+		}
+
+		protected virtual void btnImport_Clicked (object o, EventArgs args)
+		{
+		}
+
+		protected virtual void btnExport_Clicked (object o, EventArgs args)
+		{
+		}
+
+		/// <summary>
+		/// Asks once for the selected entities, deletes each that may be deleted and loads the grid
+		/// again when one was.
+		/// </summary>
+		protected void DeleteSelectedEntities ()
+		{
+			T[] selected = SelectedItems;
+			if (selected.Length == 0)
+				return;
+			if (!(selected.Length == 1 ? AskDeleteSingleEntity (selected[0]) : AskDeleteMultipleEntities (selected.Length)))
+				return;
+
+			bool deleted = false;
+			using (new DbMasterScope (BusinessDomain.DataAccessProvider))
+				foreach (T entity in selected)
+					deleted |= DeleteEntity (entity);
+			if (deleted)
+				OnEntitiesChanged ();
+		}
+
+		/// <summary>Deletes the entity, or tells why it stays; true when it was deleted.</summary>
+		protected abstract bool DeleteEntity (T entity);
+
+		protected abstract bool AskDeleteSingleEntity (T entity);
+
+		protected abstract bool AskDeleteMultipleEntities (int count);
+	}
+}
