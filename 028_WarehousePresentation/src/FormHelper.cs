@@ -14,7 +14,7 @@ namespace Warehouse.Presentation
 	/// ResourcesProviderBase handed to Init; layouts and the part's own images by their embedded
 	/// names. An image that no assembly holds is a blank placeholder.
 	/// </summary>
-	public static class FormHelper
+	public static partial class FormHelper
 	{
 		const string PRESENTATION_NAMESPACE = "Warehouse.Presentation";
 		static ResourcesProviderBase resourcesProvider;

@@ -34,7 +34,7 @@ public interface IManageableListModel<T> : IListModel<T>, ISortable, IFilterable
 /// A filtered and sorted view of a list of items. Created over a list with <c>bindToSource</c>,
 /// it adds to and removes from that list; otherwise it keeps a copy of the items.
 /// </summary>
-public class BindingListModel<T> : IManageableListModel<T>, IList
+public partial class BindingListModel<T> : IManageableListModel<T>, IList
 {
     private readonly IList<T> source;
     private List<T> view;

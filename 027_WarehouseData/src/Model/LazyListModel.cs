@@ -7,7 +7,7 @@ namespace Warehouse.Data.Model;
 /// A list whose rows are fetched when it is first read (or started), and fetched again on a
 /// restart; it tells its listeners with ListChanged.
 /// </summary>
-public class LazyListModel<T> : IListModel<T>, IDisposable
+public partial class LazyListModel<T> : IListModel<T>, IDisposable
 {
     private readonly Func<IEnumerable<T>> fetch;
     private List<T> rows;

@@ -206,6 +206,7 @@ namespace Warehouse.Presentation.Dialogs
 				return;
 			entities.SetFilter (txtFilter.Text);
 			grid.Model = entities;
+			SelectEntity ();
 			RefreshButtons ();
 		}
 

@@ -44,9 +44,9 @@ namespace Warehouse.Presentation.Dialogs
 			
 			// Each action is enabled only when its restriction is exactly Allowed. Any other state
 			// disables it.
-			newAllowed = BusinessDomain.RestrictionTree.GetRestriction("mnuEditIncomeExpenseTypesbtnNew") == UserRestrictionState.Allowed;
-			editAllowed = BusinessDomain.RestrictionTree.GetRestriction("mnuEditIncomeExpenseTypesbtnEdit") == UserRestrictionState.Allowed;
-			deleteAllowed = BusinessDomain.RestrictionTree.GetRestriction("mnuEditIncomeExpenseTypesbtnDelete") == UserRestrictionState.Allowed;
+			newAllowed = BusinessDomain.RestrictionTree.HasAccess("mnuEditIncomeExpenseTypesbtnNew");
+			editAllowed = BusinessDomain.RestrictionTree.HasAccess("mnuEditIncomeExpenseTypesbtnEdit");
+			deleteAllowed = BusinessDomain.RestrictionTree.HasAccess("mnuEditIncomeExpenseTypesbtnDelete");
 			
             dlgChooseEdit.HeightRequest = 440;
             dlgChooseEdit.WidthRequest = 610;

@@ -16,7 +16,7 @@ namespace Warehouse.Presentation.Dialogs
     /// </summary>
     public class ChooseEditInfKart : ChooseEdit<InfKart, EmptyGroup>
 	{
-		public override string[] SelectedItemsText
+		public override string[] SelectedEntitiesText
 		{
 			get { return SelectedItems.Select(sel => sel.Name).ToArray(); }
 		}
@@ -46,14 +46,14 @@ namespace Warehouse.Presentation.Dialogs
 			image.Show();
 			
 			//Access modes
-			newAllowed    = BusinessDomain.RestrictionTree.GetRestriction("mnuEditInfKartbtnNew") == UserRestrictionState.Available;
-			editAllowed   = BusinessDomain.RestrictionTree.GetRestriction("mnuEditInfKartbtnEdit") == UserRestrictionState.Available;
-			deleteAllowed = BusinessDomain.RestrictionTree.GetRestriction("mnuEditInfKartbtnDelete") == UserRestrictionState.Available;
+			newAllowed    = BusinessDomain.RestrictionTree.HasAccess("mnuEditInfKartbtnNew");
+			editAllowed   = BusinessDomain.RestrictionTree.HasAccess("mnuEditInfKartbtnEdit");
+			deleteAllowed = BusinessDomain.RestrictionTree.HasAccess("mnuEditInfKartbtnDelete");
 			btnGroups.Visible = false;
 			// Import and export are hidden below, but their sensitivity still follows the
 			// restriction tree.
-			btnImport.Sensitive = BusinessDomain.RestrictionTree.GetRestriction("mnuEditInfKartbtnImport") == UserRestrictionState.Available;
-			btnExport.Sensitive = BusinessDomain.RestrictionTree.GetRestriction("mnuEditInfKartbtnExport") == UserRestrictionState.Available;
+			btnImport.Sensitive = BusinessDomain.RestrictionTree.HasAccess("mnuEditInfKartbtnImport");
+			btnExport.Sensitive = BusinessDomain.RestrictionTree.HasAccess("mnuEditInfKartbtnExport");
 			btnImport.Visible=false;
 			btnExport.Visible=false;
 			dlgChooseEdit.HeightRequest = 440;
@@ -147,7 +147,7 @@ namespace Warehouse.Presentation.Dialogs
 			DeleteSelectedEntities();
 		}
 		
-		protected override void DeleteEntity(InfKart entity)
+		protected override bool DeleteEntity(InfKart entity)
 		{
         	selectedId = entity.Id;
         	// A Restricted answer shows an error and keeps the card; any other answer deletes it.
@@ -155,8 +155,10 @@ namespace Warehouse.Presentation.Dialogs
 			{
 				MessageError.ShowDialog(string.Format(Translator.GetString("Cannot delete record \"{0}\"!"), entity.Name) , 
 				                        "Icons.CompanyRecord16.png", ErrorSeverity.Error, null);
+				return false;
 			}
 			else InfKart.Delete(entity.Id);
+			return true;
 		}
 		
 		protected override bool AskDeleteSingleEntity (InfKart entity)

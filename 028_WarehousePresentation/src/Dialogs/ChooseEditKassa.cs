@@ -12,6 +12,7 @@ namespace Warehouse.Presentation.Dialogs
 	using Warehouse.Component;
 	using Warehouse.Component.ListView;
 	using Warehouse.Business;
+	using Warehouse.Data;
 	
 	/// <summary>
 	/// Grid dialog listing cash registers; works like the project dialog but adds a fiscal-type
@@ -19,7 +20,7 @@ namespace Warehouse.Presentation.Dialogs
 	/// </summary>
 	public class ChooseEditKassa : ChooseEdit<Kassa, EmptyGroup>
 	{
-		public override string[] SelectedItemsText 
+		public override string[] SelectedEntitiesText 
 		{
 			get 
 			{ 
@@ -58,15 +59,15 @@ namespace Warehouse.Presentation.Dialogs
 			image.Show();
 			// Restriction keys follow the same pattern with Kassa; each button is enabled only
 			// when its key is Allowed.
-			this.newAllowed = BusinessDomain.RestrictionTree.GetRestriction("mnuEditKassabtnNew") == UserRestrictionState.Allowed;
-			this.editAllowed = BusinessDomain.RestrictionTree.GetRestriction("mnuEditKassabtnEdit") == UserRestrictionState.Allowed;
-			this.deleteAllowed = BusinessDomain.RestrictionTree.GetRestriction("mnuEditKassabtnDelete") == UserRestrictionState.Allowed;
+			this.newAllowed = BusinessDomain.RestrictionTree.HasAccess("mnuEditKassabtnNew");
+			this.editAllowed = BusinessDomain.RestrictionTree.HasAccess("mnuEditKassabtnEdit");
+			this.deleteAllowed = BusinessDomain.RestrictionTree.HasAccess("mnuEditKassabtnDelete");
 			//Not used
 			this.btnGroups.Visible = false;
 			// Import and export permissions are read, but both buttons are hidden a few lines
 			// below.
-			this.btnImport.Sensitive = BusinessDomain.RestrictionTree.GetRestriction("mnuEditKassabtnImport") == UserRestrictionState.Allowed;
-			this.btnExport.Sensitive = BusinessDomain.RestrictionTree.GetRestriction("mnuEditKassabtnExport") == UserRestrictionState.Allowed;
+			this.btnImport.Sensitive = BusinessDomain.RestrictionTree.HasAccess("mnuEditKassabtnImport");
+			this.btnExport.Sensitive = BusinessDomain.RestrictionTree.HasAccess("mnuEditKassabtnExport");
 			this.btnImport.Visible = false;
 			this.btnExport.Visible = false;
             this.dlgChooseEdit.HeightRequest = 440;
@@ -163,16 +164,18 @@ namespace Warehouse.Presentation.Dialogs
 			DeleteSelectedEntities();
 		}	
 		
-		protected override void DeleteEntity(Kassa entity)
+		protected override bool DeleteEntity(Kassa entity)
 		{
 		    selectedId = entity.Id;
 			// Registers still referenced cannot be deleted and an error names them; any other
 			// result deletes.
 			if (Kassa.RequestDelete(entity.Id) == Warehouse.Data.DeletePermission.InUse)
 			{
-				MessageError.ShowDialog(string.Format(Translator.GetString("Cannot delete record \"{0}\"!"), entity.Name), "Icons.CompanyRecord16.png", ErrorSeverity.Error, null);	
+				MessageError.ShowDialog(string.Format(Translator.GetString("Cannot delete record \"{0}\"!"), entity.Name), "Icons.CompanyRecord16.png", ErrorSeverity.Error, null);
+				return false;	
 			}	
 			else Kassa.Delete(entity.Id);
+			return true;
 		}
 		
 		protected override bool AskDeleteSingleEntity(Kassa entity)

@@ -16,7 +16,7 @@ namespace Warehouse.Presentation.Dialogs
     /// </summary>
     public class ChooseEditOperPOS : ChooseEdit<OperatorPOS, EmptyGroup>
 	{
-		public override string[] SelectedItemsText
+		public override string[] SelectedEntitiesText
 		{
 			get { return SelectedItems.Select(sel => sel.Name).ToArray(); }
 		}
@@ -46,14 +46,14 @@ namespace Warehouse.Presentation.Dialogs
 			image.Show();
 			
 			//Access modes
-			newAllowed    = BusinessDomain.RestrictionTree.GetRestriction("mnuEditOperPOSbtnNew") == UserRestrictionState.Available;
-			editAllowed   = BusinessDomain.RestrictionTree.GetRestriction("mnuEditOperPOSbtnEdit") == UserRestrictionState.Available;
-			deleteAllowed = BusinessDomain.RestrictionTree.GetRestriction("mnuEditOperPOSbtnDelete") == UserRestrictionState.Available;
+			newAllowed    = BusinessDomain.RestrictionTree.HasAccess("mnuEditOperPOSbtnNew");
+			editAllowed   = BusinessDomain.RestrictionTree.HasAccess("mnuEditOperPOSbtnEdit");
+			deleteAllowed = BusinessDomain.RestrictionTree.HasAccess("mnuEditOperPOSbtnDelete");
 			btnGroups.Visible = false;
 			// Import and export are hidden below, but their sensitivity still follows the
 			// restriction tree.
-			btnImport.Sensitive = BusinessDomain.RestrictionTree.GetRestriction("mnuEditOperPOSbtnImport") == UserRestrictionState.Available;
-			btnExport.Sensitive = BusinessDomain.RestrictionTree.GetRestriction("mnuEditOperPOSbtnExport") == UserRestrictionState.Available;
+			btnImport.Sensitive = BusinessDomain.RestrictionTree.HasAccess("mnuEditOperPOSbtnImport");
+			btnExport.Sensitive = BusinessDomain.RestrictionTree.HasAccess("mnuEditOperPOSbtnExport");
 			btnImport.Visible=false;
 			btnExport.Visible=false;
 			dlgChooseEdit.HeightRequest = 440;
@@ -143,7 +143,7 @@ namespace Warehouse.Presentation.Dialogs
 			DeleteSelectedEntities();
 		}
 		
-		protected override void DeleteEntity(OperatorPOS entity)
+		protected override bool DeleteEntity(OperatorPOS entity)
 		{
         	selectedId = entity.Id;
         	// A Restricted answer shows an error and keeps the record; any other answer deletes
@@ -152,8 +152,10 @@ namespace Warehouse.Presentation.Dialogs
 			{
 				MessageError.ShowDialog(string.Format(Translator.GetString("Cannot delete record \"{0}\"!"), entity.Name) , 
 				                        "Icons.CompanyRecord16.png", ErrorSeverity.Error, null);
+				return false;
 			}
 			else OperatorPOS.Delete(entity.Id);
+			return true;
 		}
 		
 		protected override bool AskDeleteSingleEntity (OperatorPOS entity)

@@ -21,7 +21,7 @@ namespace Warehouse.Presentation.Dialogs
 		/// <summary>
 		/// Gets selected pos terminals.
 		/// </summary>
-		public override string[] SelectedItemsText
+		public override string[] SelectedEntitiesText
 		{
 			get 
 			{
@@ -69,14 +69,14 @@ namespace Warehouse.Presentation.Dialogs
 			image.Show ();
 			
 			// Any restriction state other than Full denies the action.
-			newAllowed = BusinessDomain.RestrictionTree.GetRestriction("mnuEditPOStermbtnNew")==UserRestrictionState.Full;
-			editAllowed = BusinessDomain.RestrictionTree.GetRestriction("mnuEditPOStermbtnEdit")==UserRestrictionState.Full;
-			deleteAllowed = BusinessDomain.RestrictionTree.GetRestriction("mnuEditPOStermbtnDelete")==UserRestrictionState.Full;
+			newAllowed = BusinessDomain.RestrictionTree.HasAccess("mnuEditPOStermbtnNew");
+			editAllowed = BusinessDomain.RestrictionTree.HasAccess("mnuEditPOStermbtnEdit");
+			deleteAllowed = BusinessDomain.RestrictionTree.HasAccess("mnuEditPOStermbtnDelete");
 			// Terminals use EmptyGroup, so the groups button is hidden.
 			btnGroups.Visible = false;
 			
-			btnImport.Sensitive = BusinessDomain.RestrictionTree.GetRestriction("mnuEditPOStermbtnImport")==UserRestrictionState.Full;
-			btnExport.Sensitive = BusinessDomain.RestrictionTree.GetRestriction("mnuEditPOStermbtnExport")==UserRestrictionState.Full;
+			btnImport.Sensitive = BusinessDomain.RestrictionTree.HasAccess("mnuEditPOStermbtnImport");
+			btnExport.Sensitive = BusinessDomain.RestrictionTree.HasAccess("mnuEditPOStermbtnExport");
 			// Hidden regardless of the Sensitive values above, so import and export can't be
 			// reached from these buttons.
 			btnImport.Visible = false;
@@ -220,7 +220,7 @@ namespace Warehouse.Presentation.Dialogs
 		/// Deletes single entity.
 		/// </summary>
 		/// <param name="entity">Enitity to delete.</param>
-		protected override void DeleteEntity (POSterm entity)
+		protected override bool DeleteEntity (POSterm entity)
 		{
 			// Recorded even when deletion is refused.
 			selectedId = entity.Id;
@@ -232,8 +232,10 @@ namespace Warehouse.Presentation.Dialogs
 				MessageError.ShowDialog (
 					string.Format(Translator.GetString("Cannot delete record {0} !"), entity.Name),"Icons.CompanyRecord16.png",
 					ErrorSeverity.Info, null);
+				return false;
 			}
 			else POSterm.Delete (entity.Id);
+			return true;
 		}
 
 		/// <summary>

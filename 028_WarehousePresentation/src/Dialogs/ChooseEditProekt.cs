@@ -11,6 +11,7 @@ namespace Warehouse.Presentation.Dialogs
 	using Warehouse.Component;
 	using Warehouse.Component.ListView;
 	using Warehouse.Business;
+	using Warehouse.Data;
 	
 	/// <summary>
 	/// Grid dialog listing projects; new, edit and delete are gated by the user's restrictions read
@@ -18,7 +19,7 @@ namespace Warehouse.Presentation.Dialogs
 	/// </summary>
 	public class ChooseEditProekt : ChooseEdit<Proekt, EmptyGroup>
 	{
-		public override string[] SelectedItemsText 
+		public override string[] SelectedEntitiesText 
 		{
 			get 
 			{ 
@@ -57,15 +58,15 @@ namespace Warehouse.Presentation.Dialogs
 			image.Show();
 			// Each restriction key is the menu name plus the button name; a key that is not
 			// Allowed leaves the button disabled.
-			this.newAllowed = BusinessDomain.RestrictionTree.GetRestriction("mnuEditProektbtnNew") == UserRestrictionState.Allowed;
-			this.editAllowed = BusinessDomain.RestrictionTree.GetRestriction("mnuEditProektbtnEdit") == UserRestrictionState.Allowed;
-			this.deleteAllowed = BusinessDomain.RestrictionTree.GetRestriction("mnuEditProektbtnDelete") == UserRestrictionState.Allowed;
+			this.newAllowed = BusinessDomain.RestrictionTree.HasAccess("mnuEditProektbtnNew");
+			this.editAllowed = BusinessDomain.RestrictionTree.HasAccess("mnuEditProektbtnEdit");
+			this.deleteAllowed = BusinessDomain.RestrictionTree.HasAccess("mnuEditProektbtnDelete");
 			//Not used
 			this.btnGroups.Visible = false;
 			// Import and export get their permission state but are hidden below, so these settings
 			// have no visible effect.
-			this.btnImport.Sensitive = BusinessDomain.RestrictionTree.GetRestriction("mnuEditProektbtnImport") == UserRestrictionState.Allowed;
-			this.btnExport.Sensitive = BusinessDomain.RestrictionTree.GetRestriction("mnuEditProektbtnExport") == UserRestrictionState.Allowed;
+			this.btnImport.Sensitive = BusinessDomain.RestrictionTree.HasAccess("mnuEditProektbtnImport");
+			this.btnExport.Sensitive = BusinessDomain.RestrictionTree.HasAccess("mnuEditProektbtnExport");
 			this.btnImport.Visible = false;
 			this.btnExport.Visible = false;
             this.dlgChooseEdit.HeightRequest = 440;
@@ -149,15 +150,17 @@ namespace Warehouse.Presentation.Dialogs
 			DeleteSelectedEntities();
 		}	
 		
-		protected override void DeleteEntity(Proekt entity)
+		protected override bool DeleteEntity(Proekt entity)
 		{
 		    selectedId = entity.Id;
 			// Only InUse blocks deletion; any other permission result deletes the record.
 			if (Proekt.RequestDelete(entity.Id) == Warehouse.Data.DeletePermission.InUse)
 			{
-				MessageError.ShowDialog(string.Format(Translator.GetString("Cannot delete record \"{0}\"!"), entity.Name), "Icons.CompanyRecord16.png", ErrorSeverity.Error, null);	
+				MessageError.ShowDialog(string.Format(Translator.GetString("Cannot delete record \"{0}\"!"), entity.Name), "Icons.CompanyRecord16.png", ErrorSeverity.Error, null);
+				return false;	
 			}	
 			else Proekt.Delete(entity.Id);
+			return true;
 		}
 		
 		protected override bool AskDeleteSingleEntity(Proekt entity)
