@@ -13,7 +13,7 @@ namespace Warehouse.Presentation
 	/// The main window: the main menu, which the add-ins at /Warehouse/Presentation/Menu extend,
 	/// and the work book holding the open pages.
 	/// </summary>
-	public class FrmMain
+	public partial class FrmMain
 	{
 		readonly Window frmMain;
 		readonly MenuBar mnbMain = new MenuBar ();

@@ -8,7 +8,7 @@ namespace Warehouse.Business
 	/// Translates the program's texts through the provider given to Init; before Init a text is
 	/// returned as it is.
 	/// </summary>
-	public static class Translator
+	public static partial class Translator
 	{
 		private static ITranslationProvider helper;
 

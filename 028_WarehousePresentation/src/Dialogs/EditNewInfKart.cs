@@ -5,7 +5,7 @@ using Gtk;
 
 using Warehouse.Business;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Report;
+using Warehouse.Business.Reporting;
 using Warehouse.Component;
 using Warehouse.Data;
 

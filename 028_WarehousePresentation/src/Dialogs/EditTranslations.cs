@@ -6,6 +6,7 @@ using System.Threading;
 using Gdk;
 using GLib;
 using Gtk;
+using JetBrains.Annotations;
 using UI = Gtk.Builder.ObjectAttribute;
 using Warehouse.Data;
 using Warehouse.Data.Model;
@@ -176,7 +177,7 @@ namespace Warehouse.Presentation.Dialogs
 			{
 				case TranslationStatus.Translated: return Translator.GetString("Translated");
 				case TranslationStatus.Inherited: return Translator.GetString("Inherited");
-				case TranslationStatus.Changed: return Translator.GetString("Changed");
+				case TranslationStatus.Overridden: return Translator.GetString("Changed");
 				case TranslationStatus.Obsolete: return Translator.GetString("Obsolete");
 				default: return Translator.GetString("Untranslated");
 			}
@@ -248,7 +249,7 @@ namespace Warehouse.Presentation.Dialogs
 					rows = rows.Where(r => r.Status == TranslationStatus.Untranslated);
 					break;
 				case StatusChanged:
-					rows = rows.Where(r => r.Status == TranslationStatus.Changed);
+					rows = rows.Where(r => r.Status == TranslationStatus.Overridden);
 					break;
 				case StatusObsolete:
 					rows = rows.Where(r => r.Status == TranslationStatus.Obsolete);
@@ -278,9 +279,9 @@ namespace Warehouse.Presentation.Dialogs
 			var counts = catalog.Counts();
 			// "Translated" in the summary counts every row that has a usable translation: for
 			// example 40 translated, 5 inherited and 3 changed show as 48.
-			var done = counts[TranslationStatus.Translated] + counts[TranslationStatus.Inherited] + counts[TranslationStatus.Changed];
+			var done = counts[TranslationStatus.Translated] + counts[TranslationStatus.Inherited] + counts[TranslationStatus.Overridden];
 			var text = string.Format(Translator.GetString("{0} strings: {1} translated, {2} untranslated, {3} changed, {4} obsolete"),
-				catalog.Rows.Count, done, counts[TranslationStatus.Untranslated], counts[TranslationStatus.Changed], counts[TranslationStatus.Obsolete]);
+				catalog.Rows.Count, done, counts[TranslationStatus.Untranslated], counts[TranslationStatus.Overridden], counts[TranslationStatus.Obsolete]);
 			if (catalog.IsDirty)
 				text += " — " + Translator.GetString("unsaved changes");
 			lblCounts.SetText(text);
@@ -301,7 +302,7 @@ namespace Warehouse.Presentation.Dialogs
 				case TranslationStatus.Untranslated:
 					args.Style = new PangoStyle { Color = Colors.Red };
 					break;
-				case TranslationStatus.Changed:
+				case TranslationStatus.Overridden:
 					args.Style = new PangoStyle { Color = Colors.Blue };
 					break;
 				case TranslationStatus.Obsolete:
@@ -446,7 +447,7 @@ namespace Warehouse.Presentation.Dialogs
 		/// </summary>
 		private void columnTranslation_ButtonPressEvent(object sender, CellButtonPressEventArgs args)
 		{
-			if (args.EventButton.NPress == 2)
+			if (args.EventButton.Type == Gdk.EventType.TwoButtonPress)
 				EditGridCell(args);
 		}
 
@@ -655,8 +656,8 @@ namespace Warehouse.Presentation.Dialogs
 		[UsedImplicitly]
 		protected void btnExport_Clicked(object o, EventArgs args)
 		{
-			string folder;
-			if (!PresentationDomain.OSIntegration.ChooseFolder(Translator.GetString("Choose Export Folder"), lastFolder, out folder))
+			string folder = null;
+			if (!PresentationDomain.OSIntegration.ChooseFolder(Translator.GetString("Choose Export Folder"), lastFolder, ref folder))
 				return;
 
 			lastFolder = folder;

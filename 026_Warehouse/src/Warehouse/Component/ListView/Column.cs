@@ -6,7 +6,7 @@ namespace Warehouse.Component.ListView
     /// A column of a ListView: its header, the cell that draws and edits its values, and its share
     /// of the width. Key presses, clicks and the end of an edit in its cells are raised here.
     /// </summary>
-    public class Column
+    public partial class Column
     {
         private ListView parentListView;
         private bool visible = true;

@@ -14,7 +14,7 @@ namespace Warehouse.Component.ListView
     /// it. An edited cell gets its editor laid over the cell; Enter ends the edit and Escape
     /// cancels it. Keys and clicks on a cell go first to its column's events.
     /// </summary>
-    public class ListView : Fixed
+    public partial class ListView : Fixed
     {
         private IList model;
         private ColumnController columnController;
@@ -352,6 +352,10 @@ namespace Warehouse.Component.ListView
                 if (args.RetVal != null)
                     return true;
             }
+            if ((evnt.Key == Gdk.Key.Return || evnt.Key == Gdk.Key.KP_Enter) && focusedCell.IsValid && RowActivated != null) {
+                OnRowActivated (focusedCell.Row);
+                return true;
+            }
             return MoveFocus (evnt.Key) || base.OnKeyPressEvent (evnt);
         }
 
@@ -368,6 +372,8 @@ namespace Warehouse.Component.ListView
                 return true;
             if (editedCell.IsValid && editedCell != cell)
                 EndCellEdit (EditedCellValue);
+            if (evnt.Type == EventType.TwoButtonPress)
+                OnRowActivated (cell.Row);
             if (ManualFocusChange)
                 return true;
             FocusedCell = cell;

@@ -7,7 +7,7 @@ namespace Warehouse.Component.ListView
     /// <summary>
     /// The selected rows of a ListView. Changed is raised on every change but QuietClear.
     /// </summary>
-    public class ListViewSelection : IEnumerable<int>
+    public partial class ListViewSelection : IEnumerable<int>
     {
         private readonly SortedSet<int> rows = new SortedSet<int> ();
 
