@@ -3,9 +3,13 @@ using System.IO;
 using System.Linq;
 using Gtk;
 using Warehouse.Business;
+using Warehouse.Business.Documents;
+using Warehouse.Component;
+using Warehouse.Component.Documenting;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.Visualization;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -89,6 +93,22 @@ namespace Warehouse.Tests
                 File.Delete (Path.Combine (shipped, package + ".mo"));
                 StoragePaths.UserAppDataFolder = null;
             }
+        }
+
+        [Fact]
+        public void NamedReportFormPrintsAReportUnderItsOwnNameAndKeepsAFormRegisteredBefore ()
+        {
+            NamedReportForm.Register ("Sales chart");
+            var report = new Report { ReportName = "Sales by month", ReportDate = "01.12.2026" };
+            Form form = ComponentHelper.LoadForm (NamedFormReport.From (report, "Sales chart"));
+            Assert.Equal ("Sales chart", form.FormName);
+            var texts = form.Children.OfType<Component.Documenting.VBox> ().SelectMany (box => box.Children.OfType<Component.Documenting.TextBox> ())
+                .Select (box => box.BindableFields [box.SourceField]).ToArray ();
+            Assert.Equal (new object [] { "Sales by month", "01.12.2026" }, texts);
+
+            CustomFormProvider provider = ComponentHelper.AddonForms ["Sales chart"];
+            NamedReportForm.Register ("Sales chart");
+            Assert.Same (provider, ComponentHelper.AddonForms ["Sales chart"]);
         }
     }
 }

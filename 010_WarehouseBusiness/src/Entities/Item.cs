@@ -5,7 +5,7 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A good or a service that is bought, kept and sold.
 	/// </summary>
-	public class Item : ICacheableEntity<Item>
+	public partial class Item : ICacheableEntity<Item>
 	{
 		private static readonly EntityTable<Item> table = new EntityTable<Item> ("goods",
 			"Code", "BarCode1=BarCode", "BarCode2", "BarCode3", "Name", "Name2", "Measure1=MUnit", "Ratio=MUnitRatio", "PriceIn=Cost",

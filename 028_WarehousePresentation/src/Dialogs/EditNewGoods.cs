@@ -12,6 +12,7 @@ using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Data.Model;
+using JetBrains.Annotations;
 using Warehouse.Presentation.Widgets;
 
 namespace Warehouse.Presentation.Dialogs
@@ -122,7 +123,7 @@ namespace Warehouse.Presentation.Dialogs
 
 		#endregion Form widgets
 
-		private Goods goods;
+		private Item goods;
 		private ItemsGroupsEditPanel gEditPanel;
 		private int? defaultGroupId;
         private Proekt proekt;
@@ -153,13 +154,13 @@ namespace Warehouse.Presentation.Dialogs
 		/// <summary>
 		/// A null goods opens the dialog for a new item.
 		/// </summary>
-		public EditNewGoods(Goods goods)
+		public EditNewGoods(Item goods)
 		{
 			this.goods = goods;
 			Initialize();
 		}
 
-		public EditNewGoods(Goods goods, int? defaultGroupId)
+		public EditNewGoods(Item goods, int? defaultGroupId)
 		{
 			this.goods = goods;
 			this.defaultGroupId = defaultGroupId;
@@ -202,16 +203,16 @@ namespace Warehouse.Presentation.Dialogs
 			txtName.Changed += new EventHandler(txtName_Changed);
 
 			// store price group as Gtk.Entry data
-			txtTradePrice.Data.Add(0, PriceGroup.TradePrice);
-			txtRegularPrice.Data.Add(0, PriceGroup.RegularPrice);
-			txtPriceGroup1.Data.Add(0, PriceGroup.Group1);
-			txtPriceGroup2.Data.Add(0, PriceGroup.Group2);
-			txtPriceGroup3.Data.Add(0, PriceGroup.Group3);
-			txtPriceGroup4.Data.Add(0, PriceGroup.Group4);
-			txtPriceGroup5.Data.Add(0, PriceGroup.Group5);
-			txtPriceGroup6.Data.Add(0, PriceGroup.Group6);
-			txtPriceGroup7.Data.Add(0, PriceGroup.Group7);
-			txtPriceGroup8.Data.Add(0, PriceGroup.Group8);
+			txtTradePrice.Data.Add(0, PriceGroup.WholesalePrice);
+			txtRegularPrice.Data.Add(0, PriceGroup.RetailPrice);
+			txtPriceGroup1.Data.Add(0, PriceGroup.PriceGroup1);
+			txtPriceGroup2.Data.Add(0, PriceGroup.PriceGroup2);
+			txtPriceGroup3.Data.Add(0, PriceGroup.PriceGroup3);
+			txtPriceGroup4.Data.Add(0, PriceGroup.PriceGroup4);
+			txtPriceGroup5.Data.Add(0, PriceGroup.PriceGroup5);
+			txtPriceGroup6.Data.Add(0, PriceGroup.PriceGroup6);
+			txtPriceGroup7.Data.Add(0, PriceGroup.PriceGroup7);
+			txtPriceGroup8.Data.Add(0, PriceGroup.PriceGroup8);
 
 			// order is important
 			orderedDictionary = new OrderedDictionary();
@@ -331,7 +332,7 @@ namespace Warehouse.Presentation.Dialogs
 			gridBarcodes1.Model = modelGrid1;
 			gridBarcodes1.AllowSelect = false;
 			gridBarcodes1.CellsFucusable = true;
-			gridBarcodes1.ManualFucusChange = true;
+			gridBarcodes1.ManualFocusChange = true;
 			gridBarcodes1.RulesHint = true;
 			gridBarcodes1.CellKeyPressEvent += new CellKeyPressEventHandler(GridBarcodes_CellKeyPressEvent1);
 
@@ -339,7 +340,7 @@ namespace Warehouse.Presentation.Dialogs
 			gridBarcodes2.Model = modelGrid2;
 			gridBarcodes2.AllowSelect = false;
 			gridBarcodes2.CellsFucusable = true;
-			gridBarcodes2.ManualFucusChange = true;
+			gridBarcodes2.ManualFocusChange = true;
 			gridBarcodes2.RulesHint = true;
 			gridBarcodes2.CellKeyPressEvent += new CellKeyPressEventHandler(GridBarcodes_CellKeyPressEvent2);
 
@@ -347,7 +348,7 @@ namespace Warehouse.Presentation.Dialogs
 			gridBarcodes3.Model = modelGrid3;
 			gridBarcodes3.AllowSelect = false;
 			gridBarcodes3.CellsFucusable = true;
-			gridBarcodes3.ManualFucusChange = true;
+			gridBarcodes3.ManualFocusChange = true;
 			gridBarcodes3.RulesHint = true;
 			gridBarcodes3.CellKeyPressEvent += new CellKeyPressEventHandler(GridBarcodes_CellKeyPressEvent3);
 		}
@@ -565,7 +566,7 @@ namespace Warehouse.Presentation.Dialogs
 			// A null goods means a new item. It gets the default group, a generated code when
 			// configured, and a weight code from AutoGetCodVes.
 			if (goods == null) {
-				goods = new Goods();
+				goods = new Item();
 				if (defaultGroupId != null) {
 					gEditPanel.SelectGroupId(defaultGroupId.Value);
 				}
@@ -624,7 +625,7 @@ namespace Warehouse.Presentation.Dialogs
 
 			ComponentHelper.LoadComboBox(
 				cboGoodsType,
-				Goods.GetAllTypes(), "Key", "Value",
+				Item.GetAllTypes(), "Key", "Value",
 				goods.Type);
 
 			#region Load VATGroups in cboVATGroup
@@ -647,8 +648,8 @@ namespace Warehouse.Presentation.Dialogs
 			#endregion Additional Information
 
 			#region Prices
-			txtTradePrice.Text = Currency.ToEditString(goods.TradePrice, PriceType.        Sale);
-			txtRegularPrice.Text = Currency.ToEditString(goods.RegularPrice, PriceType.    Sale);
+			txtTradePrice.Text = Currency.ToEditString(goods.WholesalePrice, PriceType.        Sale);
+			txtRegularPrice.Text = Currency.ToEditString(goods.RetailPrice, PriceType.    Sale);
 			txtPriceGroup1.Text = Currency.ToEditString(goods.PriceGroup1, PriceType.      Sale);
 			txtPriceGroup2.Text = Currency.ToEditString(goods.PriceGroup2, PriceType.      Sale);
 			txtPriceGroup3.Text = Currency.ToEditString(goods.PriceGroup3, PriceType.      Sale);
@@ -749,7 +750,7 @@ namespace Warehouse.Presentation.Dialogs
 		/// Writes every field into the goods instance held by the dialog and returns that same
 		/// object.
 		/// </summary>
-		public Goods GetGoods()
+		public Item GetGoods()
 		{
 			goods.Code			= txtCode.Text.Trim();
 			goods.Name			= txtName.Text.Trim();
@@ -773,8 +774,8 @@ namespace Warehouse.Presentation.Dialogs
 			goods.NominalQuantity = Quantity.ParseExpression(txtNominalQty.Text);
 			goods.Type = (ItemType)ComponentHelper.GetComboValue(cboGoodsType);
 			goods.VatGroupId = (int)ComponentHelper.GetComboValue(cboVATGroup);
-			goods.TradePrice	= Currency.ParseExpression(txtTradePrice.Text, PriceType.Sale);
-			goods.RegularPrice	= Currency.ParseExpression(txtRegularPrice.Text, PriceType.Sale);
+			goods.WholesalePrice	= Currency.ParseExpression(txtTradePrice.Text, PriceType.Sale);
+			goods.RetailPrice	= Currency.ParseExpression(txtRegularPrice.Text, PriceType.Sale);
 			goods.PriceGroup1	= Currency.ParseExpression(txtPriceGroup1.Text, PriceType.Sale);
 			goods.PriceGroup2	= Currency.ParseExpression(txtPriceGroup2.Text, PriceType.Sale);
 			goods.PriceGroup3	= Currency.ParseExpression(txtPriceGroup3.Text, PriceType.Sale);
@@ -915,7 +916,7 @@ namespace Warehouse.Presentation.Dialogs
 
 		/// <summary>
 		/// This is skipped when the setting is off. A price warns only when it is above zero and
-		/// below goods.TradeInPrice. With a purchase price of 10, a retail price of 8 warns, while
+		/// below goods.Cost. With a purchase price of 10, a retail price of 8 warns, while
 		/// 0 or 12 do not.
 		/// </summary>
 		bool CheckPricesSaleLessThanPurchase()
@@ -925,14 +926,14 @@ namespace Warehouse.Presentation.Dialogs
 			foreach (Gtk.Entry txt in orderedDictionary.Keys)
 			{
 				double p = Currency.ParseExpression(txt.Text, PriceType.Sale);
-				if (goods.TradeInPrice > p && p > 0)
+				if (goods.Cost > p && p > 0)
 				{
 					string caption = Translator.GetString("Sale Price Lower than Purchase Price");
 					// Data[0] is the PriceGroup stored on each price entry in InitializeForm. Its
 					// int value is the key for the price's display name.
 					string priceName = Currency.GetAllSalePriceGroups().Where(priceGroup => priceGroup.Key == (int)txt.Data[0]).Select(priceGroup => priceGroup.Value).First();
 					string message = string.Format(
-						Translator.GetString("The value you entered for \"{0}\" is lower than the purchase price of {1}. Do you want to continue?"), priceName, goods.TradeInPrice);
+						Translator.GetString("The value you entered for \"{0}\" is lower than the purchase price of {1}. Do you want to continue?"), priceName, goods.Cost);
 					using (MessageYesNoRemember dlg = new MessageYesNoRemember(caption, string.Empty, message, "Icons.Question32.png"))
 					{
 						dlg.RememberChoiceText = Translator.GetString("Do not warn me anymore");
@@ -967,24 +968,24 @@ namespace Warehouse.Presentation.Dialogs
 			ent.GrabFocus();
 		}
 
-		void SelectFieldByCode(Goods.ErrorCodes code)
+		void SelectFieldByCode(Item.ErrorCodes code)
 		{
 			switch (code)
 			{
-				case Goods.ErrorCodes.NameIsEmpty:
-				case Goods.ErrorCodes.NameAlreadyExists:
+				case Item.ErrorCodes.NameIsEmpty:
+				case Item.ErrorCodes.NameAlreadyExists:
 					nbkMain.CurrentPage = (int)NotebookPages.BasicInfo;
 					txtName.GrabFocus();
 					break;
-				case Goods.ErrorCodes.IdIsEmpty:
+				case Item.ErrorCodes.IdIsEmpty:
 					nbkMain.CurrentPage = (int)NotebookPages.BasicInfo;
 					txtCode.GrabFocus();
 					break;
-				case Goods.ErrorCodes.BarcodeDuplication:
-				case Goods.ErrorCodes.BarcodeLength:
+				case Item.ErrorCodes.BarcodeDuplication:
+				case Item.ErrorCodes.BarcodeLength:
 					nbkMain.CurrentPage = (int)NotebookPages.Barcodes;
 					break;
-				case Goods.ErrorCodes.MeasureIsEmpty:
+				case Item.ErrorCodes.MeasureIsEmpty:
 					nbkMain.CurrentPage = (int)NotebookPages.AdditionlaInfo;
 					cboMesUnit.GrabFocus();
 					break;
