@@ -4,7 +4,7 @@ namespace Warehouse.Business.Entities
 	/// A currency money is counted in, with the rate of one unit in the base currency; the class
 	/// also rounds amounts to the precision the settings give each kind of price.
 	/// </summary>
-	public class Currency : ICacheableEntity<Currency>
+	public partial class Currency : ICacheableEntity<Currency>
 	{
 		private static readonly EntityTable<Currency> table = new EntityTable<Currency> ("currencies",
 			"Code", "Name", "ExchangeRate");

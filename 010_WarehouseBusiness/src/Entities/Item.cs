@@ -11,7 +11,9 @@ namespace Warehouse.Business.Entities
 			"Code", "BarCode1=BarCode", "BarCode2", "BarCode3", "Name", "Name2", "Measure1=MUnit", "Ratio=MUnitRatio", "PriceIn=Cost",
 			"PriceOut1=WholesalePrice", "PriceOut2=RetailPrice", "PriceOut3=PriceGroup1", "PriceOut4=PriceGroup2",
 			"PriceOut5=PriceGroup3", "PriceOut6=PriceGroup4", "PriceOut7=PriceGroup5", "PriceOut8=PriceGroup6", "PriceOut9=PriceGroup7",
-			"PriceOut10=PriceGroup8", "Weight", "Volume", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted", "Guid");
+			"PriceOut10=PriceGroup8", "Weight", "Volume", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted", "Guid",
+			"Catalog1=Catalog", "Catalog2", "Catalog3", "Description", "Measure2=MUnit2", "Measure3=MUnit3", "Ratio2=MUnitRatio2",
+			"MinQuantity=MinimalQuantity", "NomQuantity=NominalQuantity", "CodVes", "Delim", "ProektID=ProektId");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;

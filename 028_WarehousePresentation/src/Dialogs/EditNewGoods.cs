@@ -629,11 +629,11 @@ namespace Warehouse.Presentation.Dialogs
 				goods.Type);
 
 			#region Load VATGroups in cboVATGroup
-			LazyListModel<VATGroup> vatGroupModel = VATGroup.GetAll();
+			List<VATGroup> vatGroupModel = VATGroup.GetAll();
 			// Each VAT group shows as its name with the rate and is keyed by Id, so the combo
 			// value maps to VatGroupId.
 			List<KeyValuePair<int, string>> itemsVATGroup = new List<KeyValuePair<int, string>>(
-				vatGroupModel.Select(vatGroup => new KeyValuePair<int, string>(vatGroup.Id, string.Format("{0} ({1})", vatGroup.Name, Percent.ToString(vatGroup.VatValue))))
+				vatGroupModel.Select(vatGroup => new KeyValuePair<int, string>((int)vatGroup.Id, string.Format("{0} ({1})", vatGroup.Name, Percent.ToString(vatGroup.VatValue))))
 			);
 			
 			ComponentHelper.LoadComboBox(
@@ -772,7 +772,7 @@ namespace Warehouse.Presentation.Dialogs
 			goods.MUnitRatio2	= spb3.Value;
 			goods.MinimalQuantity = Quantity.ParseExpression(txtMinimalQty.Text);
 			goods.NominalQuantity = Quantity.ParseExpression(txtNominalQty.Text);
-			goods.Type = (ItemType)ComponentHelper.GetComboValue(cboGoodsType);
+			goods.Type = (int)ComponentHelper.GetComboValue(cboGoodsType);
 			goods.VatGroupId = (int)ComponentHelper.GetComboValue(cboVATGroup);
 			goods.WholesalePrice	= Currency.ParseExpression(txtTradePrice.Text, PriceType.Sale);
 			goods.RetailPrice	= Currency.ParseExpression(txtRegularPrice.Text, PriceType.Sale);
