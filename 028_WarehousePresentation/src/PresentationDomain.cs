@@ -15,7 +15,7 @@ namespace Warehouse.Presentation
 	/// Starts the desktop program: the splash, the configuration, the add-ins, the database, the
 	/// login and the main window with the menus of the add-ins.
 	/// </summary>
-	public static class PresentationDomain
+	public static partial class PresentationDomain
 	{
 		static readonly OSIntegration osIntegration = new OSIntegration ();
 
@@ -71,6 +71,7 @@ namespace Warehouse.Presentation
 			SplashScreen.HideSplash ();
 			if (!Login ())
 				return;
+			RunSetupAssistant ();
 
 			MainForm = new FrmMain ();
 			foreach (IMenuLauncher launcher in GetAddins<IMenuLauncher> ("/Warehouse/Presentation/Menu"))

@@ -8,7 +8,7 @@ namespace Warehouse.Business
 	/// The program's settings. Each one is a property marked with [ConfigurationMember]: the
 	/// constructor sets the defaults and then LoadConfigSettings reads what is stored.
 	/// </summary>
-	public abstract class ConfigurationHolder
+	public abstract partial class ConfigurationHolder
 	{
 		#region Settings
 

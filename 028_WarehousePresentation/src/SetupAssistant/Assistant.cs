@@ -24,6 +24,23 @@ namespace Warehouse.Presentation.SetupAssistant
 			get { return dlgAssistant; }
 		}
 
+		/// <summary>Whether any of the given steps is available to show.</summary>
+		public bool HasSteps
+		{
+			get { return steps.Length > 0; }
+		}
+
+		/// <summary>
+		/// The full setup assistant: the steps registered at /Warehouse/Presentation/SetupAssistant/Step
+		/// and the step that offers the purposes registered at /Warehouse/Presentation/SetupAssistant/Purpose.
+		/// </summary>
+		public static Assistant CreateFromAddins ()
+		{
+			var steps = PresentationDomain.GetAddins<StepBase> ("/Warehouse/Presentation/SetupAssistant/Step").ToList ();
+			steps.Add (new StepPurpose (PresentationDomain.GetAddins<PurposeBase> ("/Warehouse/Presentation/SetupAssistant/Purpose")));
+			return new Assistant (steps.ToArray ());
+		}
+
 		public Assistant (params StepBase [] steps)
 		{
 			this.steps = steps.Where (step => step.IsAvailable).OrderBy (step => step.Ordinal).ToArray ();

@@ -13,6 +13,12 @@ namespace Warehouse.Presentation.SetupAssistant
 
 		protected abstract string Label { get; }
 
+		/// <summary>The label the assistant shows for this purpose.</summary>
+		internal string Text
+		{
+			get { return Label; }
+		}
+
 		public abstract Gtk.Image Image { get; }
 
 		public abstract void Select ();

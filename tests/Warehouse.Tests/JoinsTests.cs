@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Presentation;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// The dialogs and pages the add-ins register, opened from the running program's own paths.
+    /// </summary>
+    public class JoinsTests
+    {
+        static JoinsTests ()
+        {
+            Application.Init ();
+        }
+
+        static IEnumerable<Widget> Descendants (Widget widget)
+        {
+            yield return widget;
+            if (widget is Container container)
+                foreach (Widget child in container.Children)
+                    foreach (Widget descendant in Descendants (child))
+                        yield return descendant;
+        }
+
+        /// <summary>Calls <paramref name="answer"/> with the first visible dialog named <paramref name="name"/> once it shows.</summary>
+        static void WhenShown (string name, System.Action<Dialog> answer)
+        {
+            GLib.Timeout.Add (100, () => {
+                Dialog dialog = Window.ListToplevels ().OfType<Dialog> ().FirstOrDefault (d => d.Visible && d.Name == name);
+                if (dialog == null)
+                    return true;
+                answer (dialog);
+                return false;
+            });
+        }
+
+        [Fact]
+        public void TheFirstStartRunsTheSetupAssistantWithTheRegisteredPurposesAndSteps ()
+        {
+            var config = new InMemoryConfigurationHolder ();
+            BusinessDomain.AppConfiguration = config;
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+            var purposes = new List<string> ();
+            var titles = new List<string> ();
+            WhenShown ("dlgAssistant", dialog => {
+                List<RadioButton> choices = Descendants (dialog).OfType<RadioButton> ().ToList ();
+                purposes.AddRange (choices.Select (choice => Descendants (choice).OfType<Label> ().Single ().Text));
+                choices.Single (choice => Descendants (choice).OfType<Label> ().Single ().Text == "Barcode and label printing").Active = true;
+                Button next = Descendants (dialog).OfType<Button> ().Single (b => b.Name == "btnNext");
+                titles.Add (dialog.Title);
+                next.Click ();
+                titles.Add (dialog.Title);
+                next.Click ();
+            });
+
+            PresentationDomain.RunSetupAssistant ();
+
+            Assert.Equal (new [] { "Панель управления.", "Advanced operations app I want to configure all operations", "Barcode and label printing" }, purposes);
+            Assert.Equal (new [] { "Purpose", "Feedback" }, titles);
+            Assert.Equal ("BarcodePrintSetup", config.StartupPageClass);
+            Assert.True (config.AppSetupFinished);
+        }
+    }
+}
