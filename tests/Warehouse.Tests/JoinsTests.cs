@@ -4,6 +4,7 @@ using System.Linq;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Presentation;
+using Warehouse.Presentation.Dialogs;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -64,6 +65,31 @@ namespace Warehouse.Tests
             Assert.Equal (new [] { "Purpose", "Feedback" }, titles);
             Assert.Equal ("BarcodePrintSetup", config.StartupPageClass);
             Assert.True (config.AppSetupFinished);
+        }
+
+        [Fact]
+        public void TheSetupAssistantComesBackAtEachStartUntilItIsFinished ()
+        {
+            var config = new InMemoryConfigurationHolder ();
+            BusinessDomain.AppConfiguration = config;
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+            int shown = 0;
+            System.EventHandler cancel = (sender, e) => {
+                shown++;
+                GLib.Idle.Add (() => { ((DialogBase) sender).DialogControl.Respond (ResponseType.Cancel); return false; });
+            };
+            DialogBase.DialogShown += cancel;
+            try {
+                PresentationDomain.RunSetupAssistant ();
+                Assert.Equal (1, shown);
+                Assert.False (config.AppSetupFinished);
+
+                config.AppSetupFinished = true;
+                PresentationDomain.RunSetupAssistant ();
+                Assert.Equal (1, shown);
+            } finally {
+                DialogBase.DialogShown -= cancel;
+            }
         }
     }
 }
