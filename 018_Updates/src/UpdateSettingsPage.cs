@@ -7,6 +7,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Component;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Settings = Warehouse.Presentation.Dialogs.Settings;
 using Warehouse.Updates;
 using Mono.Addins;
 

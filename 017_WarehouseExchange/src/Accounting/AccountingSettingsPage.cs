@@ -15,6 +15,7 @@ using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Settings = Warehouse.Presentation.Dialogs.Settings;
 
 namespace Warehouse.Exchange.Accounting
 {

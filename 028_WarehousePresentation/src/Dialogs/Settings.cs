@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Gtk;
+using Warehouse.Business;
+
+namespace Warehouse.Presentation.Dialogs
+{
+	/// <summary>
+	/// The settings dialog: one tab a page registered at /Warehouse/Presentation/Settings, in the
+	/// order of their priority. Ok stores every page; a page that refuses keeps the dialog open
+	/// on it. The search box shows the page of the first setting whose text holds what is typed.
+	/// </summary>
+	public class Settings : DialogBase
+	{
+		readonly Dialog dlgSettings;
+		readonly Notebook nbkMain = new Notebook { Name = "nbkMain", Scrollable = true };
+		readonly Entry txtSearch = new Entry { Name = "txtSearch" };
+		readonly List<SettingsPage> pages;
+		readonly List<KeyValuePair<Widget, string>> searchIndex = new List<KeyValuePair<Widget, string>> ();
+
+		public override Dialog DialogControl
+		{
+			get { return dlgSettings; }
+		}
+
+		public IList<SettingsPage> Pages
+		{
+			get { return pages; }
+		}
+
+		public Settings ()
+		{
+			pages = PresentationDomain.GetAddins<SettingsPage> ("/Warehouse/Presentation/Settings").OrderBy (page => page.Priority).ToList ();
+			dlgSettings = new Dialog { Name = "dlgSettings", Title = Translator.GetString ("Settings"), BorderWidth = 6 };
+			dlgSettings.SetDefaultSize (700, 500);
+			dlgSettings.VBox.PackStart (txtSearch, false, true, 2);
+			dlgSettings.VBox.PackStart (nbkMain, true, true, 2);
+			txtSearch.Changed += txtSearch_Changed;
+			dlgSettings.AddButton (Translator.GetString ("Cancel"), ResponseType.Cancel).Name = "btnCancel";
+			// Not a response button: the dialog answers only when every page has stored its settings.
+			var btnOK = new Button (Translator.GetString ("OK")) { Name = "btnOK" };
+			btnOK.Clicked += btnOK_Clicked;
+			dlgSettings.ActionArea.PackStart (btnOK);
+
+			foreach (SettingsPage page in pages) {
+				nbkMain.AppendPage (page, new Label (page.PageTitle));
+				page.InitializeStrings (this);
+				page.LoadSettings (BusinessDomain.AppConfiguration, null);
+			}
+			dlgSettings.VBox.ShowAll ();
+			dlgSettings.ActionArea.ShowAll ();
+			Initialize ();
+		}
+
+		/// <summary>Shows the page of type <paramref name="pageType"/>.</summary>
+		public void SelectPage (Type pageType)
+		{
+			int index = pages.FindIndex (page => page.GetType () == pageType);
+			if (index >= 0)
+				nbkMain.CurrentPage = index;
+		}
+
+		/// <summary>
+		/// Lets the search find <paramref name="widget"/> by <paramref name="text"/>, or by the
+		/// texts of its labels and buttons when no text is given.
+		/// </summary>
+		public void AddToSearchIndex (Widget widget, string text = null)
+		{
+			searchIndex.Add (new KeyValuePair<Widget, string> (widget, text ?? string.Join (" ", Texts (widget))));
+		}
+
+		/// <summary>Sets <paramref name="button"/>'s label to <paramref name="text"/> and lets the search find it.</summary>
+		public void AddToSearchIndexAndSetLabel (Button button, string text)
+		{
+			button.Label = text;
+			AddToSearchIndex (button, text);
+		}
+
+		static IEnumerable<string> Texts (Widget widget)
+		{
+			if (widget is Label label)
+				yield return label.Text;
+			else if (widget is Button button && button.Label != null)
+				yield return button.Label;
+			if (widget is Container container)
+				foreach (string text in container.Children.SelectMany (Texts))
+					yield return text;
+		}
+
+		void txtSearch_Changed (object sender, EventArgs e)
+		{
+			string query = txtSearch.Text.Trim ();
+			if (query.Length == 0)
+				return;
+			foreach (KeyValuePair<Widget, string> entry in searchIndex.Where (entry => entry.Value.IndexOf (query, StringComparison.CurrentCultureIgnoreCase) >= 0)) {
+				int index = pages.FindIndex (page => entry.Key == page || entry.Key.IsAncestor (page));
+				if (index < 0)
+					continue;
+				nbkMain.CurrentPage = index;
+				return;
+			}
+		}
+
+		void btnOK_Clicked (object sender, EventArgs e)
+		{
+			foreach (SettingsPage page in pages) {
+				if (page.SaveSettings (BusinessDomain.AppConfiguration))
+					continue;
+				nbkMain.CurrentPage = pages.IndexOf (page);
+				return;
+			}
+			dlgSettings.Respond (ResponseType.Ok);
+		}
+	}
+}
