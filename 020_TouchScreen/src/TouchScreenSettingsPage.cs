@@ -16,6 +16,7 @@ using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Settings = Warehouse.Presentation.Dialogs.Settings;
 using Warehouse.Presentation.OS;
 using Entity = Warehouse.TouchScreen.Entity;
 
