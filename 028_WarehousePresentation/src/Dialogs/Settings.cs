@@ -24,11 +24,6 @@ namespace Warehouse.Presentation.Dialogs
 			get { return dlgSettings; }
 		}
 
-		public IList<SettingsPage> Pages
-		{
-			get { return pages; }
-		}
-
 		public Settings ()
 		{
 			pages = PresentationDomain.GetAddins<SettingsPage> ("/Warehouse/Presentation/Settings").OrderBy (page => page.Priority).ToList ();
@@ -46,6 +41,7 @@ namespace Warehouse.Presentation.Dialogs
 			foreach (SettingsPage page in pages) {
 				nbkMain.AppendPage (page, new Label (page.PageTitle));
 				page.InitializeStrings (this);
+				// No other workstation is chosen: the pages show the settings this one uses.
 				page.LoadSettings (BusinessDomain.AppConfiguration, null);
 			}
 			dlgSettings.VBox.ShowAll ();
