@@ -71,6 +71,7 @@ namespace Warehouse.Presentation
 			SplashScreen.HideSplash ();
 			if (!Login ())
 				return;
+			RunSetupAssistant ();
 
 			MainForm = new FrmMain ();
 			foreach (IMenuLauncher launcher in GetAddins<IMenuLauncher> ("/Warehouse/Presentation/Menu"))
