@@ -167,7 +167,7 @@ namespace Warehouse.Component
         /// Loads an image embedded in <paramref name="assembly"/>, found by the end of its manifest
         /// name. A missing resource gives an empty image.
         /// </summary>
-        public static Image LoadImage (Assembly assembly, string resource)
+        public static Image LoadImage (this Assembly assembly, string resource)
         {
             string name = FindResource (assembly, resource);
             if (name == null)

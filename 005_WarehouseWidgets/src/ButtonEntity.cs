@@ -1,0 +1,135 @@
+using System;
+using System.ComponentModel;
+using Gtk;
+using Warehouse.Component;
+
+namespace Warehouse.Widgets
+{
+    /// <summary>
+    /// A button that stands for one entity of a <see cref="GridLayout{T,TEnt}"/>: its own copy of
+    /// the entity's settings holds the position, size, icon and colour, and every change is
+    /// written into that copy.
+    /// </summary>
+    public abstract class ButtonEntity<T> : Button, ILayoutEntity<T>
+        where T : EntityBase<T>, new()
+    {
+        protected readonly T buttonSettings;
+        protected DragMode dragMode;
+        protected PressMode pressMode;
+
+        protected ButtonEntity(T settings)
+        {
+            if (settings == null) throw new ArgumentNullException(nameof(settings));
+            buttonSettings = (T)settings.Clone();
+            if (settings.Color.HasValue) Color = settings.Color.Value.ToGDKColor();
+            if (!string.IsNullOrEmpty(settings.Icon)) Icon = settings.Icon;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public T ButtonSettings => buttonSettings;
+
+        /// <summary>Reading gives the width GTK allocated; writing stores it and requests it.</summary>
+        public int AbsoluteWidth
+        {
+            get { return Allocation.Width; }
+            set
+            {
+                Width = value;
+                WidthRequest = value;
+                OnPropertyChanged(nameof(AbsoluteWidth));
+            }
+        }
+
+        /// <summary>An unset width or height counts as one cell, an unset X or Y as 0.</summary>
+        public int Width
+        {
+            get { return buttonSettings.Width ?? 1; }
+            set { buttonSettings.Width = value; }
+        }
+
+        public int X
+        {
+            get { return buttonSettings.X ?? 0; }
+            set { buttonSettings.X = value; }
+        }
+
+        public int AbsoluteHeight
+        {
+            get { return Allocation.Height; }
+            set
+            {
+                Height = value;
+                HeightRequest = value;
+                OnPropertyChanged(nameof(AbsoluteHeight));
+            }
+        }
+
+        public int Height
+        {
+            get { return buttonSettings.Height ?? 1; }
+            set { buttonSettings.Height = value; }
+        }
+
+        public int Y
+        {
+            get { return buttonSettings.Y ?? 0; }
+            set { buttonSettings.Y = value; }
+        }
+
+        public virtual string Type
+        {
+            get { return buttonSettings.Type; }
+            set { buttonSettings.Type = value; }
+        }
+
+        public string Icon
+        {
+            get { return buttonSettings.Icon; }
+            set
+            {
+                buttonSettings.Icon = value;
+                SetImage(value);
+                OnPropertyChanged(nameof(Icon));
+            }
+        }
+
+        public Gdk.Color? Color
+        {
+            get
+            {
+                var color = buttonSettings.Color;
+                return color.HasValue ? color.Value.ToGDKColor() : (Gdk.Color?)null;
+            }
+            set
+            {
+                if (value.HasValue) buttonSettings.Color = value.Value.ToColorSetting();
+                SetBackgroundColor(value);
+                OnPropertyChanged(nameof(Color));
+            }
+        }
+
+        public virtual void SetImage(string imageLocation) { }
+
+        public abstract void SetEntityImage(Image img);
+
+        public abstract void SetActionImage(Image img);
+
+        public virtual void SetBackgroundColor(Gdk.Color? color) { }
+
+        public virtual void SetDragMode(DragMode mode)
+        {
+            dragMode = mode;
+        }
+
+        public virtual void SetPressMode(PressMode mode)
+        {
+            pressMode = mode;
+        }
+
+        private void OnPropertyChanged(string name)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        }
+    }
+}
