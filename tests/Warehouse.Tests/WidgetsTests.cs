@@ -673,5 +673,50 @@ namespace Warehouse.Tests
                 Assert.Equal (ResponseType.Close, response);
             }
         }
+
+        public class TileSettings : Warehouse.Widgets.EntityBase<TileSettings>
+        {
+        }
+
+        private class Tile : Warehouse.Widgets.CustomDraw.CustomDrawButtonEntity<TileSettings>
+        {
+            public Tile (Warehouse.Widgets.CustomDraw.CustomDrawableContainer parent, int width) : base (parent, new TileSettings { Width = width })
+            {
+            }
+
+            public override void SetEntityImage (Image img)
+            {
+            }
+
+            public override void SetActionImage (Image img)
+            {
+            }
+        }
+
+        [Fact]
+        public void CustomDrawGridLayoutKeepsEveryCellCoveredWhileAButtonIsAddedMovedResizedAndRemoved ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var grid = new Warehouse.Widgets.CustomDraw.CustomDrawGridLayout<Tile, TileSettings> (layout, Warehouse.Widgets.CustomDraw.Themes.ButtonTheme.Default, new TileSettings (), 2, 3);
+            Assert.Equal (6, grid.GetPositionsCount (true, false));
+
+            var tile = new Tile (grid, 2);
+            grid.AddEntity (tile, 0, 0);
+            Assert.Same (tile, grid.GetEntityAt (1, 0));
+            Assert.Equal ((4, 1), (grid.GetPositionsCount (true, false), grid.GetPositionsCount (false, true)));
+
+            Assert.True (grid.MoveEntity (tile, 1, 1));
+            Assert.Equal ((1, 1), (tile.ButtonSettings.X, tile.ButtonSettings.Y));
+            Assert.Same (tile, grid.GetEntityAt (2, 1));
+            Assert.IsType<Warehouse.Widgets.CustomDraw.CustomDrawBlankEntity<TileSettings>> (grid.GetEntityAt (0, 0));
+            Assert.Equal (5, grid.Entities.Count);
+            Assert.True (grid.IsDirty);
+
+            Assert.True (grid.ResizeEntity (tile, 1, 1));
+            Assert.Equal (5, grid.GetPositionsCount (true, false));
+            grid.RemoveEntity (tile);
+            Assert.Equal ((6, 0), (grid.GetPositionsCount (true, false), grid.GetPositionsCount (false, true)));
+            Assert.True (Enumerable.Range (0, 6).All (i => grid.GetEntityAt (i % 3, i / 3) != null));
+        }
 }
 }
