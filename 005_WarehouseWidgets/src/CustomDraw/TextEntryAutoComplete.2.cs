@@ -39,6 +39,8 @@ namespace Warehouse.Widgets.CustomDraw
         private readonly string _subEntitiesPropertyName;
         private readonly string _subEntityInfoPropertyName;
         private readonly string _expandedInfoPropertyName;
+        /// <summary>Drawn at the right of a row that has sub entries, which Right opens.</summary>
+        private const string EntryString = "›";
 
         #endregion
 

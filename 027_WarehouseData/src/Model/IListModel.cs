@@ -9,6 +9,6 @@ public interface IListModel : IList
     event ListChangedEventHandler ListChanged;
 }
 
-public interface IListModel<T> : IList<T>, IListModel
+public partial interface IListModel<T> : IList<T>, IListModel
 {
 }

@@ -80,6 +80,22 @@ namespace Warehouse.Component
                 ((IDisposable) context).Dispose ();
         }
 
+        public static ColorD ColorShade (this Color color, double ratio)
+        {
+            return ((ColorD) color).ColorShade (ratio);
+        }
+
+        /// <summary>
+        /// The blue of a link drawn beside text of <paramref name="textColor"/>: a light blue
+        /// beside light text (on a dark background), a dark one beside dark text;
+        /// <paramref name="darker"/> takes it a shade deeper.
+        /// </summary>
+        public static ColorD GetBlueLinkColor (Color textColor, bool darker)
+        {
+            ColorD blue = ((ColorD) textColor).IsDark () ? Colors.DarkBlue : new ColorD (0.55, 0.75, 1.0);
+            return darker ? blue.ColorShade (0.8) : blue;
+        }
+
         public static void SetColor (this Context context, ColorD color)
         {
             context.SetSourceRGBA (color.R, color.G, color.B, color.A);

@@ -12,6 +12,14 @@ namespace Warehouse.Component
 			return Pango.CairoHelper.CreateLayout (context);
 		}
 
+		/// <summary>A layout on <paramref name="context"/> in the font of <paramref name="widget"/>.</summary>
+		public static Pango.Layout CreateLayout (this Gtk.Widget widget, Context context)
+		{
+			Pango.Layout layout = CreateLayout (context);
+			layout.FontDescription = widget.Style.FontDescription;
+			return layout;
+		}
+
 		/// <summary>
 		/// Draws <paramref name="layout"/> with its top-left corner at the current point.
 		/// </summary>
