@@ -718,5 +718,29 @@ namespace Warehouse.Tests
             Assert.Equal ((6, 0), (grid.GetPositionsCount (true, false), grid.GetPositionsCount (false, true)));
             Assert.True (Enumerable.Range (0, 6).All (i => grid.GetEntityAt (i % 3, i / 3) != null));
         }
+
+        [Fact]
+        public void CustomDrawBookSwitchesPagesByTheirTabs_AndWithAutoRemoveATabClosesThePagesAfterIt ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var book = new Warehouse.Widgets.CustomDraw.CustomDrawBook (layout) { ShowTabs = true };
+            foreach (string title in new [] { "One", "Two", "Three" })
+                book.AddPage (new Warehouse.Widgets.CustomDraw.CustomDrawBookPage (book, title), title == "One");
+            int changes = 0;
+            book.CurrentPageChanged += (s, e) => changes++;
+            Window window = ShowLayout (layout);
+
+            Click (layout, book.Tabs [1].Allocation);
+            Assert.Equal (1, book.CurrentPageIndex);
+            Assert.Equal ("Two", book.CurrentPage.PageTitle);
+            Assert.Equal (1, changes);
+
+            book.AutoRemovePages = true;
+            Click (layout, book.Tabs [2].Allocation);
+            Click (layout, book.Tabs [0].Allocation);
+            Assert.Equal (1, book.PagesCount);
+            Assert.Equal ("One", book.CurrentPage.PageTitle);
+            window.Destroy ();
+        }
 }
 }
