@@ -21,7 +21,8 @@ CREATE TABLE customconfig (
   SubKey VARCHAR(255) NOT NULL DEFAULT '',
   Format VARCHAR(50) NOT NULL DEFAULT '',
   Data LONGBLOB NULL,
-  UserID BIGINT NULL
+  UserID BIGINT NULL,
+  WorkstationID BIGINT NULL
 );
 
 CREATE TABLE objects (

@@ -6,10 +6,10 @@ namespace Warehouse.Business.Entities
 	/// A block of settings a part keeps in the database, found by category, profile, key and
 	/// sub-key, for everyone or for one user; Data holds it in the text Format names.
 	/// </summary>
-	public class CustomConfig : IIdentifiableEntity
+	public partial class CustomConfig : IIdentifiableEntity
 	{
 		private static readonly EntityTable<CustomConfig> table = new EntityTable<CustomConfig> ("customconfig",
-			"Category", "Profile", "ConfigKey=Key", "SubKey", "Format", "Data", "UserID=UserId");
+			"Category", "Profile", "ConfigKey=Key", "SubKey", "Format", "Data", "UserID=UserId", "WorkstationID=WorkstationId");
 
 		public long Id { get; set; } = -1;
 		public string Category { get; set; } = string.Empty;

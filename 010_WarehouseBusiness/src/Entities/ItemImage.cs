@@ -5,7 +5,7 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A picture of an item: its full image or its thumbnail, at a position among the item's pictures.
 	/// </summary>
-	public class ItemImage : IIdentifiableEntity
+	public partial class ItemImage : IIdentifiableEntity
 	{
 		private static readonly EntityTable<ItemImage> table = new EntityTable<ItemImage> ("goodsimages",
 			"GoodsID=ItemId", "Position", "IsThumbnail", "Image=Data");

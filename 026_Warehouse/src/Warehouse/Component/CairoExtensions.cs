@@ -96,6 +96,23 @@ namespace Warehouse.Component
             return darker ? blue.ColorShade (0.8) : blue;
         }
 
+        /// <summary>
+        /// Stores the picture of <paramref name="img"/> in the entity image, in the format of the
+        /// file it came from (PNG for any format Gdk does not write); a thumbnail is first scaled
+        /// to fit 100 by 100 pixels.
+        /// </summary>
+        public static void LoadFromImage (this Warehouse.Business.Entities.ItemImage image, Gtk.Image img, bool thumbnail, string fileName)
+        {
+            Gdk.Pixbuf pixbuf = img.Pixbuf;
+            if (thumbnail && (pixbuf.Width > 100 || pixbuf.Height > 100)) {
+                double scale = Math.Min (100d / pixbuf.Width, 100d / pixbuf.Height);
+                pixbuf = pixbuf.ScaleSimple (Math.Max (1, (int) (pixbuf.Width * scale)), Math.Max (1, (int) (pixbuf.Height * scale)), Gdk.InterpType.Bilinear);
+            }
+            string extension = System.IO.Path.GetExtension (fileName ?? string.Empty).TrimStart ('.').ToLowerInvariant ();
+            image.Format = extension == "jpg" || extension == "jpeg" ? "jpeg" : extension == "bmp" || extension == "tiff" ? extension : "png";
+            image.Data = pixbuf.SaveToBuffer (image.Format);
+        }
+
         public static void SetColor (this Context context, ColorD color)
         {
             context.SetSourceRGBA (color.R, color.G, color.B, color.A);

@@ -4,6 +4,12 @@ namespace Warehouse.Component
 {
 	public static class StringExtensions
 	{
+		/// <summary>The text for a label that reads underscores as mnemonics: each underscore doubled, so it shows as written.</summary>
+		public static string GetUnderscoreString (this string text)
+		{
+			return text?.Replace ("_", "__");
+		}
+
 		/// <summary>
 		/// The parts of the text between the <paramref name="separator"/>s that stand outside
 		/// quotes; the quote marks are dropped. For example "a;\"b;c\"" gives "a" and "b;c".
