@@ -742,5 +742,38 @@ namespace Warehouse.Tests
             Assert.Equal ("One", book.CurrentPage.PageTitle);
             window.Destroy ();
         }
+
+        [Fact]
+        public void TextEntryAutoCompleteFiltersAsTheEntryIsTyped_AndReturnPicksTheSelectedSuggestion ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var entry = new Warehouse.Widgets.CustomDraw.TextEntry (layout) { OpenVirtualKeyboardOnClick = false };
+            var model = new Warehouse.Data.Model.BindingListModel<string> (new [] { "banana", "apple", "grape" });
+            var popup = new Warehouse.Widgets.CustomDraw.TextEntryAutoComplete<string> { Entry = entry, OnModelRequested = () => model };
+            Window window = ShowLayout (layout);
+            void Press (Gdk.Key key) => entry.OnKeyPressEvent (entry, new KeyPressEventArgs { Args = new object [] { MakeKey (key) } });
+
+            Press (Gdk.Key.a);
+            Press (Gdk.Key.p);
+            Assert.Equal ("ap", entry.Text);
+            // the filter runs once typing pauses; then a tap on the entry opens the suggestions
+            for (int i = 0; i < 40 && model.Count != 2; i++) {
+                System.Threading.Thread.Sleep (25);
+                RunPending ();
+            }
+            System.Threading.Thread.Sleep (400);
+            RunPending ();
+            Assert.Equal (new [] { "apple", "grape" }, model);
+            Click (layout, entry.Allocation);
+            Assert.True (popup.Visible);
+
+            Press (Gdk.Key.Down);
+            Press (Gdk.Key.Down);
+            Press (Gdk.Key.Return);
+            Assert.Equal ("grape", entry.Text);
+            Assert.False (popup.Visible);
+            popup.Destroy ();
+            window.Destroy ();
+        }
 }
 }

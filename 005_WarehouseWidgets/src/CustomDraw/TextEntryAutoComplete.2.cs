@@ -61,6 +61,27 @@ namespace Warehouse.Widgets.CustomDraw
 
         #endregion
 
+        /// <summary>
+        /// A row shows a model item, or its <paramref name="mainEntityPropertyName"/> property, with
+        /// the picture in <paramref name="helperImagePropertyName"/>; the array in
+        /// <paramref name="subEntitiesPropertyName"/> holds the sub entries that Right opens, each
+        /// with the info text of <paramref name="subEntityInfoPropertyName"/> and the key/value
+        /// lines of <paramref name="expandedInfoPropertyName"/>. The model is filtered once typing
+        /// pauses for 300 ms.
+        /// </summary>
+        public TextEntryAutoComplete(string mainEntityPropertyName = null, string helperImagePropertyName = null, string subEntitiesPropertyName = null, string subEntityInfoPropertyName = null, string expandedInfoPropertyName = null)
+        {
+            _mainEntityPropertyName = mainEntityPropertyName;
+            _helperImagePropertyName = helperImagePropertyName;
+            _subEntitiesPropertyName = subEntitiesPropertyName;
+            _subEntityInfoPropertyName = subEntityInfoPropertyName;
+            _expandedInfoPropertyName = expandedInfoPropertyName;
+            _subEntityTextStyle = new PangoStyle { Size = PangoStyle.TextSize.Small };
+            _animator = new Animator(QueueDraw);
+            _debounceHelper = new DebounceHelper(DelayedAnimatedFilter, 300);
+            _maxSuggestions = 10;
+        }
+
         #region SourceModel ---------------------------------------------------------------------------------------------
 
         private IManageableListModel<T> _sourceModel;
