@@ -777,3 +777,54 @@ namespace Warehouse.Tests
         }
 }
 }
+
+namespace Warehouse.Tests
+{
+    [Collection("ModulesDatabase")]
+    public class WidgetsDatabaseTests
+    {
+        static WidgetsDatabaseTests ()
+        {
+            Application.Init ();
+        }
+
+        [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+        public void ImageCustomizationShowsTheStoredImage_DeletesARemovedOneOnlyOnSave_AndACustomChoiceWithoutImageFallsBackToDefault (string kind)
+        {
+            Warehouse.Data.DataProvider provider = ModulesDatabaseCollection.Connect (kind);
+            if (provider == null) return;
+            try {
+                byte [] png = new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 20, 10).SaveToBuffer ("png");
+                new Warehouse.Business.Entities.CustomConfig { Category = "Kiosk", Profile = "p", Key = "Central", Format = "png", Data = png, WorkstationId = 3 }.CommitChanges ();
+                using (var dialog = new Warehouse.Widgets.Dialogs.ImageCustomization ("Kiosk", "p", "Central", Warehouse.Widgets.CustomizableImageState.Custom, 3, () => null, folder => { }, true, true)) {
+                    var all = new List<Widget> ();
+                    void Walk (Widget w) { all.Add (w); if (w is Container c) foreach (Widget child in c.Children) Walk (child); }
+                    Walk (dialog.DialogControl);
+                    Widget Named (string name) => all.Single (w => w.Name == name);
+                    Assert.True (((RadioButton) Named ("rbnCustom")).Active);
+                    Assert.IsType<Warehouse.Widgets.ImageButtonWidget> (((Bin) Named ("algImage")).Child);
+                    Assert.False (Named ("tblSlideShow").Visible);
+                    Assert.Equal (3, Warehouse.Business.Entities.CustomConfig.Get ("Kiosk", "p", "Central").Single ().WorkstationId);
+
+                    ((Button) Named ("btnRemoveCustom")).Click ();
+                    Assert.IsType<Warehouse.Widgets.ImageButtonEmptyWidget> (((Bin) Named ("algImage")).Child);
+                    Assert.Single (Warehouse.Business.Entities.CustomConfig.Get ("Kiosk", "p", "Central"));
+
+                    ResponseType response = ResponseType.None;
+                    dialog.DialogControl.Response += (o, args) => response = args.ResponseId;
+                    ((Button) Named ("btnOK")).Click ();
+                    Assert.Equal (ResponseType.Ok, response);
+                    Assert.Empty (Warehouse.Business.Entities.CustomConfig.Get ("Kiosk", "p", "Central"));
+                }
+                // a custom choice with no image falls back to the default one on save
+                using (var dialog = new Warehouse.Widgets.Dialogs.ImageCustomization ("Kiosk", "p", "Central", Warehouse.Widgets.CustomizableImageState.Custom, 3, () => null, folder => { })) {
+                    var ok = (Button) ((Container) dialog.DialogControl.ActionArea).Children.Single (w => w.Name == "btnOK");
+                    ok.Click ();
+                    Assert.Equal (Warehouse.Widgets.CustomizableImageState.Default, dialog.ImageState);
+                }
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+    }
+}

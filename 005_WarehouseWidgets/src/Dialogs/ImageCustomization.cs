@@ -150,6 +150,62 @@ namespace Warehouse.Widgets.Dialogs
             get { return (SlideShowEffect)cboSlideShowEffect.GetSelectedValue(); }
         }
 
+        /// <summary>
+        /// Loads the layout and the stored images: the one with no sub-key is the custom image, the
+        /// ones whose sub-key is a slot number are the slides.
+        /// </summary>
+        protected override void InitializeForm()
+        {
+            this.LoadLocalGlade("ImageCustomization");
+            base.InitializeForm();
+
+            _algCustomImages = new[] { algSlide1, algSlide2, algSlide3, algSlide4, algSlide5, algSlide6, algSlide7, algSlide8, algSlide9 };
+            _btnCustomRemove = new[] { btnSlide1, btnSlide2, btnSlide3, btnSlide4, btnSlide5, btnSlide6, btnSlide7, btnSlide8, btnSlide9 };
+            for (int i = 0; i < _btnCustomRemove.Length; i++)
+            {
+                var position = i;
+                _btnCustomRemove[i].Clicked += (o, args) => RemoveSlide(position);
+            }
+
+            List<CustomConfig> stored = CustomConfig.Get(_category, _profile, _key);
+            _itemImage = stored.FirstOrDefault(c => c.SubKey == string.Empty);
+            _customImages = Enumerable.Range(0, _algCustomImages.Length)
+                .Select(i => stored.FirstOrDefault(c => c.SubKey == i.ToString())).ToList();
+
+            cboSlideShowSpeed.Load(new[] { 3000, 5000, 10000, 15000, 30000 }.Union(new[] { _slideShowSpeed }).OrderBy(ms => ms)
+                .Select(ms => new KeyValuePair<int, string>(ms, string.Format(Translator.GetString("{0} seconds"), ms / 1000d))).ToList(),
+                "Key", "Value", _slideShowSpeed);
+            cboSlideShowEffect.Load(new[] {
+                new KeyValuePair<SlideShowEffect, string>(SlideShowEffect.None, Translator.GetString("None")),
+                new KeyValuePair<SlideShowEffect, string>(SlideShowEffect.CrossFade, Translator.GetString("Cross fade")),
+                new KeyValuePair<SlideShowEffect, string>(SlideShowEffect.FadeOutFadeIn, Translator.GetString("Fade out, fade in"))
+            }, "Key", "Value", _slideShowEffect);
+
+            rbnDefault.Visible = _allowDefault;
+            rbnSlideShow.Visible = _allowSlideShow;
+            switch (_imageState)
+            {
+                case CustomizableImageState.None:
+                    rbnNone.Active = true;
+                    break;
+                case CustomizableImageState.Default:
+                    rbnDefault.Active = true;
+                    break;
+                case CustomizableImageState.SlideShow:
+                    rbnSlideShow.Active = true;
+                    break;
+                default:
+                    rbnCustom.Active = true;
+                    break;
+            }
+
+            AddCustomImage();
+            RenderSlides();
+            ManagementButtons(null, EventArgs.Empty);
+            ManagementSlideShow(null, EventArgs.Empty);
+            InitializeFormStrings();
+        }
+
         protected override void InitializeFormStrings()
         {
             base.InitializeFormStrings();
