@@ -616,6 +616,45 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void DataGridColumnsFormatForViewAndEdit_AndTreatUnreadableValuesAsZeroOrEqual ()
+        {
+            var price = new DataGridColumnFloat (0, "Price") { FreezeFractionLength = true };
+            Assert.Equal (1234.5.ToString ("N2"), price.CellToString (1234.5));
+            Assert.Equal ("0", price.CellToString ("abc"));
+            Assert.Equal (0, price.CellToObject (string.Empty));
+            Assert.Equal (-1, price.Compare ("2", "10"));
+            Assert.Equal (0, price.Compare ("x", "10"));
+            var text = new DataGridColumnText (0, "Name");
+            Assert.True (text.Compare ("apple", "pear") < 0);
+
+            var date = new DataGridColumnDate (0, "Date") { ViewModeFormat = "dd.MM.yyyy", EditModeFormat = "yyyy-MM-dd" };
+            Assert.Equal ("03.02.2026", date.CellToString (new DateTime (2026, 2, 3)));
+            Assert.Equal ("??/??/????", date.CellToString ("no date"));
+            Assert.Equal (new DateTime (2026, 2, 3), date.CellToObject ("2026-02-03"));
+            Assert.Equal (1, date.Compare ("03.02.2026", "02.02.2026"));
+            Assert.Equal (0, date.Compare ("not a date", "02.02.2026"));
+        }
+
+        [Fact]
+        public void EntityBaseKeepsItsColourInItsXml_MarksOnlyARealChangeDirty_AndItsCloneIsEqualUntilChanged ()
+        {
+            var settings = new TileSettings { Color = new Warehouse.Business.ColorSetting (1, 2, 3) };
+            var stored = TileSettings.FromXml (settings.ToXml ());
+            Assert.False (stored.IsDirty);
+            stored.Color = new Warehouse.Business.ColorSetting (1, 2, 3);
+            stored.X = null;
+            Assert.False (stored.IsDirty);
+            stored.Color = new Warehouse.Business.ColorSetting (1, 2, 4);
+            Assert.True (stored.IsDirty);
+
+            var copy = (TileSettings) stored.Clone ();
+            Assert.True (stored.Equals (stored, copy));
+            copy.Color = null;
+            Assert.False (stored.Equals (stored, copy));
+            Assert.Equal (4, stored.Color.Value.Blue);
+        }
+
+        [Fact]
         public void DataGridMovesItsCursorOverColumnsAndRows_AndMapsSortedRowsToTheSource ()
         {
             var rows = new System.ComponentModel.BindingList<PriceRow> {

@@ -179,6 +179,8 @@ namespace Warehouse.Business.Entities
 				return Enum.Parse (plain, text);
 			if (plain == typeof (DateTime))
 				return DateTime.Parse (text, CultureInfo.InvariantCulture);
+			if (plain == typeof (ColorSetting))
+				return ColorSetting.Parse (text);
 			return Convert.ChangeType (text, plain, CultureInfo.InvariantCulture);
 		}
 	}
