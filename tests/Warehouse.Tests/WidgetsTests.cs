@@ -609,6 +609,38 @@ namespace Warehouse.Tests
             window.Destroy ();
         }
 
+        private class NumbersLayout : Warehouse.Widgets.CustomDraw.LayoutBase
+        {
+            public readonly Warehouse.Widgets.CustomDraw.OrderGridView Grid;
+
+            public NumbersLayout () : base (false)
+            {
+                Grid = new Warehouse.Widgets.CustomDraw.OrderGridView (this, 12);
+            }
+
+            protected override void OnDraw (Warehouse.Widgets.CustomDraw.CustomDrawContext context)
+            {
+                Grid.Allocation = Allocation.GetRectangleD ();
+                Grid.OnDraw (context);
+            }
+        }
+
+        [Fact]
+        public void OrderGridViewShowsTheOrderNumbers_AndATapActivatesTheTappedOne ()
+        {
+            var layout = new NumbersLayout ();
+            layout.Grid.LoadNumbers (new long [] { 101, 102, 103 });
+            Window window = ShowLayout (layout);
+            Assert.Equal (new long [] { 101, 102, 103 }, layout.Grid.Items.Select (i => i.OrderNumber));
+
+            int activated = 0;
+            layout.Grid.RowActivated += (s, e) => activated++;
+            Click (layout, layout.Grid.Items [1].Allocation);
+            Assert.Equal (1, activated);
+            Assert.Equal (102, layout.Grid.FocusedItem.OrderNumber);
+            window.Destroy ();
+        }
+
         public class PriceRow
         {
             public string Name { get; set; }

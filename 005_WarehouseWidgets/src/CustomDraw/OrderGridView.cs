@@ -192,9 +192,8 @@ namespace Warehouse.Widgets.CustomDraw {
 					}
 
 					if (isRequestScroll) {
-						// This treats itemSelected as a row index, and the press handler computes
-						// the same value from the pointer Y.
-						var itemTop = (itemMinSize.Height + 4) * itemSelected;
+						// itemSelected is an item index; its row is the index over the column count.
+						var itemTop = (itemMinSize.Height + 4) * (itemSelected / Math.Max(1, Math.Min(itemColumns, items.Count)));
 						if (itemTop < offsetY) { offsetY = itemTop; }
 						var itemBottom = itemTop + itemMinSize.Height;
 						if (itemBottom > offsetY + alloc.Height) { offsetY = (int)(itemBottom - alloc.Height); }
@@ -314,9 +313,12 @@ namespace Warehouse.Widgets.CustomDraw {
 			yJustified = false;
 
 			if (itemMinSize != SizeI.Empty) {
-				// Converts the press Y into a row index using the current scroll and the 4 px
-				// margin and gap.
-				itemSelected = (int)((args.Event.Y - this.Allocation.Y + offsetY - 4) / (itemMinSize.Height + 4));
+				// Converts the press into an item index: the row from Y, using the current scroll
+				// and the 4 px margin and gap, and the column from X over the drawn column width.
+				var cols = Math.Max(1, Math.Min(itemColumns, items?.Count ?? 0));
+				var row = (int)((args.Event.Y - this.Allocation.Y + offsetY - 4) / (itemMinSize.Height + 4));
+				var column = Math.Min(cols - 1, (int)((args.Event.X - this.Allocation.X - 4) / ((this.Allocation.Width - 4) / cols)));
+				itemSelected = row * cols + column;
 			}
 
 			// while the user holds ther buttons of the mouse down,
