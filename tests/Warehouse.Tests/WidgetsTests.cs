@@ -764,6 +764,64 @@ namespace Warehouse.Tests
             }
         }
 
+        private class TileButton : Warehouse.Widgets.ButtonEntity<TileSettings>
+        {
+            public TileButton () : base (new TileSettings ())
+            {
+            }
+
+            public override void SetEntityImage (Image img)
+            {
+            }
+
+            public override void SetActionImage (Image img)
+            {
+            }
+        }
+
+        private static void Send (Widget widget, Gdk.EventType type, double x, double y)
+        {
+            Gdk.Event evnt = Gdk.EventHelper.New (type);
+            // button and motion events alike: window follows type, x and y follow send_event and time
+            System.Runtime.InteropServices.Marshal.WriteIntPtr (evnt.Handle, System.IntPtr.Size, widget.GdkWindow.Handle);
+            System.Runtime.InteropServices.Marshal.WriteInt64 (evnt.Handle, 2 * System.IntPtr.Size + 8, System.BitConverter.DoubleToInt64Bits (x));
+            System.Runtime.InteropServices.Marshal.WriteInt64 (evnt.Handle, 2 * System.IntPtr.Size + 16, System.BitConverter.DoubleToInt64Bits (y));
+            widget.ProcessEvent (evnt);
+            RunPending ();
+        }
+
+        [Fact]
+        public void GridLayoutMovesAButtonDraggedToAnotherCell_AndATapInMoveModeStillClicksIt ()
+        {
+            var grid = new Warehouse.Widgets.GridLayout<TileButton, TileSettings> (new TileSettings (), 2, 3);
+            var tile = new TileButton ();
+            grid.AddEntity (tile, 0, 0);
+            int clicks = 0;
+            tile.Clicked += (s, e) => clicks++;
+            Window window = ShowLayout (grid);
+            grid.SetEntityDragMode (Warehouse.Widgets.DragMode.Move);
+
+            // pressed in the tile, dragged over the cell of column 2, row 1 and released there
+            Send (tile, Gdk.EventType.ButtonPress, 5, 5);
+            Gdk.Rectangle target = ((Widget) grid.GetEntityAt (2, 1)).Allocation;
+            Send (grid, Gdk.EventType.MotionNotify, target.X + 5 - tile.Allocation.X, target.Y + 5 - tile.Allocation.Y);
+            Send (tile, Gdk.EventType.ButtonRelease, 40, 40);
+            Assert.Same (tile, grid.GetEntityAt (2, 1));
+            Assert.IsType<Warehouse.Widgets.BlankEntity<TileSettings>> (grid.GetEntityAt (0, 0));
+            Assert.True (grid.IsDirty);
+            Assert.Equal (0, clicks);
+
+            Send (tile, Gdk.EventType.ButtonPress, 5, 5);
+            Send (tile, Gdk.EventType.ButtonRelease, 5, 5);
+            // an activated button shows itself pressed for a moment before it clicks
+            for (int i = 0; i < 40 && clicks == 0; i++) {
+                System.Threading.Thread.Sleep (25);
+                RunPending ();
+            }
+            Assert.Equal (1, clicks);
+            window.Destroy ();
+        }
+
         [Fact]
         public void CustomDrawGridLayoutKeepsEveryCellCoveredWhileAButtonIsAddedMovedResizedAndRemoved ()
         {
