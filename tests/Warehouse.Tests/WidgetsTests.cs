@@ -564,6 +564,35 @@ namespace Warehouse.Tests
             window.Destroy ();
         }
 
+        [Fact]
+        public void PanelMoveRepeatsTheDirectionOfAHeldArrow_AndStopsOnRelease ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var panel = new Warehouse.Widgets.CustomDraw.CustomDrawPanelMove (layout, true, true);
+            int right = 0, left = 0;
+            panel.Right += (s, e) => right++;
+            panel.Left += (s, e) => left++;
+            Window window = ShowLayout (layout);
+            Warehouse.Business.Geometry.RectangleD arrow = panel.Drawables [1].Allocation;
+
+            Send (layout, Gdk.EventType.ButtonPress, arrow.X + arrow.Width / 2, arrow.Y + arrow.Height / 2);
+            Assert.Equal (1, right);
+            for (int i = 0; i < 32; i++) {
+                System.Threading.Thread.Sleep (25);
+                RunPending ();
+            }
+            Send (layout, Gdk.EventType.ButtonRelease, arrow.X + arrow.Width / 2, arrow.Y + arrow.Height / 2);
+            int held = right;
+            Assert.True (held > 2, held.ToString ());
+            for (int i = 0; i < 8; i++) {
+                System.Threading.Thread.Sleep (25);
+                RunPending ();
+            }
+            Assert.Equal (held, right);
+            Assert.Equal (0, left);
+            window.Destroy ();
+        }
+
         private class OrderLayout : Warehouse.Widgets.CustomDraw.LayoutBase
         {
             public readonly Warehouse.Widgets.CustomDraw.OrderListView List;
