@@ -902,6 +902,28 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void TextEntryTypesCharacterKeysButNotShortcuts_BackSpaceDropsOne_AndEscapeClears ()
+        {
+            var entry = new Warehouse.Widgets.CustomDraw.TextEntry (new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false));
+            void Type (Gdk.Key key, Gdk.ModifierType state = 0)
+            {
+                Gdk.EventKey evnt = MakeKey (key);
+                // GdkEventKey: state comes before keyval
+                System.Runtime.InteropServices.Marshal.WriteInt32 (evnt.Handle, 2 * System.IntPtr.Size + 8, (int) state);
+                entry.OnKeyPressEvent (entry, new KeyPressEventArgs { Args = new object [] { evnt } });
+            }
+
+            foreach (Gdk.Key key in new [] { Gdk.Key.a, Gdk.Key.Key_1, Gdk.Key.Left, Gdk.Key.b })
+                Type (key);
+            Type (Gdk.Key.c, KeyShortcuts.ControlModifier);
+            Assert.Equal ("a1b", entry.Text);
+            Type (Gdk.Key.BackSpace);
+            Assert.Equal ("a1", entry.Text);
+            Type (Gdk.Key.Escape);
+            Assert.Equal (string.Empty, entry.Text);
+        }
+
+        [Fact]
         public void TextEntryAutoCompleteFiltersAsTheEntryIsTyped_AndReturnPicksTheSelectedSuggestion ()
         {
             var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
