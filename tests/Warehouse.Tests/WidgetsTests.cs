@@ -593,6 +593,34 @@ namespace Warehouse.Tests
             window.Destroy ();
         }
 
+        private static void Wait (int milliseconds)
+        {
+            for (DateTime end = DateTime.Now.AddMilliseconds (milliseconds); DateTime.Now < end; System.Threading.Thread.Sleep (20))
+                RunPending ();
+        }
+
+        [Fact]
+        public void PinpadCancelsItselfWhenLeftIdle_AndEveryKeyRestartsTheCountdown ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var entry = new Warehouse.Widgets.CustomDraw.TextEntry (layout) { OpenVirtualKeyboardOnClick = false };
+            var pinpad = new Warehouse.Widgets.CustomDraw.Pinpad (layout, "OK", "Cancel", 2) { Entry = entry };
+            int cancel = 0;
+            pinpad.NegativePressed += (s, e) => cancel++;
+            Window window = ShowLayout (layout);
+            pinpad.RestartAutoClose ();
+
+            Wait (1300);
+            Assert.Equal ("Cancel (1)", pinpad.NegativeButton.Text);
+            Click (layout, pinpad.Drawables.OfType<Warehouse.Widgets.CustomDraw.CustomDrawButton> ().Single (b => b.Text == "7").Allocation);
+            Assert.Equal ("Cancel", pinpad.NegativeButton.Text);
+            Wait (1300);
+            Assert.Equal (0, cancel);
+            Wait (1500);
+            Assert.Equal (1, cancel);
+            window.Destroy ();
+        }
+
         private class OrderLayout : Warehouse.Widgets.CustomDraw.LayoutBase
         {
             public readonly Warehouse.Widgets.CustomDraw.OrderListView List;
