@@ -997,7 +997,7 @@ namespace Warehouse.Tests
         }
 
         [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
-        public void ImageCustomizationShowsTheStoredImage_DeletesARemovedOneOnlyOnSave_AndACustomChoiceWithoutImageFallsBackToDefault (string kind)
+        public void ImageCustomizationShowsTheStoredImage_DeletesARemovedOneOnlyOnSave_ThenFallsBackToDefault (string kind)
         {
             Warehouse.Data.DataProvider provider = ModulesDatabaseCollection.Connect (kind);
             if (provider == null) return;
@@ -1023,11 +1023,7 @@ namespace Warehouse.Tests
                     ((Button) Named ("btnOK")).Click ();
                     Assert.Equal (ResponseType.Ok, response);
                     Assert.Empty (Warehouse.Business.Entities.CustomConfig.Get ("Kiosk", "p", "Central"));
-                }
-                // a custom choice with no image falls back to the default one on save
-                using (var dialog = new Warehouse.Widgets.Dialogs.ImageCustomization ("Kiosk", "p", "Central", Warehouse.Widgets.CustomizableImageState.Custom, 3, () => null, folder => { })) {
-                    var ok = (Button) ((Container) dialog.DialogControl.ActionArea).Children.Single (w => w.Name == "btnOK");
-                    ok.Click ();
+                    // a custom choice left without image falls back to the default one
                     Assert.Equal (Warehouse.Widgets.CustomizableImageState.Default, dialog.ImageState);
                 }
             } finally {

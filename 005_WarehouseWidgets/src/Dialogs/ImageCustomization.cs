@@ -461,6 +461,9 @@ namespace Warehouse.Widgets.Dialogs
             foreach (var imageId in _imagesIdToDelete)
             {
                 CustomConfig.Delete(imageId);
+                // A deleted custom image leaves no image, so the fallback below applies.
+                if (_itemImage?.Id == imageId)
+                    _itemImage = null;
             }
 
             _imagesIdToDelete.Clear();
