@@ -705,6 +705,33 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void DataGridWritesAnEditedCellBackIntoItsSourceRow ()
+        {
+            var table = new System.Data.DataTable ();
+            table.Columns.Add ("Name", typeof (string));
+            table.Columns.Add ("Price", typeof (double));
+            table.Rows.Add ("pear", 1234.5);
+            table.Rows.Add ("fig", 2.0);
+            var grid = new DataGrid { DataSource = table };
+            grid.DataBind (new DataGridColumn [] { new DataGridColumnText ("Name", "Fruit"), new DataGridColumnFloat ("Price", "Price") { FreezeFractionLength = true } });
+            var window = new Window ("grid") { grid };
+            window.ShowAll ();
+            RunPending ();
+
+            grid.SetCursor (1, 1, true);
+            RunPending ();
+            var treeView = (TreeView) ((ScrolledWindow) grid.Children [0]).Child;
+            var editor = (Entry) treeView.Children [0];
+            Assert.Equal ("2", editor.Text);
+            editor.Text = "7.25";
+            editor.Activate ();
+            RunPending ();
+            Assert.Equal (7.25, table.Rows [1] ["Price"]);
+            Assert.Equal (7.25.ToString ("N2"), grid.ToDataTable ().Rows [1] [1]);
+            window.Destroy ();
+        }
+
+        [Fact]
         public void DataGridColumnsFormatForViewAndEdit_AndTreatUnreadableValuesAsZeroOrEqual ()
         {
             var price = new DataGridColumnFloat (0, "Price") { FreezeFractionLength = true };
