@@ -621,6 +621,25 @@ namespace Warehouse.Tests
             window.Destroy ();
         }
 
+        [Fact]
+        public void ToggleButtonFlipsOnEachClick_AndWithoutAllowToggleOnlyReportsTheClick ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var toggle = new Warehouse.Widgets.CustomDraw.CustomDrawToggleButton (layout, "Bold");
+            var states = new List<bool> ();
+            toggle.Toggled += (s, e) => states.Add (toggle.Active);
+            Window window = ShowLayout (layout);
+
+            Click (layout, toggle.Allocation);
+            Click (layout, toggle.Allocation);
+            Assert.Equal (new [] { true, false }, states);
+            toggle.AllowToggle = false;
+            Click (layout, toggle.Allocation);
+            Assert.Equal (new [] { true, false, true }, states);
+            Assert.False (toggle.Active);
+            window.Destroy ();
+        }
+
         private class OrderLayout : Warehouse.Widgets.CustomDraw.LayoutBase
         {
             public readonly Warehouse.Widgets.CustomDraw.OrderListView List;
