@@ -640,6 +640,25 @@ namespace Warehouse.Tests
             window.Destroy ();
         }
 
+        [Fact]
+        public void RoundedErrorIsDismissedByATapOnceDrawn_AndHidesItselfAfterItsDelay ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var error = new Warehouse.Widgets.CustomDraw.RoundedError (layout, 1) { Text = "Unknown card" };
+            Window window = ShowLayout (layout);
+            error.Visible = true;
+            RunPending ();
+            Click (layout, error.Allocation);
+            Assert.False (error.Visible);
+
+            error.Visible = true;
+            RunPending ();
+            Assert.True (error.Visible);
+            Wait (1400);
+            Assert.False (error.Visible);
+            window.Destroy ();
+        }
+
         private class OrderLayout : Warehouse.Widgets.CustomDraw.LayoutBase
         {
             public readonly Warehouse.Widgets.CustomDraw.OrderListView List;
