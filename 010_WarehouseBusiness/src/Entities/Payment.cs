@@ -14,12 +14,12 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// Money owed or paid for an operation, of one payment type (cash, card, bank ...).
 	/// </summary>
-	public class Payment : IIdentifiableEntity
+	public partial class Payment : IIdentifiableEntity
 	{
 		private static readonly EntityTable<Payment> table = new EntityTable<Payment> ("payments",
 			"Acct=OperationId", "OperType=OperationType", "PartnerID=PartnerId", "ObjectID=LocationId", "Qtty=Quantity",
 			"Mode", "Sign", "Date", "EndDate", "UserID=UserId", "Type=TypeId", "TransactionNumber",
-			"CurrencyID=CurrencyId", "CurrencyRate");
+			"CurrencyID=CurrencyId", "CurrencyRate", "UserRealTime=TimeStamp");
 
 		public long Id { get; set; } = -1;
 		public long OperationId { get; set; } = -1;

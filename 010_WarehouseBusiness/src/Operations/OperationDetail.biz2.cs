@@ -1,4 +1,5 @@
 using Warehouse.Business.Entities;
+using Warehouse.Data;
 
 namespace Warehouse.Business.Operations
 {
@@ -122,6 +123,31 @@ namespace Warehouse.Business.Operations
 		{
 			PriceOutEvaluate ();
 			TotalEvaluate ();
+		}
+
+		public double PriceOutPlusVAT => PriceOut + VATOut;
+
+		/// <summary>The promotion that priced the line, or 0.</summary>
+		public int PromotionForDetailHashCode { get; set; }
+
+		/// <summary>A copy of the line that is not saved yet.</summary>
+		public OperationDetail Clone ()
+		{
+			var copy = (OperationDetail) MemberwiseClone ();
+			copy.Id = -1;
+			copy.OperationDetailIdent = Guid.NewGuid ();
+			return copy;
+		}
+
+		/// <summary>A line still at its item's price in the old price group takes the item's price in the new one.</summary>
+		public void UpdatePrices (PriceGroup oldGroup, PriceGroup newGroup)
+		{
+			Item item = Item;
+			if (item == null || !OriginalPriceOut.IsEqualTo (item.GetPriceGroupPrice (oldGroup)))
+				return;
+
+			PriceOut = item.GetPriceGroupPrice (newGroup);
+			PriceEvaluate ();
 		}
 	}
 }

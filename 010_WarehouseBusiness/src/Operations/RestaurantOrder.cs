@@ -10,7 +10,7 @@ namespace Warehouse.Business.Operations
 	/// A table's order, open until it is paid: it is kept with its lines but moves no stock,
 	/// which leaves with the sale the order becomes.
 	/// </summary>
-	public class RestaurantOrder : Operation<RestaurantOrderDetail>
+	public partial class RestaurantOrder : Operation<RestaurantOrderDetail>
 	{
 		public RestaurantOrder ()
 		{

@@ -11,7 +11,7 @@ namespace Warehouse.Business.Restaurant
         /// Собирает заметку «модификаторы|заметка|причина возврата»; запятые внутри модификаторов
         /// заменяются пробелом, результат обрезается до <see cref="MaxLength"/>.
         /// </summary>
-        public static string Compose(IEnumerable<string> modifiers, string note, string changeNote)
+        public static string Compose(IEnumerable<string> modifiers, string note, string changeNote = null)
         {
             List<string> parts = (modifiers ?? Enumerable.Empty<string>())
                 .Select(m => Clean(m, MaxLength).Replace(",", " ")).Select(m => m.Trim())

@@ -286,7 +286,7 @@ namespace Warehouse.Business.Resv
 				Payment payment = new Payment {
 					PartnerId = booking.PartnerId,
 					Quantity = amount,
-					TypeId = paymentTypeId,
+					TypeId = (int)paymentTypeId,
 					Sign = +1,
 					Date = DateTime.Now,
 					LocationId = locationId,
@@ -549,16 +549,16 @@ namespace Warehouse.Business.Resv
 					UserId = userId,
 					Sign = +1,
 					Quantity = amount,
-					OperationType = (int)OperationType.SaleTip,
+					OperationType = OperationType.SaleTip,
 					TransactionNumber = booking.SaleId?.ToString() ?? booking.Code
 				};
 				// Saved first as due, then the same object is saved again as paid; resetting Id to
-				// 0 makes the second save a new row instead of overwriting the due one.
-				payment.CommitChanges(false);
+				// -1 makes the second save a new row instead of overwriting the due one.
+				payment.CommitChanges();
 
 				payment.Mode = PaymentMode.Paid;
-				payment.Id = 0;
-				payment.CommitChanges(false);
+				payment.Id = -1;
+				payment.CommitChanges();
 
 				new CashBookEntry {
 					Amount = amount,

@@ -746,7 +746,7 @@ public static class WaiterService
         {
             view = new RestaurantOrder();
             view.Populate(live);
-            view.Details.AddRange(live.GetCombinedDetails(combine: false, includeZeroQuantity: false, ignoreSign: true));
+            foreach (var detail in live.GetCombinedDetails(combine: false, includeZeroQuantity: false, ignoreSign: true)) view.Details.Add(detail);
             view.Id = live.Id;
         }
 

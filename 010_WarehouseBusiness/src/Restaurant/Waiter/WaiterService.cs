@@ -1,5 +1,6 @@
 using System.Text.Json.Serialization;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
 using Warehouse.Business.Restaurant;
 using Warehouse.Data;
 

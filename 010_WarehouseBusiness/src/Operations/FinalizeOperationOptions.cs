@@ -1,0 +1,26 @@
+namespace Warehouse.Business.Operations
+{
+	/// <summary>What the devices are to do with a finished operation.</summary>
+	public enum FinalizeAction
+	{
+		PrintKitchen,
+		PrintCustomerOrder
+	}
+
+	/// <summary>
+	/// An operation handed to the devices to be finished: the sale and, for a restaurant order,
+	/// what of it goes to the kitchen, with the titles of the printouts.
+	/// </summary>
+	public class FinalizeOperationOptions
+	{
+		public FinalizeAction Action { get; set; }
+		public Sale Sale { get; set; }
+		/// <summary>Only what changed in the order since it was last sent.</summary>
+		public Sale DeltaSale { get; set; }
+		public RestaurantOrder RestaurantOrder { get; set; }
+		public Sale KitchenSale { get; set; }
+		public Sale KitchenDeltaSale { get; set; }
+		public string KitchenTitle { get; set; }
+		public string CustomerOrderTitle { get; set; }
+	}
+}

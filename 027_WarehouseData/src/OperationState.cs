@@ -1,0 +1,8 @@
+namespace Warehouse.Data;
+
+/// <summary>The state an operation is numbered in.</summary>
+public enum OperationState
+{
+    /// <summary>A saved operation, numbered in the common sequence.</summary>
+    Default
+}
