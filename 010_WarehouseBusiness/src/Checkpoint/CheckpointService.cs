@@ -118,7 +118,7 @@ public static class CheckpointService
         // One row per sale, its total taken after the discounts.
         string sql = @"
                 SELECT op.Acct AS Acct, op.ObjectID AS LocationId, MAX(op.PartnerID) AS PartnerId, MAX(op.UserID) AS UserId,
-                       MAX(op.UserRealTime) AS At, MAX(op.Date) AS Dt, COUNT(*) AS Lines,
+                       MAX(op.UserRealTime) AS At, MAX(op.Date) AS Dt, COUNT(*) AS `Lines`,
                        SUM(op.Qtty * (op.PriceOut + @addVat * op.VATOut) * (1 - COALESCE(op.Discount, 0) / 100.0)) AS Total
                   FROM operations op
                  WHERE op.OperType = 2 AND op.Acct > 0 AND op.Qtty <> 0";

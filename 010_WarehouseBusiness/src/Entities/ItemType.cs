@@ -8,6 +8,6 @@ namespace Warehouse.Business.Entities
 	{
 		None = 0,
 		/// <summary>A service: it is sold but never kept in stock.</summary>
-		Service = 1
+		Service = 8
 	}
 }

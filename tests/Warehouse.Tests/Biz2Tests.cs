@@ -1,0 +1,129 @@
+using System;
+using System.Linq;
+using Warehouse.Business;
+using Warehouse.Business.Checkpoint;
+using Warehouse.Business.Display;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using Warehouse.Business.Restaurant.Combo;
+using Warehouse.Business.Restaurant.Guest;
+using Warehouse.Business.Resv;
+using Warehouse.Data;
+using Xunit;
+
+/// <summary>The device, guest and reservation services on each provider.</summary>
+[Collection("ModulesDatabase")]
+public class Biz2Tests
+{
+    private static void Run(string kind, Action<DataProvider> test)
+    {
+        DataProvider provider = ModulesDatabaseCollection.Connect(kind);
+        if (provider == null) return;
+        BusinessDomain.AppConfiguration ??= new ConfigurationProvider();
+        Item.Cache.Clear();
+        Partner.Cache.Clear();
+        User.Cache.Clear();
+        Location.Cache.Clear();
+        try {
+            test(provider);
+        } finally {
+            ComboDefinition.Cache.Clear();
+            ModulesDatabaseCollection.Drop(provider);
+        }
+    }
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void ComboLineCarriesItsChoicesAndFollowsItsQuantity(string kind) => Run(kind, provider => {
+        Item menu = new Item { Name = "Menu", RetailPrice = 10 }.CommitChanges();
+        Item cola = new Item { Name = "Cola", RetailPrice = 3 }.CommitChanges();
+        var combo = new ComboDefinition { ItemId = menu.Id };
+        var drinks = new ComboGroup { Name = "Drink", MinSelect = 1, MaxSelect = 1 };
+        drinks.Options.Add(new ComboOption { ItemId = cola.Id, IsDefault = true, Quantity = 1, PriceMode = ComboPriceMode.Surcharge, Surcharge = 0.5 });
+        combo.Groups.Add(drinks);
+        combo.Save();
+        combo = ComboDefinition.Load(menu.Id);
+
+        var sale = new Sale();
+        SaleDetail parent = ComboService.Build(sale, menu, combo, ComboSelection.FromOptionIds(menu.Id, new[] { combo.Groups[0].Options[0].Id }),
+            PriceGroup.RetailPrice, 1, -2, "no ice");
+        SaleDetail child = Assert.Single(ComboService.Children(sale.Details, parent));
+        Assert.Equal(2, parent.Quantity);
+        Assert.Equal(10, parent.PriceOut);
+        Assert.Equal("Cola", child.ItemName);
+        Assert.Equal(0.5, child.PriceOut);
+        Assert.Same(parent, ComboService.ParentOf(sale.Details, child));
+
+        ComboService.SetParentQuantity(sale, parent, 3);
+        Assert.Equal(3, child.Quantity);
+
+        ComboService.Remove(sale, parent);
+        Assert.Empty(sale.Details);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void OnlineCustomerIsMadeOnceAndFoundAgainByPhone(string kind) => Run(kind, provider => {
+        new Partner { Name = "Default", Telephone = "5351234567" }.CommitChanges();
+        var customer = new OnlineOrderCustomer { Name = "Ana", Phone = "+53 5 123-4567", Address = "Calle 5" };
+        Partner made = OnlineCustomers.FindOrCreate(customer, false);
+        Partner stored = Partner.GetById(made.Id);
+        Assert.Equal("Ana", stored.Name2);
+        Assert.Equal(stored.Address, stored.Address2);
+        Assert.Equal("SelveTor", stored.Note);
+
+        Partner again = OnlineCustomers.FindOrCreate(new OnlineOrderCustomer { Name = "Ana M.", Phone = "5351234567", Email = "ana@example.com" }, false);
+        Assert.Equal(made.Id, again.Id);
+        Assert.Equal("ana@example.com", Partner.GetById(made.Id).Email);
+        Assert.Equal(ItemType.Service, OnlineCustomers.DeliveryItem().Type);
+        Assert.Equal(OnlineCustomers.DeliveryItem().Id, Item.GetByCode(OnlineCustomers.DeliveryItemCode, false).Id);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void MemberCardTakesTheNextNumberNoCardHolds(string kind) => Run(kind, provider => {
+        new Partner { Name = "Old", CardNumber = "gym0007" }.CommitChanges();
+        Partner member = new Partner { Name = "New" }.CommitChanges();
+
+        string number = GymMemberCards.EnsureCardNumber(member.Id, "GYM");
+        Assert.Equal("GYM", number.Substring(0, 3));
+        Assert.NotEqual("GYM0007", number.ToUpperInvariant());
+        Assert.Equal(member.Id, Partner.GetByCard(number.ToLowerInvariant()).Id);
+        Assert.Equal(number, GymMemberCards.EnsureCardNumber(member.Id, "OTHER"));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void SaleLeavesThroughTheCheckpointOnce(string kind) => Run(kind, provider => {
+        User guard = new User { Name = "Guard" }.CommitChanges();
+        Item soap = new Item { Name = "Soap", RetailPrice = 4 }.CommitChanges();
+        var sale = new Sale { LocationId = 1, PartnerId = 1, UserId = guard.Id };
+        SaleDetail line = sale.AddNewDetail();
+        line.ItemEvaluate(soap, PriceGroup.RetailPrice);
+        line.Quantity = 2;
+        sale.Commit();
+
+        CheckpointDocument marked = CheckpointService.Mark(guard.Id, new CheckpointMarkRequest { Acct = sale.Id, Status = "exited", Note = "ok" });
+        Assert.Equal("exited", marked.Status);
+        Assert.Equal("Guard", marked.MarkedBy);
+        Assert.Equal(8, CheckpointService.Detail(guard.Id, 0, sale.Id).Document.Total);
+        Assert.Throws<CheckpointException>(() => CheckpointService.Mark(guard.Id, new CheckpointMarkRequest { Acct = sale.Id, Status = "exited" }));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void CustomerScreenShowsTheLinesAndTheirDiscount(string kind) => Run(kind, provider => {
+        Item pack = new Item { Name = "Water", Name2 = "Agua", RetailPrice = 10 }.CommitChanges();
+        var sale = new Sale();
+        SaleDetail line = sale.AddNewDetail();
+        line.ItemEvaluate(pack, PriceGroup.RetailPrice);
+        line.Quantity = 3;
+        line.Discount = 20;
+        line.PriceOutEvaluate();
+        line.TotalEvaluate();
+
+        CustomerScreen.Activate();
+        CustomerScreen.ShowOperation(sale);
+        CustomerScreenState state = CustomerScreen.Current;
+        CustomerScreen.Deactivate();
+        Assert.Equal("Agua", Assert.Single(state.Lines).Name);
+        Assert.Equal(30, state.Subtotal);
+        Assert.Equal(6, state.Discount);
+        Assert.Equal(24, state.Total);
+    });
+}
