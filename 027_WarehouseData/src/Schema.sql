@@ -58,6 +58,7 @@ CREATE TABLE partners (
   GroupID BIGINT NOT NULL DEFAULT 1,
   Deleted INT NOT NULL DEFAULT 0,
   Guid VARCHAR(64) NULL,
+  LeadTimeDays INT NOT NULL DEFAULT 0,
   Company2 VARCHAR(255) NOT NULL DEFAULT '',
   Address2 VARCHAR(255) NOT NULL DEFAULT '',
   Note TEXT NULL,
@@ -134,7 +135,12 @@ CREATE TABLE goods (
   NomQtty DOUBLE NOT NULL DEFAULT 0,
   ParentID BIGINT NOT NULL DEFAULT 0,
   PresentationRatio DOUBLE NOT NULL DEFAULT 0,
-  IsVeryUsed INT NOT NULL DEFAULT 0
+  IsVeryUsed INT NOT NULL DEFAULT 0,
+  Measure3 VARCHAR(255) NOT NULL DEFAULT '',
+  Ratio2 DOUBLE NOT NULL DEFAULT 1,
+  CodVes INT NOT NULL DEFAULT 0,
+  Delim INT NOT NULL DEFAULT 0,
+  ProektID INT NOT NULL DEFAULT 1
 );
 
 CREATE TABLE users (
@@ -1958,6 +1964,7 @@ CREATE TABLE resv_folio_charges (
   UserId BIGINT NOT NULL DEFAULT 0,
   Note VARCHAR(255) NULL
 );
+
 -- Labels
 -- The label templates and the symbols (images) the labels print.
 
@@ -2139,3 +2146,4 @@ CREATE TABLE partnersimages (
   Format VARCHAR(64) NULL,
   Image LONGBLOB NULL
 );
+

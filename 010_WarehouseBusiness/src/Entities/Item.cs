@@ -13,7 +13,7 @@ namespace Warehouse.Business.Entities
 			"PriceOut5=PriceGroup3", "PriceOut6=PriceGroup4", "PriceOut7=PriceGroup5", "PriceOut8=PriceGroup6", "PriceOut9=PriceGroup7",
 			"PriceOut10=PriceGroup8", "Weight", "Volume", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted", "Guid",
 			"Description", "Catalog1=Catalog", "Catalog2", "Catalog3", "Measure2=MUnit2", "MinQtty=MinimalQuantity", "NomQtty=NominalQuantity",
-			"ParentID=ParentId", "PresentationRatio");
+			"ParentID=ParentId", "PresentationRatio", "Measure3=MUnit3", "Ratio2=MUnitRatio2", "CodVes", "Delim", "ProektID=ProektId");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;

@@ -11,7 +11,7 @@ namespace Warehouse.Business.Entities
 
 		private static readonly EntityTable<Partner> table = new EntityTable<Partner> ("partners",
 			"Code", "Company=Name", "MOL=LiablePerson", "City", "Address", "Phone=Telephone", "Phone2=Telephone2", "eMail=Email",
-			"TaxNo=TaxNumber", "Bulstat", "Fax", "BankName", "BankCode", "BankAccount", "CardNumber", "BusinessType", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid",
+			"TaxNo=TaxNumber", "Bulstat", "Fax", "BankName", "BankCode", "BankAccount", "CardNumber", "BusinessType", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid", "LeadTimeDays",
 			"Company2=Name2", "Address2", "Note", "Birthday");
 
 		public long Id { get; set; } = -1;
