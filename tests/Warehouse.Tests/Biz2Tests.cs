@@ -8,6 +8,7 @@ using Warehouse.Business.Operations;
 using Warehouse.Business.Restaurant.Combo;
 using Warehouse.Business.Restaurant.Guest;
 using Warehouse.Business.Resv;
+using Warehouse.Business.RsGe;
 using Warehouse.Data;
 using Xunit;
 
@@ -125,5 +126,63 @@ public class Biz2Tests
         Assert.Equal(30, state.Subtotal);
         Assert.Equal(6, state.Discount);
         Assert.Equal(24, state.Total);
+    });
+
+    private static void RunWithWaybillService(string kind, Action<DataProvider, RsGeStub> test) => Run(kind, provider => {
+        using (var stub = new RsGeStub("seller", "secret", 777)) {
+            BusinessDomain.AppConfiguration.RsGeServiceUrl = stub.Url;
+            RsGeConfig.Reset();
+            try {
+                test(provider, stub);
+            } finally {
+                RsGeConfig.Reset();
+            }
+        }
+    });
+
+    private static void PackingSlip(DataProvider provider, string password)
+    {
+        var config = new RsGeConfig { ServiceUser = "seller" };
+        config.SetPassword(password);
+        config.CommitChanges();
+        RsGeConfig.Reset();
+        Partner buyer = new Partner { Name = "Buyer", Bulstat = "123456789", Address = "Tbilisi" }.CommitChanges();
+        Item soap = new Item { Name = "Soap", MUnit = "pcs", RetailPrice = 5 }.CommitChanges();
+        provider.ExecuteNonQuery("INSERT INTO operations (OperType, Acct, GoodID, PartnerID, ObjectID, Qtty, Sign, PriceOut, Date) VALUES (@type, 12, @item, @partner, 1, 3, -1, 5, @date)",
+            new DbParam("type", OperationType.PackingSlip), new DbParam("item", soap.Id), new DbParam("partner", buyer.Id), new DbParam("date", DateTime.Today));
+        RsGeWaybill.Request(OperationType.PackingSlip, 12, 1, RsGeAction.Send);
+    }
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void PackingSlipGetsItsWaybillAndCancelsIt(string kind) => RunWithWaybillService(kind, (provider, stub) => {
+        PackingSlip(provider, "secret");
+        Assert.Equal("secret", RsGeConfig.Current.GetPassword());
+
+        Assert.Equal(1, RsGeService.ProcessDueAsync().Result.Sent);
+        RsGeWaybill row = RsGeWaybill.Get(OperationType.PackingSlip, 12);
+        Assert.Equal(RsGeState.Closed, row.State);
+        Assert.Equal(777, RsGeConfig.Current.SellerUnId);
+        RsGeStub.Waybill sent = stub.Waybills[row.WaybillId];
+        Assert.Equal(new[] { "closed", row.WaybillNumber }, new[] { sent.State, sent.Number });
+        Assert.Equal("123456789", (string) sent.Data.Element("BUYER_TIN"));
+        Assert.Equal(15, (double) sent.Data.Element("GOODS_LIST").Element("GOODS").Element("AMOUNT"));
+
+        RsGeWaybill.Request(OperationType.PackingSlip, 12, 1, RsGeAction.Cancel);
+        Assert.Equal(1, RsGeService.ProcessDueAsync().Result.Cancelled);
+        Assert.Equal(RsGeState.Cancelled, RsGeWaybill.Get(OperationType.PackingSlip, 12).State);
+        Assert.Equal("cancelled", sent.State);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void RefusedWaybillWaitsForItsNextAttempt(string kind) => RunWithWaybillService(kind, (provider, stub) => {
+        PackingSlip(provider, "wrong");
+
+        Assert.Empty(RsGeService.ProcessDueAsync().Result.Errors);
+        RsGeWaybill row = RsGeWaybill.Get(OperationType.PackingSlip, 12);
+        Assert.Equal(1, row.Attempts);
+        Assert.NotEmpty(row.LastError);
+        Assert.True(row.NextAttempt > DateTime.Now);
+        Assert.Empty(stub.Waybills);
+        Assert.Equal(0, RsGeService.ProcessDueAsync().Result.Sent);
     });
 }

@@ -47,10 +47,10 @@ namespace Warehouse.Business.Entities
 			return table.GetAll (where, parameters.ToArray ());
 		}
 
-		/// <summary>The entities stored under the category and profile, in the order they were stored.</summary>
-		public static T [] Get<T> (string category, string profile) where T : XmlEntityBase<T>, new ()
+		/// <summary>The entities stored under the category and profile (and key and user, where given), in the order they were stored.</summary>
+		public static T [] Get<T> (string category, string profile, string key = null, long? userId = null) where T : XmlEntityBase<T>, new ()
 		{
-			return Get (category, profile).Where (c => c.Data != null)
+			return Get (category, profile, key, null, userId).Where (c => c.Data != null)
 				.Select (c => XmlEntityBase<T>.FromXml (System.Xml.Linq.XElement.Parse (System.Text.Encoding.UTF8.GetString (c.Data))))
 				.ToArray ();
 		}

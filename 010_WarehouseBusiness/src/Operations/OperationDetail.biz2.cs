@@ -69,7 +69,8 @@ namespace Warehouse.Business.Operations
 			set { Quantity = value * UnitRatio; }
 		}
 
-		private double VatRate => vatExempt ? 0 : (VatGroup?.VatValue ?? 0);
+		/// <summary>The VAT rate of the line in percent: its group's, or 0 when it is exempt.</summary>
+		public double VatRate => vatExempt ? 0 : (VatGroup?.VatValue ?? 0);
 
 		/// <summary>The sale price with VAT of one unit of the line.</summary>
 		public double UnitPriceOutPlusVAT => Currency.Round ((PriceOut + VATOut) * UnitRatio, PriceType.Sale);

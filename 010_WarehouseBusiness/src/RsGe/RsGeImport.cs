@@ -57,7 +57,7 @@ namespace Warehouse.Business.RsGe
 				}
 
 				var detail = purchase.AddNewDetail();
-				if (!detail.ItemEvaluate(item, priceGroup, raisePriceChangeEvent: true))
+				if (!detail.ItemEvaluate(item, priceGroup))
 				{
 					throw new RsGeException(0, string.Format(Translator.GetString("{0} cannot be added."), item.Name));
 				}

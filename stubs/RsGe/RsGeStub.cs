@@ -1,0 +1,138 @@
+// Stand-in for the Georgian revenue service's waybill web service (not the real service): a small
+// SOAP 1.1 server on 127.0.0.1 that RsGeClient is pointed at by the RsGeServiceUrl setting. It knows
+// one service user with its password and seller number, and keeps the waybills it is given in memory:
+// save_waybill stores a waybill with goods and gives it an id, send_waybill activates a saved one and
+// numbers it, close_waybill ends an active one, del_waybill deletes a saved one, ref_waybill cancels an
+// active or closed one and confirm_waybill marks one as confirmed. A call with the wrong user or
+// password, or one that does not fit the waybill's state, answers -1. The tests compile it in.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Xml.Linq;
+
+public sealed class RsGeStub : IDisposable
+{
+    private static readonly XNamespace service = "http://tempuri.org/";
+    private static readonly XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
+    private readonly HttpListener listener = new HttpListener();
+    private readonly string user;
+    private readonly string password;
+    private readonly long sellerId;
+    private long lastId;
+
+    public sealed class Waybill
+    {
+        public XElement Data;
+        public string State = "saved";
+        public string Number = string.Empty;
+    }
+
+    public ConcurrentDictionary<long, Waybill> Waybills { get; } = new ConcurrentDictionary<long, Waybill>();
+
+    public string Url { get; }
+
+    public RsGeStub(string user, string password, long sellerId)
+    {
+        this.user = user;
+        this.password = password;
+        this.sellerId = sellerId;
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint) probe.LocalEndpoint).Port;
+        probe.Stop();
+        Url = "http://127.0.0.1:" + port + "/WayBillService.asmx";
+        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        listener.Start();
+        new Thread(Serve) { IsBackground = true }.Start();
+    }
+
+    private void Serve()
+    {
+        while (listener.IsListening) {
+            HttpListenerContext context;
+            try {
+                context = listener.GetContext();
+            } catch (HttpListenerException) {
+                return;
+            } catch (ObjectDisposedException) {
+                return;
+            }
+
+            string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+            XElement call = XDocument.Parse(body).Root.Element(soap + "Body").Elements().First();
+            string method = call.Name.LocalName;
+            var response = new XElement(service + (method + "Response"));
+            bool known = (string) call.Element(service + "su") == user && (string) call.Element(service + "sp") == password;
+            response.Add(Answer(method, call, known, response));
+
+            byte[] bytes = Encoding.UTF8.GetBytes(new XDocument(new XElement(soap + "Envelope", new XElement(soap + "Body", response))).ToString());
+            context.Response.ContentType = "text/xml; charset=utf-8";
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+    }
+
+    /// <summary>The result element of the call, after doing what it asks.</summary>
+    private XElement Answer(string method, XElement call, bool known, XElement response)
+    {
+        XElement Result(object value) => new XElement(service + (method + "Result"), value);
+        if (method == "chek_service_user") {
+            if (known)
+                response.Add(new XElement(service + "un_id", sellerId), new XElement(service + "s_user_id", 1));
+            return Result(known ? "true" : "false");
+        }
+        if (!known)
+            return Result(-1);
+
+        if (method == "save_waybill") {
+            XElement data = call.Element(service + "waybill")?.Elements().FirstOrDefault();
+            if (data == null || !data.Elements("GOODS_LIST").Elements("GOODS").Any() || (long?) data.Element("SELER_UN_ID") != sellerId)
+                return Result(-1);
+            long id = (long?) data.Element("ID") ?? 0;
+            if (id <= 0 || !Waybills.TryGetValue(id, out Waybill existing) || existing.State != "saved")
+                id = Interlocked.Increment(ref lastId);
+            Waybills[id] = new Waybill { Data = data };
+            return Result(id);
+        }
+
+        long waybillId = (long?) call.Element(service + "waybill_id") ?? 0;
+        if (!Waybills.TryGetValue(waybillId, out Waybill waybill))
+            return Result(-1);
+        switch (method) {
+        case "send_waybill":
+            if (waybill.State != "saved")
+                return Result(-1);
+            waybill.State = "active";
+            waybill.Number = "WB" + waybillId.ToString("D8");
+            return Result(waybill.Number);
+        case "close_waybill":
+            return Change(waybill, "active", "closed", Result);
+        case "ref_waybill":
+            return waybill.State == "closed" ? Change(waybill, "closed", "cancelled", Result) : Change(waybill, "active", "cancelled", Result);
+        case "del_waybill":
+            return waybill.State == "saved" && Waybills.TryRemove(waybillId, out _) ? Result(1) : Result(-1);
+        case "confirm_waybill":
+            return Change(waybill, waybill.State == "cancelled" ? "none" : waybill.State, "confirmed", Result);
+        default:
+            return Result(-1);
+        }
+    }
+
+    private static XElement Change(Waybill waybill, string from, string to, Func<object, XElement> result)
+    {
+        if (waybill.State != from)
+            return result(-1);
+        waybill.State = to;
+        return result(1);
+    }
+
+    public void Dispose()
+    {
+        listener.Close();
+    }
+}
