@@ -185,4 +185,41 @@ public class Biz2Tests
         Assert.Empty(stub.Waybills);
         Assert.Equal(0, RsGeService.ProcessDueAsync().Result.Sent);
     });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void AppointmentReminderGoesToMembersWithAnAddress(string kind) => Run(kind, provider => {
+        Item massage = new Item { Name = "Massage" }.CommitChanges();
+        DateTime day = new DateTime(2026, 12, 14);
+        foreach (string email in new[] { "ana@example.com", "not an address" }) {
+            Partner member = new Partner { Name = email.Substring(0, 3), Email = email }.CommitChanges();
+            Booking booking = new Booking { PartnerId = member.Id, Status = BookingStatus.Confirmed, StartDate = day.AddHours(9), EndDate = day.AddHours(10) }.CommitChanges();
+            new BookingLine { BookingId = booking.Id, ItemId = massage.Id, StartDate = day.AddHours(9), EndDate = day.AddHours(10) }.CommitChanges();
+        }
+
+        GymReminderMail mail = Assert.Single(GymReminders.ComposeAppointments(day, "{Name}: {Service}", "{When}"));
+        Assert.Equal("ana@example.com", mail.To);
+        Assert.Equal("ana: Massage", mail.Subject);
+        Assert.StartsWith("Monday ", mail.Body);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void MemberPhotoTravelsWithTheSyncPackage(string kind) => Run(kind, provider => {
+        Partner member = new Partner { Code = "M1", Name = "Member" }.CommitChanges();
+        new Item { Code = "GYM", Name = "Monthly" }.CommitChanges();
+        new Membership { PartnerId = member.Id, ItemId = Item.GetByCode("GYM").Id, StartDate = DateTime.Today, PaidThrough = DateTime.Today.AddDays(30) }.CommitChanges();
+        new PartnerImage { ItemId = member.Id, IsThumbnail = false, Format = "image/png", Data = new byte[] { 1, 2, 3 } }.CommitChanges();
+
+        ResvSyncPackage package = ResvSync.Export(DateTime.Now);
+        ResvMemberPhotoSync photo = Assert.Single(package.MemberPhotos);
+        Assert.Equal("M1", photo.PartnerCode);
+        Assert.NotEmpty(photo.PhotoHash);
+
+        photo.Photo = new byte[] { 4, 5 };
+        photo.PhotoType = "image/jpeg";
+        ResvSync.Import(package);
+        Assert.Null(PartnerImage.Get(member.Id, 0, true));
+        PartnerImage stored = PartnerImage.Get(member.Id, 0, false);
+        Assert.Equal(new byte[] { 4, 5 }, stored.Data);
+        Assert.Equal("image/jpeg", stored.Format);
+    });
 }
