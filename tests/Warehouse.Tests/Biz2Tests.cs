@@ -57,8 +57,16 @@ public class Biz2Tests
         ComboService.SetParentQuantity(sale, parent, 3);
         Assert.Equal(3, child.Quantity);
 
-        ComboService.Remove(sale, parent);
-        Assert.Empty(sale.Details);
+        // Saved twice, the choice still points at its combo line when the sale is read again.
+        sale.Commit();
+        sale.Commit();
+        Sale loaded = Sale.GetById(sale.Id);
+        SaleDetail loadedChild = loaded.Details.Single(d => d.IsComboChild);
+        Assert.Equal("Menu", ComboService.ParentOf(loaded.Details, loadedChild).ItemName);
+        Assert.Equal(combo.Groups[0].Options[0].Id, loadedChild.ComboOptionId);
+
+        ComboService.Remove(loaded, ComboService.ParentOf(loaded.Details, loadedChild));
+        Assert.All(loaded.Details, d => Assert.Equal(0, d.Quantity));
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]

@@ -184,7 +184,8 @@ namespace Warehouse.Business.Operations
 	public abstract partial class Operation<T> : Operation where T : OperationDetail
 	{
 		private const string DetailColumns =
-			"ID AS Id, GoodID AS ItemId, Qtty AS Quantity, PriceIn, PriceOut, VATIn, VATOut, Discount, Lot, LotID AS LotId, Note";
+			"ID AS Id, GoodID AS ItemId, Qtty AS Quantity, PriceIn, PriceOut, VATIn, VATOut, Discount, Lot, LotID AS LotId, Note, " +
+			"COALESCE(ParentDetailID, 0) AS ParentDetailId, COALESCE(ComboOptionID, 0) AS ComboOptionId, COALESCE(UnitItemID, -1) AS UnitItemId, COALESCE(UnitRatio, 1) AS UnitRatio";
 
 		protected BindingList<T> details = new BindingList<T> ();
 
@@ -235,19 +236,28 @@ namespace Warehouse.Business.Operations
 
 				provider.ExecuteNonQuery ("DELETE FROM operations WHERE OperType = @type AND Acct = @id",
 					new DbParam ("type", operationType), new DbParam ("id", id));
+				// A combo child follows its parent, whose row is new: it points at the parent's new row.
+				var newIds = new Dictionary<long, long> ();
 				foreach (T detail in details) {
+					if (detail.ParentDetail != null)
+						detail.ParentDetailId = detail.ParentDetail.Id;
+					else if (newIds.TryGetValue (detail.ParentDetailId, out long parentId))
+						detail.ParentDetailId = parentId;
 					provider.ExecuteNonQuery (@"INSERT INTO operations (OperType, Acct, GoodID, PartnerID, ObjectID, OperatorID, Qtty, Sign,
-  PriceIn, PriceOut, VATIn, VATOut, Discount, Date, Lot, LotID, Note, UserID, UserRealTime)
+  PriceIn, PriceOut, VATIn, VATOut, Discount, Date, Lot, LotID, Note, UserID, UserRealTime, ParentDetailID, ComboOptionID, UnitItemID, UnitRatio)
 VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
-  @priceIn, @priceOut, @vatIn, @vatOut, @discount, @date, @lot, @lotId, @note, @user, @timeStamp)",
+  @priceIn, @priceOut, @vatIn, @vatOut, @discount, @date, @lot, @lotId, @note, @user, @timeStamp, @parent, @option, @unitItem, @unitRatio)",
 						new DbParam ("type", operationType), new DbParam ("id", id), new DbParam ("item", detail.ItemId),
 						new DbParam ("partner", partnerId), new DbParam ("location", locationId), new DbParam ("operator", loggedUserId),
 						new DbParam ("quantity", detail.Quantity), new DbParam ("sign", Sign), new DbParam ("priceIn", detail.PriceIn),
 						new DbParam ("priceOut", detail.PriceOut), new DbParam ("vatIn", detail.VATIn), new DbParam ("vatOut", detail.VATOut),
 						new DbParam ("discount", detail.Discount), new DbParam ("date", date), new DbParam ("lot", detail.Lot),
 						new DbParam ("lotId", detail.LotId), new DbParam ("note", detail.Note), new DbParam ("user", userId),
-						new DbParam ("timeStamp", TimeStamp));
+						new DbParam ("timeStamp", TimeStamp), new DbParam ("parent", detail.ParentDetailId), new DbParam ("option", detail.ComboOptionId),
+						new DbParam ("unitItem", detail.UnitItemId), new DbParam ("unitRatio", detail.UnitRatio));
+					long oldId = detail.Id;
 					detail.Id = provider.GetLastAutoId ();
+					newIds [oldId] = detail.Id;
 				}
 				transaction.Complete ();
 			}
