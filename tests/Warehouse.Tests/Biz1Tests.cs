@@ -4,6 +4,7 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Labels;
 using Warehouse.Business.Manufacturing;
+using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Xunit;
 
@@ -47,7 +48,7 @@ public class Biz1Tests
         // The price rule comes first, then the discount; a sum outside its range keeps a rule off.
         Rule(provider, 3, (int) PriceRule.ActionType.Price, 50, (int) PriceRule.ConditionType.DocumentSum, 0, 100);
         Rule(provider, 4, (int) PriceRule.ActionType.Price, 70, (int) PriceRule.ConditionType.DocumentSum, 200, 300);
-        var sale = new Warehouse.Business.Operations.Sale { PartnerId = 1 };
+        var sale = new Sale { PartnerId = 1 };
         var detail = sale.AddNewDetail();
         detail.Quantity = 1;
         detail.ItemEvaluate(item, PriceGroup.RetailPrice);
@@ -97,5 +98,25 @@ public class Biz1Tests
 
         MrpRun run = MrpRun.Save(result, 1);
         Assert.Equal(3, Assert.Single(MrpRunLine.GetForRun(run.Id)).NetRequirement);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void OtherExpensesAreKeptWithTheirDocumentAndGoWhenEmptied(string kind) => Run(kind, provider => {
+        var expenses = new OtherExpenses(new ComplexProduction { LocationId = 2 }) { ReferenceDocumentId = 77 };
+        OtherExpensesDetail transport = expenses.AddNewDetail();
+        transport.Note = "Transport";
+        transport.PriceIn = 30;
+        transport.Quantity = 1;
+        expenses.CommitChanges();
+
+        OtherExpenses saved = OtherExpenses.GetByReferenceId(77);
+        Assert.Equal(2, saved.LocationId);
+        saved.LoadDetails();
+        Assert.Equal(30, saved.Total);
+        Assert.Equal(0, Item.GetAvailability(0, 2));
+
+        saved.ClearDetails();
+        saved.CommitChanges();
+        Assert.Null(OtherExpenses.GetByReferenceId(77));
     });
 }

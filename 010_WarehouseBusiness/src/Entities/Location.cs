@@ -5,12 +5,12 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A place goods are kept and sold from: a store, a warehouse, a restaurant's hall.
 	/// </summary>
-	public class Location : ICacheableEntity<Location>
+	public partial class Location : ICacheableEntity<Location>
 	{
 		public const long DefaultId = 1;
 
 		private static readonly EntityTable<Location> table = new EntityTable<Location> ("objects",
-			"Code", "Name", "Name2", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid");
+			"Code", "Name", "Name2", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid", "CurrencyID=CurrencyId");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;

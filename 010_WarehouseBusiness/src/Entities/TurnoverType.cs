@@ -14,6 +14,9 @@ namespace Warehouse.Business.Entities
 		ExpenseFuel,
 		Income,
 		IncomeSale,
-		IncomeDeposit
+		IncomeDeposit,
+		// biz1
+		Sale,
+		Purchase
 	}
 }

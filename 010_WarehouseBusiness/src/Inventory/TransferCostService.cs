@@ -92,7 +92,7 @@ public static class TransferCostService
             LocationId = cost.LocationId,
             UserId = userId,
             PartnerId = cost.PartnerId > 0 ? cost.PartnerId : 1,
-            TurnoverType = cost.Amount >= 0 ? TurnoverType.Sale : TurnoverType.Purchase,
+            TurnoverType = cost.Amount >= 0 ? TurnoverType.Purchase : TurnoverType.Sale,
             TurnoverSubType = 0,
             SrcDocId = CashbookStampPrefix + revaluationId
         };

@@ -18,7 +18,7 @@ namespace Warehouse.Business.Operations
 	/// row of the operations table for each of its details, all with the operation's type and
 	/// number (Acct); the number is its Id.
 	/// </summary>
-	public abstract class Operation
+	public abstract partial class Operation
 	{
 		protected long id = -1;
 		protected OperationType operationType;
@@ -181,7 +181,7 @@ namespace Warehouse.Business.Operations
 	/// <summary>
 	/// An operation whose details are of type T.
 	/// </summary>
-	public abstract class Operation<T> : Operation where T : OperationDetail
+	public abstract partial class Operation<T> : Operation where T : OperationDetail
 	{
 		private const string DetailColumns =
 			"ID AS Id, GoodID AS ItemId, Qtty AS Quantity, PriceIn, PriceOut, VATIn, VATOut, Discount, Lot, LotID AS LotId, Note";

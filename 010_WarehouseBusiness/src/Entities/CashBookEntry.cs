@@ -1,0 +1,53 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// A movement of money in a location's cash register: money in for an income, out for
+	/// anything else; the source document it came from is named by SrcDocId.
+	/// </summary>
+	public partial class CashBookEntry : IIdentifiableEntity
+	{
+		private static readonly EntityTable<CashBookEntry> table = new EntityTable<CashBookEntry> ("cashbook",
+			"Date", "Description", "Amount", "Sign", "TurnoverType", "TypeID=TurnoverSubType", "ObjectID=LocationId", "PartnerID=PartnerId",
+			"SrcDoc=SrcDocId", "CurrencyRate", "UserID=UserId", "UserRealTime=TimeStamp");
+
+		public long Id { get; set; } = -1;
+		/// <summary>The entry's number in the cash book.</summary>
+		public long Number => Id;
+		public DateTime Date { get; set; } = BusinessDomain.Today;
+		public DateTime TimeStamp { get; set; }
+		public string Description { get; set; } = string.Empty;
+		/// <summary>The amount in the base currency; Sign says which way it moved.</summary>
+		public double Amount { get; set; }
+		public TurnoverType TurnoverType { get; set; }
+		/// <summary>The cash book type (cashbooktypes) under the turnover type; 0 for none.</summary>
+		public long TurnoverSubType { get; set; }
+		public long LocationId { get; set; }
+		public long PartnerId { get; set; }
+		public long UserId { get; set; }
+		public string SrcDocId { get; set; } = string.Empty;
+		/// <summary>The rate the register's currency was turned into the base currency at.</summary>
+		public double CurrencyRate { get; set; } = 1;
+
+		/// <summary>+1 when money came in, -1 when it went out, as the turnover type says.</summary>
+		public int Sign { get; set; } = 1;
+
+		public CashBookEntry CommitChanges ()
+		{
+			switch (TurnoverType) {
+			case TurnoverType.Income:
+			case TurnoverType.IncomeSale:
+			case TurnoverType.IncomeDeposit:
+			case TurnoverType.Sale:
+				Sign = 1;
+				break;
+			default:
+				Sign = -1;
+				break;
+			}
+			table.Save (this);
+			return this;
+		}
+	}
+}

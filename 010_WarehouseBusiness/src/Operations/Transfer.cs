@@ -1,0 +1,45 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Operations
+{
+	public class TransferDetail : OperationDetail
+	{
+	}
+
+	/// <summary>
+	/// Goods moved from one location to another: each line leaves its source location (LocationId)
+	/// and enters the target location, as two rows of the transfer's number.
+	/// </summary>
+	public class Transfer : Operation<TransferDetail>
+	{
+		public Transfer ()
+		{
+			operationType = OperationType.Transfer;
+		}
+
+		public long TargetLocationId { get; set; } = Entities.Location.DefaultId;
+
+		/// <summary>Saves the rows that take the goods out of the source, then those that bring them into the target.</summary>
+		public override void Commit ()
+		{
+			DataProvider provider = BusinessDomain.DataAccessProvider;
+			using (var transaction = new DbTransaction (provider)) {
+				CommitOperation ();
+				foreach (TransferDetail detail in details)
+					provider.ExecuteNonQuery (@"INSERT INTO operations (OperType, Acct, GoodID, PartnerID, ObjectID, OperatorID, Qtty, Sign,
+  PriceIn, PriceOut, VATIn, VATOut, Discount, Date, Lot, LotID, Note, UserID, UserRealTime)
+SELECT OperType, Acct, GoodID, PartnerID, @target, OperatorID, Qtty, 1, PriceIn, PriceOut, VATIn, VATOut, Discount, Date, Lot, LotID, Note, UserID, UserRealTime
+FROM operations WHERE ID = @id", new DbParam ("target", TargetLocationId), new DbParam ("id", detail.Id));
+				transaction.Complete ();
+			}
+		}
+
+		/// <summary>The lines as they left the source location.</summary>
+		public override void LoadDetails ()
+		{
+			details = new System.ComponentModel.BindingList<TransferDetail> (BusinessDomain.DataAccessProvider.GetOperationDetailsById<TransferDetail> (
+				operationType, id, null, locationId, date, userId, loggedUserId, BusinessDomain.AppConfiguration.CurrencyPrecision,
+				BusinessDomain.AppConfiguration.RoundedPrices, false));
+		}
+	}
+}

@@ -1,0 +1,77 @@
+using System.Reflection;
+
+namespace Warehouse.Data;
+
+/// <summary>
+/// Operations written row by row: the lines of an operation at one location, the other expenses
+/// of a document, and the numbers operations take.
+/// </summary>
+public abstract partial class DataProvider
+{
+    private const string OperationDetailColumns =
+        "ID AS Id, GoodID AS ItemId, Qtty AS Quantity, PriceIn, PriceOut, VATIn, VATOut, Discount, Lot, LotID AS LotId, Note";
+
+    /// <summary>
+    /// The lines of the operation at the location (any with 0) and, when one is given, of the
+    /// partner; with <paramref name="roundedPrices"/> their prices rounded to the precision. The
+    /// date, the users and <paramref name="usePriceIn"/> are the caller's and change nothing read.
+    /// </summary>
+    public List<T> GetOperationDetailsById<T>(OperationType operationType, long id, long? partnerId, long locationId, DateTime date,
+        long userId, long loggedUserId, int currencyPrecision, bool roundedPrices, bool usePriceIn)
+    {
+        string columns = roundedPrices
+            ? OperationDetailColumns.Replace("PriceIn, PriceOut", "ROUND(PriceIn, @precision) AS PriceIn, ROUND(PriceOut, @precision) AS PriceOut")
+            : OperationDetailColumns;
+        return ExecuteList<T>($@"SELECT {columns} FROM operations WHERE OperType = @type AND Acct = @id
+            AND (@location = 0 OR ObjectID = @location) AND (@partner < 0 OR PartnerID = @partner) ORDER BY ID",
+            new DbParam("type", operationType), new DbParam("id", id), new DbParam("location", locationId),
+            new DbParam("partner", partnerId ?? -1), new DbParam("precision", currencyPrecision));
+    }
+
+    /// <summary>The next number of an operation of the type; the numbers run per type.</summary>
+    public long CreateNewOperationId(OperationType operationType, long locationId, object state) =>
+        ExecuteScalar<long>("SELECT COALESCE(MAX(Acct), 0) + 1 FROM operations WHERE OperType = @type", new DbParam("type", operationType));
+
+    /// <summary>Removes every row of the operation.</summary>
+    public void DeleteOperationId(OperationType operationType, long id) =>
+        ExecuteNonQuery("DELETE FROM operations WHERE OperType = @type AND Acct = @id", new DbParam("type", operationType), new DbParam("id", id));
+
+    private static object PropertyValue(object entity, string property) =>
+        entity.GetType().GetProperty(property, BindingFlags.Public | BindingFlags.Instance).GetValue(entity);
+
+    /// <summary>
+    /// Writes the other expenses anew, one row a line, under the document they belong to
+    /// (ReferenceDocumentId); they move no stock.
+    /// </summary>
+    public void AddUpdateOtherExpenses<TOperation, TDetail>(TOperation operation, TDetail[] details)
+    {
+        using var transaction = new DbTransaction(this);
+        var type = new DbParam("type", PropertyValue(operation, "OperationType"));
+        var id = new DbParam("id", PropertyValue(operation, "Id"));
+        ExecuteNonQuery("DELETE FROM operations WHERE OperType = @type AND Acct = @id", type, id);
+        foreach (TDetail detail in details) {
+            ExecuteNonQuery(@"INSERT INTO operations (OperType, Acct, GoodID, PartnerID, ObjectID, OperatorID, Qtty, Sign,
+  PriceIn, PriceOut, VATIn, VATOut, Discount, Date, Lot, LotID, Note, SrcDocID, UserID, UserRealTime)
+VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, 0,
+  @priceIn, @priceOut, @vatIn, @vatOut, @discount, @date, @lot, @lotId, @note, @reference, @user, @timeStamp)",
+                type, id, new DbParam("item", PropertyValue(detail, "ItemId")), new DbParam("partner", PropertyValue(operation, "PartnerId")),
+                new DbParam("location", PropertyValue(operation, "LocationId")), new DbParam("operator", PropertyValue(operation, "LoggedUserId")),
+                new DbParam("quantity", PropertyValue(detail, "Quantity")), new DbParam("priceIn", PropertyValue(detail, "PriceIn")),
+                new DbParam("priceOut", PropertyValue(detail, "PriceOut")), new DbParam("vatIn", PropertyValue(detail, "VATIn")),
+                new DbParam("vatOut", PropertyValue(detail, "VATOut")), new DbParam("discount", PropertyValue(detail, "Discount")),
+                new DbParam("date", PropertyValue(operation, "Date")), new DbParam("lot", PropertyValue(detail, "Lot")),
+                new DbParam("lotId", PropertyValue(detail, "LotId")), new DbParam("note", PropertyValue(detail, "Note")),
+                new DbParam("reference", PropertyValue(operation, "ReferenceDocumentId")), new DbParam("user", PropertyValue(operation, "UserId")),
+                new DbParam("timeStamp", PropertyValue(operation, "TimeStamp")));
+            detail.GetType().GetProperty("Id").SetValue(detail, GetLastAutoId());
+        }
+        transaction.Complete();
+    }
+
+    /// <summary>The header of the other expenses of the document, or null; LoadDetails reads its lines.</summary>
+    public T GetOtherExpenseByReferenceId<T>(long referenceId) =>
+        ExecuteObject<T>(@"SELECT Acct AS Id, OperType AS OperationType, PartnerID AS PartnerId, ObjectID AS LocationId, UserID AS UserId,
+  OperatorID AS LoggedUserId, Date, UserRealTime AS TimeStamp, SrcDocID AS ReferenceDocumentId FROM operations
+  WHERE OperType = @type AND SrcDocID = @reference ORDER BY ID",
+            new DbParam("type", OperationType.OtherExpenses), new DbParam("reference", referenceId));
+}
