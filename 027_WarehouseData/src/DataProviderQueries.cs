@@ -64,6 +64,8 @@ public abstract partial class DataProvider
             case DataFilterLogic.Same:
             case DataFilterLogic.ExactMatch:
                 return first == null ? column + " IS NULL" : column + " = " + Param(first);
+            case DataFilterLogic.Include:
+                return first == null ? null : column + " LIKE " + Param("%" + first + "%");
             case DataFilterLogic.OneOf:
             case DataFilterLogic.In:
                 return given.Length == 0 ? "1 = 0" : column + " IN (" + string.Join(", ", given.Select(Param)) + ")";

@@ -5,6 +5,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Labels;
 using Warehouse.Business.Manufacturing;
 using Warehouse.Business.Operations;
+using Warehouse.Business.Reporting;
 using Warehouse.Data;
 using Xunit;
 
@@ -118,5 +119,29 @@ public class Biz1Tests
         saved.ClearDetails();
         saved.CommitChanges();
         Assert.Null(OtherExpenses.GetByReferenceId(77));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void SalesReportsListTheSoldLinesTheFiltersFind(string kind) => Run(kind, provider => {
+        Item tea = new Item { Name = "Tea", Code = "T-1" }.CommitChanges();
+        foreach (string name in new[] { "Acme Ltd", "Other" }) {
+            var sale = new Sale { PartnerId = new Partner { Name = name }.CommitChanges().Id };
+            SaleDetail line = sale.AddNewDetail();
+            line.ItemEvaluate(tea);
+            line.Quantity = 2;
+            line.PriceOut = 5;
+            sale.Commit();
+        }
+
+        var report = new ReportQuerySalesByGoods();
+        ((FilterFind) report.Filters[2]).Text = "acme";
+        ((FilterDateRange) report.Filters[0]).DateFrom = DateTime.Today.AddDays(-1);
+        DataQueryResult result = report.ExecuteReport(report.GetDataQuery());
+        var row = Assert.Single(result.Result);
+        int total = Array.FindIndex(result.Columns, c => c.Name == "OperationDetailTotalOut");
+        Assert.Equal(10, Convert.ToDouble(row[total]));
+
+        var byLocation = new ReportQuerySalesByPointsOfSale();
+        Assert.Equal(2, byLocation.ExecuteReport(byLocation.GetDataQuery()).Result.Count);
     });
 }

@@ -1,0 +1,30 @@
+namespace Warehouse.Data;
+
+/// <summary>
+/// The sales reports by item and by location: one row a sold line. The goods' types, categories
+/// and departments are kept nowhere, so their columns stay empty.
+/// </summary>
+public abstract partial class DataProvider
+{
+    private const string SalesReportSql = @"SELECT o.Date AS RetailDocumentDate, o.Acct AS RetailDocumentSerial,
+  COALESCE(p.Company, '') AS PartnerName, COALESCE(l.Name, '') AS LocationName,
+  COALESCE(g.Code, '') AS GoodsArticul, '' AS GoodsArticuls, '' AS GoodsArticulsAdditional,
+  COALESCE(g.BarCode1, '') AS GoodsCode, COALESCE(g.BarCode2, '') AS GoodsCodes, COALESCE(g.BarCode3, '') AS GoodsShtrih,
+  COALESCE(g.Name, '') AS ItemName, COALESCE(gg.Name, '') AS GoodsGroupName, o.Lot AS LotName,
+  '' AS GoodsTypeName, '' AS GoodsTypeGroupName, '' AS GoodsCategoryName, '' AS GoodsCategoryGroupName,
+  '' AS GoodsDepartmentName, '' AS GoodsDepartmentGroupName,
+  o.Qtty AS OperationDetailQuantity, o.PriceOut AS OperationDetailPriceOut, o.Discount AS GoodsDiscount,
+  o.Qtty * o.PriceOut AS OperationDetailTotalOut
+FROM operations o
+  LEFT JOIN partners p ON p.ID = o.PartnerID
+  LEFT JOIN objects l ON l.ID = o.ObjectID
+  LEFT JOIN goods g ON g.ID = o.GoodID
+  LEFT JOIN goodsgroups gg ON gg.ID = g.GroupID
+WHERE o.OperType = @sale";
+
+    public DataQueryResult ReportSalesByGoods(DataQuery query) =>
+        ExecuteDataQuery(query, SalesReportSql, new DbParam("sale", OperationType.Sale));
+
+    public DataQueryResult ReportSalesByPointsOfSale(DataQuery query) =>
+        ExecuteDataQuery(query, SalesReportSql, new DbParam("sale", OperationType.Sale));
+}
