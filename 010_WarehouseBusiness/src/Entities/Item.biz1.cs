@@ -21,6 +21,9 @@ namespace Warehouse.Business.Entities
 			return items.ToList ();
 		}
 
+		/// <summary>The name of the item's group.</summary>
+		public string GroupName => ItemsGroup.Cache.GetById (GroupId)?.Name;
+
 		/// <summary>The items, each with the quantity the location holds of it in Quantity.</summary>
 		public static List<Item> GetAllByLocation (long locationId)
 		{

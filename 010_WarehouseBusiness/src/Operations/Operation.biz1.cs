@@ -1,4 +1,5 @@
 using Warehouse.Business.Entities;
+using Warehouse.Data;
 
 namespace Warehouse.Business.Operations
 {
@@ -6,6 +7,20 @@ namespace Warehouse.Business.Operations
 	{
 		/// <summary>The number of the document this operation belongs to, such as the production of its expenses.</summary>
 		public long ReferenceDocumentId { get; set; }
+
+		public string FormattedOperationNumber => GetFormattedOperationNumber ();
+
+		/// <summary>The operation of the type and number with its lines, or null; a type no class here reads is refused.</summary>
+		public static Operation GetById (OperationType operationType, long id)
+		{
+			switch (operationType) {
+			case OperationType.Sale: return Sale.GetById (id);
+			case OperationType.Purchase: return Purchase.GetById (id);
+			case OperationType.Waste: return Waste.GetById (id);
+			case OperationType.Transfer: return Transfer.GetById (id);
+			default: throw new ArgumentException ("No operation of the type " + operationType + " is read here.", nameof (operationType));
+			}
+		}
 
 		/// <summary>Whether the operation was changed since it was read or saved.</summary>
 		public bool IsDirty { get; set; }

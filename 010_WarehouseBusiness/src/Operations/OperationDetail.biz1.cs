@@ -4,6 +4,22 @@ namespace Warehouse.Business.Operations
 {
 	public partial class OperationDetail
 	{
+		private string mUnitName;
+		private string itemCode;
+
+		/// <summary>The unit the line is measured in: the one typed on it, else the item's.</summary>
+		public string MUnitName
+		{
+			get { return mUnitName ?? Item?.MUnit; }
+			set { mUnitName = value; }
+		}
+
+		public string ItemCode
+		{
+			get { return itemCode ?? Item?.Code; }
+			set { itemCode = value; }
+		}
+
 		/// <summary>
 		/// Takes the item for this line at its price in the price group, with its cost and the VAT
 		/// of its group; false when there is no item.

@@ -34,6 +34,11 @@ FROM operations WHERE ID = @id", new DbParam ("target", TargetLocationId), new D
 			}
 		}
 
+		public static Transfer GetById (long id)
+		{
+			return GetById<Transfer> (OperationType.Transfer, id);
+		}
+
 		/// <summary>The lines as they left the source location.</summary>
 		public override void LoadDetails ()
 		{

@@ -13,5 +13,5 @@ public abstract partial class DataProvider
     public string GetProducedLot(long productionAcct, long itemId) =>
         ExecuteScalar<string>(@"SELECT Lot FROM operations WHERE OperType = @type AND Acct = @acct AND GoodID = @item
 ORDER BY Sign DESC, ID LIMIT 1",
-            new DbParam("type", OperationType.ComplexProduction), new DbParam("acct", productionAcct), new DbParam("item", itemId));
+            new DbParam("type", OperationType.ProductionProduct), new DbParam("acct", productionAcct), new DbParam("item", itemId));
 }
