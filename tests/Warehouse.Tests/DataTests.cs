@@ -608,7 +608,7 @@ public class DataTests
             Assert.Equal(new[] { "L-1", "L-2" }, provider.GetLotNames().Select(l => l.Value2));
             foreach (var (acct, sign, lot) in new[] { (4L, -1, "M1"), (4L, 1, "P7"), (5L, 1, "P8") })
                 provider.ExecuteNonQuery("INSERT INTO operations (OperType, Acct, GoodID, Sign, Lot) VALUES (@type, @acct, 9, @sign, @lot)",
-                    new DbParam("type", OperationType.ComplexProduction), new DbParam("acct", acct), new DbParam("sign", sign), new DbParam("lot", lot));
+                    new DbParam("type", sign < 0 ? 24 : 25), new DbParam("acct", acct), new DbParam("sign", sign), new DbParam("lot", lot));
             Assert.Equal("P7", provider.GetProducedLot(4, 9));
             Assert.Null(provider.GetProducedLot(4, 10));
         } finally {
