@@ -59,7 +59,11 @@ CREATE TABLE partners (
   GroupID BIGINT NOT NULL DEFAULT 1,
   Deleted INT NOT NULL DEFAULT 0,
   Guid VARCHAR(64) NULL,
-  LeadTimeDays INT NOT NULL DEFAULT 0
+  LeadTimeDays INT NOT NULL DEFAULT 0,
+  Company2 VARCHAR(255) NOT NULL DEFAULT '',
+  Address2 VARCHAR(255) NOT NULL DEFAULT '',
+  Note TEXT NULL,
+  Birthday DATETIME NULL
 );
 
 CREATE TABLE companies (
@@ -122,7 +126,21 @@ CREATE TABLE goods (
   Type INT NOT NULL DEFAULT 0,
   GroupID BIGINT NOT NULL DEFAULT 1,
   Deleted INT NOT NULL DEFAULT 0,
-  Guid VARCHAR(64) NULL
+  Guid VARCHAR(64) NULL,
+  Description TEXT NULL,
+  Catalog1 VARCHAR(255) NOT NULL DEFAULT '',
+  Catalog2 VARCHAR(255) NOT NULL DEFAULT '',
+  Catalog3 VARCHAR(255) NOT NULL DEFAULT '',
+  Measure2 VARCHAR(255) NOT NULL DEFAULT '',
+  MinQtty DOUBLE NOT NULL DEFAULT 0,
+  NomQtty DOUBLE NOT NULL DEFAULT 0,
+  ParentID BIGINT NOT NULL DEFAULT 0,
+  PresentationRatio DOUBLE NOT NULL DEFAULT 0,
+  Measure3 VARCHAR(255) NOT NULL DEFAULT '',
+  Ratio2 DOUBLE NOT NULL DEFAULT 1,
+  CodVes INT NOT NULL DEFAULT 0,
+  Delim INT NOT NULL DEFAULT 0,
+  ProektID INT NOT NULL DEFAULT 1
 );
 
 CREATE TABLE users (
@@ -132,7 +150,8 @@ CREATE TABLE users (
   Password VARCHAR(255) NOT NULL DEFAULT '',
   UserLevel INT NOT NULL DEFAULT 0,
   GroupID BIGINT NOT NULL DEFAULT 1,
-  Deleted INT NOT NULL DEFAULT 0
+  Deleted INT NOT NULL DEFAULT 0,
+  Name2 VARCHAR(255) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE operations (
@@ -1033,14 +1052,17 @@ CREATE TABLE rsge_waybills (
 CREATE TABLE goodsimages (
   ID {AUTO_ID},
   GoodsID BIGINT NOT NULL,
-  Image LONGBLOB NULL
+  Image LONGBLOB NULL,
+  Position INT NOT NULL DEFAULT 0,
+  IsThumbnail INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE applicationlog (
   ID {AUTO_ID},
   UserID BIGINT NOT NULL DEFAULT 0,
   UserRealTime DATETIME NULL,
-  Details TEXT NULL
+  Details TEXT NULL,
+  Message VARCHAR(255) NULL
 );
 
 -- The gym: its equipment, the exercises, and the training programs of its members.
@@ -1942,6 +1964,7 @@ CREATE TABLE resv_folio_charges (
   UserId BIGINT NOT NULL DEFAULT 0,
   Note VARCHAR(255) NULL
 );
+
 -- Labels
 -- The label templates and the symbols (images) the labels print.
 
@@ -2113,3 +2136,16 @@ CREATE TABLE pricerule_actions (
   Type INT NOT NULL DEFAULT 0,
   Value DOUBLE NOT NULL DEFAULT 0
 );
+
+-- Devices, guests and reservations: the partners' pictures, such as the members' photos.
+CREATE TABLE partnersimages (
+  ID {AUTO_ID},
+  PartnerID BIGINT NOT NULL,
+  Position INT NOT NULL DEFAULT 0,
+  IsThumbnail INT NOT NULL DEFAULT 0,
+  Width INT NOT NULL DEFAULT 0,
+  Height INT NOT NULL DEFAULT 0,
+  Format VARCHAR(64) NULL,
+  Image LONGBLOB NULL
+);
+
