@@ -1,10 +1,12 @@
 namespace Warehouse.Data;
 
-/// <summary>How the goods in stock are valued; the kinds by a price keep no lots.</summary>
+/// <summary>How the goods in stock are valued: at one price of the item, or by the rows of each store with their lots.</summary>
 public enum ItemsManagementType
 {
     AveragePrice,
     QuickAveragePrice,
     LastPurchasePrice,
-    LastQuickPrice
+    LastQuickPrice,
+    /// <summary>Each store row keeps its own price and lot.</summary>
+    ByStore
 }

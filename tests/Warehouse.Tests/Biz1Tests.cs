@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using Warehouse.Business;
+using Warehouse.Business.Contracts;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Inventory;
 using Warehouse.Business.Labels;
 using Warehouse.Business.Manufacturing;
 using Warehouse.Business.Operations;
@@ -143,5 +145,70 @@ public class Biz1Tests
 
         var byLocation = new ReportQuerySalesByPointsOfSale();
         Assert.Equal(2, byLocation.ExecuteReport(byLocation.GetDataQuery()).Result.Count);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void ATransfersCashPaidCostRaisesTheGoodsCostAndLeavesTheRegister(string kind) => Run(kind, provider => {
+        Item chair = new Item { Name = "Chair", Cost = 10 }.CommitChanges();
+        provider.ExecuteNonQuery("INSERT INTO store (ObjectID, GoodID, Qtty) VALUES (2, @item, 4)", new DbParam("item", chair.Id));
+        var transfer = new Transfer { LocationId = 1, TargetLocationId = 2 };
+        TransferDetail line = transfer.AddNewDetail();
+        line.ItemEvaluate(chair);
+        line.Quantity = 4;
+        var cost = new TransferCost { Kind = TransferCostKind.CashRegister, LocationId = 2, Amount = 8, InvoiceDate = DateTime.Today, Concept = "Van" };
+        Assert.Throws<ArgumentException>(() => TransferCostService.Apply(transfer, cost, 1));
+        transfer.Commit();
+        Assert.Equal(-4, Item.GetAvailability(chair.Id, 1));
+        Assert.Equal(4, Item.GetAvailability(chair.Id, 2));
+
+        TransferCostService.Outcome outcome = TransferCostService.Apply(transfer, cost, 1);
+        Assert.Equal(12, Item.GetById(chair.Id).Cost);
+        Assert.NotNull(outcome.Warning);
+        Assert.Equal(-8, provider.ExecuteScalar<double>("SELECT Amount * Sign FROM cashbook WHERE ID = @id AND ObjectID = 2 AND SrcDoc = @stamp",
+            new DbParam("id", outcome.CashbookId), new DbParam("stamp", "RV" + outcome.RevaluationId)));
+        Assert.Equal(outcome.CashbookId, provider.ExecuteScalar<long>("SELECT CashbookID FROM transfer_costs WHERE Acct = @acct", new DbParam("acct", transfer.Id)));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void AContractPricesTheLinesAtListPriceAndKeepsTheOperatorsOwn(string kind) => Run(kind, provider => {
+        Item pen = new Item { Name = "Pen", RetailPrice = 10 }.CommitChanges();
+        Item ink = new Item { Name = "Ink", RetailPrice = 5 }.CommitChanges();
+        var sale = new Sale { Id = 31, PartnerId = 4 };
+        foreach (var (item, price) in new[] { (pen, 10.0), (ink, 4.5) }) {
+            SaleDetail line = sale.AddNewDetail();
+            line.ItemEvaluate(item);
+            line.Quantity = 1;
+            line.PriceOut = price;
+        }
+        var tariffs = new[] {
+            new ContractTariff { ContractId = 9, GoodId = pen.Id, Price = 8, Discount = 10 },
+            new ContractTariff { ContractId = 9, GoodId = ink.Id, Discount = 20 }
+        };
+
+        var applied = ContractPricing.Apply(sale, tariffs, PriceGroup.RetailPrice, 1);
+        Assert.Equal(7.2, sale.Details[0].PriceOut);
+        Assert.Equal(4.5, sale.Details[1].PriceOut);
+        Assert.Equal(new[] { false, true }, applied.Select(a => a.Overridden));
+        ContractPricing.Record(applied, OperationType.Sale, sale.Id);
+        Assert.Equal(2, provider.ExecuteScalar<long>("SELECT COUNT(*) FROM ct_applications WHERE Acct = 31"));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void LabelRowsCarryTheDiscountAndAProducedLot(string kind) => Run(kind, provider => {
+        Item soap = new Item { Name = "Soap", Code = "S-1", RetailPrice = 10 }.CommitChanges();
+        new Item { Name = "Brush" }.CommitChanges();
+        Rule(provider, 1, (int) PriceRule.ActionType.Discount, 20);
+        var row = Assert.Single(LabelRowSource.Rows(LabelSource.Items, new LabelFilter { Text = "soap" }, true));
+        Assert.Equal("8", row["DiscountedPrice"]);
+        Assert.Empty(LabelRowSource.Rows(LabelSource.Items, new LabelFilter()));
+
+        provider.ExecuteNonQuery("INSERT INTO operations (OperType, Acct, GoodID, Qtty, Sign, Lot) VALUES (25, 60, @item, 3, 1, 'L7')", new DbParam("item", soap.Id));
+        WorkOrder order = new WorkOrder { Code = "WO-2", ItemId = soap.Id, Quantity = 3, ProducedQuantity = 3, ProductionAcct = 60, Status = WorkOrderStatus.Completed }.CommitChanges();
+        var filter = new LabelFilter { OperationId = order.Id };
+        Assert.Equal("", Assert.Single(LabelRowSource.Rows(LabelSource.WorkOrders, filter))["Lot"]);
+        provider.SetConfiguration("ItemsManagementType", null, "ByStore");
+        row = Assert.Single(LabelRowSource.Rows(LabelSource.WorkOrders, filter));
+        Assert.Equal("L7", row["Lot"]);
+        Assert.Equal("3", row["Quantity"]);
     });
 }
