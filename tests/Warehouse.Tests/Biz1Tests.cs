@@ -76,6 +76,8 @@ public class Biz1Tests
         WorkOrder saved = WorkOrder.GetById(order.Id);
         Assert.Equal(WorkOrderStatus.InProgress, saved.Status);
         Assert.Equal(result.ProductionAcct, saved.ProductionAcct);
+        LotTraceNode made = Assert.Single(new LotTraceService().TraceBackward(bread.Id, 1).Children);
+        Assert.Equal((flour.Id, 6.0), (made.ItemId, made.Quantity));
 
         // The last unit needs 2 of flour; with less than that the run stops and nothing moves.
         provider.ExecuteNonQuery("INSERT INTO operations (OperType, Acct, GoodID, ObjectID, Qtty, Sign) VALUES (20, 501, @item, 1, 3, -1)", new DbParam("item", flour.Id));
@@ -210,5 +212,26 @@ public class Biz1Tests
         row = Assert.Single(LabelRowSource.Rows(LabelSource.WorkOrders, filter));
         Assert.Equal("L7", row["Lot"]);
         Assert.Equal("3", row["Quantity"]);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void ShopFloorHoursCostTheOrderAndShortenItsSchedule(string kind) => Run(kind, provider => {
+        WorkCenter press = new WorkCenter { Code = "P1", Name = "Press", CapacityHoursPerDay = 8, CostPerHour = 40 }.CommitChanges();
+        WorkOrder first = new WorkOrder { Code = "A", ItemId = 5, Quantity = 1, DueDate = DateTime.Today, Status = WorkOrderStatus.Released }.CommitChanges();
+        WorkOrder second = new WorkOrder { Code = "B", ItemId = 5, Quantity = 1, DueDate = DateTime.Today.AddDays(9), Status = WorkOrderStatus.Released }.CommitChanges();
+        foreach (var (order, hours) in new[] { (first, 10.0), (second, 4.0) })
+            provider.ExecuteNonQuery("INSERT INTO mfg_work_order_operations (WorkOrderId, Sequence, WorkCenterId, CostPerHour, Name, PlannedHours) VALUES (@order, 1, @centre, 40, 'Press', @hours)",
+                new DbParam("order", order.Id), new DbParam("centre", press.Id), new DbParam("hours", hours));
+        long operation = WorkOrderOperation.GetForOrder(first.Id)[0].Id;
+        DateTime monday = new DateTime(2030, 1, 7);
+
+        var shop = new ShopFloorService();
+        shop.Start(operation, 3, monday.AddHours(8));
+        shop.Stop(3, monday.AddHours(11), 0, null);
+        Assert.Equal(120, Assert.Single(new WorkOrderCostingService().Calculate(first).Labour).Cost);
+
+        var schedule = new CapacityScheduler().Schedule(monday);
+        Assert.Equal(new[] { "A", "B" }, schedule.Select(s => s.WorkOrderCode));
+        Assert.Equal(monday.AddHours(7), schedule[1].Operations[0].Start);
     });
 }
