@@ -39,7 +39,7 @@ public class Biz1Tests
     }
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
-    public void LabelPriceTakesTheRulesThatHoldOutsideASale(string kind) => Run(kind, provider => {
+    public void PriceRulesApplyWhereTheirConditionsHoldAndLabelsLeaveTheSaleOnesOut(string kind) => Run(kind, provider => {
         Item item = new Item { Name = "Soap", RetailPrice = 10 }.CommitChanges();
         Assert.Equal(10, new LabelPricing().Discounted(item));
 
@@ -57,6 +57,18 @@ public class Biz1Tests
         detail.ItemEvaluate(item, PriceGroup.RetailPrice);
         detail.ApplyPriceRules(PriceRule.GetAll(), sale, PriceGroup.RetailPrice, PriceGroup.RetailPrice);
         Assert.Equal(0.8, detail.PriceOut, 6);
+
+        // On the partner's birthday, paid by the payment type 2.
+        sale = new Sale { Id = 7, PartnerId = new Partner { Name = "Ann", Birthday = DateTime.Today.AddYears(-30) }.CommitChanges().Id };
+        provider.ExecuteNonQuery("INSERT INTO payments (OperType, Acct, Qtty, Mode, Type) VALUES (2, 7, 3, 1, 2)");
+        detail = sale.AddNewDetail();
+        detail.ItemEvaluate(item, PriceGroup.RetailPrice);
+        detail.ApplyPriceRules(new[] {
+            new PriceRule { Priority = 1, Conditions = { new PriceRuleCondition { Type = PriceRule.ConditionType.PartnersBirthday } }, Actions = { new PriceRuleAction { Value = 3 } } },
+            new PriceRule { Conditions = { new PriceRuleCondition { Type = PriceRule.ConditionType.PaymentTypeUsed, Value1 = 2 } }, Actions = { new PriceRuleAction { Type = PriceRule.ActionType.Discount, Value = 50 } } },
+            new PriceRule { Conditions = { new PriceRuleCondition { Type = PriceRule.ConditionType.PaymentTypeUsed, Value1 = 3 } }, Actions = { new PriceRuleAction { Value = 100 } } }
+        }, sale, PriceGroup.RetailPrice, PriceGroup.RetailPrice);
+        Assert.Equal(1.5, detail.PriceOut, 6);
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]

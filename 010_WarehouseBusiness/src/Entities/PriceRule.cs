@@ -18,9 +18,13 @@ namespace Warehouse.Business.Entities
 			PartnerGroup,
 			/// <summary>What the partner bought so far is between Value1 and Value2.</summary>
 			TurnoverSum,
+			/// <summary>What was paid for the operation is between Value1 and Value2.</summary>
 			PaymentSum,
+			/// <summary>What the partner still owes is between Value1 and Value2.</summary>
 			UnpaidDocumentsSum,
+			/// <summary>The operation is dated on the partner's birthday.</summary>
 			PartnersBirthday,
+			/// <summary>The operation was paid with the payment type of Value1.</summary>
 			PaymentTypeUsed,
 			/// <summary>The operation's total with VAT is between Value1 and Value2.</summary>
 			DocumentSum
@@ -74,23 +78,37 @@ namespace Warehouse.Business.Entities
 		public double Value1 { get; set; }
 		public double Value2 { get; set; }
 
-		/// <summary>
-		/// Whether the condition holds for the operation. The payments, the unpaid documents and
-		/// the partners' birthdays are kept nowhere a rule can read, so those conditions never hold.
-		/// </summary>
+		/// <summary>Whether the condition holds for the operation.</summary>
 		public bool Check (Operation operation)
 		{
+			DataProvider provider = BusinessDomain.DataAccessProvider;
+			var type = new DbParam ("type", operation.OperationType);
+			var id = new DbParam ("id", operation.Id);
+			var partner = new DbParam ("partner", operation.PartnerId);
+			var paid = new DbParam ("paid", PaymentMode.Paid);
 			switch (Type) {
 			case PriceRule.ConditionType.Partner:
 				return operation.PartnerId == (long) Value1;
 			case PriceRule.ConditionType.PartnerGroup:
 				return Partner.Cache.GetById (operation.PartnerId)?.GroupId == (long) Value1;
+			case PriceRule.ConditionType.PartnersBirthday:
+				DateTime? birthday = Partner.Cache.GetById (operation.PartnerId)?.Birthday;
+				return birthday?.Month == operation.Date.Month && birthday?.Day == operation.Date.Day;
 			case PriceRule.ConditionType.DocumentSum:
 				return InRange (operation.TotalPlusVAT);
 			case PriceRule.ConditionType.TurnoverSum:
-				return InRange (BusinessDomain.DataAccessProvider.ExecuteScalar<double> (
-					"SELECT COALESCE(SUM(Qtty * (PriceOut + VATOut)), 0) FROM operations WHERE OperType = @type AND PartnerID = @partner",
-					new DbParam ("type", OperationType.Sale), new DbParam ("partner", operation.PartnerId)));
+				return InRange (provider.ExecuteScalar<double> (
+					"SELECT COALESCE(SUM(Qtty * (PriceOut + VATOut)), 0) FROM operations WHERE OperType = @sale AND PartnerID = @partner",
+					new DbParam ("sale", OperationType.Sale), partner));
+			case PriceRule.ConditionType.PaymentSum:
+				return InRange (provider.ExecuteScalar<double> (
+					"SELECT COALESCE(SUM(Qtty), 0) FROM payments WHERE OperType = @type AND Acct = @id AND Mode = @paid", type, id, paid));
+			case PriceRule.ConditionType.PaymentTypeUsed:
+				return provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM payments WHERE OperType = @type AND Acct = @id AND Mode = @paid AND Type = @paymentType",
+					type, id, paid, new DbParam ("paymentType", (long) Value1)) > 0;
+			case PriceRule.ConditionType.UnpaidDocumentsSum:
+				return InRange (provider.ExecuteScalar<double> (
+					"SELECT COALESCE(SUM(CASE WHEN Mode = @paid THEN -Qtty ELSE Qtty END), 0) FROM payments WHERE PartnerID = @partner", partner, paid));
 			default:
 				return false;
 			}
