@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Warehouse.Business;
 using Warehouse.Business.Contracts;
@@ -114,7 +115,10 @@ public class Biz1Tests
         Assert.True(shortage.Late);
 
         MrpRun run = MrpRun.Save(result, 1);
-        Assert.Equal(3, Assert.Single(MrpRunLine.GetForRun(run.Id)).NetRequirement);
+        MrpRunLine saved = Assert.Single(MrpRunLine.GetForRun(run.Id));
+        Assert.Equal(3, saved.NetRequirement);
+        var basket = Assert.Single(new PurchasePlanner().Baskets(new[] { saved }, null, null, new Dictionary<long, string> { { mill.Id, "Mill" } }));
+        Assert.Equal(("Mill", 3.0), (basket.SupplierName, Assert.Single(basket.Lines).Quantity));
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
