@@ -179,8 +179,9 @@ public class Biz1Tests
         Assert.Equal(-4, Item.GetAvailability(chair.Id, 1));
         Assert.Equal(4, Item.GetAvailability(chair.Id, 2));
 
-        TransferCostService.Outcome outcome = TransferCostService.Apply(transfer, cost, 1);
+        TransferCostService.Outcome outcome = TransferCostService.Apply(Transfer.GetById(transfer.Id), cost, 1);
         Assert.Equal(12, Item.GetById(chair.Id).Cost);
+        Assert.Equal(2, provider.ExecuteScalar<long>("SELECT ObjectID FROM proc_revaluation_lines WHERE RevaluationID = @id", new DbParam("id", outcome.RevaluationId)));
         Assert.NotNull(outcome.Warning);
         Assert.Equal(-8, provider.ExecuteScalar<double>("SELECT Amount * Sign FROM cashbook WHERE ID = @id AND ObjectID = 2 AND SrcDoc = @stamp",
             new DbParam("id", outcome.CashbookId), new DbParam("stamp", "RV" + outcome.RevaluationId)));

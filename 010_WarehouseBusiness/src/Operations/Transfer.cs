@@ -34,9 +34,15 @@ FROM operations WHERE ID = @id", new DbParam ("target", TargetLocationId), new D
 			}
 		}
 
+		/// <summary>The transfer with the lines that left its source, and the location they entered.</summary>
 		public static Transfer GetById (long id)
 		{
-			return GetById<Transfer> (OperationType.Transfer, id);
+			Transfer transfer = GetById<Transfer> (OperationType.Transfer, id);
+			if (transfer != null)
+				transfer.TargetLocationId = BusinessDomain.DataAccessProvider.ExecuteScalar<long> (
+					"SELECT ObjectID FROM operations WHERE OperType = @type AND Acct = @id AND Sign > 0 ORDER BY ID",
+					new DbParam ("type", OperationType.Transfer), new DbParam ("id", id));
+			return transfer;
 		}
 
 		/// <summary>The lines as they left the source location.</summary>
