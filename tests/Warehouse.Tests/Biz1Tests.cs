@@ -220,6 +220,13 @@ public class Biz1Tests
         var row = Assert.Single(LabelRowSource.Rows(LabelSource.Items, new LabelFilter { Text = "soap" }, true));
         Assert.Equal("8", row["DiscountedPrice"]);
         Assert.Empty(LabelRowSource.Rows(LabelSource.Items, new LabelFilter()));
+        var sale = new Sale();
+        SaleDetail sold = sale.AddNewDetail();
+        sold.ItemEvaluate(soap);
+        sold.Quantity = 2;
+        sale.Commit();
+        row = Assert.Single(LabelRowSource.Rows(LabelSource.OperationLines, new LabelFilter { OperationType = (int) OperationType.Sale, OperationId = sale.Id }));
+        Assert.Equal(("S-1", "2", sale.GetFormattedOperationNumber()), (row["Code"], row["Quantity"], row["OperationNumber"]));
 
         provider.ExecuteNonQuery("INSERT INTO operations (OperType, Acct, GoodID, Qtty, Sign, Lot) VALUES (25, 60, @item, 3, 1, 'L7')", new DbParam("item", soap.Id));
         WorkOrder order = new WorkOrder { Code = "WO-2", ItemId = soap.Id, Quantity = 3, ProducedQuantity = 3, ProductionAcct = 60, Status = WorkOrderStatus.Completed }.CommitChanges();
