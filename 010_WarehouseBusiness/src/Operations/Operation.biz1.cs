@@ -18,6 +18,10 @@ namespace Warehouse.Business.Operations
 			case OperationType.Purchase: return Purchase.GetById (id);
 			case OperationType.Waste: return Waste.GetById (id);
 			case OperationType.Transfer: return Transfer.GetById (id);
+			case OperationType.Return: return RetSale.GetById (id);
+			case OperationType.PurchaseReturn: return RetPurchase.GetById (id);
+			case OperationType.StockTaking: return StockTakingOperation.GetById (id);
+			case OperationType.RestaurantOrder: return RestaurantOrder.GetById (id);
 			default: throw new ArgumentException ("No operation of the type " + operationType + " is read here.", nameof (operationType));
 			}
 		}
