@@ -97,6 +97,14 @@ public class Biz1Tests
         Assert.Throws<InvalidOperationException>(() => service.Produce(saved, 0, 1));
         Assert.Equal(1, Item.GetAvailability(flour.Id, 1));
         Assert.Equal(3, Item.GetAvailability(bread.Id, 1));
+
+        // A scrapped unit draws its material too, but only the good one enters the stock.
+        provider.ExecuteNonQuery("INSERT INTO operations (OperType, Acct, GoodID, ObjectID, Qtty, Sign) VALUES (1, 502, @item, 1, 9, 1)", new DbParam("item", flour.Id));
+        service.Produce(saved, 1, 1, "Burnt", 1);
+        Assert.Equal(6, Item.GetAvailability(flour.Id, 1));
+        Assert.Equal(4, Item.GetAvailability(bread.Id, 1));
+        saved = WorkOrder.GetById(order.Id);
+        Assert.Equal((WorkOrderStatus.Completed, 1.0, "Burnt"), (saved.Status, saved.ScrapQuantity, saved.ScrapReason));
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
