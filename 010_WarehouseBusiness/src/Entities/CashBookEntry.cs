@@ -3,35 +3,51 @@ using Warehouse.Data;
 namespace Warehouse.Business.Entities
 {
 	/// <summary>
-	/// Money that came into or left the cash of a location, with what it was for.
+	/// A movement of money in a location's cash register: money in for an income, out for
+	/// anything else; the source document it came from is named by SrcDocId.
 	/// </summary>
-	public class CashBookEntry : IIdentifiableEntity
+	public partial class CashBookEntry : IIdentifiableEntity
 	{
 		private static readonly EntityTable<CashBookEntry> table = new EntityTable<CashBookEntry> ("cashbook",
-			"Date", "Description", "Amount", "Sign", "TurnoverType", "ObjectID=LocationId", "SrcDocID=OperationNumber",
-			"UserID=UserId", "UserRealTime=TimeStamp");
+			"Date", "Description", "Amount", "Sign", "TurnoverType", "TypeID=TurnoverSubType", "ObjectID=LocationId", "PartnerID=PartnerId",
+			"SrcDoc=SrcDocId", "CurrencyRate", "UserID=UserId", "UserRealTime=TimeStamp");
 
 		public long Id { get; set; } = -1;
+		/// <summary>The entry's number in the cash book.</summary>
+		public long Number => Id;
 		public DateTime Date { get; set; } = BusinessDomain.Today;
+		public DateTime TimeStamp { get; set; }
 		public string Description { get; set; } = string.Empty;
+		/// <summary>The amount in the base currency; Sign says which way it moved.</summary>
 		public double Amount { get; set; }
-		/// <summary>1 for money that came in, -1 for money that left.</summary>
-		public int Sign { get; set; } = 1;
 		public TurnoverType TurnoverType { get; set; }
+		/// <summary>The cash book type (cashbooktypes) under the turnover type; 0 for none.</summary>
+		public long TurnoverSubType { get; set; }
 		public long LocationId { get; set; }
-		/// <summary>The number of the operation the money was for.</summary>
-		public long OperationNumber { get; set; }
-		/// <summary>Who paid or was paid, for the description.</summary>
-		public string PartnerName { get; set; }
-		/// <summary>Where set, the description: {0} the operation's number, {1} the partner's name.</summary>
-		public string DescriptionTemplate { get; set; }
-		public long UserId { get; set; } = User.DefaultId;
-		public DateTime TimeStamp { get; set; } = BusinessDomain.Now;
+		public long PartnerId { get; set; }
+		public long UserId { get; set; }
+		public string SrcDocId { get; set; } = string.Empty;
+		/// <summary>The rate the register's currency was turned into the base currency at.</summary>
+		public double CurrencyRate { get; set; } = 1;
+
+		/// <summary>+1 when money came in, -1 when it went out, as the turnover type says.</summary>
+		public int Sign { get; set; } = 1;
 
 		public CashBookEntry CommitChanges ()
 		{
-			if (DescriptionTemplate != null)
-				Description = string.Format (DescriptionTemplate, Operations.Operation.GetFormattedOperationNumber (OperationNumber), PartnerName);
+			switch (TurnoverType) {
+			case TurnoverType.Income:
+			case TurnoverType.IncomeSale:
+			case TurnoverType.IncomeDeposit:
+			case TurnoverType.Sale:
+			case TurnoverType.ReservationAdvance:
+			case TurnoverType.SaleTip:
+				Sign = 1;
+				break;
+			default:
+				Sign = -1;
+				break;
+			}
 			table.Save (this);
 			return this;
 		}

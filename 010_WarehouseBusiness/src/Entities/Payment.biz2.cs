@@ -1,3 +1,4 @@
+using Warehouse.Business.Operations;
 using Warehouse.Data;
 
 namespace Warehouse.Business.Entities

@@ -15,6 +15,9 @@ namespace Warehouse.Business.Entities
 		Income,
 		IncomeSale,
 		IncomeDeposit,
+		// biz1
+		Sale,
+		Purchase,
 		// biz2
 		ReservationAdvance,
 		SaleTip

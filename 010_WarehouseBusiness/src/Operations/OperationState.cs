@@ -1,0 +1,9 @@
+namespace Warehouse.Business.Operations
+{
+	/// <summary>The state an operation is numbered in.</summary>
+	public enum OperationState
+	{
+		/// <summary>A saved operation, numbered in the common sequence.</summary>
+		Default
+	}
+}

@@ -1,8 +1,0 @@
-namespace Warehouse.Data;
-
-/// <summary>The state an operation is numbered in.</summary>
-public enum OperationState
-{
-    /// <summary>A saved operation, numbered in the common sequence.</summary>
-    Default
-}
