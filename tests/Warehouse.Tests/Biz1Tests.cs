@@ -70,6 +70,20 @@ public class Biz1Tests
             new PriceRule { Conditions = { new PriceRuleCondition { Type = PriceRule.ConditionType.PaymentTypeUsed, Value1 = 3 } }, Actions = { new PriceRuleAction { Value = 100 } } }
         }, sale, PriceGroup.RetailPrice, PriceGroup.RetailPrice);
         Assert.Equal(1.5, detail.PriceOut, 6);
+
+        // Before a sale is saved the rules that hold price each of its lines; a check changes nothing.
+        sale = new Sale { PartnerId = 1 };
+        foreach (var quantity in new[] { 1.0, 2.0 }) {
+            detail = sale.AddNewDetail();
+            detail.ItemEvaluate(item, PriceGroup.RetailPrice);
+            detail.Quantity = quantity;
+        }
+        var rules = PriceRule.GetAll().Where(r => r.Conditions.Count == 0).ToList();
+        Assert.True(PriceRule.ApplyBeforeOperationSaved(sale, null, true, rules));
+        Assert.Equal(30, sale.Total);
+        Assert.False(PriceRule.ApplyBeforeOperationSaved(sale, r => false, false, rules));
+        Assert.True(PriceRule.ApplyBeforeOperationSaved(sale, null, false, rules));
+        Assert.Equal(new[] { 8.0, 8.0 }, sale.Details.Select(d => d.PriceOut));
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]

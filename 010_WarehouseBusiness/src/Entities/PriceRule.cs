@@ -60,6 +60,33 @@ namespace Warehouse.Business.Entities
 			return new BindingListModel<PriceRule> (rules);
 		}
 
+		/// <summary>
+		/// Applies the rules (all of them with null) to every line of the operation before it is
+		/// saved, at the price groups of its partner and location; a rule the confirmation refuses
+		/// is left out. With <paramref name="checkOnly"/> nothing changes. Whether a rule holds.
+		/// </summary>
+		public static bool ApplyBeforeOperationSaved<T> (Operation<T> operation, Func<PriceRule, bool> confirmation, bool checkOnly, IEnumerable<PriceRule> rules)
+			where T : OperationDetail
+		{
+			List<PriceRule> holding = (rules ?? GetAll ()).Where (r => r.Enabled && r.CheckConditions (operation) && (confirmation == null || confirmation (r))).ToList ();
+			if (checkOnly || holding.Count == 0)
+				return holding.Count > 0;
+
+			PriceGroup partnerGroup = Partner.Cache.GetById (operation.PartnerId)?.PriceGroup ?? PriceGroup.RetailPrice;
+			PriceGroup locationGroup = Entities.Location.Cache.GetById (operation.LocationId)?.PriceGroup ?? PriceGroup.RetailPrice;
+			foreach (T detail in operation.Details)
+				detail.ApplyPriceRules (holding, operation, partnerGroup, locationGroup);
+			return true;
+		}
+
+		/// <summary>
+		/// Applies what the rules do once the operation is saved. Their actions, a price and a
+		/// discount, change the lines before the save, so none is left to apply here.
+		/// </summary>
+		public static void ApplyAfterOperationSaved (Operation operation, IEnumerable<PriceRule> rules)
+		{
+		}
+
 		/// <summary>Whether every condition of the rule holds for the operation.</summary>
 		public bool CheckConditions (Operation operation)
 		{
