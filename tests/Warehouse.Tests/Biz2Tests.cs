@@ -33,6 +33,15 @@ public class Biz2Tests
         }
     }
 
+    /// <summary>With the first partner, location, user and VAT group (20%) that the operations default to.</summary>
+    private static void RunWithDefaults(string kind, Action<DataProvider> test) => Run(kind, provider => {
+        new Partner { Name = "Customer" }.CommitChanges();
+        new Location { Name = "Table 1" }.CommitChanges();
+        new User { Name = "Waiter" }.CommitChanges();
+        new VATGroup { Name = "VAT", VatValue = 20 }.CommitChanges();
+        test(provider);
+    });
+
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void ComboLineCarriesItsChoicesAndFollowsItsQuantity(string kind) => Run(kind, provider => {
         Item menu = new Item { Name = "Menu", RetailPrice = 10 }.CommitChanges();
@@ -229,5 +238,52 @@ public class Biz2Tests
         PartnerImage stored = PartnerImage.Get(member.Id, 0, false);
         Assert.Equal(new byte[] { 4, 5 }, stored.Data);
         Assert.Equal("image/jpeg", stored.Format);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void BookingTakesAnAdvanceAndATip(string kind) => RunWithDefaults(kind, provider => {
+        Booking booking = new Booking { PartnerId = 1, Code = "B1", Status = BookingStatus.Confirmed, StartDate = DateTime.Today, EndDate = DateTime.Today.AddDays(1) }.CommitChanges();
+
+        Payment advance = ResvBookingService.RegisterAdvance(booking, 40, 1, 1, 1);
+        Assert.Equal(40, Booking.GetById(booking.Id).AdvanceAmount);
+        ResvBookingService.RegisterTip(booking, 5, 1, 1);
+
+        Assert.Equal(new[] { 40.0, 5, 5 }, provider.ExecuteList<double>("SELECT Qtty FROM payments ORDER BY ID"));
+        Assert.Equal(new[] { 40.0, 5 }, provider.ExecuteList<double>("SELECT Amount FROM cashbook ORDER BY ID"));
+        Assert.Equal(new[] { advance.OperationId.ToString() }, provider.ExecuteList<string>("SELECT SrcDoc FROM cashbook WHERE Amount = 40"));
+        Assert.Single(provider.ExecuteList<long>("SELECT DISTINCT Acct FROM payments WHERE OperType = @tip", new DbParam("tip", OperationType.SaleTip)));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void HotelStayIsCheckedInAndCharged(string kind) => RunWithDefaults(kind, provider => {
+        Item night = new Item { Name = "Night", RetailPrice = 50 }.CommitChanges();
+        Item breakfast = new Item { Name = "Breakfast", RetailPrice = 8 }.CommitChanges();
+        Resource room = new Resource { Code = "H1", Name = "Room 1", Kind = ResourceKind.HotelRoom, IsActive = true }.CommitChanges();
+        Booking stay = ResvBookingService.CreateStay(1, DateTime.Today, 2, new[] { (room, night.Id, 50.0) }, 2, null, true, 1);
+
+        StayInfo info = HotelService.Load(stay.Id);
+        HotelService.CheckIn(info);
+        Assert.Equal(BookingStatus.CheckedIn, Booking.GetById(stay.Id).Status);
+        Assert.Equal(stay.Id, HotelService.InHouseAt(room.Id).Id);
+
+        HotelService.AddCharge(Booking.GetById(stay.Id), breakfast.Id, 2, 0, 1);
+        FolioCharge charge = HotelService.LoadFolio(HotelService.Load(stay.Id)).Charges.Single(c => c.ItemId == breakfast.Id);
+        Assert.Equal(8, charge.Price);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void AppointmentIsBookedOnceAndInvoiced(string kind) => RunWithDefaults(kind, provider => {
+        Item haircut = new Item { Name = "Haircut", RetailPrice = 15 }.CommitChanges();
+        BookableService service = new BookableService { ItemId = haircut.Id, DurationMinutes = 30 }.CommitChanges();
+        Resource chair = new Resource { Code = "C1", Name = "Chair", Kind = ResourceKind.Staff }.CommitChanges();
+        DateTime start = DateTime.Today.AddHours(10);
+
+        Booking booking = ResvBookingService.SaveAppointment(null, 1, service, chair, start, "short", 1);
+        Assert.Equal(start.AddMinutes(30), Booking.GetById(booking.Id).EndDate);
+        Assert.Throws<InvalidOperationException>(() => ResvBookingService.SaveAppointment(null, 1, service, chair, start.AddMinutes(15), null, 1));
+
+        long saleId = ResvBookingService.Checkout(booking, BookingLine.GetForBooking(booking.Id).ToList(), 1, 1);
+        Assert.Equal(15, Sale.GetById(saleId).Details.Single().PriceOut);
+        Assert.Equal(BookingStatus.Completed, Booking.GetById(booking.Id).Status);
     });
 }
