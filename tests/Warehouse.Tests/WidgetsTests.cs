@@ -503,5 +503,532 @@ namespace Warehouse.Tests
                 Assert.Equal (1, runs);
             }
         }
+
+        private static void RunPending ()
+        {
+            while (Application.EventsPending ())
+                Application.RunIteration (false);
+        }
+
+        /// <summary>Presses and releases the pointer on the middle of a drawable of a custom-drawn layout.</summary>
+        private static void Click (Widget layout, Warehouse.Business.Geometry.RectangleD at)
+        {
+            foreach (Gdk.EventType type in new [] { Gdk.EventType.ButtonPress, Gdk.EventType.ButtonRelease }) {
+                Gdk.Event evnt = Gdk.EventHelper.New (type);
+                // GdkEventButton: window follows type, x and y follow send_event and time, button follows axes and state
+                System.Runtime.InteropServices.Marshal.WriteInt64 (evnt.Handle, 2 * System.IntPtr.Size + 8, System.BitConverter.DoubleToInt64Bits (at.X + at.Width / 2));
+                System.Runtime.InteropServices.Marshal.WriteInt64 (evnt.Handle, 2 * System.IntPtr.Size + 16, System.BitConverter.DoubleToInt64Bits (at.Y + at.Height / 2));
+                System.Runtime.InteropServices.Marshal.WriteInt32 (evnt.Handle, 3 * System.IntPtr.Size + 28, 1);
+                System.Runtime.InteropServices.Marshal.WriteIntPtr (evnt.Handle, System.IntPtr.Size, layout.GdkWindow.Handle);
+                layout.ProcessEvent (evnt);
+            }
+            RunPending ();
+        }
+
+        private static Window ShowLayout (Widget layout)
+        {
+            var window = new Window ("layout") { layout };
+            window.SetDefaultSize (400, 500);
+            window.ShowAll ();
+            RunPending ();
+            return window;
+        }
+
+        [Fact]
+        public void PinpadTypesPressedDigitsIntoItsEntry_BackDropsOne_ClearEmptiesThenCancels ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var entry = new Warehouse.Widgets.CustomDraw.TextEntry (layout) { OpenVirtualKeyboardOnClick = false };
+            var pinpad = new Warehouse.Widgets.CustomDraw.Pinpad (layout, "OK", "Cancel") { Entry = entry };
+            int ok = 0, cancel = 0;
+            pinpad.PositivePressed += (s, e) => ok++;
+            pinpad.NegativePressed += (s, e) => cancel++;
+            Window window = ShowLayout (layout);
+            var buttons = pinpad.Drawables.OfType<Warehouse.Widgets.CustomDraw.CustomDrawButton> ().ToList ();
+            Warehouse.Business.Geometry.RectangleD Key (string text) => buttons.Single (b => b.Text == text).Allocation;
+
+            foreach (string digit in new [] { "1", "9", "0", "5" })
+                Click (layout, Key (digit));
+            Assert.Equal ("1905", entry.Text);
+            // the key without text on the right of 0 takes the last digit back, the one on its left clears
+            Click (layout, buttons.Single (b => b.Text == null && b.Allocation.X > Key ("0").X).Allocation);
+            Assert.Equal ("190", entry.Text);
+            Click (layout, Key ("OK"));
+            Assert.Equal (1, ok);
+            var clear = buttons.Single (b => b.Text == null && b.Allocation.X < Key ("0").X).Allocation;
+            Click (layout, clear);
+            Assert.Equal (string.Empty, entry.Text);
+            Assert.Equal (0, cancel);
+            Click (layout, clear);
+            Assert.Equal (1, cancel);
+            window.Destroy ();
+        }
+
+        [Fact]
+        public void PanelMoveRepeatsTheDirectionOfAHeldArrow_AndStopsOnRelease ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var panel = new Warehouse.Widgets.CustomDraw.CustomDrawPanelMove (layout, true, true);
+            int right = 0, left = 0;
+            panel.Right += (s, e) => right++;
+            panel.Left += (s, e) => left++;
+            Window window = ShowLayout (layout);
+            Warehouse.Business.Geometry.RectangleD arrow = panel.Drawables [1].Allocation;
+
+            Send (layout, Gdk.EventType.ButtonPress, arrow.X + arrow.Width / 2, arrow.Y + arrow.Height / 2);
+            Assert.Equal (1, right);
+            for (int i = 0; i < 32; i++) {
+                System.Threading.Thread.Sleep (25);
+                RunPending ();
+            }
+            Send (layout, Gdk.EventType.ButtonRelease, arrow.X + arrow.Width / 2, arrow.Y + arrow.Height / 2);
+            int held = right;
+            Assert.True (held > 2, held.ToString ());
+            for (int i = 0; i < 8; i++) {
+                System.Threading.Thread.Sleep (25);
+                RunPending ();
+            }
+            Assert.Equal (held, right);
+            Assert.Equal (0, left);
+            window.Destroy ();
+        }
+
+        private static void Wait (int milliseconds)
+        {
+            for (DateTime end = DateTime.Now.AddMilliseconds (milliseconds); DateTime.Now < end; System.Threading.Thread.Sleep (20))
+                RunPending ();
+        }
+
+        [Fact]
+        public void PinpadCancelsItselfWhenLeftIdle_AndEveryKeyRestartsTheCountdown ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var entry = new Warehouse.Widgets.CustomDraw.TextEntry (layout) { OpenVirtualKeyboardOnClick = false };
+            var pinpad = new Warehouse.Widgets.CustomDraw.Pinpad (layout, "OK", "Cancel", 2) { Entry = entry };
+            int cancel = 0;
+            pinpad.NegativePressed += (s, e) => cancel++;
+            Window window = ShowLayout (layout);
+            pinpad.RestartAutoClose ();
+
+            Wait (1300);
+            Assert.Equal ("Cancel (1)", pinpad.NegativeButton.Text);
+            Click (layout, pinpad.Drawables.OfType<Warehouse.Widgets.CustomDraw.CustomDrawButton> ().Single (b => b.Text == "7").Allocation);
+            Assert.Equal ("Cancel", pinpad.NegativeButton.Text);
+            Wait (1300);
+            Assert.Equal (0, cancel);
+            Wait (1500);
+            Assert.Equal (1, cancel);
+            window.Destroy ();
+        }
+
+        private class OrderLayout : Warehouse.Widgets.CustomDraw.LayoutBase
+        {
+            public readonly Warehouse.Widgets.CustomDraw.OrderListView List;
+
+            public OrderLayout () : base (false)
+            {
+                List = new Warehouse.Widgets.CustomDraw.OrderListView (this, 12);
+            }
+
+            protected override void OnDraw (Warehouse.Widgets.CustomDraw.CustomDrawContext context)
+            {
+                List.Allocation = Allocation.GetRectangleD ();
+                List.OnDraw (context);
+            }
+        }
+
+        [Fact]
+        public void OrderListViewShowsAnAddedLineFocused_AndATapActivatesTheTappedRow ()
+        {
+            Warehouse.Business.BusinessDomain.AppConfiguration ??= new Warehouse.Business.ConfigurationProvider ();
+            Warehouse.Business.Operations.OperationDetail Line (string name, double price) => new Warehouse.Business.Operations.OperationDetail {
+                Item = new Warehouse.Business.Entities.Item { Name = name, MUnit = "pcs" }, ItemName = name, ItemId = 1, Quantity = 2, PriceOut = price
+            };
+            var layout = new OrderLayout ();
+            var tea = Line ("Tea", 1.5);
+            var lines = new List<Warehouse.Business.Operations.OperationDetail> { tea };
+            layout.List.LoadSale (lines, tea, null);
+            Window window = ShowLayout (layout);
+
+            var cake = Line ("Cake", 4);
+            lines.Add (cake);
+            layout.List.LoadSale (lines, cake, null);
+            RunPending ();
+            Assert.Equal (2, layout.List.Items.Count);
+            Assert.Equal (1, layout.List.FocusedRow);
+            Assert.Same (cake, layout.List.FocusedItem.Detail);
+
+            int activated = 0;
+            layout.List.RowActivated += (s, e) => activated++;
+            Click (layout, layout.List.Items [0].Allocation);
+            Assert.Equal (1, activated);
+            Assert.Same (tea, layout.List.FocusedItem.Detail);
+            window.Destroy ();
+        }
+
+        private class NumbersLayout : Warehouse.Widgets.CustomDraw.LayoutBase
+        {
+            public readonly Warehouse.Widgets.CustomDraw.OrderGridView Grid;
+
+            public NumbersLayout () : base (false)
+            {
+                Grid = new Warehouse.Widgets.CustomDraw.OrderGridView (this, 12);
+            }
+
+            protected override void OnDraw (Warehouse.Widgets.CustomDraw.CustomDrawContext context)
+            {
+                Grid.Allocation = Allocation.GetRectangleD ();
+                Grid.OnDraw (context);
+            }
+        }
+
+        [Fact]
+        public void OrderGridViewShowsTheOrderNumbers_AndATapActivatesTheTappedOne ()
+        {
+            var layout = new NumbersLayout ();
+            layout.Grid.LoadNumbers (new long [] { 101, 102, 103 });
+            Window window = ShowLayout (layout);
+            Assert.Equal (new long [] { 101, 102, 103 }, layout.Grid.Items.Select (i => i.OrderNumber));
+
+            int activated = 0;
+            layout.Grid.RowActivated += (s, e) => activated++;
+            Click (layout, layout.Grid.Items [1].Allocation);
+            Assert.Equal (1, activated);
+            Assert.Equal (102, layout.Grid.FocusedItem.OrderNumber);
+            window.Destroy ();
+        }
+
+        public class PriceRow
+        {
+            public string Name { get; set; }
+            public double Price { get; set; }
+        }
+
+        [Fact]
+        public void DataGridColumnsFormatForViewAndEdit_AndTreatUnreadableValuesAsZeroOrEqual ()
+        {
+            var price = new DataGridColumnFloat (0, "Price") { FreezeFractionLength = true };
+            Assert.Equal (1234.5.ToString ("N2"), price.CellToString (1234.5));
+            Assert.Equal ("0", price.CellToString ("abc"));
+            Assert.Equal (0, price.CellToObject (string.Empty));
+            Assert.Equal (-1, price.Compare ("2", "10"));
+            Assert.Equal (0, price.Compare ("x", "10"));
+            var text = new DataGridColumnText (0, "Name");
+            Assert.True (text.Compare ("apple", "pear") < 0);
+
+            var date = new DataGridColumnDate (0, "Date") { ViewModeFormat = "dd.MM.yyyy", EditModeFormat = "yyyy-MM-dd" };
+            Assert.Equal ("03.02.2026", date.CellToString (new DateTime (2026, 2, 3)));
+            Assert.Equal ("??/??/????", date.CellToString ("no date"));
+            Assert.Equal (new DateTime (2026, 2, 3), date.CellToObject ("2026-02-03"));
+            Assert.Equal (1, date.Compare ("03.02.2026", "02.02.2026"));
+            Assert.Equal (0, date.Compare ("not a date", "02.02.2026"));
+        }
+
+        [Fact]
+        public void EntityBaseKeepsItsColourInItsXml_MarksOnlyARealChangeDirty_AndItsCloneIsEqualUntilChanged ()
+        {
+            var settings = new TileSettings { Color = new Warehouse.Business.ColorSetting (1, 2, 3) };
+            var stored = TileSettings.FromXml (settings.ToXml ());
+            Assert.False (stored.IsDirty);
+            stored.Color = new Warehouse.Business.ColorSetting (1, 2, 3);
+            stored.X = null;
+            Assert.False (stored.IsDirty);
+            stored.Color = new Warehouse.Business.ColorSetting (1, 2, 4);
+            Assert.True (stored.IsDirty);
+
+            var copy = (TileSettings) stored.Clone ();
+            Assert.True (stored.Equals (stored, copy));
+            copy.Color = null;
+            Assert.False (stored.Equals (stored, copy));
+            Assert.Equal (4, stored.Color.Value.Blue);
+        }
+
+        [Fact]
+        public void DataGridMovesItsCursorOverColumnsAndRows_AndMapsSortedRowsToTheSource ()
+        {
+            var rows = new System.ComponentModel.BindingList<PriceRow> {
+                new PriceRow { Name = "pear", Price = 1234.5 }, new PriceRow { Name = "apple", Price = 2 }, new PriceRow { Name = "fig", Price = 0.25 }
+            };
+            var grid = new DataGrid { DataSource = rows };
+            grid.DataBind (new DataGridColumn [] {
+                new DataGridColumnText ("Name", "Fruit"), new DataGridColumnFloat ("Price", "Price") { FreezeFractionLength = true }
+            });
+            var window = new Window ("grid") { grid };
+            window.ShowAll ();
+            RunPending ();
+
+            Assert.Equal (1, grid.Columns [1].SourceColumn);
+            grid.SetCursor (2, 1, false);
+            grid.GetCursor (out int row, out int column);
+            Assert.Equal ((2, 1), (row, column));
+            grid.SetCursor (1, "Name", false);
+            grid.GetCursor (out row, out column);
+            Assert.Equal ((1, 0), (row, column));
+            grid.SelectedRow = 9;
+            Assert.Equal (2, grid.SelectedRow);
+
+            grid.SortColumn = 0;
+            RunPending ();
+            Assert.Equal (new object [] { "apple", "fig", "pear" }, grid.ToDataTable ().Rows.Cast<System.Data.DataRow> ().Select (r => r [0]));
+            Assert.Equal (1234.5.ToString ("N2"), grid.ToDataTable ().Rows [2] [1]);
+            grid.SelectedRow = 0;
+            Assert.Equal (1, grid.SelectedSourceRow);
+            Assert.Equal ("apple", grid.GetSourceRow (0) [0]);
+
+            // a change in the source reaches the shown text
+            rows [1].Name = "apricot";
+            rows.ResetItem (1);
+            Assert.Equal ("apricot", grid.ToDataTable ().Rows [0] [0]);
+            window.Destroy ();
+        }
+    
+        [Fact]
+        public void ImageViewerShowsTheImageWithItsDescription_AndCloseAnswersClose ()
+        {
+            byte [] png = new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 20, 10).SaveToBuffer ("png");
+            using (var viewer = new Warehouse.Widgets.Dialogs.ImageViewer (png, "a photo")) {
+                Dialog dialog = viewer.DialogControl;
+                Assert.Equal ("Image viewer", dialog.Title);
+                var all = new List<Widget> ();
+                void Walk (Widget w) { all.Add (w); if (w is Container c) foreach (Widget child in c.Children) Walk (child); }
+                Walk (dialog);
+                Assert.False (all.OfType<Warehouse.Widgets.ImageButtonWidget> ().Single ().Sensitive);
+                Assert.Contains (all.OfType<WrapLabel> (), l => l.Text == "a photo");
+
+                ResponseType response = ResponseType.None;
+                dialog.Response += (o, args) => response = args.ResponseId;
+                all.OfType<Button> ().Single (b => b.Name == "btnClose").Click ();
+                Assert.Equal (ResponseType.Close, response);
+            }
+        }
+
+        public class TileSettings : Warehouse.Widgets.EntityBase<TileSettings>
+        {
+        }
+
+        private class Tile : Warehouse.Widgets.CustomDraw.CustomDrawButtonEntity<TileSettings>
+        {
+            public Tile (Warehouse.Widgets.CustomDraw.CustomDrawableContainer parent, int width) : base (parent, new TileSettings { Width = width })
+            {
+            }
+
+            public override void SetEntityImage (Image img)
+            {
+            }
+
+            public override void SetActionImage (Image img)
+            {
+            }
+        }
+
+        private class TileButton : Warehouse.Widgets.ButtonEntity<TileSettings>
+        {
+            public TileButton () : base (new TileSettings ())
+            {
+            }
+
+            public override void SetEntityImage (Image img)
+            {
+            }
+
+            public override void SetActionImage (Image img)
+            {
+            }
+        }
+
+        private static void Send (Widget widget, Gdk.EventType type, double x, double y)
+        {
+            Gdk.Event evnt = Gdk.EventHelper.New (type);
+            // button and motion events alike: window follows type, x and y follow send_event and time
+            System.Runtime.InteropServices.Marshal.WriteIntPtr (evnt.Handle, System.IntPtr.Size, widget.GdkWindow.Handle);
+            System.Runtime.InteropServices.Marshal.WriteInt64 (evnt.Handle, 2 * System.IntPtr.Size + 8, System.BitConverter.DoubleToInt64Bits (x));
+            System.Runtime.InteropServices.Marshal.WriteInt64 (evnt.Handle, 2 * System.IntPtr.Size + 16, System.BitConverter.DoubleToInt64Bits (y));
+            widget.ProcessEvent (evnt);
+            RunPending ();
+        }
+
+        [Fact]
+        public void GridLayoutMovesAButtonDraggedToAnotherCell_AndATapInMoveModeStillClicksIt ()
+        {
+            var grid = new Warehouse.Widgets.GridLayout<TileButton, TileSettings> (new TileSettings (), 2, 3);
+            var tile = new TileButton ();
+            grid.AddEntity (tile, 0, 0);
+            int clicks = 0;
+            tile.Clicked += (s, e) => clicks++;
+            Window window = ShowLayout (grid);
+            grid.SetEntityDragMode (Warehouse.Widgets.DragMode.Move);
+
+            // pressed in the tile, dragged over the cell of column 2, row 1 and released there
+            Send (tile, Gdk.EventType.ButtonPress, 5, 5);
+            Gdk.Rectangle target = ((Widget) grid.GetEntityAt (2, 1)).Allocation;
+            Send (grid, Gdk.EventType.MotionNotify, target.X + 5 - tile.Allocation.X, target.Y + 5 - tile.Allocation.Y);
+            Send (tile, Gdk.EventType.ButtonRelease, 40, 40);
+            Assert.Same (tile, grid.GetEntityAt (2, 1));
+            Assert.IsType<Warehouse.Widgets.BlankEntity<TileSettings>> (grid.GetEntityAt (0, 0));
+            Assert.True (grid.IsDirty);
+            Assert.Equal (0, clicks);
+
+            Send (tile, Gdk.EventType.ButtonPress, 5, 5);
+            Send (tile, Gdk.EventType.ButtonRelease, 5, 5);
+            // an activated button shows itself pressed for a moment before it clicks
+            for (int i = 0; i < 40 && clicks == 0; i++) {
+                System.Threading.Thread.Sleep (25);
+                RunPending ();
+            }
+            Assert.Equal (1, clicks);
+            window.Destroy ();
+        }
+
+        [Fact]
+        public void CustomDrawGridLayoutKeepsEveryCellCoveredWhileAButtonIsAddedMovedResizedAndRemoved ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var grid = new Warehouse.Widgets.CustomDraw.CustomDrawGridLayout<Tile, TileSettings> (layout, Warehouse.Widgets.CustomDraw.Themes.ButtonTheme.Default, new TileSettings (), 2, 3);
+            Assert.Equal (6, grid.GetPositionsCount (true, false));
+
+            var tile = new Tile (grid, 2);
+            grid.AddEntity (tile, 0, 0);
+            Assert.Same (tile, grid.GetEntityAt (1, 0));
+            Assert.Equal ((4, 1), (grid.GetPositionsCount (true, false), grid.GetPositionsCount (false, true)));
+
+            Assert.True (grid.MoveEntity (tile, 1, 1));
+            Assert.Equal ((1, 1), (tile.ButtonSettings.X, tile.ButtonSettings.Y));
+            Assert.Same (tile, grid.GetEntityAt (2, 1));
+            Assert.IsType<Warehouse.Widgets.CustomDraw.CustomDrawBlankEntity<TileSettings>> (grid.GetEntityAt (0, 0));
+            Assert.Equal (5, grid.Entities.Count);
+            Assert.True (grid.IsDirty);
+
+            Assert.True (grid.ResizeEntity (tile, 1, 1));
+            Assert.Equal (5, grid.GetPositionsCount (true, false));
+            grid.RemoveEntity (tile);
+            Assert.Equal ((6, 0), (grid.GetPositionsCount (true, false), grid.GetPositionsCount (false, true)));
+            Assert.True (Enumerable.Range (0, 6).All (i => grid.GetEntityAt (i % 3, i / 3) != null));
+        }
+
+        [Fact]
+        public void CustomDrawBookSwitchesPagesByTheirTabs_AndWithAutoRemoveATabClosesThePagesAfterIt ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var book = new Warehouse.Widgets.CustomDraw.CustomDrawBook (layout) { ShowTabs = true };
+            foreach (string title in new [] { "One", "Two", "Three" })
+                book.AddPage (new Warehouse.Widgets.CustomDraw.CustomDrawBookPage (book, title), title == "One");
+            int changes = 0;
+            book.CurrentPageChanged += (s, e) => changes++;
+            Window window = ShowLayout (layout);
+
+            Click (layout, book.Tabs [1].Allocation);
+            Assert.Equal (1, book.CurrentPageIndex);
+            Assert.Equal ("Two", book.CurrentPage.PageTitle);
+            Assert.Equal (1, changes);
+
+            book.AutoRemovePages = true;
+            Click (layout, book.Tabs [2].Allocation);
+            Click (layout, book.Tabs [0].Allocation);
+            Assert.Equal (1, book.PagesCount);
+            Assert.Equal ("One", book.CurrentPage.PageTitle);
+            window.Destroy ();
+        }
+
+        [Fact]
+        public void TextEntryTypesCharacterKeysButNotShortcuts_BackSpaceDropsOne_AndEscapeClears ()
+        {
+            var entry = new Warehouse.Widgets.CustomDraw.TextEntry (new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false));
+            void Type (Gdk.Key key, Gdk.ModifierType state = 0)
+            {
+                Gdk.EventKey evnt = MakeKey (key);
+                // GdkEventKey: state comes before keyval
+                System.Runtime.InteropServices.Marshal.WriteInt32 (evnt.Handle, 2 * System.IntPtr.Size + 8, (int) state);
+                entry.OnKeyPressEvent (entry, new KeyPressEventArgs { Args = new object [] { evnt } });
+            }
+
+            foreach (Gdk.Key key in new [] { Gdk.Key.a, Gdk.Key.Key_1, Gdk.Key.Left, Gdk.Key.b })
+                Type (key);
+            Type (Gdk.Key.c, KeyShortcuts.ControlModifier);
+            Assert.Equal ("a1b", entry.Text);
+            Type (Gdk.Key.BackSpace);
+            Assert.Equal ("a1", entry.Text);
+            Type (Gdk.Key.Escape);
+            Assert.Equal (string.Empty, entry.Text);
+        }
+
+        [Fact]
+        public void TextEntryAutoCompleteFiltersAsTheEntryIsTyped_AndReturnPicksTheSelectedSuggestion ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var entry = new Warehouse.Widgets.CustomDraw.TextEntry (layout) { OpenVirtualKeyboardOnClick = false };
+            var model = new Warehouse.Data.Model.BindingListModel<string> (new [] { "banana", "apple", "grape" });
+            var popup = new Warehouse.Widgets.CustomDraw.TextEntryAutoComplete<string> { Entry = entry, OnModelRequested = () => model };
+            Window window = ShowLayout (layout);
+            void Press (Gdk.Key key) => entry.OnKeyPressEvent (entry, new KeyPressEventArgs { Args = new object [] { MakeKey (key) } });
+
+            Press (Gdk.Key.a);
+            Press (Gdk.Key.p);
+            Assert.Equal ("ap", entry.Text);
+            // the filter runs once typing pauses; then a tap on the entry opens the suggestions
+            for (int i = 0; i < 40 && model.Count != 2; i++) {
+                System.Threading.Thread.Sleep (25);
+                RunPending ();
+            }
+            System.Threading.Thread.Sleep (400);
+            RunPending ();
+            Assert.Equal (new [] { "apple", "grape" }, model);
+            Click (layout, entry.Allocation);
+            Assert.True (popup.Visible);
+
+            Press (Gdk.Key.Down);
+            Press (Gdk.Key.Down);
+            Press (Gdk.Key.Return);
+            Assert.Equal ("grape", entry.Text);
+            Assert.False (popup.Visible);
+            popup.Destroy ();
+            window.Destroy ();
+        }
+}
+}
+
+namespace Warehouse.Tests
+{
+    [Collection("ModulesDatabase")]
+    public class WidgetsDatabaseTests
+    {
+        static WidgetsDatabaseTests ()
+        {
+            Application.Init ();
+        }
+
+        [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+        public void ImageCustomizationShowsTheStoredImage_DeletesARemovedOneOnlyOnSave_ThenFallsBackToDefault (string kind)
+        {
+            Warehouse.Data.DataProvider provider = ModulesDatabaseCollection.Connect (kind);
+            if (provider == null) return;
+            try {
+                byte [] png = new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 20, 10).SaveToBuffer ("png");
+                new Warehouse.Business.Entities.CustomConfig { Category = "Kiosk", Profile = "p", Key = "Central", Format = "png", Data = png, WorkstationId = 3 }.CommitChanges ();
+                using (var dialog = new Warehouse.Widgets.Dialogs.ImageCustomization ("Kiosk", "p", "Central", Warehouse.Widgets.CustomizableImageState.Custom, 3, () => null, folder => { }, true, true)) {
+                    var all = new List<Widget> ();
+                    void Walk (Widget w) { all.Add (w); if (w is Container c) foreach (Widget child in c.Children) Walk (child); }
+                    Walk (dialog.DialogControl);
+                    Widget Named (string name) => all.Single (w => w.Name == name);
+                    Assert.True (((RadioButton) Named ("rbnCustom")).Active);
+                    Assert.IsType<Warehouse.Widgets.ImageButtonWidget> (((Bin) Named ("algImage")).Child);
+                    Assert.False (Named ("tblSlideShow").Visible);
+                    Assert.Equal (3, Warehouse.Business.Entities.CustomConfig.Get ("Kiosk", "p", "Central").Single ().WorkstationId);
+
+                    ((Button) Named ("btnRemoveCustom")).Click ();
+                    Assert.IsType<Warehouse.Widgets.ImageButtonEmptyWidget> (((Bin) Named ("algImage")).Child);
+                    Assert.Single (Warehouse.Business.Entities.CustomConfig.Get ("Kiosk", "p", "Central"));
+
+                    ResponseType response = ResponseType.None;
+                    dialog.DialogControl.Response += (o, args) => response = args.ResponseId;
+                    ((Button) Named ("btnOK")).Click ();
+                    Assert.Equal (ResponseType.Ok, response);
+                    Assert.Empty (Warehouse.Business.Entities.CustomConfig.Get ("Kiosk", "p", "Central"));
+                    // a custom choice left without image falls back to the default one
+                    Assert.Equal (Warehouse.Widgets.CustomizableImageState.Default, dialog.ImageState);
+                }
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
     }
 }
