@@ -1,10 +1,12 @@
 using System;
 using System.Linq;
 using Gtk;
+using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.Reporting;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -21,7 +23,7 @@ namespace Warehouse.Tests
             Application.Init ();
         }
 
-        static T Find<T> (Widget widget, string name) where T : Widget
+        internal static T Find<T> (Widget widget, string name) where T : Widget
         {
             if (widget is T found && widget.Name == name)
                 return found;
@@ -106,6 +108,94 @@ namespace Warehouse.Tests
                 }
             } finally {
                 ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+    }
+
+    /// <summary>The report filters of Warehouse.Presentation, typed into and read as query filters.</summary>
+    public class ReportFilterTests
+    {
+        static ReportFilterTests ()
+        {
+            Application.Init ();
+        }
+
+        static T[] All<T> (Widget widget) where T : Widget =>
+            (widget is T found ? new[] { found } : new T[0])
+                .Concat ((widget as Container)?.Children.SelectMany (All<T>) ?? new T[0]).ToArray ();
+
+        [Fact]
+        public void DateRangeGivesTheQueryFilterOfItsDays ()
+        {
+            var range = new ReportFilterDateRange (true, true, DataFilterLabel.DocumentDate, DataField.DocumentDate);
+            int changes = 0;
+            range.FilterChanged += (sender, e) => changes++;
+            Entry[] boxes = All<Entry> (range.EntryWidget);
+            boxes[0].Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 1));
+            boxes[1].Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 31));
+
+            DataFilter filter = range.GetDataFilter ();
+            Assert.Equal (new object[] { new DateTime (2026, 3, 1), new DateTime (2026, 3, 31) }, filter.Values);
+            Assert.True (filter.IsValid);
+            Assert.Equal (DataFilterLogic.IntervalBetween, filter.Logic);
+            Assert.Equal (new DbField[] { DataField.DocumentDate }, filter.FilteredFields);
+            Assert.Equal (2, changes);
+            Assert.Equal ("Document date:", ((Label) range.Label).Text);
+
+            boxes[1].Text = string.Empty;
+            Assert.Equal (new object[] { new DateTime (2026, 3, 1), null }, range.GetDataFilter ().Values);
+            boxes[0].Text = "no date";
+            Assert.False (range.ValidateFilter (true, false));
+            range.ClearFilter ();
+            Assert.False (range.GetDataFilter ().IsValid);
+            range.SetDataFilter (filter);
+            Assert.Equal (BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 31)), boxes[1].Text);
+        }
+
+        [Fact]
+        public void FindDateTimeAddsTheSpunTimeToTheTypedDate ()
+        {
+            var find = new ReportFilterFindDateTime (true, true, DataFilterLabel.Date, DataField.OperationDate);
+            Entry date = All<Entry> (find.EntryWidget).First (e => !(e is SpinButton));
+            SpinButton[] time = All<SpinButton> (find.EntryWidget);
+            date.Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 5));
+            time[0].Value = 14;
+            time[1].Value = 30;
+            time[2].Value = 15;
+
+            DataFilter filter = find.GetDataFilter ();
+            Assert.Equal (new object[] { new DateTime (2026, 3, 5, 14, 30, 15) }, filter.Values);
+            Assert.Equal (DataFilterLogic.LessThan, filter.Logic);
+
+            find.SetDataFilter (new DataFilter { Values = new object[] { new DateTime (2026, 4, 1, 8, 5, 0) } });
+            Assert.Equal (new object[] { new DateTime (2026, 4, 1, 8, 5, 0) }, find.GetDataFilter ().Values);
+        }
+    }
+
+    public class AddAdvanceValueTests
+    {
+        static AddAdvanceValueTests ()
+        {
+            Application.Init ();
+        }
+
+        [Fact]
+        public void OkTakesOnlyANumberAsTheAdvance ()
+        {
+            using (var dialog = new AddAdvanceValue (250)) {
+                var responses = new System.Collections.Generic.List<ResponseType> ();
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                Entry value = ChooseEditTests.Find<Entry> (dialog.DialogControl, "txtValue");
+                Assert.Equal ("250", value.Text);
+                Button ok = ChooseEditTests.Find<Button> (dialog.DialogControl, "btnOK");
+                value.Text = "abc";
+                ok.Click ();
+                Assert.Empty (responses);
+                value.Text = "100+20";
+                ok.Click ();
+                Assert.Equal (new[] { ResponseType.Ok }, responses.ToArray ());
+                Assert.Equal (120, dialog.ValueDiscount);
+                Assert.Null (dialog.PercentDiscount);
             }
         }
     }

@@ -29,17 +29,17 @@ namespace Warehouse.Presentation.Reporting
 		private void InitializeWidgets()
 		{
 			this.txtFind = new Entry();
-			var entryBox = new Box(Orientation.Horizontal, 0);
+			var entryBox = new HBox(false, 0);
 			this.entry.PackStart(entryBox, true, true, 0);
-			entryBox.PackStartClassic(this.txtFind, false, true, 1);
+			entryBox.PackStart(this.txtFind, false, true, 1);
 			this.btnFind = new Button{ Label = " ... " };
-			entryBox.PackStartClassic(this.btnFind, false, true, 1);
+			entryBox.PackStart(this.btnFind, false, true, 1);
 			this.spbHours = new SpinButton(0, 23, 1){ WidthChars = 2, Numeric = true, Xalign = 1 };
-			entryBox.PackStartClassic(this.spbHours, false, true, 1);
+			entryBox.PackStart(this.spbHours, false, true, 1);
 			this.spbMinutes = new SpinButton(0, 59, 1){ WidthChars = 2, Numeric = true, Xalign = 1 };
-			entryBox.PackStartClassic(this.spbMinutes, false, true, 1);
+			entryBox.PackStart(this.spbMinutes, false, true, 1);
 			this.spbSecounds = new SpinButton(0, 59, 1){ WidthChars = 2, Numeric = true, Xalign = 1 };
-			entryBox.PackStartClassic(this.spbSecounds, false, true, 1);
+			entryBox.PackStart(this.spbSecounds, false, true, 1);
 
 			this.InitializeLabel();
 			// A frozen filter shows its fixed date read-only and gets no change or chooser

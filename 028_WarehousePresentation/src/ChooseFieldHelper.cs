@@ -1,0 +1,35 @@
+using System;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Data;
+using Warehouse.Presentation.Dialogs;
+
+namespace Warehouse.Presentation
+{
+	/// <summary>
+	/// Joins a text box and its "..." button to the dialog that picks a value of a data field: the
+	/// date and time fields are picked from a calendar.
+	/// </summary>
+	public static class ChooseFieldHelper
+	{
+		public static bool CanChooseDataField (DbField field)
+		{
+			string name = field.ToString ();
+			return name.EndsWith ("Date") || name.EndsWith ("Time");
+		}
+
+		/// <summary>The button opens the calendar on the entry's date, and the picked day is written back.</summary>
+		public static void AttachHandlers (Entry entry, Button button, DbField field)
+		{
+			if (!CanChooseDataField (field))
+				return;
+
+			button.Clicked += (sender, e) => {
+				DateTime date = BusinessDomain.GetDateValue (entry.Text);
+				using (var dialog = new ChooseDate (date == DateTime.MinValue ? BusinessDomain.Today : date))
+					if (dialog.Run () == ResponseType.Ok)
+						entry.Text = BusinessDomain.GetFormattedDate (dialog.Selection);
+			};
+		}
+	}
+}

@@ -1,0 +1,83 @@
+using System;
+using System.Text.RegularExpressions;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Business.Reporting;
+using Warehouse.Data;
+
+namespace Warehouse.Presentation.Reporting
+{
+	/// <summary>
+	/// The widgets of one report filter: a label and the entry widget a form puts beside it. The
+	/// filter's values go into a query as the DataFilter that GetDataFilter gives.
+	/// </summary>
+	public abstract class ReportFilterBase
+	{
+		public event EventHandler FilterChanged;
+
+		public abstract Widget Label { get; }
+		public abstract Widget EntryWidget { get; }
+		public abstract bool ColumnVisible { get; set; }
+
+		public abstract DataFilter GetDataFilter ();
+		public abstract void SetDataFilter (DataFilter dataFilter);
+		public abstract void ClearFilter ();
+
+		/// <summary>Whether the typed values can be read; <paramref name="selectErrors"/> selects the text that cannot.</summary>
+		public abstract bool ValidateFilter (bool selectErrors, bool skipNulls);
+
+		protected void OnFilterChanged (EventArgs e)
+		{
+			FilterChanged?.Invoke (this, e);
+		}
+	}
+
+	/// <summary>
+	/// A report filter over a business filter: a derived filter packs its widgets into
+	/// <see cref="entry"/> and calls InitializeLabel.
+	/// </summary>
+	public abstract class ReportFilterBase<TFilter> : ReportFilterBase where TFilter : FilterBase
+	{
+		protected readonly TFilter filter;
+		protected readonly HBox entry = new HBox (false, 0);
+		readonly Label label = new Label { Xalign = 0 };
+
+		protected ReportFilterBase (TFilter filter)
+		{
+			this.filter = filter;
+		}
+
+		public override Widget Label => label;
+		public override Widget EntryWidget => entry;
+
+		public override bool ColumnVisible
+		{
+			get { return filter.ColumnVisible; }
+			set { filter.ColumnVisible = value; }
+		}
+
+		/// <summary>Shows the filter's label: its DataFilterLabel in words, "DocumentDate" as "Document date:".</summary>
+		protected void InitializeLabel ()
+		{
+			string words = Regex.Replace (filter.FilterLabel.ToString (), "(?<=[a-z0-9])([A-Z])", m => " " + m.Value.ToLowerInvariant ());
+			label.Text = Translator.GetString (words) + ":";
+			label.Show ();
+			entry.ShowAll ();
+		}
+
+		public override DataFilter GetDataFilter ()
+		{
+			return filter.GetDataFilter ();
+		}
+
+		public override void SetDataFilter (DataFilter dataFilter)
+		{
+			filter.SetDataFilter (dataFilter);
+		}
+
+		public override void ClearFilter ()
+		{
+			filter.Clear ();
+		}
+	}
+}

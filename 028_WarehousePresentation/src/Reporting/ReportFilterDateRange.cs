@@ -1,0 +1,86 @@
+using System;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Business.Reporting;
+using Warehouse.Data;
+
+namespace Warehouse.Presentation.Reporting
+{
+	/// <summary>
+	/// Filter on a date from one day to another: two date boxes, each with a "..." button that
+	/// picks the day from a calendar. An empty box leaves that end open.
+	/// </summary>
+	public class ReportFilterDateRange : ReportFilterBase<FilterDateRange>
+	{
+		readonly Entry txtFrom = new Entry { Name = "txtFrom", WidthChars = 12 };
+		readonly Entry txtTo = new Entry { Name = "txtTo", WidthChars = 12 };
+
+		public ReportFilterDateRange (bool constantVisibility, bool columnVisible, DataFilterLabel fLabel, params DbField[] fNames)
+			: this (new FilterDateRange (constantVisibility, columnVisible, fLabel, fNames))
+		{
+		}
+
+		public ReportFilterDateRange (FilterDateRange filter)
+			: base (filter)
+		{
+			AddDateBox (txtFrom, "btnFrom");
+			entry.PackStart (new Label (" - "), false, false, 0);
+			AddDateBox (txtTo, "btnTo");
+			InitializeLabel ();
+		}
+
+		void AddDateBox (Entry txtDate, string buttonName)
+		{
+			var btnDate = new Button { Label = " ... ", Name = buttonName };
+			entry.PackStart (txtDate, true, true, 1);
+			entry.PackStart (btnDate, false, true, 1);
+			txtDate.Changed += (sender, e) => OnFilterChanged (EventArgs.Empty);
+			if (filter.FilteredFields.Length > 0 && ChooseFieldHelper.CanChooseDataField (filter.FilteredFields[0]))
+				ChooseFieldHelper.AttachHandlers (txtDate, btnDate, filter.FilteredFields[0]);
+		}
+
+		static DateTime? GetDate (Entry txtDate)
+		{
+			DateTime date = BusinessDomain.GetDateValue (txtDate.Text);
+			return date == DateTime.MinValue ? (DateTime?) null : date;
+		}
+
+		static string GetText (DateTime? date)
+		{
+			return date == null ? string.Empty : BusinessDomain.GetFormattedDate (date.Value);
+		}
+
+		public override bool ValidateFilter (bool selectErrors, bool skipNulls)
+		{
+			bool valid = true;
+			foreach (Entry txtDate in new[] { txtFrom, txtTo }) {
+				if (filter.ValidateField (txtDate.Text, skipNulls))
+					continue;
+				if (selectErrors)
+					txtDate.SelectRegion (0, txtDate.Text.Length);
+				valid = false;
+			}
+			return valid;
+		}
+
+		public override DataFilter GetDataFilter ()
+		{
+			filter.DateFrom = GetDate (txtFrom);
+			filter.DateTo = GetDate (txtTo);
+			return filter.GetDataFilter ();
+		}
+
+		public override void SetDataFilter (DataFilter dataFilter)
+		{
+			base.SetDataFilter (dataFilter);
+			txtFrom.Text = GetText (filter.DateFrom);
+			txtTo.Text = GetText (filter.DateTo);
+		}
+
+		public override void ClearFilter ()
+		{
+			base.ClearFilter ();
+			txtFrom.Text = txtTo.Text = string.Empty;
+		}
+	}
+}
