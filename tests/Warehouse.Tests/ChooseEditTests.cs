@@ -82,6 +82,36 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void ExpenseLinesAreAddedEditedAndDeletedWithTheirTotal ()
+        {
+            if (BusinessDomain.AppConfiguration == null)
+                BusinessDomain.InitAppConfiguration ();
+            DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
+            try {
+                var expenses = new Business.Operations.OtherExpenses ();
+                using (var dialog = new ChooseEditOtherExpenses (expenses)) {
+                    Label total = Find<Label> (dialog.DialogControl, "lblHelp");
+                    AnswerNext (d => { Find<Entry> (d, "txtNote").Text = "Transport"; Find<Entry> (d, "txtPrice").Text = "30"; Find<Button> (d, "btnOK").Click (); });
+                    Find<Button> (dialog.DialogControl, "btnNew").Click ();
+                    Assert.Equal ("Transport", Assert.Single (expenses.Details).Note);
+                    Assert.EndsWith (" 30", total.Text);
+
+                    AnswerNext (d => { Find<Entry> (d, "txtPrice").Text = "40+5"; Find<Button> (d, "btnOK").Click (); });
+                    Find<Button> (dialog.DialogControl, "btnEdit").Click ();
+                    Assert.Equal (45, expenses.Total);
+                    Assert.EndsWith (" 45", total.Text);
+
+                    AnswerNext (d => d.Respond (ResponseType.Ok));
+                    Find<Button> (dialog.DialogControl, "btnDelete").Click ();
+                    Assert.Empty (expenses.Details);
+                    Assert.Equal (0, Find<ListView> (dialog.DialogControl, "grid").Model.Count);
+                }
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Fact]
         public void DeleteNeedsTheConfirmationAndPickingNeedsARow ()
         {
             DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
