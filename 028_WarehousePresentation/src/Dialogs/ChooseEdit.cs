@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Gtk;
@@ -227,7 +228,7 @@ namespace Warehouse.Presentation.Dialogs
 				btnEdit_Clicked (sender, args);
 		}
 
-		void btnOK_Clicked (object o, EventArgs args)
+		protected virtual void btnOK_Clicked (object o, EventArgs args)
 		{
 			if (SelectedItems.Length > 0)
 				dlgChooseEdit.Respond (ResponseType.Ok);
@@ -276,5 +277,38 @@ namespace Warehouse.Presentation.Dialogs
 		protected abstract bool AskDeleteSingleEntity (T entity);
 
 		protected abstract bool AskDeleteMultipleEntities (int count);
+	}
+
+	/// <summary>
+	/// The list dialog of entities without groups as the later dialogs write it: the entities are
+	/// fetched for the filter text, and each deletion gets the answers given so far.
+	/// </summary>
+	public abstract class ChooseEdit<T> : ChooseEdit<T, EmptyGroup>
+	{
+		protected ChooseEdit ()
+		{
+		}
+
+		protected ChooseEdit (string filter) : base (filter)
+		{
+		}
+
+		protected virtual string KeyForKeyboardBindings => null;
+
+		public override string KeyForKeyboardBingdings => KeyForKeyboardBindings;
+
+		protected sealed override void GetAllEntities ()
+		{
+			GetAllEntities (txtFilter.Text);
+		}
+
+		protected abstract void GetAllEntities (string filter);
+
+		protected sealed override bool DeleteEntity (T entity)
+		{
+			return DeleteEntity (entity, new Dictionary<DeletePermission, bool> ());
+		}
+
+		protected abstract bool DeleteEntity (T entity, Dictionary<DeletePermission, bool> answers);
 	}
 }
