@@ -3,6 +3,7 @@ using System.Linq;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
@@ -21,6 +22,13 @@ namespace Warehouse.Tests
         static ChooseEditTests ()
         {
             Application.Init ();
+            DialogBase.DialogShown += (sender, args) => {
+                if (answers.Count == 0)
+                    return;
+                Action<Dialog> answer = answers.Dequeue ();
+                Dialog dialog = ((DialogBase) sender).DialogControl;
+                GLib.Idle.Add (() => { answer (dialog); return false; });
+            };
         }
 
         internal static T Find<T> (Widget widget, string name) where T : Widget
@@ -30,17 +38,10 @@ namespace Warehouse.Tests
             return (widget as Container)?.Children.Select (child => Find<T> (child, name)).FirstOrDefault (w => w != null);
         }
 
+        static readonly System.Collections.Generic.Queue<Action<Dialog>> answers = new System.Collections.Generic.Queue<Action<Dialog>> ();
+
         /// <summary>Answers the next dialog that is shown with <paramref name="answer"/>, from its own main loop.</summary>
-        static void AnswerNext (Action<Dialog> answer)
-        {
-            EventHandler shown = null;
-            shown = (sender, args) => {
-                DialogBase.DialogShown -= shown;
-                Dialog dialog = ((DialogBase) sender).DialogControl;
-                GLib.Idle.Add (() => { answer (dialog); return false; });
-            };
-            DialogBase.DialogShown += shown;
-        }
+        static void AnswerNext (Action<Dialog> answer) => answers.Enqueue (answer);
 
         static void FillProject (Dialog dialog, string code, string name)
         {
@@ -105,6 +106,34 @@ namespace Warehouse.Tests
                     Find<Button> (dialog.DialogControl, "btnDelete").Click ();
                     Assert.Empty (expenses.Details);
                     Assert.Equal (0, Find<ListView> (dialog.DialogControl, "grid").Model.Count);
+                }
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Fact]
+        public void CashbookTypesShowTheirKindAndTheFirstTenAreKept ()
+        {
+            DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
+            try {
+                using (var dialog = new ChooseEditCashbookType ()) {
+                    ListView grid = Find<ListView> (dialog.DialogControl, "grid");
+                    AnswerNext (d => {
+                        Find<Entry> (d, "txtName").Text = "Courier";
+                        Find<ComboBox> (d, "cboType").SetSelection ((int) TurnoverType.ExpenseRent);
+                        Find<Button> (d, "btnOK").Click ();
+                    });
+                    Find<Button> (dialog.DialogControl, "btnNew").Click ();
+                    int row = grid.Model.Cast<CashbookType> ().ToList ().FindIndex (t => t.Name == "Courier");
+                    Assert.Equal (new[] { "Courier" }, dialog.SelectedEntitiesText);
+                    Assert.Equal ("Expense (rent)", grid.ColumnController[1].ListCell.ObjectToString (new CellPosition (1, row), TurnoverType.ExpenseRent));
+
+                    AnswerNext (d => d.Respond (ResponseType.Ok));
+                    AnswerNext (d => d.Respond (ResponseType.Ok));
+                    Find<Button> (dialog.DialogControl, "btnDelete").Click ();
+                    Assert.Empty (answers);
+                    Assert.NotNull (CashbookType.GetByName ("Courier"));
                 }
             } finally {
                 ModulesDatabaseCollection.Drop (provider);

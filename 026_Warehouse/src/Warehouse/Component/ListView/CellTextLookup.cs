@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -24,6 +25,9 @@ namespace Warehouse.Component.ListView
 
         public override string ObjectToString (CellPosition position, object value)
         {
+            // An enum value is looked up by its number when the lookup is keyed by numbers.
+            if (value is Enum && typeof (T).IsPrimitive)
+                value = System.Convert.ChangeType (value, typeof (T));
             if (value is T key && Lookup != null && Lookup.TryGetValue (key, out string text))
                 return base.ObjectToString (position, text);
             return base.ObjectToString (position, value);
