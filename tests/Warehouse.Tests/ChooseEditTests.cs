@@ -141,6 +141,26 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void OperatorsAreAddedThroughTheirEditor ()
+        {
+            DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
+            try {
+                using (var dialog = new ChooseEditOperPOS ()) {
+                    AnswerNext (d => {
+                        Find<Entry> (d, "entname").Text = "Maria";
+                        Find<Entry> (d, "entpassw").Text = "1234";
+                        Find<Button> (d, "btnOK").Click ();
+                    });
+                    Find<Button> (dialog.DialogControl, "btnNew").Click ();
+                    Assert.Equal (new[] { "Maria" }, dialog.SelectedEntitiesText);
+                    Assert.Equal ("1234", Assert.Single (OperatorPOS.GetAll (), o => o.Name == "Maria").Passw);
+                }
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Fact]
         public void DeleteNeedsTheConfirmationAndPickingNeedsARow ()
         {
             DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
