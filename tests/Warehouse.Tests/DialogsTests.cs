@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Entities;
+using Item = Warehouse.Business.Entities.Item;
 using Warehouse.Component;
 using Warehouse.Component.Documenting;
 using Warehouse.Component.ListView;
@@ -109,6 +112,53 @@ namespace Warehouse.Tests
             CustomFormProvider provider = ComponentHelper.AddonForms ["Sales chart"];
             NamedReportForm.Register ("Sales chart");
             Assert.Same (provider, ComponentHelper.AddonForms ["Sales chart"]);
+        }
+
+        [Fact]
+        public void ItemEditorSavesANewItemWithItsProjectPricesAndGeneratedCodes ()
+        {
+            ConnectNewDatabase ();
+            Proekt project = new Proekt { Code = "P1", Name = "Shop" }.CommitChanges ();
+            new Item { Name = "Coffee", MUnit = "pcs", CodVes = 7 }.CommitChanges ();
+            using (var dialog = new EditNewGoods (null)) {
+                var responses = new List<ResponseType> ();
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                Find<Entry> (dialog.DialogControl, "txtName").Text = "Tea";
+                Find<Entry> (dialog.DialogControl, "txtProekt").Text = "P1";
+                Find<ComboBoxEntry> (dialog.DialogControl, "cboMesUnit").Entry.Text = "kg";
+                Find<Entry> (dialog.DialogControl, "txtRegularPrice").Text = "2*1,5";
+                Find<Entry> (dialog.DialogControl, "txtMinimalQty").Text = "4";
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Equal (new [] { ResponseType.Ok }, responses.ToArray ());
+                dialog.GetGoods ().CommitChanges ();
+            }
+
+            Item saved = Item.GetByName ("Tea");
+            Assert.Equal ("Tea", saved.Name2);
+            Assert.Equal ("2", saved.Code);
+            Assert.Equal (8, saved.CodVes);
+            Assert.Equal (project.Id, saved.ProektId);
+            Assert.Equal ("kg", saved.MUnit);
+            Assert.Equal (3, saved.RetailPrice);
+            Assert.Equal (4, saved.MinimalQuantity);
+            Assert.Contains (MesUnit.GetAll (), unit => unit.Name == "kg");
+        }
+
+        [Fact]
+        public void ItemRulesStopANameOrBarcodeThatAnotherItemHas ()
+        {
+            ConnectNewDatabase ();
+            new Item { Name = "Coffee", MUnit = "pcs", BarCode = "111,222" }.CommitChanges ();
+            var told = new List<Item.ErrorCodes> ();
+            Item.ValidateCallback stopOnErrors = (message, severity, code, state) => {
+                told.Add (code);
+                return severity != ErrorSeverity.Error;
+            };
+
+            Assert.False (new Item { Name = "Tea", Code = "T", MUnit = "pcs", BarCode2 = "5,222" }.Validate (stopOnErrors));
+            Assert.True (new Item { Name = "Coffee", Code = "C", MUnit = "pcs", BarCode = "22" }.Validate (stopOnErrors));
+            Assert.False (new Item { Name = "Milk", Code = "M" }.Validate (stopOnErrors));
+            Assert.Equal (new [] { Item.ErrorCodes.BarcodeDuplication, Item.ErrorCodes.NameAlreadyExists, Item.ErrorCodes.MeasureIsEmpty }, told.ToArray ());
         }
     }
 }

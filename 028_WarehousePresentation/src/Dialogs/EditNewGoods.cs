@@ -64,7 +64,7 @@ namespace Warehouse.Presentation.Dialogs
 		#region Tab Barcode
 		[Glade.Widget] Gtk.Label lblBarcodesTab = null;
 		[Glade.Widget] Gtk.Label lblbarcode = null;
-		Gtk.Alignment alignmentFocusStopper;
+		[Glade.Widget] Gtk.Alignment alignmentFocusStopper = null;
 		[Glade.Widget] Gtk.ScrolledWindow scwGrid1 = null;
 		[Glade.Widget] Gtk.ScrolledWindow scwGrid2 = null;
 		[Glade.Widget] Gtk.ScrolledWindow scwGrid3 = null;
@@ -639,7 +639,7 @@ namespace Warehouse.Presentation.Dialogs
 			ComponentHelper.LoadComboBox(
 				cboVATGroup,
 				itemsVATGroup, "Key", "Value",
-				goods.VatGroupId);
+				(int)goods.VatGroupId);
 			#endregion
 
 			spb2.Value = goods.MUnitRatio;
@@ -834,7 +834,7 @@ namespace Warehouse.Presentation.Dialogs
             // text. Only the first selected project's name is used, and its Id is looked up again
             // by name or code in Validate.
             Proekt[] selectedItems;
-            if (BusinessDomain.RestrictionTree.GetRestriction("mnuEditProekt") == UserRestrictionState.Allowed) {
+            if (BusinessDomain.RestrictionTree.HasAccess("mnuEditProekt")) {
                 using (ChooseEditProekt dlg = new ChooseEditProekt(true, filter))
                 {
                     if (dlg.Run() != Gtk.ResponseType.Ok) {

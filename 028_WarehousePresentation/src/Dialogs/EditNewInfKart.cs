@@ -229,7 +229,7 @@ namespace Warehouse.Presentation.Dialogs {
 		private void PartnerChoose(String filter) {
 			Partner[] ents;
 
-			if (BusinessDomain.RestrictionTree.GetRestriction("mnuEditPartners") == UserRestrictionState.Allow) {
+			if (BusinessDomain.RestrictionTree.HasAccess("mnuEditPartners")) {
 				using (ChooseEditPartner form = new ChooseEditPartner(true, filter)) {
 					if ((ResponseType)form.Run() != ResponseType.Ok) {
 						entvlad.GrabFocus();

@@ -201,7 +201,7 @@ namespace Warehouse.Presentation.Dialogs
 		private void CompRecChoose(string filter)
 		{	
 			CompanyRecord[] items;
-                        if (BusinessDomain.RestrictionTree.GetRestriction("mnuEditRegObjects") == UserRestrictionState.Allowed)
+                        if (BusinessDomain.RestrictionTree.HasAccess("mnuEditRegObjects"))
 			{
 				using (ChooseEditCompanyRecord frmChooseEditCompanyRecord = new ChooseEditCompanyRecord(true))
 				{
@@ -242,7 +242,7 @@ namespace Warehouse.Presentation.Dialogs
 		private void PointOfSaleChoose(string filter)
 		{	
 			PointOfSale[] items;
-			if (BusinessDomain.RestrictionTree.GetRestriction("mnuEditObjects") == UserRestrictionState.Allowed)
+			if (BusinessDomain.RestrictionTree.HasAccess("mnuEditObjects"))
 			{
 				using (ChooseEditPOS frmChooseEditPOS = new ChooseEditPOS(true, filter))
 				{
@@ -277,7 +277,7 @@ namespace Warehouse.Presentation.Dialogs
 		private void VibChoose(string filter)
 		{	
 			Proekt[] vibs;
-                        if (BusinessDomain.RestrictionTree.GetRestriction("mnuEditProekt") == UserRestrictionState.Allowed)
+                        if (BusinessDomain.RestrictionTree.HasAccess("mnuEditProekt"))
 			{
 				using (ChooseEditProekt frmChooseEditProekt = new ChooseEditProekt())
 				{

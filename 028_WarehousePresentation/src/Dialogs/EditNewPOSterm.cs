@@ -152,7 +152,7 @@ namespace Warehouse.Presentation.Dialogs {
         private void KassafChoose(String filter) {
             Kassa[] ents;
 
-            if (BusinessDomain.RestrictionTree.GetRestriction("mnuEditKassa") == UserRestrictionState.Allow) {
+            if (BusinessDomain.RestrictionTree.HasAccess("mnuEditKassa")) {
                 using (ChooseEditKassa form = new ChooseEditKassa(true, filter)) {
                     if ((ResponseType)form.Run() != ResponseType.Ok) {
                         txtFisc.GrabFocus();
@@ -180,7 +180,7 @@ namespace Warehouse.Presentation.Dialogs {
         private void KassanfChoose(String filter) {
             Kassa[] ents;
 
-            if (BusinessDomain.RestrictionTree.GetRestriction("mnuEditKassa") == UserRestrictionState.Allow) {
+            if (BusinessDomain.RestrictionTree.HasAccess("mnuEditKassa")) {
                 using (ChooseEditKassa form = new ChooseEditKassa(true, filter)) {
                     if ((ResponseType)form.Run() != ResponseType.Ok) {
                         txtnFisc.GrabFocus();
