@@ -160,5 +160,79 @@ namespace Warehouse.Tests
             Assert.False (new Item { Name = "Milk", Code = "M" }.Validate (stopOnErrors));
             Assert.Equal (new [] { Item.ErrorCodes.BarcodeDuplication, Item.ErrorCodes.NameAlreadyExists, Item.ErrorCodes.MeasureIsEmpty }, told.ToArray ());
         }
+
+        /// <summary>Answers the next dialog that is shown, from its own main loop.</summary>
+        static void AnswerNext (Action<Dialog> answer)
+        {
+            EventHandler shown = null;
+            shown = (sender, args) => {
+                DialogBase.DialogShown -= shown;
+                Dialog dialog = ((DialogBase) sender).DialogControl;
+                GLib.Idle.Add (() => { answer (dialog); return false; });
+            };
+            DialogBase.DialogShown += shown;
+        }
+
+        static void Press (Entry entry, Gdk.Key key)
+        {
+            Gdk.Event evnt = Gdk.EventHelper.New (Gdk.EventType.KeyPress);
+            // GdkEventKey: state and keyval follow type, window, send_event and time.
+            System.Runtime.InteropServices.Marshal.WriteInt32 (evnt.Handle, 2 * IntPtr.Size + 12, (int) key);
+            System.Runtime.InteropServices.Marshal.WriteIntPtr (evnt.Handle, IntPtr.Size, entry.GdkWindow.Handle);
+            entry.ProcessEvent (new Gdk.EventKey (evnt.Handle));
+        }
+
+        [Fact]
+        public void ItemsListAddsAnItemThroughTheItemEditorAndMarksADeletedOne ()
+        {
+            ConnectNewDatabase ();
+            new Proekt { Code = "P1", Name = "Shop" }.CommitChanges ();
+            new Item { Name = "Coffee", Code = "C1", MUnit = "pcs" }.CommitChanges ();
+            using (var dialog = new ChooseEditGoods ()) {
+                ListView grid = Find<ListView> (dialog.DialogControl, "grid");
+                AnswerNext (editor => {
+                    Find<Entry> (editor, "txtName").Text = "Tea";
+                    Find<Entry> (editor, "txtProekt").Text = "Shop";
+                    Find<ComboBoxEntry> (editor, "cboMesUnit").Entry.Text = "pcs";
+                    Find<Button> (editor, "btnOK").Click ();
+                });
+                Find<Button> (dialog.DialogControl, "btnNew").Click ();
+                Assert.Equal (new [] { "Coffee", "Tea" }, grid.Model.Cast<Item> ().Select (item => item.Name).OrderBy (n => n).ToArray ());
+
+                grid.Selection.Clear ();
+                grid.Selection.Select (grid.Model.Cast<Item> ().ToList ().FindIndex (item => item.Name == "Coffee"));
+                AnswerNext (question => question.Respond (ResponseType.Ok));
+                Find<Button> (dialog.DialogControl, "btnDelete").Click ();
+                Assert.Equal (new [] { "Tea" }, grid.Model.Cast<Item> ().Select (item => item.Name).ToArray ());
+            }
+            Assert.True (Item.GetByCode ("C1") == null && Item.GetById (1).Deleted);
+        }
+
+        [Fact]
+        public void PlanPricesSavesAPlannedRetailPriceAndDateOnApply ()
+        {
+            ConnectNewDatabase ();
+            Item tea = new Item { Name = "Tea", Code = "T1", MUnit = "pcs", Cost = 2 }.CommitChanges ();
+            DateTime date = BusinessDomain.Today.AddDays (3);
+            using (var dialog = new EditPlanPrices ()) {
+                ListView grid = Find<ListView> (dialog.DialogControl, "grid");
+                Assert.Equal (1, grid.Model.Count);
+                dialog.DialogControl.Show ();
+                grid.BeginCellEdit (new CellEventArgs (6, 0));
+                Entry entry = ((CellText) grid.ColumnController [6].ListCell).Entry;
+                entry.Text = "5";
+                Press (entry, Gdk.Key.Return);
+                grid.BeginCellEdit (new CellEventArgs (7, 0));
+                entry = ((CellText) grid.ColumnController [7].ListCell).Entry;
+                entry.Text = BusinessDomain.GetFormattedDate (date);
+                Press (entry, Gdk.Key.Return);
+
+                AnswerNext (question => question.Respond (ResponseType.Yes));
+                Find<Button> (dialog.DialogControl, "btnNew").Click ();
+            }
+            CenaGoods plan = CenaGoods.GetById ((int) tea.Id);
+            Assert.Equal (5, plan.RegularPrice);
+            Assert.Equal (date, plan.PlanDate.Date);
+        }
     }
 }

@@ -19,6 +19,18 @@ namespace Warehouse.Business.Entities
 			return Quantity.TryEvaluate (expression, out value) ? Round (value, priceType) : 0;
 		}
 
+		/// <summary>
+		/// Works out the amount of <paramref name="expression"/>, rounded to its kind of price;
+		/// false when it is not an amount.
+		/// </summary>
+		public static bool TryParseExpression (string expression, out double value, PriceType priceType)
+		{
+			if (!Quantity.TryEvaluate (expression, out value))
+				return false;
+			value = Round (value, priceType);
+			return true;
+		}
+
 		/// <summary>Whether <paramref name="expression"/> is empty or works out to an amount.</summary>
 		public static bool IsValidExpression (string expression)
 		{

@@ -1,4 +1,5 @@
 using Warehouse.Data;
+using Warehouse.Data.Model;
 
 namespace Warehouse.Business.Entities
 {
@@ -20,6 +21,23 @@ namespace Warehouse.Business.Entities
 		public byte Delim { get; set; }
 		/// <summary>The project (Proekt) the item belongs to.</summary>
 		public int ProektId { get; set; } = Proekt.DefaultProektId;
+
+		/// <summary>The planned wholesale and retail prices and the date they take effect (cenagoods), as GetAllByCena reads them.</summary>
+		public double TradeCena { get; set; }
+		public double RegularCena { get; set; }
+		public DateTime PlanDate { get; set; }
+
+		/// <summary>
+		/// The items of the group (all groups when null), with their planned prices, by code.
+		/// </summary>
+		public static BindingListModel<Item> GetAllByCena (int? groupId, bool includeDeleted)
+		{
+			return new BindingListModel<Item> (BusinessDomain.DataAccessProvider.ExecuteList<Item> (
+				"SELECT g.ID AS Id, g.Code, g.Name, g.Measure1 AS MUnit, g.PriceIn AS Cost, g.PriceOut1 AS WholesalePrice, g.PriceOut2 AS RetailPrice, " +
+				"g.GroupID AS GroupId, g.Deleted, COALESCE(c.TradePrice, 0) AS TradeCena, COALESCE(c.RegularPrice, 0) AS RegularCena, c.PlanDate " +
+				"FROM goods g LEFT JOIN cenagoods c ON c.ID = g.ID WHERE (@group IS NULL OR g.GroupID = @group) AND (@deleted = 1 OR g.Deleted = 0) ORDER BY g.Code, g.ID",
+				new DbParam ("group", groupId), new DbParam ("deleted", includeDeleted ? 1 : 0)));
+		}
 
 		public enum ErrorCodes
 		{

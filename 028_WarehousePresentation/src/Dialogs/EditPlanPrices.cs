@@ -12,6 +12,8 @@ using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
+using Item = Warehouse.Business.Entities.Item;
+using Key = Gdk.Key;
 
 namespace Warehouse.Presentation.Dialogs
 {
@@ -51,12 +53,12 @@ namespace Warehouse.Presentation.Dialogs
 			};
 			
 			CellText cellText;
-			cellText = new CellTextCurrency("TradeInPrice", PriceType.Purchase);
-			columnController.Add(new Column(Translator.GetString("Purchase price"), cellText, 0.1, "TradeInPrice") { MinWidth = 100 });
-			cellText = new CellTextCurrency("TradePrice", PriceType.Sale);
-			columnController.Add(new Column(Translator.GetString("Wholesale price"), cellText, 0.1, "TradePrice") { MinWidth = 100 });
-			cellText = new CellTextCurrency("RegularPrice", PriceType.Sale);
-			columnController.Add(new Column(Translator.GetString("Retail price"), cellText, 0.1, "RegularPrice") { MinWidth = 100 });
+			cellText = new CellTextCurrency("Cost", PriceType.Purchase);
+			columnController.Add(new Column(Translator.GetString("Purchase price"), cellText, 0.1, "Cost") { MinWidth = 100 });
+			cellText = new CellTextCurrency("WholesalePrice", PriceType.Sale);
+			columnController.Add(new Column(Translator.GetString("Wholesale price"), cellText, 0.1, "WholesalePrice") { MinWidth = 100 });
+			cellText = new CellTextCurrency("RetailPrice", PriceType.Sale);
+			columnController.Add(new Column(Translator.GetString("Retail price"), cellText, 0.1, "RetailPrice") { MinWidth = 100 });
             cellText = new CellTextCurrency("TradeCena", PriceType.Sale) { IsEditable = true };
             columnController.Add(new Column(Translator.GetString("Оптовая (план)"), cellText, 0.1, "TradeCena") { MinWidth = 100 });
             cellText = new CellTextCurrency("RegularCena", PriceType.Sale) { IsEditable = true };
@@ -69,7 +71,7 @@ namespace Warehouse.Presentation.Dialogs
 			grid.AllowSelect = false;
 			grid.AllowMultipleSelect = false;
 			grid.CellsFucusable = true;
-			grid.ManualFucusChange = true;
+			grid.ManualFocusChange = true;
 			grid.RowsDraggable = false;
 			
 			grid.CellKeyPressEvent += new CellKeyPressEventHandler(grid_CellKeyPressEvent);
@@ -96,7 +98,7 @@ namespace Warehouse.Presentation.Dialogs
 		
 		protected override void GetAllEntities()
 		{
-			entities = Goods.GetAllByCena (selectedGroupId, false);
+			entities = Item.GetAllByCena (selectedGroupId, false);
 			entities.FilterProperties.Add("Code");
 			entities.FilterProperties.Add("Name");
 			entities.FilterProperties.Add("BarCode");
@@ -274,7 +276,7 @@ namespace Warehouse.Presentation.Dialogs
 				{
 					// The warning applies only to positive prices below the purchase price. Zero
 					// never triggers it, so it can be used to leave a plan price unset.
-					if (BusinessDomain.AppConfiguration.WarnPricesSaleLowerThanPurchase && entities[row].TradeInPrice > newD && newD > 0)
+					if (BusinessDomain.AppConfiguration.WarnPricesSaleLowerThanPurchase && entities[row].Cost > newD && newD > 0)
 					{
 						
 						labelTitle = Translator.GetString("Sale Price Lower than Purchase Price");
@@ -516,7 +518,7 @@ namespace Warehouse.Presentation.Dialogs
 					{
 							// One CenaGoods instance is reused for each commit, so every field
 							// must be assigned here before CommitChanges.
-							cenagoods.Id = entities [j].Id;
+							cenagoods.Id = (int) entities [j].Id;
 							cenagoods.TradePrice = entities[j].TradeCena;
 							cenagoods.RegularPrice = entities[j].RegularCena;
 							cenagoods.PlanDate = entities[j].PlanDate;
@@ -559,8 +561,10 @@ namespace Warehouse.Presentation.Dialogs
 					Column column = grid.ColumnController [i];
 					Widget[] widChildren = column.ParentListView.Children;
 					// Removes the first child of the list view once per column that hosted an
-					// editor. This relies on CellEdit having set the flags in bicol.
-					column.ParentListView.Remove (widChildren[0]);
+					// editor, if the list view has not released it already. This relies on
+					// CellEdit having set the flags in bicol.
+					if (widChildren.Length > 0)
+						column.ParentListView.Remove (widChildren[0]);
 				}
 			}
 		}

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
@@ -14,6 +15,9 @@ namespace Warehouse.Presentation.Widgets
 	public class ItemsGroupsEditPanel : ScrolledWindow
 	{
 		public const int DeletedGroupId = int.MinValue;
+
+		/// <summary>Raised when another group (or the "Deleted" entry) is selected.</summary>
+		public event EventHandler GroupSelected;
 
 		private readonly TreeStore store = new TreeStore (typeof (string), typeof (long));
 		private readonly TreeView tree;
@@ -32,6 +36,7 @@ namespace Warehouse.Presentation.Widgets
 
 			tree = new TreeView (store) { Name = "treeGroups", HeadersVisible = false };
 			tree.AppendColumn (string.Empty, new CellRendererText (), "text", 0);
+			tree.Selection.Changed += (sender, e) => GroupSelected?.Invoke (this, EventArgs.Empty);
 			Add (tree);
 			tree.Show ();
 

@@ -52,6 +52,9 @@ namespace Warehouse.Component.ListView
             QueueDraw ();
         }
 
+        /// <summary>Whether rows may be dragged out of the list; they are not unless it is set.</summary>
+        public bool RowsDraggable { get; set; }
+
         /// <summary>Scrolls vertically so that <paramref name="row"/> is in view.</summary>
         public void ScrollToV (int row)
         {
