@@ -5,16 +5,9 @@ namespace Warehouse.Business.Entities
 {
 	public partial class Item
 	{
-		public string Catalog { get; set; } = string.Empty;
-		public string Catalog2 { get; set; } = string.Empty;
-		public string Catalog3 { get; set; } = string.Empty;
-		public string Description { get; set; } = string.Empty;
-		/// <summary>The second and third measures, <see cref="MUnitRatio"/> and <see cref="MUnitRatio2"/> of the first.</summary>
-		public string MUnit2 { get; set; } = string.Empty;
+		/// <summary>The third measure, <see cref="MUnitRatio2"/> of the first.</summary>
 		public string MUnit3 { get; set; } = string.Empty;
 		public double MUnitRatio2 { get; set; } = 1;
-		public double MinimalQuantity { get; set; }
-		public double NominalQuantity { get; set; }
 		/// <summary>The code that scales label the item by when it is sold by weight.</summary>
 		public int CodVes { get; set; }
 		/// <summary>1 when the item may be sold in parts of its measure.</summary>
@@ -77,12 +70,12 @@ namespace Warehouse.Business.Entities
 			CodVes = BusinessDomain.DataAccessProvider.ExecuteScalar<int> ("SELECT COALESCE(MAX(CodVes), 0) + 1 FROM goods WHERE ID <> @id", new DbParam ("id", Id));
 		}
 
-		/// <summary>The kinds of item, by the number <see cref="Type"/> keeps.</summary>
-		public static List<KeyValuePair<int, string>> GetAllTypes ()
+		/// <summary>The kinds of item the item editor offers, by their <see cref="Type"/>.</summary>
+		public static List<KeyValuePair<ItemType, string>> GetAllTypes ()
 		{
-			return new List<KeyValuePair<int, string>> {
-				new KeyValuePair<int, string> (0, Translator.GetString ("Goods")),
-				new KeyValuePair<int, string> (1, Translator.GetString ("Service"))
+			return new List<KeyValuePair<ItemType, string>> {
+				new KeyValuePair<ItemType, string> (ItemType.None, Translator.GetString ("Goods")),
+				new KeyValuePair<ItemType, string> (ItemType.Service, Translator.GetString ("Service"))
 			};
 		}
 

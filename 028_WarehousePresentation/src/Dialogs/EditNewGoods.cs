@@ -772,7 +772,7 @@ namespace Warehouse.Presentation.Dialogs
 			goods.MUnitRatio2	= spb3.Value;
 			goods.MinimalQuantity = Quantity.ParseExpression(txtMinimalQty.Text);
 			goods.NominalQuantity = Quantity.ParseExpression(txtNominalQty.Text);
-			goods.Type = (int)ComponentHelper.GetComboValue(cboGoodsType);
+			goods.Type = (ItemType)ComponentHelper.GetComboValue(cboGoodsType);
 			goods.VatGroupId = (int)ComponentHelper.GetComboValue(cboVATGroup);
 			goods.WholesalePrice	= Currency.ParseExpression(txtTradePrice.Text, PriceType.Sale);
 			goods.RetailPrice	= Currency.ParseExpression(txtRegularPrice.Text, PriceType.Sale);

@@ -6,7 +6,7 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A measure an item is counted in: the names the items give as any of their three measures.
 	/// </summary>
-	public partial class MesUnit
+	public class MesUnit
 	{
 		public string Name { get; set; } = string.Empty;
 
@@ -14,7 +14,7 @@ namespace Warehouse.Business.Entities
 		public static LazyListModel<MesUnit> GetAll ()
 		{
 			return new LazyListModel<MesUnit> (() => BusinessDomain.DataAccessProvider.ExecuteList<MesUnit> (
-				"SELECT Measure1 AS Name FROM goods UNION SELECT Measure2 FROM goods UNION SELECT Measure3 FROM goods ORDER BY Name"));
+				"SELECT Measure1 AS Name FROM goods WHERE Deleted = 0 UNION SELECT Measure2 FROM goods WHERE Deleted = 0 UNION SELECT Measure3 FROM goods WHERE Deleted = 0 ORDER BY Name"));
 		}
 
 		public override string ToString ()
