@@ -69,5 +69,25 @@ namespace Warehouse.Business
 		{
 			return Math.Round (value, 2, MidpointRounding.AwayFromZero).ToString ("0.##") + "%";
 		}
+
+		/// <summary>The percentage as it is typed in, such as "12.5".</summary>
+		public static string ToEditString (double value)
+		{
+			return Math.Round (value, 2, MidpointRounding.AwayFromZero).ToString ("0.##");
+		}
+
+		/// <summary>Whether <paramref name="expression"/> is empty or works out to a number.</summary>
+		public static bool IsValidExpression (string expression)
+		{
+			double value;
+			return Quantity.TryEvaluate ((expression ?? string.Empty).Replace ("%", string.Empty), out value);
+		}
+
+		/// <summary>The percentage <paramref name="expression"/> works out to; Double.MinValue when it is no number.</summary>
+		public static double ParseExpression (string expression)
+		{
+			double value;
+			return Quantity.TryEvaluate ((expression ?? string.Empty).Replace ("%", string.Empty), out value) ? value : double.MinValue;
+		}
 	}
 }

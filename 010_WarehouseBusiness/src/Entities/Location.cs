@@ -5,7 +5,7 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A place goods are kept and sold from: a store, a warehouse, a restaurant's hall.
 	/// </summary>
-	public class Location : ICacheableEntity<Location>
+	public partial class Location : ICacheableEntity<Location>
 	{
 		public const long DefaultId = 1;
 

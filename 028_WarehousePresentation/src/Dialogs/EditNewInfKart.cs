@@ -332,7 +332,7 @@ namespace Warehouse.Presentation.Dialogs {
 					return false;
 				}
 
-			idpartner = par.Id;
+			idpartner = (int) par.Id;
 
 			
 

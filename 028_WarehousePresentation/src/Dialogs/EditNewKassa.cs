@@ -5,6 +5,7 @@ using Glade;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component;
+using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 
@@ -15,7 +16,7 @@ namespace Warehouse.Presentation.Dialogs
 		private Kassa kassa;
 		private CompanyRecord companyrecord;
 		private int idcomprec;
-		private PointOfSale pointofsale;
+		private Location pointofsale;
 		private int idskl;
 		private ListStore proektsListStore;
 		
@@ -120,7 +121,7 @@ namespace Warehouse.Presentation.Dialogs
 				txtName.Text = kassa.Name;
 				companyrecord = CompanyRecord.GetById(kassa.IdRegistr);
 				if (companyrecord != null) txtCompRec.Text = companyrecord.Name;
-				pointofsale = PointOfSale.GetById(kassa.IdSklad);
+				pointofsale = Location.GetById(kassa.IdSklad);
 				if (pointofsale != null) txtSkl.Text = pointofsale.Name;
 				// Summa is stored in hundredths, so a stored 1250 shows as "12.5" in the current
 				// culture's format.
@@ -205,7 +206,7 @@ namespace Warehouse.Presentation.Dialogs
 			{
 				using (ChooseEditCompanyRecord frmChooseEditCompanyRecord = new ChooseEditCompanyRecord(true))
 				{
-					if (frmChooseEditCompanyRecord.Run() != (int)ResponseType.Ok)
+					if (frmChooseEditCompanyRecord.Run() != ResponseType.Ok)
 					{
 						txtCompRec.GrabFocus();
 						return;
@@ -241,12 +242,12 @@ namespace Warehouse.Presentation.Dialogs
 		
 		private void PointOfSaleChoose(string filter)
 		{	
-			PointOfSale[] items;
+			Location[] items;
 			if (BusinessDomain.RestrictionTree.HasAccess("mnuEditObjects"))
 			{
 				using (ChooseEditPOS frmChooseEditPOS = new ChooseEditPOS(true, filter))
 				{
-					if (frmChooseEditPOS.Run() != (int)ResponseType.Ok)
+					if (frmChooseEditPOS.Run() != ResponseType.Ok)
 					{
 						txtSkl.GrabFocus();
 						return;
@@ -256,7 +257,7 @@ namespace Warehouse.Presentation.Dialogs
 			}
 			else
 			{
-				items = new PointOfSale[0];
+				items = new Location[0];
 			}
 
 			if (items.Length <= 0)
@@ -281,7 +282,7 @@ namespace Warehouse.Presentation.Dialogs
 			{
 				using (ChooseEditProekt frmChooseEditProekt = new ChooseEditProekt())
 				{
-					if (frmChooseEditProekt.Run() != (int)ResponseType.Ok)
+					if (frmChooseEditProekt.Run() != ResponseType.Ok)
 					{
 						treeview.GrabFocus();
 						return;
@@ -378,10 +379,10 @@ namespace Warehouse.Presentation.Dialogs
 			
 			// The store text is resolved by name first and then by code. If neither matches,
 			// validation fails with no message and only moves focus.
-			PointOfSale item = PointOfSale.GetByName(txtSkl.Text);
+			Location item = Location.GetByName(txtSkl.Text);
 			if (item == null)
 			{
-				item = PointOfSale.GetByCode(txtSkl.Text);
+				item = Location.GetByCode(txtSkl.Text);
 				if (item == null)
 				{
 					txtSkl.GrabFocus();
@@ -391,7 +392,7 @@ namespace Warehouse.Presentation.Dialogs
 			
 			// idskl is set even if a later check fails, but it is only read after Validate returns
 			// true.
-			idskl = item.Id;
+			idskl = (int) item.Id;
 			
 			CompanyRecord item1 = CompanyRecord.GetByName(txtCompRec.Text);
 			if (item1 == null)
@@ -423,7 +424,7 @@ namespace Warehouse.Presentation.Dialogs
 			
 			// idcomprec is set only when every check passes. GetKassa reads idskl and idcomprec,
 			// so it gives the picked ids only after a successful Validate.
-			idcomprec = item1.Id;
+			idcomprec = (int) item1.Id;
 			
 			return true;
 		}
