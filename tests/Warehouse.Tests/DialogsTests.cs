@@ -234,5 +234,72 @@ namespace Warehouse.Tests
             Assert.Equal (5, plan.RegularPrice);
             Assert.Equal (date, plan.PlanDate.Date);
         }
+
+        [Fact]
+        public void CashRegisterEditorSavesTheLocationAndProjectsPickedFromTheirLists ()
+        {
+            ConnectNewDatabase ();
+            new CompanyRecord { Code = "C1", Name = "Trade Ltd" }.CommitChanges ();
+            Location store = new Location { Code = "S1", Name = "Store" }.CommitChanges ();
+            Proekt project = new Proekt { Code = "P1", Name = "Shop" }.CommitChanges ();
+            Action<Dialog> pick = chooser => {
+                Find<Entry> (chooser, "txtFilter").Text = chooser.Title == "Locations" ? "Store" : "Shop";
+                Find<ListView> (chooser, "grid").Selection.Select (0);
+                Find<Button> (chooser, "btnOK").Click ();
+            };
+            using (var dialog = new EditNewKassa (null)) {
+                var responses = new List<ResponseType> ();
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                Find<Entry> (dialog.DialogControl, "txtCode").Text = "K1";
+                Find<Entry> (dialog.DialogControl, "txtName").Text = "Till 1";
+                Find<Entry> (dialog.DialogControl, "txtCompRec").Text = "C1";
+                AnswerNext (pick);
+                Find<Button> (dialog.DialogControl, "btnSkl").Click ();
+                Assert.Equal ("Store", Find<Entry> (dialog.DialogControl, "txtSkl").Text);
+                AnswerNext (pick);
+                Find<Button> (dialog.DialogControl, "btnvib").Click ();
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Equal (new [] { ResponseType.Ok }, responses.ToArray ());
+                dialog.GetKassa ().CommitChanges ();
+            }
+            Kassa saved = Kassa.GetByCode ("K1");
+            Assert.Equal ((int) store.Id, saved.IdSklad);
+            Assert.Equal ((int) CompanyRecord.GetByCode ("C1").Id, saved.IdRegistr);
+            Assert.Equal ((byte) project.Id, saved.Proekts [0]);
+        }
+
+        [Fact]
+        public void CardEditorSavesTheOwnerPickedFromThePartnersAndRefusesADiscountOfAHundred ()
+        {
+            ConnectNewDatabase ();
+            Partner owner = new Partner { Code = "P7", Name = "Ivan Petrov" }.CommitChanges ();
+            using (var dialog = new EditNewInfKart (null)) {
+                var responses = new List<ResponseType> ();
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                Find<Entry> (dialog.DialogControl, "entcodkart").Text = "0001";
+                Find<Entry> (dialog.DialogControl, "entname").Text = "Gold";
+                Find<ComboBox> (dialog.DialogControl, "cmbtipk").Active = 0;
+                AnswerNext (chooser => {
+                    Find<Entry> (chooser, "txtFilter").Text = "Ivan";
+                    Find<ListView> (chooser, "grid").Selection.Select (0);
+                    Find<Button> (chooser, "btnOK").Click ();
+                });
+                Find<Button> (dialog.DialogControl, "btnvlad").Click ();
+                Find<Entry> (dialog.DialogControl, "entdatefrom").Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 1, 1));
+                Find<Entry> (dialog.DialogControl, "entdateto").Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 12, 31));
+                Find<Entry> (dialog.DialogControl, "entskid").Text = "100";
+                AnswerNext (error => error.Respond (ResponseType.Ok));
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Empty (responses);
+
+                Find<Entry> (dialog.DialogControl, "entskid").Text = "12.5";
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Equal (new [] { ResponseType.Ok }, responses.ToArray ());
+                dialog.GetInfKart ().CommitChanges ();
+            }
+            InfKart saved = InfKart.GetByCode ("0001");
+            Assert.Equal ((int) owner.Id, saved.IdVlad);
+            Assert.Equal (1250, saved.Skid);
+        }
     }
 }

@@ -54,9 +54,7 @@ namespace Warehouse.Presentation.Dialogs
 			btnLocation.Add (new Label ());
 			((Box) btnNew.Parent).PackStart (btnLocation, false, false, 0);
 
-			// OK and Cancel answer through btnOK_Clicked and btnCancel_Clicked, which a derived
-			// dialog extends (EditPlanPrices saves its changes first).
-			btnOK = ReplaceButton (btnOK, btnOK_Clicked);
+			// Cancel answers through btnCancel_Clicked, which a derived dialog extends.
 			btnCancel = ReplaceButton (btnCancel, btnCancel_Clicked);
 
 			groupsPanel = new ItemsGroupsEditPanel (true) { WidthRequest = 180 };
@@ -79,13 +77,6 @@ namespace Warehouse.Presentation.Dialogs
 			button.Destroy ();
 			dlgChooseEdit.ActionArea.PackStart (replacement, false, false, 0);
 			return replacement;
-		}
-
-		/// <summary>Answers OK: when picking, only with an item selected.</summary>
-		protected virtual void btnOK_Clicked (object o, EventArgs args)
-		{
-			if (!pickMode || SelectedItems.Length > 0)
-				dlgChooseEdit.Respond (ResponseType.Ok);
 		}
 
 		protected virtual void btnCancel_Clicked (object o, EventArgs args)

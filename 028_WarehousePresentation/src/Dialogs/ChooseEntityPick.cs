@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Warehouse.Business;
+using Warehouse.Component.ListView;
+using Warehouse.Data;
+using Warehouse.Data.Model;
+
+namespace Warehouse.Presentation.Dialogs
+{
+	/// <summary>
+	/// A list of records of one kind, by code and name, to pick from (the POS cash register
+	/// editor picks its company and location, the card editor the card's owner). The records are
+	/// made and changed in their own editors, which this tree does not hold, so the list offers
+	/// no new, edit or delete.
+	/// </summary>
+	public abstract class ChooseEntityPick<T> : ChooseEdit<T>
+	{
+		readonly string title;
+		readonly Func<T, string> name;
+
+		protected ChooseEntityPick (bool pickMode, string filter, string title, Func<T, string> name) : base (filter)
+		{
+			this.pickMode = pickMode;
+			this.title = title;
+			this.name = name;
+			newAllowed = editAllowed = deleteAllowed = false;
+			Initialize ();
+		}
+
+		public override string[] SelectedEntitiesText
+		{
+			get { return SelectedItems.Select (name).ToArray (); }
+		}
+
+		/// <summary>The records, all of them; the grid filters them by the text typed.</summary>
+		protected abstract IEnumerable<T> GetAll ();
+
+		protected override void InitializeForm ()
+		{
+			base.InitializeForm ();
+			btnNew.Visible = btnEdit.Visible = btnDelete.Visible = btnGroups.Visible = btnImport.Visible = btnExport.Visible = false;
+			dlgChooseEdit.SetDefaultSize (500, 400);
+			InitializeFormStrings ();
+			InitializeGrid ();
+		}
+
+		protected override void InitializeFormStrings ()
+		{
+			base.InitializeFormStrings ();
+			dlgChooseEdit.Title = title;
+		}
+
+		protected override void InitializeGrid ()
+		{
+			base.InitializeGrid ();
+			grid.ColumnController = new ColumnController {
+				new Column (Translator.GetString ("Code"), "Code", 0.3, "Code") { MinWidth = 70 },
+				new Column (Translator.GetString ("Name"), "Name", 0.7, "Name") { MinWidth = 150 }
+			};
+			btnGroups_Toggled (null, null);
+		}
+
+		protected override void GetAllEntities (string filter)
+		{
+			entities = new BindingListModel<T> (GetAll ());
+			entities.FilterProperties.Add ("Code");
+			entities.FilterProperties.Add ("Name");
+		}
+
+		protected override void btnNew_Clicked (object o, EventArgs args)
+		{
+		}
+
+		protected override void btnEdit_Clicked (object o, EventArgs args)
+		{
+		}
+
+		protected override bool DeleteEntity (T entity, Dictionary<DeletePermission, bool> answers)
+		{
+			return false;
+		}
+
+		protected override bool AskDeleteSingleEntity (T entity)
+		{
+			return false;
+		}
+
+		protected override bool AskDeleteMultipleEntities (int count)
+		{
+			return false;
+		}
+	}
+
+	/// <summary>The locations to pick from.</summary>
+	public class ChooseEditPOS : ChooseEntityPick<Business.Entities.Location>
+	{
+		public ChooseEditPOS (bool pickMode, string filter)
+			: base (pickMode, filter, Translator.GetString ("Locations"), location => location.Name)
+		{
+		}
+
+		protected override IEnumerable<Business.Entities.Location> GetAll () => Business.Entities.Location.GetAll ();
+	}
+
+	/// <summary>The companies to pick from.</summary>
+	public class ChooseEditCompanyRecord : ChooseEntityPick<Business.Entities.CompanyRecord>
+	{
+		public ChooseEditCompanyRecord (bool pickMode)
+			: base (pickMode, string.Empty, Translator.GetString ("Companies"), company => company.Name)
+		{
+		}
+
+		protected override IEnumerable<Business.Entities.CompanyRecord> GetAll () => Business.Entities.CompanyRecord.GetAll ();
+	}
+
+	/// <summary>The partners to pick from.</summary>
+	public class ChooseEditPartner : ChooseEntityPick<Business.Entities.Partner>
+	{
+		public ChooseEditPartner (bool pickMode, string filter)
+			: base (pickMode, filter, Translator.GetString ("Partners"), partner => partner.Name)
+		{
+		}
+
+		protected override IEnumerable<Business.Entities.Partner> GetAll () => Business.Entities.Partner.GetAll ();
+	}
+}
