@@ -301,5 +301,29 @@ namespace Warehouse.Tests
             Assert.Equal ((int) owner.Id, saved.IdVlad);
             Assert.Equal (1250, saved.Skid);
         }
+
+        [Fact]
+        public void TerminalEditorSavesTheCashRegistersPickedFromTheirList ()
+        {
+            ConnectNewDatabase ();
+            new Kassa { Code = "K1", Name = "Fiscal till" }.CommitChanges ();
+            new Kassa { Code = "K2", Name = "Plain till" }.CommitChanges ();
+            using (var dialog = new EditNewPOSterm (null)) {
+                Find<Entry> (dialog.DialogControl, "IdPOS").Text = "T-1";
+                Find<Entry> (dialog.DialogControl, "txtName").Text = "Hall";
+                AnswerNext (chooser => {
+                    Find<Entry> (chooser, "txtFilter").Text = "Fiscal";
+                    Find<ListView> (chooser, "grid").Selection.Select (0);
+                    Find<Button> (chooser, "btnOK").Click ();
+                });
+                Find<Button> (dialog.DialogControl, "btnFisc").Click ();
+                Find<Entry> (dialog.DialogControl, "txtnFisc").Text = "K2";
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                dialog.GetPOSterm ().CommitChanges ();
+            }
+            POSterm saved = POSterm.GetByCode ("T-1");
+            Assert.Equal (Kassa.GetByCode ("K1").Id, saved.IdFkassa);
+            Assert.Equal (Kassa.GetByCode ("K2").Id, saved.IdnFkassa);
+        }
     }
 }
