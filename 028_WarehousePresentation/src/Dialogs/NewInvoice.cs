@@ -5,10 +5,12 @@ using GLib;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Documents;
 using Warehouse.Business.Operations;
 using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Hardware.Drivers;
+using TranslationProvider = Warehouse.Business.Translator;
 
 namespace Warehouse.Presentation.Dialogs
 {
