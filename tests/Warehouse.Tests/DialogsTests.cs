@@ -145,7 +145,7 @@ namespace Warehouse.Tests
         }
 
         [Fact]
-        public void ItemRulesStopANameOrBarcodeThatAnotherItemHas ()
+        public void ItemRulesStopABarcodeAnotherItemHasOrNoMeasureAndWarnOfItsName ()
         {
             ConnectNewDatabase ();
             new Item { Name = "Coffee", MUnit = "pcs", BarCode = "111,222" }.CommitChanges ();

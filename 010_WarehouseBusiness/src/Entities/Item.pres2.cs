@@ -93,7 +93,7 @@ namespace Warehouse.Business.Entities
 				if (!callback (Translator.GetString ("Item name cannot be empty!"), ErrorSeverity.Error, ErrorCodes.NameIsEmpty, state))
 					return false;
 			} else if (table.GetFirst ("Name = @name AND ID <> @id AND Deleted = 0", new DbParam ("name", Name), new DbParam ("id", Id)) != null) {
-				if (!callback (string.Format (Translator.GetString ("Item with the name \"{0}\" already exists! Do you want to save the item anyway?"), Name),
+				if (!callback (string.Format (Translator.GetString ("Item with the name \"{0}\" already exists!"), Name),
 					ErrorSeverity.Warning, ErrorCodes.NameAlreadyExists, state))
 					return false;
 			}

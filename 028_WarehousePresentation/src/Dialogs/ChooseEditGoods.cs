@@ -107,7 +107,7 @@ namespace Warehouse.Presentation.Dialogs
 		/// <summary>The items of the chosen group, or all of them while the groups are hidden; the "Deleted" entry lists the deleted ones.</summary>
 		protected override void GetAllEntities ()
 		{
-			int? groupId = algGridGroups.Visible ? selectedGroupId : null;
+			int? groupId = algGridGroups.Visible ? selectedGroupId ?? groupsPanel.GetSelectedGroupId () : (int?) null;
 			entities = groupId == ItemsGroupsEditPanel.DeletedGroupId ?
 				new BindingListModel<Item> (Item.GetAllByCena (null, true).Where (item => item.Deleted)) :
 				Item.GetAllByCena (groupId, false);
