@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Entities;
+using Item = Warehouse.Business.Entities.Item;
 using Warehouse.Component;
 using Warehouse.Component.Documenting;
 using Warehouse.Component.ListView;
@@ -109,6 +112,218 @@ namespace Warehouse.Tests
             CustomFormProvider provider = ComponentHelper.AddonForms ["Sales chart"];
             NamedReportForm.Register ("Sales chart");
             Assert.Same (provider, ComponentHelper.AddonForms ["Sales chart"]);
+        }
+
+        [Fact]
+        public void ItemEditorSavesANewItemWithItsProjectPricesAndGeneratedCodes ()
+        {
+            ConnectNewDatabase ();
+            Proekt project = new Proekt { Code = "P1", Name = "Shop" }.CommitChanges ();
+            new Item { Name = "Coffee", MUnit = "pcs", CodVes = 7 }.CommitChanges ();
+            using (var dialog = new EditNewGoods (null)) {
+                var responses = new List<ResponseType> ();
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                Find<Entry> (dialog.DialogControl, "txtName").Text = "Tea";
+                Find<Entry> (dialog.DialogControl, "txtProekt").Text = "P1";
+                Find<ComboBoxEntry> (dialog.DialogControl, "cboMesUnit").Entry.Text = "kg";
+                Find<Entry> (dialog.DialogControl, "txtRegularPrice").Text = "2*1,5";
+                Find<Entry> (dialog.DialogControl, "txtMinimalQty").Text = "4";
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Equal (new [] { ResponseType.Ok }, responses.ToArray ());
+                dialog.GetGoods ().CommitChanges ();
+            }
+
+            Item saved = Item.GetByName ("Tea");
+            Assert.Equal ("Tea", saved.Name2);
+            Assert.Equal ("2", saved.Code);
+            Assert.Equal (8, saved.CodVes);
+            Assert.Equal (project.Id, saved.ProektId);
+            Assert.Equal ("kg", saved.MUnit);
+            Assert.Equal (3, saved.RetailPrice);
+            Assert.Equal (4, saved.MinimalQuantity);
+            Assert.Contains (MesUnit.GetAll (), unit => unit.Name == "kg");
+        }
+
+        [Fact]
+        public void ItemRulesStopABarcodeAnotherItemHasOrNoMeasureAndWarnOfItsName ()
+        {
+            ConnectNewDatabase ();
+            new Item { Name = "Coffee", MUnit = "pcs", BarCode = "111,222" }.CommitChanges ();
+            var told = new List<Item.ErrorCodes> ();
+            Item.ValidateCallback stopOnErrors = (message, severity, code, state) => {
+                told.Add (code);
+                return severity != ErrorSeverity.Error;
+            };
+
+            Assert.False (new Item { Name = "Tea", Code = "T", MUnit = "pcs", BarCode2 = "5,222" }.Validate (stopOnErrors));
+            Assert.True (new Item { Name = "Coffee", Code = "C", MUnit = "pcs", BarCode = "22" }.Validate (stopOnErrors));
+            Assert.False (new Item { Name = "Milk", Code = "M" }.Validate (stopOnErrors));
+            Assert.Equal (new [] { Item.ErrorCodes.BarcodeDuplication, Item.ErrorCodes.NameAlreadyExists, Item.ErrorCodes.MeasureIsEmpty }, told.ToArray ());
+        }
+
+        /// <summary>Answers the next dialog that is shown, from its own main loop.</summary>
+        static void AnswerNext (Action<Dialog> answer)
+        {
+            EventHandler shown = null;
+            shown = (sender, args) => {
+                DialogBase.DialogShown -= shown;
+                Dialog dialog = ((DialogBase) sender).DialogControl;
+                GLib.Idle.Add (() => { answer (dialog); return false; });
+            };
+            DialogBase.DialogShown += shown;
+        }
+
+        static void Press (Entry entry, Gdk.Key key)
+        {
+            Gdk.Event evnt = Gdk.EventHelper.New (Gdk.EventType.KeyPress);
+            // GdkEventKey: state and keyval follow type, window, send_event and time.
+            System.Runtime.InteropServices.Marshal.WriteInt32 (evnt.Handle, 2 * IntPtr.Size + 12, (int) key);
+            System.Runtime.InteropServices.Marshal.WriteIntPtr (evnt.Handle, IntPtr.Size, entry.GdkWindow.Handle);
+            entry.ProcessEvent (new Gdk.EventKey (evnt.Handle));
+        }
+
+        [Fact]
+        public void ItemsListAddsAnItemThroughTheItemEditorAndMarksADeletedOne ()
+        {
+            ConnectNewDatabase ();
+            new Proekt { Code = "P1", Name = "Shop" }.CommitChanges ();
+            new Item { Name = "Coffee", Code = "C1", MUnit = "pcs" }.CommitChanges ();
+            using (var dialog = new ChooseEditGoods ()) {
+                ListView grid = Find<ListView> (dialog.DialogControl, "grid");
+                AnswerNext (editor => {
+                    Find<Entry> (editor, "txtName").Text = "Tea";
+                    Find<Entry> (editor, "txtProekt").Text = "Shop";
+                    Find<ComboBoxEntry> (editor, "cboMesUnit").Entry.Text = "pcs";
+                    Find<Button> (editor, "btnOK").Click ();
+                });
+                Find<Button> (dialog.DialogControl, "btnNew").Click ();
+                Assert.Equal (new [] { "Coffee", "Tea" }, grid.Model.Cast<Item> ().Select (item => item.Name).OrderBy (n => n).ToArray ());
+
+                grid.Selection.Clear ();
+                grid.Selection.Select (grid.Model.Cast<Item> ().ToList ().FindIndex (item => item.Name == "Coffee"));
+                AnswerNext (question => question.Respond (ResponseType.Ok));
+                Find<Button> (dialog.DialogControl, "btnDelete").Click ();
+                Assert.Equal (new [] { "Tea" }, grid.Model.Cast<Item> ().Select (item => item.Name).ToArray ());
+            }
+            Assert.True (Item.GetByCode ("C1") == null && Item.GetById (1).Deleted);
+        }
+
+        [Fact]
+        public void PlanPricesSavesAPlannedRetailPriceAndDateOnApply ()
+        {
+            ConnectNewDatabase ();
+            Item tea = new Item { Name = "Tea", Code = "T1", MUnit = "pcs", Cost = 2 }.CommitChanges ();
+            DateTime date = BusinessDomain.Today.AddDays (3);
+            using (var dialog = new EditPlanPrices ()) {
+                ListView grid = Find<ListView> (dialog.DialogControl, "grid");
+                Assert.Equal (1, grid.Model.Count);
+                dialog.DialogControl.Show ();
+                grid.BeginCellEdit (new CellEventArgs (6, 0));
+                Entry entry = ((CellText) grid.ColumnController [6].ListCell).Entry;
+                entry.Text = "5";
+                Press (entry, Gdk.Key.Return);
+                grid.BeginCellEdit (new CellEventArgs (7, 0));
+                entry = ((CellText) grid.ColumnController [7].ListCell).Entry;
+                entry.Text = BusinessDomain.GetFormattedDate (date);
+                Press (entry, Gdk.Key.Return);
+
+                AnswerNext (question => question.Respond (ResponseType.Yes));
+                Find<Button> (dialog.DialogControl, "btnNew").Click ();
+            }
+            CenaGoods plan = CenaGoods.GetById ((int) tea.Id);
+            Assert.Equal (5, plan.RegularPrice);
+            Assert.Equal (date, plan.PlanDate.Date);
+        }
+
+        [Fact]
+        public void CashRegisterEditorSavesTheLocationAndProjectsPickedFromTheirLists ()
+        {
+            ConnectNewDatabase ();
+            new CompanyRecord { Code = "C1", Name = "Trade Ltd" }.CommitChanges ();
+            Location store = new Location { Code = "S1", Name = "Store" }.CommitChanges ();
+            Proekt project = new Proekt { Code = "P1", Name = "Shop" }.CommitChanges ();
+            Action<Dialog> pick = chooser => {
+                Find<Entry> (chooser, "txtFilter").Text = chooser.Title == "Locations" ? "Store" : "Shop";
+                Find<ListView> (chooser, "grid").Selection.Select (0);
+                Find<Button> (chooser, "btnOK").Click ();
+            };
+            using (var dialog = new EditNewKassa (null)) {
+                var responses = new List<ResponseType> ();
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                Find<Entry> (dialog.DialogControl, "txtCode").Text = "K1";
+                Find<Entry> (dialog.DialogControl, "txtName").Text = "Till 1";
+                Find<Entry> (dialog.DialogControl, "txtCompRec").Text = "C1";
+                AnswerNext (pick);
+                Find<Button> (dialog.DialogControl, "btnSkl").Click ();
+                Assert.Equal ("Store", Find<Entry> (dialog.DialogControl, "txtSkl").Text);
+                AnswerNext (pick);
+                Find<Button> (dialog.DialogControl, "btnvib").Click ();
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Equal (new [] { ResponseType.Ok }, responses.ToArray ());
+                dialog.GetKassa ().CommitChanges ();
+            }
+            Kassa saved = Kassa.GetByCode ("K1");
+            Assert.Equal ((int) store.Id, saved.IdSklad);
+            Assert.Equal ((int) CompanyRecord.GetByCode ("C1").Id, saved.IdRegistr);
+            Assert.Equal ((byte) project.Id, saved.Proekts [0]);
+        }
+
+        [Fact]
+        public void CardEditorSavesTheOwnerPickedFromThePartnersAndRefusesADiscountOfAHundred ()
+        {
+            ConnectNewDatabase ();
+            Partner owner = new Partner { Code = "P7", Name = "Ivan Petrov" }.CommitChanges ();
+            using (var dialog = new EditNewInfKart (null)) {
+                var responses = new List<ResponseType> ();
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                Find<Entry> (dialog.DialogControl, "entcodkart").Text = "0001";
+                Find<Entry> (dialog.DialogControl, "entname").Text = "Gold";
+                Find<ComboBox> (dialog.DialogControl, "cmbtipk").Active = 0;
+                AnswerNext (chooser => {
+                    Find<Entry> (chooser, "txtFilter").Text = "Ivan";
+                    Find<ListView> (chooser, "grid").Selection.Select (0);
+                    Find<Button> (chooser, "btnOK").Click ();
+                });
+                Find<Button> (dialog.DialogControl, "btnvlad").Click ();
+                Find<Entry> (dialog.DialogControl, "entdatefrom").Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 1, 1));
+                Find<Entry> (dialog.DialogControl, "entdateto").Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 12, 31));
+                Find<Entry> (dialog.DialogControl, "entskid").Text = "100";
+                AnswerNext (error => error.Respond (ResponseType.Ok));
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Empty (responses);
+
+                Find<Entry> (dialog.DialogControl, "entskid").Text = "12.5";
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Equal (new [] { ResponseType.Ok }, responses.ToArray ());
+                dialog.GetInfKart ().CommitChanges ();
+            }
+            InfKart saved = InfKart.GetByCode ("0001");
+            Assert.Equal ((int) owner.Id, saved.IdVlad);
+            Assert.Equal (1250, saved.Skid);
+        }
+
+        [Fact]
+        public void TerminalEditorSavesTheCashRegistersPickedFromTheirList ()
+        {
+            ConnectNewDatabase ();
+            new Kassa { Code = "K1", Name = "Fiscal till" }.CommitChanges ();
+            new Kassa { Code = "K2", Name = "Plain till" }.CommitChanges ();
+            using (var dialog = new EditNewPOSterm (null)) {
+                Find<Entry> (dialog.DialogControl, "IdPOS").Text = "T-1";
+                Find<Entry> (dialog.DialogControl, "txtName").Text = "Hall";
+                AnswerNext (chooser => {
+                    Find<Entry> (chooser, "txtFilter").Text = "Fiscal";
+                    Find<ListView> (chooser, "grid").Selection.Select (0);
+                    Find<Button> (chooser, "btnOK").Click ();
+                });
+                Find<Button> (dialog.DialogControl, "btnFisc").Click ();
+                Find<Entry> (dialog.DialogControl, "txtnFisc").Text = "K2";
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                dialog.GetPOSterm ().CommitChanges ();
+            }
+            POSterm saved = POSterm.GetByCode ("T-1");
+            Assert.Equal (Kassa.GetByCode ("K1").Id, saved.IdFkassa);
+            Assert.Equal (Kassa.GetByCode ("K2").Id, saved.IdnFkassa);
         }
     }
 }

@@ -1,4 +1,5 @@
 using Warehouse.Data;
+using Warehouse.Data.Model;
 
 namespace Warehouse.Business.Entities
 {
@@ -13,6 +14,23 @@ namespace Warehouse.Business.Entities
 		public byte Delim { get; set; }
 		/// <summary>The project (Proekt) the item belongs to.</summary>
 		public int ProektId { get; set; } = Proekt.DefaultProektId;
+
+		/// <summary>The planned wholesale and retail prices and the date they take effect (cenagoods), as GetAllByCena reads them.</summary>
+		public double TradeCena { get; set; }
+		public double RegularCena { get; set; }
+		public DateTime PlanDate { get; set; }
+
+		/// <summary>
+		/// The items of the group (all groups when null), with their planned prices, by code.
+		/// </summary>
+		public static BindingListModel<Item> GetAllByCena (int? groupId, bool includeDeleted)
+		{
+			return new BindingListModel<Item> (BusinessDomain.DataAccessProvider.ExecuteList<Item> (
+				"SELECT g.ID AS Id, g.Code, g.Name, g.Measure1 AS MUnit, g.PriceIn AS Cost, g.PriceOut1 AS WholesalePrice, g.PriceOut2 AS RetailPrice, " +
+				"g.GroupID AS GroupId, g.Deleted, COALESCE(c.TradePrice, 0) AS TradeCena, COALESCE(c.RegularPrice, 0) AS RegularCena, c.PlanDate " +
+				"FROM goods g LEFT JOIN cenagoods c ON c.ID = g.ID WHERE (@group IS NULL OR g.GroupID = @group) AND (@deleted = 1 OR g.Deleted = 0) ORDER BY g.Code, g.ID",
+				new DbParam ("group", groupId), new DbParam ("deleted", includeDeleted ? 1 : 0)));
+		}
 
 		public enum ErrorCodes
 		{
@@ -52,12 +70,12 @@ namespace Warehouse.Business.Entities
 			CodVes = BusinessDomain.DataAccessProvider.ExecuteScalar<int> ("SELECT COALESCE(MAX(CodVes), 0) + 1 FROM goods WHERE ID <> @id", new DbParam ("id", Id));
 		}
 
-		/// <summary>The kinds of item, by the number <see cref="Type"/> keeps.</summary>
-		public static List<KeyValuePair<int, string>> GetAllTypes ()
+		/// <summary>The kinds of item the item editor offers, by their <see cref="Type"/>.</summary>
+		public static List<KeyValuePair<ItemType, string>> GetAllTypes ()
 		{
-			return new List<KeyValuePair<int, string>> {
-				new KeyValuePair<int, string> (0, Translator.GetString ("Goods")),
-				new KeyValuePair<int, string> (1, Translator.GetString ("Service"))
+			return new List<KeyValuePair<ItemType, string>> {
+				new KeyValuePair<ItemType, string> (ItemType.None, Translator.GetString ("Goods")),
+				new KeyValuePair<ItemType, string> (ItemType.Service, Translator.GetString ("Service"))
 			};
 		}
 
@@ -75,7 +93,7 @@ namespace Warehouse.Business.Entities
 				if (!callback (Translator.GetString ("Item name cannot be empty!"), ErrorSeverity.Error, ErrorCodes.NameIsEmpty, state))
 					return false;
 			} else if (table.GetFirst ("Name = @name AND ID <> @id AND Deleted = 0", new DbParam ("name", Name), new DbParam ("id", Id)) != null) {
-				if (!callback (string.Format (Translator.GetString ("Item with the name \"{0}\" already exists! Do you want to save the item anyway?"), Name),
+				if (!callback (string.Format (Translator.GetString ("Item with the name \"{0}\" already exists!"), Name),
 					ErrorSeverity.Warning, ErrorCodes.NameAlreadyExists, state))
 					return false;
 			}
