@@ -161,6 +161,30 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void CashRegistersShowTheirTypeAndOnlyTheFreeOnesAreDeleted ()
+        {
+            DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
+            try {
+                Kassa used = new Kassa { Code = "K1", Name = "Till 1", Fiscal = 1 }.CommitChanges ();
+                new Kassa { Code = "K2", Name = "Till 2" }.CommitChanges ();
+                new POSterm { IdPOS = "T-1", Name = "Hall", IdFkassa = used.Id }.CommitChanges ();
+                using (var dialog = new ChooseEditKassa ()) {
+                    ListView grid = Find<ListView> (dialog.DialogControl, "grid");
+                    Assert.Equal ("Fiscal", grid.ColumnController[2].ListCell.ObjectToString (new CellPosition (2, 0), (byte) 1));
+                    grid.Selection.Select (0);
+                    grid.Selection.Select (1);
+                    AnswerNext (d => d.Respond (ResponseType.Ok));
+                    AnswerNext (d => d.Respond (ResponseType.Ok));
+                    Find<Button> (dialog.DialogControl, "btnDelete").Click ();
+                    Assert.Empty (answers);
+                    Assert.Equal (new[] { "Till 1" }, grid.Model.Cast<Kassa> ().Select (k => k.Name).ToArray ());
+                }
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Fact]
         public void DeleteNeedsTheConfirmationAndPickingNeedsARow ()
         {
             DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
