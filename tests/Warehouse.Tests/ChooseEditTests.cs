@@ -185,6 +185,31 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void TerminalsAndCardsAreDeletedFromTheirLists ()
+        {
+            DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
+            try {
+                new POSterm { IdPOS = "T-1", Name = "Hall" }.CommitChanges ();
+                new InfKart { CodKart = "0001", Name = "Gold" }.CommitChanges ();
+                using (var terminals = new ChooseEditPOSterm ()) {
+                    Assert.Equal (new[] { "Hall" }, terminals.SelectedEntitiesText);
+                    AnswerNext (d => d.Respond (ResponseType.Ok));
+                    Find<Button> (terminals.DialogControl, "btnDelete").Click ();
+                    Assert.Empty (POSterm.GetAll ());
+                }
+                using (var cards = new ChooseEditInfKart ()) {
+                    Assert.Equal (new[] { "Gold" }, cards.SelectedEntitiesText);
+                    AnswerNext (d => d.Respond (ResponseType.Ok));
+                    Find<Button> (cards.DialogControl, "btnDelete").Click ();
+                    Assert.Empty (InfKart.GetAll ());
+                    Assert.False (Find<Button> (cards.DialogControl, "btnDelete").Sensitive);
+                }
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Fact]
         public void DeleteNeedsTheConfirmationAndPickingNeedsARow ()
         {
             DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
