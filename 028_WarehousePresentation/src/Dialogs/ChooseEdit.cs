@@ -106,7 +106,7 @@ namespace Warehouse.Presentation.Dialogs
 			btnExport = AddButton (vbbButtons, new Button (), "btnExport", btnExport_Clicked);
 			var hboGrid = new HBox (false, 6);
 			hboGrid.PackStart (algGridGroups, false, true, 0);
-			hboGrid.PackStart (new ScrolledWindow { grid }, true, true, 0);
+			hboGrid.PackStart (grid, true, true, 0);
 			hboGrid.PackStart (vbbButtons, false, false, 0);
 
 			lblHelp = new Label { Name = "lblHelp", Xalign = 0 };
