@@ -151,9 +151,9 @@ namespace Warehouse.Presentation.Dialogs
 			btnCancel.SetChildLabelText (pickMode ? Translator.GetString ("Cancel") : Translator.GetString ("Close"));
 		}
 
+		/// <summary>Sets the grid's columns; the btnGroups_Toggled call that ends it loads the grid.</summary>
 		protected virtual void InitializeGrid ()
 		{
-			grid.Model = null;
 		}
 
 		/// <summary>Fills <see cref="entities"/> with the entities of <see cref="selectedGroupId"/>.</summary>
