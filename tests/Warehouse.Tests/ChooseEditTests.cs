@@ -41,7 +41,7 @@ namespace Warehouse.Tests
         static readonly System.Collections.Generic.Queue<Action<Dialog>> answers = new System.Collections.Generic.Queue<Action<Dialog>> ();
 
         /// <summary>Answers the next dialog that is shown with <paramref name="answer"/>, from its own main loop.</summary>
-        static void AnswerNext (Action<Dialog> answer) => answers.Enqueue (answer);
+        internal static void AnswerNext (Action<Dialog> answer) => answers.Enqueue (answer);
 
         static void FillProject (Dialog dialog, string code, string name)
         {
@@ -278,6 +278,10 @@ namespace Warehouse.Tests
             Assert.False (range.GetDataFilter ().IsValid);
             range.SetDataFilter (filter);
             Assert.Equal (BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 31)), boxes[1].Text);
+
+            ChooseEditTests.AnswerNext (d => { ChooseEditTests.Find<Calendar> (d, "calDate").Date = new DateTime (2026, 2, 14); d.Respond (ResponseType.Ok); });
+            ChooseEditTests.Find<Button> (range.EntryWidget, "btnFrom").Click ();
+            Assert.Equal (BusinessDomain.GetFormattedDate (new DateTime (2026, 2, 14)), boxes[0].Text);
         }
 
         [Fact]
