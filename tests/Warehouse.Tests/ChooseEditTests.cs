@@ -1,10 +1,13 @@
 using System;
 using System.Linq;
 using Gtk;
+using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.Reporting;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -19,26 +22,26 @@ namespace Warehouse.Tests
         static ChooseEditTests ()
         {
             Application.Init ();
+            DialogBase.DialogShown += (sender, args) => {
+                if (answers.Count == 0)
+                    return;
+                Action<Dialog> answer = answers.Dequeue ();
+                Dialog dialog = ((DialogBase) sender).DialogControl;
+                GLib.Idle.Add (() => { answer (dialog); return false; });
+            };
         }
 
-        static T Find<T> (Widget widget, string name) where T : Widget
+        internal static T Find<T> (Widget widget, string name) where T : Widget
         {
             if (widget is T found && widget.Name == name)
                 return found;
             return (widget as Container)?.Children.Select (child => Find<T> (child, name)).FirstOrDefault (w => w != null);
         }
 
+        static readonly System.Collections.Generic.Queue<Action<Dialog>> answers = new System.Collections.Generic.Queue<Action<Dialog>> ();
+
         /// <summary>Answers the next dialog that is shown with <paramref name="answer"/>, from its own main loop.</summary>
-        static void AnswerNext (Action<Dialog> answer)
-        {
-            EventHandler shown = null;
-            shown = (sender, args) => {
-                DialogBase.DialogShown -= shown;
-                Dialog dialog = ((DialogBase) sender).DialogControl;
-                GLib.Idle.Add (() => { answer (dialog); return false; });
-            };
-            DialogBase.DialogShown += shown;
-        }
+        internal static void AnswerNext (Action<Dialog> answer) => answers.Enqueue (answer);
 
         static void FillProject (Dialog dialog, string code, string name)
         {
@@ -80,6 +83,133 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void ExpenseLinesAreAddedEditedAndDeletedWithTheirTotal ()
+        {
+            if (BusinessDomain.AppConfiguration == null)
+                BusinessDomain.InitAppConfiguration ();
+            DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
+            try {
+                var expenses = new Business.Operations.OtherExpenses ();
+                using (var dialog = new ChooseEditOtherExpenses (expenses)) {
+                    Label total = Find<Label> (dialog.DialogControl, "lblHelp");
+                    AnswerNext (d => { Find<Entry> (d, "txtNote").Text = "Transport"; Find<Entry> (d, "txtPrice").Text = "30"; Find<Button> (d, "btnOK").Click (); });
+                    Find<Button> (dialog.DialogControl, "btnNew").Click ();
+                    Assert.Equal ("Transport", Assert.Single (expenses.Details).Note);
+                    Assert.EndsWith (" 30", total.Text);
+
+                    AnswerNext (d => { Find<Entry> (d, "txtPrice").Text = "40+5"; Find<Button> (d, "btnOK").Click (); });
+                    Find<Button> (dialog.DialogControl, "btnEdit").Click ();
+                    Assert.Equal (45, expenses.Total);
+                    Assert.EndsWith (" 45", total.Text);
+
+                    AnswerNext (d => d.Respond (ResponseType.Ok));
+                    Find<Button> (dialog.DialogControl, "btnDelete").Click ();
+                    Assert.Empty (expenses.Details);
+                    Assert.Equal (0, Find<ListView> (dialog.DialogControl, "grid").Model.Count);
+                }
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Fact]
+        public void CashbookTypesShowTheirKindAndTheFirstTenAreKept ()
+        {
+            DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
+            try {
+                using (var dialog = new ChooseEditCashbookType ()) {
+                    ListView grid = Find<ListView> (dialog.DialogControl, "grid");
+                    AnswerNext (d => {
+                        Find<Entry> (d, "txtName").Text = "Courier";
+                        Find<ComboBox> (d, "cboType").SetSelection ((int) TurnoverType.ExpenseRent);
+                        Find<Button> (d, "btnOK").Click ();
+                    });
+                    Find<Button> (dialog.DialogControl, "btnNew").Click ();
+                    int row = grid.Model.Cast<CashbookType> ().ToList ().FindIndex (t => t.Name == "Courier");
+                    Assert.Equal (new[] { "Courier" }, dialog.SelectedEntitiesText);
+                    Assert.Equal ("Expense (rent)", grid.ColumnController[1].ListCell.ObjectToString (new CellPosition (1, row), TurnoverType.ExpenseRent));
+
+                    AnswerNext (d => d.Respond (ResponseType.Ok));
+                    AnswerNext (d => d.Respond (ResponseType.Ok));
+                    Find<Button> (dialog.DialogControl, "btnDelete").Click ();
+                    Assert.Empty (answers);
+                    Assert.NotNull (CashbookType.GetByName ("Courier"));
+                }
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Fact]
+        public void OperatorsAreAddedThroughTheirEditor ()
+        {
+            DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
+            try {
+                using (var dialog = new ChooseEditOperPOS ()) {
+                    AnswerNext (d => {
+                        Find<Entry> (d, "entname").Text = "Maria";
+                        Find<Entry> (d, "entpassw").Text = "1234";
+                        Find<Button> (d, "btnOK").Click ();
+                    });
+                    Find<Button> (dialog.DialogControl, "btnNew").Click ();
+                    Assert.Equal (new[] { "Maria" }, dialog.SelectedEntitiesText);
+                    Assert.Equal ("1234", Assert.Single (OperatorPOS.GetAll (), o => o.Name == "Maria").Passw);
+                }
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Fact]
+        public void CashRegistersShowTheirTypeAndOnlyTheFreeOnesAreDeleted ()
+        {
+            DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
+            try {
+                Kassa used = new Kassa { Code = "K1", Name = "Till 1", Fiscal = 1 }.CommitChanges ();
+                new Kassa { Code = "K2", Name = "Till 2" }.CommitChanges ();
+                new POSterm { IdPOS = "T-1", Name = "Hall", IdFkassa = used.Id }.CommitChanges ();
+                using (var dialog = new ChooseEditKassa ()) {
+                    ListView grid = Find<ListView> (dialog.DialogControl, "grid");
+                    Assert.Equal ("Fiscal", grid.ColumnController[2].ListCell.ObjectToString (new CellPosition (2, 0), (byte) 1));
+                    grid.Selection.Select (0);
+                    grid.Selection.Select (1);
+                    AnswerNext (d => d.Respond (ResponseType.Ok));
+                    AnswerNext (d => d.Respond (ResponseType.Ok));
+                    Find<Button> (dialog.DialogControl, "btnDelete").Click ();
+                    Assert.Empty (answers);
+                    Assert.Equal (new[] { "Till 1" }, grid.Model.Cast<Kassa> ().Select (k => k.Name).ToArray ());
+                }
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Fact]
+        public void TerminalsAndCardsAreDeletedFromTheirLists ()
+        {
+            DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
+            try {
+                new POSterm { IdPOS = "T-1", Name = "Hall" }.CommitChanges ();
+                new InfKart { CodKart = "0001", Name = "Gold" }.CommitChanges ();
+                using (var terminals = new ChooseEditPOSterm ()) {
+                    Assert.Equal (new[] { "Hall" }, terminals.SelectedEntitiesText);
+                    AnswerNext (d => d.Respond (ResponseType.Ok));
+                    Find<Button> (terminals.DialogControl, "btnDelete").Click ();
+                    Assert.Empty (POSterm.GetAll ());
+                }
+                using (var cards = new ChooseEditInfKart ()) {
+                    Assert.Equal (new[] { "Gold" }, cards.SelectedEntitiesText);
+                    AnswerNext (d => d.Respond (ResponseType.Ok));
+                    Find<Button> (cards.DialogControl, "btnDelete").Click ();
+                    Assert.Empty (InfKart.GetAll ());
+                    Assert.False (Find<Button> (cards.DialogControl, "btnDelete").Sensitive);
+                }
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Fact]
         public void DeleteNeedsTheConfirmationAndPickingNeedsARow ()
         {
             DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
@@ -106,6 +236,98 @@ namespace Warehouse.Tests
                 }
             } finally {
                 ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+    }
+
+    /// <summary>The report filters of Warehouse.Presentation, typed into and read as query filters.</summary>
+    public class ReportFilterTests
+    {
+        static ReportFilterTests ()
+        {
+            Application.Init ();
+        }
+
+        static T[] All<T> (Widget widget) where T : Widget =>
+            (widget is T found ? new[] { found } : new T[0])
+                .Concat ((widget as Container)?.Children.SelectMany (All<T>) ?? new T[0]).ToArray ();
+
+        [Fact]
+        public void DateRangeGivesTheQueryFilterOfItsDays ()
+        {
+            var range = new ReportFilterDateRange (true, true, DataFilterLabel.DocumentDate, DataField.DocumentDate);
+            int changes = 0;
+            range.FilterChanged += (sender, e) => changes++;
+            Entry[] boxes = All<Entry> (range.EntryWidget);
+            boxes[0].Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 1));
+            boxes[1].Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 31));
+
+            DataFilter filter = range.GetDataFilter ();
+            Assert.Equal (new object[] { new DateTime (2026, 3, 1), new DateTime (2026, 3, 31) }, filter.Values);
+            Assert.True (filter.IsValid);
+            Assert.Equal (DataFilterLogic.IntervalBetween, filter.Logic);
+            Assert.Equal (new DbField[] { DataField.DocumentDate }, filter.FilteredFields);
+            Assert.Equal (2, changes);
+            Assert.Equal ("Document date:", ((Label) range.Label).Text);
+
+            boxes[1].Text = string.Empty;
+            Assert.Equal (new object[] { new DateTime (2026, 3, 1), null }, range.GetDataFilter ().Values);
+            boxes[0].Text = "no date";
+            Assert.False (range.ValidateFilter (true, false));
+            range.ClearFilter ();
+            Assert.False (range.GetDataFilter ().IsValid);
+            range.SetDataFilter (filter);
+            Assert.Equal (BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 31)), boxes[1].Text);
+
+            ChooseEditTests.AnswerNext (d => { ChooseEditTests.Find<Calendar> (d, "calDate").Date = new DateTime (2026, 2, 14); d.Respond (ResponseType.Ok); });
+            ChooseEditTests.Find<Button> (range.EntryWidget, "btnFrom").Click ();
+            Assert.Equal (BusinessDomain.GetFormattedDate (new DateTime (2026, 2, 14)), boxes[0].Text);
+        }
+
+        [Fact]
+        public void FindDateTimeAddsTheSpunTimeToTheTypedDate ()
+        {
+            var find = new ReportFilterFindDateTime (true, true, DataFilterLabel.Date, DataField.OperationDate);
+            Entry date = All<Entry> (find.EntryWidget).First (e => !(e is SpinButton));
+            SpinButton[] time = All<SpinButton> (find.EntryWidget);
+            date.Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 5));
+            time[0].Value = 14;
+            time[1].Value = 30;
+            time[2].Value = 15;
+
+            DataFilter filter = find.GetDataFilter ();
+            Assert.Equal (new object[] { new DateTime (2026, 3, 5, 14, 30, 15) }, filter.Values);
+            Assert.Equal (DataFilterLogic.LessThan, filter.Logic);
+
+            find.SetDataFilter (new DataFilter { Values = new object[] { new DateTime (2026, 4, 1, 8, 5, 0) } });
+            Assert.Equal (new object[] { new DateTime (2026, 4, 1, 8, 5, 0) }, find.GetDataFilter ().Values);
+        }
+    }
+
+    public class AddAdvanceValueTests
+    {
+        static AddAdvanceValueTests ()
+        {
+            Application.Init ();
+        }
+
+        [Fact]
+        public void OkTakesOnlyANumberAsTheAdvance ()
+        {
+            using (var dialog = new AddAdvanceValue (250)) {
+                var responses = new System.Collections.Generic.List<ResponseType> ();
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                Entry value = ChooseEditTests.Find<Entry> (dialog.DialogControl, "txtValue");
+                Assert.Equal ("250", value.Text);
+                Button ok = ChooseEditTests.Find<Button> (dialog.DialogControl, "btnOK");
+                value.Text = "abc";
+                ok.Click ();
+                Assert.Empty (responses);
+                value.Text = "100+20";
+                ok.Click ();
+                Assert.Equal (new[] { ResponseType.Ok }, responses.ToArray ());
+                Assert.Equal (120, dialog.ValueDiscount);
+                Assert.Null (dialog.PercentDiscount);
             }
         }
     }
