@@ -2149,3 +2149,24 @@ CREATE TABLE partnersimages (
   Image LONGBLOB NULL
 );
 
+-- Invoices (pres2): the invoices issued for sales and received for purchases.
+CREATE TABLE invoices (
+  ID {AUTO_ID},
+  InvoiceNumber BIGINT NOT NULL DEFAULT 0,
+  OperationID BIGINT NOT NULL DEFAULT 0,
+  OperationType INT NOT NULL DEFAULT 0,
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  InvoiceDate DATETIME NULL,
+  TaxDate DATETIME NULL,
+  ReferenceNumber BIGINT NOT NULL DEFAULT 0,
+  ReferenceDate DATETIME NULL,
+  Recipient VARCHAR(255) NOT NULL DEFAULT '',
+  RecipientEGN VARCHAR(255) NOT NULL DEFAULT '',
+  Provider VARCHAR(255) NOT NULL DEFAULT '',
+  Reason VARCHAR(255) NOT NULL DEFAULT '',
+  Description VARCHAR(255) NOT NULL DEFAULT '',
+  Location VARCHAR(255) NOT NULL DEFAULT '',
+  PaymentMethodID INT NOT NULL DEFAULT 0,
+  PaymentMethod VARCHAR(255) NOT NULL DEFAULT ''
+);
+

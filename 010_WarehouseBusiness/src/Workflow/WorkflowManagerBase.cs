@@ -5,7 +5,7 @@ namespace Warehouse.Business
 	/// LocalizationCode it stores; this base class is the general workflow, for a database that
 	/// stores no code.
 	/// </summary>
-	public class WorkflowManagerBase
+	public partial class WorkflowManagerBase
 	{
 		/// <summary>
 		/// When set before start, only this workflow is used, whatever the database stores.

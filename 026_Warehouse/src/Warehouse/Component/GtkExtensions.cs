@@ -7,7 +7,7 @@ namespace Warehouse.Component
 	/// <summary>
 	/// Helpers on Gtk# widgets and Gdk types used across the program.
 	/// </summary>
-	public static class GtkExtensions
+	public static partial class GtkExtensions
 	{
 		/// <summary>
 		/// Sets the text of a label, as markup or with a mnemonic when the label uses them.

@@ -1,0 +1,146 @@
+using Warehouse.Business.Documenting;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using Warehouse.Data;
+
+namespace Warehouse.Business.Documents
+{
+	/// <summary>
+	/// The invoice of a sale (issued, numbered one after another) or of a purchase (received,
+	/// under the supplier's number): its number and dates, the invoice it refers to, who received
+	/// and who issued it, and how it is paid; kept in the invoices table.
+	/// </summary>
+	public class Invoice : DocumentBase, IIdentifiableEntity
+	{
+		private static readonly EntityTable<Invoice> table = new EntityTable<Invoice> ("invoices",
+			"InvoiceNumber=Number", "OperationID=OperationId", "OperationType", "PartnerID=PartnerId", "InvoiceDate=Date", "TaxDate",
+			"ReferenceNumber", "ReferenceDate", "Recipient", "RecipientEGN", "Provider", "Reason", "Description", "Location=PointOfSale",
+			"PaymentMethodID=PaymentMethodId", "PaymentMethod=PaymentMethodString");
+
+		public long Id { get; set; } = -1;
+		public long Number { get; set; }
+		public long OperationId { get; set; }
+		public OperationType OperationType { get; set; }
+		public long PartnerId { get; set; }
+		public DateTime Date { get; set; }
+		public DateTime TaxDate { get; set; }
+		public long ReferenceNumber { get; set; }
+		public DateTime ReferenceDate { get; set; }
+		public string Recipient { get; set; } = string.Empty;
+		/// <summary>The personal number (UCN) of the recipient.</summary>
+		public string RecipientEGN { get; set; } = string.Empty;
+		/// <summary>Who issued the invoice.</summary>
+		public string Provider { get; set; } = string.Empty;
+		public string Reason { get; set; } = string.Empty;
+		public string Description { get; set; } = string.Empty;
+		/// <summary>The name of the location the operation was made in.</summary>
+		public string PointOfSale { get; set; } = string.Empty;
+		public int PaymentMethodId { get; set; }
+		public string PaymentMethodString { get; set; } = string.Empty;
+
+		/// <summary>What the printout is asked for: the original, how many copies, and whether the page printed now is the original.</summary>
+		public bool PrintOriginal { get; set; }
+		public int PrintCopies { get; set; }
+		public bool IsOriginal { get; set; }
+
+		public string NumberString => GetFormattedInvoiceNumber (Number);
+
+		public override string Name => NumberString;
+
+		public override string FileName => FormName + ".xml";
+
+		public override string FormName => "Invoice";
+
+		public override object Clone ()
+		{
+			return MemberwiseClone ();
+		}
+
+		/// <summary>The invoice a sale is issued with: the number after the last issued one, dated today.</summary>
+		public static Invoice CreateFromSale (Sale sale)
+		{
+			Invoice invoice = CreateFromOperation (sale);
+			invoice.Number = BusinessDomain.DataAccessProvider.ExecuteScalar<long> (
+				"SELECT COALESCE(MAX(InvoiceNumber), 0) + 1 FROM invoices WHERE OperationType = @type", new DbParam ("type", OperationType.Sale));
+			return invoice;
+		}
+
+		/// <summary>The invoice a purchase is received with; its number is the supplier's, typed in.</summary>
+		public static Invoice CreateFromPurchase (Purchase purchase)
+		{
+			return CreateFromOperation (purchase);
+		}
+
+		private static Invoice CreateFromOperation (Operation operation)
+		{
+			return new Invoice {
+				OperationId = operation.Id,
+				OperationType = operation.OperationType,
+				PartnerId = operation.PartnerId,
+				Date = BusinessDomain.Today,
+				TaxDate = operation.Date,
+				PointOfSale = operation.Location ?? string.Empty
+			};
+		}
+
+		/// <summary>The number as invoices show it: ten digits, with leading zeros.</summary>
+		public static string GetFormattedInvoiceNumber (long number)
+		{
+			return number.ToString ("D10");
+		}
+
+		/// <summary>Whether an issued invoice has the number <paramref name="number"/> (with or without its leading zeros).</summary>
+		public static bool IsNumberUsed (string number)
+		{
+			long value;
+			return long.TryParse (number, out value) &&
+				table.GetFirst ("InvoiceNumber = @number AND OperationType = @type", new DbParam ("number", value), new DbParam ("type", OperationType.Sale)) != null;
+		}
+
+		/// <summary>The recipients the partner's invoices named, the partner's liable person first.</summary>
+		public static List<string> GetRecipientSuggestions (long partnerId)
+		{
+			return GetSuggestions ("Recipient", partnerId, Partner.GetById (partnerId)?.LiablePerson);
+		}
+
+		public static List<string> GetEGNSuggestions (long partnerId)
+		{
+			return GetSuggestions ("RecipientEGN", partnerId, null);
+		}
+
+		/// <summary>Who issued the partner's invoices, the logged user first.</summary>
+		public static List<string> GetProviderSuggestions (long partnerId)
+		{
+			return GetSuggestions ("Provider", partnerId, BusinessDomain.LoggedUser?.Name);
+		}
+
+		public static List<string> GetReasonSuggestions (long partnerId)
+		{
+			return GetSuggestions ("Reason", partnerId, null);
+		}
+
+		private static List<string> GetSuggestions (string column, long partnerId, string first)
+		{
+			var suggestions = new List<string> ();
+			if (!string.IsNullOrWhiteSpace (first))
+				suggestions.Add (first);
+			foreach (string value in BusinessDomain.DataAccessProvider.ExecuteList<string> (
+				$"SELECT DISTINCT {column} FROM invoices WHERE PartnerID = @partner AND {column} <> '' ORDER BY {column}", new DbParam ("partner", partnerId)))
+				if (!suggestions.Contains (value))
+					suggestions.Add (value);
+			return suggestions;
+		}
+
+		/// <summary>Saves the invoice; an issued one whose number another invoice has is refused.</summary>
+		public Invoice CommitChanges ()
+		{
+			if (OperationType == OperationType.Sale &&
+				table.GetFirst ("InvoiceNumber = @number AND OperationType = @type AND ID <> @id",
+					new DbParam ("number", Number), new DbParam ("type", OperationType), new DbParam ("id", Id)) != null)
+				throw new InvoiceNumberInUseException (NumberString);
+
+			table.Save (this);
+			return this;
+		}
+	}
+}
