@@ -5,6 +5,7 @@ using GLib;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Devices;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Operations;
 using Warehouse.Component;
@@ -264,7 +265,7 @@ namespace Warehouse.Presentation.Dialogs
             var list = new List<KeyValuePair<int, string>>();
             foreach (PaymentType type in PaymentType.GetAll())
             {
-                list.Add(new KeyValuePair<int, string>(type.Id, type.Name));
+                list.Add(new KeyValuePair<int, string>((int) type.Id, type.Name));
             }
 
             ComponentHelper.LoadComboBox(cboPaymentType, list, "Key", "Value");
