@@ -325,5 +325,28 @@ namespace Warehouse.Tests
             Assert.Equal (Kassa.GetByCode ("K1").Id, saved.IdFkassa);
             Assert.Equal (Kassa.GetByCode ("K2").Id, saved.IdnFkassa);
         }
+
+        [Fact]
+        public void InvoicesAreNumberedAfterTheLastIssuedAndAnIssuedNumberIsUsedOnce ()
+        {
+            ConnectNewDatabase ();
+            Partner partner = new Partner { Code = "P1", Name = "Trade Ltd", LiablePerson = "Ivan" }.CommitChanges ();
+            var sale = new Warehouse.Business.Operations.Sale { Id = 5, PartnerId = partner.Id };
+            Invoice first = Invoice.CreateFromSale (sale);
+            Assert.Equal ("0000000001", first.NumberString);
+            first.Recipient = "Maria";
+            first.CommitChanges ();
+
+            Invoice second = Invoice.CreateFromSale (sale);
+            Assert.Equal (2, second.Number);
+            Assert.True (Invoice.IsNumberUsed ("1"));
+            Assert.Equal (new [] { "Ivan", "Maria" }, Invoice.GetRecipientSuggestions (partner.Id).ToArray ());
+            second.Number = 1;
+            Assert.Throws<InvoiceNumberInUseException> (() => second.CommitChanges ());
+            // A received invoice keeps the supplier's number, whatever the issued ones are.
+            Invoice received = Invoice.CreateFromPurchase (new Warehouse.Business.Operations.Purchase { Id = 6, PartnerId = partner.Id });
+            received.Number = 1;
+            received.CommitChanges ();
+        }
     }
 }
