@@ -336,6 +336,13 @@ namespace Warehouse.Tests
             Assert.Equal ("0000000001", first.NumberString);
             first.Recipient = "Maria";
             first.CommitChanges ();
+            // Its printed form shows the number and the recipient.
+            Form form = ComponentHelper.LoadForm (first, new InvoiceFormProvider ().GetFormRoot ());
+            var shown = form.Children.OfType<Component.Documenting.VBox> ().SelectMany (box => box.Children)
+                .SelectMany (child => child is Component.Documenting.HBox row ? row.Children.Cast<Component.Documenting.FormObject> () : new [] { child })
+                .OfType<Component.Documenting.TextBox> ().Where (box => box.SourceField != null).Select (box => box.BindableFields [box.SourceField]).ToList ();
+            Assert.Contains ("0000000001", shown);
+            Assert.Contains ("Maria", shown);
 
             Invoice second = Invoice.CreateFromSale (sale);
             Assert.Equal (2, second.Number);

@@ -26,16 +26,22 @@ namespace Warehouse.Business.Documents
 		public DateTime TaxDate { get; set; }
 		public long ReferenceNumber { get; set; }
 		public DateTime ReferenceDate { get; set; }
+		[FormMemberMapping ("InvoiceRecipient")]
 		public string Recipient { get; set; } = string.Empty;
 		/// <summary>The personal number (UCN) of the recipient.</summary>
 		public string RecipientEGN { get; set; } = string.Empty;
 		/// <summary>Who issued the invoice.</summary>
+		[FormMemberMapping ("InvoiceProvider")]
 		public string Provider { get; set; } = string.Empty;
+		[FormMemberMapping ("InvoiceReason")]
 		public string Reason { get; set; } = string.Empty;
+		[FormMemberMapping ("InvoiceDescription")]
 		public string Description { get; set; } = string.Empty;
 		/// <summary>The name of the location the operation was made in.</summary>
+		[FormMemberMapping ("InvoiceLocation")]
 		public string PointOfSale { get; set; } = string.Empty;
 		public int PaymentMethodId { get; set; }
+		[FormMemberMapping ("InvoicePaymentMethod")]
 		public string PaymentMethodString { get; set; } = string.Empty;
 
 		/// <summary>What the printout is asked for: the original, how many copies, and whether the page printed now is the original.</summary>
@@ -43,7 +49,18 @@ namespace Warehouse.Business.Documents
 		public int PrintCopies { get; set; }
 		public bool IsOriginal { get; set; }
 
+		[FormMemberMapping ("InvoiceNumber")]
 		public string NumberString => GetFormattedInvoiceNumber (Number);
+
+		[FormMemberMapping ("InvoiceDate")]
+		public string DateString => BusinessDomain.GetFormattedDate (Date);
+
+		[FormMemberMapping ("InvoiceTaxDate")]
+		public string TaxDateString => TaxDate == DateTime.MinValue ? string.Empty : BusinessDomain.GetFormattedDate (TaxDate);
+
+		/// <summary>"ORIGINAL" on the original's page, "COPY" on a copy's.</summary>
+		[FormMemberMapping ("InvoiceOriginal")]
+		public string OriginalText => IsOriginal ? Translator.GetString ("ORIGINAL") : Translator.GetString ("COPY");
 
 		public override string Name => NumberString;
 
