@@ -57,7 +57,12 @@ CREATE TABLE partners (
   PriceGroup INT NOT NULL DEFAULT 0,
   GroupID BIGINT NOT NULL DEFAULT 1,
   Deleted INT NOT NULL DEFAULT 0,
-  Guid VARCHAR(64) NULL
+  Guid VARCHAR(64) NULL,
+  LeadTimeDays INT NOT NULL DEFAULT 0,
+  Company2 VARCHAR(255) NOT NULL DEFAULT '',
+  Address2 VARCHAR(255) NOT NULL DEFAULT '',
+  Note TEXT NULL,
+  Birthday DATETIME NULL
 );
 
 CREATE TABLE companies (
@@ -120,7 +125,16 @@ CREATE TABLE goods (
   Type INT NOT NULL DEFAULT 0,
   GroupID BIGINT NOT NULL DEFAULT 1,
   Deleted INT NOT NULL DEFAULT 0,
-  Guid VARCHAR(64) NULL
+  Guid VARCHAR(64) NULL,
+  Description TEXT NULL,
+  Catalog1 VARCHAR(255) NOT NULL DEFAULT '',
+  Catalog2 VARCHAR(255) NOT NULL DEFAULT '',
+  Catalog3 VARCHAR(255) NOT NULL DEFAULT '',
+  Measure2 VARCHAR(255) NOT NULL DEFAULT '',
+  MinQtty DOUBLE NOT NULL DEFAULT 0,
+  NomQtty DOUBLE NOT NULL DEFAULT 0,
+  ParentID BIGINT NOT NULL DEFAULT 0,
+  PresentationRatio DOUBLE NOT NULL DEFAULT 0
 );
 
 CREATE TABLE users (
@@ -130,7 +144,8 @@ CREATE TABLE users (
   Password VARCHAR(255) NOT NULL DEFAULT '',
   UserLevel INT NOT NULL DEFAULT 0,
   GroupID BIGINT NOT NULL DEFAULT 1,
-  Deleted INT NOT NULL DEFAULT 0
+  Deleted INT NOT NULL DEFAULT 0,
+  Name2 VARCHAR(255) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE operations (
@@ -1031,14 +1046,17 @@ CREATE TABLE rsge_waybills (
 CREATE TABLE goodsimages (
   ID {AUTO_ID},
   GoodsID BIGINT NOT NULL,
-  Image LONGBLOB NULL
+  Image LONGBLOB NULL,
+  Position INT NOT NULL DEFAULT 0,
+  IsThumbnail INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE applicationlog (
   ID {AUTO_ID},
   UserID BIGINT NOT NULL DEFAULT 0,
   UserRealTime DATETIME NULL,
-  Details TEXT NULL
+  Details TEXT NULL,
+  Message VARCHAR(255) NULL
 );
 
 -- The gym: its equipment, the exercises, and the training programs of its members.
@@ -1940,6 +1958,7 @@ CREATE TABLE resv_folio_charges (
   UserId BIGINT NOT NULL DEFAULT 0,
   Note VARCHAR(255) NULL
 );
+
 -- Labels
 -- The label templates and the symbols (images) the labels print.
 
@@ -2084,4 +2103,40 @@ CREATE TABLE lots (
   ProductionDate DATETIME NULL,
   Location VARCHAR(255) NULL,
   PriceIn DOUBLE NOT NULL DEFAULT 0
+);
+
+-- Price rules
+-- The rules that change the prices of an operation's lines: each applies its actions where all its conditions hold.
+CREATE TABLE pricerules (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Enabled INT NOT NULL DEFAULT 1,
+  Priority INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE pricerule_conditions (
+  ID {AUTO_ID},
+  RuleID BIGINT NOT NULL,
+  Type INT NOT NULL DEFAULT 0,
+  Value1 DOUBLE NOT NULL DEFAULT 0,
+  Value2 DOUBLE NOT NULL DEFAULT 0
+);
+
+CREATE TABLE pricerule_actions (
+  ID {AUTO_ID},
+  RuleID BIGINT NOT NULL,
+  Type INT NOT NULL DEFAULT 0,
+  Value DOUBLE NOT NULL DEFAULT 0
+);
+
+-- Devices, guests and reservations: the partners' pictures, such as the members' photos.
+CREATE TABLE partnersimages (
+  ID {AUTO_ID},
+  PartnerID BIGINT NOT NULL,
+  Position INT NOT NULL DEFAULT 0,
+  IsThumbnail INT NOT NULL DEFAULT 0,
+  Width INT NOT NULL DEFAULT 0,
+  Height INT NOT NULL DEFAULT 0,
+  Format VARCHAR(64) NULL,
+  Image LONGBLOB NULL
 );
