@@ -34,7 +34,8 @@ CREATE TABLE objects (
   IsVeryUsed INT NOT NULL DEFAULT 0,
   GroupID BIGINT NOT NULL DEFAULT 1,
   Deleted INT NOT NULL DEFAULT 0,
-  Guid VARCHAR(64) NULL
+  Guid VARCHAR(64) NULL,
+  CurrencyID BIGINT NOT NULL DEFAULT 1
 );
 
 CREATE TABLE partners (
@@ -136,6 +137,7 @@ CREATE TABLE goods (
   NomQtty DOUBLE NOT NULL DEFAULT 0,
   ParentID BIGINT NOT NULL DEFAULT 0,
   PresentationRatio DOUBLE NOT NULL DEFAULT 0,
+  IsVeryUsed INT NOT NULL DEFAULT 0,
   Measure3 VARCHAR(255) NOT NULL DEFAULT '',
   Ratio2 DOUBLE NOT NULL DEFAULT 1,
   CodVes INT NOT NULL DEFAULT 0,
@@ -2083,7 +2085,9 @@ CREATE TABLE cashbook (
   SrcDocID BIGINT NOT NULL DEFAULT 0,
   IsTransfer INT NOT NULL DEFAULT 0,
   UserID BIGINT NOT NULL DEFAULT 0,
-  UserRealTime DATETIME NULL
+  UserRealTime DATETIME NULL,
+  SrcDoc VARCHAR(64) NOT NULL DEFAULT '',
+  CurrencyRate DOUBLE NOT NULL DEFAULT 1
 );
 
 CREATE TABLE acc_cashbook_type_accounts (
@@ -2145,5 +2149,26 @@ CREATE TABLE partnersimages (
   Height INT NOT NULL DEFAULT 0,
   Format VARCHAR(64) NULL,
   Image LONGBLOB NULL
+);
+
+-- Invoices (pres2): the invoices issued for sales and received for purchases.
+CREATE TABLE invoices (
+  ID {AUTO_ID},
+  InvoiceNumber BIGINT NOT NULL DEFAULT 0,
+  OperationID BIGINT NOT NULL DEFAULT 0,
+  OperationType INT NOT NULL DEFAULT 0,
+  PartnerID BIGINT NOT NULL DEFAULT 0,
+  InvoiceDate DATETIME NULL,
+  TaxDate DATETIME NULL,
+  ReferenceNumber BIGINT NOT NULL DEFAULT 0,
+  ReferenceDate DATETIME NULL,
+  Recipient VARCHAR(255) NOT NULL DEFAULT '',
+  RecipientEGN VARCHAR(255) NOT NULL DEFAULT '',
+  Provider VARCHAR(255) NOT NULL DEFAULT '',
+  Reason VARCHAR(255) NOT NULL DEFAULT '',
+  Description VARCHAR(255) NOT NULL DEFAULT '',
+  Location VARCHAR(255) NOT NULL DEFAULT '',
+  PaymentMethodID INT NOT NULL DEFAULT 0,
+  PaymentMethod VARCHAR(255) NOT NULL DEFAULT ''
 );
 

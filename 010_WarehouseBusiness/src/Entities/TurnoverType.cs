@@ -14,6 +14,12 @@ namespace Warehouse.Business.Entities
 		ExpenseFuel,
 		Income,
 		IncomeSale,
-		IncomeDeposit
+		IncomeDeposit,
+		// biz1
+		Sale,
+		Purchase,
+		// biz2
+		ReservationAdvance,
+		SaleTip
 	}
 }
