@@ -355,5 +355,31 @@ namespace Warehouse.Tests
             received.Number = 1;
             received.CommitChanges ();
         }
+
+        [Fact]
+        public void InvoiceDialogSavesTheInvoiceOfASaleAndRefusesANumberAlreadyIssued ()
+        {
+            ConnectNewDatabase ();
+            Partner partner = new Partner { Code = "P1", Name = "Trade Ltd", LiablePerson = "Ivan" }.CommitChanges ();
+            var sale = new Warehouse.Business.Operations.Sale { Id = 9, PartnerId = partner.Id, Date = new DateTime (2026, 12, 1) };
+            Invoice issued = Invoice.CreateFromSale (sale);
+            issued.CommitChanges ();
+            using (var dialog = new NewInvoice (sale)) {
+                var responses = new List<ResponseType> ();
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                Assert.Equal ("0000000002", Find<Entry> (dialog.DialogControl, "txtNumber").Text);
+                Find<Entry> (dialog.DialogControl, "txtNumber").Text = "1";
+                AnswerNext (error => error.Respond (ResponseType.Ok));
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Empty (responses);
+
+                Find<Entry> (dialog.DialogControl, "txtNumber").Text = "2";
+                Find<ComboBoxEntry> (dialog.DialogControl, "cbeReason").Entry.Text = "Goods";
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Equal (new [] { ResponseType.Ok }, responses.ToArray ());
+            }
+            Assert.True (Invoice.IsNumberUsed ("2"));
+            Assert.Equal (new [] { "Goods" }, Invoice.GetReasonSuggestions (partner.Id).ToArray ());
+        }
     }
 }

@@ -4,14 +4,17 @@ namespace Warehouse.Business.Operations
 	public enum FinalizeAction
 	{
 		PrintKitchen,
-		PrintCustomerOrder
+		PrintCustomerOrder,
+		// pres2: an invoice's actions, which the invoice dialog combines
+		SaveInvoice = 2,
+		PrintFiscal = 4
 	}
 
 	/// <summary>
 	/// An operation handed to the devices to be finished: the sale and, for a restaurant order,
 	/// what of it goes to the kitchen, with the titles of the printouts.
 	/// </summary>
-	public class FinalizeOperationOptions
+	public partial class FinalizeOperationOptions
 	{
 		public FinalizeAction Action { get; set; }
 		public Sale Sale { get; set; }
