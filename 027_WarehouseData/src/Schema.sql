@@ -2136,7 +2136,8 @@ CREATE TABLE pricerule_actions (
   ID {AUTO_ID},
   RuleID BIGINT NOT NULL,
   Type INT NOT NULL DEFAULT 0,
-  Value DOUBLE NOT NULL DEFAULT 0
+  Value DOUBLE NOT NULL DEFAULT 0,
+  ItemID BIGINT NOT NULL DEFAULT 0
 );
 
 -- Devices, guests and reservations: the partners' pictures, such as the members' photos.

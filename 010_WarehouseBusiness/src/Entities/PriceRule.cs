@@ -8,7 +8,7 @@ namespace Warehouse.Business.Entities
 	/// A rule that changes the price of an operation's lines: where all its conditions hold, its
 	/// actions apply, the rules of the highest priority first.
 	/// </summary>
-	public class PriceRule : IIdentifiableEntity
+	public partial class PriceRule : IIdentifiableEntity
 	{
 		public enum ConditionType
 		{
@@ -35,7 +35,9 @@ namespace Warehouse.Business.Entities
 			/// <summary>The line sells at the price of Value.</summary>
 			Price,
 			/// <summary>The line's price is lowered by Value percent.</summary>
-			Discount
+			Discount,
+			/// <summary>The operation gets a line of the item of ItemId at Value percent of its total.</summary>
+			ServiceCharge
 		}
 
 		private static readonly EntityTable<PriceRule> table = new EntityTable<PriceRule> ("pricerules", "Name", "Enabled", "Priority");
@@ -150,16 +152,20 @@ namespace Warehouse.Business.Entities
 	public class PriceRuleAction : IIdentifiableEntity
 	{
 		internal static readonly EntityTable<PriceRuleAction> Table = new EntityTable<PriceRuleAction> ("pricerule_actions",
-			"RuleID=RuleId", "Type", "Value");
+			"RuleID=RuleId", "Type", "Value", "ItemID=ItemId");
 
 		public long Id { get; set; } = -1;
 		public long RuleId { get; set; }
 		public PriceRule.ActionType Type { get; set; }
 		public double Value { get; set; }
+		/// <summary>The item a service charge is sold as.</summary>
+		public long ItemId { get; set; }
 
-		/// <summary>Sets the line's sale price as the action says, with its VAT.</summary>
+		/// <summary>Sets the line's sale price as the action says, with its VAT; a service charge is a line of its own.</summary>
 		public void Apply (OperationDetail detail)
 		{
+			if (Type == PriceRule.ActionType.ServiceCharge)
+				return;
 			if (Type == PriceRule.ActionType.Price)
 				detail.PriceOut = Value;
 			else {
