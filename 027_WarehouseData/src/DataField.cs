@@ -1240,4 +1240,16 @@ public enum DataField
     PartnerPropertyValue,
     UserPropertyValue,
     DeviceId,
+    // ecr
+    ECRReceiptId,
+    ECRReceiptRealTime,
+    ECRReceiptUserName,
+    ECRReceiptECRID,
+    ECRReceiptOperTypeName,
+    ECRReceiptTotal,
+    ECRReceiptInvoiceNo,
+    ECRReceiptAcctNo,
+    ECRReceiptCardType,
+    ECRReceiptEntryMethod,
+    ECRReceiptRecordNo,
 }

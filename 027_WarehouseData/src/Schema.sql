@@ -2173,3 +2173,18 @@ CREATE TABLE invoices (
   PaymentMethod VARCHAR(255) NOT NULL DEFAULT ''
 );
 
+
+-- ECR receipts: the receipts the cash registers printed, with their time, operator and payment.
+CREATE TABLE ecrreceipts (
+  ID {AUTO_ID},
+  UserRealTime DATETIME NULL,
+  UserName VARCHAR(255) NOT NULL DEFAULT '',
+  ECRID VARCHAR(255) NOT NULL DEFAULT '',
+  OperTypeName VARCHAR(255) NOT NULL DEFAULT '',
+  Total DOUBLE NOT NULL DEFAULT 0,
+  InvoiceNo VARCHAR(255) NOT NULL DEFAULT '',
+  AcctNo BIGINT NOT NULL DEFAULT 0,
+  CardType VARCHAR(255) NOT NULL DEFAULT '',
+  EntryMethod VARCHAR(255) NOT NULL DEFAULT '',
+  RecordNo VARCHAR(255) NOT NULL DEFAULT ''
+);

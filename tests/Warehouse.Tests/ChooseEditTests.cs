@@ -238,6 +238,23 @@ namespace Warehouse.Tests
                 ModulesDatabaseCollection.Drop (provider);
             }
         }
+
+        [Fact]
+        public void ReceiptsOfTodayAreListedNewestFirstAndOlderOnesLeftOut ()
+        {
+            DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
+            try {
+                foreach (var (time, user) in new[] { (DateTime.Today.AddHours (1), "Ann"), (DateTime.Today.AddHours (2), "Bob"), (DateTime.Today.AddHours (-3), "Eve") })
+                    provider.ExecuteNonQuery ("INSERT INTO ecrreceipts (UserRealTime, UserName, Total) VALUES (@time, @user, 10)",
+                        new DbParam ("time", time), new DbParam ("user", user));
+                using (var dialog = new ChooseECRReceipt ()) {
+                    ListView grid = Find<ListView> (dialog.DialogControl, "grid");
+                    Assert.Equal (new[] { "Bob", "Ann" }, grid.Model.Cast<ECRReceipt> ().Select (r => r.UserName));
+                }
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
     }
 
     /// <summary>The report filters of Warehouse.Presentation, typed into and read as query filters.</summary>

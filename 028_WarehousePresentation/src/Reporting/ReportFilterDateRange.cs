@@ -39,13 +39,13 @@ namespace Warehouse.Presentation.Reporting
 				ChooseFieldHelper.AttachHandlers (txtDate, btnDate, filter.FilteredFields[0]);
 		}
 
-		static DateTime? GetDate (Entry txtDate)
+		protected virtual DateTime? GetDate (string text)
 		{
-			DateTime date = BusinessDomain.GetDateValue (txtDate.Text);
+			DateTime date = BusinessDomain.GetDateValue (text);
 			return date == DateTime.MinValue ? (DateTime?) null : date;
 		}
 
-		static string GetText (DateTime? date)
+		protected virtual string GetText (DateTime? date)
 		{
 			return date == null ? string.Empty : BusinessDomain.GetFormattedDate (date.Value);
 		}
@@ -65,8 +65,8 @@ namespace Warehouse.Presentation.Reporting
 
 		public override DataFilter GetDataFilter ()
 		{
-			filter.DateFrom = GetDate (txtFrom);
-			filter.DateTo = GetDate (txtTo);
+			filter.DateFrom = GetDate (txtFrom.Text);
+			filter.DateTo = GetDate (txtTo.Text);
 			return filter.GetDataFilter ();
 		}
 

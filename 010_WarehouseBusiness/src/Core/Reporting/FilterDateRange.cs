@@ -4,7 +4,7 @@ using Warehouse.Data;
 namespace Warehouse.Business.Reporting
 {
 	/// <summary>Lets through the rows whose date falls from one day to another, both included; either end may stay open.</summary>
-	public class FilterDateRange : FilterBase
+	public partial class FilterDateRange : FilterBase
 	{
 		public FilterDateRange (bool constantVisibility, bool columnVisible, DataFilterLabel filter, params DbField [] fNames)
 			: base (constantVisibility, columnVisible, filter, fNames)
