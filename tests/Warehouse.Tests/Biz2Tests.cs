@@ -5,6 +5,7 @@ using Warehouse.Business.Checkpoint;
 using Warehouse.Business.Display;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
+using Warehouse.Business.Restaurant;
 using Warehouse.Business.Restaurant.Combo;
 using Warehouse.Business.Restaurant.Guest;
 using Warehouse.Business.Resv;
@@ -14,7 +15,7 @@ using Xunit;
 
 /// <summary>The device, guest and reservation services on each provider.</summary>
 [Collection("ModulesDatabase")]
-public class Biz2Tests
+public partial class Biz2Tests
 {
     private static void Run(string kind, Action<DataProvider> test)
     {
@@ -25,10 +26,12 @@ public class Biz2Tests
         Partner.Cache.Clear();
         User.Cache.Clear();
         Location.Cache.Clear();
+        VATGroup.Cache.Clear();
         try {
             test(provider);
         } finally {
             ComboDefinition.Cache.Clear();
+            SoldOutList.Invalidate();
             ModulesDatabaseCollection.Drop(provider);
         }
     }

@@ -12,33 +12,10 @@ using Warehouse.Business.Resv;
 using Warehouse.Data;
 using Xunit;
 
-/// <summary>The waiter's orders, the device capture, the price checker and the bookings, on each provider.</summary>
-[Collection("ModulesDatabase")]
-public class Biz2TillTests
+public partial class Biz2Tests
 {
-    private static void Run(string kind, Action<DataProvider> test)
-    {
-        DataProvider provider = ModulesDatabaseCollection.Connect(kind);
-        if (provider == null) return;
-        BusinessDomain.AppConfiguration ??= new ConfigurationProvider();
-        Item.Cache.Clear();
-        Partner.Cache.Clear();
-        User.Cache.Clear();
-        Location.Cache.Clear();
-        SoldOutList.Invalidate();
-        try {
-            new Partner { Name = "Customer" }.CommitChanges();
-            new Location { Name = "Table 1" }.CommitChanges();
-            new User { Name = "Waiter" }.CommitChanges();
-            new VATGroup { Name = "VAT", VatValue = 20 }.CommitChanges();
-            test(provider);
-        } finally {
-            ModulesDatabaseCollection.Drop(provider);
-        }
-    }
-
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
-    public void WaitersOrderIsKeptAndPrintedAsASale(string kind) => Run(kind, provider => {
+    public void WaitersOrderIsKeptAndPrintedAsASale(string kind) => RunWithDefaults(kind, provider => {
         Item soup = new Item { Name = "Soup", RetailPrice = 5 }.CommitChanges();
         var request = new WaiterSaveRequest { TableId = 1, PartnerId = 1, Lines = { new WaiterLineInput { ItemId = soup.Id, Quantity = 2, Note = "hot" } } };
 
@@ -67,7 +44,7 @@ public class Biz2TillTests
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
-    public void CapturedSaleIsSavedWithinTheStock(string kind) => Run(kind, provider => {
+    public void CapturedSaleIsSavedWithinTheStock(string kind) => RunWithDefaults(kind, provider => {
         Item soap = new Item { Name = "Soap", BarCode = "4800001", RetailPrice = 2 }.CommitChanges();
         provider.ExecuteNonQuery("INSERT INTO operations (OperType, Acct, GoodID, ObjectID, Qtty, Sign, Date) VALUES (1, 1, @item, 1, 5, 1, @date)",
             new DbParam("item", soap.Id), new DbParam("date", DateTime.Today));
@@ -82,7 +59,7 @@ public class Biz2TillTests
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
-    public void PriceCheckFindsTheItemAndItsPackageByBarcode(string kind) => Run(kind, provider => {
+    public void PriceCheckFindsTheItemAndItsPackageByBarcode(string kind) => RunWithDefaults(kind, provider => {
         long vat = VATGroup.GetAll().Single().Id;
         Item water = new Item { Name = "Water", BarCode = "111", MUnit = "btl", RetailPrice = 1, VatGroupId = vat }.CommitChanges();
         new Item { Name = "Water 6-pack", BarCode = "666", MUnit = "pack", ParentId = water.Id, PresentationRatio = 6, RetailPrice = 5 }.CommitChanges();
@@ -98,7 +75,7 @@ public class Biz2TillTests
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
-    public void GuestMenuListsTheMarkedItemsWithTheirGrossPrice(string kind) => Run(kind, provider => {
+    public void GuestMenuListsTheMarkedItemsWithTheirGrossPrice(string kind) => RunWithDefaults(kind, provider => {
         long vat = VATGroup.GetAll().Single().Id;
         Item tea = new Item { Name = "Tea", RetailPrice = 2, VatGroupId = vat }.CommitChanges();
         Item cake = new Item { Name = "Cake", RetailPrice = 3, VatGroupId = vat }.CommitChanges();
@@ -113,7 +90,7 @@ public class Biz2TillTests
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
-    public void GuestOrdersFromTheTablesCodeWhatTheMenuOffers(string kind) => Run(kind, provider => {
+    public void GuestOrdersFromTheTablesCodeWhatTheMenuOffers(string kind) => RunWithDefaults(kind, provider => {
         Item tea = new Item { Name = "Tea", RetailPrice = 2 }.CommitChanges();
         Item flour = new Item { Name = "Flour", RetailPrice = 3 }.CommitChanges();
         provider.ExecuteNonQuery("UPDATE goods SET IsVeryUsed = -1 WHERE Name = 'Tea'");
@@ -131,7 +108,7 @@ public class Biz2TillTests
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
-    public void ItemIsSavedFromTheWebWithItsCardAndPrices(string kind) => Run(kind, provider => {
+    public void ItemIsSavedFromTheWebWithItsCardAndPrices(string kind) => RunWithDefaults(kind, provider => {
         var request = new ItemSaveRequest { Name = "Rice", Barcode1 = "777", Description = "Long grain", Catalog1 = "C-1", MUnit = "kg", MUnit2 = "bag",
             Ratio = 25, MinQuantity = -3, Prices = { ["Retail"] = 2.4 } };
         ItemDetail saved = ItemsService.Save(1, request);
