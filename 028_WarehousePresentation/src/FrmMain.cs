@@ -52,7 +52,9 @@ namespace Warehouse.Presentation
 			mainMenu.Add (os.CreateMenuItem ("mnuFile", () => Translator.GetString ("_File"), exit));
 			mainMenu.Add (os.CreateMenuItem ("mnuOperations", () => Translator.GetString ("_Operations")));
 			mainMenu.Add (os.CreateMenuItem ("mnuReports", () => Translator.GetString ("_Reports"), os.CreateSeparator ("mnuRepLast")));
-			mainMenu.Add (os.CreateMenuItem ("mnuTools", () => Translator.GetString ("_Tools")));
+			MenuItemBase setup = os.CreateMenuItem ("mnuToolsSetup", () => Translator.GetString ("_Settings..."));
+			setup.Activated += (sender, e) => PresentationDomain.ShowSettings ();
+			mainMenu.Add (os.CreateMenuItem ("mnuTools", () => Translator.GetString ("_Tools"), setup));
 			mainMenu.Add (os.CreateMenuItem ("mnuHelp", () => Translator.GetString ("_Help")));
 
 			VBox vbox = new VBox ();

@@ -1,6 +1,8 @@
+using System;
 using Gtk;
 using Warehouse.Business;
 using Assistant = Warehouse.Presentation.SetupAssistant.Assistant;
+using Settings = Warehouse.Presentation.Dialogs.Settings;
 
 namespace Warehouse.Presentation
 {
@@ -22,6 +24,16 @@ namespace Warehouse.Presentation
 			}
 			config.AppSetupFinished = true;
 			config.SaveSetting (() => config.AppSetupFinished);
+		}
+
+		/// <summary>Opens the settings dialog on the page of type <paramref name="page"/>, or on the first one.</summary>
+		public static void ShowSettings (Type page = null)
+		{
+			using (Settings settings = new Settings ()) {
+				if (page != null)
+					settings.SelectPage (page);
+				settings.Run ();
+			}
 		}
 	}
 }

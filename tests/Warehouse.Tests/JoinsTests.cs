@@ -91,5 +91,23 @@ namespace Warehouse.Tests
                 DialogBase.DialogShown -= cancel;
             }
         }
+
+        [Fact]
+        public void TheToolsSettingsItemOfTheMainWindowOpensTheSettingsDialog ()
+        {
+            BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+            FrmMain main = new FrmMain ();
+            bool opened = false;
+            WhenShown ("dlgSettings", dialog => {
+                opened = true;
+                dialog.Respond (ResponseType.Cancel);
+            });
+
+            main.MainMenu.FindMenuItem ("mnuToolsSetup", true).Item.Activate ();
+
+            Assert.True (opened);
+            main.Window.Destroy ();
+        }
     }
 }
