@@ -1,5 +1,6 @@
 using Mono.Addins;
 using Warehouse.Business;
+using Warehouse.Sync.Common;
 
 /// <summary>
 /// Per-workstation sync settings, registered as a configuration add-in; the first attribute
@@ -13,6 +14,7 @@ internal sealed class SyncConfiguration : ClientConfiguration, IConfigurationAdd
 	private bool showSharedDocumentPreview;
 	private bool showInPaymentSendToRsGe;
 	private bool showOfflineModeExplanation;
+	private bool sendTelemetry;
 	
 	/// <summary>
 	/// The DbKey differs from the property name; renaming either one breaks the link to values
@@ -71,6 +73,17 @@ internal sealed class SyncConfiguration : ClientConfiguration, IConfigurationAdd
 		}
 	}
 	
+	/// <summary>Whether the program may send telemetry; off until the user allows it.</summary>
+	[ConfigurationMemberAttribute("false", DbKey = "SendTelemetry")]
+	public bool SendTelemetry {
+		get {
+			return sendTelemetry;
+		}
+		set {
+			SetValueConfig(ref sendTelemetry, value, "SendTelemetry");
+		}
+	}
+	
 	/// <summary>
 	/// Returns null when the add-in is not registered; callers here dereference the result
 	/// directly.
@@ -81,7 +94,7 @@ internal sealed class SyncConfiguration : ClientConfiguration, IConfigurationAdd
 		return (SyncConfiguration)config;
 	}
 	
-	internal static SyncConfiguration GetInstance(ConfigurationProvider configurationProvider) {
+	internal static SyncConfiguration GetInstance(ConfigurationHolder configurationProvider) {
 		IConfigurationAddin config;
 		configurationProvider.Addins.TryGetValue(typeof(SyncConfiguration), out config);
 		return (SyncConfiguration)config;

@@ -109,5 +109,28 @@ namespace Warehouse.Tests
             Assert.True (opened);
             main.Window.Destroy ();
         }
+
+        [Fact]
+        public void TheSettingsDialogShowsTheTelemetryPageAndStoresItsSetting ()
+        {
+            var config = new InMemoryConfigurationHolder ();
+            BusinessDomain.AppConfiguration = config;
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+            FrmMain main = new FrmMain ();
+            List<string> tabs = null;
+            WhenShown ("dlgSettings", dialog => {
+                Notebook pages = Descendants (dialog).OfType<Notebook> ().Single (n => n.Name == "nbkMain");
+                tabs = pages.Children.Select (page => pages.GetTabLabelText (page)).ToList ();
+                Descendants (dialog).OfType<CheckButton> ().Single (c => c.Label == "Send telemetry information").Active = true;
+                Descendants (dialog).OfType<Button> ().Single (b => b.Name == "btnOK").Click ();
+            });
+
+            main.MainMenu.FindMenuItem ("mnuToolsSetup", true).Item.Activate ();
+
+            Assert.Contains ("Telemetry", tabs);
+            object sync = config.Addins.Values.Single (addin => addin.GetType ().Name == "SyncConfiguration");
+            Assert.True ((bool) sync.GetType ().GetProperty ("SendTelemetry").GetValue (sync));
+            main.Window.Destroy ();
+        }
     }
 }

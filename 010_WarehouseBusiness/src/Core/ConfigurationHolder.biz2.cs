@@ -2,9 +2,6 @@ namespace Warehouse.Business
 {
 	public abstract partial class ConfigurationHolder
 	{
-		/// <summary>The settings of the add-ins, by the type of each.</summary>
-		public Dictionary<Type, object> Addins { get; } = new Dictionary<Type, object> ();
-
 		/// <summary>The address of the revenue service's waybill web service.</summary>
 		[ConfigurationMember ("https://services.rs.ge/WayBillService/WayBillService.asmx")]
 		public string RsGeServiceUrl { get; set; }
