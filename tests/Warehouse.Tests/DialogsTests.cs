@@ -14,6 +14,7 @@ using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Visualization;
 using Xunit;
+using static Warehouse.Tests.ChooseEditTests;
 
 namespace Warehouse.Tests
 {
@@ -31,20 +32,6 @@ namespace Warehouse.Tests
             Application.Init ();
         }
 
-        /// <summary>Connects a new SQLite database, as the program does at its first start.</summary>
-        void ConnectNewDatabase ()
-        {
-            if (BusinessDomain.AppConfiguration == null)
-                BusinessDomain.InitAppConfiguration ();
-            ConfigurationHolder config = BusinessDomain.AppConfiguration;
-            config.DbProvider = typeof (Data.SQLite.DataProvider).FullName;
-            config.DbDatabase = database = Path.Combine (Path.GetTempPath (), "dialogs-" + Guid.NewGuid ().ToString ("N") + ".db3");
-            BusinessDomain.InitDataAccessProvider ();
-            BusinessDomain.DataAccessProvider.CreateDatabase (database);
-            BusinessDomain.OnDatabaseCreated ();
-            Assert.Equal (DatabaseConnectResult.Connected, BusinessDomain.InitDataAccessProvider ());
-        }
-
         public void Dispose ()
         {
             if (folder != null)
@@ -55,17 +42,10 @@ namespace Warehouse.Tests
             File.Delete (database);
         }
 
-        static T Find<T> (Widget widget, string name) where T : Widget
-        {
-            if (widget is T found && widget.Name == name)
-                return found;
-            return (widget as Container)?.Children.Select (child => Find<T> (child, name)).FirstOrDefault (w => w != null);
-        }
-
         [Fact]
         public void TranslationsEditorSavesAnEnteredTranslationToTheUsersCatalog ()
         {
-            ConnectNewDatabase ();
+            database = PresentationTests.ConnectNewDatabase ("dialogs");
             folder = Path.Combine (Path.GetTempPath (), "dialogs-" + Guid.NewGuid ().ToString ("N"));
             string package = "dialogs" + Guid.NewGuid ().ToString ("N");
             string shipped = Path.Combine (StoragePaths.LocaleFolder, "de", "LC_MESSAGES");
@@ -117,7 +97,7 @@ namespace Warehouse.Tests
         [Fact]
         public void ItemEditorSavesANewItemWithItsProjectPricesAndGeneratedCodes ()
         {
-            ConnectNewDatabase ();
+            database = PresentationTests.ConnectNewDatabase ("dialogs");
             Proekt project = new Proekt { Code = "P1", Name = "Shop" }.CommitChanges ();
             new Item { Name = "Coffee", MUnit = "pcs", CodVes = 7 }.CommitChanges ();
             using (var dialog = new EditNewGoods (null)) {
@@ -147,7 +127,7 @@ namespace Warehouse.Tests
         [Fact]
         public void ItemRulesStopABarcodeAnotherItemHasOrNoMeasureAndWarnOfItsName ()
         {
-            ConnectNewDatabase ();
+            database = PresentationTests.ConnectNewDatabase ("dialogs");
             new Item { Name = "Coffee", MUnit = "pcs", BarCode = "111,222" }.CommitChanges ();
             var told = new List<Item.ErrorCodes> ();
             Item.ValidateCallback stopOnErrors = (message, severity, code, state) => {
@@ -185,7 +165,7 @@ namespace Warehouse.Tests
         [Fact]
         public void ItemsListAddsAnItemThroughTheItemEditorAndMarksADeletedOne ()
         {
-            ConnectNewDatabase ();
+            database = PresentationTests.ConnectNewDatabase ("dialogs");
             new Proekt { Code = "P1", Name = "Shop" }.CommitChanges ();
             new Item { Name = "Coffee", Code = "C1", MUnit = "pcs" }.CommitChanges ();
             using (var dialog = new ChooseEditGoods ()) {
@@ -211,7 +191,7 @@ namespace Warehouse.Tests
         [Fact]
         public void PlanPricesSavesAPlannedRetailPriceAndDateOnApply ()
         {
-            ConnectNewDatabase ();
+            database = PresentationTests.ConnectNewDatabase ("dialogs");
             Item tea = new Item { Name = "Tea", Code = "T1", MUnit = "pcs", Cost = 2 }.CommitChanges ();
             DateTime date = BusinessDomain.Today.AddDays (3);
             using (var dialog = new EditPlanPrices ()) {
@@ -238,7 +218,7 @@ namespace Warehouse.Tests
         [Fact]
         public void CashRegisterEditorSavesTheLocationAndProjectsPickedFromTheirLists ()
         {
-            ConnectNewDatabase ();
+            database = PresentationTests.ConnectNewDatabase ("dialogs");
             new CompanyRecord { Code = "C1", Name = "Trade Ltd" }.CommitChanges ();
             Location store = new Location { Code = "S1", Name = "Store" }.CommitChanges ();
             Proekt project = new Proekt { Code = "P1", Name = "Shop" }.CommitChanges ();
@@ -271,7 +251,7 @@ namespace Warehouse.Tests
         [Fact]
         public void CardEditorSavesTheOwnerPickedFromThePartnersAndRefusesADiscountOfAHundred ()
         {
-            ConnectNewDatabase ();
+            database = PresentationTests.ConnectNewDatabase ("dialogs");
             Partner owner = new Partner { Code = "P7", Name = "Ivan Petrov" }.CommitChanges ();
             using (var dialog = new EditNewInfKart (null)) {
                 var responses = new List<ResponseType> ();
@@ -305,7 +285,7 @@ namespace Warehouse.Tests
         [Fact]
         public void TerminalEditorSavesTheCashRegistersPickedFromTheirList ()
         {
-            ConnectNewDatabase ();
+            database = PresentationTests.ConnectNewDatabase ("dialogs");
             new Kassa { Code = "K1", Name = "Fiscal till" }.CommitChanges ();
             new Kassa { Code = "K2", Name = "Plain till" }.CommitChanges ();
             using (var dialog = new EditNewPOSterm (null)) {
@@ -329,7 +309,7 @@ namespace Warehouse.Tests
         [Fact]
         public void InvoicesAreNumberedAfterTheLastIssuedAndAnIssuedNumberIsUsedOnce ()
         {
-            ConnectNewDatabase ();
+            database = PresentationTests.ConnectNewDatabase ("dialogs");
             Partner partner = new Partner { Code = "P1", Name = "Trade Ltd", LiablePerson = "Ivan" }.CommitChanges ();
             var sale = new Warehouse.Business.Operations.Sale { Id = 5, PartnerId = partner.Id };
             Invoice first = Invoice.CreateFromSale (sale);
@@ -359,7 +339,7 @@ namespace Warehouse.Tests
         [Fact]
         public void InvoiceDialogSavesTheInvoiceOfASaleAndRefusesANumberAlreadyIssued ()
         {
-            ConnectNewDatabase ();
+            database = PresentationTests.ConnectNewDatabase ("dialogs");
             Partner partner = new Partner { Code = "P1", Name = "Trade Ltd", LiablePerson = "Ivan" }.CommitChanges ();
             var sale = new Warehouse.Business.Operations.Sale { Id = 9, PartnerId = partner.Id, Date = new DateTime (2026, 12, 1) };
             Invoice issued = Invoice.CreateFromSale (sale);

@@ -8,6 +8,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
 using Xunit;
+using static Warehouse.Tests.ChooseEditTests;
 
 namespace Warehouse.Tests
 {
@@ -19,18 +20,20 @@ namespace Warehouse.Tests
     {
         string database;
 
-        /// <summary>Connects a new SQLite database, as the program does at its first start.</summary>
-        void ConnectNewDatabase ()
+        /// <summary>Connects a new SQLite database, as the program does at its first start; its file.</summary>
+        internal static string ConnectNewDatabase (string name)
         {
             if (BusinessDomain.AppConfiguration == null)
                 BusinessDomain.InitAppConfiguration ();
             ConfigurationHolder config = BusinessDomain.AppConfiguration;
             config.DbProvider = typeof (Data.SQLite.DataProvider).FullName;
-            config.DbDatabase = database = Path.Combine (Path.GetTempPath (), "presentation-" + Guid.NewGuid ().ToString ("N") + ".db3");
+            string database = Path.Combine (Path.GetTempPath (), name + "-" + Guid.NewGuid ().ToString ("N") + ".db3");
+            config.DbDatabase = database;
             BusinessDomain.InitDataAccessProvider ();
             BusinessDomain.DataAccessProvider.CreateDatabase (database);
             BusinessDomain.OnDatabaseCreated ();
             Assert.Equal (DatabaseConnectResult.Connected, BusinessDomain.InitDataAccessProvider ());
+            return database;
         }
 
         public void Dispose ()
@@ -50,13 +53,6 @@ namespace Warehouse.Tests
         static PresentationTests ()
         {
             Application.Init ();
-        }
-
-        static T Find<T> (Widget widget, string name) where T : Widget
-        {
-            if (widget is T found && widget.Name == name)
-                return found;
-            return (widget as Container)?.Children.Select (child => Find<T> (child, name)).FirstOrDefault (w => w != null);
         }
 
         [Fact]
@@ -137,7 +133,7 @@ namespace Warehouse.Tests
         [Fact]
         public void BackupRestoreConfirmTakesOnlyAValidName ()
         {
-            ConnectNewDatabase ();
+            database = ConnectNewDatabase ("presentation");
             var backup = new Business.Backup.BackupFileInfo {
                 Path = "/tmp/shop-backup.zip",
                 Manifest = new Business.Backup.BackupManifest { Database = "shop", Engine = "SQLite", CreatedAt = DateTime.Now }
@@ -184,7 +180,7 @@ namespace Warehouse.Tests
         [Fact]
         public void EditNewProektAnswersOkWithTheTrimmedProject ()
         {
-            ConnectNewDatabase ();
+            database = ConnectNewDatabase ("presentation");
             using (var dialog = new EditNewProekt (null)) {
                 List<ResponseType> responses = Responses (dialog);
                 Find<Entry> (dialog.DialogControl, "txtCode").Text = " P1 ";
@@ -200,7 +196,7 @@ namespace Warehouse.Tests
         [Fact]
         public void EditNewOperPOSAnswersOkWithTheOperator ()
         {
-            ConnectNewDatabase ();
+            database = ConnectNewDatabase ("presentation");
             using (var dialog = new EditNewOperPOS (null)) {
                 List<ResponseType> responses = Responses (dialog);
                 Find<Entry> (dialog.DialogControl, "entname").Text = "Maria";
