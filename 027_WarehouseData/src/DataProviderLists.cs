@@ -10,7 +10,7 @@ public abstract partial class DataProvider
 {
     private const string GroupColumns = "ID AS Id, Code, Name, ParentCode, Guid";
 
-    public List<T> GetAllGoodsGroups<T>() => ExecuteList<T>($"SELECT {GroupColumns} FROM goodsgroups ORDER BY Code, ID");
+    public List<T> GetAllGoodsGroups<T>() => ExecuteList<T>($"SELECT {GroupColumns}, Nomrev FROM goodsgroups ORDER BY Code, ID");
 
     public List<T> GetAllPartnersGroups<T>() => ExecuteList<T>($"SELECT {GroupColumns} FROM partnersgroups ORDER BY Code, ID");
 
@@ -19,24 +19,13 @@ public abstract partial class DataProvider
     public List<int> GetAllPointsOfSaleIDs() => ExecuteList<int>("SELECT ID FROM objects WHERE Deleted = 0 ORDER BY ID");
 
     /// <summary>
-    /// The ids of the goods that are not deleted, one column of ints. The schema keeps no
-    /// revisions or projects of the handheld sync, so every good is listed whatever
-    /// <paramref name="revision"/> and <paramref name="projects"/> say.
+    /// The goods of the projects (a comma list of numbers; empty for all) newer than the revision,
+    /// two columns of ints: ID and Nomrev; at revision 0 those that are not deleted.
     /// </summary>
-    public DataQueryResult IdGoods(DataQuery query, long revision, string projects) => Ids(query, "goods");
+    public DataQueryResult IdGoods(DataQuery query, long revision, string projects) => RevisionIds(query, "goods", revision, "ProektID", projects);
 
-    /// <summary>The ids of the partners that are not deleted, one column of ints; see <see cref="IdGoods"/>.</summary>
-    public DataQueryResult IdPartners(DataQuery query, uint revision) => Ids(query, "partners");
-
-    private DataQueryResult Ids(DataQuery query, string table)
-    {
-        List<LazyTableDataRow> rows = ExecuteList<int>($"SELECT ID FROM {table} WHERE Deleted = 0 ORDER BY ID")
-            .ConvertAll(id => new LazyTableDataRow(new object[] { id }));
-        return new DataQueryResult(query) {
-            Columns = new[] { new ColumnInfo { Name = "ID" } },
-            Result = new LazyTableModel(() => rows)
-        };
-    }
+    /// <summary>The partners newer than the revision, as <see cref="IdGoods"/> lists the goods.</summary>
+    public DataQueryResult IdPartners(DataQuery query, uint revision) => RevisionIds(query, "partners", revision);
 }
 
 public abstract partial class DataProvider

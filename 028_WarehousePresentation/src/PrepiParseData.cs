@@ -276,7 +276,7 @@ namespace Warehouse.Presentation
 					ucoltovar=ucoltovar*ucoldokum;
 				}
 
-				Goods tovar=Goods.GetById(tovar_id);
+				Item tovar=Item.GetById(tovar_id);
 				if(tovar==null) 
 				{
 					message=" Приходная накладная № "+str1+" товар с ID "+tovar_id.ToString()+" отсутствует в базе ";
@@ -290,18 +290,18 @@ namespace Warehouse.Presentation
 				double discPerc=(System.Convert.ToDouble(uvsekSummaNDS)/100.0);
 				double cenaRozn=(System.Convert.ToDouble(ucenaRozn)/100.0);
 
-				int vatgroup = tovar.VatGroupId;
+				long vatgroup = tovar.VatGroupId;
 				VATGroup vat = VATGroup.GetById(vatgroup);
 				double val_nds=0.0;
 				if(vat!=null) val_nds=(double)vat.VatValue/100.0;
 							
 				if(!VnNalogs) cenaPost *=(1.0+val_nds);
 				
-				double cena=tovar.RegularPrice;
+				double cena=tovar.RetailPrice;
 				if(NaklVal==false) 
 				{
 					pur.Details.AddNew();
-					pur.Details[i].GoodsId = tovar.Id;
+					pur.Details[i].ItemId = tovar.Id;
 					pur.Details[i].Quantity = coltovar;
 					pur.Details[i].PriceIn = (Double)cenaPost;
 					pur.Details[i].PriceOut = (Double)cena;
@@ -310,13 +310,13 @@ namespace Warehouse.Presentation
 				else 
 				{
 					retpur.Details.AddNew();
-					retpur.Details[i].GoodsId = tovar.Id;
+					retpur.Details[i].ItemId = tovar.Id;
 					retpur.Details[i].Quantity = coltovar;
 					retpur.Details[i].PriceIn = (Double)cenaPost;
 					retpur.Details[i].PriceOut = (Double)cena;
 					retpur.Details[i].VATIn = cenaPost*(val_nds/(1.0+val_nds));
 				}
-				sumtrans+=Currency.Round(cenaPost*coltovar,PriceType.Buy);
+				sumtrans+=Currency.Round(cenaPost*coltovar,PriceType.Purchase);
 				
 				int idProekt = tovar.ProektId;
 				Proekt proekt = Proekt.GetById(idProekt);
@@ -352,7 +352,7 @@ namespace Warehouse.Presentation
 				return 228;
 			}
 
-			PointOfSale Sklad = PointOfSale.GetById(iSkl);
+			Location Sklad = Location.GetById(iSkl);
 			if(Sklad==null) 
 			{
 				message=" Ошибка : склад с кодом "+iSkl.ToString()+" отсутствует в базе ";
@@ -362,11 +362,11 @@ namespace Warehouse.Presentation
 			if(NaklVal==false) 
 			{
 				pur.PartnerId = xSuppl.Id;
-				pur.PointOfSaleId = Sklad.Id;
+				pur.LocationId = Sklad.Id;
 				pur.LoggedUserId = BusinessDomain.LoggedUser.Id;
 				pur.UserId = BusinessDomain.LoggedUser.Id;
 				if(Time==m_datn) pur.Date = BusinessDomain.Today; else pur.Date = Time.Date;
-				Payment payment = new Payment(pur, 1, PaymentMode.Base);
+				Payment payment = new Payment(pur, PaymentMode.Paid) { TypeId = 1 };
 				payment.Quantity = sumtrans;
 				pur.Payments.Add(payment);
 				if(VsekBalNULL) pur.AddVAT();
@@ -374,11 +374,11 @@ namespace Warehouse.Presentation
 			else 
 			{
 				retpur.PartnerId = xSuppl.Id;
-				retpur.PointOfSaleId = Sklad.Id;
+				retpur.LocationId = Sklad.Id;
 				retpur.LoggedUserId = BusinessDomain.LoggedUser.Id;
 				retpur.UserId = BusinessDomain.LoggedUser.Id;
 				if(Time==m_datn) retpur.Date = BusinessDomain.Today; else retpur.Date = Time.Date;
-				Payment payment = new Payment(retpur, 1, PaymentMode.Base);
+				Payment payment = new Payment(retpur, PaymentMode.Paid) { TypeId = 1 };
 				payment.Quantity = sumtrans;
 				retpur.Payments.Add(payment);
 				if(VsekBalNULL) retpur.AddVAT();
@@ -388,7 +388,7 @@ namespace Warehouse.Presentation
 			{
 				try 
 				{
-					pur.CommitChanges(PriceGroup.Buy);
+					pur.CommitChanges();
 				}
 				catch 
 				{
@@ -400,7 +400,7 @@ namespace Warehouse.Presentation
 			{
 				try 
 				{
-					retpur.CommitChanges(PriceGroup.Buy);
+					retpur.CommitChanges();
 				} 
 				catch 
 				{
@@ -465,7 +465,7 @@ namespace Warehouse.Presentation
 			
 			int iSkl=0;
 			
-			StockTaking invent = new StockTaking();
+			StockTakingOperation invent = new StockTakingOperation();
 			int count1 = BitConverter.ToInt32(data,index);index+=4;
 			int count = data[index];index+=1;
 			int len2 = BitConverter.ToInt32(data,index);index+=4;
@@ -483,7 +483,7 @@ namespace Warehouse.Presentation
 
 				if(ucoldokum>1) ucoltovar=ucoltovar*ucoldokum;
 
-				Goods tovar=Goods.GetById(tovar_id);
+				Item tovar=Item.GetById(tovar_id);
 				if(tovar==null) 
 				{
 					message=" товар с ID "+tovar_id.ToString()+" отсутствует в базе ";
@@ -492,7 +492,7 @@ namespace Warehouse.Presentation
 				double coltovar=System.Convert.ToDouble(ucoltovar); //кол-во
 				if(tovar.Delim>0) coltovar=coltovar/1000.0; //Если непотульный товар делим на 1000
 
-				int vatgroup = tovar.VatGroupId;
+				long vatgroup = tovar.VatGroupId;
 				VATGroup vat = VATGroup.GetById(vatgroup);
 				double val_nds=0.0;
 				if(vat!=null) val_nds=(double)vat.VatValue/100.0;
@@ -523,12 +523,12 @@ namespace Warehouse.Presentation
 					return 228;
 				}
 
-				double cenaPost=tovar.TradeInPrice;
-				double cenaRozn=tovar.RegularPrice;
-				double balancetemp=Goods.GetQuantity(tovar.Id, iSkl);
+				double cenaPost=tovar.Cost;
+				double cenaRozn=tovar.RetailPrice;
+				double balancetemp=Item.GetAvailability(tovar.Id, iSkl);
 					
 				invent.Details.AddNew();
-				invent.Details[i].GoodsId = tovar.Id;
+				invent.Details[i].ItemId = tovar.Id;
 				invent.Details[i].Quantity = coltovar-balancetemp;
 				invent.Details[i].EnteredQuantity = coltovar;
 				invent.Details[i].ExpectedQuantity = balancetemp;
@@ -540,19 +540,19 @@ namespace Warehouse.Presentation
 				invent.Details[i].OldPriceOut = cenaRozn;
 			}
 			
-			PointOfSale Sklad = PointOfSale.GetById(iSkl);
+			Location Sklad = Location.GetById(iSkl);
 			if(Sklad==null) 
 			{
 				message=" Ошибка : склад с кодом "+iSkl.ToString()+" отсутствует в базе ";
 				return 228;	
 			}
-			invent.PointOfSaleId = Sklad.Id;
+			invent.LocationId = Sklad.Id;
 			invent.LoggedUserId = BusinessDomain.LoggedUser.Id;
 			invent.UserId = BusinessDomain.LoggedUser.Id;
 			if(Time==m_datn) invent.Date = BusinessDomain.Today; else invent.Date = Time.Date;
 			try 
 			{
-				invent.CommitChanges(PriceGroup.Buy);
+				invent.CommitChanges();
 			}
 			catch 
 			{
@@ -681,7 +681,7 @@ namespace Warehouse.Presentation
 					UInt32 ustr6 = BitConverter.ToUInt32(data,index);
 					index+=16;
 
-					Goods tovar=Goods.GetById(tovar_id);
+					Item tovar=Item.GetById(tovar_id);
 					if(tovar==null) 
 					{
 						message=" Чек № "+nomCheck.ToString()+" товар с ID "+tovar_id.ToString()+" отсутствует в базе ";
@@ -710,7 +710,7 @@ namespace Warehouse.Presentation
 						}
 					}
 
-					int vatgroup = tovar.VatGroupId;
+					long vatgroup = tovar.VatGroupId;
 					VATGroup vat = VATGroup.GetById(vatgroup);
 					double val_nds=0.0;
 					if(vat!=null) val_nds=(double)vat.VatValue/100.0;
@@ -718,7 +718,7 @@ namespace Warehouse.Presentation
 					if(vozvrat==0) 
 					{
 						sale.Details.AddNew();
-						sale.Details[j].GoodsId = tovar.Id;
+						sale.Details[j].ItemId = tovar.Id;
 						sale.Details[j].Quantity = coltovar;
 						sale.Details[j].PriceOut = cenaSkid;
 						sale.Details[j].Discount = skid;
@@ -731,42 +731,38 @@ namespace Warehouse.Presentation
 							foreach(ComplexRecipeDetail mat in recept.DetailsMat) 
 							{
 								detail = new ComplexProductionDetail();
-								detail.GoodsId = mat.GoodsId;
-								Goods tovmat = Goods.GetById(mat.GoodsId);
+								detail.ItemId = mat.ItemId;
+								Item tovmat = Item.GetById(mat.ItemId);
 								if(tovmat==null) 
 								{
-									message=" Чек № "+nomCheck.ToString()+" товар с ID "+mat.GoodsId.ToString()+" отсутствует в базе ";
+									message=" Чек № "+nomCheck.ToString()+" товар с ID "+mat.ItemId.ToString()+" отсутствует в базе ";
 									return 228;
 								}
-								detail.GoodsGroupId = mat.GoodsGroupId;
-								detail.GoodsName = mat.GoodsName;
-								detail.GoodsName2 = mat.GoodsName2;
+								detail.ItemGroupId = mat.ItemGroupId;
+								detail.ItemName = mat.ItemName;
 								detail.Quantity = koef*mat.Quantity;
-								detail.Sign = mat.Sign;
-								detail.PriceIn = tovmat.TradeInPrice;
+								detail.PriceIn = tovmat.Cost;
 								detail.PriceOut = mat.PriceOut;
-								detail.Total = detail.Quantity*detail.PriceIn;
+								detail.SetUsePriceIn(true);
 								detail.SourceRecipe = recept;
 								production.DetailsMat.Add(detail);
 								summat+=detail.Total;
 							}
 							detail = new ComplexProductionDetail();
-							detail.GoodsId = tovar.Id;
-							detail.GoodsGroupId = tovar.GroupId;
-							detail.GoodsName = tovar.Name;
-							detail.GoodsName2 = tovar.Name2;
+							detail.ItemId = tovar.Id;
+							detail.ItemGroupId = tovar.GroupId;
+							detail.ItemName = tovar.Name;
 							detail.Quantity = coltovar;
-							detail.Sign = 1;
 							detail.PriceIn = summat/coltovar;
 							detail.PriceOut = cena;
-							detail.Total = detail.Quantity*detail.PriceIn;
+							detail.SetUsePriceIn(true);
 							production.DetailsProd.Add(detail);
 						}
 					}
 					else 
 					{
 						retsale.Details.AddNew();
-						retsale.Details[j].GoodsId = tovar.Id;
+						retsale.Details[j].ItemId = tovar.Id;
 						retsale.Details[j].Quantity = coltovar;
 						retsale.Details[j].PriceOut = cenaSkid;
 						retsale.Details[j].Discount = skid;
@@ -778,7 +774,7 @@ namespace Warehouse.Presentation
 				InfKart infkart = InfKart.GetById(kodKart);
 				if(infkart==null) 
 				{
-					client = Partner.GetByRpok(1);
+					client = Partner.GetById(Partner.GetDefaultId());
 					if(client==null) 
 					{
 						message=" Ошибка : клиент с кодом "+kodKart.ToString()+" отсутствует в базе ";
@@ -797,7 +793,7 @@ namespace Warehouse.Presentation
 					infkart.CommitUpdate();
 				}
 
-				PointOfSale Sklad = PointOfSale.GetById(iSkl);
+				Location Sklad = Location.GetById(iSkl);
 				if(Sklad==null) 
 				{
 					message=" Ошибка : склад с кодом "+iSkl.ToString()+" отсутствует в базе ";
@@ -807,14 +803,14 @@ namespace Warehouse.Presentation
 				if(vozvrat==0) 
 				{
 					sale.PartnerId = client.Id;
-					sale.PointOfSaleId = Sklad.Id;
+					sale.LocationId = Sklad.Id;
 					sale.LoggedUserId = BusinessDomain.LoggedUser.Id;
 					sale.UserId = BusinessDomain.LoggedUser.Id;
 					if(timereg==m_datn) sale.Date = BusinessDomain.Today; else sale.Date = timereg.Date;
 					if(brecept) 
 					{
 						production.PartnerId = client.Id;
-						production.PointOfSaleId = Sklad.Id;
+						production.LocationId = Sklad.Id;
 						production.LoggedUserId = BusinessDomain.LoggedUser.Id;
 						production.UserId = BusinessDomain.LoggedUser.Id;
 						if(timereg==m_datn) production.Date = BusinessDomain.Today; else production.Date = timereg.Date;
@@ -823,7 +819,7 @@ namespace Warehouse.Presentation
 				else 
 				{
 					retsale.PartnerId = client.Id;
-					retsale.PointOfSaleId = Sklad.Id;
+					retsale.LocationId = Sklad.Id;
 					retsale.LoggedUserId = BusinessDomain.LoggedUser.Id;
 					retsale.UserId = BusinessDomain.LoggedUser.Id;
 					if(timereg==m_datn) retsale.Date = BusinessDomain.Today; else retsale.Date = timereg.Date;
@@ -848,12 +844,12 @@ namespace Warehouse.Presentation
 					UInt32 usumOpl = BitConverter.ToUInt32(data,index);
 					double sOpl = System.Convert.ToDouble(usumOpl)/100.0;
 					index+=4;
-					if(vozvrat==0) payment = new Payment(sale, idOpl, PaymentMode.Base); else payment = new Payment(retsale, idOpl, PaymentMode.Base);
+					if(vozvrat==0) payment = new Payment(sale, PaymentMode.Paid) { TypeId = idOpl }; else payment = new Payment(retsale, PaymentMode.Paid) { TypeId = idOpl };
 					payment.Quantity = sOpl;
 					advancePayments.Add(payment);
 					sumOpl+=sOpl;
 				}
-				if(vozvrat==0) payment = new Payment(sale, -1, PaymentMode.Base); else payment = new Payment(retsale, -1, PaymentMode.Base);
+				if(vozvrat==0) payment = new Payment(sale, PaymentMode.Paid) { TypeId = -1 }; else payment = new Payment(retsale, PaymentMode.Paid) { TypeId = -1 };
 				payment.Quantity = sumOpl;
 				finalPayments.Add(payment);
 
@@ -914,7 +910,7 @@ namespace Warehouse.Presentation
 		{
 			List<byte> sdata = new List<byte>();
 		
-			List<GoodsGroup> list = new List<GoodsGroup>(BusinessDomain.DataAccessProvider.GetAllGoodsGroups<GoodsGroup>());
+			List<ItemsGroup> list = new List<ItemsGroup>(BusinessDomain.DataAccessProvider.GetAllGoodsGroups<ItemsGroup>());
 			byte[] sbuf = new byte[21];
 			sdata.AddRange(sbuf);
 			UInt32 sprlen = 0;
@@ -923,7 +919,7 @@ namespace Warehouse.Presentation
 			int idmax=0;
 			for(int i=0;i<len1;i++) 
 			{
-				int id=list[i].Id;
+				int id=(int)list[i].Id;
 				int idnomrev=list[i].Nomrev;
 				if(idnomrev>idmax) idmax=idnomrev;
 				byte[] buff1 = BitConverter.GetBytes(id);
@@ -939,8 +935,8 @@ namespace Warehouse.Presentation
 				String str2 = list[i].ParentCode;
 				if(str2!=string.Empty) 
 				{
-					GoodsGroup gp = GoodsGroup.GetByCode(str2);
-					if (gp!=null) ract=gp.Id;
+					ItemsGroup gp = ItemsGroup.GetByCode(str2);
+					if (gp!=null) ract=(int)gp.Id;
 				}
 				byte[] buff4 = BitConverter.GetBytes(ract);
 
@@ -1022,7 +1018,7 @@ namespace Warehouse.Presentation
 				int idnomrev=(int)dataResult.Result[i][1];
 				if(idnomrev>idmax) idmax=idnomrev;
 
-				Goods goods = Goods.GetById(id);
+				Item goods = Item.GetById(id);
 				byte[] buff1 = BitConverter.GetBytes(id);
 				uint icode=0;
 				UInt32.TryParse(goods.Code,out icode);
@@ -1039,7 +1035,7 @@ namespace Warehouse.Presentation
 				byte[] buff4 = BitConverter.GetBytes(ushler);
 				byte del = goods.Delim;
 
-				int ract=goods.GroupId;
+				int ract=(int)goods.GroupId;
 				byte[] buff5 = BitConverter.GetBytes(ract);
 
 				String str2=goods.Description;
@@ -1048,7 +1044,7 @@ namespace Warehouse.Presentation
 				byte przam=0;
 				byte prfact=1;
 				
-				int vatgroup = goods.VatGroupId;
+				long vatgroup = goods.VatGroupId;
 				VATGroup vat = VATGroup.GetById(vatgroup);
 				String str3="000000";
 				if(vat!=null) 
@@ -1212,10 +1208,10 @@ namespace Warehouse.Presentation
 				int idnomrev=(int)dataResult.Result[i][1];
 				if(idnomrev>idmax) idmax=idnomrev;
 				
-				Goods goods = Goods.GetById(id);
+				Item goods = Item.GetById(id);
 				if(goods.Deleted==true) continue;
 				byte[] buff1 = BitConverter.GetBytes(id);
-				double cena=goods.RegularPrice;
+				double cena=goods.RetailPrice;
 				UInt32 icena = System.Convert.ToUInt32(cena*100);//копейки
 				byte[] buff2 = BitConverter.GetBytes(icena);
 				byte[] buff3 = BitConverter.GetBytes(timecena);
@@ -1235,7 +1231,7 @@ namespace Warehouse.Presentation
 				int idnomrev1=(int)dataResult1.Result[il][1];
 				if(idnomrev1>idmax1) idmax1=idnomrev1;
 				
-				Goods goods = Goods.GetById(idn);
+				Item goods = Item.GetById(idn);
 				if(goods.Deleted==true) continue;
 				
 				CenaGoods cena1=CenaGoods.GetById(idn);
@@ -1338,7 +1334,7 @@ namespace Warehouse.Presentation
 				int idnomrev=(int)dataResult.Result[i][1];
 				if(idnomrev>idmax) idmax=idnomrev;
 
-				Goods goods = Goods.GetById(id);
+				Item goods = Item.GetById(id);
 				byte[] buff1 = BitConverter.GetBytes(id);
 
 				List<string> bars = new List<string>();
@@ -1593,12 +1589,12 @@ namespace Warehouse.Presentation
 			int len1=tovarId.Count;
 			for (int i=0;i<len1;i++) 
 			{
-				Goods tovar=Goods.GetById(tovarId[i]);
-				int vatgroup = tovar.VatGroupId;
+				Item tovar=Item.GetById(tovarId[i]);
+				long vatgroup = tovar.VatGroupId;
 				VATGroup vat = VATGroup.GetById(vatgroup);
 				double val_nds=0.0;
 				if(vat!=null) val_nds=(double)vat.VatValue/100.0;
-				double cenaPost=tovar.TradeInPrice;
+				double cenaPost=tovar.Cost;
 				if(NaklVal) 
 				{
 					if(!VatIncluded) cenaPost*=(1.0+val_nds);
@@ -1696,7 +1692,7 @@ namespace Warehouse.Presentation
 				index+=4;
 				int kod=BitConverter.ToInt32(data,index);
 				tovarId.Add(kod);
-				Goods tovars=Goods.GetById(kod);
+				Item tovars=Item.GetById(kod);
 				int idProekt=tovars.ProektId;
 				bool bproekt=false;
 				if(kodfkas>0) 
@@ -1735,7 +1731,7 @@ namespace Warehouse.Presentation
 			int i1=0;
 			while(i1<len1) 
 			{
-				double fcol = 1000.0*Goods.GetQuantity(tovarId[i1],skladId[i1]);
+				double fcol = 1000.0*Item.GetAvailability(tovarId[i1],skladId[i1]);
 				UInt32 col = 0;
 				if(fcol>0.0) 
 				{
@@ -2157,7 +2153,7 @@ namespace Warehouse.Presentation
 			for(int i=0;i<len1;i++) 
 			{
 				byte otklup=0;
-				int id=payments[i].Id;
+				int id=(int)payments[i].Id;
 				byte[] buff1 = BitConverter.GetBytes(id);
 				String str1=payments[i].Name;
 				int idnomrev=payments[i].Nomrev;
@@ -2422,7 +2418,7 @@ namespace Warehouse.Presentation
 		/// <returns></returns>
 		public static byte Obnovl(byte[] data,out byte[] buff,ref string message) 
 		{
-			string path = DataHelper.AppFolder; 
+			string path = StoragePaths.AppFolder; 
 			DateTime termdatn,datc,datt;
 			string namefl=string.Empty;
 			int terr=1; 
@@ -2439,9 +2435,9 @@ namespace Warehouse.Presentation
 				datt=termdatn;
 				if(data[4]!=0) sendall=true;
 				
-				if(!System.IO.Directory.Exists(path+ "\\ServerFiles\\")) System.IO.Directory.CreateDirectory(path+ "\\ServerFiles\\");
-				if(!System.IO.Directory.Exists(path + "\\ServerFiles\\\\FirmwareUpdate\\")) System.IO.Directory.CreateDirectory(path + "\\ServerFiles\\\\FirmwareUpdate\\");
-				string[] strfil = System.IO.Directory.GetFiles(path+"\\ServerFiles\\\\FirmwareUpdate\\","resposFront*.tar.gz");
+				if(!System.IO.Directory.Exists(Path.Combine(path, "ServerFiles"))) System.IO.Directory.CreateDirectory(Path.Combine(path, "ServerFiles"));
+				if(!System.IO.Directory.Exists(Path.Combine(path, "ServerFiles", "FirmwareUpdate"))) System.IO.Directory.CreateDirectory(Path.Combine(path, "ServerFiles", "FirmwareUpdate"));
+				string[] strfil = System.IO.Directory.GetFiles(Path.Combine(path, "ServerFiles", "FirmwareUpdate"),"resposFront*.tar.gz");
 				if(strfil.Length>0) 
 				{
 					foreach(string str1 in strfil) 
@@ -2553,11 +2549,11 @@ namespace Warehouse.Presentation
 		public static byte CopFile(string idtl, byte[] data,ref string message)
 		{
 			byte zap;
-			string wayP = DataHelper.AppFolder;
+			string wayP = StoragePaths.AppFolder;
 			int lendescr = (int)data[0];
 			string namefl = cp866.GetString(data,1,lendescr);
-			string namefile = wayP+@"\ServerFiles\\UploadedFiles\"+idtl+@"\"+namefl;
-			if(!IsInsideFolder(wayP+@"\ServerFiles\\UploadedFiles\"+idtl+@"\", namefile)) 
+			string namefile = Path.Combine(wayP, "ServerFiles", "UploadedFiles", idtl, namefl);
+			if(!IsInsideFolder(Path.Combine(wayP, "ServerFiles", "UploadedFiles", idtl), namefile)) 
 			{
 				message = " ошибка записи : "+namefile;
 				return 233;
@@ -2565,13 +2561,13 @@ namespace Warehouse.Presentation
 			
 			try 
 			{
-				if(!System.IO.Directory.Exists(wayP + @"\ServerFiles\")) System.IO.Directory.CreateDirectory(wayP+ @"\ServerFiles\");
-				if(!System.IO.Directory.Exists(wayP + @"\ServerFiles\\UploadedFiles\")) System.IO.Directory.CreateDirectory(wayP + @"\ServerFiles\\UploadedFiles\");
-				if(!System.IO.Directory.Exists(wayP + @"\ServerFiles\\UploadedFiles\"+ idtl + @"\")) System.IO.Directory.CreateDirectory(wayP + @"\ServerFiles\\UploadedFiles\" + idtl + @"\");
+				if(!System.IO.Directory.Exists(Path.Combine(wayP, "ServerFiles"))) System.IO.Directory.CreateDirectory(Path.Combine(wayP, "ServerFiles"));
+				if(!System.IO.Directory.Exists(Path.Combine(wayP, "ServerFiles", "UploadedFiles"))) System.IO.Directory.CreateDirectory(Path.Combine(wayP, "ServerFiles", "UploadedFiles"));
+				if(!System.IO.Directory.Exists(Path.Combine(wayP, "ServerFiles", "UploadedFiles", idtl))) System.IO.Directory.CreateDirectory(Path.Combine(wayP, "ServerFiles", "UploadedFiles", idtl));
 			} 
 			catch 
 			{
-				message=" ошибка создания : "+wayP+@"\ServerFiles\\UploadedFiles\"+idtl+@"\";	
+				message=" ошибка создания : "+Path.Combine(wayP, "ServerFiles", "UploadedFiles", idtl);	
 				return 233;
 			}
 			zap=11;
@@ -2610,7 +2606,7 @@ namespace Warehouse.Presentation
 		/// <returns></returns>
 		public static byte RevCopFile(byte[] data, out byte[] buff,ref string message)
 		{
-			string path = DataHelper.AppFolder; 
+			string path = StoragePaths.AppFolder; 
 			buff = new byte[0];
 			
 			int lendescr = (int)data[0];
@@ -2623,9 +2619,9 @@ namespace Warehouse.Presentation
 			{
 				string namefile = cp866.GetString(data,1,lendescr);
 				if(data[lendescr+1]!=0) ogzview=true;
-				if(!System.IO.Directory.Exists(path+ "\\ServerFiles\\")) System.IO.Directory.CreateDirectory(path+ "\\ServerFiles\\");
-				namefl=path+"\\ServerFiles\\"+namefile;
-				if(!IsInsideFolder(path+"\\ServerFiles\\", namefl)) 
+				if(!System.IO.Directory.Exists(Path.Combine(path, "ServerFiles"))) System.IO.Directory.CreateDirectory(Path.Combine(path, "ServerFiles"));
+				namefl=Path.Combine(path, "ServerFiles", namefile);
+				if(!IsInsideFolder(Path.Combine(path, "ServerFiles"), namefl)) 
 				{
 					terr=3;
 				}

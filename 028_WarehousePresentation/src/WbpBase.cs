@@ -4,7 +4,7 @@ namespace Warehouse.Presentation
 	/// A page of the main window's work book (FrmMain.AddNewPage): its title on the tab, and the
 	/// description and type that tell it apart from other pages.
 	/// </summary>
-	public abstract class WbpBase : Warehouse.Component.WorkBook.WorkBookPage
+	public abstract partial class WbpBase : Warehouse.Component.WorkBook.WorkBookPage
 	{
 		public virtual string PageDescription
 		{

@@ -66,7 +66,7 @@ namespace Warehouse.Presentation
             vbxImportRoot.Show();
 
             //Формирование путей папок програмы
-            string PATH = DataHelper.AppFolder;
+            string PATH = StoragePaths.AppFolder;
 
             // Combo Box
             CellRendererText cell = new CellRendererText();
@@ -88,32 +88,32 @@ namespace Warehouse.Presentation
             try
             {
                 //Создание каталогов для обновления прошивоки и загрузки файлов
-                if(!Directory.Exists(PATH+"\\ServerFiles\\"))
-                    Directory.CreateDirectory(PATH+"\\ServerFiles\\");
+                if(!Directory.Exists(System.IO.Path.Combine(PATH, "ServerFiles")))
+                    Directory.CreateDirectory(System.IO.Path.Combine(PATH, "ServerFiles"));
 
-                if (!Directory.Exists(PATH + "\\ServerFiles\\\\FirmwareUpdate\\"))
-                    Directory.CreateDirectory(PATH + "\\ServerFiles\\\\FirmwareUpdate\\");
+                if (!Directory.Exists(System.IO.Path.Combine(PATH, "ServerFiles", "FirmwareUpdate")))
+                    Directory.CreateDirectory(System.IO.Path.Combine(PATH, "ServerFiles", "FirmwareUpdate"));
 
-                if (!Directory.Exists(PATH + "\\ServerFiles\\\\UploadedFiles\\"))
-                    Directory.CreateDirectory(PATH + "\\ServerFiles\\\\UploadedFiles\\");
+                if (!Directory.Exists(System.IO.Path.Combine(PATH, "ServerFiles", "UploadedFiles")))
+                    Directory.CreateDirectory(System.IO.Path.Combine(PATH, "ServerFiles", "UploadedFiles"));
                 
                 // Opened in append mode so the log keeps earlier runs and is created if it does
                 // not exist yet.
-                FileStream fs = new FileStream(PATH+"\\Log.txt", FileMode.Append, FileAccess.Write);
+                FileStream fs = new FileStream(System.IO.Path.Combine(PATH, "Log.txt"), FileMode.Append, FileAccess.Write);
                 // если лог стал слишком большой, переименуем его в Logp.txt
                 if (fs.Length > 50000000)
                 {
                     // The stream must be closed before the move, because the open handle keeps
                     // Log.txt in use.
                     fs.Close();
-                    if (File.Exists(PATH + "\\Logp.txt"))
+                    if (File.Exists(System.IO.Path.Combine(PATH, "Logp.txt")))
                     {
                         // File.Move throws if the target exists, so the previous Logp.txt is
                         // removed first.
-                        File.Delete(PATH + "\\Logp.txt");
+                        File.Delete(System.IO.Path.Combine(PATH, "Logp.txt"));
                     }
-                    File.Move(PATH + "\\Log.txt", PATH + "\\Logp.txt");
-                    fs = new FileStream(PATH + "\\Log.txt", FileMode.Append, FileAccess.Write);
+                    File.Move(System.IO.Path.Combine(PATH, "Log.txt"), System.IO.Path.Combine(PATH, "Logp.txt"));
+                    fs = new FileStream(System.IO.Path.Combine(PATH, "Log.txt"), FileMode.Append, FileAccess.Write);
                 }
                 sw = new StreamWriter(fs);
 

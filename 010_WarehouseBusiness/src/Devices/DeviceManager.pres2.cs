@@ -10,11 +10,12 @@ namespace Warehouse.Business.Devices
 	public partial class DeviceManager
 	{
 		/// <summary>
-		/// Finishes an operation: with SaveInvoice its invoice is saved (InvoiceNumberInUseException
+		/// Finishes an operation: with CommitDocument it is saved with its payments first; with SaveInvoice its invoice is saved (InvoiceNumberInUseException
 		/// when an issued one's number is taken); with PrintFiscal its fiscal receipt is printed.
 		/// </summary>
 		public void FinalizeOperation (FinalizeOperationOptions options)
 		{
+			CommitDocument (options.Action, options.Sale, options.EditedAdvancePayments, options.FinalPayments);
 			if ((options.Action & FinalizeAction.SaveInvoice) != 0 && options.Invoice != null)
 				options.Invoice.CommitChanges ();
 

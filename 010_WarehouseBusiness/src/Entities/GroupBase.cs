@@ -68,7 +68,7 @@ namespace Warehouse.Business.Entities
 		}
 	}
 
-	public class ItemsGroup : GroupBase<ItemsGroup>
+	public partial class ItemsGroup : GroupBase<ItemsGroup>
 	{
 		protected override string TableName => "goodsgroups";
 	}

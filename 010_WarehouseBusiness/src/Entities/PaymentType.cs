@@ -5,7 +5,7 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A way of paying (cash, a card, a bank transfer ...) with the kind of payment it is.
 	/// </summary>
-	public class PaymentType : ICacheableEntity<PaymentType>
+	public partial class PaymentType : ICacheableEntity<PaymentType>
 	{
 		private static readonly EntityTable<PaymentType> table = new EntityTable<PaymentType> ("paymenttypes",
 			"Name", "PaymentMethod=BaseType");

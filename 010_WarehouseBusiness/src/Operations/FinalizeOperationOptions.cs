@@ -7,7 +7,10 @@ namespace Warehouse.Business.Operations
 		PrintCustomerOrder,
 		// pres2: an invoice's actions, which the invoice dialog combines
 		SaveInvoice = 2,
-		PrintFiscal = 4
+		PrintFiscal = 4,
+		// prepi: save the operation with its payments; hand it to the sale-data collectors
+		CommitDocument = 8,
+		CollectSaleData = 16
 	}
 
 	/// <summary>

@@ -1,0 +1,180 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using Warehouse.Data;
+using Warehouse.Presentation;
+using Xunit;
+using static Warehouse.Tests.ChooseEditTests;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// The exchange with the POS terminals: the WbpImport page starts the server, and a TcpClient
+    /// acts as a terminal, sending frames as Server.cs lays them out.
+    /// </summary>
+    [Collection ("ModulesDatabase")]
+    public class PrepiTests
+    {
+        static PrepiTests ()
+        {
+            Application.Init ();
+        }
+
+        /// <summary>Connects a new database with the program's first records, a terminal "T1" printing to cash register 1 at location 1, and the exchange's port.</summary>
+        static DataProvider Connect (string kind)
+        {
+            if (BusinessDomain.AppConfiguration == null)
+                BusinessDomain.InitAppConfiguration ();
+            DataProvider provider = ModulesDatabaseCollection.Connect (kind);
+            if (provider == null)
+                return null;
+            BusinessDomain.OnDatabaseCreated ();
+            BusinessDomain.LoggedUser = User.GetById (1);
+            var register = new Kassa { Code = "K1", Name = "Register", IdSklad = 1, Proekts = new byte [20] { 1, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 } }.CommitChanges ();
+            new POSterm { IdPOS = "T1", Name = "Terminal 1", IdFkassa = (int) register.Id }.CommitChanges ();
+            var listener = new TcpListener (IPAddress.Loopback, 0);
+            listener.Start ();
+            BusinessDomain.AppConfiguration.PosPort = ((IPEndPoint) listener.LocalEndpoint).Port;
+            listener.Stop ();
+            return provider;
+        }
+
+        /// <summary>The exchange's own CRC16 (PrepiParseData is internal to the library).</summary>
+        static readonly Func<byte [], int, int, ushort> CRC16 = (Func<byte [], int, int, ushort>) Delegate.CreateDelegate (typeof (Func<byte [], int, int, ushort>),
+            typeof (WbpImport).Assembly.GetType ("Warehouse.Presentation.PrepiParseData").GetMethod ("CRC16"));
+
+        static byte [] Frame (byte command, byte [] data, string terminal = "T1")
+        {
+            byte [] code = System.Text.Encoding.ASCII.GetBytes (terminal);
+            var frame = new byte [8 + 1 + code.Length + data.Length + 2];
+            frame [3] = command;
+            BitConverter.GetBytes (1 + code.Length + data.Length).CopyTo (frame, 4);
+            frame [8] = (byte) code.Length;
+            code.CopyTo (frame, 9);
+            data.CopyTo (frame, 9 + code.Length);
+            BitConverter.GetBytes (CRC16 (frame, 0, frame.Length - 2)).CopyTo (frame, frame.Length - 2);
+            return frame;
+        }
+
+        /// <summary>Sends the frame to the page's server and reads the answer, whose CRC must hold.</summary>
+        static byte [] Exchange (byte [] frame)
+        {
+            using (var client = new TcpClient ("127.0.0.1", BusinessDomain.AppConfiguration.PosPort)) {
+                NetworkStream stream = client.GetStream ();
+                stream.ReadTimeout = 10000;
+                stream.Write (frame, 0, frame.Length);
+                var reader = new BinaryReader (stream);
+                byte [] header = reader.ReadBytes (8);
+                byte [] answer = header.Concat (reader.ReadBytes (BitConverter.ToInt32 (header, 4) + 2)).ToArray ();
+                Assert.Equal (CRC16 (answer, 0, answer.Length - 2), BitConverter.ToUInt16 (answer, answer.Length - 2));
+                return answer;
+            }
+        }
+
+        [Fact]
+        public void PageListensOnThePortOfTheSettingUntilItIsClosed ()
+        {
+            DataProvider provider = Connect ("SQLite");
+            try {
+                var page = new WbpImport ();
+                Assert.NotNull (Find<TextView> (page, "txtvImport"));
+                Assert.Equal ("Обмен с POS", page.PageTitle);
+                using (var client = new TcpClient ("127.0.0.1", BusinessDomain.AppConfiguration.PosPort))
+                    Assert.True (client.Connected);
+
+                Assert.True (page.RequestClose ());
+                Assert.Throws<SocketException> (() => new TcpClient ("127.0.0.1", BusinessDomain.AppConfiguration.PosPort));
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+        public void RevisionListNamesTheTablesNewerThanTheTerminalsAndKeepsItsRevisions (string kind)
+        {
+            DataProvider provider = Connect (kind);
+            if (provider == null) return;
+            var page = new WbpImport ();
+            try {
+                provider.ExecuteNonQuery ("INSERT INTO goodsgroups (Code, Name, Nomrev) VALUES ('1', 'Food', 3)");
+                provider.ExecuteNonQuery ("UPDATE partners SET Nomrev = 2");
+                var revisions = new byte [400];
+                BitConverter.GetBytes (5).CopyTo (revisions, 0);
+
+                byte [] answer = Exchange (Frame (3, revisions));
+
+                Assert.Equal (3, answer [3]);
+                Assert.Equal (new byte [] { 1, 32 }, answer.Skip (8).Take (BitConverter.ToInt32 (answer, 4)).ToArray ());
+                Assert.Equal (5, BitConverter.ToInt32 (POSterm.GetByCode ("T1").TabReviz, 0));
+            } finally {
+                page.RequestClose ();
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Fact]
+        public void FrameWithAWrongCrcOrFromAnUnknownTerminalIsRefused ()
+        {
+            DataProvider provider = Connect ("SQLite");
+            var page = new WbpImport ();
+            try {
+                byte [] frame = Frame (3, new byte [0]);
+                frame [frame.Length - 1] ^= 0xFF;
+                byte [] answer = Exchange (frame);
+                Assert.Equal (228, answer [3]);
+                Assert.Equal (10, answer.Length);
+
+                Assert.Equal (228, Exchange (Frame (3, new byte [0], "T9")) [3]);
+            } finally {
+                page.RequestClose ();
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+        public void ReceiptFromTheTerminalIsStoredAsASaleWithItsPayment (string kind)
+        {
+            DataProvider provider = Connect (kind);
+            if (provider == null) return;
+            var page = new WbpImport ();
+            try {
+                var bread = new Business.Entities.Item { Name = "Bread", RetailPrice = 1.5 }.CommitChanges ();
+                var data = new MemoryStream ();
+                var w = new BinaryWriter (data);
+                w.Write (0u); w.Write ((byte) 0); w.Write (1);              // bonus, time, one receipt
+                w.Write (new byte [16]); w.Write (7u); w.Write (0u); w.Write (0u); w.Write (0u); // receipt 7, times, a sale
+                w.Write (300u); w.Write (300u); w.Write (new byte [16]); w.Write (new byte [16]); // sums, seller, no card
+                w.Write ((byte) 0); w.Write (1u); w.Write ((ushort) 0); w.Write ((byte) 0); // kind, key, text, not deleted
+                w.Write ((byte) 1); w.Write ((byte) 0);                          // cash register 1, no name
+                w.Write (0u); w.Write ((byte) 0); w.Write (1);                   // one line
+                w.Write (1u); w.Write ((int) bread.Id); w.Write (new byte [12]); w.Write (2u); w.Write ((byte) 0);
+                w.Write (150u); w.Write ((byte) 0); w.Write (0u); w.Write (300u); w.Write (0u); w.Write ((byte) 0);
+                w.Write (1u); w.Write (0u); w.Write (new byte [16]);
+                w.Write (0u); w.Write ((byte) 0); w.Write (1u);                  // one payment
+                w.Write (1u); w.Write (2); w.Write (new byte [12]); w.Write (300u); // by card, 3.00
+
+                Assert.Equal (5, Exchange (Frame (5, data.ToArray ())) [3]);
+
+                long number = provider.ExecuteScalar<long> ("SELECT MAX(Acct) FROM operations WHERE OperType = @type", new DbParam ("type", OperationType.Sale));
+                Sale sale = Sale.GetById (number);
+                SaleDetail line = Assert.Single (sale.Details);
+                Assert.Equal (bread.Id, line.ItemId);
+                Assert.Equal (2, line.Quantity);
+                Assert.Equal (1.5, line.PriceOut);
+                Assert.Equal (1, sale.LocationId);
+                Payment payment = Assert.Single (Payment.GetForOperation (sale, PaymentMode.Paid));
+                Assert.Equal (2, payment.TypeId);
+                Assert.Equal (3, payment.Quantity);
+            } finally {
+                page.RequestClose ();
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+    }
+}
