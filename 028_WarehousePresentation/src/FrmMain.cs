@@ -72,6 +72,12 @@ namespace Warehouse.Presentation
 			mainMenu.RefreshText ();
 			RefreshRestrictions ();
 			frmMain.Show ();
+
+			// The page a setup purpose chose to start with (StartupPageClass) opens when it can be made.
+			string startup = BusinessDomain.AppConfiguration.StartupPageClass;
+			Type page = string.IsNullOrEmpty (startup) ? null : typeof (WbpBase).Assembly.GetType (startup);
+			if (page != null && typeof (WbpBase).IsAssignableFrom (page) && !page.IsAbstract && page.GetConstructor (Type.EmptyTypes) != null)
+				AddNewPage ((WbpBase) Activator.CreateInstance (page));
 		}
 
 		/// <summary>

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using Warehouse.Component.ListView;
+using Warehouse.Data;
+using Warehouse.Presentation;
+using Warehouse.Presentation.Dialogs;
+using Xunit;
+using Item = Warehouse.Business.Entities.Item;
+using static Warehouse.Tests.ChooseEditTests;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// The sale page (WbpSale), the setup purpose that makes it the startup page with invoices on
+    /// sale, and the main window opening the startup page.
+    /// </summary>
+    public class SaleTests : IDisposable
+    {
+        string database;
+
+        static SaleTests ()
+        {
+            Application.Init ();
+        }
+
+        public void Dispose ()
+        {
+            if (database == null)
+                return;
+            BusinessDomain.Deinitialize ();
+            File.Delete (database);
+        }
+
+        [Fact]
+        public void ChoosingQuickInvoicingInTheSetupAssistantKeepsTheSalePageAndTheInvoiceDefault ()
+        {
+            var config = new InMemoryConfigurationHolder ();
+            BusinessDomain.AppConfiguration = config;
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+            EventHandler choose = (sender, e) => GLib.Idle.Add (() => {
+                Dialog dialog = ((DialogBase) sender).DialogControl;
+                Enumerable.Range (0, 9).Select (i => Find<RadioButton> (dialog, "rbnPurpose" + i))
+                    .First (choice => Find<Label> (choice, "GtkLabel").Text == "Quick invoices generation").Active = true;
+                bool answered = false;
+                dialog.Response += (o, args) => answered = true;
+                while (!answered)
+                    Find<Button> (dialog, "btnNext").Click ();
+                return false;
+            });
+            DialogBase.DialogShown += choose;
+            try {
+                PresentationDomain.RunSetupAssistant ();
+                Assert.Equal (typeof (WbpSale).FullName, config.StartupPageClass);
+                Assert.True (new ConfigurationProvider ().AutoCreateInvoiceOnSale);
+            } finally {
+                DialogBase.DialogShown -= choose;
+                ConfigurationProvider.CustomDefaults.Remove ("AutoCreateInvoiceOnSale");
+            }
+            Assert.False (new ConfigurationProvider ().AutoCreateInvoiceOnSale);
+        }
+
+        [Fact]
+        public void TheMainWindowOpensTheStartupPage ()
+        {
+            BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder { StartupPageClass = typeof (WbpSale).FullName };
+            database = PresentationTests.ConnectNewDatabase ("sale");
+            var main = new FrmMain ();
+            main.Show ();
+            Assert.IsType<WbpSale> (main.WorkBook.CurrentPage);
+            main.Window.Destroy ();
+        }
+
+        static long InvoicesOf (Operation sale) =>
+            BusinessDomain.DataAccessProvider.ExecuteScalar<long> ("SELECT COUNT(*) FROM invoices WHERE OperationID = @id", new DbParam ("id", sale.Id));
+
+        [Fact]
+        public void ASavedSaleKeepsItsLinesAndGetsItsInvoiceOnlyWhenSetToDoSo ()
+        {
+            BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
+            database = PresentationTests.ConnectNewDatabase ("sale");
+            Item tea = new Item { Name = "Tea", Code = "T1", MUnit = "pcs", RetailPrice = 2 }.CommitChanges ();
+            var page = new WbpSale ();
+            var saved = new List<Operation> ();
+            page.OperationSaved += (sender, e) => saved.Add (e.Operation);
+            Entry item = Find<Entry> (page, "txtItem");
+            Button save = Find<Button> (page, "btnSave");
+
+            AnswerNext (warning => warning.Respond (ResponseType.Ok));
+            save.Click ();
+            Assert.Empty (saved);
+
+            item.Text = "T1";
+            item.Activate ();
+            page.EditGridCell (0, 2);
+            ((CellText) Find<ListView> (page, "grid").ColumnController [2].ListCell).Entry.Text = "3";
+            page.CurrentColumnEvaluate ();
+            Assert.Equal (Currency.ToString (6, PriceType.SaleTotal), Find<Label> (page, "lblTotalValue").Text);
+            save.Click ();
+            Sale first = Sale.GetById (Assert.Single (saved).Id);
+            SaleDetail line = Assert.Single (first.Details);
+            Assert.Equal ((tea.Id, 3d, 2d), (line.ItemId, line.Quantity, line.PriceOut));
+            Assert.Equal (0, InvoicesOf (first));
+            Assert.Empty (((Sale) page.Operation).Details);
+
+            BusinessDomain.AppConfiguration.AutoCreateInvoiceOnSale = true;
+            item.Text = "T1";
+            item.Activate ();
+            AnswerNext (invoice => Find<Button> (invoice, "btnOK").Click ());
+            save.Click ();
+            Assert.Equal (1, InvoicesOf (saved [1]));
+        }
+    }
+}
