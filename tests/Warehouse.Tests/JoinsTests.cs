@@ -61,7 +61,7 @@ namespace Warehouse.Tests
 
             PresentationDomain.RunSetupAssistant ();
 
-            Assert.Equal (new [] { "Панель управления.", "Advanced operations app I want to configure all operations", "Quick invoices generation", "Barcode and label printing" }, purposes);
+            Assert.Equal (new [] { "Панель управления.", "Advanced operations app I want to configure all operations", "Serving", "Quick invoices generation", "Barcode and label printing" }, purposes);
             Assert.Equal (new [] { "Purpose", "Feedback" }, titles);
             Assert.Equal ("BarcodePrintSetup", config.StartupPageClass);
             Assert.True (config.AppSetupFinished);
