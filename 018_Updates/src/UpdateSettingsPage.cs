@@ -46,7 +46,7 @@ internal sealed class UpdateSettingsPage : Warehouse.Presentation.SettingsPage
 	public UpdateSettingsPage()
 	{
 		// Glade fields marked [Widget] are bound by this load; none of them may be used before it.
-		ComponentHelper.LoadLocalGlade(this, "Warehouse.Updates", "settings-update.glade");
+		ComponentHelper.LoadLocalGlade(this, "settings-update.glade", "tblUpdaterSetupRoot");
 		//
 		base.Add(tblUpdaterSetupRoot);
 		//

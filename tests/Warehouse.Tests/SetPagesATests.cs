@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Component;
+using Warehouse.Presentation;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// The settings pages of 018 (updates), 017 (accounting) and 014 (barcode printer) as tabs of
+    /// the Settings dialog opened from the main window's Tools menu.
+    /// </summary>
+    public class SetPagesATests
+    {
+        static SetPagesATests ()
+        {
+            Application.Init ();
+        }
+
+        static object Addin (ConfigurationHolder config, string name) =>
+            config.Addins.Values.Single (addin => addin.GetType ().Name == name);
+
+        static object Get (object addin, string property) => addin.GetType ().GetProperty (property).GetValue (addin);
+
+        /// <summary>
+        /// Opens Tools > Settings... of a new main window, shows the tab titled
+        /// <paramref name="tab"/>, hands its page to <paramref name="change"/> and clicks OK.
+        /// </summary>
+        static void ChangeInSettings (string tab, System.Action<Widget> change)
+        {
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "setpagesA-addins"));
+            FrmMain main = new FrmMain ();
+            bool shown = false;
+            GLib.Timeout.Add (100, () => {
+                Dialog dialog = Window.ListToplevels ().OfType<Dialog> ().FirstOrDefault (d => d.Visible && d.Name == "dlgSettings");
+                if (dialog == null)
+                    return true;
+                Notebook pages = ChooseEditTests.Find<Notebook> (dialog, "nbkMain");
+                Widget page = pages.Children.Single (p => pages.GetTabLabelText (p) == tab);
+                pages.CurrentPage = pages.PageNum (page);
+                shown = true;
+                change (page);
+                ChooseEditTests.Find<Button> (dialog, "btnOK").Click ();
+                return false;
+            });
+            main.MainMenu.FindMenuItem ("mnuToolsSetup", true).Item.Activate ();
+            main.Window.Destroy ();
+            Assert.True (shown, tab + " is no tab of the Settings dialog");
+        }
+
+        [Fact]
+        public void TheUpdatesPageShowsTheStoredStabilityAndStoresTheChoices ()
+        {
+            var config = new InMemoryConfigurationHolder ();
+            BusinessDomain.AppConfiguration = config;
+            string shownStability = null;
+            ChangeInSettings ("Updates", page => {
+                ComboBox stability = ChooseEditTests.Find<ComboBox> (page, "cboMinimumStability");
+                shownStability = stability.GetSelectedText ();
+                stability.Active = 1;
+                ChooseEditTests.Find<RadioButton> (page, "rbnManually").Active = true;
+            });
+
+            // The default "Stable" is Production, and the combo shows it.
+            Assert.Equal ("Production ", shownStability);
+            object updates = Addin (config, "UpdateConfigAddin");
+            Assert.Equal ("Beta", Get (updates, "MinReleaseStability").ToString ());
+            Assert.Equal ("Manually", Get (updates, "CheckForUpdates").ToString ());
+        }
+    }
+}
