@@ -2188,3 +2188,16 @@ CREATE TABLE ecrreceipts (
   EntryMethod VARCHAR(255) NOT NULL DEFAULT '',
   RecordNo VARCHAR(255) NOT NULL DEFAULT ''
 );
+
+-- setpagesA
+-- The workstations: the computers the program runs on, by name.
+CREATE TABLE workstations (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT ''
+);
+
+-- The tags that items are marked with.
+CREATE TABLE itemstags (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT ''
+);

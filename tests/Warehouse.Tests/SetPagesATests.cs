@@ -70,5 +70,29 @@ namespace Warehouse.Tests
             Assert.Equal ("Beta", Get (updates, "MinReleaseStability").ToString ());
             Assert.Equal ("Manually", Get (updates, "CheckForUpdates").ToString ());
         }
+    
+        [Fact]
+        public void TheAccountingPageStoresTheProgramTagAndAccountsInTheDatabase ()
+        {
+            BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
+            PresentationTests.ConnectNewDatabase ("setpagesA-accounting");
+            BusinessDomain.DataAccessProvider.ExecuteNonQuery ("INSERT INTO itemstags (Name) VALUES (@name)", new Data.DbParam ("name", "Resale"));
+            bool accountsShown = true;
+            ChangeInSettings ("Settings &Accounting", page => {
+                accountsShown = ChooseEditTests.Find<Frame> (page, "frmAccountNumbers").Visible;
+                ChooseEditTests.Find<ComboBox> (page, "cboPurchaseAccountTag").Active = 1;
+                ChooseEditTests.Find<Entry> (page, "txtReceivablesAccount").Text = "411";
+                ChooseEditTests.Find<Entry> (page, "txtDefaultPurchaseAccount").Text = "60a";
+            });
+
+            // No program is chosen yet: "None" is, and it uses no account numbers.
+            Assert.False (accountsShown);
+            object accounting = Addin (BusinessDomain.AppConfiguration, "AccountingConfiguration");
+            Assert.Equal ("None", Get (accounting, "AccountingProgram"));
+            Assert.Equal (1L, Get (accounting, "AccountingPurchaseTagId"));
+            Assert.Equal ("411", BusinessDomain.DataAccessProvider.GetConfigurationByKey ("AccountingReceivablesAccount"));
+            // A number that does not parse keeps the stored one.
+            Assert.Equal (304, Get (accounting, "AccountingDefaultPurchaseAccount"));
+        }
     }
 }

@@ -9,7 +9,7 @@ namespace Warehouse.Business
 	/// their defaults, a setting with a DbKey is read from the connected database and stored
 	/// there when it changes.
 	/// </summary>
-	public abstract class ConfigurationBase
+	public abstract partial class ConfigurationBase
 	{
 		bool loaded;
 

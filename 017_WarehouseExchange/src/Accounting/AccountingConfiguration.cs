@@ -311,7 +311,7 @@ namespace Warehouse.Exchange.Accounting
 			get { return (AccountingConfiguration) BusinessDomain.AppConfiguration.Addins[typeof(AccountingConfiguration)]; }
 		}
 
-		public static AccountingConfiguration GetAddinForConfig(ConfigurationProvider config)
+		public static AccountingConfiguration GetAddinForConfig(ConfigurationHolder config)
 		{
 			return (AccountingConfiguration) config.Addins[typeof(AccountingConfiguration)];
 		}

@@ -136,7 +136,7 @@ namespace Warehouse.Exchange.Accounting
 			if (addin == null)
 				addin = exchangers.FirstOrDefault (spa => spa.ExchangeId == "None");
 
-			GtkExtensions.Load (cboPrograms, exchangers, null, "Translator", true, addin);
+			GtkExtensions.Load (cboPrograms, exchangers, null, "ExchangeId", addin);
 
 			// Called by hand rather than waiting for a combo change signal, so the version combo,
 			// its label and the account-number frame match the program just loaded before a saved
@@ -163,11 +163,11 @@ namespace Warehouse.Exchange.Accounting
 			// leaving the combo without a selection.
 			var purchaseTag = tags.FirstOrDefault (tag => tag.Id == config.AccountingPurchaseTagId) ?? noTag;
 
-			GtkExtensions.Load (cboPurchaseAccountTag, tags, null, "Select the purchase account tag", true, purchaseTag);
+			GtkExtensions.Load (cboPurchaseAccountTag, tags, null, "Name", purchaseTag);
 
 			var saleTag = tags.FirstOrDefault (tag => tag.Id == config.AccountingSaleTagId) ?? noTag;
 
-			GtkExtensions.Load (cboSaleAccountTag, tags, null, "Select the sale account tag", true, saleTag);
+			GtkExtensions.Load (cboSaleAccountTag, tags, null, "Name", saleTag);
 
 			txtDefaultPurchaseAccount.Text = config.AccountingDefaultPurchaseAccount.ToString ();
 

@@ -1,0 +1,25 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// A tag that items are marked with, such as the accounting tags that the accounting export
+	/// reads the purchase and sale accounts from.
+	/// </summary>
+	public class ItemsTag : IIdentifiableEntity
+	{
+		private static readonly EntityTable<ItemsTag> table = new EntityTable<ItemsTag> ("itemstags", "Name");
+
+		public long Id { get; set; } = -1;
+		public string Name { get; set; } = string.Empty;
+
+		/// <summary>
+		/// Every tag, in the order they were stored, and none while no database is connected; tags
+		/// are not kept by kind, so <paramref name="type"/> selects none out.
+		/// </summary>
+		public static List<ItemsTag> GetAllFlat (GroupType type)
+		{
+			return BusinessDomain.IsDatabaseConnected ? table.GetAll () : new List<ItemsTag> ();
+		}
+	}
+}

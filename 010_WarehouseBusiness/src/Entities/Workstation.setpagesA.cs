@@ -1,0 +1,22 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Entities
+{
+	public partial class Workstation : IIdentifiableEntity
+	{
+		private static readonly EntityTable<Workstation> table = new EntityTable<Workstation> ("workstations", "Name");
+
+		public long Id { get; set; } = -1;
+		/// <summary>The computer's name.</summary>
+		public string Name { get; set; } = string.Empty;
+
+		/// <summary>The workstation named <paramref name="name"/>; a new one is stored.</summary>
+		internal static Workstation GetOrAdd (string name)
+		{
+			Workstation workstation = table.GetFirst ("Name = @name", new DbParam ("name", name));
+			if (workstation == null)
+				table.Save (workstation = new Workstation { Name = name });
+			return workstation;
+		}
+	}
+}
