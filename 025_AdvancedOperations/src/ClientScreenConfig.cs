@@ -2,10 +2,7 @@ using System.Xml.Serialization;
 using Warehouse.AdvancedOperations.ClientScreen;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Repositories;
 using Warehouse.Component;
-using Warehouse.Presentation.Editors;
-using Warehouse.Presentation.Localization;
 using Warehouse.Widgets;
 
 /// <summary>

@@ -9,7 +9,7 @@ namespace Warehouse.Business
 	/// their defaults, a setting with a DbKey is read from the connected database and stored
 	/// there when it changes.
 	/// </summary>
-	public abstract class ConfigurationBase
+	public abstract partial class ConfigurationBase
 	{
 		bool loaded;
 
@@ -45,7 +45,7 @@ namespace Warehouse.Business
 			if (Equals (field, value))
 				return;
 			field = value;
-			var member = GetType ().GetProperty (name)?.GetCustomAttribute<ConfigurationMemberAttribute> ();
+			var member = Member (name);
 			if (loaded && member?.DbKey != null && BusinessDomain.IsDatabaseConnected)
 				BusinessDomain.DataAccessProvider.SetConfiguration (member.DbKey, null, Convert.ToString (value, CultureInfo.InvariantCulture));
 		}
