@@ -7,13 +7,14 @@ using Warehouse.Business.Geometry;
 using Warehouse.Data;
 using Warehouse.Dashboard.Controls.BarChart;
 using EventHandler = System.EventHandler;
+using PointD = Cairo.PointD;
 
 /// <summary>
 /// Container with no window of its own. It paints on the parent's window and takes input through an
 /// input-only child window. Bars are laid out again on expose only after Invalidate has flagged
 /// them.
 /// </summary>
-sealed class BarChartView : Container
+sealed partial class BarChartView : Container
 {
 	readonly ItemCollection scheme;
 	readonly ChartOptions configuration;

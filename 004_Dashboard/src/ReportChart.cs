@@ -14,7 +14,7 @@ using Warehouse.Presentation.Visualization;
 /// <summary>
 /// Gráfico de barras que muestra los resultados de una consulta de datos.
 /// </summary>
-internal sealed class ReportChart: ChartContainer
+internal sealed partial class ReportChart: ChartContainer
 	{
 	private readonly Gtk.Image loadingLogo;
 	private readonly Gtk.Label noDataLabel;
@@ -61,10 +61,10 @@ internal sealed class ReportChart: ChartContainer
 		chart.GetOptions().SetSkew(Math.PI/8);
 		chart.GetOptions().SetAnimated(true);
 		chart.GetOptions().SetSpacing(1.0F);
-		chart.ChartArea.X=10;
-		chart.ChartArea.Y=10;
-		chart.ChartArea.Width=10;
-		chart.ChartArea.Height=10;
+		chart.Viewport.X=10;
+		chart.Viewport.Y=10;
+		chart.Viewport.Width=10;
+		chart.Viewport.Height=10;
 		chart.Show();
 		
 		loadingLogo=FormHelper.LoadAnimation("LoadingLarge.gif");
@@ -196,11 +196,9 @@ internal sealed class ReportChart: ChartContainer
 							{
 							this.fieldType=ReportProvider.GetDataFieldType(queryResult.Columns[i].Field);
 							
-							// Only these numeric types are accepted, because every value is summed
-							// as a double.
-							if(this.fieldType!=DataType.Int16 && this.fieldType!=DataType.Int32 &&
-									this.fieldType!=DataType.Int64 && this.fieldType!=DataType.Decimal &&
-									this.fieldType!=DataType.Double)
+							// Only numeric types are accepted, because every value is summed as a
+							// double.
+							if(!this.fieldType.IsNumericType())
 								{
 								throw new ArgumentException("The values's type must be numeric for the chart "+
 									"to be able to group elements (Int16/32/64, Decimal or Double).",
@@ -254,17 +252,12 @@ internal sealed class ReportChart: ChartContainer
 		// new ListChanged arrives.
 		this.isFirstPass=true;
 		
-		// When Start returns false, the rows are processed at once with a synthetic Reset whose
-		// NewIndex is the last row. With zero rows NewIndex is -1, so no row is read and the
+		// Start fetches the rows at once, so they are processed at once with a synthetic Reset
+		// whose NewIndex is the last row. With zero rows NewIndex is -1, so no row is read and the
 		// no-data label is shown.
-		if(!queryResult.Result.Start())
-			{
-			QueryResult_ListChanged(queryResult.Result, new ListChangedEventArgs(ListChangedType.Reset,
-				((Warehouse.Data.Model.IListModel)queryResult.Result).Count-1));
-			return;
-			}
-		
-		this.ShowWidget(loadingLogo);
+		queryResult.Result.Start();
+		QueryResult_ListChanged(queryResult.Result, new ListChangedEventArgs(ListChangedType.Reset,
+			((Warehouse.Data.Model.IListModel)queryResult.Result).Count-1));
 		}
 	
 	/// <summary>
@@ -349,7 +342,7 @@ internal sealed class ReportChart: ChartContainer
 			{
 			// Returning false removes the GLib timeout, so a tick that fires after a rebind or a
 			// filter change does nothing.
-			if(isFirstPass || Business.BusinessDomain.AppConfiguration==null)
+			if(isFirstPass || Warehouse.Business.BusinessDomain.AppConfiguration==null)
 				return false;
 			
 			UpdateData(callbackArgs, args);
@@ -385,12 +378,12 @@ internal sealed class ReportChart: ChartContainer
 					if(valueIndex.ContainsKey(agrupName))
 						{
 						for(int k=0;k<resultsFieldIndices.Length;k++)
-							valueIndex[agrupName][k]+=(double)(row[resultsFieldIndices[k]]??0.0);
+							valueIndex[agrupName][k]+=Convert.ToDouble(row[resultsFieldIndices[k]]??0.0);
 						}
 					else
 						{
 						valueIndex.Add(agrupName, (from f in resultsFieldIndices
-							select (double)(row[f]??0.0)).ToArray());
+							select Convert.ToDouble(row[f]??0.0)).ToArray());
 						}
 					}
 				
@@ -596,7 +589,7 @@ internal sealed class ReportChart: ChartContainer
 			int k=i/(this.colors.Length-1);
 			s=(float)Math.Min(1.0, s+(0.07*k));
 			b=(float)Math.Min(1.0, b+(0.07*k));
-			group[i].Color=Warehouse.Component.CairoExtensions.ColorFromHsb(h, s, b);
+			group[i].Color=ChartColors.ColorFromHsb(h, s, b);
 			}
 		}
 	

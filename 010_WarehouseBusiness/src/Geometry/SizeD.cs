@@ -1,7 +1,7 @@
 namespace Warehouse.Business.Geometry
 {
 	/// <summary>A width and height in device or layout units.</summary>
-	public struct SizeD
+	public partial struct SizeD
 	{
 		public static readonly SizeD Empty = new SizeD ();
 

@@ -52,10 +52,10 @@ namespace Warehouse.Dashboard.Visualization
 				chartLegendPanel.Clear ();
 				// The legend is built from the first series only; with no series the legend stays
 				// empty, but Initialized still fires from the finally block.
-				if (reportChart.GetChart ().GetItems ().Count == 0) {
+				if (reportChart.GetChart ().GetItemGroups ().Count == 0) {
 					return;
 				}
-				foreach (Controls.BarChart.BarChartItem item in reportChart.GetChart ().GetItems () [0]) {
+				foreach (Controls.BarChart.BarChartItem item in reportChart.GetChart ().GetItemGroups () [0]) {
 					chartLegendPanel.Add (new LegendItem (item.Color.ToGDKColor (), item.Text) {
 						Tag = item,
 						TooltipText = item.Text

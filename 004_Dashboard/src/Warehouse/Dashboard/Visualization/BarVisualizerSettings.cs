@@ -4,6 +4,7 @@ using System.Linq.Expressions;
 using Warehouse.Data;
 
 using Warehouse.Business;
+using Warehouse.Business.Geometry;
 using Warehouse.Presentation.Visualization;
 using Warehouse.Dashboard.Controls.BarChart;
 

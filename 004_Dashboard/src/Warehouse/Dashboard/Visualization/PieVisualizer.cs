@@ -79,18 +79,18 @@ namespace Warehouse.Dashboard.Visualization {
                             tooltip = title + "=" + Quantity.ToString(slice.Value);
                             break;
                         case DataType.BaseCurrency:
-                            tooltip = title + "=" + Currency.ToString(slice.Value, PriceType.LC);
+                            tooltip = title + "=" + Currency.ToString(slice.Value, PriceType.Sale);
                             break;
                         case DataType.ForeignCurrency:
-                            tooltip = title + "=" + Currency.ToString(slice.Value, PriceType.Sales);
+                            tooltip = title + "=" + Currency.ToString(slice.Value, PriceType.Sale);
                             break;
                         case DataType.MixedCurrency:
-                            tooltip = title + "=" + Currency.ToString(slice.Value, PriceType.Discount);
+                            tooltip = title + "=" + Currency.ToString(slice.Value, PriceType.Sale);
                             break;
                         case DataType.FinanceBaseCurrency:
                             // Finance values are formatted from base currency with the
                             // partners-balance currency, not with the default currency helper.
-                            tooltip = title + "=" + Currency.DefaultForPartnersBalance.ToStringFromBaseCurrency(slice.Value, PriceType.Discount);
+                            tooltip = title + "=" + Currency.DefaultForPartnersBalance.ToStringFromBaseCurrency(slice.Value, PriceType.Sale);
                             break;
                         default:
                             // Unrecognised value types fall back to the raw number's default

@@ -2,6 +2,7 @@ using System;
 using System.Xml.Serialization;
 using Warehouse.Data;
 using Warehouse.Business;
+using Warehouse.Business.Geometry;
 using Warehouse.Presentation.Visualization;
 
 namespace Warehouse.Dashboard.Visualization {

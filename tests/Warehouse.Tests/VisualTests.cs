@@ -1,0 +1,137 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Geometry;
+using Warehouse.Business.Operations;
+using Warehouse.Business.Reporting;
+using Warehouse.Dashboard.Visualization;
+using Warehouse.Data;
+using Warehouse.Presentation.Visualization;
+using Xunit;
+using Item = Warehouse.Business.Entities.Item;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// The dashboard's chart visualizers and their settings pages: the charts drawn from a
+    /// report query's rows.
+    /// </summary>
+    public class VisualTests : IDisposable
+    {
+        readonly string database;
+
+        static VisualTests ()
+        {
+            Application.Init ();
+        }
+
+        public VisualTests ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("visual");
+        }
+
+        public void Dispose ()
+        {
+            BusinessDomain.Deinitialize ();
+            System.IO.File.Delete (database);
+        }
+
+        static void Sell (string partner, double quantity, double price)
+        {
+            var sale = new Sale { PartnerId = new Partner { Name = partner }.CommitChanges ().Id };
+            SaleDetail line = sale.AddNewDetail ();
+            line.ItemEvaluate (new Item { Name = "Tea " + partner + quantity }.CommitChanges ());
+            line.Quantity = quantity;
+            line.PriceOut = price;
+            sale.Commit ();
+        }
+
+        static DataQueryResult SalesByPartner (string partnerFilter = null)
+        {
+            var report = new ReportQuerySalesByGoods ();
+            if (partnerFilter != null)
+                ((FilterFind) report.Filters [2]).Text = partnerFilter;
+            return report.ExecuteReport (report.GetDataQuery ());
+        }
+
+        static VisualizerSettingsCollection BarSettings (params DbField [] values)
+        {
+            return new VisualizerSettingsCollection {
+                new VisualizerSettingsWraper (new BarVisualizerSettings {
+                    GroupColumn = DataField.PartnerName,
+                    ValueColumns = values,
+                    GroupByUnit = DateUnits.None,
+                    OverlapBy = DateUnits.None,
+                    LegendPosition = WidgetPosition.Bottom
+                })
+            };
+        }
+
+        /// <summary>Shows the visualizer on the query's rows and waits until its chart is drawn.</summary>
+        static void Draw (DataQueryVisualizer visualizer, DataQueryResult result, VisualizerSettingsCollection settings)
+        {
+            bool drawn = false;
+            visualizer.Initialized += delegate { drawn = true; };
+            var window = new Window ("visual") { DefaultWidth = 400, DefaultHeight = 300 };
+            window.Add (visualizer);
+            window.ShowAll ();
+            visualizer.Initialize (result, settings);
+            DateTime until = DateTime.Now.AddSeconds (10);
+            while (!drawn && DateTime.Now < until)
+                Application.RunIteration (false);
+            Assert.True (drawn);
+        }
+
+        /// <summary>The bar chart's groups (their titles) and each group's bar values, read off the chart.</summary>
+        static Dictionary<string, double []> Bars (DataQueryVisualizer visualizer)
+        {
+            object reportChart = Descendants (visualizer).Single (w => w.GetType ().Name == "ReportChart");
+            object chart = reportChart.GetType ().GetMethod ("GetChart").Invoke (reportChart, null);
+            var groups = (IEnumerable) chart.GetType ().GetMethod ("GetItemGroups").Invoke (chart, null);
+            return groups.Cast<object> ().ToDictionary (
+                group => (string) group.GetType ().GetMethod ("GetTitle").Invoke (group, null),
+                group => ((IEnumerable) group).Cast<object> ().Select (bar => (double) bar.GetType ().GetProperty ("Weight").GetValue (bar)).ToArray ());
+        }
+
+        static IEnumerable<Widget> Descendants (Widget widget)
+        {
+            yield return widget;
+            if (widget is Container container)
+                foreach (Widget child in container.Children)
+                    foreach (Widget descendant in Descendants (child))
+                        yield return descendant;
+        }
+
+        [Fact]
+        public void TheBarVisualizerSumsTheQueryRowsOfEachGroupIntoItsBars ()
+        {
+            Sell ("Acme", 2, 5);
+            Sell ("Acme", 1, 4);
+            Sell ("Other", 3, 2);
+            var visualizer = new BarVisualizer ();
+
+            Draw (visualizer, SalesByPartner (), BarSettings (DataField.OperationDetailTotalOut, DataField.OperationDetailQuantity, DataField.NoColumn));
+
+            Dictionary<string, double []> bars = Bars (visualizer);
+            Assert.Equal (new [] { "Acme", "Other" }, bars.Keys.OrderBy (k => k));
+            Assert.Equal (new double [] { 14, 3 }, bars ["Acme"]);
+            Assert.Equal (new double [] { 6, 3 }, bars ["Other"]);
+        }
+
+        [Fact]
+        public void AQueryWithoutRowsDrawsNoBarsAndSaysSo ()
+        {
+            Sell ("Acme", 2, 5);
+            var visualizer = new BarVisualizer ();
+
+            Draw (visualizer, SalesByPartner ("nobody"), BarSettings (DataField.OperationDetailTotalOut));
+
+            Assert.Empty (Bars (visualizer));
+            Assert.Contains (Descendants (visualizer).OfType<Label> (), label => label.Visible && label.Text == "NoRowsLabel");
+        }
+    }
+}
