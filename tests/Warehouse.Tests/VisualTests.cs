@@ -1,8 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Gtk;
+using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Geometry;
@@ -132,6 +134,26 @@ namespace Warehouse.Tests
 
             Assert.Empty (Bars (visualizer));
             Assert.Contains (Descendants (visualizer).OfType<Label> (), label => label.Visible && label.Text == "NoRowsLabel");
+        }
+
+        [Fact]
+        public void TheBarSettingsPageIsFoundAtItsPathAndKeepsTheChosenChart ()
+        {
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "visual-addins"));
+            VisualizerSettingsPageBase page = AddinManager.GetExtensionNodes ("/Warehouse/Presentation/VisualizationSettings").Cast<TypeExtensionNode> ()
+                .Select (node => (VisualizerSettingsPageBase) node.CreateInstance ())
+                .Single (p => p.VisualizerTypeName == typeof (BarVisualizer).AssemblyQualifiedName);
+            Sell ("Acme", 2, 5);
+            VisualizerSettingsCollection settings = BarSettings (DataField.OperationDetailTotalOut);
+
+            Assert.True (page.LoadSettings (SalesByPartner (), settings));
+            Descendants (page).OfType<ToggleButton> ().Single (b => Descendants (b).OfType<Label> ().Any (l => l.Text == "Percent")).Active = true;
+            Assert.True (page.SaveSettings (settings));
+
+            var saved = settings.GetSettings<BarVisualizerSettings> ();
+            Assert.Equal (Warehouse.Dashboard.Controls.BarChart.ItemGroupTypes.RelativeStack, saved.ItemGroupType);
+            Assert.Equal (DataField.PartnerName, saved.GroupColumn.StrongField);
+            Assert.Equal (DataField.OperationDetailTotalOut, saved.ValueColumns [0].StrongField);
         }
     }
 }
