@@ -11,8 +11,8 @@ namespace Warehouse.Presentation.Dialogs
 	/// <summary>
 	/// A list of records of one kind, by code and name, to pick from (the POS cash register
 	/// editor picks its company and location, the card editor the card's owner). The records are
-	/// made and changed in their own editors, which this tree does not hold, so the list offers
-	/// no new, edit or delete.
+	/// made and changed in their own editors; this list offers no new, edit or delete but where a
+	/// derived list opens its editor (the partners' list opens EditNewPartner).
 	/// </summary>
 	public abstract class ChooseEntityPick<T> : ChooseEdit<T>
 	{
@@ -123,5 +123,35 @@ namespace Warehouse.Presentation.Dialogs
 		}
 
 		protected override IEnumerable<Business.Entities.Partner> GetAll () => Business.Entities.Partner.GetAll ();
+
+		protected override void InitializeForm ()
+		{
+			newAllowed = editAllowed = true;
+			base.InitializeForm ();
+			btnNew.Visible = btnEdit.Visible = true;
+		}
+
+		protected override void btnNew_Clicked (object o, EventArgs args)
+		{
+			selectedId = null;
+			using (var dlg = new EditNewPartner (null, null, GroupType.All, true)) {
+				if (dlg.Run () != Gtk.ResponseType.Ok)
+					return;
+				selectedId = dlg.GetPartner ().Id;
+			}
+			OnEntitiesChanged ();
+		}
+
+		protected override void btnEdit_Clicked (object o, EventArgs args)
+		{
+			int index = grid.FocusedRow;
+			if (index < 0)
+				return;
+			selectedId = entities[index].Id;
+			using (var dlg = new EditNewPartner (entities[index], null, GroupType.All, true))
+				if (dlg.Run () != Gtk.ResponseType.Ok)
+					return;
+			OnEntitiesChanged ();
+		}
 	}
 }

@@ -8,7 +8,7 @@ namespace Warehouse.Presentation.Widgets
     /// tab label and a sort priority.
     /// </summary>
     [TypeExtensionPoint("/Warehouse/Presentation/EditNewPartnerPage")]
-    public abstract class EditNewPartnerPage : EventBox
+    public abstract partial class EditNewPartnerPage : EventBox
     {
         /// <summary>
         /// Init EditNewPartnerPage.
