@@ -12,7 +12,7 @@ namespace Warehouse.DocumentDesigner
 	public class DesignScope : IDisposable
 	{
 
-		readonly IFormObjectCreator formObjectCreator;
+		readonly FormObjectCreator formObjectCreator;
 
 		public DesignScope()
 		{

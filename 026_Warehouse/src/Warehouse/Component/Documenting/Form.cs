@@ -10,7 +10,7 @@ namespace Warehouse.Component.Documenting
 	/// PageHeight inside the margins, with the page header and footer on every page. An object
 	/// never straddles two pages, and a page-break section starts a new one.
 	/// </summary>
-	public class Form : FormDrawableContainer
+	public partial class Form : FormDrawableContainer
 	{
 		public const string CurrentPageField = "%CurrentPage%";
 		public const string TotalPagesField = "%TotalPages%";

@@ -7,7 +7,7 @@ using Warehouse.Data.DataBinding;
 namespace Warehouse.Component.Documenting
 {
 	/// <summary>A form object holding others, placed one under another or side by side.</summary>
-	public abstract class FormDrawableContainer : FormDrawableObject
+	public abstract partial class FormDrawableContainer : FormDrawableObject
 	{
 		public BindList<FormObject> Children { get; } = new BindList<FormObject> ();
 

@@ -7,7 +7,7 @@ namespace Warehouse.Component.Documenting
 	/// A form object that takes room on the page: it works out its size for the width its parent
 	/// offers, then draws itself at a point.
 	/// </summary>
-	public abstract class FormDrawableObject : FormObject
+	public abstract partial class FormDrawableObject : FormObject
 	{
 		protected bool calculated;
 		protected bool allocated;

@@ -4,7 +4,7 @@ using System.Globalization;
 namespace Warehouse.Component.Documenting
 {
 	/// <summary>The font a form object's text is drawn in.</summary>
-	public class ObjectFont
+	public partial class ObjectFont
 	{
 		public string Name { get; set; } = "Sans";
 		public double Size { get; set; } = 10;

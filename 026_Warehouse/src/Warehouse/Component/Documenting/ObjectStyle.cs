@@ -7,7 +7,7 @@ namespace Warehouse.Component.Documenting
 	/// The size a form object asks for: a fixed width or height, or a share (in percent) of its
 	/// parent's; unset ones take what the content needs. Paddings are kept inside that size.
 	/// </summary>
-	public class ObjectStyle
+	public partial class ObjectStyle
 	{
 		/// <summary>How a container places its children (Free: where each one says).</summary>
 		public enum ChildDistribution

@@ -6,7 +6,7 @@ namespace Warehouse.Component.Documenting
 	/// <summary>
 	/// A part of a form: its body, the header or footer repeated on every page, or a page break.
 	/// </summary>
-	public class Section : FormDrawableContainer
+	public partial class Section : FormDrawableContainer
 	{
 		public enum Appearance
 		{

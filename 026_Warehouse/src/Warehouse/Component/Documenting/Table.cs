@@ -12,7 +12,7 @@ namespace Warehouse.Component.Documenting
 	/// under a header: a column for each form field that the rows' mapped members feed, all of
 	/// one width.
 	/// </summary>
-	public class Table : VBox
+	public partial class Table : VBox
 	{
 		public string SourceTable { get; set; }
 

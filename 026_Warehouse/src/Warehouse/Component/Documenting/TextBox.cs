@@ -8,7 +8,7 @@ namespace Warehouse.Component.Documenting
 	/// Text on a form: its own text, or the value of the field it is bound to (SourceField),
 	/// put in the format that the field named by SourceFormat holds.
 	/// </summary>
-	public class TextBox : FormDrawableObject
+	public partial class TextBox : FormDrawableObject
 	{
 		public string Text { get; set; } = string.Empty;
 		public string SourceField { get; set; }

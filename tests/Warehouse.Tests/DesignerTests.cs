@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Gtk;
+using Mono.Addins;
+using Warehouse.Business;
+using Warehouse.Business.Documents;
+using Warehouse.Component.Documenting;
+using Warehouse.DocumentDesigner;
+using Warehouse.Presentation;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// 022's document designer: the page the add-in at /Warehouse/Presentation/DocumentDesigner gives,
+    /// its template saved back, and template packages.
+    /// </summary>
+    public class DesignerTests
+    {
+        static DesignerTests ()
+        {
+            Application.Init ();
+        }
+
+        static WbpDocumentDesigner Open (Invoice invoice)
+        {
+            if (BusinessDomain.AppConfiguration == null)
+                BusinessDomain.InitAppConfiguration ();
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "designer-addins"));
+            IDocumentDesigner designer = AddinManager.GetExtensionObjects<IDocumentDesigner> ("/Warehouse/Presentation/DocumentDesigner").Single ();
+            return (WbpDocumentDesigner) designer.GetPage (invoice);
+        }
+
+        static string TempFile (string extension) => Path.Combine (Path.GetTempPath (), "designer-" + System.Guid.NewGuid ().ToString ("N") + extension);
+
+        [Fact]
+        public void TheRegisteredDesignerOpensTheDocumentsFormAndDrawsIt ()
+        {
+            WbpDocumentDesigner page = Open (new Invoice ());
+            var window = new Window ("designer") { page };
+            window.ShowAll ();
+            while (Application.EventsPending ())
+                Application.RunIteration ();
+
+            Assert.Equal ("Invoice", page.DocumentForm.FormName);
+            // drawn on A4 when the form has no page size of its own
+            Assert.Equal (595, page.DocumentForm.PageWidth);
+            Assert.Contains (page.DocumentForm.GetXmlElement ().Descendants ("TextBox"), t => (string) t.Attribute ("text") == "Invoice No.");
+            window.Destroy ();
+        }
+
+        [Fact]
+        public void ASavedTemplateIsTheOneTheDocumentOpensWithNext ()
+        {
+            var invoice = new Invoice { TemplateFile = TempFile (".xml") };
+            WbpDocumentDesigner page = Open (invoice);
+            TextBox label = FindText (page.DocumentForm, "Invoice No.");
+            label.Text = "Number";
+            Assert.Null (FindText (page.DocumentForm, "Invoice No."));
+            page.SaveTemplate ();
+
+            WbpDocumentDesigner reopened = Open (invoice);
+            Assert.NotNull (FindText (reopened.DocumentForm, "Number"));
+            Assert.Null (FindText (reopened.DocumentForm, "Invoice No."));
+            Assert.Equal (page.DocumentForm.GetXmlElement ().ToString (), reopened.DocumentForm.GetXmlElement ().ToString ());
+        }
+
+        static TextBox FindText (FormDrawableContainer container, string text) =>
+            container.Children.OfType<TextBox> ().FirstOrDefault (t => t.Text == text)
+            ?? container.Children.OfType<FormDrawableContainer> ().Select (c => FindText (c, text)).FirstOrDefault (t => t != null);
+
+        [Fact]
+        public void APackagedTemplateImportsWithItsAttachmentsAndOnlyAsItsOwnKind ()
+        {
+            WbpDocumentDesigner page = Open (new Invoice ());
+            page.DocumentForm.Attachments.Add (new FormAttachment { Key = "logo.png", Format = "png", Data = new byte [] { 1, 2, 3 } });
+            page.DocumentForm.Attachments.Add (new FormAttachment { Key = "unused.png", Format = "png", Data = new byte [] { 4 } });
+            FindText (page.DocumentForm, "Invoice No.").Text = "Number";
+            string file = TempFile (".template");
+            page.PackageTemplate (page.DocumentForm.GetXmlElement (), file, new [] { "logo.png" });
+
+            Assert.Null (WbpDocumentDesigner.UnpackageTemplate (out List<FormAttachment> none, file, "BarcodeTemplate"));
+            WbpDocumentDesigner other = Open (new Invoice ());
+            Assert.True (other.ImportTemplate (file));
+            Assert.NotNull (FindText (other.DocumentForm, "Number"));
+            FormAttachment logo = Assert.Single (other.DocumentForm.Attachments);
+            Assert.Equal ("logo.png", logo.Key);
+            Assert.Equal (new byte [] { 1, 2, 3 }, logo.Data);
+        }
+    }
+}
