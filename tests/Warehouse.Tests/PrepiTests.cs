@@ -9,6 +9,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Presentation;
+using Item = Warehouse.Business.Entities.Item;
 using Xunit;
 using static Warehouse.Tests.ChooseEditTests;
 
@@ -26,7 +27,7 @@ namespace Warehouse.Tests
             Application.Init ();
         }
 
-        /// <summary>Connects a new database with the program's first records, a terminal "T1" printing to cash register 1 at location 1, and the exchange's port.</summary>
+        /// <summary>Connects a new database with the program's first records, project 1, a terminal "T1" printing to cash register 1 (project 1, location 1), and the exchange's port.</summary>
         static DataProvider Connect (string kind)
         {
             if (BusinessDomain.AppConfiguration == null)
@@ -36,6 +37,7 @@ namespace Warehouse.Tests
                 return null;
             BusinessDomain.OnDatabaseCreated ();
             BusinessDomain.LoggedUser = User.GetById (1);
+            new Proekt { Code = "1", Name = "Shop" }.CommitChanges ();
             var register = new Kassa { Code = "K1", Name = "Register", IdSklad = 1, Proekts = new byte [20] { 1, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 } }.CommitChanges ();
             new POSterm { IdPOS = "T1", Name = "Terminal 1", IdFkassa = (int) register.Id }.CommitChanges ();
             var listener = new TcpListener (IPAddress.Loopback, 0);
@@ -78,15 +80,18 @@ namespace Warehouse.Tests
         }
 
         [Fact]
-        public void PageListensOnThePortOfTheSettingUntilItIsClosed ()
+        public void PageListensOnThePortOfTheSettingShowsTheExchangeAndStopsWhenClosed ()
         {
             DataProvider provider = Connect ("SQLite");
             try {
                 var page = new WbpImport ();
                 Assert.NotNull (Find<TextView> (page, "txtvImport"));
                 Assert.Equal ("Обмен с POS", page.PageTitle);
-                using (var client = new TcpClient ("127.0.0.1", BusinessDomain.AppConfiguration.PosPort))
-                    Assert.True (client.Connected);
+                Assert.Equal (3, Exchange (Frame (3, new byte [0])) [3]);
+                while (Application.EventsPending ())
+                    Application.RunIteration ();
+                Assert.Contains ("Terminal 1 : команда 3", Find<TextView> (page, "txtvImport").Buffer.Text);
+                Assert.Equal (2, Find<ComboBox> (page, "cmbImport").Model.IterNChildren ());
 
                 Assert.True (page.RequestClose ());
                 Assert.Throws<SocketException> (() => new TcpClient ("127.0.0.1", BusinessDomain.AppConfiguration.PosPort));
@@ -144,7 +149,7 @@ namespace Warehouse.Tests
             if (provider == null) return;
             var page = new WbpImport ();
             try {
-                var bread = new Business.Entities.Item { Name = "Bread", RetailPrice = 1.5 }.CommitChanges ();
+                var bread = new Item { Name = "Bread", RetailPrice = 1.5 }.CommitChanges ();
                 var data = new MemoryStream ();
                 var w = new BinaryWriter (data);
                 w.Write (0u); w.Write ((byte) 0); w.Write (1);              // bonus, time, one receipt
@@ -174,6 +179,90 @@ namespace Warehouse.Tests
             } finally {
                 page.RequestClose ();
                 ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+        public void GoodsTableHoldsTheGoodsOfTheTerminalsProjectsNewerThanItsRevision (string kind)
+        {
+            DataProvider provider = Connect (kind);
+            if (provider == null) return;
+            var page = new WbpImport ();
+            try {
+                var bread = new Item { Name = "Bread", ProektId = 1 }.CommitChanges ();
+                new Item { Name = "Milk", ProektId = 2 }.CommitChanges ();
+                provider.ExecuteNonQuery ("UPDATE goods SET Nomrev = 4");
+
+                byte [] answer = Exchange (Frame (1, new byte [] { 2 }));
+                Assert.Equal (2, answer [12]);
+                Assert.Equal (4, BitConverter.ToInt32 (answer, 13));
+                Assert.Equal (1, BitConverter.ToInt32 (answer, 17));
+                Assert.Equal (bread.Id, BitConverter.ToInt32 (answer, 25));
+                Assert.Equal ("Bread", System.Text.Encoding.ASCII.GetString (answer, 46, answer [45]));
+
+                var revisions = new byte [400];
+                BitConverter.GetBytes (4).CopyTo (revisions, 4);
+                Exchange (Frame (3, revisions));
+                Assert.Equal (0, BitConverter.ToInt32 (Exchange (Frame (1, new byte [] { 2 })), 17));
+            } finally {
+                page.RequestClose ();
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+        public void IncomingFromTheTerminalIsStoredAsAPurchasePaidInCash (string kind)
+        {
+            DataProvider provider = Connect (kind);
+            if (provider == null) return;
+            var page = new WbpImport ();
+            try {
+                var bread = new Item { Name = "Bread" }.CommitChanges ();
+                var data = new MemoryStream ();
+                var w = new BinaryWriter (data);
+                w.Write (1); w.Write (new byte [12]); w.Write (new byte [16]);   // supplier 1, group
+                w.Write ((byte) 0); w.Write ((byte) 0); w.Write ((byte) 1);       // an incoming, prices with VAT
+                w.Write ((byte) 0); w.Write (0u); w.Write (0u); w.Write (0); w.Write ((byte) 0); w.Write (1); // one line
+                w.Write (1u); w.Write ((int) bread.Id); w.Write (new byte [12]); w.Write ((byte) 0);
+                w.Write (1u); w.Write (0u); w.Write (80u); w.Write (5u); w.Write (0u); w.Write (150u); // 5 at 0.80
+
+                Assert.Equal (18, Exchange (Frame (18, data.ToArray ())) [3]);
+
+                long number = provider.ExecuteScalar<long> ("SELECT MAX(Acct) FROM operations WHERE OperType = @type", new DbParam ("type", OperationType.Purchase));
+                Purchase purchase = Purchase.GetById (number);
+                PurchaseDetail line = Assert.Single (purchase.Details);
+                Assert.Equal (5, line.Quantity);
+                Assert.Equal (0.8, line.PriceIn);
+                Assert.Equal (5, Item.GetAvailability (bread.Id, 1));
+                Payment payment = Assert.Single (Payment.GetForOperation (purchase, PaymentMode.Paid));
+                Assert.Equal (1, payment.TypeId);
+                Assert.Equal (4, payment.Quantity);
+            } finally {
+                page.RequestClose ();
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Fact]
+        public void FileFromTheTerminalIsKeptInItsFolderAndSentBackOnRequest ()
+        {
+            DataProvider provider = Connect ("SQLite");
+            var page = new WbpImport ();
+            string name = Guid.NewGuid ().ToString ("N") + ".txt";
+            try {
+                byte [] Upload (string file) => new [] { (byte) file.Length }.Concat (System.Text.Encoding.ASCII.GetBytes (file))
+                    .Concat (BitConverter.GetBytes (5)).Concat (System.Text.Encoding.ASCII.GetBytes ("hello")).ToArray ();
+                Assert.Equal (11, Exchange (Frame (11, Upload (name))) [3]);
+                Assert.Equal (233, Exchange (Frame (11, Upload ("../" + name))) [3]);
+
+                string kept = "UploadedFiles/T1/" + name;
+                byte [] answer = Exchange (Frame (10, new [] { (byte) kept.Length }.Concat (System.Text.Encoding.ASCII.GetBytes (kept)).Concat (new byte [] { 1 }).ToArray ()));
+                Assert.Equal (9, answer [3]);
+                Assert.Equal ("hello", System.Text.Encoding.ASCII.GetString (answer, 9 + kept.Length + 4, 5));
+            } finally {
+                page.RequestClose ();
+                ModulesDatabaseCollection.Drop (provider);
+                File.Delete (Path.Combine (StoragePaths.AppFolder, "ServerFiles", "UploadedFiles", "T1", name));
             }
         }
     }
