@@ -171,7 +171,7 @@ namespace Warehouse.Presentation
 				buff = new byte [10];
 
 			lock (collpos)
-				collpos.CreateKon (kvstring, ref nompoz, ref nompozs, idpos, "    " + status + message + Environment.NewLine, postm.Name);
+				collpos.CreateKon (kvstring, ref nompoz, ref nompozs, idpos, "    ответ " + status + message + Environment.NewLine, postm.Name);
 			Log (idpos, postm.Name, " команда " + command + " : " + status + message);
 			return Seal (buff, status);
 		}

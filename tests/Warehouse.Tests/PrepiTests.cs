@@ -87,11 +87,19 @@ namespace Warehouse.Tests
                 var page = new WbpImport ();
                 Assert.NotNull (Find<TextView> (page, "txtvImport"));
                 Assert.Equal ("Обмен с POS", page.PageTitle);
+                new POSterm { IdPOS = "T2", Name = "Terminal 2" }.CommitChanges ();
                 Assert.Equal (3, Exchange (Frame (3, new byte [0])) [3]);
+                Exchange (Frame (3, new byte [0], "T2"));
                 while (Application.EventsPending ())
                     Application.RunIteration ();
-                Assert.Contains ("Terminal 1 : команда 3", Find<TextView> (page, "txtvImport").Buffer.Text);
-                Assert.Equal (2, Find<ComboBox> (page, "cmbImport").Model.IterNChildren ());
+                TextView view = Find<TextView> (page, "txtvImport");
+                Assert.Contains ("Terminal 1 : команда 3", view.Buffer.Text);
+                Assert.Contains ("Terminal 2 : команда 3", view.Buffer.Text);
+                ComboBox terminals = Find<ComboBox> (page, "cmbImport");
+                Assert.Equal (3, terminals.Model.IterNChildren ());
+                terminals.Active = 2;
+                Assert.Contains ("Terminal 2", view.Buffer.Text);
+                Assert.DoesNotContain ("Terminal 1", view.Buffer.Text);
 
                 Assert.True (page.RequestClose ());
                 Assert.Throws<SocketException> (() => new TcpClient ("127.0.0.1", BusinessDomain.AppConfiguration.PosPort));
