@@ -16,8 +16,8 @@
 //      21 units and bar codes, 29 departments, 32 partners, 33 revisions current), then a byte
 //      that is not 0 to send only the new prices not sent yet (20). The terminal's revision of
 //      the table is read from its revision table.
-//   3  the tables newer than the terminal's; the data is its revision table (100 int32, table n
-//      at (n-1)*4), which is kept with the terminal.
+//   3  the tables newer than the terminal's; the data, when given, is its revision table
+//      (100 int32, table n at (n-1)*4), which is kept with the terminal.
 //   5 receipts, 9 firmware update, 10 a file to the terminal, 11 a file from the terminal,
 //   14 stock, 18 an incoming or a return to the supplier, 21 an inventory, 32 purchase prices.
 // A frame whose CRC does not match, or from an unknown terminal, or with an unknown command, is

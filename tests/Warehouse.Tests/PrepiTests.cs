@@ -151,7 +151,7 @@ namespace Warehouse.Tests
         }
 
         [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
-        public void ReceiptFromTheTerminalIsStoredAsASaleWithItsPayment (string kind)
+        public void ReceiptsFromTheTerminalAreStoredAsASaleAndAReturnWithTheirPayments (string kind)
         {
             DataProvider provider = Connect (kind);
             if (provider == null) return;
@@ -160,22 +160,23 @@ namespace Warehouse.Tests
                 var bread = new Item { Name = "Bread", RetailPrice = 1.5 }.CommitChanges ();
                 var data = new MemoryStream ();
                 var w = new BinaryWriter (data);
-                w.Write (0u); w.Write ((byte) 0); w.Write (1);              // bonus, time, one receipt
-                w.Write (new byte [16]); w.Write (7u); w.Write (0u); w.Write (0u); w.Write (0u); // receipt 7, times, a sale
-                w.Write (300u); w.Write (300u); w.Write (new byte [16]); w.Write (new byte [16]); // sums, seller, no card
-                w.Write ((byte) 0); w.Write (1u); w.Write ((ushort) 0); w.Write ((byte) 0); // kind, key, text, not deleted
-                w.Write ((byte) 1); w.Write ((byte) 0);                          // cash register 1, no name
-                w.Write (0u); w.Write ((byte) 0); w.Write (1);                   // one line
-                w.Write (1u); w.Write ((int) bread.Id); w.Write (new byte [12]); w.Write (2u); w.Write ((byte) 0);
-                w.Write (150u); w.Write ((byte) 0); w.Write (0u); w.Write (300u); w.Write (0u); w.Write ((byte) 0);
-                w.Write (1u); w.Write (0u); w.Write (new byte [16]);
-                w.Write (0u); w.Write ((byte) 0); w.Write (1u);                  // one payment
-                w.Write (1u); w.Write (2); w.Write (new byte [12]); w.Write (300u); // by card, 3.00
+                w.Write (0u); w.Write ((byte) 0); w.Write (2);                   // bonus, time, two receipts
+                foreach (uint isReturn in new [] { 0u, 1u }) {
+                    w.Write (new byte [16]); w.Write (7u + isReturn); w.Write (0u); w.Write (0u); w.Write (isReturn); // number, times, a sale then a return
+                    w.Write (300u); w.Write (300u); w.Write (new byte [16]); w.Write (new byte [16]); // sums, seller, no card
+                    w.Write ((byte) 0); w.Write (1u); w.Write ((ushort) 0); w.Write ((byte) 0); // kind, key, text, not deleted
+                    w.Write ((byte) 1); w.Write ((byte) 0);                      // cash register 1, no name
+                    w.Write (0u); w.Write ((byte) 0); w.Write (1);               // one line: 2 at 1.50
+                    w.Write (1u); w.Write ((int) bread.Id); w.Write (new byte [12]); w.Write (2u); w.Write ((byte) 0);
+                    w.Write (150u); w.Write ((byte) 0); w.Write (0u); w.Write (300u); w.Write (0u); w.Write ((byte) 0);
+                    w.Write (1u); w.Write (0u); w.Write (new byte [16]);
+                    w.Write (0u); w.Write ((byte) 0); w.Write (1u);              // one payment: 3.00 by card
+                    w.Write (1u); w.Write (2); w.Write (new byte [12]); w.Write (300u);
+                }
 
                 Assert.Equal (5, Exchange (Frame (5, data.ToArray ())) [3]);
 
-                long number = provider.ExecuteScalar<long> ("SELECT MAX(Acct) FROM operations WHERE OperType = @type", new DbParam ("type", OperationType.Sale));
-                Sale sale = Sale.GetById (number);
+                Sale sale = Sale.GetById (provider.ExecuteScalar<long> ("SELECT MAX(Acct) FROM operations WHERE OperType = @type", new DbParam ("type", OperationType.Sale)));
                 SaleDetail line = Assert.Single (sale.Details);
                 Assert.Equal (bread.Id, line.ItemId);
                 Assert.Equal (2, line.Quantity);
@@ -184,6 +185,11 @@ namespace Warehouse.Tests
                 Payment payment = Assert.Single (Payment.GetForOperation (sale, PaymentMode.Paid));
                 Assert.Equal (2, payment.TypeId);
                 Assert.Equal (3, payment.Quantity);
+
+                RetSale ret = RetSale.GetById (provider.ExecuteScalar<long> ("SELECT MAX(Acct) FROM operations WHERE OperType = @type", new DbParam ("type", OperationType.Return)));
+                Assert.Equal (2, Assert.Single (ret.Details).Quantity);
+                Assert.Equal (3, Assert.Single (Payment.GetForOperation (ret, PaymentMode.Paid)).Quantity);
+                Assert.Equal (0, Item.GetAvailability (bread.Id, 1));
             } finally {
                 page.RequestClose ();
                 ModulesDatabaseCollection.Drop (provider);
@@ -191,7 +197,7 @@ namespace Warehouse.Tests
         }
 
         [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
-        public void GoodsTableHoldsTheGoodsOfTheTerminalsProjectsNewerThanItsRevision (string kind)
+        public void TablesHoldTheRowsNewerThanTheTerminalsRevisionOfItsProjects (string kind)
         {
             DataProvider provider = Connect (kind);
             if (provider == null) return;
@@ -212,6 +218,12 @@ namespace Warehouse.Tests
                 BitConverter.GetBytes (4).CopyTo (revisions, 4);
                 Exchange (Frame (3, revisions));
                 Assert.Equal (0, BitConverter.ToInt32 (Exchange (Frame (1, new byte [] { 2 })), 17));
+
+                provider.ExecuteNonQuery ("UPDATE paymenttypes SET Nomrev = 2 WHERE Name = 'Card'");
+                answer = Exchange (Frame (1, new byte [] { 5 }));
+                Assert.Equal (2, BitConverter.ToInt32 (answer, 13));
+                Assert.Equal ("Card", System.Text.Encoding.ASCII.GetString (answer, 42, answer [41]));
+                Assert.Equal (answer.Length, 21 + BitConverter.ToInt32 (answer, 21) + 4 + 2);
             } finally {
                 page.RequestClose ();
                 ModulesDatabaseCollection.Drop (provider);
@@ -271,6 +283,56 @@ namespace Warehouse.Tests
                 page.RequestClose ();
                 ModulesDatabaseCollection.Drop (provider);
                 File.Delete (Path.Combine (StoragePaths.AppFolder, "ServerFiles", "UploadedFiles", "T1", name));
+            }
+        }
+
+        [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+        public void InventoryFromTheTerminalSetsTheStockThatItIsSentBack (string kind)
+        {
+            DataProvider provider = Connect (kind);
+            if (provider == null) return;
+            var page = new WbpImport ();
+            try {
+                var bread = new Item { Name = "Bread" }.CommitChanges ();
+                var data = new MemoryStream ();
+                var w = new BinaryWriter (data);
+                w.Write (0u); w.Write (new byte [16]); w.Write (0u); w.Write (0); w.Write ((byte) 0); w.Write (1); // one line: 3 counted
+                w.Write (1u); w.Write ((int) bread.Id); w.Write (new byte [12]); w.Write ((byte) 0); w.Write (1u); w.Write (0u); w.Write (3u);
+
+                Assert.Equal (21, Exchange (Frame (21, data.ToArray ())) [3]);
+                Assert.Equal (3, Item.GetAvailability (bread.Id, 1));
+
+                byte [] stock = new byte [] { 0, 0, 0, 0, 0, 1, 0, 0, 0 }.Concat (BitConverter.GetBytes (1))
+                    .Concat (BitConverter.GetBytes ((int) bread.Id)).Concat (new byte [12]).ToArray ();
+                byte [] answer = Exchange (Frame (14, stock));
+                Assert.Equal (14, answer [3]);
+                Assert.Equal (3000u, BitConverter.ToUInt32 (answer, 25));
+            } finally {
+                page.RequestClose ();
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Fact]
+        public void FirmwareNewerThanTheTerminalsIsSent ()
+        {
+            DataProvider provider = Connect ("SQLite");
+            var page = new WbpImport ();
+            string firmware = Path.Combine (StoragePaths.AppFolder, "ServerFiles", "FirmwareUpdate", "resposFront_2026-01-02_03-04-05.tar.gz");
+            try {
+                File.WriteAllText (firmware, "fw");
+                byte [] answer = Exchange (Frame (9, new byte [] { 0, 0, 0, 0, 1 }));
+                Assert.Equal (9, answer [3]);
+                Assert.Equal ("resposFront_2026-01-02_03-04-05.tar.gz", System.Text.Encoding.ASCII.GetString (answer, 9, answer [8]));
+                Assert.Equal ("fw", System.Text.Encoding.ASCII.GetString (answer, 9 + answer [8] + 4, 2));
+
+                uint later = (uint) (new DateTime (2027, 1, 1) - new DateTime (1970, 1, 1)).TotalSeconds;
+                answer = Exchange (Frame (9, BitConverter.GetBytes (later).Concat (new byte [] { 1 }).ToArray ()));
+                Assert.Equal (15, answer.Length);
+            } finally {
+                page.RequestClose ();
+                ModulesDatabaseCollection.Drop (provider);
+                File.Delete (firmware);
             }
         }
     }
