@@ -21,6 +21,7 @@ namespace Warehouse.Presentation.SetupAssistant
 		public override void Select()
 		{
 			BusinessDomain.AppConfiguration.StartupPageClass = typeof(WbpSale).FullName;
+			BusinessDomain.AppConfiguration.SaveSetting(() => BusinessDomain.AppConfiguration.StartupPageClass);
 			// A custom default: this only takes effect where the setting has not been given a
 			// value.
 			Warehouse.Business.ConfigurationProvider.CustomDefaults["AutoCreateInvoiceOnSale"] = "True";
