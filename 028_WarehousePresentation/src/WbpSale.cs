@@ -115,7 +115,7 @@ namespace Warehouse.Presentation
 		}
 
 		/// <summary>Adds a line of one <paramref name="item"/> at the price of the sale's price group.</summary>
-		public void AddItem (Item item)
+		void AddItem (Item item)
 		{
 			SaleDetail detail = sale.AddNewDetail ();
 			detail.ItemEvaluate (item, sale.GetPriceGroup ());

@@ -6,6 +6,7 @@ using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
+using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Presentation;
@@ -74,6 +75,13 @@ namespace Warehouse.Tests
             main.Show ();
             Assert.IsType<WbpSale> (main.WorkBook.CurrentPage);
             main.Window.Destroy ();
+
+            // A name that is no page class the program holds opens nothing.
+            BusinessDomain.AppConfiguration.StartupPageClass = "BarcodePrintSetup";
+            main = new FrmMain ();
+            main.Show ();
+            Assert.Equal (0, main.WorkBook.PagesCount);
+            main.Window.Destroy ();
         }
 
         static long InvoicesOf (Operation sale) =>
@@ -85,7 +93,9 @@ namespace Warehouse.Tests
             BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
             database = PresentationTests.ConnectNewDatabase ("sale");
             Item tea = new Item { Name = "Tea", Code = "T1", MUnit = "pcs", RetailPrice = 2 }.CommitChanges ();
+            Partner partner = new Partner { Code = "P1", Name = "Trade Ltd" }.CommitChanges ();
             var page = new WbpSale ();
+            Find<ComboBox> (page, "cboPartner").SetSelection (partner.Id);
             var saved = new List<Operation> ();
             page.OperationSaved += (sender, e) => saved.Add (e.Operation);
             Entry item = Find<Entry> (page, "txtItem");
@@ -104,7 +114,7 @@ namespace Warehouse.Tests
             save.Click ();
             Sale first = Sale.GetById (Assert.Single (saved).Id);
             SaleDetail line = Assert.Single (first.Details);
-            Assert.Equal ((tea.Id, 3d, 2d), (line.ItemId, line.Quantity, line.PriceOut));
+            Assert.Equal ((partner.Id, tea.Id, 3d, 2d), (first.PartnerId, line.ItemId, line.Quantity, line.PriceOut));
             Assert.Equal (0, InvoicesOf (first));
             Assert.Empty (((Sale) page.Operation).Details);
 
