@@ -23,8 +23,6 @@ namespace Warehouse.Presentation
 	{
 		Sale sale;
 		readonly ListView grid = new ListView { Name = "grid" };
-		Column colQuantity;
-		Column colPrice;
 
 #pragma warning disable 649
 		[Widget] VBox vbxSaleRoot;
@@ -47,8 +45,8 @@ namespace Warehouse.Presentation
 			lblTotal.SetText (Translator.GetString ("Total:"));
 			lblSave.SetText (Translator.GetString ("Save"));
 
-			colQuantity = new Column (Translator.GetString ("Qtty"), new CellTextNumber ("Quantity") { IsEditable = true }, 0.15, "Quantity");
-			colPrice = new Column (Translator.GetString ("Price"), new CellTextCurrency ("PriceOut") { IsEditable = true }, 0.15, "PriceOut");
+			var colQuantity = new Column (Translator.GetString ("Qtty"), new CellTextNumber ("Quantity") { IsEditable = true }, 0.15, "Quantity");
+			var colPrice = new Column (Translator.GetString ("Price"), new CellTextCurrency ("PriceOut") { IsEditable = true }, 0.15, "PriceOut");
 			colQuantity.CellEditEnd += (sender, args) => EvaluateDetail (args, (detail, value) => detail.Quantity = value);
 			colPrice.CellEditEnd += (sender, args) => EvaluateDetail (args, (detail, value) => { detail.PriceOut = value; detail.VATEvaluate (); });
 			grid.ColumnController = new ColumnController {
