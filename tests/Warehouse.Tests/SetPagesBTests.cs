@@ -17,6 +17,8 @@ namespace Warehouse.Tests
 
         public void Dispose ()
         {
+            if (database == null)
+                return;
             BusinessDomain.Deinitialize ();
             File.Delete (database);
         }
