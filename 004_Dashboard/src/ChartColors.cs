@@ -3,7 +3,7 @@ using Warehouse.Component;
 
 /// <summary>
 /// Colour and point helpers of the bar chart: a colour's hue, saturation and brightness and back,
-/// a Cairo colour as GDK shows it, and a Cairo point as System.Drawing's hit regions take it.
+/// Cairo colours as GDK and System.Drawing show them and back, and a Cairo point as System.Drawing's hit regions take it.
 /// </summary>
 internal static class ChartColors
 {
@@ -44,7 +44,14 @@ internal static class ChartColors
 
 	public static Gdk.Color ToGDKColor (this Cairo.Color color) => ((ColorD) color).ToGDKColor ();
 
+	public static Gdk.Color ToGDKColor (this System.Drawing.Color color) => new Gdk.Color (color.R, color.G, color.B);
+
 	public static bool Equal (this Cairo.Color color, Cairo.Color other) => (ColorD) color == other;
+
+	public static Cairo.Color ToCairoColor (this System.Drawing.Color color) => new Cairo.Color (color.R / 255.0, color.G / 255.0, color.B / 255.0, color.A / 255.0);
+
+	public static System.Drawing.Color ToSDColor (this Cairo.Color color) =>
+		System.Drawing.Color.FromArgb ((int) (color.A * 255), (int) (color.R * 255), (int) (color.G * 255), (int) (color.B * 255));
 
 	public static System.Drawing.PointF ToSDGPoint (this Cairo.PointD point) => new System.Drawing.PointF ((float) point.X, (float) point.Y);
 }

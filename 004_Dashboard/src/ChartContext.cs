@@ -18,7 +18,7 @@ using Size = System.Drawing.Size;
 /// input-only child window.
 /// </summary>
 [System.Drawing.ToolboxBitmap(typeof(ChartContext))]
-sealed class ChartContext : Container
+sealed partial class ChartContext : Container
 {
     // Variables
     private SliceCollection mData;

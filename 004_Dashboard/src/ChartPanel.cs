@@ -8,6 +8,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Data.Model;
+using Warehouse.Data.Utils;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Visualization;
 using Color = System.Drawing.Color;
@@ -16,7 +17,7 @@ using Color = System.Drawing.Color;
 /// Pie chart panel that totals one value column per label from a lazily loaded query result and
 /// swaps between a loading animation, the chart and an empty-data label as its single child.
 /// </summary>
-internal sealed class ChartPanel : ChartContainer
+internal sealed partial class ChartPanel : ChartContainer
 {
 	#region Private Fields
 
@@ -91,20 +92,20 @@ internal sealed class ChartPanel : ChartContainer
 	public ChartPanel()
 	{
 		wPieChart = new ChartContext {
-			RedrawRatio = 1.4137166738510132,
-			DrawLabels = true,
-			OuterRadius = 50f
+			Inclination = 1.4137166738510132,
+			AutoSize = true,
+			Radius = 50f
 		};
 
-		wPieChart.DefaultScaleCaption.Width  = 5;
-		wPieChart.DefaultScaleCaption.Height = 5;
+		wPieChart.padding.Width  = 5;
+		wPieChart.padding.Height = 5;
 
 		wPieChart.GetPieArea().SetZoom(0.95f);
 		wPieChart.GetLegend().SetZoom(0.95f);
 		wPieChart.GetLegend().SetRelativeTextHeight(0.3f);
-		wPieChart.GetCalloutStroke().SetVisible(true);
-		wPieChart.GetCalloutStroke().SetAuxiliary(0.8f);
-		wPieChart.GetCalloutStroke().SetStyle(StrokeSettings.StrokeStyle.Normal);
+		wPieChart.GetSettings().SetVisible(true);
+		wPieChart.GetSettings().SetAuxiliary(0.8f);
+		wPieChart.GetSettings().SetStyle(StrokeSettings.StrokeStyle.Normal);
 
 		wPieChart.Show();
 
@@ -221,18 +222,12 @@ internal sealed class ChartPanel : ChartContainer
 
 		isStopped = true;
 
-		// When Start returns false, a Reset is raised by hand with the last row index so the rows
-		// are read now (NewIndex is -1 for an empty result).
-		if (!value.Result.Start())
-		{
-			DqlResultListChanged(value.Result, 
-				new ListChangedEventArgs(ListChangedType.Reset, 
-					value.Result.Count-1));
-		}
-		else
-		{
-			AddChild(imgLoadChart);
-		}
+		// Start fetches the rows at once, so a Reset is raised by hand with the last row index and
+		// the rows are read now (NewIndex is -1 for an empty result).
+		value.Result.Start();
+		DqlResultListChanged(value.Result, 
+			new ListChangedEventArgs(ListChangedType.Reset, 
+				value.Result.Count-1));
 	}
 
 	public void ApplyFilter(string filter)
@@ -328,7 +323,7 @@ internal sealed class ChartPanel : ChartContainer
 				string label = (string) data[indexLabel];
 				if (label != null)
 				{
-					double value = (double) (data[indexValue] ?? 0d);
+					double value = Convert.ToDouble(data[indexValue] ?? 0d);
 
 					if (valueByLabel.ContainsKey(label))
 						valueByLabel[label] += value;
@@ -353,14 +348,14 @@ internal sealed class ChartPanel : ChartContainer
 		List<string> labels = new List<string>(valueByLabel.Keys);
 		labels.Sort(KeySorter);
 		
-		wPieChart.ListItems.Clear();
+		wPieChart.Slices.Clear();
 		
 		// Count the slices until 'Other'
 		int i = 0;
 		// Keeps maxSlices - 1 slots for the largest labels; e.g. maxSlices 5 with 8 labels gives 4
 		// slices plus one 'other' of the remaining 4.
 		for (; i < Math.Min(labels.Count, maxSlices - 1); i++)
-			wPieChart.ListItems.Add(new ChartSlice{Value = valueByLabel[labels[i]] });
+			wPieChart.Slices.Add(new ChartSlice{Weight = valueByLabel[labels[i]] });
 		
 		// If there's more labels that needs grouped in 'other'
 		if (i == maxSlices - 1)
@@ -369,19 +364,19 @@ internal sealed class ChartPanel : ChartContainer
 			for (; i < labels.Count; i++)
 				other += valueByLabel[labels[i]];   
 			
-			wPieChart.ListItems.Add(new ChartSlice{Value = other });
+			wPieChart.Slices.Add(new ChartSlice{Weight = other });
 		}
 		
 		// Change colors
 		i = 0;
-		for (; i < wPieChart.ListItems.Count-1; i++)
+		for (; i < wPieChart.Slices.Count-1; i++)
 			SetSliceAttributes(i, labels[i]);
 
 		// The last slice gets the 'Other' caption only when the grouping branch added it;
 		// otherwise it is a normal label.
 		if (i == maxSlices - 1)
 			SetSliceAttributes(i, Translator.GetString(Strings.Other));
-		else if (i < wPieChart.ListItems.Count)
+		else if (i < wPieChart.Slices.Count)
 			SetSliceAttributes(i, labels[i]);
 		
 		if (entriesRead > 0)
@@ -443,7 +438,7 @@ internal sealed class ChartPanel : ChartContainer
 
 	private void SetSliceAttributes(int pos, string label)
 	{
-		ChartSlice record = wPieChart.ListItems[pos];
+		ChartSlice record = wPieChart.Slices[pos];
 		
 		// Cycles through all colours but the last; each full pass raises saturation and brightness
 		// by 0.07, e.g. pos 7 uses colour 2 at pass 1.
@@ -457,38 +452,38 @@ internal sealed class ChartPanel : ChartContainer
 		saturation = (float)Math.Min(1, saturation + 0.07 * pass);
 		brightness = (float)Math.Min(1, brightness + 0.07 * pass);
 		
-		record.Color = CairoExtensions.ColorFromHsb(hue, saturation, brightness).ToSDColor();
-		record.SetText(label);
+		record.Color = ChartColors.ColorFromHsb(hue, saturation, brightness).ToSDColor();
+		record.SetTag(label);
 
 		switch (labelMode)
 		{
 			case LabelMode.Empty:
-				record.Caption = String.Empty;
+				record.Label = String.Empty;
 				break;
 			case LabelMode.Percentage:
-				record.Caption = Percent.ToString(record.GetPercentage()*100);
+				record.Label = Percent.ToString(record.GetPercentage()*100);
 				break;
 			case LabelMode.Value:
-				record.Caption = RoundValue(record.Value);
+				record.Label = RoundValue(record.Weight);
 				break;
 			case LabelMode.Name:
-				record.Caption = RoundString(label);
+				record.Label = RoundString(label);
 				break;
 			case LabelMode.NameValue:
-				record.Caption = RoundString(label) + Constants.SPACE + RoundValue(record.Value) + Constants.PARENTHESIS_RIGHT;
+				record.Label = RoundString(label) + Constants.SPACE + RoundValue(record.Weight) + Constants.PARENTHESIS_RIGHT;
 				break;
 			case LabelMode.NamePercentage:
-				record.Caption = RoundString(label) + Constants.SPACE + Percent.ToString(record.GetPercentage()*100) + Constants.PARENTHESIS_RIGHT;
+				record.Label = RoundString(label) + Constants.SPACE + Percent.ToString(record.GetPercentage()*100) + Constants.PARENTHESIS_RIGHT;
 				break;
 		}
 
-		record.ToolTipText = string.Concat(
+		record.Tooltip = string.Concat(
 			RoundString(label),
 			Constants.SPACE,
 			string.Format(
 				Translator.GetString(Strings.ToolTipChart), 
-				RoundValue(record.Value),
-				RoundValue(record.GetValueSum())),
+				RoundValue(record.Weight),
+				RoundValue(record.GetTotal())),
 			Constants.SPACE,
 			Percent.ToString(record.GetPercentage()*100));
 	}
@@ -513,12 +508,12 @@ internal sealed class ChartPanel : ChartContainer
 			case DataType.Quantity:
 				return Quantity.ToString(val);
 			case DataType.Cost:
-				return Currency.ToString(val, PriceType.PurchasePrice);
+				return Currency.ToString(val, PriceType.Purchase);
 			case DataType.Price:
-				return Currency.ToString(val, PriceType.SellingPrice);
+				return Currency.ToString(val, PriceType.Sale);
 			case DataType.PriceTotal:
 			case DataType.PercentageTotal:
-				return Currency.ToString(val, PriceType.CurrentTotal);
+				return Currency.ToString(val, PriceType.SaleTotal);
 			default:
 				return val.ToString();
 		}

@@ -112,14 +112,14 @@ sealed class PieSlice : IComparable<PieSlice>
         double middle = GetStartAngle() + GetSweepAngle() / 2;
         // The slice center moves outward along its middle angle by aqz, with the vertical part
         // scaled by the tilt.
-        double x = GetItem().aqz * Math.Cos(middle);
-        double y = GetItem().aqz * Math.Sin(middle) * context.uo().TiltSine();
+        double x = GetItem().ExplodeOffset * Math.Cos(middle);
+        double y = GetItem().ExplodeOffset * Math.Sin(middle) * context.GetSettings().TiltSine();
         return new SizeF((float)x, (float)y);
     }
 
     public bool IsSelected()
     {
-        return context.ur() == GetItem();
+        return context.GetSelectedSlice() == GetItem();
     }
 
     private void CreateResources()
@@ -151,14 +151,14 @@ sealed class PieSlice : IComparable<PieSlice>
 
     private Brush CreateGradientBrush()
     {
-        System.Drawing.Color color = GetColor(GetItem().ara);
+        System.Drawing.Color color = GetColor(GetItem().Color);
         
         ColorBlend blend = new ColorBlend();
         blend.Colors = new System.Drawing.Color[]
             {
-                ShadeColor(color, context.uo().BaseOffset() / 2),
+                ShadeColor(color, context.GetSettings().BaseOffset() / 2),
                 color,
-                ShadeColor(color, context.uo().BaseOffset())
+                ShadeColor(color, context.GetSettings().BaseOffset())
             };
         blend.Positions = new float[]
             {
@@ -177,26 +177,26 @@ sealed class PieSlice : IComparable<PieSlice>
 
     private Brush CreateFillBrush()
     {
-        return new SolidBrush(GetColor(GetItem().ara));
+        return new SolidBrush(GetColor(GetItem().Color));
     }
 
     private Brush CreateShadedBrush(float angle)
     {
         // The shade depends on how the face points. At an angle of 0 the offset is 0.2 times
         // BaseOffset; at π it is 1.8 times BaseOffset.
-        return new SolidBrush(ShadeColor(GetColor(GetItem().ara), (float)(context.uo().BaseOffset() * (1 - 0.8 * Math.Cos(angle)))));
+        return new SolidBrush(ShadeColor(GetColor(GetItem().Color), (float)(context.GetSettings().BaseOffset() * (1 - 0.8 * Math.Cos(angle)))));
     }
 
     private Pen CreateBorderPen()
     {
-        float shade = context.up().anr();
+        float shade = context.GetPrimaryLabelStyle().GetSpacing();
         if (IsSelected())
         {
-            shade = context.uq().anr();
+            shade = context.GetSecondaryLabelStyle().GetSpacing();
         }
         // The border is shaded from the raw item color, not the alpha-adjusted color that GetColor
         // returns.
-        return new Pen(ShadeColor(GetItem().ara, shade), 1f);
+        return new Pen(ShadeColor(GetItem().Color, shade), 1f);
     }
 
     public Brush GetFillBrush()
@@ -336,9 +336,9 @@ sealed class PieSlice : IComparable<PieSlice>
         // The inner path is the bottom face of the slice and the outer path is the same face
         // raised by HorizontalThickness. AddPie takes degrees, and the angles are first mapped to
         // ellipse parameter angles.
-        innerPath.AddPie(offset.Width - context.uo().Diameter(), offset.Height - context.uo().VerticalExtent(), 2 * context.uo().Diameter(), 2 * context.uo().VerticalExtent(), (float)(GetNormalizedStart() * 180 / Math.PI), (float)(GetNormalizedSweep() * 180 / Math.PI));
+        innerPath.AddPie(offset.Width - context.GetSettings().Diameter(), offset.Height - context.GetSettings().VerticalExtent(), 2 * context.GetSettings().Diameter(), 2 * context.GetSettings().VerticalExtent(), (float)(GetNormalizedStart() * 180 / Math.PI), (float)(GetNormalizedSweep() * 180 / Math.PI));
         outerPath = new GraphicsPath();
-        outerPath.AddPie(offset.Width - context.uo().Diameter(), -context.uo().HorizontalThickness() + offset.Height - context.uo().VerticalExtent(), 2 * context.uo().Diameter(), 2 * context.uo().VerticalExtent(), (float)(GetNormalizedStart() * 180 / Math.PI), (float)(GetNormalizedSweep() * 180 / Math.PI));
+        outerPath.AddPie(offset.Width - context.GetSettings().Diameter(), -context.GetSettings().HorizontalThickness() + offset.Height - context.GetSettings().VerticalExtent(), 2 * context.GetSettings().Diameter(), 2 * context.GetSettings().VerticalExtent(), (float)(GetNormalizedStart() * 180 / Math.PI), (float)(GetNormalizedSweep() * 180 / Math.PI));
         // A start face is built only when the start angle lies between π/2 and 3π/2, inclusive. An
         // end face is built only when the end angle lies outside that open range. The other faces
         // are hidden by the slice itself.
@@ -367,14 +367,14 @@ sealed class PieSlice : IComparable<PieSlice>
         PointF[] points = new PointF[4];
         // A quad from the center up to the thickness height, out to the rim point at this angle,
         // and up again.
-        points[0] = new PointF(offset.Width, offset.Height - context.uo().HorizontalThickness());
+        points[0] = new PointF(offset.Width, offset.Height - context.GetSettings().HorizontalThickness());
         points[1] = new PointF(offset.Width, offset.Height);
         points[2] = new PointF(
-            (float)(offset.Width + context.uo().Diameter() * Math.Cos(angle)),
-            (float)(offset.Height + context.uo().VerticalExtent() * Math.Sin(angle)));
+            (float)(offset.Width + context.GetSettings().Diameter() * Math.Cos(angle)),
+            (float)(offset.Height + context.GetSettings().VerticalExtent() * Math.Sin(angle)));
         points[3] = new PointF(
             points[2].X,
-            points[2].Y - context.uo().HorizontalThickness());
+            points[2].Y - context.GetSettings().HorizontalThickness());
         
         GraphicsPath path = new GraphicsPath();
         path.AddPolygon(points);
@@ -402,10 +402,10 @@ sealed class PieSlice : IComparable<PieSlice>
         angles[0] = 0;
         angles[3] = (float)(Math.PI);
         points[0] = new PointF(
-            (float)(offset.Width + context.uo().Diameter()),
+            (float)(offset.Width + context.GetSettings().Diameter()),
             (float)(offset.Height));
         points[3] = new PointF(
-            (float)(offset.Width - context.uo().Diameter()),
+            (float)(offset.Width - context.GetSettings().Diameter()),
             (float)(offset.Height));
 
         // Only angles between 0 and π form the visible front of the curved side. A slice that lies
@@ -454,8 +454,8 @@ sealed class PieSlice : IComparable<PieSlice>
         for (int index = 1; index <= 2; index++)
         {
             points[index] = new PointF(
-                (float)(offset.Width + context.uo().Diameter() * Math.Cos(angles[index])),
-                (float)(offset.Height + context.uo().VerticalExtent() * Math.Sin(angles[index])));
+                (float)(offset.Width + context.GetSettings().Diameter() * Math.Cos(angles[index])),
+                (float)(offset.Height + context.GetSettings().VerticalExtent() * Math.Sin(angles[index])));
             // Points use the raw angle, but AddArc needs the ellipse parameter angle, so the
             // conversion comes after the point is computed.
             angles[index] = ToEllipseAngle(angles[index]);
@@ -485,26 +485,26 @@ sealed class PieSlice : IComparable<PieSlice>
     private void AddArcSegment(GraphicsPath path, GraphicsPath outline, PointF start, PointF end, float angle, float sweep)
     {
         SizeF offset = GetCenterOffset();
-        PointF startTop = new PointF(start.X, start.Y - context.uo().HorizontalThickness());
-        PointF endTop = new PointF(end.X, end.Y - context.uo().HorizontalThickness());
+        PointF startTop = new PointF(start.X, start.Y - context.GetSettings().HorizontalThickness());
+        PointF endTop = new PointF(end.X, end.Y - context.GetSettings().HorizontalThickness());
 
         path.StartFigure();
         path.AddLine(start, startTop);
         // The top arc runs forward, then the bottom arc runs back, so each segment closes into one
         // band.
         path.AddArc(
-            offset.Width - context.uo().Diameter(),
-            offset.Height - context.uo().HorizontalThickness() - context.uo().VerticalExtent(),
-            2 * context.uo().Diameter(),
-            2 * context.uo().VerticalExtent(),
+            offset.Width - context.GetSettings().Diameter(),
+            offset.Height - context.GetSettings().HorizontalThickness() - context.GetSettings().VerticalExtent(),
+            2 * context.GetSettings().Diameter(),
+            2 * context.GetSettings().VerticalExtent(),
             (float)(angle * 180 / Math.PI),
             (float)(sweep * 180 / Math.PI));
         path.AddLine(endTop, end);
         path.AddArc(
-            offset.Width - context.uo().Diameter(),
-            offset.Height - context.uo().VerticalExtent(),
-            2 * context.uo().Diameter(),
-            2 * context.uo().VerticalExtent(),
+            offset.Width - context.GetSettings().Diameter(),
+            offset.Height - context.GetSettings().VerticalExtent(),
+            2 * context.GetSettings().Diameter(),
+            2 * context.GetSettings().VerticalExtent(),
             (float)((angle + sweep) * 180 / Math.PI),
             (float)(-sweep * 180 / Math.PI));
         outline.StartFigure();
@@ -515,7 +515,7 @@ sealed class PieSlice : IComparable<PieSlice>
 
     internal void DrawOutline(Graphics graphics)
     {
-        if (context.uo().IsSmooth())
+        if (context.GetSettings().IsSmooth())
         {
             graphics.DrawPath(GetBorderPen(), GetInnerPath());
         }
@@ -524,7 +524,7 @@ sealed class PieSlice : IComparable<PieSlice>
     internal void DrawFill(Graphics graphics)
     {
         graphics.FillPath(GetFillBrush(), GetOuterPath());
-        if (context.uo().IsSmooth())
+        if (context.GetSettings().IsSmooth())
         {
             graphics.DrawPath(GetBorderPen(), GetOuterPath());
         }
@@ -535,7 +535,7 @@ sealed class PieSlice : IComparable<PieSlice>
         if (GetStartEdgePath() != null)
         {
             graphics.FillPath(GetShadowBrush(), GetStartEdgePath());
-            if (context.uo().IsSmooth())
+            if (context.GetSettings().IsSmooth())
             {
                 graphics.DrawPath(GetBorderPen(), GetStartEdgeOutline());
             }
@@ -543,7 +543,7 @@ sealed class PieSlice : IComparable<PieSlice>
         if (GetEndEdgePath() != null)
         {
             graphics.FillPath(GetEndBrush(), GetEndEdgePath());
-            if (context.uo().IsSmooth())
+            if (context.GetSettings().IsSmooth())
             {
                 graphics.DrawPath(GetBorderPen(), GetEndEdgeOutline());
             }
@@ -555,7 +555,7 @@ sealed class PieSlice : IComparable<PieSlice>
         if (GetArcPath() != null)
         {
             graphics.FillPath(GetGradientBrush(), GetArcPath());
-            if (context.uo().IsSmooth())
+            if (context.GetSettings().IsSmooth())
             {
                 graphics.DrawPath(GetBorderPen(), GetArcOutline());
             }
@@ -568,13 +568,13 @@ sealed class PieSlice : IComparable<PieSlice>
 
         // The label sits along the middle angle, at a fraction of the radius given by Auxiliary(),
         // on the raised top face.
-        return new PointF((float)(GetCenterOffset().Width + context.uo().Diameter() * context.uo().Auxiliary() * Math.Cos(middle)),
-            (float)(-context.uo().HorizontalThickness() + GetCenterOffset().Height + context.uo().VerticalExtent() * context.uo().Auxiliary() * Math.Sin(middle)));
+        return new PointF((float)(GetCenterOffset().Width + context.GetSettings().Diameter() * context.GetSettings().Auxiliary() * Math.Cos(middle)),
+            (float)(-context.GetSettings().HorizontalThickness() + GetCenterOffset().Height + context.GetSettings().VerticalExtent() * context.GetSettings().Auxiliary() * Math.Sin(middle)));
     }
 
     internal void DrawLabel(Graphics graphics, Widget widget)
     {
-        if (String.IsNullOrEmpty(GetItem().aqw) || context.uo().Style() == StrokeSettings.StrokeStyle.None)
+        if (String.IsNullOrEmpty(GetItem().Label) || context.GetSettings().Style() == StrokeSettings.StrokeStyle.None)
         {
             return;
         }
@@ -586,13 +586,13 @@ sealed class PieSlice : IComparable<PieSlice>
         format.LineAlignment = StringAlignment.Center;
         PointF position = GetLabelPosition();
 
-        if (context.uo().Style() == StrokeSettings.StrokeStyle.Always)
+        if (context.GetSettings().Style() == StrokeSettings.StrokeStyle.Always)
         {
-            graphics.DrawString(GetItem().aqw, font, SystemBrushes.ControlText, position, format);
+            graphics.DrawString(GetItem().Label, font, SystemBrushes.ControlText, position, format);
             return;
         }
 
-        SizeF size = graphics.MeasureString(GetItem().aqw, font, position, format);
+        SizeF size = graphics.MeasureString(GetItem().Label, font, position, format);
         Rectangle area = new Rectangle(
             (int)Math.Round((position.X - size.Width / 2), MidpointRounding.AwayFromZero),
             (int)Math.Round((position.Y - size.Height / 2), MidpointRounding.AwayFromZero),
@@ -605,16 +605,16 @@ sealed class PieSlice : IComparable<PieSlice>
             GetPieRegion().IsVisible(area.Right, area.Top) &&
             GetPieRegion().IsVisible(area.Right, area.Bottom))
         {
-            graphics.DrawString(GetItem().aqw, font, SystemBrushes.ControlText, position, format);
+            graphics.DrawString(GetItem().Label, font, SystemBrushes.ControlText, position, format);
         }
     }
 
     private float ToEllipseAngle(float angle)
     {
-        double x = context.uo().Diameter() * Math.Cos(angle);
+        double x = context.GetSettings().Diameter() * Math.Cos(angle);
         // Converts a visual angle on the squashed ellipse into the parameter angle that GDI+ arc
         // calls expect, in the range 0 to 2π.
-        double result = Math.Atan2(context.uo().VerticalExtent() * Math.Sin(angle), x);
+        double result = Math.Atan2(context.GetSettings().VerticalExtent() * Math.Sin(angle), x);
         if (result < 0)
         {
             result += Math.PI * 2;
@@ -652,12 +652,12 @@ sealed class PieSlice : IComparable<PieSlice>
 
     public System.Drawing.Color GetColor(System.Drawing.Color color)
     {
-        float alpha = context.up().anp();
-        float shade = context.up().ant();
+        float alpha = context.GetPrimaryLabelStyle().GetRatio();
+        float shade = context.GetPrimaryLabelStyle().GetOffset();
         if (IsSelected())
         {
-            alpha = context.uq().anp();
-            shade = context.uq().ant();
+            alpha = context.GetSecondaryLabelStyle().GetRatio();
+            shade = context.GetSecondaryLabelStyle().GetOffset();
         }
         // Alpha scales the existing alpha, so 0.5 on an alpha of 255 gives 127.
         return System.Drawing.Color.FromArgb((int)(alpha * color.A), ShadeColor(color, shade));

@@ -137,6 +137,29 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void ThePieVisualizerSumsEachGroupIntoASliceAndTheSmallestIntoOther ()
+        {
+            Sell ("Acme", 2, 5);
+            Sell ("Acme", 1, 4);
+            Sell ("Other Ltd", 3, 2);
+            Sell ("Small", 1, 1);
+            var visualizer = new PieVisualizer ();
+            var settings = new VisualizerSettingsCollection {
+                new VisualizerSettingsWraper (new PieVisualizerSettings {
+                    GroupByColumn = DataField.PartnerName, SumColumn = DataField.OperationDetailTotalOut,
+                    Inclination = 1, MaxSlices = 2, LegendPosition = WidgetPosition.Right
+                })
+            };
+
+            Draw (visualizer, SalesByPartner (), settings);
+
+            var slices = Descendants (visualizer).OfType<Warehouse.Widgets.LegendItem> ().Select (item => item.Tag).ToDictionary (
+                slice => (string) slice.GetType ().GetMethod ("GetTag").Invoke (slice, null),
+                slice => (double) slice.GetType ().GetProperty ("Weight").GetValue (slice));
+            Assert.Equal (new Dictionary<string, double> { { "Acme", 14 }, { "Other", 7 } }, slices);
+        }
+
+        [Fact]
         public void TheBarSettingsPageIsFoundAtItsPathAndKeepsTheChosenChart ()
         {
             BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "visual-addins"));

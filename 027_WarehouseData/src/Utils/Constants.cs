@@ -1,6 +1,6 @@
 namespace Warehouse.Data.Utils;
 
-public static class Constants
+public static partial class Constants
 {
     /// <summary>The translation context of the screen saver's strings.</summary>
     public const string ScreenSaver = "ScreenSaver";

@@ -10,7 +10,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Business.Reporting;
 using Warehouse.Component;
-using Warehouse.Dashboard.Properties;
+
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;

@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 using Warehouse.Data;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Extensions;
+using Warehouse.Widgets;
 using Warehouse.Business.Reporting;
 using Warehouse.Presentation.Visualization;
 using Warehouse.Dashboard.Visualization;

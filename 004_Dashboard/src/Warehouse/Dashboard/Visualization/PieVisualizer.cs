@@ -71,31 +71,31 @@ namespace Warehouse.Dashboard.Visualization {
 
                 foreach (ChartSlice slice in this.chart.GetChart().Slices) {
 
-                    String title = (String)slice.GetTitle();
+                    String title = (String)slice.GetTag();
                     String tooltip;
 
                     switch (this.chart.GetValueType()) {
                         case DataType.Quantity:
-                            tooltip = title + "=" + Quantity.ToString(slice.Value);
+                            tooltip = title + "=" + Quantity.ToString(slice.Weight);
                             break;
                         case DataType.BaseCurrency:
-                            tooltip = title + "=" + Currency.ToString(slice.Value, PriceType.Sale);
+                            tooltip = title + "=" + Currency.ToString(slice.Weight, PriceType.Sale);
                             break;
                         case DataType.ForeignCurrency:
-                            tooltip = title + "=" + Currency.ToString(slice.Value, PriceType.Sale);
+                            tooltip = title + "=" + Currency.ToString(slice.Weight, PriceType.Sale);
                             break;
                         case DataType.MixedCurrency:
-                            tooltip = title + "=" + Currency.ToString(slice.Value, PriceType.Sale);
+                            tooltip = title + "=" + Currency.ToString(slice.Weight, PriceType.Sale);
                             break;
                         case DataType.FinanceBaseCurrency:
                             // Finance values are formatted from base currency with the
                             // partners-balance currency, not with the default currency helper.
-                            tooltip = title + "=" + Currency.DefaultForPartnersBalance.ToStringFromBaseCurrency(slice.Value, PriceType.Sale);
+                            tooltip = title + "=" + Currency.DefaultForPartnersBalance.ToStringFromBaseCurrency(slice.Weight, PriceType.Sale);
                             break;
                         default:
                             // Unrecognised value types fall back to the raw number's default
                             // formatting.
-                            tooltip = title + "=" + slice.Value.ToString();
+                            tooltip = title + "=" + slice.Weight.ToString();
                             break;
                     }
 
@@ -118,7 +118,7 @@ namespace Warehouse.Dashboard.Visualization {
         /// </summary>
         private void OnLegendItemToggled(Object sender, EventArgs e) {
             var item = ((LegendItem)sender);
-            ((ChartSlice)item.Tag).Visibility = item.Active ? 10 : 0;
+            ((ChartSlice)item.Tag).ExplodeOffset = item.Active ? 10 : 0;
         }
 
         #endregion
@@ -143,7 +143,7 @@ namespace Warehouse.Dashboard.Visualization {
             this.model = query.Result;
 
             this.chart.SetData(query, this.settings.GroupByColumn, this.settings.SumColumn);
-            this.chart.GetChart().GetStyle().SetInclination(this.settings.Inclination);
+            this.chart.GetChart().GetSettings().SetTiltAngle(this.settings.Inclination);
             this.chart.SetMaxGroups(this.settings.MaxSlices);
             this.legend.Position = this.settings.LegendPosition;
 
