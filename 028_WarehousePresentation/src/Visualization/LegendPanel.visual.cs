@@ -27,6 +27,7 @@ namespace Warehouse.Presentation.Visualization
 		private readonly Alignment alignment = new Alignment (0f, 0f, 1f, 1f);
 		private Box items = new HBox (false, 2);
 		private WidgetPosition position = WidgetPosition.Bottom;
+		private const int ItemWidth = 130;
 
 		public event EventHandler ItemToggled;
 
@@ -52,7 +53,7 @@ namespace Warehouse.Presentation.Visualization
 		public void Add (LegendItem item)
 		{
 			item.Toggled += (sender, args) => ItemToggled?.Invoke (sender, args);
-			item.Active = true;
+			item.WidthRequest = ItemWidth;
 			item.Show ();
 			items.PackStart (item, false, false, 0);
 		}
