@@ -57,9 +57,6 @@ namespace Warehouse.Presentation.Visualization
 	[Mono.Addins.TypeExtensionPoint ("/Warehouse/Presentation/VisualizationSettings")]
 	public abstract class VisualizerSettingsPageBase : EventBox
 	{
-		/// <summary>Raised before the page's settings are kept, so others can add theirs to <see cref="CurrentSettings"/>.</summary>
-		public event EventHandler SavingSettings;
-
 		public abstract Widget PageLabel { get; }
 
 		public abstract Notebook NotebookWidget { get; }
@@ -71,11 +68,6 @@ namespace Warehouse.Presentation.Visualization
 		public abstract bool LoadSettings (DataQueryResult result, VisualizerSettingsCollection settings);
 
 		public abstract bool SaveSettings (VisualizerSettingsCollection settings);
-
-		protected void OnSavingSettings ()
-		{
-			SavingSettings?.Invoke (this, EventArgs.Empty);
-		}
 
 		/// <summary>A toggle button of <paramref name="width"/> pixels with the image over the text.</summary>
 		protected static ToggleButton CreateNewImageButton (string text, Image image, int width)
