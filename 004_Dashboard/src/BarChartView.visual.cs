@@ -60,6 +60,9 @@ sealed partial class BarChartView
 
 	internal BarChartItem GetCurrentItem () => GetSelectedItem ();
 
+	/// <summary>The bars as they were last laid out.</summary>
+	internal System.Collections.Generic.IList<BarGeometry> GetBars () => barRects;
+
 	internal PointD TransformWithDepth (PointD point, double depth) => OffsetPoint (point, depth);
 
 	internal AxisLayout GetXAxis () => xAxisLayout;

@@ -1,3 +1,4 @@
+using System.Linq;
 using Cairo;
 using Warehouse.Business.Geometry;
 using Warehouse.Data;
@@ -51,6 +52,10 @@ sealed class ChartRenderer
 		DrawLine (context, area.X + padding.Width, area.Y + area.Height - padding.Height, area.X + area.Width, area.Y + area.Height - padding.Height);
 	}
 
+	/// <summary>
+	/// The axis labels: the axis maximum at the top, zero at the bottom, and each group's title
+	/// under the middle of its bars.
+	/// </summary>
 	public void DrawFooters (Context context, Pango.Layout layout, BarChartView chart)
 	{
 		context.SetSourceRGB (0.2, 0.2, 0.2);
@@ -60,6 +65,16 @@ sealed class ChartRenderer
 		layout.SetText ("0");
 		context.MoveTo (area.X + 2, area.Y + area.Height - 2 * padding.Height);
 		Pango.CairoHelper.ShowLayout (context, layout);
+
+		foreach (BarChartItemCollection group in chart.GetItemGroups ()) {
+			var anchors = chart.GetBars ().Where (bar => group.Contains (bar.GetItem ())).Select (bar => bar.GetLabelAnchor ().X).ToList ();
+			if (anchors.Count == 0)
+				continue;
+			layout.SetText (group.GetTitle ());
+			layout.GetPixelSize (out int width, out int height);
+			context.MoveTo (anchors.Average () - width / 2.0, area.Y + area.Height - padding.Height + 2);
+			Pango.CairoHelper.ShowLayout (context, layout);
+		}
 	}
 
 	string MaximumText ()
