@@ -151,8 +151,8 @@ internal sealed partial class ReportChart: ChartContainer
 		{
 		// Both units are stored first and reset to None below when the key column turns out not to
 		// be a date, time or date-time.
-		this.keyFieldAggregatesBy=keyFieldAggregatesBy;
-		this.dateFieldAggregatesBy=dateFieldAggregatesBy;
+		this.keyFieldAggregatesBy=ToChartUnit(keyFieldAggregatesBy);
+		this.dateFieldAggregatesBy=ToChartUnit(dateFieldAggregatesBy);
 		// -1 marks "not found"; each value index starts at -1 too, so any column missing from the
 		// visible result is reported by SetError and binding stops before subscribing.
 		this.keyFieldIndex=-1;

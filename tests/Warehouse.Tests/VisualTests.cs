@@ -42,9 +42,9 @@ namespace Warehouse.Tests
             System.IO.File.Delete (database);
         }
 
-        static void Sell (string partner, double quantity, double price)
+        static void Sell (string partner, double quantity, double price, DateTime? date = null)
         {
-            var sale = new Sale { PartnerId = new Partner { Name = partner }.CommitChanges ().Id };
+            var sale = new Sale { PartnerId = new Partner { Name = partner }.CommitChanges ().Id, Date = date ?? DateTime.Today };
             SaleDetail line = sale.AddNewDetail ();
             line.ItemEvaluate (new Item { Name = "Tea " + partner + quantity }.CommitChanges ());
             line.Quantity = quantity;
@@ -62,11 +62,16 @@ namespace Warehouse.Tests
 
         static VisualizerSettingsCollection BarSettings (params DbField [] values)
         {
+            return BarSettings (DataField.PartnerName, DateUnits.None, values);
+        }
+
+        static VisualizerSettingsCollection BarSettings (DbField group, DateUnits unit, params DbField [] values)
+        {
             return new VisualizerSettingsCollection {
                 new VisualizerSettingsWraper (new BarVisualizerSettings {
-                    GroupColumn = DataField.PartnerName,
+                    GroupColumn = group,
                     ValueColumns = values,
-                    GroupByUnit = DateUnits.None,
+                    GroupByUnit = unit,
                     OverlapBy = DateUnits.None,
                     LegendPosition = WidgetPosition.Bottom
                 })
@@ -122,6 +127,19 @@ namespace Warehouse.Tests
             Assert.Equal (new [] { "Acme", "Other" }, bars.Keys.OrderBy (k => k));
             Assert.Equal (new double [] { 14, 3 }, bars ["Acme"]);
             Assert.Equal (new double [] { 6, 3 }, bars ["Other"]);
+        }
+
+        [Fact]
+        public void TheBarVisualizerGroupsDatedRowsByTheMonthTheSettingsName ()
+        {
+            Sell ("Acme", 2, 5, new DateTime (2026, 3, 2));
+            Sell ("Other", 1, 4, new DateTime (2026, 3, 30));
+            Sell ("Acme", 3, 2, new DateTime (2026, 4, 15));
+            var visualizer = new BarVisualizer ();
+
+            Draw (visualizer, SalesByPartner (), BarSettings (DataField.RetailDocumentDate, DateUnits.Month, DataField.OperationDetailTotalOut));
+
+            Assert.Equal (new [] { 14.0, 6.0 }, Bars (visualizer).Values.Select (bar => bar.Single ()).OrderByDescending (sum => sum));
         }
 
         [Fact]
