@@ -143,7 +143,7 @@ namespace Warehouse.Tests
         }
 
         [Fact]
-        public void AQueryWithoutRowsDrawsNoBarsAndSaysSo ()
+        public void AQueryWithoutRowsOrWithoutTheGroupColumnDrawsNoBarsAndSaysSo ()
         {
             Sell ("Acme", 2, 5);
             var visualizer = new BarVisualizer ();
@@ -152,6 +152,11 @@ namespace Warehouse.Tests
 
             Assert.Empty (Bars (visualizer));
             Assert.Contains (Descendants (visualizer).OfType<Label> (), label => label.Visible && label.Text == "NoRowsLabel");
+
+            var lacking = new BarVisualizer ();
+            lacking.Initialize (SalesByPartner (), BarSettings (DataField.DocumentPartnerName, DateUnits.None, DataField.OperationDetailTotalOut));
+            Assert.Empty (Bars (lacking));
+            Assert.Contains (Descendants (lacking).OfType<Label> (), label => label.Text == "ChartGrousByColumn.Mandatory");
         }
 
         [Fact]
