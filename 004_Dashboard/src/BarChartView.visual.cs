@@ -103,15 +103,6 @@ sealed partial class BarChartView
 		Invalidate ();
 		OnDataChanged ();
 	}
-
-	/// <summary>A shading setting changed.</summary>
-	internal void ama (bool relayout)
-	{
-		if (relayout)
-			Invalidate ();
-		else
-			Redraw ();
-	}
 }
 
 /// <summary>Which side of a bar its size runs along.</summary>

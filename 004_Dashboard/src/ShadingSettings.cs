@@ -2,7 +2,7 @@ using System;
 
 /// <summary>
 /// Shading parameters for a bar chart; every accepted change asks the owning chart to redraw
-/// through ama(true).
+/// through Invalidate.
 /// </summary>
 sealed class ShadingSettings
 {
@@ -33,7 +33,7 @@ sealed class ShadingSettings
                 throw new ArgumentOutOfRangeException(ResourceStrings.afs(-1829558384), value, ResourceStrings.afs(-1829558287));
             }
             intensity = value;
-            chart.ama(true);
+            chart.Invalidate();
         }
     }
 
@@ -52,7 +52,7 @@ sealed class ShadingSettings
                 throw new ArgumentOutOfRangeException(ResourceStrings.afs(-1829558469), value, ResourceStrings.afs(-1829558512));
             }
             angle = value;
-            chart.ama(true);
+            chart.Invalidate();
         }
     }
 
@@ -70,7 +70,7 @@ sealed class ShadingSettings
                 throw new ArgumentOutOfRangeException(ResourceStrings.afs(-1829558443), value, ResourceStrings.afs(-1829559113));
             }
             tilt = value;
-            chart.ama(true);
+            chart.Invalidate();
         }
     }
 }
