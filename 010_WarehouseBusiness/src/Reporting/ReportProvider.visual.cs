@@ -58,16 +58,16 @@ namespace Warehouse.Business
 		public static bool IsNumericType (this DataType type)
 		{
 			switch (type) {
-			case DataType.String:
-			case DataType.Enumeration:
-			case DataType.Date:
-			case DataType.DateTime:
-			case DataType.Boolean:
-			case DataType.Guid:
-			case DataType.Char:
-				return false;
-			default:
+			case DataType.Int8: case DataType.Int16: case DataType.Int32: case DataType.Int64: case DataType.Int:
+			case DataType.UInt8: case DataType.UInt64: case DataType.Integer: case DataType.IntegerNumber: case DataType.Byte:
+			case DataType.Float: case DataType.Double: case DataType.Decimal: case DataType.DecimalNumber: case DataType.Numeric:
+			case DataType.Quantity: case DataType.Count: case DataType.Amount: case DataType.Weight: case DataType.Volume: case DataType.Points:
+			case DataType.Money: case DataType.Price: case DataType.Cost: case DataType.Currency: case DataType.Total: case DataType.PriceTotal:
+			case DataType.BaseCurrency: case DataType.ForeignCurrency: case DataType.MixedCurrency: case DataType.FinanceBaseCurrency:
+			case DataType.Percent: case DataType.FloatPercent: case DataType.PercentageTotal: case DataType.DiscountRate:
 				return true;
+			default:
+				return false;
 			}
 		}
 	}
