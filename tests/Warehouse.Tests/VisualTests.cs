@@ -42,9 +42,9 @@ namespace Warehouse.Tests
             System.IO.File.Delete (database);
         }
 
-        static void Sell (string partner, double quantity, double price)
+        static void Sell (string partner, double quantity, double price, DateTime? date = null)
         {
-            var sale = new Sale { PartnerId = new Partner { Name = partner }.CommitChanges ().Id };
+            var sale = new Sale { PartnerId = new Partner { Name = partner }.CommitChanges ().Id, Date = date ?? DateTime.Today };
             SaleDetail line = sale.AddNewDetail ();
             line.ItemEvaluate (new Item { Name = "Tea " + partner + quantity }.CommitChanges ());
             line.Quantity = quantity;
@@ -62,11 +62,16 @@ namespace Warehouse.Tests
 
         static VisualizerSettingsCollection BarSettings (params DbField [] values)
         {
+            return BarSettings (DataField.PartnerName, DateUnits.None, values);
+        }
+
+        static VisualizerSettingsCollection BarSettings (DbField group, DateUnits unit, params DbField [] values)
+        {
             return new VisualizerSettingsCollection {
                 new VisualizerSettingsWraper (new BarVisualizerSettings {
-                    GroupColumn = DataField.PartnerName,
+                    GroupColumn = group,
                     ValueColumns = values,
-                    GroupByUnit = DateUnits.None,
+                    GroupByUnit = unit,
                     OverlapBy = DateUnits.None,
                     LegendPosition = WidgetPosition.Bottom
                 })
@@ -125,7 +130,20 @@ namespace Warehouse.Tests
         }
 
         [Fact]
-        public void AQueryWithoutRowsDrawsNoBarsAndSaysSo ()
+        public void TheBarVisualizerGroupsDatedRowsByTheMonthTheSettingsName ()
+        {
+            Sell ("Acme", 2, 5, new DateTime (2026, 3, 2));
+            Sell ("Other", 1, 4, new DateTime (2026, 3, 30));
+            Sell ("Acme", 3, 2, new DateTime (2026, 4, 15));
+            var visualizer = new BarVisualizer ();
+
+            Draw (visualizer, SalesByPartner (), BarSettings (DataField.RetailDocumentDate, DateUnits.Month, DataField.OperationDetailTotalOut));
+
+            Assert.Equal (new [] { 14.0, 6.0 }, Bars (visualizer).Values.Select (bar => bar.Single ()).OrderByDescending (sum => sum));
+        }
+
+        [Fact]
+        public void AQueryWithoutRowsOrWithoutTheGroupColumnDrawsNoBarsAndSaysSo ()
         {
             Sell ("Acme", 2, 5);
             var visualizer = new BarVisualizer ();
@@ -134,6 +152,34 @@ namespace Warehouse.Tests
 
             Assert.Empty (Bars (visualizer));
             Assert.Contains (Descendants (visualizer).OfType<Label> (), label => label.Visible && label.Text == "NoRowsLabel");
+
+            var lacking = new BarVisualizer ();
+            lacking.Initialize (SalesByPartner (), BarSettings (DataField.DocumentPartnerName, DateUnits.None, DataField.OperationDetailTotalOut));
+            Assert.Empty (Bars (lacking));
+            Assert.Contains (Descendants (lacking).OfType<Label> (), label => label.Text == "ChartGrousByColumn.Mandatory");
+        }
+
+        [Fact]
+        public void ThePieVisualizerSumsEachGroupIntoASliceAndTheSmallestIntoOther ()
+        {
+            Sell ("Acme", 2, 5);
+            Sell ("Acme", 1, 4);
+            Sell ("Other Ltd", 3, 2);
+            Sell ("Small", 1, 1);
+            var visualizer = new PieVisualizer ();
+            var settings = new VisualizerSettingsCollection {
+                new VisualizerSettingsWraper (new PieVisualizerSettings {
+                    GroupByColumn = DataField.PartnerName, SumColumn = DataField.OperationDetailTotalOut,
+                    Inclination = 1, MaxSlices = 2, LegendPosition = WidgetPosition.Right
+                })
+            };
+
+            Draw (visualizer, SalesByPartner (), settings);
+
+            var slices = Descendants (visualizer).OfType<Warehouse.Widgets.LegendItem> ().Select (item => item.Tag).ToDictionary (
+                slice => (string) slice.GetType ().GetMethod ("GetTag").Invoke (slice, null),
+                slice => (double) slice.GetType ().GetProperty ("Weight").GetValue (slice));
+            Assert.Equal (new Dictionary<string, double> { { "Acme", 14 }, { "Other", 7 } }, slices);
         }
 
         [Fact]
