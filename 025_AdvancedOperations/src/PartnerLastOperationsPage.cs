@@ -5,7 +5,6 @@ using Glade;
 using Gtk;
 using Mono.Addins;
 using Warehouse.Business;
-using Warehouse.Business.Resources;
 using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation;
@@ -156,7 +155,7 @@ sealed class PartnerLastOperationsPage : EventBox, Warehouse.Presentation.Widget
 		}
 
 		if (_forceReload == null || force)
-			_forceReload = Warehouse.AdvancedOperations.Business.Configuration.DataProviderExtender.ReportOperationsSummary (query,
+			_forceReload = BusinessDomain.DataAccessProvider.ReportOperationsSummary (query,
 				BusinessDomain.AppConfiguration.LastOperationsMaxCount, selectedOperations);
 		_opsSummary.Initialize (_forceReload, new VisualizerSettingsCollection (), true);
 		_isModelLoaded = true;

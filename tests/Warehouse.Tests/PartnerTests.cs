@@ -64,6 +64,54 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void ThePagesAtThePathAreTriedAndTheLastOperationsPageStopsAtItsHiddenLayoutRoot ()
+        {
+            Partner partner = new Partner { Name = "Acme Ltd" }.CommitChanges ();
+            long logged = File.Exists (ErrorHandling.ErrLogFileName) ? new FileInfo (ErrorHandling.ErrLogFileName).Length : 0;
+            using (var editor = new EditNewPartner (partner, null, Data.GroupType.All, true)) {
+                // The page's layout root is a hidden string, read before its layout: the editor logs
+                // the failure and shows its own tab only.
+                Assert.Equal (1, Find<Notebook> (editor.DialogControl, "nbkMain").NPages);
+                Assert.Equal ("Acme Ltd", Find<Entry> (editor.DialogControl, "txtName").Text);
+            }
+            string log = File.ReadAllText (ErrorHandling.ErrLogFileName).Substring ((int) logged);
+            Assert.Contains ("at StringResolver.ResolveString", log);
+            Assert.Contains ("PartnerLastOperationsPage..ctor", log);
+        }
+
+        [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+        public void TheLastOperationsOfAPartnerAreItsNewestOfTheAskedKinds (string kind)
+        {
+            Data.DataProvider provider = ModulesDatabaseCollection.Connect (kind);
+            if (provider == null)
+                return;
+            try {
+                void Add (Data.OperationType type, long number, long partner, int day, double price) =>
+                    provider.ExecuteNonQuery ("INSERT INTO operations (OperType, Acct, GoodID, PartnerID, Qtty, PriceOut, Date) VALUES (@type, @acct, 1, @partner, 2, @price, @day)",
+                        new Data.DbParam ("type", (int) type), new Data.DbParam ("acct", number), new Data.DbParam ("partner", partner),
+                        new Data.DbParam ("price", price), new Data.DbParam ("day", new System.DateTime (2026, 12, day)));
+                Add (Data.OperationType.Sale, 1, 5, 1, 10);
+                Add (Data.OperationType.Sale, 1, 5, 1, 5);
+                Add (Data.OperationType.Sale, 2, 6, 2, 10);
+                Add (Data.OperationType.Purchase, 3, 5, 3, 10);
+                Add (Data.OperationType.Invoice, 4, 5, 4, 7);
+                Add (Data.OperationType.Sale, 5, 5, 5, 1);
+                var query = Business.ReportProvider.CreateDataQuery (new Data.DataFilter (Document.Fields.PartnerId) {
+                    Logic = Data.DataFilterLogic.Equals, Values = new object [] { 5L }, IsValid = true });
+
+                Data.DataQueryResult result = provider.ReportOperationsSummary (query, 2, new [] { Data.OperationType.Sale, Data.OperationType.Invoice });
+
+                int number = System.Array.FindIndex (result.Columns, c => c.Name == "OperationNumber");
+                int total = System.Array.FindIndex (result.Columns, c => c.Name == "OperationDetailTotalOut");
+                Assert.Equal (new [] { 5L, 4L }, result.Result.Select (row => System.Convert.ToInt64 (row [number])).ToArray ());
+                Assert.Equal (14, System.Convert.ToDouble (result.Result [1] [total]));
+                Assert.Equal (30, System.Convert.ToDouble (provider.ReportOperationsSummary (query, 10, new [] { Data.OperationType.Sale }).Result.Last () [total]));
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
+        [Fact]
         public void AnEmptyNameIsRefusedAndNothingIsStored ()
         {
             int before = Partner.GetAll ().Count;

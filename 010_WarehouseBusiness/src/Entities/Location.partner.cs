@@ -1,0 +1,22 @@
+using Warehouse.Data;
+using Warehouse.Data.Model;
+
+namespace Warehouse.Business.Entities
+{
+	public partial class Location
+	{
+		/// <summary>
+		/// The locations of the group <paramref name="id"/> (all groups with null), only those of
+		/// <paramref name="ids"/> when given, the deleted ones too with <paramref name="loadDisposed"/>.
+		/// </summary>
+		public static IManageableListModel<Location> GetAll (long? id, long [] ids, bool loadDisposed = false)
+		{
+			IEnumerable<Location> all = loadDisposed ? table.GetAll () : table.GetAll ("Deleted = 0");
+			if (id.HasValue)
+				all = all.Where (location => location.GroupId == id.Value);
+			if (ids != null)
+				all = all.Where (location => ids.Contains (location.Id));
+			return new BindingListModel<Location> (all);
+		}
+	}
+}

@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using System.Linq;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Component.ListView;
+using Warehouse.Data;
+using Warehouse.Data.Model;
+
+namespace Warehouse.Presentation.Visualization
+{
+	/// <summary>
+	/// Shows a query's result as a table: one column a result column, but those the query hides
+	/// and those of the filters that show no columns.
+	/// </summary>
+	public class TableVisualizer : EventBox
+	{
+		readonly ListView grid = new ListView { Name = "grid" };
+
+		public ListView Grid
+		{
+			get { return grid; }
+		}
+
+		public TableVisualizer ()
+		{
+			Add (grid);
+			grid.Show ();
+		}
+
+		/// <param name="settings">The visualizers' settings; a table has none.</param>
+		/// <param name="reload">Whether the rows are read again.</param>
+		public void Initialize (DataQueryResult result, VisualizerSettingsCollection settings, bool reload)
+		{
+			var hidden = new HashSet<DbField> (result.Query == null ? Enumerable.Empty<DbField> () :
+				result.Query.Filters.Where (filter => !filter.ShowColumns).SelectMany (filter => filter.FilteredFields));
+			var columns = new ColumnController ();
+			for (int i = 0; i < result.Columns.Length; i++) {
+				ColumnInfo column = result.Columns [i];
+				if ((result.Query != null && result.Query.HiddenColumns.Contains (i)) || (column.Field != null && hidden.Contains (column.Field)))
+					continue;
+				columns.Add (new Column (Translator.GetString (column.Name), new RowValueCell (i), 1, column.Name));
+			}
+			grid.ColumnController = columns;
+			if (reload)
+				result.Result?.Restart ();
+			grid.Model = (System.Collections.IList) result.Result ?? new List<LazyTableDataRow> ();
+		}
+
+		/// <summary>Shows the value at its index in the row.</summary>
+		sealed class RowValueCell : CellText
+		{
+			readonly int index;
+
+			public RowValueCell (int index) : base (string.Empty)
+			{
+				this.index = index;
+			}
+
+			public override object GetValue (int row)
+			{
+				var values = ParentColumn?.ParentListView?.GetRowObject (row) as LazyTableDataRow;
+				return values != null && index < values.Length ? values [index] : null;
+			}
+		}
+	}
+}
