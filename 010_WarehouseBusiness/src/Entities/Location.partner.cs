@@ -1,4 +1,3 @@
-using Warehouse.Data;
 using Warehouse.Data.Model;
 
 namespace Warehouse.Business.Entities
@@ -7,11 +6,11 @@ namespace Warehouse.Business.Entities
 	{
 		/// <summary>
 		/// The locations of the group <paramref name="id"/> (all groups with null), only those of
-		/// <paramref name="ids"/> when given, the deleted ones too with <paramref name="loadDisposed"/>.
+		/// <paramref name="ids"/> when given.
 		/// </summary>
-		public static IManageableListModel<Location> GetAll (long? id, long [] ids, bool loadDisposed = false)
+		public static IManageableListModel<Location> GetAll (long? id, long [] ids)
 		{
-			IEnumerable<Location> all = loadDisposed ? table.GetAll () : table.GetAll ("Deleted = 0");
+			IEnumerable<Location> all = GetAll ();
 			if (id.HasValue)
 				all = all.Where (location => location.GroupId == id.Value);
 			if (ids != null)

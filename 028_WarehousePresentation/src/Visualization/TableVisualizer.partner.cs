@@ -16,11 +16,6 @@ namespace Warehouse.Presentation.Visualization
 	{
 		readonly ListView grid = new ListView { Name = "grid" };
 
-		public ListView Grid
-		{
-			get { return grid; }
-		}
-
 		public TableVisualizer ()
 		{
 			Add (grid);
