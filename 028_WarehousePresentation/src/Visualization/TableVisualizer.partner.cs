@@ -23,21 +23,19 @@ namespace Warehouse.Presentation.Visualization
 		}
 
 		/// <param name="settings">The visualizers' settings; a table has none.</param>
-		/// <param name="reload">Whether the rows are read again.</param>
-		public void Initialize (DataQueryResult result, VisualizerSettingsCollection settings, bool reload)
+		/// <param name="preserveSort">Whether the order the table was sorted in stays; a table here is not sorted.</param>
+		public void Initialize (DataQueryResult result, VisualizerSettingsCollection settings, bool preserveSort = true)
 		{
 			var hidden = new HashSet<DbField> (result.Query == null ? Enumerable.Empty<DbField> () :
 				result.Query.Filters.Where (filter => !filter.ShowColumns).SelectMany (filter => filter.FilteredFields));
 			var columns = new ColumnController ();
 			for (int i = 0; i < result.Columns.Length; i++) {
 				ColumnInfo column = result.Columns [i];
-				if ((result.Query != null && result.Query.HiddenColumns.Contains (i)) || (column.Field != null && hidden.Contains (column.Field)))
+				if ((result.Query != null && !DataQueryVisualizer.CheckColumnVisible (result, i)) || (column.Field != null && hidden.Contains (column.Field)))
 					continue;
-				columns.Add (new Column (Translator.GetString (column.Name), new RowValueCell (i), 1, column.Name));
+				columns.Add (new Column (ReportProvider.GetReportFieldColumnName (result, i), new RowValueCell (i), 1, column.Name));
 			}
 			grid.ColumnController = columns;
-			if (reload)
-				result.Result?.Restart ();
 			grid.Model = (System.Collections.IList) result.Result ?? new List<LazyTableDataRow> ();
 		}
 
