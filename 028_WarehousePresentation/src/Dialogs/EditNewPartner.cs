@@ -121,9 +121,10 @@ namespace Warehouse.Presentation.Dialogs
 		{
 			pages = PresentationDomain.GetAddins<IEditNewPartnerPage> ("/Warehouse/Presentation/EditNewPartnerPage").OrderBy (page => page.Priority).ToList ();
 			foreach (IEditNewPartnerPage page in pages) {
-				var widget = (Widget) page;
-				page.Index = nbkMain.AppendPage (widget, page.PageLabel);
-				page.PageLabel.Show ();
+				// A page makes a new label each time it is asked.
+				Widget label = page.PageLabel;
+				label.Show ();
+				page.Index = nbkMain.AppendPage ((Widget) page, label);
 				page.Load (partner);
 				if (page.VisibilityWidget != null)
 					vbxPagesVisibility.PackStart (page.VisibilityWidget, false, false, 0);
