@@ -9,7 +9,7 @@ namespace Warehouse.Business
 	/// What the views of a report need to know of its columns: the kind of values a field holds,
 	/// a column's caption and how a value of a kind is written.
 	/// </summary>
-	public static class ReportProvider
+	public static partial class ReportProvider
 	{
 		/// <summary>
 		/// The kind of a field's values, read from its name: money (prices, sums, totals,
