@@ -1,4 +1,5 @@
 using Warehouse.Component.Documenting;
+using Warehouse.DocumentDesigner;
 
 /// <summary>
 /// Editor for objects with no editable properties; a null widget makes the page hide its first tab.
@@ -10,7 +11,7 @@ sealed class NullEditor:ComponentBinding<FormDrawableObject>
 		
 	}
 	
-	public override Gtk.Widget GetHandlerWidget()
+	public override Gtk.Widget GetWidget()
 	{
 		return null;
 	}

@@ -3,6 +3,7 @@ using Glade;
 using Warehouse.Business;
 using Warehouse.Component;
 using Warehouse.Component.Documenting;
+using Warehouse.DocumentDesigner;
 using Gtk;
 
 /// <summary>
@@ -11,7 +12,7 @@ using Gtk;
 sealed class SectionTypeEditor : ComponentBinding <Section>
 {
 	[Widget]
-	private Table tableSection;
+	private Gtk.Table tableSection;
 	[Widget]
 	private ComboBox cboSectionType;
 	[Widget]
@@ -28,7 +29,7 @@ sealed class SectionTypeEditor : ComponentBinding <Section>
 		cboSectionType.Changed += this.cboType_Changed;
 	}
 
-	public override Widget GetControl()
+	public override Widget GetWidget()
 	{
 		return this.tableSection;
 	}
@@ -64,7 +65,7 @@ sealed class SectionTypeEditor : ComponentBinding <Section>
 			new KeyValuePair <string, Section.Appearance> (Translator.GetString("SectionProperties.AsPageOverlay"), Section.Appearance.AsPageOverlay)
 		};
 
-		cboSectionType.Load(secAppStore, "Key", "Value", true);
+		cboSectionType.Load(secAppStore, "Value", "Key");
 	}
 
 	#endregion

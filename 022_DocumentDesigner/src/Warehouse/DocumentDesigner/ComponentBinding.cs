@@ -122,7 +122,7 @@ namespace Warehouse.DocumentDesigner
         /// Removes from the end until at most count pages remain; a count at or above NPages does
         /// nothing.
         /// </summary>
-        public virtual void TrimPages(Notebook notebook, int count)
+        public virtual void AttachToNotebook(Notebook notebook, int count)
         {
             while (notebook.NPages > count)
             {

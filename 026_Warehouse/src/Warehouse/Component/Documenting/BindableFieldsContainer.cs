@@ -6,7 +6,7 @@ namespace Warehouse.Component.Documenting
 	/// The values a form's objects show, by the field names the template binds them to
 	/// (sourceField, sourceFormat). A field that isn't there reads as null.
 	/// </summary>
-	public class BindableFieldsContainer : Dictionary<string, object>
+	public partial class BindableFieldsContainer : Dictionary<string, object>
 	{
 		public BindableFieldsContainer ()
 		{

@@ -9,7 +9,7 @@ namespace Warehouse.Component.Documenting
 		void DrawString (RectangleD rect, string text, ColorD color, ObjectFont font, TextTrimming trimming, HorizontalAlignment alignment, bool wrap, bool clip);
 	}
 
-	public static class DocumentHelper
+	public static partial class DocumentHelper
 	{
 		/// <summary>The surface form objects draw on now; a DrawingProviderCairo sets it while it lives.</summary>
 		public static IDrawingProvider DrawingProvider { get; set; }

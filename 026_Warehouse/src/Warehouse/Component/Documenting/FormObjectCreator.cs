@@ -17,7 +17,7 @@ namespace Warehouse.Component.Documenting
 		/// <summary>The form of a template, its objects showing the document's mapped members.</summary>
 		public Form CreateForm (XElement root, object document)
 		{
-			return CreateForm (root, new BindableFieldsContainer (CustomFormProvider.GetFormFields (document)));
+			return CreateForm (root, new BindableFieldsContainer (document));
 		}
 
 		/// <summary>The object for a template element; null for kinds this creator doesn't make.</summary>

@@ -13,7 +13,6 @@ namespace Warehouse.Component.Documenting
 		public string Text { get; set; } = string.Empty;
 		public string SourceField { get; set; }
 		public string SourceFormat { get; set; }
-		public BindableFieldsContainer BindableFields { get; set; }
 		public ObjectFont Font { get; set; } = new ObjectFont ();
 		public TextTrimming Trimming { get; set; } = TextTrimming.Character;
 
