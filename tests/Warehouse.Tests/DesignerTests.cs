@@ -33,6 +33,8 @@ namespace Warehouse.Tests
             return (WbpDocumentDesigner) designer.GetPage (invoice);
         }
 
+        static object Call (object target, string method, params object [] args) => target.GetType ().GetMethod (method).Invoke (target, args);
+
         static string TempFile (string extension) => Path.Combine (Path.GetTempPath (), "designer-" + System.Guid.NewGuid ().ToString ("N") + extension);
 
         [Fact]
@@ -65,6 +67,27 @@ namespace Warehouse.Tests
             Assert.NotNull (FindText (reopened.DocumentForm, "Number"));
             Assert.Null (FindText (reopened.DocumentForm, "Invoice No."));
             Assert.Equal (page.DocumentForm.GetXmlElement ().ToString (), reopened.DocumentForm.GetXmlElement ().ToString ());
+        }
+
+        [Fact]
+        public void ALineEditedThroughItsEditorChangesTheSavedTemplate ()
+        {
+            var invoice = new Invoice { TemplateFile = TempFile (".xml") };
+            new XElement ("Form", new XAttribute ("formName", "Invoice"), new XElement ("Section", new XElement ("HLine", new XAttribute ("thickness", "1")))).Save (invoice.TemplateFile);
+            WbpDocumentDesigner page = Open (invoice);
+            // the designer's line item (internal to the designer, as its editor is) opens its editor
+            FormObject line = ((Section) page.DocumentForm.Children [0]).Children [0];
+            object editor = Call (line, "View");
+            Call (editor, "SubscribePropertyChanged", line, null);
+            var widget = (Widget) Call (editor, "GetWidget");
+            ChooseEditTests.Find<SpinButton> (widget, "spbThickness").Value = 2.5;
+            ChooseEditTests.Find<CheckButton> (widget, "chkLength").Active = true;
+            ChooseEditTests.Find<SpinButton> (widget, "spbLength").Value = 120;
+            page.SaveTemplate ();
+
+            XElement saved = XDocument.Load (invoice.TemplateFile).Root.Element ("Section").Element ("HLine");
+            Assert.Equal ("2.5", (string) saved.Attribute ("thickness"));
+            Assert.Equal ("120", (string) saved.Attribute ("length"));
         }
 
         static TextBox FindText (FormDrawableContainer container, string text) =>

@@ -1,13 +1,25 @@
+using System.Xml.Linq;
 using Warehouse.Component.Documenting;
 
 namespace Warehouse.DocumentDesigner
 {
 	/// <summary>
-	/// The form object creator a DesignScope puts in place while a form is designed. It makes the
-	/// objects of the form creator; the designer's own items (PlaceholderTextBox, DesignTable,
-	/// PictureElement, BarCodeElement ...) join it when their editors compile.
+	/// The form object creator a DesignScope puts in place while a form is designed: it makes the
+	/// designer's own items, each with its editor (IDocumentPage.View), for the kinds that have one,
+	/// and the form creator's objects for the others.
 	/// </summary>
 	public class FormObjectFactory : FormObjectCreator
 	{
+		public override FormObject CreateObject (XElement element, BindableFieldsContainer fields)
+		{
+			switch (element.Name.LocalName) {
+			case "HLine":
+				return new HorizontalLineItem (element);
+			case "VLine":
+				return new LineItem (element);
+			default:
+				return base.CreateObject (element, fields);
+			}
+		}
 	}
 }

@@ -15,7 +15,7 @@ namespace Warehouse.DocumentDesigner
     {
 
         [Glade.Widget]
-        Table tableLine;
+        Gtk.Table tableLine;
 
         [Glade.Widget]
         Label lblThickness;
@@ -41,7 +41,7 @@ namespace Warehouse.DocumentDesigner
             spbLength.ValueChanged += OnSpbLengthValueChanged;
         }
 
-        public override Widget GetMainWidget()
+        public override Widget GetWidget()
         {
             return tableLine;
         }

@@ -34,6 +34,10 @@ namespace Warehouse.Component.Documenting
 				return new TextBox (element, fields);
 			case "Table":
 				return new Table (element, fields);
+			case "HLine":
+				return new HLine (element);
+			case "VLine":
+				return new VLine (element);
 			default:
 				return null;
 			}

@@ -9,7 +9,7 @@ namespace Warehouse.Component.Printing
 	/// Measures and draws form text with Pango on a Cairo context. While it lives it is
 	/// DocumentHelper.DrawingProvider; disposing it puts back the one before.
 	/// </summary>
-	public class DrawingProviderCairo : IDrawingProvider, IDisposable
+	public partial class DrawingProviderCairo : IDrawingProvider, IDisposable
 	{
 		private readonly Context context;
 		private readonly Pango.Layout layout;
