@@ -9,6 +9,7 @@ using Warehouse.Business.Documents;
 using Warehouse.Business.Licensing;
 using Warehouse.Component;
 using Warehouse.Component.Documenting;
+using Warehouse.DocumentDesigner;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.OS;
@@ -20,7 +21,7 @@ using Warehouse.Presentation.OS;
 sealed class PictureEditor : ComponentBinding<Warehouse.Component.Documenting.Picture>
 {
     [Glade.Widget]
-    Table tablePicture;
+    Gtk.Table tablePicture;
     [Glade.Widget]
     RadioButton rbnFile;
     [Glade.Widget]
@@ -46,7 +47,7 @@ sealed class PictureEditor : ComponentBinding<Warehouse.Component.Documenting.Pi
         SetEditorTexts();
     }
 
-    public override Widget GetEditor()
+    public override Widget GetWidget()
     {
         return tablePicture;
     }
@@ -121,7 +122,7 @@ sealed class PictureEditor : ComponentBinding<Warehouse.Component.Documenting.Pi
 
         // if file already exists, ask the user whether to overwrite it
         if (form.Attachments.Any(e => e.Key == fileName)
-            && Message.ShowDialog(Translator.GetString("File already exists"), string.Empty, string.Format(Translator.GetString("File '{0}' already exists.\n'Yes' to overwrite\n'No' to save as a new file(suffixed with timestamp)"), fileName), MessageIcon.Question, MessageButtons.YesNo, false) != MessageResponse.Yes)
+            && Message.ShowDialog(Translator.GetString("File already exists"), string.Empty, string.Format(Translator.GetString("File '{0}' already exists.\n'Yes' to overwrite\n'No' to save as a new file(suffixed with timestamp)"), fileName), "Icons.Question32.png", MessageButtons.YesNo) != ResponseType.Yes)
             return;
 
         FormAttachment attachment;

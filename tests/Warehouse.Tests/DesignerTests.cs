@@ -73,8 +73,15 @@ namespace Warehouse.Tests
         public void ALineEditedThroughItsEditorChangesTheSavedTemplate ()
         {
             var invoice = new Invoice { TemplateFile = TempFile (".xml") };
-            new XElement ("Form", new XAttribute ("formName", "Invoice"), new XElement ("Section", new XElement ("HLine", new XAttribute ("thickness", "1")))).Save (invoice.TemplateFile);
+            new XElement ("Form", new XAttribute ("formName", "Invoice"), new XElement ("Section", new XElement ("HLine", new XAttribute ("thickness", "1")),
+                new XElement ("Image", new XAttribute ("KeyAttachment", "logo.png"), new XAttribute ("sizeMode", "Stretch")))).Save (invoice.TemplateFile);
             WbpDocumentDesigner page = Open (invoice);
+            page.DocumentForm.Attachments.Add (new FormAttachment { Key = "logo.png", Data = new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 4, 2).SaveToBuffer ("png") });
+            var window = new Window ("designer") { page };
+            window.ShowAll ();
+            while (Application.EventsPending ())
+                Application.RunIteration ();
+            window.Destroy ();
             // the designer's line item (internal to the designer, as its editor is) opens its editor
             FormObject line = ((Section) page.DocumentForm.Children [0]).Children [0];
             object editor = Call (line, "View");
@@ -88,6 +95,9 @@ namespace Warehouse.Tests
             XElement saved = XDocument.Load (invoice.TemplateFile).Root.Element ("Section").Element ("HLine");
             Assert.Equal ("2.5", (string) saved.Attribute ("thickness"));
             Assert.Equal ("120", (string) saved.Attribute ("length"));
+            // the picture is the designer's too, and goes back as it came
+            XElement picture = saved.ElementsAfterSelf ().Single ();
+            Assert.Equal ("<Image KeyAttachment=\"logo.png\" sizeMode=\"Stretch\" />", picture.ToString ());
         }
 
         static TextBox FindText (FormDrawableContainer container, string text) =>

@@ -17,6 +17,8 @@ namespace Warehouse.DocumentDesigner
 				return new HorizontalLineItem (element);
 			case "VLine":
 				return new LineItem (element);
+			case "Image":
+				return new PictureElement (element, fields);
 			default:
 				return base.CreateObject (element, fields);
 			}

@@ -38,6 +38,8 @@ namespace Warehouse.Component.Documenting
 				return new HLine (element);
 			case "VLine":
 				return new VLine (element);
+			case "Image":
+				return new Picture (element, fields);
 			default:
 				return null;
 			}

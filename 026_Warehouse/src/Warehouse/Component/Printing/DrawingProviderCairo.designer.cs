@@ -13,5 +13,18 @@ namespace Warehouse.Component.Printing
 			context.Fill ();
 			context.Restore ();
 		}
+
+		/// <summary>Draws the picture at the rectangle's corner, scaled, cut at the rectangle's edges: a form's pictures.</summary>
+		public void DrawImage (RectangleD rect, Gdk.Pixbuf pixbuf, double scaleX, double scaleY)
+		{
+			context.Save ();
+			context.Rectangle (rect.X, rect.Y, rect.Width, rect.Height);
+			context.Clip ();
+			context.Translate (rect.X, rect.Y);
+			context.Scale (scaleX, scaleY);
+			Gdk.CairoHelper.SetSourcePixbuf (context, pixbuf, 0, 0);
+			context.Paint ();
+			context.Restore ();
+		}
 	}
 }
