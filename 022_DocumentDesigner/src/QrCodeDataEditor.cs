@@ -5,6 +5,7 @@ using QRCoder;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Component;
+using Warehouse.DocumentDesigner;
 using Gtk;
 
 /// <summary>
@@ -33,7 +34,7 @@ sealed class QrCodeDataEditor : ComponentBinding <QRCodeItem>
 		this.InitializeStrings ();
 	}
 
-	public override Gtk.Widget GetControl()
+	public override Gtk.Widget GetWidget()
 	{
 		return this.scwRoot;
 	}

@@ -100,6 +100,22 @@ namespace Warehouse.Tests
             Assert.Equal ("<Image KeyAttachment=\"logo.png\" sizeMode=\"Stretch\" />", picture.ToString ());
         }
 
+        [Fact]
+        public void AQRCodesEditorStopsAtTheHiddenFieldNamesAndLeavesItsTemplateAsItWas ()
+        {
+            var invoice = new Invoice { TemplateFile = TempFile (".xml") };
+            new XElement ("Form", new XAttribute ("formName", "Invoice"), new XElement ("Section", new XElement ("QRCode", new XAttribute ("data", "7"), new XAttribute ("eccLevel", "H")))).Save (invoice.TemplateFile);
+            WbpDocumentDesigner page = Open (invoice);
+            FormObject code = ((Section) page.DocumentForm.Children [0]).Children [0];
+            object editor = Call (code, "View");
+            Assert.NotNull (ChooseEditTests.Find<ComboBox> ((Widget) Call (editor, "GetWidget"), "cboEccLevel"));
+            // the field list starts with a hidden string, which is not shipped
+            var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => Call (editor, "SubscribePropertyChanged", code, null));
+            Assert.IsType<System.NullReferenceException> (error.InnerException);
+            page.SaveTemplate ();
+            Assert.Equal ("<QRCode data=\"7\" eccLevel=\"H\" />", XDocument.Load (invoice.TemplateFile).Root.Element ("Section").Element ("QRCode").ToString ());
+        }
+
         static TextBox FindText (FormDrawableContainer container, string text) =>
             container.Children.OfType<TextBox> ().FirstOrDefault (t => t.Text == text)
             ?? container.Children.OfType<FormDrawableContainer> ().Select (c => FindText (c, text)).FirstOrDefault (t => t != null);

@@ -19,6 +19,8 @@ namespace Warehouse.DocumentDesigner
 				return new LineItem (element);
 			case "Image":
 				return new PictureElement (element, fields);
+			case "QRCode":
+				return new QRCodeItem (element, fields);
 			default:
 				return base.CreateObject (element, fields);
 			}

@@ -40,6 +40,8 @@ namespace Warehouse.Component.Documenting
 				return new VLine (element);
 			case "Image":
 				return new Picture (element, fields);
+			case "QRCode":
+				return new QRCode (element, fields);
 			default:
 				return null;
 			}
