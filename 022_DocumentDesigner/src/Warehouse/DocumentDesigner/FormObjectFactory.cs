@@ -21,6 +21,8 @@ namespace Warehouse.DocumentDesigner
 				return new PictureElement (element, fields);
 			case "QRCode":
 				return new QRCodeItem (element, fields);
+			case "BoxItem":
+				return new BoxDesignItem (element, fields);
 			default:
 				return base.CreateObject (element, fields);
 			}

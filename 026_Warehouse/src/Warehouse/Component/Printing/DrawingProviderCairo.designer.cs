@@ -14,6 +14,17 @@ namespace Warehouse.Component.Printing
 			context.Restore ();
 		}
 
+		/// <summary>Draws a one-point line around the rectangle: a form's frames.</summary>
+		public void DrawRectangle (RectangleD rect, ColorD color)
+		{
+			context.Save ();
+			context.SetSourceRGBA (color.R, color.G, color.B, color.A);
+			context.LineWidth = 1;
+			context.Rectangle (rect.X + 0.5, rect.Y + 0.5, rect.Width - 1, rect.Height - 1);
+			context.Stroke ();
+			context.Restore ();
+		}
+
 		/// <summary>Draws the picture at the rectangle's corner, scaled, cut at the rectangle's edges: a form's pictures.</summary>
 		public void DrawImage (RectangleD rect, Gdk.Pixbuf pixbuf, double scaleX, double scaleY)
 		{
