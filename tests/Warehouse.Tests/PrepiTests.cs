@@ -151,19 +151,22 @@ namespace Warehouse.Tests
         }
 
         [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
-        public void ReceiptsFromTheTerminalAreStoredAsASaleAndAReturnWithTheirPayments (string kind)
+        public void ReceiptsFromTheTerminalAreStoredAsASaleToTheCardsOwnerAndAReturnWithTheirPayments (string kind)
         {
             DataProvider provider = Connect (kind);
             if (provider == null) return;
             var page = new WbpImport ();
             try {
                 var bread = new Item { Name = "Bread", RetailPrice = 1.5 }.CommitChanges ();
+                Partner owner = new Partner { Name = "Card owner" }.CommitChanges ();
+                InfKart card = new InfKart { CodKart = "C1", IdVlad = (int) owner.Id }.CommitChanges ();
                 var data = new MemoryStream ();
                 var w = new BinaryWriter (data);
                 w.Write (0u); w.Write ((byte) 0); w.Write (2);                   // bonus, time, two receipts
                 foreach (uint isReturn in new [] { 0u, 1u }) {
                     w.Write (new byte [16]); w.Write (7u + isReturn); w.Write (0u); w.Write (0u); w.Write (isReturn); // number, times, a sale then a return
-                    w.Write (300u); w.Write (300u); w.Write (new byte [16]); w.Write (new byte [16]); // sums, seller, no card
+                    w.Write (300u); w.Write (300u); w.Write (new byte [16]);      // sums, seller
+                    w.Write (isReturn == 0 ? card.Id : 0); w.Write (new byte [12]); // the sale with the card, the return without
                     w.Write ((byte) 0); w.Write (1u); w.Write ((ushort) 0); w.Write ((byte) 0); // kind, key, text, not deleted
                     w.Write ((byte) 1); w.Write ((byte) 0);                      // cash register 1, no name
                     w.Write (0u); w.Write ((byte) 0); w.Write (1);               // one line: 2 at 1.50
@@ -182,12 +185,15 @@ namespace Warehouse.Tests
                 Assert.Equal (2, line.Quantity);
                 Assert.Equal (1.5, line.PriceOut);
                 Assert.Equal (1, sale.LocationId);
+                Assert.Equal (owner.Id, sale.PartnerId);
+                Assert.Equal (300, InfKart.GetById (card.Id).SumPokup);
                 Payment payment = Assert.Single (Payment.GetForOperation (sale, PaymentMode.Paid));
                 Assert.Equal (2, payment.TypeId);
                 Assert.Equal (3, payment.Quantity);
 
                 RetSale ret = RetSale.GetById (provider.ExecuteScalar<long> ("SELECT MAX(Acct) FROM operations WHERE OperType = @type", new DbParam ("type", OperationType.Return)));
                 Assert.Equal (2, Assert.Single (ret.Details).Quantity);
+                Assert.Equal (Partner.GetDefaultId (), ret.PartnerId);
                 Assert.Equal (3, Assert.Single (Payment.GetForOperation (ret, PaymentMode.Paid)).Quantity);
                 Assert.Equal (0, Item.GetAvailability (bread.Id, 1));
             } finally {
