@@ -2487,7 +2487,7 @@ namespace Warehouse.Presentation
 					cp866buff.CopyTo(buff,9);
 					
 					int ist=9+cp866buff.Length;
-					BitConverter.GetBytes(fil.Length).CopyTo(buff,ist);
+					BitConverter.GetBytes((int)fil.Length).CopyTo(buff,ist);
 					try 
 					{
 						stream.Read(buff, ist+4, (int)fil.Length);
@@ -2639,7 +2639,7 @@ namespace Warehouse.Presentation
 						buff[8]=data[0];
 						Array.Copy(data,1,buff,9,lendescr);
 						int ist=9+lendescr;
-						BitConverter.GetBytes(fil.Length).CopyTo(buff,ist);
+						BitConverter.GetBytes((int)fil.Length).CopyTo(buff,ist);
 
 						try 
 						{

@@ -277,14 +277,14 @@ namespace Warehouse.Tests
             string name = Guid.NewGuid ().ToString ("N") + ".txt";
             try {
                 byte [] Upload (string file) => new [] { (byte) file.Length }.Concat (System.Text.Encoding.ASCII.GetBytes (file))
-                    .Concat (BitConverter.GetBytes (5)).Concat (System.Text.Encoding.ASCII.GetBytes ("hello")).ToArray ();
+                    .Concat (BitConverter.GetBytes (1)).Concat (System.Text.Encoding.ASCII.GetBytes ("h")).ToArray ();
                 Assert.Equal (11, Exchange (Frame (11, Upload (name))) [3]);
                 Assert.Equal (233, Exchange (Frame (11, Upload ("../" + name))) [3]);
 
                 string kept = "UploadedFiles/T1/" + name;
                 byte [] answer = Exchange (Frame (10, new [] { (byte) kept.Length }.Concat (System.Text.Encoding.ASCII.GetBytes (kept)).Concat (new byte [] { 1 }).ToArray ()));
                 Assert.Equal (9, answer [3]);
-                Assert.Equal ("hello", System.Text.Encoding.ASCII.GetString (answer, 9 + kept.Length + 4, 5));
+                Assert.Equal ("h", System.Text.Encoding.ASCII.GetString (answer, 9 + kept.Length + 4, 1));
             } finally {
                 page.RequestClose ();
                 ModulesDatabaseCollection.Drop (provider);
