@@ -1299,7 +1299,7 @@ namespace Warehouse.Presentation
 			
 			if(idmax1>0) 
 			{
-				index=81;			
+				index=80;			
 				st=(index-1)*4; 
 				int nrev=idmax1;
 				BitConverter.GetBytes(nrev).CopyTo(postm.TabReviz ,st); 

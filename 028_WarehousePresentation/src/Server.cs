@@ -15,9 +15,10 @@
 //   1  a table; its number (1 groups, 2 goods, 4 operators, 5 payment types, 9 cards, 20 prices,
 //      21 units and bar codes, 29 departments, 32 partners, 33 revisions current), then a byte
 //      that is not 0 to send only the new prices not sent yet (20). The terminal's revision of
-//      the table is read from its revision table.
-//   3  the tables newer than the terminal's; the data, when given, is its revision table
-//      (100 int32, table n at (n-1)*4), which is kept with the terminal.
+//      the table is read from its revision table (100 int32, table n at (n-1)*4, kept with the
+//      terminal), which then takes the revision the table's block was sent at.
+//   3  the tables newer than the terminal's; the data, when given, is the revision table the
+//      terminal reports (all zeros to load everything again), which is kept.
 //   5 receipts, 9 firmware update, 10 a file to the terminal, 11 a file from the terminal,
 //   14 stock, 18 an incoming or a return to the supplier, 21 an inventory, 32 purchase prices.
 // A frame whose CRC does not match, or from an unknown terminal, or with an unknown command, is
@@ -211,26 +212,37 @@ namespace Warehouse.Presentation
 			}
 		}
 
+		/// <summary>
+		/// Sends the table newer than the revision the terminal holds of it; the terminal then holds
+		/// the revision the table's block was sent at.
+		/// </summary>
 		static byte Table (POSterm postm, byte [] data, ref string message, out byte [] buff)
 		{
 			buff = null;
 			byte table = data.Length > 0 ? data [0] : (byte) 0;
-			uint nomrev = table > 0 ? BitConverter.ToUInt32 (postm.TabReviz, (table - 1) * 4) : 0;
+			int slot = (table - 1) * 4;
+			uint nomrev = table > 0 ? BitConverter.ToUInt32 (postm.TabReviz, slot) : 0;
+			byte status;
 			switch (table) {
-			case 1: return PrepiParseData.GroupTov (nomrev, ref message, out buff);
-			case 2: return PrepiParseData.TablTov (nomrev, postm.SpIdProekt (), ref message, out buff);
-			case 4: return PrepiParseData.TablOperator (nomrev, ref message, out buff);
-			case 5: return PrepiParseData.TablFormOpl (nomrev, ref message, out buff);
-			case 9: return PrepiParseData.TablInfKart (nomrev, ref message, out buff);
-			case 20: return PrepiParseData.TablCen (postm, postm.SpIdProekt (), ref message, out buff, data.Length > 1 && data [1] != 0);
-			case 21: return PrepiParseData.TablEdizm (nomrev, postm.SpIdProekt (), ref message, out buff);
-			case 29: return PrepiParseData.TablSpko (postm, nomrev, ref message, out buff);
-			case 32: return PrepiParseData.TablPartners (nomrev, ref message, out buff);
-			case 33: return PrepiParseData.TablDocSkid (nomrev, ref message, out buff);
+			case 1: status = PrepiParseData.GroupTov (nomrev, ref message, out buff); break;
+			case 2: status = PrepiParseData.TablTov (nomrev, postm.SpIdProekt (), ref message, out buff); break;
+			case 4: status = PrepiParseData.TablOperator (nomrev, ref message, out buff); break;
+			case 5: status = PrepiParseData.TablFormOpl (nomrev, ref message, out buff); break;
+			case 9: status = PrepiParseData.TablInfKart (nomrev, ref message, out buff); break;
+			case 20: status = PrepiParseData.TablCen (postm, postm.SpIdProekt (), ref message, out buff, data.Length > 1 && data [1] != 0); break;
+			case 21: status = PrepiParseData.TablEdizm (nomrev, postm.SpIdProekt (), ref message, out buff); break;
+			case 29: status = PrepiParseData.TablSpko (postm, nomrev, ref message, out buff); break;
+			case 32: status = PrepiParseData.TablPartners (nomrev, ref message, out buff); break;
+			case 33: status = PrepiParseData.TablDocSkid (nomrev, ref message, out buff); break;
 			default:
 				message = " неизвестная таблица " + table;
 				return Refused;
 			}
+			if (buff != null && buff.Length > 16 && buff [12] == table && BitConverter.ToUInt32 (buff, 13) > nomrev) {
+				Array.Copy (buff, 13, postm.TabReviz, slot, 4);
+				postm.CommitChanges ();
+			}
+			return status;
 		}
 
 		/// <summary>Puts the status in the answer and its CRC in the last two bytes.</summary>

@@ -220,10 +220,16 @@ namespace Warehouse.Tests
                 Assert.Equal (bread.Id, BitConverter.ToInt32 (answer, 25));
                 Assert.Equal ("Bread", System.Text.Encoding.ASCII.GetString (answer, 46, answer [45]));
 
-                var revisions = new byte [400];
-                BitConverter.GetBytes (4).CopyTo (revisions, 4);
-                Exchange (Frame (3, revisions));
                 Assert.Equal (0, BitConverter.ToInt32 (Exchange (Frame (1, new byte [] { 2 })), 17));
+                Exchange (Frame (3, new byte [400]));
+                Assert.Equal (1, BitConverter.ToInt32 (Exchange (Frame (1, new byte [] { 2 })), 17));
+
+                new CenaGoods { Id = (int) bread.Id, RegularPrice = 2, Nomrev = 3 }.CommitChanges ();
+                Exchange (Frame (3, new byte [400]));
+                answer = Exchange (Frame (1, new byte [] { 20 }));
+                Assert.Equal (2, BitConverter.ToInt32 (answer, 17));
+                Assert.Equal (200u, BitConverter.ToUInt32 (answer, 69));
+                Assert.Equal (0, BitConverter.ToInt32 (Exchange (Frame (1, new byte [] { 20 })), 17));
 
                 provider.ExecuteNonQuery ("UPDATE paymenttypes SET Nomrev = 2 WHERE Name = 'Card'");
                 answer = Exchange (Frame (1, new byte [] { 5 }));
