@@ -39,7 +39,7 @@ namespace Warehouse.Tests
         public void Dispose ()
         {
             BusinessDomain.Deinitialize ();
-            System.IO.File.Delete (database);
+            File.Delete (database);
         }
 
         static void Sell (string partner, double quantity, double price, DateTime? date = null)
