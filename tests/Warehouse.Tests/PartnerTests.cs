@@ -8,8 +8,38 @@ using Warehouse.Presentation.Dialogs;
 using Xunit;
 using static Warehouse.Tests.ChooseEditTests;
 
+// The tests' own partner page is an add-in of the program's root, found at the editor's path.
+[assembly: Mono.Addins.Addin ("Warehouse.Tests", "1.0")]
+[assembly: Mono.Addins.AddinDependency ("Warehouse", "1.0")]
+
 namespace Warehouse.Tests
 {
+    /// <summary>A page of the partner editor that keeps the partner's note.</summary>
+    [Mono.Addins.Extension ("/Warehouse/Presentation/EditNewPartnerPage")]
+    public class PartnerNotePage : Presentation.Widgets.EditNewPartnerPage
+    {
+        readonly Entry txtNote = new Entry { Name = "txtNote" };
+
+        public PartnerNotePage ()
+        {
+            Add (txtNote);
+            ShowAll ();
+        }
+
+        public override Widget PageLabel => new Label ("Note");
+
+        public override int Priority => 2;
+
+        public override void LoadSettings (Partner item) => txtNote.Text = item.Note;
+
+        public override bool SaveSettings (Partner item)
+        {
+            item.Note = txtNote.Text;
+            item.CommitChanges ();
+            return true;
+        }
+    }
+
     /// <summary>
     /// The partner editor (EditNewPartner), opened from the partners' list, with the pages
     /// registered at /Warehouse/Presentation/EditNewPartnerPage.
@@ -64,16 +94,20 @@ namespace Warehouse.Tests
         }
 
         [Fact]
-        public void ThePagesAtThePathAreTriedAndTheLastOperationsPageStopsAtItsHiddenLayoutRoot ()
+        public void ThePagesAtThePathShowAsTabsAndTheLastOperationsPageStopsAtItsHiddenLayoutRoot ()
         {
             Partner partner = new Partner { Name = "Acme Ltd" }.CommitChanges ();
             long logged = File.Exists (ErrorHandling.ErrLogFileName) ? new FileInfo (ErrorHandling.ErrLogFileName).Length : 0;
             using (var editor = new EditNewPartner (partner, null, Data.GroupType.All, true)) {
-                // The page's layout root is a hidden string, read before its layout: the editor logs
-                // the failure and shows its own tab only.
-                Assert.Equal (1, Find<Notebook> (editor.DialogControl, "nbkMain").NPages);
-                Assert.Equal ("Acme Ltd", Find<Entry> (editor.DialogControl, "txtName").Text);
+                // The last operations page's layout root is a hidden string, read before its layout:
+                // the editor logs the failure and shows the other pages.
+                Notebook pages = Find<Notebook> (editor.DialogControl, "nbkMain");
+                Assert.Equal (2, pages.NPages);
+                Assert.Equal ("Note", ((Label) pages.GetTabLabel (pages.GetNthPage (1))).Text);
+                Find<Entry> (editor.DialogControl, "txtNote").Text = "Pays by card";
+                Find<Button> (editor.DialogControl, "btnOK").Click ();
             }
+            Assert.Equal ("Pays by card", Partner.GetById (partner.Id).Note);
             string log = File.ReadAllText (ErrorHandling.ErrLogFileName).Substring ((int) logged);
             Assert.Contains ("at StringResolver.ResolveString", log);
             Assert.Contains ("PartnerLastOperationsPage..ctor", log);
