@@ -17,7 +17,7 @@ namespace Warehouse.Component.Documenting
 		/// <summary>The form of a template, its objects showing the document's mapped members.</summary>
 		public Form CreateForm (XElement root, object document)
 		{
-			return CreateForm (root, new BindableFieldsContainer (CustomFormProvider.GetFormFields (document)));
+			return CreateForm (root, new BindableFieldsContainer (document));
 		}
 
 		/// <summary>The object for a template element; null for kinds this creator doesn't make.</summary>
@@ -34,6 +34,16 @@ namespace Warehouse.Component.Documenting
 				return new TextBox (element, fields);
 			case "Table":
 				return new Table (element, fields);
+			case "HLine":
+				return new HLine (element);
+			case "VLine":
+				return new VLine (element);
+			case "Image":
+				return new Picture (element, fields);
+			case "QRCode":
+				return new QRCode (element, fields);
+			case "BoxItem":
+				return new BoxItem (element, fields);
 			default:
 				return null;
 			}
