@@ -115,8 +115,10 @@ namespace Warehouse.DocumentDesigner
 		protected virtual void btnExport_Clicked (object o, EventArgs e)
 		{
 			var filter = new FileChooserFilter { Name = Translator.GetString ("Template files"), FileMasks = new [] { "*.template" } };
-			if (!PresentationDomain.OSIntegration.ChooseFileForSave (Translator.GetString ("Save designer template"), null, document.FormName, out string file, filter))
+			if (!PresentationDomain.OSIntegration.ChooseFileForSave (Translator.GetString ("Save designer template"), DocumentDesignerConfig.Addin.LastDocumentTemplateExportFolder, document.FormName, out string file, filter))
 				return;
+
+			DocumentDesignerConfig.Addin.LastDocumentTemplateExportFolder = System.IO.Path.GetDirectoryName (file);
 
 			try {
 				PackageTemplate (DocumentForm.GetXmlElement (), file, DocumentForm.Attachments.Select (a => a.Key));
@@ -128,8 +130,10 @@ namespace Warehouse.DocumentDesigner
 		protected virtual void btnImport_Clicked (object o, EventArgs e)
 		{
 			var filter = new FileChooserFilter { Name = Translator.GetString ("Template files"), FileMasks = new [] { "*.template" } };
-			if (!PresentationDomain.OSIntegration.ChooseFileForOpen (Translator.GetString ("Import designer template"), null, out string file, filter))
+			if (!PresentationDomain.OSIntegration.ChooseFileForOpen (Translator.GetString ("Import designer template"), DocumentDesignerConfig.Addin.LastDocumentTemplateImportFolder, out string file, filter))
 				return;
+
+			DocumentDesignerConfig.Addin.LastDocumentTemplateImportFolder = System.IO.Path.GetDirectoryName (file);
 
 			try {
 				ImportTemplate (file);
