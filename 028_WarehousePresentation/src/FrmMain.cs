@@ -50,6 +50,17 @@ namespace Warehouse.Presentation
 			MenuItemBase exit = os.CreateMenuItem ("mnuFileExit", () => Translator.GetString ("E_xit")).SetImage ("Exit.png");
 			exit.Activated += (sender, e) => Application.Quit ();
 			mainMenu.Add (os.CreateMenuItem ("mnuFile", () => Translator.GetString ("_File"), exit));
+			// The lists open from the Edit menu items their buttons' restrictions are named after
+			// (mnuEditGoodsbtnNew ...).
+			mainMenu.Add (os.CreateMenuItem ("mnuEdit", () => Translator.GetString ("_Edit"),
+				ListMenuItem ("mnuEditGoods", () => Translator.GetString ("_Items"), () => new ChooseEditGoods ()),
+				ListMenuItem ("mnuEditPartners", () => Translator.GetString ("_Partners"), () => new ChooseEditPartner (false, string.Empty)),
+				ListMenuItem ("mnuEditIncomeExpenseTypes", () => Translator.GetString ("Income and expense _types"), () => new ChooseEditCashbookType ()),
+				ListMenuItem ("mnuEditProekt", () => Translator.GetString ("P_rojects"), () => new ChooseEditProekt ()),
+				ListMenuItem ("mnuEditKassa", () => Translator.GetString ("_Cash registers"), () => new ChooseEditKassa ()),
+				ListMenuItem ("mnuEditPOSterm", () => Translator.GetString ("POS _terminals"), () => new ChooseEditPOSterm ()),
+				ListMenuItem ("mnuEditOperPOS", () => Translator.GetString ("POS _operators"), () => new ChooseEditOperPOS ()),
+				ListMenuItem ("mnuEditInfKart", () => Translator.GetString ("C_ards"), () => new ChooseEditInfKart ())));
 			mainMenu.Add (os.CreateMenuItem ("mnuOperations", () => Translator.GetString ("_Operations")));
 			mainMenu.Add (os.CreateMenuItem ("mnuReports", () => Translator.GetString ("_Reports"), os.CreateSeparator ("mnuRepLast")));
 			MenuItemBase setup = os.CreateMenuItem ("mnuToolsSetup", () => Translator.GetString ("_Settings..."));
@@ -62,6 +73,16 @@ namespace Warehouse.Presentation
 			vbox.PackStart (workBook, true, true, 0);
 			frmMain.Add (vbox);
 			vbox.ShowAll ();
+		}
+
+		static MenuItemBase ListMenuItem (string name, Func<string> text, Func<DialogBase> list)
+		{
+			MenuItemBase item = PresentationDomain.OSIntegration.CreateMenuItem (name, text);
+			item.Activated += (sender, e) => {
+				using (DialogBase dialog = list ())
+					dialog.Run ();
+			};
+			return item;
 		}
 
 		public void Show ()

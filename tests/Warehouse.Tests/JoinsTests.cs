@@ -111,6 +111,25 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void TheEditMenuOpensTheListTheItemIsNamedFor ()
+        {
+            BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+            PresentationTests.ConnectNewDatabase ("joins-edit-menu");
+            FrmMain main = new FrmMain ();
+            string title = null;
+            WhenShown ("dlgChooseEdit", dialog => {
+                title = dialog.Title;
+                dialog.Respond (ResponseType.Cancel);
+            });
+
+            main.MainMenu.FindMenuItem ("mnuEditPartners", true).Item.Activate ();
+
+            Assert.Equal ("Partners", title);
+            main.Window.Destroy ();
+        }
+
+        [Fact]
         public void TheSettingsDialogShowsTheTelemetryPageAndStoresItsSetting ()
         {
             var config = new InMemoryConfigurationHolder ();
