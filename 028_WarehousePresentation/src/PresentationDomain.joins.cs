@@ -18,10 +18,14 @@ namespace Warehouse.Presentation
 			if (config.AppSetupFinished)
 				return;
 
+			var defaults = new Dictionary<string, string> (ConfigurationProvider.CustomDefaults);
 			using (Assistant assistant = Assistant.CreateFromAddins ()) {
 				if (!assistant.HasSteps || assistant.Run () != ResponseType.Ok)
 					return;
 			}
+			// The custom defaults the chosen purpose set (AutoCreateInvoiceOnSale ...) apply from now on.
+			config.SaveCustomDefaults (ConfigurationProvider.CustomDefaults
+				.Where (d => !defaults.TryGetValue (d.Key, out string before) || before != d.Value).Select (d => d.Key).ToList ());
 			config.AppSetupFinished = true;
 			config.SaveSetting (() => config.AppSetupFinished);
 		}

@@ -58,7 +58,7 @@ namespace Warehouse.Tests
             try {
                 PresentationDomain.RunSetupAssistant ();
                 Assert.Equal (typeof (WbpSale).FullName, config.StartupPageClass);
-                Assert.True (new ConfigurationProvider ().AutoCreateInvoiceOnSale);
+                Assert.True (config.AutoCreateInvoiceOnSale);
             } finally {
                 DialogBase.DialogShown -= choose;
                 ConfigurationProvider.CustomDefaults.Remove ("AutoCreateInvoiceOnSale");

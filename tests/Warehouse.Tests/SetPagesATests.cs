@@ -4,6 +4,7 @@ using System.Linq;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Component;
+using Warehouse.Data;
 using Warehouse.Presentation;
 using Xunit;
 
@@ -54,7 +55,9 @@ namespace Warehouse.Tests
         [Fact]
         public void TheUpdatesPageShowsTheStoredStabilityAndStoresTheChoices ()
         {
-            var config = new InMemoryConfigurationHolder ();
+            string oldConfigFile = StoragePaths.ConfigFile;
+            StoragePaths.ConfigFile = Path.Combine (Path.GetTempPath (), "setpagesA-" + System.Guid.NewGuid ().ToString ("N") + ".config");
+            var config = new ConfigurationProvider ();
             BusinessDomain.AppConfiguration = config;
             string shownStability = null;
             ChangeInSettings ("Updates", page => {
@@ -66,7 +69,10 @@ namespace Warehouse.Tests
 
             // The default "Stable" is Production, and the combo shows it.
             Assert.Equal ("Production ", shownStability);
-            object updates = Addin (config, "UpdateConfigAddin");
+            // They are kept in the configuration file: a new start reads them back.
+            object updates = Addin (new ConfigurationProvider (), "UpdateConfigAddin");
+            File.Delete (StoragePaths.ConfigFile);
+            StoragePaths.ConfigFile = oldConfigFile;
             Assert.Equal ("Beta", Get (updates, "MinReleaseStability").ToString ());
             Assert.Equal ("Manually", Get (updates, "CheckForUpdates").ToString ());
         }

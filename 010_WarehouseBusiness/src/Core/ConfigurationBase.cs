@@ -7,20 +7,24 @@ namespace Warehouse.Business
 	/// <summary>
 	/// Settings of an add-in, each a property marked with [ConfigurationMember]: they start at
 	/// their defaults, a setting with a DbKey is read from the connected database and stored
-	/// there when it changes.
+	/// there when it changes; the others are kept by the holder (the configuration file) under
+	/// the add-in's name and theirs.
 	/// </summary>
 	public abstract partial class ConfigurationBase
 	{
 		bool loaded;
+		ConfigurationHolder holder;
 
-		/// <summary>Sets the defaults, then what the connected database holds.</summary>
-		internal void Load ()
+		/// <summary>Sets the defaults, then what the connected database or the holder holds.</summary>
+		internal void Load (ConfigurationHolder owner)
 		{
+			holder = owner;
 			foreach (PropertyInfo property in GetType ().GetProperties (BindingFlags.Public | BindingFlags.Instance)) {
 				var member = property.GetCustomAttribute<ConfigurationMemberAttribute> ();
 				if (member == null || !property.CanWrite)
 					continue;
-				string text = member.DbKey != null && BusinessDomain.IsDatabaseConnected ? BusinessDomain.DataAccessProvider.GetConfigurationByKey (member.DbKey) : null;
+				string text = member.DbKey == null ? holder.ReadConfigSetting (GetType ().Name + "." + property.Name) :
+					BusinessDomain.IsDatabaseConnected ? BusinessDomain.DataAccessProvider.GetConfigurationByKey (member.DbKey) : null;
 				SetText (property, text ?? member.DefaultValue);
 			}
 			loaded = true;
@@ -46,8 +50,13 @@ namespace Warehouse.Business
 				return;
 			field = value;
 			var member = Member (name);
-			if (loaded && member?.DbKey != null && BusinessDomain.IsDatabaseConnected)
-				BusinessDomain.DataAccessProvider.SetConfiguration (member.DbKey, null, Convert.ToString (value, CultureInfo.InvariantCulture));
+			if (!loaded || member == null)
+				return;
+			string text = Convert.ToString (value, CultureInfo.InvariantCulture);
+			if (member.DbKey == null)
+				holder.SaveConfigSetting (GetType ().Name + "." + name, text);
+			else if (BusinessDomain.IsDatabaseConnected)
+				BusinessDomain.DataAccessProvider.SetConfiguration (member.DbKey, null, text);
 		}
 	}
 }

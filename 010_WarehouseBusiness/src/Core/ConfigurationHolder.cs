@@ -211,6 +211,30 @@ namespace Warehouse.Business
 		/// </summary>
 		protected virtual void SaveConfigSetting (PropertyInfo property)
 		{
+			SaveConfigSetting (property.Name, GetText (property));
+		}
+
+		/// <summary>Stores the text of a setting kept outside the database under <paramref name="key"/>.</summary>
+		protected internal virtual void SaveConfigSetting (string key, string text)
+		{
+		}
+
+		/// <summary>The stored text of a setting kept outside the database, or null.</summary>
+		protected internal virtual string ReadConfigSetting (string key)
+		{
+			return null;
+		}
+
+		/// <summary>
+		/// Gives the settings named, that hold no stored value, their custom defaults
+		/// (ConfigurationProvider.CustomDefaults) and stores them.
+		/// </summary>
+		public void SaveCustomDefaults (ICollection<string> names)
+		{
+			foreach (var member in Members.Where (m => m.Value.DbKey == null && names.Contains (m.Key.Name) && ReadConfigSetting (m.Key.Name) == null).ToList ()) {
+				SetText (member.Key, ConfigurationProvider.CustomDefaults [member.Key.Name]);
+				SaveConfigSetting (member.Key);
+			}
 		}
 	}
 }

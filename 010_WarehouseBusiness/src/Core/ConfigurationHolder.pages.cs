@@ -19,7 +19,7 @@ namespace Warehouse.Business
 
 				addins = new Dictionary<Type, IConfigurationAddin> ();
 				foreach (IConfigurationAddin addin in AddinManager.GetExtensionObjects<IConfigurationAddin> ("/Warehouse/Business/Config", false)) {
-					(addin as ConfigurationBase)?.Load ();
+					(addin as ConfigurationBase)?.Load (this);
 					addins [addin.GetType ()] = addin;
 				}
 				return addins;

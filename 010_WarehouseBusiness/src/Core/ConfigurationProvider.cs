@@ -45,17 +45,22 @@ namespace Warehouse.Business
 			return values;
 		}
 
-		protected override void SaveConfigSetting (PropertyInfo property)
+		protected internal override string ReadConfigSetting (string key)
+		{
+			return ReadFile ().TryGetValue (key, out string text) ? text : null;
+		}
+
+		protected internal override void SaveConfigSetting (string key, string text)
 		{
 			XDocument doc = File.Exists (ConfigFilePath) ? XDocument.Load (ConfigFilePath) : new XDocument (new XElement ("configuration"));
 			XElement settings = doc.Root.Element ("appSettings");
 			if (settings == null)
 				doc.Root.Add (settings = new XElement ("appSettings"));
 
-			XElement add = settings.Elements ("add").FirstOrDefault (e => (string) e.Attribute ("key") == property.Name);
+			XElement add = settings.Elements ("add").FirstOrDefault (e => (string) e.Attribute ("key") == key);
 			if (add == null)
-				settings.Add (add = new XElement ("add", new XAttribute ("key", property.Name)));
-			add.SetAttributeValue ("value", GetText (property));
+				settings.Add (add = new XElement ("add", new XAttribute ("key", key)));
+			add.SetAttributeValue ("value", text);
 
 			Directory.CreateDirectory (Path.GetDirectoryName (ConfigFilePath));
 			doc.Save (ConfigFilePath);
