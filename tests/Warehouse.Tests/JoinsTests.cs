@@ -19,7 +19,7 @@ namespace Warehouse.Tests
             Application.Init ();
         }
 
-        static IEnumerable<Widget> Descendants (Widget widget)
+        internal static IEnumerable<Widget> Descendants (Widget widget)
         {
             yield return widget;
             if (widget is Container container)

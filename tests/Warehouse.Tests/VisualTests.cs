@@ -96,7 +96,7 @@ namespace Warehouse.Tests
         /// <summary>The bar chart's groups (their titles) and each group's bar values, read off the chart.</summary>
         static Dictionary<string, double []> Bars (DataQueryVisualizer visualizer)
         {
-            object reportChart = Descendants (visualizer).Single (w => w.GetType ().Name == "ReportChart");
+            object reportChart = JoinsTests.Descendants (visualizer).Single (w => w.GetType ().Name == "ReportChart");
             object chart = reportChart.GetType ().GetMethod ("GetChart").Invoke (reportChart, null);
             var groups = (IEnumerable) chart.GetType ().GetMethod ("GetItemGroups").Invoke (chart, null);
             return groups.Cast<object> ().ToDictionary (
@@ -104,14 +104,6 @@ namespace Warehouse.Tests
                 group => ((IEnumerable) group).Cast<object> ().Select (bar => (double) bar.GetType ().GetProperty ("Weight").GetValue (bar)).ToArray ());
         }
 
-        static IEnumerable<Widget> Descendants (Widget widget)
-        {
-            yield return widget;
-            if (widget is Container container)
-                foreach (Widget child in container.Children)
-                    foreach (Widget descendant in Descendants (child))
-                        yield return descendant;
-        }
 
         [Fact]
         public void TheBarVisualizerSumsTheQueryRowsOfEachGroupIntoItsBars ()
@@ -151,12 +143,12 @@ namespace Warehouse.Tests
             Draw (visualizer, SalesByPartner ("nobody"), BarSettings (DataField.OperationDetailTotalOut));
 
             Assert.Empty (Bars (visualizer));
-            Assert.Contains (Descendants (visualizer).OfType<Label> (), label => label.Visible && label.Text == "NoRowsLabel");
+            Assert.Contains (JoinsTests.Descendants (visualizer).OfType<Label> (), label => label.Visible && label.Text == "NoRowsLabel");
 
             var lacking = new BarVisualizer ();
             lacking.Initialize (SalesByPartner (), BarSettings (DataField.DocumentPartnerName, DateUnits.None, DataField.OperationDetailTotalOut));
             Assert.Empty (Bars (lacking));
-            Assert.Contains (Descendants (lacking).OfType<Label> (), label => label.Text == "ChartGrousByColumn.Mandatory");
+            Assert.Contains (JoinsTests.Descendants (lacking).OfType<Label> (), label => label.Text == "ChartGrousByColumn.Mandatory");
         }
 
         [Fact]
@@ -176,7 +168,7 @@ namespace Warehouse.Tests
 
             Draw (visualizer, SalesByPartner (), settings);
 
-            var slices = Descendants (visualizer).OfType<Warehouse.Widgets.LegendItem> ().Select (item => item.Tag).ToDictionary (
+            var slices = JoinsTests.Descendants (visualizer).OfType<Warehouse.Widgets.LegendItem> ().Select (item => item.Tag).ToDictionary (
                 slice => (string) slice.GetType ().GetMethod ("GetTag").Invoke (slice, null),
                 slice => (double) slice.GetType ().GetProperty ("Weight").GetValue (slice));
             Assert.Equal (new Dictionary<string, double> { { "Acme", 14 }, { "Other", 7 } }, slices);
@@ -193,7 +185,7 @@ namespace Warehouse.Tests
             VisualizerSettingsCollection settings = BarSettings (DataField.OperationDetailTotalOut);
 
             Assert.True (page.LoadSettings (SalesByPartner (), settings));
-            Descendants (page).OfType<ToggleButton> ().Single (b => Descendants (b).OfType<Label> ().Any (l => l.Text == "Percent")).Active = true;
+            JoinsTests.Descendants (page).OfType<ToggleButton> ().Single (b => JoinsTests.Descendants (b).OfType<Label> ().Any (l => l.Text == "Percent")).Active = true;
             Assert.True (page.SaveSettings (settings));
 
             var saved = settings.GetSettings<BarVisualizerSettings> ();
