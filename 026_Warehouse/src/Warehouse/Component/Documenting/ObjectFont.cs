@@ -10,10 +10,21 @@ namespace Warehouse.Component.Documenting
 		public double Size { get; set; } = 10;
 		public bool Bold { get; set; }
 		public bool Italic { get; set; }
+		private bool pangoString;
 
-		/// <summary>Reads a template's font attribute, such as "size:8;italic:true".</summary>
+		/// <summary>Reads a template's font attribute, such as "size:8;italic:true" or, as Pango writes it, "Sans Bold 10".</summary>
 		public void LoadFromString (string font)
 		{
+			if (!string.IsNullOrEmpty (font) && font.IndexOf (':') < 0) {
+				using (Pango.FontDescription description = Pango.FontDescription.FromString (font)) {
+					Name = description.Family ?? Name;
+					Size = description.Size > 0 ? description.Size / Pango.Scale.PangoScale : Size;
+					Bold = description.Weight >= Pango.Weight.Bold;
+					Italic = description.Style != Pango.Style.Normal;
+				}
+				pangoString = true;
+				return;
+			}
 			foreach (string pair in (font ?? string.Empty).Split (new [] { ';' }, StringSplitOptions.RemoveEmptyEntries)) {
 				string [] parts = pair.Split (':');
 				if (parts.Length != 2)

@@ -27,9 +27,11 @@ namespace Warehouse.Component.Documenting
 
 	public partial class ObjectFont
 	{
-		/// <summary>The font as a template's font attribute writes it, the form LoadFromString reads; the defaults are left out.</summary>
+		/// <summary>The font as a template's font attribute writes it, in the form LoadFromString read; the defaults are left out of the other form.</summary>
 		public override string ToString ()
 		{
+			if (pangoString)
+				return Name + (Bold ? " Bold" : string.Empty) + (Italic ? " Italic" : string.Empty) + " " + ObjectStyle.Number (Size);
 			var pairs = new List<string> ();
 			if (Name != "Sans")
 				pairs.Add ("name:" + Name);
