@@ -100,7 +100,7 @@ internal sealed class AutoRefreshPanel : Alignment
 
 		// A missing consumer gives a null status, which is not Activated, so the check stays
 		// disabled without an activated license.
-		_addinAutoRefreshCheck.Sensitive = DashboardConfig.Consumer?.Status == LicenseConsumerStatus.Activated;
+		_addinAutoRefreshCheck.Sensitive = DashboardConfig.Consumer?.Status == LicenseConsumerStatus.Valid;
 		_addinAutoRefreshCheck.Xalign = 0.0f;
 		_addinAutoRefreshCheck.Toggled += new EventHandler(AddinAutoRefreshCheck_Toggled);
 		_addinAutoRefreshCheck.Show();
@@ -108,7 +108,7 @@ internal sealed class AutoRefreshPanel : Alignment
 
 		_autoRefreshIntervalLabel = new Label(Translator.GetString("Refresh interval:"))
 		{
-			Sensitive = DashboardConfig.Consumer?.Status == LicenseConsumerStatus.Activated,
+			Sensitive = DashboardConfig.Consumer?.Status == LicenseConsumerStatus.Valid,
 			Xalign = 0.0f
 		};
 
@@ -117,7 +117,7 @@ internal sealed class AutoRefreshPanel : Alignment
 
 		_autoRefreshIntervalCombo = new Gtk.ComboBox()
 		{
-			Sensitive = DashboardConfig.Consumer?.Status == LicenseConsumerStatus.Activated
+			Sensitive = DashboardConfig.Consumer?.Status == LicenseConsumerStatus.Valid
 		};
 
 		// Adds an empty entry ahead of the intervals, so nothing has to be selected at first.
@@ -136,10 +136,10 @@ internal sealed class AutoRefreshPanel : Alignment
 		{
 			Text = Translator.GetString("To see all available dashboard visualizers, activate your license QuadaLix from the desktop application of Warehouse."
 									  + "\r\nEach dashboard visualizer can be used and added to all Kiosks you want configured.")
-									  + LicenseProvider.FormatCutoffDate(BusinessLicenseConsumer.GetCutoffDate()),
+									  + LicenseManager.GetExpirationNotice(BusinessLicenseConsumer.GetCutoffDate()),
 
 			LimitHeight = true,
-			Visible = DashboardConfig.Consumer?.Status != LicenseConsumerStatus.Activated
+			Visible = DashboardConfig.Consumer?.Status != LicenseConsumerStatus.Valid
 		};
 
 		// Its Visible flag was already set, and it is not shown here, so it appears only for users
@@ -168,7 +168,7 @@ internal sealed class AutoRefreshPanel : Alignment
 	public void SetAutoRefreshState(bool enabled)
 	{
 		// Without an activated license the check is forced off, whatever the caller passes.
-		_addinAutoRefreshCheck.Active = enabled && DashboardConfig.Consumer?.Status == LicenseConsumerStatus.Activated;
+		_addinAutoRefreshCheck.Active = enabled && DashboardConfig.Consumer?.Status == LicenseConsumerStatus.Valid;
 	}
 
 	/// <summary>

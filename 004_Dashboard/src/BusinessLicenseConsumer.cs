@@ -48,15 +48,15 @@ sealed class BusinessLicenseConsumer : ILicenseConsumer
         {
             if (activeLicense != null)
             {
-                return LicenseConsumerStatus.Granted;
+                return LicenseConsumerStatus.Valid;
             }
             // A registration license grants access only while BusinessDomain.Now is before the
             // cutoff date; an active license grants it with no date limit.
             if (registrationLicense != null && BusinessDomain.Now < GetCutoffDate())
             {
-                return LicenseConsumerStatus.Granted;
+                return LicenseConsumerStatus.Valid;
             }
-            return LicenseConsumerStatus.None;
+            return LicenseConsumerStatus.Invalid;
         }
     }
 
@@ -66,11 +66,11 @@ sealed class BusinessLicenseConsumer : ILicenseConsumer
     }
 
     /// <summary>
-    /// Both licenses are read again from a new LicenseProvider; a null result removes that grant.
+    /// Both licenses are read again from a new LicenseManager; a null result removes that grant.
     /// </summary>
     public void Reinit()
     {
-        activeLicense = new LicenseProvider().jd();
-        registrationLicense = new LicenseProvider().jb(false);
+        activeLicense = new LicenseManager().FindUpdatableLicense();
+        registrationLicense = new LicenseManager().FindActiveLicense(false);
     }
 }

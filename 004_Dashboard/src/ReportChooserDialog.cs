@@ -80,7 +80,7 @@ internal sealed class ReportChooserDialog : DialogBase
 	/// Runs before the default handler so activating a row responds like OK.
 	/// </summary>
 	[GLib.ConnectBefore]
-	private void TvTableRowActivated(object o, RowActivatedArgs args)
+	private void TvTableRowActivated(object o, Gtk.RowActivatedArgs args)
 	{
 		BtnOkClicked(o, args);
 	}

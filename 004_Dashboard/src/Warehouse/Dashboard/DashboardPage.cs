@@ -148,7 +148,7 @@ namespace Warehouse.Dashboard
             // panels already shown on existing pages. For example, with 1 panel on another page,
             // only the first panel loaded here is free.
             var freePanels = int.MaxValue;
-            if (DashboardConfig.Consumer?.Status != LicenseConsumerStatus.Licensed)
+            if (DashboardConfig.Consumer?.Status != LicenseConsumerStatus.Valid)
             {
                 freePanels = 2;
                 // pagesBook is still null while InitializePages builds the main page, so on first
@@ -339,11 +339,11 @@ namespace Warehouse.Dashboard
             {
                 return;
             }
-            if (DashboardConfig.Consumer?.Status == LicenseConsumerStatus.Licensed)
+            if (DashboardConfig.Consumer?.Status == LicenseConsumerStatus.Valid)
             {
                 return;
             }
-            LicenseProvider.il(Translator.GetString("Dashboard_LicenseLimitationWarning") + LicenseProvider.io(BusinessLicenseConsumer.GetCutoffDate()));
+            LicenseManager.ShowErrorDialog(Translator.GetString("Dashboard_LicenseLimitationWarning") + LicenseManager.GetExpirationNotice(BusinessLicenseConsumer.GetCutoffDate()));
             DashboardConfig.LicenseLimitationWarningDisplayed = true;
         }
 
@@ -402,7 +402,7 @@ namespace Warehouse.Dashboard
                 case PageTab.PanelsView:
                     // Unlicensed installs cannot refresh. Auto refresh is switched off here, which
                     // also stops the timer through OnAutoRefreshToggled.
-                    if (DashboardConfig.Consumer?.Status == LicenseConsumerStatus.Licensed)
+                    if (DashboardConfig.Consumer?.Status == LicenseConsumerStatus.Valid)
                     {
                         btnRefresh.Sensitive = true;
                         btnAutoRefresh.Sensitive = true;
@@ -416,8 +416,8 @@ namespace Warehouse.Dashboard
                         // Newlines are turned into spaces so the combined notice fits on one
                         // message line.
                         panelsMessage.Text = string.Format(Translator.GetString("Dashboard_PanelsDisplay_UpgradeRequired_Tip"), DataHelper.ProductName) +
-                                             LicenseProvider.io(BusinessLicenseConsumer.GetCutoffDate()).Replace("\n", " ") +
-                                             LicenseProvider.im().Replace("\n", " ");
+                                             LicenseManager.GetExpirationNotice(BusinessLicenseConsumer.GetCutoffDate()).Replace("\n", " ") +
+                                             LicenseManager.GetContactInfo().Replace("\n", " ");
                     }
                     SetPanelsMessage(panelsMessage);
                     break;
@@ -612,7 +612,7 @@ namespace Warehouse.Dashboard
             // Only a licensed install can start with auto refresh on. The handler is then called
             // by hand so the combo box state and timer match, even if Active did not change and
             // Toggled did not fire.
-            btnAutoRefresh.Active = DashboardConfig.Consumer?.Status == LicenseConsumerStatus.Licensed && DashboardConfig.Addin.AutoRefresh;
+            btnAutoRefresh.Active = DashboardConfig.Consumer?.Status == LicenseConsumerStatus.Valid && DashboardConfig.Addin.AutoRefresh;
             OnAutoRefreshToggled(null, EventArgs.Empty);
         }
 
@@ -883,7 +883,7 @@ namespace Warehouse.Dashboard
                 return;
             }
 
-            if (DashboardConfig.Consumer?.Status != LicenseConsumerStatus.Licensed)
+            if (DashboardConfig.Consumer?.Status != LicenseConsumerStatus.Valid)
             {
                 var panelsCount = 0;
                 for (var i = 0; i < pagesBook.PagesCount; i++)
@@ -894,7 +894,7 @@ namespace Warehouse.Dashboard
                 // The same allowance of 2 used in CreatePanelsGrid, counted over all pages.
                 if (panelsCount >= 2)
                 {
-                    LicenseProvider.il(string.Format(Translator.GetString("Dashboard_UpgradeRequired_Tip"), DataHelper.ProductName));
+                    LicenseManager.ShowErrorDialog(string.Format(Translator.GetString("Dashboard_UpgradeRequired_Tip"), DataHelper.ProductName));
                     return;
                 }
             }
