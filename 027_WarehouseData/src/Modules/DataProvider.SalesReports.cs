@@ -25,6 +25,5 @@ WHERE o.OperType = @sale";
     public DataQueryResult ReportSalesByGoods(DataQuery query) =>
         ExecuteDataQuery(query, SalesReportSql, new DbParam("sale", OperationType.Sale));
 
-    public DataQueryResult ReportSalesByPointsOfSale(DataQuery query) =>
-        ExecuteDataQuery(query, SalesReportSql, new DbParam("sale", OperationType.Sale));
+    public DataQueryResult ReportSalesByPointsOfSale(DataQuery query) => ReportSalesByGoods(query);
 }
