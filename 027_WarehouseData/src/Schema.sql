@@ -2156,7 +2156,7 @@ CREATE TABLE partnersimages (
   Image LONGBLOB NULL
 );
 
--- Invoices (pres2): the invoices issued for sales and received for purchases.
+-- Invoices: the invoices issued for sales and received for purchases.
 CREATE TABLE invoices (
   ID {AUTO_ID},
   InvoiceNumber BIGINT NOT NULL DEFAULT 0,
@@ -2193,7 +2193,6 @@ CREATE TABLE ecrreceipts (
   RecordNo VARCHAR(255) NOT NULL DEFAULT ''
 );
 
--- setpagesA
 -- The workstations: the computers the program runs on, by name.
 CREATE TABLE workstations (
   ID {AUTO_ID},

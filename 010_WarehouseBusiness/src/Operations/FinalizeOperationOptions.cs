@@ -5,10 +5,10 @@ namespace Warehouse.Business.Operations
 	{
 		PrintKitchen,
 		PrintCustomerOrder,
-		// pres2: an invoice's actions, which the invoice dialog combines
+		// An invoice's actions, which the invoice dialog combines
 		SaveInvoice = 2,
 		PrintFiscal = 4,
-		// prepi: save the operation with its payments; hand it to the sale-data collectors
+		// Save the operation with its payments; hand it to the sale-data collectors
 		CommitDocument = 8,
 		CollectSaleData = 16
 	}
