@@ -10,7 +10,7 @@ namespace Warehouse.Business
 	/// there when it changes; the others are kept by the holder (the configuration file) under
 	/// the add-in's name and theirs.
 	/// </summary>
-	public abstract partial class ConfigurationBase
+	public abstract class ConfigurationBase
 	{
 		bool loaded;
 		ConfigurationHolder holder;
@@ -57,6 +57,19 @@ namespace Warehouse.Business
 				holder.SaveConfigSetting (GetType ().Name + "." + name, text);
 			else if (BusinessDomain.IsDatabaseConnected)
 				BusinessDomain.DataAccessProvider.SetConfiguration (member.DbKey, null, text);
+		}
+
+		/// <summary>The form of SetValueConfig the settings of a reference type (text) use.</summary>
+		protected void SetClassConfig<T> (ref T field, T value, [CallerMemberName] string name = null) where T : class
+		{
+			SetValueConfig (ref field, value, name);
+		}
+
+		/// <summary>The setting that a setter names: by its property's name, or by its DbKey.</summary>
+		ConfigurationMemberAttribute Member (string name)
+		{
+			return (GetType ().GetProperty (name) ?? GetType ().GetProperties ().FirstOrDefault (property =>
+				property.GetCustomAttribute<ConfigurationMemberAttribute> ()?.DbKey == name))?.GetCustomAttribute<ConfigurationMemberAttribute> ();
 		}
 	}
 }

@@ -1,10 +1,26 @@
+using Warehouse.Data;
+
 namespace Warehouse.Business.Entities
 {
 	/// <summary>
 	/// A workstation (a computer the program runs on) whose settings a settings page shows: the
 	/// settings dialog passes none, and the pages then show the settings this one uses.
 	/// </summary>
-	public partial class Workstation
+	public class Workstation : IIdentifiableEntity
 	{
+		private static readonly EntityTable<Workstation> table = new EntityTable<Workstation> ("workstations", "Name");
+
+		public long Id { get; set; } = -1;
+		/// <summary>The computer's name.</summary>
+		public string Name { get; set; } = string.Empty;
+
+		/// <summary>The workstation named <paramref name="name"/>; a new one is stored.</summary>
+		internal static Workstation GetOrAdd (string name)
+		{
+			Workstation workstation = table.GetFirst ("Name = @name", new DbParam ("name", name));
+			if (workstation == null)
+				table.Save (workstation = new Workstation { Name = name });
+			return workstation;
+		}
 	}
 }

@@ -1,3 +1,7 @@
+using Warehouse.Business.Documents;
+using Warehouse.Business.Entities;
+using Warehouse.Data.DataBinding;
+
 namespace Warehouse.Business.Operations
 {
 	/// <summary>What the devices are to do with a finished operation.</summary>
@@ -17,7 +21,7 @@ namespace Warehouse.Business.Operations
 	/// An operation handed to the devices to be finished: the sale and, for a restaurant order,
 	/// what of it goes to the kitchen, with the titles of the printouts.
 	/// </summary>
-	public partial class FinalizeOperationOptions
+	public class FinalizeOperationOptions
 	{
 		public FinalizeAction Action { get; set; }
 		public Sale Sale { get; set; }
@@ -28,5 +32,12 @@ namespace Warehouse.Business.Operations
 		public Sale KitchenDeltaSale { get; set; }
 		public string KitchenTitle { get; set; }
 		public string CustomerOrderTitle { get; set; }
+		public bool KitchenShowPrice { get; set; }
+		/// <summary>The payments that close the operation, handed to the devices that collect the sale's data.</summary>
+		public BindList<Payment> FinalPayments { get; set; } = new BindList<Payment> ();
+		/// <summary>The payments made for the operation; CommitDocument saves them with it.</summary>
+		public BindList<Payment> EditedAdvancePayments { get; } = new BindList<Payment> ();
+		/// <summary>The invoice that SaveInvoice saves.</summary>
+		public Invoice Invoice { get; set; }
 	}
 }
