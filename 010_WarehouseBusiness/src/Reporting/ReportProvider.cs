@@ -6,11 +6,17 @@ using Warehouse.Data;
 namespace Warehouse.Business
 {
 	/// <summary>
-	/// What the views of a report need to know of its columns: the kind of values a field holds,
-	/// a column's caption and how a value of a kind is written.
+	/// Makes the queries the reports and the editors' report tabs run, and tells their views what
+	/// they need to know of its columns: the kind of values a field holds, a column's caption and
+	/// how a value of a kind is written.
 	/// </summary>
-	public static partial class ReportProvider
+	public static class ReportProvider
 	{
+		public static DataQuery CreateDataQuery (params DataFilter [] filters)
+		{
+			return new DataQuery (filters);
+		}
+
 		/// <summary>
 		/// The kind of a field's values, read from its name: money (prices, sums, totals,
 		/// discounts, amounts), quantities, counts and dates; the other fields hold text.
