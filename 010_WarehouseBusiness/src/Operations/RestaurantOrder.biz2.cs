@@ -116,10 +116,5 @@ namespace Warehouse.Business.Operations
 			}
 			return sale;
 		}
-
-		public void CommitChanges ()
-		{
-			Commit ();
-		}
 	}
 }
