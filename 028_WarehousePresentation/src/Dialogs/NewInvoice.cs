@@ -502,7 +502,7 @@ namespace Warehouse.Presentation.Dialogs
 
             // The combo is loaded with PaymentType ids as keys, so the selected value casts to
             // int.
-            invoice.PaymentMethodId = (int) cboPaymentType.GetComboValue();
+            invoice.PaymentMethodId = (int) cboPaymentType.GetSelectedValue();
             invoice.PaymentMethodString = cboPaymentType.GetComboText();
 
             invoice.Recipient = cbeRecipient.Entry.Text;
