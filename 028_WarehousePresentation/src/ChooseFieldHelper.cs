@@ -25,10 +25,9 @@ namespace Warehouse.Presentation
 				return;
 
 			button.Clicked += (sender, e) => {
-				DateTime date = BusinessDomain.GetDateValue (entry.Text);
-				using (var dialog = new ChooseDate (date == DateTime.MinValue ? BusinessDomain.Today : date))
-					if (dialog.Run () == ResponseType.Ok)
-						entry.Text = BusinessDomain.GetFormattedDate (dialog.Selection);
+				object value = entry.Text;
+				if (FormHelper.ChooseDataFieldValue (field, ref value) == ResponseType.Ok)
+					entry.Text = (string) value;
 			};
 		}
 	}

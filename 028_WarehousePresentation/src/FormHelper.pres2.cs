@@ -17,7 +17,7 @@ namespace Warehouse.Presentation
 		/// the date and time fields from a calendar, giving the date as text. Ok when a value was
 		/// picked; None for a field that has no dialog.
 		/// </summary>
-		public static ResponseType ChooseDataFieldValue (DataField field, ref object value)
+		public static ResponseType ChooseDataFieldValue (DbField field, ref object value)
 		{
 			if (!ChooseFieldHelper.CanChooseDataField (field))
 				return ResponseType.None;
