@@ -1,10 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 
 namespace Warehouse.Component.Documenting
 {
 	/// <summary>The font a form object's text is drawn in.</summary>
-	public partial class ObjectFont
+	public class ObjectFont
 	{
 		public string Name { get; set; } = "Sans";
 		public double Size { get; set; } = 10;
@@ -45,6 +46,23 @@ namespace Warehouse.Component.Documenting
 					break;
 				}
 			}
+		}
+
+		/// <summary>The font as a template's font attribute writes it, in the form LoadFromString read; the defaults are left out of the other form.</summary>
+		public override string ToString ()
+		{
+			if (pangoString)
+				return Name + (Bold ? " Bold" : string.Empty) + (Italic ? " Italic" : string.Empty) + " " + ObjectStyle.Number (Size);
+			var pairs = new List<string> ();
+			if (Name != "Sans")
+				pairs.Add ("name:" + Name);
+			if (Size != 10)
+				pairs.Add ("size:" + ObjectStyle.Number (Size));
+			if (Bold)
+				pairs.Add ("bold:true");
+			if (Italic)
+				pairs.Add ("italic:true");
+			return string.Join (";", pairs);
 		}
 
 		public Pango.FontDescription ToPangoFont ()

@@ -24,24 +24,4 @@ namespace Warehouse.Component.Documenting
 
 		internal static string Number (double value) => value.ToString (CultureInfo.InvariantCulture);
 	}
-
-	public partial class ObjectFont
-	{
-		/// <summary>The font as a template's font attribute writes it, in the form LoadFromString read; the defaults are left out of the other form.</summary>
-		public override string ToString ()
-		{
-			if (pangoString)
-				return Name + (Bold ? " Bold" : string.Empty) + (Italic ? " Italic" : string.Empty) + " " + ObjectStyle.Number (Size);
-			var pairs = new List<string> ();
-			if (Name != "Sans")
-				pairs.Add ("name:" + Name);
-			if (Size != 10)
-				pairs.Add ("size:" + ObjectStyle.Number (Size));
-			if (Bold)
-				pairs.Add ("bold:true");
-			if (Italic)
-				pairs.Add ("italic:true");
-			return string.Join (";", pairs);
-		}
-	}
 }
