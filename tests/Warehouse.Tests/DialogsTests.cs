@@ -141,18 +141,6 @@ namespace Warehouse.Tests
             Assert.Equal (new [] { Item.ErrorCodes.BarcodeDuplication, Item.ErrorCodes.NameAlreadyExists, Item.ErrorCodes.MeasureIsEmpty }, told.ToArray ());
         }
 
-        /// <summary>Answers the next dialog that is shown, from its own main loop.</summary>
-        static void AnswerNext (Action<Dialog> answer)
-        {
-            EventHandler shown = null;
-            shown = (sender, args) => {
-                DialogBase.DialogShown -= shown;
-                Dialog dialog = ((DialogBase) sender).DialogControl;
-                GLib.Idle.Add (() => { answer (dialog); return false; });
-            };
-            DialogBase.DialogShown += shown;
-        }
-
         static void Press (Entry entry, Gdk.Key key)
         {
             Gdk.Event evnt = Gdk.EventHelper.New (Gdk.EventType.KeyPress);

@@ -44,23 +44,19 @@ namespace Warehouse.Tests
             var config = new InMemoryConfigurationHolder ();
             BusinessDomain.AppConfiguration = config;
             BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
-            EventHandler choose = (sender, e) => GLib.Idle.Add (() => {
-                Dialog dialog = ((DialogBase) sender).DialogControl;
+            AnswerNext (dialog => {
                 Enumerable.Range (0, 9).Select (i => Find<RadioButton> (dialog, "rbnPurpose" + i))
                     .First (choice => Find<Label> (choice, "GtkLabel").Text == "Quick invoices generation").Active = true;
                 bool answered = false;
                 dialog.Response += (o, args) => answered = true;
                 while (!answered)
                     Find<Button> (dialog, "btnNext").Click ();
-                return false;
             });
-            DialogBase.DialogShown += choose;
             try {
                 PresentationDomain.RunSetupAssistant ();
                 Assert.Equal (typeof (WbpSale).FullName, config.StartupPageClass);
                 Assert.True (config.AutoCreateInvoiceOnSale);
             } finally {
-                DialogBase.DialogShown -= choose;
                 ConfigurationProvider.CustomDefaults.Remove ("AutoCreateInvoiceOnSale");
             }
             Assert.False (new ConfigurationProvider ().AutoCreateInvoiceOnSale);
