@@ -147,8 +147,7 @@ namespace Warehouse.Tests
             main.MainMenu.FindMenuItem ("mnuToolsSetup", true).Item.Activate ();
 
             Assert.Contains ("Telemetry", tabs);
-            object sync = config.Addins.Values.Single (addin => addin.GetType ().Name == "SyncConfiguration");
-            Assert.True ((bool) sync.GetType ().GetProperty ("SendTelemetry").GetValue (sync));
+            Assert.True ((bool) SetPagesATests.Get (SetPagesATests.Addin (config, "SyncConfiguration"), "SendTelemetry"));
             main.Window.Destroy ();
         }
     }

@@ -21,10 +21,10 @@ namespace Warehouse.Tests
             Application.Init ();
         }
 
-        static object Addin (ConfigurationHolder config, string name) =>
+        internal static object Addin (ConfigurationHolder config, string name) =>
             config.Addins.Values.Single (addin => addin.GetType ().Name == name);
 
-        static object Get (object addin, string property) => addin.GetType ().GetProperty (property).GetValue (addin);
+        internal static object Get (object addin, string property) => addin.GetType ().GetProperty (property).GetValue (addin);
 
         /// <summary>
         /// Opens Tools > Settings... of a new main window, shows the tab titled

@@ -1,9 +1,9 @@
 using System;
 using System.IO;
-using System.Linq;
 using Warehouse.AdvancedOperations.Business.Bookings;
 using Warehouse.Business;
 using Xunit;
+using static Warehouse.Tests.SetPagesATests;
 
 namespace Warehouse.Tests
 {
@@ -23,8 +23,6 @@ namespace Warehouse.Tests
             File.Delete (database);
         }
 
-        static object Setting (object addin, string name) => addin.GetType ().GetProperty (name).GetValue (addin);
-
         [Fact]
         public void TheBookingAndClientScreenSettingsStartAtTheirDefaultsAndKeepWhatIsStored ()
         {
@@ -32,23 +30,23 @@ namespace Warehouse.Tests
             BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
             var first = new InMemoryConfigurationHolder ();
             var booking = (BookingConfiguration) first.Addins [typeof (BookingConfiguration)];
-            object client = first.Addins.Values.Single (addin => addin.GetType ().Name == "ClientScreenConfig");
+            object client = Addin (first, "ClientScreenConfig");
             Assert.Equal (string.Empty, booking.BookingPlanLayoutProfile);
             Assert.Equal (BookingSheetViewType.LocationAndLocationType, booking.BookingSheetViewType);
-            Assert.Equal ("None", Setting (client, "DisplayPosition").ToString ());
+            Assert.Equal ("None", Get (client, "DisplayPosition").ToString ());
 
             booking.BookingPlanLayoutProfile = "Terrace";
             booking.LocationsMovementSnap = 25;
             client.GetType ().GetProperty ("CustomWelcomeMessage").SetValue (client, "Welcome");
-            client.GetType ().GetProperty ("DisplayPosition").SetValue (client, Enum.Parse (Setting (client, "DisplayPosition").GetType (), "SpecifiedMonitor"));
+            client.GetType ().GetProperty ("DisplayPosition").SetValue (client, Enum.Parse (Get (client, "DisplayPosition").GetType (), "SpecifiedMonitor"));
 
             var second = new InMemoryConfigurationHolder ();
             booking = (BookingConfiguration) second.Addins [typeof (BookingConfiguration)];
-            client = second.Addins.Values.Single (addin => addin.GetType ().Name == "ClientScreenConfig");
+            client = Addin (second, "ClientScreenConfig");
             Assert.Equal ("Terrace", booking.BookingPlanLayoutProfile);
             Assert.Equal (25, booking.LocationsMovementSnap);
-            Assert.Equal ("Welcome", Setting (client, "CustomWelcomeMessage"));
-            Assert.Equal ("SpecifiedMonitor", Setting (client, "DisplayPosition").ToString ());
+            Assert.Equal ("Welcome", Get (client, "CustomWelcomeMessage"));
+            Assert.Equal ("SpecifiedMonitor", Get (client, "DisplayPosition").ToString ());
         }
     }
 }
