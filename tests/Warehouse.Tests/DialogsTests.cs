@@ -143,11 +143,9 @@ namespace Warehouse.Tests
 
         static void Press (Entry entry, Gdk.Key key)
         {
-            Gdk.Event evnt = Gdk.EventHelper.New (Gdk.EventType.KeyPress);
-            // GdkEventKey: state and keyval follow type, window, send_event and time.
-            System.Runtime.InteropServices.Marshal.WriteInt32 (evnt.Handle, 2 * IntPtr.Size + 12, (int) key);
+            Gdk.EventKey evnt = WidgetsTests.MakeKey (key);
             System.Runtime.InteropServices.Marshal.WriteIntPtr (evnt.Handle, IntPtr.Size, entry.GdkWindow.Handle);
-            entry.ProcessEvent (new Gdk.EventKey (evnt.Handle));
+            entry.ProcessEvent (evnt);
         }
 
         [Fact]

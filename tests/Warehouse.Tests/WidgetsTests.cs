@@ -318,7 +318,7 @@ namespace Warehouse.Tests
             window.Destroy ();
         }
 
-        private static Gdk.EventKey MakeKey (Gdk.Key key)
+        internal static Gdk.EventKey MakeKey (Gdk.Key key)
         {
             Gdk.Event evnt = Gdk.EventHelper.New (Gdk.EventType.KeyPress);
             // GdkEventKey: state and keyval follow type, window, send_event and time.
