@@ -47,6 +47,21 @@ namespace Warehouse.Tests
             return provider;
         }
 
+        /// <summary>Runs <paramref name="test"/> on a database connected by Connect with the exchange page open, then closes both.</summary>
+        static void Run (string kind, Action<DataProvider> test)
+        {
+            DataProvider provider = Connect (kind);
+            if (provider == null)
+                return;
+            var page = new WbpImport ();
+            try {
+                test (provider);
+            } finally {
+                page.RequestClose ();
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
         /// <summary>The exchange's own CRC16 (PrepiParseData is internal to the library).</summary>
         static readonly Func<byte [], int, int, ushort> CRC16 = (Func<byte [], int, int, ushort>) Delegate.CreateDelegate (typeof (Func<byte [], int, int, ushort>),
             typeof (WbpImport).Assembly.GetType ("Warehouse.Presentation.PrepiParseData").GetMethod ("CRC16"));
@@ -111,10 +126,7 @@ namespace Warehouse.Tests
         [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
         public void RevisionListNamesTheTablesNewerThanTheTerminalsAndKeepsItsRevisions (string kind)
         {
-            DataProvider provider = Connect (kind);
-            if (provider == null) return;
-            var page = new WbpImport ();
-            try {
+            Run (kind, provider => {
                 provider.ExecuteNonQuery ("INSERT INTO goodsgroups (Code, Name, Nomrev) VALUES ('1', 'Food', 3)");
                 provider.ExecuteNonQuery ("UPDATE partners SET Nomrev = 2");
                 var revisions = new byte [400];
@@ -125,18 +137,13 @@ namespace Warehouse.Tests
                 Assert.Equal (3, answer [3]);
                 Assert.Equal (new byte [] { 1, 32 }, answer.Skip (8).Take (BitConverter.ToInt32 (answer, 4)).ToArray ());
                 Assert.Equal (5, BitConverter.ToInt32 (POSterm.GetByCode ("T1").TabReviz, 0));
-            } finally {
-                page.RequestClose ();
-                ModulesDatabaseCollection.Drop (provider);
-            }
+            });
         }
 
         [Fact]
         public void FrameWithAWrongCrcOrFromAnUnknownTerminalIsRefused ()
         {
-            DataProvider provider = Connect ("SQLite");
-            var page = new WbpImport ();
-            try {
+            Run ("SQLite", provider => {
                 byte [] frame = Frame (3, new byte [0]);
                 frame [frame.Length - 1] ^= 0xFF;
                 byte [] answer = Exchange (frame);
@@ -144,19 +151,13 @@ namespace Warehouse.Tests
                 Assert.Equal (10, answer.Length);
 
                 Assert.Equal (228, Exchange (Frame (3, new byte [0], "T9")) [3]);
-            } finally {
-                page.RequestClose ();
-                ModulesDatabaseCollection.Drop (provider);
-            }
+            });
         }
 
         [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
         public void ReceiptsFromTheTerminalAreStoredAsASaleToTheCardsOwnerAndAReturnWithTheirPayments (string kind)
         {
-            DataProvider provider = Connect (kind);
-            if (provider == null) return;
-            var page = new WbpImport ();
-            try {
+            Run (kind, provider => {
                 var bread = new Item { Name = "Bread", RetailPrice = 1.5 }.CommitChanges ();
                 Partner owner = new Partner { Name = "Card owner" }.CommitChanges ();
                 InfKart card = new InfKart { CodKart = "C1", IdVlad = (int) owner.Id }.CommitChanges ();
@@ -196,19 +197,13 @@ namespace Warehouse.Tests
                 Assert.Equal (Partner.GetDefaultId (), ret.PartnerId);
                 Assert.Equal (3, Assert.Single (Payment.GetForOperation (ret, PaymentMode.Paid)).Quantity);
                 Assert.Equal (0, Item.GetAvailability (bread.Id, 1));
-            } finally {
-                page.RequestClose ();
-                ModulesDatabaseCollection.Drop (provider);
-            }
+            });
         }
 
         [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
         public void TablesHoldTheRowsNewerThanTheTerminalsRevisionOfItsProjects (string kind)
         {
-            DataProvider provider = Connect (kind);
-            if (provider == null) return;
-            var page = new WbpImport ();
-            try {
+            Run (kind, provider => {
                 var bread = new Item { Name = "Bread", ProektId = 1 }.CommitChanges ();
                 new Item { Name = "Milk", ProektId = 2 }.CommitChanges ();
                 provider.ExecuteNonQuery ("UPDATE goods SET Nomrev = 4");
@@ -236,19 +231,13 @@ namespace Warehouse.Tests
                 Assert.Equal (2, BitConverter.ToInt32 (answer, 13));
                 Assert.Equal ("Card", System.Text.Encoding.ASCII.GetString (answer, 42, answer [41]));
                 Assert.Equal (answer.Length, 21 + BitConverter.ToInt32 (answer, 21) + 4 + 2);
-            } finally {
-                page.RequestClose ();
-                ModulesDatabaseCollection.Drop (provider);
-            }
+            });
         }
 
         [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
         public void IncomingFromTheTerminalIsStoredAsAPurchasePaidInCash (string kind)
         {
-            DataProvider provider = Connect (kind);
-            if (provider == null) return;
-            var page = new WbpImport ();
-            try {
+            Run (kind, provider => {
                 var bread = new Item { Name = "Bread" }.CommitChanges ();
                 var data = new MemoryStream ();
                 var w = new BinaryWriter (data);
@@ -269,10 +258,7 @@ namespace Warehouse.Tests
                 Payment payment = Assert.Single (Payment.GetForOperation (purchase, PaymentMode.Paid));
                 Assert.Equal (1, payment.TypeId);
                 Assert.Equal (4, payment.Quantity);
-            } finally {
-                page.RequestClose ();
-                ModulesDatabaseCollection.Drop (provider);
-            }
+            });
         }
 
         [Fact]
@@ -301,10 +287,7 @@ namespace Warehouse.Tests
         [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
         public void InventoryFromTheTerminalSetsTheStockThatItIsSentBack (string kind)
         {
-            DataProvider provider = Connect (kind);
-            if (provider == null) return;
-            var page = new WbpImport ();
-            try {
+            Run (kind, provider => {
                 var bread = new Item { Name = "Bread" }.CommitChanges ();
                 var data = new MemoryStream ();
                 var w = new BinaryWriter (data);
@@ -319,10 +302,7 @@ namespace Warehouse.Tests
                 byte [] answer = Exchange (Frame (14, stock));
                 Assert.Equal (14, answer [3]);
                 Assert.Equal (3000u, BitConverter.ToUInt32 (answer, 25));
-            } finally {
-                page.RequestClose ();
-                ModulesDatabaseCollection.Drop (provider);
-            }
+            });
         }
 
         [Fact]
