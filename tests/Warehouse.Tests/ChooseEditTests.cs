@@ -265,17 +265,13 @@ namespace Warehouse.Tests
             Application.Init ();
         }
 
-        static T[] All<T> (Widget widget) where T : Widget =>
-            (widget is T found ? new[] { found } : new T[0])
-                .Concat ((widget as Container)?.Children.SelectMany (All<T>) ?? new T[0]).ToArray ();
-
         [Fact]
         public void DateRangeGivesTheQueryFilterOfItsDays ()
         {
             var range = new ReportFilterDateRange (true, true, DataFilterLabel.DocumentDate, DataField.DocumentDate);
             int changes = 0;
             range.FilterChanged += (sender, e) => changes++;
-            Entry[] boxes = All<Entry> (range.EntryWidget);
+            Entry[] boxes = JoinsTests.Descendants (range.EntryWidget).OfType<Entry> ().ToArray ();
             boxes[0].Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 1));
             boxes[1].Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 31));
 
@@ -305,8 +301,8 @@ namespace Warehouse.Tests
         public void FindDateTimeAddsTheSpunTimeToTheTypedDate ()
         {
             var find = new ReportFilterFindDateTime (true, true, DataFilterLabel.Date, DataField.OperationDate);
-            Entry date = All<Entry> (find.EntryWidget).First (e => !(e is SpinButton));
-            SpinButton[] time = All<SpinButton> (find.EntryWidget);
+            Entry date = JoinsTests.Descendants (find.EntryWidget).OfType<Entry> ().First (e => !(e is SpinButton));
+            SpinButton[] time = JoinsTests.Descendants (find.EntryWidget).OfType<SpinButton> ().ToArray ();
             date.Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 5));
             time[0].Value = 14;
             time[1].Value = 30;
