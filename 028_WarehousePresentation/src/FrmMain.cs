@@ -44,6 +44,7 @@ namespace Warehouse.Presentation
 			frmMain.SetDefaultSize (1000, 700);
 			frmMain.Icon = FormHelper.LoadImage ("Icons.AppMain32.png").Pixbuf;
 			frmMain.DeleteEvent += (o, args) => Application.Quit ();
+			frmMain.KeyPressEvent += frmMain_KeyPressEvent;
 
 			mainMenu = new MenuItemCollectionBase (mnbMain);
 			OSIntegration os = PresentationDomain.OSIntegration;

@@ -42,7 +42,7 @@ namespace Warehouse.Tests
             File.Delete (database);
         }
 
-        static void Sell (string partner, double quantity, double price, DateTime? date = null)
+        internal static void Sell (string partner, double quantity, double price, DateTime? date = null)
         {
             var sale = new Sale { PartnerId = new Partner { Name = partner }.CommitChanges ().Id, Date = date ?? DateTime.Today };
             SaleDetail line = sale.AddNewDetail ();
@@ -52,7 +52,7 @@ namespace Warehouse.Tests
             sale.Commit ();
         }
 
-        static DataQueryResult SalesByPartner (string partnerFilter = null)
+        internal static DataQueryResult SalesByPartner (string partnerFilter = null)
         {
             var report = new ReportQuerySalesByGoods ();
             if (partnerFilter != null)

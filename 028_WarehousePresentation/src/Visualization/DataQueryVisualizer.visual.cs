@@ -55,7 +55,7 @@ namespace Warehouse.Presentation.Visualization
 	/// that edits the settings of one kind of visualizer.
 	/// </summary>
 	[Mono.Addins.TypeExtensionPoint ("/Warehouse/Presentation/VisualizationSettings")]
-	public abstract class VisualizerSettingsPageBase : EventBox
+	public abstract partial class VisualizerSettingsPageBase : EventBox
 	{
 		public abstract Widget PageLabel { get; }
 

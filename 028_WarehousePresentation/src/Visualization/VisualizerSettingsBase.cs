@@ -8,7 +8,7 @@ namespace Warehouse.Presentation.Visualization
 	/// The settings of one visualizer of a report (a chart, a table ...). A setter that changes a
 	/// value sets <see cref="isDirty"/>, so the report knows its settings changed.
 	/// </summary>
-	public abstract class VisualizerSettingsBase : ICloneable
+	public abstract partial class VisualizerSettingsBase : ICloneable
 	{
 		protected bool isDirty;
 

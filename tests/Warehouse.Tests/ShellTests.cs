@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Glade;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Dashboard.Visualization;
+using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.Visualization;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// What the dashboard page stands on: the visualizer settings dialog over the settings pages
+    /// registered at /Warehouse/Presentation/VisualizationSettings, and the page's layout.
+    /// </summary>
+    public class ShellTests : IDisposable
+    {
+        readonly string database;
+
+        static ShellTests ()
+        {
+            Application.Init ();
+        }
+
+        public ShellTests ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("shell");
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "visual-addins"));
+            VisualTests.Sell ("Acme", 2, 5);
+        }
+
+        public void Dispose ()
+        {
+            BusinessDomain.Deinitialize ();
+            File.Delete (database);
+        }
+
+        static VisualizerSettingsPageBase PiePage (VisualizerSettingsDialog dialog)
+        {
+            return dialog.SettingsPages.Single (page => page.VisualizerTypeName == typeof (PieVisualizer).AssemblyQualifiedName);
+        }
+
+        [Fact]
+        public void OkPutsEachPagesSettingsIntoTheCollectionAfterItsSavingSettings ()
+        {
+            var settings = new VisualizerSettingsCollection ();
+            using (var dialog = new VisualizerSettingsDialog (VisualTests.SalesByPartner (), settings)) {
+                VisualizerSettingsPageBase pie = PiePage (dialog);
+                JoinsTests.Descendants (pie).OfType<HScale> ().Single (scale => scale.Adjustment.Upper == 50).Value = 7;
+                bool savedBefore = true;
+                pie.SavingSettings += (sender, args) => {
+                    savedBefore = settings.GetSettings<PieVisualizerSettings> () != null;
+                    pie.CurrentSettings.UseCustomAutoRefresh = true;
+                };
+                ChooseEditTests.AnswerNext (d => ChooseEditTests.Find<Button> (d, "btnOK").Click ());
+
+                Assert.Equal (ResponseType.Ok, dialog.Run ());
+
+                Assert.False (savedBefore);
+                PieVisualizerSettings saved = settings.GetSettings<PieVisualizerSettings> ();
+                Assert.Equal (7, saved.MaxSlices);
+                Assert.True (saved.UseCustomAutoRefresh);
+            }
+        }
+
+        [Fact]
+        public void CancelLeavesTheCollectionAsItWas ()
+        {
+            var settings = new VisualizerSettingsCollection ();
+            using (var dialog = new VisualizerSettingsDialog (VisualTests.SalesByPartner (), settings)) {
+                bool raised = false;
+                PiePage (dialog).SavingSettings += (sender, args) => raised = true;
+                ChooseEditTests.AnswerNext (d => ChooseEditTests.Find<Button> (d, "btnCancel").Click ());
+
+                Assert.Equal (ResponseType.Cancel, dialog.Run ());
+
+                Assert.False (raised);
+                Assert.Empty (settings);
+            }
+        }
+
+        /// <summary>The [Widget] fields of DashboardPage, by their names and types.</summary>
+        class DashboardWidgets
+        {
+#pragma warning disable 0649
+            [Widget] VBox vbxDashboardRoot, vbxOperation;
+            [Widget] Alignment algPanelsView, algPanelsPanel, algPanelsEditPanel;
+            [Widget] Notebook nbkActions;
+            [Widget] Label lblGridEdit, lblGridWidth, lblGridHeight, lblPanels, lblAutoRefreshInterval, lblPanelsEdit;
+            [Widget] Button btnGridWidthDown, btnGridWidthUp, btnGridWidth, btnGridHeightDown, btnGridHeightUp, btnGridHeight, btnGridHelp, btnRefresh, btnPanelsHelp, btnPanelEditHelp;
+            [Widget] ToggleButton btnAutoRefresh, btnPanelAdd, btnPanelRemove, btnPanelMove, btnPanelResize, btnPanelFilter, btnPanelView;
+            [Widget] ComboBox cboAutoRefresh;
+#pragma warning restore 0649
+            internal Notebook Actions => nbkActions;
+        }
+
+        [Fact]
+        public void TheDashboardLayoutHoldsEveryWidgetThePageBindsUnderTheNameItIsLoadedBy ()
+        {
+            Assembly assembly = typeof (PieVisualizer).Assembly;
+            // LoadLocalGlade (this, "Dashboard.glade", ...) takes the resource whose name ends so.
+            string name = Assert.Single (assembly.GetManifestResourceNames (), n => n.EndsWith (".Dashboard.glade", StringComparison.Ordinal));
+            var widgets = new DashboardWidgets ();
+
+            new Glade.XML (assembly, name, "vbxDashboardRoot", null).Autoconnect (widgets);
+
+            Assert.All (typeof (DashboardWidgets).GetFields (BindingFlags.Instance | BindingFlags.NonPublic), field => Assert.NotNull (field.GetValue (widgets)));
+            Assert.Equal (4, widgets.Actions.NPages);
+        }
+    }
+}
