@@ -141,11 +141,11 @@ namespace Warehouse.Tests
             Assert.Equal (new [] { Item.ErrorCodes.BarcodeDuplication, Item.ErrorCodes.NameAlreadyExists, Item.ErrorCodes.MeasureIsEmpty }, told.ToArray ());
         }
 
-        static void Press (Entry entry, Gdk.Key key)
+        internal static void Press (Widget widget, Gdk.Key key)
         {
             Gdk.EventKey evnt = WidgetsTests.MakeKey (key);
-            System.Runtime.InteropServices.Marshal.WriteIntPtr (evnt.Handle, IntPtr.Size, entry.GdkWindow.Handle);
-            entry.ProcessEvent (evnt);
+            System.Runtime.InteropServices.Marshal.WriteIntPtr (evnt.Handle, IntPtr.Size, widget.GdkWindow.Handle);
+            widget.ProcessEvent (evnt);
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using Glade;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Dashboard.Visualization;
+using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Visualization;
 using Xunit;
@@ -109,6 +110,47 @@ namespace Warehouse.Tests
 
             Assert.All (typeof (DashboardWidgets).GetFields (BindingFlags.Instance | BindingFlags.NonPublic), field => Assert.NotNull (field.GetValue (widgets)));
             Assert.Equal (4, widgets.Actions.NPages);
+        }
+        class KeyPage : WbpBase
+        {
+            internal readonly Button Inside = new Button ("inside");
+
+            public KeyPage ()
+            {
+                Add (Inside);
+            }
+
+            public override string PageTitle => "keys";
+        }
+
+        [Fact]
+        public void TheMainWindowHandsItsCurrentPageTheKeysPressedWhileTheFocusIsOutsideIt ()
+        {
+            var main = new FrmMain ();
+            var page = new KeyPage ();
+            main.AddNewPage (page);
+            main.Window.ShowAll ();
+            int outer = 0;
+            page.OuterKeyPressed += (sender, args) => outer++;
+
+            main.Window.Focus = null;
+            DialogsTests.Press (main.Window, Gdk.Key.Escape);
+            page.Inside.GrabFocus ();
+            DialogsTests.Press (main.Window, Gdk.Key.Escape);
+
+            Assert.Equal (1, outer);
+            main.Window.Destroy ();
+        }
+
+        [Fact]
+        public void APageHandsF1ToTheHelpAndLeavesOtherKeysToItself ()
+        {
+            var help = new KeyPressEventArgs { Args = new object [] { WidgetsTests.MakeKey (Gdk.Key.F1) } };
+            var escape = new KeyPressEventArgs { Args = new object [] { WidgetsTests.MakeKey (Gdk.Key.Escape) } };
+
+            Assert.True (FormHelper.TryHandleKeyPress (this, help, "Dashboard"));
+            Assert.True ((bool) help.RetVal);
+            Assert.False (FormHelper.TryHandleKeyPress (this, escape, "Dashboard"));
         }
     }
 }
