@@ -9,7 +9,7 @@ internal sealed partial class ChartPanel
 }
 
 /// <summary>The texts of the pie panel (translation keys).</summary>
-internal static class Strings
+internal static partial class Strings
 {
 	public const string NoDataFilled = "No data available.";
 	public const string NoLabelReport = "The report has no column {0} to name the slices by.";
@@ -19,7 +19,7 @@ internal static class Strings
 }
 
 /// <summary>The resources the pie panel shows.</summary>
-internal static class GladeFiles
+internal static partial class GladeFiles
 {
 	public const string AnimProgressBigSilver = "LoadingLarge.gif";
 }

@@ -7,6 +7,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Reporting;
 using Warehouse.Component;
 using Warehouse.Data;
+using Warehouse.Data.Utils;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 
@@ -97,7 +98,7 @@ internal sealed class ReportChooserDialog : DialogBase
 			if (node != null) {
 				// The shown text comes from the restriction node, not the report entry.
 				var pair = new KeyValuePair<Type, object>(child.Value, child.Args);
-				TreeIter childIter = first ? tsTreeStore.AppendValues(node.Value, pair) : tsTreeStore.AppendValues(parent, node.Value, pair);
+				TreeIter childIter = first ? tsTreeStore.AppendValues(node.Text, pair) : tsTreeStore.AppendValues(parent, node.Text, pair);
 				AddNodesToTree(child, childIter, false);
 			}
 		}

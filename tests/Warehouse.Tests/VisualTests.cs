@@ -42,7 +42,7 @@ namespace Warehouse.Tests
             File.Delete (database);
         }
 
-        static void Sell (string partner, double quantity, double price, DateTime? date = null)
+        internal static void Sell (string partner, double quantity, double price, DateTime? date = null)
         {
             var sale = new Sale { PartnerId = new Partner { Name = partner }.CommitChanges ().Id, Date = date ?? DateTime.Today };
             SaleDetail line = sale.AddNewDetail ();
