@@ -12,7 +12,7 @@ sealed class PanelPage : Warehouse.Presentation.Widgets.EntityBookPage
 	private GridLayout<EntityPanel, Entity> mWidget;
 	private DateTime lastRefresh;
 
-	public PanelPage (GridLayout<EntityPanel, Entity> widget, string title, int? entityAreaId)
+	public PanelPage (GridLayout<EntityPanel, Entity> widget, string title, int? entityAreaId = null)
 	{
 		this.mWidget = widget;
 		this.entityAreaId = entityAreaId;
@@ -56,7 +56,7 @@ sealed class PanelPage : Warehouse.Presentation.Widgets.EntityBookPage
 	/// timestamp is set only after all panels finish, and holds its default value until the first
 	/// refresh.
 	/// </summary>
-	public void RefreshEntities (bool force, bool clear)
+	public void RefreshEntities (bool force = false, bool clear = false)
 	{
 		for (int i = 0; i < mWidget.Entities.Count; i++) {
 			var ew = mWidget.Entities [i] as EntityPanel;

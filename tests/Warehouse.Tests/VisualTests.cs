@@ -42,7 +42,7 @@ namespace Warehouse.Tests
             File.Delete (database);
         }
 
-        static void Sell (string partner, double quantity, double price, DateTime? date = null)
+        internal static void Sell (string partner, double quantity, double price, DateTime? date = null)
         {
             var sale = new Sale { PartnerId = new Partner { Name = partner }.CommitChanges ().Id, Date = date ?? DateTime.Today };
             SaleDetail line = sale.AddNewDetail ();
@@ -94,7 +94,7 @@ namespace Warehouse.Tests
         }
 
         /// <summary>The bar chart's groups (their titles) and each group's bar values, read off the chart.</summary>
-        static Dictionary<string, double []> Bars (DataQueryVisualizer visualizer)
+        internal static Dictionary<string, double []> Bars (DataQueryVisualizer visualizer)
         {
             object reportChart = JoinsTests.Descendants (visualizer).Single (w => w.GetType ().Name == "ReportChart");
             object chart = reportChart.GetType ().GetMethod ("GetChart").Invoke (reportChart, null);

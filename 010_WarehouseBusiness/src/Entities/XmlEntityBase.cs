@@ -44,6 +44,8 @@ namespace Warehouse.Business.Entities
 		/// <summary>Saves the entity in the class's file; a new one gets the next Id.</summary>
 		public virtual T CommitChanges ()
 		{
+			if (DatabaseCategory != null)
+				return CommitToDatabase ();
 			FileLock.WaitOne ();
 			try {
 				List<T> all = LoadAll ().ToList ();
@@ -90,6 +92,10 @@ namespace Warehouse.Business.Entities
 
 		public void DeleteEntity (long entityId)
 		{
+			if (DatabaseCategory != null) {
+				DeleteFromDatabase (entityId);
+				return;
+			}
 			FileLock.WaitOne ();
 			try {
 				List<T> all = LoadAll ().Where (e => e.id != entityId).ToList ();
@@ -103,7 +109,7 @@ namespace Warehouse.Business.Entities
 		private IEnumerable<T> LoadAll ()
 		{
 			if (EntityCache == null)
-				EntityCache = File.Exists (EntitiesFile) ?
+				EntityCache = DatabaseCategory != null ? LoadFromDatabase () : File.Exists (EntitiesFile) ?
 					XDocument.Load (EntitiesFile).Root.Elements ().Select (FromXml).ToArray () : new T [0];
 			return EntityCache;
 		}

@@ -3,7 +3,8 @@ namespace Warehouse.Business.Entities
 	public abstract partial class XmlEntityBase<T>
 	{
 		/// <summary>True when a value changed since the entity was loaded or last committed.</summary>
-		public bool IsDirty => isDirty;
+		[Newtonsoft.Json.JsonIgnore]
+		public virtual bool IsDirty { get => isDirty; set => isDirty = value; }
 
 		/// <summary>A setter calls this after it changed a value; the entity is then dirty.</summary>
 		protected void OnPropertyChanged (string propertyName)

@@ -8,7 +8,7 @@ namespace Warehouse.Presentation.Visualization
 	/// The settings of one visualizer of a report (a chart, a table ...). A setter that changes a
 	/// value sets <see cref="isDirty"/>, so the report knows its settings changed.
 	/// </summary>
-	public abstract class VisualizerSettingsBase : ICloneable
+	public abstract partial class VisualizerSettingsBase : ICloneable
 	{
 		protected bool isDirty;
 
@@ -43,7 +43,7 @@ namespace Warehouse.Presentation.Visualization
 	/// <summary>
 	/// The settings of a report's visualizers, one of each kind.
 	/// </summary>
-	public class VisualizerSettingsCollection : List<VisualizerSettingsWraper>, ICloneable
+	public partial class VisualizerSettingsCollection : List<VisualizerSettingsWraper>, ICloneable
 	{
 		/// <summary>The settings of the kind <typeparamref name="T"/>, or null when there are none.</summary>
 		public T GetSettings<T> () where T : VisualizerSettingsBase

@@ -9,6 +9,8 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Widgets;
 using Warehouse.Business.Reporting;
+using Warehouse.Business.Geometry;
+using DateRanges = Warehouse.Business.Reporting.FilterDateRange.DateRanges;
 using Warehouse.Presentation.Visualization;
 using Warehouse.Dashboard.Visualization;
 
@@ -54,7 +56,7 @@ namespace Warehouse.Dashboard
 				},
 				new Entity () {
 					Id = 2,
-					Type = "Panel",
+					Type = Types.Panel,
 					Name = Translator.GetString ("Default Chart 1"),
 					X = 0,
 					Y = 0,
@@ -109,7 +111,7 @@ namespace Warehouse.Dashboard
 				},
 				new Entity () {
 					Id = 3,
-					Type = "Panel",
+					Type = Types.Panel,
 					Name = Translator.GetString ("Default Chart 1"),
 					X = 1,
 					Y = 0,
@@ -344,7 +346,7 @@ namespace Warehouse.Dashboard
 		public class Types
 		{
 			public const string PanelsGrid = "PanelsGrid";
-			public const string Panel = "Panel";
+			public const string Panel = nameof (EntityPanel);
 			/// <summary>
 			/// To not show the panel.
 			/// </summary>

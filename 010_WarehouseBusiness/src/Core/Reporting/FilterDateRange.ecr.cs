@@ -8,7 +8,10 @@ namespace Warehouse.Business.Reporting
 		/// </summary>
 		public enum DateRanges
 		{
-			Today = 1
+			Today = 1,
+			// storage
+			LastWeek,
+			LastMonth
 		}
 	}
 }
