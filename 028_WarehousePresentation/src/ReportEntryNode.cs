@@ -16,7 +16,7 @@ namespace Warehouse.Presentation
 		public Type Value { get; }
 
 		/// <summary>An object[] is spread over the report type's constructor parameters.</summary>
-		public object Args { get; set; }
+		public object Args { get; }
 
 		public List<ReportEntryNode> Children { get; }
 
