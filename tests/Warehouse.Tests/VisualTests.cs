@@ -94,7 +94,7 @@ namespace Warehouse.Tests
         }
 
         /// <summary>The bar chart's groups (their titles) and each group's bar values, read off the chart.</summary>
-        static Dictionary<string, double []> Bars (DataQueryVisualizer visualizer)
+        internal static Dictionary<string, double []> Bars (DataQueryVisualizer visualizer)
         {
             object reportChart = JoinsTests.Descendants (visualizer).Single (w => w.GetType ().Name == "ReportChart");
             object chart = reportChart.GetType ().GetMethod ("GetChart").Invoke (reportChart, null);
