@@ -45,18 +45,23 @@ namespace Warehouse.Tests
         }
 
         [Fact]
-        public void OkPutsEachPagesSettingsIntoTheCollectionAfterItsSavingSettings ()
+        public void OkPutsEachPagesSettingsIntoTheCollectionAfterItsSavingSettingsAndChoosesThePageShown ()
         {
             var settings = new VisualizerSettingsCollection ();
             using (var dialog = new VisualizerSettingsDialog (VisualTests.SalesByPartner (), settings)) {
                 VisualizerSettingsPageBase pie = PiePage (dialog);
+                Assert.NotEqual (pie, dialog.SettingsPages.First ());
                 JoinsTests.Descendants (pie).OfType<HScale> ().Single (scale => scale.Adjustment.Upper == 50).Value = 7;
                 bool savedBefore = true;
                 pie.SavingSettings += (sender, args) => {
                     savedBefore = settings.GetSettings<PieVisualizerSettings> () != null;
                     pie.CurrentSettings.UseCustomAutoRefresh = true;
                 };
-                ChooseEditTests.AnswerNext (d => ChooseEditTests.Find<Button> (d, "btnOK").Click ());
+                ChooseEditTests.AnswerNext (d => {
+                    var pages = ChooseEditTests.Find<Notebook> (d, "nbkPages");
+                    pages.CurrentPage = pages.PageNum (pie);
+                    ChooseEditTests.Find<Button> (d, "btnOK").Click ();
+                });
 
                 Assert.Equal (ResponseType.Ok, dialog.Run ());
 
@@ -64,22 +69,29 @@ namespace Warehouse.Tests
                 PieVisualizerSettings saved = settings.GetSettings<PieVisualizerSettings> ();
                 Assert.Equal (7, saved.MaxSlices);
                 Assert.True (saved.UseCustomAutoRefresh);
+                Assert.Equal (pie.VisualizerTypeName, settings.GetSettings<CurrentVisualizerSettings> ().VisualizerTypeName);
             }
         }
 
         [Fact]
-        public void CancelLeavesTheCollectionAsItWas ()
+        public void TheDialogOpensOnTheChosenVisualizerAndCancelLeavesTheCollectionAsItWas ()
         {
-            var settings = new VisualizerSettingsCollection ();
+            var settings = new VisualizerSettingsCollection { new VisualizerSettingsWraper (new CurrentVisualizerSettings (typeof (PieVisualizer).AssemblyQualifiedName)) };
             using (var dialog = new VisualizerSettingsDialog (VisualTests.SalesByPartner (), settings)) {
                 bool raised = false;
+                Widget shown = null;
                 PiePage (dialog).SavingSettings += (sender, args) => raised = true;
-                ChooseEditTests.AnswerNext (d => ChooseEditTests.Find<Button> (d, "btnCancel").Click ());
+                ChooseEditTests.AnswerNext (d => {
+                    var pages = ChooseEditTests.Find<Notebook> (d, "nbkPages");
+                    shown = pages.GetNthPage (pages.CurrentPage);
+                    ChooseEditTests.Find<Button> (d, "btnCancel").Click ();
+                });
 
                 Assert.Equal (ResponseType.Cancel, dialog.Run ());
 
+                Assert.Same (PiePage (dialog), shown);
                 Assert.False (raised);
-                Assert.Empty (settings);
+                Assert.IsType<CurrentVisualizerSettings> (Assert.Single (settings).Settings);
             }
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Glade;
@@ -10,8 +11,9 @@ namespace Warehouse.Presentation.Dialogs
 {
 	/// <summary>
 	/// The settings of a report's visualizers: one tab a settings page registered at
-	/// /Warehouse/Presentation/VisualizationSettings that can show the query result. On OK each
-	/// page raises SavingSettings and then saves its settings into the collection.
+	/// /Warehouse/Presentation/VisualizationSettings that can show the query result, opened on the
+	/// visualizer the collection chose. On OK each page raises SavingSettings and then saves its
+	/// settings into the collection, and the page shown chooses the visualizer.
 	/// </summary>
 	public class VisualizerSettingsDialog : DialogBase
 	{
@@ -51,6 +53,8 @@ namespace Warehouse.Presentation.Dialogs
 				page.Show ();
 				nbkPages.AppendPage (page, label);
 			}
+			string current = settings.GetSettings<CurrentVisualizerSettings> ()?.VisualizerTypeName;
+			nbkPages.CurrentPage = Math.Max (0, settingsPages.FindIndex (page => page.VisualizerTypeName == current));
 			base.InitializeForm ();
 		}
 
@@ -64,6 +68,8 @@ namespace Warehouse.Presentation.Dialogs
 				page.OnSavingSettings ();
 				page.SaveSettings (settings);
 			}
+			if (settingsPages.Count > 0)
+				settings.SetSettings (new CurrentVisualizerSettings (settingsPages [nbkPages.CurrentPage].VisualizerTypeName));
 			return response;
 		}
 	}
