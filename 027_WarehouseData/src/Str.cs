@@ -3,7 +3,7 @@ namespace Warehouse.Data;
 /// <summary>
 /// Text helpers for labels and fixed-width receipt lines.
 /// </summary>
-public static class Str
+public static partial class Str
 {
     public static bool IsEmpty(string value) => string.IsNullOrWhiteSpace(value);
 

@@ -43,7 +43,7 @@ namespace Warehouse.Tests
 
 			Mono.Addins.Addin root = Mono.Addins.AddinManager.Registry.GetAddinRoots ().Single (a => a.LocalId == "Warehouse");
 			Assert.Contains ("/Warehouse/Business/LicenseConsumer", root.Description.ExtensionPoints.Cast<Mono.Addins.Description.ExtensionPoint> ().Select (p => p.Path));
-			Assert.Equal (Mono.Addins.AddinManager.GetExtensionObjects<Warehouse.Business.Licensing.ILicenseConsumer> ().Length, BusinessDomain.AllLicenseConsumers.Count);
+			Assert.Equal (Mono.Addins.AddinManager.GetExtensionNodes ("/Warehouse/Business/LicenseConsumer").Count, BusinessDomain.AllLicenseConsumers.Count);
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace Warehouse.Business
 		/// <summary>The consumers at /Warehouse/Business/LicenseConsumer, made once.</summary>
 		public static IList<ILicenseConsumer> AllLicenseConsumers
 		{
-			get { return licenseConsumers ?? (licenseConsumers = AddinManager.GetExtensionObjects<ILicenseConsumer> ().ToList ()); }
+			get { return licenseConsumers ?? (licenseConsumers = AddinManager.GetExtensionObjects<ILicenseConsumer> ("/Warehouse/Business/LicenseConsumer").ToList ()); }
 		}
 
 		/// <summary>Every consumer reads the licences again.</summary>

@@ -247,12 +247,17 @@ namespace Warehouse.Component
         /// <summary>
         /// Fills a text combo with <paramref name="items"/>. With member names, each item shows
         /// <paramref name="textMember"/> and stands for <paramref name="valueMember"/>, and the
-        /// item whose value equals <paramref name="selected"/> is made active.
+        /// item whose value equals <paramref name="selected"/> is made active. With
+        /// <paramref name="addEmpty"/> an empty item with no value comes first.
         /// </summary>
-        public static void LoadComboBox (ComboBox combo, IEnumerable items, string valueMember = null, string textMember = null, object selected = null)
+        public static void LoadComboBox (ComboBox combo, IEnumerable items, string valueMember = null, string textMember = null, object selected = null, bool addEmpty = false)
         {
             var store = new ListStore (typeof (string), typeof (ComboItem));
             int active = -1, index = 0;
+            if (addEmpty) {
+                store.AppendValues (string.Empty, new ComboItem (null));
+                index++;
+            }
             foreach (object item in items ?? new object [0]) {
                 object value = valueMember == null ? item : GetMember (item, valueMember);
                 object text = textMember == null ? item : GetMember (item, textMember);

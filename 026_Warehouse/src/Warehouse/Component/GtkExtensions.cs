@@ -46,11 +46,12 @@ namespace Warehouse.Component
 
 		/// <summary>
 		/// Fills a combo with <paramref name="items"/>, each shown by <paramref name="textMember"/>
-		/// and standing for <paramref name="valueMember"/>, and selects <paramref name="selected"/>.
+		/// and standing for <paramref name="valueMember"/>, and selects <paramref name="selected"/>;
+		/// with <paramref name="addEmpty"/> an empty item comes first.
 		/// </summary>
-		public static void Load (this ComboBox combo, IEnumerable items, string valueMember, string textMember, object selected = null)
+		public static void Load (this ComboBox combo, IEnumerable items, string valueMember, string textMember, object selected = null, bool addEmpty = false)
 		{
-			ComponentHelper.LoadComboBox (combo, items, valueMember, textMember, selected);
+			ComponentHelper.LoadComboBox (combo, items, valueMember, textMember, selected, addEmpty);
 		}
 
 		public static object GetSelectedValue (this ComboBox combo)

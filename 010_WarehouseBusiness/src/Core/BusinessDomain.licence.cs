@@ -1,0 +1,7 @@
+namespace Warehouse.Business
+{
+	public static partial class BusinessDomain
+	{
+		public static FeedbackProvider FeedbackProvider { get; } = new FeedbackProvider ();
+	}
+}
