@@ -10,7 +10,7 @@ namespace Warehouse.Presentation
 		/// </summary>
 		public event KeyPressEventHandler OuterKeyPressed;
 
-		public void OnOuterKeyPressed (object sender, KeyPressEventArgs args)
+		internal void OnOuterKeyPressed (object sender, KeyPressEventArgs args)
 		{
 			OuterKeyPressed?.Invoke (sender, args);
 		}

@@ -15,7 +15,8 @@ namespace Warehouse.Tests
 {
     /// <summary>
     /// What the dashboard page stands on: the visualizer settings dialog over the settings pages
-    /// registered at /Warehouse/Presentation/VisualizationSettings, and the page's layout.
+    /// registered at /Warehouse/Presentation/VisualizationSettings, the page's layout and the keys
+    /// the main window hands it.
     /// </summary>
     public class ShellTests : IDisposable
     {
@@ -123,6 +124,7 @@ namespace Warehouse.Tests
             Assert.All (typeof (DashboardWidgets).GetFields (BindingFlags.Instance | BindingFlags.NonPublic), field => Assert.NotNull (field.GetValue (widgets)));
             Assert.Equal (4, widgets.Actions.NPages);
         }
+
         class KeyPage : WbpBase
         {
             internal readonly Button Inside = new Button ("inside");
