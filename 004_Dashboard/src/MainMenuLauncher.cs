@@ -4,6 +4,8 @@ using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.OS;
+using Warehouse.Dashboard;
+using BaseUserLevel = Warehouse.Business.UserLevel;
 
 [Extension("/Warehouse/Presentation/Menu")]
 sealed class DashboardMainMenuLauncher : IMenuLauncher

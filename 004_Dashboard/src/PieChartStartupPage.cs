@@ -1,5 +1,6 @@
 using Warehouse.Business;
 using Warehouse.Presentation;
+using Warehouse.Dashboard;
 
 /// <summary>
 /// Registered through the Mono.Addins extension path. InstanceType gives the page type that the

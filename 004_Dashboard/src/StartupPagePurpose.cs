@@ -28,7 +28,7 @@ sealed class StartupPagePurpose : PurposeBase
 	public override void Select()
 	{
 	    ConfigurationHolder configuration = BusinessDomain.AppConfiguration;
-	    configuration.StartupPageClass = "Warehouse.Restaurants.Frames.Dashboard.StandartDashboardFrame";
+	    configuration.StartupPageClass = typeof (Warehouse.Dashboard.DashboardPage).FullName;
 	    configuration.SaveSetting(() => configuration.StartupPageClass);
 	}
 }

@@ -98,8 +98,13 @@ namespace Warehouse.Presentation
 			// The page a setup purpose chose to start with (StartupPageClass) opens when it can be made.
 			string startup = BusinessDomain.AppConfiguration.StartupPageClass;
 			Type page = string.IsNullOrEmpty (startup) ? null : typeof (WbpBase).Assembly.GetType (startup);
+			// A page that fails while it is made is logged, and the main window goes on without it.
 			if (page != null && typeof (WbpBase).IsAssignableFrom (page) && !page.IsAbstract && page.GetConstructor (Type.EmptyTypes) != null)
-				AddNewPage ((WbpBase) Activator.CreateInstance (page));
+				try {
+					AddNewPage ((WbpBase) Activator.CreateInstance (page));
+				} catch (System.Reflection.TargetInvocationException ex) {
+					ErrorHandling.LogException (ex.InnerException);
+				}
 		}
 
 		/// <summary>

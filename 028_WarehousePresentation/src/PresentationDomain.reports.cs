@@ -17,7 +17,7 @@ namespace Warehouse.Presentation
 			var restrictions = new RestrictionNode ("mnuReports", () => Translator.GetString ("Reports"));
 			BusinessDomain.RestrictionTree.Nodes.Add (restrictions);
 			var reports = new ReportEntryNode ("mnuReports", null);
-			foreach (Type report in new [] { typeof (ReportQuerySalesByGoods), typeof (ReportQuerySalesByPointsOfSale) }) {
+			foreach (Type report in new [] { typeof (ReportQuerySales), typeof (ReportQuerySalesByGoods), typeof (ReportQuerySalesByPointsOfSale) }) {
 				string name = "mnuRep" + report.Name.Substring ("ReportQuery".Length);
 				restrictions.Children.Add (new RestrictionNode (name, () => ((ReportQueryBase) Activator.CreateInstance (report)).Name));
 				reports.Children.Add (new ReportEntryNode (name, report));

@@ -23,6 +23,11 @@ namespace Warehouse.Business
 			this.text = text;
 		}
 
+		public RestrictionNode (string name, Func<string> text, params RestrictionNode [] children) : this (name, text)
+		{
+			Children.AddRange (children);
+		}
+
 		/// <summary>
 		/// Users of these levels have no access to this resource unless they are given it.
 		/// </summary>
@@ -52,6 +57,25 @@ namespace Warehouse.Business
 	public class RestrictionTree
 	{
 		public List<RestrictionNode> Nodes { get; } = new List<RestrictionNode> ();
+
+		/// <summary>
+		/// Puts <paramref name="nodes"/> right after the node named <paramref name="name"/>, beside it;
+		/// when no node has that name, at the end of the tree.
+		/// </summary>
+		public void InsertAfter (string name, params RestrictionNode [] nodes)
+		{
+			List<RestrictionNode> siblings = Nodes.Any (node => node.Name == name) ? Nodes :
+				Nodes.Select (node => FindParent (node, name)).FirstOrDefault (parent => parent != null)?.Children ?? Nodes;
+			int index = siblings.FindIndex (node => node.Name == name);
+			siblings.InsertRange (index < 0 ? siblings.Count : index + 1, nodes);
+		}
+
+		static RestrictionNode FindParent (RestrictionNode node, string name)
+		{
+			if (node.Children.Any (child => child.Name == name))
+				return node;
+			return node.Children.Select (child => FindParent (child, name)).FirstOrDefault (parent => parent != null);
+		}
 
 		public RestrictionNode FindNode (string name)
 		{

@@ -92,7 +92,7 @@ namespace Warehouse.Dashboard
 
         private GridLayout<EntityPanel, Entity> GetCurrentGrid()
         {
-            return pagesBook.CurrentPage.xt();
+            return pagesBook.CurrentPage.GetGridLayout();
         }
 
         private PanelPage GetCurrentPage()
@@ -158,7 +158,7 @@ namespace Warehouse.Dashboard
                     for (var i = 0; i < pagesBook.PagesCount; i++)
                     {
                         var page = pagesBook.GetPageAt(i);
-                        freePanels -= page.xt().Entities.OfType<EntityPanel>().Count();
+                        freePanels -= page.GetGridLayout().Entities.OfType<EntityPanel>().Count();
                     }
                 }
             }
@@ -324,7 +324,7 @@ namespace Warehouse.Dashboard
 
             algPanelsView.Add(pagesBook);
             algPanelsView.Visible = true;
-            mainPage.xw();
+            mainPage.RefreshEntities();
             // xw is called before focusing, while the main page is current.
             GetCurrentGrid().GrabFocus();
         }
@@ -371,7 +371,7 @@ namespace Warehouse.Dashboard
             // visit. Each grid is disposed before its page is removed.
             for (var i = pagesBook.PagesCount - 1; i >= 0; i--)
             {
-                pagesBook.GetPageAt(i).xt().Dispose();
+                pagesBook.GetPageAt(i).GetGridLayout().Dispose();
                 pagesBook.RemovePage(i);
             }
         }
@@ -585,7 +585,7 @@ namespace Warehouse.Dashboard
             lblAutoRefreshInterval.SetText(Translator.GetString("Dashboard_RefreshInterval_Label"));
 
             // The combo box opens on the saved interval, in milliseconds.
-            cboAutoRefresh.Load(AutoRefreshPanel.ReloadIntervalOptions(), "Text", "Value", DashboardConfig.Addin.AutoRefreshInterval);
+            cboAutoRefresh.Load(AutoRefreshPanel.ReloadIntervalOptions(), "Key", "Value", DashboardConfig.Addin.AutoRefreshInterval);
 
             btnPanelsHelp.SetChildLabelText(Translator.GetString("OpenHelp"));
         }
@@ -594,7 +594,7 @@ namespace Warehouse.Dashboard
         {
             btnRefresh.Clicked += delegate
             {
-                GetCurrentPage().xw(true);
+                GetCurrentPage().RefreshEntities(true);
                 UpdateAutoRefreshTimer();
             };
 
@@ -624,7 +624,7 @@ namespace Warehouse.Dashboard
 
         private void OnRefreshClicked(object sender, EventArgs args)
         {
-            GetCurrentPage().xw(true);
+            GetCurrentPage().RefreshEntities(true);
             UpdateAutoRefreshTimer();
         }
 
@@ -671,7 +671,7 @@ namespace Warehouse.Dashboard
 
             // xv is compared as the last refresh time. For example, last refresh at 10:00 with a
             // 60000 ms interval counts as overdue after 10:01.
-            if (GetCurrentPage().xv().AddMilliseconds(DashboardConfig.Addin.AutoRefreshInterval) < BusinessDomain.Now)
+            if (GetCurrentPage().GetLastUpdated().AddMilliseconds(DashboardConfig.Addin.AutoRefreshInterval) < BusinessDomain.Now)
             {
                 OnRefreshTimerElapsed(null, null);
             }
@@ -695,12 +695,12 @@ namespace Warehouse.Dashboard
         /// </summary>
         private void OnRefreshTimerElapsed(object sender, ElapsedEventArgs args)
         {
-            Timeout.Add(0, RefreshCurrentPage);
+            GLib.Timeout.Add(0, RefreshCurrentPage);
         }
 
         private bool RefreshCurrentPage()
         {
-            GetCurrentPage().xw(true, true);
+            GetCurrentPage().RefreshEntities(true, true);
             // Returning false makes GLib run this callback only once.
             return false;
         }
@@ -889,7 +889,7 @@ namespace Warehouse.Dashboard
                 for (var i = 0; i < pagesBook.PagesCount; i++)
                 {
                     var page = pagesBook.GetPageAt(i);
-                    panelsCount += page.xt().Entities.OfType<EntityPanel>().Count();
+                    panelsCount += page.GetGridLayout().Entities.OfType<EntityPanel>().Count();
                 }
                 // The same allowance of 2 used in CreatePanelsGrid, counted over all pages.
                 if (panelsCount >= 2)
@@ -922,7 +922,7 @@ namespace Warehouse.Dashboard
             // The position comes from the empty cell that was clicked, and CreatePanel clamps it
             // into the grid.
             var newPanel = CreatePanel(report, query, new VisualizerSettingsCollection(), title, true, target.ButtonSettings.X.Value, target.ButtonSettings.Y.Value);
-            newPanel.aib(false, false, true);
+            newPanel.Update(false, false, true);
             // Сохраним сущность в БД.
             newPanel.ButtonSettings.CommitChanges();
         }
@@ -1037,7 +1037,7 @@ namespace Warehouse.Dashboard
             {
                 // Установим новый запрос.
                 panel.ButtonSettings.DataQuery = query;
-                panel.aib(true);
+                panel.Update(true);
                 panel.ButtonSettings.CommitChanges();
             }
             catch (RequiredColumnMissingException)
@@ -1054,7 +1054,7 @@ namespace Warehouse.Dashboard
             }
 
             // Does nothing when aia(false) returns false.
-            if (!panel.aia(false))
+            if (!panel.EnsureDataQueryResult(false))
             {
                 return;
             }
@@ -1069,7 +1069,7 @@ namespace Warehouse.Dashboard
 
             // Установим новые визуализаторы.
             panel.ButtonSettings.VisualizerSettings = settings;
-            panel.aib(false, false, true);
+            panel.Update(false, false, true);
 
             // Сохраним изменения в БД.
             panel.ButtonSettings.CommitChanges();
@@ -1140,7 +1140,7 @@ namespace Warehouse.Dashboard
                         // Add works on empty cells, so pressing on panels is turned off and a
                         // separate image is set for blank cells.
                         GetCurrentGrid().SetEntityDragMode(DragMode.None);
-                        GetCurrentGrid().SetEntityPressMode(PressMode.None);
+                        GetCurrentGrid().SetEntityPressMode(PressMode.Panel);
                         GetCurrentGrid().SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(DataHelper.ProductNameAlternative + ".Images.add32.gif"));
                         GetCurrentGrid().SetBlankActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(DataHelper.ProductNameAlternative + ".Images.addblank32.gif"));
                         editMessage.Text = Translator.GetString("Dashboard_PanelAdd_Tip");
@@ -1149,7 +1149,7 @@ namespace Warehouse.Dashboard
 
                     case EditMode.RemovePanel:
                         GetCurrentGrid().SetEntityDragMode(DragMode.None);
-                        GetCurrentGrid().SetEntityPressMode(PressMode.Pointer);
+                        GetCurrentGrid().SetEntityPressMode(PressMode.Button);
                         GetCurrentGrid().SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(DataHelper.ProductNameAlternative + ".Images.remove32.gif"));
                         GetCurrentGrid().SetBlankActionImage(null, null);
                         editMessage.Text = Translator.GetString("Dashboard_PanelRemove_Tip");
@@ -1157,8 +1157,8 @@ namespace Warehouse.Dashboard
                         break;
 
                     case EditMode.MovePanel:
-                        GetCurrentGrid().SetEntityDragMode(DragMode.Panel);
-                        GetCurrentGrid().SetEntityPressMode(PressMode.Pointer);
+                        GetCurrentGrid().SetEntityDragMode(DragMode.Move);
+                        GetCurrentGrid().SetEntityPressMode(PressMode.Button);
                         GetCurrentGrid().SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(DataHelper.ProductNameAlternative + ".Images.vertical.gif"));
                         GetCurrentGrid().SetBlankActionImage(null, null);
                         editMessage.Text = Translator.GetString("Dashboard_PanelMove_Tip");
@@ -1167,8 +1167,8 @@ namespace Warehouse.Dashboard
 
                     case EditMode.ResizePanel:
                         // Resize uses column dragging, where move drags the whole panel.
-                        GetCurrentGrid().SetEntityDragMode(DragMode.Column);
-                        GetCurrentGrid().SetEntityPressMode(PressMode.Pointer);
+                        GetCurrentGrid().SetEntityDragMode(DragMode.Resize);
+                        GetCurrentGrid().SetEntityPressMode(PressMode.Button);
                         GetCurrentGrid().SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(DataHelper.ProductNameAlternative + ".Images.horizontal.gif"));
                         GetCurrentGrid().SetBlankActionImage(null, null);
                         editMessage.Text = Translator.GetString("Dashboard_PanelResize_Tip");
@@ -1177,7 +1177,7 @@ namespace Warehouse.Dashboard
 
                     case EditMode.EditPanel:
                         GetCurrentGrid().SetEntityDragMode(DragMode.None);
-                        GetCurrentGrid().SetEntityPressMode(PressMode.Pointer);
+                        GetCurrentGrid().SetEntityPressMode(PressMode.Button);
                         GetCurrentGrid().SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(DataHelper.ProductNameAlternative + ".Images.filter32.gif"));
                         GetCurrentGrid().SetBlankActionImage(null, null);
                         editMessage.Text = Translator.GetString("Dashboard_PanelFilter_Tip");
@@ -1186,7 +1186,7 @@ namespace Warehouse.Dashboard
 
                     case EditMode.ViewPanel:
                         GetCurrentGrid().SetEntityDragMode(DragMode.None);
-                        GetCurrentGrid().SetEntityPressMode(PressMode.Pointer);
+                        GetCurrentGrid().SetEntityPressMode(PressMode.Button);
                         GetCurrentGrid().SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(DataHelper.ProductNameAlternative + ".Images.view32.gif"));
                         GetCurrentGrid().SetBlankActionImage(null, null);
                         editMessage.Text = Translator.GetString("Dashboard_PanelView_Tip");
@@ -1195,7 +1195,7 @@ namespace Warehouse.Dashboard
 
                     case EditMode.None:
                         GetCurrentGrid().SetEntityDragMode(DragMode.None);
-                        GetCurrentGrid().SetEntityPressMode(PressMode.None);
+                        GetCurrentGrid().SetEntityPressMode(PressMode.Panel);
                         GetCurrentGrid().SetActionImage(null, null);
                         GetCurrentGrid().SetBlankActionImage(null, null);
                         editMessage.Text = Translator.GetString("Dashboard_EditMode_Tip");
