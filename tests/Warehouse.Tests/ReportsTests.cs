@@ -51,11 +51,11 @@ namespace Warehouse.Tests
                 listed.Add ((string) tree.Model.GetValue (menu, 0));
                 for (int i = 0; tree.Model.IterNthChild (out TreeIter report, menu, i); i++)
                     listed.Add ((string) tree.Model.GetValue (report, 0));
-                Choose (d, tree, "0:1");
+                Choose (d, tree, "0:2");
             }, out KeyValuePair<Type, object> chosen);
 
             Assert.Equal (ResponseType.Ok, response);
-            Assert.Equal (new [] { "Reports", "Sales by Item Report", "Sales by Location Report" }, listed);
+            Assert.Equal (new [] { "Reports", "Sales Report", "Sales by Item Report", "Sales by Location Report" }, listed);
             Assert.Equal (typeof (ReportQuerySalesByPointsOfSale), chosen.Key);
         }
 
@@ -72,10 +72,10 @@ namespace Warehouse.Tests
                     rows = tree.Model.IterNChildren (reports);
                     ChooseEditTests.AnswerNext (message => { warnings++; message.Respond (ResponseType.Ok); });
                     Choose (d, tree, "0");
-                    Choose (d, tree, "0:0");
+                    Choose (d, tree, "0:1");
                 }, out KeyValuePair<Type, object> chosen);
 
-                Assert.Equal (2, rows);
+                Assert.Equal (3, rows);
                 Assert.Equal (1, warnings);
                 Assert.Equal (ResponseType.Ok, response);
                 Assert.Equal (typeof (ReportQuerySalesByGoods), chosen.Key);
