@@ -78,6 +78,13 @@ namespace Warehouse.Tests
             main.Show ();
             Assert.Equal (0, main.WorkBook.PagesCount);
             main.Window.Destroy ();
+
+            // The dashboard stops while it is made (it reads hidden strings): the window goes on without it.
+            BusinessDomain.AppConfiguration.StartupPageClass = "Warehouse.Dashboard.DashboardPage";
+            main = new FrmMain ();
+            main.Show ();
+            Assert.Equal (0, main.WorkBook.PagesCount);
+            main.Window.Destroy ();
         }
 
         static long InvoicesOf (Operation sale) =>
