@@ -21,21 +21,12 @@ namespace Warehouse.Widgets
 
         public override void SetEntityImage(Image img)
         {
-            SetSlot(entityImage, img);
+            entityImage.ReplaceChild(img);
         }
 
         public override void SetActionImage(Image img)
         {
-            SetSlot(actionImage, img);
-        }
-
-        /// <summary>Null clears the slot.</summary>
-        private static void SetSlot(Bin slot, Image img)
-        {
-            slot.DestroyChild();
-            if (img == null) return;
-            slot.Add(img);
-            img.Show();
+            actionImage.ReplaceChild(img);
         }
     }
 }

@@ -15,6 +15,10 @@ public abstract partial class DataProvider
   '' AS GoodsDepartmentName, '' AS GoodsDepartmentGroupName,
   o.Qtty AS OperationDetailQuantity, o.PriceOut AS OperationDetailPriceOut, o.Discount AS GoodsDiscount,
   o.Qtty * o.PriceOut AS OperationDetailTotalOut
+" + SalesFromSql;
+
+    /// <summary>The sold lines with their partner, location, item and item group; @sale is the sale operation type.</summary>
+    private const string SalesFromSql = @"
 FROM operations o
   LEFT JOIN partners p ON p.ID = o.PartnerID
   LEFT JOIN objects l ON l.ID = o.ObjectID

@@ -10,12 +10,7 @@ public abstract partial class DataProvider
   COALESCE(p.Company, '') AS ClientName, COALESCE(g.Code, '') AS GoodsArticul, COALESCE(g.BarCode1, '') AS GoodsCode,
   COALESCE(l.Name, '') AS ConditionName, COALESCE(g.Name, '') AS GoodsName, COALESCE(gg.Name, '') AS GoodsGroupName,
   o.Lot AS LotName, o.Discount AS GoodsDiscount, o.Qtty * o.PriceOut AS Size
-FROM operations o
-  LEFT JOIN partners p ON p.ID = o.PartnerID
-  LEFT JOIN objects l ON l.ID = o.ObjectID
-  LEFT JOIN goods g ON g.ID = o.GoodID
-  LEFT JOIN goodsgroups gg ON gg.ID = g.GroupID
-WHERE o.OperType = @sale";
+" + SalesFromSql;
 
     public DataQueryResult ReportSales(DataQuery query) =>
         ExecuteDataQuery(query, SalesSql, new DbParam("sale", OperationType.Sale));

@@ -89,10 +89,8 @@ namespace Warehouse.Dashboard
 					return;
 				Type visualizerType = System.Type.GetType (typeName, true);
 				if (clear || visualizer == null || visualizer.GetType () != visualizerType) {
-					content.DestroyChild ();
 					visualizer = (DataQueryVisualizer) Activator.CreateInstance (visualizerType);
-					content.Add (visualizer);
-					visualizer.Show ();
+					content.ReplaceChild (visualizer);
 				}
 				visualizer.Initialize (ButtonSettings.DataQueryResult, ButtonSettings.VisualizerSettings);
 			} catch (Exception ex) when (showErrors) {
@@ -103,31 +101,18 @@ namespace Warehouse.Dashboard
 
 		private void ShowMessage (string text)
 		{
-			content.DestroyChild ();
 			visualizer = null;
-			var label = new Label (text) { Wrap = true };
-			label.Show ();
-			content.Add (label);
+			content.ReplaceChild (new Label (text) { Wrap = true });
 		}
 
 		public override void SetEntityImage (Image img)
 		{
-			SetSlot (entityImage, img);
+			entityImage.ReplaceChild (img);
 		}
 
 		public override void SetActionImage (Image img)
 		{
-			SetSlot (actionImage, img);
-		}
-
-		/// <summary>Null clears the slot.</summary>
-		private static void SetSlot (Bin slot, Image img)
-		{
-			slot.DestroyChild ();
-			if (img == null)
-				return;
-			slot.Add (img);
-			img.Show ();
+			actionImage.ReplaceChild (img);
 		}
 	}
 }

@@ -113,6 +113,16 @@ namespace Warehouse.Component
 			child.Destroy ();
 		}
 
+		/// <summary>Destroys the bin's child and shows <paramref name="child"/> in its place; null leaves the bin empty.</summary>
+		public static void ReplaceChild (this Bin bin, Widget child)
+		{
+			bin.DestroyChild ();
+			if (child == null)
+				return;
+			bin.Add (child);
+			child.Show ();
+		}
+
 		public static void DestroyChildren (this Container container)
 		{
 			foreach (Widget child in container.Children) {
