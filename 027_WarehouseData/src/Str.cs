@@ -1,9 +1,11 @@
+using System.Numerics;
+
 namespace Warehouse.Data;
 
 /// <summary>
 /// Text helpers for labels and fixed-width receipt lines.
 /// </summary>
-public static partial class Str
+public static class Str
 {
     public static bool IsEmpty(string value) => string.IsNullOrWhiteSpace(value);
 
@@ -57,4 +59,21 @@ public static partial class Str
         value == null ? null : new string(value.Where(accept).ToArray());
 
     public static string FilterControlCharacters(string value) => Filter(value, c => !char.IsControl(c));
+
+    /// <summary>
+    /// The bytes read as one unsigned number, most significant first, written in the base of the
+    /// alphabet's length with its characters as digits.
+    /// </summary>
+    public static string ToFormattedStringOld(this byte[] data, string alphabet)
+    {
+        BigInteger value = new BigInteger(data.Reverse().Concat(new byte[] { 0 }).ToArray());
+        var text = new System.Text.StringBuilder();
+        do
+        {
+            text.Insert(0, alphabet[(int)(value % alphabet.Length)]);
+            value /= alphabet.Length;
+        } while (value > 0);
+
+        return text.ToString();
+    }
 }

@@ -55,8 +55,19 @@ namespace Warehouse.Presentation.Visualization
 	/// that edits the settings of one kind of visualizer.
 	/// </summary>
 	[Mono.Addins.TypeExtensionPoint ("/Warehouse/Presentation/VisualizationSettings")]
-	public abstract partial class VisualizerSettingsPageBase : EventBox
+	public abstract class VisualizerSettingsPageBase : EventBox
 	{
+		/// <summary>
+		/// Raised by the settings dialog just before the page's settings are saved, so a handler can
+		/// still change CurrentSettings.
+		/// </summary>
+		public event EventHandler SavingSettings;
+
+		internal void OnSavingSettings ()
+		{
+			SavingSettings?.Invoke (this, EventArgs.Empty);
+		}
+
 		public abstract Widget PageLabel { get; }
 
 		public abstract Notebook NotebookWidget { get; }
