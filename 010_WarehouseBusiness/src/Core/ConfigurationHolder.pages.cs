@@ -8,7 +8,8 @@ namespace Warehouse.Business
 
 		/// <summary>
 		/// The settings of the add-ins, by the type of each: one of each registered at
-		/// /Warehouse/Business/Config, made and loaded at the first read once the add-ins are up.
+		/// /Warehouse/Business/Config, made and loaded at the first read once the add-ins are up;
+		/// one that fails to load is logged and left out.
 		/// </summary>
 		public Dictionary<Type, IConfigurationAddin> Addins
 		{
@@ -19,7 +20,12 @@ namespace Warehouse.Business
 
 				addins = new Dictionary<Type, IConfigurationAddin> ();
 				foreach (IConfigurationAddin addin in AddinManager.GetExtensionObjects<IConfigurationAddin> ("/Warehouse/Business/Config", false)) {
-					(addin as ConfigurationBase)?.Load (this);
+					try {
+						(addin as ConfigurationBase)?.Load (this);
+					} catch (Exception ex) {
+						ErrorHandling.LogException (ex);
+						continue;
+					}
 					addins [addin.GetType ()] = addin;
 				}
 				return addins;
