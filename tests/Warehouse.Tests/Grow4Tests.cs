@@ -1,0 +1,177 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Mono.Addins;
+using Warehouse.Business;
+using Warehouse.Business.Devices;
+using Warehouse.Business.Licensing;
+using Warehouse.Component.Documenting;
+using Warehouse.Data;
+using Warehouse.Hardware.Obrarix.PrintServer;
+using Warehouse.Presentation;
+using Warehouse.Stubs;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// What the files that joined the build late bring: the print server's settings and licence
+    /// consumer, the Obrarix picture resources, the label templates and the FP-101SCG fiscal
+    /// printer driver, as the add-in host makes them; then the rules they rest on.
+    /// </summary>
+    public class Grow4Tests : IDisposable
+    {
+        static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
+        readonly string folder = Path.Combine (Path.GetTempPath (), "grow4-tests-" + Guid.NewGuid ().ToString ("N"));
+        readonly string commonFolder = StoragePaths.CommonAppDataFolder;
+        string database;
+
+        public Grow4Tests ()
+        {
+            // no licence file is installed
+            Directory.CreateDirectory (folder);
+            StoragePaths.CommonAppDataFolder = folder;
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+        }
+
+        public void Dispose ()
+        {
+            StoragePaths.CommonAppDataFolder = commonFolder;
+            Directory.Delete (folder, true);
+            if (database == null)
+                return;
+            BusinessDomain.Deinitialize ();
+            File.Delete (database);
+        }
+
+        [Fact]
+        public void ThePrintServerSettingsStartAtTheirDefaultsAndAreReadBackFromTheDatabase ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("grow4-printserver");
+            var first = (PrintServerConfiguration) new InMemoryConfigurationHolder ().Addins [typeof (PrintServerConfiguration)];
+            Assert.False (first.PrintServerEnabled);
+            Assert.Equal ("1", first.PrintServerLogicalAddress);
+            Assert.Equal (3, first.PrintServerPollInterval);
+
+            first.PrintServerEnabled = true;
+            first.PrintServerLogicalAddress = "7";
+            first.PrintServerPollInterval = 10;
+
+            var second = (PrintServerConfiguration) new InMemoryConfigurationHolder ().Addins [typeof (PrintServerConfiguration)];
+            Assert.True (second.PrintServerEnabled);
+            Assert.Equal ("7", second.PrintServerLogicalAddress);
+            Assert.Equal (10, second.PrintServerPollInterval);
+            Assert.Equal ("10", BusinessDomain.DataAccessProvider.GetConfigurationByKey ("PrintServerPollInterval"));
+        }
+
+        [Fact]
+        public void ThePrintServerIsAmongTheLicenceConsumersAndNotLicensedWithoutALicence ()
+        {
+            ILicenseConsumer consumer = BusinessDomain.AllLicenseConsumers.Single (c => c.GetType ().Name == "LicenseConsumerInfo");
+            consumer.Reinit ();
+            Assert.Equal (LicenseConsumerStatus.Invalid, consumer.Status);
+            Assert.Same (consumer, typeof (PrintServerConfiguration).GetMethod ("GetLicenseConsumer", BindingFlags.Static | BindingFlags.NonPublic).Invoke (null, null));
+        }
+
+        [Fact]
+        public void TheStartOffersTheObrarixPicturesToTheFormsPictures ()
+        {
+            foreach (IStartupLauncher launcher in AddinManager.GetExtensionObjects<IStartupLauncher> ("/Warehouse/Presentation/StartUp", false)
+                .Where (l => l.GetType ().Name == "PictureResourcesLauncher"))
+                launcher.Launch (status => { });
+
+            Assert.Contains ("Warehouse.Presentation.Resources.Hardware.Obrarix.", Picture.ResourceSources);
+            Assert.Contains ("Warehouse.Presentation.Resources.Hardware.Obrarix.signatureP.", Picture.ResourceSources);
+        }
+
+        [Fact]
+        public void ALabelTemplateIsStoredInTheDatabaseAndFoundByItsNameAfterTheCacheIsDropped ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("grow4-labels");
+            Type labels = warehouse.GetType ("LabelTemplate");
+            object template = Activator.CreateInstance (labels);
+            labels.GetProperty ("Name").SetValue (template, "Shelf");
+            labels.GetProperty ("PixelWidth").SetValue (template, 400);
+            labels.GetMethod ("CommitChanges").Invoke (template, null);
+            labels.GetMethod ("InvalidateCache").Invoke (null, null);
+
+            object stored = labels.GetMethod ("FindByName").Invoke (null, new object [] { "Shelf" });
+            Assert.Equal (400, labels.GetProperty ("PixelWidth").GetValue (stored));
+            Assert.Equal (128, labels.GetProperty ("PixelHeight").GetValue (stored));
+            Assert.Null (labels.GetMethod ("FindByName").Invoke (null, new object [] { "shelf" }));
+
+            labels.GetMethod ("Delete").Invoke (stored, null);
+            labels.GetMethod ("InvalidateCache").Invoke (null, null);
+            Assert.Empty ((System.Collections.IEnumerable) labels.GetMethod ("GetAll").Invoke (null, null));
+        }
+
+        /// <summary>
+        /// A serial line that reaches the fake printer on its loopback socket: Mono's serial port
+        /// sets the modem lines when it opens, which a pseudo-terminal refuses.
+        /// </summary>
+        private class LoopbackSerialConnector : SerialDeviceConnector
+        {
+            readonly EthernetDeviceConnector line = new EthernetDeviceConnector { NetworkAddress = "127.0.0.1" };
+
+            public LoopbackSerialConnector (int port) => line.NetworkPort = port;
+
+            public override bool IsConnected => line.IsConnected;
+
+            public override int BytesToRead => line.BytesToRead;
+
+            public override void Connect () => line.Connect ();
+
+            public override void Disconnect () => line.Disconnect ();
+
+            protected override void Write (byte [] message) => line.SendMessage (message);
+
+            protected override byte Read ()
+            {
+                line.ReadTimeout = ReadTimeout;
+                return line.ReceiveByte ();
+            }
+        }
+
+        // The FP-101SCG driver sits on the CL printer licence wrapper: without a licence a receipt
+        // takes five items, each below a price of 10 and a quantity of 3.
+        [Fact]
+        public void TheFp101PrinterIsListedAndSellsWithinTheUnlicensedLimits ()
+        {
+            IAddinDriver listed = AddinManager.GetExtensionObjects<IAddinDriver> ("/Warehouse/Business/Drivers", false)
+                .Single (d => d.GetType ().Name == "NarrowPaperDriver");
+            Assert.Equal (new [] { "1.0SCG", "1.0" }, listed.GetSupportedDevices ().Select (i => i.Model));
+            var printer = (ICashReceiptPrinterController) listed;
+            using (var device = new FakeIclPrinter ()) {
+                printer.GetType ().GetProperty ("Connector").SetValue (printer, new LoopbackSerialConnector (device.Port));
+                printer.Connect (new ConnectParametersCollection { { ConnectParameters.Port, "/dev/ttyS0" } });
+                printer.Initialize ();
+                try {
+                    printer.OpenFiscal ();
+                    Assert.Throws<HardwareErrorException> (() => printer.AddItem ("1", "Cheese", 1, "pcs", 10, 0, 0, FiscalPrinterTaxGroup.A));
+                    Assert.Throws<HardwareErrorException> (() => printer.AddItem ("2", "Apples", 3, "kg", 1, 0, 0, FiscalPrinterTaxGroup.A));
+                    for (int i = 0; i < 5; i++)
+                        printer.AddItem ("3", "Bread", 2, "pcs", 1.5, 0, 0, FiscalPrinterTaxGroup.A);
+                    var sixth = Assert.Throws<HardwareErrorException> (() => printer.AddItem ("3", "Bread", 1, "pcs", 1.5, 0, 0, FiscalPrinterTaxGroup.A));
+                    Assert.Equal ("Exceeded Fiscal printer attempts count", sixth.Error.Errors.Single ());
+
+                    printer.GetFiscalReceiptStatus (true, out bool opened, out int lines, out double amount, out _);
+                    Assert.True (opened);
+                    Assert.Equal (5, lines);
+                    Assert.Equal (15, amount, 2);
+                } finally {
+                    ((IDisposable) printer).Dispose ();
+                }
+            }
+        }
+
+        [Fact]
+        public void AConfigurationAddinWhoseSettingsFailToLoadIsLeftOutAndTheOthersLoad ()
+        {
+            // the kiosk's settings name their stored keys by hidden strings
+            var config = new InMemoryConfigurationHolder ();
+            Assert.DoesNotContain (warehouse.GetType ("KioskConfiguration"), config.Addins.Keys);
+            Assert.Contains (typeof (PrintServerConfiguration), config.Addins.Keys);
+        }
+    }
+}
