@@ -2,7 +2,9 @@ namespace Warehouse.Data;
 
 /// <summary>
 /// The sales reports by item and by location: one row a sold line. The goods' types, categories
-/// and departments are kept nowhere, so their columns stay empty.
+/// and departments are kept nowhere, so their columns stay empty. The sales report of the
+/// dashboard has one row a sold line too, with the columns its filters and charts name (the
+/// client, the location as ConditionName, the line's value as Size).
 /// </summary>
 public abstract partial class DataProvider
 {
@@ -25,6 +27,15 @@ FROM operations o
   LEFT JOIN goods g ON g.ID = o.GoodID
   LEFT JOIN goodsgroups gg ON gg.ID = g.GroupID
 WHERE o.OperType = @sale";
+
+    private const string SalesSql = @"SELECT o.Date AS OrderDate, COALESCE(o.UserRealTime, o.Date) AS OperationDateTime, o.Acct AS OperationNumber,
+  COALESCE(p.Company, '') AS ClientName, COALESCE(g.Code, '') AS GoodsArticul, COALESCE(g.BarCode1, '') AS GoodsCode,
+  COALESCE(l.Name, '') AS ConditionName, COALESCE(g.Name, '') AS GoodsName, COALESCE(gg.Name, '') AS GoodsGroupName,
+  o.Lot AS LotName, o.Discount AS GoodsDiscount, o.Qtty * o.PriceOut AS Size
+" + SalesFromSql;
+
+    public DataQueryResult ReportSales(DataQuery query) =>
+        ExecuteDataQuery(query, SalesSql, new DbParam("sale", OperationType.Sale));
 
     public DataQueryResult ReportSalesByGoods(DataQuery query) =>
         ExecuteDataQuery(query, SalesReportSql, new DbParam("sale", OperationType.Sale));
