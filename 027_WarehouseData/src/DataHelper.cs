@@ -28,6 +28,9 @@ public static partial class DataHelper
     /// <summary>The assembly the product's images and layouts are embedded in.</summary>
     public static Assembly ResourcesAssembly { get; set; } = typeof(DataHelper).Assembly;
 
+    /// <summary>The product's own name that its embedded resources start with (Warehouse.Images.add32.gif ...).</summary>
+    public static string ProductNameAlternative { get; set; } = "Warehouse";
+
     /// <summary>Font family printed documents use when none is chosen.</summary>
     /// <summary>The address of the online handbook.</summary>
     public static string HelpUrl { get; set; }

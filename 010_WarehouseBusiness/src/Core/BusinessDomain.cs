@@ -49,6 +49,8 @@ namespace Warehouse.Business
 
 		public static RestrictionTree RestrictionTree { get; } = new RestrictionTree ();
 
+		public static FeedbackProvider FeedbackProvider { get; } = new FeedbackProvider ();
+
 		/// <summary>
 		/// Raised after a database is connected; a handler may refuse it.
 		/// </summary>

@@ -25,6 +25,9 @@ namespace Warehouse.Business.Entities
 		[DbColumn ("Name")]
 		public string Name { get; set; }
 
+		[DbColumn ("ShowTabs")]
+		public bool ShowTabs { get; set; } = true;
+
 		public static ViewProfile GetByName (string name)
 		{
 			return staticEntity.GetSingleEntity (new Dictionary<string, object> { { "Name", name } });

@@ -4,6 +4,10 @@ public static partial class Constants
 {
     /// <summary>The translation context of the screen saver's strings.</summary>
     public const string ScreenSaver = "ScreenSaver";
+    /// <summary>The help topic of the dashboard's dialogs.</summary>
+    public const string HELP_DASHBOARD = "Dashboard";
+    /// <summary>The root widget of the dashboard's report chooser layout.</summary>
+    public const string FORM_NAME = "dlgChooseReport";
 }
 
 /// <summary>The picture effects of a TV screen beside the slide show's own.</summary>

@@ -1,7 +1,0 @@
-namespace Warehouse.Business
-{
-	public static partial class BusinessDomain
-	{
-		public static FeedbackProvider FeedbackProvider { get; } = new FeedbackProvider ();
-	}
-}
