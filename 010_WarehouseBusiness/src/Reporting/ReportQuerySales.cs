@@ -13,7 +13,7 @@ namespace Warehouse.Business.Reporting
 			Name = Translator.GetString ("Sales Report");
 
 			AppendFilter (new FilterDateRange (false, true, DataFilterLabel.DocumentDate, DataField.OrderDate));
-			// the sale's date and time; a range of the calendar (last week, last month) may stand for its bounds
+			// the sale's date and time
 			AppendFilter (new FilterDateTimeRange (false, true, DataFilterLabel.SaleDate, DataField.OperationDateTime));
 			AppendFilter (new FilterFind (false, true, DataFilterLabel.DocumentNumber, DataField.OperationNumber));
 			AppendFilter (new FilterFind (false, true, DataFilterLabel.PartnerName, DataField.ClientName));

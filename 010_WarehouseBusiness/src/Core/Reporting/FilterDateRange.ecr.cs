@@ -9,7 +9,6 @@ namespace Warehouse.Business.Reporting
 		public enum DateRanges
 		{
 			Today = 1,
-			// storage
 			LastWeek,
 			LastMonth
 		}
