@@ -64,17 +64,17 @@ namespace Warehouse.Business
 		/// </summary>
 		public void InsertAfter (string name, params RestrictionNode [] nodes)
 		{
-			List<RestrictionNode> siblings = Nodes.Any (node => node.Name == name) ? Nodes :
-				Nodes.Select (node => FindParent (node, name)).FirstOrDefault (parent => parent != null)?.Children ?? Nodes;
+			List<RestrictionNode> siblings = FindSiblings (Nodes, name) ?? Nodes;
 			int index = siblings.FindIndex (node => node.Name == name);
 			siblings.InsertRange (index < 0 ? siblings.Count : index + 1, nodes);
 		}
 
-		static RestrictionNode FindParent (RestrictionNode node, string name)
+		/// <summary>The list that holds the node named <paramref name="name"/>, searched from <paramref name="nodes"/> down.</summary>
+		static List<RestrictionNode> FindSiblings (List<RestrictionNode> nodes, string name)
 		{
-			if (node.Children.Any (child => child.Name == name))
-				return node;
-			return node.Children.Select (child => FindParent (child, name)).FirstOrDefault (parent => parent != null);
+			if (nodes.Any (node => node.Name == name))
+				return nodes;
+			return nodes.Select (node => FindSiblings (node.Children, name)).FirstOrDefault (siblings => siblings != null);
 		}
 
 		public RestrictionNode FindNode (string name)
