@@ -48,7 +48,7 @@ namespace Warehouse.Business.Entities
 				.Select (p => new KeyValuePair<string, PropertyInfo> (p.GetCustomAttribute<DbColumnAttribute> ()?.FieldName, p))
 				.Where (c => c.Key != null && c.Value.CanWrite);
 
-		/// <summary>Saves the entity in the class's file; a new one gets the next Id.</summary>
+		/// <summary>Saves the entity in the class's file, or in the database when the class names a DatabaseCategory; a new one gets the next Id.</summary>
 		public virtual T CommitChanges ()
 		{
 			if (DatabaseCategory != null)
