@@ -1,3 +1,5 @@
+using Gtk;
+
 namespace Warehouse.Presentation
 {
 	/// <summary>
@@ -21,6 +23,26 @@ namespace Warehouse.Presentation
 		protected virtual bool PersistGridsState
 		{
 			get { return false; }
+		}
+
+		/// <summary>
+		/// Raised for the key presses the main window gets while this is its current page and the
+		/// focus is outside the page.
+		/// </summary>
+		public event KeyPressEventHandler OuterKeyPressed;
+
+		internal void OnOuterKeyPressed (object sender, KeyPressEventArgs args)
+		{
+			OuterKeyPressed?.Invoke (sender, args);
+		}
+
+		/// <summary>
+		/// What adding a page does when it is not refused; a page that overrides OnPageAdding calls
+		/// it once its checks pass.
+		/// </summary>
+		protected void OnPageAddingFinish ()
+		{
+			base.OnPageAdding ();
 		}
 	}
 }
