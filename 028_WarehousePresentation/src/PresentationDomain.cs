@@ -29,8 +29,6 @@ namespace Warehouse.Presentation
 
 		public static UIWorkflowManagerBase WorkflowManager { get; private set; }
 
-		internal static ResourcesProviderBase Resources { get; private set; }
-
 		/// <summary>Starts Gtk; false when there is no display to run on.</summary>
 		public static bool PreInit (string [] args)
 		{
@@ -49,7 +47,6 @@ namespace Warehouse.Presentation
 			if (!PreInit (args))
 				return;
 
-			Resources = resources;
 			FormHelper.Init (resources);
 			SplashScreen.ShowSplash (pinStyleColor);
 			SplashScreen.SetProgress ("Loading configuration...", 0.1);

@@ -59,12 +59,7 @@ namespace Warehouse.Presentation.Dialogs
 		[GLib.ConnectBefore]
 		void Dialog_KeyPressEvent (object o, KeyPressEventArgs args)
 		{
-			string helpFile = HelpFile;
-			if (args.Event.Key != Gdk.Key.F1 || string.IsNullOrEmpty (helpFile) || PresentationDomain.Resources == null)
-				return;
-
-			PresentationDomain.Resources.ShowWindowHelp (helpFile);
-			args.RetVal = true;
+			FormHelper.TryHandleKeyPress (o, args, HelpFile);
 		}
 
 		public virtual ResponseType Run ()
