@@ -325,7 +325,7 @@ namespace Warehouse.Dashboard
             algPanelsView.Add(pagesBook);
             algPanelsView.Visible = true;
             mainPage.RefreshEntities();
-            // xw is called before focusing, while the main page is current.
+            // RefreshEntities is called before focusing, while the main page is current.
             GetCurrentGrid().GrabFocus();
         }
 
@@ -669,7 +669,7 @@ namespace Warehouse.Dashboard
                 return;
             }
 
-            // xv is compared as the last refresh time. For example, last refresh at 10:00 with a
+            // GetLastUpdated is compared as the last refresh time. For example, last refresh at 10:00 with a
             // 60000 ms interval counts as overdue after 10:01.
             if (GetCurrentPage().GetLastUpdated().AddMilliseconds(DashboardConfig.Addin.AutoRefreshInterval) < BusinessDomain.Now)
             {
@@ -1053,7 +1053,7 @@ namespace Warehouse.Dashboard
                 return;
             }
 
-            // Does nothing when aia(false) returns false.
+            // Does nothing when EnsureDataQueryResult(false) returns false.
             if (!panel.EnsureDataQueryResult(false))
             {
                 return;
