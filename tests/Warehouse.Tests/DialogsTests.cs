@@ -22,9 +22,8 @@ namespace Warehouse.Tests
     /// The editing dialogs of Warehouse.Presentation (items, translations, invoices, the POS
     /// terminal records), built from their layouts and driven through their own handlers.
     /// </summary>
-    public class DialogsTests : IDisposable
+    public class DialogsTests : DatabaseTests
     {
-        string database;
         string folder;
 
         static DialogsTests ()
@@ -32,14 +31,11 @@ namespace Warehouse.Tests
             Application.Init ();
         }
 
-        public void Dispose ()
+        public override void Dispose ()
         {
             if (folder != null)
                 Directory.Delete (folder, true);
-            if (database == null)
-                return;
-            BusinessDomain.Deinitialize ();
-            File.Delete (database);
+            base.Dispose ();
         }
 
         [Fact]

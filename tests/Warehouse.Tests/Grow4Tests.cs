@@ -20,30 +20,9 @@ namespace Warehouse.Tests
     /// consumer, the Obrarix picture resources, the label templates and the FP-101SCG fiscal
     /// printer driver, as the add-in host makes them; then the rules they rest on.
     /// </summary>
-    public class Grow4Tests : IDisposable
+    public class Grow4Tests : UnlicensedTests
     {
         static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
-        readonly string folder = Path.Combine (Path.GetTempPath (), "grow4-tests-" + Guid.NewGuid ().ToString ("N"));
-        readonly string commonFolder = StoragePaths.CommonAppDataFolder;
-        string database;
-
-        public Grow4Tests ()
-        {
-            // no licence file is installed
-            Directory.CreateDirectory (folder);
-            StoragePaths.CommonAppDataFolder = folder;
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
-        }
-
-        public void Dispose ()
-        {
-            StoragePaths.CommonAppDataFolder = commonFolder;
-            Directory.Delete (folder, true);
-            if (database == null)
-                return;
-            BusinessDomain.Deinitialize ();
-            File.Delete (database);
-        }
 
         [Fact]
         public void ThePrintServerSettingsStartAtTheirDefaultsAndAreReadBackFromTheDatabase ()

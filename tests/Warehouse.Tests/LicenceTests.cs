@@ -13,33 +13,13 @@ namespace Warehouse.Tests
 	/// The dashboard's licence consumer, settings and auto-refresh panel, run as the program has
 	/// them: unlicensed, with no licence file.
 	/// </summary>
-	public class LicenceTests : IDisposable
+	public class LicenceTests : UnlicensedTests
 	{
 		static readonly System.Reflection.Assembly warehouse = typeof (BusinessDomain).Assembly;
-		readonly string folder = Path.Combine (Path.GetTempPath (), "licence-tests-" + Guid.NewGuid ().ToString ("N"));
-		readonly string commonFolder = StoragePaths.CommonAppDataFolder;
-		string database;
 
 		static LicenceTests ()
 		{
 			Application.Init ();
-		}
-
-		public LicenceTests ()
-		{
-			Directory.CreateDirectory (folder);
-			StoragePaths.CommonAppDataFolder = folder;
-			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
-		}
-
-		public void Dispose ()
-		{
-			StoragePaths.CommonAppDataFolder = commonFolder;
-			Directory.Delete (folder, true);
-			if (database == null)
-				return;
-			BusinessDomain.Deinitialize ();
-			File.Delete (database);
 		}
 
 		static ILicenseConsumer DashboardConsumer => BusinessDomain.AllLicenseConsumers.Single (c => c.GetType ().Name == "BusinessLicenseConsumer");
@@ -165,6 +145,31 @@ namespace Warehouse.Tests
 			Assert.Equal (LicenseStatus.Valid, Call ("LicenseManager", null, "ValidateMachineCode", code, null));
 			Assert.Equal (LicenseStatus.HardwareMismatch, Call ("LicenseManager", null, "ValidateMachineCode", other, null));
 			Assert.Equal (LicenseStatus.InvalidCode, Call ("LicenseManager", null, "ValidateMachineCode", "2" + code.Substring (1), null));
+		}
+	}
+
+	/// <summary>
+	/// Tests that run as the program does without a licence: the common data folder, where licence
+	/// files are looked for, is a new empty one; a test that connects a database keeps its file in
+	/// <see cref="database"/>; both go when the test ends.
+	/// </summary>
+	public abstract class UnlicensedTests : DatabaseTests
+	{
+		protected readonly string folder = Path.Combine (Path.GetTempPath (), "unlicensed-tests-" + Guid.NewGuid ().ToString ("N"));
+		readonly string commonFolder = StoragePaths.CommonAppDataFolder;
+
+		protected UnlicensedTests ()
+		{
+			Directory.CreateDirectory (folder);
+			StoragePaths.CommonAppDataFolder = folder;
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+		}
+
+		public override void Dispose ()
+		{
+			StoragePaths.CommonAppDataFolder = commonFolder;
+			Directory.Delete (folder, true);
+			base.Dispose ();
 		}
 	}
 }

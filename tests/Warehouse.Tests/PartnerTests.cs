@@ -44,10 +44,8 @@ namespace Warehouse.Tests
     /// The partner editor (EditNewPartner), opened from the partners' list, with the pages
     /// registered at /Warehouse/Presentation/EditNewPartnerPage.
     /// </summary>
-    public class PartnerTests : System.IDisposable
+    public class PartnerTests : DatabaseTests
     {
-        readonly string database;
-
         static PartnerTests ()
         {
             Application.Init ();
@@ -57,12 +55,6 @@ namespace Warehouse.Tests
         {
             database = PresentationTests.ConnectNewDatabase ("partner");
             BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
-        }
-
-        public void Dispose ()
-        {
-            BusinessDomain.Deinitialize ();
-            File.Delete (database);
         }
 
         static void Fill (Dialog dialog, string name, string taxNumber)

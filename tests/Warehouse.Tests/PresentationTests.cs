@@ -16,10 +16,8 @@ namespace Warehouse.Tests
     /// The dialogs and pages of Warehouse.Presentation, built from their layouts and driven
     /// through their own handlers.
     /// </summary>
-    public class PresentationTests : IDisposable
+    public class PresentationTests : DatabaseTests
     {
-        string database;
-
         /// <summary>Connects a new SQLite database, as the program does at its first start; its file.</summary>
         internal static string ConnectNewDatabase (string name)
         {
@@ -34,14 +32,6 @@ namespace Warehouse.Tests
             BusinessDomain.OnDatabaseCreated ();
             Assert.Equal (DatabaseConnectResult.Connected, BusinessDomain.InitDataAccessProvider ());
             return database;
-        }
-
-        public void Dispose ()
-        {
-            if (database == null)
-                return;
-            BusinessDomain.Deinitialize ();
-            File.Delete (database);
         }
 
         static List<ResponseType> Responses (DialogBase dialog)
@@ -207,6 +197,23 @@ namespace Warehouse.Tests
                 Assert.Equal ("Maria", oper.Name);
                 Assert.Equal ("1234", oper.Passw);
             }
+        }
+    }
+
+    /// <summary>
+    /// A test class whose tests may connect a new database, keeping its file in
+    /// <see cref="database"/>: the connection is closed and the file deleted when each test ends.
+    /// </summary>
+    public abstract class DatabaseTests : IDisposable
+    {
+        protected string database;
+
+        public virtual void Dispose ()
+        {
+            if (database == null)
+                return;
+            BusinessDomain.Deinitialize ();
+            File.Delete (database);
         }
     }
 }

@@ -21,21 +21,11 @@ namespace Warehouse.Tests
     /// The sale page (WbpSale), the setup purpose that makes it the startup page with invoices on
     /// sale, and the main window opening the startup page.
     /// </summary>
-    public class SaleTests : IDisposable
+    public class SaleTests : DatabaseTests
     {
-        string database;
-
         static SaleTests ()
         {
             Application.Init ();
-        }
-
-        public void Dispose ()
-        {
-            if (database == null)
-                return;
-            BusinessDomain.Deinitialize ();
-            File.Delete (database);
         }
 
         [Fact]

@@ -11,18 +11,8 @@ namespace Warehouse.Tests
     /// The settings that the booking layout and client screen settings pages keep: their
     /// configuration add-ins, loaded by the program's configuration from the add-in registry.
     /// </summary>
-    public class SetPagesBTests : IDisposable
+    public class SetPagesBTests : DatabaseTests
     {
-        string database;
-
-        public void Dispose ()
-        {
-            if (database == null)
-                return;
-            BusinessDomain.Deinitialize ();
-            File.Delete (database);
-        }
-
         [Fact]
         public void TheBookingAndClientScreenSettingsStartAtTheirDefaultsAndKeepWhatIsStored ()
         {

@@ -18,10 +18,8 @@ namespace Warehouse.Tests
     /// registered at /Warehouse/Presentation/VisualizationSettings, the page's layout and the keys
     /// the main window hands it.
     /// </summary>
-    public class ShellTests : IDisposable
+    public class ShellTests : DatabaseTests
     {
-        readonly string database;
-
         static ShellTests ()
         {
             Application.Init ();
@@ -32,12 +30,6 @@ namespace Warehouse.Tests
             database = PresentationTests.ConnectNewDatabase ("shell");
             BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "visual-addins"));
             VisualTests.Sell ("Acme", 2, 5);
-        }
-
-        public void Dispose ()
-        {
-            BusinessDomain.Deinitialize ();
-            File.Delete (database);
         }
 
         static VisualizerSettingsPageBase PiePage (VisualizerSettingsDialog dialog)

@@ -18,10 +18,8 @@ namespace Warehouse.Tests
     /// The dashboard's layout kept in the database per user, and its panels, which run their
     /// report and draw it with the visualizer their settings choose.
     /// </summary>
-    public class StorageTests : IDisposable
+    public class StorageTests : DatabaseTests
     {
-        readonly string database;
-
         static StorageTests ()
         {
             Application.Init ();
@@ -34,12 +32,11 @@ namespace Warehouse.Tests
             Entity.Flush ();
         }
 
-        public void Dispose ()
+        public override void Dispose ()
         {
             Entity.Flush ();
             BusinessDomain.LoggedUser = null;
-            BusinessDomain.Deinitialize ();
-            File.Delete (database);
+            base.Dispose ();
         }
 
         static Entity Panel (long id) => Entity.GetAll ().Single (e => e.Id == id);

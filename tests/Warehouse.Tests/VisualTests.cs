@@ -22,10 +22,8 @@ namespace Warehouse.Tests
     /// The dashboard's chart visualizers and their settings pages: the charts drawn from a
     /// report query's rows.
     /// </summary>
-    public class VisualTests : IDisposable
+    public class VisualTests : DatabaseTests
     {
-        readonly string database;
-
         static VisualTests ()
         {
             Application.Init ();
@@ -34,12 +32,6 @@ namespace Warehouse.Tests
         public VisualTests ()
         {
             database = PresentationTests.ConnectNewDatabase ("visual");
-        }
-
-        public void Dispose ()
-        {
-            BusinessDomain.Deinitialize ();
-            File.Delete (database);
         }
 
         internal static void Sell (string partner, double quantity, double price, DateTime? date = null)
@@ -103,7 +95,6 @@ namespace Warehouse.Tests
                 group => (string) group.GetType ().GetMethod ("GetTitle").Invoke (group, null),
                 group => ((IEnumerable) group).Cast<object> ().Select (bar => (double) bar.GetType ().GetProperty ("Weight").GetValue (bar)).ToArray ());
         }
-
 
         [Fact]
         public void TheBarVisualizerSumsTheQueryRowsOfEachGroupIntoItsBars ()
