@@ -436,4 +436,25 @@ internal sealed partial class ChartOptions
     {
         return -0.3f;
     }
+
+    // The settings of the bar chart under the names its report and visualizer use: the direction
+    // the bars run, the two rotations and the grouping of the bars.
+    public enum BarMode
+    {
+        Vertical,
+        Horizontal
+    }
+
+    public void SetMode(BarMode mode)
+    {
+        SetDistributionType(mode == BarMode.Vertical ? ItemDistributionTypes.Horizontal : ItemDistributionTypes.Vertical);
+    }
+
+    public void SetHorizontalRotation(double value) => SetTilt(value);
+
+    public void SetVerticalRotation(double value) => SetSkew(value);
+
+    public void SetItemDistributionType(ItemDistributionTypes value) => SetDistributionType(value);
+
+    public void SetItemGroupType(ItemGroupTypes value) => SetGroupType(value);
 }

@@ -212,4 +212,14 @@ internal sealed partial class StrokeSettings
     {
         return (float)System.Math.Sin(this.TiltAngle());
     }
+
+    /// <summary>When the callout lines and texts of the slices are drawn.</summary>
+    public enum StrokeStyle
+    {
+        None,
+        Normal,
+        Always,
+        FitOnly,
+        ExpandWithFade
+    }
 }

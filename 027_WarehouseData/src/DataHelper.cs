@@ -71,4 +71,7 @@ public static partial class DataHelper
         input.CopyTo(output);
         return output.ToArray();
     }
+
+    /// <summary>The business works round the clock, so a document keeps the time it was made at.</summary>
+    public static bool Is24HoursMode { get; set; }
 }

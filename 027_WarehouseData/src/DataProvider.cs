@@ -2,6 +2,7 @@ using System.Data;
 using System.Data.Common;
 using System.Globalization;
 using System.Reflection;
+using Warehouse.Data.Model;
 
 namespace Warehouse.Data;
 
@@ -382,5 +383,104 @@ public abstract partial class DataProvider : IDisposable
     public virtual void Dispose()
     {
         CloseConnections();
+    }
+
+    // The last operations of the kinds asked for, one row an operation (its lines summed), newest
+    // first; the query's filters (such as a partner's) choose among them.
+        private const string OperationsSummarySql = @"SELECT MIN(o.ID) AS OperationId, o.OperType AS DocumentOperationType, o.Acct AS OperationNumber,
+    MAX(o.Date) AS OperationDate, MAX(o.PartnerID) AS PartnerId, MAX(COALESCE(p.Company, '')) AS PartnerName,
+    MAX(o.ObjectID) AS OperationLocationId, MAX(COALESCE(l.Name, '')) AS LocationName, MAX(o.UserID) AS OperationUserId,
+    SUM(o.Qtty) AS OperationDetailQuantity, MAX(o.Discount) AS OperationDetailDiscount, SUM(o.Qtty * o.PriceOut) AS OperationDetailTotalOut
+FROM operations o
+    LEFT JOIN partners p ON p.ID = o.PartnerID
+    LEFT JOIN objects l ON l.ID = o.ObjectID
+WHERE o.OperType IN ({0})
+GROUP BY o.OperType, o.Acct";
+
+        public DataQueryResult ReportOperationsSummary(DataQuery query, int maxRows, OperationType[] operationTypes)
+        {
+                if (operationTypes == null || operationTypes.Length == 0)
+                        return new DataQueryResult(query);
+
+                DbParam[] types = operationTypes.Select((type, i) => new DbParam("type" + i, (int) type)).ToArray();
+                DataQuery last = query.Clone();
+                last.RowsLimit = maxRows;
+                if (last.OrderBy is null || last.OrderDirection == SortDirection.None) {
+                        last.OrderBy = DataField.OperationDate;
+                        last.OrderDirection = SortDirection.Descending;
+                }
+                return ExecuteDataQuery(last, string.Format(OperationsSummarySql, string.Join(", ", types.Select(t => "@" + t.ParameterName))), types);
+        }
+
+    // The revisions of the tables the POS terminals load: each row carries the revision (Nomrev) it
+    // was last changed in, a table's revision is its highest, and a terminal is sent the rows newer
+    // than the revision it holds; one at revision 0 holds nothing and is sent every row that is not deleted.
+    public int MnrevGoodsGroups() => MaxRevision("goodsgroups");
+    public int MnrevGoods(string projects) => MaxRevision("goods", "ProektID", projects);
+    public int MnrevPartners() => MaxRevision("partners");
+    public int MnrevInfKart() => MaxRevision("infkart");
+    public int MnrevOperPos() => MaxRevision("operpos");
+    public int MnrevPaymentMethod() => MaxRevision("paymenttypes");
+
+    /// <summary>The highest revision of the goods' terminal prices, of the goods of the projects.</summary>
+    public int MnrevCenaGoods(string projects)
+    {
+        var parameters = new List<DbParam>();
+        return ExecuteScalar<int>("SELECT COALESCE(MAX(c.Nomrev), 0) FROM cenagoods c JOIN goods g ON g.ID = c.ID WHERE " +
+            ProjectsFilter("g.ProektID", projects, parameters), parameters.ToArray());
+    }
+
+    public DataQueryResult IdInfKart(DataQuery query, uint revision) => RevisionIds(query, "infkart", revision);
+    public DataQueryResult IdOpers(DataQuery query, uint revision) => RevisionIds(query, "operpos", revision);
+
+    /// <summary>The terminal prices newer than the revision, of the goods of the projects: their ids and revisions.</summary>
+    public DataQueryResult IdCenaGoods(DataQuery query, uint revision, string projects)
+    {
+        var parameters = new List<DbParam> { new DbParam("rev", (long) revision) };
+        return IdsResult(query, "SELECT c.ID, c.Nomrev FROM cenagoods c JOIN goods g ON g.ID = c.ID WHERE (@rev = 0 OR c.Nomrev > @rev) AND " +
+            ProjectsFilter("g.ProektID", projects, parameters) + " ORDER BY c.ID", parameters);
+    }
+
+    public List<T> GetAllPaymentMethods<T>() =>
+        ExecuteList<T>("SELECT ID AS Id, Name, PaymentMethod AS BaseType, Nomrev FROM paymenttypes ORDER BY ID");
+
+    private int MaxRevision(string table, string projectColumn = null, string projects = null)
+    {
+        var parameters = new List<DbParam>();
+        return ExecuteScalar<int>($"SELECT COALESCE(MAX(Nomrev), 0) FROM {table} WHERE " +
+            ProjectsFilter(projectColumn, projects, parameters), parameters.ToArray());
+    }
+
+    /// <summary>
+    /// The rows of the table newer than the revision (deleted ones too, so that the terminal drops
+    /// them), or at revision 0 those that are not deleted; of the projects where a column is given.
+    /// </summary>
+    private DataQueryResult RevisionIds(DataQuery query, string table, long revision, string projectColumn = null, string projects = null)
+    {
+        var parameters = new List<DbParam> { new DbParam("rev", revision) };
+        return IdsResult(query, $"SELECT ID, Nomrev FROM {table} WHERE (@rev = 0 AND Deleted = 0 OR @rev > 0 AND Nomrev > @rev) AND " +
+            ProjectsFilter(projectColumn, projects, parameters) + " ORDER BY ID", parameters);
+    }
+
+    private DataQueryResult IdsResult(DataQuery query, string sql, List<DbParam> parameters)
+    {
+        List<LazyTableDataRow> rows = ExecuteList<ObjectsContainer<int, int>>(sql, parameters.ToArray())
+            .ConvertAll(row => new LazyTableDataRow(new object[] { row.Value1, row.Value2 }));
+        return new DataQueryResult(query) {
+            Columns = new[] { new ColumnInfo { Name = "ID" }, new ColumnInfo { Name = "Nomrev" } },
+            Result = new LazyTableModel(() => rows)
+        };
+    }
+
+    /// <summary>The column in the comma list of project numbers; no list, or no column, keeps every row.</summary>
+    private static string ProjectsFilter(string column, string projects, List<DbParam> parameters)
+    {
+        if (column == null || string.IsNullOrEmpty(projects))
+            return "1 = 1";
+
+        string[] numbers = projects.Split(',');
+        for (int i = 0; i < numbers.Length; i++)
+            parameters.Add(new DbParam("project" + i, int.Parse(numbers[i])));
+        return $"{column} IN ({string.Join(", ", numbers.Select((n, i) => "@project" + i))})";
     }
 }

@@ -6,6 +6,17 @@ using System.Text.RegularExpressions;
 using Gdk;
 using Gtk;
 using Image = Gtk.Image;
+using System.Data;
+using Mono.Addins;
+using Warehouse.Business.Exchange;
+using Warehouse.Business;
+using Warehouse.Business.Devices;
+using Warehouse.Business.Documenting;
+using Warehouse.Business.Documents;
+using Warehouse.Component;
+using Warehouse.Component.Printing;
+using Warehouse.Data;
+using Warehouse.Presentation.Dialogs;
 
 namespace Warehouse.Presentation
 {
@@ -136,6 +147,60 @@ namespace Warehouse.Presentation
 			ShowWindowHelp (helpTopic);
 			args.RetVal = true;
 			return true;
+		}
+
+		/// <summary>
+		/// Writes the table of <typeparamref name="T"/> entities, titled, to a file the user chooses,
+		/// through the first available exchanger that exports that type.
+		/// </summary>
+		public static void ExportData<T> (string title, DataTable table, string fileName, bool hasFooter)
+		{
+			IDataExporter exporter = AddinManager.GetExtensionObjects<IDataExchanger> ("/Warehouse/Business/Exchange")
+				.OfType<IDataExporter> ().FirstOrDefault (e => e.IsAvailable && e.UsesFile && e.SupportsType (typeof (T)));
+			string file;
+			if (exporter == null || !PresentationDomain.OSIntegration.ChooseFileForSave (title, null,
+				Path.ChangeExtension (fileName, exporter.DefaultFileExtension), out file))
+				return;
+
+			exporter.Export (new ExportSettings { FileName = file }, new DataExchangeSet (title, table, hasFooter));
+		}
+
+		/// <summary>
+		/// Picks a value of the data field in its dialog, starting from <paramref name="value"/>:
+		/// the date and time fields from a calendar, giving the date as text. Ok when a value was
+		/// picked; None for a field that has no dialog.
+		/// </summary>
+		public static ResponseType ChooseDataFieldValue (DbField field, ref object value)
+		{
+			if (!ChooseFieldHelper.CanChooseDataField (field))
+				return ResponseType.None;
+
+			DateTime date = value as DateTime? ?? BusinessDomain.GetDateValue (value as string ?? string.Empty);
+			using (var dialog = new ChooseDate (date == DateTime.MinValue ? BusinessDomain.Today : date)) {
+				ResponseType response = dialog.Run ();
+				if (response == ResponseType.Ok)
+					value = BusinessDomain.GetFormattedDate (dialog.Selection);
+				return response;
+			}
+		}
+
+		/// <summary>Tells the user what the device reported and asks whether to try again.</summary>
+		public static HardwareErrorResponse HandleHardwareError (HardwareErrorException ex)
+		{
+			using (var dialog = new MessageError (ex.Message, ErrorSeverity.Error, ex) { Buttons = MessageButtons.Retry | MessageButtons.Cancel })
+				return new HardwareErrorResponse { Retry = dialog.Run () == ResponseType.Ok };
+		}
+
+		/// <summary>
+		/// Shows the print preview of the document on its form, or on the form registered as
+		/// <paramref name="formName"/>, under the print job's <paramref name="title"/>.
+		/// </summary>
+		public static void PrintPreviewObject (DocumentBase document, string formName = null, string title = null)
+		{
+			CustomFormProvider provider = null;
+			System.Xml.Linq.XElement root = formName != null && ComponentHelper.AddonForms.TryGetValue (formName, out provider) ? provider.GetFormRoot () : null;
+			using (var print = new GtkFormPrintDocument (ComponentHelper.LoadForm (document, root, provider)) { JobName = title ?? document.Name ?? string.Empty })
+				print.Run (PrintOperationAction.Preview);
 		}
 	}
 }

@@ -145,5 +145,14 @@ namespace Warehouse.Presentation
 			if (workBook.CurrentPage is WbpBase page && !(frmMain.Focus?.IsAncestor (page) ?? false))
 				page.OnOuterKeyPressed (o, args);
 		}
+
+		/// <summary>
+		/// Reloads the translation catalogs and shows the menus in the texts they now give.
+		/// </summary>
+		public void RefreshTranslations ()
+		{
+			Translator.ReloadCatalogs ();
+			mainMenu.RefreshText ();
+		}
 	}
 }

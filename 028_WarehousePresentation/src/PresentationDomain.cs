@@ -9,6 +9,8 @@ using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.OS;
 using Warehouse.Presentation.Workflow;
+using Assistant = Warehouse.Presentation.SetupAssistant.Assistant;
+using Settings = Warehouse.Presentation.Dialogs.Settings;
 
 namespace Warehouse.Presentation
 {
@@ -206,6 +208,54 @@ namespace Warehouse.Presentation
 				reports.Children.Add (new ReportEntryNode (name, report));
 			}
 			return new ReportEntryNode (null, null, reports);
+		}
+
+		/// <summary>
+		/// Until the user finishes it, the setup assistant opens at each start with the steps and
+		/// purposes of the add-ins; finishing it marks the setup as done.
+		/// </summary>
+		public static void RunSetupAssistant ()
+		{
+			ConfigurationHolder config = BusinessDomain.AppConfiguration;
+			if (config.AppSetupFinished)
+				return;
+
+			var defaults = new Dictionary<string, string> (ConfigurationProvider.CustomDefaults);
+			using (Assistant assistant = Assistant.CreateFromAddins ()) {
+				if (!assistant.HasSteps || assistant.Run () != ResponseType.Ok)
+					return;
+			}
+			// The custom defaults the chosen purpose set (AutoCreateInvoiceOnSale ...) apply from now on.
+			config.SaveCustomDefaults (ConfigurationProvider.CustomDefaults
+				.Where (d => !defaults.TryGetValue (d.Key, out string before) || before != d.Value).Select (d => d.Key).ToList ());
+			config.AppSetupFinished = true;
+			config.SaveSetting (() => config.AppSetupFinished);
+		}
+
+		/// <summary>Opens the settings dialog on the page of type <paramref name="page"/>, or on the first one.</summary>
+		public static void ShowSettings (Type page = null)
+		{
+			using (Settings settings = new Settings ()) {
+				if (page != null)
+					settings.SelectPage (page);
+				settings.Run ();
+			}
+		}
+
+		/// <summary>
+		/// Tells the user that the database connection was lost when the error, or one it wraps,
+		/// is a <see cref="DbConnectionLostException"/>; false, with nothing shown, for any other error.
+		/// </summary>
+		public static bool ShowDatabaseConnectionLostMessage (Exception ex)
+		{
+			for (Exception e = ex; e != null; e = e.InnerException) {
+				if (!(e is DbConnectionLostException))
+					continue;
+
+				MessageError.ShowDialog (Translator.GetString ("The connection to the database was lost."), ErrorSeverity.Error, e);
+				return true;
+			}
+			return false;
 		}
 	}
 }

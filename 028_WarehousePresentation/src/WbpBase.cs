@@ -1,4 +1,5 @@
 using Gtk;
+using Warehouse.Business.Entities;
 
 namespace Warehouse.Presentation
 {
@@ -43,6 +44,12 @@ namespace Warehouse.Presentation
 		protected void OnPageAddingFinish ()
 		{
 			base.OnPageAdding ();
+		}
+
+		/// <summary>The stored look of the page, kept under a name; null when the page has none.</summary>
+		public virtual ViewProfile ViewProfile
+		{
+			get { return null; }
 		}
 	}
 }

@@ -271,7 +271,7 @@ namespace Warehouse.Tests
             var range = new ReportFilterDateRange (true, true, DataFilterLabel.DocumentDate, DataField.DocumentDate);
             int changes = 0;
             range.FilterChanged += (sender, e) => changes++;
-            Entry[] boxes = JoinsTests.Descendants (range.EntryWidget).OfType<Entry> ().ToArray ();
+            Entry[] boxes = RegisteredDialogsTests.Descendants (range.EntryWidget).OfType<Entry> ().ToArray ();
             boxes[0].Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 1));
             boxes[1].Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 31));
 
@@ -301,8 +301,8 @@ namespace Warehouse.Tests
         public void FindDateTimeAddsTheSpunTimeToTheTypedDate ()
         {
             var find = new ReportFilterFindDateTime (true, true, DataFilterLabel.Date, DataField.OperationDate);
-            Entry date = JoinsTests.Descendants (find.EntryWidget).OfType<Entry> ().First (e => !(e is SpinButton));
-            SpinButton[] time = JoinsTests.Descendants (find.EntryWidget).OfType<SpinButton> ().ToArray ();
+            Entry date = RegisteredDialogsTests.Descendants (find.EntryWidget).OfType<Entry> ().First (e => !(e is SpinButton));
+            SpinButton[] time = RegisteredDialogsTests.Descendants (find.EntryWidget).OfType<SpinButton> ().ToArray ();
             date.Text = BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 5));
             time[0].Value = 14;
             time[1].Value = 30;

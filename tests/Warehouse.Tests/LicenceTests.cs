@@ -81,15 +81,15 @@ namespace Warehouse.Tests
 		static Alignment NewPanel () => (Alignment) Activator.CreateInstance (warehouse.GetType ("AutoRefreshPanel"));
 
 		static string CurrentInterval (Alignment panel) =>
-			JoinsTests.Descendants (panel).OfType<Label> ().Single (label => label.WidthRequest == 120).Text;
+			RegisteredDialogsTests.Descendants (panel).OfType<Label> ().Single (label => label.WidthRequest == 120).Text;
 
 		[Fact]
 		public void TheAutoRefreshPanelShowsTheIntervalAndKeepsAutoRefreshOffUnlicensed ()
 		{
 			DashboardSettings ();
 			Alignment panel = NewPanel ();
-			ComboBox combo = JoinsTests.Descendants (panel).OfType<ComboBox> ().Single ();
-			CheckButton check = JoinsTests.Descendants (panel).OfType<CheckButton> ().Single ();
+			ComboBox combo = RegisteredDialogsTests.Descendants (panel).OfType<ComboBox> ().Single ();
+			CheckButton check = RegisteredDialogsTests.Descendants (panel).OfType<CheckButton> ().Single ();
 
 			Assert.Equal ("10 minutes", CurrentInterval (panel));
 			Assert.Equal (15, combo.Model.IterNChildren ());

@@ -28,7 +28,7 @@ namespace Warehouse.Tests
         static ResponseType RunChooser (Action<Dialog, TreeView> answer, out KeyValuePair<Type, object> chosen)
         {
             using (var chooser = (DialogBase) Activator.CreateInstance (ChooserType, true)) {
-                ChooseEditTests.AnswerNext (d => answer (d, JoinsTests.Descendants (d).OfType<TreeView> ().Single ()));
+                ChooseEditTests.AnswerNext (d => answer (d, RegisteredDialogsTests.Descendants (d).OfType<TreeView> ().Single ()));
                 ResponseType response = chooser.Run ();
                 chosen = (KeyValuePair<Type, object>) ChooserType.GetMethod ("GetSelectedNode").Invoke (chooser, null);
                 return response;
@@ -90,7 +90,7 @@ namespace Warehouse.Tests
         {
             Table table = ChooseEditTests.Find<Table> (dialog, "tblFilters");
             Widget entry = table.Children.OfType<HBox> ().Single (w => ((Table.TableChild) table [w]).TopAttach == row);
-            return JoinsTests.Descendants (entry).OfType<Entry> ().ToArray ();
+            return RegisteredDialogsTests.Descendants (entry).OfType<Entry> ().ToArray ();
         }
 
         [Fact]
@@ -98,9 +98,9 @@ namespace Warehouse.Tests
         {
             string database = PresentationTests.ConnectNewDatabase ("reports");
             try {
-                VisualTests.Sell ("Acme Ltd", 2, 5);
-                VisualTests.Sell ("Other", 1, 3);
-                VisualTests.Sell ("Acme Old", 1, 7, DateTime.Today.AddDays (-10));
+                ChartVisualizerTests.Sell ("Acme Ltd", 2, 5);
+                ChartVisualizerTests.Sell ("Other", 1, 3);
+                ChartVisualizerTests.Sell ("Acme Old", 1, 7, DateTime.Today.AddDays (-10));
                 var report = new ReportQuerySalesByGoods ();
                 DataQuery query;
                 using (var filter = new ReportFilter (report)) {

@@ -29,7 +29,7 @@ namespace Warehouse.Tests
         {
             database = PresentationTests.ConnectNewDatabase ("shell");
             BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "visual-addins"));
-            VisualTests.Sell ("Acme", 2, 5);
+            ChartVisualizerTests.Sell ("Acme", 2, 5);
         }
 
         static VisualizerSettingsPageBase PiePage (VisualizerSettingsDialog dialog)
@@ -41,10 +41,10 @@ namespace Warehouse.Tests
         public void OkPutsEachPagesSettingsIntoTheCollectionAfterItsSavingSettingsAndChoosesThePageShown ()
         {
             var settings = new VisualizerSettingsCollection ();
-            using (var dialog = new VisualizerSettingsDialog (VisualTests.SalesByPartner (), settings)) {
+            using (var dialog = new VisualizerSettingsDialog (ChartVisualizerTests.SalesByPartner (), settings)) {
                 VisualizerSettingsPageBase pie = PiePage (dialog);
                 Assert.NotEqual (pie, dialog.SettingsPages.First ());
-                JoinsTests.Descendants (pie).OfType<HScale> ().Single (scale => scale.Adjustment.Upper == 50).Value = 7;
+                RegisteredDialogsTests.Descendants (pie).OfType<HScale> ().Single (scale => scale.Adjustment.Upper == 50).Value = 7;
                 bool savedBefore = true;
                 pie.SavingSettings += (sender, args) => {
                     savedBefore = settings.GetSettings<PieVisualizerSettings> () != null;
@@ -70,7 +70,7 @@ namespace Warehouse.Tests
         public void TheDialogOpensOnTheChosenVisualizerAndCancelLeavesTheCollectionAsItWas ()
         {
             var settings = new VisualizerSettingsCollection { new VisualizerSettingsWraper (new CurrentVisualizerSettings (typeof (PieVisualizer).AssemblyQualifiedName)) };
-            using (var dialog = new VisualizerSettingsDialog (VisualTests.SalesByPartner (), settings)) {
+            using (var dialog = new VisualizerSettingsDialog (ChartVisualizerTests.SalesByPartner (), settings)) {
                 bool raised = false;
                 Widget shown = null;
                 PiePage (dialog).SavingSettings += (sender, args) => raised = true;

@@ -93,19 +93,19 @@ namespace Warehouse.Tests
         [Fact]
         public void APanelRunsItsReportAndDrawsItWithTheVisualizerItsSettingsChoose ()
         {
-            VisualTests.Sell ("Acme", 2, 5);
-            VisualTests.Sell ("Other", 3, 2);
+            ChartVisualizerTests.Sell ("Acme", 2, 5);
+            ChartVisualizerTests.Sell ("Other", 3, 2);
             EntityPanel panel = ShowPanel (Panel (2));
 
-            var bars = JoinsTests.Descendants (panel).OfType<BarVisualizer> ().Single ();
+            var bars = RegisteredDialogsTests.Descendants (panel).OfType<BarVisualizer> ().Single ();
             DateTime until = DateTime.Now.AddSeconds (10);
-            while (VisualTests.Bars (bars).Count == 0 && DateTime.Now < until)
+            while (ChartVisualizerTests.Bars (bars).Count == 0 && DateTime.Now < until)
                 Application.RunIteration (false);
-            Assert.Equal (new [] { "Acme", "Other" }, VisualTests.Bars (bars).Keys.OrderBy (k => k));
+            Assert.Equal (new [] { "Acme", "Other" }, ChartVisualizerTests.Bars (bars).Keys.OrderBy (k => k));
 
             panel.ButtonSettings.VisualizerSettings = Panel (3).VisualizerSettings;
             panel.Update (false, false, true);
-            Assert.Single (JoinsTests.Descendants (panel).OfType<PieVisualizer> ());
+            Assert.Single (RegisteredDialogsTests.Descendants (panel).OfType<PieVisualizer> ());
             Assert.True (panel.EnsureDataQueryResult (false));
         }
 
@@ -114,8 +114,8 @@ namespace Warehouse.Tests
         {
             EntityPanel panel = ShowPanel (Panel (2), "Upgrade to see more panels");
 
-            Assert.Contains (JoinsTests.Descendants (panel).OfType<Label> (), l => l.Text == "Upgrade to see more panels");
-            Assert.Empty (JoinsTests.Descendants (panel).OfType<DataQueryVisualizer> ());
+            Assert.Contains (RegisteredDialogsTests.Descendants (panel).OfType<Label> (), l => l.Text == "Upgrade to see more panels");
+            Assert.Empty (RegisteredDialogsTests.Descendants (panel).OfType<DataQueryVisualizer> ());
             Assert.Null (panel.ButtonSettings.DataQueryResult);
             Assert.False (panel.EnsureDataQueryResult (true));
         }
@@ -127,7 +127,7 @@ namespace Warehouse.Tests
             broken.ReportTypeName = "Warehouse.Business.Reporting.NoSuchReport";
             EntityPanel panel = ShowPanel (broken);
 
-            Assert.Contains (JoinsTests.Descendants (panel).OfType<Label> (), l => l.Text.Contains ("NoSuchReport"));
+            Assert.Contains (RegisteredDialogsTests.Descendants (panel).OfType<Label> (), l => l.Text.Contains ("NoSuchReport"));
             Assert.ThrowsAny<TypeLoadException> (() => panel.Update (true));
         }
     }

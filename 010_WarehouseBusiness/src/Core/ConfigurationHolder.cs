@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Linq.Expressions;
 using System.Reflection;
+using Mono.Addins;
 
 namespace Warehouse.Business
 {
@@ -236,5 +237,130 @@ namespace Warehouse.Business
 				SaveConfigSetting (member.Key);
 			}
 		}
+
+		/// <summary>The address of the revenue service's waybill web service.</summary>
+		[ConfigurationMember ("https://services.rs.ge/WayBillService/WayBillService.asmx")]
+		public string RsGeServiceUrl { get; set; }
+
+		[ConfigurationMember ("", DbKey = "RetailPriceGroupName")]
+		public string RetailPriceGroupName { get; set; }
+
+		[ConfigurationMember ("", DbKey = "WholesalePriceGroupName")]
+		public string WholesalePriceGroupName { get; set; }
+
+		[ConfigurationMember ("", DbKey = "PriceGroup1Name")]
+		public string PriceGroup1Name { get; set; }
+
+		[ConfigurationMember ("", DbKey = "PriceGroup2Name")]
+		public string PriceGroup2Name { get; set; }
+
+		[ConfigurationMember ("", DbKey = "PriceGroup3Name")]
+		public string PriceGroup3Name { get; set; }
+
+		[ConfigurationMember ("", DbKey = "PriceGroup4Name")]
+		public string PriceGroup4Name { get; set; }
+
+		[ConfigurationMember ("", DbKey = "PriceGroup5Name")]
+		public string PriceGroup5Name { get; set; }
+
+		[ConfigurationMember ("", DbKey = "PriceGroup6Name")]
+		public string PriceGroup6Name { get; set; }
+
+		[ConfigurationMember ("", DbKey = "PriceGroup7Name")]
+		public string PriceGroup7Name { get; set; }
+
+		[ConfigurationMember ("", DbKey = "PriceGroup8Name")]
+		public string PriceGroup8Name { get; set; }
+
+		/// <summary>Whether the setup assistant was finished; until then it opens at each start.</summary>
+		[ConfigurationMember ("false")]
+		public bool AppSetupFinished { get; set; }
+
+		/// <summary>The class name of the page the main window opens at the start, as a setup purpose chose it.</summary>
+		[ConfigurationMember ("")]
+		public string StartupPageClass { get; set; }
+
+		Dictionary<Type, IConfigurationAddin> addins;
+
+		/// <summary>
+		/// The settings of the add-ins, by the type of each: one of each registered at
+		/// /Warehouse/Business/Config, made and loaded at the first read once the add-ins are up;
+		/// one that fails to load is logged and left out.
+		/// </summary>
+		public Dictionary<Type, IConfigurationAddin> Addins
+		{
+			get
+			{
+				if (addins != null || !AddinManager.IsInitialized)
+					return addins ?? new Dictionary<Type, IConfigurationAddin> ();
+
+				addins = new Dictionary<Type, IConfigurationAddin> ();
+				foreach (IConfigurationAddin addin in AddinManager.GetExtensionObjects<IConfigurationAddin> ("/Warehouse/Business/Config", false)) {
+					try {
+						(addin as ConfigurationBase)?.Load (this);
+					} catch (Exception ex) {
+						ErrorHandling.LogException (ex);
+						continue;
+					}
+					addins [addin.GetType ()] = addin;
+				}
+				return addins;
+			}
+		}
+
+		/// <summary>Whether the partner editor shows the tab of the partner's last operations.</summary>
+		[ConfigurationMember ("true")]
+		public bool ShowInPartnerLastOperations { get; set; }
+
+		/// <summary>How many of the last operations the editors' last-operations tabs list.</summary>
+		[ConfigurationMember ("10")]
+		public int LastOperationsMaxCount { get; set; }
+
+		/// <summary>The kinds of operations those tabs list, as their numbers joined by commas; empty for invoices and sales.</summary>
+		[ConfigurationMember ("")]
+		public string LastOperationsTypes { get; set; }
+
+		[ConfigurationMember ("true")]
+		public bool EnablePercentDiscounts { get; set; }
+
+		[ConfigurationMember ("false")]
+		public bool EnableValueDiscounts { get; set; }
+
+		/// <summary>The TCP port the exchange with the POS terminals listens on.</summary>
+		[ConfigurationMember ("5000")]
+		public int PosPort { get; set; }
+
+		/// <summary>How many lines the exchange's log keeps in view, for all terminals and for each one.</summary>
+		[ConfigurationMember ("1000")]
+		public int PosKvstring { get; set; }
+
+		/// <summary>Whether saving an item asks before a sale price lower than its purchase price.</summary>
+		[ConfigurationMember ("true", DbKey = "WarnPricesSaleLowerThanPurchase")]
+		public bool WarnPricesSaleLowerThanPurchase { get; set; }
+
+		/// <summary>Whether documents such as invoices are printed on a document printer.</summary>
+		[ConfigurationMember ("false", DbKey = "DocumentPrinterEnabled")]
+		public bool DocumentPrinterEnabled { get; set; }
+
+		/// <summary>Whether a fiscal printer is in use.</summary>
+		[ConfigurationMember ("false", DbKey = "FiscalPrinterEnabled")]
+		public bool FiscalPrinterEnabled { get; set; }
+
+		/// <summary>What an issued invoice is printed as, as the invoice dialog was last left: the original, copies and how many, a fiscal receipt.</summary>
+		[ConfigurationMember ("true", DbKey = "InvoicePrintOriginal")]
+		public bool InvoicePrintOriginal { get; set; }
+
+		[ConfigurationMember ("false", DbKey = "InvoicePrintCopy")]
+		public bool InvoicePrintCopy { get; set; }
+
+		[ConfigurationMember ("1", DbKey = "InvoicePrintCopyNumber")]
+		public int InvoicePrintCopyNumber { get; set; }
+
+		[ConfigurationMember ("false", DbKey = "InvoicePrintFiscal")]
+		public bool InvoicePrintFiscal { get; set; }
+
+		/// <summary>Whether saving a sale also issues its invoice (a setup purpose makes it a custom default).</summary>
+		[ConfigurationMember ("false")]
+		public bool AutoCreateInvoiceOnSale { get; set; }
 	}
 }

@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Threading;
 using Warehouse.Data;
+using System;
 
 namespace Warehouse.Business
 {
@@ -53,6 +54,33 @@ namespace Warehouse.Business
 				.FirstOrDefault (n => n != n.ToUpperInvariant () && Equals (Enum.Parse (typeof (OperationType), n), type)) ?? type.ToString ();
 			string words = System.Text.RegularExpressions.Regex.Replace (name, "(?<=[a-z])(?=[A-Z])", " ");
 			return GetString (words.Substring (0, 1) + words.Substring (1).ToLowerInvariant ());
+		}
+
+		/// <summary>The translated name of the day of the week.</summary>
+		public static string GetDayOfWeek (DayOfWeek day)
+		{
+			return GetString (day.ToString ());
+		}
+
+		/// <summary>
+		/// Reads the translation catalogs again, so that translations saved since the start are
+		/// used from now on.
+		/// </summary>
+		public static void ReloadCatalogs ()
+		{
+			helper?.Reload ();
+		}
+
+		/// <summary>The caption of a report's column of <paramref name="field"/>.</summary>
+		public static string GetReportFieldColumnName (DbField field)
+		{
+			return GetString (field.StrongField.ToString ());
+		}
+
+		/// <summary>The name of the quarter <paramref name="date"/> falls in, such as "Q2".</summary>
+		public static string GetQuarterName (DateTime date)
+		{
+			return GetString ("Q") + ((date.Month - 1) / 3 + 1);
 		}
 	}
 }

@@ -2,7 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Xml.Linq;
+using Mono.Addins;
 using Warehouse.Business.Documenting;
+using Warehouse.Business.Documents;
+
+// The forms the parts add are read at this path (ComponentHelper.GetFormXmlRoot), where their
+// CustomFormProvider classes register.
+[assembly: ExtensionPoint ("/Warehouse/Business/Documenting/FormTemplate", ObjectType = typeof (CustomFormProvider))]
 
 namespace Warehouse.Business.Documents
 {

@@ -97,5 +97,8 @@ namespace Warehouse.Business.Entities
 		public static void EnqueueRefreshRequest (string category)
 		{
 		}
+
+		/// <summary>The workstation the settings are for, or null for every workstation.</summary>
+		public long? WorkstationId { get; set; }
 	}
 }

@@ -22,5 +22,8 @@ namespace Warehouse.Business.Entities
 			return table.GetFirst ("GoodsID = @item AND Position = @position AND IsThumbnail = @thumbnail",
 				new DbParam ("item", itemId), new DbParam ("position", position), new DbParam ("thumbnail", detail ? 0 : 1));
 		}
+
+		/// <summary>The picture format of Data ("png", "jpeg" ...), as Gdk names it.</summary>
+		public string Format { get; set; }
 	}
 }

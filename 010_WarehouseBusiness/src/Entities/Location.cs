@@ -1,4 +1,5 @@
 using Warehouse.Data;
+using Warehouse.Data.Model;
 
 namespace Warehouse.Business.Entities
 {
@@ -63,6 +64,28 @@ namespace Warehouse.Business.Entities
 		public override string ToString ()
 		{
 			return Name;
+		}
+
+		/// <summary>The currency the location's cash register keeps.</summary>
+		public long CurrencyId { get; set; } = 1;
+
+		/// <summary>
+		/// The locations of the group <paramref name="id"/> (all groups with null), only those of
+		/// <paramref name="ids"/> when given.
+		/// </summary>
+		public static IManageableListModel<Location> GetAll (long? id, long [] ids)
+		{
+			IEnumerable<Location> all = GetAll ();
+			if (id.HasValue)
+				all = all.Where (location => location.GroupId == id.Value);
+			if (ids != null)
+				all = all.Where (location => ids.Contains (location.Id));
+			return new BindingListModel<Location> (all);
+		}
+
+		public static Location GetByName (string name)
+		{
+			return table.GetFirst ("Name = @name AND Deleted = 0", new DbParam ("name", name));
 		}
 	}
 }

@@ -91,5 +91,27 @@ namespace Warehouse.Business.Entities
 		{
 			return Name;
 		}
+
+		/// <summary>The days the supplier takes to deliver what is ordered from it.</summary>
+		public int LeadTimeDays { get; set; }
+
+		/// <summary>The partners of the group, or of all groups with null.</summary>
+		public static List<Partner> GetAll (long? groupId)
+		{
+			return groupId.HasValue ? table.GetAll ("Deleted = 0 AND GroupID = @group", new Warehouse.Data.DbParam ("group", groupId.Value)) : GetAll ();
+		}
+
+		/// <summary>The name as documents print it.</summary>
+		public string Name2 { get; set; } = string.Empty;
+		/// <summary>The address as documents print it, such as a delivery address.</summary>
+		public string Address2 { get; set; } = string.Empty;
+		public string Note { get; set; } = string.Empty;
+		public DateTime? Birthday { get; set; }
+
+		/// <summary>The partner whose customer card has the number, in any letter case.</summary>
+		public static Partner GetByCard (string cardNumber)
+		{
+			return table.GetFirst ("LOWER(CardNumber) = LOWER(@card) AND Deleted = 0", new DbParam ("card", cardNumber));
+		}
 	}
 }

@@ -69,5 +69,20 @@ namespace Warehouse.Business.Entities
 			return table.GetAll ("OperType = @type AND Acct = @id AND Mode = @mode",
 				new DbParam ("type", operation.OperationType), new DbParam ("id", operation.Id), new DbParam ("mode", mode)).ToArray ();
 		}
+
+		/// <summary>When the payment was entered.</summary>
+		public DateTime TimeStamp { get; set; } = BusinessDomain.Now;
+
+		/// <summary>
+		/// Saves money paid before there is an operation for it: a paid incoming payment under a
+		/// number of its own.
+		/// </summary>
+		public Payment CommitAdvance ()
+		{
+			Mode = PaymentMode.Paid;
+			OperationType = OperationType.IncomingPayment;
+			OperationId = BusinessDomain.DataAccessProvider.CreateNewOperationId (OperationType, LocationId, OperationState.Default);
+			return CommitChanges ();
+		}
 	}
 }

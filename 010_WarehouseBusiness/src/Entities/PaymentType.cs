@@ -37,5 +37,8 @@ namespace Warehouse.Business.Entities
 		{
 			return Name;
 		}
+
+		/// <summary>The revision the payment type was last changed in; the POS terminals load the types newer than theirs.</summary>
+		public int Nomrev { get; set; }
 	}
 }

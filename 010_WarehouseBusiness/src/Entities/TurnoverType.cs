@@ -15,10 +15,8 @@ namespace Warehouse.Business.Entities
 		Income,
 		IncomeSale,
 		IncomeDeposit,
-		// biz1
 		Sale,
 		Purchase,
-		// biz2
 		ReservationAdvance,
 		SaleTip
 	}

@@ -60,5 +60,8 @@ namespace Warehouse.Business.Entities
 		{
 			return Name;
 		}
+
+		/// <summary>The name as documents print it.</summary>
+		public string Name2 { get; set; } = string.Empty;
 	}
 }

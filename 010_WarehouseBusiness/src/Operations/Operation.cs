@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
+using Warehouse.Data.DataBinding;
 
 namespace Warehouse.Business.Operations
 {
@@ -176,6 +177,66 @@ namespace Warehouse.Business.Operations
 		{
 			return $"{operationType} {GetFormattedOperationNumber ()}";
 		}
+
+		/// <summary>The number of the document this operation belongs to, such as the production of its expenses.</summary>
+		public long ReferenceDocumentId { get; set; }
+
+		public string FormattedOperationNumber => GetFormattedOperationNumber ();
+
+		/// <summary>The operation of the type and number with its lines, or null; a type no class here reads is refused.</summary>
+		public static Operation GetById (OperationType operationType, long id)
+		{
+			switch (operationType) {
+			case OperationType.Sale: return Sale.GetById (id);
+			case OperationType.Purchase: return Purchase.GetById (id);
+			case OperationType.Waste: return Waste.GetById (id);
+			case OperationType.Transfer: return Transfer.GetById (id);
+			case OperationType.Return: return RetSale.GetById (id);
+			case OperationType.PurchaseReturn: return RetPurchase.GetById (id);
+			case OperationType.StockTaking: return StockTakingOperation.GetById (id);
+			case OperationType.RestaurantOrder: return RestaurantOrder.GetById (id);
+			default: throw new ArgumentException ("No operation of the type " + operationType + " is read here.", nameof (operationType));
+			}
+		}
+
+		/// <summary>Whether the operation was changed since it was read or saved.</summary>
+		public bool IsDirty { get; set; }
+
+		/// <summary>Checks the operation before it is saved; an operation has no rule of its own, the kinds that do check theirs.</summary>
+		public virtual bool Validate (ValidateCallback callback, StateHolder state)
+		{
+			return true;
+		}
+
+		public string LocationCode { get; set; }
+		public string PartnerCode { get; set; }
+		/// <summary>Whether the prices the operation was given include their VAT.</summary>
+		public bool BasePricesOnPricePlusVAT { get; set; }
+
+		/// <summary>The fields that report queries on operations filter and show.</summary>
+		public static class Fields
+		{
+			public static readonly DbField PaymentDate = DataField.PaymentDate;
+			public static readonly DbField LocationId = DataField.OperationLocationId;
+			public static readonly DbField UserId = DataField.OperationUserId;
+		}
+
+		/// <summary>The payments saved with the operation by CommitChanges.</summary>
+		public BindList<Payment> Payments { get; } = new BindList<Payment> ();
+
+		/// <summary>Saves the operation, then its payments under its number, partner and location.</summary>
+		public void CommitChanges ()
+		{
+			Commit ();
+			foreach (Payment payment in Payments) {
+				payment.OperationId = id;
+				payment.OperationType = operationType;
+				payment.PartnerId = partnerId;
+				payment.LocationId = locationId;
+				payment.UserId = userId;
+				payment.CommitChanges ();
+			}
+		}
 	}
 
 	/// <summary>
@@ -274,6 +335,28 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 				new DbParam ("type", type), new DbParam ("id", id));
 			operation?.LoadDetails ();
 			return operation;
+		}
+
+		public void RemoveDetail (int index, bool logChange)
+		{
+			details.RemoveAt (index);
+		}
+
+		/// <summary>Puts the VAT of each line on top of its prices.</summary>
+		public void AddVAT ()
+		{
+			foreach (T detail in details) {
+				detail.PriceIn = Currency.Round (detail.PriceIn + detail.VATIn, PriceType.Purchase);
+				detail.PriceOut = Currency.Round (detail.PriceOut + detail.VATOut, PriceType.Sale);
+			}
+		}
+
+		/// <summary>A copy of the operation with copies of its lines.</summary>
+		public object Clone ()
+		{
+			var copy = (Operation<T>) MemberwiseClone ();
+			copy.details = new BindingList<T> (details.Select (d => (T) d.Clone ()).ToList ());
+			return copy;
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using Warehouse.Business.Entities;
+using Warehouse.Data;
 
 namespace Warehouse.Business.Operations
 {
@@ -110,6 +111,209 @@ namespace Warehouse.Business.Operations
 			double rate = (item.GetVATGroup ()?.VatValue ?? 0) / 100;
 			VATIn = Currency.Round (PriceIn * rate, PriceType.Purchase);
 			VATOut = Currency.Round (PriceOut * rate, PriceType.Sale);
+		}
+
+		private string mUnitName;
+		private string itemCode;
+
+		/// <summary>The unit the line is measured in: the one typed on it, else the item's.</summary>
+		public string MUnitName
+		{
+			get { return mUnitName ?? Item?.MUnit; }
+			set { mUnitName = value; }
+		}
+
+		public string ItemCode
+		{
+			get { return itemCode ?? Item?.Code; }
+			set { itemCode = value; }
+		}
+
+		/// <summary>
+		/// Takes the item for this line at its price in the price group, with its cost and the VAT
+		/// of its group; false when there is no item.
+		/// </summary>
+		public bool ItemEvaluate (Item item, PriceGroup priceGroup, bool forWorksheet = false)
+		{
+			if (item == null)
+				return false;
+
+			ItemEvaluate (item);
+			PriceOut = item.GetPriceGroupPrice (priceGroup);
+			VATEvaluate ();
+			return true;
+		}
+
+		/// <summary>
+		/// Prices the line at the price group of the partner, or else of the location, then applies
+		/// the rules whose conditions hold for the operation, the highest priority first.
+		/// </summary>
+		public void ApplyPriceRules (IEnumerable<PriceRule> rules, Operation operation, PriceGroup partnerPriceGroup, PriceGroup locationPriceGroup)
+		{
+			Item item = Item;
+			if (item != null) {
+				PriceOut = item.GetPriceGroupPrice (Operation.GetPriceGroup (partnerPriceGroup, locationPriceGroup));
+				Discount = 0;
+				VATEvaluate ();
+			}
+
+			foreach (PriceRule rule in rules.Where (r => r.Enabled).OrderByDescending (r => r.Priority))
+				if (rule.CheckConditions (operation))
+					foreach (PriceRuleAction action in rule.Actions)
+						action.Apply (this);
+		}
+
+		private bool vatExempt;
+
+		/// <summary>The row of the saved line; negative while it is not saved.</summary>
+		public long DetailId
+		{
+			get { return Id; }
+			set { Id = value; }
+		}
+
+		/// <summary>Names the line while it is not saved, so that its combo children can point at it.</summary>
+		public Guid OperationDetailIdent { get; set; } = Guid.NewGuid ();
+
+		/// <summary>For a combo child, the ident of its parent line; else empty.</summary>
+		public Guid ParentIdent { get; set; }
+
+		/// <summary>For a combo child, the saved row of its parent line; else 0.</summary>
+		public long ParentDetailId { get; set; }
+
+		/// <summary>For a combo child, its parent line while both are in memory.</summary>
+		public OperationDetail ParentDetail { get; set; }
+
+		/// <summary>For a combo child, the option of the combo it was chosen as.</summary>
+		public long ComboOptionId { get; set; }
+
+		public bool IsComboChild => ParentIdent != Guid.Empty || ParentDetailId > 0;
+
+		public long LocationId { get; set; }
+
+		public DateTime TimeStamp { get; set; }
+
+		/// <summary>Whether the sale price was typed in rather than taken from the item.</summary>
+		public bool ManualSalePrice { get; set; }
+
+		/// <summary>Whether the line's modifiers (such as its combo's choices) changed since it was sent.</summary>
+		public bool IsDirtyModifier { get; set; }
+
+		private double? originalPriceOut;
+
+		/// <summary>The sale price before the line's discount; the sale price until it is given.</summary>
+		public double OriginalPriceOut
+		{
+			get { return originalPriceOut ?? PriceOut; }
+			set { originalPriceOut = value; }
+		}
+
+		/// <summary>The item the line is counted in, such as a package of the line's item; else the item itself.</summary>
+		public long UnitItemId { get; set; } = -1;
+
+		/// <summary>How many of the line's item one unit of the line holds.</summary>
+		public double UnitRatio { get; set; } = 1;
+
+		public bool UsesPresentation => UnitItemId > 0 && UnitItemId != ItemId;
+
+		public string UnitItemName => UsesPresentation ? Item.Cache.GetById (UnitItemId)?.Name ?? ItemName : ItemName;
+
+		public string ItemName2 => Item?.Name2 is { Length: > 0 } name2 ? name2 : ItemName;
+
+		/// <summary>The quantity in the line's unit; the quantity of the item is that many times the unit's ratio.</summary>
+		public double UnitQuantity
+		{
+			get { return Quantity / UnitRatio; }
+			set { Quantity = value * UnitRatio; }
+		}
+
+		/// <summary>The VAT rate of the line in percent: its group's, or 0 when it is exempt.</summary>
+		public double VatRate => vatExempt ? 0 : (VatGroup?.VatValue ?? 0);
+
+		/// <summary>The sale price with VAT of one unit of the line.</summary>
+		public double UnitPriceOutPlusVAT => Currency.Round ((PriceOut + VATOut) * UnitRatio, PriceType.Sale);
+
+		/// <summary>The total with VAT at the price before the discount.</summary>
+		public double OriginalTotalPlusVAT => Currency.Round (Quantity * OriginalPriceOut * (1 + VatRate / 100), TotalsPriceType);
+
+		/// <summary>A line exempt of VAT carries none.</summary>
+		public void SetVATExempt (bool value)
+		{
+			vatExempt = value;
+			VATIn = vatExempt ? 0 : Currency.Round (PriceIn * VatRate / 100, PriceType.Purchase);
+			VATOut = vatExempt ? 0 : Currency.Round (PriceOut * VatRate / 100, PriceType.Sale);
+		}
+
+		/// <summary>Puts the item on the line and returns it.</summary>
+		public Item AssignItem (Item item)
+		{
+			Item = item;
+			ItemId = item.Id;
+			ItemName = item.Name;
+			VatGroup = item.GetVATGroup ();
+			ItemGroupId = item.GroupId;
+			return item;
+		}
+
+		/// <summary>The purchase price becomes the line's price before discount, with its VAT.</summary>
+		public void OriginalPriceInEvaluate (double value, Operation operation)
+		{
+			OriginalPriceIn = PriceIn = value;
+			VATIn = Currency.Round (PriceIn * VatRate / 100, PriceType.Purchase);
+		}
+
+		/// <summary>The sale price becomes the line's price before discount, with its VAT.</summary>
+		public void PriceOutEvaluate ()
+		{
+			OriginalPriceOut = PriceOut;
+			VATOut = Currency.Round (PriceOut * VatRate / 100, PriceType.Sale);
+		}
+
+		/// <summary>Brings the sale price, and so the line's totals, down by its discount.</summary>
+		public void TotalEvaluate ()
+		{
+			OriginalPriceOut = OriginalPriceOut;
+			PriceOut = Currency.Round (OriginalPriceOut * (100 - Discount) / 100, PriceType.Sale);
+			VATOut = Currency.Round (PriceOut * VatRate / 100, PriceType.Sale);
+		}
+
+		/// <summary>Takes the sale price as the price before discount and applies the discount.</summary>
+		public void PriceEvaluate ()
+		{
+			PriceOutEvaluate ();
+			TotalEvaluate ();
+		}
+
+		public double PriceOutPlusVAT => PriceOut + VATOut;
+
+		/// <summary>The promotion that priced the line, or 0.</summary>
+		public int PromotionForDetailHashCode { get; set; }
+
+		/// <summary>A copy of the line that is not saved yet.</summary>
+		public OperationDetail Clone ()
+		{
+			var copy = (OperationDetail) MemberwiseClone ();
+			copy.Id = -1;
+			copy.OperationDetailIdent = Guid.NewGuid ();
+			return copy;
+		}
+
+		/// <summary>A line still at its item's price in the old price group takes the item's price in the new one.</summary>
+		public void UpdatePrices (PriceGroup oldGroup, PriceGroup newGroup)
+		{
+			Item item = Item;
+			if (item == null || !OriginalPriceOut.IsEqualTo (item.GetPriceGroupPrice (oldGroup)))
+				return;
+
+			PriceOut = item.GetPriceGroupPrice (newGroup);
+			PriceEvaluate ();
+		}
+
+		/// <summary>The fields that report queries on operation lines filter and show.</summary>
+		public static class Fields
+		{
+			/// <summary>The line's discount, all discounts taken together.</summary>
+			public static readonly DbField CumulativeDiscount5 = DataField.OperationDetailDiscount;
 		}
 	}
 }

@@ -33,5 +33,8 @@ namespace Warehouse.Business
 			return AllWorkflowManagers.FirstOrDefault (m => m.GetType () != typeof (WorkflowManagerBase) && m.LocalizationCode == localizationCode) ??
 				new WorkflowManagerBase ();
 		}
+
+		/// <summary>Whether a sale may be closed without a fiscal receipt, such as with an invoice alone.</summary>
+		public virtual bool AllowSaleWithoutReceipt => true;
 	}
 }

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.ComponentModel;
 using System.Reflection;
+using System.Data;
 
 namespace Warehouse.Data.Model;
 
@@ -130,4 +131,22 @@ public partial class BindingListModel<T> : IManageableListModel<T>, IList
     void IList.Insert(int index, object value) => Insert(index, (T) value);
     void IList.Remove(object value) { if (value is T item) Remove(item); }
     void ICollection.CopyTo(Array array, int index) => ((ICollection) view).CopyTo(array, index);
+
+    /// <summary>
+    /// The shown items as a table with a column for each public property of the items; with
+    /// <paramref name="stringValues"/> each value as its text.
+    /// </summary>
+    public DataTable ToDataTable(bool stringValues)
+    {
+        PropertyInfo[] properties = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)
+            .Where(p => p.CanRead && p.GetIndexParameters().Length == 0).ToArray();
+        var table = new DataTable(typeof(T).Name);
+        foreach (PropertyInfo property in properties)
+            table.Columns.Add(property.Name, stringValues ? typeof(string) : Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
+        foreach (T item in view)
+            table.Rows.Add(properties.Select(p => p.GetValue(item)).Select(v => stringValues ? Convert.ToString(v) : v ?? DBNull.Value).ToArray());
+        return table;
+    }
+
+    public object this[int index, string property] => Value(view[index], property);
 }

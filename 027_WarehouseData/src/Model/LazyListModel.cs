@@ -1,5 +1,6 @@
 using System.Collections;
 using System.ComponentModel;
+using System.Reflection;
 
 namespace Warehouse.Data.Model;
 
@@ -121,5 +122,18 @@ public partial class LazyListModel<T> : IListModel<T>, IDisposable
     public virtual void Dispose()
     {
         ListChanged = null;
+    }
+
+    /// <summary>A filtered and sorted view over the list's rows, as the list dialogs hold their entities.</summary>
+    public static implicit operator BindingListModel<T>(LazyListModel<T> model) =>
+        model == null ? null : new BindingListModel<T>(model, true);
+
+    public object this[int index, string property]
+    {
+        get
+        {
+            T item = this[index];
+            return item?.GetType().GetProperty(property, BindingFlags.Public | BindingFlags.Instance)?.GetValue(item);
+        }
     }
 }

@@ -8,6 +8,10 @@ public static partial class Constants
     public const string HELP_DASHBOARD = "Dashboard";
     /// <summary>The root widget of the dashboard's report chooser layout.</summary>
     public const string FORM_NAME = "dlgChooseReport";
+
+    public const string SPACE = " ";
+    public const string PARENTHESIS_RIGHT = ")";
+    public const string POINTS = "...";
 }
 
 /// <summary>The picture effects of a TV screen beside the slide show's own.</summary>

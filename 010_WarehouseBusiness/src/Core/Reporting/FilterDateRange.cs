@@ -47,5 +47,16 @@ namespace Warehouse.Business.Reporting
 			DateFrom = null;
 			DateTo = null;
 		}
+
+		/// <summary>
+		/// A range named by its place in the calendar, given as the third value of a date filter whose
+		/// bounds are empty; the zero value names none.
+		/// </summary>
+		public enum DateRanges
+		{
+			Today = 1,
+			LastWeek,
+			LastMonth
+		}
 	}
 }

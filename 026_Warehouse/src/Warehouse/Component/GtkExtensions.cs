@@ -1,6 +1,7 @@
 using System.Collections;
 using Gtk;
 using Warehouse.Business.Geometry;
+using System.Collections.Generic;
 
 namespace Warehouse.Component
 {
@@ -174,6 +175,28 @@ namespace Warehouse.Component
 		public static Warehouse.Business.ColorSetting ToColorSetting (this Gdk.Color color)
 		{
 			return new Warehouse.Business.ColorSetting ((byte) (color.Red >> 8), (byte) (color.Green >> 8), (byte) (color.Blue >> 8));
+		}
+
+		/// <summary>
+		/// Fills a combo with pairs: each stands for its Key and shows its Value, or, with
+		/// <paramref name="keyValues"/>, stands for its Value and shows its Key.
+		/// </summary>
+		public static void Load<TKey, TValue> (this ComboBox combo, IEnumerable<KeyValuePair<TKey, TValue>> items, bool keyValues = false)
+		{
+			ComponentHelper.LoadComboBox (combo, items, keyValues ? "Value" : "Key", keyValues ? "Key" : "Value");
+		}
+
+		/// <summary>Attaches the child to the table's cells from left to right and top to bottom, with the table's own options.</summary>
+		public static void AttachLegacy (this Table table, Widget child, uint leftAttach, uint rightAttach, uint topAttach, uint bottomAttach,
+			AttachOptions xoptions, AttachOptions yoptions, uint xpadding, uint ypadding)
+		{
+			table.Attach (child, leftAttach, rightAttach, topAttach, bottomAttach, xoptions, yoptions, xpadding, ypadding);
+		}
+
+		/// <summary>The text the active item of a combo shows; empty when none is active.</summary>
+		public static string GetComboText (this ComboBox combo)
+		{
+			return combo.GetSelectedText () ?? string.Empty;
 		}
 	}
 }

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Collections;
+using Warehouse.Business.Documents;
 
 namespace Warehouse.Component.Documenting
 {
@@ -20,6 +22,27 @@ namespace Warehouse.Component.Documenting
 		{
 			get => field != null && TryGetValue (field, out object value) ? value : null;
 			set => base [field] = value;
+		}
+
+		/// <summary>The fields of a document's mapped members, and those members.</summary>
+		public BindableFieldsContainer (object document) : this (CustomFormProvider.GetFormFields (document))
+		{
+			if (document != null)
+				FormMembers = Warehouse.Business.Documents.FormMembers.GetInstance (document.GetType ()).ByField;
+		}
+
+		/// <summary>The members that feed the fields, by field; empty for fields given by value.</summary>
+		public Dictionary<string, FormMember> FormMembers { get; } = new Dictionary<string, FormMember> ();
+
+		/// <summary>The fields, each with its name (Key) and value (Value).</summary>
+		public new IEnumerable<KeyValuePair<string, object>> Values => this;
+
+		public bool TryGetValue (string field, ref object value)
+		{
+			bool found = base.TryGetValue (field, out object fieldValue);
+			if (found)
+				value = fieldValue;
+			return found;
 		}
 	}
 }

@@ -1,4 +1,7 @@
 using Warehouse.Business.Geometry;
+using System.Collections;
+using System.Collections.Generic;
+using Warehouse.Business.Documents;
 
 namespace Warehouse.Component.Documenting
 {
@@ -16,5 +19,11 @@ namespace Warehouse.Component.Documenting
 
 		/// <summary>Makes form objects from templates.</summary>
 		public static FormObjectCreator FormObjectCreator { get; set; } = new FormObjectCreator ();
+
+		/// <summary>The fields the form fills in itself as it is drawn, by name.</summary>
+		public static IDictionary Variables { get; } = new Hashtable {
+			[Form.CurrentPageField] = "Current page",
+			[Form.TotalPagesField] = "Total pages"
+		};
 	}
 }

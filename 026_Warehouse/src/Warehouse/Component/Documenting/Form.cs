@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Warehouse.Business.Geometry;
+using System;
 
 namespace Warehouse.Component.Documenting
 {
@@ -121,6 +122,18 @@ namespace Warehouse.Component.Documenting
 			clone.PageFooter = (Section) PageFooter?.Clone ();
 			clone.Attachments.AddRange (Attachments);
 			return clone;
+		}
+
+		/// <summary>The form's template: its name, then the page header, the body and the page footer.</summary>
+		public override XElement GetXmlElement ()
+		{
+			XElement element = base.GetXmlElement ();
+			element.SetAttributeValue ("formName", FormName);
+			if (PageHeader != null)
+				element.AddFirst (PageHeader.GetXmlElement ());
+			if (PageFooter != null)
+				element.Add (PageFooter.GetXmlElement ());
+			return element;
 		}
 	}
 }

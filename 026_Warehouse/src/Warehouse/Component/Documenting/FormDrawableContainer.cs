@@ -3,6 +3,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Warehouse.Business.Geometry;
 using Warehouse.Data.DataBinding;
+using System;
 
 namespace Warehouse.Component.Documenting
 {
@@ -93,6 +94,14 @@ namespace Warehouse.Component.Documenting
 				else
 					point.Y += child.ActualSize.Height;
 			}
+		}
+
+		public override XElement GetXmlElement ()
+		{
+			XElement element = base.GetXmlElement ();
+			foreach (FormDrawableObject child in DrawableChildren)
+				element.Add (child.GetXmlElement ());
+			return element;
 		}
 	}
 }

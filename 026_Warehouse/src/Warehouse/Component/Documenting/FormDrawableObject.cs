@@ -1,5 +1,6 @@
 using System.Xml.Linq;
 using Warehouse.Business.Geometry;
+using System;
 
 namespace Warehouse.Component.Documenting
 {
@@ -70,5 +71,22 @@ namespace Warehouse.Component.Documenting
 
 		/// <summary>Draws what is inside the paddings, from its top left corner.</summary>
 		protected abstract void DrawContent (PointD start);
+
+		/// <summary>
+		/// The template element of the object, as its constructor from an element reads it: named after
+		/// its kind (the nearest type of this namespace, so a designer's own item writes as the object it
+		/// stands for), with its style attribute.
+		/// </summary>
+		public virtual XElement GetXmlElement ()
+		{
+			Type type = GetType ();
+			while (type.Namespace != typeof (FormObject).Namespace)
+				type = type.BaseType;
+			var element = new XElement (type.Name);
+			string style = Style.ToString ();
+			if (style.Length > 0)
+				element.SetAttributeValue ("style", style);
+			return element;
+		}
 	}
 }

@@ -1,4 +1,7 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using Warehouse.Business.Documents;
 
 namespace Warehouse.Component.Documenting
 {
@@ -8,5 +11,26 @@ namespace Warehouse.Component.Documenting
 		public FormDrawableContainer Parent { get; set; }
 
 		public abstract object Clone ();
+
+		/// <summary>The fields the object's template binds it to.</summary>
+		public BindableFieldsContainer BindableFields { get; set; }
+
+		/// <summary>The outermost container the object is in; the object itself when it is in none.</summary>
+		public FormObject TopMost => Parent == null ? this : Parent.TopMost;
+
+		/// <summary>
+		/// Whether the object is in a table that shows the rows of a field; then
+		/// <paramref name="inTable"/> is set and <paramref name="tableField"/> names that field.
+		/// </summary>
+		public bool IsInDataBoundTable (ref bool inTable, ref string tableField)
+		{
+			for (FormDrawableContainer parent = Parent; parent != null; parent = parent.Parent)
+				if (parent is Table table && !string.IsNullOrEmpty (table.SourceTable)) {
+					inTable = true;
+					tableField = table.SourceTable;
+					return true;
+				}
+			return false;
+		}
 	}
 }

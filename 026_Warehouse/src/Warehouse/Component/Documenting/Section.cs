@@ -1,5 +1,10 @@
 using System;
 using System.Xml.Linq;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Warehouse.Business.Geometry;
+using Warehouse.Component.Printing;
 
 namespace Warehouse.Component.Documenting
 {
@@ -37,5 +42,16 @@ namespace Warehouse.Component.Documenting
 			clone.SectionType = SectionType;
 			return clone;
 		}
+
+		public override XElement GetXmlElement ()
+		{
+			XElement element = base.GetXmlElement ();
+			if (SectionType != Appearance.Standart)
+				element.SetAttributeValue ("type", SectionType.ToString ().Replace ("AsPage", "Page"));
+			return element;
+		}
+
+		/// <summary>The form the section is the page header or footer of, or a part of.</summary>
+		public Form ParentForm => Parent as Form;
 	}
 }

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using Warehouse.Business.Documents;
+using System;
 
 namespace Warehouse.Component.Documenting
 {
@@ -45,6 +46,16 @@ namespace Warehouse.Component.Documenting
 			Table clone = (Table) CloneInto (new Table ());
 			clone.SourceTable = SourceTable;
 			return clone;
+		}
+
+		/// <summary>The table's source and style; its rows come from the source's values, so they are not written.</summary>
+		public override XElement GetXmlElement ()
+		{
+			XElement element = new XElement ("Table", new XAttribute ("sourceTable", SourceTable ?? string.Empty));
+			string style = Style.ToString ();
+			if (style.Length > 0)
+				element.SetAttributeValue ("style", style);
+			return element;
 		}
 	}
 }

@@ -61,5 +61,18 @@ namespace Warehouse.Component.Documenting
 			clone.Parent = null;
 			return clone;
 		}
+
+		public override XElement GetXmlElement ()
+		{
+			XElement element = base.GetXmlElement ();
+			if (Text.Length > 0)
+				element.SetAttributeValue ("text", Text);
+			element.SetAttributeValue ("sourceField", SourceField);
+			element.SetAttributeValue ("sourceFormat", SourceFormat);
+			string font = Font.ToString ();
+			if (font.Length > 0)
+				element.SetAttributeValue ("font", font);
+			return element;
+		}
 	}
 }

@@ -79,5 +79,11 @@ namespace Warehouse.Component.ListView
         internal void OnCellEditEnd (CellEditEndEventArgs args) => CellEditEnd?.Invoke (this, args);
 
         internal bool HasCellEditEnd => CellEditEnd != null;
+
+        /// <summary>A column whose cells show the text of the rows' <paramref name="propertyName"/>.</summary>
+        public Column (string headerText, string propertyName, double width, string name = null)
+            : this (headerText, new CellText (propertyName), width, name)
+        {
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Warehouse.Component.ListView
 {
@@ -47,5 +48,8 @@ namespace Warehouse.Component.ListView
         public IEnumerator<int> GetEnumerator () => rows.GetEnumerator ();
 
         IEnumerator IEnumerable.GetEnumerator () => GetEnumerator ();
+
+        /// <summary>The <paramref name="index"/>-th selected row, counting from the top.</summary>
+        public int this [int index] => rows.ElementAt (index);
     }
 }

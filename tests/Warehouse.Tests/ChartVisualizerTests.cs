@@ -22,14 +22,14 @@ namespace Warehouse.Tests
     /// The dashboard's chart visualizers and their settings pages: the charts drawn from a
     /// report query's rows.
     /// </summary>
-    public class VisualTests : DatabaseTests
+    public class ChartVisualizerTests : DatabaseTests
     {
-        static VisualTests ()
+        static ChartVisualizerTests ()
         {
             Application.Init ();
         }
 
-        public VisualTests ()
+        public ChartVisualizerTests ()
         {
             database = PresentationTests.ConnectNewDatabase ("visual");
         }
@@ -88,7 +88,7 @@ namespace Warehouse.Tests
         /// <summary>The bar chart's groups (their titles) and each group's bar values, read off the chart.</summary>
         internal static Dictionary<string, double []> Bars (DataQueryVisualizer visualizer)
         {
-            object reportChart = JoinsTests.Descendants (visualizer).Single (w => w.GetType ().Name == "ReportChart");
+            object reportChart = RegisteredDialogsTests.Descendants (visualizer).Single (w => w.GetType ().Name == "ReportChart");
             object chart = reportChart.GetType ().GetMethod ("GetChart").Invoke (reportChart, null);
             var groups = (IEnumerable) chart.GetType ().GetMethod ("GetItemGroups").Invoke (chart, null);
             return groups.Cast<object> ().ToDictionary (
@@ -134,12 +134,12 @@ namespace Warehouse.Tests
             Draw (visualizer, SalesByPartner ("nobody"), BarSettings (DataField.OperationDetailTotalOut));
 
             Assert.Empty (Bars (visualizer));
-            Assert.Contains (JoinsTests.Descendants (visualizer).OfType<Label> (), label => label.Visible && label.Text == "NoRowsLabel");
+            Assert.Contains (RegisteredDialogsTests.Descendants (visualizer).OfType<Label> (), label => label.Visible && label.Text == "NoRowsLabel");
 
             var lacking = new BarVisualizer ();
             lacking.Initialize (SalesByPartner (), BarSettings (DataField.DocumentPartnerName, DateUnits.None, DataField.OperationDetailTotalOut));
             Assert.Empty (Bars (lacking));
-            Assert.Contains (JoinsTests.Descendants (lacking).OfType<Label> (), label => label.Text == "ChartGrousByColumn.Mandatory");
+            Assert.Contains (RegisteredDialogsTests.Descendants (lacking).OfType<Label> (), label => label.Text == "ChartGrousByColumn.Mandatory");
         }
 
         [Fact]
@@ -159,7 +159,7 @@ namespace Warehouse.Tests
 
             Draw (visualizer, SalesByPartner (), settings);
 
-            var slices = JoinsTests.Descendants (visualizer).OfType<Warehouse.Widgets.LegendItem> ().Select (item => item.Tag).ToDictionary (
+            var slices = RegisteredDialogsTests.Descendants (visualizer).OfType<Warehouse.Widgets.LegendItem> ().Select (item => item.Tag).ToDictionary (
                 slice => (string) slice.GetType ().GetMethod ("GetTag").Invoke (slice, null),
                 slice => (double) slice.GetType ().GetProperty ("Weight").GetValue (slice));
             Assert.Equal (new Dictionary<string, double> { { "Acme", 14 }, { "Other", 7 } }, slices);
@@ -176,7 +176,7 @@ namespace Warehouse.Tests
             VisualizerSettingsCollection settings = BarSettings (DataField.OperationDetailTotalOut);
 
             Assert.True (page.LoadSettings (SalesByPartner (), settings));
-            JoinsTests.Descendants (page).OfType<ToggleButton> ().Single (b => JoinsTests.Descendants (b).OfType<Label> ().Any (l => l.Text == "Percent")).Active = true;
+            RegisteredDialogsTests.Descendants (page).OfType<ToggleButton> ().Single (b => RegisteredDialogsTests.Descendants (b).OfType<Label> ().Any (l => l.Text == "Percent")).Active = true;
             Assert.True (page.SaveSettings (settings));
 
             var saved = settings.GetSettings<BarVisualizerSettings> ();

@@ -3,7 +3,7 @@ using System.IO;
 using Warehouse.AdvancedOperations.Business.Bookings;
 using Warehouse.Business;
 using Xunit;
-using static Warehouse.Tests.SetPagesATests;
+using static Warehouse.Tests.SettingsPagesTests;
 
 namespace Warehouse.Tests
 {
@@ -11,7 +11,7 @@ namespace Warehouse.Tests
     /// The settings that the booking layout and client screen settings pages keep: their
     /// configuration add-ins, loaded by the program's configuration from the add-in registry.
     /// </summary>
-    public class SetPagesBTests : DatabaseTests
+    public class BookingSettingsTests : DatabaseTests
     {
         [Fact]
         public void TheBookingAndClientScreenSettingsStartAtTheirDefaultsAndKeepWhatIsStored ()

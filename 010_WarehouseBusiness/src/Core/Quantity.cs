@@ -3,11 +3,15 @@ using System.Globalization;
 
 namespace Warehouse.Business
 {
-	/// <summary>
-	/// Quantities as the user types and reads them, to the precision the settings give.
-	/// </summary>
 	public static partial class Quantity
 	{
+		/// <summary>The quantity as it is shown, to the precision the settings give, without trailing zeros.</summary>
+		public static string ToString (double value)
+		{
+			return Round (value).ToString ("#,0." + new string ('#', Math.Max (BusinessDomain.AppConfiguration.QuantityPrecision, 0)));
+		}
+
+		// Quantities as the user types and reads them, to the precision the settings give.
 		public static double Round (double value)
 		{
 			return Math.Round (value, BusinessDomain.AppConfiguration.QuantityPrecision, MidpointRounding.AwayFromZero);

@@ -13,7 +13,7 @@ using Warehouse.Data;
 using Xunit;
 
 [Collection("ModulesDatabase")]
-public class Biz1Tests
+public class BusinessServicesTests
 {
     private static void Run(string kind, Action<DataProvider> test)
     {

@@ -12,9 +12,9 @@ namespace Warehouse.Tests
     /// <summary>
     /// The dialogs and pages the add-ins register, opened from the running program's own paths.
     /// </summary>
-    public class JoinsTests
+    public class RegisteredDialogsTests
     {
-        static JoinsTests ()
+        static RegisteredDialogsTests ()
         {
             Application.Init ();
         }
@@ -147,7 +147,7 @@ namespace Warehouse.Tests
             main.MainMenu.FindMenuItem ("mnuToolsSetup", true).Item.Activate ();
 
             Assert.Contains ("Telemetry", tabs);
-            Assert.True ((bool) SetPagesATests.Get (SetPagesATests.Addin (config, "SyncConfiguration"), "SendTelemetry"));
+            Assert.True ((bool) SettingsPagesTests.Get (SettingsPagesTests.Addin (config, "SyncConfiguration"), "SendTelemetry"));
             main.Window.Destroy ();
         }
     }

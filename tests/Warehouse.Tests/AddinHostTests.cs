@@ -16,18 +16,18 @@ using Xunit;
 namespace Warehouse.Tests
 {
     /// <summary>
-    /// What the files that joined the build late bring: the print server's settings and licence
+    /// The add-ins the host makes: the print server's settings and licence
     /// consumer, the Obrarix picture resources, the label templates and the FP-101SCG fiscal
-    /// printer driver, as the add-in host makes them; then the rules they rest on.
+    /// printer driver; then the rules they rest on.
     /// </summary>
-    public class Grow4Tests : UnlicensedTests
+    public class AddinHostTests : UnlicensedTests
     {
         static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
 
         [Fact]
         public void ThePrintServerSettingsStartAtTheirDefaultsAndAreReadBackFromTheDatabase ()
         {
-            database = PresentationTests.ConnectNewDatabase ("grow4-printserver");
+            database = PresentationTests.ConnectNewDatabase ("addinhost-printserver");
             var first = (PrintServerConfiguration) new InMemoryConfigurationHolder ().Addins [typeof (PrintServerConfiguration)];
             Assert.False (first.PrintServerEnabled);
             Assert.Equal ("1", first.PrintServerLogicalAddress);
@@ -67,7 +67,7 @@ namespace Warehouse.Tests
         [Fact]
         public void ALabelTemplateIsStoredInTheDatabaseAndFoundByItsNameAfterTheCacheIsDropped ()
         {
-            database = PresentationTests.ConnectNewDatabase ("grow4-labels");
+            database = PresentationTests.ConnectNewDatabase ("addinhost-labels");
             Type labels = warehouse.GetType ("LabelTemplate");
             object template = Activator.CreateInstance (labels);
             labels.GetProperty ("Name").SetValue (template, "Shelf");

@@ -154,10 +154,4 @@ namespace Warehouse.Component.Documenting
 			return clone;
 		}
 	}
-
-	public partial class Section
-	{
-		/// <summary>The form the section is the page header or footer of, or a part of.</summary>
-		public Form ParentForm => Parent as Form;
-	}
 }

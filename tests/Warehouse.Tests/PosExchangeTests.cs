@@ -20,9 +20,9 @@ namespace Warehouse.Tests
     /// acts as a terminal, sending frames as Server.cs lays them out.
     /// </summary>
     [Collection ("ModulesDatabase")]
-    public class PrepiTests
+    public class PosExchangeTests
     {
-        static PrepiTests ()
+        static PosExchangeTests ()
         {
             Application.Init ();
         }

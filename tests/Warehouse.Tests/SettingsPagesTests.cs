@@ -14,9 +14,9 @@ namespace Warehouse.Tests
     /// The settings pages of 018 (updates), 017 (accounting) and 014 (barcode printer) as tabs of
     /// the Settings dialog opened from the main window's Tools menu.
     /// </summary>
-    public class SetPagesATests
+    public class SettingsPagesTests
     {
-        static SetPagesATests ()
+        static SettingsPagesTests ()
         {
             Application.Init ();
         }
