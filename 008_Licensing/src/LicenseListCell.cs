@@ -7,7 +7,7 @@ using Warehouse.Business.Licensing;
 using Warehouse.Component;
 using Alignment = Pango.Alignment;
 using Color = Warehouse.Component.ColorD;
-using Res = Warehouse.Business.Resources;
+using Res = Warehouse.Business.Resources.LicensingTexts;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Data.Model;
@@ -18,6 +18,7 @@ using Warehouse.Data.Model;
 internal sealed class LicenseListCell : Cell
 {
     private int _actualHeight;
+    private readonly string text = "Ag";
 
     public LicenseListCell(string id)
         : base(id)

@@ -3,7 +3,7 @@ using System.Linq;
 using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Presentation.Dialogs;
-using Res = Warehouse.Business.Resources;
+using Res = Warehouse.Business.Resources.LicensingTexts;
 using Warehouse.Data;
 
 /// <summary>

@@ -2,7 +2,7 @@ using Gtk;
 using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Presentation;
-using Res = Warehouse.Business.Resources;
+using Res = Warehouse.Business.Resources.LicensingTexts;
 
 /// <summary>
 /// Check box on the login screen settings page that edits LoginScreenShowLicenseExpirationWarning.

@@ -2,7 +2,7 @@ using System;
 using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Presentation;
-using Res = Warehouse.Business.Resources;
+using Res = Warehouse.Business.Resources.LicensingTexts;
 
 /// <summary>
 /// Adds a Licenses menu entry that opens the license list dialog.

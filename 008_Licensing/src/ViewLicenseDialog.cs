@@ -7,7 +7,7 @@ using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Res = Warehouse.Business.Resources;
+using Res = Warehouse.Business.Resources.LicensingTexts;
 
 /// <summary>
 /// Read-only dialog that shows the details and status of a single license.

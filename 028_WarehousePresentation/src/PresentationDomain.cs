@@ -135,7 +135,7 @@ namespace Warehouse.Presentation
 		}
 
 		/// <summary>An add-in that fails is logged and the program goes on without it.</summary>
-		static void RunAddin (System.Action action)
+		internal static void RunAddin (System.Action action)
 		{
 			try {
 				action ();

@@ -2,6 +2,8 @@ using System.Diagnostics;
 using System.Reflection;
 using Gtk;
 using Warehouse.Business;
+using Warehouse.Data;
+using Warehouse.Sync.Common;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -65,6 +67,28 @@ namespace Warehouse.Tests
 			}
 			// The failure is logged: the uploader's server address is a hidden string.
 			Assert.Contains ("BinaryUploader..ctor", File.ReadAllText (ErrorHandling.ErrLogFileName).Substring (logged));
+		}
+	
+		[Fact]
+		public void TheSyncCommandStopsAtItsHiddenMessageAndTheVerboseLoggingItTurnsOnIsSavedToTheFile ()
+		{
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "feedback-addins"));
+			var command = (ISyncCommandHandler) Mono.Addins.AddinManager.GetExtensionObjects<ISyncCommandAddin> ("/Warehouse/Sync/Common").Single (h => h.GetType ().Name == "SyncCommandHandler");
+			string oldConfigFile = StoragePaths.ConfigFile;
+			StoragePaths.ConfigFile = Path.Combine (Path.GetTempPath (), "feedback-" + Guid.NewGuid ().ToString ("N") + ".config");
+			try {
+				BusinessDomain.AppConfiguration = new ConfigurationProvider ();
+				Assert.ThrowsAny<Exception> (() => command.Execute (new Dictionary<string, object> (), null));
+				Assert.False (BusinessDomain.AppConfiguration.VerboseErrorLogging);
+
+				// What the command does after the report: the setting is kept for the next start.
+				BusinessDomain.AppConfiguration.VerboseErrorLogging = true;
+				BusinessDomain.AppConfiguration.Save (false, null);
+				Assert.True (new ConfigurationProvider ().VerboseErrorLogging);
+			} finally {
+				File.Delete (StoragePaths.ConfigFile);
+				StoragePaths.ConfigFile = oldConfigFile;
+			}
 		}
 	}
 }

@@ -29,7 +29,7 @@ namespace Warehouse.Tests
         }
 
         /// <summary>Calls <paramref name="answer"/> with the first visible dialog named <paramref name="name"/> once it shows.</summary>
-        static void WhenShown (string name, System.Action<Dialog> answer)
+        internal static void WhenShown (string name, System.Action<Dialog> answer)
         {
             GLib.Timeout.Add (100, () => {
                 Dialog dialog = Window.ListToplevels ().OfType<Dialog> ().FirstOrDefault (d => d.Visible && d.Name == name);

@@ -1,3 +1,4 @@
+using Mono.Addins;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -123,6 +124,26 @@ namespace Warehouse.Business.Backup
 							native.CopyTo(entry);
 						});
 					}
+
+					// The settings files the add-ins name are kept beside the database; a provider
+					// that fails is logged and left out.
+					if (AddinManager.IsInitialized)
+						foreach (IConfigFileBackupPathsProvider paths in AddinManager.GetExtensionObjects<IConfigFileBackupPathsProvider>("/Warehouse/Data/ConfigFileBackupPaths"))
+						{
+							try
+							{
+								foreach (string path in paths.GetAll().Where(File.Exists))
+									WriteEntry(archive, "config/" + Path.GetFileName(path), entry =>
+									{
+										using FileStream config = File.OpenRead(path);
+										config.CopyTo(entry);
+									});
+							}
+							catch (Exception ex)
+							{
+								ErrorHandling.LogException(ex, ErrorSeverity.Error);
+							}
+						}
 
 					WriteEntry(archive, ManifestEntry, entry =>
 					{

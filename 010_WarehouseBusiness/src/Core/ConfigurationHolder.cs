@@ -1,3 +1,4 @@
+using Warehouse.Business.Entities;
 using System.Globalization;
 using System.Linq.Expressions;
 using System.Reflection;
@@ -227,6 +228,20 @@ namespace Warehouse.Business
 		}
 
 		/// <summary>
+		/// Stores every setting: those kept outside the database, and with
+		/// <paramref name="saveDatabase"/> the database ones too. The settings are kept once per
+		/// database, for every workstation, so <paramref name="workstation"/> changes nothing.
+		/// </summary>
+		public void Save (bool saveDatabase, Workstation workstation = null)
+		{
+			foreach (var member in Members)
+				if (member.Value.DbKey == null)
+					SaveConfigSetting (member.Key);
+				else if (saveDatabase)
+					BusinessDomain.DataAccessProvider.SetConfiguration (member.Value.DbKey, null, GetText (member.Key));
+		}
+
+		/// <summary>
 		/// Gives the settings named, that hold no stored value, their custom defaults
 		/// (ConfigurationProvider.CustomDefaults) and stores them.
 		/// </summary>
@@ -237,6 +252,10 @@ namespace Warehouse.Business
 				SaveConfigSetting (member.Key);
 			}
 		}
+
+		/// <summary>Whether the error log keeps the details of every error.</summary>
+		[ConfigurationMember ("false")]
+		public bool VerboseErrorLogging { get; set; }
 
 		/// <summary>The address of the revenue service's waybill web service.</summary>
 		[ConfigurationMember ("https://services.rs.ge/WayBillService/WayBillService.asmx")]

@@ -57,6 +57,16 @@ namespace Warehouse.Business
 		}
 
 		/// <summary>The translated name of the day of the week.</summary>
+		/// <summary>The time left, in the largest whole unit it holds: days, hours or minutes.</summary>
+		public static string ToFriendlyTimeLeftString (this TimeSpan left)
+		{
+			if (left.TotalDays >= 1)
+				return string.Format (GetString ("{0} days"), (int) left.TotalDays);
+			if (left.TotalHours >= 1)
+				return string.Format (GetString ("{0} hours"), (int) left.TotalHours);
+			return string.Format (GetString ("{0} minutes"), Math.Max (0, (int) left.TotalMinutes));
+		}
+
 		public static string GetDayOfWeek (DayOfWeek day)
 		{
 			return GetString (day.ToString ());

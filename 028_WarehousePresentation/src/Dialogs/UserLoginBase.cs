@@ -53,6 +53,11 @@ namespace Warehouse.Presentation.Dialogs
 			table.Attach (new Label (Translator.GetString ("Password:")) { Xalign = 0 }, 0, 1, 1, 2);
 			table.Attach (txtPassword, 1, 2, 1, 2);
 			table.Attach (lblError, 0, 2, 2, 3);
+			foreach (IUserLoginMessageProvider provider in PresentationDomain.GetAddins<IUserLoginMessageProvider> ("/Warehouse/Presentation/Dialogs/UserLoginMessageProvider"))
+				PresentationDomain.RunAddin (() => {
+					if (provider.TryGetMessage (out string message, out ErrorSeverity _))
+						dlgUserLogin.VBox.PackStart (new Label (message) { Name = "lblLoginMessage", Wrap = true }, false, true, 0);
+				});
 			dlgUserLogin.VBox.PackStart (table, true, true, 0);
 			dlgUserLogin.VBox.ShowAll ();
 			dlgUserLogin.AddButton (Stock.Cancel, ResponseType.Cancel);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Reflection;
 using Gtk;
 
@@ -14,6 +15,8 @@ namespace Warehouse.Component.ListView
         protected Column parentColumn;
         protected object boundObject;
         protected bool restartEdit;
+        /// <summary>Orders the cell's values when its column sorts the list.</summary>
+        protected IComparer comparer;
 
         protected Cell (string propertyName)
         {

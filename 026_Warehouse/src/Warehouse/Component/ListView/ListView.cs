@@ -80,6 +80,12 @@ namespace Warehouse.Component.ListView
         public bool ManualEditControl { get; set; }
         public CellStyleProvider CellStyleProvider { get; set; }
         public bool HeaderVisible { get; set; } = true;
+
+        /// <summary>A click on a column's header sorts the list by that column, again the other way.</summary>
+        public bool SortColumnsHint { get; set; }
+
+        private string sortProperty;
+        private SortDirection sortDirection;
         public bool FooterVisible { get; set; }
 
         public int RowCount => model?.Count ?? 0;
@@ -365,6 +371,17 @@ namespace Warehouse.Component.ListView
         {
             if (!HasFocus)
                 GrabFocus ();
+            if (SortColumnsHint && evnt.Y < HeaderHeight) {
+                int [] widths = GetColumnWidths (Allocation.Width, out int [] offsets);
+                for (int i = 0; i < widths.Length; i++)
+                    if (widths [i] > 0 && evnt.X >= offsets [i] && evnt.X < offsets [i] + widths [i]) {
+                        string property = columnController [i].ListCell.PropertyName;
+                        sortDirection = property == sortProperty && sortDirection == SortDirection.Ascending ? SortDirection.Descending : SortDirection.Ascending;
+                        sortProperty = property;
+                        Sort (property, sortDirection);
+                        return true;
+                    }
+            }
             CellPosition cell = CellAt ((int) evnt.X, (int) evnt.Y);
             if (!cell.IsValid)
                 return base.OnButtonPressEvent (evnt);
