@@ -55,8 +55,7 @@ internal sealed class LicenseUpdateClient : IDisposable
             [ResourceStrings.GetString(214190113)] = trackingID.ToString(CultureInfo.InvariantCulture)
         };
 
-        var store = new LicenseStore();
-        store.Load();
+        var store = new LicenseManager();
 
         var result = CallDownloadDependencies(store, parameters, display).Result;
 
@@ -79,8 +78,7 @@ internal sealed class LicenseUpdateClient : IDisposable
     {
         var parameters = new Dictionary<string, string>();
 
-        var store = new LicenseStore();
-        store.Load();
+        var store = new LicenseManager();
 
         var result = CallDownloadDependencies(store, parameters, display).Result;
         if (result == null)
@@ -89,7 +87,7 @@ internal sealed class LicenseUpdateClient : IDisposable
         return CheckLicensesToRemove(store, result) | CheckLicensesToReplace(result);
     }
 
-    private async Task<Dictionary<string, string>> CallDownloadDependencies(LicenseStore store, Dictionary<string, string> parameters, Action display)
+    private async Task<Dictionary<string, string>> CallDownloadDependencies(LicenseManager store, Dictionary<string, string> parameters, Action display)
     {
         using (var obfuscator = DES.Create())
         {
@@ -130,7 +128,7 @@ internal sealed class LicenseUpdateClient : IDisposable
         }
     }
 
-    private static bool CheckLicensesToRemove(LicenseStore store, Dictionary<string, string> parameters)
+    private static bool CheckLicensesToRemove(LicenseManager store, Dictionary<string, string> parameters)
     {
         string licensesToRemoveJson;
         if (!parameters.TryGetValue(ResourceStrings.GetString(214199019), out licensesToRemoveJson))
@@ -187,7 +185,7 @@ internal sealed class LicenseUpdateClient : IDisposable
         {
             try
             {
-                File.WriteAllBytes(LicenseStore.GetLicenseFileName(), license);
+                File.WriteAllBytes(LicenseManager.FindFreeLicensePath(), license);
                 BusinessDomain.FeedbackProvider.TrackEvent(ResourceStrings.GetString(214192717), ResourceStrings.GetString(214197507), null);
             }
             catch (Exception exception)

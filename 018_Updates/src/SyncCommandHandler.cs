@@ -43,9 +43,8 @@ internal sealed class UpdatesSyncCommandHandler : ISyncCommandHandler, ISyncComm
 				// when the fetch finds nothing newer.
 				bool isNewVersionAvailable = UpdateInstaller.TryGetPendingUpdate(out newVersion, out newVersionReleaseDate);
 				string error;
-				// "timeout" must be present and boxed as an int, or the cast throws and the catch
-				// below only logs it.
-				var checkUpdatesResult = UpdateInstaller.FetchUpdate(out error, null, (int)parameters["timeout"]);
+				// The update is looked for at the stability the settings ask for.
+				var checkUpdatesResult = UpdateInstaller.FetchUpdate(out error, null, (int)UpdateConfigAddin.Addin.MinReleaseStability);
 				if (checkUpdatesResult != null)
 				{
 					parameters["version-new"] = checkUpdatesResult.Version;

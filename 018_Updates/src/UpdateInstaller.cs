@@ -434,8 +434,7 @@ internal static class UpdateInstaller {
 				challenge = rsa.Encrypt (sa.IV, false);
 				password = rsa.Encrypt (sa.Key, false);
 			}
-			LicenseStore lm = new LicenseStore ();
-			lm.ReadLicenses ();
+			LicenseManager lm = new LicenseManager ();
 			licenses = lm.GetLicenses ().Where (_ => LicenseExtensions.GetLicenseStatus (_) == LicenseStatus.Valid)
 						    .Select (_ => Encryption.EncryptArray (_.Serialized, sa.CreateEncryptor ()))
 						    .ToList ();
@@ -452,7 +451,7 @@ internal static class UpdateInstaller {
 							    .Split (new char[] { ',' });
 			if (pairs.Length == 0)
 				return result;
-			List<License> list = new LicenseStore ().GetLicenses ().ToList ();
+			List<License> list = new LicenseManager ().GetLicenses ().ToList ();
 			foreach (string pair in pairs) {
 				if (!string.IsNullOrWhiteSpace(pair)) {
 					int cindex = pair.IndexOf (':');
@@ -479,7 +478,7 @@ internal static class UpdateInstaller {
 	static bool NeedToDisplayDateConfirmation (DateTime newDate)
 	{
 		DateTime dt = newDate;
-		IEnumerable<License> licenses = new LicenseStore ().GetLicenses ();
+		IEnumerable<License> licenses = new LicenseManager ().GetLicenses ();
 		bool result = licenses.Any (lic => LicenseExtensions.GetLicenseStatus (lic) == LicenseStatus.Valid &&
 						   lic.UpdatesUntil.HasValue &&
 						   lic.UpdatesUntil > BusinessDomain.ApplicationVersionDate &&

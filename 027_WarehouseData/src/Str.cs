@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Numerics;
 
 namespace Warehouse.Data;
@@ -11,6 +12,17 @@ public static class Str
 
     public static string ToFirstUpper(this string value) =>
         string.IsNullOrEmpty(value) ? value : char.ToUpperInvariant(value[0]) + value.Substring(1);
+
+    /// <summary>
+    /// A size in bytes in <paramref name="unit"/>s (1000 for kB, 1000000 for MB, 1000000000 for GB,
+    /// else bytes), rounded up to whole units when <paramref name="roundUp"/>.
+    /// </summary>
+    public static string GetByteSize(long bytes, bool roundUp, long unit)
+    {
+        string name = unit switch { 1000L => "kB", 1000000L => "MB", 1000000000L => "GB", _ => "B" };
+        double size = name == "B" ? bytes : (double) bytes / unit;
+        return (roundUp ? Math.Ceiling(size).ToString(CultureInfo.CurrentCulture) : size.ToString("0.##", CultureInfo.CurrentCulture)) + " " + name;
+    }
 
     public static string ToFirstLower(string value) =>
         string.IsNullOrEmpty(value) ? value : char.ToLowerInvariant(value[0]) + value.Substring(1);

@@ -58,8 +58,14 @@ namespace Warehouse.Presentation
 			SplashScreen.SetProgress (Translator.GetString ("Loading add-ins..."), 0.2);
 			BusinessDomain.InitAddins (null);
 			ErrorHandlingGlib.HookErrors (null);
-			foreach (IStartupLauncher launcher in GetAddins<IStartupLauncher> ("/Warehouse/Presentation/StartUp"))
-				RunAddin (() => launcher.Launch (status => SplashScreen.SetProgress (status, 0.3)));
+			try {
+				foreach (IStartupLauncher launcher in GetAddins<IStartupLauncher> ("/Warehouse/Presentation/StartUp"))
+					RunAddin (() => launcher.Launch (status => SplashScreen.SetProgress (status, 0.3)));
+			} catch (ApplicationAbortException) {
+				// A launcher that ends the program (an update being installed) stops the start.
+				SplashScreen.HideSplash ();
+				return;
+			}
 
 			SplashScreen.SetProgress (Translator.GetString ("Connecting to database..."), 0.5);
 			if (!ConnectDatabase ()) {
@@ -78,7 +84,26 @@ namespace Warehouse.Presentation
 			foreach (IMenuLauncher launcher in GetAddins<IMenuLauncher> ("/Warehouse/Presentation/Menu"))
 				RunAddin (() => launcher.Initialize (MainForm));
 			MainForm.Show ();
+			MainFormLoaded.Set ();
 			Application.Run ();
+		}
+
+		/// <summary>Set once the main window shows; background work that asks the user waits for it.</summary>
+		public static System.Threading.ManualResetEvent MainFormLoaded { get; } = new System.Threading.ManualResetEvent (false);
+
+		/// <summary>Closes every page of the main window's work book; <paramref name="force"/> asks none of them.</summary>
+		public static void ForceCloseAllPages (bool force)
+		{
+			if (MainForm == null)
+				return;
+			while (MainForm.WorkBook.PagesCount > 0)
+				MainForm.WorkBook.RemovePage (MainForm.WorkBook.GetPageAt (0));
+		}
+
+		/// <summary>Ends the program; <paramref name="force"/> asks nothing before.</summary>
+		public static void Quit (bool force)
+		{
+			ComponentHelper.Invoke (Application.Quit, false, true);
 		}
 
 		/// <summary>Runs <paramref name="action"/> on the Gtk thread and waits for it.</summary>
@@ -139,6 +164,8 @@ namespace Warehouse.Presentation
 		{
 			try {
 				action ();
+			} catch (ApplicationAbortException) {
+				throw;
 			} catch (Exception ex) {
 				ErrorHandling.LogException (ex);
 			}

@@ -1,4 +1,5 @@
 using System.Security.Cryptography;
+using System.IO.Compression;
 using System.Text;
 
 namespace Warehouse.Business
@@ -10,6 +11,32 @@ namespace Warehouse.Business
 	public static class Encryption
 	{
 		private static readonly byte [] key = SHA256.Create ().ComputeHash (Encoding.UTF8.GetBytes ("Warehouse.Business.Encryption"));
+
+		/// <summary>The bytes passed through <paramref name="transform"/> (an encryptor of a cipher).</summary>
+		public static byte [] EncryptArray (byte [] data, ICryptoTransform transform)
+		{
+			using (var output = new MemoryStream ()) {
+				using (var crypto = new CryptoStream (output, transform, CryptoStreamMode.Write))
+					crypto.Write (data, 0, data.Length);
+				return output.ToArray ();
+			}
+		}
+
+		/// <summary>
+		/// The bytes passed through <paramref name="transform"/> (a decryptor of a cipher), unpacked
+		/// from gzip when <paramref name="compressed"/>.
+		/// </summary>
+		public static byte [] DecryptArray (byte [] data, ICryptoTransform transform, bool compressed)
+		{
+			byte [] plain = EncryptArray (data, transform);
+			if (!compressed)
+				return plain;
+			using (var output = new MemoryStream ()) {
+				using (var gzip = new GZipStream (new MemoryStream (plain), CompressionMode.Decompress))
+					gzip.CopyTo (output);
+				return output.ToArray ();
+			}
+		}
 
 		public static string EncryptToBase64 (string text)
 		{

@@ -44,6 +44,12 @@ namespace Warehouse.Business
 			return AllLicenseConsumers.OfType<T> ().FirstOrDefault ();
 		}
 
+		/// <summary>The version of this build (its library's).</summary>
+		public static Version ApplicationVersion
+		{
+			get { return typeof (BusinessDomain).Assembly.GetName ().Version; }
+		}
+
 		/// <summary>The date this build was made (its library's file date): licences dated before it are outdated.</summary>
 		public static DateTime ApplicationVersionDate
 		{

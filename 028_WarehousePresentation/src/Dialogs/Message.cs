@@ -86,6 +86,38 @@ namespace Warehouse.Presentation.Dialogs
 			Buttons = MessageButtons.OK;
 		}
 
+		/// <summary>
+		/// Counts down <paramref name="seconds"/> on the button's label, then answers
+		/// <paramref name="response"/> as if it was pressed.
+		/// </summary>
+		public void SetAutoPress (MessageButtons button, int seconds, ResponseType response)
+		{
+			Button pressed = dlgMessage.ActionArea.Children.OfType<Button> ().FirstOrDefault (b => b.Name == button.ToString ());
+			string label = pressed?.Label;
+			GLib.Timeout.Add (1000, () => {
+				if (dlgMessage.Handle == IntPtr.Zero || !dlgMessage.Visible)
+					return false;
+				if (--seconds > 0) {
+					if (pressed != null)
+						pressed.Label = string.Format ("{0} ({1})", label, seconds);
+					return true;
+				}
+				dlgMessage.Respond (response);
+				return false;
+			});
+		}
+
+		public static ResponseType ShowDialog (string title, string icon, string message, string image, MessageButtons buttons, MessageButtons defaultButton, int autoPressSeconds, bool remember)
+		{
+			using (Message dialog = new Message (title, icon, message, image)) {
+				dialog.Buttons = buttons | (remember ? MessageButtons.Remember : 0);
+				var (_, response) = buttonResponses.First (b => b.button == defaultButton);
+				if (autoPressSeconds > 0)
+					dialog.SetAutoPress (defaultButton, autoPressSeconds, response);
+				return dialog.Run ();
+			}
+		}
+
 		public void SetButtonText (MessageButtons button, string text)
 		{
 			foreach (Widget child in dlgMessage.ActionArea.Children) {
