@@ -38,13 +38,16 @@ namespace Warehouse.Presentation.Dialogs
 
 		public override void LoadSettings (ConfigurationHolder config, Workstation workstation)
 		{
-			foreach (SettingsLoginScreenWidget widget in widgets)
-				widget.LoadSettings ((ConfigurationProvider) config);
+			// The widgets keep their settings in the program's configuration, which a holder of
+			// another kind does not have.
+			if (config is ConfigurationProvider provider)
+				foreach (SettingsLoginScreenWidget widget in widgets)
+					widget.LoadSettings (provider);
 		}
 
 		public override bool SaveSettings (ConfigurationHolder config)
 		{
-			return widgets.All (widget => widget.SaveSettings ((ConfigurationProvider) config));
+			return !(config is ConfigurationProvider provider) || widgets.All (widget => widget.SaveSettings (provider));
 		}
 	}
 }
