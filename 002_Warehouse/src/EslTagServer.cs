@@ -54,7 +54,7 @@ internal sealed class EslTagServer : ServerBase
     /// <inheritdoc />
     public override void Reinit()
     {
-        this.license = new LicenseChecker().GetLicenseWarehouseEsl();
+        this.license = new LicenseManager().FindActiveLicense(false);
     }
 
     /// <inheritdoc />

@@ -69,7 +69,7 @@ sealed class FileWatcherServer : ServerBase
 
 	public override void Reinit()
 	{
-		license = new LicenseChecker().GetLicense(false);
+		license = new LicenseManager().FindActiveLicense(false);
 	}
 
     public override void Configure(ServerParametersCollection serverParameters)

@@ -1,5 +1,4 @@
 using Warehouse.Business;
-using Warehouse.Business.Docs;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Component;
@@ -7,7 +6,6 @@ using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.Keyboard;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,6 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
-using Warehouse.Component.UI;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;

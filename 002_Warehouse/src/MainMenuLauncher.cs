@@ -4,11 +4,11 @@ using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.Actions;
 using Warehouse.Presentation.OS;
+using BaseUserLevel = Warehouse.Business.UserLevel;
 
 [Extension("/Warehouse/Presentation/Menu")]
-internal sealed class MainMenuLauncher : IMenuLauncher
+internal sealed class ServerMainMenuLauncher : IMenuLauncher
 {
     public void Initialize(FrmMain menu)
     {
@@ -33,13 +33,13 @@ internal sealed class MainMenuLauncher : IMenuLauncher
         menuRestriction?.Children.AddRange(new[]
         {
             new RestrictionNode ("ButtonTZVFDServeStart", () => Translator.GetString ("You\'re allowed to start VFD Server"), new RestrictionNode[] { })
-                .RestrictByDefaultFor (BaseUserLevel.Guest, BaseUserLevel.User),
+                .RestrictByDefaultFor (BaseUserLevel.Operator),
             new RestrictionNode ("ButtonTZVFDServeAdd", () => Translator.GetString ("LicenseSelectorTree1_AddTitle"), new RestrictionNode[] { })
-                .RestrictByDefaultFor (BaseUserLevel.Guest, BaseUserLevel.User),
+                .RestrictByDefaultFor (BaseUserLevel.Operator),
             new RestrictionNode ("ButtonTZVFDServeAdd", () => Translator.GetString ("MenuEditDisplaySettings_Title"), new RestrictionNode[] { })
-                .RestrictByDefaultFor (BaseUserLevel.Guest, BaseUserLevel.User),
+                .RestrictByDefaultFor (BaseUserLevel.Operator),
             new RestrictionNode ("ButtonShowTZVFDServerLog", () => Translator.GetString ("TZVFDServeLogLink"), new RestrictionNode[] { })
-                .RestrictByDefaultFor (BaseUserLevel.Guest, BaseUserLevel.User)
+                .RestrictByDefaultFor (BaseUserLevel.Operator)
         });
     }
 }

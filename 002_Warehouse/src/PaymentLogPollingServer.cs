@@ -81,7 +81,7 @@ sealed class PaymentLogPollingServer : ServerBase
 	/// <inheritdoc />
 	public override void Reinit()
 	{
-		license = new LicenseChecker().GetByType(true);
+		license = new LicenseManager().FindActiveLicense(true);
 	}
 
 	/// <inheritdoc />

@@ -5,7 +5,6 @@ using Gtk;
 using Warehouse.Business;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
-using Warehouse.Component.UI;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;
@@ -23,9 +22,6 @@ internal sealed class ServerChooseDialog : ChooseEdit<ServerEntity>
 		this.pickMode = pickMode;
 
 		Initialize();
-
-		// No parameters in this dialog
-		hboLeft.Visible = false;
 
 		// This dialog has no groups
 		algGridGroups.Visible = false;
@@ -55,14 +51,9 @@ internal sealed class ServerChooseDialog : ChooseEdit<ServerEntity>
 			BusinessDomain.RestrictionTree.HasAccess(StringResolver.Lookup(-1335700568)) &&
 			ServerDomain.AllServers.Length > 0;
 		
-		CheckForEditOrPreviewAvailability(StringResolver.Lookup(-1335700408),
-										  StringResolver.Lookup(-1335700375),
-										  false);
+		editAllowed = BusinessDomain.RestrictionTree.HasAccess(StringResolver.Lookup(-1335700408));
 
 		deleteAllowed = BusinessDomain.RestrictionTree.HasAccess(StringResolver.Lookup(-1335700427));
-		
-		// Hide deleted group panel
-		groupsPanel.HideDeletedGroup = true;
 
 		// Hide import and export buttons
 		btnImport.Visible = false;
@@ -102,7 +93,7 @@ internal sealed class ServerChooseDialog : ChooseEdit<ServerEntity>
 		grid.ColumnController = cc;
 		grid.RowsDraggable = false;
 
-		ReinitializeGrid();
+		ReinitializeGrid(true, null);
 	}
 
 	/// <summary>
@@ -142,7 +133,7 @@ internal sealed class ServerChooseDialog : ChooseEdit<ServerEntity>
 
 		using (var dlg = new ServerEditDialog(entity))
 		{
-			if (dlg.Run() != (int)ResponseType.Ok)
+			if (dlg.Run() != ResponseType.Ok)
 				return;
 
 			// Commit only on OK; on cancel the method returns before the restart, so nothing
@@ -163,7 +154,7 @@ internal sealed class ServerChooseDialog : ChooseEdit<ServerEntity>
 
 		using (var dlg = new ServerEditDialog(null))
 		{
-			if (dlg.Run() != (int)ResponseType.Ok)
+			if (dlg.Run() != ResponseType.Ok)
 				return;
 
 			// Select the newly created server once the list reloads.
@@ -218,7 +209,7 @@ internal sealed class ServerChooseDialog : ChooseEdit<ServerEntity>
 			StringResolver.Lookup(-1335699984)))
 		{
             dlg.DialogControl.Icon = FormHelper.LoadLocalImage(StringResolver.Lookup(-1335700484)).Pixbuf;
-			return dlg.Run() == (int)ResponseType.Ok;
+			return dlg.Run() == ResponseType.Ok;
 		}
 	}
 
@@ -229,7 +220,7 @@ internal sealed class ServerChooseDialog : ChooseEdit<ServerEntity>
 								count), StringResolver.Lookup(-1335699984)))
 		{
             dlg.DialogControl.Icon = FormHelper.LoadLocalImage(StringResolver.Lookup(-1335700484)).Pixbuf;
-			return dlg.Run() == (int)ResponseType.Ok;
+			return dlg.Run() == ResponseType.Ok;
 		}
 	}
 

@@ -4,6 +4,7 @@ using System.Linq;
 using Glade;
 using Gtk;
 using HBox = Gtk.HBox;
+using Table = Gtk.Table;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
@@ -398,7 +399,7 @@ internal sealed class ServerSettingsPanel : EventBox
         {
             // The label shows in both cases. Green means the licence verified and red means any
             // other status, so the user sees the requirement even when it is met.
-            bool licenseFound = serverInfo.GetLicenseStatus() == LicenseConsumerStatus.VerificationSuccess;
+            bool licenseFound = serverInfo.GetLicenseStatus() == LicenseConsumerStatus.Valid;
             lblLicenseRequired.SetMarkup(new PangoStyle
             {
                 Bold = true,
@@ -521,7 +522,7 @@ internal sealed class ServerSettingsPanel : EventBox
     private bool ValidationCallback(ValidationErrorArgs e)
     {
         bool result = FormHelper.SimpleValidationCallback(e);
-        switch ((ServerEntity.ValidationCodes)e.Code)
+        switch ((ServerEntity.ValidationCodes)e.FieldIndex)
         {
             case ServerEntity.ValidationCodes.NameEmpty:
             case ServerEntity.ValidationCodes.NameInUse:

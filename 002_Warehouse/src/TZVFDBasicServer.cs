@@ -15,7 +15,7 @@ sealed class BasicAuthServerType : SelfHostedApiServer
 	public override string LicenseType => Translator.GetString ("Free", "LICENSE Free");
     public override void Reinit()
     {
-        license = new LicenseChecker().GetLicense(false);
+        license = new LicenseManager().FindActiveLicense(false);
     }
 
     public override bool UsesDescription => true;

@@ -118,6 +118,16 @@ namespace Warehouse.Presentation
 			return null;
 		}
 
+		/// <summary>
+		/// The callback an entity's checks report to: shows the check's message and answers false,
+		/// so the check stops where it failed.
+		/// </summary>
+		public static bool SimpleValidationCallback (Warehouse.Business.Entities.ValidationErrorArgs args)
+		{
+			Dialogs.MessageError.ShowDialog (args.Message, args.Severity);
+			return false;
+		}
+
 		/// <summary>Shows the help of <paramref name="topic"/> through the brand's resources.</summary>
 		public static void ShowWindowHelp (string topic)
 		{

@@ -61,6 +61,15 @@ namespace Warehouse.Business
 		/// </summary>
 		public static event EventHandler DatabaseCreated;
 
+		/// <summary>Raised before the provider is replaced to open the configured database.</summary>
+		public static event EventHandler ChangingDatabase;
+
+		/// <summary>Raised when a database was connected and accepted: this workstation works on it from now on.</summary>
+		public static event EventHandler WorkstationInitialized;
+
+		/// <summary>Raised when the database and the add-ins were let go.</summary>
+		public static event EventHandler Deinitialized;
+
 		public static DateTime Now => DateTime.Now;
 
 		public static DateTime Today => DateTime.Today;
@@ -146,6 +155,7 @@ namespace Warehouse.Business
 		public static DatabaseConnectResult InitDataAccessProvider ()
 		{
 			ConfigurationHolder config = AppConfiguration;
+			ChangingDatabase?.Invoke (null, EventArgs.Empty);
 			DataAccessProvider?.Dispose ();
 			DataAccessProvider = CreateProvider (config.DbProvider, config.DbServer, config.DbServerPort, config.DbUser, config.DbPassword);
 			try {
@@ -193,6 +203,8 @@ namespace Warehouse.Business
 			AppConfiguration.DatabaseLoad ();
 			var args = new DatabaseConnectedArgs ();
 			DatabaseConnected?.Invoke (null, args);
+			if (!args.Cancelled)
+				WorkstationInitialized?.Invoke (null, EventArgs.Empty);
 			return !args.Cancelled;
 		}
 
@@ -222,6 +234,7 @@ namespace Warehouse.Business
 			DataAccessProvider = null;
 			if (AddinManager.IsInitialized)
 				AddinManager.Shutdown ();
+			Deinitialized?.Invoke (null, EventArgs.Empty);
 		}
 	}
 }

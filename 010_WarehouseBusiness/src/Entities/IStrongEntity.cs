@@ -19,7 +19,8 @@ namespace Warehouse.Business.Entities
 
 	public class ValidationErrorArgs : EventArgs
 	{
-		public ValidationErrorArgs (string message, ErrorSeverity severity, int fieldIndex, StateHolder state)
+		/// <param name="conflicting">The entity the check found in the way (a name in use), where there is one.</param>
+		public ValidationErrorArgs (string message, ErrorSeverity severity, int fieldIndex, StateHolder state, object conflicting = null)
 		{
 			Message = message;
 			Severity = severity;

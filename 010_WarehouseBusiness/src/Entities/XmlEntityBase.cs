@@ -17,7 +17,7 @@ namespace Warehouse.Business.Entities
 	/// elements of that name. The entities of a class live in the class's file (EntitiesFile),
 	/// or, when the class names a DatabaseCategory, in the database: one customconfig row an
 	/// entity, written as JSON, under the category, the profile and, for a class kept per user,
-	/// the logged-in user. That cache holds them until it expires or the profile or the user
+	/// the logged-in user (for one kept per workstation, this computer's). That cache holds them until it expires or the profile, user or workstation
 	/// changes; while nothing is stored the class's default entities stand.
 	/// </summary>
 	public abstract partial class XmlEntityBase<T> : IIdentifiableEntity where T : XmlEntityBase<T>, new ()
@@ -150,10 +150,19 @@ namespace Warehouse.Business.Entities
 
 		private long? DatabaseUserId => UserSpecific ? BusinessDomain.LoggedUser?.Id : null;
 
+		/// <summary>A class kept per workstation keeps its rows under this computer's workstation.</summary>
+		protected virtual bool WorkstationSpecific => false;
+
+		/// <summary>The workstation the cache was read for.</summary>
+		protected virtual long? LastDatabaseWorkstationId { get => null; set { } }
+
+		private long? DatabaseWorkstationId => WorkstationSpecific ? BusinessDomain.CurrentWorkstation.Id : null;
+
 		/// <summary>The cache, or null when it must be read again: it expired, or was read for another profile or user.</summary>
 		protected T [] GetEntityCache (T [] cache, DateTime? nextRefresh)
 		{
-			if (nextRefresh < DateTime.Now || LastDatabaseProfile != DatabaseProfile || LastDatabaseUserId != DatabaseUserId)
+			if (nextRefresh < DateTime.Now || LastDatabaseProfile != DatabaseProfile || LastDatabaseUserId != DatabaseUserId ||
+				LastDatabaseWorkstationId != DatabaseWorkstationId)
 				return null;
 			return cache;
 		}
@@ -181,12 +190,14 @@ namespace Warehouse.Business.Entities
 		private T [] LoadFromDatabase ()
 		{
 			long? userId = DatabaseUserId;
-			T [] stored = CustomConfig.Get (DatabaseCategory, DatabaseProfile, userId: userId).Where (c => c.Data != null)
+			long? workstationId = DatabaseWorkstationId;
+			T [] stored = CustomConfig.Get (DatabaseCategory, DatabaseProfile, userId: userId).Where (c => c.Data != null && c.WorkstationId == workstationId)
 				.Select (c => JsonConvert.DeserializeObject<T> (Encoding.UTF8.GetString (c.Data), EntityJson.Settings)).ToArray ();
 			foreach (T entity in stored)
 				entity.IsDirty = false;
 			LastDatabaseProfile = DatabaseProfile;
 			LastDatabaseUserId = userId;
+			LastDatabaseWorkstationId = workstationId;
 			return stored.Length > 0 ? stored : DefaultEntities.Select (e => (T) e.Clone ()).ToArray ();
 		}
 
@@ -236,12 +247,12 @@ namespace Warehouse.Business.Entities
 				if (entities == null)
 					return;
 				using (var transaction = new DbTransaction (BusinessDomain.DataAccessProvider)) {
-					foreach (CustomConfig row in CustomConfig.Get (DatabaseCategory, LastDatabaseProfile, userId: LastDatabaseUserId))
+					foreach (CustomConfig row in CustomConfig.Get (DatabaseCategory, LastDatabaseProfile, userId: LastDatabaseUserId).Where (c => c.WorkstationId == LastDatabaseWorkstationId))
 						CustomConfig.Delete (row.Id);
 					foreach (T entity in entities)
 						new CustomConfig {
 							Category = DatabaseCategory, Profile = LastDatabaseProfile, Key = entity.id.ToString (CultureInfo.InvariantCulture),
-							Format = "json", UserId = LastDatabaseUserId,
+							Format = "json", UserId = LastDatabaseUserId, WorkstationId = LastDatabaseWorkstationId,
 							Data = Encoding.UTF8.GetBytes (JsonConvert.SerializeObject (entity, EntityJson.Settings))
 						}.CommitChanges ();
 					transaction.Complete ();

@@ -195,6 +195,9 @@ namespace Warehouse.Presentation.Dialogs
 			btnOK.Sensitive = any;
 		}
 
+		/// <summary>The groups of the entity, for a dialog whose entities have groups.</summary>
+		protected virtual long[] GetEntityGroups (T entity) => null;
+
 		/// <summary>Called after entities were added, changed or deleted.</summary>
 		protected virtual void OnEntitiesChanged (int? groupId = null)
 		{

@@ -95,6 +95,15 @@ namespace Warehouse.Presentation.Dialogs
 			}
 		}
 
+		public void SetButtonImage (MessageButtons button, Image image)
+		{
+			foreach (Widget child in dlgMessage.ActionArea.Children) {
+				Button btn = child as Button;
+				if (btn != null && btn.Name == button.ToString ())
+					btn.Image = image;
+			}
+		}
+
 		public static ResponseType ShowQuestionDialog (string title, string message, string details = null, string image = null, MessageButtons buttons = MessageButtons.YesNo, Window parent = null)
 		{
 			using (Message dialog = new Message (title, null, string.IsNullOrEmpty (details) ? message : message + "\n\n" + details, image)) {

@@ -81,7 +81,7 @@ namespace Warehouse.Server
                     // up its license.
                     inst.Reinit();
 
-                    if (inst.Status != LicenseConsumerStatus.OK)
+                    if (inst.Status != LicenseConsumerStatus.Valid)
                     {
                         ErrorHandling.LogError($"Server '{record.Name}' skipped — license {inst.LicenseType} required.");
                         continue;

@@ -248,7 +248,7 @@ namespace Warehouse.Server
 			{
 				// Status is OK only after a license has been assigned; ServerDomain calls Reinit
 				// before checking it.
-				return license != null ? LicenseConsumerStatus.OK : LicenseConsumerStatus.MissingCode;
+				return license != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid;
 			}
         }
     }

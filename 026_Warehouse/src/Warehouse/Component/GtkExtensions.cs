@@ -17,6 +17,12 @@ namespace Warehouse.Component
 			ComponentHelper.SetLabelText (label, text);
 		}
 
+		/// <summary>Shows the style's text in the label with the style's markup.</summary>
+		public static void SetMarkup (this Label label, PangoStyle style)
+		{
+			label.Markup = style.GetMarkup ();
+		}
+
 		public static void SetLabelText (this Label label, string text)
 		{
 			ComponentHelper.SetLabelText (label, text);

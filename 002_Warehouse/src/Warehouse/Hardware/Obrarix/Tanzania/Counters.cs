@@ -3,10 +3,8 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using System.Globalization;
 using Warehouse.Business;
-using Warehouse.Business.Addons;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
-using Warehouse.Business.RegionalSettings;
 
 
 namespace Warehouse.Hardware.Obrarix.Tanzania
