@@ -71,7 +71,7 @@ internal static class FtpUploadQueue
 			try
 			{
 				List<OperationProperty> tasks = OperationProperty.GetAll(
-					null, null, null, @"FileName", null, null, paymentId, null, null, OperationProperty.StatusType.Active, null, null
+					key: @"tz_forex_export", stringValueContains: paymentId, status: OperationProperty.StatusType.Active
 				);
 				bool hasPending = false;
 				foreach (OperationProperty task in tasks)
@@ -263,7 +263,7 @@ internal static class FtpUploadQueue
 			string dp1 = $@"{prefix}_{newTime:yyyyMMdd}_{newTime:HHmmss}.xml";
 			string newFileName = dp1;
 			bool exists = OperationProperty.GetAll(
-				null, null, null, @"FileName", null, null, newFileName, null, null, null, null, null
+				key: @"tz_forex_export", stringValueContains: newFileName
 			).Count > 0;
 			if (!exists)
 				return newFileName;

@@ -1071,6 +1071,23 @@ CREATE TABLE applicationlog (
   Message VARCHAR(255) NULL
 );
 
+-- Messages the stations leave for each other (the payment router's requests and answers).
+CREATE TABLE internallog (
+  ID {AUTO_ID},
+  Message TEXT NULL,
+  CreatedAt DATETIME NULL
+);
+
+-- Values kept beside operations under a key, with the state of the work they stand for.
+CREATE TABLE operationproperties (
+  ID {AUTO_ID},
+  OperType INT NULL,
+  OperationNumber BIGINT NULL,
+  PropertyKey VARCHAR(255) NOT NULL DEFAULT '',
+  StringValue TEXT NULL,
+  Status INT NOT NULL DEFAULT 0
+);
+
 -- The gym: its equipment, the exercises, and the training programs of its members.
 CREATE TABLE resv_equipment (
   ID {AUTO_ID},

@@ -1,0 +1,57 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Entities
+{
+	/// <summary>
+	/// A value kept beside an operation under a key (an invoice number, an export that waits for
+	/// its upload), with the state of the work it stands for.
+	/// </summary>
+	public class OperationProperty : IIdentifiableEntity
+	{
+		public enum StatusType
+		{
+			Pending,
+			Active = Pending,
+			Completed,
+			Deleted
+		}
+
+		private static readonly EntityTable<OperationProperty> table = new EntityTable<OperationProperty> ("operationproperties",
+			"OperType=OperationType", "OperationNumber", "PropertyKey=Key", "StringValue", "Status");
+
+		public long Id { get; set; } = -1;
+		public OperationType? OperationType { get; set; }
+		public long? OperationNumber { get; set; }
+		public string Key { get; set; } = string.Empty;
+		public string StringValue { get; set; }
+		public StatusType Status { get; set; }
+
+		public OperationProperty CommitChanges ()
+		{
+			table.Save (this);
+			return this;
+		}
+
+		/// <summary>
+		/// The properties that match every filter given, in the order they were stored: the value
+		/// equal to <paramref name="stringValueExact"/>, or holding <paramref name="stringValueContains"/>.
+		/// </summary>
+		public static List<OperationProperty> GetAll (OperationType? operationType = null, long? operationNumber = null, long? id = null, string key = null,
+			long [] operationNumbers = null, string stringValueExact = null, string stringValueContains = null, StatusType? status = null)
+		{
+			var filters = new List<string> ();
+			var parameters = new List<DbParam> ();
+			foreach (var filter in new (string column, string op, object value) [] {
+				("OperType", "=", (int?) operationType), ("OperationNumber", "=", operationNumber), ("ID", "=", id), ("PropertyKey", "=", key),
+				("StringValue", "=", stringValueExact), ("StringValue", "LIKE", stringValueContains == null ? null : "%" + stringValueContains + "%"), ("Status", "=", (int?) status) }) {
+				if (filter.value == null)
+					continue;
+				filters.Add ($"{filter.column} {filter.op} @p{parameters.Count}");
+				parameters.Add (new DbParam ("p" + parameters.Count, filter.value));
+			}
+			if (operationNumbers != null)
+				filters.Add (operationNumbers.Length == 0 ? "1 = 0" : $"OperationNumber IN ({string.Join (", ", operationNumbers.Select (n => (long?) n))})");
+			return table.GetAll (filters.Count == 0 ? null : string.Join (" AND ", filters), parameters.ToArray ());
+		}
+	}
+}

@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Newtonsoft.Json;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Data;
+using Warehouse.Stubs;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// The servers add-in (002): the upload queue of the bureau-de-change receipts against the FTP
+    /// stand-in, the servers kept per workstation and started by ServerDomain, as the program
+    /// joins them; then the rules they rest on.
+    /// </summary>
+    public class ServerTests : UnlicensedTests
+    {
+        static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
+
+        static void Call (string type, string method, params object [] args)
+        {
+            warehouse.GetType (type).GetMethod (method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Invoke (null, args);
+        }
+
+        static OperationProperty QueueExport (string fileName, string xml)
+        {
+            return new OperationProperty {
+                OperationType = OperationType.Sale, OperationNumber = 7, Key = "tz_forex_export",
+                StringValue = JsonConvert.SerializeObject (new { XmlContent = xml, FileName = fileName, RetryCount = 0 }),
+                Status = OperationProperty.StatusType.Pending
+            }.CommitChanges ();
+        }
+
+        static OperationProperty WaitUntilDone (long id)
+        {
+            for (int i = 0; i < 100; i++) {
+                OperationProperty task = OperationProperty.GetAll (id: id).Single ();
+                if (task.Status != OperationProperty.StatusType.Pending)
+                    return task;
+                Thread.Sleep (100);
+            }
+            throw new TimeoutException ();
+        }
+
+        [Fact]
+        public void AQueuedBureauReceiptIsUploadedToTheVfdHostAndMarkedCompleted ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-ftp");
+            string root = Path.Combine (folder, "ftp");
+            using (var ftp = new FtpStub ("vfd", "secret", root)) {
+                OperationProperty task = QueueExport ("BDC_77_SER1_20261214_101500.xml", "<receipt>1</receipt>");
+                QueueExport ("BDC_77_OTHER_20261214_101500.xml", "<receipt>other device</receipt>");
+                Call ("FtpUploadQueue", "StartUploader", "127.0.0.1", ftp.Port, "vfd", "secret", "inbox", "SER1");
+                try {
+                    Assert.Equal (OperationProperty.StatusType.Completed, WaitUntilDone (task.Id).Status);
+                } finally {
+                    Call ("FtpUploadQueue", "StopUploader");
+                }
+                Assert.Equal ("<receipt>1</receipt>", File.ReadAllText (Path.Combine (root, "inbox", "BDC_77_SER1_20261214_101500.xml")));
+                Assert.Single (Directory.GetFiles (Path.Combine (root, "inbox")));
+            }
+        }
+
+        [Fact]
+        public void AReceiptWhoseFileIsOnTheHostAlreadyGoesUnderTheNextMinuteAndAWrongPasswordIsRetried ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-ftp-rules");
+            string root = Path.Combine (folder, "ftp");
+            Directory.CreateDirectory (root);
+            File.WriteAllText (Path.Combine (root, "BDC_77_SER1_20261214_101500.xml"), "earlier");
+            using (var ftp = new FtpStub ("vfd", "secret", root)) {
+                OperationProperty task = QueueExport ("BDC_77_SER1_20261214_101500.xml", "<receipt>2</receipt>");
+                Call ("FtpUploadQueue", "StartUploader", "127.0.0.1", ftp.Port, "vfd", "secret", "/", "SER1");
+                try {
+                    Assert.Equal (OperationProperty.StatusType.Completed, WaitUntilDone (task.Id).Status);
+                } finally {
+                    Call ("FtpUploadQueue", "StopUploader");
+                }
+                Assert.Equal ("<receipt>2</receipt>", File.ReadAllText (Path.Combine (root, "BDC_77_SER1_20261214_101600.xml")));
+
+                OperationProperty refused = QueueExport ("BDC_77_SER2_20261214_101500.xml", "<receipt>3</receipt>");
+                Call ("FtpUploadQueue", "StartUploader", "127.0.0.1", ftp.Port, "vfd", "wrong", "/", "SER2");
+                try {
+                    for (int i = 0; i < 100 && !OperationProperty.GetAll (id: refused.Id).Single ().StringValue.Contains ("LastError"); i++)
+                        Thread.Sleep (100);
+                } finally {
+                    Call ("FtpUploadQueue", "StopUploader");
+                }
+                OperationProperty retried = OperationProperty.GetAll (id: refused.Id).Single ();
+                Assert.Equal (OperationProperty.StatusType.Pending, retried.Status);
+                Assert.Contains ("\"RetryCount\":1", retried.StringValue);
+                Assert.False (File.Exists (Path.Combine (root, "BDC_77_SER2_20261214_101500.xml")));
+            }
+        }
+    }
+}
