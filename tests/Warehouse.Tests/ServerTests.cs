@@ -6,7 +6,10 @@ using System.Threading;
 using Newtonsoft.Json;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Mono.Addins;
 using Warehouse.Data;
+using Warehouse.Presentation;
+using Warehouse.Server;
 using Warehouse.Stubs;
 using Xunit;
 
@@ -24,6 +27,52 @@ namespace Warehouse.Tests
         static void Call (string type, string method, params object [] args)
         {
             warehouse.GetType (type).GetMethod (method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Invoke (null, args);
+        }
+
+        static ServerEntity [] ReadServers ()
+        {
+            typeof (ServerEntity).BaseType.GetMethod ("FlushCache", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke (typeof (ServerEntity).GetField ("_instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue (null), null);
+            return ServerEntity.GetAll ().ToArray ();
+        }
+
+        [Fact]
+        public void TheMainMenuGetsTheServerItem ()
+        {
+            BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
+            FrmMain main = new FrmMain ();
+            foreach (IMenuLauncher launcher in AddinManager.GetExtensionObjects<IMenuLauncher> ("/Warehouse/Presentation/Menu", false)
+                .Where (l => l.GetType ().Name == "ServerMainMenuLauncher"))
+                launcher.Initialize (main);
+
+            Assert.NotNull (main.MainMenu.FindMenuItem ("TZVFDServer", true));
+            main.Window.Destroy ();
+        }
+
+        [Fact]
+        public void TheServersAreKeptForThisWorkstationAndCheckedForAFreeName ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-entities");
+            new CustomConfig { Category = "output", Key = "1", Format = "json", WorkstationId = BusinessDomain.CurrentWorkstation.Id + 1,
+                Data = System.Text.Encoding.UTF8.GetBytes ("{\"Name\":\"Another station's\"}") }.CommitChanges ();
+            Assert.Empty (ReadServers ());
+
+            var server = new ServerEntity { Name = "VFD", Enabled = true, TypeName = "tzvfd_rest", Port = 9030 }.CommitChanges ();
+            new ServerEntity { Name = "Router", TypeName = "LanleRen-Router-2" }.CommitChanges ();
+            Assert.Equal (new [] { "VFD", "Router" }, ReadServers ().Select (s => s.Name));
+            Assert.Equal (9030, ServerEntity.GetByName ("VFD").Port);
+            Assert.Equal (DeletePermission.AllowWithNotify, ServerEntity.RequestDelete (server.Id));
+
+            var codes = new System.Collections.Generic.List<int> ();
+            var copy = new ServerEntity { Name = "VFD" };
+            Assert.False (copy.Validate (args => { codes.Add (args.FieldIndex); return false; }, null));
+            Assert.True (copy.Validate (args => { codes.Add (args.FieldIndex); return true; }, null));
+            Assert.False (new ServerEntity { Name = " " }.Validate (args => { codes.Add (args.FieldIndex); return true; }, null));
+            Assert.Equal (new [] { ServerEntity.ValidationCodes.NameInUse, ServerEntity.ValidationCodes.NameInUse, ServerEntity.ValidationCodes.NameEmpty },
+                codes.Select (c => (ServerEntity.ValidationCodes) c).ToArray ());
+
+            ServerEntity.Delete (server.Id);
+            Assert.Equal (new [] { "Router" }, ReadServers ().Select (s => s.Name));
         }
 
         static OperationProperty QueueExport (string fileName, string xml)

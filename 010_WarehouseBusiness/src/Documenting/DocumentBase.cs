@@ -14,7 +14,11 @@ namespace Warehouse.Business.Documenting
 
         public abstract string Name { get; }
 
-        public abstract string FileName { get; }
+        /// <summary>The template's file in the base folder: the form's own path, unless the document names another.</summary>
+        public virtual string FileName => FormName;
+
+        /// <summary>The name a saved copy of the document takes, with {0} for what tells copies apart; null for none.</summary>
+        public virtual string DefaultFileFormat => null;
 
         public abstract string FormName { get; }
 

@@ -1,6 +1,7 @@
 using System;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Warehouse.Hardware.Obrarix.Tanzania;
