@@ -193,6 +193,16 @@ CREATE TABLE operations (
   EnteredQtty DOUBLE NULL
 );
 
+-- Values kept beside operations under a key, with the state of the work they stand for.
+CREATE TABLE operationproperties (
+  ID {AUTO_ID},
+  OperType INT NULL,
+  OperationNumber BIGINT NULL,
+  PropertyKey VARCHAR(255) NOT NULL DEFAULT '',
+  StringValue TEXT NULL,
+  Status INT NOT NULL DEFAULT 0
+);
+
 CREATE TABLE operationstemp (
   ID {AUTO_ID},
   OperType INT NOT NULL,
@@ -1069,23 +1079,6 @@ CREATE TABLE applicationlog (
   UserRealTime DATETIME NULL,
   Details TEXT NULL,
   Message VARCHAR(255) NULL
-);
-
--- Messages the stations leave for each other (the payment router's requests and answers).
-CREATE TABLE internallog (
-  ID {AUTO_ID},
-  Message TEXT NULL,
-  CreatedAt DATETIME NULL
-);
-
--- Values kept beside operations under a key, with the state of the work they stand for.
-CREATE TABLE operationproperties (
-  ID {AUTO_ID},
-  OperType INT NULL,
-  OperationNumber BIGINT NULL,
-  PropertyKey VARCHAR(255) NOT NULL DEFAULT '',
-  StringValue TEXT NULL,
-  Status INT NOT NULL DEFAULT 0
 );
 
 -- The gym: its equipment, the exercises, and the training programs of its members.
