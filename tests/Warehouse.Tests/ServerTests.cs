@@ -1,7 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Reflection;
+using System.Web.Http;
 using System.Threading;
 using Newtonsoft.Json;
 using Warehouse.Business;
@@ -10,6 +14,7 @@ using Mono.Addins;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Server;
+using Warehouse.Server.Authentication;
 using Warehouse.Stubs;
 using Xunit;
 
@@ -73,6 +78,38 @@ namespace Warehouse.Tests
 
             ServerEntity.Delete (server.Id);
             Assert.Equal (new [] { "Router" }, ReadServers ().Select (s => s.Name));
+        }
+
+        [Fact]
+        public void TheRestApiAsksForTheUsersPasswordAndForTheAdministratorsOnItsInvoiceRoutes ()
+        {
+            // As the REST server type sets its filter: the user's password everywhere, the
+            // administrator's on the invoice routes.
+            var config = new HttpConfiguration ();
+            config.MapHttpAttributeRoutes ();
+            config.Filters.Add (new BasicAuthenticationFilter ((u, p) => u == "vfd" && p == "user-pw",
+                (u, p) => u == "vfd" && p == "admin-pw", new [] { "/notifications", "/invoices" }));
+            using (var server = new HttpServer (config))
+            using (var client = new HttpClient (server)) {
+                HttpStatusCode Get (string path, string credentials)
+                {
+                    var request = new HttpRequestMessage (HttpMethod.Get, "http://localhost/" + path);
+                    if (credentials != null)
+                        request.Headers.Authorization = new AuthenticationHeaderValue ("Basic", Convert.ToBase64String (System.Text.Encoding.UTF8.GetBytes (credentials)));
+                    using (HttpResponseMessage response = client.SendAsync (request).Result) {
+                        if (response.StatusCode == HttpStatusCode.Unauthorized)
+                            Assert.Equal ("Basic", response.Headers.WwwAuthenticate.Single ().Scheme);
+                        return response.StatusCode;
+                    }
+                }
+
+                Assert.Equal (HttpStatusCode.Unauthorized, Get ("registration", null));
+                Assert.Equal (HttpStatusCode.Unauthorized, Get ("registration", "vfd:wrong"));
+                Assert.Equal (HttpStatusCode.OK, Get ("registration", "vfd:user-pw"));
+                Assert.Equal (HttpStatusCode.Unauthorized, Get ("invoices/5", "vfd:user-pw"));
+                Assert.Equal (HttpStatusCode.OK, Get ("invoices/5", "vfd:admin-pw"));
+                Assert.Equal (HttpStatusCode.Unauthorized, Get ("invoices/5", "no colon"));
+            }
         }
 
         static OperationProperty QueueExport (string fileName, string xml)
@@ -145,5 +182,15 @@ namespace Warehouse.Tests
                 Assert.False (File.Exists (Path.Combine (root, "BDC_77_SER2_20261214_101500.xml")));
             }
         }
+    }
+
+    /// <summary>Two of the REST API's routes, answering whom the filter let in.</summary>
+    public class ServerAuthProbeController : ApiController
+    {
+        [HttpGet, Route ("registration")]
+        public IHttpActionResult Registration () => Ok (User.Identity.Name);
+
+        [HttpGet, Route ("invoices/{id}")]
+        public IHttpActionResult Invoice (long id) => Ok (User.Identity.Name);
     }
 }
