@@ -17,8 +17,9 @@ namespace Warehouse.Business.Entities
 	/// elements of that name. The entities of a class live in the class's file (EntitiesFile),
 	/// or, when the class names a DatabaseCategory, in the database: one customconfig row an
 	/// entity, written as JSON, under the category, the profile and, for a class kept per user,
-	/// the logged-in user (for one kept per workstation, this computer's). That cache holds them until it expires or the profile, user or workstation
-	/// changes; while nothing is stored the class's default entities stand.
+	/// the logged-in user (for one kept per workstation, this computer's workstation). That cache
+	/// holds them until it expires or the profile, the user or the workstation changes; while
+	/// nothing is stored the class's default entities stand.
 	/// </summary>
 	public abstract partial class XmlEntityBase<T> : IIdentifiableEntity where T : XmlEntityBase<T>, new ()
 	{
@@ -150,13 +151,13 @@ namespace Warehouse.Business.Entities
 
 		private long? DatabaseUserId => UserSpecific ? BusinessDomain.LoggedUser?.Id : null;
 
-		/// <summary>A class kept per workstation keeps its rows under this computer's workstation.</summary>
+		/// <summary>A class kept per workstation is read again when the workstation changes.</summary>
 		protected virtual bool WorkstationSpecific => false;
 
 		/// <summary>The workstation the cache was read for.</summary>
 		protected virtual long? LastDatabaseWorkstationId { get => null; set { } }
 
-		private long? DatabaseWorkstationId => WorkstationSpecific ? BusinessDomain.CurrentWorkstation.Id : null;
+		private long? DatabaseWorkstationId => WorkstationSpecific && BusinessDomain.IsDatabaseConnected ? BusinessDomain.CurrentWorkstation.Id : (long?) null;
 
 		/// <summary>The cache, or null when it must be read again: it expired, or was read for another profile or user.</summary>
 		protected T [] GetEntityCache (T [] cache, DateTime? nextRefresh)
@@ -190,14 +191,13 @@ namespace Warehouse.Business.Entities
 		private T [] LoadFromDatabase ()
 		{
 			long? userId = DatabaseUserId;
-			long? workstationId = DatabaseWorkstationId;
-			T [] stored = CustomConfig.Get (DatabaseCategory, DatabaseProfile, userId: userId).Where (c => c.Data != null && c.WorkstationId == workstationId)
+			T [] stored = CustomConfig.Get (DatabaseCategory, DatabaseProfile, userId: userId).Where (c => c.Data != null && c.WorkstationId == DatabaseWorkstationId)
 				.Select (c => JsonConvert.DeserializeObject<T> (Encoding.UTF8.GetString (c.Data), EntityJson.Settings)).ToArray ();
 			foreach (T entity in stored)
 				entity.IsDirty = false;
 			LastDatabaseProfile = DatabaseProfile;
 			LastDatabaseUserId = userId;
-			LastDatabaseWorkstationId = workstationId;
+			LastDatabaseWorkstationId = DatabaseWorkstationId;
 			return stored.Length > 0 ? stored : DefaultEntities.Select (e => (T) e.Clone ()).ToArray ();
 		}
 
