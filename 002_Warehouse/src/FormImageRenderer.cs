@@ -88,9 +88,9 @@ sealed class FormImageRenderer
 			using (var drawingProvider = new DrawingProviderCairo(surfaceContext, layout))
 			{
 				// prepare data object
-				using (var form = i != null
-					? new Form(dataOutput.GetRoot(), i)
-					: new Form(dataOutput.GetRoot(), new object()))
+				var form = i != null
+					? new Form(dataOutput.GetRoot(), new BindableFieldsContainer(i))
+					: new Form(dataOutput.GetRoot(), new BindableFieldsContainer(new object()));
 				{
 					form.PageWidth = (float)width;
 					form.PageHeight = (float)height;
@@ -111,7 +111,7 @@ sealed class FormImageRenderer
 		}
 		// The surface is released outside the using block, after the context that targets it has
 		// been disposed.
-		surface.HardDispose();
+		CairoExtensions.HardDispose(surface, 0);
 	}
 
 	private static void ApplyThreshold(ImageSurface surface, int width, int height)
