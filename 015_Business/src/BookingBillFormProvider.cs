@@ -5,10 +5,8 @@ using System.Xml.Linq;
 using Warehouse.Data;
 using Warehouse.Business;
 using Warehouse.Business.Operations;
-using Warehouse.Business.Asserts;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Reviews;
 using Warehouse.Business.Documenting;
 using Documents = Warehouse.AdvancedOperations.Business.Documents;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Data.SQL;
@@ -141,6 +142,15 @@ internal abstract partial class DataAccessExtender : Warehouse.AdvancedOperation
         {
             dataProvider.BulkInsert(ResourceStrings.GetString(-936527394), helper.GetColumns(fields), detailParams, ResourceStrings.GetString(-936527415));
         }
+    }
+
+    /// <summary>
+    /// Stores each payment through its own entity: a new one is added, a saved one updated.
+    /// </summary>
+    public void AddUpdatePayments(IEnumerable<object> payments)
+    {
+        foreach (Payment payment in payments)
+            payment.CommitChanges();
     }
 
     /// <summary>

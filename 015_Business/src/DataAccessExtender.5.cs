@@ -98,6 +98,14 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
 	/// Loads id and long-value pairs from Context.tableName into Results, adding to whatever is
 	/// already there.
 	/// </summary>
+	/// <summary>The table a ResultLoader reads, its owner, and the signal that stops the load.</summary>
+	private sealed class TableCleanup
+	{
+		public ManualResetEvent reset;
+		public DataAccessExtender owner;
+		public string tableName;
+	}
+
 	private sealed class ResultLoader
 	{
 		public List<ObjectsContainer<int, long>> Results;

@@ -93,7 +93,7 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
             );
     }
 
-    public LazyListModelBase<T> GetAllBookingUsages<T>(DateTime? beginDate, DateTime? endDate, string bookedResourceName, string bookingBeginDateCheckString, string locationTypeName, string bookingEndDateCheckString)
+    public LazyListModel<T> GetAllBookingUsages<T>(DateTime? beginDate, DateTime? endDate, string bookedResourceName, string bookingBeginDateCheckString, string locationTypeName, string bookingEndDateCheckString)
     {
         var dbParams = new List<DbParam>()
         {

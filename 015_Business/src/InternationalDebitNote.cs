@@ -2,12 +2,10 @@ using Mono.Addins;
 using System.Data;
 using System.Text;
 using Warehouse.Business;
-using Warehouse.Business.Asserts;
 using Warehouse.Business.Documenting;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
-using Warehouse.Business.Reviews;
 using Warehouse.Data;
 using Documents = Warehouse.AdvancedOperations.Business.Documents;
 

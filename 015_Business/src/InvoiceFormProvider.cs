@@ -7,10 +7,8 @@ using Newtonsoft.Json;
 using Warehouse.Data;
 using Warehouse.Business;
 using Warehouse.Business.Operations;
-using Warehouse.Business.Asserts;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Reviews;
 
 /// <summary>
 /// Discovered by the host through the form template extension point; the invoice sample supplies

@@ -10,8 +10,6 @@ using Warehouse.Business;
 using Warehouse.Business.Operations;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Reviews;
-using Warehouse.Business.Operations.Catalogs;
 using Warehouse.Data;
 using Documents = Warehouse.AdvancedOperations.Business.Documents;
 

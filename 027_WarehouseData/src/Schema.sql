@@ -2204,3 +2204,16 @@ CREATE TABLE itemstags (
   ID {AUTO_ID},
   Name VARCHAR(255) NOT NULL DEFAULT ''
 );
+
+-- The tags that locations are marked with (the location types that bookings are made for).
+CREATE TABLE locationstags (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Code VARCHAR(255) NOT NULL DEFAULT ''
+);
+
+-- Each location tied to a tag.
+CREATE TABLE locationstags_locations (
+  LocationID BIGINT NOT NULL,
+  TagID BIGINT NOT NULL
+);

@@ -97,5 +97,46 @@ namespace Warehouse.Business.Entities
 		public static void EnqueueRefreshRequest (string category)
 		{
 		}
+
+		private static readonly HashSet<string> changedCategories = new HashSet<string> ();
+
+		/// <summary>Marks the category as changed, so that the holders of its cached settings read it again.</summary>
+		public static void SetCollectionHasChanged (string category)
+		{
+			lock (changedCategories)
+				changedCategories.Add (category);
+		}
+
+		/// <summary>Whether the category changed since the last check; the check clears the mark.</summary>
+		public static bool CheckCollectionChanged (string category)
+		{
+			lock (changedCategories)
+				return changedCategories.Remove (category);
+		}
+
+		/// <summary>The settings of the category for the user and workstation where given (null matches any).</summary>
+		public static List<CustomConfig> Get (string category, string profile, string key, string subKey, long? userId, long? workstationId, bool reload)
+		{
+			return Get (category, profile, key, subKey, userId, reload).Where (c => workstationId == null || c.WorkstationId == workstationId).ToList ();
+		}
+
+		/// <summary>The stored settings found by these values, or new ones holding them, not stored yet.</summary>
+		public static CustomConfig GetOrNew (string category, string profile, string key, string subKey, long? userId, long? workstationId, string format)
+		{
+			return Get (category, profile, key, subKey, userId, workstationId, true).FirstOrDefault () ?? new CustomConfig {
+				Category = category, Profile = profile, Key = key, SubKey = subKey, UserId = userId, WorkstationId = workstationId, Format = format
+			};
+		}
+
+		/// <summary>Keeps the value as JSON text; true when that changed the data.</summary>
+		public bool SetJsonData (object value)
+		{
+			byte [] data = System.Text.Encoding.UTF8.GetBytes (Newtonsoft.Json.JsonConvert.SerializeObject (value));
+			if (Data != null && Data.SequenceEqual (data))
+				return false;
+
+			Data = data;
+			return true;
+		}
 	}
 }

@@ -1,3 +1,5 @@
+using Warehouse.AdvancedOperations.Business.Operations;
+using Warehouse.Business.Entities;
 namespace Warehouse.AdvancedOperations.Business.Bookings
 {
     using System;

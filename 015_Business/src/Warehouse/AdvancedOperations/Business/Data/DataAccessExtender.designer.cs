@@ -9,8 +9,6 @@ using System.Threading;
 using System.Transactions;
 #pragma warning disable AOD1 
 
-namespace Warehouse.AdvancedOperations.Business.Data
-{
     abstract partial class DataAccessExtender : IDataAccessExtender
     {
         public List<ObjectsContainer<long, long, Double, Double, Double, long, String>> GetOperationsAvailabilityAt(DateTime? dated, bool calculatePaid, params long[] operationIds)
@@ -610,4 +608,3 @@ namespace Warehouse.AdvancedOperations.Business.Data
             });
         }
     }
-}

@@ -11,7 +11,6 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Localization;
 using Warehouse.Data;
 using Warehouse.Data.Model;
-using Warehouse.Data.SqlClient;
 
 #endregion
 
@@ -275,7 +274,7 @@ namespace Warehouse.AdvancedOperations.Business.Data
     /// Gets booking usages in the date range; custom field keys tell it where arrival, departure,
     /// status and location type are stored.
     /// </summary>
-    LazyListModelBase<T> GetAllBookingUsages<T>(DateTime? from, DateTime? to, string bookingArrivalKey,
+    LazyListModel<T> GetAllBookingUsages<T>(DateTime? from, DateTime? to, string bookingArrivalKey,
       string bookingDepartureKey, string bookingStatusKey, string bookingLocationTypeIdKey);
 
     /// <summary>

@@ -1,16 +1,11 @@
 using System.Text;
 
 using Warehouse.Business;
-using Warehouse.Business.Base;
-using Warehouse.Business.Base.ItemTypes;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Business.Documents;
-using Warehouse.Business.Services;
 using Warehouse.Data;
 using Warehouse.Data.DataBinding;
-using Warehouse.Data.PrintForm;
-using Warehouse.Business.Integration;
 using Warehouse.AdvancedOperations.Business.Operations;
 
 namespace Warehouse.AdvancedOperations.Business.Documents

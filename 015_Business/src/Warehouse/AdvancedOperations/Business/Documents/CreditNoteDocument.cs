@@ -5,7 +5,6 @@ using System.Linq;
 
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
-using Warehouse.Business.Base.ItemTypes;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;

@@ -6,7 +6,6 @@ using System.Linq;
 using Mono.Addins;
 using Warehouse.AdvancedOperations.Business.Bookings;
 using Warehouse.AdvancedOperations.Business.Entities;
-using Warehouse.AdvancedOperations.Business.Nomenclatures;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Warehouse.AdvancedOperations.Business.Entities;
 using Warehouse.Business;
-using Warehouse.Business.Entities.EntitySearchParameters;
 using Warehouse.Business.Operations;
 using Warehouse.Business.Reporting;
-using Warehouse.Business.Resources;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 

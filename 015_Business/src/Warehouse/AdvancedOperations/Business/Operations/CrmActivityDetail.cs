@@ -1,5 +1,4 @@
 using Warehouse.Data;
-using Warehouse.Business.Lot;
 using Warehouse.Business.Operations;
 
 namespace Warehouse.AdvancedOperations.Business.Operations

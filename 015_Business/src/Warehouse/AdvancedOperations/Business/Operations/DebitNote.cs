@@ -8,10 +8,8 @@ using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
-using Warehouse.Configuration;
 using Warehouse.Data;
 using Warehouse.Data.Model;
-using Warehouse.Business.Bank;
 using Warehouse.AdvancedOperations.Business.Documents;
 
 namespace Warehouse.AdvancedOperations.Business.Operations

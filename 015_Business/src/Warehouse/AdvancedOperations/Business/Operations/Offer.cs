@@ -1,20 +1,10 @@
 using System;
 using Mono.Addins;
-using Warehouse.Business.Security;
 using Warehouse.Business.Operations;
-using Warehouse.Common;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
-using Warehouse.Business.Controllers.Configuration;
-using Warehouse.Data.CompanySpecific;
 using Warehouse.Business;
 using Warehouse.Data.Model;
-using Warehouse.Business.Projections;
-using Warehouse.Business.Entities.Task;
-using Warehouse.Business.Communication;
-using Warehouse.Common.Utils;
-using Warehouse.Business.Log;
-using Warehouse.Business.Tasks;
 
 
 namespace Warehouse.AdvancedOperations.Business.Operations

@@ -2,9 +2,6 @@
 
 using System;
 using Warehouse.Business;
-using Warehouse.Business.CashOperations;
-using Warehouse.Business.Configuration;
-using Warehouse.Business.Data;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Localization;
 using Warehouse.Data;
@@ -59,6 +56,18 @@ namespace Warehouse.AdvancedOperations.Business.Operations
     One,
     PerAdult,
     PerChild,
+  }
+
+  /// <summary>
+  /// The days of a stay a package item is charged on, combinable; the default is every day.
+  /// </summary>
+  [Flags]
+  public enum BookingFolioItemApplication
+  {
+    ActiveDay = 1,
+    FirstDayOfStay = 2,
+    LastDayOfStay = 4,
+    IncludesSelectedDiscount = ActiveDay | FirstDayOfStay | LastDayOfStay,
   }
 }
 

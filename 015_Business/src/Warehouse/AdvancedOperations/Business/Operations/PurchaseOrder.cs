@@ -2,13 +2,9 @@ using Mono.Addins;
 using Warehouse.Business.Operations;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
-using Warehouse.Data.CompanySpecific;
 using Warehouse.Business;
 using Warehouse.Data.Model;
-using Warehouse.Business.Projections;
-using Warehouse.Business.Demos;
 using System;
-using Warehouse.Business.Settings;
 
 namespace Warehouse.AdvancedOperations.Business.Operations
 {

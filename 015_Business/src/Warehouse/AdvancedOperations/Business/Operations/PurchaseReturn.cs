@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using Warehouse.Business.Operations;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
-using Warehouse.Data.CompanySpecific;
 using Warehouse.Business;
 using Warehouse.Data.Model;
 using System.Linq;
-using Warehouse.Business.Pricing;
 
 namespace Warehouse.AdvancedOperations.Business.Operations
 {

@@ -5,11 +5,9 @@ using System.Linq;
 using System.Data;
 using Warehouse.Data;
 using Warehouse.Business.Operations;
-using Warehouse.Common;
 using Warehouse.Business.Entities;
 using Warehouse.Business;
 using Warehouse.Data.Model;
-using Warehouse.Data.CompanySpecific;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
 

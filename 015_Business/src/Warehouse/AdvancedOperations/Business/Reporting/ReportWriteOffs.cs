@@ -1,7 +1,5 @@
 using System.Data.Common;
 using Warehouse.Business;
-using Warehouse.Business.CashOperations;
-using Warehouse.Business.Configuration;
 using Warehouse.Business.Reporting;
 using Warehouse.Data;
 using Warehouse.Data.Model;
