@@ -144,6 +144,16 @@ internal abstract partial class DataAccessExtender : Warehouse.AdvancedOperation
         }
     }
 
+    // The names of the parameters the statements below bind, one per value ({0} is its index).
+    private const string SQL_FIELD_TARGET_ID_M = "targetId{0}";
+    private const string SQL_PARAM_LOT_TYPE_ID = "lotTypeId{0}";
+    private const string SQL_PARAN_MAIN_LOCATION_ID = "mainLocationId{0}";
+    private const string SQL_PARAM_LOT_ID = "lotId{0}";
+    private const string SQL_PARAM_STATUS = "status{0}";
+
+    /// <summary>Whether a filter's field is the operation's location, which the sale descriptions are filtered by.</summary>
+    private static readonly Func<DbField, bool> FILTER_IS_MAIN_LOCATION = field => field.StrongField == DataField.OperationLocationId;
+
     /// <summary>
     /// Stores each payment through its own entity: a new one is added, a saved one updated.
     /// </summary>

@@ -1,6 +1,7 @@
 using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Business;
+using Warehouse.Business.Operations;
 using Warehouse.AdvancedOperations.Business.Data;
 using System;
 using System.Collections.Generic;

@@ -12,6 +12,8 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
 {
 	private sealed partial class PendingOrderQueryBuilder<T>
 	{
+		public List<DbParam> parameters;
+
 		/// <summary>
 		/// Adds a status filter parameter whose name embeds the index, so repeated calls with
 		/// distinct indexes yield distinct names; the status is stored as its integer value.

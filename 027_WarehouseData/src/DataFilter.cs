@@ -10,6 +10,9 @@ public class DataFilter
     public DbField[] FilteredFields { get; set; }
     public object[] Values { get; set; } = new object[0];
     public bool IsValid { get; set; }
+    /// <summary>A custom filter's kind ("custom") and name, which the report that reads it knows it by.</summary>
+    public string Type { get; set; }
+    public string Id { get; set; }
     /// <summary>Whether the filtered fields show as columns of the result.</summary>
     public bool ShowColumns { get; set; } = true;
 

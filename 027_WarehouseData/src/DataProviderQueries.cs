@@ -13,20 +13,7 @@ public abstract partial class DataProvider
     public DataQueryResult ExecuteDataQuery(DataQuery query, string sql, params DbParam[] parameters)
     {
         var values = new List<DbParam>(parameters ?? new DbParam[0]);
-        var conditions = new List<string>();
-        foreach (DataFilter filter in query.Filters.Where(f => f.IsValid && f.FilteredFields.Length > 0)) {
-            string condition = string.Join(" OR ", filter.FilteredFields.Select(field => FilterCondition(filter, "`" + FieldsTable.GetFieldAlias(field) + "`", values)).Where(c => c != null));
-            if (condition.Length > 0)
-                conditions.Add("(" + condition + ")");
-        }
-
-        string statement = "SELECT * FROM (" + sql + ") query_result";
-        if (conditions.Count > 0)
-            statement += " WHERE " + string.Join(" AND ", conditions);
-        if (query.OrderBy is not null && query.OrderDirection != SortDirection.None)
-            statement += " ORDER BY `" + FieldsTable.GetFieldAlias(query.OrderBy) + "`" + (query.OrderDirection == SortDirection.Descending ? " DESC" : string.Empty);
-        if (query.RowsLimit > 0)
-            statement += " LIMIT " + query.RowsLimit.Value;
+        string statement = GetDataQueryStatement(query, sql, values);
 
         var result = new DataQueryResult(query);
         using (IDataReader reader = ExecuteReader(statement, values.ToArray()))
@@ -44,6 +31,34 @@ public abstract partial class DataProvider
             return rows;
         });
         return result;
+    }
+
+    /// <summary>The rows of the statement under the query, as objects of T, read when the list is first used.</summary>
+    public LazyListModel<T> ExecuteDataQuery<T>(DataQuery query, string sql, params DbParam[] parameters)
+    {
+        var values = new List<DbParam>(parameters ?? new DbParam[0]);
+        string statement = GetDataQueryStatement(query, sql, values);
+        return new LazyListModel<T>(() => ExecuteList<T>(statement, values.ToArray()));
+    }
+
+    /// <summary>The statement with the query's valid filters (their values added as parameters), order and row limit.</summary>
+    private string GetDataQueryStatement(DataQuery query, string sql, List<DbParam> values)
+    {
+        var conditions = new List<string>();
+        foreach (DataFilter filter in query.Filters.Where(f => f.IsValid && f.FilteredFields.Length > 0)) {
+            string condition = string.Join(" OR ", filter.FilteredFields.Select(field => FilterCondition(filter, "`" + FieldsTable.GetFieldAlias(field) + "`", values)).Where(c => c != null));
+            if (condition.Length > 0)
+                conditions.Add("(" + condition + ")");
+        }
+
+        string statement = "SELECT * FROM (" + sql + ") query_result";
+        if (conditions.Count > 0)
+            statement += " WHERE " + string.Join(" AND ", conditions);
+        if (query.OrderBy is not null && query.OrderDirection != SortDirection.None)
+            statement += " ORDER BY `" + FieldsTable.GetFieldAlias(query.OrderBy) + "`" + (query.OrderDirection == SortDirection.Descending ? " DESC" : string.Empty);
+        if (query.RowsLimit > 0)
+            statement += " LIMIT " + query.RowsLimit.Value;
+        return statement;
     }
 
     /// <summary>The condition a filter puts on one column, with its values as parameters; null where it has none.</summary>

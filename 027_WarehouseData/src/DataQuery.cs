@@ -16,6 +16,13 @@ public class DataQuery
     /// <summary>Indexes of the columns whose values are translated.</summary>
     public List<int> TranslatedColumns { get; } = new();
     public HashSet<int> HiddenColumns { get; } = new();
+    /// <summary>Whether the prices the query reads include VAT.</summary>
+    public bool VatIsIncluded { get; set; }
+    /// <summary>The decimal places money is rounded to.</summary>
+    public int CurrencyPrecision { get; set; }
+    public bool RoundPrices { get; set; }
+    /// <summary>The values that fields have in every row of the result (for edits made through it).</summary>
+    public Dictionary<DbField, object> Constants { get; } = new();
 
     public DataQuery(params DataFilter[] filters)
     {
@@ -24,10 +31,25 @@ public class DataQuery
     }
 
     /// <summary>Names the table and the fields that identify a row.</summary>
-    public void SetId(DbTable table, params DbField[] idFields)
+    public DataQuery SetId(DbTable table, params DbField[] idFields)
     {
         Table = table;
         IdFields = idFields;
+        return this;
+    }
+
+    public DataQuery SetId(DbTable table, DataField[] idFields) => SetId(table, idFields.Select(f => (DbField) f).ToArray());
+
+    public DataQuery SetHiddenColumns(params int[] columns)
+    {
+        HiddenColumns.UnionWith(columns);
+        return this;
+    }
+
+    public DataQuery SetConstant(DbField field, object value)
+    {
+        Constants[field] = value;
+        return this;
     }
 
     public DataQuery Clone()

@@ -12,7 +12,7 @@ public class FieldTranslationCollection
 
     public string GetFieldName(DbField field) => names.TryGetValue(field, out string name) ? name : GetFieldAlias(field);
 
-    public string GetFieldAlias(DbField field) => field.StrongField.ToString();
+    public string GetFieldAlias(DbField field) => field.ToString();
 
     /// <summary>The field whose alias the result column has, or null.</summary>
     public DbField GetFieldByAlias(string alias) =>

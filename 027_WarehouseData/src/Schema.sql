@@ -2212,6 +2212,31 @@ CREATE TABLE locationstags (
   Code VARCHAR(255) NOT NULL DEFAULT ''
 );
 
+-- The properties of partners: a typed value each (its type says what it means).
+CREATE TABLE partnerproperties (
+  ID {AUTO_ID},
+  OwnerID BIGINT NOT NULL,
+  TypeID BIGINT NOT NULL,
+  IntValue BIGINT NULL,
+  StringValue VARCHAR(255) NULL,
+  DateValue DATETIME NULL
+);
+
+-- The properties of locations: a typed value each (its type says what it means).
+CREATE TABLE locationproperties (
+  ID {AUTO_ID},
+  OwnerID BIGINT NOT NULL,
+  TypeID BIGINT NOT NULL,
+  IntValue BIGINT NULL,
+  StringValue VARCHAR(255) NULL,
+  DateValue DATETIME NULL
+);
+
+-- The document numbers taken, so that no two documents are given the same one.
+CREATE TABLE numbers_in_use (
+  Number VARCHAR(255) NOT NULL
+);
+
 -- Each location tied to a tag.
 CREATE TABLE locationstags_locations (
   LocationID BIGINT NOT NULL,

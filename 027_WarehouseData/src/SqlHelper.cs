@@ -51,10 +51,30 @@ public class SqlHelper
     }
 
     /// <summary>The objects' fields as parameters, each named after its field's alias.</summary>
-    public DbParam[] Parameters =>
+    public DbParam[] Parameters => Fields().Select(f => new DbParam(FieldsTable.GetFieldAlias(f.Key), f.Value)).ToArray();
+
+    /// <summary>The objects' fields with their values, each field once (from the first object that has it).</summary>
+    private List<KeyValuePair<DataField, object>> Fields(params DataField[] excluded) =>
         objects.SelectMany(obj => obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.CanRead)
                 .SelectMany(p => p.GetCustomAttributes<DbColumnAttribute>().Where(a => a.FieldName == null)
-                    .Select(a => new DbParam(FieldsTable.GetFieldAlias(a.DbField), p.GetValue(obj)))))
-            .GroupBy(p => p.ParameterName).Select(g => g.First()).ToArray();
+                    .Select(a => new KeyValuePair<DataField, object>(a.DbField, p.GetValue(obj)))))
+            .GroupBy(f => f.Key).Select(g => g.First()).Where(f => !excluded.Contains(f.Key)).ToList();
+
+    /// <summary>The parameters of the fields that are not excluded.</summary>
+    public List<DbParam> GetParameters(params DataField[] excluded) =>
+        Fields(excluded).Select(f => new DbParam(FieldsTable.GetFieldAlias(f.Key), f.Value)).ToList();
+
+    /// <summary>The column names of the fields that are not excluded, comma separated.</summary>
+    public string GetColumns(params DataField[] excluded) =>
+        string.Join(", ", Fields(excluded).Select(f => FieldsTable.GetFieldName(f.Key)));
+
+    /// <summary>"column = @alias" for each field that is not excluded, comma separated, for an UPDATE.</summary>
+    public string GetSetStatement(params DataField[] excluded) =>
+        string.Join(", ", Fields(excluded).Select(f => FieldsTable.GetFieldName(f.Key) + " = @" + FieldsTable.GetFieldAlias(f.Key)));
+
+    /// <summary>Whether a field that is not excluded differs from the stored row (its values by column alias).</summary>
+    public bool CheckForChanges(Dictionary<string, object> stored, params DataField[] excluded) =>
+        Fields(excluded).Any(f => !stored.TryGetValue(FieldsTable.GetFieldAlias(f.Key), out object value) ||
+            !Equals(value is DBNull ? null : value, f.Value) && !(value is IConvertible && f.Value is IConvertible && Convert.ToString(value) == Convert.ToString(f.Value)));
 }

@@ -39,6 +39,12 @@ namespace Warehouse.Business.Entities
 			return table.GetAll ("Deleted = 0");
 		}
 
+		/// <summary>The locations tied to any of the tags.</summary>
+		public static List<Location> GetAll (long [] tagIds)
+		{
+			return GetAll ().Where (l => tagIds.Any (tag => LocationsTag.ConnectionCache.CheckIfAssigned (l.Id, tag, TagConnectionType.Location))).ToList ();
+		}
+
 		public static Location GetById (long id)
 		{
 			return table.GetById (id);

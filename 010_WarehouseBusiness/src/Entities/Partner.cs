@@ -1,3 +1,4 @@
+using Warehouse.Data.Model;
 using Warehouse.Data;
 
 namespace Warehouse.Business.Entities
@@ -54,6 +55,13 @@ namespace Warehouse.Business.Entities
 		public static List<Partner> GetAll ()
 		{
 			return table.GetAll ("Deleted = 0");
+		}
+
+		/// <summary>The partners of the group (of all groups with null) whose name has the text, without the default partner where asked.</summary>
+		public static BindingListModel<Partner> GetAll (long? groupId, string name, bool excludeSystemPartner)
+		{
+			return new BindingListModel<Partner> (GetAll (groupId).Where (p => (name == null || (p.Name ?? string.Empty).IndexOf (name, StringComparison.CurrentCultureIgnoreCase) >= 0) &&
+				(!excludeSystemPartner || p.Id != DefaultId)));
 		}
 
 		public static Partner GetById (long id)

@@ -4,6 +4,8 @@ namespace Warehouse.Business.Operations
 	public enum OperationState
 	{
 		/// <summary>A saved operation, numbered in the common sequence.</summary>
-		Default
+		Default,
+		/// <summary>An operation that comes in from another program or station.</summary>
+		Incoming
 	}
 }

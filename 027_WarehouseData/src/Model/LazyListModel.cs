@@ -7,7 +7,7 @@ namespace Warehouse.Data.Model;
 /// A list whose rows are fetched when it is first read (or started), and fetched again on a
 /// restart; it tells its listeners with ListChanged.
 /// </summary>
-public partial class LazyListModel<T> : IListModel<T>, IDisposable
+public partial class LazyListModel<T> : IManageableListModel<T>, IDisposable
 {
     private readonly Func<IEnumerable<T>> fetch;
     private List<T> rows;
@@ -49,6 +49,35 @@ public partial class LazyListModel<T> : IListModel<T>, IDisposable
         rows = null;
         Start();
     }
+
+    public FilterProperties FilterProperties { get; } = new FilterProperties();
+    public string Filter { get; private set; } = string.Empty;
+
+    /// <summary>Reads the rows again and keeps those that have every word of the text in one of the property groups.</summary>
+    public void SetFilter(string filter)
+    {
+        Filter = filter ?? string.Empty;
+        string[] words = Filter.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        IEnumerable<string[]> groups = FilterProperties.Count > 0 ? FilterProperties : new[] { new string[0] };
+        rows = (fetch?.Invoke() ?? Enumerable.Empty<T>()).Where(item => groups.Any(properties => words.All(word =>
+            (properties.Length == 0 ? new[] { item?.ToString() } : properties.Select(p => Value(item, p)?.ToString()))
+                .Any(value => value != null && value.IndexOf(word, StringComparison.CurrentCultureIgnoreCase) >= 0)))).ToList();
+        OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
+    }
+
+    public void Sort(string property, SortDirection direction)
+    {
+        if (direction == SortDirection.None)
+            return;
+        List<T> sorted = direction == SortDirection.Ascending
+            ? Rows.OrderBy(item => Value(item, property), Comparer<object>.Default).ToList()
+            : Rows.OrderByDescending(item => Value(item, property), Comparer<object>.Default).ToList();
+        rows = sorted;
+        OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
+    }
+
+    private static object Value(T item, string property) =>
+        item == null ? null : item.GetType().GetProperty(property, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase)?.GetValue(item);
 
     protected void OnListChanged(ListChangedEventArgs args) => ListChanged?.Invoke(this, args);
 

@@ -49,6 +49,22 @@ public class DataProvider : Warehouse.Data.SQL.DataProvider
 
     public override SqlHelper GetSqlHelper() => new SqliteHelper(FieldsTable);
 
+    public override int? MaxParams => 999;
+
+    public override string GetCastAsLongStatement(string expression) => "CAST(" + expression + " AS INTEGER)";
+
+    public override string GetIsNumericStatement(string expression) => "(" + expression + " <> '' AND " + expression + " NOT GLOB '*[^0-9]*')";
+
+    public override string GetConcatStatement(params string[] expressions) => "(" + string.Join(" || ", expressions) + ")";
+
+    public override string GetGroupConcatStatement(string expression, string separator) => "GROUP_CONCAT(" + expression + ", " + separator + ")";
+
+    public override string GetDateWithYearAndMonthOnly(string expression) => "strftime('%Y-%m-01', " + expression + ")";
+
+    public override string GetAddMinutes(string expression, int minutes) => "datetime(" + expression + ", '" + minutes.ToString(System.Globalization.CultureInfo.InvariantCulture) + " minutes')";
+
+    public override string GetDaysDiff(string to, string from) => "CAST(julianday(date(" + to + ")) - julianday(date(" + from + ")) AS INTEGER)";
+
     private sealed class SqliteHelper : SqlHelper
     {
         public SqliteHelper(FieldTranslationCollection fTrans) : base(fTrans)

@@ -1,0 +1,56 @@
+namespace Warehouse.Business.Entities
+{
+	/// <summary>A property of a location; a property of a known type is read by its own class.</summary>
+	public class LocationsProperty : EntityProperty
+	{
+		private const string Table = "locationproperties";
+
+		/// <summary>The properties of the locations read so far, by location.</summary>
+		public static LocationsPropertyCache Cache { get; } = new LocationsPropertyCache ();
+
+		public long LocationId { get => OwnerId; set => OwnerId = value; }
+
+		public static List<LocationsProperty> GetAll (long locationId)
+		{
+			return Load (Table, Create, locationId, null);
+		}
+
+		private static LocationsProperty Create (long typeId)
+		{
+			return typeId == LocationMaxCapacityProperty.StaticTypeId ? new LocationMaxCapacityProperty () : new LocationsProperty ();
+		}
+
+		public void CommitChanges ()
+		{
+			Save (Table);
+			Cache.Remove (LocationId);
+		}
+	}
+
+	public class LocationsPropertyCache
+	{
+		private readonly System.Collections.Concurrent.ConcurrentDictionary<long, List<LocationsProperty>> properties =
+			new System.Collections.Concurrent.ConcurrentDictionary<long, List<LocationsProperty>> ();
+
+		public List<LocationsProperty> Get (long locationId)
+		{
+			return properties.GetOrAdd (locationId, LocationsProperty.GetAll);
+		}
+
+		public void Remove (long locationId)
+		{
+			properties.TryRemove (locationId, out _);
+		}
+	}
+
+	/// <summary>How many guests a location (a room) takes at most.</summary>
+	public class LocationMaxCapacityProperty : LocationsProperty
+	{
+		public const long StaticTypeId = 1;
+
+		public LocationMaxCapacityProperty ()
+		{
+			TypeId = StaticTypeId;
+		}
+	}
+}

@@ -1,0 +1,44 @@
+namespace Warehouse.Business.Entities
+{
+	/// <summary>A property of a partner; a property of a known type is read by its own class.</summary>
+	public class PartnerProperty : EntityProperty
+	{
+		private const string Table = "partnerproperties";
+
+		public long PartnerId { get => OwnerId; set => OwnerId = value; }
+
+		/// <summary>The partner's properties, of the type where one is given.</summary>
+		public static List<PartnerProperty> GetAll (long partnerId, long? typeId = null, string stringValue = null, long? intValue = null)
+		{
+			return Load (Table, Create, partnerId, typeId)
+				.Where (p => (stringValue == null || p.StringValue == stringValue) && (intValue == null || p.IntValue == intValue)).ToList ();
+		}
+
+		private static PartnerProperty Create (long typeId)
+		{
+			return typeId == PartnerPreferredCurrencyProperty.StaticTypeId ? new PartnerPreferredCurrencyProperty () : new PartnerProperty ();
+		}
+
+		public void CommitChanges ()
+		{
+			Save (Table);
+		}
+	}
+
+	/// <summary>The currency a partner's documents are made out in.</summary>
+	public class PartnerPreferredCurrencyProperty : PartnerProperty
+	{
+		public const long StaticTypeId = 1;
+
+		public PartnerPreferredCurrencyProperty ()
+		{
+			TypeId = StaticTypeId;
+		}
+
+		public long CurrencyId
+		{
+			get => IntValue ?? 1;
+			set => IntValue = value;
+		}
+	}
+}
