@@ -18,6 +18,7 @@ public class DbField : IEquatable<DbField>
         StrongField = field;
     }
 
+    [Newtonsoft.Json.JsonConstructor]
     public DbField(DataField field, string name) : this(field)
     {
         Name = name;

@@ -9,7 +9,7 @@ public static class Str
 {
     public static bool IsEmpty(string value) => string.IsNullOrWhiteSpace(value);
 
-    public static string ToFirstUpper(string value) =>
+    public static string ToFirstUpper(this string value) =>
         string.IsNullOrEmpty(value) ? value : char.ToUpperInvariant(value[0]) + value.Substring(1);
 
     public static string ToFirstLower(string value) =>

@@ -99,6 +99,9 @@ namespace Warehouse.Business
 		[ConfigurationMember ("")]
 		public string DocumentTemplatesFolder { get; set; }
 
+		/// <summary>The feature words this installation was given; none is given here, so the features they open stay off.</summary>
+		public string [] Spell { get; set; } = new string [0];
+
 		[ConfigurationMember ("")]
 		public string BackupFolder { get; set; }
 

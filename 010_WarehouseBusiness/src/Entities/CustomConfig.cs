@@ -78,7 +78,7 @@ namespace Warehouse.Business.Entities
 		}
 
 		/// <summary>Deletes the settings that Get finds with the same filters.</summary>
-		public static void Delete (string category, string profile, string key, string subKey)
+		public static void Delete (string category, string profile, string key, string subKey = null)
 		{
 			foreach (CustomConfig config in Get (category, profile, key, subKey))
 				Delete (config.Id);
@@ -126,6 +126,12 @@ namespace Warehouse.Business.Entities
 			return Get (category, profile, key, subKey, userId, workstationId, true).FirstOrDefault () ?? new CustomConfig {
 				Category = category, Profile = profile, Key = key, SubKey = subKey, UserId = userId, WorkstationId = workstationId, Format = format
 			};
+		}
+
+		/// <summary>The data read as an XML document.</summary>
+		public System.Xml.Linq.XDocument GetXmlData ()
+		{
+			return System.Xml.Linq.XDocument.Parse (System.Text.Encoding.UTF8.GetString (Data));
 		}
 
 		/// <summary>Keeps the value as JSON text; true when that changed the data.</summary>

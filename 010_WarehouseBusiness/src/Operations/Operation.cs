@@ -36,6 +36,11 @@ namespace Warehouse.Business.Operations
 		protected string loggedUserName;
 		protected string loggedUserName2;
 
+		// The fields the reports of operations filter and order by.
+		public static DbField NumberField { get; } = DataField.OperationNumber;
+		public static DbField DateField { get; } = DataField.OperationDate;
+		public static DbField TypeField { get; } = DataField.OperationType;
+
 		public long Id { get => id; set => id = value; }
 		public OperationType OperationType { get => operationType; set => operationType = value; }
 		public DateTime Date { get => date; set => date = value; }

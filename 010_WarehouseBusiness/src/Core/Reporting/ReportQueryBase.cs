@@ -37,6 +37,57 @@ namespace Warehouse.Business.Reporting
 			AppendFilter (new FilterFind (false, true, DataFilterLabel.Lot, DataField.LotName));
 		}
 
+		/// <summary>The filters by the goods: their name, and as asked their code, group and barcode.</summary>
+		protected void AppendFiltersForItem (bool constantVisibility = false, bool columnVisible = true, bool withCode = true, bool withGroup = true,
+			bool withBarcode = false, bool withTags = false, bool withOid = false)
+		{
+			AppendFilter (new FilterFind (constantVisibility, columnVisible, DataFilterLabel.Item, DataField.ItemName));
+			if (withCode)
+				AppendFilter (new FilterFind (false, columnVisible, DataFilterLabel.GoodArticul, DataField.ItemCode));
+			if (withGroup)
+				AppendFilter (new FilterFind (false, false, DataFilterLabel.ItemGroup, DataField.ItemGroupId));
+			if (withBarcode)
+				AppendFilter (new FilterFind (false, false, DataFilterLabel.GoodBarcode, DataField.ItemBarcode));
+			if (withTags)
+				AppendFilter (new FilterFind (false, false, DataFilterLabel.ItemTag, DataField.ItemTags));
+			if (withOid)
+				AppendFilter (new FilterFind (false, false, DataFilterLabel.ItemOID, DataField.ItemId));
+		}
+
+		/// <summary>The filter by the partner's name.</summary>
+		protected void AppendFiltersForPartner (bool constantVisibility = false, bool columnVisible = true)
+		{
+			AppendFilter (new FilterFind (constantVisibility, columnVisible, DataFilterLabel.PartnerName, DataField.PartnerName));
+		}
+
+		/// <summary>
+		/// The filter by the location's name, and as asked by the tags the location has. The filters
+		/// show their labels; the captions the callers give are not kept by FilterBase.
+		/// </summary>
+		protected void AppendFiltersForLocation (bool constantVisibility = false, bool columnVisible = true, bool withGroup = true, bool withTags = false,
+			string locationCaption = null, string includeTagsCaption = null, string excludeTagsCaption = null, bool storesnotrequired = true, bool serials = false)
+		{
+			AppendFilter (new FilterFind (constantVisibility, columnVisible, DataFilterLabel.Location, DataField.LocationName));
+			if (withTags)
+				AppendFilter (new FilterFind (false, false, DataFilterLabel.Locations, DataField.LocationTag));
+		}
+
+		/// <summary>The filter by the user who made the operation.</summary>
+		protected void AppendFiltersForOperationUser (bool constantVisibility = false, bool columnVisible = true)
+		{
+			AppendFilter (new FilterFind (constantVisibility, columnVisible, DataFilterLabel.OperationIdUserAuthor, DataField.OperationsUserName));
+		}
+
+		/// <summary>The filters that parts add to the reports of an operation type, each made anew for the report.</summary>
+		public static Dictionary<OperationType, List<Func<FilterBase>>> OperTypeAddonFilters { get; } = new Dictionary<OperationType, List<Func<FilterBase>>> ();
+
+		protected void AppendOperTypeAddonFilters (OperationType type)
+		{
+			if (OperTypeAddonFilters.TryGetValue (type, out List<Func<FilterBase>> filters))
+				foreach (Func<FilterBase> filter in filters)
+					AppendFilter (filter ());
+		}
+
 		/// <summary>The query of the filters as they are set: each filter's condition, in the filters' order.</summary>
 		public DataQuery GetDataQuery ()
 		{

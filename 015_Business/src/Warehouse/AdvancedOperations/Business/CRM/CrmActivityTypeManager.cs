@@ -166,7 +166,7 @@ namespace Warehouse.AdvancedOperations.Business.CRM
 
 		public static string GetCurrentDocumentTemplateProfile()
 		{
-			string currentFolder = BusinessDomain.AppConfiguration.CurrentDocumentTemplatesFolder;
+			string currentFolder = BusinessDomain.AppConfiguration.DocumentTemplatesFolder;
 			string folderName = string.IsNullOrEmpty(currentFolder) ? null : Path.GetFileName(currentFolder);
 			// The profile key is a fixed prefix plus the last segment of the templates folder, or
 			// "Default" when no folder is set. For example, ".../Templates/Retail" gives prefix +

@@ -6,7 +6,7 @@ using System.Threading;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
-using static Configuration;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 
 
 namespace Warehouse.AdvancedOperations.Business.Operations

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
