@@ -329,6 +329,20 @@ public abstract partial class DataProvider : IDisposable
         }
     }
 
+    /// <summary>The calling thread's transaction (null outside one), to be carried to another thread.</summary>
+    internal object GetTransactionState() => CurrentTransaction;
+
+    /// <summary>Makes the calling thread work in the transaction given (or in none, with null).</summary>
+    internal void SetTransactionState(object state)
+    {
+        lock (connectionsLock) {
+            if (state == null)
+                transactions.Remove(Thread.CurrentThread.ManagedThreadId);
+            else
+                transactions[Thread.CurrentThread.ManagedThreadId] = (TransactionState) state;
+        }
+    }
+
     /// <summary>Begins the thread's transaction, or joins the one it is already in.</summary>
     internal void BeginTransaction(IsolationLevel isolation)
     {

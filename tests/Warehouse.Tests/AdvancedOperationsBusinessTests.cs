@@ -4,6 +4,7 @@ using System.Linq;
 using Warehouse.AdvancedOperations.Business;
 using Warehouse.AdvancedOperations.Business.Bookings;
 using Warehouse.AdvancedOperations.Business.CRM;
+using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.AdvancedOperations.Business.Reporting;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
@@ -131,5 +132,35 @@ public class AdvancedOperationsBusinessTests
         Assert.Contains("ResourceStrings", Record.Exception(() => FiskalSerExportMappingManager.Get()).StackTrace);
         // the CRM activities stay off without the feature word this installation was not given
         Assert.False(CrmActivityTypeManager.EnableCrmActivities);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void TheCurrencySwitchSwapsTheCurrenciesAndGoesOnFromTheStepItStoppedAt(string kind) => Run(kind, provider => {
+        string userFolder = StoragePaths.UserAppDataFolder;
+        StoragePaths.UserAppDataFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "currency-switch-" + Guid.NewGuid().ToString("N"));
+        try {
+            Configuration.DataAccessExtenderType = null;
+            new Currency { Code = "BGN", Name = "Lev", UnitName = "lev", MinorUnitName = "stotinka" }.CommitChanges();
+            new Currency { Code = "EUR", Name = "Euro", UnitName = "euro", MinorUnitName = "cent", ExchangeRate = 2 }.CommitChanges();
+            Assert.False(new CurrencySwitcher().IsStepCompleted(CurrencySwitcher.STEP_SWAP_CURRENCIES));
+
+            // the swap is done and kept; the next step's statement names another schema's table, so the switch stops there
+            var steps = new List<int>();
+            Exception error = Record.Exception(() => new CurrencySwitcher().SwitchCurrencies(new System.Threading.ManualResetEvent(false),
+                (step, count) => steps.Add(step), (percent, text) => { }, () => { }));
+            Assert.Equal("CS_OperationFailed", error?.Message);
+            Assert.Equal(new[] { 1, 2 }, steps);
+            Currency primary = Currency.GetById(1), secondary = Currency.GetById(2);
+            Assert.Equal(("Euro", "cent", 1.0), (primary.Name, primary.MinorUnitName, primary.ExchangeRate));
+            Assert.Equal(("Lev", "stotinka", 0.5), (secondary.Name, secondary.MinorUnitName, secondary.ExchangeRate));
+
+            // a new start goes on after the swap, with the rate it began with
+            var resumed = new CurrencySwitcher();
+            Assert.True(resumed.IsStepCompleted(CurrencySwitcher.STEP_SWAP_CURRENCIES));
+            Assert.False(resumed.IsStepCompleted(CurrencySwitcher.STEP_UPDATE_OTHER_CURRENCIES));
+            Assert.Equal(2, LocalConfig.GetDoubleValue(CurrencySwitcher.LC_SECONDARY_RATE, 0));
+        } finally {
+            StoragePaths.UserAppDataFolder = userFolder;
+        }
     });
 }

@@ -7,18 +7,28 @@ namespace Warehouse.Business.Entities
 	public partial class Currency : ICacheableEntity<Currency>
 	{
 		private static readonly EntityTable<Currency> table = new EntityTable<Currency> ("currencies",
-			"Code", "Name", "ExchangeRate");
+			"Code", "Name", "ExchangeRate", "Description", "SymbolFormat", "UnitName", "MinorUnitName", "MinorUnitDigits");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
 		public string Name { get; set; } = string.Empty;
 		/// <summary>How many base units one unit of this currency is worth; the base currency has 1.</summary>
 		public double ExchangeRate { get; set; } = 1;
+		public string Description { get; set; } = string.Empty;
+		/// <summary>How an amount is written with the currency's symbol, such as "{0} €".</summary>
+		public string SymbolFormat { get; set; } = string.Empty;
+		/// <summary>The names of the currency's unit and minor unit (euro, cent), as amounts in words use them.</summary>
+		public string UnitName { get; set; } = string.Empty;
+		public string MinorUnitName { get; set; } = string.Empty;
+		public int MinorUnitDigits { get; set; } = 2;
 
 		public static CacheEntityCollection<Currency> Cache { get; } = new CacheEntityCollection<Currency> ();
 
 		/// <summary>The base currency: the one at rate 1, or else the first.</summary>
 		public static Currency Default => GetAll ().OrderBy (c => Math.Abs (c.ExchangeRate - 1) < 0.0000001 ? 0 : 1).FirstOrDefault ();
+
+		/// <summary>The second currency, the one the base currency (the one with id 1) is compared with.</summary>
+		public static Currency Secondary => GetAll ().Where (c => c.Id != 1).OrderBy (c => c.Id).FirstOrDefault ();
 
 		public Currency CommitChanges ()
 		{
