@@ -15,22 +15,13 @@ using Xunit;
 /// <summary>
 /// The advanced operations' business part (015) as the program joins it: its data access extender
 /// chosen by the running provider, its reports run through it, its settings add-ins, the booking
-/// profile's location types, and the SQL pieces the extender builds from, on SQLite and MariaDB.
+/// profile's location types, the base currency switch, and the SQL pieces the extender builds from, on SQLite and MariaDB.
 /// </summary>
 [Collection("ModulesDatabase")]
 public class AdvancedOperationsBusinessTests
 {
-    private static void Run(string kind, Action<DataProvider> test)
-    {
-        DataProvider provider = ModulesDatabaseCollection.Connect(kind);
-        if (provider == null) return;
-        BusinessDomain.AppConfiguration ??= new ConfigurationProvider();
-        try {
-            test(provider);
-        } finally {
-            ModulesDatabaseCollection.Drop(provider);
-        }
-    }
+    // each test connects a new database of the kind (and drops it) as the other module tests do
+    private static void Run(string kind, Action<DataProvider> test) => Biz1Tests.Run(kind, test);
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void TheExtenderIsChosenByTheRunningProviderAndFollowsIt(string kind) => Run(kind, provider => {

@@ -15,7 +15,7 @@ using Xunit;
 [Collection("ModulesDatabase")]
 public class Biz1Tests
 {
-    private static void Run(string kind, Action<DataProvider> test)
+    internal static void Run(string kind, Action<DataProvider> test)
     {
         DataProvider provider = ModulesDatabaseCollection.Connect(kind);
         if (provider == null) return;
