@@ -1252,4 +1252,5 @@ public enum DataField
     ECRReceiptCardType,
     ECRReceiptEntryMethod,
     ECRReceiptRecordNo,
+    OperationStatus,
 }

@@ -51,6 +51,10 @@ namespace Warehouse.Business.Entities
 
 		public static CacheEntityCollection<Item> Cache { get; } = new CacheEntityCollection<Item> ();
 
+		// The fields the reports filter and order the goods by.
+		public static DbField CodeField { get; } = DataField.ItemCode;
+		public static DbField NameField { get; } = DataField.ItemName;
+
 		/// <summary>The groups as an import last left them.</summary>
 		public static List<ItemsGroup> GroupsCache { get; set; }
 

@@ -40,6 +40,9 @@ namespace Warehouse.Business.Operations
 		public static DbField NumberField { get; } = DataField.OperationNumber;
 		public static DbField DateField { get; } = DataField.OperationDate;
 		public static DbField TypeField { get; } = DataField.OperationType;
+		public static DbField IsCancelledField { get; } = DataField.OperationIsAnnulled;
+		public static DbField StatusField { get; } = DataField.OperationStatus;
+		public static DbField DescriptionField { get; } = DataField.OperationNote;
 
 		public long Id { get => id; set => id = value; }
 		public OperationType OperationType { get => operationType; set => operationType = value; }

@@ -7,6 +7,10 @@ namespace Warehouse.Business.Operations
 	/// </summary>
 	public partial class OperationDetail
 	{
+		// The columns of the waste and write-off reports with the reason of each line.
+		public static Warehouse.Data.DbField WasteReasonNameField { get; } = new Warehouse.Data.DbField (Warehouse.Data.DataField.NotSet, "WasteReasonName");
+		public static Warehouse.Data.DbField WriteOffReasonNameField { get; } = new Warehouse.Data.DbField (Warehouse.Data.DataField.NotSet, "WriteOffReasonName");
+
 		public long Id { get; set; } = -1;
 		public long ItemId { get; set; } = -1;
 		public double Quantity { get; set; }

@@ -1,5 +1,7 @@
 using System.Data.Common;
 using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
 using Warehouse.Business.Reporting;
 using Warehouse.Data;
 using Warehouse.Data.Model;
