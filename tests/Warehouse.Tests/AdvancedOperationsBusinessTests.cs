@@ -21,7 +21,7 @@ using Xunit;
 public class AdvancedOperationsBusinessTests
 {
     // each test connects a new database of the kind (and drops it) as the other module tests do
-    private static void Run(string kind, Action<DataProvider> test) => Biz1Tests.Run(kind, test);
+    private static void Run(string kind, Action<DataProvider> test) => BusinessServicesTests.Run(kind, test);
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void TheExtenderIsChosenByTheRunningProviderAndFollowsIt(string kind) => Run(kind, provider => {

@@ -98,6 +98,9 @@ namespace Warehouse.Business.Entities
 		{
 		}
 
+		/// <summary>The workstation the settings are for, or null for every workstation.</summary>
+		public long? WorkstationId { get; set; }
+
 		private static readonly HashSet<string> changedCategories = new HashSet<string> ();
 
 		/// <summary>Marks the category as changed, so that the holders of its cached settings read it again.</summary>
