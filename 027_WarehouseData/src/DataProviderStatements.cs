@@ -198,6 +198,25 @@ public abstract partial class DataProvider
         return true;
     }
 
+    /// <summary>Sets the item's purchase price, and the price of its stock (at the location, or everywhere for 0).</summary>
+    public void UpdateItemPriceIn(long itemId, long locationId, double priceIn)
+    {
+        ExecuteNonQuery("UPDATE goods SET PriceIn = @price WHERE ID = @item", new DbParam("price", priceIn), new DbParam("item", itemId));
+        ExecuteNonQuery("UPDATE store SET Price = @price WHERE GoodID = @item" + (locationId > 0 ? " AND ObjectID = @location" : string.Empty),
+            new DbParam("price", priceIn), new DbParam("item", itemId), new DbParam("location", locationId));
+    }
+
+    /// <summary>Keeps the change of one of an item's prices, with what changed it and who, in the items' price history.</summary>
+    public void TrackItemPriceChange(long itemId, DataField field, double oldValue, double newValue, OperationType operationType, long operationId, DateTime date, long userId)
+    {
+        if (Math.Abs(oldValue - newValue) < 0.0000001)
+            return;
+        ExecuteNonQuery(@"INSERT INTO item_price_changes (GoodID, Field, OldValue, NewValue, OperType, Acct, Date, UserID)
+VALUES (@item, @field, @old, @new, @type, @acct, @date, @user)", new DbParam("item", itemId), new DbParam("field", field.ToString()),
+            new DbParam("old", oldValue), new DbParam("new", newValue), new DbParam("type", (int) operationType), new DbParam("acct", operationId),
+            new DbParam("date", date), new DbParam("user", userId));
+    }
+
     /// <summary>
     /// Stores one detail of an operation in the operations table from their [DbColumn] fields: a
     /// detail with an id is updated, another one inserted.

@@ -8,5 +8,10 @@ public enum ItemsManagementType
     LastPurchasePrice,
     LastQuickPrice,
     /// <summary>Each store row keeps its own price and lot.</summary>
-    ByStore
+    ByStore,
+    // The ways of valuing stock that the purchase cost recalculation (015) works by: at the
+    // average price of all stores, at the average price of each store, and at the moving average.
+    WriteOffPrice,
+    HCG,
+    MacPrice
 }

@@ -2237,6 +2237,19 @@ CREATE TABLE locationproperties (
   DateValue DATETIME NULL
 );
 
+-- Each change of an item's price: the field, the old and new value, and the operation and user that made it.
+CREATE TABLE item_price_changes (
+  ID {AUTO_ID},
+  GoodID BIGINT NOT NULL,
+  Field VARCHAR(100) NOT NULL DEFAULT '',
+  OldValue DOUBLE NOT NULL DEFAULT 0,
+  NewValue DOUBLE NOT NULL DEFAULT 0,
+  OperType INT NOT NULL DEFAULT 0,
+  Acct BIGINT NOT NULL DEFAULT 0,
+  Date DATETIME NULL,
+  UserID BIGINT NOT NULL DEFAULT 0
+);
+
 -- The document numbers taken, so that no two documents are given the same one.
 CREATE TABLE numbers_in_use (
   Number VARCHAR(255) NOT NULL

@@ -8,6 +8,7 @@ using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.AdvancedOperations.Business.Reporting;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 using Xunit;
@@ -152,6 +153,34 @@ public class AdvancedOperationsBusinessTests
             Assert.Equal(2, LocalConfig.GetDoubleValue(CurrencySwitcher.LC_SECONDARY_RATE, 0));
         } finally {
             StoragePaths.UserAppDataFolder = userFolder;
+        }
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void TheCostRecalculationPricesTheRecipesFromTheirMaterialsAndStopsAtItsHiddenDateQuery(string kind) => Run(kind, provider => {
+        Item flour = new Item { Name = "Flour", Cost = 2 }.CommitChanges();
+        Item eggs = new Item { Name = "Eggs", Cost = 3 }.CommitChanges();
+        Item cake = new Item { Name = "Cake" }.CommitChanges();
+        var recipe = new ComplexRecipe();
+        recipe.DetailsMat.Add(new ComplexRecipeDetail { ItemId = flour.Id, Quantity = 2 });
+        recipe.DetailsMat.Add(new ComplexRecipeDetail { ItemId = eggs.Id, Quantity = 1 });
+        recipe.DetailsProd.Add(new ComplexRecipeDetail { ItemId = cake.Id, Quantity = 2 });
+        recipe.CommitChanges();
+
+        new CostReCalculator().ReCalculateRecipesOnly();
+        Assert.Equal(3.5, ComplexRecipe.GetById(recipe.Id).DetailsProd.Single().PriceIn, 6);
+        flour.Cost = 5;
+        flour.CommitChanges();
+        new CostReCalculator().ReCalculateRecipesOnly();
+        Assert.Equal(6.5, ComplexRecipe.GetById(recipe.Id).DetailsProd.Single().PriceIn, 6);
+        Assert.Equal(0L, provider.ExecuteScalar<long>("SELECT COUNT(*) FROM operations WHERE Sign <> 0"));
+
+        // under the stock valuations it knows, the whole recalculation first asks for the first operation's date: a hidden statement
+        BusinessDomain.AppConfiguration.ItemsManagementType = ItemsManagementType.WriteOffPrice;
+        try {
+            Assert.Contains("ResourceStrings", Record.Exception(() => new CostReCalculator().ReCalculate()).StackTrace);
+        } finally {
+            BusinessDomain.AppConfiguration.ItemsManagementType = ItemsManagementType.AveragePrice;
         }
     });
 }

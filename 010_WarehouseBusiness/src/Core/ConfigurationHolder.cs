@@ -64,6 +64,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("3", DbKey = "PurchaseCurrencyPrecision")]
 		public int PurchaseCurrencyPrecision { get; set; }
 
+		/// <summary>How the goods' stock is valued (the key the data layer reads it under too).</summary>
+		[ConfigurationMember ("AveragePrice", DbKey = "ItemsManagementType")]
+		public Warehouse.Data.ItemsManagementType ItemsManagementType { get; set; }
+
 		[ConfigurationMember ("3", DbKey = "QuantityPrecision")]
 		public int QuantityPrecision { get; set; }
 

@@ -39,6 +39,20 @@ namespace Warehouse.Business
 			return CultureInfo.CurrentUICulture;
 		}
 
+		/// <summary>
+		/// The time left for the rest of a job, judged from the time the done part took since
+		/// <paramref name="started"/>, such as "about 3 minutes left".
+		/// </summary>
+		public static string ToFriendlyTimeLeftString (DateTime started, int done, int total)
+		{
+			if (done <= 0)
+				return string.Empty;
+			TimeSpan left = TimeSpan.FromTicks ((DateTime.Now - started).Ticks / done * Math.Max (0, total - done));
+			if (left.TotalMinutes >= 1)
+				return string.Format (GetString ("about {0} minutes left"), Math.Round (left.TotalMinutes));
+			return string.Format (GetString ("about {0} seconds left"), Math.Round (left.TotalSeconds));
+		}
+
 		public static string GetString (string text, string context = null)
 		{
 			return helper == null ? text : helper.GetString (text, context);

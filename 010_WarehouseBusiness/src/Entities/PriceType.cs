@@ -8,6 +8,8 @@ namespace Warehouse.Business.Entities
 		Sale,
 		Purchase,
 		SaleTotal,
-		PurchaseTotal
+		PurchaseTotal,
+		/// <summary>The purchase price under the name the cost recalculation gives it.</summary>
+		PriceIn = Purchase
 	}
 }

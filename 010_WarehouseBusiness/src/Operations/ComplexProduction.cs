@@ -44,7 +44,7 @@ namespace Warehouse.Business.Operations
 		public const int MaterialType = 24;
 		public const int ProductType = 25;
 
-		private readonly BindingList<ComplexProductionDetail> detailsProd = new BindingList<ComplexProductionDetail> ();
+		private BindingList<ComplexProductionDetail> detailsProd = new BindingList<ComplexProductionDetail> ();
 
 		public ComplexProduction ()
 		{
@@ -55,6 +55,18 @@ namespace Warehouse.Business.Operations
 		public BindingList<ComplexProductionDetail> DetailsMat => details;
 
 		public BindingList<ComplexProductionDetail> DetailsProd => detailsProd;
+
+		public override void LoadDetails ()
+		{
+			details = LoadLines (MaterialType);
+			detailsProd = LoadLines (ProductType);
+		}
+
+		/// <summary>The production of the number with its lines, or null.</summary>
+		public static ComplexProduction GetById (long id)
+		{
+			return LoadById<ComplexProduction> (id);
+		}
 
 		/// <summary>Adds the recipe's materials and products, priced at the group; at the index, or at the end with -1.</summary>
 		public void AddRecipe (ComplexRecipe recipe, PriceGroup priceGroup, int index)
@@ -78,12 +90,18 @@ namespace Warehouse.Business.Operations
 		/// <summary>The products take the cost of the materials, shared by their quantities.</summary>
 		public void RecalculatePrices ()
 		{
-			double cost = details.Sum (d => d.Quantity * d.PriceIn);
-			double produced = detailsProd.Sum (d => d.Quantity);
+			SpreadCost (details, detailsProd);
+		}
+
+		/// <summary>Each product takes the cost of the materials, shared by the products' quantities.</summary>
+		internal static void SpreadCost (IEnumerable<OperationDetail> materials, IEnumerable<OperationDetail> products)
+		{
+			double cost = materials.Sum (d => d.Quantity * d.PriceIn);
+			double produced = products.Sum (d => d.Quantity);
 			if (produced <= 0)
 				return;
 
-			foreach (ComplexProductionDetail product in detailsProd) {
+			foreach (OperationDetail product in products) {
 				product.PriceIn = Currency.Round (cost / produced, PriceType.Purchase);
 				product.PriceInEvaluate ();
 			}
@@ -92,32 +110,7 @@ namespace Warehouse.Business.Operations
 		/// <summary>Saves the materials and the products in one transaction; a new production gets its number.</summary>
 		public override void Commit ()
 		{
-			DataProvider provider = BusinessDomain.DataAccessProvider;
-			if (TimeStamp == DateTime.MinValue)
-				TimeStamp = BusinessDomain.Now;
-
-			using (var transaction = new DbTransaction (provider)) {
-				if (id < 0)
-					id = CreateNewId ();
-
-				provider.ExecuteNonQuery ("DELETE FROM operations WHERE OperType IN (@material, @product) AND Acct = @id",
-					new DbParam ("material", MaterialType), new DbParam ("product", ProductType), new DbParam ("id", id));
-				foreach (var (type, sign, lines) in new [] { (MaterialType, -1, details), (ProductType, 1, detailsProd) })
-					foreach (ComplexProductionDetail detail in lines) {
-						provider.ExecuteNonQuery (@"INSERT INTO operations (OperType, Acct, GoodID, PartnerID, ObjectID, OperatorID, Qtty, Sign,
-  PriceIn, PriceOut, VATIn, VATOut, Date, Lot, LotID, Note, UserID, UserRealTime)
-VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
-  @priceIn, @priceOut, @vatIn, @vatOut, @date, @lot, @lotId, @note, @user, @timeStamp)",
-							new DbParam ("type", type), new DbParam ("id", id), new DbParam ("item", detail.ItemId),
-							new DbParam ("partner", partnerId), new DbParam ("location", locationId), new DbParam ("operator", loggedUserId),
-							new DbParam ("quantity", detail.Quantity), new DbParam ("sign", sign), new DbParam ("priceIn", detail.PriceIn),
-							new DbParam ("priceOut", detail.PriceOut), new DbParam ("vatIn", detail.VATIn), new DbParam ("vatOut", detail.VATOut),
-							new DbParam ("date", date), new DbParam ("lot", detail.Lot), new DbParam ("lotId", detail.LotId),
-							new DbParam ("note", detail.Note), new DbParam ("user", userId), new DbParam ("timeStamp", TimeStamp));
-						detail.Id = provider.GetLastAutoId ();
-					}
-				transaction.Complete ();
-			}
+			CommitLines (MaterialType, -1, details, ProductType, 1, detailsProd);
 		}
 	}
 }

@@ -36,11 +36,30 @@ namespace Warehouse.Business.Operations
 			detailsProd = LoadLines (ProductType);
 		}
 
-		private BindingList<ComplexRecipeDetail> LoadLines (int type)
+		/// <summary>Every recipe, with its lines.</summary>
+		public static ComplexRecipe [] GetAll ()
 		{
-			return new BindingList<ComplexRecipeDetail> (BusinessDomain.DataAccessProvider.ExecuteList<ComplexRecipeDetail> (
-				"SELECT ID AS Id, GoodID AS ItemId, Qtty AS Quantity, PriceIn, PriceOut, Note FROM operations WHERE OperType = @type AND Acct = @id ORDER BY ID",
-				new DbParam ("type", type), new DbParam ("id", id)));
+			return BusinessDomain.DataAccessProvider.ExecuteList<long> (
+				"SELECT DISTINCT Acct FROM operations WHERE OperType = @type ORDER BY Acct", new DbParam ("type", ProductType))
+				.Select (GetById).ToArray ();
+		}
+
+		/// <summary>The recipe of the number with its lines, or null.</summary>
+		public static ComplexRecipe GetById (long id)
+		{
+			return LoadById<ComplexRecipe> (id);
+		}
+
+		/// <summary>The products take the cost of the materials, shared by their quantities.</summary>
+		public void RecalculatePrices ()
+		{
+			ComplexProduction.SpreadCost (details, detailsProd);
+		}
+
+		/// <summary>Saves the materials and the products, which move no stock; a new recipe gets its number.</summary>
+		public void CommitChanges ()
+		{
+			CommitLines (MaterialType, 0, details, ProductType, 0, detailsProd);
 		}
 
 		/// <summary>The recipes that give the item, with their lines.</summary>
@@ -49,11 +68,7 @@ namespace Warehouse.Business.Operations
 			return BusinessDomain.DataAccessProvider.ExecuteList<long> (
 				"SELECT DISTINCT Acct FROM operations WHERE OperType = @type AND GoodID = @item ORDER BY Acct",
 				new DbParam ("type", ProductType), new DbParam ("item", itemId))
-				.Select (acct => {
-					var recipe = new ComplexRecipe { Id = acct };
-					recipe.LoadDetails ();
-					return recipe;
-				}).ToArray ();
+				.Select (GetById).ToArray ();
 		}
 	}
 }

@@ -332,6 +332,57 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 			}
 		}
 
+		/// <summary>The lines stored under the operation's number as the given operation type.</summary>
+		protected BindingList<T> LoadLines (int type)
+		{
+			return new BindingList<T> (BusinessDomain.DataAccessProvider.ExecuteList<T> (
+				"SELECT ID AS Id, GoodID AS ItemId, Qtty AS Quantity, PriceIn, PriceOut, Note FROM operations WHERE OperType = @type AND Acct = @id ORDER BY ID",
+				new DbParam ("type", type), new DbParam ("id", id)));
+		}
+
+		/// <summary>The operation of the number with the lines LoadDetails reads, or null when it has none.</summary>
+		protected static TOperation LoadById<TOperation> (long id) where TOperation : Operation<T>, new ()
+		{
+			var operation = new TOperation { Id = id };
+			operation.LoadDetails ();
+			return operation.DetailsBase.Any () ? operation : null;
+		}
+
+		/// <summary>
+		/// Saves two kinds of lines under the operation's number (materials and products, each kind
+		/// stored as its own operation type and stock sign) in one transaction; a new operation
+		/// gets its number. The lines' rows are written anew each time.
+		/// </summary>
+		protected void CommitLines (int firstType, int firstSign, IEnumerable<T> firstLines, int secondType, int secondSign, IEnumerable<T> secondLines)
+		{
+			DataProvider provider = BusinessDomain.DataAccessProvider;
+			if (TimeStamp == DateTime.MinValue)
+				TimeStamp = BusinessDomain.Now;
+
+			using (var transaction = new DbTransaction (provider)) {
+				if (id < 0)
+					id = CreateNewId ();
+
+				provider.ExecuteNonQuery ("DELETE FROM operations WHERE OperType IN (@first, @second) AND Acct = @id",
+					new DbParam ("first", firstType), new DbParam ("second", secondType), new DbParam ("id", id));
+				foreach (var (type, sign, lines) in new [] { (firstType, firstSign, firstLines), (secondType, secondSign, secondLines) })
+					foreach (T detail in lines) {
+						provider.ExecuteNonQuery (@"INSERT INTO operations (OperType, Acct, GoodID, PartnerID, ObjectID, OperatorID, Qtty, Sign,
+  PriceIn, PriceOut, VATIn, VATOut, Date, Lot, LotID, Note, UserID, UserRealTime)
+VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
+  @priceIn, @priceOut, @vatIn, @vatOut, @date, @lot, @lotId, @note, @user, @timeStamp)",
+							new DbParam ("type", type), new DbParam ("id", id), new DbParam ("item", detail.ItemId),
+							new DbParam ("partner", partnerId), new DbParam ("location", locationId), new DbParam ("operator", loggedUserId),
+							new DbParam ("quantity", detail.Quantity), new DbParam ("sign", sign), new DbParam ("priceIn", detail.PriceIn),
+							new DbParam ("priceOut", detail.PriceOut), new DbParam ("vatIn", detail.VATIn), new DbParam ("vatOut", detail.VATOut),
+							new DbParam ("date", date), new DbParam ("lot", detail.Lot), new DbParam ("lotId", detail.LotId),
+							new DbParam ("note", detail.Note), new DbParam ("user", userId), new DbParam ("timeStamp", TimeStamp));
+						detail.Id = provider.GetLastAutoId ();
+					}
+				transaction.Complete ();
+			}
+		}
+
 		/// <summary>
 		/// The operation of this type and number with its details, or null.
 		/// </summary>

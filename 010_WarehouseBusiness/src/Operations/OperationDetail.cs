@@ -90,6 +90,17 @@ namespace Warehouse.Business.Operations
 			VATOut = Currency.Round (PriceOut * (VatGroup?.VatValue ?? 0) / 100, PriceType.Sale);
 		}
 
+		/// <summary>
+		/// Gives the line the purchase price it starts from, and its VAT. The purchase prices keep no
+		/// price rules here, so <paramref name="checkForPriceRules"/> changes nothing.
+		/// </summary>
+		public virtual void OriginalPriceInEvaluate (double value, Operation operation = null, bool checkForPriceRules = false)
+		{
+			OriginalPriceIn = value;
+			PriceIn = value;
+			PriceInEvaluate ();
+		}
+
 		/// <summary>The VAT of one unit at the purchase price, by the line's VAT group.</summary>
 		public void PriceInEvaluate ()
 		{

@@ -213,7 +213,7 @@ namespace Warehouse.AdvancedOperations.Business
             var recipes = ComplexRecipe.GetAll().ToList();
             var recipesMap = new Dictionary<long, List<ComplexRecipe>>();
             foreach (var recipe in recipes)
-                foreach (var product in recipe.Products)
+                foreach (var product in recipe.DetailsProd)
                 {
                     if (!recipesMap.TryGetValue(product.ItemId, out var itemRecipes))
                     {
@@ -235,7 +235,7 @@ namespace Warehouse.AdvancedOperations.Business
                 // A recipe is committed only when none of its ingredients is produced by a recipe
                 // still waiting. Recipes are handled from raw ingredients upward, and a recipe's
                 // cost is final before recipes that consume it run.
-                if (!recipe.Ingredients.Any(c => recipesMap.TryGetValue(c.ItemId, out var r) && r.Count > 0))
+                if (!recipe.DetailsMat.Any(c => recipesMap.TryGetValue(c.ItemId, out var r) && r.Count > 0))
                 {
                     recipes.RemoveAt((int) recipeId);
                     // Removing shifts the next recipe into this index. Setting the index to
@@ -249,7 +249,7 @@ namespace Warehouse.AdvancedOperations.Business
                     // item cost.
                     recipe = ComplexRecipe.GetById(recipe.Id);
                     
-                    foreach (var ingredient in recipe.Ingredients)
+                    foreach (var ingredient in recipe.DetailsMat)
                     {
                         var item = Item.Cache.GetById(ingredient.ItemId);
                         if (item != null)
@@ -278,21 +278,21 @@ namespace Warehouse.AdvancedOperations.Business
                 // The old product prices are captured before RecalculatePrices overwrites them.
                 // TrackIfChanged can then compare old against new and queue only the details that
                 // actually changed.
-                var dictByIds = production.Products.ToDictionary(c => c.DetailId, c => c.PriceIn);
+                var dictByIds = production.DetailsProd.ToDictionary(c => c.Id, c => c.PriceIn);
                 production.RecalculatePrices();
-                foreach (var detail in production.Products)
+                foreach (var detail in production.DetailsProd)
                 {
                     TrackIfChanged(new OperationDetailSummary
                     {
                         Date = production.Date,
                         LocationId = production.LocationId,
-                        DetailId = detail.DetailId,
-                        PriceIn = dictByIds[detail.DetailId],
+                        DetailId = detail.Id,
+                        PriceIn = dictByIds[detail.Id],
                         ItemId = detail.ItemId
                     }, detail.PriceIn);
                     // The same-day summary row gets the new price too, so operations replayed
                     // later in the day use it.
-                    if (lookup.TryGetValue(detail.DetailId, out var operation))
+                    if (lookup.TryGetValue(detail.Id, out var operation))
                         operation.PriceIn = detail.PriceIn;
                 }
             }
