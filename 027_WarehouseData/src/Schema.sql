@@ -85,7 +85,12 @@ CREATE TABLE currencies (
   ID {AUTO_ID},
   Code VARCHAR(10) NOT NULL DEFAULT '',
   Name VARCHAR(255) NOT NULL DEFAULT '',
-  ExchangeRate DOUBLE NOT NULL DEFAULT 1
+  ExchangeRate DOUBLE NOT NULL DEFAULT 1,
+  Description VARCHAR(255) NOT NULL DEFAULT '',
+  SymbolFormat VARCHAR(50) NOT NULL DEFAULT '',
+  UnitName VARCHAR(100) NOT NULL DEFAULT '',
+  MinorUnitName VARCHAR(100) NOT NULL DEFAULT '',
+  MinorUnitDigits INT NOT NULL DEFAULT 2
 );
 
 CREATE TABLE paymenttypes (
@@ -2213,4 +2218,55 @@ CREATE TABLE workstations (
 CREATE TABLE itemstags (
   ID {AUTO_ID},
   Name VARCHAR(255) NOT NULL DEFAULT ''
+);
+
+-- The tags that locations are marked with (the location types that bookings are made for).
+CREATE TABLE locationstags (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Code VARCHAR(255) NOT NULL DEFAULT ''
+);
+
+-- The properties of partners: a typed value each (its type says what it means).
+CREATE TABLE partnerproperties (
+  ID {AUTO_ID},
+  OwnerID BIGINT NOT NULL,
+  TypeID BIGINT NOT NULL,
+  IntValue BIGINT NULL,
+  StringValue VARCHAR(255) NULL,
+  DateValue DATETIME NULL
+);
+
+-- The properties of locations: a typed value each (its type says what it means).
+CREATE TABLE locationproperties (
+  ID {AUTO_ID},
+  OwnerID BIGINT NOT NULL,
+  TypeID BIGINT NOT NULL,
+  IntValue BIGINT NULL,
+  StringValue VARCHAR(255) NULL,
+  DateValue DATETIME NULL
+);
+
+-- Each change of an item's price: the field, the old and new value, and the operation and user that made it.
+CREATE TABLE item_price_changes (
+  ID {AUTO_ID},
+  GoodID BIGINT NOT NULL,
+  Field VARCHAR(100) NOT NULL DEFAULT '',
+  OldValue DOUBLE NOT NULL DEFAULT 0,
+  NewValue DOUBLE NOT NULL DEFAULT 0,
+  OperType INT NOT NULL DEFAULT 0,
+  Acct BIGINT NOT NULL DEFAULT 0,
+  Date DATETIME NULL,
+  UserID BIGINT NOT NULL DEFAULT 0
+);
+
+-- The document numbers taken, so that no two documents are given the same one.
+CREATE TABLE numbers_in_use (
+  Number VARCHAR(255) NOT NULL
+);
+
+-- Each location tied to a tag.
+CREATE TABLE locationstags_locations (
+  LocationID BIGINT NOT NULL,
+  TagID BIGINT NOT NULL
 );

@@ -65,6 +65,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("3", DbKey = "PurchaseCurrencyPrecision")]
 		public int PurchaseCurrencyPrecision { get; set; }
 
+		/// <summary>How the goods' stock is valued (the key the data layer reads it under too).</summary>
+		[ConfigurationMember ("AveragePrice", DbKey = "ItemsManagementType")]
+		public Warehouse.Data.ItemsManagementType ItemsManagementType { get; set; }
+
 		[ConfigurationMember ("3", DbKey = "QuantityPrecision")]
 		public int QuantityPrecision { get; set; }
 
@@ -100,6 +104,9 @@ namespace Warehouse.Business
 
 		[ConfigurationMember ("")]
 		public string DocumentTemplatesFolder { get; set; }
+
+		/// <summary>The feature words this installation was given; none is given here, so the features they open stay off.</summary>
+		public string [] Spell { get; set; } = new string [0];
 
 		[ConfigurationMember ("")]
 		public string BackupFolder { get; set; }
