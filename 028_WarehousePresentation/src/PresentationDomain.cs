@@ -71,6 +71,7 @@ namespace Warehouse.Presentation
 			if (!Login ())
 				return;
 			RunSetupAssistant ();
+			AttachDeviceManagerHandlers ();
 
 			MainForm = new FrmMain ();
 			foreach (IMenuLauncher launcher in GetAddins<IMenuLauncher> ("/Warehouse/Presentation/Menu"))
@@ -83,6 +84,23 @@ namespace Warehouse.Presentation
 		public static void Invoke (System.Action action)
 		{
 			ComponentHelper.Invoke (action);
+		}
+
+		/// <summary>Device errors are asked about in the error dialog, which offers to retry.</summary>
+		public static void AttachDeviceManagerHandlers ()
+		{
+			DetachDeviceManagerHandlers ();
+			BusinessDomain.DeviceManager.HardwareErrorMessage += OnHardwareErrorMessage;
+		}
+
+		public static void DetachDeviceManagerHandlers ()
+		{
+			BusinessDomain.DeviceManager.HardwareErrorMessage -= OnHardwareErrorMessage;
+		}
+
+		static void OnHardwareErrorMessage (object sender, Warehouse.Business.Devices.HandleHardwareErrorArgs args)
+		{
+			Invoke (() => args.Response = FormHelper.HandleHardwareError (args.Exception));
 		}
 
 		/// <summary>

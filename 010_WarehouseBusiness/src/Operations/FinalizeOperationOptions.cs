@@ -5,16 +5,17 @@ using Warehouse.Data.DataBinding;
 namespace Warehouse.Business.Operations
 {
 	/// <summary>What the devices are to do with a finished operation.</summary>
+	[Flags]
 	public enum FinalizeAction
 	{
-		PrintKitchen,
-		PrintCustomerOrder,
 		// An invoice's actions, which the invoice dialog combines
 		SaveInvoice = 2,
 		PrintFiscal = 4,
 		// Save the operation with its payments; hand it to the sale-data collectors
 		CommitDocument = 8,
-		CollectSaleData = 16
+		CollectSaleData = 16,
+		PrintKitchen = 32,
+		PrintCustomerOrder = 64
 	}
 
 	/// <summary>
