@@ -61,7 +61,8 @@ namespace Warehouse.Presentation
 				ListMenuItem ("mnuEditKassa", () => Translator.GetString ("_Cash registers"), () => new ChooseEditKassa ()),
 				ListMenuItem ("mnuEditPOSterm", () => Translator.GetString ("POS _terminals"), () => new ChooseEditPOSterm ()),
 				ListMenuItem ("mnuEditOperPOS", () => Translator.GetString ("POS _operators"), () => new ChooseEditOperPOS ()),
-				ListMenuItem ("mnuEditInfKart", () => Translator.GetString ("C_ards"), () => new ChooseEditInfKart ())));
+				ListMenuItem ("mnuEditInfKart", () => Translator.GetString ("C_ards"), () => new ChooseEditInfKart ()),
+				ListMenuItem ("mnuEditDevices", () => Translator.GetString ("Devices"), () => new ChooseEditDevice ())));
 			mainMenu.Add (os.CreateMenuItem ("mnuOperations", () => Translator.GetString ("_Operations")));
 			mainMenu.Add (os.CreateMenuItem ("mnuReports", () => Translator.GetString ("_Reports"), os.CreateSeparator ("mnuRepLast")));
 			MenuItemBase setup = os.CreateMenuItem ("mnuToolsSetup", () => Translator.GetString ("_Settings..."));

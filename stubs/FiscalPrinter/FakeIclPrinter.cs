@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -16,7 +17,7 @@ namespace Warehouse.Stubs
 {
     public sealed class FakeIclPrinter : IDisposable
     {
-        private readonly TcpListener listener = new TcpListener (IPAddress.Loopback, 0);
+        private readonly TcpListener listener;
         private readonly Thread thread;
         private bool receiptOpen;
         private int lines;
@@ -36,8 +37,9 @@ namespace Warehouse.Stubs
 
         public int Port => ((IPEndPoint) listener.LocalEndpoint).Port;
 
-        public FakeIclPrinter ()
+        public FakeIclPrinter (int port = 0)
         {
+            listener = new TcpListener (IPAddress.Loopback, port);
             listener.Start ();
             thread = new Thread (Serve) { IsBackground = true };
             thread.Start ();
@@ -45,27 +47,34 @@ namespace Warehouse.Stubs
 
         private void Serve ()
         {
-            try {
-                using (TcpClient client = listener.AcceptTcpClient ())
-                using (NetworkStream stream = client.GetStream ()) {
-                    while (true) {
-                        var frame = new List<byte> ();
-                        int b;
-                        while ((b = stream.ReadByte ()) != 0x01)
-                            if (b < 0)
-                                return;
-                        frame.Add (0x01);
-                        while ((b = stream.ReadByte ()) != 0x03) {
-                            if (b < 0)
-                                return;
-                            frame.Add ((byte) b);
-                        }
-                        frame.Add (0x03);
-                        byte [] answer = Answer (frame.ToArray ());
-                        stream.Write (answer, 0, answer.Length);
-                    }
+            while (true) {
+                TcpClient client;
+                try {
+                    client = listener.AcceptTcpClient ();
+                } catch (Exception) {
+                    return;
                 }
-            } catch (Exception) {
+                try {
+                    using (client)
+                    using (NetworkStream stream = client.GetStream ())
+                        while (true) {
+                            var frame = new List<byte> ();
+                            int b;
+                            while ((b = stream.ReadByte ()) != 0x01)
+                                if (b < 0)
+                                    throw new EndOfStreamException ();
+                            frame.Add (0x01);
+                            while ((b = stream.ReadByte ()) != 0x03) {
+                                if (b < 0)
+                                    throw new EndOfStreamException ();
+                                frame.Add ((byte) b);
+                            }
+                            frame.Add (0x03);
+                            byte [] answer = Answer (frame.ToArray ());
+                            stream.Write (answer, 0, answer.Length);
+                        }
+                } catch (Exception) {
+                }
             }
         }
 

@@ -85,33 +85,6 @@ namespace Warehouse.Tests
             Assert.Empty ((System.Collections.IEnumerable) labels.GetMethod ("GetAll").Invoke (null, null));
         }
 
-        /// <summary>
-        /// A serial line that reaches the fake printer on its loopback socket: Mono's serial port
-        /// sets the modem lines when it opens, which a pseudo-terminal refuses.
-        /// </summary>
-        private class LoopbackSerialConnector : SerialDeviceConnector
-        {
-            readonly EthernetDeviceConnector line = new EthernetDeviceConnector { NetworkAddress = "127.0.0.1" };
-
-            public LoopbackSerialConnector (int port) => line.NetworkPort = port;
-
-            public override bool IsConnected => line.IsConnected;
-
-            public override int BytesToRead => line.BytesToRead;
-
-            public override void Connect () => line.Connect ();
-
-            public override void Disconnect () => line.Disconnect ();
-
-            protected override void Write (byte [] message) => line.SendMessage (message);
-
-            protected override byte Read ()
-            {
-                line.ReadTimeout = ReadTimeout;
-                return line.ReceiveByte ();
-            }
-        }
-
         // The FP-101SCG driver sits on the CL printer licence wrapper: without a licence a receipt
         // takes five items, each below a price of 10 and a quantity of 3.
         [Fact]
@@ -122,8 +95,7 @@ namespace Warehouse.Tests
             Assert.Equal (new [] { "1.0SCG", "1.0" }, listed.GetSupportedDevices ().Select (i => i.Model));
             var printer = (ICashReceiptPrinterController) listed;
             using (var device = new FakeIclPrinter ()) {
-                printer.GetType ().GetProperty ("Connector").SetValue (printer, new LoopbackSerialConnector (device.Port));
-                printer.Connect (new ConnectParametersCollection { { ConnectParameters.Port, "/dev/ttyS0" } });
+                printer.Connect (new ConnectParametersCollection { { ConnectParameters.Port, "socket://127.0.0.1:" + device.Port } });
                 printer.Initialize ();
                 try {
                     printer.OpenFiscal ();

@@ -63,13 +63,13 @@ namespace Warehouse.Business.Devices
 			if (all != null)
 				return all;
 			var drivers = new List<DriverInfo> ();
-			if (AddinManager.IsInitialized)
-				foreach (TypeExtensionNode node in AddinManager.GetExtensionNodes ("/Warehouse/Business/Drivers")) {
-					try {
-						drivers.Add (new DriverInfo ((IAddinDriver) node.CreateInstance ()));
-					} catch (Exception ex) {
-						ErrorHandling.LogException (ex);
-					}
+			if (!AddinManager.IsInitialized)
+				return drivers;
+			foreach (TypeExtensionNode node in AddinManager.GetExtensionNodes ("/Warehouse/Business/Drivers"))
+				try {
+					drivers.Add (new DriverInfo ((IAddinDriver) node.CreateInstance ()));
+				} catch (Exception ex) {
+					ErrorHandling.LogException (ex);
 				}
 			return all = drivers;
 		}

@@ -5,10 +5,14 @@ namespace Warehouse.Business.Devices
 {
     /// <summary>
     /// A device on a serial port. The port settings are taken when Connect opens the port.
+    /// A port named socket://host:port is a serial line carried over TCP (a serial device server,
+    /// or a stand-in device on this machine, which Mono's serial port cannot open on a pseudo-terminal).
     /// </summary>
     public class SerialDeviceConnector : DeviceConnector
     {
+        private const string SocketPrefix = "socket://";
         private SerialPort port;
+        private EthernetDeviceConnector line;
 
         public string PortName { get; set; }
 
@@ -36,7 +40,7 @@ namespace Warehouse.Business.Devices
             set { port.BreakState = value; }
         }
 
-        public override bool IsConnected => port != null && port.IsOpen;
+        public override bool IsConnected => line?.IsConnected ?? (port != null && port.IsOpen);
 
         public void SetPortName (ConnectParametersCollection parameters)
         {
@@ -67,7 +71,7 @@ namespace Warehouse.Business.Devices
                 (Parity) Convert.ToInt32 (parity) : defaultParity;
         }
 
-        public override int BytesToRead => port != null && port.IsOpen ? port.BytesToRead : 0;
+        public override int BytesToRead => line?.BytesToRead ?? (port != null && port.IsOpen ? port.BytesToRead : 0);
 
         /// <summary>
         /// Makes a new port object with the current settings, closing the old one.
@@ -82,6 +86,13 @@ namespace Warehouse.Business.Devices
 
         public override void Connect ()
         {
+            if (PortName != null && PortName.StartsWith (SocketPrefix, StringComparison.Ordinal)) {
+                string [] address = PortName.Substring (SocketPrefix.Length).Split (':');
+                line = new EthernetDeviceConnector { NetworkAddress = address [0], NetworkPort = int.Parse (address [1]), ReadTimeout = ReadTimeout, WriteTimeout = WriteTimeout };
+                line.Connect ();
+                base.Connect ();
+                return;
+            }
             if (port == null || port.PortName != PortName)
                 CreatePort ();
             port.BaudRate = BaudRate;
@@ -100,6 +111,8 @@ namespace Warehouse.Business.Devices
 
         public override void Disconnect ()
         {
+            line?.Disconnect ();
+            line = null;
             if (port == null)
                 return;
 
@@ -111,11 +124,20 @@ namespace Warehouse.Business.Devices
 
         protected override void Write (byte [] message)
         {
+            if (line != null) {
+                if (!line.SendMessage (message))
+                    throw new TimeoutException ();
+                return;
+            }
             port.Write (message, 0, message.Length);
         }
 
         protected override byte Read ()
         {
+            if (line != null) {
+                line.ReadTimeout = ReadTimeout;
+                return line.ReceiveByte ();
+            }
             port.ReadTimeout = ReadTimeout;
             return (byte) port.ReadByte ();
         }

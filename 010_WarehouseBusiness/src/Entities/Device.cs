@@ -17,13 +17,15 @@ namespace Warehouse.Business.Entities
 		private static readonly object writeLock = new object ();
 		private static Device [] entityCache;
 		private static System.DateTime? nextCacheRefresh;
+		private static Data.DataProvider cacheProvider;
 
 		protected override string DatabaseCategory => "Devices";
 
 		protected override Device [] EntityCache
 		{
-			get { lock (cacheLock) return GetEntityCache (entityCache, nextCacheRefresh); }
-			set { lock (cacheLock) { entityCache = value; nextCacheRefresh = GetNextCacheRefresh (100000); } }
+			// the devices of another database are read again
+			get { lock (cacheLock) return cacheProvider == BusinessDomain.DataAccessProvider ? GetEntityCache (entityCache, nextCacheRefresh) : null; }
+			set { lock (cacheLock) { entityCache = value; nextCacheRefresh = GetNextCacheRefresh (100000); cacheProvider = BusinessDomain.DataAccessProvider; } }
 		}
 
 		protected override object WriteLock => writeLock;
@@ -44,6 +46,7 @@ namespace Warehouse.Business.Entities
 		/// <summary>A scale whose weight an item's quantity is measured with.</summary>
 		public bool MeasureWeight { get; set; }
 
+		[JsonIgnore]
 		public string LogicalAddress
 		{
 			get => Parameters.TryGetValue (ConnectParameters.DeviceLogicalAddress, out object address) ? address as string : null;

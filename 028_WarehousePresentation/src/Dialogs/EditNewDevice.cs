@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Business.Devices;
+using Warehouse.Business.Entities;
+using Warehouse.Component;
+using Warehouse.Data;
+
+namespace Warehouse.Presentation.Dialogs
+{
+	/// <summary>
+	/// Makes or edits a device: its name, the driver (one of /Warehouse/Business/Drivers), the model
+	/// the driver lists, the purposes the driver serves and the settings its connector is connected
+	/// with (a serial port and baud rate, or a network address and port; a password where the driver
+	/// uses one).
+	/// </summary>
+	public class EditNewDevice : EditNew
+	{
+		static readonly Dictionary<DevicePurpose, Func<string>> purposeNames = new Dictionary<DevicePurpose, Func<string>> {
+			{ DevicePurpose.CashReceiptPrinter, () => Translator.GetString ("Cash receipt printer") },
+			{ DevicePurpose.SalesDataController, () => Translator.GetString ("Sales data controller") },
+			{ DevicePurpose.CustomerOrderPrinter, () => Translator.GetString ("Customer orders printer") },
+			{ DevicePurpose.KitchenPrinter, () => Translator.GetString ("Kitchen printer") },
+			{ DevicePurpose.ExternalDisplay, () => Translator.GetString ("External display") },
+			{ DevicePurpose.ElectronicScale, () => Translator.GetString ("Electronic scale") }
+		};
+		static readonly Dictionary<ConnectParameters, Func<string>> parameterNames = new Dictionary<ConnectParameters, Func<string>> {
+			{ ConnectParameters.Port, () => Translator.GetString ("Port:") },
+			{ ConnectParameters.BaudRate, () => Translator.GetString ("Baud rate:") },
+			{ ConnectParameters.NetworkAddress, () => Translator.GetString ("Network address:") },
+			{ ConnectParameters.NetworkPort, () => Translator.GetString ("Network port:") },
+			{ ConnectParameters.Password, () => Translator.GetString ("Password:") }
+		};
+
+		readonly Device device;
+		readonly Entry txtName = new Entry { Name = "txtName" };
+		readonly ComboBox cboDriver = new ComboBox { Name = "cboDriver" };
+		readonly ComboBox cboModel = new ComboBox { Name = "cboModel" };
+		readonly CheckButton chkEnabled = new CheckButton { Name = "chkEnabled" };
+		readonly VBox vboPurposes = new VBox ();
+		readonly Table tblSettings = new Table (1, 2, false) { ColumnSpacing = 6, RowSpacing = 4 };
+		readonly Dictionary<DevicePurpose, CheckButton> purposes = new Dictionary<DevicePurpose, CheckButton> ();
+		readonly Dictionary<ConnectParameters, Entry> settings = new Dictionary<ConnectParameters, Entry> ();
+
+		public EditNewDevice (Device device)
+		{
+			this.device = device ?? new Device ();
+			dlgEditNew.Title = device != null ? Translator.GetString ("Edit device") : Translator.GetString ("New device");
+			var table = new Table (4, 2, false) { ColumnSpacing = 6, RowSpacing = 4 };
+			AddRow (table, 0, Translator.GetString ("Name:"), txtName);
+			AddRow (table, 1, Translator.GetString ("Driver:"), cboDriver);
+			AddRow (table, 2, Translator.GetString ("Model:"), cboModel);
+			chkEnabled.Label = Translator.GetString ("Enabled");
+			table.Attach (chkEnabled, 1, 2, 3, 4);
+			var vbox = new VBox (false, 6);
+			vbox.PackStart (table, false, true, 0);
+			vbox.PackStart (vboPurposes, false, true, 0);
+			vbox.PackStart (tblSettings, false, true, 0);
+			vbox.ShowAll ();
+			algContents.Add (vbox);
+
+			txtName.Text = this.device.Name;
+			chkEnabled.Active = this.device.Enabled;
+			cboDriver.Load (DriverInfo.GetAll ().Select (d => new KeyValuePair<string, string> (d.DriverType.FullName,
+				string.Join (", ", d.SupportedDevices.Select (i => i.Manufacturer).Distinct ()) + " (" + d.Name + ")")), "Key", "Value", this.device.Driver);
+			cboDriver.Changed += (o, args) => LoadDriver ();
+			LoadDriver ();
+		}
+
+		static void AddRow (Table table, uint row, string label, Widget widget)
+		{
+			table.Attach (new Label (label) { Xalign = 0 }, 0, 1, row, row + 1, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			table.Attach (widget, 1, 2, row, row + 1);
+		}
+
+		DriverInfo SelectedDriver => DriverInfo.GetByType (cboDriver.GetSelectedValue () as string);
+
+		/// <summary>Lists the chosen driver's models, purposes and settings, filled from the device where it uses that driver.</summary>
+		void LoadDriver ()
+		{
+			DriverInfo driver = SelectedDriver;
+			bool same = driver != null && driver.DriverType.FullName == device.Driver;
+			DeviceInfo [] models = driver?.SupportedDevices ?? new DeviceInfo [0];
+			int model = same ? Array.FindIndex (models, m => m.Manufacturer == device.Manufacturer && m.Model == device.Model) : 0;
+			cboModel.Load (models.Select ((m, i) => new KeyValuePair<int, string> (i, m.ToString ())), "Key", "Value", Math.Max (model, 0));
+
+			foreach (Widget child in vboPurposes.Children.Concat (tblSettings.Children))
+				child.Destroy ();
+			purposes.Clear ();
+			settings.Clear ();
+			if (driver == null)
+				return;
+
+			foreach (var purpose in purposeNames.Where (p => (driver.Purposes & p.Key) != 0)) {
+				var check = new CheckButton (purpose.Value ()) { Name = "chk" + purpose.Key, Active = same && (device.Purpose & purpose.Key) != 0 };
+				purposes.Add (purpose.Key, check);
+				vboPurposes.PackStart (check, false, false, 0);
+			}
+
+			var shown = new List<ConnectParameters> ();
+			if (typeof (SerialDeviceConnector).IsAssignableFrom (driver.ConnectorType))
+				shown.AddRange (new [] { ConnectParameters.Port, ConnectParameters.BaudRate });
+			if (typeof (EthernetDeviceConnector).IsAssignableFrom (driver.ConnectorType))
+				shown.AddRange (new [] { ConnectParameters.NetworkAddress, ConnectParameters.NetworkPort });
+			if (driver.Attributes.TryGetValue ("PasswordUsed", out object usesPassword) && true.Equals (usesPassword))
+				shown.Add (ConnectParameters.Password);
+			uint row = 0;
+			foreach (ConnectParameters parameter in shown) {
+				object value = same && device.Parameters.TryGetValue (parameter, out object set) ? set : DefaultValue (driver, parameter);
+				var entry = new Entry { Name = "txt" + parameter, Text = value?.ToString () ?? string.Empty };
+				settings.Add (parameter, entry);
+				AddRow (tblSettings, row++, parameterNames [parameter] (), entry);
+			}
+			vboPurposes.ShowAll ();
+			tblSettings.ShowAll ();
+		}
+
+		static object DefaultValue (DriverInfo driver, ConnectParameters parameter)
+		{
+			switch (parameter) {
+			case ConnectParameters.BaudRate:
+				return driver.Attributes.TryGetValue ("BaudRate", out object rate) || driver.Attributes.TryGetValue ("Default baud rate", out rate) ? rate : 9600;
+			case ConnectParameters.Password:
+				return driver.Attributes.TryGetValue ("Password", out object password) ? password : null;
+			default:
+				return null;
+			}
+		}
+
+		protected override void btnOK_Clicked (object o, EventArgs args)
+		{
+			string error = txtName.Text.Trim ().Length == 0 ? Translator.GetString ("Device name cannot be empty!") :
+				SelectedDriver == null ? Translator.GetString ("Please select a driver!") : null;
+			if (error != null) {
+				MessageError.ShowDialog (error, ErrorSeverity.Warning, null, MessageButtons.OK);
+				return;
+			}
+			base.btnOK_Clicked (o, args);
+		}
+
+		/// <summary>The device with the values entered; nothing is saved until the caller commits it.</summary>
+		public Device GetDevice ()
+		{
+			DriverInfo driver = SelectedDriver;
+			device.Name = txtName.Text.Trim ();
+			device.Enabled = chkEnabled.Active;
+			device.Driver = driver?.DriverType.FullName;
+			DeviceInfo model = driver?.SupportedDevices.ElementAtOrDefault (cboModel.GetSelectedValue () as int? ?? 0);
+			device.Manufacturer = model?.Manufacturer;
+			device.Model = model?.Model;
+			device.Purpose = purposes.Where (p => p.Value.Active).Aggregate (DevicePurpose.None, (all, p) => all | p.Key);
+			string address = device.LogicalAddress;
+			device.Parameters = new Dictionary<ConnectParameters, object> ();
+			if (address != null)
+				device.LogicalAddress = address;
+			foreach (var setting in settings.Where (s => s.Value.Text.Trim ().Length > 0))
+				device.Parameters [setting.Key] = int.TryParse (setting.Value.Text.Trim (), out int number) && setting.Key != ConnectParameters.Password ?
+					(object) number : setting.Value.Text.Trim ();
+			return device;
+		}
+	}
+}

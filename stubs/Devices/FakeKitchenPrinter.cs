@@ -1,0 +1,59 @@
+// Stand-in for an ESC/POS kitchen printer (EscPOSPrinter drivers): it collects the text lines it
+// gets and ends a ticket at each cut (GS V n); ESC @ (initialize) and ESC d n (feed) are taken and
+// ignored, and DLE EOT n (status) is answered with 0x12, a printer on line. Tickets holds the
+// tickets cut so far. It is no real printer.
+using System.Collections.Generic;
+using System.Text;
+
+namespace Warehouse.Stubs
+{
+    public sealed class FakeKitchenPrinter : LoopbackDevice
+    {
+        private readonly List<byte> text = new List<byte> ();
+        private readonly List<string> lines = new List<string> ();
+        private readonly List<byte> command = new List<byte> ();
+
+        private readonly List<string []> tickets = new List<string []> ();
+
+        public string [] [] Tickets
+        {
+            get { lock (this) return tickets.ToArray (); }
+        }
+
+        public FakeKitchenPrinter (int port = 0) : base (port)
+        {
+        }
+
+        protected override byte [] Receive (byte b)
+        {
+            if (command.Count > 0 || b == 0x1B || b == 0x1D || b == 0x10) {
+                command.Add (b);
+                if (command.Count < (command [0] == 0x1B && command.Count > 1 && command [1] == 0x40 ? 2 : 3))
+                    return null;
+                byte [] done = command.ToArray ();
+                command.Clear ();
+                if (done [0] == 0x1D && done [1] == 0x56) {
+                    EndLine ();
+                    while (lines.Count > 0 && lines [lines.Count - 1].Length == 0)
+                        lines.RemoveAt (lines.Count - 1);
+                    tickets.Add (lines.ToArray ());
+                    lines.Clear ();
+                } else if (done [0] == 0x10 && done [1] == 0x04)
+                    return new byte [] { 0x12 };
+                return null;
+            }
+            if (b == 0x0A)
+                EndLine ();
+            else
+                text.Add (b);
+            return null;
+        }
+
+        private void EndLine ()
+        {
+            if (text.Count > 0 || lines.Count > 0)
+                lines.Add (Encoding.UTF8.GetString (text.ToArray ()));
+            text.Clear ();
+        }
+    }
+}
