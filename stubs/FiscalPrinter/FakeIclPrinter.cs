@@ -37,6 +37,9 @@ namespace Warehouse.Stubs
 
         public int Port => ((IPEndPoint) listener.LocalEndpoint).Port;
 
+        /// <summary>The number of the last receipt closed.</summary>
+        public int ReceiptNumber => receiptNumber;
+
         public FakeIclPrinter (int port = 0)
         {
             listener = new TcpListener (IPAddress.Loopback, port);

@@ -88,6 +88,7 @@ namespace Warehouse.Tests
             Assert.Equal ("/dev/ttyS1", stored.GetParameters () [ConnectParameters.Port]);
             Assert.Equal (9600, stored.GetParameters () [ConnectParameters.BaudRate]);
             Assert.True (stored.IsActive);
+            Assert.True (BusinessDomain.AppConfiguration.FiscalPrinterEnabled);
         }
 
         [Fact]

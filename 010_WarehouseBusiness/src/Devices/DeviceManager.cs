@@ -239,11 +239,15 @@ namespace Warehouse.Business.Devices
 			}
 		}
 
+		/// <summary>Prints; a printer whose line broke is a device error, and the devices connect again for the retry.</summary>
 		private void RunPrinting (Action print)
 		{
 			ReceiptPrintStart?.Invoke (this, new ProgressStartEventArgs (Translator.GetString ("Printing receipt...")));
 			try {
 				print ();
+			} catch (System.IO.IOException ex) {
+				DisconnectDevices ();
+				throw new HardwareErrorException (new ErrorState (ex.Message, HardwareErrorSeverity.Error), ex);
 			} finally {
 				ReceiptPrintEnd?.Invoke (this, EventArgs.Empty);
 			}

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Gtk;
 using Warehouse.Business;
+using Warehouse.Business.Devices;
 using Warehouse.Business.Entities;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
@@ -89,15 +90,23 @@ namespace Warehouse.Presentation.Dialogs
 					return;
 				selectedId = dialog.GetDevice ().CommitChanges ().Id;
 			}
-			BusinessDomain.DeviceManager.DisconnectDevices ();
+			DevicesChanged ();
 			OnEntitiesChanged ();
 		}
 
 		protected override bool DeleteEntity (Device entity)
 		{
 			Device.Delete (entity.Id);
-			BusinessDomain.DeviceManager.DisconnectDevices ();
+			DevicesChanged ();
 			return true;
+		}
+
+		/// <summary>The devices connect again with their new settings; a fiscal printer is in use while an enabled device prints the cash receipts.</summary>
+		static void DevicesChanged ()
+		{
+			BusinessDomain.DeviceManager.DisconnectDevices ();
+			BusinessDomain.AppConfiguration.FiscalPrinterEnabled = Device.GetAll ().Any (d => d.IsActive && (d.Purpose & DevicePurpose.CashReceiptPrinter) != 0);
+			BusinessDomain.AppConfiguration.SaveSetting (() => BusinessDomain.AppConfiguration.FiscalPrinterEnabled);
 		}
 
 		protected override bool AskDeleteSingleEntity (Device entity)
