@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
 using Warehouse.Data;
+using Warehouse.Hardware.Obrarix;
 
 /// <summary>
 /// Фискальный принтер без открытия обычного фискального чека.

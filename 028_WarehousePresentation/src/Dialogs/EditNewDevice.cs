@@ -104,7 +104,7 @@ namespace Warehouse.Presentation.Dialogs
 				shown.AddRange (new [] { ConnectParameters.Port, ConnectParameters.BaudRate });
 			if (typeof (EthernetDeviceConnector).IsAssignableFrom (driver.ConnectorType))
 				shown.AddRange (new [] { ConnectParameters.NetworkAddress, ConnectParameters.NetworkPort });
-			if (driver.Attributes.TryGetValue ("PasswordUsed", out object usesPassword) && true.Equals (usesPassword))
+			if (Attribute (driver, "PasswordUsed", "ConnParamPassword") is true)
 				shown.Add (ConnectParameters.Password);
 			uint row = 0;
 			foreach (ConnectParameters parameter in shown) {
@@ -117,13 +117,19 @@ namespace Warehouse.Presentation.Dialogs
 			tblSettings.ShowAll ();
 		}
 
+		/// <summary>The first of the attributes (the drivers name one setting differently) that the driver lists.</summary>
+		static object Attribute (DriverInfo driver, params string [] keys)
+		{
+			return keys.Where (driver.Attributes.ContainsKey).Select (key => driver.Attributes [key]).FirstOrDefault ();
+		}
+
 		static object DefaultValue (DriverInfo driver, ConnectParameters parameter)
 		{
 			switch (parameter) {
 			case ConnectParameters.BaudRate:
-				return driver.Attributes.TryGetValue ("BaudRate", out object rate) || driver.Attributes.TryGetValue ("Default baud rate", out rate) ? rate : 9600;
+				return Attribute (driver, "BaudRate", "Default baud rate", "ConnParamBaudRateDefVal") ?? 9600;
 			case ConnectParameters.Password:
-				return driver.Attributes.TryGetValue ("Password", out object password) ? password : null;
+				return Attribute (driver, "Password", "ConnParamPasswordDefVal");
 			default:
 				return null;
 			}
