@@ -128,10 +128,12 @@ namespace Warehouse.Business.Devices
 			return driver;
 		}
 
+		/// <summary>Disconnects the driver and lets it go (a licensed one leaves the licence consumers).</summary>
 		public void DisconnectDevice (IConnectableDevice driver)
 		{
 			try {
 				driver.Disconnect ();
+				(driver as IDisposable)?.Dispose ();
 			} catch (Exception ex) {
 				ErrorHandling.LogException (ex);
 			}

@@ -67,7 +67,10 @@ namespace Warehouse.Business.Devices
 				return drivers;
 			foreach (TypeExtensionNode node in AddinManager.GetExtensionNodes ("/Warehouse/Business/Drivers"))
 				try {
-					drivers.Add (new DriverInfo ((IAddinDriver) node.CreateInstance ()));
+					var driver = (IAddinDriver) node.CreateInstance ();
+					// read, the driver goes (a licensed one leaves the licence consumers)
+					using (driver as IDisposable)
+						drivers.Add (new DriverInfo (driver));
 				} catch (Exception ex) {
 					ErrorHandling.LogException (ex);
 				}
