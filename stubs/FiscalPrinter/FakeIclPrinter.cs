@@ -1,24 +1,19 @@
 // Stand-in for a fiscal printer of the framed protocol that ICLPrinter<T> speaks, on a loopback
-// socket (the drivers' ethernet connector reaches it). It is no real printer: it checks each
+// socket (LoopbackDevice: the drivers' ethernet connector, or a serial one on socket://, reaches it). It is no real printer: it checks each
 // frame's sum, keeps a receipt (open, lines, amount, paid, number) from the commands it gets and
 // answers each frame with the same sequence number and command, its data and six status bytes.
 // A frame sent again with the sequence number of the last gets the last answer; a wrong sum gets NAK; a command it does not know gets the invalid-command status bit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace Warehouse.Stubs
 {
-    public sealed class FakeIclPrinter : IDisposable
+    public sealed class FakeIclPrinter : LoopbackDevice
     {
-        private readonly TcpListener listener;
-        private readonly Thread thread;
+        private readonly List<byte> frame = new List<byte> ();
         private bool receiptOpen;
         private int lines;
         private long amountCents;
@@ -35,50 +30,24 @@ namespace Warehouse.Stubs
         /// <summary>When set, the next answer is sent once with the invalid-command bit flipped on the line, its sum left as it was.</summary>
         public bool CorruptNextAnswer { get; set; }
 
-        public int Port => ((IPEndPoint) listener.LocalEndpoint).Port;
-
         /// <summary>The number of the last receipt closed.</summary>
         public int ReceiptNumber => receiptNumber;
 
-        public FakeIclPrinter (int port = 0)
+        public FakeIclPrinter (int port = 0) : base (port)
         {
-            listener = new TcpListener (IPAddress.Loopback, port);
-            listener.Start ();
-            thread = new Thread (Serve) { IsBackground = true };
-            thread.Start ();
         }
 
-        private void Serve ()
+        /// <summary>Collects a frame from SOH to ETX and answers it.</summary>
+        protected override byte [] Receive (byte b)
         {
-            while (true) {
-                TcpClient client;
-                try {
-                    client = listener.AcceptTcpClient ();
-                } catch (Exception) {
-                    return;
-                }
-                try {
-                    using (client)
-                    using (NetworkStream stream = client.GetStream ())
-                        while (true) {
-                            var frame = new List<byte> ();
-                            int b;
-                            while ((b = stream.ReadByte ()) != 0x01)
-                                if (b < 0)
-                                    throw new EndOfStreamException ();
-                            frame.Add (0x01);
-                            while ((b = stream.ReadByte ()) != 0x03) {
-                                if (b < 0)
-                                    throw new EndOfStreamException ();
-                                frame.Add ((byte) b);
-                            }
-                            frame.Add (0x03);
-                            byte [] answer = Answer (frame.ToArray ());
-                            stream.Write (answer, 0, answer.Length);
-                        }
-                } catch (Exception) {
-                }
-            }
+            if (frame.Count == 0 && b != 0x01)
+                return null;
+            frame.Add (b);
+            if (b != 0x03)
+                return null;
+            byte [] answer = Answer (frame.ToArray ());
+            frame.Clear ();
+            return answer;
         }
 
         private byte [] Answer (byte [] frame)
@@ -194,11 +163,6 @@ namespace Warehouse.Stubs
         private static byte [] Nibbles (int value)
         {
             return new [] { 12, 8, 4, 0 }.Select (s => (byte) (((value >> s) & 0x0F) + 0x30)).ToArray ();
-        }
-
-        public void Dispose ()
-        {
-            listener.Stop ();
         }
     }
 }
