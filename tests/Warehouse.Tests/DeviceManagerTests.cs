@@ -121,6 +121,21 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void AReceiptLeftOpenOnThePrinterIsCancelled ()
+        {
+            using (var device = new FakeIclPrinter ()) {
+                AddDevice ("NarrowPaperDriver", DevicePurpose.CashReceiptPrinter, device.PortSetting);
+                ICashReceiptPrinterController printer = Manager.CashReceiptPrinterDriver;
+                printer.OpenFiscal ();
+                printer.AddItem ("1", "Bread", 1, "pcs", 1, 0, 0, FiscalPrinterTaxGroup.A);
+                bool annulled = false;
+                Manager.CancelFiscalReceipt (ref annulled);
+                printer.GetFiscalReceiptStatus (false, out bool open, out _, out _, out _);
+                Assert.False (open);
+            }
+        }
+
+        [Fact]
         public void WithNoPrinterSetUpAFiscalReceiptIsADeviceErrorThatIsNotRetriedUnasked ()
         {
             AddDevice ("Warehouse.Missing.Driver", DevicePurpose.CashReceiptPrinter, "/dev/ttyS1");

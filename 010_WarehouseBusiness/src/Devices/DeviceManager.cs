@@ -261,6 +261,32 @@ namespace Warehouse.Business.Devices
 				printer.OpenCashDrawer ();
 		}
 
+		/// <summary>Cancels the fiscal receipt left open on the receipt printer; <paramref name="annulled"/> tells whether one was.</summary>
+		public void CancelFiscalReceipt (ref bool annulled)
+		{
+			CancelReceipt (CashReceiptPrinterDriver, ref annulled);
+		}
+
+		/// <summary>Cancels the receipt left open on the sales data controller, when it prints receipts.</summary>
+		public void CancelCollectSalesDataReceipt (ref bool annulled)
+		{
+			CancelReceipt (SalesDataControllerDriver as ICashReceiptPrinterController, ref annulled);
+		}
+
+		private static void CancelReceipt (ICashReceiptPrinterController printer, ref bool annulled)
+		{
+			if (printer == null || !printer.SupportedCommands.Contains (DeviceCommands.CancelFiscalOperation))
+				return;
+			printer.CancelFiscalOperation (out bool cancelled);
+			annulled |= cancelled;
+		}
+
+		/// <summary>Tells the customer on the display that the scanned code is no item.</summary>
+		public void BarcodeScannerItemNotFound ()
+		{
+			ShowOnDisplay (Translator.GetString ("Item not found"), string.Empty);
+		}
+
 		/// <summary>Shows the total on the customer display, when there is one.</summary>
 		public void DisplayTotal (double total)
 		{
