@@ -114,6 +114,20 @@ namespace Warehouse.Business
 
 		#endregion
 
+		/// <summary>Whether an enabled device (Edit > Devices) serves each purpose.</summary>
+		public bool CashReceiptPrinterEnabled => DeviceEnabled (Devices.DevicePurpose.CashReceiptPrinter);
+
+		public bool SalesDataControllerEnabled => DeviceEnabled (Devices.DevicePurpose.SalesDataController);
+
+		public bool CustomerOrdersPrinterEnabled => DeviceEnabled (Devices.DevicePurpose.CustomerOrderPrinter);
+
+		public bool ElectronicScaleEnabled => DeviceEnabled (Devices.DevicePurpose.ElectronicScale);
+
+		static bool DeviceEnabled (Devices.DevicePurpose purpose)
+		{
+			return BusinessDomain.DataAccessProvider != null && Entities.Device.GetAll ().Any (d => d.IsActive && (d.Purpose & purpose) != 0);
+		}
+
 		protected ConfigurationHolder ()
 		{
 			foreach (var member in Members)

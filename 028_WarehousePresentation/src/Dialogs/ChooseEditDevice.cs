@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Gtk;
 using Warehouse.Business;
-using Warehouse.Business.Devices;
 using Warehouse.Business.Entities;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
@@ -105,7 +104,7 @@ namespace Warehouse.Presentation.Dialogs
 		static void DevicesChanged ()
 		{
 			BusinessDomain.DeviceManager.DisconnectDevices ();
-			BusinessDomain.AppConfiguration.FiscalPrinterEnabled = Device.GetAll ().Any (d => d.IsActive && (d.Purpose & DevicePurpose.CashReceiptPrinter) != 0);
+			BusinessDomain.AppConfiguration.FiscalPrinterEnabled = BusinessDomain.AppConfiguration.CashReceiptPrinterEnabled;
 			BusinessDomain.AppConfiguration.SaveSetting (() => BusinessDomain.AppConfiguration.FiscalPrinterEnabled);
 		}
 
