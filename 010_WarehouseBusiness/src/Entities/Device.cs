@@ -8,7 +8,8 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A device the program works with: its driver (a type registered at /Warehouse/Business/Drivers),
 	/// the model, the purposes the device manager connects it for and the settings the driver is
-	/// connected with. Kept in the database, one customconfig row a device (category "Devices").
+	/// connected with. Kept in the database for the workstation the devices are attached to, one
+	/// customconfig row a device (category "Devices").
 	/// </summary>
 	public class Device : XmlEntityBase<Device>
 	{
@@ -18,8 +19,13 @@ namespace Warehouse.Business.Entities
 		private static Device [] entityCache;
 		private static System.DateTime? nextCacheRefresh;
 		private static Data.DataProvider cacheProvider;
+		private static long? lastWorkstationId;
 
 		protected override string DatabaseCategory => "Devices";
+
+		protected override bool WorkstationSpecific => true;
+
+		protected override long? LastDatabaseWorkstationId { get => lastWorkstationId; set => lastWorkstationId = value; }
 
 		protected override Device [] EntityCache
 		{
