@@ -241,12 +241,15 @@ namespace Warehouse.Business.Devices
 			}
 		}
 
-		/// <summary>Prints; a printer whose line broke is a device error, and the devices connect again for the retry.</summary>
+		/// <summary>Prints; after a device error (a printer whose line broke is one) the devices connect again for the retry.</summary>
 		private void RunPrinting (Action print)
 		{
 			ReceiptPrintStart?.Invoke (this, new ProgressStartEventArgs (Translator.GetString ("Printing receipt...")));
 			try {
 				print ();
+			} catch (HardwareErrorException) {
+				DisconnectDevices ();
+				throw;
 			} catch (System.IO.IOException ex) {
 				DisconnectDevices ();
 				throw new HardwareErrorException (new ErrorState (ex.Message, HardwareErrorSeverity.Error), ex);
