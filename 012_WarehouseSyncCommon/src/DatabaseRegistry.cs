@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Warehouse.Business.Operations;
-using Warehouse.Business.Operations.Extensions;
 using Warehouse.Data;
 using Warehouse.Data.View;
 

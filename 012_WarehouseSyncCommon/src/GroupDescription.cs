@@ -209,7 +209,7 @@ namespace Warehouse.Sync.Common
 			{
 				try
 				{
-					transfer.LoadDetails(false);
+					transfer.LoadDetails();
 				}
 				catch (ArgumentException)
 				{
@@ -259,7 +259,7 @@ namespace Warehouse.Sync.Common
 			{
 				try
 				{
-					transfer.LoadDetails(false);
+					transfer.LoadDetails();
 				}
 				catch (ArgumentException)
 				{
@@ -428,7 +428,7 @@ namespace Warehouse.Sync.Common
 		/// <summary>
 		/// Requests a document number refresh on the parent group
 		/// </summary>
-		public static void RequestDocumentNumberRefresh(InvoiceBase document, Operation operation)
+		public static void RequestDocumentNumberRefresh(Invoice document, Operation operation)
 		{
 			// Only saved documents (non-negative id) on committed operations with a saved first
 			// detail are queued.
@@ -436,7 +436,7 @@ namespace Warehouse.Sync.Common
 			{
 				return;
 			}
-			if (operation == null || operation.State != OperationState.Committed)
+			if (operation == null || operation.State != SaveState.Saved)
 			{
 				return;
 			}
@@ -459,7 +459,7 @@ namespace Warehouse.Sync.Common
 				return;
 			}
 			// Proceeds when either side is committed; both must be uncommitted to skip.
-			if (sourceOperation.State != OperationState.Committed && targetOperation.State != OperationState.Committed)
+			if (sourceOperation.State != SaveState.Saved && targetOperation.State != SaveState.Saved)
 			{
 				return;
 			}

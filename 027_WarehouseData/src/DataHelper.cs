@@ -64,6 +64,9 @@ public static partial class DataHelper
     }
 
     /// <summary>Unpacks gzip data.</summary>
+    /// <summary>The same date and time marked as being of the kind (not converted).</summary>
+    public static DateTime GetWithKind(DateTime value, DateTimeKind kind) => DateTime.SpecifyKind(value, kind);
+
     public static byte[] GUnZip(byte[] data)
     {
         using var input = new GZipStream(new MemoryStream(data), CompressionMode.Decompress);

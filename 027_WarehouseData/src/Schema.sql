@@ -1071,6 +1071,13 @@ CREATE TABLE applicationlog (
   Message VARCHAR(255) NULL
 );
 
+-- The program's own log lines (not the user's), such as edit and annul requests kept for another site.
+CREATE TABLE internallog (
+  ID {AUTO_ID},
+  Message TEXT NULL,
+  CreatedAt DATETIME NULL
+);
+
 -- The gym: its equipment, the exercises, and the training programs of its members.
 CREATE TABLE resv_equipment (
   ID {AUTO_ID},

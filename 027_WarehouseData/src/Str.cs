@@ -9,6 +9,19 @@ public static class Str
 {
     public static bool IsEmpty(string value) => string.IsNullOrWhiteSpace(value);
 
+    /// <summary>Whether the text is a whole Base64 value.</summary>
+    public static bool IsBase64(this string value)
+    {
+        if (value == null || value.Length % 4 != 0)
+            return false;
+        try {
+            Convert.FromBase64String(value);
+            return true;
+        } catch (FormatException) {
+            return false;
+        }
+    }
+
     public static string ToFirstUpper(string value) =>
         string.IsNullOrEmpty(value) ? value : char.ToUpperInvariant(value[0]) + value.Substring(1);
 

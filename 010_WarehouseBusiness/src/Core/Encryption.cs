@@ -35,5 +35,22 @@ namespace Warehouse.Business
 					return Encoding.UTF8.GetString (decryptor.TransformFinalBlock (data, 16, data.Length - 16));
 			}
 		}
+
+		public static byte [] EncryptArray (byte [] data, ICryptoTransform encryptor)
+		{
+			using (encryptor)
+				return encryptor.TransformFinalBlock (data, 0, data.Length);
+		}
+
+		/// <summary>The decrypted data; when it can't be decrypted, null, or the error when throwOnError.</summary>
+		public static byte [] DecryptArray (byte [] data, ICryptoTransform decryptor, bool throwOnError)
+		{
+			try {
+				using (decryptor)
+					return decryptor.TransformFinalBlock (data, 0, data.Length);
+			} catch (CryptographicException) when (!throwOnError) {
+				return null;
+			}
+		}
 	}
 }

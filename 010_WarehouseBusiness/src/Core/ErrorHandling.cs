@@ -38,6 +38,13 @@ namespace Warehouse.Business
 			Write (severity, message + Environment.NewLine);
 		}
 
+		/// <summary>Logs the message in the error log and in the database's application log, where the user sees it.</summary>
+		public static void LogApplicationLogAndError (string message, ErrorSeverity severity = ErrorSeverity.Error)
+		{
+			LogError (message, severity);
+			Entities.ApplicationLogEntry.AddNew (message);
+		}
+
 		private static void Write (ErrorSeverity severity, string text)
 		{
 			try {

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
 using Warehouse.Data;
 
 namespace Warehouse.Business.Entities
@@ -21,9 +24,61 @@ namespace Warehouse.Business.Entities
 				new DbParam ("key", key), new DbParam ("user", userId ?? -1));
 		}
 
-		public static void SaveValue (string key, string value, long? userId = null)
+		public static string GetStringValue (string key, long? userId = null, long? workstationId = null, string defaultValue = null)
 		{
-			BusinessDomain.DataAccessProvider.SetConfiguration (key, userId, value);
+			return GetByName (key, userId)?.Value ?? defaultValue;
+		}
+
+		/// <summary>The stored value read as a boolean, or the default when there is none or it reads as none.</summary>
+		public static bool GetBoolValue (string key, long? userId = null, long? workstationId = null, bool defaultValue = false)
+		{
+			return bool.TryParse (GetStringValue (key, userId), out bool value) ? value : defaultValue;
+		}
+
+		public static int GetIntValue (string key, long? userId = null)
+		{
+			return int.TryParse (GetStringValue (key, userId), NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : 0;
+		}
+
+		/// <summary>The entries for everyone whose key starts with the prefix.</summary>
+		public static List<ConfigEntry> GetAllByPrefix (string prefix)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteList<ConfigEntry> (
+				"SELECT ID AS Id, `Key` AS `Key`, Value, UserID AS UserId FROM configuration WHERE `Key` LIKE @prefix AND UserID = -1",
+				new DbParam ("prefix", prefix + "%"));
+		}
+
+		/// <summary>
+		/// Stores the value (in invariant culture) under the key; true when the stored value changed.
+		/// Values are kept per database, so a workstation is not told apart (here or when read).
+		/// </summary>
+		public static bool SaveValue (string key, object value, long? userId = null, long? workstationId = null)
+		{
+			string text = Convert.ToString (value, CultureInfo.InvariantCulture);
+			if (GetByName (key, userId) is { } entry && entry.Value == text)
+				return false;
+
+			BusinessDomain.DataAccessProvider.SetConfiguration (key, userId, text);
+			return true;
+		}
+
+		public static void Delete (string key, long? userId = null)
+		{
+			BusinessDomain.DataAccessProvider.ExecuteNonQuery ("DELETE FROM configuration WHERE `Key` = @key AND UserID = @user",
+				new DbParam ("key", key), new DbParam ("user", userId ?? -1));
+		}
+
+		/// <summary>
+		/// Called after values were saved. The entries are read from the database each time, so no
+		/// cached collection is left to refresh.
+		/// </summary>
+		public static void ExecutePendingLazySetCollectionHasChanged ()
+		{
+		}
+
+		/// <summary>Called when another site's changes to the configuration arrived; as above, nothing is cached.</summary>
+		public static void SetCollectionHasChanged ()
+		{
 		}
 	}
 }

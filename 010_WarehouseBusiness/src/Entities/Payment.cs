@@ -23,6 +23,9 @@ namespace Warehouse.Business.Entities
 
 		public long Id { get; set; } = -1;
 		public long OperationId { get; set; } = -1;
+		/// <summary>The operation the payment is for while that one is not saved yet and has no number.</summary>
+		[Newtonsoft.Json.JsonIgnore]
+		public Operation ParentOperation { get; set; }
 		public OperationType OperationType { get; set; }
 		public long PartnerId { get; set; }
 		public long LocationId { get; set; }

@@ -136,6 +136,29 @@ namespace Warehouse.Business.Operations
 
 		public abstract void LoadDetails ();
 
+		/// <summary>
+		/// Called once the operation is saved, or its changes are handed on to the site that manages
+		/// it: what it holds is no longer an unsaved change.
+		/// </summary>
+		public void AfterOperationSaved (bool changesHandedOn)
+		{
+			IsDirty = false;
+		}
+
+		/// <summary>
+		/// The readers of the kinds of operation that can be kept pending (not committed yet), each
+		/// reading one by its id; the parts that have such operations register theirs.
+		/// </summary>
+		public static Dictionary<OperationType, Func<long, Operation>> GetPendingHandlers { get; } = new Dictionary<OperationType, Func<long, Operation>> ();
+
+		/// <summary>The number of the operation that holds the detail (of the type, when one is given), or null.</summary>
+		public static long? GetIdByDetailId (long detailId, OperationType? operationType = null)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteScalar<long?> (
+				"SELECT Acct FROM operations WHERE ID = @detail" + (operationType.HasValue ? " AND OperType = @type" : string.Empty),
+				new DbParam ("detail", detailId), new DbParam ("type", (int) operationType.GetValueOrDefault ()));
+		}
+
 		/// <summary>The price group the operation is priced at: the partner's, or else the location's.</summary>
 		public PriceGroup GetPriceGroup ()
 		{

@@ -1,3 +1,4 @@
+using Warehouse.Business.Entities;
 using Warehouse.Data;
 
 namespace Warehouse.Business.Operations
@@ -15,6 +16,9 @@ namespace Warehouse.Business.Operations
 		{
 			operationType = OperationType.Sale;
 		}
+
+		/// <summary>What the fiscal device signed the sale's receipt with, when it gave a signature.</summary>
+		public SaleSignature Signature { get; set; }
 
 		public static Sale GetById (long id)
 		{

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Warehouse.Business.Documents;
+using Warehouse.Business.Documenting;
 
 namespace Warehouse.Sync.Common.Exchange;
 

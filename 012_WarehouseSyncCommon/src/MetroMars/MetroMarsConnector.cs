@@ -35,7 +35,7 @@ namespace Warehouse.Sync.Common.MetroMars
             _clientId = clientId;
             _apiKey = apiKey;
 
-            _httpClient = new HttpClient();
+            _httpClient = new HttpClient { BaseAddress = System.Uri.TryCreate(metroServer + "/", UriKind.Absolute, out var server) ? server : null };
             string rawCredentials = "YOUR_USERNAME:YOUR_PASSWORD";
             string encodedCredentials = Convert.ToBase64String(Encoding.UTF8.GetBytes(rawCredentials));
             _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", encodedCredentials);

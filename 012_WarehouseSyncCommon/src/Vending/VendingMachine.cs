@@ -1,4 +1,3 @@
-using Warehouse.Sync.Common.Synchronization;
 using System;
 
 namespace Warehouse.Sync.Common.Vending
