@@ -68,7 +68,7 @@ public sealed class RsGeStub : IDisposable
             string method = call.Name.LocalName;
             var response = new XElement(service + (method + "Response"));
             bool known = (string) call.Element(service + "su") == user && (string) call.Element(service + "sp") == password;
-            response.Add(Answer(method, call, known, response));
+            response.AddFirst(Answer(method, call, known, response));
 
             byte[] bytes = Encoding.UTF8.GetBytes(new XDocument(new XElement(soap + "Envelope", new XElement(soap + "Body", response))).ToString());
             context.Response.ContentType = "text/xml; charset=utf-8";

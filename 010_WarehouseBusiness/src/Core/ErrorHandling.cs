@@ -38,11 +38,14 @@ namespace Warehouse.Business
 			Write (severity, message + Environment.NewLine);
 		}
 
-		/// <summary>Logs the message in the error log and in the database's application log, where the user sees it.</summary>
+		/// <summary>
+		/// Logs the message in the error log and in the database's application log, where the user
+		/// sees it (its start there, and the whole message in the entry's details).
+		/// </summary>
 		public static void LogApplicationLogAndError (string message, ErrorSeverity severity = ErrorSeverity.Error)
 		{
 			LogError (message, severity);
-			Entities.ApplicationLogEntry.AddNew (message);
+			Entities.ApplicationLogEntry.AddNew (Str.Trim (message, 255, true), details: message);
 		}
 
 		private static void Write (ErrorSeverity severity, string text)

@@ -477,9 +477,18 @@ namespace Warehouse.Sync.Common.RsGe
         /// A new client is created for every call, so no connection state is shared between
         /// methods.
         /// </summary>
+        /// <summary>
+        /// The client of the service at the RsGeServiceUrl setting when one is set (without transport
+        /// security when it is an http address), else of the service's own address.
+        /// </summary>
         private static WayBillsSoapClient _CreateServiceClient() 
         {
-            return new WayBillsSoapClient(WayBillsSoapClient.EndpointConfiguration.WayBillsSoap);
+            string url = Warehouse.Business.BusinessDomain.AppConfiguration?.RsGeServiceUrl;
+            if (string.IsNullOrEmpty(url))
+                return new WayBillsSoapClient(WayBillsSoapClient.EndpointConfiguration.WayBillsSoap);
+            if (url.StartsWith("https:", StringComparison.OrdinalIgnoreCase))
+                return new WayBillsSoapClient(WayBillsSoapClient.EndpointConfiguration.WayBillsSoap, url);
+            return new WayBillsSoapClient(new System.ServiceModel.BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue }, new System.ServiceModel.EndpointAddress(url));
         }
     }
 }
