@@ -7,9 +7,11 @@ using Warehouse.Business.EventLog;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Sync.Common;
+using Warehouse.Sync.Common.GDPR;
 using Warehouse.Sync.Common.MetroMars;
 using Warehouse.Sync.Common.Navision;
 using Warehouse.Sync.Common.RsGe;
+using Newtonsoft.Json;
 using Xunit;
 
 /// <summary>
@@ -138,6 +140,30 @@ public class SyncTests
         Assert.Empty(Helper.GetAllOperationEditRequests(OperationType.Purchase));
         Assert.Empty(Helper.GetAllOperationAnnulmentRequests(OperationType.Sale));
     });
+
+    [Fact]
+    public void GdprSettingsEncryptAPartnersEmailCutToFitItsColumnAndReadItBack()
+    {
+        byte[] key = Enumerable.Range(1, 32).Select(i => (byte) i).ToArray(), iv = Enumerable.Range(1, 16).Select(i => (byte) i).ToArray();
+        string json = JsonConvert.SerializeObject(new[] { new { Field = "PartnerEmail", Algorithm = "AES", IV = iv, Key = key } });
+        var provider = new ClientEncryptionProvider(JsonConvert.DeserializeObject<FieldSettingsDescription[]>(json));
+        Assert.True(provider.HasPartnerSettings);
+        Assert.False(provider.HasUserSettings);
+
+        var stored = new DbFieldEventArgs(DataField.PartnerEmail, "ana.maria@example.com", 40);
+        provider.PartnerOnPropertySerialized(stored);
+        string cipher = (string) stored.Value;
+        Assert.StartsWith(FieldSettingsDescription.ENCRYPTED_VALUE_PREFIX, cipher);
+        Assert.True(cipher.Length <= 40);
+
+        var read = new DbFieldEventArgs(DataField.PartnerEmail, cipher);
+        provider.PartnerOnPropertyDeserialized(read);
+        Assert.Equal("ana.maria@examp", read.Value);
+
+        var other = new DbFieldEventArgs(DataField.PartnerName2, "Plain");
+        provider.PartnerOnPropertySerialized(other);
+        Assert.Equal("Plain", other.Value);
+    }
 
     [Fact]
     public void PendingOperationsNeedARegisteredReaderAndCorrectionsEditFreely()
