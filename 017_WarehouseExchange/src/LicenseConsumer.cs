@@ -27,7 +27,7 @@ namespace Warehouse.Exchange
 		/// <summary>
 		/// Any licence at all counts as Valid; no further checks are made here.
 		/// </summary>
-		public LicenseConsumerStatus Status { get { return license != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.NotLicensed; } }
+		public LicenseConsumerStatus Status { get { return license != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid; } }
 
 		#endregion
 

@@ -7,6 +7,12 @@ namespace Warehouse.Data;
 /// </summary>
 public static class Number
 {
+    /// <summary>The four bytes of the number, the lowest first (as dBase and other file headers keep it).</summary>
+    public static byte[] ToLittleEndianByteArray(this int value)
+    {
+        return new[] { (byte)value, (byte)(value >> 8), (byte)(value >> 16), (byte)(value >> 24) };
+    }
+
     /// <summary>Differences smaller than this count as none.</summary>
     public const double Epsilon = 0.0000001;
 

@@ -5,6 +5,12 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using Gdk;
 using Gtk;
+using Warehouse.Business;
+using Warehouse.Business.Exchange;
+using Warehouse.Business.Licensing;
+using Warehouse.Data;
+using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.OS;
 using Image = Gtk.Image;
 
 namespace Warehouse.Presentation
@@ -136,6 +142,69 @@ namespace Warehouse.Presentation
 			ShowWindowHelp (helpTopic);
 			args.RetVal = true;
 			return true;
+		}
+			/// <summary>
+		/// Exports the data to a file the user chooses: each file exporter of <typeparamref name="T"/>
+		/// offers its file types, and the chosen file's extension picks the exporter.
+		/// </summary>
+		public static void ExportData<T> (FileNameFormat fileName, string title, DataExchangeSet data)
+		{
+			IDataExporter [] exporters = BusinessDomain.DataExporters.Where (e => e.IsAvailable && e.UsesFile && e.SupportsType (typeof (T))).ToArray ();
+			string file;
+			FileChooserFilter [] filters = GetFileFilters (exporters);
+			if (exporters.Length == 0 || !PresentationDomain.OSIntegration.ChooseFile (title, true,
+				fileName + exporters [0].DefaultFileExtension, out file, out FileChooserFilter chosen, filters))
+				return;
+
+			try {
+				GetExchanger (exporters, filters, chosen, file).Export (new ExportSettings { FileName = file }, data);
+			} catch (LicenseLimitationException ex) {
+				MessageError.ShowDialog (ex.Message, ErrorSeverity.Warning);
+			}
+		}
+
+		/// <summary>
+		/// Reads a file the user chooses, through <paramref name="importer"/> or else the importer of
+		/// <typeparamref name="T"/> that its extension picks, and hands each row to
+		/// <paramref name="imported"/>. The chosen file is kept in <paramref name="settings"/>.
+		/// </summary>
+		public static bool ImportData<T> (IDataImporter importer, EventHandler<ImportEventArgs<T>> imported, ImportSettings settings) where T : new ()
+		{
+			IDataImporter [] importers = importer != null ? new [] { importer } :
+				BusinessDomain.DataImporters.Where (i => i.IsAvailable && i.UsesFile && i.UsesPropertyMap && i.SupportsType (typeof (T))).ToArray ();
+			string file;
+			FileChooserFilter [] filters = GetFileFilters (importers);
+			if (importers.Length == 0 || !PresentationDomain.OSIntegration.ChooseFile (Translator.GetString ("Import"), false, null, out file, out FileChooserFilter chosen, filters))
+				return false;
+
+			settings.FileName = file;
+			try {
+				ExchangeHelper.ImportObjects<T> (GetExchanger (importers, filters, chosen, file), settings, entity => imported (null, new ImportEventArgs<T> (entity)));
+			} catch (LicenseLimitationException ex) {
+				MessageError.ShowDialog (ex.Message, ErrorSeverity.Warning);
+			} catch (FormatException ex) {
+				MessageError.ShowDialog (ex.Message);
+				return false;
+			}
+			return true;
+		}
+
+		static FileChooserFilter [] GetFileFilters (IEnumerable<IDataExchanger> exchangers)
+		{
+			return exchangers.Select (e => new FileChooserFilter { Name = e.ExchangeType, FileMasks = e.FileMasks }).ToArray ();
+		}
+
+		/// <summary>
+		/// The exchanger of the file type chosen with the file; without one, the first exchanger with
+		/// a file mask that the file's extension matches, else the first one.
+		/// </summary>
+		static T GetExchanger<T> (T [] exchangers, FileChooserFilter [] filters, FileChooserFilter chosen, string file) where T : IDataExchanger
+		{
+			int index = Array.IndexOf (filters, chosen);
+			if (index >= 0)
+				return exchangers [index];
+			string extension = Path.GetExtension (file);
+			return exchangers.FirstOrDefault (e => (e.FileMasks ?? new string [0]).Any (m => string.Equals (Path.GetExtension (m), extension, StringComparison.OrdinalIgnoreCase))) ?? exchangers [0];
 		}
 	}
 }

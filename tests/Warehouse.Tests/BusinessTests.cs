@@ -207,7 +207,7 @@ namespace Warehouse.Tests
 				Partner.GetById (partner.Id).BankCode, Partner.GetById (partner.Id).BankAccount, Partner.GetById (partner.Id).BusinessType));
 			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
 			IDataExporter exporter = Mono.Addins.AddinManager.GetExtensionObjects<IDataExchanger> ("/Warehouse/Business/Exchange")
-				.OfType<IDataExporter> ().Single (e => e.SupportsType (typeof (Partner)));
+				.OfType<PartnerExporter> ().Single ();
 
 			string file = Path.Combine (folder, "partners.txt");
 			exporter.Export (new ExportSettings { FileName = file }, new DataExchangeSet ("Partners", new System.Data.DataTable (), false));
@@ -222,7 +222,7 @@ namespace Warehouse.Tests
 			var item = new Item { Code = "C1", Name = "Coffee", MUnit = "pcs", WholesalePrice = 1.5, RetailPrice = 2 }.CommitChanges ();
 			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
 			IDataExporter exporter = Mono.Addins.AddinManager.GetExtensionObjects<IDataExchanger> ("/Warehouse/Business/Exchange")
-				.OfType<IDataExporter> ().Single (e => e.SupportsType (typeof (Item)));
+				.OfType<GoodsExporter> ().Single ();
 
 			string file = Path.Combine (folder, "goods.txt");
 			exporter.Export (new ExportSettings { FileName = file }, new DataExchangeSet ("Goods", new System.Data.DataTable (), false));
@@ -335,7 +335,7 @@ namespace Warehouse.Tests
 			sale.Commit ();
 			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
 			IDataExporter exporter = Mono.Addins.AddinManager.GetExtensionObjects<IDataExchanger> ("/Warehouse/Business/Exchange")
-				.OfType<IDataExporter> ().Single (e => e.SupportsType (typeof (Sale)));
+				.OfType<SalesExporter> ().Single ();
 			var table = new System.Data.DataTable ();
 			table.Columns.Add ("Id", typeof (int));
 			table.Rows.Add ((int) sale.Id);
@@ -393,7 +393,7 @@ namespace Warehouse.Tests
 			File.WriteAllLines (Path.Combine (folder, "pos.txt"), new [] { $"9;S1;Shop;g-city;0;{shop.Guid}", "10;S2;Kiosk;g-none;0;new-guid" });
 			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
 			IDataImporter importer = Mono.Addins.AddinManager.GetExtensionObjects<IDataExchanger> ("/Warehouse/Business/Exchange")
-				.OfType<IDataImporter> ().Single (e => e.SupportsType (typeof (Location)));
+				.OfType<PointOfSaleImporter> ().Single ();
 
 			importer.ImportWithPropertyMap (new ImportSettings { FileName = Path.Combine (folder, "pos.txt") }, out string [] [] rows);
 

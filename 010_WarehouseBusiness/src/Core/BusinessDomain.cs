@@ -139,6 +139,14 @@ namespace Warehouse.Business
 
 		public static bool IsDatabaseConnected => DataAccessProvider != null && DataAccessProvider.IsDatabaseConnected;
 
+		/// <summary>The exchangers at /Warehouse/Business/Exchange that write files.</summary>
+		public static IList<Exchange.IDataExporter> DataExporters =>
+			AddinManager.GetExtensionObjects<Exchange.IDataExchanger> ("/Warehouse/Business/Exchange").OfType<Exchange.IDataExporter> ().ToList ();
+
+		/// <summary>The exchangers at /Warehouse/Business/Exchange that read files.</summary>
+		public static IList<Exchange.IDataImporter> DataImporters =>
+			AddinManager.GetExtensionObjects<Exchange.IDataExchanger> ("/Warehouse/Business/Exchange").OfType<Exchange.IDataImporter> ().ToList ();
+
 		/// <summary>
 		/// Makes the provider the configuration names and opens the configured database on it.
 		/// The provider is kept even when the database is missing, so that it can be created.

@@ -66,6 +66,13 @@ namespace Warehouse.Business
 		[ConfigurationMember ("3", DbKey = "QuantityPrecision")]
 		public int QuantityPrecision { get; set; }
 
+		[ConfigurationMember ("2", DbKey = "PercentPrecision")]
+		public int PercentPrecision { get; set; }
+
+		/// <summary>The digits of a document's number, as the invoices and operations number theirs.</summary>
+		[ConfigurationMember ("10", DbKey = "DocumentNumberLength")]
+		public int DocumentNumberLength { get; set; }
+
 		[ConfigurationMember ("false", DbKey = "AllowNegativeAvailability")]
 		public bool AllowNegativeAvailability { get; set; }
 

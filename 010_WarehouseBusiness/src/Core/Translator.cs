@@ -44,6 +44,15 @@ namespace Warehouse.Business
 		}
 
 		/// <summary>
+		/// A text named by its numeric id in the program's hidden string resource (ResourceStrings),
+		/// translated; no such resource ships, so the lookup fails there.
+		/// </summary>
+		public static string GetString (int id)
+		{
+			return GetString (ResourceStrings.GetString (id));
+		}
+
+		/// <summary>
 		/// The translated name of the operation type: the words of its name, such as "Purchase
 		/// order" for PurchaseOrder. Of the names a value has, the one not written in capitals is used.
 		/// </summary>

@@ -21,11 +21,29 @@ namespace Warehouse.Business.Exchange
 		public DataExchangeSet (string title, DataTable contents, bool hasFooter, DataType [] columnTypes = null, IList model = null, DbField [] columnFields = null)
 		{
 			Title = title;
-			Contents = contents;
+			Contents = contents ?? CreateTable (model);
 			HasFooter = hasFooter;
 			ColumnTypes = columnTypes;
 			Model = model;
 			ColumnFields = columnFields;
+		}
+
+		/// <summary>
+		/// The table of a list of models: a column per property marked with [ExchangeProperty],
+		/// named by it, and a row per model.
+		/// </summary>
+		static DataTable CreateTable (IList model)
+		{
+			var table = new DataTable ();
+			Type type = model?.GetType ().GetInterfaces ().FirstOrDefault (i => i.IsGenericType && i.GetGenericTypeDefinition () == typeof (IList<>))?.GetGenericArguments () [0];
+			if (type == null)
+				return table;
+			var properties = ExchangePropertyAttribute.GetProperties (type);
+			foreach (var property in properties)
+				table.Columns.Add (property.Value.Name, Nullable.GetUnderlyingType (property.Key.PropertyType) ?? property.Key.PropertyType);
+			foreach (object item in model)
+				table.Rows.Add (properties.Select (p => p.Key.GetValue (item) ?? DBNull.Value).ToArray ());
+			return table;
 		}
 
 		public IEnumerable<string> GetStringHeaderValues ()

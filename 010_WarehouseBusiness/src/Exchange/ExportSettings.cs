@@ -17,5 +17,7 @@ namespace Warehouse.Business.Exchange
 		public string EmailSubject { get; set; }
 		public string EmailBody { get; set; }
 		public bool EmailBodyIsHtml { get; set; }
+		/// <summary>Takes the written lines instead of the file, when a caller keeps them elsewhere.</summary>
+		public Action<string []> CustomSaveLines { get; set; }
 	}
 }

@@ -63,7 +63,7 @@ namespace Warehouse.Exchange.Accounting
 			dataSet.Load(true);
 			ExchangerBase.DisplayLicenseLimitationWarning();
 			LicenseConsumer consumer = LicenseConsumer.Current;
-			bool limited = consumer == null || consumer.Status != LicenseConsumerStatus.Active;
+			bool limited = consumer == null || consumer.Status != LicenseConsumerStatus.Valid;
 			int salesCount = 0;
 			int purchasesCount = 0;
 			string period = hd(filters);

@@ -122,7 +122,7 @@ namespace Warehouse.Exchange.Accounting
 			int itemCount = 0;
 
 			var currentConsumer = LicenseConsumer.Current;
-			var trialLicense = currentConsumer == null || currentConsumer.Status != LicenseConsumerStatus.Full;
+			var trialLicense = currentConsumer == null || currentConsumer.Status != LicenseConsumerStatus.Valid;
 			// Code page 1251 must be available to Encoding.GetEncoding, otherwise Export throws
 			// before any file is opened.
 			var encoding = Encoding.GetEncoding( 1251 );

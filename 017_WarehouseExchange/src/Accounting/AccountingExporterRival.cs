@@ -67,7 +67,7 @@ namespace Warehouse.Exchange.Accounting
 			DisplayLicenseLimitationWarning();
 
 			// Without an active license consumer, at most 10 documents are written in one export.
-			bool limitExports = LicenseConsumer.Current == null || LicenseConsumer.Current.Status != LicenseConsumerStatus.Active;
+			bool limitExports = LicenseConsumer.Current == null || LicenseConsumer.Current.Status != LicenseConsumerStatus.Valid;
 			int maxExports = 0;
 			bool limitReached = false;
 			const string accountTemplate3 = "5020000000";

@@ -90,7 +90,7 @@ namespace Warehouse.Exchange.Exchangers
 			ExchangerBase.DisplayLicenseLimitationWarning();
 			// Unactivated copies get the warning first and then are refused outright; this
 			// exporter has no ten-record mode.
-			if (LicenseConsumer.Current?.Status != LicenseConsumerStatus.Activated)
+			if (LicenseConsumer.Current?.Status != LicenseConsumerStatus.Valid)
 				throw new LicenseLimitationException(Translator.GetString("Добавление ограниченных функции") + Licensing.LicenseHelper.GetLicenseLimitationWarningAddon());
 			string fileWithoutExtension = Path.GetFileNameWithoutExtension(settings.FileName);
 			string fileWithoutExtensionFullPath = Path.Combine(Path.GetDirectoryName(settings.FileName), fileWithoutExtension);

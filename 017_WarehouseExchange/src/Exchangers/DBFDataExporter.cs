@@ -212,7 +212,7 @@ namespace Warehouse.Exchange.Exchangers
 				{
 					// Without activation, the loop stops after ten rows and the error is raised
 					// only after the file is saved and processed.
-					if (LicenseConsumer.Current?.Status != LicenseConsumerStatus.Activated && rows >= 10)
+					if (LicenseConsumer.Current?.Status != LicenseConsumerStatus.Valid && rows >= 10)
 					{
 						restricted = true;
 						break;

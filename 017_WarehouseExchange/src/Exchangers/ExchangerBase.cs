@@ -59,7 +59,7 @@ namespace Warehouse.Exchange.Exchangers
 		{
 			// Both a set flag and a full licence skip the warning; a missing license consumer
 			// counts as not full.
-			if (licenseWarningDisplayed || LicenseConsumer.Current?.Status == LicenseConsumerStatus.Full) {
+			if (licenseWarningDisplayed || LicenseConsumer.Current?.Status == LicenseConsumerStatus.Valid) {
 				return;
 			}
 
@@ -120,17 +120,17 @@ namespace Warehouse.Exchange.Exchangers
 								case EmailResult.InvalidConfiguration:
 								case EmailResult.InvalidAddress:
 								case EmailResult.ConnectionFailed:
-									rrt = Message.ShowDialog (Translator.GetString ("Invalid email configuration present. Do you want to check e-mail configuration?"), null, Translator.GetString ("If you answer \"Yes\" the email configuration will be open for you to check and correct. Answering \"No\" will discard the operation so you can try again later. The files will have been generated and saved."), "printing", MessageButtons.YesNo, false);
+									rrt = Message.ShowDialog (Translator.GetString ("Invalid email configuration present. Do you want to check e-mail configuration?"), null, Translator.GetString ("If you answer \"Yes\" the email configuration will be open for you to check and correct. Answering \"No\" will discard the operation so you can try again later. The files will have been generated and saved."), "printing", MessageButtons.YesNo);
 									break;
 								default:
-									rrt = Message.ShowDialog (Translator.GetString ("Error occurred while trying to send email. The files have been generated and saved. Do you want to retry?"), null, Translator.GetString ("If you select \"Yes\" the email will be generated again. Selecting \"No\" will discard the operation delivery message but the files will have been generated and saved."), "printing", MessageButtons.YesNo | MessageButtons.Cancel, false);
+									rrt = Message.ShowDialog (Translator.GetString ("Error occurred while trying to send email. The files have been generated and saved. Do you want to retry?"), null, Translator.GetString ("If you select \"Yes\" the email will be generated again. Selecting \"No\" will discard the operation delivery message but the files will have been generated and saved."), "printing", MessageButtons.YesNo | MessageButtons.Cancel);
 									break;
 								}
 
 								// Yes opens the e-mail settings without retrying; only Reject sets
 								// retry, and every other answer ends the loop.
 								if (rrt == Gtk.ResponseType.Yes) {
-									PresentationDomain.ShowSettings (Warehouse.Presentation.Dialogs.Settings.Page.Emailing);
+									PresentationDomain.ShowSettings ();
 								} else if (rrt == Gtk.ResponseType.Reject) {
 									retry = true;
 								}

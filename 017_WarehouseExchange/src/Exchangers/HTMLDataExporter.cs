@@ -74,7 +74,7 @@ namespace Warehouse.Exchange.Exchangers
 			foreach (DataRow row in exportData.Contents.Rows) {
 				// Trial licences export only the first 10 data rows; the header row does not count
 				// toward them.
-				if (LicenseConsumer.Current?.Status != LicenseConsumerStatus.Full && currentRow >= 10) {
+				if (LicenseConsumer.Current?.Status != LicenseConsumerStatus.Valid && currentRow >= 10) {
 					licenseLimitationReached = true;
 					break;
 				}

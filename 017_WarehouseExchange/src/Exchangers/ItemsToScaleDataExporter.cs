@@ -217,7 +217,7 @@ namespace Warehouse.Exchange.Exchangers
 									{
 										// Without an active licence the count is shared across all
 										// scales: after ten items total, later scales get nothing.
-										if(LicenseConsumer.Current?.Status != LicenseConsumerStatus.Active)
+										if(LicenseConsumer.Current?.Status != LicenseConsumerStatus.Valid)
 										{
 											if (totalExportedItems >= 10)
 											{

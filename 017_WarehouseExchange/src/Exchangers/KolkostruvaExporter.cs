@@ -155,7 +155,7 @@ namespace Warehouse.Exchange.Exchangers
 						{
 							// Without an active licence at most ten data rows are written, counted
 							// across all items and locations.
-							if (LicenseConsumer.Current?.Status != LicenseConsumerStatus.Active)
+							if (LicenseConsumer.Current?.Status != LicenseConsumerStatus.Valid)
 							{
 								const int licenseFreeRowsLimit = 10;
 

@@ -267,7 +267,7 @@ namespace Warehouse.Exchange.Exchangers
                 // checked only after the progress dialog is disposed in Export, so the exception
                 // comes after whatever was already printed. A null license consumer counts as not
                 // full.
-                if (LicenseConsumer.Current?.Status != LicenseConsumerStatus.Full && rowIndex >= 10)
+                if (LicenseConsumer.Current?.Status != LicenseConsumerStatus.Valid && rowIndex >= 10)
                 {
                     _doesExportExceedLicenseLimitations = true;
                     break;

@@ -164,7 +164,7 @@ namespace Warehouse.Exchange.Exchangers
 		{
 			DisplayLicenseLimitationWarning();
 			// A missing license consumer counts as Unknown and blocks the export.
-			if ((LicenseConsumer.Current?.Status ?? LicenseConsumerStatus.Unknown) != LicenseConsumerStatus.Valid)
+			if ((LicenseConsumer.Current?.Status ?? LicenseConsumerStatus.Invalid) != LicenseConsumerStatus.Valid)
 			{
 				throw new LicenseLimitationException(string.Format(Translator.GetString("The exchange has been blocked because {0} is not yet registered."), DataHelper.ProductName) + LicenseHelper.GetLicenseLimitationWarningAddon());
 			}

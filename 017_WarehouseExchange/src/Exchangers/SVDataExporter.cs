@@ -7,6 +7,8 @@ using System.Text;
 
 using Warehouse.Business;
 using Warehouse.Business.Exchange;
+using Warehouse.Business.Licensing;
+using Warehouse.Data;
 
 namespace Warehouse.Exchange.Exchangers
 {
@@ -34,7 +36,7 @@ namespace Warehouse.Exchange.Exchangers
 			{
 				// When unregistered, only the first ten rows are written. The file is still saved
 				// and processed before the exception reports the cut.
-				if ((LicenseConsumer.Current?.Status ?? LicenseConsumerStatus.Unknown) != LicenseConsumerStatus.Valid
+				if ((LicenseConsumer.Current?.Status ?? LicenseConsumerStatus.Invalid) != LicenseConsumerStatus.Valid
 					&& count >= 10)
 				{
 					limitationReached = true;

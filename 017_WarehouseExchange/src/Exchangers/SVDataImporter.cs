@@ -7,6 +7,8 @@ using System.Collections.Generic;
 
 using Warehouse.Business;
 using Warehouse.Business.Exchange;
+using Warehouse.Business.Licensing;
+using Warehouse.Data;
 
 namespace Warehouse.Exchange.Exchangers
 {
@@ -113,7 +115,7 @@ namespace Warehouse.Exchange.Exchangers
 			while ((tokens = ReadLine(sr)) != null)
 			{
 				if (tokens.All(string.IsNullOrWhiteSpace)) continue;
-				if ((LicenseConsumer.Current?.Status ?? LicenseConsumerStatus.Unknown) != LicenseConsumerStatus.Valid
+				if ((LicenseConsumer.Current?.Status ?? LicenseConsumerStatus.Invalid) != LicenseConsumerStatus.Valid
 					&& lines.Count >= 10)
 				{
 					limitationReached = true;

@@ -107,7 +107,7 @@ namespace Warehouse.Exchange.Exchangers
 			{
 				// When unregistered, only the first ten rows are written. The file is still saved
 				// and processed before the exception reports the cut.
-				if ((LicenseConsumer.Current?.Status ?? LicenseConsumerStatus.Unknown) != LicenseConsumerStatus.Valid
+				if ((LicenseConsumer.Current?.Status ?? LicenseConsumerStatus.Invalid) != LicenseConsumerStatus.Valid
 					&& line >= 10)
 				{
 					limitationReached = true;

@@ -154,14 +154,14 @@ namespace Warehouse.Exchange.Exchangers
 								cell.Style.Numberformat.Format = shortDatePattern + " " + shortTimePattern;
 								break;
 							case DataType.Money:
-								cell.Value = Currency.Round(Convert.ToDouble(valueToSet), PriceType.MoneyAmountFormat);
+								cell.Value = Currency.Round(Convert.ToDouble(valueToSet), PriceType.SaleTotal);
 								break;
 							case DataType.Quantity:
-								cell.Value = Currency.Round(Convert.ToDouble(valueToSet), PriceType.QuantityFormat);
+								cell.Value = Quantity.Round(Convert.ToDouble(valueToSet));
 								break;
 							case DataType.ExchangeRate:
 							case DataType.BCExchangeRate:
-								cell.Value = Currency.Round(Convert.ToDouble(valueToSet), PriceType.BaseExchangeRateFormat);
+								cell.Value = Convert.ToDouble(valueToSet);
 								break;
 							case DataType.FloatPercent:
 								cell.Value = Percent.ToEditString(Convert.ToDouble(valueToSet));

@@ -45,11 +45,11 @@ namespace Warehouse.Licensing
 				{2, new RSAKeyInfo(1, 128, 1024, t.eo(1045604089), new DateTime(2011, 7, 1))},
 				{3, new RSAKeyInfo(1, 128, 1024, t.eo(1045603839), new DateTime(2012, 7, 1))},
 				{4, new RSAKeyInfo(1, 128, 1024, t.eo(1045603573), new DateTime(2013, 7, 1))},
-				{5, new RSAKeyInfo(1, 128, 1024, t.eo(1045603211))},
+				{5, new RSAKeyInfo(1, 128, 1024, t.eo(1045603211), null)},
 				{6, new RSAKeyInfo(2, 256, 2048, t.eo(1045602945), new DateTime(2018, 12, 31))},
 				{7, new RSAKeyInfo(2, 256, 2048, t.eo(1045602411), new DateTime(2020, 12, 31))},
 				{8, new RSAKeyInfo(2, 256, 2048, t.eo(1045601845), new DateTime(2022, 12, 31))},
-				{9, new RSAKeyInfo(2, 256, 2048, t.eo(1045601695))},
+				{9, new RSAKeyInfo(2, 256, 2048, t.eo(1045601695), null)},
 			};
 		}
 
@@ -59,7 +59,7 @@ namespace Warehouse.Licensing
 		/// </summary>
 		internal LicenseHelper()
 		{
-			IDictionary<string, byte[]> licData = BusinessDomain.GetLicenseData();
+			IDictionary<string, byte[]> licData = BusinessDomain.GetLicenseData().ToDictionary(kv => kv.Key, kv => kv.Value);
 			foreach (var kv in licData)
 			{
 				try
@@ -536,6 +536,23 @@ namespace Warehouse.Licensing
 		}
 
 		#region Win32
+
+		/// <summary>
+		/// The disk serials and the value of the first physical adapter (else of the first one), as
+		/// GetVirtualHw32 builds each of its candidates.
+		/// </summary>
+		private static string[] GetHardwareWindows()
+		{
+			List<string> hdds;
+			List<Tuple<ulong, bool, string>> nics;
+			GetWin32Info(out hdds, out nics);
+			var nic = nics.FirstOrDefault(n => n.Item2) ?? nics.FirstOrDefault();
+			if (nic != null)
+			{
+				hdds.Add(FormatSize(nic.Item1));
+			}
+			return hdds.ToArray();
+		}
 
 		/// <summary>
 		/// Disk serials are trimmed and deduplicated in query order. Adapters whose status list

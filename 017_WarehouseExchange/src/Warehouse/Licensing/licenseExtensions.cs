@@ -29,7 +29,7 @@ namespace Warehouse.Licensing
 
 			// Only challenge code type 1 is checked, against the hardware; any other type is
 			// rejected.
-			return lic.ChallengeCodeType == 1 ? LicenseHelper.CheckHardwareCC(lic.ChallengeCode) : LicenseValidity.InvalidChallengeCodeType;
+			return lic.ChallengeCodeType == ChallengeCodeType.HarwareFingerprint1 ? LicenseHelper.CheckHardwareCC(lic.ChallengeCode) : LicenseValidity.InvalidChallengeCodeType;
 		}
 
 		static DateTime? starterValidationCheck;

@@ -1,0 +1,151 @@
+using System.Data;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using NPOI.HSSF.UserModel;
+using OfficeOpenXml;
+using Warehouse.Business;
+using Warehouse.Business.Exchange;
+using Warehouse.Data;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// The exchangers of Warehouse.Exchange (017) as the add-in host lists them at
+    /// /Warehouse/Business/Exchange, writing and reading real files, unlicensed.
+    /// </summary>
+    public class ExchangeTests : IDisposable
+    {
+        readonly string folder = Path.Combine (Path.GetTempPath (), "exchange-tests-" + Guid.NewGuid ().ToString ("N"));
+
+        public ExchangeTests ()
+        {
+            Directory.CreateDirectory (folder);
+            BusinessDomain.AppConfiguration ??= new ConfigurationProvider ();
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "exchange-tests-addins"));
+        }
+
+        public void Dispose ()
+        {
+            Directory.Delete (folder, true);
+        }
+
+        /// <summary>
+        /// The registered exchanger of that id and kind. The licence warning that an unlicensed
+        /// exchange shows first reads hidden strings, so the tests mark it as shown, as it is after
+        /// its first showing.
+        /// </summary>
+        static T Exchanger<T> (string id) where T : IDataExchanger
+        {
+            T exchanger = BusinessDomain.DataExporters.OfType<T> ().Concat (BusinessDomain.DataImporters.OfType<T> ()).First (e => e.ExchangeId == id);
+            for (Type type = exchanger.GetType (); type != null; type = type.BaseType)
+                type.GetProperty ("SuppressLicenseLimitationWarning", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue (null, true);
+            return exchanger;
+        }
+
+        static DataExchangeSet Items (int rows = 2)
+        {
+            var table = new DataTable ();
+            table.Columns.Add ("Code");
+            table.Columns.Add ("Name");
+            table.Columns.Add ("Price", typeof (double));
+            table.Rows.Add ("C1", "Coffee; \"Arabica\"", 2.5);
+            for (int i = 1; i < rows; i++)
+                table.Rows.Add ("C" + (i + 1), "Tea " + i, 1.25);
+            return new DataExchangeSet ("Items", table, false, new [] { DataType.String, DataType.String, DataType.Price });
+        }
+
+        string Export (string id, string file, DataExchangeSet data = null)
+        {
+            file = Path.Combine (folder, file);
+            Exchanger<IDataExporter> (id).Export (new ExportSettings { FileName = file }, data ?? Items ());
+            return file;
+        }
+
+        [Theory]
+        [InlineData ("CSV", ";", "items.bsv")]
+        [InlineData ("CLSV", ",", "items.bsv")]
+        [InlineData ("TSV", "\t", "items.tsv")]
+        public void DelimitedExportQuotesItsSeparatorAndReadsBack (string id, string separator, string name)
+        {
+            string file = Export (id, name);
+            string [] lines = File.ReadAllLines (file, Encoding.UTF8);
+            Assert.Equal (string.Join (separator, "Code", "Name", "Price"), lines [0]);
+            Assert.Equal (string.Join (separator, "C1", "\"Coffee; \"\"Arabica\"\"\"", 2.5.ToString ()), lines [1]);
+
+            var importer = Exchanger<IDataImporter> (id);
+            var settings = new ImportSettings { FileName = file };
+            Assert.Equal (new [] { "Code", "Name", "Price" }, importer.GetDataHeaders (settings));
+            importer.ImportWithPropertyMap (settings, out string [] [] rows);
+            Assert.Equal (new [] { "C1", "Coffee; \"Arabica\"", 2.5.ToString () }, rows [0]);
+            Assert.Equal (2, rows.Length);
+        }
+            [Fact]
+        public void XmlExportReadsBackByItsColumnNames ()
+        {
+            string file = Export ("XML", "items.xml");
+            var importer = Exchanger<IDataImporter> ("XML");
+            var settings = new ImportSettings { FileName = file };
+            Assert.Equal (new [] { "Code", "Name", "Price" }, importer.GetDataHeaders (settings));
+            importer.ImportWithPropertyMap (settings, out string [] [] rows);
+            Assert.Equal (new [] { new [] { "C1", "Coffee; \"Arabica\"", 2.5.ToString () }, new [] { "C2", "Tea 1", 1.25.ToString () } }, rows);
+        }
+
+        [Fact]
+        public void SpreadsheetsHoldTheTitleTheHeadersAndTheRowsFromTheSecondColumn ()
+        {
+            using (var package = new ExcelPackage (new FileInfo (Export ("XLSX", "items.xlsx")))) {
+                var sheet = package.Workbook.Worksheets [1];
+                Assert.Equal ("Items", sheet.Cells [2, 2].Value);
+                Assert.Equal (new object [] { "Code", "Name", "Price" }, new [] { sheet.Cells [4, 2].Value, sheet.Cells [4, 3].Value, sheet.Cells [4, 4].Value });
+                Assert.Equal (new object [] { "C2", "Tea 1", 1.25 }, new [] { sheet.Cells [6, 2].Value, sheet.Cells [6, 3].Value, sheet.Cells [6, 4].Value });
+            }
+
+            using (var stream = File.OpenRead (Export ("EXCEL", "items.xls"))) {
+                var sheet = new HSSFWorkbook (stream).GetSheetAt (0);
+                Assert.Equal ("Items", sheet.GetRow (1).GetCell (1).StringCellValue);
+                Assert.True (sheet.GetRow (3).GetCell (1).CellStyle.GetFont (sheet.Workbook).IsBold);
+                Assert.Equal ("Coffee; \"Arabica\"", sheet.GetRow (4).GetCell (2).StringCellValue);
+                Assert.Equal (1.25, sheet.GetRow (5).GetCell (3).NumericCellValue);
+                Assert.Equal ("B2:D2", sheet.GetMergedRegion (0).FormatAsString ());
+            }
+        }
+
+        [Fact]
+        public void DbfFileDescribesItsFieldsAndPadsItsRecords ()
+        {
+            byte [] dbf = File.ReadAllBytes (Export ("DBF", "items.dbf"));
+            Assert.Equal (2, BitConverter.ToInt32 (dbf, 4));
+            int headerLength = BitConverter.ToUInt16 (dbf, 8), recordLength = BitConverter.ToUInt16 (dbf, 10);
+            Assert.Equal (32 + 3 * 32 + 1, headerLength);
+            Assert.Equal (new [] { 'C', 'C', 'N' }, new [] { (char) dbf [32 + 11], (char) dbf [64 + 11], (char) dbf [96 + 11] });
+            // the text fields are as wide as their longest value, the price has 18 digits with the currency's 2 decimals
+            Assert.Equal (new [] { 2, 17, 18, 2 }, new int [] { dbf [32 + 16], dbf [64 + 16], dbf [96 + 16], dbf [96 + 17] });
+            Assert.Equal (1 + 2 + 17 + 18, recordLength);
+            Assert.Equal (headerLength + 2 * recordLength, dbf.Length);
+            string second = Encoding.ASCII.GetString (dbf, headerLength + recordLength, recordLength);
+            Assert.Equal (" C2Tea 1            " + "1.25".PadLeft (18), second);
+        }
+
+        [Fact]
+        public void HtmlExportEscapesItsCellsAndMarksTheFooter ()
+        {
+            DataExchangeSet items = Items (3);
+            items.Contents.Rows [1] [1] = "<b>Tea</b>";
+            var withFooter = new DataExchangeSet ("Items", items.Contents, true, items.ColumnTypes);
+            string html = File.ReadAllText (Export ("HTML", "items.html", withFooter));
+            Assert.Contains ("<td class=\"Normalno\">&lt;b&gt;Tea&lt;/b&gt;</td>", html);
+            Assert.Contains ("<tr bgcolor=\"#F4F8FF\"><td style=\"font-weight: bold\">C3</td>", html);
+        }
+
+        [Fact]
+        public void WithoutALicenceTenRowsAreWrittenAndTheLimitationStopsAtItsHiddenMessage ()
+        {
+            string file = Path.Combine (folder, "many.bsv");
+            var error = Assert.ThrowsAny<Exception> (() => Exchanger<IDataExporter> ("CSV").Export (new ExportSettings { FileName = file }, Items (12)));
+            Assert.IsType<TypeInitializationException> (error);
+            Assert.Equal (11, File.ReadAllLines (file).Length);
+        }
+    }
+}
