@@ -147,5 +147,15 @@ namespace Warehouse.Tests
             Assert.IsType<TypeInitializationException> (error);
             Assert.Equal (11, File.ReadAllLines (file).Length);
         }
+            [Fact]
+        public void PdfDocumentExportIsRefusedWithoutALicenceBeforeAnyFileIsWritten ()
+        {
+            var pdf = Mono.Addins.AddinManager.GetExtensionObjects<Warehouse.Component.IDocumentExporter> ("/Warehouse/Component/DocumentExchange")
+                .Single (e => ((IDataExchanger) e).ExchangeId == "Pdf");
+            Exchanger<IDataExchanger> ("CSV");
+            string file = Path.Combine (folder, "invoice.pdf");
+            Assert.ThrowsAny<Exception> (() => pdf.Export (new Warehouse.Component.Documenting.ExportDocumentSettings { FileName = file }, new List<Warehouse.Component.Documenting.Form> ()));
+            Assert.False (File.Exists (file));
+        }
     }
 }

@@ -127,7 +127,7 @@ namespace Warehouse.Exchange.Exchangers
         public void Import(ImportSettings settings, out object[] data)
         {
             // Import is refused outright under a limited license.
-            if (LicenseConsumer.Current.Status == LicenseConsumerStatus.Limited)
+            if (LicenseConsumer.Current.Status == LicenseConsumerStatus.Invalid)
             {
                 throw new LicenseLimitationException(string.Format(Translator.GetString("For working with {0} in demo mode, you must have 3 or more stocks and don't have more than 20 units for each product.", null), DataHelper.ProductName) + LicenseHelper.GetLicenseLimitationWarningAddon());
             }
