@@ -2,11 +2,13 @@ using System.Data;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using Gtk;
 using NPOI.HSSF.UserModel;
 using OfficeOpenXml;
 using Warehouse.Business;
 using Warehouse.Business.Exchange;
 using Warehouse.Data;
+using Warehouse.Presentation;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -18,6 +20,21 @@ namespace Warehouse.Tests
     public class ExchangeTests : IDisposable
     {
         readonly string folder = Path.Combine (Path.GetTempPath (), "exchange-tests-" + Guid.NewGuid ().ToString ("N"));
+
+        static ExchangeTests ()
+        {
+            Application.Init ();
+        }
+
+        /// <summary>A row of a price list as an import reads it: the code, and the price it needs.</summary>
+        public class PriceRow
+        {
+            [ExchangeProperty ("Code", false, DataField.ItemCode)]
+            public string Code { get; set; }
+
+            [ExchangeProperty ("Price", true, DataField.OperationDetailPrice)]
+            public double Price { get; set; }
+        }
 
         public ExchangeTests ()
         {
@@ -156,6 +173,69 @@ namespace Warehouse.Tests
             string file = Path.Combine (folder, "invoice.pdf");
             Assert.ThrowsAny<Exception> (() => pdf.Export (new Warehouse.Component.Documenting.ExportDocumentSettings { FileName = file }, new List<Warehouse.Component.Documenting.Form> ()));
             Assert.False (File.Exists (file));
+        }
+            /// <summary>Answers the next window shown whose kind is <typeparamref name="T"/>, once <paramref name="answer"/> says it has.</summary>
+        static void AnswerNext<T> (Func<T, bool> answer) where T : Window
+        {
+            GLib.Timeout.Add (20, () => {
+                T window = Window.ListToplevels ().OfType<T> ().FirstOrDefault (w => w.Visible);
+                return window == null || !answer (window);
+            });
+        }
+
+        /// <summary>Picks the file type named <paramref name="type"/> in the file dialog, and the file.</summary>
+        static void ChooseNext (string type, string file)
+        {
+            AnswerNext<FileChooserDialog> (dialog => {
+                if (dialog.Filter?.Name != type) {
+                    dialog.Filter = dialog.Filters.First (f => f.Name == type);
+                    if (dialog.Action == FileChooserAction.Save) {
+                        dialog.SetCurrentFolder (Path.GetDirectoryName (file));
+                        dialog.CurrentName = Path.GetFileName (file);
+                    } else
+                        dialog.SetFilename (file);
+                }
+                if (dialog.Filename != file)
+                    return false;
+                dialog.Respond (ResponseType.Accept);
+                return true;
+            });
+        }
+
+        [Fact]
+        public void AListIsExportedAsTheChosenFileTypeAndImportedBackIntoItsModel ()
+        {
+            Exchanger<IDataExchanger> ("CLSV");
+            string file = Path.Combine (folder, "prices.bsv");
+            ChooseNext ("CLSV", file);
+            FormHelper.ExportData<PriceRow> (new FileNameFormat ("prices"), "Prices", Items ());
+            Assert.Equal (string.Join (",", "C2", "Tea 1", 1.25.ToString ()), File.ReadAllLines (file) [2]);
+
+            var read = new List<PriceRow> ();
+            ChooseNext ("CLSV", file);
+            Assert.True (FormHelper.ImportData<PriceRow> (null, (sender, args) => read.Add (args.Entity), new ImportSettings ()));
+            Assert.Equal (new [] { ("C1", 2.5), ("C2", 1.25) }, read.Select (r => (r.Code, r.Price)));
+        }
+
+        [Fact]
+        public void AnImportWithoutAColumnItNeedsIsRefusedWithAMessage ()
+        {
+            Exchanger<IDataExchanger> ("CSV");
+            string file = Path.Combine (folder, "codes.bsv");
+            File.WriteAllLines (file, new [] { "Code;Name", "C1;Coffee" });
+            ChooseNext ("CSV", file);
+            string message = null;
+            AnswerNext<Dialog> (dialog => {
+                if (dialog is FileChooserDialog)
+                    return false;
+                message = string.Join ("\n", JoinsTests.Descendants (dialog).OfType<Label> ().Select (l => l.Text));
+                dialog.Respond (ResponseType.Ok);
+                return true;
+            });
+            var read = new List<PriceRow> ();
+            Assert.False (FormHelper.ImportData<PriceRow> (null, (sender, args) => read.Add (args.Entity), new ImportSettings ()));
+            Assert.Empty (read);
+            Assert.Contains ("The file has no column \"Price\".", message);
         }
     }
 }
