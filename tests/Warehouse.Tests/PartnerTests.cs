@@ -89,7 +89,7 @@ namespace Warehouse.Tests
         public void ThePagesAtThePathShowAsTabsAndTheLastOperationsPageStopsAtItsHiddenLayoutRoot ()
         {
             Partner partner = new Partner { Name = "Acme Ltd" }.CommitChanges ();
-            long logged = File.Exists (ErrorHandling.ErrLogFileName) ? new FileInfo (ErrorHandling.ErrLogFileName).Length : 0;
+            int logged = File.Exists (ErrorHandling.ErrLogFileName) ? File.ReadAllText (ErrorHandling.ErrLogFileName).Length : 0;
             using (var editor = new EditNewPartner (partner, null, Data.GroupType.All, true)) {
                 // The last operations page's layout root is a hidden string, read before its layout:
                 // the editor logs the failure and shows the other pages.
