@@ -237,5 +237,30 @@ namespace Warehouse.Tests
             Assert.Empty (read);
             Assert.Contains ("The file has no column \"Price\".", message);
         }
+            [Fact]
+        public void TheImportTypeIsChosenFromTheSortedTypesAndAProductionOrderIsNeverADraft ()
+        {
+            Type type = typeof (IDataExchanger).Assembly.GetType ("Warehouse.Exchange.Dialogs.ChooseOperationImportType");
+            BusinessDomain.AppConfiguration.LastImportOperationsAsDrafts = false;
+            using (var dialog = (Presentation.Dialogs.DialogBase) Activator.CreateInstance (type)) {
+                var list = ChooseEditTests.Find<Component.ListView.ListView> (dialog.DialogControl, "lstvImportType");
+                string [] names = list.Model.Cast<KeyValuePair<OperationType, string>> ().Select (p => p.Value).ToArray ();
+                Assert.Equal (names.OrderBy (n => n, StringComparer.CurrentCulture), names);
+                int Row (OperationType operation) => list.Model.Cast<KeyValuePair<OperationType, string>> ().ToList ().FindIndex (p => p.Key == operation);
+
+                ChooseEditTests.AnswerNext (d => {
+                    var drafts = ChooseEditTests.Find<CheckButton> (d, "chkCreateOperationsAsDrafts");
+                    drafts.Active = true;
+                    list.FocusedCell = new Component.ListView.CellPosition (0, Row (OperationType.ProductionOrder));
+                    Assert.False (drafts.Sensitive || drafts.Active);
+                    list.FocusedCell = new Component.ListView.CellPosition (0, Row (OperationType.Purchase));
+                    drafts.Active = true;
+                    ChooseEditTests.Find<Button> (d, "btnOK").Click ();
+                });
+                Assert.Equal (ResponseType.Ok, dialog.Run ());
+                Assert.Equal (OperationType.Purchase, type.GetProperty ("SelectedItem").GetValue (dialog));
+                Assert.True (BusinessDomain.AppConfiguration.LastImportOperationsAsDrafts);
+            }
+        }
     }
 }

@@ -69,6 +69,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("2", DbKey = "PercentPrecision")]
 		public int PercentPrecision { get; set; }
 
+		/// <summary>Whether the last import of operations made them drafts; the next import starts from it.</summary>
+		[ConfigurationMember ("false")]
+		public bool LastImportOperationsAsDrafts { get; set; }
+
 		/// <summary>The digits of a document's number, as the invoices and operations number theirs.</summary>
 		[ConfigurationMember ("10", DbKey = "DocumentNumberLength")]
 		public int DocumentNumberLength { get; set; }

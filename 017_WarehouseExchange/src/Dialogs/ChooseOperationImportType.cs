@@ -105,7 +105,7 @@ namespace Warehouse.Exchange.Dialogs
         /// </summary>
         protected override void InitializeForm()
         {
-            ComponentHelper.LoadLocalGlade(this, "dlgChooseOperationImportType", "ChooseOperationImportType.glade");
+            ComponentHelper.LoadLocalGlade(this, "ChooseOperationImportType.glade", "dlgChooseOperationImportType");
 
             this.btnOK.SetChildImage(FormHelper.LoadImage("OK.png"));
             this.btnCancel.SetChildImage(FormHelper.LoadImage("Cancel.png"));

@@ -67,6 +67,13 @@ namespace Warehouse.Component.ListView
         public bool AllowSelect { get; set; } = true;
         public bool AllowMultipleSelect { get; set; }
         public bool RulesHint { get; set; }
+        /// <summary>
+        /// When set, a click on a column's header sorts a sortable model by that column's name,
+        /// ascending and then the other way at each next click, and the header shows the direction.
+        /// </summary>
+        public bool SortColumnsHint { get; set; }
+        private int sortedColumn = -1;
+        private Warehouse.Data.SortDirection sortedDirection;
         public bool DisableEdit { get; set; }
         /// <summary>
         /// When set, a click on a cell leaves the focus and the selection to the ListView's owner.
@@ -363,6 +370,21 @@ namespace Warehouse.Component.ListView
         {
             if (!HasFocus)
                 GrabFocus ();
+            if (SortColumnsHint && evnt.Y < HeaderHeight && model is Warehouse.Data.Model.ISortable sortable) {
+                int [] widths = GetColumnWidths (Allocation.Width, out int [] offsets);
+                int column = -1;
+                for (int i = 0; i < widths.Length; i++)
+                    if (widths [i] > 0 && evnt.X >= offsets [i] && evnt.X < offsets [i] + widths [i] && columnController [i].Name != null)
+                        column = i;
+                if (column >= 0) {
+                    sortedDirection = column == sortedColumn && sortedDirection == Warehouse.Data.SortDirection.Ascending ?
+                        Warehouse.Data.SortDirection.Descending : Warehouse.Data.SortDirection.Ascending;
+                    sortedColumn = column;
+                    sortable.Sort (columnController [column].Name, sortedDirection);
+                    QueueDraw ();
+                    return true;
+                }
+            }
             CellPosition cell = CellAt ((int) evnt.X, (int) evnt.Y);
             if (!cell.IsValid)
                 return base.OnButtonPressEvent (evnt);
@@ -526,7 +548,8 @@ namespace Warehouse.Component.ListView
                 }
 
                 if (HeaderVisible)
-                    DrawLine (cr, layout, 0, widths, offsets, c => c.HeaderText, c => c.HeaderCell);
+                    DrawLine (cr, layout, 0, widths, offsets, c => SortColumnsHint && c.Index == sortedColumn ?
+                        c.HeaderText + (sortedDirection == Warehouse.Data.SortDirection.Ascending ? " \u25B2" : " \u25BC") : c.HeaderText, c => c.HeaderCell);
                 if (FooterVisible)
                     DrawLine (cr, layout, height - FooterHeight, widths, offsets, c => c.FooterText, c => c.FooterCell);
             }
