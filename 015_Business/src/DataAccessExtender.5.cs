@@ -12,6 +12,8 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
 {
 	private sealed partial class PendingOrderQueryBuilder<T>
 	{
+		public List<DbParam> parameters;
+
 		/// <summary>
 		/// Adds a status filter parameter whose name embeds the index, so repeated calls with
 		/// distinct indexes yield distinct names; the status is stored as its integer value.
@@ -98,6 +100,14 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
 	/// Loads id and long-value pairs from Context.tableName into Results, adding to whatever is
 	/// already there.
 	/// </summary>
+	/// <summary>The table a ResultLoader reads, its owner, and the signal that stops the load.</summary>
+	private sealed class TableCleanup
+	{
+		public ManualResetEvent reset;
+		public DataAccessExtender owner;
+		public string tableName;
+	}
+
 	private sealed class ResultLoader
 	{
 		public List<ObjectsContainer<int, long>> Results;
