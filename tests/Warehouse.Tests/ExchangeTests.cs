@@ -262,5 +262,13 @@ namespace Warehouse.Tests
                 Assert.True (BusinessDomain.AppConfiguration.LastImportOperationsAsDrafts);
             }
         }
+            [Fact]
+        public void TheFiskalSerMappingDialogStopsAtTheHiddenKeyOfTheCrmActivityTypes ()
+        {
+            Type type = typeof (IDataExchanger).Assembly.GetType ("Warehouse.Exchange.Dialogs.FiskalSerExportMappingDialog");
+            var error = Assert.ThrowsAny<Exception> (() => Activator.CreateInstance (type)).InnerException;
+            Assert.Contains ("CrmActivityTypeManager.GetAll", error.StackTrace);
+            Assert.Contains ("FiskalSerExportMappingDialog.BuildAvailableLabels", error.StackTrace);
+        }
     }
 }

@@ -223,7 +223,7 @@ namespace Warehouse.Exchange.Dialogs
                     CreateFieldRow(fieldsList[itemIndex], table, (uint)rowIdx);
                 }
 
-                this.mainHBox.PackStart(table, true, true);
+                this.mainHBox.PackStart(table, true, true, 0);
             }
         }
 
@@ -267,7 +267,7 @@ namespace Warehouse.Exchange.Dialogs
                 if (tmpSelected.Value != mappedLabel)
                     continue;
 
-                row.ComboBox.SetSelection(this.availableLabels, "Key", "Value", tmpSelected.Key);
+                row.ComboBox.SetSelection(tmpSelected.Key);
             }
         }
 
@@ -276,7 +276,7 @@ namespace Warehouse.Exchange.Dialogs
             // This only resets the combos. Nothing is saved until OK is pressed.
             foreach (var row in this.rows)
             {
-                row.ComboBox.SetSelection(this.availableLabels, "Key", "Value", -1);
+                row.ComboBox.SetSelection(-1);
             }
         }
     }
