@@ -40,7 +40,7 @@ namespace Warehouse.Tests
         {
             Directory.CreateDirectory (folder);
             BusinessDomain.AppConfiguration ??= new ConfigurationProvider ();
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "exchange-tests-addins"));
+            BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
         }
 
         public void Dispose ()
