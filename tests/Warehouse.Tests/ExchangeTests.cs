@@ -133,6 +133,7 @@ namespace Warehouse.Tests
         public void DbfFileDescribesItsFieldsAndPadsItsRecords ()
         {
             byte [] dbf = File.ReadAllBytes (Export ("DBF", "items.dbf"));
+            Assert.Equal (DateTime.Now.Year, 1900 + dbf [1]);
             Assert.Equal (2, BitConverter.ToInt32 (dbf, 4));
             int headerLength = BitConverter.ToUInt16 (dbf, 8), recordLength = BitConverter.ToUInt16 (dbf, 10);
             Assert.Equal (32 + 3 * 32 + 1, headerLength);

@@ -61,8 +61,8 @@ namespace Warehouse.Exchange.Exchangers
 			headerData.Add(0x03);
 			// last update date
 			DateTime date = DateTime.Now;
-			// The year is stored as an offset from 2000 in one byte, so 2024 becomes 24.
-			headerData.Add((byte)(date.Year - 2000));
+			// The year is stored as an offset from 1900 in one byte, as dBase keeps it, so 2024 becomes 124.
+			headerData.Add((byte)(date.Year - 1900));
 			headerData.Add((byte)date.Month);
 			headerData.Add((byte)date.Day);
 
