@@ -263,5 +263,8 @@ namespace Warehouse.Business
 				return GetDateValue (text);
 			return DateTime.TryParseExact (text, format, CultureInfo.CurrentCulture, DateTimeStyles.None, out DateTime value) ? value : DateTime.MinValue;
 		}
+
+		/// <summary>This computer's workstation in the connected database, stored there at the first read.</summary>
+		public static Workstation CurrentWorkstation => Workstation.GetOrAdd (Environment.MachineName);
 	}
 }

@@ -1,4 +1,6 @@
 using Warehouse.Data;
+using System.Text;
+using Newtonsoft.Json;
 
 namespace Warehouse.Business.Entities
 {
@@ -146,6 +148,12 @@ namespace Warehouse.Business.Entities
 
 			Data = data;
 			return true;
+		}
+
+		/// <summary>The JSON the record holds, read as a <typeparamref name="T"/>; the default when it holds nothing.</summary>
+		public T GetJsonData<T> ()
+		{
+			return Data == null ? default (T) : JsonConvert.DeserializeObject<T> (Encoding.UTF8.GetString (Data));
 		}
 	}
 }

@@ -2,6 +2,7 @@ using Mono.Addins;
 using Newtonsoft.Json;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using System.Linq;
 
 namespace Warehouse.Exchange.Accounting
 {
@@ -314,6 +315,13 @@ namespace Warehouse.Exchange.Accounting
 		public static AccountingConfiguration GetAddinForConfig(ConfigurationHolder config)
 		{
 			return (AccountingConfiguration) config.Addins[typeof(AccountingConfiguration)];
+		}
+
+		/// <summary>The stored accounting category map of this workstation, or null.</summary>
+		static CustomConfig GetAccountingCategoryItemsGroupConfigData ()
+		{
+			long workstation = BusinessDomain.CurrentWorkstation.Id;
+			return CustomConfig.Get ("accounting", string.Empty, string.Empty, "categoryItemMap").FirstOrDefault (config => config.WorkstationId == workstation);
 		}
 	}
 }
