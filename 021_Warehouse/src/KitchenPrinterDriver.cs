@@ -45,6 +45,11 @@ where T: DeviceConnector, new() {
 		BusinessDomain.RegisterLicenseConsumer(this);
 	}
 
+	public override void Dispose() {
+		BusinessDomain.UnregisterLicenseConsumer(this);
+		base.Dispose();
+	}
+
 
 	public string Name => "kitchen_printer";
 	public string Description => Translator.GetString("Kitchen printer");

@@ -120,6 +120,23 @@ namespace Warehouse.Tests
             }
         }
 
+        // The network kitchen printers (on KitchenPrinterDriver<T>) print only with a licence.
+        [Fact]
+        public void AKitchenPrinterOnTheNetworkRefusesTheOrderWithoutALicence ()
+        {
+            using (var kitchen = new FakeKitchenPrinter ()) {
+                new Device {
+                    Name = "Kitchen", Driver = DriverOf ("EthernetTextDriver"), Purpose = DevicePurpose.KitchenPrinter,
+                    Parameters = { [ConnectParameters.NetworkAddress] = "127.0.0.1", [ConnectParameters.NetworkPort] = kitchen.Port }
+                }.CommitChanges ();
+                Manager.DisconnectDevices ();
+                var error = Assert.Throws<HardwareErrorException> (() =>
+                    Manager.FinalizeOperation (new FinalizeOperationOptions { Sale = Bread (1), Action = FinalizeAction.PrintKitchen }));
+                Assert.Equal (HardwareErrorSeverity.AccessError, error.Error.Severity);
+                Assert.Empty (kitchen.Tickets);
+            }
+        }
+
         [Fact]
         public void AReceiptLeftOpenOnThePrinterIsCancelled ()
         {

@@ -42,6 +42,7 @@ namespace Warehouse.Tests
                 Assert.Contains ("Fiscal memory and printer", models);
                 Assert.Contains ("OBRARIX", models);
                 Assert.Contains ("SerialPrinterNarrow", models);
+                Assert.Contains ("POS-58T", models);
 
                 IAddinDriver display = drivers.Single (d => Listed (d).Any (i => i.Model == "EAMp rev 3.03.03"));
                 Assert.Equal (3, display.GetSupportedDevices ().Length);

@@ -11,7 +11,9 @@ namespace Warehouse.Business.Devices
         Fatal,
         LockingFailure,
         TimeProblem,
-        BusinessError
+        BusinessError,
+        // a driver refuses a command it has no licence for
+        AccessError
     }
 
     /// <summary>
