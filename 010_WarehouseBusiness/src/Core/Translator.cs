@@ -39,9 +39,32 @@ namespace Warehouse.Business
 			return CultureInfo.CurrentUICulture;
 		}
 
+		/// <summary>
+		/// The time left for the rest of a job, judged from the time the done part took since
+		/// <paramref name="started"/>, such as "about 3 minutes left".
+		/// </summary>
+		public static string ToFriendlyTimeLeftString (DateTime started, int done, int total)
+		{
+			if (done <= 0)
+				return string.Empty;
+			TimeSpan left = TimeSpan.FromTicks ((DateTime.Now - started).Ticks / done * Math.Max (0, total - done));
+			if (left.TotalMinutes >= 1)
+				return string.Format (GetString ("about {0} minutes left"), Math.Round (left.TotalMinutes));
+			return string.Format (GetString ("about {0} seconds left"), Math.Round (left.TotalSeconds));
+		}
+
 		public static string GetString (string text, string context = null)
 		{
 			return helper == null ? text : helper.GetString (text, context);
+		}
+
+		/// <summary>
+		/// A text named by its numeric id in the program's hidden string resource (ResourceStrings),
+		/// translated; no such resource ships, so the lookup fails there.
+		/// </summary>
+		public static string GetString (int id)
+		{
+			return GetString (ResourceStrings.GetString (id));
 		}
 
 		/// <summary>
