@@ -183,4 +183,43 @@ public class AdvancedOperationsBusinessTests
             BusinessDomain.AppConfiguration.ItemsManagementType = ItemsManagementType.AveragePrice;
         }
     });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void TheOperationTypesAreSavedWithTheirDetailsAndReadBackByTheirTypeThroughTheRegistry(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        Partner partner = new Partner { Name = "Client" }.CommitChanges();
+        var operations = new Func<Operation>[] {
+            () => SaveWithDetail(new Offer(), partner.Id, 2), () => SaveWithDetail(new ProformaInvoice(), partner.Id, 3),
+            () => SaveWithDetail(new SalesOrder(), partner.Id, 4) };
+        foreach (Func<Operation> save in operations) {
+            Operation saved = save();
+            Operation read = Operation.GetById(saved.OperationType, saved.Id);
+            Assert.IsType(saved.GetType(), read);
+            Assert.Equal((partner.Id, 10.0 * saved.DetailsBase.Single().Quantity), (read.PartnerId, read.Total));
+            Assert.Equal(saved.DetailsBase.Single().Quantity, read.DetailsBase.Single().Quantity);
+        }
+        // the orders and offers move no stock, and their properties are kept under their number
+        Assert.Equal(0L, provider.ExecuteScalar<long>("SELECT COUNT(*) FROM operations WHERE Sign <> 0"));
+        var offer = Offer.GetById(provider.ExecuteScalar<long>("SELECT Acct FROM operations WHERE OperType = @type", new DbParam("type", OperationType.Offer)));
+        offer.LoadAllProperties();
+        Assert.Equal("note", offer.Properties.Single(p => p.Key == "Ref").StringValue);
+        Assert.Equal(OperationState.Active, offer.State);
+        // a second save keeps the number and writes the lines anew
+        offer.Details[0].Quantity = 5;
+        offer.Commit();
+        Assert.Equal(5, Offer.GetById(offer.Id).Details.Single().Quantity);
+        Assert.Single(offer.Properties);
+        Assert.Equal(offer.Id, Offer.GetAll(new DataQuery()).Single().Id);
+        Assert.Equal("Client", ProformaInvoice.GetAll(new DataQuery()).Single().PartnerName);
+    });
+
+    private static Operation SaveWithDetail<T>(OperationWithPropertiesBase<T> operation, long partnerId, double quantity) where T : OperationDetail, new()
+    {
+        operation.PartnerId = partnerId;
+        operation.Details.Add(new T { ItemId = 1, Quantity = quantity, PriceOut = 10 });
+        operation.Properties.Add(new OperationProperty { Key = "Ref", StringValue = "note" });
+        operation.Commit();
+        Assert.Equal(OperationState.Active, operation.State);
+        return operation;
+    }
 }

@@ -266,5 +266,14 @@ namespace Warehouse.Business
 
 		/// <summary>This computer's workstation in the connected database, stored there at the first read.</summary>
 		public static Workstation CurrentWorkstation => Workstation.GetOrAdd (Environment.MachineName);
+
+		/// <summary>Takes the edit of an operation that another site manages, to send it there (the part that syncs with the sites sets it).</summary>
+		public static Func<Operations.Operation, bool> OperationEditRequestHandler { get; set; }
+
+		/// <summary>Hands the edit of an operation to the site that manages it: true when it was taken and nothing is saved here.</summary>
+		public static bool RequestOperationEdit (Operations.Operation operation)
+		{
+			return OperationEditRequestHandler?.Invoke (operation) ?? false;
+		}
 	}
 }

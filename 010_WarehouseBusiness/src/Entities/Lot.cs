@@ -7,6 +7,9 @@ namespace Warehouse.Business.Entities
 	/// </summary>
 	public class Lot
 	{
+		/// <summary>The lot a line takes when it names none.</summary>
+		public const long DefaultId = 1;
+
 		public long ID { get; set; } = -1;
 		public string Name { get; set; } = string.Empty;
 		public string SerialNumber { get; set; }

@@ -226,7 +226,13 @@ namespace Warehouse.Business.Operations
 			case OperationType.PurchaseReturn: return RetPurchase.GetById (id);
 			case OperationType.StockTaking: return StockTakingOperation.GetById (id);
 			case OperationType.RestaurantOrder: return RestaurantOrder.GetById (id);
-			default: throw new ArgumentException ("No operation of the type " + operationType + " is read here.", nameof (operationType));
+			default:
+				// the kinds the add-ins register at /Warehouse/Business/Operations
+				IAdditionalOperation additional = Mono.Addins.AddinManager.IsInitialized ? Mono.Addins.AddinManager
+					.GetExtensionObjects<IAdditionalOperation> ("/Warehouse/Business/Operations", false).FirstOrDefault (o => o.Type == operationType) : null;
+				if (additional != null)
+					return additional.GetByOperationId (id);
+				throw new ArgumentException ("No operation of the type " + operationType + " is read here.", nameof (operationType));
 			}
 		}
 
@@ -250,6 +256,17 @@ namespace Warehouse.Business.Operations
 			public static readonly DbField PaymentDate = DataField.PaymentDate;
 			public static readonly DbField LocationId = DataField.OperationLocationId;
 			public static readonly DbField UserId = DataField.OperationUserId;
+		}
+
+		/// <summary>
+		/// Keeps a list of operations to what the logged user may see: a user locked to a location
+		/// sees that location's operations only. No partner is locked to a user.
+		/// </summary>
+		public static void AddPartnerLocationFilters (ref DataQuery dataQuery, bool filterPartners = true, bool filterLocations = true)
+		{
+			long lockedLocationId = BusinessDomain.LoggedUser?.LockedLocationId ?? -1;
+			if (filterLocations && lockedLocationId > 0)
+				dataQuery.Filters.Add (new DataFilter (DataFilterLogic.Equal, DataField.OperationLocationId) { Values = new object [] { lockedLocationId }, IsValid = true });
 		}
 
 		/// <summary>The payments saved with the operation by CommitChanges.</summary>
@@ -315,7 +332,7 @@ namespace Warehouse.Business.Operations
 		/// Saves the operation with its details in one transaction; a new operation gets its number.
 		/// The details' rows are written anew each time.
 		/// </summary>
-		protected void CommitOperation ()
+		protected internal void CommitOperation (IEnumerable<T> lines = null)
 		{
 			DataProvider provider = BusinessDomain.DataAccessProvider;
 			if (TimeStamp == DateTime.MinValue)
@@ -330,7 +347,7 @@ namespace Warehouse.Business.Operations
 					new DbParam ("type", operationType), new DbParam ("id", id));
 				// A combo child follows its parent, whose row is new: it points at the parent's new row.
 				var newIds = new Dictionary<long, long> ();
-				foreach (T detail in details) {
+				foreach (T detail in lines ?? details) {
 					if (detail.ParentDetail != null)
 						detail.ParentDetailId = detail.ParentDetail.Id;
 					else if (newIds.TryGetValue (detail.ParentDetailId, out long parentId))
@@ -341,7 +358,7 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
   @priceIn, @priceOut, @vatIn, @vatOut, @discount, @date, @lot, @lotId, @note, @user, @timeStamp, @parent, @option, @unitItem, @unitRatio)",
 						new DbParam ("type", operationType), new DbParam ("id", id), new DbParam ("item", detail.ItemId),
 						new DbParam ("partner", partnerId), new DbParam ("location", locationId), new DbParam ("operator", loggedUserId),
-						new DbParam ("quantity", detail.Quantity), new DbParam ("sign", Sign), new DbParam ("priceIn", detail.PriceIn),
+						new DbParam ("quantity", detail.Quantity), new DbParam ("sign", detail.DetailSign ?? Sign), new DbParam ("priceIn", detail.PriceIn),
 						new DbParam ("priceOut", detail.PriceOut), new DbParam ("vatIn", detail.VATIn), new DbParam ("vatOut", detail.VATOut),
 						new DbParam ("discount", detail.Discount), new DbParam ("date", date), new DbParam ("lot", detail.Lot),
 						new DbParam ("lotId", detail.LotId), new DbParam ("note", detail.Note), new DbParam ("user", userId),
@@ -411,10 +428,7 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 		/// </summary>
 		protected static TOperation GetById<TOperation> (OperationType type, long id) where TOperation : Operation<T>
 		{
-			var operation = BusinessDomain.DataAccessProvider.ExecuteObject<TOperation> (
-				@"SELECT Acct AS Id, OperType AS OperationType, PartnerID AS PartnerId, ObjectID AS LocationId, UserID AS UserId,
-  OperatorID AS LoggedUserId, Date, UserRealTime AS TimeStamp FROM operations WHERE OperType = @type AND Acct = @id ORDER BY ID",
-				new DbParam ("type", type), new DbParam ("id", id));
+			var operation = BusinessDomain.DataAccessProvider.GetOperationWithPartnerById<TOperation> (type, id);
 			operation?.LoadDetails ();
 			return operation;
 		}

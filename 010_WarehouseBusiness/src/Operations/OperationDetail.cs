@@ -24,7 +24,8 @@ namespace Warehouse.Business.Operations
 		/// <summary>The discount in percent.</summary>
 		public double Discount { get; set; }
 		public string Lot { get; set; } = "NA";
-		public long LotId { get; set; } = 1;
+		protected long lotId = Entities.Lot.DefaultId;
+		public long LotId { get => lotId; set => lotId = value; }
 		public string Note { get; set; }
 
 		private Item item;
@@ -305,6 +306,31 @@ namespace Warehouse.Business.Operations
 		public int PromotionForDetailHashCode { get; set; }
 
 		/// <summary>A copy of the line that is not saved yet.</summary>
+		/// <summary>The stock the line moves as the kind of line sets it (MovementType); null where its operation's sign applies.</summary>
+		protected int? sign;
+		public int? DetailSign => sign;
+
+		/// <summary>The way the line counts when the availability of its item is checked.</summary>
+		public virtual int SignForAvailabilityWarning => sign ?? 0;
+
+		/// <summary>Takes the item, quantity, prices, lot and note of another line; a full copy takes its id too.</summary>
+		public void Populate (OperationDetail detail, bool fullCopy)
+		{
+			if (fullCopy)
+				Id = detail.Id;
+			ItemId = detail.ItemId;
+			ItemName = detail.ItemName;
+			Quantity = detail.Quantity;
+			PriceIn = detail.PriceIn;
+			PriceOut = detail.PriceOut;
+			VATIn = detail.VATIn;
+			VATOut = detail.VATOut;
+			Discount = detail.Discount;
+			Lot = detail.Lot;
+			LotId = detail.LotId;
+			Note = detail.Note;
+		}
+
 		public OperationDetail Clone ()
 		{
 			var copy = (OperationDetail) MemberwiseClone ();

@@ -6,6 +6,13 @@ namespace Warehouse.Business.Operations
 		/// <summary>A saved operation, numbered in the common sequence.</summary>
 		Default,
 		/// <summary>An operation that comes in from another program or station.</summary>
-		Incoming
+		Incoming,
+		// The states of a document that can be kept before it is numbered (OperationWithPropertiesBase).
+		New,
+		NewForEdit,
+		Pending,
+		PendingEdit,
+		Memorized,
+		Active = Default
 	}
 }

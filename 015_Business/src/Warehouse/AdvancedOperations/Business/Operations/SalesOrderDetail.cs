@@ -11,7 +11,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
         {
             // An order line records no stock movement and uses the default lot.
             this.sign = (int)MovementType.None;
-            this.lotId = Lot.DefaultId;
+            this.lotId = Warehouse.Business.Entities.Lot.DefaultId;
         }
 
         public SalesOrderDetail(OperationDetail detail, bool fullCopy) : this()

@@ -1,0 +1,67 @@
+using Warehouse.Business.Entities;
+using Warehouse.Data;
+
+namespace Warehouse.Business.Operations
+{
+	/// <summary>
+	/// An operation that keeps values under keys beside it (OperationProperty) and has the states of
+	/// a document that can be kept pending before it gets its number.
+	/// </summary>
+	public abstract class OperationWithPropertiesBase<T> : Operation<T> where T : OperationDetail, new ()
+	{
+		/// <summary>Set on an operation whose changes another site manages: they are handed to it on Commit.</summary>
+		protected bool isPendingEdit;
+		private OperationState state = OperationState.Active;
+
+		/// <summary>The values kept beside the operation, saved under its type and number on Commit.</summary>
+		public List<OperationProperty> Properties { get; private set; } = new List<OperationProperty> ();
+
+		/// <summary>New until the operation has its number; an operation read back pending (not numbered) is Pending.</summary>
+		public new OperationState State
+		{
+			get => id < 0 ? OperationState.New : id == 0 ? OperationState.Pending : state;
+			set => state = value;
+		}
+
+		/// <summary>
+		/// Records the changes made to the operation since it was read. The change history is kept
+		/// by the kinds that override this; the base records none.
+		/// </summary>
+		public virtual void LogChanges (bool cancellingOperation = false, bool logNewDetailChanges = true)
+		{
+		}
+
+		/// <summary>Reads the values kept beside the operation, keeping those given here under keys not stored yet.</summary>
+		public void LoadAllProperties ()
+		{
+			List<OperationProperty> stored = OperationProperty.GetAll (operationType, id);
+			Properties = stored.Concat (Properties.Where (p => p.Id < 0 && stored.All (s => s.Key != p.Key))).ToList ();
+		}
+
+		/// <summary>Saves the values kept beside the operation under its type and number.</summary>
+		protected void CommitPropertiesAndFinalize (bool operationExisted, bool autoManageLocations = false)
+		{
+			foreach (OperationProperty property in Properties) {
+				property.OperationType = operationType;
+				property.OperationNumber = id;
+				property.CommitChanges ();
+			}
+		}
+
+		/// <summary>Reads the lines, and the properties when asked; a pending operation's lines are all read whatever document (<paramref name="refDocId"/>) it was made from.</summary>
+		public void LoadDetails (bool loadProperties = false, long? refDocId = null)
+		{
+			LoadDetails ();
+			if (loadProperties)
+				LoadAllProperties ();
+		}
+
+		/// <summary>Adds a line with the item, quantity and prices of another operation's line.</summary>
+		public virtual void AppendDetail (OperationDetail detail, bool fullCopy)
+		{
+			var line = new T ();
+			line.Populate (detail, fullCopy);
+			details.Add (line);
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using Warehouse.Business.Entities;
+
+namespace Warehouse.Business.Operations
+{
+	/// <summary>A detail valued at its purchase price, as in documents to and from suppliers.</summary>
+	public class PriceInOperationDetail : OperationDetail
+	{
+		public PriceInOperationDetail ()
+		{
+			SetUsePriceIn (true);
+		}
+
+		public override PriceType TotalsPriceType => PriceType.PurchaseTotal;
+	}
+}
