@@ -213,6 +213,27 @@ public class AdvancedOperationsBusinessTests
         Assert.Equal("Client", ProformaInvoice.GetAll(new DataQuery()).Single().PartnerName);
     });
 
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void TheDocumentsOfTheOperationsFindTheirFormProvidersAndStopAtTheLayoutsTheFirstCommitLacks(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        Partner partner = new Partner { Name = "Client", BankAccount = "IBAN1" }.CommitChanges();
+        var proforma = (ProformaInvoice) SaveWithDetail(new ProformaInvoice(), partner.Id, 3);
+        var document = new Warehouse.AdvancedOperations.Business.Documents.ProformaInvoiceReceipt(proforma);
+        Dictionary<string, object> fields = Warehouse.Business.Documents.CustomFormProvider.GetFormFields(document);
+        Assert.Equal(("Client", "IBAN1", 30.0), (fields["recipientName"], fields["recipientBankAccount"], fields["total"]));
+        Assert.Equal(proforma.GetFormattedOperationNumber(), fields["receiptNumber"]);
+        // printed again in a currency worth two of the base one
+        document.SetLocalization(2, 2);
+        Assert.Equal(15.0, document.ReceiptDetails.Single().Total);
+
+        foreach (Warehouse.Business.Documenting.DocumentBase printed in new Warehouse.Business.Documenting.DocumentBase[] { document,
+            new Warehouse.AdvancedOperations.Business.Documents.OfferReceipt((Offer) SaveWithDetail(new Offer(), partner.Id, 1)) }) {
+            Exception error = Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(printed, out var formProvider, useCache: false));
+            Assert.IsType<NullReferenceException>(error);
+            Assert.Contains(printed.GetType().Name + "FormProvider.GetFormRoot", error.StackTrace);
+        }
+    });
+
     private static Operation SaveWithDetail<T>(OperationWithPropertiesBase<T> operation, long partnerId, double quantity) where T : OperationDetail, new()
     {
         operation.PartnerId = partnerId;

@@ -447,6 +447,21 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 			}
 		}
 
+		private double currencyRate = 1;
+
+		/// <summary>Puts the lines' prices in the currency whose rate (its value in the base currency) is given, from the one they were in.</summary>
+		public void SetCurrency (long currencyId, double currencyRate)
+		{
+			double factor = this.currencyRate / currencyRate;
+			foreach (T detail in details) {
+				detail.PriceIn *= factor;
+				detail.PriceOut *= factor;
+				detail.VATIn *= factor;
+				detail.VATOut *= factor;
+			}
+			this.currencyRate = currencyRate;
+		}
+
 		/// <summary>A copy of the operation with copies of its lines.</summary>
 		public object Clone ()
 		{

@@ -1,0 +1,115 @@
+using Warehouse.Business.Documenting;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+
+namespace Warehouse.Business.Documents
+{
+	/// <summary>
+	/// A printed document of an operation: its number and date, who receives it and who issues it,
+	/// its lines and totals. The kinds of document name their title and form and fill it from their
+	/// operation; a localizable one can be printed again in another currency and language.
+	/// </summary>
+	public abstract class Receipt : DocumentBase
+	{
+		[FormMemberMapping ("receiptTitle")]
+		public virtual string ReceiptTitle => Name;
+
+		/// <summary>The short name of the kind of document, as a file name of it starts.</summary>
+		protected virtual string ShortDocumentName => FormName;
+
+		public virtual bool IsLocalizeable => false;
+
+		[FormMemberMapping ("receiptNumber")]
+		public string ReceiptNumber { get; set; }
+		[FormMemberMapping ("receiptDate")]
+		public string ReceiptDate { get; set; }
+		[FormMemberMapping ("note")]
+		public string Note { get; set; }
+		[FormMemberMapping ("recipientName")]
+		public string RecipientName { get; set; }
+		[FormMemberMapping ("recipientAddress")]
+		public string RecipientAddress { get; set; }
+		[FormMemberMapping ("recipientTaxNumber")]
+		public string RecipientTaxNumber { get; set; }
+		[FormMemberMapping ("recipientBank")]
+		public string RecipientBank { get; set; }
+		[FormMemberMapping ("recipientBankAccount")]
+		public string RecipientBankAccount { get; set; }
+		[FormMemberMapping ("supplierName")]
+		public string SupplierName { get; set; }
+		[FormMemberMapping ("supplierAddress")]
+		public string SupplierAddress { get; set; }
+		[FormMemberMapping ("supplierTaxNumber")]
+		public string SupplierTaxNumber { get; set; }
+		[FormMemberMapping ("location")]
+		public string Location { get; set; }
+		[FormMemberMapping ("total")]
+		public double Total { get; set; }
+		[FormMemberMapping ("vat")]
+		public double Vat { get; set; }
+		[FormMemberMapping ("totalPlusVat")]
+		public double TotalPlusVat { get; set; }
+		[FormMemberMapping ("details")]
+		public List<ReceiptDetail> ReceiptDetails { get; } = new List<ReceiptDetail> ();
+
+		public override string FileName => FormName + ".xml";
+
+		public override string DefaultFileFormat => ShortDocumentName + " {0}";
+
+		/// <summary>Prints the document again in the currency at the rate, and in the language given (null: the operation's own).</summary>
+		public void SetLocalization (long currencyId, double currencyRate, string localization = null)
+		{
+			SetLocalizationInternal (currencyId, currencyRate, localization);
+		}
+
+		protected virtual void SetLocalizationInternal (long currencyId, double currencyRate, string localization)
+		{
+			CurrencyId = currencyId;
+			CurrencyRate = currencyRate;
+		}
+
+		/// <summary>Takes the operation's number, date and note.</summary>
+		protected void FillGeneralProperties (Operation operation)
+		{
+			ReceiptNumber = operation.GetFormattedOperationNumber ();
+			ReceiptDate = BusinessDomain.GetFormattedDate (operation.Date);
+			Note = operation.Note;
+		}
+
+		/// <summary>Takes the partner who receives the document; with <paramref name="withBankDetails"/> its bank and account too, for payment by transfer.</summary>
+		protected void FillRecipient (long partnerId, bool withBankDetails = false)
+		{
+			Partner partner = Partner.Cache.GetById (partnerId);
+			RecipientName = partner?.Name;
+			RecipientAddress = partner?.Address;
+			RecipientTaxNumber = partner?.TaxNumber;
+			if (withBankDetails) {
+				RecipientBank = partner?.BankName;
+				RecipientBankAccount = partner?.BankAccount;
+			}
+		}
+
+		/// <summary>Takes the company that issues the document, and the location it is issued at.</summary>
+		protected void FillSupplier (long locationId)
+		{
+			CompanyRecord company = CompanyRecord.Default;
+			SupplierName = company?.Name;
+			SupplierAddress = company?.Address;
+			SupplierTaxNumber = company?.TaxNumber;
+			Location = Entities.Location.Cache.GetById (locationId)?.Name;
+		}
+
+		protected void LoadReceiptDetails (IEnumerable<ReceiptDetail> details)
+		{
+			ReceiptDetails.Clear ();
+			ReceiptDetails.AddRange (details);
+			for (int i = 0; i < ReceiptDetails.Count; i++)
+				ReceiptDetails [i].Number = i + 1;
+		}
+
+		public override object Clone ()
+		{
+			return MemberwiseClone ();
+		}
+	}
+}

@@ -1,0 +1,46 @@
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+
+namespace Warehouse.Business.Documents
+{
+	/// <summary>A line of a printed document: the item, its quantity and price, the discount and the line's total.</summary>
+	public class ReceiptDetail
+	{
+		public ReceiptDetail ()
+		{
+		}
+
+		/// <summary>
+		/// The line of an operation at its purchase or sale price, in the currency the operation is
+		/// set to (<paramref name="currencyId"/>); in another language (<paramref name="localization"/>)
+		/// the item shows its second name.
+		/// </summary>
+		public ReceiptDetail (OperationDetail detail, bool usePriceIn, long currencyId, string localization, long locationId)
+		{
+			ItemCode = detail.ItemCode;
+			ItemName = localization == null ? detail.ItemName : detail.ItemName2;
+			MUnit = detail.MUnitName;
+			Quantity = detail.Quantity;
+			Price = usePriceIn ? detail.PriceIn : detail.PriceOut;
+			Discount = detail.Discount;
+			Total = Currency.Round (Quantity * Price * (100 - Discount) / 100, usePriceIn ? PriceType.PurchaseTotal : PriceType.SaleTotal);
+		}
+
+		[FormMemberMapping ("detailNumber")]
+		public int Number { get; set; }
+		[FormMemberMapping ("detailItemCode")]
+		public string ItemCode { get; set; }
+		[FormMemberMapping ("detailItemName")]
+		public string ItemName { get; set; }
+		[FormMemberMapping ("detailMUnit")]
+		public string MUnit { get; set; }
+		[FormMemberMapping ("detailQuantity")]
+		public double Quantity { get; set; }
+		[FormMemberMapping ("detailPrice")]
+		public double Price { get; set; }
+		[FormMemberMapping ("detailDiscount")]
+		public double Discount { get; set; }
+		[FormMemberMapping ("detailTotal")]
+		public double Total { get; set; }
+	}
+}
