@@ -190,7 +190,7 @@ public class AdvancedOperationsBusinessTests
         Partner partner = new Partner { Name = "Client" }.CommitChanges();
         var operations = new Func<Operation>[] {
             () => SaveWithDetail(new Offer(), partner.Id, 2), () => SaveWithDetail(new ProformaInvoice(), partner.Id, 3),
-            () => SaveWithDetail(new SalesOrder(), partner.Id, 4) };
+            () => SaveWithDetail(new SalesOrder(), partner.Id, 4), () => SaveWithDetail(new WarrantyCard(), partner.Id, 1) };
         foreach (Func<Operation> save in operations) {
             Operation saved = save();
             Operation read = Operation.GetById(saved.OperationType, saved.Id);
@@ -198,7 +198,7 @@ public class AdvancedOperationsBusinessTests
             Assert.Equal((partner.Id, 10.0 * saved.DetailsBase.Single().Quantity), (read.PartnerId, read.Total));
             Assert.Equal(saved.DetailsBase.Single().Quantity, read.DetailsBase.Single().Quantity);
         }
-        // the orders and offers move no stock, and their properties are kept under their number
+        // the orders, offers and cards move no stock, and their properties are kept under their number
         Assert.Equal(0L, provider.ExecuteScalar<long>("SELECT COUNT(*) FROM operations WHERE Sign <> 0"));
         var offer = Offer.GetById(provider.ExecuteScalar<long>("SELECT Acct FROM operations WHERE OperType = @type", new DbParam("type", OperationType.Offer)));
         offer.LoadAllProperties();
@@ -211,6 +211,12 @@ public class AdvancedOperationsBusinessTests
         Assert.Single(offer.Properties);
         Assert.Equal(offer.Id, Offer.GetAll(new DataQuery()).Single().Id);
         Assert.Equal("Client", ProformaInvoice.GetAll(new DataQuery()).Single().PartnerName);
+
+        // a warranty card takes a sold piece's serial number as its line's lot
+        var card = new WarrantyCard { PartnerId = partner.Id };
+        card.AppendDetail(new SaleDetail { ItemId = 1, Quantity = 1, SerialNumber = "SN-7" }, false);
+        card.Commit();
+        Assert.Equal("SN-7", ((WarrantyCard) Operation.GetById(OperationType.WarrantyCard, card.Id)).Details.Single().WarrantySerialNumber);
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]

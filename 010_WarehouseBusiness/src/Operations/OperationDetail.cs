@@ -306,6 +306,9 @@ namespace Warehouse.Business.Operations
 		public int PromotionForDetailHashCode { get; set; }
 
 		/// <summary>A copy of the line that is not saved yet.</summary>
+		/// <summary>The serial number of the piece the line sells, where the item has one.</summary>
+		public string SerialNumber { get; set; }
+
 		/// <summary>The stock the line moves as the kind of line sets it (MovementType); null where its operation's sign applies.</summary>
 		protected int? sign;
 		public int? DetailSign => sign;
@@ -314,7 +317,9 @@ namespace Warehouse.Business.Operations
 		public virtual int SignForAvailabilityWarning => sign ?? 0;
 
 		/// <summary>Takes the item, quantity, prices, lot and note of another line; a full copy takes its id too.</summary>
-		public void Populate (OperationDetail detail, bool fullCopy)
+		internal void PopulateFrom (OperationDetail detail, bool fullCopy) => Populate (detail, fullCopy);
+
+		protected virtual void Populate (OperationDetail detail, bool fullCopy)
 		{
 			if (fullCopy)
 				Id = detail.Id;

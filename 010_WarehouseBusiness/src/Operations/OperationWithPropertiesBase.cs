@@ -13,6 +13,9 @@ namespace Warehouse.Business.Operations
 		protected bool isPendingEdit;
 		private OperationState state = OperationState.Active;
 
+		/// <summary>Such a document moves stock only by the lines whose kind gives them a sign.</summary>
+		protected override int Sign => 0;
+
 		/// <summary>The values kept beside the operation, saved under its type and number on Commit.</summary>
 		public List<OperationProperty> Properties { get; private set; } = new List<OperationProperty> ();
 
@@ -51,7 +54,7 @@ namespace Warehouse.Business.Operations
 		/// <summary>Reads the lines, and the properties when asked; a pending operation's lines are all read whatever document (<paramref name="refDocId"/>) it was made from.</summary>
 		public void LoadDetails (bool loadProperties = false, long? refDocId = null)
 		{
-			LoadDetails ();
+			base.LoadDetails ();
 			if (loadProperties)
 				LoadAllProperties ();
 		}
@@ -60,7 +63,7 @@ namespace Warehouse.Business.Operations
 		public virtual void AppendDetail (OperationDetail detail, bool fullCopy)
 		{
 			var line = new T ();
-			line.Populate (detail, fullCopy);
+			line.PopulateFrom (detail, fullCopy);
 			details.Add (line);
 		}
 	}
