@@ -80,7 +80,7 @@ sealed class LicenseStatusConsumer : ILicenseConsumer
 	/// </summary>
 	public LicenseConsumerStatus Status {
 		get {
-			return _isActivated () ? LicenseConsumerStatus.Operative : LicenseConsumerStatus.Denied;
+			return _isActivated () ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid;
 		}
 	}
 
@@ -89,7 +89,7 @@ sealed class LicenseStatusConsumer : ILicenseConsumer
 	/// </summary>
 	public LicenseConsumerStatus GetSecondaryStatus ()
 	{
-		return _isPreviewActivated () ? LicenseConsumerStatus.Operative : LicenseConsumerStatus.Denied;
+		return _isPreviewActivated () ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid;
 	}
 
 	#endregion
@@ -101,7 +101,7 @@ sealed class LicenseStatusConsumer : ILicenseConsumer
 	{
 		LicenseManager m = new LicenseManager ();
 		_licenseImport = m.FindActiveLicense (false);
-		_licenseAOPreview = m.FindSecondUsableLicense ();
+		_licenseAOPreview = m.FindStandardLicense ();
 	}
 
 	bool _isActivated ()

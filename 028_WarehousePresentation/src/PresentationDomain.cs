@@ -56,6 +56,7 @@ namespace Warehouse.Presentation
 			SplashScreen.SetProgress (Translator.GetString ("Loading add-ins..."), 0.2);
 			BusinessDomain.InitAddins (null);
 			ErrorHandlingGlib.HookErrors (null);
+			KeyShortcuts.LoadCustomShortcuts ();
 			foreach (IStartupLauncher launcher in GetAddins<IStartupLauncher> ("/Warehouse/Presentation/StartUp"))
 				RunAddin (() => launcher.Launch (status => SplashScreen.SetProgress (status, 0.3)));
 

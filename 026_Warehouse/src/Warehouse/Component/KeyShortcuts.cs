@@ -1,5 +1,7 @@
 using Gdk;
 using Gtk;
+using Mono.Addins;
+using Warehouse.Business;
 
 namespace Warehouse.Component
 {
@@ -57,6 +59,23 @@ namespace Warehouse.Component
 		public static void SetAccelPath (Widget widget, AccelGroup accelGroup, string name)
 		{
 			widget.SetAccelPath ("<Warehouse>/" + name, accelGroup);
+		}
+
+		/// <summary>
+		/// Enters the shortcuts that the add-ins add (at /Warehouse/Component/KeyShortcuts) in the
+		/// accelerator map under their path with their default key. One that fails is logged and the
+		/// others go on.
+		/// </summary>
+		public static void LoadCustomShortcuts ()
+		{
+			foreach (TypeExtensionNode node in AddinManager.GetExtensionNodes ("/Warehouse/Component/KeyShortcuts")) {
+				try {
+					var shortcut = (ICustomKeyShortcut) node.CreateInstance ();
+					AccelMap.AddEntry ("<Warehouse>/" + shortcut.Path.TrimStart ('/'), (uint) shortcut.DefaultKey, shortcut.DefaultModifier);
+				} catch (System.Exception ex) {
+					ErrorHandling.LogException (ex);
+				}
+			}
 		}
 	}
 }
