@@ -138,5 +138,8 @@ namespace Warehouse.Business.Entities
 			Data = data;
 			return true;
 		}
+
+		/// <summary>The workstation the settings are for, or null for every workstation.</summary>
+		public long? WorkstationId { get; set; }
 	}
 }
