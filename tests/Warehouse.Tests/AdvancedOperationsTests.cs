@@ -1,8 +1,11 @@
+using System.Collections;
 using System.Linq;
 using Gtk;
 using Warehouse.Business;
+using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Component;
+using Warehouse.Data;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -26,6 +29,35 @@ namespace Warehouse.Tests
 
 			Assert.Equal (LicenseConsumerStatus.Invalid, consumer.Status);
 			Assert.Equal (LicenseConsumerStatus.Invalid, consumer.GetType ().GetMethod ("GetSecondaryStatus").Invoke (consumer, null));
+		}
+
+		static object HotelLinkSettings () =>
+			new InMemoryConfigurationHolder ().Addins [typeof (BusinessDomain).Assembly.GetType ("HotelLinkConfiguration")];
+
+		static IDictionary VatGroupMap (object settings) => (IDictionary) settings.GetType ().GetMethod ("BuildVatGroupMap").Invoke (settings, null);
+
+		[Fact]
+		public void TheHotelLinkSettingsMapTheHotelsTaxTagsToTheVatGroupsByCodeAndAreStored ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("advancedoperations-hotellink");
+			VATGroup.Cache.Clear ();
+			foreach (string code in new [] { "A", "B", "C" })
+				new VATGroup { Code = code, Name = code }.CommitChanges ();
+
+			// By default the tags 1 to 4 stand for the groups A to D; no group has the code D.
+			IDictionary map = VatGroupMap (HotelLinkSettings ());
+			Assert.Equal (new [] { "A", "B", "C" }, new [] { "1", "2", "3" }.Select (tag => ((VATGroup) map [tag]).Code));
+			Assert.False (map.Contains ("4"));
+
+			object settings = HotelLinkSettings ();
+			settings.GetType ().GetProperty ("VATGroupAMapping").SetValue (settings, "x, 4");
+			settings.GetType ().GetProperty ("VATGroupCMapping").SetValue (settings, "x");
+
+			// A tag under several groups keeps the later one.
+			map = VatGroupMap (HotelLinkSettings ());
+			Assert.Equal ("C", ((VATGroup) map ["x"]).Code);
+			Assert.Equal ("A", ((VATGroup) map ["4"]).Code);
+			Assert.False (map.Contains ("1"));
 		}
 
 		[Fact]

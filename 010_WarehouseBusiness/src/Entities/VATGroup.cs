@@ -40,4 +40,18 @@ namespace Warehouse.Business.Entities
 			return Name;
 		}
 	}
+
+	public static class VATGroupCache
+	{
+		/// <summary>
+		/// The VAT group with this code, cached once read; null when no group has it. VAT groups are
+		/// not kept per operation type here, so <paramref name="operationType"/> leaves out none.
+		/// </summary>
+		public static VATGroup GetByCode (this CacheEntityCollection<VATGroup> cache, string code, Warehouse.Data.OperationType operationType)
+		{
+			VATGroup group = VATGroup.GetAll ().FirstOrDefault (g => g.Code == code);
+			cache.Set (group);
+			return group;
+		}
+	}
 }
