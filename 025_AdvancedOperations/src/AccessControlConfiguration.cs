@@ -1,7 +1,6 @@
 using Warehouse.Business;
 using Warehouse.Component;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.Navigation;
 
 /// <summary>
 /// Per-workstation access-control settings, saved through the host configuration store.

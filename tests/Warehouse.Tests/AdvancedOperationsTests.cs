@@ -22,13 +22,18 @@ namespace Warehouse.Tests
 		}
 
 		[Fact]
-		public void TheLicenceConsumerIsReadAtItsPathAndGrantsNothingUnlicensed ()
+		public void TheLicenceConsumersAreReadAtTheirPathAndGrantNothingUnlicensed ()
 		{
 			ILicenseConsumer consumer = BusinessDomain.AllLicenseConsumers.Single (c => c.GetType ().Name == "LicenseStatusConsumer");
+			ILicenseConsumer product = BusinessDomain.AllLicenseConsumers.Single (c => c.GetType ().Name == "ProductLicenseConsumer");
 			consumer.Reinit ();
+			product.Reinit ();
 
 			Assert.Equal (LicenseConsumerStatus.Invalid, consumer.Status);
 			Assert.Equal (LicenseConsumerStatus.Invalid, consumer.GetType ().GetMethod ("GetSecondaryStatus").Invoke (consumer, null));
+			Assert.Equal (LicenseConsumerStatus.Invalid, product.Status);
+			// The access control settings ask the same consumer.
+			Assert.Same (product, typeof (BusinessDomain).Assembly.GetType ("AccessControlConfiguration").GetProperty ("Consumer").GetValue (null));
 		}
 
 		static object HotelLinkSettings () =>
