@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using Gtk;
 using Warehouse.Business;
@@ -6,6 +7,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Component;
 using Warehouse.Data;
+using Warehouse.Presentation;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -66,6 +68,30 @@ namespace Warehouse.Tests
 		}
 
 		[Fact]
+		public void ASavedOperationIsPrintedAndOpenedByTheAddinsRegisteredForItsType ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("advancedoperations-editor");
+			Assert.True (EntityPrinter.PrintOperations (OperationType.Work, 4, 5));
+			Assert.Equal (new long [] { 4, 5 }, WorkOrderPrinter.Printed);
+			Assert.False (EntityPrinter.PrintOperations (OperationType.RestaurantOrder, 4));
+
+			FrmMain main = new FrmMain ();
+			typeof (PresentationDomain).GetProperty ("MainForm").GetSetMethod (true).Invoke (null, new object [] { main });
+			try {
+				Assert.False (EntityEditor.EditOperation (OperationType.Work, 2));
+				Assert.False (EntityEditor.EditOperation (OperationType.Work, 3));
+				Assert.False (EntityEditor.EditOperation (OperationType.RestaurantOrder, 1));
+				Assert.Equal (0, main.WorkBook.PagesCount);
+
+				Assert.True (EntityEditor.EditOperation (OperationType.Work, 1));
+				Assert.IsType<WbpSale> (main.WorkBook.CurrentPage);
+			} finally {
+				typeof (PresentationDomain).GetProperty ("MainForm").GetSetMethod (true).Invoke (null, new object [] { null });
+				main.Window.Destroy ();
+			}
+		}
+
+		[Fact]
 		public void TheAddinsShortcutsEnterTheAcceleratorMapWithTheirDefaultKeys ()
 		{
 			KeyShortcuts.LoadCustomShortcuts ();
@@ -76,5 +102,30 @@ namespace Warehouse.Tests
 			// A path that starts with a slash is entered without it.
 			Assert.Equal (((uint) Gdk.Key.F7, Gdk.ModifierType.ShiftMask | KeyShortcuts.ControlModifier), entries ["<Warehouse>/Operation/Service"]);
 		}
+	}
+
+	/// <summary>The printer and editor these tests register for work orders, which no add-in of the program prints or edits.</summary>
+	[Mono.Addins.Extension ("/Warehouse/Presentation/OperationPrinter")]
+	public class WorkOrderPrinter : IOperationPrinter
+	{
+		public static readonly List<long> Printed = new List<long> ();
+
+		public OperationType SupportedType => OperationType.Work;
+
+		public bool PrintOperations (IEnumerable<long> ids)
+		{
+			Printed.AddRange (ids);
+			return true;
+		}
+	}
+
+	[Mono.Addins.Extension ("/Warehouse/Presentation/OperationEditor")]
+	public class WorkOrderEditor : IOperationEditor
+	{
+		public OperationType SupportedType => OperationType.Work;
+
+		public bool CanEditOperation (long id) => id != 2;
+
+		public WbpOperationBase GetEditorPage (object id) => (long) id == 1 ? new WbpSale () : null;
 	}
 }
