@@ -59,8 +59,14 @@ namespace Warehouse.Presentation
 			BusinessDomain.InitAddins (null);
 			ErrorHandlingGlib.HookErrors (null);
 			KeyShortcuts.LoadCustomShortcuts ();
-			foreach (IStartupLauncher launcher in GetAddins<IStartupLauncher> ("/Warehouse/Presentation/StartUp"))
-				RunAddin (() => launcher.Launch (status => SplashScreen.SetProgress (status, 0.3)));
+			try {
+				foreach (IStartupLauncher launcher in GetAddins<IStartupLauncher> ("/Warehouse/Presentation/StartUp"))
+					RunAddin (() => launcher.Launch (status => SplashScreen.SetProgress (status, 0.3)));
+			} catch (ApplicationAbortException) {
+				// A launcher that ends the program (an update being installed) stops the start.
+				SplashScreen.HideSplash ();
+				return;
+			}
 
 			SplashScreen.SetProgress (Translator.GetString ("Connecting to database..."), 0.5);
 			if (!ConnectDatabase ()) {
@@ -79,7 +85,26 @@ namespace Warehouse.Presentation
 			foreach (IMenuLauncher launcher in GetAddins<IMenuLauncher> ("/Warehouse/Presentation/Menu"))
 				RunAddin (() => launcher.Initialize (MainForm));
 			MainForm.Show ();
+			MainFormLoaded.Set ();
 			Application.Run ();
+		}
+
+		/// <summary>Set once the main window shows; background work that asks the user waits for it.</summary>
+		public static System.Threading.ManualResetEvent MainFormLoaded { get; } = new System.Threading.ManualResetEvent (false);
+
+		/// <summary>Closes every page of the main window's work book; <paramref name="force"/> asks none of them.</summary>
+		public static void ForceCloseAllPages (bool force)
+		{
+			if (MainForm == null)
+				return;
+			while (MainForm.WorkBook.PagesCount > 0)
+				MainForm.WorkBook.RemovePage (MainForm.WorkBook.GetPageAt (0));
+		}
+
+		/// <summary>Ends the program; <paramref name="force"/> asks nothing before.</summary>
+		public static void Quit (bool force)
+		{
+			ComponentHelper.Invoke (Application.Quit, false, true);
 		}
 
 		/// <summary>Runs <paramref name="action"/> on the Gtk thread and waits for it.</summary>
@@ -136,10 +161,12 @@ namespace Warehouse.Presentation
 		}
 
 		/// <summary>An add-in that fails is logged and the program goes on without it.</summary>
-		static void RunAddin (System.Action action)
+		internal static void RunAddin (System.Action action)
 		{
 			try {
 				action ();
+			} catch (ApplicationAbortException) {
+				throw;
 			} catch (Exception ex) {
 				ErrorHandling.LogException (ex);
 			}
