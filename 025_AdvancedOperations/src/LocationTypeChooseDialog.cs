@@ -93,7 +93,7 @@ internal sealed class LocationTypeChooseDialog : DialogBase
 
     this.dlgLocationTypeChoose.Title = Translator.GetString("Create new location");
     this.dlgLocationTypeChoose.Icon = FormHelper.LoadImage("location_add").Pixbuf;
-    var pang = new PangoStyle { Bold = true, Size = PangoStyle.TextSize.Normal3 };
+    var pang = new PangoStyle { Bold = true, Size = PangoStyle.TextSize.Normal };
 
     this.algLocation.Add(Label(pang, Translator.GetString("Location")));
     this.algLocationsGroup.Add(Label(pang, Translator.GetString("Location group")));

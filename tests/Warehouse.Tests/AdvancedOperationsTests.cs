@@ -8,6 +8,7 @@ using Warehouse.Business.Licensing;
 using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation;
+using Warehouse.Presentation.Dialogs;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -88,6 +89,22 @@ namespace Warehouse.Tests
 			} finally {
 				typeof (PresentationDomain).GetProperty ("MainForm").GetSetMethod (true).Invoke (null, new object [] { null });
 				main.Window.Destroy ();
+			}
+		}
+
+		[Fact]
+		public void TheNewLocationChoiceTellsWhichKindWasClicked ()
+		{
+			var type = typeof (BusinessDomain).Assembly.GetType ("LocationTypeChooseDialog");
+			using (var dialog = (DialogBase) System.Activator.CreateInstance (type)) {
+				Assert.Contains ("Location group", RegisteredDialogsTests.Descendants (dialog.DialogControl).OfType<Label> ().Select (label => label.Text));
+				GLib.Idle.Add (() => {
+					RegisteredDialogsTests.Descendants (dialog.DialogControl).OfType<Button> ().Single (button => button.Name == "btnLocationsGroup").Click ();
+					return false;
+				});
+
+				Assert.Equal (ResponseType.Ok, dialog.Run ());
+				Assert.Equal ("LocationsGroup", type.GetMethod ("GetChoice").Invoke (dialog, null).ToString ());
 			}
 		}
 
