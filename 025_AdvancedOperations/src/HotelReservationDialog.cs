@@ -8,7 +8,6 @@ using Glade;
 using Gtk;
 using Pango;
 using Warehouse.AdvancedOperations.HotelLink;
-using Warehouse.AdvancedOperations.Presentation.Dialogs;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
 using Warehouse.Business.Entities;
@@ -17,6 +16,7 @@ using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Colors = Warehouse.Component.Colors;
+using Alignment = Gtk.Alignment;
 using Color = Gdk.Color;
 using Pair = System.Collections.Generic.KeyValuePair<string, Warehouse.Component.PangoStyle>;
 
@@ -80,7 +80,7 @@ internal sealed class HotelReservationDialog : DialogBase
                                {
                                    using ( var dlg = new HotelReservationSearchTypeDialog(searchTypesAvailable) )
                                    {
-                                       if ( dlg.Run() != (int)ResponseType.Ok )
+                                       if ( dlg.Run() != ResponseType.Ok )
                                            return;
 
                                        HotelLinkConfiguration.Addin.LastSearchType = dlg.GetSelectedSearchType();
@@ -307,7 +307,7 @@ internal sealed class HotelReservationDialog : DialogBase
                                      {
                                          Bold = true,
                                          Text = Translator.GetString("Hotel Reservations"),
-                                         Size = PangoStyle.TextSize.NotTooLarge
+                                         Size = PangoStyle.TextSize.Medium
                                      }
                         };
 
@@ -429,7 +429,7 @@ internal sealed class HotelReservationDialog : DialogBase
             noSignatureLabel.SetMarkup(new PangoStyle
                                        {
                                            Text = Translator.GetString("Guest Signature", "Required"),
-                                           Size = PangoStyle.TextSize.NotTooLarge,
+                                           Size = PangoStyle.TextSize.Medium,
                                            Color = Warehouse.Component.Colors.Red
                                        });
 
@@ -452,7 +452,7 @@ internal sealed class HotelReservationDialog : DialogBase
             balanceLabel.SetMarkup(new PangoStyle
                                    {
                                        Text = string.Format(Translator.GetString("Balance {0}"), Currency.ToString(reservation.GetBalance().Value)),
-                                       Size = PangoStyle.TextSize.NotTooLarge,
+                                       Size = PangoStyle.TextSize.Medium,
                                        Color = reservation.GetBalance() < payment.Quantity ? Warehouse.Component.Colors.Red : Warehouse.Component.Colors.Green
                                    });
 

@@ -19,6 +19,8 @@ namespace Warehouse.Tests
 	/// </summary>
 	public class AdvancedOperationsTests : UnlicensedTests
 	{
+		static readonly System.Reflection.Assembly warehouse = typeof (BusinessDomain).Assembly;
+
 		static AdvancedOperationsTests ()
 		{
 			Application.Init ();
@@ -106,6 +108,60 @@ namespace Warehouse.Tests
 				Assert.Equal (ResponseType.Ok, dialog.Run ());
 				Assert.Equal ("LocationsGroup", type.GetMethod ("GetChoice").Invoke (dialog, null).ToString ());
 			}
+		}
+
+		static object Reservation (string room, string first, string last, double balance)
+		{
+			object record = System.Activator.CreateInstance (warehouse.GetType ("CustomerRecord"));
+			void Set (string name, object value) => record.GetType ().GetMethod ("Set" + name).Invoke (record, new [] { value });
+			Set ("Description", room);
+			Set ("FirstName", first);
+			Set ("LastName", last);
+			Set ("IsActive", true);
+			Set ("Balance", (double?) balance);
+			return record;
+		}
+
+		[Fact]
+		public void TheHotelReservationChoiceSearchesThroughItsHandlerAndReturnsTheClickedGuestWhoseBalanceCoversThePayment ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("advancedoperations-reservation");
+			System.Type searchType = warehouse.GetType ("Warehouse.AdvancedOperations.HotelLink.HotelReservationSearchType");
+			System.Array types = System.Array.CreateInstance (searchType, 2);
+			types.SetValue (System.Enum.Parse (searchType, "Room"), 0);
+			types.SetValue (System.Enum.Parse (searchType, "Guest"), 1);
+			System.Type dialogType = warehouse.GetType ("HotelReservationDialog");
+			using (var dialog = (DialogBase) System.Activator.CreateInstance (dialogType, new Payment { Quantity = 80 }, types)) {
+				string asked = null;
+				System.Type argsType = warehouse.GetType ("HotelSearchEventArgs");
+				var answer = System.Delegate.CreateDelegate (typeof (System.EventHandler<>).MakeGenericType (argsType), this, GetType ().GetMethod (nameof (AnswerSearch), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).MakeGenericMethod (argsType));
+				dialogType.GetMethod ("AddSearchRequested").Invoke (dialog, new object [] { answer });
+				GLib.Idle.Add (() => {
+					RegisteredDialogsTests.Descendants (dialog.DialogControl).OfType<Entry> ().Single ().Text = "10";
+					RegisteredDialogsTests.Descendants (dialog.DialogControl).OfType<Button> ().Single (b => b.Name == "btnSearch").Click ();
+					List<Button> found = RegisteredDialogsTests.Descendants (dialog.DialogControl).OfType<Button> ().Where (b => b.Data.ContainsKey ("ReservationInfo")).ToList ();
+					asked = found.Count + ":" + found.Count (b => b.Sensitive);
+					found.First (b => b.Sensitive).Click ();
+					return false;
+				});
+
+				Assert.Equal (ResponseType.Ok, dialog.Run ());
+				// Bob's balance of 50 does not cover the payment of 80: his button is disabled.
+				Assert.Equal ("10/Room:2:1", lastSearch + ":" + asked);
+				object chosen = dialogType.GetMethod ("GetSelectedReservation").Invoke (dialog, null);
+				Assert.Equal ("Ann Lee", chosen.GetType ().GetMethod ("GetFullName").Invoke (chosen, null));
+			}
+		}
+
+		string lastSearch;
+
+		void AnswerSearch<T> (object sender, T args)
+		{
+			lastSearch = args.GetType ().GetMethod ("GetSearchText").Invoke (args, null) + "/" + args.GetType ().GetMethod ("GetSearchType").Invoke (args, null);
+			var found = System.Array.CreateInstance (warehouse.GetType ("CustomerRecord"), 2);
+			found.SetValue (Reservation ("10", "Bob", "Ray", 50), 0);
+			found.SetValue (Reservation ("10", "Ann", "Lee", 120), 1);
+			args.GetType ().GetMethod ("SetSearchFilters").Invoke (args, new object [] { found });
 		}
 
 		[Fact]
