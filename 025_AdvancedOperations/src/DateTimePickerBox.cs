@@ -25,7 +25,7 @@ internal sealed class DateTimePickerBox : HBox
 		PangoStyle normalStyle = new PangoStyle { Size = PangoStyle.TextSize.Large };
 		PangoStyle boldStyle = new PangoStyle { Bold = true, Size = PangoStyle.TextSize.Large };
 
-		RepeaterButton previousButton = new RepeaterButton();
+		Warehouse.Widgets.RepeaterButton previousButton = new Warehouse.Widgets.RepeaterButton();
 		Alignment previousAlignment = new Alignment(0f, 0f, 1f, 1f);
 		previousAlignment.Child = FormHelper.LoadImage(StringResolver.ResolveString(-1290933228));
 		previousAlignment.LeftPadding = 5;
@@ -52,7 +52,7 @@ internal sealed class DateTimePickerBox : HBox
 			}
 		};
 
-		RepeaterButton nextButton = new RepeaterButton();
+		Warehouse.Widgets.RepeaterButton nextButton = new Warehouse.Widgets.RepeaterButton();
 		Alignment nextAlignment = new Alignment(0f, 0f, 1f, 1f);
 		nextAlignment.Child = FormHelper.LoadImage(StringResolver.ResolveString(-1290933129));
 		nextAlignment.LeftPadding = 5;
