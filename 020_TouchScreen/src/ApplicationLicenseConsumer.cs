@@ -27,8 +27,8 @@ internal sealed class ApplicationLicenseConsumer : ILicenseConsumer
 
 	public LicenseConsumerStatus Status
 	{
-		// Only two states are reported, Present and Missing.
-		get { return status ? LicenseConsumerStatus.Present : LicenseConsumerStatus.Missing; }
+		// Only two states are reported, Valid and Invalid.
+		get { return status ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid; }
 	}
 	
 	/// <summary>
@@ -47,6 +47,6 @@ internal sealed class ApplicationLicenseConsumer : ILicenseConsumer
 	public void Reinit()
 	{
 		// Any active licence counts as present. The argument false is passed through as it stands.
-		status = new LicenseManager().GetActiveLicense(false) != null;
+		status = new LicenseManager().FindActiveLicense(false) != null;
 	}
 }

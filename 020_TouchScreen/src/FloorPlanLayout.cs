@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Warehouse.Business.Entities;
 using Warehouse.TouchScreen;
+using Warehouse.Widgets;
 using Warehouse.Widgets.CustomDraw;
 using Warehouse.Widgets.CustomDraw.Themes;
 using Entity = Warehouse.TouchScreen.Entity;

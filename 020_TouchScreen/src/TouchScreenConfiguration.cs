@@ -319,9 +319,9 @@ internal class TouchScreenConfiguration : ConfigurationBase
         // a one-element array holding the default BaseUserLevel value.
         nodes[0] = new RestrictionNode(StringDecoder.Decode(-56751326), () => Translator.GetString(StringDecoder.Decode(-56698271)), new RestrictionNode[12]
         {
-            new RestrictionNode(StringDecoder.Decode(-56753852), () => Translator.GetString(StringDecoder.Decode(-56753155)), new RestrictionNode[0]).RestrictByDefaultFor(new BaseUserLevel[1]),
-            new RestrictionNode(StringDecoder.Decode(-56749665), () => Translator.GetString(StringDecoder.Decode(-56753194)), new RestrictionNode[0]).RestrictByDefaultFor(new BaseUserLevel[1]),
-            new RestrictionNode(StringDecoder.Decode(-56751303), () => Translator.GetString(StringDecoder.Decode(-56754132)), new RestrictionNode[0]).RestrictByDefaultFor(new BaseUserLevel[1]),
+            new RestrictionNode(StringDecoder.Decode(-56753852), () => Translator.GetString(StringDecoder.Decode(-56753155)), new RestrictionNode[0]).RestrictByDefaultFor(new UserLevel[1]),
+            new RestrictionNode(StringDecoder.Decode(-56749665), () => Translator.GetString(StringDecoder.Decode(-56753194)), new RestrictionNode[0]).RestrictByDefaultFor(new UserLevel[1]),
+            new RestrictionNode(StringDecoder.Decode(-56751303), () => Translator.GetString(StringDecoder.Decode(-56754132)), new RestrictionNode[0]).RestrictByDefaultFor(new UserLevel[1]),
             new RestrictionNode(StringDecoder.Decode(-56751330), () => Translator.GetString(StringDecoder.Decode(-56754162)), new RestrictionNode[0]),
             new RestrictionNode(StringDecoder.Decode(-56751236), () => Translator.GetString(StringDecoder.Decode(-56720076)), new RestrictionNode[5]
             {
@@ -338,7 +338,7 @@ internal class TouchScreenConfiguration : ConfigurationBase
             {
                 new RestrictionNode(StringDecoder.Decode(-56710971), () => Translator.GetString(StringDecoder.Decode(-56711455), StringDecoder.Decode(-56753965)), new RestrictionNode[0]),
                 new RestrictionNode(StringDecoder.Decode(-56710866), () => Translator.GetString(StringDecoder.Decode(-56721403)), new RestrictionNode[0]),
-                new RestrictionNode(StringDecoder.Decode(-56710890), () => Translator.GetString(StringDecoder.Decode(-56691907)), new RestrictionNode[0]).RestrictByDefaultFor(new BaseUserLevel[1]),
+                new RestrictionNode(StringDecoder.Decode(-56710890), () => Translator.GetString(StringDecoder.Decode(-56691907)), new RestrictionNode[0]).RestrictByDefaultFor(new UserLevel[1]),
             }),
             new RestrictionNode(StringDecoder.Decode(-56752401), () => Translator.GetString(StringDecoder.Decode(-56753887)), new RestrictionNode[0]),
             new RestrictionNode(StringDecoder.Decode(-56747205), () => Translator.GetString(StringDecoder.Decode(-56753857)), new RestrictionNode[0]),
@@ -346,23 +346,23 @@ internal class TouchScreenConfiguration : ConfigurationBase
             {
                 new RestrictionNode(StringDecoder.Decode(-56752337), () => Translator.GetString(StringDecoder.Decode(-56753890)), new[]
                 {
-                    new RestrictionNode(StringDecoder.Decode(-56752366), () => Translator.GetString(StringDecoder.Decode(-56753815)), new RestrictionNode[0]).RestrictByDefaultFor(new BaseUserLevel[1]),
+                    new RestrictionNode(StringDecoder.Decode(-56752366), () => Translator.GetString(StringDecoder.Decode(-56753815)), new RestrictionNode[0]).RestrictByDefaultFor(new UserLevel[1]),
                 }),
                 new RestrictionNode(StringDecoder.Decode(-56752319), () => Translator.GetString(StringDecoder.Decode(-56704651)), new RestrictionNode[0]),
                 new RestrictionNode(StringDecoder.Decode(-56752219), () => Translator.GetString(StringDecoder.Decode(-56753922)), new RestrictionNode[0]),
                 new RestrictionNode(StringDecoder.Decode(-56697408), () => Translator.GetString(StringDecoder.Decode(-56711326)), new RestrictionNode[0]),
-                new RestrictionNode(StringDecoder.Decode(-56697598), () => Translator.GetString(StringDecoder.Decode(-56711359)), new RestrictionNode[0]).RestrictByDefaultFor(new BaseUserLevel[1]),
+                new RestrictionNode(StringDecoder.Decode(-56697598), () => Translator.GetString(StringDecoder.Decode(-56711359)), new RestrictionNode[0]).RestrictByDefaultFor(new UserLevel[1]),
             }),
         });
         // A second top-level node with one child that is restricted by default. That child uses
         // the same label text key as the restricted child in AddSecondaryRestrictionNodes.
         nodes[1] = new RestrictionNode(StringDecoder.Decode(-56746095), () => Translator.GetString(StringDecoder.Decode(-56695916)), new RestrictionNode[1]
         {
-			new RestrictionNode(StringDecoder.Decode(-56746252), () => Translator.GetString(StringDecoder.Decode(-56691282)), new RestrictionNode[0]).RestrictByDefaultFor(new BaseUserLevel[1])
+			new RestrictionNode(StringDecoder.Decode(-56746252), () => Translator.GetString(StringDecoder.Decode(-56691282)), new RestrictionNode[0]).RestrictByDefaultFor(new UserLevel[1])
         });
         // A third top-level node with no children. It has no matching static check in this class.
         nodes[2] = new RestrictionNode(StringDecoder.Decode(-56751197), () => Translator.GetString(StringDecoder.Decode(-56700735)), new RestrictionNode[0]);
-        ((TreeNodeBase<RestrictionNode, string>)restrictionTree).InsertAfter(parentKey, nodes);
+        restrictionTree.InsertAfter(parentKey, nodes);
     }
 
     /// <summary>
@@ -379,8 +379,8 @@ internal class TouchScreenConfiguration : ConfigurationBase
         nodes[0] = new RestrictionNode(StringDecoder.Decode(-56689667), () => Translator.GetString(StringDecoder.Decode(-56690046)), new RestrictionNode[2]
         {
             new RestrictionNode(StringDecoder.Decode(-56689876), () => Translator.GetString(StringDecoder.Decode(-56689691)), new RestrictionNode[0]),
-            new RestrictionNode(StringDecoder.Decode(-56689908), () => Translator.GetString(StringDecoder.Decode(-56691282)), new RestrictionNode[0]).RestrictByDefaultFor(new BaseUserLevel[1]),
+            new RestrictionNode(StringDecoder.Decode(-56689908), () => Translator.GetString(StringDecoder.Decode(-56691282)), new RestrictionNode[0]).RestrictByDefaultFor(new UserLevel[1]),
         });
-        ((TreeNodeBase<RestrictionNode, string>)restrictionTree).InsertAfter(parentKey, nodes);
+        restrictionTree.InsertAfter(parentKey, nodes);
     }
 }

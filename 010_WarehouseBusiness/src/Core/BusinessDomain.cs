@@ -212,6 +212,13 @@ namespace Warehouse.Business
 			new PaymentType { Name = Translator.GetString ("Cash"), BaseType = BasePaymentType.Cash }.CommitChanges ();
 			new PaymentType { Name = Translator.GetString ("Card"), BaseType = BasePaymentType.Card }.CommitChanges ();
 			new PaymentType { Name = Translator.GetString ("Bank transfer"), BaseType = BasePaymentType.BankTransfer }.CommitChanges ();
+			if (AddinManager.IsInitialized)
+				foreach (IDBCustomizer customizer in AddinManager.GetExtensionObjects<IDBCustomizer> ("/Warehouse/Business/DBCustomizer"))
+					try {
+						customizer.DbCreated (DataAccessProvider.Database, CreateDatabaseType.WithBasicInformation);
+					} catch (Exception ex) {
+						ErrorHandling.LogException (ex);
+					}
 			DatabaseCreated?.Invoke (null, EventArgs.Empty);
 		}
 

@@ -25,6 +25,8 @@ namespace Warehouse.Business
 					continue;
 				string text = member.DbKey == null ? holder.ReadConfigSetting (GetType ().Name + "." + property.Name) :
 					BusinessDomain.IsDatabaseConnected ? BusinessDomain.DataAccessProvider.GetConfigurationByKey (member.DbKey) : null;
+				if (member.Encrypted && !string.IsNullOrEmpty (text))
+					text = Encryption.DecryptFromBase64 (text);
 				SetText (property, text ?? member.DefaultValue);
 			}
 			loaded = true;
@@ -53,6 +55,8 @@ namespace Warehouse.Business
 			if (!loaded || member == null)
 				return;
 			string text = Convert.ToString (value, CultureInfo.InvariantCulture);
+			if (member.Encrypted && !string.IsNullOrEmpty (text))
+				text = Encryption.EncryptToBase64 (text);
 			if (member.DbKey == null)
 				holder.SaveConfigSetting (GetType ().Name + "." + name, text);
 			else if (BusinessDomain.IsDatabaseConnected)

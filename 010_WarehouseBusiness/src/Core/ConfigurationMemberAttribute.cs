@@ -16,6 +16,9 @@ namespace Warehouse.Business
 
 		public bool PerWorkstation { get; set; }
 
+		/// <summary>The value is kept encrypted (Encryption) where it is stored.</summary>
+		public bool Encrypted { get; set; }
+
 		public ConfigurationMemberAttribute (string defaultValue)
 		{
 			DefaultValue = defaultValue;

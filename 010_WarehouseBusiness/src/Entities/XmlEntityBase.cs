@@ -116,10 +116,21 @@ namespace Warehouse.Business.Entities
 		private IEnumerable<T> LoadAll ()
 		{
 			if (EntityCache == null)
-				EntityCache = DatabaseCategory != null ? LoadFromDatabase () : File.Exists (EntitiesFile) ?
-					XDocument.Load (EntitiesFile).Root.Elements ().Select (FromXml).ToArray () : new T [0];
+				EntityCache = DatabaseCategory != null ? LoadFromDatabase () : GetAllObjectsFromXml ();
 			return EntityCache;
 		}
+
+		/// <summary>The entities of the class's file.</summary>
+		protected virtual T [] GetAllObjectsFromXml ()
+		{
+			return File.Exists (EntitiesFile) ? XDocument.Load (EntitiesFile).Root.Elements ().Select (FromXml).ToArray () : new T [0];
+		}
+
+		/// <summary>The entities of the cache that are written to the database.</summary>
+		protected virtual T [] PrepareToDatabase (T [] entities) => entities;
+
+		/// <summary>The entities read from the database, as the cache keeps them.</summary>
+		protected virtual T [] PrepareFromDatabase (T [] entities) => entities;
 
 		private void WriteFile (IEnumerable<T> entities)
 		{
@@ -150,10 +161,19 @@ namespace Warehouse.Business.Entities
 
 		private long? DatabaseUserId => UserSpecific ? BusinessDomain.LoggedUser?.Id : null;
 
+		/// <summary>A class kept per workstation is read again when the workstation changes.</summary>
+		protected virtual bool WorkstationSpecific => false;
+
+		/// <summary>The workstation the cache was read for.</summary>
+		protected virtual long? LastDatabaseWorkstationId { get => null; set { } }
+
+		private long? DatabaseWorkstationId => WorkstationSpecific && BusinessDomain.IsDatabaseConnected ? BusinessDomain.CurrentWorkstation.Id : (long?) null;
+
 		/// <summary>The cache, or null when it must be read again: it expired, or was read for another profile or user.</summary>
 		protected T [] GetEntityCache (T [] cache, DateTime? nextRefresh)
 		{
-			if (nextRefresh < DateTime.Now || LastDatabaseProfile != DatabaseProfile || LastDatabaseUserId != DatabaseUserId)
+			if (nextRefresh < DateTime.Now || LastDatabaseProfile != DatabaseProfile || LastDatabaseUserId != DatabaseUserId ||
+				LastDatabaseWorkstationId != DatabaseWorkstationId)
 				return null;
 			return cache;
 		}
@@ -183,10 +203,12 @@ namespace Warehouse.Business.Entities
 			long? userId = DatabaseUserId;
 			T [] stored = CustomConfig.Get (DatabaseCategory, DatabaseProfile, userId: userId).Where (c => c.Data != null)
 				.Select (c => JsonConvert.DeserializeObject<T> (Encoding.UTF8.GetString (c.Data), EntityJson.Settings)).ToArray ();
+			stored = PrepareFromDatabase (stored);
 			foreach (T entity in stored)
 				entity.IsDirty = false;
 			LastDatabaseProfile = DatabaseProfile;
 			LastDatabaseUserId = userId;
+			LastDatabaseWorkstationId = DatabaseWorkstationId;
 			return stored.Length > 0 ? stored : DefaultEntities.Select (e => (T) e.Clone ()).ToArray ();
 		}
 
@@ -235,6 +257,7 @@ namespace Warehouse.Business.Entities
 				T [] entities = EntityCache;
 				if (entities == null)
 					return;
+				entities = PrepareToDatabase (entities);
 				using (var transaction = new DbTransaction (BusinessDomain.DataAccessProvider)) {
 					foreach (CustomConfig row in CustomConfig.Get (DatabaseCategory, LastDatabaseProfile, userId: LastDatabaseUserId))
 						CustomConfig.Delete (row.Id);

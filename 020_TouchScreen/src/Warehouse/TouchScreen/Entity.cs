@@ -8,6 +8,8 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Data.DataBinding;
+using Warehouse.Widgets;
+using Warehouse.Business.Geometry;
 
 namespace Warehouse.TouchScreen
 {

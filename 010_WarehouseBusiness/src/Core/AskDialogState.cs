@@ -1,0 +1,13 @@
+namespace Warehouse.Business
+{
+	/// <summary>Whether a question is asked, or answered by a stored choice.</summary>
+	public enum AskDialogState
+	{
+		NotSaved,
+		Ask,
+		Yes,
+		No,
+		AlwaysYes,
+		AlwaysNo
+	}
+}
