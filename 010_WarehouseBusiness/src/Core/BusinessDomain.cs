@@ -137,6 +137,21 @@ namespace Warehouse.Business
 			AddinManager.Registry.Update (null);
 		}
 
+		/// <summary>
+		/// Whether the operation may use the location: it must exist, and a user locked to a
+		/// location may use only that one.
+		/// </summary>
+		public static bool CanUseLocationInOperation (Operations.Operation operation, long locationId, out string error, out string warning)
+		{
+			warning = null;
+			error = null;
+			if (Location.Cache.GetById (locationId) == null)
+				error = Translator.GetString ("The location does not exist.");
+			else if (LoggedInUser != null && LoggedInUser.LockedLocationId > 0 && LoggedInUser.LockedLocationId != locationId)
+				error = Translator.GetString ("You may work only in your own location.");
+			return error == null;
+		}
+
 		public static bool IsDatabaseConnected => DataAccessProvider != null && DataAccessProvider.IsDatabaseConnected;
 
 		/// <summary>

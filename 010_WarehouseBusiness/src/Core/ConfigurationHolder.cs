@@ -57,6 +57,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "RoundedPrices")]
 		public bool RoundedPrices { get; set; }
 
+		/// <summary>Operations produce what they lack from the items' recipes (Operation.AutomaticProduction).</summary>
+		[ConfigurationMember ("false", DbKey = "AutoProduction")]
+		public bool AutoProduction { get; set; }
+
 		[ConfigurationMember ("2", DbKey = "CurrencyPrecision")]
 		public int CurrencyPrecision { get; set; }
 

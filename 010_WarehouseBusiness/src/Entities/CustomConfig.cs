@@ -78,7 +78,7 @@ namespace Warehouse.Business.Entities
 		}
 
 		/// <summary>Deletes the settings that Get finds with the same filters.</summary>
-		public static void Delete (string category, string profile, string key, string subKey)
+		public static void Delete (string category, string profile, string key = null, string subKey = null)
 		{
 			foreach (CustomConfig config in Get (category, profile, key, subKey))
 				Delete (config.Id);

@@ -42,6 +42,9 @@ namespace Warehouse.Business.Entities
 		public double Volume { get; set; }
 		public long VatGroupId { get; set; } = VATGroup.DefaultVATGroupId;
 		public ItemType Type { get; set; }
+
+		/// <summary>A service, which is never kept in stock.</summary>
+		public bool IsNonInventory => Type == ItemType.Service;
 		public long GroupId { get; set; } = 1;
 		public bool Deleted { get; set; }
 		/// <summary>A quantity of the item that a list of items was read with, such as what a location holds; not kept with the item.</summary>

@@ -191,6 +191,28 @@ namespace Warehouse.Business.Entities
 			return clone ? all.Select (e => (T) e.Clone ()).ToArray () : all;
 		}
 
+		/// <summary>Makes <paramref name="profile"/> the profile in use, holding a copy of the entities of the one in use now.</summary>
+		protected void CreateNewProfile (string profile)
+		{
+			T [] current = GetAllEntities (true).ToArray ();
+			FlushCache ();
+			DatabaseProfile = profile;
+			lock (WriteLock) {
+				EntityCache = current;
+				LastDatabaseProfile = profile;
+				LastDatabaseUserId = DatabaseUserId;
+				LastDatabaseWorkstationId = DatabaseWorkstationId;
+				WriteDatabase ();
+			}
+		}
+
+		/// <summary>Deletes the entities stored under <paramref name="profile"/>; the cache is read again.</summary>
+		protected void DeleteExistingProfile (string profile)
+		{
+			FlushCache ();
+			CustomConfig.Delete (DatabaseCategory, profile);
+		}
+
 		/// <summary>Writes a commit that still waits, and drops the cache, so the entities are read again.</summary>
 		protected void FlushCache ()
 		{

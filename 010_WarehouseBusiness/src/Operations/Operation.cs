@@ -116,6 +116,40 @@ namespace Warehouse.Business.Operations
 
 		public SaveState State => id < 0 ? SaveState.New : SaveState.Saved;
 
+		/// <summary>The state the operation is numbered in (SetState).</summary>
+		public OperationState OperationState { get; private set; }
+
+		public void SetState (OperationState state)
+		{
+			OperationState = state;
+		}
+
+		/// <summary>
+		/// Produces, at the context's location (or the operation's), what the lines lack of an item
+		/// that a recipe makes: one production of the item's first recipe for each such line, sized
+		/// to the shortage, handed to the context's BeforeProductionCommit before it is saved.
+		/// </summary>
+		public void AutomaticProduction (AutoProductionContext context = null)
+		{
+			long at = context?.LocationId ?? locationId;
+			foreach (OperationDetail detail in DetailsBase.ToList ()) {
+				double missing = detail.Quantity - Item.GetAvailability (detail.ItemId, at);
+				ComplexRecipe recipe = missing > 0 ? ComplexRecipe.GetAllByProductId (detail.ItemId).FirstOrDefault () : null;
+				if (recipe == null)
+					continue;
+
+				var production = new ComplexProduction { LocationId = at, PartnerId = partnerId, UserId = userId, LoggedUserId = loggedUserId };
+				production.AddRecipe (recipe, GetPriceGroup (), -1);
+				ComplexProductionDetail product = production.DetailsProd.FirstOrDefault (d => d.ItemId == detail.ItemId);
+				if (product == null)
+					continue;
+				product.QuantityEvaluate (missing, production);
+				production.RecalculatePrices ();
+				context?.BeforeProductionCommit?.Invoke (production);
+				production.Commit ();
+			}
+		}
+
 		/// <summary>The details, whatever their type.</summary>
 		public abstract IEnumerable<OperationDetail> DetailsBase { get; }
 

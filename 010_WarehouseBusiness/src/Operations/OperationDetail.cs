@@ -21,6 +21,7 @@ namespace Warehouse.Business.Operations
 		public string Lot { get; set; } = "NA";
 		public long LotId { get; set; } = 1;
 		public string Note { get; set; }
+		public OperationOption Options { get; set; }
 
 		private Item item;
 		private string itemName;

@@ -4,6 +4,8 @@ namespace Warehouse.Business.Operations
 	public enum OperationState
 	{
 		/// <summary>A saved operation, numbered in the common sequence.</summary>
-		Default
+		Default,
+		/// <summary>Waits to be synchronised with the other warehouses before it moves stock.</summary>
+		SynchronizeWithOtherWarehouses
 	}
 }

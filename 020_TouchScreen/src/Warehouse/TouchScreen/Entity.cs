@@ -388,7 +388,7 @@ namespace Warehouse.TouchScreen
         /// UseAllGroups becomes the fallback for groups not listed elsewhere. If several entries
         /// claim the same group, the last one read wins.
         /// </summary>
-        public static void CommitWarehouseTransfers<T>(Operation operation, BindList<T> details, bool autoProduce = true) where T : OperationDetail
+        public static void CommitWarehouseTransfers<T>(Operation operation, System.ComponentModel.BindingList<T> details, bool autoProduce = true) where T : OperationDetail
         {
             Dictionary<long, long> itemLocations = new Dictionary<long, long>();
             long? defaultWarehouseId = null;
@@ -442,13 +442,7 @@ namespace Warehouse.TouchScreen
                     TransferDetail transferDetail = new TransferDetail();
                     // Lines whose item cannot be evaluated for the source warehouse are dropped
                     // silently, so that item's shortage is not covered.
-                    if (transferDetail.ItemEvaluate(new ItemEvaluateArgs()
-                    {
-                        Item = item,
-                        PriceGroup = priceGroup,
-                        LocationId = locationId,
-                        UpdatePrice = true
-                    }))
+                    if (transferDetail.ItemEvaluate(item, priceGroup))
                     {
                         List<TransferDetail> docDetailsForLocation;
                         if (!docDetails.TryGetValue(locationId, out docDetailsForLocation))
@@ -475,13 +469,13 @@ namespace Warehouse.TouchScreen
 
                 Transfer doc = new Transfer()
                 {
-                    SourceLocationId = item.Key,
+                    LocationId = item.Key,
                     TargetLocationId = operation.LocationId,
                     UserId = operation.UserId,
-                    LoggedInUserId = loggedInUserId,
-                    WorkstationId = BusinessDomain.CurrentWorkstation.Id,
+                    LoggedUserId = loggedInUserId,
                 };
-                doc.Details.AddRange(item.Value);
+                foreach (var transferLine in item.Value)
+                    doc.Details.Add(transferLine);
                 doc.Note = Translator.GetString(StringDecoder.Decode(-56702356));
 
                 // When the source warehouse cannot be used directly and an error is reported, the
@@ -500,7 +494,7 @@ namespace Warehouse.TouchScreen
                     var transferDetail = doc.Details.FirstOrDefault(e => e.ItemId == detail.ItemId);
                     if (transferDetail != null)
                     {
-                        detail.OriginalPriceInEvaluate(transferDetail.GetItemPriceIn(Item.Cache.GetById(detail.ItemId), operation.LocationId), null, true);
+                        detail.OriginalPriceInEvaluate(transferDetail.GetItemPriceIn(Item.Cache.GetById(detail.ItemId)), null);
                     }
                 }
             }
@@ -512,7 +506,7 @@ namespace Warehouse.TouchScreen
             {
                 AutoProductionContext context = new AutoProductionContext(operation.LocationId);
                 context.BeforeProductionCommit = prod => {
-                    CommitWarehouseTransfers(prod as ComplexProduction, (prod as ComplexProduction).Ingredients, false);
+                    CommitWarehouseTransfers(prod as ComplexProduction, (prod as ComplexProduction).DetailsMat, false);
                 };
 
                 operation.AutomaticProduction(context);

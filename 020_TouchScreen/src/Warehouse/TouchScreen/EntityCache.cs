@@ -66,7 +66,7 @@ namespace Warehouse.TouchScreen
 			// key.
 			criteria.Add ("DatabaseName", id);
 
-			List<Entity> results = new List<Entity> (Entity.Get (criteria));
+			List<Entity> results = new List<Entity> (Entity.StaticEntity.GetEntities (criteria));
 			// Only the first entity of the matching type is deleted; any later duplicates stay.
 			Entity entity = results.Find (validator);
 
