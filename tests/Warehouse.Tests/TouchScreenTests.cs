@@ -1,0 +1,110 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Licensing;
+using Warehouse.Business.Operations;
+using Warehouse.Data;
+using Warehouse.TouchScreen;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// The touch-screen part (020) as the add-in host and the program make it: its settings, its
+    /// licence consumer, its item modifiers and layout entities; then the rules they rest on.
+    /// </summary>
+    public class TouchScreenTests : UnlicensedTests
+    {
+        static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
+
+        [Fact]
+        public void TheTouchScreenSettingsStopAtTheirHiddenNamesAndTheConfigurationGoesOn ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-settings");
+            var config = new InMemoryConfigurationHolder ();
+            // the touch-screen settings name their stored keys by hidden strings in their setters
+            Assert.DoesNotContain (warehouse.GetType ("TouchScreenConfig"), config.Addins.Keys);
+            Assert.Contains (warehouse.GetType ("KitchenDisplayConfig"), config.Addins.Keys);
+        }
+
+        [Fact]
+        public void TheRestaurantOrderIsAmongTheLicenceConsumersAndNotLicensedWithoutALicence ()
+        {
+            ILicenseConsumer consumer = BusinessDomain.AllLicenseConsumers.Single (c => c.GetType ().Name == "ApplicationLicenseConsumer");
+            consumer.Reinit ();
+            Assert.Equal ("RestaurantOrder", consumer.Name);
+            Assert.Equal (LicenseConsumerStatus.Invalid, consumer.Status);
+        }
+
+        [Fact]
+        public void ItemModifiersStartAtTheDefaultsAndKeepWhatIsAddedInTheDatabase ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-modifiers");
+            ItemModifier.Flush ();
+            Assert.Equal (21, ItemModifier.GetAll ().Count ());
+            Assert.Equal (4, ItemModifier.GetByName ("Add onion").Id);
+
+            new ItemModifier { Name = "No salt" }.CommitChanges ();
+            ItemModifier.Flush ();
+            ItemModifier added = ItemModifier.GetByName ("No salt");
+            Assert.Equal (22, added.Id);
+            Assert.Equal (22, CustomConfig.Get ("ItemModifiers").Count);
+
+            ItemModifier.Delete (added.Id);
+            ItemModifier.Flush ();
+            Assert.Null (ItemModifier.GetByName ("No salt"));
+        }
+
+        [Fact]
+        public void TheLayoutEntitiesStopAtTheirHiddenStorageName ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-layout");
+            Assert.ThrowsAny<Exception> (() => Entity.Get ().ToList ());
+        }
+
+        [Fact]
+        public void ALocationIsAllowedWhenItExistsAndTheUserIsNotLockedToAnother ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-location");
+            User user = User.Cache.GetById (1) ?? new User { Id = 1 };
+            BusinessDomain.LoggedInUser = user;
+            var sale = new Sale ();
+            Assert.True (Entity.IsLocationAllowed (sale, 1, out string error, out _));
+            Assert.Null (error);
+            Assert.False (Entity.IsLocationAllowed (sale, 99, out error, out _));
+            Assert.Equal ("The location does not exist.", error);
+        }
+
+        [Fact]
+        public void AnOperationProducesWhatItLacksFromTheItemsRecipe ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-production");
+            var pizza = new Item { Name = "Pizza" }.CommitChanges ();
+            var dough = new Item { Name = "Dough", Cost = 2 }.CommitChanges ();
+            // the recipe: 2 dough make 1 pizza
+            foreach (var (type, item, quantity) in new [] { (ComplexRecipe.MaterialType, dough.Id, 2.0), (ComplexRecipe.ProductType, pizza.Id, 1.0) })
+                BusinessDomain.DataAccessProvider.ExecuteNonQuery ("INSERT INTO operations (OperType, Acct, GoodID, ObjectID, Qtty, Sign, Date) VALUES (@type, 5, @item, 1, @quantity, 0, @date)",
+                    new DbParam ("type", type), new DbParam ("item", item), new DbParam ("quantity", quantity), new DbParam ("date", DateTime.Today));
+
+            var sale = new Sale { LocationId = 1 };
+            sale.AddNewDetail ().ItemEvaluate (pizza);
+            sale.Details [0].Quantity = 3;
+            Operation produced = null;
+            sale.AutomaticProduction (new AutoProductionContext (1) { BeforeProductionCommit = p => produced = p });
+
+            var production = Assert.IsType<ComplexProduction> (produced);
+            Assert.Equal (3, production.DetailsProd.Single ().Quantity);
+            Assert.Equal (6, production.DetailsMat.Single ().Quantity);
+            Assert.Equal (3, Item.GetAvailability (pizza.Id, 1));
+            Assert.Equal (-6, Item.GetAvailability (dough.Id, 1));
+            Assert.Equal (4, production.DetailsProd.Single ().PriceIn);
+
+            // with the stock there, nothing more is produced
+            produced = null;
+            sale.AutomaticProduction (new AutoProductionContext (1) { BeforeProductionCommit = p => produced = p });
+            Assert.Null (produced);
+        }
+    }
+}
