@@ -41,4 +41,23 @@ WHERE o.OperType = @sale";
         ExecuteDataQuery(query, SalesReportSql, new DbParam("sale", OperationType.Sale));
 
     public DataQueryResult ReportSalesByPointsOfSale(DataQuery query) => ReportSalesByGoods(query);
+
+    /// <summary>The sales of each day by restaurant location and user (the table's waiter), with their total.</summary>
+    public DataQueryResult ReportSalesByRestaurantLocations(DataQuery query) =>
+        ExecuteDataQuery(query, @"SELECT o.Date AS OperationDate, COALESCE(l.Code, '') AS Code, COALESCE(l.Name, '') AS LocationName,
+  o.UserID AS OperationUser, COALESCE(u.Name, '') AS UserName, SUM(o.Qtty * o.PriceOut) AS OperationTotalTaxExcluded
+FROM operations o
+  LEFT JOIN objects l ON l.ID = o.ObjectID
+  LEFT JOIN users u ON u.ID = o.UserID
+WHERE o.OperType = @sale
+GROUP BY o.Date, o.ObjectID, l.Code, l.Name, o.UserID, u.Name", new DbParam("sale", OperationType.Sale));
+
+    /// <summary>Each restaurant order and sale as a receipt: when and by whom it was opened, its partner, total and number.</summary>
+    public DataQueryResult ReportOrdersAndSales(DataQuery query) =>
+        ExecuteDataQuery(query, @"SELECT MIN(COALESCE(o.UserRealTime, o.Date)) AS OperationOpeningDate, MIN(o.UserID) AS OperationOpeningUser,
+  COALESCE(p.Company, '') AS OperationPartyName, SUM(o.Qtty * o.PriceOut) AS OperationTotalTaxExcluded, o.Acct AS ReceiptNumber
+FROM operations o
+  LEFT JOIN partners p ON p.ID = o.PartnerID
+WHERE o.OperType IN (@order, @sale)
+GROUP BY o.OperType, o.Acct, p.Company", new DbParam("order", OperationType.RestaurantOrder), new DbParam("sale", OperationType.Sale));
 }

@@ -1,0 +1,48 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Reporting
+{
+	/// <summary>
+	/// A short report of the receipts of a day, such as the touch screen prints or shows: its
+	/// title, the date and user fields its filters look at, the columns it gives, and how it is run.
+	/// </summary>
+	public abstract class ReceiptReport
+	{
+		public abstract string Title { get; }
+
+		/// <summary>Whether an operator may see the receipts of the other users.</summary>
+		public virtual bool AllowOperatorsManage ()
+		{
+			return false;
+		}
+
+		public abstract DataFilterLabel DateLabel { get; }
+
+		public abstract DataField DateField { get; }
+
+		public abstract DataFilterLabel UserLabel { get; }
+
+		public abstract DataField UserField { get; }
+
+		/// <summary>The name the report is kept under.</summary>
+		protected abstract string ReportType { get; }
+
+		protected abstract DataField [] GetReportFields ();
+
+		protected abstract DataQueryResult ExecuteReport ();
+
+		/// <summary>
+		/// The query of the receipts of the day of <paramref name="date"/> and of the user
+		/// <paramref name="userId"/>, on DateField and UserField; without them, of every day and user.
+		/// </summary>
+		protected DataQuery GetDataQuery (DateTime? date = null, long? userId = null)
+		{
+			var filters = new List<DataFilter> ();
+			if (date != null)
+				filters.Add (new DataFilter (DataFilterLogic.Between, DateField) { Values = new object [] { date.Value.Date, date.Value.Date.AddDays (1).AddTicks (-1) }, IsValid = true });
+			if (userId != null)
+				filters.Add (new DataFilter (DataFilterLogic.Equals, UserField) { Values = new object [] { userId.Value }, IsValid = true });
+			return new DataQuery (filters.ToArray ());
+		}
+	}
+}
