@@ -30,7 +30,7 @@ internal sealed class ImageDrawResource : Warehouse.Widgets.CustomDraw.ICustomDr
 		// one, fetched at most once.
 		if (pb.Width < rectangle.Width && pb.Height < rectangle.Height && iimg != null) {
 			if (imgBig == null) {
-				var bigIimg = ItemImage.Cache.Get (iimg.ItemId, iimg.Position);
+				var bigIimg = ItemImage.Get (iimg.ItemId, iimg.Position, true);
 				imgBig = bigIimg != null ? bigIimg.Data.LoadGtkImage () : img;
 			}
 			pb = imgBig.Pixbuf;

@@ -64,7 +64,7 @@ internal sealed class ImageEventBox : Gtk.EventBox
 		// looked up only once.
 		if (pb.Width < sizeWhole.Width && pb.Height < sizeWhole.Height && iimg != null) {
 			if (imgBig == null) {
-				var bigIimg = ItemImage.Cache.Get (iimg.ItemId, iimg.Position);
+				var bigIimg = ItemImage.Get (iimg.ItemId, iimg.Position, true);
 				// When the cache has no entry the small picture is reused, so the lookup is not
 				// repeated on later exposes.
 				imgBig = bigIimg != null ? bigIimg.Data.LoadGtkImage () : img;
