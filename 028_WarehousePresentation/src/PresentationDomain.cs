@@ -9,6 +9,8 @@ using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.OS;
 using Warehouse.Presentation.Workflow;
+using Assistant = Warehouse.Presentation.SetupAssistant.Assistant;
+using Settings = Warehouse.Presentation.Dialogs.Settings;
 
 namespace Warehouse.Presentation
 {
@@ -56,8 +58,14 @@ namespace Warehouse.Presentation
 			SplashScreen.SetProgress (Translator.GetString ("Loading add-ins..."), 0.2);
 			BusinessDomain.InitAddins (null);
 			ErrorHandlingGlib.HookErrors (null);
-			foreach (IStartupLauncher launcher in GetAddins<IStartupLauncher> ("/Warehouse/Presentation/StartUp"))
-				RunAddin (() => launcher.Launch (status => SplashScreen.SetProgress (status, 0.3)));
+			try {
+				foreach (IStartupLauncher launcher in GetAddins<IStartupLauncher> ("/Warehouse/Presentation/StartUp"))
+					RunAddin (() => launcher.Launch (status => SplashScreen.SetProgress (status, 0.3)));
+			} catch (ApplicationAbortException) {
+				// A launcher that ends the program (an update being installed) stops the start.
+				SplashScreen.HideSplash ();
+				return;
+			}
 
 			SplashScreen.SetProgress (Translator.GetString ("Connecting to database..."), 0.5);
 			if (!ConnectDatabase ()) {
@@ -76,7 +84,26 @@ namespace Warehouse.Presentation
 			foreach (IMenuLauncher launcher in GetAddins<IMenuLauncher> ("/Warehouse/Presentation/Menu"))
 				RunAddin (() => launcher.Initialize (MainForm));
 			MainForm.Show ();
+			MainFormLoaded.Set ();
 			Application.Run ();
+		}
+
+		/// <summary>Set once the main window shows; background work that asks the user waits for it.</summary>
+		public static System.Threading.ManualResetEvent MainFormLoaded { get; } = new System.Threading.ManualResetEvent (false);
+
+		/// <summary>Closes every page of the main window's work book; <paramref name="force"/> asks none of them.</summary>
+		public static void ForceCloseAllPages (bool force)
+		{
+			if (MainForm == null)
+				return;
+			while (MainForm.WorkBook.PagesCount > 0)
+				MainForm.WorkBook.RemovePage (MainForm.WorkBook.GetPageAt (0));
+		}
+
+		/// <summary>Ends the program; <paramref name="force"/> asks nothing before.</summary>
+		public static void Quit (bool force)
+		{
+			ComponentHelper.Invoke (Application.Quit, false, true);
 		}
 
 		/// <summary>Runs <paramref name="action"/> on the Gtk thread and waits for it.</summary>
@@ -133,10 +160,12 @@ namespace Warehouse.Presentation
 		}
 
 		/// <summary>An add-in that fails is logged and the program goes on without it.</summary>
-		static void RunAddin (System.Action action)
+		internal static void RunAddin (System.Action action)
 		{
 			try {
 				action ();
+			} catch (ApplicationAbortException) {
+				throw;
 			} catch (Exception ex) {
 				ErrorHandling.LogException (ex);
 			}
@@ -206,6 +235,54 @@ namespace Warehouse.Presentation
 				reports.Children.Add (new ReportEntryNode (name, report));
 			}
 			return new ReportEntryNode (null, null, reports);
+		}
+
+		/// <summary>
+		/// Until the user finishes it, the setup assistant opens at each start with the steps and
+		/// purposes of the add-ins; finishing it marks the setup as done.
+		/// </summary>
+		public static void RunSetupAssistant ()
+		{
+			ConfigurationHolder config = BusinessDomain.AppConfiguration;
+			if (config.AppSetupFinished)
+				return;
+
+			var defaults = new Dictionary<string, string> (ConfigurationProvider.CustomDefaults);
+			using (Assistant assistant = Assistant.CreateFromAddins ()) {
+				if (!assistant.HasSteps || assistant.Run () != ResponseType.Ok)
+					return;
+			}
+			// The custom defaults the chosen purpose set (AutoCreateInvoiceOnSale ...) apply from now on.
+			config.SaveCustomDefaults (ConfigurationProvider.CustomDefaults
+				.Where (d => !defaults.TryGetValue (d.Key, out string before) || before != d.Value).Select (d => d.Key).ToList ());
+			config.AppSetupFinished = true;
+			config.SaveSetting (() => config.AppSetupFinished);
+		}
+
+		/// <summary>Opens the settings dialog on the page of type <paramref name="page"/>, or on the first one.</summary>
+		public static void ShowSettings (Type page = null)
+		{
+			using (Settings settings = new Settings ()) {
+				if (page != null)
+					settings.SelectPage (page);
+				settings.Run ();
+			}
+		}
+
+		/// <summary>
+		/// Tells the user that the database connection was lost when the error, or one it wraps,
+		/// is a <see cref="DbConnectionLostException"/>; false, with nothing shown, for any other error.
+		/// </summary>
+		public static bool ShowDatabaseConnectionLostMessage (Exception ex)
+		{
+			for (Exception e = ex; e != null; e = e.InnerException) {
+				if (!(e is DbConnectionLostException))
+					continue;
+
+				MessageError.ShowDialog (Translator.GetString ("The connection to the database was lost."), ErrorSeverity.Error, e);
+				return true;
+			}
+			return false;
 		}
 	}
 }

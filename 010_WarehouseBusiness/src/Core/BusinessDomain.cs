@@ -2,6 +2,8 @@ using System.IO;
 using Mono.Addins;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
+using Warehouse.Business.Devices;
+using System.Globalization;
 
 namespace Warehouse.Business
 {
@@ -60,6 +62,15 @@ namespace Warehouse.Business
 		/// Raised after a new database is created and connected.
 		/// </summary>
 		public static event EventHandler DatabaseCreated;
+
+		/// <summary>Raised before the provider is replaced to open the configured database.</summary>
+		public static event EventHandler ChangingDatabase;
+
+		/// <summary>Raised when a database was connected and accepted: this workstation works on it from now on.</summary>
+		public static event EventHandler WorkstationInitialized;
+
+		/// <summary>Raised when the database and the add-ins were let go.</summary>
+		public static event EventHandler Deinitialized;
 
 		public static DateTime Now => DateTime.Now;
 
@@ -161,6 +172,7 @@ namespace Warehouse.Business
 		public static DatabaseConnectResult InitDataAccessProvider ()
 		{
 			ConfigurationHolder config = AppConfiguration;
+			ChangingDatabase?.Invoke (null, EventArgs.Empty);
 			DataAccessProvider?.Dispose ();
 			DataAccessProvider = CreateProvider (config.DbProvider, config.DbServer, config.DbServerPort, config.DbUser, config.DbPassword);
 			try {
@@ -208,6 +220,8 @@ namespace Warehouse.Business
 			AppConfiguration.DatabaseLoad ();
 			var args = new DatabaseConnectedArgs ();
 			DatabaseConnected?.Invoke (null, args);
+			if (!args.Cancelled)
+				WorkstationInitialized?.Invoke (null, EventArgs.Empty);
 			return !args.Cancelled;
 		}
 
@@ -244,6 +258,24 @@ namespace Warehouse.Business
 			DataAccessProvider = null;
 			if (AddinManager.IsInitialized)
 				AddinManager.Shutdown ();
+			Deinitialized?.Invoke (null, EventArgs.Empty);
+		}
+
+		/// <summary>The devices the operations are finished on.</summary>
+		public static DeviceManager DeviceManager { get; } = new DeviceManager ();
+
+		/// <summary>The date in the given format; the short date of the interface language when there is none.</summary>
+		public static string GetFormattedDate (DateTime date, string format)
+		{
+			return string.IsNullOrEmpty (format) ? GetFormattedDate (date) : date.ToString (format, CultureInfo.CurrentCulture);
+		}
+
+		/// <summary>The date typed in the given format (any date the interface language reads when there is none); DateTime.MinValue when the text is no date.</summary>
+		public static DateTime GetDateValue (string text, string format)
+		{
+			if (string.IsNullOrEmpty (format))
+				return GetDateValue (text);
+			return DateTime.TryParseExact (text, format, CultureInfo.CurrentCulture, DateTimeStyles.None, out DateTime value) ? value : DateTime.MinValue;
 		}
 	}
 }

@@ -3,6 +3,8 @@ using System.Collections;
 using System.Linq;
 using Gdk;
 using Gtk;
+using Warehouse.Data;
+using Warehouse.Data.Model;
 
 namespace Warehouse.Component.ListView
 {
@@ -78,6 +80,12 @@ namespace Warehouse.Component.ListView
         public bool ManualEditControl { get; set; }
         public CellStyleProvider CellStyleProvider { get; set; }
         public bool HeaderVisible { get; set; } = true;
+
+        /// <summary>A click on a column's header sorts the list by that column, again the other way.</summary>
+        public bool SortColumnsHint { get; set; }
+
+        private string sortProperty;
+        private SortDirection sortDirection;
         public bool FooterVisible { get; set; }
 
         public int RowCount => model?.Count ?? 0;
@@ -363,6 +371,17 @@ namespace Warehouse.Component.ListView
         {
             if (!HasFocus)
                 GrabFocus ();
+            if (SortColumnsHint && evnt.Y < HeaderHeight) {
+                int [] widths = GetColumnWidths (Allocation.Width, out int [] offsets);
+                for (int i = 0; i < widths.Length; i++)
+                    if (widths [i] > 0 && evnt.X >= offsets [i] && evnt.X < offsets [i] + widths [i]) {
+                        string property = columnController [i].ListCell.PropertyName;
+                        sortDirection = property == sortProperty && sortDirection == SortDirection.Ascending ? SortDirection.Descending : SortDirection.Ascending;
+                        sortProperty = property;
+                        Sort (property, sortDirection);
+                        return true;
+                    }
+            }
             CellPosition cell = CellAt ((int) evnt.X, (int) evnt.Y);
             if (!cell.IsValid)
                 return base.OnButtonPressEvent (evnt);
@@ -557,5 +576,70 @@ namespace Warehouse.Component.ListView
         }
 
         #endregion
+
+        /// <summary>Sorts the shown model by the property, when the model can be sorted, and draws it again.</summary>
+        public void Sort (string property, SortDirection direction)
+        {
+            if (!(model is ISortable sortable))
+                return;
+            sortable.Sort (property, direction);
+            QueueDraw ();
+        }
+
+        /// <summary>
+        /// A row was double-clicked, or Enter was pressed on it.
+        /// </summary>
+        public event EventHandler<Warehouse.Data.RowActivatedArgs> RowActivated;
+
+        private void OnRowActivated (int row)
+        {
+            if (row >= 0 && row < RowCount)
+                RowActivated?.Invoke (this, new Warehouse.Data.RowActivatedArgs (row));
+        }
+
+        /// <summary>
+        /// Whether the rows are filtered by the text given to SetAutoFilter or AutoFilterValue.
+        /// </summary>
+        public bool EnableAutoFilter { get; set; }
+
+        /// <summary>
+        /// The text the rows of a filterable model are matched against; empty shows them all.
+        /// </summary>
+        public string AutoFilterValue
+        {
+            get { return (model as IFilterable)?.Filter ?? string.Empty; }
+            set { SetAutoFilter (value, false); }
+        }
+
+        /// <summary>
+        /// Shows only the rows of the model that match <paramref name="filter"/>, when auto
+        /// filtering is on and the model can filter; with <paramref name="selectFirst"/> the first
+        /// row left is focused and selected.
+        /// </summary>
+        public void SetAutoFilter (string filter, bool selectFirst)
+        {
+            if (!EnableAutoFilter || !(model is IFilterable filterable))
+                return;
+
+            CancelCellEdit ();
+            filterable.SetFilter (filter);
+            Selection.Clear ();
+            topRow = 0;
+            focusedCell = CellPosition.Empty;
+            if (selectFirst && RowCount > 0) {
+                FocusRow (0);
+                Selection.Select (0);
+            }
+            QueueDraw ();
+        }
+
+        /// <summary>Whether rows may be dragged out of the list; they are not unless it is set.</summary>
+        public bool RowsDraggable { get; set; }
+
+        /// <summary>Scrolls vertically so that <paramref name="row"/> is in view.</summary>
+        public void ScrollToV (int row)
+        {
+            ScrollToRow (row);
+        }
     }
 }
