@@ -8,6 +8,10 @@ namespace Warehouse.Business.Operations
 	/// </summary>
 	public partial class OperationDetail
 	{
+		// The columns of the waste and write-off reports with the reason of each line.
+		public static Warehouse.Data.DbField WasteReasonNameField { get; } = new Warehouse.Data.DbField (Warehouse.Data.DataField.NotSet, "WasteReasonName");
+		public static Warehouse.Data.DbField WriteOffReasonNameField { get; } = new Warehouse.Data.DbField (Warehouse.Data.DataField.NotSet, "WriteOffReasonName");
+
 		public long Id { get; set; } = -1;
 		public long ItemId { get; set; } = -1;
 		public double Quantity { get; set; }
@@ -85,6 +89,17 @@ namespace Warehouse.Business.Operations
 		public void VATEvaluate ()
 		{
 			VATOut = Currency.Round (PriceOut * (VatGroup?.VatValue ?? 0) / 100, PriceType.Sale);
+		}
+
+		/// <summary>
+		/// Gives the line the purchase price it starts from, and its VAT. The purchase prices keep no
+		/// price rules here, so <paramref name="checkForPriceRules"/> changes nothing.
+		/// </summary>
+		public virtual void OriginalPriceInEvaluate (double value, Operation operation = null, bool checkForPriceRules = false)
+		{
+			OriginalPriceIn = value;
+			PriceIn = value;
+			PriceInEvaluate ();
 		}
 
 		/// <summary>The VAT of one unit at the purchase price, by the line's VAT group.</summary>
