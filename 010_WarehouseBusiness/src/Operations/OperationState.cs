@@ -6,6 +6,8 @@ namespace Warehouse.Business.Operations
 		/// <summary>A saved operation, numbered in the common sequence.</summary>
 		Default,
 		/// <summary>An operation that comes in from another program or station.</summary>
-		Incoming
+		Incoming,
+		/// <summary>Waits to be synchronised with the other warehouses before it moves stock.</summary>
+		SynchronizeWithOtherWarehouses
 	}
 }
