@@ -16,8 +16,8 @@ namespace Warehouse.Tests
         [Fact]
         public void TheBookingAndClientScreenSettingsStartAtTheirDefaultsAndKeepWhatIsStored ()
         {
-            database = PresentationTests.ConnectNewDatabase ("setpagesB");
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+            database = PresentationTests.ConnectNewDatabase ("booking-settings");
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
             var first = new InMemoryConfigurationHolder ();
             var booking = (BookingConfiguration) first.Addins [typeof (BookingConfiguration)];
             object client = Addin (first, "ClientScreenConfig");

@@ -168,7 +168,7 @@ namespace Warehouse.Tests
         [Fact]
         public void TheBarSettingsPageIsFoundAtItsPathAndKeepsTheChosenChart ()
         {
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "visual-addins"));
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "chart-visualizer-addins"));
             VisualizerSettingsPageBase page = AddinManager.GetExtensionNodes ("/Warehouse/Presentation/VisualizationSettings").Cast<TypeExtensionNode> ()
                 .Select (node => (VisualizerSettingsPageBase) node.CreateInstance ())
                 .Single (p => p.VisualizerTypeName == typeof (BarVisualizer).AssemblyQualifiedName);

@@ -162,7 +162,7 @@ namespace Warehouse.Tests
 		{
 			Directory.CreateDirectory (folder);
 			StoragePaths.CommonAppDataFolder = folder;
-			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
 		}
 
 		public override void Dispose ()

@@ -54,7 +54,7 @@ namespace Warehouse.Tests
         public PartnerTests ()
         {
             database = PresentationTests.ConnectNewDatabase ("partner");
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
         }
 
         static void Fill (Dialog dialog, string name, string taxNumber)

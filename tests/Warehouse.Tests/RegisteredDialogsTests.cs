@@ -45,7 +45,7 @@ namespace Warehouse.Tests
         {
             var config = new InMemoryConfigurationHolder ();
             BusinessDomain.AppConfiguration = config;
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
             var purposes = new List<string> ();
             var titles = new List<string> ();
             WhenShown ("dlgAssistant", dialog => {
@@ -72,7 +72,7 @@ namespace Warehouse.Tests
         {
             var config = new InMemoryConfigurationHolder ();
             BusinessDomain.AppConfiguration = config;
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
             int shown = 0;
             System.EventHandler cancel = (sender, e) => {
                 shown++;
@@ -96,7 +96,7 @@ namespace Warehouse.Tests
         public void TheToolsSettingsItemOfTheMainWindowOpensTheSettingsDialog ()
         {
             BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
             FrmMain main = new FrmMain ();
             bool opened = false;
             WhenShown ("dlgSettings", dialog => {
@@ -114,8 +114,8 @@ namespace Warehouse.Tests
         public void TheEditMenuOpensTheListTheItemIsNamedFor ()
         {
             BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
-            PresentationTests.ConnectNewDatabase ("joins-edit-menu");
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
+            PresentationTests.ConnectNewDatabase ("registered-dialogs-edit-menu");
             FrmMain main = new FrmMain ();
             string title = null;
             WhenShown ("dlgChooseEdit", dialog => {
@@ -134,7 +134,7 @@ namespace Warehouse.Tests
         {
             var config = new InMemoryConfigurationHolder ();
             BusinessDomain.AppConfiguration = config;
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
             FrmMain main = new FrmMain ();
             List<string> tabs = null;
             WhenShown ("dlgSettings", dialog => {

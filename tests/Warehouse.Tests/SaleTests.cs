@@ -33,7 +33,7 @@ namespace Warehouse.Tests
         {
             var config = new InMemoryConfigurationHolder ();
             BusinessDomain.AppConfiguration = config;
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "joins-addins"));
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
             AnswerNext (dialog => {
                 Enumerable.Range (0, 9).Select (i => Find<RadioButton> (dialog, "rbnPurpose" + i))
                     .First (choice => Find<Label> (choice, "GtkLabel").Text == "Quick invoices generation").Active = true;

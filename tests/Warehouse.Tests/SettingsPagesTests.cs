@@ -32,7 +32,7 @@ namespace Warehouse.Tests
         /// </summary>
         static void ChangeInSettings (string tab, System.Action<Widget> change)
         {
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "setpagesA-addins"));
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "settings-pages-addins"));
             FrmMain main = new FrmMain ();
             bool shown = false;
             GLib.Timeout.Add (100, () => {
@@ -56,7 +56,7 @@ namespace Warehouse.Tests
         public void TheUpdatesPageShowsTheStoredStabilityAndStoresTheChoices ()
         {
             string oldConfigFile = StoragePaths.ConfigFile;
-            StoragePaths.ConfigFile = Path.Combine (Path.GetTempPath (), "setpagesA-" + System.Guid.NewGuid ().ToString ("N") + ".config");
+            StoragePaths.ConfigFile = Path.Combine (Path.GetTempPath (), "settings-pages-" + System.Guid.NewGuid ().ToString ("N") + ".config");
             var config = new ConfigurationProvider ();
             BusinessDomain.AppConfiguration = config;
             string shownStability = null;
@@ -81,7 +81,7 @@ namespace Warehouse.Tests
         public void TheAccountingPageStoresTheProgramTagAndAccountsInTheDatabase ()
         {
             BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
-            PresentationTests.ConnectNewDatabase ("setpagesA-accounting");
+            PresentationTests.ConnectNewDatabase ("settings-pages-accounting");
             BusinessDomain.DataAccessProvider.ExecuteNonQuery ("INSERT INTO itemstags (Name) VALUES (@name)", new Data.DbParam ("name", "Resale"));
             bool accountsShown = true;
             ChangeInSettings ("Settings &Accounting", page => {

@@ -28,7 +28,7 @@ namespace Warehouse.Tests
         public ShellTests ()
         {
             database = PresentationTests.ConnectNewDatabase ("shell");
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "visual-addins"));
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "chart-visualizer-addins"));
             ChartVisualizerTests.Sell ("Acme", 2, 5);
         }
 
