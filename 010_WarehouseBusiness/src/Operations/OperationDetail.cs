@@ -27,6 +27,7 @@ namespace Warehouse.Business.Operations
 		protected long lotId = Entities.Lot.DefaultId;
 		public long LotId { get => lotId; set => lotId = value; }
 		public string Note { get; set; }
+		public OperationOption Options { get; set; }
 
 		private Item item;
 		private string itemName;

@@ -7,6 +7,8 @@ namespace Warehouse.Business.Operations
 		Default,
 		/// <summary>An operation that comes in from another program or station.</summary>
 		Incoming,
+		/// <summary>Waits to be synchronised with the other warehouses before it moves stock.</summary>
+		SynchronizeWithOtherWarehouses,
 		// The states of a document that can be kept before it is numbered (OperationWithPropertiesBase).
 		New,
 		NewForEdit,
