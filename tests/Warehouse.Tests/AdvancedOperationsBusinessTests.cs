@@ -240,6 +240,46 @@ public class AdvancedOperationsBusinessTests
         }
     });
 
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void AWriteOffTakesTheStockOutIsRefusedBeyondItAndProducesWhatIsMissingUnderAutomaticProduction(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        Item flour = new Item { Name = "Flour", Cost = 2 }.CommitChanges();
+        Item bread = new Item { Name = "Bread" }.CommitChanges();
+        var purchase = new Purchase();
+        purchase.Details.Add(new PurchaseDetail { ItemId = bread.Id, Quantity = 5, PriceIn = 1 });
+        purchase.Details.Add(new PurchaseDetail { ItemId = flour.Id, Quantity = 10, PriceIn = 2 });
+        purchase.Commit();
+        WriteOff WriteOff(double quantity)
+        {
+            var writeOff = new WriteOff();
+            writeOff.Details.Add(new WriteOffDetail { ItemId = bread.Id, ItemName = "Bread", Quantity = quantity, PriceIn = 1 });
+            writeOff.Commit();
+            return writeOff;
+        }
+
+        WriteOff saved = WriteOff(3);
+        Assert.Equal(3, ((WriteOff) Operation.GetById(OperationType.WriteOff, saved.Id)).Details.Single().Quantity);
+        Assert.Equal(2, Item.GetAvailability(bread.Id, Location.DefaultId));
+        // beyond the stock it is refused and nothing of it stays
+        var refused = Assert.Throws<InsufficientItemAvailabilityException>(() => WriteOff(4));
+        Assert.Equal((bread.Id, "Bread"), (refused.ItemId, refused.ItemName));
+        Assert.Equal(2, Item.GetAvailability(bread.Id, Location.DefaultId));
+
+        // with automatic production the missing bread is made from its recipe first
+        var recipe = new ComplexRecipe();
+        recipe.DetailsMat.Add(new ComplexRecipeDetail { ItemId = flour.Id, Quantity = 1 });
+        recipe.DetailsProd.Add(new ComplexRecipeDetail { ItemId = bread.Id, Quantity = 2 });
+        recipe.CommitChanges();
+        BusinessDomain.AppConfiguration.AutoProduction = true;
+        try {
+            WriteOff(6);
+        } finally {
+            BusinessDomain.AppConfiguration.AutoProduction = false;
+        }
+        Assert.Equal(0, Item.GetAvailability(bread.Id, Location.DefaultId), 6);
+        Assert.Equal(8, Item.GetAvailability(flour.Id, Location.DefaultId), 6);
+    });
+
     private static Operation SaveWithDetail<T>(OperationWithPropertiesBase<T> operation, long partnerId, double quantity) where T : OperationDetail, new()
     {
         operation.PartnerId = partnerId;

@@ -73,6 +73,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("AveragePrice", DbKey = "ItemsManagementType")]
 		public Warehouse.Data.ItemsManagementType ItemsManagementType { get; set; }
 
+		/// <summary>Whether what the open restaurant orders hold counts as taken when the availability of a write-off or return is checked.</summary>
+		[ConfigurationMember ("false", DbKey = "SubtractRestaurantOrdersFromAvailability")]
+		public bool SubtractRestaurantOrdersFromAvailability { get; set; }
+
 		[ConfigurationMember ("3", DbKey = "QuantityPrecision")]
 		public int QuantityPrecision { get; set; }
 

@@ -9,6 +9,8 @@ namespace Warehouse.Business.Entities
 	{
 		/// <summary>The lot a line takes when it names none.</summary>
 		public const long DefaultId = 1;
+		/// <summary>The lot of a line whose lot is not chosen yet, where lots are kept; LotsEvaluate chooses it.</summary>
+		public const long NoLotId = -1;
 
 		public long ID { get; set; } = -1;
 		public string Name { get; set; } = string.Empty;

@@ -10,6 +10,8 @@ namespace Warehouse.Business.Entities
 		SaleTotal,
 		PurchaseTotal,
 		/// <summary>The purchase price under the name the cost recalculation gives it.</summary>
-		PriceIn = Purchase
+		PriceIn = Purchase,
+		/// <summary>The sale price under the name the write-offs give it.</summary>
+		Retail = Sale
 	}
 }

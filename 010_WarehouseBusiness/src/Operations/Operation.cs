@@ -168,6 +168,17 @@ namespace Warehouse.Business.Operations
 
 		public double TotalPlusVAT => Total + VAT;
 
+		/// <summary>Set where the operation is valued at purchase or sale prices by choice; else its kind decides.</summary>
+		protected bool? usePriceIn;
+
+		public virtual bool GetUsePriceIn ()
+		{
+			return usePriceIn ?? false;
+		}
+
+		/// <summary>When the operation was first saved.</summary>
+		public virtual DateTime CreatedAt => TimeStamp;
+
 		public virtual PriceType TotalsPriceType => PriceType.SaleTotal;
 
 		/// <summary>
@@ -327,7 +338,7 @@ namespace Warehouse.Business.Operations
 	public abstract partial class Operation<T> : Operation where T : OperationDetail
 	{
 		private const string DetailColumns =
-			"ID AS Id, GoodID AS ItemId, Qtty AS Quantity, PriceIn, PriceOut, VATIn, VATOut, Discount, Lot, LotID AS LotId, Note, " +
+			"ID AS Id, GoodID AS ItemId, Qtty AS Quantity, PriceIn, PriceOut, VATIn, VATOut, Discount, Lot, LotID AS LotId, Note, UserRealTime AS TimeStamp, " +
 			"COALESCE(ParentDetailID, 0) AS ParentDetailId, COALESCE(ComboOptionID, 0) AS ComboOptionId, COALESCE(UnitItemID, -1) AS UnitItemId, COALESCE(UnitRatio, 1) AS UnitRatio";
 
 		protected BindingList<T> details = new BindingList<T> ();
@@ -478,6 +489,45 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 			foreach (T detail in details) {
 				detail.PriceIn = Currency.Round (detail.PriceIn + detail.VATIn, PriceType.Purchase);
 				detail.PriceOut = Currency.Round (detail.PriceOut + detail.VATOut, PriceType.Sale);
+			}
+		}
+
+		/// <summary>
+		/// Produces, from the first recipe of each item, what the location lacks of the items the
+		/// lines take out, so that they are in stock when the operation takes them.
+		/// </summary>
+		public void AutomaticProduction ()
+		{
+			foreach (T detail in details.Where (d => d.DetailSign < 0)) {
+				double missing = detail.Quantity - Item.GetAvailability (detail.ItemId, locationId);
+				ComplexRecipe recipe = ComplexRecipe.GetAllByProductId (detail.ItemId).FirstOrDefault ();
+				double perRecipe = recipe?.DetailsProd.Where (p => p.ItemId == detail.ItemId).Sum (p => p.Quantity) ?? 0;
+				if (missing <= 0 || perRecipe <= 0)
+					continue;
+
+				var production = new ComplexProduction { LocationId = locationId, PartnerId = partnerId, UserId = userId, LoggedUserId = loggedUserId, Date = date };
+				production.AddRecipe (recipe, GetPriceGroup (), -1);
+				foreach (OperationDetail line in production.DetailsMat.Concat (production.DetailsProd))
+					line.Quantity *= missing / perRecipe;
+				production.RecalculatePrices ();
+				production.Commit ();
+			}
+		}
+
+		/// <summary>
+		/// Where lots are kept, gives each line that takes its lot from stock and has none chosen
+		/// the first of the item's lots that the location holds; with none held, the default lot.
+		/// </summary>
+		public void LotsEvaluate (IEnumerable<T> lines)
+		{
+			if (!BusinessDomain.AppConfiguration.ItemsManagementUseLots)
+				return;
+
+			foreach (T detail in lines.Where (d => d.UsesSavedLots && d.LotId == Entities.Lot.NoLotId)) {
+				Lot lot = BusinessDomain.DataAccessProvider.ExecuteObject<Lot> (@"SELECT LotID AS ID, Lot AS Name FROM operations
+  WHERE GoodID = @item AND ObjectID = @location GROUP BY LotID, Lot HAVING SUM(Qtty * Sign) > 0 ORDER BY LotID",
+					new DbParam ("item", detail.ItemId), new DbParam ("location", locationId));
+				detail.LotEvaluate (lot ?? new Lot { ID = Entities.Lot.DefaultId, Name = "NA" });
 			}
 		}
 

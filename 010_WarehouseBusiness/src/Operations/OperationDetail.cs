@@ -32,7 +32,7 @@ namespace Warehouse.Business.Operations
 		private Item item;
 		private string itemName;
 		private VATGroup vatGroup;
-		private bool usePriceIn;
+		protected bool? usePriceIn;
 
 		public Item Item
 		{
@@ -63,9 +63,21 @@ namespace Warehouse.Business.Operations
 		/// The price the operation is valued at: the sale price, or the purchase price in a purchase
 		/// and in a line set to use it.
 		/// </summary>
-		public virtual double Price => usePriceIn ? PriceIn : PriceOut;
+		public virtual double Price => GetUsePriceIn () ? PriceIn : PriceOut;
 
-		public virtual double VAT => usePriceIn ? VATIn : VATOut;
+		public virtual double VAT => GetUsePriceIn () ? VATIn : VATOut;
+
+		/// <summary>Whether the line is valued at its purchase price.</summary>
+		public virtual bool GetUsePriceIn ()
+		{
+			return usePriceIn ?? false;
+		}
+
+		/// <summary>Whether the line takes its lot from those in stock (LotsEvaluate) rather than bringing a new one.</summary>
+		public virtual bool UsesSavedLots => false;
+
+		/// <summary>When the line was saved.</summary>
+		public DateTime CreatedAt => TimeStamp;
 
 		/// <summary>Values the line at its purchase price, as goods that leave without a sale are.</summary>
 		public void SetUsePriceIn (bool value)

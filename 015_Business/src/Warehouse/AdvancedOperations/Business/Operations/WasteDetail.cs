@@ -13,7 +13,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
             // Waste lines always move stock out. With lots enabled they start with no lot,
             // otherwise with the default lot.
             this.sign = (int)MovementType.Out;
-            this.lotId = BusinessDomain.AppConfiguration.ItemsManagementUseLots ? Lot.NoLotId : Lot.DefaultId;
+            this.lotId = BusinessDomain.AppConfiguration.ItemsManagementUseLots ? Warehouse.Business.Entities.Lot.NoLotId : Warehouse.Business.Entities.Lot.DefaultId;
         }
 
         public override bool UsesSavedLots
