@@ -232,12 +232,30 @@ public class AdvancedOperationsBusinessTests
         document.SetLocalization(2, 2);
         Assert.Equal(15.0, document.ReceiptDetails.Single().Total);
 
+        // a write-off's document shows the purchase prices
+        var writeOff = new WriteOff { PartnerId = partner.Id };
+        writeOff.Details.Add(new WriteOffDetail { ItemId = 1, Quantity = 2, PriceIn = 1, PriceOut = 3 });
+        BusinessDomain.LoggedUser = new User { Id = 1 };
+        var writeOffDocument = new Warehouse.AdvancedOperations.Business.Documents.WriteOffReceipt(writeOff);
+        Assert.Equal((1.0, 2.0), (writeOffDocument.ReceiptDetails.Single().Price, writeOffDocument.Total));
+        // a user who may not see purchase prices values it at the sale prices
+        BusinessDomain.LoggedUser = new User { Id = 1, HideItemsPurchasePrice = true };
+        Assert.Equal(6.0, writeOff.Total);
+        BusinessDomain.LoggedUser = null;
+
         foreach (Warehouse.Business.Documenting.DocumentBase printed in new Warehouse.Business.Documenting.DocumentBase[] { document,
-            new Warehouse.AdvancedOperations.Business.Documents.OfferReceipt((Offer) SaveWithDetail(new Offer(), partner.Id, 1)) }) {
+            new Warehouse.AdvancedOperations.Business.Documents.OfferReceipt((Offer) SaveWithDetail(new Offer(), partner.Id, 1)), writeOffDocument }) {
             Exception error = Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(printed, out var formProvider, useCache: false));
             Assert.IsType<NullReferenceException>(error);
             Assert.Contains(printed.GetType().Name + "FormProvider.GetFormRoot", error.StackTrace);
         }
+        // the warranty card's form names its layout by a hidden string
+        var card = new WarrantyCard { PartnerId = partner.Id };
+        card.Details.Add(new WarrantyCardDetail { ItemId = 1, Quantity = 1, WarrantySerialNumber = "SN-9", Period = "24 months" });
+        var cardDocument = new Warehouse.AdvancedOperations.Business.Documents.WarrantyCardDocument(card);
+        Assert.Equal(("SN-9", "24 months"), (cardDocument.ReceiptDetails.Cast<Warehouse.AdvancedOperations.Business.Documents.WarrantyCardDocumentDetail>().Single().WarrantySerialNumber,
+            cardDocument.ReceiptDetails.Cast<Warehouse.AdvancedOperations.Business.Documents.WarrantyCardDocumentDetail>().Single().WarrantyPeriod));
+        Assert.Contains("ResourceStrings", Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(cardDocument, out _, useCache: false)).StackTrace);
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]

@@ -14,6 +14,12 @@ namespace Warehouse.Business.Documents
 		[FormMemberMapping ("receiptTitle")]
 		public virtual string ReceiptTitle => Name;
 
+		[FormMemberMapping ("receiptSubTitle")]
+		public virtual string ReceiptSubTitle => string.Empty;
+
+		/// <summary>The prices the document shows: sale prices, or the purchase prices of stock that leaves without a sale.</summary>
+		public virtual PriceType TotalsPriceType => PriceType.SaleTotal;
+
 		/// <summary>The short name of the kind of document, as a file name of it starts.</summary>
 		protected virtual string ShortDocumentName => FormName;
 
@@ -111,5 +117,10 @@ namespace Warehouse.Business.Documents
 		{
 			return MemberwiseClone ();
 		}
+	}
+
+	/// <summary>A printed document whose lines are of a kind of their own.</summary>
+	public abstract class Receipt<TDetail> : Receipt where TDetail : ReceiptDetail
+	{
 	}
 }

@@ -23,6 +23,8 @@ namespace Warehouse.Business.Documents
 			Quantity = detail.Quantity;
 			Price = usePriceIn ? detail.PriceIn : detail.PriceOut;
 			Discount = detail.Discount;
+			Lot = detail.Lot;
+			Note = detail.Note;
 			Total = Currency.Round (Quantity * Price * (100 - Discount) / 100, usePriceIn ? PriceType.PurchaseTotal : PriceType.SaleTotal);
 		}
 
@@ -40,6 +42,10 @@ namespace Warehouse.Business.Documents
 		public double Price { get; set; }
 		[FormMemberMapping ("detailDiscount")]
 		public double Discount { get; set; }
+		[FormMemberMapping ("detailLot")]
+		public string Lot { get; set; }
+		[FormMemberMapping ("detailNote")]
+		public string Note { get; set; }
 		[FormMemberMapping ("detailTotal")]
 		public double Total { get; set; }
 	}

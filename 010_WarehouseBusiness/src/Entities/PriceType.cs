@@ -12,6 +12,8 @@ namespace Warehouse.Business.Entities
 		/// <summary>The purchase price under the name the cost recalculation gives it.</summary>
 		PriceIn = Purchase,
 		/// <summary>The sale price under the name the write-offs give it.</summary>
-		Retail = Sale
+		Retail = Sale,
+		/// <summary>The purchase price under the name the write-offs' documents give it.</summary>
+		PurchasePrice = Purchase
 	}
 }

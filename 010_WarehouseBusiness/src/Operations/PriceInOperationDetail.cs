@@ -5,9 +5,9 @@ namespace Warehouse.Business.Operations
 	/// <summary>A detail valued at its purchase price, as in documents to and from suppliers.</summary>
 	public class PriceInOperationDetail : OperationDetail
 	{
-		public PriceInOperationDetail ()
+		public override bool GetUsePriceIn ()
 		{
-			SetUsePriceIn (true);
+			return usePriceIn ?? true;
 		}
 
 		public override PriceType TotalsPriceType => PriceType.PurchaseTotal;
