@@ -2,6 +2,7 @@ using System.Xml.Linq;
 using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Documenting;
 using Mono.Addins;
 
 /// <summary>

@@ -241,10 +241,16 @@ public class AdvancedOperationsBusinessTests
         // a user who may not see purchase prices values it at the sale prices
         BusinessDomain.LoggedUser = new User { Id = 1, HideItemsPurchasePrice = true };
         Assert.Equal(6.0, writeOff.Total);
+        // the protocol of the core's waste shows the purchase prices to who may see them
+        var waste = new Waste();
+        waste.Details.Add(new Warehouse.Business.Operations.WasteDetail { ItemId = 1, Quantity = 2, PriceIn = 1, PriceOut = 3 });
+        BusinessDomain.LoggedUser = new User { Id = 1 };
+        var wasteProtocol = new Warehouse.AdvancedOperations.Business.Documents.WasteProtocol(waste);
+        Assert.Equal((1.0, 2.0), (wasteProtocol.ProtocolDetails.Single().Price, wasteProtocol.ProtocolDetails.Single().Total));
         BusinessDomain.LoggedUser = null;
 
         foreach (Warehouse.Business.Documenting.DocumentBase printed in new Warehouse.Business.Documenting.DocumentBase[] { document,
-            new Warehouse.AdvancedOperations.Business.Documents.OfferReceipt((Offer) SaveWithDetail(new Offer(), partner.Id, 1)), writeOffDocument }) {
+            new Warehouse.AdvancedOperations.Business.Documents.OfferReceipt((Offer) SaveWithDetail(new Offer(), partner.Id, 1)), writeOffDocument, wasteProtocol }) {
             Exception error = Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(printed, out var formProvider, useCache: false));
             Assert.IsType<NullReferenceException>(error);
             Assert.Contains(printed.GetType().Name + "FormProvider.GetFormRoot", error.StackTrace);

@@ -14,6 +14,7 @@ namespace Warehouse.Business.Entities
 		/// <summary>The sale price under the name the write-offs give it.</summary>
 		Retail = Sale,
 		/// <summary>The purchase price under the name the write-offs' documents give it.</summary>
-		PurchasePrice = Purchase
+		PurchasePrice = Purchase,
+		SalePrice = Sale
 	}
 }

@@ -3,6 +3,7 @@ using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
 
 namespace Warehouse.AdvancedOperations.Business.Documents
 {
