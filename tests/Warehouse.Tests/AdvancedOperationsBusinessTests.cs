@@ -210,6 +210,14 @@ public class AdvancedOperationsBusinessTests
         Assert.Equal(5, Offer.GetById(offer.Id).Details.Single().Quantity);
         Assert.Single(offer.Properties);
         Assert.Equal(offer.Id, Offer.GetAll(new DataQuery()).Single().Id);
+        // a user locked to a location lists its offers only
+        var elsewhere = new Offer { LocationId = 2 };
+        elsewhere.Details.Add(new OfferDetail { ItemId = 1, Quantity = 1 });
+        elsewhere.Commit();
+        Assert.Equal(2, Offer.GetAll(new DataQuery()).Count());
+        BusinessDomain.LoggedUser = new User { Id = 1, LockedLocationId = 2 };
+        Assert.Equal(elsewhere.Id, Offer.GetAll(new DataQuery()).Single().Id);
+        BusinessDomain.LoggedUser = null;
         Assert.Equal("Client", ProformaInvoice.GetAll(new DataQuery()).Single().PartnerName);
 
         // a warranty card takes a sold piece's serial number as its line's lot
