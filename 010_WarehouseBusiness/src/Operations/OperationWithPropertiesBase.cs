@@ -11,7 +11,6 @@ namespace Warehouse.Business.Operations
 	{
 		/// <summary>Set on an operation whose changes another site manages: they are handed to it on Commit.</summary>
 		protected bool isPendingEdit;
-		private OperationState state = OperationState.Active;
 
 		/// <summary>Such a document moves stock only by the lines whose kind gives them a sign.</summary>
 		protected override int Sign => 0;
@@ -20,11 +19,7 @@ namespace Warehouse.Business.Operations
 		public List<OperationProperty> Properties { get; private set; } = new List<OperationProperty> ();
 
 		/// <summary>New until the operation has its number; an operation read back pending (not numbered) is Pending.</summary>
-		public new OperationState State
-		{
-			get => id < 0 ? OperationState.New : id == 0 ? OperationState.Pending : state;
-			set => state = value;
-		}
+		public new OperationState State => id < 0 ? OperationState.New : id == 0 ? OperationState.Pending : OperationState.Active;
 
 		/// <summary>
 		/// Records the changes made to the operation since it was read. The change history is kept
@@ -41,7 +36,7 @@ namespace Warehouse.Business.Operations
 			Properties = stored.Concat (Properties.Where (p => p.Id < 0 && stored.All (s => s.Key != p.Key))).ToList ();
 		}
 
-		/// <summary>Saves the values kept beside the operation under its type and number.</summary>
+		/// <summary>Saves the values kept beside the operation under its type and number; whether it existed, and the locations, change nothing here.</summary>
 		protected void CommitPropertiesAndFinalize (bool operationExisted, bool autoManageLocations = false)
 		{
 			foreach (OperationProperty property in Properties) {
