@@ -95,6 +95,29 @@ CREATE TABLE paymenttypes (
   Nomrev INT NOT NULL DEFAULT 0
 );
 
+CREATE TABLE paymentprocessors (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  Enabled INT NOT NULL DEFAULT 1,
+  TypeName VARCHAR(255) NOT NULL DEFAULT '',
+  DisplayTypeName VARCHAR(255) NULL,
+  PaymentTypes VARCHAR(255) NOT NULL DEFAULT '',
+  SerialPort VARCHAR(255) NULL,
+  BaudRate INT NOT NULL DEFAULT 0,
+  EndpointUrl VARCHAR(255) NULL,
+  MerchantId VARCHAR(255) NULL,
+  MerchantKey VARCHAR(255) NULL,
+  LocationId VARCHAR(255) NULL,
+  CommunicationKey VARCHAR(255) NULL,
+  CommunicationSecret VARCHAR(255) NULL,
+  TerminalId VARCHAR(255) NULL,
+  PrintReceipts INT NOT NULL DEFAULT 0,
+  PrintReceiptsOnTerminal INT NOT NULL DEFAULT 0,
+  ShowPhoneNumber INT NOT NULL DEFAULT 0,
+  ShowConfirmation INT NOT NULL DEFAULT 0,
+  ShowClientName INT NOT NULL DEFAULT 0
+);
+
 CREATE TABLE vatgroups (
   ID {AUTO_ID},
   Code VARCHAR(255) NOT NULL DEFAULT '',

@@ -1,6 +1,7 @@
 using System.IO;
 using Mono.Addins;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Payments;
 using Warehouse.Data;
 
 namespace Warehouse.Business
@@ -215,8 +216,78 @@ namespace Warehouse.Business
 			DatabaseCreated?.Invoke (null, EventArgs.Empty);
 		}
 
+		#region Payment processors
+
+		static List<PaymentProcessorBase> allPaymentProcessors;
+		static List<PaymentProcessorBase> paymentProcessors;
+
+		/// <summary>One processor of each type at /Warehouse/Business/PaymentProcessor, made once: what each type is and uses.</summary>
+		public static IList<PaymentProcessorBase> AllPaymentProcessors
+		{
+			get { return allPaymentProcessors ?? (allPaymentProcessors = AddinManager.GetExtensionObjects<PaymentProcessorBase> ("/Warehouse/Business/PaymentProcessor").ToList ()); }
+		}
+
+		/// <summary>A processor for each enabled PaymentProcessor record, of its type, connected with its settings.</summary>
+		public static IList<PaymentProcessorBase> PaymentProcessors
+		{
+			get
+			{
+				if (paymentProcessors != null)
+					return paymentProcessors;
+
+				paymentProcessors = new List<PaymentProcessorBase> ();
+				foreach (PaymentProcessor record in PaymentProcessor.GetAll ().Where (p => p.Enabled)) {
+					PaymentProcessorBase type = AllPaymentProcessors.FirstOrDefault (p => p.TypeName == record.TypeName);
+					if (type == null)
+						continue;
+					var processor = (PaymentProcessorBase) Activator.CreateInstance (type.GetType (), true);
+					processor.Connect (record.GetParameters ());
+					paymentProcessors.Add (processor);
+				}
+				return paymentProcessors;
+			}
+		}
+
+		/// <summary>Disconnects the processors; they are made again from the records when next needed.</summary>
+		public static void ReinitializePaymentProcessors ()
+		{
+			if (paymentProcessors != null)
+				foreach (PaymentProcessorBase processor in paymentProcessors)
+					processor.Disconnect ();
+			paymentProcessors = null;
+		}
+
+		/// <summary>
+		/// Hands a payment to each processor (each one charges only the payments of its own
+		/// types) and returns the outcome: Failed or Cancelled as soon as a processor refuses it,
+		/// else what the last processor that handled it answered (NotProcessed when none did).
+		/// </summary>
+		public static PaymentProcessorResult ProcessPayment (Payment payment)
+		{
+			PaymentProcessorResult outcome = PaymentProcessorResult.NotProcessed;
+			foreach (PaymentProcessorBase processor in PaymentProcessors) {
+				PaymentProcessorResult result = processor.ProcessPayment (payment);
+				if (result == PaymentProcessorResult.Failed || result == PaymentProcessorResult.Cancelled)
+					return result;
+				if (result != PaymentProcessorResult.NotProcessed)
+					outcome = result;
+			}
+			return outcome;
+		}
+
+		/// <summary>Tells the processors that a payment was saved.</summary>
+		public static void OnPaymentCommitted (Payment payment)
+		{
+			foreach (PaymentProcessorBase processor in PaymentProcessors)
+				processor.PaymentCommitted (payment);
+		}
+
+		#endregion
+
 		public static void Deinitialize ()
 		{
+			ReinitializePaymentProcessors ();
+			allPaymentProcessors = null;
 			LoggedUser = null;
 			DataAccessProvider?.Dispose ();
 			DataAccessProvider = null;

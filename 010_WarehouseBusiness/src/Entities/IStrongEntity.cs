@@ -32,6 +32,8 @@ namespace Warehouse.Business.Entities
 		/// <summary>The field the problem is in.</summary>
 		public int FieldIndex { get; }
 		public StateHolder State { get; }
+		/// <summary>What the problem is, in the entity's own list of codes.</summary>
+		public int Code { get; set; }
 	}
 
 	/// <summary>What a check hands on from one call of the callback to the next.</summary>

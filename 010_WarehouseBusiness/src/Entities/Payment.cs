@@ -8,7 +8,24 @@ namespace Warehouse.Business.Entities
 		/// <summary>Money that is owed for the operation.</summary>
 		Due,
 		/// <summary>Money that was paid for it.</summary>
-		Paid
+		Paid,
+
+		// Other names of money paid, under which the payment processors look for the payments
+		// they charge.
+		Input = Paid,
+		External = Paid,
+		Fiscal = Paid,
+		Enter = Paid,
+		Normal = Paid,
+		Sale = Paid,
+		Bank = Paid,
+		Card = Paid,
+		CreditCard = Paid,
+		Cashless = Paid,
+		Electronic = Paid,
+		Deposit = Paid,
+		ChannelPayment = Paid,
+		Out = Paid
 	}
 
 	/// <summary>

@@ -6,6 +6,9 @@ namespace Warehouse.Business.Licensing
 	public enum LicenseConsumerStatus
 	{
 		Invalid,
-		Valid
+		Valid,
+
+		NoLicense = Invalid,
+		OK = Valid
 	}
 }
