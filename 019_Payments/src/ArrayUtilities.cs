@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 using Warehouse.Business;
-using Warehouse.Business.Resources;
 using Warehouse.Business.Payments;
 
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]

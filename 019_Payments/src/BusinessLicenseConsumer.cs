@@ -27,5 +27,5 @@ internal sealed class PaymentsBusinessLicenseConsumer : ILicenseConsumer
     /// </summary>
     public LicenseConsumerStatus Status => _license != null ? LicenseConsumerStatus.OK : LicenseConsumerStatus.NoLicense;
 
-    public void Reinit() => _license = new ChallengeVerifier().Verify(false);
+    public void Reinit() => _license = new LicenseManager().FindActiveLicense(false);
 }

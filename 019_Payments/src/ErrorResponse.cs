@@ -280,8 +280,8 @@ internal sealed class TerminalPaymentProcessor3 : SerialPaymentTerminal
                     var amountInCents = Math.Round(payment.Quantity * Math.Pow(10, currency.MinorUnitDigits));
 
                     var input = new DeviceMessage();
-                    input.GetFrame().bwx(MessageKind.Request);
-                    input.GetFrame().bwz(ControlCode.SaleTransaction);
+                    input.GetFrame().SetMode(MessageKind.Request);
+                    input.GetFrame().SetOperation(ControlCode.SaleTransaction);
                     input.SetField(FieldKey.Amount, amountInCents.ToString(CultureInfo.InvariantCulture));
                     input.SetField(FieldKey.CurrencyCode, Str.PadOrTrimLeft(currency.Code, 3, ' '));
                     var output = ExecuteRequest(disableCancel, input);

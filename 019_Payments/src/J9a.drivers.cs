@@ -114,7 +114,7 @@ internal abstract class SerialPaymentTerminal : LicensedProcessorBase
                     {
                         var handShakeMsg = new DeviceMessage();
                         handShakeMsg.GetFrame().SetMessageNumber(NextMessageNumber());
-                        handShakeMsg.GetFrame().SetControlCode(ControlCode.Handshake);
+                        handShakeMsg.GetFrame().SetOperation(ControlCode.Handshake);
                         handShakeMsg.SetField(FieldKey.SystemId, ((string)connectParams[PaymentProcessorParameters.SystemId]).PadOrTrimLeft(8, ' '));
                         // The handshake carries the system id right-padded to 8 characters; no
                         // reply means the request is abandoned and null returned.
@@ -127,7 +127,7 @@ internal abstract class SerialPaymentTerminal : LicensedProcessorBase
                         _handshakeDone = true;
                     }
                     var inboundMessage0 = SendAndReceive(cancellationEvent, requestMessage);
-                    if (inboundMessage0?.GetFrame().GetFrameFlag() == FrameFlag.MessageFormatError && !section)
+                    if (inboundMessage0?.GetFrame().GetStatus() == FrameFlag.MessageFormatError && !section)
                     {
                         // Retry message transmission with HandShake - necessary when previous session was interrupted
                         retry = true;
@@ -137,7 +137,7 @@ internal abstract class SerialPaymentTerminal : LicensedProcessorBase
                     }
                     // A reply with a non-OK flag is still returned to the caller, but it counts as
                     // a failure for logging.
-                    success = inboundMessage0 != null && inboundMessage0.GetFrame().GetFrameFlag() == FrameFlag.OK;
+                    success = inboundMessage0 != null && inboundMessage0.GetFrame().GetStatus() == FrameFlag.OK;
                     return inboundMessage0;
                 }
                 catch (HardwareErrorException ex)
@@ -197,24 +197,24 @@ internal abstract class SerialPaymentTerminal : LicensedProcessorBase
                         {
                             return null;
                         }
-                        if (response.GetFrame().GetControlCode() == ControlCode.ACK)
+                        if (response.GetFrame().GetOperation() == ControlCode.ACK)
                         {
                             // After an ACK the terminal is processing, so up to 90 silent seconds
                             // are tolerated before giving up.
                             attempts = 90;
                             continue;
                         }
-                        if (response.GetFrame().GetControlCode() == ControlCode.Hold)
+                        if (response.GetFrame().GetOperation() == ControlCode.Hold)
                         {
                             // The hold must be answered with the same sequence, or the terminal
                             // will not keep waiting.
                             int holdTime = response.GetFieldNumber(FieldKey.HoldTime);
                             var holdReply = new DeviceMessage();
                             holdReply.GetFrame().SetMessageNumber(NextMessageNumber());
-                            holdReply.GetFrame().SetMessageKind(MessageKind.Response);
-                            holdReply.GetFrame().SetControlCode(ControlCode.Hold);
-                            holdReply.GetFrame().SetFrameFlag(FrameFlag.OK);
-                            holdReply.GetFrame().SetSequence(response.GetFrame().GetSequence());
+                            holdReply.GetFrame().SetMode(MessageKind.Response);
+                            holdReply.GetFrame().SetOperation(ControlCode.Hold);
+                            holdReply.GetFrame().SetStatus(FrameFlag.OK);
+                            holdReply.GetFrame().SetReceiptNumber(response.GetFrame().GetReceiptNumber());
                             holdReply.Send(_connector, ref _msgNum, false);
                             // Hold time is in seconds and each timeout is one second, so the
                             // allowed silent reads equal the hold time; for example 30 gives 30
@@ -224,11 +224,11 @@ internal abstract class SerialPaymentTerminal : LicensedProcessorBase
                         }
                         // Only a reply matching both control code and sequence completes the
                         // exchange; other frames are ignored and reading continues.
-                        if (response.GetFrame().GetControlCode() == request.GetFrame().GetControlCode() && response.GetFrame().GetSequence() == request.GetFrame().GetSequence())
+                        if (response.GetFrame().GetOperation() == request.GetFrame().GetOperation() && response.GetFrame().GetReceiptNumber() == request.GetFrame().GetReceiptNumber())
                         {
                             return response;
                         }
-                        if (response.GetFrame().GetControlCode() == ControlCode.None)
+                        if (response.GetFrame().GetOperation() == ControlCode.None)
                         {
                             // A frame with no control code ends this send attempt and moves to the
                             // next outer attempt, which resends.
@@ -278,7 +278,7 @@ internal abstract class SerialPaymentTerminal : LicensedProcessorBase
             }
             return false;
         }
-        switch (smsg.GetFrame().GetFrameFlag())
+        switch (smsg.GetFrame().GetStatus())
         {
             case FrameFlag.OK:
                 return true;

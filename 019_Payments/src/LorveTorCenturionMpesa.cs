@@ -51,7 +51,7 @@ sealed class MpesaPaymentProcessor : LicensedProcessorBase
 		if (CheckLicense())
 			return PaymentProcessorResult.Continue;
 
-		FeedbackProvider.TrackEvent(FeedbackProvider.EventCategory_Payment, "mpesa", FeedbackProvider.EventAction_New);
+		BusinessDomain.FeedbackProvider.TrackEvent(FeedbackProvider.EventCategory_Payment, "mpesa", FeedbackProvider.EventAction_New);
 
 	    ManualResetEvent cancelEvent = new ManualResetEvent(false);
 
@@ -105,14 +105,14 @@ sealed class MpesaPaymentProcessor : LicensedProcessorBase
         {
             if (cancelEvent.WaitOne(1))
             {
-                FeedbackProvider.TrackEvent(FeedbackProvider.EventCategory_Payment, "mpesa", FeedbackProvider.EventAction_Cancelled);
+                BusinessDomain.FeedbackProvider.TrackEvent(FeedbackProvider.EventCategory_Payment, "mpesa", FeedbackProvider.EventAction_Cancelled);
 
                 // Perform a Transaction Status Query.
                 StatusQueryRequest(checkoutId, null, null);
             }
             else
             {
-                FeedbackProvider.TrackEvent(FeedbackProvider.EventCategory_Payment, "mpesa", "Error " + errorCode);
+                BusinessDomain.FeedbackProvider.TrackEvent(FeedbackProvider.EventCategory_Payment, "mpesa", "Error " + errorCode);
 
                 PaymentUIController.Controller.ShowWarningMessage(() => string.Format(Translator.GetString("M-PESA Payment failed. Reason: {0}"), errorCode), ErrorSeverity.Warning);
             }
@@ -297,7 +297,7 @@ sealed class MpesaPaymentProcessor : LicensedProcessorBase
 		if (CheckLicense())
 			return PaymentProcessorResult.Continue;
 
-		FeedbackProvider.TrackEvent(FeedbackProvider.EventCategory_Payment, "mpesa", FeedbackProvider.EventAction_Deleted);
+		BusinessDomain.FeedbackProvider.TrackEvent(FeedbackProvider.EventCategory_Payment, "mpesa", FeedbackProvider.EventAction_Deleted);
 
 		string transactionId = payment.TransactionNumber.Substring("CONFIRMED".Length);
         ManualResetEvent cancelEvent = new ManualResetEvent(false);
@@ -325,7 +325,7 @@ sealed class MpesaPaymentProcessor : LicensedProcessorBase
 
         if (reversalResult != "0")
         {
-            FeedbackProvider.TrackEvent(FeedbackProvider.EventCategory_Payment, "mpesa", "Error " + reversalErrorCode);
+            BusinessDomain.FeedbackProvider.TrackEvent(FeedbackProvider.EventCategory_Payment, "mpesa", "Error " + reversalErrorCode);
 
             PaymentUIController.Controller.ShowWarningMessage(() => string.Format(Translator.GetString("M-PESA payment reversal failed. Reason: {0}"), reversalErrorCode), ErrorSeverity.Warning);
 

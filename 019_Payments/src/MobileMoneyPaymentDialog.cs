@@ -1,5 +1,6 @@
 using Glade;
 using Gtk;
+using Table = Gtk.Table;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -136,7 +136,7 @@ internal sealed class MobilePaymentProcessor : LicensedProcessorBase
 
 			if (startPaymentResponse != null && startPaymentResponse.ResponseCode == "SUCCESS")
 			{
-				string itemId = startPaymentResponse.CheckoutRequestID;
+				string itemId = startPaymentResponse.CheckoutRequestId;
 
 				// Tagging the payment as pending means that if it is processed again, the guard at
 				// the top lets it through instead of charging twice.

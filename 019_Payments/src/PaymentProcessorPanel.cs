@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Gtk;
 using HBox = Gtk.HBox;
+using Table = Gtk.Table;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Payments;

@@ -2,7 +2,7 @@ using System;
 
 using Warehouse.Business;
 using static Warehouse.Business.BusinessDomain;
-using Warehouse.Component.Documenting.Picture;
+using static Warehouse.Component.Documenting.Picture;
 using Warehouse.Presentation;
 
 [Mono.Addins.Extension("/Warehouse/Presentation/StartUp")]

@@ -162,7 +162,7 @@ internal sealed class SerialCardPaymentProcessor : LicensedProcessorBase
 							// code 00, reference 123456 and text "Auth 789" give
 							// "EP00-123456-789".
 							payment.TransactionNumber = string.Format("EP{0}-{1}-{2}", transaction_response.GetCode(), transaction_response.GetReference(), Str.Filter(transaction_response.GetText(), char.IsDigit));
-							FeedbackProvider.TrackEvent("Payment", "Everypay", "Sale");
+							BusinessDomain.FeedbackProvider.TrackEvent("Payment", "Everypay", "Sale");
 							transaction_success = true;
 						}
 					}
@@ -176,7 +176,7 @@ internal sealed class SerialCardPaymentProcessor : LicensedProcessorBase
 							PaymentUIController.Controller.ShowWarningMessage(() => Translator.GetString("EP_Unknown"));
 						}
 
-						FeedbackProvider.TrackEvent("Payment", "Everypay", "Failed");
+						BusinessDomain.FeedbackProvider.TrackEvent("Payment", "Everypay", "Failed");
 					}
 				}
 				catch (Exception ex)
@@ -238,7 +238,7 @@ internal sealed class SerialCardPaymentProcessor : LicensedProcessorBase
 			// Only a daily report reply counts as a completed period close.
 			if (!ProcessCommunicationResult(communication_result) || !(communication_result is DailyReportResponse))
 			{
-				FeedbackProvider.TrackEvent("Payment", "Everypay", "Z Error");
+				BusinessDomain.FeedbackProvider.TrackEvent("Payment", "Everypay", "Z Error");
 				return;
 			}
 
@@ -259,7 +259,7 @@ internal sealed class SerialCardPaymentProcessor : LicensedProcessorBase
 				ErrorHandling.LogError(_connector.FinishDataLogging());
 			}
 
-			FeedbackProvider.TrackEvent("Payment", "Everypay", transaction_success ? "Z" : "Z Error");
+			BusinessDomain.FeedbackProvider.TrackEvent("Payment", "Everypay", transaction_success ? "Z" : "Z Error");
 		}
 	}
 
@@ -343,7 +343,7 @@ internal sealed class SerialCardPaymentProcessor : LicensedProcessorBase
 			}
 			catch (HardwareErrorException ex)
 			{
-				error_response = DeviceManager.HandleHardwareError(ex);
+				error_response = BusinessDomain.DeviceManager.HandleHardwareError(ex);
 			}
 		} while (error_response.Retry);
 

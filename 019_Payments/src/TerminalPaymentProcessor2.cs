@@ -15,7 +15,7 @@ sealed class TerminalPaymentProcessor2 : SerialPaymentTerminal
 	public override string TypeName => "pos.terminal";
 	public override string DisplayTypeName => "dodo";
 
-	protected override int NextMessageNumber => 101;
+	protected override int NextMessageNumber() => 101;
 
 	public override PaymentProcessorResult ProcessPayment(Payment payment)
 	{

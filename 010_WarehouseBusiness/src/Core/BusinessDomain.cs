@@ -191,6 +191,7 @@ namespace Warehouse.Business
 		public static bool OnDatabaseConnected ()
 		{
 			workflowManager = null;
+			ReinitializePaymentProcessors ();
 			AppConfiguration.DatabaseLoad ();
 			var args = new DatabaseConnectedArgs ();
 			DatabaseConnected?.Invoke (null, args);
@@ -221,10 +222,23 @@ namespace Warehouse.Business
 		static List<PaymentProcessorBase> allPaymentProcessors;
 		static List<PaymentProcessorBase> paymentProcessors;
 
-		/// <summary>One processor of each type at /Warehouse/Business/PaymentProcessor, made once: what each type is and uses.</summary>
+		/// <summary>
+		/// One processor of each type at /Warehouse/Business/PaymentProcessor, made once: what each
+		/// type is and uses. A processor that fails to name its type is logged and left out.
+		/// </summary>
 		public static IList<PaymentProcessorBase> AllPaymentProcessors
 		{
-			get { return allPaymentProcessors ?? (allPaymentProcessors = AddinManager.GetExtensionObjects<PaymentProcessorBase> ("/Warehouse/Business/PaymentProcessor").ToList ()); }
+			get { return allPaymentProcessors ?? (allPaymentProcessors = AddinManager.GetExtensionObjects<PaymentProcessorBase> ("/Warehouse/Business/PaymentProcessor").Where (HasTypeName).ToList ()); }
+		}
+
+		static bool HasTypeName (PaymentProcessorBase processor)
+		{
+			try {
+				return processor.TypeName != null;
+			} catch (Exception ex) {
+				ErrorHandling.LogException (ex, processor.GetType ().FullName);
+				return false;
+			}
 		}
 
 		/// <summary>A processor for each enabled PaymentProcessor record, of its type, connected with its settings.</summary>

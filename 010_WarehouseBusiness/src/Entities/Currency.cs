@@ -57,7 +57,14 @@ namespace Warehouse.Business.Entities
 		/// <summary>The amount rounded and written with the precision of its kind of price.</summary>
 		public static string ToString (double value, PriceType priceType)
 		{
-			return Round (value, priceType).ToString ("N" + GetPrecision (priceType));
+			return ToString (value, priceType, null);
+		}
+
+		/// <summary>The amount written with <paramref name="numberOfDecimals"/> decimals, or the precision of its kind of price when null.</summary>
+		public static string ToString (double value, PriceType priceType, int? numberOfDecimals)
+		{
+			int decimals = numberOfDecimals ?? GetPrecision (priceType);
+			return Math.Round (value, decimals, MidpointRounding.AwayFromZero).ToString ("N" + decimals);
 		}
 	}
 }

@@ -75,9 +75,22 @@ namespace Warehouse.Business.Entities
 			Mode = mode;
 		}
 
+		/// <summary>
+		/// Saves the payment. A new paid one first goes through the payment processors set for its
+		/// type: when one refuses it, it is saved as still due. The processors are told once a new
+		/// one is saved.
+		/// </summary>
 		public Payment CommitChanges ()
 		{
+			bool isNew = Id < 0;
+			if (isNew && Mode == PaymentMode.Paid) {
+				PaymentProcessorResult result = BusinessDomain.ProcessPayment (this);
+				if (result == PaymentProcessorResult.Failed || result == PaymentProcessorResult.Cancelled)
+					Mode = PaymentMode.Due;
+			}
 			table.Save (this);
+			if (isNew)
+				BusinessDomain.OnPaymentCommitted (this);
 			return this;
 		}
 
