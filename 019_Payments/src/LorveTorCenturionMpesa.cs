@@ -13,7 +13,6 @@ using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using Warehouse.Data;
-using static Warehouse.Business.BusinessDomain;
 
 sealed class MpesaPaymentProcessor : LicensedProcessorBase
 {

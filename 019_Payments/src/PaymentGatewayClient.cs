@@ -41,7 +41,12 @@ sealed class PaymentGatewayClient : IDisposable
 	/// <summary>The state of the push <paramref name="checkoutRequestId"/>.</summary>
 	public MpesaStkResponse ProcessReversal (string checkoutRequestId, ManualResetEvent cancel, Action pulse)
 	{
-		return Post ("stkpushquery", new MpesaStkResponse { CheckoutRequestId = checkoutRequestId }, cancel, pulse);
+		return Post ("stkpushquery", new StkPushQuery {
+			BusinessShortCode = (string) parameters [PaymentProcessorParameters.MerchantId],
+			Password = (string) parameters [PaymentProcessorParameters.CommunicationSecret],
+			Timestamp = DateTime.Now.ToString ("yyyyMMddHHmmss"),
+			CheckoutRequestId = checkoutRequestId
+		}, cancel, pulse);
 	}
 
 	/// <summary>Posts the request as JSON and reads the answer; null when cancelled or when the gateway cannot be reached.</summary>

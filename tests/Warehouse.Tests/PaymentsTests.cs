@@ -52,23 +52,96 @@ namespace Warehouse.Tests
 		}
 
 		[Fact]
-		public void WithoutALicenceTheProcessorsLetThePaymentPassAndWarnOnce ()
+		public void WithoutALicenceASalesPaymentPassesTheMobileMoneyProcessorUnchargedWithOneNotice ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("payments");
-			var prompt = (PaymentProcessorBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("PromptPaymentProcessor"), true);
-			prompt.Connect (new PaymentProcessor { PaymentTypeIds = new long [] { 2 } }.GetParameters ());
 			var controller = new WarningCounter ();
 			PaymentUIController.Controller = controller;
 			try {
-				var payment = new Payment { OperationType = OperationType.Sale, TypeId = 2, Quantity = 5 };
-				Assert.Equal (PaymentProcessorResult.OK, prompt.ProcessPayment (payment));
-				Assert.Equal (PaymentProcessorResult.OK, prompt.ProcessPayment (payment));
-				Assert.Equal (1, controller.LicenceWarnings);
-				Assert.Equal (0, controller.Prompts);
-				Assert.Null (payment.TransactionNumber);
+				using (var gateway = new MobileMoneyGatewayStub (100)) {
+					new PaymentProcessor { Name = "Mobile money", Enabled = true, TypeName = "Cashmatic", PaymentTypeIds = new long [] { 2 }, CommunicationKey = gateway.Url }.CommitChanges ();
+					var sale = new Business.Operations.Sale ();
+					Payment first = new Payment (sale, PaymentMode.Paid) { TypeId = 2, Quantity = 5 }.CommitChanges ();
+					Payment second = new Payment (sale, PaymentMode.Paid) { TypeId = 2, Quantity = 7 }.CommitChanges ();
+
+					Assert.Contains (BusinessDomain.PaymentProcessors, p => p.GetType ().Name == "MobilePaymentProcessor");
+					Assert.All (Payment.GetForOperation (sale, PaymentMode.Paid), p => Assert.Null (p.TransactionNumber));
+					Assert.Equal (new [] { first.Id, second.Id }, Payment.GetForOperation (sale, PaymentMode.Paid).Select (p => p.Id));
+					Assert.Equal ((1, 0), (controller.LicenceWarnings, controller.Prompts));
+					Assert.Empty (gateway.Wallets);
+				}
 			} finally {
 				PaymentUIController.Controller = new PaymentUIController ();
 				typeof (BusinessDomain).Assembly.GetType ("LicensedProcessorBase").GetMethod ("SetLimitWarningShown").Invoke (null, new object [] { false });
+			}
+		}
+
+		[Fact]
+		public void APaymentAProcessorRefusesIsSavedAsDueAndTheProcessorsAreToldOfTheSavedOnes ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			var refusing = new CardOnlyUnder (10);
+			BusinessDomain.PaymentProcessors.Add (refusing);
+			var sale = new Business.Operations.Sale ();
+			Payment refused = new Payment (sale, PaymentMode.Paid) { TypeId = 2, Quantity = 25 }.CommitChanges ();
+			Payment paid = new Payment (sale, PaymentMode.Paid) { TypeId = 2, Quantity = 4 }.CommitChanges ();
+			Payment cash = new Payment (sale, PaymentMode.Paid) { TypeId = 1, Quantity = 25 }.CommitChanges ();
+
+			Assert.Equal (new [] { refused.Id }, Payment.GetForOperation (sale, PaymentMode.Due).Select (p => p.Id));
+			Assert.Equal (new [] { paid.Id, cash.Id }, Payment.GetForOperation (sale, PaymentMode.Paid).Select (p => p.Id));
+			Assert.Equal (new [] { refused.Id, paid.Id, cash.Id }, refusing.Committed);
+		}
+
+		/// <summary>The mobile-money gateway's protocol as PaymentGatewayClient speaks it (the part behind the licence check).</summary>
+		[Fact]
+		public void TheMobileMoneyClientPushesThePaymentToThePhoneAndReadsTheCustomersAnswer ()
+		{
+			using (var gateway = new MobileMoneyGatewayStub (100)) {
+				var settings = new PaymentProcessor { CommunicationKey = gateway.Url, MerchantId = "174379", MerchantKey = "key", TerminalId = "POS1", LocationId = "600000" }.GetParameters ();
+				object client = Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("PaymentGatewayClient"), settings);
+				Func<string, object [], string []> call = (method, args) => {
+					object answer = client.GetType ().GetMethod (method).Invoke (client, args.Concat (new object [] { new System.Threading.ManualResetEvent (false), null }).ToArray ());
+					return new [] { "ResponseCode", "CheckoutRequestId", "ResultCode", "MpesaReceiptNumber", "ErrorCode" }.Select (n => (string) answer.GetType ().GetProperty (n).GetValue (answer)).ToArray ();
+				};
+
+				string [] push = call ("ProcessSale", new object [] { "254700000001", 30m });
+				Assert.Equal ("SUCCESS", push [0]);
+				string [] paid = call ("ProcessReversal", new object [] { push [1] });
+				Assert.Equal ("SUCCESS", paid [2]);
+				Assert.NotEmpty (paid [3]);
+				Assert.Equal (70, gateway.Wallets ["254700000001"]);
+
+				string [] tooMuch = call ("ProcessReversal", new object [] { call ("ProcessSale", new object [] { "254700000001", 80m }) [1] });
+				Assert.Equal (("INSUFFICIENT", 70d), (tooMuch [2], gateway.Wallets ["254700000001"]));
+				Assert.Equal ("NOT_FOUND", call ("ProcessReversal", new object [] { push [1] }) [4]);
+				Assert.Equal ("1", call ("ProcessSale", new object [] { string.Empty, 5m }) [0]);
+			}
+		}
+
+		/// <summary>A processor that refuses the card payments (type 2) of <c>limit</c> or more, and notes the saved payments.</summary>
+		sealed class CardOnlyUnder : PaymentProcessorBase
+		{
+			readonly double limit;
+			public readonly System.Collections.Generic.List<long> Committed = new System.Collections.Generic.List<long> ();
+
+			public CardOnlyUnder (double limit)
+			{
+				this.limit = limit;
+			}
+
+			public override string TypeName => "CardOnlyUnder";
+
+			public override PaymentProcessorResult ProcessPayment (Payment payment)
+			{
+				if (payment.TypeId != 2)
+					return PaymentProcessorResult.NotProcessed;
+				return payment.Quantity < limit ? PaymentProcessorResult.Success : PaymentProcessorResult.Failed;
+			}
+
+			public override PaymentProcessorResult PaymentCommitted (Payment payment)
+			{
+				Committed.Add (payment.Id);
+				return PaymentProcessorResult.Success;
 			}
 		}
 

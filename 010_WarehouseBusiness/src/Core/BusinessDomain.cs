@@ -241,7 +241,7 @@ namespace Warehouse.Business
 			}
 		}
 
-		/// <summary>A processor for each enabled PaymentProcessor record, of its type, connected with its settings.</summary>
+		/// <summary>For each enabled PaymentProcessor record, a processor of each registered type of its type name, connected with its settings.</summary>
 		public static IList<PaymentProcessorBase> PaymentProcessors
 		{
 			get
@@ -250,14 +250,12 @@ namespace Warehouse.Business
 					return paymentProcessors;
 
 				paymentProcessors = new List<PaymentProcessorBase> ();
-				foreach (PaymentProcessor record in PaymentProcessor.GetAll ().Where (p => p.Enabled)) {
-					PaymentProcessorBase type = AllPaymentProcessors.FirstOrDefault (p => p.TypeName == record.TypeName);
-					if (type == null)
-						continue;
-					var processor = (PaymentProcessorBase) Activator.CreateInstance (type.GetType (), true);
-					processor.Connect (record.GetParameters ());
-					paymentProcessors.Add (processor);
-				}
+				foreach (PaymentProcessor record in PaymentProcessor.GetAll ().Where (p => p.Enabled))
+					foreach (PaymentProcessorBase type in AllPaymentProcessors.Where (p => p.TypeName == record.TypeName)) {
+						var processor = (PaymentProcessorBase) Activator.CreateInstance (type.GetType (), true);
+						processor.Connect (record.GetParameters ());
+						paymentProcessors.Add (processor);
+					}
 				return paymentProcessors;
 			}
 		}

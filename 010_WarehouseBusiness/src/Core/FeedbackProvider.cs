@@ -17,6 +17,12 @@ namespace Warehouse.Business
 	/// </summary>
 	public sealed class FeedbackProvider
 	{
+		/// <summary>The category and actions of the events tracked about payments.</summary>
+		public const string EventCategory_Payment = "Payment";
+		public const string EventAction_New = "New";
+		public const string EventAction_Cancelled = "Cancelled";
+		public const string EventAction_Deleted = "Deleted";
+
 		public void TrackEvent (string categoryName, string eventName, string label = null)
 		{
 			if (!AddinManager.IsInitialized)
