@@ -169,7 +169,7 @@ sealed class PaymentPromptController : PaymentUIController
       PaymentDialog.AddCancelled((s, a) => stopProcessingEvent.Set());
     }
 
-    PaymentDialog.Show();
+    PaymentDialog.DialogControl.Show();
   }
 
   /// <summary>
@@ -232,7 +232,7 @@ sealed class PaymentPromptController : PaymentUIController
   /// <param name="message">Message to be shown.</param>
   public override void DisplayLicenseLimitationWarning(Func<string> message)
   {
-    ChallengeVerifier.ShowLicenseWarning(message());
+    LicenseManager.ShowErrorDialog(message());
   }
 
   /// <summary>

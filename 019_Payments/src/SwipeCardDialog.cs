@@ -104,7 +104,7 @@ internal sealed class SwipeCardDialog : DialogBase, ITouchFriendlyCustomizable
         {
             Markup = new PangoStyle
             {
-                Size = PangoStyle.TextSize.MediumText,
+                Size = PangoStyle.TextSize.Medium,
                 Text = Translator.GetString("Swipe the card on the card terminal to finish the payment.")
             },
             HorizontalAlignment = Warehouse.Component.Documenting.HorizontalAlignment.Left
@@ -214,7 +214,7 @@ internal sealed class SwipeCardDialog : DialogBase, ITouchFriendlyCustomizable
         {
             lblMessage.Markup = new PangoStyle
             {
-                Size = PangoStyle.TextSize.MediumText,
+                Size = PangoStyle.TextSize.Medium,
                 Text = message
             };
             lblMessage.Show();
@@ -225,12 +225,12 @@ internal sealed class SwipeCardDialog : DialogBase, ITouchFriendlyCustomizable
     }
     public void SetStatus(string status)
     {
-        lblStatus.SetMarkup(new PangoStyle
+        lblStatus.Markup = new PangoStyle
         {
-            Size = PangoStyle.TextSize.MediumText,
+            Size = PangoStyle.TextSize.Medium,
             Bold = true,
             Text = status
-        });
+        };
 
         ComponentHelper.ProcessUIEvents();
     }

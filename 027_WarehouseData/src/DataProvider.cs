@@ -309,6 +309,20 @@ public abstract partial class DataProvider : IDisposable
         }
     }
 
+    /// <summary>The calling thread's transaction (TransactionContext).</summary>
+    internal object GetThreadTransaction() => CurrentTransaction;
+
+    /// <summary>Makes the calling thread work in <paramref name="state"/>, a transaction another thread took; null: in none.</summary>
+    internal void SetThreadTransaction(object state)
+    {
+        lock (connectionsLock) {
+            if (state == null)
+                transactions.Remove(Thread.CurrentThread.ManagedThreadId);
+            else
+                transactions[Thread.CurrentThread.ManagedThreadId] = (TransactionState) state;
+        }
+    }
+
     /// <summary>The calling thread's open connection to the database.</summary>
     private DbConnection GetConnection()
     {

@@ -29,6 +29,13 @@ namespace Warehouse.Presentation
 			return resourcesProvider != null ? resourcesProvider.GetResourceName (resource) : resource;
 		}
 
+		/// <summary>Makes a button tall enough to be pressed with a finger on a touch screen.</summary>
+		public static void MakeButtonBigger (Button button)
+		{
+			button.HeightRequest = Math.Max (button.HeightRequest, 60);
+			button.WidthRequest = Math.Max (button.WidthRequest, 120);
+		}
+
 		public static Image LoadImage (string name)
 		{
 			return new Image (LoadPixbuf (name, GetResourceName (name), -1, -1));

@@ -92,6 +92,35 @@ namespace Warehouse.Tests
 			Assert.Equal (new [] { refused.Id, paid.Id, cash.Id }, refusing.Committed);
 		}
 
+		[Fact]
+		public void TheStartInstallsThePaymentPromptWhichShowsThePaymentUntilTheProcessorAnswersOrTheCashierCancels ()
+		{
+			Gtk.Application.Init ();
+			Component.ComponentHelper.SetUIThread ();
+			BusinessDomain.InitAppConfiguration ();
+			Presentation.IStartupLauncher launcher = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.IStartupLauncher> ("/Warehouse/Presentation/StartUp")
+				.Single (l => l.GetType ().Name == "PictureResourceLauncher");
+			launcher.Launch (status => { });
+			PaymentUIController prompt = PaymentUIController.Controller;
+			try {
+				Assert.Equal ("PaymentPromptController", prompt.GetType ().Name);
+				var payment = new Payment { TypeId = 2, Quantity = 12.5 };
+				Assert.Equal (PaymentProcessorResult.Success, prompt.ShowPromptAndWait (payment, (cancel, done) => done (true)));
+				Assert.Equal (PaymentProcessorResult.Cancelled, prompt.ShowPromptAndWait (payment, (cancel, done) => done (false)));
+
+				bool cancelled = false;
+				ChooseEditTests.AnswerNext (dialog => ChooseEditTests.Find<Gtk.Button> (dialog, "btnCancel").Click ());
+				Assert.Equal (PaymentProcessorResult.Cancelled, prompt.ShowPromptAndWait (payment, (cancel, done) => {
+					cancelled = cancel.WaitOne (10000);
+					done (!cancelled);
+				}));
+				Assert.True (cancelled);
+			} finally {
+				PaymentUIController.Controller = new PaymentUIController ();
+				typeof (Component.ComponentHelper).GetField ("uiThreadId", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, -1);
+			}
+		}
+
 		/// <summary>The mobile-money gateway's protocol as PaymentGatewayClient speaks it (the part behind the licence check).</summary>
 		[Fact]
 		public void TheMobileMoneyClientPushesThePaymentToThePhoneAndReadsTheCustomersAnswer ()

@@ -45,6 +45,8 @@ namespace Warehouse.Business.Entities
 		public long LocationId { get; set; }
 		/// <summary>The amount.</summary>
 		public double Quantity { get; set; }
+		/// <summary>The amount as it was entered, before a payment processor changed it; not kept with the payment.</summary>
+		public double OriginalQuantity { get; set; }
 		public PaymentMode Mode { get; set; } = PaymentMode.Paid;
 		public int Sign { get; set; } = 1;
 		public DateTime Date { get; set; } = BusinessDomain.Today;
@@ -84,6 +86,7 @@ namespace Warehouse.Business.Entities
 		{
 			bool isNew = Id < 0;
 			if (isNew && Mode == PaymentMode.Paid) {
+				OriginalQuantity = Quantity;
 				PaymentProcessorResult result = BusinessDomain.ProcessPayment (this);
 				if (result == PaymentProcessorResult.Failed || result == PaymentProcessorResult.Cancelled)
 					Mode = PaymentMode.Due;
