@@ -50,7 +50,7 @@ internal sealed class IutePaymentProcessor : LicensedProcessorBase
         {
             return PaymentProcessorResult.NotHandled;
         }
-        FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute");
+        BusinessDomain.FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute");
         // The client is created lazily from connectParams and is kept until Disconnect disposes
         // it.
         if (_client is null)
@@ -62,13 +62,13 @@ internal sealed class IutePaymentProcessor : LicensedProcessorBase
         using (ChoosePhoneNumber phoneDlg = new ChoosePhoneNumber(new PhoneNumberHelper(), Translator.GetString(phoneNumberOp)))
         {
             // An empty or blank number counts the same as pressing Cancel.
-            if (phoneDlg.Run() == (int)ResponseType.Ok && !string.IsNullOrWhiteSpace(phoneDlg.PhoneNumber))
+            if ((int)phoneDlg.Run() == (int)ResponseType.Ok && !string.IsNullOrWhiteSpace(phoneDlg.PhoneNumber))
             {
                 phoneNumber = phoneDlg.PhoneNumber;
             }
             else
             {
-                FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "ChoosePhoneNumber:Canceled");
+                BusinessDomain.FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "ChoosePhoneNumber:Canceled");
                 return PaymentProcessorResult.Canceled;
             }
         }
@@ -128,13 +128,13 @@ internal sealed class IutePaymentProcessor : LicensedProcessorBase
             IuteOrderResponse? result = _client.CreateOrder(request, ev, parcelDlg.PulseCallback);
             if (result is null)
             {
-                FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute:CreateOrder:Failed");
+                BusinessDomain.FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute:CreateOrder:Failed");
                 PaymentUIController.Controller.ShowWarningMessage(() => Translator.GetString("PaymentProcessorException:CommunicationError"));
                 return PaymentProcessorResult.Canceled;
             }
             if (!result.MyIuteCustomer)
             {
-                FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute:CreateOrder:NotMyCustomer");
+                BusinessDomain.FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute:CreateOrder:NotMyCustomer");
                 PaymentUIController.Controller.ShowWarningMessage(() => Translator.GetString("IutePhoneNumberNotRegisteredError"), ErrorSeverity.Error);
                 return PaymentProcessorResult.Canceled;
             }
@@ -208,7 +208,7 @@ internal sealed class IutePaymentProcessor : LicensedProcessorBase
             else
             {
                 string msg = result.Message ?? "Status: " + result.Status;
-                FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute:CreateOrder:Error:" + msg);
+                BusinessDomain.FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute:CreateOrder:Error:" + msg);
                 PaymentUIController.Controller.ShowWarningMessage(() => string.Format(Translator.GetString("Warning:PaymentProcessor:RefusedReason"), msg));
                 return PaymentProcessorResult.Canceled;
             }
@@ -218,23 +218,23 @@ internal sealed class IutePaymentProcessor : LicensedProcessorBase
         // cancelled before the timeout and refusal checks.
         if (ev.WaitOne(1))
         {
-            FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute:Canceled");
+            BusinessDomain.FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute:Canceled");
             return PaymentProcessorResult.Canceled;
         }
         if (!checkResult)
         {
-            FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute:NotApproved");
+            BusinessDomain.FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute:NotApproved");
             PaymentUIController.Controller.ShowWarningMessage(() => Translator.GetString("IutePaymentNotCompletedError"), ErrorSeverity.Error);
             return PaymentProcessorResult.Canceled;
         }
         if (!approved)
         {
-            FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute:Refused");
+            BusinessDomain.FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute:Refused");
 
             PaymentUIController.Controller.ShowWarningMessage(() => Translator.GetString(errorMessage), ErrorSeverity.Error);
             return PaymentProcessorResult.Canceled;
         }
-        FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute:Approved");
+        BusinessDomain.FeedbackProvider.TrackEvent("AmPaymentProcessor", "ProcessPayment", "Iute:Approved");
         return PaymentProcessorResult.Approved;
     }
     public override void Disconnect()

@@ -61,6 +61,8 @@ namespace Warehouse.Business.Entities
 		public double CurrencyRate { get; set; } = 1;
 		/// <summary>The name of that currency, as the payment was made; not kept with the payment.</summary>
 		public string CurrencyName { get; set; }
+		/// <summary>The operation the payment was made for, when it was made with it; not kept with the payment.</summary>
+		public Operation ParentOperation { get; set; }
 
 		public Payment ()
 		{
@@ -69,6 +71,7 @@ namespace Warehouse.Business.Entities
 		/// <summary>A payment for the operation, from its partner at its location.</summary>
 		public Payment (Operation operation, PaymentMode mode)
 		{
+			ParentOperation = operation;
 			OperationId = operation.Id;
 			OperationType = operation.OperationType;
 			PartnerId = operation.PartnerId;
