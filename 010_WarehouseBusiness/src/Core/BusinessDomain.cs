@@ -271,20 +271,16 @@ namespace Warehouse.Business
 
 		/// <summary>
 		/// Hands a payment to each processor (each one charges only the payments of its own
-		/// types) and returns the outcome: Failed or Cancelled as soon as a processor refuses it,
-		/// else what the last processor that handled it answered (NotProcessed when none did).
+		/// types); false as soon as one refuses it (Failed or Cancelled).
 		/// </summary>
-		public static PaymentProcessorResult ProcessPayment (Payment payment)
+		public static bool OnPaymentProcessed (Payment payment)
 		{
-			PaymentProcessorResult outcome = PaymentProcessorResult.NotProcessed;
 			foreach (PaymentProcessorBase processor in PaymentProcessors) {
 				PaymentProcessorResult result = processor.ProcessPayment (payment);
 				if (result == PaymentProcessorResult.Failed || result == PaymentProcessorResult.Cancelled)
-					return result;
-				if (result != PaymentProcessorResult.NotProcessed)
-					outcome = result;
+					return false;
 			}
-			return outcome;
+			return true;
 		}
 
 		/// <summary>Tells the processors that a payment was saved.</summary>

@@ -90,14 +90,18 @@ namespace Warehouse.Business.Entities
 			bool isNew = Id < 0;
 			if (isNew && Mode == PaymentMode.Paid) {
 				OriginalQuantity = Quantity;
-				PaymentProcessorResult result = BusinessDomain.ProcessPayment (this);
-				if (result == PaymentProcessorResult.Failed || result == PaymentProcessorResult.Cancelled)
+				if (!BusinessDomain.OnPaymentProcessed (this))
 					Mode = PaymentMode.Due;
 			}
 			table.Save (this);
 			if (isNew)
 				BusinessDomain.OnPaymentCommitted (this);
 			return this;
+		}
+
+		public static Payment GetById (long id)
+		{
+			return table.GetById (id);
 		}
 
 		public static Payment [] GetForOperation (Operation operation, PaymentMode mode)
