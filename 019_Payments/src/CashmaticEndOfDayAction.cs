@@ -1,18 +1,6 @@
 using System;
-using System.Collections.Generic;
-using System.IO.Ports;
 using System.Linq;
-using System.Net.Http;
-using System.Security.Cryptography.X509Certificates;
-using System.Text;
-using System.Globalization;
-using System.Net.Security;
-using Newtonsoft.Json;
 using Warehouse.Business;
-using Warehouse.Business.Entities;
-using Warehouse.Business.Payments;
-using Warehouse.Data;
-using Warehouse.Payments.Processors.Cashmatic.Models;
 using Warehouse.Presentation;
 
 [Mono.Addins.Extension("/Warehouse/EndOfDayReport/Custom")]
