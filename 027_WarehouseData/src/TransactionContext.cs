@@ -1,9 +1,8 @@
 namespace Warehouse.Data;
 
 /// <summary>
-/// The transaction a thread works in: GetCurrent takes the calling thread's (null when it is in
-/// none), and SetCurrent puts one on the calling thread (null takes it off), so work handed to
-/// another thread reads and writes in the same transaction.
+/// A thread's open transaction, handed to a worker thread so that its statements run in the
+/// same transaction while the first thread waits.
 /// </summary>
 public sealed class TransactionContext
 {
@@ -14,14 +13,16 @@ public sealed class TransactionContext
         this.state = state;
     }
 
+    /// <summary>The calling thread's transaction with the provider, or null outside one.</summary>
     public static TransactionContext GetCurrent(DataProvider provider)
     {
-        object state = provider?.GetThreadTransaction();
+        object state = provider.GetTransactionState();
         return state == null ? null : new TransactionContext(state);
     }
 
+    /// <summary>Makes the calling thread work in the context given, or in none with null.</summary>
     public static void SetCurrent(TransactionContext context, DataProvider provider)
     {
-        provider?.SetThreadTransaction(context?.state);
+        provider.SetTransactionState(context?.state);
     }
 }

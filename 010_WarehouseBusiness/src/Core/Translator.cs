@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Threading;
 using Warehouse.Data;
+using System;
 
 namespace Warehouse.Business
 {
@@ -38,6 +39,20 @@ namespace Warehouse.Business
 			return CultureInfo.CurrentUICulture;
 		}
 
+		/// <summary>
+		/// The time left for the rest of a job, judged from the time the done part took since
+		/// <paramref name="started"/>, such as "about 3 minutes left".
+		/// </summary>
+		public static string ToFriendlyTimeLeftString (DateTime started, int done, int total)
+		{
+			if (done <= 0)
+				return string.Empty;
+			TimeSpan left = TimeSpan.FromTicks ((DateTime.Now - started).Ticks / done * Math.Max (0, total - done));
+			if (left.TotalMinutes >= 1)
+				return string.Format (GetString ("about {0} minutes left"), Math.Round (left.TotalMinutes));
+			return string.Format (GetString ("about {0} seconds left"), Math.Round (left.TotalSeconds));
+		}
+
 		public static string GetString (string text, string context = null)
 		{
 			return helper == null ? text : helper.GetString (text, context);
@@ -53,6 +68,43 @@ namespace Warehouse.Business
 				.FirstOrDefault (n => n != n.ToUpperInvariant () && Equals (Enum.Parse (typeof (OperationType), n), type)) ?? type.ToString ();
 			string words = System.Text.RegularExpressions.Regex.Replace (name, "(?<=[a-z])(?=[A-Z])", " ");
 			return GetString (words.Substring (0, 1) + words.Substring (1).ToLowerInvariant ());
+		}
+
+		/// <summary>The translated name of the day of the week.</summary>
+		/// <summary>The time left, in the largest whole unit it holds: days, hours or minutes.</summary>
+		public static string ToFriendlyTimeLeftString (this TimeSpan left)
+		{
+			if (left.TotalDays >= 1)
+				return string.Format (GetString ("{0} days"), (int) left.TotalDays);
+			if (left.TotalHours >= 1)
+				return string.Format (GetString ("{0} hours"), (int) left.TotalHours);
+			return string.Format (GetString ("{0} minutes"), Math.Max (0, (int) left.TotalMinutes));
+		}
+
+		public static string GetDayOfWeek (DayOfWeek day)
+		{
+			return GetString (day.ToString ());
+		}
+
+		/// <summary>
+		/// Reads the translation catalogs again, so that translations saved since the start are
+		/// used from now on.
+		/// </summary>
+		public static void ReloadCatalogs ()
+		{
+			helper?.Reload ();
+		}
+
+		/// <summary>The caption of a report's column of <paramref name="field"/>.</summary>
+		public static string GetReportFieldColumnName (DbField field)
+		{
+			return GetString (field.StrongField.ToString ());
+		}
+
+		/// <summary>The name of the quarter <paramref name="date"/> falls in, such as "Q2".</summary>
+		public static string GetQuarterName (DateTime date)
+		{
+			return GetString ("Q") + ((date.Month - 1) / 3 + 1);
 		}
 	}
 }

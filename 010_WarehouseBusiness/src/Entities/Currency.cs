@@ -7,18 +7,28 @@ namespace Warehouse.Business.Entities
 	public partial class Currency : ICacheableEntity<Currency>
 	{
 		private static readonly EntityTable<Currency> table = new EntityTable<Currency> ("currencies",
-			"Code", "Name", "ExchangeRate");
+			"Code", "Name", "ExchangeRate", "Description", "SymbolFormat", "UnitName", "MinorUnitName", "MinorUnitDigits");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
 		public string Name { get; set; } = string.Empty;
 		/// <summary>How many base units one unit of this currency is worth; the base currency has 1.</summary>
 		public double ExchangeRate { get; set; } = 1;
+		public string Description { get; set; } = string.Empty;
+		/// <summary>How an amount is written with the currency's symbol, such as "{0} €".</summary>
+		public string SymbolFormat { get; set; } = string.Empty;
+		/// <summary>The names of the currency's unit and minor unit (euro, cent), as amounts in words use them.</summary>
+		public string UnitName { get; set; } = string.Empty;
+		public string MinorUnitName { get; set; } = string.Empty;
+		public int MinorUnitDigits { get; set; } = 2;
 
 		public static CacheEntityCollection<Currency> Cache { get; } = new CacheEntityCollection<Currency> ();
 
 		/// <summary>The base currency: the one at rate 1, or else the first.</summary>
 		public static Currency Default => GetAll ().OrderBy (c => Math.Abs (c.ExchangeRate - 1) < 0.0000001 ? 0 : 1).FirstOrDefault ();
+
+		/// <summary>The second currency, the one the base currency (the one with id 1) is compared with.</summary>
+		public static Currency Secondary => GetAll ().Where (c => c.Id != 1).OrderBy (c => c.Id).FirstOrDefault ();
 
 		public Currency CommitChanges ()
 		{
@@ -65,6 +75,73 @@ namespace Warehouse.Business.Entities
 		{
 			int decimals = numberOfDecimals ?? GetPrecision (priceType);
 			return Math.Round (value, decimals, MidpointRounding.AwayFromZero).ToString ("N" + decimals);
+		}
+
+		/// <summary>The amount as it is typed in: rounded to its kind of price, without group separators.</summary>
+		public static string ToEditString (double value, PriceType priceType)
+		{
+			return Round (value, priceType).ToString ("0." + new string ('#', Math.Max (GetPrecision (priceType), 0)));
+		}
+
+		/// <summary>
+		/// The amount that <paramref name="expression"/> works out to, such as "10*1.2", rounded
+		/// to its kind of price; 0 for an empty or invalid one.
+		/// </summary>
+		public static double ParseExpression (string expression, PriceType priceType)
+		{
+			double value;
+			return Quantity.TryEvaluate (expression, out value) ? Round (value, priceType) : 0;
+		}
+
+		/// <summary>
+		/// Works out the amount of <paramref name="expression"/>, rounded to its kind of price;
+		/// false when it is not an amount.
+		/// </summary>
+		public static bool TryParseExpression (string expression, out double value, PriceType priceType)
+		{
+			if (!Quantity.TryEvaluate (expression, out value))
+				return false;
+			value = Round (value, priceType);
+			return true;
+		}
+
+		/// <summary>Whether <paramref name="expression"/> is empty or works out to an amount.</summary>
+		public static bool IsValidExpression (string expression)
+		{
+			double value;
+			return Quantity.TryEvaluate (expression, out value);
+		}
+
+		/// <summary>The prices an item sells at, by their PriceGroup, with the names the user knows them by.</summary>
+		public static List<KeyValuePair<int, string>> GetAllSalePriceGroups ()
+		{
+			return new List<KeyValuePair<int, string>> {
+				new KeyValuePair<int, string> ((int) PriceGroup.WholesalePrice, Translator.GetString ("Wholesale price")),
+				new KeyValuePair<int, string> ((int) PriceGroup.RetailPrice, Translator.GetString ("Retail price")),
+				new KeyValuePair<int, string> ((int) PriceGroup.PriceGroup1, Translator.GetString ("Price group 1")),
+				new KeyValuePair<int, string> ((int) PriceGroup.PriceGroup2, Translator.GetString ("Price group 2")),
+				new KeyValuePair<int, string> ((int) PriceGroup.PriceGroup3, Translator.GetString ("Price group 3")),
+				new KeyValuePair<int, string> ((int) PriceGroup.PriceGroup4, Translator.GetString ("Price group 4")),
+				new KeyValuePair<int, string> ((int) PriceGroup.PriceGroup5, Translator.GetString ("Price group 5")),
+				new KeyValuePair<int, string> ((int) PriceGroup.PriceGroup6, Translator.GetString ("Price group 6")),
+				new KeyValuePair<int, string> ((int) PriceGroup.PriceGroup7, Translator.GetString ("Price group 7")),
+				new KeyValuePair<int, string> ((int) PriceGroup.PriceGroup8, Translator.GetString ("Price group 8"))
+			};
+		}
+
+		/// <summary>The currency the partners' balances are shown in: the default currency.</summary>
+		public static Currency DefaultForPartnersBalance => Default ?? new Currency { ExchangeRate = 1 };
+
+		/// <summary>An amount of the base currency written in this currency (divided by its exchange rate).</summary>
+		public string ToStringFromBaseCurrency (double value, PriceType priceType)
+		{
+			return ToString (ExchangeRate == 0 ? value : value / ExchangeRate, priceType);
+		}
+
+		/// <summary>A sale amount, rounded and written with the sale precision.</summary>
+		public static string ToString (double value)
+		{
+			return ToString (value, PriceType.Sale);
 		}
 	}
 }

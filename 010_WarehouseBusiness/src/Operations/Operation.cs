@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
+using Warehouse.Data.DataBinding;
 
 namespace Warehouse.Business.Operations
 {
@@ -35,6 +36,14 @@ namespace Warehouse.Business.Operations
 		protected long loggedUserId = User.DefaultId;
 		protected string loggedUserName;
 		protected string loggedUserName2;
+
+		// The fields the reports of operations filter and order by.
+		public static DbField NumberField { get; } = DataField.OperationNumber;
+		public static DbField DateField { get; } = DataField.OperationDate;
+		public static DbField TypeField { get; } = DataField.OperationType;
+		public static DbField IsCancelledField { get; } = DataField.OperationIsAnnulled;
+		public static DbField StatusField { get; } = DataField.OperationStatus;
+		public static DbField DescriptionField { get; } = DataField.OperationNote;
 
 		public long Id { get => id; set => id = value; }
 		public OperationType OperationType { get => operationType; set => operationType = value; }
@@ -176,6 +185,66 @@ namespace Warehouse.Business.Operations
 		{
 			return $"{operationType} {GetFormattedOperationNumber ()}";
 		}
+
+		/// <summary>The number of the document this operation belongs to, such as the production of its expenses.</summary>
+		public long ReferenceDocumentId { get; set; }
+
+		public string FormattedOperationNumber => GetFormattedOperationNumber ();
+
+		/// <summary>The operation of the type and number with its lines, or null; a type no class here reads is refused.</summary>
+		public static Operation GetById (OperationType operationType, long id)
+		{
+			switch (operationType) {
+			case OperationType.Sale: return Sale.GetById (id);
+			case OperationType.Purchase: return Purchase.GetById (id);
+			case OperationType.Waste: return Waste.GetById (id);
+			case OperationType.Transfer: return Transfer.GetById (id);
+			case OperationType.Return: return RetSale.GetById (id);
+			case OperationType.PurchaseReturn: return RetPurchase.GetById (id);
+			case OperationType.StockTaking: return StockTakingOperation.GetById (id);
+			case OperationType.RestaurantOrder: return RestaurantOrder.GetById (id);
+			default: throw new ArgumentException ("No operation of the type " + operationType + " is read here.", nameof (operationType));
+			}
+		}
+
+		/// <summary>Whether the operation was changed since it was read or saved.</summary>
+		public bool IsDirty { get; set; }
+
+		/// <summary>Checks the operation before it is saved; an operation has no rule of its own, the kinds that do check theirs.</summary>
+		public virtual bool Validate (ValidateCallback callback, StateHolder state)
+		{
+			return true;
+		}
+
+		public string LocationCode { get; set; }
+		public string PartnerCode { get; set; }
+		/// <summary>Whether the prices the operation was given include their VAT.</summary>
+		public bool BasePricesOnPricePlusVAT { get; set; }
+
+		/// <summary>The fields that report queries on operations filter and show.</summary>
+		public static class Fields
+		{
+			public static readonly DbField PaymentDate = DataField.PaymentDate;
+			public static readonly DbField LocationId = DataField.OperationLocationId;
+			public static readonly DbField UserId = DataField.OperationUserId;
+		}
+
+		/// <summary>The payments saved with the operation by CommitChanges.</summary>
+		public BindList<Payment> Payments { get; } = new BindList<Payment> ();
+
+		/// <summary>Saves the operation, then its payments under its number, partner and location.</summary>
+		public void CommitChanges ()
+		{
+			Commit ();
+			foreach (Payment payment in Payments) {
+				payment.OperationId = id;
+				payment.OperationType = operationType;
+				payment.PartnerId = partnerId;
+				payment.LocationId = locationId;
+				payment.UserId = userId;
+				payment.CommitChanges ();
+			}
+		}
 	}
 
 	/// <summary>
@@ -263,6 +332,57 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 			}
 		}
 
+		/// <summary>The lines stored under the operation's number as the given operation type.</summary>
+		protected BindingList<T> LoadLines (int type)
+		{
+			return new BindingList<T> (BusinessDomain.DataAccessProvider.ExecuteList<T> (
+				"SELECT ID AS Id, GoodID AS ItemId, Qtty AS Quantity, PriceIn, PriceOut, Note FROM operations WHERE OperType = @type AND Acct = @id ORDER BY ID",
+				new DbParam ("type", type), new DbParam ("id", id)));
+		}
+
+		/// <summary>The operation of the number with the lines LoadDetails reads, or null when it has none.</summary>
+		protected static TOperation LoadById<TOperation> (long id) where TOperation : Operation<T>, new ()
+		{
+			var operation = new TOperation { Id = id };
+			operation.LoadDetails ();
+			return operation.DetailsBase.Any () ? operation : null;
+		}
+
+		/// <summary>
+		/// Saves two kinds of lines under the operation's number (materials and products, each kind
+		/// stored as its own operation type and stock sign) in one transaction; a new operation
+		/// gets its number. The lines' rows are written anew each time.
+		/// </summary>
+		protected void CommitLines (int firstType, int firstSign, IEnumerable<T> firstLines, int secondType, int secondSign, IEnumerable<T> secondLines)
+		{
+			DataProvider provider = BusinessDomain.DataAccessProvider;
+			if (TimeStamp == DateTime.MinValue)
+				TimeStamp = BusinessDomain.Now;
+
+			using (var transaction = new DbTransaction (provider)) {
+				if (id < 0)
+					id = CreateNewId ();
+
+				provider.ExecuteNonQuery ("DELETE FROM operations WHERE OperType IN (@first, @second) AND Acct = @id",
+					new DbParam ("first", firstType), new DbParam ("second", secondType), new DbParam ("id", id));
+				foreach (var (type, sign, lines) in new [] { (firstType, firstSign, firstLines), (secondType, secondSign, secondLines) })
+					foreach (T detail in lines) {
+						provider.ExecuteNonQuery (@"INSERT INTO operations (OperType, Acct, GoodID, PartnerID, ObjectID, OperatorID, Qtty, Sign,
+  PriceIn, PriceOut, VATIn, VATOut, Date, Lot, LotID, Note, UserID, UserRealTime)
+VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
+  @priceIn, @priceOut, @vatIn, @vatOut, @date, @lot, @lotId, @note, @user, @timeStamp)",
+							new DbParam ("type", type), new DbParam ("id", id), new DbParam ("item", detail.ItemId),
+							new DbParam ("partner", partnerId), new DbParam ("location", locationId), new DbParam ("operator", loggedUserId),
+							new DbParam ("quantity", detail.Quantity), new DbParam ("sign", sign), new DbParam ("priceIn", detail.PriceIn),
+							new DbParam ("priceOut", detail.PriceOut), new DbParam ("vatIn", detail.VATIn), new DbParam ("vatOut", detail.VATOut),
+							new DbParam ("date", date), new DbParam ("lot", detail.Lot), new DbParam ("lotId", detail.LotId),
+							new DbParam ("note", detail.Note), new DbParam ("user", userId), new DbParam ("timeStamp", TimeStamp));
+						detail.Id = provider.GetLastAutoId ();
+					}
+				transaction.Complete ();
+			}
+		}
+
 		/// <summary>
 		/// The operation of this type and number with its details, or null.
 		/// </summary>
@@ -274,6 +394,28 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 				new DbParam ("type", type), new DbParam ("id", id));
 			operation?.LoadDetails ();
 			return operation;
+		}
+
+		public void RemoveDetail (int index, bool logChange)
+		{
+			details.RemoveAt (index);
+		}
+
+		/// <summary>Puts the VAT of each line on top of its prices.</summary>
+		public void AddVAT ()
+		{
+			foreach (T detail in details) {
+				detail.PriceIn = Currency.Round (detail.PriceIn + detail.VATIn, PriceType.Purchase);
+				detail.PriceOut = Currency.Round (detail.PriceOut + detail.VATOut, PriceType.Sale);
+			}
+		}
+
+		/// <summary>A copy of the operation with copies of its lines.</summary>
+		public object Clone ()
+		{
+			var copy = (Operation<T>) MemberwiseClone ();
+			copy.details = new BindingList<T> (details.Select (d => (T) d.Clone ()).ToList ());
+			return copy;
 		}
 	}
 }
