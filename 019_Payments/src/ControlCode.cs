@@ -4,6 +4,8 @@
 /// </summary>
 internal enum ControlCode
 {
+	/// <summary>A frame that carries no control code.</summary>
+	None = -1,
 	Handshake = 0,
 	Hold = 1,
 	SaleTransaction = 10,

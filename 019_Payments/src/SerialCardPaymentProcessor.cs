@@ -322,7 +322,7 @@ internal sealed class SerialCardPaymentProcessor : LicensedProcessorBase
 	/// <returns>Transaction communication results</returns>
 	DeviceCommand Communicate(ManualResetEvent feedback, DeviceCommand request)
 	{
-		HardwareErrorResponse error_response;
+		HardwareErrorResponse error_response = default;
 
 		do
 		{
