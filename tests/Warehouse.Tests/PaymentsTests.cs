@@ -97,7 +97,7 @@ namespace Warehouse.Tests
 		{
 			Gtk.Application.Init ();
 			Component.ComponentHelper.SetUIThread ();
-			BusinessDomain.InitAppConfiguration ();
+			database = PresentationTests.ConnectNewDatabase ("payments");
 			Presentation.IStartupLauncher launcher = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.IStartupLauncher> ("/Warehouse/Presentation/StartUp")
 				.Single (l => l.GetType ().Name == "PictureResourceLauncher");
 			launcher.Launch (status => { });
