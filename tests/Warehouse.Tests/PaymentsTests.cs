@@ -121,6 +121,32 @@ namespace Warehouse.Tests
 			}
 		}
 
+		/// <summary>
+		/// The serial terminals behind the licence check, on the stand-in their port setting points
+		/// at: each sends its first frame (the STX/ETX terminal's handshake with the system id, EveryPay's
+		/// status request with the shop id), which the terminal takes, and then stops at the hidden
+		/// text of the line it logs the frame with: the payment is not approved.
+		/// </summary>
+		[Fact]
+		public void TheSerialTerminalsSendTheirFirstFrameAndStopAtTheHiddenLineTheyLogItWith ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			foreach (var (type, step, first) in new [] { ("TerminalPaymentProcessor2", "PurchaseAndWait", "101000999002\x1cMPOS00001"), ("SerialCardPaymentProcessor", "ProcessPaymentSale", "142") })
+				using (var terminal = new Stubs.FakeFramedTerminal ()) {
+					var processor = (PaymentProcessorBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (type), true);
+					processor.Connect (new PaymentProcessor { PaymentTypeIds = new long [] { 2 }, SerialPort = terminal.PortSetting, LocationId = type == "SerialCardPaymentProcessor" ? "42" : "POS00001" }.GetParameters ());
+					var payment = new Payment { OperationType = OperationType.Sale, TypeId = 2, Quantity = 12.5 };
+					try {
+						object result = processor.GetType ().GetMethod (step, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke (processor, new object [] { payment });
+						Assert.Equal (PaymentProcessorResult.Cancelled, result);
+					} finally {
+						processor.Disconnect ();
+					}
+					Assert.Equal (first, System.Text.Encoding.ASCII.GetString (Assert.Single (terminal.Frames)));
+					Assert.Null (payment.TransactionNumber);
+				}
+		}
+
 		/// <summary>The mobile-money gateway's protocol as PaymentGatewayClient speaks it (the part behind the licence check).</summary>
 		[Fact]
 		public void TheMobileMoneyClientPushesThePaymentToThePhoneAndReadsTheCustomersAnswer ()
