@@ -1,3 +1,4 @@
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Documents;
 using Warehouse.Component.Documenting;
 using Warehouse.Data;

@@ -1,4 +1,5 @@
 using Warehouse.Business;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Documents;
 
 internal sealed class FreeTextDocument : DocumentBase

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using Warehouse.Business;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Geometry;
 

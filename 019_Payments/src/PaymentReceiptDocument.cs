@@ -1,3 +1,4 @@
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
 using static Warehouse.Business.BusinessDomain;

@@ -147,6 +147,33 @@ namespace Warehouse.Tests
 				}
 		}
 
+		[Fact]
+		public void ACardSlipIsLaidOutOnTheReceiptFormOfTheRegisteredFormTemplate ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			var slip = (Business.Documenting.DocumentBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("CustomerSlipPrinter"), true);
+			slip.Date = new DateTime (2026, 12, 14, 10, 5, 0);
+			foreach (var (member, value) in new [] { ("AuthCode", "A1B2C3"), ("Amount", "12.50"), ("CardNumber", "**** 4242") })
+				slip.GetType ().GetProperty (member).SetValue (slip, value);
+
+			Component.Documenting.Form form = Component.ComponentHelper.LoadForm (slip);
+			var texts = new System.Collections.Generic.List<string> ();
+			void Collect (Component.Documenting.FormObject item)
+			{
+				if (item is Component.Documenting.TextBox box && box.SourceField != null)
+					texts.Add (Convert.ToString (box.BindableFields [box.SourceField]));
+				if (item is Component.Documenting.FormDrawableContainer container)
+					foreach (Component.Documenting.FormObject child in container.Children)
+						Collect (child);
+			}
+			Collect (form);
+			Assert.Equal ("PaymentReceipt", form.FormName);
+			Assert.Contains ("A1B2C3", texts);
+			Assert.Contains ("12.50", texts);
+			Assert.Contains ("**** 4242", texts);
+			Assert.Contains (BusinessDomain.GetFormattedDate (slip.Date), texts);
+		}
+
 		/// <summary>The mobile-money gateway's protocol as PaymentGatewayClient speaks it (the part behind the licence check).</summary>
 		[Fact]
 		public void TheMobileMoneyClientPushesThePaymentToThePhoneAndReadsTheCustomersAnswer ()

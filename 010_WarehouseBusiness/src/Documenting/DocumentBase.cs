@@ -14,6 +14,9 @@ namespace Warehouse.Business.Documenting
 
         public abstract string Name { get; }
 
+        /// <summary>The day the document was made.</summary>
+        public DateTime Date { get; set; }
+
         /// <summary>The template's file in the base folder: the form's own path, unless the document names another.</summary>
         public virtual string FileName => FormName;
 
@@ -21,6 +24,9 @@ namespace Warehouse.Business.Documenting
         public virtual string DefaultFileFormat => null;
 
         public abstract string FormName { get; }
+
+        /// <summary>Whether the user may be asked before the document is printed.</summary>
+        public virtual bool CanAskUserBeforePrint => true;
 
         public abstract object Clone();
 

@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using Mono.Addins;
 using Warehouse.Business.Documenting;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Geometry;
 
 // The forms the parts add are read at this path (ComponentHelper.GetFormXmlRoot), where their
 // CustomFormProvider classes register.
@@ -28,6 +29,11 @@ namespace Warehouse.Business.Documents
         public DocumentBase SampleDocument => sampleDocument ?? (sampleDocument = CreateSampleDocument ());
 
         public string FormName => SampleDocument?.FormName;
+
+        /// <summary>The margins and the page size the provider's form is printed with; null and empty leave the form's own.</summary>
+        public virtual MarginsI PageMargins => null;
+
+        public virtual SizeI PageSize => default;
 
         /// <summary>
         /// The values of the document's mapped members (instance and static, inherited ones

@@ -22,7 +22,6 @@ namespace Warehouse.Business.Documents
 		public long OperationId { get; set; }
 		public OperationType OperationType { get; set; }
 		public long PartnerId { get; set; }
-		public DateTime Date { get; set; }
 		public DateTime TaxDate { get; set; }
 		public long ReferenceNumber { get; set; }
 		public DateTime ReferenceDate { get; set; }
