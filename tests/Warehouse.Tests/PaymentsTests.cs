@@ -147,6 +147,30 @@ namespace Warehouse.Tests
 				}
 		}
 
+		/// <summary>
+		/// The EveryPay end-of-day action (at the path the end-of-day reports read) is offered once an
+		/// EveryPay processor is set up, and closes the period on each terminal: the terminal gets the
+		/// status request with the shop id, and the close stops at the hidden line it is logged with.
+		/// </summary>
+		[Fact]
+		public void TheEndOfDayActionIsOfferedWithAnEveryPayTerminalAndClosesThePeriodOnIt ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			Presentation.ICustomEndOfDayAction action = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom")
+				.Single (a => a.GetType ().Name == "CashmaticEndOfDayAction");
+			Assert.False (action.Available);
+
+			using (var terminal = new Stubs.FakeFramedTerminal ()) {
+				new PaymentProcessor { Name = "EveryPay", Enabled = true, TypeName = "EveryPay", PaymentTypeIds = new long [] { 2 }, SerialPort = terminal.PortSetting, LocationId = "7", TerminalId = "1172353" }.CommitChanges ();
+				BusinessDomain.ReinitializePaymentProcessors ();
+				Assert.True (action.Available);
+				var progress = new System.Collections.Generic.List<double> ();
+				action.Run (1, progress.Add);
+				Assert.Equal (new [] { 0d }, progress);
+				Assert.Equal ("107", System.Text.Encoding.ASCII.GetString (Assert.Single (terminal.Frames)));
+			}
+		}
+
 		[Fact]
 		public void ACardSlipIsLaidOutOnTheReceiptFormOfTheRegisteredFormTemplate ()
 		{
