@@ -142,7 +142,7 @@ namespace Warehouse.Tests
 					} finally {
 						processor.Disconnect ();
 					}
-					Assert.Equal (first, System.Text.Encoding.ASCII.GetString (Assert.Single (terminal.Frames)));
+					Assert.Equal (first, FirstFrame (terminal));
 					Assert.Null (payment.TransactionNumber);
 				}
 		}
@@ -167,7 +167,7 @@ namespace Warehouse.Tests
 				var progress = new System.Collections.Generic.List<double> ();
 				action.Run (1, progress.Add);
 				Assert.Equal (new [] { 0d }, progress);
-				Assert.Equal ("107", System.Text.Encoding.ASCII.GetString (Assert.Single (terminal.Frames)));
+				Assert.Equal ("107", FirstFrame (terminal));
 			}
 		}
 
@@ -222,6 +222,13 @@ namespace Warehouse.Tests
 				Assert.Equal ("NOT_FOUND", call ("ProcessReversal", new object [] { push [1] }) [4]);
 				Assert.Equal ("1", call ("ProcessSale", new object [] { string.Empty, 5m }) [0]);
 			}
+		}
+
+		/// <summary>The one frame the terminal got, once its line has been read (the processor does not wait for its answer).</summary>
+		static string FirstFrame (Stubs.FakeFramedTerminal terminal)
+		{
+			System.Threading.SpinWait.SpinUntil (() => terminal.Frames.Length > 0, 10000);
+			return System.Text.Encoding.ASCII.GetString (Assert.Single (terminal.Frames));
 		}
 
 		/// <summary>A processor that refuses the card payments (type 2) of <c>limit</c> or more, and notes the saved payments.</summary>
