@@ -149,7 +149,30 @@ namespace Warehouse.Business
 			AddinManager.Registry.Update (null);
 		}
 
+		/// <summary>
+		/// Whether the operation may use the location: it must exist, and a user locked to a
+		/// location may use only that one.
+		/// </summary>
+		public static bool CanUseLocationInOperation (Operations.Operation operation, long locationId, out string error, out string warning)
+		{
+			warning = null;
+			error = null;
+			if (Location.Cache.GetById (locationId) == null)
+				error = Translator.GetString ("The location does not exist.");
+			else if (LoggedInUser != null && LoggedInUser.LockedLocationId > 0 && LoggedInUser.LockedLocationId != locationId)
+				error = Translator.GetString ("You may work only in your own location.");
+			return error == null;
+		}
+
 		public static bool IsDatabaseConnected => DataAccessProvider != null && DataAccessProvider.IsDatabaseConnected;
+
+		/// <summary>The exchangers at /Warehouse/Business/Exchange that write files.</summary>
+		public static IList<Exchange.IDataExporter> DataExporters =>
+			AddinManager.GetExtensionObjects<Exchange.IDataExchanger> ("/Warehouse/Business/Exchange").OfType<Exchange.IDataExporter> ().ToList ();
+
+		/// <summary>The exchangers at /Warehouse/Business/Exchange that read files.</summary>
+		public static IList<Exchange.IDataImporter> DataImporters =>
+			AddinManager.GetExtensionObjects<Exchange.IDataExchanger> ("/Warehouse/Business/Exchange").OfType<Exchange.IDataImporter> ().ToList ();
 
 		/// <summary>
 		/// Makes the provider the configuration names and opens the configured database on it.
@@ -228,6 +251,13 @@ namespace Warehouse.Business
 			new PaymentType { Name = Translator.GetString ("Cash"), BaseType = BasePaymentType.Cash }.CommitChanges ();
 			new PaymentType { Name = Translator.GetString ("Card"), BaseType = BasePaymentType.Card }.CommitChanges ();
 			new PaymentType { Name = Translator.GetString ("Bank transfer"), BaseType = BasePaymentType.BankTransfer }.CommitChanges ();
+			if (AddinManager.IsInitialized)
+				foreach (IDBCustomizer customizer in AddinManager.GetExtensionObjects<IDBCustomizer> ("/Warehouse/Business/DBCustomizer"))
+					try {
+						customizer.DbCreated (DataAccessProvider.Database, CreateDatabaseType.WithBasicInformation);
+					} catch (Exception ex) {
+						ErrorHandling.LogException (ex);
+					}
 			DatabaseCreated?.Invoke (null, EventArgs.Empty);
 		}
 
@@ -334,5 +364,8 @@ namespace Warehouse.Business
 				return GetDateValue (text);
 			return DateTime.TryParseExact (text, format, CultureInfo.CurrentCulture, DateTimeStyles.None, out DateTime value) ? value : DateTime.MinValue;
 		}
+
+		/// <summary>This computer's workstation in the connected database, stored there at the first read.</summary>
+		public static Workstation CurrentWorkstation => Workstation.GetOrAdd (Environment.MachineName);
 	}
 }

@@ -1,5 +1,4 @@
 using System.Security.Cryptography;
-using System.IO.Compression;
 using System.Text;
 
 namespace Warehouse.Business
@@ -11,32 +10,6 @@ namespace Warehouse.Business
 	public static class Encryption
 	{
 		private static readonly byte [] key = SHA256.Create ().ComputeHash (Encoding.UTF8.GetBytes ("Warehouse.Business.Encryption"));
-
-		/// <summary>The bytes passed through <paramref name="transform"/> (an encryptor of a cipher).</summary>
-		public static byte [] EncryptArray (byte [] data, ICryptoTransform transform)
-		{
-			using (var output = new MemoryStream ()) {
-				using (var crypto = new CryptoStream (output, transform, CryptoStreamMode.Write))
-					crypto.Write (data, 0, data.Length);
-				return output.ToArray ();
-			}
-		}
-
-		/// <summary>
-		/// The bytes passed through <paramref name="transform"/> (a decryptor of a cipher), unpacked
-		/// from gzip when <paramref name="compressed"/>.
-		/// </summary>
-		public static byte [] DecryptArray (byte [] data, ICryptoTransform transform, bool compressed)
-		{
-			byte [] plain = EncryptArray (data, transform);
-			if (!compressed)
-				return plain;
-			using (var output = new MemoryStream ()) {
-				using (var gzip = new GZipStream (new MemoryStream (plain), CompressionMode.Decompress))
-					gzip.CopyTo (output);
-				return output.ToArray ();
-			}
-		}
 
 		public static string EncryptToBase64 (string text)
 		{
@@ -60,6 +33,23 @@ namespace Warehouse.Business
 				aes.IV = data.Take (16).ToArray ();
 				using (ICryptoTransform decryptor = aes.CreateDecryptor ())
 					return Encoding.UTF8.GetString (decryptor.TransformFinalBlock (data, 16, data.Length - 16));
+			}
+		}
+
+		public static byte [] EncryptArray (byte [] data, ICryptoTransform encryptor)
+		{
+			using (encryptor)
+				return encryptor.TransformFinalBlock (data, 0, data.Length);
+		}
+
+		/// <summary>The decrypted data; when it can't be decrypted, null, or the error when throwOnError.</summary>
+		public static byte [] DecryptArray (byte [] data, ICryptoTransform decryptor, bool throwOnError)
+		{
+			try {
+				using (decryptor)
+					return decryptor.TransformFinalBlock (data, 0, data.Length);
+			} catch (CryptographicException) when (!throwOnError) {
+				return null;
 			}
 		}
 	}

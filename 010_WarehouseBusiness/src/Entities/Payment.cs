@@ -40,6 +40,9 @@ namespace Warehouse.Business.Entities
 
 		public long Id { get; set; } = -1;
 		public long OperationId { get; set; } = -1;
+		/// <summary>The operation the payment is for while that one is not saved yet and has no number.</summary>
+		[Newtonsoft.Json.JsonIgnore]
+		public Operation ParentOperation { get; set; }
 		public OperationType OperationType { get; set; }
 		public long PartnerId { get; set; }
 		public long LocationId { get; set; }
@@ -61,8 +64,6 @@ namespace Warehouse.Business.Entities
 		public double CurrencyRate { get; set; } = 1;
 		/// <summary>The name of that currency, as the payment was made; not kept with the payment.</summary>
 		public string CurrencyName { get; set; }
-		/// <summary>The operation the payment was made for, when it was made with it; not kept with the payment.</summary>
-		public Operation ParentOperation { get; set; }
 
 		public Payment ()
 		{

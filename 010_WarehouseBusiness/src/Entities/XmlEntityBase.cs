@@ -117,10 +117,21 @@ namespace Warehouse.Business.Entities
 		private IEnumerable<T> LoadAll ()
 		{
 			if (EntityCache == null)
-				EntityCache = DatabaseCategory != null ? LoadFromDatabase () : File.Exists (EntitiesFile) ?
-					XDocument.Load (EntitiesFile).Root.Elements ().Select (FromXml).ToArray () : new T [0];
+				EntityCache = DatabaseCategory != null ? LoadFromDatabase () : GetAllObjectsFromXml ();
 			return EntityCache;
 		}
+
+		/// <summary>The entities of the class's file.</summary>
+		protected virtual T [] GetAllObjectsFromXml ()
+		{
+			return File.Exists (EntitiesFile) ? XDocument.Load (EntitiesFile).Root.Elements ().Select (FromXml).ToArray () : new T [0];
+		}
+
+		/// <summary>The entities of the cache that are written to the database.</summary>
+		protected virtual T [] PrepareToDatabase (T [] entities) => entities;
+
+		/// <summary>The entities read from the database, as the cache keeps them.</summary>
+		protected virtual T [] PrepareFromDatabase (T [] entities) => entities;
 
 		private void WriteFile (IEnumerable<T> entities)
 		{
@@ -181,6 +192,28 @@ namespace Warehouse.Business.Entities
 			return clone ? all.Select (e => (T) e.Clone ()).ToArray () : all;
 		}
 
+		/// <summary>Makes <paramref name="profile"/> the profile in use, holding a copy of the entities of the one in use now.</summary>
+		protected void CreateNewProfile (string profile)
+		{
+			T [] current = GetAllEntities (true).ToArray ();
+			FlushCache ();
+			DatabaseProfile = profile;
+			lock (WriteLock) {
+				EntityCache = current;
+				LastDatabaseProfile = profile;
+				LastDatabaseUserId = DatabaseUserId;
+				LastDatabaseWorkstationId = DatabaseWorkstationId;
+				WriteDatabase ();
+			}
+		}
+
+		/// <summary>Deletes the entities stored under <paramref name="profile"/>; the cache is read again.</summary>
+		protected void DeleteExistingProfile (string profile)
+		{
+			FlushCache ();
+			CustomConfig.Delete (DatabaseCategory, profile);
+		}
+
 		/// <summary>Writes a commit that still waits, and drops the cache, so the entities are read again.</summary>
 		protected void FlushCache ()
 		{
@@ -193,6 +226,7 @@ namespace Warehouse.Business.Entities
 			long? userId = DatabaseUserId;
 			T [] stored = CustomConfig.Get (DatabaseCategory, DatabaseProfile, userId: userId).Where (c => c.Data != null && c.WorkstationId == DatabaseWorkstationId)
 				.Select (c => JsonConvert.DeserializeObject<T> (Encoding.UTF8.GetString (c.Data), EntityJson.Settings)).ToArray ();
+			stored = PrepareFromDatabase (stored);
 			foreach (T entity in stored)
 				entity.IsDirty = false;
 			LastDatabaseProfile = DatabaseProfile;
@@ -246,6 +280,7 @@ namespace Warehouse.Business.Entities
 				T [] entities = EntityCache;
 				if (entities == null)
 					return;
+				entities = PrepareToDatabase (entities);
 				using (var transaction = new DbTransaction (BusinessDomain.DataAccessProvider)) {
 					foreach (CustomConfig row in CustomConfig.Get (DatabaseCategory, LastDatabaseProfile, userId: LastDatabaseUserId).Where (c => c.WorkstationId == LastDatabaseWorkstationId))
 						CustomConfig.Delete (row.Id);

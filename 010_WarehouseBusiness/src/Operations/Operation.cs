@@ -125,6 +125,40 @@ namespace Warehouse.Business.Operations
 
 		public SaveState State => id < 0 ? SaveState.New : SaveState.Saved;
 
+		/// <summary>The state the operation is numbered in (SetState).</summary>
+		public OperationState OperationState { get; private set; }
+
+		public void SetState (OperationState state)
+		{
+			OperationState = state;
+		}
+
+		/// <summary>
+		/// Produces, at the context's location (or the operation's), what the lines lack of an item
+		/// that a recipe makes: one production of the item's first recipe for each such line, sized
+		/// to the shortage, handed to the context's BeforeProductionCommit before it is saved.
+		/// </summary>
+		public void AutomaticProduction (AutoProductionContext context = null)
+		{
+			long at = context?.LocationId ?? locationId;
+			foreach (OperationDetail detail in DetailsBase.ToList ()) {
+				double missing = detail.Quantity - Item.GetAvailability (detail.ItemId, at);
+				ComplexRecipe recipe = missing > 0 ? ComplexRecipe.GetAllByProductId (detail.ItemId).FirstOrDefault () : null;
+				if (recipe == null)
+					continue;
+
+				var production = new ComplexProduction { LocationId = at, PartnerId = partnerId, UserId = userId, LoggedUserId = loggedUserId };
+				production.AddRecipe (recipe, GetPriceGroup (), -1);
+				ComplexProductionDetail product = production.DetailsProd.FirstOrDefault (d => d.ItemId == detail.ItemId);
+				if (product == null)
+					continue;
+				product.QuantityEvaluate (missing, production);
+				production.RecalculatePrices ();
+				context?.BeforeProductionCommit?.Invoke (production);
+				production.Commit ();
+			}
+		}
+
 		/// <summary>The details, whatever their type.</summary>
 		public abstract IEnumerable<OperationDetail> DetailsBase { get; }
 
@@ -144,6 +178,29 @@ namespace Warehouse.Business.Operations
 		public abstract void Commit ();
 
 		public abstract void LoadDetails ();
+
+		/// <summary>
+		/// Called once the operation is saved, or its changes are handed on to the site that manages
+		/// it: what it holds is no longer an unsaved change.
+		/// </summary>
+		public void AfterOperationSaved (bool changesHandedOn)
+		{
+			IsDirty = false;
+		}
+
+		/// <summary>
+		/// The readers of the kinds of operation that can be kept pending (not committed yet), each
+		/// reading one by its id; the parts that have such operations register theirs.
+		/// </summary>
+		public static Dictionary<OperationType, Func<long, Operation>> GetPendingHandlers { get; } = new Dictionary<OperationType, Func<long, Operation>> ();
+
+		/// <summary>The number of the operation that holds the detail (of the type, when one is given), or null.</summary>
+		public static long? GetIdByDetailId (long detailId, OperationType? operationType = null)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteScalar<long?> (
+				"SELECT Acct FROM operations WHERE ID = @detail" + (operationType.HasValue ? " AND OperType = @type" : string.Empty),
+				new DbParam ("detail", detailId), new DbParam ("type", (int) operationType.GetValueOrDefault ()));
+		}
 
 		/// <summary>The price group the operation is priced at: the partner's, or else the location's.</summary>
 		public PriceGroup GetPriceGroup ()
