@@ -56,10 +56,10 @@ sealed class CustomDocumentSchemaProvider : DocumentSchemaProvider
 		var licenseManager = DocumentDesignerBusinessLicenseConsumer.GetInstance ();
 		// Attachments are loaded only with a Licensed fallback status; otherwise the form's
 		// attachments stay untouched.
-		if (licenseManager == null || licenseManager.GetFallbackStatus () != LicenseConsumerStatus.Licensed)
+		if (licenseManager == null || licenseManager.GetFallbackStatus () != LicenseConsumerStatus.Valid)
 			return;
 		if (templatesPath == null)
-			templatesPath = BusinessDomain.AppConfiguration.CurrentDocumentTemplatesFolder;
+			templatesPath = BusinessDomain.AppConfiguration.DocumentTemplatesFolder;
 		var profile = Path.GetFileName (templatesPath);
 		var attachments = CustomConfig.Get ("/Warehouse/Document/Schema/Attachment", profile, form.FormName, null);
 		// Replaces rather than merges, so the form holds exactly the stored attachments for this

@@ -57,7 +57,7 @@ internal sealed class DocumentDesignerBusinessLicenseConsumer : ILicenseConsumer
 	{
 		// Status follows only the updatable license, while GetFallbackStatus follows the active
 		// license found in Reinit.
-		get { return m_customLicense != null ? LicenseConsumerStatus.Active : LicenseConsumerStatus.Inactive; }
+		get { return m_customLicense != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid; }
 	}
 
 	/// <summary>
@@ -68,7 +68,7 @@ internal sealed class DocumentDesignerBusinessLicenseConsumer : ILicenseConsumer
 	/// </returns>
 	public LicenseConsumerStatus GetFallbackStatus()
 	{
-		return m_designerLicense != null ? LicenseConsumerStatus.Active : LicenseConsumerStatus.Inactive;
+		return m_designerLicense != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid;
 	}
 
 	/// <summary>
@@ -352,7 +352,7 @@ internal sealed class TableRowStyleBinder : ComponentBinding<TableRow>
 	{
 	}
 
-	public override Widget CreateWidget()
+	public override Widget GetWidget()
 	{
 		// This binder has no widget of its own; it only keeps styles in step.
 		return null;

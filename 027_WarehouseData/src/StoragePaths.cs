@@ -39,4 +39,16 @@ public static class StoragePaths
     public static string UpdatesFolder => Path.Combine(UserAppDataFolder, "Updates");
     public static string DocumentTemplatesFolder => Path.Combine(AppFolder, "DocumentTemplates");
     public static string CustomDocumentsFolder => Path.Combine(UserAppDataFolder, "Documents");
+
+    /// <summary>The template folders that ship with the program (those under DocumentTemplatesFolder), each by its full path, with its name.</summary>
+    public static Dictionary<string, string> BuiltInDocumentTemplatesDirectories =>
+        (Directory.Exists(DocumentTemplatesFolder) ? Directory.GetDirectories(DocumentTemplatesFolder) : new string[0])
+            .ToDictionary(folder => folder, folder => Path.GetFileName(folder));
+
+    /// <summary>The first key that holds <paramref name="value"/>; false, with a null key, when none does.</summary>
+    public static bool TryGetKey(this Dictionary<string, string> dictionary, string value, out string key)
+    {
+        key = dictionary.FirstOrDefault(pair => pair.Value == value).Key;
+        return key != null;
+    }
 }

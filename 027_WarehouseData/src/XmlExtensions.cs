@@ -20,4 +20,8 @@ public static class XmlExtensions
         document.LoadXml(element.ToString());
         return document.DocumentElement;
     }
+
+    /// <summary>The document's text with its XML declaration in front, where it has one.</summary>
+    public static string ToStringWithDeclaration(this XDocument document) =>
+        document.Declaration == null ? document.ToString() : document.Declaration + Environment.NewLine + document;
 }

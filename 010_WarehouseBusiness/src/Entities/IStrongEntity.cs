@@ -38,5 +38,13 @@ namespace Warehouse.Business.Entities
 	/// <summary>What a check hands on from one call of the callback to the next.</summary>
 	public class StateHolder
 	{
+		private readonly Dictionary<string, object> values = new Dictionary<string, object> ();
+
+		/// <summary>A value the caller keeps by name for the callback; null when none is kept.</summary>
+		public object this [string key]
+		{
+			get => values.TryGetValue (key, out object value) ? value : null;
+			set => values [key] = value;
+		}
 	}
 }

@@ -36,5 +36,24 @@ namespace Warehouse.Business
 
 		/// <summary>Whether a sale may be closed without a fiscal receipt, such as with an invoice alone.</summary>
 		public virtual bool AllowSaleWithoutReceipt => true;
+
+		/// <summary>
+		/// Whether a custom document's template is one this workflow can print: a form read from
+		/// its XML. A template that is not is reported to the callback with the state.
+		/// </summary>
+		public virtual bool CustomDocumentValidate (string xml, Entities.ValidateCallback callback, Entities.StateHolder state)
+		{
+			string error;
+			try {
+				System.Xml.Linq.XElement root = System.Xml.Linq.XDocument.Parse (xml).Root;
+				if (root?.Name.LocalName == "Form")
+					return true;
+				error = "The template is not a form: " + root?.Name;
+			} catch (System.Xml.XmlException ex) {
+				error = ex.Message;
+			}
+			callback?.Invoke (new Entities.ValidationErrorArgs (error, Warehouse.Data.ErrorSeverity.Error, -1, state));
+			return false;
+		}
 	}
 }

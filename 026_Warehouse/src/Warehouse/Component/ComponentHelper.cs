@@ -152,11 +152,14 @@ namespace Warehouse.Component
             return root == null ? null : new XElement (root);
         }
 
-        /// <summary>The form of a document, from the given template root or else its own, showing the document's mapped members.</summary>
+        /// <summary>The form of a document, from the given template root or else its own, showing the document's mapped members; the document schemas get it as it is loaded.</summary>
         public static Documenting.Form LoadForm (Warehouse.Business.Documenting.DocumentBase document, XElement root = null, Warehouse.Business.Documents.CustomFormProvider provider = null)
         {
             root = root ?? GetFormXmlRoot (document, out provider) ?? throw new FileNotFoundException ("No form template for " + document.FormName);
-            return Documenting.DocumentHelper.FormObjectCreator.CreateForm (root, document);
+            Documenting.Form form = Documenting.DocumentHelper.FormObjectCreator.CreateForm (root, document);
+            foreach (Documenting.DocumentSchemaProvider schema in Documenting.DocumentSchemaProvider.All)
+                schema.OnFormLoaded (form, document.BaseFolder);
+            return form;
         }
 
         #endregion

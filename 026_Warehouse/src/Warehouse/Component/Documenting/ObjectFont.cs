@@ -11,6 +11,8 @@ namespace Warehouse.Component.Documenting
 		public double Size { get; set; } = 10;
 		public bool Bold { get; set; }
 		public bool Italic { get; set; }
+		public bool Underline { get; set; }
+		public bool StrikeThrought { get; set; }
 		private bool pangoString;
 
 		/// <summary>Reads a template's font attribute, such as "size:8;italic:true" or, as Pango writes it, "Sans Bold 10".</summary>
@@ -44,6 +46,12 @@ namespace Warehouse.Component.Documenting
 				case "italic":
 					Italic = bool.Parse (value);
 					break;
+				case "underline":
+					Underline = bool.Parse (value);
+					break;
+				case "strikethrough":
+					StrikeThrought = bool.Parse (value);
+					break;
 				}
 			}
 		}
@@ -51,8 +59,8 @@ namespace Warehouse.Component.Documenting
 		/// <summary>The font as a template's font attribute writes it, in the form LoadFromString read; the defaults are left out of the other form.</summary>
 		public override string ToString ()
 		{
-			if (pangoString)
-				return Name + (Bold ? " Bold" : string.Empty) + (Italic ? " Italic" : string.Empty) + " " + ObjectStyle.Number (Size);
+			if (pangoString && !Underline && !StrikeThrought)
+				return FontConverter.GetPangoName (Name, Bold, Italic, Size);
 			var pairs = new List<string> ();
 			if (Name != "Sans")
 				pairs.Add ("name:" + Name);
@@ -62,7 +70,16 @@ namespace Warehouse.Component.Documenting
 				pairs.Add ("bold:true");
 			if (Italic)
 				pairs.Add ("italic:true");
+			if (Underline)
+				pairs.Add ("underline:true");
+			if (StrikeThrought)
+				pairs.Add ("strikethrough:true");
 			return string.Join (";", pairs);
+		}
+
+		public ObjectFont Clone ()
+		{
+			return (ObjectFont) MemberwiseClone ();
 		}
 
 		public Pango.FontDescription ToPangoFont ()

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Collections.Generic;
+using System.ComponentModel;
 
 namespace Warehouse.Component.Documenting
 {
@@ -19,13 +20,28 @@ namespace Warehouse.Component.Documenting
 			Free
 		}
 
-		public double? Width { get; set; }
-		public double? Height { get; set; }
-		public double? RelativeWidth { get; set; }
-		public double? RelativeHeight { get; set; }
-		public double HPadding { get; set; }
-		public double VPadding { get; set; }
-		public HorizontalAlignment HAlign { get; set; }
+		private double? width, height, relativeWidth, relativeHeight;
+		private double hPadding, vPadding;
+		private HorizontalAlignment hAlign;
+
+		/// <summary>Raised with the name of the property that a set changed.</summary>
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		public double? Width { get => width; set => Set (ref width, value, nameof (Width)); }
+		public double? Height { get => height; set => Set (ref height, value, nameof (Height)); }
+		public double? RelativeWidth { get => relativeWidth; set => Set (ref relativeWidth, value, nameof (RelativeWidth)); }
+		public double? RelativeHeight { get => relativeHeight; set => Set (ref relativeHeight, value, nameof (RelativeHeight)); }
+		public double HPadding { get => hPadding; set => Set (ref hPadding, value, nameof (HPadding)); }
+		public double VPadding { get => vPadding; set => Set (ref vPadding, value, nameof (VPadding)); }
+		public HorizontalAlignment HAlign { get => hAlign; set => Set (ref hAlign, value, nameof (HAlign)); }
+
+		private void Set<T> (ref T field, T value, string property)
+		{
+			if (EqualityComparer<T>.Default.Equals (field, value))
+				return;
+			field = value;
+			PropertyChanged?.Invoke (this, new PropertyChangedEventArgs (property));
+		}
 
 		/// <summary>Reads a template's style attribute, such as "width:100%;height:50;hpadding:10;halign:center".</summary>
 		public void LoadFromString (string style)
@@ -60,7 +76,9 @@ namespace Warehouse.Component.Documenting
 
 		public ObjectStyle Clone ()
 		{
-			return (ObjectStyle) MemberwiseClone ();
+			ObjectStyle clone = (ObjectStyle) MemberwiseClone ();
+			clone.PropertyChanged = null;
+			return clone;
 		}
 
 		/// <summary>The style as a template's style attribute writes it, the form LoadFromString reads; what is unset is left out.</summary>

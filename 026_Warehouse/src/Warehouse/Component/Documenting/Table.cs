@@ -17,6 +17,15 @@ namespace Warehouse.Component.Documenting
 	{
 		public string SourceTable { get; set; }
 
+		/// <summary>The row of the columns' names; null while the table has no rows.</summary>
+		public TableRow Header => Children.FirstOrDefault () as TableRow;
+
+		/// <summary>The row under the items; this table writes none.</summary>
+		public TableRow Footer => null;
+
+		/// <summary>The style that the footer row's cells take.</summary>
+		public ObjectStyle FooterStyle { get; } = new ObjectStyle ();
+
 		public Table ()
 		{
 		}
@@ -36,9 +45,9 @@ namespace Warehouse.Component.Documenting
 				Add (CreateRow (columns.Select (column => new XElement ("TextBox", new XAttribute ("sourceField", column), new XAttribute ("style", cellStyle))), row));
 		}
 
-		private static HBox CreateRow (IEnumerable<XElement> cells, BindableFieldsContainer fields)
+		private static TableRow CreateRow (IEnumerable<XElement> cells, BindableFieldsContainer fields)
 		{
-			return new HBox (new XElement ("HBox", new XAttribute ("style", "width:100%"), cells), fields);
+			return new TableRow (new XElement ("HBox", new XAttribute ("style", "width:100%"), cells), fields);
 		}
 
 		public override object Clone ()

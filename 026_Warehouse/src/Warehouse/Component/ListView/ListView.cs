@@ -648,5 +648,12 @@ namespace Warehouse.Component.ListView
         {
             ScrollToRow (row);
         }
+
+        /// <summary>Scrolls so that <paramref name="row"/> is in the middle of the rows in view.</summary>
+        public void CenterRow (int row)
+        {
+            topRow = Math.Max (0, Math.Min (row - VisibleRowCount / 2, RowCount - VisibleRowCount));
+            QueueDraw ();
+        }
     }
 }
