@@ -6,6 +6,7 @@ using Gtk;
 using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Entities;
 using Warehouse.Component.Documenting;
 using Warehouse.DocumentDesigner;
 using Warehouse.Presentation;
@@ -137,6 +138,75 @@ namespace Warehouse.Tests
             FormAttachment logo = Assert.Single (other.DocumentForm.Attachments);
             Assert.Equal ("logo.png", logo.Key);
             Assert.Equal (new byte [] { 1, 2, 3 }, logo.Data);
+        }
+        static System.Type DesignerType (string name) => typeof (WbpDocumentDesigner).Assembly.GetType (name);
+
+        static CustomConfig Keep (string category, string profile, string key, string subKey, string data) =>
+            new CustomConfig { Category = category, Profile = profile, Key = key, SubKey = subKey, Format = "xml", Data = data == null ? null : System.Text.Encoding.UTF8.GetBytes (data) }.CommitChanges ();
+
+        [Fact]
+        public void ALoadedFormGoesToTheDesignersSchemaWhichKeepsItsStoredAttachmentsOutWithoutALicence ()
+        {
+            Open (new Invoice ());
+            PresentationTests.ConnectNewDatabase ("designer-schema");
+            string templates = Path.Combine (Path.GetTempPath (), "designer-schema-" + System.Guid.NewGuid ().ToString ("N"));
+            Directory.CreateDirectory (templates);
+            var invoice = new Invoice { TemplateFile = Path.Combine (templates, "Invoice.xml") };
+            new XElement ("Form", new XAttribute ("formName", "Invoice"), new XElement ("Section")).Save (invoice.TemplateFile);
+            Keep ("/Warehouse/Document/Schema/Attachment", Path.GetFileName (templates), "Invoice", "logo.png", "<png/>");
+
+            Assert.Contains (DocumentSchemaProvider.All, p => p.GetType ().Name == "CustomDocumentSchemaProvider");
+            Form form = Warehouse.Component.ComponentHelper.LoadForm (invoice);
+            Assert.Equal ("Invoice", form.FormName);
+            Assert.Empty (form.Attachments);
+            var consumer = BusinessDomain.AllLicenseConsumers.Single (c => c.GetType () == DesignerType ("DocumentDesignerBusinessLicenseConsumer"));
+            Assert.Equal (Warehouse.Business.Licensing.LicenseConsumerStatus.Invalid, consumer.Status);
+            // the font chooser stops at its layout's name, a hidden string
+            var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => System.Activator.CreateInstance (DesignerType ("FontChooserDialog"), new ObjectFont { Underline = true }));
+            Assert.IsType<System.NullReferenceException> (error.InnerException);
+        }
+
+        [Fact]
+        public void TheSchemasInTheCustomConfigurationAreListedAndTheirFormsValidatedAndMapped ()
+        {
+            Open (new Invoice ());
+            PresentationTests.ConnectNewDatabase ("designer-schemas");
+            string builtIn = Path.Combine (Warehouse.Data.StoragePaths.DocumentTemplatesFolder, "Standard-" + System.Guid.NewGuid ().ToString ("N"));
+            Directory.CreateDirectory (builtIn);
+            try {
+                Keep ("/Warehouse/Document/Schema", "Shop", "Invoice", Path.GetFileName (builtIn), "<Form formName=\"Invoice\" />");
+                Keep ("/Warehouse/Document/Schema", "Shop", "Broken", string.Empty, "<Report />");
+                DocumentSchemaProvider schema = DocumentSchemaProvider.All.Single (p => p.GetType ().Name == "CustomDocumentSchemaProvider");
+
+                Assert.Equal ("Shop", schema.GetAllDocumentSchemas () [Path.Combine (Warehouse.Data.StoragePaths.CustomDocumentsFolder, "Shop")]);
+                // a schema keeps the built-in folder it started from, by that folder's name
+                Assert.Equal (builtIn, schema.GetDefaultTemplatesFolder (Path.Combine ("any", "Shop")));
+                Assert.Equal (string.Empty, schema.GetDefaultTemplatesFolder (Path.Combine ("any", "Other")));
+
+                var failed = new List<object> ();
+                Assert.False (schema.ValidateAllForms (new WorkflowManagerBase (), e => { failed.Add (e.State ["formName"]); return true; }));
+                Assert.Equal (new object [] { "Broken" }, failed);
+
+                // the backup keeps custom files by their own path; a built-in folder's name maps by a hidden string
+                System.Type backup = DesignerType ("DocumentDesignerConfigFileBackupPathsProvider");
+                string custom = Path.Combine ("any", "Invoice.xml");
+                Assert.Equal (custom, backup.GetMethod ("ResolveCustomDocumentPath").Invoke (null, new object [] { custom }));
+                Assert.Throws<System.Reflection.TargetInvocationException> (() => backup.GetMethod ("ResolveCustomDocumentPath").Invoke (null, new object [] { builtIn }));
+            } finally {
+                Directory.Delete (builtIn);
+            }
+        }
+
+        [Fact]
+        public void AFooterRowsStyleBecomesItsTablesFooterStyle ()
+        {
+            var table = new Warehouse.Component.Documenting.Table ();
+            var row = new TableRow ();
+            table.Add (row);
+            object binder = System.Activator.CreateInstance (DesignerType ("TableRowStyleBinder"), true);
+            binder.GetType ().GetMethod ("SetComponent").Invoke (binder, new object [] { row });
+            row.Style.LoadFromString ("width:30;hpadding:2");
+            Assert.Equal ("width:30;hpadding:2", table.FooterStyle.ToString ());
         }
     }
 }
