@@ -1,3 +1,4 @@
+using Warehouse.DocumentDesigner;
 using System;
 using Gtk;
 using Glade;
@@ -47,7 +48,7 @@ sealed class TextBoxEditor : ComponentBinding<TextBox>
 		InitializeTexts();
 	}
 
-	public override Widget GetHandlerWidget()
+	public override Widget GetWidget()
 	{
 		return tableTextBox;
 	}
@@ -310,7 +311,7 @@ html = said{0}</br>Hallo" + Environment.NewLine + Environment.NewLine +
 			               @"More information: 
 https://msdn.microsoft.com/en-us/library/eht9yft8(v=vs.110).aspx";
 
-		Message.ShowDialog(Translator.GetString("Help"), null, helpMessage, "Help", MessageButtons.Close, true);
+		Message.ShowDialog(Translator.GetString("Help"), null, helpMessage, "Help", MessageButtons.Close);
 	}
 
 	private void OnCboTrimmingChanged(object sender, EventArgs e)
@@ -331,7 +332,7 @@ https://msdn.microsoft.com/en-us/library/eht9yft8(v=vs.110).aspx";
 	private void fontButton_ButtonReleaseEvent (object o, ButtonReleaseEventArgs args)
 	{
 		using (var dialog = new FontChooserDialog (GetComponent().Font)) {
-			if (dialog.Run () == (int)ResponseType.Ok) {
+			if (dialog.Run () == ResponseType.Ok) {
 				GetComponent().Font = dialog.GetEditedFont ();
 				fontButton.SetFontName (FontConverter.GetPangoName (GetComponent().Font));
 			}

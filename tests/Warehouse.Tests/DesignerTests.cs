@@ -117,6 +117,24 @@ namespace Warehouse.Tests
             Assert.Equal ("<QRCode data=\"7\" eccLevel=\"H\" />", XDocument.Load (invoice.TemplateFile).Root.Element ("Section").Element ("QRCode").ToString ());
         }
 
+        [Fact]
+        public void ATextBoxsEditorStopsAtTheHiddenFieldNamesAndItsFormatWrapAndTrimmingAreSaved ()
+        {
+            var invoice = new Invoice { TemplateFile = TempFile (".xml") };
+            new XElement ("Form", new XAttribute ("formName", "Invoice"), new XElement ("Section",
+                new XElement ("TextBox", new XAttribute ("text", "12.5"), new XAttribute ("format", "{0:F2}"), new XAttribute ("wrap", "true"), new XAttribute ("trimming", "EllipsisWord")))).Save (invoice.TemplateFile);
+            WbpDocumentDesigner page = Open (invoice);
+            var text = (TextBox) ((Section) page.DocumentForm.Children [0]).Children [0];
+            Assert.Equal ("Text : 12.5", text.GetType ().GetProperty ("Name").GetValue (text));
+            object editor = Call (text, "View");
+            Assert.NotNull (ChooseEditTests.Find<ComboBox> ((Widget) Call (editor, "GetWidget"), "cboTrimming"));
+            var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => Call (editor, "SubscribePropertyChanged", text, null));
+            Assert.IsType<System.NullReferenceException> (error.InnerException);
+            page.SaveTemplate ();
+            Assert.Equal ("<TextBox text=\"12.5\" format=\"{0:F2}\" wrap=\"true\" trimming=\"EllipsisWord\" />",
+                XDocument.Load (invoice.TemplateFile).Root.Element ("Section").Element ("TextBox").ToString ());
+        }
+
         static TextBox FindText (FormDrawableContainer container, string text) =>
             container.Children.OfType<TextBox> ().FirstOrDefault (t => t.Text == text)
             ?? container.Children.OfType<FormDrawableContainer> ().Select (c => FindText (c, text)).FirstOrDefault (t => t != null);

@@ -13,6 +13,8 @@ namespace Warehouse.DocumentDesigner
 		public override FormObject CreateObject (XElement element, BindableFieldsContainer fields)
 		{
 			switch (element.Name.LocalName) {
+			case "TextBox":
+				return new PlaceholderTextBox (element, fields);
 			case "HLine":
 				return new HorizontalLineItem (element);
 			case "VLine":
@@ -26,6 +28,11 @@ namespace Warehouse.DocumentDesigner
 			default:
 				return base.CreateObject (element, fields);
 			}
+		}
+
+		public override TextBox CreateTextBox ()
+		{
+			return new PlaceholderTextBox ();
 		}
 	}
 }

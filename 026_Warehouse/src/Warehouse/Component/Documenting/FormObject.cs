@@ -10,6 +10,14 @@ namespace Warehouse.Component.Documenting
 	{
 		public FormDrawableContainer Parent { get; set; }
 
+		/// <summary>Raised with the name of a property that was changed (a text box's text or format).</summary>
+		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+		protected virtual void OnPropertyChanged (string propertyName)
+		{
+			PropertyChanged?.Invoke (this, new System.ComponentModel.PropertyChangedEventArgs (propertyName));
+		}
+
 		public abstract object Clone ();
 
 		/// <summary>The fields the object's template binds it to.</summary>

@@ -5,6 +5,9 @@ namespace Warehouse.Component.Documenting
 	{
 		None,
 		Character,
-		Word
+		Word,
+		EllipsisCharacter,
+		EllipsisWord,
+		EllipsisPath
 	}
 }

@@ -29,7 +29,8 @@ namespace Warehouse.Component.Printing
 				layout.FontDescription = description;
 			layout.Width = width > 0 ? (int) (width * Pango.Scale.PangoScale) : -1;
 			layout.Wrap = Pango.WrapMode.WordChar;
-			layout.Ellipsize = wrap || trimming == TextTrimming.None || width <= 0 ? Pango.EllipsizeMode.None : Pango.EllipsizeMode.End;
+			layout.Ellipsize = wrap || trimming == TextTrimming.None || width <= 0 ? Pango.EllipsizeMode.None :
+				trimming == TextTrimming.EllipsisPath ? Pango.EllipsizeMode.Middle : Pango.EllipsizeMode.End;
 			layout.Alignment = alignment == HorizontalAlignment.Center ? Pango.Alignment.Center :
 				alignment == HorizontalAlignment.Right ? Pango.Alignment.Right : Pango.Alignment.Left;
 			layout.Justify = alignment == HorizontalAlignment.Justified;
