@@ -3,6 +3,7 @@ using Warehouse.Business;
 using Warehouse.Component;
 using Warehouse.Component.Documenting;
 using Warehouse.Data.DataBinding;
+using Warehouse.DocumentDesigner;
 using Gtk;
 using VBox = Gtk.VBox;
 
@@ -24,7 +25,7 @@ sealed class SectionFlagsEditor : ComponentBinding <Form>
 		this.InitializeStrings ();
 	}
 
-	public override Widget GetControl()
+	public override Widget GetWidget()
 	{
 		return this.vboxRoot;
 	}

@@ -135,6 +135,33 @@ namespace Warehouse.Tests
                 XDocument.Load (invoice.TemplateFile).Root.Element ("Section").Element ("TextBox").ToString ());
         }
 
+        [Fact]
+        public void TheFormsPageHeaderAndFooterAreTurnedOnAndOffAndASectionsEditorPicksItsPlace ()
+        {
+            var invoice = new Invoice { TemplateFile = TempFile (".xml") };
+            new XElement ("Form", new XAttribute ("formName", "Invoice"), new XElement ("Section", new XElement ("TextBox", new XAttribute ("text", "Body")))).Save (invoice.TemplateFile);
+            WbpDocumentDesigner page = Open (invoice);
+            object flags = System.Activator.CreateInstance (DesignerType ("SectionFlagsEditor"), true);
+            Call (flags, "SubscribePropertyChanged", page.DocumentForm, null);
+            var widget = (Widget) Call (flags, "GetWidget");
+            ChooseEditTests.Find<CheckButton> (widget, "chkHeader").Active = true;
+            ChooseEditTests.Find<CheckButton> (widget, "chkFooter").Active = true;
+            Assert.NotNull (FindText (page.DocumentForm.PageHeader, "SectionRegion.Header"));
+            Assert.Equal (Section.Appearance.AsPageOverlay, page.DocumentForm.PageFooter.SectionType);
+            ChooseEditTests.Find<CheckButton> (widget, "chkFooter").Active = false;
+            Assert.Null (page.DocumentForm.PageFooter);
+
+            // the body's section opens its own editor, which makes it the page footer
+            var body = (Section) page.DocumentForm.Children [0];
+            object editor = Call (body, "View");
+            Call (editor, "SubscribePropertyChanged", body, null);
+            ComboBox type = ChooseEditTests.Find<ComboBox> ((Widget) Call (editor, "GetWidget"), "cboSectionType");
+            type.Active = 1;
+            page.SaveTemplate ();
+            XElement saved = XDocument.Load (invoice.TemplateFile).Root;
+            Assert.Equal (new [] { "PageHeader", "PageFooter" }, saved.Elements ("Section").Select (e => (string) e.Attribute ("type")));
+        }
+
         static TextBox FindText (FormDrawableContainer container, string text) =>
             container.Children.OfType<TextBox> ().FirstOrDefault (t => t.Text == text)
             ?? container.Children.OfType<FormDrawableContainer> ().Select (c => FindText (c, text)).FirstOrDefault (t => t != null);

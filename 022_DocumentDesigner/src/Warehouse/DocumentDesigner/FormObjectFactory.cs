@@ -13,6 +13,10 @@ namespace Warehouse.DocumentDesigner
 		public override FormObject CreateObject (XElement element, BindableFieldsContainer fields)
 		{
 			switch (element.Name.LocalName) {
+			case "Section":
+				return new PageSection (element, fields);
+			case "HBox":
+				return new DesignScopeHBox (element, fields);
 			case "TextBox":
 				return new PlaceholderTextBox (element, fields);
 			case "HLine":
