@@ -126,7 +126,7 @@ sealed class DrawableObjectPage
 		
 		handler.SubscribePropertyChanged(drawable, OnStylePropertyChanged);
 		
-		handler.SetTableStyle (nbRoot, 2);
+		handler.AttachToNotebook (nbRoot, 2);
 		
 		var p22 = (Gtk.Container) nbRoot.GetNthPage (0);
 		var basicBinChild = p22.Children [0] as Bin;
@@ -135,14 +135,14 @@ sealed class DrawableObjectPage
 		while (basicBinChild.Children.Length != 0) {
 			basicBinChild.Remove (basicBinChild.Children [0]);
 		}
-		if (handler.GetHandlerWidget () != null) {
-			basicBinChild.Child = handler.GetHandlerWidget ();
+		if (handler.GetWidget () != null) {
+			basicBinChild.Child = handler.GetWidget ();
 		}
 		currentHandler = handler;
 		var oldVisible = p22.Visible;
 		// Editors without a widget, such as NullEditor, hide the first page; switch to it only
 		// when it becomes visible again.
-		p22.Visible = handler.GetHandlerWidget () != null;
+		p22.Visible = handler.GetWidget () != null;
 		if (p22.Visible && oldVisible != p22.Visible) {
 			nbRoot.CurrentPage = 0;
 		}

@@ -15,6 +15,9 @@ using Warehouse.Presentation.Dialogs;
 
 using ToggleButton = Gtk.ToggleButton;
 using Window = Gtk.Window;
+using Table = Gtk.Table;
+using Container = Gtk.Container;
+using Key = Gdk.Key;
 
 internal sealed class StyleEditor
 {
@@ -262,8 +265,8 @@ internal sealed class StyleEditor
 		// only VPadding and HPadding remain visible.
 		btnVerticalPadding.SetChildLabelText(style.Padding?.ToString() ?? StringDecoder.Decode(-653584870));
 		btnHorizontalPadding.SetChildLabelText(style.Padding?.ToString() ?? StringDecoder.Decode(-653584870));
-		btnVerticalPadding.SetChildLabelText(style.VPadding?.ToString() ?? StringDecoder.Decode(-653584870));
-		btnHorizontalPadding.SetChildLabelText(style.HPadding?.ToString() ?? StringDecoder.Decode(-653584870));
+		btnVerticalPadding.SetChildLabelText(style.VPadding.ToString() ?? StringDecoder.Decode(-653584870));
+		btnHorizontalPadding.SetChildLabelText(style.HPadding.ToString() ?? StringDecoder.Decode(-653584870));
 		btnSpacing.SetChildLabelText(style.Spacing?.ToString() ?? StringDecoder.Decode(-653584870));
 		switch (style.VAlign)
 		{
@@ -685,7 +688,7 @@ internal sealed class StyleEditor
 	{
 		var border = ChooseColor(Translator.GetString(StringDecoder.Decode(-653585051), null), style.BorderColor, ObjectStyle.DefaultBorder);
 		// An unchanged colour leaves the border width untouched.
-		if (style.BorderColor.Equal(border))
+		if (style.BorderColor.Equals(border))
 		{
 			return;
 		}

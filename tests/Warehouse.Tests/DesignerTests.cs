@@ -162,6 +162,29 @@ namespace Warehouse.Tests
             Assert.Equal (new [] { "PageHeader", "PageFooter" }, saved.Elements ("Section").Select (e => (string) e.Attribute ("type")));
         }
 
+        [Fact]
+        public void AStylesBorderAndColoursAreKeptInItsTemplateAndDrawnWhileItsEditorStopsAtItsHiddenLayoutName ()
+        {
+            var text = new TextBox (new XElement ("TextBox", new XAttribute ("style", "width:20;height:20;border:2;bordercolor:#ff0000ff;bgcolor:#0000ffff;valign:bottom")), null);
+            Assert.Equal ("width:20;height:20;valign:bottom;border:2;bordercolor:#FF0000ff;bgcolor:#0000FFff", text.Style.ToString ());
+            using (var surface = new Cairo.ImageSurface (Cairo.Format.ARGB32, 20, 20)) {
+                using (var context = new Cairo.Context (surface))
+                using (Pango.Layout layout = Pango.CairoHelper.CreateLayout (context))
+                using (new Warehouse.Component.Printing.DrawingProviderCairo (context, layout)) {
+                    text.CalculateSize (20, 20);
+                    text.Draw (new Warehouse.Business.Geometry.PointD (0, 0));
+                }
+                surface.Flush ();
+                byte [] pixels = surface.Data;
+                // ARGB32 keeps blue, green, red, alpha: the border is red, the room inside blue
+                Assert.Equal (new byte [] { 0, 0, 255, 255 }, pixels.Skip (surface.Stride * 1 + 4).Take (4));
+                Assert.Equal (new byte [] { 255, 0, 0, 255 }, pixels.Skip (surface.Stride * 10 + 40).Take (4));
+            }
+
+            var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => System.Activator.CreateInstance (DesignerType ("DrawableObjectPage"), true));
+            Assert.IsType<System.NullReferenceException> (error.InnerException);
+        }
+
         static TextBox FindText (FormDrawableContainer container, string text) =>
             container.Children.OfType<TextBox> ().FirstOrDefault (t => t.Text == text)
             ?? container.Children.OfType<FormDrawableContainer> ().Select (c => FindText (c, text)).FirstOrDefault (t => t != null);

@@ -172,6 +172,12 @@ namespace Warehouse.Component
 			return new RectangleI (rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
 		}
 
+		/// <summary>A Gdk colour as an opaque ColorD.</summary>
+		public static ColorD ToColorD (this Gdk.Color color)
+		{
+			return new ColorD (color.Red / 65535.0, color.Green / 65535.0, color.Blue / 65535.0);
+		}
+
 		/// <summary>A stored colour as a Gdk colour: each 0-255 channel fills the 16-bit range.</summary>
 		public static Gdk.Color ToGDKColor (this Warehouse.Business.ColorSetting color)
 		{

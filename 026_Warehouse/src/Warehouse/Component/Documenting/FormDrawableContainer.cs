@@ -14,6 +14,9 @@ namespace Warehouse.Component.Documenting
 
 		public ObjectStyle.ChildDistribution ChildDistribution { get; set; } = ObjectStyle.ChildDistribution.TopToBottom;
 
+		/// <summary>Whether the form was let go by its owner; a let-go form is not laid out again for its editors.</summary>
+		public bool IsDisposed { get; set; }
+
 		protected FormDrawableContainer ()
 		{
 		}

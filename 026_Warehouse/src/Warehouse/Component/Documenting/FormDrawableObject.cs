@@ -63,9 +63,19 @@ namespace Warehouse.Component.Documenting
 
 		protected abstract SizeD CalculateContentSize (double width);
 
-		/// <summary>Draws the object with its top left corner at start, in its ActualSize.</summary>
+		/// <summary>Draws the object with its top left corner at start, in its ActualSize: its background and border, then its content.</summary>
 		public void Draw (PointD start)
 		{
+			if (DocumentHelper.DrawingProvider is Printing.DrawingProviderCairo cairo) {
+				var room = new RectangleD (start, ActualSize);
+				if (Style.BgColor.A > 0)
+					cairo.FillRectangle (room, Style.BgColor);
+				double b = Style.Border ?? 0;
+				if (b > 0)
+					foreach (RectangleD edge in new [] { new RectangleD (room.X, room.Y, room.Width, b), new RectangleD (room.X, room.Y + room.Height - b, room.Width, b),
+						new RectangleD (room.X, room.Y, b, room.Height), new RectangleD (room.X + room.Width - b, room.Y, b, room.Height) })
+						cairo.FillRectangle (edge, Style.BorderColor);
+			}
 			DrawContent (new PointD (start.X + Style.HPadding, start.Y + Style.VPadding));
 		}
 

@@ -4,6 +4,7 @@ namespace Warehouse.Component.Documenting
 	{
 		Left,
 		Center,
+		Centre = Center,
 		Right,
 		Justified
 	}

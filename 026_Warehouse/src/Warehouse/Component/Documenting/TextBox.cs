@@ -81,7 +81,7 @@ namespace Warehouse.Component.Documenting
 
 		protected override void DrawContent (PointD start)
 		{
-			DocumentHelper.DrawingProvider.DrawString (new RectangleD (start, ContentSize), GetText (), Colors.Black, Font, Trimming, Style.HAlign, Wrap, true);
+			DocumentHelper.DrawingProvider.DrawString (new RectangleD (start, ContentSize), GetText (), Style.FgColor, Font, Trimming, Style.HAlign, Wrap, true);
 		}
 
 		public override object Clone ()
