@@ -13,6 +13,12 @@ namespace Warehouse.DocumentDesigner
 		public override FormObject CreateObject (XElement element, BindableFieldsContainer fields)
 		{
 			switch (element.Name.LocalName) {
+			case "Section":
+				return new PageSection (element, fields);
+			case "HBox":
+				return new DesignScopeHBox (element, fields);
+			case "TextBox":
+				return new PlaceholderTextBox (element, fields);
 			case "HLine":
 				return new HorizontalLineItem (element);
 			case "VLine":
@@ -26,6 +32,11 @@ namespace Warehouse.DocumentDesigner
 			default:
 				return base.CreateObject (element, fields);
 			}
+		}
+
+		public override TextBox CreateTextBox ()
+		{
+			return new PlaceholderTextBox ();
 		}
 	}
 }
