@@ -79,7 +79,6 @@ namespace Warehouse.Business
 			return GetString (words.Substring (0, 1) + words.Substring (1).ToLowerInvariant ());
 		}
 
-		/// <summary>The translated name of the day of the week.</summary>
 		/// <summary>The time left, in the largest whole unit it holds: days, hours or minutes.</summary>
 		public static string ToFriendlyTimeLeftString (this TimeSpan left)
 		{
@@ -90,6 +89,7 @@ namespace Warehouse.Business
 			return string.Format (GetString ("{0} minutes"), Math.Max (0, (int) left.TotalMinutes));
 		}
 
+		/// <summary>The translated name of the day of the week.</summary>
 		public static string GetDayOfWeek (DayOfWeek day)
 		{
 			return GetString (day.ToString ());
