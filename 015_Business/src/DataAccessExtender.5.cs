@@ -96,10 +96,6 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
 		}
 	}
 
-	/// <summary>
-	/// Loads id and long-value pairs from Context.tableName into Results, adding to whatever is
-	/// already there.
-	/// </summary>
 	/// <summary>The table a ResultLoader reads, its owner, and the signal that stops the load.</summary>
 	private sealed class TableCleanup
 	{
@@ -108,6 +104,10 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
 		public string tableName;
 	}
 
+	/// <summary>
+	/// Loads id and long-value pairs from Context.tableName into Results, adding to whatever is
+	/// already there.
+	/// </summary>
 	private sealed class ResultLoader
 	{
 		public List<ObjectsContainer<int, long>> Results;

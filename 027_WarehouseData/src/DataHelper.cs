@@ -31,13 +31,12 @@ public static partial class DataHelper
     /// <summary>The product's own name that its embedded resources start with (Warehouse.Images.add32.gif ...).</summary>
     public static string ProductNameAlternative { get; set; } = "Warehouse";
 
-    /// <summary>Font family printed documents use when none is chosen.</summary>
     /// <summary>The address of the online handbook.</summary>
     public static string HelpUrl { get; set; }
 
+    /// <summary>Font family printed documents use when none is chosen.</summary>
     public static string DefaultDocumentsFont { get; set; } = "Arial";
 
-    /// <summary>Runs the action on a pool thread and does not wait for it.</summary>
     /// <summary>Raised for each [DbColumn] field value read from the database; a handler may replace it.</summary>
     public static event EventHandler<DbFieldEventArgs> GettingValueFromDb;
     /// <summary>Raised for each [DbColumn] field value before it is written; a handler may replace it.</summary>
@@ -58,15 +57,16 @@ public static partial class DataHelper
         return args.Value;
     }
 
+    /// <summary>Runs the action on a pool thread and does not wait for it.</summary>
     public static void FireAndForget(Action action)
     {
         ThreadPool.QueueUserWorkItem(_ => action());
     }
 
-    /// <summary>Unpacks gzip data.</summary>
     /// <summary>The same date and time marked as being of the kind (not converted).</summary>
     public static DateTime GetWithKind(DateTime value, DateTimeKind kind) => DateTime.SpecifyKind(value, kind);
 
+    /// <summary>Unpacks gzip data.</summary>
     public static byte[] GUnZip(byte[] data)
     {
         using var input = new GZipStream(new MemoryStream(data), CompressionMode.Decompress);

@@ -79,11 +79,11 @@ public static class Str
 
     public static string AlignRight(string value, int length, char pad = ' ') => PadOrTrimLeft(value, length, pad);
 
-    /// <summary>Keeps the characters the filter accepts.</summary>
     /// <summary>Each byte written with <paramref name="format"/> ("X": hexadecimal) in two digits, separated by spaces when <paramref name="separate"/>.</summary>
     public static string ToString(byte[] bytes, string format, bool separate) =>
         string.Join(separate ? " " : string.Empty, bytes.Select(b => b.ToString(format + "2")));
 
+    /// <summary>Keeps the characters the filter accepts.</summary>
     public static string Filter(string value, Func<char, bool> accept) =>
         value == null ? null : new string(value.Where(accept).ToArray());
 

@@ -474,12 +474,9 @@ namespace Warehouse.Sync.Common.RsGe
         }
 
         /// <summary>
-        /// A new client is created for every call, so no connection state is shared between
-        /// methods.
-        /// </summary>
-        /// <summary>
         /// The client of the service at the RsGeServiceUrl setting when one is set (without transport
-        /// security when it is an http address), else of the service's own address.
+        /// security when it is an http address), else of the service's own address. A new client is
+        /// created for every call, so no connection state is shared between methods.
         /// </summary>
         private static WayBillsSoapClient _CreateServiceClient() 
         {

@@ -51,12 +51,12 @@ namespace Warehouse.Component
             modalWindows.Remove (window);
         }
 
-        /// <summary>
-        /// Marks the calling thread as the one that runs the Gtk main loop.
-        /// </summary>
         /// <summary>The add-ins that work on exported files, as registered at /Warehouse/Component/ExportedFileProcessor.</summary>
         public static IExportedFileProcessor [] ExportedFileProcessors => Mono.Addins.AddinManager.GetExtensionObjects<IExportedFileProcessor> ("/Warehouse/Component/ExportedFileProcessor");
 
+        /// <summary>
+        /// Marks the calling thread as the one that runs the Gtk main loop.
+        /// </summary>
         public static void SetUIThread ()
         {
             uiThreadId = Thread.CurrentThread.ManagedThreadId;
