@@ -25,4 +25,12 @@ public class DataFilter
     {
         Logic = logic;
     }
+
+    /// <summary>Gives the filter its values (the bounds of an interval), which makes it valid.</summary>
+    public DataFilter SetValues(params object[] values)
+    {
+        Values = values ?? new object[0];
+        IsValid = true;
+        return this;
+    }
 }

@@ -10,6 +10,7 @@ using System.Threading;
 using Newtonsoft.Json;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
 using Mono.Addins;
 using Warehouse.Data;
 using Warehouse.Presentation;
@@ -103,12 +104,100 @@ namespace Warehouse.Tests
                     }
                 }
 
-                Assert.Equal (HttpStatusCode.Unauthorized, Get ("registration", null));
-                Assert.Equal (HttpStatusCode.Unauthorized, Get ("registration", "vfd:wrong"));
-                Assert.Equal (HttpStatusCode.OK, Get ("registration", "vfd:user-pw"));
-                Assert.Equal (HttpStatusCode.Unauthorized, Get ("invoices/5", "vfd:user-pw"));
-                Assert.Equal (HttpStatusCode.OK, Get ("invoices/5", "vfd:admin-pw"));
-                Assert.Equal (HttpStatusCode.Unauthorized, Get ("invoices/5", "no colon"));
+                Assert.Equal (HttpStatusCode.Unauthorized, Get ("probe", null));
+                Assert.Equal (HttpStatusCode.Unauthorized, Get ("probe", "vfd:wrong"));
+                Assert.Equal (HttpStatusCode.OK, Get ("probe", "vfd:user-pw"));
+                Assert.Equal (HttpStatusCode.Unauthorized, Get ("notifications/5", "vfd:user-pw"));
+                Assert.Equal (HttpStatusCode.OK, Get ("notifications/5", "vfd:admin-pw"));
+                Assert.Equal (HttpStatusCode.Unauthorized, Get ("notifications/5", "no colon"));
+            }
+        }
+
+        static int FreePort ()
+        {
+            var listener = new System.Net.Sockets.TcpListener (IPAddress.Loopback, 0);
+            listener.Start ();
+            int port = ((IPEndPoint) listener.LocalEndpoint).Port;
+            listener.Stop ();
+            return port;
+        }
+
+        static (HttpStatusCode status, string body) Request (HttpMethod method, int port, string path, string credentials = null)
+        {
+            using (var client = new HttpClient ()) {
+                var request = new HttpRequestMessage (method, $"http://localhost:{port}/tzvfd/{path}");
+                if (credentials != null)
+                    request.Headers.Authorization = new AuthenticationHeaderValue ("Basic", Convert.ToBase64String (System.Text.Encoding.UTF8.GetBytes (credentials)));
+                using (HttpResponseMessage response = client.SendAsync (request).Result)
+                    return (response.StatusCode, response.Content.ReadAsStringAsync ().Result);
+            }
+        }
+
+        /// <summary>The REST server that ServerDomain would start for the record with a licence (unlicensed it skips it).</summary>
+        static ServerBase StartRestServer (ServerEntity record)
+        {
+            record.CommitChanges ();
+            ServerDomain.Start ();
+            Assert.False (ServerDomain.IsServerRunning (record.Id));
+            ServerBase server = ServerEntity.GetById (record.Id).CreateInstance ();
+            Assert.Equal ("BasicAuthServerType", server.GetType ().Name);
+            server.Start ();
+            Assert.True (server.IsRunning, server.LastError);
+            return server;
+        }
+
+        [Fact]
+        public void TheRestServerStartsFromItsSettingsAndAnswersThePeriodicReportFromTheDatabase ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-rest");
+            new VATGroup { Name = "18%", VatValue = 18 }.CommitChanges ();
+            Item coffee = new Item { Name = "Coffee", RetailPrice = 11.8, VatGroupId = 2 }.CommitChanges ();
+            Item bread = new Item { Name = "Bread", RetailPrice = 2 }.CommitChanges ();
+            foreach (DateTime date in new [] { new DateTime (2026, 3, 2), new DateTime (2026, 5, 1) }) {
+                var sale = new Sale { Date = date };
+                sale.AddNewDetail ().ItemEvaluate (coffee);
+                sale.AddNewDetail ().ItemEvaluate (bread);
+                sale.Details [0].Quantity = 10;
+                sale.Details [1].Quantity = 3;
+                sale.Commit ();
+                new Payment (sale, PaymentMode.Paid) { Quantity = sale.Total, TypeId = (int) BasePaymentType.Cash }.CommitChanges ();
+            }
+
+            int port = FreePort ();
+            ServerBase server = StartRestServer (new ServerEntity { Name = "VFD", Enabled = true, TypeName = "tzvfd_rest", Port = port, BasePath = "tzvfd" });
+            try {
+                var (status, body) = Request (HttpMethod.Get, port, "periodic-reports?from=2026-03-01&to=2026-03-31");
+                Assert.True (status == HttpStatusCode.OK, body);
+                var data = Newtonsoft.Json.Linq.JObject.Parse (body) ["data"];
+                Assert.Equal (1, (int) data ["ticketsFiscal"]);
+                Assert.Equal (124m, (decimal) data ["paymentsTypes"] ["cash"]);
+                Assert.Equal ("NOT REGISTERED", (string) data ["vrn"]);
+                Assert.Equal (new [] { "A", "B", "C", "D", "E" }, data ["vatRateTotals"].Select (v => (string) v ["code"]));
+                Assert.Equal ((118m, 18m), ((decimal) data ["vatRateTotals"] [0] ["totalAmount"], (decimal) data ["vatRateTotals"] [0] ["taxAmount"]));
+                Assert.Equal (248m, (decimal) data ["gross"]);
+
+                Assert.Equal (HttpStatusCode.BadRequest, Request (HttpMethod.Get, port, "periodic-reports?from=2026-04-01&to=2026-03-01").status);
+                // The invoice routes read their codes from hidden strings as the controller is made.
+                Assert.Equal (HttpStatusCode.InternalServerError, Request (HttpMethod.Get, port, "registration").status);
+            } finally {
+                server.Stop ();
+            }
+            Assert.Throws<AggregateException> (() => Request (HttpMethod.Get, port, "periodic-reports"));
+        }
+
+        [Fact]
+        public void TheRestServerWithAPasswordLetsInOnlyTheUserWhoGivesIt ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-rest-password");
+            int port = FreePort ();
+            ServerBase server = StartRestServer (new ServerEntity { Name = "VFD", Enabled = true, TypeName = "tzvfd_rest", Port = port, BasePath = "tzvfd",
+                Username = "vfd", Password = "user-pw", AdminPassword = "admin-pw" });
+            try {
+                Assert.Equal (HttpStatusCode.Unauthorized, Request (HttpMethod.Get, port, "periodic-reports").status);
+                Assert.Equal (HttpStatusCode.Unauthorized, Request (HttpMethod.Get, port, "periodic-reports", "vfd:admin").status);
+                Assert.Equal (HttpStatusCode.OK, Request (HttpMethod.Get, port, "periodic-reports", "vfd:user-pw").status);
+            } finally {
+                server.Stop ();
             }
         }
 
@@ -184,13 +273,13 @@ namespace Warehouse.Tests
         }
     }
 
-    /// <summary>Two of the REST API's routes, answering whom the filter let in.</summary>
+    /// <summary>A route of the user's and one of the administrator's, answering whom the filter let in.</summary>
     public class ServerAuthProbeController : ApiController
     {
-        [HttpGet, Route ("registration")]
+        [HttpGet, Route ("probe")]
         public IHttpActionResult Registration () => Ok (User.Identity.Name);
 
-        [HttpGet, Route ("invoices/{id}")]
+        [HttpGet, Route ("notifications/{id}")]
         public IHttpActionResult Invoice (long id) => Ok (User.Identity.Name);
     }
 }

@@ -39,6 +39,7 @@ namespace Warehouse.Business.Entities
 		public long UserId { get; set; } = User.DefaultId;
 		/// <summary>The payment type: 1 is cash.</summary>
 		public int TypeId { get; set; } = 1;
+		public PaymentType Type => PaymentType.GetById (TypeId);
 		public string TransactionNumber { get; set; }
 		/// <summary>The currency the amount was paid in, and its rate to the base currency then.</summary>
 		public long CurrencyId { get; set; } = 1;

@@ -145,6 +145,17 @@ namespace Warehouse.Business.Operations
 
 		public abstract void LoadDetails ();
 
+		/// <summary>The value the operation keeps under the key (its operation properties), or null.</summary>
+		public string GetStringPropertyValue (string key)
+		{
+			return OperationProperty.GetAll (operationType, id, key: key).FirstOrDefault ()?.StringValue;
+		}
+
+		public double? GetDoublePropertyValue (string key)
+		{
+			return double.TryParse (GetStringPropertyValue (key), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double value) ? value : (double?) null;
+		}
+
 		/// <summary>
 		/// Called once the operation is saved, or its changes are handed on to the site that manages
 		/// it: what it holds is no longer an unsaved change.

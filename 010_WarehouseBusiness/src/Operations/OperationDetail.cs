@@ -223,6 +223,16 @@ namespace Warehouse.Business.Operations
 			set { originalPriceOut = value; }
 		}
 
+		/// <summary>The amount the line's discount takes off its price before the discount.</summary>
+		public double DiscountValue => Currency.Round (Quantity * OriginalPriceOut * Discount / 100, TotalsPriceType);
+
+		/// <summary>The value kept for the line under the key (an operation property with no operation type, by the line's id), or null.</summary>
+		public double? GetDoublePropertyValue (string key)
+		{
+			string text = OperationProperty.GetAll (null, Id, key: key).FirstOrDefault (p => p.OperationType == null)?.StringValue;
+			return double.TryParse (text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double value) ? value : (double?) null;
+		}
+
 		/// <summary>The item the line is counted in, such as a package of the line's item; else the item itself.</summary>
 		public long UnitItemId { get; set; } = -1;
 

@@ -11,6 +11,10 @@ namespace Warehouse.Hardware.Obrarix.Tanzania
 {
     public partial class RegistrationResponse
     {
+        /// <summary>Where a stored registration is kept in the customconfig table: its category and its sub key.</summary>
+        public const string CONFIG_CATEGORY = "";
+        public const string DATAOBJECT_KEY = nameof(RegistrationResponse);
+
         /// <summary>
         /// Starts as an empty dictionary so Parse can add rates directly. Assigning null through
         /// the setter removes that guarantee.
@@ -401,6 +405,12 @@ namespace Warehouse.Hardware.Obrarix.Tanzania
             }
 
             return Load(confXml);
+        }
+
+        /// <summary>The registration that the stored registration answer (its XML) holds.</summary>
+        public static RegistrationResponse Load(string registrationXml)
+        {
+            return Parse(registrationXml);
         }
 
         public void Delete(string certThumbprint)

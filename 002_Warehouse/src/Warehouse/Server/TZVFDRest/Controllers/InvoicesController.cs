@@ -53,6 +53,12 @@ namespace Warehouse.Server.TZVFDRest.Controllers
             StringResolver.Lookup(-1335702661)
         };
 
+        /// <summary>The sale whose operation number the text holds, or null.</summary>
+        private static Sale FindSale(string id)
+        {
+            return long.TryParse(id, NumberStyles.Integer, CultureInfo.InvariantCulture, out long number) ? Sale.GetById(number) : null;
+        }
+
         public static object GenerateInvoiceSyncRoot
         {
             get { return generateInvoiceSyncRoot; }
@@ -148,7 +154,7 @@ namespace Warehouse.Server.TZVFDRest.Controllers
             {
                 // Invoice numbers keyed by operation number
                 var operationProperties = OperationProperty
-                    .GetAll(OperationType.Sale, null, null, StringResolver.Lookup(-1335719767), null, null, null, null, null, null, null, null)
+                    .GetAll(OperationType.Sale, key: StringResolver.Lookup(-1335719767))
                     .ToDictionary(x => x.OperationNumber ?? 0, x => x.StringValue);
 
                 // With no invoice properties at all, the response is an empty success list instead
@@ -180,7 +186,7 @@ namespace Warehouse.Server.TZVFDRest.Controllers
                     decimal taxAmount = Math.Round((decimal)sale.Details.Sum(d => CalculateVatAmount(d)), 2);
                     decimal totalDiscount = Math.Round((decimal)sale.Details.Sum(d => d.Discount), 2);
                     Partner partner = sale.PartnerId > 0 ? Partner.Cache.GetById(sale.PartnerId) : null;
-                    OperationSignature sig = sale.Signature;
+                    SaleSignature sig = sale.Signature;
                     // When the sale has no fiscal signature, the sale ID stands in for the receipt
                     // and daily numbers, and the verification code is built from the receipt
                     // number and sale ID.
@@ -354,7 +360,7 @@ namespace Warehouse.Server.TZVFDRest.Controllers
             List<ReceiptItemResponse> items = sale.Details.Select(d => MapReceiptItem(d, exchangeRate)).ToList();
             decimal totalTax = items.Sum(i => i.TaxAmount);
             Partner partner = sale.PartnerId > 0 ? Partner.GetById(sale.PartnerId) : null;
-            OperationSignature sig = sale.Signature;
+            SaleSignature sig = sale.Signature;
             long receiptNo = sig?.ReceiptId ?? sale.Id;
             long dailyReceiptNo = sig?.DailyReceiptId ?? sale.Id;
             string znum = sig?.ZReportId.ToString() ?? sale.Date.ToString(StringResolver.Lookup(-1335702759));
@@ -455,7 +461,7 @@ namespace Warehouse.Server.TZVFDRest.Controllers
             if (sale.PartnerId > 0)
                 Partner.GetById(sale.PartnerId);
 
-            OperationSignature sig = sale.Signature;
+            SaleSignature sig = sale.Signature;
             long receiptNo = sig?.ReceiptId ?? sale.Id;
             long dailyReceiptNo = sig?.DailyReceiptId ?? sale.Id;
             string znum = sig?.ZReportId.ToString() ?? sale.Date.ToString(StringResolver.Lookup(-1335702759));
@@ -520,7 +526,7 @@ namespace Warehouse.Server.TZVFDRest.Controllers
             decimal totalTax = items.Sum(i => i.TaxAmount);
             decimal totalDiscount = items.Sum(i => i.Discount);
             Partner partner = sale.PartnerId > 0 ? Partner.Cache.GetById(sale.PartnerId) : null;
-            OperationSignature sig = sale.Signature;
+            SaleSignature sig = sale.Signature;
             long receiptNo = sig?.ReceiptId ?? sale.Id;
             long dailyReceiptNo = sig?.DailyReceiptId ?? sale.Id;
             string znum = sig?.ZReportId.ToString() ?? sale.Date.ToString(StringResolver.Lookup(-1335702759));

@@ -84,8 +84,8 @@ namespace Warehouse.Server.TZVFDRest.Controllers
                 {
                     // Details must be loaded before the VAT grouping and discount sum below, which
                     // read sale.Details for every sale in the range.
-                    sale.LoadDetails(false, null);
-                    var payments = Payment.GetForOperation(sale, PaymentMode.Inbound);
+                    sale.LoadDetails();
+                    var payments = Payment.GetForOperation(sale, PaymentMode.Paid);
                     foreach (Payment payment in payments)
                     {
                         // A payment with no type is counted as cash, and a base type outside the

@@ -108,6 +108,13 @@ namespace Warehouse.Server.TZVFDRest.Models
     /// </summary>
     public class VatRateTotal
     {
+        /// <summary>The VAT categories, as the registration names its tax codes (tax_A ... tax_E).</summary>
+        public const string VAT_A = "A";
+        public const string VAT_B = "B";
+        public const string VAT_C = "C";
+        public const string VAT_D = "D";
+        public const string VAT_E = "E";
+
         [JsonProperty("rate")]
         public decimal Rate { get; set; }
 
