@@ -75,10 +75,11 @@ internal static class ForexFileParser
             var priceMatch = _transactionLineRegex.Match(line);
             if (priceMatch.Success)
             {
-                // Only "E" maps to Receiving; "I" maps to Providing.
+                // Only "E" maps to Buying (the bureau receives the currency); "I" maps to Selling
+                // (it provides it).
                 var trxType = priceMatch.Groups[1].Value.ToUpperInvariant() == "E"
-                    ? ForexTransactionType.Receiving
-                    : ForexTransactionType.Providing;
+                    ? ForexTransactionType.Buying
+                    : ForexTransactionType.Selling;
                 result.SetTransactionType(trxType);
 
                 // The last field splits at the first '*': "ABC*123" gives type "ABC" and value

@@ -373,7 +373,7 @@ internal sealed class ForexOperationFinalizer
 		return purchase;
 	}
 
-	private void PrintPurchaseBureauDocument(Warehouse.Business.Operations.Purchase purchase, ForexTransaction request, OperationSignature sig, bool isAdditionalCopy)
+	private void PrintPurchaseBureauDocument(Warehouse.Business.Operations.Purchase purchase, ForexTransaction request, SaleSignature sig, bool isAdditionalCopy)
 	{
 		try
 		{
@@ -430,7 +430,7 @@ internal sealed class ForexOperationFinalizer
 	/// report number and the current time are used. Any failure is logged and swallowed, so the
 	/// transaction still reports success.
 	/// </summary>
-	private void PersistXmlRecord(long operationNumber, OperationType operationType, ForexTransaction request, OperationSignature sig)
+	private void PersistXmlRecord(long operationNumber, OperationType operationType, ForexTransaction request, SaleSignature sig)
 	{
 		try
 		{

@@ -16,6 +16,7 @@ using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Server;
 using Warehouse.Server.Authentication;
+using Warehouse.Server.Helpers;
 using Warehouse.Stubs;
 using Xunit;
 
@@ -199,6 +200,44 @@ namespace Warehouse.Tests
             } finally {
                 server.Stop ();
             }
+        }
+
+        static object Get (object target, string method) => target.GetType ().GetMethod (method).Invoke (target, null);
+
+        [Fact]
+        public void AnExchangeFileIsReadIntoItsLegsItsReferenceAndItsPartyAndAFileWithoutThemIsRefused ()
+        {
+            string file = Path.Combine (folder, "BDC1.xml");
+            File.WriteAllLines (file, new [] { "USD cash 100.50 TZS 2500", "EUR cash 20 TZS 2700.5",
+                "E VN REF7 John CRDB Dar*TZ001", "**R-0042" });
+            var args = new object [] { file, null };
+            object transaction = warehouse.GetType ("ForexFileParser").GetMethod ("ParseFile").Invoke (null, args);
+            Assert.Null (args [1]);
+            Assert.Equal ("Buying", Get (transaction, "GetTransactionType").ToString ());
+            Assert.Equal ("R-0042", Get (transaction, "GetReference"));
+            var legs = ((System.Collections.IEnumerable) Get (transaction, "GetLegs")).Cast<object> ()
+                .Select (leg => (Get (leg, "GetCurrency"), (double) Get (leg, "GetAmount"), (double) Get (leg, "GetRate"))).ToArray ();
+            Assert.Equal (new [] { ("USD", 100.5, 2500d), ("EUR", 20d, 2700.5) }, legs.Select (l => ((string) l.Item1, l.Item2, l.Item3)));
+            object party = Get (transaction, "GetParty");
+            Assert.Equal (PartnerDocumentProperty.DocumentType.DriverLicense, Get (party, "GetDocumentType"));
+            Assert.Equal ("Card", Get (party, "GetPaymentType").ToString ());
+            Assert.Equal (("John", "Dar", "TZ001"), ((string) Get (party, "GetBeneficiary"), (string) Get (party, "GetBankAddress"), (string) Get (party, "GetSwiftCode")));
+
+            File.WriteAllLines (file, new [] { "I P REF7 John CRDB Dar", "**R-0043" });
+            args = new object [] { file, null };
+            Assert.Null (warehouse.GetType ("ForexFileParser").GetMethod ("ParseFile").Invoke (null, args));
+            Assert.Equal ("Invalid or empty file: no transactions", args [1]);
+        }
+
+        [Fact]
+        public void APartnerIsFoundByPhoneNameAndDocumentOrMadeWithItsDocument ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-partners");
+            Partner made = PartnerMatchingHelper.FindOrCreateStrictMatch ("Ann", "555", "4", "P123");
+            Assert.Equal (PartnerDocumentProperty.DocumentType.Passport, Assert.IsType<PartnerDocumentProperty> (Assert.Single (PartnerProperty.GetAll (made.Id))).Type);
+            Assert.Equal (made.Id, PartnerMatchingHelper.FindOrCreateStrictMatch ("Ann", "555", "4", "P123").Id);
+            Assert.NotEqual (made.Id, PartnerMatchingHelper.FindOrCreateStrictMatch ("Ann", "555", "4", "P999").Id);
+            Assert.Equal (Partner.DefaultId, PartnerMatchingHelper.FindOrCreateStrictMatch (null, " ", "4", null).Id);
         }
 
         static OperationProperty QueueExport (string fileName, string xml)

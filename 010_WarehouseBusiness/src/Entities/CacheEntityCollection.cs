@@ -45,6 +45,15 @@ namespace Warehouse.Business.Entities
 			return entity;
 		}
 
+		/// <summary>The entity of the name, read with the class's static GetByName and kept by its id.</summary>
+		public T GetByName (string name)
+		{
+			MethodInfo load = typeof (T).GetMethod ("GetByName", BindingFlags.Public | BindingFlags.Static, null, new [] { typeof (string) }, null);
+			T entity = (T) load?.Invoke (null, new object [] { name });
+			Set (entity);
+			return entity;
+		}
+
 		public void Clear ()
 		{
 			entities.Clear ();

@@ -16,6 +16,11 @@ namespace Warehouse.Business.Entities
 			"Company2=Name2", "Address2", "Note", "Birthday");
 
 		public long Id { get; set; } = -1;
+
+		private List<PartnerProperty> properties;
+
+		/// <summary>The partner's properties (its identity document ...), read when first asked for.</summary>
+		public List<PartnerProperty> Properties => properties ??= Id < 0 ? new List<PartnerProperty> () : PartnerProperty.GetAll (Id);
 		public string Code { get; set; } = string.Empty;
 		public string Name { get; set; } = string.Empty;
 		public string LiablePerson { get; set; } = string.Empty;
@@ -77,6 +82,11 @@ namespace Warehouse.Business.Entities
 		public static Partner GetByName (string name)
 		{
 			return table.GetFirst ("Company = @name AND Deleted = 0", new DbParam ("name", name));
+		}
+
+		public static Partner GetByPhone (string phone)
+		{
+			return table.GetFirst ("Phone = @phone AND Deleted = 0", new DbParam ("phone", phone));
 		}
 
 		public static Partner GetByBulstat (string bulstat)

@@ -16,7 +16,8 @@ namespace Warehouse.Business.Entities
 
 		private static PartnerProperty Create (long typeId)
 		{
-			return typeId == PartnerPreferredCurrencyProperty.StaticTypeId ? new PartnerPreferredCurrencyProperty () : new PartnerProperty ();
+			return typeId == PartnerPreferredCurrencyProperty.StaticTypeId ? new PartnerPreferredCurrencyProperty () :
+				typeId == PartnerDocumentProperty.StaticTypeId ? new PartnerDocumentProperty () : new PartnerProperty ();
 		}
 
 		public void CommitChanges ()
