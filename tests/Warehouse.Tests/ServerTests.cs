@@ -240,6 +240,32 @@ namespace Warehouse.Tests
             Assert.Equal (Partner.DefaultId, PartnerMatchingHelper.FindOrCreateStrictMatch (null, " ", "4", null).Id);
         }
 
+        [Fact]
+        public void ThePaymentRouterAnswersItsTerminalsRequestsThroughTheInternalLogAndPurgesOldEntries ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-router");
+            var record = new ServerEntity { Name = "Router", Enabled = true, TypeName = "LanleRen-Router-2", LogicalAddress = "7" }.CommitChanges ();
+            ServerBase router = record.CreateInstance ();
+            string Request (string token, DateTime time) => JsonConvert.SerializeObject (new { Token = token, Timestamp = time, TypeId = 1, Quantity = 12.5, Sign = 1, Mode = 1, CurrencyId = 1 });
+            Warehouse.Business.EventLog.InternalLogEntry.AddNew ("LanleRen-Router2:T07:Request:" + Request ("t1", BusinessDomain.Now));
+            Warehouse.Business.EventLog.InternalLogEntry.AddNew ("LanleRen-Router2:T07:Request:" + Request ("late", BusinessDomain.Now.AddMinutes (-6)));
+            Warehouse.Business.EventLog.InternalLogEntry.AddNew ("LanleRen-Router2:T07:Response:" + JsonConvert.SerializeObject (new { Token = "old", Timestamp = BusinessDomain.Now.AddMinutes (-6) }));
+            Warehouse.Business.EventLog.InternalLogEntry.AddNew ("LanleRen-Router2:T08:Request:" + Request ("t2", BusinessDomain.Now));
+            router.Start ();
+            try {
+                for (int i = 0; i < 100 && Warehouse.Business.EventLog.InternalLogEntry.GetAll ("LanleRen-Router2:T07:Request:", 10).Count > 0; i++)
+                    Thread.Sleep (100);
+            } finally {
+                router.Stop ();
+            }
+            var left = Warehouse.Business.EventLog.InternalLogEntry.GetAll ("LanleRen-Router2:", 10).Select (e => e.Message).ToArray ();
+            Assert.Equal (2, left.Length);
+            Assert.StartsWith ("LanleRen-Router2:T08:Request:", left [0]);
+            var answer = Newtonsoft.Json.Linq.JObject.Parse (left [1].Substring ("LanleRen-Router2:T07:Response:".Length));
+            Assert.Equal (("t1", 12.5), ((string) answer ["Token"], (double) answer ["Quantity"]));
+            Assert.Equal ("Completed", warehouse.GetType ("ResponseStatus").GetEnumName ((int) answer ["Result"]));
+        }
+
         static OperationProperty QueueExport (string fileName, string xml)
         {
             return new OperationProperty {
