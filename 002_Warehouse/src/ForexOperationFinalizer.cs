@@ -287,7 +287,7 @@ internal sealed class ForexOperationFinalizer
 			? (purchase.Id - counters.DailyPurchaseCounterStart) + 1L
 			: purchase.Id;
 
-		var sig = new OperationSignature {
+		var sig = new SaleSignature {
 			ReceiptKind = "PURCHASE",
 			ReceiptId = purchase.Id,
 			ZReportId = counters?.CurrentZReportNumber ?? 0,

@@ -38,7 +38,7 @@ static class ReceiptXmlBuilder
             writer.WriteElementString("CertificateSerial", certificateSerial ?? string.Empty);
             
             // Any transaction type other than Buying is written as a customer sell receipt.
-            string invoiceType = (transaction.GetTransactionType() == TZBureauDeChange.ForexTransactionType.Buying) 
+            string invoiceType = (transaction.GetTransactionType() == Warehouse.Server.TZBureauDeChange.ForexTransactionType.Buying) 
                                  ? "ReceiptCustomerBuy" : "ReceiptCustomerSell";
             writer.WriteElementString("InvoiceType", invoiceType);
 
@@ -52,29 +52,29 @@ static class ReceiptXmlBuilder
             writer.WriteElementString("Time", now.ToString("HH:mm:ss"));
 
             // Informazioni del Cliente
-            writer.WriteElementString("CustomerName", transaction.GetParty().GetName() ?? string.Empty);
-            writer.WriteElementString("CustomerId", transaction.GetParty().GetId() ?? string.Empty);
+            writer.WriteElementString("CustomerName", transaction.GetParty().GetReference() ?? string.Empty);
+            writer.WriteElementString("CustomerId", transaction.GetParty().GetBeneficiary() ?? string.Empty);
             writer.WriteElementString("CustomerIdType", ForexFileParser.GetDocumentTypeLabel(transaction.GetParty().GetDocumentType()));
-            writer.WriteElementString(StringResolver.Lookup(-1335689724), ForexFileParser.GetDocumentDescription(transaction.GetParty().GetDocumentType(), transaction.GetParty().GetDocumentTypeText()));
+            writer.WriteElementString(StringResolver.Lookup(-1335689724), ForexFileParser.GetDocumentDescription(transaction.GetParty().GetDocumentType(), transaction.GetParty().GetSwiftCode()));
 
             // Buying receipts carry a source of funds, while all others carry a purpose of sale,
             // each with a code and the raw text.
-            if (transaction.GetTransactionType() == TZBureauDeChange.ForexTransactionType.Buying)
+            if (transaction.GetTransactionType() == Warehouse.Server.TZBureauDeChange.ForexTransactionType.Buying)
             {
-                string sourceOfFundsCode = ConvertSourceOfFunds(transaction.GetParty().GetSourceOrPurpose());
+                string sourceOfFundsCode = ConvertSourceOfFunds(transaction.GetParty().GetBankAddress());
                 writer.WriteElementString("SourceOfFundsType", sourceOfFundsCode);
-                writer.WriteElementString("SourceOfFundsDesc", transaction.GetParty().GetSourceOrPurpose() ?? string.Empty);
+                writer.WriteElementString("SourceOfFundsDesc", transaction.GetParty().GetBankAddress() ?? string.Empty);
             }
             else
             {
-                string purposeCode = ConvertPurposeOfSale(transaction.GetParty().GetSourceOrPurpose());
+                string purposeCode = ConvertPurposeOfSale(transaction.GetParty().GetBankAddress());
                 writer.WriteElementString("PurposeOfSaleType", purposeCode);
-                writer.WriteElementString("PurposeOfSaleDesc", transaction.GetParty().GetSourceOrPurpose() ?? string.Empty);
+                writer.WriteElementString("PurposeOfSaleDesc", transaction.GetParty().GetBankAddress() ?? string.Empty);
             }
 
             // Fallback al tipo di pagamento se il Paese non è specificato
-            string customerCountry = !string.IsNullOrEmpty(transaction.GetParty().GetCountry()) && transaction.GetParty().GetCountry() != "-" 
-                                     ? transaction.GetParty().GetCountry() 
+            string customerCountry = !string.IsNullOrEmpty(transaction.GetParty().GetBankName()) && transaction.GetParty().GetBankName() != "-" 
+                                     ? transaction.GetParty().GetBankName() 
                                      : ForexFileParser.GetPaymentTypeText(transaction.GetParty().GetPaymentType());
             // A country of "-" counts as missing, so the payment type text is written in its
             // place.

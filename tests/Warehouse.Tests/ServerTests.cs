@@ -177,6 +177,14 @@ namespace Warehouse.Tests
                 Assert.Equal ((118m, 18m), ((decimal) data ["vatRateTotals"] [0] ["totalAmount"], (decimal) data ["vatRateTotals"] [0] ["taxAmount"]));
                 Assert.Equal (248m, (decimal) data ["gross"]);
 
+                // The registration is the answer kept with the default sales data controller.
+                new Device { Name = "VFD", Enabled = true, Driver = Warehouse.Business.Devices.DriverInfo.GetAll ().First ().DriverType.FullName,
+                    Purpose = Warehouse.Business.Devices.DevicePurpose.SalesDataController, Parameters = { [Warehouse.Business.Devices.ConnectParameters.Password] =
+                        "<EFDResponse><RegistrationResponse><AckCode>0</AckCode><TIN>101</TIN><VRN>40-0001</VRN><Serial>SER1</Serial></RegistrationResponse></EFDResponse>" }
+                }.CommitChanges ();
+                data = Newtonsoft.Json.Linq.JObject.Parse (Request (HttpMethod.Get, port, "periodic-reports?from=2026-03-01&to=2026-03-31").body) ["data"];
+                Assert.Equal (("101", "40-0001", "SER1"), ((string) data ["tin"], (string) data ["vrn"], (string) data ["efdSerial"]));
+
                 Assert.Equal (HttpStatusCode.BadRequest, Request (HttpMethod.Get, port, "periodic-reports?from=2026-04-01&to=2026-03-01").status);
                 // The invoice routes read their codes from hidden strings as the controller is made.
                 Assert.Equal (HttpStatusCode.InternalServerError, Request (HttpMethod.Get, port, "registration").status);

@@ -1,3 +1,4 @@
+using System.Linq;
 using Newtonsoft.Json;
 using Warehouse.Business.Entities;
 
@@ -6,6 +7,10 @@ namespace Warehouse.Hardware.Obrarix.Tanzania
 {
     public partial class HeaderLines
     {
+        /// <summary>Where the header lines are kept in the customconfig table (as JSON, under the device's serial): their category and sub key.</summary>
+        public const string CONFIG_CATEGORY = "";
+        public const string HEADER_LINES_CONFIG_KEY = nameof(HeaderLines);
+
         [JsonProperty("Line1")]
         public string Line1
         {
@@ -41,6 +46,13 @@ namespace Warehouse.Hardware.Obrarix.Tanzania
             }
 
             return Load(regInfo);
+        }
+
+        /// <summary>The header lines kept for the registration's device, or empty lines.</summary>
+        public static HeaderLines Load(RegistrationResponse registration)
+        {
+            CustomConfig stored = CustomConfig.Get(CONFIG_CATEGORY, string.Empty, registration.Serial, HEADER_LINES_CONFIG_KEY).FirstOrDefault();
+            return stored?.Data == null ? new HeaderLines() : JsonConvert.DeserializeObject<HeaderLines>(System.Text.Encoding.UTF8.GetString(stored.Data));
         }
 
 
