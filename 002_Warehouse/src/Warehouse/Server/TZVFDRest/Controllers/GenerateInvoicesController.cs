@@ -36,7 +36,7 @@ namespace Warehouse.Server.TZVFDRest.Controllers
         /// <summary>Close fiscal receipt printer (open a fiscal day). Throws if hardware reports error.</summary>
         private static void _closeFiscalPrinterForNewDay()
         {
-            // A false result from the device manager is turned into a hardware exception with Stop
+            // A false result from the device manager is turned into a hardware exception with Critical
             // severity, aborting the caller.
             if (!BusinessDomain.DeviceManager.TryReceiptPrinterCommand(response =>
             {
@@ -56,7 +56,7 @@ namespace Warehouse.Server.TZVFDRest.Controllers
                 }
             }, true, true))
             {
-                throw new HardwareErrorException(new ErrorState("Failed to open fiscal day (Z report). Aborting.", HardwareErrorSeverity.Stop), null);
+                throw new HardwareErrorException(new ErrorState("Failed to open fiscal day (Z report). Aborting.", HardwareErrorSeverity.Critical), null);
             }
         }
     }
