@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using Warehouse.Data;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Business.EventLog;
 using Warehouse.Presentation;
 using Warehouse.Server;
 using Mono.Addins;
@@ -313,7 +314,7 @@ sealed class PaymentLogPollingServer : ServerBase
 	{
 		Payment payment = new Payment
 		{
-			TypeId = request.TypeId,
+			TypeId = (int) request.TypeId,
 			Quantity = request.Quantity,
 			Sign = request.Sign,
 			Mode = request.Mode,
