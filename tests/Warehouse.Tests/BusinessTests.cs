@@ -205,7 +205,7 @@ namespace Warehouse.Tests
 			Partner.Cache.Clear ();
 			Assert.Equal (("555", "First", "FB1", "40702", 2), (Partner.GetById (partner.Id).Fax, Partner.GetById (partner.Id).BankName,
 				Partner.GetById (partner.Id).BankCode, Partner.GetById (partner.Id).BankAccount, Partner.GetById (partner.Id).BusinessType));
-			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins"));
 			IDataExporter exporter = Mono.Addins.AddinManager.GetExtensionObjects<IDataExchanger> ("/Warehouse/Business/Exchange")
 				.OfType<PartnerExporter> ().Single ();
 
@@ -220,7 +220,7 @@ namespace Warehouse.Tests
 		{
 			Assert.True (ConnectNewDatabase ("SQLite"));
 			var item = new Item { Code = "C1", Name = "Coffee", MUnit = "pcs", WholesalePrice = 1.5, RetailPrice = 2 }.CommitChanges ();
-			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins"));
 			IDataExporter exporter = Mono.Addins.AddinManager.GetExtensionObjects<IDataExchanger> ("/Warehouse/Business/Exchange")
 				.OfType<GoodsExporter> ().Single ();
 
@@ -315,7 +315,7 @@ namespace Warehouse.Tests
 		[Fact]
 		public void TheAddinHostHasWarehouseAsRootWithTheBusinessExtensionPoints ()
 		{
-			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins"));
 
 			Assert.True (Mono.Addins.AddinManager.IsInitialized);
 			Mono.Addins.Addin root = Assert.Single (Mono.Addins.AddinManager.Registry.GetAddinRoots (), a => a.LocalId == "Warehouse");
@@ -333,7 +333,7 @@ namespace Warehouse.Tests
 			sale.AddNewDetail ().ItemEvaluate (item);
 			sale.Details [0].Quantity = 2;
 			sale.Commit ();
-			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins"));
 			IDataExporter exporter = Mono.Addins.AddinManager.GetExtensionObjects<IDataExchanger> ("/Warehouse/Business/Exchange")
 				.OfType<SalesExporter> ().Single ();
 			var table = new System.Data.DataTable ();
@@ -391,7 +391,7 @@ namespace Warehouse.Tests
 			Directory.CreateDirectory (folder);
 			File.WriteAllLines (Path.Combine (folder, "grouppos.txt"), new [] { "5;Shops;g-shops;", "6;City;g-city;g-shops" });
 			File.WriteAllLines (Path.Combine (folder, "pos.txt"), new [] { $"9;S1;Shop;g-city;0;{shop.Guid}", "10;S2;Kiosk;g-none;0;new-guid" });
-			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins"));
 			IDataImporter importer = Mono.Addins.AddinManager.GetExtensionObjects<IDataExchanger> ("/Warehouse/Business/Exchange")
 				.OfType<PointOfSaleImporter> ().Single ();
 

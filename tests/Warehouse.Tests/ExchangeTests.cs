@@ -40,7 +40,7 @@ namespace Warehouse.Tests
         {
             Directory.CreateDirectory (folder);
             BusinessDomain.AppConfiguration ??= new ConfigurationProvider ();
-            BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins"));
         }
 
         public void Dispose ()

@@ -39,7 +39,7 @@ namespace Warehouse.Tests
 		[Fact]
 		public void TheLicenceConsumersAreTheAddinsAtTheirExtensionPoint ()
 		{
-			BusinessDomain.InitAddins (Path.Combine (folder, "addins"));
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins"));
 
 			Mono.Addins.Addin root = Mono.Addins.AddinManager.Registry.GetAddinRoots ().Single (a => a.LocalId == "Warehouse");
 			Assert.Contains ("/Warehouse/Business/LicenseConsumer", root.Description.ExtensionPoints.Cast<Mono.Addins.Description.ExtensionPoint> ().Select (p => p.Path));
