@@ -10,11 +10,13 @@ using System.Threading;
 using Newtonsoft.Json;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
 using Mono.Addins;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Server;
 using Warehouse.Server.Authentication;
+using Warehouse.Server.Helpers;
 using Warehouse.Stubs;
 using Xunit;
 
@@ -103,13 +105,173 @@ namespace Warehouse.Tests
                     }
                 }
 
-                Assert.Equal (HttpStatusCode.Unauthorized, Get ("registration", null));
-                Assert.Equal (HttpStatusCode.Unauthorized, Get ("registration", "vfd:wrong"));
-                Assert.Equal (HttpStatusCode.OK, Get ("registration", "vfd:user-pw"));
-                Assert.Equal (HttpStatusCode.Unauthorized, Get ("invoices/5", "vfd:user-pw"));
-                Assert.Equal (HttpStatusCode.OK, Get ("invoices/5", "vfd:admin-pw"));
-                Assert.Equal (HttpStatusCode.Unauthorized, Get ("invoices/5", "no colon"));
+                Assert.Equal (HttpStatusCode.Unauthorized, Get ("probe", null));
+                Assert.Equal (HttpStatusCode.Unauthorized, Get ("probe", "vfd:wrong"));
+                Assert.Equal (HttpStatusCode.OK, Get ("probe", "vfd:user-pw"));
+                Assert.Equal (HttpStatusCode.Unauthorized, Get ("notifications/5", "vfd:user-pw"));
+                Assert.Equal (HttpStatusCode.OK, Get ("notifications/5", "vfd:admin-pw"));
+                Assert.Equal (HttpStatusCode.Unauthorized, Get ("notifications/5", "no colon"));
             }
+        }
+
+        static int FreePort ()
+        {
+            var listener = new System.Net.Sockets.TcpListener (IPAddress.Loopback, 0);
+            listener.Start ();
+            int port = ((IPEndPoint) listener.LocalEndpoint).Port;
+            listener.Stop ();
+            return port;
+        }
+
+        static (HttpStatusCode status, string body) Request (HttpMethod method, int port, string path, string credentials = null)
+        {
+            using (var client = new HttpClient ()) {
+                var request = new HttpRequestMessage (method, $"http://localhost:{port}/tzvfd/{path}");
+                if (credentials != null)
+                    request.Headers.Authorization = new AuthenticationHeaderValue ("Basic", Convert.ToBase64String (System.Text.Encoding.UTF8.GetBytes (credentials)));
+                using (HttpResponseMessage response = client.SendAsync (request).Result)
+                    return (response.StatusCode, response.Content.ReadAsStringAsync ().Result);
+            }
+        }
+
+        /// <summary>The REST server that ServerDomain would start for the record with a licence (unlicensed it skips it).</summary>
+        static ServerBase StartRestServer (ServerEntity record)
+        {
+            record.CommitChanges ();
+            ServerDomain.Start ();
+            Assert.False (ServerDomain.IsServerRunning (record.Id));
+            ServerBase server = ServerEntity.GetById (record.Id).CreateInstance ();
+            Assert.Equal ("BasicAuthServerType", server.GetType ().Name);
+            server.Start ();
+            Assert.True (server.IsRunning, server.LastError);
+            return server;
+        }
+
+        [Fact]
+        public void TheRestServerStartsFromItsSettingsAndAnswersThePeriodicReportFromTheDatabase ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-rest");
+            new VATGroup { Name = "18%", VatValue = 18 }.CommitChanges ();
+            Item coffee = new Item { Name = "Coffee", RetailPrice = 11.8, VatGroupId = 2 }.CommitChanges ();
+            Item bread = new Item { Name = "Bread", RetailPrice = 2 }.CommitChanges ();
+            foreach (DateTime date in new [] { new DateTime (2026, 3, 2), new DateTime (2026, 5, 1) }) {
+                var sale = new Sale { Date = date };
+                sale.AddNewDetail ().ItemEvaluate (coffee);
+                sale.AddNewDetail ().ItemEvaluate (bread);
+                sale.Details [0].Quantity = 10;
+                sale.Details [1].Quantity = 3;
+                sale.Commit ();
+                new Payment (sale, PaymentMode.Paid) { Quantity = sale.Total, TypeId = (int) BasePaymentType.Cash }.CommitChanges ();
+            }
+
+            int port = FreePort ();
+            ServerBase server = StartRestServer (new ServerEntity { Name = "VFD", Enabled = true, TypeName = "tzvfd_rest", Port = port, BasePath = "tzvfd" });
+            try {
+                var (status, body) = Request (HttpMethod.Get, port, "periodic-reports?from=2026-03-01&to=2026-03-31");
+                Assert.True (status == HttpStatusCode.OK, body);
+                var data = Newtonsoft.Json.Linq.JObject.Parse (body) ["data"];
+                Assert.Equal (1, (int) data ["ticketsFiscal"]);
+                Assert.Equal (124m, (decimal) data ["paymentsTypes"] ["cash"]);
+                Assert.Equal ("NOT REGISTERED", (string) data ["vrn"]);
+                Assert.Equal (new [] { "A", "B", "C", "D", "E" }, data ["vatRateTotals"].Select (v => (string) v ["code"]));
+                Assert.Equal ((118m, 18m), ((decimal) data ["vatRateTotals"] [0] ["totalAmount"], (decimal) data ["vatRateTotals"] [0] ["taxAmount"]));
+                Assert.Equal (248m, (decimal) data ["gross"]);
+
+                // The registration is the answer kept with the default sales data controller.
+                new Device { Name = "VFD", Enabled = true, Driver = Warehouse.Business.Devices.DriverInfo.GetAll ().First ().DriverType.FullName,
+                    Purpose = Warehouse.Business.Devices.DevicePurpose.SalesDataController, Parameters = { [Warehouse.Business.Devices.ConnectParameters.Password] =
+                        "<EFDResponse><RegistrationResponse><AckCode>0</AckCode><TIN>101</TIN><VRN>40-0001</VRN><Serial>SER1</Serial></RegistrationResponse></EFDResponse>" }
+                }.CommitChanges ();
+                data = Newtonsoft.Json.Linq.JObject.Parse (Request (HttpMethod.Get, port, "periodic-reports?from=2026-03-01&to=2026-03-31").body) ["data"];
+                Assert.Equal (("101", "40-0001", "SER1"), ((string) data ["tin"], (string) data ["vrn"], (string) data ["efdSerial"]));
+
+                Assert.Equal (HttpStatusCode.BadRequest, Request (HttpMethod.Get, port, "periodic-reports?from=2026-04-01&to=2026-03-01").status);
+                // The invoice routes read their codes from hidden strings as the controller is made.
+                Assert.Equal (HttpStatusCode.InternalServerError, Request (HttpMethod.Get, port, "registration").status);
+            } finally {
+                server.Stop ();
+            }
+            Assert.Throws<AggregateException> (() => Request (HttpMethod.Get, port, "periodic-reports"));
+        }
+
+        [Fact]
+        public void TheRestServerWithAPasswordLetsInOnlyTheUserWhoGivesIt ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-rest-password");
+            int port = FreePort ();
+            ServerBase server = StartRestServer (new ServerEntity { Name = "VFD", Enabled = true, TypeName = "tzvfd_rest", Port = port, BasePath = "tzvfd",
+                Username = "vfd", Password = "user-pw", AdminPassword = "admin-pw" });
+            try {
+                Assert.Equal (HttpStatusCode.Unauthorized, Request (HttpMethod.Get, port, "periodic-reports").status);
+                Assert.Equal (HttpStatusCode.Unauthorized, Request (HttpMethod.Get, port, "periodic-reports", "vfd:admin").status);
+                Assert.Equal (HttpStatusCode.OK, Request (HttpMethod.Get, port, "periodic-reports", "vfd:user-pw").status);
+            } finally {
+                server.Stop ();
+            }
+        }
+
+        static object Get (object target, string method) => target.GetType ().GetMethod (method).Invoke (target, null);
+
+        [Fact]
+        public void AnExchangeFileIsReadIntoItsLegsItsReferenceAndItsPartyAndAFileWithoutThemIsRefused ()
+        {
+            string file = Path.Combine (folder, "BDC1.xml");
+            File.WriteAllLines (file, new [] { "USD cash 100.50 TZS 2500", "EUR cash 20 TZS 2700.5",
+                "E VN REF7 John CRDB Dar*TZ001", "**R-0042" });
+            var args = new object [] { file, null };
+            object transaction = warehouse.GetType ("ForexFileParser").GetMethod ("ParseFile").Invoke (null, args);
+            Assert.Null (args [1]);
+            Assert.Equal ("Buying", Get (transaction, "GetTransactionType").ToString ());
+            Assert.Equal ("R-0042", Get (transaction, "GetReference"));
+            var legs = ((System.Collections.IEnumerable) Get (transaction, "GetLegs")).Cast<object> ()
+                .Select (leg => (Get (leg, "GetCurrency"), (double) Get (leg, "GetAmount"), (double) Get (leg, "GetRate"))).ToArray ();
+            Assert.Equal (new [] { ("USD", 100.5, 2500d), ("EUR", 20d, 2700.5) }, legs.Select (l => ((string) l.Item1, l.Item2, l.Item3)));
+            object party = Get (transaction, "GetParty");
+            Assert.Equal (PartnerDocumentProperty.DocumentType.DriverLicense, Get (party, "GetDocumentType"));
+            Assert.Equal ("Card", Get (party, "GetPaymentType").ToString ());
+            Assert.Equal (("John", "Dar", "TZ001"), ((string) Get (party, "GetBeneficiary"), (string) Get (party, "GetBankAddress"), (string) Get (party, "GetSwiftCode")));
+
+            File.WriteAllLines (file, new [] { "I P REF7 John CRDB Dar", "**R-0043" });
+            args = new object [] { file, null };
+            Assert.Null (warehouse.GetType ("ForexFileParser").GetMethod ("ParseFile").Invoke (null, args));
+            Assert.Equal ("Invalid or empty file: no transactions", args [1]);
+        }
+
+        [Fact]
+        public void APartnerIsFoundByPhoneNameAndDocumentOrMadeWithItsDocument ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-partners");
+            Partner made = PartnerMatchingHelper.FindOrCreateStrictMatch ("Ann", "555", "4", "P123");
+            Assert.Equal (PartnerDocumentProperty.DocumentType.Passport, Assert.IsType<PartnerDocumentProperty> (Assert.Single (PartnerProperty.GetAll (made.Id))).Type);
+            Assert.Equal (made.Id, PartnerMatchingHelper.FindOrCreateStrictMatch ("Ann", "555", "4", "P123").Id);
+            Assert.NotEqual (made.Id, PartnerMatchingHelper.FindOrCreateStrictMatch ("Ann", "555", "4", "P999").Id);
+            Assert.Equal (Partner.DefaultId, PartnerMatchingHelper.FindOrCreateStrictMatch (null, " ", "4", null).Id);
+        }
+
+        [Fact]
+        public void ThePaymentRouterAnswersItsTerminalsRequestsThroughTheInternalLogAndPurgesOldEntries ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-router");
+            var record = new ServerEntity { Name = "Router", Enabled = true, TypeName = "LanleRen-Router-2", LogicalAddress = "7" }.CommitChanges ();
+            ServerBase router = record.CreateInstance ();
+            string Request (string token, DateTime time) => JsonConvert.SerializeObject (new { Token = token, Timestamp = time, TypeId = 1, Quantity = 12.5, Sign = 1, Mode = 1, CurrencyId = 1 });
+            Warehouse.Business.EventLog.InternalLogEntry.AddNew ("LanleRen-Router2:T07:Request:" + Request ("t1", BusinessDomain.Now));
+            Warehouse.Business.EventLog.InternalLogEntry.AddNew ("LanleRen-Router2:T07:Request:" + Request ("late", BusinessDomain.Now.AddMinutes (-6)));
+            Warehouse.Business.EventLog.InternalLogEntry.AddNew ("LanleRen-Router2:T07:Response:" + JsonConvert.SerializeObject (new { Token = "old", Timestamp = BusinessDomain.Now.AddMinutes (-6) }));
+            Warehouse.Business.EventLog.InternalLogEntry.AddNew ("LanleRen-Router2:T08:Request:" + Request ("t2", BusinessDomain.Now));
+            router.Start ();
+            try {
+                for (int i = 0; i < 100 && Warehouse.Business.EventLog.InternalLogEntry.GetAll ("LanleRen-Router2:T07:Request:", 10).Count > 0; i++)
+                    Thread.Sleep (100);
+            } finally {
+                router.Stop ();
+            }
+            var left = Warehouse.Business.EventLog.InternalLogEntry.GetAll ("LanleRen-Router2:", 10).Select (e => e.Message).ToArray ();
+            Assert.Equal (2, left.Length);
+            Assert.StartsWith ("LanleRen-Router2:T08:Request:", left [0]);
+            var answer = Newtonsoft.Json.Linq.JObject.Parse (left [1].Substring ("LanleRen-Router2:T07:Response:".Length));
+            Assert.Equal (("t1", 12.5), ((string) answer ["Token"], (double) answer ["Quantity"]));
+            Assert.Equal ("Completed", warehouse.GetType ("ResponseStatus").GetEnumName ((int) answer ["Result"]));
         }
 
         static OperationProperty QueueExport (string fileName, string xml)
@@ -184,13 +346,13 @@ namespace Warehouse.Tests
         }
     }
 
-    /// <summary>Two of the REST API's routes, answering whom the filter let in.</summary>
+    /// <summary>A route of the user's and one of the administrator's, answering whom the filter let in.</summary>
     public class ServerAuthProbeController : ApiController
     {
-        [HttpGet, Route ("registration")]
+        [HttpGet, Route ("probe")]
         public IHttpActionResult Registration () => Ok (User.Identity.Name);
 
-        [HttpGet, Route ("invoices/{id}")]
+        [HttpGet, Route ("notifications/{id}")]
         public IHttpActionResult Invoice (long id) => Ok (User.Identity.Name);
     }
 }

@@ -39,5 +39,22 @@ namespace Warehouse.Business.EventLog
 				"SELECT ID, Message FROM internallog WHERE Message LIKE @prefix ORDER BY ID",
 				new DbParam ("prefix", ((int) level).ToString ("00", CultureInfo.InvariantCulture) + "|%"));
 		}
+
+		/// <summary>At most count entries whose message starts with the prefix, oldest first.</summary>
+		public static List<InternalLogEntry> GetAll (string prefix, int count)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteList<InternalLogEntry> (
+				"SELECT ID, Message FROM internallog WHERE Message LIKE @prefix ORDER BY ID LIMIT @count",
+				new DbParam ("prefix", prefix + "%"), new DbParam ("count", count));
+		}
+
+		public static void Delete (params long [] ids)
+		{
+			if (ids.Length == 0)
+				return;
+			BusinessDomain.DataAccessProvider.ExecuteNonQuery (
+				$"DELETE FROM internallog WHERE ID IN ({string.Join (", ", ids.Select ((id, i) => "@id" + i))})",
+				ids.Select ((id, i) => new DbParam ("id" + i, id)).ToArray ());
+		}
 	}
 }

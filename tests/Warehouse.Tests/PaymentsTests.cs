@@ -1,0 +1,277 @@
+using System;
+using System.Linq;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Payments;
+using Warehouse.Data;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+	/// <summary>
+	/// The payment processors as the program joins them: the processor records and their check,
+	/// the processors read at /Warehouse/Business/PaymentProcessor, a sale's payment saved through
+	/// them, and the licence limit of 019's processors (no licence here).
+	/// </summary>
+	[Collection ("ModulesDatabase")]
+	public class PaymentsTests : UnlicensedTests
+	{
+		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+		public void AProcessorRecordLeftEmptyIsRefusedByItsOwnCheckAndAFilledOneIsKept (string kind)
+		{
+			DataProvider provider = ModulesDatabaseCollection.Connect (kind);
+			if (provider == null)
+				return;
+			try {
+				var empty = new PaymentProcessor { Enabled = true };
+				var codes = new System.Collections.Generic.List<int> ();
+				Assert.False (empty.Validate (args => { codes.Add (args.Code); return true; }, null));
+				Assert.Equal (new [] { (int) PaymentProcessor.ValidationCodes.NoName, (int) PaymentProcessor.ValidationCodes.InvalidType }, codes);
+
+				var record = new PaymentProcessor { Name = "Till card", Enabled = true, TypeName = "EveryPay", PaymentTypeIds = new long [] { 2, 3 }, SerialPort = "/dev/pts/9", TerminalId = "1172353" }.CommitChanges ();
+				PaymentProcessor loaded = PaymentProcessor.GetAll ().Single ();
+				Assert.Equal ((record.Id, "Till card", "2;3", "/dev/pts/9", "1172353"), (loaded.Id, loaded.Name, loaded.PaymentTypes, loaded.SerialPort, loaded.TerminalId));
+				Assert.Equal (new long [] { 2, 3 }, (long []) loaded.GetParameters () [PaymentProcessorParameters.SupportedTypeIdsCsv]);
+			} finally {
+				BusinessDomain.ReinitializePaymentProcessors ();
+				ModulesDatabaseCollection.Drop (provider);
+			}
+		}
+
+		[Fact]
+		public void TheRegisteredProcessorsAreReadAndOneWhoseTypeNameIsHiddenIsLeftOut ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			Assert.DoesNotContain (BusinessDomain.AllPaymentProcessors, p => p.GetType ().Name == "PromptPaymentProcessor");
+			new PaymentProcessor { Name = "Prompt", Enabled = true, TypeName = "PromptPaymentProcessor", PaymentTypeIds = new long [] { 2 } }.CommitChanges ();
+			Assert.Empty (BusinessDomain.PaymentProcessors);
+
+			var sale = new Business.Operations.Sale ();
+			Payment payment = new Payment (sale, PaymentMode.Paid) { TypeId = 2, Quantity = 5 }.CommitChanges ();
+			Assert.Equal (PaymentMode.Paid, Payment.GetForOperation (sale, PaymentMode.Paid).Single (p => p.Id == payment.Id).Mode);
+		}
+
+		[Fact]
+		public void WithoutALicenceASalesPaymentPassesTheMobileMoneyProcessorUnchargedWithOneNotice ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			var controller = new WarningCounter ();
+			PaymentUIController.Controller = controller;
+			try {
+				using (var gateway = new MobileMoneyGatewayStub (100)) {
+					new PaymentProcessor { Name = "Mobile money", Enabled = true, TypeName = "Cashmatic", PaymentTypeIds = new long [] { 2 }, CommunicationKey = gateway.Url }.CommitChanges ();
+					var sale = new Business.Operations.Sale ();
+					Payment first = new Payment (sale, PaymentMode.Paid) { TypeId = 2, Quantity = 5 }.CommitChanges ();
+					Payment second = new Payment (sale, PaymentMode.Paid) { TypeId = 2, Quantity = 7 }.CommitChanges ();
+
+					Assert.Contains (BusinessDomain.PaymentProcessors, p => p.GetType ().Name == "MobilePaymentProcessor");
+					Assert.All (Payment.GetForOperation (sale, PaymentMode.Paid), p => Assert.Null (p.TransactionNumber));
+					Assert.Equal (new [] { first.Id, second.Id }, Payment.GetForOperation (sale, PaymentMode.Paid).Select (p => p.Id));
+					Assert.Equal ((1, 0), (controller.LicenceWarnings, controller.Prompts));
+					Assert.Empty (gateway.Wallets);
+				}
+			} finally {
+				PaymentUIController.Controller = new PaymentUIController ();
+				typeof (BusinessDomain).Assembly.GetType ("LicensedProcessorBase").GetMethod ("SetLimitWarningShown").Invoke (null, new object [] { false });
+			}
+		}
+
+		[Fact]
+		public void APaymentAProcessorRefusesIsSavedAsDueAndTheProcessorsAreToldOfTheSavedOnes ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			var refusing = new CardOnlyUnder (10);
+			BusinessDomain.PaymentProcessors.Add (refusing);
+			var sale = new Business.Operations.Sale ();
+			Payment refused = new Payment (sale, PaymentMode.Paid) { TypeId = 2, Quantity = 25 }.CommitChanges ();
+			Payment paid = new Payment (sale, PaymentMode.Paid) { TypeId = 2, Quantity = 4 }.CommitChanges ();
+			Payment cash = new Payment (sale, PaymentMode.Paid) { TypeId = 1, Quantity = 25 }.CommitChanges ();
+
+			Assert.Equal (new [] { refused.Id }, Payment.GetForOperation (sale, PaymentMode.Due).Select (p => p.Id));
+			Assert.Equal (new [] { paid.Id, cash.Id }, Payment.GetForOperation (sale, PaymentMode.Paid).Select (p => p.Id));
+			Assert.Equal (new [] { refused.Id, paid.Id, cash.Id }, refusing.Committed);
+		}
+
+		[Fact]
+		public void TheStartInstallsThePaymentPromptWhichShowsThePaymentUntilTheProcessorAnswersOrTheCashierCancels ()
+		{
+			Gtk.Application.Init ();
+			Component.ComponentHelper.SetUIThread ();
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			Presentation.IStartupLauncher launcher = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.IStartupLauncher> ("/Warehouse/Presentation/StartUp")
+				.Single (l => l.GetType ().Name == "PictureResourceLauncher");
+			launcher.Launch (status => { });
+			PaymentUIController prompt = PaymentUIController.Controller;
+			try {
+				Assert.Equal ("PaymentPromptController", prompt.GetType ().Name);
+				var payment = new Payment { TypeId = 2, Quantity = 12.5 };
+				Assert.Equal (PaymentProcessorResult.Success, prompt.ShowPromptAndWait (payment, (cancel, done) => done (true)));
+				Assert.Equal (PaymentProcessorResult.Cancelled, prompt.ShowPromptAndWait (payment, (cancel, done) => done (false)));
+
+				bool cancelled = false;
+				ChooseEditTests.AnswerNext (dialog => ChooseEditTests.Find<Gtk.Button> (dialog, "btnCancel").Click ());
+				Assert.Equal (PaymentProcessorResult.Cancelled, prompt.ShowPromptAndWait (payment, (cancel, done) => {
+					cancelled = cancel.WaitOne (10000);
+					done (!cancelled);
+				}));
+				Assert.True (cancelled);
+			} finally {
+				PaymentUIController.Controller = new PaymentUIController ();
+				typeof (Component.ComponentHelper).GetField ("uiThreadId", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, -1);
+			}
+		}
+
+		/// <summary>
+		/// The serial terminals behind the licence check, on the stand-in their port setting points
+		/// at: each sends its first frame (the STX/ETX terminal's handshake with the system id, EveryPay's
+		/// status request with the shop id), which the terminal takes, and then stops at the hidden
+		/// text of the line it logs the frame with: the payment is not approved.
+		/// </summary>
+		[Fact]
+		public void TheSerialTerminalsSendTheirFirstFrameAndStopAtTheHiddenLineTheyLogItWith ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			foreach (var (type, step, first) in new [] { ("TerminalPaymentProcessor2", "PurchaseAndWait", "101000999002\x1cMPOS00001"), ("SerialCardPaymentProcessor", "ProcessPaymentSale", "142") })
+				using (var terminal = new Stubs.FakeFramedTerminal ()) {
+					var processor = (PaymentProcessorBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (type), true);
+					processor.Connect (new PaymentProcessor { PaymentTypeIds = new long [] { 2 }, SerialPort = terminal.PortSetting, LocationId = type == "SerialCardPaymentProcessor" ? "42" : "POS00001" }.GetParameters ());
+					var payment = new Payment { OperationType = OperationType.Sale, TypeId = 2, Quantity = 12.5 };
+					try {
+						object result = processor.GetType ().GetMethod (step, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke (processor, new object [] { payment });
+						Assert.Equal (PaymentProcessorResult.Cancelled, result);
+					} finally {
+						processor.Disconnect ();
+					}
+					Assert.Equal (first, FirstFrame (terminal));
+					Assert.Null (payment.TransactionNumber);
+				}
+		}
+
+		/// <summary>
+		/// The EveryPay end-of-day action (at the path the end-of-day reports read) is offered once an
+		/// EveryPay processor is set up, and closes the period on each terminal: the terminal gets the
+		/// status request with the shop id, and the close stops at the hidden line it is logged with.
+		/// </summary>
+		[Fact]
+		public void TheEndOfDayActionIsOfferedWithAnEveryPayTerminalAndClosesThePeriodOnIt ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			Presentation.ICustomEndOfDayAction action = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom")
+				.Single (a => a.GetType ().Name == "CashmaticEndOfDayAction");
+			Assert.False (action.Available);
+
+			using (var terminal = new Stubs.FakeFramedTerminal ()) {
+				new PaymentProcessor { Name = "EveryPay", Enabled = true, TypeName = "EveryPay", PaymentTypeIds = new long [] { 2 }, SerialPort = terminal.PortSetting, LocationId = "7", TerminalId = "1172353" }.CommitChanges ();
+				BusinessDomain.ReinitializePaymentProcessors ();
+				Assert.True (action.Available);
+				var progress = new System.Collections.Generic.List<double> ();
+				action.Run (1, progress.Add);
+				Assert.Equal (new [] { 0d }, progress);
+				Assert.Equal ("107", FirstFrame (terminal));
+			}
+		}
+
+		[Fact]
+		public void ACardSlipIsLaidOutOnTheReceiptFormOfTheRegisteredFormTemplate ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			var slip = (Business.Documenting.DocumentBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("CustomerSlipPrinter"), true);
+			slip.Date = new DateTime (2026, 12, 14, 10, 5, 0);
+			foreach (var (member, value) in new [] { ("AuthCode", "A1B2C3"), ("Amount", "12.50"), ("CardNumber", "**** 4242") })
+				slip.GetType ().GetProperty (member).SetValue (slip, value);
+
+			Component.Documenting.Form form = Component.ComponentHelper.LoadForm (slip);
+			var texts = new System.Collections.Generic.List<string> ();
+			void Collect (Component.Documenting.FormObject item)
+			{
+				if (item is Component.Documenting.TextBox box && box.SourceField != null)
+					texts.Add (Convert.ToString (box.BindableFields [box.SourceField]));
+				if (item is Component.Documenting.FormDrawableContainer container)
+					foreach (Component.Documenting.FormObject child in container.Children)
+						Collect (child);
+			}
+			Collect (form);
+			Assert.Equal ("PaymentReceipt", form.FormName);
+			Assert.Contains ("A1B2C3", texts);
+			Assert.Contains ("12.50", texts);
+			Assert.Contains ("**** 4242", texts);
+			Assert.Contains (BusinessDomain.GetFormattedDate (slip.Date), texts);
+		}
+
+		/// <summary>The mobile-money gateway's protocol as PaymentGatewayClient speaks it (the part behind the licence check).</summary>
+		[Fact]
+		public void TheMobileMoneyClientPushesThePaymentToThePhoneAndReadsTheCustomersAnswer ()
+		{
+			using (var gateway = new MobileMoneyGatewayStub (100)) {
+				var settings = new PaymentProcessor { CommunicationKey = gateway.Url, MerchantId = "174379", MerchantKey = "key", TerminalId = "POS1", LocationId = "600000" }.GetParameters ();
+				object client = Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("PaymentGatewayClient"), settings);
+				Func<string, object [], string []> call = (method, args) => {
+					object answer = client.GetType ().GetMethod (method).Invoke (client, args.Concat (new object [] { new System.Threading.ManualResetEvent (false), null }).ToArray ());
+					return new [] { "ResponseCode", "CheckoutRequestId", "ResultCode", "MpesaReceiptNumber", "ErrorCode" }.Select (n => (string) answer.GetType ().GetProperty (n).GetValue (answer)).ToArray ();
+				};
+
+				string [] push = call ("ProcessSale", new object [] { "254700000001", 30m });
+				Assert.Equal ("SUCCESS", push [0]);
+				string [] paid = call ("ProcessReversal", new object [] { push [1] });
+				Assert.Equal ("SUCCESS", paid [2]);
+				Assert.NotEmpty (paid [3]);
+				Assert.Equal (70, gateway.Wallets ["254700000001"]);
+
+				string [] tooMuch = call ("ProcessReversal", new object [] { call ("ProcessSale", new object [] { "254700000001", 80m }) [1] });
+				Assert.Equal (("INSUFFICIENT", 70d), (tooMuch [2], gateway.Wallets ["254700000001"]));
+				Assert.Equal ("NOT_FOUND", call ("ProcessReversal", new object [] { push [1] }) [4]);
+				Assert.Equal ("1", call ("ProcessSale", new object [] { string.Empty, 5m }) [0]);
+			}
+		}
+
+		/// <summary>The one frame the terminal got, once its line has been read (the processor does not wait for its answer).</summary>
+		static string FirstFrame (Stubs.FakeFramedTerminal terminal)
+		{
+			System.Threading.SpinWait.SpinUntil (() => terminal.Frames.Length > 0, 10000);
+			return System.Text.Encoding.ASCII.GetString (Assert.Single (terminal.Frames));
+		}
+
+		/// <summary>A processor that refuses the card payments (type 2) of <c>limit</c> or more, and notes the saved payments.</summary>
+		sealed class CardOnlyUnder : PaymentProcessorBase
+		{
+			readonly double limit;
+			public readonly System.Collections.Generic.List<long> Committed = new System.Collections.Generic.List<long> ();
+
+			public CardOnlyUnder (double limit)
+			{
+				this.limit = limit;
+			}
+
+			public override string TypeName => "CardOnlyUnder";
+
+			public override PaymentProcessorResult ProcessPayment (Payment payment)
+			{
+				if (payment.TypeId != 2)
+					return PaymentProcessorResult.NotProcessed;
+				return payment.Quantity < limit ? PaymentProcessorResult.Success : PaymentProcessorResult.Failed;
+			}
+
+			public override PaymentProcessorResult PaymentCommitted (Payment payment)
+			{
+				Committed.Add (payment.Id);
+				return PaymentProcessorResult.Success;
+			}
+		}
+
+		sealed class WarningCounter : PaymentUIController
+		{
+			public int LicenceWarnings, Prompts;
+
+			public override void DisplayLicenseLimitationWarning (Func<string> message)
+			{
+				LicenceWarnings++;
+			}
+
+			public override PaymentProcessorResult ShowPromptAndWait (Payment payment, Action<System.Threading.ManualResetEvent, Action<bool>> wait, bool useOriginalQuantities = false, bool showQRPaymentImmediately = true, BasePaymentType qrPaymentType = BasePaymentType.Card, int qrIdxCount = 0)
+			{
+				Prompts++;
+				return base.ShowPromptAndWait (payment, wait, useOriginalQuantities, showQRPaymentImmediately, qrPaymentType, qrIdxCount);
+			}
+		}
+	}
+}
