@@ -193,6 +193,16 @@ CREATE TABLE operations (
   EnteredQtty DOUBLE NULL
 );
 
+-- Values kept beside operations under a key, with the state of the work they stand for.
+CREATE TABLE operationproperties (
+  ID {AUTO_ID},
+  OperType INT NULL,
+  OperationNumber BIGINT NULL,
+  PropertyKey VARCHAR(255) NOT NULL DEFAULT '',
+  StringValue TEXT NULL,
+  Status INT NOT NULL DEFAULT 0
+);
+
 CREATE TABLE operationstemp (
   ID {AUTO_ID},
   OperType INT NOT NULL,
