@@ -33,14 +33,14 @@ internal sealed class StandardLicenseConsumer : ILicenseConsumer
 
 	public LicenseConsumerStatus Status
 	{
-		// Status depends on the license from GetLicense(). The "new" status depends on the one
-		// from GetLicense(false), and the two can differ.
-		get { return reportsLicense != null ? LicenseConsumerStatus.Full : LicenseConsumerStatus.NotLicensed; }
+		// Status depends on the updatable license. The "new" status depends on the active one,
+		// and the two can differ.
+		get { return reportsLicense != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid; }
 	}
 
 	public LicenseConsumerStatus GetNewLicenseStatus ()
 	{
-		return reportsDesignerLicense != null ? LicenseConsumerStatus.Full : LicenseConsumerStatus.NotLicensed;
+		return reportsDesignerLicense != null ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid;
 	}
 
 	/// <summary>
@@ -49,9 +49,9 @@ internal sealed class StandardLicenseConsumer : ILicenseConsumer
 	/// </summary>
 	public void Reinit ()
 	{
-		LicenseChallengeChecker licenses = new LicenseChallengeChecker ();
-		reportsLicense = licenses.GetLicense ();
-		reportsDesignerLicense = licenses.GetLicense (false);
+		LicenseManager licenses = new LicenseManager ();
+		reportsLicense = licenses.FindUpdatableLicense ();
+		reportsDesignerLicense = licenses.FindActiveLicense (false);
 	}
 
 	public static StandardLicenseConsumer GetInstance ()

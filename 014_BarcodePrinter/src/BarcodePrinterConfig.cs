@@ -52,8 +52,7 @@ internal sealed class BarcodePrinterConfig : ConfigurationBase, IConfigurationAd
 		}
 		set
 		{
-			// The name passed here is "Printer", not the property name, unlike the other members.
-			SetClassConfig(ref barcodePrinter, value, "Printer");
+			SetClassConfig(ref barcodePrinter, value, "BarcodePrinter");
 		}
 	}
 	

@@ -35,13 +35,13 @@ internal sealed class LicenseConsumer : ILicenseConsumer
 	}
 
 	/// <summary>
-	/// Becomes Active only after a license has loaded; without one the module runs as Limited.
+	/// Becomes Valid only after a license has loaded; without one the module runs as Invalid.
 	/// </summary>
 	public LicenseConsumerStatus Status
 	{
 		get
 		{
-			return license != null  ? LicenseConsumerStatus.Active : LicenseConsumerStatus.Limited;
+			return license != null  ? LicenseConsumerStatus.Valid : LicenseConsumerStatus.Invalid;
 		}
 	}
 	#endregion
@@ -65,7 +65,7 @@ internal sealed class LicenseConsumer : ILicenseConsumer
 	/// </summary>
 	public void Reinit()
 	{
-		license = new ErrorNotifier().LoadLicense();
+		license = new LicenseManager().FindActiveLicense(false);
 	}
 	#endregion
 }

@@ -1,0 +1,67 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Mono.Addins;
+using Warehouse.Business;
+using Warehouse.Business.Licensing;
+using Warehouse.Data;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// The label printing add-in (014) as the host makes it: its licence consumer, its settings and
+    /// the files it adds to backups; then the rules they rest on.
+    /// </summary>
+    public class BarcodePrinterTests : UnlicensedTests
+    {
+        static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
+
+        static object Get (object target, string property) => target.GetType ().GetProperty (property).GetValue (target);
+
+        static void Set (object target, string property, object value) => target.GetType ().GetProperty (property).SetValue (target, value);
+
+        [Fact]
+        public void LabelPrintingIsAmongTheLicenceConsumersAndNotLicensedWithoutALicence ()
+        {
+            ILicenseConsumer consumer = BusinessDomain.AllLicenseConsumers.Single (c => c.GetType ().Name == "LicenseConsumer" && c.GetType ().Namespace == null);
+            consumer.Reinit ();
+            Assert.Equal ("Barcode Printing", consumer.Name);
+            Assert.Equal (LicenseConsumerStatus.Invalid, consumer.Status);
+            Assert.Same (consumer, consumer.GetType ().GetMethod ("Current").Invoke (null, null));
+        }
+
+        [Fact]
+        public void TheLabelSettingsStartAtTheirDefaultsAndAreReadBackFromTheDatabase ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("barcode-settings");
+            System.Type type = warehouse.GetType ("BarcodePrinterConfig");
+            object first = new InMemoryConfigurationHolder ().Addins [type];
+            Assert.True ((bool) Get (first, "UseDefaultPrinter"));
+            Assert.Equal (AskDialogState.Ask, Get (first, "AskBeforeBarcodeGeneration"));
+            Assert.Equal (AskDialogState.No, Get (first, "AskToPrintOnItemSalePriceChange"));
+            Assert.Equal (DefaultQuantityValue.OriginalInOperation, Get (first, "DefaultQttyForBarcodes"));
+
+            Set (first, "UseDefaultPrinter", false);
+            Set (first, "BarcodePrinter", "Labels");
+            Set (first, "AskBeforeBarcodeGeneration", AskDialogState.Yes);
+            Set (first, "LastSheet", "A4 3 x 8");
+
+            object second = new InMemoryConfigurationHolder ().Addins [type];
+            Assert.False ((bool) Get (second, "UseDefaultPrinter"));
+            Assert.Equal ("Labels", Get (second, "BarcodePrinter"));
+            Assert.Equal (AskDialogState.Yes, Get (second, "AskBeforeBarcodeGeneration"));
+            Assert.Equal ("A4 3 x 8", BusinessDomain.DataAccessProvider.GetConfigurationByKey ("BarcodePrinterLastSheet"));
+        }
+
+        [Fact]
+        public void TheLabelFilesAndTheReportDesignersLayoutAreNamedForBackups ()
+        {
+            string [] paths = AddinManager.GetExtensionObjects<IConfigFileBackupPathsProvider> ("/Warehouse/Data/ConfigFileBackupPaths")
+                .Where (p => p.GetType ().Name.StartsWith ("ConfigFileBackupPaths")).SelectMany (p => p.GetAll ()).ToArray ();
+            Assert.Contains (Path.Combine (StoragePaths.UserAppDataFolder, "plugin_wazzabarcodeprinter.xml"), paths);
+            Assert.Contains (Path.Combine (StoragePaths.UserAppDataFolder, "exportconfig"), paths);
+            Assert.Contains (Path.Combine (StoragePaths.UserAppDataFolder, "CustomReportDockLayout.xml"), paths);
+        }
+    }
+}
