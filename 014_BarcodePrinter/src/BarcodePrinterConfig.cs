@@ -151,7 +151,7 @@ internal sealed class BarcodePrinterConfig : ConfigurationBase, IConfigurationAd
 	/// <summary>
 	/// Use this instead of Addin when working with a provider other than the application-wide one.
 	/// </summary>
-	public static BarcodePrinterConfig GetAddin(ConfigurationProvider provider)
+	public static BarcodePrinterConfig GetAddin(ConfigurationHolder provider)
 	{
 		return (BarcodePrinterConfig)provider.Addins[typeof(BarcodePrinterConfig)];
 	}

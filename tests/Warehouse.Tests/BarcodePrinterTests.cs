@@ -4,6 +4,7 @@ using System.Reflection;
 using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Licensing;
+using Warehouse.Component;
 using Warehouse.Data;
 using Xunit;
 
@@ -52,6 +53,25 @@ namespace Warehouse.Tests
             Assert.Equal ("Labels", Get (second, "BarcodePrinter"));
             Assert.Equal (AskDialogState.Yes, Get (second, "AskBeforeBarcodeGeneration"));
             Assert.Equal ("A4 3 x 8", BusinessDomain.DataAccessProvider.GetConfigurationByKey ("BarcodePrinterLastSheet"));
+        }
+
+        [Fact]
+        public void TheSettingsPageShowsTheStoredAnswersAndStoresTheChosenOnesInTheDatabase ()
+        {
+            BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
+            database = PresentationTests.ConnectNewDatabase ("barcode-settings-page");
+            string shownAsk = null;
+            SettingsPagesTests.ChangeInSettings ("Barcode printer", page => {
+                shownAsk = ChooseEditTests.Find<Gtk.ComboBox> (page, "cboAskToGenerate").GetSelectedText ();
+                ChooseEditTests.Find<Gtk.ComboBox> (page, "cboAskToGenerate").Active = 2;
+                ChooseEditTests.Find<Gtk.ComboBox> (page, "cboDefaultQttyForBarcodes").Active = 1;
+            });
+
+            Assert.Equal ("Ask", shownAsk);
+            object settings = SettingsPagesTests.Addin (BusinessDomain.AppConfiguration, "BarcodePrinterConfig");
+            Assert.Equal (AskDialogState.No, Get (settings, "AskBeforeBarcodeGeneration"));
+            Assert.Equal (DefaultQuantityValue.One, Get (settings, "DefaultQttyForBarcodes"));
+            Assert.Equal ("No", BusinessDomain.DataAccessProvider.GetConfigurationByKey ("BarcodePrinterAskBeforeBarcodeGeneration"));
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace Warehouse.Tests
         /// Opens Tools > Settings... of a new main window, shows the tab titled
         /// <paramref name="tab"/>, hands its page to <paramref name="change"/> and clicks OK.
         /// </summary>
-        static void ChangeInSettings (string tab, System.Action<Widget> change)
+        internal static void ChangeInSettings (string tab, System.Action<Widget> change)
         {
             BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "setpagesA-addins"));
             FrmMain main = new FrmMain ();

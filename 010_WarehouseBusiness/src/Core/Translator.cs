@@ -44,6 +44,16 @@ namespace Warehouse.Business
 			return helper == null ? text : helper.GetString (text, context);
 		}
 
+		/// <summary>The answers a question kept by <see cref="AskDialogState"/> may have, by value.</summary>
+		public static System.Collections.Generic.KeyValuePair<int, string> [] GetAskDialogStates ()
+		{
+			return new [] {
+				new System.Collections.Generic.KeyValuePair<int, string> ((int) AskDialogState.Ask, GetString ("Ask")),
+				new System.Collections.Generic.KeyValuePair<int, string> ((int) AskDialogState.Yes, GetString ("Yes")),
+				new System.Collections.Generic.KeyValuePair<int, string> ((int) AskDialogState.No, GetString ("No"))
+			};
+		}
+
 		/// <summary>
 		/// The translated name of the operation type: the words of its name, such as "Purchase
 		/// order" for PurchaseOrder. Of the names a value has, the one not written in capitals is used.
