@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Mono.Addins;
+using Warehouse.BarcodePrinter;
 using Warehouse.Business;
 using Warehouse.Business.Licensing;
 using Warehouse.Component;
@@ -11,8 +12,8 @@ using Xunit;
 namespace Warehouse.Tests
 {
     /// <summary>
-    /// The label printing add-in (014) as the host makes it: its licence consumer, its settings and
-    /// the files it adds to backups; then the rules they rest on.
+    /// The label printing add-in (014) as the host makes it: its licence consumer, its settings, its
+    /// label sheets and the files it adds to backups; then the rules they rest on.
     /// </summary>
     public class BarcodePrinterTests : UnlicensedTests
     {
@@ -72,6 +73,23 @@ namespace Warehouse.Tests
             Assert.Equal (AskDialogState.No, Get (settings, "AskBeforeBarcodeGeneration"));
             Assert.Equal (DefaultQuantityValue.One, Get (settings, "DefaultQttyForBarcodes"));
             Assert.Equal ("No", BusinessDomain.DataAccessProvider.GetConfigurationByKey ("BarcodePrinterAskBeforeBarcodeGeneration"));
+        }
+
+        [Fact]
+        public void ASheetSavedUnderTheNameOfAnotherReplacesItAndANewSheetOfThatNameTakesItsLayout ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("barcode-sheets");
+            new Sheet (true) { Name = "Shelf labels", Rows = 8, Columns = 3 }.CommitChanges ();
+            new Sheet (true) { Name = "Shelf labels", Rows = 10, Columns = 4, RowPadding = 2 }.CommitChanges ();
+
+            Sheet stored = Assert.Single (Sheet.GetAll ());
+            Assert.Equal (10, stored.Rows);
+            var reopened = new Sheet ("Shelf labels", true);
+            Assert.Equal (new [] { 10, 4, 2 }, new [] { reopened.Rows, reopened.Columns, reopened.RowPadding });
+            // A name that no stored sheet has takes the predefined sheet's layout: one A4 label.
+            var a4 = new Sheet ("A4 Sheet", true);
+            Assert.Equal (new [] { 1, 1 }, new [] { a4.Rows, a4.Columns });
+            Assert.Equal (210, a4.GetLabelSize ().Width);
         }
 
         [Fact]

@@ -138,6 +138,9 @@ namespace Warehouse.Business.Entities
 		/// <summary>The customconfig category of the entities; null keeps them in EntitiesFile.</summary>
 		protected virtual string DatabaseCategory => null;
 
+		/// <summary>The name the entities of a class are known by within their category.</summary>
+		protected virtual string DatabaseKey => null;
+
 		[JsonIgnore]
 		public virtual string DatabaseProfile { get => string.Empty; set { } }
 
@@ -169,13 +172,13 @@ namespace Warehouse.Business.Entities
 		}
 
 		/// <summary>When a cache set now expires.</summary>
-		protected DateTime GetNextCacheRefresh (int milliseconds)
+		protected DateTime GetNextCacheRefresh (int milliseconds = 100000)
 		{
 			return DateTime.Now.AddMilliseconds (milliseconds);
 		}
 
 		/// <summary>All the entities; with <paramref name="clone"/> copies, so that a change reaches the cache only through CommitChanges.</summary>
-		protected IEnumerable<T> GetAllEntities (bool clone)
+		protected IEnumerable<T> GetAllEntities (bool clone = true)
 		{
 			T [] all = LoadAll ().ToArray ();
 			return clone ? all.Select (e => (T) e.Clone ()).ToArray () : all;

@@ -462,7 +462,7 @@ namespace Warehouse.BarcodePrinter
         // Checks the value of the first parameter against the other using a built-in comparer
         public static bool operator ==(Sheet left, Sheet right)
         {
-            return Equals(left, right);
+            return object.Equals(left, right);
         }
 
         // Checks the value of the first parameter against the other using a built-in comparer
