@@ -65,8 +65,23 @@ namespace Warehouse.Business
 		[ConfigurationMember ("3", DbKey = "PurchaseCurrencyPrecision")]
 		public int PurchaseCurrencyPrecision { get; set; }
 
+		/// <summary>How the goods' stock is valued (the key the data layer reads it under too).</summary>
+		[ConfigurationMember ("AveragePrice", DbKey = "ItemsManagementType")]
+		public Warehouse.Data.ItemsManagementType ItemsManagementType { get; set; }
+
 		[ConfigurationMember ("3", DbKey = "QuantityPrecision")]
 		public int QuantityPrecision { get; set; }
+
+		[ConfigurationMember ("2", DbKey = "PercentPrecision")]
+		public int PercentPrecision { get; set; }
+
+		/// <summary>Whether the last import of operations made them drafts; the next import starts from it.</summary>
+		[ConfigurationMember ("false")]
+		public bool LastImportOperationsAsDrafts { get; set; }
+
+		/// <summary>The digits of a document's number, as the invoices and operations number theirs.</summary>
+		[ConfigurationMember ("10", DbKey = "DocumentNumberLength")]
+		public int DocumentNumberLength { get; set; }
 
 		[ConfigurationMember ("false", DbKey = "AllowNegativeAvailability")]
 		public bool AllowNegativeAvailability { get; set; }
@@ -101,6 +116,9 @@ namespace Warehouse.Business
 		[ConfigurationMember ("")]
 		public string DocumentTemplatesFolder { get; set; }
 
+		/// <summary>The feature words this installation was given; none is given here, so the features they open stay off.</summary>
+		public string [] Spell { get; set; } = new string [0];
+
 		[ConfigurationMember ("")]
 		public string BackupFolder { get; set; }
 
@@ -115,6 +133,20 @@ namespace Warehouse.Business
 		public string EmailSender { get; set; }
 
 		#endregion
+
+		/// <summary>Whether an enabled device (Edit > Devices) serves each purpose.</summary>
+		public bool CashReceiptPrinterEnabled => DeviceEnabled (Devices.DevicePurpose.CashReceiptPrinter);
+
+		public bool SalesDataControllerEnabled => DeviceEnabled (Devices.DevicePurpose.SalesDataController);
+
+		public bool CustomerOrdersPrinterEnabled => DeviceEnabled (Devices.DevicePurpose.CustomerOrderPrinter);
+
+		public bool ElectronicScaleEnabled => DeviceEnabled (Devices.DevicePurpose.ElectronicScale);
+
+		static bool DeviceEnabled (Devices.DevicePurpose purpose)
+		{
+			return BusinessDomain.DataAccessProvider != null && Entities.Device.GetAll ().Any (d => d.IsActive && (d.Purpose & purpose) != 0);
+		}
 
 		protected ConfigurationHolder ()
 		{

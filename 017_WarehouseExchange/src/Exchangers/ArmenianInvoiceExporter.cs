@@ -10,9 +10,7 @@ using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Exchange;
 using Warehouse.Business.Licensing;
-using Warehouse.Business.Log;
 using Warehouse.Business.Operations;
-using Warehouse.Business.Repositories.Extensions;
 using Warehouse.Component;
 using Warehouse.Component.Documenting;
 using Warehouse.Data;
@@ -90,7 +88,7 @@ namespace Warehouse.Exchange.Exchangers
 			ExchangerBase.DisplayLicenseLimitationWarning();
 			// Unactivated copies get the warning first and then are refused outright; this
 			// exporter has no ten-record mode.
-			if (LicenseConsumer.Current?.Status != LicenseConsumerStatus.Activated)
+			if (LicenseConsumer.Current?.Status != LicenseConsumerStatus.Valid)
 				throw new LicenseLimitationException(Translator.GetString("Добавление ограниченных функции") + Licensing.LicenseHelper.GetLicenseLimitationWarningAddon());
 			string fileWithoutExtension = Path.GetFileNameWithoutExtension(settings.FileName);
 			string fileWithoutExtensionFullPath = Path.Combine(Path.GetDirectoryName(settings.FileName), fileWithoutExtension);
