@@ -78,6 +78,7 @@ namespace Warehouse.Tests
         [Fact]
         public void ASheetSavedUnderTheNameOfAnotherReplacesItAndANewSheetOfThatNameTakesItsLayout ()
         {
+            BusinessDomain.InitAppConfiguration ();
             database = PresentationTests.ConnectNewDatabase ("barcode-sheets");
             new Sheet (true) { Name = "Shelf labels", Rows = 8, Columns = 3 }.CommitChanges ();
             new Sheet (true) { Name = "Shelf labels", Rows = 10, Columns = 4, RowPadding = 2 }.CommitChanges ();
