@@ -91,6 +91,9 @@ namespace Warehouse.Tests
             var a4 = new Sheet ("A4 Sheet", true);
             Assert.Equal (new [] { 1, 1 }, new [] { a4.Rows, a4.Columns });
             Assert.Equal (210, a4.GetLabelSize ().Width);
+            // The sheets reach the database a second after the last change.
+            System.Threading.Thread.Sleep (1500);
+            Assert.Contains ("Shelf labels", System.Text.Encoding.UTF8.GetString (Assert.Single (Business.Entities.CustomConfig.Get ("labels")).Data));
         }
 
         [Fact]
