@@ -40,7 +40,7 @@ namespace Warehouse.Tests
             System.Type type = warehouse.GetType ("BarcodePrinterConfig");
             object first = new InMemoryConfigurationHolder ().Addins [type];
             Assert.True ((bool) Get (first, "UseDefaultPrinter"));
-            Assert.Equal (AskDialogState.Ask, Get (first, "AskBeforeBarcodeGeneration"));
+            Assert.Equal (AskDialogState.NotSaved, Get (first, "AskBeforeBarcodeGeneration"));
             Assert.Equal (AskDialogState.No, Get (first, "AskToPrintOnItemSalePriceChange"));
             Assert.Equal (DefaultQuantityValue.OriginalInOperation, Get (first, "DefaultQttyForBarcodes"));
 

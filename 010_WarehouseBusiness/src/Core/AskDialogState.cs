@@ -1,14 +1,13 @@
 namespace Warehouse.Business
 {
-	/// <summary>
-	/// A question the user may answer once for all: NotSaved (Ask) until an answer is kept, then Yes or No.
-	/// </summary>
+	/// <summary>Whether a question is asked, or answered by a stored choice.</summary>
 	public enum AskDialogState
 	{
 		NotSaved,
-		Ask = NotSaved,
+		Ask,
 		Yes,
-		No
+		No,
+		AlwaysYes,
+		AlwaysNo
 	}
-
 }
