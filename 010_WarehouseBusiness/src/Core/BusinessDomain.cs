@@ -1,6 +1,7 @@
 using System.IO;
 using Mono.Addins;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Payments;
 using Warehouse.Data;
 using Warehouse.Business.Devices;
 using System.Globalization;
@@ -225,6 +226,7 @@ namespace Warehouse.Business
 		public static bool OnDatabaseConnected ()
 		{
 			workflowManager = null;
+			ReinitializePaymentProcessors ();
 			AppConfiguration.DatabaseLoad ();
 			var args = new DatabaseConnectedArgs ();
 			DatabaseConnected?.Invoke (null, args);
@@ -259,8 +261,85 @@ namespace Warehouse.Business
 			DatabaseCreated?.Invoke (null, EventArgs.Empty);
 		}
 
+		#region Payment processors
+
+		static List<PaymentProcessorBase> allPaymentProcessors;
+		static List<PaymentProcessorBase> paymentProcessors;
+
+		/// <summary>
+		/// One processor of each type at /Warehouse/Business/PaymentProcessor, made once: what each
+		/// type is and uses. A processor that fails to name its type is logged and left out.
+		/// </summary>
+		public static IList<PaymentProcessorBase> AllPaymentProcessors
+		{
+			get { return allPaymentProcessors ?? (allPaymentProcessors = AddinManager.GetExtensionObjects<PaymentProcessorBase> ("/Warehouse/Business/PaymentProcessor").Where (HasTypeName).ToList ()); }
+		}
+
+		static bool HasTypeName (PaymentProcessorBase processor)
+		{
+			try {
+				return processor.TypeName != null;
+			} catch (Exception ex) {
+				ErrorHandling.LogException (ex, processor.GetType ().FullName);
+				return false;
+			}
+		}
+
+		/// <summary>For each enabled PaymentProcessor record, a processor of each registered type of its type name, connected with its settings.</summary>
+		public static IList<PaymentProcessorBase> PaymentProcessors
+		{
+			get
+			{
+				if (paymentProcessors != null)
+					return paymentProcessors;
+
+				paymentProcessors = new List<PaymentProcessorBase> ();
+				foreach (PaymentProcessor record in PaymentProcessor.GetAll ().Where (p => p.Enabled))
+					foreach (PaymentProcessorBase type in AllPaymentProcessors.Where (p => p.TypeName == record.TypeName)) {
+						var processor = (PaymentProcessorBase) Activator.CreateInstance (type.GetType (), true);
+						processor.Connect (record.GetParameters ());
+						paymentProcessors.Add (processor);
+					}
+				return paymentProcessors;
+			}
+		}
+
+		/// <summary>Disconnects the processors; they are made again from the records when next needed.</summary>
+		public static void ReinitializePaymentProcessors ()
+		{
+			if (paymentProcessors != null)
+				foreach (PaymentProcessorBase processor in paymentProcessors)
+					processor.Disconnect ();
+			paymentProcessors = null;
+		}
+
+		/// <summary>
+		/// Hands a payment to each processor (each one charges only the payments of its own
+		/// types); false as soon as one refuses it (Failed or Cancelled).
+		/// </summary>
+		public static bool OnPaymentProcessed (Payment payment)
+		{
+			foreach (PaymentProcessorBase processor in PaymentProcessors) {
+				PaymentProcessorResult result = processor.ProcessPayment (payment);
+				if (result == PaymentProcessorResult.Failed || result == PaymentProcessorResult.Cancelled)
+					return false;
+			}
+			return true;
+		}
+
+		/// <summary>Tells the processors that a payment was saved.</summary>
+		public static void OnPaymentCommitted (Payment payment)
+		{
+			foreach (PaymentProcessorBase processor in PaymentProcessors)
+				processor.PaymentCommitted (payment);
+		}
+
+		#endregion
+
 		public static void Deinitialize ()
 		{
+			ReinitializePaymentProcessors ();
+			allPaymentProcessors = null;
 			LoggedUser = null;
 			DataAccessProvider?.Dispose ();
 			DataAccessProvider = null;

@@ -8,7 +8,24 @@ namespace Warehouse.Business.Entities
 		/// <summary>Money that is owed for the operation.</summary>
 		Due,
 		/// <summary>Money that was paid for it.</summary>
-		Paid
+		Paid,
+
+		// Other names of money paid, under which the payment processors look for the payments
+		// they charge.
+		Input = Paid,
+		External = Paid,
+		Fiscal = Paid,
+		Enter = Paid,
+		Normal = Paid,
+		Sale = Paid,
+		Bank = Paid,
+		Card = Paid,
+		CreditCard = Paid,
+		Cashless = Paid,
+		Electronic = Paid,
+		Deposit = Paid,
+		ChannelPayment = Paid,
+		Out = Paid
 	}
 
 	/// <summary>
@@ -31,6 +48,8 @@ namespace Warehouse.Business.Entities
 		public long LocationId { get; set; }
 		/// <summary>The amount.</summary>
 		public double Quantity { get; set; }
+		/// <summary>The amount as it was entered, before a payment processor changed it; not kept with the payment.</summary>
+		public double OriginalQuantity { get; set; }
 		public PaymentMode Mode { get; set; } = PaymentMode.Paid;
 		public int Sign { get; set; } = 1;
 		public DateTime Date { get; set; } = BusinessDomain.Today;
@@ -53,6 +72,7 @@ namespace Warehouse.Business.Entities
 		/// <summary>A payment for the operation, from its partner at its location.</summary>
 		public Payment (Operation operation, PaymentMode mode)
 		{
+			ParentOperation = operation;
 			OperationId = operation.Id;
 			OperationType = operation.OperationType;
 			PartnerId = operation.PartnerId;
@@ -61,10 +81,28 @@ namespace Warehouse.Business.Entities
 			Mode = mode;
 		}
 
+		/// <summary>
+		/// Saves the payment. A new paid one first goes through the payment processors set for its
+		/// type: when one refuses it, it is saved as still due. The processors are told once a new
+		/// one is saved.
+		/// </summary>
 		public Payment CommitChanges ()
 		{
+			bool isNew = Id < 0;
+			if (isNew && Mode == PaymentMode.Paid) {
+				OriginalQuantity = Quantity;
+				if (!BusinessDomain.OnPaymentProcessed (this))
+					Mode = PaymentMode.Due;
+			}
 			table.Save (this);
+			if (isNew)
+				BusinessDomain.OnPaymentCommitted (this);
 			return this;
+		}
+
+		public static Payment GetById (long id)
+		{
+			return table.GetById (id);
 		}
 
 		public static Payment [] GetForOperation (Operation operation, PaymentMode mode)
