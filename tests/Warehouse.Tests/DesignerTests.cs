@@ -6,6 +6,7 @@ using Gtk;
 using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Entities;
 using Warehouse.Component.Documenting;
 using Warehouse.DocumentDesigner;
 using Warehouse.Presentation;
@@ -116,6 +117,74 @@ namespace Warehouse.Tests
             Assert.Equal ("<QRCode data=\"7\" eccLevel=\"H\" />", XDocument.Load (invoice.TemplateFile).Root.Element ("Section").Element ("QRCode").ToString ());
         }
 
+        [Fact]
+        public void ATextBoxsEditorStopsAtTheHiddenFieldNamesAndItsFormatWrapAndTrimmingAreSaved ()
+        {
+            var invoice = new Invoice { TemplateFile = TempFile (".xml") };
+            new XElement ("Form", new XAttribute ("formName", "Invoice"), new XElement ("Section",
+                new XElement ("TextBox", new XAttribute ("text", "12.5"), new XAttribute ("format", "{0:F2}"), new XAttribute ("wrap", "true"), new XAttribute ("trimming", "EllipsisWord")))).Save (invoice.TemplateFile);
+            WbpDocumentDesigner page = Open (invoice);
+            var text = (TextBox) ((Section) page.DocumentForm.Children [0]).Children [0];
+            Assert.Equal ("Text : 12.5", text.GetType ().GetProperty ("Name").GetValue (text));
+            object editor = Call (text, "View");
+            Assert.NotNull (ChooseEditTests.Find<ComboBox> ((Widget) Call (editor, "GetWidget"), "cboTrimming"));
+            var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => Call (editor, "SubscribePropertyChanged", text, null));
+            Assert.IsType<System.NullReferenceException> (error.InnerException);
+            page.SaveTemplate ();
+            Assert.Equal ("<TextBox text=\"12.5\" format=\"{0:F2}\" wrap=\"true\" trimming=\"EllipsisWord\" />",
+                XDocument.Load (invoice.TemplateFile).Root.Element ("Section").Element ("TextBox").ToString ());
+        }
+
+        [Fact]
+        public void TheFormsPageHeaderAndFooterAreTurnedOnAndOffAndASectionsEditorPicksItsPlace ()
+        {
+            var invoice = new Invoice { TemplateFile = TempFile (".xml") };
+            new XElement ("Form", new XAttribute ("formName", "Invoice"), new XElement ("Section", new XElement ("TextBox", new XAttribute ("text", "Body")))).Save (invoice.TemplateFile);
+            WbpDocumentDesigner page = Open (invoice);
+            object flags = System.Activator.CreateInstance (DesignerType ("SectionFlagsEditor"), true);
+            Call (flags, "SubscribePropertyChanged", page.DocumentForm, null);
+            var widget = (Widget) Call (flags, "GetWidget");
+            ChooseEditTests.Find<CheckButton> (widget, "chkHeader").Active = true;
+            ChooseEditTests.Find<CheckButton> (widget, "chkFooter").Active = true;
+            Assert.NotNull (FindText (page.DocumentForm.PageHeader, "SectionRegion.Header"));
+            Assert.Equal (Section.Appearance.AsPageOverlay, page.DocumentForm.PageFooter.SectionType);
+            ChooseEditTests.Find<CheckButton> (widget, "chkFooter").Active = false;
+            Assert.Null (page.DocumentForm.PageFooter);
+
+            // the body's section opens its own editor, which makes it the page footer
+            var body = (Section) page.DocumentForm.Children [0];
+            object editor = Call (body, "View");
+            Call (editor, "SubscribePropertyChanged", body, null);
+            ComboBox type = ChooseEditTests.Find<ComboBox> ((Widget) Call (editor, "GetWidget"), "cboSectionType");
+            type.Active = 1;
+            page.SaveTemplate ();
+            XElement saved = XDocument.Load (invoice.TemplateFile).Root;
+            Assert.Equal (new [] { "PageHeader", "PageFooter" }, saved.Elements ("Section").Select (e => (string) e.Attribute ("type")));
+        }
+
+        [Fact]
+        public void AStylesBorderAndColoursAreKeptInItsTemplateAndDrawnWhileItsEditorStopsAtItsHiddenLayoutName ()
+        {
+            var text = new TextBox (new XElement ("TextBox", new XAttribute ("style", "width:20;height:20;border:2;bordercolor:#ff0000ff;bgcolor:#0000ffff;valign:bottom")), null);
+            Assert.Equal ("width:20;height:20;valign:bottom;border:2;bordercolor:#FF0000ff;bgcolor:#0000FFff", text.Style.ToString ());
+            using (var surface = new Cairo.ImageSurface (Cairo.Format.ARGB32, 20, 20)) {
+                using (var context = new Cairo.Context (surface))
+                using (Pango.Layout layout = Pango.CairoHelper.CreateLayout (context))
+                using (new Warehouse.Component.Printing.DrawingProviderCairo (context, layout)) {
+                    text.CalculateSize (20, 20);
+                    text.Draw (new Warehouse.Business.Geometry.PointD (0, 0));
+                }
+                surface.Flush ();
+                byte [] pixels = surface.Data;
+                // ARGB32 keeps blue, green, red, alpha: the border is red, the room inside blue
+                Assert.Equal (new byte [] { 0, 0, 255, 255 }, pixels.Skip (surface.Stride * 1 + 4).Take (4));
+                Assert.Equal (new byte [] { 255, 0, 0, 255 }, pixels.Skip (surface.Stride * 10 + 40).Take (4));
+            }
+
+            var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => System.Activator.CreateInstance (DesignerType ("DrawableObjectPage"), true));
+            Assert.IsType<System.NullReferenceException> (error.InnerException);
+        }
+
         static TextBox FindText (FormDrawableContainer container, string text) =>
             container.Children.OfType<TextBox> ().FirstOrDefault (t => t.Text == text)
             ?? container.Children.OfType<FormDrawableContainer> ().Select (c => FindText (c, text)).FirstOrDefault (t => t != null);
@@ -137,6 +206,75 @@ namespace Warehouse.Tests
             FormAttachment logo = Assert.Single (other.DocumentForm.Attachments);
             Assert.Equal ("logo.png", logo.Key);
             Assert.Equal (new byte [] { 1, 2, 3 }, logo.Data);
+        }
+        static System.Type DesignerType (string name) => typeof (WbpDocumentDesigner).Assembly.GetType (name);
+
+        static CustomConfig Keep (string category, string profile, string key, string subKey, string data) =>
+            new CustomConfig { Category = category, Profile = profile, Key = key, SubKey = subKey, Format = "xml", Data = data == null ? null : System.Text.Encoding.UTF8.GetBytes (data) }.CommitChanges ();
+
+        [Fact]
+        public void ALoadedFormGoesToTheDesignersSchemaWhichKeepsItsStoredAttachmentsOutWithoutALicence ()
+        {
+            Open (new Invoice ());
+            PresentationTests.ConnectNewDatabase ("designer-schema");
+            string templates = Path.Combine (Path.GetTempPath (), "designer-schema-" + System.Guid.NewGuid ().ToString ("N"));
+            Directory.CreateDirectory (templates);
+            var invoice = new Invoice { TemplateFile = Path.Combine (templates, "Invoice.xml") };
+            new XElement ("Form", new XAttribute ("formName", "Invoice"), new XElement ("Section")).Save (invoice.TemplateFile);
+            Keep ("/Warehouse/Document/Schema/Attachment", Path.GetFileName (templates), "Invoice", "logo.png", "<png/>");
+
+            Assert.Contains (DocumentSchemaProvider.All, p => p.GetType ().Name == "CustomDocumentSchemaProvider");
+            Form form = Warehouse.Component.ComponentHelper.LoadForm (invoice);
+            Assert.Equal ("Invoice", form.FormName);
+            Assert.Empty (form.Attachments);
+            var consumer = BusinessDomain.AllLicenseConsumers.Single (c => c.GetType () == DesignerType ("DocumentDesignerBusinessLicenseConsumer"));
+            Assert.Equal (Warehouse.Business.Licensing.LicenseConsumerStatus.Invalid, consumer.Status);
+            // the font chooser stops at its layout's name, a hidden string
+            var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => System.Activator.CreateInstance (DesignerType ("FontChooserDialog"), new ObjectFont { Underline = true }));
+            Assert.IsType<System.NullReferenceException> (error.InnerException);
+        }
+
+        [Fact]
+        public void TheSchemasInTheCustomConfigurationAreListedAndTheirFormsValidatedAndMapped ()
+        {
+            Open (new Invoice ());
+            PresentationTests.ConnectNewDatabase ("designer-schemas");
+            string builtIn = Path.Combine (Warehouse.Data.StoragePaths.DocumentTemplatesFolder, "Standard-" + System.Guid.NewGuid ().ToString ("N"));
+            Directory.CreateDirectory (builtIn);
+            try {
+                Keep ("/Warehouse/Document/Schema", "Shop", "Invoice", Path.GetFileName (builtIn), "<Form formName=\"Invoice\" />");
+                Keep ("/Warehouse/Document/Schema", "Shop", "Broken", string.Empty, "<Report />");
+                DocumentSchemaProvider schema = DocumentSchemaProvider.All.Single (p => p.GetType ().Name == "CustomDocumentSchemaProvider");
+
+                Assert.Equal ("Shop", schema.GetAllDocumentSchemas () [Path.Combine (Warehouse.Data.StoragePaths.CustomDocumentsFolder, "Shop")]);
+                // a schema keeps the built-in folder it started from, by that folder's name
+                Assert.Equal (builtIn, schema.GetDefaultTemplatesFolder (Path.Combine ("any", "Shop")));
+                Assert.Equal (string.Empty, schema.GetDefaultTemplatesFolder (Path.Combine ("any", "Other")));
+
+                var failed = new List<object> ();
+                Assert.False (schema.ValidateAllForms (new WorkflowManagerBase (), e => { failed.Add (e.State ["formName"]); return true; }));
+                Assert.Equal (new object [] { "Broken" }, failed);
+
+                // the backup keeps custom files by their own path; a built-in folder's name maps by a hidden string
+                System.Type backup = DesignerType ("DocumentDesignerConfigFileBackupPathsProvider");
+                string custom = Path.Combine ("any", "Invoice.xml");
+                Assert.Equal (custom, backup.GetMethod ("ResolveCustomDocumentPath").Invoke (null, new object [] { custom }));
+                Assert.Throws<System.Reflection.TargetInvocationException> (() => backup.GetMethod ("ResolveCustomDocumentPath").Invoke (null, new object [] { builtIn }));
+            } finally {
+                Directory.Delete (builtIn);
+            }
+        }
+
+        [Fact]
+        public void AFooterRowsStyleBecomesItsTablesFooterStyle ()
+        {
+            var table = new Warehouse.Component.Documenting.Table ();
+            var row = new TableRow ();
+            table.Add (row);
+            object binder = System.Activator.CreateInstance (DesignerType ("TableRowStyleBinder"), true);
+            binder.GetType ().GetMethod ("SetComponent").Invoke (binder, new object [] { row });
+            row.Style.LoadFromString ("width:30;hpadding:2");
+            Assert.Equal ("width:30;hpadding:2", table.FooterStyle.ToString ());
         }
     }
 }
