@@ -21,6 +21,7 @@ namespace Warehouse.Tests
 
 		public BusinessTests ()
 		{
+			Directory.CreateDirectory (folder);
 			StoragePaths.UserAppDataFolder = folder;
 			StoragePaths.ConfigFile = "business-tests.config";
 			ConfigurationProvider.CustomDefaults.Clear ();
