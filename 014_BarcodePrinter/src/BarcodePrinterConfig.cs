@@ -52,8 +52,7 @@ internal sealed class BarcodePrinterConfig : ConfigurationBase, IConfigurationAd
 		}
 		set
 		{
-			// The name passed here is "Printer", not the property name, unlike the other members.
-			SetClassConfig(ref barcodePrinter, value, "Printer");
+			SetClassConfig(ref barcodePrinter, value, "BarcodePrinter");
 		}
 	}
 	
@@ -152,7 +151,7 @@ internal sealed class BarcodePrinterConfig : ConfigurationBase, IConfigurationAd
 	/// <summary>
 	/// Use this instead of Addin when working with a provider other than the application-wide one.
 	/// </summary>
-	public static BarcodePrinterConfig GetAddin(ConfigurationProvider provider)
+	public static BarcodePrinterConfig GetAddin(ConfigurationHolder provider)
 	{
 		return (BarcodePrinterConfig)provider.Addins[typeof(BarcodePrinterConfig)];
 	}

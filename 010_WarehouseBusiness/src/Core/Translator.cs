@@ -58,6 +58,16 @@ namespace Warehouse.Business
 			return helper == null ? text : helper.GetString (text, context);
 		}
 
+		/// <summary>The answers a question kept by <see cref="AskDialogState"/> may have, by value.</summary>
+		public static System.Collections.Generic.KeyValuePair<int, string> [] GetAskDialogStates ()
+		{
+			return new [] {
+				new System.Collections.Generic.KeyValuePair<int, string> ((int) AskDialogState.Ask, GetString ("Ask")),
+				new System.Collections.Generic.KeyValuePair<int, string> ((int) AskDialogState.Yes, GetString ("Yes")),
+				new System.Collections.Generic.KeyValuePair<int, string> ((int) AskDialogState.No, GetString ("No"))
+			};
+		}
+
 		/// <summary>
 		/// A text named by its numeric id in the program's hidden string resource (ResourceStrings),
 		/// translated; no such resource ships, so the lookup fails there.

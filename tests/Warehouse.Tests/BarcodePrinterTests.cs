@@ -1,0 +1,109 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Mono.Addins;
+using Warehouse.BarcodePrinter;
+using Warehouse.Business;
+using Warehouse.Business.Licensing;
+using Warehouse.Component;
+using Warehouse.Data;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// The label printing add-in (014) as the host makes it: its licence consumer, its settings, its
+    /// label sheets and the files it adds to backups; then the rules they rest on.
+    /// </summary>
+    public class BarcodePrinterTests : UnlicensedTests
+    {
+        static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
+
+        static object Get (object target, string property) => target.GetType ().GetProperty (property).GetValue (target);
+
+        static void Set (object target, string property, object value) => target.GetType ().GetProperty (property).SetValue (target, value);
+
+        [Fact]
+        public void LabelPrintingIsAmongTheLicenceConsumersAndNotLicensedWithoutALicence ()
+        {
+            ILicenseConsumer consumer = BusinessDomain.AllLicenseConsumers.Single (c => c.GetType ().Name == "LicenseConsumer" && c.GetType ().Namespace == null);
+            consumer.Reinit ();
+            Assert.Equal ("Barcode Printing", consumer.Name);
+            Assert.Equal (LicenseConsumerStatus.Invalid, consumer.Status);
+            Assert.Same (consumer, consumer.GetType ().GetMethod ("Current").Invoke (null, null));
+        }
+
+        [Fact]
+        public void TheLabelSettingsStartAtTheirDefaultsAndAreReadBackFromTheDatabase ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("barcode-settings");
+            System.Type type = warehouse.GetType ("BarcodePrinterConfig");
+            object first = new InMemoryConfigurationHolder ().Addins [type];
+            Assert.True ((bool) Get (first, "UseDefaultPrinter"));
+            Assert.Equal (AskDialogState.NotSaved, Get (first, "AskBeforeBarcodeGeneration"));
+            Assert.Equal (AskDialogState.No, Get (first, "AskToPrintOnItemSalePriceChange"));
+            Assert.Equal (DefaultQuantityValue.OriginalInOperation, Get (first, "DefaultQttyForBarcodes"));
+
+            Set (first, "UseDefaultPrinter", false);
+            Set (first, "BarcodePrinter", "Labels");
+            Set (first, "AskBeforeBarcodeGeneration", AskDialogState.Yes);
+            Set (first, "LastSheet", "A4 3 x 8");
+
+            object second = new InMemoryConfigurationHolder ().Addins [type];
+            Assert.False ((bool) Get (second, "UseDefaultPrinter"));
+            Assert.Equal ("Labels", Get (second, "BarcodePrinter"));
+            Assert.Equal (AskDialogState.Yes, Get (second, "AskBeforeBarcodeGeneration"));
+            Assert.Equal ("A4 3 x 8", BusinessDomain.DataAccessProvider.GetConfigurationByKey ("BarcodePrinterLastSheet"));
+        }
+
+        [Fact]
+        public void TheSettingsPageShowsTheStoredAnswersAndStoresTheChosenOnesInTheDatabase ()
+        {
+            BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
+            database = PresentationTests.ConnectNewDatabase ("barcode-settings-page");
+            string shownAsk = null;
+            SettingsPagesTests.ChangeInSettings ("Barcode printer", page => {
+                shownAsk = ChooseEditTests.Find<Gtk.ComboBox> (page, "cboAskToGenerate").GetSelectedText ();
+                ChooseEditTests.Find<Gtk.ComboBox> (page, "cboAskToGenerate").Active = 2;
+                ChooseEditTests.Find<Gtk.ComboBox> (page, "cboDefaultQttyForBarcodes").Active = 1;
+            });
+
+            Assert.Equal ("Ask", shownAsk);
+            object settings = SettingsPagesTests.Addin (BusinessDomain.AppConfiguration, "BarcodePrinterConfig");
+            Assert.Equal (AskDialogState.No, Get (settings, "AskBeforeBarcodeGeneration"));
+            Assert.Equal (DefaultQuantityValue.One, Get (settings, "DefaultQttyForBarcodes"));
+            Assert.Equal ("No", BusinessDomain.DataAccessProvider.GetConfigurationByKey ("BarcodePrinterAskBeforeBarcodeGeneration"));
+        }
+
+        [Fact]
+        public void ASheetSavedUnderTheNameOfAnotherReplacesItAndANewSheetOfThatNameTakesItsLayout ()
+        {
+            BusinessDomain.InitAppConfiguration ();
+            database = PresentationTests.ConnectNewDatabase ("barcode-sheets");
+            new Sheet (true) { Name = "Shelf labels", Rows = 8, Columns = 3 }.CommitChanges ();
+            new Sheet (true) { Name = "Shelf labels", Rows = 10, Columns = 4, RowPadding = 2 }.CommitChanges ();
+
+            Sheet stored = Assert.Single (Sheet.GetAll ());
+            Assert.Equal (10, stored.Rows);
+            var reopened = new Sheet ("Shelf labels", true);
+            Assert.Equal (new [] { 10, 4, 2 }, new [] { reopened.Rows, reopened.Columns, reopened.RowPadding });
+            // A name that no stored sheet has takes the predefined sheet's layout: one A4 label.
+            var a4 = new Sheet ("A4 Sheet", true);
+            Assert.Equal (new [] { 1, 1 }, new [] { a4.Rows, a4.Columns });
+            Assert.Equal (210, a4.GetLabelSize ().Width);
+            // The sheets reach the database a second after the last change.
+            System.Threading.Thread.Sleep (1500);
+            Assert.Contains ("Shelf labels", System.Text.Encoding.UTF8.GetString (Assert.Single (Business.Entities.CustomConfig.Get ("labels")).Data));
+        }
+
+        [Fact]
+        public void TheLabelFilesAndTheReportDesignersLayoutAreNamedForBackups ()
+        {
+            string [] paths = AddinManager.GetExtensionObjects<IConfigFileBackupPathsProvider> ("/Warehouse/Data/ConfigFileBackupPaths")
+                .Where (p => p.GetType ().Name.StartsWith ("ConfigFileBackupPaths")).SelectMany (p => p.GetAll ()).ToArray ();
+            Assert.Contains (Path.Combine (StoragePaths.UserAppDataFolder, "plugin_wazzabarcodeprinter.xml"), paths);
+            Assert.Contains (Path.Combine (StoragePaths.UserAppDataFolder, "exportconfig"), paths);
+            Assert.Contains (Path.Combine (StoragePaths.UserAppDataFolder, "CustomReportDockLayout.xml"), paths);
+        }
+    }
+}
