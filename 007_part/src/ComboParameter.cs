@@ -23,7 +23,7 @@ internal sealed class ComboParameter : ParameterEditor
 		: base(type, label)
 	{
 		combo = new ComboBox();
-		GtkExtensions.Load(combo, choices, LocalizedStrings.od(1678792732), LocalizedStrings.od(1678790875), true);
+		GtkExtensions.Load(combo, (System.Collections.IEnumerable) choices, LocalizedStrings.od(1678792732), LocalizedStrings.od(1678790875), true);
 		((Box) container).PackStart(combo, true, true, 1);
 		BuildLabel();
 	}

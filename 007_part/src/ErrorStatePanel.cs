@@ -75,9 +75,9 @@ internal sealed class ErrorStatePanel : Gtk.Table
 		}
 		warningsLabel.Markup = builder.ToString();
 		builder = new System.Text.StringBuilder();
-		if (value.Informations.Count > 0)
+		if (value.Information.Count > 0)
 		{
-			builder.Append(string.Join(LocalizedStrings.Get(1678794216), value.Informations));
+			builder.Append(string.Join(LocalizedStrings.Get(1678794216), value.Information));
 		}
 		else
 		{

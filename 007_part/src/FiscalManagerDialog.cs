@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// </summary>
 internal sealed class FiscalManagerDialog : Warehouse.Presentation.Dialogs.DialogBase
 {
-	private Warehouse.Data.Model.BindingListModel listModel;
+	private Warehouse.Data.Model.BindingListModel<System.Collections.Generic.KeyValuePair<Warehouse.Data.DeviceCommands, string>> listModel;
 	[Glade.Widget]
 	private Gtk.Dialog dlgFiscalManager;
 	[Glade.Widget]
@@ -92,7 +92,7 @@ internal sealed class FiscalManagerDialog : Warehouse.Presentation.Dialogs.Dialo
 			Warehouse.Data.DeviceCommands scenario = (Warehouse.Data.DeviceCommands)code;
 			commands.Add(new System.Collections.Generic.KeyValuePair<Warehouse.Data.DeviceCommands, string>(scenario, Warehouse.Business.Translator.GetCommandName(scenario)));
 		}
-		listModel = new Warehouse.Data.Model.BindingListModel(commands);
+		listModel = new Warehouse.Data.Model.BindingListModel<System.Collections.Generic.KeyValuePair<Warehouse.Data.DeviceCommands, string>>(commands);
 		commandsList = new Warehouse.Component.ListView.ListView { Name = LocalizedStrings.Get(1678794240) };
 		Gtk.ScrolledWindow scrolledWindow = new Gtk.ScrolledWindow();
 		scrolledWindow.HscrollbarPolicy = Gtk.PolicyType.Automatic;
@@ -124,7 +124,7 @@ internal sealed class FiscalManagerDialog : Warehouse.Presentation.Dialogs.Dialo
 		{
 			GrabListFocus();
 		};
-		commandsList.CellFocusIn += new Warehouse.Component.ListView.CellFocusInHandler(OnListCellFocusIn);
+		commandsList.CellFocusIn += OnListCellFocusIn;
 		commandsList.CellKeyPressEvent += new Warehouse.Component.ListView.CellKeyPressEventHandler(OnListCellKeyPress);
 		commandsList.EnableAutoFilter = true;
 		commandsList.AutoFilterChanged += new System.EventHandler(OnListAutoFilterChanged);
@@ -134,7 +134,7 @@ internal sealed class FiscalManagerDialog : Warehouse.Presentation.Dialogs.Dialo
 
 	private void OnListCellFocusIn(object sender, Warehouse.Component.ListView.CellEventArgs args)
 	{
-		Warehouse.Data.DeviceCommands command = (Warehouse.Data.DeviceCommands)commandsList.Model[args.Cell.Row, LocalizedStrings.Get(1678792732)];
+		Warehouse.Data.DeviceCommands command = (Warehouse.Data.DeviceCommands)listModel[args.Cell.Row, LocalizedStrings.Get(1678792732)];
 		// A row that is already shown keeps its current editor, so any values the operator entered
 		// are not lost.
 		if (command == currentCommand)

@@ -60,10 +60,10 @@ using Warehouse.Data;
 				if(!(obj is ICashReceiptPrinterController fPrinter))
 					return;
 
-				// Both numbers are filled in by the device through the ref arguments. Only the
+				// Both numbers are filled in by the device through the out arguments. Only the
 				// serial number is used, to build the sale identifier.
 				string serialNumber = null, fiscalMemoryNumber = null;
-				fPrinter.GetSerialNumbers(ref serialNumber, ref fiscalMemoryNumber);
+				fPrinter.GetSerialNumbers(out serialNumber, out fiscalMemoryNumber);
 				fPrinter.OpenFiscalUSNSale(serialNumber + "-1");
 
 				// Formats the item codes as plain digits, 12000 to 12049, with no group separator.
@@ -76,7 +76,7 @@ using Warehouse.Data;
 				string receiptNumber = null;
 				// The device fills in receiptNumber when the receipt closes. The value is not read
 				// afterwards.
-				fPrinter.CloseFiscal(ref receiptNumber);
+				fPrinter.CloseFiscal(out receiptNumber);
 			}
 		}
 
@@ -114,7 +114,7 @@ using Warehouse.Data;
 					return;
 
 				string serialNumber = null, fiscalMemoryNumber = null;
-				fPrinter.GetSerialNumbers(ref serialNumber, ref fiscalMemoryNumber);
+				fPrinter.GetSerialNumbers(out serialNumber, out fiscalMemoryNumber);
 				fPrinter.OpenFiscalUSNSale(serialNumber + "-1");
 
 				// Eleven lines at quantity 1 with prices 0.01 to 0.11 add up to 0.66.
@@ -126,7 +126,7 @@ using Warehouse.Data;
 
 				fPrinter.Payment(1, BasePaymentType.Cash, 0);
 				string receiptNumber = null;
-				fPrinter.CloseFiscal(ref receiptNumber);
+				fPrinter.CloseFiscal(out receiptNumber);
 			}
 
 			/// <summary>

@@ -28,9 +28,9 @@ internal sealed class ListViewPage : ConfigurableOption
 				VscrollbarPolicy = Gtk.PolicyType.Automatic
 			};
 		scrolledWindow.Add (listView);
-		ev.PackStart (scrolledWindow, true, true, 1);
-		ev.HeightRequest = 100;
-		ev.WidthRequest = 160;
+		container.PackStart (scrolledWindow, true, true, 1);
+		container.HeightRequest = 100;
+		container.WidthRequest = 160;
 		scrolledWindow.Show ();
 		listView.Show ();
 
@@ -60,7 +60,7 @@ internal sealed class ListViewPage : ConfigurableOption
 	public override void Apply (object value)
 	{
 		// A fresh model is built on every call, so the list shows only the value passed last.
-		listView.Model = new BindingListModel (value);
+		listView.Model = new BindingListModel<object> (((System.Collections.IEnumerable) value).Cast<object> ());
 	}
 
 	public override object Read ()

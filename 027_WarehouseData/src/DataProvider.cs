@@ -224,6 +224,9 @@ public abstract partial class DataProvider : IDisposable
 
     internal static T ConvertValue<T>(object value) => (T) ConvertValue(value, typeof(T));
 
+    /// <summary>The value a variable of the type holds before it is set: zero or false for a value type, null otherwise.</summary>
+    public static object GetDefaultValue(Type type) => ConvertValue(null, type);
+
     internal static object ConvertValue(object value, Type type)
     {
         Type target = Nullable.GetUnderlyingType(type) ?? type;

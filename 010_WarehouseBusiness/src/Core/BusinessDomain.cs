@@ -118,6 +118,21 @@ namespace Warehouse.Business
 			return DateTime.TryParse (text, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out DateTime value) ? value : DateTime.MinValue;
 		}
 
+		/// <summary>The text typed as a value of the type (a number, date, enum or text); null when the text is empty or no such value.</summary>
+		public static object GetObjectValue (Type type, string text)
+		{
+			if (string.IsNullOrEmpty (text))
+				return null;
+			type = Nullable.GetUnderlyingType (type) ?? type;
+			try {
+				if (type.IsEnum)
+					return Enum.Parse (type, text, true);
+				return type == typeof (DateTime) ? DateTime.Parse (text, CultureInfo.CurrentCulture) : Convert.ChangeType (text, type, CultureInfo.CurrentCulture);
+			} catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException || ex is ArgumentException) {
+				return null;
+			}
+		}
+
 		#endregion
 
 		/// <summary>

@@ -64,8 +64,25 @@ namespace Warehouse.Business
 		/// </summary>
 		public static string GetOperationTypeGlobalName (OperationType type)
 		{
-			string name = Enum.GetNames (typeof (OperationType))
-				.FirstOrDefault (n => n != n.ToUpperInvariant () && Equals (Enum.Parse (typeof (OperationType), n), type)) ?? type.ToString ();
+			return GetEnumNameWords (type);
+		}
+
+		/// <summary>
+		/// The translated name of the device command, from the words of its name as for the
+		/// operation types; a value the commands do not hold is out of range.
+		/// </summary>
+		public static string GetCommandName (DeviceCommands command)
+		{
+			if (!Enum.IsDefined (typeof (DeviceCommands), command))
+				throw new ArgumentOutOfRangeException (nameof (command));
+			return GetEnumNameWords (command);
+		}
+
+		static string GetEnumNameWords (Enum value)
+		{
+			Type type = value.GetType ();
+			string name = Enum.GetNames (type)
+				.FirstOrDefault (n => n != n.ToUpperInvariant () && Equals (Enum.Parse (type, n), value)) ?? value.ToString ();
 			string words = System.Text.RegularExpressions.Regex.Replace (name, "(?<=[a-z])(?=[A-Z])", " ");
 			return GetString (words.Substring (0, 1) + words.Substring (1).ToLowerInvariant ());
 		}

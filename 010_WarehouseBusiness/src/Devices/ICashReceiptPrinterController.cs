@@ -33,6 +33,15 @@ namespace Warehouse.Business.Devices
         [DeviceCommand (DeviceCommands.OpenFiscal)]
         void OpenFiscal ();
 
+        [DeviceCommand (DeviceCommands.OpenFiscalUSNSale)]
+        void OpenFiscalUSNSale (string uniqueSaleNumber);
+
+        [DeviceCommand (DeviceCommands.OpenFiscalUSNReturn)]
+        void OpenFiscalUSNReturn (string uniqueSaleNumber, string documentNumber, DateTime documentDate, string fiscalMemoryNumber);
+
+        [DeviceCommand (DeviceCommands.OpenFiscalUSNAnnul)]
+        void OpenFiscalUSNAnnul (string uniqueSaleNumber, string documentNumber, DateTime documentDate, string fiscalMemoryNumber);
+
         [DeviceCommand (DeviceCommands.AddItem)]
         void AddItem (string itemCode, string itemName, double quantity, string measUnit, double price, double vatPercent,
             double extraPercent, FiscalPrinterTaxGroup taxGroup, long itemId = 0);

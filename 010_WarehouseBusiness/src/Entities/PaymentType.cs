@@ -33,6 +33,17 @@ namespace Warehouse.Business.Entities
 			return table.GetById (id);
 		}
 
+		/// <summary>The base kinds of payment with their names, in the order they are offered.</summary>
+		public static KeyValuePair<int, string> [] GetAllBaseTypePairs ()
+		{
+			return new [] {
+				new KeyValuePair<int, string> ((int) BasePaymentType.Cash, Translator.GetString ("Cash")),
+				new KeyValuePair<int, string> ((int) BasePaymentType.Bank, Translator.GetString ("Bank")),
+				new KeyValuePair<int, string> ((int) BasePaymentType.Card, Translator.GetString ("Card")),
+				new KeyValuePair<int, string> ((int) BasePaymentType.Coupon, Translator.GetString ("Coupon"))
+			};
+		}
+
 		public override string ToString ()
 		{
 			return Name;

@@ -126,6 +126,16 @@ namespace Warehouse.Presentation.OS
 			return this;
 		}
 
+		/// <summary>
+		/// Restricts the item for every user, whatever their own rights: a restricted item is hidden
+		/// until the restrictions are refreshed again.
+		/// </summary>
+		public void SetRestrictionForAll (Warehouse.Business.Entities.UserRestrictionState state)
+		{
+			if (state == Warehouse.Business.Entities.UserRestrictionState.Restricted)
+				Visible = false;
+		}
+
 		public MenuItemBase OnActivated (EventHandler handler)
 		{
 			Activated += handler;

@@ -584,6 +584,7 @@ namespace Warehouse.Component.ListView
                 return;
             sortable.Sort (property, direction);
             QueueDraw ();
+            SortApplied?.Invoke (this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -631,7 +632,18 @@ namespace Warehouse.Component.ListView
                 Selection.Select (0);
             }
             QueueDraw ();
+            AutoFilterChanged?.Invoke (this, EventArgs.Empty);
+            AutoFilterApplied?.Invoke (this, EventArgs.Empty);
         }
+
+        /// <summary>The filter text changed.</summary>
+        public event EventHandler AutoFilterChanged;
+
+        /// <summary>The rows were filtered again by the filter text.</summary>
+        public event EventHandler AutoFilterApplied;
+
+        /// <summary>The rows were sorted again.</summary>
+        public event EventHandler SortApplied;
 
         /// <summary>Whether rows may be dragged out of the list; they are not unless it is set.</summary>
         public bool RowsDraggable { get; set; }

@@ -1,0 +1,9 @@
+namespace Warehouse.Business.Entities
+{
+	/// <summary>Whether users may use a restricted resource of the program.</summary>
+	public enum UserRestrictionState
+	{
+		Allowed,
+		Restricted
+	}
+}
