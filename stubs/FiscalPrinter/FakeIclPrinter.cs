@@ -19,6 +19,7 @@ namespace Warehouse.Stubs
         private long amountCents;
         private long paidCents;
         private int receiptNumber;
+        private long cashCents;
         private readonly Dictionary<char, long> turnover = new Dictionary<char, long> ();
         private int closure;
         private int lastSeq = -1;
@@ -29,6 +30,9 @@ namespace Warehouse.Stubs
 
         /// <summary>When set, the next answer is sent once with the invalid-command bit flipped on the line, its sum left as it was.</summary>
         public bool CorruptNextAnswer { get; set; }
+
+        /// <summary>The cash put in the drawer less the cash taken out (command 0x46).</summary>
+        public double Cash => cashCents / 100.0;
 
         /// <summary>The number of the last receipt closed.</summary>
         public int ReceiptNumber => receiptNumber;
@@ -142,6 +146,10 @@ namespace Warehouse.Stubs
                 case 0x3C:
                     receiptOpen = false;
                     return string.Empty;
+                case 0x46:
+                    // +amount puts cash in, -amount takes it out; the answer is the cash left.
+                    cashCents += (long) Math.Round (double.Parse (args, CultureInfo.InvariantCulture) * 100);
+                    return (cashCents / 100.0).ToString ("F2", CultureInfo.InvariantCulture);
                 case 0x4A:
                     return string.Empty;
                 case 0x4C:

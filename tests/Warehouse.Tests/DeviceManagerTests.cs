@@ -40,7 +40,7 @@ namespace Warehouse.Tests
 
         static string DriverOf (string name) => DriverInfo.GetAll ().SingleOrDefault (d => d.Name == name)?.DriverType.FullName ?? name;
 
-        static Device AddDevice (string driver, DevicePurpose purpose, string port)
+        internal static Device AddDevice (string driver, DevicePurpose purpose, string port)
         {
             Device device = new Device {
                 Name = driver, Driver = DriverOf (driver), Purpose = purpose,
