@@ -102,6 +102,10 @@ namespace Warehouse.Tests
                     Assert.Contains ("ResourceStrings", error.InnerException.StackTrace);
                     Assert.Single (deviceErrors);
                 }
+                // The layout shipped for it holds every widget the dialog looks up.
+                Type dialog = Library.GetType ("FiscalManagerDialog");
+                var layout = new Glade.XML (Library, "FiscalManagerDialog.glade", null, null);
+                Assert.All (dialog.GetFields (Hidden).Where (f => f.IsDefined (typeof (Glade.WidgetAttribute))), f => Assert.IsAssignableFrom (f.FieldType, layout.GetWidget (f.Name)));
             } finally {
                 Manager.HardwareErrorMessage -= handler;
                 main.Window.Destroy ();
