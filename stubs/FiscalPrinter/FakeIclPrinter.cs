@@ -20,6 +20,8 @@ namespace Warehouse.Stubs
         private long paidCents;
         private int receiptNumber;
         private long cashCents;
+        private bool nonFiscalOpen;
+        private readonly List<string> nonFiscalLines = new List<string> ();
         private readonly Dictionary<char, long> turnover = new Dictionary<char, long> ();
         private int closure;
         private int lastSeq = -1;
@@ -33,6 +35,9 @@ namespace Warehouse.Stubs
 
         /// <summary>The cash put in the drawer less the cash taken out (command 0x46).</summary>
         public double Cash => cashCents / 100.0;
+
+        /// <summary>The text lines of the last non-fiscal receipt (0x26 opens it, 0x2A prints a line, 0x27 closes it).</summary>
+        public IReadOnlyList<string> NonFiscalLines => nonFiscalLines;
 
         /// <summary>The number of the last receipt closed.</summary>
         public int ReceiptNumber => receiptNumber;
@@ -146,6 +151,20 @@ namespace Warehouse.Stubs
                 case 0x3C:
                     receiptOpen = false;
                     return string.Empty;
+                case 0x26:
+                case 0x2A:
+                case 0x27:
+                    // A non-fiscal receipt opens while no receipt is open, and takes lines until it closes.
+                    if (receiptOpen || nonFiscalOpen != (command != 0x26)) {
+                        status [1] |= 1 << 1;
+                        return string.Empty;
+                    }
+                    if (command == 0x26)
+                        nonFiscalLines.Clear ();
+                    else if (command == 0x2A)
+                        nonFiscalLines.Add (args);
+                    nonFiscalOpen = command != 0x27;
+                    return nonFiscalLines.Count.ToString (CultureInfo.InvariantCulture);
                 case 0x46:
                     // +amount puts cash in, -amount takes it out; the answer is the cash left.
                     cashCents += (long) Math.Round (double.Parse (args, CultureInfo.InvariantCulture) * 100);

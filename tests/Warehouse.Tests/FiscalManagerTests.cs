@@ -126,10 +126,14 @@ namespace Warehouse.Tests
         }
 
         [Fact]
-        public void TheTestReceiptStopsAtTheLicenceLimitAndTheDailyReportsAndTheCashStepRunOnTheConfiguredPrinter ()
+        public void TheNonFiscalTestDailyReportsAndCashStepRunOnTheConfiguredPrinterAndTheTestReceiptStopsAtTheLicenceLimit ()
         {
             using (var printer = new FakeIclPrinter ()) {
                 DeviceManagerTests.AddDevice ("NarrowPaperDriver", DevicePurpose.CashReceiptPrinter, printer.PortSetting);
+
+                // The non-fiscal test: seven lines of twenty letters, A to G.
+                Execute (DeviceCommands.NonFiscalTest, DeviceCommands.FiscalNonFiscalPrintTest);
+                Assert.Equal ("ABCDEFG".Select (c => new string (c, 20)), printer.NonFiscalLines.Select (line => line.Trim ()));
 
                 // Four items at 0.01 to 0.04, quantities 1 to 4: unlicensed, the driver sells no
                 // quantity over 2, so the receipt stops at the third item, unclosed.
