@@ -2219,7 +2219,8 @@ CREATE TABLE invoices (
   Description VARCHAR(255) NOT NULL DEFAULT '',
   Location VARCHAR(255) NOT NULL DEFAULT '',
   PaymentMethodID INT NOT NULL DEFAULT 0,
-  PaymentMethod VARCHAR(255) NOT NULL DEFAULT ''
+  PaymentMethod VARCHAR(255) NOT NULL DEFAULT '',
+  DocumentType INT NOT NULL DEFAULT 0
 );
 
 

@@ -312,6 +312,107 @@ public class AdvancedOperationsBusinessTests
         Assert.Equal(8, Item.GetAvailability(flour.Id, Location.DefaultId), 6);
     });
 
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void APurchaseOrderStartsAtTheLastPurchasePriceMovesNoStockAndIsReadBackWithTheRunningPromotion(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        Item milk = new Item { Name = "Milk", Cost = 1 }.CommitChanges();
+        var purchase = new Purchase();
+        purchase.Details.Add(new PurchaseDetail { ItemId = milk.Id, Quantity = 5, PriceIn = 3, Discount = 10 });
+        purchase.Commit();
+
+        var order = new PurchaseOrder();
+        var line = new PurchaseOrderDetail();
+        BusinessDomain.AppConfiguration.UseLastPurchasePriceByDefaultInPurchases = true;
+        try {
+            Assert.True(line.ItemEvaluate(new ItemEvaluateArgs { Item = milk, LocationId = Location.DefaultId, Operation = order }));
+        } finally {
+            BusinessDomain.AppConfiguration.UseLastPurchasePriceByDefaultInPurchases = false;
+        }
+        Assert.Equal((3.0, 10.0, 2.7), (line.OriginalPriceIn, line.Discount, line.PriceIn));
+        // without the setting the line starts at the item's cost
+        var atCost = new PurchaseOrderDetail();
+        atCost.ItemEvaluate(new ItemEvaluateArgs { Item = milk, LocationId = Location.DefaultId });
+        Assert.Equal(1.0, atCost.PriceIn);
+        Assert.False(new PurchaseOrderDetail().ItemEvaluate(new ItemEvaluateArgs()));
+
+        line.Quantity = 4;
+        line.SetPropertyValue("Expiry", new DateTime(2027, 1, 1));
+        order.Details.Add(line);
+        order.Commit();
+        // a line keeps the values given to it over a second save, which writes its row anew
+        order.Commit();
+        Assert.Equal("2027-01-01T00:00:00.0000000", PurchaseOrder.GetById(order.Id).Details.Single().GetStringPropertyValue("Expiry"));
+        Assert.Equal(5, Item.GetAvailability(milk.Id, Location.DefaultId));
+
+        // a promotion running at the location prices the order's line when it is read back
+        var promotion = new Promotion { Start = BusinessDomain.Today.AddDays(-1), End = BusinessDomain.Today.AddDays(1) };
+        promotion.Details.Add(new PromotionDetail { ItemId = milk.Id, Quantity = 1, PriceOut = 2.5 });
+        promotion.Commit();
+        var read = (PurchaseOrder) Operation.GetById(OperationType.PurchaseOrder, order.Id);
+        Assert.Equal((4.0, 10.8), (read.Details.Single().Quantity, read.Total));
+        Assert.Equal((promotion.Id, 2.5), (read.Details.Single().CurrentPromotion.Id, read.Details.Single().PriceOut));
+        // an ended promotion prices nothing
+        promotion.End = BusinessDomain.Today.AddDays(-1);
+        promotion.Commit();
+        Assert.Null(PurchaseOrder.GetById(order.Id).Details.Single().CurrentPromotion);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void ACrmActivityOfAChosenTypeKeepsItsFieldValuesAndIsReadBackByItsType(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        Partner partner = new Partner { Name = "Lead" }.CommitChanges();
+        var visit = new DateTime(2026, 3, 4, 10, 30, 0);
+        // the types are kept under a hidden key, so the test hands the activity its type as the page does once chosen
+        var activity = new CrmActivity { PartnerId = partner.Id, ActivityTypeDefinition = new CrmActivityTypeDefinition { Name = "Visit" } };
+        activity.SetFieldValue("subject", "Demo");
+        activity.SetFieldValue("people", 3L);
+        activity.SetFieldValue("people", 4L);
+        activity.SetFieldValue("visit", visit);
+        activity.Commit();
+
+        var read = (CrmActivity) Operation.GetById(OperationType.CrmActivity, activity.Id);
+        // an activity with no lines is saved with one line of quantity 1
+        Assert.Equal((partner.Id, 1.0), (read.PartnerId, read.Details.Single().Quantity));
+        Assert.Equal(("Demo", 4L, visit), (read.GetStringPropertyValue("subject"), read.GetIntPropertyValue("people"), read.GetDateTimePropertyValue("visit")));
+        Assert.Single(OperationProperty.GetAll(OperationType.CrmActivity, activity.Id, key: "people"));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void AnInvoiceIsDrawnUpForItsOperationsNumberedFoundByTheirNumberAndAnnulled(string kind) => Run(kind, provider => {
+        Partner partner = new Partner { Name = "Client", TaxNumber = "BG1" }.CommitChanges();
+        Sale Sell(double quantity, double price)
+        {
+            var sale = new Sale { PartnerId = partner.Id };
+            sale.Details.Add(new SaleDetail { ItemId = 1, ItemName = "Tea", Quantity = quantity, PriceOut = price });
+            sale.Commit();
+            return sale;
+        }
+        Sale first = Sell(1, 2), second = Sell(3, 2);
+        Warehouse.Business.Documents.InvoiceBase invoice = new Warehouse.Business.Documents.Invoice();
+        invoice.LoadOperations(new[] { second, first }, true);
+        Assert.Equal((1L, second.Id, partner.Id), (invoice.Number, invoice.OperationNumber, invoice.PartnerId.Value));
+        Assert.Equal(("Client", "BG1", 8.0), (invoice.RecipientName, invoice.RecipientTaxNumber, invoice.Total));
+        Assert.Equal(new[] { first.Id, second.Id }, invoice.GetAllOperations().Select(o => o.Id));
+        // the lines of one item at one price are joined
+        invoice.CombineSameItems(false, true);
+        Assert.Equal((4.0, 8.0), (invoice.Details.Single().Quantity, invoice.Details.Single().Total));
+        invoice.CommitChanges();
+
+        string number = Warehouse.Business.Documents.InvoiceBase.GetFormattedDocumentNumber(1);
+        Assert.Equal(number, Warehouse.Business.Documents.InvoiceBase.GetDocumentNumberForOperation(second.Id, partner.Id, DocumentType.Invoice, OperationType.Sale));
+        Assert.Null(Warehouse.Business.Documents.InvoiceBase.GetDocumentNumberForOperation(second.Id, partner.Id, DocumentType.CreditNote, OperationType.Sale));
+        Assert.Equal(1L, Warehouse.Business.Documents.InvoiceBase.GetLastDocumentNumber(second.Id, OperationType.Sale));
+        var row = new SourceItemId(DbTable.Invoice) { [DataField.Id] = invoice.Id };
+        Assert.Equal(OperationType.Sale, Warehouse.Business.Documents.InvoiceBase.GetOperationType(row));
+        // the next issued invoice takes the next number
+        Warehouse.Business.Documents.InvoiceBase next = new Warehouse.Business.Documents.Invoice();
+        next.LoadOperations(new[] { Sell(1, 1) }, true);
+        Assert.Equal(2L, next.Number);
+
+        invoice.Annul();
+        Assert.Null(Warehouse.Business.Documents.InvoiceBase.GetDocumentNumberForOperation(second.Id, partner.Id, DocumentType.Invoice, OperationType.Sale));
+    });
+
     private static Operation SaveWithDetail<T>(OperationWithPropertiesBase<T> operation, long partnerId, double quantity) where T : OperationDetail, new()
     {
         operation.PartnerId = partnerId;

@@ -94,6 +94,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "AllowNegativeAvailability")]
 		public bool AllowNegativeAvailability { get; set; }
 
+		/// <summary>Whether a purchase line starts at the item's last purchase price and discount at the location.</summary>
+		[ConfigurationMember ("false", DbKey = "UseLastPurchasePriceByDefaultInPurchases")]
+		public bool UseLastPurchasePriceByDefaultInPurchases { get; set; }
+
 		[ConfigurationMember ("false", DbKey = "ItemsManagementUseLots")]
 		public bool ItemsManagementUseLots { get; set; }
 

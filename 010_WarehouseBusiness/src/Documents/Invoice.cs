@@ -10,60 +10,21 @@ namespace Warehouse.Business.Documents
 	/// under the supplier's number): its number and dates, the invoice it refers to, who received
 	/// and who issued it, and how it is paid; kept in the invoices table.
 	/// </summary>
-	public class Invoice : DocumentBase, IIdentifiableEntity
+	public class Invoice : InvoiceBase, IIdentifiableEntity
 	{
 		private static readonly EntityTable<Invoice> table = new EntityTable<Invoice> ("invoices",
 			"InvoiceNumber=Number", "OperationID=OperationId", "OperationType", "PartnerID=PartnerId", "InvoiceDate=Date", "TaxDate",
 			"ReferenceNumber", "ReferenceDate", "Recipient", "RecipientEGN", "Provider", "Reason", "Description", "Location=PointOfSale",
-			"PaymentMethodID=PaymentMethodId", "PaymentMethod=PaymentMethodString");
+			"PaymentMethodID=PaymentMethodId", "PaymentMethod=PaymentMethodString", "DocumentType");
 
-		public long Id { get; set; } = -1;
-		public long Number { get; set; }
-		public long OperationId { get; set; }
-		public OperationType OperationType { get; set; }
-		public long PartnerId { get; set; }
-		public DateTime TaxDate { get; set; }
-		public long ReferenceNumber { get; set; }
-		public DateTime ReferenceDate { get; set; }
-		[FormMemberMapping ("InvoiceRecipient")]
-		public string Recipient { get; set; } = string.Empty;
-		/// <summary>The personal number (UCN) of the recipient.</summary>
-		public string RecipientEGN { get; set; } = string.Empty;
-		/// <summary>Who issued the invoice.</summary>
-		[FormMemberMapping ("InvoiceProvider")]
-		public string Provider { get; set; } = string.Empty;
-		[FormMemberMapping ("InvoiceReason")]
-		public string Reason { get; set; } = string.Empty;
-		[FormMemberMapping ("InvoiceDescription")]
-		public string Description { get; set; } = string.Empty;
-		/// <summary>The name of the location the operation was made in.</summary>
-		[FormMemberMapping ("InvoiceLocation")]
-		public string PointOfSale { get; set; } = string.Empty;
-		public int PaymentMethodId { get; set; }
-		[FormMemberMapping ("InvoicePaymentMethod")]
-		public string PaymentMethodString { get; set; } = string.Empty;
-
-		/// <summary>What the printout is asked for: the original, how many copies, and whether the page printed now is the original.</summary>
-		public bool PrintOriginal { get; set; }
-		public int PrintCopies { get; set; }
-		public bool IsOriginal { get; set; }
-
-		[FormMemberMapping ("InvoiceNumber")]
-		public string NumberString => GetFormattedInvoiceNumber (Number);
-
-		[FormMemberMapping ("InvoiceDate")]
-		public string DateString => BusinessDomain.GetFormattedDate (Date);
-
-		[FormMemberMapping ("InvoiceTaxDate")]
-		public string TaxDateString => TaxDate == DateTime.MinValue ? string.Empty : BusinessDomain.GetFormattedDate (TaxDate);
-
-		/// <summary>"ORIGINAL" on the original's page, "COPY" on a copy's.</summary>
-		[FormMemberMapping ("InvoiceOriginal")]
-		public string OriginalText => IsOriginal ? Translator.GetString ("ORIGINAL") : Translator.GetString ("COPY");
+		/// <summary>The number of the operation the invoice is issued for (OperationNumber).</summary>
+		public long OperationId
+		{
+			get => OperationNumber;
+			set => OperationNumber = value;
+		}
 
 		public override string Name => NumberString;
-
-		public override string FileName => FormName + ".xml";
 
 		public override string FormName => "Invoice";
 
@@ -148,7 +109,7 @@ namespace Warehouse.Business.Documents
 		}
 
 		/// <summary>Saves the invoice; an issued one whose number another invoice has is refused.</summary>
-		public Invoice CommitChanges ()
+		public override void CommitChanges ()
 		{
 			if (OperationType == OperationType.Sale &&
 				table.GetFirst ("InvoiceNumber = @number AND OperationType = @type AND ID <> @id",
@@ -156,7 +117,6 @@ namespace Warehouse.Business.Documents
 				throw new InvoiceNumberInUseException (NumberString);
 
 			table.Save (this);
-			return this;
 		}
 	}
 }

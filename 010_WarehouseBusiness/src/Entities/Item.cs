@@ -85,6 +85,15 @@ namespace Warehouse.Business.Entities
 				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("lot", lotId));
 		}
 
+		/// <summary>The price and discount of the item's last purchase at the location, and its date; DateTime.MinValue when it was never bought there.</summary>
+		public static ObjectsContainer<double, double, DateTime> GetLastPurchasePriceDiscountDate (long itemId, long locationId)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteObject<ObjectsContainer<double, double, DateTime>> (
+				"SELECT PriceIn, Discount, Date FROM operations WHERE OperType = @type AND GoodID = @item AND ObjectID = @location ORDER BY Date DESC, ID DESC LIMIT 1",
+				new DbParam ("type", OperationType.Purchase), new DbParam ("item", itemId), new DbParam ("location", locationId))
+				?? new ObjectsContainer<double, double, DateTime> (0, 0, DateTime.MinValue);
+		}
+
 		/// <summary>
 		/// The price with the VAT of the item's group on top, rounded as the kind of price is;
 		/// where prices are kept with VAT included, the price as it is.

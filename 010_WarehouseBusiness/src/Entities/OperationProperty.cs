@@ -1,3 +1,4 @@
+using System.Globalization;
 using Warehouse.Data;
 
 namespace Warehouse.Business.Entities
@@ -25,6 +26,23 @@ namespace Warehouse.Business.Entities
 		public string Key { get; set; } = string.Empty;
 		public string StringValue { get; set; }
 		public StatusType Status { get; set; }
+
+		/// <summary>The value as a whole number, or null when it holds none.</summary>
+		public long? IntValue => long.TryParse (StringValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out long value) ? value : (long?) null;
+
+		/// <summary>The value as a moment, or null when it holds none.</summary>
+		public DateTime? DateValue => DateTime.TryParse (StringValue, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime value) ? value : (DateTime?) null;
+
+		/// <summary>How a value is kept as text: numbers and moments in the invariant culture, null as null.</summary>
+		public static string ToStringValue (object value)
+		{
+			switch (value) {
+			case DateTime moment: return moment.ToString ("o", CultureInfo.InvariantCulture);
+			case double number: return number.ToString ("R", CultureInfo.InvariantCulture);
+			case IFormattable formattable: return formattable.ToString (null, CultureInfo.InvariantCulture);
+			default: return value?.ToString ();
+			}
+		}
 
 		public OperationProperty CommitChanges ()
 		{

@@ -69,6 +69,12 @@ namespace Warehouse.Business.Entities
 				(!excludeSystemPartner || p.Id != DefaultId)));
 		}
 
+		/// <summary>The partner that documents for the partner are kept under; a partner here belongs to no other, so it is itself.</summary>
+		public static long GetMainPartnerId (long id)
+		{
+			return id;
+		}
+
 		public static Partner GetById (long id)
 		{
 			return table.GetById (id);

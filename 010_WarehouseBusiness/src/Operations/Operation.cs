@@ -191,9 +191,19 @@ namespace Warehouse.Business.Operations
 		public abstract void LoadDetails ();
 
 		/// <summary>The value the operation keeps under the key (its operation properties), or null.</summary>
-		public string GetStringPropertyValue (string key)
+		public virtual string GetStringPropertyValue (string key)
 		{
 			return OperationProperty.GetAll (operationType, id, key: key).FirstOrDefault ()?.StringValue;
+		}
+
+		public long? GetIntPropertyValue (string key)
+		{
+			return new OperationProperty { StringValue = GetStringPropertyValue (key) }.IntValue;
+		}
+
+		public DateTime? GetDateTimePropertyValue (string key)
+		{
+			return new OperationProperty { StringValue = GetStringPropertyValue (key) }.DateValue;
 		}
 
 		public double? GetDoublePropertyValue (string key)
@@ -377,6 +387,19 @@ namespace Warehouse.Business.Operations
 			details = new BindingList<T> (BusinessDomain.DataAccessProvider.ExecuteList<T> (
 				$"SELECT {DetailColumns} FROM operations WHERE OperType = @type AND Acct = @id ORDER BY ID",
 				new DbParam ("type", operationType), new DbParam ("id", id)));
+			OnDetailsLoaded ();
+		}
+
+		/// <summary>Called once the details are read; the kinds that check their lines then override it.</summary>
+		public virtual void OnDetailsLoaded ()
+		{
+		}
+
+		/// <summary>Prices each line at the promotion running at the operation's location on its date, if any.</summary>
+		public void CheckForCurrentPromotion (PriceGroup? priceGroup = null)
+		{
+			foreach (T detail in details)
+				detail.CheckForActivePromotion (priceGroup ?? GetPriceGroup (), locationId, date);
 		}
 
 		public override void Commit ()
@@ -423,6 +446,7 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 					long oldId = detail.Id;
 					detail.Id = provider.GetLastAutoId ();
 					newIds [oldId] = detail.Id;
+					detail.CommitProperties (oldId);
 				}
 				transaction.Complete ();
 			}

@@ -32,5 +32,15 @@ namespace Warehouse.Business.Operations
 				transaction.Complete ();
 			}
 		}
+
+		/// <summary>
+		/// Saves the operation as the form above does; the lines refer to nothing stored apart from
+		/// them here, so the field of their reference and whether to keep it change nothing.
+		/// </summary>
+		public static void AddUpdateOperation<T> (this DataProvider provider, Operation<T> operation, IEnumerable<T> details,
+			bool subtractRestaurantOrders, ItemsManagementType itemsManagementType, bool allowNegativeAvailability, DataField referenceField, bool keepReferences) where T : OperationDetail
+		{
+			provider.AddUpdateOperation (operation, details, subtractRestaurantOrders, itemsManagementType, allowNegativeAvailability);
+		}
 	}
 }

@@ -106,9 +106,9 @@ namespace Warehouse.Business.Operations
 
 		/// <summary>
 		/// Gives the line the purchase price it starts from, and its VAT. The purchase prices keep no
-		/// price rules here, so <paramref name="checkForPriceRules"/> changes nothing.
+		/// price rules here, so <paramref name="checkForChange"/> changes nothing.
 		/// </summary>
-		public virtual void OriginalPriceInEvaluate (double value, Operation operation = null, bool checkForPriceRules = false)
+		public virtual void OriginalPriceInEvaluate (double value, Operation operation = null, bool checkForChange = false)
 		{
 			OriginalPriceIn = value;
 			PriceIn = value;
@@ -140,6 +140,71 @@ namespace Warehouse.Business.Operations
 			double rate = (item.GetVATGroup ()?.VatValue ?? 0) / 100;
 			VATIn = Currency.Round (PriceIn * rate, PriceType.Purchase);
 			VATOut = Currency.Round (PriceOut * rate, PriceType.Sale);
+		}
+
+		/// <summary>
+		/// Takes the item the arguments give for this line, priced in their price group, with its
+		/// purchase price (ResetPriceIn); false when there is no item.
+		/// </summary>
+		public virtual bool ItemEvaluate (ItemEvaluateArgs args)
+		{
+			if (!ItemEvaluate (args.Item, args.PriceGroup))
+				return false;
+
+			ResetPriceIn (args.Item, args);
+			return true;
+		}
+
+		/// <summary>How many of the item's units one unit of the line is, and the rate of the currency its prices are in.</summary>
+		protected double measureRatio = 1;
+		protected double currencyRate = 1;
+
+		/// <summary>Gives the line the item's purchase price, in the line's unit and currency.</summary>
+		protected virtual void ResetPriceIn (Item newItem, ItemEvaluateArgs args)
+		{
+			OriginalPriceInEvaluate (GetItemPriceIn (newItem) * measureRatio / currencyRate, args.Operation, args.CheckForPriceInChange);
+		}
+
+		/// <summary>The purchase price becomes the original one less the discount, with its VAT.</summary>
+		protected virtual void OnAfterPriceInEvaluate (Operation operation, double oldOriginalPriceIn)
+		{
+			PriceIn = Currency.Round (OriginalPriceIn * (100 - Discount) / 100, PriceType.Purchase);
+			PriceInEvaluate ();
+		}
+
+		/// <summary>The purchase prices keep no check of their own here: a changed purchase price stays on the line only.</summary>
+		protected virtual void CheckForPurchasePriceChange (Operation operation)
+		{
+		}
+
+		/// <summary>Gives the line the discount: a line valued at its purchase price takes it off that price, another off its sale price.</summary>
+		public void SetDiscount (double value)
+		{
+			Discount = value;
+			if (GetUsePriceIn ())
+				OnAfterPriceInEvaluate (null, OriginalPriceIn);
+			else
+				TotalEvaluate ();
+		}
+
+		/// <summary>The promotion that prices the line now, or null.</summary>
+		public Promotion CurrentPromotion { get; private set; }
+
+		/// <summary>
+		/// Finds the promotion running at the location on the date (today when none is given) with
+		/// a line of the item: the line takes that line's sale price, whatever its price group, with no discount of its own on it.
+		/// </summary>
+		public void CheckForActivePromotion (PriceGroup priceGroup, long locationId, DateTime? date)
+		{
+			Promotion promotion = Promotion.GetActive (ItemId, locationId, date ?? BusinessDomain.Today);
+			PromotionDetail line = promotion?.Details.First (d => d.ItemId == ItemId);
+			CurrentPromotion = promotion;
+			PromotionForDetailHashCode = promotion == null ? 0 : promotion.Id.GetHashCode ();
+			if (line == null)
+				return;
+
+			PriceOut = line.PriceOut;
+			PriceOutEvaluate ();
 		}
 
 		private string mUnitName;
@@ -243,8 +308,41 @@ namespace Warehouse.Business.Operations
 		/// <summary>The value kept for the line under the key (an operation property with no operation type, by the line's id), or null.</summary>
 		public double? GetDoublePropertyValue (string key)
 		{
-			string text = OperationProperty.GetAll (null, Id, key: key).FirstOrDefault (p => p.OperationType == null)?.StringValue;
+			string text = GetStringPropertyValue (key);
 			return double.TryParse (text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double value) ? value : (double?) null;
+		}
+
+		/// <summary>The values given to the line, saved with it under its row.</summary>
+		public List<OperationProperty> Properties { get; private set; } = new List<OperationProperty> ();
+
+		/// <summary>The value kept for the line under the key: the one given to it, else the stored one.</summary>
+		public string GetStringPropertyValue (string key)
+		{
+			OperationProperty property = Properties.FirstOrDefault (p => p.Key == key) ??
+				(Id < 0 ? null : OperationProperty.GetAll (null, Id, key: key).FirstOrDefault (p => p.OperationType == null));
+			return property?.StringValue;
+		}
+
+		/// <summary>Keeps the value for the line under the key, saved with the line.</summary>
+		public void SetPropertyValue (string key, object value)
+		{
+			OperationProperty property = Properties.FirstOrDefault (p => p.Key == key);
+			if (property == null)
+				Properties.Add (property = new OperationProperty { Key = key });
+			property.StringValue = OperationProperty.ToStringValue (value);
+		}
+
+		/// <summary>Moves the values kept for the line from its former row to its new one and saves those given to it.</summary>
+		internal void CommitProperties (long formerId)
+		{
+			if (formerId >= 0)
+				BusinessDomain.DataAccessProvider.ExecuteNonQuery ("UPDATE operationproperties SET OperationNumber = @id WHERE OperType IS NULL AND OperationNumber = @former",
+					new DbParam ("id", Id), new DbParam ("former", formerId));
+			foreach (OperationProperty property in Properties) {
+				property.OperationType = null;
+				property.OperationNumber = Id;
+				property.CommitChanges ();
+			}
 		}
 
 		/// <summary>The item the line is counted in, such as a package of the line's item; else the item itself.</summary>

@@ -36,11 +36,44 @@ namespace Warehouse.Business.Operations
 			Properties = stored.Concat (Properties.Where (p => p.Id < 0 && stored.All (s => s.Key != p.Key))).ToList ();
 		}
 
+		/// <summary>The value kept under the key: the one given to the operation, else the stored one.</summary>
+		public override string GetStringPropertyValue (string key)
+		{
+			OperationProperty property = Properties.FirstOrDefault (p => p.Key == key);
+			return property != null ? property.StringValue : base.GetStringPropertyValue (key);
+		}
+
+		/// <summary>
+		/// Keeps the value under the key beside the operation, saved on Commit; true when the value
+		/// changed. The change history is kept by the kinds that log changes (<paramref name="logChange"/>).
+		/// </summary>
+		public bool SetPropertyValue (string key, object value, bool logChange = true)
+		{
+			string text = OperationProperty.ToStringValue (value);
+			OperationProperty property = Properties.FirstOrDefault (p => p.Key == key);
+			if (property == null) {
+				if (text == base.GetStringPropertyValue (key) && id >= 0)
+					return false;
+				Properties.Add (property = new OperationProperty { Key = key });
+			} else if (property.StringValue == text)
+				return false;
+
+			property.StringValue = text;
+			IsDirty = true;
+			return true;
+		}
+
 		/// <summary>Saves the values kept beside the operation under its type and number; whether it existed, and the locations, change nothing here.</summary>
 		protected void CommitPropertiesAndFinalize (bool operationExisted, bool autoManageLocations = false)
 		{
+			CommitPropertiesAndFinalize (operationExisted, null, autoManageLocations);
+		}
+
+		/// <summary>Saves the values kept beside the operation under its number and the type given, else its own.</summary>
+		protected void CommitPropertiesAndFinalize (bool operationExisted, OperationType? propertiesType, bool autoManageLocations)
+		{
 			foreach (OperationProperty property in Properties) {
-				property.OperationType = operationType;
+				property.OperationType = propertiesType ?? operationType;
 				property.OperationNumber = id;
 				property.CommitChanges ();
 			}

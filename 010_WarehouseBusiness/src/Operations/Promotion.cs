@@ -1,0 +1,59 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Operations
+{
+	/// <summary>A line of a promotion: the item and the sale price it is sold at while the promotion runs.</summary>
+	public class PromotionDetail : OperationDetail
+	{
+	}
+
+	/// <summary>
+	/// Sale prices of items at a location from its start to its end (open at either side when
+	/// not given); the lines of sales there take them (OperationDetail.CheckForActivePromotion).
+	/// </summary>
+	public class Promotion : OperationWithPropertiesBase<PromotionDetail>
+	{
+		private const string StartKey = "PromotionStart";
+		private const string EndKey = "PromotionEnd";
+
+		public Promotion ()
+		{
+			operationType = OperationType.Promotion;
+		}
+
+		public DateTime? Start
+		{
+			get { return GetDateTimePropertyValue (StartKey); }
+			set { SetPropertyValue (StartKey, value); }
+		}
+
+		public DateTime? End
+		{
+			get { return GetDateTimePropertyValue (EndKey); }
+			set { SetPropertyValue (EndKey, value); }
+		}
+
+		public override void Commit ()
+		{
+			CommitOperation ();
+			CommitPropertiesAndFinalize (true);
+		}
+
+		public static Promotion GetById (long id)
+		{
+			Promotion promotion = GetById<Promotion> (OperationType.Promotion, id);
+			promotion?.LoadAllProperties ();
+			return promotion;
+		}
+
+		/// <summary>The promotion at the location that runs on the date and has a line of the item, the latest first; or null.</summary>
+		public static Promotion GetActive (long itemId, long locationId, DateTime date)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteList<long> (
+				"SELECT DISTINCT Acct FROM operations WHERE OperType = @type AND GoodID = @item AND ObjectID = @location AND Acct > 0 ORDER BY Acct DESC",
+				new DbParam ("type", OperationType.Promotion), new DbParam ("item", itemId), new DbParam ("location", locationId))
+				.Select (GetById)
+				.FirstOrDefault (p => p != null && (p.Start ?? DateTime.MinValue) <= date && date <= (p.End ?? DateTime.MaxValue));
+		}
+	}
+}
