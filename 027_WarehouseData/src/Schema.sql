@@ -2277,6 +2277,17 @@ CREATE TABLE locationproperties (
   DateValue DATETIME NULL
 );
 
+-- The properties of items: a typed value each (its type, a Guid, says what it means).
+CREATE TABLE goodsproperties (
+  ID {AUTO_ID},
+  ItemID BIGINT NOT NULL,
+  TypeID VARCHAR(36) NOT NULL,
+  IntValue BIGINT NULL,
+  NumberValue DOUBLE NULL,
+  StringValue VARCHAR(255) NULL,
+  DateValue DATETIME NULL
+);
+
 -- Each change of an item's price: the field, the old and new value, and the operation and user that made it.
 CREATE TABLE item_price_changes (
   ID {AUTO_ID},

@@ -43,7 +43,7 @@ namespace Warehouse.Tests
 		/// Points the configuration at a new database of the kind and connects it as the program
 		/// does; false when no MySQL server is given for the tests.
 		/// </summary>
-		private static bool ConnectNewDatabase (string kind)
+		internal static bool ConnectNewDatabase (string kind)
 		{
 			ConfigurationHolder config = BusinessDomain.AppConfiguration;
 			string name = "warehouse_test_" + Guid.NewGuid ().ToString ("N").Substring (0, 12);

@@ -55,6 +55,10 @@ namespace Warehouse.Business.Entities
 
 		public static CacheEntityCollection<Item> Cache { get; } = new CacheEntityCollection<Item> ();
 
+		/// <summary>The item's properties, read once from <see cref="ItemProperty.Cache"/>.</summary>
+		public List<ItemProperty> Properties => properties ??= ItemProperty.Cache.Get (Id).ToList ();
+		private List<ItemProperty> properties;
+
 		// The fields the reports filter and order the goods by.
 		public static DbField CodeField { get; } = DataField.ItemCode;
 		public static DbField NameField { get; } = DataField.ItemName;

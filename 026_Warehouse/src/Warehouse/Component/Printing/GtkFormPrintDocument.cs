@@ -67,21 +67,38 @@ namespace Warehouse.Component.Printing
 
 		private static bool IsSet (double size) => size > 0 && size < float.MaxValue;
 
+		/// <summary>True once the form is laid out on pages of a known size.</summary>
+		public bool DrawingScaleIsValid { get; private set; }
+
+		/// <summary>How many pages the form takes side by side: its objects never go past the page's width.</summary>
+		public int PageColumns => 1;
+
 		/// <summary>Lays the form out on the printed page and counts its pages.</summary>
 		protected override void OnBeginPrint (PrintContext context)
 		{
 			base.OnBeginPrint (context);
+			using (Pango.Layout layout = context.CreatePangoLayout ())
+			using (new DrawingProviderCairo (context.CairoContext, layout))
+				NPages = LayOut (context.Width, context.Height);
+		}
+
+		/// <summary>
+		/// Lays the form out on pages of the printable width and height given, unless the form or
+		/// SetCustomPageSize sets its own, and returns how many pages it takes. The form's text is
+		/// measured by the drawing provider in use.
+		/// </summary>
+		public int LayOut (double width, double height)
+		{
 			if (IsSet (customPageWidth)) {
 				FormToPrint.PageWidth = (float) customPageWidth;
 				FormToPrint.PageHeight = (float) customPageHeight;
 			}
 			if (!IsSet (FormToPrint.PageWidth))
-				FormToPrint.PageWidth = (float) context.Width;
+				FormToPrint.PageWidth = (float) width;
 			if (!IsSet (FormToPrint.PageHeight))
-				FormToPrint.PageHeight = (float) (context.Height * FormToPrint.PageWidth / context.Width);
-			using (Pango.Layout layout = context.CreatePangoLayout ())
-			using (new DrawingProviderCairo (context.CairoContext, layout))
-				NPages = FormToPrint.GetPageRows ();
+				FormToPrint.PageHeight = (float) (height * FormToPrint.PageWidth / width);
+			DrawingScaleIsValid = true;
+			return FormToPrint.GetPageRows ();
 		}
 
 		protected override void OnDrawPage (PrintContext context, int pageNr)
