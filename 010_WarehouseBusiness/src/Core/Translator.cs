@@ -55,7 +55,8 @@ namespace Warehouse.Business
 
 		public static string GetString (string text, string context = null)
 		{
-			return helper == null ? text : helper.GetString (text, context);
+			ITranslationProvider provider = TranslationContext.Current ?? helper;
+			return provider == null ? text : provider.GetString (text, context);
 		}
 
 		/// <summary>The answers a question kept by <see cref="AskDialogState"/> may have, by value.</summary>
