@@ -11,6 +11,7 @@ using Warehouse.Business.Geometry;
 using Warehouse.Business.Operations;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
+using Warehouse.Widgets;
 using Warehouse.Widgets.CustomDraw;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Widgets;

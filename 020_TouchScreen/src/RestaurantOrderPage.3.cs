@@ -182,7 +182,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		ShowCustomerList ();
 	}
 
-	private void OnRowActivated (object sender, RowActivatedArgs args)
+	private void OnRowActivated (object sender, Warehouse.Data.RowActivatedArgs args)
 	{
 		// Pending keypad input is committed first; in that case the tap does not select a row.
 		if (TryCommitKeypadInput ())

@@ -98,7 +98,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 	/// This builds a read-only view straight from product groups. The entities made here are never
 	/// committed, and no save handler is attached.
 	/// </summary>
-	private CustomDrawGridLayout<TouchScreenEntityButton, Entity> BuildGroupGrid(CustomDrawableContainer container, Entity entity, List<GroupBase> groups, List<Item> items, ColorSetting? categoryColor)
+	private CustomDrawGridLayout<TouchScreenEntityButton, Entity> BuildGroupGrid(CustomDrawableContainer container, Entity entity, List<ItemsGroup> groups, List<Item> items, ColorSetting? categoryColor)
 	{
 		var grid = new CustomDrawGridLayout<TouchScreenEntityButton, Entity>(container, buttonTheme, entity, (int)entity.Height, (int)entity.Width)
 		{

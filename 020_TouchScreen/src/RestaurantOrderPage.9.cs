@@ -376,7 +376,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 				return;
 			}
 			List<Item> items = Item.GetAll(group.Id, null, false, false, true, ItemType.Service, ItemType.Product).ToList();
-			List<GroupBase> children = group.Children;
+			List<ItemsGroup> children = group.Children;
 			int count = items.Count + children.Count;
 			int columns = 4;
 			int rows = 3;

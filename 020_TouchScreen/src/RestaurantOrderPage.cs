@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using Glade;
 using System.Timers;
 using Gtk;
 using Warehouse.Business;
@@ -12,11 +15,394 @@ using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.Component.ListView;
+using Warehouse.Widgets.CustomDraw;
+using Warehouse.Widgets.CustomDraw.Themes;
+using Warehouse.Business.Documents;
 using Item = Warehouse.Business.Entities.Item;
 using Key = Gdk.Key;
 
 internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, IOperationSingletonPage
 {
+	/// <summary>What a tap on a table, an order or a button does at the moment.</summary>
+	private enum FilterMode
+	{
+		None,
+		Locations,
+		Orders,
+		Customers,
+		Items,
+		Requests,
+		Reservation,
+		Reservations,
+		Waiting,
+		Sale,
+		OperationList,
+		OperationDetails,
+		Edit,
+		EditImage,
+		EditLayout,
+		Copy,
+		Delete,
+		Clear,
+		Move,
+		Resize,
+		FlipSize
+	}
+
+	/// <summary>What the customers' and partners' lists show and what a tap on a row does.</summary>
+	private enum PageMode
+	{
+		None,
+		Default,
+		DEFAULT = Default,
+		Normal,
+		Order,
+		Customers,
+		CUSTOMERS = Customers,
+		Partners,
+		OPERATORS,
+		PERIODS,
+		MENU,
+		Search,
+		Filter,
+		Select,
+		Bypass,
+		OperationList,
+		OperationDetails
+	}
+
+	/// <summary>How the item grid is edited, or what a tap on an order line does.</summary>
+	private enum EditMode
+	{
+		None,
+		Operate,
+		Configure,
+		ConfigureInterface,
+		ConfigureTabs,
+		ConfigureFooter,
+		Layout,
+		Cells,
+		Color,
+		Icon,
+		Add,
+		Delete,
+		OneItemsList,
+		AllItemsList,
+		DefaultAction,
+		ChangeQuantityAction,
+		ChangeAlternativeUnitAction,
+		AddItemPartAction,
+		DelItemPartAction,
+		ModifyPartAction,
+		ModifyPayAction
+	}
+
+	#region Widgets of the page's layout
+
+	[Widget] private VBox vbxTouchScreenRoot;
+	[Widget] private HPaned hpaOperation;
+	[Widget] private VBox vbxOperation;
+	[Widget] private Alignment algActions;
+	[Widget] private Alignment algEntities;
+	[Widget] private Alignment algLocationsView;
+	[Widget] private Alignment algOrdersView;
+	[Widget] private Alignment algRequestsView;
+	[Widget] private Alignment algItemsView;
+	[Widget] private Alignment algItemsGrid;
+	[Widget] private Alignment algDetailView;
+	[Widget] private Alignment algCustomProperties;
+	[Widget] private HBox hboCustomersView;
+	[Widget] private VBox vboCustomersView;
+	[Widget] private Alignment algCustomersView;
+	[Widget] private Label lblCustomersSearch;
+	[Widget] private Entry txtCustomersFilter;
+	[Widget] private ToggleButton btnCustomersFilterKeypad;
+	[Widget] private Button btnCustomersFilterClear;
+	[Widget] private Alignment algCustomersSearchKeypad;
+	[Widget] private VBox vboCustomersSearchKeypad;
+	[Widget] private ToggleButton searchToggle;
+	[Widget] private Frame frmItemsSearchView;
+	[Widget] private Label lblItemsSearch;
+	[Widget] private Entry txtItemsFilter;
+	[Widget] private ToggleButton btnItemsFilterKeypad;
+	[Widget] private Button btnItemsFilterClear;
+	[Widget] private Alignment algItemsSearchGrid;
+	[Widget] private Alignment algItemsSearchKeypad;
+	[Widget] private VBox vboItemsSearchKeypad;
+	[Widget] private CheckButton taxCheckBox;
+	[Widget] private Label lblTax;
+	[Widget] private Label lblTaxValue;
+	[Widget] private Label lblAmount;
+	[Widget] private Label lblAmountValue;
+	[Widget] private Label lblBigTotal;
+	[Widget] private Label lblBigTotalValue;
+	[Widget] private Label lblSecondaryTotalValue;
+
+	#endregion
+
+	#region The order, its table and its customer
+
+	private OperationType operationType = OperationType.RestaurantOrder;
+	private RestaurantOrder currentOrder;
+	private RestaurantOrder currentOrder2;
+	private RestaurantOrderRequest linkedOrderRequest;
+	private Location currentLocation;
+	private OrderRow selectedCustomer;
+	private OrderRow pendingCustomer;
+	private RestaurantOrderDetail selectedDetail;
+	private int? selectedDetailIndex;
+	private long? lastItemId;
+	private long? loadedComboId;
+	private long? impersonatedUserId;
+	private Sale sourceSale;
+	private Invoice invoice;
+	private bool hasInvoice;
+	private double multipliedQuantity = 1;
+	private readonly HashSet<long> ignoredLocationIds = new HashSet<long> ();
+	private Action<OrderRow> onEntryChosen;
+
+	#endregion
+
+	#region What the page shows and does
+
+	private OrderStage editMode = OrderStage.Locations;
+	private FilterMode currentMode = FilterMode.None;
+	private PageMode currentState = PageMode.None;
+	private EditMode CurrentAction = EditMode.DefaultAction;
+	private PageIndex lastPageIndex;
+	private Warehouse.TouchScreen.Kiosk.ScreenMode DisplayMode;
+	private string pageTitleText;
+	private bool isLoaded;
+	private bool disposed;
+	private bool isSwitchingMode;
+	private bool isSwitchingMode2;
+	private bool isChangingView;
+	private bool isSyncing;
+	private bool isFilterSyncing;
+	private bool isStateUpdating;
+	private bool isHandlingNote;
+	private bool isSelectingPartner;
+	private bool isHighlighted;
+	private bool forceRefresh;
+	private bool hasUnsavedChanges;
+	private bool suppressTaxToggle;
+	private bool? hasActiveTagsCache;
+	private bool? hasInactiveTagsCache;
+	private int snapStep = 10;
+	private int tempScreenResize = -1;
+	private int lastPageCount;
+	private int measuredRowHeight;
+	private int? cachedNameWidth;
+	private DateTime? lastRefreshTime;
+	private DateTime? lastRefreshTime2;
+	private DateTime? lastRequestCheck;
+
+	#endregion
+
+	#region Typed input: keys, scanner and keypad
+
+	private readonly StringBuilder inputBuffer = new StringBuilder ();
+	private readonly StringBuilder codeBuffer = new StringBuilder ();
+	private readonly StringBuilder scanBuffer = new StringBuilder ();
+	private IMMulticontext inputContext;
+	private GtkDebounceHelper scanDebounce;
+	private GtkDebounceHelper filterDebouncer;
+	private GtkDebounceHelper refreshDebounce;
+	private GtkDebounceHelper gtkDebounce;
+	private System.Timers.Timer autoSaveTimer;
+	private System.Threading.Timer idleTimer;
+	private readonly System.Threading.AutoResetEvent soundSignal = new System.Threading.AutoResetEvent (true);
+
+	#endregion
+
+	#region Lists and their models
+
+	private ListView customersList;
+	private ListView customerList;
+	private ListView orderList;
+	private BindingListModel<OrderRow> customerModel;
+	private BindingListModel<OrderRow> orderCustomers;
+	private BindingListModel<OrderRow> customerTabs;
+	private LazyListModel<Partner> partnerModel;
+	private Column sortColumn;
+	private Column nameColumn;
+	private Column orderColumn;
+	private Column amountColumn;
+	private Column statusColumn;
+	private Column operatorColumn;
+	private Column totalColumn;
+	private OrderDetailCell itemCellProvider;
+	private PangoStyle cellStyle;
+	private PangoStyle possibleItemQuantityStyle;
+	private ScrolledWindow itemsScroller;
+	private ScrolledWindow availableItemsHolder;
+	private Gtk.Table actionTable;
+
+	#endregion
+
+	#region Custom-drawn books, layouts and buttons
+
+	private ButtonTheme theme;
+	private ButtonTheme all;
+	private ButtonTheme buttonTheme;
+	private ButtonTheme buttonTheme2;
+	private ButtonTheme detailButtonTheme;
+	private ButtonTheme toggleTheme;
+	private ButtonTheme toggleButtonTheme;
+	private ButtonTheme dialogTheme;
+	private MessageTheme messageTheme;
+	private CustomDrawBook<CustomDrawBookPage> pageBook;
+	private CustomDrawBookPage sizePage;
+	private FrozenPageBook itemsBook;
+	private CustomDrawBook<LocationBookPage> locationsBook;
+	private EmptyLayout emptyLayout;
+	private EmptyLayout emptyLayout2;
+	private EmptyLayout ordersLayout;
+	private CustomDrawableContainer detailContainer;
+	private CustomDrawableContainer detailScrollContainer;
+	private CustomDrawableContainer comboPanel;
+	private CustomDrawableContainer comboContainer;
+	private CustomDrawableContainer comboOverflowPanel;
+	private CustomDrawTable comboSelectionTable;
+	private CustomDrawPanelMove movePanel;
+	private CustomDrawDivider detailDivider;
+	private TouchScreenDateTimeEditor reservationNotice;
+	private ChooseNumberPanel numberPad;
+	private ChooseNumberPanel numKeypad;
+	private RoundedMessage statusMessage;
+	private RoundedMessage primaryNotice;
+	private RoundedMessage hintMessage;
+	private RoundedMessage messageBanner;
+	private RoundedMessage promptMessage;
+	private RoundedMessage lockedMessage;
+	private TextMessage positionLabel;
+	private TextMessage reportsMessage;
+	private TextMessage widthLabel;
+	private TextMessage heightLabel;
+	private TextMessage gridWidthLabel;
+	private TextMessage gridHeightLabel;
+	private TextMessage panePositionLabel;
+	private TextMessage rowHeightLabel;
+	private CustomDrawLabel nameLabel;
+	private CustomDrawLabel nameValueLabel;
+	private CustomDrawLabel phoneLabel;
+	private CustomDrawLabel phoneValueLabel;
+	private CustomDrawLabel simpleItemLabel;
+	private MarkupLabelButton firstHeaderCell;
+	private MarkupLabelButton discountHeaderCell;
+	private MarkupLabelButton discountValueLabel;
+	private MarkupLabelButton incrementLabel;
+	private MarkupLabelButton addonUnitNameLabel;
+	private ToggleLabelButton actionButton;
+	private ToggleLabelButton autoLogoutButton;
+	private ToggleLabelButton operationsButton;
+	private ToggleLabelButton requestsButton;
+	private ToggleLabelButton itemsButton;
+	private ToggleLabelButton chooseLocationCheck;
+	private ToggleLabelButton age;
+	private ToggleLabelButton customersButton;
+	private CustomDrawToggleButton cashToggle;
+	private CustomDrawToggleButton cardToggle;
+	private CustomDrawToggleButton checkToggle;
+	private MarkupToggleButton itemsFilterToggle;
+	private MarkupToggleButton ordersListToggle;
+	private MarkupToggleButton requestModeToggle;
+	private MarkupToggleButton reservationModeToggle;
+	private MarkupToggleButton editLayoutToggle;
+	private MarkupToggleButton deleteModeToggle;
+	private MarkupToggleButton moveModeToggle;
+	private MarkupToggleButton resizeModeToggle;
+	private MarkupToggleButton rotateModeToggle;
+	private MarkupToggleButton modeToggle2;
+	private MarkupToggleButton modeToggle5;
+	private MarkupToggleButton cellToggle;
+	private MarkupToggleButton bypassToggle;
+	private MarkupToggleButton frameToggle;
+	private MarkupToggleButton columnToggle;
+	private MarkupToggleButton fillToggle;
+	private MarkupToggleButton leftPositionButton;
+	private MarkupToggleButton topPositionButton;
+	private MarkupToggleButton centerPositionButton;
+	private MarkupToggleButton bottomPositionButton;
+	private MarkupToggleButton rightPositionButton;
+	private CustomDrawToggleButton [] positionButtons;
+	private CustomDrawButton backButton;
+	private CustomDrawButton removePageButton;
+	private CustomDrawButton scaleButton;
+	private CustomDrawButton percentDiscountButton;
+	private CustomDrawButton percentDiscountEditButton;
+	private CustomDrawButton totalDecreaseButton;
+	private CustomDrawButton totalIncreaseButton;
+	private CustomDrawButton decreaseButton;
+	private CustomDrawButton clearButton;
+	private CustomDrawButton addItemButton;
+	private BoldButton widthButton;
+	private BoldButton heightButton;
+	private BoldButton gridWidthButton;
+	private BoldButton gridHeightButton;
+	private BoldButton panePositionButton;
+	private BoldButton rowHeightButton;
+	private BoldButton finalizeButton;
+	private BoldButton finalizeButton2;
+	private BoldButton cancelButton;
+	private BoldButton cancelButton2;
+	private BoldButton confirmButton;
+	private BoldButton discountButton;
+	private BoldButton customerButton;
+	private BoldButton addButton;
+	private BoldButton newButton;
+	private BoldButton editButton;
+	private BoldButton mergeButton;
+	private BoldButton removeButton;
+	private BoldButton reassignButton;
+	private BoldButton locationButton;
+	private BoldButton selectFirstButton;
+	private BoldButton categoriesButton;
+	private BoldButton homeButton;
+	private BoldButton any;
+	private BoldButton salesReportButton;
+	private BoldButton reservationReportsButton;
+	private BoldButton receiptReportsButton;
+	private BoldButton gridWidthDecreaseButton;
+	private BoldButton gridWidthIncreaseButton;
+	private BoldButton gridHeightDecreaseButton;
+	private BoldButton gridHeightIncreaseButton;
+	private RepeaterButton widthDecreaseButton;
+	private RepeaterButton widthIncreaseButton;
+	private RepeaterButton heightDecreaseButton;
+	private RepeaterButton heightIncreaseButton;
+	private RepeaterButton panePositionDecreaseButton;
+	private RepeaterButton panePositionIncreaseButton;
+	private RepeaterButton rowHeightDecreaseButton;
+	private RepeaterButton rowHeightIncreaseButton;
+	private readonly Dictionary<CustomDrawToggleButton, string> noteByButton = new Dictionary<CustomDrawToggleButton, string> ();
+	private readonly List<ObjectsContainer<ItemsTag, List<Item>, List<CustomDrawToggleButton>>> modifierGroups = new List<ObjectsContainer<ItemsTag, List<Item>, List<CustomDrawToggleButton>>> ();
+	private readonly List<ObjectsContainer<ItemsTag, List<Item>, List<CustomDrawToggleButton>>> comboGroups = new List<ObjectsContainer<ItemsTag, List<Item>, List<CustomDrawToggleButton>>> ();
+
+	#endregion
+
+	#region Add-ins
+
+	private List<ITouchOperationScreenCustomizer> screenCustomizers;
+	private List<CustomDrawable> allCustomizersEditTools;
+	private List<IOperationDetailEditor> detailEditors;
+
+	#endregion
+
+	/// <summary>The pages of the page book, in the order they are added.</summary>
+	private enum PageIndex
+	{
+		Orders,
+		Locations,
+		Customers,
+		Partners,
+		Items,
+		ItemGrid,
+		Layout,
+		Grid
+	}
+
 	private void UpdateTabVisibility()
 	{
 		var allowEdit = TouchScreenConfiguration.AllowUIEdit;

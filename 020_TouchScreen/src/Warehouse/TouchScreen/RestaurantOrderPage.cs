@@ -9,7 +9,6 @@ using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Widgets.CustomDraw;
-namespace Warehouse.TouchScreen {
    internal sealed partial class RestaurantOrderPage: WbpBase,IAutoSaveablePage,IOperationSingletonPage {
 		private void InitializeControls()
 		{
@@ -566,4 +565,3 @@ namespace Warehouse.TouchScreen {
 			return orders.Where(order=>locationIds.Contains(order.LocationId)).ToList();
 		}
 	}
-}

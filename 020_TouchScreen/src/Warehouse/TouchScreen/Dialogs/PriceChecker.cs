@@ -53,7 +53,7 @@ namespace Warehouse.TouchScreen.Dialogs
         /// volatile to make the change visible across threads.
         /// </summary>
         private volatile bool show_weight = false;
-        private data.PriceGroup price_group;
+        private business.Entities.PriceGroup price_group;
         private long location_id;
         /// <summary>
         /// A negative value means no promotion; zero is a valid promo price, so checks use "&gt;=
@@ -124,9 +124,9 @@ namespace Warehouse.TouchScreen.Dialogs
             // With the Location price group and a configured location, that location's own price
             // group replaces the configured one, and its id is passed on to price lookups.
             var addin = TouchScreenConfig.Addin;
-            this.price_group = (data.PriceGroup)addin.PriceCheckerPriceGroup;
+            this.price_group = (business.Entities.PriceGroup)addin.PriceCheckerPriceGroup;
             this.location_id = 0;
-            if (this.price_group == data.PriceGroup.Location && addin.PriceCheckerLocationId > 0)
+            if (this.price_group == business.Entities.PriceGroup.Location && addin.PriceCheckerLocationId > 0)
             {
                 this.location_id = addin.PriceCheckerLocationId;
                 var location = business.Entities.Location.Cache.GetById(location_id);
