@@ -13,7 +13,7 @@ namespace Warehouse.Business.Devices
 	/// and again after DisconnectDevices. A device that fails to connect is logged and left out,
 	/// and a command for it is refused with a device error that the user may retry.
 	/// </summary>
-	public partial class DeviceManager
+	public partial class DeviceManager : DeviceManagerBase
 	{
 		private readonly object syncRoot = new object ();
 		private readonly List<IConnectableDevice> connected = new List<IConnectableDevice> ();
@@ -24,6 +24,7 @@ namespace Warehouse.Business.Devices
 		private IConnectableDevice customerOrderPrinter;
 		private IExternalDisplayController externalDisplay;
 		private IElectronicScaleController electronicScale;
+		private readonly ManualResetEvent basicHardwareInitialized = new ManualResetEvent (false);
 
 		/// <summary>Held while an operation is finished, so that two are never printed at once.</summary>
 		public Semaphore FinalizeOperationLock { get; } = new Semaphore (1, 1);
@@ -40,22 +41,24 @@ namespace Warehouse.Business.Devices
 		public event EventHandler ElectronicScaleChanged;
 		public event EventHandler<FinalizeOperationEventArgs> AfterOperationFinalized;
 
-		public ICashReceiptPrinterController CashReceiptPrinterDriver { get { ConnectDevices (); return cashReceiptPrinter; } }
+		public override ICashReceiptPrinterController CashReceiptPrinterDriver { get { ConnectDevices (); return cashReceiptPrinter; } }
 
-		public IConnectableDevice SalesDataControllerDriver { get { ConnectDevices (); return salesDataController; } }
+		public override IConnectableDevice SalesDataControllerDriver { get { ConnectDevices (); return salesDataController; } }
 
 		/// <summary>The printer of the customers' orders: a receipt printer or a kitchen printer.</summary>
-		public IConnectableDevice CustomerOrderPrinter { get { ConnectDevices (); return customerOrderPrinter; } }
+		public override IConnectableDevice CustomerOrderPrinter { get { ConnectDevices (); return customerOrderPrinter; } }
 
 		public bool CustomerOrderPrinterConnected => CustomerOrderPrinter != null;
 
 		public List<IKitchenPrinterController> KitchenPrinters { get { ConnectDevices (); return kitchenPrinters; } }
 
-		public IExternalDisplayController ExternalDisplayDriver { get { ConnectDevices (); return externalDisplay; } }
+		public override IExternalDisplayController ExternalDisplayDriver { get { ConnectDevices (); return externalDisplay; } }
 
 		public IElectronicScaleController ElectronicScaleDriver { get { ConnectDevices (); return electronicScale; } }
 
 		public bool ElectronicScaleConnected => ElectronicScaleDriver != null;
+
+		public override WaitHandle BasicHardwareInitialized { get { ConnectDevices (); return basicHardwareInitialized; } }
 
 		/// <summary>Connects each enabled device by its purposes, once until DisconnectDevices.</summary>
 		public void ConnectDevices ()
@@ -87,6 +90,7 @@ namespace Warehouse.Business.Devices
 						electronicScale = driver as IElectronicScaleController;
 				}
 			}
+			basicHardwareInitialized.Set ();
 			if (electronicScale != null)
 				ElectronicScaleChanged?.Invoke (this, EventArgs.Empty);
 		}
@@ -106,13 +110,14 @@ namespace Warehouse.Business.Devices
 				externalDisplay = null;
 				electronicScale = null;
 				devicesConnected = false;
+				basicHardwareInitialized.Reset ();
 			}
 			if (hadScale)
 				ElectronicScaleChanged?.Invoke (this, EventArgs.Empty);
 		}
 
 		/// <summary>Makes the device's driver, connects it with the device's settings and initializes it.</summary>
-		public IConnectableDevice ConnectDevice (Device device)
+		public override IConnectableDevice ConnectDevice (Device device)
 		{
 			DriverInfo info = device.DriverInfo;
 			if (info == null)
@@ -130,7 +135,7 @@ namespace Warehouse.Business.Devices
 		}
 
 		/// <summary>Disconnects the driver and lets it go (a licensed one leaves the licence consumers).</summary>
-		public void DisconnectDevice (IConnectableDevice driver)
+		public override void DisconnectDevice (IConnectableDevice driver)
 		{
 			try {
 				driver.Disconnect ();
@@ -147,21 +152,39 @@ namespace Warehouse.Business.Devices
 			if (printer != null)
 				return printer;
 
-			Device device = Device.GetAll ().FirstOrDefault (d => d.IsActive && (d.Purpose & DevicePurpose.CashReceiptPrinter) != 0);
+			printer = (ICashReceiptPrinterController) ConnectByPurpose (DevicePurpose.CashReceiptPrinter, Translator.GetString ("The fiscal printer is not connected."));
+			lock (syncRoot)
+				cashReceiptPrinter = printer;
+			return printer;
+		}
+
+		/// <summary>The printer of the customers' orders, connected now if it was not; a device error when none is set up or it does not answer.</summary>
+		public void ConnectCustomerOrderPrinter ()
+		{
+			if (CustomerOrderPrinter != null)
+				return;
+
+			IConnectableDevice printer = ConnectByPurpose (DevicePurpose.CustomerOrderPrinter, Translator.GetString ("The customer orders printer is not connected."));
+			lock (syncRoot)
+				customerOrderPrinter = printer;
+		}
+
+		private IConnectableDevice ConnectByPurpose (DevicePurpose purpose, string notConnected)
+		{
+			Device device = Device.GetAll ().FirstOrDefault (d => d.IsActive && (d.Purpose & purpose) != 0);
 			if (device == null)
-				throw new HardwareErrorException (new ErrorState (Translator.GetString ("The fiscal printer is not connected."), HardwareErrorSeverity.Error));
+				throw new HardwareErrorException (new ErrorState (notConnected, HardwareErrorSeverity.Error));
+			IConnectableDevice driver;
 			try {
-				printer = (ICashReceiptPrinterController) ConnectDevice (device);
+				driver = ConnectDevice (device);
 			} catch (HardwareErrorException) {
 				throw;
 			} catch (Exception ex) {
-				throw new HardwareErrorException (new ErrorState (Translator.GetString ("The fiscal printer is not connected."), HardwareErrorSeverity.Error), ex);
+				throw new HardwareErrorException (new ErrorState (notConnected, HardwareErrorSeverity.Error), ex);
 			}
-			lock (syncRoot) {
-				connected.Add (printer);
-				cashReceiptPrinter = printer;
-			}
-			return printer;
+			lock (syncRoot)
+				connected.Add (driver);
+			return driver;
 		}
 
 		/// <summary>
@@ -355,7 +378,7 @@ namespace Warehouse.Business.Devices
 		/// Runs a device command: with <paramref name="interactive"/> the command shows its own dialog (DialogShown is raised first),
 		/// with <paramref name="subscribe"/> the waiting is announced (HardwareResponseWaitPoll). Device errors reach the caller.
 		/// </summary>
-		public void TryDeviceCommand (Action command, bool interactive = false, bool subscribe = true)
+		public override void TryDeviceCommand (Action command, bool interactive = false, bool subscribe = true)
 		{
 			if (interactive)
 				DialogShown?.Invoke (this, EventArgs.Empty);

@@ -27,6 +27,13 @@ namespace Warehouse.Business.Devices
         [DeviceCommand (DeviceCommands.PrintNonFiscalText)]
         void PrintTextNonFiscal (string text);
 
+        [DeviceCommand (DeviceCommands.PrintTitleNonFiscal)]
+        void PrintTitleNonFiscal (string title);
+
+        /// <summary>Prints a line of a non-fiscal receipt with the key on the left and the value on the right, <paramref name="separator"/> between.</summary>
+        [DeviceCommand (DeviceCommands.PrintKeyValueNonFiscal)]
+        void PrintKeyValueNonFiscal (string key, string value, string separator);
+
         [DeviceCommand (DeviceCommands.CloseNonFiscal)]
         void CloseNonFiscal ();
 

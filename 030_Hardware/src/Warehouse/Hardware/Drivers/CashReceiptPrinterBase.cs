@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Warehouse.Business;
 using Warehouse.Business.Devices;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
@@ -34,6 +35,13 @@ namespace Warehouse.Hardware.Drivers
         public virtual void OpenNonFiscal (bool isKitchenReceipt) => throw new NotSupportedException ();
 
         public virtual void PrintTextNonFiscal (string text) => throw new NotSupportedException ();
+
+        public virtual void PrintTitleNonFiscal (string title) => throw new NotSupportedException ();
+
+        public virtual void PrintKeyValueNonFiscal (string key, string value, string separator) => throw new NotSupportedException ();
+
+        /// <summary>Sets the title that the next non-fiscal receipt is printed under.</summary>
+        public virtual void SetTitleNonFiscal (ReceiptTitleType titleType) => throw new NotSupportedException ();
 
         public virtual void CloseNonFiscal () => throw new NotSupportedException ();
 
