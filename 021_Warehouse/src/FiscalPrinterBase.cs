@@ -857,4 +857,80 @@ internal abstract partial class FiscalPrinterBase<T>
 		base.Dispose();
 	}
 	#endregion
+	#region Protocol codes
+
+	/// <summary>
+	/// The command bytes of the framed protocol (ConstructOutMessage). The ISL commands keep their codes:
+	/// 'C'/'D' item, 'E' void, 'G' discount, 'I' total, 'Q' daily report, 'U'/'V' fiscal memory reports,
+	/// 'W' journal, 0x50 receipt info, 0x60 feed, 0x61 cash, 0x73/0xF3 set/get time, 0x74 VAT, 0x81 text, 0xF8 status;
+	/// the header, sale, return, serial number, barcode and duplicate commands of the USN printers take free codes.
+	/// </summary>
+	protected enum PrinterCommand : byte
+	{
+		FiscalReceiptItemAdd = 0x43,
+		SaleItem = 0x43,
+		FiscalReceiptLongItemAdd = 0x44,
+		DocumentCancel = 0x45,
+		ItemDiscountSet = 0x47,
+		FiscalReceiptClose = 0x49,
+		XReport = 0x51,
+		ZReport = 0x51,
+		FiscalMemoryReportByDates = 0x55,
+		FiscalMemoryReportByNumbers = 0x56,
+		DailyEJReport = 0x57,
+		ReceiptInfoSet = 0x50,
+		PaperFeed = 0x60,
+		SumInCash = 0x61,
+		ReturnItem = 0x62,
+		ReceiptHeader = 0x63,
+		GetSerialNumber = 0x64,
+		PrintBarcode = 0x65,
+		PrintDuplicate = 0x66,
+		TaxRateSet = 0x67,
+		FiscalDeviceDateTimeSet = 0x73,
+		FiscalReceiptVATSet = 0x74,
+		FiscalReceiptTextAdd = 0x81,
+		PrintText = 0x81,
+		GetDateTime = 0xF3,
+		GetStatus = 0xF8
+	}
+
+	/// <summary>The payment's digit in the total command ('0' + value).</summary>
+	protected enum PaymentType2 : ushort
+	{
+		Cash,
+		Check,
+		Coupon,
+		Card,
+		GiftCertificate,
+		FreeTender1,
+		FreeTender2,
+		FreeTender3,
+		FreeTender4,
+		FreeTender5,
+		FreeTender6,
+		FreeTender7
+	}
+
+	/// <summary>The slot of the tax rate display mode ('0' + value); None sends no display time.</summary>
+	public enum TaxRateSlot : ushort
+	{
+		None,
+		A,
+		B,
+		C,
+		D
+	}
+
+	/// <summary>The kind of receipt that is open.</summary>
+	protected enum FiscalState
+	{
+		None,
+		ReceiptState,
+		USNSaleState,
+		USNAnnulState,
+		USNReturnState
+	}
+
+	#endregion
 }

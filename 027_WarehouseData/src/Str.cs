@@ -89,6 +89,9 @@ public static class Str
 
     public static string FilterControlCharacters(string value) => Filter(value, c => !char.IsControl(c));
 
+    /// <summary>Each character as one byte (its code's low byte).</summary>
+    public static byte[] ToByteArray(this string value) => value.Select(c => (byte) c).ToArray();
+
     /// <summary>
     /// The bytes read as one unsigned number, most significant first, written in the base of the
     /// alphabet's length with its characters as digits.

@@ -15,6 +15,8 @@ namespace Warehouse.Business.Devices
         Password,
         DeviceLogicalAddress,
         IsCashBoxConnected,
-        EncodingCodePage
+        EncodingCodePage,
+        /// <summary>The prefix a printer of the framed protocol puts before each command (FiscalPrinterBase).</summary>
+        DeviceCommandPrefix
     }
 }

@@ -40,6 +40,21 @@ namespace Warehouse.Hardware.Drivers
 
         public virtual void PrintKeyValueNonFiscal (string key, string value, string separator) => throw new NotSupportedException ();
 
+        /// <summary>Marks the next receipt with the operation it prints.</summary>
+        public virtual void SetReceiptCode (string code) => throw new NotSupportedException ();
+
+        /// <summary>Marks the open non-fiscal receipt with the order it prints.</summary>
+        public virtual void SetOrderCode (long orderId) => throw new NotSupportedException ();
+
+        /// <summary>Adds an item line to a non-fiscal receipt (an order), with the modifiers chosen for it.</summary>
+        public virtual void AddItemNonFiscal (long cost, string group, string item, long barcode, double price, string measure, double quantity,
+            double discount, double charge, FiscalPrinterTaxGroup taxGroups, string itemType, string[] modifiers) => throw new NotSupportedException ();
+
+        /// <summary>Adds a line of an item whose order was changed to a non-fiscal receipt, with the ingredients added and removed.</summary>
+        public virtual void AddModifiedItemNonFiscal (long cost, string group, string item, long barcode, double price, double quantity, string measure,
+            double discount, double charge, double discountCharge, FiscalPrinterTaxGroup taxGroups, string itemType, string modifier,
+            string[] ingredientsAdded, string[] ingredientsRemoved) => throw new NotSupportedException ();
+
         /// <summary>Sets the title that the next non-fiscal receipt is printed under.</summary>
         public virtual void SetTitleNonFiscal (ReceiptTitleType titleType) => throw new NotSupportedException ();
 
