@@ -1881,4 +1881,55 @@ internal abstract partial class FiscalPrinterDriver6<TDeviceConnector>
     }
 
     #endregion Public Methods
+
+    /// <summary>
+    /// The command bytes of the framed protocol: the codes of the Zeka-type printers (0x20 status, 0x24-0x28 display,
+    /// 0x29 cut, 0x2A drawer, 0x2B feed, 0x2E/0x2F non-fiscal, 0x30 open, 0x31 sale, 0x33 subtotal, 0x35 payment,
+    /// 0x36 cancel, 0x37 text, 0x38 close, 0x3A duplicate, 0x3B cash, 0x42 VAT, 0x48 time, 0x60-0x68 serials, VAT,
+    /// tax number, receipt status and time, 0x71/0x72 last document and receipt info, 0x78-0x7D reports);
+    /// the USN receipt and the barcode take free codes.
+    /// </summary>
+    public enum CommandCode : byte
+    {
+        GetStatus = 0x20,
+        DisplayClear = 0x24,
+        DisplayUpperText = 0x25,
+        DisplayLowerText = 0x26,
+        DisplayDateTime = 0x28,
+        PaperCut = 0x29,
+        OpenCashDrawer = 0x2A,
+        PaperFeed = 0x2B,
+        OpenNonFiscal = 0x2E,
+        CloseNonFiscal = 0x2F,
+        OpenFiscal = 0x30,
+        RegisterSale = 0x31,
+        Subtotal = 0x33,
+        Payment = 0x35,
+        CancelReceipt = 0x36,
+        PrintNonFiscalText = 0x37,
+        PrintText = 0x37,
+        CloseFiscal = 0x38,
+        CloseFiscalReceipt = 0x38,
+        PrintDuplicate = 0x3A,
+        CashInOut = 0x3B,
+        CashOperation = 0x3B,
+        OpenUsnReceipt = 0x3C,
+        CloseUsnReceipt = 0x3D,
+        ProgramVatRates = 0x42,
+        SetDateTime = 0x48,
+        PrintBarcode = 0x51,
+        GetSerialNumbers = 0x60,
+        GetVatRates = 0x62,
+        GetTaxNumber = 0x63,
+        GetFiscalReceiptStatus = 0x67,
+        GetDateTime = 0x68,
+        GetLastDocumentNumber = 0x71,
+        GetReceiptInfo = 0x72,
+        DetailedFMReportByNumbers = 0x78,
+        ShortFMReportByNumbers = 0x79,
+        DetailedFMReportByDates = 0x7A,
+        ShortFMReportByDates = 0x7B,
+        DailyReport = 0x7C,
+        OperatorsReport = 0x7D
+    }
 }
