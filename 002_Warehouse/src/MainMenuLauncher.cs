@@ -5,7 +5,6 @@ using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.OS;
-using BaseUserLevel = Warehouse.Business.UserLevel;
 
 [Extension("/Warehouse/Presentation/Menu")]
 internal sealed class ServerMainMenuLauncher : IMenuLauncher

@@ -5,7 +5,6 @@ using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.OS;
 using Warehouse.Dashboard;
-using BaseUserLevel = Warehouse.Business.UserLevel;
 
 [Extension("/Warehouse/Presentation/Menu")]
 sealed class DashboardMainMenuLauncher : IMenuLauncher

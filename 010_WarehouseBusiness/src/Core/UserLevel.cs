@@ -1,3 +1,6 @@
+// The name other parts give a user's rights level.
+global using BaseUserLevel = Warehouse.Business.UserLevel;
+
 namespace Warehouse.Business
 {
 	/// <summary>
