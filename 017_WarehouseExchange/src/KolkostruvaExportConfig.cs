@@ -8,6 +8,9 @@ namespace Warehouse.Exchange
 	/// </summary>
 	public class KolkostruvaExportConfig
 	{
+		/// <summary>The format name the settings are stored under.</summary>
+		public const string CurrentConfigurationVersion = "1.0";
+
 		private long mainCategoryTagId;
 		/// <summary>
 		/// Starts as an empty list, but the setter accepts any value, including null.

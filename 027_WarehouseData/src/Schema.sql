@@ -2244,10 +2244,17 @@ CREATE TABLE workstations (
   Name VARCHAR(255) NOT NULL DEFAULT ''
 );
 
--- The tags that items are marked with.
+-- The tags that items are marked with. A tag under another names it as its parent (0: none).
 CREATE TABLE itemstags (
   ID {AUTO_ID},
-  Name VARCHAR(255) NOT NULL DEFAULT ''
+  Name VARCHAR(255) NOT NULL DEFAULT '',
+  ParentID BIGINT NOT NULL DEFAULT 0
+);
+
+-- Each item tied to a tag.
+CREATE TABLE itemstags_items (
+  ItemID BIGINT NOT NULL,
+  TagID BIGINT NOT NULL
 );
 
 -- The tags that locations are marked with (the location types that bookings are made for).

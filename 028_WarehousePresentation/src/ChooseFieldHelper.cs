@@ -30,5 +30,37 @@ namespace Warehouse.Presentation
 					entry.Text = (string) value;
 			};
 		}
+
+		/// <summary>
+		/// The button opens the list of the field's records (the item tags, the locations) filtered
+		/// by the entry's text; the one picked is written in the entry and handed to
+		/// <paramref name="objectSelected"/> with its name.
+		/// </summary>
+		public static void AttachHandlers (Entry entry, Button button, DbField field, Action<object, object> objectSelected)
+		{
+			button.Clicked += (sender, e) => {
+				string name = null;
+				object picked = field.StrongField == DataField.ItemsTagName
+					? Pick (new ChooseEditItemsTag (true, entry.Text), out name)
+					: field.StrongField == DataField.LocationName ? Pick (new ChooseEditPOS (true, entry.Text), out name) : null;
+				if (picked == null)
+					return;
+
+				entry.Text = name;
+				objectSelected (picked, name);
+			};
+		}
+
+		private static object Pick<T> (ChooseEntityPick<T> dialog, out string name) where T : class
+		{
+			name = null;
+			using (dialog) {
+				if (dialog.Run () != ResponseType.Ok || dialog.SelectedItems.Length == 0)
+					return null;
+
+				name = dialog.SelectedEntitiesText [0];
+				return dialog.SelectedItems [0];
+			}
+		}
 	}
 }

@@ -271,5 +271,35 @@ namespace Warehouse.Tests
             Assert.Contains ("CrmActivityTypeManager.GetAll", error.StackTrace);
             Assert.Contains ("FiskalSerExportMappingDialog.BuildAvailableLabels", error.StackTrace);
         }
+
+        [Fact]
+        public void TheKolkostruvaPriceListHoldsTheItemsUnderTheMainTagForEachStoreKeptInTheDialog ()
+        {
+            PresentationTests.ConnectNewDatabase ("exchange-kolkostruva");
+            var provider = BusinessDomain.DataAccessProvider;
+            foreach (var (name, parent) in new [] { ("Food", 0), ("Dairy", 1), ("Cheese", 2) })
+                provider.ExecuteNonQuery ("INSERT INTO itemstags (Name, ParentID) VALUES (@name, @parent)", new DbParam ("name", name), new DbParam ("parent", parent));
+            var shop = new Business.Entities.Location { Name = "Shop 1" }.CommitChanges ();
+            foreach (var (name, tag, type) in new [] { ("Milk", 2, Business.Entities.ItemType.None), ("Brie", 3, Business.Entities.ItemType.None), ("Delivery", 2, Business.Entities.ItemType.Service), ("Bread", 1, Business.Entities.ItemType.None) }) {
+                var item = new Business.Entities.Item { Name = name, Code = name.ToUpper (), RetailPrice = 1.5, Type = type }.CommitChanges ();
+                provider.ExecuteNonQuery ("INSERT INTO itemstags_items (ItemID, TagID) VALUES (@item, @tag)", new DbParam ("item", item.Id), new DbParam ("tag", tag));
+            }
+            var config = Business.Entities.CustomConfig.GetOrNew ("Kolkostruva ; Export configuration", string.Empty, "kolkostruva_export_configuration", string.Empty, null, BusinessDomain.CurrentWorkstation.Id, "1.0");
+            config.SetJsonData (new { MainCategoryTagId = 1, Locations = new [] { new { LocationId = shop.Id, LocationName = "Shop 1", Settlement = "Sofia", StoreName = "Corner" } } });
+            config.CommitChanges ();
+            string [] shown = null;
+            ChooseEditTests.AnswerNext (dialog => {
+                shown = RegisteredDialogsTests.Descendants (dialog).OfType<Entry> ().Select (e => e.Text).OrderBy (t => t).ToArray ();
+                ChooseEditTests.Find<Button> (dialog, "btnOK").Click ();
+            });
+
+            // The stored stores come back in the dialog; the root tag itself and the services are left out.
+            string file = Export ("Kolkostruva", "prices.csv");
+            Assert.Equal (new [] { "Corner", "Food", "Shop 1", "Sofia" }, shown);
+            Assert.Equal (new [] {
+                "\"Локация\";\"Магазин\";\"Продукт\";\"Баркод\";\"Категория\";\"Цена\";\"Цена с отстъпка\"",
+                "\"Sofia\";\"Corner\";\"Milk\";\"MILK\";\"Dairy\";\"1.50\";\"\"",
+                "\"Sofia\";\"Corner\";\"Brie\";\"BRIE\";\"Cheese\";\"1.50\";\"\"" }, File.ReadAllLines (file, Encoding.UTF8));
+        }
     }
 }

@@ -125,8 +125,11 @@ namespace Warehouse.Business.Entities
 			return Get (category, profile, key, subKey, userId, reload).Where (c => workstationId == null || c.WorkstationId == workstationId).ToList ();
 		}
 
-		/// <summary>The stored settings found by these values, or new ones holding them, not stored yet.</summary>
-		public static CustomConfig GetOrNew (string category, string profile, string key, string subKey, long? userId, long? workstationId, string format)
+		/// <summary>
+		/// The stored settings found by these values, or new ones holding them, not stored yet; the
+		/// database is read each time, so <paramref name="reload"/> has no cache to skip.
+		/// </summary>
+		public static CustomConfig GetOrNew (string category, string profile, string key, string subKey, long? userId, long? workstationId, string format, bool reload = true)
 		{
 			return Get (category, profile, key, subKey, userId, workstationId, true).FirstOrDefault () ?? new CustomConfig {
 				Category = category, Profile = profile, Key = key, SubKey = subKey, UserId = userId, WorkstationId = workstationId, Format = format

@@ -1,5 +1,6 @@
 using Warehouse.Data;
 using Warehouse.Data.Model;
+using Warehouse.Business.Operations;
 
 namespace Warehouse.Business.Entities
 {
@@ -103,11 +104,11 @@ namespace Warehouse.Business.Entities
 		/// </summary>
 		public double GetPriceGroupPrice (PriceGroup priceGroup, bool applyPriceRules = false, long partnerId = 0, long locationId = 0)
 		{
-			string promotionDescription = null;
+			PromotionDescription promotionDescription = null;
 			return GetPriceGroupPrice (priceGroup, applyPriceRules, partnerId, locationId, ref promotionDescription);
 		}
 
-		public double GetPriceGroupPrice (PriceGroup priceGroup, bool applyPriceRules, long partnerId, long locationId, ref string promotionDescription)
+		public double GetPriceGroupPrice (PriceGroup priceGroup, bool applyPriceRules, long partnerId, long locationId, ref PromotionDescription promotionDescription)
 		{
 			switch (priceGroup) {
 			case PriceGroup.WholesalePrice: return WholesalePrice;
@@ -173,6 +174,18 @@ namespace Warehouse.Business.Entities
 				items = items.Where (item => available.Contains (item.Id));
 			}
 			return items.ToList ();
+		}
+
+		/// <summary>
+		/// The items of the group (all groups with null) that are tied to one of the tags, none of
+		/// the types in <paramref name="excludedTypes"/>.
+		/// </summary>
+		public static List<Item> GetAll (long? groupId, long [] tagIds, bool onlyAvailable, bool autoStart, bool getRestricted, params ItemType [] excludedTypes)
+		{
+			var tagged = new HashSet<long> (tagIds.SelectMany (tag => BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<long, long>> (
+				"SELECT ItemID, TagID FROM itemstags_items WHERE TagID = @tag", new DbParam ("tag", tag)).Select (c => c.Value1)));
+			return GetAll (groupId, onlyAvailable, autoStart, getRestricted, false)
+				.Where (item => tagged.Contains (item.Id) && !excludedTypes.Any (type => type != ItemType.None && item.Type.HasFlag (type))).ToList ();
 		}
 
 		/// <summary>The name of the item's group.</summary>

@@ -8,6 +8,8 @@ namespace Warehouse.Business.Entities
 	{
 		None = 0,
 		/// <summary>A service: it is sold but never kept in stock.</summary>
-		Service = 8
+		Service = 8,
+		/// <summary>An electronic service (a voucher, a top-up): sold, never kept in stock.</summary>
+		ElectronicServices = 16
 	}
 }

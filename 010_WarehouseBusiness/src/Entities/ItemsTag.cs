@@ -8,10 +8,20 @@ namespace Warehouse.Business.Entities
 	/// </summary>
 	public class ItemsTag : IIdentifiableEntity
 	{
-		private static readonly EntityTable<ItemsTag> table = new EntityTable<ItemsTag> ("itemstags", "Name");
+		private static readonly EntityTable<ItemsTag> table = new EntityTable<ItemsTag> ("itemstags", "Name", "ParentID=ParentId");
 
 		public long Id { get; set; } = -1;
 		public string Name { get; set; } = string.Empty;
+		/// <summary>The tag this one is under; 0 for a tag at the top.</summary>
+		public long ParentId { get; set; }
+
+		/// <summary>The tags directly under this one, read anew each time.</summary>
+		public List<ItemsTag> Children => table.GetAll ("ParentID = @parent", new DbParam ("parent", Id));
+
+		public static ItemsTag GetById (long id)
+		{
+			return table.GetById (id);
+		}
 
 		/// <summary>
 		/// Every tag, in the order they were stored, and none while no database is connected; tags

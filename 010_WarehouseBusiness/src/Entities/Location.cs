@@ -46,6 +46,12 @@ namespace Warehouse.Business.Entities
 			return GetAll ().Where (l => tagIds.Any (tag => LocationsTag.ConnectionCache.CheckIfAssigned (l.Id, tag, TagConnectionType.Location))).ToList ();
 		}
 
+		/// <summary>The locations a text box suggests as the user types.</summary>
+		public static IManageableListModel<Location> GetForAutoComplete ()
+		{
+			return new BindingListModel<Location> (GetAll ());
+		}
+
 		public static Location GetById (long id)
 		{
 			return table.GetById (id);

@@ -266,14 +266,14 @@ namespace Warehouse.Exchange.Dialogs
         {
             if (_mainCategoryTag == null)
             {
-                MessageError.ShowDialog("Main tag not selected", button:MessageButtons.Ok);
+                MessageError.ShowDialog("Main tag not selected", buttons: MessageButtons.Ok);
                 txtMainTag.GrabFocus();
                 return;
             }
             // At least one row is needed before saving.
             if (_locationItems == null || _locationItems.Count == 0)
             {
-                MessageError.ShowDialog("No locations to export", button: MessageButtons.Ok);
+                MessageError.ShowDialog("No locations to export", buttons: MessageButtons.Ok);
                 btnAdd.GrabFocus();
                 return;
             }
@@ -283,7 +283,7 @@ namespace Warehouse.Exchange.Dialogs
             {
                 if (string.IsNullOrWhiteSpace(locationItem.Value2.Text))
                 {
-                    MessageError.ShowDialog(Translator.GetString("Select local name for location"), button: MessageButtons.Ok);
+                    MessageError.ShowDialog(Translator.GetString("Select local name for location"), buttons: MessageButtons.Ok);
                     locationItem.Value2.GrabFocus();
                     return;
                 }
@@ -291,19 +291,19 @@ namespace Warehouse.Exchange.Dialogs
                 // autocomplete, before saving is allowed.
                 if (locationItem.Value1.LocationId <= 0)
                 {
-                    MessageError.ShowDialog(@"Location """ + locationItem.Value2.Text + @""" is not linked to local location. Export will create a new location in the service. Continue?", button: MessageButtons.Ok);
+                    MessageError.ShowDialog(@"Location """ + locationItem.Value2.Text + @""" is not linked to local location. Export will create a new location in the service. Continue?", buttons: MessageButtons.Ok);
                     locationItem.Value2.GrabFocus();
                     return;
                 }
                 if (string.IsNullOrWhiteSpace(locationItem.Value4.Text))
                 {
-                    MessageError.ShowDialog("City is empty", button: MessageButtons.Ok);
+                    MessageError.ShowDialog("City is empty", buttons: MessageButtons.Ok);
                     locationItem.Value4.GrabFocus();
                     return;
                 }
                 if (string.IsNullOrWhiteSpace(locationItem.Value5.Text))
                 {
-                    MessageError.ShowDialog("Store is empty", button: MessageButtons.Ok);
+                    MessageError.ShowDialog("Store is empty", buttons: MessageButtons.Ok);
                     locationItem.Value5.GrabFocus();
                     return;
                 }

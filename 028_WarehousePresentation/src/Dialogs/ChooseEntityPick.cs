@@ -103,6 +103,17 @@ namespace Warehouse.Presentation.Dialogs
 		protected override IEnumerable<Business.Entities.Location> GetAll () => Business.Entities.Location.GetAll ();
 	}
 
+	/// <summary>The item tags to pick from.</summary>
+	public class ChooseEditItemsTag : ChooseEntityPick<Business.Entities.ItemsTag>
+	{
+		public ChooseEditItemsTag (bool pickMode, string filter)
+			: base (pickMode, filter, Translator.GetString ("Tags"), tag => tag.Name)
+		{
+		}
+
+		protected override IEnumerable<Business.Entities.ItemsTag> GetAll () => Business.Entities.ItemsTag.GetAllFlat (GroupType.All);
+	}
+
 	/// <summary>The companies to pick from.</summary>
 	public class ChooseEditCompanyRecord : ChooseEntityPick<Business.Entities.CompanyRecord>
 	{

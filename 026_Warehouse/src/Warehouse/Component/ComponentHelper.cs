@@ -79,9 +79,12 @@ namespace Warehouse.Component
                 throw new ArgumentNullException (nameof (target));
 
             Assembly assembly = target.GetType ().Assembly;
-            string name = FindResource (assembly, resource ?? target.GetType ().Name)
-                ?? FindResource (assembly, root)
-                ?? throw new FileNotFoundException ("Layout resource not found: " + (resource ?? target.GetType ().Name));
+            string name = FindResource (assembly, resource ?? target.GetType ().Name);
+            // A caller that names its assembly first gives the layout's file second, not a root widget.
+            if (name == null) {
+                name = FindResource (assembly, root) ?? throw new FileNotFoundException ("Layout resource not found: " + (resource ?? target.GetType ().Name));
+                root = null;
+            }
 
             string text;
             using (Stream stream = assembly.GetManifestResourceStream (name))
