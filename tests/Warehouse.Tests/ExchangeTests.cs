@@ -301,5 +301,18 @@ namespace Warehouse.Tests
                 "\"Sofia\";\"Corner\";\"Milk\";\"MILK\";\"Dairy\";\"1.50\";\"\"",
                 "\"Sofia\";\"Corner\";\"Brie\";\"BRIE\";\"Cheese\";\"1.50\";\"\"" }, File.ReadAllLines (file, Encoding.UTF8));
         }
+
+        [Fact]
+        public void TheStoryItemsImportStopsAtTheLicenceCheckBeforeItReadsTheFolder ()
+        {
+            File.WriteAllBytes (Path.Combine (folder, "ITEMS.DBF"), new byte [0x20]);
+            var importer = Exchanger<IDataImporter> ("C7EE0E4F-C36E-45FE-A976-26F888DEA9A0");
+            object [] data = null;
+            var error = Assert.ThrowsAny<Exception> (() => importer.Import (new ImportSettings { FileName = Path.Combine (folder, "ITEMS.DBF") }, out data));
+            // The exchange's licence consumer reads its keys through hidden strings, so it is never made.
+            Assert.IsType<NullReferenceException> (error);
+            Assert.Contains ("ItemsFromStoryDataImporter.Import", error.StackTrace);
+            Assert.Null (data);
+        }
     }
 }

@@ -188,8 +188,17 @@ namespace Warehouse.Business.Entities
 				.Where (item => tagged.Contains (item.Id) && !excludedTypes.Any (type => type != ItemType.None && item.Type.HasFlag (type))).ToList ();
 		}
 
-		/// <summary>The name of the item's group.</summary>
-		public string GroupName => ItemsGroup.Cache.GetById (GroupId)?.Name;
+		private string groupName;
+
+		/// <summary>The name of the item's group; an import sets the name of the group it read.</summary>
+		public string GroupName
+		{
+			get { return groupName ?? ItemsGroup.Cache.GetById (GroupId)?.Name; }
+			set { groupName = value; }
+		}
+
+		/// <summary>The names of the tags an import read for the item, separated by ';'.</summary>
+		public string TagNames { get; set; }
 
 		/// <summary>The items, each with the quantity the location holds of it in Quantity.</summary>
 		public static List<Item> GetAllByLocation (long locationId)
