@@ -1,6 +1,7 @@
 using System.Xml.Linq;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Entities;
 using Mono.Addins;
 

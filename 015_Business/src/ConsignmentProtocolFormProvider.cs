@@ -1,5 +1,6 @@
 using Warehouse.Business;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Documenting;
 using Mono.Addins;
 
 [Extension("/Warehouse/Business/Documenting/FormTemplate")]

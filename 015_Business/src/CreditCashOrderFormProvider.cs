@@ -1,6 +1,7 @@
 using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Documenting;
 using Warehouse.Data;
 using Documents = Warehouse.AdvancedOperations.Business.Documents;
 

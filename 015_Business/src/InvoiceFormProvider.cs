@@ -8,6 +8,7 @@ using Warehouse.Data;
 using Warehouse.Business;
 using Warehouse.Business.Operations;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Entities;
 
 /// <summary>

@@ -1,5 +1,6 @@
 using Warehouse.Business;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Documenting;
 using System.Xml.Linq;
 using Mono.Addins;
 

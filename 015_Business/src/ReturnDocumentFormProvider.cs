@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using Warehouse.Business;
 using Warehouse.Business.Operations;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Documents = Warehouse.AdvancedOperations.Business.Documents;

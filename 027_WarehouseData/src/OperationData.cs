@@ -28,6 +28,10 @@ public abstract partial class DataProvider
 
     public LazyListModel<T> GetAllPurchaseOrders<T>(DataQuery dataQuery) => GetAllOperations<T>(OperationType.PurchaseOrder, dataQuery);
 
+    public LazyListModel<T> GetAllReturns<T>(DataQuery dataQuery) => GetAllOperations<T>(OperationType.Return, dataQuery);
+
+    public LazyListModel<T> GetAllPurchaseReturns<T>(DataQuery dataQuery) => GetAllOperations<T>(OperationType.PurchaseReturn, dataQuery);
+
     /// <summary>The numbered operations of the type under the query, one row each, with their partner's and location's names.</summary>
     private LazyListModel<T> GetAllOperations<T>(OperationType type, DataQuery dataQuery) => ExecuteDataQuery<T>(dataQuery,
         $@"SELECT {OperationMainLocationPartnerAliases}, operations.Acct AS Id, operations.PartnerID AS PartnerId, operations.ObjectID AS LocationId,

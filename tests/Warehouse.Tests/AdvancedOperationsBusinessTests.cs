@@ -258,7 +258,8 @@ public class AdvancedOperationsBusinessTests
         BusinessDomain.LoggedUser = null;
 
         foreach (Warehouse.Business.Documenting.DocumentBase printed in new Warehouse.Business.Documenting.DocumentBase[] { document,
-            new Warehouse.AdvancedOperations.Business.Documents.OfferReceipt((Offer) SaveWithDetail(new Offer(), partner.Id, 1)), writeOffDocument, wasteProtocol }) {
+            new Warehouse.AdvancedOperations.Business.Documents.OfferReceipt((Offer) SaveWithDetail(new Offer(), partner.Id, 1)), writeOffDocument, wasteProtocol,
+            new Warehouse.AdvancedOperations.Business.Documents.PurchaseOrderReceipt((PurchaseOrder) SaveWithDetail(new PurchaseOrder(), partner.Id, 1)) }) {
             Exception error = Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(printed, out var formProvider, useCache: false));
             Assert.IsType<NullReferenceException>(error);
             Assert.Contains(printed.GetType().Name + "FormProvider.GetFormRoot", error.StackTrace);
@@ -355,6 +356,35 @@ public class AdvancedOperationsBusinessTests
         promotion.End = BusinessDomain.Today.AddDays(-1);
         promotion.Commit();
         Assert.Null(PurchaseOrder.GetById(order.Id).Details.Single().CurrentPromotion);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void AConsignmentSaleMovesNoStockIsReadBackAsItsKindOfSaleAndStandsForASaleOfItsSoldLines(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        var committed = new List<long>();
+        EventHandler<Sale<ConsignmentSaleDetail>> onCommitted = (sender, sale) => committed.Add(sale.Id);
+        Sale<ConsignmentSaleDetail>.Committed += onCommitted;
+        var consignment = new ConsignmentSale { PartnerId = 1 };
+        try {
+            consignment.Details.Add(new ConsignmentSaleDetail { ItemId = 1, Quantity = 2, PriceOut = 5 });
+            consignment.Details.Add(new ConsignmentSaleDetail { ItemId = 2, Quantity = 0, PriceOut = 7 });
+            consignment.Commit();
+        } finally {
+            Sale<ConsignmentSaleDetail>.Committed -= onCommitted;
+        }
+        Assert.Equal(new[] { consignment.Id }, committed);
+        Assert.Equal(0L, provider.ExecuteScalar<long>("SELECT COUNT(*) FROM operations WHERE Sign <> 0"));
+        Assert.IsType<ConsignmentSale>(Sale<ConsignmentSaleDetail>.GetById(consignment.Id));
+        Assert.Null(Sale<SaleDetail>.GetById(consignment.Id));
+        var read = (ConsignmentSale) Operation.GetById(OperationType.ConsignmentSale, consignment.Id);
+        // the sale it stands for has the sold lines only
+        Sale sale = read.GetSale();
+        Assert.Equal((OperationType.Sale, consignment.Id, 10.0), (sale.OperationType, sale.Id, sale.Total));
+        Assert.Equal(1, sale.Details.Single().ItemId);
+        var plain = new Sale();
+        plain.Details.Add(new SaleDetail { ItemId = 1, Quantity = 1 });
+        plain.Commit();
+        Assert.IsType<Sale>(Sale<SaleDetail>.GetById(plain.Id));
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]

@@ -35,9 +35,38 @@ namespace Warehouse.Business.Entities
 		/// <summary>+1 when money came in, -1 when it went out, as the turnover type says.</summary>
 		public int Sign { get; set; } = 1;
 
+		public CashBookEntry ()
+		{
+		}
+
+		/// <summary>The entry of a payment: its amount, date, partner, user and operation.</summary>
+		public CashBookEntry (Payment payment)
+		{
+			Amount = payment.Quantity;
+			Date = payment.Date;
+			PartnerId = payment.PartnerId;
+			UserId = payment.UserId;
+			LocationId = payment.LocationId;
+			CurrencyRate = payment.CurrencyRate;
+			OperationNumber = payment.OperationId;
+		}
+
+		/// <summary>Whether the money comes in (Income, Credit) or goes out (Outgo, Debit) of the cash register.</summary>
+		public TurnoverDirection PaymentDirection
+		{
+			get { return Sign > 0 ? TurnoverDirection.Income : TurnoverDirection.Outgo; }
+			set { Sign = value == TurnoverDirection.Income || value == TurnoverDirection.Credit ? 1 : -1; }
+		}
+
 		public CashBookEntry CommitChanges ()
 		{
 			switch (TurnoverType) {
+			// the turnovers of the documents that may take money in or out keep their direction
+			case TurnoverType.RetailTrade:
+			case TurnoverType.CreditNote:
+			case TurnoverType.DebitNote:
+			case TurnoverType.PurchaseReturn:
+				break;
 			case TurnoverType.Income:
 			case TurnoverType.IncomeSale:
 			case TurnoverType.IncomeDeposit:

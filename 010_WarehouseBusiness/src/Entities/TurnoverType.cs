@@ -18,6 +18,19 @@ namespace Warehouse.Business.Entities
 		Sale,
 		Purchase,
 		ReservationAdvance,
-		SaleTip
+		SaleTip,
+		RetailTrade,
+		CreditNote,
+		DebitNote,
+		PurchaseReturn
+	}
+
+	/// <summary>Which way the money of a cash book entry goes: into the register (Income, Credit) or out of it (Outgo, Debit).</summary>
+	public enum TurnoverDirection
+	{
+		Income,
+		Outgo,
+		Debit,
+		Credit
 	}
 }

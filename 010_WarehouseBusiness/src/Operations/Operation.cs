@@ -338,6 +338,67 @@ namespace Warehouse.Business.Operations
 		/// <summary>The payments saved with the operation by CommitChanges.</summary>
 		public BindList<Payment> Payments { get; } = new BindList<Payment> ();
 
+		// Which payments the kind of operation may be settled with and which cash moves it may make;
+		// an operation takes none of them, the kinds that do say so.
+		public virtual bool CanUseAdvancePayments => false;
+		public virtual bool CanUsePaymentsOwedToUs => false;
+		public virtual bool CanUsePaymentsOwedByUs => false;
+		public virtual bool AllowCashReceipt => false;
+		public virtual bool AllowCashReceiptReturn => false;
+		public virtual bool AllowRegisterCashExpense => false;
+
+		/// <summary>
+		/// The payments given to the operation that are paid, and (<paramref name="receivedPayments"/>)
+		/// those still owed; an annulment pays nothing, so both are empty.
+		/// </summary>
+		protected Payment [] PreparePaymentsData (bool annulling, out Payment [] receivedPayments)
+		{
+			receivedPayments = annulling ? new Payment [0] : Payments.Where (p => p.Mode == PaymentMode.Due).ToArray ();
+			return annulling ? new Payment [0] : Payments.Where (p => p.Mode == PaymentMode.Paid).ToArray ();
+		}
+
+		/// <summary>
+		/// Saves the payments under the operation's number, partner and location, the paid ones
+		/// booked in the cash book first (UpdateCashBook); an operation whose lines were all
+		/// returned keeps no new payment.
+		/// </summary>
+		protected void CommitPayments (Payment [] receivedPayments, Payment [] paidPayments, bool operationExisted, bool completelyReturned)
+		{
+			if (completelyReturned)
+				return;
+
+			UpdateCashBook (paidPayments);
+			foreach (Payment payment in receivedPayments.Concat (paidPayments)) {
+				payment.OperationId = id;
+				payment.OperationType = operationType;
+				payment.PartnerId = partnerId;
+				payment.LocationId = locationId;
+				payment.UserId = userId;
+				payment.CommitChanges ();
+			}
+		}
+
+		/// <summary>Books the paid payments in the cash book; an operation books none, the kinds that move cash do.</summary>
+		protected virtual void UpdateCashBook (IEnumerable<Payment> paidPayments)
+		{
+		}
+
+		/// <summary>Saves the cash book's entries for the operation, under the document's number when it has one.</summary>
+		protected void UpdateCashBook (IEnumerable<CashBookEntry> entries, long documentNumber = 0)
+		{
+			foreach (CashBookEntry entry in entries) {
+				entry.OperationNumber = documentNumber > 0 ? documentNumber : id;
+				entry.PartnerId = partnerId;
+				entry.CommitChanges ();
+			}
+		}
+
+		/// <summary>The items' cached quantities and prices are read again after the operation moved them.</summary>
+		protected static void InvalidateItemsCache ()
+		{
+			Item.Cache.Clear ();
+		}
+
 		/// <summary>Saves the operation, then its payments under its number, partner and location.</summary>
 		public void CommitChanges ()
 		{
@@ -579,6 +640,21 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 				detail.VATOut *= factor;
 			}
 			this.currencyRate = currencyRate;
+		}
+
+		/// <summary>The operation as another kind of operation: its number, partner, location, users, date and note, with copies of its lines of that kind.</summary>
+		public TOperation Clone<TOperation, TDetail> () where TOperation : Operation<TDetail>, new () where TDetail : OperationDetail, new ()
+		{
+			var copy = new TOperation {
+				Id = id, PartnerId = partnerId, LocationId = locationId, UserId = userId, LoggedUserId = loggedUserId,
+				Date = date, Note = Note, TimeStamp = TimeStamp
+			};
+			foreach (T detail in details) {
+				var line = new TDetail ();
+				line.PopulateFrom (detail, true);
+				copy.details.Add (line);
+			}
+			return copy;
 		}
 
 		/// <summary>A copy of the operation with copies of its lines.</summary>

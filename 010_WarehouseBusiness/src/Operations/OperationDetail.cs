@@ -14,7 +14,14 @@ namespace Warehouse.Business.Operations
 
 		public long Id { get; set; } = -1;
 		public long ItemId { get; set; } = -1;
-		public double Quantity { get; set; }
+		protected double quantity;
+		public double Quantity { get => quantity; set => quantity = value; }
+
+		/// <summary>Whether the line's quantity is one its kind takes: more than zero; the kinds that take others override this.</summary>
+		protected virtual bool ValidateQuantityValue ()
+		{
+			return quantity > 0;
+		}
 		public double PriceIn { get; set; }
 		public double PriceOut { get; set; }
 		/// <summary>The VAT of one unit at the purchase price.</summary>
@@ -433,6 +440,13 @@ namespace Warehouse.Business.Operations
 		/// <summary>The stock the line moves as the kind of line sets it (MovementType); null where its operation's sign applies.</summary>
 		protected int? sign;
 		public int? DetailSign => sign;
+
+		/// <summary>The stock the line moves, set for the line itself (DetailSign).</summary>
+		public int? Sign
+		{
+			get => sign;
+			set => sign = value;
+		}
 
 		/// <summary>The way the line counts when the availability of its item is checked.</summary>
 		public virtual int SignForAvailabilityWarning => sign ?? 0;

@@ -79,6 +79,12 @@ namespace Warehouse.Business.Operations
 			}
 		}
 
+		/// <summary>Saves the values kept beside the operation (CommitPropertiesAndFinalize); a return whose lines all went back changes nothing more here.</summary>
+		protected void CommitProperties (bool operationExisted, bool completelyReturned)
+		{
+			CommitPropertiesAndFinalize (operationExisted);
+		}
+
 		/// <summary>Reads the lines, and the properties when asked; a pending operation's lines are all read whatever document (<paramref name="refDocId"/>) it was made from.</summary>
 		public void LoadDetails (bool loadProperties = false, long? refDocId = null)
 		{

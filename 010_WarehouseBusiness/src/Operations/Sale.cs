@@ -8,21 +8,61 @@ namespace Warehouse.Business.Operations
 	}
 
 	/// <summary>
-	/// Goods sold to a partner from a location.
+	/// Goods sold from a location, whose lines are of type T: the sale itself, and the kinds of sale
+	/// the add-ins bring (a consignment sale, a sale's description). It keeps values beside it and
+	/// the cash register's receipt it was printed on.
 	/// </summary>
-	public class Sale : Operation<SaleDetail>
+	public class Sale<T> : OperationWithPropertiesBase<T>, IReceiptOperation where T : SaleDetail, new ()
 	{
-		public Sale ()
+		/// <summary>Raised when a sale is saved.</summary>
+		public static event EventHandler<Sale<T>> Committed;
+
+		/// <summary>A sale takes its goods out of the location.</summary>
+		protected override int Sign => -1;
+
+		/// <summary>Whether the prices of the lines may be changed by hand.</summary>
+		public virtual bool PricesEditable => true;
+
+		/// <summary>The receipt of the cash register the sale was printed on, or null.</summary>
+		public ECRReceipt Receipt { get; set; }
+
+		public override void Commit ()
 		{
-			operationType = OperationType.Sale;
+			base.Commit ();
+			Committed?.Invoke (this, this);
 		}
 
-		/// <summary>What the fiscal device signed the sale's receipt with, when it gave a signature.</summary>
-		public SaleSignature Signature { get; set; }
-
-		public static Sale GetById (long id)
+		/// <summary>The plain sale that stands for this one, as it is printed and paid.</summary>
+		public virtual Sale GetSale ()
 		{
-			return GetById<Sale> (OperationType.Sale, id);
+			return this as Sale;
+		}
+
+		/// <summary>The sale of the number, of whichever kind it was saved as, or null when it is no sale of this kind.</summary>
+		public static Sale<T> GetById (long id)
+		{
+			int? type = BusinessDomain.DataAccessProvider.ExecuteScalar<int?> ("SELECT MIN(OperType) FROM operations WHERE Acct = @id", new DbParam ("id", id));
+			return type.HasValue ? Operation.GetById ((OperationType) type.Value, id) as Sale<T> : null;
+		}
+
+		/// <summary>The sale of the kind TSale and the number, with its lines, or null.</summary>
+		public static TSale GetById<TSale> (long id) where TSale : Sale<T>, new ()
+		{
+			TSale sale = GetById<TSale> (new TSale ().OperationType, id);
+			if (sale != null)
+				sale.IsDirty = false;
+			return sale;
+		}
+
+		/// <summary>The sale of the kind TSale kept pending for the partner at the location, with its lines, or null.</summary>
+		public static TSale GetPending<TSale> (long partnerId, long locationId, long? refDocId) where TSale : Sale<T>, new ()
+		{
+			TSale sale = BusinessDomain.DataAccessProvider.GetPendingOperationWithPartner<TSale> (new TSale ().OperationType, partnerId, locationId);
+			if (sale != null) {
+				sale.LoadDetails (refDocId: refDocId);
+				sale.IsDirty = false;
+			}
+			return sale;
 		}
 
 		/// <summary>
@@ -40,6 +80,25 @@ namespace Warehouse.Business.Operations
 			foreach (Sale sale in sales)
 				sale.LoadDetails ();
 			return sales;
+		}
+	}
+
+	/// <summary>
+	/// Goods sold to a partner from a location.
+	/// </summary>
+	public class Sale : Sale<SaleDetail>, ISignedOperation
+	{
+		public Sale ()
+		{
+			operationType = OperationType.Sale;
+		}
+
+		/// <summary>What the fiscal device signed the sale's receipt with, when it gave a signature.</summary>
+		public SaleSignature Signature { get; set; }
+
+		public new static Sale GetById (long id)
+		{
+			return GetById<Sale> (OperationType.Sale, id);
 		}
 	}
 }

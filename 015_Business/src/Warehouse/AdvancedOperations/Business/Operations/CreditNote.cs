@@ -25,9 +25,9 @@ namespace Warehouse.AdvancedOperations.Business.Operations {
         /// The cached signature is part of the transaction snapshot, so a rollback restores it.
         /// </summary>
         [SnapshotInclude]
-        OperationSignature signature;
+        SaleSignature signature;
         [JsonIgnore, XmlIgnore]
-        public OperationSignature Signature {
+        public SaleSignature Signature {
             get {
                 // Read lazily from the JSON "Signature" property; JSON that fails to parse leaves
                 // the signature null and is tried again on the next read.
@@ -35,7 +35,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations {
                     string json = this.GetStringPropertyValue("Signature");
                     if (!String.IsNullOrWhiteSpace(json)) {
                         try {
-                            this.signature = JsonConvert.DeserializeObject<OperationSignature>(json);
+                            this.signature = JsonConvert.DeserializeObject<SaleSignature>(json);
                         }
                         catch { }
                     }
@@ -109,7 +109,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations {
                 .Select(a => new CashBookEntry(a) {
                     PaymentDirection = TurnoverDirection.Debit,
                     LocationId = this.LocationId,
-                    TurnoverType = BaseTurnoverType.CreditNote,
+                    TurnoverType = TurnoverType.CreditNote,
                     DescriptionTemplate = Translator.GetString("Credit Note")
                 })
                 .ToArray();

@@ -99,7 +99,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
                 {
                     PaymentDirection = TurnoverDirection.Credit,
                     LocationId = LocationId,
-                    TurnoverType = BaseTurnoverType.DebitNote,
+                    TurnoverType = TurnoverType.DebitNote,
                     DescriptionTemplate = Translator.GetString("_Payment_Description", null),
                 })
                 .ToArray();

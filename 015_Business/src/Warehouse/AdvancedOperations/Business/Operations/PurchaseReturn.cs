@@ -61,7 +61,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
                 {
                     PaymentDirection = TurnoverDirection.Income,
                     LocationId = LocationId,
-                    TurnoverType = BaseTurnoverType.PurchaseReturn,
+                    TurnoverType = TurnoverType.PurchaseReturn,
                     DescriptionTemplate = Translator.GetString(Translations.Product_expense_on_supplier_return)
                 }).ToArray();
 

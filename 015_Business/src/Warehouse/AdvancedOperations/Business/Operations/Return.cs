@@ -24,7 +24,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
         /// Included in snapshots so a rolled-back commit also restores the cached signature.
         /// </summary>
         [SnapshotInclude]
-        OperationSignature signature = null;
+        SaleSignature signature = null;
 
         Sale sourceSale = null;
         ECRReceipt receipt;
@@ -39,7 +39,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
         #region Props
 
         [JsonIgnore, XmlIgnore]
-        public OperationSignature Signature
+        public SaleSignature Signature
         {
             get
             {
@@ -54,7 +54,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
                         {
                             // Unreadable JSON is ignored and leaves the signature null, so a retry
                             // happens on the next read.
-                            signature = Newtonsoft.Json.JsonConvert.DeserializeObject<OperationSignature>(signatureStringValue);
+                            signature = Newtonsoft.Json.JsonConvert.DeserializeObject<SaleSignature>(signatureStringValue);
                         }
                         catch { }
                 }
@@ -203,7 +203,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
                 {
                     PaymentDirection = TurnoverDirection.Outgo,
                     LocationId = LocationId,
-                    TurnoverType = BaseTurnoverType.RetailTrade,
+                    TurnoverType = TurnoverType.RetailTrade,
                     DescriptionTemplate = Translator.GetString(Translations.Cash_return)
                 }).ToArray();
 
