@@ -388,6 +388,50 @@ public class AdvancedOperationsBusinessTests
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void ReturnsMoveTheStockBackPayInCashThroughTheCashBookAndAreReadBackByTheirType(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        Partner partner = new Partner { Name = "Client" }.CommitChanges();
+        PaymentType cash = new PaymentType { Name = "Cash", BaseType = BasePaymentType.Cash }.CommitChanges();
+        Item tea = new Item { Name = "Tea" }.CommitChanges();
+        var purchase = new Purchase();
+        purchase.Details.Add(new PurchaseDetail { ItemId = tea.Id, Quantity = 5, PriceIn = 1 });
+        purchase.Commit();
+
+        // a customer brings 2 back and is paid 6 in cash
+        var customerReturn = new Return { PartnerId = partner.Id };
+        customerReturn.Details.Add(new ReturnDetail { ItemId = tea.Id, Quantity = 2, PriceOut = 3 });
+        customerReturn.Payments.Add(new Payment { Quantity = 6, TypeId = (int) cash.Id, Mode = PaymentMode.Paid });
+        customerReturn.Commit();
+        Assert.Equal(7, Item.GetAvailability(tea.Id, Location.DefaultId));
+        var read = (Return) Operation.GetById(OperationType.Return, customerReturn.Id);
+        Assert.Equal((partner.Id, 6.0), (read.PartnerId, read.Total));
+        Assert.Equal(customerReturn.Id, Payment.GetForOperation(read, PaymentMode.Paid).Single().OperationId);
+        Assert.Equal((-1L, 6.0, (long) TurnoverType.RetailTrade, partner.Id), (provider.ExecuteScalar<long>("SELECT Sign FROM cashbook"),
+            provider.ExecuteScalar<double>("SELECT Amount FROM cashbook"), provider.ExecuteScalar<long>("SELECT TurnoverType FROM cashbook"), provider.ExecuteScalar<long>("SELECT PartnerID FROM cashbook")));
+
+        // the supplier takes 4 back, pays 4 in cash, and can take no more than the location holds
+        var supplierReturn = new PurchaseReturn { PartnerId = partner.Id };
+        supplierReturn.Details.Add(new PurchaseReturnDetail { ItemId = tea.Id, ItemName = "Tea", Quantity = 4, PriceIn = 1 });
+        supplierReturn.Payments.Add(new Payment { Quantity = 4, TypeId = (int) cash.Id, Mode = PaymentMode.Paid });
+        supplierReturn.Commit();
+        Assert.Equal(3, Item.GetAvailability(tea.Id, Location.DefaultId));
+        Assert.Equal(4.0, ((PurchaseReturn) Operation.GetById(OperationType.PurchaseReturn, supplierReturn.Id)).Total);
+        Assert.Equal(1L, provider.ExecuteScalar<long>("SELECT Sign FROM cashbook WHERE TurnoverType = @type", new DbParam("type", TurnoverType.PurchaseReturn)));
+        var tooMuch = new PurchaseReturn { PartnerId = partner.Id };
+        tooMuch.Details.Add(new PurchaseReturnDetail { ItemId = tea.Id, ItemName = "Tea", Quantity = 4, PriceIn = 1 });
+        Assert.Throws<InsufficientItemAvailabilityException>(() => tooMuch.Commit());
+        Assert.Equal(2L, provider.ExecuteScalar<long>("SELECT COUNT(*) FROM cashbook"));
+
+        // their documents find their form providers and stop at the layouts the first commit lacks
+        foreach (Warehouse.Business.Documenting.DocumentBase printed in new Warehouse.Business.Documenting.DocumentBase[] {
+            new Warehouse.AdvancedOperations.Business.Documents.ReturnDocument(read), new Warehouse.AdvancedOperations.Business.Documents.PurchaseReturnDocument(supplierReturn) }) {
+            Exception error = Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(printed, out var formProvider, useCache: false));
+            Assert.IsType<NullReferenceException>(error);
+            Assert.Contains("FormProvider.GetFormRoot", error.StackTrace);
+        }
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void ACrmActivityOfAChosenTypeKeepsItsFieldValuesAndIsReadBackByItsType(string kind) => Run(kind, provider => {
         BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
         Partner partner = new Partner { Name = "Lead" }.CommitChanges();

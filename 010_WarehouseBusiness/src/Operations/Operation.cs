@@ -280,9 +280,18 @@ namespace Warehouse.Business.Operations
 
 		public string FormattedOperationNumber => GetFormattedOperationNumber ();
 
-		/// <summary>The operation of the type and number with its lines, or null; a type no class here reads is refused.</summary>
+		/// <summary>
+		/// The operation of the type and number with its lines, or null: read by the kind an add-in
+		/// registers for the type at /Warehouse/Business/Operations (such as the fuller returns),
+		/// else by the core's own; a type neither reads is refused.
+		/// </summary>
 		public static Operation GetById (OperationType operationType, long id)
 		{
+			IAdditionalOperation additional = Mono.Addins.AddinManager.IsInitialized ? Mono.Addins.AddinManager
+				.GetExtensionObjects<IAdditionalOperation> ("/Warehouse/Business/Operations", false).FirstOrDefault (o => o.Type == operationType) : null;
+			if (additional != null)
+				return additional.GetByOperationId (id);
+
 			switch (operationType) {
 			case OperationType.Sale: return Sale.GetById (id);
 			case OperationType.Purchase: return Purchase.GetById (id);
@@ -293,11 +302,6 @@ namespace Warehouse.Business.Operations
 			case OperationType.StockTaking: return StockTakingOperation.GetById (id);
 			case OperationType.RestaurantOrder: return RestaurantOrder.GetById (id);
 			default:
-				// the kinds the add-ins register at /Warehouse/Business/Operations
-				IAdditionalOperation additional = Mono.Addins.AddinManager.IsInitialized ? Mono.Addins.AddinManager
-					.GetExtensionObjects<IAdditionalOperation> ("/Warehouse/Business/Operations", false).FirstOrDefault (o => o.Type == operationType) : null;
-				if (additional != null)
-					return additional.GetByOperationId (id);
 				throw new ArgumentException ("No operation of the type " + operationType + " is read here.", nameof (operationType));
 			}
 		}
