@@ -432,6 +432,58 @@ public class AdvancedOperationsBusinessTests
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void CreditAndDebitNotesMoveTheStockBookTheirCashAndTheirDocumentsAreNumberedListedAndAnnulled(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        Partner partner = new Partner { Name = "Client" }.CommitChanges();
+        PaymentType cash = new PaymentType { Name = "Cash", BaseType = BasePaymentType.Cash }.CommitChanges();
+        Item tea = new Item { Name = "Tea" }.CommitChanges();
+        var purchase = new Purchase();
+        purchase.Details.Add(new PurchaseDetail { ItemId = tea.Id, Quantity = 5, PriceIn = 1 });
+        purchase.Commit();
+
+        var credit = new CreditNote { PartnerId = partner.Id };
+        credit.Details.Add(new CreditNoteDetail { ItemId = tea.Id, Quantity = 1, PriceOut = 3 });
+        credit.Payments.Add(new Payment { Quantity = 3, TypeId = (int) cash.Id, Mode = PaymentMode.Paid });
+        credit.Commit();
+        var debit = new DebitNote { PartnerId = partner.Id };
+        debit.Details.Add(new DebitNoteDetail { ItemId = tea.Id, ItemName = "Tea", Quantity = 2, PriceOut = 4 });
+        debit.Payments.Add(new Payment { Quantity = 8, TypeId = (int) cash.Id, Mode = PaymentMode.Paid });
+        debit.Commit();
+        Assert.Equal(4, Item.GetAvailability(tea.Id, Location.DefaultId));
+        Assert.Equal(3.0, ((CreditNote) Operation.GetById(OperationType.CreditNote, credit.Id)).Total);
+        Assert.Equal(8.0, ((DebitNote) Operation.GetById(OperationType.DebitNote, debit.Id)).Total);
+        // the credit note pays out, the debit note takes in
+        Assert.Equal((-1L, 1L), (provider.ExecuteScalar<long>("SELECT Sign FROM cashbook WHERE TurnoverType = @type", new DbParam("type", TurnoverType.CreditNote)),
+            provider.ExecuteScalar<long>("SELECT Sign FROM cashbook WHERE TurnoverType = @type", new DbParam("type", TurnoverType.DebitNote))));
+
+        var added = new List<Warehouse.Business.Documents.InvoiceBase>();
+        Action<Warehouse.Business.Documents.InvoiceBase, Operation> onAdded = (document, operation) => added.Add(document);
+        BusinessDomain.DocumentAdded += onAdded;
+        var creditDocument = new Warehouse.AdvancedOperations.Business.Documents.CreditNoteDocument(credit);
+        var debitDocument = new Warehouse.AdvancedOperations.Business.Documents.DebitNoteDocument(debit);
+        try {
+            creditDocument.CommitChanges();
+            debitDocument.CommitChanges();
+        } finally {
+            BusinessDomain.DocumentAdded -= onAdded;
+        }
+        Assert.Equal(new Warehouse.Business.Documents.InvoiceBase[] { creditDocument, debitDocument }, added);
+        Assert.Equal((1L, 3.0), (creditDocument.Number, creditDocument.Total));
+        Assert.Equal(credit.Id, Warehouse.AdvancedOperations.Business.Documents.CreditNoteDocument.GetAllIssued(new DataQuery()).Single().OperationNumber);
+        Assert.Equal(debit.Id, Warehouse.AdvancedOperations.Business.Documents.DebitNoteDocument.GetAllIssued(new DataQuery()).Single().OperationNumber);
+        // a second document of the note's number is refused
+        Assert.Throws<Warehouse.Business.Documents.InvoiceNumberInUseException>(() => new Warehouse.AdvancedOperations.Business.Documents.CreditNoteDocument(credit) { Number = 1 }.CommitChanges());
+        BusinessDomain.LoggedUser = new User { Id = 1 };
+        Warehouse.AdvancedOperations.Business.Documents.CreditNoteDocument.Annul(creditDocument.DocumentNumber, partner.Id, OperationType.CreditNote);
+        BusinessDomain.LoggedUser = null;
+        Assert.Empty(Warehouse.AdvancedOperations.Business.Documents.CreditNoteDocument.GetAllIssued(new DataQuery()));
+
+        // the notes' forms are named by hidden strings
+        foreach (Warehouse.Business.Documenting.DocumentBase printed in new Warehouse.Business.Documenting.DocumentBase[] { creditDocument, debitDocument })
+            Assert.Contains("ResourceStrings", Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(printed, out _, useCache: false)).StackTrace);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void ACrmActivityOfAChosenTypeKeepsItsFieldValuesAndIsReadBackByItsType(string kind) => Run(kind, provider => {
         BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
         Partner partner = new Partner { Name = "Lead" }.CommitChanges();

@@ -386,6 +386,31 @@ namespace Warehouse.Business
 		/// <summary>Takes the edit of an operation that another site manages, to send it there (the part that syncs with the sites sets it).</summary>
 		public static Func<Operations.Operation, bool> OperationEditRequestHandler { get; set; }
 
+		/// <summary>Takes the annulment of an operation that another site manages (the part that syncs with the sites sets it).</summary>
+		public static Action<Operations.Operation> OperationAnnulRequestHandler { get; set; }
+
+		/// <summary>Whether the operation may be annulled here; no rule of the core refuses it, so there is no message.</summary>
+		public static bool CanAnnulOperation (Operations.Operation operation, out string error, out string warning)
+		{
+			error = null;
+			warning = null;
+			return true;
+		}
+
+		/// <summary>Hands the annulment of an operation to the site that manages it.</summary>
+		public static void RequestOperationAnnul (Operations.Operation operation)
+		{
+			OperationAnnulRequestHandler?.Invoke (operation);
+		}
+
+		/// <summary>Raised when a document (an invoice or a note) is saved for an operation.</summary>
+		public static event Action<Documents.InvoiceBase, Operations.Operation> DocumentAdded;
+
+		public static void OnDocumentAdded (Documents.InvoiceBase document, Operations.Operation operation)
+		{
+			DocumentAdded?.Invoke (document, operation);
+		}
+
 		/// <summary>Hands the edit of an operation to the site that manages it: true when it was taken and nothing is saved here.</summary>
 		public static bool RequestOperationEdit (Operations.Operation operation)
 		{

@@ -91,6 +91,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("10", DbKey = "DocumentNumberLength")]
 		public int DocumentNumberLength { get; set; }
 
+		/// <summary>Whether the documents are numbered per main location rather than in one sequence.</summary>
+		[ConfigurationMember ("false", DbKey = "DocumentNumbersPerLocation")]
+		public bool DocumentNumbersPerLocation { get; set; }
+
 		[ConfigurationMember ("false", DbKey = "AllowNegativeAvailability")]
 		public bool AllowNegativeAvailability { get; set; }
 

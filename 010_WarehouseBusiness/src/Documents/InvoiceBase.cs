@@ -116,7 +116,7 @@ namespace Warehouse.Business.Documents
 			LoadOperationInfo (last, allOperations);
 		}
 
-		/// <summary>Takes the recipient, the issuer, the lines and the totals from the operations; the main one gives the partner and location.</summary>
+		/// <summary>Takes the recipient, the issuer, the lines and the totals from the operations; the main one gives the partner (unless one is given) and the location.</summary>
 		protected void LoadOperationInfo (Operation operation, IEnumerable<Operation> operations)
 		{
 			if (operation == null)
@@ -127,7 +127,8 @@ namespace Warehouse.Business.Documents
 				allOperations.Clear ();
 				allOperations.AddRange (all);
 			}
-			FillRecipient (PartnerId ?? operation.PartnerId, true);
+			PartnerId ??= Partner.GetMainPartnerId (operation.PartnerId);
+			FillRecipient (PartnerId.Value, true);
 			FillSupplier (operation.LocationId);
 			PointOfSale = operation.Location ?? string.Empty;
 			Details.Clear ();

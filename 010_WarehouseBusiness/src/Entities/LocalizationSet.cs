@@ -11,6 +11,11 @@ namespace Warehouse.Business.Entities
 	{
 		public static LocalizationSetCache Cache { get; } = new LocalizationSetCache ();
 
+		/// <summary>Deletes the texts kept for the entity in other languages; none are kept in this build.</summary>
+		public static void DeleteForEntity<T> (long id)
+		{
+		}
+
 		/// <summary>The property's text in the language; the entity's own value when there is none.</summary>
 		public string GetLocalizedPropertyValue<T> (T entity, Expression<Func<string>> property, string language)
 		{

@@ -46,6 +46,12 @@ namespace Warehouse.Business.Entities
 			return GetAll ().Where (l => tagIds.Any (tag => LocationsTag.ConnectionCache.CheckIfAssigned (l.Id, tag, TagConnectionType.Location))).ToList ();
 		}
 
+		/// <summary>The location documents of the location are numbered under; a location here belongs to no other, so it is itself.</summary>
+		public static long GetMainLocationId (long id)
+		{
+			return id;
+		}
+
 		public static Location GetById (long id)
 		{
 			return table.GetById (id);

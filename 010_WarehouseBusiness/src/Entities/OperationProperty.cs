@@ -20,6 +20,10 @@ namespace Warehouse.Business.Entities
 		private static readonly EntityTable<OperationProperty> table = new EntityTable<OperationProperty> ("operationproperties",
 			"OperType=OperationType", "OperationNumber", "PropertyKey=Key", "StringValue", "Status");
 
+		/// <summary>The keys a note keeps the number and date of the document it refers to under.</summary>
+		public const string PropertyReferenceNumber = "ReferenceNumber";
+		public const string PropertyReferenceDate = "ReferenceDate";
+
 		public long Id { get; set; } = -1;
 		public OperationType? OperationType { get; set; }
 		public long? OperationNumber { get; set; }

@@ -190,6 +190,12 @@ namespace Warehouse.Business.Operations
 
 		public abstract void LoadDetails ();
 
+		/// <summary>Reads the details, and the values kept beside the operation when asked, for the kinds that keep them.</summary>
+		public virtual void LoadDetails (bool loadProperties)
+		{
+			LoadDetails ();
+		}
+
 		/// <summary>The value the operation keeps under the key (its operation properties), or null.</summary>
 		public virtual string GetStringPropertyValue (string key)
 		{
@@ -646,13 +652,26 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 			this.currencyRate = currencyRate;
 		}
 
-		/// <summary>The operation as another kind of operation: its number, partner, location, users, date and note, with copies of its lines of that kind.</summary>
-		public TOperation Clone<TOperation, TDetail> () where TOperation : Operation<TDetail>, new () where TDetail : OperationDetail, new ()
+		/// <summary>Annuls the operation: it is saved with no lines.</summary>
+		public virtual void Annul ()
 		{
-			var copy = new TOperation {
+			ClearDetails ();
+			Commit ();
+		}
+
+		/// <summary>A new operation of the kind TOperation with this one's number, partner, location, users, date and note, and no lines.</summary>
+		public TOperation CloneOperationBody<TOperation> () where TOperation : Operation, new ()
+		{
+			return new TOperation {
 				Id = id, PartnerId = partnerId, LocationId = locationId, UserId = userId, LoggedUserId = loggedUserId,
 				Date = date, Note = Note, TimeStamp = TimeStamp
 			};
+		}
+
+		/// <summary>The operation as another kind of operation: its number, partner, location, users, date and note, with copies of its lines of that kind.</summary>
+		public TOperation Clone<TOperation, TDetail> () where TOperation : Operation<TDetail>, new () where TDetail : OperationDetail, new ()
+		{
+			TOperation copy = CloneOperationBody<TOperation> ();
 			foreach (T detail in details) {
 				var line = new TDetail ();
 				line.PopulateFrom (detail, true);

@@ -85,6 +85,39 @@ namespace Warehouse.Business.Operations
 			CommitPropertiesAndFinalize (operationExisted);
 		}
 
+		/// <summary>
+		/// Saves the operation with its lines (refused beyond the stock unless negative availability
+		/// is allowed), its values and its payments in one transaction; a new one gets its number.
+		/// An operation whose edit another site takes is not saved here.
+		/// </summary>
+		protected void CommitWithPayments (Payment [] owedPayments, Payment [] paidPayments)
+		{
+			if (isPendingEdit && BusinessDomain.RequestOperationEdit (this))
+				return;
+
+			using (var transaction = new DbTransaction (BusinessDomain.DataAccessProvider)) {
+				transaction.SnapshotObject (this);
+				bool existed = id >= 0;
+				if (existed)
+					LoadAllProperties ();
+				else
+					id = CreateNewId ();
+
+				BusinessDomain.DataAccessProvider.AddUpdateOperation (this, details, BusinessDomain.AppConfiguration.SubtractRestaurantOrdersFromAvailability,
+					BusinessDomain.AppConfiguration.ItemsManagementType, BusinessDomain.AppConfiguration.AllowNegativeAvailability);
+				InvalidateItemsCache ();
+				CommitPropertiesAndFinalize (existed);
+				CommitPayments (owedPayments, paidPayments, existed, false);
+				AfterOperationSaved (existed);
+				transaction.Complete ();
+			}
+		}
+
+		public override void LoadDetails (bool loadProperties)
+		{
+			LoadDetails (loadProperties, null);
+		}
+
 		/// <summary>Reads the lines, and the properties when asked; a pending operation's lines are all read whatever document (<paramref name="refDocId"/>) it was made from.</summary>
 		public void LoadDetails (bool loadProperties = false, long? refDocId = null)
 		{

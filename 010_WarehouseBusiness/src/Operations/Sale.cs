@@ -5,6 +5,15 @@ namespace Warehouse.Business.Operations
 {
 	public class SaleDetail : OperationDetail
 	{
+		public SaleDetail ()
+		{
+		}
+
+		/// <summary>A line with the item, quantity and prices of another operation's line; a full copy takes its id too.</summary>
+		public SaleDetail (OperationDetail detail, bool fullCopy)
+		{
+			Populate (detail, fullCopy);
+		}
 	}
 
 	/// <summary>

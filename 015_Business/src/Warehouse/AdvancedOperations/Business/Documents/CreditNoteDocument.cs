@@ -33,21 +33,21 @@ namespace Warehouse.AdvancedOperations.Business.Documents
 			// The number comes from a counter per main location when numbering per location is on,
 			// and from the shared counter 0 otherwise.
 			base.Number = BusinessDomain.AppConfiguration.DocumentNumbersPerLocation
-				? BusinessDomain.DataAccessProvider.GetNextDocumentId(Location.GetMainLocationId(creditNote.LocationId))
+				? BusinessDomain.DataAccessProvider.GetNextDocumentId(Warehouse.Business.Entities.Location.GetMainLocationId(creditNote.LocationId))
 				: BusinessDomain.DataAccessProvider.GetNextDocumentId(0);
 
 			this.Date = BusinessDomain.Today;
 
 			// The reference number and date are optional properties; a missing property or an
 			// empty value leaves the base value as it is.
-			var i = creditNote.Properties.FirstOrDefault(a => a.Key == CreditNote.PropertyReferenceNumber);
+			var i = creditNote.Properties.FirstOrDefault(a => a.Key == OperationProperty.PropertyReferenceNumber);
 			if (i != null)
 			{
 				if (i.IntValue != null)
 					base.ReferenceNumber = i.IntValue.Value;
 			}
 
-			i = creditNote.Properties.FirstOrDefault(a => a.Key == CreditNote.PropertyReferenceDate);
+			i = creditNote.Properties.FirstOrDefault(a => a.Key == OperationProperty.PropertyReferenceDate);
 			if (i != null)
 			{
 				if (i.DateValue != null)
@@ -315,7 +315,7 @@ namespace Warehouse.AdvancedOperations.Business.Documents
 		/// <param name="dataQuery"></param>
 		/// <param name="getPurchaseTotal"></param>
 		/// <returns></returns>
-		public static Data.Model.IManageableListModel<CreditNoteDocument> GetAllIssued(DataQuery dataQuery, bool getPurchaseTotal = false)
+		public static Warehouse.Data.Model.IManageableListModel<CreditNoteDocument> GetAllIssued(DataQuery dataQuery, bool getPurchaseTotal = false)
 		{
 			Operation.AddPartnerLocationFilters(ref dataQuery, true, true);
 
@@ -327,7 +327,7 @@ namespace Warehouse.AdvancedOperations.Business.Documents
 		/// <param name="dataQuery"></param>
 		/// <param name="getPurchaseTotal"></param>
 		/// <returns></returns>
-		public static Data.Model.IManageableListModel<CreditNoteDocument> GetAllReceived(DataQuery dataQuery, bool getPurchaseTotal = false)
+		public static Warehouse.Data.Model.IManageableListModel<CreditNoteDocument> GetAllReceived(DataQuery dataQuery, bool getPurchaseTotal = false)
 		{
 			Operation.AddPartnerLocationFilters(ref dataQuery, true, true);
 

@@ -45,7 +45,7 @@ namespace Warehouse.AdvancedOperations.Business.Documents
             // With per-location numbering the sequence is keyed by the main location of the note's
             // location; otherwise one shared sequence under key 0 is used.
             Number = BusinessDomain.AppConfiguration.DocumentNumbersPerLocation
-                         ? BusinessDomain.DataAccessProvider.GetNextDocumentId(Location.GetMainLocationId(debitNote.LocationId))
+                         ? BusinessDomain.DataAccessProvider.GetNextDocumentId(Warehouse.Business.Entities.Location.GetMainLocationId(debitNote.LocationId))
                          : BusinessDomain.DataAccessProvider.GetNextDocumentId(0);
 
             Date = BusinessDomain.Today;

@@ -146,7 +146,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
             string canAnnulReason = null, requestReason = null;
             // When annulment is allowed, the note is emptied and recommitted, and its documents
             // are annulled in the same transaction.
-            if (BusinessDomain.CanAnnulOperation(this, ref canAnnulReason, ref requestReason)) {
+            if (BusinessDomain.CanAnnulOperation(this, out canAnnulReason, out requestReason)) {
                 LoadDetails();
                 ClearDetails(true);
                 using (var transaction = new DbTransaction(BusinessDomain.DataAccessProvider, IsolationLevel.ReadCommitted)) {
