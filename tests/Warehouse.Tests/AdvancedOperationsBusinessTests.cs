@@ -258,7 +258,8 @@ public class AdvancedOperationsBusinessTests
         BusinessDomain.LoggedUser = null;
 
         foreach (Warehouse.Business.Documenting.DocumentBase printed in new Warehouse.Business.Documenting.DocumentBase[] { document,
-            new Warehouse.AdvancedOperations.Business.Documents.OfferReceipt((Offer) SaveWithDetail(new Offer(), partner.Id, 1)), writeOffDocument, wasteProtocol }) {
+            new Warehouse.AdvancedOperations.Business.Documents.OfferReceipt((Offer) SaveWithDetail(new Offer(), partner.Id, 1)), writeOffDocument, wasteProtocol,
+            new Warehouse.AdvancedOperations.Business.Documents.PurchaseOrderReceipt((PurchaseOrder) SaveWithDetail(new PurchaseOrder(), partner.Id, 1)) }) {
             Exception error = Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(printed, out var formProvider, useCache: false));
             Assert.IsType<NullReferenceException>(error);
             Assert.Contains(printed.GetType().Name + "FormProvider.GetFormRoot", error.StackTrace);
@@ -355,6 +356,131 @@ public class AdvancedOperationsBusinessTests
         promotion.End = BusinessDomain.Today.AddDays(-1);
         promotion.Commit();
         Assert.Null(PurchaseOrder.GetById(order.Id).Details.Single().CurrentPromotion);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void AConsignmentSaleMovesNoStockIsReadBackAsItsKindOfSaleAndStandsForASaleOfItsSoldLines(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        var committed = new List<long>();
+        EventHandler<Sale<ConsignmentSaleDetail>> onCommitted = (sender, sale) => committed.Add(sale.Id);
+        Sale<ConsignmentSaleDetail>.Committed += onCommitted;
+        var consignment = new ConsignmentSale { PartnerId = 1 };
+        try {
+            consignment.Details.Add(new ConsignmentSaleDetail { ItemId = 1, Quantity = 2, PriceOut = 5 });
+            consignment.Details.Add(new ConsignmentSaleDetail { ItemId = 2, Quantity = 0, PriceOut = 7 });
+            consignment.Commit();
+        } finally {
+            Sale<ConsignmentSaleDetail>.Committed -= onCommitted;
+        }
+        Assert.Equal(new[] { consignment.Id }, committed);
+        Assert.Equal(0L, provider.ExecuteScalar<long>("SELECT COUNT(*) FROM operations WHERE Sign <> 0"));
+        Assert.IsType<ConsignmentSale>(Sale<ConsignmentSaleDetail>.GetById(consignment.Id));
+        Assert.Null(Sale<SaleDetail>.GetById(consignment.Id));
+        var read = (ConsignmentSale) Operation.GetById(OperationType.ConsignmentSale, consignment.Id);
+        // the sale it stands for has the sold lines only
+        Sale sale = read.GetSale();
+        Assert.Equal((OperationType.Sale, consignment.Id, 10.0), (sale.OperationType, sale.Id, sale.Total));
+        Assert.Equal(1, sale.Details.Single().ItemId);
+        var plain = new Sale();
+        plain.Details.Add(new SaleDetail { ItemId = 1, Quantity = 1 });
+        plain.Commit();
+        Assert.IsType<Sale>(Sale<SaleDetail>.GetById(plain.Id));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void ReturnsMoveTheStockBackPayInCashThroughTheCashBookAndAreReadBackByTheirType(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        Partner partner = new Partner { Name = "Client" }.CommitChanges();
+        PaymentType cash = new PaymentType { Name = "Cash", BaseType = BasePaymentType.Cash }.CommitChanges();
+        Item tea = new Item { Name = "Tea" }.CommitChanges();
+        var purchase = new Purchase();
+        purchase.Details.Add(new PurchaseDetail { ItemId = tea.Id, Quantity = 5, PriceIn = 1 });
+        purchase.Commit();
+
+        // a customer brings 2 back and is paid 6 in cash
+        var customerReturn = new Return { PartnerId = partner.Id };
+        customerReturn.Details.Add(new ReturnDetail { ItemId = tea.Id, Quantity = 2, PriceOut = 3 });
+        customerReturn.Payments.Add(new Payment { Quantity = 6, TypeId = (int) cash.Id, Mode = PaymentMode.Paid });
+        customerReturn.Commit();
+        Assert.Equal(7, Item.GetAvailability(tea.Id, Location.DefaultId));
+        var read = (Return) Operation.GetById(OperationType.Return, customerReturn.Id);
+        Assert.Equal((partner.Id, 6.0), (read.PartnerId, read.Total));
+        Assert.Equal(customerReturn.Id, Payment.GetForOperation(read, PaymentMode.Paid).Single().OperationId);
+        Assert.Equal((-1L, 6.0, (long) TurnoverType.RetailTrade, partner.Id), (provider.ExecuteScalar<long>("SELECT Sign FROM cashbook"),
+            provider.ExecuteScalar<double>("SELECT Amount FROM cashbook"), provider.ExecuteScalar<long>("SELECT TurnoverType FROM cashbook"), provider.ExecuteScalar<long>("SELECT PartnerID FROM cashbook")));
+
+        // the supplier takes 4 back, pays 4 in cash, and can take no more than the location holds
+        var supplierReturn = new PurchaseReturn { PartnerId = partner.Id };
+        supplierReturn.Details.Add(new PurchaseReturnDetail { ItemId = tea.Id, ItemName = "Tea", Quantity = 4, PriceIn = 1 });
+        supplierReturn.Payments.Add(new Payment { Quantity = 4, TypeId = (int) cash.Id, Mode = PaymentMode.Paid });
+        supplierReturn.Commit();
+        Assert.Equal(3, Item.GetAvailability(tea.Id, Location.DefaultId));
+        Assert.Equal(4.0, ((PurchaseReturn) Operation.GetById(OperationType.PurchaseReturn, supplierReturn.Id)).Total);
+        Assert.Equal(1L, provider.ExecuteScalar<long>("SELECT Sign FROM cashbook WHERE TurnoverType = @type", new DbParam("type", TurnoverType.PurchaseReturn)));
+        var tooMuch = new PurchaseReturn { PartnerId = partner.Id };
+        tooMuch.Details.Add(new PurchaseReturnDetail { ItemId = tea.Id, ItemName = "Tea", Quantity = 4, PriceIn = 1 });
+        Assert.Throws<InsufficientItemAvailabilityException>(() => tooMuch.Commit());
+        Assert.Equal(2L, provider.ExecuteScalar<long>("SELECT COUNT(*) FROM cashbook"));
+
+        // their documents find their form providers and stop at the layouts the first commit lacks
+        foreach (Warehouse.Business.Documenting.DocumentBase printed in new Warehouse.Business.Documenting.DocumentBase[] {
+            new Warehouse.AdvancedOperations.Business.Documents.ReturnDocument(read), new Warehouse.AdvancedOperations.Business.Documents.PurchaseReturnDocument(supplierReturn) }) {
+            Exception error = Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(printed, out var formProvider, useCache: false));
+            Assert.IsType<NullReferenceException>(error);
+            Assert.Contains("FormProvider.GetFormRoot", error.StackTrace);
+        }
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void CreditAndDebitNotesMoveTheStockBookTheirCashAndTheirDocumentsAreNumberedListedAndAnnulled(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        Partner partner = new Partner { Name = "Client" }.CommitChanges();
+        PaymentType cash = new PaymentType { Name = "Cash", BaseType = BasePaymentType.Cash }.CommitChanges();
+        Item tea = new Item { Name = "Tea" }.CommitChanges();
+        var purchase = new Purchase();
+        purchase.Details.Add(new PurchaseDetail { ItemId = tea.Id, Quantity = 5, PriceIn = 1 });
+        purchase.Commit();
+
+        var credit = new CreditNote { PartnerId = partner.Id };
+        credit.Details.Add(new CreditNoteDetail { ItemId = tea.Id, Quantity = 1, PriceOut = 3 });
+        credit.Payments.Add(new Payment { Quantity = 3, TypeId = (int) cash.Id, Mode = PaymentMode.Paid });
+        credit.Commit();
+        var debit = new DebitNote { PartnerId = partner.Id };
+        debit.Details.Add(new DebitNoteDetail { ItemId = tea.Id, ItemName = "Tea", Quantity = 2, PriceOut = 4 });
+        debit.Payments.Add(new Payment { Quantity = 8, TypeId = (int) cash.Id, Mode = PaymentMode.Paid });
+        debit.Commit();
+        Assert.Equal(4, Item.GetAvailability(tea.Id, Location.DefaultId));
+        Assert.Equal(3.0, ((CreditNote) Operation.GetById(OperationType.CreditNote, credit.Id)).Total);
+        Assert.Equal(8.0, ((DebitNote) Operation.GetById(OperationType.DebitNote, debit.Id)).Total);
+        // the credit note pays out, the debit note takes in
+        Assert.Equal((-1L, 1L), (provider.ExecuteScalar<long>("SELECT Sign FROM cashbook WHERE TurnoverType = @type", new DbParam("type", TurnoverType.CreditNote)),
+            provider.ExecuteScalar<long>("SELECT Sign FROM cashbook WHERE TurnoverType = @type", new DbParam("type", TurnoverType.DebitNote))));
+
+        var added = new List<Warehouse.Business.Documents.InvoiceBase>();
+        Action<Warehouse.Business.Documents.InvoiceBase, Operation> onAdded = (document, operation) => added.Add(document);
+        BusinessDomain.DocumentAdded += onAdded;
+        var creditDocument = new Warehouse.AdvancedOperations.Business.Documents.CreditNoteDocument(credit);
+        var debitDocument = new Warehouse.AdvancedOperations.Business.Documents.DebitNoteDocument(debit);
+        try {
+            creditDocument.CommitChanges();
+            debitDocument.CommitChanges();
+        } finally {
+            BusinessDomain.DocumentAdded -= onAdded;
+        }
+        Assert.Equal(new Warehouse.Business.Documents.InvoiceBase[] { creditDocument, debitDocument }, added);
+        Assert.Equal((1L, 3.0), (creditDocument.Number, creditDocument.Total));
+        Assert.Equal(credit.Id, Warehouse.AdvancedOperations.Business.Documents.CreditNoteDocument.GetAllIssued(new DataQuery()).Single().OperationNumber);
+        Assert.Equal(debit.Id, Warehouse.AdvancedOperations.Business.Documents.DebitNoteDocument.GetAllIssued(new DataQuery()).Single().OperationNumber);
+        // a second document of the note's number is refused
+        Assert.Throws<Warehouse.Business.Documents.InvoiceNumberInUseException>(() => new Warehouse.AdvancedOperations.Business.Documents.CreditNoteDocument(credit) { Number = 1 }.CommitChanges());
+        BusinessDomain.LoggedUser = new User { Id = 1 };
+        Warehouse.AdvancedOperations.Business.Documents.CreditNoteDocument.Annul(creditDocument.DocumentNumber, partner.Id, OperationType.CreditNote);
+        BusinessDomain.LoggedUser = null;
+        Assert.Empty(Warehouse.AdvancedOperations.Business.Documents.CreditNoteDocument.GetAllIssued(new DataQuery()));
+
+        // the notes' forms are named by hidden strings
+        foreach (Warehouse.Business.Documenting.DocumentBase printed in new Warehouse.Business.Documenting.DocumentBase[] { creditDocument, debitDocument })
+            Assert.Contains("ResourceStrings", Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(printed, out _, useCache: false)).StackTrace);
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]

@@ -190,6 +190,12 @@ namespace Warehouse.Business.Operations
 
 		public abstract void LoadDetails ();
 
+		/// <summary>Reads the details, and the values kept beside the operation when asked, for the kinds that keep them.</summary>
+		public virtual void LoadDetails (bool loadProperties)
+		{
+			LoadDetails ();
+		}
+
 		/// <summary>The value the operation keeps under the key (its operation properties), or null.</summary>
 		public virtual string GetStringPropertyValue (string key)
 		{
@@ -280,9 +286,18 @@ namespace Warehouse.Business.Operations
 
 		public string FormattedOperationNumber => GetFormattedOperationNumber ();
 
-		/// <summary>The operation of the type and number with its lines, or null; a type no class here reads is refused.</summary>
+		/// <summary>
+		/// The operation of the type and number with its lines, or null: read by the kind an add-in
+		/// registers for the type at /Warehouse/Business/Operations (such as the fuller returns),
+		/// else by the core's own; a type neither reads is refused.
+		/// </summary>
 		public static Operation GetById (OperationType operationType, long id)
 		{
+			IAdditionalOperation additional = Mono.Addins.AddinManager.IsInitialized ? Mono.Addins.AddinManager
+				.GetExtensionObjects<IAdditionalOperation> ("/Warehouse/Business/Operations", false).FirstOrDefault (o => o.Type == operationType) : null;
+			if (additional != null)
+				return additional.GetByOperationId (id);
+
 			switch (operationType) {
 			case OperationType.Sale: return Sale.GetById (id);
 			case OperationType.Purchase: return Purchase.GetById (id);
@@ -293,11 +308,6 @@ namespace Warehouse.Business.Operations
 			case OperationType.StockTaking: return StockTakingOperation.GetById (id);
 			case OperationType.RestaurantOrder: return RestaurantOrder.GetById (id);
 			default:
-				// the kinds the add-ins register at /Warehouse/Business/Operations
-				IAdditionalOperation additional = Mono.Addins.AddinManager.IsInitialized ? Mono.Addins.AddinManager
-					.GetExtensionObjects<IAdditionalOperation> ("/Warehouse/Business/Operations", false).FirstOrDefault (o => o.Type == operationType) : null;
-				if (additional != null)
-					return additional.GetByOperationId (id);
 				throw new ArgumentException ("No operation of the type " + operationType + " is read here.", nameof (operationType));
 			}
 		}
@@ -337,6 +347,67 @@ namespace Warehouse.Business.Operations
 
 		/// <summary>The payments saved with the operation by CommitChanges.</summary>
 		public BindList<Payment> Payments { get; } = new BindList<Payment> ();
+
+		// Which payments the kind of operation may be settled with and which cash moves it may make;
+		// an operation takes none of them, the kinds that do say so.
+		public virtual bool CanUseAdvancePayments => false;
+		public virtual bool CanUsePaymentsOwedToUs => false;
+		public virtual bool CanUsePaymentsOwedByUs => false;
+		public virtual bool AllowCashReceipt => false;
+		public virtual bool AllowCashReceiptReturn => false;
+		public virtual bool AllowRegisterCashExpense => false;
+
+		/// <summary>
+		/// The payments given to the operation that are paid, and (<paramref name="receivedPayments"/>)
+		/// those still owed; an annulment pays nothing, so both are empty.
+		/// </summary>
+		protected Payment [] PreparePaymentsData (bool annulling, out Payment [] receivedPayments)
+		{
+			receivedPayments = annulling ? new Payment [0] : Payments.Where (p => p.Mode == PaymentMode.Due).ToArray ();
+			return annulling ? new Payment [0] : Payments.Where (p => p.Mode == PaymentMode.Paid).ToArray ();
+		}
+
+		/// <summary>
+		/// Saves the payments under the operation's number, partner and location, the paid ones
+		/// booked in the cash book first (UpdateCashBook); an operation whose lines were all
+		/// returned keeps no new payment.
+		/// </summary>
+		protected void CommitPayments (Payment [] receivedPayments, Payment [] paidPayments, bool operationExisted, bool completelyReturned)
+		{
+			if (completelyReturned)
+				return;
+
+			UpdateCashBook (paidPayments);
+			foreach (Payment payment in receivedPayments.Concat (paidPayments)) {
+				payment.OperationId = id;
+				payment.OperationType = operationType;
+				payment.PartnerId = partnerId;
+				payment.LocationId = locationId;
+				payment.UserId = userId;
+				payment.CommitChanges ();
+			}
+		}
+
+		/// <summary>Books the paid payments in the cash book; an operation books none, the kinds that move cash do.</summary>
+		protected virtual void UpdateCashBook (IEnumerable<Payment> paidPayments)
+		{
+		}
+
+		/// <summary>Saves the cash book's entries for the operation, under the document's number when it has one.</summary>
+		protected void UpdateCashBook (IEnumerable<CashBookEntry> entries, long documentNumber = 0)
+		{
+			foreach (CashBookEntry entry in entries) {
+				entry.OperationNumber = documentNumber > 0 ? documentNumber : id;
+				entry.PartnerId = partnerId;
+				entry.CommitChanges ();
+			}
+		}
+
+		/// <summary>The items' cached quantities and prices are read again after the operation moved them.</summary>
+		protected static void InvalidateItemsCache ()
+		{
+			Item.Cache.Clear ();
+		}
 
 		/// <summary>Saves the operation, then its payments under its number, partner and location.</summary>
 		public void CommitChanges ()
@@ -579,6 +650,34 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 				detail.VATOut *= factor;
 			}
 			this.currencyRate = currencyRate;
+		}
+
+		/// <summary>Annuls the operation: it is saved with no lines.</summary>
+		public virtual void Annul ()
+		{
+			ClearDetails ();
+			Commit ();
+		}
+
+		/// <summary>A new operation of the kind TOperation with this one's number, partner, location, users, date and note, and no lines.</summary>
+		public TOperation CloneOperationBody<TOperation> () where TOperation : Operation, new ()
+		{
+			return new TOperation {
+				Id = id, PartnerId = partnerId, LocationId = locationId, UserId = userId, LoggedUserId = loggedUserId,
+				Date = date, Note = Note, TimeStamp = TimeStamp
+			};
+		}
+
+		/// <summary>The operation as another kind of operation: its number, partner, location, users, date and note, with copies of its lines of that kind.</summary>
+		public TOperation Clone<TOperation, TDetail> () where TOperation : Operation<TDetail>, new () where TDetail : OperationDetail, new ()
+		{
+			TOperation copy = CloneOperationBody<TOperation> ();
+			foreach (T detail in details) {
+				var line = new TDetail ();
+				line.PopulateFrom (detail, true);
+				copy.details.Add (line);
+			}
+			return copy;
 		}
 
 		/// <summary>A copy of the operation with copies of its lines.</summary>
