@@ -1,4 +1,5 @@
 using Warehouse.AdvancedOperations.Business.Operations;
+using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Component.ListView;
 using Warehouse.Data;

@@ -318,3 +318,9 @@ public enum OperationType
     STORAGE_CORRECTION = 308,
     STORAGE_CORRECTION_PART = 309,
 }
+
+public static class OperationTypeExtensions
+{
+    /// <summary>The name the restrictions on the type's documents go by.</summary>
+    public static string GetKeyword(this OperationType type) => type.ToString();
+}

@@ -9,7 +9,7 @@ namespace Warehouse.Business.Documents
 	/// its lines and totals. The kinds of document name their title and form and fill it from their
 	/// operation; a localizable one can be printed again in another currency and language.
 	/// </summary>
-	public abstract class Receipt : DocumentBase
+	public abstract class Receipt : Document
 	{
 		[FormMemberMapping ("receiptTitle")]
 		public virtual string ReceiptTitle => Name;

@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Component;
+using Warehouse.Component.ListView;
+using Warehouse.Data;
+using Warehouse.Data.Model;
+using Warehouse.Presentation.Reporting;
+
+namespace Warehouse.Presentation.Dialogs
+{
+	/// <summary>
+	/// Base of the dialogs that list entities of one kind for the user to pick, filtered by a text
+	/// and, where the entities are dated, by a date range; <see cref="choiceType"/> says what they
+	/// are picked for. A derived dialog calls Initialize; the grid is loaded once it is shown.
+	/// </summary>
+	public abstract class Choose : DialogBase
+	{
+		protected Dialog dlgChoose;
+		protected Alignment algDialogIcon;
+		protected Table tblFilter;
+		protected Label lblFilter;
+		protected Entry txtFilter;
+		/// <summary>Empty labels beside the grid whose size requests set the grid's least size.</summary>
+		protected Label lblGridWidth;
+		protected Label lblGridHeight;
+		protected ListView grid;
+		protected VBox vbxAdditionalButtons;
+		protected Button btnOK;
+		protected Button btnCancel;
+		protected ReportFilterDateRange reportFilterDateRange;
+
+		protected readonly DocumentChoiceType choiceType;
+		protected bool readOnlyView;
+
+		public override Dialog DialogControl => dlgChoose;
+
+		/// <summary>Whether what was picked is to be opened only for viewing.</summary>
+		public bool ReadOnlyView => readOnlyView;
+
+		/// <summary>Where other parts add their buttons for the listed entities.</summary>
+		public Box AdditionalButtons => vbxAdditionalButtons;
+
+		/// <summary>The restriction that editing the listed entities needs; null for none.</summary>
+		public virtual string EditPermissionKey => null;
+
+		public abstract IList<object> SelectedObjects { get; }
+
+		public abstract IList<object> AllVisibleObjects { get; }
+
+		protected Choose (DocumentChoiceType choiceType)
+		{
+			this.choiceType = choiceType;
+		}
+
+		protected override void InitializeForm ()
+		{
+			dlgChoose = new Dialog { Name = "dlgChoose", BorderWidth = 6 };
+			algDialogIcon = new Alignment (0.5f, 0.5f, 0, 0) { Name = "algDialogIcon" };
+			lblFilter = new Label { Name = "lblFilter", Xalign = 0 };
+			txtFilter = new Entry { Name = "txtFilter" };
+			txtFilter.Changed += txtFilter_Changed;
+			tblFilter = new Table (2, 2, false) { Name = "tblFilter", ColumnSpacing = 6, RowSpacing = 4 };
+			tblFilter.Attach (lblFilter, 0, 1, 0, 1, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			tblFilter.Attach (txtFilter, 1, 2, 0, 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			reportFilterDateRange = GetDateRangeFilter ();
+			if (reportFilterDateRange != null) {
+				tblFilter.Attach (reportFilterDateRange.Label, 0, 1, 1, 2, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+				tblFilter.Attach (reportFilterDateRange.EntryWidget, 1, 2, 1, 2, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+				reportFilterDateRange.FilterChanged += OnReportFilterDateRangeOnFilterChanged;
+			}
+			var hboTop = new HBox (false, 6);
+			hboTop.PackStart (algDialogIcon, false, false, 0);
+			hboTop.PackStart (tblFilter, true, true, 0);
+
+			grid = new ListView { Name = "grid", AllowMultipleSelect = true };
+			grid.CellButtonPressEvent += grid_CellButtonPressEvent;
+			grid.Realized += GridOnRealized;
+			lblGridWidth = new Label ();
+			lblGridHeight = new Label ();
+			var tblGrid = new Table (2, 2, false);
+			tblGrid.Attach (lblGridWidth, 1, 2, 0, 1, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			tblGrid.Attach (lblGridHeight, 0, 1, 1, 2, AttachOptions.Shrink, AttachOptions.Fill, 0, 0);
+			tblGrid.Attach (grid, 1, 2, 1, 2, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Expand | AttachOptions.Fill, 0, 0);
+			vbxAdditionalButtons = new VBox (false, 4);
+			var hboGrid = new HBox (false, 6);
+			hboGrid.PackStart (tblGrid, true, true, 0);
+			hboGrid.PackStart (vbxAdditionalButtons, false, false, 0);
+
+			dlgChoose.VBox.Spacing = 6;
+			dlgChoose.VBox.PackStart (hboTop, false, true, 0);
+			dlgChoose.VBox.PackStart (hboGrid, true, true, 0);
+			dlgChoose.VBox.ShowAll ();
+			btnCancel = AddButton (dlgChoose.ActionArea, "btnCancel", (o, args) => dlgChoose.Respond (ResponseType.Cancel));
+			btnOK = AddButton (dlgChoose.ActionArea, "btnOK", btnOK_Clicked);
+			dlgChoose.ActionArea.ShowAll ();
+			base.InitializeForm ();
+		}
+
+		protected static Button AddButton (Box box, string name, EventHandler clicked)
+		{
+			var button = new Button { Name = name };
+			button.Add (new Label ());
+			button.Clicked += clicked;
+			box.PackStart (button, false, false, 0);
+			return button;
+		}
+
+		protected override void InitializeFormStrings ()
+		{
+			base.InitializeFormStrings ();
+			lblFilter.SetText (Translator.GetString ("Filter:"));
+			btnOK.SetChildLabelText (Translator.GetString ("OK"));
+			btnCancel.SetChildLabelText (Translator.GetString ("Cancel"));
+		}
+
+		/// <summary>The filter of the entities' dates; null where they are not dated.</summary>
+		protected virtual ReportFilterDateRange GetDateRangeFilter ()
+		{
+			return new ReportFilterDateRange (true, true, DataFilterLabel.Date, DataField.OperationDate);
+		}
+
+		/// <summary>The query the entities are read with: the date range chosen, if any.</summary>
+		protected DataQuery GetFilter ()
+		{
+			var query = new DataQuery ();
+			if (reportFilterDateRange != null && reportFilterDateRange.ValidateFilter (false, true))
+				query.Filters.Add (reportFilterDateRange.GetDataFilter ());
+			return query;
+		}
+
+		/// <summary>Sets the grid's columns.</summary>
+		protected virtual void InitializeGrid ()
+		{
+		}
+
+		/// <summary>Loads the grid once it is on the screen, so that a slow read shows over the dialog.</summary>
+		protected virtual void GridOnRealized (object sender, EventArgs e)
+		{
+			RefreshEntities ();
+		}
+
+		protected void OnReportFilterDateRangeOnFilterChanged (object sender, EventArgs e)
+		{
+			if (grid.IsRealized)
+				RefreshEntities ();
+		}
+
+		/// <summary>Reads the entities again and shows them.</summary>
+		protected abstract void RefreshEntities ();
+
+		protected abstract void txtFilter_Changed (object sender, EventArgs e);
+
+		void grid_CellButtonPressEvent (object sender, CellButtonPressEventArgs args)
+		{
+			if (args.EventButton.Type == Gdk.EventType.TwoButtonPress)
+				btnOK_Clicked (sender, args);
+		}
+
+		protected virtual void btnOK_Clicked (object sender, EventArgs e)
+		{
+			if (SelectedObjects.Count > 0)
+				dlgChoose.Respond (ResponseType.Ok);
+		}
+
+		/// <summary>Closes the dialog as cancelled; false, so that it runs once from a timeout.</summary>
+		protected bool CancelDialog ()
+		{
+			dlgChoose.Respond (ResponseType.Cancel);
+			return false;
+		}
+	}
+
+	/// <summary>A <see cref="Choose"/> dialog of the entities of type T in <see cref="entities"/>, which GetEntities fills.</summary>
+	public abstract class Choose<T> : Choose
+	{
+		protected IManageableListModel<T> entities;
+
+		protected Choose (DocumentChoiceType choiceType) : base (choiceType)
+		{
+		}
+
+		/// <summary>The selected rows' entities, or the focused row's when none is selected.</summary>
+		public T [] SelectedItems
+		{
+			get
+			{
+				if (entities == null || grid == null)
+					return new T [0];
+				int [] rows = grid.Selection.Count > 0 ? grid.Selection.OrderBy (row => row).ToArray () :
+					grid.FocusedRow >= 0 ? new [] { grid.FocusedRow } : new int [0];
+				return rows.Where (row => row < entities.Count).Select (row => entities [row]).ToArray ();
+			}
+		}
+
+		/// <summary>The focused row's entity, or the first selected one.</summary>
+		public T SelectedItem
+		{
+			get
+			{
+				if (entities != null && grid != null && grid.FocusedRow >= 0 && grid.FocusedRow < entities.Count)
+					return entities [grid.FocusedRow];
+				return SelectedItems.FirstOrDefault ();
+			}
+		}
+
+		public override IList<object> SelectedObjects => SelectedItems.Cast<object> ().ToList ();
+
+		public override IList<object> AllVisibleObjects => entities == null ? new List<object> () : entities.Cast<object> ().ToList ();
+
+		/// <summary>Filters what a derived dialog read into <see cref="entities"/> by the text typed.</summary>
+		protected virtual void GetEntities ()
+		{
+			entities?.SetFilter (txtFilter.Text);
+		}
+
+		protected override void RefreshEntities ()
+		{
+			GetEntities ();
+			grid.Model = entities;
+			SelectFirstRow ();
+		}
+
+		protected override void txtFilter_Changed (object sender, EventArgs e)
+		{
+			if (entities == null)
+				return;
+			entities.SetFilter (txtFilter.Text);
+			grid.Model = entities;
+			SelectFirstRow ();
+		}
+
+		protected virtual void SelectFirstRow ()
+		{
+			grid.Selection.Clear ();
+			if (entities == null || entities.Count == 0)
+				return;
+			grid.Selection.Select (0);
+			grid.FocusRow (0);
+		}
+	}
+}

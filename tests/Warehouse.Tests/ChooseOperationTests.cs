@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using Gtk;
+using Warehouse.AdvancedOperations.Business.Operations;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Component.ListView;
+using Warehouse.Presentation;
+using Warehouse.Presentation.Dialogs;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+	/// <summary>The operation choosers (ChooseOperation) through 025's proforma invoice chooser, over a SQLite database.</summary>
+	[Collection ("ModulesDatabase")]
+	public class ChooseOperationTests
+	{
+		static ChooseOperationTests ()
+		{
+			Application.Init ();
+		}
+
+		static void Pump ()
+		{
+			while (Application.EventsPending ())
+				Application.RunIteration ();
+		}
+
+		static ProformaInvoice SaveProforma (string partner)
+		{
+			var proforma = new ProformaInvoice { PartnerId = new Partner { Name = partner }.CommitChanges ().Id };
+			proforma.Details.Add (new ProformaInvoiceDetail { ItemId = 1, Quantity = 1, PriceOut = 10 });
+			proforma.Commit ();
+			return proforma;
+		}
+
+		[Fact]
+		public void TheChooserListsTheSavedOperationsFiltersThemByTheTextAndAnswersWithThePickedOnes () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			// the add-in's settings name their stored keys by hidden strings, so the program leaves them out; the test gives the chooser its defaults
+			BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+			SaveProforma ("Ann");
+			ProformaInvoice bobs = SaveProforma ("Bob");
+
+			object opened = null;
+			System.EventHandler onOpened = (sender, args) => opened = sender;
+			ChooseOperation.ChooseOperationOpened += onOpened;
+			var chooser = (ChooseOperation<ProformaInvoice>) System.Activator.CreateInstance (
+				typeof (BusinessDomain).Assembly.GetType ("ProformaInvoiceChooser"), DocumentChoiceType.Edit);
+			ChooseOperation.ChooseOperationOpened -= onOpened;
+			try {
+				// the other parts hear of the chooser once it is made, and may add their buttons
+				Assert.Same (chooser, opened);
+				Dialog dialog = chooser.DialogControl;
+				dialog.Show ();
+				Pump ();
+				var grid = ChooseEditTests.Find<ListView> (dialog, "grid");
+				Assert.Equal (2, grid.Model.Count);
+
+				ChooseEditTests.Find<Entry> (dialog, "txtFilter").Text = "Bob";
+				Assert.Equal (1, grid.Model.Count);
+				var responses = new List<ResponseType> ();
+				dialog.Response += (o, args) => responses.Add (args.ResponseId);
+				ChooseEditTests.Find<Button> (dialog, "btnOK").Click ();
+				Assert.Equal (ResponseType.Ok, Assert.Single (responses));
+				Assert.Equal (new List<long> { bobs.Id }, chooser.SelectedItemIds);
+				Assert.False (chooser.ReadOnlyView);
+			} finally {
+				chooser.Dispose ();
+				BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
+			}
+		});
+	}
+}
