@@ -20,9 +20,10 @@ namespace Warehouse.Presentation.Dialogs
 	{
 		protected Dialog dlgChoose;
 		protected Alignment algDialogIcon;
-		protected Table tblFilter;
+		protected Table tableFilter;
 		protected Label lblFilter;
 		protected Entry txtFilter;
+		protected Button btnClear;
 		/// <summary>Empty labels beside the grid whose size requests set the grid's least size.</summary>
 		protected Label lblGridWidth;
 		protected Label lblGridHeight;
@@ -33,6 +34,8 @@ namespace Warehouse.Presentation.Dialogs
 		protected ReportFilterDateRange reportFilterDateRange;
 
 		protected readonly DocumentChoiceType choiceType;
+		/// <summary>The name the chooser's last query is kept under (DocumentQueryState).</summary>
+		protected string queryStateKey;
 		protected bool readOnlyView;
 
 		public override Dialog DialogControl => dlgChoose;
@@ -62,18 +65,16 @@ namespace Warehouse.Presentation.Dialogs
 			lblFilter = new Label { Name = "lblFilter", Xalign = 0 };
 			txtFilter = new Entry { Name = "txtFilter" };
 			txtFilter.Changed += txtFilter_Changed;
-			tblFilter = new Table (2, 2, false) { Name = "tblFilter", ColumnSpacing = 6, RowSpacing = 4 };
-			tblFilter.Attach (lblFilter, 0, 1, 0, 1, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
-			tblFilter.Attach (txtFilter, 1, 2, 0, 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
-			reportFilterDateRange = GetDateRangeFilter ();
-			if (reportFilterDateRange != null) {
-				tblFilter.Attach (reportFilterDateRange.Label, 0, 1, 1, 2, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
-				tblFilter.Attach (reportFilterDateRange.EntryWidget, 1, 2, 1, 2, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
-				reportFilterDateRange.FilterChanged += OnReportFilterDateRangeOnFilterChanged;
-			}
+			btnClear = AddButton (null, "btnClear", btnClear_Clicked);
+			tableFilter = new Table (3, 3, false) { Name = "tableFilter", ColumnSpacing = 6, RowSpacing = 4 };
+			tableFilter.Attach (lblFilter, 0, 1, 0, 1, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			tableFilter.Attach (txtFilter, 1, 2, 0, 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			tableFilter.Attach (btnClear, 2, 3, 0, 1, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			queryStateKey = GetQueryStateKey (choiceType) ?? GetType ().FullName + choiceType;
+			CreateFilters ();
 			var hboTop = new HBox (false, 6);
 			hboTop.PackStart (algDialogIcon, false, false, 0);
-			hboTop.PackStart (tblFilter, true, true, 0);
+			hboTop.PackStart (tableFilter, true, true, 0);
 
 			grid = new ListView { Name = "grid", AllowMultipleSelect = true };
 			grid.CellButtonPressEvent += grid_CellButtonPressEvent;
@@ -93,7 +94,7 @@ namespace Warehouse.Presentation.Dialogs
 			dlgChoose.VBox.PackStart (hboTop, false, true, 0);
 			dlgChoose.VBox.PackStart (hboGrid, true, true, 0);
 			dlgChoose.VBox.ShowAll ();
-			btnCancel = AddButton (dlgChoose.ActionArea, "btnCancel", (o, args) => dlgChoose.Respond (ResponseType.Cancel));
+			btnCancel = AddButton (dlgChoose.ActionArea, "btnCancel", btnCancel_Clicked);
 			btnOK = AddButton (dlgChoose.ActionArea, "btnOK", btnOK_Clicked);
 			dlgChoose.ActionArea.ShowAll ();
 			base.InitializeForm ();
@@ -104,14 +105,35 @@ namespace Warehouse.Presentation.Dialogs
 			var button = new Button { Name = name };
 			button.Add (new Label ());
 			button.Clicked += clicked;
-			box.PackStart (button, false, false, 0);
+			box?.PackStart (button, false, false, 0);
 			return button;
+		}
+
+		/// <summary>The name the chooser's last query is kept under for the choice type; null for the chooser's class and the type.</summary>
+		protected virtual string GetQueryStateKey (DocumentChoiceType choiceType)
+		{
+			return null;
+		}
+
+		/// <summary>Puts the date range filter under the text filter, set as the chooser's last query left it.</summary>
+		protected virtual void CreateFilters ()
+		{
+			reportFilterDateRange = GetDateRangeFilter ();
+			if (reportFilterDateRange == null)
+				return;
+
+			if (DocumentQueryState.TryGetByClass (queryStateKey, out DataQuery last) && last.Filters.Count > 0)
+				reportFilterDateRange.SetDataFilter (last.Filters [0]);
+			tableFilter.Attach (reportFilterDateRange.Label, 0, 1, 1, 2, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			tableFilter.Attach (reportFilterDateRange.EntryWidget, 1, 3, 1, 2, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			reportFilterDateRange.FilterChanged += OnReportFilterDateRangeOnFilterChanged;
 		}
 
 		protected override void InitializeFormStrings ()
 		{
 			base.InitializeFormStrings ();
 			lblFilter.SetText (Translator.GetString ("Filter:"));
+			btnClear.SetChildLabelText (Translator.GetString ("Clear"));
 			btnOK.SetChildLabelText (Translator.GetString ("OK"));
 			btnCancel.SetChildLabelText (Translator.GetString ("Cancel"));
 		}
@@ -123,10 +145,10 @@ namespace Warehouse.Presentation.Dialogs
 		}
 
 		/// <summary>The query the entities are read with: the date range chosen, if any.</summary>
-		protected DataQuery GetFilter ()
+		protected virtual DataQuery GetFilter ()
 		{
 			var query = new DataQuery ();
-			if (reportFilterDateRange != null && reportFilterDateRange.ValidateFilter (false, true))
+			if (reportFilterDateRange != null)
 				query.Filters.Add (reportFilterDateRange.GetDataFilter ());
 			return query;
 		}
@@ -157,6 +179,18 @@ namespace Warehouse.Presentation.Dialogs
 		{
 			if (args.EventButton.Type == Gdk.EventType.TwoButtonPress)
 				btnOK_Clicked (sender, args);
+		}
+
+		/// <summary>Empties the text filter and the date range.</summary>
+		protected virtual void btnClear_Clicked (object sender, EventArgs e)
+		{
+			txtFilter.Text = string.Empty;
+			reportFilterDateRange?.ClearFilter ();
+		}
+
+		protected virtual void btnCancel_Clicked (object sender, EventArgs e)
+		{
+			dlgChoose.Respond (ResponseType.Cancel);
 		}
 
 		protected virtual void btnOK_Clicked (object sender, EventArgs e)
@@ -219,6 +253,7 @@ namespace Warehouse.Presentation.Dialogs
 		protected override void RefreshEntities ()
 		{
 			GetEntities ();
+			DocumentQueryState.SetByClass (queryStateKey, GetFilter ());
 			grid.Model = entities;
 			SelectFirstRow ();
 		}

@@ -163,12 +163,6 @@ namespace Warehouse.Presentation.Dialogs
 			base.GetEntities ();
 		}
 
-		/// <summary>The name the chooser's list settings are kept under for the choice type; null for none.</summary>
-		protected virtual string GetQueryStateKey (DocumentChoiceType choiceType)
-		{
-			return null;
-		}
-
 		protected virtual Image GetSmallIcon ()
 		{
 			return null;
