@@ -5,6 +5,7 @@ using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Licensing;
 using Warehouse.Business.Operations;
+using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Component.Printing;
 using Warehouse.Data;
@@ -79,7 +80,7 @@ internal sealed class OfferOperationPage : WbpOperationWithPriceRules<Offer, Off
 		DateVisible = true;
 
 		//// - Toolbar configuration
-		if (BusinessDomain.AppConfiguration.AllowPercentDiscounts || BusinessDomain.AppConfiguration.AllowValueDiscounts)
+		if (BusinessDomain.AppConfiguration.EnablePercentDiscounts || BusinessDomain.AppConfiguration.EnableValueDiscounts)
 		{
 			btnAddDiscount.Visible = true;
 		}
@@ -120,7 +121,7 @@ internal sealed class OfferOperationPage : WbpOperationWithPriceRules<Offer, Off
 			// A new offer starts with one empty detail row so the grid has a line to type into.
 			operation.AddNewDetail();
 
-			operation.LoggedInUserId = BusinessDomain.LoggedInUser.Id;
+			operation.LoggedUserId = BusinessDomain.LoggedInUser.Id;
 			operation.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
 
 			SetPartnerName();

@@ -11,7 +11,6 @@ using Warehouse.Business.Operations;
 using Warehouse.Business.Licensing;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.Printing;
 using Warehouse.Component;
 using Warehouse.Component.Printing;
 using Warehouse.Data.Model;
@@ -55,7 +54,7 @@ internal sealed class PageSix : WbpOperationWithPriceRules<Warehouse.AdvancedOpe
 		DateVisible = true;
 
 		// The discount button appears when either percent or value discounts are enabled.
-		if (BusinessDomain.AppConfiguration.AllowPercentDiscounts || BusinessDomain.AppConfiguration.AllowValueDiscounts)
+		if (BusinessDomain.AppConfiguration.EnablePercentDiscounts || BusinessDomain.AppConfiguration.EnableValueDiscounts)
 			this.btnAddDiscount.Visible = true;
 
 		this.btnAddRemoveVAT.Visible = true;
@@ -147,7 +146,7 @@ internal sealed class PageSix : WbpOperationWithPriceRules<Warehouse.AdvancedOpe
 			// A new invoice starts with one empty detail line.
 			operation.AddNewDetail();
 
-			operation.LoggedInUserId = BusinessDomain.LoggedInUser.Id;
+			operation.LoggedUserId = BusinessDomain.LoggedInUser.Id;
 			operation.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
 
 			// --------------------------------

@@ -42,7 +42,7 @@ sealed class SalesOrderPage : WbpOperationWithPriceRules<E.SalesOrder, E.SalesOr
 		base.UserVisible = true;
 		base.DateVisible = true;
 
-		if ((BusinessDomain.AppConfiguration.AllowPercentDiscounts || BusinessDomain.AppConfiguration.AllowValueDiscounts))
+		if ((BusinessDomain.AppConfiguration.EnablePercentDiscounts || BusinessDomain.AppConfiguration.EnableValueDiscounts))
 		{
 			btnAddDiscount.Visible = true;
 		}
@@ -128,7 +128,7 @@ sealed class SalesOrderPage : WbpOperationWithPriceRules<E.SalesOrder, E.SalesOr
 		{
 			operation = new Warehouse.AdvancedOperations.Business.Operations.SalesOrder();
 			operation.AddNewDetail();
-			operation.LoggedInUserId = BusinessDomain.LoggedInUser.Id;
+			operation.LoggedUserId = BusinessDomain.LoggedInUser.Id;
 			operation.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
 
 			base.SetPartnerName();

@@ -386,6 +386,24 @@ namespace Warehouse.Business
 		[ConfigurationMember ("true")]
 		public bool EnablePercentDiscounts { get; set; }
 
+		/// <summary>Whether each kind of document is printed after its operation is saved, as "Kind=State" pairs joined by semicolons.</summary>
+		[ConfigurationMember ("")]
+		public string PrintDocumentStates { get; set; }
+
+		/// <summary>Whether the document of type T is printed after its operation is saved: asked, or the choice the user kept.</summary>
+		public AskDialogState GetPrintDocument<T> ()
+		{
+			string pair = (PrintDocumentStates ?? string.Empty).Split (';').FirstOrDefault (p => p.StartsWith (typeof (T).Name + "=", StringComparison.Ordinal));
+			return pair != null && Enum.TryParse (pair.Substring (typeof (T).Name.Length + 1), out AskDialogState state) ? state : AskDialogState.NotSaved;
+		}
+
+		public void SetPrintDocument<T> (AskDialogState state)
+		{
+			PrintDocumentStates = string.Join (";", (PrintDocumentStates ?? string.Empty).Split (new [] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+				.Where (p => !p.StartsWith (typeof (T).Name + "=", StringComparison.Ordinal)).Concat (new [] { typeof (T).Name + "=" + state }));
+			SaveSetting (() => PrintDocumentStates);
+		}
+
 		[ConfigurationMember ("false")]
 		public bool EnableValueDiscounts { get; set; }
 

@@ -7,8 +7,11 @@ namespace Warehouse.Business.Licensing
 	{
 		Invalid,
 		Valid,
+		/// <summary>A licence of the limited edition.</summary>
+		Limited,
 
 		NoLicense = Invalid,
-		OK = Valid
+		OK = Valid,
+		Active = Valid
 	}
 }

@@ -105,6 +105,9 @@ namespace Warehouse.Business.Operations
 			set => userName2 = value;
 		}
 
+		/// <summary>The workstation the operation was made on.</summary>
+		public long WorkstationId { get; set; }
+
 		public long LoggedUserId
 		{
 			get => loggedUserId;

@@ -15,6 +15,10 @@ namespace Warehouse.Business.Operations
 		Pending,
 		PendingEdit,
 		Memorized,
+		/// <summary>A document kept as a draft, a sample or one that failed to be saved whole.</summary>
+		Draft,
+		Sample,
+		Error,
 		Active = Default
 	}
 }
