@@ -285,8 +285,8 @@ internal sealed class PageSix : WbpOperationWithPriceRules<Warehouse.AdvancedOpe
 		{
 			// The wording depends on whether an existing invoice is being edited.
 			MessageOkCancel message = editMode ?
-				new MessageOkCancel(Translator.GetString("Confirm Operation.Edit"), string.Empty, Translator.GetString("Do you want to save the changes for this proforma invoice?"), ConfigurationHolderBase.CommonConfigurationPersister) :
-				new MessageOkCancel(Translator.GetString("Confirm Operation.Save"), string.Empty, Translator.GetString("Do you want to save this proforma invoice?"), ConfigurationHolderBase.CommonConfigurationPersister);
+				new MessageOkCancel(Translator.GetString("Confirm Operation.Edit"), string.Empty, Translator.GetString("Do you want to save the changes for this proforma invoice?"), "CONFIRM") :
+				new MessageOkCancel(Translator.GetString("Confirm Operation.Save"), string.Empty, Translator.GetString("Do you want to save this proforma invoice?"), "CONFIRM");
 
 			if (!TryAskForConfirmation(message))
 				return;
@@ -327,7 +327,7 @@ internal sealed class PageSix : WbpOperationWithPriceRules<Warehouse.AdvancedOpe
 			AskDialogState printState = BusinessDomain.AppConfiguration.GetPrintDocument<ProformaInvoiceReceipt>();
 			if (printState == AskDialogState.NotSaved)
 			{
-				using (MessageYesNoRemember dialog = new MessageYesNoRemember(Translator.GetString(StringResolver.ResolveString(-1291018356)), string.Empty, Translator.GetString(StringResolver.ResolveString(-1291038258)), ConfigurationHolderBase.CommonConfigurationPersister))
+				using (MessageYesNoRemember dialog = new MessageYesNoRemember(Translator.GetString(StringResolver.ResolveString(-1291018356)), string.Empty, Translator.GetString(StringResolver.ResolveString(-1291038258)), "CONFIRM"))
 				{
 					ResponseType response = dialog.Run();
 					if (response == ResponseType.Yes)
@@ -388,7 +388,7 @@ internal sealed class PageSix : WbpOperationWithPriceRules<Warehouse.AdvancedOpe
 	/// </remarks>
 	protected override Message GetAskSaveEditDialog()
 	{
-		return new MessageOkCancel(Translator.GetString("Confirm Operation.Edit"), string.Empty, Translator.GetString("Do you want to save the changes for this purchase order?"), ConfigurationHolderBase.CommonConfigurationPersister);
+		return new MessageOkCancel(Translator.GetString("Confirm Operation.Edit"), string.Empty, Translator.GetString("Do you want to save the changes for this purchase order?"), "CONFIRM");
 	}
 
 	/// <summary>
@@ -401,7 +401,7 @@ internal sealed class PageSix : WbpOperationWithPriceRules<Warehouse.AdvancedOpe
 	/// </remarks>
 	protected override Message GetAskSaveNewDialog()
 	{
-		return new MessageOkCancel(Translator.GetString("Confirm Operation.Save"), string.Empty, Translator.GetString("Do you want to save this purchase order?"), ConfigurationHolderBase.CommonConfigurationPersister);
+		return new MessageOkCancel(Translator.GetString("Confirm Operation.Save"), string.Empty, Translator.GetString("Do you want to save this purchase order?"), "CONFIRM");
 	}
 
 	protected override string GetNoValidRowsWarning()

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using Warehouse.AdvancedOperations.Business.Operations;
+using Warehouse.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component.ListView;
@@ -25,8 +25,11 @@ namespace Warehouse.Tests
 		static IEnumerable<T> All<T> (Widget widget) where T : Widget =>
 			(widget is T found ? new [] { found } : new T [0]).Concat ((widget as Container)?.Children.SelectMany (All<T>) ?? new T [0]);
 
-		[Fact]
-		public void TheOfferPageTakesTheItemsTypedAsItsLinesAndRefusesToSaveThemUnlicensed () => BusinessServicesTests.Run ("SQLite", provider => {
+		// the offer page wants the limited edition's licence, the proforma invoice page a full one
+		[Theory]
+		[InlineData ("OfferOperationPage", "Create a new offer", "Offers are not available in this edition", "will not be saved", OperationType.Offer)]
+		[InlineData ("PageSix", "Proforma Invoice", "A functionality restriction was applied", "doesn't support creation of proforma invoices", OperationType.ProformaInvoice)]
+		public void TheOperationPageTakesTheItemsTypedAsItsLinesAndRefusesToSaveThemUnlicensed (string pageClass, string title, string openNotice, string saveNotice, OperationType type) => BusinessServicesTests.Run ("SQLite", provider => {
 			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
 			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner" };
 			new Partner { Name = "Client" }.CommitChanges ();
@@ -36,9 +39,9 @@ namespace Warehouse.Tests
 			try {
 				// unlicensed, opening the page tells that offers are not in this edition
 				ChooseEditTests.AnswerNext (dialog => { notices.Add (Text (dialog)); dialog.Respond (ResponseType.Cancel); });
-				var page = (WbpOperationBase) System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("OfferOperationPage"));
-				Assert.Contains ("Offers are not available in this edition", Assert.Single (notices));
-				Assert.Equal ("Create a new offer", page.PageTitle);
+				var page = (WbpOperationBase) System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (pageClass));
+				Assert.Contains (openNotice, Assert.Single (notices));
+				Assert.Equal (title, page.PageTitle);
 
 				// the item typed by its code takes the first line, at its price, and a new line follows
 				var grid = ChooseEditTests.Find<ListView> (page, "grid");
@@ -46,15 +49,16 @@ namespace Warehouse.Tests
 				grid.EndCellEdit ("A1");
 				page.EditGridCell (0, 1);
 				grid.EndCellEdit ("3");
-				var offer = (Offer) page.Operation;
-				Assert.Equal (2, offer.Details.Count);
-				Assert.Equal (("Apples", 3.0, 6.0), (offer.Details [0].ItemName, offer.Details [0].Quantity, offer.Details [0].Total));
+				var offer = page.Operation;
+				Assert.Equal (2, offer.DetailsBase.Count ());
+				OperationDetail line = offer.DetailsBase.First ();
+				Assert.Equal (("Apples", 3.0, 6.0), (line.ItemName, line.Quantity, line.Total));
 
-				// saving asks for the limited edition's licence, so nothing is saved
+				// saving asks for the licence, so nothing is saved
 				ChooseEditTests.AnswerNext (dialog => { notices.Add (Text (dialog)); dialog.Respond (ResponseType.Cancel); });
 				ChooseEditTests.Find<Button> (page, "btnSave").Click ();
-				Assert.Contains ("will not be saved", notices [1]);
-				Assert.Equal (0L, provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM operations WHERE OperType = @type", new DbParam ("type", OperationType.Offer)));
+				Assert.Contains (saveNotice, notices [1]);
+				Assert.Equal (0L, provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM operations WHERE OperType = @type", new DbParam ("type", type)));
 				page.Destroy ();
 			} finally {
 				BusinessDomain.LoggedUser = null;
