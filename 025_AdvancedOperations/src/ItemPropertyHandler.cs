@@ -2,19 +2,15 @@ using System;
 using System.Linq;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
-using Warehouse.Presentation.Helpers;
 using Warehouse.Data;
 using Warehouse.Component.ListView;
 using Gtk;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Widgets;
 using Warehouse.Business;
-using Warehouse.Business.Entities.View;
 using Warehouse.Component;
 using Warehouse.AdvancedOperations.Business.Operations;
-using Warehouse.Business.Entities.Discounts;
 using Warehouse.Business.Devices;
-using Warehouse.Business.Operations.OfficeSales;
 using Warehouse.Business.Documents;
 
 /// <summary>
