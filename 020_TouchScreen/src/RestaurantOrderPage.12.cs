@@ -411,7 +411,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
             locationsBook.RemovePage((LocationBookPage)sender);
         };
         locationsBook.AddPage(floor, true);
-        RefreshLocationsView();
+        RefreshScope();
         RefreshBackButton();
     }
 
@@ -520,7 +520,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
                     reservationNotice.Visible = true;
                     primaryNotice.Visible = false;
 
-                    RefreshLocationsView();
+                    RefreshScope();
 
                     break;
                 case FilterMode.Copy:
@@ -599,7 +599,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
                         reservationNotice.Visible = false;
                         itemsFilterToggle.Active = true;
                         ordersListToggle.Active = false;
-                        RefreshLocationsView();
+                        RefreshScope();
                     }
                     break;
                 case FilterMode.Waiting:
@@ -613,7 +613,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
                     primaryNotice.Visible = true;
                     reservationNotice.Visible = false;
                     requestModeToggle.Active = true;
-                    RefreshLocationsView();
+                    RefreshScope();
                     break;
             }
 

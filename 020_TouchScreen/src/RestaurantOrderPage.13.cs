@@ -220,7 +220,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		orderList.RulesHint = true;
 		orderList.SortColumnsHint = true;
 		orderList.HeaderVisible = false;
-		orderList.RowHeightProvider = GetGridRowHeight;
+		orderList.RowHeightProvider = GetPreferredWidth;
 		orderList.CellStyleProvider = OnCellStyleQuery3;
 		orderList.Selection.Changed += OrderSelectionOnChanged;
 

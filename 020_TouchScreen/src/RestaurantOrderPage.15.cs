@@ -402,11 +402,11 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			taxActive = true;
 		}
 
-		// Unhooked while setting the box, so the change in code does not fire TaxAsked as if the
+		// Unhooked while setting the box, so the change in code does not fire TaxCheckButtonToggled as if the
 		// user had clicked.
-		taxCheckBox.Toggled -= TaxAsked;
+		taxCheckBox.Toggled -= TaxCheckButtonToggled;
 		taxCheckBox.Active = taxActive;
-		taxCheckBox.Toggled += TaxAsked;
+		taxCheckBox.Toggled += TaxCheckButtonToggled;
 
 		refreshDebounce?.Signal();
 	}
@@ -518,7 +518,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		// no change. Otherwise Clear raises it.
 		if (orderList.Selection.Count == 0)
 		{
-			OrdersListSelectionChanged(null, EventArgs.Empty);
+			OrderSelectionOnChanged(null, EventArgs.Empty);
 		}
 		else
 		{
@@ -626,18 +626,18 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			// non-exempt customer then turns tax back on. Any other change leaves the box alone.
 			if (selectedCustomer.GetPartner().IsTaxExempt)
 			{
-				taxCheckBox.Toggled -= TaxAsked;
+				taxCheckBox.Toggled -= TaxCheckButtonToggled;
 				taxCheckBox.Active = false;
-				taxCheckBox.Toggled += TaxAsked;
-				TaxStatusChanged(true);
+				taxCheckBox.Toggled += TaxCheckButtonToggled;
+				ApplyTax(true);
 				suppressTaxToggle = true;
 			}
 			else if (suppressTaxToggle)
 			{
-				taxCheckBox.Toggled -= TaxAsked;
+				taxCheckBox.Toggled -= TaxCheckButtonToggled;
 				taxCheckBox.Active = true;
-				taxCheckBox.Toggled += TaxAsked;
-				TaxStatusChanged(false);
+				taxCheckBox.Toggled += TaxCheckButtonToggled;
+				ApplyTax(false);
 				suppressTaxToggle = false;
 			}
 		}

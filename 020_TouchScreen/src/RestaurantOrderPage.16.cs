@@ -492,7 +492,7 @@ sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, IOperatio
 								};
 								// If the partial customer receipt fails, the request is left
 								// pending and nothing is finalized for it.
-								if( !DoFinalizeCurrentOrder( l_oFinalizeOptions ) )
+								if( !FinalizeOrder( l_oFinalizeOptions, impersonatedUserId, false ) )
 								{
 									continue;
 								}

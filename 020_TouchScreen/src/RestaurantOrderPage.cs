@@ -19,6 +19,7 @@ using Warehouse.Component.ListView;
 using Warehouse.Widgets.CustomDraw;
 using Warehouse.Widgets.CustomDraw.Themes;
 using Warehouse.Business.Documents;
+using Entity = Warehouse.TouchScreen.Entity;
 using Item = Warehouse.Business.Entities.Item;
 using Key = Gdk.Key;
 
@@ -212,7 +213,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 	private GtkDebounceHelper gtkDebounce;
 	private System.Timers.Timer autoSaveTimer;
 	private System.Threading.Timer idleTimer;
-	private readonly System.Threading.AutoResetEvent soundSignal = new System.Threading.AutoResetEvent (true);
+	private static readonly System.Threading.AutoResetEvent soundSignal = new System.Threading.AutoResetEvent (true);
 
 	#endregion
 
@@ -401,6 +402,201 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		ItemGrid,
 		Layout,
 		Grid
+	}
+
+	private const string NEW_ITEM_KEY_CODE = "*+-.,";
+	private const string ParentLocationUnitFormat = "{0} / ";
+
+	/// <summary>
+	/// Opens the touch-screen sale: loads the page's layout and builds its books, lists and
+	/// buttons, then listens to the card reader.
+	/// </summary>
+	public RestaurantOrderPage ()
+	{
+		ComponentHelper.LoadLocalGlade (this, "RestaurantOrderPage.glade", "vbxTouchScreenRoot");
+		Add (vbxTouchScreenRoot);
+		pageTitleText = Translator.GetString ("Touch Screen Sale");
+		DisplayMode = Warehouse.TouchScreen.Kiosk.ScreenMode.Light;
+
+		CreateWidgets ();
+		InitializeControls ();
+		SetLabelTexts ();
+		SetSearchLabel ();
+		SetSearchLabelText ();
+		LoadButtonImages ();
+		SetFilterButtonImages ();
+
+		Operation.ExternalChange += OnOperationExternalChange;
+		PresentationDomain.EnableCardReader (OnCardReaderRead);
+		StartStatusTimer ();
+	}
+
+	/// <summary>The lines of a saved order may be changed only where corrections are allowed.</summary>
+	private bool IsOrderReadOnly ()
+	{
+		return currentOrder2 == null ||
+			(currentOrder2.Id >= 0 && !TouchScreenConfiguration.AllowCorrections && !TouchScreenConfiguration.AllowNewOrderCorrections);
+	}
+
+	/// <summary>The items' pages take taps only while the order can be changed.</summary>
+	private bool GetItemPagesFlag ()
+	{
+		return !IsOrderReadOnly ();
+	}
+
+	private string GetHelpFile ()
+	{
+		return "TouchScreen";
+	}
+
+	private void RefreshView ()
+	{
+		ScheduleRefresh (true);
+	}
+
+	private void RefreshPage ()
+	{
+		ApplyPageView ();
+	}
+
+	private void RefreshOrderList ()
+	{
+		ScheduleRefresh (true);
+	}
+
+	private void RefreshLocationFilter ()
+	{
+		RefreshScope ();
+	}
+
+	private void ProcessScannedCode (string code)
+	{
+		OnBarcodeScanned (this, new IdentificationReadArgs (code));
+	}
+
+	/// <summary>
+	/// A card scanned while the customers are chosen selects its customer (or moves the order to
+	/// him, as the settings say).
+	/// </summary>
+	private bool ItemCardInput (string code)
+	{
+		if (editMode != OrderStage.Customers && editMode != OrderStage.SelectCustomer)
+			return false;
+
+		return SelectCardCustomer (code);
+	}
+
+	private void OnCardReaderRead (object sender, IdentificationReadArgs e)
+	{
+		if (!SelectCardCustomer (e.Identification))
+			BusinessDomain.DeviceManager.BarcodeScannerItemNotFound ();
+	}
+
+	private bool SelectCardCustomer (string code)
+	{
+		Partner partner = LoyaltyProvider.GetActive ().FindPartnerByCard (code);
+		if (partner == null)
+			return false;
+
+		new CardScanHandler { Page = this, Partner = partner }.HandleCardScan ();
+		return true;
+	}
+
+	/// <summary>A user other than the one logged in takes the order until the next switch back (null).</summary>
+	private void SwitchUser (long? userId, bool reset)
+	{
+		impersonatedUserId = reset ? null : userId;
+		if (currentOrder2 != null)
+			currentOrder2.ImpersonatedUserId = impersonatedUserId;
+		SetLabelTexts ();
+	}
+
+	/// <summary>An order may move to another only when neither is locked by another user's open order.</summary>
+	private bool CanTransferOrder (RestaurantOrder source, RestaurantOrder target)
+	{
+		if (source == null || target == null)
+			return false;
+
+		return CheckLocationAllowed (Location.Cache.GetById (source.LocationId)) && CheckLocationAllowed (Location.Cache.GetById (target.LocationId));
+	}
+
+	/// <summary>Keeps the tables moved, added or removed while the floor plan was edited.</summary>
+	private void SaveLocationChanges ()
+	{
+		foreach (LocationButton button in GetCurrentLocationLayout ()?.Entities ?? Enumerable.Empty<LocationButton> ())
+			button.ButtonSettings.CommitChanges ();
+	}
+
+	/// <summary>A free table tapped in the reservation mode gets a reservation for the chosen date.</summary>
+	private void ReserveLocation (Location location)
+	{
+		var reservation = new Reservation {
+			LocationId = location.Id,
+			Location = location.Name,
+			Arrival = reservationNotice.GetSelectedDate ()
+		};
+		LoadReservation (reservation);
+	}
+
+	/// <summary>In the add mode, a tap on a button of the grid adds an item button of its group in the tapped cell.</summary>
+	private void ItemOrAddMenuGroupAdd_Click (CustomDrawButtonEntity<Entity> cell, TouchScreenEntityButton button)
+	{
+		AddTypedButton ((CustomDrawGridLayout<TouchScreenEntityButton, Entity>) cell.ParentContainer,
+			button.ButtonSettings.ParentEntityId, cell.ButtonSettings.X ?? 0, cell.ButtonSettings.Y ?? 0, "item");
+	}
+
+	/// <summary>In the add mode, a tap on a blank cell adds an item button there.</summary>
+	private void CategoryGroupAdd_Click (CustomDrawButtonEntity<Entity> cell)
+	{
+		AddTypedButton ((CustomDrawGridLayout<TouchScreenEntityButton, Entity>) cell.ParentContainer,
+			cell.ButtonSettings.ParentEntityId, cell.ButtonSettings.X ?? 0, cell.ButtonSettings.Y ?? 0, "item");
+	}
+
+	/// <summary>The customer display shows that the register waits for the next sale.</summary>
+	private void ShowRegisterStatusMessage ()
+	{
+		BusinessDomain.DeviceManager.DisplayTotal (0);
+	}
+
+	/// <summary>The lambdas the page hands to lists, price rules and devices, made once.</summary>
+	private sealed class DelegateCache
+	{
+		public static readonly DelegateCache Instance = new DelegateCache ();
+		public static Func<string, bool> ShowQuestionAction;
+		public static Func<RestaurantOrderDetail, bool> IsDetailInsufficient;
+		public static Func<RestaurantOrderDetail, bool> IsDetailAutoProduced;
+
+		internal void ApplyFrameCornerRadius (ListViewTheme theme) => theme.CornerRadius = 10;
+		internal bool IsDetailStockShort (RestaurantOrderDetail detail) => detail.Quantity > detail.AvailableQuantity;
+		internal bool IsDetailOutOfStock (RestaurantOrderDetail detail) => detail.AvailableQuantity <= 0 && !detail.IsNonInventory;
+		internal bool IsDetailShortOnStock (RestaurantOrderDetail detail) => !detail.IsNonInventory && detail.Quantity > detail.AvailableQuantity;
+		internal bool IsDetailStockUnfulfilled (RestaurantOrderDetail detail) => detail.AvailableQuantity < 0;
+		internal bool IsDetailIdNegative (RestaurantOrderDetail detail) => detail.DetailId < 0;
+		internal bool IsDetailIdBelowZero (RestaurantOrderDetail detail) => detail.DetailId < 0;
+		internal bool IsDetailZeroQty (RestaurantOrderDetail detail) => Number.IsZero (detail.Quantity);
+		internal bool IsDetailZeroQuantityCheck (RestaurantOrderDetail detail) => Number.IsZero (detail.Quantity);
+		internal bool HasPriceRuleFlag (RestaurantOrderDetail detail) => detail.AppliedPriceRules != PriceRule.AppliedActions.None;
+		internal bool IsRequestItemNegative (RestaurantOrderRequestDetail detail) => detail.ItemId < 0;
+		internal bool IsDineInEntity (Entity entity) => entity.Type == EntityType.Location;
+		internal bool IsParentlessEntity (Entity entity) => entity.ParentEntityId == null;
+		internal double GetPaymentQuantity (Payment payment) => payment.Quantity;
+		internal string FormatRequestDetail (RestaurantOrderRequestDetail detail) => Quantity.ToString (detail.Quantity) + " x " + detail.ItemName;
+		internal string GetRequestDetailNote (RestaurantOrderRequestDetail detail) => detail.Note;
+		internal DateTime GetLatestRequestCreatedAt (ObjectsContainer<RestaurantOrderRequest, bool> request) => request.Value1.Details.Max (d => d.CreatedAt);
+		internal IEnumerable<PriceRule> GetSaleRulesToApply (IEnumerable<PriceRule> rules, Sale sale) => ConfirmPriceRules<SaleDetail, SaleDetail>.GetRulesToApply (rules, sale, false);
+		internal IEnumerable<PriceRule> GetDetailRulesToApply (IEnumerable<PriceRule> rules, RestaurantOrder order) => ConfirmPriceRules<RestaurantOrderDetail, RestaurantOrderDetail>.GetRulesToApply (rules, order, false);
+		internal IEnumerable<PriceRule> GetDetailRulesForRecheck (IEnumerable<PriceRule> rules, Operation<RestaurantOrderDetail> order) => ConfirmPriceRules<RestaurantOrderDetail, RestaurantOrderDetail>.GetRulesToApply (rules, order, true);
+		internal bool RunAction (string question) => Message.ShowQuestionDialog (Translator.GetString ("Question"), question) == ResponseType.Yes;
+		internal void ShowRegisterBusyMessage () => BusinessDomain.DeviceManager.DisplayTotal (0);
+		/// <summary>Beeps for a new request and lets the next tick beep again.</summary>
+		internal void PlayNotificationSound ()
+		{
+			try {
+				ComponentHelper.Invoke (() => Gdk.Display.Default.Beep (), false);
+			} finally {
+				soundSignal.Set ();
+			}
+		}
 	}
 
 	private void UpdateTabVisibility()
@@ -661,7 +857,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			args.RetVal = true;
 			return;
 		}
-		FormHelper.TryHandleKeyPress(sender, args, GetShortcutTargets());
+		FormHelper.TryHandleKeyPress(sender, args, GetHelpFile());
 	}
 
 	/// <summary>
@@ -780,7 +976,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		{
 			return;
 		}
-		autoSaveTimer = new Timer();
+		autoSaveTimer = new System.Timers.Timer();
 		// StatusRefresh is in seconds; for example, 5 gives a 5000 ms interval.
 		autoSaveTimer.Interval = TouchScreenConfig.Addin.StatusRefresh * 1000;
 		// System.Timers.Timer fires on a pool thread; ScheduleRefresh passes the work to the GTK

@@ -1,7 +1,10 @@
 using System.Globalization;
 using System.IO;
 using NGettext;
+using Warehouse.Business;
 using Warehouse.Business.Localization;
+using Warehouse.Business.MOTranslator;
+using Warehouse.Data;
 using Xunit;
 
 /// <summary>A translation catalog as the editor saves it compiles to a .mo that gettext reads back.</summary>
@@ -40,5 +43,31 @@ msgstr ""Zeilen\numbruch""
         Assert.Equal("Zeilen\numbruch", catalog.GetString("Line\nbreak"));
         // A fuzzy entry is not used at runtime.
         Assert.Equal("Close", catalog.GetString("Close"));
+    }
+
+    [Fact]
+    public void ATranslationContextTranslatesIntoItsLanguageUntilItIsDisposed()
+    {
+        ITranslationProvider previous = Translator.GetHelper();
+        string package = BusinessDomain.AppConfiguration?.LocalePackageFileName ?? DataHelper.ProductName;
+        string folder = Path.Combine(StoragePaths.LocaleFolder, "de", "LC_MESSAGES");
+        Directory.CreateDirectory(folder);
+        var po = new PoFile();
+        po.GetOrAdd(null, "Cancel").MsgStr = "Abbrechen";
+        MoWriter.Write(Path.Combine(folder, package + ".mo"), po.Entries);
+        try {
+            Translator.Init(new MOTranslationProvider());
+            using (new TranslationContext("de")) {
+                Assert.Equal("Abbrechen", Translator.GetString(TranslationContext.Cancel));
+                // a language with no catalog keeps the texts as they are
+                using (new TranslationContext("fr"))
+                    Assert.Equal("Cancel", Translator.GetString("Cancel"));
+                Assert.Equal("Abbrechen", Translator.GetString("Cancel"));
+            }
+            Assert.Equal("Cancel", Translator.GetString("Cancel"));
+        } finally {
+            Directory.Delete(Path.Combine(StoragePaths.LocaleFolder, "de"), true);
+            Translator.Init(previous);
+        }
     }
 }

@@ -8,6 +8,7 @@ using Warehouse.Business.Operations;
 using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation;
+using Warehouse.TouchScreen;
 using Warehouse.Widgets.CustomDraw;
    internal sealed partial class RestaurantOrderPage: WbpBase,IAutoSaveablePage,IOperationSingletonPage {
 		private void InitializeControls()
@@ -15,7 +16,7 @@ using Warehouse.Widgets.CustomDraw;
 			InitializeLocationsView();
 			BuildSearchControls();
 			InitializeControls2();
-			aya();
+			BuildEntityButtons();
 			InitializeRequestsView();
 			BuildDetailView();
 			SetupItemsSearch();
@@ -154,7 +155,7 @@ using Warehouse.Widgets.CustomDraw;
 			var book=new CustomDrawBook(layout,false);
 			book.Theme=all;book.TabButtonMaxWidth=160;
 			pageBook=book;
-			ayb();
+			CreatePocessDefinedButtons();
 			InitializeOperationTabs();
 			BuildActionButtons();
 			InitializeBookPages();
@@ -380,7 +381,7 @@ using Warehouse.Widgets.CustomDraw;
 						var locationPage=new LocationBookPage(locationsBook,Translator.GetString(StringDecoder.Decode(-56748245),null),null);
 						locationPage.SetFlowLayout(CreateLayout(locationPage,null));
 						locationsBook.AddPage(locationPage,true,null);
-						axy();
+						RefreshScope();
 						RefreshBackButton();
 					}
 					algLocationsView.Visible=true;
@@ -388,7 +389,7 @@ using Warehouse.Widgets.CustomDraw;
 					operationsButton.Active=TouchScreenConfig.Addin.ShowOperationInLocations;
 					if (previous!=stage)
 					{
-						axy();
+						RefreshScope();
 					}
 					break;
 				case OrderStage.Orders:
@@ -477,7 +478,7 @@ using Warehouse.Widgets.CustomDraw;
 					}
 					else
 					{
-						itemsBook.SetOrderOnPages(currentOrder2,azn());
+						itemsBook.SetOrderOnPages(currentOrder2,IsOrderReadOnly());
 					}
 					algItemsView.Visible=true;
 					emptyLayout.OnLayoutShown();
