@@ -10,12 +10,12 @@ sealed class BoldButton : Warehouse.Widgets.CustomDraw.CustomDrawButton
     { }
 
     public BoldButton(object parent, string text=null, Gdk.Pixbuf image=null, int imageLocation=-1)
-        : base(parent, text, image, imageLocation, useMarkupForText: true)
+        : base(parent, text, image, imageLocation)
     {
         // Content fills the full width and 85% of the height, with text fitted in both dimensions.
         XContentFill = 100;
         YContentFill = 85;
-        TextFitType = PangoTextSizeMeasurementCache.TextFitType.FitBothDimensions;
+        TextFitType = PangoTextSizeMeasurementCache.TextFitType.Standard;
         markup = new PangoStyle()
         {
             Text = text,

@@ -10,6 +10,7 @@ using Warehouse.Business.Licensing;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
+using Warehouse.TouchScreen;
 using Warehouse.Widgets.CustomDraw;
 using Rectangle = Gdk.Rectangle;
 

@@ -14,6 +14,7 @@ using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;
+using Warehouse.TouchScreen;
 using Glade;
 using Gtk;
 using Warehouse.Business.Licensing;

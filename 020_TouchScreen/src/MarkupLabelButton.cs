@@ -22,7 +22,7 @@ sealed class MarkupLabelButton : CustomDrawButton
 		// padding.
 		XContentFill = 100d;
 		YContentFill = 85d;
-		TextFitType = PangoTextSizeMeasurementCache.TextFitType.Fit;
+		TextFitType = PangoTextSizeMeasurementCache.TextFitType.Standard;
 		markup = CreateMarkupStyle (label);
 		secondaryStyle = CreateSecondaryStyle (string.Empty);
 	}
@@ -72,9 +72,9 @@ sealed class MarkupLabelButton : CustomDrawButton
 
 		if (!string.IsNullOrWhiteSpace (markupToSize?.Text)) {
 			var ps = (PangoStyle)markupToSize.Clone ();
-			if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.FillParentExact)
+			if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.Exact)
 				ps.ExactSize = textSizeCache.MinExactSize;
-			else if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.FillParent)
+			else if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.Standard)
 				ps.Size = textSizeCache.MinSize;
 			minimalSize = textSizeCache.MeasureMarkup (dc.Layout, ps, null, Pango.EllipsizeMode.None);
 			if (XContentFill > 0d)
@@ -91,9 +91,9 @@ sealed class MarkupLabelButton : CustomDrawButton
 			labelToSize = CreateSecondaryStyle (secondaryText);
 		if (!string.IsNullOrWhiteSpace (labelToSize?.Text)) {
 			var ps = (PangoStyle)labelToSize.Clone ();
-			if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.FillParentExact)
+			if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.Exact)
 				ps.ExactSize = textSizeCache.MinExactSize;
-			else if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.FillParent)
+			else if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.Standard)
 				ps.Size = textSizeCache.MinSize;
 			minimalSize.Width += textSizeCache.MeasureMarkup (dc.Layout, ps, null, Pango.EllipsizeMode.None).Width;
 			minimalSize.Width += 2;
@@ -142,7 +142,7 @@ sealed class MarkupLabelButton : CustomDrawButton
 			var markupToDrawCopy = (PangoStyle)markupToDraw.Clone ();
 			// Width is divided by 50, not 100, so the fit allows twice the fill share of the inner
 			// width.
-			textSize = textSizeCache.FitMarkup (TextFitType, dc.Layout, markupToDrawCopy, (int)(innerArea.Width * XContentFill / 50), (int)(innerArea.Height * YContentFill / 100), Pango.EllipsizeMode.None);
+			textSize = textSizeCache.FitMarkup (TextFitType, dc.Layout, markupToDrawCopy, (int)(innerArea.Width * XContentFill / 50), (int)(innerArea.Height * YContentFill / 100));
 			var textCoordinates = new PointD (innerArea.X + 3, innerArea.Y + (innerArea.Height - textSize.Height) / 2);
 			var color = GetFadedFgColor ();
 			// A translucent backdrop is drawn only when text and background are both dark or both
@@ -169,7 +169,7 @@ sealed class MarkupLabelButton : CustomDrawButton
 		}
 		if (hasLabel) {
 			var labelCopy = (PangoStyle)labelToDraw.Clone ();
-			var textSize2 = textSizeCache.FitMarkup (TextFitType, dc.Layout, labelCopy, (int)(innerArea.Width * XContentFill / 50), (int)(innerArea.Height * YContentFill / 100), Pango.EllipsizeMode.None);
+			var textSize2 = textSizeCache.FitMarkup (TextFitType, dc.Layout, labelCopy, (int)(innerArea.Width * XContentFill / 50), (int)(innerArea.Height * YContentFill / 100));
 			// Right-aligned with a 3 px inset, mirroring the 3 px left inset of the primary label.
 			var textCoordinates = new PointD (innerArea.X + innerArea.Width - textSize2.Width - 3, innerArea.Y + (innerArea.Height - textSize2.Height) / 2);
 			var color = GetFadedFgColor ();

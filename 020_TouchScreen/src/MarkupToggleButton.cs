@@ -17,7 +17,7 @@ internal sealed class MarkupToggleButton : CustomDrawToggleButton
 	{
 	    XContentFill = 100; 
 	    YContentFill = 85; 
-	    base.TextFitType = PangoTextSizeMeasurementCache.TextFitType.NoSpace; 
+	    base.TextFitType = PangoTextSizeMeasurementCache.TextFitType.Truncate; 
 	    // The initial label is set on the markup field directly, and later changes go through
 	    // SetChildLabelText, which keeps the same large bold style.
 	    this.markup = new PangoStyle

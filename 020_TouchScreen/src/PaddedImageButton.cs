@@ -12,10 +12,7 @@ internal sealed class PaddedImageButton : CustomDrawButton
 	public PaddedImageButton(object parent)
 		: base(parent, null, FormHelper.LoadImage(StringDecoder.Decode(-56697693)).Pixbuf, -1, true)
 	{
-		this.ContentMargins.Left = 20;
-		this.ContentMargins.Right = 20;
-		this.ContentMargins.Top = 20;
-		this.ContentMargins.Bottom = 20;
+		this.ContentMargins = new Warehouse.Business.Geometry.MarginsD(20, 20, 20, 20);
 		// Resets the text fit to the enum's default value rather than what the base constructor
 		// set.
 		this.TextFitType = default(PangoTextSizeMeasurementCache.TextFitType);

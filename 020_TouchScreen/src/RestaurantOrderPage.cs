@@ -567,15 +567,16 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		public static Func<RestaurantOrderDetail, bool> IsDetailAutoProduced;
 
 		internal void ApplyFrameCornerRadius (ListViewTheme theme) => theme.CornerRadius = 10;
-		internal bool IsDetailStockShort (RestaurantOrderDetail detail) => detail.Quantity > detail.AvailableQuantity;
-		internal bool IsDetailOutOfStock (RestaurantOrderDetail detail) => detail.AvailableQuantity <= 0 && !detail.IsNonInventory;
-		internal bool IsDetailShortOnStock (RestaurantOrderDetail detail) => !detail.IsNonInventory && detail.Quantity > detail.AvailableQuantity;
-		internal bool IsDetailStockUnfulfilled (RestaurantOrderDetail detail) => detail.AvailableQuantity < 0;
+		internal bool IsDetailStockShort (RestaurantOrderDetail detail) => detail.Quantity > Item.GetAvailability (detail.ItemId, detail.LocationId);
+		internal bool IsDetailOutOfStock (RestaurantOrderDetail detail) => !IsNonInventory (detail) && Item.GetAvailability (detail.ItemId, detail.LocationId) <= 0;
+		internal bool IsDetailShortOnStock (RestaurantOrderDetail detail) => !IsNonInventory (detail) && IsDetailStockShort (detail);
+		internal bool IsDetailStockUnfulfilled (RestaurantOrderDetail detail) => !IsNonInventory (detail) && Item.GetAvailability (detail.ItemId, detail.LocationId) < 0;
+		private static bool IsNonInventory (RestaurantOrderDetail detail) => Item.Cache.GetById (detail.ItemId)?.IsNonInventory == true;
 		internal bool IsDetailIdNegative (RestaurantOrderDetail detail) => detail.DetailId < 0;
 		internal bool IsDetailIdBelowZero (RestaurantOrderDetail detail) => detail.DetailId < 0;
 		internal bool IsDetailZeroQty (RestaurantOrderDetail detail) => Number.IsZero (detail.Quantity);
 		internal bool IsDetailZeroQuantityCheck (RestaurantOrderDetail detail) => Number.IsZero (detail.Quantity);
-		internal bool HasPriceRuleFlag (RestaurantOrderDetail detail) => detail.AppliedPriceRules != PriceRule.AppliedActions.None;
+		internal bool HasPriceRuleFlag (RestaurantOrderDetail detail) => !Number.IsZero (detail.PriceOut - detail.OriginalPriceOut);
 		internal bool IsRequestItemNegative (RestaurantOrderRequestDetail detail) => detail.ItemId < 0;
 		internal bool IsDineInEntity (Entity entity) => entity.Type == EntityType.Location;
 		internal bool IsParentlessEntity (Entity entity) => entity.ParentEntityId == null;

@@ -26,7 +26,7 @@ internal sealed class ToggleLabelButton : CustomDrawToggleButton
 		// percentages.
 		XContentFill = 100.0;
 		YContentFill = 85.0;
-		TextFitType = PangoTextSizeMeasurementCache.TextFitType.FitAll;
+		TextFitType = PangoTextSizeMeasurementCache.TextFitType.Standard;
 		markup = CreateMarkupStyle(name);
 	}
 
@@ -96,11 +96,11 @@ internal sealed class ToggleLabelButton : CustomDrawToggleButton
 		{
 			var markup = (PangoStyle)visibleMarkup.Clone();
 
-			if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.FitChar)
+			if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.Truncate)
 			{
 				markup.ExactSize = textSizeCache.MinExactSize;
 			}
-			else if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.FitMarkup)
+			else if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.Standard)
 			{
 				markup.Size = textSizeCache.MinSize;
 			}
@@ -149,11 +149,11 @@ internal sealed class ToggleLabelButton : CustomDrawToggleButton
 		if (!string.IsNullOrWhiteSpace(visibleLabel?.Text))
 		{
 			var label = (PangoStyle)visibleLabel.Clone();
-			if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.FitChar)
+			if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.Truncate)
 			{
 				label.ExactSize = textSizeCache.MinExactSize;
 			}
-			else if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.FitMarkup)
+			else if (TextFitType == PangoTextSizeMeasurementCache.TextFitType.Standard)
 			{
 				label.Size = textSizeCache.MinSize;
 			}

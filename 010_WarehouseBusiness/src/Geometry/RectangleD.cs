@@ -125,6 +125,14 @@ namespace Warehouse.Business.Geometry
 		}
 
 		/// <summary>
+		/// Moves the right edge right by <paramref name="width"/>, keeping the left edge.
+		/// </summary>
+		public void AddToRight (double width)
+		{
+			Width += width;
+		}
+
+		/// <summary>
 		/// Takes <paramref name="margins"/> off the four edges.
 		/// </summary>
 		public void Exclude (MarginsD margins)
