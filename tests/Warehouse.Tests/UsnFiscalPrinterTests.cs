@@ -13,7 +13,7 @@ namespace Warehouse.Tests
     /// <summary>
     /// The USN printers of 021 (FiscalSerialDriver on FiscalPrinterDriver5, Driver.Fiscal.Obrarix.cs) on the
     /// stand-in printer, and 007's USN test receipts on them. The driver names its models and settings by hidden
-    /// strings, so the devices list leaves it out: the tests connect it as the device manager does.
+    /// strings, so the devices list leaves it out: the tests connect it themselves (its Connect initializes it).
     /// </summary>
     [Collection ("ModulesDatabase")]
     public class UsnFiscalPrinterTests : UnlicensedTests
@@ -26,7 +26,6 @@ namespace Warehouse.Tests
             driver.Connect (new ConnectParametersCollection {
                 [ConnectParameters.Port] = printer.PortSetting, [ConnectParameters.DeviceCommandPrefix] = printer.Prefix
             });
-            driver.Initialize ();
             return driver;
         }
 
@@ -71,7 +70,7 @@ namespace Warehouse.Tests
                     Assert.EndsWith ("0USN-0001\x1F" + new DateTime (2026, 12, 14) + "FM01", printer.Closed [1].Header);
                     Assert.Equal (new [] { "USN-00021000\x1F" + "150" + "12" + "00Bread" }, printer.Closed [1].Lines);
                 } finally {
-                    driver.Disconnect ();
+                    BusinessDomain.DeviceManager.DisconnectDevice (driver);
                 }
             }
         }
@@ -95,7 +94,7 @@ namespace Warehouse.Tests
                     }
                     Assert.Empty (printer.Closed);
                 } finally {
-                    driver.Disconnect ();
+                    BusinessDomain.DeviceManager.DisconnectDevice (driver);
                 }
             }
         }
