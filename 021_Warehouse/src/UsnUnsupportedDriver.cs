@@ -9,6 +9,7 @@ using Warehouse.Data;
 using Mono.Addins;
 using Warehouse.Hardware;
 using Warehouse.Hardware.Drivers;
+using Warehouse.Hardware.Obrarix;
 
 /// <summary>
 /// Base for drivers without USN documents; all USN openings throw, and abort, feed and cut are

@@ -20,6 +20,10 @@ public static class Number
 
     public static bool IsEqualTo(this double value, double other) => IsZero(value - other);
 
+    /// <summary>The count of the value's significant digits, its leading and trailing zeros left out (12.5 has 3, 10 and 0.05 have 1).</summary>
+    public static int GetNumberOfSignificantDigits(double value) =>
+        Math.Abs(value).ToString("0.##########", CultureInfo.InvariantCulture).Replace(".", string.Empty).Trim('0').Length;
+
     /// <summary>Rounds half away from zero to the given number of digits.</summary>
     public static double Round(double value, int digits) => Math.Round(value, digits, MidpointRounding.AwayFromZero);
 

@@ -84,10 +84,45 @@ public static class Str
         string.Join(separate ? " " : string.Empty, bytes.Select(b => b.ToString(format + "2")));
 
     /// <summary>Keeps the characters the filter accepts.</summary>
-    public static string Filter(string value, Func<char, bool> accept) =>
+    public static string Filter(this string value, Func<char, bool> accept) =>
         value == null ? null : new string(value.Where(accept).ToArray());
 
-    public static string FilterControlCharacters(string value) => Filter(value, c => !char.IsControl(c));
+    public static string FilterControlCharacters(this string value) => Filter(value, c => !char.IsControl(c));
+
+    /// <summary>
+    /// The text in lines of at most <paramref name="width"/> characters, broken at the separators (white space when none
+    /// are given) and at its own line ends; a word longer than a line is cut when <paramref name="breakWords"/>, else it
+    /// stands alone. No more than <paramref name="maxLines"/> lines.
+    /// </summary>
+    public static IEnumerable<string> WrapLines(this string text, int width, int maxLines = int.MaxValue, bool breakWords = true, char[] separators = null)
+    {
+        var lines = new List<string>();
+        foreach (string paragraph in (text ?? string.Empty).Replace("\r\n", "\n").Split('\n')) {
+            string line = string.Empty;
+            foreach (string word in paragraph.Split(separators ?? new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)) {
+                string rest = word;
+                while (true) {
+                    string joined = line.Length == 0 ? rest : line + " " + rest;
+                    if (joined.Length <= width) {
+                        line = joined;
+                        break;
+                    }
+                    if (line.Length > 0) {
+                        lines.Add(line);
+                        line = string.Empty;
+                    } else if (breakWords) {
+                        lines.Add(rest.Substring(0, width));
+                        rest = rest.Substring(width);
+                    } else {
+                        line = rest;
+                        break;
+                    }
+                }
+            }
+            lines.Add(line);
+        }
+        return lines.Take(maxLines);
+    }
 
     /// <summary>Each character as one byte (its code's low byte).</summary>
     public static byte[] ToByteArray(this string value) => value.Select(c => (byte) c).ToArray();

@@ -43,6 +43,10 @@ namespace Warehouse.Tests
                 Assert.Contains ("OBRARIX", models);
                 Assert.Contains ("SerialPrinterNarrow", models);
                 Assert.Contains ("POS-58T", models);
+                // The ISL-type USN printer, the ICL-type network screen and the Sam4s printer.
+                Assert.Contains ("Mini-FPT-GL", models);
+                Assert.Contains ("EthernetScreen", models);
+                Assert.Contains ("Bcd.Srpski", models);
 
                 IAddinDriver display = drivers.Single (d => Listed (d).Any (i => i.Model == "EAMp rev 3.03.03"));
                 Assert.Equal (3, display.GetSupportedDevices ().Length);

@@ -15,7 +15,10 @@ namespace Warehouse.Business.Entities
 			DriverLicense,
 			DriverLicence = DriverLicense,
 			VoterCard,
-			ResidentPermit
+			ResidentPermit,
+			/// <summary>The identity card under the name the fiscal printers' customer data give it.</summary>
+			ID = IdentityCard,
+			Other
 		}
 
 		public PartnerDocumentProperty ()

@@ -15,6 +15,8 @@ namespace Warehouse.Business.Entities
 		Retail = Sale,
 		/// <summary>The purchase price under the name the write-offs' documents give it.</summary>
 		PurchasePrice = Purchase,
-		SalePrice = Sale
+		SalePrice = Sale,
+		/// <summary>The sale price without VAT, under the name the fiscal printers' drivers give it.</summary>
+		SellingExcludingTax = Sale
 	}
 }
