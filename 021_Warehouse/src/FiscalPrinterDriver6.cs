@@ -1917,6 +1917,7 @@ internal abstract partial class FiscalPrinterDriver6<TDeviceConnector>
         CloseUsnReceipt = 0x3D,
         ProgramVatRates = 0x42,
         SetDateTime = 0x48,
+        SetGraphicalLogoBitmap = 0x4C,
         PrintBarcode = 0x51,
         GetSerialNumbers = 0x60,
         GetVatRates = 0x62,

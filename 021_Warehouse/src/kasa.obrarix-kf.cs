@@ -6,10 +6,8 @@ using Newtonsoft.Json;
 using Warehouse.Data;
 using System.Text.RegularExpressions;
 using Warehouse.Business;
-using Warehouse.Business.Fiscal;
 using Warehouse.Business.Devices;
 using Warehouse.Hardware.Drivers;
-using Warehouse.Hardware.Drivers.FiscalPrinters;
 using Warehouse.Business.Licensing;
 
 /// <summary>
@@ -496,4 +494,40 @@ internal class FiscalPrinterBase5<T0> : ICLPrinter<T0>, ILicenseConsumer where T
         BusinessDomain.UnregisterLicenseConsumer(this);
         base.Dispose();
     }
+}
+
+/// <summary>The texts of the printer's status and licence limits (translation keys).</summary>
+internal static partial class Strings
+{
+    public const string ItemCountLimited = "Without a licence a receipt takes at most 5 items.";
+    public const string MaxItemQuantity = "Without a licence an item's quantity must be below 3.";
+    public const string ItemMaxPrice = "Without a licence an item's price must be below 10.";
+    public const string ProtocolError = "The printer's answer does not follow its protocol.";
+    public const string MechanicalError = "Mechanical error of the printer.";
+    public const string NeedReplacingFM = "The fiscal memory must be replaced.";
+    public const string LowPaper = "The paper is running out.";
+    public const string FMError = "Fiscal memory error.";
+    public const string ComponentError = "A component of the printer failed.";
+    public const string PrintMechanismError = "Error of the print mechanism.";
+    public const string CutterError = "Error of the paper cutter.";
+    public const string OverloadLWCError = "The control tape's memory is full.";
+    public const string OverloadFMError = "The fiscal memory is full.";
+    public const string DelayedPrintingError = "The printing was delayed.";
+    public const string FiscalReceiptOpen = "A fiscal receipt is open.";
+    public const string FiscalPrinterDayOver = "The fiscal day is over: a Z report is due.";
+    public const string NonFiscalReceiptOpen = "A non-fiscal receipt is open.";
+    public const string NeedStickerTape = "The sticker tape is needed.";
+    public const string StickerTape = "Sticker tape.";
+    public const string PrintTape = "Print tape.";
+    public const string GenericWatchtowerError = "Error of the printer's guard.";
+    public const string LowBattery = "The battery is low.";
+    public const string ClosedLid = "The lid is closed.";
+    public const string DisassemblyClosure = "The printer was opened: it is blocked.";
+    public const string RTCOutOfLimit = "The printer's clock is out of its limits.";
+    public const string FiscalClosed = "The fiscal memory is closed.";
+    public const string OverloadFM = "The fiscal memory is nearly full.";
+    public const string FMNearlyExhausted = "The fiscal memory is nearly exhausted.";
+    public const string Description = "Fiscal printer";
+    public const string ExpirationDate = "Expires on {0}";
+    public const string License = "licence";
 }

@@ -124,6 +124,9 @@ public static class Str
         return lines.Take(maxLines);
     }
 
+    /// <summary>The text cut to at most <paramref name="length"/> characters.</summary>
+    public static string Trim(this string value, int length) => value.Length > length ? value.Substring(0, length) : value;
+
     /// <summary>Each character as one byte (its code's low byte).</summary>
     public static byte[] ToByteArray(this string value) => value.Select(c => (byte) c).ToArray();
 

@@ -43,8 +43,9 @@ namespace Warehouse.Tests
                 Assert.Contains ("OBRARIX", models);
                 Assert.Contains ("SerialPrinterNarrow", models);
                 Assert.Contains ("POS-58T", models);
-                // The ISL-type USN printer, the ICL-type network screen and the Sam4s printer.
+                // The ISL-type USN printer, the ICL-type network screen, the Sam4s printer and the Zeka-type virtual printer.
                 Assert.Contains ("Mini-FPT-GL", models);
+                Assert.Contains ("Obrarix Virtual USB", models);
                 Assert.Contains ("EthernetScreen", models);
                 Assert.Contains ("Bcd.Srpski", models);
 

@@ -17,6 +17,17 @@ namespace Warehouse.Business.Devices
         IsCashBoxConnected,
         EncodingCodePage,
         /// <summary>The prefix a printer of the framed protocol puts before each command (FiscalPrinterBase).</summary>
-        DeviceCommandPrefix
+        DeviceCommandPrefix,
+        /// <summary>The VAT number of the company that a fiscal printer is registered to.</summary>
+        VATNumber,
+        VatNumber = VATNumber,
+        VatRegistrationCode = VATNumber,
+        PrinterPassword,
+        /// <summary>The password of a display that a printer drives.</summary>
+        DisplaySendPassword,
+        PayPointPassword,
+        CashReceiptPrinterCashDrawerOpeningEnabled,
+        /// <summary>The operator the Zeka-type printers print the receipts under.</summary>
+        CashReceiptPrinterItemName
     }
 }

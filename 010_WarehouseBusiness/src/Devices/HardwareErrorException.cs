@@ -13,7 +13,9 @@ namespace Warehouse.Business.Devices
         TimeProblem,
         BusinessError,
         // a driver refuses a command it has no licence for
-        AccessError
+        AccessError,
+        /// <summary>Worse than an error, short of critical: the operation stops, the device stays usable.</summary>
+        SemiCritical
     }
 
     /// <summary>
@@ -27,6 +29,13 @@ namespace Warehouse.Business.Devices
             : base (error?.ToString (), innerException)
         {
             Error = error;
+        }
+
+        /// <summary>A device refused the command with the code <paramref name="command"/>.</summary>
+        public HardwareErrorException (ErrorState error, byte command)
+            : this (error)
+        {
+            error.Command = command;
         }
     }
 }
