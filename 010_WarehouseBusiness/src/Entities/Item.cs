@@ -1,5 +1,6 @@
 using Warehouse.Data;
 using Warehouse.Data.Model;
+using Warehouse.Business.Operations;
 
 namespace Warehouse.Business.Entities
 {
@@ -55,6 +56,10 @@ namespace Warehouse.Business.Entities
 
 		public static CacheEntityCollection<Item> Cache { get; } = new CacheEntityCollection<Item> ();
 
+		/// <summary>The item's properties, read once from <see cref="ItemProperty.Cache"/>.</summary>
+		public List<ItemProperty> Properties => properties ??= ItemProperty.Cache.Get (Id).ToList ();
+		private List<ItemProperty> properties;
+
 		// The fields the reports filter and order the goods by.
 		public static DbField CodeField { get; } = DataField.ItemCode;
 		public static DbField NameField { get; } = DataField.ItemName;
@@ -85,6 +90,15 @@ namespace Warehouse.Business.Entities
 				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("lot", lotId));
 		}
 
+		/// <summary>The price and discount of the item's last purchase at the location, and its date; DateTime.MinValue when it was never bought there.</summary>
+		public static ObjectsContainer<double, double, DateTime> GetLastPurchasePriceDiscountDate (long itemId, long locationId)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteObject<ObjectsContainer<double, double, DateTime>> (
+				"SELECT PriceIn, Discount, Date FROM operations WHERE OperType = @type AND GoodID = @item AND ObjectID = @location ORDER BY Date DESC, ID DESC LIMIT 1",
+				new DbParam ("type", OperationType.Purchase), new DbParam ("item", itemId), new DbParam ("location", locationId))
+				?? new ObjectsContainer<double, double, DateTime> (0, 0, DateTime.MinValue);
+		}
+
 		/// <summary>
 		/// The price with the VAT of the item's group on top, rounded as the kind of price is;
 		/// where prices are kept with VAT included, the price as it is.
@@ -103,11 +117,11 @@ namespace Warehouse.Business.Entities
 		/// </summary>
 		public double GetPriceGroupPrice (PriceGroup priceGroup, bool applyPriceRules = false, long partnerId = 0, long locationId = 0)
 		{
-			string promotionDescription = null;
+			PromotionDescription promotionDescription = null;
 			return GetPriceGroupPrice (priceGroup, applyPriceRules, partnerId, locationId, ref promotionDescription);
 		}
 
-		public double GetPriceGroupPrice (PriceGroup priceGroup, bool applyPriceRules, long partnerId, long locationId, ref string promotionDescription)
+		public double GetPriceGroupPrice (PriceGroup priceGroup, bool applyPriceRules, long partnerId, long locationId, ref PromotionDescription promotionDescription)
 		{
 			switch (priceGroup) {
 			case PriceGroup.WholesalePrice: return WholesalePrice;
@@ -175,8 +189,29 @@ namespace Warehouse.Business.Entities
 			return items.ToList ();
 		}
 
-		/// <summary>The name of the item's group.</summary>
-		public string GroupName => ItemsGroup.Cache.GetById (GroupId)?.Name;
+		/// <summary>
+		/// The items of the group (all groups with null) that are tied to one of the tags, none of
+		/// the types in <paramref name="excludedTypes"/>.
+		/// </summary>
+		public static List<Item> GetAll (long? groupId, long [] tagIds, bool onlyAvailable, bool autoStart, bool getRestricted, params ItemType [] excludedTypes)
+		{
+			var tagged = new HashSet<long> (tagIds.SelectMany (tag => BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<long, long>> (
+				"SELECT ItemID, TagID FROM itemstags_items WHERE TagID = @tag", new DbParam ("tag", tag)).Select (c => c.Value1)));
+			return GetAll (groupId, onlyAvailable, autoStart, getRestricted, false)
+				.Where (item => tagged.Contains (item.Id) && !excludedTypes.Any (type => type != ItemType.None && item.Type.HasFlag (type))).ToList ();
+		}
+
+		private string groupName;
+
+		/// <summary>The name of the item's group; an import sets the name of the group it read.</summary>
+		public string GroupName
+		{
+			get { return groupName ?? ItemsGroup.Cache.GetById (GroupId)?.Name; }
+			set { groupName = value; }
+		}
+
+		/// <summary>The names of the tags an import read for the item, separated by ';'.</summary>
+		public string TagNames { get; set; }
 
 		/// <summary>The items, each with the quantity the location holds of it in Quantity.</summary>
 		public static List<Item> GetAllByLocation (long locationId)
