@@ -85,6 +85,20 @@ namespace Warehouse.Business.Devices
             Severity = HardwareErrorSeverity.Information;
         }
 
+        /// <summary>Takes the messages, severity and commands of another state; none (null) leaves this one clear.</summary>
+        public void Load (ErrorState other)
+        {
+            Clear ();
+            if (other == null)
+                return;
+            Errors.AddRange (other.Errors);
+            Warnings.AddRange (other.Warnings);
+            Information.AddRange (other.Information);
+            Severity = other.Severity;
+            Command = other.Command;
+            DeviceCommand = other.DeviceCommand;
+        }
+
         public override string ToString ()
         {
             return string.Join ("; ", Errors.Concat (Warnings));

@@ -13,6 +13,7 @@ using Warehouse.Business.Devices;
 using static Warehouse.Business.Devices.DriverBase;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
+using Warehouse.Business.EventLog;
 using Warehouse.Business.Licensing;
 using Warehouse.Business.Operations;
 using Warehouse.Data;

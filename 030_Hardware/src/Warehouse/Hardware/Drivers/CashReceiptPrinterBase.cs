@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
+using Warehouse.Business.Documents;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 
@@ -39,6 +40,9 @@ namespace Warehouse.Hardware.Drivers
         public virtual void PrintTitleNonFiscal (string title) => throw new NotSupportedException ();
 
         public virtual void PrintKeyValueNonFiscal (string key, string value, string separator) => throw new NotSupportedException ();
+
+        /// <summary>Hands the printer the invoice that the next receipt prints (a copy when <paramref name="duplicate"/>).</summary>
+        public virtual void SetInvoice (InvoiceBase invoice, bool duplicate) => throw new NotSupportedException ();
 
         /// <summary>Marks the next receipt with the operation it prints.</summary>
         public virtual void SetReceiptCode (string code) => throw new NotSupportedException ();
