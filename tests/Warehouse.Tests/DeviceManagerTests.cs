@@ -120,6 +120,28 @@ namespace Warehouse.Tests
             }
         }
 
+        [Fact]
+        public void TheCashDeskPrintsTheReceiptOfTheSaleItIsGivenSilently ()
+        {
+            using (var printer = new FakeIclPrinter ()) {
+                AddDevice ("NarrowPaperDriver", DevicePurpose.CashReceiptPrinter, printer.PortSetting);
+                int shown = 0;
+                EventHandler<ProgressStartEventArgs> count = (sender, args) => shown++;
+                Manager.ReceiptPrintStart += count;
+                try {
+                    Manager.FinalizeOperation (new FinalizeOperationOptions {
+                        Sale = Bread (1), CashReceiptSale = Bread (2), SilentMode = true, Action = FinalizeAction.PrintReceiptFromCashDesk
+                    });
+                    Assert.Equal (1, printer.ReceiptNumber);
+                    Assert.Equal (0, shown);
+                    Manager.CashReceiptPrinterDriver.DailyXReport (false, out _, out Dictionary<FiscalPrinterTaxGroup, double> amounts);
+                    Assert.Equal (6, amounts.Values.Sum (), 2);
+                } finally {
+                    Manager.ReceiptPrintStart -= count;
+                }
+            }
+        }
+
         // The network kitchen printers (on KitchenPrinterDriver<T>) print only with a licence.
         [Fact]
         public void AKitchenPrinterOnTheNetworkRefusesTheOrderWithoutALicence ()

@@ -198,7 +198,7 @@ namespace Warehouse.Business.Devices
 			if ((options.Action & FinalizeAction.SaveInvoice) != 0 && options.Invoice != null)
 				options.Invoice.CommitChanges ();
 
-			if ((options.Action & FinalizeAction.PrintFiscal) != 0)
+			if ((options.Action & (FinalizeAction.PrintFiscal | FinalizeAction.PrintReceiptFromCashDesk)) != 0)
 				PrintFiscalReceipt (options);
 			if ((options.Action & FinalizeAction.PrintKitchen) != 0)
 				foreach (IKitchenPrinterController printer in KitchenPrinters)
@@ -211,9 +211,9 @@ namespace Warehouse.Business.Devices
 
 		private void PrintFiscalReceipt (FinalizeOperationOptions options)
 		{
-			Sale sale = options.Sale;
+			Sale sale = options.CashReceiptSale ?? options.Sale;
 			if (SalesDataControllerDriver is ISalesDataController controller) {
-				RunPrinting (() => controller.SignSale (sale, options.FinalPayments));
+				RunPrinting (() => controller.SignSale (sale, options.FinalPayments), options.SilentMode);
 				return;
 			}
 
@@ -240,7 +240,7 @@ namespace Warehouse.Business.Devices
 					}
 					throw;
 				}
-			});
+			}, options.SilentMode);
 		}
 
 		private static void PrintOrder (IConnectableDevice printer, Sale sale, string title, bool showPrice)
@@ -266,9 +266,10 @@ namespace Warehouse.Business.Devices
 		}
 
 		/// <summary>Prints; after a device error (a printer whose line broke is one) the devices connect again for the retry.</summary>
-		private void RunPrinting (Action print)
+		private void RunPrinting (Action print, bool silent = false)
 		{
-			ReceiptPrintStart?.Invoke (this, new ProgressStartEventArgs (Translator.GetString ("Printing receipt...")));
+			if (!silent)
+				ReceiptPrintStart?.Invoke (this, new ProgressStartEventArgs (Translator.GetString ("Printing receipt...")));
 			try {
 				print ();
 			} catch (HardwareErrorException) {
@@ -278,7 +279,8 @@ namespace Warehouse.Business.Devices
 				DisconnectDevices ();
 				throw new HardwareErrorException (new ErrorState (ex.Message, HardwareErrorSeverity.Error), ex);
 			} finally {
-				ReceiptPrintEnd?.Invoke (this, EventArgs.Empty);
+				if (!silent)
+					ReceiptPrintEnd?.Invoke (this, EventArgs.Empty);
 			}
 		}
 

@@ -66,6 +66,9 @@ namespace Warehouse.Business.Devices
             return messages.Any (m => Errors.Contains (m) || Warnings.Contains (m) || Information.Contains (m));
         }
 
+        /// <summary>Tells whether the message is set as an error.</summary>
+        public bool CheckError (string error) => Errors.Contains (error);
+
         /// <summary>
         /// Takes the message off, wherever it was set; false when it was not set.
         /// </summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Warehouse.Business.Documenting;
 using Warehouse.Data;
 
 namespace Warehouse.Business.Devices
@@ -66,6 +67,10 @@ namespace Warehouse.Business.Devices
         [DeviceCommand (DeviceCommands.PrintTextFiscal)]
         [DeviceCommand (DeviceCommands.PrintFiscalText)]
         void PrintTextFiscal (string text, DriverBase.TextAlign align);
+
+        /// <summary>Prints a document's form on the printer; false when it printed nothing.</summary>
+        [DeviceCommand (DeviceCommands.PrintFormObject)]
+        bool TryPrintFormObject (DocumentBase document);
 
         [DeviceCommand (DeviceCommands.PrintDuplicate)]
         void PrintDuplicate ();

@@ -15,7 +15,9 @@ namespace Warehouse.Business.Operations
 		CommitDocument = 8,
 		CollectSaleData = 16,
 		PrintKitchen = 32,
-		PrintCustomerOrder = 64
+		PrintCustomerOrder = 64,
+		// Print the fiscal receipt of a sale made at the cash desk, as PrintFiscal does
+		PrintReceiptFromCashDesk = 128
 	}
 
 	/// <summary>
@@ -38,6 +40,10 @@ namespace Warehouse.Business.Operations
 		public BindList<Payment> FinalPayments { get; set; } = new BindList<Payment> ();
 		/// <summary>The payments made for the operation; CommitDocument saves them with it.</summary>
 		public BindList<Payment> EditedAdvancePayments { get; } = new BindList<Payment> ();
+		/// <summary>The sale whose fiscal receipt is printed, when it is not Sale (the sale a return or a credit note is for).</summary>
+		public Sale CashReceiptSale { get; set; }
+		/// <summary>Printing shows no progress (ReceiptPrintStart and ReceiptPrintEnd are not raised).</summary>
+		public bool SilentMode { get; set; }
 		/// <summary>The invoice that SaveInvoice saves.</summary>
 		public Invoice Invoice { get; set; }
 	}

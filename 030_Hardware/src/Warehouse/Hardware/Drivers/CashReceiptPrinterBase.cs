@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
@@ -91,6 +92,8 @@ namespace Warehouse.Hardware.Drivers
         public virtual void CloseFiscal (out string message) => throw new NotSupportedException ();
 
         public virtual void PrintTextFiscal (string text, TextAlign align) => throw new NotSupportedException ();
+
+        public virtual bool TryPrintFormObject (DocumentBase document) => throw new NotSupportedException ();
 
         public virtual void PrintDuplicate () => throw new NotSupportedException ();
 
