@@ -6,6 +6,7 @@ using HBox = Gtk.HBox;
 using Table = Gtk.Table;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Devices;
 using Warehouse.Business.Payments;
 using Warehouse.Component;
 using Warehouse.Component.Documenting;
@@ -115,7 +116,7 @@ internal sealed class PaymentProcessorPanel : EventBox
         _entity = entity;
 
         // Load Glade resource.
-        ComponentHelper.LoadLocalGlade(this, GetType(), "Warehouse.UI.GTK.Payments.PaymentProcessorForm.glade");
+        ComponentHelper.LoadLocalGlade(this, "Warehouse.UI.GTK.Payments.PaymentProcessorForm.glade");
 
         // Attach root panel.
         Add(tblPanelPaymentsRoot);
@@ -141,8 +142,8 @@ internal sealed class PaymentProcessorPanel : EventBox
         cboProcessorType.Load(BusinessDomain.AllPaymentProcessors.Where(x => x.IsSelectable)
                                                  .OrderBy(x => x.DisplayTypeName)
                                                  .Select(x => new KeyValuePair<string, string>(x.TypeName, x.DisplayTypeName)),
-                              "All",
-                              "None",
+                              "Key",
+                              "Value",
                               entity.TypeName);
 
         cboProcessorType.Changed += ChkProcessorTypeOnToggled;
@@ -183,7 +184,7 @@ internal sealed class PaymentProcessorPanel : EventBox
 
         // Payment options.
         lblPrintReceipts.SetText(Translator.GetString("Print receipts"));
-        cboPrintReceipts.Load(Translator.GetAllPaymentProcessorPrintedReceipts(), "All", "None", (int) entity.PrintReceipts);
+        cboPrintReceipts.Load(Translator.GetAllPaymentProcessorPrintedReceipts(), "Key", "Value", (int) entity.PrintReceipts);
 
         chkPrintReceiptsOnTerminal.Label = Translator.GetString("Also print receipts on external terminal");
         chkPrintReceiptsOnTerminal.Active = entity.PrintReceiptsOnTerminal;

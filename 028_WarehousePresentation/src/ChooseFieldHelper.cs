@@ -30,5 +30,14 @@ namespace Warehouse.Presentation
 					entry.Text = (string) value;
 			};
 		}
+
+		/// <summary>
+		/// The form that also takes handlers of picked records; only the fields above have a dialog
+		/// to pick from, so a field of records is typed in the entry.
+		/// </summary>
+		public static void AttachHandlers (Entry entry, Button button, DbField field, Action<object, string> entitySelected, Action<System.Collections.IEnumerable, string> entitiesSelected = null)
+		{
+			AttachHandlers (entry, button, field);
+		}
 	}
 }

@@ -331,6 +331,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("", DbKey = "PriceGroup8Name")]
 		public string PriceGroup8Name { get; set; }
 
+		/// <summary>The kind of business the program is used for; the setup cards are offered by it.</summary>
+		[ConfigurationMember ("None")]
+		public BusinessType BusinessType { get; set; }
+
 		/// <summary>Whether the setup assistant was finished; until then it opens at each start.</summary>
 		[ConfigurationMember ("false")]
 		public bool AppSetupFinished { get; set; }

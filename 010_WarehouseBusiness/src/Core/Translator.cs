@@ -68,6 +68,17 @@ namespace Warehouse.Business
 			};
 		}
 
+		/// <summary>Which card slips a payment processor prints, by value.</summary>
+		public static System.Collections.Generic.KeyValuePair<int, string> [] GetAllPaymentProcessorPrintedReceipts ()
+		{
+			return new [] {
+				new System.Collections.Generic.KeyValuePair<int, string> ((int) Payments.PaymentProcessorPrintReceipts.All, GetString ("All")),
+				new System.Collections.Generic.KeyValuePair<int, string> ((int) Payments.PaymentProcessorPrintReceipts.Customer, GetString ("Customer")),
+				new System.Collections.Generic.KeyValuePair<int, string> ((int) Payments.PaymentProcessorPrintReceipts.Merchant, GetString ("Merchant")),
+				new System.Collections.Generic.KeyValuePair<int, string> ((int) Payments.PaymentProcessorPrintReceipts.NoPrintReceipt, GetString ("None"))
+			};
+		}
+
 		/// <summary>
 		/// A text named by its numeric id in the program's hidden string resource (ResourceStrings),
 		/// translated; no such resource ships, so the lookup fails there.

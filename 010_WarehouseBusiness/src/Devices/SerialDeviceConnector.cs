@@ -40,6 +40,19 @@ namespace Warehouse.Business.Devices
             set { port.BreakState = value; }
         }
 
+        /// <summary>The serial ports of this machine, each by its name, for a setting to choose from.</summary>
+        public static System.Collections.Generic.KeyValuePair<string, string> [] GetSerialPortNames ()
+        {
+            return Array.ConvertAll (SerialPort.GetPortNames (), name => new System.Collections.Generic.KeyValuePair<string, string> (name, name));
+        }
+
+        /// <summary>The usual speeds of a serial line, in bauds.</summary>
+        public static System.Collections.Generic.KeyValuePair<int, string> [] GetAllSpeeds ()
+        {
+            return Array.ConvertAll (new [] { 1200, 2400, 4800, 9600, 19200, 38400, 57600, 115200 },
+                speed => new System.Collections.Generic.KeyValuePair<int, string> (speed, speed.ToString ()));
+        }
+
         public override bool IsConnected => line?.IsConnected ?? (port != null && port.IsOpen);
 
         public void SetPortName (ConnectParametersCollection parameters)

@@ -131,7 +131,7 @@ namespace Warehouse.Business.Entities
 
 		private static KeyValuePair<ValidationCodes, string> Problem (ValidationCodes code, string message)
 		{
-			return new KeyValuePair<ValidationCodes, string> (code, code <= ValidationCodes.NoPaymentType ? Translator.GetString (message) :
+			return new KeyValuePair<ValidationCodes, string> (code, code <= ValidationCodes.NoPaymentType || code == ValidationCodes.NoSerialPort ? Translator.GetString (message) :
 				string.Format (Translator.GetString ("Please enter a value for \"{0}\"!"), message));
 		}
 
@@ -145,6 +145,11 @@ namespace Warehouse.Business.Entities
 		public static PaymentProcessor [] GetAll ()
 		{
 			return table.GetAll ().ToArray ();
+		}
+
+		public static void Delete (long id)
+		{
+			table.Delete (id);
 		}
 	}
 }

@@ -33,6 +33,11 @@ namespace Warehouse.Business.Entities
 			return table.GetById (id);
 		}
 
+		public static PaymentType GetByName (string name)
+		{
+			return table.GetFirst ("Name = @name", new DbParam ("name", name));
+		}
+
 		/// <summary>The base kinds of payment with their names, in the order they are offered.</summary>
 		public static KeyValuePair<int, string> [] GetAllBaseTypePairs ()
 		{

@@ -251,7 +251,8 @@ namespace Warehouse.Component
         /// Fills a text combo with <paramref name="items"/>. With member names, each item shows
         /// <paramref name="textMember"/> and stands for <paramref name="valueMember"/>, and the
         /// item whose value equals <paramref name="selected"/> is made active. With
-        /// <paramref name="addEmpty"/> an empty item with no value comes first.
+        /// <paramref name="addEmpty"/> an empty item with no value comes first. A combo with an entry
+        /// shows a <paramref name="selected"/> value that no item stands for in its entry.
         /// </summary>
         public static void LoadComboBox (ComboBox combo, IEnumerable items, string valueMember = null, string textMember = null, object selected = null, bool addEmpty = false)
         {
@@ -274,8 +275,11 @@ namespace Warehouse.Component
             combo.PackStart (cell, true);
             combo.AddAttribute (cell, "text", 0);
             combo.Model = store;
-            if (combo is ComboBoxEntry entry)
+            if (combo is ComboBoxEntry entry) {
                 entry.TextColumn = 0;
+                if (active < 0 && selected != null)
+                    entry.Entry.Text = selected.ToString ();
+            }
             combo.Active = active < 0 && index > 0 && !(combo is ComboBoxEntry) ? 0 : active;
         }
 

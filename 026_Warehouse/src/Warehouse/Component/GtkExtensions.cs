@@ -191,11 +191,12 @@ namespace Warehouse.Component
 
 		/// <summary>
 		/// Fills a combo with pairs: each stands for its Key and shows its Value, or, with
-		/// <paramref name="keyValues"/>, stands for its Value and shows its Key.
+		/// <paramref name="keyValues"/>, stands for its Value and shows its Key; the item standing for
+		/// <paramref name="selectedValue"/> is selected.
 		/// </summary>
-		public static void Load<TKey, TValue> (this ComboBox combo, IEnumerable<KeyValuePair<TKey, TValue>> items, bool keyValues = false)
+		public static void Load<TKey, TValue> (this ComboBox combo, IEnumerable<KeyValuePair<TKey, TValue>> items, bool keyValues = false, object selectedValue = null)
 		{
-			ComponentHelper.LoadComboBox (combo, items, keyValues ? "Value" : "Key", keyValues ? "Key" : "Value");
+			ComponentHelper.LoadComboBox (combo, items, keyValues ? "Value" : "Key", keyValues ? "Key" : "Value", selectedValue);
 		}
 
 		/// <summary>Attaches the child to the table's cells from left to right and top to bottom, with the table's own options.</summary>
