@@ -32,12 +32,36 @@ namespace Warehouse.Presentation
 		}
 
 		/// <summary>
-		/// The form that also takes handlers of picked records; only the fields above have a dialog
-		/// to pick from, so a field of records is typed in the entry.
+		/// The button opens the list of the field's records (the item tags, the locations) filtered
+		/// by the entry's text; the one picked is written in the entry and handed to
+		/// <paramref name="objectSelected"/> with its name. No field here is picked several at once,
+		/// so <paramref name="objectsSelected"/> is not called; the other fields are typed in the entry.
 		/// </summary>
-		public static void AttachHandlers (Entry entry, Button button, DbField field, Action<object, string> entitySelected, Action<System.Collections.IEnumerable, string> entitiesSelected = null)
+		public static void AttachHandlers (Entry entry, Button button, DbField field, Action<object, string> objectSelected, Action<System.Collections.IEnumerable, string> objectsSelected = null)
 		{
-			AttachHandlers (entry, button, field);
+			button.Clicked += (sender, e) => {
+				string name = null;
+				object picked = field.StrongField == DataField.ItemsTagName
+					? Pick (new ChooseEditItemsTag (true, entry.Text), out name)
+					: field.StrongField == DataField.LocationName ? Pick (new ChooseEditPOS (true, entry.Text), out name) : null;
+				if (picked == null)
+					return;
+
+				entry.Text = name;
+				objectSelected (picked, name);
+			};
+		}
+
+		private static object Pick<T> (ChooseEntityPick<T> dialog, out string name) where T : class
+		{
+			name = null;
+			using (dialog) {
+				if (dialog.Run () != ResponseType.Ok || dialog.SelectedItems.Length == 0)
+					return null;
+
+				name = dialog.SelectedEntitiesText [0];
+				return dialog.SelectedItems [0];
+			}
 		}
 	}
 }
