@@ -78,5 +78,39 @@ namespace Warehouse.Tests
 			found.Action ();
 			Assert.Equal ("Front till", PaymentProcessor.GetAll ().Single (p => p.TypeName == "EveryPay").Name);
 		}
+
+		[Fact]
+		public void ThePaymentsSetupCardIsOfferedToABusinessWithNoProcessorAndSetsOneUpInTheAssistant ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payment-card");
+			var card = new Payments.Search.SetupCardPayments ();
+			int refreshes = 0;
+			card.RequestRefresh += (sender, e) => refreshes++;
+			Assert.False (card.IsAvailable ());
+			try {
+				BusinessDomain.AppConfiguration.BusinessType = BusinessType.ParkingLot;
+				Assert.False (card.IsAvailable ());
+				BusinessDomain.AppConfiguration.BusinessType = BusinessType.Restaurant;
+				Assert.True (card.IsAvailable ());
+
+				AnswerNext (d => d.Respond (ResponseType.Cancel));
+				Assert.False (card.Execute ());
+				AnswerNext (d => {
+					Assert.False (Find<Widget> (d, "tblSettings").Visible);
+					Find<CheckButton> (d, "chkEnabled").Active = true;
+					Find<ComboBox> (d, "cboProcessorType").SetSelection ("EveryPay");
+					Find<Entry> (d, "txtName").Text = "Bar card";
+					Find<Entry> (d, "txtPaymentType").Text = PaymentType.GetById (2).Name;
+					Find<ComboBoxEntry> (d, "cboSerialPort").Entry.Text = "socket://127.0.0.1:9";
+					Find<Button> (d, "btnNext").Click ();
+				});
+				Assert.True (card.Execute ());
+				Assert.Equal (("Bar card", "2"), (PaymentProcessor.GetAll ().Single ().Name, PaymentProcessor.GetAll ().Single ().PaymentTypes));
+				Assert.False (card.IsAvailable ());
+				Assert.Equal (2, refreshes);
+			} finally {
+				BusinessDomain.AppConfiguration.BusinessType = BusinessType.None;
+			}
+		}
 	}
 }
