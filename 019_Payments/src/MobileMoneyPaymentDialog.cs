@@ -1,6 +1,8 @@
+using Warehouse.Business.EventLog;
 using Glade;
 using Gtk;
 using Table = Gtk.Table;
+using VBox = Gtk.VBox;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -297,7 +299,7 @@ internal sealed class MobileMoneyPaymentDialog : DialogBase
 		using(var dialog = new MessageEntry(Translator.GetString("AddManually", "PresentCancel"), "MobileMoney.ico", Translator.GetString("Payment"))) {
 			dialog.Text = "Manual";
 			dialog.Buttons = MessageButtons.Ok | MessageButtons.Cancel;
-			if(dialog.Run() != (int) ResponseType.Ok)
+			if(dialog.Run() != ResponseType.Ok)
 				return;
 			// Pipe characters and emojis are removed from the typed text. If nothing is left, line
 			// 275 falls back to "Manual".

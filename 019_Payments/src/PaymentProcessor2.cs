@@ -1,3 +1,4 @@
+using Warehouse.Business.EventLog;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -128,7 +129,7 @@ sealed class PaymentProcessor2 : LicensedProcessorBase
             return PaymentProcessorResult.NotSupported;
         }
         // Tracked before the license check, so every attempt is counted even when it stops there.
-        FeedbackProvider.TrackEvent("Plugins","Pos","Pokusaj uparivanja");
+        BusinessDomain.FeedbackProvider.TrackEvent("Plugins","Pos","Pokusaj uparivanja");
 
         if (CheckLicense())
             return PaymentProcessorResult.NotSupported;
@@ -185,7 +186,7 @@ sealed class PaymentProcessor2 : LicensedProcessorBase
                     payment.Quantity = logEntry.GetAmount();
                 }
 
-                FeedbackProvider.TrackEvent("Plugins","Pos","(i) PosFinancijskaKartica uparivanje uspjesno");
+                BusinessDomain.FeedbackProvider.TrackEvent("Plugins","Pos","(i) PosFinancijskaKartica uparivanje uspjesno");
 
                 // A capped amount reports Failed even though the reference was stored, so the
                 // caller sees that the amount differs from what was asked.
@@ -194,7 +195,7 @@ sealed class PaymentProcessor2 : LicensedProcessorBase
         }
 
         // Reached when the dialog closes with any response other than Ok.
-        FeedbackProvider.TrackEvent("Plugins","Pos","(x) PosFinancijskaKartica uparivanje neuspjesno");
+        BusinessDomain.FeedbackProvider.TrackEvent("Plugins","Pos","(x) PosFinancijskaKartica uparivanje neuspjesno");
 
         return PaymentProcessorResult.Failed;
     }
@@ -233,8 +234,8 @@ sealed class PaymentProcessor2 : LicensedProcessorBase
             payment.TransactionNumber = "FISCAL|" + parts[1];
             // The new reference is saved at once, so it survives even when nothing else is saved
             // afterwards.
-            payment.CommitChanges(true);
-            FeedbackProvider.TrackEvent("Plugins","Pos","Placanje uspjesno");
+            payment.CommitChanges();
+            BusinessDomain.FeedbackProvider.TrackEvent("Plugins","Pos","Placanje uspjesno");
             return PaymentProcessorResult.Success;
         }
         // References with any other prefix, FISCAL| included, are not touched.

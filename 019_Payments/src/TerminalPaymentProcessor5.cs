@@ -1,3 +1,4 @@
+using Warehouse.Business.EventLog;
 using System;
 using System.Linq;
 using System.Threading;

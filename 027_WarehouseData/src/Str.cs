@@ -89,6 +89,9 @@ public static class Str
 
     public static string FilterControlCharacters(string value) => Filter(value, c => !char.IsControl(c));
 
+    /// <summary>The text without emojis and other pictographs (surrogate pairs and symbols).</summary>
+    public static string FilterEmojis(string value) => Filter(value, c => !char.IsSurrogate(c) && char.GetUnicodeCategory(c) != System.Globalization.UnicodeCategory.OtherSymbol);
+
     /// <summary>Each character as one byte (its code's low byte).</summary>
     public static byte[] ToByteArray(this string value) => value.Select(c => (byte) c).ToArray();
 

@@ -224,6 +224,35 @@ namespace Warehouse.Tests
 			}
 		}
 
+		/// <summary>
+		/// The card matching processor (PaymentProcessor2, behind its licence) lets the cashier pick
+		/// the mobile-money payment the internal log holds for its token, leaving out the rows of
+		/// another token and the stale ones, which it deletes.
+		/// </summary>
+		[Fact]
+		public void TheCashierPicksTheMobileMoneyPaymentTheInternalLogHoldsForTheProcessorsToken ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+
+			string Row (string token, double amount, DateTime time, string number) =>
+				"ChooseMobileMoneyPayment" + token + "Transakcja ruńӣɟӥٿڃٿpencil:" + token + amount.ToString (System.Globalization.CultureInfo.InvariantCulture) +
+				"پāʒҥϯ" + time.ToString ("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "پذʒҥϯ" + number + "پشʒҥϯid" + number + "پشʒҥϯ0888" + number + "٨";
+			foreach (string row in new [] { Row ("T1", 12.5, DateTime.Now.AddSeconds (-5), "A1"), Row ("T2", 12.5, DateTime.Now, "B1"), Row ("T1", 12.5, DateTime.Now.AddMinutes (-11), "A0") })
+				Business.EventLog.InternalLogEntry.AddNew (row);
+			PaymentProcessorParametersCollection parameters = new PaymentProcessor { CommunicationKey = "T1" }.GetParameters ();
+			ChooseEditTests.AnswerNext (d => {
+				Gtk.Button [] buttons = ChooseEditTests.Find<Gtk.Table> (d, "tblPayments").Children.OfType<Gtk.Button> ().ToArray ();
+				Assert.Single (buttons).Click ();
+			});
+			object dialog = Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("MobileMoneyPaymentDialog"), parameters, new Payment { Quantity = 12.5 }, new System.Collections.Generic.HashSet<long> ());
+			using ((IDisposable) dialog) {
+				Assert.Equal (Gtk.ResponseType.Ok, ((Presentation.Dialogs.DialogBase) dialog).Run ());
+				object picked = dialog.GetType ().GetMethod ("GetSelectedEntry").Invoke (dialog, null);
+				Assert.Equal (("A1", 12.5), ((string) picked.GetType ().GetMethod ("GetCode").Invoke (picked, null), (double) picked.GetType ().GetMethod ("GetAmount").Invoke (picked, null)));
+			}
+			Assert.Equal (2, Business.EventLog.InternalLogEntry.GetAll ("ChooseMobileMoneyPayment").Count);
+		}
+
 		/// <summary>The one frame the terminal got, once its line has been read (the processor does not wait for its answer).</summary>
 		static string FirstFrame (Stubs.FakeFramedTerminal terminal)
 		{

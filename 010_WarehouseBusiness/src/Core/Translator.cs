@@ -118,6 +118,15 @@ namespace Warehouse.Business
 			return GetString (words.Substring (0, 1) + words.Substring (1).ToLowerInvariant ());
 		}
 
+		/// <summary>How long ago the time was, in the largest whole unit it holds: days, hours, minutes or seconds.</summary>
+		public static string ToFriendlyTimeAgoString (DateTime time)
+		{
+			TimeSpan ago = DateTime.Now - time;
+			if (ago.TotalMinutes < 1)
+				return string.Format (GetString ("{0} seconds ago"), Math.Max (0, (int) ago.TotalSeconds));
+			return string.Format (GetString ("{0} ago"), ago.ToFriendlyTimeLeftString ());
+		}
+
 		/// <summary>The time left, in the largest whole unit it holds: days, hours or minutes.</summary>
 		public static string ToFriendlyTimeLeftString (this TimeSpan left)
 		{

@@ -138,10 +138,10 @@ namespace Warehouse.Business.Entities
 			return ToString (ExchangeRate == 0 ? value : value / ExchangeRate, priceType);
 		}
 
-		/// <summary>A sale amount, rounded and written with the sale precision.</summary>
-		public static string ToString (double value)
+		/// <summary>A sale amount, written with <paramref name="numberOfDecimals"/> decimals, or the sale precision when null.</summary>
+		public static string ToString (double value, int? numberOfDecimals = null)
 		{
-			return ToString (value, PriceType.Sale);
+			return ToString (value, PriceType.Sale, numberOfDecimals);
 		}
 	}
 }

@@ -40,8 +40,8 @@ namespace Warehouse.Business.EventLog
 				new DbParam ("prefix", ((int) level).ToString ("00", CultureInfo.InvariantCulture) + "|%"));
 		}
 
-		/// <summary>At most count entries whose message starts with the prefix, oldest first.</summary>
-		public static List<InternalLogEntry> GetAll (string prefix, int count)
+		/// <summary>At most count entries (all by default) whose message starts with the prefix, oldest first.</summary>
+		public static List<InternalLogEntry> GetAll (string prefix, int count = int.MaxValue)
 		{
 			return BusinessDomain.DataAccessProvider.ExecuteList<InternalLogEntry> (
 				"SELECT ID, Message FROM internallog WHERE Message LIKE @prefix ORDER BY ID LIMIT @count",

@@ -44,10 +44,10 @@ namespace Warehouse.Business.Payments
 		Token = CommunicationKey,
 		GuidPairKey = CommunicationSecret,
 		SystemId = LocationId,
-		DisplayId = TerminalId,
 		PRINT = PrintReceiptTypes,
 		TERMINAL_PRINT_ENABLED = PrintReceiptsOnTerminal,
 		DisplayTel = ShowPhoneNumber,
-		DisplayNumber = ShowConfirmation
+		DisplayNumber = ShowConfirmation,
+		DisplayId = ShowClientName
 	}
 }

@@ -23,7 +23,7 @@ namespace Warehouse.Presentation.Dialogs
 
 		public string ValidationErrorMessage { get; set; }
 
-		public MessageEntry (string title, string icon, string message, string image)
+		public MessageEntry (string title, string icon, string message, string image = null)
 			: base (title, icon, message, image)
 		{
 			DialogControl.VBox.PackStart (txtEntry, false, true, 6);
