@@ -172,7 +172,7 @@ internal abstract class MyPosProcessorBase : LicensedProcessorBase
             if (!waitEvent.WaitOne(1) || transactionResult.Status != MyPOSResult.ResultOK)
             {
                 payment.TransactionNumber = null;
-                FeedbackProvider.TrackEvent("Payment", "PaymentProcess", "Failed");
+                BusinessDomain.FeedbackProvider.TrackEvent("Payment", "PaymentProcess", "Failed");
                 OnPaymentFinished();
                 PaymentUIController.Controller.HidePrompt();
                 ErrorHandling.LogError(connector.FinishDataLogging(), ErrorSeverity.Critical);
@@ -182,16 +182,16 @@ internal abstract class MyPosProcessorBase : LicensedProcessorBase
                 return PaymentProcessorResult.Failed;
             }
 
-            FeedbackProvider.TrackEvent("Payment", "PaymentProcess", "Success");
+            BusinessDomain.FeedbackProvider.TrackEvent("Payment", "PaymentProcess", "Success");
 
             // Zero means no receipt-capable printer, in which case no receipt details are stored.
             var charsPerLine = 0;
             
-            if (DeviceManager.CashReceiptPrinterDriver != null)
-                charsPerLine = DeviceManager.CashReceiptPrinterDriver.FiscalTextCharsPerLine;
-            else if (DeviceManager.CustomerOrderPrinter is ICashReceiptPrinterController printer)
+            if (BusinessDomain.DeviceManager.CashReceiptPrinterDriver != null)
+                charsPerLine = BusinessDomain.DeviceManager.CashReceiptPrinterDriver.FiscalTextCharsPerLine;
+            else if (BusinessDomain.DeviceManager.CustomerOrderPrinter is ICashReceiptPrinterController printer)
                 charsPerLine = printer.FiscalTextCharsPerLine;
-            else if (DeviceManager.CustomerOrderPrinter is IKitchenPrinterController kitchenPrinter)
+            else if (BusinessDomain.DeviceManager.CustomerOrderPrinter is IKitchenPrinterController kitchenPrinter)
                 charsPerLine = kitchenPrinter.TextCharsPerLine;
 
             // authcode
@@ -254,7 +254,7 @@ internal abstract class MyPosProcessorBase : LicensedProcessorBase
             // OnPaymentFinished and HidePrompt run here and again in finally, so overrides must
             // tolerate being called twice.
             OnPaymentFinished();
-            FeedbackProvider.TrackEvent("Payment", "PaymentProcess", "Failed");
+            BusinessDomain.FeedbackProvider.TrackEvent("Payment", "PaymentProcess", "Failed");
             PaymentUIController.Controller.HidePrompt();
             ErrorHandling.LogError(connector.FinishDataLogging(), ErrorSeverity.Critical);
             ErrorHandling.LogException(ex, severity: ErrorSeverity.Critical);

@@ -2,6 +2,7 @@ using System;
 using System.IO.Ports;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
+using Warehouse.Business.Entities;
 using Warehouse.Business.Payments;
 using Warehouse.Hardware;
 
@@ -87,7 +88,7 @@ sealed class PinpadSerialDevice : MyPosProcessorBase
 		{
 			// Any failure building the connector, including a missing or non-string port
 			// parameter, is reported as a connection failure with the cause attached.
-			throw new HardwareErrorException(new ErrorState("Failed to create connector", HardwareErrorSeverity.ConnectionFailed), e);
+			throw new HardwareErrorException(new ErrorState("Failed to create connector", HardwareErrorSeverity.Error), e);
 		}
 
 		// The base initialization runs only after the new connector is assigned, so it works on

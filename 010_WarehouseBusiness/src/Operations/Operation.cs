@@ -196,6 +196,12 @@ namespace Warehouse.Business.Operations
 			return OperationProperty.GetAll (operationType, id, key: key).FirstOrDefault ()?.StringValue;
 		}
 
+		/// <summary>Keeps the value under the key with the operation's properties; an operation that keeps none keeps nothing (false).</summary>
+		public virtual bool SetPropertyValue (string key, object value, bool logChange = true)
+		{
+			return false;
+		}
+
 		public long? GetIntPropertyValue (string key)
 		{
 			return new OperationProperty { StringValue = GetStringPropertyValue (key) }.IntValue;

@@ -47,7 +47,7 @@ namespace Warehouse.Business.Operations
 		/// Keeps the value under the key beside the operation, saved on Commit; true when the value
 		/// changed. The change history is kept by the kinds that log changes (<paramref name="logChange"/>).
 		/// </summary>
-		public bool SetPropertyValue (string key, object value, bool logChange = true)
+		public override bool SetPropertyValue (string key, object value, bool logChange = true)
 		{
 			string text = OperationProperty.ToStringValue (value);
 			OperationProperty property = Properties.FirstOrDefault (p => p.Key == key);
