@@ -127,6 +127,9 @@ public static class Str
     /// <summary>The text cut to at most <paramref name="length"/> characters.</summary>
     public static string Trim(this string value, int length) => value.Length > length ? value.Substring(0, length) : value;
 
+    /// <summary>The text without emojis and other pictographs (surrogate pairs and symbols).</summary>
+    public static string FilterEmojis(string value) => Filter(value, c => !char.IsSurrogate(c) && char.GetUnicodeCategory(c) != System.Globalization.UnicodeCategory.OtherSymbol);
+
     /// <summary>Each character as one byte (its code's low byte).</summary>
     public static byte[] ToByteArray(this string value) => value.Select(c => (byte) c).ToArray();
 
