@@ -233,7 +233,7 @@ internal static class ClientSessionHelper
 			parameters.Add(StringResources.GetString(-1678089696), StringResources.GetString(-1678061407));
 
 		var response = new ServiceResponse();
-		response.Execute(response.CreateClient().GetUserProfile, parameters, true);
+		response.Execute(response.CreateClient().RequestUserProfile, parameters, true);
 		// A null result means the call itself failed, which is logged whether or not logErrors is
 		// set.
 		if (response.GetResult() == null)

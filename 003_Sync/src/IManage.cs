@@ -287,4 +287,7 @@ internal interface IManage
 
 	[OperationContract(Action = "http://cloud.example/IManage/GetServiceStatus", ReplyAction = "*", Name = "GetServiceStatusAsync")]
 	Task<GetServiceStatusResponse> GetServiceStatusAsync(GetServiceStatusMessage request);
+
+	[OperationContract(Action = "http://cloud.example/IManage/ExchangeMessage", ReplyAction = "*", Name = "ExchangeMessage")]
+	ExchangeMessageResponse ExchangeMessage(ExchangeMessageRequest request);
 }

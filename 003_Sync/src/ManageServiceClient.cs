@@ -1380,6 +1380,20 @@ internal sealed class ManageServiceClient : System.ServiceModel.ClientBase<IMana
         return ((IManage)(this)).GetServiceStatusAsync(inValue);
     }
     
+    ExchangeMessageResponse IManage.ExchangeMessage(ExchangeMessageRequest request) {
+        return base.Channel.ExchangeMessage(request);
+    }
+    
+    public byte[] ExchangeMessage(byte[] encIV, byte[] encKey, byte[] encPars) {
+        ExchangeMessageRequest inValue = new ExchangeMessageRequest();
+        inValue.Body = new ManageService.ExchangeMessageRequestBody();
+        inValue.Body.encIV = encIV;
+        inValue.Body.encKey = encKey;
+        inValue.Body.encPars = encPars;
+        ExchangeMessageResponse retVal = ((IManage)(this)).ExchangeMessage(inValue);
+        return retVal.Body.ExchangeMessageResult;
+    }
+    
     public System.Threading.Tasks.Task OpenAsync() {
         return System.Threading.Tasks.Task.Factory.FromAsync(((System.ServiceModel.ICommunicationObject)(this)).BeginOpen(null, null), new System.Action<System.IAsyncResult>(((System.ServiceModel.ICommunicationObject)(this)).EndOpen));
     }

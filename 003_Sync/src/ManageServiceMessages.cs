@@ -375,6 +375,20 @@ internal sealed class GetServiceStatusResponse
 	public ManageService.GetServiceStatusResponseBody Body;
 }
 
+[MessageContract(IsWrapped = false)]
+internal sealed class ExchangeMessageRequest
+{
+	[MessageBodyMember(Name = "ExchangeMessage", Namespace = "http://cloud.example/", Order = 0)]
+	public ManageService.ExchangeMessageRequestBody Body;
+}
+
+[MessageContract(IsWrapped = false)]
+internal sealed class ExchangeMessageResponse
+{
+	[MessageBodyMember(Name = "ExchangeMessageResponse", Namespace = "http://cloud.example/", Order = 0)]
+	public ManageService.ExchangeMessageResponseBody Body;
+}
+
 namespace ManageService
 {
 	[DataContract(Namespace = "http://cloud.example/")]
@@ -1307,5 +1321,25 @@ namespace ManageService
 	{
 		[DataMember(EmitDefaultValue = false, Order = 0)]
 		public byte[] WipeReplicaResult;
+	}
+
+	[DataContract(Namespace = "http://cloud.example/")]
+	internal sealed class ExchangeMessageRequestBody
+	{
+		[DataMember(EmitDefaultValue = false, Order = 0)]
+		public byte[] encIV;
+
+		[DataMember(EmitDefaultValue = false, Order = 1)]
+		public byte[] encKey;
+
+		[DataMember(EmitDefaultValue = false, Order = 2)]
+		public byte[] encPars;
+	}
+
+	[DataContract(Namespace = "http://cloud.example/")]
+	internal sealed class ExchangeMessageResponseBody
+	{
+		[DataMember(EmitDefaultValue = false, Order = 0)]
+		public byte[] ExchangeMessageResult;
 	}
 }

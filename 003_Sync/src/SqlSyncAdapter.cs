@@ -211,6 +211,8 @@ internal abstract class SqlSyncAdapter<DataProviderType, DataSyncProvisionerType
 		// The second argument is false here and true in RequestProvisioning; initial provisioning
 		// and reprovisioning pass different values.
 		sqlAdapter.ApplyMigrations(requestsSchemaCheck, false);
+		this.OnCreateTables();
+		this.CreateDatabaseExtendedLogic();
 		// Replica ID
 		SetReplicaId(replicaId);
 		// Progress runs from 10 to 100 over the tables; with one table the first step already
@@ -1788,6 +1790,32 @@ internal abstract class SqlSyncAdapter<DataProviderType, DataSyncProvisionerType
 
 		// Done!
 		return result;
+	}
+
+	/// <summary>
+	/// Calls Sync command handler to delete the data of a period
+	/// </summary>
+	public OptimizationResultType DeletePeriod(Dictionary<string, object> arguments, Action<double> progressCallback)
+	{
+		var syncDeleteHandler = this._CustomSyncCommandHandlers.FirstOrDefault((_) => _.CommandName == "Software.DeletePeriod");
+		if(syncDeleteHandler == null)
+			return OptimizationResultType.CommandNotSupported;
+
+		return (OptimizationResultType)Convert.ToInt32(syncDeleteHandler.Execute(arguments, progressCallback));
+	}
+
+	/// <summary>
+	/// Creates the tables of this kind of database that the migrations do not (after them, at provisioning)
+	/// </summary>
+	protected virtual void OnCreateTables()
+	{
+	}
+
+	/// <summary>
+	/// Creates the procedures of this kind of database that the sync uses (at provisioning)
+	/// </summary>
+	protected virtual void CreateDatabaseExtendedLogic()
+	{
 	}
 
 	/// <summary>

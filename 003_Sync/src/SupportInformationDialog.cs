@@ -151,7 +151,7 @@ internal sealed class SupportInformationDialog : DialogBase
 			Markup = new PangoStyle
 			{
 				Text = _icSupportConfigDto.ICSupportCompany,
-				Size = PangoStyle.TextSize.XX_Large,
+				Size = PangoStyle.TextSize.XXLarge,
 				Bold = true
 			}
 		});

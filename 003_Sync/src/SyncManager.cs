@@ -14,7 +14,7 @@ internal static class SyncManager
     private static Thread syncWorker;
     private static readonly AutoResetEvent autoResetEvent = new AutoResetEvent(initialState: false);
     private static bool cancelled;
-    private static SyncState state = SyncState.CANCELLED;
+    private static SyncState state = SyncState.Cancelled;
     private static object stateParameter;
     private static DataProvider dataProvider;
     private static SyncWorker worker;
@@ -209,7 +209,7 @@ internal static class SyncManager
         syncWorker?.Join();
         cancelled = false;
         autoResetEvent.Reset();
-        SetState(SyncState.CONNECTING);
+        SetState(SyncState.Connecting);
         syncWorker = new Thread(RunWorker)
         {
             Name = StringResources.GetString(-1678088653)
@@ -261,7 +261,7 @@ internal static class SyncManager
     public static SyncState WaitForState()
     {
         var until = DateTime.Now.AddSeconds(5.0);
-        while (state == SyncState.CONNECTING && until > DateTime.Now)
+        while (state == SyncState.Connecting && until > DateTime.Now)
         {
             Thread.Sleep(50);
         }
@@ -292,7 +292,7 @@ internal static class SyncManager
             if (cancelled || dataProvider == null)
             {
                 // cloud sync was not requested, might not happen often
-                SetState(SyncState.CANCELLED);
+                SetState(SyncState.Cancelled);
                 cancelled = true;
                 return;
             }
@@ -305,9 +305,9 @@ internal static class SyncManager
                 IClientManagingAdapter syncAdapter = ClientSessionHelper.GetClientAdapter(dataProvider);
 
                 // check configuration in the database
-                if (syncAdapter == null || !syncAdapter.CheckProvisioned(false, () => SetState(SyncState.PROVISIONING), null))
+                if (syncAdapter == null || !syncAdapter.CheckProvisioned(false, () => SetState(SyncState.Provisioning), null))
                 {
-                    SetState(SyncState.PROVISION_ERROR);
+                    SetState(SyncState.ProvisionError);
                     cancelled = true;
                     return;
                 }
@@ -316,7 +316,7 @@ internal static class SyncManager
                 localReplicaId = syncAdapter.GetReplicaId(true);
                 if (localReplicaId == null)
                 {
-                    SetState(SyncState.DATABASE_ERROR);
+                    SetState(SyncState.DatabaseError);
                     cancelled = true;
                     return;
                 }
@@ -346,19 +346,19 @@ internal static class SyncManager
             }
             catch (DbConnectionLostException e)
             {
-                SetState(SyncState.CONNECTION_LOST);
+                SetState(SyncState.ConnectionLost);
                 ErrorHandling.LogException(e);
                 Thread.Sleep(1000);
                 continue;
             }
             catch (TriggerCommandDeniedException e)
             {
-                SetState(SyncState.TRIGGER_DENIED);
+                SetState(SyncState.TriggerDenied);
                 ErrorHandling.LogException(e);
             }
             catch (DropCommandDeniedException e)
             {
-                SetState(SyncState.DROP_TRIGGER_DENIED);
+                SetState(SyncState.DropTriggerDenied);
                 ErrorHandling.LogException(e);
             }
             catch (Exception e)

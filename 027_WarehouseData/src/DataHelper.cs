@@ -60,7 +60,7 @@ public static partial class DataHelper
     /// <summary>Runs the action on a pool thread and does not wait for it.</summary>
     public static void FireAndForget(Action action)
     {
-        ThreadPool.QueueUserWorkItem(_ => action());
+        System.Threading.ThreadPool.QueueUserWorkItem(_ => action());
     }
 
     /// <summary>The same date and time marked as being of the kind (not converted).</summary>

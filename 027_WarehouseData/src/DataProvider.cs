@@ -154,10 +154,15 @@ public abstract partial class DataProvider : IDisposable
 
     #region Commands
 
+    /// <summary>Raised after each command that may write (the cloud sync watches the writes).</summary>
+    public event EventHandler<DataCommandEventArgs> CommandExecuted;
+
     public int ExecuteNonQuery(string sql, params DbParam[] parameters)
     {
         using DbCommand command = CreateCommand(GetConnection(), sql, parameters);
-        return command.ExecuteNonQuery();
+        int result = command.ExecuteNonQuery();
+        CommandExecuted?.Invoke(this, new DataCommandEventArgs(sql, false));
+        return result;
     }
 
     public object ExecuteScalar(string sql, params DbParam[] parameters)

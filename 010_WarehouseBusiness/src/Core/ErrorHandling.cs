@@ -22,7 +22,7 @@ namespace Warehouse.Business
 			LogException (ex, null, severity);
 		}
 
-		public static void LogException (Exception ex, string message = null, ErrorSeverity severity = ErrorSeverity.Error)
+		public static void LogException (this Exception ex, string message = null, ErrorSeverity severity = ErrorSeverity.Error)
 		{
 			var text = new StringBuilder ();
 			if (!string.IsNullOrEmpty (message))
