@@ -15,6 +15,7 @@ internal sealed class SyncConfiguration : ClientConfiguration, IConfigurationAdd
 	private bool showInPaymentSendToRsGe;
 	private bool showOfflineModeExplanation;
 	private bool sendTelemetry;
+	private string telemetryClientId;
 	
 	/// <summary>
 	/// The DbKey differs from the property name; renaming either one breaks the link to values
@@ -81,6 +82,17 @@ internal sealed class SyncConfiguration : ClientConfiguration, IConfigurationAdd
 		}
 		set {
 			SetValueConfig(ref sendTelemetry, value, "SendTelemetry");
+		}
+	}
+	
+	/// <summary>The id this installation reports its telemetry under, made at the first report.</summary>
+	[ConfigurationMemberAttribute("")]
+	public string TelemetryClientId {
+		get {
+			return telemetryClientId;
+		}
+		set {
+			SetClassConfig(ref telemetryClientId, value, "TelemetryClientId");
 		}
 	}
 	

@@ -4,6 +4,7 @@ using System.Text;
 using System.Net.Http.Headers;
 using System.Threading;
 using Newtonsoft.Json;
+using Warehouse.Sync.Common;
 using Warehouse.Sync.Common.Telemetry;
 using Warehouse.Component;
 using Warehouse.Data;

@@ -93,6 +93,16 @@ namespace Warehouse.Presentation
 		/// <summary>Set once the main window shows; background work that asks the user waits for it.</summary>
 		public static System.Threading.ManualResetEvent MainFormLoaded { get; } = new System.Threading.ManualResetEvent (false);
 
+		/// <summary>The size of the default screen, or null when there is no display.</summary>
+		public static Gdk.Size? ScreenSize
+		{
+			get
+			{
+				Gdk.Screen screen = Gdk.Screen.Default;
+				return screen == null ? (Gdk.Size?) null : new Gdk.Size (screen.Width, screen.Height);
+			}
+		}
+
 		/// <summary>Closes every page of the main window's work book; <paramref name="force"/> asks none of them.</summary>
 		public static void ForceCloseAllPages (bool force)
 		{

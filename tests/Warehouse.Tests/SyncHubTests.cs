@@ -1,15 +1,22 @@
+using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using Gtk;
+using Newtonsoft.Json.Linq;
 using Warehouse.Business;
 using Warehouse.Component;
+using Warehouse.Data;
 using Xunit;
 
 namespace Warehouse.Tests
 {
 	/// <summary>
 	/// The Hub add-in (003): the support information of the group's dealer, from the sync
-	/// settings.
+	/// settings; the telemetry the user allows, reported to the cloud's telemetry service (its
+	/// stand-in on 127.0.0.1), and the commands the service hands back, run by the sync command
+	/// handlers at /Warehouse/Sync/Common.
 	/// </summary>
+	[Collection ("ModulesDatabase")]
 	public class SyncHubTests
 	{
 		static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
@@ -48,6 +55,37 @@ namespace Warehouse.Tests
 				// no address: the coordinates stand in its place, and the button opens the map at them
 				Assert.Contains ("Lat: 42.69, Lon: 23.32", ((WrapLabel) Field<Alignment> (dialog, "algAddressValue").Child).Markup);
 				Assert.True (Field<Button> (dialog, "btnAddress").Visible);
+			}
+		}
+	
+		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+		public void TrackedEventsAreReportedOnlyOnceAllowedAndTheCommandsHandedBackRunByTheirHandlers (string kind)
+		{
+			DataProvider provider = ModulesDatabaseCollection.Connect (kind);
+			if (provider == null)
+				return;
+			using var stub = new TelemetryStub ();
+			try {
+				object settings = SyncSettings (("ICServer", stub.Url), ("TelemetryClientId", "client-1"));
+				stub.AddCommand ("client-1", "c1", "update", new Dictionary<string, string> ());
+				stub.AddCommand ("client-1", "c2", "no-such-command", null);
+
+				BusinessDomain.FeedbackProvider.TrackEvent ("Payment", "Cancelled");
+				settings.GetType ().GetProperty ("SendTelemetry").SetValue (settings, true);
+				BusinessDomain.FeedbackProvider.TrackEvent ("Payment", "New", "cash");
+
+				for (int i = 0; i < 600 && stub.Acks.Count < 2; i++)
+					Thread.Sleep (50);
+				JObject report = Assert.Single (stub.Reports);
+				Assert.Equal ("client-1", (string) report ["clientId"]);
+				Assert.Equal ("Inactive", (string) report ["licenseType"]);
+				JToken tracked = Assert.Single (report ["events"]);
+				Assert.Equal (new [] { "event", "Payment", "New", "cash" },
+					new [] { "type", "category", "name", "value" }.Select (key => (string) tracked [key]));
+				Assert.Equal (new [] { "c1 done", "c2 unknown" },
+					stub.Acks.Select (ack => ack.device + ack.ack ["commandId"] + " " + ack.ack ["status"]).Select (a => a.Substring ("client-1".Length)));
+			} finally {
+				ModulesDatabaseCollection.Drop (provider);
 			}
 		}
 	}

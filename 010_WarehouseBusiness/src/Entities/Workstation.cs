@@ -11,6 +11,9 @@ namespace Warehouse.Business.Entities
 		private static readonly EntityTable<Workstation> table = new EntityTable<Workstation> ("workstations", "Name");
 
 		public long Id { get; set; } = -1;
+
+		/// <summary>Whether the workstation is stored in the database (it has an id there).</summary>
+		public bool IsSaved => Id > 0;
 		/// <summary>The computer's name.</summary>
 		public string Name { get; set; } = string.Empty;
 
