@@ -13,7 +13,13 @@ internal sealed class LicenseChecker
 
 	private License Find (string type, bool includeTrial = true)
 	{
-		return licenses.FirstOrDefault (l => l.Type == type && (includeTrial || l.ValidUntil == null) && l.GetLicenseStatus () == LicenseStatus.Valid);
+		return licenses.FirstOrDefault (l => (type == null || l.Type == type) && (includeTrial || l.ValidUntil == null) && l.GetLicenseStatus () == LicenseStatus.Valid);
+	}
+
+	/// <summary>Any valid licence; with includeTrial one that ends (a trial) counts too.</summary>
+	public License GetLicense (bool includeTrial)
+	{
+		return Find (null, includeTrial);
 	}
 
 	public License GetISIS ()

@@ -1,7 +1,7 @@
 using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Licensing;
-using Warehouse.SharedResources;
+using Warehouse.Business.Resources;
 
 [Extension("/Warehouse/Business/LicenseConsumer")]
 #pragma warning disable CA1812
@@ -23,7 +23,7 @@ internal sealed class WarehouseLicenseConsumer : ILicenseConsumer
     /// <summary>
     /// OK only while Reinit has obtained a license.
     /// </summary>
-    public LicenseConsumerStatus Status => license != null ? LicenseConsumerStatus.OK : LicenseConsumerStatus.NotAvailable;
+    public LicenseConsumerStatus Status => license != null ? LicenseConsumerStatus.OK : LicenseConsumerStatus.NoLicense;
 
 
     public WarehouseLicenseConsumer()

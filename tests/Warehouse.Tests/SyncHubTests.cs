@@ -4,6 +4,7 @@ using System.Threading;
 using Gtk;
 using Newtonsoft.Json.Linq;
 using Warehouse.Business;
+using Warehouse.Business.Licensing;
 using Warehouse.Component;
 using Warehouse.Data;
 using Xunit;
@@ -58,6 +59,18 @@ namespace Warehouse.Tests
 			}
 		}
 	
+		[Fact]
+		public void TheHubsLicenceConsumerIsReadAtItsPathAndHasNoLicenceWithoutOne ()
+		{
+			SyncSettings ();
+			ILicenseConsumer consumer = BusinessDomain.AllLicenseConsumers.Single (c => c.GetType ().Name == "WarehouseLicenseConsumer");
+			consumer.Reinit ();
+			Assert.Equal ("NavisionLicenseConsumerManager", consumer.Name);
+			Assert.Equal (LicenseConsumerStatus.NoLicense, consumer.Status);
+			Assert.Equal ("Sale module", consumer.LicenseType);
+			Assert.Same (consumer, warehouse.GetType ("WarehouseLicenseConsumer").GetMethod ("GetInstance").Invoke (null, null));
+		}
+
 		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
 		public void TrackedEventsAreReportedOnlyOnceAllowedAndTheCommandsHandedBackRunByTheirHandlers (string kind)
 		{

@@ -13,5 +13,15 @@ namespace Warehouse.Business.Resources
 		public const string ParameterSum = "Sum";
 		public const string ParameterValue = "Value";
 		public const string ParameterWarehouse = "Warehouse";
+
+		// the texts the licence consumers describe themselves by
+		public const string CHANGING_FISCAL_PRINTER = "Changing fiscal printer";
+		public const string SALE_MODULE = "Sale module";
+	}
+
+	/// <summary>The contexts texts are translated in (the second argument of Translator.GetString).</summary>
+	public static class TranslationGroups
+	{
+		public const string LICENSE = "License";
 	}
 }
