@@ -128,7 +128,7 @@ internal sealed class StatusIndicator : EventBox
         bool mustDraw = false;
 
         // set color
-        if (!ribbonColor.Same(color))
+        if (!ribbonColor.Equals(color))
         {
             SetColor(color);
             mustDraw = true;
@@ -161,7 +161,7 @@ internal sealed class StatusIndicator : EventBox
         }
         // One-shot timer; each visible change restarts the countdown, so the widget hides only
         // after a quiet period.
-        this.timer = new Timer(HideFunction, null, delayMs.Value, Timeout.Infinite);
+        this.timer = new Timer(HideFunction, null, delayMs.Value, System.Threading.Timeout.Infinite);
     }
 
     public void SetHideDelay(int? ms)
