@@ -45,7 +45,9 @@ namespace Warehouse.Tests
 			Assert.Contains ("/Warehouse/Business/LicenseConsumer", root.Description.ExtensionPoints.Cast<Mono.Addins.Description.ExtensionPoint> ().Select (p => p.Path));
 			// The exchange's consumer (017) reads its licence keys through hidden strings as it is made:
 			// the host logs that and goes on without it.
-			Assert.Equal (Mono.Addins.AddinManager.GetExtensionNodes ("/Warehouse/Business/LicenseConsumer").Count - 1, BusinessDomain.AllLicenseConsumers.Count);
+			// (the drivers that other tests made have joined theirs: only the add-ins count here)
+			var nodes = Mono.Addins.AddinManager.GetExtensionNodes ("/Warehouse/Business/LicenseConsumer").Cast<Mono.Addins.TypeExtensionNode> ().Select (n => n.Type).ToList ();
+			Assert.Equal (nodes.Count - 1, BusinessDomain.AllLicenseConsumers.Count (consumer => nodes.Contains (consumer.GetType ())));
 			Assert.DoesNotContain (BusinessDomain.AllLicenseConsumers, consumer => consumer.GetType ().FullName == "Warehouse.Exchange.LicenseConsumer");
 		}
 	}
