@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
 using Warehouse.Business;
@@ -12,7 +11,8 @@ using Warehouse.Sync.Common;
 /// The group-sync engine SyncManager runs: on its own thread it sends the local replica's
 /// changes (the whole database on the first run) to the cloud service through the Manage
 /// service's ExchangeMessage, in batches, and saves what the other replicas of the group sent
-/// since the last answer, then waits for the next change or a minute. The service answers each
+/// since the last answer, then waits for the next change or a minute (five seconds while local
+/// changes are marked and not flushed yet). The service answers each
 /// exchange with its newest tick and the entities after the tick asked for; an "error" in its
 /// answer stops the round ("Rejected" ends the session: the replica is no longer in the group).
 /// </summary>
@@ -21,6 +21,7 @@ internal sealed class SyncWorker
 	private const int BatchSize = 500;
 	private const string RejectedError = "Rejected";
 	private static readonly TimeSpan roundInterval = TimeSpan.FromMinutes (1);
+	private static readonly TimeSpan pendingChangesInterval = TimeSpan.FromSeconds (5);
 	private static ActionBase activeContext;
 
 	private readonly IClientManagingAdapter adapter;
@@ -179,7 +180,8 @@ internal sealed class SyncWorker
 				applying = false;
 			}
 
-			wake.WaitOne (roundInterval);
+			// changes marked and not yet flushed are sent after a short wait
+			wake.WaitOne (syncRequested ? pendingChangesInterval : roundInterval);
 		}
 	}
 
