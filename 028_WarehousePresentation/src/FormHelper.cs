@@ -204,15 +204,12 @@ namespace Warehouse.Presentation
 		}
 
 		/// <summary>
-		/// Shows the print preview of the document on its form, or on the form registered as
-		/// <paramref name="formName"/>, under the print job's <paramref name="title"/>.
+		/// Opens the print preview page of the document on its form, or on the form registered as
+		/// <paramref name="formName"/>, under <paramref name="title"/>.
 		/// </summary>
 		public static void PrintPreviewObject (DocumentBase document, string formName = null, string title = null)
 		{
-			CustomFormProvider provider = null;
-			System.Xml.Linq.XElement root = formName != null && ComponentHelper.AddonForms.TryGetValue (formName, out provider) ? provider.GetFormRoot () : null;
-			using (var print = new GtkFormPrintDocument (ComponentHelper.LoadForm (document, root, provider)) { JobName = title ?? document.Name ?? string.Empty })
-				print.Run (PrintOperationAction.Preview);
+			PresentationDomain.MainForm.AddNewPage (new WbpPrintPreview (document, formName, title));
 		}
 
 		/// <summary>

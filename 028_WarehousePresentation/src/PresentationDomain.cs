@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Gtk;
 using Mono.Addins;
 using Warehouse.Business;
@@ -165,6 +166,12 @@ namespace Warehouse.Presentation
 			if (MainForm != null)
 				MainForm.RefreshRestrictions ();
 		}
+
+		/// <summary>
+		/// The designer of documents' print forms, registered at /Warehouse/Presentation/DocumentDesigner
+		/// (the print preview's Document designer); null when no add-in gives one.
+		/// </summary>
+		public static IDocumentDesigner DocumentDesigner => GetAddins<IDocumentDesigner> ("/Warehouse/Presentation/DocumentDesigner").FirstOrDefault ();
 
 		internal static IEnumerable<T> GetAddins<T> (string path) where T : class
 		{

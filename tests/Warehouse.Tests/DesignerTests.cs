@@ -185,6 +185,34 @@ namespace Warehouse.Tests
             Assert.IsType<System.NullReferenceException> (error.InnerException);
         }
 
+        [Fact]
+        public void ThePrintPreviewOpensTheRegisteredDesignerOnItsDocumentAndShowsTheSavedFormOnReturn ()
+        {
+            var invoice = new Invoice { TemplateFile = TempFile (".xml") };
+            Open (invoice);
+            FrmMain main = new FrmMain ();
+            typeof (PresentationDomain).GetProperty ("MainForm").GetSetMethod (true).Invoke (null, new object [] { main });
+            try {
+                FormHelper.PrintPreviewObject (invoice, null, "Invoice 7");
+                var preview = Assert.IsType<WbpPrintPreview> (main.WorkBook.CurrentPage);
+                Assert.Equal ("Invoice 7", preview.PageTitle);
+                Warehouse.Component.Printing.PrintPreview pages = ChooseEditTests.Find<Warehouse.Component.Printing.PrintPreview> (preview, "previewControl");
+                Assert.NotNull (FindText (pages.Document.FormToPrint, "Invoice No."));
+                Button designer = ChooseEditTests.Find<Button> (preview, "btnDocumentDesigner");
+                Assert.True (designer.Visible);
+
+                designer.Click ();
+                var page = Assert.IsType<WbpDocumentDesigner> (main.WorkBook.CurrentPage);
+                FindText (page.DocumentForm, "Invoice No.").Text = "Number";
+                page.SaveTemplate ();
+                main.WorkBook.CurrentPage = preview;
+                Assert.NotNull (FindText (pages.Document.FormToPrint, "Number"));
+            } finally {
+                typeof (PresentationDomain).GetProperty ("MainForm").GetSetMethod (true).Invoke (null, new object [] { null });
+                main.Window.Destroy ();
+            }
+        }
+
         static TextBox FindText (FormDrawableContainer container, string text) =>
             container.Children.OfType<TextBox> ().FirstOrDefault (t => t.Text == text)
             ?? container.Children.OfType<FormDrawableContainer> ().Select (c => FindText (c, text)).FirstOrDefault (t => t != null);
