@@ -80,7 +80,11 @@ namespace Warehouse.DocumentDesigner
 		/// <summary>The file the document's template is kept in: its own, or its file name in its templates folder.</summary>
 		public string TemplateFile
 		{
-			get { return document.TemplateFile ?? System.IO.Path.Combine (document.BaseFolder ?? BusinessDomain.AppConfiguration.DocumentTemplatesFolder ?? StoragePaths.CustomDocumentsFolder, document.FileName); }
+			get
+			{
+				string folder = document.BaseFolder ?? BusinessDomain.AppConfiguration.DocumentTemplatesFolder;
+				return document.TemplateFile ?? System.IO.Path.Combine (string.IsNullOrEmpty (folder) ? StoragePaths.CustomDocumentsFolder : folder, document.FileName);
+			}
 		}
 
 		/// <summary>Puts the form in the design, with the attachments that came with it, if any.</summary>
