@@ -213,6 +213,56 @@ namespace Warehouse.Tests
             }
         }
 
+        [Fact]
+        public void TheDesignSurfaceStopsAtItsHiddenDragTargetWhileTheFormKeepsWhereEachObjectWasDrawnAndATableFollowsItsColumns ()
+        {
+            // the surface names its drag target by a hidden string, which is not shipped
+            Assert.Throws<System.NullReferenceException> (() => new DesignerPrintPreview ());
+
+            // what it picks objects by: the page each object was drawn on and where, inside the margins
+            var form = new Form { PageWidth = 300, PageHeight = 220, PageMargins = new Warehouse.Business.Geometry.MarginsI (10, 10, 10, 10) };
+            var boxes = Enumerable.Range (0, 3).Select (i => new TextBox { Text = "Line " + i, Style = { Height = 100 } }).ToList ();
+            var box = new Warehouse.Component.Documenting.VBox ();
+            box.Add (boxes [2]);
+            form.Add (boxes [0]);
+            form.Add (boxes [1]);
+            form.Add (box);
+            using (var surface = new Cairo.ImageSurface (Cairo.Format.Rgb24, 300, 220))
+            using (var context = new Cairo.Context (surface))
+            using (Pango.Layout layout = Pango.CairoHelper.CreateLayout (context))
+            using (new Warehouse.Component.Printing.DrawingProviderCairo (context, layout)) {
+                Assert.Equal (2, form.GetPageRows ());
+                form.Draw (1, new Warehouse.Business.Geometry.PointD ());
+            }
+            Assert.Equal ((1, 1, 0.0, 0.0), (boxes [2].Distribution.UpperRow, boxes [2].Distribution.LowerRow, boxes [2].DrawLocation.X, boxes [2].DrawLocation.Y));
+            Assert.True (boxes [2].Distribution.IsInAnyPage (1, 1, 2));
+            Assert.False (boxes [2].Distribution.IsInAnyPage (1, 0, 1));
+            Assert.Equal (1, form.Distribution.LowerRow);
+            Assert.Same (box, boxes [2].GetParentBelow (form));
+            Assert.True (boxes [2].IsDescendantOf (box) && !box.IsDescendantOf (boxes [2]));
+            Assert.Equal (2, box.ParentPosition);
+
+            // a table's rows follow its columns' order
+            var lines = new BindableFieldsContainer (new Dictionary<string, object> { ["lines"] = new [] { new Line { Item = "Tea", Quantity = 2 } } });
+            var table = (Warehouse.Component.Documenting.Table) DocumentHelper.FormObjectCreator.CreateObject (new XElement ("Table", new XAttribute ("sourceTable", "lines")), lines);
+            List<string> Header () => table.Header.Children.Cast<TableCell> ().Select (cell => ((TextBox) cell.Children.Single ()).Text).ToList ();
+            List<string> before = Header ();
+            TableColumn first = table.Columns [0];
+            table.Columns.RemoveAt (0);
+            table.Columns.Add (first);
+            Assert.Equal (before.Skip (1).Concat (before.Take (1)), Header ());
+            Assert.Equal (2, table.Children.Count);
+        }
+
+        class Line
+        {
+            [FormMemberMapping ("item")]
+            public string Item { get; set; }
+
+            [FormMemberMapping ("quantity")]
+            public double Quantity { get; set; }
+        }
+
         static TextBox FindText (FormDrawableContainer container, string text) =>
             container.Children.OfType<TextBox> ().FirstOrDefault (t => t.Text == text)
             ?? container.Children.OfType<FormDrawableContainer> ().Select (c => FindText (c, text)).FirstOrDefault (t => t != null);

@@ -475,9 +475,10 @@ namespace Warehouse.Tests
             Assert.Equal ("RECEIPT", boxes [0].BindableFields [boxes [0].SourceField]);
             Assert.Equal ("ACME", boxes [1].BindableFields [boxes [1].SourceField]);
 
-            // the table: a header row naming the rows' mapped field, then a row for each line
+            // the table: a header row naming the rows' mapped field, then a row for each line, a cell a column
             var table = form.Children.OfType<Warehouse.Component.Documenting.Table> ().Single ();
-            var cells = table.Children.Cast<Warehouse.Component.Documenting.HBox> ().Select (row => (Warehouse.Component.Documenting.TextBox) row.Children.Single ()).ToList ();
+            var cells = table.Children.Cast<Warehouse.Component.Documenting.HBox> ()
+                .Select (row => (Warehouse.Component.Documenting.TextBox) ((Warehouse.Component.Documenting.TableCell) row.Children.Single ()).Children.Single ()).ToList ();
             Assert.Equal ("item", cells [0].Text);
             Assert.Equal ("Tea", cells [1].BindableFields [cells [1].SourceField]);
         }

@@ -13,6 +13,7 @@ using Warehouse.Component.Documenting;
 using Warehouse.Component.Printing;
 using Context = Cairo.Context;
 using DragMotionHandler = Gtk.DragMotionHandler;
+using Drag = Gtk.Drag;
 using FormObject = Warehouse.Component.Documenting.FormObject;
 using Object = System.Object;
 using PointD = Warehouse.Business.Geometry.PointD;
@@ -89,7 +90,7 @@ namespace Warehouse.DocumentDesigner
 		{
 			CanFocus = true;
 
-			var table = new TargetEntry(StringDecoder.Decode(-653587254), TargetFlags.SameApp, 0);
+			var table = new TargetEntry(StringDecoder.Decode(-653587254), TargetFlags.App, 0);
 			Gtk.TargetEntry[] targetEntries = { table };
 			Drag.SourceSet(this, ModifierType.Button1Mask | ModifierType.Button3Mask, targetEntries, Gdk.DragAction.Move | Gdk.DragAction.Copy);
 			Drag.DestSet(this, DestDefaults.Highlight | DestDefaults.Drop | DestDefaults.Motion, targetEntries, Gdk.DragAction.Move);

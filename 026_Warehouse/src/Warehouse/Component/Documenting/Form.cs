@@ -94,6 +94,10 @@ namespace Warehouse.Component.Documenting
 			FormDrawableObject [] children = DrawableChildren.ToArray ();
 			int end = pageIndex + 1 < pages ? pageStarts [pageIndex + 1] : children.Length;
 			PointD point = new PointD (start.X + Margins.Left, start.Y + Margins.Top);
+			drawingPage = pageIndex;
+			drawingOrigin = point;
+			DrawLocation = new PointD ();
+			Distribution.LowerRow = pages - 1;
 			PageHeader?.Draw (point);
 			point.Y += HeaderHeight;
 			for (int i = pageStarts [pageIndex]; i < end; i++) {

@@ -37,6 +37,14 @@ namespace Warehouse.Component.Documenting
 			Children.Add (child);
 		}
 
+		/// <summary>Binds the container and the objects in it to other values.</summary>
+		public override void RefreshBoundFields (BindableFieldsContainer fields)
+		{
+			base.RefreshBoundFields (fields);
+			foreach (FormDrawableObject child in DrawableChildren)
+				child.RefreshBoundFields (fields);
+		}
+
 		protected FormDrawableContainer CloneInto (FormDrawableContainer clone)
 		{
 			clone.Style = Style.Clone ();

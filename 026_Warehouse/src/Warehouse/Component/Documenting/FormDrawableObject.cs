@@ -23,7 +23,49 @@ namespace Warehouse.Component.Documenting
 			Style.LoadFromString ((string) element.Attribute ("style"));
 		}
 
-		public ObjectStyle Style { get; set; } = new ObjectStyle ();
+		/// <summary>The page Form.Draw draws, and the corner of its room inside the margins: where objects are drawn is kept from there.</summary>
+		internal static int drawingPage;
+		internal static PointD drawingOrigin;
+
+		/// <summary>The pages the object was last drawn on.</summary>
+		public PageDistribution Distribution { get; } = new PageDistribution ();
+
+		/// <summary>Where the object was last drawn on its page, from the corner inside the page's margins.</summary>
+		public PointD DrawLocation { get; protected set; }
+
+		/// <summary>Whether the designer lets the user pick the object.</summary>
+		public bool Selectable { get; set; } = true;
+
+		/// <summary>The container that takes the object when it is put in <paramref name="container"/>: that container itself.</summary>
+		public virtual FormDrawableContainer GetAllowedParent (FormDrawableContainer container)
+		{
+			return container;
+		}
+
+		/// <summary>The object, or the container it is in, that is a child of <paramref name="parent"/>; the object itself when none is.</summary>
+		public FormDrawableObject GetParentBelow (FormDrawableContainer parent)
+		{
+			for (FormDrawableObject current = this; current != null; current = current.Parent)
+				if (current.Parent == parent)
+					return current;
+			return this;
+		}
+
+		/// <summary>Binds the object to other values and has its size worked out again.</summary>
+		public virtual void RefreshBoundFields (BindableFieldsContainer fields)
+		{
+			BindableFields = fields;
+			QueueCalculateDown ();
+		}
+
+		/// <summary>Has the object, and the containers it is in, laid out again.</summary>
+		public void QueueAllocate ()
+		{
+			QueueCalculateDown ();
+			QueueAllocateDown ();
+			for (FormDrawableContainer parent = Parent; parent != null; parent = parent.Parent)
+				parent.allocated = false;
+		}
 
 		/// <summary>The size the object takes, paddings included, as last calculated.</summary>
 		public SizeD ActualSize { get; protected set; }
@@ -66,6 +108,8 @@ namespace Warehouse.Component.Documenting
 		/// <summary>Draws the object with its top left corner at start, in its ActualSize: its background and border, then its content.</summary>
 		public void Draw (PointD start)
 		{
+			DrawLocation = new PointD (start.X - drawingOrigin.X, start.Y - drawingOrigin.Y);
+			Distribution.UpperRow = Distribution.LowerRow = drawingPage;
 			if (DocumentHelper.DrawingProvider is Printing.DrawingProviderCairo cairo) {
 				var room = new RectangleD (start, ActualSize);
 				if (Style.BgColor.A > 0)

@@ -20,6 +20,21 @@ namespace Warehouse.Component.Documenting
 
 		public abstract object Clone ();
 
+		/// <summary>The object's style: its size, paddings, borders and colours.</summary>
+		public ObjectStyle Style { get; set; } = new ObjectStyle ();
+
+		/// <summary>The object's place among its parent's children; -1 when it has no parent.</summary>
+		public int ParentPosition => Parent?.Children.IndexOf (this) ?? -1;
+
+		/// <summary>Whether the object is <paramref name="ancestor"/> itself or is inside it.</summary>
+		public bool IsDescendantOf (FormObject ancestor)
+		{
+			for (FormObject current = this; current != null; current = current.Parent)
+				if (current == ancestor)
+					return true;
+			return false;
+		}
+
 		/// <summary>The fields the object's template binds it to.</summary>
 		public BindableFieldsContainer BindableFields { get; set; }
 

@@ -34,6 +34,8 @@ namespace Warehouse.Component.Documenting
 				return new TextBox (element, fields);
 			case "Table":
 				return new Table (element, fields);
+			case "TableCell":
+				return new TableCell (element, fields);
 			case "HLine":
 				return new HLine (element);
 			case "VLine":

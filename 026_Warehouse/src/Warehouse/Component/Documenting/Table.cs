@@ -4,18 +4,25 @@ using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using Warehouse.Business.Documents;
+using Warehouse.Data.DataBinding;
 using System;
 
 namespace Warehouse.Component.Documenting
 {
 	/// <summary>
 	/// The rows of the collection that the field named by SourceTable holds, one under another,
-	/// under a header: a column for each form field that the rows' mapped members feed, all of
-	/// one width.
+	/// under a header: a cell for each of the table's columns, all of one width. The columns are
+	/// those of the form fields that the rows' mapped members feed; the rows are laid out again
+	/// when the columns change.
 	/// </summary>
 	public partial class Table : VBox
 	{
+		private readonly List<BindableFieldsContainer> dataRows = new List<BindableFieldsContainer> ();
+
 		public string SourceTable { get; set; }
+
+		/// <summary>The table's columns, in the order their cells stand in each row.</summary>
+		public BindList<TableColumn> Columns { get; } = new BindList<TableColumn> ();
 
 		/// <summary>The row of the columns' names; null while the table has no rows.</summary>
 		public TableRow Header => Children.FirstOrDefault () as TableRow;
@@ -28,21 +35,37 @@ namespace Warehouse.Component.Documenting
 
 		public Table ()
 		{
+			Columns.ListChanged += ColumnsListChanged;
 		}
 
 		public Table (XElement element, BindableFieldsContainer fields) : base (element, fields)
 		{
 			SourceTable = (string) element.Attribute ("sourceTable");
-			List<BindableFieldsContainer> rows = ((fields? [SourceTable] as IEnumerable)?.Cast<object> () ?? Enumerable.Empty<object> ())
-				.Select (row => new BindableFieldsContainer (CustomFormProvider.GetFormFields (row))).ToList ();
-			List<string> columns = rows.SelectMany (row => row.Keys).Distinct ().ToList ();
-			if (columns.Count == 0)
+			dataRows.AddRange (((fields? [SourceTable] as IEnumerable)?.Cast<object> () ?? Enumerable.Empty<object> ())
+				.Select (row => new BindableFieldsContainer (CustomFormProvider.GetFormFields (row))));
+			foreach (string column in dataRows.SelectMany (row => row.Keys).Distinct ())
+				Columns.Add (new TableColumn { HeaderText = column, SourceField = column, Parent = this });
+			CreateRows ();
+			Columns.ListChanged += ColumnsListChanged;
+		}
+
+		private void ColumnsListChanged (object sender, System.ComponentModel.ListChangedEventArgs args)
+		{
+			Children.Clear ();
+			CreateRows ();
+		}
+
+		/// <summary>Adds the header row and a row for each of the source's rows, with a cell for each column.</summary>
+		private void CreateRows ()
+		{
+			if (Columns.Count == 0)
 				return;
 
-			string cellStyle = "width:" + (100.0 / columns.Count).ToString (CultureInfo.InvariantCulture) + "%";
-			Add (CreateRow (columns.Select (column => new XElement ("TextBox", new XAttribute ("text", column), new XAttribute ("style", cellStyle))), null));
-			foreach (BindableFieldsContainer row in rows)
-				Add (CreateRow (columns.Select (column => new XElement ("TextBox", new XAttribute ("sourceField", column), new XAttribute ("style", cellStyle))), row));
+			string cellStyle = "width:" + (100.0 / Columns.Count).ToString (CultureInfo.InvariantCulture) + "%";
+			Add (CreateRow (Columns.Select (column => new XElement ("TableCell", new XAttribute ("style", cellStyle), new XElement ("TextBox", new XAttribute ("text", column.HeaderText)))), null));
+			foreach (BindableFieldsContainer row in dataRows)
+				Add (CreateRow (Columns.Select (column => new XElement ("TableCell", new XAttribute ("style", cellStyle), new XElement ("TextBox", new XAttribute ("sourceField", column.SourceField)))), row));
+			QueueAllocate ();
 		}
 
 		private static TableRow CreateRow (IEnumerable<XElement> cells, BindableFieldsContainer fields)

@@ -59,13 +59,6 @@ namespace Warehouse.Component.Documenting
 			BindableFields = fields;
 		}
 
-		/// <summary>Binds the text box to other values and has its size worked out again.</summary>
-		public void RefreshBoundFields (BindableFieldsContainer fields)
-		{
-			BindableFields = fields;
-			QueueCalculateDown ();
-		}
-
 		private string GetText ()
 		{
 			object value = SourceField != null ? BindableFields?[SourceField] : null;
