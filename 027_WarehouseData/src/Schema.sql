@@ -2235,7 +2235,12 @@ CREATE TABLE ecrreceipts (
   AcctNo BIGINT NOT NULL DEFAULT 0,
   CardType VARCHAR(255) NOT NULL DEFAULT '',
   EntryMethod VARCHAR(255) NOT NULL DEFAULT '',
-  RecordNo VARCHAR(255) NOT NULL DEFAULT ''
+  RecordNo VARCHAR(255) NOT NULL DEFAULT '',
+  ReceiptId BIGINT NOT NULL DEFAULT 0,
+  ECRReceiptID VARCHAR(255) NOT NULL DEFAULT '',
+  Description VARCHAR(255) NOT NULL DEFAULT '',
+  OperationId BIGINT NOT NULL DEFAULT 0,
+  ReceiptType INT NOT NULL DEFAULT 0
 );
 
 -- The workstations: the computers the program runs on, by name.

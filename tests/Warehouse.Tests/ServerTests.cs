@@ -195,6 +195,40 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void ADaysZReportIsMadeAgainFromItsReceiptsWithTheKeptCountersAndKeptForTheDeviceByItsDay ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-zreport");
+            new VATGroup { Name = "18%", VatValue = 18 }.CommitChanges ();
+            Item coffee = new Item { Name = "Coffee", RetailPrice = 10, VatGroupId = 2 }.CommitChanges ();
+            var sale = new Sale { Date = new DateTime (2026, 3, 2) };
+            sale.AddNewDetail ().ItemEvaluate (coffee);
+            sale.Details [0].Quantity = 2;
+            sale.Commit ();
+            sale.Payments.Add (new Payment (sale, PaymentMode.Paid) { Quantity = 23.6, TypeId = (int) BasePaymentType.Cash });
+            // The registration is the answer kept with the default sales data controller.
+            new Device { Name = "VFD", Enabled = true, Driver = Warehouse.Business.Devices.DriverInfo.GetAll ().First ().DriverType.FullName,
+                Purpose = Warehouse.Business.Devices.DevicePurpose.SalesDataController, Parameters = { [Warehouse.Business.Devices.ConnectParameters.Password] =
+                    "<EFDResponse><RegistrationResponse><AckCode>0</AckCode><TIN>101</TIN><Serial>SER1</Serial></RegistrationResponse></EFDResponse>" }
+            }.CommitChanges ();
+            var registration = Warehouse.Hardware.Obrarix.Tanzania.RegistrationResponse.Load ();
+            new Warehouse.Hardware.Obrarix.Tanzania.Counters { GrossSales = 500 }.CommitChanges (registration);
+            var receipts = new [] { ECRReceiptType.FiscalReceipt, (ECRReceiptType) 0 }.Select (type => new ECRReceipt { OperationId = sale.Id, ReceiptType = type }).ToList ();
+
+            var report = Warehouse.Hardware.Obrarix.Receipts.TanzaniaZReport.RegenerateFromReceipts (registration, new DateTime (2026, 3, 2), receipts, new [] { sale }.ToList ());
+            Assert.Equal (("260302", "23.60", "1", "SER1"), (report.ZNumber, report.DailyTotalAmount, report.TicketsFiscal, report.Serial));
+            // The cumulative gross comes from the device's kept counters, not from the day.
+            Assert.Equal ("500.00", report.Gross);
+            Assert.Equal (new [] { "1(A) 18.00", "2(B) 0.00", "3(C) 0.00", "4(D) 0.00", "5(E) 0.00" }, report.TaxDetails.Select (t => t.TaxRate));
+            Assert.Equal (("23.60", "20.00", "3.60"), (report.TaxDetails [0].Turnover, report.TaxDetails [0].NetAmount, report.TaxDetails [0].TaxAmount));
+            Assert.Equal ("23.6", report.PaymentDetails.Single (p => p.PaymentType == "CASH").Amount);
+            Assert.Null (Warehouse.Hardware.Obrarix.Receipts.TanzaniaZReport.Load (registration, "2026-03-02"));
+
+            report.CommitChanges (registration);
+            Assert.Equal ("23.60", Warehouse.Hardware.Obrarix.Receipts.TanzaniaZReport.Load (registration, "2026-03-02").DailyTotalAmount);
+            Assert.Null (Warehouse.Hardware.Obrarix.Receipts.TanzaniaZReport.Load (registration, "2026-03-03"));
+        }
+
+        [Fact]
         public void TheRestServerWithAPasswordLetsInOnlyTheUserWhoGivesIt ()
         {
             database = PresentationTests.ConnectNewDatabase ("server-rest-password");

@@ -44,5 +44,36 @@ namespace Warehouse.Business.Entities
 
 		[DbColumn (DataField.ECRReceiptRecordNo, 255)]
 		public string RecordNo { get; set; } = string.Empty;
+
+		/// <summary>The fiscal device's number of the receipt.</summary>
+		[DbColumn ("ReceiptId")]
+		public long ReceiptId { get; set; }
+
+		/// <summary>The code the tax authority verifies the receipt by.</summary>
+		[DbColumn ("ECRReceiptCode")]
+		public string ECRReceiptID { get; set; } = string.Empty;
+
+		/// <summary>The receipt's counters as the fiscal device numbered it (the daily counter and Z report, with the time).</summary>
+		[DbColumn ("Description")]
+		public string Description { get; set; } = string.Empty;
+
+		/// <summary>The operation the receipt was printed for.</summary>
+		[DbColumn ("OperationId")]
+		public long OperationId { get; set; }
+
+		[DbColumn ("ReceiptType")]
+		public ECRReceiptType ReceiptType { get; set; }
+
+		/// <summary>
+		/// The receipts of the kind, printed on the device of that serial by that operator, with
+		/// that verification code, from one day to another (both whole days included; a null
+		/// matches any), in the order they were stored; at most <paramref name="count"/> of them.
+		/// </summary>
+		public static List<ECRReceipt> Get (ECRReceiptType? receiptTPType, int? count, string deviceSerial, string deviceOperator, string fiscalCode, DateTime? startDate, DateTime? endDate)
+		{
+			List<ECRReceipt> receipts = BusinessDomain.DataAccessProvider.GetECRReceipts<ECRReceipt> ((int?) receiptTPType, deviceSerial, deviceOperator, fiscalCode,
+				startDate?.Date, endDate?.Date.AddDays (1).AddTicks (-1));
+			return count == null ? receipts : receipts.Take (count.Value).ToList ();
+		}
 	}
 }

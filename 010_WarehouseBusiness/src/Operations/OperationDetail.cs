@@ -128,6 +128,7 @@ namespace Warehouse.Business.Operations
 		public double TotalVAT => Currency.Round (Quantity * VAT, TotalsPriceType);
 
 		public double TotalPlusVAT => Total + TotalVAT;
+		public double TotalWithoutVAT => Total;
 
 		/// <summary>
 		/// Takes the item's prices and the VAT of its group for this line.

@@ -20,6 +20,9 @@ namespace Warehouse.Business.Operations
 		/// <summary>What the fiscal device signed the sale's receipt with, when it gave a signature.</summary>
 		public SaleSignature Signature { get; set; }
 
+		/// <summary>The fiscal receipt the sale was printed on.</summary>
+		public ECRReceipt Receipt { get; set; }
+
 		public static Sale GetById (long id)
 		{
 			return GetById<Sale> (OperationType.Sale, id);

@@ -354,6 +354,14 @@ namespace Warehouse.Hardware.Obrarix.Receipts
         }
 
 
+		/// <summary>The Z report kept for the registration's device on the day (yyyy-MM-dd), or null.</summary>
+		public static TanzaniaZReport Load(RegistrationResponse registration, string date)
+		{
+			DateTime day = DateTime.ParseExact(date, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+			return Business.Entities.CustomConfig.Get("tz-zreport", string.Empty, registration.Serial, "z" + day.ToString("yyMMdd"))
+				.FirstOrDefault()?.GetJsonData<TanzaniaZReport>();
+		}
+
 		public static TanzaniaZReport RegenerateFromReceipts(RegistrationResponse registration,
 			DateTime date,
 			List<ECRReceipt> receipts, 
@@ -371,7 +379,7 @@ namespace Warehouse.Hardware.Obrarix.Receipts
 			customFormat.NumberGroupSeparator = string.Empty;
 
 			// Figure out conters for the day
-			int fiscalReceipts = receipts.Count(e => e.ReceiptType == ECRReceiptType.Fiscal);
+			int fiscalReceipts = receipts.Count(e => e.ReceiptType == ECRReceiptType.FiscalReceipt);
 
 
 			// Calculate discount value based on the sale discounts

@@ -11,6 +11,10 @@ namespace Warehouse.Hardware.Obrarix.Tanzania
 {
     public partial class Counters : ICloneable
     {
+        /// <summary>Where the counters are kept in the customconfig table (as JSON, under the device's serial): their category and sub key.</summary>
+        public const string CONFIG_CATEGORY = "";
+        public const string DATAOBJECT_KEY = nameof(Counters);
+
         /// <summary>
         /// Shared lock for every Counters instance. It lets callers serialize work that reads,
         /// changes and commits the stored counters.
@@ -259,6 +263,20 @@ namespace Warehouse.Hardware.Obrarix.Tanzania
             }
 
             return Load(regInfo);
+        }
+
+        /// <summary>The counters kept for the registration's device, or new ones.</summary>
+        public static Counters Load(RegistrationResponse registration)
+        {
+            return CustomConfig.GetOrNew(CONFIG_CATEGORY, string.Empty, registration.Serial, DATAOBJECT_KEY, null, null, "JSON").GetJsonData<Counters>() ?? new Counters();
+        }
+
+        /// <summary>Keeps the counters for the registration's device.</summary>
+        public void CommitChanges(RegistrationResponse registration)
+        {
+            CustomConfig config = CustomConfig.GetOrNew(CONFIG_CATEGORY, string.Empty, registration.Serial, DATAOBJECT_KEY, null, null, "JSON");
+            if (config.SetJsonData(this))
+                config.CommitChanges();
         }
 
         public static void Delete( RegistrationResponse registration )

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -99,7 +100,7 @@ namespace Warehouse.Server.TZVFDRest.Controllers
 				// ZREPORT_NOT_FOUND_20240305.
 				if (receipts.Count == 0)
 					return Content(HttpStatusCode.NotFound,
-						new Triple<string, string, int>($"ZREPORT_NOT_FOUND_{targetDate:yyyyMMdd}", "Z-Report pending", 404));
+						new TripleValue<string, string, int>($"ZREPORT_NOT_FOUND_{targetDate:yyyyMMdd}", "Z-Report pending", 404));
 
 				var regeneratedSales = OperationsByReceiptId(receipts);
 				var regenerated = TanzaniaZReport.RegenerateFromReceipts(regInfo, targetDate, receipts, regeneratedSales);
@@ -147,7 +148,7 @@ namespace Warehouse.Server.TZVFDRest.Controllers
 						// callback, so success here depends only on what TryReceiptPrinterCommand
 						// reports.
 						if (printer != null && printer.SupportedCommands.Contains(DeviceCommands.DailyZReport))
-							printer.DailyZReport(true, ref reportNumber, ref taxAmounts);
+							printer.DailyZReport(true, out reportNumber, out taxAmounts);
 					},
 					true,
 					true,
@@ -280,6 +281,64 @@ namespace Warehouse.Server.TZVFDRest.Controllers
 				})
 				.Where(sale => sale != null)
 				.ToList();
+		}
+
+		/// <summary>
+		/// The answer with a Z report: the registration's taxpayer, the report's number, day,
+		/// counters, payments and tax totals, and a line per sale line of the day (of the
+		/// receipts' sales when no sales are given). A report that was printed or kept answers
+		/// as one made again from the receipts does.
+		/// </summary>
+		private static ZReportResponse BuildZReportResponse(TanzaniaZReport report, RegistrationResponse regInfo, string statusCode, string message,
+			List<Sale> sales, bool printed, List<ECRReceipt> receipts, bool saved)
+		{
+			decimal Amount(string text) => decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal value) ? value : 0;
+			decimal Paid(string type) => Amount(report.PaymentDetails.FirstOrDefault(p => p.PaymentType == type)?.Amount);
+			// A tax line reads "1(A) 18.00": its letter is in the brackets and its rate after them.
+			List<VatRateTotal> vatRateTotals = report.TaxDetails.Select(tax => new VatRateTotal
+			{
+				Code = tax.TaxRate.Substring(tax.TaxRate.IndexOf('(') + 1, 1),
+				Rate = Amount(tax.TaxRate.Substring(tax.TaxRate.IndexOf(')') + 1).Trim()),
+				TotalAmount = Amount(tax.NetAmount),
+				TaxAmount = Amount(tax.TaxAmount)
+			}).ToList();
+			return new ZReportResponse
+			{
+				Status = 200,
+				StatusCode = statusCode,
+				Message = message,
+				Data = new ZReportData
+				{
+					TaxPayerName = regInfo?.Name ?? string.Empty,
+					Tin = regInfo?.TIN ?? string.Empty,
+					Vrn = regInfo?.VRN ?? string.Empty,
+					Uin = regInfo?.UIN ?? string.Empty,
+					TaxOffice = regInfo?.TaxOffice ?? string.Empty,
+					Address = regInfo?.Address ?? string.Empty,
+					Street = regInfo?.Street ?? string.Empty,
+					City = regInfo?.City ?? string.Empty,
+					Mobile = regInfo?.Mobile ?? string.Empty,
+					RegId = regInfo?.RegId ?? string.Empty,
+					EfdSerial = regInfo?.Serial ?? string.Empty,
+					Znum = report.ZNumber,
+					Date = report.FiscalDateTimeValue.ToString("yyyy-MM-dd"),
+					Time = report.FiscalDateTimeValue.ToString("HH:mm:ss"),
+					RegDate = report.RegistrationDate ?? string.Empty,
+					FirstReceipt = report.FirstReceiptDateTime,
+					LastReceipt = report.LastReceiptDateTime,
+					PaymentTypes = report.PaymentDetails.Select(p => new PaymentTypeTotal { PaymentType = p.PaymentType, Amount = Amount(p.Amount) }).ToList(),
+					VatRateTotals = vatRateTotals,
+					DailyTotal = Amount(report.DailyTotalAmount),
+					TicketsFiscal = (int)Amount(report.TicketsFiscal),
+					TicketsVoid = (int)Amount(report.TicketsVoid),
+					TicketsVoidAmount = Amount(report.TicketsVoidTotal),
+					Items = BuildZReportItems(sales ?? OperationsByReceiptId(receipts ?? new List<ECRReceipt>())),
+					PaymentsTypes = new PaymentTypesObject { Cash = Paid("CASH"), Cheque = Paid("CHEQUE"), Ccard = Paid("CARD"), Emoney = Paid("VOUCHER"), Invoice = Paid("OTHER") },
+					Discount = Amount(report.Discounts),
+					Gross = Amount(report.Gross),
+					GrossVatRateTotals = vatRateTotals
+				}
+			};
 		}
 
 		private static List<ZReportItem> BuildZReportItems(List<Sale> sales)

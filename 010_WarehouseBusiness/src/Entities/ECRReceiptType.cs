@@ -1,0 +1,9 @@
+namespace Warehouse.Business.Entities
+{
+	/// <summary>What a cash register's receipt was printed as.</summary>
+	public enum ECRReceiptType
+	{
+		/// <summary>A fiscal receipt of a sale, numbered by the fiscal device.</summary>
+		FiscalReceipt = 1
+	}
+}
