@@ -2219,7 +2219,8 @@ CREATE TABLE invoices (
   Description VARCHAR(255) NOT NULL DEFAULT '',
   Location VARCHAR(255) NOT NULL DEFAULT '',
   PaymentMethodID INT NOT NULL DEFAULT 0,
-  PaymentMethod VARCHAR(255) NOT NULL DEFAULT ''
+  PaymentMethod VARCHAR(255) NOT NULL DEFAULT '',
+  DocumentType INT NOT NULL DEFAULT 0
 );
 
 
@@ -2285,6 +2286,17 @@ CREATE TABLE locationproperties (
   OwnerID BIGINT NOT NULL,
   TypeID BIGINT NOT NULL,
   IntValue BIGINT NULL,
+  StringValue VARCHAR(255) NULL,
+  DateValue DATETIME NULL
+);
+
+-- The properties of items: a typed value each (its type, a Guid, says what it means).
+CREATE TABLE goodsproperties (
+  ID {AUTO_ID},
+  ItemID BIGINT NOT NULL,
+  TypeID VARCHAR(36) NOT NULL,
+  IntValue BIGINT NULL,
+  NumberValue DOUBLE NULL,
   StringValue VARCHAR(255) NULL,
   DateValue DATETIME NULL
 );

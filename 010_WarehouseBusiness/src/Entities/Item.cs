@@ -56,6 +56,10 @@ namespace Warehouse.Business.Entities
 
 		public static CacheEntityCollection<Item> Cache { get; } = new CacheEntityCollection<Item> ();
 
+		/// <summary>The item's properties, read once from <see cref="ItemProperty.Cache"/>.</summary>
+		public List<ItemProperty> Properties => properties ??= ItemProperty.Cache.Get (Id).ToList ();
+		private List<ItemProperty> properties;
+
 		// The fields the reports filter and order the goods by.
 		public static DbField CodeField { get; } = DataField.ItemCode;
 		public static DbField NameField { get; } = DataField.ItemName;
@@ -84,6 +88,15 @@ namespace Warehouse.Business.Entities
 			return BusinessDomain.DataAccessProvider.ExecuteScalar<double> (
 				"SELECT COALESCE(SUM(Qtty * Sign), 0) FROM operations WHERE GoodID = @item AND ObjectID = @location AND (@lot < 0 OR LotID = @lot)",
 				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("lot", lotId));
+		}
+
+		/// <summary>The price and discount of the item's last purchase at the location, and its date; DateTime.MinValue when it was never bought there.</summary>
+		public static ObjectsContainer<double, double, DateTime> GetLastPurchasePriceDiscountDate (long itemId, long locationId)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteObject<ObjectsContainer<double, double, DateTime>> (
+				"SELECT PriceIn, Discount, Date FROM operations WHERE OperType = @type AND GoodID = @item AND ObjectID = @location ORDER BY Date DESC, ID DESC LIMIT 1",
+				new DbParam ("type", OperationType.Purchase), new DbParam ("item", itemId), new DbParam ("location", locationId))
+				?? new ObjectsContainer<double, double, DateTime> (0, 0, DateTime.MinValue);
 		}
 
 		/// <summary>
