@@ -284,6 +284,9 @@ namespace Warehouse.Tests
                 var item = new Business.Entities.Item { Name = name, Code = name.ToUpper (), RetailPrice = 1.5, Type = type }.CommitChanges ();
                 provider.ExecuteNonQuery ("INSERT INTO itemstags_items (ItemID, TagID) VALUES (@item, @tag)", new DbParam ("item", item.Id), new DbParam ("tag", tag));
             }
+            var promotion = new Business.Operations.Promotion { LocationId = shop.Id, Start = BusinessDomain.Today.AddDays (-1) };
+            promotion.Details.Add (new Business.Operations.PromotionDetail { ItemId = Business.Entities.Item.GetAll ().First (i => i.Name == "Milk").Id, Quantity = 1, PriceOut = 1.2 });
+            promotion.Commit ();
             var config = Business.Entities.CustomConfig.GetOrNew ("Kolkostruva ; Export configuration", string.Empty, "kolkostruva_export_configuration", string.Empty, null, BusinessDomain.CurrentWorkstation.Id, "1.0");
             config.SetJsonData (new { MainCategoryTagId = 1, Locations = new [] { new { LocationId = shop.Id, LocationName = "Shop 1", Settlement = "Sofia", StoreName = "Corner" } } });
             config.CommitChanges ();
@@ -293,12 +296,13 @@ namespace Warehouse.Tests
                 ChooseEditTests.Find<Button> (dialog, "btnOK").Click ();
             });
 
-            // The stored stores come back in the dialog; the root tag itself and the services are left out.
+            // The stored stores come back in the dialog; the root tag itself and the services are
+            // left out; the price with discount is the running promotion's, and none without one.
             string file = Export ("Kolkostruva", "prices.csv");
             Assert.Equal (new [] { "Corner", "Food", "Shop 1", "Sofia" }, shown);
             Assert.Equal (new [] {
                 "\"Локация\";\"Магазин\";\"Продукт\";\"Баркод\";\"Категория\";\"Цена\";\"Цена с отстъпка\"",
-                "\"Sofia\";\"Corner\";\"Milk\";\"MILK\";\"Dairy\";\"1.50\";\"\"",
+                "\"Sofia\";\"Corner\";\"Milk\";\"MILK\";\"Dairy\";\"1.50\";\"1.20\"",
                 "\"Sofia\";\"Corner\";\"Brie\";\"BRIE\";\"Cheese\";\"1.50\";\"\"" }, File.ReadAllLines (file, Encoding.UTF8));
         }
 

@@ -185,6 +185,14 @@ namespace Warehouse.Tests
                 data = Newtonsoft.Json.Linq.JObject.Parse (Request (HttpMethod.Get, port, "periodic-reports?from=2026-03-01&to=2026-03-31").body) ["data"];
                 Assert.Equal (("101", "40-0001", "SER1"), ((string) data ["tin"], (string) data ["vrn"], (string) data ["efdSerial"]));
 
+                // A day without fiscal receipts of the device has no Z report; a day with them has
+                // its report made again from them, then stops at the answer's hidden status texts.
+                (status, body) = Request (HttpMethod.Get, port, "zreports?date=2026-03-02");
+                Assert.True (status == HttpStatusCode.NotFound && body.Contains ("ZREPORT_NOT_FOUND_20260302"), body);
+                BusinessDomain.DataAccessProvider.ExecuteNonQuery ("INSERT INTO ecrreceipts (UserRealTime, ECRID, ReceiptType, OperationId, ReceiptId) VALUES (@time, 'SER1', 1, 1, 7)",
+                    new DbParam ("time", new DateTime (2026, 3, 2, 10, 0, 0)));
+                Assert.Equal (HttpStatusCode.InternalServerError, Request (HttpMethod.Get, port, "zreports?date=2026-03-02").status);
+                Assert.Equal (HttpStatusCode.BadRequest, Request (HttpMethod.Get, port, "zreports?date=someday").status);
                 Assert.Equal (HttpStatusCode.BadRequest, Request (HttpMethod.Get, port, "periodic-reports?from=2026-04-01&to=2026-03-01").status);
                 // The invoice routes read their codes from hidden strings as the controller is made.
                 Assert.Equal (HttpStatusCode.InternalServerError, Request (HttpMethod.Get, port, "registration").status);

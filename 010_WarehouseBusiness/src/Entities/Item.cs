@@ -112,8 +112,9 @@ namespace Warehouse.Business.Entities
 		}
 
 		/// <summary>
-		/// The price the item sells at in the price group. No price rules are held here, so the
-		/// price with them applied is the group's price and the promotion stays unnamed.
+		/// The price the item sells at in the price group; with the price rules applied, the price
+		/// of the promotion that runs today at the location with a line of the item, which is then
+		/// named in <paramref name="promotionDescription"/>.
 		/// </summary>
 		public double GetPriceGroupPrice (PriceGroup priceGroup, bool applyPriceRules = false, long partnerId = 0, long locationId = 0)
 		{
@@ -123,6 +124,12 @@ namespace Warehouse.Business.Entities
 
 		public double GetPriceGroupPrice (PriceGroup priceGroup, bool applyPriceRules, long partnerId, long locationId, ref PromotionDescription promotionDescription)
 		{
+			PromotionDetail line = applyPriceRules ? Promotion.GetActive (Id, locationId, BusinessDomain.Today)?.Details.FirstOrDefault (d => d.ItemId == Id) : null;
+			if (line != null) {
+				promotionDescription = new PromotionDescription ();
+				return line.PriceOut;
+			}
+
 			switch (priceGroup) {
 			case PriceGroup.WholesalePrice: return WholesalePrice;
 			case PriceGroup.PriceGroup1: return PriceGroup1;

@@ -1,8 +1,8 @@
 namespace Warehouse.Business.Operations
 {
 	/// <summary>
-	/// A promotion that lowers an item's price. No price rules are held here, so a price asked for
-	/// with them applied finds none (Item.GetPriceGroupPrice leaves it null).
+	/// Tells that a price asked for with the price rules applied is a promotion's
+	/// (Item.GetPriceGroupPrice); it stays null when none runs.
 	/// </summary>
 	public class PromotionDescription
 	{

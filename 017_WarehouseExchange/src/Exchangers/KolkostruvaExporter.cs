@@ -171,9 +171,7 @@ namespace Warehouse.Exchange.Exchangers
 							if (location == null) continue;
 
 							double priceRegular = item.GetPriceGroupPrice(location.PriceGroup, false, 0, location.Id);
-							// promotionDescription is passed by ref and never reset, so a
-							// promotion found for an earlier item or location can still be set
-							// when a later one has none.
+							promotionDescription = null;
 							double priceWithDiscount = item.GetPriceGroupPrice(location.PriceGroup, true, 0, location.Id, ref promotionDescription);
 							// Invariant culture keeps a dot as decimal separator whatever the
 							// user's locale, since the semicolon is the field separator.
