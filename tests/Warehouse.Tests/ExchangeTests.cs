@@ -318,5 +318,22 @@ namespace Warehouse.Tests
             Assert.Contains ("ItemsFromStoryDataImporter.Import", error.StackTrace);
             Assert.Null (data);
         }
+
+        [Fact]
+        public void TheRowsArePrintedOnTheCustomerOrderPrinterAHeaderAndValueALine ()
+        {
+            PresentationTests.ConnectNewDatabase ("exchange-printer");
+            using (var printer = new Warehouse.Stubs.FakeKitchenPrinter ()) {
+                DeviceManagerTests.AddDevice ("EscPosKitchenPrinter", Business.Devices.DevicePurpose.CustomerOrderPrinter, printer.PortSetting);
+                var exporter = Exchanger<IDataExporter> ("non_fiscal_exchanger");
+                Assert.True (exporter.IsAvailable);
+                exporter.Export (new ExportSettings (), Items ());
+                for (int i = 0; i < 100 && printer.Tickets.Length == 0; i++)
+                    System.Threading.Thread.Sleep (20);
+                Assert.Equal (new [] { "Code: C1", "Name: Coffee; \"Arabica\"", "Price: " + 2.5, "-", "Code: C2", "Name: Tea 1", "Price: " + 1.25, "-" },
+                    Assert.Single (printer.Tickets).Select (line => System.Text.RegularExpressions.Regex.Replace (line.Trim (), " +", " ")));
+                BusinessDomain.DeviceManager.DisconnectDevices ();
+            }
+        }
     }
 }

@@ -597,6 +597,15 @@ namespace Warehouse.Exchange.Exchangers
             return int.MaxValue;
         }
 
+        /// <summary>
+        /// The item's measure from the MU field: the main measure, before a ';' that adds others,
+        /// trimmed.
+        /// </summary>
+        private static string NormalizeCommon(string measureUnit)
+        {
+            return (measureUnit ?? string.Empty).Split(';')[0].Trim();
+        }
+
         private static object GetObject(RecordType[] recordTypes, int index, byte[] bytes, int size, string filename, int idxCode)
         {
             switch (recordTypes[index])

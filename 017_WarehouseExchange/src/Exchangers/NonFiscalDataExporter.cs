@@ -302,6 +302,34 @@ namespace Warehouse.Exchange.Exchangers
             return rows.ToArray();
         }
 
+        /// <summary>
+        /// Prints the rows on a non-fiscal receipt of the cash receipt printer, a line each on the
+        /// printer's non-fiscal line width.
+        /// </summary>
+        private void OpenNonFiscalReceipt(DeviceManager deviceManager, ICashReceiptPrinterController printer, DataExchangeSet exportData)
+        {
+            KeyValuePair<string, string>[] rows = GetNoFiscalTextRows(exportData);
+            printer.OpenNonFiscal(false);
+            for (int i = 0; i < rows.Length; i++)
+            {
+                printer.PrintTextNonFiscal(GetRow(rows[i].Key, rows[i].Value, printer.NonFiscalTextCharsPerLine));
+                ShowProgress(100.0 * (i + 1) / rows.Length);
+            }
+            printer.CloseNonFiscal();
+        }
+
+        /// <summary>Prints the rows as free text on the order printer, a line each on its line width, and cuts the paper.</summary>
+        private void PrintFlatReceipt(DeviceManager deviceManager, IKitchenPrinterController printer, DataExchangeSet exportData)
+        {
+            KeyValuePair<string, string>[] rows = GetNoFiscalTextRows(exportData);
+            for (int i = 0; i < rows.Length; i++)
+            {
+                printer.PrintFreeText(GetRow(rows[i].Key, rows[i].Value, printer.TextCharsPerLine));
+                ShowProgress(100.0 * (i + 1) / rows.Length);
+            }
+            printer.PaperCut();
+        }
+
         private static string GetRow(string header, string value, int totalLength)
         {
             // The separator passes "-" to the aligned-string helper at the full line width.

@@ -14,16 +14,4 @@ namespace Warehouse.Exchange.Exchangers
 		DateTime,
 		Logical
 	}
-
-	internal partial class ItemsFromStoryDataImporter
-	{
-		/// <summary>
-		/// The item's measure from the MU field: the main measure, before a ';' that adds others,
-		/// trimmed.
-		/// </summary>
-		private static string NormalizeCommon (string measureUnit)
-		{
-			return (measureUnit ?? string.Empty).Split (';') [0].Trim ();
-		}
-	}
 }
