@@ -45,8 +45,8 @@ internal sealed class ItemTagEditDialog : EditNew
         // value.
         entEslLabelTagId = new Entry { WidthChars = 30 };
 
-        table.Attach(new Label(Translator.GetString(StringResolver.Lookup(-1335693914))) { Xalign = 0 }, 0, 1, 0, 1, AttachOptions.Fill, AttachOptions.Fill);
-        table.Attach(entEslLabelTagId, 1, 3, 0, 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill);
+        table.Attach(new Label(Translator.GetString(StringResolver.Lookup(-1335693914))) { Xalign = 0 }, 0, 1, 0, 1, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+        table.Attach(entEslLabelTagId, 1, 3, 0, 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill, 0, 0);
 
         // The category combo lists label templates, keyed by template id.
         var categories = LabelTemplate.GetAll().Select(template => new KeyValuePair<long, string>(template.Id, template.Name)).ToList();
@@ -54,8 +54,8 @@ internal sealed class ItemTagEditDialog : EditNew
         cboCategory = new ComboBox();
         cboCategory.Load(categories, StringResolver.Lookup(-1335693912), StringResolver.Lookup(-1335693730), editedData?.GetCategoryId());
 		cboCategory.SetEllipsize(Pango.EllipsizeMode.End);
-        table.Attach(new Label(Translator.GetString(StringResolver.Lookup(-1335693758))) { Xalign = 0 }, 0, 1, 1, 2, AttachOptions.Fill, AttachOptions.Fill);
-        table.Attach(cboCategory, 1, 3, 1, 2, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill);
+        table.Attach(new Label(Translator.GetString(StringResolver.Lookup(-1335693758))) { Xalign = 0 }, 0, 1, 1, 2, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+        table.Attach(cboCategory, 1, 3, 1, 2, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill, 0, 0);
 
         // Item picker
         edtItemName = new Entry();
@@ -69,9 +69,9 @@ internal sealed class ItemTagEditDialog : EditNew
         if (editedData != null && !string.IsNullOrEmpty(editedData.GetTagValue()))
             edtItemName.Text = editedData.GetTagValue();
 
-        table.Attach(new Label(Translator.GetString(StringResolver.Lookup(-1335693704))) { Xalign = 0 }, 0, 1, 2, 3, AttachOptions.Fill, AttachOptions.Fill);
-        table.Attach(edtItemName, 1, 2, 2, 3, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill);
-        table.Attach(btnChooseItem, 2, 3, 2, 3, AttachOptions.Fill, AttachOptions.Fill);
+        table.Attach(new Label(Translator.GetString(StringResolver.Lookup(-1335693704))) { Xalign = 0 }, 0, 1, 2, 3, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+        table.Attach(edtItemName, 1, 2, 2, 3, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+        table.Attach(btnChooseItem, 2, 3, 2, 3, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
 
         // go for the width
         const int width = 400;
@@ -80,7 +80,7 @@ internal sealed class ItemTagEditDialog : EditNew
                      {
                          WidthRequest = width,
                          HeightRequest = 1
-                     }, 0, 3, 3, 4, AttachOptions.Fill, AttachOptions.Fill);
+                     }, 0, 3, 3, 4, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
 
         table.ShowAll();
         algContents.Add(table);

@@ -138,6 +138,12 @@ public abstract partial class DataProvider : IDisposable
 
     #region Configuration
 
+    /// <summary>Set while the program works on its own copy of a database cut off from the server it syncs with.</summary>
+    public bool DisconnectedMode { get; set; }
+
+    /// <summary>The value this database keeps under the key: its configuration (no other settings are kept apart), or null.</summary>
+    public string GetLocalConfigByKey(string key) => GetConfigurationByKey(key);
+
     /// <summary>The value stored under the key for every user, or null when there is none.</summary>
     public string GetConfigurationByKey(string key) =>
         ExecuteScalar<string>("SELECT Value FROM configuration WHERE `Key` = @key AND UserID = -1", new DbParam("key", key));

@@ -237,6 +237,48 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void TheEslServerServesTheTagImagesOfItsFolderAndRendersAnAssignedTagThroughItsTemplate ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-esl");
+            Type esl = warehouse.GetType ("EslTagServer"), labels = warehouse.GetType ("LabelTemplate");
+            object template = Activator.CreateInstance (labels);
+            labels.GetProperty ("Name").SetValue (template, "Tag");
+            labels.GetProperty ("BlankLabel").SetValue (template, "blank");
+            labels.GetMethod ("CommitChanges").Invoke (template, null);
+            long templateId = (long) labels.GetProperty ("Id").GetValue (template);
+            // The tag dialog keeps each tag's template in the tag stamps, which the server reads.
+            Call ("EslTagServer", "SetTagStamp", "AA11", templateId);
+            Assert.Equal (templateId, ((System.Collections.Generic.Dictionary<string, long>) esl.GetMethod ("LoadTagStamps").Invoke (null, null)) ["AA11"]);
+
+            int port = FreePort ();
+            var server = (ServerBase) Activator.CreateInstance (esl, true);
+            server.Configure (new ServerParametersCollection { [ServerParameters.Port] = port });
+            string image = Path.Combine (StoragePaths.CommonAppDataFolder, "esl", "images", "AA11.bmp");
+            Directory.CreateDirectory (Path.GetDirectoryName (image));
+            File.WriteAllBytes (image, new byte [] { 66, 77, 1 });
+            server.Start ();
+            try {
+                Assert.True (server.IsRunning, server.LastError);
+                using (var client = new HttpClient ()) {
+                    HttpResponseMessage response = client.GetAsync ($"http://127.0.0.1:{port}/esl/images/AA11.bmp").Result;
+                    Assert.Equal ("image/bmp", response.Content.Headers.ContentType.MediaType);
+                    Assert.Equal (new byte [] { 66, 77, 1 }, response.Content.ReadAsByteArrayAsync ().Result);
+                    Assert.Equal (HttpStatusCode.NotFound, client.GetAsync ($"http://127.0.0.1:{port}/esl/images/BB22.bmp").Result.StatusCode);
+                }
+                // Once the inventory state changes, the assigned tag is rendered with its template's
+                // blank label, which is read under a hidden category.
+                BusinessDomain.DataAccessProvider.SetConfiguration ("INVENTORY_STATE", null, "1");
+                var error = Assert.Throws<TargetInvocationException> (() => esl.GetMethod ("Update", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (server, null));
+                Assert.Contains ("FormImageRenderer.LoadTemplate", error.InnerException.StackTrace);
+            } finally {
+                server.Stop ();
+                File.Delete (image);
+                labels.GetMethod ("Delete").Invoke (template, null);
+                labels.GetMethod ("InvalidateCache").Invoke (null, null);
+            }
+        }
+
+        [Fact]
         public void TheRestServerWithAPasswordLetsInOnlyTheUserWhoGivesIt ()
         {
             database = PresentationTests.ConnectNewDatabase ("server-rest-password");

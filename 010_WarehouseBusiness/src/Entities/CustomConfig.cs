@@ -142,6 +142,17 @@ namespace Warehouse.Business.Entities
 			return System.Xml.Linq.XDocument.Parse (System.Text.Encoding.UTF8.GetString (Data));
 		}
 
+		/// <summary>The data as text.</summary>
+		public string GetStringData ()
+		{
+			return Data == null ? null : Encoding.UTF8.GetString (Data);
+		}
+
+		public void SetStringData (string value)
+		{
+			Data = Encoding.UTF8.GetBytes (value);
+		}
+
 		/// <summary>Keeps the value as JSON text; true when that changed the data.</summary>
 		public bool SetJsonData (object value)
 		{

@@ -15,7 +15,7 @@ namespace Warehouse.Business.Entities
 			"PriceOut5=PriceGroup3", "PriceOut6=PriceGroup4", "PriceOut7=PriceGroup5", "PriceOut8=PriceGroup6", "PriceOut9=PriceGroup7",
 			"PriceOut10=PriceGroup8", "Weight", "Volume", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted", "Guid",
 			"Description", "Catalog1=Catalog", "Catalog2", "Catalog3", "Measure2=MUnit2", "MinQtty=MinimalQuantity", "NomQtty=NominalQuantity",
-			"ParentID=ParentId", "PresentationRatio", "Measure3=MUnit3", "Ratio2=MUnitRatio2", "CodVes", "Delim", "ProektID=ProektId");
+			"ParentID=ParentId", "PresentationRatio", "Measure3=MUnit3", "Ratio2=MUnitRatio2", "CodVes", "Delim", "ProektID=ProektId", "ChangeTime=TimeStamp");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
@@ -67,8 +67,12 @@ namespace Warehouse.Business.Entities
 		/// <summary>The groups as an import last left them.</summary>
 		public static List<ItemsGroup> GroupsCache { get; set; }
 
+		/// <summary>When the item was last saved.</summary>
+		public DateTime TimeStamp { get; set; }
+
 		public Item CommitChanges ()
 		{
+			TimeStamp = BusinessDomain.Now;
 			table.Save (this);
 			Cache.Set (this);
 			return this;
@@ -206,6 +210,12 @@ namespace Warehouse.Business.Entities
 				"SELECT ItemID, TagID FROM itemstags_items WHERE TagID = @tag", new DbParam ("tag", tag)).Select (c => c.Value1)));
 			return GetAll (groupId, onlyAvailable, autoStart, getRestricted, false)
 				.Where (item => tagged.Contains (item.Id) && !excludedTypes.Any (type => type != ItemType.None && item.Type.HasFlag (type))).ToList ();
+		}
+
+		/// <summary>The items a text box suggests as the user types; the available ones only with <paramref name="onlyAvailable"/>.</summary>
+		public static IManageableListModel<Item> GetForAutoComplete (bool onlyAvailable = false)
+		{
+			return new BindingListModel<Item> (GetAll (null, onlyAvailable, false, false, false));
 		}
 
 		private string groupName;
