@@ -41,6 +41,9 @@ namespace Warehouse.Business.Operations
 			Committed?.Invoke (this, this);
 		}
 
+		/// <summary>What the fiscal device signed the sale's receipt with, when it gave a signature.</summary>
+		public SaleSignature Signature { get; set; }
+
 		/// <summary>The plain sale that stands for this one, as it is printed and paid.</summary>
 		public virtual Sale GetSale ()
 		{
