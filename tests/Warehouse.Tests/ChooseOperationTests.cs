@@ -37,6 +37,7 @@ namespace Warehouse.Tests
 		public void TheChooserListsTheSavedOperationsFiltersThemByTheTextAndAnswersWithThePickedOnes () => BusinessServicesTests.Run ("SQLite", provider => {
 			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
 			// the add-in's settings name their stored keys by hidden strings, so the program leaves them out; the test gives the chooser its defaults
+			BusinessDomain.AppConfiguration = new ConfigurationProvider (); // the add-in's settings are read off the program's provider
 			BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
 			SaveProforma ("Ann");
 			ProformaInvoice bobs = SaveProforma ("Bob");
