@@ -33,4 +33,12 @@ public static class ArrayExtensions
 
     /// <summary>Whether the value equals one of the values.</summary>
     public static bool IsIn<T>(this T value, params T[] values) => values.Contains(value);
+
+    /// <summary>The bytes left in the stream, read to its end.</summary>
+    public static byte[] ToArray(this Stream stream)
+    {
+        using var memory = new MemoryStream();
+        stream.CopyTo(memory);
+        return memory.ToArray();
+    }
 }

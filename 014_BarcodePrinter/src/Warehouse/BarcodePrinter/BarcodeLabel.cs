@@ -10,16 +10,12 @@ using System.Text;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using ICSharpCode.SharpZipLib.Zip;
-using NBarCodes;
-using Component = NBarCodes.Component;
-using RectangleF = Warehouse.Component.Documenting.RectangleF;
 using Warehouse.Component;
 using Warehouse.Component.Documenting;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Color = System.Drawing.Color;
-using Document = Warehouse.Component.Documenting.Document;
 using Warehouse.Data.Model;
 
 namespace Warehouse.BarcodePrinter
@@ -88,19 +84,19 @@ namespace Warehouse.BarcodePrinter
 			foreach (BarCodeType type in Enum.GetValues(typeof(BarCodeType)))
 			{
 				// Only these three barcode types get predefined designs.
-				if (type.IsIn(BarCodeType.Code39, BarCodeType.Ean13, BarCodeType.QRCode)) {
+				if (type.IsIn(BarCodeType.Code39, BarCodeType.Ean13, BarCodeType.QrCode)) {
 					List<BarcodeLabel> barcodeTemplates = new List<BarcodeLabel>();
 
 					//generate all combinations of barcode designs with text alignment in all 2 possible postions: Left, and Bottom
 					foreach (var fieldName in new string[] { "ItemId", "EAN" }) {
-						foreach (TextPosition textPosition in new TextPosition[] {TextPosition.Left, TextPosition.Bottom }) {
+						foreach (TextPosition textPosition in new TextPosition[] {TextPosition.Top, TextPosition.Bottom }) {
 							// With fields "ItemId" and "EAN" and positions Left and Bottom, each
 							// type gets 2 x 2 = 4 designs that fill the whole form.
 							Barcode barcode = new Barcode() { Settings = { Type = type, TextPosition = textPosition }, SourceField = fieldName, Style = { RelativeWidth = 100, RelativeHeight = 100 } };
-							using (Form form = new Form(null) { Style = { Spacing=14 } })
+							Form form = new Form() { Style = { Spacing=14 } };
 							{
 								form.Children.Add(barcode);
-								string textPos = textPosition == TextPosition.Bottom ? Translator.GetString("bottom") : Translator.GetString("left");
+								string textPos = textPosition == TextPosition.Bottom ? Translator.GetString("bottom") : Translator.GetString("top");
 								string textStr = fieldName == "EAN" ? Translator.GetString("EAN") : Translator.GetString("itemID");
 								barcodeTemplates.Add(new BarcodeLabel()
 								{
@@ -193,6 +189,11 @@ namespace Warehouse.BarcodePrinter
 			}
 		}
 		
+		private static IEnumerable<CustomConfig> GetAllCustomConfigs()
+		{
+			return CustomConfig.Get("BarcodeLabel", string.Empty);
+		}
+
 		public static IEnumerable<BarcodeLabel> GetAll()
 		{
 			return GetAllCustomConfigs().Select(o => new BarcodeLabel(o));

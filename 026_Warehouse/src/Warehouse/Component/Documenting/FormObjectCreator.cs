@@ -44,6 +44,8 @@ namespace Warehouse.Component.Documenting
 				return new Picture (element, fields);
 			case "QRCode":
 				return new QRCode (element, fields);
+			case "Barcode":
+				return new Barcode (element, fields);
 			case "BoxItem":
 				return new BoxItem (element, fields);
 			default:
