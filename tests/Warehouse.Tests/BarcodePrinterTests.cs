@@ -105,5 +105,39 @@ namespace Warehouse.Tests
             Assert.Contains (Path.Combine (StoragePaths.UserAppDataFolder, "exportconfig"), paths);
             Assert.Contains (Path.Combine (StoragePaths.UserAppDataFolder, "CustomReportDockLayout.xml"), paths);
         }
+
+        [Fact]
+        public void ALabelSavedUnderANameReplacesTheLabelOfThatNameAndItsBarcodeDrawsTheBoundField ()
+        {
+            BusinessDomain.InitAppConfiguration ();
+            database = PresentationTests.ConnectNewDatabase ("barcode-labels");
+            var barcode = new Component.Documenting.Barcode { Settings = { Type = BarCodeType.Ean13, TextPosition = TextPosition.None }, SourceField = "EAN", Style = { RelativeWidth = 100, Height = 40 } };
+            var form = new Component.Documenting.Form ();
+            form.Children.Add (barcode);
+            BarcodeLabel.Save (form, "Shelf");
+            barcode.SourceField = "ItemId";
+            BarcodeLabel.Save (form, "Shelf");
+
+            BarcodeLabel label = Assert.Single (BarcodeLabel.GetAll ());
+            Assert.Equal ("Shelf", BarcodeLabel.GetByName ("Shelf").Name);
+            using (var surface = new Cairo.ImageSurface (Cairo.Format.ARGB32, 200, 50))
+            using (var context = new Cairo.Context (surface))
+            using (Pango.Layout layout = Pango.CairoHelper.CreateLayout (context))
+            using (new Component.Printing.DrawingProviderCairo (context, layout)) {
+                // The stored template makes a form whose barcode shows the item's code, not the EAN field.
+                Component.Documenting.Form printed = Component.Documenting.DocumentHelper.FormObjectCreator.CreateForm (label.Template,
+                    new Component.Documenting.BindableFieldsContainer { ["ItemId"] = "4006381333931", ["EAN"] = "not a code" });
+                printed.PageWidth = 200;
+                printed.PageHeight = 50;
+                printed.Draw (0, new Business.Geometry.PointD ());
+                surface.Flush ();
+                byte [] pixels = surface.Data;
+                int dark = Enumerable.Range (0, 200).Count (x => pixels [(20 * 200 + x) * 4 + 3] > 0);
+                Assert.InRange (dark, 40, 160);
+            }
+
+            label.Delete ();
+            Assert.Null (BarcodeLabel.GetByName ("Shelf"));
+        }
     }
 }
