@@ -18,9 +18,13 @@ namespace Warehouse.Tests
 	/// handlers at /Warehouse/Sync/Common.
 	/// </summary>
 	[Collection ("ModulesDatabase")]
-	public class SyncHubTests
+	public class SyncHubTests : IDisposable
 	{
 		static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
+		readonly ConfigurationHolder formerConfiguration = BusinessDomain.AppConfiguration;
+
+		// the tests after these find the configuration they had
+		public void Dispose () => BusinessDomain.AppConfiguration = formerConfiguration;
 
 		static SyncHubTests ()
 		{
