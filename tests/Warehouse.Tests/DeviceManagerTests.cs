@@ -220,6 +220,11 @@ namespace Warehouse.Tests
                 Eventually (() => kitchen.Tickets.Length > 0);
                 string [] ticket = Assert.Single (kitchen.Tickets);
                 Assert.Equal (new [] { "Table 4", "2 x Bread" }, ticket);
+
+                // With no title of its own, an order is titled by its kind.
+                Manager.FinalizeOperation (new FinalizeOperationOptions { Sale = Bread (1), KitchenOrderTitle = ReceiptTitleType.KitchenOrderDeletion, Action = FinalizeAction.PrintKitchen });
+                Eventually (() => kitchen.Tickets.Length > 1);
+                Assert.Equal (new [] { "DELETED ORDER", "2 x Bread" }, kitchen.Tickets [1]);
             }
         }
     }

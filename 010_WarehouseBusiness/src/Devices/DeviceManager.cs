@@ -202,9 +202,9 @@ namespace Warehouse.Business.Devices
 				PrintFiscalReceipt (options);
 			if ((options.Action & FinalizeAction.PrintKitchen) != 0)
 				foreach (IKitchenPrinterController printer in KitchenPrinters)
-					PrintOrder (printer, options.KitchenSale ?? options.Sale, options.KitchenTitle, options.KitchenShowPrice);
+					PrintOrder (printer, options.KitchenSale ?? options.Sale, options.KitchenTitle ?? Title (options.KitchenOrderTitle, printer), options.KitchenShowPrice);
 			if ((options.Action & FinalizeAction.PrintCustomerOrder) != 0 && CustomerOrderPrinter != null)
-				PrintOrder (CustomerOrderPrinter, options.Sale, options.CustomerOrderTitle, true);
+				PrintOrder (CustomerOrderPrinter, options.Sale, Title (options.CustomerOrderTitle, CustomerOrderPrinter), true);
 
 			AfterOperationFinalized?.Invoke (this, new FinalizeOperationEventArgs (options));
 		}
@@ -242,6 +242,9 @@ namespace Warehouse.Business.Devices
 				}
 			}, options.SilentMode);
 		}
+
+		private static string Title (ReceiptTitleType? titleType, IConnectableDevice printer) =>
+			titleType == null ? null : GetReceiptTitleString (titleType.Value, printer);
 
 		private static void PrintOrder (IConnectableDevice printer, Sale sale, string title, bool showPrice)
 		{

@@ -34,7 +34,10 @@ namespace Warehouse.Business.Operations
 		public Sale KitchenSale { get; set; }
 		public Sale KitchenDeltaSale { get; set; }
 		public string KitchenTitle { get; set; }
-		public string CustomerOrderTitle { get; set; }
+		/// <summary>The kind of the kitchen order, whose title is printed when KitchenTitle gives none.</summary>
+		public ReceiptTitleType? KitchenOrderTitle { get; set; }
+		/// <summary>The kind of the customer's order, whose title is printed over it.</summary>
+		public ReceiptTitleType? CustomerOrderTitle { get; set; }
 		public bool KitchenShowPrice { get; set; }
 		/// <summary>The payments that close the operation, handed to the devices that collect the sale's data.</summary>
 		public BindList<Payment> FinalPayments { get; set; } = new BindList<Payment> ();

@@ -762,7 +762,7 @@ public static class WaiterService
         sale.LocationId = profile.PriceLocationId;
         sale.LoggedUserId = userId;
         sale.LoggedUserName = UserName(userId);
-        return new FinalizeOperationOptions { Sale = sale, CustomerOrderTitle = Translator.GetString("CUSTOMER RECEIPT"), Action = FinalizeAction.PrintCustomerOrder };
+        return new FinalizeOperationOptions { Sale = sale, CustomerOrderTitle = ReceiptTitleType.CustomerOrder, Action = FinalizeAction.PrintCustomerOrder };
     }
 
     /// <summary>Service charge then the fiscal difference row, in the order the till applies them.</summary>
