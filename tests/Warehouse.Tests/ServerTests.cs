@@ -185,6 +185,14 @@ namespace Warehouse.Tests
                 data = Newtonsoft.Json.Linq.JObject.Parse (Request (HttpMethod.Get, port, "periodic-reports?from=2026-03-01&to=2026-03-31").body) ["data"];
                 Assert.Equal (("101", "40-0001", "SER1"), ((string) data ["tin"], (string) data ["vrn"], (string) data ["efdSerial"]));
 
+                // A day without fiscal receipts of the device has no Z report; a day with them has
+                // its report made again from them, then stops at the answer's hidden status texts.
+                (status, body) = Request (HttpMethod.Get, port, "zreports?date=2026-03-02");
+                Assert.True (status == HttpStatusCode.NotFound && body.Contains ("ZREPORT_NOT_FOUND_20260302"), body);
+                BusinessDomain.DataAccessProvider.ExecuteNonQuery ("INSERT INTO ecrreceipts (UserRealTime, ECRID, ReceiptType, OperationId, ReceiptId) VALUES (@time, 'SER1', 1, 1, 7)",
+                    new DbParam ("time", new DateTime (2026, 3, 2, 10, 0, 0)));
+                Assert.Equal (HttpStatusCode.InternalServerError, Request (HttpMethod.Get, port, "zreports?date=2026-03-02").status);
+                Assert.Equal (HttpStatusCode.BadRequest, Request (HttpMethod.Get, port, "zreports?date=someday").status);
                 Assert.Equal (HttpStatusCode.BadRequest, Request (HttpMethod.Get, port, "periodic-reports?from=2026-04-01&to=2026-03-01").status);
                 // The invoice routes read their codes from hidden strings as the controller is made.
                 Assert.Equal (HttpStatusCode.InternalServerError, Request (HttpMethod.Get, port, "registration").status);
@@ -192,6 +200,82 @@ namespace Warehouse.Tests
                 server.Stop ();
             }
             Assert.Throws<AggregateException> (() => Request (HttpMethod.Get, port, "periodic-reports"));
+        }
+
+        [Fact]
+        public void ADaysZReportIsMadeAgainFromItsReceiptsWithTheKeptCountersAndKeptForTheDeviceByItsDay ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-zreport");
+            new VATGroup { Name = "18%", VatValue = 18 }.CommitChanges ();
+            Item coffee = new Item { Name = "Coffee", RetailPrice = 10, VatGroupId = 2 }.CommitChanges ();
+            var sale = new Sale { Date = new DateTime (2026, 3, 2) };
+            sale.AddNewDetail ().ItemEvaluate (coffee);
+            sale.Details [0].Quantity = 2;
+            sale.Commit ();
+            sale.Payments.Add (new Payment (sale, PaymentMode.Paid) { Quantity = 23.6, TypeId = (int) BasePaymentType.Cash });
+            // The registration is the answer kept with the default sales data controller.
+            new Device { Name = "VFD", Enabled = true, Driver = Warehouse.Business.Devices.DriverInfo.GetAll ().First ().DriverType.FullName,
+                Purpose = Warehouse.Business.Devices.DevicePurpose.SalesDataController, Parameters = { [Warehouse.Business.Devices.ConnectParameters.Password] =
+                    "<EFDResponse><RegistrationResponse><AckCode>0</AckCode><TIN>101</TIN><Serial>SER1</Serial></RegistrationResponse></EFDResponse>" }
+            }.CommitChanges ();
+            var registration = Warehouse.Hardware.Obrarix.Tanzania.RegistrationResponse.Load ();
+            new Warehouse.Hardware.Obrarix.Tanzania.Counters { GrossSales = 500 }.CommitChanges (registration);
+            var receipts = new [] { ECRReceiptType.FiscalReceipt, (ECRReceiptType) 0 }.Select (type => new ECRReceipt { OperationId = sale.Id, ReceiptType = type }).ToList ();
+
+            var report = Warehouse.Hardware.Obrarix.Receipts.TanzaniaZReport.RegenerateFromReceipts (registration, new DateTime (2026, 3, 2), receipts, new [] { sale }.ToList ());
+            Assert.Equal (("260302", "23.60", "1", "SER1"), (report.ZNumber, report.DailyTotalAmount, report.TicketsFiscal, report.Serial));
+            // The cumulative gross comes from the device's kept counters, not from the day.
+            Assert.Equal ("500.00", report.Gross);
+            Assert.Equal (new [] { "1(A) 18.00", "2(B) 0.00", "3(C) 0.00", "4(D) 0.00", "5(E) 0.00" }, report.TaxDetails.Select (t => t.TaxRate));
+            Assert.Equal (("23.60", "20.00", "3.60"), (report.TaxDetails [0].Turnover, report.TaxDetails [0].NetAmount, report.TaxDetails [0].TaxAmount));
+            Assert.Equal ("23.6", report.PaymentDetails.Single (p => p.PaymentType == "CASH").Amount);
+            Assert.Null (Warehouse.Hardware.Obrarix.Receipts.TanzaniaZReport.Load (registration, "2026-03-02"));
+
+            report.CommitChanges (registration);
+            Assert.Equal ("23.60", Warehouse.Hardware.Obrarix.Receipts.TanzaniaZReport.Load (registration, "2026-03-02").DailyTotalAmount);
+            Assert.Null (Warehouse.Hardware.Obrarix.Receipts.TanzaniaZReport.Load (registration, "2026-03-03"));
+        }
+
+        [Fact]
+        public void TheEslServerServesTheTagImagesOfItsFolderAndRendersAnAssignedTagThroughItsTemplate ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-esl");
+            Type esl = warehouse.GetType ("EslTagServer"), labels = warehouse.GetType ("LabelTemplate");
+            object template = Activator.CreateInstance (labels);
+            labels.GetProperty ("Name").SetValue (template, "Tag");
+            labels.GetProperty ("BlankLabel").SetValue (template, "blank");
+            labels.GetMethod ("CommitChanges").Invoke (template, null);
+            long templateId = (long) labels.GetProperty ("Id").GetValue (template);
+            // The tag dialog keeps each tag's template in the tag stamps, which the server reads.
+            Call ("EslTagServer", "SetTagStamp", "AA11", templateId);
+            Assert.Equal (templateId, ((System.Collections.Generic.Dictionary<string, long>) esl.GetMethod ("LoadTagStamps").Invoke (null, null)) ["AA11"]);
+
+            int port = FreePort ();
+            var server = (ServerBase) Activator.CreateInstance (esl, true);
+            server.Configure (new ServerParametersCollection { [ServerParameters.Port] = port });
+            string image = Path.Combine (StoragePaths.CommonAppDataFolder, "esl", "images", "AA11.bmp");
+            Directory.CreateDirectory (Path.GetDirectoryName (image));
+            File.WriteAllBytes (image, new byte [] { 66, 77, 1 });
+            server.Start ();
+            try {
+                Assert.True (server.IsRunning, server.LastError);
+                using (var client = new HttpClient ()) {
+                    HttpResponseMessage response = client.GetAsync ($"http://127.0.0.1:{port}/esl/images/AA11.bmp").Result;
+                    Assert.Equal ("image/bmp", response.Content.Headers.ContentType.MediaType);
+                    Assert.Equal (new byte [] { 66, 77, 1 }, response.Content.ReadAsByteArrayAsync ().Result);
+                    Assert.Equal (HttpStatusCode.NotFound, client.GetAsync ($"http://127.0.0.1:{port}/esl/images/BB22.bmp").Result.StatusCode);
+                }
+                // Once the inventory state changes, the assigned tag is rendered with its template's
+                // blank label, which is read under a hidden category.
+                BusinessDomain.DataAccessProvider.SetConfiguration ("INVENTORY_STATE", null, "1");
+                var error = Assert.Throws<TargetInvocationException> (() => esl.GetMethod ("Update", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (server, null));
+                Assert.Contains ("FormImageRenderer.LoadTemplate", error.InnerException.StackTrace);
+            } finally {
+                server.Stop ();
+                File.Delete (image);
+                labels.GetMethod ("Delete").Invoke (template, null);
+                labels.GetMethod ("InvalidateCache").Invoke (null, null);
+            }
         }
 
         [Fact]
