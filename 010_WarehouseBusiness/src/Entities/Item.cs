@@ -1,5 +1,6 @@
 using Warehouse.Data;
 using Warehouse.Data.Model;
+using Warehouse.Business.Operations;
 
 namespace Warehouse.Business.Entities
 {
@@ -54,6 +55,10 @@ namespace Warehouse.Business.Entities
 		public string Guid { get; set; } = System.Guid.NewGuid ().ToString ();
 
 		public static CacheEntityCollection<Item> Cache { get; } = new CacheEntityCollection<Item> ();
+
+		/// <summary>The item's properties, read once from <see cref="ItemProperty.Cache"/>.</summary>
+		public List<ItemProperty> Properties => properties ??= ItemProperty.Cache.Get (Id).ToList ();
+		private List<ItemProperty> properties;
 
 		// The fields the reports filter and order the goods by.
 		public static DbField CodeField { get; } = DataField.ItemCode;
@@ -112,11 +117,11 @@ namespace Warehouse.Business.Entities
 		/// </summary>
 		public double GetPriceGroupPrice (PriceGroup priceGroup, bool applyPriceRules = false, long partnerId = 0, long locationId = 0)
 		{
-			string promotionDescription = null;
+			PromotionDescription promotionDescription = null;
 			return GetPriceGroupPrice (priceGroup, applyPriceRules, partnerId, locationId, ref promotionDescription);
 		}
 
-		public double GetPriceGroupPrice (PriceGroup priceGroup, bool applyPriceRules, long partnerId, long locationId, ref string promotionDescription)
+		public double GetPriceGroupPrice (PriceGroup priceGroup, bool applyPriceRules, long partnerId, long locationId, ref PromotionDescription promotionDescription)
 		{
 			switch (priceGroup) {
 			case PriceGroup.WholesalePrice: return WholesalePrice;
@@ -184,8 +189,29 @@ namespace Warehouse.Business.Entities
 			return items.ToList ();
 		}
 
-		/// <summary>The name of the item's group.</summary>
-		public string GroupName => ItemsGroup.Cache.GetById (GroupId)?.Name;
+		/// <summary>
+		/// The items of the group (all groups with null) that are tied to one of the tags, none of
+		/// the types in <paramref name="excludedTypes"/>.
+		/// </summary>
+		public static List<Item> GetAll (long? groupId, long [] tagIds, bool onlyAvailable, bool autoStart, bool getRestricted, params ItemType [] excludedTypes)
+		{
+			var tagged = new HashSet<long> (tagIds.SelectMany (tag => BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<long, long>> (
+				"SELECT ItemID, TagID FROM itemstags_items WHERE TagID = @tag", new DbParam ("tag", tag)).Select (c => c.Value1)));
+			return GetAll (groupId, onlyAvailable, autoStart, getRestricted, false)
+				.Where (item => tagged.Contains (item.Id) && !excludedTypes.Any (type => type != ItemType.None && item.Type.HasFlag (type))).ToList ();
+		}
+
+		private string groupName;
+
+		/// <summary>The name of the item's group; an import sets the name of the group it read.</summary>
+		public string GroupName
+		{
+			get { return groupName ?? ItemsGroup.Cache.GetById (GroupId)?.Name; }
+			set { groupName = value; }
+		}
+
+		/// <summary>The names of the tags an import read for the item, separated by ';'.</summary>
+		public string TagNames { get; set; }
 
 		/// <summary>The items, each with the quantity the location holds of it in Quantity.</summary>
 		public static List<Item> GetAllByLocation (long locationId)

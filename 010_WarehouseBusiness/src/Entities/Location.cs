@@ -52,6 +52,12 @@ namespace Warehouse.Business.Entities
 			return id;
 		}
 
+		/// <summary>The locations a text box suggests as the user types.</summary>
+		public static IManageableListModel<Location> GetForAutoComplete ()
+		{
+			return new BindingListModel<Location> (GetAll ());
+		}
+
 		public static Location GetById (long id)
 		{
 			return table.GetById (id);
