@@ -259,7 +259,8 @@ public class AdvancedOperationsBusinessTests
 
         foreach (Warehouse.Business.Documenting.DocumentBase printed in new Warehouse.Business.Documenting.DocumentBase[] { document,
             new Warehouse.AdvancedOperations.Business.Documents.OfferReceipt((Offer) SaveWithDetail(new Offer(), partner.Id, 1)), writeOffDocument, wasteProtocol,
-            new Warehouse.AdvancedOperations.Business.Documents.PurchaseOrderReceipt((PurchaseOrder) SaveWithDetail(new PurchaseOrder(), partner.Id, 1)) }) {
+            new Warehouse.AdvancedOperations.Business.Documents.PurchaseOrderReceipt((PurchaseOrder) SaveWithDetail(new PurchaseOrder(), partner.Id, 1)),
+            new Warehouse.AdvancedOperations.Business.Documents.PromotionReceipt((Promotion) SaveWithDetail(new Promotion { Start = BusinessDomain.Today }, partner.Id, 1)) }) {
             Exception error = Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(printed, out var formProvider, useCache: false));
             Assert.IsType<NullReferenceException>(error);
             Assert.Contains(printed.GetType().Name + "FormProvider.GetFormRoot", error.StackTrace);
@@ -537,6 +538,28 @@ public class AdvancedOperationsBusinessTests
 
         invoice.Annul();
         Assert.Null(Warehouse.Business.Documents.InvoiceBase.GetDocumentNumberForOperation(second.Id, partner.Id, DocumentType.Invoice, OperationType.Sale));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void TheFiskalSerFileHasAHeaderElevenRecordsAnActivityAndAFooterFilledFromTheMappedFields(string kind) => Run(kind, provider => {
+        var field = new CrmActivityFieldDefinition { Id = Guid.NewGuid(), Label = "Issuer" };
+        var type = new CrmActivityTypeDefinition { Name = "Service" };
+        type.Fields.Add(field);
+        var activity = new CrmActivity { ActivityTypeDefinition = type };
+        activity.SetFieldValue(field.Id.ToString(), "Servis DOO");
+        var mapping = new FiskalSerExportMapping();
+        mapping.FieldLabelMappings["Invoice.IssuerName"] = "issuer";
+        var company = new CompanyRecord { Name = "Firma", Email = "office@firma.rs" };
+
+        List<string> lines = FiskalSerFileWriter.GenerateLines(company, new List<CrmActivity> { activity, new CrmActivity { ActivityTypeDefinition = new CrmActivityTypeDefinition() } }, mapping,
+            new DateTime(2026, 1, 1), new DateTime(2026, 1, 31));
+        Assert.Equal(1 + 2 * 11 + 1, lines.Count);
+        Assert.StartsWith("1", lines[0]);
+        Assert.Contains("office@firma.rs", lines[0]);
+        Assert.EndsWith("00000002", lines[0]);
+        // the issuer's record of each activity: the mapped field's value, blank where its type has no such field
+        Assert.Equal("4Servis DOO", lines[3].Substring(0, 11));
+        Assert.Equal("4" + new string(' ', 10), lines[14].Substring(0, 11));
     });
 
     private static Operation SaveWithDetail<T>(OperationWithPropertiesBase<T> operation, long partnerId, double quantity) where T : OperationDetail, new()

@@ -9,7 +9,7 @@ namespace Warehouse.Business.Entities
 	public class CompanyRecord : ICacheableEntity<CompanyRecord>
 	{
 		private static readonly EntityTable<CompanyRecord> table = new EntityTable<CompanyRecord> ("companies",
-			"Code", "Name", "MOL=LiablePerson", "City", "Address", "Phone=Telephone", "TaxNo=TaxNumber", "Bulstat", "IsDefault");
+			"Code", "Name", "MOL=LiablePerson", "City", "Address", "Phone=Telephone", "TaxNo=TaxNumber", "Bulstat", "IsDefault", "Email");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
@@ -18,6 +18,7 @@ namespace Warehouse.Business.Entities
 		public string City { get; set; } = string.Empty;
 		public string Address { get; set; } = string.Empty;
 		public string Telephone { get; set; } = string.Empty;
+		public string Email { get; set; } = string.Empty;
 		public string TaxNumber { get; set; } = string.Empty;
 		public string Bulstat { get; set; } = string.Empty;
 		public bool IsDefault { get; set; }

@@ -52,7 +52,7 @@ namespace Warehouse.Business.Operations
 			string text = OperationProperty.ToStringValue (value);
 			OperationProperty property = Properties.FirstOrDefault (p => p.Key == key);
 			if (property == null) {
-				if (text == base.GetStringPropertyValue (key) && id >= 0)
+				if (id >= 0 && text == base.GetStringPropertyValue (key))
 					return false;
 				Properties.Add (property = new OperationProperty { Key = key });
 			} else if (property.StringValue == text)

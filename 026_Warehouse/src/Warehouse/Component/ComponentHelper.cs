@@ -137,7 +137,7 @@ namespace Warehouse.Component
             if (formName == null || !AddonForms.TryGetValue (formName, out provider))
                 provider = Mono.Addins.AddinManager.IsInitialized
                     ? Mono.Addins.AddinManager.GetExtensionObjects<Warehouse.Business.Documents.CustomFormProvider> ("/Warehouse/Business/Documenting/FormTemplate")
-                        .FirstOrDefault (p => p.FormName == formName)
+                        .FirstOrDefault (p => IsFormProvider (p, formName))
                     : null;
 
             string file = document.TemplateFile;
@@ -153,6 +153,17 @@ namespace Warehouse.Component
             if (!formRoots.TryGetValue (formName, out XElement root))
                 formRoots [formName] = root = provider.GetFormRoot ();
             return root == null ? null : new XElement (root);
+        }
+
+        /// <summary>Whether the provider gives the form of the name; one whose form name can't be read is logged and passed over.</summary>
+        private static bool IsFormProvider (Warehouse.Business.Documents.CustomFormProvider provider, string formName)
+        {
+            try {
+                return provider.FormName == formName;
+            } catch (Exception ex) {
+                Warehouse.Business.ErrorHandling.LogException (ex);
+                return false;
+            }
         }
 
         /// <summary>The form of a document, from the given template root or else its own, showing the document's mapped members; the document schemas get it as it is loaded.</summary>
