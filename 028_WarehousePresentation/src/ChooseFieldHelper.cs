@@ -34,9 +34,10 @@ namespace Warehouse.Presentation
 		/// <summary>
 		/// The button opens the list of the field's records (the item tags, the locations) filtered
 		/// by the entry's text; the one picked is written in the entry and handed to
-		/// <paramref name="objectSelected"/> with its name.
+		/// <paramref name="objectSelected"/> with its name. No field here is picked several at once,
+		/// so <paramref name="objectsSelected"/> is not called; the other fields are typed in the entry.
 		/// </summary>
-		public static void AttachHandlers (Entry entry, Button button, DbField field, Action<object, object> objectSelected)
+		public static void AttachHandlers (Entry entry, Button button, DbField field, Action<object, string> objectSelected, Action<System.Collections.IEnumerable, string> objectsSelected = null)
 		{
 			button.Clicked += (sender, e) => {
 				string name = null;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Gtk;
 using Mono.Addins;
 using Warehouse.Business;
@@ -93,6 +94,16 @@ namespace Warehouse.Presentation
 		/// <summary>Set once the main window shows; background work that asks the user waits for it.</summary>
 		public static System.Threading.ManualResetEvent MainFormLoaded { get; } = new System.Threading.ManualResetEvent (false);
 
+		/// <summary>The size of the default screen, or null when there is no display.</summary>
+		public static Gdk.Size? ScreenSize
+		{
+			get
+			{
+				Gdk.Screen screen = Gdk.Screen.Default;
+				return screen == null ? (Gdk.Size?) null : new Gdk.Size (screen.Width, screen.Height);
+			}
+		}
+
 		/// <summary>Closes every page of the main window's work book; <paramref name="force"/> asks none of them.</summary>
 		public static void ForceCloseAllPages (bool force)
 		{
@@ -165,6 +176,12 @@ namespace Warehouse.Presentation
 			if (MainForm != null)
 				MainForm.RefreshRestrictions ();
 		}
+
+		/// <summary>
+		/// The designer of documents' print forms, registered at /Warehouse/Presentation/DocumentDesigner
+		/// (the print preview's Document designer); null when no add-in gives one.
+		/// </summary>
+		public static IDocumentDesigner DocumentDesigner => GetAddins<IDocumentDesigner> ("/Warehouse/Presentation/DocumentDesigner").FirstOrDefault ();
 
 		internal static IEnumerable<T> GetAddins<T> (string path) where T : class
 		{

@@ -339,6 +339,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("", DbKey = "PriceGroup8Name")]
 		public string PriceGroup8Name { get; set; }
 
+		/// <summary>The kind of business the program is used for; the setup cards are offered by it.</summary>
+		[ConfigurationMember ("None")]
+		public BusinessType BusinessType { get; set; }
+
 		/// <summary>Whether the setup assistant was finished; until then it opens at each start.</summary>
 		[ConfigurationMember ("false")]
 		public bool AppSetupFinished { get; set; }
@@ -389,6 +393,24 @@ namespace Warehouse.Business
 
 		[ConfigurationMember ("true")]
 		public bool EnablePercentDiscounts { get; set; }
+
+		/// <summary>Whether each kind of document is printed after its operation is saved, as "Kind=State" pairs joined by semicolons.</summary>
+		[ConfigurationMember ("")]
+		public string PrintDocumentStates { get; set; }
+
+		/// <summary>Whether the document of type T is printed after its operation is saved: asked, or the choice the user kept.</summary>
+		public AskDialogState GetPrintDocument<T> ()
+		{
+			string pair = (PrintDocumentStates ?? string.Empty).Split (';').FirstOrDefault (p => p.StartsWith (typeof (T).Name + "=", StringComparison.Ordinal));
+			return pair != null && Enum.TryParse (pair.Substring (typeof (T).Name.Length + 1), out AskDialogState state) ? state : AskDialogState.NotSaved;
+		}
+
+		public void SetPrintDocument<T> (AskDialogState state)
+		{
+			PrintDocumentStates = string.Join (";", (PrintDocumentStates ?? string.Empty).Split (new [] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+				.Where (p => !p.StartsWith (typeof (T).Name + "=", StringComparison.Ordinal)).Concat (new [] { typeof (T).Name + "=" + state }));
+			SaveSetting (() => PrintDocumentStates);
+		}
 
 		[ConfigurationMember ("false")]
 		public bool EnableValueDiscounts { get; set; }

@@ -46,16 +46,16 @@ namespace Warehouse.Business.Entities
 			return GetAll ().Where (l => tagIds.Any (tag => LocationsTag.ConnectionCache.CheckIfAssigned (l.Id, tag, TagConnectionType.Location))).ToList ();
 		}
 
-		/// <summary>The location documents of the location are numbered under; a location here belongs to no other, so it is itself.</summary>
-		public static long GetMainLocationId (long id)
-		{
-			return id;
-		}
-
 		/// <summary>The locations a text box suggests as the user types.</summary>
 		public static IManageableListModel<Location> GetForAutoComplete ()
 		{
 			return new BindingListModel<Location> (GetAll ());
+		}
+
+		/// <summary>The location documents of the location are numbered under; a location here belongs to no other, so it is itself.</summary>
+		public static long GetMainLocationId (long id)
+		{
+			return id;
 		}
 
 		public static Location GetById (long id)

@@ -105,6 +105,9 @@ namespace Warehouse.Business.Operations
 			set => userName2 = value;
 		}
 
+		/// <summary>The workstation the operation was made on.</summary>
+		public long WorkstationId { get; set; }
+
 		public long LoggedUserId
 		{
 			get => loggedUserId;
@@ -200,6 +203,12 @@ namespace Warehouse.Business.Operations
 		public virtual string GetStringPropertyValue (string key)
 		{
 			return OperationProperty.GetAll (operationType, id, key: key).FirstOrDefault ()?.StringValue;
+		}
+
+		/// <summary>Keeps the value under the key with the operation's properties; an operation that keeps none keeps nothing (false).</summary>
+		public virtual bool SetPropertyValue (string key, object value, bool logChange = true)
+		{
+			return false;
 		}
 
 		public long? GetIntPropertyValue (string key)
