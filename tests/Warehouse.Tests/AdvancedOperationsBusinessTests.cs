@@ -485,6 +485,30 @@ public class AdvancedOperationsBusinessTests
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void AConsignmentReturnBringsTheGoodsBackWhileAConsignmentStopsAtItsHiddenAvailabilityStatement(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        Item tea = new Item { Name = "Tea" }.CommitChanges();
+        var consignmentReturn = new ConsignmentReturn { PartnerId = 1 };
+        consignmentReturn.Details.Add(new ConsignmentReturnDetail { ItemId = tea.Id, Quantity = 2, PriceOut = 3 });
+        consignmentReturn.Details.Add(new ConsignmentReturnDetail { ItemId = tea.Id, Quantity = 0, PriceOut = 3 });
+        consignmentReturn.Commit();
+        Assert.Equal(2, Item.GetAvailability(tea.Id, Location.DefaultId));
+        var read = (ConsignmentReturn) Operation.GetById(OperationType.ConsignmentReturn, consignmentReturn.Id);
+        Assert.Equal(6.0, read.Total);
+        Assert.False(read.PricesEditable);
+        // its protocol shows the returned lines only and finds its form provider, which lacks its layout
+        var protocol = new Warehouse.AdvancedOperations.Business.Documents.ConsignmentReturnProtocol(read);
+        Assert.Equal(2, protocol.ReceiptDetails.Single().Quantity);
+        Assert.Contains("ConsignmentReturnProtocolFormProvider.GetFormRoot", Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(protocol, out _, useCache: false)).StackTrace);
+
+        // a consignment checks the availability of each line by a hidden statement, and nothing of it stays
+        var consignment = new Consignment { PartnerId = 1 };
+        consignment.Details.Add(new ConsignmentDetail { ItemId = tea.Id, Quantity = 1, PriceOut = 3 });
+        Assert.Contains("ResourceStrings", Record.Exception(() => consignment.Commit()).StackTrace);
+        Assert.Equal(0L, provider.ExecuteScalar<long>("SELECT COUNT(*) FROM operations WHERE OperType = @type", new DbParam("type", OperationType.Consignment)));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void ACrmActivityOfAChosenTypeKeepsItsFieldValuesAndIsReadBackByItsType(string kind) => Run(kind, provider => {
         BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
         Partner partner = new Partner { Name = "Lead" }.CommitChanges();

@@ -291,7 +291,8 @@ namespace Warehouse.Business.Operations
 		}
 
 		/// <summary>The number of the document this operation belongs to, such as the production of its expenses.</summary>
-		public long ReferenceDocumentId { get; set; }
+		protected long referenceDocumentId;
+		public long ReferenceDocumentId { get => referenceDocumentId; set => referenceDocumentId = value; }
 
 		public string FormattedOperationNumber => GetFormattedOperationNumber ();
 
@@ -365,6 +366,9 @@ namespace Warehouse.Business.Operations
 		public virtual bool AllowCashReceipt => false;
 		public virtual bool AllowCashReceiptReturn => false;
 		public virtual bool AllowRegisterCashExpense => false;
+
+		/// <summary>Whether the prices of the lines may be changed by hand.</summary>
+		public virtual bool PricesEditable => true;
 
 		/// <summary>
 		/// The payments given to the operation that are paid, and (<paramref name="receivedPayments"/>)
@@ -462,12 +466,31 @@ namespace Warehouse.Business.Operations
 			details.Clear ();
 		}
 
+		/// <summary>Whether the details were read.</summary>
+		protected bool detailsLoaded;
+
 		public override void LoadDetails ()
+		{
+			LoadDetailsInternal (false);
+		}
+
+		/// <summary>Reads the details; the kinds that read theirs otherwise override it. The lines' corrections are not kept apart here (<paramref name="loadCorrections"/>).</summary>
+		protected virtual void LoadDetailsInternal (bool loadCorrections)
 		{
 			details = new BindingList<T> (BusinessDomain.DataAccessProvider.ExecuteList<T> (
 				$"SELECT {DetailColumns} FROM operations WHERE OperType = @type AND Acct = @id ORDER BY ID",
 				new DbParam ("type", operationType), new DbParam ("id", id)));
 			OnDetailsLoaded ();
+			detailsLoaded = true;
+		}
+
+		/// <summary>Drops the lines read twice (a row kept pending and merged into a saved one): the first of each row stays.</summary>
+		protected void RemoveMergedPendingDetail (IList<T> lines)
+		{
+			var seen = new HashSet<long> ();
+			for (int i = 0; i < lines.Count; i++)
+				if (lines [i].Id >= 0 && !seen.Add (lines [i].Id))
+					lines.RemoveAt (i--);
 		}
 
 		/// <summary>Called once the details are read; the kinds that check their lines then override it.</summary>

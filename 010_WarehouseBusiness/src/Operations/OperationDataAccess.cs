@@ -38,7 +38,7 @@ namespace Warehouse.Business.Operations
 		/// them here, so the field of their reference and whether to keep it change nothing.
 		/// </summary>
 		public static void AddUpdateOperation<T> (this DataProvider provider, Operation<T> operation, IEnumerable<T> details,
-			bool subtractRestaurantOrders, ItemsManagementType itemsManagementType, bool allowNegativeAvailability, DataField referenceField, bool keepReferences) where T : OperationDetail
+			bool subtractRestaurantOrders, ItemsManagementType itemsManagementType, bool allowNegativeAvailability, DataField referenceField, bool keepReferences = false) where T : OperationDetail
 		{
 			provider.AddUpdateOperation (operation, details, subtractRestaurantOrders, itemsManagementType, allowNegativeAvailability);
 		}

@@ -301,6 +301,22 @@ namespace Warehouse.Business.Operations
 		/// <summary>Whether the line's modifiers (such as its combo's choices) changed since it was sent.</summary>
 		public bool IsDirtyModifier { get; set; }
 
+		/// <summary>Whether the line was changed since it was read.</summary>
+		public bool IsDirty { get; set; }
+
+		/// <summary>The number of the document the line was taken from, such as the consignment it sells.</summary>
+		public long ReferenceDocumentId { get; set; }
+
+		/// <summary>The most and the first quantity the line was given, where a document it comes from sets them.</summary>
+		public double MaxQuantity { get; set; }
+		public double OriginalQuantity { get; set; }
+
+		/// <summary>Whether the other line is of the same item and lot at the same price.</summary>
+		public bool IsSimilar (OperationDetail other)
+		{
+			return other.ItemId == ItemId && other.LotId == LotId && other.PriceOut.IsEqualTo (PriceOut);
+		}
+
 		private double? originalPriceOut;
 
 		/// <summary>The sale price before the line's discount; the sale price until it is given.</summary>

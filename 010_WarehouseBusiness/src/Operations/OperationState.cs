@@ -15,6 +15,8 @@ namespace Warehouse.Business.Operations
 		Pending,
 		PendingEdit,
 		Memorized,
+		/// <summary>A saved document given again with corrections, saved under a new number.</summary>
+		Corrected,
 		/// <summary>A document kept as a draft, a sample or one that failed to be saved whole.</summary>
 		Draft,
 		Sample,

@@ -29,9 +29,6 @@ namespace Warehouse.Business.Operations
 		/// <summary>A sale takes its goods out of the location.</summary>
 		protected override int Sign => -1;
 
-		/// <summary>Whether the prices of the lines may be changed by hand.</summary>
-		public virtual bool PricesEditable => true;
-
 		/// <summary>The receipt of the cash register the sale was printed on, or null.</summary>
 		public ECRReceipt Receipt { get; set; }
 

@@ -15,7 +15,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations {
     /// it as an additional operation type.
     /// </summary>
     [Extension("/Warehouse/Business/Operations")]
-    public class Consignment : Operation<ConsignmentDetail>, IAdditionalOperation {
+    public class Consignment : OperationWithPropertiesBase<ConsignmentDetail>, IAdditionalOperation {
 
         public Consignment() {
             this.operationType = OperationType.Consignment;

@@ -9,7 +9,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations {
     using Warehouse.Business.Documents;
 
     [Extension("/Warehouse/Business/Operations")]
-    public class ConsignmentReturn : Operation<ConsignmentReturnDetail>, IAdditionalOperation {
+    public class ConsignmentReturn : OperationWithPropertiesBase<ConsignmentReturnDetail>, IAdditionalOperation {
 
         public ConsignmentReturn() {
             this.operationType = OperationType.ConsignmentReturn;
