@@ -526,6 +526,20 @@ public class AdvancedOperationsBusinessTests
         Assert.Equal((partner.Id, 1.0), (read.PartnerId, read.Details.Single().Quantity));
         Assert.Equal(("Demo", 4L, visit), (read.GetStringPropertyValue("subject"), read.GetIntPropertyValue("people"), read.GetDateTimePropertyValue("visit")));
         Assert.Single(OperationProperty.GetAll(OperationType.CrmActivity, activity.Id, key: "people"));
+
+        // its document binds the type's fields under their labels, beside its mapped members
+        var subject = new CrmActivityFieldDefinition { Id = Guid.NewGuid(), Label = "Subject" };
+        read.ActivityTypeDefinition = new CrmActivityTypeDefinition { Name = "Visit" };
+        read.ActivityTypeDefinition.Fields.Add(subject);
+        read.SetFieldValue(subject.Id.ToString(), "Demo");
+        var config = new CrmActivityDocumentConfig { TemplateName = "Visit report" };
+        var document = new Warehouse.AdvancedOperations.Business.Documents.CrmActivityDocument(read, config);
+        Dictionary<string, object> fields = Warehouse.Business.Documents.CustomFormProvider.GetFormFields(document);
+        Assert.Equal(("Demo", "Lead"), (fields["Subject"], fields["recipientName"]));
+        // the form of the document's template is the activity form, which the first commit lacks
+        var formProvider = Warehouse.AdvancedOperations.Business.Documents.CrmActivityDynamicFormProvider.Create(config, read.ActivityTypeDefinition);
+        Assert.Equal("Visit report", formProvider.FormName);
+        Assert.IsType<NullReferenceException>(Record.Exception(() => formProvider.GetFormRoot()));
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]

@@ -16,7 +16,7 @@ namespace Warehouse.Business.Documents
     /// <summary>
     /// A form that a part adds (registered at /Warehouse/Business/Documenting/FormTemplate or in
     /// ComponentHelper.AddonForms): its template's root and a sample of the document it prints,
-    /// whose FormName names the form. GetFormFields maps a document onto the fields a form binds.
+    /// whose FormName names the form. GetFormFields maps a document onto the fields a form binds, its dynamic fields among them.
     /// </summary>
     public abstract class CustomFormProvider
     {
@@ -60,6 +60,9 @@ namespace Warehouse.Business.Documents
                 foreach (FormMemberMappingAttribute mapping in mappings)
                     fields [mapping.ReportField] = value;
             }
+            if (document is IDynamicBindableFieldsProvider dynamic)
+                foreach (KeyValuePair<string, object> pair in dynamic.GetDynamicBindableFields ())
+                    fields [pair.Key] = pair.Value;
             return fields;
         }
     }

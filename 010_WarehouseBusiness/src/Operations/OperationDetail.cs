@@ -92,12 +92,20 @@ namespace Warehouse.Business.Operations
 			usePriceIn = value;
 		}
 
-		/// <summary>Puts the lot on the line.</summary>
+		/// <summary>Puts the lot on the line, with its dates and where it is kept.</summary>
 		public void LotEvaluate (Lot lot)
 		{
 			LotId = lot.ID;
 			Lot = lot.Name;
+			ExpirationDate = lot.ExpirationDate;
+			ProductionDate = lot.ProductionDate;
+			LotLocation = lot.Location;
 		}
+
+		/// <summary>The dates of the line's lot and where it is kept, when the lot gives them.</summary>
+		public DateTime? ExpirationDate { get; set; }
+		public DateTime? ProductionDate { get; set; }
+		public string LotLocation { get; set; }
 
 		/// <summary>The price the line takes the item in at: its cost.</summary>
 		public double GetItemPriceIn (Item item)
@@ -345,6 +353,11 @@ namespace Warehouse.Business.Operations
 			OperationProperty property = Properties.FirstOrDefault (p => p.Key == key) ??
 				(Id < 0 ? null : OperationProperty.GetAll (null, Id, key: key).FirstOrDefault (p => p.OperationType == null));
 			return property?.StringValue;
+		}
+
+		public DateTime? GetDateTimePropertyValue (string key)
+		{
+			return new OperationProperty { StringValue = GetStringPropertyValue (key) }.DateValue;
 		}
 
 		/// <summary>Keeps the value for the line under the key, saved with the line.</summary>

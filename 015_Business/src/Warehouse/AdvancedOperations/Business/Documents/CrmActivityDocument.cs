@@ -9,6 +9,7 @@ using Warehouse.AdvancedOperations.Business.CRM;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
@@ -242,6 +243,8 @@ namespace Warehouse.AdvancedOperations.Business.Documents
             CrmActivityDynamicFormProvider.activityTypeDefinition = typeDef ?? ResolveTypeDefinition(config);
 
             var provider = new CrmActivityDynamicFormProvider();
+            // the base makes its sample document when first asked, so it is asked here, while the config is set
+            _ = provider.SampleDocument;
             CrmActivityDynamicFormProvider.config = null;
             activityTypeDefinition = null;
             return provider;
