@@ -1,5 +1,14 @@
 using System;
 using Warehouse.Business.Operations;
+using System.Linq;
+using Gtk;
+using Item = Warehouse.Business.Entities.Item;
+using Warehouse.Business.Entities;
+using Warehouse.Business;
+using Warehouse.Component.ListView;
+using Warehouse.Component;
+using Warehouse.Data;
+using Warehouse.Presentation.Dialogs;
 
 namespace Warehouse.Presentation
 {
@@ -25,5 +34,470 @@ namespace Warehouse.Presentation
 		{
 			OperationSaved?.Invoke (this, new OperationSavedEventArgs (saved));
 		}
+	}
+
+	/// <summary>
+	/// The page of an operation of type TOper: its partner, location, user and date at the top, its
+	/// details in a grid (an item typed by its code, barcode or name, its quantity and prices edited
+	/// in the grid) and its total, with Save and Clear. A derived page fills <see cref="operation"/>
+	/// in ReInitializeForm, leaves out the columns it does not show by overriding their
+	/// Initialize...Column, and saves the operation in OnOperationSave.
+	/// </summary>
+	public abstract class WbpOperationBase<TOper, TDetail> : WbpOperationBase
+		where TOper : Operation<TDetail> where TDetail : OperationDetail, new ()
+	{
+		protected TOper operation;
+		protected bool editMode;
+		protected bool isReadOnly;
+		protected string pageTitle;
+		/// <summary>The column of the grid the cursor starts in.</summary>
+		protected int cursorAtColumn;
+
+		protected readonly EventBox evbIcon = new EventBox { Name = "evbIcon" };
+		protected readonly ListView grid = new ListView { Name = "grid" };
+		protected Column colItem;
+		protected Column colQuantity;
+		protected Column colPurchasePrice;
+		protected Column colSalePrice;
+		protected Column colDiscount;
+		protected Column colTotal;
+		protected readonly Button btnSave = new Button { Name = "btnSave" };
+		protected readonly Button btnClear = new Button { Name = "btnClear" };
+		protected readonly Button btnAddDiscount = new Button { Name = "btnAddDiscount", NoShowAll = true };
+		protected readonly Button btnAddRemoveVAT = new Button { Name = "btnAddRemoveVAT", NoShowAll = true };
+		protected readonly Button btnImport = new Button { Name = "btnImport", NoShowAll = true };
+
+		readonly Table tblHeader = new Table (4, 2, false) { ColumnSpacing = 6, RowSpacing = 4 };
+		readonly ComboBox cboPartner = ComboBox.NewText ();
+		readonly ComboBox cboLocation = ComboBox.NewText ();
+		readonly ComboBox cboUser = ComboBox.NewText ();
+		readonly Entry txtDate = new Entry { Name = "txtDate", WidthChars = 12 };
+		readonly Entry txtNote = new Entry { Name = "txtNote" };
+		readonly Label lblTotalValue = new Label { Xalign = 1 };
+		readonly Widget [] headerRows = new Widget [8];
+
+		protected WbpOperationBase ()
+		{
+			var hboHeader = new HBox (false, 6);
+			hboHeader.PackStart (evbIcon, false, false, 0);
+			hboHeader.PackStart (tblHeader, true, true, 0);
+			AddHeaderRow (0, Translator.GetString ("Partner:"), cboPartner);
+			AddHeaderRow (1, Translator.GetString ("Location:"), cboLocation);
+			AddHeaderRow (2, Translator.GetString ("User:"), cboUser);
+			AddHeaderRow (3, Translator.GetString ("Date:"), txtDate);
+			cboPartner.Load (Partner.GetAll (), "Id", "Name", Partner.DefaultId);
+			cboLocation.Load (Location.GetAll (), "Id", "Name", Location.DefaultId);
+			cboUser.Load (User.GetAll (), "Id", "Name", null);
+			cboPartner.Changed += (sender, e) => { if (operation != null) operation.PartnerId = cboPartner.GetSelectedValue<long> (); };
+			cboLocation.Changed += (sender, e) => { if (operation != null) operation.LocationId = cboLocation.GetSelectedValue<long> (); };
+			cboUser.Changed += (sender, e) => { if (operation != null) operation.UserId = cboUser.GetSelectedValue<long> (); };
+			txtDate.Changed += (sender, e) => {
+				DateTime date = BusinessDomain.GetDateValue (txtDate.Text);
+				if (operation != null && date != DateTime.MinValue)
+					operation.Date = date;
+			};
+			txtNote.Changed += (sender, e) => { if (operation != null) operation.Note = txtNote.Text; };
+
+			grid.CellButtonPressEvent += (sender, args) => EditGridCell (args.Cell.Row, args.Cell.Column);
+			var hboFooter = new HBox (false, 6);
+			hboFooter.PackStart (new Label (Translator.GetString ("Note:")), false, false, 0);
+			hboFooter.PackStart (txtNote, true, true, 0);
+			hboFooter.PackStart (new Label (Translator.GetString ("Total:")), false, false, 0);
+			hboFooter.PackStart (lblTotalValue, false, false, 0);
+			var hboButtons = new HBox (false, 6);
+			foreach ((Button button, string text) in new [] { (btnSave, "Save"), (btnClear, "Clear"), (btnAddDiscount, "Discount"), (btnAddRemoveVAT, "VAT"), (btnImport, "Import") }) {
+				button.Label = Translator.GetString (text);
+				hboButtons.PackStart (button, false, false, 0);
+			}
+			btnSave.Clicked += (sender, e) => OnOperationSave (true);
+			btnClear.Clicked += (sender, e) => ReInitializeForm (editMode ? operation?.Id : null);
+			btnAddRemoveVAT.Clicked += (sender, e) => { foreach (TDetail detail in operation.Details) detail.VATEvaluate (); SetOperationTotal (); };
+			btnAddDiscount.Clicked += btnAddDiscount_Clicked;
+			btnImport.Clicked += btnImport_Clicked;
+
+			var vbxRoot = new VBox (false, 6) { BorderWidth = 6 };
+			vbxRoot.PackStart (hboHeader, false, true, 0);
+			vbxRoot.PackStart (grid, true, true, 0);
+			vbxRoot.PackStart (hboFooter, false, true, 0);
+			vbxRoot.PackStart (hboButtons, false, true, 0);
+			vbxRoot.ShowAll ();
+			Add (vbxRoot);
+		}
+
+		void AddHeaderRow (uint row, string label, Widget widget)
+		{
+			var lbl = new Label (label) { Xalign = 0 };
+			tblHeader.Attach (lbl, 0, 1, row, row + 1, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			tblHeader.Attach (widget, 1, 2, row, row + 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			headerRows [2 * row] = lbl;
+			headerRows [2 * row + 1] = widget;
+		}
+
+		bool GetRowVisible (int row) => headerRows [2 * row].Visible;
+
+		void SetRowVisible (int row, bool value)
+		{
+			headerRows [2 * row].Visible = value;
+			headerRows [2 * row + 1].Visible = value;
+		}
+
+		public bool PartnerVisible { get => GetRowVisible (0); set => SetRowVisible (0, value); }
+		public bool LocationVisible { get => GetRowVisible (1); set => SetRowVisible (1, value); }
+		public bool UserVisible { get => GetRowVisible (2); set => SetRowVisible (2, value); }
+		public bool DateVisible { get => GetRowVisible (3); set => SetRowVisible (3, value); }
+
+		public virtual string HelpFile => null;
+
+		public override Operation Operation => operation;
+
+		#region Form
+
+		/// <summary>Starts the form over for the operation of the id, or a new one; a derived page then loads or makes it.</summary>
+		protected virtual void ReInitializeForm (long? operationId)
+		{
+			if (grid.EditedCell.IsValid)
+				grid.CancelCellEdit ();
+			pageTitle = null;
+		}
+
+		protected void SetPartnerName (long? partnerId = null)
+		{
+			cboPartner.SetSelection (partnerId ?? Partner.DefaultId);
+			operation.PartnerId = cboPartner.GetSelectedValue<long> ();
+		}
+
+		protected void SetLocationName (long? locationId = null)
+		{
+			cboLocation.SetSelection (locationId ?? Location.DefaultId);
+			operation.LocationId = cboLocation.GetSelectedValue<long> ();
+		}
+
+		protected void SetUserName (long userId)
+		{
+			cboUser.SetSelection (userId);
+			operation.UserId = userId;
+		}
+
+		protected void SetUser (User user)
+		{
+			if (user != null)
+				SetUserName (user.Id);
+		}
+
+		protected void SetDate (DateTime date)
+		{
+			operation.Date = date;
+			txtDate.Text = BusinessDomain.GetFormattedDate (date);
+		}
+
+		/// <summary>Shows the note given, or the operation's own.</summary>
+		protected void SetNote (string note = null)
+		{
+			txtNote.Text = note ?? operation.Note ?? string.Empty;
+		}
+
+		protected virtual void SetOperationTotal ()
+		{
+			lblTotalValue.SetText (Currency.ToString (operation.Total, PriceType.SaleTotal));
+			grid.QueueDraw ();
+		}
+
+		protected virtual void OperationTotalHide ()
+		{
+			lblTotalValue.SetText (string.Empty);
+		}
+
+		protected void SetOperationTotalAndEditMode ()
+		{
+			editMode = true;
+			SetOperationTotal ();
+		}
+
+		protected void SetOperationTotalAndNewMode ()
+		{
+			editMode = false;
+			SetOperationTotal ();
+		}
+
+		/// <summary>Shows the header rows and the grid columns the page asked for.</summary>
+		protected void LoadGridsAndPanelsState ()
+		{
+			tblHeader.Visible = PartnerVisible || LocationVisible || UserVisible || DateVisible;
+			grid.Sensitive = !isReadOnly;
+			btnSave.Sensitive = !isReadOnly;
+		}
+
+		#endregion
+
+		#region Grid
+
+		/// <summary>Sets the grid's columns: the item and quantity, then each column the page does not leave out.</summary>
+		protected virtual void InitializeGrid ()
+		{
+			var columns = new ColumnController ();
+			colItem = new Column (Translator.GetString ("Item"), new CellText ("ItemName") { IsEditable = true }, 0.4, "ItemName");
+			colItem.CellEditEnd += (sender, args) => ItemColumnEvaluate (args.Cell.Row, args.NewValue as string);
+			columns.Add (colItem);
+			colQuantity = new Column (Translator.GetString ("Qtty"), new CellTextNumber ("Quantity") { IsEditable = true }, 0.1, "Quantity");
+			colQuantity.CellEditEnd += (sender, args) => EvaluateDetail (args.Cell.Row, detail => detail.Quantity = ToDouble (args.NewValue));
+			columns.Add (colQuantity);
+			InitializePurchasePriceColumn (columns);
+			InitializeSalePriceColumn (columns);
+			InitializeDiscountColumn (columns);
+			InitializeDiscountValueColumn (columns);
+			InitializeLotNameColumn (columns);
+			InitializeSerialNumberColumn (columns);
+			InitializeExpirationDateColumn (columns);
+			InitializeProductionDateColumn (columns);
+			InitializeLotLocationColumn (columns);
+			InitializeTotalColumn (columns);
+			grid.ColumnController = columns;
+		}
+
+		static double ToDouble (object value) => value is string text ? Number.ParseExpression (text) : Convert.ToDouble (value ?? 0d);
+
+		protected virtual void InitializePurchasePriceColumn (ColumnController columns)
+		{
+			colPurchasePrice = new Column (Translator.GetString ("Purchase price"), new CellTextCurrency ("PriceIn", PriceType.Purchase) { IsEditable = true }, 0.1, "PriceIn");
+			colPurchasePrice.CellEditEnd += (sender, args) => EvaluateDetail (args.Cell.Row, detail => detail.PriceIn = ToDouble (args.NewValue));
+			columns.Add (colPurchasePrice);
+		}
+
+		protected virtual void InitializeSalePriceColumn (ColumnController columns)
+		{
+			colSalePrice = new Column (Translator.GetString ("Price"), new CellTextCurrency ("PriceOut") { IsEditable = true }, 0.1, "PriceOut");
+			colSalePrice.CellEditEnd += (sender, args) => EvaluateDetail (args.Cell.Row, detail => { detail.PriceOut = ToDouble (args.NewValue); detail.VATEvaluate (); });
+			columns.Add (colSalePrice);
+		}
+
+		protected virtual void InitializeDiscountColumn (ColumnController columns)
+		{
+			if (!BusinessDomain.AppConfiguration.EnablePercentDiscounts)
+				return;
+			colDiscount = new Column (Translator.GetString ("Discount %"), new CellTextNumber ("Discount") { IsEditable = true }, 0.1, "Discount");
+			colDiscount.CellEditEnd += (sender, args) => EvaluateDetail (args.Cell.Row, detail => detail.Discount = ToDouble (args.NewValue));
+			columns.Add (colDiscount);
+		}
+
+		/// <summary>The columns of lots, serial numbers and their dates, and of discount values: a page that keeps them adds them.</summary>
+		protected virtual void InitializeDiscountValueColumn (ColumnController columns)
+		{
+		}
+
+		protected virtual void InitializeLotNameColumn (ColumnController columns)
+		{
+		}
+
+		protected virtual void InitializeSerialNumberColumn (ColumnController columns)
+		{
+		}
+
+		protected virtual void InitializeExpirationDateColumn (ColumnController columns)
+		{
+		}
+
+		protected virtual void InitializeProductionDateColumn (ColumnController columns)
+		{
+		}
+
+		protected virtual void InitializeLotLocationColumn (ColumnController columns)
+		{
+		}
+
+		protected virtual void InitializeTotalColumn (ColumnController columns)
+		{
+			colTotal = new Column (Translator.GetString ("Amount"), new CellTextCurrency ("Total", PriceType.SaleTotal), 0.1, "Total");
+			columns.Add (colTotal);
+		}
+
+		/// <summary>Gives every line the percent discount the user enters.</summary>
+		void btnAddDiscount_Clicked (object sender, EventArgs e)
+		{
+			CurrentColumnEvaluate ();
+			using (var dialog = new AddDiscount (false, 0))
+				if (dialog.Run () == ResponseType.Ok && dialog.PercentDiscount != null)
+					foreach (TDetail detail in operation.Details)
+						detail.Discount = dialog.PercentDiscount.Value;
+			SetOperationTotal ();
+		}
+
+		/// <summary>Adds the lines read from a file the user chooses before the empty last line.</summary>
+		void btnImport_Clicked (object sender, EventArgs e)
+		{
+			CurrentColumnEvaluate ();
+			FormHelper.ImportData<TDetail> (null, (o, args) => operation.Details.Insert (Math.Max (operation.Details.Count - 1, 0), args.Entity), new ImportSettings ());
+			SetOperationTotal ();
+		}
+
+		protected void BindGrid ()
+		{
+			grid.Model = operation.Details;
+			SetOperationTotal ();
+		}
+
+		public override void OnPageAdded ()
+		{
+			base.OnPageAdded ();
+			if (!isReadOnly && operation != null && operation.Details.Count > 0 && cursorAtColumn >= 0 && cursorAtColumn < grid.ColumnController.Count)
+				EditGridCell (operation.Details.Count - 1, cursorAtColumn);
+		}
+
+		public override void EditGridCell (int row, int column)
+		{
+			grid.BeginCellEdit (new CellEventArgs (column, row));
+		}
+
+		public override void CurrentColumnEvaluate ()
+		{
+			if (grid.EditedCell.IsValid)
+				grid.EndCellEdit (grid.EditedCellValue);
+		}
+
+		void EvaluateDetail (int row, Action<TDetail> evaluate)
+		{
+			if (row < 0 || row >= operation.Details.Count)
+				return;
+			evaluate (operation.Details [row]);
+			SetOperationTotal ();
+		}
+
+		/// <summary>The item of the code, barcode or name typed goes on the row, at the price of the operation's price group; a new row follows the last one.</summary>
+		protected bool ItemColumnEvaluate (int row, string text)
+		{
+			text = text?.Trim () ?? string.Empty;
+			if (text.Length == 0 || row < 0 || row >= operation.Details.Count)
+				return false;
+			Item item = Item.GetByCode (text) ?? Item.GetByBarCode (text) ?? Item.GetByName (text);
+			if (item == null) {
+				MessageError.ShowDialog (string.Format (Translator.GetString ("There is no item \"{0}\"!"), text), ErrorSeverity.Warning);
+				return false;
+			}
+			TDetail detail = operation.Details [row];
+			detail.ItemEvaluate (item, operation.GetPriceGroup ());
+			if (detail.Quantity == 0)
+				detail.Quantity = 1;
+			if (row == operation.Details.Count - 1)
+				operation.AddNewDetail ();
+			SetOperationTotal ();
+			return true;
+		}
+
+		#endregion
+
+		#region Saving
+
+		/// <summary>Whether the operation has its partner and location.</summary>
+		protected bool OperationValidate (bool showWarning)
+		{
+			if (operation.PartnerId > 0 && operation.LocationId > 0)
+				return true;
+			if (showWarning)
+				MessageError.ShowDialog (Translator.GetString ("Please choose the partner and the location of the operation."), ErrorSeverity.Warning);
+			return false;
+		}
+
+		/// <summary>
+		/// Leaves out the rows with no item or no quantity; false, with the page's warning, when
+		/// none is left.
+		/// </summary>
+		protected bool OperationDetailsValidate (bool showWarning, bool checkAvailability = false, bool checkPrices = false)
+		{
+			CurrentColumnEvaluate ();
+			for (int i = operation.Details.Count - 1; i >= 0; i--)
+				if (operation.Details [i].ItemId <= 0 || operation.Details [i].Quantity == 0)
+					operation.Details.RemoveAt (i);
+			if (operation.Details.Count > 0)
+				return true;
+
+			operation.AddNewDetail ();
+			SetOperationTotal ();
+			if (showWarning)
+				MessageError.ShowDialog (GetNoValidRowsWarning (), ErrorSeverity.Warning);
+			return false;
+		}
+
+		/// <summary>Ends the editing of the grid before the operation is saved; false when it cannot be.</summary>
+		protected bool BeforeOperationSaved (object sender = null, EventArgs e = null)
+		{
+			CurrentColumnEvaluate ();
+			return !isReadOnly;
+		}
+
+		/// <summary>Asks the question (and disposes it); true when the user agreed.</summary>
+		protected static bool TryAskForConfirmation (Message question)
+		{
+			using (question)
+				return question.Run () == ResponseType.Ok;
+		}
+
+		/// <summary>The user who saves the operation.</summary>
+		protected virtual void PrepareOperationForSaving ()
+		{
+			User user = BusinessDomain.LoggedUser;
+			if (user != null)
+				operation.LoggedUserId = user.Id;
+		}
+
+		/// <summary>The operation is saved at once, so nothing is pending.</summary>
+		protected bool WaitForPendingOperationCompletion ()
+		{
+			return true;
+		}
+
+		public bool WaitForPendingOperationCompletion (Operation saved, long locationId)
+		{
+			return true;
+		}
+
+		protected void OnOperationSaved ()
+		{
+			OnOperationSaved (operation);
+		}
+
+		/// <summary>Asks, saves the operation and starts a new one; a derived page saves its own way.</summary>
+		public virtual void OnOperationSave (bool askConfirmation)
+		{
+			if (!OperationValidate (true) || !OperationDetailsValidate (true) || !BeforeOperationSaved ())
+				return;
+			if (askConfirmation && !TryAskForConfirmation (editMode ? GetAskSaveEditDialog () : GetAskSaveNewDialog ()))
+				return;
+			PrepareOperationForSaving ();
+			CommitOperation ();
+			OnOperationSaved ();
+			if (editMode)
+				OnPageClose ();
+			else
+				ReInitializeForm (null);
+		}
+
+		protected virtual void CommitOperation ()
+		{
+			operation.Commit ();
+		}
+
+		protected abstract Message GetAskSaveEditDialog ();
+
+		protected abstract Message GetAskSaveNewDialog ();
+
+		protected abstract string GetNoValidRowsWarning ();
+
+		protected virtual string GetInsufficientAvailabilityWarning ()
+		{
+			return string.Empty;
+		}
+
+		/// <summary>Whether the row's purchase price may stand for the item.</summary>
+		protected virtual bool ValidatePurchasePrice (Item item, int row, bool showMessage)
+		{
+			return true;
+		}
+
+		/// <summary>What the page keeps to be opened again after a restart.</summary>
+		public virtual AutoSavePageState GetCurrentState ()
+		{
+			return new AutoSavePageState { ClassName = GetType ().FullName, Operation = operation, IsReadOnly = isReadOnly };
+		}
+
+		#endregion
 	}
 }
