@@ -69,7 +69,7 @@ namespace Warehouse.Presentation.Dialogs
 			dlgPrintMultipleDocuments.VBox.PackStart (tblSettings, false, true, 0);
 			dlgPrintMultipleDocuments.VBox.ShowAll ();
 			btnCancel = (Button) dlgPrintMultipleDocuments.AddButton (string.Empty, ResponseType.Cancel);
-			btnPrint = new Button (string.Empty);
+			btnPrint = new Button (string.Empty) { Name = "btnPrint" };
 			btnPrint.Clicked += btnPrint_Clicked;
 			dlgPrintMultipleDocuments.ActionArea.PackStart (btnPrint, false, false, 0);
 			dlgPrintMultipleDocuments.ActionArea.ShowAll ();
@@ -96,17 +96,13 @@ namespace Warehouse.Presentation.Dialogs
 
 		/// <summary>
 		/// Prints every document on its form, the localizable ones in the chosen currency and
-		/// language; the printer the first one is printed on takes the others. False when none was
-		/// printed or a form could not be made.
+		/// language, which are kept once all are printed; the printer the first one is printed on
+		/// takes the others. False when none was printed or a form could not be made.
 		/// </summary>
 		public bool Print (PrintOperationAction action)
 		{
 			Currency currency = cboCurrency.Active >= 0 && cboCurrency.Active < currencies.Length ? currencies [cboCurrency.Active] : null;
 			string locale = string.IsNullOrWhiteSpace (txtLocale.Text) ? null : txtLocale.Text.Trim ();
-			if (currency != null)
-				SetDefaultCurrencyId (currency.Id);
-			SetDefaultLocaleId (locale);
-
 			PrintSettings settings = null;
 			try {
 				for (int i = 0; i < documents.Length; i++) {
@@ -124,6 +120,10 @@ namespace Warehouse.Presentation.Dialogs
 				MessageError.ShowDialog (GetErrorWhileGeneratingMessage (), ErrorSeverity.Error, ex);
 				return false;
 			}
+			// What the documents were printed in is kept for the next time.
+			if (currency != null)
+				SetDefaultCurrencyId (currency.Id);
+			SetDefaultLocaleId (locale);
 			return documents.Length > 0;
 		}
 
