@@ -173,7 +173,8 @@ CREATE TABLE goods (
   CodVes INT NOT NULL DEFAULT 0,
   Delim INT NOT NULL DEFAULT 0,
   ProektID INT NOT NULL DEFAULT 1,
-  Nomrev INT NOT NULL DEFAULT 0
+  Nomrev INT NOT NULL DEFAULT 0,
+  ChangeTime DATETIME NULL
 );
 
 CREATE TABLE users (
@@ -2236,7 +2237,12 @@ CREATE TABLE ecrreceipts (
   AcctNo BIGINT NOT NULL DEFAULT 0,
   CardType VARCHAR(255) NOT NULL DEFAULT '',
   EntryMethod VARCHAR(255) NOT NULL DEFAULT '',
-  RecordNo VARCHAR(255) NOT NULL DEFAULT ''
+  RecordNo VARCHAR(255) NOT NULL DEFAULT '',
+  ReceiptId BIGINT NOT NULL DEFAULT 0,
+  ECRReceiptID VARCHAR(255) NOT NULL DEFAULT '',
+  Description VARCHAR(255) NOT NULL DEFAULT '',
+  OperationId BIGINT NOT NULL DEFAULT 0,
+  ReceiptType INT NOT NULL DEFAULT 0
 );
 
 -- The workstations: the computers the program runs on, by name.

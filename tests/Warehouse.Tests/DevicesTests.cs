@@ -43,6 +43,11 @@ namespace Warehouse.Tests
                 Assert.Contains ("OBRARIX", models);
                 Assert.Contains ("SerialPrinterNarrow", models);
                 Assert.Contains ("POS-58T", models);
+                // The ISL-type USN printer, the ICL-type network screen, the Sam4s printer and the Zeka-type virtual printer.
+                Assert.Contains ("Mini-FPT-GL", models);
+                Assert.Contains ("Obrarix Virtual USB", models);
+                Assert.Contains ("EthernetScreen", models);
+                Assert.Contains ("Bcd.Srpski", models);
 
                 IAddinDriver display = drivers.Single (d => Listed (d).Any (i => i.Model == "EAMp rev 3.03.03"));
                 Assert.Equal (3, display.GetSupportedDevices ().Length);

@@ -91,6 +91,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("10", DbKey = "DocumentNumberLength")]
 		public int DocumentNumberLength { get; set; }
 
+		/// <summary>Whether the documents are numbered per main location rather than in one sequence.</summary>
+		[ConfigurationMember ("false", DbKey = "DocumentNumbersPerLocation")]
+		public bool DocumentNumbersPerLocation { get; set; }
+
 		[ConfigurationMember ("false", DbKey = "AllowNegativeAvailability")]
 		public bool AllowNegativeAvailability { get; set; }
 
@@ -334,6 +338,10 @@ namespace Warehouse.Business
 
 		[ConfigurationMember ("", DbKey = "PriceGroup8Name")]
 		public string PriceGroup8Name { get; set; }
+
+		/// <summary>The kind of business the program is used for; the setup cards are offered by it.</summary>
+		[ConfigurationMember ("None")]
+		public BusinessType BusinessType { get; set; }
 
 		/// <summary>Whether the setup assistant was finished; until then it opens at each start.</summary>
 		[ConfigurationMember ("false")]

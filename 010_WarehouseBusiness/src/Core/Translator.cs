@@ -69,6 +69,17 @@ namespace Warehouse.Business
 			};
 		}
 
+		/// <summary>Which card slips a payment processor prints, by value.</summary>
+		public static System.Collections.Generic.KeyValuePair<int, string> [] GetAllPaymentProcessorPrintedReceipts ()
+		{
+			return new [] {
+				new System.Collections.Generic.KeyValuePair<int, string> ((int) Payments.PaymentProcessorPrintReceipts.All, GetString ("All")),
+				new System.Collections.Generic.KeyValuePair<int, string> ((int) Payments.PaymentProcessorPrintReceipts.Customer, GetString ("Customer")),
+				new System.Collections.Generic.KeyValuePair<int, string> ((int) Payments.PaymentProcessorPrintReceipts.Merchant, GetString ("Merchant")),
+				new System.Collections.Generic.KeyValuePair<int, string> ((int) Payments.PaymentProcessorPrintReceipts.NoPrintReceipt, GetString ("None"))
+			};
+		}
+
 		/// <summary>
 		/// A text named by its numeric id in the program's hidden string resource (ResourceStrings),
 		/// translated; no such resource ships, so the lookup fails there.
@@ -105,6 +116,15 @@ namespace Warehouse.Business
 				.FirstOrDefault (n => n != n.ToUpperInvariant () && Equals (Enum.Parse (type, n), value)) ?? value.ToString ();
 			string words = System.Text.RegularExpressions.Regex.Replace (name, "(?<=[a-z])(?=[A-Z])", " ");
 			return GetString (words.Substring (0, 1) + words.Substring (1).ToLowerInvariant ());
+		}
+
+		/// <summary>How long ago the time was, in the largest whole unit it holds: days, hours, minutes or seconds.</summary>
+		public static string ToFriendlyTimeAgoString (DateTime time)
+		{
+			TimeSpan ago = DateTime.Now - time;
+			if (ago.TotalMinutes < 1)
+				return string.Format (GetString ("{0} seconds ago"), Math.Max (0, (int) ago.TotalSeconds));
+			return string.Format (GetString ("{0} ago"), ago.ToFriendlyTimeLeftString ());
 		}
 
 		/// <summary>The time left, in the largest whole unit it holds: days, hours or minutes.</summary>

@@ -66,6 +66,9 @@ namespace Warehouse.Business.Devices
             return messages.Any (m => Errors.Contains (m) || Warnings.Contains (m) || Information.Contains (m));
         }
 
+        /// <summary>Tells whether the message is set as an error.</summary>
+        public bool CheckError (string error) => Errors.Contains (error);
+
         /// <summary>
         /// Takes the message off, wherever it was set; false when it was not set.
         /// </summary>
@@ -83,6 +86,20 @@ namespace Warehouse.Business.Devices
             Warnings.Clear ();
             Information.Clear ();
             Severity = HardwareErrorSeverity.Information;
+        }
+
+        /// <summary>Takes the messages, severity and commands of another state; none (null) leaves this one clear.</summary>
+        public void Load (ErrorState other)
+        {
+            Clear ();
+            if (other == null)
+                return;
+            Errors.AddRange (other.Errors);
+            Warnings.AddRange (other.Warnings);
+            Information.AddRange (other.Information);
+            Severity = other.Severity;
+            Command = other.Command;
+            DeviceCommand = other.DeviceCommand;
         }
 
         public override string ToString ()
