@@ -40,6 +40,7 @@ namespace Warehouse.Tests
 
 			// 180 units of room a page hold 9 lines of 20: 30 lines take 4 pages, a point a pixel
 			Assert.Equal (4, preview.Rows);
+			Assert.True (preview.IsDocumentDrawn);
 			Assert.Equal (new [] { 10, 220, 430, 640 }, preview.Pages.Select (p => p.Y));
 			Assert.All (preview.Pages, p => Assert.Equal ((10, 300, 200), (p.X, p.Width, p.Height)));
 			Cairo.ImageSurface page = preview.Page (0);

@@ -61,6 +61,12 @@ namespace Warehouse.Component.Printing
 
 		public double FormZoomY => FormZoomX;
 
+		/// <summary>The scale the form is shown at: screen pixels to one unit of the form.</summary>
+		public double Zoom => FormZoomX;
+
+		/// <summary>Whether the pages have been drawn on the screen since the document was last printed.</summary>
+		public bool IsDocumentDrawn => pageCache.Count > 0;
+
 		private double PrintableWidth => document.DefaultPageSetup.GetPageWidth (Unit.Points);
 
 		private double PrintableHeight => document.DefaultPageSetup.GetPageHeight (Unit.Points);
