@@ -23,6 +23,7 @@ namespace Warehouse.Tests
 		public void TheOfferReceiptsWhoseFormCannotBeMadeAreReportedAndNothingIsKept () => BusinessServicesTests.Run ("SQLite", provider => {
 			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
 			// the add-in's settings name their stored keys by hidden strings, so the program leaves them out; the test gives the dialog its defaults
+			BusinessDomain.AppConfiguration = new ConfigurationProvider (); // the add-in's settings are read off the program's provider
 			var settings = new AdvancedOperations.Business.Configuration ();
 			BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = settings;
 			var offer = new Offer { PartnerId = new Partner { Name = "Client" }.CommitChanges ().Id };
