@@ -65,6 +65,14 @@ namespace Warehouse.Tests
 				Assert.Equal (ResponseType.Ok, Assert.Single (responses));
 				Assert.Equal (new List<long> { bobs.Id }, chooser.SelectedItemIds);
 				Assert.False (chooser.ReadOnlyView);
+
+				// the one annulled after the question is no longer listed
+				ChooseEditTests.Find<Entry> (dialog, "txtFilter").Text = string.Empty;
+				grid.Selection.Clear ();
+				grid.FocusRow (0);
+				ChooseEditTests.AnswerNext (question => question.Respond (ResponseType.Yes));
+				ChooseEditTests.Find<Button> (dialog, "btnAnnul").Click ();
+				Assert.Equal (1, grid.Model.Count);
 			} finally {
 				chooser.Dispose ();
 				BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));

@@ -193,6 +193,9 @@ namespace Warehouse.Business.Operations
 
 		public abstract void LoadDetails ();
 
+		/// <summary>Annuls the operation.</summary>
+		public abstract void Annul ();
+
 		/// <summary>Reads the details, and the values kept beside the operation when asked, for the kinds that keep them.</summary>
 		public virtual void LoadDetails (bool loadProperties)
 		{
@@ -662,7 +665,7 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 		}
 
 		/// <summary>Annuls the operation: it is saved with no lines.</summary>
-		public virtual void Annul ()
+		public override void Annul ()
 		{
 			ClearDetails ();
 			Commit ();

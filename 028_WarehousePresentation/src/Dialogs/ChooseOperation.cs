@@ -222,7 +222,7 @@ namespace Warehouse.Presentation.Dialogs
 			base.btnOK_Clicked (sender, e);
 		}
 
-		/// <summary>Asks whether the picked operations are to be annulled, and answers with them (ResponseType.Reject) when they are.</summary>
+		/// <summary>Asks whether the picked operations are to be annulled, annuls them and lists the rest.</summary>
 		protected virtual void btnAnnul_Clicked (object sender, EventArgs e)
 		{
 			T [] selected = SelectedItems;
@@ -232,8 +232,16 @@ namespace Warehouse.Presentation.Dialogs
 			ResponseType answer = selected.Length == 1
 				? Message.ShowQuestionDialog (GetAnnulTitle (), GetAnnulQuestion ())
 				: Message.ShowQuestionDialog (GetAnnulMultipleTitle (), GetAnnulMultipleQuestion (selected.Length));
-			if (answer == ResponseType.Yes)
-				dlgChoose.Respond (ResponseType.Reject);
+			if (answer != ResponseType.Yes)
+				return;
+
+			foreach (T operation in selected)
+				try {
+					operation.Annul ();
+				} catch (Exception ex) {
+					MessageError.ShowDialog (string.Format (Translator.GetString ("The document {0} could not be annulled."), operation.FormattedOperationNumber), ErrorSeverity.Error, ex);
+				}
+			RefreshEntities ();
 		}
 
 		protected virtual string GetAnnulTitle ()
