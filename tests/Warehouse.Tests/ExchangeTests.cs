@@ -335,5 +335,26 @@ namespace Warehouse.Tests
                 BusinessDomain.DeviceManager.DisconnectDevices ();
             }
         }
+
+        [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+        public void ItemsAreFoundByTheTagsTheyAreTiedToAndATagByTheTagsUnderIt (string kind)
+        {
+            DataProvider provider = ModulesDatabaseCollection.Connect (kind);
+            if (provider == null)
+                return;
+            try {
+                foreach (var (name, parent) in new [] { ("Food", 0), ("Dairy", 1), ("Tools", 0) })
+                    provider.ExecuteNonQuery ("INSERT INTO itemstags (Name, ParentID) VALUES (@name, @parent)", new DbParam ("name", name), new DbParam ("parent", parent));
+                foreach (var (name, tag, type) in new [] { ("Milk", 2, Business.Entities.ItemType.None), ("Voucher", 2, Business.Entities.ItemType.ElectronicServices), ("Saw", 3, Business.Entities.ItemType.None) }) {
+                    var item = new Business.Entities.Item { Name = name, Type = type }.CommitChanges ();
+                    provider.ExecuteNonQuery ("INSERT INTO itemstags_items (ItemID, TagID) VALUES (@item, @tag)", new DbParam ("item", item.Id), new DbParam ("tag", tag));
+                }
+                Assert.Equal (new [] { "Dairy" }, Business.Entities.ItemsTag.GetById (1).Children.Select (t => t.Name));
+                Assert.Equal (new [] { "Milk", "Voucher" }, Business.Entities.Item.GetAll (null, new long [] { 2 }, false, false, true).Select (i => i.Name));
+                Assert.Equal (new [] { "Milk", "Saw" }, Business.Entities.Item.GetAll (null, new long [] { 2, 3 }, false, false, true, Business.Entities.ItemType.ElectronicServices).Select (i => i.Name));
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
     }
 }

@@ -236,6 +236,26 @@ namespace Warehouse.Tests
             Assert.Null (Warehouse.Hardware.Obrarix.Receipts.TanzaniaZReport.Load (registration, "2026-03-03"));
         }
 
+        [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+        public void TheFiscalReceiptsOfADeviceAreFoundByKindFromTheFirstToTheLastMomentOfTheDays (string kind)
+        {
+            DataProvider provider = ModulesDatabaseCollection.Connect (kind);
+            if (provider == null)
+                return;
+            try {
+                foreach (var (ecr, time, type) in new [] { ("SER1", new DateTime (2026, 3, 2), 1), ("SER1", new DateTime (2026, 3, 2, 23, 59, 59), 1),
+                    ("SER1", new DateTime (2026, 3, 3), 1), ("SER2", new DateTime (2026, 3, 2, 12, 0, 0), 1), ("SER1", new DateTime (2026, 3, 2, 12, 0, 0), 0) })
+                    provider.ExecuteNonQuery ("INSERT INTO ecrreceipts (ECRID, UserRealTime, ReceiptType, ReceiptId) VALUES (@ecr, @time, @type, @id)",
+                        new DbParam ("ecr", ecr), new DbParam ("time", time), new DbParam ("type", type), new DbParam ("id", time.Hour + 100 * time.Day));
+                DateTime day = new DateTime (2026, 3, 2, 15, 0, 0);
+                Assert.Equal (new long [] { 200, 223, 212 }, ECRReceipt.Get (null, null, "SER1", null, null, day, day).Select (r => r.ReceiptId));
+                Assert.Equal (new long [] { 200, 223 }, ECRReceipt.Get (ECRReceiptType.FiscalReceipt, null, "SER1", null, null, day, day).Select (r => r.ReceiptId));
+                Assert.Equal (new long [] { 200 }, ECRReceipt.Get (null, 1, "SER1", null, null, null, null).Select (r => r.ReceiptId));
+            } finally {
+                ModulesDatabaseCollection.Drop (provider);
+            }
+        }
+
         [Fact]
         public void TheEslServerServesTheTagImagesOfItsFolderAndRendersAnAssignedTagThroughItsTemplate ()
         {
