@@ -356,5 +356,31 @@ namespace Warehouse.Tests
                 ModulesDatabaseCollection.Drop (provider);
             }
         }
+
+        [Fact]
+        public void TheKolkostruvaDialogKeepsAStoreWithoutItsCityFromBeingSavedAndCancelWritesNothing ()
+        {
+            PresentationTests.ConnectNewDatabase ("exchange-kolkostruva-city");
+            BusinessDomain.DataAccessProvider.ExecuteNonQuery ("INSERT INTO itemstags (Name, ParentID) VALUES ('Food', 0)");
+            var shop = new Business.Entities.Location { Name = "Shop 1" }.CommitChanges ();
+            var config = Business.Entities.CustomConfig.GetOrNew ("Kolkostruva ; Export configuration", string.Empty, "kolkostruva_export_configuration", string.Empty, null, BusinessDomain.CurrentWorkstation.Id, "1.0");
+            config.SetJsonData (new { MainCategoryTagId = 1, Locations = new [] { new { LocationId = shop.Id, LocationName = "Shop 1", StoreName = "Corner" } } });
+            config.CommitChanges ();
+            string message = null;
+            ChooseEditTests.AnswerNext (dialog => {
+                ChooseEditTests.Find<Button> (dialog, "btnOK").Click ();
+                ChooseEditTests.Find<Button> (dialog, "btnCancel").Click ();
+            });
+            ChooseEditTests.AnswerNext (dialog => {
+                message = string.Join ("\n", RegisteredDialogsTests.Descendants (dialog).OfType<Label> ().Select (l => l.Text));
+                dialog.Respond (ResponseType.Ok);
+            });
+
+            string file = Export ("Kolkostruva", "prices.csv");
+            Assert.Contains ("City is empty", message);
+            Assert.False (File.Exists (file));
+            // Nothing was saved: the stored stores are still those without a city.
+            Assert.DoesNotContain ("Settlement", Business.Entities.CustomConfig.GetOrNew ("Kolkostruva ; Export configuration", string.Empty, "kolkostruva_export_configuration", string.Empty, null, BusinessDomain.CurrentWorkstation.Id, "1.0").GetStringData ());
+        }
     }
 }
