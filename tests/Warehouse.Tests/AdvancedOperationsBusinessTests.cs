@@ -259,7 +259,8 @@ public class AdvancedOperationsBusinessTests
 
         foreach (Warehouse.Business.Documenting.DocumentBase printed in new Warehouse.Business.Documenting.DocumentBase[] { document,
             new Warehouse.AdvancedOperations.Business.Documents.OfferReceipt((Offer) SaveWithDetail(new Offer(), partner.Id, 1)), writeOffDocument, wasteProtocol,
-            new Warehouse.AdvancedOperations.Business.Documents.PurchaseOrderReceipt((PurchaseOrder) SaveWithDetail(new PurchaseOrder(), partner.Id, 1)) }) {
+            new Warehouse.AdvancedOperations.Business.Documents.PurchaseOrderReceipt((PurchaseOrder) SaveWithDetail(new PurchaseOrder(), partner.Id, 1)),
+            new Warehouse.AdvancedOperations.Business.Documents.PromotionReceipt((Promotion) SaveWithDetail(new Promotion { Start = BusinessDomain.Today }, partner.Id, 1)) }) {
             Exception error = Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(printed, out var formProvider, useCache: false));
             Assert.IsType<NullReferenceException>(error);
             Assert.Contains(printed.GetType().Name + "FormProvider.GetFormRoot", error.StackTrace);
@@ -484,6 +485,30 @@ public class AdvancedOperationsBusinessTests
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void AConsignmentReturnBringsTheGoodsBackWhileAConsignmentStopsAtItsHiddenAvailabilityStatement(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        Item tea = new Item { Name = "Tea" }.CommitChanges();
+        var consignmentReturn = new ConsignmentReturn { PartnerId = 1 };
+        consignmentReturn.Details.Add(new ConsignmentReturnDetail { ItemId = tea.Id, Quantity = 2, PriceOut = 3 });
+        consignmentReturn.Details.Add(new ConsignmentReturnDetail { ItemId = tea.Id, Quantity = 0, PriceOut = 3 });
+        consignmentReturn.Commit();
+        Assert.Equal(2, Item.GetAvailability(tea.Id, Location.DefaultId));
+        var read = (ConsignmentReturn) Operation.GetById(OperationType.ConsignmentReturn, consignmentReturn.Id);
+        Assert.Equal(6.0, read.Total);
+        Assert.False(read.PricesEditable);
+        // its protocol shows the returned lines only and finds its form provider, which lacks its layout
+        var protocol = new Warehouse.AdvancedOperations.Business.Documents.ConsignmentReturnProtocol(read);
+        Assert.Equal(2, protocol.ReceiptDetails.Single().Quantity);
+        Assert.Contains("ConsignmentReturnProtocolFormProvider.GetFormRoot", Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(protocol, out _, useCache: false)).StackTrace);
+
+        // a consignment checks the availability of each line by a hidden statement, and nothing of it stays
+        var consignment = new Consignment { PartnerId = 1 };
+        consignment.Details.Add(new ConsignmentDetail { ItemId = tea.Id, Quantity = 1, PriceOut = 3 });
+        Assert.Contains("ResourceStrings", Record.Exception(() => consignment.Commit()).StackTrace);
+        Assert.Equal(0L, provider.ExecuteScalar<long>("SELECT COUNT(*) FROM operations WHERE OperType = @type", new DbParam("type", OperationType.Consignment)));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void ACrmActivityOfAChosenTypeKeepsItsFieldValuesAndIsReadBackByItsType(string kind) => Run(kind, provider => {
         BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
         Partner partner = new Partner { Name = "Lead" }.CommitChanges();
@@ -501,6 +526,20 @@ public class AdvancedOperationsBusinessTests
         Assert.Equal((partner.Id, 1.0), (read.PartnerId, read.Details.Single().Quantity));
         Assert.Equal(("Demo", 4L, visit), (read.GetStringPropertyValue("subject"), read.GetIntPropertyValue("people"), read.GetDateTimePropertyValue("visit")));
         Assert.Single(OperationProperty.GetAll(OperationType.CrmActivity, activity.Id, key: "people"));
+
+        // its document binds the type's fields under their labels, beside its mapped members
+        var subject = new CrmActivityFieldDefinition { Id = Guid.NewGuid(), Label = "Subject" };
+        read.ActivityTypeDefinition = new CrmActivityTypeDefinition { Name = "Visit" };
+        read.ActivityTypeDefinition.Fields.Add(subject);
+        read.SetFieldValue(subject.Id.ToString(), "Demo");
+        var config = new CrmActivityDocumentConfig { TemplateName = "Visit report" };
+        var document = new Warehouse.AdvancedOperations.Business.Documents.CrmActivityDocument(read, config);
+        Dictionary<string, object> fields = Warehouse.Business.Documents.CustomFormProvider.GetFormFields(document);
+        Assert.Equal(("Demo", "Lead"), (fields["Subject"], fields["recipientName"]));
+        // the form of the document's template is the activity form, which the first commit lacks
+        var formProvider = Warehouse.AdvancedOperations.Business.Documents.CrmActivityDynamicFormProvider.Create(config, read.ActivityTypeDefinition);
+        Assert.Equal("Visit report", formProvider.FormName);
+        Assert.IsType<NullReferenceException>(Record.Exception(() => formProvider.GetFormRoot()));
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
@@ -537,6 +576,28 @@ public class AdvancedOperationsBusinessTests
 
         invoice.Annul();
         Assert.Null(Warehouse.Business.Documents.InvoiceBase.GetDocumentNumberForOperation(second.Id, partner.Id, DocumentType.Invoice, OperationType.Sale));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void TheFiskalSerFileHasAHeaderElevenRecordsAnActivityAndAFooterFilledFromTheMappedFields(string kind) => Run(kind, provider => {
+        var field = new CrmActivityFieldDefinition { Id = Guid.NewGuid(), Label = "Issuer" };
+        var type = new CrmActivityTypeDefinition { Name = "Service" };
+        type.Fields.Add(field);
+        var activity = new CrmActivity { ActivityTypeDefinition = type };
+        activity.SetFieldValue(field.Id.ToString(), "Servis DOO");
+        var mapping = new FiskalSerExportMapping();
+        mapping.FieldLabelMappings["Invoice.IssuerName"] = "issuer";
+        var company = new CompanyRecord { Name = "Firma", Email = "office@firma.rs" };
+
+        List<string> lines = FiskalSerFileWriter.GenerateLines(company, new List<CrmActivity> { activity, new CrmActivity { ActivityTypeDefinition = new CrmActivityTypeDefinition() } }, mapping,
+            new DateTime(2026, 1, 1), new DateTime(2026, 1, 31));
+        Assert.Equal(1 + 2 * 11 + 1, lines.Count);
+        Assert.StartsWith("1", lines[0]);
+        Assert.Contains("office@firma.rs", lines[0]);
+        Assert.EndsWith("00000002", lines[0]);
+        // the issuer's record of each activity: the mapped field's value, blank where its type has no such field
+        Assert.Equal("4Servis DOO", lines[3].Substring(0, 11));
+        Assert.Equal("4" + new string(' ', 10), lines[14].Substring(0, 11));
     });
 
     private static Operation SaveWithDetail<T>(OperationWithPropertiesBase<T> operation, long partnerId, double quantity) where T : OperationDetail, new()
