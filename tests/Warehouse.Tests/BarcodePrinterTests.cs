@@ -139,5 +139,20 @@ namespace Warehouse.Tests
             label.Delete ();
             Assert.Null (BarcodeLabel.GetByName ("Shelf"));
         }
+
+        [Fact]
+        public void ThePredefinedLabelsAreTheA4TemplatesFirstThenFourDesignsOfEachBarcodeTypeAndAnUnknownNameGivesTheFirst ()
+        {
+            BarcodeLabel.FlushCache ();
+            var groups = BarcodeLabel.PredefinedLabels;
+            Assert.Equal (10, groups [0].Value.Count);
+            Assert.All (groups [0].Value, l => Assert.NotNull (l.Template.Descendants ("Barcode").SingleOrDefault ()));
+            Assert.Equal (new [] { "Code39", "Ean13", "QrCode" }, groups.Skip (1).Select (g => g.Key));
+            BarcodeLabel leftEan = groups [2].Value [0];
+            Assert.Equal (4, groups [2].Value.Count);
+            Assert.Equal ("ItemId", (string) leftEan.Template.Descendants ("Barcode").Single ().Attribute ("sourceField"));
+            Assert.Equal (210f, BarcodeLabel.GetPredefinedByName ("no such label").Size.Width);
+            Assert.NotSame (groups [0].Value [0], BarcodeLabel.GetPredefinedByName (groups [0].Value [0].Name));
+        }
     }
 }
