@@ -49,6 +49,8 @@ msgstr ""Zeilen\numbruch""
     public void ATranslationContextTranslatesIntoItsLanguageUntilItIsDisposed()
     {
         ITranslationProvider previous = Translator.GetHelper();
+        // the program's own language is English here, whatever an earlier test configured
+        BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder { Localization = "en" };
         string package = BusinessDomain.AppConfiguration?.LocalePackageFileName ?? DataHelper.ProductName;
         string folder = Path.Combine(StoragePaths.LocaleFolder, "de", "LC_MESSAGES");
         Directory.CreateDirectory(folder);
