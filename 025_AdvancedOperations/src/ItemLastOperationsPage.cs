@@ -221,7 +221,7 @@ sealed class ItemLastOperationsPage : EventBox, IEditNewItemPage
 	private void UpdateOperationTypes( object sender, EventArgs e )
 	{
 		using var dialog = new ChooseOperationTypes( GetOperationTypes() );
-		if( dialog.Run() != (int)ResponseType.Ok )
+		if( dialog.Run() != ResponseType.Ok )
 			return;
 
 		// Stored as numeric ids joined by commas, the format GetOperationTypes parses back.

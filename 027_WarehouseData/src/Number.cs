@@ -20,6 +20,9 @@ public static class Number
 
     public static bool IsEqualTo(this double value, double other) => IsZero(value - other);
 
+    /// <summary>True when the value has no fractional part.</summary>
+    public static bool IsWhole(double value) => IsZero(value - Math.Round(value));
+
     /// <summary>The count of the value's significant digits, its leading and trailing zeros left out (12.5 has 3, 10 and 0.05 have 1).</summary>
     public static int GetNumberOfSignificantDigits(double value) =>
         Math.Abs(value).ToString("0.##########", CultureInfo.InvariantCulture).Replace(".", string.Empty).Trim('0').Length;
@@ -39,7 +42,8 @@ public static class Number
     /// </summary>
     public static double ParseExpression(string text) => TryParseExpression(text, out double value) ? value : 0;
 
-    private static bool TryParseExpression(string text, out double value)
+    /// <summary>The value of a number or an arithmetic expression; false when the text is empty or invalid.</summary>
+    public static bool TryParseExpression(string text, out double value)
     {
         value = 0;
         if (string.IsNullOrWhiteSpace(text))

@@ -383,6 +383,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("true")]
 		public bool ShowInPartnerLastOperations { get; set; }
 
+		/// <summary>Whether the item editor shows the tab of the item's last operations.</summary>
+		[ConfigurationMember ("true")]
+		public bool ShowInItemLastOperations { get; set; }
+
 		/// <summary>How many of the last operations the editors' last-operations tabs list.</summary>
 		[ConfigurationMember ("10")]
 		public int LastOperationsMaxCount { get; set; }

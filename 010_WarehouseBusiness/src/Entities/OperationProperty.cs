@@ -32,10 +32,21 @@ namespace Warehouse.Business.Entities
 		public StatusType Status { get; set; }
 
 		/// <summary>The value as a whole number, or null when it holds none.</summary>
-		public long? IntValue => long.TryParse (StringValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out long value) ? value : (long?) null;
+		public long? IntValue
+		{
+			get { return long.TryParse (StringValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out long value) ? value : (long?) null; }
+			set { StringValue = ToStringValue (value); }
+		}
 
 		/// <summary>The value as a moment, or null when it holds none.</summary>
-		public DateTime? DateValue => DateTime.TryParse (StringValue, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime value) ? value : (DateTime?) null;
+		public DateTime? DateValue
+		{
+			get { return DateTime.TryParse (StringValue, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime value) ? value : (DateTime?) null; }
+			set { StringValue = ToStringValue (value); }
+		}
+
+		/// <summary>The item property that added this one to a detail, and fills it when the operation is saved.</summary>
+		public ItemProperty SourceProperty { get; set; }
 
 		/// <summary>How a value is kept as text: numbers and moments in the invariant culture, null as null.</summary>
 		public static string ToStringValue (object value)

@@ -36,6 +36,7 @@ namespace Warehouse.Presentation.Dialogs
 
         [Glade.Widget] Gtk.Dialog dlgEditNewGoods = null;
 		[Glade.Widget] Gtk.Notebook nbkMain = null;
+		List<IEditNewItemPage> pages;
 		[Glade.Widget] Gtk.Button btnOK = null;
 		[Glade.Widget] Gtk.Button btnCancel = null;
 		#region Tab General information
@@ -191,6 +192,7 @@ namespace Warehouse.Presentation.Dialogs
 			// grids.
 			InitializeEntries();
 			InitializeGrid();
+			InitializePages();
 
 			btnGenerateCode.Clicked += new EventHandler(btnGenerateCode_Clicked);
             btnProekt.Clicked += new EventHandler(btnProekt_Clicked);
@@ -1007,12 +1009,40 @@ namespace Warehouse.Presentation.Dialogs
 				|| btnOK.HasFocus;
 		}
 
+		/// <summary>
+		/// The add-ins' pages (at /Warehouse/Presentation/EditNewItemPage) that apply to the item's
+		/// kind follow the editor's own tabs by priority; their check boxes, which show or hide
+		/// them, go under the tabs.
+		/// </summary>
+		void InitializePages()
+		{
+			GroupType groupType = goods.Type == ItemType.Service ? GroupType.Service : GroupType.General;
+			pages = PresentationDomain.GetAddins<IEditNewItemPage>("/Warehouse/Presentation/EditNewItemPage")
+				.Where(page => page.SupportsGroupType(groupType)).OrderBy(page => page.Priority).ToList();
+			foreach (IEditNewItemPage page in pages) {
+				Gtk.Widget label = page.PageLabel;
+				label.Show();
+				page.Index = nbkMain.AppendPage((Gtk.Widget) page, label);
+				page.Load(goods);
+				if (page.VisibilityWidget != null)
+					dlgEditNewGoods.VBox.PackStart(page.VisibilityWidget, false, false, 0);
+			}
+		}
+
 		[UsedImplicitly]
 		private void btnOK_Clicked(object o, EventArgs args)
 		{
 			// The flag is cleared here so only one click is ignored.
 			if (acceleratorCancelled) { acceleratorCancelled = false; return; }
 			if (!Validate()) return;
+			IEditNewItemPage refused = pages.FirstOrDefault(page => !page.Validate());
+			if (refused != null) {
+				nbkMain.CurrentPage = refused.Index;
+				return;
+			}
+			// The pages write into the item the caller stores.
+			foreach (IEditNewItemPage page in pages)
+				page.CommitChanges(goods);
 
 			OnClosing();
 			dlgEditNewGoods.Respond(Gtk.ResponseType.Ok);
