@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.Widgets;
+using Xunit;
+using Item = Warehouse.Business.Entities.Item;
+using static Warehouse.Tests.ChooseEditTests;
+using static Warehouse.Tests.RegisteredDialogsTests;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// The item editor's add-in pages (/Warehouse/Presentation/EditNewItemPage) and the item
+    /// property editors (/Warehouse/Presentation/ItemPropertyEditor) that 025 registers.
+    /// </summary>
+    public class ItemEditorPagesTests : DatabaseTests
+    {
+        static ItemEditorPagesTests ()
+        {
+            Application.Init ();
+        }
+
+        public ItemEditorPagesTests ()
+        {
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
+        }
+
+        [Fact]
+        public void TheWeightEditorOfTheRegistryRefusesAWrongToleranceAndStoresTheWeightTyped ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("itempages");
+            Item item = new Item { Name = "Cheese", MUnit = "kg" }.CommitChanges ();
+            List<ItemPropertyEditor> editors = ItemPropertyEditor.GetAll ();
+            ItemPropertyEditor editor = Assert.Single (editors, e => e.GetType ().Name == "WeightPropertyEditor");
+            Assert.Contains (editors, e => e.GetType ().Name == "ComboPropertyEditor");
+
+            ItemProperty property = editor.GetPropertyInstance ();
+            Assert.IsType<ItemWeightProperty> (property);
+            property.ItemId = item.Id;
+            editor.Load (property);
+            Entry [] entries = Descendants (editor.EditorWidget).OfType<Entry> ().ToArray ();
+            entries [0].Text = "2*3";
+            entries [1].Text = "150";
+            var shown = new List<string> ();
+            System.EventHandler answer = (sender, e) => {
+                shown.Add (sender.GetType ().Name);
+                GLib.Idle.Add (() => { ((DialogBase) sender).DialogControl.Respond (ResponseType.Ok); return false; });
+            };
+            DialogBase.DialogShown += answer;
+            try {
+                Assert.False (editor.Validate (property));
+                Assert.Equal (new [] { nameof (MessageError) }, shown.ToArray ());
+            } finally {
+                DialogBase.DialogShown -= answer;
+            }
+
+            entries [1].Text = "5";
+            Assert.True (editor.Validate (property));
+            editor.Save (property);
+            property.CommitChanges ();
+            var stored = Assert.IsType<ItemWeightProperty> (Assert.Single (ItemProperty.GetAll (item.Id)));
+            Assert.Equal ((6d, 5), (stored.Weight, stored.Tolerance));
+        }
+
+        [Fact]
+        public void TheItemEditorGoesOnWithoutAPageThatFailsAndStillSavesTheItem ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("itempages");
+            new Proekt { Code = "P1", Name = "Shop" }.CommitChanges ();
+            File.Delete (ErrorHandling.ErrLogFileName);
+            using (var dialog = new EditNewGoods (null)) {
+                // The last operations page names its layout by a hidden string: it is logged and left out.
+                Assert.Equal (5, Find<Notebook> (dialog.DialogControl, "nbkMain").NPages);
+                Assert.Contains ("ItemLastOperationsPage", File.ReadAllText (ErrorHandling.ErrLogFileName));
+                Find<Entry> (dialog.DialogControl, "txtName").Text = "Tea";
+                Find<Entry> (dialog.DialogControl, "txtProekt").Text = "P1";
+                Find<ComboBoxEntry> (dialog.DialogControl, "cboMesUnit").Entry.Text = "kg";
+                var responses = new List<ResponseType> ();
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Equal (new [] { ResponseType.Ok }, responses.ToArray ());
+                dialog.GetGoods ().CommitChanges ();
+            }
+            Assert.NotNull (Item.GetByName ("Tea"));
+        }
+    }
+}
