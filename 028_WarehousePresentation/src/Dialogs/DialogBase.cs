@@ -62,12 +62,6 @@ namespace Warehouse.Presentation.Dialogs
 			FormHelper.TryHandleKeyPress (o, args, HelpFile);
 		}
 
-		/// <summary>Shows the dialog without waiting for its answer.</summary>
-		public virtual void Show ()
-		{
-			DialogControl.Show ();
-		}
-
 		public virtual ResponseType Run ()
 		{
 			Dialog dialog = DialogControl;
