@@ -1017,7 +1017,9 @@ namespace Warehouse.Presentation.Dialogs
 		void InitializePages()
 		{
 			GroupType groupType = goods.Type == ItemType.Service ? GroupType.Service : GroupType.General;
-			pages = PresentationDomain.GetAddins<IEditNewItemPage>("/Warehouse/Presentation/EditNewItemPage")
+			// Without the add-in engine (a host that starts none) the editor has its own tabs only.
+			pages = !Mono.Addins.AddinManager.IsInitialized ? new List<IEditNewItemPage>() :
+				PresentationDomain.GetAddins<IEditNewItemPage>("/Warehouse/Presentation/EditNewItemPage")
 				.Where(page => page.SupportsGroupType(groupType)).OrderBy(page => page.Priority).ToList();
 			foreach (IEditNewItemPage page in pages) {
 				Gtk.Widget label = page.PageLabel;
