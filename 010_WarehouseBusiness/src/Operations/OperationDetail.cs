@@ -92,12 +92,20 @@ namespace Warehouse.Business.Operations
 			usePriceIn = value;
 		}
 
-		/// <summary>Puts the lot on the line.</summary>
+		/// <summary>Puts the lot on the line, with its dates and where it is kept.</summary>
 		public void LotEvaluate (Lot lot)
 		{
 			LotId = lot.ID;
 			Lot = lot.Name;
+			ExpirationDate = lot.ExpirationDate;
+			ProductionDate = lot.ProductionDate;
+			LotLocation = lot.Location;
 		}
+
+		/// <summary>The dates of the line's lot and where it is kept, when the lot gives them.</summary>
+		public DateTime? ExpirationDate { get; set; }
+		public DateTime? ProductionDate { get; set; }
+		public string LotLocation { get; set; }
 
 		/// <summary>The price the line takes the item in at: its cost.</summary>
 		public double GetItemPriceIn (Item item)
@@ -301,6 +309,22 @@ namespace Warehouse.Business.Operations
 		/// <summary>Whether the line's modifiers (such as its combo's choices) changed since it was sent.</summary>
 		public bool IsDirtyModifier { get; set; }
 
+		/// <summary>Whether the line was changed since it was read.</summary>
+		public bool IsDirty { get; set; }
+
+		/// <summary>The number of the document the line was taken from, such as the consignment it sells.</summary>
+		public long ReferenceDocumentId { get; set; }
+
+		/// <summary>The most and the first quantity the line was given, where a document it comes from sets them.</summary>
+		public double MaxQuantity { get; set; }
+		public double OriginalQuantity { get; set; }
+
+		/// <summary>Whether the other line is of the same item and lot at the same price.</summary>
+		public bool IsSimilar (OperationDetail other)
+		{
+			return other.ItemId == ItemId && other.LotId == LotId && other.PriceOut.IsEqualTo (PriceOut);
+		}
+
 		private double? originalPriceOut;
 
 		/// <summary>The sale price before the line's discount; the sale price until it is given.</summary>
@@ -329,6 +353,11 @@ namespace Warehouse.Business.Operations
 			OperationProperty property = Properties.FirstOrDefault (p => p.Key == key) ??
 				(Id < 0 ? null : OperationProperty.GetAll (null, Id, key: key).FirstOrDefault (p => p.OperationType == null));
 			return property?.StringValue;
+		}
+
+		public DateTime? GetDateTimePropertyValue (string key)
+		{
+			return new OperationProperty { StringValue = GetStringPropertyValue (key) }.DateValue;
 		}
 
 		/// <summary>Keeps the value for the line under the key, saved with the line.</summary>
