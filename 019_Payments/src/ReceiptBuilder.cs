@@ -679,7 +679,7 @@ internal sealed class ReceiptBuilder
         {
             TransactionResponse3 response = new TransactionResponse3(record);
 
-            if (response.GetTransactionResult() == PAYMENT_RESULT.PAYMENT_RESULT_OK)
+            if (response.GetTransactionResult() == TRANSACTION_RESULT.APPROVED)
             {
                 if (response.GetMessageType() == type)
                 {
@@ -703,7 +703,7 @@ internal sealed class ReceiptBuilder
         {
             TransactionResponse3 response = new TransactionResponse3(record);
 
-            if (response.GetTransactionResult() == PAYMENT_RESULT.PAYMENT_RESULT_OK)
+            if (response.GetTransactionResult() == TRANSACTION_RESULT.APPROVED)
             {
                 // An empty serial is skipped before the prefix test, so even an empty prefix does
                 // not count records that have no serial.
@@ -735,7 +735,7 @@ internal sealed class ReceiptBuilder
         {
             TransactionResponse3 response = new TransactionResponse3(record);
 
-            if (response.GetTransactionResult() == PAYMENT_RESULT.PAYMENT_RESULT_OK)
+            if (response.GetTransactionResult() == TRANSACTION_RESULT.APPROVED)
             {
                 if (response.GetMessageType() == type)
                 {
@@ -759,7 +759,7 @@ internal sealed class ReceiptBuilder
         {
             TransactionResponse3 response = new TransactionResponse3(record);
 
-            if (response.GetTransactionResult() == PAYMENT_RESULT.PAYMENT_RESULT_OK)
+            if (response.GetTransactionResult() == TRANSACTION_RESULT.APPROVED)
             {
                 if (response.GetTerminalSerial().Length > 0)
                 {
@@ -897,7 +897,7 @@ internal sealed class ReceiptBuilder
                 this.AppendLine(width, string.Empty);
             }
 
-            if (response.GetTransactionResult() == PAYMENT_RESULT.PAYMENT_RESULT_OK)
+            if (response.GetTransactionResult() == TRANSACTION_RESULT.APPROVED)
             {
                 if (messageType == PinpadCommand.RECEIPT_TYPE_PAYMENT)
                 {

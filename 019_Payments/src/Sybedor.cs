@@ -927,4 +927,11 @@ class PinpadProtocol
         public uint Parameter17;
     }
     #endregion
+
+    /// <summary>
+    /// The device type byte of the pad's device info read.
+    /// </summary>
+    public enum DeviceType : byte
+    {
+    }
 }

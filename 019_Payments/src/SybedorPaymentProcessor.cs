@@ -116,6 +116,60 @@ internal abstract partial class SybedorPaymentProcessor : LicensedProcessorBase
         return PaymentProcessorResult.Cancelled;
     }
 
+    /// <summary>
+    /// Charges a sale's payment on the pad: opens the pad, starts the sale for the amount and waits
+    /// for the result tags, pumping the payment prompt. An approved sale carries the processor's
+    /// prefix and the pad's reference number and its slip is printed; anything else fails it.
+    /// </summary>
+    private PaymentProcessorResult ProcessPaymentInternal(Payment payment)
+    {
+        PaymentUIController.Controller.ShowPrompt(payment, false, false, false, null, BasePaymentType.Card);
+        try
+        {
+            this.OnBeforeConnect();
+            this.Connect();
+            this.OnAfterConnect();
+            this.paymentStatus = null;
+            this.paymentStatusResponseSync.Reset();
+            this.processor.StartSale(payment.Quantity, string.Empty);
+            while (!this.paymentStatusResponseSync.WaitOne(10))
+            {
+                PaymentUIController.Controller.ProcessUI();
+            }
+
+            TransactionResponse3 response = this.paymentStatus == null ? null : new TransactionResponse3(this.paymentStatus);
+            if (response == null || response.GetTransactionResult() != TRANSACTION_RESULT.APPROVED)
+            {
+                BusinessDomain.FeedbackProvider.TrackEvent("Payment", "PaymentProcess", "Failed");
+                return PaymentProcessorResult.Failed;
+            }
+
+            payment.TransactionNumber = this.GetTransactionPrefix() + response.GetReferenceNumber();
+            BusinessDomain.FeedbackProvider.TrackEvent("Payment", "PaymentProcess", "Success");
+            if (BusinessDomain.DeviceManager.CashReceiptPrinterDriver != null)
+            {
+                EmitPrintReceipt_v1(BusinessDomain.DeviceManager, BusinessDomain.DeviceManager.CashReceiptPrinterDriver, new[] { this.paymentStatus });
+            }
+            else if (BusinessDomain.DeviceManager.CustomerOrderPrinter is IKitchenPrinterController kitchenPrinter)
+            {
+                EmitPrintReceipt(BusinessDomain.DeviceManager, kitchenPrinter, new[] { this.paymentStatus });
+            }
+
+            return PaymentProcessorResult.Processed;
+        }
+        catch (Exception ex)
+        {
+            ErrorHandling.LogException(ex, ErrorSeverity.Error);
+            PaymentUIController.Controller.ShowWarningMessage(() => ex.Message, ErrorSeverity.Error);
+            return PaymentProcessorResult.Failed;
+        }
+        finally
+        {
+            this.Disconnect();
+            PaymentUIController.Controller.HidePrompt();
+        }
+    }
+
     protected virtual void OnBeforeConnect()
     {
     }
@@ -149,13 +203,13 @@ internal abstract partial class SybedorPaymentProcessor : LicensedProcessorBase
                 PaymentUIController.Controller.SetPromptImage(CardImage.REMOVE_CARD);
                 // The text is passed as a factory, so it is translated when the UI shows it, not
                 // when the state arrives.
-                PaymentUIController.Controller.SetPromptMessage(() => Translator.GetString("PINPAD_STATUS_UPDATE_REMOVE_CARD_MESSAGE", PaymentType.na), BasePaymentType.Card);
+                PaymentUIController.Controller.SetPromptMessage(() => Translator.GetString("PINPAD_STATUS_UPDATE_REMOVE_CARD_MESSAGE"), BasePaymentType.Card);
                 break;
 
             case PinpadPromptState.INSERT_CARD:
                 PaymentUIController.Controller.SetAmountVisible(true);
                 PaymentUIController.Controller.SetPromptImage(CardImage.INSERT_CHIP);
-                PaymentUIController.Controller.SetPromptMessage(() => Translator.GetString("PINPAD_STATUS_UPDATE_INSERT_CARD_MESSAGE", PaymentType.na), BasePaymentType.Card);
+                PaymentUIController.Controller.SetPromptMessage(() => Translator.GetString("PINPAD_STATUS_UPDATE_INSERT_CARD_MESSAGE"), BasePaymentType.Card);
                 break;
 
             case PinpadPromptState.HAS_PIN_PPRESENTED:
@@ -173,25 +227,25 @@ internal abstract partial class SybedorPaymentProcessor : LicensedProcessorBase
             case PinpadPromptState.RETRY_CONTACTLESS:
                 PaymentUIController.Controller.SetAmountVisible(false);
                 PaymentUIController.Controller.SetPromptImage(CardImage.REMOVE_CARD);
-                PaymentUIController.Controller.SetPromptMessage(() => Translator.GetString("PINPAD_STATUS_UPDATE_RETRY_CONTACTLESS_MESSAGE", PaymentType.na), BasePaymentType.Card);
+                PaymentUIController.Controller.SetPromptMessage(() => Translator.GetString("PINPAD_STATUS_UPDATE_RETRY_CONTACTLESS_MESSAGE"), BasePaymentType.Card);
                 break;
 
             case PinpadPromptState.ONLINE_SUCCESSFUL:
                 PaymentUIController.Controller.SetAmountVisible(false);
                 PaymentUIController.Controller.SetPromptImage(CardImage.REMOVE_CARD);
-                PaymentUIController.Controller.SetPromptMessage(() => Translator.GetString("PINPAD_STATUS_UPDATE_ONLINE_SUCCESSFUL_MESSAGE", PaymentType.na), BasePaymentType.Card);
+                PaymentUIController.Controller.SetPromptMessage(() => Translator.GetString("PINPAD_STATUS_UPDATE_ONLINE_SUCCESSFUL_MESSAGE"), BasePaymentType.Card);
                 break;
 
             case PinpadPromptState.ONLINE_DECLINED:
                 PaymentUIController.Controller.SetAmountVisible(true);
                 PaymentUIController.Controller.SetPromptImage(CardImage.INSERT_CHIP);
-                PaymentUIController.Controller.SetPromptMessage(() => Translator.GetString("PINPAD_STATUS_UPDATE_ONLINE_DECLINED_MESSAGE", PaymentType.na), BasePaymentType.Card);
+                PaymentUIController.Controller.SetPromptMessage(() => Translator.GetString("PINPAD_STATUS_UPDATE_ONLINE_DECLINED_MESSAGE"), BasePaymentType.Card);
                 break;
 
             case PinpadPromptState.MULTIPLE_CARDS:
                 PaymentUIController.Controller.SetAmountVisible(true);
                 PaymentUIController.Controller.SetPromptImage(CardImage.ENTER_PIN);
-                PaymentUIController.Controller.SetPromptMessage(() => Translator.GetString("PINPAD_STATUS_UPDATE_MULTIPLE_CARDS_MESSAGE", PaymentType.na), BasePaymentType.Card);
+                PaymentUIController.Controller.SetPromptMessage(() => Translator.GetString("PINPAD_STATUS_UPDATE_MULTIPLE_CARDS_MESSAGE"), BasePaymentType.Card);
                 break;
 
             case PinpadPromptState.CARD_BLOCKED:
@@ -203,7 +257,7 @@ internal abstract partial class SybedorPaymentProcessor : LicensedProcessorBase
             case PinpadPromptState.DECLINED:
                 PaymentUIController.Controller.SetAmountVisible(false);
                 PaymentUIController.Controller.SetPromptImage(CardImage.INSERT_CHIP);
-                PaymentUIController.Controller.SetPromptMessage(() => Translator.GetString("PINPAD_STATUS_UPDATE_CARD_DECLINED_MESSAGE", PaymentType.na), BasePaymentType.Card);
+                PaymentUIController.Controller.SetPromptMessage(() => Translator.GetString("PINPAD_STATUS_UPDATE_CARD_DECLINED_MESSAGE"), BasePaymentType.Card);
                 break;
 
             case PinpadPromptState.INSERT_SWIPE:
@@ -254,7 +308,7 @@ internal abstract partial class SybedorPaymentProcessor : LicensedProcessorBase
             catch (PinpadException e)
             {
                 // A pinpad exception that carries PP_OK produces no warning.
-                if (e.errorCode != PPResult.PP_OK)
+                if (e.errorCode != PPErrors.DT_ENONE)
                 {
                     PaymentUIController.Controller.ShowWarningMessage(() => "Failed to select application - error code " + e.errorCode + ": " + Language.GetPinPadError(e.errorCode), ErrorSeverity.Medium);
                 }

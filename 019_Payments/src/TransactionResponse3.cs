@@ -73,7 +73,7 @@ internal sealed class TransactionResponse3
 	public bool IsVoidable()
 	{
 		// Only transactions the terminal reported as OK can be voided.
-		if (GetTransactionResult() != TRANSACTION_RESULT.TRANSACTION_RESULT_OK)
+		if (GetTransactionResult() != TRANSACTION_RESULT.APPROVED)
 			return false;
 		
 		return GetVoidType() != (PinpadCommand)(-1);

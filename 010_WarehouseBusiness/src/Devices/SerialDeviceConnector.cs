@@ -28,6 +28,8 @@ namespace Warehouse.Business.Devices
 
         public Handshake Handshake { get; set; } = Handshake.None;
 
+        public string NewLine { get; set; } = "\n";
+
         public bool DtrEnable
         {
             get { return port != null && port.DtrEnable; }
@@ -116,6 +118,7 @@ namespace Warehouse.Business.Devices
             port.DataBits = DataBits;
             port.StopBits = StopBits;
             port.Handshake = Handshake;
+            port.NewLine = NewLine;
             port.ReadTimeout = ReadTimeout;
             port.WriteTimeout = WriteTimeout;
             port.Open ();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Warehouse.Payments.Common;
 
 namespace Warehouse.Payments.Processors.Sybedor
 {
