@@ -148,6 +148,32 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>
+		/// The Sybedor pinpad (SerialTerminalProcessor): its type name is hidden, so the host logs it and
+		/// leaves it out of the registered processors. Behind the licence check, on the stand-in pad its
+		/// port setting points at, a sale opens the pad with the identity query, reads the pad's answer
+		/// (its response code 18) and stops at the hidden text the session key is written out with: the
+		/// pad does not open, and the payment fails, not approved.
+		/// </summary>
+		[Fact]
+		public void ThePinpadSaleReadsThePadsAnswerToItsIdentityQueryAndStopsAtTheHiddenTextOfItsSessionKey ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			Assert.DoesNotContain (BusinessDomain.AllPaymentProcessors, p => p.GetType ().Name == "SerialTerminalProcessor");
+			PaymentUIController.Controller = new WarningCounter ();
+			using (var pad = new Stubs.FakePinpad ()) {
+				var processor = (PaymentProcessorBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("SerialTerminalProcessor"), true);
+				processor.Connect (new PaymentProcessor { PaymentTypeIds = new long [] { 2 }, SerialPort = pad.PortSetting, BaudRate = 115200 }.GetParameters ());
+				var payment = new Payment { OperationType = OperationType.Sale, TypeId = 2, Quantity = 12.5 };
+				object result = processor.GetType ().BaseType.GetMethod ("ProcessPaymentInternal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke (processor, new object [] { payment });
+				Assert.Equal (PaymentProcessorResult.Failed, result);
+				Assert.Equal (new byte [] { 1 }, Assert.Single (pad.Frames));
+				object session = processor.GetType ().BaseType.GetField ("processor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue (processor);
+				Assert.Equal (18, session.GetType ().GetField ("ResponseCode").GetValue (session));
+				Assert.Null (payment.TransactionNumber);
+			}
+		}
+
+		/// <summary>
 		/// The EveryPay end-of-day action (at the path the end-of-day reports read) is offered once an
 		/// EveryPay processor is set up, and closes the period on each terminal: the terminal gets the
 		/// status request with the shop id, and the close stops at the hidden line it is logged with.
