@@ -4,7 +4,6 @@
 /// </summary>
 internal enum PinpadPromptState
 {
-	Unknown = -1,
 	INSERT_CARD = 3,
 	INSERT_SWIPE = 7,
 	REMOVE_CARD = 9,
