@@ -8,7 +8,9 @@ using Warehouse.Business.Devices;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Documents;
+using Warehouse.Hardware.Obrarix;
 
 internal abstract partial class FiscalPrinterBase4<T> :
     Warehouse.Hardware.Drivers.EscPOSPrinter<T>,
@@ -838,7 +840,7 @@ internal abstract partial class FiscalPrinterBase4<T> :
             PaperFeed();
     }
 
-    public void PrintSignature(OperationSignature signature)
+    public void PrintSignature(SaleSignature signature)
     {
         // The wrap width is rounded down to a multiple of 7. For example, 48 characters give 42.
         int width = FiscalTextCharsPerLine / 7 * 7;

@@ -11,6 +11,22 @@ abstract partial class LineDisplayDriver2 : DisplayBase<SerialDeviceConnector>
 	/// Built once on first read of SupportedCommands and reused; only the four display commands are
 	/// advertised.
 	/// </summary>
+	/// <summary>
+	/// The command bytes that follow ESC (0x1B) on the line display: reset, character set and code
+	/// table, clear, the clock, and the upper and lower text lines (sent as ESC Q line text CR).
+	/// </summary>
+	protected enum CommandCode : byte
+	{
+		Initialize = 0x40,
+		SelectInternationalSet = 0x52,
+		SelectCodeTable = 0x74,
+		Clear = 0x0C,
+		ShowTime = 0x55,
+		SetTime = 0x54,
+		UpperLine = 0x41,
+		LowerLine = 0x42
+	}
+
 	private HashSet<DeviceCommands> supportedCommands;
 	protected int charsPerLine = 20;
 

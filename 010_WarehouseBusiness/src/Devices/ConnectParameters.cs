@@ -28,6 +28,10 @@ namespace Warehouse.Business.Devices
         PayPointPassword,
         CashReceiptPrinterCashDrawerOpeningEnabled,
         /// <summary>The operator the Zeka-type printers print the receipts under.</summary>
-        CashReceiptPrinterItemName
+        CashReceiptPrinterItemName,
+        /// <summary>Whether a line display takes the width of CharsPerLine instead of its own.</summary>
+        UseCustomLineWidth,
+        /// <summary>The characters a display line holds.</summary>
+        CharsPerLine
     }
 }

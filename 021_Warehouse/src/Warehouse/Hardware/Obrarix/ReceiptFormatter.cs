@@ -180,7 +180,7 @@ namespace Warehouse.Hardware.Obrarix
 		/// <summary>
 		/// The base layout never claims a document; variants may override this.
 		/// </summary>
-		public virtual bool CanPrintDocument(Warehouse.Business.Documents.DocumentBase financialEvent, int level) {
+		public virtual bool CanPrintDocument(Warehouse.Business.Documenting.DocumentBase financialEvent, int level) {
 			return false;
 		}
 	}
