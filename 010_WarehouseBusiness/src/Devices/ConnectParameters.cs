@@ -32,6 +32,10 @@ namespace Warehouse.Business.Devices
         /// <summary>Whether a line display takes the width of CharsPerLine instead of its own.</summary>
         UseCustomLineWidth,
         /// <summary>The characters a display line holds.</summary>
-        CharsPerLine
+        CharsPerLine,
+        /// <summary>Whether a logo is printed; the image and VFD drivers take LineWidth then.</summary>
+        PrintLogo,
+        /// <summary>The dots of a logo line on a printer, the characters of a line on a VFD display.</summary>
+        LineWidth
     }
 }

@@ -46,7 +46,7 @@ base.SendMessage(CommandCodes.SetTime, new byte[]
 text = Data.Str.Trim(text, displayCharsPerLine, false);
 if (text.Length == 0)
 {
-text = q.ds(901873804);
+text = StringDecoder.GetString(901873804);
 }
 byte b = 13;
 byte b2 = 11;
@@ -65,7 +65,7 @@ SendMessage(list2.ToArray());
 text = Data.Str.Trim(text, displayCharsPerLine, false);
 if (text.Length == 0)
 {
-text = q.ds(901873804);
+text = StringDecoder.GetString(901873804);
 }
 byte b = 13;
 byte b2 = 11;
