@@ -212,6 +212,23 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void TheJanisLineDisplayShowsTheTotalAndTheLatvianLettersOfItsTable ()
+        {
+            using (var display = new FakeCustomerDisplay ()) {
+                AddDevice ("Cp866PrinterDriver", DevicePurpose.ExternalDisplay, display.PortSetting);
+                Manager.DisplayTotal (12.5);
+                Eventually (() => display.Upper == "Total");
+                Assert.Equal ("Total", display.Upper);
+
+                // Code page 866 has no Latvian letters: the display takes them from its Baltic table (775).
+                Manager.ExternalDisplayDriver.DisplayClear ();
+                Manager.ExternalDisplayDriver.DisplayUpperText ("Kopā");
+                Eventually (() => display.Upper.Length == 4);
+                Assert.Equal ("Kop\u0083", display.Upper);
+            }
+        }
+
+        [Fact]
         public void AKitchenOrderIsPrintedOnEachKitchenPrinter ()
         {
             using (var kitchen = new FakeKitchenPrinter ()) {

@@ -92,9 +92,31 @@ namespace Warehouse.Business.Devices
                 SetEncoding (Convert.ToInt32 (codePage));
         }
 
+        /// <summary>
+        /// A table a device holds beside its code page, for the letters the code page lacks.
+        /// </summary>
+        public enum CustomEncoding
+        {
+            None,
+            /// <summary>The Latvian letters of the Baltic DOS table (775) in place of the bytes they have there.</summary>
+            Latvian
+        }
+
+        protected CustomEncoding customEnc;
+
         protected byte [] GetTextBytes (string text)
         {
-            return defaultEnc.GetBytes (text);
+            if (customEnc == CustomEncoding.None)
+                return defaultEnc.GetBytes (text);
+
+            // a letter the code page lacks does not come back from its bytes
+            Encoding custom = Encoding.GetEncoding (775);
+            var bytes = new List<byte> ();
+            foreach (char c in text) {
+                byte [] own = defaultEnc.GetBytes (c.ToString ());
+                bytes.AddRange (defaultEnc.GetString (own) == c.ToString () ? own : custom.GetBytes (c.ToString ()));
+            }
+            return bytes.ToArray ();
         }
 
         /// <summary>
