@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Sockets;
-using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
 using Warehouse.Business.Entities;
