@@ -7,6 +7,9 @@ using Warehouse.Business.Licensing;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.TouchScreen;
+using Warehouse.TouchScreen.Dialogs;
+using Warehouse.Presentation;
+using Warehouse.Presentation.Dialogs;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -105,6 +108,44 @@ namespace Warehouse.Tests
             produced = null;
             sale.AutomaticProduction (new AutoProductionContext (1) { BeforeProductionCommit = p => produced = p });
             Assert.Null (produced);
+        }
+
+        [Fact]
+        public void ThePriceCheckerShowsAScannedItemsPriceAndItsPromotionAndStopsWithoutItsHiddenSettings ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-price-checker");
+            Gtk.Application.Init ();
+            var milk = new Item { Name = "Milk", BarCode = "4800001", MUnit = "l", RetailPrice = 3 }.CommitChanges ();
+            var promotion = new Promotion { Start = BusinessDomain.Today.AddDays (-1), End = BusinessDomain.Today.AddDays (1) };
+            promotion.Details.Add (new PromotionDetail { ItemId = milk.Id, Quantity = 1, PriceOut = 2.5 });
+            promotion.Commit ();
+
+            // the touch-screen settings stop at their hidden names, so the dialog has none to read
+            var addins = ((ConfigurationProvider) BusinessDomain.AppConfiguration).Addins;
+            Assert.ThrowsAny<Exception> (() => new PriceChecker ().Run ());
+
+            Type configType = warehouse.GetType ("TouchScreenConfig");
+            addins [configType] = (IConfigurationAddin) Activator.CreateInstance (configType, true);
+            string [] seen = null;
+            EventHandler onShown = (sender, args) => GLib.Idle.Add (() => {
+                var scanned = (EventHandler<Warehouse.Business.Devices.IdentificationReadArgs>) typeof (PresentationDomain)
+                    .GetField ("BarcodeRead", BindingFlags.NonPublic | BindingFlags.Static).GetValue (null);
+                scanned (null, new Warehouse.Business.Devices.IdentificationReadArgs ("4800001"));
+                Gtk.Dialog dialog = ((DialogBase) sender).DialogControl;
+                seen = new [] { "lblItemName", "lblPrice", "lblPromoPrice" }.Select (name => ChooseEditTests.Find<Gtk.Label> (dialog, name))
+                    .Select (label => label.Visible ? label.Text : null).ToArray ();
+                ChooseEditTests.Find<Gtk.Button> (dialog, "btnClose").Click ();
+                return false;
+            });
+            DialogBase.DialogShown += onShown;
+            try {
+                using (var checker = new PriceChecker ())
+                    Assert.Equal (Gtk.ResponseType.Close, checker.Run ());
+            } finally {
+                DialogBase.DialogShown -= onShown;
+                addins.Remove (configType);
+            }
+            Assert.Equal (new [] { "Milk", Currency.ToString (3) + "/l", Currency.ToString (2.5) + "/l" }, seen);
         }
     }
 }

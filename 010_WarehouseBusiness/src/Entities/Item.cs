@@ -294,6 +294,15 @@ namespace Warehouse.Business.Entities
 			return parent;
 		}
 
+		/// <summary>
+		/// The item as the lines of an operation of the type take it (its unit and prices); the
+		/// database keeps no variant of an item per operation type, so it is the item itself.
+		/// </summary>
+		public Item GetForOperationType (OperationType operationType)
+		{
+			return this;
+		}
+
 		/// <summary>The packages the item is also sold in.</summary>
 		public List<Item> GetPresentations ()
 		{

@@ -16,6 +16,8 @@ namespace Warehouse.Business.Entities
 		public bool IsThumbnail { get; set; }
 		public byte [] Data { get; set; }
 
+		public static ItemImageCache Cache { get; } = new ItemImageCache ();
+
 		/// <summary>The item's picture at the position: the full image with <paramref name="detail"/>, else the thumbnail.</summary>
 		public static ItemImage Get (long itemId, int position, bool detail)
 		{
@@ -25,5 +27,16 @@ namespace Warehouse.Business.Entities
 
 		/// <summary>The picture format of Data ("png", "jpeg" ...), as Gdk names it.</summary>
 		public string Format { get; set; }
+	}
+
+	public class ItemImageCache
+	{
+		private readonly System.Collections.Concurrent.ConcurrentDictionary<long, ItemImage> images = new System.Collections.Concurrent.ConcurrentDictionary<long, ItemImage> ();
+
+		/// <summary>The item's first picture, full size, read once; null when it has none.</summary>
+		public ItemImage Get (long itemId)
+		{
+			return images.GetOrAdd (itemId, id => ItemImage.Get (id, 0, true));
+		}
 	}
 }

@@ -14,6 +14,8 @@ namespace Warehouse.Business.Entities
 		PriceGroup5,
 		PriceGroup6,
 		PriceGroup7,
-		PriceGroup8
+		PriceGroup8,
+		/// <summary>The price group of the location the price is asked for.</summary>
+		Location
 	}
 }

@@ -1,3 +1,5 @@
+using Warehouse.Business.Entities;
+
 namespace Warehouse.Business.Operations
 {
 	/// <summary>
@@ -7,6 +9,11 @@ namespace Warehouse.Business.Operations
 	public class PromotionDescription
 	{
 		public static PromotionDescriptionCache Cache { get; } = new PromotionDescriptionCache ();
+
+		/// <summary>The price group of the promotion's location, whose sales take the promotion's price.</summary>
+		public PriceGroup PriceGroup { get; set; }
+		/// <summary>The price the promotion sells the item at.</summary>
+		public double PromoPrice { get; set; }
 	}
 
 	public class PromotionDescriptionCache
@@ -14,8 +21,11 @@ namespace Warehouse.Business.Operations
 		/// <summary>A description of each promotion that runs today at a location with a line of the item.</summary>
 		public PromotionDescription [] GetAllActiveByItemId (long itemId)
 		{
-			return Entities.Location.GetAll ().Select (location => Promotion.GetActive (itemId, location.Id, BusinessDomain.Today))
-				.Where (promotion => promotion != null).Select (promotion => new PromotionDescription ()).ToArray ();
+			return Entities.Location.GetAll ().Select (location => new { location, promotion = Promotion.GetActive (itemId, location.Id, BusinessDomain.Today) })
+				.Where (p => p.promotion != null).Select (p => new PromotionDescription {
+					PriceGroup = p.location.PriceGroup,
+					PromoPrice = p.promotion.Details.First (d => d.ItemId == itemId).PriceOut
+				}).ToArray ();
 		}
 	}
 }

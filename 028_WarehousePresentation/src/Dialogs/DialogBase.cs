@@ -65,6 +65,7 @@ namespace Warehouse.Presentation.Dialogs
 		public virtual ResponseType Run ()
 		{
 			Dialog dialog = DialogControl;
+			OnBeforeShown ();
 			dialog.Show ();
 			DialogShown?.Invoke (this, EventArgs.Empty);
 			ComponentHelper.PushModal (dialog);
@@ -77,6 +78,11 @@ namespace Warehouse.Presentation.Dialogs
 			if (response == ResponseType.DeleteEvent)
 				OnClosing ();
 			return response;
+		}
+
+		/// <summary>Called by Run each time, before the dialog is shown.</summary>
+		protected virtual void OnBeforeShown ()
+		{
 		}
 
 		protected virtual void OnClosing ()

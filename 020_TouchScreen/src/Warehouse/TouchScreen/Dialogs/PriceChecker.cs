@@ -109,6 +109,7 @@ namespace Warehouse.TouchScreen.Dialogs
             this.btnClose.SetChildImage(presentation.FormHelper.LoadImage(component.StockIcons.Ok));
             this.btnClose.Clicked += delegate
             {
+                this.OnClosing();
                 this.dlgPriceChecker.Respond(ResponseType.Close);
             };
 
@@ -228,7 +229,7 @@ namespace Warehouse.TouchScreen.Dialogs
             this.item = item;
             // Unit and price come from the item as prepared for this operation type, not from the
             // raw item.
-            var operation_item = item.GetForOperationType(data.OperationType.VDeliveryNote);
+            var operation_item = item.GetForOperationType(data.OperationType.Sale);
 
             this.lblInstruction.Visible = false;
             this.lblItemName.Visible = true;
@@ -385,7 +386,7 @@ namespace Warehouse.TouchScreen.Dialogs
                                 // For example, 0.5 at 3.20 per unit gives a total of 1.60.
                                 var total = weight * density.Value;
 
-                                this.lblWeight.SetText(business.Translator.GetString("Weight") + ": " + business.Entities.Quantity.ToString(weight));
+                                this.lblWeight.SetText(business.Translator.GetString("Weight") + ": " + business.Quantity.ToString(weight));
                                 this.lblTotal.SetText(business.Translator.GetString("Total") + ": " + business.Entities.Currency.ToString(total));
 
                                 this.lblWeight.Visible = true;
@@ -393,7 +394,7 @@ namespace Warehouse.TouchScreen.Dialogs
                             }
                             else
                             {
-                                this.lblWeight.SetText(business.Translator.GetString("Weight") + ": " + business.Entities.Quantity.ToString(weight));
+                                this.lblWeight.SetText(business.Translator.GetString("Weight") + ": " + business.Quantity.ToString(weight));
                                 this.lblWeight.Visible = true;
                                 this.lblTotal.Visible = false;
                             }
