@@ -840,7 +840,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
             {
                 // -1 user ids leave the new order unowned until it is saved. IsDirty is cleared so
                 // simply opening it does not ask to save.
-                ShowOrder(new RestaurantOrder { UserId = -1, LoggedInUserId = -1 });
+                ShowOrder(new RestaurantOrder { UserId = -1, LoggedUserId = -1 });
                 selectedCustomer.SetOrder(currentOrder2);
                 currentOrder2.IsDirty = false;
                 SwitchView(OrderStage.OrderDetails);

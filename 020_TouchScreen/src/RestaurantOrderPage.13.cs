@@ -72,7 +72,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		LoadReservation(new Reservation
 		{
 			UserId = -1,
-			LoggedInUserId = -1,
+			LoggedUserId = -1,
 			LocationId = location.Id,
 			Location = location.Name,
 			Location2 = location.Name2,
@@ -301,7 +301,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 					Action = FinalizeAction.StateCommitted,
 					Sale = sale,
 					CustomerOrderTitle = ReceiptTitleType.PaymentNote,
-					KitchenOrderSale = currentOrder2.CreateSale(true, true, false),
+					KitchenSale = currentOrder2.CreateSale(true, true, false),
 				};
 
 				// Finalizing stops when the service charge cannot be added to the customer copy of

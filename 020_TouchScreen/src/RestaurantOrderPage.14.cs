@@ -105,11 +105,11 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         }
         var finalizeOptions = new FinalizeOperationOptions
         {
-            Action = FinalizeAction.Sale,
+            Action = FinalizeAction.CommitDocument,
             Sale = context.sale,
             BeforeSaleCommitted = context.CommitTransfers,
             AfterSaleCommitted = context.ApplyPriceRules2,
-            KitchenOrderSale = kitchenOrder.CreateSale(true, true, false)
+            KitchenSale = kitchenOrder.CreateSale(true, true, false)
         };
         // On failure FinalizeWithRollback undoes the price-rule details added to currentOrder2.
         // The screen order is then left in its prepared state and is not restored from the clone.
@@ -146,8 +146,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
                 UserId = BusinessDomain.LoggedInUser.Id,
                 UserName = BusinessDomain.LoggedInUser.Name,
                 UserName2 = BusinessDomain.LoggedInUser.Name2,
-                LoggedInUserId = BusinessDomain.LoggedInUser.Id,
-                LoggedInUserName = BusinessDomain.LoggedInUser.Name,
+                LoggedUserId = BusinessDomain.LoggedInUser.Id,
+                LoggedUserName = BusinessDomain.LoggedInUser.Name,
                 LoggedInUserName2 = BusinessDomain.LoggedInUser.Name2,
                 WorkstationId = BusinessDomain.CurrentWorkstation.Id,
                 Date = BusinessDomain.Today,
@@ -175,8 +175,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
                 UserId = BusinessDomain.LoggedInUser.Id,
                 UserName = BusinessDomain.LoggedInUser.Name,
                 UserName2 = BusinessDomain.LoggedInUser.Name2,
-                LoggedInUserId = BusinessDomain.LoggedInUser.Id,
-                LoggedInUserName = BusinessDomain.LoggedInUser.Name,
+                LoggedUserId = BusinessDomain.LoggedInUser.Id,
+                LoggedUserName = BusinessDomain.LoggedInUser.Name,
                 LoggedInUserName2 = BusinessDomain.LoggedInUser.Name2,
                 WorkstationId = BusinessDomain.CurrentWorkstation.Id,
                 Date = BusinessDomain.Today,
@@ -248,12 +248,12 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
                 PrintOriginal = true
             };
             document = creditNoteDocument;
-            options.Action = FinalizeAction.Invoice;
+            options.Action = FinalizeAction.SaveInvoice;
             options.Document = document;
         }
         else
         {
-            options.Action = FinalizeAction.OperationWithPaymentsCommit;
+            options.Action = FinalizeAction.CommitDocument;
             options.CommitOperation = committer.CommitOperation;
         }
         if (printCashReceipt)

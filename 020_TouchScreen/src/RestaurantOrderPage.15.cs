@@ -26,12 +26,12 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		// the kitchen, so items already sent are not ordered again.
 		if (operationType == OperationType.WaiterOrder || operationType == OperationType.QuickTableSale)
 		{
-			options.Action |= FinalizeAction.IncludeKitchenOrders | FinalizeAction.ForceCreateRestaurantOrder;
+			options.Action |= FinalizeAction.PrintKitchen | FinalizeAction.ForceCreateRestaurantOrder;
 			options.RestaurantOrder = currentOrder2.GetRestaurantOrder();
 			options.RestaurantOrderMainLocation = Entity.GetRootLocation(currentOrder2.LocationId);
 			options.RestaurantOrderCheckAvailability = TouchScreenConfig.Addin.CheckAvailabilityOnOrder;
-			options.KitchenOrderDeltaSale = currentOrder2.CreateDeltaSale(false);
-			options.KitchenOrderTitle = ReceiptTitleType.NewOrder;
+			options.KitchenDeltaSale = currentOrder2.CreateDeltaSale(false);
+			options.KitchenTitle = DeviceManagerBase.GetReceiptTitleString(ReceiptTitleType.NewOrder, null);
 
 			if (linkedOrderRequest != null && linkedOrderRequest.Id > 0)
 			{
@@ -108,7 +108,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 						// Rebuilt from options on every dialog pass, so flags from an earlier pass
 						// never carry over into a repeat.
 						additionalActions = FinalizeAction.None;
-						additionalActions |= options.Action & FinalizeAction.IncludeKitchenOrders;
+						additionalActions |= options.Action & FinalizeAction.PrintKitchen;
 						additionalActions |= options.Action & FinalizeAction.ForceCreateRestaurantOrder;
 
 						// Payment is asked only when it is forced and the sale has at least one
@@ -144,7 +144,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 									if (BusinessDomain.AppConfiguration.CashReceiptPrinterEnabled)
 									{
 										if (editForm.PrintCashReceipt)
-											additionalActions |= FinalizeAction.PrintCashReceipt;
+											additionalActions |= FinalizeAction.PrintFiscal;
 										if (editForm.CollectSaleData)
 											additionalActions |= FinalizeAction.CollectSaleData;
 									}
@@ -171,7 +171,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
 					// These actions write data, so the page is marked as having unsaved changes
 					// before the save is tried.
-					if ((additionalActions & (FinalizeAction.IncludePayments | FinalizeAction.IncludeProformaReceipt | FinalizeAction.ForcePayment | FinalizeAction.IncludeKitchenOrders)) != 0)
+					if ((additionalActions & (FinalizeAction.IncludePayments | FinalizeAction.IncludeProformaReceipt | FinalizeAction.ForcePayment | FinalizeAction.PrintKitchen)) != 0)
 						hasUnsavedChanges = true;
 
 					// This replaces the cloned action set entirely, so only flags gathered in
@@ -195,7 +195,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 						if (!BusinessDomain.CanUseLocationInOperation(finalizeOptions.Sale, finalizeOptions.Sale.LocationId, out var localizedMessage, out var reason) && reason != null)
 							finalizeOptions.Sale.SetState(finalizeOptions.Sale.State == OperationState.PricelistDisabled ? OperationState.PricelistAndStockCountDisabled : OperationState.StockCountDisabled);
 
-						finalizeOptions.Sale.LoggedInUserId = finalizeOptions.Sale.ImpersonatedUserId ?? BusinessDomain.LoggedInUser.Id;
+						finalizeOptions.Sale.LoggedUserId = finalizeOptions.Sale.ImpersonatedUserId ?? BusinessDomain.LoggedInUser.Id;
 						finalizeOptions.Sale.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
 
 						// A negative Id means the sale has not been saved yet, so it gets today's
@@ -549,11 +549,11 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			{
 				// A value of -1 marks the user fields as not yet filled; they are set to the
 				// logged-in user below.
-				value = new Reservation { UserId = -1, LoggedInUserId = -1 };
+				value = new Reservation { UserId = -1, LoggedUserId = -1 };
 			}
 			else if (operationType == OperationType.RestaurantOrder)
 			{
-				value = new RestaurantOrder { UserId = -1, LoggedInUserId = -1 };
+				value = new RestaurantOrder { UserId = -1, LoggedUserId = -1 };
 			}
 			else
 			{
@@ -567,7 +567,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 				}
 				else
 				{
-					value = new RestaurantOrder { UserId = -1, LoggedInUserId = -1 };
+					value = new RestaurantOrder { UserId = -1, LoggedUserId = -1 };
 				}
 			}
 		}
@@ -594,10 +594,10 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			value.UserName2 = BusinessDomain.LoggedInUser.Name2;
 		}
 
-		if (value.LoggedInUserId < 0)
+		if (value.LoggedUserId < 0)
 		{
-			value.LoggedInUserId = BusinessDomain.LoggedInUser.Id;
-			value.LoggedInUserName = BusinessDomain.LoggedInUser.Name;
+			value.LoggedUserId = BusinessDomain.LoggedInUser.Id;
+			value.LoggedUserName = BusinessDomain.LoggedInUser.Name;
 			value.LoggedInUserName2 = BusinessDomain.LoggedInUser.Name2;
 		}
 

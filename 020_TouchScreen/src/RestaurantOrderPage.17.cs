@@ -177,8 +177,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
                         UserId = loggedInUserId,
                         UserName = BusinessDomain.LoggedInUser.Name,
                         UserName2 = BusinessDomain.LoggedInUser.Name2,
-                        LoggedInUserId = loggedInUserId,
-                        LoggedInUserName = BusinessDomain.LoggedInUser.Name,
+                        LoggedUserId = loggedInUserId,
+                        LoggedUserName = BusinessDomain.LoggedInUser.Name,
                         LoggedInUserName2 = BusinessDomain.LoggedInUser.Name2
                     };
                 }
@@ -221,8 +221,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
                 UserId = loggedInUserId,
                 UserName = BusinessDomain.LoggedInUser.Name,
                 UserName2 = BusinessDomain.LoggedInUser.Name2,
-                LoggedInUserId = loggedInUserId,
-                LoggedInUserName = BusinessDomain.LoggedInUser.Name,
+                LoggedUserId = loggedInUserId,
+                LoggedUserName = BusinessDomain.LoggedInUser.Name,
                 LoggedInUserName2 = BusinessDomain.LoggedInUser.Name2
             };
         }

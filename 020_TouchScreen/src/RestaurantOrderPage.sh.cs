@@ -722,7 +722,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             UserName = BusinessDomain.LoggedInUser.Name,
             UserName2 = BusinessDomain.LoggedInUser.Name2,
 
-            LoggedInUserId = BusinessDomain.LoggedInUser.Id,
+            LoggedUserId = BusinessDomain.LoggedInUser.Id,
             LoggedInUserName2 = BusinessDomain.LoggedInUser.Name2,
 
             WorkstationId = BusinessDomain.CurrentWorkstation.Id,

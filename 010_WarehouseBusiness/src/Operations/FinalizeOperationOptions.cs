@@ -8,6 +8,7 @@ namespace Warehouse.Business.Operations
 	[Flags]
 	public enum FinalizeAction
 	{
+		None = 0,
 		// An invoice's actions, which the invoice dialog combines
 		SaveInvoice = 2,
 		PrintFiscal = 4,
@@ -17,14 +18,38 @@ namespace Warehouse.Business.Operations
 		PrintKitchen = 32,
 		PrintCustomerOrder = 64,
 		// Print the fiscal receipt of a sale made at the cash desk, as PrintFiscal does
-		PrintReceiptFromCashDesk = 128
+		PrintReceiptFromCashDesk = 128,
+		// The touch-screen page's own steps: save the operation's state (a restaurant order sent
+		// on), save the restaurant order, ask for the payment (also on save and print), take the
+		// payments already made, the proforma receipt, open the cash drawer
+		StateCommitted = 256,
+		ForceCreateRestaurantOrder = 512,
+		ForcePayment = 1024,
+		ForcePaymentEvenOnSaveAndPrint = 2048,
+		IncludePayments = 4096,
+		IncludeProformaReceipt = 8192,
+		ForceOpenCashDrawer = 16384,
+		// A cash expense of the cash paid back on a return: with the credit note's receipt, with
+		// the receipt of the sale it is for, or without a receipt; the last two check the session
+		CashExpenseWithReceiptForCreditNote = 32768,
+		CashExpenseWithReceiptWithSessionCheck = 65536,
+		CashExpenseWithoutReceiptWithSessionCheck = 131072
+	}
+
+	public static class FinalizeActionExtensions
+	{
+		/// <summary>Whether the actions hold every one of <paramref name="actions"/>.</summary>
+		public static bool Includes (this FinalizeAction action, FinalizeAction actions)
+		{
+			return (action & actions) == actions;
+		}
 	}
 
 	/// <summary>
 	/// An operation handed to the devices to be finished: the sale and, for a restaurant order,
 	/// what of it goes to the kitchen, with the titles of the printouts.
 	/// </summary>
-	public class FinalizeOperationOptions
+	public class FinalizeOperationOptions : ICloneable
 	{
 		public FinalizeAction Action { get; set; }
 		public Sale Sale { get; set; }
@@ -46,5 +71,41 @@ namespace Warehouse.Business.Operations
 		public bool SilentMode { get; set; }
 		/// <summary>The invoice that SaveInvoice saves.</summary>
 		public Invoice Invoice { get; set; }
+		/// <summary>The document saved with the operation (a credit note's).</summary>
+		public InvoiceBase Document { get; set; }
+		/// <summary>The operation saved, when it is not Sale; CommitOperation saves it with its payments.</summary>
+		public Operation Operation { get; set; }
+		public Action CommitOperation { get; set; }
+		/// <summary>Run before and after the sale is saved.</summary>
+		public Action BeforeSaleCommitted { get; set; }
+		public Action AfterSaleCommitted { get; set; }
+		/// <summary>The payment type most of the payments are made in.</summary>
+		public long PrimaryPaymentTypeId { get; set; }
+		public Partner Partner { get; set; }
+		/// <summary>The partner an invoice-receipt is made out to, and the copies of the invoice printed.</summary>
+		public Partner InvoiceReceiptPartner { get; set; }
+		public bool PrintInvoiceCopy { get; set; }
+		public int InvoiceCopyCount { get; set; }
+		/// <summary>The sale and the change of it since it was last sent, printed on the customer's order, in the language named.</summary>
+		public Sale CustomerOrderSale { get; set; }
+		public Sale CustomerOrderDeltaSale { get; set; }
+		public string LocalizedCustomerOrderLocale { get; set; }
+		/// <summary>The location whose stock the restaurant order's lines take, and whether it is checked.</summary>
+		public long RestaurantOrderMainLocation { get; set; }
+		public bool RestaurantOrderCheckAvailability { get; set; }
+		/// <summary>Finishes again without printing, after a printer error.</summary>
+		public bool RetryWithoutPrint { get; set; }
+		/// <summary>The operation is saved without locking it.</summary>
+		public bool NoLock { get; set; }
+		/// <summary>The cash paid back, with its note, and the credit note whose receipt it is printed on.</summary>
+		public double CashExpenseAmount { get; set; }
+		public string CashExpenseNote { get; set; }
+		public InvoiceBase CashReceiptCreditNote { get; set; }
+
+		/// <summary>A copy of the options, sharing the operations and payments they name.</summary>
+		public object Clone ()
+		{
+			return MemberwiseClone ();
+		}
 	}
 }

@@ -11,7 +11,7 @@ namespace Warehouse.Business.Operations
 	/// A table's order, open until it is paid: it is kept with its lines but moves no stock,
 	/// which leaves with the sale the order becomes.
 	/// </summary>
-	public partial class RestaurantOrder : Operation<RestaurantOrderDetail>
+	public partial class RestaurantOrder : OperationWithPropertiesBase<RestaurantOrderDetail>
 	{
 		public RestaurantOrder ()
 		{
@@ -26,6 +26,12 @@ namespace Warehouse.Business.Operations
 		}
 
 		private bool vatExempt;
+
+		/// <summary>The root location of the order's table, whose stock its lines take.</summary>
+		public long ChildLocationId { get; set; }
+
+		/// <summary>Whether the order's lines were read, so that it is not read again.</summary>
+		public bool DetailsLoaded { get; set; }
 
 		/// <summary>The open orders, of a table, a customer and a waiter where they are given.</summary>
 		public static LazyListModel<RestaurantOrder> Get (long? locationId = null, long? partnerId = null, long? userId = null)
