@@ -97,7 +97,13 @@ namespace Warehouse.Business.Operations
 		{
 			LotId = lot.ID;
 			Lot = lot.Name;
+			ProductionDate = lot.ProductionDate;
+			ExpirationDate = lot.ExpirationDate;
 		}
+
+		/// <summary>The dates of the line's lot.</summary>
+		public DateTime? ProductionDate { get; set; }
+		public DateTime? ExpirationDate { get; set; }
 
 		/// <summary>The price the line takes the item in at: its cost.</summary>
 		public double GetItemPriceIn (Item item)

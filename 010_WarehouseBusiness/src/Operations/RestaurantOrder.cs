@@ -1,3 +1,4 @@
+using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 
@@ -5,6 +6,31 @@ namespace Warehouse.Business.Operations
 {
 	public class RestaurantOrderDetail : OperationDetail
 	{
+		/// <summary>The quantity the line was given when it was added.</summary>
+		public double MaxQuantity { get; set; }
+		/// <summary>Whether the line's discount was set by hand.</summary>
+		public bool ManualDiscount { get; set; }
+
+		public double OriginalPriceOutPlusVAT => Currency.Round (OriginalPriceOut * (1 + VatRate / 100), PriceType.Sale);
+		public double OriginalTotal => Currency.Round (Quantity * OriginalPriceOut, TotalsPriceType);
+
+		/// <summary>The price without VAT of a price with VAT, by the line's VAT rate.</summary>
+		public double SetWithVAT (double priceWithVAT)
+		{
+			return priceWithVAT / (1 + VatRate / 100);
+		}
+
+		/// <summary>The discount, in percent, that brings the line's price with VAT down to <paramref name="priceWithVAT"/>; 0 for a line of no price.</summary>
+		public double CalculateDiscountPercent (double priceWithVAT)
+		{
+			double original = OriginalPriceOutPlusVAT;
+			return original.IsZero () ? 0 : (1 - priceWithVAT / original) * 100;
+		}
+
+		public DateTime? GetDateTimePropertyValue (string key)
+		{
+			return new OperationProperty { StringValue = GetStringPropertyValue (key) }.DateValue;
+		}
 	}
 
 	/// <summary>
