@@ -121,7 +121,9 @@ namespace Warehouse.Tests
             promotion.Commit ();
 
             // the touch-screen settings stop at their hidden names, so the dialog has none to read
-            var addins = ((ConfigurationProvider) BusinessDomain.AppConfiguration).Addins;
+            var provider = new ConfigurationProvider ();
+            BusinessDomain.AppConfiguration = provider;
+            var addins = provider.Addins;
             Assert.ThrowsAny<Exception> (() => new PriceChecker ().Run ());
 
             Type configType = warehouse.GetType ("TouchScreenConfig");
