@@ -105,6 +105,9 @@ namespace Warehouse.Business.Operations
 			set => userName2 = value;
 		}
 
+		/// <summary>The user who allowed the operation on the logged user's behalf; null when none did.</summary>
+		public long? ImpersonatedUserId { get; set; }
+
 		/// <summary>The workstation the operation was made on.</summary>
 		public long WorkstationId { get; set; }
 

@@ -56,6 +56,9 @@ namespace Warehouse.Business.Operations
 		/// <summary>The root location of the order's table, whose stock its lines take.</summary>
 		public long ChildLocationId { get; set; }
 
+		/// <summary>The fiscal receipt printed for the order, as a sale's.</summary>
+		public ECRReceipt Receipt { get; set; }
+
 		/// <summary>Whether the order's lines were read, so that it is not read again.</summary>
 		public bool DetailsLoaded { get; set; }
 
