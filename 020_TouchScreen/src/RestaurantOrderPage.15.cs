@@ -31,7 +31,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			options.RestaurantOrderMainLocation = Entity.GetRootLocation(currentOrder2.LocationId);
 			options.RestaurantOrderCheckAvailability = TouchScreenConfig.Addin.CheckAvailabilityOnOrder;
 			options.KitchenDeltaSale = currentOrder2.CreateDeltaSale(false);
-			options.KitchenTitle = DeviceManagerBase.GetReceiptTitleString(ReceiptTitleType.NewOrder, null);
+			options.KitchenOrderTitle = ReceiptTitleType.NewOrder;
 
 			if (linkedOrderRequest != null && linkedOrderRequest.Id > 0)
 			{
