@@ -35,7 +35,7 @@ sealed class KioskSettings : XmlEntityBase<KioskSettings>, ICloneable
 	CustomizableImageState upperImage;
 	CustomizableImageState centralImage = CustomizableImageState.Default;
 	int centralSlideShowSpeed = 5000;
-	SlideShowEffect centralSlideShowEffect = SlideShowEffect.CrossFading;
+	SlideShowEffect centralSlideShowEffect = SlideShowEffect.CrossFade;
 	CustomizableImageState lowerImage = CustomizableImageState.Default;
 	CustomizableImageState backgroundImage = CustomizableImageState.Default;
 	CustomizableImageState backgroundColor = CustomizableImageState.Default;

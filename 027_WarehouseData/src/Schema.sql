@@ -185,7 +185,8 @@ CREATE TABLE users (
   UserLevel INT NOT NULL DEFAULT 0,
   GroupID BIGINT NOT NULL DEFAULT 1,
   Deleted INT NOT NULL DEFAULT 0,
-  Name2 VARCHAR(255) NOT NULL DEFAULT ''
+  Name2 VARCHAR(255) NOT NULL DEFAULT '',
+  CardNo VARCHAR(255) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE operations (
@@ -2261,6 +2262,18 @@ CREATE TABLE itemstags (
 -- Each item tied to a tag.
 CREATE TABLE itemstags_items (
   ItemID BIGINT NOT NULL,
+  TagID BIGINT NOT NULL
+);
+
+-- The tags that users are marked with (the kiosk's administrators, the kitchen's cooks).
+CREATE TABLE userstags (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT ''
+);
+
+-- Each user tied to a tag.
+CREATE TABLE userstags_users (
+  UserID BIGINT NOT NULL,
   TagID BIGINT NOT NULL
 );
 

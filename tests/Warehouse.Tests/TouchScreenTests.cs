@@ -111,6 +111,27 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void AKioskProfileWantsItsAdministratorsTagToMarkAUserWithACard ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-kiosk-administrators");
+            Type type = warehouse.GetType ("KioskSettings");
+            object settings = Activator.CreateInstance (type, true);
+            Func<string []> errors = () => ((System.Collections.Generic.List<string>) type.GetMethod ("GetValidationErrors").Invoke (settings, null)).ToArray ();
+            Assert.Contains ("[Kiosk AdministratorUsersTag]", errors ());
+
+            DataProvider provider = BusinessDomain.DataAccessProvider;
+            provider.ExecuteNonQuery ("INSERT INTO userstags (Name) VALUES (@name)", new DbParam ("name", "Administrators"));
+            long tag = provider.ExecuteScalar<long> ("SELECT MAX(ID) FROM userstags");
+            type.GetProperty ("AdministratorUsersTagId").SetValue (settings, (long?) tag);
+            Assert.DoesNotContain ("[Kiosk AdministratorUsersTag]", errors ());
+            Assert.Contains ("[Kiosk AdministratorUsersTagAllWithoutCard]", errors ());
+
+            var administrator = new User { Name = "Kiosk administrator", CardNo = "4711" }.CommitChanges ();
+            provider.ExecuteNonQuery ("INSERT INTO userstags_users (UserID, TagID) VALUES (@user, @tag)", new DbParam ("user", administrator.Id), new DbParam ("tag", tag));
+            Assert.DoesNotContain ("[Kiosk AdministratorUsersTagAllWithoutCard]", errors ());
+        }
+
+        [Fact]
         public void ThePriceCheckerShowsAScannedItemsPriceAndItsPromotionAndStopsWithoutItsHiddenSettings ()
         {
             database = PresentationTests.ConnectNewDatabase ("touch-price-checker");

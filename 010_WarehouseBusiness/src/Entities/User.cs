@@ -8,7 +8,7 @@ namespace Warehouse.Business.Entities
 		public const long DefaultId = 1;
 
 		private static readonly EntityTable<User> table = new EntityTable<User> ("users",
-			"Code", "Name", "Password", "UserLevel", "GroupID=GroupId", "Deleted", "Name2");
+			"Code", "Name", "Password", "UserLevel", "GroupID=GroupId", "Deleted", "Name2", "CardNo");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
@@ -46,6 +46,13 @@ namespace Warehouse.Business.Entities
 			return table.GetAll ("Deleted = 0");
 		}
 
+		/// <summary>The users that are not deleted, of the group where it is given, marked with any of the tags.</summary>
+		public static List<User> GetAll (long? groupId, long [] tagIds)
+		{
+			return GetAll ().Where (user => (groupId == null || user.GroupId == groupId) &&
+				tagIds.Any (tag => UsersTag.ConnectionCache.CheckIfAssigned (user.Id, tag))).ToList ();
+		}
+
 		public static User GetById (long id)
 		{
 			return table.GetById (id);
@@ -63,5 +70,7 @@ namespace Warehouse.Business.Entities
 
 		/// <summary>The name as documents print it.</summary>
 		public string Name2 { get; set; } = string.Empty;
+		/// <summary>The number of the card the user identifies with.</summary>
+		public string CardNo { get; set; } = string.Empty;
 	}
 }

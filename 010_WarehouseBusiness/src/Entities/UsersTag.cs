@@ -1,0 +1,32 @@
+using Warehouse.Data;
+
+namespace Warehouse.Business.Entities
+{
+	/// <summary>A tag that users are marked with, such as the kiosk's administrators.</summary>
+	public class UsersTag : ICacheableEntity<UsersTag>
+	{
+		private static readonly EntityTable<UsersTag> table = new EntityTable<UsersTag> ("userstags", "Name");
+
+		public static CacheEntityCollection<UsersTag> Cache { get; } = new CacheEntityCollection<UsersTag> ();
+
+		public static UsersTagConnections ConnectionCache { get; } = new UsersTagConnections ();
+
+		public long Id { get; set; } = -1;
+		public string Name { get; set; } = string.Empty;
+
+		public static UsersTag GetById (long id)
+		{
+			return table.GetById (id);
+		}
+	}
+
+	/// <summary>The ties of users to their tags.</summary>
+	public class UsersTagConnections
+	{
+		public bool CheckIfAssigned (long userId, long tagId)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteScalar<long> ("SELECT COUNT(*) FROM userstags_users WHERE UserID = @user AND TagID = @tag",
+				new DbParam ("user", userId), new DbParam ("tag", tagId)) > 0;
+		}
+	}
+}
