@@ -40,16 +40,16 @@ sealed class PopupDialog : LayoutDialogBase
 			Visible = false;
 		} );
 
-		lblInput1 = new RoundedMessage( this ) { Type = RoundedMessage.MessageType.Simple, Theme = theme, HorizontalAlignment = Warehouse.Component.Documenting.HorizontalAlignment.Left };
-		lblOutput1 = new RoundedMessage( this ) { Type = RoundedMessage.MessageType.Simple, Theme = theme };
+		lblInput1 = new RoundedMessage( this ) { Type = RoundedMessage.MessageType.TextOnly, Theme = theme, HorizontalAlignment = Warehouse.Component.Documenting.HorizontalAlignment.Left };
+		lblOutput1 = new RoundedMessage( this ) { Type = RoundedMessage.MessageType.TextOnly, Theme = theme };
 		slider1 = new Slider( this ) { Theme = ButtonThemeImageButton.Instance }.OnCurrentValueChanged( s =>
 		{
 			// Keeps the right-hand value label in step with slider 1 on every change.
 			lblOutput1.Text = s.CurrentValue.ToString();
 		} );
 
-		lblInput2 = new RoundedMessage( this ) { Type = RoundedMessage.MessageType.Simple, Theme = theme, HorizontalAlignment = Warehouse.Component.Documenting.HorizontalAlignment.Left };
-		lblOutput2 = new RoundedMessage( this ) { Type = RoundedMessage.MessageType.Simple, Theme = theme };
+		lblInput2 = new RoundedMessage( this ) { Type = RoundedMessage.MessageType.TextOnly, Theme = theme, HorizontalAlignment = Warehouse.Component.Documenting.HorizontalAlignment.Left };
+		lblOutput2 = new RoundedMessage( this ) { Type = RoundedMessage.MessageType.TextOnly, Theme = theme };
 		slider2 = new Slider( this ) { Theme = ButtonThemeImageButton.Instance }.OnCurrentValueChanged( s =>
 		{
 			lblOutput2.Text = s.CurrentValue.ToString();

@@ -18,6 +18,8 @@ namespace Warehouse.Business.Geometry
 		public double Right => X + Width;
 		public double Bottom => Y + Height;
 		public bool IsEmpty => Width <= 0 || Height <= 0;
+		/// <summary>Taller than it is wide.</summary>
+		public bool IsPortrait => Height > Width;
 
 		public PointD Location
 		{
