@@ -1,3 +1,4 @@
+using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 
@@ -5,13 +6,38 @@ namespace Warehouse.Business.Operations
 {
 	public class RestaurantOrderDetail : OperationDetail
 	{
+		/// <summary>The quantity the line was given when it was added.</summary>
+		public double MaxQuantity { get; set; }
+		/// <summary>Whether the line's discount was set by hand.</summary>
+		public bool ManualDiscount { get; set; }
+
+		public double OriginalPriceOutPlusVAT => Currency.Round (OriginalPriceOut * (1 + VatRate / 100), PriceType.Sale);
+		public double OriginalTotal => Currency.Round (Quantity * OriginalPriceOut, TotalsPriceType);
+
+		/// <summary>The price without VAT of a price with VAT, by the line's VAT rate.</summary>
+		public double SetWithVAT (double priceWithVAT)
+		{
+			return priceWithVAT / (1 + VatRate / 100);
+		}
+
+		/// <summary>The discount, in percent, that brings the line's price with VAT down to <paramref name="priceWithVAT"/>; 0 for a line of no price.</summary>
+		public double CalculateDiscountPercent (double priceWithVAT)
+		{
+			double original = OriginalPriceOutPlusVAT;
+			return original.IsZero () ? 0 : (1 - priceWithVAT / original) * 100;
+		}
+
+		public DateTime? GetDateTimePropertyValue (string key)
+		{
+			return new OperationProperty { StringValue = GetStringPropertyValue (key) }.DateValue;
+		}
 	}
 
 	/// <summary>
 	/// A table's order, open until it is paid: it is kept with its lines but moves no stock,
 	/// which leaves with the sale the order becomes.
 	/// </summary>
-	public partial class RestaurantOrder : Operation<RestaurantOrderDetail>
+	public partial class RestaurantOrder : OperationWithPropertiesBase<RestaurantOrderDetail>
 	{
 		public RestaurantOrder ()
 		{
@@ -26,6 +52,15 @@ namespace Warehouse.Business.Operations
 		}
 
 		private bool vatExempt;
+
+		/// <summary>The root location of the order's table, whose stock its lines take.</summary>
+		public long ChildLocationId { get; set; }
+
+		/// <summary>The fiscal receipt printed for the order, as a sale's.</summary>
+		public ECRReceipt Receipt { get; set; }
+
+		/// <summary>Whether the order's lines were read, so that it is not read again.</summary>
+		public bool DetailsLoaded { get; set; }
 
 		/// <summary>The open orders, of a table, a customer and a waiter where they are given.</summary>
 		public static LazyListModel<RestaurantOrder> Get (long? locationId = null, long? partnerId = null, long? userId = null)
