@@ -2,6 +2,7 @@ using Warehouse.Business.Documenting;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
+using Warehouse.Data.Model;
 
 namespace Warehouse.Business.Documents
 {
@@ -58,6 +59,18 @@ namespace Warehouse.Business.Documents
 				TaxDate = operation.Date,
 				PointOfSale = operation.Location ?? string.Empty
 			};
+		}
+
+		/// <summary>The invoices received with purchases that the query lets through.</summary>
+		public static IManageableListModel<Invoice> GetAllReceived (DataQuery dataQuery, bool getPurchaseTotal = false)
+		{
+			return BusinessDomain.DataAccessProvider.GetAllDocuments<Invoice> (dataQuery, DocumentType.Invoice, getPurchaseTotal, OperationType.Purchase);
+		}
+
+		/// <summary>The invoices issued for sales that the query lets through.</summary>
+		public static IManageableListModel<Invoice> GetAllIssued (DataQuery dataQuery, bool getPurchaseTotal = false)
+		{
+			return BusinessDomain.DataAccessProvider.GetAllDocuments<Invoice> (dataQuery, DocumentType.Invoice, getPurchaseTotal, OperationType.Sale);
 		}
 
 		/// <summary>The number as invoices show it: ten digits, with leading zeros.</summary>

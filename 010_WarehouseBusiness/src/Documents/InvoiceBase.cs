@@ -189,7 +189,7 @@ namespace Warehouse.Business.Documents
 			return allOperations.LastOrDefault () ?? Operation.GetById (operationType, OperationNumber);
 		}
 
-		protected Operation GetOperation<TOperation, TDetail> () where TOperation : Operation<TDetail> where TDetail : OperationDetail
+		public TOperation GetOperation<TOperation, TDetail> () where TOperation : Operation<TDetail> where TDetail : OperationDetail
 		{
 			return allOperations.OfType<TOperation> ().LastOrDefault () ?? Operation.GetById (operationType, OperationNumber) as TOperation;
 		}

@@ -1,5 +1,6 @@
 using Warehouse.Business.Entities;
 using Warehouse.Data;
+using Warehouse.Data.Model;
 
 namespace Warehouse.Business.Operations
 {
@@ -89,6 +90,25 @@ namespace Warehouse.Business.Operations
 			foreach (Sale sale in sales)
 				sale.LoadDetails ();
 			return sales;
+		}
+
+		/// <summary>
+		/// The sales that the query lets through and no invoice is issued for, each with its
+		/// details; with <paramref name="onlyFullyPaid"/> only those whose payments cover their total.
+		/// </summary>
+		public static LazyListModel<Sale> GetAllUnInvoiced (DataQuery query, bool onlyFullyPaid)
+		{
+			IEnumerable<Sale> sales = BusinessDomain.DataAccessProvider.ExecuteDataQuery<Sale> (query ?? new DataQuery (),
+				@"SELECT Acct AS Id, OperType AS OperationType, PartnerID AS PartnerId, ObjectID AS LocationId, UserID AS UserId,
+  OperatorID AS LoggedUserId, Date, Date AS CreateDate, UserRealTime AS TimeStamp FROM operations
+  WHERE ID IN (SELECT MIN(ID) FROM operations WHERE OperType = @type GROUP BY Acct)
+  AND Acct NOT IN (SELECT OperationID FROM invoices WHERE OperationType = @type)",
+				new DbParam ("type", OperationType.Sale)).ToList ();
+			foreach (Sale sale in sales)
+				sale.LoadDetails ();
+			if (onlyFullyPaid)
+				sales = sales.Where (s => Payment.GetForOperation (s, PaymentMode.Paid).Sum (p => p.Quantity) >= s.TotalPlusVAT - 0.005).ToList ();
+			return new LazyListModel<Sale> (sales);
 		}
 	}
 

@@ -82,7 +82,7 @@ namespace Warehouse.Exchange.Accounting
 		/// included, a Total of 120 and Vat of 20 become TotalPlusVat 120 and Total 100. Without
 		/// it, a Total of 100 and Vat of 20 give TotalPlusVat 120.
 		/// </summary>
-		private static void TaxedTotalCorrection<T>(IEnumerable<T> data) where T : Document
+		private static void TaxedTotalCorrection<T>(IEnumerable<T> data) where T : Receipt
 		{
 			// A list left null for a kind not selected is skipped.
 			if (data == null)

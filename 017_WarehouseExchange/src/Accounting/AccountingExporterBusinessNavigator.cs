@@ -276,7 +276,7 @@ namespace Warehouse.Exchange.Accounting
 
 			var items = new string[10];
 			items[0] = type;
-			items[1] = Operation.GetFormattedOperationNumber( invoice.Number, 10 );
+			items[1] = Operation.GetFormattedOperationNumber(invoice.Number);
 			items[2] = invoice.Date.ToString( "dd.MM.yyyy" );
 			items[3] = partner.Bulstat ?? string.Empty;
 			items[4] = partner.Name ?? string.Empty;
@@ -329,7 +329,7 @@ namespace Warehouse.Exchange.Accounting
 
 			var items = new string[10];
 			items[0] = type;
-			items[1] = Operation.GetFormattedOperationNumber( invoice.Number, 10 );
+			items[1] = Operation.GetFormattedOperationNumber(invoice.Number);
 			items[2] = invoice.Date.ToString( "dd.MM.yyyy" );
 			items[3] = partner.Bulstat ?? string.Empty;
 			items[4] = partner.Name ?? string.Empty;

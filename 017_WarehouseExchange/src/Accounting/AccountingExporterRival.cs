@@ -215,7 +215,7 @@ namespace Warehouse.Exchange.Accounting
 				// Only the first detail whose rate differs from 20 is kept; once vatPercent leaves
 				// 20 it is never overwritten, so mixed rates such as 20, 9, 0 yield 9.
 				if (Number.IsEqualTo(vatPercent, 20.0))
-					vatPercent = detail.VatPercent;
+					vatPercent = (detail.VatGroup?.VatValue ?? 0);
 			}
 
 			string accountNumber;
@@ -259,7 +259,7 @@ namespace Warehouse.Exchange.Accounting
 				operationCode,
 				documentOperationCode,
 				accountNumber,
-				Operation.GetFormattedOperationNumber(invoice.Number, 10),
+				Operation.GetFormattedOperationNumber(invoice.Number),
 				invoice.Date.ToString("yyyy-MM-dd"),
 				finalTotalNetAmount.ToString("#####0.00", numberFormat),
 				finalTotalNetAmountNonInventory.ToString("#####0.00", numberFormat),

@@ -111,7 +111,7 @@ namespace Warehouse.Exchange.Accounting
 			DisplayLicenseLimitationWarning();
 
 			var consumer = LicenseConsumer.Current;
-			var mustCheckForLimitations = consumer == null || consumer.Status != LicenseConsumerStatus.Licensed;
+			var mustCheckForLimitations = consumer == null || consumer.Status != LicenseConsumerStatus.Valid;
 
 			var counter = 0;
 			var overLimit = false;
@@ -291,7 +291,7 @@ namespace Warehouse.Exchange.Accounting
 			var values = new string[]
 			{
 				"1", //Ред
-				Operation.GetFormattedOperationNumber(document.Number, 10), //Документ N
+				Operation.GetFormattedOperationNumber(document.Number), //Документ N
 				document.Description, //Изрично описание
 				PaymentType.Cache.GetById(document.PaymentMethod)?.Name ?? PaymentType.Cache.GetById(1).Name, //Начин на плащане
 				partner.Bulstat ?? string.Empty, //Булстат
@@ -315,7 +315,7 @@ namespace Warehouse.Exchange.Accounting
 			// 15 and 16.
 			if (document.DocumentType.IsIn(DocumentType.DebitNote, DocumentType.CreditNote))
 			{
-				values[15] = Operation.GetFormattedOperationNumber(document.ReferenceNumber, 10); //Рефернция Документ N
+				values[15] = Operation.GetFormattedOperationNumber(document.ReferenceNumber); //Рефернция Документ N
 				values[16] = document.ReferenceDate.ToString("dd.MM.yyyy"); //Дата
 			}
 			else
@@ -348,7 +348,7 @@ namespace Warehouse.Exchange.Accounting
 				// Quantity and unit price use no fixed decimal count, unlike the two-decimal
 				// totals.
 				values[5] = detail.Quantity.ToString(CultureInfo.InvariantCulture); //Количество
-				values[6] = detail.PriceInWithoutVAT.ToString(_numberFormat); //Единична цена без ДДС
+				values[6] = detail.PriceIn.ToString(_numberFormat); //Единична цена без ДДС
 				values[7] = detail.TotalWithoutVAT.ToString("0.00", _numberFormat); //Обща цена без ДДС
 				values[8] = string.Empty;
 				values[9] = string.Empty;
@@ -356,7 +356,7 @@ namespace Warehouse.Exchange.Accounting
 				values[11] = string.Empty;
 				values[12] = string.Empty;
 				values[13] = string.Empty;
-				values[14] = detail.VatPercent.ToString(_numberFormat); //ДДС %
+				values[14] = (detail.VatGroup?.VatValue ?? 0).ToString(_numberFormat); //ДДС %
 				values[15] = string.Empty;
 				values[16] = string.Empty;
 				writer.WriteLine();
