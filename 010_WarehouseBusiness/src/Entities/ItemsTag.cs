@@ -23,6 +23,12 @@ namespace Warehouse.Business.Entities
 			return table.GetById (id);
 		}
 
+		/// <summary>The tags the item is marked with (itemstags_items).</summary>
+		public static ItemsTag [] GetAllForItem (long itemId)
+		{
+			return table.GetAll ("ID IN (SELECT TagID FROM itemstags_items WHERE ItemID = @item)", new DbParam ("item", itemId)).ToArray ();
+		}
+
 		/// <summary>
 		/// Every tag, in the order they were stored, and none while no database is connected; tags
 		/// are not kept by kind, so <paramref name="type"/> selects none out.

@@ -73,7 +73,7 @@ namespace Warehouse.Exchange.Accounting
 			DisplayLicenseLimitationWarning();
 
 			var license = LicenseConsumer.Current;
-			var applyDemoLimitations = license == null || license.Status != LicenseConsumerStatus.Operational;
+			var applyDemoLimitations = license == null || license.Status != LicenseConsumerStatus.Valid;
 			var count = 0;
 			var limitExceeded = false;
 			var encoding = Encoding.GetEncoding("Windows-1251");
@@ -320,7 +320,7 @@ namespace Warehouse.Exchange.Accounting
 			// Credit notes are written with negated amounts. A credit note with a total of 120,00
 			// and VAT of 20,00 gives -120,00 and -20,00.
 			var coef = item.DocumentType == DocumentType.CreditNote ? -1 : 1;
-			var docNumber = Operation.GetFormattedOperationNumber(item.Number, 10);
+			var docNumber = Operation.GetFormattedOperationNumber(item.Number);
 			var parts = new List<string>
 			{
 				globalNumber.ToString(),
@@ -376,7 +376,7 @@ namespace Warehouse.Exchange.Accounting
 		}
 		private (int, int, int) GetPaymentAccount(Operation operation, AccountingConfiguration cfg, bool isPurchase)
 		{
-			var payments = Payment.GetForOperation(operation, PaymentMode.Regular);
+			var payments = Payment.GetForOperation(operation, PaymentMode.Paid);
 			if (payments == null || payments.Length == 0)
 			{
 				return (0, 0, 0);
@@ -504,14 +504,14 @@ namespace Warehouse.Exchange.Accounting
 				return true;
 			}
 
-			var tag = ItemsTag.Cache.GetById(tagId);
+			var tag = ItemsTag.GetById(tagId);
 			if (tag == null)
 			{
 				return false;
 			}
 
 			// Check if tag is a child of the searched group
-			var parent = tag.Parent as ItemsTag;
+			var parent = ItemsTag.GetById(tag.ParentId);
 			if (parent == null || parent.Id <= 0)
 			{
 				return false;
