@@ -64,13 +64,21 @@ namespace Warehouse.Business.Documents
 		/// <summary>The invoices received with purchases that the query lets through.</summary>
 		public static IManageableListModel<Invoice> GetAllReceived (DataQuery dataQuery, bool getPurchaseTotal = false)
 		{
-			return BusinessDomain.DataAccessProvider.GetAllDocuments<Invoice> (dataQuery, DocumentType.Invoice, getPurchaseTotal, OperationType.Purchase);
+			return GetAll (dataQuery, getPurchaseTotal, OperationType.Purchase);
 		}
 
 		/// <summary>The invoices issued for sales that the query lets through.</summary>
 		public static IManageableListModel<Invoice> GetAllIssued (DataQuery dataQuery, bool getPurchaseTotal = false)
 		{
-			return BusinessDomain.DataAccessProvider.GetAllDocuments<Invoice> (dataQuery, DocumentType.Invoice, getPurchaseTotal, OperationType.Sale);
+			return GetAll (dataQuery, getPurchaseTotal, OperationType.Sale);
+		}
+
+		/// <summary>The invoices kept under operations of the type, each with its operation's lines and totals.</summary>
+		private static IManageableListModel<Invoice> GetAll (DataQuery dataQuery, bool getPurchaseTotal, OperationType operationType)
+		{
+			IManageableListModel<Invoice> invoices = BusinessDomain.DataAccessProvider.GetAllDocuments<Invoice> (dataQuery, DocumentType.Invoice, getPurchaseTotal, operationType);
+			invoices.FirstOrDefault ()?.FillDetails (invoices);
+			return invoices;
 		}
 
 		/// <summary>The number as invoices show it: ten digits, with leading zeros.</summary>

@@ -1,0 +1,103 @@
+using System.IO;
+using System.Reflection;
+using System.Text;
+using Mono.Addins;
+using Warehouse.Business;
+using Warehouse.Business.Documents;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Exchange;
+using Warehouse.Business.Operations;
+using Warehouse.Exchange.Accounting;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// The accounting exporters of Warehouse.Exchange (017) as the add-in host lists them at
+    /// /Warehouse/Business/AccountingExport, exporting invoices saved on SQLite, unlicensed.
+    /// </summary>
+    public class AccountingExportTests : IDisposable
+    {
+        readonly string folder = Path.Combine (Path.GetTempPath (), "accounting-export-" + Guid.NewGuid ().ToString ("N"));
+        readonly string database;
+
+        public AccountingExportTests ()
+        {
+            Directory.CreateDirectory (folder);
+            database = PresentationTests.ConnectNewDatabase ("accounting");
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins"));
+            Partner partner = new Partner { Code = "P1", Name = "Trade Ltd", Bulstat = "BG123", TaxNumber = "123" }.CommitChanges ();
+            Item tea = new Item { Name = "Tea" }.CommitChanges ();
+            var sale = new Sale { PartnerId = partner.Id };
+            sale.Details.Add (new SaleDetail { ItemId = tea.Id, ItemName = "Tea", Quantity = 2, PriceOut = 5, VATOut = 1 });
+            sale.Commit ();
+            Invoice.CreateFromSale (sale).CommitChanges ();
+            var purchase = new Purchase { PartnerId = partner.Id };
+            purchase.Details.Add (new PurchaseDetail { ItemId = tea.Id, ItemName = "Tea", Quantity = 3, PriceIn = 2, VATIn = 0.4 });
+            purchase.Commit ();
+            Invoice received = Invoice.CreateFromPurchase (purchase);
+            received.Number = 77;
+            received.CommitChanges ();
+        }
+
+        public void Dispose ()
+        {
+            Directory.Delete (folder, true);
+            File.Delete (database);
+        }
+
+        /// <summary>Exports the issued and received invoices through the registered exporter of that id into the folder.</summary>
+        string Export (string id, string file)
+        {
+            IAccountingExporter exporter = AddinManager.GetExtensionObjects<IAccountingExporter> ("/Warehouse/Business/AccountingExport").First (e => e.ExchangeId == id);
+            // The licence warning an unlicensed export shows first reads hidden strings; it is marked as shown.
+            exporter.GetType ().BaseType.GetProperty ("SuppressLicenseLimitationWarning", BindingFlags.Static | BindingFlags.NonPublic).SetValue (null, true);
+            file = Path.Combine (folder, file);
+            exporter.Export (new ExportSettings { FileName = file }, new AccountingFilters { ExportIssuedInvoices = true, ExportReceivedInvoices = true });
+            return file;
+        }
+
+        [Fact]
+        public void RivalWritesARowPerInvoiceIssuedFirst ()
+        {
+            string [] lines = File.ReadAllLines (Export ("AccountingExporterRival", "rival.csv"), Encoding.GetEncoding (1251));
+            Assert.Equal (2, lines.Length);
+            Assert.StartsWith ("4532000020;4532000020;", lines [0]);
+            Assert.Contains (";0000000001;", lines [0]);
+            Assert.Contains (";10,00;0,00;2,00;", lines [0]);
+            Assert.EndsWith (";BG123;123;Trade Ltd;;издаден", lines [0]);
+            Assert.Contains (";0000000077;", lines [1]);
+            Assert.EndsWith ("получен", lines [1]);
+        }
+
+        [Fact]
+        public void BusinessNavigatorWritesTheReceivedAndTheIssuedInvoicesApart ()
+        {
+            Export ("BIRT", "birt.csv");
+            string issued = File.ReadAllText (Path.Combine (folder, "invoices_issued.csv"), Encoding.GetEncoding (1251));
+            string received = File.ReadAllText (Path.Combine (folder, "invoices_received.csv"), Encoding.GetEncoding (1251));
+            Assert.Contains ("0000000001", issued);
+            Assert.Contains ("Trade Ltd", issued);
+            Assert.Contains ("0000000077", received);
+        }
+        [Fact]
+        public void WorkflowWritesAHeaderAndItemLinesPerInvoice ()
+        {
+            string text = File.ReadAllText (Export ("20788d3e-e368-45f2-90fb-65eb214d2df1", "workflow.txt"), Encoding.UTF8);
+            Assert.Contains ("0000000001", text);
+            Assert.Contains ("0000000077", text);
+            Assert.Contains ("Tea", text);
+        }
+
+        [Fact]
+        public void OfficePlusZipsTheDocumentsAndTheirLines ()
+        {
+            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile (Export ("OfficePlus", "office.zip"))) {
+                Assert.Equal (new [] { "ac.txt", "al.txt", "dl.txt", "ka.txt" }, zip.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry> ().Select (e => e.Name).ToArray ());
+                string headers = new StreamReader (zip.GetInputStream (zip.GetEntry ("ac.txt")), Encoding.GetEncoding (1251)).ReadToEnd ();
+                Assert.StartsWith ("1\t", headers);
+                Assert.Contains ("\t411\t0\t0\t702\t0\t0\t10,00\r\n", headers);
+            }
+        }
+    }
+}
