@@ -77,7 +77,7 @@ internal sealed class ForexOperationFinalizer
 		// split payment.
 		var finalPayment = new Payment {
 			Quantity = sale.Total,
-			TypeId = (long)finalPaymentType,
+			TypeId = (int)finalPaymentType,
 			Type = {
 				BaseType = finalPaymentType
 			}
@@ -657,7 +657,7 @@ internal sealed class ForexOperationFinalizer
 	private VATGroup GetZeroVatGroup()
 	{
 		return VATGroup.Cache.GetByCode("D", OperationType.None)
-			?? VATGroup.Cache.GetById(VATGroup.DefaultId);
+			?? VATGroup.Cache.GetById(VATGroup.DefaultVATGroupId);
 	}
 
 	/// <summary>

@@ -23,6 +23,12 @@ namespace Warehouse.Business
 		public const string EventAction_Cancelled = "Cancelled";
 		public const string EventAction_Deleted = "Deleted";
 
+		/// <summary>The categories of tracked events.</summary>
+		public static class Category
+		{
+			public const string Print = "Print";
+		}
+
 		public void TrackEvent (string categoryName, string eventName, string label = null)
 		{
 			if (!AddinManager.IsInitialized)

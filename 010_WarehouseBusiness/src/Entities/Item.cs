@@ -46,7 +46,11 @@ namespace Warehouse.Business.Entities
 		public ItemType Type { get; set; }
 
 		/// <summary>A service, which is never kept in stock.</summary>
-		public bool IsNonInventory => Type == ItemType.Service;
+		public bool IsNonInventory
+		{
+			get => Type == ItemType.Service;
+			set => Type = value ? ItemType.Service : ItemType.None;
+		}
 		public long GroupId { get; set; } = 1;
 		public bool Deleted { get; set; }
 		/// <summary>A quantity of the item that a list of items was read with, such as what a location holds; not kept with the item.</summary>
@@ -449,6 +453,20 @@ namespace Warehouse.Business.Entities
 			}
 
 			return true;
+		}
+	}
+
+	public static class ItemCache
+	{
+		/// <summary>
+		/// The item with this code, as the operation type takes it, cached once read; null when no
+		/// item has it.
+		/// </summary>
+		public static Item GetByCode (this CacheEntityCollection<Item> cache, string code, OperationType operationType)
+		{
+			Item item = Item.GetByCode (code)?.GetForOperationType (operationType);
+			cache.Set (item);
+			return item;
 		}
 	}
 }

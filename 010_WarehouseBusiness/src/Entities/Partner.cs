@@ -10,6 +10,13 @@ namespace Warehouse.Business.Entities
 	{
 		public const long DefaultId = 1;
 
+		/// <summary>The keys of the properties kept for a partner's documents.</summary>
+		public static class PropertyKeys
+		{
+			/// <summary>The signature (receipt and Z report numbers, time) of a bureau de change document, as JSON.</summary>
+			public const string BureauDocumentSignature = "bureau_document_signature";
+		}
+
 		private static readonly EntityTable<Partner> table = new EntityTable<Partner> ("partners",
 			"Code", "Company=Name", "MOL=LiablePerson", "City", "Address", "Phone=Telephone", "Phone2=Telephone2", "eMail=Email",
 			"TaxNo=TaxNumber", "Bulstat", "Fax", "BankName", "BankCode", "BankAccount", "CardNumber", "BusinessType", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid", "LeadTimeDays",

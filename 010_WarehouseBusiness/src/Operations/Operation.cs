@@ -211,10 +211,20 @@ namespace Warehouse.Business.Operations
 			return OperationProperty.GetAll (operationType, id, key: key).FirstOrDefault ()?.StringValue;
 		}
 
-		/// <summary>Keeps the value under the key with the operation's properties; an operation that keeps none keeps nothing (false).</summary>
-		public virtual bool SetPropertyValue (string key, object value, bool logChange = true)
+		/// <summary>
+		/// Keeps the value under the key with the operation's properties; an operation that keeps none
+		/// keeps nothing (false), unless it is saved and <paramref name="save"/> writes the value at once.
+		/// </summary>
+		public virtual bool SetPropertyValue (string key, object value, bool logChange = true, bool save = false)
 		{
-			return false;
+			if (!save || id < 0)
+				return false;
+
+			OperationProperty property = OperationProperty.GetAll (operationType, id, key: key).FirstOrDefault ()
+				?? new OperationProperty { OperationType = operationType, OperationNumber = id, Key = key };
+			property.StringValue = OperationProperty.ToStringValue (value);
+			property.CommitChanges ();
+			return true;
 		}
 
 		public long? GetIntPropertyValue (string key)

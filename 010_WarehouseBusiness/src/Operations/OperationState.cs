@@ -21,6 +21,8 @@ namespace Warehouse.Business.Operations
 		Draft,
 		Sample,
 		Error,
+		/// <summary>A saved operation that was made with a warning about its data (such as its location).</summary>
+		Warning,
 		Active = Default
 	}
 }

@@ -45,10 +45,14 @@ namespace Warehouse.Business.Operations
 
 		/// <summary>
 		/// Keeps the value under the key beside the operation, saved on Commit; true when the value
-		/// changed. The change history is kept by the kinds that log changes (<paramref name="logChange"/>).
+		/// changed. The change history is kept by the kinds that log changes (<paramref name="logChange"/>);
+		/// <paramref name="save"/> saves it at once, as the base does.
 		/// </summary>
-		public override bool SetPropertyValue (string key, object value, bool logChange = true)
+		public override bool SetPropertyValue (string key, object value, bool logChange = true, bool save = false)
 		{
+			if (save)
+				return base.SetPropertyValue (key, value, logChange, true);
+
 			string text = OperationProperty.ToStringValue (value);
 			OperationProperty property = Properties.FirstOrDefault (p => p.Key == key);
 			if (property == null) {
