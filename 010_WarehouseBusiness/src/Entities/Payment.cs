@@ -58,7 +58,9 @@ namespace Warehouse.Business.Entities
 		public long UserId { get; set; } = User.DefaultId;
 		/// <summary>The payment type: 1 is cash.</summary>
 		public int TypeId { get; set; } = 1;
-		public PaymentType Type => PaymentType.GetById (TypeId);
+		private PaymentType type;
+		/// <summary>The payment type of <see cref="TypeId"/>, read once; one that is not kept is a new type of that id, which a caller may give its base type.</summary>
+		public PaymentType Type => type != null && type.Id == TypeId ? type : type = PaymentType.GetById (TypeId) ?? new PaymentType { Id = TypeId };
 		public string TransactionNumber { get; set; }
 		/// <summary>The currency the amount was paid in, and its rate to the base currency then.</summary>
 		public long CurrencyId { get; set; } = 1;

@@ -37,7 +37,7 @@ namespace Warehouse.Server.Helpers
             var partner = new Partner
             {
                 Name = custName ?? "Клиент",
-                Telephone = custPhone
+                Telephone = custPhone ?? string.Empty
             };
             // Only the TIN id type sets Bulstat; other id types go into a document property.
             if (custIdType == CustIdTypes.TIN) partner.Bulstat = custId;
