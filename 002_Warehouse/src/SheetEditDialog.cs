@@ -38,26 +38,26 @@ internal sealed class SheetEditDialog : EditNew
 
         var sheets = GetSheetOptions();
         this.cmbSheet = new Gtk.ComboBox();
-        this.cmbSheet.Load(sheets, "-Inherit-", null, customConfig?.SheetName);
+        this.cmbSheet.Load(sheets, "Key", "Value", customConfig?.SheetName, true);
         this.cmbSheet.SetEllipsize(Pango.EllipsizeMode.End);
         contents.Attach(new Gtk.Label(Translator.GetString("Sheet:")) { Xalign = 0 }, 0, 1, 1, 2, Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
         contents.Attach(this.cmbSheet, 1, 2, 1, 2, Gtk.AttachOptions.Expand | Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
 
         var labels = GetLabelOptions();
         this.cmbStandardLabel = new Gtk.ComboBox();
-        this.cmbStandardLabel.Load(labels, "-Inherit-", null, customConfig?.StandardLabel);
+        this.cmbStandardLabel.Load(labels, "Key", "Value", customConfig?.StandardLabel, true);
         this.cmbStandardLabel.SetEllipsize(Pango.EllipsizeMode.End);
         contents.Attach(new Gtk.Label(Translator.GetString("Standard:")) { Xalign = 0 }, 0, 1, 2, 3, Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
         contents.Attach(this.cmbStandardLabel, 1, 2, 2, 3, Gtk.AttachOptions.Expand | Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
 
         this.cmbPromoLabel = new Gtk.ComboBox();
-        this.cmbPromoLabel.Load(labels, "-Inherit-", null, customConfig?.PromoLabel);
+        this.cmbPromoLabel.Load(labels, "Key", "Value", customConfig?.PromoLabel, true);
         this.cmbPromoLabel.SetEllipsize(Pango.EllipsizeMode.End);
         contents.Attach(new Gtk.Label(Translator.GetString("Promo:")) { Xalign = 0 }, 0, 1, 3, 4, Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
         contents.Attach(this.cmbPromoLabel, 1, 2, 3, 4, Gtk.AttachOptions.Expand | Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
 
         this.cmbBlankLabel = new Gtk.ComboBox();
-        this.cmbBlankLabel.Load(labels, "-Inherit-", null, customConfig?.BlankLabel);
+        this.cmbBlankLabel.Load(labels, "Key", "Value", customConfig?.BlankLabel, true);
         this.cmbBlankLabel.SetEllipsize(Pango.EllipsizeMode.End);
         contents.Attach(new Gtk.Label(Translator.GetString("Blank:")) { Xalign = 0 }, 0, 1, 4, 5, Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
         contents.Attach(this.cmbBlankLabel, 1, 2, 4, 5, Gtk.AttachOptions.Expand | Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
