@@ -1,3 +1,4 @@
+using Warehouse.DocumentDesigner;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +8,6 @@ using Gdk;
 using GLib;
 using Glade;
 using Gtk;
-using NBarCodes;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component;
@@ -83,7 +83,7 @@ internal sealed class BarCodeEditor : ComponentBinding<BarcodeItem>
 	#pragma warning restore 649
 
 	/// <summary>
-	/// Check button with <see cref="P:NBarCodes.BarCodeSettings.UseChecksum" /> value.
+	/// Check button with <see cref="P:Warehouse.Component.BarCodeSettings.UseChecksum" /> value.
 	/// </summary>
 	#pragma warning disable 649
 	[Widget] private CheckButton chkUseChecksum;
@@ -162,12 +162,9 @@ internal sealed class BarCodeEditor : ComponentBinding<BarcodeItem>
 	/// <value>
 	/// Widget to pack settings panel.
 	/// </value>
-	public override Widget Widget
+	public override Widget GetWidget()
 	{
-		get
-		{
-			return scwRoot;
-		}
+		return scwRoot;
 	}
 
 	/// <summary>
@@ -264,10 +261,8 @@ internal sealed class BarCodeEditor : ComponentBinding<BarcodeItem>
 			cboTextPosition.SetSelection(GetComponent().Settings.TextPosition);
 			break;
 		}
-		// A barcode is built from the current settings only to test whether its type takes an
-		// optional checksum; the checkbox is hidden otherwise.
-		NBarCodes.BarCode barCode = new BarCodeGenerator(GetComponent().Settings).AssembleBarCode();
-		chkUseChecksum.Visible = barCode is IOptionalChecksum;
+		// Only the types that take an optional checksum show the checkbox.
+		chkUseChecksum.Visible = type == BarCodeType.Code39 || type == BarCodeType.Interleaved25;
 	}
 
 	/// <summary>
@@ -382,7 +377,7 @@ internal sealed class BarCodeEditor : ComponentBinding<BarcodeItem>
 			{
 				ObjectFont objectFont = dialog.GetEditedFont();
 				GetComponent().Settings.FontName = objectFont.Name;
-				GetComponent().Settings.FontSize = objectFont.Size;
+				GetComponent().Settings.FontSize = (float)objectFont.Size;
 				// Bold and italic from the dialog affect only the button's display; the settings
 				// store just name and size.
 				fontbutton.SetFontName(FontConverter.GetPangoName(objectFont.Name, objectFont.Bold, objectFont.Italic, objectFont.Size));

@@ -118,6 +118,30 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void ABarcodeTakesItsTypesSampleUnlessItsDataIsTypedInAndItsEditorStopsAtItsHiddenLayoutName ()
+        {
+            CoreBootstrap.EnsureStarted ();
+            var invoice = new Invoice { TemplateFile = TempFile (".xml") };
+            new XElement ("Form", new XAttribute ("formName", "Invoice"), new XElement ("Section", new XElement ("Barcode", new XAttribute ("type", "Ean13"), new XAttribute ("data", "42")))).Save (invoice.TemplateFile);
+            WbpDocumentDesigner page = Open (invoice);
+            var code = (Barcode) ((Section) page.DocumentForm.Children [0]).Children [0];
+            // the designer shows the type's sample in place of the stored data
+            Assert.Equal ("8495447000611", code.Settings.Data);
+            Call (code, "SetBarcodeType", Warehouse.Component.BarCodeType.Upca);
+            Assert.Equal ("071508999651", code.Settings.Data);
+            code.GetType ().GetProperty ("CustomData").SetValue (code, true);
+            code.Settings.Data = "12345678";
+            Call (code, "SetBarcodeType", Warehouse.Component.BarCodeType.Ean8);
+            Assert.Equal ("12345678", code.Settings.Data);
+            var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => Call (code, "View"));
+            Assert.IsType<System.NullReferenceException> (error.InnerException);
+            page.SaveTemplate ();
+            XElement saved = XDocument.Load (invoice.TemplateFile).Root.Element ("Section").Element ("Barcode");
+            Assert.Equal ("Ean8", (string) saved.Attribute ("type"));
+            Assert.Equal ("12345678", (string) saved.Attribute ("data"));
+        }
+
+        [Fact]
         public void ATextBoxsEditorStopsAtTheHiddenFieldNamesAndItsFormatWrapAndTrimmingAreSaved ()
         {
             var invoice = new Invoice { TemplateFile = TempFile (".xml") };

@@ -7,8 +7,6 @@ using Warehouse.Component;
 using Warehouse.Component.Documenting;
 using Warehouse.Data;
 
-using NBarCodes;
-
 namespace Warehouse.DocumentDesigner
 {
 
@@ -24,15 +22,17 @@ namespace Warehouse.DocumentDesigner
 		/// </summary>
 		readonly IDictionary<BarCodeType, string> DefaultData = new Dictionary<BarCodeType, string>
 		{
-			[BarCodeType.Code_128] = "1234567890",
-			[BarCodeType.Codigo_128_Auto] = "1234567890",
-			[BarCodeType.ISBN] = "789-84-473-307-7",
-			[BarCodeType.UPCA] = "071508999651",
-			[BarCodeType.EAN13] = "8495447000611",
-			[BarCodeType.EAN_8] = "96385074",
-			[BarCodeType.Code_39] = DataHelper.ProductName.ToUpper(),
-			[BarCodeType.Code_93] = "TEST SOLRENEX-SYSTEM",
-			[BarCodeType.PharmacyCode] = DataHelper.ProductName.ToUpper()
+			[BarCodeType.Code128] = "1234567890",
+			[BarCodeType.Interleaved25] = "1234567890",
+			[BarCodeType.Upce] = "01234565",
+			[BarCodeType.Upca] = "071508999651",
+			[BarCodeType.Ean13] = "8495447000611",
+			[BarCodeType.Ean8] = "96385074",
+			[BarCodeType.Code39] = DataHelper.ProductName.ToUpper(),
+			[BarCodeType.QrCode] = "TEST SOLRENEX-SYSTEM",
+			[BarCodeType.DataMatrix] = DataHelper.ProductName.ToUpper(),
+			[BarCodeType.Standard25] = "1234567890",
+			[BarCodeType.PostNet] = "1234567890"
 		};
 
 		public BarcodeItem()

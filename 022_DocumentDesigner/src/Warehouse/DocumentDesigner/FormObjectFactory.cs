@@ -27,6 +27,8 @@ namespace Warehouse.DocumentDesigner
 				return new PictureElement (element, fields);
 			case "QRCode":
 				return new QRCodeItem (element, fields);
+			case "Barcode":
+				return new BarcodeItem (element, fields);
 			case "BoxItem":
 				return new BoxDesignItem (element, fields);
 			default:
