@@ -77,14 +77,14 @@ namespace Warehouse.DocumentDesigner
 			Document = designSurface;
 			designSurface.PropertyChanged += SelectedDocumentElementHasChanged;
 
-			_notebook = new CustomEntityBook(false)
+			_notebook = new CustomEntityBook()
 			{
 				TabsPosition = PositionType.Right
 			};
 
-			_notebook.AddPage(new EntityBookPage { TabButton = GeneratePageButton(Translator.GetString("Design")) }, true, null);
-			_notebook.AddPage(new EntityBookPage { TabButton = GeneratePageButton(Translator.GetString("Preview")) }, false, null);
-			_notebook.AddPage(new EntityBookPage { TabButton = GeneratePageButton("XML") }, false, null);
+			_notebook.AddPage(new EntityBookPage { TabButton = GeneratePageButton(Translator.GetString("Design")) }, true);
+			_notebook.AddPage(new EntityBookPage { TabButton = GeneratePageButton(Translator.GetString("Preview")) }, false);
+			_notebook.AddPage(new EntityBookPage { TabButton = GeneratePageButton("XML") }, false);
 
 			_notebook[0].ModifyBg(StateType.Normal, new Gdk.Color(220, 220, 220));
 			_notebook[1].ModifyBg(StateType.Normal, new Gdk.Color(220, 220, 220));
@@ -144,13 +144,13 @@ namespace Warehouse.DocumentDesigner
 
 			// The XML tab is shown only when a license consumer instance exists and reports
 			// Licensed.
-			_notebook[2].Visible = DocumentDesignerBusinessLicenseConsumer.GetInstance()?.Status == LicenseConsumerStatus.Licensed;
+			_notebook[2].Visible = DocumentDesignerBusinessLicenseConsumer.GetInstance()?.Status == LicenseConsumerStatus.Valid;
 
 			// Tree rows can be dragged only within this application and dropped only back onto the
 			// same tree view.
-			var dragTarget = new TargetEntry("STRING", TargetFlags.SameApp, 0);
+			var dragTarget = new TargetEntry("STRING", TargetFlags.App, 0);
 			var dragTargets = new[] { dragTarget };
-			var dropTarget = new TargetEntry("CONTENT", TargetFlags.SameWidget, 0);
+			var dropTarget = new TargetEntry("CONTENT", TargetFlags.Widget, 0);
 
 			_documentStructureTreeView.EnableModelDragSource(ModifierType.Button1Mask | ModifierType.Button3Mask, dragTargets, DragAction.Move);
 			_documentStructureTreeView.EnableModelDragDest(new[] { dropTarget }, DragAction.Move);
@@ -285,7 +285,7 @@ namespace Warehouse.DocumentDesigner
 			SetSelectedObjectInPropertyGridWindow();
 			_propertyGridDockItem = _designerDockFrame.AddItem("Properties");
 			_propertyGridDockItem.Label = Translator.GetString("Properties");
-			_propertyGridDockItem.Content = _propertyGridWindow.Widget;
+			_propertyGridDockItem.Content = _propertyGridWindow.AlignmentProperty;
 			_propertyGridDockItem.VisibleChanged += OnPropertyGridDockItemVisibleChanged;
 
 			var centralDockItem = _designerDockFrame.AddItem("Designer");
@@ -306,7 +306,7 @@ namespace Warehouse.DocumentDesigner
 			_paletteDockItem.DefaultLocation = string.Format("{0}/Center", _documentStructureDockItem.Id);
 			_paletteDockItem.VisibleChanged += OnPaletteDockItemVisibleChanged;
 
-			this.RemoveChild();
+			if (Child != null) Remove(Child);
 			Add(_designerDockFrame);
 			_designerDockFrame.Show();
 			ExposeEvent += ThisOnExposeEvent;
@@ -464,7 +464,7 @@ namespace Warehouse.DocumentDesigner
 			// Detached while the editor is replaced so the switch itself does not mark the
 			// document dirty. Assumes the selected element is an IDocumentPage.
 			_propertyGridWindow.RemovePropertyChanged(DesignerDataChanged);
-			var view = ((IDocumentPage)Document.SelectedDocElement).View;
+			var view = ((IDocumentPage)Document.SelectedDocElement).View();
 			_propertyGridWindow.ShowEditor(view, Document.SelectedDocElement);
 			_propertyGridWindow.AddPropertyChanged(DesignerDataChanged);
 		}
@@ -950,7 +950,7 @@ namespace Warehouse.DocumentDesigner
 		/// </summary>
 		public void RegenerateXmlBuffer()
 		{
-			var xmlRepresentation = Document.Document.FormToPrint.ToXmlString();
+			var xmlRepresentation = Document.Document.FormToPrint.GetXmlElement().ToString();
 			// Setting the buffer to the same text is skipped, but the edited flag is still
 			// cleared.
 			if ((_xmlBufferTextView.Buffer.Text == xmlRepresentation))

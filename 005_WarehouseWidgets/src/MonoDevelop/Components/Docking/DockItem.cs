@@ -102,6 +102,11 @@ namespace MonoDevelop.Components.Docking
         }
 
         /// <summary>
+        /// The window the item floats in; null while it is docked or hidden.
+        /// </summary>
+        public Window FloatingWindow => floatWindow;
+
+        /// <summary>
         /// The title bar and content, built once.
         /// </summary>
         internal Widget Widget
