@@ -407,14 +407,7 @@ namespace Warehouse.Business.Operations
 				return;
 
 			UpdateCashBook (paidPayments);
-			foreach (Payment payment in receivedPayments.Concat (paidPayments)) {
-				payment.OperationId = id;
-				payment.OperationType = operationType;
-				payment.PartnerId = partnerId;
-				payment.LocationId = locationId;
-				payment.UserId = userId;
-				payment.CommitChanges ();
-			}
+			SavePayments (receivedPayments.Concat (paidPayments));
 		}
 
 		/// <summary>Books the paid payments in the cash book; an operation books none, the kinds that move cash do.</summary>
@@ -442,7 +435,13 @@ namespace Warehouse.Business.Operations
 		public void CommitChanges ()
 		{
 			Commit ();
-			foreach (Payment payment in Payments) {
+			SavePayments (Payments);
+		}
+
+		/// <summary>Saves the payments under the operation's number, partner, location and user.</summary>
+		private void SavePayments (IEnumerable<Payment> payments)
+		{
+			foreach (Payment payment in payments) {
 				payment.OperationId = id;
 				payment.OperationType = operationType;
 				payment.PartnerId = partnerId;
