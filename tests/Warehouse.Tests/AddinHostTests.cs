@@ -69,6 +69,8 @@ namespace Warehouse.Tests
         {
             database = PresentationTests.ConnectNewDatabase ("addinhost-labels");
             Type labels = warehouse.GetType ("LabelTemplate");
+            // the templates an earlier test read from its own database are still cached
+            labels.GetMethod ("InvalidateCache").Invoke (null, null);
             object template = Activator.CreateInstance (labels);
             labels.GetProperty ("Name").SetValue (template, "Shelf");
             labels.GetProperty ("PixelWidth").SetValue (template, 400);
