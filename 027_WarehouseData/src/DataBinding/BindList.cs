@@ -30,4 +30,19 @@ public class BindList<T> : BindingList<T>
         }
         ResetBindings();
     }
+
+    /// <summary>Takes the item out, telling the views which item it was (CustomListChangedEventArgs.DeletedObject).</summary>
+    protected override void RemoveItem(int index)
+    {
+        T item = this[index];
+        bool raise = RaiseListChangedEvents;
+        RaiseListChangedEvents = false;
+        try {
+            base.RemoveItem(index);
+        } finally {
+            RaiseListChangedEvents = raise;
+        }
+        if (raise)
+            OnListChanged(new CustomListChangedEventArgs(ListChangedType.ItemDeleted, index, item));
+    }
 }
