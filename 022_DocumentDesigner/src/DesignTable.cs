@@ -11,6 +11,7 @@ using Warehouse.Component;
 using Warehouse.Component.Documenting;
 using Warehouse.Data;
 using Warehouse.Data.DataBinding;
+using Warehouse.Business.Documents;
 using Table = Warehouse.Component.Documenting.Table;
 using TextBox = Warehouse.Component.Documenting.TextBox;
 using Warehouse.DocumentDesigner;
@@ -859,14 +860,16 @@ internal sealed class DesignTable : Table, IDocumentPage
             }
             else
             {
-                bool inTable = textBox.IsInDataBoundTable(out bool isDataBound, out string name);
+                bool isDataBound = false;
+                string name = null;
+                bool inTable = textBox.IsInDataBoundTable(ref isDataBound, ref name);
                 object obj = null;
-                if (inTable & isDataBound && textBox.BindableFields.TryGetValue(name, out obj) && obj != null && !(obj is string))
+                if (inTable & isDataBound && textBox.BindableFields.TryGetValue(name, ref obj) && obj != null && !(obj is string))
                 {
                     var itemType = obj.GetType().GetInterface(typeof(IEnumerable<>).FullName)?.GetGenericArguments().Last();
                     if (itemType != null && itemType != typeof(string))
                     {
-                        var val = itemType.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy).Where(property => property.PropertyType == typeof(string) || property.PropertyType.GetInterface(typeof(IEnumerable).FullName) == null).Select(property => new FormMember(property.Name)).FirstOrDefault(member => member?.ReportField == textBox.SourceField && member?.IsStatic == true)?.GetValue(null)?.ToString();
+                        var val = itemType.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy).Where(property => property.PropertyType == typeof(string) || property.PropertyType.GetInterface(typeof(IEnumerable).FullName) == null).SelectMany(property => property.GetCustomAttributes<FormMemberMappingAttribute>(true).Select(mapping => new FormMember(property, mapping))).FirstOrDefault(member => member?.ReportField == textBox.SourceField && member?.IsStatic == true)?.GetValue(null)?.ToString();
                         if (val != null)
                         {
                             text = val;

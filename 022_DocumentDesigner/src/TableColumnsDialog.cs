@@ -133,28 +133,28 @@ sealed class TableColumnsDialog : DialogBase
 
 		// cell
 		this.cellText = new TextBoxEditor ();
-		this.algCellText.Add (this.cellText.GetControl ());
+		this.algCellText.Add (this.cellText.GetWidget ());
 
 		this.cellStyle = new StyleEditor ();
 		this.algCellStyle.Add (this.cellStyle.GetRootWidget ());
 
 		// header
 		this.headerText = new TextBoxEditor ();
-		this.algHeaderText.Add (this.headerText.GetControl ());
+		this.algHeaderText.Add (this.headerText.GetWidget ());
 
 		this.headerStyle = new StyleEditor ();
 		this.algHeaderStyle.Add (this.headerStyle.GetRootWidget ());
 
 		// footer
 		this.footerText = new TextBoxEditor ();
-		this.algFooterText.Add (this.footerText.GetControl ());
+		this.algFooterText.Add (this.footerText.GetWidget ());
 
 		this.footerStyle = new StyleEditor ();
 		this.algFooterStyle.Add (this.footerStyle.GetRootWidget ());
 
 		// The matching removal is in Dispose; without it the table would keep calling into a
 		// closed dialog.
-		this.documentTable.AddColumnDefinitionChanged (this.DocumentTable_ColumnDefinitionChanged);
+		this.documentTable.ColumnTemplateChanged += this.DocumentTable_ColumnDefinitionChanged;
 	}
 
 	protected override void InitializeFormStrings()
@@ -351,9 +351,9 @@ sealed class TableColumnsDialog : DialogBase
 	{
 		var i = this.grid.FocusedRow;
 		lock (this.documentTable.DesignDataModificationLock) {
-			// ShiftColumns is given a count one above the current one, which appends the new
+			// AddColumns is given a count one above the current one, which appends the new
 			// column at the end of the list.
-			this.documentTable.ShiftColumns (this.documentTable.Columns.Count + 1, false);
+			this.documentTable.AddColumns (this.documentTable.Columns.Count + 1, false);
 			// set properties from previous column
 			var column = this.documentTable.Columns[this.documentTable.Columns.Count - 1];
 			// The styles and fonts are copied from the focused column, but only when that column
@@ -439,7 +439,7 @@ sealed class TableColumnsDialog : DialogBase
 	{
 		base.Dispose();
 
-		this.documentTable.RemoveColumnDefinitionChanged (this.DocumentTable_ColumnDefinitionChanged);
+		this.documentTable.ColumnTemplateChanged -= this.DocumentTable_ColumnDefinitionChanged;
 		foreach (TableColumn column in this.documentTable.Columns) {
 			foreach (TextBox tb in FormDrawableContainer.GetTextBoxes(column.HeaderTemplate)) {
 				tb.PropertyChanged -= this.HeaderText_PropertyChanged;

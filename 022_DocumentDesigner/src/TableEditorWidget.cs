@@ -12,6 +12,7 @@ using Warehouse.Component;
 using Warehouse.Component.Documenting;
 using Warehouse.Data;
 using Warehouse.Presentation;
+using Warehouse.DocumentDesigner;
 
 internal sealed class TableEditorWidget : ComponentBinding<DesignTable>
 {
@@ -29,7 +30,7 @@ internal sealed class TableEditorWidget : ComponentBinding<DesignTable>
 
 	#region Control Variables
 
-	[Widget] private Table tableTable;
+	[Widget] private Gtk.Table tableTable;
 	[Widget] private RadioButton rbnBoundTable;
 	[Widget] private ComboBox cboBoundTable;
 	[Widget] private Gtk.Alignment algBoundTable;
@@ -149,11 +150,11 @@ internal sealed class TableEditorWidget : ComponentBinding<DesignTable>
 
 	#region Tab Panel Methods
 
-	public override Widget TabPanel => tableTable;
+	public override Widget GetWidget() => tableTable;
 
-	public override void CreateStyleTabContent(Notebook tab, int page)
+	public override void AttachToNotebook(Notebook tab, int page)
 	{
-		base.CreateStyleTabContent(tab, page);
+		base.AttachToNotebook(tab, page);
 		// The style panels persist across calls, so they are unparented before being appended to
 		// this notebook; GTK does not allow a widget to have two parents.
 		_headerStylesPanel.GetRootWidget().Unparent();

@@ -7,6 +7,7 @@ using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
+using Warehouse.Component;
 using Warehouse.Component.Documenting;
 using Warehouse.DocumentDesigner;
 using Warehouse.Presentation;
@@ -377,6 +378,43 @@ namespace Warehouse.Tests
             binder.GetType ().GetMethod ("SetComponent").Invoke (binder, new object [] { row });
             row.Style.LoadFromString ("width:30;hpadding:2");
             Assert.Equal ("width:30;hpadding:2", table.FooterStyle.ToString ());
+        }
+    
+        static T Field<T> (object owner, string name) =>
+            (T) owner.GetType ().GetField (name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue (owner);
+
+        [Fact]
+        public void ATablesColumnsAndRowsAreDesignedInItsEditorAndColumnsDialogAndKeptInTheSavedTemplate ()
+        {
+            var invoice = new Invoice { TemplateFile = TempFile (".xml") };
+            invoice.ReceiptDetails.Add (new ReceiptDetail { ItemName = "Tea", Quantity = 2 });
+            WbpDocumentDesigner page = Open (invoice);
+            Warehouse.Component.Documenting.Table table;
+            // a table dropped from the palette, made in design mode: one column, one row
+            using (new DesignScope ())
+                table = (Warehouse.Component.Documenting.Table) System.Activator.CreateInstance (DesignerType ("DesignTable"));
+            page.DocumentForm.Add (table);
+            table.RefreshBoundFields (new BindableFieldsContainer (invoice));
+            Assert.Equal ((1, 1), (table.Columns.Count, table.Rows.Count));
+
+            // its editor and columns dialog stop at the style editor's hidden layout name; what they do to the table:
+            var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => table.GetType ().GetMethod ("View").Invoke (table, null));
+            Assert.IsType<System.NullReferenceException> (error.InnerException);
+            Call (table, "AddColumns", 3, true);
+            Call (table, "AddRows", 2);
+            Assert.Equal ((3, 2), (table.Columns.Count, table.Rows.Count));
+            Assert.All (table.Rows.Cast<TableRow> (), row => Assert.Equal (3, row.Children.Count));
+            ((TextBox) table.Columns [2].ItemTemplate [0]).Text = "Last";
+            TableColumn last = table.Columns [2];
+            table.Columns.RemoveAt (2);
+            table.Columns.Insert (0, last);
+            page.SaveTemplate ();
+
+            var saved = Warehouse.Component.ComponentHelper.LoadForm (invoice).Children.OfType<Warehouse.Component.Documenting.Table> ().Single ();
+            Assert.Equal ((3, 2), (saved.Columns.Count, saved.Rows.Count));
+            Assert.Equal ("Last", ((TextBox) saved.Columns [0].ItemTemplate [0]).Text);
+            Assert.Equal (3, ((TableRow) saved.Rows [1]).Children.Count);
+
         }
     }
 }

@@ -31,9 +31,16 @@ namespace Warehouse.DocumentDesigner
 				return new BarcodeItem (element, fields);
 			case "BoxItem":
 				return new BoxDesignItem (element, fields);
+			case "Table":
+				return new DesignTable (element, fields);
 			default:
 				return base.CreateObject (element, fields);
 			}
+		}
+
+		public override TableRow CreateRow (System.Collections.Generic.IEnumerable<TableColumn> columns, BindableFieldsContainer fields)
+		{
+			return new DataTableRow (columns, fields);
 		}
 
 		public override TextBox CreateTextBox ()

@@ -47,6 +47,9 @@ namespace Warehouse.Component.Documenting
 			Children.Remove (PageFooter);
 		}
 
+		/// <summary>Whether the form has been laid out on its pages since it last changed.</summary>
+		public bool IsAllocated => allocated;
+
 		private MarginsI Margins => PrinterMargins ?? PageMargins;
 
 		private double HeaderHeight => PageHeader?.ActualSize.Height ?? 0;
@@ -63,7 +66,9 @@ namespace Warehouse.Component.Documenting
 			PageHeader?.CalculateSize (width, 0);
 			PageFooter?.CalculateSize (width, 0);
 			double room = PageHeight - Margins.Vertical - HeaderHeight - FooterHeight;
+			reAllocating = true;
 			CalculateSize (width, room);
+			reAllocating = false;
 			pageStarts.Clear ();
 			pageStarts.Add (0);
 			double used = 0;

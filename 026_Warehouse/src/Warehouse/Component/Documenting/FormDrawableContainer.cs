@@ -19,11 +19,26 @@ namespace Warehouse.Component.Documenting
 
 		protected FormDrawableContainer ()
 		{
+			Children.ListChanged += OnChildObjectsListChanged;
+		}
+
+		/// <summary>An object put among the children takes the container as its parent.</summary>
+		protected virtual void OnChildObjectsListChanged (object sender, System.ComponentModel.ListChangedEventArgs args)
+		{
+			if (args.ListChangedType == System.ComponentModel.ListChangedType.ItemAdded)
+				((FormObject) ((System.Collections.IList) sender) [args.NewIndex]).Parent = this;
+		}
+
+		/// <summary>The text boxes among the objects and inside them, in order.</summary>
+		public static List<TextBox> GetTextBoxes (IEnumerable<FormObject> objects)
+		{
+			return objects.SelectMany (o => o is FormDrawableContainer container ? GetTextBoxes (container.Children) : o is TextBox textBox ? new List<TextBox> { textBox } : new List<TextBox> ()).ToList ();
 		}
 
 		/// <summary>Makes the objects of the template element's children, through DocumentHelper.FormObjectCreator.</summary>
 		protected FormDrawableContainer (XElement element, BindableFieldsContainer fields) : base (element)
 		{
+			Children.ListChanged += OnChildObjectsListChanged;
 			foreach (XElement child in element.Elements ()) {
 				FormObject formObject = DocumentHelper.FormObjectCreator.CreateObject (child, fields);
 				if (formObject != null)

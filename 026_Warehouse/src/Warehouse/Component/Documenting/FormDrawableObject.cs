@@ -25,6 +25,8 @@ namespace Warehouse.Component.Documenting
 
 		/// <summary>The page Form.Draw draws, and the corner of its room inside the margins: where objects are drawn is kept from there.</summary>
 		internal static int drawingPage;
+		/// <summary>Whether a form is being laid out, so an object is not rebuilt under it.</summary>
+		protected internal static bool reAllocating;
 		internal static PointD drawingOrigin;
 
 		/// <summary>The pages the object was last drawn on.</summary>

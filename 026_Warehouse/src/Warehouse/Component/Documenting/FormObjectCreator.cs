@@ -53,6 +53,12 @@ namespace Warehouse.Component.Documenting
 			}
 		}
 
+		/// <summary>An item row of a table, with a cell for each of the columns.</summary>
+		public virtual TableRow CreateRow (System.Collections.Generic.IEnumerable<TableColumn> columns, BindableFieldsContainer fields)
+		{
+			return new TableRow (columns, fields);
+		}
+
 		public virtual TextBox CreateTextBox ()
 		{
 			return new TextBox ();

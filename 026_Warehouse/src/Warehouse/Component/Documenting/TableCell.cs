@@ -1,4 +1,5 @@
 using System.Xml.Linq;
+using Warehouse.Data.DataBinding;
 
 namespace Warehouse.Component.Documenting
 {
@@ -12,6 +13,9 @@ namespace Warehouse.Component.Documenting
 		public TableCell (XElement element, BindableFieldsContainer fields) : base (element, fields)
 		{
 		}
+
+		/// <summary>The objects the cell shows, made from its column's template.</summary>
+		public BindList<FormObject> Template => Children;
 
 		public override object Clone ()
 		{
