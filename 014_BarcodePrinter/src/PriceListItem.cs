@@ -58,7 +58,7 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 	/// When a price group and both promotion dates are given, the operation's own price becomes
 	/// that group's promotion. Otherwise only the stored active promotions are used.
 	/// </summary>
-	public PriceListItem(Warehouse.Business.Operations.OperationDetail o, Data.PriceGroup? priceGroup)
+	public PriceListItem(Warehouse.Business.Operations.OperationDetail o, Warehouse.Business.Entities.PriceGroup? priceGroup)
 	{
 		string priceString;
 		string noCurrencyString;
@@ -84,13 +84,13 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 		DateTime? start_ = null;
 		DateTime? end_ = null;
 		// Null bounds are passed, so the query is not narrowed to a date window here.
-		List<PromotionDescription> promos = PromotionDescription.GetAllActive(itemId, start_, end_).ToList();
+		List<PromotionDescription> promos = PromotionDescription.Cache.GetAllActiveByItemId((long) itemId).ToList();
 		if(priceGroup != null && start != null && end != null)
 		{
 			// Any stored promotion for the same group is dropped first, so the ad hoc one is the
 			// only entry for that group.
 			promos.RemoveAll(p => p.PriceGroup == priceGroup);
-			promos.Add(new PromotionDescription() { PriceGroup = (Data.PriceGroup)priceGroup, PromoPrice = o.PriceOut, Start = (DateTime)start, End = (DateTime)end });
+			promos.Add(new PromotionDescription() { PriceGroup = (Warehouse.Business.Entities.PriceGroup)priceGroup, PromoPrice = o.PriceOut, Start = (DateTime)start, End = (DateTime)end });
 		}
 
 		// Promotion dates are overwritten on every pass, so with several promotions the dates
@@ -101,66 +101,66 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 			PromoStartDateString = BusinessDomain.GetFormattedDate(promo.Start);
 			PromoEndDateString = BusinessDomain.GetFormattedDate(promo.End);
 			priceString = Currency.ToString(promo.PromoPrice, PriceType.SaleVAT);
-			noCurrencyString = Currency.ToString(promo.PromoPrice, Currency.GetPrecision(PriceType.SaleVAT), curr);
+			noCurrencyString = Currency.ToString(promo.PromoPrice, Currency.GetPrecision(PriceType.SaleVAT));
 
 			// Price groups outside these cases are ignored.
 			switch(promo.PriceGroup)
 			{
-				case Data.PriceGroup.WholesalePrice:
+				case Warehouse.Business.Entities.PriceGroup.WholesalePrice:
 					WholesalePricePromoValue = promo.PromoPrice;
 					WholesalePricePromoText = priceString;
 					WholesalePricePromoNoCurrencyString = noCurrencyString;
 					break;
 
-				case Data.PriceGroup.RetailPrice:
+				case Warehouse.Business.Entities.PriceGroup.RetailPrice:
 					RetailPricePromoValue = promo.PromoPrice;
 					RetailPricePromoText = priceString;
 					RetailPricePromoNoCurrencyString = noCurrencyString;
 					break;
 
-				case Data.PriceGroup.PriceGroup1:
+				case Warehouse.Business.Entities.PriceGroup.PriceGroup1:
 					PriceGroup1PromoValue = promo.PromoPrice;
 					PriceGroup1PromoText = priceString;
 					PriceGroup1PromoNoCurrencyString = noCurrencyString;
 					break;
 
-				case Data.PriceGroup.PriceGroup2:
+				case Warehouse.Business.Entities.PriceGroup.PriceGroup2:
 					PriceGroup2PromoValue = promo.PromoPrice;
 					PriceGroup2PromoText = priceString;
 					PriceGroup2PromoNoCurrencyString = noCurrencyString;
 					break;
 
-				case Data.PriceGroup.PriceGroup3:
+				case Warehouse.Business.Entities.PriceGroup.PriceGroup3:
 					PriceGroup3PromoValue = promo.PromoPrice;
 					PriceGroup3PromoText = priceString;
 					PriceGroup3PromoNoCurrencyString = noCurrencyString;
 					break;
 
-				case Data.PriceGroup.PriceGroup4:
+				case Warehouse.Business.Entities.PriceGroup.PriceGroup4:
 					PriceGroup4PromoValue = promo.PromoPrice;
 					PriceGroup4PromoText = priceString;
 					PriceGroup4PromoNoCurrencyString = noCurrencyString;
 					break;
 
-				case Data.PriceGroup.PriceGroup5:
+				case Warehouse.Business.Entities.PriceGroup.PriceGroup5:
 					PriceGroup5PromoValue = promo.PromoPrice;
 					PriceGroup5PromoText = priceString;
 					PriceGroup5PromoNoCurrencyString = noCurrencyString;
 					break;
 
-				case Data.PriceGroup.PriceGroup6:
+				case Warehouse.Business.Entities.PriceGroup.PriceGroup6:
 					PriceGroup6PromoValue = promo.PromoPrice;
 					PriceGroup6PromoText = priceString;
 					PriceGroup6PromoNoCurrencyString = noCurrencyString;
 					break;
 
-				case Data.PriceGroup.PriceGroup7:
+				case Warehouse.Business.Entities.PriceGroup.PriceGroup7:
 					PriceGroup7PromoValue = promo.PromoPrice;
 					PriceGroup7PromoText = priceString;
 					PriceGroup7PromoNoCurrencyString = noCurrencyString;
 					break;
 
-				case Data.PriceGroup.PriceGroup8:
+				case Warehouse.Business.Entities.PriceGroup.PriceGroup8:
 					PriceGroup8PromoValue = promo.PromoPrice;
 					PriceGroup8PromoText = priceString;
 					PriceGroup8PromoNoCurrencyString = noCurrencyString;
@@ -181,7 +181,7 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 
 	public string CostString => Currency.ToString(Cost, PriceType.Purchase);
 
-	public string CostNoCurrency => Currency.ToString(Cost, Currency.GetPrecision(PriceType.Purchase), curr);
+	public string CostNoCurrency => Currency.ToString(Cost, Currency.GetPrecision(PriceType.Purchase));
 
 	public string CostCoins => GetCoins(Cost, PriceType.Purchase);
 
@@ -190,7 +190,7 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 	public string WholesalePriceString => Currency.ToString(WholesalePrice, PriceType.SaleVAT);
 
 	public string WholesalePriceNoCurrency => Currency.ToString(WholesalePrice, Currency.GetPrecision
-		(PriceType.SaleVAT), curr);
+		(PriceType.SaleVAT));
 
 	public string WholesalePriceCoins => GetCoins(WholesalePrice, PriceType.SaleVAT);
 
@@ -204,7 +204,7 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 
 	public string RetailPriceString => Currency.ToString(RetailPrice, PriceType.SaleVAT);
 
-	public string RetailPriceNoCurrency => Currency.ToString(RetailPrice, Currency.GetPrecision(PriceType.SaleVAT), curr);
+	public string RetailPriceNoCurrency => Currency.ToString(RetailPrice, Currency.GetPrecision(PriceType.SaleVAT));
 
 	public string RetailPriceCoins => GetCoins(RetailPrice, PriceType.SaleVAT);
 
@@ -219,7 +219,7 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 	public string PriceGroup1String => Currency.ToString(PriceGroup1, PriceType.SaleVAT);
 
 	public string PriceGroup1NoCurrency => Currency.ToString(PriceGroup1,
-		Currency.GetPrecision(PriceType.SaleVAT), curr);
+		Currency.GetPrecision(PriceType.SaleVAT));
 
 	public string PriceGroup1Coins => GetCoins(PriceGroup1, PriceType.SaleVAT);
 
@@ -234,7 +234,7 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 	public string PriceGroup2String => Currency.ToString(PriceGroup2, PriceType.SaleVAT);
 
 	public string PriceGroup2NoCurrency => Currency.ToString(PriceGroup2,
-		Currency.GetPrecision(PriceType.SaleVAT), curr);
+		Currency.GetPrecision(PriceType.SaleVAT));
 
 	public string PriceGroup2Coins => GetCoins(PriceGroup2, PriceType.SaleVAT);
 
@@ -249,7 +249,7 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 	public string PriceGroup3String => Currency.ToString(PriceGroup3, PriceType.SaleVAT);
 
 	public string PriceGroup3NoCurrency => Currency.ToString(PriceGroup3,
-		Currency.GetPrecision(PriceType.SaleVAT), curr);
+		Currency.GetPrecision(PriceType.SaleVAT));
 
 	public string PriceGroup3Coins => GetCoins(PriceGroup3, PriceType.SaleVAT);
 
@@ -264,7 +264,7 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 	public string PriceGroup4String => Currency.ToString(PriceGroup4, PriceType.SaleVAT);
 
 	public string PriceGroup4NoCurrency => Currency.ToString(PriceGroup4,
-		Currency.GetPrecision(PriceType.SaleVAT), curr);
+		Currency.GetPrecision(PriceType.SaleVAT));
 
 	public string PriceGroup4Coins => GetCoins(PriceGroup4, PriceType.SaleVAT);
 
@@ -279,7 +279,7 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 	public string PriceGroup5String => Currency.ToString(PriceGroup5, PriceType.SaleVAT);
 
 	public string PriceGroup5NoCurrency => Currency.ToString(PriceGroup5,
-		Currency.GetPrecision(PriceType.SaleVAT), curr);
+		Currency.GetPrecision(PriceType.SaleVAT));
 
 	public string PriceGroup5Coins => GetCoins(PriceGroup5, PriceType.SaleVAT);
 
@@ -294,7 +294,7 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 	public string PriceGroup6String => Currency.ToString(PriceGroup6, PriceType.SaleVAT);
 
 	public string PriceGroup6NoCurrency => Currency.ToString(PriceGroup6,
-		Currency.GetPrecision(PriceType.SaleVAT), curr);
+		Currency.GetPrecision(PriceType.SaleVAT));
 
 	public string PriceGroup6Coins => GetCoins(PriceGroup6, PriceType.SaleVAT);
 
@@ -309,7 +309,7 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 	public string PriceGroup7String => Currency.ToString(PriceGroup7, PriceType.SaleVAT);
 
 	public string PriceGroup7NoCurrency => Currency.ToString(PriceGroup7,
-		Currency.GetPrecision(PriceType.SaleVAT), curr);
+		Currency.GetPrecision(PriceType.SaleVAT));
 
 	public string PriceGroup7Coins => GetCoins(PriceGroup7, PriceType.SaleVAT);
 
@@ -324,7 +324,7 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 	public string PriceGroup8String => Currency.ToString(PriceGroup8, PriceType.SaleVAT);
 
 	public string PriceGroup8NoCurrency => Currency.ToString(PriceGroup8,
-		Currency.GetPrecision(PriceType.SaleVAT), curr);
+		Currency.GetPrecision(PriceType.SaleVAT));
 
 	public string PriceGroup8Coins => GetCoins(PriceGroup8, PriceType.SaleVAT);
 
@@ -386,13 +386,15 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 	public long? ParentId => default(long?);
 
 	[Newtonsoft.Json.JsonIgnore]
-	public Data.ItemType Type => default(Data.ItemType);
+	public Warehouse.Business.Entities.ItemType Type => default(Warehouse.Business.Entities.ItemType);
 
 	[Newtonsoft.Json.JsonIgnore]
 	public double Quantity => 0;
 
 	[Newtonsoft.Json.JsonIgnore]
 	public double QuantityIncrement => 0;
+
+	public string LotNumber { get; }
 
 	public string SerialNumber { get; }
 

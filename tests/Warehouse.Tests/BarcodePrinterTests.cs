@@ -4,6 +4,7 @@ using System.Reflection;
 using Mono.Addins;
 using Warehouse.BarcodePrinter;
 using Warehouse.Business;
+using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Component;
 using Warehouse.Data;
@@ -154,5 +155,29 @@ namespace Warehouse.Tests
             Assert.Equal (210f, BarcodeLabel.GetPredefinedByName ("no such label").Size.Width);
             Assert.NotSame (groups [0].Value [0], BarcodeLabel.GetPredefinedByName (groups [0].Value [0].Name));
         }
-    }
+    
+        [Fact]
+        public void APriceLabelRowShowsTheItemsPriceAndTheRunningPromotionOrTheLinesOwnForAPriceGroup ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("barcode-price-list");
+            var milk = new Warehouse.Business.Entities.Item { Name = "Milk", BarCode = "4800001", MUnit = "l", RetailPrice = 3 }.CommitChanges ();
+            var promotion = new Warehouse.Business.Operations.Promotion { Start = BusinessDomain.Today.AddDays (-1), End = BusinessDomain.Today.AddDays (1) };
+            promotion.Details.Add (new Warehouse.Business.Operations.PromotionDetail { ItemId = milk.Id, Quantity = 1, PriceOut = 2.5 });
+            promotion.Commit ();
+            System.Type rowType = warehouse.GetType ("PriceListItem");
+            var line = new Warehouse.Business.Operations.SaleDetail { ItemId = milk.Id, Lot = "L7", PriceOut = 2 };
+            line.SetPropertyValue (Warehouse.Business.Operations.PromotionDescription.PROMOTION_START_PROP, BusinessDomain.Today);
+            line.SetPropertyValue (Warehouse.Business.Operations.PromotionDescription.PROMOTION_END_PROP, BusinessDomain.Today.AddDays (7));
+
+            // the running promotion of the item's location gives the retail promotion price
+            object row = System.Activator.CreateInstance (rowType, line, null);
+            Assert.Equal (("Milk", "L7"), (Get (row, "Name"), Get (row, "LotNumber")));
+            Assert.Equal (Currency.ToString (3, PriceType.Sale), Get (row, "RetailPriceString"));
+            Assert.Equal (Currency.ToString (2.5, PriceType.Sale), Get (row, "RetailPricePromoString"));
+            // a line with its own promotion dates gives its own price to the group asked for, in place of the stored one
+            row = System.Activator.CreateInstance (rowType, line, Warehouse.Business.Entities.PriceGroup.RetailPrice);
+            Assert.Equal (Currency.ToString (2, PriceType.Sale), Get (row, "RetailPricePromoString"));
+            Assert.Equal (BusinessDomain.GetFormattedDate (BusinessDomain.Today.AddDays (7)), Get (row, "PromoEndDate"));
+        }
+}
 }

@@ -22,6 +22,9 @@ namespace Warehouse.Business.Entities
 		public string MinorUnitName { get; set; } = string.Empty;
 		public int MinorUnitDigits { get; set; } = 2;
 
+		/// <summary>The currency's symbol: its symbol format without the amount, such as "€" for "{0} €".</summary>
+		public string LocalizedSymbol => string.Format (SymbolFormat, string.Empty).Trim ();
+
 		public static CacheEntityCollection<Currency> Cache { get; } = new CacheEntityCollection<Currency> ();
 
 		/// <summary>The base currency: the one at rate 1, or else the first.</summary>

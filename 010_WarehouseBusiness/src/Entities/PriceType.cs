@@ -17,6 +17,8 @@ namespace Warehouse.Business.Entities
 		PurchasePrice = Purchase,
 		SalePrice = Sale,
 		/// <summary>The sale price without VAT, under the name the fiscal printers' drivers give it.</summary>
-		SellingExcludingTax = Sale
+		SellingExcludingTax = Sale,
+		/// <summary>The sale price with VAT, under the name the price labels give it.</summary>
+		SaleVAT = Sale
 	}
 }

@@ -10,6 +10,14 @@ namespace Warehouse.Business.Operations
 	{
 		public static PromotionDescriptionCache Cache { get; } = new PromotionDescriptionCache ();
 
+		/// <summary>The keys of a line's own promotion dates among its properties, as a promotion keeps its own.</summary>
+		public const string PROMOTION_START_PROP = "PromotionStart";
+		public const string PROMOTION_END_PROP = "PromotionEnd";
+
+		/// <summary>When the promotion starts and ends; the earliest and latest dates when it is open at that side.</summary>
+		public DateTime Start { get; set; }
+		public DateTime End { get; set; }
+
 		/// <summary>The price group of the promotion's location, whose sales take the promotion's price.</summary>
 		public PriceGroup PriceGroup { get; set; }
 		/// <summary>The price the promotion sells the item at.</summary>
@@ -24,6 +32,8 @@ namespace Warehouse.Business.Operations
 			return Entities.Location.GetAll ().Select (location => new { location, promotion = Promotion.GetActive (itemId, location.Id, BusinessDomain.Today) })
 				.Where (p => p.promotion != null).Select (p => new PromotionDescription {
 					PriceGroup = p.location.PriceGroup,
+					Start = p.promotion.Start ?? DateTime.MinValue,
+					End = p.promotion.End ?? DateTime.MaxValue,
 					PromoPrice = p.promotion.Details.First (d => d.ItemId == itemId).PriceOut
 				}).ToArray ();
 		}
