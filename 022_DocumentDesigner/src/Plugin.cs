@@ -345,7 +345,7 @@ internal sealed class FontChooserDialog : DialogBase
 	}
 }
 
-internal sealed class TableRowStyleBinder : ComponentBinding<TableRow>
+internal class TableRowStyleBinder : ComponentBinding<TableRow>
 {
 
 	public TableRowStyleBinder()
@@ -372,8 +372,11 @@ internal sealed class TableRowStyleBinder : ComponentBinding<TableRow>
 		if (owner == null)
 			return;
 
-		((Table) owner.Parent)?.FooterStyle.LoadFromString(owner.Style.ToString());
+		TargetStyle((Table) owner.Parent)?.LoadFromString(owner.Style.ToString());
 	}
+
+	/// <summary>The table's style that the row's style goes to: the footer style.</summary>
+	protected virtual ObjectStyle TargetStyle(Table table) => table?.FooterStyle;
 }
 
 internal sealed class DesignScopeHBox : Warehouse.Component.Documenting.HBox, IDocumentPage
