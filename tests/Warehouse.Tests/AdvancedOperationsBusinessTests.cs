@@ -600,6 +600,23 @@ public class AdvancedOperationsBusinessTests
         Assert.Equal("4" + new string(' ', 10), lines[14].Substring(0, 11));
     });
 
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void TheCashOrdersShowTheCompanyAndWhatTheCashierTypedAndStopAtTheirLayouts(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        new CompanyRecord { Name = "Firma", IsDefault = true }.CommitChanges();
+        var credit = new Warehouse.AdvancedOperations.Business.Documents.CreditCashOrder { For = "Fees", PutOn = "Ana", ID = "123" };
+        var debit = new Warehouse.AdvancedOperations.Business.Documents.DebitCashOrder { For = "Refund", ReceivedBy = "Ivo" };
+        Dictionary<string, object> fields = Warehouse.Business.Documents.CustomFormProvider.GetFormFields(credit);
+        Assert.Equal(("Firma", "Fees", "Ana", "123"), (fields["company"], fields["for"], fields["putOn"], fields["id"]));
+        fields = Warehouse.Business.Documents.CustomFormProvider.GetFormFields(debit);
+        Assert.Equal(("Firma", "Refund", "Ivo"), (fields["company"], fields["for"], fields["receivedBy"]));
+        // the debit order's layout is not in the first commit; the credit order's is named by a hidden string
+        Exception error = Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(debit, out _, useCache: false));
+        Assert.IsType<NullReferenceException>(error);
+        Assert.Contains("DebitCashOrderFormProvider.GetFormRoot", error.StackTrace);
+        Assert.Contains("ResourceStrings", Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(credit, out _, useCache: false)).StackTrace);
+    });
+
     private static Operation SaveWithDetail<T>(OperationWithPropertiesBase<T> operation, long partnerId, double quantity) where T : OperationDetail, new()
     {
         operation.PartnerId = partnerId;

@@ -13,7 +13,7 @@ namespace Warehouse.AdvancedOperations.Business.Documents
 	/// A cash order for collecting fees; its free text fields are set by the caller and printed as
 	/// they stand.
 	/// </summary>
-	public class CreditCashOrder : Document
+	public class CreditCashOrder : Warehouse.Business.Documents.Document
 	{
 		/// <summary>
 		/// Initializes a new instance of the CreditCashOrder class.
