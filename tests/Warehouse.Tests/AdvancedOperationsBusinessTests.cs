@@ -617,6 +617,26 @@ public class AdvancedOperationsBusinessTests
         Assert.Contains("ResourceStrings", Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(credit, out _, useCache: false)).StackTrace);
     });
 
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void APriceChangeSetsTheItemsPricesInItsGroupKeepsTheOldOnesAndPrintsThemOnItsProtocol(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        Item tea = new Item { Name = "Tea", RetailPrice = 4, PriceGroup1 = 5 }.CommitChanges();
+        var change = new PriceChange { PriceGroup = PriceGroup.PriceGroup1 };
+        change.Details.Add(new PriceChangeDetail { ItemId = tea.Id, Quantity = 1, PriceOut = 6 });
+        change.Commit();
+        Item.Cache.Clear();
+        Assert.Equal((4.0, 6.0), (Item.Cache.GetById(tea.Id).RetailPrice, Item.Cache.GetById(tea.Id).PriceGroup1));
+
+        PriceChange read = PriceChange.GetById(change.Id);
+        Assert.Equal(PriceGroup.PriceGroup1, read.PriceGroup);
+        Assert.Equal((5.0, 6.0), (read.Details.Single().OldPrice, read.Details.Single().PriceOut));
+        var protocol = new Warehouse.AdvancedOperations.Business.Documents.PriceChangeProtocol(read);
+        Assert.Equal(Currency.GetPriceGroupName(PriceGroup.PriceGroup1), protocol.PriceGroup);
+        Assert.Equal((Currency.ToString(5.0, PriceType.Sale), 6.0), (protocol.PriceChangeProtocolDetails.Single().OldPrice, protocol.PriceChangeProtocolDetails.Single().Price));
+        // its form names its layout by a hidden string
+        Assert.Contains("ResourceStrings", Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(protocol, out _, useCache: false)).StackTrace);
+    });
+
     private static Operation SaveWithDetail<T>(OperationWithPropertiesBase<T> operation, long partnerId, double quantity) where T : OperationDetail, new()
     {
         operation.PartnerId = partnerId;

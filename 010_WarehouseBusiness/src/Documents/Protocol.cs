@@ -38,6 +38,12 @@ namespace Warehouse.Business.Documents
 		{
 		}
 
+		/// <summary>The line at its sale price, in the base currency and the operation's language.</summary>
+		public ProtocolDetail (Operations.OperationDetail detail)
+			: this (detail, false, 1, null, -1)
+		{
+		}
+
 		public ProtocolDetail (Operations.OperationDetail detail, bool usePriceIn, long currencyId, string localization, long locationId)
 			: base (detail, usePriceIn, currencyId, localization, locationId)
 		{

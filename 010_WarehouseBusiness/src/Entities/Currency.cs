@@ -112,6 +112,12 @@ namespace Warehouse.Business.Entities
 			return Quantity.TryEvaluate (expression, out value);
 		}
 
+		/// <summary>The name the user knows the price group by.</summary>
+		public static string GetPriceGroupName (PriceGroup priceGroup)
+		{
+			return GetAllSalePriceGroups ().FirstOrDefault (g => g.Key == (int) priceGroup).Value;
+		}
+
 		/// <summary>The prices an item sells at, by their PriceGroup, with the names the user knows them by.</summary>
 		public static List<KeyValuePair<int, string>> GetAllSalePriceGroups ()
 		{

@@ -17,8 +17,8 @@ namespace Warehouse.AdvancedOperations.Business.Documents
         /// <param name="detail">Price change detail to create protocol detail for</param>
         public PriceChangeProtocolDetail(PriceChangeDetail detail) : base(detail)
         {
-            // A missing old price prints as a zero base price, shown in currency 1.
-            OldPrice = Currency.ToString(detail.OldPrice.GetValueOrDefault(), PriceType.Base, 1);
+            // A missing old price prints as a zero sale price.
+            OldPrice = Currency.ToString(detail.OldPrice.GetValueOrDefault(), PriceType.Sale);
         }
 
         /// <summary>
