@@ -49,6 +49,25 @@ public class AdvancedOperationsBusinessTests
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void TheNotesConsignmentsAndBookingsReportsStopAtTheirHiddenNamesAndTheirChoiceFiltersLetAllThroughUntilAValueIsChosen(string kind) => Run(kind, provider => {
+        foreach (Func<Warehouse.Business.Reporting.ReportQueryBase> make in new Func<Warehouse.Business.Reporting.ReportQueryBase>[] { () => new ReportCreditNotes(), () => new ReportDebitNotes(),
+            () => new ReportConsignments(), () => new ReportConsignmentsFlow(), () => new ReportConsigneesDebt(), () => new ReportCrmActivities(), () => new ReportBookings(),
+            () => new ReportBookingOccupancy(), () => new ReportBookingOccupancyPerMonth() })
+            Assert.Contains("ResourceStrings", Record.Exception(() => make()).StackTrace);
+
+        // the notes' payment type filter as they make it: "all" first, no condition until a type is chosen
+        PaymentType card = new PaymentType { Name = "Card" }.CommitChanges();
+        var byType = new Warehouse.Business.Reporting.FilterChoose<long>(false, true, PaymentType.GetAllFilters(), DataFilterLabel.PaymentMethodPayment, DataField.DocumentPaymentType) { InvalidValue = -1 };
+        Assert.Equal((-1L, false), (byType.Value, byType.GetDataFilter().IsValid));
+        byType.Value = card.Id;
+        Assert.Equal((true, (object) card.Id), (byType.GetDataFilter().IsValid, byType.GetDataFilter().Values[0]));
+        Assert.Contains("Card", byType.GetExplanation());
+        // the bookings report's states of a stay, after "all"
+        Assert.Equal(-1, Translator.GetAllBookingStatusFilters(true)[0].Key);
+        Assert.Contains(Translator.GetAllBookingStatusFilters(false), c => c.Key == (int) BookingStatus.CheckedIn);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void TheSqlPiecesOfTheExtenderRunOnTheirDatabase(string kind) => Run(kind, provider => {
         long IsNumeric(string text) => provider.ExecuteScalar<long>("SELECT CASE WHEN " + provider.GetIsNumericStatement(text) + " THEN 1 ELSE 0 END");
         Assert.Equal(1, IsNumeric("'123'"));

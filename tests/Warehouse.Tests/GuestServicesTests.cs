@@ -9,6 +9,7 @@ using Warehouse.Business.Restaurant;
 using Warehouse.Business.Restaurant.Combo;
 using Warehouse.Business.Restaurant.Guest;
 using Warehouse.Business.Resv;
+using BookingStatus = Warehouse.Business.Resv.BookingStatus;
 using Warehouse.Business.RsGe;
 using Warehouse.Data;
 using Xunit;

@@ -38,6 +38,13 @@ namespace Warehouse.Business.Entities
 			return table.GetFirst ("Name = @name", new DbParam ("name", name));
 		}
 
+		/// <summary>The payment types by their ids for a report's filter, after the entry (-1) that lets every type through.</summary>
+		public static KeyValuePair<long, string> [] GetAllFilters ()
+		{
+			return new [] { new KeyValuePair<long, string> (-1, Translator.GetString ("All")) }
+				.Concat (GetAll ().Select (type => new KeyValuePair<long, string> (type.Id, type.Name))).ToArray ();
+		}
+
 		/// <summary>The base kinds of payment with their names, in the order they are offered.</summary>
 		public static KeyValuePair<int, string> [] GetAllBaseTypePairs ()
 		{

@@ -25,6 +25,16 @@ namespace Warehouse.Business.Reporting
 		}
 
 		public DataFilterLabel FilterLabel { get; }
+
+		/// <summary>The name the report gives the filter in place of its label's, or null.</summary>
+		public string Label { get; private set; }
+
+		/// <summary>Names the filter with the report's own words (such as the booking profile's name for a location).</summary>
+		public FilterBase RenameLabel (string label)
+		{
+			Label = label;
+			return this;
+		}
 		public DbField [] FilteredFields { get; }
 		public bool ConstantVisibility => constantVisibility;
 

@@ -52,8 +52,8 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
 		{
 			// The final false selects the overall occupancy; the per-month report makes the same
 			// call with true. Tag ids come from every configured location type in the profile.
-			return Configuration.DataProviderExtender.ReportBookingOccupancy(dataQuery, _bookingProfile.newDatabaseStructure, _bookingProfile.LocationSingleName, _bookingProfile.LocationPluralName,
-				_bookingProfile.LocationSinglePluralName, _bookingProfile.LocationTypesSettings.Select(a => a.TagId).ToArray(), false);
+			return Configuration.DataProviderExtender.ReportBookingOccupancy(dataQuery, _bookingProfile.Name, _bookingProfile.LocationSingleName, _bookingProfile.LocationPluralName,
+				_bookingProfile.LocationPluralName, _bookingProfile.LocationTypesSettings.Select(a => a.TagId).ToArray(), false);
 		}
 	}
 
@@ -92,8 +92,8 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
 		public override DataQueryResult ExecuteReport(DataQuery dataQuery)
 		{
 			// The true flag asks the shared occupancy query to group results by month.
-			return Configuration.DataProviderExtender.ReportBookingOccupancy(dataQuery, _bookingProfile.newDatabaseStructure, _bookingProfile.LocationSingleName, _bookingProfile.LocationPluralName,
-				_bookingProfile.LocationSinglePluralName, _bookingProfile.LocationTypesSettings.Select(a => a.TagId).ToArray(), true);
+			return Configuration.DataProviderExtender.ReportBookingOccupancy(dataQuery, _bookingProfile.Name, _bookingProfile.LocationSingleName, _bookingProfile.LocationPluralName,
+				_bookingProfile.LocationPluralName, _bookingProfile.LocationTypesSettings.Select(a => a.TagId).ToArray(), true);
 		}
 	}
 
@@ -184,8 +184,8 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
 
 		public override DataQueryResult ExecuteReport(DataQuery dataQuery)
 		{
-			return Configuration.DataProviderExtender.ReportBookings(dataQuery, _bookingProfile.newDatabaseStructure, _bookingProfile.ItemSinglePluralName, _bookingProfile.consigneeName, _bookingProfile.LocationSingleName,
-				_bookingProfile.ItemSinglePluralFeminineName, _bookingProfile.LocationSinglePluralName, Str.ToFirstUpper(_bookingProfile.LocationSingleName), Str.ToFirstUpper(string.Format(Translator.GetString(67045), _bookingProfile.LocationPluralName)),
+			return Configuration.DataProviderExtender.ReportBookings(dataQuery, _bookingProfile.Name, _bookingProfile.LocationTypePluralName, Translator.GetString("Guest"), _bookingProfile.LocationSingleName,
+				_bookingProfile.LocationTypeSingleName, _bookingProfile.LocationPluralName, Str.ToFirstUpper(_bookingProfile.LocationSingleName), Str.ToFirstUpper(string.Format(Translator.GetString(67045), _bookingProfile.LocationPluralName)),
 				Str.ToFirstUpper(string.Format(Translator.GetString(67057), _bookingProfile.LocationSingleName)));
 		}
 	}
@@ -278,9 +278,9 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
 			var optionsoperationtype = new System.Collections.Generic.KeyValuePair<int, string>[]
 			{
 				new System.Collections.Generic.KeyValuePair<int, string>(-1, Translator.GetString(67043)),
-				new System.Collections.Generic.KeyValuePair<int, string>(15, Translator.GetOperationTypeName(OperationType.SaleConsignment)), // Sale on Consignment
-                new System.Collections.Generic.KeyValuePair<int, string>(16, Translator.GetOperationTypeName(OperationType.SaleIssueInvoiceConsignment)), // Sale on Consignment + Issue Invoice
-                new System.Collections.Generic.KeyValuePair<int, string>(17, Translator.GetOperationTypeName(OperationType.RemittanceNoteConsignment))
+				new System.Collections.Generic.KeyValuePair<int, string>(15, Translator.GetOperationTypeGlobalName(OperationType.SaleConsignment)), // Sale on Consignment
+                new System.Collections.Generic.KeyValuePair<int, string>(16, Translator.GetOperationTypeGlobalName(OperationType.SaleIssueInvoiceConsignment)), // Sale on Consignment + Issue Invoice
+                new System.Collections.Generic.KeyValuePair<int, string>(17, Translator.GetOperationTypeGlobalName(OperationType.RemittanceNoteConsignment))
             };
 
 			AppendFilter(new FilterChoose(false, true, optionsoperationtype, DataFilterLabel.DocumentType, new Warehouse.Data.DbField[]

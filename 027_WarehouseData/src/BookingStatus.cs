@@ -1,0 +1,15 @@
+namespace Warehouse.Data
+{
+	/// <summary>The state of a stay of a booking, kept as a number beside it.</summary>
+	public enum BookingStatus
+	{
+		Booked,
+		Reservation,
+		PaidInAdvance,
+		CheckedIn,
+		CheckedOut,
+		NoShow,
+		Cancelled,
+		Blocking
+	}
+}
