@@ -174,8 +174,8 @@ internal sealed class OrderSession
         this.order.UserId = this.user.Id;
         // Access is granted if either of the two restriction keys is held.
         this.userHasAccess = this.user.HasAccess(StringDecoder.Decode(-56749752)) || this.user.HasAccess(StringDecoder.Decode(-56749652));
-        this.order.LoggedInUserId = Warehouse.Business.BusinessDomain.LoggedInUser.Id;
-        this.order.LoggedInUserName = Warehouse.Business.BusinessDomain.LoggedInUser.Name;
+        this.order.LoggedUserId = Warehouse.Business.BusinessDomain.LoggedInUser.Id;
+        this.order.LoggedUserName = Warehouse.Business.BusinessDomain.LoggedInUser.Name;
         this.payments = null;
         this.discount = 0.0;
         this.isCompleted = false;

@@ -1777,7 +1777,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 					}
 					// The impersonating user, when present, is recorded as the logged-in user on
 					// the sale.
-					sale.LoggedInUserId = (sale.ImpersonatedUserId ?? BusinessDomain.LoggedInUser.Id);
+					sale.LoggedUserId = (sale.ImpersonatedUserId ?? BusinessDomain.LoggedInUser.Id);
 					sale.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
 					sale.Date = BusinessDomain.Today;
 				}
@@ -2430,7 +2430,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			{
 				continue;
 			}
-			if (detail.ItemId != item.Id && detail.AddonItemId != item.Id)
+			if (detail.ItemId != item.Id && detail.UnitItemId != item.Id)
 			{
 				continue;
 			}

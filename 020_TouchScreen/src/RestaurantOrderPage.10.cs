@@ -305,7 +305,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         foreach (RestaurantOrderDetail detail in currentOrder2.Details) {
             if (operationType == OperationType.RestaurantOrder && detail.DetailId >= 0) { continue; }
             if (!string.IsNullOrEmpty(detail.Note)) { continue; }
-            if (detail.ItemId != item.Id && detail.AddonItemId != item.Id) { continue; }
+            if (detail.ItemId != item.Id && detail.UnitItemId != item.Id) { continue; }
             if (detail.MUnitName != item.MUnit) { continue; }
             if (((int)detail.ItemType & 0x8000) != 0) { continue; }
             if (PriceRule.CheckAutoWeighingEnabled(currentOrder2, currentOrder2.Details, detail)) { continue; }

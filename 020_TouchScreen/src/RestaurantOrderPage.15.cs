@@ -598,7 +598,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		{
 			value.LoggedUserId = BusinessDomain.LoggedInUser.Id;
 			value.LoggedUserName = BusinessDomain.LoggedInUser.Name;
-			value.LoggedInUserName2 = BusinessDomain.LoggedInUser.Name2;
+			value.LoggedUserName2 = BusinessDomain.LoggedInUser.Name2;
 		}
 
 		if (!value.WorkstationId.HasValue)

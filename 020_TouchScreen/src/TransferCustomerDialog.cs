@@ -378,7 +378,7 @@ internal sealed class TransferCustomerDialog : DialogBase, ITouchFriendlyCustomi
                     PartnerName = _targetCustomerPartner.Name,
                     PartnerName2 = _targetCustomerPartner.Name2,
                     UserId = operatorId,
-                    LoggedInUserId = operatorId,
+                    LoggedUserId = operatorId,
                     WorkstationId = BusinessDomain.CurrentWorkstation.Id
                 };
             _targetCustomerOperation.ChildLocationId = Warehouse.TouchScreen.Entity.GetRootLocation(_targetCustomerOperation.LocationId);
@@ -568,7 +568,7 @@ internal sealed class TransferCustomerDialog : DialogBase, ITouchFriendlyCustomi
             // This prefers an add-on unit sub-item that matches the detail's unit name and ratio.
             // If none matches, it falls back to the base item, so the price follows the unit
             // actually sold.
-            var item = Item.GetAllByParentId(detail.ItemId).FirstOrDefault(sub => sub.IsAddonUnitItem && sub.MUnit == detail.MUnitName && Number.IsEqualTo(sub.MUnitRatio, detail.MeasureRatio)) ?? EntityLookup.FindItem(detail.ItemId);
+            var item = Item.GetAllByParentId(detail.ItemId).FirstOrDefault(sub => sub.IsAddonUnitItem && sub.MUnit == detail.MUnitName && Number.IsEqualTo(sub.MUnitRatio, detail.UnitRatio)) ?? EntityLookup.FindItem(detail.ItemId);
             detail.ItemEvaluate(new ItemEvaluateArgs
             {
                 Item = item,

@@ -221,7 +221,9 @@ CREATE TABLE operations (
   ParentDetailID BIGINT NULL,
   ComboOptionID BIGINT NULL,
   CheckPriceRules INT NOT NULL DEFAULT 0,
-  EnteredQtty DOUBLE NULL
+  EnteredQtty DOUBLE NULL,
+  ComboID BIGINT NULL,
+  ComboSetID BIGINT NULL
 );
 
 -- Values kept beside operations under a key, with the state of the work they stand for.
@@ -2257,7 +2259,10 @@ CREATE TABLE workstations (
 CREATE TABLE itemstags (
   ID {AUTO_ID},
   Name VARCHAR(255) NOT NULL DEFAULT '',
-  ParentID BIGINT NOT NULL DEFAULT 0
+  ParentID BIGINT NOT NULL DEFAULT 0,
+  Type INT NOT NULL DEFAULT 0,
+  MinSelected DOUBLE NULL,
+  MaxSelected DOUBLE NULL
 );
 
 -- Each item tied to a tag.

@@ -170,5 +170,57 @@ namespace Warehouse.Tests
             }
             Assert.Equal (new [] { "Milk", Currency.ToString (3) + "/l", Currency.ToString (2.5) + "/l" }, seen);
         }
+
+        [Fact]
+        public void AnOrdersComboLinesComeBackWithTheirComboAndAChangeSavedElsewhereIsSeen ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-combo");
+            var menu = new Item { Name = "Menu", RetailPrice = 10, Type = ItemType.Combo }.CommitChanges ();
+            var soup = new Item { Name = "Soup", RetailPrice = 4 }.CommitChanges ();
+            var order = new RestaurantOrder ();
+            RestaurantOrderDetail head = order.AddNewDetail ();
+            head.ItemEvaluate (menu);
+            head.Quantity = 1;
+            head.ComboId = 1;
+            RestaurantOrderDetail part = order.AddNewDetail ();
+            part.ItemEvaluate (soup);
+            part.Quantity = 1;
+            (part.ComboId, part.ComboSetId) = (1, 7);
+            order.Commit ();
+
+            RestaurantOrder loaded = RestaurantOrder.GetById (order.Id);
+            Assert.Equal (new [] { (1L, 0L, 1.0), (1L, 7L, 1.0) }, loaded.Details.Select (d => (d.ComboId, d.ComboSetId, d.QuantityDB)));
+            bool committed = false;
+            Assert.False (loaded.CheckForSavedModification (() => committed = true, true));
+            Assert.True (committed);
+
+            order.Details [1].Quantity = 2;
+            order.Commit ();
+            committed = false;
+            Assert.True (loaded.CheckForSavedModification (() => committed = true));
+            Assert.False (committed);
+        }
+
+        [Fact]
+        public void ADiscountIsSharedOutByTheLinesTotalsAndWhatCannotBeSharedIsLeft ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-discount");
+            var order = new RestaurantOrder ();
+            foreach (double price in new [] { 60.0, 40.0 }) {
+                RestaurantOrderDetail line = order.AddNewDetail ();
+                line.ItemEvaluate (new Item { Name = "Dish " + price, RetailPrice = price }.CommitChanges ());
+                line.Quantity = 1;
+            }
+            double discount = 10;
+            double [] percents = order.CalculateDistributedDiscount (ref discount);
+            Assert.Equal (new [] { 10.0, 10.0 }, percents);
+            Assert.Equal (0, discount);
+            order.ApplyDistributedDiscount (percents);
+            Assert.Equal (90, order.Total, 2);
+
+            discount = 150;
+            Assert.Equal (new [] { 100.0, 100.0 }, order.CalculateDistributedDiscount (ref discount));
+            Assert.Equal (50, discount, 2);
+        }
     }
 }

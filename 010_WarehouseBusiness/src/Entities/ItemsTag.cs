@@ -8,12 +8,17 @@ namespace Warehouse.Business.Entities
 	/// </summary>
 	public class ItemsTag : IIdentifiableEntity
 	{
-		private static readonly EntityTable<ItemsTag> table = new EntityTable<ItemsTag> ("itemstags", "Name", "ParentID=ParentId");
+		private static readonly EntityTable<ItemsTag> table = new EntityTable<ItemsTag> ("itemstags", "Name", "ParentID=ParentId", "Type", "MinSelected", "MaxSelected");
 
 		public long Id { get; set; } = -1;
 		public string Name { get; set; } = string.Empty;
 		/// <summary>The tag this one is under; 0 for a tag at the top.</summary>
 		public long ParentId { get; set; }
+		/// <summary>What the tag is for: Modifiers for the modifier classes of the touch screen's order lines.</summary>
+		public GroupType Type { get; set; }
+		/// <summary>How many of the tag's items a line must and may take (its modifiers or combo parts); none when not set.</summary>
+		public double? MinSelected { get; set; }
+		public double? MaxSelected { get; set; }
 
 		/// <summary>The tags directly under this one, read anew each time.</summary>
 		public List<ItemsTag> Children => table.GetAll ("ParentID = @parent", new DbParam ("parent", Id));

@@ -1,11 +1,124 @@
+using System.ComponentModel;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 
 namespace Warehouse.Business.Operations
 {
-	public class RestaurantOrderDetail : OperationDetail
+	/// <summary>Where a restaurant order's line was ordered from.</summary>
+	public enum RestaurantOrderSource
 	{
+		/// <summary>Chosen from the items' menu on the order screen.</summary>
+		MENU,
+		/// <summary>Asked for from outside the order screen (a guest's request).</summary>
+		REQUEST
+	}
+
+	public class RestaurantOrderDetail : OperationDetail, INotifyPropertyChanged
+	{
+		public RestaurantOrderDetail ()
+		{
+		}
+
+		/// <summary>A line with the item, quantity and prices of another operation's line.</summary>
+		public RestaurantOrderDetail (OperationDetail detail)
+		{
+			Populate (detail, true);
+		}
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		/// <summary>The combo the line belongs to, numbered within its order (0: none); kept in ComboID.</summary>
+		public long ComboId { get; set; }
+		/// <summary>For a part of a combo, the combo set (an items tag) it was chosen from; 0 for the combo's head line. Kept in ComboSetID.</summary>
+		public long ComboSetId { get; set; }
+
+		/// <summary>The kind of operation the line was ordered in (a to-go order, a return ...).</summary>
+		public OperationType OperationType { get; set; } = OperationType.RestaurantOrder;
+
+		/// <summary>The quantity the line has in the database; 0 for a line not saved.</summary>
+		public double QuantityDB { get; set; }
+
+		public RestaurantOrderSource RestaurantOrderSource { get; set; } = RestaurantOrderSource.MENU;
+
+		/// <summary>Whether the stock at the order's location was short of the line the last time it was checked.</summary>
+		public bool InsufficientAvailability { get; set; }
+
+		public ItemType ItemType => Item?.Type ?? ItemType.None;
+
+		/// <summary>The items tags of the modifiers the line's item takes.</summary>
+		public ItemsTag [] GetAllModifierClasses ()
+		{
+			return ItemsTag.GetAllForItem (ItemId).Where (t => t.Type == GroupType.Modifiers).ToArray ();
+		}
+
+		/// <summary>The modifiers of the class (items tag): the other items marked with it.</summary>
+		public List<Item> GetModifiers (long modifierClassId)
+		{
+			return GetTagItems (modifierClassId);
+		}
+
+		/// <summary>The combo sets (items tags) the parts of the line's combo item are chosen from.</summary>
+		public ItemsTag [] GetAllComboSets ()
+		{
+			return (ItemType & ItemType.Combo) == 0 ? new ItemsTag [0] :
+				ItemsTag.GetAllForItem (ItemId).Where (t => t.Type != GroupType.Modifiers).ToArray ();
+		}
+
+		/// <summary>The items the combo set offers as parts of the line's combo.</summary>
+		public List<Item> GetComboIngredients (long comboSetId)
+		{
+			return GetTagItems (comboSetId);
+		}
+
+		private List<Item> GetTagItems (long tagId)
+		{
+			return Item.GetAll (null, new [] { tagId }, false, false, true).Where (i => i.Id != ItemId).ToList ();
+		}
+
+		/// <summary>Whether what the stock lacks of the line's item may be produced from its recipe when it is sold.</summary>
+		public bool CheckAutoProduceItemAllowed ()
+		{
+			return BusinessDomain.AppConfiguration.AutoProduction && ComplexRecipe.GetAllByProductId (ItemId).Any ();
+		}
+
+		/// <summary>Whether the line's item is weighed: it is sold by a weight unit.</summary>
+		public bool CheckMeasuringWeightIsAvailable ()
+		{
+			string unit = MUnitName?.Trim ().ToLowerInvariant ();
+			return unit == "kg" || unit == "g" || unit == "gr" || unit == "lb";
+		}
+
+		/// <summary>
+		/// Marks the line short (InsufficientAvailability) when the stock at the location is less than what
+		/// the order's lines of the item take. With <paramref name="onlyNewQuantity"/> a saved line counts
+		/// only what it added since it was saved; <paramref name="allowNegative"/> ignores the shortage as
+		/// negative availability does.
+		/// </summary>
+		public void CheckForInsufficiency (RestaurantOrder order, long locationId, bool disallowShortage, bool onlyNewQuantity = true, bool allowNegative = false)
+		{
+			if (ItemId < 0 || Item == null || Item.IsNonInventory || allowNegative ||
+				BusinessDomain.AppConfiguration.AllowNegativeAvailability && !disallowShortage) {
+				InsufficientAvailability = false;
+				return;
+			}
+
+			double needed = order.Details.Where (d => d.ItemId == ItemId)
+				.Sum (d => onlyNewQuantity ? d.Quantity - d.QuantityDB : d.Quantity);
+			InsufficientAvailability = needed > 0 && Item.GetAvailability (ItemId, locationId) < needed;
+		}
+
+		/// <summary>Whether the price of the line may be typed in on the quick sale: it was typed in already, or its item has no price.</summary>
+		public bool CanChangePriceFromQuickSale ()
+		{
+			return ManualSalePrice || OriginalPriceOut.IsZero ();
+		}
+
+		internal void OnPropertyChanged (string name)
+		{
+			PropertyChanged?.Invoke (this, new PropertyChangedEventArgs (name));
+		}
+
 		/// <summary>The quantity the line was given when it was added.</summary>
 		public double MaxQuantity { get; set; }
 		/// <summary>Whether the line's discount was set by hand.</summary>
@@ -45,6 +158,148 @@ namespace Warehouse.Business.Operations
 		}
 
 		protected override int Sign => 0;
+
+		/// <summary>Raised when a value kept beside the order changes.</summary>
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		/// <summary>Whether discounts are shared out by the lines' totals with VAT: where prices include VAT.</summary>
+		public bool BaseDiscountOnPricePlusVAT => BusinessDomain.AppConfiguration.VATIncluded;
+
+		public override bool SetPropertyValue (string key, object value, bool logChange = true, bool save = false)
+		{
+			bool changed = base.SetPropertyValue (key, value, logChange, save);
+			if (changed)
+				PropertyChanged?.Invoke (this, new PropertyChangedEventArgs (key));
+			return changed;
+		}
+
+		/// <summary>Reads again the values kept beside the order, dropping those not saved.</summary>
+		public void ReLoadAllProperties ()
+		{
+			Properties.Clear ();
+			LoadAllProperties ();
+		}
+
+		/// <summary>The order the finishing steps save: this one.</summary>
+		public RestaurantOrder GetRestaurantOrder ()
+		{
+			return this;
+		}
+
+		/// <summary>Whether the other order is this one with the same lines (items and quantities).</summary>
+		public bool Compare (RestaurantOrder other)
+		{
+			return other.Id == Id && other.Details.Count == details.Count &&
+				details.Zip (other.Details, (a, b) => a.ItemId == b.ItemId && a.Quantity.IsEqualTo (b.Quantity)).All (same => same);
+		}
+
+		/// <summary>
+		/// The lines with a quantity: the new ones, or all with <paramref name="includeSaved"/>; with
+		/// <paramref name="includeZeroQuantity"/> also those whose quantity was taken to zero.
+		/// </summary>
+		public List<RestaurantOrderDetail> FilterDetails (bool includeSaved, bool includeZeroQuantity)
+		{
+			return details.Where (d => (includeSaved || d.DetailId < 0) && (includeZeroQuantity || !Number.IsZero (d.Quantity))).ToList ();
+		}
+
+		/// <summary>Takes out a line added since the order was read (one a price rule refused).</summary>
+		public void RemoveNewDetail (RestaurantOrderDetail detail)
+		{
+			if (detail.DetailId < 0)
+				details.Remove (detail);
+		}
+
+		/// <summary>Marks the lines the stock at the location is short of (RestaurantOrderDetail.InsufficientAvailability).</summary>
+		public void CheckForInsufficiency (long locationId)
+		{
+			foreach (RestaurantOrderDetail detail in details)
+				detail.CheckForInsufficiency (this, locationId, false);
+		}
+
+		/// <summary>
+		/// Whether the order was saved by someone else since it was read: its stored lines are not the
+		/// ones read (by row and quantity). When it was not, <paramref name="commit"/> runs, in one
+		/// transaction with the check when <paramref name="inTransaction"/>.
+		/// </summary>
+		public bool CheckForSavedModification (Action commit = null, bool inTransaction = false)
+		{
+			using (var transaction = inTransaction ? new DbTransaction (BusinessDomain.DataAccessProvider) : null) {
+				if (id > 0) {
+					var stored = BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<long, double>> (
+						"SELECT ID, Qtty FROM operations WHERE OperType = @type AND Acct = @id ORDER BY ID",
+						new DbParam ("type", operationType), new DbParam ("id", id));
+					var read = details.Where (d => d.DetailId > 0).OrderBy (d => d.DetailId).ToList ();
+					if (stored.Count != read.Count || stored.Zip (read, (s, d) => s.Value1 == d.DetailId && s.Value2.IsEqualTo (d.QuantityDB)).Any (same => !same))
+						return true;
+				}
+
+				commit?.Invoke ();
+				transaction?.Complete ();
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Shares the discount (an amount) out over the lines by their totals before discount (with VAT
+		/// where BaseDiscountOnPricePlusVAT): each line's discount in percent, at most 100. What could
+		/// not be shared out is left in <paramref name="discount"/>.
+		/// </summary>
+		public double [] CalculateDistributedDiscount (ref double discount)
+		{
+			double [] bases = details.Select (d => BaseDiscountOnPricePlusVAT ? d.OriginalTotalPlusVAT : d.OriginalTotal).ToArray ();
+			double sum = bases.Sum ();
+			var percents = new double [bases.Length];
+			double shared = 0;
+			for (int i = 0; i < bases.Length; i++) {
+				if (bases [i] <= 0 || sum <= 0)
+					continue;
+				percents [i] = Math.Min (100, Math.Round (discount / sum * 100, 2));
+				shared += bases [i] * percents [i] / 100;
+			}
+			discount = Currency.Round (discount - shared, TotalsPriceType);
+			return percents;
+		}
+
+		/// <summary>Gives each line the discount in percent that CalculateDistributedDiscount worked out for it.</summary>
+		public void ApplyDistributedDiscount (double [] discounts)
+		{
+			for (int i = 0; i < discounts.Length && i < details.Count; i++) {
+				details [i].ManualDiscount = true;
+				details [i].SetDiscount (discounts [i]);
+			}
+		}
+
+		/// <summary>Reads the lines with their combos, and the quantities they have in the database.</summary>
+		protected override void LoadDetailsInternal (bool loadCorrections)
+		{
+			base.LoadDetailsInternal (loadCorrections);
+			Dictionary<long, ObjectsContainer<long, long, long>> combos = BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<long, long, long>> (
+					"SELECT ID, ComboID, ComboSetID FROM operations WHERE OperType = @type AND Acct = @id AND ComboID IS NOT NULL",
+					new DbParam ("type", operationType), new DbParam ("id", id))
+				.ToDictionary (c => c.Value1);
+			foreach (RestaurantOrderDetail detail in details) {
+				detail.QuantityDB = detail.Quantity;
+				if (combos.TryGetValue (detail.DetailId, out var combo)) {
+					detail.ComboId = combo.Value2;
+					detail.ComboSetId = combo.Value3;
+				}
+			}
+		}
+
+		/// <summary>Saves the order with its lines, and the combo each line belongs to.</summary>
+		public override void Commit ()
+		{
+			using (var transaction = new DbTransaction (BusinessDomain.DataAccessProvider)) {
+				base.Commit ();
+				foreach (RestaurantOrderDetail detail in details) {
+					detail.QuantityDB = detail.Quantity;
+					if (detail.ComboId != 0)
+						BusinessDomain.DataAccessProvider.ExecuteNonQuery ("UPDATE operations SET ComboID = @combo, ComboSetID = @set WHERE ID = @id",
+							new DbParam ("combo", detail.ComboId), new DbParam ("set", detail.ComboSetId), new DbParam ("id", detail.DetailId));
+				}
+				transaction.Complete ();
+			}
+		}
 
 		public static RestaurantOrder GetById (long id)
 		{
