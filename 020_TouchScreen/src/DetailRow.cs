@@ -32,7 +32,7 @@ internal sealed partial class DetailRow
 
     private readonly PangoTextSizeMeasurementCache measureCache;
 
-    private TimeSpan GetTimeSinceCreation() => BusinessDomain.Now - this.detail.CreatedAt;
+    private TimeSpan GetTimeSinceCreation() => BusinessDomain.Now - this.detail.TimeStamp;
 
     public TimeSpan GetElapsedTime() {
         // Once served, the elapsed time is frozen at the value stored on the served property.

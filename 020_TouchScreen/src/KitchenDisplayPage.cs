@@ -303,8 +303,8 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 					RestaurantOrder order	=orders[i];
 					if (order.Details.Count != 0)
 					{
-						List<RestaurantOrderDetail> details	=Enumerable.ToList(Enumerable.OrderBy(order.Details, (RestaurantOrderDetail detail)=>detail.CreatedAt));
-						DateTime previousCreatedAt	=details[0].CreatedAt;
+						List<RestaurantOrderDetail> details	=Enumerable.ToList(Enumerable.OrderBy(order.Details, (RestaurantOrderDetail detail)=>detail.TimeStamp));
+						DateTime previousCreatedAt	=details[0].TimeStamp;
 						for (int k	=1; k<details.Count; k++)
 						{
 							// A detail created more than 30 seconds after the previous one (sorted
@@ -312,7 +312,7 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 							// and 12:01:00 split before the third. Only the first gap per order is
 							// split here, and the addition is inserted at i+1, so the outer loop
 							// visits it next and splits any later gap from it.
-							if (details[k].CreatedAt>previousCreatedAt.AddSeconds(30.0))
+							if (details[k].TimeStamp>previousCreatedAt.AddSeconds(30.0))
 							{
 								RestaurantOrder addition	=(RestaurantOrder)order.Clone();
 								addition.Details.Clear();
@@ -352,7 +352,7 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 							}
 							else
 							{
-								previousCreatedAt	=details[k].CreatedAt;
+								previousCreatedAt	=details[k].TimeStamp;
 							}
 						}
 					}
@@ -362,7 +362,7 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 		List<OrderTicket> newTickets	=new List<OrderTicket>();
 		// Orders without details are skipped, which also keeps Min from throwing on an empty
 		// sequence; tickets are ordered by their oldest detail.
-		foreach (RestaurantOrder order in Enumerable.OrderBy(Enumerable.Where(orders, (RestaurantOrder o)=>o.Details.Count>0), (RestaurantOrder o)=>o.Details.Min((RestaurantOrderDetail detail)=>detail.CreatedAt)))
+		foreach (RestaurantOrder order in Enumerable.OrderBy(Enumerable.Where(orders, (RestaurantOrder o)=>o.Details.Count>0), (RestaurantOrder o)=>o.Details.Min((RestaurantOrderDetail detail)=>detail.TimeStamp)))
 		{
 			// Filters are applied in order: user, user tag, location group, location tag. An order
 			// whose location is not in the cache is dropped when location groups are restricted.

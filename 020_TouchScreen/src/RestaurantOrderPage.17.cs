@@ -14,6 +14,7 @@ using Warehouse.Presentation.Dialogs;
 using Warehouse.Widgets.CustomDraw;
 using Entity = Warehouse.TouchScreen.Entity;
 using Item = Warehouse.Business.Entities.Item;
+using Warehouse.Business.TouchOperations;
 
 internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, IOperationSingletonPage
 {

@@ -12,6 +12,7 @@ using Warehouse.Presentation.Dialogs;
 using Warehouse.TouchScreen;
 using Warehouse.Widgets.CustomDraw;
 using Entity = Warehouse.TouchScreen.Entity;
+using Warehouse.Business.TouchOperations;
 
 internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, IOperationSingletonPage
 {

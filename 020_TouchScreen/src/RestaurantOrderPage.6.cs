@@ -16,6 +16,7 @@ using Warehouse.Widgets.CustomDraw;
 using Warehouse.Component;
 using Warehouse.Business.Licensing;
 using Warehouse.TouchScreen;
+using Warehouse.Business.TouchOperations;
 
 internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, IOperationSingletonPage
 {
@@ -440,7 +441,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
 		// Plug-in customizers are sorted by Index, so their configuration widgets keep a fixed
 		// order.
-		screenCustomizers = AddinManager.GetExtensionObjects<ITouchOperationScreenCustomizer>("/TouchScreen/OperationScreenCustomizers").OrderBy(x => x.Index).ToList();
+		screenCustomizers = AddinManager.GetExtensionObjects<ITouchOperationScreenCustomizer>("/TouchScreen/OperationScreenCustomizers").OrderBy(x => x.Order).ToList();
 		// Only widgets that are CustomDrawable are kept. Any other widget returned by a plug-in is
 		// dropped.
 		allCustomizersEditTools = screenCustomizers.SelectMany(x => provider.GetConfigurationWidgets(x)).OfType<CustomDrawable>().ToList();

@@ -22,6 +22,8 @@ using Warehouse.Business.Documents;
 using Entity = Warehouse.TouchScreen.Entity;
 using Item = Warehouse.Business.Entities.Item;
 using Key = Gdk.Key;
+using Warehouse.Presentation.Widgets;
+using Warehouse.Business.TouchOperations;
 
 internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, IOperationSingletonPage
 {
@@ -583,7 +585,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		internal double GetPaymentQuantity (Payment payment) => payment.Quantity;
 		internal string FormatRequestDetail (RestaurantOrderRequestDetail detail) => Quantity.ToString (detail.Quantity) + " x " + detail.ItemName;
 		internal string GetRequestDetailNote (RestaurantOrderRequestDetail detail) => detail.Note;
-		internal DateTime GetLatestRequestCreatedAt (ObjectsContainer<RestaurantOrderRequest, bool> request) => request.Value1.Details.Max (d => d.CreatedAt);
+		internal DateTime GetLatestRequestCreatedAt (ObjectsContainer<RestaurantOrderRequest, bool> request) => request.Value1.Details.Max (d => d.TimeStamp);
 		internal IEnumerable<PriceRule> GetSaleRulesToApply (IEnumerable<PriceRule> rules, Sale sale) => ConfirmPriceRules<SaleDetail, SaleDetail>.GetRulesToApply (rules, sale, false);
 		internal IEnumerable<PriceRule> GetDetailRulesToApply (IEnumerable<PriceRule> rules, RestaurantOrder order) => ConfirmPriceRules<RestaurantOrderDetail, RestaurantOrderDetail>.GetRulesToApply (rules, order, false);
 		internal IEnumerable<PriceRule> GetDetailRulesForRecheck (IEnumerable<PriceRule> rules, Operation<RestaurantOrderDetail> order) => ConfirmPriceRules<RestaurantOrderDetail, RestaurantOrderDetail>.GetRulesToApply (rules, order, true);
