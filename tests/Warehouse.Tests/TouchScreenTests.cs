@@ -222,5 +222,22 @@ namespace Warehouse.Tests
             Assert.Equal (new [] { 100.0, 100.0 }, order.CalculateDistributedDiscount (ref discount));
             Assert.Equal (50, discount, 2);
         }
+
+        [Fact]
+        public void AnOrderRequestWaitsAtItsTableUntilItIsAnnulled ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-request");
+            var request = new RestaurantOrderRequest { LocationId = 1 };
+            RestaurantOrderRequestDetail line = request.AddNewDetail ();
+            line.ItemEvaluate (new Item { Name = "Tea", RetailPrice = 2 }.CommitChanges ());
+            line.Quantity = 2;
+            request.Commit ();
+
+            RestaurantOrderRequest waiting = Assert.Single (RestaurantOrderRequest.Get (1, null, null, null));
+            Assert.Equal (2, Assert.Single (waiting.Details).Quantity);
+            Assert.Empty (RestaurantOrderRequest.Get (2, null, null, null));
+            waiting.Annul ();
+            Assert.Empty (RestaurantOrderRequest.Get (null, null, null, null));
+        }
     }
 }
