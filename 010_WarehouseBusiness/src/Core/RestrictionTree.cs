@@ -88,7 +88,12 @@ namespace Warehouse.Business
 		/// </summary>
 		public bool HasAccess (string name)
 		{
-			User user = BusinessDomain.LoggedUser;
+			return HasAccess (name, BusinessDomain.LoggedUser);
+		}
+
+		/// <summary>Whether the user may use the named resource (a resource no part registered is free).</summary>
+		public bool HasAccess (string name, User user)
+		{
 			RestrictionNode node = FindNode (name);
 			return user == null || node == null || !node.IsRestrictedFor (user.UserLevel);
 		}

@@ -28,6 +28,12 @@ namespace Warehouse.Business.Entities
 		/// <summary>
 		/// A user without a password logs in with an empty one.
 		/// </summary>
+		/// <summary>Whether the user may use the named resource of the restriction tree.</summary>
+		public bool HasAccess (string name)
+		{
+			return BusinessDomain.RestrictionTree.HasAccess (name, this);
+		}
+
 		public bool CheckPassword (string password)
 		{
 			return (Password ?? string.Empty) == (password ?? string.Empty);
