@@ -26,7 +26,7 @@ internal sealed class SaleReceiptPayload
         this.Country = StringDecoder.Decode(-56740969);
         // The latest detail timestamp is used. An empty Details list makes this throw, so the sale
         // must hold at least one detail.
-        this.TimeSpent = (from id in ((Warehouse.Business.Operations.Operation<Warehouse.Business.Operations.SaleDetail, Warehouse.Business.Operations.SaleDetail>)sale).Details
+        this.TimeSpent = (from id in ((Warehouse.Business.Operations.Operation<Warehouse.Business.Operations.SaleDetail>)sale).Details
 		select ((Warehouse.Business.Operations.OperationDetail)id).TimeStamp).Max().ToString(StringDecoder.Decode(-56751013)) + StringDecoder.Decode(-56750941);
         this.StoreType = StringDecoder.Decode(-56750454);
     }

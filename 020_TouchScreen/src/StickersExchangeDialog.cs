@@ -72,7 +72,7 @@ internal sealed class StickersExchangeDialog : DialogBase
 	{
 		// Points are stickers times the exchange rate, rounded as a retail price and then
 		// truncated, e.g. 10 stickers at 1.5 gives 15.
-		return (int)Currency.Round(ReadStickerCount() * TouchScreenConfig.Addin.LoyaltyProviderStickersExchangeRate, PriceType.RetailPrice);
+		return (int)Currency.Round(ReadStickerCount() * TouchScreenConfig.Addin.LoyaltyProviderStickersExchangeRate, PriceType.Retail);
 	}
 
 	#region Form

@@ -45,7 +45,7 @@ public static class Str
         value == null || value.Length <= length ? value : value.Substring(0, length);
 
     /// <summary>Shortens the text to the length; with an ellipsis the cut ends in "...".</summary>
-    public static string Trim(string value, int length, bool ellipsis = false)
+    public static string Trim(this string value, int length, bool ellipsis = false)
     {
         if (value == null || value.Length <= length)
             return value;

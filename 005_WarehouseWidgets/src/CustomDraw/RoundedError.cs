@@ -22,8 +22,11 @@ namespace Warehouse.Widgets.CustomDraw
         private string _text;
         private bool _visibled;
 
-        public RoundedError(object parent, int autoHideAfterSeconds = -1) : base(parent, true)
+        private readonly double cornerRadius;
+
+        public RoundedError(object parent, int autoHideAfterSeconds = -1, double cornerRadius = 10) : base(parent, true)
         {
+            this.cornerRadius = cornerRadius;
             _button = new CustomDrawButton(
                     parent,
                     Translator.GetString("ButtonClose"),
@@ -94,7 +97,7 @@ namespace Warehouse.Widgets.CustomDraw
             var size = Allocation;
 
             context.SetSourceRGBA(1, 43.0 / 255, 43.0 / 255, 0.7);
-            context.RoundedRectangle(size, 10, CairoCorners.All);
+            context.RoundedRectangle(size, cornerRadius, CairoCorners.All);
             context.Fill();
 
             var errorImage = ImageResources.Error;

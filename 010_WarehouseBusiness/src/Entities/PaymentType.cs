@@ -49,6 +49,12 @@ namespace Warehouse.Business.Entities
 			};
 		}
 
+		/// <summary>The name of the base kind of payment, as GetAllBaseTypePairs gives it.</summary>
+		public static string GetBasePaymentTypeName (BasePaymentType type)
+		{
+			return GetAllBaseTypePairs ().FirstOrDefault (pair => pair.Key == (int) type).Value;
+		}
+
 		public override string ToString ()
 		{
 			return Name;
