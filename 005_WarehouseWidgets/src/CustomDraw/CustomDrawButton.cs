@@ -1174,16 +1174,6 @@ namespace Warehouse.Widgets.CustomDraw
             return false;
         }
 
-        /// <summary>
-        /// Registers an action to run when the button is pressed.
-        /// </summary>
-        /// <param name="action">The action</param>
-        public CustomDrawButton OnPressed(Action<CustomDrawButton> action)
-        {
-            // The registration returns the button, so calls can be chained on a new button.
-            Pressed += (o, args) => action(this);
-            return this;
-        }
 
         #endregion
 
@@ -1198,5 +1188,19 @@ namespace Warehouse.Widgets.CustomDraw
             Pressed = null;
         }
         #endregion
+    }
+
+    public static class CustomDrawButtonExtensions
+    {
+        /// <summary>
+        /// Registers an action to run when the button is pressed.
+        /// </summary>
+        /// <param name="action">The action</param>
+        public static T OnPressed<T>(this T button, Action<CustomDrawButton> action) where T : CustomDrawButton
+        {
+            // The registration returns the button, of its own type, so calls can be chained on a new button.
+            button.Pressed += (o, args) => action(button);
+            return button;
+        }
     }
 }

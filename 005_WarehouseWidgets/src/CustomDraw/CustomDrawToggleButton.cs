@@ -194,17 +194,6 @@ namespace Warehouse.Widgets.CustomDraw
             }
         }
 
-        /// <summary>
-        /// Adds a typed handler and returns this so it can be chained. Handlers added this way are
-        /// only removed by Dispose.
-        /// </summary>
-        public CustomDrawToggleButton OnToggled(Action<CustomDrawToggleButton> action)
-        {
-            Action<CustomDrawToggleButton> act = action;
-            Toggled += (a, b) => act(this);
-
-            return this;
-        }
 
         /// <summary>
         /// Clearing Toggled drops every subscriber, including those added through OnToggled.
@@ -213,6 +202,21 @@ namespace Warehouse.Widgets.CustomDraw
         {
             base.Dispose();
             Toggled = null;
+        }
+    }
+
+    public static class CustomDrawToggleButtonExtensions
+    {
+        /// <summary>
+        /// Adds a typed handler and returns the button, of its own type, so it can be chained.
+        /// Handlers added this way are only removed by Dispose.
+        /// </summary>
+        public static T OnToggled<T>(this T button, Action<CustomDrawToggleButton> action) where T : CustomDrawToggleButton
+        {
+            Action<CustomDrawToggleButton> act = action;
+            button.Toggled += (a, b) => act(button);
+
+            return button;
         }
     }
 }
