@@ -84,7 +84,7 @@ internal sealed partial class DetailRow
                 };
             default:
                 return new PangoStyle {
-                    Size = PangoStyle.TextSize.Gigantic,
+                    Size = PangoStyle.TextSize.Huge,
                     Strikethrough = strikethrough,
                     Bold = true
                 };

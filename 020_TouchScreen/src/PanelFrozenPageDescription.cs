@@ -1,5 +1,6 @@
 using Warehouse.Business;
 using Warehouse.Widgets.CustomDraw;
+using Warehouse.Business.Geometry;
 
 /// <summary>
 /// Sizes the two item-grid panels along their layout axis: heights for top or bottom panels, widths

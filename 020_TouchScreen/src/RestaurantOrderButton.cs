@@ -39,10 +39,10 @@ sealed class RestaurantOrderButton : CustomDrawButton
 		
 		var location = Location.Cache.GetById( order.LocationId );
 		// An unknown location gives an empty label instead of a failure.
-		Markup = new PangoStyle { Bold = true, Size = PangoStyle.TextSize.Largest, Text = location?.Name ?? string.Empty };
+		Markup = new PangoStyle { Bold = true, Size = PangoStyle.TextSize.Huge, Text = location?.Name ?? string.Empty };
 		sumText = Currency.ToString( order.TotalPlusVAT, PriceType.Sale );
 		
-		TextFitType = PangoTextSizeMeasurementCache.TextFitType.Ellipsize;
+		TextFitType = PangoTextSizeMeasurementCache.TextFitType.Truncate;
 		YContentFill = 50.0;
 		XContentFill = 100.0;
 	}

@@ -264,22 +264,22 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 			}
 			if (button.Type == Entity.Types.Kitchens)
 			{
-				this.SetMarkup(Translator.GetString("Kitchens"), PangoStyle.TextSize.Overview, null);
+				this.SetMarkup(Translator.GetString("Kitchens"), PangoStyle.TextSize.Large, null);
 				return;
 			}
 			if (button.Type == Entity.Types.PaymentWrite)
 			{
-				this.SetMarkup(Translator.GetString("Payment"), PangoStyle.TextSize.Overview, null);
+				this.SetMarkup(Translator.GetString("Payment"), PangoStyle.TextSize.Large, null);
 				return;
 			}
 			if (button.Type == Entity.Types.PrintPayment)
 			{
-				this.SetMarkup(Translator.GetString("Print Bill"), PangoStyle.TextSize.Overview, null);
+				this.SetMarkup(Translator.GetString("Print Bill"), PangoStyle.TextSize.Large, null);
 				return;
 			}
 			if (button.Type == Entity.Types.PrintCheck)
 			{
-				this.SetMarkup(Translator.GetString("Check"), PangoStyle.TextSize.Detail, null);
+				this.SetMarkup(Translator.GetString("Check"), PangoStyle.TextSize.Small, null);
 				ICashReceiptPrinterController cashReceiptPrinterDriver = BusinessDomain.DeviceManager.CashReceiptPrinterDriver;
 				// Check printing is enabled only when a receipt printer driver is present and it
 				// supports simple check printing.
@@ -392,22 +392,22 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 				if (button.Type == Entity.Types.PaymentType)
 				{
 					PaymentType byId = PaymentType.Cache.GetById(button.EntityId);
-					this.SetMarkup((byId != null) ? byId.Name : string.Empty, PangoStyle.TextSize.Overview, null);
+					this.SetMarkup((byId != null) ? byId.Name : string.Empty, PangoStyle.TextSize.Large, null);
 					return;
 				}
 				if (button.Type == Entity.Types.PaymentTypes)
 				{
-					this.SetMarkup(Translator.GetString(Entity.Types.PaymentTypes), PangoStyle.TextSize.Overview, null);
+					this.SetMarkup(Translator.GetString(Entity.Types.PaymentTypes), PangoStyle.TextSize.Large, null);
 					return;
 				}
 				if (button.Type == Entity.Types.CustomTable)
 				{
-					this.SetMarkup(string.IsNullOrWhiteSpace(button.Name) ? Translator.GetString("Custom Table") : button.Name, PangoStyle.TextSize.Overview, null);
+					this.SetMarkup(string.IsNullOrWhiteSpace(button.Name) ? Translator.GetString("Custom Table") : button.Name, PangoStyle.TextSize.Large, null);
 					return;
 				}
 				if (button.Type == Entity.Types.Waiters)
 				{
-					this.SetMarkup(Translator.GetString(Entity.Types.Waiters), PangoStyle.TextSize.Overview, null);
+					this.SetMarkup(Translator.GetString(Entity.Types.Waiters), PangoStyle.TextSize.Large, null);
 				}
 			}
 		}
@@ -443,7 +443,7 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 				Text = text.Wrap(100, 100, true, null)
 			};
 		}
-		base.TextFitType = PangoTextSizeMeasurementCache.TextFitType.OptimalSize;
+		base.TextFitType = PangoTextSizeMeasurementCache.TextFitType.Exact;
 		base.MinTextSize = size;
 		// Setting min and max to the same size fixes the text at one size instead of letting it
 		// scale to fit.
@@ -617,7 +617,7 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 		base.Markup = new PangoStyle
 		{
 			Bold = true,
-			Size = PangoStyle.TextSize.Overview,
+			Size = PangoStyle.TextSize.Large,
 			Text = text
 		};
 		// Renaming a non-note button is saved to its settings immediately.
@@ -710,7 +710,7 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 	private readonly PangoTextSizeMeasurementCache markupFontSizeCache = new PangoTextSizeMeasurementCache
 	{
 		MinSize = PangoStyle.TextSize.Default,
-		MaxSize = PangoStyle.TextSize.Detail
+		MaxSize = PangoStyle.TextSize.Small
 	};
 
 	public override void OnDraw(CustomDrawContext c)

@@ -124,6 +124,10 @@ public static class Str
         return lines.Take(maxLines);
     }
 
+    /// <summary>The text wrapped at <paramref name="width"/> (WrapLines), its lines joined by new lines.</summary>
+    public static string Wrap(this string text, int width, int maxLines = int.MaxValue, bool breakWords = true, char[] separators = null) =>
+        string.Join("\n", WrapLines(text, width, maxLines, breakWords, separators));
+
     /// <summary>The text cut to at most <paramref name="length"/> characters.</summary>
     public static string Trim(this string value, int length) => value.Length > length ? value.Substring(0, length) : value;
 

@@ -114,14 +114,14 @@ namespace Warehouse.Widgets.CustomDraw
 			}
 		}
 
-		public CustomDrawFrozenPageDescription<T>[] VisibleFrozenPages
+		public List<CustomDrawFrozenPageDescription<T>> VisibleFrozenPages
 		{
 			get
 			{
 				int index = CurrentPageIndex;
 				// Collects the frozen panels of every page up to and including the current one.
-				// With no current page the index is -1, so Take(0) gives an empty array.
-				return aFrozenPages.Take(index + 1).Where(a => a != null).ToArray();
+				// With no current page the index is -1, so Take(0) gives an empty list.
+				return aFrozenPages.Take(index + 1).Where(a => a != null).ToList();
 			}
 		}
 

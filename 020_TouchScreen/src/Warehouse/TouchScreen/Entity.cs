@@ -738,6 +738,31 @@ namespace Warehouse.TouchScreen
             public const string PriceChecker = "PriceChecker";
             public const string Return = "Return";
             public const string Blank = "Blank";
+            public const string AdditionalDiscount = "AdditionalDiscount";
+            public const string Category = "Category";
+            public const string ChoosePaymentType = "ChoosePaymentType";
+            public const string CloseOrder = "CloseOrder";
+            public const string CustomImageButton = "CustomImageButton";
+            public const string CustomTable = "CustomTable";
+            public const string DeferrdPaymentTransfer = "DeferrdPaymentTransfer";
+            public const string Discount = "Discount";
+            public const string Filter = "Filter";
+            public const string GroupOrder = "GroupOrder";
+            public const string KitchenFilter = "KitchenFilter";
+            public const string KitchenPreprint = "KitchenPreprint";
+            public const string KitchenPrint = "KitchenPrint";
+            public const string Kitchens = "Kitchens";
+            public const string LocalKitchen = "LocalKitchen";
+            public const string LocalKitchenPrint = "LocalKitchenPrint";
+            public const string OperationInformationButton = "OperationInformationButton";
+            public const string Out = "Out";
+            public const string PaymentType = "PaymentType";
+            public const string PaymentTypes = "PaymentTypes";
+            public const string PaymentWrite = "PaymentWrite";
+            public const string PrintCheck = "PrintCheck";
+            public const string PrintPayment = "PrintPayment";
+            public const string Shelve = "Shelve";
+            public const string Waiters = "Waiters";
 
             /// <summary>
             /// Each call builds a new set, so callers may change the result without affecting other

@@ -275,10 +275,10 @@ namespace Warehouse.TouchScreen
 					return new PangoStyle { Size = PangoStyle.TextSize.Big, Bold = true };
 
 				case 5:
-					return new PangoStyle { Size = PangoStyle.TextSize.Extra, Bold = true };
+					return new PangoStyle { Size = PangoStyle.TextSize.ExtraLarge, Bold = true };
 
 				default:
-					return new PangoStyle { Size = PangoStyle.TextSize.MuchBigger, Bold = true };
+					return new PangoStyle { Size = PangoStyle.TextSize.XLarge, Bold = true };
 			}
 		}
 
