@@ -498,7 +498,7 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 			string value = null;
 			if (this.item != null)
 			{
-				value = ((this.localization != null) ? this.localization.GetLocalizedPropertyValue<string>(this.item, () => this.item.Name, this.locale) : this.item.Name);
+				value = ((this.localization != null) ? this.localization.GetLocalizedPropertyValue(this.item, () => this.item.Name, this.locale) : this.item.Name);
 			}
 			base.Markup = new PangoStyle
 			{
@@ -515,12 +515,8 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 			{
 				// Without an order, 0 is passed as both the partner id and the location id.
 				double priceGroupPrice = this.item.GetPriceGroupPrice(this.priceGroup, true, (this.operation != null) ? this.operation.PartnerId : 0L, (this.operation != null) ? this.operation.LocationId : 0L);
-				double priceWithVAT = this.item.GetPriceWithVAT(priceGroupPrice, PriceType.MonetaryValue);
-				// Tips prices use the price-with-VAT precision. Every other price group uses
-				// monetary-value precision.
-				PriceType precision = (this.priceGroup == PriceGroup.Tips) ? PriceType.PriceWithVATPosition : PriceType.MonetaryValue;
-				long? locationId = null;
-				text = Warehouse.Business.Entities.Currency.ToString(priceWithVAT, precision, locationId);
+				double priceWithVAT = this.item.GetPriceWithVAT(priceGroupPrice, PriceType.Sale);
+				text = Warehouse.Business.Entities.Currency.ToString(priceWithVAT, PriceType.Sale);
 			}
 			string text2 = null;
 			if (TouchScreenConfig.Addin.DisableItemButtonsWithNoAvailabilityAndDisabledAutoProduction && this.item.IsManualProductionOnly && this.locationId != null && this.locationId > 0L)
@@ -534,7 +530,7 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 					// retail purchase. The difference Quantity - OriginalQuantity counts only
 					// changes made in this order. For example, 10 in stock with a line of 3 whose
 					// original quantity was 1 leaves 8.
-					double num = Warehouse.Business.Entities.Item.GetAvailability(this.item.Id, this.locationId.Value, null, null, true);
+					double num = Warehouse.Business.Entities.Item.GetAvailability(this.item.Id, this.locationId.Value);
 					if (this.operation != null && this.operation.Details.Count > 0)
 					{
 						RestaurantOrderDetail restaurantOrderDetail = this.operation.Details[0];
@@ -543,14 +539,14 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 							num -= this.operation.Details.Where((RestaurantOrderDetail x) => x.ItemId == this.item.Id).Sum((RestaurantOrderDetail x) => ((OperationDetail)x).Quantity - x.OriginalQuantity);
 						}
 					}
-					text2 = Warehouse.Business.Entities.Quantity.Round(num).ToString();
+					text2 = Warehouse.Business.Quantity.Round(num).ToString();
 					// A button with zero or negative stock cannot be tapped.
 					base.Sensitive = (num > 0.0);
 				}
 			}
 			// When an action image is present, it keeps the button enabled even if the button is
 			// otherwise disabled.
-			if (base.Sensitive && base.IsDisabled && this.actionImage == null)
+			if (base.Sensitive && base.buttonSettings.IsDisabled && this.actionImage == null)
 			{
 				base.Sensitive = false;
 			}
@@ -642,7 +638,7 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 		// precedence over it, and a disk file comes last.
 		if (attachment == null && int.TryParse(fileName, NumberStyles.Any, CultureInfo.InvariantCulture, out itemImageId))
 		{
-			itemImage = Warehouse.Business.Entities.ItemImage.Cache.Get(base.buttonSettings.EntityId, itemImageId, true);
+			itemImage = Warehouse.Business.Entities.ItemImage.Get(base.buttonSettings.EntityId, itemImageId, true);
 		}
 		ImageDrawResource customDrawResource = null;
 		if (attachment != null)
@@ -675,7 +671,7 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 
 	public override void SetBackgroundColor(Gdk.Color? color)
 	{
-		this.bgColor = ((color == null) ? null : new ColorD?(color.Value.ToColorD(1.0)));
+		this.bgColor = ((color == null) ? null : new ColorD?(color.Value.ToColorD()));
 		base.QueueDrawIdle();
 	}
 
@@ -721,7 +717,9 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 		int num = Math.Min((int)(allocation.Height - 10.0) * 6 / 31, this.markupFontHeight);
 		// Reserving the bottom margin first keeps the main content from overlapping the caption
 		// row drawn below.
-		base.ContentMargins.Bottom = ((this.entityImage == null && this.actionImage == null && string.IsNullOrWhiteSpace(this.markup)) ? 5 : (5 + num));
+		MarginsD margins = base.ContentMargins;
+		margins.Bottom = ((this.entityImage == null && this.actionImage == null && string.IsNullOrWhiteSpace(this.markup)) ? 5 : (5 + num));
+		base.ContentMargins = margins;
 		base.OnDraw(c);
 		if (!base.Visible)
 		{
@@ -747,7 +745,7 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 			Bold = true
 		};
 		int? maxWidth = ((this.entityImage != null) || (this.actionImage != null)) ? new int?((int)(allocation.Width - 10.0 - (double)this.marginRight - (double)this.marginTop)) : new int?((int)(allocation.Width - 10.0));
-		SizeI sizeI = this.markupFontSizeCache.FitSizeMarkup(c.Layout, pangoStyle, maxWidth, new int?(num), Pango.EllipsizeMode.None);
+		SizeI sizeI = this.markupFontSizeCache.FitSizeMarkup(c.Layout, pangoStyle, maxWidth.Value, num);
 		// The width is clamped only when the text overflows. Clamping switches the layout to end
 		// ellipsizing further down.
 		int? num2 = (!string.IsNullOrWhiteSpace(pangoStyle.Text) && sizeI.Width > maxWidth) ? maxWidth : null;

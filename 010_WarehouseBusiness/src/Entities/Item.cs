@@ -91,6 +91,9 @@ namespace Warehouse.Business.Entities
 		/// The quantity of the item in the location: what the operations brought in less what
 		/// they took out; with a lot, only that lot's.
 		/// </summary>
+		/// <summary>Whether what the stock lacks of the item is never produced when it is sold: automatic production is off, or no recipe makes it.</summary>
+		public bool IsManualProductionOnly => !BusinessDomain.AppConfiguration.AutoProduction || !ComplexRecipe.GetAllByProductId (Id).Any ();
+
 		public static double GetAvailability (long itemId, long locationId, long lotId = -1)
 		{
 			return BusinessDomain.DataAccessProvider.ExecuteScalar<double> (

@@ -114,6 +114,13 @@ namespace Warehouse.Business.Entities
 				new DbParam ("type", operation.OperationType), new DbParam ("id", operation.Id), new DbParam ("mode", mode)).ToArray ();
 		}
 
+		/// <summary>The advances the partner paid (CommitAdvance).</summary>
+		public static Payment [] GetAdvancesInfo (long partnerId)
+		{
+			return table.GetAll ("OperType = @type AND PartnerID = @partner AND Mode = @mode",
+				new DbParam ("type", OperationType.IncomingPayment), new DbParam ("partner", partnerId), new DbParam ("mode", PaymentMode.Paid)).ToArray ();
+		}
+
 		/// <summary>When the payment was entered.</summary>
 		public DateTime TimeStamp { get; set; } = BusinessDomain.Now;
 

@@ -79,7 +79,7 @@ namespace Warehouse.Business.Operations
 		/// <summary>Whether what the stock lacks of the line's item may be produced from its recipe when it is sold.</summary>
 		public bool CheckAutoProduceItemAllowed ()
 		{
-			return BusinessDomain.AppConfiguration.AutoProduction && ComplexRecipe.GetAllByProductId (ItemId).Any ();
+			return Item != null && !Item.IsManualProductionOnly;
 		}
 
 		/// <summary>Whether the line's item is weighed: it is sold by a weight unit.</summary>

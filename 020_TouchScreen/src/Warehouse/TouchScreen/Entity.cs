@@ -69,6 +69,25 @@ namespace Warehouse.TouchScreen
             }
         }
 
+        bool _isDisabled;
+        /// <summary>Whether the button is switched off in the layout: only an administrator still uses it.</summary>
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool IsDisabled
+        {
+            get { return _isDisabled; }
+            set
+            {
+                if (_isDisabled == value)
+                    return;
+                _isDisabled = value;
+                OnPropertyChanged(nameof(IsDisabled));
+            }
+        }
+
+        /// <summary>The button's name in other languages, by locale.</summary>
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public KeyValuePair<string, string>[] NameLocalizations { get; set; }
+
         int[] _reportIds;
         [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         public int[] ReportIds
@@ -232,6 +251,12 @@ namespace Warehouse.TouchScreen
         {
             StaticEntity.GetAllEntities(false);
             return CustomConfig.GetAllProfiles(StringDecoder.Decode(-56703908));
+        }
+
+        /// <summary>The attachment (an icon kept in the database) stored under the key.</summary>
+        public static CustomConfig GetAttachment(string key)
+        {
+            return CustomConfig.Get(StringDecoder.Decode(-56703822), databaseProfile, key).FirstOrDefault();
         }
 
         public static void SaveAttachment(CustomConfig attachment)
