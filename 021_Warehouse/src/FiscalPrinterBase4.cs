@@ -690,7 +690,7 @@ internal abstract partial class FiscalPrinterBase4<T> :
         if (!Number.IsZero(discountValue) && itemPrice > 0)
         {
             disPrice = itemPrice * discountValue / 100 * itemQty;
-            PrintFreeText(_crMgr.ApplyDiscount(discountValue, disPrice));
+            PrintFreeText(_crMgr.FormatDiscountLine(discountValue, disPrice));
         }
         else
             disPrice = 0;
@@ -700,7 +700,7 @@ internal abstract partial class FiscalPrinterBase4<T> :
         // discounts. Both are rounded on every item so that they match the printed figures.
         _priceWithVAT = Currency.Round(_priceWithVAT + itemPrice * itemQty);
         _totalToPay = Currency.Round(_totalToPay + itemPrice * itemQty + disPrice);
-        (VATGroup.Cache.GetByCode(vatCode) ?? VATGroup.Cache.GetById(VATGroup.DefaultId))
+        (VATGroup.Cache.GetByCode(vatCode) ?? VATGroup.Cache.GetById(VATGroup.DefaultVATGroupId))
             .AccumulateBreakdown(lineTotal, true, _bdslRem);
 
         ItemCount++;
@@ -808,7 +808,7 @@ internal abstract partial class FiscalPrinterBase4<T> :
 
     public void PrintTextFiscal(string text, DriverBase.TextAlign align)
     {
-        _crMgr.AddText(text, align);
+        _crMgr.PrintAlignedText(text, align);
         _orderStatements.Add(new PrinterCommand("PrintText", new object[] { text, align }));
     }
 

@@ -484,7 +484,7 @@ internal sealed class EthernetReceiptDriver2 : LicensedDriverBase<EthernetDevice
         // state does not linger.
         if ((receivedMessage[0] & 96) == 0)
         {
-            lastErrorState.UnsetError(StringDecoder.GetString(442636374));
+            lastErrorState.Unset (StringDecoder.GetString(442636374));
             return;
         }
         lastErrorState.SetError(StringDecoder.GetString(442636374));

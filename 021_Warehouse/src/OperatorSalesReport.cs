@@ -22,7 +22,7 @@ internal sealed class OperatorSalesReport : ReceiptReportOperations {
         DataQuery query = GetDataQuery();
         // Limits the rows to sales, returns and the two conversion types; all other operation
         // types are excluded.
-        query.Filters.Add(new DataFilter(DataFilterLogic.Include, new DbField(Fields.OperationType)) { Values = new object[] { OperationType.Sale, OperationType.Return, OperationType.ConvertInvoice, OperationType.ConvertReceipt } });
+        query.Filters.Add(new DataFilter(DataFilterLogic.Include, new DbField(DataField.OperationType)) { Values = new object[] { OperationType.Sale, OperationType.Return, OperationType.ConvertInvoice, OperationType.ConvertReceipt } });
         // Rows are grouped by the user who performed the operation.
         return BusinessDomain.DataAccessProvider.ReportOperationsByUsers(query);
     }

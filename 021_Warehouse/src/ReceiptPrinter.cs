@@ -5,6 +5,8 @@ using System.Text;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Documenting;
+using Warehouse.Hardware.Obrarix;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
@@ -45,7 +47,7 @@ internal sealed class ReceiptPrinter<T> : ReceiptFormatter<T> where T : DeviceCo
             Driver.SetAlignment(DriverBase.TextAlign.Center);
             Driver.SetDoubleSize(false, false);
 
-            OperationSignature signatureInfo = operation.Signature;
+            SaleSignature signatureInfo = operation.Signature;
             // A fresh ReceiptForm supplies the city, telephone, TIN, VRN, serial number, UIN and
             // tax office. Only the company name, address and customer data come from the
             // signature.
@@ -143,7 +145,7 @@ internal sealed class ReceiptPrinter<T> : ReceiptFormatter<T> where T : DeviceCo
     /// Custom lines are not printed here. They are buffered and printed in PrintFooter, so they
     /// always appear after the verification block, whatever order the caller uses.
     /// </summary>
-    public override void PrintCustomLine(string text, DriverBase.TextAlign align)
+    public override void PrintAlignedText(string text, DriverBase.TextAlign align)
     {
         // The list is created lazily. When no custom line was added it stays null, and the footer
         // check handles that.
@@ -214,7 +216,7 @@ internal sealed class ReceiptPrinter<T> : ReceiptFormatter<T> where T : DeviceCo
     /// Only the absolute, rounded value of amount is printed, so negative amounts show without a
     /// sign. The amountInfo parameter is not read.
     /// </summary>
-    public override string GetGroupedSaleInfoString(double amountInfo, double amount)
+    public override string FormatDiscountLine(double amountInfo, double amount)
     {
         string amountString =
                     Currency.ToString(Math.Abs(Currency.Round(amount, PriceType.Intermediate)),

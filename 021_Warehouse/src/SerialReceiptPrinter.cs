@@ -120,7 +120,7 @@ internal sealed class SerialReceiptPrinter : LicensedDriverBase<SerialDeviceConn
 		// cleared; otherwise it is set and thrown.
 		if ((receivedMessage[0] & 96) == 0)
 		{
-			lastErrorState.UnsetError (StringDecoder.GetText (442636374));
+			lastErrorState.Unset (StringDecoder.GetText (442636374));
 			return;
 		}
 		lastErrorState.SetError (StringDecoder.GetText (442636374));

@@ -1,4 +1,5 @@
 using Warehouse.Business.Devices;
+using Warehouse.Hardware.Obrarix;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 
@@ -17,7 +18,7 @@ sealed class SignatureReceiptDriver<T> : ReceiptFormatter<T> where T : DeviceCon
 		var signedOperation = operation as ISignedOperation;
 		if ((object)signedOperation != null && (object)signedOperation.Signature != null)
 		{
-			OperationSignature signature = signedOperation.Signature;
+			SaleSignature signature = signedOperation.Signature;
 			Driver.PaperFeed();
 			// Alignment goes back to left after the centred QR code, so the text lines and the
 			// base footer print left aligned.

@@ -124,6 +124,10 @@ public static class Str
         return lines.Take(maxLines);
     }
 
+    /// <summary>The lines of <see cref="WrapLines"/> joined by line feeds.</summary>
+    public static string Wrap(this string text, int width, int maxLines = int.MaxValue, bool breakWords = true, char[] separators = null) =>
+        string.Join("\n", WrapLines(text, width, maxLines, breakWords, separators));
+
     /// <summary>The text cut to at most <paramref name="length"/> characters.</summary>
     public static string Trim(this string value, int length) => value.Length > length ? value.Substring(0, length) : value;
 

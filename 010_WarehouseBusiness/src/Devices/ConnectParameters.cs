@@ -33,9 +33,22 @@ namespace Warehouse.Business.Devices
         UseCustomLineWidth,
         /// <summary>The characters a display line holds.</summary>
         CharsPerLine,
+        CharsInLine = CharsPerLine,
         /// <summary>Whether a logo is printed; the image and VFD drivers take LineWidth then.</summary>
         PrintLogo,
         /// <summary>The dots of a logo line on a printer, the characters of a line on a VFD display.</summary>
-        LineWidth
+        LineWidth,
+        /// <summary>Whether a receipt printer opens the cash drawer (FiscalPrinterBase4).</summary>
+        OpenCashDrawer = CashReceiptPrinterCashDrawerOpeningEnabled,
+        /// <summary>The bytes a receipt printer is sent before each document, as decimal numbers with commas between.</summary>
+        InitCommands = LineWidth + 1,
+        /// <summary>The bytes a receipt printer is sent after each document, written as InitCommands.</summary>
+        CloseCommands,
+        /// <summary>The bytes that open the cash drawer, written as InitCommands.</summary>
+        OpenCashDrawerCommand,
+        /// <summary>A receipt printer prints a receipt's total only, without its lines.</summary>
+        PrintTotalOnly,
+        /// <summary>The lines a receipt printer feeds before it cuts the paper.</summary>
+        LinesToFeedBeforeCut
     }
 }

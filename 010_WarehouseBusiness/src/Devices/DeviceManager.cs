@@ -124,6 +124,8 @@ namespace Warehouse.Business.Devices
 				throw new HardwareErrorException (new ErrorState (string.Format (Translator.GetString ("The driver of the device \"{0}\" is not installed."), device.Name), HardwareErrorSeverity.Error));
 
 			var driver = (IConnectableDevice) Activator.CreateInstance (info.DriverType);
+			if (driver is DriverBase withOwner)
+				withOwner.Owner = device;
 			try {
 				driver.Connect (device.GetParameters ());
 				driver.Initialize ();

@@ -18,6 +18,25 @@ namespace Warehouse.Business.Devices
             Right
         }
 
+        /// <summary>
+        /// The size of a receipt printer's text, each step up from Normal one underscore deeper in
+        /// the receipts' markup.
+        /// </summary>
+        public enum TextSize
+        {
+            Normal,
+            DoubleHeight,
+            DoubleSize,
+            TripleSize,
+            DoubleWidth,
+            TripleWidth,
+            TripleHeight,
+            None
+        }
+
+        /// <summary>The device the driver was connected for, with its receipt settings; set by the device manager.</summary>
+        public Warehouse.Business.Entities.Device Owner { get; set; }
+
         // The keys of the settings a driver lists in GetAttributes.
         protected const string ATTRIBUTE_BAUD_RATE = "Default baud rate";
         protected const string ATTRIBUTE_CASH_DRAWER_MANAGEMENT = "Cash drawer management";
@@ -136,6 +155,12 @@ namespace Warehouse.Business.Devices
         public virtual void Dispose ()
         {
             Disconnect ();
+        }
+
+        /// <summary>A line of dashes across the width, where a receipt's text asks for a separator.</summary>
+        public static string GetSeparatorLine (int width)
+        {
+            return new string ('-', width);
         }
 
         /// <summary>

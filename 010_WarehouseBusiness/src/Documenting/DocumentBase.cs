@@ -15,7 +15,7 @@ namespace Warehouse.Business.Documenting
         public abstract string Name { get; }
 
         /// <summary>The day the document was made.</summary>
-        public DateTime Date { get; set; }
+        public virtual DateTime Date { get; set; }
 
         /// <summary>The template's file in the base folder: the form's own path, unless the document names another.</summary>
         public virtual string FileName => FormName;

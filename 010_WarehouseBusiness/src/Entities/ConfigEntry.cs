@@ -17,7 +17,7 @@ namespace Warehouse.Business.Entities
 		public long UserId { get; set; } = -1;
 
 		/// <summary>The entry of the key for the user, or for everyone when no user is given; null when there is none.</summary>
-		public static ConfigEntry GetByName (string key, long? userId = null)
+		public static ConfigEntry GetByName (string key, long? userId = null, long? workstationId = null)
 		{
 			return BusinessDomain.DataAccessProvider.ExecuteObject<ConfigEntry> (
 				"SELECT ID AS Id, `Key` AS `Key`, Value, UserID AS UserId FROM configuration WHERE `Key` = @key AND UserID = @user",
@@ -60,6 +60,12 @@ namespace Warehouse.Business.Entities
 
 			BusinessDomain.DataAccessProvider.SetConfiguration (key, userId, text);
 			return true;
+		}
+
+		/// <summary>Stores the entry's value under its key and user.</summary>
+		public void CommitChanges ()
+		{
+			SaveValue (Key, Value, UserId < 0 ? (long?) null : UserId);
 		}
 
 		public static void Delete (string key, long? userId = null)

@@ -64,6 +64,18 @@ namespace Warehouse.Business.Entities
 			return Math.Round (value, GetPrecision (priceType), MidpointRounding.AwayFromZero);
 		}
 
+		/// <summary>A sale amount rounded to the sale precision.</summary>
+		public static double Round (double value)
+		{
+			return Round (value, PriceType.Sale);
+		}
+
+		/// <summary>The amount without a currency sign, as <see cref="ToString(double, PriceType)"/> writes every amount.</summary>
+		public static string ToStringNoSymbols (double value, PriceType priceType)
+		{
+			return ToString (value, priceType);
+		}
+
 		/// <summary>The amount rounded and written with the precision of its kind of price.</summary>
 		public static string ToString (double value, PriceType priceType)
 		{

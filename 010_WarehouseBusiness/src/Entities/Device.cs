@@ -52,6 +52,19 @@ namespace Warehouse.Business.Entities
 		/// <summary>A scale whose weight an item's quantity is measured with.</summary>
 		public bool MeasureWeight { get; set; }
 
+		/// <summary>The text a receipt printer prints above a receipt, with its size markup.</summary>
+		public string HeaderText { get; set; }
+
+		/// <summary>The text a receipt printer prints below a receipt, with its size markup.</summary>
+		public string FooterText { get; set; }
+
+		public bool DoubleTextWidth { get; set; }
+
+		public bool DoubleTextHeight { get; set; }
+
+		/// <summary>A receipt printer prints the date and time under a receipt's title.</summary>
+		public bool PrintDateAndTime { get; set; }
+
 		[JsonIgnore]
 		public string LogicalAddress
 		{

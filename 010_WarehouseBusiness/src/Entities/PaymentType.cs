@@ -49,6 +49,12 @@ namespace Warehouse.Business.Entities
 			};
 		}
 
+		/// <summary>The base kinds of payment with their names, and the advance paid before.</summary>
+		public static KeyValuePair<int, string> [] GetAllBaseTypePairsWithAdvance ()
+		{
+			return GetAllBaseTypePairs ().Append (new KeyValuePair<int, string> ((int) BasePaymentType.Advance, Translator.GetString ("Advance"))).ToArray ();
+		}
+
 		public override string ToString ()
 		{
 			return Name;

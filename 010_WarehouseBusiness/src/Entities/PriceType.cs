@@ -17,6 +17,12 @@ namespace Warehouse.Business.Entities
 		PurchasePrice = Purchase,
 		SalePrice = Sale,
 		/// <summary>The sale price without VAT, under the name the fiscal printers' drivers give it.</summary>
-		SellingExcludingTax = Sale
+		SellingExcludingTax = Sale,
+		/// <summary>The sale price under the name the receipt printers' layouts give it.</summary>
+		Wholesale = Sale,
+		/// <summary>A receipt's running total, under the name the receipt printers' layouts give it.</summary>
+		Intermediate = SaleTotal,
+		/// <summary>A receipt's total after its discounts, under the name the receipt printers' layouts give it.</summary>
+		Discount = SaleTotal
 	}
 }

@@ -35,6 +35,24 @@ namespace Warehouse.Business.Entities
 			return table.GetById (id);
 		}
 
+		/// <summary>
+		/// Adds the VAT of the amount to the group's sum in <paramref name="vatByGroup"/> (by the
+		/// group's id): the part of it the rate makes when <paramref name="includesVat"/>, else the
+		/// rate of it.
+		/// </summary>
+		public void AccumulateBreakdown (double amount, bool includesVat, Dictionary<long, double> vatByGroup)
+		{
+			double vat = includesVat ? amount * VatValue / (100 + VatValue) : amount * VatValue / 100;
+			vatByGroup.TryGetValue (Id, out double sum);
+			vatByGroup [Id] = sum + vat;
+		}
+
+		/// <summary>The code of the VAT group a fiscal printer's tax group stands for: its letter, as the device manager reads it back.</summary>
+		public static string GetVATCode (Warehouse.Data.FiscalPrinterTaxGroup taxGroup)
+		{
+			return taxGroup.ToString ();
+		}
+
 		public override string ToString ()
 		{
 			return Name;
@@ -47,7 +65,7 @@ namespace Warehouse.Business.Entities
 		/// The VAT group with this code, cached once read; null when no group has it. VAT groups are
 		/// not kept per operation type here, so <paramref name="operationType"/> leaves out none.
 		/// </summary>
-		public static VATGroup GetByCode (this CacheEntityCollection<VATGroup> cache, string code, Warehouse.Data.OperationType operationType)
+		public static VATGroup GetByCode (this CacheEntityCollection<VATGroup> cache, string code, Warehouse.Data.OperationType operationType = default)
 		{
 			VATGroup group = VATGroup.GetAll ().FirstOrDefault (g => g.Code == code);
 			cache.Set (group);

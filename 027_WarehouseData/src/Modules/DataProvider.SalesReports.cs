@@ -52,6 +52,14 @@ FROM operations o
 WHERE o.OperType = @sale
 GROUP BY o.Date, o.ObjectID, l.Code, l.Name, o.UserID, u.Name", new DbParam("sale", OperationType.Sale));
 
+    /// <summary>The takings of each user by operation type and day (UserName, OperationType, OperationDate, OperationTotal).</summary>
+    public DataQueryResult ReportOperationsByUsers(DataQuery query) =>
+        ExecuteDataQuery(query, @"SELECT COALESCE(u.Name, '') AS UserName, o.OperType AS OperationType, o.Date AS OperationDate,
+  SUM(o.Qtty * o.PriceOut) AS OperationTotal
+FROM operations o
+  LEFT JOIN users u ON u.ID = o.UserID
+GROUP BY o.UserID, u.Name, o.OperType, o.Date");
+
     /// <summary>Each restaurant order and sale as a receipt: when and by whom it was opened, its partner, total and number.</summary>
     public DataQueryResult ReportOrdersAndSales(DataQuery query) =>
         ExecuteDataQuery(query, @"SELECT MIN(COALESCE(o.UserRealTime, o.Date)) AS OperationOpeningDate, MIN(o.UserID) AS OperationOpeningUser,

@@ -125,7 +125,7 @@ namespace Warehouse.Hardware.Obrarix
 			// with both clear the error is cleared.
 			if((base.receivedMessage[0] & 0x60) == 0)
 			{
-				lastErrorState.UnsetError("UnsetErrorCompatibility");
+				lastErrorState.Unset ("UnsetErrorCompatibility");
 			}
 			else
 			{

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Warehouse.Business.Devices;
 using Warehouse.Data;
 
@@ -43,6 +44,75 @@ namespace Warehouse.Hardware.Drivers
         }
 
         /// <summary>
+        /// Sends the message and reads the number of bytes the answer has into receivedMessage.
+        /// </summary>
+        protected void SendMessageWithAnswer (int answerLength, byte [] message)
+        {
+            lock (syncRoot) {
+                SendMessage (message);
+                receivedMessage = new byte [answerLength];
+                try {
+                    for (int i = 0; i < answerLength; i++)
+                        receivedMessage [i] = Connector.ReceiveByte ();
+                } catch (TimeoutException) {
+                    lastErrorState.SetError (ERR_NO_RESPONSE);
+                    throw new HardwareErrorException (lastErrorState);
+                }
+            }
+        }
+
+        protected byte [] receivedMessage = new byte [0];
+
+        protected DriverBase.TextAlign currentAlignment;
+
+        /// <summary>
+        /// ESC a n aligns the lines that follow to the left (0), the centre (1) or the right (2).
+        /// </summary>
+        public void SetAlignment (DriverBase.TextAlign align)
+        {
+            currentAlignment = align;
+            SendMessage (new byte [] { 0x1B, 0x61, (byte) align });
+        }
+
+        /// <summary>
+        /// LF prints what is in the buffer and feeds one line.
+        /// </summary>
+        public virtual void PaperFeed ()
+        {
+            SendMessage (new byte [] { 0x0A });
+        }
+
+        /// <summary>
+        /// GS v 0 prints a raster picture: <paramref name="data"/> holds its rows from the top, each
+        /// (width + 7) / 8 bytes with the leftmost dot in the highest bit. A picture with no rows
+        /// prints nothing. The printer prints at its own density, so <paramref name="density"/> is
+        /// not sent.
+        /// </summary>
+        public void PrintBitmap (byte [] data, int width, int height, int density)
+        {
+            int rowBytes = (width + 7) / 8;
+            if (height <= 0 || rowBytes <= 0 || data == null || data.Length < rowBytes * height)
+                return;
+
+            var message = new List<byte> { 0x1D, 0x76, 0x30, 0, (byte) rowBytes, (byte) (rowBytes >> 8), (byte) height, (byte) (height >> 8) };
+            message.AddRange (data.Take (rowBytes * height));
+            SendMessage (message.ToArray ());
+        }
+
+        /// <summary>
+        /// GS k prints the barcode (EAN-13, EAN-8, else CODE128 in its code set B), with its text
+        /// under it when <paramref name="printCode"/> (GS H 2).
+        /// </summary>
+        public virtual void PrintBarcode (BarcodeType type, string code, bool printCode)
+        {
+            byte kind = type == BarcodeType.EAN13 ? (byte) 67 : type == BarcodeType.EAN8 ? (byte) 68 : (byte) 73;
+            byte [] text = GetTextBytes (kind == 73 ? "{B" + code : code);
+            var message = new List<byte> { 0x1D, 0x48, (byte) (printCode ? 2 : 0), 0x1D, 0x6B, kind, (byte) text.Length };
+            message.AddRange (text);
+            SendMessage (message.ToArray ());
+        }
+
+        /// <summary>
         /// Each line of the text is printed and ends with a line feed.
         /// </summary>
         public virtual void PrintFreeText (string text)
@@ -64,6 +134,14 @@ namespace Warehouse.Hardware.Drivers
         public virtual void PaperCut ()
         {
             SendMessage (new byte [] { 0x1D, 0x56, 0x01 });
+        }
+
+        /// <summary>
+        /// A QR code needs the printer's own command set: drivers that have one override this.
+        /// </summary>
+        public virtual void PrintQRCode (string code)
+        {
+            throw new NotSupportedException ();
         }
 
         /// <summary>

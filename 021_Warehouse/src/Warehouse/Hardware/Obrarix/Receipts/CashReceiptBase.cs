@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
@@ -108,7 +109,7 @@ namespace Warehouse.Hardware.Obrarix.Receipts
 		/// An empty details list sums to 0.
 		/// </summary>
 		[FormMemberMapping("qttySum")]
-		public string QttySum => Quantity.ToString(details?.Sum(detail => detail.QuantityObject) ?? 0);
+		public string QttySum => Quantity.ToString(details?.Sum(detail => detail.Quantity) ?? 0);
 
 		private readonly List<ReceiptDetail> modifiedDetails = new List<ReceiptDetail>();
 
@@ -550,7 +551,7 @@ namespace Warehouse.Hardware.Obrarix.Receipts
 		/// when formatted.
 		/// </summary>
 		[FormMemberMapping("CustomerBalance")]
-		public string CustomerBalance => Currency.DefaultForPartnersBalance.ToStringFromBaseCurrency(CustomerBalanceValue, PriceType.SaleWithVatNoDiscountNoMargin);
+		public string CustomerBalance => Currency.DefaultForPartnersBalance.ToStringFromBaseCurrency(CustomerBalanceValue, PriceType.SaleTotal);
 
 		private string orderCode;
 
