@@ -228,6 +228,67 @@ internal abstract partial class ReceiptPrinterBase : LicensedProcessorBase
     }
 
     /// <summary>
+    /// Prints the card receipt's text lines, fitted to the printer's non-fiscal line, as a
+    /// non-fiscal receipt.
+    /// </summary>
+    private static void PrintNonFiscal(RecordData payment, bool isMerchantCopy, DeviceManagerBase deviceManager, ICashReceiptPrinterController cashPrinter, MessageProgress progressDialog) {
+        BuildCardReceiptLines(payment, isMerchantCopy, cashPrinter.NonFiscalTextCharsPerLine, out string[] lines);
+        PrintNonFiscal(deviceManager, cashPrinter, progressDialog, lines);
+    }
+
+    /// <summary>
+    /// Opens a non-fiscal receipt with its title, prints the lines one command each (the progress
+    /// follows them when a dialog shows it) and closes the receipt.
+    /// </summary>
+    private static void PrintNonFiscal(DeviceManagerBase deviceManager, ICashReceiptPrinterController cashPrinter, MessageProgress progressDialog, string[] lines) {
+        NonFiscalReceiptContext context = new NonFiscalReceiptContext();
+        context.CashPrinter = cashPrinter;
+        context.Title = Translator.GetString("Card payment");
+        context.ProgressDialog = progressDialog;
+        context.Lines = lines;
+        deviceManager.TryDeviceCommand(new Action(context.PrintNonFiscalReceiptHeader), false, true);
+        for (int i = 0; i < lines.Length; i++) {
+            NonFiscalReceiptLineContext line = new NonFiscalReceiptLineContext();
+            line.LineIndex = i;
+            line.Context = context;
+            deviceManager.TryDeviceCommand(new Action(line.PrintNonFiscalReceiptLine), false, true);
+            if (progressDialog != null) {
+                ComponentHelper.Invoke(new Action(line.UpdateNonFiscalReceiptProgress), true, false);
+            }
+        }
+        deviceManager.TryDeviceCommand(new Action(cashPrinter.CloseNonFiscal), false, true);
+    }
+
+    /// <summary>
+    /// Prints the card receipt's text lines, fitted to the kitchen printer's line.
+    /// </summary>
+    private static void PrintOnKitchenPrinter(RecordData payment, bool isMerchantCopy, DeviceManagerBase deviceManager, IKitchenPrinterController kitchenPrinter, MessageProgress progressDialog) {
+        BuildCardReceiptLines(payment, isMerchantCopy, kitchenPrinter.TextCharsPerLine, out string[] lines);
+        PrintOnKitchenPrinter(deviceManager, kitchenPrinter, progressDialog, lines);
+    }
+
+    /// <summary>
+    /// Prints the title and then the lines as free text on the kitchen printer, one command each.
+    /// </summary>
+    private static void PrintOnKitchenPrinter(DeviceManagerBase deviceManager, IKitchenPrinterController kitchenPrinter, MessageProgress progressDialog, string[] lines) {
+        KitchenPrintContext context = new KitchenPrintContext();
+        context.KitchenPrinter = kitchenPrinter;
+        context.Header = Translator.GetString("Card payment");
+        context.ProgressDialog = progressDialog;
+        context.Lines = lines;
+        deviceManager.TryDeviceCommand(new Action(context.PrintKitchenHeaderAndFeed), false, true);
+        for (int i = 0; i < lines.Length; i++) {
+            KitchenLineLoop line = new KitchenLineLoop();
+            line.LineIndex = i;
+            line.Context = context;
+            deviceManager.TryDeviceCommand(new Action(line.PrintKitchenLine), false, true);
+            if (progressDialog != null) {
+                ComponentHelper.Invoke(new Action(line.UpdateKitchenProgress), true, false);
+            }
+        }
+    }
+
+    /// <summary>
     /// Keeps the loop index and shared context for kitchen printing, so each line's print and
     /// progress callbacks see the current index.
     /// </summary>
@@ -286,7 +347,7 @@ internal abstract partial class ReceiptPrinterBase : LicensedProcessorBase
             KitchenPrinter.PrintFreeText(Str.AlignCenter(Header, KitchenPrinter.TextCharsPerLine, ' '));
             KitchenPrinter.PrintFreeText(ResourceStrings.GetLocalizedString(1533554503));
             if (KitchenPrinter.SupportedCommands.Contains(DeviceCommands.PaperFeed)) {
-                KitchenPrinter.PaperFeed();
+                KitchenPrinter.PaperFeed(1);
             }
         }
     }
@@ -396,7 +457,7 @@ internal abstract partial class ReceiptPrinterBase : LicensedProcessorBase
             KitchenPrinter.PrintFreeText(Str.AlignCenter(Header, KitchenPrinter.TextCharsPerLine, ' '));
             KitchenPrinter.PrintFreeText(ResourceStrings.GetLocalizedString(1533554503));
             if (KitchenPrinter.SupportedCommands.Contains(DeviceCommands.PaperFeed)) {
-                KitchenPrinter.PaperFeed();
+                KitchenPrinter.PaperFeed(1);
             }
         }
     }

@@ -491,7 +491,7 @@ internal sealed class SerialTerminalPaymentProcessor : ReceiptPrinterBase
 
 				return false;
 			},
-			1000u);
+			1000);
 	}
 
 
@@ -765,4 +765,15 @@ internal sealed class SerialTerminalPaymentProcessor : ReceiptPrinterBase
 		return false;
 	}
 	#endregion	// Verifications
+
+	/// <summary>
+	/// The function types the terminal sends in MessageField.FunctionType besides the echo of a
+	/// request's own (sale 1, reversal 4, cash in 29, end of day 59): its request for the host
+	/// channel and its notice of an internal timeout. The values are this project's choice.
+	/// </summary>
+	enum MessageType
+	{
+		InternalRequest = 90,
+		InternalTimeOut = 91
+	}
 }

@@ -79,6 +79,25 @@ public static class Str
 
     public static string AlignRight(string value, int length, char pad = ' ') => PadOrTrimLeft(value, length, pad);
 
+    /// <summary>
+    /// One line of <paramref name="length"/> characters: the key on the left, the value on the right and the pad between;
+    /// the key is cut when both do not fit.
+    /// </summary>
+    public static string ToKeyValue(string key, string value, int length, char pad = ' ')
+    {
+        key ??= string.Empty;
+        value ??= string.Empty;
+        return PadOrTrimRight(key, Math.Max(length - value.Length, 0), pad) + value;
+    }
+
+    /// <summary>The pattern repeated to fill a line of <paramref name="length"/> characters.</summary>
+    public static string GetPattern(string pattern, int length) =>
+        string.IsNullOrEmpty(pattern) ? new string(' ', Math.Max(length, 0)) : string.Concat(Enumerable.Repeat(pattern, length / pattern.Length + 1)).Substring(0, Math.Max(length, 0));
+
+    /// <summary>The text with each character the map holds replaced by its pair; the others stay.</summary>
+    public static string Translate(string value, IDictionary<char, char> map) =>
+        value == null ? null : new string(value.Select(c => map.TryGetValue(c, out char to) ? to : c).ToArray());
+
     /// <summary>Each byte written with <paramref name="format"/> ("X": hexadecimal) in two digits, separated by spaces when <paramref name="separate"/>.</summary>
     public static string ToString(byte[] bytes, string format, bool separate) =>
         string.Join(separate ? " " : string.Empty, bytes.Select(b => b.ToString(format + "2")));

@@ -174,6 +174,39 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>
+		/// The Ingenico terminal (SerialTerminalPaymentProcessor, "IngenicoDSmart") behind the licence
+		/// check, on the stand-in its port setting points at: a sale goes as one frame with the amount in
+		/// minor units, function 1 and the terminal id; the card that holds too little declines it (the
+		/// payment keeps no transaction number), and once it holds the amount the sale is approved and the
+		/// payment saved with the card number.
+		/// </summary>
+		[Fact]
+		public void TheIngenicoTerminalDeclinesASaleBeyondTheCardsBalanceAndApprovesOneWithinIt ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			Assert.Contains (BusinessDomain.AllPaymentProcessors, p => p.TypeName == "IngenicoDSmart");
+			using (var terminal = new Stubs.FakeIngenicoTerminal ()) {
+				var processor = (PaymentProcessorBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("SerialTerminalPaymentProcessor"), true);
+				processor.Connect (new PaymentProcessor { PaymentTypeIds = new long [] { 2 }, SerialPort = terminal.PortSetting, BaudRate = 115200, TerminalId = "T0001" }.GetParameters ());
+				var sale = new Business.Operations.Sale ();
+				Payment payment = new Payment (sale, PaymentMode.Paid) { OperationType = OperationType.Sale, TypeId = 2, Quantity = 12.5 }.CommitChanges ();
+				var request = processor.GetType ().GetMethod ("RequestPayment", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				try {
+					Assert.Equal (PaymentProcessorResult.Cancelled, request.Invoke (processor, new object [] { payment }));
+					Assert.Null (payment.TransactionNumber);
+					terminal.Balance = 5000;
+					Assert.Equal (PaymentProcessorResult.Success, request.Invoke (processor, new object [] { payment }));
+				} finally {
+					processor.Disconnect ();
+				}
+				var sent = terminal.Frames;
+				Assert.Equal (("1250", "1", "T0001"), (sent [0] [4], sent [0] [24], sent [0] [41]));
+				Assert.Equal ((2, 3750L), (sent.Length, terminal.Balance));
+				Assert.Equal ("TID:4111********1111", Payment.GetForOperation (sale, PaymentMode.Paid).Single ().TransactionNumber);
+			}
+		}
+
+		/// <summary>
 		/// The EveryPay end-of-day action (at the path the end-of-day reports read) is offered once an
 		/// EveryPay processor is set up, and closes the period on each terminal: the terminal gets the
 		/// status request with the shop id, and the close stops at the hidden line it is logged with.

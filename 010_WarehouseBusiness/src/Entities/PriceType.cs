@@ -9,6 +9,8 @@ namespace Warehouse.Business.Entities
 		Purchase,
 		SaleTotal,
 		PurchaseTotal,
+		/// <summary>An amount of no known kind (a card slip's total): rounded as a sale price.</summary>
+		Unknown,
 		/// <summary>The purchase price under the name the cost recalculation gives it.</summary>
 		PriceIn = Purchase,
 		/// <summary>The sale price under the name the write-offs give it.</summary>
