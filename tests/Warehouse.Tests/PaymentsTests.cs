@@ -207,6 +207,29 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>
+		/// The Ingenico end-of-day action (EndOfDayBatchAction) is offered once an Ingenico processor is
+		/// set up; its run asks each terminal for its end-of-day report and stops at the hidden format of
+		/// the request's trace number (logged): the terminal gets no frame.
+		/// </summary>
+		[Fact]
+		public void TheIngenicoEndOfDayActionIsOfferedWithItsTerminalAndStopsAtTheHiddenTraceNumberFormat ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			Presentation.ICustomEndOfDayAction action = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom")
+				.Single (a => a.GetType ().Name == "EndOfDayBatchAction");
+			Assert.False (action.Available);
+			using (var terminal = new Stubs.FakeIngenicoTerminal ()) {
+				new PaymentProcessor { Name = "Ingenico", Enabled = true, TypeName = "IngenicoDSmart", PaymentTypeIds = new long [] { 2 }, SerialPort = terminal.PortSetting, BaudRate = 115200, TerminalId = "T0001" }.CommitChanges ();
+				BusinessDomain.ReinitializePaymentProcessors ();
+				Assert.True (action.Available);
+				var progress = new System.Collections.Generic.List<double> ();
+				action.Run (1, progress.Add);
+				Assert.Equal (new [] { 0d }, progress);
+				Assert.Empty (terminal.Frames);
+			}
+		}
+
+		/// <summary>
 		/// The EveryPay end-of-day action (at the path the end-of-day reports read) is offered once an
 		/// EveryPay processor is set up, and closes the period on each terminal: the terminal gets the
 		/// status request with the shop id, and the close stops at the hidden line it is logged with.
