@@ -170,6 +170,45 @@ internal abstract partial class SybedorPaymentProcessor : LicensedProcessorBase
         }
     }
 
+    /// <summary>
+    /// The end of day's check of the pad: each approved sale the pad keeps that no later void on the
+    /// pad undid and that no saved payment carries (this processor's prefix and the sale's reference
+    /// number) is voided on the pad, waiting for the pad's result each time.
+    /// </summary>
+    public void DoReversePayments()
+    {
+        try
+        {
+            this.OnBeforeConnect();
+            this.Connect();
+            this.OnAfterConnect();
+            Tlv[][] records = this.processor.ReadAllTagGroups();
+            foreach (Tlv[] record in records)
+            {
+                TransactionResponse3 sale = new TransactionResponse3(record);
+                if (!sale.IsVoidableAndUnique(records) || Payment.GetByTransactionNumber(this.GetTransactionPrefix() + sale.GetReferenceNumber()).Length > 0)
+                {
+                    continue;
+                }
+
+                this.paymentStatusResponseSync.Reset();
+                this.processor.SendCommand(sale.GetVoidType(), sale.GetBaseAmount(), 0, sale.GetReferenceNumber(), sale.GetAuthorizationCode(), 0, string.Empty);
+                while (!this.paymentStatusResponseSync.WaitOne(10))
+                {
+                    PaymentUIController.Controller.ProcessUI();
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            ErrorHandling.LogException(ex, ErrorSeverity.Error);
+        }
+        finally
+        {
+            this.Disconnect();
+        }
+    }
+
     protected virtual void OnBeforeConnect()
     {
     }

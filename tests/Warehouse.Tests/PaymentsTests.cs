@@ -230,6 +230,31 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>
+		/// The pinpad's end-of-day action (PaymentTerminalEndOfDayAction) is offered once a Sybedor pinpad
+		/// processor is connected (its type name is hidden, so the host never connects one); its run checks
+		/// the pad for sales to reverse: it opens the pad with the identity query and stops at the hidden
+		/// text of the session key (logged), so nothing is voided.
+		/// </summary>
+		[Fact]
+		public void ThePinpadEndOfDayActionOpensThePadAndStopsAtTheHiddenTextOfItsSessionKey ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			Presentation.ICustomEndOfDayAction action = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom")
+				.Single (a => a.GetType ().Name == "PaymentTerminalEndOfDayAction");
+			Assert.False (action.Available);
+			using (var pad = new Stubs.FakePinpad ()) {
+				var processor = (PaymentProcessorBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("SerialTerminalProcessor"), true);
+				processor.Connect (new PaymentProcessor { PaymentTypeIds = new long [] { 2 }, SerialPort = pad.PortSetting, BaudRate = 115200 }.GetParameters ());
+				BusinessDomain.PaymentProcessors.Add (processor);
+				Assert.True (action.Available);
+				var progress = new System.Collections.Generic.List<double> ();
+				action.Run (1, progress.Add);
+				Assert.Equal (new [] { 0d }, progress);
+				Assert.Equal (new byte [] { 1 }, Assert.Single (pad.Frames));
+			}
+		}
+
+		/// <summary>
 		/// The EveryPay end-of-day action (at the path the end-of-day reports read) is offered once an
 		/// EveryPay processor is set up, and closes the period on each terminal: the terminal gets the
 		/// status request with the shop id, and the close stops at the hidden line it is logged with.

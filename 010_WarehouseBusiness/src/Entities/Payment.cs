@@ -114,6 +114,12 @@ namespace Warehouse.Business.Entities
 				new DbParam ("type", operation.OperationType), new DbParam ("id", operation.Id), new DbParam ("mode", mode)).ToArray ();
 		}
 
+		/// <summary>The payments saved with the transaction number a payment processor gave them.</summary>
+		public static Payment [] GetByTransactionNumber (string number)
+		{
+			return table.GetAll ("TransactionNumber = @number", new DbParam ("number", number)).ToArray ();
+		}
+
 		/// <summary>When the payment was entered.</summary>
 		public DateTime TimeStamp { get; set; } = BusinessDomain.Now;
 
