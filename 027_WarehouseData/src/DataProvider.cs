@@ -156,6 +156,80 @@ public abstract partial class DataProvider : IDisposable
             ExecuteNonQuery("INSERT INTO configuration (`Key`, Value, UserID) VALUES (@key, @value, @userId)", parameters);
     }
 
+    /// <summary>Stores the value under the key in this database's own configuration.</summary>
+    public void SetLocalConfig(string key, string value) => SetConfiguration(key, null, value);
+
+    public void DeleteLocalConfig(string key) => DeleteConfiguration(key, -1);
+
+    /// <summary>Removes the value stored under the key for the user (-1: for every user).</summary>
+    public void DeleteConfiguration(string key, long userId) =>
+        ExecuteNonQuery("DELETE FROM configuration WHERE `Key` = @key AND UserID = @userId", new DbParam("key", key), new DbParam("userId", userId));
+
+    /// <summary>The version the schema of the product was made for (its row of the system table), or null.</summary>
+    public string GetSchemaVersion(int productId) =>
+        ExecuteScalar<string>("SELECT Version FROM system WHERE ProductID = @product", new DbParam("product", productId));
+
+    /// <summary>The version of the database server.</summary>
+    public string GetDatabaseVersion()
+    {
+        using DbConnection connection = CreateConnection(Database);
+        connection.Open();
+        return connection.ServerVersion;
+    }
+
+    /// <summary>The names of the database's tables, only those starting with the prefix when one is given.</summary>
+    public List<string> GetAllTables(string prefix = null) =>
+        ExecuteList<string>(AllTablesSql).Where(t => prefix == null || t.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)).ToList();
+
+    protected virtual string AllTablesSql => "SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE = 'BASE TABLE'";
+
+    public List<string> GetAllColumns(string table) => ExecuteList<string>(AllColumnsSql, new DbParam("table", table));
+
+    protected virtual string AllColumnsSql => "SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @table";
+
+    /// <summary>Widens the id columns of the table to 64-bit integers.</summary>
+    public virtual void ConvertTableForBigIds(string table, params string[] fields)
+    {
+        foreach (string field in fields)
+            ExecuteNonQuery($"ALTER TABLE {table} MODIFY {field} BIGINT NOT NULL");
+    }
+
+    /// <summary>Lets rows with their own ids into the table (only SQL Server refuses them by default).</summary>
+    public virtual void EnableIdInsert(string table) { }
+
+    public virtual void DisableIdInsert(string table) { }
+
+    /// <summary>
+    /// The last auto id read after a write goes back to the row's own: the providers here read it per
+    /// connection, and the change log's trigger rows do not move it, so there is nothing to reset.
+    /// </summary>
+    public virtual void ResetLastAutoIdFromTrigger() { }
+
+    #endregion
+
+    #region Change tracking
+
+    /// <summary>Whether writes are marked as local changes for the cloud sync (CommandExecuted); off while the sync writes what it got.</summary>
+    public bool TrackingEnabled { get; private set; } = true;
+
+    public void EnableTracking() => TrackingEnabled = true;
+
+    public void DisableTracking() => TrackingEnabled = false;
+
+    /// <summary>A transfer's goods come into the store of its location: those of a transfer in that arrived, or of a transfer out that was deleted.</summary>
+    public void ApplyTransferInInsertToStore(SqlHelper operation, bool useLots) => AddToStore(operation, useLots);
+
+    public void ApplyTransferOutDeleteToStore(SqlHelper operation, bool useLots) => AddToStore(operation, useLots);
+
+    /// <summary>Adds the quantity of the operation row (its columns as parameters) to the store of its location and item, lot by lot with lots.</summary>
+    private void AddToStore(SqlHelper operation, bool useLots)
+    {
+        DbParam[] row = operation.Parameters;
+        string where = "ObjectID = @ObjectID AND GoodID = @GoodID" + (useLots ? " AND Lot = @Lot" : string.Empty);
+        if (ExecuteNonQuery("UPDATE store SET Qtty = Qtty + @Qtty WHERE " + where, row) == 0)
+            ExecuteNonQuery("INSERT INTO store (ObjectID, GoodID, Qtty, Price, Lot, LotID) VALUES (@ObjectID, @GoodID, @Qtty, @PriceIn, @Lot, @LotID)", row);
+    }
+
     #endregion
 
     #region Commands
@@ -167,7 +241,8 @@ public abstract partial class DataProvider : IDisposable
     {
         using DbCommand command = CreateCommand(GetConnection(), sql, parameters);
         int result = command.ExecuteNonQuery();
-        CommandExecuted?.Invoke(this, new DataCommandEventArgs(sql, false));
+        if (TrackingEnabled)
+            CommandExecuted?.Invoke(this, new DataCommandEventArgs(sql, false));
         return result;
     }
 

@@ -50,8 +50,13 @@ public class SqlHelper
         return null;
     }
 
-    /// <summary>The objects' fields as parameters, each named after its field's alias.</summary>
-    public DbParam[] Parameters => Fields().Select(f => new DbParam(FieldsTable.GetFieldAlias(f.Key), f.Value)).ToArray();
+    /// <summary>The objects' fields as parameters, each named after its field's alias, then the parameters added.</summary>
+    public DbParam[] Parameters => Fields().Select(f => new DbParam(FieldsTable.GetFieldAlias(f.Key), f.Value)).Concat(added).ToArray();
+
+    private readonly List<DbParam> added = new();
+
+    /// <summary>Adds parameters of values that no object holds (such as a row's columns).</summary>
+    public void AddParameters(params DbParam[] parameters) => added.AddRange(parameters);
 
     /// <summary>The objects' fields with their values, each field once (from the first object that has it).</summary>
     private List<KeyValuePair<DataField, object>> Fields(params DataField[] excluded) =>

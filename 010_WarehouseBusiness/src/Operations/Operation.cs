@@ -253,9 +253,61 @@ namespace Warehouse.Business.Operations
 
 		/// <summary>
 		/// The readers of the kinds of operation that can be kept pending (not committed yet), each
-		/// reading one by its id; the parts that have such operations register theirs.
+		/// reading the one kept at a location (by the location's id); the parts that have such operations register theirs.
 		/// </summary>
 		public static Dictionary<OperationType, Func<long, Operation>> GetPendingHandlers { get; } = new Dictionary<OperationType, Func<long, Operation>> ();
+
+		/// <summary>The operations table's columns, as the sync names the values of an operation's row.</summary>
+		public const string LocationIdField = "ObjectID";
+		public const string OperationTypeField = "OperType";
+		public const string AcctField = "Acct";
+		public const string UsrIdField = "UserID";
+
+		/// <summary>The assemblies the operations were kept in before (the business layers), named in the type names of serialized operations.</summary>
+		public const string LegacyAssemblyName = "Warehouse.Business";
+		public const string OldAssemblyName = "Warehouse.AdvancedOperations.Business";
+
+		/// <summary>The number pending operations are kept under (not committed yet) in the sync's rows.</summary>
+		public const long PendingId = -3;
+
+		/// <summary>The type, user and location of each pending operation.</summary>
+		public static List<ObjectsContainer<OperationType, long, long>> GetAllPending ()
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<OperationType, long, long>> (
+				"SELECT OperType, UserID, ObjectID FROM operations WHERE Acct = @pending GROUP BY OperType, UserID, ObjectID", new DbParam ("pending", PendingId));
+		}
+
+		/// <summary>The pending operation of the type that the user keeps at the location, read by its kind's pending handler; null when there is none.</summary>
+		public static Operation GetPending (OperationType type, long userId, long locationId)
+		{
+			return GetPendingHandlers.TryGetValue (type, out Func<long, Operation> read) && GetAllPending ()
+				.Any (p => p.Value1 == type && p.Value2 == userId && p.Value3 == locationId) ? read (locationId) : null;
+		}
+
+		/// <summary>Saves the pending operation under a number of its own: it is no longer pending.</summary>
+		public void CommitPendingAsSaved ()
+		{
+			id = -1;
+			Commit ();
+			BusinessDomain.DataAccessProvider.ExecuteNonQuery ("DELETE FROM operations WHERE OperType = @type AND Acct = @pending AND ObjectID = @location AND UserID = @user",
+				new DbParam ("type", operationType), new DbParam ("pending", PendingId), new DbParam ("location", locationId), new DbParam ("user", userId));
+		}
+
+		/// <summary>Whether the stored operation was annulled (it has no rows left) or, with <paramref name="changed"/>, saved again after this copy's time stamp.</summary>
+		public bool CheckForSavedModification (bool annulled, bool changed)
+		{
+			var stored = BusinessDomain.DataAccessProvider.ExecuteObject<ObjectsContainer<long, DateTime?>> (
+				"SELECT COUNT(*), MAX(UserRealTime) FROM operations WHERE OperType = @type AND Acct = @id", new DbParam ("type", operationType), new DbParam ("id", id));
+			return annulled && stored.Value1 == 0 || changed && stored.Value2 > TimeStamp;
+		}
+
+		/// <summary>Raised when operations of some kinds were changed outside this program (the sync wrote what other sites did).</summary>
+		public static event EventHandler<OperationExternalChangeEventArgs> ExternalChange;
+
+		public static void OnExternalChange (HashSet<OperationType> changedOperationTypes)
+		{
+			ExternalChange?.Invoke (null, new OperationExternalChangeEventArgs (changedOperationTypes));
+		}
 
 		/// <summary>The number of the operation that holds the detail (of the type, when one is given), or null.</summary>
 		public static long? GetIdByDetailId (long detailId, OperationType? operationType = null)

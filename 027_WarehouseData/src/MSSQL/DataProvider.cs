@@ -16,6 +16,16 @@ public class DataProvider : Warehouse.Data.SQL.DataProvider
 
     public override SqlHelper GetSqlHelper() => new MssqlHelper(FieldsTable);
 
+    public override void ConvertTableForBigIds(string table, params string[] fields)
+    {
+        foreach (string field in fields)
+            ExecuteNonQuery($"ALTER TABLE {table} ALTER COLUMN {field} BIGINT NOT NULL");
+    }
+
+    public override void EnableIdInsert(string table) => ExecuteNonQuery($"SET IDENTITY_INSERT {table} ON");
+
+    public override void DisableIdInsert(string table) => ExecuteNonQuery($"SET IDENTITY_INSERT {table} OFF");
+
     protected override DbConnection CreateConnection(string databaseName)
     {
         var builder = new SqlConnectionStringBuilder {

@@ -82,6 +82,10 @@ public class DataProvider : Warehouse.Data.SQL.DataProvider
 
     private const string TablesSql = "SELECT TABLE_NAME FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND TABLE_TYPE = 'BASE TABLE' ORDER BY TABLE_NAME";
 
+    protected override string AllTablesSql => TablesSql;
+
+    protected override string AllColumnsSql => "SELECT COLUMN_NAME FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = @table";
+
     private static List<string> ReadStrings(DbCommand command)
     {
         var values = new List<string>();

@@ -15,6 +15,15 @@ public abstract class DataProvider : Warehouse.Data.DataProvider
 
     public override SqlHelper GetSqlHelper() => new SqlHelper(FieldsTable);
 
+    /// <summary>Makes the tables of the shipped schema that a restored database lacks.</summary>
+    public void EnsureDataStructureAfterRestore()
+    {
+        var tables = new HashSet<string>(GetAllTables(), StringComparer.OrdinalIgnoreCase);
+        foreach (string statement in GetSchemaStatements())
+            if (!tables.Contains(System.Text.RegularExpressions.Regex.Match(statement, @"^CREATE TABLE (\w+)").Groups[1].Value))
+                ExecuteNonQuery(statement);
+    }
+
     /// <summary>Turns the statement into the provider's dialect; the providers take the common SQL as it is.</summary>
     public virtual string AdjustSqlBeforeExecute(string sql) => sql;
 }

@@ -100,6 +100,13 @@ public class DataProvider : Warehouse.Data.SQL.DataProvider
 
     private const string TablesSql = "SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' ORDER BY name";
 
+    protected override string AllTablesSql => TablesSql;
+
+    protected override string AllColumnsSql => "SELECT name FROM pragma_table_info(@table)";
+
+    /// <summary>SQLite's integer ids are 64-bit already.</summary>
+    public override void ConvertTableForBigIds(string table, params string[] fields) { }
+
     private static List<string> ReadStrings(DbCommand command, string table = null)
     {
         var values = new List<string>();
