@@ -157,7 +157,7 @@ internal static class ClientSessionHelper
 			{
 				if (!_adapters.TryGetValue(typeof(MySqlDataProviderHost), out adapter))
 				{
-					adapter = GetAdapterManager().CreateManagingAdapter(new MySqlDataProviderHost(mySqlProvider));
+					adapter = GetAdapterManager().GetClientManagingAdapter(new MySqlDataProviderHost(mySqlProvider));
 					_adapters[typeof(MySqlDataProviderHost)] = adapter;
 				}
 				else
@@ -171,7 +171,7 @@ internal static class ClientSessionHelper
 			{
 				if (!_adapters.TryGetValue(typeof(SqliteDatabaseUpdater), out adapter))
 				{
-					adapter = GetAdapterManager().CreateManagingAdapter(new SqliteDatabaseUpdater(sqliteProvider));
+					adapter = GetAdapterManager().GetClientManagingAdapter(new SqliteDatabaseUpdater(sqliteProvider));
 					_adapters[typeof(SqliteDatabaseUpdater)] = adapter;
 				}
 				else
@@ -185,7 +185,7 @@ internal static class ClientSessionHelper
 			{
 				if (!_adapters.TryGetValue(typeof(MssqlSyncHandler), out adapter))
 				{
-					adapter = GetAdapterManager().CreateManagingAdapter(new MssqlSyncHandler(msSqlProvider));
+					adapter = GetAdapterManager().GetClientManagingAdapter(new MssqlSyncHandler(msSqlProvider));
 					_adapters[typeof(MssqlSyncHandler)] = adapter;
 				}
 				else

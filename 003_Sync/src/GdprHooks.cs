@@ -14,7 +14,7 @@ internal static class GdprHooks
 	private static ClientEncryptionProvider _encryption;
 	public static bool IsServiceEnabled()
 	{
-		return ServiceHelper.CheckServiceEnabled(ServiceType.GdprAdmin);
+		return ServiceHelper.CheckServiceEnabled(ServiceType.GDPRCompliance);
 	}
 
 	/// <summary>

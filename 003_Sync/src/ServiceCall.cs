@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Warehouse.Business;
 using Warehouse.Data;
+using Warehouse.Sync.Common;
 
 /// <summary>
 /// Wraps one service call with a timeout. It polls every 70 ms, raises the pulse handlers between

@@ -16,6 +16,14 @@ internal sealed class SyncConfiguration : ClientConfiguration, IConfigurationAdd
 	private bool showOfflineModeExplanation;
 	private bool sendTelemetry;
 	private string telemetryClientId;
+	private bool icDisplayWelcome;
+
+	/// <summary>Whether the welcome of the cloud services shows before the first login of a run.</summary>
+	[ConfigurationMemberAttribute("true")]
+	public bool ICDisplayWelcome {
+		get { return icDisplayWelcome; }
+		set { SetValueConfig(ref icDisplayWelcome, value, "ICDisplayWelcome"); }
+	}
 	
 	/// <summary>
 	/// The DbKey differs from the property name; renaming either one breaks the link to values

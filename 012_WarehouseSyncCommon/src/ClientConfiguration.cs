@@ -71,6 +71,17 @@ namespace Warehouse.Sync.Common
 		[ConfigurationMember ("0")]
 		public double ICSupportCoordsLon { get; set; }
 
+		/// <summary>Whether the welcome of the cloud services was shown in this run of the program.</summary>
+		public static bool WelcomeDisplayed { get; set; }
+
+		/// <summary>What the service told of the logged-in cloud user (its answer's values by name); null when nobody is logged in.</summary>
+		public static Dictionary<string, string> LoggedInUser { get; private set; }
+
+		public static void LoadLoggedInUser (Dictionary<string, string> values)
+		{
+			LoggedInUser = values;
+		}
+
 		private static ClientConfiguration Current =>
 			BusinessDomain.AppConfiguration.Addins.Values.OfType<ClientConfiguration> ().FirstOrDefault ();
 

@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
+using Warehouse.Business.EventLog;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 
@@ -721,7 +722,7 @@ namespace Warehouse.Sync.Common
 									}
 									else
 									{
-										string logMsg = string.Format(Translator.GetString("replicationStoreUpdateFail"), Translator.GetOperationTypeName(data.Value1), BusinessDomain.GetFormattedDate(oper.Date), insufficientException.ItemName);
+										string logMsg = string.Format(Translator.GetString("replicationStoreUpdateFail"), Translator.GetOperationTypeGlobalName(data.Value1), BusinessDomain.GetFormattedDate(oper.Date), insufficientException.ItemName);
 										ApplicationLogEntry.AddNew(logMsg);
 									}
 								}
@@ -777,7 +778,7 @@ namespace Warehouse.Sync.Common
 								if (operation.CheckForSavedModification(true, true))
 								{
 									// hopefully not possible, but just for safety - if actual object was changed and annulled (automatically) in the mean time
-									ApplicationLogEntry.AddNew(string.Format(Translator.GetString("operationEditsRejectedRelatedOperationAnnulled"), Translator.GetOperationTypeName(operation.OperationType), Operation.GetFormattedOperationNumber(operation.Id)));
+									ApplicationLogEntry.AddNew(string.Format(Translator.GetString("operationEditsRejectedRelatedOperationAnnulled"), Translator.GetOperationTypeGlobalName(operation.OperationType), Operation.GetFormattedOperationNumber(operation.Id)));
 								}
 								else
 								{
@@ -852,7 +853,7 @@ namespace Warehouse.Sync.Common
 
 						if (ex is InsufficientItemAvailabilityException insufficientException && !string.IsNullOrWhiteSpace(insufficientException.ItemName))
 						{
-							string logMsg = string.Format(Translator.GetString("replicationOperationModificationFail"), Translator.GetOperationTypeName(item.Value4), Operation.GetFormattedOperationNumber(item.Value5), insufficientException.ItemName);
+							string logMsg = string.Format(Translator.GetString("replicationOperationModificationFail"), Translator.GetOperationTypeGlobalName(item.Value4), Operation.GetFormattedOperationNumber(item.Value5), insufficientException.ItemName);
 							ApplicationLogEntry.AddNew(logMsg);
 						}
 
@@ -900,7 +901,7 @@ namespace Warehouse.Sync.Common
 						using (var trans = new DbTransaction(BusinessDomain.DataAccessProvider, IsolationLevel.ReadCommitted))
 						{
 							if (data.Value4 > 0)
-								operation.LoggedInUserId = data.Value4;
+								operation.LoggedUserId = data.Value4;
 							operation.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
 
 							operation.Annul();

@@ -57,6 +57,18 @@ public static partial class DataHelper
         return args.Value;
     }
 
+    /// <summary>Runs long database commands one at a time off the caller's thread (the sync's saves).</summary>
+    public static AsyncCommandRunner AsyncDataHelper { get; } = new AsyncCommandRunner();
+
+    /// <summary>Whether the exception or one of its inner exceptions has the text in its message.</summary>
+    public static bool ContainsInnerMessage(Exception ex, string text)
+    {
+        for (; ex != null; ex = ex.InnerException)
+            if (ex.Message.Contains(text))
+                return true;
+        return false;
+    }
+
     /// <summary>Runs the action on a pool thread and does not wait for it.</summary>
     public static void FireAndForget(Action action)
     {

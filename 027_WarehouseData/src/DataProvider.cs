@@ -183,7 +183,8 @@ public abstract partial class DataProvider : IDisposable
 
     protected virtual string AllTablesSql => "SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE = 'BASE TABLE'";
 
-    public List<string> GetAllColumns(string table) => ExecuteList<string>(AllColumnsSql, new DbParam("table", table));
+    public HashSet<string> GetAllColumns(string table) =>
+        new HashSet<string>(ExecuteList<string>(AllColumnsSql, new DbParam("table", table)), StringComparer.OrdinalIgnoreCase);
 
     protected virtual string AllColumnsSql => "SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @table";
 

@@ -13,5 +13,7 @@ public enum ItemsManagementType
     // average price of all stores, at the average price of each store, and at the moving average.
     WriteOffPrice,
     HCG,
-    MacPrice
+    MacPrice,
+    /// <summary>The average price recalculated with each operation, as the sync's stock transfers keep it.</summary>
+    RealTimeAveragePrice
 }

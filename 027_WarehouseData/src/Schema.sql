@@ -2253,6 +2253,19 @@ CREATE TABLE workstations (
   Name VARCHAR(255) NOT NULL DEFAULT ''
 );
 
+-- Transformations of the goods of one operation into those of another.
+CREATE TABLE transformations (
+  ID {AUTO_ID},
+  FromOperationID BIGINT NOT NULL DEFAULT 0,
+  ToOperationID BIGINT NOT NULL DEFAULT 0
+);
+
+-- The cloud sync replica each report date row was made by.
+CREATE TABLE Report_Dates (
+  ID {AUTO_ID},
+  ReplicaID VARCHAR(255) NULL
+);
+
 -- The tags that items are marked with. A tag under another names it as its parent (0: none).
 CREATE TABLE itemstags (
   ID {AUTO_ID},

@@ -207,6 +207,15 @@ namespace Warehouse.Presentation
 			}
 		}
 
+		/// <summary>Asks for a login again (another user, or another database); the program ends when none is made.</summary>
+		public static void ChangeUser ()
+		{
+			if (Login ())
+				RefreshMainFormRestrictions (true);
+			else
+				Quit (true);
+		}
+
 		static bool Login ()
 		{
 			using (UserLoginBase login = UserLoginBase.Create (UserLoginBase.LoginAction.Login)) {

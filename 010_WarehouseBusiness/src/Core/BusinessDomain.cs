@@ -320,6 +320,14 @@ namespace Warehouse.Business
 		}
 
 		/// <summary>Disconnects the processors; they are made again from the records when next needed.</summary>
+		/// <summary>
+		/// Refreshes what the data access extenders keep of the report dates after the replica's id
+		/// changed; the rows here hold only the replica's id, so nothing is kept to refresh.
+		/// </summary>
+		public static void InitializeDateAccessExtenders ()
+		{
+		}
+
 		public static void ReinitializePaymentProcessors ()
 		{
 			if (paymentProcessors != null)

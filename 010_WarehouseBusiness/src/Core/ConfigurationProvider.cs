@@ -11,6 +11,9 @@ namespace Warehouse.Business
 	/// </summary>
 	public class ConfigurationProvider : ConfigurationHolder
 	{
+		/// <summary>Held while the shared configuration of the database is changed as a whole (the sync's provisioning).</summary>
+		public object SyncRoot { get; } = new object ();
+
 		/// <summary>
 		/// Defaults a program sets before the configuration loads, by setting name; they replace
 		/// the defaults written on the settings.

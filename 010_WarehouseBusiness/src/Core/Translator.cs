@@ -53,6 +53,9 @@ namespace Warehouse.Business
 			return string.Format (GetString ("about {0} seconds left"), Math.Round (left.TotalSeconds));
 		}
 
+		/// <summary>The name of the interface language's culture, such as "bg-BG".</summary>
+		public static string CurrentLocale => GetCulture ().Name;
+
 		public static string GetString (string text, string context = null)
 		{
 			ITranslationProvider provider = TranslationContext.Current ?? helper;

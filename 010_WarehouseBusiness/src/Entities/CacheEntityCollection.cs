@@ -58,5 +58,12 @@ namespace Warehouse.Business.Entities
 		{
 			entities.Clear ();
 		}
+
+		/// <summary>Forgets what was read (the table was changed elsewhere, by a sync).</summary>
+		public void ClearRequest (bool clear = true)
+		{
+			if (clear)
+				Clear ();
+		}
 	}
 }

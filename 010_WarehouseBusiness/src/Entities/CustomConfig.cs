@@ -106,6 +106,13 @@ namespace Warehouse.Business.Entities
 		private static readonly HashSet<string> changedCategories = new HashSet<string> ();
 
 		/// <summary>Marks the category as changed, so that the holders of its cached settings read it again.</summary>
+		/// <summary>Marks every category as changed (a sync wrote the table).</summary>
+		public static void SetCollectionHasChanged ()
+		{
+			foreach (string category in BusinessDomain.DataAccessProvider.ExecuteList<string> ("SELECT DISTINCT Category FROM customconfig"))
+				SetCollectionHasChanged (category);
+		}
+
 		public static void SetCollectionHasChanged (string category)
 		{
 			lock (changedCategories)

@@ -26,6 +26,30 @@ namespace Warehouse.Business.Entities
 
 		private static DataProvider Provider => BusinessDomain.DataAccessProvider;
 
+		/// <summary>
+		/// Raised with each value read from (or written to) a column whose property names a data
+		/// field (the class's name and the property's, such as PartnerEmail); a handler may change
+		/// the value (the GDPR field encryption).
+		/// </summary>
+		public static event EventHandler<DbFieldEventArgs> PropertyDeserialized, PropertySerialized;
+
+		private object Raise (EventHandler<DbFieldEventArgs> handler, PropertyInfo property, object value)
+		{
+			if (handler == null || !Enum.TryParse (typeof (T).Name + property.Name, out DataField field))
+				return value;
+			var args = new DbFieldEventArgs (field, value);
+			handler (null, args);
+			return args.Value;
+		}
+
+		private List<T> Deserialized (List<T> entities)
+		{
+			foreach (T entity in entities)
+				foreach (PropertyInfo property in columns.Select (c => c.Value))
+					property.SetValue (entity, Raise (PropertyDeserialized, property, property.GetValue (entity)));
+			return entities;
+		}
+
 		public T GetById (long id)
 		{
 			return GetFirst ("ID = @id", new DbParam ("id", id));
@@ -33,12 +57,12 @@ namespace Warehouse.Business.Entities
 
 		public T GetFirst (string where, params DbParam [] parameters)
 		{
-			return Provider.ExecuteObject<T> ($"SELECT {select} FROM {table} WHERE {where} ORDER BY ID", parameters);
+			return Deserialized (Provider.ExecuteList<T> ($"SELECT {select} FROM {table} WHERE {where} ORDER BY ID", parameters)).FirstOrDefault ();
 		}
 
 		public List<T> GetAll (string where = null, params DbParam [] parameters)
 		{
-			return Provider.ExecuteList<T> ($"SELECT {select} FROM {table}{(where == null ? string.Empty : " WHERE " + where)} ORDER BY ID", parameters);
+			return Deserialized (Provider.ExecuteList<T> ($"SELECT {select} FROM {table}{(where == null ? string.Empty : " WHERE " + where)} ORDER BY ID", parameters));
 		}
 
 		/// <summary>
@@ -77,7 +101,7 @@ namespace Warehouse.Business.Entities
 
 		private DbParam [] Values (T entity)
 		{
-			return columns.Select ((c, i) => new DbParam ("p" + i, c.Value.GetValue (entity))).ToArray ();
+			return columns.Select ((c, i) => new DbParam ("p" + i, Raise (PropertySerialized, c.Value, c.Value.GetValue (entity)))).ToArray ();
 		}
 
 		public void Delete (long id)

@@ -38,5 +38,12 @@ namespace Warehouse.Business.Entities
 		{
 			return images.GetOrAdd (itemId, id => ItemImage.Get (id, 0, true));
 		}
+
+		/// <summary>Forgets what was read (the table was changed elsewhere, by a sync).</summary>
+		public void ClearRequest (bool clear)
+		{
+			if (clear)
+				images.Clear ();
+		}
 	}
 }

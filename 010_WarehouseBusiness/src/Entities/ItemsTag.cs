@@ -6,9 +6,14 @@ namespace Warehouse.Business.Entities
 	/// A tag that items are marked with, such as the accounting tags that the accounting export
 	/// reads the purchase and sale accounts from.
 	/// </summary>
-	public class ItemsTag : IIdentifiableEntity
+	public class ItemsTag : ICacheableEntity<ItemsTag>
 	{
 		private static readonly EntityTable<ItemsTag> table = new EntityTable<ItemsTag> ("itemstags", "Name", "ParentID=ParentId");
+
+		public static CacheEntityCollection<ItemsTag> Cache { get; } = new CacheEntityCollection<ItemsTag> ();
+
+		/// <summary>The ties of items to their tags (read each time).</summary>
+		public static ItemsTagConnections ConnectionCache { get; } = new ItemsTagConnections ();
 
 		public long Id { get; set; } = -1;
 		public string Name { get; set; } = string.Empty;
@@ -36,6 +41,14 @@ namespace Warehouse.Business.Entities
 		public static List<ItemsTag> GetAllFlat (GroupType type)
 		{
 			return BusinessDomain.IsDatabaseConnected ? table.GetAll () : new List<ItemsTag> ();
+		}
+	}
+
+	/// <summary>The ties of items to their tags; they are read from the database each time, so there is nothing kept to forget.</summary>
+	public class ItemsTagConnections
+	{
+		public void ClearRequest (bool clear)
+		{
 		}
 	}
 }

@@ -32,6 +32,11 @@ namespace Warehouse.Business.Entities
 	/// <summary>The localization sets of entities, by entity class and id.</summary>
 	public class LocalizationSetCache
 	{
+		/// <summary>The sets are made anew each time: there is nothing kept to forget.</summary>
+		public void Clear (bool clear)
+		{
+		}
+
 		public LocalizationSet GetForEntity<T> (long id)
 		{
 			return new LocalizationSet ();

@@ -41,6 +41,13 @@ namespace Warehouse.Business.Entities
 		{
 			properties.TryRemove (locationId, out _);
 		}
+
+		/// <summary>Forgets what was read (the table was changed elsewhere, by a sync).</summary>
+		public void ClearRequest (bool clear)
+		{
+			if (clear)
+				properties.Clear ();
+		}
 	}
 
 	/// <summary>How many guests a location (a room) takes at most.</summary>

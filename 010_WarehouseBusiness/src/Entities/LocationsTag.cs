@@ -60,6 +60,11 @@ namespace Warehouse.Business.Entities
 	/// <summary>The ties of locations to their tags.</summary>
 	public class LocationsTagConnections
 	{
+		/// <summary>The ties are read from the database each time: there is nothing kept to forget.</summary>
+		public void ClearRequest (bool clear)
+		{
+		}
+
 		public bool CheckIfAssigned (long locationId, long tagId, TagConnectionType type)
 		{
 			return BusinessDomain.DataAccessProvider.ExecuteScalar<long> ("SELECT COUNT(*) FROM locationstags_locations WHERE LocationID = @location AND TagID = @tag",

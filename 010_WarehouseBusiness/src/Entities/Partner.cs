@@ -22,6 +22,19 @@ namespace Warehouse.Business.Entities
 			"TaxNo=TaxNumber", "Bulstat", "Fax", "BankName", "BankCode", "BankAccount", "CardNumber", "BusinessType", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid", "LeadTimeDays",
 			"Company2=Name2", "Address2", "Note", "Birthday");
 
+		/// <summary>Raised with each of its values read from (written to) the database; a handler may change it (the GDPR field encryption).</summary>
+		public static event EventHandler<DbFieldEventArgs> PropertyDeserialized
+		{
+			add => EntityTable<Partner>.PropertyDeserialized += value;
+			remove => EntityTable<Partner>.PropertyDeserialized -= value;
+		}
+
+		public static event EventHandler<DbFieldEventArgs> PropertySerialized
+		{
+			add => EntityTable<Partner>.PropertySerialized += value;
+			remove => EntityTable<Partner>.PropertySerialized -= value;
+		}
+
 		public long Id { get; set; } = -1;
 
 		private List<PartnerProperty> properties;

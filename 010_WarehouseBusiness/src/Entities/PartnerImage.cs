@@ -6,10 +6,12 @@ namespace Warehouse.Business.Entities
 	/// A picture of a partner, such as a member's photo: its full image or its thumbnail, at a
 	/// position among the partner's pictures. ItemId is the partner's Id.
 	/// </summary>
-	public class PartnerImage : IIdentifiableEntity
+	public class PartnerImage : ICacheableEntity<PartnerImage>
 	{
 		private static readonly EntityTable<PartnerImage> table = new EntityTable<PartnerImage> ("partnersimages",
 			"PartnerID=ItemId", "Position", "IsThumbnail", "Width", "Height", "Format", "Image=Data");
+
+		public static CacheEntityCollection<PartnerImage> Cache { get; } = new CacheEntityCollection<PartnerImage> ();
 
 		public long Id { get; set; } = -1;
 		public long ItemId { get; set; }

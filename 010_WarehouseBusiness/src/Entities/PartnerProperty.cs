@@ -1,8 +1,26 @@
+using Warehouse.Data;
+
 namespace Warehouse.Business.Entities
 {
 	/// <summary>A property of a partner; a property of a known type is read by its own class.</summary>
-	public class PartnerProperty : EntityProperty
+	public class PartnerProperty : EntityProperty, ICacheableEntity<PartnerProperty>
 	{
+		public static CacheEntityCollection<PartnerProperty> Cache { get; } = new CacheEntityCollection<PartnerProperty> ();
+
+		/// <summary>Raised with each of its values read from (written to) the database; a handler may change it (the GDPR field encryption).</summary>
+		public static event EventHandler<DbFieldEventArgs> PropertyDeserialized
+		{
+			add => EntityTable<PartnerProperty>.PropertyDeserialized += value;
+			remove => EntityTable<PartnerProperty>.PropertyDeserialized -= value;
+		}
+
+		public static event EventHandler<DbFieldEventArgs> PropertySerialized
+		{
+			add => EntityTable<PartnerProperty>.PropertySerialized += value;
+			remove => EntityTable<PartnerProperty>.PropertySerialized -= value;
+		}
+
+
 		private const string Table = "partnerproperties";
 
 		public long PartnerId { get => OwnerId; set => OwnerId = value; }

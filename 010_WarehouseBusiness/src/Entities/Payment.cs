@@ -87,11 +87,12 @@ namespace Warehouse.Business.Entities
 		/// <summary>
 		/// Saves the payment. A new paid one first goes through the payment processors set for its
 		/// type: when one refuses it, it is saved as still due. The processors are told once a new
-		/// one is saved.
+		/// one is saved. Without <paramref name="commitRelations"/> (a payment the sync brings from
+		/// another site) neither the processors nor its handlers hear of it.
 		/// </summary>
-		public Payment CommitChanges ()
+		public Payment CommitChanges (bool commitRelations = true)
 		{
-			bool isNew = Id < 0;
+			bool isNew = Id < 0 && commitRelations;
 			if (isNew && Mode == PaymentMode.Paid) {
 				OriginalQuantity = Quantity;
 				if (!BusinessDomain.OnPaymentProcessed (this))

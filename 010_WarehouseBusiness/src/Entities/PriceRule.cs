@@ -8,8 +8,10 @@ namespace Warehouse.Business.Entities
 	/// A rule that changes the price of an operation's lines: where all its conditions hold, its
 	/// actions apply, the rules of the highest priority first.
 	/// </summary>
-	public partial class PriceRule : IIdentifiableEntity
+	public partial class PriceRule : ICacheableEntity<PriceRule>
 	{
+		public static CacheEntityCollection<PriceRule> Cache { get; } = new CacheEntityCollection<PriceRule> ();
+
 		public enum ConditionType
 		{
 			/// <summary>The operation's partner is the one of Value1.</summary>

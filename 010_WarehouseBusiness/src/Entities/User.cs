@@ -1,3 +1,5 @@
+using Warehouse.Data;
+
 namespace Warehouse.Business.Entities
 {
 	/// <summary>
@@ -6,6 +8,23 @@ namespace Warehouse.Business.Entities
 	public partial class User : ICacheableEntity<User>
 	{
 		public const long DefaultId = 1;
+
+		/// <summary>Whether the user is stored in the database (it has an id there).</summary>
+		public bool IsSaved => Id > 0;
+
+		/// <summary>Raised with each of its values read from (written to) the database; a handler may change it (the GDPR field encryption).</summary>
+		public static event EventHandler<DbFieldEventArgs> PropertyDeserialized
+		{
+			add => EntityTable<User>.PropertyDeserialized += value;
+			remove => EntityTable<User>.PropertyDeserialized -= value;
+		}
+
+		public static event EventHandler<DbFieldEventArgs> PropertySerialized
+		{
+			add => EntityTable<User>.PropertySerialized += value;
+			remove => EntityTable<User>.PropertySerialized -= value;
+		}
+
 
 		private static readonly EntityTable<User> table = new EntityTable<User> ("users",
 			"Code", "Name", "Password", "UserLevel", "GroupID=GroupId", "Deleted", "Name2", "CardNo");

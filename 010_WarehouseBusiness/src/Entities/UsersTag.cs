@@ -23,6 +23,11 @@ namespace Warehouse.Business.Entities
 	/// <summary>The ties of users to their tags.</summary>
 	public class UsersTagConnections
 	{
+		/// <summary>The ties are read from the database each time: there is nothing kept to forget.</summary>
+		public void ClearRequest (bool clear)
+		{
+		}
+
 		public bool CheckIfAssigned (long userId, long tagId)
 		{
 			return BusinessDomain.DataAccessProvider.ExecuteScalar<long> ("SELECT COUNT(*) FROM userstags_users WHERE UserID = @user AND TagID = @tag",

@@ -6,9 +6,11 @@ namespace Warehouse.Business.Entities
 	/// A workstation (a computer the program runs on) whose settings a settings page shows: the
 	/// settings dialog passes none, and the pages then show the settings this one uses.
 	/// </summary>
-	public class Workstation : IIdentifiableEntity
+	public class Workstation : ICacheableEntity<Workstation>
 	{
 		private static readonly EntityTable<Workstation> table = new EntityTable<Workstation> ("workstations", "Name");
+
+		public static CacheEntityCollection<Workstation> Cache { get; } = new CacheEntityCollection<Workstation> ();
 
 		public long Id { get; set; } = -1;
 

@@ -12,8 +12,10 @@ namespace Warehouse.Business.Operations
 	/// What a production takes and gives: its materials are the rows of type 22 and its products
 	/// the rows of type 23 under the recipe's number. A recipe moves no stock.
 	/// </summary>
-	public class ComplexRecipe : Operation<ComplexRecipeDetail>
+	public class ComplexRecipe : Operation<ComplexRecipeDetail>, ICacheableEntity<ComplexRecipe>
 	{
+		public static CacheEntityCollection<ComplexRecipe> Cache { get; } = new CacheEntityCollection<ComplexRecipe> ();
+
 		public const int MaterialType = 22;
 		public const int ProductType = 23;
 

@@ -18,6 +18,11 @@ namespace Warehouse.Business.Operations
 
 	public class PromotionDescriptionCache
 	{
+		/// <summary>The promotions are read from the database each time: there is nothing kept to forget.</summary>
+		public void ClearRequest (bool clear)
+		{
+		}
+
 		/// <summary>A description of each promotion that runs today at a location with a line of the item.</summary>
 		public PromotionDescription [] GetAllActiveByItemId (long itemId)
 		{

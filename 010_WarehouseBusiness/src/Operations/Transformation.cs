@@ -1,10 +1,32 @@
+using Warehouse.Business.Entities;
+
 namespace Warehouse.Business.Operations
 {
 	/// <summary>
 	/// A transformation of the goods of one operation into those of another, known by its id.
 	/// </summary>
-	public class Transformation
+	public class Transformation : IIdentifiableEntity
 	{
+		private static readonly EntityTable<Transformation> table = new EntityTable<Transformation> ("transformations",
+			"FromOperationID=FromOperationId", "ToOperationID=ToOperationId");
+
 		public long Id { get; set; } = -1;
+
+		/// <summary>The number of the operation the goods came from.</summary>
+		public long FromOperationId { get; set; }
+
+		/// <summary>The number of the operation they went into.</summary>
+		public long ToOperationId { get; set; }
+
+		public static Transformation GetById (long id)
+		{
+			return table.GetById (id);
+		}
+
+		public Transformation CommitChanges ()
+		{
+			table.Save (this);
+			return this;
+		}
 	}
 }
