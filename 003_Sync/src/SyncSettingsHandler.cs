@@ -82,7 +82,7 @@ sealed class SyncSettingsHandler : AuthenticationFlowBase
 		return false;
 	}
 
-	public override void DoTheDisplayHelp()
+	public override void ShowWelcome()
 	{
 		using WelcomeDialog welcomeDialog = new WelcomeDialog();
 		welcomeDialog.Run();
@@ -213,7 +213,7 @@ sealed class SyncSettingsHandler : AuthenticationFlowBase
 		MessageError.ShowDialog(message, ErrorSeverity.Error);
 	}
 
-	public override IClientManagingAdapter GetClientForSynchronizationManagingAdapter
+	public override IClientManagingAdapter GetClientManagingAdapter
 		(IClientManagingAdapter clientManager)
 	{
 		// The custom handlers are loaded from add-in extensions on each call, which replaces any
