@@ -25,6 +25,8 @@ namespace Warehouse.Business.Entities
 		/// <summary>A receipt's running total, under the name the receipt printers' layouts give it.</summary>
 		Intermediate = SaleTotal,
 		/// <summary>A receipt's total after its discounts, under the name the receipt printers' layouts give it.</summary>
-		Discount = SaleTotal
+		Discount = SaleTotal,
+		/// <summary>The sale price with VAT, under the name the price labels give it.</summary>
+		SaleVAT = Sale
 	}
 }
