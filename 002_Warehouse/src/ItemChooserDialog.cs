@@ -9,6 +9,8 @@ using Warehouse.Presentation.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Gtk;
+using ListView = Warehouse.Component.ListView;
 
 internal sealed class ItemChooserDialog
 	: ChooseEdit<LabelTemplate>
@@ -18,7 +20,6 @@ internal sealed class ItemChooserDialog
 	{
 		Initialize();
 
-		hboLeft.Visible = false;
 		algGridGroups.Visible = false;
 		btnGroups.Visible = false;
 	}
@@ -34,14 +35,13 @@ internal sealed class ItemChooserDialog
 	protected override void InitializeForm()
 	{
 		base.InitializeForm();
-		this.dlgChooseEdit.Icon = Images.guestBook.LoadImage().Pixbuf;
+		this.dlgChooseEdit.Icon = FormHelper.LoadImage("guestBook.png").Pixbuf;
 
 		this.InitializeFormStrings();
 
-		newAllowed = (BusinessDomain.RestrictionTree.HasAccess(Operations.New));
-		CheckForEditOrPreviewAvailability(Operations.UpdateEntity, Operations.BaseReadEntity, false);
-		deleteAllowed = (BusinessDomain.RestrictionTree.HasAccess(Operations.EntityManagement));
-		groupsPanel.HideDeletedGroup = true;
+		newAllowed = (BusinessDomain.RestrictionTree.HasAccess("New"));
+		editAllowed = BusinessDomain.RestrictionTree.HasAccess("UpdateEntity");
+		deleteAllowed = (BusinessDomain.RestrictionTree.HasAccess("EntityManagement"));
 
 		btnImport.Visible = false;
 		btnExport.Visible = false;
@@ -53,7 +53,7 @@ internal sealed class ItemChooserDialog
 	{
 		get
 		{
-			return Operations.ViewData;
+			return "ViewData";
 		}
 	}
 
@@ -105,7 +105,7 @@ internal sealed class ItemChooserDialog
 		}
 		selectedId = entity.Id;
 		using (var dialog = new SheetEditDialog(entity))
-			if (((DialogBase)dialog).Run() == OperationResult.Save)
+			if (((DialogBase)dialog).Run() == ResponseType.Ok)
 				dialog.BuildConfig();
 			else
 				return;
@@ -117,7 +117,7 @@ internal sealed class ItemChooserDialog
 	{
 		selectedId = null;
 		using (var dialog = new SheetEditDialog(null))
-			if (((DialogBase)dialog).Run() == OperationResult.Save)
+			if (((DialogBase)dialog).Run() == ResponseType.Ok)
 				selectedId = dialog.BuildConfig().Id;
 			else
 				return;
@@ -138,7 +138,7 @@ internal sealed class ItemChooserDialog
 			"Delete"
 		);
 		using (obj)
-			return obj.Run() == OperationResult.Save;
+			return obj.Run() == ResponseType.Ok;
 	}
 
 	protected override bool AskDeleteMultipleEntities(int entityCount)
@@ -148,7 +148,7 @@ internal sealed class ItemChooserDialog
 			"Delete"
 		);
 		using (obj)
-			return obj.Run() == OperationResult.Save;
+			return obj.Run() == ResponseType.Ok;
 	}
 
 	protected override long[] GetEntityGroups(LabelTemplate item)

@@ -10,6 +10,7 @@ using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
 
 /// <summary>
 /// Grid of ESL tags built from tag stamps, each joined to the product whose tag property holds the
@@ -21,7 +22,6 @@ internal sealed class ItemPropertyChooseDialog: ChooseEdit<ItemEditData>
     {
         pickMode = false;
         Initialize();
-        hboLeft.Visible = false;
         algGridGroups.Visible = false;
         btnGroups.Visible = false;
     }
@@ -37,10 +37,9 @@ internal sealed class ItemPropertyChooseDialog: ChooseEdit<ItemEditData>
         dlgChooseEdit.Icon = FormHelper.LoadImage("tag_16x16.ico").Pixbuf;
         InitializeFormStrings();
         newAllowed = BusinessDomain.RestrictionTree.HasAccess("CREATE_ALLESLTAG");
-        this.CheckForEditOrPreviewAvailability("EDIT_ALLESLTAG", "VIEW_ALLESLTAG");
+        editAllowed = BusinessDomain.RestrictionTree.HasAccess("EDIT_ALLESLTAG");
         // Delete rights are checked against a different key from the create and edit rights.
         deleteAllowed = BusinessDomain.RestrictionTree.HasAccess("DELETE_IMPORTED_ALLESLTAG");
-        this.groupsPanel.HideDeletedGroup = true;
         this.btnImport.Visible = false;
         this.btnExport.Visible = false;
         InitializeGrid();
@@ -154,7 +153,7 @@ internal sealed class ItemPropertyChooseDialog: ChooseEdit<ItemEditData>
         selectedId = row.GetItemId();
         using (var dialog = new ItemTagEditDialog(row))
         {
-            if (dialog.Run() != (int)ResponseType.Ok) return;
+            if (dialog.Run() != ResponseType.Ok) return;
             // Saving only happens on Ok; any other response returns before the refresh below.
             dialog.SaveTags();
         }
@@ -166,7 +165,7 @@ internal sealed class ItemPropertyChooseDialog: ChooseEdit<ItemEditData>
         selectedId = null;
         using (var dialog = new ItemTagEditDialog(null))
         {
-            if (dialog.Run() != (int)ResponseType.Ok) return;
+            if (dialog.Run() != ResponseType.Ok) return;
             dialog.SaveTags();
         }
         this.OnEntitiesChanged();
@@ -196,7 +195,7 @@ internal sealed class ItemPropertyChooseDialog: ChooseEdit<ItemEditData>
                 ? string.Format(Translator.GetString("QuestionDeleteEslTag"), entity.GetItemName())
                 : string.Format(Translator.GetString("QuestionDeleteEslTagWithProduct"), entity.GetItemName(), entity.GetTagValue());
         using (var messageDialog = new MessageOkCancel(Translator.GetString("DialogDeleteTitle"), null, question, "btnNo"))
-            return messageDialog.Run() == (int)ResponseType.Ok;
+            return messageDialog.Run() == ResponseType.Ok;
     }
 
     protected override bool AskDeleteMultipleEntities(int count)
@@ -204,7 +203,7 @@ internal sealed class ItemPropertyChooseDialog: ChooseEdit<ItemEditData>
         using (var messageDialog = new MessageOkCancel(Translator.GetString("ConfirmDeleteMany"),
             null,
             string.Format(Translator.GetString("QuestionDeleteManyEslTags"), count), "btnNo"))
-            return messageDialog.Run() == (int)ResponseType.Ok;
+            return messageDialog.Run() == ResponseType.Ok;
     }
 
     protected override long[] GetEntityGroups(ItemEditData entity)

@@ -6,5 +6,8 @@ public enum DocumentType
     Invoice,
     CreditNote,
     DebitNote,
-    PurchaseReceipt
+    PurchaseReceipt,
+    None,
+    OtherIncomeAccrued,
+    OtherExpensesAccrued
 }

@@ -27,7 +27,9 @@ namespace Warehouse.Tests
             database = PresentationTests.ConnectNewDatabase ("accounting");
             BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins"));
             Partner partner = new Partner { Code = "P1", Name = "Trade Ltd", Bulstat = "BG123", TaxNumber = "123" }.CommitChanges ();
-            Item tea = new Item { Name = "Tea" }.CommitChanges ();
+            VATGroup vat = new VATGroup { Code = "1", Name = "A", VatValue = 20 }.CommitChanges ();
+            ItemsGroup drinks = new ItemsGroup { Code = "7", Name = "Drinks/Hot" }.CommitChanges ();
+            Item tea = new Item { Name = "Tea", VatGroupId = vat.Id, GroupId = drinks.Id }.CommitChanges ();
             var sale = new Sale { PartnerId = partner.Id };
             sale.Details.Add (new SaleDetail { ItemId = tea.Id, ItemName = "Tea", Quantity = 2, PriceOut = 5, VATOut = 1 });
             sale.Commit ();
@@ -47,13 +49,16 @@ namespace Warehouse.Tests
         }
 
         /// <summary>Exports the issued and received invoices through the registered exporter of that id into the folder.</summary>
-        string Export (string id, string file)
+        string Export (string id, string file, AccountingFilters filters = null)
         {
             IAccountingExporter exporter = AddinManager.GetExtensionObjects<IAccountingExporter> ("/Warehouse/Business/AccountingExport").First (e => e.ExchangeId == id);
             // The licence warning an unlicensed export shows first reads hidden strings; it is marked as shown.
-            exporter.GetType ().BaseType.GetProperty ("SuppressLicenseLimitationWarning", BindingFlags.Static | BindingFlags.NonPublic).SetValue (null, true);
+            Type exchanger = exporter.GetType ();
+            while (exchanger.Name != "ExchangerBase")
+                exchanger = exchanger.BaseType;
+            exchanger.GetProperty ("SuppressLicenseLimitationWarning", BindingFlags.Static | BindingFlags.NonPublic).SetValue (null, true);
             file = Path.Combine (folder, file);
-            exporter.Export (new ExportSettings { FileName = file }, new AccountingFilters { ExportIssuedInvoices = true, ExportReceivedInvoices = true });
+            exporter.Export (new ExportSettings { FileName = file, FolderName = folder }, filters ?? new AccountingFilters { ExportIssuedInvoices = true, ExportReceivedInvoices = true });
             return file;
         }
 
@@ -98,6 +103,57 @@ namespace Warehouse.Tests
                 Assert.StartsWith ("1\t", headers);
                 Assert.Contains ("\t411\t0\t0\t702\t0\t0\t10,00\r\n", headers);
             }
+        }
+
+        [Fact]
+        public void TelbebexWritesALinePerInvoiceThePurchasesInTheirVatGroup ()
+        {
+            string [] lines = File.ReadAllLines (Export ("Telbebex Delta Pro", "telbebex.txt"), Encoding.GetEncoding (1251));
+            Assert.Equal (2, lines.Length);
+            Assert.StartsWith ("\"1\"", lines [0]);
+            Assert.Contains ("0000000077\",Invoice\",7.20\"", lines [0]);
+            Assert.StartsWith ("\"2\"", lines [1]);
+            Assert.Contains ("0000000001\",Invoice\",12.00\",\"16\"", lines [1]);
+            Assert.EndsWith (",BG123\",, \",NA\",\",2.00", lines [1]);
+        }
+
+        [Fact]
+        public void NapWritesTheLedgersAndTheDeclarationForTheFilteredMonth ()
+        {
+            var issued = new List<Warehouse.Data.DataFilter> { new Warehouse.Data.DataFilter (Warehouse.Data.DataField.Date) { Values = new object [] { new DateTime (2026, 3, 1), new DateTime (2100, 1, 1) }, IsValid = true } };
+            Export ("Bulgarian НАП (VAT Files)", "nap.txt", new AccountingFilters { ExportIssuedInvoices = true, ExportReceivedInvoices = true, IssuedInvoicesFilter = issued });
+            string sales = File.ReadAllText (Path.Combine (folder, "Справка за ДДС.txt"), Encoding.GetEncoding (1251));
+            string purchases = File.ReadAllText (Path.Combine (folder, "ДДС Покупки.txt"), Encoding.GetEncoding (1251));
+            Assert.Contains ("2026031              120000000001", sales);
+            Assert.Contains ("Trade Ltd", sales);
+            Assert.Contains ("10.00           2.00          10.00           2.00", sales);
+            Assert.Contains ("2026031              120000000077", purchases);
+            Assert.Contains ("6.00           1.20", purchases);
+            Assert.Contains ("202603", File.ReadAllText (Path.Combine (folder, "ДДС Продажби.txt"), Encoding.GetEncoding (1251)));
+        }
+
+        [Fact]
+        public void PlusMinusWritesALinePerInvoiceLineWithItsGroupAndVat ()
+        {
+            string [] lines = File.ReadAllLines (Export ("TXT_CONVERT", "plusminus.txt"), Encoding.UTF8);
+            Assert.Equal (2, lines.Length);
+            Assert.StartsWith ("Prod|", lines [0]);
+            Assert.Contains ("|0000000001|Trade Ltd|BG123|123|Default location|Stoka|Drinks|Hot|Tea|||2|0|10|DDS20|Prod|12|2||5|BGN|", lines [0]);
+            Assert.StartsWith ("Priob|", lines [1]);
+            Assert.Equal (43, lines [1].Split ('|').Length);
+        }
+
+        [Fact]
+        public void AjurWritesTheInvoicesAndTheirLinesWithTheirVatRate ()
+        {
+            Export ("Бонев Софт Ажур", "ajur.txt", new AccountingFilters { ExportIssuedInvoices = true });
+            string header = File.ReadAllText (Directory.GetFiles (folder, "SA1_*").Single (), Encoding.GetEncoding (1251));
+            string lines = File.ReadAllText (Directory.GetFiles (folder, "SA2_*").Single (), Encoding.GetEncoding (1251));
+            Assert.StartsWith ("\"0000000001\";\"1\";", header);
+            Assert.Contains ("\"00000P1\";\"Trade Ltd\"", header);
+            Assert.Contains ("\"10.00\";\"10.00\";\"2.00\";\"12.00\"", header);
+            Assert.Contains ("\"Tea\";\"\";\"2\"", lines);
+            Assert.Contains ("\"20\";\"0.00\";\"2.000\"", lines);
         }
     }
 }

@@ -53,6 +53,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("100")]
 		public int DbCommandTimeout { get; set; }
 
+		/// <summary>The currency the accounting exports name when the default currency has no name.</summary>
+		[ConfigurationMember ("")]
+		public string AccountingMainCurrency { get; set; }
+
 		[ConfigurationMember ("false", DbKey = "VATIncluded")]
 		public bool VATIncluded { get; set; }
 

@@ -33,6 +33,10 @@ namespace Warehouse.Business.Documents
 		public string Note { get; set; }
 		[FormMemberMapping ("recipientName")]
 		public string RecipientName { get; set; }
+		/// <summary>The recipient's liable person, city and company number, as accounting exports write them.</summary>
+		public string RecipientLiablePerson { get; set; }
+		public string RecipientCity { get; set; }
+		public string RecipientNumber { get; set; }
 		[FormMemberMapping ("recipientAddress")]
 		public string RecipientAddress { get; set; }
 		[FormMemberMapping ("recipientTaxNumber")]
@@ -89,6 +93,9 @@ namespace Warehouse.Business.Documents
 			RecipientName = partner?.Name;
 			RecipientAddress = partner?.Address;
 			RecipientTaxNumber = partner?.TaxNumber;
+			RecipientLiablePerson = partner?.LiablePerson;
+			RecipientCity = partner?.City;
+			RecipientNumber = partner?.Bulstat;
 			if (withBankDetails) {
 				RecipientBank = partner?.BankName;
 				RecipientBankAccount = partner?.BankAccount;

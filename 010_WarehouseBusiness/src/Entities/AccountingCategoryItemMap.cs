@@ -6,5 +6,13 @@ namespace Warehouse.Business.Entities
 	/// </summary>
 	public class AccountingCategoryItemMap
 	{
+		/// <summary>The accounting category by the items group's code.</summary>
+		public Dictionary<string, string> Categories { get; set; } = new Dictionary<string, string> ();
+
+		/// <summary>The category the group is exported under; empty for a group that is not mapped.</summary>
+		public string GetUsedAccountingCategory (string groupCode)
+		{
+			return groupCode != null && Categories.TryGetValue (groupCode, out string category) ? category : string.Empty;
+		}
 	}
 }

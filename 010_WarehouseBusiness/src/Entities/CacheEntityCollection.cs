@@ -54,6 +54,15 @@ namespace Warehouse.Business.Entities
 			return entity;
 		}
 
+		/// <summary>Reads every entity of the class with its static GetAll() into the cache, so lookups by id are hits.</summary>
+		public void EnsureCompleteLoad ()
+		{
+			MethodInfo load = typeof (T).GetMethod ("GetAll", BindingFlags.Public | BindingFlags.Static, null, System.Type.EmptyTypes, null);
+			if (load?.Invoke (null, null) is System.Collections.Generic.IEnumerable<T> all)
+				foreach (T entity in all)
+					Set (entity);
+		}
+
 		public void Clear ()
 		{
 			entities.Clear ();

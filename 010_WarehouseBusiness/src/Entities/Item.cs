@@ -46,6 +46,8 @@ namespace Warehouse.Business.Entities
 		public ItemType Type { get; set; }
 
 		/// <summary>A service, which is never kept in stock.</summary>
+		public bool IsDiscount => Type.HasFlag (ItemType.Discount);
+
 		public bool IsNonInventory
 		{
 			get => Type == ItemType.Service;

@@ -10,6 +10,8 @@ namespace Warehouse.Business.Entities
 		/// <summary>A service: it is sold but never kept in stock.</summary>
 		Service = 8,
 		/// <summary>An electronic service (a voucher, a top-up): sold, never kept in stock.</summary>
-		ElectronicServices = 16
+		ElectronicServices = 16,
+		/// <summary>A discount given as a line of its own.</summary>
+		Discount = 32
 	}
 }

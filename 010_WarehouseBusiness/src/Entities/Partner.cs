@@ -20,7 +20,7 @@ namespace Warehouse.Business.Entities
 		private static readonly EntityTable<Partner> table = new EntityTable<Partner> ("partners",
 			"Code", "Company=Name", "MOL=LiablePerson", "City", "Address", "Phone=Telephone", "Phone2=Telephone2", "eMail=Email",
 			"TaxNo=TaxNumber", "Bulstat", "Fax", "BankName", "BankCode", "BankAccount", "CardNumber", "BusinessType", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid", "LeadTimeDays",
-			"Company2=Name2", "Address2", "Note", "Birthday");
+			"Company2=Name2", "Address2", "MOL2=LiablePerson2", "City2", "International=RequiresInternationalInvoice", "Note", "Birthday");
 
 		public long Id { get; set; } = -1;
 
@@ -136,6 +136,11 @@ namespace Warehouse.Business.Entities
 		public string Name2 { get; set; } = string.Empty;
 		/// <summary>The address as documents print it, such as a delivery address.</summary>
 		public string Address2 { get; set; } = string.Empty;
+		/// <summary>The liable person and city as documents print them.</summary>
+		public string LiablePerson2 { get; set; } = string.Empty;
+		public string City2 { get; set; } = string.Empty;
+		/// <summary>Whether the partner's invoices are drawn up in their international form.</summary>
+		public bool RequiresInternationalInvoice { get; set; }
 		public string Note { get; set; } = string.Empty;
 		public DateTime? Birthday { get; set; }
 

@@ -25,7 +25,8 @@ namespace Warehouse.Business.Entities
 		Electronic = Paid,
 		Deposit = Paid,
 		ChannelPayment = Paid,
-		Out = Paid
+		Out = Paid,
+		Cash = Paid
 	}
 
 	/// <summary>

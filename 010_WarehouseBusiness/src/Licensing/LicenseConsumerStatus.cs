@@ -12,6 +12,7 @@ namespace Warehouse.Business.Licensing
 
 		NoLicense = Invalid,
 		OK = Valid,
-		Active = Valid
+		Active = Valid,
+		Licensed = Valid
 	}
 }

@@ -205,6 +205,9 @@ namespace Warehouse.Business.Operations
 			LoadDetails ();
 		}
 
+		/// <summary>The values kept beside the operation (its operation properties).</summary>
+		public List<OperationProperty> Properties => OperationProperty.GetAll (operationType, id);
+
 		/// <summary>The value the operation keeps under the key (its operation properties), or null.</summary>
 		public virtual string GetStringPropertyValue (string key)
 		{
@@ -292,7 +295,13 @@ namespace Warehouse.Business.Operations
 		/// <summary>The number zero-padded to ten digits, as documents print it.</summary>
 		public static string GetFormattedOperationNumber (long number)
 		{
-			return number.ToString ("D10");
+			return GetFormattedOperationNumber (number, 10);
+		}
+
+		/// <summary>The number zero-padded to the given count of digits.</summary>
+		public static string GetFormattedOperationNumber (long number, int length)
+		{
+			return number.ToString ("D" + length);
 		}
 
 		/// <summary>The next free operation number.</summary>

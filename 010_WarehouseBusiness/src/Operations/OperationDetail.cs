@@ -460,6 +460,17 @@ namespace Warehouse.Business.Operations
 
 		public double PriceOutPlusVAT => PriceOut + VATOut;
 
+		// The prices are kept without VAT: the names under which the accounting exports read them.
+		public double PriceOutWithoutVAT => PriceOut;
+		public double PriceInWithoutVAT => PriceIn;
+		public double OriginalPriceOutWithoutVAT => OriginalPriceOut;
+		public double PriceInPlusVAT => PriceIn + VATIn;
+		public double VatPercent => VatRate;
+		public bool IsVATExempt => vatExempt;
+
+		/// <summary>The currency the line is priced in; 0 for the default one.</summary>
+		public long CurrencyId { get; set; }
+
 		/// <summary>The promotion that priced the line, or 0.</summary>
 		public int PromotionForDetailHashCode { get; set; }
 

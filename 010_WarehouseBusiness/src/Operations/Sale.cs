@@ -125,6 +125,15 @@ namespace Warehouse.Business.Operations
 		/// <summary>What the fiscal device signed the sale's receipt with, when it gave a signature.</summary>
 		public SaleSignature Signature { get; set; }
 
+		/// <summary>The cash paid for the sales that the query lets through.</summary>
+		public static double GetCashIncome (DataQuery query)
+		{
+			return GetAll (query, OperationType.Sale, OperationDocumentState.Any)
+				.SelectMany (s => Payment.GetForOperation (s, PaymentMode.Paid))
+				.Where (p => p.Type.BaseType == BasePaymentType.Cash)
+				.Sum (p => p.Quantity);
+		}
+
 		public new static Sale GetById (long id)
 		{
 			return GetById<Sale> (OperationType.Sale, id);

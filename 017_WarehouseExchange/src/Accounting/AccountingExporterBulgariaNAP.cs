@@ -225,15 +225,15 @@ namespace Warehouse.Exchange.Accounting
 				decimal untaxedBase = 0m;
 				foreach (InvoiceDetail detail in invoice.Details)
 				{
-					double vatRate = detail.IsVATExempt ? 0d : (detail.Item?.GetVATGroup()?.TotalVatValue ?? 0d);
+					double vatRate = detail.Vat == 0d ? 0d : (detail.Item?.GetVATGroup()?.VatValue ?? 0d);
 					if (vatRate > 0d)
 					{
-						taxedBase += (decimal)detail.TotalWithoutVAT;
-						taxedVat += (decimal)detail.TotalVAT;
+						taxedBase += (decimal)detail.Total;
+						taxedVat += (decimal)detail.Vat;
 					}
 					else
 					{
-						untaxedBase += (decimal)detail.TotalWithoutVAT;
+						untaxedBase += (decimal)detail.Total;
 					}
 				}
 				if (taxedBase != decimal.Zero || taxedVat != decimal.Zero)
@@ -270,6 +270,21 @@ namespace Warehouse.Exchange.Accounting
 				});
 			}
 			return pages;
+		}
+
+		/// <summary>
+		/// The period (yyyyMM) the ledgers are for: the month of the first date the chosen
+		/// documents' filters start at, else the current month.
+		/// </summary>
+		private static string hd(AccountingFilters filters)
+		{
+			DateTime? start = new[] { filters.IssuedInvoicesFilter, filters.ReceivedInvoicesFilter, filters.CreditNotesFilter, filters.DebitNotesFilter }
+				.Where(list => list != null)
+				.SelectMany(list => list)
+				.Where(filter => filter.IsValid && filter.Values.Length > 0)
+				.Select(filter => filter.Values[0] as DateTime?)
+				.FirstOrDefault(date => date.HasValue);
+			return (start ?? BusinessDomain.Today).ToString("yyyyMM", CultureInfo.InvariantCulture);
 		}
 
 		private void WriteSalesRecord(InvoiceBase invoice, string period, int lineNumber, string companyVatNumber, StreamWriter writer, VatPage page)

@@ -21,6 +21,19 @@ namespace Warehouse.Exchange.Accounting
 	[Mono.Addins.Extension("/Warehouse/Business/AccountingExport")]
 	class AccountingExporterPlusMinus : ExchangerBase, IAccountingExporter
 	{
+		// The file's format: its fields, number separators and the names of item kinds and VAT groups.
+		private const string FIELD_SEPARATOR = "|";
+		private const string NUMBERS_SEPARATOR = ".";
+		private const string EXPORT_IMPORT_EXTENSION = "export.txt";
+		private const string TREE_PATH_SEPARATOR = "/";
+		private const string DEFAULT_CURRENCY_NAME = "BGN";
+		private const string VAT_GROUP_NAME = "DDS";
+		private const string VAT_GROUP_NAME_A = "A";
+		private const string VAT_GROUP_NAME_FORMAT = "00";
+		private const string ITEM_TYPE_DEFAULT = "Stoka";
+		private const string ITEM_TYPE_NON_INVENTORY = "Usluga";
+		private const string ITEM_TYPE_DISCOUNT = "Otstapka";
+
 		/// <summary>
 		/// Numbers are formatted with this separator and no grouping, so 1234.5 becomes "1234.5"
 		/// and never "1 234,5", whatever the current culture is.

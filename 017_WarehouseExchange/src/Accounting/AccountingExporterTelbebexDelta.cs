@@ -168,31 +168,31 @@ namespace Warehouse.Exchange.Accounting
 			GetTypeParameters((int)type, invoice.OperationType, out string typeText, out int flag, out string paymentText, out int vatGroup, out int docSubtype);
 
 			writer.Write(string.Format("\"{0}\"", vatGroup));
-			writer.Write(((Document)invoice).Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "\",");
+			writer.Write(invoice.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "\",");
 			writer.Write(invoice.NumberString + "\",");
 			writer.Write(typeText + "\",");
 
-			var partyVatValue = ((Document)invoice).TotalPlusVat;
-			if (((Document)invoice).PartnerId != null)
-				partner = Partner.Cache.GetById(((Document)invoice).PartnerId.Value);
+			var partyVatValue = invoice.TotalPlusVat;
+			if (invoice.PartnerId != null)
+				partner = Partner.Cache.GetById(invoice.PartnerId.Value);
 
 			// flag is 1 or -1, so the total keeps its sign or flips; InvariantCulture keeps a dot
 			// as the decimal separator whatever the user's locale.
 			writer.Write((partyVatValue * flag).ToString("#0.00", CultureInfo.InvariantCulture) + "\",");
 			writer.Write(string.Format("\"{0}\"", docSubtype));
 
-			writer.Write((partner?.Name2 ?? ((Document)invoice).RecipientName) + "\",");
-			writer.Write((partner?.LiablePerson2 ?? ((Document)invoice).RecipientLiablePerson) + "\",");
-			writer.Write((partner?.City2 ?? ((Document)invoice).RecipientCity) + "\",");
-			writer.Write((partner?.Address2 ?? ((Document)invoice).RecipientAddress) + "\",");
+			writer.Write((partner?.Name2 ?? invoice.RecipientName) + "\",");
+			writer.Write((partner?.LiablePerson2 ?? invoice.RecipientLiablePerson) + "\",");
+			writer.Write((partner?.City2 ?? invoice.RecipientCity) + "\",");
+			writer.Write((partner?.Address2 ?? invoice.RecipientAddress) + "\",");
 
-			writer.Write(((Document)invoice).RecipientTaxNumber + "\",");
-			writer.Write(((Document)invoice).RecipientNumber + "\",");
-			writer.Write(((Document)invoice).RecipientBankName + ", " + ((Document)invoice).RecipientBankAccount + "\",");
+			writer.Write(invoice.RecipientTaxNumber + "\",");
+			writer.Write(invoice.RecipientNumber + "\",");
+			writer.Write(invoice.RecipientBank + ", " + invoice.RecipientBankAccount + "\",");
 
 			writer.Write(paymentText + "\",");
 			writer.Write(invoice.Description + "\",");
-			writer.WriteLine((((Document)invoice).Vat * flag).ToString("#0.00", CultureInfo.InvariantCulture));
+			writer.WriteLine((invoice.Vat * flag).ToString("#0.00", CultureInfo.InvariantCulture));
 
 			// write payments
 			if (filters.ExportPayments)
@@ -216,7 +216,7 @@ namespace Warehouse.Exchange.Accounting
 			writer.Write(sTypeText + "\",");
 			// When prices already include VAT, TotalDB is the gross amount; otherwise VAT is added
 			// to reach it.
-			var partyVatValue = BusinessDomain.AppConfiguration.VATIncluded ? sale.TotalDB : sale.TotalDB + sale.VATDB;
+			var partyVatValue = BusinessDomain.AppConfiguration.VATIncluded ? sale.Total : sale.Total + sale.VAT;
 			writer.Write(partyVatValue.ToString("#0.00", CultureInfo.InvariantCulture) + "\",");
 			writer.Write(string.Format("\"{0}\"", docSubtype));
 			// Unlike invoices, no fallback to recipient fields exists here, so the sale's partner
@@ -233,7 +233,7 @@ namespace Warehouse.Exchange.Accounting
 
 			writer.Write(sPaymentText + "\",");
 			writer.Write(sale.Note + "\",");
-			writer.WriteLine(sale.VATDB.ToString("#0.00", CultureInfo.InvariantCulture));
+			writer.WriteLine(sale.VAT.ToString("#0.00", CultureInfo.InvariantCulture));
 
 			if (filters.ExportPayments)
 			{
@@ -254,7 +254,7 @@ namespace Warehouse.Exchange.Accounting
 				.ToArray();
 
 			// calculate cash flow income
-			var income = Sale<SaleDetail>.GetCashIncome(new DataQuery(dataFilters));
+			var income = Sale.GetCashIncome(new DataQuery(dataFilters));
 
 			// determine date
 			var date = dataFilters
