@@ -57,6 +57,23 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void AtTheStartEachEnabledServerIsCreatedAndSkippedUnlicensedWithALogLine ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("server-start");
+            string [] types = { "tzvfd_rest", "bureau", "LanleRen-Router-2" };
+            foreach (string type in types)
+                new ServerEntity { Name = "Start " + type, Enabled = true, TypeName = type, Port = 9031, InputFolder = folder }.CommitChanges ();
+            AddinManager.GetExtensionObjects<IStartupLauncher> ("/Warehouse/Presentation/StartUp", false)
+                .Single (l => l.GetType ().Name == "ServerStartupLauncher").Launch (status => { });
+
+            BusinessDomain.OnDatabaseConnected ();
+            Assert.False (ServerDomain.HasRunningServers);
+            string log = File.ReadAllText (ErrorHandling.ErrLogFileName);
+            foreach (string type in types)
+                Assert.Contains ("Server 'Start " + type + "' skipped", log);
+        }
+
+        [Fact]
         public void TheServersAreKeptForThisWorkstationAndCheckedForAFreeName ()
         {
             database = PresentationTests.ConnectNewDatabase ("server-entities");
