@@ -174,6 +174,87 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>
+		/// The Ingenico terminal (SerialTerminalPaymentProcessor, "IngenicoDSmart") behind the licence
+		/// check, on the stand-in its port setting points at: a sale goes as one frame with the amount in
+		/// minor units, function 1 and the terminal id; the card that holds too little declines it (the
+		/// payment keeps no transaction number), and once it holds the amount the sale is approved and the
+		/// payment saved with the card number.
+		/// </summary>
+		[Fact]
+		public void TheIngenicoTerminalDeclinesASaleBeyondTheCardsBalanceAndApprovesOneWithinIt ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			Assert.Contains (BusinessDomain.AllPaymentProcessors, p => p.TypeName == "IngenicoDSmart");
+			using (var terminal = new Stubs.FakeIngenicoTerminal ()) {
+				var processor = (PaymentProcessorBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("SerialTerminalPaymentProcessor"), true);
+				processor.Connect (new PaymentProcessor { PaymentTypeIds = new long [] { 2 }, SerialPort = terminal.PortSetting, BaudRate = 115200, TerminalId = "T0001" }.GetParameters ());
+				var sale = new Business.Operations.Sale ();
+				Payment payment = new Payment (sale, PaymentMode.Paid) { OperationType = OperationType.Sale, TypeId = 2, Quantity = 12.5 }.CommitChanges ();
+				var request = processor.GetType ().GetMethod ("RequestPayment", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				try {
+					Assert.Equal (PaymentProcessorResult.Cancelled, request.Invoke (processor, new object [] { payment }));
+					Assert.Null (payment.TransactionNumber);
+					terminal.Balance = 5000;
+					Assert.Equal (PaymentProcessorResult.Success, request.Invoke (processor, new object [] { payment }));
+				} finally {
+					processor.Disconnect ();
+				}
+				var sent = terminal.Frames;
+				Assert.Equal (("1250", "1", "T0001"), (sent [0] [4], sent [0] [24], sent [0] [41]));
+				Assert.Equal ((2, 3750L), (sent.Length, terminal.Balance));
+				Assert.Equal ("TID:4111********1111", Payment.GetForOperation (sale, PaymentMode.Paid).Single ().TransactionNumber);
+			}
+		}
+
+		/// <summary>
+		/// The Ingenico end-of-day action (EndOfDayBatchAction) is offered once an Ingenico processor is
+		/// set up; its run asks each terminal for its end-of-day report and stops at the hidden format of
+		/// the request's trace number (logged): the terminal gets no frame.
+		/// </summary>
+		[Fact]
+		public void TheIngenicoEndOfDayActionIsOfferedWithItsTerminalAndStopsAtTheHiddenTraceNumberFormat ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			Presentation.ICustomEndOfDayAction action = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom")
+				.Single (a => a.GetType ().Name == "EndOfDayBatchAction");
+			Assert.False (action.Available);
+			using (var terminal = new Stubs.FakeIngenicoTerminal ()) {
+				new PaymentProcessor { Name = "Ingenico", Enabled = true, TypeName = "IngenicoDSmart", PaymentTypeIds = new long [] { 2 }, SerialPort = terminal.PortSetting, BaudRate = 115200, TerminalId = "T0001" }.CommitChanges ();
+				BusinessDomain.ReinitializePaymentProcessors ();
+				Assert.True (action.Available);
+				var progress = new System.Collections.Generic.List<double> ();
+				action.Run (1, progress.Add);
+				Assert.Equal (new [] { 0d }, progress);
+				Assert.Empty (terminal.Frames);
+			}
+		}
+
+		/// <summary>
+		/// The pinpad's end-of-day action (PaymentTerminalEndOfDayAction) is offered once a Sybedor pinpad
+		/// processor is connected (its type name is hidden, so the host never connects one); its run checks
+		/// the pad for sales to reverse: it opens the pad with the identity query and stops at the hidden
+		/// text of the session key (logged), so nothing is voided.
+		/// </summary>
+		[Fact]
+		public void ThePinpadEndOfDayActionOpensThePadAndStopsAtTheHiddenTextOfItsSessionKey ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			Presentation.ICustomEndOfDayAction action = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom")
+				.Single (a => a.GetType ().Name == "PaymentTerminalEndOfDayAction");
+			Assert.False (action.Available);
+			using (var pad = new Stubs.FakePinpad ()) {
+				var processor = (PaymentProcessorBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("SerialTerminalProcessor"), true);
+				processor.Connect (new PaymentProcessor { PaymentTypeIds = new long [] { 2 }, SerialPort = pad.PortSetting, BaudRate = 115200 }.GetParameters ());
+				BusinessDomain.PaymentProcessors.Add (processor);
+				Assert.True (action.Available);
+				var progress = new System.Collections.Generic.List<double> ();
+				action.Run (1, progress.Add);
+				Assert.Equal (new [] { 0d }, progress);
+				Assert.Equal (new byte [] { 1 }, Assert.Single (pad.Frames));
+			}
+		}
+
+		/// <summary>
 		/// The EveryPay end-of-day action (at the path the end-of-day reports read) is offered once an
 		/// EveryPay processor is set up, and closes the period on each terminal: the terminal gets the
 		/// status request with the shop id, and the close stops at the hidden line it is logged with.

@@ -67,6 +67,18 @@ namespace Warehouse.Business.Entities
 			return Math.Round (value, GetPrecision (priceType), MidpointRounding.AwayFromZero);
 		}
 
+		/// <summary>A sale amount rounded to the sale precision.</summary>
+		public static double Round (double value)
+		{
+			return Round (value, PriceType.Sale);
+		}
+
+		/// <summary>The amount without a currency sign, as <see cref="ToString(double, PriceType)"/> writes every amount.</summary>
+		public static string ToStringNoSymbols (double value, PriceType priceType)
+		{
+			return ToString (value, priceType);
+		}
+
 		/// <summary>The amount rounded and written with the precision of its kind of price.</summary>
 		public static string ToString (double value, PriceType priceType)
 		{
@@ -113,6 +125,12 @@ namespace Warehouse.Business.Entities
 		{
 			double value;
 			return Quantity.TryEvaluate (expression, out value);
+		}
+
+		/// <summary>The name the user knows the price group by.</summary>
+		public static string GetPriceGroupName (PriceGroup priceGroup)
+		{
+			return GetAllSalePriceGroups ().FirstOrDefault (g => g.Key == (int) priceGroup).Value;
 		}
 
 		/// <summary>The prices an item sells at, by their PriceGroup, with the names the user knows them by.</summary>

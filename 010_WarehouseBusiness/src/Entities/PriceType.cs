@@ -9,6 +9,8 @@ namespace Warehouse.Business.Entities
 		Purchase,
 		SaleTotal,
 		PurchaseTotal,
+		/// <summary>An amount of no known kind (a card slip's total): rounded as a sale price.</summary>
+		Unknown,
 		/// <summary>The purchase price under the name the cost recalculation gives it.</summary>
 		PriceIn = Purchase,
 		/// <summary>The sale price under the name the write-offs give it.</summary>
@@ -18,6 +20,12 @@ namespace Warehouse.Business.Entities
 		SalePrice = Sale,
 		/// <summary>The sale price without VAT, under the name the fiscal printers' drivers give it.</summary>
 		SellingExcludingTax = Sale,
+		/// <summary>The sale price under the name the receipt printers' layouts give it.</summary>
+		Wholesale = Sale,
+		/// <summary>A receipt's running total, under the name the receipt printers' layouts give it.</summary>
+		Intermediate = SaleTotal,
+		/// <summary>A receipt's total after its discounts, under the name the receipt printers' layouts give it.</summary>
+		Discount = SaleTotal,
 		/// <summary>The sale price with VAT, under the name the price labels give it.</summary>
 		SaleVAT = Sale
 	}
