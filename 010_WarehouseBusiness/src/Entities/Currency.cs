@@ -22,6 +22,9 @@ namespace Warehouse.Business.Entities
 		public string MinorUnitName { get; set; } = string.Empty;
 		public int MinorUnitDigits { get; set; } = 2;
 
+		/// <summary>The currency's symbol: its symbol format without the amount, such as "€" for "{0} €".</summary>
+		public string LocalizedSymbol => string.Format (SymbolFormat, string.Empty).Trim ();
+
 		public static CacheEntityCollection<Currency> Cache { get; } = new CacheEntityCollection<Currency> ();
 
 		/// <summary>The base currency: the one at rate 1, or else the first.</summary>
@@ -62,6 +65,18 @@ namespace Warehouse.Business.Entities
 		public static double Round (double value, PriceType priceType)
 		{
 			return Math.Round (value, GetPrecision (priceType), MidpointRounding.AwayFromZero);
+		}
+
+		/// <summary>A sale amount rounded to the sale precision.</summary>
+		public static double Round (double value)
+		{
+			return Round (value, PriceType.Sale);
+		}
+
+		/// <summary>The amount without a currency sign, as <see cref="ToString(double, PriceType)"/> writes every amount.</summary>
+		public static string ToStringNoSymbols (double value, PriceType priceType)
+		{
+			return ToString (value, priceType);
 		}
 
 		/// <summary>The amount rounded and written with the precision of its kind of price.</summary>

@@ -56,6 +56,18 @@ namespace Warehouse.Business.Entities
 			};
 		}
 
+		/// <summary>The name of the base kind of payment, as GetAllBaseTypePairs gives it.</summary>
+		public static string GetBasePaymentTypeName (BasePaymentType type)
+		{
+			return GetAllBaseTypePairs ().FirstOrDefault (pair => pair.Key == (int) type).Value;
+		}
+
+		/// <summary>The base kinds of payment with their names, and the advance paid before.</summary>
+		public static KeyValuePair<int, string> [] GetAllBaseTypePairsWithAdvance ()
+		{
+			return GetAllBaseTypePairs ().Append (new KeyValuePair<int, string> ((int) BasePaymentType.Advance, Translator.GetString ("Advance"))).ToArray ();
+		}
+
 		public override string ToString ()
 		{
 			return Name;
