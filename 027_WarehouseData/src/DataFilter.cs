@@ -33,4 +33,13 @@ public class DataFilter
         IsValid = true;
         return this;
     }
+
+    /// <summary>A copy of the filter with its own arrays of fields and values.</summary>
+    public virtual object Clone()
+    {
+        var clone = (DataFilter) MemberwiseClone();
+        clone.FilteredFields = (DbField[]) FilteredFields?.Clone();
+        clone.Values = (object[]) Values?.Clone();
+        return clone;
+    }
 }

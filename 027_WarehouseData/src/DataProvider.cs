@@ -77,6 +77,9 @@ public abstract partial class DataProvider : IDisposable
 
     public abstract SqlHelper GetSqlHelper();
 
+    /// <summary>A new, empty select of the provider's SQL.</summary>
+    public virtual SQL.SelectBuilder GetSelectBuilder() => new SQL.SelectBuilder();
+
     /// <summary>The newest patch of the schema this version knows; the schema has had none yet.</summary>
     public virtual int LatestPatchVersion => 0;
 

@@ -102,10 +102,17 @@ public abstract partial class DataProvider
         return "(" + string.Join(" UNION ALL ", days) + ")";
     }
 
-    /// <summary>The names of the tags attached to the location of the row, comma separated.</summary>
-    public string GetAttachedTagsConcatStatement(string tableAlias, string locationColumn, string tagAlias, string separator) =>
-        "(SELECT " + GetGroupConcatStatement("t.Name", "'" + (separator ?? ", ") + "'") + " FROM locationstags_locations tl JOIN locationstags t ON t.ID = tl.TagID WHERE tl.LocationID = " +
-        tableAlias + "." + locationColumn + ")";
+    /// <summary>The names of the tags attached to the location of the row (only the given tag, when one is given), comma separated.</summary>
+    public string GetAttachedTagsConcatStatement(string tableAlias, string locationColumn, string tagAlias, long? tagId) =>
+        GetAttachedTagsStatement("t.Name", tableAlias, locationColumn, tagId);
+
+    /// <summary>The ids of the tags attached to the location of the row (only the given tag, when one is given), comma separated.</summary>
+    public string GetAttachedTagsIdConcatStatement(string tableAlias, string locationColumn, string tagAlias, long? tagId) =>
+        GetAttachedTagsStatement("t.ID", tableAlias, locationColumn, tagId);
+
+    private string GetAttachedTagsStatement(string column, string tableAlias, string locationColumn, long? tagId) =>
+        "(SELECT " + GetGroupConcatStatement(column, "', '") + " FROM locationstags_locations tl JOIN locationstags t ON t.ID = tl.TagID WHERE tl.LocationID = " +
+        tableAlias + "." + locationColumn + (tagId.HasValue ? " AND t.ID = " + tagId.Value.ToString(CultureInfo.InvariantCulture) : string.Empty) + ")";
 
     /// <summary>How many locations are in the groups (or in all, when none is given).</summary>
     public int GetLocationsCount(string name, long[] groupIds, bool onlyWithoutGroup)

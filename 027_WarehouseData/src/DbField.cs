@@ -18,6 +18,11 @@ public class DbField : IEquatable<DbField>
         StrongField = field;
     }
 
+    /// <summary>A column of the report's own, named by its expression.</summary>
+    public DbField(string name) : this(DataField.NotSet, name)
+    {
+    }
+
     [Newtonsoft.Json.JsonConstructor]
     public DbField(DataField field, string name) : this(field)
     {

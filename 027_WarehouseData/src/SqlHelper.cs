@@ -82,4 +82,27 @@ public class SqlHelper
     public bool CheckForChanges(Dictionary<string, object> stored, params DataField[] excluded) =>
         Fields(excluded).Any(f => !stored.TryGetValue(FieldsTable.GetFieldAlias(f.Key), out object value) ||
             !Equals(value is DBNull ? null : value, f.Value) && !(value is IConvertible && f.Value is IConvertible && Convert.ToString(value) == Convert.ToString(f.Value)));
+    /// <summary>Whether the VAT-inclusive names of the price columns are used; the fields table has no other names for them.</summary>
+    public bool UseAltNames { get; set; }
+
+    /// <summary>The aggregation a field has of its own; no column of the fields table is aggregated.</summary>
+    public AggregationType GetAggregationType(DbField field) => AggregationType.None;
+
+    /// <summary>The field's column under the aggregation, with the field's alias when asked and when it differs from the column.</summary>
+    public string GetSelect(DbField field, AggregationType aggregation, bool withAlias)
+    {
+        string column = FieldsTable.GetFieldName(field);
+        string alias = FieldsTable.GetFieldAlias(field);
+        return GetSelect(column, aggregation) + (withAlias && alias != column ? " AS " + alias : string.Empty);
+    }
+
+    /// <summary>The expression under the aggregation's function; a plain or grouped column stays as it is.</summary>
+    public string GetSelect(string expression, AggregationType aggregation) => aggregation switch {
+        AggregationType.Min => "MIN(" + expression + ")",
+        AggregationType.Max => "MAX(" + expression + ")",
+        AggregationType.Average => "AVG(" + expression + ")",
+        AggregationType.Sum => "SUM(" + expression + ")",
+        AggregationType.Count => "COUNT(" + expression + ")",
+        _ => expression
+    };
 }

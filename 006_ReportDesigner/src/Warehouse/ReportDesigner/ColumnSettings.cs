@@ -8,7 +8,7 @@ using Warehouse.Business.Operations;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Reporting;
 using Warehouse.Data;
-using Warehouse.Data.Sql;
+using Warehouse.Data.SQL;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -79,14 +79,14 @@ namespace Warehouse.ReportDesigner
 
 		private bool IsInvisible ()
 		{
-			// NotSelectableNotVisible is in both lists, so it makes both IsInvisible and IsVisible
+			// SelectableAndInvisible is in both lists, so it makes both IsInvisible and IsVisible
 			// true.
-			return Visibility == VisibilityType.NotSelectableNotVisible || Visibility == VisibilityType.AlwaysInvisible;
+			return Visibility == VisibilityType.SelectableAndInvisible || Visibility == VisibilityType.AlwaysInvisible;
 		}
 
 		private bool IsVisible ()
 		{
-			return Visibility == VisibilityType.NotSelectableNotVisible || Visibility == VisibilityType.SelectableAndVisible;
+			return Visibility == VisibilityType.SelectableAndInvisible || Visibility == VisibilityType.SelectableAndVisible;
 		}
 
 		public SerializableDictionary<DbField,FieldHeaders> Headers {get;set;}

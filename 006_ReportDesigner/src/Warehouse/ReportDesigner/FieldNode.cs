@@ -80,7 +80,7 @@ namespace Warehouse.ReportDesigner
 			settings.Fields = fields;
 			settings.Aggregation = BusinessDomain.DataAccessProvider.GetSqlHelper().GetAggregationType(fields[0]);
 			// A field that already has its own aggregation keeps it fixed.
-			settings.ConstantAggregation = settings.Aggregation != DataAggregation.None;
+			settings.ConstantAggregation = settings.Aggregation != AggregationType.None;
 
 			var type = ReportProvider.GetDataFieldType(fields[0]);
 
