@@ -61,6 +61,8 @@ public abstract partial class DataProvider
 
     public string GetOperationDetailTotalOut(DataQuery query) => "operations.Qtty * operations.PriceOut";
 
+    public string GetOperationDetailVatOutSum(DataQuery query) => "operations.Qtty * operations.VATOut";
+
     public string GetOperationPriceInColumns(DataQuery query, bool withTotal, bool withVat) =>
         "operations.PriceIn AS OperationDetailPriceIn" + (withTotal ? ", " + GetOperationDetailTotalIn(query) + " AS OperationDetailTotalIn" : string.Empty) +
         (withVat ? ", operations.VATIn AS OperationDetailVatIn" : string.Empty);

@@ -88,12 +88,12 @@ public class SqlHelper
     /// <summary>The aggregation a field has of its own; no column of the fields table is aggregated.</summary>
     public AggregationType GetAggregationType(DbField field) => AggregationType.None;
 
-    /// <summary>The field's column under the aggregation, with the field's alias when asked and when it differs from the column.</summary>
+    /// <summary>The field's column under the aggregation, with the field's alias when asked and when it differs from that expression.</summary>
     public string GetSelect(DbField field, AggregationType aggregation, bool withAlias)
     {
-        string column = FieldsTable.GetFieldName(field);
+        string expression = GetSelect(FieldsTable.GetFieldName(field), aggregation);
         string alias = FieldsTable.GetFieldAlias(field);
-        return GetSelect(column, aggregation) + (withAlias && alias != column ? " AS " + alias : string.Empty);
+        return expression + (withAlias && alias != expression ? " AS " + alias : string.Empty);
     }
 
     /// <summary>The expression under the aggregation's function; a plain or grouped column stays as it is.</summary>

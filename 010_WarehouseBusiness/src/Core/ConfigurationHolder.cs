@@ -60,6 +60,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "VATIncluded")]
 		public bool VATIncluded { get; set; }
 
+		/// <summary>Whether prices carry a sales tax rather than a VAT (the words the program uses for the tax).</summary>
+		[ConfigurationMember ("false", DbKey = "UseSalesTaxInsteadOfVAT")]
+		public bool UseSalesTaxInsteadOfVAT { get; set; }
+
 		[ConfigurationMember ("false", DbKey = "RoundedPrices")]
 		public bool RoundedPrices { get; set; }
 

@@ -120,6 +120,24 @@ namespace Warehouse.Business
 			return (includeAll ? new [] { new KeyValuePair<int, string> (-1, GetString ("All")) }.Concat (filters) : filters).ToArray ();
 		}
 
+		/// <summary>The states of an operation with their translated names, for a report's filter, after the entry (-1) that lets every state through.</summary>
+		public static KeyValuePair<int, string> [] GetAllOperationStatusFilters ()
+		{
+			return new [] { new KeyValuePair<int, string> (-1, GetString ("All")) }
+				.Concat (Enum.GetValues (typeof (OperationStatus)).Cast<OperationStatus> ().Select (status => new KeyValuePair<int, string> ((int) status, GetEnumNameWords (status)))).ToArray ();
+		}
+
+		/// <summary>The countries by their two-letter codes, for a report's filter, after the entry (empty) that lets every country through.</summary>
+		public static KeyValuePair<string, string> [] GetAllCountryCodeFilters ()
+		{
+			return new [] { new KeyValuePair<string, string> (string.Empty, GetString ("All")) }
+				.Concat (System.Globalization.CultureInfo.GetCultures (System.Globalization.CultureTypes.SpecificCultures)
+					.Select (culture => { try { return new System.Globalization.RegionInfo (culture.Name); } catch (ArgumentException) { return null; } })
+					.Where (region => region != null && region.TwoLetterISORegionName.Length == 2)
+					.GroupBy (region => region.TwoLetterISORegionName).Select (g => g.First ()).OrderBy (region => region.EnglishName)
+					.Select (region => new KeyValuePair<string, string> (region.TwoLetterISORegionName, region.EnglishName))).ToArray ();
+		}
+
 		static string GetEnumNameWords (Enum value)
 		{
 			Type type = value.GetType ();

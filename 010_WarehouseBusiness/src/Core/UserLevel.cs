@@ -20,5 +20,13 @@ namespace Warehouse.Business
 		{
 			public bool IsOwner => level == UserLevel.Owner;
 		}
+
+		extension (UserLevel)
+		{
+			/// <summary>The rights levels, for a report's filter, after the entry (-1) that lets every level through.</summary>
+			public static KeyValuePair<long, string> [] GetAllFilters () =>
+				new [] { new KeyValuePair<long, string> (-1, Translator.GetString ("All")) }
+					.Concat (Enum.GetValues (typeof (UserLevel)).Cast<UserLevel> ().Select (level => new KeyValuePair<long, string> ((long) level, Translator.GetString (level.ToString ())))).ToArray ();
+		}
 	}
 }

@@ -14,6 +14,15 @@ namespace Warehouse.Business.Entities
 			"Date", "Description", "Amount", "Sign", "TurnoverType", "TypeID=TurnoverSubType", "ObjectID=LocationId", "PartnerID=PartnerId",
 			"SrcDoc=SrcDocId", "CurrencyRate", "UserID=UserId", "UserRealTime=TimeStamp");
 
+		/// <summary>The ways money of an entry goes, for a report's filter.</summary>
+		public static KeyValuePair<int, string> [] GetAllTurnoverDirectionFilters ()
+		{
+			return new [] {
+				new KeyValuePair<int, string> ((int) TurnoverDirection.Income, Translator.GetString ("Income")),
+				new KeyValuePair<int, string> ((int) TurnoverDirection.Outgo, Translator.GetString ("Expense"))
+			};
+		}
+
 		public long Id { get; set; } = -1;
 		/// <summary>The entry's number in the cash book.</summary>
 		public long Number => Id;

@@ -150,6 +150,12 @@ namespace Warehouse.Business.Entities
 			};
 		}
 
+		/// <summary>The prices an item sells at, for a report's filter.</summary>
+		public static KeyValuePair<int, string> [] GetAllPriceGroupFilters ()
+		{
+			return GetAllSalePriceGroups ().ToArray ();
+		}
+
 		/// <summary>The currency the partners' balances are shown in: the default currency.</summary>
 		public static Currency DefaultForPartnersBalance => Default ?? new Currency { ExchangeRate = 1 };
 

@@ -417,6 +417,12 @@ namespace Warehouse.Business.Entities
 			};
 		}
 
+		/// <summary>The kinds of item by their numbers, for a report's filter.</summary>
+		public static KeyValuePair<int, string> [] GetAllTypeFilters ()
+		{
+			return GetAllTypes ().Select (type => new KeyValuePair<int, string> ((int) type.Key, type.Value)).ToArray ();
+		}
+
 		/// <summary>
 		/// Checks the item before it is saved: a name no other item has, a code, a first measure,
 		/// barcodes no other item has and that fit their fields. Each broken rule is told to

@@ -77,6 +77,15 @@ namespace Warehouse.Business.Entities
 			return this;
 		}
 
+		/// <summary>The kinds of partner by their BusinessType, for a report's filter.</summary>
+		public static KeyValuePair<int, string> [] GetAllTypeFilters ()
+		{
+			return new [] {
+				new KeyValuePair<int, string> (0, Translator.GetString ("Legal entity")),
+				new KeyValuePair<int, string> (1, Translator.GetString ("Individual"))
+			};
+		}
+
 		public static List<Partner> GetAll ()
 		{
 			return table.GetAll ("Deleted = 0");

@@ -105,6 +105,26 @@ namespace Warehouse.Business.Entities
 			return this;
 		}
 
+		/// <summary>The modes of a payment (owed or paid), for a report's filter, after the entry (-2) that lets every mode through.</summary>
+		public static KeyValuePair<int, string> [] GetAllModeTypes ()
+		{
+			return new [] {
+				new KeyValuePair<int, string> (-2, Translator.GetString ("All")),
+				new KeyValuePair<int, string> ((int) PaymentMode.Due, Translator.GetString ("Due")),
+				new KeyValuePair<int, string> ((int) PaymentMode.Paid, Translator.GetString ("Paid"))
+			};
+		}
+
+		/// <summary>The signs of a payment (money in or out), for a report's filter, after the entry (-2) that lets every sign through.</summary>
+		public static KeyValuePair<int, string> [] GetAllSignTypes ()
+		{
+			return new [] {
+				new KeyValuePair<int, string> (-2, Translator.GetString ("All")),
+				new KeyValuePair<int, string> (1, Translator.GetString ("Income")),
+				new KeyValuePair<int, string> (-1, Translator.GetString ("Expense"))
+			};
+		}
+
 		public static Payment GetById (long id)
 		{
 			return table.GetById (id);

@@ -33,4 +33,15 @@ namespace Warehouse.Business.Entities
 		Debit,
 		Credit
 	}
+
+	public static class TurnoverTypeExtensions
+	{
+		extension (TurnoverType)
+		{
+			/// <summary>The kinds of cash book money, for a report's filter, after the entry (-1) that lets every kind through.</summary>
+			public static KeyValuePair<long, string> [] GetAllFilters () =>
+				new [] { new KeyValuePair<long, string> (-1, Translator.GetString ("All")) }
+					.Concat (CashbookType.GetAllBaseTypePairs ().Select (type => new KeyValuePair<long, string> (type.Key, type.Value))).ToArray ();
+		}
+	}
 }

@@ -38,6 +38,14 @@ namespace Warehouse.Business.Operations
 		protected string loggedUserName2;
 
 		// The fields the reports of operations filter and order by.
+		/// <summary>The kinds of operation that are paid for, for a report's filter, after the entry (-1) that lets every kind through.</summary>
+		public static KeyValuePair<int, string> [] GetAllWithPaymentFilters ()
+		{
+			return new [] { new KeyValuePair<int, string> (-1, Translator.GetString ("All")) }
+				.Concat (new [] { OperationType.Purchase, OperationType.Sale, OperationType.Return, OperationType.PurchaseReturn, OperationType.ConsignmentSale,
+					OperationType.CreditNote, OperationType.DebitNote }.Select (type => new KeyValuePair<int, string> ((int) type, Translator.GetOperationTypeGlobalName (type)))).ToArray ();
+		}
+
 		public static DbField NumberField { get; } = DataField.OperationNumber;
 		public static DbField DateField { get; } = DataField.OperationDate;
 		public static DbField TypeField { get; } = DataField.OperationType;
