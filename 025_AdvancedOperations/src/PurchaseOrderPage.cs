@@ -9,10 +9,10 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Business.Operations;
 using Warehouse.Business.Resources;
-using Warehouse.Business.Rules;
 using Warehouse.Component.ListView;
 using Warehouse.Component.Printing;
 using Warehouse.Data;
+using Warehouse.Data.Utils;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Component;
@@ -49,7 +49,7 @@ internal sealed class PurchaseOrderPage : WbpOperationWithPriceRules<PurchaseOrd
 			// mode, so an edited draft gets the draft title.
 			if (pageTitle == null)
 			{
-				if (operation?.State == ObjectState.Draft)
+				if (operation?.OperationState == OperationState.Draft)
 				{
 					pageTitle = Translator.GetString("Edit Draft Purchase Order");
 				}
@@ -79,8 +79,8 @@ internal sealed class PurchaseOrderPage : WbpOperationWithPriceRules<PurchaseOrd
 		UserVisible = true;
 		DateVisible = true;
 
-		if (BusinessDomain.AppConfiguration.AllowPercentDiscounts
-			|| BusinessDomain.AppConfiguration.AllowValueDiscounts)
+		if (BusinessDomain.AppConfiguration.EnablePercentDiscounts
+			|| BusinessDomain.AppConfiguration.EnableValueDiscounts)
 		{
 			btnAddDiscount.Visible = true;
 		}
@@ -120,7 +120,7 @@ internal sealed class PurchaseOrderPage : WbpOperationWithPriceRules<PurchaseOrd
 			operation = new PurchaseOrder();
 			// A new order starts with one empty detail row.
 			operation.AddNewDetail();
-			operation.LoggedInUserId = BusinessDomain.LoggedInUser.Id;
+			operation.LoggedUserId = BusinessDomain.LoggedInUser.Id;
 			operation.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
 
 			SetPartnerName();
@@ -203,12 +203,12 @@ internal sealed class PurchaseOrderPage : WbpOperationWithPriceRules<PurchaseOrd
 
 	public override void OnOperationSave(bool silentReset)
 	{
-		if (!OperationValidate())
+		if (!OperationValidate(true))
 		{
 			return;
 		}
 
-		if (!OperationDetailsValidate())
+		if (!OperationDetailsValidate(true))
 		{
 			return;
 		}

@@ -1,5 +1,4 @@
 using Warehouse.AdvancedOperations.Business.Operations;
-using Warehouse.Business.Configuration;
 using Warehouse.Business.Operations;
 using Warehouse.Component.ListView;
 using Warehouse.Presentation.Preview;

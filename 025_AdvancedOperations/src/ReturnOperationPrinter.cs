@@ -1,13 +1,14 @@
 using System.Collections.Generic;
 using Warehouse.AdvancedOperations.Business;
-using Warehouse.AdvancedOperations.Business.Common;
 using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Data;
+using Warehouse.Data.Utils;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.AdvancedOperations.Presentation.Dialogs;
 
 [Mono.Addins.Extension("/Warehouse/Presentation/OperationPrinter")]
 internal sealed class ReturnOperationPrinter : IOperationPrinter

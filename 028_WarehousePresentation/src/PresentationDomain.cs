@@ -181,6 +181,9 @@ namespace Warehouse.Presentation
 		/// The designer of documents' print forms, registered at /Warehouse/Presentation/DocumentDesigner
 		/// (the print preview's Document designer); null when no add-in gives one.
 		/// </summary>
+		/// <summary>Whether the logged user may not see purchase prices (the restriction "mnuOperPurchasePrices").</summary>
+		public static bool CheckPurchasePricesDisabled () => !BusinessDomain.RestrictionTree.HasAccess ("mnuOperPurchasePrices");
+
 		public static IDocumentDesigner DocumentDesigner => GetAddins<IDocumentDesigner> ("/Warehouse/Presentation/DocumentDesigner").FirstOrDefault ();
 
 		internal static IEnumerable<T> GetAddins<T> (string path) where T : class

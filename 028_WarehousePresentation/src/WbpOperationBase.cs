@@ -259,15 +259,40 @@ namespace Warehouse.Presentation
 		protected virtual void InitializePurchasePriceColumn (ColumnController columns)
 		{
 			colPurchasePrice = new Column (Translator.GetString ("Purchase price"), new CellTextCurrency ("PriceIn", PriceType.Purchase) { IsEditable = true }, 0.1, "PriceIn");
-			colPurchasePrice.CellEditEnd += (sender, args) => EvaluateDetail (args.Cell.Row, detail => detail.PriceIn = ToDouble (args.NewValue));
+			colPurchasePrice.CellEditEnd += (sender, args) => PurchasePriceColumnEvaluate (args.Cell, args.NewValue as string);
 			columns.Add (colPurchasePrice);
+		}
+
+		protected virtual bool PurchasePriceColumnEvaluate (CellPosition position, string value)
+		{
+			EvaluateDetail (position.Row, detail => detail.PriceIn = ToDouble (value));
+			return true;
 		}
 
 		protected virtual void InitializeSalePriceColumn (ColumnController columns)
 		{
 			colSalePrice = new Column (Translator.GetString ("Price"), new CellTextCurrency ("PriceOut") { IsEditable = true }, 0.1, "PriceOut");
-			colSalePrice.CellEditEnd += (sender, args) => EvaluateDetail (args.Cell.Row, detail => { detail.PriceOut = ToDouble (args.NewValue); detail.VATEvaluate (); });
+			colSalePrice.CellEditEnd += (sender, args) => SalePriceColumnEvaluate (args.Cell, args.NewValue as string);
 			columns.Add (colSalePrice);
+		}
+
+		/// <summary>Whether the price typed on the row is a number that is not below zero; warns when it is not.</summary>
+		protected bool CheckPurchasePrice (int row, string value) => CheckPrice (row, value, Translator.GetString ("Purchase price"));
+
+		protected bool CheckSalePrice (int row, string value) => CheckPrice (row, value, Translator.GetString ("Price"));
+
+		bool CheckPrice (int row, string value, string column)
+		{
+			if (row >= 0 && row < operation.Details.Count && Number.TryParseExpression (value, out double price) && price >= 0)
+				return true;
+			MessageError.ShowDialog (string.Format (Translator.GetString ("The value \"{0}\" is not a valid {1}!"), value, column), ErrorSeverity.Warning);
+			return false;
+		}
+
+		protected virtual bool SalePriceColumnEvaluate (CellPosition position, string value)
+		{
+			EvaluateDetail (position.Row, detail => { detail.PriceOut = ToDouble (value); detail.VATEvaluate (); });
+			return true;
 		}
 
 		protected virtual void InitializeDiscountColumn (ColumnController columns)

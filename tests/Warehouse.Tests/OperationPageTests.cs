@@ -28,13 +28,14 @@ namespace Warehouse.Tests
 		// the offer page wants the limited edition's licence, the proforma invoice page a full one
 		[Theory]
 		[InlineData ("OfferOperationPage", "Create a new offer", "Offers are not available in this edition", "will not be saved", OperationType.Offer)]
+		[InlineData ("PurchaseOrderPage", "Purchase Order", "your license has expired", "your license has expired", OperationType.PurchaseOrder)]
 		[InlineData ("PageSix", "Proforma Invoice", "A functionality restriction was applied", "doesn't support creation of proforma invoices", OperationType.ProformaInvoice)]
 		public void TheOperationPageTakesTheItemsTypedAsItsLinesAndRefusesToSaveThemUnlicensed (string pageClass, string title, string openNotice, string saveNotice, OperationType type) => BusinessServicesTests.Run ("SQLite", provider => {
 			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
 			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner" };
 			new Partner { Name = "Client" }.CommitChanges ();
 			new Location { Name = "Shop" }.CommitChanges ();
-			new Business.Entities.Item { Code = "A1", Name = "Apples", RetailPrice = 2 }.CommitChanges ();
+			new Business.Entities.Item { Code = "A1", Name = "Apples", RetailPrice = 2, Cost = 2 }.CommitChanges ();
 			var notices = new List<string> ();
 			try {
 				// unlicensed, opening the page tells that offers are not in this edition

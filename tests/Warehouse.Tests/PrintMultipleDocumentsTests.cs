@@ -47,6 +47,28 @@ namespace Warehouse.Tests
 			}
 		});
 
+		// reprint: the printer that 025 registers for the type reads the orders, makes their receipts and shows its print dialog
+		[Fact]
+		public void TheOperationPrinterOfPurchaseOrdersShowsTheirReceiptsInItsPrintDialog () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			BusinessDomain.AppConfiguration = new ConfigurationProvider ();
+			BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+			var order = new PurchaseOrder { PartnerId = new Partner { Name = "Supplier" }.CommitChanges ().Id };
+			order.Details.Add (new PurchaseOrderDetail { ItemId = 1, Quantity = 2, PriceIn = 3 });
+			order.Commit ();
+			var titles = new List<string> ();
+			try {
+				ChooseEditTests.AnswerNext (dialog => { titles.Add (dialog.Title); dialog.Respond (ResponseType.Cancel); });
+				Assert.True (Presentation.EntityPrinter.PrintOperations (Data.OperationType.PurchaseOrder, order.Id));
+				Assert.Equal ("Print Multiple Purchase Order Receipts", Assert.Single (titles));
+				// an order that is not there gives no document, and no dialog
+				Assert.False (Presentation.EntityPrinter.PrintOperations (Data.OperationType.PurchaseOrder, order.Id + 100));
+				Assert.Single (titles);
+			} finally {
+				BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
+			}
+		});
+
 		static IEnumerable<T> All<T> (Widget widget) where T : Widget =>
 			(widget is T found ? new [] { found } : new T [0]).Concat ((widget as Container)?.Children.SelectMany (All<T>) ?? new T [0]);
 	}

@@ -12,6 +12,14 @@ public static partial class Constants
     public const string SPACE = " ";
     public const string PARENTHESIS_RIGHT = ")";
     public const string POINTS = "...";
+
+    /// <summary>The image of the advanced operations pages' questions.</summary>
+    public const string ApplicationNameShort = "MineLor";
+    public const string IconPurchase = "Icons.Purchase32.png";
+    /// <summary>The help topic of the purchase order page.</summary>
+    public const string PurchaseOrder = "PurchaseOrder";
+    /// <summary>The restriction of the sale returns (the main menu's item).</summary>
+    public const string SaleReturnOperation = "mnuOperRefund";
 }
 
 /// <summary>The picture effects of a TV screen beside the slide show's own.</summary>

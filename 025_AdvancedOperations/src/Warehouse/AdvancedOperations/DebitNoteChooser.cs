@@ -3,16 +3,12 @@ using System;
 using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.Business;
-using Warehouse.Business.Configuration;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;
-using Warehouse.Presentation.Configuration;
-using Warehouse.Presentation.Controls;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.FormPrinting;
 using Warehouse.Presentation.Preview;
 using Warehouse.Presentation.Reporting;
 
