@@ -10,6 +10,14 @@ namespace Warehouse.Business.Operations
 	{
 		public static PromotionDescriptionCache Cache { get; } = new PromotionDescriptionCache ();
 
+		/// <summary>The keys of a line's own promotion dates among its properties, as a promotion keeps its own.</summary>
+		public const string PROMOTION_START_PROP = "PromotionStart";
+		public const string PROMOTION_END_PROP = "PromotionEnd";
+
+		/// <summary>When the promotion starts and ends; the earliest and latest dates when it is open at that side.</summary>
+		public DateTime Start { get; set; }
+		public DateTime End { get; set; }
+
 		/// <summary>The price group of the promotion's location, whose sales take the promotion's price.</summary>
 		public PriceGroup PriceGroup { get; set; }
 		/// <summary>The price the promotion sells the item at.</summary>
@@ -18,12 +26,19 @@ namespace Warehouse.Business.Operations
 
 	public class PromotionDescriptionCache
 	{
+		/// <summary>The promotions are read from the database each time: there is nothing kept to forget.</summary>
+		public void ClearRequest (bool clear)
+		{
+		}
+
 		/// <summary>A description of each promotion that runs today at a location with a line of the item.</summary>
 		public PromotionDescription [] GetAllActiveByItemId (long itemId)
 		{
 			return Entities.Location.GetAll ().Select (location => new { location, promotion = Promotion.GetActive (itemId, location.Id, BusinessDomain.Today) })
 				.Where (p => p.promotion != null).Select (p => new PromotionDescription {
 					PriceGroup = p.location.PriceGroup,
+					Start = p.promotion.Start ?? DateTime.MinValue,
+					End = p.promotion.End ?? DateTime.MaxValue,
 					PromoPrice = p.promotion.Details.First (d => d.ItemId == itemId).PriceOut
 				}).ToArray ();
 		}
