@@ -65,5 +65,28 @@ namespace Warehouse.Tests
 				BusinessDomain.LoggedUser = null;
 			}
 		});
+	
+		// the purchase order editor 025 registers opens a saved order on its page; an order that is not there opens nothing
+		[Fact]
+		public void TheRegisteredEditorOpensASavedPurchaseOrderOnItsPage () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			var order = new AdvancedOperations.Business.Operations.PurchaseOrder { PartnerId = new Partner { Name = "Supplier" }.CommitChanges ().Id, LocationId = new Location { Name = "Store" }.CommitChanges ().Id };
+			order.Details.Add (new AdvancedOperations.Business.Operations.PurchaseOrderDetail { ItemId = 1, Quantity = 2, PriceIn = 3 });
+			order.Commit ();
+			// the licence notice of the page is shown once a run: the test takes it as shown
+			var flag = typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetField ("_featureFlag11", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			object shown = flag.GetValue (null);
+			flag.SetValue (null, true);
+			try {
+				IOperationEditor editor = Mono.Addins.AddinManager.GetExtensionObjects<IOperationEditor> ("/Warehouse/Presentation/OperationEditor").Single (e => e.SupportedType == OperationType.PurchaseOrder);
+				var page = editor.GetEditorPage (order.Id);
+				Assert.Equal (order.Id, page.Operation.Id);
+				Assert.Equal (("Purchase Order No. " + order.FormattedOperationNumber, 2.0), (page.PageTitle, page.Operation.DetailsBase.Single ().Quantity));
+				page.Destroy ();
+				Assert.Null (editor.GetEditorPage (order.Id + 100));
+			} finally {
+				flag.SetValue (null, shown);
+			}
+		});
 	}
 }
