@@ -28,13 +28,14 @@ namespace Warehouse.Tests
 		// the offer page wants the limited edition's licence, the proforma invoice page a full one
 		[Theory]
 		[InlineData ("OfferOperationPage", "Create a new offer", "Offers are not available in this edition", "will not be saved", OperationType.Offer)]
+		[InlineData ("PurchaseOrderPage", "Purchase Order", "your license has expired", "your license has expired", OperationType.PurchaseOrder)]
 		[InlineData ("PageSix", "Proforma Invoice", "A functionality restriction was applied", "doesn't support creation of proforma invoices", OperationType.ProformaInvoice)]
 		public void TheOperationPageTakesTheItemsTypedAsItsLinesAndRefusesToSaveThemUnlicensed (string pageClass, string title, string openNotice, string saveNotice, OperationType type) => BusinessServicesTests.Run ("SQLite", provider => {
 			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
 			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner" };
 			new Partner { Name = "Client" }.CommitChanges ();
 			new Location { Name = "Shop" }.CommitChanges ();
-			new Business.Entities.Item { Code = "A1", Name = "Apples", RetailPrice = 2 }.CommitChanges ();
+			new Business.Entities.Item { Code = "A1", Name = "Apples", RetailPrice = 2, Cost = 2 }.CommitChanges ();
 			var notices = new List<string> ();
 			try {
 				// unlicensed, opening the page tells that offers are not in this edition
@@ -62,6 +63,29 @@ namespace Warehouse.Tests
 				page.Destroy ();
 			} finally {
 				BusinessDomain.LoggedUser = null;
+			}
+		});
+	
+		// the purchase order editor 025 registers opens a saved order on its page; an order that is not there opens nothing
+		[Fact]
+		public void TheRegisteredEditorOpensASavedPurchaseOrderOnItsPage () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			var order = new AdvancedOperations.Business.Operations.PurchaseOrder { PartnerId = new Partner { Name = "Supplier" }.CommitChanges ().Id, LocationId = new Location { Name = "Store" }.CommitChanges ().Id };
+			order.Details.Add (new AdvancedOperations.Business.Operations.PurchaseOrderDetail { ItemId = 1, Quantity = 2, PriceIn = 3 });
+			order.Commit ();
+			// the licence notice of the page is shown once a run: the test takes it as shown
+			var flag = typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetField ("_featureFlag11", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			object shown = flag.GetValue (null);
+			flag.SetValue (null, true);
+			try {
+				IOperationEditor editor = Mono.Addins.AddinManager.GetExtensionObjects<IOperationEditor> ("/Warehouse/Presentation/OperationEditor").Single (e => e.SupportedType == OperationType.PurchaseOrder);
+				var page = editor.GetEditorPage (order.Id);
+				Assert.Equal (order.Id, page.Operation.Id);
+				Assert.Equal (("Purchase Order No. " + order.FormattedOperationNumber, 2.0), (page.PageTitle, page.Operation.DetailsBase.Single ().Quantity));
+				page.Destroy ();
+				Assert.Null (editor.GetEditorPage (order.Id + 100));
+			} finally {
+				flag.SetValue (null, shown);
 			}
 		});
 	}
