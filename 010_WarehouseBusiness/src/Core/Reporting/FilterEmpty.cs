@@ -2,40 +2,18 @@ using Warehouse.Data;
 
 namespace Warehouse.Business.Reporting
 {
-	/// <summary>Lets through the rows whose field is empty, or those whose field is not, as chosen.</summary>
-	public class FilterEmpty : FilterBase
+	/// <summary>Lets through the rows whose field is empty (the value true), or those whose field is not (false).</summary>
+	public class FilterEmpty : FilterCompare
 	{
 		public FilterEmpty (bool constantVisibility, bool columnVisible, DataFilterLabel filter, params DbField [] fNames)
 			: base (constantVisibility, columnVisible, filter, fNames)
 		{
 		}
 
-		/// <summary>True for the empty fields, false for the others; null lets every row through.</summary>
-		public bool? Empty { get; set; }
-
-		public override DataFilter GetDataFilter (params object [] objects)
-		{
-			DataFilter ret = base.GetDataFilter (Empty);
-			ret.IsValid = Empty != null;
-			return ret;
-		}
-
-		public override void SetDataFilter (DataFilter dataFilter)
-		{
-			Empty = dataFilter.Values.Length > 0 ? dataFilter.Values [0] as bool? : null;
-			base.SetDataFilter (dataFilter);
-		}
-
 		public override string GetExplanation ()
 		{
-			return Empty == null ? Translator.GetString ("Any values") :
-				Empty.Value ? Translator.GetString ("Empty values") : Translator.GetString ("Values that are not empty");
-		}
-
-		public override void Clear ()
-		{
-			base.Clear ();
-			Empty = null;
+			return Value == null ? Translator.GetString ("Any values") :
+				true.Equals (Value) ? Translator.GetString ("Empty values") : Translator.GetString ("Values that are not empty");
 		}
 	}
 }
