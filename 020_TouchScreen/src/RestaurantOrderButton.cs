@@ -83,7 +83,9 @@ sealed class RestaurantOrderButton : CustomDrawButton
 		var bottomContent = Math.Min( (int)( bounds.Height - 10.0 ) * 10 / 31, 32 );
 		// The margin is set before base.OnDraw, so the name is laid out above the strip the total
 		// uses.
-		ContentMargins.Bottom = 5 + bottomContent;
+		MarginsD margins = ContentMargins;
+		margins.Bottom = 5 + bottomContent;
+		ContentMargins = margins;
 		
 		base.OnDraw( ctx );
 		

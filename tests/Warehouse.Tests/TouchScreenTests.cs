@@ -239,5 +239,31 @@ namespace Warehouse.Tests
             waiting.Annul ();
             Assert.Empty (RestaurantOrderRequest.Get (null, null, null, null));
         }
+
+        [Fact]
+        public void AnOrderLineIsShortWhenTheStockIsLessThanTheOrdersLinesOfItsItem ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-stock");
+            var wine = new Item { Name = "Wine", RetailPrice = 5 }.CommitChanges ();
+            var purchase = new Purchase { LocationId = Location.DefaultId };
+            purchase.AddNewDetail ().ItemEvaluate (wine);
+            purchase.Details [0].Quantity = 3;
+            purchase.Commit ();
+
+            var order = new RestaurantOrder { LocationId = Location.DefaultId };
+            foreach (double quantity in new [] { 2.0, 1.0 }) {
+                RestaurantOrderDetail line = order.AddNewDetail ();
+                line.ItemEvaluate (wine);
+                line.Quantity = quantity;
+            }
+            order.CheckForInsufficiency (Location.DefaultId);
+            Assert.All (order.Details, d => Assert.False (d.InsufficientAvailability));
+
+            order.Details [1].Quantity = 2;
+            order.CheckForInsufficiency (Location.DefaultId);
+            Assert.All (order.Details, d => Assert.True (d.InsufficientAvailability));
+            Assert.True (wine.IsManualProductionOnly);
+            Assert.False (order.Details [0].CheckAutoProduceItemAllowed ());
+        }
     }
 }
