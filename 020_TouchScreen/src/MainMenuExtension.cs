@@ -104,7 +104,7 @@ sealed class MainMenuExtension : IMenuLauncher {
         var workflowManager = BusinessDomain.WorkflowManager;
         // Sale entries are blocked if a required receipt printer or a required external display is
         // missing; either one is enough.
-        var requiredDevice = (!workflowManager.AllowSaleWithoutCashReceiptPrinter && !deviceManager.CashReceiptPrinterConnected) || (!workflowManager.AllowSaleWithoutDisplay && !deviceManager.ExternalDisplayConnected) ? UserRestrictionState.NOT_ALLOWED : UserRestrictionState.NORMAL;
+        var requiredDevice = (!workflowManager.AllowSaleWithoutCashReceiptPrinter && !deviceManager.CashReceiptPrinterConnected) || (!workflowManager.AllowSaleWithoutDisplay && !deviceManager.ExternalDisplayConnected) ? UserRestrictionState.Restricted : UserRestrictionState.Allowed;
 
         // This lookup has no null check, unlike the other three, so the sale menu item added in
         // Initialize must exist.
@@ -195,8 +195,8 @@ sealed class MainMenuExtension : IMenuLauncher {
                 new RestrictionNode("sendMeasuresToDistributionCenter", () => Translator.GetString("Allow sending reports to distribution"))
             }));
 
-        // New and rebuilt measure nodes are restricted for users at NORMAL level unless granted.
-        restrictions.RestrictByDefaultFor(BaseUserLevel.NORMAL);
+        // New and rebuilt measure nodes are restricted for operators unless granted.
+        restrictions.RestrictByDefaultFor(BaseUserLevel.Operator);
     }
 
     private static void CreateReportMenuShortcut(CustomEndOfDayReport item, MenuItemBase menuItem, RestrictionNode restrictions) {

@@ -37,6 +37,31 @@ namespace Warehouse.Business
 		/// <summary>Whether a sale may be closed without a fiscal receipt, such as with an invoice alone.</summary>
 		public virtual bool AllowSaleWithoutReceipt => true;
 
+		/// <summary>Whether sales may be entered while no cash receipt printer, or no external display, is connected.</summary>
+		public virtual bool AllowSaleWithoutCashReceiptPrinter => true;
+		public virtual bool AllowSaleWithoutDisplay => true;
+
+		/// <summary>Whether orders may be placed by themselves (order requests taken automatically).</summary>
+		public virtual bool AllowAutomaticOrders => true;
+
+		/// <summary>Whether non-fiscal receipts may be printed for a whole sale, and for a part of it.</summary>
+		public virtual bool AllowNonFiscalCashReceipts => true;
+		public virtual bool AllowNonFiscalPartialReceipts => true;
+
+		/// <summary>Whether every change to an operation is logged, whatever the setting says.</summary>
+		public virtual bool AlwaysLogAllChangesInOperations => false;
+
+		/// <summary>Called before an order is saved, for the workflow to complete it; the general one leaves it as it is.</summary>
+		public virtual void OnPrepareOrderForSave (Operations.Operation order)
+		{
+		}
+
+		/// <summary>Whether an item may be added to the sale (or order) now; the general workflow always allows it.</summary>
+		public virtual bool OnSaleItemEvaluating<T> (T operation) where T : Operations.Operation
+		{
+			return true;
+		}
+
 		/// <summary>
 		/// Whether a custom document's template is one this workflow can print: a form read from
 		/// its XML. A template that is not is reported to the callback with the state.
