@@ -265,5 +265,22 @@ namespace Warehouse.Tests
             Assert.True (wine.IsManualProductionOnly);
             Assert.False (order.Details [0].CheckAutoProduceItemAllowed ());
         }
+
+        [Fact]
+        public void EachIncrementOfAnItemGoesOnALineOfItsOwnButACombosLinesStay ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-split");
+            var beer = new Item { Name = "Beer", RetailPrice = 3 }.CommitChanges ();
+            Assert.Equal (1, Item.GetById (beer.Id).QuantityIncrement);
+            var order = new RestaurantOrder ();
+            foreach (long combo in new [] { 0L, 1L }) {
+                RestaurantOrderDetail line = order.AddNewDetail ();
+                line.ItemEvaluate (beer);
+                line.Quantity = 3;
+                line.ComboId = combo;
+            }
+            order.SplitQuantityIncrements ();
+            Assert.Equal (new [] { (0L, 1.0), (0L, 1.0), (0L, 1.0), (1L, 3.0) }, order.Details.Select (d => (d.ComboId, d.Quantity)));
+        }
     }
 }

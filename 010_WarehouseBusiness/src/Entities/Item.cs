@@ -15,7 +15,7 @@ namespace Warehouse.Business.Entities
 			"PriceOut5=PriceGroup3", "PriceOut6=PriceGroup4", "PriceOut7=PriceGroup5", "PriceOut8=PriceGroup6", "PriceOut9=PriceGroup7",
 			"PriceOut10=PriceGroup8", "Weight", "Volume", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted", "Guid",
 			"Description", "Catalog1=Catalog", "Catalog2", "Catalog3", "Measure2=MUnit2", "MinQtty=MinimalQuantity", "NomQtty=NominalQuantity",
-			"ParentID=ParentId", "PresentationRatio", "Measure3=MUnit3", "Ratio2=MUnitRatio2", "CodVes", "Delim", "ProektID=ProektId", "ChangeTime=TimeStamp");
+			"ParentID=ParentId", "PresentationRatio", "Measure3=MUnit3", "Ratio2=MUnitRatio2", "CodVes", "Delim", "ProektID=ProektId", "ChangeTime=TimeStamp", "QuantityIncrement");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
@@ -91,6 +91,9 @@ namespace Warehouse.Business.Entities
 		/// The quantity of the item in the location: what the operations brought in less what
 		/// they took out; with a lot, only that lot's.
 		/// </summary>
+		/// <summary>The step the item is sold in: a tap on the touch screen adds it, and an order may put each on a line of its own.</summary>
+		public double QuantityIncrement { get; set; } = 1;
+
 		/// <summary>Whether what the stock lacks of the item is never produced when it is sold: automatic production is off, or no recipe makes it.</summary>
 		public bool IsManualProductionOnly => !BusinessDomain.AppConfiguration.AutoProduction || !ComplexRecipe.GetAllByProductId (Id).Any ();
 

@@ -202,6 +202,25 @@ namespace Warehouse.Business.Operations
 			return details.Where (d => (includeSaved || d.DetailId < 0) && (includeZeroQuantity || !Number.IsZero (d.Quantity))).ToList ();
 		}
 
+		/// <summary>Puts each increment of a line's item (Item.QuantityIncrement) on a line of its own, the combos' lines aside.</summary>
+		public void SplitQuantityIncrements ()
+		{
+			foreach (RestaurantOrderDetail detail in details.ToList ()) {
+				double increment = detail.Item?.QuantityIncrement ?? 0;
+				if (detail.ComboId != 0 || increment <= 0)
+					continue;
+
+				int index = details.IndexOf (detail);
+				while (detail.Quantity > increment && !detail.Quantity.IsEqualTo (increment)) {
+					var part = (RestaurantOrderDetail) detail.Clone ();
+					part.QuantityDB = 0;
+					part.Quantity = increment;
+					detail.Quantity -= increment;
+					details.Insert (++index, part);
+				}
+			}
+		}
+
 		/// <summary>Takes out a line added since the order was read (one a price rule refused).</summary>
 		public void RemoveNewDetail (RestaurantOrderDetail detail)
 		{
