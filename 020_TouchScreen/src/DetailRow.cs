@@ -36,7 +36,7 @@ internal sealed partial class DetailRow
 
     public TimeSpan GetElapsedTime() {
         // Once served, the elapsed time is frozen at the value stored on the served property.
-        // Until then it keeps growing from CreatedAt.
+        // Until then it keeps growing from the line's TimeStamp.
         OperationProperty servedProperty = System.Linq.Enumerable.FirstOrDefault(this.detail.Properties, (Func<OperationProperty, bool>) (p => p.Key == StringDecoder.Decode(-56702877) && p.Status == OperationProperty.StatusType.Added));
         if (servedProperty == null || !servedProperty.DateValue.HasValue)
             return this.GetTimeSinceCreation();

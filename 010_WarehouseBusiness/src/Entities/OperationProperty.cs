@@ -13,6 +13,8 @@ namespace Warehouse.Business.Entities
 		{
 			Pending,
 			Active = Pending,
+			/// <summary>The value as the touch screen's kitchen lines name it when it is set (served, ready ...).</summary>
+			Added = Pending,
 			Completed,
 			Deleted
 		}
