@@ -8,6 +8,7 @@ using Warehouse.Business.Operations;
 using Warehouse.Component;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation;
+using Item = Warehouse.Business.Entities.Item;
 
 /// <summary>
 /// Read-only preview of a complex recipe: image, product name and ingredient table, optionally in

@@ -18,7 +18,6 @@ using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Enums;
 using Warehouse.Presentation.Widgets;
 using Warehouse.TouchScreen;
-using Warehouse.Widgets.Component;
 using Warehouse.Widgets.CustomDraw;
 using Entity = Warehouse.TouchScreen.Entity;
 

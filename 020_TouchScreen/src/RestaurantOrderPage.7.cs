@@ -160,7 +160,7 @@ internal sealed partial class RestaurantOrderPage:
 
 	void PromptForHeight(object o, EventArgs args)
 	{
-		var dlg = new ChooseNumber(null);
+		var dlg = new ChooseNumber();
 
 		try
 		{
@@ -221,7 +221,7 @@ internal sealed partial class RestaurantOrderPage:
 
 	void PromptForWidth(object o, EventArgs args)
 	{
-		var dlg = new ChooseNumber(null);
+		var dlg = new ChooseNumber();
 
 		try
 		{
@@ -363,7 +363,7 @@ internal sealed partial class RestaurantOrderPage:
 
 	void PromptFrozenGridHeight(object o, EventArgs args)
 	{
-		var dlg = new ChooseNumber(null);
+		var dlg = new ChooseNumber();
 
 		try
 		{
@@ -388,7 +388,7 @@ internal sealed partial class RestaurantOrderPage:
 
 	void PromptFrozenGridWidth(object o, EventArgs args)
 	{
-		var dlg = new ChooseNumber(null);
+		var dlg = new ChooseNumber();
 
 		try
 		{
@@ -467,7 +467,7 @@ internal sealed partial class RestaurantOrderPage:
 
 	void PromptGridHeightAndResize(CustomDrawButton w)
 	{
-		var dlg = new ChooseNumber(null);
+		var dlg = new ChooseNumber();
 
 		try
 		{
@@ -514,7 +514,7 @@ internal sealed partial class RestaurantOrderPage:
 
 	void PromptGridWidthAndResize(CustomDrawButton w)
 	{
-		var dlg = new ChooseNumber(null);
+		var dlg = new ChooseNumber();
 
 		try
 		{
@@ -584,7 +584,7 @@ internal sealed partial class RestaurantOrderPage:
 
 	void PromptOperationPane(CustomDrawButton w)
 	{
-		var dlg = new ChooseNumber(null);
+		var dlg = new ChooseNumber();
 
 		try
 		{

@@ -10,6 +10,7 @@ using Warehouse.Presentation;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
 using ResponseType = Gtk.ResponseType;
+using Item = Warehouse.Business.Entities.Item;
 
 /// <summary>
 /// Reads an order line's weight from the electronic scale, falling back to manual entry when the

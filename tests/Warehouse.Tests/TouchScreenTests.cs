@@ -282,5 +282,23 @@ namespace Warehouse.Tests
             order.SplitQuantityIncrements ();
             Assert.Equal (new [] { (0L, 1.0), (0L, 1.0), (0L, 1.0), (1L, 3.0) }, order.Details.Select (d => (d.ComboId, d.Quantity)));
         }
+
+        [Fact]
+        public void TheTouchNumberDialogTakesAFractionAndRefusesANegative ()
+        {
+            using (var dialog = new ChooseNumber (null, false, true, null, "-1")) {
+                var responses = new System.Collections.Generic.List<Gtk.ResponseType> ();
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                ChooseEditTests.AnswerNext (d => {
+                    Gtk.Entry number = ChooseEditTests.Find<Gtk.Entry> (d, "txtNumber");
+                    ChooseEditTests.Find<Gtk.Button> (d, "btnOK").Click ();
+                    number.Text = (2.5).ToString (System.Globalization.CultureInfo.CurrentCulture);
+                    ChooseEditTests.Find<Gtk.Button> (d, "btnOK").Click ();
+                });
+                Assert.Equal (Gtk.ResponseType.Ok, dialog.Run ());
+                Assert.Single (responses);
+                Assert.Equal (2.5, dialog.GetNumber ());
+            }
+        }
     }
 }

@@ -15,6 +15,9 @@ namespace Warehouse.Presentation.Dialogs
 		[Widget] protected Button btnOK;
 		[Widget] protected Button btnCancel;
 		int number;
+		double value;
+		readonly bool allowNegative = true;
+		readonly bool allowDecimal;
 
 		public override Dialog DialogControl
 		{
@@ -24,6 +27,20 @@ namespace Warehouse.Presentation.Dialogs
 		public ChooseNumber ()
 		{
 			Initialize ();
+		}
+
+		/// <summary>
+		/// The touch screen's form: a number, negative and with a fraction only where allowed,
+		/// starting from <paramref name="initialValue"/> or <paramref name="text"/>, its texts in the
+		/// language given.
+		/// </summary>
+		public ChooseNumber (double? initialValue, bool allowNegative, bool allowDecimal, string language, string text)
+		{
+			this.allowNegative = allowNegative;
+			this.allowDecimal = allowDecimal;
+			using (new TranslationContext (language))
+				Initialize ();
+			txtNumber.Text = initialValue?.ToString (System.Globalization.CultureInfo.CurrentCulture) ?? text ?? string.Empty;
 		}
 
 		protected override void InitializeForm ()
@@ -50,9 +67,17 @@ namespace Warehouse.Presentation.Dialogs
 			return number;
 		}
 
+		public double GetNumber ()
+		{
+			return value;
+		}
+
 		void btnOK_Clicked (object o, EventArgs args)
 		{
-			if (!int.TryParse (txtNumber.Text.Trim (), out number)) {
+			bool valid = allowDecimal ? double.TryParse (txtNumber.Text.Trim (), out value) : int.TryParse (txtNumber.Text.Trim (), out number);
+			if (!allowDecimal)
+				value = number;
+			if (!valid || value < 0 && !allowNegative) {
 				txtNumber.SelectRegion (0, txtNumber.Text.Length);
 				txtNumber.GrabFocus ();
 				return;
