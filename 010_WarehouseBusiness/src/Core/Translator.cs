@@ -53,6 +53,9 @@ namespace Warehouse.Business
 			return string.Format (GetString ("about {0} seconds left"), Math.Round (left.TotalSeconds));
 		}
 
+		/// <summary>The name of the interface language's culture, such as "bg-BG".</summary>
+		public static string CurrentLocale => GetCulture ().Name;
+
 		public static string GetString (string text, string context = null)
 		{
 			ITranslationProvider provider = TranslationContext.Current ?? helper;
@@ -107,6 +110,14 @@ namespace Warehouse.Business
 			if (!Enum.IsDefined (typeof (DeviceCommands), command))
 				throw new ArgumentOutOfRangeException (nameof (command));
 			return GetEnumNameWords (command);
+		}
+
+		/// <summary>The states of a booking's stays with their translated names, for a report's filter; with <paramref name="includeAll"/> first the entry (-1) that lets every state through.</summary>
+		public static KeyValuePair<int, string> [] GetAllBookingStatusFilters (bool includeAll)
+		{
+			var filters = Enum.GetValues (typeof (BookingStatus)).Cast<BookingStatus> ()
+				.Select (status => new KeyValuePair<int, string> ((int) status, GetEnumNameWords (status)));
+			return (includeAll ? new [] { new KeyValuePair<int, string> (-1, GetString ("All")) }.Concat (filters) : filters).ToArray ();
 		}
 
 		static string GetEnumNameWords (Enum value)
