@@ -47,9 +47,6 @@ namespace Warehouse.Business.Entities
 		/// <summary>
 		/// A user without a password logs in with an empty one.
 		/// </summary>
-		/// <summary>Whether the user is one kept in the database (not a user made up for the moment).</summary>
-		public bool IsSaved => Id > 0;
-
 		/// <summary>Whether the user may use the named resource of the restriction tree.</summary>
 		public bool HasAccess (string name)
 		{
