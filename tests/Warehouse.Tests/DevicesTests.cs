@@ -48,6 +48,9 @@ namespace Warehouse.Tests
                 Assert.Contains ("Obrarix Virtual USB", models);
                 Assert.Contains ("EthernetScreen", models);
                 Assert.Contains ("Bcd.Srpski", models);
+                // The ESC/POS receipt printers on FiscalPrinterBase4 and the ICL-type ШБВ on LicensedPrinterDriver2.
+                Assert.Contains ("Mini-FPT-12", models);
+                Assert.Contains ("ШБВ-", models);
 
                 IAddinDriver display = drivers.Single (d => Listed (d).Any (i => i.Model == "EAMp rev 3.03.03"));
                 Assert.Equal (3, display.GetSupportedDevices ().Length);

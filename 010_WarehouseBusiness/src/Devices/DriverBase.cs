@@ -42,6 +42,9 @@ namespace Warehouse.Business.Devices
         protected const string ATTRIBUTE_CASH_DRAWER_MANAGEMENT = "Cash drawer management";
         protected const string ATTRIBUTE_OPEN_DRAWER_AFTER_PAYMENT = "Open drawer after payment";
         protected const string ATTRIBUTE_USES_VAT_GROUP_LETTERS = "Uses VAT group letters";
+        protected const string ATTRIBUTE_PRINTS_VAT = "Prints VAT";
+        protected const string ATTRIBUTE_PORT_NAME = PortNameAttrName;
+        protected const string ATTRIBUTE_HAS_OPERATOR_LOGIN = "Has operator login";
         protected const string PortNameAttrName = "Port name";
         protected const string BaudRateAttrName = ATTRIBUTE_BAUD_RATE;
         protected const string DataBitsAttrName = "Default data bits";
