@@ -63,6 +63,9 @@ CREATE TABLE partners (
   LeadTimeDays INT NOT NULL DEFAULT 0,
   Company2 VARCHAR(255) NOT NULL DEFAULT '',
   Address2 VARCHAR(255) NOT NULL DEFAULT '',
+  MOL2 VARCHAR(255) NOT NULL DEFAULT '',
+  City2 VARCHAR(255) NOT NULL DEFAULT '',
+  International INT NOT NULL DEFAULT 0,
   Note TEXT NULL,
   Birthday DATETIME NULL,
   Nomrev INT NOT NULL DEFAULT 0
@@ -221,7 +224,9 @@ CREATE TABLE operations (
   ParentDetailID BIGINT NULL,
   ComboOptionID BIGINT NULL,
   CheckPriceRules INT NOT NULL DEFAULT 0,
-  EnteredQtty DOUBLE NULL
+  EnteredQtty DOUBLE NULL,
+  ComboID BIGINT NULL,
+  ComboSetID BIGINT NULL
 );
 
 -- Values kept beside operations under a key, with the state of the work they stand for.
@@ -2253,11 +2258,27 @@ CREATE TABLE workstations (
   Name VARCHAR(255) NOT NULL DEFAULT ''
 );
 
+-- Transformations of the goods of one operation into those of another.
+CREATE TABLE transformations (
+  ID {AUTO_ID},
+  FromOperationID BIGINT NOT NULL DEFAULT 0,
+  ToOperationID BIGINT NOT NULL DEFAULT 0
+);
+
+-- The cloud sync replica each report date row was made by.
+CREATE TABLE Report_Dates (
+  ID {AUTO_ID},
+  ReplicaID VARCHAR(255) NULL
+);
+
 -- The tags that items are marked with. A tag under another names it as its parent (0: none).
 CREATE TABLE itemstags (
   ID {AUTO_ID},
   Name VARCHAR(255) NOT NULL DEFAULT '',
-  ParentID BIGINT NOT NULL DEFAULT 0
+  ParentID BIGINT NOT NULL DEFAULT 0,
+  Type INT NOT NULL DEFAULT 0,
+  MinSelected DOUBLE NULL,
+  MaxSelected DOUBLE NULL
 );
 
 -- Each item tied to a tag.
