@@ -2,7 +2,7 @@
 // socket (LoopbackDevice: the drivers' ethernet connector, or a serial one on socket://, reaches it). It is no real printer: it checks each
 // frame's sum, keeps a receipt (open, lines, amount, paid, number) from the commands it gets and
 // answers each frame with the same sequence number and command, its data and six status bytes.
-// A frame sent again with the sequence number of the last gets the last answer; a wrong sum gets NAK; a command it does not know gets the invalid-command status bit.
+// It keeps the lines of its customer display. A frame sent again with the sequence number of the last gets the last answer; a wrong sum gets NAK; a command it does not know gets the invalid-command status bit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -38,6 +38,9 @@ namespace Warehouse.Stubs
 
         /// <summary>The text lines of the last non-fiscal receipt (0x26 opens it, 0x2A prints a line, 0x27 closes it).</summary>
         public IReadOnlyList<string> NonFiscalLines => nonFiscalLines;
+
+        /// <summary>The two lines of the printer's customer display (0x2F writes the upper, 0x23 the lower, 0x21 clears both).</summary>
+        public string [] Display { get; } = { string.Empty, string.Empty };
 
         /// <summary>The number of the last receipt closed.</summary>
         public int ReceiptNumber => receiptNumber;
@@ -170,6 +173,13 @@ namespace Warehouse.Stubs
                     cashCents += (long) Math.Round (double.Parse (args, CultureInfo.InvariantCulture) * 100);
                     return (cashCents / 100.0).ToString ("F2", CultureInfo.InvariantCulture);
                 case 0x4A:
+                    return string.Empty;
+                case 0x21:
+                    Display [0] = Display [1] = string.Empty;
+                    return string.Empty;
+                case 0x2F:
+                case 0x23:
+                    Display [command == 0x2F ? 0 : 1] = args;
                     return string.Empty;
                 case 0x4C:
                     return string.Format (CultureInfo.InvariantCulture, "{0},{1},{2},{3}", receiptOpen ? 1 : 0, lines, amountCents, paidCents);

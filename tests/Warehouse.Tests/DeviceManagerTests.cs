@@ -229,6 +229,22 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void TheJanisRegisterShowsTheTotalOnItsOwnDisplay ()
+        {
+            using (var register = new FakeIclPrinter ()) {
+                new Device {
+                    Name = "Janis", Driver = DriverOf ("SerialFiscalPrinterDriver9"), Purpose = DevicePurpose.ExternalDisplay,
+                    Parameters = { [ConnectParameters.Port] = "socket://127.0.0.1:" + register.Port, [ConnectParameters.ExternalDisplayType] = "Janis" }
+                }.CommitChanges ();
+                Manager.DisconnectDevices ();
+                Manager.DisplayTotal (12.5);
+                Eventually (() => register.Display [1].Trim ().Length > 0);
+                Assert.Equal ("Total", register.Display [0].Trim ());
+                Assert.EndsWith (Currency.ToString (12.5, PriceType.Sale), register.Display [1].Trim ());
+            }
+        }
+
+        [Fact]
         public void AKitchenOrderIsPrintedOnEachKitchenPrinter ()
         {
             using (var kitchen = new FakeKitchenPrinter ()) {

@@ -49,6 +49,8 @@ namespace Warehouse.Business.Devices
         /// <summary>A receipt printer prints a receipt's total only, without its lines.</summary>
         PrintTotalOnly,
         /// <summary>The lines a receipt printer feeds before it cuts the paper.</summary>
-        LinesToFeedBeforeCut
+        LinesToFeedBeforeCut,
+        /// <summary>The kind of customer display a fiscal printer drives (FiscalPrinterDriverBase).</summary>
+        ExternalDisplayType
     }
 }
