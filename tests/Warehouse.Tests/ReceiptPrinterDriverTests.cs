@@ -65,5 +65,17 @@ namespace Warehouse.Tests
                 Assert.Equal ("Cash 3.00", receipt.Last ());
             }
         }
+
+        [Fact]
+        public void WithoutALicenceTheReceiptPrinterRefusesAQuantityOfThree ()
+        {
+            using (var printer = new FakeKitchenPrinter ()) {
+                AddPrinter (printer);
+                ICashReceiptPrinterController driver = Manager.CashReceiptPrinterDriver;
+                driver.OpenFiscal ();
+                var error = Assert.Throws<HardwareErrorException> (() => driver.AddItem ("B1", "Bread", 3, "pcs", 1, 0, 0, FiscalPrinterTaxGroup.A));
+                Assert.Contains ("Product quantity exceeds limit", error.Error.Errors);
+            }
+        }
     }
 }
