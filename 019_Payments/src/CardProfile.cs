@@ -150,6 +150,13 @@ sealed class CardProfile
         set;
     }
 
+    [JsonProperty("connected")]
+    public bool Connected
+    {
+        get;
+        set;
+    }
+
     [JsonProperty("allowCashBack")]
     public bool AllowCashBack
     {

@@ -94,6 +94,10 @@ internal sealed class TransactionResponse2
     public string PrimaryAccountNumber { get; set; }
     [Newtonsoft.Json.JsonProperty("DCCResult")]
     public string DccResult { get; set; }
+    [Newtonsoft.Json.JsonProperty("transactionStatus")]
+    public string TransactionStatus { get; set; }
+    [Newtonsoft.Json.JsonProperty("authorisationId")]
+    public string AuthorisationId { get; set; }
 }
 internal sealed class TransactionMessage : DeviceCommand
 {

@@ -7,4 +7,7 @@ sealed class KeyboardKeyEntry
 {
 	[JsonProperty("kbdKey")]
 	public string KeyboardKey { get; set; }
+
+	[JsonProperty("terminalId")]
+	public string TerminalId { get; set; }
 }

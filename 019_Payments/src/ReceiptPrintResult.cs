@@ -26,6 +26,8 @@ internal sealed class ReceiptPrintResult
 			receiptText = value;
 		}
 	}
+	[JsonProperty("data")]
+	public string Data { get; set; }
 	[JsonProperty("documentNr")]
 	public string DocumentNumber
 	{

@@ -238,7 +238,7 @@ internal abstract partial class TerminalPaymentProcessor : ReceiptPrinterBase
                 // The stored reference has the form "SOGEC;" + authorisation id + ";" + operation
                 // id. For example, "SOGEC;A1B2;77". PaymentDeleting depends on this exact layout.
                 payment.TransactionNumber = "SOGEC;" + paymentResponse.Properties.AuthorisationId + ";" + paymentResponse.Properties.OperationId;
-                payment.CommitChanges ( true );
+                payment.CommitChanges ( );
                 success = true;
                 return;
             }
@@ -255,12 +255,12 @@ internal abstract partial class TerminalPaymentProcessor : ReceiptPrinterBase
                 {
                     this.LogoutSequence ( );
                     payment.TransactionNumber = null;
-                    payment.CommitChanges ( true );
+                    payment.CommitChanges ( );
                 }
 
                 // The callback comes last, after logout and the commit, so whoever waits on it
                 // sees the payment in its final state.
-                FeedbackProvider.TrackEvent ( "Payment", "Sogec payment", success ? "successful" : "not successful" );
+                BusinessDomain.FeedbackProvider.TrackEvent ( "Payment", "Sogec payment", success ? "successful" : "not successful" );
                 callback ( success );
             }
         }, false, false, BasePaymentType.CardPayment, 0 );
@@ -335,7 +335,7 @@ internal abstract partial class TerminalPaymentProcessor : ReceiptPrinterBase
                 // failure.
                 if ( !success ) this.LogoutSequence ( );
 
-                FeedbackProvider.TrackEvent ( "Payment", "Sogec payment", success ? "reiumbersement confirmed" : "could not delete" );
+                BusinessDomain.FeedbackProvider.TrackEvent ( "Payment", "Sogec payment", success ? "reiumbersement confirmed" : "could not delete" );
                 callback ( success );
             }
         }, true, false, BasePaymentType.CardPayment, 0 );
@@ -391,10 +391,97 @@ internal abstract partial class TerminalPaymentProcessor : ReceiptPrinterBase
             this.ApplyTransactionLines ( payment, customerLines.ToArray ( ), storeLines.ToArray ( ) );
     }
 
+    /// <summary>
+    /// The settings the middleware needs before any call: the authorisation key is the user's token
+    /// (sent as Basic authorisation), and the middleware's URL must be set.
+    /// </summary>
+    private void MandatorySpainSetupChecks ( )
+    {
+        this.userToken = this.connectParams.TryGetValue ( PaymentProcessorParameters.CommunicationKey, out Object key ) ? ( String ) key : null;
+        if ( String.IsNullOrWhiteSpace ( this.GetEndpointUrl ( ) ) )
+            throw new InvalidOperationException ( Translator.GetString ( "The URL of ethysCARD is not set" ) );
+    }
+
+    /// <summary>Opens the terminal for an operation (a sale or a void) and for this processor's terminal.</summary>
+    private ResultInfo Login ( Payment payment, String operation )
+    {
+        return this.SendCommand ( "Login", operation, new Dictionary <String, Object> { { "terminalId", this.connectParams [ PaymentProcessorParameters.TerminalId ] }, { "documentNr", PrintBreak ( payment ) } } );
+    }
+
+    /// <summary>Asks the terminal to charge the payment, in minor units of the default currency.</summary>
+    private ResultInfo SendPayment ( Payment payment )
+    {
+        Currency currency = Currency.Default;
+        return this.SogecPost <ResultInfo> ( "DataPhone/Payment", new PaymentOperationRequest
+        {
+            OperationId = payment.OperationId.ToString ( CultureInfo.InvariantCulture ),
+            Amount = ( Int32 ) Math.Round ( payment.Quantity * Math.Pow ( 10, currency.MinorUnitDigits ) ),
+            CurrencyCode = currency.Code,
+            DocumentNumber = PrintBreak ( payment )
+        } );
+    }
+
+    /// <summary>Asks the terminal to void the operation it gave a charged payment.</summary>
+    private ResultInfo VoidTransaction ( String operationId )
+    {
+        return this.SogecPost <ResultInfo> ( "DataPhone/Void", new PaymentOperationRequest { OperationId = operationId } );
+    }
+
+    /// <summary>Notes the terminal's answer to a charge (none when it gave none) in the log.</summary>
+    private void RegisterPaymentResult ( Payment payment, PropertiesEnvelope4 response )
+    {
+        ErrorHandling.LogError ( "ethysCARD payment " + PrintBreak ( payment ) + ": " + ( response == null ? "no response" : JsonConvert.SerializeObject ( response ) ), ErrorSeverity.Information );
+    }
+
+    private void CancelSequence ( )
+    {
+        this.SendCommand ( "Cancel", null, null );
+        this.WaitForResponse ( );
+    }
+
+    private void LogoutSequence ( )
+    {
+        this.SendCommand ( "Logout", null, null );
+        this.WaitForResponse ( );
+    }
+
+    /// <summary>Prints receipt lines on the terminal's own printer.</summary>
+    protected void PrintTransaction ( Payment payment, String[] lines )
+    {
+        this.SendCommand ( "Print", null, new Dictionary <String, Object> { { "text", String.Join ( "\n", lines ) }, { "documentNr", PrintBreak ( payment ) } } );
+    }
+
+    /// <summary>
+    /// The end of day on the terminal: it is opened for the settlement, which it closes and answers
+    /// with its totals receipt (printed when it comes), and then left.
+    /// </summary>
+    private void Settle ( Func <EventEnvelope, Boolean> filter )
+    {
+        try
+        {
+            this.MandatorySpainSetupChecks ( );
+            if ( this.Login ( null, "Settlement" )?.ResultCode == "200" && this.SendCommand ( "Settlement", null, null )?.ResultCode == "200" )
+                this.WaitForResponse ( filter, 35 );
+        }
+        catch ( Exception exc )
+        {
+            ErrorHandling.LogException ( exc, null, ErrorSeverity.Error );
+        }
+        finally
+        {
+            this.LogoutSequence ( );
+        }
+    }
+
+    private ResultInfo SendCommand ( String apiMethod, String command, Dictionary <String, Object> parameters )
+    {
+        return this.SogecPost <ResultInfo> ( "DataPhone/" + apiMethod, new RequestEnvelope { Header = new CommandRequest { Command = command ?? apiMethod }, Params = parameters } );
+    }
+
     private static String PrintBreak ( Payment payment )
     {
         if ( payment == null ) return String.Empty;
-        else                   return payment.OperationId.ToString ( CultureInfo.InvariantCulture ) + payment.CreatedAt.ToString ( "MM/dd" );
+        else                   return payment.OperationId.ToString ( CultureInfo.InvariantCulture ) + payment.TimeStamp.ToString ( "MM/dd" );
     }
 
     private void WaitForResponse ( )
@@ -582,6 +669,13 @@ internal abstract partial class TerminalPaymentProcessor : ReceiptPrinterBase
 
         }
 
+        internal void Run ( )
+        {
+            this.Filter = this.HandleMessage;
+            try { this.Processor.Settle ( this.Filter ); }
+            finally { this.Completed.Set ( ); }
+        }
+
         internal Boolean HandleMessage ( EventEnvelope message )
         {
             PropertiesContainer container = message as PropertiesContainer;
@@ -606,6 +700,13 @@ internal abstract partial class TerminalPaymentProcessor : ReceiptPrinterBase
         public BackgroundWaitState ( )
         {
 
+        }
+
+        internal void Run ( )
+        {
+            this.Filter = this.HandleMessage;
+            try { this.Processor.Settle ( this.Filter ); }
+            finally { this.Completed.Set ( ); }
         }
 
         internal Boolean HandleMessage ( EventEnvelope message )

@@ -255,6 +255,38 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>
+		/// The Sogec (ethysCARD) terminal behind the licence check, on the stand-in middleware its URL
+		/// setting points at (its type name is hidden, so the host never connects one): a sale stops at the
+		/// hidden name of its login operation (logged) and logs out, leaving the payment without a
+		/// transaction number; the settle action, offered once such a processor is connected, logs in for
+		/// the settlement, settles, reads the totals receipt the middleware then holds and stops at the
+		/// hidden names of the message kinds (logged), logging out.
+		/// </summary>
+		[Fact]
+		public void TheSogecSaleStopsAtItsHiddenLoginOperationAndItsSettlementAtTheHiddenMessageKinds ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			Presentation.ICustomEndOfDayAction action = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom")
+				.Single (a => a.GetType ().Name == "SettleProcessorsAction");
+			Assert.False (action.Available);
+			using (var middleware = new SogecMiddlewareStub ("dXNlcjpwYXNz")) {
+				var processor = (PaymentProcessorBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("TerminalPaymentProcessor4"), true);
+				processor.Connect (new PaymentProcessor { PaymentTypeIds = new long [] { 2 }, EndpointUrl = middleware.Url, TerminalId = "3", CommunicationKey = "dXNlcjpwYXNz" }.GetParameters ());
+				var sale = new Business.Operations.Sale ();
+				Payment payment = new Payment (sale, PaymentMode.Paid) { OperationType = OperationType.Sale, TypeId = 2, Quantity = 12.5, TransactionNumber = "x" }.CommitChanges ();
+				object result = processor.GetType ().BaseType.GetMethod ("ProcessCommitment", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke (processor, new object [] { payment });
+				Assert.Equal ((PaymentProcessorResult.Cancelled, null), (result, Payment.GetById (payment.Id).TransactionNumber));
+				Assert.Equal (new [] { "DataPhone/Logout" }, middleware.Calls);
+
+				BusinessDomain.PaymentProcessors.Add (processor);
+				Assert.True (action.Available);
+				action.Run (1, progress => { });
+				Assert.Equal (new [] { "DataPhone/Logout", "DataPhone/Login", "DataPhone/Settlement", "DataPhone/Logout" }, middleware.Calls);
+				Assert.Equal (0, middleware.WaitingMessages);
+			}
+		}
+
+		/// <summary>
 		/// The EveryPay end-of-day action (at the path the end-of-day reports read) is offered once an
 		/// EveryPay processor is set up, and closes the period on each terminal: the terminal gets the
 		/// status request with the shop id, and the close stops at the hidden line it is logged with.
