@@ -287,6 +287,25 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>
+		/// The payments menu launcher (PaymentsMenuLauncher, at /Warehouse/Presentation/Menu) names its
+		/// item by a hidden string: it stops there (the host logs it) and the main menu gets no payments
+		/// item; the list it would open is driven by PaymentProcessorSettingsTests.
+		/// </summary>
+		[Fact]
+		public void ThePaymentsMenuStopsAtTheHiddenNameOfItsItem ()
+		{
+			Gtk.Application.Init ();
+			BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
+			var main = new Presentation.FrmMain ();
+			int items = main.MainMenu.Count;
+			Presentation.IMenuLauncher launcher = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.IMenuLauncher> ("/Warehouse/Presentation/Menu", false)
+				.Single (l => l.GetType ().Name == "PaymentsMenuLauncher");
+			Assert.ThrowsAny<Exception> (() => launcher.Initialize (main));
+			Assert.Equal (items, main.MainMenu.Count);
+			main.Window.Destroy ();
+		}
+
+		/// <summary>
 		/// The EveryPay end-of-day action (at the path the end-of-day reports read) is offered once an
 		/// EveryPay processor is set up, and closes the period on each terminal: the terminal gets the
 		/// status request with the shop id, and the close stops at the hidden line it is logged with.
