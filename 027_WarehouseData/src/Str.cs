@@ -45,7 +45,7 @@ public static class Str
         value == null || value.Length <= length ? value : value.Substring(0, length);
 
     /// <summary>Shortens the text to the length; with an ellipsis the cut ends in "...".</summary>
-    public static string Trim(string value, int length, bool ellipsis = false)
+    public static string Trim(this string value, int length, bool ellipsis = false)
     {
         if (value == null || value.Length <= length)
             return value;
@@ -142,6 +142,10 @@ public static class Str
         }
         return lines.Take(maxLines);
     }
+
+    /// <summary>The text wrapped at <paramref name="width"/> (WrapLines), its lines joined by new lines.</summary>
+    public static string Wrap(this string text, int width, int maxLines = int.MaxValue, bool breakWords = true, char[] separators = null) =>
+        string.Join("\n", WrapLines(text, width, maxLines, breakWords, separators));
 
     /// <summary>The text cut to at most <paramref name="length"/> characters.</summary>
     public static string Trim(this string value, int length) => value.Length > length ? value.Substring(0, length) : value;

@@ -6,14 +6,24 @@ namespace Warehouse.Business.Entities
 	/// A tag that items are marked with, such as the accounting tags that the accounting export
 	/// reads the purchase and sale accounts from.
 	/// </summary>
-	public class ItemsTag : IIdentifiableEntity
+	public class ItemsTag : ICacheableEntity<ItemsTag>
 	{
-		private static readonly EntityTable<ItemsTag> table = new EntityTable<ItemsTag> ("itemstags", "Name", "ParentID=ParentId");
+		private static readonly EntityTable<ItemsTag> table = new EntityTable<ItemsTag> ("itemstags", "Name", "ParentID=ParentId", "Type", "MinSelected", "MaxSelected");
+
+		public static CacheEntityCollection<ItemsTag> Cache { get; } = new CacheEntityCollection<ItemsTag> ();
+
+		/// <summary>The ties of items to their tags (read each time).</summary>
+		public static ItemsTagConnections ConnectionCache { get; } = new ItemsTagConnections ();
 
 		public long Id { get; set; } = -1;
 		public string Name { get; set; } = string.Empty;
 		/// <summary>The tag this one is under; 0 for a tag at the top.</summary>
 		public long ParentId { get; set; }
+		/// <summary>What the tag is for: Modifiers for the modifier classes of the touch screen's order lines.</summary>
+		public GroupType Type { get; set; }
+		/// <summary>How many of the tag's items a line must and may take (its modifiers or combo parts); none when not set.</summary>
+		public double? MinSelected { get; set; }
+		public double? MaxSelected { get; set; }
 
 		/// <summary>The tags directly under this one, read anew each time.</summary>
 		public List<ItemsTag> Children => table.GetAll ("ParentID = @parent", new DbParam ("parent", Id));
@@ -36,6 +46,14 @@ namespace Warehouse.Business.Entities
 		public static List<ItemsTag> GetAllFlat (GroupType type)
 		{
 			return BusinessDomain.IsDatabaseConnected ? table.GetAll () : new List<ItemsTag> ();
+		}
+	}
+
+	/// <summary>The ties of items to their tags; they are read from the database each time, so there is nothing kept to forget.</summary>
+	public class ItemsTagConnections
+	{
+		public void ClearRequest (bool clear)
+		{
 		}
 	}
 }

@@ -25,7 +25,8 @@ namespace Warehouse.Business.Entities
 		Electronic = Paid,
 		Deposit = Paid,
 		ChannelPayment = Paid,
-		Out = Paid
+		Out = Paid,
+		Cash = Paid
 	}
 
 	/// <summary>
@@ -87,11 +88,12 @@ namespace Warehouse.Business.Entities
 		/// <summary>
 		/// Saves the payment. A new paid one first goes through the payment processors set for its
 		/// type: when one refuses it, it is saved as still due. The processors are told once a new
-		/// one is saved.
+		/// one is saved. Without <paramref name="commitRelations"/> (a payment the sync brings from
+		/// another site) neither the processors nor its handlers hear of it.
 		/// </summary>
-		public Payment CommitChanges ()
+		public Payment CommitChanges (bool commitRelations = true)
 		{
-			bool isNew = Id < 0;
+			bool isNew = Id < 0 && commitRelations;
 			if (isNew && Mode == PaymentMode.Paid) {
 				OriginalQuantity = Quantity;
 				if (!BusinessDomain.OnPaymentProcessed (this))
@@ -112,6 +114,13 @@ namespace Warehouse.Business.Entities
 		{
 			return table.GetAll ("OperType = @type AND Acct = @id AND Mode = @mode",
 				new DbParam ("type", operation.OperationType), new DbParam ("id", operation.Id), new DbParam ("mode", mode)).ToArray ();
+		}
+
+		/// <summary>The advances the partner paid (CommitAdvance).</summary>
+		public static Payment [] GetAdvancesInfo (long partnerId)
+		{
+			return table.GetAll ("OperType = @type AND PartnerID = @partner AND Mode = @mode",
+				new DbParam ("type", OperationType.IncomingPayment), new DbParam ("partner", partnerId), new DbParam ("mode", PaymentMode.Paid)).ToArray ();
 		}
 
 		/// <summary>The payments saved with the transaction number a payment processor gave them.</summary>
