@@ -8,16 +8,12 @@
 // id answers errorCode NOT_FOUND. The tests compile it in.
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 
-public sealed class MobileMoneyGatewayStub : IDisposable
+public sealed class MobileMoneyGatewayStub : LoopbackHttpServer
 {
-    private readonly HttpListener listener = new HttpListener();
     private readonly double balance;
     private readonly ConcurrentDictionary<string, JObject> pushes = new ConcurrentDictionary<string, JObject>();
     private int lastId;
@@ -30,36 +26,13 @@ public sealed class MobileMoneyGatewayStub : IDisposable
     public MobileMoneyGatewayStub(double balance)
     {
         this.balance = balance;
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint) probe.LocalEndpoint).Port;
-        probe.Stop();
-        Url = "http://127.0.0.1:" + port + "/api/v1";
-        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-        listener.Start();
-        new Thread(Serve) { IsBackground = true }.Start();
+        Url = Root + "api/v1";
     }
 
-    private void Serve()
+    protected override string Answer(HttpListenerRequest request, string body)
     {
-        while (listener.IsListening) {
-            HttpListenerContext context;
-            try {
-                context = listener.GetContext();
-            } catch (HttpListenerException) {
-                return;
-            } catch (ObjectDisposedException) {
-                return;
-            }
-            JObject request;
-            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                request = JObject.Parse(reader.ReadToEnd());
-            JObject answer = context.Request.Url.AbsolutePath.EndsWith("/stkpushquery") ? Query(request) : Push(request);
-            byte[] body = Encoding.UTF8.GetBytes(answer.ToString());
-            context.Response.ContentType = "application/json";
-            context.Response.OutputStream.Write(body, 0, body.Length);
-            context.Response.Close();
-        }
+        JObject json = JObject.Parse(body);
+        return (request.Url.AbsolutePath.EndsWith("/stkpushquery") ? Query(json) : Push(json)).ToString();
     }
 
     private JObject Push(JObject request)
@@ -85,10 +58,5 @@ public sealed class MobileMoneyGatewayStub : IDisposable
             return new JObject { ["CheckoutRequestID"] = id, ["ResultCode"] = "INSUFFICIENT", ["ResultDesc"] = "The balance is insufficient for the transaction." };
         Wallets[phone] = left - amount;
         return new JObject { ["CheckoutRequestID"] = id, ["ResultCode"] = "SUCCESS", ["ResultDesc"] = "The service request is processed successfully.", ["MpesaReceiptNumber"] = "R" + id.Substring(6).PadLeft(9, '0') };
-    }
-
-    public void Dispose()
-    {
-        listener.Close();
     }
 }

@@ -7,19 +7,13 @@
 // as a message; GET DataPhone/GetMessage hands out the queued messages, one a call, in the middleware's
 // reply form (four closing lines, then the message's JSON), and an empty body when none waits. Any
 // other call, or a settlement with no terminal open, answers resultCode 400. The tests compile it in.
-using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 
-public sealed class SogecMiddlewareStub : IDisposable
+public sealed class SogecMiddlewareStub : LoopbackHttpServer
 {
-    private readonly HttpListener listener = new HttpListener();
     private readonly string token;
     private readonly ConcurrentQueue<string> messages = new ConcurrentQueue<string>();
     private readonly Dictionary<string, int> settlements = new Dictionary<string, int>();
@@ -39,46 +33,19 @@ public sealed class SogecMiddlewareStub : IDisposable
     public SogecMiddlewareStub(string token)
     {
         this.token = token;
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint) probe.LocalEndpoint).Port;
-        probe.Stop();
-        Url = "http://127.0.0.1:" + port + "/";
-        listener.Prefixes.Add(Url);
-        listener.Start();
-        new Thread(Serve) { IsBackground = true }.Start();
+        Url = Root;
     }
 
-    private void Serve()
+    protected override string Answer(HttpListenerRequest request, string body)
     {
-        while (listener.IsListening) {
-            HttpListenerContext context;
-            try {
-                context = listener.GetContext();
-            } catch (HttpListenerException) {
-                return;
-            } catch (ObjectDisposedException) {
-                return;
-            }
-            string call = context.Request.Url.AbsolutePath.TrimStart('/');
-            string body;
-            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                body = reader.ReadToEnd();
-            string answer;
-            if (context.Request.Headers["Authorization"] != "Basic " + token)
-                answer = Result("401");
-            else if (call == "DataPhone/GetMessage")
-                answer = messages.TryDequeue(out string message) ? message : string.Empty;
-            else {
-                lock (calls)
-                    calls.Add(call);
-                answer = Answer(call, JObject.Parse(body));
-            }
-            byte[] bytes = Encoding.UTF8.GetBytes(answer);
-            context.Response.ContentType = "application/json";
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
-        }
+        string call = request.Url.AbsolutePath.TrimStart('/');
+        if (request.Headers["Authorization"] != "Basic " + token)
+            return Result("401");
+        if (call == "DataPhone/GetMessage")
+            return messages.TryDequeue(out string message) ? message : string.Empty;
+        lock (calls)
+            calls.Add(call);
+        return Answer(call, JObject.Parse(body));
     }
 
     private string Answer(string call, JObject request)
@@ -104,9 +71,4 @@ public sealed class SogecMiddlewareStub : IDisposable
     }
 
     private static string Result(string code) => new JObject { ["resultCode"] = code }.ToString();
-
-    public void Dispose()
-    {
-        listener.Close();
-    }
 }

@@ -215,8 +215,7 @@ namespace Warehouse.Tests
 		public void TheIngenicoEndOfDayActionIsOfferedWithItsTerminalAndStopsAtTheHiddenTraceNumberFormat ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("payments");
-			Presentation.ICustomEndOfDayAction action = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom")
-				.Single (a => a.GetType ().Name == "EndOfDayBatchAction");
+			Presentation.ICustomEndOfDayAction action = EndOfDayAction ("EndOfDayBatchAction");
 			Assert.False (action.Available);
 			using (var terminal = new Stubs.FakeIngenicoTerminal ()) {
 				new PaymentProcessor { Name = "Ingenico", Enabled = true, TypeName = "IngenicoDSmart", PaymentTypeIds = new long [] { 2 }, SerialPort = terminal.PortSetting, BaudRate = 115200, TerminalId = "T0001" }.CommitChanges ();
@@ -239,8 +238,7 @@ namespace Warehouse.Tests
 		public void ThePinpadEndOfDayActionOpensThePadAndStopsAtTheHiddenTextOfItsSessionKey ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("payments");
-			Presentation.ICustomEndOfDayAction action = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom")
-				.Single (a => a.GetType ().Name == "PaymentTerminalEndOfDayAction");
+			Presentation.ICustomEndOfDayAction action = EndOfDayAction ("PaymentTerminalEndOfDayAction");
 			Assert.False (action.Available);
 			using (var pad = new Stubs.FakePinpad ()) {
 				var processor = (PaymentProcessorBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("SerialTerminalProcessor"), true);
@@ -266,8 +264,7 @@ namespace Warehouse.Tests
 		public void TheSogecSaleStopsAtItsHiddenLoginOperationAndItsSettlementAtTheHiddenMessageKinds ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("payments");
-			Presentation.ICustomEndOfDayAction action = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom")
-				.Single (a => a.GetType ().Name == "SettleProcessorsAction");
+			Presentation.ICustomEndOfDayAction action = EndOfDayAction ("SettleProcessorsAction");
 			Assert.False (action.Available);
 			using (var middleware = new SogecMiddlewareStub ("dXNlcjpwYXNz")) {
 				var processor = (PaymentProcessorBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("TerminalPaymentProcessor4"), true);
@@ -314,8 +311,7 @@ namespace Warehouse.Tests
 		public void TheEndOfDayActionIsOfferedWithAnEveryPayTerminalAndClosesThePeriodOnIt ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("payments");
-			Presentation.ICustomEndOfDayAction action = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom")
-				.Single (a => a.GetType ().Name == "CashmaticEndOfDayAction");
+			Presentation.ICustomEndOfDayAction action = EndOfDayAction ("CashmaticEndOfDayAction");
 			Assert.False (action.Available);
 
 			using (var terminal = new Stubs.FakeFramedTerminal ()) {
@@ -412,6 +408,12 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>The one frame the terminal got, once its line has been read (the processor does not wait for its answer).</summary>
+		/// <summary>The end-of-day action of that class, as the end-of-day report reads it.</summary>
+		static Presentation.ICustomEndOfDayAction EndOfDayAction (string name)
+		{
+			return Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom").Single (a => a.GetType ().Name == name);
+		}
+
 		static string FirstFrame (Stubs.FakeFramedTerminal terminal)
 		{
 			System.Threading.SpinWait.SpinUntil (() => terminal.Frames.Length > 0, 10000);

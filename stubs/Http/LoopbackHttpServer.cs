@@ -1,0 +1,58 @@
+// The common part of 019's HTTP stand-ins (the mobile-money gateway, the ethysCARD middleware), not a
+// real server: an HttpListener on a free port of 127.0.0.1 that hands each request and its body to the
+// stand-in and writes the stand-in's answer back as JSON. The tests compile it in.
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+public abstract class LoopbackHttpServer : IDisposable
+{
+    private readonly HttpListener listener = new HttpListener();
+
+    /// <summary>The server's root address, ending in "/".</summary>
+    protected string Root { get; }
+
+    protected LoopbackHttpServer()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint) probe.LocalEndpoint).Port;
+        probe.Stop();
+        Root = "http://127.0.0.1:" + port + "/";
+        listener.Prefixes.Add(Root);
+        listener.Start();
+        new Thread(Serve) { IsBackground = true }.Start();
+    }
+
+    /// <summary>The answer to a request whose body is given.</summary>
+    protected abstract string Answer(HttpListenerRequest request, string body);
+
+    private void Serve()
+    {
+        while (listener.IsListening) {
+            HttpListenerContext context;
+            try {
+                context = listener.GetContext();
+            } catch (HttpListenerException) {
+                return;
+            } catch (ObjectDisposedException) {
+                return;
+            }
+            string body;
+            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                body = reader.ReadToEnd();
+            byte[] answer = Encoding.UTF8.GetBytes(Answer(context.Request, body));
+            context.Response.ContentType = "application/json";
+            context.Response.OutputStream.Write(answer, 0, answer.Length);
+            context.Response.Close();
+        }
+    }
+
+    public void Dispose()
+    {
+        listener.Close();
+    }
+}
