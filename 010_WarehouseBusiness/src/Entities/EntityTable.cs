@@ -44,6 +44,8 @@ namespace Warehouse.Business.Entities
 
 		private List<T> Deserialized (List<T> entities)
 		{
+			if (PropertyDeserialized == null)
+				return entities;
 			foreach (T entity in entities)
 				foreach (PropertyInfo property in columns.Select (c => c.Value))
 					property.SetValue (entity, Raise (PropertyDeserialized, property, property.GetValue (entity)));
