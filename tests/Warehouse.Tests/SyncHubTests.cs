@@ -105,5 +105,17 @@ namespace Warehouse.Tests
 				ModulesDatabaseCollection.Drop (provider);
 			}
 		}
+
+		[Fact]
+		public void TheHubsLicenceInstallerStopsAtTheHubSessionsHiddenName ()
+		{
+			SyncSettings ();
+			// the installer registered at the licensing add-in's point
+			var installer = (Warehouse.Licensing.ILicenseInstaller) Assert.Single (Mono.Addins.AddinManager.GetExtensionObjects ("/Warehouse/Licensing/LicenseInstaller", false));
+			Assert.Equal ("LicenseInstaller", installer.GetType ().Name);
+			var failed = Assert.Throws<TypeInitializationException> (() => installer.Launch ());
+			Assert.Equal ("ClientSessionHelper", failed.TypeName);
+			Assert.Contains ("StringResources", failed.InnerException.StackTrace);
+		}
 	}
 }
