@@ -63,6 +63,9 @@ CREATE TABLE partners (
   LeadTimeDays INT NOT NULL DEFAULT 0,
   Company2 VARCHAR(255) NOT NULL DEFAULT '',
   Address2 VARCHAR(255) NOT NULL DEFAULT '',
+  MOL2 VARCHAR(255) NOT NULL DEFAULT '',
+  City2 VARCHAR(255) NOT NULL DEFAULT '',
+  International INT NOT NULL DEFAULT 0,
   Note TEXT NULL,
   Birthday DATETIME NULL,
   Nomrev INT NOT NULL DEFAULT 0
@@ -221,7 +224,9 @@ CREATE TABLE operations (
   ParentDetailID BIGINT NULL,
   ComboOptionID BIGINT NULL,
   CheckPriceRules INT NOT NULL DEFAULT 0,
-  EnteredQtty DOUBLE NULL
+  EnteredQtty DOUBLE NULL,
+  ComboID BIGINT NULL,
+  ComboSetID BIGINT NULL
 );
 
 -- Values kept beside operations under a key, with the state of the work they stand for.
@@ -2270,7 +2275,10 @@ CREATE TABLE Report_Dates (
 CREATE TABLE itemstags (
   ID {AUTO_ID},
   Name VARCHAR(255) NOT NULL DEFAULT '',
-  ParentID BIGINT NOT NULL DEFAULT 0
+  ParentID BIGINT NOT NULL DEFAULT 0,
+  Type INT NOT NULL DEFAULT 0,
+  MinSelected DOUBLE NULL,
+  MaxSelected DOUBLE NULL
 );
 
 -- Each item tied to a tag.

@@ -45,7 +45,7 @@ public static class Str
         value == null || value.Length <= length ? value : value.Substring(0, length);
 
     /// <summary>Shortens the text to the length; with an ellipsis the cut ends in "...".</summary>
-    public static string Trim(string value, int length, bool ellipsis = false)
+    public static string Trim(this string value, int length, bool ellipsis = false)
     {
         if (value == null || value.Length <= length)
             return value;
@@ -78,6 +78,25 @@ public static class Str
     }
 
     public static string AlignRight(string value, int length, char pad = ' ') => PadOrTrimLeft(value, length, pad);
+
+    /// <summary>
+    /// One line of <paramref name="length"/> characters: the key on the left, the value on the right and the pad between;
+    /// the key is cut when both do not fit.
+    /// </summary>
+    public static string ToKeyValue(string key, string value, int length, char pad = ' ')
+    {
+        key ??= string.Empty;
+        value ??= string.Empty;
+        return PadOrTrimRight(key, Math.Max(length - value.Length, 0), pad) + value;
+    }
+
+    /// <summary>The pattern repeated to fill a line of <paramref name="length"/> characters.</summary>
+    public static string GetPattern(string pattern, int length) =>
+        string.IsNullOrEmpty(pattern) ? new string(' ', Math.Max(length, 0)) : string.Concat(Enumerable.Repeat(pattern, length / pattern.Length + 1)).Substring(0, Math.Max(length, 0));
+
+    /// <summary>The text with each character the map holds replaced by its pair; the others stay.</summary>
+    public static string Translate(string value, IDictionary<char, char> map) =>
+        value == null ? null : new string(value.Select(c => map.TryGetValue(c, out char to) ? to : c).ToArray());
 
     /// <summary>Each byte written with <paramref name="format"/> ("X": hexadecimal) in two digits, separated by spaces when <paramref name="separate"/>.</summary>
     public static string ToString(byte[] bytes, string format, bool separate) =>
@@ -123,6 +142,10 @@ public static class Str
         }
         return lines.Take(maxLines);
     }
+
+    /// <summary>The text wrapped at <paramref name="width"/> (WrapLines), its lines joined by new lines.</summary>
+    public static string Wrap(this string text, int width, int maxLines = int.MaxValue, bool breakWords = true, char[] separators = null) =>
+        string.Join("\n", WrapLines(text, width, maxLines, breakWords, separators));
 
     /// <summary>The text cut to at most <paramref name="length"/> characters.</summary>
     public static string Trim(this string value, int length) => value.Length > length ? value.Substring(0, length) : value;

@@ -49,6 +49,25 @@ public class AdvancedOperationsBusinessTests
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void TheNotesConsignmentsAndBookingsReportsStopAtTheirHiddenNamesAndTheirChoiceFiltersLetAllThroughUntilAValueIsChosen(string kind) => Run(kind, provider => {
+        foreach (Func<Warehouse.Business.Reporting.ReportQueryBase> make in new Func<Warehouse.Business.Reporting.ReportQueryBase>[] { () => new ReportCreditNotes(), () => new ReportDebitNotes(),
+            () => new ReportConsignments(), () => new ReportConsignmentsFlow(), () => new ReportConsigneesDebt(), () => new ReportCrmActivities(), () => new ReportBookings(),
+            () => new ReportBookingOccupancy(), () => new ReportBookingOccupancyPerMonth() })
+            Assert.Contains("ResourceStrings", Record.Exception(() => make()).StackTrace);
+
+        // the notes' payment type filter as they make it: "all" first, no condition until a type is chosen
+        PaymentType card = new PaymentType { Name = "Card" }.CommitChanges();
+        var byType = new Warehouse.Business.Reporting.FilterChoose<long>(false, true, PaymentType.GetAllFilters(), DataFilterLabel.PaymentMethodPayment, DataField.DocumentPaymentType) { InvalidValue = -1 };
+        Assert.Equal((-1L, false), (byType.Value, byType.GetDataFilter().IsValid));
+        byType.Value = card.Id;
+        Assert.Equal((true, (object) card.Id), (byType.GetDataFilter().IsValid, byType.GetDataFilter().Values[0]));
+        Assert.Contains("Card", byType.GetExplanation());
+        // the bookings report's states of a stay, after "all"
+        Assert.Equal(-1, Translator.GetAllBookingStatusFilters(true)[0].Key);
+        Assert.Contains(Translator.GetAllBookingStatusFilters(false), c => c.Key == (int) BookingStatus.CheckedIn);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void TheSqlPiecesOfTheExtenderRunOnTheirDatabase(string kind) => Run(kind, provider => {
         long IsNumeric(string text) => provider.ExecuteScalar<long>("SELECT CASE WHEN " + provider.GetIsNumericStatement(text) + " THEN 1 ELSE 0 END");
         Assert.Equal(1, IsNumeric("'123'"));
@@ -598,6 +617,43 @@ public class AdvancedOperationsBusinessTests
         // the issuer's record of each activity: the mapped field's value, blank where its type has no such field
         Assert.Equal("4Servis DOO", lines[3].Substring(0, 11));
         Assert.Equal("4" + new string(' ', 10), lines[14].Substring(0, 11));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void TheCashOrdersShowTheCompanyAndWhatTheCashierTypedAndStopAtTheirLayouts(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        new CompanyRecord { Name = "Firma", IsDefault = true }.CommitChanges();
+        var credit = new Warehouse.AdvancedOperations.Business.Documents.CreditCashOrder { For = "Fees", PutOn = "Ana", ID = "123" };
+        var debit = new Warehouse.AdvancedOperations.Business.Documents.DebitCashOrder { For = "Refund", ReceivedBy = "Ivo" };
+        Dictionary<string, object> fields = Warehouse.Business.Documents.CustomFormProvider.GetFormFields(credit);
+        Assert.Equal(("Firma", "Fees", "Ana", "123"), (fields["company"], fields["for"], fields["putOn"], fields["id"]));
+        fields = Warehouse.Business.Documents.CustomFormProvider.GetFormFields(debit);
+        Assert.Equal(("Firma", "Refund", "Ivo"), (fields["company"], fields["for"], fields["receivedBy"]));
+        // the debit order's layout is not in the first commit; the credit order's is named by a hidden string
+        Exception error = Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(debit, out _, useCache: false));
+        Assert.IsType<NullReferenceException>(error);
+        Assert.Contains("DebitCashOrderFormProvider.GetFormRoot", error.StackTrace);
+        Assert.Contains("ResourceStrings", Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(credit, out _, useCache: false)).StackTrace);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void APriceChangeSetsTheItemsPricesInItsGroupKeepsTheOldOnesAndPrintsThemOnItsProtocol(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        Item tea = new Item { Name = "Tea", RetailPrice = 4, PriceGroup1 = 5 }.CommitChanges();
+        var change = new PriceChange { PriceGroup = PriceGroup.PriceGroup1 };
+        change.Details.Add(new PriceChangeDetail { ItemId = tea.Id, Quantity = 1, PriceOut = 6 });
+        change.Commit();
+        Item.Cache.Clear();
+        Assert.Equal((4.0, 6.0), (Item.Cache.GetById(tea.Id).RetailPrice, Item.Cache.GetById(tea.Id).PriceGroup1));
+
+        PriceChange read = PriceChange.GetById(change.Id);
+        Assert.Equal(PriceGroup.PriceGroup1, read.PriceGroup);
+        Assert.Equal((5.0, 6.0), (read.Details.Single().OldPrice, read.Details.Single().PriceOut));
+        var protocol = new Warehouse.AdvancedOperations.Business.Documents.PriceChangeProtocol(read);
+        Assert.Equal(Currency.GetPriceGroupName(PriceGroup.PriceGroup1), protocol.PriceGroup);
+        Assert.Equal((Currency.ToString(5.0, PriceType.Sale), 6.0), (protocol.PriceChangeProtocolDetails.Single().OldPrice, protocol.PriceChangeProtocolDetails.Single().Price));
+        // its form names its layout by a hidden string
+        Assert.Contains("ResourceStrings", Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(protocol, out _, useCache: false)).StackTrace);
     });
 
     private static Operation SaveWithDetail<T>(OperationWithPropertiesBase<T> operation, long partnerId, double quantity) where T : OperationDetail, new()

@@ -69,6 +69,25 @@ namespace Warehouse.TouchScreen
             }
         }
 
+        bool _isDisabled;
+        /// <summary>Whether the button is switched off in the layout: only an administrator still uses it.</summary>
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool IsDisabled
+        {
+            get { return _isDisabled; }
+            set
+            {
+                if (_isDisabled == value)
+                    return;
+                _isDisabled = value;
+                OnPropertyChanged(nameof(IsDisabled));
+            }
+        }
+
+        /// <summary>The button's name in other languages, by locale.</summary>
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public KeyValuePair<string, string>[] NameLocalizations { get; set; }
+
         int[] _reportIds;
         [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         public int[] ReportIds
@@ -232,6 +251,12 @@ namespace Warehouse.TouchScreen
         {
             StaticEntity.GetAllEntities(false);
             return CustomConfig.GetAllProfiles(StringDecoder.Decode(-56703908));
+        }
+
+        /// <summary>The attachment (an icon kept in the database) stored under the key.</summary>
+        public static CustomConfig GetAttachment(string key)
+        {
+            return CustomConfig.Get(StringDecoder.Decode(-56703822), databaseProfile, key).FirstOrDefault();
         }
 
         public static void SaveAttachment(CustomConfig attachment)
@@ -738,6 +763,31 @@ namespace Warehouse.TouchScreen
             public const string PriceChecker = "PriceChecker";
             public const string Return = "Return";
             public const string Blank = "Blank";
+            public const string AdditionalDiscount = "AdditionalDiscount";
+            public const string Category = "Category";
+            public const string ChoosePaymentType = "ChoosePaymentType";
+            public const string CloseOrder = "CloseOrder";
+            public const string CustomImageButton = "CustomImageButton";
+            public const string CustomTable = "CustomTable";
+            public const string DeferrdPaymentTransfer = "DeferrdPaymentTransfer";
+            public const string Discount = "Discount";
+            public const string Filter = "Filter";
+            public const string GroupOrder = "GroupOrder";
+            public const string KitchenFilter = "KitchenFilter";
+            public const string KitchenPreprint = "KitchenPreprint";
+            public const string KitchenPrint = "KitchenPrint";
+            public const string Kitchens = "Kitchens";
+            public const string LocalKitchen = "LocalKitchen";
+            public const string LocalKitchenPrint = "LocalKitchenPrint";
+            public const string OperationInformationButton = "OperationInformationButton";
+            public const string Out = "Out";
+            public const string PaymentType = "PaymentType";
+            public const string PaymentTypes = "PaymentTypes";
+            public const string PaymentWrite = "PaymentWrite";
+            public const string PrintCheck = "PrintCheck";
+            public const string PrintPayment = "PrintPayment";
+            public const string Shelve = "Shelve";
+            public const string Waiters = "Waiters";
 
             /// <summary>
             /// Each call builds a new set, so callers may change the result without affecting other
