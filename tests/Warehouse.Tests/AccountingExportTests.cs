@@ -155,5 +155,38 @@ namespace Warehouse.Tests
             Assert.Contains ("\"Tea\";\"\";\"2\"", lines);
             Assert.Contains ("\"20\";\"0.00\";\"2.000\"", lines);
         }
+
+        [Fact]
+        public void TheExportDialogExportsTheCheckedDocumentsThroughTheConfiguredProgramToTheFileChosen ()
+        {
+            Gtk.Application.Init ();
+            Warehouse.Component.ComponentHelper.SetUIThread ();
+            Type configurationType = typeof (IAccountingExporter).Assembly.GetType ("Warehouse.Exchange.Accounting.AccountingConfiguration");
+            object configuration = configurationType.GetProperty ("Addin").GetValue (null);
+            configurationType.GetProperty ("AccountingProgram").SetValue (configuration, "TXT_CONVERT");
+            configurationType.GetProperty ("CheckIssuedInvoices").SetValue (configuration, true);
+            configurationType.GetProperty ("CheckReceivedInvoices").SetValue (configuration, false);
+            configurationType.Assembly.GetType ("Warehouse.Exchange.Exchangers.ExchangerBase").GetProperty ("SuppressLicenseLimitationWarning", BindingFlags.Static | BindingFlags.NonPublic).SetValue (null, true);
+            string file = Path.Combine (folder, "dialog.txt");
+            var dialog = (Warehouse.Presentation.Dialogs.DialogBase) Activator.CreateInstance (configurationType.Assembly.GetType ("Warehouse.Exchange.Accounting.ExportToAccounting"), true);
+            Assert.Equal ("TXT_CONVERT", ChooseEditTests.Find<Gtk.Label> (dialog.DialogControl, "lblProgramName").Text);
+
+            ChooseEditTests.AnswerNext (d => {
+                var chooser = ChooseEditTests.Find<Gtk.FileChooserWidget> (d, "fileChooser");
+                chooser.SetCurrentFolder (folder);
+                chooser.CurrentName = "dialog.txt";
+                for (int i = 0; i < 100 && string.IsNullOrEmpty (chooser.Filename); i++) {
+                    while (Gtk.Application.EventsPending ())
+                        Gtk.Application.RunIteration ();
+                    System.Threading.Thread.Sleep (20);
+                }
+                ChooseEditTests.Find<Gtk.Button> (d, "btnOK").Click ();
+            });
+            ChooseEditTests.Find<Gtk.Button> (dialog.DialogControl, "btnOK").Click ();
+            string line = Assert.Single (File.ReadAllLines (file));
+            Assert.StartsWith ("Prod|", line);
+            Assert.Contains ("|0000000001|Trade Ltd|", line);
+            dialog.Dispose ();
+        }
     }
 }

@@ -49,6 +49,12 @@ namespace Warehouse.Business.Entities
 			};
 		}
 
+		/// <summary>The name of the base type, as the list of base types gives it.</summary>
+		public static string GetBasePaymentTypeName (BasePaymentType type)
+		{
+			return GetAllBaseTypePairs ().FirstOrDefault (pair => pair.Key == (int) type).Value ?? type.ToString ();
+		}
+
 		public override string ToString ()
 		{
 			return Name;

@@ -143,7 +143,7 @@ namespace Warehouse.Exchange.Accounting
         protected override void InitializeForm()
         {
             //Load Glade form components
-            ComponentHelper.LoadLocalGlade(this, GetType().FullName, GetType().Assembly);
+            ComponentHelper.LoadLocalGlade(this, GetType().FullName);
 
             //Load current accounting configuration
             var configuration = AccountingConfiguration.Addin;
@@ -183,7 +183,7 @@ namespace Warehouse.Exchange.Accounting
             DataQuery query = null;
             // The find filter is stored under FilterLabelsCash.Type itself, while the date ranges
             // use the "HasExpiration" prefix, so the two saved states do not collide.
-            if (DocumentQueryState.TryGetByClass(FilterLabelsCash.Type, ref query) && query.Filters.Count > 0)
+            if (DocumentQueryState.TryGetByClass(FilterLabelsCash.Type, out query) && query.Filters.Count > 0)
             {
                 reportFilterDocuments.SetDataFilter(query.Filters[0]);
             }
@@ -395,12 +395,12 @@ namespace Warehouse.Exchange.Accounting
         /// </summary>
         private void AttachDocumentsQueryTable(Table tblFilter, Label lblSummary, bool hasExpiration, string key)
         {
-            int i = 0;
+            uint i = 0;
             //Create data filter from the LocalApp, if exists
             DataQuery query = null;
             // Saved state is read under "HasExpiration" plus key, the same name
             // SaveDefaultSelection writes, whatever hasExpiration is.
-            if (!DocumentQueryState.TryGetByClass(string.Concat("HasExpiration", key), ref query))
+            if (!DocumentQueryState.TryGetByClass(string.Concat("HasExpiration", key), out query))
             {
                 query = null;
             }
@@ -532,7 +532,7 @@ namespace Warehouse.Exchange.Accounting
             chkCashFlowStatement.Label = Translator.GetString("Payment and collection");
             chkExportPayments.Label = Translator.GetString("Payments");
             chkPaymentTypeCash.Label = PaymentType.GetBasePaymentTypeName(BasePaymentType.Cash);
-            chkPaymentTypeBank.Label = PaymentType.GetBasePaymentTypeName(BasePaymentType.Transfer);
+            chkPaymentTypeBank.Label = PaymentType.GetBasePaymentTypeName(BasePaymentType.Bank);
             chkPaymentTypeCard.Label = PaymentType.GetBasePaymentTypeName(BasePaymentType.Card);
             chkPaymentTypeCoupon.Label = PaymentType.GetBasePaymentTypeName(BasePaymentType.Coupon);
             // Runs after the check labels are translated, because the summary is built from those
@@ -600,7 +600,7 @@ namespace Warehouse.Exchange.Accounting
         /// </summary>
         protected void btnChange_Clicked(object sender, EventArgs e)
         {
-            if (!BusinessDomain.RestrictionTree.HasAccess(UserPrivileges.EditAccountingConfig))
+            if (!BusinessDomain.RestrictionTree.HasAccess("EditAccountingConfig"))
             {
                 MessageError.ShowDialog(Translator.GetString("You don't have authorization to perform this task."), ErrorSeverity.IsWarning);
                 return;

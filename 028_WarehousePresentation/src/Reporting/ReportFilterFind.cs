@@ -10,6 +10,11 @@ namespace Warehouse.Presentation.Reporting
 	{
 		readonly Entry txtFind = new Entry { Name = "txtFind" };
 
+		public ReportFilterFind (bool constantVisibility, bool columnVisible, DataFilterLabel fLabel, params DbField[] fNames)
+			: this (new FilterFind (constantVisibility, columnVisible, fLabel, fNames))
+		{
+		}
+
 		public ReportFilterFind (FilterFind filter)
 			: base (filter)
 		{
