@@ -38,6 +38,13 @@ namespace Warehouse.Business.Entities
 			return table.GetFirst ("Name = @name", new DbParam ("name", name));
 		}
 
+		/// <summary>The payment types by their ids for a report's filter, after the entry (-1) that lets every type through.</summary>
+		public static KeyValuePair<long, string> [] GetAllFilters ()
+		{
+			return new [] { new KeyValuePair<long, string> (-1, Translator.GetString ("All")) }
+				.Concat (GetAll ().Select (type => new KeyValuePair<long, string> (type.Id, type.Name))).ToArray ();
+		}
+
 		/// <summary>The base kinds of payment with their names, in the order they are offered.</summary>
 		public static KeyValuePair<int, string> [] GetAllBaseTypePairs ()
 		{
@@ -49,10 +56,16 @@ namespace Warehouse.Business.Entities
 			};
 		}
 
-		/// <summary>The name of the base type, as the list of base types gives it.</summary>
+		/// <summary>The name of the base kind of payment, as GetAllBaseTypePairs gives it.</summary>
 		public static string GetBasePaymentTypeName (BasePaymentType type)
 		{
-			return GetAllBaseTypePairs ().FirstOrDefault (pair => pair.Key == (int) type).Value ?? type.ToString ();
+			return GetAllBaseTypePairs ().FirstOrDefault (pair => pair.Key == (int) type).Value;
+		}
+
+		/// <summary>The base kinds of payment with their names, and the advance paid before.</summary>
+		public static KeyValuePair<int, string> [] GetAllBaseTypePairsWithAdvance ()
+		{
+			return GetAllBaseTypePairs ().Append (new KeyValuePair<int, string> ((int) BasePaymentType.Advance, Translator.GetString ("Advance"))).ToArray ();
 		}
 
 		public override string ToString ()
