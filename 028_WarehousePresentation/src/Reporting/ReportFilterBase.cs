@@ -65,6 +65,20 @@ namespace Warehouse.Presentation.Reporting
 			entry.ShowAll ();
 		}
 
+		/// <summary>Whether the filter can read the text of each box; with <paramref name="selectErrors"/> the text it cannot read is selected.</summary>
+		protected bool ValidateEntries (bool selectErrors, bool skipNulls, params Entry[] entries)
+		{
+			bool valid = true;
+			foreach (Entry txtValue in entries) {
+				if (filter.ValidateField (txtValue.Text, skipNulls))
+					continue;
+				if (selectErrors)
+					txtValue.SelectRegion (0, txtValue.Text.Length);
+				valid = false;
+			}
+			return valid;
+		}
+
 		public override DataFilter GetDataFilter ()
 		{
 			return filter.GetDataFilter ();

@@ -52,15 +52,7 @@ namespace Warehouse.Presentation.Reporting
 
 		public override bool ValidateFilter (bool selectErrors, bool skipNulls)
 		{
-			bool valid = true;
-			foreach (Entry txtDate in new[] { txtFrom, txtTo }) {
-				if (filter.ValidateField (txtDate.Text, skipNulls))
-					continue;
-				if (selectErrors)
-					txtDate.SelectRegion (0, txtDate.Text.Length);
-				valid = false;
-			}
-			return valid;
+			return ValidateEntries (selectErrors, skipNulls, txtFrom, txtTo);
 		}
 
 		public override DataFilter GetDataFilter ()

@@ -49,15 +49,7 @@ namespace Warehouse.Presentation.Reporting
 
 		public override bool ValidateFilter (bool selectErrors, bool skipNulls)
 		{
-			bool valid = true;
-			foreach (Entry txtValue in new[] { txtFrom, txtTo }) {
-				if (filter.ValidateField (txtValue.Text, skipNulls))
-					continue;
-				if (selectErrors)
-					txtValue.SelectRegion (0, txtValue.Text.Length);
-				valid = false;
-			}
-			return valid;
+			return ValidateEntries (selectErrors, skipNulls, txtFrom, txtTo);
 		}
 
 		public override DataFilter GetDataFilter ()
