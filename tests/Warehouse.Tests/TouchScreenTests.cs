@@ -239,5 +239,66 @@ namespace Warehouse.Tests
             waiting.Annul ();
             Assert.Empty (RestaurantOrderRequest.Get (null, null, null, null));
         }
+
+        [Fact]
+        public void AnOrderLineIsShortWhenTheStockIsLessThanTheOrdersLinesOfItsItem ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-stock");
+            var wine = new Item { Name = "Wine", RetailPrice = 5 }.CommitChanges ();
+            var purchase = new Purchase { LocationId = Location.DefaultId };
+            purchase.AddNewDetail ().ItemEvaluate (wine);
+            purchase.Details [0].Quantity = 3;
+            purchase.Commit ();
+
+            var order = new RestaurantOrder { LocationId = Location.DefaultId };
+            foreach (double quantity in new [] { 2.0, 1.0 }) {
+                RestaurantOrderDetail line = order.AddNewDetail ();
+                line.ItemEvaluate (wine);
+                line.Quantity = quantity;
+            }
+            order.CheckForInsufficiency (Location.DefaultId);
+            Assert.All (order.Details, d => Assert.False (d.InsufficientAvailability));
+
+            order.Details [1].Quantity = 2;
+            order.CheckForInsufficiency (Location.DefaultId);
+            Assert.All (order.Details, d => Assert.True (d.InsufficientAvailability));
+            Assert.True (wine.IsManualProductionOnly);
+            Assert.False (order.Details [0].CheckAutoProduceItemAllowed ());
+        }
+
+        [Fact]
+        public void EachIncrementOfAnItemGoesOnALineOfItsOwnButACombosLinesStay ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-split");
+            var beer = new Item { Name = "Beer", RetailPrice = 3 }.CommitChanges ();
+            Assert.Equal (1, Item.GetById (beer.Id).QuantityIncrement);
+            var order = new RestaurantOrder ();
+            foreach (long combo in new [] { 0L, 1L }) {
+                RestaurantOrderDetail line = order.AddNewDetail ();
+                line.ItemEvaluate (beer);
+                line.Quantity = 3;
+                line.ComboId = combo;
+            }
+            order.SplitQuantityIncrements ();
+            Assert.Equal (new [] { (0L, 1.0), (0L, 1.0), (0L, 1.0), (1L, 3.0) }, order.Details.Select (d => (d.ComboId, d.Quantity)));
+        }
+
+        [Fact]
+        public void TheTouchNumberDialogTakesAFractionAndRefusesANegative ()
+        {
+            using (var dialog = new ChooseNumber (null, false, true, null, "-1")) {
+                var responses = new System.Collections.Generic.List<Gtk.ResponseType> ();
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                ChooseEditTests.AnswerNext (d => {
+                    Gtk.Entry number = ChooseEditTests.Find<Gtk.Entry> (d, "txtNumber");
+                    ChooseEditTests.Find<Gtk.Button> (d, "btnOK").Click ();
+                    number.Text = (2.5).ToString (System.Globalization.CultureInfo.CurrentCulture);
+                    ChooseEditTests.Find<Gtk.Button> (d, "btnOK").Click ();
+                });
+                Assert.Equal (Gtk.ResponseType.Ok, dialog.Run ());
+                Assert.Single (responses);
+                Assert.Equal (2.5, dialog.GetNumber ());
+            }
+        }
     }
 }
