@@ -44,5 +44,23 @@ namespace Warehouse.Tests
             Assert.Equal (new object [] { "Ann", 2L, "Bob", 1L }, result.Result.SelectMany (r => new [] { r [0], Convert.ToInt64 (r [1]) }));
             Assert.Empty (select.GetHiddenColumns ());
         }
+
+        [Fact]
+        public void AColumnsOperationCategoryFilterLetsThroughTheCategorysKindsAndReadsThemBack ()
+        {
+            var settings = new ColumnSettings { Type = FilterType.OperationTypeCategories, Fields = new DbField [] { DataField.OperationType } };
+            var filter = (Business.Reporting.FilterChoose) settings.CreateFilter ();
+            Assert.False (filter.GetDataFilter ().IsValid);
+
+            filter.Value = 1;
+            DataFilter data = filter.GetDataFilter ();
+            Assert.Equal (DataFilterLogic.OneOf, data.Logic);
+            Assert.Contains ((int) OperationType.Sale, data.Values);
+            Assert.DoesNotContain ((int) OperationType.Purchase, data.Values);
+
+            var read = (Business.Reporting.FilterChoose) settings.CreateFilter ();
+            read.SetDataFilter (data);
+            Assert.Equal (1, read.Value);
+        }
     }
 }
