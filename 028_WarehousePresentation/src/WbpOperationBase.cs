@@ -30,11 +30,6 @@ namespace Warehouse.Presentation
 		/// <summary>Takes the value being edited in the current cell of the grid into the operation.</summary>
 		public abstract void CurrentColumnEvaluate ();
 
-		/// <summary>Takes the partner, location, user, date, note and lines of another operation (one the page is made from).</summary>
-		public virtual void LoadOperation (Operation source)
-		{
-		}
-
 		protected void OnOperationSaved (Operation saved)
 		{
 			OperationSaved?.Invoke (this, new OperationSavedEventArgs (saved));
@@ -165,31 +160,6 @@ namespace Warehouse.Presentation
 			pageTitle = null;
 		}
 
-		public override void LoadOperation (Operation source)
-		{
-			operation.PartnerId = source.PartnerId;
-			operation.LocationId = source.LocationId;
-			operation.UserId = source.UserId;
-			operation.Date = source.Date;
-			operation.Note = source.Note;
-			operation.Details.Clear ();
-			foreach (OperationDetail detail in source.DetailsBase) {
-				var line = new TDetail ();
-				line.PopulateFrom (detail, true);
-				operation.Details.Add (line);
-			}
-			operation.AddNewDetail ();
-			SetPartnerName (operation.PartnerId);
-			SetLocationName (operation.LocationId);
-			SetUserName (operation.UserId);
-			SetDate (operation.Date);
-			SetNote (operation.Note);
-			BindGrid ();
-		}
-
-		/// <summary>Whether the page may keep its operation as a draft.</summary>
-		protected virtual bool CanSaveDrafts => false;
-
 		protected void SetPartnerName (long? partnerId = null)
 		{
 			cboPartner.SetSelection (partnerId ?? Partner.DefaultId);
@@ -289,7 +259,7 @@ namespace Warehouse.Presentation
 		protected virtual void InitializePurchasePriceColumn (ColumnController columns)
 		{
 			colPurchasePrice = new Column (Translator.GetString ("Purchase price"), new CellTextCurrency ("PriceIn", PriceType.Purchase) { IsEditable = true }, 0.1, "PriceIn");
-			colPurchasePrice.CellEditEnd += (sender, args) => PurchasePriceColumnEvaluate (args.Cell, args.NewValue as string);
+			colPurchasePrice.CellEditEnd += (sender, args) => PurchasePriceColumnEvaluate (args.Cell, Convert.ToString (args.NewValue));
 			columns.Add (colPurchasePrice);
 		}
 
@@ -302,7 +272,7 @@ namespace Warehouse.Presentation
 		protected virtual void InitializeSalePriceColumn (ColumnController columns)
 		{
 			colSalePrice = new Column (Translator.GetString ("Price"), new CellTextCurrency ("PriceOut") { IsEditable = true }, 0.1, "PriceOut");
-			colSalePrice.CellEditEnd += (sender, args) => SalePriceColumnEvaluate (args.Cell, args.NewValue as string);
+			colSalePrice.CellEditEnd += (sender, args) => SalePriceColumnEvaluate (args.Cell, Convert.ToString (args.NewValue));
 			columns.Add (colSalePrice);
 		}
 
