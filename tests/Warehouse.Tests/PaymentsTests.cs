@@ -215,8 +215,7 @@ namespace Warehouse.Tests
 		public void TheIngenicoEndOfDayActionIsOfferedWithItsTerminalAndStopsAtTheHiddenTraceNumberFormat ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("payments");
-			Presentation.ICustomEndOfDayAction action = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom")
-				.Single (a => a.GetType ().Name == "EndOfDayBatchAction");
+			Presentation.ICustomEndOfDayAction action = EndOfDayAction ("EndOfDayBatchAction");
 			Assert.False (action.Available);
 			using (var terminal = new Stubs.FakeIngenicoTerminal ()) {
 				new PaymentProcessor { Name = "Ingenico", Enabled = true, TypeName = "IngenicoDSmart", PaymentTypeIds = new long [] { 2 }, SerialPort = terminal.PortSetting, BaudRate = 115200, TerminalId = "T0001" }.CommitChanges ();
@@ -239,8 +238,7 @@ namespace Warehouse.Tests
 		public void ThePinpadEndOfDayActionOpensThePadAndStopsAtTheHiddenTextOfItsSessionKey ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("payments");
-			Presentation.ICustomEndOfDayAction action = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom")
-				.Single (a => a.GetType ().Name == "PaymentTerminalEndOfDayAction");
+			Presentation.ICustomEndOfDayAction action = EndOfDayAction ("PaymentTerminalEndOfDayAction");
 			Assert.False (action.Available);
 			using (var pad = new Stubs.FakePinpad ()) {
 				var processor = (PaymentProcessorBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("SerialTerminalProcessor"), true);
@@ -255,6 +253,56 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>
+		/// The Sogec (ethysCARD) terminal behind the licence check, on the stand-in middleware its URL
+		/// setting points at (its type name is hidden, so the host never connects one): a sale stops at the
+		/// hidden name of its login operation (logged) and logs out, leaving the payment without a
+		/// transaction number; the settle action, offered once such a processor is connected, logs in for
+		/// the settlement, settles, reads the totals receipt the middleware then holds and stops at the
+		/// hidden names of the message kinds (logged), logging out.
+		/// </summary>
+		[Fact]
+		public void TheSogecSaleStopsAtItsHiddenLoginOperationAndItsSettlementAtTheHiddenMessageKinds ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			Presentation.ICustomEndOfDayAction action = EndOfDayAction ("SettleProcessorsAction");
+			Assert.False (action.Available);
+			using (var middleware = new SogecMiddlewareStub ("dXNlcjpwYXNz")) {
+				var processor = (PaymentProcessorBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("TerminalPaymentProcessor4"), true);
+				processor.Connect (new PaymentProcessor { PaymentTypeIds = new long [] { 2 }, EndpointUrl = middleware.Url, TerminalId = "3", CommunicationKey = "dXNlcjpwYXNz" }.GetParameters ());
+				var sale = new Business.Operations.Sale ();
+				Payment payment = new Payment (sale, PaymentMode.Paid) { OperationType = OperationType.Sale, TypeId = 2, Quantity = 12.5, TransactionNumber = "x" }.CommitChanges ();
+				object result = processor.GetType ().BaseType.GetMethod ("ProcessCommitment", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke (processor, new object [] { payment });
+				Assert.Equal ((PaymentProcessorResult.Cancelled, null), (result, Payment.GetById (payment.Id).TransactionNumber));
+				Assert.Equal (new [] { "DataPhone/Logout" }, middleware.Calls);
+
+				BusinessDomain.PaymentProcessors.Add (processor);
+				Assert.True (action.Available);
+				action.Run (1, progress => { });
+				Assert.Equal (new [] { "DataPhone/Logout", "DataPhone/Login", "DataPhone/Settlement", "DataPhone/Logout" }, middleware.Calls);
+				Assert.Equal (0, middleware.WaitingMessages);
+			}
+		}
+
+		/// <summary>
+		/// The payments menu launcher (PaymentsMenuLauncher, at /Warehouse/Presentation/Menu) names its
+		/// item by a hidden string: it stops there (the host logs it) and the main menu gets no payments
+		/// item; the list it would open is driven by PaymentProcessorSettingsTests.
+		/// </summary>
+		[Fact]
+		public void ThePaymentsMenuStopsAtTheHiddenNameOfItsItem ()
+		{
+			Gtk.Application.Init ();
+			BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
+			var main = new Presentation.FrmMain ();
+			int items = main.MainMenu.Count;
+			Presentation.IMenuLauncher launcher = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.IMenuLauncher> ("/Warehouse/Presentation/Menu", false)
+				.Single (l => l.GetType ().Name == "PaymentsMenuLauncher");
+			Assert.ThrowsAny<Exception> (() => launcher.Initialize (main));
+			Assert.Equal (items, main.MainMenu.Count);
+			main.Window.Destroy ();
+		}
+
+		/// <summary>
 		/// The EveryPay end-of-day action (at the path the end-of-day reports read) is offered once an
 		/// EveryPay processor is set up, and closes the period on each terminal: the terminal gets the
 		/// status request with the shop id, and the close stops at the hidden line it is logged with.
@@ -263,8 +311,7 @@ namespace Warehouse.Tests
 		public void TheEndOfDayActionIsOfferedWithAnEveryPayTerminalAndClosesThePeriodOnIt ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("payments");
-			Presentation.ICustomEndOfDayAction action = Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom")
-				.Single (a => a.GetType ().Name == "CashmaticEndOfDayAction");
+			Presentation.ICustomEndOfDayAction action = EndOfDayAction ("CashmaticEndOfDayAction");
 			Assert.False (action.Available);
 
 			using (var terminal = new Stubs.FakeFramedTerminal ()) {
@@ -361,6 +408,12 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>The one frame the terminal got, once its line has been read (the processor does not wait for its answer).</summary>
+		/// <summary>The end-of-day action of that class, as the end-of-day report reads it.</summary>
+		static Presentation.ICustomEndOfDayAction EndOfDayAction (string name)
+		{
+			return Mono.Addins.AddinManager.GetExtensionObjects<Presentation.ICustomEndOfDayAction> ("/Warehouse/EndOfDayReport/Custom").Single (a => a.GetType ().Name == name);
+		}
+
 		static string FirstFrame (Stubs.FakeFramedTerminal terminal)
 		{
 			System.Threading.SpinWait.SpinUntil (() => terminal.Frames.Length > 0, 10000);
