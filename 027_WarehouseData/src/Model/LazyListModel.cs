@@ -22,7 +22,9 @@ public partial class LazyListModel<T> : IManageableListModel<T>, IDisposable
 
     public LazyListModel(IEnumerable<T> rows)
     {
-        this.rows = rows.ToList();
+        List<T> all = rows.ToList();
+        this.rows = all;
+        fetch = () => all;
     }
 
     protected List<T> Rows
