@@ -36,10 +36,10 @@ sealed class CrmActivitySearchProvider2 : SearchProviderBase
 
         // The description runs as a callback, so partner and executor names are only looked up
         // when a result is shown; an unknown id gives a null name.
-        return entities.Select(o => new SearchResult(Translator.GetString("Activity") + " " + o.FormattedOperationNumber + " " + o.Date.GetFormattedDate()).SetAction(Translator.GetString("Edit"), () => EntityEditor.EditOperation(OperationType.CrmActivity, o.Id)).SetDescription(() => new[]
+        return entities.Select(o => new SearchResult(Translator.GetString("Activity") + " " + o.FormattedOperationNumber + " " + BusinessDomain.GetFormattedDate(o.Date)).SetAction(Translator.GetString("Edit"), () => EntityEditor.EditOperation(OperationType.CrmActivity, o.Id)).SetDescription(() => new[]
         {
             Translator.GetString("Number"), o.FormattedOperationNumber,
-            Translator.GetString("Date"), o.Date.GetFormattedDate(),
+            Translator.GetString("Date"), BusinessDomain.GetFormattedDate(o.Date),
             Translator.GetString("Partner"), Partner.Cache.GetById(o.PartnerId)?.Name,
             Translator.GetString("Executor"), User.Cache.GetById(o.UserId)?.Name
         })).ToArray();

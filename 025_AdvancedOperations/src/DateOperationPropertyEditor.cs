@@ -6,7 +6,6 @@ using Warehouse.Business.Operations;
 using Warehouse.Component.ListView;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.Helpers;
 using Warehouse.Presentation.Widgets;
 using Warehouse.Component;
 using Warehouse.Business.Entities;
@@ -22,7 +21,7 @@ abstract class DateOperationPropertyEditor : OperationPropertyEditor
 
     protected abstract bool UsesDateTime ();
 
-    protected abstract void SetDate (int row, DateTime date);
+    protected abstract void SetDateValue (int row, DateTime date);
 
     private void ChooseDateValue (string value, bool force)
     {
@@ -42,7 +41,7 @@ abstract class DateOperationPropertyEditor : OperationPropertyEditor
                         operationBase.EditGridCell (grid.EditedCell.Row, grid.EditedCell.Column);
 						return;
 					}
-				SetDate (grid.EditedCell.Row, dialog.Selection);
+				SetDateValue (grid.EditedCell.Row, dialog.Selection);
 				// Return moves the editor to the next cell, just as if the value had been typed.
 				Navigator.EditNext (grid.EditedCell.Column, grid.EditedCell.Row, Gdk.Key.Return);
 			}
@@ -108,7 +107,7 @@ abstract class DateOperationPropertyEditor : OperationPropertyEditor
     {
         // Text that does not parse is still stored as the value the parser returns, and the cell
         // is always reported as accepted.
-        SetDate (position.Row, UsesDateTime () ? BusinessDomain.GetDateTimeValue (text) : BusinessDomain.GetDateValue (text));
+        SetDateValue (position.Row, UsesDateTime () ? BusinessDomain.GetDateTimeValue (text) : BusinessDomain.GetDateValue (text));
         return true;
     }
 }

@@ -1,5 +1,4 @@
 using Warehouse.AdvancedOperations.Business.Operations;
-using Warehouse.AdvancedOperations.Resources;
 using Warehouse.Business;
 using Warehouse.Business.Operations;
 using Warehouse.Data;

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Warehouse.AdvancedOperations.Business.Operations;
-using Warehouse.AdvancedOperations.Business.Reports;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
-using Warehouse.Business.Reports;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Presentation;

@@ -96,10 +96,10 @@ sealed class ExpirationDatePropertyEditor2 : DateOperationPropertyEditor
         }
     }
 
-    protected override bool UsesDateTime
+    protected override bool UsesDateTime ()
     {
         // Only the date part is edited; no time of day.
-        get { return false; }
+        return false;
     }
 
     protected override void SetDateValue(int objectIndex, DateTime value)

@@ -39,7 +39,7 @@ sealed class FirstDatePropertyEditor : DateOperationPropertyEditor
        return true;
     }
 
-	public override Warehouse.Component.ListView.Column GetColumn (Warehouse.Presentation.GridNavigator o)
+	public override Warehouse.Component.ListView.Column GetColumn (GridNavigator o)
 	{
 	    Navigator = o;
         

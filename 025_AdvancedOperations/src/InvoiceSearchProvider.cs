@@ -26,10 +26,10 @@ internal sealed class InvoiceSearchProvider : SearchProviderBase
         var results = Invoice.GetAllIssued(query);
 
         // Reason is searched so cancelled invoices can be found by their cancel reason.
-        results.FilterProperties.Add([nameof (Operation.Number), nameof (Operation.Reason)]);
+        results.FilterProperties.Add([nameof (Invoice.Number), nameof (Invoice.Reason)]);
         results.SetFilter(text);
 
-        results.Sort(nameof (Operation.Number), SortDirection.Descending);
+        results.Sort(nameof (Invoice.Number), SortDirection.Descending);
 
         return results
             //Build the results.

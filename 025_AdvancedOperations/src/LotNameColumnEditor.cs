@@ -8,7 +8,6 @@ using Warehouse.Business.Operations;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Presentation;
-using Warehouse.Presentation.Operations;
 using Warehouse.Presentation.Widgets;
 
 /// <summary>

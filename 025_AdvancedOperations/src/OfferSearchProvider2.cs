@@ -26,10 +26,10 @@ internal sealed class OfferSearchProvider2 : SearchProviderBase
         query.RowsLimit = maxResults;
         LazyListModel<Offer> list = Offer.GetAll(query);
         list.FilterProperties.Add(
-            nameof(Offer.OperationNumber),
+            nameof(Offer.FormattedOperationNumber),
             nameof(Offer.PartnerName));
         list.SetFilter(searchTerm);
-        list.Sort(nameof(Offer.OperationNumber), SortDirection.Descending);
+        list.Sort(nameof(Offer.FormattedOperationNumber), SortDirection.Descending);
 
         return list
             .Select(

@@ -6,7 +6,6 @@ using Mono.Addins;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Operations;
-using Warehouse.Business.Operations.Processors;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Presentation;

@@ -4,6 +4,7 @@ using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Presentation;
+using JetBrains.Annotations;
 using Warehouse.Presentation.Search;
 
 /// <summary>

@@ -11,7 +11,7 @@ using Warehouse.Business.Entities;
 sealed class PercentDiscountColumnEditor : OperationPropertyEditor
 {
 	private Warehouse.Presentation.WbpOperationBase editor;
-	private Warehouse.Presentation.GridNavigator gridNavigator;
+	private GridNavigator gridNavigator;
 	
 	public PercentDiscountColumnEditor()
 	{
@@ -33,7 +33,7 @@ sealed class PercentDiscountColumnEditor : OperationPropertyEditor
 		editor = o;
 	}
 	
-	public override Column GetColumn(Warehouse.Presentation.GridNavigator g)
+	public override Column GetColumn(GridNavigator g)
 	{
 		gridNavigator = g;
 		var cell = new CellTextPercent(StringResolver.ResolveString(-1290993230)) { IsEditable = true };

@@ -26,10 +26,10 @@ internal sealed class ProformaInvoiceSearchProvider : SearchProviderBase
 		query.RowsLimit = limit;
 
 		var all = ProformaInvoice.GetAll(query);
-		all.FilterProperties.Add(Operation.PropertyNumberFormatted);
+		all.FilterProperties.Add(nameof(Operation.FormattedOperationNumber));
 		all.FilterProperties.Add(nameof(Partner));
 		all.SetFilter(term);
-		all.Sort(Operation.PropertyNumberFormatted, SortDirection.Descending);
+		all.Sort(nameof(Operation.FormattedOperationNumber), SortDirection.Descending);
 
 		// The description is built lazily; details are loaded only when a result's description is
 		// requested.

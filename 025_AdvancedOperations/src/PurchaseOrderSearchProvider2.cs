@@ -23,10 +23,10 @@ internal sealed class PurchaseOrderSearchProvider2 : SearchProviderBase
         query.RowsLimit = limitTo;
         var model = PurchaseOrder.GetAll(query);
 
-        model.FilterProperties.Add("OPERATION_NUM", "NOTES");
+        model.FilterProperties.Add("FormattedOperationNumber", "Note");
         model.SetFilter(filter);
 
-        model.Sort("OPERATION_NUM", SortDirection.Descending);
+        model.Sort("FormattedOperationNumber", SortDirection.Descending);
 
         return model.Select(o =>
         {

@@ -21,9 +21,9 @@ internal sealed class PurchaseReturnSearchProvider : SearchProviderBase
         query.RowsLimit = limit;
         var list = PurchaseReturn.GetAll(query);
         // Filtering only matches the operation number and the partner name.
-        list.FilterProperties.Add("Number", "PartnerName");
+        list.FilterProperties.Add("FormattedOperationNumber", "PartnerName");
         list.SetFilter(term);
-        list.Sort("Number", SortDirection.Descending);
+        list.Sort("FormattedOperationNumber", SortDirection.Descending);
         // Each result line is tab-separated: the label, the formatted number and the date.
         return list.Select(o => new SearchResult(Translator.GetString("Purchase return") + "\t" + o.FormattedOperationNumber + "\t" + BusinessDomain.GetFormattedDate(o.Date))
             .SetAction(Translator.GetString("Edit"), () => EntityEditor.EditOperation(OperationType.PurchaseReturn, o.Id))

@@ -29,10 +29,10 @@ sealed class PurchaseReturnSearchProvider2 : SearchProviderBase
 		// than maxResults matches.
 		dataQuery.RowsLimit = maxResults;
 		var foundPurchaseReturns = PurchaseReturn.GetAll(dataQuery);
-		foundPurchaseReturns.FilterProperties.Add("OperationNumber");
-		foundPurchaseReturns.FilterProperties.Add("Partner.Name");
+		foundPurchaseReturns.FilterProperties.Add("FormattedOperationNumber");
+		foundPurchaseReturns.FilterProperties.Add("PartnerName");
 		foundPurchaseReturns.SetFilter(searchTerm);
-		foundPurchaseReturns.Sort("OperationNumber", SortDirection.Descending);
+		foundPurchaseReturns.Sort("FormattedOperationNumber", SortDirection.Descending);
 
 		var results = foundPurchaseReturns
 			.Select(purchaseReturn =>

@@ -26,7 +26,7 @@ sealed class ReturnSearchProvider : SearchProviderBase
 		entities.Sort(StringResolver.ResolveString(-1290937529), SortDirection.Descending);
 
 		// Choosing a result prints the return; it is not opened for editing.
-		return entities.Select(o => new SearchResult(Translator.GetString("Return") + " " + o.FormattedOperationNumber + " " + o.Date.GetFormattedDate()).SetAction(Translator.GetString("Print"), () => EntityPrinter.PrintOperations(OperationType.Return, new[] { o.Id })).SetDescription(() =>
+		return entities.Select(o => new SearchResult(Translator.GetString("Return") + " " + o.FormattedOperationNumber + " " + BusinessDomain.GetFormattedDate(o.Date)).SetAction(Translator.GetString("Print"), () => EntityPrinter.PrintOperations(OperationType.Return, new[] { o.Id })).SetDescription(() =>
 		{
 			// Details are loaded only when the description is asked for, because the amount below
 			// needs them and a search of many returns should not load them all.
@@ -36,7 +36,7 @@ sealed class ReturnSearchProvider : SearchProviderBase
 			{
 				Translator.GetString("Amount"), Currency.ToString(o.TotalPlusVATInBaseCurrency, o.TotalsPriceType),
 				Translator.GetString("Number"), o.FormattedOperationNumber,
-				Translator.GetString("Date"), o.Date.GetFormattedDate(),
+				Translator.GetString("Date"), BusinessDomain.GetFormattedDate(o.Date),
 				Translator.GetString("Partner"), Partner.Cache.GetById(o.PartnerId)?.Name,
 				Translator.GetString("Executor"), User.Cache.GetById(o.UserId)?.Name
 			};

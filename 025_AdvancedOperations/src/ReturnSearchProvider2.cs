@@ -27,10 +27,10 @@ internal sealed class ReturnSearchProvider2 : SearchProviderBase
 
         var results = Warehouse.AdvancedOperations.Business.Operations.Return.GetAll(query);
 
-        results.FilterProperties.Add([nameof (Operation.Number), nameof (Partner.Name)]);
+        results.FilterProperties.Add([nameof (Operation.FormattedOperationNumber), nameof (Partner.Name)]);
         results.SetFilter(text);
 
-        results.Sort(nameof (Operation.Number), SortDirection.Descending);
+        results.Sort(nameof (Operation.FormattedOperationNumber), SortDirection.Descending);
 
         return results
             //Build the results.

@@ -25,9 +25,9 @@ internal sealed class SalesOrderSearchProvider2 : SearchProviderBase
 		// matches than the maximum may come back.
 		query.RowsLimit = maximumNumberOfResults;
 		IManageableListModel<SalesOrder> salesOrders = SalesOrder.GetAll(query);
-		salesOrders.FilterProperties.Add(new[] { "OperationNumber", "PartnerName" });
+		salesOrders.FilterProperties.Add(new[] { "FormattedOperationNumber", "PartnerName" });
 		salesOrders.SetFilter(text);
-		salesOrders.Sort("OperationNumber", SortDirection.Descending);
+		salesOrders.Sort("FormattedOperationNumber", SortDirection.Descending);
 
 		return salesOrders.Select(delegate (SalesOrder so)
 		{

@@ -40,7 +40,7 @@ sealed class SecondDatePropertyEditor : DateOperationPropertyEditor
        return true;
     }
 
-	public override Warehouse.Component.ListView.Column GetColumn (Warehouse.Presentation.GridNavigator o)
+	public override Warehouse.Component.ListView.Column GetColumn (GridNavigator o)
 	{
 	    Navigator = o;
         

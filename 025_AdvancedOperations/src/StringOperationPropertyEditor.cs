@@ -63,7 +63,7 @@ internal sealed class StringOperationPropertyEditor : OperationPropertyEditor
         return operationType != OperationType.AssemblyOperation;
     }
 
-    Warehouse.Business.Operations.OperationProperty operationProperty;
+    Warehouse.Business.Entities.OperationProperty operationProperty;
     Gtk.Entry entValue;
     Warehouse.Component.EntryAutoComplete<string> entPresentationAutoComplete;
     /// <summary>
@@ -83,7 +83,7 @@ internal sealed class StringOperationPropertyEditor : OperationPropertyEditor
         }
         else
         {
-            operationProperty = new Warehouse.Business.Operations.OperationProperty
+            operationProperty = new Warehouse.Business.Entities.OperationProperty
             {
                 Key = StringResolver.ResolveString(-1290967397)
             };
@@ -96,7 +96,7 @@ internal sealed class StringOperationPropertyEditor : OperationPropertyEditor
         {
             entPresentationAutoComplete = new EntryAutoComplete<string>(string.Empty){
                 Entry = entValue,
-                SourceModel = Warehouse.Business.Operations.OperationProperty.GetStringSuggestions(wOperation.Operation.OperationType, StringResolver.ResolveString(-1290967397))
+                SourceModel = Warehouse.Business.Entities.OperationProperty.GetStringSuggestions(wOperation.Operation.OperationType, StringResolver.ResolveString(-1290967397))
             };
             entPresentationAutoComplete.Selected += (o, args) => { this.entValue.Text = args.SelectedEntity; };
         }  

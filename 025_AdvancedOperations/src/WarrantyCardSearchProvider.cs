@@ -7,6 +7,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Presentation;
+using JetBrains.Annotations;
 using Warehouse.Presentation.Search;
 
 /// <summary>
@@ -33,7 +34,7 @@ internal sealed class WarrantyCardSearchProvider : SearchProviderBase
         var warrantyCards = WarrantyCard.GetAll(query);
         // The filter maps the "Id" key to the operation number, so the term is matched against
         // document numbers.
-        warrantyCards.FilterProperties.Add("Id", nameof(WarrantyCard.OperationNumber));
+        warrantyCards.FilterProperties.Add("Id", nameof(WarrantyCard.FormattedOperationNumber));
         warrantyCards.SetFilter(term);
         // Newest cards come first because ids are sorted descending.
         warrantyCards.Sort("Id", SortDirection.Descending);

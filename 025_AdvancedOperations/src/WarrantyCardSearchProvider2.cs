@@ -24,9 +24,9 @@ sealed class WarrantyCardSearchProvider2 : SearchProviderBase
 		// match the term.
 		query.RowsLimit = limitResultsTo;
 		var partnerReceipts = WarrantyCard.GetAll(query);
-		partnerReceipts.FilterProperties.Add(PROPERTY_NUMBER, PROPERTY_PARTNER);
+		partnerReceipts.FilterProperties.Add("FormattedOperationNumber", "PartnerName");
 		partnerReceipts.SetFilter(term);
-		partnerReceipts.Sort(PROPERTY_NUMBER, SortDirection.Descending);
+		partnerReceipts.Sort("FormattedOperationNumber", SortDirection.Descending);
 
 		return partnerReceipts.Select(o => new SearchResult(
 			Translator.GetString("Partner Promotion Receipt") + " " + o.FormattedOperationNumber + " " + BusinessDomain.GetFormattedDate(o.Date))

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Operations.Processors;
 using Warehouse.Business.Operations;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Presentation;
@@ -24,9 +23,9 @@ internal sealed class WasteSearchProvider : SearchProviderBase
 		var found = Waste.GetAll(query);
 		// Filtering is restricted to the operation number, and results are ordered newest number
 		// first.
-		found.FilterProperties.Add("operation_number");
+		found.FilterProperties.Add("FormattedOperationNumber");
 		found.SetFilter(term);
-		found.Sort("operation_number", Warehouse.Data.SortDirection.Descending);
+		found.Sort("FormattedOperationNumber", Warehouse.Data.SortDirection.Descending);
 		return found.Select(o => new SearchResult(Translator.GetString("Waste") + ", " + o.FormattedOperationNumber + ", " + BusinessDomain.GetFormattedDate(o.Date))
 		.SetAction(Translator.GetString("_Print"), () =>
 		{

@@ -174,6 +174,9 @@ namespace Warehouse.Business.Operations
 
 		public double TotalPlusVAT => Total + VAT;
 
+		/// <summary>The total with VAT in the base currency.</summary>
+		public virtual double TotalPlusVATInBaseCurrency => TotalPlusVAT;
+
 		/// <summary>Set where the operation is valued at purchase or sale prices by choice; else its kind decides.</summary>
 		protected bool? usePriceIn;
 
@@ -746,6 +749,8 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 		}
 
 		private double currencyRate = 1;
+
+		public override double TotalPlusVATInBaseCurrency => Currency.Round (TotalPlusVAT * currencyRate, TotalsPriceType);
 
 		/// <summary>Puts the lines' prices in the currency whose rate (its value in the base currency) is given, from the one they were in.</summary>
 		public void SetCurrency (long currencyId, double currencyRate)

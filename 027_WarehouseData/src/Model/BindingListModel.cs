@@ -23,7 +23,8 @@ public interface IFilterable
 /// <summary>Groups of property names a filter looks in.</summary>
 public class FilterProperties : List<string[]>
 {
-    public void Add(string property) => Add(new[] { property });
+    /// <summary>Adds one group of properties: an item matches a word found in any of them.</summary>
+    public new void Add(params string[] properties) => base.Add(properties);
 }
 
 /// <summary>A list of entities that can be filtered and sorted, and tells its views of changes.</summary>

@@ -1,0 +1,36 @@
+using System;
+using System.Linq;
+using Warehouse.AdvancedOperations.Business.Operations;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Presentation.Search;
+using Xunit;
+
+/// <summary>
+/// The advanced operations' search providers, which the main menu's entries hand to the search
+/// box: a saved document found by its partner or its number, described with its total.
+/// </summary>
+[Collection("ModulesDatabase")]
+public class SearchProvidersTests
+{
+    private static SearchProviderBase Create(string type) =>
+        (SearchProviderBase) Activator.CreateInstance(typeof(BusinessDomain).Assembly.GetType(type));
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void ADocumentSearchFindsASavedDocumentByItsPartnerOrNumberAndDescribesItsTotal(string kind) => BusinessServicesTests.Run(kind, provider => {
+        Partner partner = new Partner { Name = "Client" }.CommitChanges();
+        var order = new Offer { PartnerId = partner.Id };
+        order.Details.Add(new OfferDetail { ItemId = 1, Quantity = 2, PriceOut = 10 });
+        order.Commit();
+        SearchProviderBase search = Create("OfferSearchProvider2");
+
+        Assert.Empty(search.Search(" ", 10));
+        Assert.Empty(search.Search("supplier", 10));
+        SearchResult found = Assert.Single(search.Search("CLIENT", 10));
+        Assert.Contains(order.FormattedOperationNumber, found.Text);
+        Assert.Single(search.Search(order.FormattedOperationNumber, 10));
+        string[] description = found.GetDescription();
+        Assert.Equal(Currency.ToString(order.TotalPlusVAT, order.TotalsPriceType), description[1]);
+        Assert.Equal("Client", description[7]);
+    });
+}
