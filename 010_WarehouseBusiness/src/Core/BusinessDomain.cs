@@ -77,6 +77,13 @@ namespace Warehouse.Business
 
 		public static DateTime Today => DateTime.Today;
 
+		/// <summary>The locations the logged-in user may work in; empty when the user is bound to none.</summary>
+		public static HashSet<long> GetAllLocationsWithOperationsAccess ()
+		{
+			long locked = LoggedUser?.LockedLocationId ?? -1;
+			return locked > 0 ? new HashSet<long> { locked } : new HashSet<long> ();
+		}
+
 		#region Dates and times as the user reads and types them
 
 		/// <summary>The short date of the interface language.</summary>

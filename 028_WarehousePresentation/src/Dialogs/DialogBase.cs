@@ -66,7 +66,7 @@ namespace Warehouse.Presentation.Dialogs
 		{
 			Dialog dialog = DialogControl;
 			OnBeforeShown ();
-			Show ();
+			dialog.Show ();
 			DialogShown?.Invoke (this, EventArgs.Empty);
 			ComponentHelper.PushModal (dialog);
 			ResponseType response;
@@ -78,16 +78,6 @@ namespace Warehouse.Presentation.Dialogs
 			if (response == ResponseType.DeleteEvent)
 				OnClosing ();
 			return response;
-		}
-
-		public virtual void Show ()
-		{
-			DialogControl.Show ();
-		}
-
-		/// <summary>The glade layout's delete-event handler; closing goes on by default.</summary>
-		protected virtual void OnDeleteEvent (object sender, DeleteEventArgs args)
-		{
 		}
 
 		/// <summary>Called by Run each time, before the dialog is shown.</summary>
