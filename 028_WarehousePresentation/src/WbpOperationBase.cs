@@ -24,8 +24,8 @@ namespace Warehouse.Presentation
 		/// <summary>Raised after the page has saved its operation.</summary>
 		public event EventHandler<OperationSavedEventArgs> OperationSaved;
 
-		/// <summary>Starts editing the cell of the details grid at this row and column.</summary>
-		public abstract void EditGridCell (int row, int column);
+		/// <summary>Starts editing the cell of the details grid at this row and column; false when the cell can't be edited.</summary>
+		public abstract bool EditGridCell (int row, int column);
 
 		/// <summary>Takes the value being edited in the current cell of the grid into the operation.</summary>
 		public abstract void CurrentColumnEvaluate ();
@@ -342,9 +342,9 @@ namespace Warehouse.Presentation
 				EditGridCell (operation.Details.Count - 1, cursorAtColumn);
 		}
 
-		public override void EditGridCell (int row, int column)
+		public override bool EditGridCell (int row, int column)
 		{
-			grid.BeginCellEdit (new CellEventArgs (column, row));
+			return grid.BeginCellEdit (new CellEventArgs (column, row));
 		}
 
 		public override void CurrentColumnEvaluate ()

@@ -95,9 +95,9 @@ namespace Warehouse.Presentation
 			grid.QueueDraw ();
 		}
 
-		public override void EditGridCell (int row, int column)
+		public override bool EditGridCell (int row, int column)
 		{
-			grid.BeginCellEdit (new CellEventArgs (column, row));
+			return grid.BeginCellEdit (new CellEventArgs (column, row));
 		}
 
 		public override void CurrentColumnEvaluate ()

@@ -106,6 +106,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "UseLastPurchasePriceByDefaultInPurchases")]
 		public bool UseLastPurchasePriceByDefaultInPurchases { get; set; }
 
+		/// <summary>Whether the lines of a document keep the storage place of their items.</summary>
+		[ConfigurationMember ("false", DbKey = "AllowItemLocation")]
+		public bool AllowItemLocation { get; set; }
+
 		[ConfigurationMember ("false", DbKey = "ItemsManagementUseLots")]
 		public bool ItemsManagementUseLots { get; set; }
 

@@ -65,6 +65,12 @@ namespace Warehouse.Business.Entities
 			return this;
 		}
 
+		/// <summary>The texts kept under a key by operations of a type, each once, for an entry to suggest (those holding <paramref name="contains"/> when it is given).</summary>
+		public static IEnumerable<string> GetStringSuggestions (OperationType operationType, string key, string contains = null)
+		{
+			return GetAll (operationType, key: key, stringValueContains: contains).Select (p => p.StringValue).Where (v => !string.IsNullOrEmpty (v)).Distinct ().ToList ();
+		}
+
 		/// <summary>
 		/// The properties that match every filter given, in the order they were stored: the value
 		/// equal to <paramref name="stringValueExact"/>, or holding <paramref name="stringValueContains"/>.

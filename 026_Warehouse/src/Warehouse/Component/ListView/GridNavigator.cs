@@ -13,6 +13,8 @@ namespace Warehouse.Component.ListView
     public class GridNavigator
     {
         private readonly ListView grid;
+
+        public ListView Grid => grid;
         private readonly Func<int, int, bool> editCell;
         private readonly Func<CellPosition, string, bool> defaultEvaluate;
         private readonly Action<string, bool> defaultChoose;
