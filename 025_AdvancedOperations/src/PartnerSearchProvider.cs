@@ -41,7 +41,7 @@ internal sealed class PartnerSearchProvider : SearchProviderBase
                                                                                                                         {
                                                                                                                             PartnerId = partner.Id,
                                                                                                                             UserId = BusinessDomain.LoggedInUser.Id,
-                                                                                                                            LoggedInUserId = BusinessDomain.LoggedInUser.Id,
+                                                                                                                            LoggedUserId = BusinessDomain.LoggedInUser.Id,
                                                                                                                         };
                                                                                                     operation.AddNewDetail();
                                                                                                     var wbpDoc = new PurchaseOrderPage();

@@ -23,7 +23,7 @@ internal sealed class PartnerSearchProvider5 : SearchProviderBase
         }
 
         // The system partner is excluded, so it can never be picked for a new order.
-        var partners = Partner.GetAll(excludeSystemPartner: true);
+        var partners = Partner.GetAll(null, null, excludeSystemPartner: true);
         partners.SetFilter(term);
 
         return (from o in partners
@@ -35,7 +35,7 @@ internal sealed class PartnerSearchProvider5 : SearchProviderBase
                     {
                         PartnerId = o.Id,
                         UserId = BusinessDomain.LoggedInUser.Id,
-                        LoggedInUserId = BusinessDomain.LoggedInUser.Id
+                        LoggedUserId = BusinessDomain.LoggedInUser.Id
                     };
 
                     // The order starts with one empty detail row so the page opens ready for item

@@ -29,7 +29,7 @@ sealed class PartnerSearchProvider6: SearchProviderBase {
 				var operation = new Offer {
 					PartnerId = partner.Id, 
 					UserId = BusinessDomain.LoggedInUser.Id, 
-					LoggedInUserId = BusinessDomain.LoggedInUser.Id
+					LoggedUserId = BusinessDomain.LoggedInUser.Id
 				};
 				// Starts with one empty detail line so the editor opens ready for input.
 				operation.AddNewDetail();

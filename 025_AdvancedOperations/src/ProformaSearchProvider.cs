@@ -28,7 +28,7 @@ sealed class ProformaSearchProvider: SearchProviderBase {
 				var operation = new ProformaInvoice {
 					PartnerId = partner.Id, 
 					UserId = BusinessDomain.LoggedInUser.Id, 
-					LoggedInUserId = BusinessDomain.LoggedInUser.Id
+					LoggedUserId = BusinessDomain.LoggedInUser.Id
 				};
 				// Starts with one empty detail line for input.
 				operation.AddNewDetail();

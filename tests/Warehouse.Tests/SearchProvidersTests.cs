@@ -8,7 +8,8 @@ using Xunit;
 
 /// <summary>
 /// The advanced operations' search providers, which the main menu's entries hand to the search
-/// box: a saved document found by its partner or its number, described with its total.
+/// box: a saved document found by its partner or its number, described with its total; a partner found
+/// by its name.
 /// </summary>
 [Collection("ModulesDatabase")]
 public class SearchProvidersTests
@@ -18,6 +19,7 @@ public class SearchProvidersTests
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void ADocumentSearchFindsASavedDocumentByItsPartnerOrNumberAndDescribesItsTotal(string kind) => BusinessServicesTests.Run(kind, provider => {
+        new Partner { Name = "Cash" }.CommitChanges(); // the system partner, whom the partner search leaves out
         Partner partner = new Partner { Name = "Client" }.CommitChanges();
         var order = new Offer { PartnerId = partner.Id };
         order.Details.Add(new OfferDetail { ItemId = 1, Quantity = 2, PriceOut = 10 });
@@ -32,5 +34,12 @@ public class SearchProvidersTests
         string[] description = found.GetDescription();
         Assert.Equal(Currency.ToString(order.TotalPlusVAT, order.TotalsPriceType), description[1]);
         Assert.Equal("Client", description[7]);
+
+        // a found partner offers to start a new offer made out to it
+        partner.Bulstat = "BG123";
+        partner.CommitChanges();
+        Assert.Empty(Create("PartnerSearchProvider6").Search("cash", 10));
+        SearchResult client = Assert.Single(Create("PartnerSearchProvider6").Search("clie", 10));
+        Assert.Equal(new[] { "Name", "Client", "UIC", "BG123" }, client.GetDescription().Skip(2).Take(4));
     });
 }

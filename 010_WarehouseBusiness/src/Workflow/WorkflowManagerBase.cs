@@ -34,6 +34,10 @@ namespace Warehouse.Business
 				new WorkflowManagerBase ();
 		}
 
+		/// <summary>What the partners' company identifier (their Bulstat) and tax number are called here.</summary>
+		public virtual string CompanyIdName => Translator.GetString ("UIC");
+		public virtual string CompanyTaxIdName => Translator.GetString ("Tax number");
+
 		/// <summary>Whether a sale may be closed without a fiscal receipt, such as with an invoice alone.</summary>
 		public virtual bool AllowSaleWithoutReceipt => true;
 

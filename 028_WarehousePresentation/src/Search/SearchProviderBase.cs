@@ -13,6 +13,13 @@ namespace Warehouse.Presentation.Search
 			return !string.IsNullOrWhiteSpace (term);
 		}
 
+		/// <summary>A new operation made out to the partner, as a found partner's action opens it.</summary>
+		protected static T GetOperationWithDefaultsForPartner<T> (T operation, Warehouse.Business.Entities.Partner partner) where T : Warehouse.Business.Operations.Operation
+		{
+			operation.PartnerId = partner.Id;
+			return operation;
+		}
+
 		/// <summary>Whether a term can be the number of a document: digits only.</summary>
 		protected static bool CanDoSearchForIdTerm (string term)
 		{
