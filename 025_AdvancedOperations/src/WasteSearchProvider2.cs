@@ -1,5 +1,6 @@
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
+using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;

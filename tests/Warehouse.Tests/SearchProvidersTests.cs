@@ -35,6 +35,13 @@ public class SearchProvidersTests
         Assert.Equal(Currency.ToString(order.TotalPlusVAT, order.TotalsPriceType), description[1]);
         Assert.Equal("Client", description[7]);
 
+        // the waste search takes document numbers only
+        var waste = new Warehouse.Business.Operations.Waste { PartnerId = partner.Id };
+        waste.Details.Add(new Warehouse.Business.Operations.WasteDetail { ItemId = 1, Quantity = 1 });
+        waste.Commit();
+        Assert.Empty(Create("WasteSearchProvider2").Search("client", 10));
+        Assert.Contains(waste.FormattedOperationNumber, Assert.Single(Create("WasteSearchProvider2").Search(waste.Id.ToString(), 10)).Text);
+
         // a found partner offers to start a new offer made out to it
         partner.Bulstat = "BG123";
         partner.CommitChanges();

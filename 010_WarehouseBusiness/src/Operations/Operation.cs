@@ -695,6 +695,16 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 			return operation;
 		}
 
+		/// <summary>The operations of the type that the query lets through, without their lines (LoadDetails reads them).</summary>
+		protected static Warehouse.Data.Model.LazyListModel<TOperation> GetAll<TOperation> (OperationType type, DataQuery query) where TOperation : Operation<T>
+		{
+			return new Warehouse.Data.Model.LazyListModel<TOperation> (() => BusinessDomain.DataAccessProvider.ExecuteDataQuery<TOperation> (query ?? new DataQuery (),
+				@"SELECT Acct AS Id, OperType AS OperationType, PartnerID AS PartnerId, ObjectID AS LocationId, UserID AS UserId,
+  OperatorID AS LoggedUserId, Date, UserRealTime AS TimeStamp FROM operations
+  WHERE ID IN (SELECT MIN(ID) FROM operations WHERE OperType = @type GROUP BY Acct)",
+				new DbParam ("type", type)));
+		}
+
 		public void RemoveDetail (int index, bool logChange)
 		{
 			details.RemoveAt (index);

@@ -29,6 +29,11 @@ namespace Warehouse.Business.Operations
 			operationType = OperationType.PriceChange;
 		}
 
+		public static Warehouse.Data.Model.LazyListModel<PriceChange> GetAll (DataQuery query)
+		{
+			return GetAll<PriceChange> (OperationType.PriceChange, query);
+		}
+
 		public PriceGroup PriceGroup
 		{
 			get { return (PriceGroup) (GetDoublePropertyValue (PriceGroupKey) ?? (double) PriceGroup.RetailPrice); }

@@ -16,6 +16,11 @@ namespace Warehouse.Business.Operations
 			operationType = OperationType.Waste;
 		}
 
+		public static Warehouse.Data.Model.LazyListModel<Waste> GetAll (DataQuery query)
+		{
+			return GetAll<Waste> (OperationType.Waste, query);
+		}
+
 		public static Waste GetById (long id)
 		{
 			return GetById<Waste> (OperationType.Waste, id);
