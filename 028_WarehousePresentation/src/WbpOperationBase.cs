@@ -30,6 +30,11 @@ namespace Warehouse.Presentation
 		/// <summary>Takes the value being edited in the current cell of the grid into the operation.</summary>
 		public abstract void CurrentColumnEvaluate ();
 
+		/// <summary>Takes the partner, location, user, date, note and lines of another operation (one the page is made from).</summary>
+		public virtual void LoadOperation (Operation source)
+		{
+		}
+
 		protected void OnOperationSaved (Operation saved)
 		{
 			OperationSaved?.Invoke (this, new OperationSavedEventArgs (saved));
@@ -158,6 +163,28 @@ namespace Warehouse.Presentation
 			if (grid.EditedCell.IsValid)
 				grid.CancelCellEdit ();
 			pageTitle = null;
+		}
+
+		public override void LoadOperation (Operation source)
+		{
+			operation.PartnerId = source.PartnerId;
+			operation.LocationId = source.LocationId;
+			operation.UserId = source.UserId;
+			operation.Date = source.Date;
+			operation.Note = source.Note;
+			operation.Details.Clear ();
+			foreach (OperationDetail detail in source.DetailsBase) {
+				var line = new TDetail ();
+				line.PopulateFrom (detail, true);
+				operation.Details.Add (line);
+			}
+			operation.AddNewDetail ();
+			SetPartnerName (operation.PartnerId);
+			SetLocationName (operation.LocationId);
+			SetUserName (operation.UserId);
+			SetDate (operation.Date);
+			SetNote (operation.Note);
+			BindGrid ();
 		}
 
 		protected void SetPartnerName (long? partnerId = null)
