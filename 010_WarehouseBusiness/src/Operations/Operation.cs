@@ -182,6 +182,9 @@ namespace Warehouse.Business.Operations
 
 		public double TotalPlusVAT => Total + VAT;
 
+		/// <summary>The total with VAT in the base currency.</summary>
+		public virtual double TotalPlusVATInBaseCurrency => TotalPlusVAT;
+
 		/// <summary>Set where the operation is valued at purchase or sale prices by choice; else its kind decides.</summary>
 		protected bool? usePriceIn;
 
@@ -700,6 +703,16 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 			return operation;
 		}
 
+		/// <summary>The operations of the type that the query lets through, without their lines (LoadDetails reads them).</summary>
+		protected static Warehouse.Data.Model.LazyListModel<TOperation> GetAll<TOperation> (OperationType type, DataQuery query) where TOperation : Operation<T>
+		{
+			return new Warehouse.Data.Model.LazyListModel<TOperation> (() => BusinessDomain.DataAccessProvider.ExecuteDataQuery<TOperation> (query ?? new DataQuery (),
+				@"SELECT Acct AS Id, OperType AS OperationType, PartnerID AS PartnerId, ObjectID AS LocationId, UserID AS UserId,
+  OperatorID AS LoggedUserId, Date, UserRealTime AS TimeStamp FROM operations
+  WHERE ID IN (SELECT MIN(ID) FROM operations WHERE OperType = @type GROUP BY Acct)",
+				new DbParam ("type", type)));
+		}
+
 		public void RemoveDetail (int index, bool logChange)
 		{
 			details.RemoveAt (index);
@@ -754,6 +767,8 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 		}
 
 		private double currencyRate = 1;
+
+		public override double TotalPlusVATInBaseCurrency => Currency.Round (TotalPlusVAT * currencyRate, TotalsPriceType);
 
 		/// <summary>Puts the lines' prices in the currency whose rate (its value in the base currency) is given, from the one they were in.</summary>
 		public void SetCurrency (long currencyId, double currencyRate)
