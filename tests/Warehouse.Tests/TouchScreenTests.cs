@@ -224,6 +224,36 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void AReservationIsKeptWithOrWithoutAPreOrderAndFoundByItsTableAndArrival ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-reservation");
+            DateTime arrival = DateTime.Today.AddHours (20);
+            var empty = new Reservation { LocationId = 1, PartnerId = 1, UserId = 1, Date = DateTime.Today, Arrival = arrival, Persons = 4 };
+            empty.Commit ();
+            var preOrder = new Reservation { LocationId = 2, PartnerId = 1, UserId = 1, Date = DateTime.Today, Arrival = arrival.AddHours (1) };
+            RestaurantOrderDetail line = preOrder.AddNewDetail ();
+            line.ItemEvaluate (new Item { Name = "Cake", RetailPrice = 3 }.CommitChanges ());
+            line.Quantity = 2;
+            preOrder.Commit ();
+
+            Reservation found = Assert.Single (Reservation.GetAll (1, startArrivalTime: arrival.AddHours (-1), endArrivalTime: arrival.AddHours (1)));
+            Assert.Equal ((empty.Id, arrival, 4), (found.Id, found.Arrival, found.Persons));
+            Assert.Empty (found.Details);
+            Assert.Equal (2, Assert.Single (Reservation.GetById (preOrder.Id).Details).Quantity);
+            Assert.Empty (Reservation.GetAll (2, endArrivalTime: arrival));
+            Assert.Empty (RestaurantOrder.Get (1));
+        }
+
+        [Fact]
+        public void AUsersTouchScreenSettingsAreKeptWithTheUser ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("touch-user");
+            var user = new User { Name = "Waiter", LockedPartnerId = 3, DefaultPartnerId = 2, DefaultLocationId = 1, MaxAllowedDiscount = 5, AllowZeroPrices = false }.CommitChanges ();
+            User read = User.GetById (user.Id);
+            Assert.Equal ((3L, 2L, 1L, 5.0, false), (read.LockedPartnerId, read.DefaultPartnerId, read.DefaultLocationId, read.MaxAllowedDiscount, read.AllowZeroPrices));
+        }
+
+        [Fact]
         public void AnOrderRequestWaitsAtItsTableUntilItIsAnnulled ()
         {
             database = PresentationTests.ConnectNewDatabase ("touch-request");

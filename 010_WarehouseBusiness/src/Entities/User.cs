@@ -27,7 +27,8 @@ namespace Warehouse.Business.Entities
 
 
 		private static readonly EntityTable<User> table = new EntityTable<User> ("users",
-			"Code", "Name", "Password", "UserLevel", "GroupID=GroupId", "Deleted", "Name2", "CardNo");
+			"Code", "Name", "Password", "UserLevel", "GroupID=GroupId", "Deleted", "Name2", "CardNo",
+			"LockedPartnerID=LockedPartnerId", "DefaultPartnerID=DefaultPartnerId", "DefaultLocationID=DefaultLocationId", "MaxAllowedDiscount", "AllowZeroPrices");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
@@ -97,5 +98,15 @@ namespace Warehouse.Business.Entities
 		public string Name2 { get; set; } = string.Empty;
 		/// <summary>The number of the card the user identifies with.</summary>
 		public string CardNo { get; set; } = string.Empty;
+		/// <summary>The only customer the user sells to on the touch screen, or 0 for any.</summary>
+		public long LockedPartnerId { get; set; }
+		/// <summary>The customer a new touch-screen order starts with, or 0 for none.</summary>
+		public long DefaultPartnerId { get; set; }
+		/// <summary>The location the user's end-of-day report is for when the user is locked to none, or 0.</summary>
+		public long DefaultLocationId { get; set; }
+		/// <summary>The largest discount, in percent, the user may give without another user's consent.</summary>
+		public double MaxAllowedDiscount { get; set; } = 100;
+		/// <summary>Whether the user may sell at a price of zero.</summary>
+		public bool AllowZeroPrices { get; set; } = true;
 	}
 }
