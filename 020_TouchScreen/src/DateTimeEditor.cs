@@ -1,3 +1,4 @@
+using Warehouse.Business.Geometry;
 using System;
 using System.Threading;
 using Cairo;
@@ -71,7 +72,7 @@ sealed class TouchScreenDateTimeEditor : CustomDrawableContainer
 		// to this strip in order.
 		CustomDrawableContainer columnDay = new CustomDrawableContainer(this){ Options = { IsVertical = true, Spacing = 2  }};
 
-		buttonDayUp = new CustomDrawRepeaterButton(columnDay, null, content: imageUp) { ContentMargins =  {Top = 0, Bottom = 0}, Packing =  {ExpandHeight = true}};
+		buttonDayUp = new CustomDrawRepeaterButton(columnDay, null, resource: imageUp) { ContentMargins = new MarginsD(5, 5, 0, 0), Packing =  {ExpandHeight = true}};
 		buttonDayUp.Pressed += (object o, ButtonPressEventArgs e) =>
 		{
 			// The day, hour and minute steps carry over, so adding one hour to 23:00 moves to the
@@ -80,7 +81,7 @@ sealed class TouchScreenDateTimeEditor : CustomDrawableContainer
 			dateChanged?.Invoke(this, EventArgs.Empty);
 		};
 
-		buttonDayDown = new CustomDrawRepeaterButton(columnDay, null, content: imageDown) {ContentMargins = { Top = 0, Bottom = 0 }, Packing = { ExpandHeight = true } };
+		buttonDayDown = new CustomDrawRepeaterButton(columnDay, null, resource: imageDown) {ContentMargins = new MarginsD(5, 5, 0, 0), Packing = { ExpandHeight = true } };
 		buttonDayDown.Pressed += (object o, ButtonPressEventArgs e) =>
 		{
 			SetSelectedDate(GetSelectedDate().AddDays(-1));
@@ -89,14 +90,14 @@ sealed class TouchScreenDateTimeEditor : CustomDrawableContainer
 
 		columnDay = new CustomDrawableContainer(this) {Options = {IsVertical = true, Spacing = 2}, Packing = { PaddingLeft = 13 }};
 
-		buttonHourUp = new CustomDrawRepeaterButton(columnDay, null, content: imageUp) { ContentMargins = { Top = 0, Bottom = 0 }, Packing = { ExpandHeight = true } };
+		buttonHourUp = new CustomDrawRepeaterButton(columnDay, null, resource: imageUp) { ContentMargins = new MarginsD(5, 5, 0, 0), Packing = { ExpandHeight = true } };
 		buttonHourUp.Pressed += (o, e) =>
 		{
 			SetSelectedDate(GetSelectedDate().AddHours(1));
 			dateChanged?.Invoke(this, EventArgs.Empty);
 		};
 
-		buttonHourDown = new CustomDrawRepeaterButton(columnDay, null, content: imageDown) { ContentMargins = { Top = 0, Bottom = 0 }, Packing = { ExpandHeight = true } };
+		buttonHourDown = new CustomDrawRepeaterButton(columnDay, null, resource: imageDown) { ContentMargins = new MarginsD(5, 5, 0, 0), Packing = { ExpandHeight = true } };
 		buttonHourDown.Pressed += (o, e) =>
 		{
 			SetSelectedDate(GetSelectedDate().AddHours(-1));
@@ -112,14 +113,14 @@ sealed class TouchScreenDateTimeEditor : CustomDrawableContainer
 
 		columnDay = new CustomDrawableContainer(this) { Options = { IsVertical = true, Spacing = 2 } };
 		
-		buttonMinuteUp = new CustomDrawRepeaterButton(columnDay, null, content: imageUp) { ContentMargins = { Top = 0, Bottom = 0 }, Packing = { ExpandHeight = true } };
+		buttonMinuteUp = new CustomDrawRepeaterButton(columnDay, null, resource: imageUp) { ContentMargins = new MarginsD(5, 5, 0, 0), Packing = { ExpandHeight = true } };
 		buttonMinuteUp.Pressed += (o, e) =>
 		{
 			SetSelectedDate(GetSelectedDate().AddMinutes(1));
 			dateChanged?.Invoke(this, EventArgs.Empty);
 		};
 
-		buttonMinuteDown = new CustomDrawRepeaterButton(columnDay, null, content: imageDown) { ContentMargins = { Top = 0, Bottom = 0 }, Packing = { ExpandHeight = true } };
+		buttonMinuteDown = new CustomDrawRepeaterButton(columnDay, null, resource: imageDown) { ContentMargins = new MarginsD(5, 5, 0, 0), Packing = { ExpandHeight = true } };
 		buttonMinuteDown.Pressed += (o, e) =>
 		{
 			SetSelectedDate(GetSelectedDate().AddMinutes(-1));
@@ -145,7 +146,7 @@ sealed class TouchScreenDateTimeEditor : CustomDrawableContainer
 
 		columnDay = new CustomDrawableContainer(this) { Options = { IsVertical = true, Spacing = 2 } };
 		
-		buttonOrderNumberUp = new CustomDrawRepeaterButton(columnDay, null, content: imageUp) { ContentMargins = { Top = 0, Bottom = 0 }, Packing = { ExpandHeight = true } };
+		buttonOrderNumberUp = new CustomDrawRepeaterButton(columnDay, null, resource: imageUp) { ContentMargins = new MarginsD(5, 5, 0, 0), Packing = { ExpandHeight = true } };
 		buttonOrderNumberUp.Pressed += (o, e) =>
 		{
 			var orderNum = GetQuantity();
@@ -155,7 +156,7 @@ sealed class TouchScreenDateTimeEditor : CustomDrawableContainer
 			dateChanged?.Invoke(this, EventArgs.Empty);
 		};
 
-		buttonOrderNumberDown = new CustomDrawRepeaterButton(columnDay, null, content: imageDown) { ContentMargins = { Top = 0, Bottom = 0 }, Packing = { ExpandHeight = true } };
+		buttonOrderNumberDown = new CustomDrawRepeaterButton(columnDay, null, resource: imageDown) { ContentMargins = new MarginsD(5, 5, 0, 0), Packing = { ExpandHeight = true } };
 		buttonOrderNumberDown.Pressed += (o, e) =>
 		{
 			var orderNum = GetQuantity();

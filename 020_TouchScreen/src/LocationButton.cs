@@ -342,7 +342,9 @@ internal sealed class LocationButton : CustomDrawButtonEntity<Warehouse.TouchScr
 
         // The bottom margin has to be set before base.OnDraw so that the text is laid out above
         // the icon row; with no icons only the 5-pixel edge is reserved.
-        ContentMargins.Bottom = iconPixbuf != null || actionPixbuf != null || busyPixbuf != null || reservationOrderPixbuf != null || reservationOrderDetailsPixbuf != null ? 5 + iconSize : 5;
+        MarginsD margins = ContentMargins;
+        margins.Bottom = iconPixbuf != null || actionPixbuf != null || busyPixbuf != null || reservationOrderPixbuf != null || reservationOrderDetailsPixbuf != null ? 5 + iconSize : 5;
+        ContentMargins = margins;
 
         base.OnDraw(ctx);
 

@@ -502,7 +502,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
             {
                 case FilterMode.Reservation:
                     layout.SetEntityDragMode(DragMode.None);
-                    layout.SetEntityPressMode(PressMode.ButtonPress);
+                    layout.SetEntityPressMode(PressMode.Button);
                     layout.AllowLayoutScroll = true;
                     layout.RegularCursor = null;
                     layout.SetActionImage(null, null);
@@ -525,7 +525,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
                     break;
                 case FilterMode.Copy:
                     layout.SetEntityDragMode(DragMode.None);
-                    layout.SetEntityPressMode(PressMode.ButtonPress);
+                    layout.SetEntityPressMode(PressMode.Button);
                     layout.AllowLayoutScroll = false;
                     layout.RegularCursor = new Cursor(CursorType.Crosshair);
                     layout.SetActionImage(null, null);
@@ -533,7 +533,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
                     break;
                 case FilterMode.Delete:
                     layout.SetEntityDragMode(DragMode.None);
-                    layout.SetEntityPressMode(PressMode.ButtonPress);
+                    layout.SetEntityPressMode(PressMode.Button);
                     layout.AllowLayoutScroll = true;
                     layout.RegularCursor = null;
                     layout.SetActionImage(DataHelper.ResourcesAssembly,
@@ -541,8 +541,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
                     statusMessage.Text = Translator.GetString("Touch the desired location to delete");
                     break;
                 case FilterMode.Edit:
-                    layout.SetEntityDragMode(DragMode.Edit);
-                    layout.SetEntityPressMode(PressMode.ButtonPress);
+                    layout.SetEntityDragMode(DragMode.Move);
+                    layout.SetEntityPressMode(PressMode.Button);
                     layout.AllowLayoutScroll = true;
                     layout.RegularCursor = null;
                     layout.SetActionImage(DataHelper.ResourcesAssembly,
@@ -551,7 +551,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
                     break;
                 case FilterMode.EditImage:
                     layout.SetEntityDragMode(DragMode.Resize);
-                    layout.SetEntityPressMode(PressMode.ButtonPress);
+                    layout.SetEntityPressMode(PressMode.Button);
                     layout.AllowLayoutScroll = true;
                     layout.RegularCursor = null;
                     layout.SetActionImage(DataHelper.ResourcesAssembly,
@@ -560,7 +560,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
                     break;
                 case FilterMode.FlipSize:
                     layout.SetEntityDragMode(DragMode.None);
-                    layout.SetEntityPressMode(PressMode.ButtonPress);
+                    layout.SetEntityPressMode(PressMode.Button);
                     layout.AllowLayoutScroll = true;
                     layout.RegularCursor = null;
                     layout.SetActionImage(DataHelper.ResourcesAssembly,
@@ -589,7 +589,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
                     else
                     {
                         layout.SetEntityDragMode(DragMode.None);
-                        layout.SetEntityPressMode(PressMode.ButtonPress);
+                        layout.SetEntityPressMode(PressMode.Button);
                         layout.AllowLayoutScroll = true;
                         layout.RegularCursor = null;
                         layout.SetActionImage(null, null);
@@ -604,7 +604,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
                     break;
                 case FilterMode.Waiting:
                     layout.SetEntityDragMode(DragMode.None);
-                    layout.SetEntityPressMode(PressMode.ButtonPress);
+                    layout.SetEntityPressMode(PressMode.Button);
                     layout.AllowLayoutScroll = true;
                     layout.RegularCursor = null;
                     layout.SetActionImage(null, null);

@@ -180,7 +180,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
                         UserName2 = BusinessDomain.LoggedInUser.Name2,
                         LoggedUserId = loggedInUserId,
                         LoggedUserName = BusinessDomain.LoggedInUser.Name,
-                        LoggedInUserName2 = BusinessDomain.LoggedInUser.Name2
+                        LoggedUserName2 = BusinessDomain.LoggedInUser.Name2
                     };
                 }
                 else if (orderRequestsWithSameCustomer.Count == 1)
@@ -224,7 +224,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
                 UserName2 = BusinessDomain.LoggedInUser.Name2,
                 LoggedUserId = loggedInUserId,
                 LoggedUserName = BusinessDomain.LoggedInUser.Name,
-                LoggedInUserName2 = BusinessDomain.LoggedInUser.Name2
+                LoggedUserName2 = BusinessDomain.LoggedInUser.Name2
             };
         }
 

@@ -35,7 +35,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       // The model is re-sorted ascending first so the row index matches SortOrder order before the
       // neighbour is chosen.
       sortColumn.SortDirection = SortDirection.Ascending;
-      customerModel.Sort(sortColumn);
+      customerModel.Sort(nameof(OrderRow.SortOrder), sortColumn.SortDirection);
       row = customerModel.IndexOf(r => r == cur);
       cur.SortOrder = Math.Max(0, cur.SortOrder - 1);
       cur.GetEntity().CommitChanges();
@@ -48,7 +48,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       }
       // After the second sort, rows are matched by partner Id rather than by reference so focus
       // and selection follow the moved customer.
-      customerModel.Sort(sortColumn);
+      customerModel.Sort(nameof(OrderRow.SortOrder), sortColumn.SortDirection);
       row = customerModel.IndexOf(r => r.GetPartner().Id == cur.GetPartner().Id);
       if(row >= 0) {
         customersList.FocusRow(row, true);
@@ -65,7 +65,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       if(row < 0) return;
       OrderRow cur = customerModel[row];
       sortColumn.SortDirection = SortDirection.Ascending;
-      customerModel.Sort(sortColumn);
+      customerModel.Sort(nameof(OrderRow.SortOrder), sortColumn.SortDirection);
       row = customerModel.IndexOf(r => r == cur);
       cur.SortOrder = Math.Min(customerModel.Count - 1, cur.SortOrder + 1);
       cur.GetEntity().CommitChanges();
@@ -76,7 +76,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
         next.SortOrder = Math.Max(0, next.SortOrder - 1);
         next.GetEntity().CommitChanges();
       }
-      customerModel.Sort(sortColumn);
+      customerModel.Sort(nameof(OrderRow.SortOrder), sortColumn.SortDirection);
       row = customerModel.IndexOf(r => r.GetPartner().Id == cur.GetPartner().Id);
       if(row >= 0) {
         customersList.FocusRow(row, true);
@@ -133,7 +133,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       OrderRow[] col = entities.Select(e => new OrderRow(e)).Where(r => r.GetPartner() != null).ToArray();
       customerModel = new BindingListModel<OrderRow>(col, true);
       sortColumn.SortDirection = SortDirection.Ascending;
-      customerModel.Sort(sortColumn);
+      customerModel.Sort(nameof(OrderRow.SortOrder), sortColumn.SortDirection);
     }
     void LoadOrderCustomers() {
       int row;
@@ -203,7 +203,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       // The list is rebuilt on every call and sorted ascending by the order column.
       orderCustomers = new BindingListModel<OrderRow>((from foo in col select foo).ToArray(), true);
       orderColumn.SortDirection = SortDirection.Ascending;
-      orderCustomers.Sort(orderColumn);
+      orderCustomers.Sort(nameof(OrderRow.SortOrder), orderColumn.SortDirection);
     }
     void ShowPartnerSearch() {
       long perid;

@@ -342,11 +342,11 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		// cross. For example, a 60 px label gives 372.
 		detailContainer = new CustomDrawableContainer(sizePage, ArrangeButtonAllocations, c => { var i = positionLabel.GetMinimalSize(c); i.Width += 12; i.Width += 300; return i; }) { Packing = { PaddingLeft = 15} };
 		positionLabel = new TextMessage(detailContainer, null) { Foreground = theme.FgColor, Markup = new PangoStyle { Text = Translator.GetString("Tip"), Size = PangoStyle.TextSize.Normal }, FitTextSize = false };
-		leftPositionButton = new MarkupToggleButton(detailContainer, null, null) { Theme = theme, Tag = WidgetPosition.Left, Markup = new PangoStyle { Text = Translator.GetString("&TR:Smart interface&") } }.OnToggled(OnPositionToggled);
-		topPositionButton = new MarkupToggleButton(detailContainer, null, null) { Theme = theme, Tag = WidgetPosition.Top, Markup = new PangoStyle { Text = Translator.GetString("&TR:Controlled prices&") } }.OnToggled(OnPositionToggled);
-		centerPositionButton = new MarkupToggleButton(detailContainer, null, null) { Theme = theme, Tag = WidgetPosition.None, Markup = new PangoStyle { Text = Translator.GetString("TouchScreen", "Center") } }.OnToggled(OnPositionToggled);
-		bottomPositionButton = new MarkupToggleButton(detailContainer, null, null) { Theme = theme, Tag = WidgetPosition.Bottom, Markup = new PangoStyle { Text = Translator.GetString("&TR:WBP Template&") } }.OnToggled(OnPositionToggled);
-		rightPositionButton = new MarkupToggleButton(detailContainer, null, null) { Theme = theme, Tag = WidgetPosition.Right, Markup = new PangoStyle { Text = Translator.GetString("&TR:Lengthen navigation&") } }.OnToggled(OnPositionToggled);
+		leftPositionButton = new MarkupToggleButton(detailContainer) { Theme = theme, Tag = WidgetPosition.Left, Markup = new PangoStyle { Text = Translator.GetString("&TR:Smart interface&") } }.OnToggled(OnPositionToggled);
+		topPositionButton = new MarkupToggleButton(detailContainer) { Theme = theme, Tag = WidgetPosition.Top, Markup = new PangoStyle { Text = Translator.GetString("&TR:Controlled prices&") } }.OnToggled(OnPositionToggled);
+		centerPositionButton = new MarkupToggleButton(detailContainer) { Theme = theme, Tag = WidgetPosition.None, Markup = new PangoStyle { Text = Translator.GetString("TouchScreen", "Center") } }.OnToggled(OnPositionToggled);
+		bottomPositionButton = new MarkupToggleButton(detailContainer) { Theme = theme, Tag = WidgetPosition.Bottom, Markup = new PangoStyle { Text = Translator.GetString("&TR:WBP Template&") } }.OnToggled(OnPositionToggled);
+		rightPositionButton = new MarkupToggleButton(detailContainer) { Theme = theme, Tag = WidgetPosition.Right, Markup = new PangoStyle { Text = Translator.GetString("&TR:Lengthen navigation&") } }.OnToggled(OnPositionToggled);
 		positionButtons = new CustomDrawToggleButton[] { leftPositionButton, topPositionButton, centerPositionButton, bottomPositionButton, rightPositionButton };
 
 		homeButton = new BoldButton(sizePage, Translator.GetString("Add modifier"), "MODIFIER_32")

@@ -252,39 +252,39 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			switch (mode)
 			{
 			case EditMode.DefaultAction:
-				grid.SetEntityDragMode(DragMode.EntityOnly);
+				grid.SetEntityDragMode(DragMode.None);
 				grid.SetActionImage(null, null);
 				grid.SetBlankActionImage(null, null);
 				break;
 			case EditMode.AddItemPartAction:
-				grid.SetEntityDragMode(DragMode.EntityOnly);
+				grid.SetEntityDragMode(DragMode.None);
 				foreach (CustomDrawButtonEntity<Entity> buttonEntity in grid.Entities.OfType<CustomDrawButtonEntity<Entity>>())
 				{
 					ApplyButtonImage(buttonEntity);
 				}
 				break;
 			case EditMode.DelItemPartAction:
-				grid.SetEntityDragMode(DragMode.EntityOnly);
+				grid.SetEntityDragMode(DragMode.None);
 				grid.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(StringDecoder.Decode(-56731022)));
 				grid.SetBlankActionImage(null, null);
 				break;
 			case EditMode.ModifyPartAction:
-				grid.SetEntityDragMode(DragMode.BlankOnly);
+				grid.SetEntityDragMode(DragMode.None);
 				grid.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(StringDecoder.Decode(-56732399)));
 				grid.SetBlankActionImage(null, null);
 				break;
 			case EditMode.ChangeQuantityAction:
-				grid.SetEntityDragMode(DragMode.All);
+				grid.SetEntityDragMode(DragMode.None);
 				grid.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(StringDecoder.Decode(-56732310)));
 				grid.SetBlankActionImage(null, null);
 				break;
 			case EditMode.ChangeAlternativeUnitAction:
-				grid.SetEntityDragMode(DragMode.EntityOnly);
+				grid.SetEntityDragMode(DragMode.None);
 				grid.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(StringDecoder.Decode(-56747924)));
 				grid.SetBlankActionImage(null, null);
 				break;
 			case EditMode.ModifyPayAction:
-				grid.SetEntityDragMode(DragMode.EntityOnly);
+				grid.SetEntityDragMode(DragMode.None);
 				grid.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(StringDecoder.Decode(-56747959)));
 				grid.SetBlankActionImage(null, null);
 				break;

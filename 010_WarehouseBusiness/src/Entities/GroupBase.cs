@@ -28,6 +28,9 @@ namespace Warehouse.Business.Entities
 
 		public static CacheEntityCollection<T> Cache { get; } = new CacheEntityCollection<T> ();
 
+		/// <summary>The groups right under this one.</summary>
+		public List<T> Children => GetAll ().Where (g => g.ParentCode == Code && g.Id != Id).ToList ();
+
 		/// <summary>
 		/// Saves the group; a group given the Id of one that is not stored yet is stored under that Id.
 		/// </summary>

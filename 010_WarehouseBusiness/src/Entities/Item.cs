@@ -47,6 +47,8 @@ namespace Warehouse.Business.Entities
 
 		/// <summary>A service, which is never kept in stock.</summary>
 		public bool IsDiscount => Type.HasFlag (ItemType.Discount);
+		/// <summary>Whether the item is sold as a combo of other items.</summary>
+		public bool IsComboItem => Type.HasFlag (ItemType.Combo);
 
 		public bool IsNonInventory
 		{

@@ -23,6 +23,9 @@ namespace Warehouse.Business.Operations
 		Error,
 		/// <summary>A saved operation that was made with a warning about its data (such as its location).</summary>
 		Warning,
-		Active = Default
+		Active = Default,
+		// The names the touch screen gives a stored (opened) order.
+		Opened = Default,
+		Saved = Default
 	}
 }

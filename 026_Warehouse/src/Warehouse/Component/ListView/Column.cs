@@ -28,6 +28,8 @@ namespace Warehouse.Component.ListView
         /// </summary>
         public double Width { get; set; }
         public int MinWidth { get; set; }
+        /// <summary>The direction its list is sorted in by its callers.</summary>
+        public Warehouse.Data.SortDirection SortDirection { get; set; }
         public string FooterText { get; set; }
 
         /// <summary>
