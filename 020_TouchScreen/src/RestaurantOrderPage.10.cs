@@ -391,7 +391,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         // Discount controls are shown when all corrections are allowed, or when new-order
         // corrections are allowed and the selected line is unsaved (DetailId < 0).
         bool editableHeading = TouchScreenConfiguration.AllowCorrections || (TouchScreenConfiguration.AllowNewOrderCorrections && selectedDetail != null && selectedDetail.DetailId < 0);
-        if (((ConfigurationHolderBase)BusinessDomain.AppConfiguration).AllowPercentDiscounts && editableHeading) {
+        if (BusinessDomain.AppConfiguration.EnablePercentDiscounts && editableHeading) {
             percentDiscountButton.Visible = true;
             percentDiscountEditButton.Visible = true;
             discountHeaderCell.Visible = true;
@@ -400,7 +400,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             percentDiscountEditButton.Visible = false;
             discountHeaderCell.Visible = false;
         }
-        if (((ConfigurationHolderBase)BusinessDomain.AppConfiguration).AllowValueDiscounts && editableHeading) {
+        if (BusinessDomain.AppConfiguration.EnableValueDiscounts && editableHeading) {
             totalDecreaseButton.Visible = true;
             totalIncreaseButton.Visible = true;
             discountValueLabel.Visible = true;

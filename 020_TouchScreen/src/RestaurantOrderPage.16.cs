@@ -40,7 +40,7 @@ sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, IOperatio
 		bool allowProductions = TouchScreenConfiguration.AllowCorrections || (TouchScreenConfiguration.AllowNewOrderCorrections && operation.Details.All( DelegateCache.Instance.IsDetailIdBelowZero ));
 
 		finalizeButton.Visible = (isNew || isEdit) && allowCreateOrders && !isFinalizeRequest;
-		discountButton.Visible = ((isNew || isEdit) && (allowCreateOrders || allowFinishSale) && (l.AllowPercentDiscounts || l.AllowValueDiscounts)) && allowProductions && !isFinalizeRequest;
+		discountButton.Visible = ((isNew || isEdit) && (allowCreateOrders || allowFinishSale) && (l.EnablePercentDiscounts || l.EnableValueDiscounts)) && allowProductions && !isFinalizeRequest;
 		finalizeButton2.Visible = (isNew || isEdit) && allowCreateOrders && BusinessDomain.WorkflowManager.AllowNonFiscalCashReceipts && !isFinalizeRequest;
 		cancelButton2.Visible = isEdit || isAtsake || isFinalizeRequest || allowFinishSale;
 		customerButton.Visible = isAtsake || isFinalizeRequest || allowProductions;

@@ -32,7 +32,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		var itemButtons = Entity.GetAllItemGridEntities(parentLocationId, false);
 		foreach (var itemButton in itemButtons)
 		{
-			if (itemButton.Type == Entity.EntityTypeItem)
+			if (itemButton.Type == Entity.Types.Item)
 			{
 				correctedItemButtons.Add(itemButton);
 				continue;
@@ -85,7 +85,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		{
 			if (!entityIdsList.Contains(itemButton.Id))
 			{
-				if(itemButton.Type == Entity.EntityTypeCategory)
+				if(itemButton.Type == Entity.Types.Category)
 					DeleteEntityRecursive(itemButton);
 				else
 					Entity.Delete(itemButton.Id);
@@ -122,7 +122,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 				break;
 			var newEntity = new Entity
 			{
-				Type = Entity.EntityTypeCategory,
+				Type = Entity.Types.Category,
 				EntityId = group.Id,
 				Name = group.Name,
 				Color = categoryColor
@@ -155,7 +155,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 				break;
 			var newEntity = new Entity
 			{
-				Type = Entity.EntityTypeItem,
+				Type = Entity.Types.Item,
 				EntityId = item.Id,
 				Color = categoryColor
 			};
@@ -177,14 +177,14 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
 	private static Entity GetOrCreateGridEntity(long? parentLocationId)
 	{
-		Entity entity = Entity.Get(true).FirstOrDefault(e => e.Type == Entity.EntityTypeCategorySettings && e.ParentEntityId == parentLocationId);
+		Entity entity = Entity.Get(true).FirstOrDefault(e => e.Type == Entity.Types.ItemsGrid && e.ParentEntityId == parentLocationId);
 		if (entity == null)
 		{
 			// If no settings entity exists for this parent yet, one is created and saved with a
 			// default size of 5 columns by 6 rows.
 			entity = new Entity
 			{
-				Type = Entity.EntityTypeCategorySettings,
+				Type = Entity.Types.ItemsGrid,
 				ParentEntityId = parentLocationId,
 				Width = 5,
 				Height = 6
@@ -260,7 +260,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
 			message.Append(Environment.NewLine);
 
-			var entity = Entity.Get(true).FirstOrDefault(e => e.EntityId == item.Id && e.Type == Entity.EntityTypeItem);
+			var entity = Entity.Get(true).FirstOrDefault(e => e.EntityId == item.Id && e.Type == Entity.Types.Item);
 			// The stack pops in order from the root down, so each path reads from the start
 			// location toward the item.
 			var parentLocations = GetAncestorStack(entity);
@@ -378,7 +378,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 	{
 		var groupEntity = new Entity
 		{
-			Type = Entity.EntityTypeCategory,
+			Type = Entity.Types.Category,
 			Name = groupName,
 			ParentEntityId = parentLocation
 		};
@@ -403,7 +403,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		var entityId = btn.ButtonSettings.Id;
 		// When a category still has children, it is deleted only after the user confirms. Its
 		// children are then deleted along with it.
-		if (btn.Type == Entity.EntityTypeCategory)
+		if (btn.Type == Entity.Types.Category)
 		{
 			var entities = Entity.Get(true).Where(e => e.ParentEntityId == entityId).ToList();
 			if (entities.Any())

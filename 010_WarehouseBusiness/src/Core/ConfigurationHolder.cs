@@ -81,6 +81,26 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "SubtractRestaurantOrdersFromAvailability")]
 		public bool SubtractRestaurantOrdersFromAvailability { get; set; }
 
+		/// <summary>The hours a table reservation lasts unless it says otherwise.</summary>
+		[ConfigurationMember ("2", DbKey = "DefaultReservationStay")]
+		public int DefaultReservationStay { get; set; }
+
+		/// <summary>Whether the touch screen starts the fiscal shift when a sale is made with none open.</summary>
+		[ConfigurationMember ("false", DbKey = "AutoStartShift")]
+		public bool AutoStartShift { get; set; }
+
+		/// <summary>Whether every change to an operation is logged, also when it is saved unchanged.</summary>
+		[ConfigurationMember ("false", DbKey = "LogAllChangesInOperations")]
+		public bool LogAllChangesInOperations { get; set; }
+
+		/// <summary>Whether operation totals are shown in the secondary currency too.</summary>
+		[ConfigurationMember ("false", DbKey = "ShowOperationTotalsInSecondaryCurrencyToo")]
+		public bool ShowOperationTotalsInSecondaryCurrencyToo { get; set; }
+
+		/// <summary>Whether the tax is shown as a sales tax rather than VAT.</summary>
+		[ConfigurationMember ("false", DbKey = "UseSalesTaxInsteadOfVAT")]
+		public bool UseSalesTaxInsteadOfVAT { get; set; }
+
 		[ConfigurationMember ("3", DbKey = "QuantityPrecision")]
 		public int QuantityPrecision { get; set; }
 

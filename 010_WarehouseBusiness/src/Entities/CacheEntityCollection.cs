@@ -63,6 +63,13 @@ namespace Warehouse.Business.Entities
 					Set (entity);
 		}
 
+		/// <summary>Reads the entities of the ids that are not kept yet, so that lookups by them are hits.</summary>
+		public void EnsureByIds (long [] ids)
+		{
+			foreach (long id in ids.Distinct ())
+				GetById (id);
+		}
+
 		public void Clear ()
 		{
 			entities.Clear ();

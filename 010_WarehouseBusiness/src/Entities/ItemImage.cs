@@ -39,6 +39,13 @@ namespace Warehouse.Business.Entities
 			return images.GetOrAdd (itemId, id => ItemImage.Get (id, 0, true));
 		}
 
+		/// <summary>Reads ahead the first picture of each item named (item, picture index, full size); the cache keeps the full-size first one.</summary>
+		public void EnsureByIds (Warehouse.Data.ObjectsContainer<long, int, bool> [] keys)
+		{
+			foreach (long itemId in keys.Select (k => k.Value1).Distinct ())
+				Get (itemId);
+		}
+
 		/// <summary>Forgets what was read (the table was changed elsewhere, by a sync).</summary>
 		public void ClearRequest (bool clear)
 		{

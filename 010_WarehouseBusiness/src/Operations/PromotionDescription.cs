@@ -31,6 +31,11 @@ namespace Warehouse.Business.Operations
 		{
 		}
 
+		/// <summary>Nothing is kept, so there is nothing to read ahead.</summary>
+		public void EnsureCompleteLoad ()
+		{
+		}
+
 		/// <summary>A description of each promotion that runs today at a location with a line of the item.</summary>
 		public PromotionDescription [] GetAllActiveByItemId (long itemId)
 		{
