@@ -53,7 +53,7 @@ sealed class TouchScreenDateTimeEditor : CustomDrawableContainer
 		buttonDate = new CustomDrawButton(this, null, null, -1, true)
 		{
 			MarkupVisible = true,
-			TextFitType = PangoTextSizeMeasurementCache.TextFitType.Width,
+			TextFitType = PangoTextSizeMeasurementCache.TextFitType.Exact,
 		};
 		buttonDate.Pressed += (o, e) =>
 		{
@@ -133,7 +133,7 @@ sealed class TouchScreenDateTimeEditor : CustomDrawableContainer
 		buttonOrderNumber = new CustomDrawButton(this, null, null, -1, true)
 		{
 			MarkupVisible = true,
-			TextFitType = PangoTextSizeMeasurementCache.TextFitType.Width,
+			TextFitType = PangoTextSizeMeasurementCache.TextFitType.Exact,
 			Packing = { PaddingLeft = 13 }
 		};
 		// The picked number goes through the 1..100 clamp, but this path does not raise

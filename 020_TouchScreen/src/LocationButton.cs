@@ -140,7 +140,7 @@ internal sealed class LocationButton : CustomDrawButtonEntity<Warehouse.TouchScr
             Markup = new PangoStyle() { Bold = true, Size = PangoStyle.TextSize.Large, Text = this.location.Name };
         }
 
-        TextFitType = PangoTextSizeMeasurementCache.TextFitType.Scale;
+        TextFitType = PangoTextSizeMeasurementCache.TextFitType.Exact;
         MinTextSize = PangoStyle.TextSize.Medium;
         MaxTextSize = PangoStyle.TextSize.Large;
 

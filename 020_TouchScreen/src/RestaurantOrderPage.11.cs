@@ -603,7 +603,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 			{
 				Theme = buttonTheme2,
 				Visible = false,
-				TextFitType = PangoTextSizeMeasurementCache.TextFitType.Both
+				TextFitType = PangoTextSizeMeasurementCache.TextFitType.Exact
 			}.OnPressed(OnBackButtonPressed);
 	}
 

@@ -719,7 +719,7 @@ internal sealed partial class RestaurantOrderPage:
 
 		itemsBook.CurrentPageChanged += OnCurrentPageChanged;
 
-		removePageButton = new CustomDrawButton(emptyLayout, null, null) { Theme = buttonTheme, Visible = false, TextFitType = PangoTextSizeMeasurementCache.TextFitType.All}
+		removePageButton = new CustomDrawButton(emptyLayout, null, null) { Theme = buttonTheme, Visible = false, TextFitType = PangoTextSizeMeasurementCache.TextFitType.Exact}
 			.OnPressed(btn =>
 			{
 				// Only the last nested page is removed and the first page is never removed, so

@@ -204,6 +204,11 @@ namespace Warehouse.Widgets.CustomDraw
             CashPayment,
             Completed,
             Hint,
+            // Other names of the kinds above, under which the touch screen shows its messages.
+            Notification = Information,
+            WhiteOrange = Information,
+            Warning = Stop,
+            Hand = Hint
         }
 
         /// <summary>

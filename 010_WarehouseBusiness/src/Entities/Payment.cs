@@ -26,7 +26,8 @@ namespace Warehouse.Business.Entities
 		Deposit = Paid,
 		ChannelPayment = Paid,
 		Out = Paid,
-		Cash = Paid
+		Cash = Paid,
+		Regular = Paid
 	}
 
 	/// <summary>

@@ -27,6 +27,8 @@ namespace Warehouse.Business.Entities
 		/// <summary>A receipt's total after its discounts, under the name the receipt printers' layouts give it.</summary>
 		Discount = SaleTotal,
 		/// <summary>The sale price with VAT, under the name the price labels give it.</summary>
-		SaleVAT = Sale
+		SaleVAT = Sale,
+		RetailPrice = Sale,
+		Final = SaleTotal
 	}
 }

@@ -13,6 +13,7 @@ namespace Warehouse.Business.Licensing
 		NoLicense = Invalid,
 		OK = Valid,
 		Active = Valid,
-		Licensed = Valid
+		Licensed = Valid,
+		Unlimited = Valid
 	}
 }

@@ -14,7 +14,13 @@ namespace Warehouse.Presentation.Dialogs
 	{
 		public enum LoginAction
 		{
-			Login
+			Login,
+			// What another user logs in to allow on the touch screen.
+			CHANGE_USER,
+			AccessItem,
+			Correction,
+			Discount,
+			PermitOperation
 		}
 
 		public User SelectedUser { get; protected set; }
