@@ -331,7 +331,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
     void RestoreSelection(OrderRow cur) {
       int cnt = customersList.Model.Count;
       bool needLocation = false;
-      CellPosition cell = customersList.Selection.FocusedCell;
+      CellPosition cell = customersList.FocusedCell;
       // When the focused row is beyond a shrunk list, the last row is selected, or the selection
       // is cleared when the list is empty.
       if(cell.Row >= cnt) {
@@ -343,14 +343,14 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
           needLocation = true;
         }
       } else {
-        cell = customersList.Selection.FocusedCell;
+        cell = customersList.FocusedCell;
         if(cell.Row < 0 && cnt > 0) {
           SelectRow(0);
           needLocation = true;
         }
       }
       if(cnt > 0 && customersList.Selection.Count == 0) {
-        cell = customersList.Selection.FocusedCell;
+        cell = customersList.FocusedCell;
         SelectRow(cell.Row);
         needLocation = true;
       }
@@ -378,7 +378,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       int newIndex;
       // When cur's entity is no longer in the list, the focused row is kept.
       if(index < 0) {
-        cell = customersList.Selection.FocusedCell;
+        cell = customersList.FocusedCell;
         newIndex = cell.Row;
       } else {
         newIndex = index;

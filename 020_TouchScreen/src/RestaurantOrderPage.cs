@@ -568,7 +568,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		public static Func<RestaurantOrderDetail, bool> IsDetailInsufficient;
 		public static Func<RestaurantOrderDetail, bool> IsDetailAutoProduced;
 
-		internal void ApplyFrameCornerRadius (ListViewTheme theme) => theme.CornerRadius = 10;
+		internal void ApplyFrameCornerRadius (Warehouse.Component.ListView.Theme theme) => theme.CornerRadius = 10;
 		internal bool IsDetailStockShort (RestaurantOrderDetail detail) => detail.Quantity > Item.GetAvailability (detail.ItemId, detail.LocationId);
 		internal bool IsDetailOutOfStock (RestaurantOrderDetail detail) => !IsNonInventory (detail) && Item.GetAvailability (detail.ItemId, detail.LocationId) <= 0;
 		internal bool IsDetailShortOnStock (RestaurantOrderDetail detail) => !IsNonInventory (detail) && IsDetailStockShort (detail);

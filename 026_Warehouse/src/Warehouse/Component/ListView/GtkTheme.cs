@@ -14,6 +14,9 @@ namespace Warehouse.Component.ListView
     public abstract class Theme
     {
         public abstract GtkColors Colors { get; }
+
+        /// <summary>The radius of the rounded frames the cells draw.</summary>
+        public double CornerRadius { get; set; }
     }
 
     /// <summary>The colours of a widget's current Gtk style.</summary>

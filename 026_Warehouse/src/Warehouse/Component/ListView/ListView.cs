@@ -440,13 +440,34 @@ namespace Warehouse.Component.ListView
         /// </summary>
         public ListViewRowHeightHandler RowHeightProvider { get; set; }
 
+        /// <summary>Gives the height of the header; without it the header is a row high.</summary>
+        public ListViewRowHeightHandler HeaderHeightProvider { get; set; }
+
+        /// <summary>Gives the style of the header's texts (the cell's row is -1); without it they are plain.</summary>
+        public CellStyleProvider HeaderStyleProvider { get; set; }
+
+        /// <summary>Whether the row height is measured again each time it is needed rather than once.</summary>
+        public bool RecomputeRowHeight { get; set; }
+
+        private Action<Theme> onThemeCreated;
+
+        /// <summary>Handed the list's theme, at once, so that the caller can adjust it.</summary>
+        public Action<Theme> OnThemeCreated
+        {
+            get => onThemeCreated;
+            set {
+                onThemeCreated = value;
+                value?.Invoke (theme);
+            }
+        }
+
         private int RowHeight
         {
             get
             {
                 if (RowHeightProvider != null)
                     return Math.Max (1, RowHeightProvider (this));
-                if (rowHeight == 0) {
+                if (rowHeight == 0 || RecomputeRowHeight) {
                     using (var layout = new Pango.Layout (PangoContext)) {
                         layout.SetText ("W");
                         layout.GetPixelSize (out int _, out int height);
@@ -457,7 +478,7 @@ namespace Warehouse.Component.ListView
             }
         }
 
-        private int HeaderHeight => HeaderVisible ? RowHeight : 0;
+        private int HeaderHeight => !HeaderVisible ? 0 : HeaderHeightProvider != null ? Math.Max (1, HeaderHeightProvider (this)) : RowHeight;
 
         private int FooterHeight => FooterVisible ? RowHeight : 0;
 
@@ -552,17 +573,22 @@ namespace Warehouse.Component.ListView
 
                 if (HeaderVisible)
                     DrawLine (cr, layout, 0, widths, offsets, c => SortColumnsHint && c.Index == sortedColumn ?
-                        c.HeaderText + (sortedDirection == Warehouse.Data.SortDirection.Ascending ? " \u25B2" : " \u25BC") : c.HeaderText, c => c.HeaderCell);
+                        c.HeaderText + (sortedDirection == Warehouse.Data.SortDirection.Ascending ? " \u25B2" : " \u25BC") : c.HeaderText, c => c.HeaderCell,
+                        HeaderStyleProvider == null ? (Func<int, PangoStyle>) null : i => {
+                            var args = new CellStyleQueryEventArgs (StateType.Normal, new CellPosition (i, -1));
+                            HeaderStyleProvider (this, args);
+                            return args.Style;
+                        });
                 if (FooterVisible)
                     DrawLine (cr, layout, height - FooterHeight, widths, offsets, c => c.FooterText, c => c.FooterCell);
             }
             return base.OnExposeEvent (evnt);
         }
 
-        private void DrawLine (Cairo.Context cr, Pango.Layout layout, int y, int [] widths, int [] offsets, Func<Column, string> text, Func<Column, Cell> cell)
+        private void DrawLine (Cairo.Context cr, Pango.Layout layout, int y, int [] widths, int [] offsets, Func<Column, string> text, Func<Column, Cell> cell, Func<int, PangoStyle> style = null)
         {
             SetColor (cr, Style.Background (StateType.Active));
-            cr.Rectangle (0, y, Allocation.Width, RowHeight);
+            cr.Rectangle (0, y, Allocation.Width, style != null ? HeaderHeight : RowHeight);
             cr.Fill ();
             for (int i = 0; i < widths.Length; i++) {
                 if (widths [i] == 0)
@@ -570,7 +596,12 @@ namespace Warehouse.Component.ListView
                 layout.Width = (int) (Math.Max (widths [i] - 8, 1) * Pango.Scale.PangoScale);
                 layout.Ellipsize = Pango.EllipsizeMode.End;
                 layout.Alignment = (cell (columnController [i]) as CellText)?.Alignment ?? Pango.Alignment.Left;
-                layout.SetText (text (columnController [i]) ?? string.Empty);
+                PangoStyle textStyle = style?.Invoke (i);
+                if (textStyle != null) {
+                    textStyle.Text = text (columnController [i]) ?? string.Empty;
+                    layout.SetMarkup (textStyle);
+                } else
+                    layout.SetText (text (columnController [i]) ?? string.Empty);
                 SetColor (cr, Style.Foreground (StateType.Normal));
                 cr.MoveTo (offsets [i] + 4, y + 4);
                 Pango.CairoHelper.ShowLayout (cr, layout);
@@ -598,6 +629,15 @@ namespace Warehouse.Component.ListView
         /// A row was double-clicked, or Enter was pressed on it.
         /// </summary>
         public event EventHandler<Warehouse.Data.RowActivatedArgs> RowActivated;
+
+        /// <summary>Activates the focused row, as a double click on it does.</summary>
+        public void ActivateRow ()
+        {
+            OnRowActivated (FocusedRow);
+        }
+
+        /// <summary>Whether a filter typed is still waiting to be applied; this list applies each at once.</summary>
+        public bool AutoFilterDebouncing => false;
 
         private void OnRowActivated (int row)
         {
