@@ -246,7 +246,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 		{
 			MinWidth = 120
 		};
-		column.ListCell.ObjectToStringRequest += SetItemNameText;
+		((CellText) column.ListCell).ObjectToStringRequest += SetItemNameText;
 		columns.Add(column);
 
 		amountColumn = new Column(Translator.GetString("quantity"),
@@ -257,7 +257,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 		{
 			MinWidth = 40
 		};
-		amountColumn.ListCell.ObjectToStringRequest += SetItemPriceText;
+		((CellText) amountColumn.ListCell).ObjectToStringRequest += SetItemPriceText;
 		columns.Add(amountColumn);
 
 		customerList.ColumnController = columns;

@@ -12,6 +12,17 @@ namespace Warehouse.Presentation
 	/// </summary>
 	public static partial class VirtualKeyboardHelper
 	{
+		/// <summary>A page for touch input was opened in the container: the keyboard is opened.</summary>
+		public static void OnScreenOpened (Gtk.Container container)
+		{
+			OpenVirtualKeyboard ();
+		}
+
+		/// <summary>The last page for touch input was closed; the keyboard runs as a program of its own, which its user closes.</summary>
+		public static void OnScreenClosed ()
+		{
+		}
+
 		public static void OpenVirtualKeyboard ()
 		{
 			string helper = Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "OskHelper.exe");

@@ -28,6 +28,12 @@ namespace Warehouse.Business.Entities
 		[DbColumn ("ShowTabs")]
 		public bool ShowTabs { get; set; } = true;
 
+		[DbColumn ("ShowToolbar")]
+		public bool ShowToolbar { get; set; } = true;
+
+		[DbColumn ("ShowStatusBar")]
+		public bool ShowStatusBar { get; set; } = true;
+
 		public static ViewProfile GetByName (string name)
 		{
 			return staticEntity.GetSingleEntity (new Dictionary<string, object> { { "Name", name } });

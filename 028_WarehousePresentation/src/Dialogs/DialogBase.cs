@@ -8,6 +8,11 @@ namespace Warehouse.Presentation.Dialogs
 	/// Base of the program's dialogs: a derived class loads its layout in InitializeForm, and
 	/// DialogControl hands the loaded Gtk.Dialog back to this class, which runs and destroys it.
 	/// </summary>
+	public class DialogIdRequestEventArgs : EventArgs
+	{
+		public string DialogId { get; set; }
+	}
+
 	public abstract class DialogBase : IDisposable
 	{
 		public const int ResponseCode_OK = (int) ResponseType.Ok;
@@ -17,6 +22,33 @@ namespace Warehouse.Presentation.Dialogs
 
 		/// <summary>Raised by each dialog once it is on the screen, before it runs.</summary>
 		public static event EventHandler DialogShown;
+
+		/// <summary>Raised by each dialog as it is about to be shown (the sender is the dialog), so that it can be adjusted.</summary>
+		public static event EventHandler BeforeShown;
+
+		/// <summary>Raised by a dialog whose widgets were changed after it was shown.</summary>
+		public static event EventHandler StructureChanged;
+
+		/// <summary>Asks for the name under which a dialog's settings are kept.</summary>
+		public static event EventHandler<DialogIdRequestEventArgs> IdRequested;
+
+		/// <summary>A Gtk dialog of no DialogBase is shown modal over the program.</summary>
+		public static void PushModalDialog (Dialog dialog, string name)
+		{
+			ComponentHelper.PushModal (dialog);
+		}
+
+		/// <summary>A Gtk dialog of no DialogBase is no longer modal.</summary>
+		public static void PopModalDialog (Dialog dialog, string name, bool saveSettings)
+		{
+			ComponentHelper.PopModal (dialog);
+		}
+
+		/// <summary>A Gtk dialog of no DialogBase is on the screen: the handlers of DialogShown are told.</summary>
+		public static void OnShown (Dialog dialog)
+		{
+			DialogShown?.Invoke (dialog, EventArgs.Empty);
+		}
 
 		public virtual string HelpFile
 		{
@@ -66,6 +98,7 @@ namespace Warehouse.Presentation.Dialogs
 		{
 			Dialog dialog = DialogControl;
 			OnBeforeShown ();
+			BeforeShown?.Invoke (this, EventArgs.Empty);
 			dialog.Show ();
 			DialogShown?.Invoke (this, EventArgs.Empty);
 			ComponentHelper.PushModal (dialog);
