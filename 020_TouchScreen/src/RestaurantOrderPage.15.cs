@@ -601,7 +601,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			value.LoggedUserName2 = BusinessDomain.LoggedInUser.Name2;
 		}
 
-		if (!value.WorkstationId.HasValue)
+		if (value.WorkstationId <= 0)
 			value.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
 
 		SetCurrentOrder(value);

@@ -62,9 +62,9 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			// last folder chosen in any button icon dialog.
 			if (!string.IsNullOrEmpty(button.Icon) && File.Exists(button.Icon))
 			{
-				fileChooserDialog.SetCurrentFolder(Path.GetDirectoryName(button.Icon));
+				fileChooserDialog.SetCurrentFolder(System.IO.Path.GetDirectoryName(button.Icon));
 				fileChooserDialog.UnselectAll();
-				fileChooserDialog.SelectFilename(Path.GetFileName(button.Icon));
+				fileChooserDialog.SelectFilename(System.IO.Path.GetFileName(button.Icon));
 			}
 			else if (!string.IsNullOrEmpty(lastFolder) && Directory.Exists(lastFolder))
 			{

@@ -54,21 +54,28 @@ namespace Warehouse.Business.Entities
 
 		/// <summary>The location documents of the location are numbered under; a location here belongs to no other, so it is itself.</summary>
 		/// <summary>Whether open restaurant orders wait at the location, of the customer and the waiter where they are given.</summary>
-		public static bool HasRestaurantOrders (long locationId, long? partnerId, long? userId)
+		public static bool HasRestaurantOrders (long locationId, long? partnerId, long? operatorId)
 		{
 			return BusinessDomain.DataAccessProvider.ExecuteScalar<long> (
 				@"SELECT COUNT(*) FROM operations WHERE OperType = @type AND ObjectID = @location
   AND (@partner IS NULL OR PartnerID = @partner) AND (@user IS NULL OR UserID = @user)",
 				new DbParam ("type", OperationType.RestaurantOrder), new DbParam ("location", locationId),
-				new DbParam ("partner", partnerId), new DbParam ("user", userId)) > 0;
+				new DbParam ("partner", partnerId), new DbParam ("user", operatorId)) > 0;
 		}
 
 		/// <summary>The locations where open restaurant orders wait, of the waiter where one is given.</summary>
-		public static List<long> GetAllLocationsWithRestaurantOrders (long? userId)
+		public static List<long> GetAllLocationsWithRestaurantOrders (long? operatorId)
 		{
 			return BusinessDomain.DataAccessProvider.ExecuteList<long> (
 				"SELECT DISTINCT ObjectID FROM operations WHERE OperType = @type AND (@user IS NULL OR UserID = @user)",
-				new DbParam ("type", OperationType.RestaurantOrder), new DbParam ("user", userId));
+				new DbParam ("type", OperationType.RestaurantOrder), new DbParam ("user", operatorId));
+		}
+
+		/// <summary>The locations where order requests wait.</summary>
+		public static List<long> GetAllLocationsWithRestaurantOrderRequests ()
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteList<long> ("SELECT DISTINCT ObjectID FROM operations WHERE OperType = @type",
+				new DbParam ("type", OperationType.RestaurantOrderRequest));
 		}
 
 		public static long GetMainLocationId (long id)

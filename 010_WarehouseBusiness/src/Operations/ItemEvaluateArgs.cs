@@ -14,6 +14,8 @@ namespace Warehouse.Business.Operations
 		/// <summary>Whether the line takes the item's prices even when it holds that item already.</summary>
 		public bool UpdatePrice { get; set; }
 		public bool CanEvaluateQuantity { get; set; }
+		/// <summary>The quantity the evaluation read (a weighed item's code), where it could evaluate one; else null.</summary>
+		public double? EvaluatedQuantity { get; set; }
 		/// <summary>Whether a purchase price that changes is checked against the item's (CheckForPurchasePriceChange).</summary>
 		public bool CheckForPriceInChange { get; set; } = true;
 	}

@@ -111,6 +111,9 @@ namespace Warehouse.Business.Operations
 		/// <summary>The workstation the operation was made on.</summary>
 		public long WorkstationId { get; set; }
 
+		/// <summary>The root location of a restaurant table the operation is made at, whose stock its lines take.</summary>
+		public long ChildLocationId { get; set; }
+
 		public long LoggedUserId
 		{
 			get => loggedUserId;

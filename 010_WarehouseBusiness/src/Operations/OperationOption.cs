@@ -6,6 +6,10 @@ namespace Warehouse.Business.Operations
 	{
 		None = 0,
 		/// <summary>The line draws the availability down at its location.</summary>
-		SubstractAvailability = 1
+		SubstractAvailability = 1,
+		/// <summary>The operation is read with the copy saved of it before it was changed.</summary>
+		LoadBackup = 2,
+		/// <summary>The operation's shortages were produced (Operation.AutomaticProduction).</summary>
+		WasProduced = 4
 	}
 }

@@ -327,9 +327,6 @@ namespace Warehouse.Business.Operations
 
 		private bool vatExempt;
 
-		/// <summary>The root location of the order's table, whose stock its lines take.</summary>
-		public long ChildLocationId { get; set; }
-
 		/// <summary>The fiscal receipt printed for the order, as a sale's.</summary>
 		public ECRReceipt Receipt { get; set; }
 
