@@ -1,3 +1,4 @@
+using Warehouse.Business.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -169,7 +169,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
         this.operatorColumn = new Column(
             Translator.GetString("Comment"),
-            nameof(Partner.TelephoneNumber),
+            nameof(Partner.Telephone),
             0.4)
         {
             MinWidth = 120,

@@ -60,6 +60,13 @@ namespace Warehouse.Widgets.CustomDraw
 				ArrangeChildren (Drawables, Allocation, context, Options);
 		}
 
+		/// <summary>Disposes the drawables in the container (each takes itself out of it).</summary>
+		public void DisposeDrawables ()
+		{
+			foreach (CustomDrawable drawable in Drawables.ToList ())
+				drawable.Dispose ();
+		}
+
 		public override void OnDraw (CustomDrawContext context)
 		{
 			if (!Visible)

@@ -25,6 +25,13 @@ namespace Warehouse.Widgets.CustomDraw
 
 		public List<CustomDrawable> Drawables { get; } = new List<CustomDrawable> ();
 
+		/// <summary>Disposes the drawables on the layout (each takes itself out of it).</summary>
+		public void DisposeDrawables ()
+		{
+			foreach (CustomDrawable drawable in Drawables.ToList ())
+				drawable.Dispose ();
+		}
+
 		public ContainerOptions Options { get; set; } = new ContainerOptions ();
 
 		public void QueueRecalculateWindowSizes ()

@@ -115,6 +115,11 @@ namespace Warehouse.Business.Entities
 			return table.GetFirst ("Phone = @phone AND Deleted = 0", new DbParam ("phone", phone));
 		}
 
+		public static Partner GetByTaxNumber (string taxNumber)
+		{
+			return table.GetFirst ("TaxNo = @taxNumber AND Deleted = 0", new DbParam ("taxNumber", taxNumber));
+		}
+
 		public static Partner GetByBulstat (string bulstat)
 		{
 			return table.GetFirst ("Bulstat = @bulstat AND Deleted = 0", new DbParam ("bulstat", bulstat));
