@@ -154,31 +154,12 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
                 currentOrder2.RemoveDetail(currentOrder2.Details.Count-1,false);
                 return null;
             }
-            if (detail.ApplyPriceRules(currentOrder2,selectedCustomer.GetPartner().PriceGroup,currentLocation.PriceGroup) == PriceRule.Result.Cancel) {
-                currentOrder2.RemoveNewDetail(detail);
-                return null;
-            }
+            detail.ApplyPriceRules(PriceRule.GetAll(),currentOrder2,selectedCustomer.GetPartner().PriceGroup,currentLocation.PriceGroup);
             detailIsNew = true;
         }
         else {
             detail.Quantity += quantity;
-            if (detail.ApplyPriceRules(currentOrder2,selectedCustomer.GetPartner().PriceGroup,currentLocation.PriceGroup) == PriceRule.Result.Cancel) {
-                // A cancelled price rule on a merged line restores the quantity it had before this
-                // add.
-                detail.Quantity -= quantity;
-                return null;
-            }
-        }
-
-        // Price-rule flag 2 on a new line lets it fold into a matching existing line after the
-        // rules ran. The new line is still last, so Count-1 removes it.
-        if (detailIsNew && ((int)detail.AppliedPriceRules & 2) == 2) {
-            RestaurantOrderDetail main = FindMergeableDetail(item, detail, lot);
-            if (main != null) {
-                main.Quantity += quantity;
-                detail = main;
-                currentOrder2.RemoveDetail(currentOrder2.Details.Count-1,false);
-            }
+            detail.ApplyPriceRules(PriceRule.GetAll(),currentOrder2,selectedCustomer.GetPartner().PriceGroup,currentLocation.PriceGroup);
         }
 
         CheckStockAvailability(detail);
@@ -308,9 +289,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             if (detail.ItemId != item.Id && detail.UnitItemId != item.Id) { continue; }
             if (detail.MUnitName != item.MUnit) { continue; }
             if (((int)detail.ItemType & 0x8000) != 0) { continue; }
-            if (PriceRule.CheckAutoWeighingEnabled(currentOrder2, currentOrder2.Details, detail)) { continue; }
             if (detail.ComboId > 0 && !Number.IsZero(detail.Quantity)) { continue; }
-            if (((int)detail.AppliedPriceRules & 4) != 0) { continue; }
             if (detail.GetStringPropertyValue("Lot") != lot?.Name) { continue; }
             if (detail.GetStringPropertyValue("SerialNumber") != lot?.SerialNumber) { continue; }
             if (lot != null) {
@@ -341,9 +320,6 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
                 if (!Number.IsZero(detail.DiscountValue)) { continue; }
             }
             else if (ReferenceEquals(detail, skipDetail) || !Number.IsEqualTo(detail.Discount, skipDetail.Discount) || !Number.IsEqualTo(detail.DiscountValue, skipDetail.DiscountValue)) { continue; }
-            // A match that could trigger an item-count price rule stops the search, so a separate
-            // line is created.
-            if (detail.CheckForPossibleItemNumberPriceRule(currentOrder2)) { return null; }
             return detail;
         }
         return null;

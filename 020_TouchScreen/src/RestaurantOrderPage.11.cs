@@ -497,7 +497,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 			if (!LoyaltyProvider.GetActive().CanApplyCode(currentOrder2, inputBuffer.ToString()))
 				return false;
 
-			PriceRule.ApplyBeforeOperationSaved<RestaurantOrderDetail, RestaurantOrderDetail>(currentOrder2, null);
+			PriceRule.ApplyBeforeOperationSaved(currentOrder2, null, false, null);
 			return true;
 		}
 

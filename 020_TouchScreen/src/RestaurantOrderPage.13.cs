@@ -517,7 +517,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		Sale sale = (Sale)options.Sale.Clone();
 		sale.Id = options.Sale.Id;
 
-		if (!PriceRule.TryAddServiceCharge<Sale, SaleDetail, SaleDetail>(sale, DelegateCache.Instance.GetSaleRulesToApply))
+		if (!PriceRule.TryAddServiceCharge(sale))
 			return false;
 
 		options.CustomerOrderSale = sale;
@@ -608,7 +608,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
 		SetCurrentOrder(carrier.Reservation);
 		BusinessDomain.FeedbackProvider.TrackEvent(StringDecoder.Decode(-56737008), StringDecoder.Decode(-56753965), null);
-		PriceRule.ApplyAfterOperationSaved<RestaurantOrderDetail, RestaurantOrderDetail>(carrier.Reservation);
+		PriceRule.ApplyAfterOperationSaved(carrier.Reservation, null);
 		return true;
 	}
 

@@ -30,13 +30,9 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         {
             return false;
         }
-        // The kitchen copy is cloned before the service charge is added, so the kitchen sale built
-        // from it never carries that charge.
+        // The kitchen copy is cloned before the sale is made, so the kitchen sale built from it
+        // never carries the service charge (the price rules add it to the sale only).
         var kitchenOrder = (RestaurantOrder)currentOrder2.Clone();
-        if (!PriceRule.TryAddServiceCharge<RestaurantOrder, RestaurantOrderDetail, RestaurantOrderDetail>(currentOrder2, DelegateCache.Instance.GetDetailRulesToApply))
-        {
-            return false;
-        }
         context.sale = currentOrder2.CreateSale(false, false, operationType == OperationType.Table);
         if (currentOrder2.Id > 0 && operationType == OperationType.RestaurantOrder)
         {
@@ -119,7 +115,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         }
         BusinessDomain.FeedbackProvider.TrackEvent("Operation", "Sale", null);
         // After-save price rules run only once the device finalization has succeeded.
-        PriceRule.ApplyAfterOperationSaved(finalizeOptions.Sale);
+        PriceRule.ApplyAfterOperationSaved(finalizeOptions.Sale, null);
         return true;
     }
     private bool ProcessReturnPayment(long? paymentTypeId)
@@ -313,16 +309,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         {
             return false;
         }
-        PriceRule.ConfirmationToApply<RestaurantOrderDetail, RestaurantOrderDetail> confirmation = null;
-        if (!silent)
-        {
-            confirmation = DelegateCache.Instance.GetDetailRulesForRecheck;
-        }
-        // CloseScreen from the price rules aborts the save. Any other result continues.
-        if (PriceRule.ApplyBeforeOperationSaved(currentOrder2, confirmation, isFinal, null) == PriceRule.Result.CloseScreen)
-        {
-            return false;
-        }
+        PriceRule.ApplyBeforeOperationSaved(currentOrder2, null, false, null);
         // Placeholder lines with a negative item id are removed backwards, so indexes stay valid.
         for (var i = currentOrder2.Details.Count - 1; i >= 0; i--)
         {
@@ -478,10 +465,6 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         {
             return true;
         }
-        // Added details are removed before the rollback, so the order goes back to its state
-        // before the price rules ran.
-        PriceRule.RemoveAddedDetails(currentOrder2);
-        PriceRule.RollbackOnOperationSaveFailed(currentOrder2);
         return false;
     }
 }

@@ -741,7 +741,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
         internal void ApplyPriceRules2()
         {
-            PriceRule.ApplyOnOperationSaved<SaleDetail, SaleDetail>(sale);
+            PriceRule.ApplyAfterOperationSaved(sale, null);
         }
     }
 

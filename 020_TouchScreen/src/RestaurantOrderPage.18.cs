@@ -373,10 +373,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			Owner.currentOrder2.PartnerId = partnerId;
 			Owner.currentOrder2.PartnerName = partner.Name;
 			Owner.currentOrder2.PartnerName2 = partner.Name2;
-			// Price rules are recalculated against the previous partner; the question delegate is
-			// created once and cached.
-			Owner.currentOrder2.ReapplyPriceRulesOnPartnerChanged (oldPartner,
-				DelegateCache.ShowQuestionAction ?? (DelegateCache.ShowQuestionAction = DelegateCache.Instance.RunAction));
+			// Price rules are applied again for the new partner.
+			PriceRule.ApplyBeforeOperationSaved (Owner.currentOrder2, null, false, null);
 		}
 
 		internal bool IsPaymentValid (Payment payment)

@@ -62,10 +62,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		// dialog; a saved order must go through the transfer dialog.
 		if (currentOrder.State == OperationState.New) {
 			if (canChangeCustomer) {
-				// Added price-rule lines are removed before the partner and location change and
-				// are applied again afterwards, so the rules are evaluated for the new customer
-				// rather than the old one.
-				PriceRule.RemoveAddedDetails<RestaurantOrderDetail, RestaurantOrderDetail> (currentOrder);
+				// The price rules are applied again after the partner and location change, so
+				// they are evaluated for the new customer rather than the old one.
 				currentOrder.LocationId = currentLocation.Id;
 				currentOrder.Location = currentLocation.Name;
 				currentOrder.Location2 = currentLocation.Name2;
@@ -74,9 +72,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 				currentOrder.PartnerName2 = row.GetPartner ().Name2;
 				// When the row has no order, ownership falls back to the logged-in user.
 				currentOrder.UserId = row.GetOrder ()?.UserId ?? BusinessDomain.LoggedInUser.Id;
-				PriceRule.ApplyBeforeOperationSaved<RestaurantOrderDetail, RestaurantOrderDetail> (currentOrder,
-					(rules, operation) => ConfirmPriceRules<RestaurantOrderDetail, RestaurantOrderDetail>.GetRulesToApply (rules, operation, false),
-					false, null);
+				PriceRule.ApplyBeforeOperationSaved (currentOrder, null, false, null);
 				forceRefresh = true;
 				RefreshOrderList ();
 				// Clearing the cached tabs and the selection forces TrySelectCustomer to rebuild

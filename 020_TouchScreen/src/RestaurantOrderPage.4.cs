@@ -40,12 +40,9 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         bool quantityChanged = !Number.IsEqualTo(detail.Quantity, quantity);
         double originalQuantity = detail.Quantity;
         detail.Quantity = Quantity.Round(quantity);
-        // Price rules only rerun when the quantity really changed. If they report
-        // TimeLimitReached, the old quantity is put back, but the stock check below still runs.
-        if (quantityChanged && detail.ApplyPriceRules(this.currentOrder2, this.selectedCustomer.GetPartner().PriceGroup, this.currentLocation.PriceGroup) == PriceRule.Result.TimeLimitReached)
-        {
-            detail.Quantity = originalQuantity;
-        }
+        // Price rules only rerun when the quantity really changed.
+        if (quantityChanged)
+            detail.ApplyPriceRules(PriceRule.GetAll(), this.currentOrder2, this.selectedCustomer.GetPartner().PriceGroup, this.currentLocation.PriceGroup);
 
         this.CheckStockAvailability(detail);
 

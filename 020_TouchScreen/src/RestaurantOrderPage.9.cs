@@ -533,7 +533,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			LoyaltyProvider.GetActive().AddLoyaltyLine(currentOrder2, selectedOption);
 			itemsBook.SetOrderOnPages(currentOrder2, IsOrderReadOnly());
 			// Price rules run again after the loyalty line is added.
-			PriceRule.ApplyBeforeOperationSaved<RestaurantOrderDetail, RestaurantOrderDetail>(currentOrder2, null, false, null);
+			PriceRule.ApplyBeforeOperationSaved(currentOrder2, null, false, null);
 		}
 		else if (type == StringDecoder.Decode(-56698125))
 		{

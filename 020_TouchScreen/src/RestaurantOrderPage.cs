@@ -564,7 +564,6 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 	private sealed class DelegateCache
 	{
 		public static readonly DelegateCache Instance = new DelegateCache ();
-		public static Func<string, bool> ShowQuestionAction;
 		public static Func<RestaurantOrderDetail, bool> IsDetailInsufficient;
 		public static Func<RestaurantOrderDetail, bool> IsDetailAutoProduced;
 
@@ -586,10 +585,6 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		internal string FormatRequestDetail (RestaurantOrderRequestDetail detail) => Quantity.ToString (detail.Quantity) + " x " + detail.ItemName;
 		internal string GetRequestDetailNote (RestaurantOrderRequestDetail detail) => detail.Note;
 		internal DateTime GetLatestRequestCreatedAt (ObjectsContainer<RestaurantOrderRequest, bool> request) => request.Value1.Details.Max (d => d.TimeStamp);
-		internal IEnumerable<PriceRule> GetSaleRulesToApply (IEnumerable<PriceRule> rules, Sale sale) => ConfirmPriceRules<SaleDetail, SaleDetail>.GetRulesToApply (rules, sale, false);
-		internal IEnumerable<PriceRule> GetDetailRulesToApply (IEnumerable<PriceRule> rules, RestaurantOrder order) => ConfirmPriceRules<RestaurantOrderDetail, RestaurantOrderDetail>.GetRulesToApply (rules, order, false);
-		internal IEnumerable<PriceRule> GetDetailRulesForRecheck (IEnumerable<PriceRule> rules, Operation<RestaurantOrderDetail> order) => ConfirmPriceRules<RestaurantOrderDetail, RestaurantOrderDetail>.GetRulesToApply (rules, order, true);
-		internal bool RunAction (string question) => Message.ShowQuestionDialog (Translator.GetString ("Question"), question) == ResponseType.Yes;
 		internal void ShowRegisterBusyMessage () => BusinessDomain.DeviceManager.DisplayTotal (0);
 		/// <summary>Beeps for a new request and lets the next tick beep again.</summary>
 		internal void PlayNotificationSound ()
@@ -1117,7 +1112,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			// the order.
 			if (LoyaltyProvider.GetActive().CanApplyCode(currentOrder2, sinput))
 			{
-				PriceRule.ApplyBeforeOperationSaved<RestaurantOrderDetail, RestaurantOrderDetail>(currentOrder2, null, false, null);
+				PriceRule.ApplyBeforeOperationSaved(currentOrder2, null, false, null);
 				return true;
 			}
 			BusinessDomain.DeviceManager.BarcodeScannerItemNotFound();
