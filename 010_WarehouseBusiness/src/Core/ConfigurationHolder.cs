@@ -101,10 +101,6 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "ShowOperationTotalsInSecondaryCurrencyToo")]
 		public bool ShowOperationTotalsInSecondaryCurrencyToo { get; set; }
 
-		/// <summary>Whether the tax is shown as a sales tax rather than VAT.</summary>
-		[ConfigurationMember ("false", DbKey = "UseSalesTaxInsteadOfVAT")]
-		public bool UseSalesTaxInsteadOfVAT { get; set; }
-
 		[ConfigurationMember ("3", DbKey = "QuantityPrecision")]
 		public int QuantityPrecision { get; set; }
 
