@@ -200,10 +200,10 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
         string entityType;
         switch (choice)
         {
-            case LocationTypeDialog.LocationChoice.Region:
+            case LocationTypeDialog.LocationChoice.LocationsGroup:
                 entityType = StringDecoder.Decode(-56719453);
                 break;
-            case LocationTypeDialog.LocationChoice.Function:
+            case LocationTypeDialog.LocationChoice.Warehouse:
                 entityType = StringDecoder.Decode(-56698871);
                 break;
             default:

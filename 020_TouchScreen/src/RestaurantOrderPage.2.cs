@@ -226,7 +226,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       // bound.
       customersList.Model = null;
       customersList.Model = partnerModel;
-      int row = customersList.Model.Cast<Partner>().IndexOf(p => p.Id == perid);
+      int row = customersList.Model.Cast<Partner>().ToList().FindIndex(p => p.Id == perid);
       SelectRow(row >= 0 ? row : 0);
       OnKeypadToggled(null, null);
       newButton.Sensitive =
@@ -374,7 +374,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
         ) return;
       }
       long prid = cur.GetEntity().EntityId;
-      index = customersList.Model.Cast<OrderRow>().IndexOf(r => r.GetEntity().EntityId == prid);
+      index = customersList.Model.Cast<OrderRow>().ToList().FindIndex(r => r.GetEntity().EntityId == prid);
       int newIndex;
       // When cur's entity is no longer in the list, the focused row is kept.
       if(index < 0) {

@@ -579,7 +579,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		internal bool IsDetailZeroQuantityCheck (RestaurantOrderDetail detail) => Number.IsZero (detail.Quantity);
 		internal bool HasPriceRuleFlag (RestaurantOrderDetail detail) => !Number.IsZero (detail.PriceOut - detail.OriginalPriceOut);
 		internal bool IsRequestItemNegative (RestaurantOrderRequestDetail detail) => detail.ItemId < 0;
-		internal bool IsDineInEntity (Entity entity) => entity.Type == EntityType.Location;
+		internal bool IsDineInEntity (Entity entity) => entity.Type == Entity.Types.Location;
 		internal bool IsParentlessEntity (Entity entity) => entity.ParentEntityId == null;
 		internal double GetPaymentQuantity (Payment payment) => payment.Quantity;
 		internal string FormatRequestDetail (RestaurantOrderRequestDetail detail) => Quantity.ToString (detail.Quantity) + " x " + detail.ItemName;
