@@ -246,7 +246,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 		{
 			MinWidth = 120
 		};
-		column.ListCell.ObjectToStringRequest += SetItemNameText;
+		((CellText) column.ListCell).ObjectToStringRequest += SetItemNameText;
 		columns.Add(column);
 
 		amountColumn = new Column(Translator.GetString("quantity"),
@@ -257,7 +257,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 		{
 			MinWidth = 40
 		};
-		amountColumn.ListCell.ObjectToStringRequest += SetItemPriceText;
+		((CellText) amountColumn.ListCell).ObjectToStringRequest += SetItemPriceText;
 		columns.Add(amountColumn);
 
 		customerList.ColumnController = columns;
@@ -497,7 +497,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 			if (!LoyaltyProvider.GetActive().CanApplyCode(currentOrder2, inputBuffer.ToString()))
 				return false;
 
-			PriceRule.ApplyBeforeOperationSaved<RestaurantOrderDetail, RestaurantOrderDetail>(currentOrder2, null);
+			PriceRule.ApplyBeforeOperationSaved(currentOrder2, null, false, null);
 			return true;
 		}
 
@@ -603,7 +603,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 			{
 				Theme = buttonTheme2,
 				Visible = false,
-				TextFitType = PangoTextSizeMeasurementCache.TextFitType.Both
+				TextFitType = PangoTextSizeMeasurementCache.TextFitType.Exact
 			}.OnPressed(OnBackButtonPressed);
 	}
 

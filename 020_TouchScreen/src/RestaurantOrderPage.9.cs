@@ -62,9 +62,9 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			// last folder chosen in any button icon dialog.
 			if (!string.IsNullOrEmpty(button.Icon) && File.Exists(button.Icon))
 			{
-				fileChooserDialog.SetCurrentFolder(Path.GetDirectoryName(button.Icon));
+				fileChooserDialog.SetCurrentFolder(System.IO.Path.GetDirectoryName(button.Icon));
 				fileChooserDialog.UnselectAll();
-				fileChooserDialog.SelectFilename(Path.GetFileName(button.Icon));
+				fileChooserDialog.SelectFilename(System.IO.Path.GetFileName(button.Icon));
 			}
 			else if (!string.IsNullOrEmpty(lastFolder) && Directory.Exists(lastFolder))
 			{
@@ -252,39 +252,39 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			switch (mode)
 			{
 			case EditMode.DefaultAction:
-				grid.SetEntityDragMode(DragMode.EntityOnly);
+				grid.SetEntityDragMode(DragMode.None);
 				grid.SetActionImage(null, null);
 				grid.SetBlankActionImage(null, null);
 				break;
 			case EditMode.AddItemPartAction:
-				grid.SetEntityDragMode(DragMode.EntityOnly);
+				grid.SetEntityDragMode(DragMode.None);
 				foreach (CustomDrawButtonEntity<Entity> buttonEntity in grid.Entities.OfType<CustomDrawButtonEntity<Entity>>())
 				{
 					ApplyButtonImage(buttonEntity);
 				}
 				break;
 			case EditMode.DelItemPartAction:
-				grid.SetEntityDragMode(DragMode.EntityOnly);
+				grid.SetEntityDragMode(DragMode.None);
 				grid.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(StringDecoder.Decode(-56731022)));
 				grid.SetBlankActionImage(null, null);
 				break;
 			case EditMode.ModifyPartAction:
-				grid.SetEntityDragMode(DragMode.BlankOnly);
+				grid.SetEntityDragMode(DragMode.None);
 				grid.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(StringDecoder.Decode(-56732399)));
 				grid.SetBlankActionImage(null, null);
 				break;
 			case EditMode.ChangeQuantityAction:
-				grid.SetEntityDragMode(DragMode.All);
+				grid.SetEntityDragMode(DragMode.None);
 				grid.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(StringDecoder.Decode(-56732310)));
 				grid.SetBlankActionImage(null, null);
 				break;
 			case EditMode.ChangeAlternativeUnitAction:
-				grid.SetEntityDragMode(DragMode.EntityOnly);
+				grid.SetEntityDragMode(DragMode.None);
 				grid.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(StringDecoder.Decode(-56747924)));
 				grid.SetBlankActionImage(null, null);
 				break;
 			case EditMode.ModifyPayAction:
-				grid.SetEntityDragMode(DragMode.EntityOnly);
+				grid.SetEntityDragMode(DragMode.None);
 				grid.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(StringDecoder.Decode(-56747959)));
 				grid.SetBlankActionImage(null, null);
 				break;
@@ -533,7 +533,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			LoyaltyProvider.GetActive().AddLoyaltyLine(currentOrder2, selectedOption);
 			itemsBook.SetOrderOnPages(currentOrder2, IsOrderReadOnly());
 			// Price rules run again after the loyalty line is added.
-			PriceRule.ApplyBeforeOperationSaved<RestaurantOrderDetail, RestaurantOrderDetail>(currentOrder2, null, false, null);
+			PriceRule.ApplyBeforeOperationSaved(currentOrder2, null, false, null);
 		}
 		else if (type == StringDecoder.Decode(-56698125))
 		{
