@@ -9,6 +9,9 @@ namespace Warehouse.Data;
 /// </summary>
 public static partial class DataHelper
 {
+    /// <summary>A stored field as this version names it: the fields had no other names before it, so it is the field itself.</summary>
+    public static DbField GetMigratedDataField(DbField field) => field;
+
     private static string productFullName;
 
     public static string ProductName { get; set; }

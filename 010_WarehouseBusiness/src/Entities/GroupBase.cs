@@ -31,7 +31,7 @@ namespace Warehouse.Business.Entities
 		/// <summary>
 		/// Saves the group; a group given the Id of one that is not stored yet is stored under that Id.
 		/// </summary>
-		public T CommitChanges ()
+		public virtual T CommitChanges ()
 		{
 			var group = (T) this;
 			if (Id > 0 && GetById (Id) == null)

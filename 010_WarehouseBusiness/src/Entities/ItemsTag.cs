@@ -33,6 +33,13 @@ namespace Warehouse.Business.Entities
 			return table.GetById (id);
 		}
 
+		/// <summary>The names of the tag and of the tags it is under, from the top one, joined by '/'.</summary>
+		public static string GetPath (long id)
+		{
+			ItemsTag tag = GetById (id);
+			return tag == null ? string.Empty : tag.ParentId > 0 ? GetPath (tag.ParentId) + "/" + tag.Name : tag.Name;
+		}
+
 		/// <summary>The tags the item is marked with (itemstags_items).</summary>
 		public static ItemsTag [] GetAllForItem (long itemId)
 		{

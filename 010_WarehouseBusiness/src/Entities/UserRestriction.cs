@@ -7,5 +7,10 @@ namespace Warehouse.Business.Entities
 		public static void SetCollectionHasChanged ()
 		{
 		}
+
+		/// <summary>No restriction is kept by name (see above), so none is left to delete.</summary>
+		public static void Delete (string name)
+		{
+		}
 	}
 }

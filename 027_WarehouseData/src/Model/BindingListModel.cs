@@ -56,6 +56,8 @@ public partial class BindingListModel<T> : IManageableListModel<T>, IList
         Refresh();
     }
 
+    public Func<T, T> Adjustment { get; set; }
+
     public FilterProperties FilterProperties { get; } = new FilterProperties();
     public string Filter { get; private set; } = string.Empty;
 
@@ -104,7 +106,7 @@ public partial class BindingListModel<T> : IManageableListModel<T>, IList
 
     public T this[int index]
     {
-        get => view[index];
+        get => Adjustment == null ? view[index] : Adjustment(view[index]);
         set => source[source.IndexOf(view[index])] = value;
     }
 

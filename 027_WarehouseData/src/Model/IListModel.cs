@@ -18,4 +18,7 @@ public partial interface IListModel<T> : IList<T>, IListModel
 
     /// <summary>The value of the named property of the item at the index.</summary>
     object this[int index, string property] { get; }
+
+    /// <summary>Applied to each item as it is read; null reads the items as they are.</summary>
+    Func<T, T> Adjustment { get; set; }
 }

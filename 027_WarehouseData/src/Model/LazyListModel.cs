@@ -84,13 +84,15 @@ public partial class LazyListModel<T> : IManageableListModel<T>, IDisposable
 
     public T this[int index]
     {
-        get => Rows[index];
+        get => Adjustment == null ? Rows[index] : Adjustment(Rows[index]);
         set
         {
             Rows[index] = value;
             OnListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged, index));
         }
     }
+
+    public Func<T, T> Adjustment { get; set; }
 
     public int Count => Rows.Count;
     public bool IsReadOnly => false;

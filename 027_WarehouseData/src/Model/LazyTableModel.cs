@@ -14,7 +14,7 @@ public class LazyTableDataRow
         this.values = values;
     }
 
-    public object this[int index] => values[index];
+    public object this[int index] { get => values[index]; set => values[index] = value; }
     public int Length => values.Length;
     public object[] ToArray() => (object[]) values.Clone();
 }

@@ -13,7 +13,7 @@ namespace Warehouse.ReportDesigner
 	/// Reports and report groups share this one entity type and one XML file; EntityType tells them
 	/// apart and GroupId links a report to its group, -1 meaning no parent.
 	/// </summary>
-	public class CustomReport : XmlEntityBase<CustomReport>, IPersistableEntity<CustomReport>, IStrongEntity, IHierarchicalEntity
+	public class CustomReport : XmlEntityBase<CustomReport>, IPersistableEntity<CustomReport>, IStrongEntity
 	{
 		#region [ Private Class Members ]
 
@@ -195,10 +195,10 @@ namespace Warehouse.ReportDesigner
 		}
 
 		/// <summary>
-		/// Runs after the XML is read: stored data fields are migrated to their current built-in
+		/// Runs after the reports are read: stored data fields are migrated to their current built-in
 		/// form, then each column is matched against a fresh copy of the field sources.
 		/// </summary>
-		protected override CustomReport[] OnEntitiesLoaded(CustomReport[] entities)
+		protected override CustomReport[] PrepareFromDatabase(CustomReport[] entities)
 		{
 			var fdt = new ReportFieldCatalog();
 			var allSources = fdt.CloneSources();
@@ -287,14 +287,14 @@ namespace Warehouse.ReportDesigner
 
 			if (string.IsNullOrEmpty(name) && !callback(new ValidationErrorArgs(
 				Translator.GetString("Enter a name for parameter."),
-				ErrorSeverity.Warning, 0, state, null, null)))
+				ErrorSeverity.Warning, 0, state, null)))
 				return false;
 
 			// Names are compared exactly, so names differing only in case are both allowed.
 			var other = GetByName(name);
 			if (other != null && other.Id != Id && !callback(new ValidationErrorArgs(
 				string.Format(Translator.GetString("There is another parameter with the name '{0}'."), name),
-				ErrorSeverity.Error, 1, state, other, null)))
+				ErrorSeverity.Error, 1, state, other)))
 				return false;
 
 			return true;

@@ -13,45 +13,41 @@ namespace Warehouse.ReportDesigner
 
 		#endregion
 
+		// The groups are kept as reports of the group kind (CustomReport), in no table of their own.
+		protected override string TableName => null;
+
 		public CustomReportGroup()
 		{ }
 
 		private CustomReportGroup(CustomReport entity)
 		{
-			id = entity.Id;
-			name = entity.Name;
-			code = entity.Code;
+			Id = entity.Id;
+			Name = entity.Name;
+			Code = entity.Code;
 		}
 
-		public override void CommitChanges(bool checkCode = true)
+		public override CustomReportGroup CommitChanges()
 		{
-			// A negative id marks a group that has never been saved, which decides whether the log
-			// entry says created or changed.
-			bool created = id < 0;
+			// The parent is known by its code; it is stored as the id of the group of that code.
 			var entity = new CustomReport(this) {
-				GroupId = parent == null ? -1 : parent.Id
+				GroupId = GetAll().FirstOrDefault(g => g.Code == ParentCode && ParentCode != string.Empty)?.Id ?? -1
 			};
-			// The id assigned when the wrapper is saved is copied back so children are committed
-			// under the right parent.
 			entity.CommitChanges();
-			id = entity.Id;
-			LogCommitted(Translator.GetString("Designed Reports"), created);
-			CommitChildrenChanges(checkCode);
+			Id = entity.Id;
+			return this;
 		}
 
-		public override void Delete()
+		public void Delete()
 		{
-			if (id <= 0) return;
+			if (Id <= 0) return;
 
-			CustomReport.Delete(id);
-			LogDelete(Translator.GetString("Designed Reports"));
+			CustomReport.Delete(Id);
 		}
 
-		public static CustomReportGroup[] GetAll()
+		public static new CustomReportGroup[] GetAll()
 		{
-			var all = CustomReport.GetAll().Where(e => e.EntityType == CustomReportEntityType.Group).Select(e => new CustomReportGroup(e)).ToList();
-			MakeGroupTree(all);
-			return all.ToArray();
+			var groups = CustomReport.GetAll().Where(e => e.EntityType == CustomReportEntityType.Group).ToList();
+			return groups.Select(e => new CustomReportGroup(e) { ParentCode = groups.FirstOrDefault(p => p.Id == e.GroupId)?.Code ?? string.Empty }).ToArray();
 		}
 
 		public static void EnsureDefaultGroup()

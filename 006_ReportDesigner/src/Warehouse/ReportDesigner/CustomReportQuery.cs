@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Warehouse.Business;
-using Warehouse.Business.BusinessObjects;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Business.Reporting;
@@ -78,7 +77,7 @@ namespace Warehouse.ReportDesigner
 
 			var dependingFieldsSources = new List<FieldNode>();
 			// Adds nodes that the chosen sources depend on, so the generated select can join them.
-			fdt.GetDependingFieldsSources(allFieldsSources, dependingFieldsSources);
+			fdt.AddLinkingSources(allFieldsSources, dependingFieldsSources);
 
 			if(dependingFieldsSources.Count > 0)
 				fields.AddRange(dependingFieldsSources);
@@ -92,7 +91,7 @@ namespace Warehouse.ReportDesigner
 
 		public override string ReportType { get { return "DesignedReport." + (report?.Id ?? 0); } }
 
-		public override bool AllFieldsFilterable { get { return allFieldsFilterable; } }
+		public bool AllFieldsFilterable { get { return allFieldsFilterable; } }
 		public int? Limit
 		{
 			get { return limit; }
@@ -142,7 +141,7 @@ namespace Warehouse.ReportDesigner
 
 			// The order is rebuilt from scratch each time, sorting on the fields of every
 			// user-orderable column in column order.
-			Order = null;
+			Orders.Clear();
 			if (orderFields.Count > 0)
 				AppendOrder(new Order(orderFields.ToArray()));
 		}
@@ -190,7 +189,7 @@ namespace Warehouse.ReportDesigner
 			var consumer = StandardLicenseConsumer.GetInstance();
 			// Without an active licence the report returns an empty result, unless the current
 			// thread has an active scope.
-			if ((consumer == null || consumer.GetNewLicenseStatus() != LicenseConsumerStatus.Active) && !ThreadScope.IsCurrentThreadActive())
+			if ((consumer == null || consumer.GetNewLicenseStatus() != LicenseConsumerStatus.Valid) && !ThreadScope.IsCurrentThreadActive())
 			{
 				LicenseChallengeChecker.Inform(Translator.GetString("Your company licence does not contain MilaVex Operational Data Analytics module, so these data will not appear in reports made by this client."));
 				return new DataQueryResult(dataQuery);
@@ -260,7 +259,7 @@ namespace Warehouse.ReportDesigner
 						{
 							long vId;
 							if (long.TryParse(values[j].Trim(), out vId))
-								paths[j] = GroupBase<ItemsTag>.GetPath(vId, ItemsTag.Cache);
+								paths[j] = ItemsTag.GetPath(vId);
 							else
 								paths[j] = values[j].Trim();
 						}
@@ -283,7 +282,7 @@ namespace Warehouse.ReportDesigner
 			if (fsource == null) return;
 
 			dataQuery.Table = fsource.GetRootNode().GetTable();
-			dataQuery.IdFields = fsource.GetDataFields();
+			dataQuery.IdFields = fsource.GetDataFields().Select(f => (DbField) f).ToArray();
 		}
 
 		#endregion
