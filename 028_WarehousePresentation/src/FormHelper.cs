@@ -212,12 +212,16 @@ namespace Warehouse.Presentation
 			PresentationDomain.MainForm.AddNewPage (new WbpPrintPreview (document, formName, title));
 		}
 
+		/// <summary>Raised with the kind of the records before they are exported to a file.</summary>
+		public static event EventHandler<EntityActionEventArgs<Type>> DataExported;
+
 		/// <summary>
 		/// Exports the data to a file the user chooses: each file exporter of <typeparamref name="T"/>
 		/// offers its file types, and the chosen file's extension picks the exporter.
 		/// </summary>
 		public static void ExportData<T> (FileNameFormat fileName, string title, DataExchangeSet data)
 		{
+			DataExported?.Invoke (null, new EntityActionEventArgs<Type> (typeof (T)));
 			IDataExporter [] exporters = BusinessDomain.DataExporters.Where (e => e.IsAvailable && e.UsesFile && e.SupportsType (typeof (T))).ToArray ();
 			string file;
 			FileChooserFilter [] filters = GetFileFilters (exporters);
