@@ -212,7 +212,7 @@ namespace Warehouse.Presentation
 			PresentationDomain.MainForm.AddNewPage (new WbpPrintPreview (document, formName, title));
 		}
 
-		/// <summary>Raised with the kind of the records before they are exported to a file.</summary>
+		/// <summary>Raised with the kind of the records once the file is chosen, before they are exported to it.</summary>
 		public static event EventHandler<EntityActionEventArgs<Type>> DataExported;
 
 		/// <summary>
@@ -221,7 +221,6 @@ namespace Warehouse.Presentation
 		/// </summary>
 		public static void ExportData<T> (FileNameFormat fileName, string title, DataExchangeSet data)
 		{
-			DataExported?.Invoke (null, new EntityActionEventArgs<Type> (typeof (T)));
 			IDataExporter [] exporters = BusinessDomain.DataExporters.Where (e => e.IsAvailable && e.UsesFile && e.SupportsType (typeof (T))).ToArray ();
 			string file;
 			FileChooserFilter [] filters = GetFileFilters (exporters);
@@ -229,6 +228,7 @@ namespace Warehouse.Presentation
 				fileName + exporters [0].DefaultFileExtension, out file, out FileChooserFilter chosen, filters))
 				return;
 
+			DataExported?.Invoke (null, new EntityActionEventArgs<Type> (typeof (T)));
 			try {
 				GetExchanger (exporters, filters, chosen, file).Export (new ExportSettings { FileName = file }, data);
 			} catch (LicenseLimitationException ex) {
