@@ -128,10 +128,6 @@ namespace Warehouse.Presentation.Dialogs
 	/// <summary>The partners to pick from.</summary>
 	public class ChooseEditPartner : ChooseEntityPick<Business.Entities.Partner>
 	{
-		/// <summary>Raised before a partner in use is deleted: a handler may delete it its own way and
-		/// mark it handled. This list deletes no partner, so it does not raise it.</summary>
-		public static event EventHandler<EntityActionEventArgs<Business.Entities.Partner>> DeletingInUse;
-
 		public ChooseEditPartner (bool pickMode, string filter)
 			: base (pickMode, filter, Translator.GetString ("Partners"), partner => partner.Name)
 		{
