@@ -36,8 +36,10 @@ sealed class EthernetDeviceDriver: LicensedDriverBase<EthernetDeviceConnector>, 
 		atts.Add("NonfiscalAndKpWriteBeforeEnd", true);
 		atts.Add("PrintLogo", true);
 		atts.Add("CutPaper", true);
+		atts.Add("ConnParamCharsInLineDefVal", 42);
+		atts.Add("ConnParamLinesToFeedBeforeCutDefVal", 0);
 
-		return atts;
+		return WithReceiptSettings(atts);
 	}
 
 

@@ -131,6 +131,20 @@ internal abstract partial class FiscalPrinterBase4<T> :
     {
     }
 
+    /// <summary>
+    /// The driver's attributes with the settings Connect reads, declared with their defaults for the
+    /// device editor: no cash drawer, no commands before and after a document, the whole receipt.
+    /// </summary>
+    protected static SerializableDictionary<string, object> WithReceiptSettings(SerializableDictionary<string, object> attributes)
+    {
+        attributes["ConnParamOpenCashDrawerDefVal"] = false;
+        attributes["ConnParamOpenCashDrawerCommandDefVal"] = "";
+        attributes["ConnParamInitCommandsDefVal"] = "";
+        attributes["ConnParamCloseCommandsDefVal"] = "";
+        attributes["ConnParamPrintTotalOnlyDefVal"] = false;
+        return attributes;
+    }
+
     protected void LoadTextWidth(ConnectParametersCollection connectParams)
     {
         textCharsPerLine = (int)connectParams[ConnectParameters.CharsInLine];

@@ -21,6 +21,7 @@ internal sealed class GraphicalLogoPrinterDriver : EthernetDriverBase<SerialDevi
 		res.Add(PortNameAttrName, true);
 		res.Add(GetDriverAttrName(ExternalDisplayAttrName), true);
 		res.Add(GetDriverAttrName(ExternalDisplayTypeAttrName), "Janis");
+		res.Add("ConnParamExternalDisplayTypeDefVal", "Janis");
 		res.Add(GetDriverAttrName(BaudRateAttrName), true);
 		res.Add(BaudRateAttrName, 115200);
 		res.Add(GetDriverAttrName(EncodingAttrName), true);

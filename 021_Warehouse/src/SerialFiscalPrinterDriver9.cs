@@ -23,6 +23,7 @@ internal sealed class SerialFiscalPrinterDriver9 : FiscalPrinterDriverBase<Seria
 		res.Add(BaudRateAttrName, 115200);
 		res.Add(GetDriverAttrName(ExternalDisplayAttrName), true);
 		res.Add(GetDriverAttrName(ExternalDisplayTypeAttrName), "Janis");
+		res.Add("ConnParamExternalDisplayTypeDefVal", "Janis");
 		res.Add(ShowWeightAttrName, true);
 		res.Add(GetDriverAttrName(ShowTimeWhenCloseModeAttrName), "Janis");
 		res.Add(GetDriverAttrName(SpecialModeAttributeAttrName), true);

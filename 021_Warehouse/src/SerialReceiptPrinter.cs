@@ -66,7 +66,7 @@ internal sealed class SerialReceiptPrinter : LicensedDriverBase<SerialDeviceConn
 		attributes.Add (StringDecoder.GetText (442659354), false);
 		attributes.Add (StringDecoder.GetText (442661983), true);
 		attributes.Add (StringDecoder.GetText (442649046), true);
-		return attributes;
+		return WithReceiptSettings(attributes);
 	}
 
 	public override void Initialize ()

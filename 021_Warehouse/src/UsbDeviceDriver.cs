@@ -37,7 +37,7 @@ internal sealed class UsbDeviceDriver : LicensedDriverBase<UsbDeviceConnector>, 
         attributes.Add(StringDecoder.GetString(442659431), true);
         attributes.Add("Commands", false);
         attributes.Add("ResetFiscalPrinterMemory", true);
-        return attributes;
+        return WithReceiptSettings(attributes);
     }
 
     /// <summary>

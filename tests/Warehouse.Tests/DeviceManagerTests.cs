@@ -232,10 +232,18 @@ namespace Warehouse.Tests
         public void TheJanisRegisterShowsTheTotalOnItsOwnDisplay ()
         {
             using (var register = new FakeIclPrinter ()) {
-                new Device {
-                    Name = "Janis", Driver = DriverOf ("SerialFiscalPrinterDriver9"), Purpose = DevicePurpose.ExternalDisplay,
-                    Parameters = { [ConnectParameters.Port] = "socket://127.0.0.1:" + register.Port, [ConnectParameters.ExternalDisplayType] = "Janis" }
-                }.CommitChanges ();
+                // set up in Edit > Devices, the display type left at the one the driver declares
+                using (var dialog = new ChooseEditDevice ()) {
+                    AnswerNext (d => {
+                        Find<Entry> (d, "txtName").Text = "Janis";
+                        Find<ComboBox> (d, "cboDriver").SetSelection (DriverOf ("SerialFiscalPrinterDriver9"));
+                        Assert.Equal ("Janis", Find<Entry> (d, "txtExternalDisplayType").Text);
+                        Find<CheckButton> (d, "chkExternalDisplay").Active = true;
+                        Find<Entry> (d, "txtPort").Text = "socket://127.0.0.1:" + register.Port;
+                        Find<Button> (d, "btnOK").Click ();
+                    });
+                    Find<Button> (dialog.DialogControl, "btnNew").Click ();
+                }
                 Manager.DisconnectDevices ();
                 Manager.DisplayTotal (12.5);
                 Eventually (() => register.Display [1].Trim ().Length > 0);

@@ -6,13 +6,16 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Stubs;
+using Warehouse.Component;
+using Warehouse.Presentation.Dialogs;
 using Xunit;
+using static Warehouse.Tests.ChooseEditTests;
 
 namespace Warehouse.Tests
 {
     /// <summary>
     /// The ESC/POS receipt printers of 021 on FiscalPrinterBase4 (with LicensedDriverBase, unlicensed
-    /// here), connected by the device manager to the stand-in ESC/POS printer on a loopback socket.
+    /// here), set up in Edit > Devices and connected by the device manager to the stand-in ESC/POS printer on a loopback socket.
     /// </summary>
     [Collection ("ModulesDatabase")]
     public class ReceiptPrinterDriverTests : UnlicensedTests
@@ -32,19 +35,22 @@ namespace Warehouse.Tests
             base.Dispose ();
         }
 
-        static Device AddPrinter (FakeKitchenPrinter printer)
+        /// <summary>The printer set up in Edit > Devices, with the settings its driver declares left at their defaults.</summary>
+        static void AddPrinter (FakeKitchenPrinter printer)
         {
-            Device device = new Device {
-                Name = "HP-210", Driver = DriverInfo.GetAll ().Single (d => d.Name == "EthernetPrinterDriver4").DriverType.FullName,
-                Purpose = DevicePurpose.CashReceiptPrinter,
-                Parameters = {
-                    [ConnectParameters.NetworkAddress] = "127.0.0.1", [ConnectParameters.NetworkPort] = printer.Port,
-                    [ConnectParameters.OpenCashDrawer] = false, [ConnectParameters.InitCommands] = "", [ConnectParameters.CloseCommands] = "",
-                    [ConnectParameters.OpenCashDrawerCommand] = "", [ConnectParameters.PrintTotalOnly] = false
-                }
-            }.CommitChanges ();
+            using (var dialog = new ChooseEditDevice ()) {
+                AnswerNext (d => {
+                    Find<Entry> (d, "txtName").Text = "HP-210";
+                    Find<ComboBox> (d, "cboDriver").SetSelection (DriverInfo.GetAll ().Single (i => i.Name == "EthernetPrinterDriver4").DriverType.FullName);
+                    Assert.Equal ("False", Find<Entry> (d, "txtOpenCashDrawer").Text);
+                    Find<CheckButton> (d, "chkCashReceiptPrinter").Active = true;
+                    Find<Entry> (d, "txtNetworkAddress").Text = "127.0.0.1";
+                    Find<Entry> (d, "txtNetworkPort").Text = printer.Port.ToString ();
+                    Find<Button> (d, "btnOK").Click ();
+                });
+                Find<Button> (dialog.DialogControl, "btnNew").Click ();
+            }
             Manager.DisconnectDevices ();
-            return device;
         }
 
         [Fact]

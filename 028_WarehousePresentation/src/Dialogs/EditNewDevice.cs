@@ -14,7 +14,7 @@ namespace Warehouse.Presentation.Dialogs
 	/// Makes or edits a device: its name, the driver (one of /Warehouse/Business/Drivers), the model
 	/// the driver lists, the purposes the driver serves and the settings its connector is connected
 	/// with (a serial port and baud rate, or a network address and port; a password where the driver
-	/// uses one).
+	/// uses one; the settings it declares with their defaults).
 	/// </summary>
 	public class EditNewDevice : EditNew
 	{
@@ -31,7 +31,15 @@ namespace Warehouse.Presentation.Dialogs
 			{ ConnectParameters.BaudRate, () => Translator.GetString ("Baud rate:") },
 			{ ConnectParameters.NetworkAddress, () => Translator.GetString ("Network address:") },
 			{ ConnectParameters.NetworkPort, () => Translator.GetString ("Network port:") },
-			{ ConnectParameters.Password, () => Translator.GetString ("Password:") }
+			{ ConnectParameters.Password, () => Translator.GetString ("Password:") },
+			{ ConnectParameters.OpenCashDrawer, () => Translator.GetString ("Open the cash drawer:") },
+			{ ConnectParameters.OpenCashDrawerCommand, () => Translator.GetString ("Cash drawer command:") },
+			{ ConnectParameters.InitCommands, () => Translator.GetString ("Commands before a document:") },
+			{ ConnectParameters.CloseCommands, () => Translator.GetString ("Commands after a document:") },
+			{ ConnectParameters.PrintTotalOnly, () => Translator.GetString ("Print the total only:") },
+			{ ConnectParameters.CharsInLine, () => Translator.GetString ("Characters in a line:") },
+			{ ConnectParameters.LinesToFeedBeforeCut, () => Translator.GetString ("Lines fed before the cut:") },
+			{ ConnectParameters.ExternalDisplayType, () => Translator.GetString ("External display type:") }
 		};
 
 		readonly Device device;
@@ -43,6 +51,8 @@ namespace Warehouse.Presentation.Dialogs
 		readonly Table tblSettings = new Table (1, 2, false) { ColumnSpacing = 6, RowSpacing = 4 };
 		readonly Dictionary<DevicePurpose, CheckButton> purposes = new Dictionary<DevicePurpose, CheckButton> ();
 		readonly Dictionary<ConnectParameters, Entry> settings = new Dictionary<ConnectParameters, Entry> ();
+		/// <summary>The settings the chosen driver declares with their defaults, as ConnParam&lt;setting&gt;DefVal attributes.</summary>
+		readonly Dictionary<ConnectParameters, object> declared = new Dictionary<ConnectParameters, object> ();
 
 		public EditNewDevice (Device device)
 		{
@@ -90,6 +100,7 @@ namespace Warehouse.Presentation.Dialogs
 				child.Destroy ();
 			purposes.Clear ();
 			settings.Clear ();
+			declared.Clear ();
 			if (driver == null)
 				return;
 
@@ -106,9 +117,14 @@ namespace Warehouse.Presentation.Dialogs
 				shown.AddRange (new [] { ConnectParameters.NetworkAddress, ConnectParameters.NetworkPort });
 			if (Attribute (driver, "PasswordUsed", "ConnParamPassword") is true)
 				shown.Add (ConnectParameters.Password);
+			foreach (string name in Enum.GetNames (typeof (ConnectParameters)))
+				if (driver.Attributes.TryGetValue ("ConnParam" + name + "DefVal", out object declaredValue))
+					declared [(ConnectParameters) Enum.Parse (typeof (ConnectParameters), name)] = declaredValue;
+			shown.AddRange (declared.Keys.Except (shown).Where (parameterNames.ContainsKey));
 			uint row = 0;
 			foreach (ConnectParameters parameter in shown) {
-				object value = same && device.Parameters.TryGetValue (parameter, out object set) ? set : DefaultValue (driver, parameter);
+				object value = same && device.Parameters.TryGetValue (parameter, out object set) ? set :
+					declared.TryGetValue (parameter, out object declaredValue) ? declaredValue : DefaultValue (driver, parameter);
 				var entry = new Entry { Name = "txt" + parameter, Text = value?.ToString () ?? string.Empty };
 				settings.Add (parameter, entry);
 				AddRow (tblSettings, row++, parameterNames [parameter] (), entry);
@@ -161,10 +177,18 @@ namespace Warehouse.Presentation.Dialogs
 			device.Parameters = new Dictionary<ConnectParameters, object> ();
 			if (address != null)
 				device.LogicalAddress = address;
-			foreach (var setting in settings.Where (s => s.Value.Text.Trim ().Length > 0))
-				device.Parameters [setting.Key] = int.TryParse (setting.Value.Text.Trim (), out int number) && setting.Key != ConnectParameters.Password ?
-					(object) number : setting.Value.Text.Trim ();
+			foreach (var setting in settings.Where (s => s.Value.Text.Trim ().Length > 0 || declared.ContainsKey (s.Key)))
+				device.Parameters [setting.Key] = Typed (setting.Key, setting.Value.Text.Trim ());
 			return device;
+		}
+
+		/// <summary>A setting's text as the driver reads it: a flag or text where the driver declares one, else a number where it is one.</summary>
+		object Typed (ConnectParameters parameter, string text)
+		{
+			declared.TryGetValue (parameter, out object declaredValue);
+			if (declaredValue is bool)
+				return bool.TryParse (text, out bool flag) && flag;
+			return int.TryParse (text, out int number) && parameter != ConnectParameters.Password && !(declaredValue is string) ? (object) number : text;
 		}
 	}
 }

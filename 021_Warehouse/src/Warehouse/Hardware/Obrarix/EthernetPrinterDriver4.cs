@@ -63,7 +63,7 @@ namespace Warehouse.Hardware.Obrarix
 			dictionary.Add("SagaInitMessages", true);
 			dictionary.Add("UseCashDrawer", true);
 			dictionary.Add("SagaConnectionTimeOut", 8);
-			return dictionary;
+			return WithReceiptSettings(dictionary);
 		}
 
 		public override void Initialize() {
