@@ -24,11 +24,16 @@ namespace Warehouse.Presentation
 		/// <summary>Raised after the page has saved its operation.</summary>
 		public event EventHandler<OperationSavedEventArgs> OperationSaved;
 
-		/// <summary>Starts editing the cell of the details grid at this row and column.</summary>
-		public abstract void EditGridCell (int row, int column);
+		/// <summary>Starts editing the cell of the details grid at this row and column; false when the cell can't be edited.</summary>
+		public abstract bool EditGridCell (int row, int column);
 
 		/// <summary>Takes the value being edited in the current cell of the grid into the operation.</summary>
 		public abstract void CurrentColumnEvaluate ();
+
+		/// <summary>Takes the partner, location, user, date, note and lines of another operation (one the page is made from).</summary>
+		public virtual void LoadOperation (Operation source)
+		{
+		}
 
 		protected void OnOperationSaved (Operation saved)
 		{
@@ -158,6 +163,28 @@ namespace Warehouse.Presentation
 			if (grid.EditedCell.IsValid)
 				grid.CancelCellEdit ();
 			pageTitle = null;
+		}
+
+		public override void LoadOperation (Operation source)
+		{
+			operation.PartnerId = source.PartnerId;
+			operation.LocationId = source.LocationId;
+			operation.UserId = source.UserId;
+			operation.Date = source.Date;
+			operation.Note = source.Note;
+			operation.Details.Clear ();
+			foreach (OperationDetail detail in source.DetailsBase) {
+				var line = new TDetail ();
+				line.PopulateFrom (detail, true);
+				operation.Details.Add (line);
+			}
+			operation.AddNewDetail ();
+			SetPartnerName (operation.PartnerId);
+			SetLocationName (operation.LocationId);
+			SetUserName (operation.UserId);
+			SetDate (operation.Date);
+			SetNote (operation.Note);
+			BindGrid ();
 		}
 
 		protected void SetPartnerName (long? partnerId = null)
@@ -367,9 +394,9 @@ namespace Warehouse.Presentation
 				EditGridCell (operation.Details.Count - 1, cursorAtColumn);
 		}
 
-		public override void EditGridCell (int row, int column)
+		public override bool EditGridCell (int row, int column)
 		{
-			grid.BeginCellEdit (new CellEventArgs (column, row));
+			return grid.BeginCellEdit (new CellEventArgs (column, row));
 		}
 
 		public override void CurrentColumnEvaluate ()
