@@ -1,9 +1,10 @@
+using Warehouse.Business.Entities;
 using Warehouse.Data;
 
 namespace Warehouse.Business.Devices
 {
     /// <summary>
-    /// A scale that weighs, and may take a unit price and tell the price and amount.
+    /// A scale that weighs, and may take a unit price and tell the price and amount, or take the items printed on its labels.
     /// </summary>
     public interface IElectronicScaleController : IConnectableDevice
     {
@@ -20,5 +21,9 @@ namespace Warehouse.Business.Devices
         void GetAmount (out double amount);
 
         void GetWeightAndSetPrice (out double weight, double price);
+
+        /// <summary>Programs an item into a label scale (ItemsToScaleDataExporter).</summary>
+        [DeviceCommand (DeviceCommands.SetItemInScale)]
+        void SetItemInScale (string code, string name, double price, string barcode, string text, ItemExpirationPeriodProperty expirationPeriod);
     }
 }

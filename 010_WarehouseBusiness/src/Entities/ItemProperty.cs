@@ -17,7 +17,8 @@ namespace Warehouse.Business.Entities
 		/// <summary>The classes that read the properties of each type.</summary>
 		public static Dictionary<Guid, Type> AllPropertyTypes { get; } = new Dictionary<Guid, Type> {
 			{ ItemWeightProperty.StaticTypeId, typeof (ItemWeightProperty) },
-			{ ItemEslTagProperty.StaticTypeId, typeof (ItemEslTagProperty) }
+			{ ItemEslTagProperty.StaticTypeId, typeof (ItemEslTagProperty) },
+			{ ItemExpirationPeriodProperty.StaticTypeId, typeof (ItemExpirationPeriodProperty) }
 		};
 
 		/// <summary>The properties of the items read so far, by item.</summary>

@@ -1,5 +1,6 @@
 using System;
 using Warehouse.Business.Devices;
+using Warehouse.Business.Entities;
 
 namespace Warehouse.Hardware.Drivers
 {
@@ -73,6 +74,12 @@ namespace Warehouse.Hardware.Drivers
         }
 
         public virtual void GetWeightAndSetPrice (out double weight, double price)
+        {
+            throw new NotSupportedException ();
+        }
+
+        /// <summary>Programs an item into a label scale: its code, name, price, barcode, text and how long it keeps.</summary>
+        public virtual void SetItemInScale (string code, string name, double price, string barcode, string text, ItemExpirationPeriodProperty expirationPeriod)
         {
             throw new NotSupportedException ();
         }
