@@ -564,11 +564,10 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 	private sealed class DelegateCache
 	{
 		public static readonly DelegateCache Instance = new DelegateCache ();
-		public static Func<string, bool> ShowQuestionAction;
 		public static Func<RestaurantOrderDetail, bool> IsDetailInsufficient;
 		public static Func<RestaurantOrderDetail, bool> IsDetailAutoProduced;
 
-		internal void ApplyFrameCornerRadius (ListViewTheme theme) => theme.CornerRadius = 10;
+		internal void ApplyFrameCornerRadius (Warehouse.Component.ListView.Theme theme) => theme.CornerRadius = 10;
 		internal bool IsDetailStockShort (RestaurantOrderDetail detail) => detail.Quantity > Item.GetAvailability (detail.ItemId, detail.LocationId);
 		internal bool IsDetailOutOfStock (RestaurantOrderDetail detail) => !IsNonInventory (detail) && Item.GetAvailability (detail.ItemId, detail.LocationId) <= 0;
 		internal bool IsDetailShortOnStock (RestaurantOrderDetail detail) => !IsNonInventory (detail) && IsDetailStockShort (detail);
@@ -580,16 +579,12 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		internal bool IsDetailZeroQuantityCheck (RestaurantOrderDetail detail) => Number.IsZero (detail.Quantity);
 		internal bool HasPriceRuleFlag (RestaurantOrderDetail detail) => !Number.IsZero (detail.PriceOut - detail.OriginalPriceOut);
 		internal bool IsRequestItemNegative (RestaurantOrderRequestDetail detail) => detail.ItemId < 0;
-		internal bool IsDineInEntity (Entity entity) => entity.Type == EntityType.Location;
+		internal bool IsDineInEntity (Entity entity) => entity.Type == Entity.Types.Location;
 		internal bool IsParentlessEntity (Entity entity) => entity.ParentEntityId == null;
 		internal double GetPaymentQuantity (Payment payment) => payment.Quantity;
 		internal string FormatRequestDetail (RestaurantOrderRequestDetail detail) => Quantity.ToString (detail.Quantity) + " x " + detail.ItemName;
 		internal string GetRequestDetailNote (RestaurantOrderRequestDetail detail) => detail.Note;
 		internal DateTime GetLatestRequestCreatedAt (ObjectsContainer<RestaurantOrderRequest, bool> request) => request.Value1.Details.Max (d => d.TimeStamp);
-		internal IEnumerable<PriceRule> GetSaleRulesToApply (IEnumerable<PriceRule> rules, Sale sale) => ConfirmPriceRules<SaleDetail, SaleDetail>.GetRulesToApply (rules, sale, false);
-		internal IEnumerable<PriceRule> GetDetailRulesToApply (IEnumerable<PriceRule> rules, RestaurantOrder order) => ConfirmPriceRules<RestaurantOrderDetail, RestaurantOrderDetail>.GetRulesToApply (rules, order, false);
-		internal IEnumerable<PriceRule> GetDetailRulesForRecheck (IEnumerable<PriceRule> rules, Operation<RestaurantOrderDetail> order) => ConfirmPriceRules<RestaurantOrderDetail, RestaurantOrderDetail>.GetRulesToApply (rules, order, true);
-		internal bool RunAction (string question) => Message.ShowQuestionDialog (Translator.GetString ("Question"), question) == ResponseType.Yes;
 		internal void ShowRegisterBusyMessage () => BusinessDomain.DeviceManager.DisplayTotal (0);
 		/// <summary>Beeps for a new request and lets the next tick beep again.</summary>
 		internal void PlayNotificationSound ()
@@ -1117,7 +1112,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			// the order.
 			if (LoyaltyProvider.GetActive().CanApplyCode(currentOrder2, sinput))
 			{
-				PriceRule.ApplyBeforeOperationSaved<RestaurantOrderDetail, RestaurantOrderDetail>(currentOrder2, null, false, null);
+				PriceRule.ApplyBeforeOperationSaved(currentOrder2, null, false, null);
 				return true;
 			}
 			BusinessDomain.DeviceManager.BarcodeScannerItemNotFound();
