@@ -124,7 +124,7 @@ sealed class LabelPrintJob : IDisposable
 		int pageWidth, pageHeight, pageRowPadding, pageColumnPadding;
 		// In landscape, rows and columns swap roles, so the grid width comes from Rows and the
 		// paddings are swapped to match.
-		if(document.FormToPrint.PaperOrientation.IsIn(PaperOrientation.Landscape, PaperOrientation.ReverseLandscape))
+		if(document.FormToPrint.PaperOrientation.IsIn(PaperOrientation.Landscape, PaperOrientation.LandscapeReversed))
 		{
 			pageWidth = GetSheet().Rows;
 			pageHeight = GetSheet().Columns;
@@ -154,7 +154,7 @@ sealed class LabelPrintJob : IDisposable
 			}
 			Table table = new Table();
 			table.Style.Border = 0f;
-			table.Style.InnerBorder = 0f;
+			table.Style.InnerHorizontalBorder = table.Style.InnerVerticalBorder = 0f;
 			// Paddings are converted with the factor computed in SetDocumentSettings, so that
 			// method must run first.
 			table.Style.InnerHSpacing = (float)(pageRowPadding * PrinterToMMConversionFactor);
@@ -181,7 +181,7 @@ sealed class LabelPrintJob : IDisposable
 					}
 					Form barForm;
 					VBox tmpvb;
-					using (barForm = new Form(GetLabel().Template, codes[index++]))
+					using (barForm = new Form(GetLabel().Template, new BindableFieldsContainer(codes[index++])))
 					{
 						ObjectStyle style = (ObjectStyle)barForm.Style.Clone();
 						// The cell content is shrunk by twice the spacing and the start offset so
@@ -227,23 +227,22 @@ sealed class LabelPrintJob : IDisposable
 		i.BarCode2 = i.GetRealBarCodeFromPattern(i.BarCode2);
 		i.BarCode3 = i.GetRealBarCodeFromPattern(i.BarCode3);
 
-		return new Form (GetLabel().Template, i);
+		return new Form (GetLabel().Template, new BindableFieldsContainer (new PriceListItem (item, null)));
 	}
 
 	void SetDocumentSettings (string printer, GtkFormPrintDocument document)
 	{
         ClearDocument(document);
 		
-        // Page margins are set before the printer settings are applied, and the page size is made
-        // unbounded so the form never paginates by itself.
-        document.FormToPrint.PageMargins = new MarginsI(33333333, 33333333, 33333333, 33333333);
+        // The sheet's margins are the page setup's, so the form itself has none, and the page size
+        // is made unbounded so that the print document sets it to the printable page.
+        document.FormToPrint.PageMargins = new MarginsI(0, 0, 0, 0);
 		document.FormToPrint.PageWidth = document.FormToPrint.PageHeight = float.MaxValue;
 		
 		document.SetPrinterSettings (printer);
 		
 		MarginsI printerMargins = GetSheet().Margins;
 		
-		document.FormToPrint.PrinterMargins = printerMargins;
 		
 		PaperSize size = GetSheet().PaperSize;
 		
@@ -255,19 +254,20 @@ sealed class LabelPrintJob : IDisposable
 		document.DefaultPageSetup.Orientation = (Gtk.PageOrientation)orientation;
 		document.PrintSettings.Orientation = (Gtk.PageOrientation)orientation;
 		
-		document.SetDefaultMargins (printerMargins.Left, printerMargins.Right, printerMargins.Top, printerMargins.Bottom);
+		document.SetDefaultMargins (printerMargins.Left, printerMargins.Right, printerMargins.Top, printerMargins.Bottom,
+			printerMargins.UnitType == UnitType.Millimeters ? Gtk.Unit.Mm : Gtk.Unit.Pixel);
 		
 		document.SetCustomPaperSize(
 			size.Width,
-			size.Height);
+			size.Height, Gtk.Unit.Mm);
 
-		// Points are divided by 39.37 and multiplied by 100000, giving the paper width in the
-		// printer unit that PrinterToMMConversionFactor scales against.
-		double printerPaperWidth = document.DefaultPageSetup.GetPaperWidth(Gtk.Unit.Points) / 39.37 * 100000;
+		// The form is drawn in points (the print context's units), so the factor gives the points
+		// of one millimetre of the paper.
+		double printerPaperWidth = document.DefaultPageSetup.GetPaperWidth(Gtk.Unit.Points);
 
 		double sheetWidth;
 		double sheetHeight;
-		if (orientation.IsIn(PaperOrientation.Landscape, PaperOrientation.ReverseLandscape))
+		if (orientation.IsIn(PaperOrientation.Landscape, PaperOrientation.LandscapeReversed))
 		{
 			PrinterToMMConversionFactor = printerPaperWidth / size.Height;
 			sheetHeight = document.DefaultPageSetup.GetPageHeight(Gtk.Unit.Mm);
@@ -287,7 +287,7 @@ sealed class LabelPrintJob : IDisposable
 
 		// Sizes are floored so that the labels of a row never add up to more than the page.
 		GetLabel().Size = new SizeF ((float)Math.Floor (labelWidth * PrinterToMMConversionFactor), (float)Math.Floor (labelHeight * PrinterToMMConversionFactor));
-		if(orientation.IsIn(PaperOrientation.Landscape, PaperOrientation.ReverseLandscape))
+		if(orientation.IsIn(PaperOrientation.Landscape, PaperOrientation.LandscapeReversed))
 		{
 			// In landscape the computed size is swapped so width and height follow the rotated
 			// page.

@@ -12,7 +12,7 @@ using Data = Warehouse.Data;
 /// Flattened copy of an item for label templates. It adds preformatted price, promotion, lot and
 /// date text, and hides several inherited members from JSON output.
 /// </summary>
-internal sealed class PriceListItem : Warehouse.Business.Entities.Item
+internal sealed class PriceListItem : Warehouse.Business.Entities.Item, Warehouse.Business.Documents.IDynamicBindableFieldsProvider
 {
 	private readonly double WholesalePricePromoValue = 0;
 	private readonly string WholesalePricePromoText;
@@ -355,7 +355,7 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 
 	public string CurrencySymbol => Currency.Default.LocalizedSymbol;
 
-	public string SecondaryCurrencySymbol => Currency.Secondary.LocalizedSymbol;
+	public string SecondaryCurrencySymbol => Currency.Secondary?.LocalizedSymbol;
 
 	/// <summary>
 	/// The following members mask inherited ones with fixed defaults and are excluded from JSON, so
@@ -405,6 +405,19 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item
 	public string LotLocation { get; }
 
 	public string Today { get; }
+
+	/// <summary>
+	/// A label template binds the row's public members by their names; a member this class
+	/// hides is bound with its own value.
+	/// </summary>
+	public Dictionary<string, object> GetDynamicBindableFields()
+	{
+		Dictionary<string, object> fields = new Dictionary<string, object>();
+		foreach (PropertyInfo property in GetType().GetProperties())
+			if (property.GetIndexParameters().Length == 0 && (!fields.ContainsKey(property.Name) || property.DeclaringType == GetType()))
+				fields[property.Name] = property.GetValue(this);
+		return fields;
+	}
 
 	/// <summary>
 	/// Returns the fractional part of the rounded price as digits without the decimal point.

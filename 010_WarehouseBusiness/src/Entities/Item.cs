@@ -405,6 +405,19 @@ namespace Warehouse.Business.Entities
 			Code = code;
 		}
 
+		/// <summary>
+		/// The barcodes of a barcode field with their patterns resolved for this item: as in the
+		/// item code pattern, each run of '#' stands for a number, here the item's id with leading
+		/// zeros to the run's length (for example "200####" gives "2000042" for item 42). A barcode
+		/// with no '#' is returned as it is.
+		/// </summary>
+		public string GetRealBarCodeFromPattern (string barCode)
+		{
+			if (string.IsNullOrEmpty (barCode) || !barCode.Contains ('#'))
+				return barCode;
+			return System.Text.RegularExpressions.Regex.Replace (barCode, "#+", run => Id.ToString ().PadLeft (run.Length, '0'));
+		}
+
 		/// <summary>Gives the item the weight code after the highest one the items have.</summary>
 		public void AutoGetCodVes ()
 		{

@@ -11,7 +11,7 @@ namespace Warehouse.Component.Documenting
 	/// PageHeight inside the margins, with the page header and footer on every page. An object
 	/// never straddles two pages, and a page-break section starts a new one.
 	/// </summary>
-	public partial class Form : FormDrawableContainer
+	public partial class Form : FormDrawableContainer, IDisposable
 	{
 		public const string CurrentPageField = "%CurrentPage%";
 		public const string TotalPagesField = "%TotalPages%";
@@ -26,6 +26,9 @@ namespace Warehouse.Component.Documenting
 
 		/// <summary>The margins the printer needs; when set they are used instead of PageMargins.</summary>
 		public MarginsI PrinterMargins { get; set; }
+
+		/// <summary>How the form's pages lie on the paper.</summary>
+		public PaperOrientation PaperOrientation { get; set; }
 
 		public Section PageHeader { get; set; }
 		public Section PageFooter { get; set; }
@@ -113,6 +116,19 @@ namespace Warehouse.Component.Documenting
 			PageFooter?.Draw (point);
 		}
 
+		/// <summary>Empties the form of its objects and attachments, so that it can be filled anew.</summary>
+		public void Cleanup ()
+		{
+			Children.Clear ();
+			Attachments.Clear ();
+		}
+
+		public void Dispose ()
+		{
+			Cleanup ();
+			IsDisposed = true;
+		}
+
 		protected override void DrawContent (PointD start)
 		{
 			Draw (0, start);
@@ -126,6 +142,7 @@ namespace Warehouse.Component.Documenting
 			clone.PageWidth = PageWidth;
 			clone.PageHeight = PageHeight;
 			clone.PageMargins = PageMargins;
+			clone.PaperOrientation = PaperOrientation;
 			clone.PrinterMargins = PrinterMargins;
 			clone.PageHeader = (Section) PageHeader?.Clone ();
 			clone.PageFooter = (Section) PageFooter?.Clone ();

@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using PrintOperationAction = Gtk.PrintOperationAction;
+using PrintOperationResult = Gtk.PrintOperationResult;
+using Warehouse.BarcodePrinter;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using Warehouse.Component.Documenting;
+using Warehouse.Component.Printing;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// The label print job (014's LabelPrintJob) lays a sale's items out on a sheet, one label a
+    /// unit, and the print document prints them to a PDF file.
+    /// </summary>
+    public class LabelPrintJobTests : UnlicensedTests
+    {
+        [Fact]
+        public void TheLabelsOfASalesItemsAreLaidOutOnTheSheetOneAUnitAndPrintedToAPdf ()
+        {
+            BusinessDomain.InitAppConfiguration ();
+            database = PresentationTests.ConnectNewDatabase ("label-print-job");
+            Item tea = new Item { Name = "Tea", BarCode = "400000000001" }.CommitChanges ();
+            Item cups = new Item { Name = "Cups", BarCode = "200#########" }.CommitChanges ();
+            var sale = new Sale ();
+            sale.Details.Add (new SaleDetail { ItemId = tea.Id, Quantity = 2 });
+            sale.Details.Add (new SaleDetail { ItemId = cups.Id, Quantity = 1.5 });
+
+            var document = new GtkFormPrintDocument (new Form ());
+            Type jobType = typeof (BusinessDomain).Assembly.GetType ("LabelPrintJob");
+            object job = Activator.CreateInstance (jobType, (Func<GtkFormPrintDocument>) (() => document), "A4 Sheet", "A4_50x75_5x4");
+            var sheet = new Sheet (true) { Name = "Shelf", Rows = 8, Columns = 2, PaperSize = new System.Drawing.Printing.PaperSize ("A4", 210, 297) };
+            jobType.GetMethod ("SetSheet").Invoke (job, new object [] { sheet });
+            jobType.GetMethod ("PrintSaleLabels").Invoke (job, new object [] { sale, null });
+
+            // 1.5 units give two labels: four labels in two rows of two.
+            Table table = Assert.IsType<Table> (Assert.Single (document.FormToPrint.Children));
+            Assert.Equal (new [] { 2, 2 }, table.Children.Cast<TableRow> ().Select (r => r.Children.Count));
+            // The pattern's '#' run is the item's id; the other barcode stays as it is.
+            Assert.Equal ("200" + cups.Id.ToString ().PadLeft (9, '0'), Item.Cache.GetById (cups.Id).BarCode);
+            // A4's 210 mm across two columns: labels 105 mm (297 points) wide.
+            Assert.Equal (297, ((BarcodeLabel) jobType.GetMethod ("GetLabel").Invoke (job, null)).Size.Width);
+
+            string file = Path.GetTempFileName ();
+            document.ExportFilename = file;
+            Assert.Equal (PrintOperationResult.Apply, document.Run (PrintOperationAction.Export));
+            string pdf = File.ReadAllText (file);
+            File.Delete (file);
+            Assert.Equal (1, Regex.Matches (pdf, @"/Type /Page\b").Count);
+        }
+    }
+}
