@@ -48,7 +48,7 @@ class BarcodeLabelMenuAction : IEntityMenuAction
 		// Falls back to the regular price group when the default location is missing from the
 		// cache.
 		var priceGroup = Location.Cache.GetById(operation.LocationId)?
-			.PriceGroup ?? PriceGroup.RegularPrice;
+			.PriceGroup ?? PriceGroup.RetailPrice;
 
 		foreach (var selectedObject in selectedObjects)
 		{
@@ -71,12 +71,14 @@ class BarcodeLabelMenuAction : IEntityMenuAction
 				var parsedPrice = selectedObject.GetDoubleValue(s_parsedData) ?? 0;
 				if (parsedPrice > 0)
 				{
-					operationDetail.Price = parsedPrice;
+					operationDetail.PriceOut = parsedPrice;
 					if (selectedObject.GetLongValue(s_refPointers) == 105)
 					{
-						operation.SetPropertyValue(DataField.LocationId, selectedObject.GetLongValue(new[] { DataField.Quantity }));
-						operationDetail.SetPropertyValue(DataField.DateChanged, selectedObject.GetDateTimeValue(new[] { DataField.Comment }));
-						operationDetail.SetPropertyValue(DataField.LogicalFlags, selectedObject.GetDateTimeValue(new[] { DataField.Comment2 }));
+						// A promotion's row: its price group and dates make the label's promotion
+						// (PriceListItem), under the keys the label print job reads.
+						operation.SetPropertyValue(PropertyIds.PRICE, selectedObject.GetLongValue(new[] { DataField.Quantity }));
+						operationDetail.SetPropertyValue(PromotionDescription.PROMOTION_START_PROP, selectedObject.GetDateTimeValue(new[] { DataField.Comment }));
+						operationDetail.SetPropertyValue(PromotionDescription.PROMOTION_END_PROP, selectedObject.GetDateTimeValue(new[] { DataField.Comment2 }));
 					}
 				}
 				operation.Details.Add(operationDetail);

@@ -30,6 +30,20 @@ public class SourceItemId : Dictionary<DbField, object>
         object value = GetValue(fields);
         return value == null || value == DBNull.Value ? null : Convert.ToInt64(value);
     }
+
+    /// <summary>The first of the fields' values that the item holds, as a number with a fraction, or null.</summary>
+    public double? GetDoubleValue(params DataField[] fields)
+    {
+        object value = GetValue(fields);
+        return value == null || value == DBNull.Value ? null : Convert.ToDouble(value);
+    }
+
+    /// <summary>The first of the fields' values that the item holds, as a date and time, or null.</summary>
+    public DateTime? GetDateTimeValue(params DataField[] fields)
+    {
+        object value = GetValue(fields);
+        return value == null || value == DBNull.Value ? null : Convert.ToDateTime(value);
+    }
 }
 
 /// <summary>Reads the entity of a result row; a SourceItemId may be made from one.</summary>

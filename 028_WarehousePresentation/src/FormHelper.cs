@@ -49,6 +49,12 @@ namespace Warehouse.Presentation
 			button.WidthRequest = Math.Max (button.WidthRequest, 120);
 		}
 
+		/// <summary>Gives the window the picture of this name as its icon.</summary>
+		public static void LoadImageFor (Gtk.Window window, string name)
+		{
+			window.Icon = LoadImage (name).Pixbuf;
+		}
+
 		public static Image LoadImage (string name)
 		{
 			return new Image (LoadPixbuf (name, GetResourceName (name), -1, -1));

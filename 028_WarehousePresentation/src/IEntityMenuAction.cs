@@ -5,6 +5,7 @@ using Warehouse.Data;
 namespace Warehouse.Presentation
 {
 	/// <summary>An action on selected entities that an add-in offers in the entity actions menus.</summary>
+	[Mono.Addins.TypeExtensionPoint ("/Warehouse/Presentation/EntityMenuAction")]
 	public interface IEntityMenuAction
 	{
 		/// <summary>Where the action stands in the menu: lower first.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -52,6 +53,25 @@ namespace Warehouse.Tests
             string pdf = File.ReadAllText (file);
             File.Delete (file);
             Assert.Equal (1, Regex.Matches (pdf, @"/Type /Page\b").Count);
+        }
+
+        [Fact]
+        public void TheEntityListsLabelActionPrintsTheSelectedItemsThroughTheChosenQuickSetup ()
+        {
+            BusinessDomain.InitAppConfiguration ();
+            database = PresentationTests.ConnectNewDatabase ("label-action");
+            Item tea = new Item { Name = "Tea", BarCode = "400#########" }.CommitChanges ();
+            new Warehouse.BarcodePrinter.Entities.QuickBarcodePrintSetup { LabelName = "A4_50x75_5x4", SheetName = "A4 Sheet", PrinterName = "Print to File" }.CommitChanges ();
+            var row = new Warehouse.Data.SourceItemId (Warehouse.Data.DbTable.Item) { [(Warehouse.Data.DbField) Warehouse.Data.DataField.ItemId] = tea.Id };
+
+            Warehouse.Presentation.IEntityMenuAction action = Warehouse.Presentation.EntityActionsMenu.CustomActions.Single (a => a.GetType ().Name == "BarcodeLabelMenuAction");
+            Assert.True (action.AvailableForSelection (new List<Warehouse.Data.SourceItemId> { row }));
+            // Gtk's file printer only: with no print service the other backends wait for one.
+            Gtk.Settings.Default.SetStringProperty ("gtk-print-backends", "file", "test");
+            RegisteredDialogsTests.WhenShown ("dlgChoose", dialog => ChooseEditTests.Find<Gtk.Button> (dialog, "btnOK").Click ());
+            Assert.Equal (Warehouse.Presentation.EntityMenuActionResult.Success, action.Execute (new List<Warehouse.Data.SourceItemId> { row }, "test"));
+            // The setup's print job laid the item's label out: its barcode pattern is resolved.
+            Assert.Equal ("400" + tea.Id.ToString ().PadLeft (9, '0'), Item.Cache.GetById (tea.Id).BarCode);
         }
     }
 }

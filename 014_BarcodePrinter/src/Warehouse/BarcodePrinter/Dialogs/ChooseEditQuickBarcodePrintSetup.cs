@@ -17,22 +17,9 @@ namespace Warehouse.BarcodePrinter.Dialogs
 		{
 			this.pickMode = pickMode;
 			Initialize();
-			if (setupId != null) {
-				// Replaces the default realize handler so that the row with the given setup id is
-				// selected instead. If that id is not in the list, the first row is selected.
-				grid.Realized -= grid_Realized;
-				grid.Realized += delegate {
-					int idx = entities.IndexOf(o => o.Id == setupId);
-					if (idx >= 0)
-					{
-						grid.Selection.Clear();
-						grid.Selection.Select(idx);
-						grid.FocusRow(idx, true);
-					} else {
-						SelectFirstRow();
-					}
-				};
-			}
+			// The row with the given setup id is selected when the grid is loaded; if that id is
+			// not in the list, the first row is.
+			selectedId = setupId;
 		}
 
 		#region Properties

@@ -263,7 +263,7 @@ namespace Warehouse.BarcodePrinter.Entities
             // Invokes the specified callback with the provided parameters
             bool Invoke(int validationCode, string error, ErrorSeverity errorSeverity = ErrorSeverity.High, object source = null)
             {
-                return callback(new ValidationErrorArgs(error, errorSeverity, validationCode, state, source, null));
+                return callback(new ValidationErrorArgs(error, errorSeverity, validationCode, state, source));
             }
         }
 
