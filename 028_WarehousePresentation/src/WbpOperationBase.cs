@@ -24,8 +24,8 @@ namespace Warehouse.Presentation
 		/// <summary>Raised after the page has saved its operation.</summary>
 		public event EventHandler<OperationSavedEventArgs> OperationSaved;
 
-		/// <summary>Starts editing the cell of the details grid at this row and column.</summary>
-		public abstract void EditGridCell (int row, int column);
+		/// <summary>Starts editing the cell of the details grid at this row and column; false when the cell can't be edited.</summary>
+		public abstract bool EditGridCell (int row, int column);
 
 		/// <summary>Takes the value being edited in the current cell of the grid into the operation.</summary>
 		public abstract void CurrentColumnEvaluate ();
@@ -187,9 +187,6 @@ namespace Warehouse.Presentation
 			BindGrid ();
 		}
 
-		/// <summary>Whether the page may keep its operation as a draft.</summary>
-		protected virtual bool CanSaveDrafts => false;
-
 		protected void SetPartnerName (long? partnerId = null)
 		{
 			cboPartner.SetSelection (partnerId ?? Partner.DefaultId);
@@ -289,7 +286,7 @@ namespace Warehouse.Presentation
 		protected virtual void InitializePurchasePriceColumn (ColumnController columns)
 		{
 			colPurchasePrice = new Column (Translator.GetString ("Purchase price"), new CellTextCurrency ("PriceIn", PriceType.Purchase) { IsEditable = true }, 0.1, "PriceIn");
-			colPurchasePrice.CellEditEnd += (sender, args) => PurchasePriceColumnEvaluate (args.Cell, args.NewValue as string);
+			colPurchasePrice.CellEditEnd += (sender, args) => PurchasePriceColumnEvaluate (args.Cell, Convert.ToString (args.NewValue));
 			columns.Add (colPurchasePrice);
 		}
 
@@ -302,7 +299,7 @@ namespace Warehouse.Presentation
 		protected virtual void InitializeSalePriceColumn (ColumnController columns)
 		{
 			colSalePrice = new Column (Translator.GetString ("Price"), new CellTextCurrency ("PriceOut") { IsEditable = true }, 0.1, "PriceOut");
-			colSalePrice.CellEditEnd += (sender, args) => SalePriceColumnEvaluate (args.Cell, args.NewValue as string);
+			colSalePrice.CellEditEnd += (sender, args) => SalePriceColumnEvaluate (args.Cell, Convert.ToString (args.NewValue));
 			columns.Add (colSalePrice);
 		}
 
@@ -397,9 +394,9 @@ namespace Warehouse.Presentation
 				EditGridCell (operation.Details.Count - 1, cursorAtColumn);
 		}
 
-		public override void EditGridCell (int row, int column)
+		public override bool EditGridCell (int row, int column)
 		{
-			grid.BeginCellEdit (new CellEventArgs (column, row));
+			return grid.BeginCellEdit (new CellEventArgs (column, row));
 		}
 
 		public override void CurrentColumnEvaluate ()
