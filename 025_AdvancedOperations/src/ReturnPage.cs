@@ -4,19 +4,14 @@ using Newtonsoft.Json;
 using Warehouse.Component.ListView;
 using Warehouse.Business.Operations;
 using Warehouse.Presentation;
+using Warehouse.Component;
 using Warehouse.Business;
 
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Business.Validations;
-using Warehouse.Business.Operations.BusinessRules;
 using Warehouse.Data.DataBinding;
-using Warehouse.Data.MessageBrokers;
-using Warehouse.Business.MessageBrokers;
-using Warehouse.Business.Messages;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Data;
-using Warehouse.Data.SchemaUpgrades;
 using Warehouse.AdvancedOperations.Business.Operations;
 
 using Alignment   = Pango.Alignment;
@@ -76,7 +71,7 @@ internal sealed class ReturnPage : WbpOperationWithPriceRules<Return, ReturnDeta
             {
                 // A deleted operation gets its own title even when editMode is set, so this check
                 // must stay first.
-                if (operation?.State == OperationState.Deleted)
+                if (operation?.OperationState == OperationState.Deleted)
                 {
                     pageTitle = Translator.GetString(StringResolver.ResolveString(-1291031525), null);
                 }
@@ -102,7 +97,7 @@ internal sealed class ReturnPage : WbpOperationWithPriceRules<Return, ReturnDeta
         this.LocationVisible = true;
         this.UserVisible = true;
         this.DateVisible = true;
-        if (BusinessDomain.AppConfiguration.AllowPercentDiscounts || BusinessDomain.AppConfiguration.AllowValueDiscounts)
+        if (BusinessDomain.AppConfiguration.EnablePercentDiscounts || BusinessDomain.AppConfiguration.EnableValueDiscounts)
         {
             this.btnAddDiscount.Visible = true;
         }
@@ -144,8 +139,8 @@ internal sealed class ReturnPage : WbpOperationWithPriceRules<Return, ReturnDeta
             };
             // A new document starts with one empty detail row so the grid has a line to type into.
             operation.AddNewDetail();
-            operation.LoggedInUserId = BusinessDomain.LoggedInUser.Id;
-            operation.WorkstationId = new long?(BusinessDomain.CurrentWorkstation.Id);
+            operation.LoggedUserId = BusinessDomain.LoggedInUser.Id;
+            operation.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
             this.SetPartnerName();
             this.SetLocationName();
             this.SetUser(BusinessDomain.LoggedInUser);

@@ -61,6 +61,11 @@ namespace Warehouse.Presentation
 		protected Column colSalePrice;
 		protected Column colDiscount;
 		protected Column colTotal;
+		protected Column colLot;
+		protected Column colSerialNo;
+		protected Column colExpirationDate;
+		protected Column colProductionDate;
+		protected Column colLotLocation;
 		protected readonly Button btnSave = new Button { Name = "btnSave" };
 		protected readonly Button btnClear = new Button { Name = "btnClear" };
 		protected readonly Button btnAddDiscount = new Button { Name = "btnAddDiscount", NoShowAll = true };
@@ -304,29 +309,49 @@ namespace Warehouse.Presentation
 			columns.Add (colDiscount);
 		}
 
-		/// <summary>The columns of lots, serial numbers and their dates, and of discount values: a page that keeps them adds them.</summary>
+		/// <summary>The column of discount values: a page that keeps it adds it.</summary>
 		protected virtual void InitializeDiscountValueColumn (ColumnController columns)
 		{
 		}
 
+		/// <summary>
+		/// The columns of lots, serial numbers and their dates are made read-only for every page,
+		/// so that a page can make them editable, and shown when the items are kept in lots.
+		/// </summary>
+		Column AddLotColumn (ColumnController columns, string header, CellText cell, Action<TDetail, object> evaluate)
+		{
+			var column = new Column (Translator.GetString (header), cell, 0.1, cell.PropertyName);
+			column.CellEditEnd += (sender, args) => EvaluateDetail (args.Cell.Row, detail => evaluate (detail, args.NewValue));
+			if (BusinessDomain.AppConfiguration.ItemsManagementUseLots)
+				columns.Add (column);
+			return column;
+		}
+
+		static DateTime? ToDate (object value) => value is DateTime date && date != DateTime.MinValue ? date : (DateTime?) null;
+
 		protected virtual void InitializeLotNameColumn (ColumnController columns)
 		{
+			colLot = AddLotColumn (columns, "Lot", new CellText ("Lot"), (detail, value) => detail.Lot = Convert.ToString (value));
 		}
 
 		protected virtual void InitializeSerialNumberColumn (ColumnController columns)
 		{
+			colSerialNo = AddLotColumn (columns, "Serial number", new CellText ("SerialNumber"), (detail, value) => detail.SerialNumber = Convert.ToString (value));
 		}
 
 		protected virtual void InitializeExpirationDateColumn (ColumnController columns)
 		{
+			colExpirationDate = AddLotColumn (columns, "Expiration date", new CellTextDate ("ExpirationDate"), (detail, value) => detail.ExpirationDate = ToDate (value));
 		}
 
 		protected virtual void InitializeProductionDateColumn (ColumnController columns)
 		{
+			colProductionDate = AddLotColumn (columns, "Production date", new CellTextDate ("ProductionDate"), (detail, value) => detail.ProductionDate = ToDate (value));
 		}
 
 		protected virtual void InitializeLotLocationColumn (ColumnController columns)
 		{
+			colLotLocation = AddLotColumn (columns, "Lot location", new CellText ("LotLocation"), (detail, value) => detail.LotLocation = Convert.ToString (value));
 		}
 
 		protected virtual void InitializeTotalColumn (ColumnController columns)
@@ -461,6 +486,24 @@ namespace Warehouse.Presentation
 			User user = BusinessDomain.LoggedUser;
 			if (user != null)
 				operation.LoggedUserId = user.Id;
+		}
+
+		/// <summary>Shows the operation given on the page: its header, its lines and its total.</summary>
+		public virtual void LoadOperation (Operation oper)
+		{
+			operation = (TOper) oper;
+			SetPartnerName (operation.PartnerId);
+			SetLocationName (operation.LocationId);
+			SetUserName (operation.UserId);
+			SetDate (operation.Date);
+			SetNote ();
+			BindGrid ();
+		}
+
+		/// <summary>Whether the lots of the row's item hold its quantity; a page that sells from lots checks them.</summary>
+		protected virtual bool ValidateLotQuantity (Item item, Warehouse.Data.DataBinding.BindList<TDetail> details, int row, bool showMessage)
+		{
+			return true;
 		}
 
 		/// <summary>The operation is saved at once, so nothing is pending.</summary>

@@ -23,6 +23,10 @@ namespace Warehouse.Business.Operations
 		Error,
 		/// <summary>A saved operation that was made with a warning about its data (such as its location).</summary>
 		Warning,
+		/// <summary>A saved document that was deleted; it is kept to be shown, not changed.</summary>
+		Deleted,
+		/// <summary>A document that may not be changed any more.</summary>
+		Blocked,
 		Active = Default
 	}
 }
