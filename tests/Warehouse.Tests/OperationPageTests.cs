@@ -65,6 +65,14 @@ namespace Warehouse.Tests
 				BusinessDomain.LoggedUser = null;
 			}
 		});
+
+		// the return page, opened from the start (StartupPageClass), stops at its hidden icon name before it makes a return
+		[Fact]
+		public void TheReturnPageStopsAtItsHiddenIconNameAndSavesNothing () => BusinessServicesTests.Run ("SQLite", provider => {
+			var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("ReturnPage")));
+			Assert.Contains ("StringResolver", error.InnerException.StackTrace);
+			Assert.Equal (0L, provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM operations WHERE OperType = @type", new DbParam ("type", OperationType.Return)));
+		});
 	
 		// the purchase order editor 025 registers opens a saved order on its page; an order that is not there opens nothing
 		[Fact]
