@@ -4,6 +4,7 @@ using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
+using Warehouse.AdvancedOperations.Business;
 using Warehouse.Business.Licensing;
 using Warehouse.Business.Operations;
 using Warehouse.Component;
@@ -99,7 +100,7 @@ internal sealed class WarrantyCardPage : WbpOperationBase<WarrantyCard, Warranty
             // the current session.
             operation = new WarrantyCard();
             operation.AddNewDetail();
-            operation.LoggedInUserId = BusinessDomain.LoggedInUser!.Id;
+            operation.LoggedUserId = BusinessDomain.LoggedInUser!.Id;
             operation.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
             SetPartnerName();
             SetLocationName();
@@ -245,7 +246,8 @@ internal sealed class WarrantyCardPage : WbpOperationBase<WarrantyCard, Warranty
 
         foreach (OperationDetail originalDetail in o.DetailsBase)
         {
-            WarrantyCardDetail detail = originalDetail.Clone<WarrantyCardDetail>(originalDetail is StockTakingDetail, false);
+            WarrantyCardDetail detail = new WarrantyCardDetail();
+            detail.PopulateFrom(originalDetail, false);
             // A DetailId of -1 marks every copied line as new, which is also what makes it
             // eligible for splitting.
             detail.DetailId = -1;
@@ -258,7 +260,7 @@ internal sealed class WarrantyCardPage : WbpOperationBase<WarrantyCard, Warranty
             {
                 // A missing expiration date, or one in year 1 or earlier, is treated as absent,
                 // and the period then falls back to one year after the page date.
-                DateTime exp = (originalDetail.ExpirationDate == null || originalDetail.ExpirationDate.Value.Year <= 1) ? date.AddYears(1) : originalDetail.ExpirationDate!.Value;
+                DateTime exp = (originalDetail.ExpirationDate == null || originalDetail.ExpirationDate.Value.Year <= 1) ? operation.Date.AddYears(1) : originalDetail.ExpirationDate!.Value;
                 warranty = BusinessDomain.GetFormattedDate(exp);
             }
 
@@ -280,7 +282,7 @@ internal sealed class WarrantyCardPage : WbpOperationBase<WarrantyCard, Warranty
 
         if (show)
         {
-            lblTotalValue.SetText(Warehouse.Business.Entities.Currency.ToString(total, operation!.TotalsPriceType, operation!.CurrencyId));
+            lblTotalValue.SetText(Warehouse.Business.Entities.Currency.ToString(total, operation!.TotalsPriceType));
         }
 
         lblTotalValue.Visible = show;
@@ -315,7 +317,7 @@ internal sealed class WarrantyCardPage : WbpOperationBase<WarrantyCard, Warranty
             {
                 Message confirmationDialog = editMode ? new MessageOkCancel(Translator.GetString(StringResolver.ResolveString(-1291030311)), String.Empty, Translator.GetString(StringResolver.ResolveString(-1291024377)), StringResolver.ResolveString(-1290936915)) : new MessageOkCancel(Translator.GetString(StringResolver.ResolveString(-1291030494)), String.Empty, Translator.GetString(StringResolver.ResolveString(-1291024316)), StringResolver.ResolveString(-1290936915));
 
-                if (!TryAskForConfirmation(confirmationDialog, true))
+                if (!TryAskForConfirmation(confirmationDialog))
                 {
                     return;
                 }

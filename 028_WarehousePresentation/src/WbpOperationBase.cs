@@ -78,7 +78,8 @@ namespace Warehouse.Presentation
 		readonly ComboBox cboUser = ComboBox.NewText ();
 		readonly Entry txtDate = new Entry { Name = "txtDate", WidthChars = 12 };
 		readonly Entry txtNote = new Entry { Name = "txtNote" };
-		readonly Label lblTotalValue = new Label { Xalign = 1 };
+		protected readonly Label lblTotalValue = new Label { Xalign = 1 };
+		protected readonly Label lblTotal = new Label ();
 		readonly Widget [] headerRows = new Widget [8];
 
 		protected WbpOperationBase ()
@@ -107,7 +108,8 @@ namespace Warehouse.Presentation
 			var hboFooter = new HBox (false, 6);
 			hboFooter.PackStart (new Label (Translator.GetString ("Note:")), false, false, 0);
 			hboFooter.PackStart (txtNote, true, true, 0);
-			hboFooter.PackStart (new Label (Translator.GetString ("Total:")), false, false, 0);
+			lblTotal.Text = Translator.GetString ("Total:");
+			hboFooter.PackStart (lblTotal, false, false, 0);
 			hboFooter.PackStart (lblTotalValue, false, false, 0);
 			var hboButtons = new HBox (false, 6);
 			foreach ((Button button, string text) in new [] { (btnSave, "Save"), (btnClear, "Clear"), (btnAddDiscount, "Discount"), (btnAddRemoveVAT, "VAT"), (btnImport, "Import") }) {
@@ -250,11 +252,17 @@ namespace Warehouse.Presentation
 			InitializeSalePriceColumn (columns);
 			InitializeDiscountColumn (columns);
 			InitializeDiscountValueColumn (columns);
-			InitializeLotNameColumn (columns);
+			if (UseLots)
+				InitializeLotNameColumn (columns);
+			else
+				InitializeDisabledLotNameColumn (columns);
 			InitializeSerialNumberColumn (columns);
 			InitializeExpirationDateColumn (columns);
 			InitializeProductionDateColumn (columns);
-			InitializeLotLocationColumn (columns);
+			if (UseLots)
+				InitializeLotLocationColumn (columns);
+			else
+				InitializeDisabledLotLocationColumn (columns);
 			InitializeTotalColumn (columns);
 			grid.ColumnController = columns;
 		}
@@ -316,42 +324,73 @@ namespace Warehouse.Presentation
 
 		/// <summary>
 		/// The columns of lots, serial numbers and their dates are made read-only for every page,
-		/// so that a page can make them editable, and shown when the items are kept in lots.
+		/// so that a page can make them editable; those of serial numbers and dates are shown when
+		/// the items are kept in lots.
 		/// </summary>
-		Column AddLotColumn (ColumnController columns, string header, CellText cell, Action<TDetail, object> evaluate)
+		Column AddLotColumn (ColumnController columns, string header, CellText cell, Action<CellPosition, object> evaluate, bool show)
 		{
 			var column = new Column (Translator.GetString (header), cell, 0.1, cell.PropertyName);
-			column.CellEditEnd += (sender, args) => EvaluateDetail (args.Cell.Row, detail => evaluate (detail, args.NewValue));
-			if (BusinessDomain.AppConfiguration.ItemsManagementUseLots)
+			column.CellEditEnd += (sender, args) => {
+				if (args.Cell.Row >= 0 && args.Cell.Row < operation.Details.Count)
+					evaluate (args.Cell, args.NewValue);
+				SetOperationTotal ();
+			};
+			if (show)
 				columns.Add (column);
 			return column;
 		}
 
+		static bool UseLots => BusinessDomain.AppConfiguration.ItemsManagementUseLots;
+
 		static DateTime? ToDate (object value) => value is DateTime date && date != DateTime.MinValue ? date : (DateTime?) null;
 
+		/// <summary>The lot column, where the items are kept in lots; the disabled one, made but not shown, where they are not.</summary>
 		protected virtual void InitializeLotNameColumn (ColumnController columns)
 		{
-			colLot = AddLotColumn (columns, "Lot", new CellText ("Lot"), (detail, value) => detail.Lot = Convert.ToString (value));
+			colLot = AddLotColumn (columns, "Lot", new CellText ("Lot"), (cell, value) => LotColumnEvaluate (cell, Convert.ToString (value)), true);
+		}
+
+		protected virtual void InitializeDisabledLotNameColumn (ColumnController columns)
+		{
+			colLot = AddLotColumn (columns, "Lot", new CellText ("Lot"), (cell, value) => LotColumnEvaluate (cell, Convert.ToString (value)), false);
+		}
+
+		protected virtual bool LotColumnEvaluate (CellPosition position, string value)
+		{
+			operation.Details [position.Row].Lot = value;
+			return true;
 		}
 
 		protected virtual void InitializeSerialNumberColumn (ColumnController columns)
 		{
-			colSerialNo = AddLotColumn (columns, "Serial number", new CellText ("SerialNumber"), (detail, value) => detail.SerialNumber = Convert.ToString (value));
+			colSerialNo = AddLotColumn (columns, "Serial number", new CellText ("SerialNumber"), (cell, value) => operation.Details [cell.Row].SerialNumber = Convert.ToString (value), UseLots);
 		}
 
 		protected virtual void InitializeExpirationDateColumn (ColumnController columns)
 		{
-			colExpirationDate = AddLotColumn (columns, "Expiration date", new CellTextDate ("ExpirationDate"), (detail, value) => detail.ExpirationDate = ToDate (value));
+			colExpirationDate = AddLotColumn (columns, "Expiration date", new CellTextDate ("ExpirationDate"), (cell, value) => operation.Details [cell.Row].ExpirationDate = ToDate (value), UseLots);
 		}
 
 		protected virtual void InitializeProductionDateColumn (ColumnController columns)
 		{
-			colProductionDate = AddLotColumn (columns, "Production date", new CellTextDate ("ProductionDate"), (detail, value) => detail.ProductionDate = ToDate (value));
+			colProductionDate = AddLotColumn (columns, "Production date", new CellTextDate ("ProductionDate"), (cell, value) => operation.Details [cell.Row].ProductionDate = ToDate (value), UseLots);
 		}
 
+		/// <summary>The lot location column, where the items are kept in lots; the disabled one, made but not shown, where they are not.</summary>
 		protected virtual void InitializeLotLocationColumn (ColumnController columns)
 		{
-			colLotLocation = AddLotColumn (columns, "Lot location", new CellText ("LotLocation"), (detail, value) => detail.LotLocation = Convert.ToString (value));
+			colLotLocation = AddLotColumn (columns, "Lot location", new CellText ("LotLocation"), (cell, value) => LotLocationColumnEvaluate (cell, Convert.ToString (value)), true);
+		}
+
+		protected virtual void InitializeDisabledLotLocationColumn (ColumnController columns)
+		{
+			colLotLocation = AddLotColumn (columns, "Lot location", new CellText ("LotLocation"), (cell, value) => LotLocationColumnEvaluate (cell, Convert.ToString (value)), false);
+		}
+
+		protected virtual bool LotLocationColumnEvaluate (CellPosition position, string value)
+		{
+			operation.Details [position.Row].LotLocation = value;
+			return true;
 		}
 
 		protected virtual void InitializeTotalColumn (ColumnController columns)
@@ -480,6 +519,13 @@ namespace Warehouse.Presentation
 				return question.Run () == ResponseType.Ok;
 		}
 
+		/// <summary>Gives the lines back the prices they had before the price rules; a page with no price rules only shows the total again.</summary>
+		protected virtual void ClearDetailsFromPriceRules (bool showTotal = true)
+		{
+			if (showTotal)
+				SetOperationTotal ();
+		}
+
 		/// <summary>The user who saves the operation.</summary>
 		protected virtual void PrepareOperationForSaving ()
 		{
@@ -488,16 +534,27 @@ namespace Warehouse.Presentation
 				operation.LoggedUserId = user.Id;
 		}
 
-		/// <summary>Shows the operation given on the page: its header, its lines and its total.</summary>
+		/// <summary>Takes the partner, location, user, date, note and lines of the operation given (of this page's kind or another) and shows them.</summary>
 		public virtual void LoadOperation (Operation oper)
 		{
-			operation = (TOper) oper;
-			SetPartnerName (operation.PartnerId);
-			SetLocationName (operation.LocationId);
-			SetUserName (operation.UserId);
-			SetDate (operation.Date);
-			SetNote ();
+			SetPartnerName (oper.PartnerId);
+			SetLocationName (oper.LocationId);
+			SetUserName (oper.UserId);
+			SetDate (oper.Date);
+			SetNote (oper.Note);
+			LoadOperationDetails (oper);
 			BindGrid ();
+		}
+
+		/// <summary>The lines of the operation given, copied, become the page's lines.</summary>
+		protected virtual void LoadOperationDetails (Operation oper)
+		{
+			operation.Details.Clear ();
+			foreach (OperationDetail source in oper.DetailsBase) {
+				var detail = new TDetail ();
+				detail.PopulateFrom (source, false);
+				operation.Details.Add (detail);
+			}
 		}
 
 		/// <summary>Whether the lots of the row's item hold its quantity; a page that sells from lots checks them.</summary>

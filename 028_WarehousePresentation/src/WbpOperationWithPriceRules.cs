@@ -21,7 +21,7 @@ namespace Warehouse.Presentation
 		}
 
 		/// <summary>Gives the lines back the prices they had before the rules, and shows the total again unless told not to.</summary>
-		protected void ClearDetailsFromPriceRules (bool showTotal = true)
+		protected override void ClearDetailsFromPriceRules (bool showTotal = true)
 		{
 			foreach ((TDetail detail, double price, double discount) in pricesBeforeRules) {
 				detail.PriceOut = price;

@@ -66,12 +66,14 @@ namespace Warehouse.Tests
 			}
 		});
 
-		// the return page, opened from the start (StartupPageClass), stops at its hidden icon name before it makes a return
-		[Fact]
-		public void TheReturnPageStopsAtItsHiddenIconNameAndSavesNothing () => BusinessServicesTests.Run ("SQLite", provider => {
-			var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("ReturnPage")));
+		// the return and warranty card pages, opened from the start (StartupPageClass), stop at a hidden string before they make their operation
+		[Theory]
+		[InlineData ("ReturnPage", OperationType.Return)]
+		[InlineData ("WarrantyCardPage", OperationType.WarrantyCard)]
+		public void ThePageStopsAtItsHiddenStringAndSavesNothing (string pageClass, OperationType type) => BusinessServicesTests.Run ("SQLite", provider => {
+			var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (pageClass)));
 			Assert.Contains ("StringResolver", error.InnerException.StackTrace);
-			Assert.Equal (0L, provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM operations WHERE OperType = @type", new DbParam ("type", OperationType.Return)));
+			Assert.Equal (0L, provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM operations WHERE OperType = @type", new DbParam ("type", type)));
 		});
 	
 		// the purchase order editor 025 registers opens a saved order on its page; an order that is not there opens nothing

@@ -8,6 +8,8 @@ namespace Warehouse.Business
 		Yes,
 		No,
 		AlwaysYes,
-		AlwaysNo
+		AlwaysNo,
+		/// <summary>No choice is stored.</summary>
+		Default = NotSaved
 	}
 }

@@ -12,6 +12,7 @@ namespace Warehouse.Business.Licensing
 
 		NoLicense = Invalid,
 		OK = Valid,
+		Ok = Valid,
 		Active = Valid,
 		Licensed = Valid
 	}
