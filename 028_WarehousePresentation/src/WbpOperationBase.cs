@@ -24,11 +24,16 @@ namespace Warehouse.Presentation
 		/// <summary>Raised after the page has saved its operation.</summary>
 		public event EventHandler<OperationSavedEventArgs> OperationSaved;
 
-		/// <summary>Starts editing the cell of the details grid at this row and column.</summary>
-		public abstract void EditGridCell (int row, int column);
+		/// <summary>Starts editing the cell of the details grid at this row and column; false when the cell can't be edited.</summary>
+		public abstract bool EditGridCell (int row, int column);
 
 		/// <summary>Takes the value being edited in the current cell of the grid into the operation.</summary>
 		public abstract void CurrentColumnEvaluate ();
+
+		/// <summary>Takes the partner, location, user, date, note and lines of another operation (one the page is made from).</summary>
+		public virtual void LoadOperation (Operation source)
+		{
+		}
 
 		protected void OnOperationSaved (Operation saved)
 		{
@@ -165,6 +170,34 @@ namespace Warehouse.Presentation
 			if (grid.EditedCell.IsValid)
 				grid.CancelCellEdit ();
 			pageTitle = null;
+		}
+
+		/// <summary>The lines of the operation given, copied, become the page's lines.</summary>
+		protected virtual void LoadOperationDetails (Operation source)
+		{
+			operation.Details.Clear ();
+			foreach (OperationDetail detail in source.DetailsBase) {
+				var line = new TDetail ();
+				line.PopulateFrom (detail, true);
+				operation.Details.Add (line);
+			}
+		}
+
+		public override void LoadOperation (Operation source)
+		{
+			operation.PartnerId = source.PartnerId;
+			operation.LocationId = source.LocationId;
+			operation.UserId = source.UserId;
+			operation.Date = source.Date;
+			operation.Note = source.Note;
+			LoadOperationDetails (source);
+			operation.AddNewDetail ();
+			SetPartnerName (operation.PartnerId);
+			SetLocationName (operation.LocationId);
+			SetUserName (operation.UserId);
+			SetDate (operation.Date);
+			SetNote (operation.Note);
+			BindGrid ();
 		}
 
 		protected void SetPartnerName (long? partnerId = null)
@@ -431,9 +464,9 @@ namespace Warehouse.Presentation
 				EditGridCell (operation.Details.Count - 1, cursorAtColumn);
 		}
 
-		public override void EditGridCell (int row, int column)
+		public override bool EditGridCell (int row, int column)
 		{
-			grid.BeginCellEdit (new CellEventArgs (column, row));
+			return grid.BeginCellEdit (new CellEventArgs (column, row));
 		}
 
 		public override void CurrentColumnEvaluate ()
@@ -532,29 +565,6 @@ namespace Warehouse.Presentation
 			User user = BusinessDomain.LoggedUser;
 			if (user != null)
 				operation.LoggedUserId = user.Id;
-		}
-
-		/// <summary>Takes the partner, location, user, date, note and lines of the operation given (of this page's kind or another) and shows them.</summary>
-		public virtual void LoadOperation (Operation oper)
-		{
-			SetPartnerName (oper.PartnerId);
-			SetLocationName (oper.LocationId);
-			SetUserName (oper.UserId);
-			SetDate (oper.Date);
-			SetNote (oper.Note);
-			LoadOperationDetails (oper);
-			BindGrid ();
-		}
-
-		/// <summary>The lines of the operation given, copied, become the page's lines.</summary>
-		protected virtual void LoadOperationDetails (Operation oper)
-		{
-			operation.Details.Clear ();
-			foreach (OperationDetail source in oper.DetailsBase) {
-				var detail = new TDetail ();
-				detail.PopulateFrom (source, false);
-				operation.Details.Add (detail);
-			}
 		}
 
 		/// <summary>Whether the lots of the row's item hold its quantity; a page that sells from lots checks them.</summary>
