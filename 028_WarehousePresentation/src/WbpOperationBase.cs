@@ -380,13 +380,16 @@ namespace Warehouse.Presentation
 		/// <summary>The lot column, where the items are kept in lots; the disabled one, made but not shown, where they are not.</summary>
 		protected virtual void InitializeLotNameColumn (ColumnController columns)
 		{
-			colLot = AddLotColumn (columns, "Lot", new CellText ("Lot"), (cell, value) => LotColumnEvaluate (cell, Convert.ToString (value)), true);
+			colLot = AddLotNameColumn (columns, true);
 		}
 
 		protected virtual void InitializeDisabledLotNameColumn (ColumnController columns)
 		{
-			colLot = AddLotColumn (columns, "Lot", new CellText ("Lot"), (cell, value) => LotColumnEvaluate (cell, Convert.ToString (value)), false);
+			colLot = AddLotNameColumn (columns, false);
 		}
+
+		Column AddLotNameColumn (ColumnController columns, bool show) =>
+			AddLotColumn (columns, "Lot", new CellText ("Lot"), (cell, value) => LotColumnEvaluate (cell, Convert.ToString (value)), show);
 
 		protected virtual bool LotColumnEvaluate (CellPosition position, string value)
 		{
@@ -412,13 +415,16 @@ namespace Warehouse.Presentation
 		/// <summary>The lot location column, where the items are kept in lots; the disabled one, made but not shown, where they are not.</summary>
 		protected virtual void InitializeLotLocationColumn (ColumnController columns)
 		{
-			colLotLocation = AddLotColumn (columns, "Lot location", new CellText ("LotLocation"), (cell, value) => LotLocationColumnEvaluate (cell, Convert.ToString (value)), true);
+			colLotLocation = AddLotLocationColumn (columns, true);
 		}
 
 		protected virtual void InitializeDisabledLotLocationColumn (ColumnController columns)
 		{
-			colLotLocation = AddLotColumn (columns, "Lot location", new CellText ("LotLocation"), (cell, value) => LotLocationColumnEvaluate (cell, Convert.ToString (value)), false);
+			colLotLocation = AddLotLocationColumn (columns, false);
 		}
+
+		Column AddLotLocationColumn (ColumnController columns, bool show) =>
+			AddLotColumn (columns, "Lot location", new CellText ("LotLocation"), (cell, value) => LotLocationColumnEvaluate (cell, Convert.ToString (value)), show);
 
 		protected virtual bool LotLocationColumnEvaluate (CellPosition position, string value)
 		{
