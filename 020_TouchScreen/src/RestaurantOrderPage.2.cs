@@ -35,7 +35,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       // The model is re-sorted ascending first so the row index matches SortOrder order before the
       // neighbour is chosen.
       sortColumn.SortDirection = SortDirection.Ascending;
-      customerModel.Sort(sortColumn);
+      customerModel.Sort(nameof(OrderRow.SortOrder), sortColumn.SortDirection);
       row = customerModel.IndexOf(r => r == cur);
       cur.SortOrder = Math.Max(0, cur.SortOrder - 1);
       cur.GetEntity().CommitChanges();
@@ -48,7 +48,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       }
       // After the second sort, rows are matched by partner Id rather than by reference so focus
       // and selection follow the moved customer.
-      customerModel.Sort(sortColumn);
+      customerModel.Sort(nameof(OrderRow.SortOrder), sortColumn.SortDirection);
       row = customerModel.IndexOf(r => r.GetPartner().Id == cur.GetPartner().Id);
       if(row >= 0) {
         customersList.FocusRow(row, true);
@@ -65,7 +65,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       if(row < 0) return;
       OrderRow cur = customerModel[row];
       sortColumn.SortDirection = SortDirection.Ascending;
-      customerModel.Sort(sortColumn);
+      customerModel.Sort(nameof(OrderRow.SortOrder), sortColumn.SortDirection);
       row = customerModel.IndexOf(r => r == cur);
       cur.SortOrder = Math.Min(customerModel.Count - 1, cur.SortOrder + 1);
       cur.GetEntity().CommitChanges();
@@ -76,7 +76,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
         next.SortOrder = Math.Max(0, next.SortOrder - 1);
         next.GetEntity().CommitChanges();
       }
-      customerModel.Sort(sortColumn);
+      customerModel.Sort(nameof(OrderRow.SortOrder), sortColumn.SortDirection);
       row = customerModel.IndexOf(r => r.GetPartner().Id == cur.GetPartner().Id);
       if(row >= 0) {
         customersList.FocusRow(row, true);
@@ -133,7 +133,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       OrderRow[] col = entities.Select(e => new OrderRow(e)).Where(r => r.GetPartner() != null).ToArray();
       customerModel = new BindingListModel<OrderRow>(col, true);
       sortColumn.SortDirection = SortDirection.Ascending;
-      customerModel.Sort(sortColumn);
+      customerModel.Sort(nameof(OrderRow.SortOrder), sortColumn.SortDirection);
     }
     void LoadOrderCustomers() {
       int row;
@@ -203,7 +203,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       // The list is rebuilt on every call and sorted ascending by the order column.
       orderCustomers = new BindingListModel<OrderRow>((from foo in col select foo).ToArray(), true);
       orderColumn.SortDirection = SortDirection.Ascending;
-      orderCustomers.Sort(orderColumn);
+      orderCustomers.Sort(nameof(OrderRow.SortOrder), orderColumn.SortDirection);
     }
     void ShowPartnerSearch() {
       long perid;
@@ -226,7 +226,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       // bound.
       customersList.Model = null;
       customersList.Model = partnerModel;
-      int row = customersList.Model.Cast<Partner>().IndexOf(p => p.Id == perid);
+      int row = customersList.Model.Cast<Partner>().ToList().FindIndex(p => p.Id == perid);
       SelectRow(row >= 0 ? row : 0);
       OnKeypadToggled(null, null);
       newButton.Sensitive =
@@ -331,7 +331,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
     void RestoreSelection(OrderRow cur) {
       int cnt = customersList.Model.Count;
       bool needLocation = false;
-      CellPosition cell = customersList.Selection.FocusedCell;
+      CellPosition cell = customersList.FocusedCell;
       // When the focused row is beyond a shrunk list, the last row is selected, or the selection
       // is cleared when the list is empty.
       if(cell.Row >= cnt) {
@@ -343,14 +343,14 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
           needLocation = true;
         }
       } else {
-        cell = customersList.Selection.FocusedCell;
+        cell = customersList.FocusedCell;
         if(cell.Row < 0 && cnt > 0) {
           SelectRow(0);
           needLocation = true;
         }
       }
       if(cnt > 0 && customersList.Selection.Count == 0) {
-        cell = customersList.Selection.FocusedCell;
+        cell = customersList.FocusedCell;
         SelectRow(cell.Row);
         needLocation = true;
       }
@@ -374,11 +374,11 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
         ) return;
       }
       long prid = cur.GetEntity().EntityId;
-      index = customersList.Model.Cast<OrderRow>().IndexOf(r => r.GetEntity().EntityId == prid);
+      index = customersList.Model.Cast<OrderRow>().ToList().FindIndex(r => r.GetEntity().EntityId == prid);
       int newIndex;
       // When cur's entity is no longer in the list, the focused row is kept.
       if(index < 0) {
-        cell = customersList.Selection.FocusedCell;
+        cell = customersList.FocusedCell;
         newIndex = cell.Row;
       } else {
         newIndex = index;

@@ -14,6 +14,7 @@ namespace Warehouse.Business.Licensing
 		OK = Valid,
 		Ok = Valid,
 		Active = Valid,
-		Licensed = Valid
+		Licensed = Valid,
+		Unlimited = Valid
 	}
 }

@@ -27,6 +27,9 @@ namespace Warehouse.Business.Operations
 		Deleted,
 		/// <summary>A document that may not be changed any more.</summary>
 		Blocked,
-		Active = Default
+		Active = Default,
+		// The names the touch screen gives a stored (opened) order.
+		Opened = Default,
+		Saved = Default
 	}
 }
