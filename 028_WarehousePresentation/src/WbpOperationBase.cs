@@ -66,6 +66,11 @@ namespace Warehouse.Presentation
 		protected Column colSalePrice;
 		protected Column colDiscount;
 		protected Column colTotal;
+		protected Column colLot;
+		protected Column colSerialNo;
+		protected Column colExpirationDate;
+		protected Column colProductionDate;
+		protected Column colLotLocation;
 		protected readonly Button btnSave = new Button { Name = "btnSave" };
 		protected readonly Button btnClear = new Button { Name = "btnClear" };
 		protected readonly Button btnAddDiscount = new Button { Name = "btnAddDiscount", NoShowAll = true };
@@ -78,7 +83,8 @@ namespace Warehouse.Presentation
 		readonly ComboBox cboUser = ComboBox.NewText ();
 		readonly Entry txtDate = new Entry { Name = "txtDate", WidthChars = 12 };
 		readonly Entry txtNote = new Entry { Name = "txtNote" };
-		readonly Label lblTotalValue = new Label { Xalign = 1 };
+		protected readonly Label lblTotalValue = new Label { Xalign = 1 };
+		protected readonly Label lblTotal = new Label ();
 		readonly Widget [] headerRows = new Widget [8];
 
 		protected WbpOperationBase ()
@@ -107,7 +113,8 @@ namespace Warehouse.Presentation
 			var hboFooter = new HBox (false, 6);
 			hboFooter.PackStart (new Label (Translator.GetString ("Note:")), false, false, 0);
 			hboFooter.PackStart (txtNote, true, true, 0);
-			hboFooter.PackStart (new Label (Translator.GetString ("Total:")), false, false, 0);
+			lblTotal.Text = Translator.GetString ("Total:");
+			hboFooter.PackStart (lblTotal, false, false, 0);
 			hboFooter.PackStart (lblTotalValue, false, false, 0);
 			var hboButtons = new HBox (false, 6);
 			foreach ((Button button, string text) in new [] { (btnSave, "Save"), (btnClear, "Clear"), (btnAddDiscount, "Discount"), (btnAddRemoveVAT, "VAT"), (btnImport, "Import") }) {
@@ -165,6 +172,17 @@ namespace Warehouse.Presentation
 			pageTitle = null;
 		}
 
+		/// <summary>The lines of the operation given, copied, become the page's lines.</summary>
+		protected virtual void LoadOperationDetails (Operation source)
+		{
+			operation.Details.Clear ();
+			foreach (OperationDetail detail in source.DetailsBase) {
+				var line = new TDetail ();
+				line.PopulateFrom (detail, true);
+				operation.Details.Add (line);
+			}
+		}
+
 		public override void LoadOperation (Operation source)
 		{
 			operation.PartnerId = source.PartnerId;
@@ -172,12 +190,7 @@ namespace Warehouse.Presentation
 			operation.UserId = source.UserId;
 			operation.Date = source.Date;
 			operation.Note = source.Note;
-			operation.Details.Clear ();
-			foreach (OperationDetail detail in source.DetailsBase) {
-				var line = new TDetail ();
-				line.PopulateFrom (detail, true);
-				operation.Details.Add (line);
-			}
+			LoadOperationDetails (source);
 			operation.AddNewDetail ();
 			SetPartnerName (operation.PartnerId);
 			SetLocationName (operation.LocationId);
@@ -272,11 +285,17 @@ namespace Warehouse.Presentation
 			InitializeSalePriceColumn (columns);
 			InitializeDiscountColumn (columns);
 			InitializeDiscountValueColumn (columns);
-			InitializeLotNameColumn (columns);
+			if (UseLots)
+				InitializeLotNameColumn (columns);
+			else
+				InitializeDisabledLotNameColumn (columns);
 			InitializeSerialNumberColumn (columns);
 			InitializeExpirationDateColumn (columns);
 			InitializeProductionDateColumn (columns);
-			InitializeLotLocationColumn (columns);
+			if (UseLots)
+				InitializeLotLocationColumn (columns);
+			else
+				InitializeDisabledLotLocationColumn (columns);
 			InitializeTotalColumn (columns);
 			grid.ColumnController = columns;
 		}
@@ -331,29 +350,86 @@ namespace Warehouse.Presentation
 			columns.Add (colDiscount);
 		}
 
-		/// <summary>The columns of lots, serial numbers and their dates, and of discount values: a page that keeps them adds them.</summary>
+		/// <summary>The column of discount values: a page that keeps it adds it.</summary>
 		protected virtual void InitializeDiscountValueColumn (ColumnController columns)
 		{
 		}
 
+		/// <summary>
+		/// The columns of lots, serial numbers and their dates are made read-only for every page,
+		/// so that a page can make them editable; those of serial numbers and dates are shown when
+		/// the items are kept in lots.
+		/// </summary>
+		Column AddLotColumn (ColumnController columns, string header, CellText cell, Action<CellPosition, object> evaluate, bool show)
+		{
+			var column = new Column (Translator.GetString (header), cell, 0.1, cell.PropertyName);
+			column.CellEditEnd += (sender, args) => {
+				if (args.Cell.Row >= 0 && args.Cell.Row < operation.Details.Count)
+					evaluate (args.Cell, args.NewValue);
+				SetOperationTotal ();
+			};
+			if (show)
+				columns.Add (column);
+			return column;
+		}
+
+		static bool UseLots => BusinessDomain.AppConfiguration.ItemsManagementUseLots;
+
+		static DateTime? ToDate (object value) => value is DateTime date && date != DateTime.MinValue ? date : (DateTime?) null;
+
+		/// <summary>The lot column, where the items are kept in lots; the disabled one, made but not shown, where they are not.</summary>
 		protected virtual void InitializeLotNameColumn (ColumnController columns)
 		{
+			colLot = AddLotNameColumn (columns, true);
+		}
+
+		protected virtual void InitializeDisabledLotNameColumn (ColumnController columns)
+		{
+			colLot = AddLotNameColumn (columns, false);
+		}
+
+		Column AddLotNameColumn (ColumnController columns, bool show) =>
+			AddLotColumn (columns, "Lot", new CellText ("Lot"), (cell, value) => LotColumnEvaluate (cell, Convert.ToString (value)), show);
+
+		protected virtual bool LotColumnEvaluate (CellPosition position, string value)
+		{
+			operation.Details [position.Row].Lot = value;
+			return true;
 		}
 
 		protected virtual void InitializeSerialNumberColumn (ColumnController columns)
 		{
+			colSerialNo = AddLotColumn (columns, "Serial number", new CellText ("SerialNumber"), (cell, value) => operation.Details [cell.Row].SerialNumber = Convert.ToString (value), UseLots);
 		}
 
 		protected virtual void InitializeExpirationDateColumn (ColumnController columns)
 		{
+			colExpirationDate = AddLotColumn (columns, "Expiration date", new CellTextDate ("ExpirationDate"), (cell, value) => operation.Details [cell.Row].ExpirationDate = ToDate (value), UseLots);
 		}
 
 		protected virtual void InitializeProductionDateColumn (ColumnController columns)
 		{
+			colProductionDate = AddLotColumn (columns, "Production date", new CellTextDate ("ProductionDate"), (cell, value) => operation.Details [cell.Row].ProductionDate = ToDate (value), UseLots);
 		}
 
+		/// <summary>The lot location column, where the items are kept in lots; the disabled one, made but not shown, where they are not.</summary>
 		protected virtual void InitializeLotLocationColumn (ColumnController columns)
 		{
+			colLotLocation = AddLotLocationColumn (columns, true);
+		}
+
+		protected virtual void InitializeDisabledLotLocationColumn (ColumnController columns)
+		{
+			colLotLocation = AddLotLocationColumn (columns, false);
+		}
+
+		Column AddLotLocationColumn (ColumnController columns, bool show) =>
+			AddLotColumn (columns, "Lot location", new CellText ("LotLocation"), (cell, value) => LotLocationColumnEvaluate (cell, Convert.ToString (value)), show);
+
+		protected virtual bool LotLocationColumnEvaluate (CellPosition position, string value)
+		{
+			operation.Details [position.Row].LotLocation = value;
+			return true;
 		}
 
 		protected virtual void InitializeTotalColumn (ColumnController columns)
@@ -482,12 +558,25 @@ namespace Warehouse.Presentation
 				return question.Run () == ResponseType.Ok;
 		}
 
+		/// <summary>Gives the lines back the prices they had before the price rules; a page with no price rules only shows the total again.</summary>
+		protected virtual void ClearDetailsFromPriceRules (bool showTotal = true)
+		{
+			if (showTotal)
+				SetOperationTotal ();
+		}
+
 		/// <summary>The user who saves the operation.</summary>
 		protected virtual void PrepareOperationForSaving ()
 		{
 			User user = BusinessDomain.LoggedUser;
 			if (user != null)
 				operation.LoggedUserId = user.Id;
+		}
+
+		/// <summary>Whether the lots of the row's item hold its quantity; a page that sells from lots checks them.</summary>
+		protected virtual bool ValidateLotQuantity (Item item, Warehouse.Data.DataBinding.BindList<TDetail> details, int row, bool showMessage)
+		{
+			return true;
 		}
 
 		/// <summary>The operation is saved at once, so nothing is pending.</summary>

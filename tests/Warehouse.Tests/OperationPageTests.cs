@@ -65,6 +65,16 @@ namespace Warehouse.Tests
 				BusinessDomain.LoggedUser = null;
 			}
 		});
+
+		// the return and warranty card pages, opened from the start (StartupPageClass), stop at a hidden string before they make their operation
+		[Theory]
+		[InlineData ("ReturnPage", OperationType.Return)]
+		[InlineData ("WarrantyCardPage", OperationType.WarrantyCard)]
+		public void ThePageStopsAtItsHiddenStringAndSavesNothing (string pageClass, OperationType type) => BusinessServicesTests.Run ("SQLite", provider => {
+			var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (pageClass)));
+			Assert.Contains ("StringResolver", error.InnerException.StackTrace);
+			Assert.Equal (0L, provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM operations WHERE OperType = @type", new DbParam ("type", type)));
+		});
 	
 		// the purchase order editor 025 registers opens a saved order on its page; an order that is not there opens nothing
 		[Fact]
