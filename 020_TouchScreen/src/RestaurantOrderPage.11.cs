@@ -76,9 +76,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 		row = Math.Max(row, 0);
 		row = Math.Min(row, visual.Height ?? -1);
 
-		var priceGroup = Operation.GetOperationTypeUsesPriceIn(currentOrder2.OperationType)
-			? PriceGroup.Input
-			: currentOrder2.GetPriceGroup();
+		var priceGroup = currentOrder2.GetPriceGroup();
 
 		var locationPath = currentLocation != null ? TEntity.GetRootLocation(currentLocation.Id) : -1L;
 
@@ -304,7 +302,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 
 	void SetItemPriceText(object sender, TextRequestEventArgs e)
 	{
-		var priceGroup = currentOrder2?.GetPriceGroup() ?? PriceGroup.Default;
+		var priceGroup = currentOrder2?.GetPriceGroup() ?? PriceGroup.RetailPrice;
 		e.Text = e.Obj is TItem item
 			? Currency.ToString(item.GetPriceGroupPrice(
 				priceGroup, true,

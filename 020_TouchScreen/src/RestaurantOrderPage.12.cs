@@ -830,7 +830,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
             else if (reservation.CheckForSavedModification(() =>
                 {
                     reservation.Options |= OperationOption.LoadBackup;
-                    ((RestaurantOrder)reservation).CommitChanges(false, false, null, false, true);
+                    ((RestaurantOrder)reservation).CommitChanges ();
                 }, true))
             {
                 MessageError.ShowDialog(Translator.GetString("This reservation is empty."), ErrorSeverity.Warning, null, MessageButtons.Ok);

@@ -286,7 +286,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 				if (currentOrder2.Properties.All(property => property.Key != StringDecoder.Decode(-56744456)))
 					currentOrder2.Properties.Add(new OperationProperty { Key = StringDecoder.Decode(-56744456) });
 
-				Sale sale = currentOrder2.CreateSale(false, true, false);
+				Sale sale = currentOrder2.CreateSale (false);
 				// Details may be merged into combined lines before finalizing; kitchen status is
 				// kept on the merged lines only when the config asks for it.
 				if (TouchScreenConfig.Addin.CombineDetailsOnFinish)
@@ -301,7 +301,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 					Action = FinalizeAction.StateCommitted,
 					Sale = sale,
 					CustomerOrderTitle = ReceiptTitleType.PaymentNote,
-					KitchenSale = currentOrder2.CreateSale(true, true, false),
+					KitchenSale = currentOrder2.CreateSale (true),
 				};
 
 				// Finalizing stops when the service charge cannot be added to the customer copy of
@@ -411,7 +411,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 				options = new FinalizeOperationOptions
 				{
 					Action = FinalizeAction.StateCommitted,
-					Sale = currentOrder2.CreateSale(kitchenSale, true, false),
+					Sale = currentOrder2.CreateSale (kitchenSale),
 					CustomerOrderTitle = ReceiptTitleType.CustomerOrderNotFiscalizedWithVatCustomerOrder,
 					CustomerOrderDeltaSale = currentOrder2.CreateDeltaSale(true),
 				};
@@ -423,7 +423,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			{
 				options = new FinalizeOperationOptions
 				{
-					Sale = currentOrder2.CreateSale(kitchenSale, true, false),
+					Sale = currentOrder2.CreateSale (kitchenSale),
 				};
 			}
 
@@ -442,7 +442,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 				{
 					// A finalized pre-order is flagged as produced on its stored reservation.
 					preOrder.Options |= OperationOption.WasProduced;
-					preOrder.CommitChanges(false, false, null, false, true);
+					preOrder.CommitChanges ();
 				}
 			}
 

@@ -33,7 +33,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         // The kitchen copy is cloned before the sale is made, so the kitchen sale built from it
         // never carries the service charge (the price rules add it to the sale only).
         var kitchenOrder = (RestaurantOrder)currentOrder2.Clone();
-        context.sale = currentOrder2.CreateSale(false, false, operationType == OperationType.Table);
+        context.sale = currentOrder2.CreateSale (false);
         if (currentOrder2.Id > 0 && operationType == OperationType.RestaurantOrder)
         {
             // A saved restaurant order keeps its id on the sale, and its zero-quantity lines are
@@ -105,7 +105,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             Sale = context.sale,
             BeforeSaleCommitted = context.CommitTransfers,
             AfterSaleCommitted = context.ApplyPriceRules2,
-            KitchenSale = kitchenOrder.CreateSale(true, true, false)
+            KitchenSale = kitchenOrder.CreateSale (true)
         };
         // On failure FinalizeWithRollback undoes the price-rule details added to currentOrder2.
         // The screen order is then left in its prepared state and is not restored from the clone.

@@ -486,7 +486,7 @@ sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, IOperatio
 							{
 								l_oFinalizeOptions = new FinalizeOperationOptions() {
 									Action = FinalizeAction.PrintCustomerOrder,
-									Sale = currentOrder2.CreateSale( true, true, false ),
+									Sale = currentOrder2.CreateSale (true),
 									CustomerOrderTitle = ReceiptTitleType.DeliveryNote,
 									CustomerOrderDeltaSale = currentOrder2.CreateDeltaSale( true )
 								};
@@ -500,7 +500,7 @@ sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, IOperatio
 							else
 							{
 								l_oFinalizeOptions = new FinalizeOperationOptions() {
-									Sale = currentOrder2.CreateSale( true, true, false ) };
+									Sale = currentOrder2.CreateSale (true) };
 							}
 							l_oFinalizeOptions.NoLock = true;
 							if( FinalizeWithRollback( l_oFinalizeOptions, null, false ) )

@@ -112,14 +112,14 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 						property.Id = -1;
 				}
 
-				order.CommitChanges (false, false, rootLocationId, false, true);
+				order.CommitChanges ();
 				if (order.Receipt != null)
 					ECRReceipt.OnCashReceiptCreated (order, null, ECRReceiptType.Receipt, null, null);
 			}
 
 			// The current order is committed last, after all copies, with the same root location
 			// as the copies.
-			Owner.currentOrder.CommitChanges (false, false, rootLocationId, false, true);
+			Owner.currentOrder.CommitChanges ();
 		}
 	}
 
@@ -433,18 +433,18 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 					// DetailsLoaded is set so the copy that took the id is committed with its own
 					// details rather than reloading them.
 					OrderA.DetailsLoaded = true;
-					OrderB.CommitChanges (false, false, null, false, false);
-					OrderA.CommitChanges (false, false, null, false, false);
+					OrderB.CommitChanges ();
+					OrderA.CommitChanges ();
 				} else if (OrderA.State == OperationState.Saved && OrderB.State == OperationState.New &&
 					OrderA.Details.All (DelegateCache.IsDetailAutoProduced ?? (DelegateCache.IsDetailAutoProduced = DelegateCache.Instance.IsDetailZeroQuantityCheck))) {
 					OrderB.Id = OrderA.Id;
 					OrderB.DetailsLoaded = true;
-					OrderA.CommitChanges (false, false, null, false, false);
-					OrderB.CommitChanges (false, false, null, false, false);
+					OrderA.CommitChanges ();
+					OrderB.CommitChanges ();
 				} else {
 					// Otherwise both are committed as they are, B before A.
-					OrderB.CommitChanges (false, false, null, false, false);
-					OrderA.CommitChanges (false, false, null, false, false);
+					OrderB.CommitChanges ();
+					OrderA.CommitChanges ();
 				}
 			}
 

@@ -25,7 +25,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		grid.EntityButtonPressed += this.OnEntityButtonPressed;
 		grid.EntityButtonReleased += this.OnEntityButtonReleased;
 		grid.IsDirtyChanged += this.SaveGridSettings;
-		var priceGroup = Operation.GetOperationTypeUsesPriceIn(currentOrder2.OperationType) ? PriceGroup.OperationsPrice : currentOrder2.GetPriceGroup();
+		var priceGroup = currentOrder2.GetPriceGroup();
 		var correctedItemButtons = new List<Entity>();
 		// Non-item buttons are placed in this first pass. Item buttons are held back until the
 		// item, image, property and promotion caches have been filled in bulk below.
@@ -106,9 +106,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		};
 		grid.EntityButtonPressed += this.OnEntityButtonPressed;
 		grid.EntityButtonReleased += this.OnEntityButtonReleased;
-		var priceGroup = Operation.GetOperationTypeUsesPriceIn(currentOrder2.OperationType)
-			? PriceGroup.OperationsPrice
-			: currentOrder2.GetPriceGroup();
+		var priceGroup = currentOrder2.GetPriceGroup();
 		long parentLocationNodeId = currentLocation != null ? Entity.GetRootLocation(currentLocation.Id) : -1;
 		// Groups and items share one index and fill the grid in row-major order. With Width 5,
 		// index 7 lands at x=2, y=1. Placement stops at the first row that would be at Height or
@@ -302,7 +300,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			Type = ttype,
 			ParentEntityId = entityId
 		};
-		var itemButton = new TouchScreenEntityButton(grid, buttonTheme, DisplayMode, newEntity, PriceGroup.Sale, currentOrder2);
+		var itemButton = new TouchScreenEntityButton(grid, buttonTheme, DisplayMode, newEntity, PriceGroup.RetailPrice, currentOrder2);
 		grid.AddEntity(itemButton, x, y);
 		itemButton.ButtonSettings.CommitChanges();
 	}
@@ -382,7 +380,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			Name = groupName,
 			ParentEntityId = parentLocation
 		};
-		var groupBtn = new TouchScreenEntityButton(parentGrid, buttonTheme, DisplayMode, groupEntity, PriceGroup.Sale, currentOrder2);
+		var groupBtn = new TouchScreenEntityButton(parentGrid, buttonTheme, DisplayMode, groupEntity, PriceGroup.RetailPrice, currentOrder2);
 		// Without a parent grid the button is not drawn anywhere. Only its position is set before
 		// it is saved.
 		if(parentGrid != null)

@@ -414,6 +414,14 @@ namespace Warehouse.Business.Operations
 			return ToSale (details.Where (d => !Number.IsZero (d.Quantity)));
 		}
 
+		/// <summary>The largest discount, in percent, a line of the order takes without a confirmation:
+		/// the maximum allowed discount of the order's user (all of it when the user is not found).</summary>
+		public double GetMaxDiscount (RestaurantOrderDetail detail)
+		{
+			User user = User.GetById (UserId);
+			return user?.MaxAllowedDiscount ?? 100;
+		}
+
 		/// <summary>The sale of what was added to the order since it was saved, or of all of it for a printout.</summary>
 		public Sale CreateDeltaSale (bool countAllForPrint)
 		{
