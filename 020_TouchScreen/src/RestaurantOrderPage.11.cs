@@ -94,7 +94,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 
 		settings.ParentEntityId = parentId;
 
-		if (ItemImage.Cache.Get(item.Id, 0, true) != null)
+		if (ItemImage.Cache.Get(item.Id) != null)
 		{
 			if (button != null)
 				button.Icon = "image.png";
@@ -424,7 +424,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 			// refilter on its own.
 			customerList.EnableAutoFilter = true;
 
-			customerList.SetAutoFilter(search, false, false);
+			customerList.SetAutoFilter(search, false);
 
 			customerList.Model = availableItems;
 
@@ -434,7 +434,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 
 		customerList.EnableAutoFilter = true;
 
-		customerList.SetAutoFilter(search, shouldSelect, false);
+		customerList.SetAutoFilter(search, shouldSelect);
 
 		customerList.EnableAutoFilter = false;
 	}

@@ -793,7 +793,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
         if (list.Count > 0 && Message.ShowDialog(
             Translator.GetString("There are one or more reservations nearly due in this location."), null,
             Translator.GetString("Do you want to use one of these reservations and convert it to an order?"),
-            StringDecoder.Decode(-56711419), MessageButtons.YesNo, false) == ResponseType.Yes)
+            StringDecoder.Decode(-56711419), MessageButtons.YesNo) == ResponseType.Yes)
         {
             if (list.Count > 1)
             {

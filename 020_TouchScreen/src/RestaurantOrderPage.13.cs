@@ -497,7 +497,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
 				if (!Number.IsZero(discount) &&
 				    Message.ShowDialog(Translator.GetString(StringDecoder.Decode(-56704311)), null, Translator.GetString(StringDecoder.Decode(-56736838)),
-					    StringDecoder.Decode(-56737784), MessageButtons.YesNo, false) != ResponseType.Yes)
+					    StringDecoder.Decode(-56737784), MessageButtons.YesNo) != ResponseType.Yes)
 					return;
 
 				currentOrder2.ApplyDistributedDiscount(discounts);

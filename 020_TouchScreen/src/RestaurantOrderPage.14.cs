@@ -414,7 +414,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         // twice.
         if (saved && linkedOrderRequest != null)
         {
-            linkedOrderRequest.Annul(true);
+            linkedOrderRequest.Annul();
             linkedOrderRequest = null;
             RefreshOrderRequests(false, false);
         }

@@ -559,7 +559,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			{
 				// For any other operation type, this user's open order for the location and
 				// customer is reused when one exists, after checking it for insufficient stock.
-				var restaurantOrder = RestaurantOrder.Get(currentLocation.Id, selectedCustomer.GetPartner().Id, BusinessDomain.LoggedInUser.Id, null, null, true, false).FirstOrDefault();
+				var restaurantOrder = RestaurantOrder.Get(currentLocation.Id, selectedCustomer.GetPartner().Id, BusinessDomain.LoggedInUser.Id).FirstOrDefault();
 				if (restaurantOrder != null)
 				{
 					restaurantOrder.CheckForInsufficiency(Entity.GetRootLocation(currentLocation.Id));

@@ -508,7 +508,7 @@ sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, IOperatio
 								BusinessDomain.FeedbackProvider.TrackEvent( StringDecoder.Decode( -56736082 ), StringDecoder.Decode( -56736128 ), null );
 								// The request is annulled only after the order was finalized, so a
 								// failed finalize leaves it to be retried on the next check.
-								l_oRequest.Annul( true );
+								l_oRequest.Annul();
 								l_bOrdersCreated = true;
 							}
 						}

@@ -112,7 +112,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
         //check if request is for any opened customer orders
         var result = RestaurantOrder.Get(request.LocationId, request.PartnerId,
-            TouchScreenConfiguration.AllowOperatorsManage ? null : (long?)BusinessDomain.LoggedInUser.Id, null, null, true, false, null);
+            TouchScreenConfiguration.AllowOperatorsManage ? null : (long?)BusinessDomain.LoggedInUser.Id);
         // No open order for this customer and location: the click does nothing.
         if (result.Count == 0)
             return;
@@ -163,7 +163,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             do
             {
                 ignoreOperator = false;
-                var orderRequestsWithSameCustomer = RestaurantOrder.Get(request.LocationId, request.PartnerId, opertaorId, null, null, true, false, null);
+                var orderRequestsWithSameCustomer = RestaurantOrder.Get(request.LocationId, request.PartnerId, opertaorId);
                 if (orderRequestsWithSameCustomer.Count == 0)
                 {
                     //there is no other request with same customer
@@ -276,7 +276,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         AutoLogoutTimer.Restart();
         if (!(sender is Button button))
             return;
-        ((RestaurantOrderRequest)button.Data[StringDecoder.Decode(-56736012)]).Annul(false);
+        ((RestaurantOrderRequest)button.Data[StringDecoder.Decode(-56736012)]).Annul();
         // Both refresh flags are true here so the annulled request disappears immediately.
         RefreshOrderRequests(true, true);
     }
@@ -396,7 +396,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
     private void OnClearCustomerFilter(object sender, EventArgs args)
     {
-        customersList.SetAutoFilter(string.Empty, false, false);
+        customersList.SetAutoFilter(string.Empty, false);
     }
 
     private void OnCustomerFilterRejected(object sender, EventArgs args)

@@ -221,7 +221,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       if(currentOrder2 != null && currentOrder2.PartnerId > 0) perid = currentOrder2.PartnerId;
       customersList.Selection.Clear();
       customersList.EnableAutoFilter = true;
-      customersList.SetAutoFilter(string.Empty, false, true);
+      customersList.SetAutoFilter(string.Empty, false);
       // The model is set to null first so the list drops its old rows before the new model is
       // bound.
       customersList.Model = null;

@@ -164,7 +164,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         {
             if (Message.ShowDialog(
                 Translator.GetString("ТекущотОсъществяваноторазходнопревишавицената\r\nнадефиниранатаотстъпкавразмерна{0}."),
-                null, Translator.GetString("YouWanttoconfirmit?"), "orderwithhighdiscount", MessageButtons.YesNo, false) != Gtk.ResponseType.Yes)
+                null, Translator.GetString("YouWanttoconfirmit?"), "orderwithhighdiscount", MessageButtons.YesNo) != Gtk.ResponseType.Yes)
             {
                 return false;
             }
@@ -248,13 +248,13 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             {
                 if (this.currentOrder2.Details[index].ComboId == comboId)
                 {
-                    this.currentOrder2.RemoveDetail(index);
+                    this.currentOrder2.RemoveDetail(index, true);
                 }
             }
         }
         else
         {
-            this.currentOrder2.RemoveDetail(this.orderList.Selection[0]);
+            this.currentOrder2.RemoveDetail(this.orderList.Selection[0], true);
         }
 
         this.orderList.Selection.Clear();

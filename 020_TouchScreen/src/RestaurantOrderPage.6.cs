@@ -182,7 +182,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		if ( c == null || c.Status != LicenseConsumerStatus.Unlimited )
 		if (selectedDetail != null && selectedDetail.Quantity >= 2)
 		{
-			DeviceManager.HandleHardwareError(new HardwareErrorException(new ErrorState(Translator.GetString("Legální Verze S nemá povolenou volite A A nastavení množství přes 1 MD."), HardwareErrorSeverity.Error)));
+			BusinessDomain.DeviceManager.HandleHardwareError(new HardwareErrorException(new ErrorState(Translator.GetString("Legální Verze S nemá povolenou volite A A nastavení množství přes 1 MD."), HardwareErrorSeverity.Error)));
 			return;
 		}
 		if (selectedDetail != null)

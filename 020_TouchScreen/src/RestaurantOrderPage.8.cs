@@ -157,7 +157,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 				EntityId = item.Id,
 				Color = categoryColor
 			};
-			if (ItemImage.Cache.Get(item.Id, 0, true) != null)
+			if (ItemImage.Cache.Get(item.Id) != null)
 				newEntity.Icon = ImageLoader.IssueImageIconName;
 			try
 			{

@@ -561,7 +561,7 @@ using Warehouse.Widgets.CustomDraw;
 			{
 				userId=null;
 			}
-			var orders=RestaurantOrder.Get(null,null,userId,null,null,false,false,null);
+			var orders=RestaurantOrder.Get(null,null,userId);
 			var locationEntities=Entity.Get(true).Where(entity=>entity.Type==StringDecoder.Decode(-56719534));var locationIds=new HashSet<long>(locationEntities.Select(entity=>entity.Id));
 			return orders.Where(order=>locationIds.Contains(order.LocationId)).ToList();
 		}
