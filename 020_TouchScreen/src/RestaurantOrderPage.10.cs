@@ -104,7 +104,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         // saved (Quantity − OriginalQuantity) is subtracted first.
         if (TouchScreenConfig.Addin.DisableItemButtonsWithNoAvailabilityAndDisabledAutoProduction && item.IsManualProductionOnly && currentLocation != null) {
             long rootLocation = Warehouse.TouchScreen.Entity.GetRootLocation(currentLocation.Id);
-            double availability = Item.GetAvailability(item.Id, rootLocation, null, null, true);
+            double availability = Item.GetAvailability(item.Id, rootLocation);
             if (currentOrder2 != null && currentOrder2.Details.Count > 0) {
                 if (currentOrder2.Details[0].Sign < 0 || currentOrder2.OperationType == OperationType.RestaurantOrder) {
                     ItemDetailFilter itemFilter = new ItemDetailFilter { item = item };
@@ -333,7 +333,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         string shortcutKey = KeyShortcuts.KeyToString(data);
         string itemCode;
         if (!BusinessDomain.QuickItems.TryGetValue(shortcutKey, out itemCode)) { return false; }
-        Item item = Item.GetByAny(itemCode, OperationType.Any);
+        Item item = Item.GetByAny(itemCode, out _, out _, out _, out _, OperationType.Any);
         if (item == null) { return false; }
         // Shortcut adds are treated as scans, so modifier classes are prompted.
         AddItemToOrder(item, 1d, true, false, null, false);

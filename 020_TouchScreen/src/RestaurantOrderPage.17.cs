@@ -418,7 +418,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
     {
         if (partner.Id == currentOrder2.PartnerId)
         {
-            int numberOfUsers = User.GetAll(null).Count(IsNotCurrentUser);
+            int numberOfUsers = User.GetAll().Count(IsNotCurrentUser);
             // Count excludes the order's own user; two or fewer other users blocks reselecting the
             // same partner.
             if (numberOfUsers <= 2)

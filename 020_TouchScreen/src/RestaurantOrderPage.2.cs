@@ -152,10 +152,10 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       // handling below.
       opens =
         currentLocation == null
-        ? new BindingListModel<RestaurantOrder>()
+        ? new BindingListModel<RestaurantOrder>(new RestaurantOrder[0])
         : RestaurantOrder.Get(currentLocation.Id, userId: userId);
       Warehouse.Business.Entities.Partner.Cache.EnsureByIds(opens.Select(ro => ro.PartnerId).ToArray());
-      col = opens.Select(ro => new OrderRow(ro)).ToList();
+      col = opens.Select(ro => new OrderRow(Warehouse.Business.Entities.Partner.Cache.GetById(ro.PartnerId), ro)).ToList();
       // With no open orders, the selected customer is still shown unless its unsaved order holds
       // only MENU-sourced details. In that case the order is discarded and the selection cleared.
       if(col.Count == 0) {

@@ -271,7 +271,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		Partner partner = Partner.GetByBulstat (filter) ??
 			Partner.GetByTaxNumber (filter) ??
 			LoyaltyProvider.GetActive ().FindPartnerByCard (filter) ??
-			Partner.Cache.GetByName (filter, (OperationType) (-1));
+			Partner.Cache.GetByName (filter);
 
 		// When nothing matches, or the match is the customer already selected, the loyalty
 		// provider is still given the result (which may be null) and the caller is told the input

@@ -35,5 +35,17 @@ namespace Warehouse.Presentation
 
 			return Children.Select (child => child.FindNode (predicate)).FirstOrDefault (node => node != null);
 		}
+
+		/// <summary>Puts <paramref name="nodes"/>, in their order, right after the entry named
+		/// <paramref name="name"/> among its siblings; nothing when no entry under this one has that name.</summary>
+		public void InsertAfter (string name, params ReportEntryNode [] nodes)
+		{
+			ReportEntryNode parent = FindNode (node => node.Children.Any (child => child.Name == name));
+			if (parent == null)
+				return;
+
+			int index = parent.Children.FindIndex (child => child.Name == name);
+			parent.Children.InsertRange (index + 1, nodes);
+		}
 	}
 }
