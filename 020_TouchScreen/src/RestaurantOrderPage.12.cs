@@ -870,7 +870,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 
         string hintMsg;
         string bypassMsg;
-        if (Entity.IsLocationAllowed(new Operation() { OperationType = check }, location.Id, out hintMsg, out bypassMsg))
+        if (Entity.IsLocationAllowed(new RestaurantOrder { OperationType = check }, location.Id, out hintMsg, out bypassMsg))
         {
             return true;
         }

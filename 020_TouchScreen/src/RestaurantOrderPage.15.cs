@@ -531,7 +531,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			// buttons. A non-null order is still shown.
 			if (value == null)
 			{
-				orderList.Model = new BindingListModel();
+				orderList.Model = new BindingListModel<RestaurantOrderDetail>(new RestaurantOrderDetail[0]);
 				SetCurrentOrder(null);
 
 				discountButton.Sensitive = false;

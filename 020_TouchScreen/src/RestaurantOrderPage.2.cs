@@ -262,7 +262,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
         object o;
         if(customersList.Selection.Count > 0) {
           row = customersList.Selection[0];
-          col = customersList.Model;
+          col = (IListModel) customersList.Model;
           if(col != null && col.Count > row) {
             // When the list is in partner-search mode the selected item is a Partner, which is
             // wrapped in an OrderRow so RestoreSelection can match it.
@@ -296,7 +296,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
         IListModel col;
         if(customersList.Selection.Count > 0) {
           row = customersList.Selection[0];
-          col = customersList.Model;
+          col = (IListModel) customersList.Model;
           if(col != null && col.Count > row) {
             // This cast assumes the current model holds OrderRow items.
             last = (OrderRow)col[row];

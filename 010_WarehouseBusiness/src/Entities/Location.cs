@@ -53,11 +53,11 @@ namespace Warehouse.Business.Entities
 		}
 
 		/// <summary>The location documents of the location are numbered under; a location here belongs to no other, so it is itself.</summary>
-		/// <summary>Whether open restaurant orders wait at the location, of the customer and the waiter where they are given.</summary>
-		public static bool HasRestaurantOrders (long locationId, long? partnerId, long? operatorId)
+		/// <summary>Whether open restaurant orders wait at the location (at any, when none is given), of the customer and the waiter where they are given.</summary>
+		public static bool HasRestaurantOrders (long? locationId, long? partnerId = null, long? operatorId = null)
 		{
 			return BusinessDomain.DataAccessProvider.ExecuteScalar<long> (
-				@"SELECT COUNT(*) FROM operations WHERE OperType = @type AND ObjectID = @location
+				@"SELECT COUNT(*) FROM operations WHERE OperType = @type AND (@location IS NULL OR ObjectID = @location)
   AND (@partner IS NULL OR PartnerID = @partner) AND (@user IS NULL OR UserID = @user)",
 				new DbParam ("type", OperationType.RestaurantOrder), new DbParam ("location", locationId),
 				new DbParam ("partner", partnerId), new DbParam ("user", operatorId)) > 0;
