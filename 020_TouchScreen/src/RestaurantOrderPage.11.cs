@@ -76,9 +76,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 		row = Math.Max(row, 0);
 		row = Math.Min(row, visual.Height ?? -1);
 
-		var priceGroup = Operation.GetOperationTypeUsesPriceIn(currentOrder2.OperationType)
-			? PriceGroup.Input
-			: currentOrder2.GetPriceGroup();
+		var priceGroup = currentOrder2.GetPriceGroup();
 
 		var locationPath = currentLocation != null ? TEntity.GetRootLocation(currentLocation.Id) : -1L;
 
@@ -96,7 +94,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 
 		settings.ParentEntityId = parentId;
 
-		if (ItemImage.Cache.Get(item.Id, 0, true) != null)
+		if (ItemImage.Cache.Get(item.Id) != null)
 		{
 			if (button != null)
 				button.Icon = "image.png";
@@ -304,7 +302,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 
 	void SetItemPriceText(object sender, TextRequestEventArgs e)
 	{
-		var priceGroup = currentOrder2?.GetPriceGroup() ?? PriceGroup.Default;
+		var priceGroup = currentOrder2?.GetPriceGroup() ?? PriceGroup.RetailPrice;
 		e.Text = e.Obj is TItem item
 			? Currency.ToString(item.GetPriceGroupPrice(
 				priceGroup, true,
@@ -426,7 +424,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 			// refilter on its own.
 			customerList.EnableAutoFilter = true;
 
-			customerList.SetAutoFilter(search, false, false);
+			customerList.SetAutoFilter(search, false);
 
 			customerList.Model = availableItems;
 
@@ -436,7 +434,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 
 		customerList.EnableAutoFilter = true;
 
-		customerList.SetAutoFilter(search, shouldSelect, false);
+		customerList.SetAutoFilter(search, shouldSelect);
 
 		customerList.EnableAutoFilter = false;
 	}

@@ -793,7 +793,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
         if (list.Count > 0 && Message.ShowDialog(
             Translator.GetString("There are one or more reservations nearly due in this location."), null,
             Translator.GetString("Do you want to use one of these reservations and convert it to an order?"),
-            StringDecoder.Decode(-56711419), MessageButtons.YesNo, false) == ResponseType.Yes)
+            StringDecoder.Decode(-56711419), MessageButtons.YesNo) == ResponseType.Yes)
         {
             if (list.Count > 1)
             {
@@ -830,7 +830,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
             else if (reservation.CheckForSavedModification(() =>
                 {
                     reservation.Options |= OperationOption.LoadBackup;
-                    ((RestaurantOrder)reservation).CommitChanges(false, false, null, false, true);
+                    ((RestaurantOrder)reservation).CommitChanges ();
                 }, true))
             {
                 MessageError.ShowDialog(Translator.GetString("This reservation is empty."), ErrorSeverity.Warning, null, MessageButtons.Ok);
@@ -870,7 +870,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 
         string hintMsg;
         string bypassMsg;
-        if (Entity.IsLocationAllowed(new Operation() { OperationType = check }, location.Id, out hintMsg, out bypassMsg))
+        if (Entity.IsLocationAllowed(new RestaurantOrder { OperationType = check }, location.Id, out hintMsg, out bypassMsg))
         {
             return true;
         }

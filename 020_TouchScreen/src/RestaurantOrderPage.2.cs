@@ -152,10 +152,10 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       // handling below.
       opens =
         currentLocation == null
-        ? new BindingListModel<RestaurantOrder>()
+        ? new BindingListModel<RestaurantOrder>(new RestaurantOrder[0])
         : RestaurantOrder.Get(currentLocation.Id, userId: userId);
       Warehouse.Business.Entities.Partner.Cache.EnsureByIds(opens.Select(ro => ro.PartnerId).ToArray());
-      col = opens.Select(ro => new OrderRow(ro)).ToList();
+      col = opens.Select(ro => new OrderRow(Warehouse.Business.Entities.Partner.Cache.GetById(ro.PartnerId), ro)).ToList();
       // With no open orders, the selected customer is still shown unless its unsaved order holds
       // only MENU-sourced details. In that case the order is discarded and the selection cleared.
       if(col.Count == 0) {
@@ -221,7 +221,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       if(currentOrder2 != null && currentOrder2.PartnerId > 0) perid = currentOrder2.PartnerId;
       customersList.Selection.Clear();
       customersList.EnableAutoFilter = true;
-      customersList.SetAutoFilter(string.Empty, false, true);
+      customersList.SetAutoFilter(string.Empty, false);
       // The model is set to null first so the list drops its old rows before the new model is
       // bound.
       customersList.Model = null;
@@ -262,7 +262,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
         object o;
         if(customersList.Selection.Count > 0) {
           row = customersList.Selection[0];
-          col = customersList.Model;
+          col = (IListModel) customersList.Model;
           if(col != null && col.Count > row) {
             // When the list is in partner-search mode the selected item is a Partner, which is
             // wrapped in an OrderRow so RestoreSelection can match it.
@@ -296,7 +296,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
         IListModel col;
         if(customersList.Selection.Count > 0) {
           row = customersList.Selection[0];
-          col = customersList.Model;
+          col = (IListModel) customersList.Model;
           if(col != null && col.Count > row) {
             // This cast assumes the current model holds OrderRow items.
             last = (OrderRow)col[row];
