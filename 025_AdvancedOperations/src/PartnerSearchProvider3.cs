@@ -24,7 +24,7 @@ sealed class PartnerSearchProvider3 : SearchProviderBase
 			return Array.Empty<SearchResult>();
 		}
 
-		var partnersManageableListModel = Partner.GetAll();
+		var partnersManageableListModel = Partner.GetAll(null, null, false);
 		partnersManageableListModel.SetFilter(term);
 
 		return partnersManageableListModel
@@ -41,14 +41,14 @@ sealed class PartnerSearchProvider3 : SearchProviderBase
 				   {
 					   PartnerId = partner.Id,
 					   UserId = BusinessDomain.LoggedInUser.Id,
-					   LoggedInUserId = BusinessDomain.LoggedInUser.Id,
+					   LoggedUserId = BusinessDomain.LoggedInUser.Id,
 				   };
 				   // The return starts with one empty detail line for the user to fill in.
 				   returnOperation.AddNewDetail();
 
 				   var wbpOperationBase = new ReturnPage();
 
-				   wbpOperationBase.LoadOperation(GetOperationWithDefaultsForPartner<ReturnDetail, ReturnDetail>(returnOperation, partner));
+				   wbpOperationBase.LoadOperation(GetOperationWithDefaultsForPartner(returnOperation, partner));
 
 				   PresentationDomain.MainForm.AddNewPage(wbpOperationBase, true);
 			   })

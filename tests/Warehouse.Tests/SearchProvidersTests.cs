@@ -48,5 +48,9 @@ public class SearchProvidersTests
         Assert.Empty(Create("PartnerSearchProvider6").Search("cash", 10));
         SearchResult client = Assert.Single(Create("PartnerSearchProvider6").Search("clie", 10));
         Assert.Equal(new[] { "Name", "Client", "UIC", "BG123" }, client.GetDescription().Skip(2).Take(4));
+
+        // the return search's partner list: a found partner's result is captioned by a hidden string
+        Assert.Empty(Create("PartnerSearchProvider3").Search("supplier", 10));
+        Assert.Contains("PartnerSearchProvider3.GetReturnOperationSearchResult", Record.Exception(() => Create("PartnerSearchProvider3").Search("CASH", 10)).StackTrace);
     });
 }
