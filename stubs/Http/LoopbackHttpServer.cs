@@ -1,6 +1,6 @@
-// The common part of 019's HTTP stand-ins (the mobile-money gateway, the ethysCARD middleware), not a
-// real server: an HttpListener on a free port of 127.0.0.1 that hands each request and its body to the
-// stand-in and writes the stand-in's answer back as JSON. The tests compile it in.
+// The common part of the HTTP stand-ins (019's mobile-money gateway and ethysCARD middleware, 012's
+// RS.GE waybill service), not a real server: an HttpListener on a free port of 127.0.0.1 that hands each
+// request and its body to the stand-in and writes the stand-in's answer back (JSON unless it says otherwise). The tests compile it in.
 using System;
 using System.IO;
 using System.Net;
@@ -30,6 +30,9 @@ public abstract class LoopbackHttpServer : IDisposable
     /// <summary>The answer to a request whose body is given.</summary>
     protected abstract string Answer(HttpListenerRequest request, string body);
 
+    /// <summary>The content type of the answers.</summary>
+    protected virtual string ContentType => "application/json";
+
     private void Serve()
     {
         while (listener.IsListening) {
@@ -45,7 +48,7 @@ public abstract class LoopbackHttpServer : IDisposable
             using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                 body = reader.ReadToEnd();
             byte[] answer = Encoding.UTF8.GetBytes(Answer(context.Request, body));
-            context.Response.ContentType = "application/json";
+            context.Response.ContentType = ContentType;
             context.Response.OutputStream.Write(answer, 0, answer.Length);
             context.Response.Close();
         }

@@ -7,19 +7,15 @@
 // password, or one that does not fit the waybill's state, answers -1. The tests compile it in.
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 
-public sealed class RsGeStub : IDisposable
+public sealed class RsGeStub : LoopbackHttpServer
 {
     private static readonly XNamespace service = "http://tempuri.org/";
     private static readonly XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
-    private readonly HttpListener listener = new HttpListener();
     private readonly string user;
     private readonly string password;
     private readonly long sellerId;
@@ -41,40 +37,19 @@ public sealed class RsGeStub : IDisposable
         this.user = user;
         this.password = password;
         this.sellerId = sellerId;
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint) probe.LocalEndpoint).Port;
-        probe.Stop();
-        Url = "http://127.0.0.1:" + port + "/WayBillService.asmx";
-        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-        listener.Start();
-        new Thread(Serve) { IsBackground = true }.Start();
+        Url = Root + "WayBillService.asmx";
     }
 
-    private void Serve()
+    protected override string ContentType => "text/xml; charset=utf-8";
+
+    protected override string Answer(HttpListenerRequest request, string body)
     {
-        while (listener.IsListening) {
-            HttpListenerContext context;
-            try {
-                context = listener.GetContext();
-            } catch (HttpListenerException) {
-                return;
-            } catch (ObjectDisposedException) {
-                return;
-            }
-
-            string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-            XElement call = XDocument.Parse(body).Root.Element(soap + "Body").Elements().First();
-            string method = call.Name.LocalName;
-            var response = new XElement(service + (method + "Response"));
-            bool known = (string) call.Element(service + "su") == user && (string) call.Element(service + "sp") == password;
-            response.AddFirst(Answer(method, call, known, response));
-
-            byte[] bytes = Encoding.UTF8.GetBytes(new XDocument(new XElement(soap + "Envelope", new XElement(soap + "Body", response))).ToString());
-            context.Response.ContentType = "text/xml; charset=utf-8";
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
-        }
+        XElement call = XDocument.Parse(body).Root.Element(soap + "Body").Elements().First();
+        string method = call.Name.LocalName;
+        var response = new XElement(service + (method + "Response"));
+        bool known = (string) call.Element(service + "su") == user && (string) call.Element(service + "sp") == password;
+        response.AddFirst(Answer(method, call, known, response));
+        return new XDocument(new XElement(soap + "Envelope", new XElement(soap + "Body", response))).ToString();
     }
 
     /// <summary>The result element of the call, after doing what it asks.</summary>
@@ -129,10 +104,5 @@ public sealed class RsGeStub : IDisposable
             return result(-1);
         waybill.State = to;
         return result(1);
-    }
-
-    public void Dispose()
-    {
-        listener.Close();
     }
 }
