@@ -2,6 +2,7 @@ using Mono.Addins;
 using System;
 using System.Linq;
 using Warehouse.Business;
+using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Component.ListView;
 using Warehouse.Data;

@@ -5,6 +5,7 @@ using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Business;
+using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 
 /// <summary>

@@ -172,4 +172,48 @@ namespace Warehouse.Presentation
 			NewSale ();
 		}
 	}
+
+	/// <summary>
+	/// The page of a sale of type TOper on the operation page's grid: it opens the sale of the id
+	/// given (<see cref="GetById"/>) to edit it, or a new one at the default partner and location,
+	/// the logged-in user and today.
+	/// </summary>
+	public abstract class WbpSale<TOper, TDetail> : WbpOperationWithPriceRules<TOper, TDetail>
+		where TOper : Operation<TDetail>, new () where TDetail : OperationDetail, new ()
+	{
+		protected WbpSale (long? operationId)
+		{
+			InitializeForm (operationId);
+		}
+
+		protected abstract void InitializeForm (long? operationId);
+
+		protected abstract TOper GetById (long operationId);
+
+		protected override void ReInitializeForm (long? operationId)
+		{
+			base.ReInitializeForm (operationId);
+			if (operationId.HasValue) {
+				operation = GetById (operationId.Value) ?? throw new OperationNotFoundException ();
+				SetPartnerName (operation.PartnerId);
+				SetLocationName (operation.LocationId);
+				SetUserName (operation.UserId);
+				SetDate (operation.Date);
+				SetNote (null);
+				SetOperationTotalAndEditMode ();
+			} else {
+				operation = new TOper ();
+				operation.AddNewDetail ();
+				SetPartnerName ();
+				SetLocationName ();
+				SetUser (BusinessDomain.LoggedUser);
+				SetDate (BusinessDomain.Today);
+				SetNote (null);
+				SetOperationTotalAndNewMode ();
+			}
+			InitializeGrid ();
+			BindGrid ();
+			LoadGridsAndPanelsState ();
+		}
+	}
 }
