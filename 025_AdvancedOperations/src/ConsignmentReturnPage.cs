@@ -115,7 +115,7 @@ internal sealed class ConsignmentReturnPage : WbpOperationBase<Warehouse.Advance
         {
             operation = new Warehouse.AdvancedOperations.Business.Operations.ConsignmentReturn();
             operation.AddNewDetail();
-            operation.LoggedInUserId = Warehouse.Business.BusinessDomain.LoggedInUser.Id;
+            operation.LoggedUserId = Warehouse.Business.BusinessDomain.LoggedInUser.Id;
             operation.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
 
             SetPartnerName();

@@ -13,6 +13,7 @@ using Warehouse.Presentation.Dialogs;
 
 using Warehouse.Business.Operations;
 using Warehouse.Business.Licensing;
+using CRTranslator = Warehouse.AdvancedOperations.Resources.Strings;
 
 /// <summary>
 /// Consigned rows come from the loaded consignment; the user only enters sold quantities, never
@@ -190,7 +191,7 @@ internal sealed class ConsignmentSalePage : WbpSale<ConsignmentSale, Consignment
     protected override void InitializeQuantityColumn(ColumnController o)
     {
         // Extra read-only column placed before the base quantity column.
-        var quantityCell = new CellTextQuantity(InternalStringConstants.DecimalPlacesForQuantityDisplay);
+        var quantityCell = new CellTextQuantity(BusinessDomain.AppConfiguration.QuantityPrecision);
         var quantityColumn = new Column(CRTranslator.Stock, quantityCell, 0.10){ MinWidth = 70};
         o.Add(quantityColumn);
 

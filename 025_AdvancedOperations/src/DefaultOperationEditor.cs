@@ -29,12 +29,12 @@ internal sealed class DefaultOperationEditor : IOperationEditor
 
     public bool CanEditOperation(long id)
     {
-        return BusinessDomain.RestrictionTree.HasAccess(Strings.DebitNote);
+        return BusinessDomain.RestrictionTree.HasAccess(Warehouse.AdvancedOperations.Resources.Strings.DebitNote);
     }
 
     public WbpOperationBase GetEditorPage(object o)
     {
-        if (!BusinessDomain.RestrictionTree.HasAccess(Strings.DebitNote))
+        if (!BusinessDomain.RestrictionTree.HasAccess(Warehouse.AdvancedOperations.Resources.Strings.DebitNote))
             return null;
 
         try

@@ -57,6 +57,12 @@ namespace Warehouse.Presentation
 		protected string pageTitle;
 		/// <summary>The column of the grid the cursor starts in.</summary>
 		protected int cursorAtColumn;
+		/// <summary>Set while the page closes: a value refused then shows no message.</summary>
+		protected bool pageCloseRequested;
+		/// <summary>The operation's partner, as last chosen.</summary>
+		protected Partner partner;
+		/// <summary>The picture of the page's confirmations.</summary>
+		protected const string OK = "Icons.Ok24.png";
 
 		protected readonly EventBox evbIcon = new EventBox { Name = "evbIcon" };
 		protected readonly ListView grid = new ListView { Name = "grid" };
@@ -110,6 +116,7 @@ namespace Warehouse.Presentation
 			txtNote.Changed += (sender, e) => { if (operation != null) operation.Note = txtNote.Text; };
 
 			grid.CellButtonPressEvent += (sender, args) => EditGridCell (args.Cell.Row, args.Cell.Column);
+			GridNavigator = new GridNavigator (grid, EditGridField, rowCreator: () => { operation.AddNewDetail (); return true; });
 			var hboFooter = new HBox (false, 6);
 			hboFooter.PackStart (new Label (Translator.GetString ("Note:")), false, false, 0);
 			hboFooter.PackStart (txtNote, true, true, 0);
@@ -157,6 +164,26 @@ namespace Warehouse.Presentation
 		public bool LocationVisible { get => GetRowVisible (1); set => SetRowVisible (1, value); }
 		public bool UserVisible { get => GetRowVisible (2); set => SetRowVisible (2, value); }
 		public bool DateVisible { get => GetRowVisible (3); set => SetRowVisible (3, value); }
+		public bool PartnerSensitive { get => cboPartner.Sensitive; set => cboPartner.Sensitive = value; }
+		public bool LocationSensitive { get => cboLocation.Sensitive; set => cboLocation.Sensitive = value; }
+
+		/// <summary>Moves through the grid's cells as the keys say (Enter, Tab, the arrows), adding a row after the last one where allowed.</summary>
+		protected GridNavigator GridNavigator { get; }
+
+		/// <summary>Puts the focus on the partner; <paramref name="next"/> goes on to the date's next field, the grid.</summary>
+		protected void PartnerFocus (bool next = false)
+		{
+			if (next)
+				DateFocusNext ();
+			else
+				cboPartner.GrabFocus ();
+		}
+
+		/// <summary>Where the focus goes after the date: the item of the last row.</summary>
+		protected virtual void DateFocusNext ()
+		{
+			EditGridField (operation.Details.Count - 1, colItem.Index);
+		}
 
 		public virtual string HelpFile => null;
 
@@ -204,6 +231,7 @@ namespace Warehouse.Presentation
 		{
 			cboPartner.SetSelection (partnerId ?? Partner.DefaultId);
 			operation.PartnerId = cboPartner.GetSelectedValue<long> ();
+			partner = Partner.GetById (operation.PartnerId);
 		}
 
 		protected void SetLocationName (long? locationId = null)
@@ -278,9 +306,7 @@ namespace Warehouse.Presentation
 			colItem = new Column (Translator.GetString ("Item"), new CellText ("ItemName") { IsEditable = true }, 0.4, "ItemName");
 			colItem.CellEditEnd += (sender, args) => ItemColumnEvaluate (args.Cell.Row, args.NewValue as string);
 			columns.Add (colItem);
-			colQuantity = new Column (Translator.GetString ("Qtty"), new CellTextNumber ("Quantity") { IsEditable = true }, 0.1, "Quantity");
-			colQuantity.CellEditEnd += (sender, args) => EvaluateDetail (args.Cell.Row, detail => detail.Quantity = ToDouble (args.NewValue));
-			columns.Add (colQuantity);
+			InitializeQuantityColumn (columns);
 			InitializePurchasePriceColumn (columns);
 			InitializeSalePriceColumn (columns);
 			InitializeDiscountColumn (columns);
@@ -298,6 +324,31 @@ namespace Warehouse.Presentation
 				InitializeDisabledLotLocationColumn (columns);
 			InitializeTotalColumn (columns);
 			grid.ColumnController = columns;
+		}
+
+		protected virtual void InitializeQuantityColumn (ColumnController columns)
+		{
+			colQuantity = new Column (Translator.GetString ("Qtty"), new CellTextNumber ("Quantity") { IsEditable = true }, 0.1, "Quantity");
+			colQuantity.CellEditEnd += (sender, args) => {
+				int row = args.Cell.Row;
+				if (row >= 0 && row < operation.Details.Count)
+					args.Result = QtyColumnEvaluate (ref row, ToDouble (args.NewValue));
+				SetOperationTotal ();
+			};
+			columns.Add (colQuantity);
+		}
+
+		/// <summary>Takes the quantity typed on the row; false keeps the edit in the cell.</summary>
+		protected virtual bool QtyColumnEvaluate (ref int row, double value)
+		{
+			operation.Details [row].Quantity = value;
+			return true;
+		}
+
+		/// <summary>Gives the line its lot from those the location holds, where lots are kept.</summary>
+		protected void LotsEvaluate (System.Collections.Generic.IEnumerable<TDetail> details, TDetail detail, bool showMessage)
+		{
+			operation.LotsEvaluate (new [] { detail });
 		}
 
 		static double ToDouble (object value) => value is string text ? Number.ParseExpression (text) : Convert.ToDouble (value ?? 0d);
@@ -472,6 +523,11 @@ namespace Warehouse.Presentation
 
 		public override bool EditGridCell (int row, int column)
 		{
+			return EditGridField (row, column);
+		}
+
+		protected virtual bool EditGridField (int row, int column)
+		{
 			return grid.BeginCellEdit (new CellEventArgs (column, row));
 		}
 
@@ -515,7 +571,7 @@ namespace Warehouse.Presentation
 		#region Saving
 
 		/// <summary>Whether the operation has its partner and location.</summary>
-		protected bool OperationValidate (bool showWarning)
+		protected virtual bool OperationValidate (bool showWarning = true)
 		{
 			if (operation.PartnerId > 0 && operation.LocationId > 0)
 				return true;
@@ -528,7 +584,7 @@ namespace Warehouse.Presentation
 		/// Leaves out the rows with no item or no quantity; false, with the page's warning, when
 		/// none is left.
 		/// </summary>
-		protected bool OperationDetailsValidate (bool showWarning, bool checkAvailability = false, bool checkPrices = false)
+		protected virtual bool OperationDetailsValidate (bool showWarning, bool checkAvailability = false, bool checkPrices = false)
 		{
 			CurrentColumnEvaluate ();
 			for (int i = operation.Details.Count - 1; i >= 0; i--)
@@ -542,6 +598,13 @@ namespace Warehouse.Presentation
 			if (showWarning)
 				MessageError.ShowDialog (GetNoValidRowsWarning (), ErrorSeverity.Warning);
 			return false;
+		}
+
+		/// <summary>Shows the warning about the lines when asked to.</summary>
+		protected void OperationDetailValidationWarning (string message, bool showWarning)
+		{
+			if (showWarning)
+				MessageError.ShowDialog (message, ErrorSeverity.Warning);
 		}
 
 		/// <summary>Ends the editing of the grid before the operation is saved; false when it cannot be.</summary>
@@ -590,9 +653,9 @@ namespace Warehouse.Presentation
 			return true;
 		}
 
-		protected void OnOperationSaved ()
+		protected virtual void OnOperationSaved (Operation saved = null, long? id = null)
 		{
-			OnOperationSaved (operation);
+			base.OnOperationSaved (saved ?? operation);
 		}
 
 		/// <summary>Asks, saves the operation and starts a new one; a derived page saves its own way.</summary>

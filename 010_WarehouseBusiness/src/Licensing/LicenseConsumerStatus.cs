@@ -9,6 +9,8 @@ namespace Warehouse.Business.Licensing
 		Valid,
 		/// <summary>A licence of the limited edition.</summary>
 		Limited,
+		/// <summary>A trial licence.</summary>
+		Test,
 
 		NoLicense = Invalid,
 		OK = Valid,

@@ -27,6 +27,8 @@ namespace Warehouse.Business.Operations
 		Deleted,
 		/// <summary>A document that may not be changed any more.</summary>
 		Blocked,
+		/// <summary>A document whose work was begun and is kept to be continued.</summary>
+		InProgress,
 		Active = Default,
 		// The names the touch screen gives a stored (opened) order.
 		Opened = Default,

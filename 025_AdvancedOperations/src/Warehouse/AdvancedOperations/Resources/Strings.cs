@@ -2,7 +2,8 @@ namespace Warehouse.AdvancedOperations.Resources
 {
 	/// <summary>
 	/// The add-in's string resources (Warehouse.AdvancedOperations.Resources.Strings): each text is
-	/// read by its name from the resources embedded in the assembly. The resource itself is not in
+	/// read by its name from the resources embedded in the assembly (the consignment sale page
+	/// reads them as CRTranslator). The resource itself is not in
 	/// the first commit and none is shipped, so a read stops with MissingManifestResourceException.
 	/// </summary>
 	internal static class Strings
@@ -14,7 +15,12 @@ namespace Warehouse.AdvancedOperations.Resources
 
 		static string Get (string name) => ResourceManager.GetString (name);
 
+		internal static string ConfirmSaveEditedConsignment => Get (nameof (ConfirmSaveEditedConsignment));
+		internal static string ConfirmSaveNewConsignment => Get (nameof (ConfirmSaveNewConsignment));
 		internal static string Consignment => Get (nameof (Consignment));
+		internal static string ConsignmentCardTitle => Get (nameof (ConsignmentCardTitle));
+		internal static string ContinueWorkOnOperation => Get (nameof (ContinueWorkOnOperation));
+		internal static string CreateNewConsignmentSale => Get (nameof (CreateNewConsignmentSale));
 		internal static string DebitNote => Get (nameof (DebitNote));
 		internal static string DebitNoteDescription => Get (nameof (DebitNoteDescription));
 		internal static string DebitNoteHelpFile => Get (nameof (DebitNoteHelpFile));
@@ -24,10 +30,18 @@ namespace Warehouse.AdvancedOperations.Resources
 		internal static string DocumentDate => Get (nameof (DocumentDate));
 		internal static string EditDebitNote => Get (nameof (EditDebitNote));
 		internal static string EditOperation => Get (nameof (EditOperation));
+		internal static string InsufficientAvailability => Get (nameof (InsufficientAvailability));
 		internal static string NewDebitNote => Get (nameof (NewDebitNote));
+		internal static string OperationEmpty => Get (nameof (OperationEmpty));
 		internal static string Print => Get (nameof (Print));
 		internal static string RecordOfPrice => Get (nameof (RecordOfPrice));
 		internal static string SellPriceWithVat => Get (nameof (SellPriceWithVat));
+		internal static string Stock => Get (nameof (Stock));
+		internal static string TestWarningMessageText1 => Get (nameof (TestWarningMessageText1));
+		internal static string TestWarningMessageText2 => Get (nameof (TestWarningMessageText2));
 		internal static string UnableToProcessLoyaltyOperation => Get (nameof (UnableToProcessLoyaltyOperation));
+		internal static string WarnOperationConsignmentHasNoRows => Get (nameof (WarnOperationConsignmentHasNoRows));
+		internal static string WarnSaveEditedConsignment => Get (nameof (WarnSaveEditedConsignment));
+		internal static string WarnSaveNewConsignment => Get (nameof (WarnSaveNewConsignment));
 	}
 }

@@ -239,7 +239,11 @@ namespace Warehouse.Component.ListView
 
         public CellPosition EditedCell => editedCell;
 
-        public object EditedCellValue => editedCell.IsValid ? columnController [editedCell.Column].ListCell.EditValue : null;
+        public object EditedCellValue
+        {
+            get => editedCell.IsValid ? columnController [editedCell.Column].ListCell.EditValue : null;
+            set { if (editedCell.IsValid) columnController [editedCell.Column].ListCell.EditValue = value; }
+        }
 
         /// <summary>
         /// Starts editing the named cell: false when editing is disabled, the cell is out of range
