@@ -67,7 +67,7 @@ sealed class ExpirationDateEditor: PropertyEditor
 			// The property is created and filled from the lot only when the helper decides a
 			// reload is due; otherwise a missing property stays missing and null goes to
 			// GetObjPropText.
-			if (LotHelper.ShouldLoadProductionExpiry (opDet, prop, GetNavigator (), currItem)) {
+			if (OperationRules.IsDetailFilteredOut (opDet, prop, GetNavigator (), currItem)) {
 
 				if (prop == null) {
 					prop = new OperationProperty () {
@@ -89,7 +89,7 @@ sealed class ExpirationDateEditor: PropertyEditor
 
 			OperationProperty prop = opDet.Properties.FirstOrDefault (p => p.Key == "FechaCaducidad");
 
-			if (LotHelper.ShouldLoadProductionExpiry (opDet, prop, GetNavigator (), currItem)) {
+			if (OperationRules.IsDetailFilteredOut (opDet, prop, GetNavigator (), currItem)) {
 
 				if (prop == null) {
 
@@ -128,7 +128,7 @@ sealed class ExpirationDateEditor: PropertyEditor
 		long lotId;
 		// lotId is written even when no lot is found; currItem then carries that id into the next
 		// reload check.
-		Lot l = LotHelper.GetLot (opDet, GetNavigator ()?.Operation, out lotId);
+		Lot l = OperationRules.GetLot (opDet, GetNavigator ()?.Operation, out lotId);
 		// IntValue records the item id the date was taken from, which is what the reload check can
 		// compare against.
 		prop.IntValue = opDet.ItemId;

@@ -70,7 +70,7 @@ sealed class ProductionDateEditor: PropertyEditor
 
 			// Only when the helper asks for a reload is a missing property created and filled;
 			// otherwise the existing value, or null, is shown unchanged.
-			if (LotHelper.ShouldLoadProductionExpiry (opDet, prop, GetNavigator (), currItem)) {
+			if (OperationRules.IsDetailFilteredOut (opDet, prop, GetNavigator (), currItem)) {
 
 				if (prop == null) {
 					prop = new OperationProperty () {
@@ -93,7 +93,7 @@ sealed class ProductionDateEditor: PropertyEditor
 
 			OperationProperty prop = opDet.Properties.FirstOrDefault (p => p.Key == "FechaVencimiento");
 
-			if (LotHelper.ShouldLoadProductionExpiry (opDet, prop, GetNavigator (), currItem)) {
+			if (OperationRules.IsDetailFilteredOut (opDet, prop, GetNavigator (), currItem)) {
 
 				if (prop == null) {
 					prop = new OperationProperty () {
@@ -129,7 +129,7 @@ sealed class ProductionDateEditor: PropertyEditor
 	{
 		long lotId;
 		// The operation may be null when there is no navigator; the helper receives that null.
-		Lot l = LotHelper.GetLot (opDet, GetNavigator ()?.Operation, out lotId);
+		Lot l = OperationRules.GetLot (opDet, GetNavigator ()?.Operation, out lotId);
 		// The item id is stored together with the date so a later check can tell whether the line
 		// still has the same item.
 		prop.IntValue = opDet.ItemId;

@@ -133,6 +133,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "ItemsManagementUseLots")]
 		public bool ItemsManagementUseLots { get; set; }
 
+		/// <summary>Whether the lines of a document keep the expiration date of their items (then the add-ins' own expiry columns are not offered).</summary>
+		[ConfigurationMember ("false", DbKey = "AllowItemExpirationDate")]
+		public bool AllowItemExpirationDate { get; set; }
+
 		[ConfigurationMember ("true", DbKey = "AutoGenerateItemCodes")]
 		public bool AutoGenerateItemCodes { get; set; }
 

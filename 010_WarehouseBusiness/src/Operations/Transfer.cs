@@ -19,6 +19,9 @@ namespace Warehouse.Business.Operations
 
 		public long TargetLocationId { get; set; } = Entities.Location.DefaultId;
 
+		/// <summary>The location the goods leave: the transfer's own location.</summary>
+		public long SourceLocationId { get => LocationId; set => LocationId = value; }
+
 		/// <summary>Saves the rows that take the goods out of the source, then those that bring them into the target.</summary>
 		public override void Commit ()
 		{
