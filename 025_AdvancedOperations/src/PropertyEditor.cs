@@ -38,14 +38,12 @@ abstract class PropertyEditor : OperationPropertyEditor
 
 	protected abstract void SetDateValue (int row, DateTime value);
 
-	/// <summary>The text a line's property shows: its date where dates are edited and it holds one, else its text.</summary>
+	/// <summary>The text a line's property shows: its date where it holds one, else its text.</summary>
 	protected string GetObjPropText (OperationProperty property)
 	{
-		if (property == null)
-			return string.Empty;
-		if (CanEditDate () && property.DateValue is DateTime date)
+		if (property?.DateValue is DateTime date)
 			return BusinessDomain.GetFormattedDate (date);
-		return property.StringValue ?? string.Empty;
+		return property?.StringValue ?? string.Empty;
 	}
 
 	/// <summary>Saves the text typed in the cell on its line, a date where dates are edited and the text is one; always accepted.</summary>

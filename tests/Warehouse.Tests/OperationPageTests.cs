@@ -98,5 +98,15 @@ namespace Warehouse.Tests
 				flag.SetValue (null, shown);
 			}
 		});
+
+		// the warranty card's editor checks a restriction named in the add-in's string resources, which are not shipped: it stops there
+		[Fact]
+		public void TheWarrantyCardEditorStopsAtItsStringResource ()
+		{
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			IOperationEditor editor = Mono.Addins.AddinManager.GetExtensionObjects<IOperationEditor> ("/Warehouse/Presentation/OperationEditor").Single (e => e.GetType ().Name == "DefaultOperationEditor");
+			Assert.Equal (OperationType.WarrantyCard, editor.SupportedType);
+			Assert.Throws<System.Resources.MissingManifestResourceException> (() => editor.GetEditorPage (1L));
+		}
 	}
 }

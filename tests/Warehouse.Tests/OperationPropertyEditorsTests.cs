@@ -16,7 +16,7 @@ namespace Warehouse.Tests
     /// <summary>
     /// The operation property editors that 025 registers at
     /// /Warehouse/Presentation/OperationPropertyEditor: found in the registry, and a date column
-    /// of the details grid keeping what is typed in it on the line.
+    /// of the details grid keeping what is typed in it on the line; the columns on 025's PropertyEditor base.
     /// </summary>
     public class OperationPropertyEditorsTests : DatabaseTests
     {
@@ -44,6 +44,49 @@ namespace Warehouse.Tests
             Assert.True (grid.BeginCellEdit (new CellEventArgs (0, 0)));
             Assert.True (grid.EndCellEdit (BusinessDomain.GetFormattedDateTime (moment)));
             Assert.Equal (moment, lines [0].Properties.Single (p => p.Key == "ItemCommentProperty").DateValue);
+        }
+
+        // the columns on PropertyEditor: the expiry date of a new line comes from the lot its item has at the page's location; a text column keeps the text typed, a date typed as a date
+        [Fact]
+        public void TheExpiryColumnShowsTheDateOfTheLotTheLocationHoldsAndTheTextColumnKeepsWhatIsTyped ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("property-editor-lots");
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
+            List<OperationPropertyEditor> editors = OperationPropertyEditor.GetAll ().ToList ();
+            OperationPropertyEditor expiry = Assert.Single (editors, e => e.GetType ().Name == "ExpirationDateEditor");
+            OperationPropertyEditor text = Assert.Single (editors, e => e.GetType ().Name == "TextPropertyEditor");
+            Assert.True (expiry.CheckAvailableFor (OperationType.Sale));
+            Assert.False (text.CheckAvailableFor (OperationType.Quotation));
+
+            var coffee = new Business.Entities.Item { Name = "Coffee", Cost = 0.5 }.CommitChanges ();
+            BusinessDomain.DataAccessProvider.ExecuteNonQuery ("INSERT INTO lots (Name, ExpirationDate, PriceIn) VALUES ('B-7', @date, 0.5)", new DbParam ("date", new DateTime (2027, 1, 31)));
+            var purchase = new Purchase ();
+            purchase.AddNewDetail ().ItemEvaluate (coffee);
+            purchase.Details [0].Quantity = 3;
+            purchase.Details [0].LotId = BusinessDomain.DataAccessProvider.GetLastAutoId ();
+            purchase.Commit ();
+
+            var page = new Presentation.WbpSale ();
+            var sale = (Sale) page.Operation;
+            sale.LocationId = purchase.LocationId;
+            SaleDetail line = sale.AddNewDetail ();
+            line.ItemEvaluate (coffee);
+            var grid = new ListView { CellsFucusable = true };
+            var navigator = new GridNavigator (grid, (row, column) => grid.BeginCellEdit (new CellEventArgs (column, row)));
+            foreach (OperationPropertyEditor editor in new [] { expiry, text }) {
+                editor.Initialize (page, new List<Button> ());
+                grid.ColumnController.Add (editor.GetColumn (navigator));
+            }
+            grid.Model = sale.Details;
+            Assert.Equal (BusinessDomain.GetFormattedDate (new DateTime (2027, 1, 31)), grid.ColumnController [0].ListCell.ObjectToString (new CellPosition (0, 0), line));
+
+            Assert.True (grid.BeginCellEdit (new CellEventArgs (1, 0)));
+            Assert.True (grid.EndCellEdit ("F-12"));
+            Assert.Equal ("F-12", line.Properties.Single (p => p.Key == "FechaEmisión").StringValue);
+            Assert.True (grid.BeginCellEdit (new CellEventArgs (1, 0)));
+            Assert.True (grid.EndCellEdit (BusinessDomain.GetFormattedDate (new DateTime (2026, 5, 6))));
+            Assert.Equal (new DateTime (2026, 5, 6), line.Properties.Single (p => p.Key == "FechaEmisión").DateValue);
+            page.Destroy ();
         }
     }
 }
