@@ -4,23 +4,18 @@
 // answers success, with commandsPending while commands wait for the report's client; it hands the
 // commands given to it for a device out once at GET /api/telemetry/commands/{device}, and keeps the
 // acknowledgements posted to /api/telemetry/commands/{device}/ack. A post that is no JSON gets 400,
-// an unknown path 404. The tests compile it in.
+// an unknown path 404. It answers through the common LoopbackHttpServer; the tests compile both in.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-public sealed class TelemetryStub : IDisposable
+public sealed class TelemetryStub : LoopbackHttpServer
 {
     private const string Base = "/api/telemetry/";
-    private readonly HttpListener listener = new HttpListener();
     private readonly ConcurrentDictionary<string, ConcurrentQueue<JObject>> commands = new ConcurrentDictionary<string, ConcurrentQueue<JObject>>();
 
     public ConcurrentQueue<JObject> Reports { get; } = new ConcurrentQueue<JObject>();
@@ -31,14 +26,7 @@ public sealed class TelemetryStub : IDisposable
 
     public TelemetryStub()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint) probe.LocalEndpoint).Port;
-        probe.Stop();
-        Url = "http://127.0.0.1:" + port;
-        listener.Prefixes.Add(Url + "/");
-        listener.Start();
-        new Thread(Serve) { IsBackground = true }.Start();
+        Url = Root.TrimEnd('/');
     }
 
     /// <summary>Queues a command for the device (the report's client id).</summary>
@@ -49,33 +37,17 @@ public sealed class TelemetryStub : IDisposable
         }));
     }
 
-    private void Serve()
+    protected override (int, string, string) Answer(HttpListenerContext context, string body)
     {
-        while (listener.IsListening) {
-            HttpListenerContext context;
-            try {
-                context = listener.GetContext();
-            } catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException) {
-                return;
-            }
-
-            int status;
-            string answer;
-            try {
-                (status, answer) = Answer(context.Request);
-            } catch (JsonException) {
-                (status, answer) = (400, "{\"error\":\"not JSON\"}");
-            }
-
-            byte[] bytes = Encoding.UTF8.GetBytes(answer);
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json";
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+        try {
+            (int status, string answer) = Reply(context.Request, body);
+            return (status, ContentType, answer);
+        } catch (JsonException) {
+            return (400, ContentType, "{\"error\":\"not JSON\"}");
         }
     }
 
-    private (int, string) Answer(HttpListenerRequest request)
+    private (int, string) Reply(HttpListenerRequest request, string body)
     {
         string path = request.Url.AbsolutePath;
         if (!path.StartsWith(Base))
@@ -83,7 +55,7 @@ public sealed class TelemetryStub : IDisposable
 
         string[] parts = path.Substring(Base.Length).Split('/').Select(Uri.UnescapeDataString).ToArray();
         if (request.HttpMethod == "POST" && parts.Length == 1 && parts[0] == "report") {
-            JObject report = JObject.Parse(new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd());
+            JObject report = JObject.Parse(body);
             Reports.Enqueue(report);
             bool waiting = commands.TryGetValue((string) report["clientId"] ?? string.Empty, out var queue) && !queue.IsEmpty;
             return (200, JsonConvert.SerializeObject(new { success = true, commandsPending = waiting }));
@@ -96,14 +68,9 @@ public sealed class TelemetryStub : IDisposable
             return (200, JsonConvert.SerializeObject(new { commands = handed }));
         }
         if (request.HttpMethod == "POST" && parts.Length == 3 && parts[0] == "commands" && parts[2] == "ack") {
-            Acks.Enqueue((parts[1], JObject.Parse(new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd())));
+            Acks.Enqueue((parts[1], JObject.Parse(body)));
             return (200, "{}");
         }
         return (404, "{}");
-    }
-
-    public void Dispose()
-    {
-        listener.Close();
     }
 }

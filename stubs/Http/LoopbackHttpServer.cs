@@ -1,6 +1,7 @@
 // The common part of the HTTP stand-ins (019's mobile-money gateway and ethysCARD middleware, 012's
-// RS.GE waybill service), not a real server: an HttpListener on a free port of 127.0.0.1 that hands each
-// request and its body to the stand-in and writes the stand-in's answer back (JSON unless it says otherwise). The tests compile it in.
+// RS.GE waybill service, 003's Navision and METRO services), not a real server: an HttpListener on a
+// free port of 127.0.0.1 that hands each request and its body to the stand-in and writes the stand-in's
+// answer back with its status code (200 and JSON unless it says otherwise). The tests compile it in.
 using System;
 using System.IO;
 using System.Net;
@@ -15,8 +16,9 @@ public abstract class LoopbackHttpServer : IDisposable
     /// <summary>The server's root address, ending in "/".</summary>
     protected string Root { get; }
 
-    protected LoopbackHttpServer()
+    protected LoopbackHttpServer(AuthenticationSchemes schemes = AuthenticationSchemes.Anonymous)
     {
+        listener.AuthenticationSchemes = schemes;
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint) probe.LocalEndpoint).Port;
@@ -28,7 +30,11 @@ public abstract class LoopbackHttpServer : IDisposable
     }
 
     /// <summary>The answer to a request whose body is given.</summary>
-    protected abstract string Answer(HttpListenerRequest request, string body);
+    protected virtual string Answer(HttpListenerRequest request, string body) => throw new NotSupportedException();
+
+    /// <summary>The status code, content type and text of the answer to a request whose body is given.</summary>
+    protected virtual (int, string, string) Answer(HttpListenerContext context, string body) =>
+        (200, ContentType, Answer(context.Request, body));
 
     /// <summary>The content type of the answers.</summary>
     protected virtual string ContentType => "application/json";
@@ -47,8 +53,10 @@ public abstract class LoopbackHttpServer : IDisposable
             string body;
             using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                 body = reader.ReadToEnd();
-            byte[] answer = Encoding.UTF8.GetBytes(Answer(context.Request, body));
-            context.Response.ContentType = ContentType;
+            (int status, string type, string text) = Answer(context, body);
+            byte[] answer = Encoding.UTF8.GetBytes(text);
+            context.Response.StatusCode = status;
+            context.Response.ContentType = type;
             context.Response.OutputStream.Write(answer, 0, answer.Length);
             context.Response.Close();
         }

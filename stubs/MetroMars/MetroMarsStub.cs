@@ -2,23 +2,19 @@
 // 127.0.0.1 that MetroMarsConnector is pointed at by the "MetroMars.Server" setting. It serves the
 // invoices it is given, to the client id and API key they were given for: the list (as JSON) of
 // those issued between the dates asked for, one invoice as XML by its id, and it marks an invoice
-// confirmed when its state is posted. A wrong key or an unknown invoice answers 403 or 404. The
-// tests compile it in.
+// confirmed when its state is posted. A wrong key or an unknown invoice answers 403 or 404. It
+// answers through the common LoopbackHttpServer; the tests compile both in.
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 
-public sealed class MetroMarsStub : IDisposable
+public sealed class MetroMarsStub : LoopbackHttpServer
 {
-    private readonly HttpListener listener = new HttpListener();
     private readonly string clientId;
     private readonly string apiKey;
 
@@ -39,40 +35,14 @@ public sealed class MetroMarsStub : IDisposable
     {
         this.clientId = clientId;
         this.apiKey = apiKey;
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint) probe.LocalEndpoint).Port;
-        probe.Stop();
-        Url = "http://127.0.0.1:" + port;
-        listener.Prefixes.Add(Url + "/");
-        listener.Start();
-        new Thread(Serve) { IsBackground = true }.Start();
+        Url = Root.TrimEnd('/');
     }
 
-    private void Serve()
+    protected override (int, string, string) Answer(HttpListenerContext context, string body)
     {
-        while (listener.IsListening) {
-            HttpListenerContext context;
-            try {
-                context = listener.GetContext();
-            } catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException) {
-                return;
-            }
-
-            HttpListenerRequest request = context.Request;
-            (int status, string type, string answer) = request.QueryString["clientId"] != clientId || request.QueryString["apiKey"] != apiKey
-                ? (403, "text/plain", "Forbidden")
-                : Answer(request);
-            byte[] bytes = Encoding.UTF8.GetBytes(answer);
-            context.Response.StatusCode = status;
-            context.Response.ContentType = type;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
-        }
-    }
-
-    private (int, string, string) Answer(HttpListenerRequest request)
-    {
+        HttpListenerRequest request = context.Request;
+        if (request.QueryString["clientId"] != clientId || request.QueryString["apiKey"] != apiKey)
+            return (403, "text/plain", "Forbidden");
         string path = request.Url.AbsolutePath;
         if (request.HttpMethod == "GET" && path == "/rest/b2b/documents") {
             DateTime from = DateTime.ParseExact(request.QueryString["issueDateFrom"], "yyyy-MM-dd", CultureInfo.InvariantCulture);
@@ -95,10 +65,5 @@ public sealed class MetroMarsStub : IDisposable
             return (200, "application/json", "{}");
         }
         return (405, "text/plain", "Method not allowed");
-    }
-
-    public void Dispose()
-    {
-        listener.Close();
     }
 }

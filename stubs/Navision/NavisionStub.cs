@@ -3,19 +3,15 @@
 // (Basic authentication, with or without a "DOMAIN\" in front of the name) and keeps the sales
 // invoice headers and lines posted to it in memory: a header whose No it already holds, or a line
 // whose Document_No and Line_No it already holds, is refused with NAV's duplicate key error; a line
-// of a header it does not hold is refused as an error. The tests compile it in.
+// of a header it does not hold is refused as an error. It answers through the common
+// LoopbackHttpServer; the tests compile both in.
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 
-public sealed class NavisionStub : IDisposable
+public sealed class NavisionStub : LoopbackHttpServer
 {
-    private readonly HttpListener listener = new HttpListener { AuthenticationSchemes = AuthenticationSchemes.Basic };
     private readonly string user;
     private readonly string password;
 
@@ -25,50 +21,23 @@ public sealed class NavisionStub : IDisposable
 
     public string Url { get; }
 
-    public NavisionStub(string user, string password)
+    public NavisionStub(string user, string password) : base(AuthenticationSchemes.Basic)
     {
         this.user = user;
         this.password = password;
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint) probe.LocalEndpoint).Port;
-        probe.Stop();
-        Url = "http://127.0.0.1:" + port + "/NAV/ODataV4";
-        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-        listener.Start();
-        new Thread(Serve) { IsBackground = true }.Start();
+        Url = Root + "NAV/ODataV4";
     }
 
-    private void Serve()
+    protected override (int, string, string) Answer(HttpListenerContext context, string body)
     {
-        while (listener.IsListening) {
-            HttpListenerContext context;
-            try {
-                context = listener.GetContext();
-            } catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException) {
-                return;
-            }
-
-            var identity = context.User?.Identity as HttpListenerBasicIdentity;
-            string name = identity?.Name ?? string.Empty;
-            if (name.Contains("\\"))
-                name = name.Substring(name.IndexOf('\\') + 1);
-            int status;
-            string answer;
-            if (name != user || identity.Password != password) {
-                status = 401;
-                answer = "{\"error\":{\"message\":\"The user name or password is not correct.\"}}";
-            } else {
-                JObject posted = JObject.Parse(new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd());
-                (status, answer) = Answer(context.Request.Url.AbsolutePath, posted);
-            }
-
-            byte[] bytes = Encoding.UTF8.GetBytes(answer);
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json";
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
-        }
+        var identity = context.User?.Identity as HttpListenerBasicIdentity;
+        string name = identity?.Name ?? string.Empty;
+        if (name.Contains("\\"))
+            name = name.Substring(name.IndexOf('\\') + 1);
+        if (name != user || identity.Password != password)
+            return (401, ContentType, "{\"error\":{\"message\":\"The user name or password is not correct.\"}}");
+        (int status, string answer) = Answer(context.Request.Url.AbsolutePath, JObject.Parse(body));
+        return (status, ContentType, answer);
     }
 
     private (int, string) Answer(string path, JObject posted)
@@ -89,9 +58,4 @@ public sealed class NavisionStub : IDisposable
 
     private static (int, string) Duplicate(string table, string key) =>
         (400, "{\"error\":{\"message\":\"The record in table " + table + " already exists (" + key + "): violation of unique constraint.\"}}");
-
-    public void Dispose()
-    {
-        listener.Close();
-    }
 }
