@@ -39,6 +39,12 @@ namespace Warehouse.Presentation
 		{
 			OperationSaved?.Invoke (this, new OperationSavedEventArgs (saved));
 		}
+
+		/// <summary>Whether the operation the page saved is saved at its location; pages save at once, so it is.</summary>
+		public bool WaitForPendingOperationCompletion (Operation saved, long locationId)
+		{
+			return true;
+		}
 	}
 
 	/// <summary>
@@ -581,11 +587,6 @@ namespace Warehouse.Presentation
 
 		/// <summary>The operation is saved at once, so nothing is pending.</summary>
 		protected bool WaitForPendingOperationCompletion ()
-		{
-			return true;
-		}
-
-		public bool WaitForPendingOperationCompletion (Operation saved, long locationId)
 		{
 			return true;
 		}
