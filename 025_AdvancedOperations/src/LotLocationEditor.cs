@@ -87,12 +87,12 @@ sealed class LotLocationEditor : OperationPropertyEditor
         { MinWidth = 70 };
 
         column.KeyPressEvent += new CellKeyPressEventHandler(column_KeyPressEvent);
-        column.ButtonPressEvent += delegate (object sender, CellButtonEventArgs e)
+        column.ButtonPressEvent += delegate (object sender, CellButtonPressEventArgs e)
         {
             wpf.CurrentColumnEvaluate();
             wpf.EditGridCell(e.Cell.Row, e.Cell.Column);
         };
-        column.CellEditEnd += new CellEditEndHandler(Column_CellEditEnd);
+        column.CellEditEnd += Column_CellEditEnd;
         return column;
     }
 
