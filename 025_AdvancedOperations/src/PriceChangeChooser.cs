@@ -8,7 +8,6 @@ using Warehouse.Data;
 using Warehouse.Component;
 using WD = Warehouse.Data.Model;
 using Warehouse.Component.ListView;
-using Warehouse.Component.Preview;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Search;

@@ -78,5 +78,29 @@ namespace Warehouse.Tests
 				BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
 			}
 		});
+	
+
+		// the price change chooser lists the saved price changes; the consignment return chooser stops at the hidden column name of its preview
+		[Fact]
+		public void ThePriceChangeChooserListsTheSavedOnesAndTheConsignmentReturnChooserStopsAtItsPreview () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			BusinessDomain.AppConfiguration = new ConfigurationProvider ();
+			BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+			var change = new Business.Operations.PriceChange { PartnerId = new Partner { Name = "Ann" }.CommitChanges ().Id };
+			change.Details.Add (new Business.Operations.PriceChangeDetail { ItemId = 1, Quantity = 1, PriceOut = 12 });
+			change.Commit ();
+			var chooser = (DialogBase) System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("PriceChangeChooser"), DocumentChoiceType.Edit);
+			try {
+				chooser.DialogControl.Show ();
+				Pump ();
+				Assert.Equal (1, ChooseEditTests.Find<ListView> (chooser.DialogControl, "grid").Model.Count);
+				var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("ConsignmentReturnChooser"), DocumentChoiceType.Edit));
+				Assert.Contains ("StringResolver", error.InnerException.StackTrace);
+				Assert.Contains ("ConsignmentReturnPreviewOperation", error.InnerException.StackTrace);
+			} finally {
+				chooser.Dispose ();
+				BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
+			}
+		});
 	}
 }
