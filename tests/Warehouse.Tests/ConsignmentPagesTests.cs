@@ -79,5 +79,28 @@ namespace Warehouse.Tests
 				BusinessDomain.LoggedUser = null;
 			}
 		});
+	
+
+		// the editor of consignment returns (OperationEditorProvider4) opens a saved one on the return page, which reads the consignment it returns to: a return that is not there opens nothing, one whose consignment is not there is refused
+		[Fact]
+		public void TheReturnEditorOpensNoReturnWithoutItsConsignment () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner" };
+			object shown = noticeShown.GetValue (null);
+			noticeShown.SetValue (null, true);
+			try {
+				var saved = new ConsignmentReturn { PartnerId = new Partner { Name = "Consignee" }.CommitChanges ().Id, LocationId = Location.DefaultId };
+				saved.Details.Add (new ConsignmentReturnDetail { ItemId = 1, Quantity = 1, PriceOut = 2, ReferenceDocumentId = 7 });
+				saved.Commit ();
+				IOperationEditor editor = Mono.Addins.AddinManager.GetExtensionObjects<IOperationEditor> ("/Warehouse/Presentation/OperationEditor").Single (e => e.SupportedType == OperationType.ConsignmentReturn);
+				Assert.Null (editor.GetEditorPage (saved.Id + 100));
+				// the consignment the line returns to is not there, so the return is not opened
+				var error = Assert.Throws<System.ArgumentException> (() => editor.GetEditorPage (saved.Id));
+				Assert.Contains ("is not a valid consignment", error.Message);
+			} finally {
+				noticeShown.SetValue (null, shown);
+				BusinessDomain.LoggedUser = null;
+			}
+		});
 	}
 }
