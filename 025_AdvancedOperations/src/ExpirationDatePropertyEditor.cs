@@ -112,7 +112,7 @@ sealed class ExpirationDatePropertyEditor : DateOperationPropertyEditor
 		Lot lot;
 		long lotQuantity;
 		var operation = GetOperation();
-		lot = OperationRules.RetPreviousItemItem(opDetail,operation == null ? null : operation.Operation,out lotQuantity);
+		lot = OperationRules.GetLot(opDetail,operation == null ? null : operation.Operation,out lotQuantity);
 		prop.IntValue = opDetail.ItemId;
 		// The returned quantity is kept in lastItemId and passed to the next IsDetailFilteredOut
 		// call.

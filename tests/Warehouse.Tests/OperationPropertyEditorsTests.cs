@@ -56,6 +56,7 @@ namespace Warehouse.Tests
             OperationPropertyEditor expiry = Assert.Single (editors, e => e.GetType ().Name == "ExpirationDateEditor");
             OperationPropertyEditor text = Assert.Single (editors, e => e.GetType ().Name == "TextPropertyEditor");
             OperationPropertyEditor place = Assert.Single (editors, e => e.GetType ().Name == "LotLocationEditor");
+            OperationPropertyEditor expiryDate = Assert.Single (editors, e => e.GetType ().Name == "ExpirationDatePropertyEditor");
             Assert.True (expiry.CheckAvailableFor (OperationType.Sale));
             Assert.False (text.CheckAvailableFor (OperationType.Quotation));
 
@@ -74,13 +75,14 @@ namespace Warehouse.Tests
             line.ItemEvaluate (coffee);
             var grid = new ListView { CellsFucusable = true };
             var navigator = new GridNavigator (grid, (row, column) => grid.BeginCellEdit (new CellEventArgs (column, row)));
-            foreach (OperationPropertyEditor editor in new [] { expiry, text, place }) {
+            foreach (OperationPropertyEditor editor in new [] { expiry, text, place, expiryDate }) {
                 editor.Initialize (page, new List<Button> ());
                 grid.ColumnController.Add (editor.GetColumn (navigator));
             }
             grid.Model = sale.Details;
             Assert.Equal (BusinessDomain.GetFormattedDate (new DateTime (2027, 1, 31)), grid.ColumnController [0].ListCell.ObjectToString (new CellPosition (0, 0), line));
             Assert.Equal ("Shelf 4", grid.ColumnController [2].ListCell.ObjectToString (new CellPosition (2, 0), line));
+            Assert.Equal (BusinessDomain.GetFormattedDate (new DateTime (2027, 1, 31)), grid.ColumnController [3].ListCell.ObjectToString (new CellPosition (3, 0), line));
 
             Assert.True (grid.BeginCellEdit (new CellEventArgs (1, 0)));
             Assert.True (grid.EndCellEdit ("F-12"));
