@@ -11,6 +11,8 @@ public class ColumnInfo
     public DbField Field { get; set; }
     public string Name { get; set; }
     public bool IsTranslated { get; set; }
+    /// <summary>Whether the column is hidden from the shown result.</summary>
+    public bool IsHidden { get; set; }
     /// <summary>The column's header as a designed report names it, on the screen and in an export; null keeps the default.</summary>
     public string CustomHeaderCaption { get; set; }
     public string CustomExportHeaderCaption { get; set; }

@@ -23,6 +23,10 @@ public static class Str
         }
     }
 
+    /// <summary>A code in groups of four letters or digits joined by dashes, such as ABCD-1234-EF.</summary>
+    public static string GetFormattedString(string code) =>
+        string.Join("-", Enumerable.Range(0, (code.Length + 3) / 4).Select(i => code.Substring(i * 4, Math.Min(4, code.Length - i * 4))));
+
     public static string ToFirstUpper(this string value) =>
         string.IsNullOrEmpty(value) ? value : char.ToUpperInvariant(value[0]) + value.Substring(1);
 

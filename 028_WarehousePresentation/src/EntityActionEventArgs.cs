@@ -15,3 +15,19 @@ namespace Warehouse.Presentation
 		}
 	}
 }
+
+namespace Warehouse.Presentation
+{
+	/// <summary>An action about to be done to an entity, or just done: a handler may hand back
+	/// another entity and mark the action handled.</summary>
+	public class EntityActionEventArgs<T> : EventArgs
+	{
+		public T Entity { get; set; }
+		public bool Handled { get; set; }
+
+		public EntityActionEventArgs (T entity)
+		{
+			Entity = entity;
+		}
+	}
+}

@@ -218,6 +218,9 @@ namespace Warehouse.Presentation
 			PresentationDomain.MainForm.AddNewPage (new WbpPrintPreview (document, formName, title));
 		}
 
+		/// <summary>Raised with the kind of the records once the file is chosen, before they are exported to it.</summary>
+		public static event EventHandler<EntityActionEventArgs<Type>> DataExported;
+
 		/// <summary>
 		/// Exports the data to a file the user chooses: each file exporter of <typeparamref name="T"/>
 		/// offers its file types, and the chosen file's extension picks the exporter.
@@ -231,6 +234,7 @@ namespace Warehouse.Presentation
 				fileName + exporters [0].DefaultFileExtension, out file, out FileChooserFilter chosen, filters))
 				return;
 
+			DataExported?.Invoke (null, new EntityActionEventArgs<Type> (typeof (T)));
 			try {
 				GetExchanger (exporters, filters, chosen, file).Export (new ExportSettings { FileName = file }, data);
 			} catch (LicenseLimitationException ex) {

@@ -210,6 +210,13 @@ namespace Warehouse.Presentation
 			}
 		}
 
+		/// <summary>While the sync service brings the database up to date at the start, the splash screen says so.</summary>
+		public static void DisplayUpgradingDatabaseProgress (bool busy)
+		{
+			if (busy)
+				SplashScreen.SetProgress (Translator.GetString ("Upgrading database..."), 0.7);
+		}
+
 		/// <summary>Asks for a login again (another user, or another database); the program ends when none is made.</summary>
 		public static void ChangeUser ()
 		{

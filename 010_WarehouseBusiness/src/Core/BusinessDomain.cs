@@ -192,6 +192,10 @@ namespace Warehouse.Business
 		public static IList<Exchange.IDataExporter> DataExporters =>
 			AddinManager.GetExtensionObjects<Exchange.IDataExchanger> ("/Warehouse/Business/Exchange").OfType<Exchange.IDataExporter> ().ToList ();
 
+		/// <summary>The ways to create a database, at /Warehouse/Business/DatabaseCreator.</summary>
+		public static IList<IDatabaseCreator> DatabaseCreators =>
+			AddinManager.GetExtensionObjects<IDatabaseCreator> ("/Warehouse/Business/DatabaseCreator").ToList ();
+
 		/// <summary>The exchangers at /Warehouse/Business/Exchange that read files.</summary>
 		public static IList<Exchange.IDataImporter> DataImporters =>
 			AddinManager.GetExtensionObjects<Exchange.IDataExchanger> ("/Warehouse/Business/Exchange").OfType<Exchange.IDataImporter> ().ToList ();
@@ -240,6 +244,24 @@ namespace Warehouse.Business
 			dataProvider.ConnectTimeout = AppConfiguration.DbConnectTimeout;
 			dataProvider.CommandTimeout = AppConfiguration.DbCommandTimeout;
 			return dataProvider;
+		}
+
+		/// <summary>Tells the handlers that the program is about to leave the database it is on.</summary>
+		public static void OnChangingDatabase ()
+		{
+			ChangingDatabase?.Invoke (null, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// Creates the database on the current provider and makes it the current one; with
+		/// WithBasicInformation it gets what a first login needs.
+		/// </summary>
+		public static void CreateDatabase (string databaseName, CreateDatabaseType type, Action<double> progressCallback)
+		{
+			DataAccessProvider.CreateDatabase (databaseName);
+			if (type == CreateDatabaseType.WithBasicInformation)
+				OnDatabaseCreated ();
+			progressCallback?.Invoke (100);
 		}
 
 		/// <summary>

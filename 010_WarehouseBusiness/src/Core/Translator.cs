@@ -148,13 +148,19 @@ namespace Warehouse.Business
 		}
 
 		/// <summary>How long ago the time was, in the largest whole unit it holds: days, hours, minutes or seconds.</summary>
-		public static string ToFriendlyTimeAgoString (DateTime time)
+		public static string ToFriendlyTimeAgoString (DateTime time) => ToFriendlyTimeAgoString (time, DateTime.Now);
+
+		/// <summary>How long before <paramref name="now"/> the time was (a server's clock, say).</summary>
+		public static string ToFriendlyTimeAgoString (DateTime time, DateTime now)
 		{
-			TimeSpan ago = DateTime.Now - time;
+			TimeSpan ago = now - time;
 			if (ago.TotalMinutes < 1)
 				return string.Format (GetString ("{0} seconds ago"), Math.Max (0, (int) ago.TotalSeconds));
 			return string.Format (GetString ("{0} ago"), ago.ToFriendlyTimeLeftString ());
 		}
+
+		/// <summary>The time from <paramref name="now"/> until <paramref name="time"/>.</summary>
+		public static string ToFriendlyTimeLeftString (DateTime time, DateTime now) => (time - now).ToFriendlyTimeLeftString ();
 
 		/// <summary>The time left, in the largest whole unit it holds: days, hours or minutes.</summary>
 		public static string ToFriendlyTimeLeftString (this TimeSpan left)

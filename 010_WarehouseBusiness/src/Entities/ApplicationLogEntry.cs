@@ -19,5 +19,14 @@ namespace Warehouse.Business.Entities
 				new DbParam ("user", userId), new DbParam ("time", BusinessDomain.Now), new DbParam ("message", message),
 				new DbParam ("details", details));
 		}
+
+		/// <summary>Logs the message at the given time, with the section of the log it belongs to as its details.</summary>
+		public static void AddNew (string message, long userId, System.DateTime logDateTime, string sheetSectionName)
+		{
+			BusinessDomain.DataAccessProvider.ExecuteNonQuery (
+				"INSERT INTO applicationlog (UserID, UserRealTime, Message, Details) VALUES (@user, @time, @message, @details)",
+				new DbParam ("user", userId), new DbParam ("time", logDateTime), new DbParam ("message", message),
+				new DbParam ("details", sheetSectionName));
+		}
 	}
 }

@@ -22,6 +22,7 @@ namespace Warehouse.Business.Entities
 		public string TaxNumber { get; set; } = string.Empty;
 		public string Bulstat { get; set; } = string.Empty;
 		public bool IsDefault { get; set; }
+		public bool IsSaved => Id > 0;
 
 		public static CacheEntityCollection<CompanyRecord> Cache { get; } = new CacheEntityCollection<CompanyRecord> ();
 

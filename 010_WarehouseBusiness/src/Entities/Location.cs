@@ -114,11 +114,11 @@ namespace Warehouse.Business.Entities
 
 		/// <summary>
 		/// The locations of the group <paramref name="id"/> (all groups with null), only those of
-		/// <paramref name="ids"/> when given.
+		/// <paramref name="ids"/> when given; the deleted ones too with <paramref name="includeDeleted"/>.
 		/// </summary>
-		public static IManageableListModel<Location> GetAll (long? id, long [] ids)
+		public static IManageableListModel<Location> GetAll (long? id, long [] ids, bool includeDeleted = false)
 		{
-			IEnumerable<Location> all = GetAll ();
+			IEnumerable<Location> all = includeDeleted ? table.GetAll () : GetAll ();
 			if (id.HasValue)
 				all = all.Where (location => location.GroupId == id.Value);
 			if (ids != null)

@@ -125,9 +125,28 @@ namespace Warehouse.Presentation.Dialogs
 		protected override IEnumerable<Business.Entities.CompanyRecord> GetAll () => Business.Entities.CompanyRecord.GetAll ();
 	}
 
+	/// <summary>The users to pick from.</summary>
+	public class ChooseEditUser : ChooseEntityPick<Business.Entities.User>
+	{
+		/// <summary>Raised before a user in use is deleted: a handler may delete it its own way and
+		/// mark it handled. This list deletes no user, so it does not raise it.</summary>
+		public static event EventHandler<EntityActionEventArgs<Business.Entities.User>> DeletingInUse;
+
+		public ChooseEditUser (bool pickMode, string filter)
+			: base (pickMode, filter, Translator.GetString ("Users"), user => user.Name)
+		{
+		}
+
+		protected override IEnumerable<Business.Entities.User> GetAll () => Business.Entities.User.GetAll ();
+	}
+
 	/// <summary>The partners to pick from.</summary>
 	public class ChooseEditPartner : ChooseEntityPick<Business.Entities.Partner>
 	{
+		/// <summary>Raised before a partner in use is deleted: a handler may delete it its own way and
+		/// mark it handled. This list deletes no partner, so it does not raise it.</summary>
+		public static event EventHandler<EntityActionEventArgs<Business.Entities.Partner>> DeletingInUse;
+
 		public ChooseEditPartner (bool pickMode, string filter)
 			: base (pickMode, filter, Translator.GetString ("Partners"), partner => partner.Name)
 		{

@@ -20,6 +20,9 @@ namespace Warehouse.Presentation.Dialogs
 		/// <summary>Raised when the user asks to export the operations of a chooser.</summary>
 		public static event EventHandler<OperationsExportingEventArgs> ChooseOperationExporting;
 
+		/// <summary>Raised once for each partner of the operations picked to be exported.</summary>
+		public static event EventHandler<EntityActionEventArgs<Business.Entities.Partner>> Exported;
+
 		internal static void OnOpened (Choose chooser)
 		{
 			ChooseOperationOpened?.Invoke (chooser, EventArgs.Empty);
@@ -28,6 +31,9 @@ namespace Warehouse.Presentation.Dialogs
 		internal static void OnExporting (Choose chooser)
 		{
 			ChooseOperationExporting?.Invoke (chooser, new OperationsExportingEventArgs (chooser.AllVisibleObjects, chooser.SelectedObjects));
+			if (Exported != null)
+				foreach (long partnerId in chooser.SelectedObjects.OfType<Operation> ().Select (o => o.PartnerId).Distinct ())
+					Exported (chooser, new EntityActionEventArgs<Business.Entities.Partner> (Business.Entities.Partner.GetById (partnerId)));
 		}
 	}
 

@@ -18,6 +18,9 @@ namespace Warehouse.Presentation.Dialogs
 	/// </summary>
 	public class EditNewPartner : DialogBase
 	{
+		/// <summary>Raised when the editor shows a saved partner's details.</summary>
+		public static event EventHandler<EntityActionEventArgs<Partner>> Displayed;
+
 		Partner partner;
 		readonly long? defaultGroupId;
 		List<IEditNewPartnerPage> pages;
@@ -114,6 +117,7 @@ namespace Warehouse.Presentation.Dialogs
 			txtAddress.Text = partner.Address;
 			txtTelephone.Text = partner.Telephone;
 			txtEmail.Text = partner.Email;
+			Displayed?.Invoke (this, new EntityActionEventArgs<Partner> (partner));
 		}
 
 		/// <summary>The pages' check boxes go on the first tab, so that a hidden page can be shown again.</summary>

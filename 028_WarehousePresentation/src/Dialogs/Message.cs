@@ -118,6 +118,24 @@ namespace Warehouse.Presentation.Dialogs
 			}
 		}
 
+		/// <summary>Puts <paramref name="image"/> before the message in place of the one it had.</summary>
+		public void SetMessageImage (Image image)
+		{
+			var hbox = (HBox) lblMessage.Parent;
+			foreach (Widget child in hbox.Children)
+				if (child is Image)
+					hbox.Remove (child);
+			hbox.PackStart (image, false, false, 0);
+			hbox.ReorderChild (image, 0);
+			image.Show ();
+		}
+
+		/// <summary>Shows the message as Pango markup.</summary>
+		public void SetMessageMarkup (string markup)
+		{
+			lblMessage.Markup = markup;
+		}
+
 		public void SetButtonText (MessageButtons button, string text)
 		{
 			foreach (Widget child in dlgMessage.ActionArea.Children) {

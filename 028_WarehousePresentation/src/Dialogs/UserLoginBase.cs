@@ -20,7 +20,11 @@ namespace Warehouse.Presentation.Dialogs
 			AccessItem,
 			Correction,
 			Discount,
-			PermitOperation
+			PermitOperation,
+			// An owner confirms a deletion of personal data (the Hub's privacy log).
+			Authorize,
+			// An owner confirms joining the database to a sync group.
+			Sync
 		}
 
 		public User SelectedUser { get; protected set; }

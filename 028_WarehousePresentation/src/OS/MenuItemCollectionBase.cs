@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using Gtk;
+using Warehouse.Business;
 
 namespace Warehouse.Presentation.OS
 {
@@ -109,6 +110,10 @@ namespace Warehouse.Presentation.OS
 			return InsertBeside (name, item, 0);
 		}
 
+		/// <summary>
+		/// Puts the item next to the one named <paramref name="name"/> (at the end without one); an
+		/// add-in's item gets a restriction node of its name, so that the add-in can restrict it.
+		/// </summary>
 		MenuItemBase InsertBeside (string name, MenuItemBase item, int offset)
 		{
 			MenuItemCollectionBase holder = FindHolder (name);
@@ -116,6 +121,8 @@ namespace Warehouse.Presentation.OS
 				Add (item);
 			else
 				holder.Insert (holder.IndexOf (holder.FindMenuItem (name, false)) + offset, item);
+			if (!item.IsSeparator && BusinessDomain.RestrictionTree.FindNode (item.Name) == null)
+				BusinessDomain.RestrictionTree.InsertAfter (name, new RestrictionNode (item.Name, null));
 			return item;
 		}
 
