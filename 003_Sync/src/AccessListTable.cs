@@ -138,7 +138,7 @@ internal sealed class AccessListTable : Table
 
 		// Lower GroupAccessLevel values rank higher: the name is editable only when the current
 		// user is at most Admin and ranks at or above the listed user.
-		if (this.group.Access <= GroupAccessLevel.Admin && this.group.Access <= access.Level)
+		if (this.group.Access <= GroupAccessLevel.Administrator && this.group.Access <= access.Level)
 		{
 			Button nameButton = new Button (label) { Relief = ReliefStyle.None };
 			nameButton.Data ["Access"]  = access;
@@ -159,7 +159,7 @@ internal sealed class AccessListTable : Table
 		this.Attach (button, 1, 2, currentRow, currentRow + 1, AttachOptions.Fill, AttachOptions.Fill, 0, 1);
 
 		// Users ranked below Admin see the button but cannot press it.
-		if (this.group.Access > GroupAccessLevel.Admin)
+		if (this.group.Access > GroupAccessLevel.Administrator)
 			button.Sensitive = false;
 	}
 
@@ -169,7 +169,7 @@ internal sealed class AccessListTable : Table
 	/// </summary>
 	private void AddClosingWidget ()
 	{
-		if (this.group.Access > GroupAccessLevel.Admin)
+		if (this.group.Access > GroupAccessLevel.Administrator)
 			return;
 
 		uint  currentRow = this.NRows;
@@ -268,8 +268,7 @@ internal sealed class AccessListTable : Table
 				Translator.GetString ("Confirm access removal"),
 				null,
 				string.Format (Translator.GetString ("Are you sure you want to remove the permission {0} from the group?"), access.UserName),
-				StringResources.GetString (-1678077371),
-				false) { Buttons = MessageButtons.YesNo })
+				StringResources.GetString (-1678077371)) { Buttons = MessageButtons.YesNo })
 			{
 				dialog.DialogControl.Icon = FormHelper.LoadImage (StringResources.GetString (-1678070362)).Pixbuf;
 				if ((int) dialog.Run () != (int) ResponseType.Yes)
@@ -277,7 +276,7 @@ internal sealed class AccessListTable : Table
 			}
 
 			ServiceResponse response = new ServiceResponse ();
-			response.Execute (response.CreateClient ().wh, new Dictionary<string, string>
+			response.Execute (response.CreateClient ().DeleteGroupUser, new Dictionary<string, string>
 				{
 					{ StringResources.GetString (-1678069007), access.UserName },
 					{ StringResources.GetString (-1678077782), this.group.Id.ToString () }

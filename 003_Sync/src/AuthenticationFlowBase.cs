@@ -170,6 +170,15 @@ abstract class AuthenticationFlowBase
 	}
 
 	/// <summary>
+	/// Keeps a request begun with BeginTokenRequest going through a long call: each report of the
+	/// call's progress does what the request's completion handler does.
+	/// </summary>
+	public void RenewLock( object request )
+	{
+		this.CreateCompletionHandler( request )( this, EventArgs.Empty );
+	}
+
+	/// <summary>
 	/// Shows a translated message for a known status code and returns true; returns false without
 	/// showing anything for unknown codes.
 	/// </summary>

@@ -290,4 +290,16 @@ internal interface IManage
 
 	[OperationContract(Action = "http://cloud.example/IManage/ExchangeMessage", ReplyAction = "*", Name = "ExchangeMessage")]
 	ExchangeMessageResponse ExchangeMessage(ExchangeMessageRequest request);
+
+	[OperationContract(Action = "http://cloud.example/IManage/ChangeGroupReplicas", ReplyAction = "*", Name = "ChangeGroupReplicas")]
+	ChangeGroupReplicasResponse ChangeGroupReplicas(ChangeGroupReplicasRequest request);
+
+	[OperationContract(Action = "http://cloud.example/IManage/GetProvisionInfo", ReplyAction = "*", Name = "GetProvisionInfo")]
+	GetProvisionInfoResponse GetProvisionInfo(GetProvisionInfoRequest request);
+
+	[OperationContract(Action = "http://cloud.example/IManage/RemoveProvisioning", ReplyAction = "*", Name = "RemoveProvisioning")]
+	RemoveProvisioningResponse RemoveProvisioning(RemoveProvisioningRequest request);
+
+	[OperationContract(Action = "http://cloud.example/IManage/StartTrial", ReplyAction = "*", Name = "StartTrial")]
+	StartTrialResponse StartTrial(StartTrialRequest request);
 }

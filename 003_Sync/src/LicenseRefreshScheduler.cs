@@ -19,8 +19,8 @@ internal static class LicenseRefreshScheduler {
 		Warehouse.Data.DataHelper.FireAndForget(() => {
 			// The synchronize runs in the background; consumers are reinitialized only when it
 			// succeeds.
-			using (var processor = new LicenseSynchronizer(100)) {
-				if (processor.TrySynchronize(null)) {
+			using (var processor = new LicenseUpdateClient(100)) {
+				if (processor.SyncLicenses(null)) {
 					Warehouse.Business.BusinessDomain.ReinitLicenseConsumers();
 				}
 			}

@@ -354,13 +354,9 @@ internal sealed class LicensingWidget : Alignment
 			licensingStatus.WarehouseLicenses = new WarehouseLicenseInfo[0];
 		}
 		
-		// Only licenses stored on this workstation that are trial or activated are compared with
+		// Only licenses stored on this workstation that are valid (trial or not) are compared with
 		// the server list.
-		List<License> storedLicenses = new LicenseChecker().FetchLicenses().Where(item =>
-		{
-			LicenseState licenseState = LicenseExtensions.GetLicenseStatus(item);
-			return licenseState == LicenseState.Trial || licenseState == LicenseState.Activated;
-		}).ToList();
+		List<License> storedLicenses = new LicenseManager().GetLicenses().Where(item => LicenseExtensions.GetLicenseStatus(item) == LicenseStatus.Valid).ToList();
 		List<License> existingLicenses = new List<License>();
 		bool deletedFile = false;
 		// Iterates backwards so RemoveAt does not shift entries that have not been checked yet.
@@ -405,7 +401,7 @@ internal sealed class LicensingWidget : Alignment
 		// over unscheduled, which wins over revive.
 		foreach (License license in storedLicenses)
 		{
-			if (LicenseExtensions.HasOptionalType(license))
+			if (license.ValidUntil == null)
 			{
 				isUnscheduled = true;
 			}
@@ -413,7 +409,7 @@ internal sealed class LicensingWidget : Alignment
 			{
 				requiresRevive = true;
 			}
-			if (LicenseExtensions.HasCombinedType(license))
+			if (license.ValidUntil != null)
 			{
 				isTrial = true;
 			}
@@ -508,11 +504,11 @@ internal sealed class LicensingWidget : Alignment
 			}
 
 			// A server license counts as stored here when a matching local file passed the
-			// challenge-code check above and is in one of these states. Otherwise a "Use this
+			// challenge-code check above and is valid. Otherwise a "Use this
 			// license..." button is offered instead.
 			License existingLicense = existingLicenses.FirstOrDefault(item =>
 				item.Code == currentLicense.Code
-				&& LicenseExtensions.GetLicenseStatus(item).IsIn(LicenseState.Trial, LicenseState.ReviveNotRequired, LicenseState.Activated));
+				&& LicenseExtensions.GetLicenseStatus(item) == LicenseStatus.Valid);
 
 			string role = string.Format("{0} {1}",
 			                            new PangoStyle
@@ -579,7 +575,7 @@ internal sealed class LicensingWidget : Alignment
 			if (existingLicense != null)
 			{
 				tblTable.Attach(prgValidUntil, 1, 2, 0, 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill, 0, 0);
-				string reviveRequiredText = LicenseExtensions.GetLimitMessage(existingLicense);
+				string reviveRequiredText = LicenseExtensions.GetLimitWarning(existingLicense);
 				if (!string.IsNullOrWhiteSpace(reviveRequiredText))
 				{
 					WrapLabel lblReviveRequired = new WrapLabel
@@ -681,15 +677,15 @@ internal sealed class LicensingWidget : Alignment
 				Dictionary<string, string> parameters = new Dictionary<string, string>
 				{
 					{"LicenseCode", item.Code},
-					{"ChallengeCodeType", LicenseChecker.GetChallengeCodeType(item.ChallengeCodeType)},
-					{"ChallengeCode", LicenseChecker.GetChallengeCodeProperty(item.ChallengeCodeType)},
+					{"ChallengeCodeType", ((ChallengeCodeType)item.ChallengeCodeType).ToString()},
+					{"ChallengeCode", LicenseManager.FormatMachineCode(item.ChallengeCodeType)},
 					{"DeviceId", "DEVICE_ID"}
 				};
 				if (!string.IsNullOrWhiteSpace(deviceName))
 				{
 					parameters["DeviceName"] = deviceName;
 				}
-				webRequest.Execute(webRequest.CreateClient().RegisterWarehouseLicense, parameters, true);
+				webRequest.Execute(webRequest.CreateClient().AddLicenseCode, parameters, true);
 				responseKey = webRequest.ExtractErrorMessage();
 				if (responseKey != null)
 				{
@@ -758,7 +754,7 @@ internal sealed class LicensingWidget : Alignment
 			byte[] licenseXmlBytes = JsonConvert.DeserializeObject<byte[]>(webRequest.GetHeaders()[":"]);
 
 			// A fresh file name is used, so existing license files are not overwritten.
-			string fileName = LicenseChecker.GetNextLicenseFileName();
+			string fileName = LicenseManager.FindFreeLicensePath();
 			try
 			{
 				File.WriteAllBytes(fileName, licenseXmlBytes);
@@ -819,7 +815,7 @@ internal sealed class LicensingWidget : Alignment
 		}
 
 		ServiceResponse webRequest = new ServiceResponse();
-		webRequest.Execute(webRequest.CreateClient().ChangeOwner, new Dictionary<string, string>
+		webRequest.Execute(webRequest.CreateClient().EditGroupOwner, new Dictionary<string, string>
 		{
 			{"GroupId", m_GroupDescription.Id.ToString()},
 			{"NewOwner", newOwnerEmail}

@@ -6,6 +6,7 @@ using Glade;
 using Gtk;
 using Warehouse.Business.Entities;
 using Warehouse.Business;
+using Warehouse.Business.EventLog;
 using Warehouse.Data;
 using Warehouse.Component;
 using Warehouse.Presentation;

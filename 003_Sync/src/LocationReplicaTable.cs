@@ -9,7 +9,6 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Sync.Common;
 using Warehouse.Sync.Common.Exchange;
-using Warehouse.Sync.Common.WarehouseCloud;
 
 /// <summary>
 /// Table listing each non-deleted location with the replica that manages it; a row becomes a button
@@ -128,9 +127,9 @@ internal sealed class LocationReplicaTable : Gtk.Table
 		
 		var contentWidget = LocationItem(location);
 		var rowIndex = this.NRows;
-		// Reassignment needs at least two replicas and an access level at or below Guest in
-		// GroupAccess ordering.
-		var canChange = syncData.Replicas.Length > 1 && syncData.Access <= GroupAccess.Guest;
+		// Reassignment needs at least two replicas and an access level at or below Manager in
+		// GroupAccessLevel ordering.
+		var canChange = syncData.Replicas.Length > 1 && syncData.Access <= GroupAccessLevel.Manager;
 		if (!canChange)
 		{
 			contentWidget.ShowAll();

@@ -109,9 +109,6 @@ internal sealed class SyncMainMenuLauncher : IMenuLauncher
 
 		// events
 		main.RestrictionsReloaded += OnRestrictionsReloaded;
-		// OnRestrictionsReloaded is attached before ApplyRestrictionsToMenus, so the support
-		// item's restriction is set before the menus are updated from it.
-		main.RestrictionsReloaded += AppAccessManager.ApplyRestrictionsToMenus;
 	}
 	
 	private void OnRestrictionsReloaded(object sender, System.EventArgs e)
@@ -129,6 +126,6 @@ internal sealed class SyncMainMenuLauncher : IMenuLauncher
 			 !string.IsNullOrWhiteSpace(appConfiguration.ICSupportTelephone) ||
 			 !string.IsNullOrWhiteSpace(appConfiguration.ICSupportEmail) ||
 			 !string.IsNullOrWhiteSpace(appConfiguration.ICSupportAddress);
-		menuIOS.SetRestrictionForAll(enable ? UserRestrictionState.Enabled : UserRestrictionState.Invisible);
+		menuIOS.SetRestrictionForAll(enable ? UserRestrictionState.Allowed : UserRestrictionState.Restricted);
 	}
 }

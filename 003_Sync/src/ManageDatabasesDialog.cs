@@ -84,14 +84,6 @@ internal sealed class ManageDatabasesDialog : DialogBase
 		};
 
 		btnAddDatabase.Clicked += btnAddDatabase_Clicked;
-		btnEnableOfflineMode.Clicked += (sender, e) =>
-		{
-			if (AppAccessManager.TryLicensedLogin ())
-			{
-				UpdateControlsState ();
-			}
-		};
-		btnDisableOfflineMode.Clicked += btnDisableOfflineMode_Clicked;
 
 		Menu menu = new Menu ();
 		ImageMenuItem miHistory = new ImageMenuItem (Translator.GetString ("View operations online"));
@@ -205,17 +197,13 @@ internal sealed class ManageDatabasesDialog : DialogBase
 	}
 
 	/// <summary>
-	/// Add database is shown only when no local replica exists and a database is connected online.
-	/// The offline buttons are mutually exclusive and both stay hidden when replicas cannot sync.
+	/// Add database is shown only when no local replica exists and a database is connected. The
+	/// offline buttons (the local replica mirror, DatabaseSyncManager) stay hidden.
 	/// </summary>
 	private void UpdateControlsState ()
 	{
 		Guid? databaseReplicaId = ((IClientSyncAdapter)ClientSessionHelper.GetClientAdapter (null))?.GetReplicaId (false);
-		btnAddDatabase.Visible = !databaseReplicaId.HasValue && BusinessDomain.IsDatabaseConnected && DatabaseSyncManager.GetState () != ConnectionMode.Disconnected;
-		bool isOfflineModeUsed = DatabaseSyncManager.CanSyncReplica ();
-		bool isOfflineModeManuallyEnabled = isOfflineModeUsed && DatabaseSyncManager.HasReplicaId ();
-		btnEnableOfflineMode.Visible = isOfflineModeUsed && !isOfflineModeManuallyEnabled;
-		btnDisableOfflineMode.Visible = isOfflineModeUsed && isOfflineModeManuallyEnabled;
+		btnAddDatabase.Visible = !databaseReplicaId.HasValue && BusinessDomain.IsDatabaseConnected;
 	}
 
 	private void btnChangePassword_Clicked (object sender, EventArgs e)
@@ -223,7 +211,7 @@ internal sealed class ManageDatabasesDialog : DialogBase
 		ServiceResponse response = new ServiceResponse ();
 		// The response must be both successful and carry either no message or exactly "OK";
 		// anything else is shown as an error and the session is kept.
-		response.Execute (new Func<byte[], byte[], byte[], byte[]> (response.CreateClient ().Logout), null, true);
+		response.Execute (new Func<byte[], byte[], byte[], byte[]> (response.CreateClient ().DeleteAccessToken), null, true);
 
 		string error = response.ExtractErrorMessage ();
 		if (response.HasFailed () || error != null && error != "OK")
@@ -264,13 +252,5 @@ internal sealed class ManageDatabasesDialog : DialogBase
 		}
 
 		UpdateControlsState ();
-	}
-
-	private void btnDisableOfflineMode_Clicked (object sender, EventArgs e)
-	{
-		if (AppAccessManager.TryOwnerLogin ())
-		{
-			UpdateControlsState ();
-		}
 	}
 }

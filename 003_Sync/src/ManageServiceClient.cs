@@ -1394,6 +1394,62 @@ internal sealed class ManageServiceClient : System.ServiceModel.ClientBase<IMana
         return retVal.Body.ExchangeMessageResult;
     }
     
+    ChangeGroupReplicasResponse IManage.ChangeGroupReplicas(ChangeGroupReplicasRequest request) {
+        return base.Channel.ChangeGroupReplicas(request);
+    }
+    
+    public byte[] ChangeGroupReplicas(byte[] encIV, byte[] encKey, byte[] encPars) {
+        ChangeGroupReplicasRequest inValue = new ChangeGroupReplicasRequest();
+        inValue.Body = new ManageService.ChangeGroupReplicasRequestBody();
+        inValue.Body.encIV = encIV;
+        inValue.Body.encKey = encKey;
+        inValue.Body.encPars = encPars;
+        ChangeGroupReplicasResponse retVal = ((IManage)(this)).ChangeGroupReplicas(inValue);
+        return retVal.Body.ChangeGroupReplicasResult;
+    }
+    
+    GetProvisionInfoResponse IManage.GetProvisionInfo(GetProvisionInfoRequest request) {
+        return base.Channel.GetProvisionInfo(request);
+    }
+    
+    public byte[] GetProvisionInfo(byte[] encIV, byte[] encKey, byte[] encPars) {
+        GetProvisionInfoRequest inValue = new GetProvisionInfoRequest();
+        inValue.Body = new ManageService.GetProvisionInfoRequestBody();
+        inValue.Body.encIV = encIV;
+        inValue.Body.encKey = encKey;
+        inValue.Body.encPars = encPars;
+        GetProvisionInfoResponse retVal = ((IManage)(this)).GetProvisionInfo(inValue);
+        return retVal.Body.GetProvisionInfoResult;
+    }
+    
+    RemoveProvisioningResponse IManage.RemoveProvisioning(RemoveProvisioningRequest request) {
+        return base.Channel.RemoveProvisioning(request);
+    }
+    
+    public byte[] RemoveProvisioning(byte[] encIV, byte[] encKey, byte[] encPars) {
+        RemoveProvisioningRequest inValue = new RemoveProvisioningRequest();
+        inValue.Body = new ManageService.RemoveProvisioningRequestBody();
+        inValue.Body.encIV = encIV;
+        inValue.Body.encKey = encKey;
+        inValue.Body.encPars = encPars;
+        RemoveProvisioningResponse retVal = ((IManage)(this)).RemoveProvisioning(inValue);
+        return retVal.Body.RemoveProvisioningResult;
+    }
+    
+    StartTrialResponse IManage.StartTrial(StartTrialRequest request) {
+        return base.Channel.StartTrial(request);
+    }
+    
+    public byte[] StartTrial(byte[] encIV, byte[] encKey, byte[] encPars) {
+        StartTrialRequest inValue = new StartTrialRequest();
+        inValue.Body = new ManageService.StartTrialRequestBody();
+        inValue.Body.encIV = encIV;
+        inValue.Body.encKey = encKey;
+        inValue.Body.encPars = encPars;
+        StartTrialResponse retVal = ((IManage)(this)).StartTrial(inValue);
+        return retVal.Body.StartTrialResult;
+    }
+    
     public System.Threading.Tasks.Task OpenAsync() {
         return System.Threading.Tasks.Task.Factory.FromAsync(((System.ServiceModel.ICommunicationObject)(this)).BeginOpen(null, null), new System.Action<System.IAsyncResult>(((System.ServiceModel.ICommunicationObject)(this)).EndOpen));
     }

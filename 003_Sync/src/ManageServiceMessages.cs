@@ -389,6 +389,62 @@ internal sealed class ExchangeMessageResponse
 	public ManageService.ExchangeMessageResponseBody Body;
 }
 
+[MessageContract(IsWrapped = false)]
+internal sealed class ChangeGroupReplicasRequest
+{
+	[MessageBodyMember(Name = "ChangeGroupReplicas", Namespace = "http://cloud.example/", Order = 0)]
+	public ManageService.ChangeGroupReplicasRequestBody Body;
+}
+
+[MessageContract(IsWrapped = false)]
+internal sealed class ChangeGroupReplicasResponse
+{
+	[MessageBodyMember(Name = "ChangeGroupReplicasResponse", Namespace = "http://cloud.example/", Order = 0)]
+	public ManageService.ChangeGroupReplicasResponseBody Body;
+}
+
+[MessageContract(IsWrapped = false)]
+internal sealed class GetProvisionInfoRequest
+{
+	[MessageBodyMember(Name = "GetProvisionInfo", Namespace = "http://cloud.example/", Order = 0)]
+	public ManageService.GetProvisionInfoRequestBody Body;
+}
+
+[MessageContract(IsWrapped = false)]
+internal sealed class GetProvisionInfoResponse
+{
+	[MessageBodyMember(Name = "GetProvisionInfoResponse", Namespace = "http://cloud.example/", Order = 0)]
+	public ManageService.GetProvisionInfoResponseBody Body;
+}
+
+[MessageContract(IsWrapped = false)]
+internal sealed class RemoveProvisioningRequest
+{
+	[MessageBodyMember(Name = "RemoveProvisioning", Namespace = "http://cloud.example/", Order = 0)]
+	public ManageService.RemoveProvisioningRequestBody Body;
+}
+
+[MessageContract(IsWrapped = false)]
+internal sealed class RemoveProvisioningResponse
+{
+	[MessageBodyMember(Name = "RemoveProvisioningResponse", Namespace = "http://cloud.example/", Order = 0)]
+	public ManageService.RemoveProvisioningResponseBody Body;
+}
+
+[MessageContract(IsWrapped = false)]
+internal sealed class StartTrialRequest
+{
+	[MessageBodyMember(Name = "StartTrial", Namespace = "http://cloud.example/", Order = 0)]
+	public ManageService.StartTrialRequestBody Body;
+}
+
+[MessageContract(IsWrapped = false)]
+internal sealed class StartTrialResponse
+{
+	[MessageBodyMember(Name = "StartTrialResponse", Namespace = "http://cloud.example/", Order = 0)]
+	public ManageService.StartTrialResponseBody Body;
+}
+
 namespace ManageService
 {
 	[DataContract(Namespace = "http://cloud.example/")]
@@ -1341,5 +1397,85 @@ namespace ManageService
 	{
 		[DataMember(EmitDefaultValue = false, Order = 0)]
 		public byte[] ExchangeMessageResult;
+	}
+
+	[DataContract(Namespace = "http://cloud.example/")]
+	internal sealed class ChangeGroupReplicasRequestBody
+	{
+		[DataMember(EmitDefaultValue = false, Order = 0)]
+		public byte[] encIV;
+
+		[DataMember(EmitDefaultValue = false, Order = 1)]
+		public byte[] encKey;
+
+		[DataMember(EmitDefaultValue = false, Order = 2)]
+		public byte[] encPars;
+	}
+
+	[DataContract(Namespace = "http://cloud.example/")]
+	internal sealed class ChangeGroupReplicasResponseBody
+	{
+		[DataMember(EmitDefaultValue = false, Order = 0)]
+		public byte[] ChangeGroupReplicasResult;
+	}
+
+	[DataContract(Namespace = "http://cloud.example/")]
+	internal sealed class GetProvisionInfoRequestBody
+	{
+		[DataMember(EmitDefaultValue = false, Order = 0)]
+		public byte[] encIV;
+
+		[DataMember(EmitDefaultValue = false, Order = 1)]
+		public byte[] encKey;
+
+		[DataMember(EmitDefaultValue = false, Order = 2)]
+		public byte[] encPars;
+	}
+
+	[DataContract(Namespace = "http://cloud.example/")]
+	internal sealed class GetProvisionInfoResponseBody
+	{
+		[DataMember(EmitDefaultValue = false, Order = 0)]
+		public byte[] GetProvisionInfoResult;
+	}
+
+	[DataContract(Namespace = "http://cloud.example/")]
+	internal sealed class RemoveProvisioningRequestBody
+	{
+		[DataMember(EmitDefaultValue = false, Order = 0)]
+		public byte[] encIV;
+
+		[DataMember(EmitDefaultValue = false, Order = 1)]
+		public byte[] encKey;
+
+		[DataMember(EmitDefaultValue = false, Order = 2)]
+		public byte[] encPars;
+	}
+
+	[DataContract(Namespace = "http://cloud.example/")]
+	internal sealed class RemoveProvisioningResponseBody
+	{
+		[DataMember(EmitDefaultValue = false, Order = 0)]
+		public byte[] RemoveProvisioningResult;
+	}
+
+	[DataContract(Namespace = "http://cloud.example/")]
+	internal sealed class StartTrialRequestBody
+	{
+		[DataMember(EmitDefaultValue = false, Order = 0)]
+		public byte[] encIV;
+
+		[DataMember(EmitDefaultValue = false, Order = 1)]
+		public byte[] encKey;
+
+		[DataMember(EmitDefaultValue = false, Order = 2)]
+		public byte[] encPars;
+	}
+
+	[DataContract(Namespace = "http://cloud.example/")]
+	internal sealed class StartTrialResponseBody
+	{
+		[DataMember(EmitDefaultValue = false, Order = 0)]
+		public byte[] StartTrialResult;
 	}
 }

@@ -82,7 +82,7 @@ internal sealed class ProgressDatabaseCreator : SyncOperationBase, IDatabaseCrea
     /// </summary>
     protected override bool Confirm(string message)
     {
-        var response = new Message(StringResources.GetString(-1678076878), null, message, "warehouse_database_32", false);
+        var response = new Message(StringResources.GetString(-1678076878), null, message, "warehouse_database_32");
         
         try
         {

@@ -109,8 +109,7 @@ internal sealed class ReplicaEditDialog : DialogBase
 				Translator.GetString("Wipe memory database"),
 				null,
 				string.Format(Translator.GetString("Are your sure you want to wipe memory database {0}?"), replica.Name),
-				"ic_warehouse_alert",
-				false)
+				"ic_warehouse_alert")
 			{
 				Buttons = MessageButtons.YesNo,
 			})
@@ -187,7 +186,7 @@ internal sealed class ReplicaEditDialog : DialogBase
 					Translator.GetString("Disposing memory database"),
 					Translator.GetString("This may take a few seconds..."),
 					icon: "ic_warehouse_sync",
-					cancelButton: true))
+					cancellable: true))
 				{
 					dialog.Show();
 					// Sync is stopped before the delete request so no sync run touches the
@@ -254,9 +253,9 @@ internal sealed class ReplicaEditDialog : DialogBase
 				txtDatabase.GrabFocus();
 				return;
 			}
-			// The "Read only mode" checkbox maps to ReplicationMode.WriteOnly, and unchecked maps
-			// to Normal. CollectEditedReplica uses the same mapping.
-			var mode = chkReadOnlyMode.Active ? ReplicationMode.WriteOnly : ReplicationMode.Normal;
+			// The "Read only mode" checkbox maps to ReplicationMode.ReadOnly, and unchecked maps
+			// to FullSync. CollectEditedReplica uses the same mapping.
+			var mode = chkReadOnlyMode.Active ? ReplicationMode.ReadOnly : ReplicationMode.FullSync;
 			var localDataOnly = chkLocalDataOnly.Active;
 
 			// is operation valid
@@ -319,7 +318,7 @@ internal sealed class ReplicaEditDialog : DialogBase
 		InitializeFormStrings();
 
 		// checkbox for read only mode
-		chkReadOnlyMode.Active = replica.Mode == ReplicationMode.WriteOnly;
+		chkReadOnlyMode.Active = replica.Mode == ReplicationMode.ReadOnly;
 		// The initial state is set before the handler is attached. The handler is then called once
 		// by hand so the hint visibility matches the starting state.
 		chkReadOnlyMode.Toggled += OnReadOnlyModeToggled;
@@ -333,7 +332,7 @@ internal sealed class ReplicaEditDialog : DialogBase
 		// data bind
 		txtDatabase.Text = replica.Name;
 		// Wiping is offered only for a read-write group and only when no wipe is already pending.
-		btnWipe.Sensitive = !replica.IsWipePending && group.Access == GroupAccessLevel.ReadAndWrite;
+		btnWipe.Sensitive = !replica.IsWipePending && group.Access == GroupAccessLevel.ReadWrite;
 	}
 
 	private void OnReadOnlyModeToggled(object sender, EventArgs e)
@@ -397,7 +396,7 @@ internal sealed class ReplicaEditDialog : DialogBase
 	public ReplicaDescription CollectEditedReplica()
 	{
 		// save back to data object
-		replica.Mode = (chkReadOnlyMode.Active) ? ReplicationMode.WriteOnly : ReplicationMode.Normal;
+		replica.Mode = (chkReadOnlyMode.Active) ? ReplicationMode.ReadOnly : ReplicationMode.FullSync;
 		replica.LocalDataOnly = chkLocalDataOnly.Active;
 		replica.Name = txtDatabase.Text;
 		return replica;

@@ -215,7 +215,7 @@ internal sealed class ReplicaGroupPanel : Table
 
         // With write access or lower on the group's access scale, the whole description is a
         // clickable button that opens the editor; otherwise it is a plain table.
-        if (m_desc.Access <= GroupAccessLevel.Write)
+        if (m_desc.Access <= GroupAccessLevel.ReadWrite)
         {
             Button replica_button = new Button(table) {Relief = ReliefStyle.None};
 
@@ -241,7 +241,7 @@ internal sealed class ReplicaGroupPanel : Table
         remove_button.Show();
 
         // The remove button is always shown but only enabled with full access.
-        if (m_desc.Access != GroupAccessLevel.Full)
+        if (m_desc.Access != GroupAccessLevel.Administrator)
             remove_button.Sensitive = false;
     }
 
@@ -342,9 +342,8 @@ internal sealed class ReplicaGroupPanel : Table
         return new PangoStyle
                {
                    Size = PangoStyle.TextSize.Small,
-                   Italic = true,
-                   Markup = msg2
-               };
+                   Italic = true
+               }.SetText(msg2, false);
     }
 
     private void button_Clicked(object sender, EventArgs e)
@@ -405,7 +404,7 @@ internal sealed class ReplicaGroupPanel : Table
         using (Message message =
             new Message(Translator.GetString(StringResources.GetString(-1678082339), null), null,
                         string.Format(Translator.GetString(StringResources.GetString(-1678082379), null), replica.Name),
-                        StringResources.GetString(-1678077371), false) {Buttons = MessageButtons.YesNo})
+                        StringResources.GetString(-1678077371)) {Buttons = MessageButtons.YesNo})
         {
             message.DialogControl.Icon = FormHelper.LoadImage(StringResources.GetString(-1678070362)).Pixbuf;
 
@@ -435,7 +434,7 @@ internal sealed class ReplicaGroupPanel : Table
             // shows activity.
             operation.SetTimeout(SyncConfiguration.GetInstance().ICManagingDefaultLongTimeout);
             operation.AddProgressHandler((o, args) => remove_progress.PulseCallback());
-            operation.Execute(operation.CreateClient().RemoveReplica,
+            operation.Execute(operation.CreateClient().DeleteReplica,
                               new Dictionary<string, string> {{StringResources.GetString(-1678061497), replica.Id.ToString()}},
                               true);
 

@@ -95,7 +95,8 @@ sealed partial class ServiceGroupTable : Gtk.Table
 		if(desc.Licensing != null)
 		{
 			var licensing = new Label {Xalign = 0, Ellipsize = Pango.EllipsizeMode.End };
-			label = licensing.SetMarkup(new PangoStyle {Text = desc.Licensing, Italic = true, Color = Colors.DarkBlue});
+			licensing.SetMarkup(new PangoStyle {Text = desc.Licensing, Italic = true, Color = Colors.DarkBlue});
+			label = licensing;
 			head.Attach(label, 1, 2, 2, 3, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill, 0, 0);
 		}
 
@@ -144,7 +145,7 @@ sealed partial class ServiceGroupTable : Gtk.Table
 		var name = service.Name;
 		if(service.IsEnabled)
 		{
-			using(var message = new Message(Translator.GetString("Disable service"), null, string.Format(Translator.GetString("Do you really want to Disable the Service '{0}'"), name), resolveClass, false) {Buttons = MessageButtons.Cancel | MessageButtons.Yes})
+			using(var message = new Message(Translator.GetString("Disable service"), null, string.Format(Translator.GetString("Do you really want to Disable the Service '{0}'"), name), resolveClass) {Buttons = MessageButtons.Cancel | MessageButtons.Yes})
 			{
 				message.DialogControl.Icon = FormHelper.LoadImage($"{imageMessage}.27.question").Pixbuf;
 				if(message.Run() != ResponseType.Yes)
@@ -155,7 +156,7 @@ sealed partial class ServiceGroupTable : Gtk.Table
 		}
 		else
 		{
-			using(var message = new Message(Translator.GetString("Enable service"), null, string.Format(Translator.GetString("Do you really want to Enable the Service '{0}'"), name), resolveClass, false) {Buttons = MessageButtons.Cancel | MessageButtons.Yes})
+			using(var message = new Message(Translator.GetString("Enable service"), null, string.Format(Translator.GetString("Do you really want to Enable the Service '{0}'"), name), resolveClass) {Buttons = MessageButtons.Cancel | MessageButtons.Yes})
 			{
 				message.DialogControl.Icon = FormHelper.LoadLocalImage($"{imageExchangers}.48.service").Pixbuf;
 				if(message.Run() != ResponseType.Yes)
@@ -167,7 +168,7 @@ sealed partial class ServiceGroupTable : Gtk.Table
 
 		var response = new ServiceResponse();
 		// The server request uses the new flag, since it was changed before the call.
-		response.Execute(response.CreateClient().ActivityService, new Dictionary<string, string> { {"groupid", Group.Id.ToString()},  { "type", service.Type.ToString() }, { "enable", service.IsEnabled.ToString() } }, true);
+		response.Execute(response.CreateClient().ChangeServiceState, new Dictionary<string, string> { {"groupid", Group.Id.ToString()},  { "type", service.Type.ToString() }, { "enable", service.IsEnabled.ToString() } }, true);
 		var error = response.ExtractErrorMessage();
 		// On failure the local description keeps the new flag but the group is not updated and no
 		// redraw happens.

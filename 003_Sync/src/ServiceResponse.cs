@@ -3,6 +3,9 @@ using System.Text.RegularExpressions;
 
 internal sealed class ServiceResponse : ServiceCall<byte[]>
 {
+    /// <summary>The error the service answers with when it could not pass a notice on to the group's replicas.</summary>
+    public const string CommunicationError = "CommunicationError";
+
     public Dictionary<string, string> GetHeaders()
     {
         if (result == null) return null;

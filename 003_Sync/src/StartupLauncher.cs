@@ -6,6 +6,7 @@ using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.Sync.Common;
 
 /// <summary>
 /// Wires sync start, pause and stop to database lifecycle events at application startup.
@@ -16,11 +17,10 @@ internal sealed class StartupLauncher : IStartupLauncher
 	public void Launch(Action<string> setSplashText)
 	{
 		SyncSettingsHandler.Register();
-		// Stops both sync managers and clears cached state before the database changes, so nothing
+		// Stops the sync manager and clears cached state before the database changes, so nothing
 		// syncs against the old connection.
 		BusinessDomain.ChangingDatabase += delegate(object x, EventArgs y)
 		{
-			DatabaseSyncManager.StopSync();
 			ClientSessionHelper.GetAdapterManager().ResetGdprState();
 			SyncManager.StopSync();
 			SharedDocumentExchange2.Reset();
@@ -28,24 +28,6 @@ internal sealed class StartupLauncher : IStartupLauncher
 		BusinessDomain.DatabaseConnected += delegate(object x, DatabaseConnectedArgs y)
 		{
 			DatabaseConnectedArgs dbDelegate = y;
-			// TryRestoreConnection can raise DatabaseConnected again; this flag stops that nested
-			// call from restarting sync.
-			if (StartupLauncher.isRestoringConnection)
-			{
-				return;
-			}
-			if (DatabaseSyncManager.IsReplicaDatabase(BusinessDomain.DataAccessProvider))
-			{
-				try
-				{
-					StartupLauncher.isRestoringConnection = true;
-					DatabaseSyncManager.TryRestoreConnection();
-				}
-				finally
-				{
-					StartupLauncher.isRestoringConnection = false;
-				}
-			}
 			SyncManager.StartSync();
 			// Any failure below sets Cancelled on the connect arguments, which rejects the
 			// connection after the user sees the error.
@@ -104,14 +86,11 @@ internal sealed class StartupLauncher : IStartupLauncher
 		};
 		BusinessDomain.WorkstationInitialized += delegate(object x, EventArgs y)
 		{
-			DatabaseSyncManager.StartSync();
-			// Database sync runs per workstation, while the other sync is paused until a database
-			// connects.
+			// The group sync is paused until a database connects.
 			SyncManager.PauseSync();
 		};
 		BusinessDomain.Deinitialized += delegate(object x, EventArgs y)
 		{
-			DatabaseSyncManager.StopSync();
 			ClientSessionHelper.GetAdapterManager().ResetGdprState();
 			SyncManager.StopSync();
 			SharedDocumentExchange2.Reset();
@@ -122,12 +101,5 @@ internal sealed class StartupLauncher : IStartupLauncher
 		{
 			LicenseRefreshScheduler.Start();
 		});
-		NavisionSyncService.Subscribe();
-		FinaSyncService.SubscribeEvents();
 	}
-
-	/// <summary>
-	/// Shared by all handlers; set only while a replica connection is being restored.
-	/// </summary>
-	private static bool isRestoringConnection;
 }

@@ -129,7 +129,7 @@ internal sealed class SyncGroupChooseDialog : DialogBase
         // Optimization is offered only if the group has an enabled service of that type; no group,
         // no services or no match all mean false.
         if (group != null)
-            optimizeAvailable = group.Services?.FirstOrDefault(service => service.Type == ServiceType.Optimization)?.IsEnabled ?? false;
+            optimizeAvailable = group.Services?.FirstOrDefault(service => service.Type == ServiceType.DatabaseOptimizer)?.IsEnabled ?? false;
 
         replica.OptimizeAvailable = optimizeAvailable;
         // A new replica is built each time, so choices made for the previous group are not carried

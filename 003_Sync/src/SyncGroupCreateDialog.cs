@@ -146,7 +146,7 @@ internal sealed class SyncGroupCreateDialog : DialogBase {
             return;
         // The dialog is hidden during the long-running steps; every failure path calls Show again
         // so the user can retry.
-        Hide();
+        dlgSyncGroupCreate.Hide();
 
         if (combining && rbnJoinExisting.Active) {
             if (BusinessDomain.LoggedInUser.UserLevel.IsOwner == false) {
@@ -169,7 +169,7 @@ internal sealed class SyncGroupCreateDialog : DialogBase {
                 dlgSyncGroupCreate.Respond(ResponseType.Ok);
             }
             else
-                Show();
+                dlgSyncGroupCreate.Show();
             return;
         }
 
@@ -190,7 +190,7 @@ internal sealed class SyncGroupCreateDialog : DialogBase {
             if (provisionFacade.GetResult() == null) {
                 progressDialog.Hide();
                 MessageError.ShowDialog(Translator.GetString("Could not create sync group."), ErrorSeverity.Error);
-                Show();
+                dlgSyncGroupCreate.Show();
                 return;
             }
 
@@ -204,7 +204,7 @@ internal sealed class SyncGroupCreateDialog : DialogBase {
 
                 if (result == StringResources.GetString(-1678068044) || result == StringResources.GetString(-1678068051)) {
                     ClientSessionHelper.IsUserRegistered(result);
-                    Show();
+                    dlgSyncGroupCreate.Show();
                     return;
                 }
 
@@ -217,7 +217,7 @@ internal sealed class SyncGroupCreateDialog : DialogBase {
                 }
 
                 MessageError.ShowDialog(Translator.GetString("Could not create sync group."), ErrorSeverity.Error);
-                Show();
+                dlgSyncGroupCreate.Show();
                 return;
             }
 
@@ -287,7 +287,7 @@ internal sealed class SyncGroupCreateDialog : DialogBase {
     private void HandleProvisionException(string message, MessageProgress dlg, Exception ex, Dictionary<string, string> values) {
         dlg.Hide();
         MessageError.ShowDialog(message, ErrorSeverity.Error, ex);
-        Show();
+        dlgSyncGroupCreate.Show();
         dlg.Message = Translator.GetString("Cleaning sync scope...");
         var facade = new ServiceResponse();
         facade.AddProgressHandler((o, a) => dlg.PulseCallback());

@@ -10,6 +10,7 @@ using Button = Gtk.Button;
 using Image = Gtk.Image;
 using Label = Gtk.Label;
 using VBox = Gtk.VBox;
+using HBox = Gtk.HBox;
 using Warehouse.Sync.Common;
 using Warehouse.Business;
 using Warehouse.Component;
@@ -130,7 +131,7 @@ internal sealed class SyncGroupsPanel : VBox
 			list.Add(new GroupDescription
 			{
 				Name = Translator.GetString("Log Out"),
-				Access = GroupAccessLevel.None
+				Access = GroupAccessLevel.NoAccess
 			});
 			groupCombo = new ComboBox();
 			groupCombo.Load(list, null, "Log Out", true);
@@ -319,7 +320,7 @@ internal sealed class SyncGroupsPanel : VBox
 			UserProfileDescription userProfileDescription;
 			try
 			{
-				userProfileDescription = ClientSessionHelper.GetUserProfile(selectedGroupStatus.GetBookId(), useAsCurrentProfile: false, openDefaultModules: false, showProcessing: false);
+				userProfileDescription = ClientSessionHelper.GetUserProfile(selectedGroupStatus.GetBookId(), false, false, false);
 			}
 			catch (ApplicationException ex)
 			{
@@ -380,7 +381,7 @@ internal sealed class SyncGroupsPanel : VBox
 
 	private void OnGroupComboChanged(object sender, EventArgs e)
 	{
-		groupsNotebook.CurrentPage = GtkExtensions.GetSelection(groupCombo);
+		groupsNotebook.CurrentPage = groupCombo.Active;
 		// Index and value come from the same combo list: groups in notebook order, then the extra
 		// logged-out entry.
 		GroupDescription groupDescription = (GroupDescription)GtkExtensions.GetSelectedValue(groupCombo);
@@ -396,7 +397,7 @@ internal sealed class SyncGroupsPanel : VBox
 	{
 		for (int i = 0; i < groupTabLabels.Count; i++)
 		{
-			foreach (Button childWidgetsByType in groupTabLabels[i].GetChildWidgetsByType<Button>(false))
+			foreach (Button childWidgetsByType in groupTabLabels[i].Children.OfType<Button>())
 			{
 				childWidgetsByType.Visible = (uint)i == pageIndex;
 			}
@@ -460,7 +461,7 @@ internal sealed class SyncGroupsPanel : VBox
 			messageEntry.Text = group.Name;
 			messageEntry.Buttons = MessageButtons.OkCancel;
 			// -5 is Gtk ResponseType.Ok. Cancel or closing the dialog ends without a request.
-			if (messageEntry.Run() != -5)
+			if ((int)messageEntry.Run() != -5)
 			{
 				return;
 			}
@@ -474,7 +475,7 @@ internal sealed class SyncGroupsPanel : VBox
 			return;
 		}
 		ServiceResponse response = new ServiceResponse();
-		response.Execute(response.CreateClient().vz, new Dictionary<string, string>
+		response.Execute(response.CreateClient().AddReplica, new Dictionary<string, string>
 		{
 			{
 				"group",
@@ -502,12 +503,12 @@ internal sealed class SyncGroupsPanel : VBox
 
 	private void LeaveGroup(GroupDescription group)
 	{
-		using (Message message = new Message(Translator.GetString("Leave Group"), null, string.Format(Translator.GetString("Do you really want to leave the '{0}' group?\n\nYou will be logged out of your account on this computer and you will no longer see any information from this cloud-based group."), group.Name), "warning.png", false))
+		using (Message message = new Message(Translator.GetString("Leave Group"), null, string.Format(Translator.GetString("Do you really want to leave the '{0}' group?\n\nYou will be logged out of your account on this computer and you will no longer see any information from this cloud-based group."), group.Name), "warning.png"))
 		{
 			message.DialogControl.Icon = FormHelper.LoadImage("delete.png").Pixbuf;
 			message.Buttons = MessageButtons.NoYes;
 			// -8 is Gtk ResponseType.Yes.
-			if (message.Run() != -8)
+			if ((int)message.Run() != -8)
 			{
 				return;
 			}
@@ -517,7 +518,7 @@ internal sealed class SyncGroupsPanel : VBox
 		// Deprovisioning is needed only when this computer's replica belongs to the group being
 		// left.
 		bool needsDeprovision = currentDatabaseId.HasValue && group.Replicas.Any(r => r.Id == currentDatabaseId);
-		using (MessageProgress mp = new MessageProgress(Translator.GetString("Leaving Group"), Translator.GetString("Processing..."), "logo_x16.png", withCancel: true))
+		using (MessageProgress mp = new MessageProgress(Translator.GetString("Leaving Group"), Translator.GetString("Processing..."), "logo_x16.png", cancellable: true))
 		{
 			mp.Show();
 			if (needsDeprovision)
@@ -531,7 +532,7 @@ internal sealed class SyncGroupsPanel : VBox
 			{
 				mp.PulseCallback();
 			});
-			response.Execute(response.CreateClient().wb, new Dictionary<string, string>
+			response.Execute(response.CreateClient().DeleteGroupUser, new Dictionary<string, string>
 			{
 				{
 					"group",
@@ -576,7 +577,7 @@ internal sealed class SyncGroupsPanel : VBox
 		LocationReplicaTable replicaTable;
 		LicensingWidget licensingWidget;
 		SupportInfoPanel supportInfo;
-		CustomEntityBook customEntityBook2 = new CustomEntityBook(addRibbon: false)
+		CustomEntityBook customEntityBook2 = new CustomEntityBook()
 		{
 			TabsPosition = PositionType.Bottom
 		};
@@ -614,7 +615,7 @@ internal sealed class SyncGroupsPanel : VBox
 			TabButton = CreateTabButton(Translator.GetString("General"), FormHelper.LoadImage("gohome.png"))
 		};
 		page2.Add(scrolledWindow);
-		customEntityBook2.AddPage(page2, false, null);
+		customEntityBook2.AddPage(page2, false);
 		AccessListTable accessTable = new AccessListTable(group);
 		accessTable.AddChangedHandler(delegate(object sender, EventArgs e)
 		{
@@ -648,7 +649,7 @@ internal sealed class SyncGroupsPanel : VBox
 			TabButton = CreateTabButton(Translator.GetString("Services"), FormHelper.LoadImage("network-server.png"))
 		};
 		page.Add(scrolledWindow);
-		customEntityBook2.AddPage(page, false, null);
+		customEntityBook2.AddPage(page, false);
 		alignment = new Alignment(0f, 0f, 1f, 1f)
 		{
 			LeftPadding = 4u,
@@ -703,7 +704,7 @@ internal sealed class SyncGroupsPanel : VBox
 			TabButton = CreateTabButton(Translator.GetString("Replication"), FormHelper.LoadImage("network-transmit-receive.png"))
 		};
 		page.Add(scrolledWindow);
-		customEntityBook2.AddPage(page, false, null);
+		customEntityBook2.AddPage(page, false);
 		licensingWidget = new LicensingWidget(group);
 		ServiceGroupTable accessesWidget = new ServiceGroupTable(group, parentDialog);
 		accessesWidget.Show();
@@ -734,7 +735,7 @@ internal sealed class SyncGroupsPanel : VBox
 			TabButton = CreateTabButton(Translator.GetString("Access"), FormHelper.LoadLocalImage("ghost16.png"))
 		};
 		page.Add(scrolledWindow);
-		customEntityBook2.AddPage(page, false, null);
+		customEntityBook2.AddPage(page, false);
 		licensingWidget.AddLicensesChanged(delegate(object sender, EventArgs e)
 		{
 			groupChanged?.Invoke(sender, new FlagEventArgs(true));
@@ -767,7 +768,7 @@ internal sealed class SyncGroupsPanel : VBox
 			TabButton = CreateTabButton(Translator.GetString("IP"), FormHelper.LoadLocalImage("an5.ico"))
 		};
 		page.Add(scrolledWindow);
-		customEntityBook2.AddPage(page, false, null);
+		customEntityBook2.AddPage(page, false);
 		customEntityBook = customEntityBook2;
 		// The book is built with no support page yet, so PagesCount - 1 is the licensing page.
 		// During group creation the current group opens on it.
@@ -810,7 +811,7 @@ internal sealed class SyncGroupsPanel : VBox
 				TabButton = CreateTabButton(Translator.GetString("PA-DSS Compliance"), FormHelper.LoadLocalImage("paymentcard.png"))
 			};
 			page.Add(scrolledWindow);
-			customEntityBook.AddPage(page, false, null);
+			customEntityBook.AddPage(page, false);
 		}
 		return new EntityBookRouter(group.Id, customEntityBook, groupPanel, accessTable, replicaTable, accessesWidget, licensingWidget);
 	}

@@ -92,7 +92,7 @@ internal abstract class SyncOperationBase
             {
                 // The lock is renewed on every progress report so it stays held through the long
                 // removal call.
-                var token = ClientSessionHelper.GetAdapterManager().AcquireLock();
+                var token = ClientSessionHelper.GetAdapterManager().BeginTokenRequest();
 
                 var response = new ServiceResponse();
                 response.SetTimeout(SyncConfiguration.GetInstance().ICManagingDefaultLongTimeout);
@@ -102,13 +102,13 @@ internal abstract class SyncOperationBase
                 }, true);
                 // The lock is released before the response is checked, so it is freed on both
                 // success and failure.
-                ClientSessionHelper.GetAdapterManager().ReleaseLock(token);
+                ClientSessionHelper.GetAdapterManager().ReleaseRequest(token);
 
                 // A failed call or a server error message sends the loop round again, and the user
                 // is asked once more.
                 if (response.HasFailed() || response.ExtractErrorMessage() != null)
                 {
-                    ClientSessionHelper.GetAdapterManager().ReportError(response.IsTimedOut() ? Translator.GetString("Error has occurred: {0}\n\nPlease contact Syretec Support for assistance.") : Translator.GetString("The following error has occurred: {0}"));
+                    ClientSessionHelper.GetAdapterManager().ShowMessage(response.IsTimedOut() ? Translator.GetString("Error has occurred: {0}\n\nPlease contact Syretec Support for assistance.") : Translator.GetString("The following error has occurred: {0}"));
                     continue;
                 }
             }
@@ -118,7 +118,7 @@ internal abstract class SyncOperationBase
                 // reports the error and returns false instead.
                 if (returnFalseIfFiscalMemoryNotSynchronized)
                 {
-                    ClientSessionHelper.GetAdapterManager().ReportError(Translator.GetString("Fiscal memory is not synchronized"));
+                    ClientSessionHelper.GetAdapterManager().ShowMessage(Translator.GetString("Fiscal memory is not synchronized"));
                     return false;
                 }
 
@@ -169,7 +169,7 @@ internal abstract class SyncOperationBase
                 };
             // CreateReplica sends the group id and the replica's stored settings, each converted
             // to a string.
-            request.Execute(new Func<byte[], byte[], byte[], byte[]>(request.CreateClient().CreateReplica), args, true);
+            request.Execute(new Func<byte[], byte[], byte[], byte[]>(request.CreateClient().AddReplica), args, true);
             if (request.GetResult() == null)
             {
                 ShowError();
@@ -188,7 +188,6 @@ internal abstract class SyncOperationBase
             // check.
             if (!returnFalseIfFiscalMemoryNotSynchronized) ReportSyncStart(userName);
 
-            Workstation.ResetCurrent();
             var adapter = ClientSessionHelper.GetClientAdapter(null);
             // The indexer throws if BatchSize or BatchLimit is missing. A value that is present
             // but not a number falls back to 1 and 100.

@@ -34,8 +34,6 @@ sealed class SyncSettingsHandler : AuthenticationFlowBase
 		{
 			ClientSessionHelper.SetAdapterManager(new SyncSettingsHandler());
 		}
-
-		LimitationNoticePresenter.Register();
 	}
 
 	#region Framework Invocators
@@ -60,13 +58,10 @@ sealed class SyncSettingsHandler : AuthenticationFlowBase
 			// session.
 			if ((ResponseType)userAccountDialog.Run() != ResponseType.Apply)
 			{
-				// The workstation is reset before OnChangingDatabase and the user display is
-				// refreshed last, so later steps see the newly selected database.
+				// The user display is refreshed after OnChangingDatabase, so later steps see the
+				// newly selected database.
 				if (userAccountDialog.HasSelection())
 				{
-					// Reset the global workstation.
-					Workstation.ResetCurrent();
-
 					BusinessDomain.OnChangingDatabase();
 
 					// Refresh the user display.

@@ -6,6 +6,7 @@ using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.Sync.Common;
 
 /// <summary>
 /// Login dialog for the cloud service. On success it stores the access token and last e-mail in
@@ -77,7 +78,7 @@ internal sealed class SyncUserLoginDialog : DialogBase
 			                                                  null, Translator.GetString("InsertYourEmail"), "DLG_RESET_SELDANEX_PASSWORD"))
 			{
 				oMsgEntry.Buttons = MessageButtons.OKCancel;
-				if (oMsgEntry.Run() != (int)ResponseType.Ok) {
+				if (oMsgEntry.Run() != ResponseType.Ok) {
 					return;
 				}
 				

@@ -78,7 +78,7 @@ internal sealed class WelcomeDialog: DialogBase
 
         // Labels are built in code rather than Glade, so this method must run only once or they
         // would be packed twice.
-        WrapLabel lblPleaseWait = new WrapLabel { HorizontalAlignment = Warehouse.Component.Documenting.HorizontalAlignment.Center, Markup = new PangoStyle { Size = PangoStyle.TextSize.Subtitle, Bold = true, Text = Translator.GetString("Welcome to") } };
+        WrapLabel lblPleaseWait = new WrapLabel { HorizontalAlignment = Warehouse.Component.Documenting.HorizontalAlignment.Center, Markup = new PangoStyle { Size = PangoStyle.TextSize.Large, Bold = true, Text = Translator.GetString("Welcome to") } };
         lblPleaseWait.Show();
         this.vboContent.PackStart(lblPleaseWait, false, true, 0);
 

@@ -14,6 +14,8 @@ namespace Warehouse.Sync.Common
 		private string icAccessToken;
 		private int icManagingDefaultTimeout;
 		private int icInitialDownloadTimeout;
+		private int icManagingDefaultLongTimeout;
+		private string icLastEmail;
 
 		[ConfigurationMember ("")]
 		public string ICServer
@@ -42,6 +44,22 @@ namespace Warehouse.Sync.Common
 		{
 			get { return icManagingDefaultTimeout; }
 			set { SetValueConfig (ref icManagingDefaultTimeout, value); }
+		}
+
+		/// <summary>Seconds a long call to the Manage service (a replica's removal) may take.</summary>
+		[ConfigurationMember ("300")]
+		public int ICManagingDefaultLongTimeout
+		{
+			get { return icManagingDefaultLongTimeout; }
+			set { SetValueConfig (ref icManagingDefaultLongTimeout, value); }
+		}
+
+		/// <summary>The e-mail of the last cloud login, offered at the next one.</summary>
+		[ConfigurationMember ("")]
+		public string ICLastEmail
+		{
+			get { return icLastEmail; }
+			set { SetClassConfig (ref icLastEmail, value); }
 		}
 
 		/// <summary>Seconds the start waits for the first download of a replica.</summary>
@@ -80,6 +98,24 @@ namespace Warehouse.Sync.Common
 		public static void LoadLoggedInUser (Dictionary<string, string> values)
 		{
 			LoggedInUser = values;
+		}
+
+		public static string LoggedInUserEmail => GetLoggedInUserValue ("email");
+
+		public static string LoggedInUserFirstName => GetLoggedInUserValue ("first_name");
+
+		public static string LoggedInUserLastName => GetLoggedInUserValue ("last_name");
+
+		public static string LoggedInUserCompany => GetLoggedInUserValue ("company");
+
+		/// <summary>Whether the logged-in cloud user is of the service's support staff.</summary>
+		public static bool IsSupportUser => bool.TryParse (GetLoggedInUserValue ("is_support"), out bool support) && support;
+
+		private static string GetLoggedInUserValue (string name)
+		{
+			string value = null;
+			LoggedInUser?.TryGetValue (name, out value);
+			return value;
 		}
 
 		private static ClientConfiguration Current =>

@@ -2,11 +2,13 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using Gtk;
+using Mono.Addins;
 using Newtonsoft.Json.Linq;
 using Warehouse.Business;
 using Warehouse.Business.Licensing;
 using Warehouse.Component;
 using Warehouse.Data;
+using Warehouse.Presentation;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -103,6 +105,41 @@ namespace Warehouse.Tests
 					stub.Acks.Select (ack => ack.device + ack.ack ["commandId"] + " " + ack.ack ["status"]).Select (a => a.Substring ("client-1".Length)));
 			} finally {
 				ModulesDatabaseCollection.Drop (provider);
+			}
+		}
+
+		[Fact]
+		public void TheHubItemIsRestrictedForAdministratorsAndTheSupportItemShowsOnlyWithADealersContact ()
+		{
+			object settings = SyncSettings (("ICSupportCompany", "Dealer Ltd"));
+			FrmMain main = new FrmMain ();
+			AddinManager.GetExtensionObjects<IMenuLauncher> ("/Warehouse/Presentation/Menu", false)
+				.Single (l => l.GetType ().Name == "SyncMainMenuLauncher").Initialize (main);
+			try {
+				Assert.NotNull (main.MainMenu.FindMenuItem ("{Hub}Hub", true));
+				Assert.True (BusinessDomain.RestrictionTree.FindNode ("{Hub}Hub").IsRestrictedFor (UserLevel.Administrator));
+				var support = main.MainMenu.FindMenuItem ("{InfoOnSale}About InfoOnSale", true);
+				main.RefreshRestrictions ();
+				Assert.True (support.Visible);
+				settings.GetType ().GetProperty ("ICSupportCompany").SetValue (settings, "");
+				main.RefreshRestrictions ();
+				Assert.False (support.Visible);
+			} finally {
+				main.Window.Destroy ();
+			}
+		}
+
+		[Fact]
+		public void TheHubsStartAndItsReplicaCreatorAreFoundAtTheirPathsAndStopAtTheHubSessionsHiddenName ()
+		{
+			SyncSettings ();
+			IStartupLauncher start = AddinManager.GetExtensionObjects<IStartupLauncher> ("/Warehouse/Presentation/StartUp", false)
+				.Single (l => l.GetType ().Name == "StartupLauncher");
+			IDatabaseCreator creator = Assert.Single (BusinessDomain.DatabaseCreators);
+			Assert.Equal ("ProgressDatabaseCreator", creator.GetType ().Name);
+			foreach (System.Action step in new System.Action [] { () => start.Launch (text => { }), () => creator.Create ("replica", false) }) {
+				var failed = Assert.Throws<TypeInitializationException> (step);
+				Assert.Equal ("ClientSessionHelper", failed.TypeName);
 			}
 		}
 
