@@ -133,6 +133,16 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void TheIssuedDateFilterOfTheExportDialogKeepsTheInvoicesIssuedInItsRange ()
+        {
+            // The dialog filters the invoices by DataField.IssuedDate, the invoice's own date.
+            Func<DateTime, List<Warehouse.Data.DataFilter>> from = start => new List<Warehouse.Data.DataFilter> {
+                new Warehouse.Data.DataFilter (Warehouse.Data.DataFilterLogic.Between, Warehouse.Data.DataField.IssuedDate) { Values = new object [] { start, start.AddYears (1) }, IsValid = true } };
+            Assert.Single (File.ReadAllLines (Export ("TXT_CONVERT", "now.txt", new AccountingFilters { ExportIssuedInvoices = true, IssuedInvoicesFilter = from (DateTime.Today.AddMonths (-1)) })));
+            Assert.False (File.Exists (Export ("TXT_CONVERT", "past.txt", new AccountingFilters { ExportIssuedInvoices = true, IssuedInvoicesFilter = from (new DateTime (2000, 1, 1)) })));
+        }
+
+        [Fact]
         public void PlusMinusWritesALinePerInvoiceLineWithItsGroupAndVat ()
         {
             string [] lines = File.ReadAllLines (Export ("TXT_CONVERT", "plusminus.txt"), Encoding.UTF8);

@@ -8,7 +8,7 @@ namespace Warehouse.Business.Documents
 	public static class DocumentDataAccess
 	{
 		private const string Columns = @"ID AS Id, DocumentType, InvoiceNumber AS Number, OperationID AS OperationNumber, OperationType, PartnerID AS PartnerId,
-  InvoiceDate AS Date, TaxDate, ReferenceNumber, ReferenceDate, Recipient, RecipientEGN, Provider, Reason, Description, Location AS PointOfSale,
+  InvoiceDate AS Date, InvoiceDate AS IssuedDate, TaxDate, ReferenceNumber, ReferenceDate, Recipient, RecipientEGN, Provider, Reason, Description, Location AS PointOfSale,
   PaymentMethodID AS PaymentMethodId, PaymentMethod AS PaymentMethodString";
 
 		/// <summary>The number after the last issued document's: of the operations at the location, or of all when it is 0.</summary>
