@@ -92,6 +92,52 @@ namespace Warehouse.Tests
 			Assert.Equal (new [] { refused.Id, paid.Id, cash.Id }, refusing.Committed);
 		}
 
+		/// <summary>
+		/// A sale paid in the payment window (EditNewPayment) and finalized as the order page does it
+		/// behind its licence check: each amount typed becomes a payment of its type, and the sale's
+		/// save hands it to the processor set for that type. The mobile-money processor is set for the
+		/// mobile type: that payment reaches it (unlicensed it shows the licence notice once and passes
+		/// uncharged), the cash one does not.
+		/// </summary>
+		[Fact]
+		public void ThePaymentWindowsMobileAmountGoesThroughTheProcessorSetForItsTypeWhenTheSaleIsSaved ()
+		{
+			Gtk.Application.Init ();
+			Component.ComponentHelper.SetUIThread ();
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			PaymentType cash = new PaymentType { Name = "Cash", BaseType = BasePaymentType.Cash }.CommitChanges ();
+			PaymentType mobile = new PaymentType { Name = "M-Pesa", BaseType = BasePaymentType.Card }.CommitChanges ();
+			Item tea = new Item { Name = "Tea" }.CommitChanges ();
+			var gateway = new MobileMoneyGatewayStub (100);
+			new PaymentProcessor { Name = "Mobile money", Enabled = true, TypeName = "Cashmatic", PaymentTypeIds = new [] { mobile.Id }, CommunicationKey = gateway.Url }.CommitChanges ();
+			var controller = new WarningCounter ();
+			PaymentUIController.Controller = controller;
+			Business.Operations.Sale Pay (long typeId)
+			{
+				var sale = new Business.Operations.Sale ();
+				sale.Details.Add (new Business.Operations.SaleDetail { ItemId = tea.Id, ItemName = "Tea", Quantity = 2, PriceOut = 5, VATOut = 1 });
+				using (var window = new Presentation.Dialogs.EditNewPayment (sale, typeId)) {
+					ChooseEditTests.AnswerNext (dialog => dialog.Respond (Gtk.ResponseType.Ok));
+					Assert.Equal (Gtk.ResponseType.Ok, window.Run ());
+					window.GetSettings ().ProcessExternalPayments (sale);
+				}
+				BusinessDomain.DeviceManager.FinalizeOperation (new Business.Operations.FinalizeOperationOptions { Sale = sale, Action = Business.Operations.FinalizeAction.CommitDocument });
+				return sale;
+			}
+			try {
+				Pay (cash.Id);
+				Assert.Equal (0, controller.LicenceWarnings);
+				Payment payment = Payment.GetForOperation (Pay (mobile.Id), PaymentMode.Paid).Single ();
+				Assert.Equal (1, controller.LicenceWarnings);
+				Assert.Equal ((mobile.Id, 12d, null), ((long) payment.TypeId, payment.Quantity, payment.TransactionNumber));
+				Assert.Empty (gateway.Wallets);
+			} finally {
+				gateway.Dispose ();
+				PaymentUIController.Controller = new PaymentUIController ();
+				typeof (BusinessDomain).Assembly.GetType ("LicensedProcessorBase").GetMethod ("SetLimitWarningShown").Invoke (null, new object [] { false });
+			}
+		}
+
 		[Fact]
 		public void TheStartInstallsThePaymentPromptWhichShowsThePaymentUntilTheProcessorAnswersOrTheCashierCancels ()
 		{
