@@ -14,7 +14,8 @@ namespace Warehouse.Tests
 {
     /// <summary>
     /// The accounting exporters of Warehouse.Exchange (017) as the add-in host lists them at
-    /// /Warehouse/Business/AccountingExport, exporting invoices saved on SQLite, unlicensed.
+    /// /Warehouse/Business/AccountingExport, and its e-invoice document exporter, exporting
+    /// invoices saved on SQLite, unlicensed.
     /// </summary>
     public class AccountingExportTests : IDisposable
     {
@@ -164,6 +165,38 @@ namespace Warehouse.Tests
             Assert.Contains ("\"10.00\";\"10.00\";\"2.00\";\"12.00\"", header);
             Assert.Contains ("\"Tea\";\"\";\"2\"", lines);
             Assert.Contains ("\"20\";\"0.00\";\"2.000\"", lines);
+        }
+
+        /// <summary>
+        /// The Armenian e-invoice, a document exporter at /Warehouse/Component/DocumentExchange: without
+        /// a licence it refuses before any file is written; behind that check a form of the invoice
+        /// becomes the e-invoice XML of its supplier, buyer and lines.
+        /// </summary>
+        [Fact]
+        public void TheArmenianEInvoiceIsRefusedUnlicensedAndBehindTheLicenceWritesTheInvoicesSupplierBuyerAndLines ()
+        {
+            CompanyRecord company = CompanyRecord.Default;
+            company.Name = "Shop Ltd";
+            company.Bulstat = "02512345";
+            company.City = "Yerevan";
+            company.CommitChanges ();
+            var exporter = AddinManager.GetExtensionObjects<Warehouse.Component.IDocumentExporter> ("/Warehouse/Component/DocumentExchange")
+                .Single (e => ((IDataExchanger) e).ExchangeId == "Armenian Invoice");
+            exporter.GetType ().BaseType.GetProperty ("SuppressLicenseLimitationWarning", BindingFlags.Static | BindingFlags.NonPublic).SetValue (null, true);
+            var form = new Warehouse.Component.Documenting.Form (new System.Xml.Linq.XElement ("Form"),
+                new Warehouse.Component.Documenting.BindableFieldsContainer (Invoice.GetAllIssued (new Warehouse.Data.DataQuery ()).Single ()));
+            string file = Path.Combine (folder, "invoice.xml");
+            Assert.ThrowsAny<Exception> (() => exporter.Export (new Warehouse.Component.Documenting.ExportDocumentSettings { FileName = file }, new List<Warehouse.Component.Documenting.Form> { form }));
+            Assert.False (File.Exists (file));
+
+            exporter.GetType ().GetMethod ("Export", BindingFlags.Static | BindingFlags.NonPublic).Invoke (null, new object [] { file, form });
+            System.Xml.Linq.XNamespace hot = "HOT";
+            System.Xml.Linq.XElement header = System.Xml.Linq.XDocument.Load (file).Root.Element (hot + "FormHeader");
+            Assert.Equal (("02512345", "Shop Ltd", "Yerevan"), ((string) header.Element (hot + "Seller").Element (hot + "Subscribers").Element (hot + "Code"),
+                (string) header.Element (hot + "Seller").Element (hot + "Subscribers").Element (hot + "Name"), (string) header.Element (hot + "Seller").Element (hot + "Community")));
+            Assert.Equal ("Trade Ltd", (string) header.Element (hot + "Buyer").Element (hot + "Subscribers").Element (hot + "Name"));
+            System.Xml.Linq.XElement good = header.Element (hot + "Goods").Element (hot + "Good");
+            Assert.Equal (new [] { "Tea", "", "2.00", "5.00", "10.00", "20.00", "2.00", "12.00" }, good.Elements ().Select (e => e.Value));
         }
 
         [Fact]

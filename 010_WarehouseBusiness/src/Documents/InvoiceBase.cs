@@ -319,5 +319,10 @@ namespace Warehouse.Business.Documents
 
 		[FormMemberMapping ("detailVat")]
 		public double Vat { get; set; }
+
+		/// <summary>The rate of the item's VAT group.</summary>
+		public double VatPercent => Item?.GetVATGroup ()?.VatValue ?? 0;
+
+		public double TotalPlusVAT => Total + Vat;
 	}
 }

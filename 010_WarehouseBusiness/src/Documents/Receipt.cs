@@ -51,6 +51,11 @@ namespace Warehouse.Business.Documents
 		public string SupplierAddress { get; set; }
 		[FormMemberMapping ("supplierTaxNumber")]
 		public string SupplierTaxNumber { get; set; }
+		/// <summary>The supplier's company number and city, as e-invoices write them; its bank is kept by no company record here, so nothing fills it.</summary>
+		public string SupplierNumber { get; set; }
+		public string SupplierCity { get; set; }
+		public string SupplierBankName { get; set; }
+		public string SupplierBankAccount { get; set; }
 		[FormMemberMapping ("location")]
 		public string Location { get; set; }
 		[FormMemberMapping ("total")]
@@ -109,6 +114,8 @@ namespace Warehouse.Business.Documents
 			SupplierName = company?.Name;
 			SupplierAddress = company?.Address;
 			SupplierTaxNumber = company?.TaxNumber;
+			SupplierNumber = company?.Bulstat;
+			SupplierCity = company?.City;
 			Location = Entities.Location.Cache.GetById (locationId)?.Name;
 		}
 

@@ -138,7 +138,7 @@ namespace Warehouse.Exchange.Exchangers
 								new XElement("Name", invoice.RecipientName),
 								new XElement("Address", invoice.RecipientAddress),
 								new XElement("Bank",
-									new XElement("Name", invoice.RecipientBankName),
+									new XElement("Name", invoice.RecipientBank),
 									new XElement("Account", invoice.RecipientBankAccount)
 								),
 								new XElement("TaxNumber")
@@ -151,12 +151,12 @@ namespace Warehouse.Exchange.Exchangers
 							from detail in invoice.Details
 							select new XElement("Good",
 								new XElement("Name", detail.ItemName),
-								new XElement("Measurement", detail.MUnitName),
+								new XElement("Measurement", detail.MUnit),
 								new XElement("Quantity", detail.Quantity.ToString(CurrencyFormatter.NumberFormat, format)),
-								new XElement("VATlessPrice", detail.PriceWithoutVAT.ToString(CurrencyFormatter.NumberFormat, format)),
-								new XElement("VATlessPriceTotal", detail.TotalWithoutVAT.ToString(CurrencyFormatter.NumberFormat, format)),
+								new XElement("VATlessPrice", detail.Price.ToString(CurrencyFormatter.NumberFormat, format)),
+								new XElement("VATlessPriceTotal", detail.Total.ToString(CurrencyFormatter.NumberFormat, format)),
 								new XElement("VATPercent", detail.VatPercent.ToString(CurrencyFormatter.PercentFormat, format)),
-								new XElement("VATamount", detail.TotalVAT.ToString(CurrencyFormatter.NumberFormat, format)),
+								new XElement("VATamount", detail.Vat.ToString(CurrencyFormatter.NumberFormat, format)),
 								new XElement("TotalAmount", detail.TotalPlusVAT.ToString(CurrencyFormatter.NumberFormat, format))
 							),
 							new XElement("Totals",

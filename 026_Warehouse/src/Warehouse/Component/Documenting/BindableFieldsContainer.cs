@@ -27,9 +27,13 @@ namespace Warehouse.Component.Documenting
 		/// <summary>The fields of a document's mapped members, and those members.</summary>
 		public BindableFieldsContainer (object document) : this (CustomFormProvider.GetFormFields (document))
 		{
+			Source = document;
 			if (document != null)
 				FormMembers = Warehouse.Business.Documents.FormMembers.GetInstance (document.GetType ()).ByField;
 		}
+
+		/// <summary>The document the fields were read from, when they were.</summary>
+		public object Source { get; }
 
 		/// <summary>The members that feed the fields, by field; empty for fields given by value.</summary>
 		public Dictionary<string, FormMember> FormMembers { get; } = new Dictionary<string, FormMember> ();

@@ -20,6 +20,9 @@ namespace Warehouse.Component.Documenting
 		private BindableFieldsContainer bindableFields;
 
 		public string FormName { get; set; }
+
+		/// <summary>The document the form shows, when its fields were read from one.</summary>
+		public object SourceObject => bindableFields?.Source;
 		public float PageWidth { get; set; }
 		public float PageHeight { get; set; }
 		public MarginsI PageMargins { get; set; } = new MarginsI ();
