@@ -11,6 +11,8 @@ namespace Warehouse.Business.Devices
         StopBits,
         Parity,
         NetworkAddress,
+        /// <summary>The network address of a label scale programmed through its maker's library (AclasFiscalDriver).</summary>
+        Address = NetworkAddress,
         NetworkPort,
         Password,
         DeviceLogicalAddress,

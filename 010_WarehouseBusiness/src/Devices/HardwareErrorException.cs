@@ -15,7 +15,11 @@ namespace Warehouse.Business.Devices
         // a driver refuses a command it has no licence for
         AccessError,
         /// <summary>Worse than an error, short of critical: the operation stops, the device stays usable.</summary>
-        SemiCritical
+        SemiCritical,
+        /// <summary>Worse than critical: the command could not be carried out at all (a reply too short to read).</summary>
+        Severe,
+        /// <summary>The device is taken for off line: what it was sent did not reach it.</summary>
+        ForceOffline
     }
 
     /// <summary>

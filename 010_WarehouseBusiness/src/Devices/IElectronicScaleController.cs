@@ -25,5 +25,12 @@ namespace Warehouse.Business.Devices
         /// <summary>Programs an item into a label scale (ItemsToScaleDataExporter).</summary>
         [DeviceCommand (DeviceCommands.SetItemInScale)]
         void SetItemInScale (string code, string name, double price, string barcode, string text, ItemExpirationPeriodProperty expirationPeriod);
+
+        /// <summary>Told before the first item of an export and after its last one (ItemsToScaleDataExporter).</summary>
+        [DeviceCommand (DeviceCommands.SetItemsInScaleStarted)]
+        void SettingItemsInScaleStarted ();
+
+        [DeviceCommand (DeviceCommands.SetItemsInScaleFinished)]
+        void SettingItemsInScaleFinished ();
     }
 }

@@ -31,6 +31,10 @@ namespace Warehouse.Hardware
         /// <summary>The milliseconds the printer takes to answer a command.</summary>
         protected int commandTimeout = 1000;
 
+        /// <summary>The steps the fiscal memory's free space is checked in: its records and its life records.</summary>
+        protected uint fiscalMemoryFreeSpaceFreeIncrement;
+        protected int fiscalMemoryLifeRecordFreeSpaceIncrement;
+
         /// <summary>The parity of a serial line, from the settings; none when they name none.</summary>
         protected void SetParity (ConnectParametersCollection parameters)
         {

@@ -30,6 +30,9 @@ namespace Warehouse.Hardware.Drivers
 
         public int NonFiscalTextCharsPerLine => nonFiscalTextCharsPerLine;
 
+        /// <summary>The tax group the printer takes for the default VAT code.</summary>
+        public virtual FiscalPrinterTaxGroup DefaultTaxGroup => throw new NotSupportedException ();
+
         public virtual void SetDateTime (DateTime date) => throw new NotSupportedException ();
 
         public virtual void SetVATRates (double? vatA, double? vatB, double? vatC, double? vatD, double? vatE, double? vatF) => throw new NotSupportedException ();

@@ -83,6 +83,16 @@ namespace Warehouse.Hardware.Drivers
         {
             throw new NotSupportedException ();
         }
+
+        public virtual void SettingItemsInScaleStarted ()
+        {
+            throw new NotSupportedException ();
+        }
+
+        public virtual void SettingItemsInScaleFinished ()
+        {
+            throw new NotSupportedException ();
+        }
     }
 
     /// <summary>
