@@ -510,6 +510,7 @@ namespace Warehouse.Presentation
 			detail.ItemEvaluate (item, operation.GetPriceGroup ());
 			if (detail.Quantity == 0)
 				detail.Quantity = 1;
+			LotsEvaluate (operation.Details, detail);
 			if (row == operation.Details.Count - 1)
 				operation.AddNewDetail ();
 			SetOperationTotal ();
@@ -577,6 +578,24 @@ namespace Warehouse.Presentation
 			User user = BusinessDomain.LoggedUser;
 			if (user != null)
 				operation.LoggedUserId = user.Id;
+		}
+
+		/// <summary>Starts editing the quantity of the first line of the item of that name.</summary>
+		protected void EditGridField (string itemName)
+		{
+			TDetail detail = operation.Details.FirstOrDefault (d => d.ItemName == itemName);
+			if (detail != null)
+				EditGridCell (operation.Details.IndexOf (detail), colQuantity.Index);
+		}
+
+		/// <summary>
+		/// Gives the line of the list its lot where lots are kept, the first the location holds
+		/// (Operation.LotsEvaluate); there is no lot chooser here, so with <paramref name="ask"/> too.
+		/// </summary>
+		protected virtual void LotsEvaluate<TD> (System.ComponentModel.BindingList<TD> list, TD dg, bool ask = false) where TD : OperationDetail
+		{
+			if (dg is TDetail detail)
+				operation.LotsEvaluate (new [] { detail });
 		}
 
 		/// <summary>Whether the lots of the row's item hold its quantity; a page that sells from lots checks them.</summary>

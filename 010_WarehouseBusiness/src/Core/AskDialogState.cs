@@ -10,6 +10,7 @@ namespace Warehouse.Business
 		AlwaysYes,
 		AlwaysNo,
 		/// <summary>No choice is stored.</summary>
-		Default = NotSaved
+		Default = NotSaved,
+		ShouldAsk = Ask
 	}
 }

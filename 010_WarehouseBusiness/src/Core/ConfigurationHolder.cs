@@ -483,5 +483,15 @@ namespace Warehouse.Business
 		/// <summary>Whether saving a sale also issues its invoice (a setup purpose makes it a custom default).</summary>
 		[ConfigurationMember ("false")]
 		public bool AutoCreateInvoiceOnSale { get; set; }
+
+		/// <summary>The payment window's invoice receipt options, as it was last left: the receipt printed, an internal copy and how many.</summary>
+		[ConfigurationMember ("false")]
+		public bool ShowInPaymentPrintInvoiceReceipt { get; set; }
+
+		[ConfigurationMember ("false")]
+		public bool ShowInPaymentPrintInvoiceCopy { get; set; }
+
+		[ConfigurationMember ("1")]
+		public int ShowInPaymentPrintInvoiceCopyCount { get; set; }
 	}
 }

@@ -353,6 +353,37 @@ namespace Warehouse.Business.Operations
 			return partnerGroup != PriceGroup.RetailPrice ? partnerGroup : locationGroup;
 		}
 
+		/// <summary>
+		/// The documents drawn up for the operation in the invoices table, the first first: of every
+		/// kind (invoices and the notes that correct them), or with <paramref name="allTypes"/> false the invoices only.
+		/// </summary>
+		public List<Documents.DocumentDescription> GetAllChildDocuments (bool allTypes)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteList<Documents.DocumentDescription> (
+				"SELECT DocumentType AS Type, InvoiceNumber AS Number, InvoiceDate AS Date FROM invoices WHERE OperationID = @id AND OperationType = @type AND (@all = 1 OR DocumentType = @invoice) ORDER BY ID",
+				new DbParam ("id", id), new DbParam ("type", operationType), new DbParam ("all", allTypes ? 1 : 0), new DbParam ("invoice", DocumentType.Invoice)).ToList ();
+		}
+
+		/// <summary>
+		/// After the partner changed from <paramref name="oldPartner"/>: when the operation is now
+		/// priced at another price group, <paramref name="askToFixPrices"/> is told so in a line and
+		/// handed the action that prices the lines at that group.
+		/// </summary>
+		public void ReapplyPriceRulesOnPartnerChanged (Partner oldPartner, Action<string, Action> askToFixPrices)
+		{
+			PriceGroup newGroup = GetPriceGroup ();
+			if (newGroup == GetPriceGroup (oldPartner?.PriceGroup ?? PriceGroup.RetailPrice, Entities.Location.Cache.GetById (locationId)?.PriceGroup ?? PriceGroup.RetailPrice))
+				return;
+
+			askToFixPrices (string.Format (Translator.GetString ("{0} is priced at {1}."), PartnerName, Currency.GetPriceGroupName (newGroup)), () => {
+				foreach (OperationDetail detail in DetailsBase)
+					if (Item.Cache.GetById (detail.ItemId) is Item item) {
+						detail.PriceOut = item.GetPriceGroupPrice (newGroup);
+						detail.VATEvaluate ();
+					}
+			});
+		}
+
 		public string GetFormattedOperationNumber ()
 		{
 			return GetFormattedOperationNumber (id);

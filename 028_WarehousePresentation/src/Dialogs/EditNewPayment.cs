@@ -84,7 +84,7 @@ namespace Warehouse.Presentation.Dialogs
 			dlgEditNewPayment.VBox.ShowAll ();
 			chkPrintCashReceipt.Visible = operation.AllowCashReceipt && BusinessDomain.DeviceManager.CashReceiptPrinterConnected;
 
-			foreach (IPaymentWidget widget in AddinManager.GetExtensionObjects<IPaymentWidget> ().OrderBy (w => w.Order))
+			foreach (IPaymentWidget widget in AddinManager.GetExtensionObjects<IPaymentWidget> ("/Warehouse/Presentation/PaymentWidget").OrderBy (w => w.Order))
 				try {
 					widget.Initialize (operation);
 					widget.OperationTotalChanged += Widget_OperationTotalChanged;

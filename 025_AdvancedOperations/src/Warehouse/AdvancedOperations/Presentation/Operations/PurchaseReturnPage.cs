@@ -15,6 +15,8 @@ using Warehouse.Business.Licensing;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.Business.Documents;
+using Warehouse.Component;
+using static Warehouse.Business.Translator;
 
 namespace Warehouse.AdvancedOperations.Presentation.Operations
 {
@@ -66,7 +68,7 @@ namespace Warehouse.AdvancedOperations.Presentation.Operations
                 // state, the edit mode and the operation number.
                 if (pageTitle == null)
                 {
-                    if (operation?.State == BusinessDomain.DeletedOperationState)
+                    if (operation?.State == OperationState.Deleted)
                     {
                         pageTitle = GetString ("Purchase return (deleted)");
                     }
@@ -95,7 +97,7 @@ namespace Warehouse.AdvancedOperations.Presentation.Operations
 			UserVisible = true;
 			DateVisible = true;
 
-			if (BusinessDomain.AppConfiguration.AllowPercentDiscounts || BusinessDomain.AppConfiguration.AllowValueDiscounts)
+			if (BusinessDomain.AppConfiguration.EnablePercentDiscounts || BusinessDomain.AppConfiguration.EnableValueDiscounts)
 			{
 				btnAddDiscount.Visible = true;
 			}
@@ -139,7 +141,7 @@ namespace Warehouse.AdvancedOperations.Presentation.Operations
 				operation = new Business.Operations.PurchaseReturn ();
 				// A new return starts with one empty detail row for the grid to edit.
 				operation.AddNewDetail ();
-                operation.LoggedInUserId = BusinessDomain.LoggedInUser.Id;
+                operation.LoggedUserId = BusinessDomain.LoggedInUser.Id;
 				operation.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
 				SetPartnerName ();
 				SetLocationName ();
@@ -208,7 +210,7 @@ namespace Warehouse.AdvancedOperations.Presentation.Operations
         /// Always forces ask to true, so lot evaluation prompts on every call whatever the caller
         /// passed.
         /// </summary>
-        protected override void LotsEvaluate<TD> (BindList<TD> list, TD dg, bool ask = false)
+        protected override void LotsEvaluate<TD> (System.ComponentModel.BindingList<TD> list, TD dg, bool ask = false)
         {
             base.LotsEvaluate (list, dg, true);
         }
