@@ -9,6 +9,7 @@ using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Search;
+using Warehouse.AdvancedOperations.Presentation.Operations;
 
 #nullable disable
 
@@ -29,7 +30,7 @@ internal sealed class PartnerSearchProvider2 : SearchProviderBase
       return Array.Empty<SearchResult>();
     // Loads every partner and filters in memory. The limit argument is not applied here, so the
     // result count is not capped.
-    IManageableListModel<Partner> all = Partner.GetAll(new long?(), (long[]) null, true);
+    IManageableListModel<Partner> all = Partner.GetAll(new long?(), (string) null, true);
     all.SetFilter(term);
     return all.Select<Partner, SearchResult>(new Func<Partner, SearchResult>(this.CreateResult)).ToArray<SearchResult>();
   }
@@ -46,13 +47,13 @@ internal sealed class PartnerSearchProvider2 : SearchProviderBase
     {
       PartnerId = partner.Id,
       UserId = BusinessDomain.LoggedInUser.Id,
-      LoggedInUserId = BusinessDomain.LoggedInUser.Id
+      LoggedUserId = BusinessDomain.LoggedInUser.Id
     };
     // Starts with one empty detail line so the page opens ready for input.
     purchaseReturn.AddNewDetail();
     PurchaseReturnPage purchaseReturnPage = new PurchaseReturnPage();
     // Partner defaults are applied before the page loads the operation.
-    purchaseReturnPage.LoadOperation((Operation) this.GetOperationWithDefaultsForPartner<PurchaseReturnDetail, PurchaseReturnDetail>((Operation<PurchaseReturnDetail, PurchaseReturnDetail>) purchaseReturn, partner));
+    purchaseReturnPage.LoadOperation(GetOperationWithDefaultsForPartner(purchaseReturn, partner));
     PresentationDomain.MainForm.AddNewPage((WbpBase) purchaseReturnPage, true);
   }
 

@@ -77,6 +77,30 @@ namespace Warehouse.Tests
 			Assert.Equal (0L, provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM operations WHERE OperType = @type", new DbParam ("type", type)));
 		});
 	
+		// the purchase return editor 025 registers opens a saved purchase return on the purchase return page
+		[Fact]
+		public void TheRegisteredEditorOpensASavedPurchaseReturnOnItsPage () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			long item = new Business.Entities.Item { Name = "Tea" }.CommitChanges ().Id;
+			var purchase = new Purchase ();
+			purchase.Details.Add (new PurchaseDetail { ItemId = item, Quantity = 5, PriceIn = 1 });
+			purchase.Commit ();
+			var supplierReturn = new AdvancedOperations.Business.Operations.PurchaseReturn ();
+			supplierReturn.Details.Add (new AdvancedOperations.Business.Operations.PurchaseReturnDetail { ItemId = item, ItemName = "Tea", Quantity = 4, PriceIn = 1 });
+			supplierReturn.Commit ();
+			var flag = typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetField ("_featureFlag05", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			object shown = flag.GetValue (null);
+			flag.SetValue (null, true);
+			try {
+				IOperationEditor editor = Mono.Addins.AddinManager.GetExtensionObjects<IOperationEditor> ("/Warehouse/Presentation/OperationEditor").Single (e => e.SupportedType == OperationType.PurchaseReturn);
+				var page = editor.GetEditorPage (supplierReturn.Id);
+				Assert.Equal (("Purchase return " + supplierReturn.FormattedOperationNumber, 4.0), (page.PageTitle, page.Operation.DetailsBase.Single ().Quantity));
+				page.Destroy ();
+			} finally {
+				flag.SetValue (null, shown);
+			}
+		});
+
 		// the purchase order editor 025 registers opens a saved order on its page; an order that is not there opens nothing
 		[Fact]
 		public void TheRegisteredEditorOpensASavedPurchaseOrderOnItsPage () => BusinessServicesTests.Run ("SQLite", provider => {

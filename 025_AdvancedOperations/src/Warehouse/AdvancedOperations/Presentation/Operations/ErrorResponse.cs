@@ -1,9 +1,7 @@
 using Newtonsoft.Json;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Loyalty;
 using Warehouse.Business.Operations;
-using Warehouse.Business.POS;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;

@@ -42,7 +42,7 @@ namespace Warehouse.AdvancedOperations.Presentation.Operations
 
             try
             {
-                return new OfferOperationPage((long) o);
+                return new PurchaseReturnPage((long) o);
             }
             catch (OperationNotFoundException)
             {
