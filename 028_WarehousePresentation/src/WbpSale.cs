@@ -16,8 +16,9 @@ namespace Warehouse.Presentation
 	/// <summary>
 	/// The sale page: the partner and the location of a sale, its details in a grid (an item added
 	/// by its code, barcode or name, or chosen from the items list, with its quantity and price
-	/// edited in the grid) and its total. Save commits the sale, issues its invoice when
-	/// AutoCreateInvoiceOnSale is set, and starts the next sale.
+	/// edited in the grid) and its total. Save takes its payments in the payment window, commits
+	/// the sale with them, issues its invoice when AutoCreateInvoiceOnSale is set, and starts the
+	/// next sale.
 	/// </summary>
 	public class WbpSale : WbpOperationBase
 	{
@@ -164,8 +165,16 @@ namespace Warehouse.Presentation
 			User user = BusinessDomain.LoggedUser;
 			if (user != null)
 				sale.UserId = sale.LoggedUserId = user.Id;
-			sale.Commit ();
+			PaymentSettings settings;
+			using (var payment = new EditNewPayment (sale)) {
+				if (payment.Run () != ResponseType.Ok)
+					return;
+				settings = payment.GetSettings (this);
+			}
+			settings.ProcessExternalPayments (sale);
+			sale.CommitChanges ();
 			OnOperationSaved (sale);
+			settings.OnAfterOperationSaved (sale);
 			if (BusinessDomain.AppConfiguration.AutoCreateInvoiceOnSale)
 				using (var invoice = new NewInvoice (sale))
 					invoice.Run ();

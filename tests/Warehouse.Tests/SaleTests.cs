@@ -104,16 +104,20 @@ namespace Warehouse.Tests
             ((CellText) Find<ListView> (page, "grid").ColumnController [2].ListCell).Entry.Text = "3";
             page.CurrentColumnEvaluate ();
             Assert.Equal (Currency.ToString (6, PriceType.SaleTotal), Find<Label> (page, "lblTotalValue").Text);
+            // the payment window takes the total in cash, and the payment is saved with the sale
+            AnswerNext (payment => payment.Respond (ResponseType.Ok));
             save.Click ();
             Sale first = Sale.GetById (Assert.Single (saved).Id);
             SaleDetail line = Assert.Single (first.Details);
             Assert.Equal ((partner.Id, tea.Id, 3d, 2d), (first.PartnerId, line.ItemId, line.Quantity, line.PriceOut));
+            Assert.Equal ((1, 6d), (Payment.GetForOperation (first, PaymentMode.Paid).Single ().TypeId, Payment.GetForOperation (first, PaymentMode.Paid).Single ().Quantity));
             Assert.Equal (0, InvoicesOf (first));
             Assert.Empty (((Sale) page.Operation).Details);
 
             BusinessDomain.AppConfiguration.AutoCreateInvoiceOnSale = true;
             item.Text = "T1";
             item.Activate ();
+            AnswerNext (payment => payment.Respond (ResponseType.Ok));
             AnswerNext (invoice => Find<Button> (invoice, "btnOK").Click ());
             save.Click ();
             Assert.Equal (1, InvoicesOf (saved [1]));
