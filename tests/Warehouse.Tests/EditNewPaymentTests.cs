@@ -30,7 +30,7 @@ namespace Warehouse.Tests
 		}
 
 		// a sale of 10 paid 5 in cash and 10 by card: the change goes back out of the cash and the
-		// payments are saved with the sale; paid 4, the rest stays due; 025's invoice receipt widget
+		// payments are saved with the sale; paid 4, the rest stays due, and below zero is refused; 025's invoice receipt widget
 		// puts its copies in the settings
 		[Fact]
 		public void ThePaymentsEnteredAreSavedWithTheOperationTheChangeReturnedAndTheRestDue () => BusinessServicesTests.Run ("SQLite", provider => {
@@ -53,10 +53,15 @@ namespace Warehouse.Tests
 			sale.CommitChanges ();
 			Assert.Equal (new [] { (card.Id, 10.0, (long) PaymentMode.Paid) }, provider.ExecuteList<PaymentRow> ("SELECT Type, Qtty, Mode FROM payments WHERE Acct = @id", new DbParam ("id", sale.Id)).Select (p => (p.Type, p.Qtty, p.Mode)));
 
+			// an amount below zero is refused and asked for again
+			string refused = null;
 			using (var window = new EditNewPayment (sale)) {
+				ChooseEditTests.AnswerNext (dialog => { ChooseEditTests.Find<Entry> (dialog, "txtAmount" + cash.Id).Text = "-1"; dialog.Respond (ResponseType.Ok); });
+				ChooseEditTests.AnswerNext (error => { refused = string.Join (" ", ((Container) error.VBox.Children [0]).AllChildren.OfType<Label> ().Select (l => l.Text)); error.Respond (ResponseType.Ok); });
 				Assert.Equal (ResponseType.Ok, Pay (window, (cash, "4")));
 				settings = window.GetSettings ();
 			}
+			Assert.Contains ("\"-1\" is not a valid amount", refused);
 			Assert.Equal (new [] { (cash.Id, 4.0, PaymentMode.Paid), (cash.Id, 6.0, PaymentMode.Due) }, settings.Payments.Select (p => ((long) p.TypeId, p.Quantity, p.Mode)));
 		});
 
