@@ -77,10 +77,23 @@ namespace Warehouse.Tests
 			Assert.Equal (0L, provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM operations WHERE OperType = @type", new DbParam ("type", type)));
 		});
 	
-		// the purchase return editor 025 registers opens a saved purchase return on the purchase return page
+		// the editor 025 registers for the type; the licence notice of its page is shown once a run: the test takes it as shown
+		static void WithEditor (OperationType type, string shownFlag, System.Action<IOperationEditor> test)
+		{
+			var flag = typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetField (shownFlag, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			object shown = flag.GetValue (null);
+			flag.SetValue (null, true);
+			try {
+				BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+				test (Mono.Addins.AddinManager.GetExtensionObjects<IOperationEditor> ("/Warehouse/Presentation/OperationEditor").Single (e => e.SupportedType == type));
+			} finally {
+				flag.SetValue (null, shown);
+			}
+		}
+
+		// the purchase return editor opens a saved purchase return on the purchase return page
 		[Fact]
 		public void TheRegisteredEditorOpensASavedPurchaseReturnOnItsPage () => BusinessServicesTests.Run ("SQLite", provider => {
-			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
 			long item = new Business.Entities.Item { Name = "Tea" }.CommitChanges ().Id;
 			var purchase = new Purchase ();
 			purchase.Details.Add (new PurchaseDetail { ItemId = item, Quantity = 5, PriceIn = 1 });
@@ -88,40 +101,26 @@ namespace Warehouse.Tests
 			var supplierReturn = new AdvancedOperations.Business.Operations.PurchaseReturn ();
 			supplierReturn.Details.Add (new AdvancedOperations.Business.Operations.PurchaseReturnDetail { ItemId = item, ItemName = "Tea", Quantity = 4, PriceIn = 1 });
 			supplierReturn.Commit ();
-			var flag = typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetField ("_featureFlag05", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-			object shown = flag.GetValue (null);
-			flag.SetValue (null, true);
-			try {
-				IOperationEditor editor = Mono.Addins.AddinManager.GetExtensionObjects<IOperationEditor> ("/Warehouse/Presentation/OperationEditor").Single (e => e.SupportedType == OperationType.PurchaseReturn);
+			WithEditor (OperationType.PurchaseReturn, "_featureFlag05", editor => {
 				var page = editor.GetEditorPage (supplierReturn.Id);
 				Assert.Equal (("Purchase return " + supplierReturn.FormattedOperationNumber, 4.0), (page.PageTitle, page.Operation.DetailsBase.Single ().Quantity));
 				page.Destroy ();
-			} finally {
-				flag.SetValue (null, shown);
-			}
+			});
 		});
 
-		// the purchase order editor 025 registers opens a saved order on its page; an order that is not there opens nothing
+		// the purchase order editor opens a saved order on its page; an order that is not there opens nothing
 		[Fact]
 		public void TheRegisteredEditorOpensASavedPurchaseOrderOnItsPage () => BusinessServicesTests.Run ("SQLite", provider => {
-			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
 			var order = new AdvancedOperations.Business.Operations.PurchaseOrder { PartnerId = new Partner { Name = "Supplier" }.CommitChanges ().Id, LocationId = new Location { Name = "Store" }.CommitChanges ().Id };
 			order.Details.Add (new AdvancedOperations.Business.Operations.PurchaseOrderDetail { ItemId = 1, Quantity = 2, PriceIn = 3 });
 			order.Commit ();
-			// the licence notice of the page is shown once a run: the test takes it as shown
-			var flag = typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetField ("_featureFlag11", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-			object shown = flag.GetValue (null);
-			flag.SetValue (null, true);
-			try {
-				IOperationEditor editor = Mono.Addins.AddinManager.GetExtensionObjects<IOperationEditor> ("/Warehouse/Presentation/OperationEditor").Single (e => e.SupportedType == OperationType.PurchaseOrder);
+			WithEditor (OperationType.PurchaseOrder, "_featureFlag11", editor => {
 				var page = editor.GetEditorPage (order.Id);
 				Assert.Equal (order.Id, page.Operation.Id);
 				Assert.Equal (("Purchase Order No. " + order.FormattedOperationNumber, 2.0), (page.PageTitle, page.Operation.DetailsBase.Single ().Quantity));
 				page.Destroy ();
 				Assert.Null (editor.GetEditorPage (order.Id + 100));
-			} finally {
-				flag.SetValue (null, shown);
-			}
+			});
 		});
 	}
 }
