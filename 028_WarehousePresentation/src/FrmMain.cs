@@ -22,6 +22,10 @@ namespace Warehouse.Presentation
 
 		/// <summary>Raised after the menus were shown or hidden by the logged user's restrictions.</summary>
 		public event EventHandler RestrictionsReloaded;
+		/// <summary>For the add-ins that show the menus' commands or texts elsewhere (025's search overview); StringsInitialized follows RefreshTranslations.</summary>
+		public event EventHandler MenuShortcutsRefreshed;
+		public event EventHandler StringsInitialized;
+		public event EventHandler ShowHiddenSetupCardsRequested;
 
 		public Window Window
 		{
@@ -154,6 +158,7 @@ namespace Warehouse.Presentation
 		{
 			Translator.ReloadCatalogs ();
 			mainMenu.RefreshText ();
+			StringsInitialized?.Invoke (this, EventArgs.Empty);
 		}
 	}
 }

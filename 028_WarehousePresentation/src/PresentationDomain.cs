@@ -87,9 +87,13 @@ namespace Warehouse.Presentation
 			foreach (IMenuLauncher launcher in GetAddins<IMenuLauncher> ("/Warehouse/Presentation/Menu"))
 				RunAddin (() => launcher.Initialize (MainForm));
 			MainForm.Show ();
+			MainFormShown?.Invoke (MainForm, EventArgs.Empty);
 			MainFormLoaded.Set ();
 			Application.Run ();
 		}
+
+		/// <summary>Raised once the main window shows, after the menu launchers made its menus.</summary>
+		public static event EventHandler MainFormShown;
 
 		/// <summary>Set once the main window shows; background work that asks the user waits for it.</summary>
 		public static System.Threading.ManualResetEvent MainFormLoaded { get; } = new System.Threading.ManualResetEvent (false);

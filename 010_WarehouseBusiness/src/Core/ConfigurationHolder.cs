@@ -426,6 +426,21 @@ namespace Warehouse.Business
 		[ConfigurationMember ("true")]
 		public bool EnablePercentDiscounts { get; set; }
 
+		/// <summary>The ids of the setup cards the user dismissed, joined by semicolons (DismissedSetupCards).</summary>
+		[ConfigurationMember ("", DbKey = "DismissedSetupCards")]
+		public string DismissedSetupCardIds { get; set; }
+
+		/// <summary>The setup cards the search overview no longer offers; a set assigned back is saved.</summary>
+		public HashSet<string> DismissedSetupCards
+		{
+			get { return new HashSet<string> ((DismissedSetupCardIds ?? string.Empty).Split (new [] { ';' }, StringSplitOptions.RemoveEmptyEntries)); }
+			set
+			{
+				DismissedSetupCardIds = string.Join (";", value);
+				SaveSetting (() => DismissedSetupCardIds);
+			}
+		}
+
 		/// <summary>Whether each kind of document is printed after its operation is saved, as "Kind=State" pairs joined by semicolons.</summary>
 		[ConfigurationMember ("")]
 		public string PrintDocumentStates { get; set; }

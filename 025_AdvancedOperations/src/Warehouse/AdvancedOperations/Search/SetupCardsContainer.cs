@@ -13,6 +13,8 @@ using Warehouse.Widgets.CustomDraw;
 using Warehouse.Widgets.CustomDraw.Themes;
 using Mono.Addins;
 
+[assembly: ExtensionPoint("/Warehouse/Presentation/Search/SetupCards", ObjectType = typeof(SetupCardBase))]
+
 namespace Warehouse.AdvancedOperations.Search
 {
     /// <summary>
@@ -179,7 +181,7 @@ namespace Warehouse.AdvancedOperations.Search
             allCards = new List<SetupCardBase>();
 
             var extensionObjects = AddinManager.GetExtensionObjects<SetupCardBase>(
-                AddinUtilities.Path(Addins.Search));
+                "/Warehouse/Presentation/Search/SetupCards");
 
             foreach (var card in extensionObjects)
             {

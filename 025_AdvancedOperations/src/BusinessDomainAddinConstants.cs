@@ -1,0 +1,7 @@
+/// <summary>
+/// The names the add-in's feedback events are tracked under (BusinessDomain.FeedbackProvider).
+/// </summary>
+internal static class BusinessDomainAddinConstants
+{
+	public const string SDLinkCategory = "SDLink";
+}

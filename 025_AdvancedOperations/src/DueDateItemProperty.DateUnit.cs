@@ -1,0 +1,20 @@
+/// <summary>
+/// The half of DueDateItemProperty that the first commit lacks: the units of the offset its
+/// IntValue stores (no value counts in days).
+/// </summary>
+internal sealed partial class DueDateItemProperty
+{
+	public enum DateUnit
+	{
+		Minutes,
+		Hours,
+		Days,
+		Weeks,
+		Months,
+		Years,
+		EndOfWeek,
+		EndOfMonth,
+		EndOfYear,
+		ExactTime
+	}
+}
