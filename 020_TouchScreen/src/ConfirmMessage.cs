@@ -15,7 +15,7 @@ internal sealed class ConfirmMessage : Message
 	public ConfirmMessage(string title, string customerName, string operators) 
 		: base(title, null, string.IsNullOrEmpty(operators) 
 			? string.Format(Translator.GetString("Are you sure that you want to move selected table(s) to {0}?"), customerName)
-			: string.Format(Translator.GetString("You already have order for {0} on {1}. Are you sure that you want to moe selected table to {0}?"), customerName, operators), StringDecoder.Decode(-56711419), false)
+			: string.Format(Translator.GetString("You already have order for {0} on {1}. Are you sure that you want to moe selected table to {0}?"), customerName, operators), StringDecoder.Decode(-56711419))
 	{
 		// With no operators given, No is left out; when a conflict exists the user can also answer
 		// No, apart from Cancel.
@@ -28,15 +28,16 @@ internal sealed class ConfirmMessage : Message
 	{
 		base.InitializeForm();
 
-		btnYes.SetChildImage(FormHelper.LoadLocalImage("ts_icon_check_ok_small.png"), null);
-		btnNo.SetChildImage(FormHelper.LoadImage("icon_x_small.png"), null);
+		SetButtonImage(MessageButtons.Yes, FormHelper.LoadLocalImage("ts_icon_check_ok_small.png"));
+		SetButtonImage(MessageButtons.No, FormHelper.LoadImage("icon_x_small.png"));
 	}
 
 	protected override void InitializeFormStrings()
 	{
 		base.InitializeFormStrings();
 
-		btnYes.SetChildLabelText(Translator.GetString("Yes"), false);
-		btnNo.SetChildLabelText(Translator.GetString("No"), false);
+		SetButtonText(MessageButtons.Yes, Translator.GetString("Yes"));
+		SetButtonText(MessageButtons.No, Translator.GetString("No"));
+
 	}
 }

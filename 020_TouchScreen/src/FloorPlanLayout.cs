@@ -35,12 +35,12 @@ internal sealed class FloorPlanLayout
         // A null location matches root entities whose ParentEntityId is null.
         var id = location?.Id;
         var entity = Entity.Get(true)
-            .FirstOrDefault(l => l.ParentEntityId == id && l.Type == Button.TYPE_PANEL);
+            .FirstOrDefault(l => l.ParentEntityId == id && l.Type == Entity.Types.LocationsGrid);
         if (entity == null)
         {
             entity = new Entity
             {
-                Type = Button.TYPE_PANEL
+                Type = Entity.Types.LocationsGrid
             };
             if (location != null)
             {
@@ -60,7 +60,7 @@ internal sealed class FloorPlanLayout
         // Locations that already have a product or item button are skipped so no location gets
         // placed twice.
         var excludedIds = new HashSet<long>(Entity.Get(true)
-            .Where(s => s.Type == Button.TYPE_PRODUCT || s.Type == Button.TYPE_ITEM)
+            .Where(s => s.Type == Entity.Types.LocationGroup || s.Type == Entity.Types.Location)
             .Select(item => item.EntityId));
 
         return PlaceLocations(items, container, width, height, itemType, excludedIds);

@@ -38,7 +38,7 @@ internal sealed class LocationBookPage : Warehouse.Widgets.CustomDraw.CustomDraw
 		CustomConfig ipanel = null;
 		// Only icons starting with the attachment marker are looked up as stored attachments; a
 		// missing settings or icon counts as none.
-		if (this.layout.PanelSettings?.Icon?.StartsWith (IconSaveCustomizer.AttachmentMarker) ?? false) {
+		if (this.layout.PanelSettings?.Icon?.StartsWith (DatabaseSeeder.AttachmentMarker) ?? false) {
 			ipanel = Warehouse.TouchScreen.Entity.GetAttachment (this.layout.PanelSettings.Icon);
 		}
 		if (ipanel != null)

@@ -106,10 +106,10 @@ internal sealed class LocationButton : CustomDrawButtonEntity<Warehouse.TouchScr
             // Types other than none and icon leave the current icon unchanged.
             switch (value)
             {
-                case Warehouse.TouchScreen.Entity.NODE_TYPE_NONE:
+                case Warehouse.TouchScreen.Entity.Types.Blank:
                     iconPixbuf = null;
                     break;
-                case Warehouse.TouchScreen.Entity.NODE_TYPE_ICON:
+                case Warehouse.TouchScreen.Entity.Types.CustomImageButton:
                     iconPixbuf = IconPixbuf;
                     break;
                 default:
@@ -230,7 +230,7 @@ internal sealed class LocationButton : CustomDrawButtonEntity<Warehouse.TouchScr
         // Payment-note properties are fetched only when this location is busy; otherwise the list
         // stays null and a later busy button loads it.
         if (paymentNotePropertiesLoaded == null && hasRestaurantOrders)
-            paymentNotePropertiesLoaded = OperationProperty.GetAll(OperationType.RestaurantOrder, null, null, "DocumentOutNotePrinted", null, null, null, null, null, null, null, null);
+            paymentNotePropertiesLoaded = OperationProperty.GetAll(OperationType.RestaurantOrder, null, null, "DocumentOutNotePrinted");
 
         SetLocationReservationData(hasRestaurantOrders, paymentNotePropertiesLoaded);
 
@@ -268,7 +268,7 @@ internal sealed class LocationButton : CustomDrawButtonEntity<Warehouse.TouchScr
         }
 
         if (paymentNotePropertiesLoaded == null)
-            paymentNotePropertiesLoaded = OperationProperty.GetAll(OperationType.RestaurantOrder, null, null, "DocumentOutNotePrinted", null, null, null, null, null, null, null, null);
+            paymentNotePropertiesLoaded = OperationProperty.GetAll(OperationType.RestaurantOrder, null, null, "DocumentOutNotePrinted");
 
         // The \b anchors keep one location Id from matching inside a longer number.
         string busyPattern = "\\b" + this.location.Id.ToString(CultureInfo.InvariantCulture) + "\\b";

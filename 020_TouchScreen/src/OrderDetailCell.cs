@@ -37,7 +37,7 @@ sealed class OrderDetailCell : Warehouse.Component.ListView.Cell
     PangoStyle.TextSize sizeSmallFont = PangoStyle.TextSize.XLarge;
     bool boldSmallFont = true;
 
-    public OrderDetailCell() : base()
+    public OrderDetailCell() : base(null)
     {
         this.comparer = new BasicComparer();
     }
@@ -157,7 +157,9 @@ sealed class OrderDetailCell : Warehouse.Component.ListView.Cell
                     // On a darker combo header, the text switches to white so it stays readable.
                     if (restaurantItem.ComboSetId == 0)
                     {
-                        mainColor.GetHsb(out double mainHue, out double mainSaturation, out double mainBrightness);
+                        double mainHue = 0, mainSaturation = 0, mainBrightness = 0;
+                        ((ColorD)mainColor).GetHsb(ref mainHue, ref mainSaturation, ref mainBrightness);
+
 
                         if (mainBrightness < 0.8)
                             color = Colors.White.ToCairoColor();
@@ -249,11 +251,11 @@ sealed class OrderDetailCell : Warehouse.Component.ListView.Cell
             // Discount is shown negated, so a negative discount (a surcharge) gets an explicit
             // "+".
             if (!string.IsNullOrEmpty(operationDetail.Note) && !Number.IsZero(operationDetail.Discount))
-                noteText = $"{(operationDetail.Discount < 0 ? "+" : string.Empty)}{Percent.ToString(-operationDetail.Discount)} - {operationDetail.Note}";
+                noteText = $"{(operationDetail.Discount < 0 ? "+" : string.Empty)}{Warehouse.Business.Percent.ToString(-operationDetail.Discount)} - {operationDetail.Note}";
             else if (!string.IsNullOrEmpty(operationDetail.Note))
                 noteText = operationDetail.Note;
             else
-                noteText = $"{(operationDetail.Discount < 0 ? "+" : string.Empty)}{Percent.ToString(-operationDetail.Discount)}";
+                noteText = $"{(operationDetail.Discount < 0 ? "+" : string.Empty)}{Warehouse.Business.Percent.ToString(-operationDetail.Discount)}";
             context.Layout.Alignment = Pango.Alignment.Left;
             style.Size = sizeMediumFont;
             style.Bold = boldMediumFont;

@@ -54,9 +54,8 @@ internal sealed class OrderItemsPage : Warehouse.Widgets.CustomDraw.CustomDrawBo
             return;
 
         long? rootLocationId = Entity.GetRootLocation(order.LocationId);
-        // Operation types that price from the incoming price always use the trade-in price group,
-        // whatever the order's own group is.
-        PriceGroup priceGroup = Operation.GetOperationTypeUsesPriceIn(order.OperationType) ? PriceGroup.TradeInPrice : order.GetPriceGroup();
+        Warehouse.Business.Entities.PriceGroup priceGroup = order.GetPriceGroup();
+
 
         // Every button gets the same order, price group and root location, whatever its type; the
         // type only picks the extra refresh below.

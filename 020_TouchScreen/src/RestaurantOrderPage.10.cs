@@ -73,7 +73,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             }
         }
 
-        detail = item.IsAutoWeighing ? null : FindMergeableDetail(item, null, lot);
+        detail = FindMergeableDetail(item, null, lot);
         Item referenceItem = ignorePriceRules ? item : item.GetForOperationType(operationType);
 
         ApplicationLicenseConsumer license = ApplicationLicenseConsumer.GetInstance();
@@ -256,9 +256,10 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
     private bool PromptVariablePrice(RestaurantOrderDetail detail, Item item, bool withoutsScan)
     {
-        // The price is asked for only for variable-price items whose line has no positive price
-        // yet. A cancelled dialog returns false, and the line is kept.
-        if (detail == null || detail.ItemId < 0 || detail.DetailId > 0 || detail.OriginalPriceOutPlusVAT > 0 || !item.IsVariablePrice) { return true; }
+        // The price is asked for a line that has no positive price yet (this core marks no item as
+        // of variable price). A cancelled dialog returns false, and the line is kept.
+        if (detail == null || detail.ItemId < 0 || detail.DetailId > 0 || detail.OriginalPriceOutPlusVAT > 0) { return true; }
+
         if (withoutsScan) { return false; }
 
         double dblPrice;
@@ -294,7 +295,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             if (detail.GetStringPropertyValue("SerialNumber") != lot?.SerialNumber) { continue; }
             if (lot != null) {
                 DateTime? detailProduction, lotProduction, detailExpiration, lotExpiration;
-                if (((ConfigurationHolderBase)BusinessDomain.AppConfiguration).ItemsManagementUseLots) {
+                if (BusinessDomain.AppConfiguration.ItemsManagementUseLots) {
                     if (detail.Lot != lot.Name || detail.SerialNumber != lot.SerialNumber) { continue; }
                     detailProduction = detail.ProductionDate;
                     lotProduction = lot.ProductionDate;

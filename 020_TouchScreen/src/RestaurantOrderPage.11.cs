@@ -384,6 +384,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 		// falls back to 1.
 		multipliedQuantity = TItem.GetSearchQuantity(ref search);
 
+
 		if (Number.IsZero(multipliedQuantity))
 			multipliedQuantity = 1;
 
@@ -399,15 +400,14 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 				? new[] { TouchScreenConfig.Addin.LimitSearchItemsByTagId }
 				: null;
 
-			var availableItems =
+			var availableItems = new Warehouse.Data.Model.BindingListModel<TItem>(
 				TItem.GetAll(
 					null,
 					filterByTagId,
 					false,
 					false,
-					true,
-					ItemType.Good,
-					ItemType.Production);
+					true));
+
 
 			availableItems.FilterProperties.Add(new[]
 			{
@@ -481,9 +481,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 		double quantity = 0;
 		Lot lotByBarcode = null;
 		var found = TItem.GetByAny(
-			inputBuffer.ToString(), ref valueFoundByBarcode,
-			ref quantity, ref lotByBarcode,
-			null, operationType);
+			inputBuffer.ToString(), out valueFoundByBarcode,
+			out quantity, out _, out _, operationType);
 
 		if (found != null && found.HasAddonUnitItems)
 			found = found.GetForOperationType(operationType);

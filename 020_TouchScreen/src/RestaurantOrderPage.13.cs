@@ -287,11 +287,11 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 					currentOrder2.Properties.Add(new OperationProperty { Key = StringDecoder.Decode(-56744456) });
 
 				Sale sale = currentOrder2.CreateSale (false);
-				// Details may be merged into combined lines before finalizing; kitchen status is
-				// kept on the merged lines only when the config asks for it.
+				// Details may be merged into combined lines before finalizing.
+
 				if (TouchScreenConfig.Addin.CombineDetailsOnFinish)
 				{
-					BindList<SaleDetail> combinedDetails = sale.GetCombinedDetails(false, false, false, false, false, !TouchScreenConfig.Addin.PreserveKitchenStatusOnFinish);
+					BindList<SaleDetail> combinedDetails = sale.GetCombinedDetails();
 					sale.Details.Clear();
 					sale.Details.AddRange(combinedDetails);
 				}
@@ -388,7 +388,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			if (warning != null && addin.AskForSavingTouchScreenOperation)
 			{
 				using (Message dialog = new Message(Translator.GetString(StringDecoder.Decode(-56736963)), string.Empty,
-					       warning, StringDecoder.Decode(-56711419), false))
+					       warning, StringDecoder.Decode(-56711419)))
 				{
 					dialog.Buttons = MessageButtons.YesNo | MessageButtons.Remember;
 					if (dialog.Run() != ResponseType.Yes)
@@ -474,7 +474,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
 			ShowOrderPropertyWarning(null);
 
-			using (AddDiscount dialog = new AddDiscount(false, 0, false, 0))
+			using (AddDiscount dialog = new AddDiscount(false, 0))
+
 			{
 				if (dialog.Run() != ResponseType.Ok)
 					return;

@@ -84,11 +84,11 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
                 }
             }
         }
-        // Details are combined only for a sale that has no id yet. The last flag passes along
-        // whether kitchen status is preserved.
+        // Details are combined only for a sale that has no id yet.
+
         if (TouchScreenConfig.Addin.CombineDetailsOnFinish && context.sale.Id < 0L)
         {
-            var combinedDetails = context.sale.GetCombinedDetails(false, false, false, false, false, !TouchScreenConfig.Addin.PreserveKitchenStatusOnFinish);
+            var combinedDetails = context.sale.GetCombinedDetails();
             context.sale.Details.Clear();
             context.sale.Details.AddRange(combinedDetails);
         }
@@ -194,7 +194,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         bool printCashReceipt;
         BindList<Payment> finalPayments;
         long primaryPaymentTypeId;
-        using (var paymentDialog = new EditNewPayment(committer.Operation, paymentTypeId, false, false, false)
+        using (var paymentDialog = new EditNewPayment(committer.Operation, paymentTypeId)
         {
             ChangeIsReturned = true,
             ChangeIsReturnedSensitive = false

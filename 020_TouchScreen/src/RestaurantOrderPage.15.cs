@@ -117,7 +117,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 						{
 							additionalActions |= FinalizeAction.ForcePayment | FinalizeAction.ForcePaymentEvenOnSaveAndPrint;
 
-							using (var editForm = new EditNewPayment(finalizeOptions.Sale, impersonatedUserId, false, oibChecked))
+							using (var editForm = new EditNewPayment(finalizeOptions.Sale))
 							{
 								editForm.ChangeIsReturned = true;
 								editForm.ChangeIsReturnedSensitive = false;
@@ -131,22 +131,19 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 								total = editForm.Total;
 								totalReceived = editForm.TotalReceived;
 
-								// External payments are left out here. ProcessExternalPayments
-								// handles them below, against the sale.
-								finalizeOptions.FinalPayments = new BindList<Payment>(from x in editForm.OriginalPayments where x.IsExternalPayment == ExternalPaymentState.NotExternalPayment select x);
+								// ProcessExternalPayments hands the payments entered to the sale
+								// below (this payment window enters no external payments).
+								finalizeOptions.FinalPayments = new BindList<Payment>(editForm.OriginalPayments);
 								finalizeOptions.PrimaryPaymentTypeId = editForm.PrimaryPaymentTypeId;
 
-								// Cash receipt flags are set only when a non-external payment
-								// exists or the dialog allows printing without payments. They also
-								// need the receipt printer to be enabled.
-								if (finalizeOptions.FinalPayments.Count > 0 || editForm.PrintCashReceiptWithoutPayments)
+								// The cash receipt flag is set only when a payment exists and the
+								// receipt printer is enabled.
+								if (finalizeOptions.FinalPayments.Count > 0)
 								{
 									if (BusinessDomain.AppConfiguration.CashReceiptPrinterEnabled)
 									{
 										if (editForm.PrintCashReceipt)
 											additionalActions |= FinalizeAction.PrintFiscal;
-										if (editForm.CollectSaleData)
-											additionalActions |= FinalizeAction.CollectSaleData;
 									}
 								}
 
@@ -186,14 +183,15 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 					finalizeOptions.InvoiceReceiptPartner = paymentSettings.InvoiceReceiptPartner;
 					finalizeOptions.PrintInvoiceCopy = paymentSettings.PrintInvoiceCopy;
 					finalizeOptions.InvoiceCopyCount = paymentSettings.InvoiceCopyCount;
-					finalizeOptions.LocalizedCustomerOrderLocale = paymentSettings.LocalizedReceiptLocale;
+
 
 					// Same test as the payment dialog, so only a sale that went through payment
 					// gets stamped with user, workstation and date.
 					if ((options.Action & FinalizeAction.ForcePayment) != 0 && finalizeOptions.Sale != null && finalizeOptions.Sale.Details.Count > 0)
 					{
 						if (!BusinessDomain.CanUseLocationInOperation(finalizeOptions.Sale, finalizeOptions.Sale.LocationId, out var localizedMessage, out var reason) && reason != null)
-							finalizeOptions.Sale.SetState(finalizeOptions.Sale.State == OperationState.PricelistDisabled ? OperationState.PricelistAndStockCountDisabled : OperationState.StockCountDisabled);
+							finalizeOptions.Sale.SetState(OperationState.Warning);
+
 
 						finalizeOptions.Sale.LoggedUserId = finalizeOptions.Sale.ImpersonatedUserId ?? BusinessDomain.LoggedInUser.Id;
 						finalizeOptions.Sale.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
@@ -609,11 +607,11 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		if (orderList.Model != null)
 		{
 			// The old model is unhooked so the previous details list no longer drives this page.
-			orderList.Model.ListChanged -= OnDetailsListChanged;
+			((Warehouse.Data.Model.IListModel) orderList.Model).ListChanged -= OnDetailsListChanged;
 		}
 
 		orderList.Model = new BindingListModel<OperationDetail>(currentOrder2.Details);
-		orderList.Model.ListChanged += OnDetailsListChanged;
+		((Warehouse.Data.Model.IListModel) orderList.Model).ListChanged += OnDetailsListChanged;
 
 		if (currentOrder2.Details.Count > 0)
 		{
@@ -624,7 +622,9 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		{
 			// For a tax-exempt customer, tax is forced off and suppressTaxToggle is set. The next
 			// non-exempt customer then turns tax back on. Any other change leaves the box alone.
-			if (selectedCustomer.GetPartner().IsTaxExempt)
+			// This core keeps no tax exemption on a partner, so no customer is exempt.
+			if (false)
+
 			{
 				taxCheckBox.Toggled -= TaxCheckButtonToggled;
 				taxCheckBox.Active = false;

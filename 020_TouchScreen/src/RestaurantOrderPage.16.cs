@@ -140,7 +140,8 @@ sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, IOperatio
 			// Converts by dividing by the exchange rate, e.g. 50 with rate 2 gives 25.
 			var l_dValue = l_dAmount / Warehouse.Business.Entities.Currency.Secondary.ExchangeRate;
 			lblSecondaryTotalValue.SetText( Currency.ToString(
-				l_dValue, l_eType, Warehouse.Business.Entities.Currency.Secondary ) );
+				l_dValue, l_eType ) );
+
 		}
 		lblSecondaryTotalValue.Visible = l_bShowSecondaryCurrencyTotals;
 	}

@@ -73,7 +73,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
         WrapLabel description = new WrapLabel
         {
-            HorizontalAlignment = Documenting.HorizontalAlignment.Left,
+            HorizontalAlignment = Warehouse.Component.Documenting.HorizontalAlignment.Left,
             Markup = new PangoStyle
             {
                 Text = details,

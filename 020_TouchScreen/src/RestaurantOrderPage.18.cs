@@ -18,6 +18,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 {
 	private sealed partial class FilterHolder
 	{
+		internal HashSet<string> ItemNames;
+
 		internal bool IsListedItem (Item item)
 		{
 			return ItemNames.Contains (item.Name);
@@ -421,9 +423,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
 		internal void SaveBoth ()
 		{
-			// Both commits keep their original creation timestamps while this context is open.
-			using (DateTimeContext context = new DateTimeContext ()) {
-				context.UseOriginalCreatedAtDateTime = true;
+			// Both commits keep their original creation timestamps (a saved operation keeps its TimeStamp).
+			{
 				// When one copy is saved and every line passes the shared check while the other
 				// copy is new, the new copy takes over the saved id, and the saved copy is
 				// committed first so the new one writes over it.
@@ -453,7 +454,34 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		}
 	}
 
+	private sealed class ButtonState
+	{
+		public Entity Entity;
+		public ICashReceiptPrinterController Printer;
+
+		internal bool IsChildOfEntity (Entity entity) => entity.ParentEntityId == Entity.Id;
+
+		internal void OnPrinterError (HardwareErrorResponse response) => Printer.PrintDuplicate ();
+	}
+
+	private sealed class PartnerChangeContext
+	{
+		public RestaurantOrderPage Page;
+		public Partner NewPartner;
+		public Partner OldPartner;
+
+		internal void ApplyPartnerChange () => Page.ApplyOrderChanges (new OrderRow (NewPartner), true);
+	}
+
+	private sealed class ReservationCarrier
+	{
+		public Reservation Reservation;
+
+		internal void CommitReservation () => Reservation.CommitChanges ();
+	}
+
 	private sealed class ButtonContext
+
 	{
 		public TouchScreenEntityButton Owner;
 

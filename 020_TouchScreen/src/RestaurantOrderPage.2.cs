@@ -15,7 +15,6 @@ using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.Enums;
 using Warehouse.Presentation.Widgets;
 using Warehouse.TouchScreen;
 using Warehouse.Widgets.CustomDraw;
@@ -120,13 +119,13 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       E.Style = cellStyle;
     }
     void LoadPartners() {
-      partnerModel = Partner.GetAll();
+      partnerModel = new LazyListModel<Partner>(() => Partner.GetAll());
       partnerModel.FilterProperties.Add(new[] { StringDecoder.Decode(-56721145), StringDecoder.Decode(-56742806), StringDecoder.Decode(-56742791), StringDecoder.Decode(-56742842), StringDecoder.Decode(-56742832), StringDecoder.Decode(-56742752), StringDecoder.Decode(-56742734) });
     }
     void LoadCustomers() {
       // Only visible partner entities become rows, and rows whose partner cannot be resolved are
       // dropped.
-      Entity[] entities = Entity.Get(true).Where(e => e.Type == EntityType.Partner && e.Visible).ToArray();
+      Entity[] entities = Entity.Get(true).Where(e => e.Type == Entity.Types.Customer && !e.IsDisabled).ToArray();
       // Partners are loaded into the cache in one batch before the OrderRow constructors look them
       // up.
       Partner.Cache.EnsureByIds(entities.Select(e => e.EntityId).ToArray());
@@ -177,7 +176,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       } else {
         entities =
           (from en in Entity.Get(true)
-          where en.Type == EntityType.Operator && en.Visible
+          where en.Type == Entity.Types.Waiters && !en.IsDisabled
           select en).
           ToArray();
         // An open order for the selected partner is replaced by the selected row itself when that
@@ -495,7 +494,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
             e =
               Entity.Get(true).
                 FirstOrDefault(x =>
-                  x.Type == EntityType.Partner && x.Customer && x.Visible);
+                  x.Type == Entity.Types.Customer && !x.IsDisabled);
             if(e != null) {
               if((cu = EntityLookup.FindPartner(e.EntityId)) != null) return new OrderRow(cu, e);
             }
@@ -510,7 +509,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
               e =
                 Entity.Get(true).
                   Where(x =>
-                    x.Type == EntityType.Partner && x.Customer && x.Visible).
+                    x.Type == Entity.Types.Customer && !x.IsDisabled).
                   OrderBy(x => x.Order).
                   FirstOrDefault(IsEntityUnassigned)
             ) != null
@@ -624,7 +623,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
         operationType == OperationType.RestaurantOrder &&
         currentState != PageMode.OPERATORS &&
         TouchScreenConfig.Addin.AskForNumberOfPeople &&
-        currentOrder2.Properties.All(p => p.Type != OperationPropertyType.COVERS)
+        currentOrder2.Properties.All(p => p.Key != "TouchScreenPeopleNumber")
       ) AskNumberOfPeople(currentOrder2, null);
       return true;
     }

@@ -273,8 +273,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             try
             {
                 quantity = BusinessDomain.DeviceManager.GetWeightFromElectronicScale(
-                    this.selectedDetail.PriceOut,
-                    this.GetSelectedItemTitle);
+                    this.selectedDetail.PriceOut);
+
             }
             catch (HardwareErrorException error)
             {

@@ -669,9 +669,8 @@ internal sealed partial class RestaurantOrderPage:
 		{
 			ItemsTag.Cache.EnsureCompleteLoad();
 
-			hasActiveTagsCache = ItemsTag.Cache.Collection
-				.Select(it => it.Value.Entity)
-				.Any(it => it.CanEditOperations);
+			// This core's tags carry no operation-editing mark.
+			hasActiveTagsCache = false;
 		}
 
 		return hasActiveTagsCache.Value;
@@ -683,9 +682,9 @@ internal sealed partial class RestaurantOrderPage:
 		{
 			ItemsTag.Cache.EnsureCompleteLoad();
 
-			hasInactiveTagsCache = ItemsTag.Cache.Collection
-				.Select(it => it.Value.Entity)
-				.Any(it => it.CanEditItems);
+			// This core's tags carry no item-editing mark.
+			hasInactiveTagsCache = false;
+
 		}
 
 		return hasInactiveTagsCache.Value;

@@ -141,7 +141,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		{
 			// Items go into the cache before their buttons are created, which lets the button
 			// constructors read them from the cache.
-			Item.Cache.Set(item, false);
+			Item.Cache.Set(item);
 		}
 		ItemProperty.Cache.EnsureCompleteLoad();
 		PromotionDescription.Cache.EnsureCompleteLoad();
@@ -311,7 +311,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		// settings for its contents.
 		var grayCategory = CreateGroupButton(defaultButton, group.Name, parentGrid, parentLocationId);
 		var parentCategory = GetOrCreateGridEntity(grayCategory.ButtonSettings.Id);
-		List<Item> items = Item.GetAll(group.Id).ToList();
+		List<Item> items = Item.GetAll(group.Id, false, false, true, false).ToList();
 		int groupCount = items.Count;
 		if (cutSubcategorys)
 			groupCount += group.Children.Count;

@@ -375,7 +375,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			{
 				return;
 			}
-			List<Item> items = Item.GetAll(group.Id, null, false, false, true, ItemType.Service, ItemType.Product).ToList();
+			List<Item> items = Item.GetAll(group.Id, null, false, false, true, ItemType.Service).ToList();
 			List<ItemsGroup> children = group.Children;
 			int count = items.Count + children.Count;
 			int columns = 4;
@@ -439,7 +439,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		{
 			state.Printer = BusinessDomain.DeviceManager.CashReceiptPrinterDriver;
 			if (state.Printer != null &&
-				state.Printer.SupportedCommands.Contains(DeviceCommands.PrintCashCopy))
+				state.Printer.SupportedCommands.Contains(DeviceCommands.PrintDuplicate))
 			{
 				BusinessDomain.DeviceManager.TryReceiptPrinterCommand(state.OnPrinterError,
 					false, true);
@@ -557,7 +557,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			{
 				currentOrder2.RemoveDetail(focusedRow, false);
 			}
-			Item item = Item.Cache.GetByCode(codeBuffer.ToString());
+			Item item = Item.GetByCode(codeBuffer.ToString());
 			codeBuffer.Clear();
 			if (item != null)
 			{
@@ -637,7 +637,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			}
 			impersonatedUserId = selectedUser.Id;
 			ApplicationLogEntry.AddNew(Translator.GetString(
-				StringDecoder.Decode(-56747244), (string)null), selectedUser.Id, null, null);
+				StringDecoder.Decode(-56747244), (string)null), selectedUser.Id);
+
 		}
 		// Pending changes must be confirmed before a sale is loaded.
 		if (!ConfirmPendingChanges(false))

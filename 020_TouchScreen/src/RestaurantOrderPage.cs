@@ -1099,7 +1099,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		var scaled = false;
 		var quantity = 0d;
 		Lot lot = null;
-		var item = Item.GetByAny(sinput, ref scaled, ref quantity, ref lot, null, type);
+		var item = Item.GetByAny(sinput, out scaled, out quantity, out _, out _, type);
+
 		if (item != null && item.HasAddonUnitItems)
 		{
 			item = item.GetForOperationType(type);

@@ -5,7 +5,6 @@ using Gdk;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Fiscalization;
 using Warehouse.Business.Operations;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
@@ -156,9 +155,9 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
         this.statusColumn = new Column(
             Translator.GetString("Price"),
-            new CellTextNumber(nameof(Partner.Price)) { Alignment = Pango.Alignment.Center },
+            new CellTextNumber(nameof(Partner.PriceGroup)) { Alignment = Pango.Alignment.Center },
             0.2,
-            nameof(Partner.Price))
+            nameof(Partner.PriceGroup))
         {
             MinWidth = 70,
         };
@@ -191,9 +190,9 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
         this.totalColumn = new Column(
             Translator.GetString("Balance"),
-            new CellTextCurrency(nameof(Partner.Balance), PriceType.RetailPrice),
+            new CellTextCurrency("Balance", PriceType.RetailPrice),
             0.2,
-            nameof(Partner.Balance))
+            "Balance")
         {
             MinWidth = 120,
         };
@@ -224,7 +223,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             // the same path.
             var c = this.customersList.Model[idx] as OrderRow ?? new OrderRow(this.customersList.Model[idx] as Partner);
 
-            this.TrySelectCustomer(c, loadHistory: false, assignToCheck: true, tryToSaveAndLaunch: false);
+            this.TrySelectCustomer(c, false, true, false);
         };
 
         this.customersList.AllowSelect = true;
@@ -435,7 +434,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
         var id = this.GetCustomersModel().Select(x => x.Id).ToArray();
 
-        var openedPartners = Entity.Get(true).Where(x => x.PartnerId != null).ToArray();
+        var openedPartners = Entity.Get(true).Where(x => x.Type == Entity.Types.Customer).ToArray();
 
         // The picker dialog is offered only when more than one entity has a partner and there are
         // more of them than customers already in this order's list. Cancel falls through to the
@@ -530,7 +529,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
                 var partner = f.GetPartner();
 
-                this.TrySelectCustomer(new OrderRow(partner), loadHistory: true, assignToCheck: true, tryToSaveAndLaunch: true);
+                this.TrySelectCustomer(new OrderRow(partner), true, true, true);
 
                 // Clears the cached partner model so the newly created partner appears on the next
                 // load.
@@ -541,7 +540,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
         {
             this.SelectPartner(id =>
             {
-                this.TrySelectCustomer(new OrderRow(id), loadHistory: true, assignToCheck: true, tryToSaveAndLaunch: true);
+                this.TrySelectCustomer(new OrderRow(id), true, true, true);
 
                 // Drops the cached tabs so the newly chosen customer appears on the next view.
                 this.customerTabs = null;
@@ -689,7 +688,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
         this.PrepareOperation();
 
-        this.ApplyOrderChanges(opom, tryToSaveAndLaunch: true);
+        this.ApplyOrderChanges(opom, true);
     }
 
     /// <summary>
@@ -723,7 +722,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             UserName2 = BusinessDomain.LoggedInUser.Name2,
 
             LoggedUserId = BusinessDomain.LoggedInUser.Id,
-            LoggedInUserName2 = BusinessDomain.LoggedInUser.Name2,
+            LoggedUserName2 = BusinessDomain.LoggedInUser.Name2,
 
             WorkstationId = BusinessDomain.CurrentWorkstation.Id,
         };
@@ -765,7 +764,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             // Properties are committed only when the order is already Modified. Otherwise they
             // stay on the order object until it is saved.
             if (this.currentOrder2.State == OperationState.Modified)
-                this.currentOrder2.CommitProperties(true, false, null);
+                this.currentOrder2.CommitProperties(true, false);
         }
     }
 
@@ -816,7 +815,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             // Closes the gap left in the ordering of partner entities. For example, with orders 1,
             // 2, 3 and 2 removed, 3 becomes 2, so the sequence stays contiguous for the up and
             // down moves.
-            foreach (var entity in Entity.Get(true).Where(e => e.PartnerId != null))
+            foreach (var entity in Entity.Get(true).Where(e => e.Type == Entity.Types.Customer))
             {
                 if (entity.Order > t.Order)
                 {
@@ -860,6 +859,6 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             return;
         }
 
-        this.TrySelectCustomer(opom, loadHistory: true, assignToCheck: true, tryToSaveAndLaunch: true);
+        this.TrySelectCustomer(opom, true, true, true);
     }
 }

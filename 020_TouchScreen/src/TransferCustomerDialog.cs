@@ -344,7 +344,7 @@ internal sealed class TransferCustomerDialog : DialogBase, ITouchFriendlyCustomi
         // The model wraps Details itself, so changes to the list show up in the view and the
         // reverse.
         _sourceListView.Model = new BindingListModel<OperationDetail>(_sourceCustomerOperation.Details, true);
-        _sourceListView.Model.ListChanged += this.SourceListViewModel_ListChanged;
+        ((Warehouse.Data.Model.IListModel) _sourceListView.Model).ListChanged += this.SourceListViewModel_ListChanged;
 
         if (_sourceListView.Model.Count > 0)
         {
@@ -406,7 +406,7 @@ internal sealed class TransferCustomerDialog : DialogBase, ITouchFriendlyCustomi
         }
 
         _targetListView.Model = new BindingListModel<OperationDetail>(_targetCustomerOperation.Details, true);
-        _targetListView.Model.ListChanged += this.TargetListViewModel_ListChanged;
+        ((Warehouse.Data.Model.IListModel) _targetListView.Model).ListChanged += this.TargetListViewModel_ListChanged;
 
         if (_targetListView.Model.Count > 0)
         {

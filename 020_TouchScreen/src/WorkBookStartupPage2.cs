@@ -10,7 +10,7 @@ using Warehouse.Presentation;
 internal sealed class WorkBookStartupPage2 : StartupPage
 {
 	public WorkBookStartupPage2()
-		: base(Translator.GetString("Item"), Name.ItemAdd)
+		: base(Translator.GetString("Item"), "TouchScreenSale.png")
 	{ }
 
 	protected override System.Type InstanceType

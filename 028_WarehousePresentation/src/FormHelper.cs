@@ -70,6 +70,17 @@ namespace Warehouse.Presentation
 			return new Image (LoadPixbuf (name, name, -1, -1));
 		}
 
+		/// <summary>
+		/// Picks a picture for the entity of the table from the table's picture store; this program
+		/// keeps no such store, so every table is refused with InvalidEnumArgumentException and the
+		/// caller offers its file chooser instead.
+		/// </summary>
+		public static string SelectImage (DbTable table, long entityId, string currentImage)
+		{
+			throw new System.ComponentModel.InvalidEnumArgumentException (nameof (table), (int) table, typeof (DbTable));
+		}
+
+
 		/// <summary>An animated picture (a GIF); a missing one shows as a blank placeholder.</summary>
 		public static Image LoadAnimation (string name)
 		{

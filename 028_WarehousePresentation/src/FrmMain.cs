@@ -38,6 +38,14 @@ namespace Warehouse.Presentation
 			get { return workBook; }
 		}
 
+		/// <summary>Closes every page of the work book (PresentationDomain.ForceCloseAllPages); true once none is left.</summary>
+		public bool CloseAllPages (bool force)
+		{
+			PresentationDomain.ForceCloseAllPages (force);
+			return workBook.PagesCount == 0;
+		}
+
+
 		public FrmMain ()
 		{
 			frmMain = new Window (DataHelper.ProductFullName) { Name = "frmMain" };

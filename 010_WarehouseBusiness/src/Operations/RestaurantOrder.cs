@@ -235,12 +235,19 @@ namespace Warehouse.Business.Operations
 				detail.CheckForInsufficiency (this, locationId, false);
 		}
 
+		/// <summary>Saves the order's values (the number of people) without its lines.</summary>
+		public new void CommitProperties (bool operationExisted, bool completelyReturned)
+		{
+			base.CommitProperties (operationExisted, completelyReturned);
+		}
+
 		/// <summary>
 		/// Whether the order was saved by someone else since it was read: its stored lines are not the
 		/// ones read (by row and quantity). When it was not, <paramref name="commit"/> runs, in one
 		/// transaction with the check when <paramref name="inTransaction"/>.
 		/// </summary>
 		public bool CheckForSavedModification (Action commit = null, bool inTransaction = false)
+
 		{
 			using (var transaction = inTransaction ? new DbTransaction (BusinessDomain.DataAccessProvider) : null) {
 				if (id > 0) {

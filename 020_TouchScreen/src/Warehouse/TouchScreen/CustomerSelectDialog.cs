@@ -147,7 +147,7 @@ namespace Warehouse.TouchScreen
 			// The list is sorted once by the Code column before it is bound, so row 0 is the
 			// lowest code and is the one focused when the dialog opens.
 			var Model = new BindingListModel<OrderRow>(Items.ToArray(), true);
-			Model.Sort(Column);
+			Model.Sort(Column.ListCell.PropertyName, Column.SortDirection);
 			listView.Model = Model;
 		}
 
@@ -170,7 +170,7 @@ namespace Warehouse.TouchScreen
 		/// <summary>
 		/// Double-tapping a row is treated as pressing OK, giving the same response to the caller.
 		/// </summary>
-		private void OnRowActivated(Object sender, RowActivatedArgs e)
+		private void OnRowActivated(Object sender, Warehouse.Data.RowActivatedArgs e)
 		{
 			OnOkClicked(null, null);
 		}

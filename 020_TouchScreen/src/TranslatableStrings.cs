@@ -1,0 +1,9 @@
+/// <summary>
+/// Texts of the touch screen's dialogs, passed to Translator.GetString; a class of the add-in's
+/// resources that no part held (only the names its built callers use).
+/// </summary>
+internal static class TranslatableStrings
+{
+	public const string ExitWindowTitle = "Note";
+	public const string LockCode = "Enter the note:";
+}
