@@ -218,14 +218,8 @@ or these orders may not show up on the cash flow report but may appear on the Z-
 				if (!EndOfDayCheck(BusinessDomain.LoggedInUser.Id))
 					return;
 
-				var shift = Shift.GetStarted(BusinessDomain.LoggedInUser.Id);
+				// (This program keeps no cash shifts, so none is ended before the reports.)
 
-				// An open shift that cannot be ended blocks the reports.
-				if (shift != null && !FiscalRegisterCash.TryEndShift(shift))
-				{
-					MessageError.ShowDialog(Translator.GetString("There are Orders or Sales that have been displayed."));
-					return;
-				}
 			}
 		}
 

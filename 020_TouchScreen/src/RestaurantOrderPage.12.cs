@@ -175,7 +175,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
         {
             locationTypeDialog.Dispose();
         }
-        ChooseEditLocation locationChooser = new ChooseEditLocation(true);
+        ChooseEditPOS locationChooser = new ChooseEditPOS(true, string.Empty);
         Location[] locations;
         try
         {

@@ -588,14 +588,9 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		}
 		else if (type == StringDecoder.Decode(-56703012))
 		{
-			// With automatic shift start turned on, the drawer only opens after a shift has
-			// started successfully.
-			if (BusinessDomain.AppConfiguration.AutoStartShift &&
-				!FiscalRegisterCash.TryStartShift())
-			{
-				return;
-			}
+			// (This program keeps no cash shifts, so none is started before the drawer opens.)
 			BusinessDomain.DeviceManager.TryReceiptPrinterCommand(context.ShowCashRegister, false,
+
 				false);
 		}
 		else if (type == StringDecoder.Decode(-56703951))

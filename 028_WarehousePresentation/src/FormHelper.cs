@@ -229,6 +229,21 @@ namespace Warehouse.Presentation
 			PresentationDomain.MainForm.AddNewPage (new WbpPrintPreview (document, formName, title));
 		}
 
+		/// <summary>Prints the document on its form with no preview and no print dialog.</summary>
+		public static void PrintObject (DocumentBase document)
+		{
+			using (var print = new Warehouse.Component.Printing.GtkFormPrintDocument (ComponentHelper.LoadForm (document)) { JobName = document.Name })
+				print.Run (PrintOperationAction.Print);
+		}
+
+		/// <summary>Draws up the invoice of a saved sale in the invoice window, as a sale saved with AutoCreateInvoiceOnSale does.</summary>
+		public static void CreateDocument (Warehouse.Business.Operations.Sale sale)
+		{
+			using (var invoice = new NewInvoice (sale))
+				invoice.Run ();
+		}
+
+
 		/// <summary>
 		/// Exports the data to a file the user chooses: each file exporter of <typeparamref name="T"/>
 		/// offers its file types, and the chosen file's extension picks the exporter.

@@ -167,8 +167,8 @@ namespace Warehouse.Presentation
 			sale.Commit ();
 			OnOperationSaved (sale);
 			if (BusinessDomain.AppConfiguration.AutoCreateInvoiceOnSale)
-				using (var invoice = new NewInvoice (sale))
-					invoice.Run ();
+				FormHelper.CreateDocument (sale);
+
 			NewSale ();
 		}
 	}

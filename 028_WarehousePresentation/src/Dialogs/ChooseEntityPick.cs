@@ -103,7 +103,49 @@ namespace Warehouse.Presentation.Dialogs
 		protected override IEnumerable<Business.Entities.Location> GetAll () => Business.Entities.Location.GetAll ();
 	}
 
+	/// <summary>
+	/// The item groups to pick from, the enabled ones selected when the list opens; the groups
+	/// picked are the ones enabled after it (all of them with AllGroupsSelected).
+	/// </summary>
+	public class ChooseEditItemsGroup : ChooseEntityPick<Business.Entities.ItemsGroup>
+	{
+		readonly long [] enabledGroupIds;
+
+		public ChooseEditItemsGroup (long [] enabledGroupIds, bool pickMode, bool multiSelect)
+			: base (pickMode, string.Empty, Translator.GetString ("Groups"), group => group.Name)
+		{
+			this.enabledGroupIds = enabledGroupIds ?? new long [0];
+			grid.AllowMultipleSelect = multiSelect;
+			SelectGroups (group => this.enabledGroupIds.Contains (group.Id));
+		}
+
+		/// <summary>Whether every group is enabled: setting it selects them all.</summary>
+		public bool AllGroupsSelected
+		{
+			get { return entities != null && entities.Count > 0 && grid.Selection.Count == entities.Count; }
+			set
+			{
+				if (value)
+					SelectGroups (group => true);
+			}
+		}
+
+		public long [] GetEnabledGroupIds () => SelectedItems.Select (group => group.Id).ToArray ();
+
+		protected override IEnumerable<Business.Entities.ItemsGroup> GetAll () => Business.Entities.ItemsGroup.GetAll ();
+
+		void SelectGroups (Func<Business.Entities.ItemsGroup, bool> enabled)
+		{
+			grid.Selection.Clear ();
+			for (int row
+ = 0; entities != null && row < entities.Count; row++)
+				if (enabled (entities [row]))
+					grid.Selection.Select (row);
+		}
+	}
+
 	/// <summary>The item tags to pick from.</summary>
+
 	public class ChooseEditItemsTag : ChooseEntityPick<Business.Entities.ItemsTag>
 	{
 		public ChooseEditItemsTag (bool pickMode, string filter)
