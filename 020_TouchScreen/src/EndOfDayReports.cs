@@ -148,7 +148,7 @@ internal sealed class EndOfDayReports : ReportPrinter
 						if (sales.Count > 0)
 							operators = sales.GroupBy(sale => sale.UserName).Select(x => new Tuple<string, long>(x.Key, x.First().UserId)).OrderBy(a => a.Item2).ToList();
 
-						var restaurantOrders = RestaurantOrder.Get(null, null, null, null, null, true);
+						var restaurantOrders = RestaurantOrder.Get();
 
 						if (restaurantOrders.Count > 0)
 						{
@@ -176,7 +176,7 @@ or these orders may not show up on the cash flow report but may appear on the Z-
 
 					// Only OK is shown unless operator reports are allowed, and anything other
 					// than Yes stops the run, so without that setting the dialog always cancels.
-					using (var continueDialog = new Message(Translator.GetString("Do you wish to continue?"), "warning", msg, "Delete.png", false) { Buttons = MessageButtons.OK })
+					using (var continueDialog = new Message(Translator.GetString("Do you wish to continue?"), "warning", msg, "Delete.png") { Buttons = MessageButtons.OK })
 					{
 						if (TouchScreenConfiguration.AllowOperatorEndOfDayReports)
 						{
@@ -290,10 +290,8 @@ or these orders may not show up on the cash flow report but may appear on the Z-
 		#endregion
 
 		ApplicationLogEntry.AddNew(
-			string.Format(Translator.GetString("Running Daily Report, Manager: {0}"), Title),
-			null,
-			null
-		);
+			string.Format(Translator.GetString("Running Daily Report, Manager: {0}"), Title));
+
 	}
 
 	/// <summary>
@@ -307,7 +305,7 @@ or these orders may not show up on the cash flow report but may appear on the Z-
 		FormHelper.InvokeBackgroundAction(
 			() =>
 			{
-				var restaurantOrders = RestaurantOrder.Get(null, null, operatorId, null, null, true);
+				var restaurantOrders = RestaurantOrder.Get(null, null, operatorId);
 
 				if (restaurantOrders.Count > 0)
 					locations = restaurantOrders.GroupBy(a => a.Location).Select(x => x.Key).OrderBy(location => location).ToList();

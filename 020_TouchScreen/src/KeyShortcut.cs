@@ -320,16 +320,3 @@ internal sealed class SettingsDialog:DialogBase
 
 	#endregion
 }
-
-internal sealed class LoyaltyInfo
-{
-	#region Public Properties
-
-	[JsonProperty("loyalty")]
-	public LoyaltyStatus Loyalty { get; set; }
-
-	[JsonProperty("loyaltyDiscounts")]
-	public List<LoyaltyCoupon> LoyaltyDiscounts { get; set; }
-	
-	#endregion
-}

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Xml.Serialization;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Enums;
 using Warehouse.Business.Operations;
 using Warehouse.Component;
 using Warehouse.Data;

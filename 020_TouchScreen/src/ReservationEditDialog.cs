@@ -127,7 +127,7 @@ internal sealed class ReservationEditDialog : DialogBase
         this.stayPanel.Changed += new EventHandler(this.OnArrivalOrStayChanged);
         this.stayPanel.Show();
         this.algStay.Add(this.stayPanel);
-        this.txtNotes.Buffer.Text = string.IsNullOrWhiteSpace(reservation.Description) ? string.Empty : reservation.Description;
+        this.txtNotes.Buffer.Text = string.IsNullOrWhiteSpace(reservation.Note) ? string.Empty : reservation.Note;
         // The reservation is assigned after the panels, so any panel event raised during
         // construction runs while this.reservation is still null.
         this.reservation = reservation;
@@ -266,11 +266,11 @@ internal sealed class ReservationEditDialog : DialogBase
     public Warehouse.Business.Operations.Reservation CollectReservation()
     {
         this.reservation.Arrival = this.arrivalPanel.Value;
-        this.reservation.Persons = this.personsPanel.Value;
+        this.reservation.Persons = (int) this.personsPanel.Value;
         this.reservation.Departure = this.departurePanel.Value;
         // Writes the panel values into the same Reservation instance passed in, so the caller's
         // object is changed, even when the license check below only reads them.
-        this.reservation.Description = string.IsNullOrEmpty(this.txtNotes.Buffer.Text) ? string.Empty : this.txtNotes.Buffer.Text;
+        this.reservation.Note = string.IsNullOrEmpty(this.txtNotes.Buffer.Text) ? string.Empty : this.txtNotes.Buffer.Text;
         return this.reservation;
     }
 
@@ -319,7 +319,7 @@ internal sealed class ReservationEditDialog : DialogBase
     /// </summary>
     private void RespondChecked(ResponseType responseId)
     {
-        Warehouse.Business.Licensing.LicenseConsumer localLicense = ApplicationLicenseConsumer.GetInstance();
+        ApplicationLicenseConsumer localLicense = ApplicationLicenseConsumer.GetInstance();
         // Only without a license, or with a terminated one, arrivals more than two hours from now
         // in either direction are rejected; Duration makes the past count as well as the future,
         // so 09:00 against 12:00 is refused.

@@ -362,7 +362,7 @@ internal sealed class TransferCustomerDialog : DialogBase, ITouchFriendlyCustomi
     {
         // This assumes the combo always has a selection; a missing one would fail in the cast.
         var operatorId = (long)cboTargetOperator.GetSelectedValue();
-        var operations = RestaurantOrder.Get(_targetCustomerLocation.Id, _targetCustomerPartner.Id, operatorId, null, null, true, false, null);
+        var operations = RestaurantOrder.Get(_targetCustomerLocation.Id, _targetCustomerPartner.Id, operatorId);
 
         // When the chosen operator has no open order for this location and customer, a new unsaved
         // order is built. It copies the source's properties as clones with Id -1.
@@ -488,8 +488,8 @@ internal sealed class TransferCustomerDialog : DialogBase, ITouchFriendlyCustomi
             {
                 srcListView.Selection.Clear();
                 int selectIndex;
-                if (srcListView.Selection.FocusedCell.Row > 0)
-                    selectIndex = srcListView.Selection.FocusedCell.Row - 1;
+                if (srcListView.FocusedRow > 0)
+                    selectIndex = srcListView.FocusedRow - 1;
                 else
                     selectIndex = 0;
                 srcListView.Selection.Select(selectIndex);
@@ -568,7 +568,7 @@ internal sealed class TransferCustomerDialog : DialogBase, ITouchFriendlyCustomi
             // This prefers an add-on unit sub-item that matches the detail's unit name and ratio.
             // If none matches, it falls back to the base item, so the price follows the unit
             // actually sold.
-            var item = Item.GetAllByParentId(detail.ItemId).FirstOrDefault(sub => sub.IsAddonUnitItem && sub.MUnit == detail.MUnitName && Number.IsEqualTo(sub.MUnitRatio, detail.UnitRatio)) ?? EntityLookup.FindItem(detail.ItemId);
+            var item = EntityLookup.FindItem(detail.ItemId)?.GetPresentations().FirstOrDefault(sub => sub.MUnit == detail.MUnitName && Number.IsEqualTo(sub.MUnitRatio, detail.UnitRatio)) ?? EntityLookup.FindItem(detail.ItemId);
             detail.ItemEvaluate(new ItemEvaluateArgs
             {
                 Item = item,
@@ -577,15 +577,11 @@ internal sealed class TransferCustomerDialog : DialogBase, ITouchFriendlyCustomi
                 PartnerId = customerOperation.PartnerId,
                 UpdatePrice = true
             });
-            // make consumption discount to 0 if a price rule is already applied in item evaluate.
-            if ((detail.AppliedPriceRules & AppliedPriceRules.Consumption) == AppliedPriceRules.Consumption)
-            {
-                detail.Discount = 0;
-            }
+            // (This core's lines keep no flags of the rules applied, so no consumption discount is cleared.)
             detail.DetailId = -1;
         }
 
-        PriceRule.ApplyBeforeOperationSaved<RestaurantOrderDetail, RestaurantOrderDetail>(customerOperation, (rules, operation) => ConfirmPriceRules<RestaurantOrderDetail, RestaurantOrderDetail>.GetRulesToApply(rules, operation, false), false, null);
+        PriceRule.ApplyBeforeOperationSaved(customerOperation, null, false, null);
 
         // Avoid price rule operation number changed, because number was assigned when apply price rule.
         foreach (var detail in customerOperation.Details)
@@ -665,8 +661,9 @@ internal sealed class TransferCustomerDialog : DialogBase, ITouchFriendlyCustomi
 
     public void MakeForTouchFriendly()
     {
-        btnOK.MakeButtonBigger();
-        btnCancel.MakeButtonBigger();
+        FormHelper.MakeButtonBigger(btnOK);
+        FormHelper.MakeButtonBigger(btnCancel);
+
     }
 
     #endregion

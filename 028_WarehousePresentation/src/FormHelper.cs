@@ -229,7 +229,34 @@ namespace Warehouse.Presentation
 			PresentationDomain.MainForm.AddNewPage (new WbpPrintPreview (document, formName, title));
 		}
 
+		/// <summary>
+		/// Runs the action off the Gtk thread while a progress message with the icon shows over the
+		/// parent, keeping the interface responsive; an exception of the action is thrown here.
+		/// </summary>
+		public static void InvokeBackgroundAction (System.Action action, Gtk.Window parent, string icon, string message)
+		{
+			Exception error = null;
+			using (var done = new System.Threading.ManualResetEvent (false))
+			using (var progress = new MessageProgress (message, string.Empty, icon, false)) {
+				progress.Show ();
+				DataHelper.FireAndForget (() => {
+					try {
+						action ();
+					} catch (Exception ex) {
+						error = ex;
+					} finally {
+						done.Set ();
+					}
+				});
+				while (!done.WaitOne (1))
+					ComponentHelper.ProcessUIEvents ();
+			}
+			if (error != null)
+				throw error;
+		}
+
 		/// <summary>Prints the document on its form with no preview and no print dialog.</summary>
+
 		public static void PrintObject (DocumentBase document)
 		{
 			using (var print = new Warehouse.Component.Printing.GtkFormPrintDocument (ComponentHelper.LoadForm (document)) { JobName = document.Name })

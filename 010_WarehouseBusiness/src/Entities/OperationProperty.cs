@@ -28,6 +28,10 @@ namespace Warehouse.Business.Entities
 
 		public long Id { get; set; } = -1;
 		public OperationType? OperationType { get; set; }
+
+		/// <summary>A copy of the value (with the same Id, until the caller gives it another).</summary>
+		public OperationProperty Clone () => (OperationProperty) MemberwiseClone ();
+
 		public long? OperationNumber { get; set; }
 		public string Key { get; set; } = string.Empty;
 		public string StringValue { get; set; }

@@ -15,6 +15,8 @@ namespace Warehouse.Business.Licensing
 		Ok = Valid,
 		Active = Valid,
 		Licensed = Valid,
-		Unlimited = Valid
+		Unlimited = Valid,
+		Terminated = Invalid
+
 	}
 }

@@ -39,7 +39,11 @@ namespace Warehouse.Business.Operations
 			set => SetPropertyValue (PersonsKey, value);
 		}
 
+		/// <summary>How long the party stays: from its arrival to its departure.</summary>
+		public TimeSpan Stay => Departure > Arrival ? Departure - Arrival : TimeSpan.Zero;
+
 		public OperationOption Options { get; set; }
+
 
 		/// <summary>Saves the reservation with its pre-order, or its header row alone when it has none, and its times and party size.</summary>
 		public override void Commit ()

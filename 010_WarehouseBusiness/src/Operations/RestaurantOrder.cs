@@ -20,6 +20,10 @@ namespace Warehouse.Business.Operations
 		{
 		}
 
+		/// <summary>Whether a price rule added the line; this core's rules change lines and add none.</summary>
+		public bool IsAddedByPriceRule => false;
+
+
 		/// <summary>A line with the item, quantity and prices of another operation's line.</summary>
 		public RestaurantOrderDetail (OperationDetail detail)
 		{

@@ -144,7 +144,21 @@ namespace Warehouse.Presentation.Dialogs
 		}
 	}
 
+	/// <summary>The users to pick from, the one given selected when the list opens.</summary>
+	public class ChooseEditUser : ChooseEntityPick<Business.Entities.User>
+	{
+		public ChooseEditUser (bool pickMode, long? selectedUserId)
+			: base (pickMode, string.Empty, Translator.GetString ("Users"), user => user.Name)
+		{
+			selectedId = selectedUserId;
+			ReinitializeGrid (true, null);
+		}
+
+		protected override IEnumerable<Business.Entities.User> GetAll () => Business.Entities.User.GetAll ();
+	}
+
 	/// <summary>The item tags to pick from.</summary>
+
 
 	public class ChooseEditItemsTag : ChooseEntityPick<Business.Entities.ItemsTag>
 	{

@@ -65,6 +65,12 @@ namespace Warehouse.Presentation.Dialogs
 			get { return true; }
 		}
 
+		/// <summary>The size the dialog opens at; null leaves it to its contents.</summary>
+		protected virtual Warehouse.Business.Geometry.SizeI? DefaultDialogSize
+		{
+			get { return null; }
+		}
+
 		protected void Initialize ()
 		{
 			InitializeForm ();
@@ -82,6 +88,10 @@ namespace Warehouse.Presentation.Dialogs
 			dialog.Modal = true;
 			dialog.WindowPosition = WindowPosition.CenterOnParent;
 			dialog.KeyPressEvent += Dialog_KeyPressEvent;
+			Warehouse.Business.Geometry.SizeI? size = DefaultDialogSize;
+			if (size != null)
+				dialog.SetDefaultSize (size.Value.Width, size.Value.Height);
+
 		}
 
 		protected virtual void InitializeFormStrings ()

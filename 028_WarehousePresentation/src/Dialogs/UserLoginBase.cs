@@ -20,7 +20,11 @@ namespace Warehouse.Presentation.Dialogs
 			AccessItem,
 			Correction,
 			Discount,
-			PermitOperation
+			PermitOperation,
+			// The logins the touch screen's end-of-day reports ask for (a manager's, the operator's).
+			CloseOperator,
+			ForceManagerLogin
+
 		}
 
 		public User SelectedUser { get; protected set; }

@@ -13,7 +13,6 @@ using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Business.Geometry;
 using Warehouse.AdvancedOperations.Business;
-using Warehouse.Business.Visuals;
 using Warehouse.Widgets.CustomDraw;
 
 namespace Warehouse.TouchScreen
