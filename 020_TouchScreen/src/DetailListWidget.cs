@@ -77,7 +77,7 @@ internal sealed class DetailListWidget : CustomEventWindowWidget
     public ManualResetEvent GetDrawCompleted() => drawCompleted;
 
 
-    protected override bool UseNewGtkRealization => GtkWorkarounds.GtkVersion > new Version(2, 24, 10) && PlatformHelper.Platform == PlatformTypes.Linux;
+    protected override bool UseNewGtkRealization => Gtk.Global.CheckVersion(2, 24, 11) == null && PlatformHelper.Platform == PlatformTypes.Linux;
 
     private void EnsureLayoutMeasured()
     {

@@ -32,7 +32,18 @@ internal sealed partial class DetailRow
 
     private readonly PangoTextSizeMeasurementCache measureCache;
 
+    private DetailRow(RestaurantOrder order, RestaurantOrderDetail detail, OrderDisplaySettings settings, KitchenDisplayPage page) {
+        this.order = order;
+        this.detail = detail;
+        this.settings = settings;
+        this.page = page;
+        // The line's recipe, when its item has one, is offered through the recipe button.
+        this.recipe = ComplexRecipe.GetAllByProductId(detail.ItemId).FirstOrDefault();
+        this.measureCache = DetailRow.sharedMeasureCache;
+    }
+
     private TimeSpan GetTimeSinceCreation() => BusinessDomain.Now - this.detail.TimeStamp;
+
 
     public TimeSpan GetElapsedTime() {
         // Once served, the elapsed time is frozen at the value stored on the served property.
@@ -556,7 +567,7 @@ internal sealed partial class DetailRow
             // after the transaction completes. Any early return inside the using leaves both
             // untouched.
             this.page.AddPendingProperties(args);
-            this.order.CommitProperties(true, false, null);
+            this.order.CommitProperties(true, false);
             this.order.ReLoadAllProperties();
             transaction.Complete();
         }
@@ -570,7 +581,7 @@ internal sealed partial class DetailRow
         // Sale operations and items without the measuring tag skip weighing and count as success.
         if (this.order.OperationType == OperationType.Sale)
             return true;
-        if (this.settings.MeasureItemTagId.HasValue && !ItemsTag.ConnectionCache.CheckIfAssigned(this.detail.ItemId, this.settings.MeasureItemTagId.Value, TagConnectionType.Item))
+        if (this.settings.MeasureItemTagId.HasValue && !ItemsTag.ConnectionCache.CheckIfAssigned(this.detail.ItemId, this.settings.MeasureItemTagId.Value))
             return true;
         double weight;
         // Weight is typed in by hand when no electronic scale is enabled or this item cannot be

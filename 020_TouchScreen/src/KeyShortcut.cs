@@ -238,7 +238,7 @@ internal sealed class SettingsDialog:DialogBase
 		// Only stored profiles (Id above zero) ask for confirmation; unsaved ones are dropped at
 		// once.
 		if(profileId > 0 
-			&& Message.ShowDialog(Translator.GetString("Are you sure you want to delete this profile?"), "icons.settings.gif", Translator.GetString("Remove profile"), StringDecoder.Decode(-56711419), MessageButtons.YesOrNo, false) != ResponseType.Yes)
+			&& Message.ShowDialog(Translator.GetString("Are you sure you want to delete this profile?"), "icons.settings.gif", Translator.GetString("Remove profile"), StringDecoder.Decode(-56711419), MessageButtons.YesOrNo) != ResponseType.Yes)
 			return;
 
 		// Removing the only profile first inserts a blank one at page 0, so the list is never left
@@ -298,7 +298,7 @@ internal sealed class SettingsDialog:DialogBase
 		// _profileTabs.
 		addin.LayoutProfileId = _profileTabs[nbMain.Page].GetProfile().Id;
 
-		BusinessDomain.AppConfiguration.Save(addin, true, null);
+		BusinessDomain.AppConfiguration.Save(true);
 
 		dlgSettings.Respond(ResponseType.Ok);
 	}

@@ -121,7 +121,16 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 		refreshThread.Start();
 	}
 
+	private static ObjectsContainer<DateTime, long> GetOrdersLastUpdate(DateTime? since, long[] ids)
+	{
+		// Sales are polled only when finished orders are shown, matching what LoadOrders loads.
+		return Operation.GetLastUpdate(OrderDisplaySettings.GetCurrentProfileSettings().ShowFinishedOrdersToo
+			? new[] { OperationType.RestaurantOrder, OperationType.Sale }
+			: new[] { OperationType.RestaurantOrder }, ids, since);
+	}
+
 	private static ObjectsContainer<DateTime, long> GetPropertiesLastUpdate(DateTime? since, long[] ids)
+
 	{
 		// Sale properties are polled only when finished orders are shown, matching what LoadOrders
 		// loads.
@@ -162,7 +171,7 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 	{
 		ComponentHelper.SafeTimeout(delegate
 		{
-			if (PresentationDomain.MainForm.CloseAllPages(false, false))
+			if (PresentationDomain.MainForm.CloseAllPages(false))
 			{
 				PresentationDomain.ChangeUser();
 			}
@@ -187,7 +196,7 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 		{
 			return;
 		}
-		detailList.RecalculateLayout(true);
+		detailList.SetLayoutDirty(true);
 		Reload(true, false);
 	}
 
@@ -208,7 +217,7 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 			detailList.QueueDrawIdle();
 			return;
 		}
-		detailList.RecalculateLayout(true);
+		detailList.SetLayoutDirty(true);
 		detailList.QueueDrawIdle();
 	}
 
@@ -268,7 +277,7 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 			// held.
 			Monitor.Enter(ordersLock);
 			// Restaurant orders are fetched with a cutoff 60 minutes back from BusinessDomain.Now.
-			orders						=Enumerable.ToList(RestaurantOrder.Get(null, null, null, null, null, true, true, BusinessDomain.Now.AddMinutes(-60.0)));
+			orders						=Enumerable.ToList(Enumerable.Where(RestaurantOrder.Get(), (RestaurantOrder order)=>order.TimeStamp>=BusinessDomain.Now.AddMinutes(-60.0)));
 			if (settings.ShowFinishedOrdersToo)
 			{
 				// Finished orders come from sales created within FinishedOrdersMaxAge minutes;
@@ -276,11 +285,10 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 				DateTime minCreatedAt	=BusinessDomain.Now.AddMinutes(-settings.FinishedOrdersMaxAge);
 				DataFilter filter	=new DataFilter()
 				{
-					Values					=new object [3]
+					Values					=new object [2]
 										{
 						minCreatedAt,
-						null,
-						DateRanges.All
+						null
 					},
 					FilteredFields			=new DbField [1]
 										{
@@ -288,12 +296,12 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 					},
 					Logic	=DataFilterLogic.GreaterEqual
 				};
-				IManageableListModel<Sale>			sales	=Sale.GetAll(new DataQuery(filter), OperationType.Any, OperationDocumentState.Any);
+				List<Sale>			sales	=Sale.GetAll(new DataQuery(filter), OperationType.Any, OperationDocumentState.Any);
 				foreach (Sale sale in sales)
 				{
 					sale.LoadDetails(false, null);
 				}
-				orders.AddRange(Enumerable.Select(sales, (Sale sale)=>sale.GetRestaurantOrder()));
+				orders.AddRange(Enumerable.Select(sales, (Sale sale)=>sale.Clone<RestaurantOrder, RestaurantOrderDetail>()));
 			}
 			if (settings.SplitOrderAdditions)
 			{
@@ -368,7 +376,8 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 			if (!settings.LoggedInUserOnly || BusinessDomain.LoggedInUser.Id == order.UserId)
 			{
 				long? tagId	=settings.SelectedUserTagId;
-				if ((tagId!=null) && !UsersTag.ConnectionCache.CheckIfAssigned(order.UserId, tagId.Value, TagConnectionType.Assigned))
+				if ((tagId!=null) && !UsersTag.ConnectionCache.CheckIfAssigned(order.UserId, tagId.Value))
+
 				{
 					continue;
 				}
@@ -397,14 +406,14 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 		// The ticket list is rebuilt off to the side and swapped in under both locks, so drawing
 		// and timestamp scans never see a half-filled list. The lock order is the detail list's
 		// tickets first, then this page's tickets.
-		lock (detailList.GetTickets())
+		lock (detailList.GetItems())
 		{
-			detailList.GetTickets().Clear();
+			detailList.GetItems().Clear();
 			lock (tickets)
 			{
 				tickets.Clear();
 				tickets.AddRange(newTickets);
-				detailList.GetTickets().AddRange(newTickets);
+				detailList.GetItems().AddRange(newTickets);
 			}
 		}
 		if (reloadFromDb)
@@ -576,10 +585,10 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 					{
 						Reload(true, true);
 					}
-					detailList.GetRedrawEvent().Reset();
+					detailList.GetDrawCompleted().Reset();
 					detailList.QueueDrawIdle();
 					// Waits up to one second for the redraw to finish before the next poll.
-					detailList.GetRedrawEvent().WaitOne(1000, false);
+					detailList.GetDrawCompleted().WaitOne(1000, false);
 				}
 				catch (DbConnectionLostException)
 				{
@@ -616,7 +625,7 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 		{
 			try
 			{
-				System.Type pageType	=typeof(RestaurantOrderPage);
+				System.Type pageType	=typeof(KitchenDisplayPage);
 				using (Stream stream	=pageType.Assembly.GetManifestResourceStream(pageType.Namespace + StringDecoder.Decode(-56690006)))
 				{
 					using (SoundPlayer player	=new SoundPlayer(stream))

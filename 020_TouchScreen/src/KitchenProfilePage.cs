@@ -296,7 +296,7 @@ internal sealed class KitchenProfilePage : EventBox
         // Language.
         var locales = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>(string.Empty, Translator.GetString("Kitchen Default")) };
         locales.AddRange(
-            BusinessDomain.GetAvailableLocales()
+            ComponentHelper.GetAvailableLocales(BusinessDomain.AppConfiguration.LocalePackageFileName, StoragePaths.LocaleFolder)
                           .OrderBy(locale => locale.Name)
                           .Select(locale => new KeyValuePair<string, string>(locale.Name, locale.NativeName.ToFirstUpper())));
         this.cboLanguage.Load(locales, "Key", "Value", _KitchenProfile.Language ?? string.Empty);
@@ -464,7 +464,7 @@ internal sealed class KitchenProfilePage : EventBox
     
     void btnShowOrdersFromUserTags_Clicked(object sender, EventArgs e)
     {
-        using (var response = new ChooseEditUsersTag(_SelectedUserTagId, true, false, false))
+        using (var response = new ChooseEditUsersTag(true, string.Empty))
         {
             // Closing or cancelling the chooser, or confirming with nothing selected, clears the
             // tag to null ("Any user"). Only the first selected tag is kept.
@@ -539,7 +539,7 @@ internal sealed class KitchenProfilePage : EventBox
     
     void btnShowOrdersFromLocationTags_Clicked(object sender, EventArgs e)
     {
-        using (var response = new ChooseEditLocationsTag(_SelectedLocationTagId, true, false, false))
+        using (var response = new ChooseEditLocationsTag(true, string.Empty))
         {
             _SelectedLocationTagId = response.Run() == ResponseType.Ok &&
                               response.SelectedItems.Length > 0
@@ -603,7 +603,7 @@ internal sealed class KitchenProfilePage : EventBox
     
     void btnShowItemsFromTags_Clicked(object sender, EventArgs e)
     {
-        using (var response = new ChooseEditItemsTag(_SelectedItemTagId, true, false, false))
+        using (var response = new ChooseEditItemsTag(true, string.Empty))
         {
             _SelectedItemTagId = response.Run() == ResponseType.Ok &&
                               response.SelectedItems.Length > 0
@@ -835,7 +835,7 @@ internal sealed class KitchenProfilePage : EventBox
     
     void btnMeasureItemsWithTags_Clicked(object sender, EventArgs e)
     {
-        using (var response = new ChooseEditItemsTag(_MeasureItemTagId, true, false, false))
+        using (var response = new ChooseEditItemsTag(true, string.Empty))
         {
             _MeasureItemTagId = response.Run() == ResponseType.Ok &&
                                 response.SelectedItems.Length > 0

@@ -67,7 +67,7 @@ internal sealed class RecipePreviewDialog : DialogBase
         base.InitializeForm();
 
         // Uses the first product only; Products must not be empty.
-        ItemImage image = ItemImage.Cache.Get(_complexRecipeDetaisl.Products[0].ItemId, 0, true);
+        ItemImage image = ItemImage.Cache.Get(_complexRecipeDetaisl.DetailsProd[0].ItemId);
 
         if (image != null)
         {
@@ -89,7 +89,9 @@ internal sealed class RecipePreviewDialog : DialogBase
 
             // Width keeps the image aspect ratio inside the padding; e.g. height 130 with no
             // padding and a 200x100 image gives width 260.
-            algImage.WidthRequest = (int)Math.Ceiling(2 * imageBox.GetHorizontalPadding() + (double)(algImage.HeightRequest - 2 * imageBox.GetVerticalPadding()) * (double)image.Width / image.Height);
+            Gdk.Pixbuf picture = image.Data.LoadGtkImage().Pixbuf;
+            algImage.WidthRequest = (int)Math.Ceiling(2 * imageBox.GetHorizontalPadding() + (double)(algImage.HeightRequest - 2 * imageBox.GetVerticalPadding()) * (double)picture.Width / picture.Height);
+
         }
 
         // Form strings are built inside the translation context so Translator returns texts in the
@@ -110,22 +112,22 @@ internal sealed class RecipePreviewDialog : DialogBase
         // recipe's stored names.
         if (!string.IsNullOrWhiteSpace(_languageCode))
         {
-            Item itemDetails = Item.Cache.GetById(_complexRecipeDetaisl.Products.Select(t => t.ItemId).First());
+            Item itemDetails = Item.Cache.GetById(_complexRecipeDetaisl.DetailsProd.Select(t => t.ItemId).First());
             LocalizationSet localization = LocalizationSet.Cache.GetForEntity<Item>(itemDetails.Id);
             // Name2 is the property passed for localization lookup.
             lblRecipeForValue.Markup = ApearanceStyle().GetMarkup(localization.GetLocalizedPropertyValue(itemDetails, () => itemDetails.Name2, _languageCode));
         }
         else
         {
-            lblRecipeForValue.Markup = ApearanceStyle().GetMarkup(_complexRecipeDetaisl.Products.Select(t => t.ItemName).First());
+            lblRecipeForValue.Markup = ApearanceStyle().GetMarkup(_complexRecipeDetaisl.DetailsProd.Select(t => t.ItemName).First());
         }
 
         PangoStyle IngredientApearanceStyle = GetIngredientApearanceStyle();
 
         // Each ingredient fills one table row: name, quantity, unit.
-        for (int i = 0; i < _complexRecipeDetaisl.Ingredients.Count; i++)
+        for (int i = 0; i < _complexRecipeDetaisl.DetailsMat.Count; i++)
         {
-            ComplexRecipeDetail ingredientDetails = _complexRecipeDetaisl.Ingredients[i];
+            ComplexRecipeDetail ingredientDetails = _complexRecipeDetaisl.DetailsMat[i];
             string itemName, mUnitName;
 
             if (!string.IsNullOrWhiteSpace(_languageCode))

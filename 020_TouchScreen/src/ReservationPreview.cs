@@ -7,7 +7,6 @@ using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Presentation;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Handlers;
 using Warehouse.Data;
 
 /// <summary>

@@ -6,4 +6,6 @@ internal static class TranslatableStrings
 {
 	public const string ExitWindowTitle = "Note";
 	public const string LockCode = "Enter the note:";
+	public const string MonitoreaMenu = "Kitchen display";
+
 }

@@ -12,6 +12,16 @@ public static partial class DataHelper
     /// <summary>A stored field as this version names it: the fields had no other names before it, so it is the field itself.</summary>
     public static DbField GetMigratedDataField(DbField field) => field;
 
+    /// <summary>Whether the exception or one of its inner exceptions is a <typeparamref name="T"/>.</summary>
+    public static bool HasException<T>(Exception exception) where T : Exception
+    {
+        for (Exception current = exception; current != null; current = current.InnerException)
+            if (current is T)
+                return true;
+        return false;
+    }
+
+
     private static string productFullName;
 
     public static string ProductName { get; set; }

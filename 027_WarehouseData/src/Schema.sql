@@ -242,8 +242,10 @@ CREATE TABLE operationproperties (
   OperationNumber BIGINT NULL,
   PropertyKey VARCHAR(255) NOT NULL DEFAULT '',
   StringValue TEXT NULL,
-  Status INT NOT NULL DEFAULT 0
+  Status INT NOT NULL DEFAULT 0,
+  Timestamp DATETIME NULL
 );
+
 
 CREATE TABLE operationstemp (
   ID {AUTO_ID},

@@ -10,10 +10,13 @@ namespace Warehouse.Business
 	/// there when it changes; the others are kept by the holder (the configuration file) under
 	/// the add-in's name and theirs.
 	/// </summary>
-	public abstract class ConfigurationBase
+	public abstract class ConfigurationBase : System.ComponentModel.INotifyPropertyChanged
 	{
 		bool loaded;
 		ConfigurationHolder holder;
+
+		/// <summary>Raised when a setting is changed once the settings are loaded.</summary>
+		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
 		/// <summary>Sets the defaults, then what the connected database or the holder holds.</summary>
 		internal void Load (ConfigurationHolder owner)
@@ -54,6 +57,8 @@ namespace Warehouse.Business
 			var member = Member (name);
 			if (!loaded || member == null)
 				return;
+			PropertyChanged?.Invoke (this, new System.ComponentModel.PropertyChangedEventArgs (name));
+
 			string text = Convert.ToString (value, CultureInfo.InvariantCulture);
 			if (member.Encrypted && !string.IsNullOrEmpty (text))
 				text = Encryption.EncryptToBase64 (text);

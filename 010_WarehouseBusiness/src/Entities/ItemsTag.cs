@@ -62,5 +62,13 @@ namespace Warehouse.Business.Entities
 		public void ClearRequest (bool clear)
 		{
 		}
+
+		/// <summary>Whether the item is marked with the tag.</summary>
+		public bool CheckIfAssigned (long itemId, long tagId)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteScalar<long> ("SELECT COUNT(*) FROM itemstags_items WHERE ItemID = @item AND TagID = @tag",
+				new DbParam ("item", itemId), new DbParam ("tag", tagId)) > 0;
+		}
+
 	}
 }

@@ -20,7 +20,7 @@ namespace Warehouse.Business.Entities
 		}
 
 		private static readonly EntityTable<OperationProperty> table = new EntityTable<OperationProperty> ("operationproperties",
-			"OperType=OperationType", "OperationNumber", "PropertyKey=Key", "StringValue", "Status");
+			"OperType=OperationType", "OperationNumber", "PropertyKey=Key", "StringValue", "Status", "Timestamp");
 
 		/// <summary>The keys a note keeps the number and date of the document it refers to under.</summary>
 		public const string PropertyReferenceNumber = "ReferenceNumber";
@@ -36,6 +36,8 @@ namespace Warehouse.Business.Entities
 		public string Key { get; set; } = string.Empty;
 		public string StringValue { get; set; }
 		public StatusType Status { get; set; }
+		/// <summary>When the value was last saved.</summary>
+		public DateTime Timestamp { get; set; }
 
 		/// <summary>The value as a whole number, or null when it holds none.</summary>
 		public long? IntValue
@@ -67,6 +69,7 @@ namespace Warehouse.Business.Entities
 
 		public OperationProperty CommitChanges ()
 		{
+			Timestamp = BusinessDomain.Now;
 			table.Save (this);
 			return this;
 		}
@@ -97,6 +100,28 @@ namespace Warehouse.Business.Entities
 			if (operationNumbers != null)
 				filters.Add (operationNumbers.Length == 0 ? "1 = 0" : $"OperationNumber IN ({string.Join (", ", operationNumbers.Select (n => (long?) n))})");
 			return table.GetAll (filters.Count == 0 ? null : string.Join (" AND ", filters), parameters.ToArray ());
+		}
+
+		public static OperationProperty GetById (long id)
+		{
+			return GetAll (id: id).FirstOrDefault ();
+		}
+
+		/// <summary>
+		/// When a value of the keys was last saved for operations of the types, and how many such
+		/// values there are, counting those saved after <paramref name="since"/> (all of them without
+		/// it) and those of <paramref name="ids"/>: what a poll compares to see that values changed.
+		/// </summary>
+		public static ObjectsContainer<DateTime, long> GetLastUpdate (OperationType [] types, long [] ids, DateTime? since, string [] keys)
+		{
+			var parameters = new List<DbParam> { new DbParam ("since", since) };
+			string typeList = Operations.Operation.GetParameterList ("type", types.Cast<object> (), parameters);
+			string keyList = Operations.Operation.GetParameterList ("key", keys, parameters);
+			string idList = Operations.Operation.GetParameterList ("id", ids.Cast<object> (), parameters);
+			ObjectsContainer<DateTime?, long> last = BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<DateTime?, long>> (
+				$"SELECT MAX(Timestamp), COUNT(*) FROM operationproperties WHERE OperType IN ({typeList}) AND PropertyKey IN ({keyList}) AND (@since IS NULL OR Timestamp > @since OR ID IN ({idList}))",
+				parameters.ToArray ()).FirstOrDefault ();
+			return new ObjectsContainer<DateTime, long> (last?.Value1 ?? DateTime.MinValue, last?.Value2 ?? 0);
 		}
 	}
 }

@@ -18,6 +18,12 @@ namespace Warehouse.Business.Entities
 		{
 			return table.GetById (id);
 		}
+
+		public static List<UsersTag> GetAll ()
+		{
+			return table.GetAll ();
+		}
+
 	}
 
 	/// <summary>The ties of users to their tags.</summary>

@@ -16,7 +16,9 @@ namespace Warehouse.Business.Licensing
 		Active = Valid,
 		Licensed = Valid,
 		Unlimited = Valid,
-		Terminated = Invalid
+		Terminated = Invalid,
+		Completed = Valid
+
 
 	}
 }

@@ -287,6 +287,39 @@ namespace Warehouse.Business.Operations
 		/// <summary>The number pending operations are kept under (not committed yet) in the sync's rows.</summary>
 		public const long PendingId = -3;
 
+		/// <summary>
+		/// When an operation of the types was last saved, and how many there are, counting those
+		/// saved after <paramref name="since"/> (all of them without it) and those of
+		/// <paramref name="ids"/>: what a poll compares to see that operations changed.
+		/// </summary>
+		public static ObjectsContainer<DateTime, long> GetLastUpdate (OperationType [] types, long [] ids, DateTime? since)
+		{
+			var parameters = new List<DbParam> { new DbParam ("since", since) };
+			string typeList = GetParameterList ("type", types.Cast<object> (), parameters);
+			string idList = GetParameterList ("id", ids.Cast<object> (), parameters);
+			ObjectsContainer<DateTime?, long> last = BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<DateTime?, long>> (
+				$"SELECT MAX(UserRealTime), COUNT(DISTINCT Acct) FROM operations WHERE OperType IN ({typeList}) AND (@since IS NULL OR UserRealTime > @since OR Acct IN ({idList}))",
+				parameters.ToArray ()).FirstOrDefault ();
+			return new ObjectsContainer<DateTime, long> (last?.Value1 ?? DateTime.MinValue, last?.Value2 ?? 0);
+		}
+
+		/// <summary>Whether what a poll read (GetLastUpdate) differs from what it read before (nothing read before counts as a change).</summary>
+		public static bool CheckChangeOccurred (ObjectsContainer<DateTime, long> current, ObjectsContainer<DateTime, long> before)
+		{
+			return before == null || current.Value1 != before.Value1 || current.Value2 != before.Value2;
+		}
+
+		/// <summary>The parameters of a SQL IN list of the values ("NULL" for none, which matches nothing), added to <paramref name="parameters"/>.</summary>
+		internal static string GetParameterList (string name, IEnumerable<object> values, List<DbParam> parameters)
+		{
+			var names = new List<string> ();
+			foreach (object value in values) {
+				names.Add ("@" + name + names.Count);
+				parameters.Add (new DbParam (name + (names.Count - 1), value));
+			}
+			return names.Count == 0 ? "NULL" : string.Join (", ", names);
+		}
+
 		/// <summary>The type, user and location of each pending operation.</summary>
 		public static List<ObjectsContainer<OperationType, long, long>> GetAllPending ()
 		{

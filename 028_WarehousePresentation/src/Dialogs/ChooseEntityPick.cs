@@ -104,14 +104,14 @@ namespace Warehouse.Presentation.Dialogs
 	}
 
 	/// <summary>
-	/// The item groups to pick from, the enabled ones selected when the list opens; the groups
-	/// picked are the ones enabled after it (all of them with AllGroupsSelected).
+	/// The groups to pick from, the enabled ones selected when the list opens; the groups picked
+	/// are the ones enabled after it (all of them with AllGroupsSelected).
 	/// </summary>
-	public class ChooseEditItemsGroup : ChooseEntityPick<Business.Entities.ItemsGroup>
+	public abstract class ChooseEditEnabledGroups<TGroup> : ChooseEntityPick<TGroup> where TGroup : Business.Entities.GroupBase<TGroup>, new ()
 	{
 		readonly long [] enabledGroupIds;
 
-		public ChooseEditItemsGroup (long [] enabledGroupIds, bool pickMode, bool multiSelect)
+		protected ChooseEditEnabledGroups (long [] enabledGroupIds, bool pickMode, bool multiSelect)
 			: base (pickMode, string.Empty, Translator.GetString ("Groups"), group => group.Name)
 		{
 			this.enabledGroupIds = enabledGroupIds ?? new long [0];
@@ -132,15 +132,30 @@ namespace Warehouse.Presentation.Dialogs
 
 		public long [] GetEnabledGroupIds () => SelectedItems.Select (group => group.Id).ToArray ();
 
-		protected override IEnumerable<Business.Entities.ItemsGroup> GetAll () => Business.Entities.ItemsGroup.GetAll ();
+		protected override IEnumerable<TGroup> GetAll () => Business.Entities.GroupBase<TGroup>.GetAll ();
 
-		void SelectGroups (Func<Business.Entities.ItemsGroup, bool> enabled)
+		void SelectGroups (Func<TGroup, bool> enabled)
 		{
 			grid.Selection.Clear ();
-			for (int row
- = 0; entities != null && row < entities.Count; row++)
+			for (int row = 0; entities != null && row < entities.Count; row++)
 				if (enabled (entities [row]))
 					grid.Selection.Select (row);
+		}
+	}
+
+	/// <summary>The item groups to pick from.</summary>
+	public class ChooseEditItemsGroup : ChooseEditEnabledGroups<Business.Entities.ItemsGroup>
+	{
+		public ChooseEditItemsGroup (long [] enabledGroupIds, bool pickMode, bool multiSelect) : base (enabledGroupIds, pickMode, multiSelect)
+		{
+		}
+	}
+
+	/// <summary>The location groups to pick from.</summary>
+	public class ChooseEditLocationsGroup : ChooseEditEnabledGroups<Business.Entities.LocationsGroup>
+	{
+		public ChooseEditLocationsGroup (long [] enabledGroupIds, bool pickMode, bool multiSelect) : base (enabledGroupIds, pickMode, multiSelect)
+		{
 		}
 	}
 
@@ -155,6 +170,28 @@ namespace Warehouse.Presentation.Dialogs
 		}
 
 		protected override IEnumerable<Business.Entities.User> GetAll () => Business.Entities.User.GetAll ();
+	}
+
+	/// <summary>The user tags to pick from.</summary>
+	public class ChooseEditUsersTag : ChooseEntityPick<Business.Entities.UsersTag>
+	{
+		public ChooseEditUsersTag (bool pickMode, string filter)
+			: base (pickMode, filter, Translator.GetString ("Tags"), tag => tag.Name)
+		{
+		}
+
+		protected override IEnumerable<Business.Entities.UsersTag> GetAll () => Business.Entities.UsersTag.GetAll ();
+	}
+
+	/// <summary>The location tags to pick from.</summary>
+	public class ChooseEditLocationsTag : ChooseEntityPick<Business.Entities.LocationsTag>
+	{
+		public ChooseEditLocationsTag (bool pickMode, string filter)
+			: base (pickMode, filter, Translator.GetString ("Tags"), tag => tag.Name)
+		{
+		}
+
+		protected override IEnumerable<Business.Entities.LocationsTag> GetAll () => Business.Entities.LocationsTag.GetAll (GroupType.All);
 	}
 
 	/// <summary>The item tags to pick from.</summary>

@@ -49,15 +49,15 @@ namespace Warehouse.TouchScreen
 			{
 				var location = Location.Cache.GetById(_order.LocationId);
 				var ls = LocalizationSet.Cache.GetForEntity<Location>(location.Id);
-				_order.Location2 = ls.GetLocalizedPropertyValue<String>(location, () => location.Name2, settings.Language);
+				_order.Location2 = ls.GetLocalizedPropertyValue(location, () => location.Name2, settings.Language);
 
 				var partner = Partner.Cache.GetById(_order.PartnerId);
 				ls = LocalizationSet.Cache.GetForEntity<Partner>(partner.Id);
-				_order.PartnerName2 = ls.GetLocalizedPropertyValue<String>(partner, () => partner.Name2, settings.Language);
+				_order.PartnerName2 = ls.GetLocalizedPropertyValue(partner, () => partner.Name2, settings.Language);
 
 				var user = User.Cache.GetById(_order.UserId);
 				ls = LocalizationSet.Cache.GetForEntity<User>(user.Id);
-				_order.UserName2 = ls.GetLocalizedPropertyValue<String>(user, () => user.Name2, settings.Language);
+				_order.UserName2 = ls.GetLocalizedPropertyValue(user, () => user.Name2, settings.Language);
 			}
 
 			// A new ticket starts out showing all of its rows, until Split narrows it.

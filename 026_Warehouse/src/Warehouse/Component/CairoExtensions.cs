@@ -120,7 +120,19 @@ namespace Warehouse.Component
             image.Data = pixbuf.SaveToBuffer (image.Format);
         }
 
+        /// <summary>The picture as a Cairo image surface, to paint with SetSourceSurface.</summary>
+        public static ImageSurface ToSurface (this Gdk.Pixbuf pixbuf)
+        {
+            var surface = new ImageSurface (Format.Argb32, pixbuf.Width, pixbuf.Height);
+            using (var context = new Context (surface)) {
+                Gdk.CairoHelper.SetSourcePixbuf (context, pixbuf, 0, 0);
+                context.Paint ();
+            }
+            return surface;
+        }
+
         public static void SetColor (this Context context, ColorD color)
+
         {
             context.SetSourceRGBA (color.R, color.G, color.B, color.A);
         }
