@@ -11,13 +11,10 @@ partial class DatabaseSeeder
     /// Alternate starter records, kept apart from the standard set.
     /// </summary>
     static readonly Warehouse.TouchScreen.Entity[] AlternateEntities;
-    /// <summary>The start of the key an entity's icon is kept under as an attachment (Entity.GetOrNewAttachment).</summary>
+    /// <summary>The start of the key an entity's icon is kept under as an attachment (TouchScreenEntityButton looks such icons up).</summary>
     public const string AttachmentMarker = "attachment:";
 
-    /// <summary>The type of the seeded buttons whose icon is an image file, saved as an attachment on import.</summary>
-    protected const string AttachmentTypeCode = Warehouse.TouchScreen.Entity.Types.CustomImageButton;
     public DatabaseSeeder()
-
     {
     }
 }

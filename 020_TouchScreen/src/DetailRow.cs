@@ -44,7 +44,6 @@ internal sealed partial class DetailRow
 
     private TimeSpan GetTimeSinceCreation() => BusinessDomain.Now - this.detail.TimeStamp;
 
-
     public TimeSpan GetElapsedTime() {
         // Once served, the elapsed time is frozen at the value stored on the served property.
         // Until then it keeps growing from the line's TimeStamp.

@@ -130,7 +130,6 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 	}
 
 	private static ObjectsContainer<DateTime, long> GetPropertiesLastUpdate(DateTime? since, long[] ids)
-
 	{
 		// Sale properties are polled only when finished orders are shown, matching what LoadOrders
 		// loads.

@@ -160,7 +160,6 @@ sealed class OrderDetailCell : Warehouse.Component.ListView.Cell
                         double mainHue = 0, mainSaturation = 0, mainBrightness = 0;
                         ((ColorD)mainColor).GetHsb(ref mainHue, ref mainSaturation, ref mainBrightness);
 
-
                         if (mainBrightness < 0.8)
                             color = Colors.White.ToCairoColor();
                     }

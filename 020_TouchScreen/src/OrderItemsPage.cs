@@ -56,7 +56,6 @@ internal sealed class OrderItemsPage : Warehouse.Widgets.CustomDraw.CustomDrawBo
         long? rootLocationId = Entity.GetRootLocation(order.LocationId);
         Warehouse.Business.Entities.PriceGroup priceGroup = order.GetPriceGroup();
 
-
         // Every button gets the same order, price group and root location, whatever its type; the
         // type only picks the extra refresh below.
         foreach (TouchScreenEntityButton item in GetItemGrid().Entities.OfType<TouchScreenEntityButton>())

@@ -384,7 +384,6 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 		// falls back to 1.
 		multipliedQuantity = TItem.GetSearchQuantity(ref search);
 
-
 		if (Number.IsZero(multipliedQuantity))
 			multipliedQuantity = 1;
 
@@ -407,7 +406,6 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 					false,
 					false,
 					true));
-
 
 			availableItems.FilterProperties.Add(new[]
 			{

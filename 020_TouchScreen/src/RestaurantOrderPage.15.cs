@@ -184,14 +184,12 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 					finalizeOptions.PrintInvoiceCopy = paymentSettings.PrintInvoiceCopy;
 					finalizeOptions.InvoiceCopyCount = paymentSettings.InvoiceCopyCount;
 
-
 					// Same test as the payment dialog, so only a sale that went through payment
 					// gets stamped with user, workstation and date.
 					if ((options.Action & FinalizeAction.ForcePayment) != 0 && finalizeOptions.Sale != null && finalizeOptions.Sale.Details.Count > 0)
 					{
 						if (!BusinessDomain.CanUseLocationInOperation(finalizeOptions.Sale, finalizeOptions.Sale.LocationId, out var localizedMessage, out var reason) && reason != null)
 							finalizeOptions.Sale.SetState(OperationState.Warning);
-
 
 						finalizeOptions.Sale.LoggedUserId = finalizeOptions.Sale.ImpersonatedUserId ?? BusinessDomain.LoggedInUser.Id;
 						finalizeOptions.Sale.WorkstationId = BusinessDomain.CurrentWorkstation.Id;

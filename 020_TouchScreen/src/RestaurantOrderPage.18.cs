@@ -481,7 +481,6 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 	}
 
 	private sealed class ButtonContext
-
 	{
 		public TouchScreenEntityButton Owner;
 

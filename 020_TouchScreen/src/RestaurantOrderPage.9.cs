@@ -590,7 +590,6 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		{
 			// (This program keeps no cash shifts, so none is started before the drawer opens.)
 			BusinessDomain.DeviceManager.TryReceiptPrinterCommand(context.ShowCashRegister, false,
-
 				false);
 		}
 		else if (type == StringDecoder.Decode(-56703951))

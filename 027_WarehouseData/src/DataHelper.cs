@@ -21,7 +21,6 @@ public static partial class DataHelper
         return false;
     }
 
-
     private static string productFullName;
 
     public static string ProductName { get; set; }

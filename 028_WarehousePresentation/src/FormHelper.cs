@@ -70,17 +70,6 @@ namespace Warehouse.Presentation
 			return new Image (LoadPixbuf (name, name, -1, -1));
 		}
 
-		/// <summary>
-		/// Picks a picture for the entity of the table from the table's picture store; this program
-		/// keeps no such store, so every table is refused with InvalidEnumArgumentException and the
-		/// caller offers its file chooser instead.
-		/// </summary>
-		public static string SelectImage (DbTable table, long entityId, string currentImage)
-		{
-			throw new System.ComponentModel.InvalidEnumArgumentException (nameof (table), (int) table, typeof (DbTable));
-		}
-
-
 		/// <summary>An animated picture (a GIF); a missing one shows as a blank placeholder.</summary>
 		public static Image LoadAnimation (string name)
 		{
@@ -228,48 +217,6 @@ namespace Warehouse.Presentation
 		{
 			PresentationDomain.MainForm.AddNewPage (new WbpPrintPreview (document, formName, title));
 		}
-
-		/// <summary>
-		/// Runs the action off the Gtk thread while a progress message with the icon shows over the
-		/// parent, keeping the interface responsive; an exception of the action is thrown here.
-		/// </summary>
-		public static void InvokeBackgroundAction (System.Action action, Gtk.Window parent, string icon, string message)
-		{
-			Exception error = null;
-			using (var done = new System.Threading.ManualResetEvent (false))
-			using (var progress = new MessageProgress (message, string.Empty, icon, false)) {
-				progress.Show ();
-				DataHelper.FireAndForget (() => {
-					try {
-						action ();
-					} catch (Exception ex) {
-						error = ex;
-					} finally {
-						done.Set ();
-					}
-				});
-				while (!done.WaitOne (1))
-					ComponentHelper.ProcessUIEvents ();
-			}
-			if (error != null)
-				throw error;
-		}
-
-		/// <summary>Prints the document on its form with no preview and no print dialog.</summary>
-
-		public static void PrintObject (DocumentBase document)
-		{
-			using (var print = new Warehouse.Component.Printing.GtkFormPrintDocument (ComponentHelper.LoadForm (document)) { JobName = document.Name })
-				print.Run (PrintOperationAction.Print);
-		}
-
-		/// <summary>Draws up the invoice of a saved sale in the invoice window, as a sale saved with AutoCreateInvoiceOnSale does.</summary>
-		public static void CreateDocument (Warehouse.Business.Operations.Sale sale)
-		{
-			using (var invoice = new NewInvoice (sale))
-				invoice.Run ();
-		}
-
 
 		/// <summary>
 		/// Exports the data to a file the user chooses: each file exporter of <typeparamref name="T"/>

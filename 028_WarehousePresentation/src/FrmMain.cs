@@ -45,7 +45,6 @@ namespace Warehouse.Presentation
 			return workBook.PagesCount == 0;
 		}
 
-
 		public FrmMain ()
 		{
 			frmMain = new Window (DataHelper.ProductFullName) { Name = "frmMain" };

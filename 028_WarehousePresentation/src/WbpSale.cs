@@ -167,8 +167,8 @@ namespace Warehouse.Presentation
 			sale.Commit ();
 			OnOperationSaved (sale);
 			if (BusinessDomain.AppConfiguration.AutoCreateInvoiceOnSale)
-				FormHelper.CreateDocument (sale);
-
+				using (var invoice = new NewInvoice (sale))
+					invoice.Run ();
 			NewSale ();
 		}
 	}

@@ -67,16 +67,7 @@ namespace Warehouse.Business.Documents
 			return GetAll (dataQuery, getPurchaseTotal, OperationType.Purchase);
 		}
 
-		/// <summary>The invoice kept under the operation (its number and date), or null when none was issued for it.</summary>
-		public static Invoice GetIssuedForOperation (long operationId, OperationType operationType)
-		{
-			return BusinessDomain.DataAccessProvider.ExecuteList<Invoice> (
-				"SELECT ID AS Id, InvoiceNumber AS Number, OperationID AS OperationNumber, OperationType, PartnerID AS PartnerId, InvoiceDate AS Date, DocumentType FROM invoices WHERE OperationID = @operation AND OperationType = @type AND DocumentType = @kind",
-				new DbParam ("operation", operationId), new DbParam ("type", operationType), new DbParam ("kind", DocumentType.Invoice)).FirstOrDefault ();
-		}
-
 		/// <summary>The invoices issued for sales that the query lets through.</summary>
-
 		public static IManageableListModel<Invoice> GetAllIssued (DataQuery dataQuery, bool getPurchaseTotal = false)
 		{
 			return GetAll (dataQuery, getPurchaseTotal, OperationType.Sale);

@@ -18,7 +18,5 @@ namespace Warehouse.Business.Licensing
 		Unlimited = Valid,
 		Terminated = Invalid,
 		Completed = Valid
-
-
 	}
 }

@@ -44,7 +44,6 @@ namespace Warehouse.Business.Operations
 
 		public OperationOption Options { get; set; }
 
-
 		/// <summary>Saves the reservation with its pre-order, or its header row alone when it has none, and its times and party size.</summary>
 		public override void Commit ()
 		{

@@ -23,7 +23,6 @@ namespace Warehouse.Business.Operations
 		/// <summary>Whether a price rule added the line; this core's rules change lines and add none.</summary>
 		public bool IsAddedByPriceRule => false;
 
-
 		/// <summary>A line with the item, quantity and prices of another operation's line.</summary>
 		public RestaurantOrderDetail (OperationDetail detail)
 		{
@@ -251,7 +250,6 @@ namespace Warehouse.Business.Operations
 		/// transaction with the check when <paramref name="inTransaction"/>.
 		/// </summary>
 		public bool CheckForSavedModification (Action commit = null, bool inTransaction = false)
-
 		{
 			using (var transaction = inTransaction ? new DbTransaction (BusinessDomain.DataAccessProvider) : null) {
 				if (id > 0) {

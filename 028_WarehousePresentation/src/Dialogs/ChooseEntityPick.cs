@@ -195,8 +195,6 @@ namespace Warehouse.Presentation.Dialogs
 	}
 
 	/// <summary>The item tags to pick from.</summary>
-
-
 	public class ChooseEditItemsTag : ChooseEntityPick<Business.Entities.ItemsTag>
 	{
 		public ChooseEditItemsTag (bool pickMode, string filter)

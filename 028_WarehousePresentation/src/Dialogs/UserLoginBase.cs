@@ -20,11 +20,7 @@ namespace Warehouse.Presentation.Dialogs
 			AccessItem,
 			Correction,
 			Discount,
-			PermitOperation,
-			// The logins the touch screen's end-of-day reports ask for (a manager's, the operator's).
-			CloseOperator,
-			ForceManagerLogin
-
+			PermitOperation
 		}
 
 		public User SelectedUser { get; protected set; }

@@ -16,17 +16,7 @@ namespace Warehouse.Presentation.Workflow
 				new UIWorkflowManagerBase () :
 				(UIWorkflowManagerBase) Activator.CreateInstance (LockedWorkflowManagerType);
 		}
-
-		/// <summary>
-		/// Asked before a return of <paramref name="sourceSale"/> is saved; false stops the save. The
-		/// general workflow lets every return through.
-		/// </summary>
-		public virtual bool BeforeReturnSave (Warehouse.Business.Operations.IReceiptOperation operation, Warehouse.Business.Operations.Sale sourceSale, bool printCashReceipt)
-		{
-			return true;
-		}
 	}
-
 
 	/// <summary>The user-interface workflow of the Bulgarian SUPTO edition.</summary>
 	public class UIWorkflowManagerBulgariaSUPTO : UIWorkflowManagerBase

@@ -45,7 +45,6 @@ namespace Warehouse.Component.ListView
         }
     }
 
-
     /// <summary>The colours of a widget's current Gtk style.</summary>
     public class GtkColors
     {
