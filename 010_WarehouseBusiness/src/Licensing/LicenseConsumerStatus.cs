@@ -16,6 +16,8 @@ namespace Warehouse.Business.Licensing
 		Active = Valid,
 		Licensed = Valid,
 		Unlimited = Valid,
+		Correct = Valid,
+		ActiveSubscription = Valid,
 		Terminated = Invalid,
 		Completed = Valid
 	}
