@@ -159,19 +159,6 @@ namespace Warehouse.Presentation.Dialogs
 		}
 	}
 
-	/// <summary>The users to pick from, the one given selected when the list opens.</summary>
-	public class ChooseEditUser : ChooseEntityPick<Business.Entities.User>
-	{
-		public ChooseEditUser (bool pickMode, long? selectedUserId)
-			: base (pickMode, string.Empty, Translator.GetString ("Users"), user => user.Name)
-		{
-			selectedId = selectedUserId;
-			ReinitializeGrid (true, null);
-		}
-
-		protected override IEnumerable<Business.Entities.User> GetAll () => Business.Entities.User.GetAll ();
-	}
-
 	/// <summary>The user tags to pick from.</summary>
 	public class ChooseEditUsersTag : ChooseEntityPick<Business.Entities.UsersTag>
 	{
@@ -226,6 +213,13 @@ namespace Warehouse.Presentation.Dialogs
 		public ChooseEditUser (bool pickMode, string filter)
 			: base (pickMode, filter, Translator.GetString ("Users"), user => user.Name)
 		{
+		}
+
+		/// <summary>The list with the user given selected when it opens.</summary>
+		public ChooseEditUser (bool pickMode, long? selectedUserId) : this (pickMode, string.Empty)
+		{
+			selectedId = selectedUserId;
+			ReinitializeGrid (true, null);
 		}
 
 		protected override IEnumerable<Business.Entities.User> GetAll () => Business.Entities.User.GetAll ();
