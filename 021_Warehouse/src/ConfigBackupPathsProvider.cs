@@ -1,9 +1,7 @@
 using System.IO;
 using Mono.Addins;
 using Warehouse.Business;
-using Warehouse.Business.DataSources;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Reports;
 using Warehouse.Data;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using Warehouse.Data;
-using Warehouse.Business.Api;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
 

@@ -1,6 +1,5 @@
 using Warehouse.Business;
 using Warehouse.Business.Devices;
-using Warehouse.Business.Api;
 using Warehouse.Data;
 using Mono.Addins;
 using Warehouse.Hardware;

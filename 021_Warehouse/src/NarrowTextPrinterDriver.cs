@@ -1,6 +1,5 @@
 using Warehouse.Business;
 using Warehouse.Business.Devices;
-using Warehouse.Business.Devices.Clients;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Operations;

@@ -10,90 +10,6 @@ using Warehouse.Hardware;
 using Warehouse.Hardware.Drivers;
 using Warehouse.Hardware.Obrarix.Generic;
 
-[Mono.Addins.Extension("/Warehouse/Business/Drivers")]
-internal sealed class SerialPortDriver4 : LicensedDriverBase<SerialDeviceConnector>
-{
-    public SerialPortDriver4()
-    {
-    }
-
-    public override DeviceInfo[] GetSupportedDevices()
-    {
-        return new DeviceInfo[] { new DeviceInfo(StringDecoder.GetString(442662012)) };
-    }
-
-    public override SerializableDictionary<string, object> GetAttributes()
-    {
-        SerializableDictionary<string, object> attributes = new SerializableDictionary<string, object>();
-        attributes.Add(StringDecoder.GetString(442650061), true);
-        attributes.Add(StringDecoder.GetString(442650084), true);
-        attributes.Add(StringDecoder.GetString(442650001), 9600);
-        attributes.Add(StringDecoder.GetString(442659661), true);
-        attributes.Add(StringDecoder.GetString(442659683), 0);
-        attributes.Add(StringDecoder.GetString(442647933), true);
-        attributes.Add(StringDecoder.GetString(442647913), 866);
-        attributes.Add(StringDecoder.GetString(442658291), true);
-        attributes.Add(StringDecoder.GetString(442658196), 36);
-        attributes.Add(StringDecoder.GetString(442658184), true);
-        attributes.Add(StringDecoder.GetString(442658218), 0);
-        attributes.Add(StringDecoder.GetString(442659798), true);
-        attributes.Add(StringDecoder.GetString(442659829), true);
-        attributes.Add(StringDecoder.GetString(442659818), true);
-        attributes.Add(StringDecoder.GetString(442659724), StringDecoder.GetString(442659745));
-        attributes.Add(StringDecoder.GetString(442659431), true);
-        attributes.Add(StringDecoder.GetString(442659354), false);
-        attributes.Add(StringDecoder.GetString(442661983), true);
-        attributes.Add(StringDecoder.GetString(442649046), true);
-        attributes.Add(StringDecoder.GetString(442651936), true);
-        attributes.Add(StringDecoder.GetString(442659544), true);
-        attributes.Add(StringDecoder.GetString(442659570), true);
-        return attributes;
-    }
-
-    public override void Connect(ConnectParametersCollection cpc)
-    {
-        // Port, speed, handshake, widths and encoding are only applied when not yet connected; a
-        // repeat Connect goes straight to base.Connect with the existing settings.
-        if (!this.Connector.IsConnected)
-        {
-            this.Connector.SetPortName(cpc);
-
-            this.Connector.SetBaudRate(cpc, 9600);
-            // The handshake value is read from the CharLength entry of the connect parameters and
-            // cast to Handshake, so that entry must hold a valid Handshake enum value.
-            this.Connector.Handshake = (Handshake)cpc[ConnectParameters.CharLength];
-            // The connector is set write-only, so this driver never reads replies from the port.
-            this.Connector.WriteOnly = true;
-            LoadTextWidth(cpc);
-            base.SetEncoding(cpc);
-            LoadFeedLines(cpc);
-            // Any failure while opening, including the wrapped HardwareErrorException, disconnects
-            // before rethrowing so the connector is not left half open.
-            try
-            {
-                try
-                {
-                    this.Connector.Connect();
-                }
-                catch (IOException ex)
-                {
-                    throw new HardwareErrorException(new ErrorState(StringDecoder.GetString(442647304), HardwareErrorSeverity.Error), ex);
-                }
-                catch (UnauthorizedAccessException ex2)
-                {
-                    throw new HardwareErrorException(new ErrorState(StringDecoder.GetString(442647304), HardwareErrorSeverity.Error), ex2);
-                }
-            }
-            catch (Exception)
-            {
-                Disconnect();
-                throw;
-            }
-        }
-        base.Connect(cpc);
-    }
-}
-
 internal class LocalizedFiscalDriver<T> : ClPrinter<T> where T : DeviceConnector, new()
 {
     private HashSet<DeviceCommands> cachedSupportedCommands;
@@ -146,7 +62,7 @@ internal class LocalizedFiscalDriver<T> : ClPrinter<T> where T : DeviceConnector
 }
 
 [Mono.Addins.Extension("/Warehouse/Business/Drivers")]
-internal sealed class SerialReceiptPrinterDriver3 : KitchenPrinterBase<SerialDeviceConnector>
+internal sealed class SerialReceiptPrinterDriver3 : KitchenPrinterDriver<SerialDeviceConnector>
 {
     private HashSet<DeviceCommands> cachedSupportedCommands;
 
@@ -653,84 +569,6 @@ internal abstract class LicensedPrinterBase<T> : EscPOSPrinter<T>, IKitchenPrint
     int IKitchenPrinterController.TextCharsPerLine
     {
         get { return base.TextCharsPerLine; }
-    }
-}
-
-[Mono.Addins.Extension("/Warehouse/Business/Drivers")]
-internal sealed class Cp1250SerialDriver2 : FiscalPrinter, IAddinDriver
-{
-    private HashSet<DeviceCommands> cachedSupportedCommands;
-
-    public Cp1250SerialDriver2()
-    {
-    }
-
-    public override SerializableDictionary<string, object> GetAttributes()
-    {
-        SerializableDictionary<string, object> attributes = new SerializableDictionary<string, object>();
-        attributes.Add(StringDecoder.GetString(442650061), true);
-        attributes.Add(StringDecoder.GetString(442656684), true);
-        attributes.Add(StringDecoder.GetString(442654791), StringDecoder.GetString(442649926));
-        attributes.Add(StringDecoder.GetString(442650084), true);
-        attributes.Add(StringDecoder.GetString(442650001), 38400);
-        attributes.Add(StringDecoder.GetString(442648881), true);
-        attributes.Add(StringDecoder.GetString(442649046), true);
-        return attributes;
-    }
-
-    public override DeviceInfo[] GetSupportedDevices()
-    {
-        return new DeviceInfo[] { new DeviceInfo(StringDecoder.GetString(442658486), StringDecoder.GetString(442658651)) };
-    }
-
-    public override HashSet<DeviceCommands> SupportedCommands {
-        get {
-            // Built once and cached; the counter, info and drawer commands are added to the base
-            // fiscal printer set.
-            if (cachedSupportedCommands == null) {
-                cachedSupportedCommands = new HashSet<DeviceCommands>(base.SupportedCommands);
-                cachedSupportedCommands.Add(DeviceCommands.CashDrawerOpen);
-                cachedSupportedCommands.Add(DeviceCommands.GetDateTime);
-                cachedSupportedCommands.Add(DeviceCommands.GetSummaryCounters);
-                cachedSupportedCommands.Add(DeviceCommands.GetOperatorCounters);
-                cachedSupportedCommands.Add(DeviceCommands.GetFiscalReceiptNumbers);
-                cachedSupportedCommands.Add(DeviceCommands.GetTaxes);
-                cachedSupportedCommands.Add(DeviceCommands.GetDiagnostics);
-                cachedSupportedCommands.Add(DeviceCommands.GetFooter);
-                cachedSupportedCommands.Add(DeviceCommands.GetHeader);
-                cachedSupportedCommands.Add(DeviceCommands.GetFiscalReceiptSummary);
-                cachedSupportedCommands.Add(DeviceCommands.GetLegitimationsCountersInReceipt);
-            }
-            return cachedSupportedCommands;
-        }
-    }
-
-    /// <summary>
-    /// Address, break reset and text length are set before base.Initialize so the base class uses
-    /// them.
-    /// </summary>
-    public override void Initialize()
-    {
-        DeviceAddress = 23;
-        UseBreakReset = true;
-        TextLength = 20;
-        base.Initialize();
-    }
-
-    public override void Connect(ConnectParametersCollection cpc)
-    {
-        if (!this.Connector.IsConnected)
-        {
-            this.Connector.SetPortName(cpc);
-            // 9600 is the fallback passed to SetBaudRate, while the attributes advertise 38400 as
-            // the default.
-            this.Connector.SetBaudRate(cpc, 9600);
-            LoadStationNumber(cpc);
-            // Codepage 1250 is forced here regardless of connect parameters.
-            this.SetEncoding(1250);
-        }
-
-        base.Connect(cpc);
     }
 }
 

@@ -144,7 +144,7 @@ internal sealed class EthernetPosDriver : LicensedPrinterDriver3<EthernetDeviceC
 /// </summary>
 [Extension("/Warehouse/Business/Documenting/FormTemplate")]
 internal sealed class ReceiptFormTemplate2 : XmlFormProviderBase {
-    protected override Warehouse.Business.Documents.DocumentBase CreateSampleDocument() {
+    protected override Warehouse.Business.Documenting.DocumentBase CreateSampleDocument() {
         return new TanzaniaReceipt();
     }
     
@@ -167,7 +167,7 @@ internal sealed class ReceiptFormTemplate2 : XmlFormProviderBase {
 }
 
 [Extension("/Warehouse/Business/Drivers")]
-internal sealed class EthernetPrinterDriver8 : KitchenPrinterBase<EthernetDeviceConnector> {
+internal sealed class EthernetPrinterDriver8 : KitchenPrinterDriver<EthernetDeviceConnector> {
     private HashSet<DeviceCommands> supportedCommands;
 
     /// <summary>

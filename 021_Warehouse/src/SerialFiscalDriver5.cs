@@ -1,5 +1,4 @@
 using Warehouse.Business;
-using Warehouse.Business.Api;
 using Warehouse.Business.Devices;
 using Warehouse.Hardware;
 using Mono.Addins;

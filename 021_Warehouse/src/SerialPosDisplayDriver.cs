@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Warehouse.Business;
-using Warehouse.Business.Api;
 using Warehouse.Business.Devices;
 using Warehouse.Data;
 using Warehouse.Hardware;

@@ -1,14 +1,11 @@
 using System;
 using Warehouse.Business.Devices;
 using System.Text;
-using Warehouse.Business.BarcodeGenerators;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Globalization;
 using Warehouse.Data;
-using Warehouse.Hardware.ProtocolToken;
 using Warehouse.Hardware.Drivers;
-using Warehouse.Data.HardwareConsts;
 
 // ReSharper disable once CheckNamespace
 internal class UsnFiscalPrinter<TConnector> : ClPrinterDriverBase<TConnector>

@@ -175,12 +175,12 @@ internal sealed class AclasFiscalDriver : ConnectorDriverBase<EmptyDeviceConnect
 			// The date must be at least 7 characters long, or Substring throws and the item fails
 			// with ForceOffline. The first two characters are filtered to digits, so filtering out
 			// everything leaves empty text and uint.Parse throws.
-			string yearText = Str.Filter(date.Substring(0, 2), new Predicate<char>(char.IsDigit));
+			string yearText = Str.Filter(date.Substring(0, 2), char.IsDigit);
 			// For example, "15" gives 15 - 10 = 5.
 			uint yearValue = uint.Parse(yearText) - 10U;
 			// Characters 2 to 6 are filtered to digits, so separators inside that range are
 			// dropped.
-			string dateDigits = Str.Filter(date.Substring(2, 5), new Predicate<char>(char.IsDigit));
+			string dateDigits = Str.Filter(date.Substring(2, 5), char.IsDigit);
 			// The expiration period is never below 1 day. A null property also gives 1.
 			this.WriteRecord(new string[] { barcode, dateDigits, StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), name, string.Empty, string.Empty, price.ToString(CultureInfo.InvariantCulture), hasMarker ? StringDecoder.GetString(442647013) : StringDecoder.GetString(442647037), yearValue.ToString(), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), string.Empty, StringDecoder.GetString(442647029), Math.Max(1, expirationProperty?.GetPeriodInDays() ?? 1).ToString(CultureInfo.InvariantCulture), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647021), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), string.Empty, StringDecoder.GetString(442647029), string.Empty, StringDecoder.GetString(442646934), StringDecoder.GetString(442646934), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), string.Empty, StringDecoder.GetString(442647029), StringDecoder.GetString(442647029), DateTime.Now.ToString(StringDecoder.GetString(442646967)) });
 		}
@@ -254,75 +254,6 @@ internal sealed class AclasFiscalDriver : ConnectorDriverBase<EmptyDeviceConnect
 }
 
 
-[Extension("/Warehouse/Business/Drivers")]
-internal sealed class EthernetRegisterDriver : ConnectorDriver<EmptyDeviceConnector>, IAddinDriver
-{
-	public EthernetRegisterDriver() : base(new EmptyFormPrinterDriver())
-	{
-	}
-
-	public override DeviceInfo[] GetSupportedDevices()
-	{
-		return new DeviceInfo[]{ new DeviceInfo(StringDecoder.GetString(442659093)) };
-	}
-
-	public override SerializableDictionary<string, object> GetAttributes()
-	{
-		SerializableDictionary<string, object> attributes = new SerializableDictionary<string, object>();
-		attributes.Add(StringDecoder.GetString(442659084), true);
-		attributes.Add(StringDecoder.GetString(442659104), true);
-		attributes.Add(StringDecoder.GetString(442659265), false);
-		attributes.Add(StringDecoder.GetString(442659309), true);
-		attributes.Add(StringDecoder.GetString(442659202), 384);
-		attributes.Add(StringDecoder.GetString(442659234), true);
-		attributes.Add(StringDecoder.GetString(442659392), true);
-		attributes.Add(StringDecoder.GetString(442659431), true);
-		attributes.Add(StringDecoder.GetString(442659354), false);
-		attributes.Add(StringDecoder.GetString(442659378), true);
-		attributes.Add(StringDecoder.GetString(442649046), true);
-		attributes.Add(StringDecoder.GetString(442651936), true);
-		attributes.Add(StringDecoder.GetString(442659544), true);
-		attributes.Add(StringDecoder.GetString(442659570), true);
-		return attributes;
-	}
-
-	public override void Connect(ConnectParametersCollection parameters)
-	{
-		// The constructor always supplies an EmptyFormPrinterDriver, so this cast holds.
-		EmptyFormPrinterDriver baseConnector = (EmptyFormPrinterDriver)(object)GetPrinterDriver();
-		baseConnector.SetUseDefaultPrinter((bool)parameters[ConnectParameters.UseDefaultPrinter]);
-		baseConnector.SetPrinterName((string)parameters[ConnectParameters.PrinterName]);
-		// Both branches call the setter on every connect, so a value from an earlier connect never
-		// carries over.
-		if ((bool)parameters[ConnectParameters.UseCustomPaperWidth])
-		{
-			baseConnector.SetCustomPaperWidth(new int?((int)parameters[ConnectParameters.PaperWidth]));
-		}
-		else
-		{
-			baseConnector.SetCustomPaperWidth(null);
-		}
-		if ((bool)parameters[ConnectParameters.UseMarginLeft])
-		{
-			baseConnector.SetPrinterMarginLeft(new int?((int)parameters[ConnectParameters.MarginLeft]));
-		}
-		else
-		{
-			baseConnector.SetPrinterMarginLeft(null);
-		}
-		if ((bool)parameters[ConnectParameters.UseMarginTop])
-		{
-			baseConnector.SetPrinterMarginTop(new int?((int)parameters[ConnectParameters.MarginTop]));
-		}
-		else
-		{
-			baseConnector.SetPrinterMarginTop(null);
-		}
-		base.Connect(parameters);
-	}
-}
-
-
 internal abstract class XmlFormProviderBase : CustomFormProvider
 {
 	protected XmlFormProviderBase()
@@ -347,68 +278,6 @@ internal abstract class XmlFormProviderBase : CustomFormProvider
 	}
 }
 
-
-[Extension("/Warehouse/Business/Drivers")]
-internal sealed class DocumentPrinterDriver : ConnectorDriver<EmptyDeviceConnector>, IAddinDriver
-{
-	public DocumentPrinterDriver() : base(new FilePrinterDriver())
-	{
-	}
-
-	public override DeviceInfo[] GetSupportedDevices()
-	{
-		return new DeviceInfo[]{ new DeviceInfo(StringDecoder.GetString(442662040)) };
-	}
-
-	public override SerializableDictionary<string, object> GetAttributes()
-	{
-		// The default output folder sits under the user's personal folder and is reported as a
-		// default attribute.
-		string outputDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), StringDecoder.GetString(442661951));
-		SerializableDictionary<string, object> attributes = new SerializableDictionary<string, object>();
-		attributes.Add(StringDecoder.GetString(442661934), true);
-		attributes.Add(StringDecoder.GetString(442662085), outputDirectory);
-		attributes.Add(StringDecoder.GetString(442659309), true);
-		attributes.Add(StringDecoder.GetString(442659202), 384);
-		attributes.Add(StringDecoder.GetString(442659234), true);
-		attributes.Add(StringDecoder.GetString(442659392), true);
-		attributes.Add(StringDecoder.GetString(442659431), true);
-		attributes.Add(StringDecoder.GetString(442659354), false);
-		attributes.Add(StringDecoder.GetString(442659378), true);
-		attributes.Add(StringDecoder.GetString(442649046), true);
-		attributes.Add(StringDecoder.GetString(442651936), true);
-		attributes.Add(StringDecoder.GetString(442659544), true);
-		attributes.Add(StringDecoder.GetString(442659570), true);
-		return attributes;
-	}
-
-	public override void Connect(ConnectParametersCollection parameters)
-	{
-		// The constructor always supplies a FilePrinterDriver, so this cast holds.
-		FilePrinterDriver baseConnector = (FilePrinterDriver)(object)GetPrinterDriver();
-		baseConnector.SetOutputDirectory((string)parameters[ConnectParameters.OutputDirectory]);
-		// PaperWidth is read without checking a flag, so the parameter must always be present as
-		// an int.
-		baseConnector.SetPrintWidth((int)parameters[ConnectParameters.PaperWidth]);
-		if ((bool)parameters[ConnectParameters.UseMarginLeft])
-		{
-			baseConnector.SetLeftMargin(new int?((int)parameters[ConnectParameters.MarginLeft]));
-		}
-		else
-		{
-			baseConnector.SetLeftMargin(null);
-		}
-		if ((bool)parameters[ConnectParameters.UseMarginTop])
-		{
-			baseConnector.SetRightMargin(new int?((int)parameters[ConnectParameters.MarginTop]));
-		}
-		else
-		{
-			baseConnector.SetRightMargin(null);
-		}
-		base.Connect(parameters);
-	}
-}
 
 
 [Extension("/Warehouse/Business/Drivers")]

@@ -10,6 +10,7 @@ using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Geometry;
 using Warehouse.Data;
 using Warehouse.Hardware;
@@ -74,40 +75,6 @@ sealed class SerialPortDriver : LicensedPrinterBase<SerialDeviceConnector>
 		// error state is then picked up before the cut command is sent.
 		if (SupportedCommands.Contains(DeviceCommands.TestStatus)) GetStatus();
 		SendMessage(defaultEnc.GetBytes(StringDecoder.GetString(442661455)));
-	}
-}
-
-[Extension("/Warehouse/Business/Documenting/FormTemplate")]
-sealed class WarehouseDocumentFormTemplate : XmlFormProviderBase
-{
-	public WarehouseDocumentFormTemplate()
-	{
-	}
-
-	protected override DocumentBase CreateSampleDocument()
-	{
-		return new TanzaniaZReport2((RegistrationResponse)null);
-	}
-
-	public override SizeI PageSize
-	{
-		get
-		{
-			// With a status-reporting receipt printer, the page takes its paper size from that
-			// printer, and an unknown dimension becomes 0. Without one, 350 by 1000 is used.
-			switch (BusinessDomain.DeviceManager.CustomerOrderPrinter)
-			{
-				case IStatusProvider statusProvider:
-					return new SizeI(statusProvider.GetStatus().GetPaperWidth() ?? 0, statusProvider.GetStatus().GetPaperHeight() ?? 0);
-				default:
-					return new SizeI(350, 1000);
-			}
-		}
-	}
-
-	public override bool CanBeCustomized
-	{
-		get { return false; }
 	}
 }
 

@@ -2,13 +2,10 @@ using System.Collections.Generic;
 
 using Warehouse.Business.Devices;
 using Warehouse.Data;
-using Warehouse.Component.Extensions;
 
 using Warehouse.Hardware;
 using Warehouse.Business;
 using Warehouse.Business.Licensing;
-using Warehouse.Business.Fiscal;
-using Warehouse.Hardware.Drivers.FiscalPrinters;
 
 using Mono.Addins;
 

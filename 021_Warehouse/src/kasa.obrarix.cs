@@ -1,10 +1,7 @@
-using Warehouse.Component.Extensions;
 
 using Warehouse.Business.Devices;
 using Warehouse.Data;
 using Warehouse.Hardware;
-using Warehouse.Business.Fiscal;
-using Warehouse.Hardware.Drivers.FiscalPrinters;
 
 using Mono.Addins;
 
