@@ -36,6 +36,8 @@ namespace Warehouse.Business.Devices
         /// <summary>The characters a display line holds.</summary>
         CharsPerLine,
         CharsInLine = CharsPerLine,
+        /// <summary>The characters a line of a network kitchen printer holds (EthernetPrinterDriver8).</summary>
+        TextCharsPerLine = CharsPerLine,
         /// <summary>Whether a logo is printed; the image and VFD drivers take LineWidth then.</summary>
         PrintLogo,
         /// <summary>The dots of a logo line on a printer, the characters of a line on a VFD display.</summary>

@@ -121,14 +121,19 @@ namespace Warehouse.Business.Devices
         {
             None,
             /// <summary>The Latvian letters of the Baltic DOS table (775) in place of the bytes they have there.</summary>
-            Latvian
+            Latvian,
+            /// <summary>The device's table is the code page it is set to, 866 or 1251, with nothing beside it.</summary>
+            Cp866,
+            CP866 = Cp866,
+            Win1251,
+            WINDOWS1251 = Win1251
         }
 
         protected CustomEncoding customEnc;
 
         protected byte [] GetTextBytes (string text)
         {
-            if (customEnc == CustomEncoding.None)
+            if (customEnc != CustomEncoding.Latvian)
                 return defaultEnc.GetBytes (text);
 
             // a letter the code page lacks does not come back from its bytes
