@@ -55,6 +55,15 @@ namespace Warehouse.Business.Devices
         /// <summary>The lines a receipt printer feeds before it cuts the paper.</summary>
         LinesToFeedBeforeCut,
         /// <summary>The kind of customer display a fiscal printer drives (FiscalPrinterDriverBase).</summary>
-        ExternalDisplayType
+        ExternalDisplayType,
+        /// <summary>The operator a USN XML service prints the receipts under (UsnFiscalPrinterDriver).</summary>
+        OperatorId,
+        /// <summary>Whether a USN XML service driver keeps its connection when it has been idle.</summary>
+        IgnoreIdleTimeout,
+        /// <summary>The licence number a USN XML service knows the device by.</summary>
+        DeviceLicenseNumber,
+        /// <summary>The host and port of a USN XML service (EmptyConnectorDriver).</summary>
+        TcpHost = NetworkAddress,
+        TcpPort = NetworkPort
     }
 }
