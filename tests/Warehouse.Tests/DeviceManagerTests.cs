@@ -253,6 +253,34 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void TheShtrihPrinterSetUpInTheDevicesListClosesTheDayAndStopsTheSaleAtItsHiddenOperatorPrefix ()
+        {
+            // the Shtrih-M Vyzov TFFD-1.0 driver of ShtrihM.cs, on the framed protocol of ICLPrinter
+            using (var printer = new FakeIclPrinter ()) {
+                using (var dialog = new ChooseEditDevice ()) {
+                    AnswerNext (d => {
+                        Find<Entry> (d, "txtName").Text = "Shtrih";
+                        Find<ComboBox> (d, "cboDriver").SetSelection (DriverOf ("SerialAnnulDriver"));
+                        Find<CheckButton> (d, "chkCashReceiptPrinter").Active = true;
+                        Find<Entry> (d, "txtPort").Text = "socket://127.0.0.1:" + printer.Port;
+                        Find<Button> (d, "btnOK").Click ();
+                    });
+                    Find<Button> (dialog.DialogControl, "btnNew").Click ();
+                }
+                Manager.DisconnectDevices ();
+
+                // the day is closed on the printer through the driver the list keeps
+                Manager.CashReceiptPrinterDriver.DailyZReport (true, out string closure, out Dictionary<FiscalPrinterTaxGroup, double> amounts);
+                Assert.Equal ("0001", closure);
+                Assert.Equal (0, amounts [FiscalPrinterTaxGroup.A]);
+
+                // a receipt opens with the operator's hidden prefix, so the sale stops before the printer
+                Assert.ThrowsAny<Exception> (() => Manager.FinalizeOperation (new FinalizeOperationOptions { Sale = Bread (1), Action = FinalizeAction.PrintFiscal }));
+                Assert.Equal (0, printer.ReceiptNumber);
+            }
+        }
+
+        [Fact]
         public void AKitchenOrderIsPrintedOnEachKitchenPrinter ()
         {
             using (var kitchen = new FakeKitchenPrinter ()) {
