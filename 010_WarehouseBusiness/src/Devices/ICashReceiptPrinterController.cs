@@ -15,6 +15,9 @@ namespace Warehouse.Business.Devices
 
         int NonFiscalTextCharsPerLine { get; }
 
+        /// <summary>The tax group the printer takes for the default VAT code (VATgroupsDataExporter).</summary>
+        FiscalPrinterTaxGroup DefaultTaxGroup { get; }
+
         [DeviceCommand (DeviceCommands.SetDateTime)]
         void SetDateTime (DateTime date);
 
