@@ -10,7 +10,6 @@ using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
 using Warehouse.Business.Documents;
-using Warehouse.Business.Documenting;
 using Warehouse.Business.Geometry;
 using Warehouse.Data;
 using Warehouse.Hardware;

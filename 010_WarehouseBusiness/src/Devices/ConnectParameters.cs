@@ -11,8 +11,6 @@ namespace Warehouse.Business.Devices
         StopBits,
         Parity,
         NetworkAddress,
-        /// <summary>The network address of a label scale programmed through its maker's library (AclasFiscalDriver).</summary>
-        Address = NetworkAddress,
         NetworkPort,
         Password,
         DeviceLogicalAddress,
@@ -36,8 +34,6 @@ namespace Warehouse.Business.Devices
         /// <summary>The characters a display line holds.</summary>
         CharsPerLine,
         CharsInLine = CharsPerLine,
-        /// <summary>The characters a line of a network kitchen printer holds (EthernetPrinterDriver8).</summary>
-        TextCharsPerLine = CharsPerLine,
         /// <summary>Whether a logo is printed; the image and VFD drivers take LineWidth then.</summary>
         PrintLogo,
         /// <summary>The dots of a logo line on a printer, the characters of a line on a VFD display.</summary>
@@ -63,7 +59,11 @@ namespace Warehouse.Business.Devices
         /// <summary>The licence number a USN XML service knows the device by.</summary>
         DeviceLicenseNumber,
         /// <summary>The host and port of a USN XML service (EmptyConnectorDriver).</summary>
-        TcpHost = NetworkAddress,
-        TcpPort = NetworkPort
+        TcpHost,
+        TcpPort,
+        /// <summary>The network address of a label scale programmed through its maker's library (AclasFiscalDriver).</summary>
+        Address,
+        /// <summary>The characters a line of a network kitchen printer holds (EthernetPrinterDriver8).</summary>
+        TextCharsPerLine
     }
 }
