@@ -77,40 +77,6 @@ sealed class SerialPortDriver : LicensedPrinterBase<SerialDeviceConnector>
 	}
 }
 
-[Extension("/Warehouse/Business/Documenting/FormTemplate")]
-sealed class WarehouseDocumentFormTemplate : XmlFormProviderBase
-{
-	public WarehouseDocumentFormTemplate()
-	{
-	}
-
-	protected override DocumentBase CreateSampleDocument()
-	{
-		return new TanzaniaZReport2((RegistrationResponse)null);
-	}
-
-	public override SizeI PageSize
-	{
-		get
-		{
-			// With a status-reporting receipt printer, the page takes its paper size from that
-			// printer, and an unknown dimension becomes 0. Without one, 350 by 1000 is used.
-			switch (BusinessDomain.DeviceManager.CustomerOrderPrinter)
-			{
-				case IStatusProvider statusProvider:
-					return new SizeI(statusProvider.GetStatus().GetPaperWidth() ?? 0, statusProvider.GetStatus().GetPaperHeight() ?? 0);
-				default:
-					return new SizeI(350, 1000);
-			}
-		}
-	}
-
-	public override bool CanBeCustomized
-	{
-		get { return false; }
-	}
-}
-
 class CashReceiptPrinterDriver2<T0> : LicensedPrinterDriver3<T0>
 	where T0 : DeviceConnector, new()
 {
