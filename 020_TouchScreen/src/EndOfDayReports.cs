@@ -148,7 +148,7 @@ internal sealed class EndOfDayReports : ReportPrinter
 						if (sales.Count > 0)
 							operators = sales.GroupBy(sale => sale.UserName).Select(x => new Tuple<string, long>(x.Key, x.First().UserId)).OrderBy(a => a.Item2).ToList();
 
-						var restaurantOrders = RestaurantOrder.Get(null, null, null, null, null, true);
+						var restaurantOrders = RestaurantOrder.Get();
 
 						if (restaurantOrders.Count > 0)
 						{
@@ -176,7 +176,7 @@ or these orders may not show up on the cash flow report but may appear on the Z-
 
 					// Only OK is shown unless operator reports are allowed, and anything other
 					// than Yes stops the run, so without that setting the dialog always cancels.
-					using (var continueDialog = new Message(Translator.GetString("Do you wish to continue?"), "warning", msg, "Delete.png", false) { Buttons = MessageButtons.OK })
+					using (var continueDialog = new Message(Translator.GetString("Do you wish to continue?"), "warning", msg, "Delete.png") { Buttons = MessageButtons.OK })
 					{
 						if (TouchScreenConfiguration.AllowOperatorEndOfDayReports)
 						{
@@ -218,14 +218,8 @@ or these orders may not show up on the cash flow report but may appear on the Z-
 				if (!EndOfDayCheck(BusinessDomain.LoggedInUser.Id))
 					return;
 
-				var shift = Shift.GetStarted(BusinessDomain.LoggedInUser.Id);
+				// (This program keeps no cash shifts, so none is ended before the reports.)
 
-				// An open shift that cannot be ended blocks the reports.
-				if (shift != null && !FiscalRegisterCash.TryEndShift(shift))
-				{
-					MessageError.ShowDialog(Translator.GetString("There are Orders or Sales that have been displayed."));
-					return;
-				}
 			}
 		}
 
@@ -296,10 +290,8 @@ or these orders may not show up on the cash flow report but may appear on the Z-
 		#endregion
 
 		ApplicationLogEntry.AddNew(
-			string.Format(Translator.GetString("Running Daily Report, Manager: {0}"), Title),
-			null,
-			null
-		);
+			string.Format(Translator.GetString("Running Daily Report, Manager: {0}"), Title));
+
 	}
 
 	/// <summary>
@@ -313,7 +305,7 @@ or these orders may not show up on the cash flow report but may appear on the Z-
 		FormHelper.InvokeBackgroundAction(
 			() =>
 			{
-				var restaurantOrders = RestaurantOrder.Get(null, null, operatorId, null, null, true);
+				var restaurantOrders = RestaurantOrder.Get(null, null, operatorId);
 
 				if (restaurantOrders.Count > 0)
 					locations = restaurantOrders.GroupBy(a => a.Location).Select(x => x.Key).OrderBy(location => location).ToList();

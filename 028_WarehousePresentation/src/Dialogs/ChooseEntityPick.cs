@@ -103,6 +103,84 @@ namespace Warehouse.Presentation.Dialogs
 		protected override IEnumerable<Business.Entities.Location> GetAll () => Business.Entities.Location.GetAll ();
 	}
 
+	/// <summary>
+	/// The groups to pick from, the enabled ones selected when the list opens; the groups picked
+	/// are the ones enabled after it (all of them with AllGroupsSelected).
+	/// </summary>
+	public abstract class ChooseEditEnabledGroups<TGroup> : ChooseEntityPick<TGroup> where TGroup : Business.Entities.GroupBase<TGroup>, new ()
+	{
+		readonly long [] enabledGroupIds;
+
+		protected ChooseEditEnabledGroups (long [] enabledGroupIds, bool pickMode, bool multiSelect)
+			: base (pickMode, string.Empty, Translator.GetString ("Groups"), group => group.Name)
+		{
+			this.enabledGroupIds = enabledGroupIds ?? new long [0];
+			grid.AllowMultipleSelect = multiSelect;
+			SelectGroups (group => this.enabledGroupIds.Contains (group.Id));
+		}
+
+		/// <summary>Whether every group is enabled: setting it selects them all.</summary>
+		public bool AllGroupsSelected
+		{
+			get { return entities != null && entities.Count > 0 && grid.Selection.Count == entities.Count; }
+			set
+			{
+				if (value)
+					SelectGroups (group => true);
+			}
+		}
+
+		public long [] GetEnabledGroupIds () => SelectedItems.Select (group => group.Id).ToArray ();
+
+		protected override IEnumerable<TGroup> GetAll () => Business.Entities.GroupBase<TGroup>.GetAll ();
+
+		void SelectGroups (Func<TGroup, bool> enabled)
+		{
+			grid.Selection.Clear ();
+			for (int row = 0; entities != null && row < entities.Count; row++)
+				if (enabled (entities [row]))
+					grid.Selection.Select (row);
+		}
+	}
+
+	/// <summary>The item groups to pick from.</summary>
+	public class ChooseEditItemsGroup : ChooseEditEnabledGroups<Business.Entities.ItemsGroup>
+	{
+		public ChooseEditItemsGroup (long [] enabledGroupIds, bool pickMode, bool multiSelect) : base (enabledGroupIds, pickMode, multiSelect)
+		{
+		}
+	}
+
+	/// <summary>The location groups to pick from.</summary>
+	public class ChooseEditLocationsGroup : ChooseEditEnabledGroups<Business.Entities.LocationsGroup>
+	{
+		public ChooseEditLocationsGroup (long [] enabledGroupIds, bool pickMode, bool multiSelect) : base (enabledGroupIds, pickMode, multiSelect)
+		{
+		}
+	}
+
+	/// <summary>The user tags to pick from.</summary>
+	public class ChooseEditUsersTag : ChooseEntityPick<Business.Entities.UsersTag>
+	{
+		public ChooseEditUsersTag (bool pickMode, string filter)
+			: base (pickMode, filter, Translator.GetString ("Tags"), tag => tag.Name)
+		{
+		}
+
+		protected override IEnumerable<Business.Entities.UsersTag> GetAll () => Business.Entities.UsersTag.GetAll ();
+	}
+
+	/// <summary>The location tags to pick from.</summary>
+	public class ChooseEditLocationsTag : ChooseEntityPick<Business.Entities.LocationsTag>
+	{
+		public ChooseEditLocationsTag (bool pickMode, string filter)
+			: base (pickMode, filter, Translator.GetString ("Tags"), tag => tag.Name)
+		{
+		}
+
+		protected override IEnumerable<Business.Entities.LocationsTag> GetAll () => Business.Entities.LocationsTag.GetAll (GroupType.All);
+	}
+
 	/// <summary>The item tags to pick from.</summary>
 	public class ChooseEditItemsTag : ChooseEntityPick<Business.Entities.ItemsTag>
 	{
@@ -135,6 +213,13 @@ namespace Warehouse.Presentation.Dialogs
 		public ChooseEditUser (bool pickMode, string filter)
 			: base (pickMode, filter, Translator.GetString ("Users"), user => user.Name)
 		{
+		}
+
+		/// <summary>The list with the user given selected when it opens.</summary>
+		public ChooseEditUser (bool pickMode, long? selectedUserId) : this (pickMode, string.Empty)
+		{
+			selectedId = selectedUserId;
+			ReinitializeGrid (true, null);
 		}
 
 		protected override IEnumerable<Business.Entities.User> GetAll () => Business.Entities.User.GetAll ();
