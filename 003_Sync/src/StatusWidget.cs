@@ -4,6 +4,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation;
+using Warehouse.Sync.Common;
 
 /// <summary>
 /// Status-bar button showing the sync state; the widget is built lazily on the first read of

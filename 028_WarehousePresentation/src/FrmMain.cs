@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Component;
@@ -6,12 +7,13 @@ using Warehouse.Component.WorkBook;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.OS;
+using Warehouse.Presentation.Widgets;
 
 namespace Warehouse.Presentation
 {
 	/// <summary>
 	/// The main window: the main menu, which the add-ins at /Warehouse/Presentation/Menu extend,
-	/// and the work book holding the open pages.
+	/// the work book holding the open pages and the status bar.
 	/// </summary>
 	public partial class FrmMain
 	{
@@ -73,6 +75,14 @@ namespace Warehouse.Presentation
 			VBox vbox = new VBox ();
 			vbox.PackStart (mnbMain, false, true, 0);
 			vbox.PackStart (workBook, true, true, 0);
+			// The status bar: the add-ins' widgets at /Warehouse/Presentation/StatusWidget by their order.
+			HBox statusBar = new HBox (false, 4);
+			foreach (IStatusWidget status in PresentationDomain.GetAddins<IStatusWidget> ("/Warehouse/Presentation/StatusWidget").OrderBy (w => w.Order))
+				PresentationDomain.RunAddin (() => {
+					statusBar.PackStart (status.Widget, false, false, 0);
+					status.Refresh (true);
+				});
+			vbox.PackEnd (statusBar, false, true, 0);
 			frmMain.Add (vbox);
 			vbox.ShowAll ();
 		}

@@ -154,5 +154,40 @@ namespace Warehouse.Tests
 			Assert.Equal ("ClientSessionHelper", failed.TypeName);
 			Assert.Contains ("StringResources", failed.InnerException.StackTrace);
 		}
+
+		[Fact]
+		public void TheMainWindowsStatusBarShowsTheHubsSyncStateAndItsClickStopsAtTheHubSessionsHiddenName ()
+		{
+			SyncSettings ();
+			DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
+			FrmMain main = new FrmMain ();
+			try {
+				// the status bar under the work book holds the Hub's widget from /Warehouse/Presentation/StatusWidget
+				var button = (Button) ((HBox) ((VBox) main.Window.Child).Children.Last ()).Children.First ();
+				warehouse.GetType ("SyncManager").GetMethod ("SetState", BindingFlags.NonPublic | BindingFlags.Static)
+					.Invoke (null, new object [] { Warehouse.Sync.Common.SyncState.WaitingUpdate, null });
+				Assert.Equal ("Update waiting", ((HBox) button.Child).Children.OfType<Label> ().Single ().Text);
+				Assert.StartsWith ("Updates are available", button.TooltipText);
+				// the click's failure reaches Gtk's handler of callback exceptions, as the program's own
+				Exception failed = null;
+				GLib.UnhandledExceptionHandler caught = args => { failed = ((Exception) args.ExceptionObject).InnerException; args.ExitApplication = false; };
+				GLib.ExceptionManager.UnhandledException += caught;
+				button.Click ();
+				GLib.ExceptionManager.UnhandledException -= caught;
+				Assert.Equal ("ClientSessionHelper", Assert.IsType<TypeInitializationException> (failed).TypeName);
+			} finally {
+				main.Window.Destroy ();
+				ModulesDatabaseCollection.Drop (provider);
+			}
+		}
+
+		[Fact]
+		public void TheSetupAssistantsHubIntroductionStopsAtItsHiddenTitle ()
+		{
+			SyncSettings ();
+			var step = AddinManager.GetExtensionObjects<Warehouse.Presentation.SetupAssistant.StepBase> ("/Warehouse/Presentation/SetupAssistant/Step", false)
+				.Single (s => s.GetType ().Name == "ProductIntroStep");
+			Assert.Contains ("StringResources", Assert.ThrowsAny<Exception> (() => step.Title).StackTrace);
+		}
 	}
 }

@@ -188,6 +188,13 @@ namespace Warehouse.Business
 
 		public static bool IsDatabaseConnected => DataAccessProvider != null && DataAccessProvider.IsDatabaseConnected;
 
+		/// <summary>When the sync last brought the database up to date (the local setting Sync.LastSyncTime that the Hub's
+		/// sync adapter writes); DateTime.MinValue when it never did.</summary>
+		public static DateTime GetDatabaseLastUpdate ()
+		{
+			return DateTime.TryParse (DataAccessProvider?.GetLocalConfigByKey ("Sync.LastSyncTime"), out DateTime date) ? date : DateTime.MinValue;
+		}
+
 		/// <summary>The exchangers at /Warehouse/Business/Exchange that write files.</summary>
 		public static IList<Exchange.IDataExporter> DataExporters =>
 			AddinManager.GetExtensionObjects<Exchange.IDataExchanger> ("/Warehouse/Business/Exchange").OfType<Exchange.IDataExporter> ().ToList ();
