@@ -399,15 +399,13 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 				? new[] { TouchScreenConfig.Addin.LimitSearchItemsByTagId }
 				: null;
 
-			var availableItems =
+			var availableItems = new Warehouse.Data.Model.BindingListModel<TItem>(
 				TItem.GetAll(
 					null,
 					filterByTagId,
 					false,
 					false,
-					true,
-					ItemType.Good,
-					ItemType.Production);
+					true));
 
 			availableItems.FilterProperties.Add(new[]
 			{
@@ -481,9 +479,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 		double quantity = 0;
 		Lot lotByBarcode = null;
 		var found = TItem.GetByAny(
-			inputBuffer.ToString(), ref valueFoundByBarcode,
-			ref quantity, ref lotByBarcode,
-			null, operationType);
+			inputBuffer.ToString(), out valueFoundByBarcode,
+			out quantity, out _, out _, operationType);
 
 		if (found != null && found.HasAddonUnitItems)
 			found = found.GetForOperationType(operationType);

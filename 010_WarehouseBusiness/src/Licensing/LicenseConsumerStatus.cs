@@ -17,6 +17,8 @@ namespace Warehouse.Business.Licensing
 		Licensed = Valid,
 		Unlimited = Valid,
 		Correct = Valid,
-		ActiveSubscription = Valid
+		ActiveSubscription = Valid,
+		Terminated = Invalid,
+		Completed = Valid
 	}
 }

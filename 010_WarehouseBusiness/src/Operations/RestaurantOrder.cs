@@ -20,6 +20,9 @@ namespace Warehouse.Business.Operations
 		{
 		}
 
+		/// <summary>Whether a price rule added the line; this core's rules change lines and add none.</summary>
+		public bool IsAddedByPriceRule => false;
+
 		/// <summary>A line with the item, quantity and prices of another operation's line.</summary>
 		public RestaurantOrderDetail (OperationDetail detail)
 		{
@@ -233,6 +236,12 @@ namespace Warehouse.Business.Operations
 		{
 			foreach (RestaurantOrderDetail detail in details)
 				detail.CheckForInsufficiency (this, locationId, false);
+		}
+
+		/// <summary>Saves the order's values (the number of people) without its lines.</summary>
+		public new void CommitProperties (bool operationExisted, bool completelyReturned)
+		{
+			base.CommitProperties (operationExisted, completelyReturned);
 		}
 
 		/// <summary>
