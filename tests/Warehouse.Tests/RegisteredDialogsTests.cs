@@ -57,6 +57,8 @@ namespace Warehouse.Tests
                 next.Click ();
                 titles.Add (dialog.Title);
                 next.Click ();
+                // the Hub's introduction stops at its hidden title (logged); Finish
+                next.Click ();
             });
 
             PresentationDomain.RunSetupAssistant ();

@@ -160,14 +160,21 @@ namespace Warehouse.Tests
 		{
 			SyncSettings ();
 			DataProvider provider = ModulesDatabaseCollection.Connect ("SQLite");
+			// the database was last brought up to date two days ago
+			provider.SetLocalConfig ("Sync.LastSyncTime", DateTime.Now.AddDays (-2).ToString ("O"));
 			FrmMain main = new FrmMain ();
+			MethodInfo setState = warehouse.GetType ("SyncManager").GetMethod ("SetState", BindingFlags.NonPublic | BindingFlags.Static);
+			object formerState = warehouse.GetType ("SyncManager").GetMethod ("GetState").Invoke (null, null);
 			try {
 				// the status bar under the work book holds the Hub's widget from /Warehouse/Presentation/StatusWidget
 				var button = (Button) ((HBox) ((VBox) main.Window.Child).Children.Last ()).Children.First ();
-				warehouse.GetType ("SyncManager").GetMethod ("SetState", BindingFlags.NonPublic | BindingFlags.Static)
-					.Invoke (null, new object [] { Warehouse.Sync.Common.SyncState.WaitingUpdate, null });
-				Assert.Equal ("Update waiting", ((HBox) button.Child).Children.OfType<Label> ().Single ().Text);
+				setState.Invoke (null, new object [] { Warehouse.Sync.Common.SyncState.WaitingUpdate, null });
+				Label status = ((HBox) button.Child).Children.OfType<Label> ().Single ();
+				Assert.Equal ("Update waiting", status.Text);
 				Assert.StartsWith ("Updates are available", button.TooltipText);
+				// in dark orange: older than a day, not yet a week
+				var colour = ((Pango.AttrForeground) status.Layout.Attributes.Iterator.Get (Pango.AttrType.Foreground)).Color;
+				Assert.Equal ((0xFFFF, 0x8C8C, 0), (colour.Red, colour.Green, colour.Blue));
 				// the click's failure reaches Gtk's handler of callback exceptions, as the program's own
 				Exception failed = null;
 				GLib.UnhandledExceptionHandler caught = args => { failed = ((Exception) args.ExceptionObject).InnerException; args.ExitApplication = false; };
@@ -176,6 +183,7 @@ namespace Warehouse.Tests
 				GLib.ExceptionManager.UnhandledException -= caught;
 				Assert.Equal ("ClientSessionHelper", Assert.IsType<TypeInitializationException> (failed).TypeName);
 			} finally {
+				setState.Invoke (null, new [] { formerState, null });
 				main.Window.Destroy ();
 				ModulesDatabaseCollection.Drop (provider);
 			}

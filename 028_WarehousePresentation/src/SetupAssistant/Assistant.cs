@@ -66,11 +66,14 @@ namespace Warehouse.Presentation.SetupAssistant
 			if (index >= steps.Length)
 				return;
 			StepBase step = steps [index];
-			algBody.Add (step.Body);
-			step.Body.Show ();
-			dlgAssistant.Title = step.Title;
-			if (step.Icon != null)
-				dlgAssistant.Icon = step.Icon;
+			// A step that fails while it is shown is logged, as an add-in's failure, and Next goes on past it.
+			PresentationDomain.RunAddin (() => {
+				algBody.Add (step.Body);
+				step.Body.Show ();
+				dlgAssistant.Title = step.Title;
+				if (step.Icon != null)
+					dlgAssistant.Icon = step.Icon;
+			});
 			btnNext.Label = Translator.GetString (index == steps.Length - 1 ? "Finish" : "Next");
 		}
 
