@@ -36,8 +36,7 @@ internal sealed class PurchasePreviewOperation :
     }
     else
     {
-      PluralOperation<Purchase> operation = invoice.GetOperation<Purchase, PurchaseDetail>();
-      purchase = operation != null ? operation.Cast<Purchase>().FirstOrDefault<Purchase>() : (Purchase) null;
+      purchase = invoice.GetOperation<Purchase, PurchaseDetail>();
     }
     this.LoadPurchase(purchase);
   }

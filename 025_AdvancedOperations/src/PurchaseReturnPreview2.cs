@@ -7,7 +7,6 @@ using Warehouse.Business.Documents;
 using Warehouse.Business.Operations;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
-using Warehouse.Controller.Commands;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation.OS;

@@ -24,9 +24,9 @@ sealed class SalesOrderSearchProvider : SearchProviderBase
         DataQuery query = ReportProvider.CreateDataQuery();
         query.RowsLimit = limit;
         IManageableListModel<SalesOrder> source = SalesOrder.GetAll(query);
-        source.FilterProperties.Add(new[] { CommonColumns.NUMBER, CommonColumns.PARTNER_NAME });
+        source.FilterProperties.Add(new[] { "FormattedOperationNumber", "PartnerName" });
         source.SetFilter(term);
-        source.Sort(CommonColumns.NUMBER, SortDirection.Desc);
+        source.Sort("FormattedOperationNumber", SortDirection.Descending);
 
         return source.Select(o =>
         {

@@ -4,6 +4,7 @@ using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;

@@ -210,6 +210,24 @@ namespace Warehouse.Presentation
 		}
 
 		/// <summary>
+		/// Tells that a document of this number is made from the operation, so the operation can be
+		/// neither changed nor annulled; when it is not being annulled, asks whether to open it to
+		/// view only, and sets <paramref name="readOnlyView"/> to the answer.
+		/// </summary>
+		public static void ShowMessageHasInvoice (Warehouse.Business.Operations.Operation operation, string documentNumber, string title, ref bool readOnlyView, bool annul = false, DocumentChoiceType choiceType = DocumentChoiceType.None, Pixbuf icon = null)
+		{
+			string message = string.Format (annul ?
+				Translator.GetString ("Document {1} is made from operation {0}, so the operation can't be annulled.") :
+				Translator.GetString ("Document {1} is made from operation {0}, so the operation can't be changed. Do you want to view it?"),
+				operation.FormattedOperationNumber, documentNumber);
+			using (var dialog = new Message (title == null ? DataHelper.ProductFullName : Translator.GetString (title), null, message, "Icons.Warning32.png") { Buttons = annul ? MessageButtons.OK : MessageButtons.YesNo }) {
+				if (icon != null)
+					dialog.DialogControl.Icon = icon;
+				readOnlyView = dialog.Run () == ResponseType.Yes && !annul;
+			}
+		}
+
+		/// <summary>
 		/// Opens the print preview page of the document on its form, or on the form registered as
 		/// <paramref name="formName"/>, under <paramref name="title"/>.
 		/// </summary>

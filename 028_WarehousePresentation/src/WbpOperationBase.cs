@@ -265,6 +265,14 @@ namespace Warehouse.Presentation
 			SetOperationTotal ();
 		}
 
+		/// <summary>Opens the operation to view only (true): its grid and Save are left insensitive.</summary>
+		public WbpOperationBase SetReadOnly (bool readOnly)
+		{
+			isReadOnly = readOnly;
+			LoadGridsAndPanelsState ();
+			return this;
+		}
+
 		/// <summary>Shows the header rows and the grid columns the page asked for.</summary>
 		protected void LoadGridsAndPanelsState ()
 		{

@@ -122,5 +122,13 @@ namespace Warehouse.Tests
 				Assert.Null (editor.GetEditorPage (order.Id + 100));
 			});
 		});
+	
+		// the sales order editor asks for its access right under a hidden name, so it opens no page
+		[Fact]
+		public void TheRegisteredSalesOrderEditorStopsAtItsHiddenAccessName () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			IOperationEditor editor = Mono.Addins.AddinManager.GetExtensionObjects<IOperationEditor> ("/Warehouse/Presentation/OperationEditor").Single (e => e.SupportedType == OperationType.SalesOrder);
+			Assert.Contains ("StringResolver", Record.Exception (() => editor.GetEditorPage (1L)).StackTrace);
+		});
 	}
 }

@@ -7,12 +7,9 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
-using Warehouse.Data.EntityProviders;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;
-using Warehouse.Presentation.Controls;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.FormPrinting;
 using Warehouse.Presentation.Preview;
 using Warehouse.Presentation.Reporting;
 using Warehouse.Presentation.Search;
@@ -43,7 +40,7 @@ namespace Warehouse.AdvancedOperations
             IManageableListModel<Operation> by = Operation.GetAll(@do);
             by.FilterProperties.Add("Number");
             by.SetFilter(o);
-            by.Sort("Number", SortDirection.Desc);
+            by.Sort("Number", SortDirection.Descending);
 
             // Each result shows type, number and date on three lines; Open edits the write-off by
             // its id.
