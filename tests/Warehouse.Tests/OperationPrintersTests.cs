@@ -23,22 +23,43 @@ namespace Warehouse.Tests
 		static IEnumerable<T> All<T> (Widget widget) where T : Widget =>
 			(widget is T found ? new [] { found } : new T [0]).Concat ((widget as Container)?.Children.SelectMany (All<T>) ?? new T [0]);
 
-		// reprint: the waste printer reads the wastes, makes their protocols and shows its print dialog
-		[Fact]
-		public void TheWastePrinterShowsTheProtocolsOfTheWastesInItsPrintDialog () => BusinessServicesTests.Run ("SQLite", provider => {
+		static Operation Saved (Data.OperationType type, long partnerId)
+		{
+			Operation operation;
+			switch (type) {
+			case Data.OperationType.Waste:
+				var waste = new Waste { PartnerId = partnerId };
+				waste.Details.Add (new WasteDetail { ItemId = 1, Quantity = 2 });
+				operation = waste;
+				break;
+			default:
+				var sale = new Sale { PartnerId = partnerId };
+				sale.Details.Add (new SaleDetail { ItemId = 1, ItemName = "Tea", Quantity = 2, PriceOut = 5 });
+				operation = sale;
+				break;
+			}
+			operation.Commit ();
+			return operation;
+		}
+
+		// reprint: the printer registered for the type reads the operations, makes their documents and shows its print dialog
+		[Theory]
+		[InlineData (Data.OperationType.Waste, "PrintMultiplePrintLabelTitle")]
+		[InlineData (Data.OperationType.SaleReceipt, "Print Sale Receipts")]
+		public void ThePrinterOfTheTypeShowsTheDocumentsOfItsOperationsInItsPrintDialog (Data.OperationType type, string title) => BusinessServicesTests.Run ("SQLite", provider => {
 			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
 			BusinessDomain.AppConfiguration = new ConfigurationProvider ();
 			BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
-			var waste = new Waste { PartnerId = new Partner { Name = "Client" }.CommitChanges ().Id };
-			waste.Details.Add (new WasteDetail { ItemId = 1, Quantity = 2 });
-			waste.Commit ();
-			var titles = new List<string> ();
 			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner" };
+			Operation saved = Saved (type, new Partner { Name = "Client" }.CommitChanges ().Id);
+			var titles = new List<string> ();
 			try {
 				ChooseEditTests.AnswerNext (dialog => { titles.Add (dialog.Title); dialog.Respond (ResponseType.Cancel); });
-				Assert.True (EntityPrinter.PrintOperations (Data.OperationType.Waste, waste.Id));
-				Assert.Equal ("PrintMultiplePrintLabelTitle", Assert.Single (titles));
-				Assert.False (EntityPrinter.PrintOperations (Data.OperationType.Waste, waste.Id + 100));
+				Assert.True (EntityPrinter.PrintOperations (type, saved.Id));
+				Assert.Equal (title, Assert.Single (titles));
+				// an operation that is not there gives no document, and no dialog
+				Assert.False (EntityPrinter.PrintOperations (type, saved.Id + 100));
+				Assert.Single (titles);
 			} finally {
 				BusinessDomain.LoggedUser = null;
 				BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));

@@ -176,6 +176,13 @@ namespace Warehouse.Business
 		[ConfigurationMember ("")]
 		public string EmailSender { get; set; }
 
+		/// <summary>The currency and language the sale receipts were last printed in together (-1, "": the sales' own).</summary>
+		[ConfigurationMember ("-1", PerWorkstation = true)]
+		public long PrintMultipleSaleReceiptsDefaultCurrencyId { get; set; }
+
+		[ConfigurationMember ("", PerWorkstation = true)]
+		public string PrintMultipleSaleReceiptsDefaultLocaleId { get; set; }
+
 		#endregion
 
 		/// <summary>Whether an enabled device (Edit > Devices) serves each purpose.</summary>

@@ -1,0 +1,30 @@
+using System.Linq;
+using Warehouse.Business.Operations;
+
+namespace Warehouse.Business.Documents
+{
+	/// <summary>The printed receipt of a sale: the partner who buys, the company that sells at the sale's location, its lines at their sale prices and its totals.</summary>
+	public class SaleReceipt : Receipt
+	{
+		public SaleReceipt ()
+		{
+		}
+
+		public SaleReceipt (Sale sale)
+		{
+			FillGeneralProperties (sale);
+			FillRecipient (sale.PartnerId);
+			FillSupplier (sale.LocationId);
+			double vat = sale.VAT;
+			// with VAT included the sale's total is gross, else VAT is added to it
+			Total = BusinessDomain.AppConfiguration.VATIncluded ? sale.Total - vat : sale.Total;
+			Vat = vat;
+			TotalPlusVat = Total + vat;
+			LoadReceiptDetails (sale.Details.Select (detail => new ReceiptDetail (detail, false, 1, null, sale.LocationId)));
+		}
+
+		public override string Name => Translator.GetString ("Sale Receipt");
+
+		public override string FormName => "SaleReceipt";
+	}
+}
