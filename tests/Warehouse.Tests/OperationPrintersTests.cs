@@ -32,6 +32,16 @@ namespace Warehouse.Tests
 				waste.Details.Add (new WasteDetail { ItemId = 1, Quantity = 2 });
 				operation = waste;
 				break;
+			case Data.OperationType.Purchase:
+				var purchase = new Purchase { PartnerId = partnerId };
+				purchase.Details.Add (new PurchaseDetail { ItemId = 1, Quantity = 2, PriceIn = 3 });
+				operation = purchase;
+				break;
+			case Data.OperationType.Transfer:
+				var transfer = new Transfer { LocationId = new Location { Name = "Shop" }.CommitChanges ().Id, TargetLocationId = new Location { Name = "Store" }.CommitChanges ().Id };
+				transfer.Details.Add (new TransferDetail { ItemId = 1, Quantity = 2, PriceIn = 3, PriceOut = 4 });
+				operation = transfer;
+				break;
 			default:
 				var sale = new Sale { PartnerId = partnerId };
 				sale.Details.Add (new SaleDetail { ItemId = 1, ItemName = "Tea", Quantity = 2, PriceOut = 5 });
@@ -46,6 +56,8 @@ namespace Warehouse.Tests
 		[Theory]
 		[InlineData (Data.OperationType.Waste, "PrintMultiplePrintLabelTitle")]
 		[InlineData (Data.OperationType.SaleReceipt, "Print Sale Receipts")]
+		[InlineData (Data.OperationType.Purchase, "Print Purchase Receipts")]
+		[InlineData (Data.OperationType.Transfer, "Print Transfer Receipts")]
 		public void ThePrinterOfTheTypeShowsTheDocumentsOfItsOperationsInItsPrintDialog (Data.OperationType type, string title) => BusinessServicesTests.Run ("SQLite", provider => {
 			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
 			BusinessDomain.AppConfiguration = new ConfigurationProvider ();
@@ -64,6 +76,14 @@ namespace Warehouse.Tests
 				BusinessDomain.LoggedUser = null;
 				BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
 			}
+		});
+
+		// a transfer's receipt is made out to the location the goods entered, with the lines as they left the source
+		[Fact]
+		public void ATransferReceiptNamesItsTargetLocationAndTheLinesThatLeftTheSource () => BusinessServicesTests.Run ("SQLite", provider => {
+			var transfer = (Transfer) Saved (Data.OperationType.Transfer, 0);
+			var receipt = new TransferReceipt (Transfer.GetById (transfer.Id));
+			Assert.Equal (("Store", 8.0, 4.0), (receipt.RecipientName, receipt.TotalPlusVat, receipt.ReceiptDetails.Single ().Price));
 		});
 
 		// the invoice's preview shows the purchase it is issued for: its supplier and its lines

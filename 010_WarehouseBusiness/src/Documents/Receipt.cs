@@ -119,6 +119,15 @@ namespace Warehouse.Business.Documents
 			Location = Entities.Location.Cache.GetById (locationId)?.Name;
 		}
 
+		/// <summary>Takes the operation's totals: its total includes VAT when the prices do, else VAT is added to it.</summary>
+		protected void FillTotals (Operation operation)
+		{
+			double vat = operation.VAT;
+			Total = BusinessDomain.AppConfiguration.VATIncluded ? operation.Total - vat : operation.Total;
+			Vat = vat;
+			TotalPlusVat = Total + vat;
+		}
+
 		protected void LoadReceiptDetails (IEnumerable<ReceiptDetail> details)
 		{
 			ReceiptDetails.Clear ();

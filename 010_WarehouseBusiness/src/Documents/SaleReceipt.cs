@@ -15,11 +15,7 @@ namespace Warehouse.Business.Documents
 			FillGeneralProperties (sale);
 			FillRecipient (sale.PartnerId);
 			FillSupplier (sale.LocationId);
-			double vat = sale.VAT;
-			// with VAT included the sale's total is gross, else VAT is added to it
-			Total = BusinessDomain.AppConfiguration.VATIncluded ? sale.Total - vat : sale.Total;
-			Vat = vat;
-			TotalPlusVat = Total + vat;
+			FillTotals (sale);
 			LoadReceiptDetails (sale.Details.Select (detail => new ReceiptDetail (detail, false, 1, null, sale.LocationId)));
 		}
 
