@@ -178,22 +178,10 @@ namespace Warehouse.Business
 
 		/// <summary>The currency and language the sale, purchase and transfer receipts were last printed in together (-1, "": the operations' own).</summary>
 		[ConfigurationMember ("-1", PerWorkstation = true)]
-		public long PrintMultipleSaleReceiptsDefaultCurrencyId { get; set; }
+		public long PrintMultipleReceiptsDefaultCurrencyId { get; set; }
 
 		[ConfigurationMember ("", PerWorkstation = true)]
-		public string PrintMultipleSaleReceiptsDefaultLocaleId { get; set; }
-
-		[ConfigurationMember ("-1", PerWorkstation = true)]
-		public long PrintMultiplePurchaseReceiptsDefaultCurrencyId { get; set; }
-
-		[ConfigurationMember ("", PerWorkstation = true)]
-		public string PrintMultiplePurchaseReceiptsDefaultLocaleId { get; set; }
-
-		[ConfigurationMember ("-1", PerWorkstation = true)]
-		public long PrintMultipleTransferReceiptsDefaultCurrencyId { get; set; }
-
-		[ConfigurationMember ("", PerWorkstation = true)]
-		public string PrintMultipleTransferReceiptsDefaultLocaleId { get; set; }
+		public string PrintMultipleReceiptsDefaultLocaleId { get; set; }
 
 		#endregion
 

@@ -4,8 +4,8 @@ using Warehouse.Business.Documents;
 
 namespace Warehouse.Presentation.Dialogs
 {
-	/// <summary>Prints the receipts of several purchases at once; the currency and language chosen last are kept in the program's settings.</summary>
-	public class PrintMultiplePurchaseReceipts : PrintMultipleDocuments
+	/// <summary>Prints the receipts of several purchases at once, in the currency and language the operations' receipts were last printed in.</summary>
+	public class PrintMultiplePurchaseReceipts : PrintMultipleSaleReceipts
 	{
 		public PrintMultiplePurchaseReceipts (params Document [] documents)
 			: base (documents)
@@ -17,20 +17,6 @@ namespace Warehouse.Presentation.Dialogs
 		protected override void SetDialogTitle ()
 		{
 			DialogControl.Title = Translator.GetString ("Print Purchase Receipts");
-		}
-
-		protected override long GetDefaultCurrencyId () => BusinessDomain.AppConfiguration.PrintMultiplePurchaseReceiptsDefaultCurrencyId;
-
-		protected override void SetDefaultCurrencyId (long value)
-		{
-			BusinessDomain.AppConfiguration.PrintMultiplePurchaseReceiptsDefaultCurrencyId = value;
-		}
-
-		protected override string GetDefaultLocaleId () => BusinessDomain.AppConfiguration.PrintMultiplePurchaseReceiptsDefaultLocaleId;
-
-		protected override void SetDefaultLocaleId (string value)
-		{
-			BusinessDomain.AppConfiguration.PrintMultiplePurchaseReceiptsDefaultLocaleId = value;
 		}
 
 		protected override string GetErrorWhileGeneratingMessage () => Translator.GetString ("An error occurred while generating the purchase receipts:");

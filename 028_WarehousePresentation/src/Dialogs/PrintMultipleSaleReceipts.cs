@@ -4,7 +4,7 @@ using Warehouse.Business.Documents;
 
 namespace Warehouse.Presentation.Dialogs
 {
-	/// <summary>Prints the receipts of several sales at once; the currency and language chosen last are kept in the program's settings.</summary>
+	/// <summary>Prints the receipts of several sales at once; the currency and language chosen last are kept in the program's settings, for the purchase and transfer receipts too.</summary>
 	public class PrintMultipleSaleReceipts : PrintMultipleDocuments
 	{
 		public PrintMultipleSaleReceipts (params Document [] documents)
@@ -19,18 +19,18 @@ namespace Warehouse.Presentation.Dialogs
 			DialogControl.Title = Translator.GetString ("Print Sale Receipts");
 		}
 
-		protected override long GetDefaultCurrencyId () => BusinessDomain.AppConfiguration.PrintMultipleSaleReceiptsDefaultCurrencyId;
+		protected override long GetDefaultCurrencyId () => BusinessDomain.AppConfiguration.PrintMultipleReceiptsDefaultCurrencyId;
 
 		protected override void SetDefaultCurrencyId (long value)
 		{
-			BusinessDomain.AppConfiguration.PrintMultipleSaleReceiptsDefaultCurrencyId = value;
+			BusinessDomain.AppConfiguration.PrintMultipleReceiptsDefaultCurrencyId = value;
 		}
 
-		protected override string GetDefaultLocaleId () => BusinessDomain.AppConfiguration.PrintMultipleSaleReceiptsDefaultLocaleId;
+		protected override string GetDefaultLocaleId () => BusinessDomain.AppConfiguration.PrintMultipleReceiptsDefaultLocaleId;
 
 		protected override void SetDefaultLocaleId (string value)
 		{
-			BusinessDomain.AppConfiguration.PrintMultipleSaleReceiptsDefaultLocaleId = value;
+			BusinessDomain.AppConfiguration.PrintMultipleReceiptsDefaultLocaleId = value;
 		}
 
 		protected override string GetErrorWhileGeneratingMessage () => Translator.GetString ("An error occurred while generating the sale receipts:");

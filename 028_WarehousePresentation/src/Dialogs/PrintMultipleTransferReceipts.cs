@@ -4,8 +4,8 @@ using Warehouse.Business.Documents;
 
 namespace Warehouse.Presentation.Dialogs
 {
-	/// <summary>Prints the receipts of several transfers at once; the currency and language chosen last are kept in the program's settings.</summary>
-	public class PrintMultipleTransferReceipts : PrintMultipleDocuments
+	/// <summary>Prints the receipts of several transfers at once, in the currency and language the operations' receipts were last printed in.</summary>
+	public class PrintMultipleTransferReceipts : PrintMultipleSaleReceipts
 	{
 		public PrintMultipleTransferReceipts (params Document [] documents)
 			: base (documents)
@@ -17,20 +17,6 @@ namespace Warehouse.Presentation.Dialogs
 		protected override void SetDialogTitle ()
 		{
 			DialogControl.Title = Translator.GetString ("Print Transfer Receipts");
-		}
-
-		protected override long GetDefaultCurrencyId () => BusinessDomain.AppConfiguration.PrintMultipleTransferReceiptsDefaultCurrencyId;
-
-		protected override void SetDefaultCurrencyId (long value)
-		{
-			BusinessDomain.AppConfiguration.PrintMultipleTransferReceiptsDefaultCurrencyId = value;
-		}
-
-		protected override string GetDefaultLocaleId () => BusinessDomain.AppConfiguration.PrintMultipleTransferReceiptsDefaultLocaleId;
-
-		protected override void SetDefaultLocaleId (string value)
-		{
-			BusinessDomain.AppConfiguration.PrintMultipleTransferReceiptsDefaultLocaleId = value;
 		}
 
 		protected override string GetErrorWhileGeneratingMessage () => Translator.GetString ("An error occurred while generating the transfer receipts:");
