@@ -180,6 +180,13 @@ namespace Warehouse.Business
 		[ConfigurationMember ("")]
 		public string EmailSender { get; set; }
 
+		/// <summary>The currency and language the sale, purchase and transfer receipts were last printed in together (-1, "": the operations' own).</summary>
+		[ConfigurationMember ("-1", PerWorkstation = true)]
+		public long PrintMultipleReceiptsDefaultCurrencyId { get; set; }
+
+		[ConfigurationMember ("", PerWorkstation = true)]
+		public string PrintMultipleReceiptsDefaultLocaleId { get; set; }
+
 		#endregion
 
 		/// <summary>Whether an enabled device (Edit > Devices) serves each purpose.</summary>

@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using System.Linq;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Business.Documents;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using Warehouse.Presentation;
+using Warehouse.Presentation.Preview;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+	/// <summary>025's operation printers (/Warehouse/Presentation/OperationPrinter) and operation previews, over a SQLite database.</summary>
+	[Collection ("ModulesDatabase")]
+	public class OperationPrintersTests
+	{
+		static OperationPrintersTests ()
+		{
+			Application.Init ();
+		}
+
+		static IEnumerable<T> All<T> (Widget widget) where T : Widget =>
+			(widget is T found ? new [] { found } : new T [0]).Concat ((widget as Container)?.Children.SelectMany (All<T>) ?? new T [0]);
+
+		static Operation Saved (Data.OperationType type, long partnerId)
+		{
+			Operation operation;
+			switch (type) {
+			case Data.OperationType.Waste:
+				var waste = new Waste { PartnerId = partnerId };
+				waste.Details.Add (new WasteDetail { ItemId = 1, Quantity = 2 });
+				operation = waste;
+				break;
+			case Data.OperationType.Purchase:
+				var purchase = new Purchase { PartnerId = partnerId };
+				purchase.Details.Add (new PurchaseDetail { ItemId = 1, Quantity = 2, PriceIn = 3 });
+				operation = purchase;
+				break;
+			case Data.OperationType.Transfer:
+				var transfer = new Transfer { LocationId = new Location { Name = "Shop" }.CommitChanges ().Id, TargetLocationId = new Location { Name = "Store" }.CommitChanges ().Id };
+				transfer.Details.Add (new TransferDetail { ItemId = 1, Quantity = 2, PriceIn = 3, PriceOut = 4 });
+				operation = transfer;
+				break;
+			default:
+				var sale = new Sale { PartnerId = partnerId };
+				sale.Details.Add (new SaleDetail { ItemId = 1, ItemName = "Tea", Quantity = 2, PriceOut = 5 });
+				operation = sale;
+				break;
+			}
+			operation.Commit ();
+			return operation;
+		}
+
+		// reprint: the printer registered for the type reads the operations, makes their documents and shows its print dialog
+		[Theory]
+		[InlineData (Data.OperationType.Waste, "PrintMultiplePrintLabelTitle")]
+		[InlineData (Data.OperationType.SaleReceipt, "Print Sale Receipts")]
+		[InlineData (Data.OperationType.Purchase, "Print Purchase Receipts")]
+		[InlineData (Data.OperationType.Transfer, "Print Transfer Receipts")]
+		public void ThePrinterOfTheTypeShowsTheDocumentsOfItsOperationsInItsPrintDialog (Data.OperationType type, string title) => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			BusinessDomain.AppConfiguration = new ConfigurationProvider ();
+			BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner" };
+			Operation saved = Saved (type, new Partner { Name = "Client" }.CommitChanges ().Id);
+			var titles = new List<string> ();
+			try {
+				ChooseEditTests.AnswerNext (dialog => { titles.Add (dialog.Title); dialog.Respond (ResponseType.Cancel); });
+				Assert.True (EntityPrinter.PrintOperations (type, saved.Id));
+				Assert.Equal (title, Assert.Single (titles));
+				// an operation that is not there gives no document, and no dialog
+				Assert.False (EntityPrinter.PrintOperations (type, saved.Id + 100));
+				Assert.Single (titles);
+			} finally {
+				BusinessDomain.LoggedUser = null;
+				BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
+			}
+		});
+
+		// a transfer's receipt is made out to the location the goods entered, with the lines as they left the source
+		[Fact]
+		public void ATransferReceiptNamesItsTargetLocationAndTheLinesThatLeftTheSource () => BusinessServicesTests.Run ("SQLite", provider => {
+			var transfer = (Transfer) Saved (Data.OperationType.Transfer, 0);
+			var receipt = new TransferReceipt (Transfer.GetById (transfer.Id));
+			Assert.Equal (("Store", 8.0, 4.0), (receipt.RecipientName, receipt.TotalPlusVat, receipt.ReceiptDetails.Single ().Price));
+		});
+
+		// the invoice's preview shows the purchase it is issued for: its supplier and its lines
+		[Fact]
+		public void ThePurchasePreviewShowsThePurchaseOfAReceivedInvoice () => BusinessServicesTests.Run ("SQLite", provider => {
+			var purchase = new Purchase { PartnerId = new Partner { Name = "Supplier" }.CommitChanges ().Id };
+			purchase.Details.Add (new PurchaseDetail { ItemId = new Business.Entities.Item { Name = "Tea" }.CommitChanges ().Id, Quantity = 3, PriceIn = 2 });
+			purchase.Commit ();
+			var preview = (PreviewOperation) System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("PurchasePreviewOperation"));
+			preview.LoadOperation (Invoice.CreateFromPurchase (purchase));
+			Assert.Contains ("Supplier", All<Label> (preview).Select (l => l.Text));
+			Assert.Equal (1, All<Component.ListView.ListView> (preview).Single ().Model.Count);
+			preview.LoadOperation (null);
+			Assert.DoesNotContain ("Supplier", All<Label> (preview).Select (l => l.Text));
+		});
+	}
+}
