@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Net.Sockets;
 using Mono.Addins;
 using Warehouse.Business;
@@ -91,7 +92,7 @@ sealed class EthernetScaleDriver: ConnectorDriverBase<EthernetDeviceConnector>, 
 			bytes.Add(0x00);
 		}
 
-		var itemTexts = text.WrapLines(itemTextCharsPerLine, 2, true);
+		var itemTexts = text.WrapLines(itemTextCharsPerLine, 2, true).ToArray();
 		var textBytes = GetTextBytes(itemTexts[0]);
 		bytes.Add((byte)itemTextLines);
 		bytes.Add((byte)(textBytes.Length));

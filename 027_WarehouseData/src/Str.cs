@@ -48,6 +48,10 @@ public static class Str
     public static string First(this string value, int length) =>
         value == null || value.Length <= length ? value : value.Substring(0, length);
 
+    /// <summary>The last <paramref name="length"/> characters, or the whole text when shorter.</summary>
+    public static string Last(this string value, int length) =>
+        value == null || value.Length <= length ? value : value.Substring(value.Length - length);
+
     /// <summary>Shortens the text to the length; with an ellipsis the cut ends in "...".</summary>
     public static string Trim(this string value, int length, bool ellipsis = false)
     {

@@ -64,6 +64,9 @@ namespace Warehouse.Business.Devices
         /// <summary>The network address of a label scale programmed through its maker's library (AclasFiscalDriver).</summary>
         Address,
         /// <summary>The characters a line of a network kitchen printer holds (EthernetPrinterDriver8).</summary>
-        TextCharsPerLine
+        TextCharsPerLine,
+        /// <summary>The characters of a line and the lines (the font) of an item's text on a label scale (EthernetScaleDriver).</summary>
+        ItemTextCharsPerLine,
+        ItemTextLines
     }
 }
