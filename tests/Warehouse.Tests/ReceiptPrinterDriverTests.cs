@@ -42,7 +42,7 @@ namespace Warehouse.Tests
                 AnswerNext (d => {
                     Find<Entry> (d, "txtName").Text = "HP-210";
                     Find<ComboBox> (d, "cboDriver").SetSelection (DriverInfo.GetAll ().Single (i => i.Name == "EthernetPrinterDriver4").DriverType.FullName);
-                    Assert.Equal ("False", Find<Entry> (d, "txtOpenCashDrawer").Text);
+                    Assert.Equal ("False", Find<Entry> (d, "txt" + ConnectParameters.OpenCashDrawer).Text);
                     Find<CheckButton> (d, "chkCashReceiptPrinter").Active = true;
                     Find<Entry> (d, "txtNetworkAddress").Text = "127.0.0.1";
                     Find<Entry> (d, "txtNetworkPort").Text = printer.Port.ToString ();

@@ -20,7 +20,7 @@ namespace Warehouse.Business.Devices
 
 		public HashSet<DeviceCommands> SupportedCommands { get; }
 
-		/// <summary>The connector the driver reaches its device through (DriverBase&lt;T&gt;'s T), or null.</summary>
+		/// <summary>The connector the driver reaches its device through (the T of DriverBase&lt;T&gt; or ElectronicScaleBase&lt;T&gt;), or null.</summary>
 		public Type ConnectorType { get; }
 
 		public DevicePurpose Purposes { get; }
@@ -38,7 +38,7 @@ namespace Warehouse.Business.Devices
 			Attributes = driver.GetAttributes ();
 			SupportedCommands = (driver as IConnectableDevice)?.SupportedCommands ?? new HashSet<DeviceCommands> ();
 			for (Type type = DriverType; type != null && ConnectorType == null; type = type.BaseType)
-				if (type.IsGenericType && type.GetGenericTypeDefinition () == typeof (DriverBase<>))
+				if (type.IsGenericType && typeof (DeviceConnector).IsAssignableFrom (type.GetGenericArguments () [0]))
 					ConnectorType = type.GetGenericArguments () [0];
 
 			var purposes = new Dictionary<Type, DevicePurpose> {

@@ -39,7 +39,9 @@ namespace Warehouse.Presentation.Dialogs
 			{ ConnectParameters.PrintTotalOnly, () => Translator.GetString ("Print the total only:") },
 			{ ConnectParameters.CharsInLine, () => Translator.GetString ("Characters in a line:") },
 			{ ConnectParameters.LinesToFeedBeforeCut, () => Translator.GetString ("Lines fed before the cut:") },
-			{ ConnectParameters.ExternalDisplayType, () => Translator.GetString ("External display type:") }
+			{ ConnectParameters.ExternalDisplayType, () => Translator.GetString ("External display type:") },
+			{ ConnectParameters.ItemTextCharsPerLine, () => Translator.GetString ("Characters in a line of the item's text:") },
+			{ ConnectParameters.ItemTextLines, () => Translator.GetString ("Text font:") }
 		};
 
 		readonly Device device;
@@ -118,7 +120,8 @@ namespace Warehouse.Presentation.Dialogs
 			if (Attribute (driver, "PasswordUsed", "ConnParamPassword") is true)
 				shown.Add (ConnectParameters.Password);
 			foreach (string name in Enum.GetNames (typeof (ConnectParameters)))
-				if (driver.Attributes.TryGetValue ("ConnParam" + name + "DefVal", out object declaredValue))
+				if (driver.Attributes.TryGetValue ("ConnParam" + name + "DefVal", out object declaredValue) ||
+					Attribute (driver, "ConnParam" + name + "Visible") is true && driver.Attributes.TryGetValue ("ConnParam" + name, out declaredValue))
 					declared [(ConnectParameters) Enum.Parse (typeof (ConnectParameters), name)] = declaredValue;
 			shown.AddRange (declared.Keys.Except (shown).Where (parameterNames.ContainsKey));
 			uint row = 0;
@@ -144,6 +147,8 @@ namespace Warehouse.Presentation.Dialogs
 			switch (parameter) {
 			case ConnectParameters.BaudRate:
 				return Attribute (driver, "BaudRate", "Default baud rate", "ConnParamBaudRateDefVal") ?? 9600;
+			case ConnectParameters.NetworkPort:
+				return Attribute (driver, "ConnParamPortNumberDefVal");
 			case ConnectParameters.Password:
 				return Attribute (driver, "Password", "ConnParamPasswordDefVal");
 			default:
