@@ -1,24 +1,34 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 
 namespace Warehouse.Business.Devices
 {
     /// <summary>
-    /// A device reached over TCP at NetworkAddress:NetworkPort.
+    /// A device reached over TCP at NetworkAddress:NetworkPort, or by datagrams (UDP) when SocketType is Dgram.
     /// </summary>
     public class EthernetDeviceConnector : DeviceConnector
     {
         private TcpClient client;
         private NetworkStream stream;
+        private UdpClient udp;
+        private readonly System.Collections.Generic.Queue<byte> datagrams = new System.Collections.Generic.Queue<byte> ();
 
         public string NetworkAddress { get; set; }
 
         public int NetworkPort { get; set; }
 
-        public override bool IsConnected => client != null && client.Connected;
+        public ProtocolType ProtocolType { get; set; } = ProtocolType.Tcp;
 
-        public override int BytesToRead => client != null && client.Connected ? client.Available : 0;
+        public SocketType SocketType { get; set; } = SocketType.Stream;
+
+        /// <summary>Whether the driver closes the connection after each command; false keeps it open between commands.</summary>
+        public bool AutoDisconnect { get; set; }
+
+        public override bool IsConnected => udp != null || client != null && client.Connected;
+
+        public override int BytesToRead => udp != null ? datagrams.Count + udp.Available : client != null && client.Connected ? client.Available : 0;
 
         public void SetNetworkAddress (ConnectParametersCollection parameters)
         {
@@ -32,6 +42,13 @@ namespace Warehouse.Business.Devices
 
         public override void Connect ()
         {
+            if (SocketType == SocketType.Dgram) {
+                udp = new UdpClient ();
+                udp.Client.ReceiveTimeout = ReadTimeout;
+                udp.Connect (NetworkAddress, NetworkPort);
+                base.Connect ();
+                return;
+            }
             client = new TcpClient { ReceiveTimeout = ReadTimeout, SendTimeout = WriteTimeout };
             client.Connect (NetworkAddress, NetworkPort);
             stream = client.GetStream ();
@@ -42,17 +59,34 @@ namespace Warehouse.Business.Devices
         {
             stream?.Dispose ();
             client?.Close ();
+            udp?.Close ();
             stream = null;
             client = null;
+            udp = null;
+            datagrams.Clear ();
         }
 
         protected override void Write (byte [] message)
         {
+            if (udp != null) {
+                udp.Send (message, message.Length);
+                return;
+            }
             stream.Write (message, 0, message.Length);
         }
 
+        /// <summary>A datagram's bytes are read one at a time; a datagram that does not come within ReadTimeout is a SocketException (TimedOut).</summary>
         protected override byte Read ()
         {
+            if (udp != null) {
+                if (datagrams.Count == 0) {
+                    udp.Client.ReceiveTimeout = ReadTimeout;
+                    IPEndPoint from = null;
+                    foreach (byte received in udp.Receive (ref from))
+                        datagrams.Enqueue (received);
+                }
+                return datagrams.Dequeue ();
+            }
             stream.ReadTimeout = ReadTimeout;
             int b;
             try {
