@@ -9,7 +9,7 @@ using Warehouse.ReportDesigner;
 internal sealed class CustomReportGroupsPanel : GroupsEditPanel < CustomReportGroup >
 {
 
-	public CustomReportGroupsPanel (bool sortTreeGroups = false) : base (sortTreeGroups, false, false, null)
+	public CustomReportGroupsPanel (bool sortTreeGroups = false) : base (sortTreeGroups)
 	{
 	}
 

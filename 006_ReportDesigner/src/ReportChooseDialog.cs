@@ -17,6 +17,9 @@ using Warehouse.ReportDesigner;
 
 internal sealed class ReportChooseDialog : ChooseEdit<CustomReport>
 {
+	CustomReportGroupsPanel groupsPanel;
+	long[] selectedGroupIds;
+
 	public ReportChooseDialog ()
 	{
 		// Pick mode is set before Initialize so the base form is built as a chooser; setting it
@@ -61,10 +64,11 @@ internal sealed class ReportChooseDialog : ChooseEdit<CustomReport>
 		this.btnImport.Visible = false;
 		this.btnExport.Visible = false;
 		this.btnGroups.Visible = false;
-		this.btnLocation.Visible = false;
 
-		this.lblGridWidth.WidthRequest = 800;
-		this.groupsPanel.HideDeletedGroup = true;
+		this.grid.WidthRequest = 800;
+		this.groupsPanel = new CustomReportGroupsPanel { WidthRequest = 180 };
+		this.algGridGroups.Add (this.groupsPanel);
+		this.groupsPanel.Show ();
 
 		this.InitializeFormStrings ();
 		this.InitializeGrid ();
@@ -97,17 +101,27 @@ internal sealed class ReportChooseDialog : ChooseEdit<CustomReport>
 
 		// The toggle is made active and its handler is called directly, with null sender and args,
 		// so the groups panel opens without a user click. The handler must accept null arguments.
+		this.LoadGroupsState ();
 		this.btnGroups.Active = true;
 		this.groupsPanel.GroupsTree.Selection.Changed += this.GroupsTreeSelection_Changed;
 		this.btnGroups_Toggled (null, null);
 	}
 
-	protected override void LoadGroupsState ()
+	void LoadGroupsState ()
 	{
 		long groupId = ReportDesignerConfig.Addin.LastReportGroupId;
 		// A negative stored group id means no remembered group. A null selection makes
 		// GetAllEntities list every report.
 		this.selectedGroupIds = groupId >= 0 ? new[] { groupId } : null;
+		if (this.selectedGroupIds != null)
+			this.groupsPanel.SelectGroupId (groupId);
+	}
+
+	/// <summary>The reports of the group picked in the groups panel fill the grid.</summary>
+	void GroupsTreeSelection_Changed (object sender, EventArgs e)
+	{
+		this.selectedGroupIds = new[] { this.groupsPanel.GetSelectedGroupId () };
+		this.ReinitializeGrid (false, null);
 	}
 
 	/// <summary>
@@ -126,80 +140,12 @@ internal sealed class ReportChooseDialog : ChooseEdit<CustomReport>
 		this.entities.Sort ("Name", SortDirection.Ascending);
 	}
 
-	protected override Message GetMovingToGroupMessage (GroupBase dstGroup)
+	protected override void btnNew_Clicked(object o, EventArgs e)
 	{
-		return new Message (Translator.GetString ("Move report to group"), MessageIcon.None, String.Format (Translator.GetString ("Are you sure you want to move selected report to group \"{0}\"?"), dstGroup.Name), "Move" );
+		// As Edit does: the chooser closes, then a new report opens in the designer.
+		this.dlgChooseEdit.Respond (ResponseType.Cancel);
+		PresentationDomain.MainForm.AddNewPage( new ReportDesignerPage ( null, this.selectedGroupIds?[0] ) );
 	}
-
-	protected override void SelectFirstRow()
-	{
-		base.SelectFirstRow();
-
-		// Select is enabled only when the grid has at least one row, so an empty group cannot be
-		// confirmed.
-		this.btnOK.Sensitive = this.grid.Model.Count > 0;
-	}
-
-	#region Groups
-
-	protected override bool CanEditGroups
-	{
-		get { return true; }
-	}
-
-	protected override IEnumerable<GroupBase> GetAllGroups()
-	{
-		return CustomReportGroup.GetAll ();
-	}
-
-	protected override GroupBase CreateNewGroup()
-	{
-		return new CustomReportGroup ();
-	}
-
-	protected override void OnGroupCreated()
-	{
-		MenuIntegration.ReinitializeReportsStructure();
-	}
-
-	protected override void OnGroupRenamed()
-	{
-		MenuIntegration.ReinitializeReportsStructure();
-	}
-
-	/// <summary>
-	/// The group with Id 1 is taken as the root. If no group has that id, null is returned.
-	/// </summary>
-	protected override GroupBase GetAllGroupsRoot( IEnumerable<GroupBase> allGroups )
-	{
-		foreach ( CustomReportGroup group in allGroups )
-			if ( group.Id == 1 )
-				return group;
-
-		return null;
-	}
-
-	protected override DeletePermission GetDeletePermission(GroupBase group)
-	{
-		return CustomReportGroup.RequestDelete ( group.Id );
-	}
-
-	protected override void DeleteGroup(GroupBase group)
-	{
-		group.Delete();
-	}
-
-	protected override void OnGroupDeleted()
-	{
-		MenuIntegration.ReinitializeReportsStructure();
-	}
-
-	protected override void OnEntitiesMovedToAGroup()
-	{
-		MenuIntegration.ReinitializeReportsStructure();
-	}
-
-	#endregion
 
 	protected override void btnOK_Clicked(object o, EventArgs e)
 	{
@@ -247,7 +193,7 @@ internal sealed class ReportChooseDialog : ChooseEdit<CustomReport>
 		catch (ArgumentOutOfRangeException) { return; }
 
 		// The chooser is closed first, then the designer page is opened on the main form.
-		this.btnCancel_Clicked ( null, null );
+		this.dlgChooseEdit.Respond (ResponseType.Cancel);
 		PresentationDomain.MainForm.AddNewPage( new ReportDesignerPage ( report.Id, null ) );
 	}
 
@@ -270,19 +216,19 @@ internal sealed class ReportChooseDialog : ChooseEdit<CustomReport>
 
 	protected override bool AskDeleteSingleEntity(CustomReport report)
 	{
-		using ( MessageOkCancel d = new MessageOkCancel ( Translator.GetString( "Delete report" ), MessageIcon.None, String.Format( Translator.GetString ( "Are you sure you want to delete report \"{0}\"?" ), report.Name ), "Delete" ) )
-			return d.Run() == (int) ResponseType.Ok;
+		using ( MessageOkCancel d = new MessageOkCancel ( Translator.GetString( "Delete report" ), null, String.Format( Translator.GetString ( "Are you sure you want to delete report \"{0}\"?" ), report.Name ), "Delete" ) )
+			return d.Run() == ResponseType.Ok;
 	}
 
 	protected override bool AskDeleteMultipleEntities(int entityCount)
 	{
-		using ( MessageOkCancel d = new MessageOkCancel ( Translator.GetString( "Delete reports" ), MessageIcon.None, String.Format( Translator.GetString ( "Are you sure you want to delete {0} reports?" ), entityCount ), "Delete" ) )
-			return d.Run() == (int) ResponseType.Ok;
+		using ( MessageOkCancel d = new MessageOkCancel ( Translator.GetString( "Delete reports" ), null, String.Format( Translator.GetString ( "Are you sure you want to delete {0} reports?" ), entityCount ), "Delete" ) )
+			return d.Run() == ResponseType.Ok;
 	}
 
-	protected override void OnEntitiesChanged(params long[] reportIds)
+	protected override void OnEntitiesChanged(int? groupId = null)
 	{
-		base.OnEntitiesChanged(reportIds);
+		base.OnEntitiesChanged(groupId);
 
 		// The report cache is flushed after the base change handling, so later GetAll calls see
 		// the change.

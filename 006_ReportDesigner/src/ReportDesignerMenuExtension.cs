@@ -13,5 +13,8 @@ internal sealed class ReportDesignerMenuExtension : IMenuLauncher
         // Only the view menu call receives the main window instance.
         MenuIntegration.ExtendViewMenu(mainWindow);
         MenuIntegration.ExtendWindowMenu();
+        // The database was connected before the main window was made, so the reports menu the
+        // start-up launcher builds at each connection is built here the first time.
+        MenuIntegration.ReinitializeReportsStructure();
     }
 }

@@ -130,7 +130,7 @@ internal sealed class ReportDesignerPage : WbpBase
 		{
 			return;
 		}
-		LicenseChallengeChecker.se(Translator.GetString("reporter_license_limitations"));
+		LicenseChallengeChecker.Inform(Translator.GetString("reporter_license_limitations"));
 		ReportDesignerConfig.LicenseLimitationWarningDisplayed = true;
 	}
 
@@ -254,7 +254,7 @@ internal sealed class ReportDesignerPage : WbpBase
 				}
 			}
 		}
-		this.fieldCatalog.ge(list2);
+		this.fieldCatalog.AddLinkingSources(list2);
 		this.sourceSelector.SetSources(list2);
 		this.selectedFieldsManager.Populate(list2, list);
 		this.RefreshReportPreview();
@@ -291,7 +291,7 @@ internal sealed class ReportDesignerPage : WbpBase
 		{
 			return;
 		}
-		IList<string> columns = dataQueryResult.Result.Columns;
+		IList<string> columns = dataQueryResult.Columns.Select(column => column.Name).ToList();
 		indexA = columns.IndexOf(e.TargetColumn.ListCell.PropertyName);
 		indexB = columns.IndexOf(e.SourceColumn.ListCell.PropertyName);
 		DbField dbFieldA = dataQueryResult.Columns[indexA].Field;
@@ -426,7 +426,7 @@ internal sealed class ReportDesignerPage : WbpBase
 		}
 		FieldNode fieldNode = list[e.NewIndex];
 		ReportFilterBase reportFilterBase = this.filterControlAdapter.GetFilters()[e.NewIndex];
-		fieldNode.GetSettings().Visibility = (reportFilterBase.ColumnVisible ? VisibilityType.Visible : VisibilityType.AlwaysInvisible);
+		fieldNode.GetSettings().Visibility = (reportFilterBase.ColumnVisible ? VisibilityType.AlwaysVisible : VisibilityType.AlwaysInvisible);
 		if (ReferenceEquals(this.selectedFieldsManager.GetSelectedNode(), fieldNode))
 		{
 			this.viewSettings.LoadSettings(fieldNode.GetSettings());
@@ -532,7 +532,7 @@ internal sealed class ReportDesignerPage : WbpBase
 			this.query.RebuildFromNodes(selected, true);
 			using (ThreadScope threadScope = new ThreadScope())
 			{
-				resultDataTable = this.query.ExecuteReport(false);
+				resultDataTable = this.query.ExecuteReport(this.query.GetDataQuery());
 			}
 		}
 		this.viewportResult.SetQueryResult(resultDataTable);
@@ -545,7 +545,7 @@ internal sealed class ReportDesignerPage : WbpBase
 		if (selected.Length != 0)
 		{
 			this.query.RebuildFromNodes(selected, true);
-			this.filterControlAdapter.LoadFilters(this.query.Filters, this.query.Order);
+			this.filterControlAdapter.LoadFilters(this.query.Filters, this.query.Orders.FirstOrDefault());
 			return;
 		}
 		this.filterControlAdapter.LoadFilters(new FilterBase[0], null);
@@ -755,7 +755,7 @@ internal sealed class ReportDesignerPage : WbpBase
 		{
 			return;
 		}
-		ReportDesignerConfig.Addin.LastCustomReportExportFolder = Path.GetDirectoryName(fileName);
+		ReportDesignerConfig.Addin.LastCustomReportExportFolder = System.IO.Path.GetDirectoryName(fileName);
 		try
 		{
 			ColumnSettings[] columns = null;
@@ -802,7 +802,7 @@ internal sealed class ReportDesignerPage : WbpBase
 		StandardLicenseConsumer license = StandardLicenseConsumer.GetInstance();
 		if (license == null || license.Status != LicenseConsumerStatus.Valid)
 		{
-			LicenseChallengeChecker.se(Translator.GetString("custom_report_designer_save_disabled"));
+			LicenseChallengeChecker.Inform(Translator.GetString("custom_report_designer_save_disabled"));
 			return;
 		}
 		string initialFolderName = Directory.Exists(ReportDesignerConfig.Addin.LastCustomReportExportFolder) ? ReportDesignerConfig.Addin.LastCustomReportExportFolder : Environment.GetFolderPath(Environment.SpecialFolder.Personal);
@@ -822,12 +822,12 @@ internal sealed class ReportDesignerPage : WbpBase
 			Translator.GetString("custom_report_designer_choose_file"),
 			initialFolderName,
 			initialFileName + ".zip",
-			ref fileName,
+			out fileName,
 			new[] { fileFilter }))
 		{
 			return;
 		}
-		ReportDesignerConfig.Addin.LastCustomReportExportFolder = Path.GetDirectoryName(fileName);
+		ReportDesignerConfig.Addin.LastCustomReportExportFolder = System.IO.Path.GetDirectoryName(fileName);
 		FieldNode[] selected = this.selectedFieldsManager.GetCheckedNodes();
 		// The export writes the currently checked columns, not the last saved ones.
 		this.currentReport.SetColumnsFromNodes(selected);
@@ -889,7 +889,7 @@ internal sealed class ReportDesignerPage : WbpBase
 				{
 					// When enabled, stored view settings for this report type are reset to an
 					// empty collection before the result page opens.
-					ReportViewState.SetByClass(dataQueryResult.ReportType, new VisualizerSettingsCollection());
+					ReportViewState.SetByClass(this.query.ReportType, new VisualizerSettingsCollection());
 				}
 				wbp = new WbpReportResult(dataQueryResult, this.query)
 				{

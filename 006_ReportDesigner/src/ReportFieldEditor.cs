@@ -194,6 +194,12 @@ internal sealed partial class ReportFieldEditor : global::Gtk.HBox, global::Syst
         while (eventHandler != eventHandler2);
     }
 
+    /// <summary>The pages of the field's properties: the column's, then the filter's.</summary>
+    public enum EditorPage {
+        Column,
+        Filter
+    }
+
     public EditorPage ActivePage {
         set { nbkProperties.CurrentPage = (int)value; }
     }

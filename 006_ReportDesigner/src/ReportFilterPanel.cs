@@ -107,7 +107,7 @@ internal sealed class ReportFilterPanel : VBox
 		for (int row = table.Children.Length - 1; row >= 0; row--) {
 			Widget widget = table.Children [row];
 			table.Remove (widget);
-			var container = widget as Container;
+			var container = widget as Gtk.Container;
 			if (container != null) {
 				container.FocusChildSet -= ReportFilters_FocusChildSet;
 			}
@@ -129,7 +129,9 @@ internal sealed class ReportFilterPanel : VBox
 
 	ReportFilterBase AddReportEntry (FilterBase filter)
 	{
-		return AddReportEntry (ReportFilterBase.CreateFromFilterBase (filter));
+		// A filter without widgets of its own gets no row.
+		ReportFilterBase reportFilter = ReportFilterBase.CreateFromFilterBase (filter);
+		return reportFilter == null ? null : AddReportEntry (reportFilter);
 	}
 
 	ReportFilterBase AddReportEntry (ReportFilterBase filter)
@@ -139,13 +141,13 @@ internal sealed class ReportFilterPanel : VBox
 		// Each filter takes one new row, with the label in column 0, a 4-pixel spacer in column 1
 		// and the entry in column 2. Attaching at NRows makes the table grow by one row.
 		uint gridRowStart = table.NRows;
-		table.Attach (filter.LabelWidget, 0, 1, gridRowStart, gridRowStart + 1,
+		table.Attach (filter.Label, 0, 1, gridRowStart, gridRowStart + 1,
 			AttachOptions.Fill, AttachOptions.Fill, 0, 1);
 		table.Attach (box, 1, 2, gridRowStart, gridRowStart + 1, AttachOptions.Fill, AttachOptions.Fill, 0, 1);
 		table.Attach (filter.EntryWidget, 2, 3, gridRowStart, gridRowStart + 1,
 			AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill, 0, 1);
 		filter.ColumnVisibilityToggled += ItemOnColumnVisibilityToggled;
-		((Container)filter.EntryWidget).FocusChildSet += ReportFilters_FocusChildSet;
+		((Gtk.Container)filter.EntryWidget).FocusChildSet += ReportFilters_FocusChildSet;
 		return filter;
 	}
 
@@ -213,7 +215,7 @@ internal sealed class ReportFilterPanel : VBox
 		uint gridRowStart = table.NRows;
 		reportSortBy = sortCombo;
 		var box = new VBox { WidthRequest = 4 };
-		table.Attach (sortCombo.LabelWidget, 0, 1, gridRowStart, gridRowStart + 1,
+		table.Attach (sortCombo.Label, 0, 1, gridRowStart, gridRowStart + 1,
 			AttachOptions.Fill, AttachOptions.Fill, 0, 1);
 		table.Attach (box, 1, 2, gridRowStart, gridRowStart + 1, AttachOptions.Fill, AttachOptions.Fill, 0, 1);
 		table.Attach (sortCombo.EntryWidget, 2, 3, gridRowStart, gridRowStart + 1,

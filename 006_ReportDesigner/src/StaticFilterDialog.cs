@@ -99,21 +99,20 @@ internal sealed class StaticFilterDialog : DialogBase
 		// Cargar combos (Combinacion y Tipo - Logica y Tipo - Valores)
 		cboStaticCombineLogic.Load(
             ReportFieldCatalog.GetCombineLogicLabels(),
-            nameValue: OrdenDataTable.VAR_NAME,
-            keyValue: OrdenDataTable.DISPLAY_NAME,
-            selectedValue: _staticFilter.CombineLogic);
+            textMember: OrdenDataTable.VAR_NAME,
+            valueMember: OrdenDataTable.DISPLAY_NAME,
+            selected: _staticFilter.CombineLogic);
 
 		// Only the first filtered field decides which filter types are offered, and an empty field
-		// list fails on this index. FilterType.None is dropped so the user can never pick it.
+		// list fails on this index.
 		var filterTypes = ReportFieldCatalog.GetFilterTypesFor(_staticFilter.FilteredFields[0])
-			.Where(type => type != FilterType.None)
 			.Select(type => new KeyValuePair<string, FilterType>(ReportFieldCatalog.GetFilterTypeLabels()[type], type))
 			.ToList();
 
 		cboStaticFilterType.Load(filterTypes,
-			nameValue: OrdenDataTable.DISPLAY_NAME,
-			keyValue: OrdenDataTable.VAR_NAME,
-			selectedValue: _staticFilter.Type);
+			textMember: OrdenDataTable.DISPLAY_NAME,
+			valueMember: OrdenDataTable.VAR_NAME,
+			selected: _staticFilter.Type);
 		// Solo habilitar si hay opciones
 		cboStaticFilterType.Sensitive = filterTypes.Count > 1;
 
@@ -215,9 +214,9 @@ internal sealed class StaticFilterDialog : DialogBase
                 .Select(ft => new KeyValuePair<string, DataFilterLogic>(ReportFieldCatalog.GetFilterLogicLabels()[ft], ft)).ToList();
 
             cboStaticFilterLogic.Load(filterLogics,
-                nameValue: OrdenDataTable.DISPLAY_NAME,
-                keyValue: OrdenDataTable.VAR_NAME,
-                selectedValue: _staticFilter.Logic);
+                textMember: OrdenDataTable.DISPLAY_NAME,
+                valueMember: OrdenDataTable.VAR_NAME,
+                selected: _staticFilter.Logic);
             cboStaticFilterLogic.Sensitive = filterLogics.Count > 1; // Solo habilitar si hay opciones
         }
     }
@@ -320,10 +319,9 @@ internal sealed class StaticFilterDialog : DialogBase
 	[GLib.ConnectBefore]
     private void BtnOK_AccelCanActivate(object o, AccelCanActivateArgs args)
     {
-        // ConnectBefore makes this run ahead of Clicked. If an AutoComplete popup is open, Enter
-        // goes to that popup and the click that follows is ignored.
-        _pressTheEnterKey = EntryAutoComplete.HasVisibleAutoCompletes;
-        EntryAutoComplete.OnReturnPressed();
+        // ConnectBefore makes this run ahead of Clicked. An open completion popup (Gtk's) takes
+        // Enter itself, so a click that comes here is the button's own.
+        _pressTheEnterKey = false;
     }
 
     /// <summary>
@@ -360,10 +358,8 @@ internal sealed class StaticFilterDialog : DialogBase
 	[GLib.ConnectBefore]
     private void BtnCancel_AccelCanActivate(object o, AccelCanActivateArgs args)
     {
-        // Escape closes an open AutoComplete popup first, and the flag stops that same keypress
-        // from cancelling the dialog.
-        _pressTheEnterKey = EntryAutoComplete.HasVisibleAutoCompletes;
-        EntryAutoComplete.OnEscapePressed();
+        // An open completion popup (Gtk's) takes Escape itself, so it never cancels the dialog.
+        _pressTheEnterKey = false;
     }
 	#endregion
 }

@@ -16,6 +16,9 @@ namespace Warehouse.Presentation
 	public partial class FrmMain
 	{
 		readonly Window frmMain;
+
+		/// <summary>The main window's accelerators, which the pages' buttons take their shortcuts from.</summary>
+		public static AccelGroup AccelGroup { get; } = new AccelGroup ();
 		readonly MenuBar mnbMain = new MenuBar ();
 		readonly MenuItemCollectionBase mainMenu;
 		readonly WorkBook workBook = new WorkBook ();
@@ -41,6 +44,7 @@ namespace Warehouse.Presentation
 		public FrmMain ()
 		{
 			frmMain = new Window (DataHelper.ProductFullName) { Name = "frmMain" };
+			frmMain.AddAccelGroup (AccelGroup);
 			frmMain.SetDefaultSize (1000, 700);
 			frmMain.Icon = FormHelper.LoadImage ("Icons.AppMain32.png").Pixbuf;
 			frmMain.DeleteEvent += (o, args) => Application.Quit ();

@@ -170,6 +170,28 @@ namespace Warehouse.Presentation
 			BarcodeRead -= handler;
 		}
 
+		/// <summary>
+		/// Opens the report of the menu item <paramref name="sender"/>: the entry of the reports tree
+		/// of the item's name makes its report, whose filters are asked for, and the result opens in
+		/// a page of its own.
+		/// </summary>
+		public static void CreateReport (object sender)
+		{
+			string name = (sender as Warehouse.Presentation.OS.MenuItemBase)?.Name;
+			ReportEntryNode node = ReportsTree.FindNode (entry => entry.Name == name && entry.Value != null);
+			if (node == null)
+				return;
+			var report = (ReportQueryBase) Activator.CreateInstance (node.Value, node.Args as object [] ?? new object [0]);
+			WbpReportResult page;
+			using (var filter = new ReportFilter (report)) {
+				filter.SetDataQuery ();
+				if (filter.Run () != ResponseType.Ok)
+					return;
+				page = new WbpReportResult (filter.ExecuteReport (true), report) { Title = filter.Title };
+			}
+			MainForm.AddNewPage (page);
+		}
+
 		/// <summary>Applies the logged user's restrictions to the main window's menus again.</summary>
 		public static void RefreshMainFormRestrictions (bool fullReload = false)
 		{

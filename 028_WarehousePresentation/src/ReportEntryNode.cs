@@ -27,6 +27,12 @@ namespace Warehouse.Presentation
 			Children = new List<ReportEntryNode> (children);
 		}
 
+		/// <param name="args">The arguments of the report type's constructor (an object[] is spread over its parameters).</param>
+		public ReportEntryNode (string name, object args, Type value) : this (name, value)
+		{
+			Args = args;
+		}
+
 		/// <summary>This node, or the first under it, depth first, that <paramref name="predicate"/> picks.</summary>
 		public ReportEntryNode FindNode (Func<ReportEntryNode, bool> predicate)
 		{

@@ -375,6 +375,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false")]
 		public bool AppSetupFinished { get; set; }
 
+		/// <summary>Whether a report's result page opens with the view it was last shown in, rather than anew.</summary>
+		[ConfigurationMember ("false")]
+		public bool PreserveLastReportResultView { get; set; }
+
 		/// <summary>The class name of the page the main window opens at the start, as a setup purpose chose it.</summary>
 		[ConfigurationMember ("")]
 		public string StartupPageClass { get; set; }

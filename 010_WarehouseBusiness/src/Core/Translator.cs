@@ -187,6 +187,12 @@ namespace Warehouse.Business
 			return GetString (field.StrongField.ToString ());
 		}
 
+		/// <summary>The name of a report's filter of <paramref name="label"/>.</summary>
+		public static string GetReportFilterName (DataFilterLabel label)
+		{
+			return GetString (label.ToString ());
+		}
+
 		/// <summary>The name of the quarter <paramref name="date"/> falls in, such as "Q2".</summary>
 		public static string GetQuarterName (DateTime date)
 		{

@@ -3,10 +3,19 @@ using Warehouse.Data;
 namespace Warehouse.Business.Entities
 {
 	/// <summary>
+	/// What a group of entities and a tag have in common: its Id and the name it is shown by.
+	/// </summary>
+	public abstract class GroupBase
+	{
+		public long Id { get; set; } = -1;
+		public string Name { get; set; } = string.Empty;
+	}
+
+	/// <summary>
 	/// A group that items, partners or locations are sorted into. A group knows its parent by
 	/// the parent's code, and is known to other databases by its Guid.
 	/// </summary>
-	public abstract class GroupBase<T> : ICacheableEntity<T> where T : GroupBase<T>, new ()
+	public abstract class GroupBase<T> : GroupBase, ICacheableEntity<T> where T : GroupBase<T>, new ()
 	{
 		private static EntityTable<T> table;
 
@@ -14,9 +23,7 @@ namespace Warehouse.Business.Entities
 
 		protected abstract string TableName { get; }
 
-		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
-		public string Name { get; set; } = string.Empty;
 		public string ParentCode { get; set; } = string.Empty;
 		public string Guid { get; set; } = System.Guid.NewGuid ().ToString ();
 

@@ -6,7 +6,7 @@ namespace Warehouse.Business.Entities
 	/// A tag that items are marked with, such as the accounting tags that the accounting export
 	/// reads the purchase and sale accounts from.
 	/// </summary>
-	public class ItemsTag : ICacheableEntity<ItemsTag>
+	public class ItemsTag : GroupBase, ICacheableEntity<ItemsTag>
 	{
 		private static readonly EntityTable<ItemsTag> table = new EntityTable<ItemsTag> ("itemstags", "Name", "ParentID=ParentId", "Type", "MinSelected", "MaxSelected");
 
@@ -15,8 +15,6 @@ namespace Warehouse.Business.Entities
 		/// <summary>The ties of items to their tags (read each time).</summary>
 		public static ItemsTagConnections ConnectionCache { get; } = new ItemsTagConnections ();
 
-		public long Id { get; set; } = -1;
-		public string Name { get; set; } = string.Empty;
 		/// <summary>The tag this one is under; 0 for a tag at the top.</summary>
 		public long ParentId { get; set; }
 		/// <summary>What the tag is for: Modifiers for the modifier classes of the touch screen's order lines.</summary>

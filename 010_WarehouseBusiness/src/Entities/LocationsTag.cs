@@ -15,7 +15,7 @@ namespace Warehouse.Business.Entities
 	/// A tag that locations are marked with, such as the location types (rooms, apartments) that
 	/// bookings are made for.
 	/// </summary>
-	public class LocationsTag : ICacheableEntity<LocationsTag>
+	public class LocationsTag : GroupBase, ICacheableEntity<LocationsTag>
 	{
 		private static readonly EntityTable<LocationsTag> table = new EntityTable<LocationsTag> ("locationstags", "Name", "Code");
 
@@ -23,8 +23,6 @@ namespace Warehouse.Business.Entities
 
 		public static LocationsTagConnections ConnectionCache { get; } = new LocationsTagConnections ();
 
-		public long Id { get; set; } = -1;
-		public string Name { get; set; } = string.Empty;
 		public string Code { get; set; } = string.Empty;
 
 		public static LocationsTag GetById (long id)

@@ -3,7 +3,7 @@ using Warehouse.Data;
 namespace Warehouse.Business.Entities
 {
 	/// <summary>A tag that users are marked with, such as the kiosk's administrators.</summary>
-	public class UsersTag : ICacheableEntity<UsersTag>
+	public class UsersTag : GroupBase, ICacheableEntity<UsersTag>
 	{
 		private static readonly EntityTable<UsersTag> table = new EntityTable<UsersTag> ("userstags", "Name");
 
@@ -11,8 +11,6 @@ namespace Warehouse.Business.Entities
 
 		public static UsersTagConnections ConnectionCache { get; } = new UsersTagConnections ();
 
-		public long Id { get; set; } = -1;
-		public string Name { get; set; } = string.Empty;
 
 		public static UsersTag GetById (long id)
 		{

@@ -47,8 +47,7 @@ namespace Warehouse.Presentation.Dialogs
 			btnOK.SetChildImage (FormHelper.LoadImage ("Icons.Ok24.png"));
 			btnCancel.SetChildImage (FormHelper.LoadImage ("Icons.Cancel24.png"));
 			foreach (FilterBase filter in report.Filters) {
-				ReportFilterBase widget = filter is FilterDateRange range ? new ReportFilterDateRange (range) :
-					filter is FilterFind find ? (ReportFilterBase) new ReportFilterFind (find) : null;
+				ReportFilterBase widget = ReportFilterBase.CreateFromFilterBase (filter);
 				if (widget == null)
 					continue;
 				uint row = (uint) filters.Count;
@@ -85,6 +84,13 @@ namespace Warehouse.Presentation.Dialogs
 			foreach (KeyValuePair<FilterBase, ReportFilterBase> filter in filters)
 				filter.Value.GetDataFilter ();
 			return report.GetDataQuery ();
+		}
+
+		/// <summary>Runs the report on the query of the filters; with <paramref name="validate"/> null where a filter's text cannot be read.</summary>
+		public DataQueryResult ExecuteReport (bool validate)
+		{
+			DataQuery query = GetDataQuery (validate);
+			return query == null ? null : report.ExecuteReport (query);
 		}
 
 		void btnOK_Clicked (object o, EventArgs args)

@@ -126,6 +126,12 @@ namespace Warehouse.Presentation.OS
 			return this;
 		}
 
+		/// <summary>Keeps the item off the toolbar; the main window here has no toolbar.</summary>
+		public MenuItemBase DisableForToolbar ()
+		{
+			return this;
+		}
+
 		/// <summary>
 		/// Restricts the item for every user, whatever their own rights: a restricted item is hidden
 		/// until the restrictions are refreshed again.

@@ -15,6 +15,21 @@ namespace Warehouse.Presentation.Reporting
 	{
 		public event EventHandler FilterChanged;
 
+		/// <summary>Raised when the filter's column is shown or hidden (<see cref="ColumnVisible"/>).</summary>
+		public event EventHandler ColumnVisibilityToggled;
+
+		/// <summary>The widgets of a report's filter, for the filters that have them; null for the others.</summary>
+		public static ReportFilterBase CreateFromFilterBase (FilterBase filter)
+		{
+			return filter is FilterDateRange range ? new ReportFilterDateRange (range) :
+				filter is FilterFind find ? (ReportFilterBase) new ReportFilterFind (find) : null;
+		}
+
+		protected void OnColumnVisibilityToggled ()
+		{
+			ColumnVisibilityToggled?.Invoke (this, EventArgs.Empty);
+		}
+
 		public abstract Widget Label { get; }
 		public abstract Widget EntryWidget { get; }
 		public abstract bool ColumnVisible { get; set; }
@@ -53,7 +68,13 @@ namespace Warehouse.Presentation.Reporting
 		public override bool ColumnVisible
 		{
 			get { return filter.ColumnVisible; }
-			set { filter.ColumnVisible = value; }
+			set
+			{
+				if (filter.ColumnVisible == value)
+					return;
+				filter.ColumnVisible = value;
+				OnColumnVisibilityToggled ();
+			}
 		}
 
 		/// <summary>Shows the filter's label: its DataFilterLabel in words, "DocumentDate" as "Document date:".</summary>

@@ -16,6 +16,25 @@ namespace Warehouse.Presentation.Visualization
 	{
 		readonly ListView grid = new ListView { Name = "grid" };
 
+		/// <summary>Raised when a result has been laid out in the table.</summary>
+		public event System.EventHandler Initialized;
+
+		/// <summary>Whether a column's header may be dragged onto another's (<see cref="ColumnsReordered"/>).</summary>
+		public bool AllowColumnsReorder
+		{
+			get { return grid.AllowColumnsReorder; }
+			set { grid.AllowColumnsReorder = value; }
+		}
+
+		public event System.EventHandler<ColumnReorderEventArgs> ColumnsReordered
+		{
+			add { grid.ColumnsReordered += value; }
+			remove { grid.ColumnsReordered -= value; }
+		}
+
+		/// <summary>How many rows the table shows at its present height.</summary>
+		public int MaxRowsInWindow => grid.MaxRowsInWindow;
+
 		public TableVisualizer ()
 		{
 			Add (grid);
@@ -33,10 +52,11 @@ namespace Warehouse.Presentation.Visualization
 				ColumnInfo column = result.Columns [i];
 				if ((result.Query != null && !DataQueryVisualizer.CheckColumnVisible (result, i)) || (column.Field != null && hidden.Contains (column.Field)))
 					continue;
-				columns.Add (new Column (ReportProvider.GetReportFieldColumnName (result, i), new RowValueCell (i), 1, column.Name));
+				columns.Add (new Column (ReportProvider.GetReportFieldColumnName (result, i), new RowValueCell (i, column.Name), 1, column.Name));
 			}
 			grid.ColumnController = columns;
 			grid.Model = (System.Collections.IList) result.Result ?? new List<LazyTableDataRow> ();
+			Initialized?.Invoke (this, System.EventArgs.Empty);
 		}
 
 		/// <summary>Shows the value at its index in the row.</summary>
@@ -44,7 +64,8 @@ namespace Warehouse.Presentation.Visualization
 		{
 			readonly int index;
 
-			public RowValueCell (int index) : base (string.Empty)
+			/// <param name="name">The result column's name, the cell's PropertyName.</param>
+			public RowValueCell (int index, string name) : base (name ?? string.Empty)
 			{
 				this.index = index;
 			}

@@ -42,7 +42,7 @@ namespace Warehouse.ReportDesigner {
 
             if (reportsMenu == null) {
                 reportsMenu = osIntegration.CreateMenuItem("ReportsMenu", caption);
-                mainMenu.InsertAfter("ToolsMenu", reportsMenu);
+                mainMenu.InsertAfter("mnuTools", reportsMenu);
             }
             else {
                 // Clearing instead of recreating keeps the menu's position after "ToolsMenu" and
@@ -54,17 +54,17 @@ namespace Warehouse.ReportDesigner {
 
             if (reportsRestrictionsNode == null) {
                 reportsRestrictionsNode = new RestrictionNode("ReportsMenu", caption);
-                BusinessDomain.RestrictionTree.InsertAfter("ToolsMenu", new RestrictionNode[] { reportsRestrictionsNode });
+                BusinessDomain.RestrictionTree.InsertAfter("mnuTools", new RestrictionNode[] { reportsRestrictionsNode });
             }
             else {
                 reportsRestrictionsNode.Children.Clear();
             }
 
-            ReportEntryNode reportsTreeNode = PresentationDomain.ReportsTree.FindNode("ReportsMenu");
+            ReportEntryNode reportsTreeNode = PresentationDomain.ReportsTree.FindNode(node => node.Name == "ReportsMenu");
 
             if (reportsTreeNode == null) {
                 reportsTreeNode = new ReportEntryNode("ReportsMenu", null);
-                PresentationDomain.ReportsTree.InsertAfter("ToolsMenu", new ReportEntryNode[] { reportsTreeNode });
+                PresentationDomain.ReportsTree.InsertAfter("mnuReports", new ReportEntryNode[] { reportsTreeNode });
             }
             else {
                 reportsTreeNode.Children.Clear();
@@ -76,9 +76,7 @@ namespace Warehouse.ReportDesigner {
 
             // Restrictions are applied after the whole tree is built, so nested report items are
             // covered too.
-            long loggedInUserId = BusinessDomain.LoggedInUser.Id;
-            reportsMenu.ApplyRestriction(loggedInUserId);
-            mainForm.RefreshMenuShortcuts();
+            mainForm.RefreshRestrictions();
         }
 
         /// <summary>
@@ -161,7 +159,7 @@ namespace Warehouse.ReportDesigner {
             else {
                 // Only the sender is passed, so the report to open must be resolved from the menu
                 // item itself.
-                reportMenu.Activated += (sender, e) => PresentationDomain.CreateReport(sender, null, null, null);
+                reportMenu.Activated += (sender, e) => PresentationDomain.CreateReport(sender);
                 reportTreeNode = new ReportEntryNode(reportRestrictionName, new object[] { customReport.Id }, typeof(CustomReportQuery));
             }
 
@@ -184,7 +182,7 @@ namespace Warehouse.ReportDesigner {
                 .CreateMenuItem("Report", () => Translator.GetString("Report"))
                 .DisableForToolbar();
 
-            MenuIntegration.mainForm.MainMenu.InsertBefore("HelpMenu", reportMenu, true);
+            MenuIntegration.mainForm.MainMenu.InsertBefore("mnuHelp", reportMenu, true);
 
             MenuItemCollectionBase reportSubMenu = reportMenu.SubItems;
 
@@ -231,23 +229,23 @@ namespace Warehouse.ReportDesigner {
         }
 
         private static void ViewValuesWithoutUnitsItem_Activated(object sender, EventArgs e) {
-            ExecuteReportMenuCommand(sender, ReportDesignerPage.PanelKind.ViewValuesWithoutUnits);
+            ExecuteReportMenuCommand(sender, ReportDesignerPage.PanelKind.Results);
         }
 
         private static void ViewOriginalValuesItem_Activated(object sender, EventArgs e) {
-            ExecuteReportMenuCommand(sender, ReportDesignerPage.PanelKind.ViewOriginalValues);
+            ExecuteReportMenuCommand(sender, ReportDesignerPage.PanelKind.AvailableFields);
         }
 
         private static void AlwaysConvertToReportingCurrencyItem_Activated(object sender, EventArgs e) {
-            ExecuteReportMenuCommand(sender, ReportDesignerPage.PanelKind.AlwaysConvertToReportingCurrency);
+            ExecuteReportMenuCommand(sender, ReportDesignerPage.PanelKind.Selected);
         }
 
         private static void FillDocumentsWithRelatedItem_Activated(object sender, EventArgs e) {
-            ExecuteReportMenuCommand(sender, ReportDesignerPage.PanelKind.FillWithJoinedData);
+            ExecuteReportMenuCommand(sender, ReportDesignerPage.PanelKind.Preview);
         }
 
         private static void ViewTotalsItem_Activated(object sender, EventArgs e) {
-            ExecuteReportMenuCommand(sender, ReportDesignerPage.PanelKind.ViewTotals);
+            ExecuteReportMenuCommand(sender, ReportDesignerPage.PanelKind.Workflow);
         }
 
         private static void ExecuteReportMenuCommand(object sender, ReportDesignerPage.PanelKind panel) {
@@ -282,11 +280,11 @@ namespace Warehouse.ReportDesigner {
 
             reportView.RestoreDockVisibility();
 
-            viewValuesWithoutUnitsItem.Active = reportView.IsPanelVisible(ReportDesignerPage.PanelKind.ViewValuesWithoutUnits);
-            viewOriginalValuesItem.Active = reportView.IsPanelVisible(ReportDesignerPage.PanelKind.ViewOriginalValues);
-            alwaysConvertToReportingCurrencyItem.Active = reportView.IsPanelVisible(ReportDesignerPage.PanelKind.AlwaysConvertToReportingCurrency);
-            fillDocumentsWithRelatedItem.Active = reportView.IsPanelVisible(ReportDesignerPage.PanelKind.FillWithJoinedData);
-            viewTotalsItem.Active = reportView.IsPanelVisible(ReportDesignerPage.PanelKind.ViewTotals);
+            viewValuesWithoutUnitsItem.Active = reportView.IsPanelVisible(ReportDesignerPage.PanelKind.Results);
+            viewOriginalValuesItem.Active = reportView.IsPanelVisible(ReportDesignerPage.PanelKind.AvailableFields);
+            alwaysConvertToReportingCurrencyItem.Active = reportView.IsPanelVisible(ReportDesignerPage.PanelKind.Selected);
+            fillDocumentsWithRelatedItem.Active = reportView.IsPanelVisible(ReportDesignerPage.PanelKind.Preview);
+            viewTotalsItem.Active = reportView.IsPanelVisible(ReportDesignerPage.PanelKind.Workflow);
 
             loading = false;
 
@@ -308,7 +306,7 @@ namespace Warehouse.ReportDesigner {
             fillDocumentsWithRelatedItem.Visible = visible;
             viewTotalsItem.Visible = visible;
             newWindowItem.Visible = visible;
-            UserRestrictionState restrictionState = visible ? UserRestrictionState.Allowed : UserRestrictionState.Hidden;
+            UserRestrictionState restrictionState = visible ? UserRestrictionState.Allowed : UserRestrictionState.Restricted;
 
             reportMenu.SetRestrictionForAll(restrictionState);
             viewValuesWithoutUnitsItem.SetRestrictionForAll(restrictionState);
@@ -325,19 +323,19 @@ namespace Warehouse.ReportDesigner {
         /// </summary>
         private static void ReportView_PanelVisibilityChanged(object sender, ReportDesignerPage.ViewVisibilityEventArgs e) {
             switch (e.GetView()) {
-                case ReportDesignerPage.PanelKind.ViewValuesWithoutUnits:
+                case ReportDesignerPage.PanelKind.Results:
                     viewValuesWithoutUnitsItem.Active = e.IsVisible();
                     break;
-                case ReportDesignerPage.PanelKind.ViewOriginalValues:
+                case ReportDesignerPage.PanelKind.AvailableFields:
                     viewOriginalValuesItem.Active = e.IsVisible();
                     break;
-                case ReportDesignerPage.PanelKind.AlwaysConvertToReportingCurrency:
+                case ReportDesignerPage.PanelKind.Selected:
                     alwaysConvertToReportingCurrencyItem.Active = e.IsVisible();
                     break;
-                case ReportDesignerPage.PanelKind.FillWithJoinedData:
+                case ReportDesignerPage.PanelKind.Preview:
                     fillDocumentsWithRelatedItem.Active = e.IsVisible();
                     break;
-                case ReportDesignerPage.PanelKind.ViewTotals:
+                case ReportDesignerPage.PanelKind.Workflow:
                     viewTotalsItem.Active = e.IsVisible();
                     break;
             }

@@ -19,6 +19,10 @@ namespace Warehouse.ReportDesigner {
             set { type = value; }
         }
 
+        /// <summary>How the filter's conditions are joined.</summary>
+        [JsonConverter(typeof(StringEnumConverter))]
+        public ConditionCombineLogic CombineLogic { get; set; }
+
         /// <summary>
         /// Builds a temporary column filter from this filter's fields, logic and type, loads this
         /// filter's values into it, and returns its readable text.

@@ -88,6 +88,39 @@ namespace Warehouse.Component.ListView
         public CellStyleProvider CellStyleProvider { get; set; }
         public bool HeaderVisible { get; set; } = true;
 
+        /// <summary>When set, a column's header dragged onto another's moves the column to that place (<see cref="ColumnsReordered"/>).</summary>
+        public bool AllowColumnsReorder { get; set; }
+
+        public event EventHandler<ColumnReorderEventArgs> ColumnsReordered;
+
+        private int reorderedColumn = -1;
+
+        /// <summary>How many rows the list shows at its present height.</summary>
+        public int MaxRowsInWindow => VisibleRowCount;
+
+        private int HeaderColumnAt (double x)
+        {
+            int [] widths = GetColumnWidths (Allocation.Width, out int [] offsets);
+            for (int i = 0; i < widths.Length; i++)
+                if (widths [i] > 0 && x >= offsets [i] && x < offsets [i] + widths [i])
+                    return i;
+            return -1;
+        }
+
+        protected override bool OnButtonReleaseEvent (EventButton evnt)
+        {
+            int source = reorderedColumn;
+            reorderedColumn = -1;
+            int target = source >= 0 && evnt.Y < HeaderHeight ? HeaderColumnAt (evnt.X) : -1;
+            if (target < 0 || target == source)
+                return base.OnButtonReleaseEvent (evnt);
+            Column sourceColumn = columnController [source], targetColumn = columnController [target];
+            columnController.Remove (sourceColumn);
+            columnController.Insert (target, sourceColumn);
+            ColumnsReordered?.Invoke (this, new ColumnReorderEventArgs (sourceColumn, targetColumn));
+            return true;
+        }
+
         public bool FooterVisible { get; set; }
 
         public int RowCount => model?.Count ?? 0;
@@ -373,6 +406,8 @@ namespace Warehouse.Component.ListView
         {
             if (!HasFocus)
                 GrabFocus ();
+            if (AllowColumnsReorder && evnt.Y < HeaderHeight)
+                reorderedColumn = HeaderColumnAt (evnt.X);
             if (SortColumnsHint && evnt.Y < HeaderHeight && model is Warehouse.Data.Model.ISortable sortable) {
                 int [] widths = GetColumnWidths (Allocation.Width, out int [] offsets);
                 int column = -1;
