@@ -40,14 +40,18 @@ using Warehouse.DocumentDesigner;
         private static IList<SaleDetail> barcodesPrintable;
         private static LabelPrintJob barcode;
         private static IList<SaleDetail> barcodesToPrint;
+        /// <summary>The label's form being designed, on the label's paper size.</summary>
+        private GtkFormPrintDocument PrintDocument;
+        /// <summary>The first item's label, under the design.</summary>
+        private PrintPreview printPreview;
 
 		#endregion Fields
 
 		#region Constructors (1)
 
-        private BarcodeTemplateDesigner()
+        private BarcodeTemplateDesigner() : base(null)
         {
-            Notebook.DockLayoutFile = ConfigFileBackupPaths.GetSecondaryBackupPath();
+            InitializeForm();
         }
 
 		#endregion Constructors
@@ -67,7 +71,7 @@ using Warehouse.DocumentDesigner;
             get { return "This designer prepares barcode, that can be produced with the label printers"; }
         }
 
-        public override string DefaultPrinter
+        public string DefaultPrinter
         {
             get
             {
@@ -98,7 +102,7 @@ using Warehouse.DocumentDesigner;
 
 		#region Methods inherited from WbpDocumentDesigner
 
-        protected override void InitializeForm()
+        private void InitializeForm()
 		{
             // A fresh job is built from the last saved sheet and label, and then overwritten with
             // the sheet, template and size of the job passed in. The passed-in design therefore
@@ -115,14 +119,17 @@ using Warehouse.DocumentDesigner;
 			barcode = null;
 			barcodesPrintable = barcodesToPrint;
 			barcodesToPrint = null;
-            base.InitializeForm();
-            algImport.Visible = true;
-            btnReset.Visible = false;
-            algTemplate.Visible = false;
-            cboTemplate.Visible = false;
+            PrintDocument = GetPrintDocument();
+            LoadForm(PrintDocument.FormToPrint, null);
+            btnImport.Visible = true;
+            var btnPrint = new Button { Label = Translator.GetString("Print") };
+            btnPrint.Clicked += btnPrint_Clicked;
+            ((Box) btnSave.Parent).PackStart(btnPrint, false, false, 0);
+            btnPrint.Show();
+            RefreshPreview();
 		}
 
-        protected override GtkFormPrintDocument GetPrintDocument(string template = null)
+        private GtkFormPrintDocument GetPrintDocument(string template = null)
         {
             Form formToPrint;
             using (new DesignScope())
@@ -132,24 +139,22 @@ using Warehouse.DocumentDesigner;
             FullPagePrintDocument printDocument = new FullPagePrintDocument(formToPrint);
             // The label size is divided by 1.3899 to turn label units into paper units. For
             // example, a width of 139 becomes about 100.
-            printDocument.SetCustomPaperSize(barcodePrinting.GetLabel().Size.Width / 1.3899, barcodePrinting.GetLabel().Size.Height / 1.3899);
+            printDocument.SetCustomPaperSize(barcodePrinting.GetLabel().Size.Width / 1.3899, barcodePrinting.GetLabel().Size.Height / 1.3899, Unit.Mm);
             // The template is written back from the created form so that the label keeps whatever
             // the form object serialises, attachment references included.
             barcodePrinting.GetLabel().Template = formToPrint.GetXmlElement();
             return printDocument;
         }
 
-        protected override void OnDesignSurfacePropertyChanged(object o, System.ComponentModel.PropertyChangedEventArgs e)
+        private void OnDesignSurfacePropertyChanged(object o, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            // Only changes to the design form itself are handled. All other property changes are
-            // dropped here and never reach the base handler.
+            // Only changes to the design form itself are handled.
             if (e.PropertyName != "DesignForm")
                 return;
-            base.OnDesignSurfacePropertyChanged(o, e);
             barcodePrinting.GetLabel().Template = PrintDocument.FormToPrint.GetXmlElement();
         }
 
-        protected override void RefreshPreview()
+        private void RefreshPreview()
         {
             // The old preview's form and document are disposed before a new preview replaces them,
             // so their resources are not left behind.
@@ -161,13 +166,17 @@ using Warehouse.DocumentDesigner;
             // The preview shows only the first item. With an empty list the detail form gets null.
             GtkFormPrintDocument printForm = new FullPagePrintDocument(barcodePrinting.CreateDetailForm(barcodesPrintable.FirstOrDefault()));
 
-            printForm.SetPrinterSettings(cboPrinter.GetSelectedText());
-            printForm.SetCustomPaperSize(barcodePrinting.GetLabel().Size.Width / 1.3899, barcodePrinting.GetLabel().Size.Height / 1.3899);
-            // The preview is placed in the second notebook page, and it is shown right away only
-            // when that page is the current one.
-            Widget target = Notebook.Notebook[1];
-
-            printPreview = CreatePrintPreview(printForm, (Container)target, (DesignerPages)Notebook.Notebook.CurrentPageIndex == DesignerPages.Preview);
+            printForm.SetPrinterSettings(DefaultPrinter);
+            printForm.SetCustomPaperSize(barcodePrinting.GetLabel().Size.Width / 1.3899, barcodePrinting.GetLabel().Size.Height / 1.3899, Unit.Mm);
+            // The preview is shown under the design.
+            if (printPreview == null)
+            {
+                printPreview = new PrintPreview { HeightRequest = 200 };
+                ((Box) btnSave.Parent.Parent).PackStart(printPreview, false, true, 0);
+                printPreview.Show();
+            }
+            printPreview.Document = printForm;
+            printPreview.PrintDocument(true);
         }
 
         protected override void btnSave_Clicked(object o, EventArgs e)
@@ -175,9 +184,9 @@ using Warehouse.DocumentDesigner;
             LicenseConsumer licenseManager = LicenseConsumer.Current();
             // Saving, printing and exporting all require an activated license. Importing does not
             // check it.
-            if (licenseManager == null || licenseManager.Status != LicenseConsumerStatus.Activated)
+            if (licenseManager == null || licenseManager.Status != LicenseConsumerStatus.Active)
             {
-                ErrorNotifier.ShowErrorMessage(Translator.GetString("One or more actions are not possible due to missing or invalid license"));
+                MessageError.ShowDialog(Translator.GetString("One or more actions are not possible due to missing or invalid license"));
                 return;
             }
 
@@ -193,32 +202,30 @@ using Warehouse.DocumentDesigner;
                     // The saved name becomes LastLabel, which InitializeForm uses to seed the next
                     // designer.
                     BarcodePrinterConfig.Addin.LastLabel = dlgSave.GetEnteredName();
-                    // Clearing Dirty only after a confirmed save means cancelling the dialog keeps
-                    // the unsaved state.
-                    designSurface.Dirty = false;
                 }
             }
 
         }
 
-        protected override void btnPrint_Clicked(object o, EventArgs e)
+        private void btnPrint_Clicked(object o, EventArgs e)
         {
             LicenseConsumer licenseManager = LicenseConsumer.Current();
-            if (licenseManager == null || licenseManager.Status != LicenseConsumerStatus.Activated)
+            if (licenseManager == null || licenseManager.Status != LicenseConsumerStatus.Active)
             {
-                ErrorNotifier.ShowErrorMessage(Translator.GetString("Unable to print within evaluation period"));
+                MessageError.ShowDialog(Translator.GetString("Unable to print within evaluation period"));
                 return;
             }
 
-            FormHelper.PrintForm(PrintDocument.FormToPrint, PrintDocument.PrintSettings, barcodePrinting.GetSheet().Margins);
+            PrintDocument.SetPrinterSettings(DefaultPrinter);
+            PrintDocument.Run(PrintOperationAction.Print);
         }
 
         protected override void btnExport_Clicked(object o, EventArgs e)
         {
             LicenseConsumer licenseManager = LicenseConsumer.Current();
-            if (licenseManager == null || licenseManager.Status != LicenseConsumerStatus.Activated)
+            if (licenseManager == null || licenseManager.Status != LicenseConsumerStatus.Active)
             {
-                ErrorNotifier.ShowErrorMessage(Translator.GetString("One or more actions are not possible due to missing or invalid license"));
+                MessageError.ShowDialog(Translator.GetString("One or more actions are not possible due to missing or invalid license"));
                 return;
             }
             // If the last export folder has been removed, this falls back to the user's personal

@@ -34,6 +34,8 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
 
     private Button btnQuickPrintSetups;
 
+    private bool closed;
+
     private readonly string layoutsFile = ConfigFileBackupPaths.GetDefaultBackupPath();
 
     public BarcodeSheetPreview(Sale sale)
@@ -53,11 +55,11 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
         windowVisibilityChanged -= handler;
     }
 
-    public override string HelpFile
+    public string HelpFile
     {
         get
         {
-            return ResourceStrings.pu(-458252252);
+            return ResourceStrings.GetString(-458252252);
         }
     }
 
@@ -65,7 +67,7 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
     {
         get
         {
-            return Translator.GetString(ResourceStrings.pu(-458244914));
+            return Translator.GetString(ResourceStrings.GetString(-458244914));
         }
     }
 
@@ -73,7 +75,7 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
     {
         get
         {
-            return ResourceStrings.pu(-458252219);
+            return ResourceStrings.GetString(-458252219);
         }
     }
 
@@ -108,19 +110,17 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
         algPrintPreview.Remove(previewControl);
         InitializeDocking();
 
-        btnEditSale = new PictureButton(Translator.GetString(ResourceStrings.pu(-458252188)), ResourceStrings.pu(-458252171));
+        btnEditSale = new PictureButton(Translator.GetString(ResourceStrings.GetString(-458252188)), ResourceStrings.GetString(-458252171));
         btnEditSale.Show();
         btnEditSale.Clicked += btnEditSale_Clicked;
         vboxControls.PackStart(btnEditSale, false, true, 20);
 
-        btnQuickPrintSetups = new PictureButton(Translator.GetString(ResourceStrings.pu(-458248291)), ResourceStrings.pu(-458248288));
+        btnQuickPrintSetups = new PictureButton(Translator.GetString(ResourceStrings.GetString(-458248291)), ResourceStrings.GetString(-458248288));
         btnQuickPrintSetups.Show();
         btnQuickPrintSetups.Clicked += btnQuickPrintSetups_Clicked;
         vboxControls.PackStart(btnQuickPrintSetups, false, true, 0);
 
         btnDocumentDesigner.Visible = false;
-        algTemplate.Visible = false;
-        cboTemplate.Visible = false;
     }
 
     protected override GtkFormPrintDocument GetPrintDocument(string templateName = null)
@@ -128,7 +128,7 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
         if (document != null)
             return base.GetPrintDocument(null);
 
-        return new GtkFormPrintDocument(new Form(document));
+        return new GtkFormPrintDocument(new Form());
     }
 
     private void OnLabelSelected(object sender, EventArgs e)
@@ -138,7 +138,7 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
         // opens; for example, 8 x 40 stops here.
         if (labelSize.Width < 10 || labelSize.Height < 10)
         {
-            MessageError.ShowDialog(string.Format(Translator.GetString(ResourceStrings.pu(-458248243)), labelSize.Width, labelSize.Height), ErrorSeverity.Warning, null, MessageButtons.OK);
+            MessageError.ShowDialog(string.Format(Translator.GetString(ResourceStrings.GetString(-458248243)), labelSize.Width, labelSize.Height), ErrorSeverity.Warning, null, MessageButtons.OK);
             return;
         }
 
@@ -149,7 +149,7 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
     {
         dockFrame = new DockFrame();
 
-        DockItem previewItem = dockFrame.AddItem(ResourceStrings.pu(-458248364));
+        DockItem previewItem = dockFrame.AddItem(ResourceStrings.GetString(-458248364));
         previewItem.Expand = true;
         previewItem.Behavior = DockItemBehavior.NoGrip;
         previewItem.Content = previewControl;
@@ -157,19 +157,19 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
         // The item id is the enum name so IsWindowVisible, SetWindowVisible and
         // OnWindowVisibilityChanged can map between the two.
         DockItem sheetsItem = dockFrame.AddItem(DockableWindow.Sheets.ToString());
-        sheetsItem.Label = Translator.GetString(ResourceStrings.pu(-458248328));
+        sheetsItem.Label = Translator.GetString(ResourceStrings.GetString(-458248328));
         sheetsItem.Content = sheetSettings.GetRootWidget();
         sheetsItem.DefaultWidth = sheetsItem.Content.SizeRequest().Width;
         // Sheets are placed relative to the preview and labels relative to sheets, so the items
         // must be added in this order.
-        sheetsItem.DefaultLocation = string.Format(ResourceStrings.pu(-458248329), previewItem.Id);
+        sheetsItem.DefaultLocation = string.Format(ResourceStrings.GetString(-458248329), previewItem.Id);
         sheetsItem.VisibleChanged += (sender, e) => OnWindowVisibilityChanged(sheetsItem.Id, sheetsItem.Visible);
 
         DockItem labelsItem = dockFrame.AddItem(DockableWindow.Labels.ToString());
-        labelsItem.Label = Translator.GetString(ResourceStrings.pu(-458248572));
+        labelsItem.Label = Translator.GetString(ResourceStrings.GetString(-458248572));
         labelsItem.Content = labelSelection.GetRootWidget();
         labelsItem.DefaultWidth = labelsItem.Content.SizeRequest().Width;
-        labelsItem.DefaultLocation = string.Format(ResourceStrings.pu(-458248557), sheetsItem.Id);
+        labelsItem.DefaultLocation = string.Format(ResourceStrings.GetString(-458248557), sheetsItem.Id);
         labelsItem.VisibleChanged += (sender, e) => OnWindowVisibilityChanged(labelsItem.Id, labelsItem.Visible);
 
         algPrintPreview.Add(dockFrame);
@@ -181,7 +181,7 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
     private void LoadLayout()
     {
         dockFrame.LoadWorkstationLayouts(layoutsFile);
-        string layoutName = ResourceStrings.pu(-458248542);
+        string layoutName = ResourceStrings.GetString(-458248542);
         // On first use the named layout does not exist yet and is created.
         if (!dockFrame.HasLayout(layoutName))
             dockFrame.CreateLayout(layoutName, false);
@@ -206,6 +206,7 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
         Sheet.Flush();
         BarcodeLabel.FlushCache();
         printJob.Dispose();
+        closed = true;
         base.OnPageClose();
     }
 
@@ -232,7 +233,7 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
     {
         // The edit-sale page can close after this page has been disposed, so late calls are
         // ignored here.
-        if (disposed)
+        if (closed)
             return;
 
         try
@@ -245,12 +246,12 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
             // PrintSaleLabels has already laid the labels out.
             if (labelSize.Width < 10 || labelSize.Height < 10)
             {
-                MessageError.ShowDialog(string.Format(Translator.GetString(ResourceStrings.pu(-458248243)), labelSize.Width, labelSize.Height), ErrorSeverity.Warning, null, MessageButtons.OK);
+                MessageError.ShowDialog(string.Format(Translator.GetString(ResourceStrings.GetString(-458248243)), labelSize.Width, labelSize.Height), ErrorSeverity.Warning, null, MessageButtons.OK);
                 return;
             }
 
             if (reprint)
-                currentPreview.PrintDocument(true);
+                previewControl.PrintDocument(true);
         }
         catch (GLib.GException ex)
         {
@@ -258,16 +259,16 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
             // The exception text is matched against one resource string to choose the more
             // specific message. Any other wording falls back to the message that names the
             // configured barcode printer.
-            if (ex.Message.IndexOf(ResourceStrings.pu(-458248528), StringComparison.OrdinalIgnoreCase) >= 0)
-                message = string.Format(Translator.GetString(ResourceStrings.pu(-458248510)), Environment.NewLine);
+            if (ex.Message.IndexOf(ResourceStrings.GetString(-458248528), StringComparison.OrdinalIgnoreCase) >= 0)
+                message = string.Format(Translator.GetString(ResourceStrings.GetString(-458248510)), Environment.NewLine);
             else
-                message = string.Format(Translator.GetString(ResourceStrings.pu(-458248590)), BarcodePrinterConfig.Addin.BarcodePrinter);
+                message = string.Format(Translator.GetString(ResourceStrings.GetString(-458248590)), BarcodePrinterConfig.Addin.BarcodePrinter);
 
             MessageError.ShowDialog(message, ErrorSeverity.Error, ex, MessageButtons.OK);
         }
         catch (AccessViolationException ex)
         {
-            MessageError.ShowDialog(Translator.GetString(ResourceStrings.pu(-458248738)), ErrorSeverity.Error, ex, MessageButtons.OK);
+            MessageError.ShowDialog(Translator.GetString(ResourceStrings.GetString(-458248738)), ErrorSeverity.Error, ex, MessageButtons.OK);
         }
     }
 
@@ -290,28 +291,28 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
         LicenseConsumer consumer = LicenseConsumer.Current();
         // Printing is refused unless the licence is valid, and a missing consumer counts as
         // invalid.
-        if (consumer == null || consumer.Status != LicenseConsumerStatus.Valid)
+        if (consumer == null || consumer.Status != LicenseConsumerStatus.Active)
         {
-            ErrorNotifier.fx(Translator.GetString(ResourceStrings.pu(-458251551)));
+            MessageError.ShowDialog(Translator.GetString(ResourceStrings.GetString(-458251551)));
             return;
         }
 
         // Margins are forced to millimetres before they are handed to the print helper.
         printJob.GetSheet().Margins.UnitType = UnitType.Millimeters;
-        FormHelper.PrintForm(PrintDocument.FormToPrint, PrintDocument.PrintSettings, printJob.GetSheet().Margins);
+        PrintDocument.Run(PrintOperationAction.Print);
     }
 
     protected override void btnExport_Clicked(object sender, EventArgs e)
     {
         LicenseConsumer consumer = LicenseConsumer.Current();
-        if (consumer == null || consumer.Status != LicenseConsumerStatus.Valid)
+        if (consumer == null || consumer.Status != LicenseConsumerStatus.Active)
         {
-            ErrorNotifier.fx(Translator.GetString(ResourceStrings.pu(-458248840)));
+            MessageError.ShowDialog(Translator.GetString(ResourceStrings.GetString(-458248840)));
             return;
         }
 
         printJob.GetSheet().Margins.UnitType = UnitType.Millimeters;
-        FormHelper.ExportBarcodes(PrintDocument.FormToPrint, paperOrientation, PrintDocument.PrintSettings, printJob.GetSheet().Margins);
+        base.btnExport_Clicked(sender, e);
     }
 
     private void btnEditSale_Clicked(object sender, EventArgs e)

@@ -38,7 +38,7 @@ sealed partial class PrintingMenuLauncher : IMenuLauncher
 		// Entry that opens a new label printing page; it is disabled when printing is unavailable.
 		var miP = PresentationDomain.OSIntegration.CreateMenuItem("Label/_Barcode Printer", () => Translator.GetString("Opens the Barcode Printer"))
 			.SetImage("Warehouse.Action.Printer.gif");
-		miP.Enabled = PrinterHelper.IsPrintingAvailable();
+		miP.Sensitive = PrinterHelper.IsPrintingAvailable();
 		miP.Activated += delegate
 		{
 			// The page reports pane visibility back through this handler so the check items stay
@@ -46,12 +46,12 @@ sealed partial class PrintingMenuLauncher : IMenuLauncher
 			this.mainForm.AddNewPage(new SalePage(new EventHandler<BarcodeSheetPreview.WindowVisibilityEventArgs>(SalePage_DockableWindowVisibleChanged)), false);
 		};
 		// Placed after "Tools" when that menu exists, otherwise after "Options".
-		var parentForNewOne = this.mainForm.MainMenu.FindMenuItem("Tools", true) == null ? "Options" : "Tools";
+		var parentForNewOne = this.mainForm.MainMenu.FindMenuItem("mnuTools", true) == null ? "Options" : "mnuTools";
 
 		this.mainForm.MainMenu.InsertAfter(parentForNewOne, miP, true);
-		// The restriction node for this entry exists only after InsertAfter above, so these child
-		// rights must be added after it.
-		var itemRestriction = BusinessDomain.RestrictionTree.FindNode(miP.Name);
+		// The entry's restriction node goes beside the menu's, with these child rights under it.
+		var itemRestriction = new RestrictionNode(miP.Name, () => Translator.GetString("Opens the Barcode Printer"));
+		BusinessDomain.RestrictionTree.InsertAfter(parentForNewOne, itemRestriction);
 		itemRestriction.Children.Add(new RestrictionNode("NewSales", () => Translator.GetString("Print from sales")));
 		itemRestriction.Children.Add(new RestrictionNode("NewReceptions", () => Translator.GetString("Print from receptions")));
 		itemRestriction.Children.Add(new RestrictionNode("NewProductReceptions", () => Translator.GetString("Print from product receptions")));
@@ -65,9 +65,9 @@ sealed partial class PrintingMenuLauncher : IMenuLauncher
 		this.mainForm.WorkBook.PageAdded += WorkBook_PageAdded;
 
 		// Subscribe Event
-		EditNewItem.EditItemStarted += EditNewItem_EditItemStarted;
-		EditNewItem.EditItemCompleted += EditNewItem_EditItemCompleted;
-		EditNewItem.EditItemCancelled += EditNewItem_EditItemCancelled;
+		EditNewGoods.EditItemStarted += EditNewItem_EditItemStarted;
+		EditNewGoods.EditItemCompleted += EditNewItem_EditItemCompleted;
+		EditNewGoods.EditItemCancelled += EditNewItem_EditItemCancelled;
 	}
 
 	private void Window_Shown(object sender, EventArgs e)
@@ -82,7 +82,7 @@ sealed partial class PrintingMenuLauncher : IMenuLauncher
 		var os = PresentationDomain.OSIntegration;
 		miBarcodeLabels = os.CreateMenuItem("Label/_Barcode Printer",
 			() => Translator.GetString("Opens the Barcode Printer")).DisableForToolbar();
-		this.mainForm.MainMenu.InsertBefore("File", miBarcodeLabels, true);
+		this.mainForm.MainMenu.InsertBefore("mnuFile", miBarcodeLabels, true);
 
 		var op = miBarcodeLabels.SubItems;
 		miBarcodeSheets = os.CreateCheckMenuItem("Label/_Sheets",
@@ -118,7 +118,7 @@ sealed partial class PrintingMenuLauncher : IMenuLauncher
 		miBarcodeSheets.Visible = enable;
 		miBarcodePrintSettings.Visible = enable;
 		miBarcodePrinter.Visible = enable;
-		UserRestrictionState state = enable ? UserRestrictionState.Yes : UserRestrictionState.No;
+		UserRestrictionState state = enable ? UserRestrictionState.Allowed : UserRestrictionState.Restricted;
 		miBarcodeLabels.SetRestrictionForAll(state);
 		miBarcodeSheets.SetRestrictionForAll(state);
 		miBarcodePrintSettings.SetRestrictionForAll(state);

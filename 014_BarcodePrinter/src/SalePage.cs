@@ -23,13 +23,13 @@ using Item = Warehouse.Business.Entities.Item;
 /// Sale-derived page that lists items for barcode label printing; saving hands the list to a print
 /// preview page instead of storing a sale, unless the page was opened on an existing operation.
 /// </summary>
-internal sealed class SalePage : WbpSale
+internal sealed class SalePage : WbpSale<Sale, SaleDetail>
 {
 	/// <summary>
 	/// Starts as the wholesale group; ReInitializeForm and the combo box can replace it, and every
 	/// price lookup on this page reads it through GetOperationPriceGroup.
 	/// </summary>
-	private PriceGroup priceGroup = PriceGroup.WholeSalePrice;
+	private PriceGroup priceGroup = PriceGroup.WholesalePrice;
 	/// <summary>
 	/// Set only after a save has gone through, so IsSaved tells callers whether the list was
 	/// actually printed or saved.
@@ -43,6 +43,11 @@ internal sealed class SalePage : WbpSale
 	/// handler, which calls back into price group logic.
 	/// </summary>
 	private bool loadingPriceGroup;
+	private bool pageCloseRequested;
+	/// <summary>The location of the list, whose price group the prices may come from.</summary>
+	private Location location => Location.GetById(operation.LocationId);
+
+	protected override Sale GetById(long id) => Sale.GetById(id);
 
 	[Glade.Widget] private Gtk.Alignment algPanel = null;
 
@@ -55,9 +60,9 @@ internal sealed class SalePage : WbpSale
 	/// Reuses the sale page and strips it down: no totals, discount, VAT or import buttons, and the
 	/// save button is relabelled "Print".
 	/// </summary>
-	public SalePage()
+	public SalePage() : base(null)
 	{
-		vboxTotal.Visible = false;
+		lblTotal.Visible = lblTotalValue.Visible = false;
 		this.evbIcon.Remove(this.evbIcon.Child);
 		this.operation.OperationType = OperationType.BarcodePrintInvoiceWithoutWarehouse;
 		Gtk.Image image = FormHelper.LoadImage("Printer32.png");
@@ -102,7 +107,7 @@ internal sealed class SalePage : WbpSale
 			return "BarcodePrintInvoice";
 		}
 	}
-	protected override bool ShowActionsButton
+	protected bool ShowActionsButton
 	{
 		get
 		{
@@ -141,9 +146,9 @@ internal sealed class SalePage : WbpSale
 	protected override void InitializeForm(long? positionX)
 	{
 		ComponentHelper.LoadLocalGlade(this, "Warehouse.BarcodePrinter.WbpPriceGroupBarcodePrint.glade", "mainContainer");
-		base.InitializeForm(positionX);
+		ReInitializeForm(positionX);
 
-		this.algTopAddonPanel.Add(this.algPanel);
+		this.algPanel.Reparent(this.algTopAddonPanel);
 		this.algTopAddonPanel.Show();
 		this.lblPriceGroup.SetText(Translator.GetString("Price Group"));
 		this.cboPriceGroup.Changed += cboPriceGroup_Changed;
@@ -198,7 +203,7 @@ internal sealed class SalePage : WbpSale
 		// A location with its own price group is loaded first; the final
 		// LoadPriceGroup(priceGroup) call then reloads the combo using whatever group that step
 		// stored in the field.
-		if (location != null && location.PriceGroup != PriceGroup.WholeSalePrice)
+		if (location != null && location.PriceGroup != PriceGroup.WholesalePrice)
 		{
 			LoadPriceGroup(location.PriceGroup);
 		}
@@ -206,7 +211,6 @@ internal sealed class SalePage : WbpSale
 		this.LocationVisible = true;
 		this.UserVisible = false;
 		this.DateVisible = false;
-		this.NoteVisible = false;
 		LoadPriceGroup(priceGroup);
 	}
 
@@ -219,13 +223,10 @@ internal sealed class SalePage : WbpSale
 	protected override void InitializeGrid()
 	{
 		base.InitializeGrid();
-		this.grid.ColumnController.Remove(this.colMeasure);
-
-		this.grid.ColumnController.Insert(new Column(Translator.GetString("Barcode"), "Barcode", 0.1)
+		this.grid.ColumnController.Insert(this.grid.ColumnController.IndexOf(this.colSalePrice), new Column(Translator.GetString("Barcode"), "Barcode", 0.1)
 			{
-				MinWidth = 70,
-				ParentListView = this.grid
-			}, this.colSalePrice.Index);
+				MinWidth = 70
+			});
 
 		this.promotionStyle = new PangoStyle();
 		this.promotionStyle.Color = Colors.Red;
@@ -244,8 +245,8 @@ internal sealed class SalePage : WbpSale
 		try
 		{
 			loadingPriceGroup = true;
-			List<PriceGroup> priceGroupList = Currency.GetAllSalePriceGroups(false, false);
-			this.cboPriceGroup.Load(priceGroupList, "Id", "TranslatedName", (int) priceGroup);
+			List<KeyValuePair<int, string>> priceGroupList = Currency.GetAllSalePriceGroups();
+			this.cboPriceGroup.Load(priceGroupList, "Key", "Value", (int) priceGroup);
 			this.priceGroup = priceGroup;
 			this.operation.CheckForCurrentPromotion(priceGroup);
 		}
@@ -259,7 +260,7 @@ internal sealed class SalePage : WbpSale
 	/// Always passes, so the base page never blocks on sale-specific checks; the rows are checked
 	/// in ValidateBeforeSave.
 	/// </summary>
-	protected override bool OperationValidate(bool saving)
+	protected new bool OperationValidate(bool saving)
 	{
 		return true;
 	}
@@ -268,7 +269,7 @@ internal sealed class SalePage : WbpSale
 	{
 	}
 
-	protected override void InitializeMarkupColumn(ColumnController value)
+	private void InitializeMarkupColumn(ColumnController value)
 	{
 	}
 
@@ -334,16 +335,16 @@ internal sealed class SalePage : WbpSale
 		if (item != null)
 			detail.PriceOut = item.GetPriceGroupPrice(GetOperationPriceGroup(), false, 0, location?.Id ?? 0);
 
-		// When lots are not used, or the item carries its lot in the barcode, the row is tied to
-		// lot 1 so no lot has to be chosen.
-		if (!BusinessDomain.AppConfiguration.ItemsManagementUseLots || item == null || item.CheckForLotInBarCodes())
+		// When lots are not used the row is tied to lot 1 so no lot has to be chosen (no item here
+		// carries its lot in its barcode).
+		if (!BusinessDomain.AppConfiguration.ItemsManagementUseLots || item == null)
 			detail.LotId = 1;
 
 		detail.CheckForActivePromotion(GetOperationPriceGroup(), location?.Id ?? 0, null);
 		return true;
 	}
 
-	protected override void OnBeforeLocationSet(Location value)
+	private void OnBeforeLocationSet(Location value)
 	{
 	}
 
@@ -444,7 +445,7 @@ internal sealed class SalePage : WbpSale
 		foreach (SaleDetail detail in operation.Details.Where(d => d.Item == null))
 			detail.Item = Item.Cache.GetById(detail.ItemId);
 
-		BindList<SaleDetail> itemList = operation.Details;
+		var itemList = operation.Details;
 		bool generateItems = forceGeneration;
 		if (!generateItems && itemList.Any(wk => string.IsNullOrEmpty(wk.Item.BarCode.Trim())))
 		{
@@ -515,7 +516,7 @@ internal sealed class SalePage : WbpSale
 		{
 			// Ends any open cell edit first, so its value counts when validation runs and IsDirty
 			// is checked.
-			this.CancelEditing();
+			this.CurrentColumnEvaluate();
 			// Stays set only while the close check runs; finally clears it again even when
 			// validation cancels the close.
 			pageCloseRequested = true;
@@ -554,11 +555,11 @@ internal sealed class SalePage : WbpSale
 		if(license != null && license.Status == LicenseConsumerStatus.Active)
 			return;
 		
-		ErrorNotifier.ShowWarning(Translator.GetString("Virtual RPi is used. Max items is limited to 25."));
+		MessageError.ShowDialog(Translator.GetString("Virtual RPi is used. Max items is limited to 25."), ErrorSeverity.Warning);
 		BarcodePrinterConfig.LimitationWarningDisplayed = true;
 	}
 
-	protected override PriceGroup GetOperationPriceGroup()
+	private PriceGroup GetOperationPriceGroup()
 	{
 		return priceGroup;
 	}
@@ -656,8 +657,8 @@ internal sealed class SalePage : WbpSale
 			if (item.Item == null)
 				item.Item = Item.Cache.GetById(item.ItemId);
 
+			// The label reads the row's lot itself (PriceListItem).
 			item.Item.SetPriceGroupPrice(priceGroup, item.PriceOut);
-			item.Item.LotNumber = item.Lot;
 		}
 
 		operation.SetPropertyValue("RPI_OPERATION_PRICEGROUPID", (long)priceGroup);

@@ -74,7 +74,7 @@ internal sealed class SheetSettingsForm
 		btnDelete.SetChildImage(FormHelper.LoadImage("delete-16px.png"));
 		
 		cboPaperSize.Load(Sheet.GetPaperSizes(null), string.Empty, "(Valt ut)", false);
-		cboPaperOrientation.Load(Sheet.GetAllPaperRotations(), PaperRotation.PortraitHome.ToString(), PaperRotation.PortraitHome.ToString(), PageOrientation.Portrait);
+		cboPaperOrientation.Load(Sheet.GetAllPaperRotations(), "Key", "Value", (int) PageOrientation.Portrait);
 		cboPaperOrientation.Changed += (o, e) => {
 			// The combo value is boxed as PageOrientation and converted through int into
 			// PaperOrientation, so both enums must share numeric values.
@@ -227,7 +227,7 @@ internal sealed class SheetSettingsForm
 	{
 		// With the placeholder selected only the name is taken from the entry; width and height
 		// keep the current sheet values so custom dimensions survive.
-		if(cboPaperSize.GetSelection() == 0) {
+		if(cboPaperSize.Active == 0) {
 			PaperSize size = (PaperSize)cboPaperSize.GetSelectedValue();
 			sheet.PaperSize = new PaperSize(size.PaperName, sheet.PaperSize.Width, sheet.PaperSize.Height);
 			return;

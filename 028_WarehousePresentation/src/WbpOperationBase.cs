@@ -45,6 +45,14 @@ namespace Warehouse.Presentation
 		{
 			return true;
 		}
+
+		/// <summary>Raised when the operation is about to be saved, with its lines as they are.</summary>
+		public event EventHandler<OperationSavedEventArgs> BeforeOperationSave;
+
+		protected void OnBeforeOperationSave (Operation saving)
+		{
+			BeforeOperationSave?.Invoke (this, new OperationSavedEventArgs (saving));
+		}
 	}
 
 	/// <summary>
@@ -91,6 +99,13 @@ namespace Warehouse.Presentation
 		readonly Entry txtNote = new Entry { Name = "txtNote" };
 		protected readonly Label lblTotalValue = new Label { Xalign = 1 };
 		protected readonly Label lblTotal = new Label ();
+		/// <summary>Where a page puts a panel of its own, under the header; hidden until the page shows it.</summary>
+		protected readonly Alignment algTopAddonPanel = new Alignment (0, 0, 1, 1) { NoShowAll = true };
+		/// <summary>The page's own buttons, beside the others.</summary>
+		protected readonly VBox vbxAdditionalButtons = new VBox (false, 3);
+		protected readonly Alignment algAdditionalButtons = new Alignment (0, 0, 1, 1) { NoShowAll = true };
+		/// <summary>Holds the Save button.</summary>
+		protected readonly Alignment algSave = new Alignment (0, 0, 1, 1);
 		readonly Widget [] headerRows = new Widget [8];
 
 		protected WbpOperationBase ()
@@ -116,6 +131,7 @@ namespace Warehouse.Presentation
 			txtNote.Changed += (sender, e) => { if (operation != null) operation.Note = txtNote.Text; };
 
 			grid.CellButtonPressEvent += (sender, args) => EditGridCell (args.Cell.Row, args.Cell.Column);
+			grid.CellStyleProvider = (sender, args) => GridCellStyleProvider (sender, args);
 			var hboFooter = new HBox (false, 6);
 			hboFooter.PackStart (new Label (Translator.GetString ("Note:")), false, false, 0);
 			hboFooter.PackStart (txtNote, true, true, 0);
@@ -123,10 +139,15 @@ namespace Warehouse.Presentation
 			hboFooter.PackStart (lblTotal, false, false, 0);
 			hboFooter.PackStart (lblTotalValue, false, false, 0);
 			var hboButtons = new HBox (false, 6);
+			algSave.Add (btnSave);
+			hboButtons.PackStart (algSave, false, false, 0);
 			foreach ((Button button, string text) in new [] { (btnSave, "Save"), (btnClear, "Clear"), (btnAddDiscount, "Discount"), (btnAddRemoveVAT, "VAT"), (btnImport, "Import") }) {
 				button.Label = Translator.GetString (text);
-				hboButtons.PackStart (button, false, false, 0);
+				if (button != btnSave)
+					hboButtons.PackStart (button, false, false, 0);
 			}
+			algAdditionalButtons.Add (vbxAdditionalButtons);
+			hboButtons.PackStart (algAdditionalButtons, false, false, 0);
 			btnSave.Clicked += (sender, e) => OnOperationSave (true);
 			btnClear.Clicked += (sender, e) => ReInitializeForm (editMode ? operation?.Id : null);
 			btnAddRemoveVAT.Clicked += (sender, e) => { foreach (TDetail detail in operation.Details) detail.VATEvaluate (); SetOperationTotal (); };
@@ -135,6 +156,7 @@ namespace Warehouse.Presentation
 
 			var vbxRoot = new VBox (false, 6) { BorderWidth = 6 };
 			vbxRoot.PackStart (hboHeader, false, true, 0);
+			vbxRoot.PackStart (algTopAddonPanel, false, true, 0);
 			vbxRoot.PackStart (grid, true, true, 0);
 			vbxRoot.PackStart (hboFooter, false, true, 0);
 			vbxRoot.PackStart (hboButtons, false, true, 0);
@@ -506,6 +528,14 @@ namespace Warehouse.Presentation
 				MessageError.ShowDialog (string.Format (Translator.GetString ("There is no item \"{0}\"!"), text), ErrorSeverity.Warning);
 				return false;
 			}
+			return ItemColumnEvaluate (row, item, true);
+		}
+
+		/// <summary>The item goes on the row, at the price of the operation's price group; a new row follows the last one.</summary>
+		public virtual bool ItemColumnEvaluate (int row, Item item, bool returnItem)
+		{
+			if (item == null || row < 0 || row >= operation.Details.Count)
+				return false;
 			TDetail detail = operation.Details [row];
 			detail.ItemEvaluate (item, operation.GetPriceGroup ());
 			if (detail.Quantity == 0)
@@ -514,6 +544,11 @@ namespace Warehouse.Presentation
 				operation.AddNewDetail ();
 			SetOperationTotal ();
 			return true;
+		}
+
+		/// <summary>Gives the style of a cell of the grid; the page's cells are plain.</summary>
+		protected virtual void GridCellStyleProvider (object sender, CellStyleQueryEventArgs e)
+		{
 		}
 
 		#endregion
@@ -604,6 +639,7 @@ namespace Warehouse.Presentation
 			if (askConfirmation && !TryAskForConfirmation (editMode ? GetAskSaveEditDialog () : GetAskSaveNewDialog ()))
 				return;
 			PrepareOperationForSaving ();
+			OnBeforeOperationSave (operation);
 			CommitOperation ();
 			OnOperationSaved ();
 			if (editMode)

@@ -379,6 +379,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false")]
 		public bool PreserveLastReportResultView { get; set; }
 
+		/// <summary>The kind of barcode made for the items that have none when their labels are printed.</summary>
+		[ConfigurationMember ("Ean13")]
+		public Warehouse.Component.BarCodeType GeneratedBarcodeType { get; set; }
+
 		/// <summary>The class name of the page the main window opens at the start, as a setup purpose chose it.</summary>
 		[ConfigurationMember ("")]
 		public string StartupPageClass { get; set; }

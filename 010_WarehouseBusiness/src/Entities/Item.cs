@@ -7,8 +7,14 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A good or a service that is bought, kept and sold.
 	/// </summary>
-	public partial class Item : ICacheableEntity<Item>
+	public partial class Item : ICacheableEntity<Item>, ICloneable
 	{
+		/// <summary>A copy of the item's values, to compare them with later ones.</summary>
+		public object Clone ()
+		{
+			return MemberwiseClone ();
+		}
+
 		private static readonly EntityTable<Item> table = new EntityTable<Item> ("goods",
 			"Code", "BarCode1=BarCode", "BarCode2", "BarCode3", "Name", "Name2", "Measure1=MUnit", "Ratio=MUnitRatio", "PriceIn=Cost",
 			"PriceOut1=WholesalePrice", "PriceOut2=RetailPrice", "PriceOut3=PriceGroup1", "PriceOut4=PriceGroup2",

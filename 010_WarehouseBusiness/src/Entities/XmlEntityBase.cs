@@ -372,10 +372,14 @@ namespace Warehouse.Business.Entities
 		[Newtonsoft.Json.JsonIgnore]
 		public virtual bool IsDirty { get => isDirty; set => isDirty = value; }
 
+		/// <summary>Raised after a setter changed a value.</summary>
+		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
 		/// <summary>A setter calls this after it changed a value; the entity is then dirty.</summary>
 		protected void OnPropertyChanged (string propertyName)
 		{
 			isDirty = true;
+			PropertyChanged?.Invoke (this, new System.ComponentModel.PropertyChangedEventArgs (propertyName));
 		}
 
 		/// <summary>Two entities are the same when they are one object or carry one Id; a derived class compares its own values too.</summary>

@@ -155,6 +155,12 @@ namespace Warehouse.Presentation.Dialogs
 		/// <summary>
 		/// A null goods opens the dialog for a new item.
 		/// </summary>
+		/// <summary>Raised when an item is opened for editing, with the item as it was loaded.</summary>
+		public static event EventHandler<EditItemArgs> EditItemStarted;
+		/// <summary>Raised when the editor is accepted, with the item holding the values entered.</summary>
+		public static event EventHandler<EditItemArgs> EditItemCompleted;
+		public static event EventHandler<EditItemArgs> EditItemCancelled;
+
 		public EditNewGoods(Item goods)
 		{
 			this.goods = goods;
@@ -191,6 +197,7 @@ namespace Warehouse.Presentation.Dialogs
 			// InitializeEntries fills the barcode lists before InitializeGrid binds them to the
 			// grids.
 			InitializeEntries();
+			EditItemStarted?.Invoke(this, new EditItemArgs(goods));
 			InitializeGrid();
 			InitializePages();
 
@@ -1047,6 +1054,7 @@ namespace Warehouse.Presentation.Dialogs
 				page.CommitChanges(goods);
 
 			OnClosing();
+			EditItemCompleted?.Invoke(this, new EditItemArgs(goods));
 			dlgEditNewGoods.Respond(Gtk.ResponseType.Ok);
 		}
 
@@ -1054,6 +1062,7 @@ namespace Warehouse.Presentation.Dialogs
 		private void btnCancel_Clicked(object o, EventArgs args)
 		{
 			OnClosing();
+			EditItemCancelled?.Invoke(this, new EditItemArgs(goods));
 			dlgEditNewGoods.Respond(Gtk.ResponseType.Cancel);
 		}
 

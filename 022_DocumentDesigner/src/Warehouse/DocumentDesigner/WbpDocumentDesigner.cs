@@ -63,8 +63,10 @@ namespace Warehouse.DocumentDesigner
 			Add (box);
 			box.ShowAll ();
 
-			using (new DesignScope ())
-				LoadForm (ComponentHelper.LoadForm (document), null);
+			// A page that designs a form of its own (the label designer) has no document and loads its form itself.
+			if (document != null)
+				using (new DesignScope ())
+					LoadForm (ComponentHelper.LoadForm (document), null);
 		}
 
 		public static WbpDocumentDesigner Create (DocumentBase document)

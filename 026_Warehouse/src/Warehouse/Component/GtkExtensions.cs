@@ -77,11 +77,18 @@ namespace Warehouse.Component
 		/// </summary>
 		public static void SetSelection (this ComboBox combo, object value)
 		{
+			SetSelection (combo, itemValue => Equals (itemValue, value) || itemValue != null && value != null && itemValue.ToString () == value.ToString ());
+		}
+
+		/// <summary>
+		/// Makes the first item whose value <paramref name="match"/> accepts active; with none none is.
+		/// </summary>
+		public static void SetSelection (this ComboBox combo, System.Func<object, bool> match)
+		{
 			int index = 0;
 			int found = -1;
 			combo.Model?.Foreach ((model, path, iter) => {
-				object itemValue = ComponentHelper.GetComboValue (model, iter);
-				if (Equals (itemValue, value) || itemValue != null && value != null && itemValue.ToString () == value.ToString ()) {
+				if (match (ComponentHelper.GetComboValue (model, iter))) {
 					found = index;
 					return true;
 				}

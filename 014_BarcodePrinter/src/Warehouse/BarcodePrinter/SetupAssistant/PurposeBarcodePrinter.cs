@@ -30,7 +30,7 @@ namespace Warehouse.BarcodePrinter.SetupAssistant
             var configuration = BusinessDomain.AppConfiguration;
             // The startup page is chosen by class name, so this text must match the name of the
             // barcode print page class.
-            configuration.StartupPageClass = "BarcodePrintSetup";
+            configuration.StartupPageClass = "SalePage";
             // The setting is saved right away, so the choice still applies on the next launch.
             configuration.SaveSetting(() => configuration.StartupPageClass);
         }
