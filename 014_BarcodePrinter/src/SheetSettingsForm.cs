@@ -73,7 +73,7 @@ internal sealed class SheetSettingsForm
 		btnSave.SetChildImage(FormHelper.LoadImage("edit-menu-icon.png"));
 		btnDelete.SetChildImage(FormHelper.LoadImage("delete-16px.png"));
 		
-		cboPaperSize.Load(Sheet.GetPaperSizes(null), string.Empty, "(Valt ut)", false);
+		cboPaperSize.Load(Sheet.GetPaperSizes(null), null, "PaperName");
 		cboPaperOrientation.Load(Sheet.GetAllPaperRotations(), "Key", "Value", (int) PageOrientation.Portrait);
 		cboPaperOrientation.Changed += (o, e) => {
 			// The combo value is boxed as PageOrientation and converted through int into

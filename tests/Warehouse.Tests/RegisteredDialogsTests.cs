@@ -63,7 +63,7 @@ namespace Warehouse.Tests
 
             Assert.Equal (new [] { "Панель управления.", "Advanced operations app I want to configure all operations", "Serving", "Quick invoices generation", "Barcode and label printing" }, purposes);
             Assert.Equal (new [] { "Purpose", "Feedback" }, titles);
-            Assert.Equal ("BarcodePrintSetup", config.StartupPageClass);
+            Assert.Equal ("SalePage", config.StartupPageClass);
             Assert.True (config.AppSetupFinished);
         }
 

@@ -85,13 +85,7 @@ namespace Warehouse.Presentation.Widgets
 		/// <summary>Selects the group with the Id, opening the groups above it.</summary>
 		public void SelectGroupId (long id)
 		{
-			store.Foreach ((model, path, iter) => {
-				if ((long) model.GetValue (iter, 1) != id)
-					return false;
-				GroupsTree.ExpandToPath (path);
-				GroupsTree.Selection.SelectIter (iter);
-				return true;
-			});
+			ItemsGroupsEditPanel.SelectGroupId (GroupsTree, id);
 		}
 
 		/// <summary>The Id of the selected group; with none selected, the default group (1).</summary>

@@ -64,7 +64,13 @@ namespace Warehouse.Presentation.Widgets
 		/// <summary>Selects the group with the Id, opening the groups above it.</summary>
 		public void SelectGroupId (long id)
 		{
-			store.Foreach ((model, path, iter) => {
+			SelectGroupId (tree, id);
+		}
+
+		/// <summary>Selects the row of a groups tree (name, Id) with the Id, opening the rows above it.</summary>
+		internal static void SelectGroupId (TreeView tree, long id)
+		{
+			tree.Model.Foreach ((model, path, iter) => {
 				if ((long) model.GetValue (iter, 1) != id)
 					return false;
 				tree.ExpandToPath (path);

@@ -85,17 +85,14 @@ namespace Warehouse.Component
 		/// </summary>
 		public static void SetSelection (this ComboBox combo, System.Func<object, bool> match)
 		{
-			int index = 0;
-			int found = -1;
+			// The values are matched after the walk, so that an error of the match reaches the caller
+			// rather than Gtk's callback.
+			var values = new List<object> ();
 			combo.Model?.Foreach ((model, path, iter) => {
-				if (match (ComponentHelper.GetComboValue (model, iter))) {
-					found = index;
-					return true;
-				}
-				index++;
+				values.Add (ComponentHelper.GetComboValue (model, iter));
 				return false;
 			});
-			combo.Active = found;
+			combo.Active = values.FindIndex (value => match (value));
 		}
 
 		/// <summary>
