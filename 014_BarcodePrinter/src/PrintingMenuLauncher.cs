@@ -49,9 +49,9 @@ sealed partial class PrintingMenuLauncher : IMenuLauncher
 		var parentForNewOne = this.mainForm.MainMenu.FindMenuItem("mnuTools", true) == null ? "Options" : "mnuTools";
 
 		this.mainForm.MainMenu.InsertAfter(parentForNewOne, miP, true);
-		// The entry's restriction node goes beside the menu's, with these child rights under it.
-		var itemRestriction = new RestrictionNode(miP.Name, () => Translator.GetString("Opens the Barcode Printer"));
-		BusinessDomain.RestrictionTree.InsertAfter(parentForNewOne, itemRestriction);
+		// The restriction node for this entry exists only after InsertAfter above, so these child
+		// rights must be added after it.
+		var itemRestriction = BusinessDomain.RestrictionTree.FindNode(miP.Name);
 		itemRestriction.Children.Add(new RestrictionNode("NewSales", () => Translator.GetString("Print from sales")));
 		itemRestriction.Children.Add(new RestrictionNode("NewReceptions", () => Translator.GetString("Print from receptions")));
 		itemRestriction.Children.Add(new RestrictionNode("NewProductReceptions", () => Translator.GetString("Print from product receptions")));

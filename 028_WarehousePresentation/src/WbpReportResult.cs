@@ -1,3 +1,4 @@
+using System;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Reporting;
@@ -6,9 +7,18 @@ using Warehouse.Presentation.Visualization;
 
 namespace Warehouse.Presentation
 {
-	/// <summary>The page that shows a report's result as a table, under the report's title.</summary>
+	/// <summary>
+	/// The page that shows a report's result as a table, under the report's title. Its events tell
+	/// the Hub's privacy log when a result is shown (and would be exported; no page exports yet).
+	/// </summary>
 	public class WbpReportResult : WbpBase
 	{
+		/// <summary>Raised when a report's result is shown.</summary>
+		public static event EventHandler<EntityActionEventArgs<DataQueryResult>> ReportResultDisplayed;
+
+		/// <summary>Raised when a report's result is about to be exported.</summary>
+		public static event EventHandler<EntityActionEventArgs<DataQueryResult>> ReportResultExported;
+
 		public string Title { get; set; }
 
 		/// <summary>The name the report's kind is known by; the query's own by default.</summary>
@@ -20,8 +30,10 @@ namespace Warehouse.Presentation
 		{
 			ReportTypeName = query?.ReportTypeName;
 			var table = new TableVisualizer ();
-			if (result != null)
+			if (result != null) {
 				table.Initialize (result, ReportViewState.GetByClass (query?.ReportType));
+				ReportResultDisplayed?.Invoke (this, new EntityActionEventArgs<DataQueryResult> (result));
+			}
 			Add (table);
 			table.Show ();
 		}
