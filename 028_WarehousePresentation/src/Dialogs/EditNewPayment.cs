@@ -84,7 +84,8 @@ namespace Warehouse.Presentation.Dialogs
 			dlgEditNewPayment.VBox.ShowAll ();
 			chkPrintCashReceipt.Visible = operation.AllowCashReceipt && BusinessDomain.DeviceManager.CashReceiptPrinterConnected;
 
-			foreach (IPaymentWidget widget in AddinManager.GetExtensionObjects<IPaymentWidget> ("/Warehouse/Presentation/PaymentWidget").OrderBy (w => w.Order))
+			// The add-ins' widgets are asked for only when the add-in engine runs, as the item editor does.
+			foreach (IPaymentWidget widget in (AddinManager.IsInitialized ? AddinManager.GetExtensionObjects<IPaymentWidget> ("/Warehouse/Presentation/PaymentWidget") : new IPaymentWidget [0]).OrderBy (w => w.Order))
 				try {
 					widget.Initialize (operation);
 					widget.OperationTotalChanged += Widget_OperationTotalChanged;
