@@ -7,6 +7,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Component;
 using Warehouse.Presentation;
+using Warehouse.Presentation.Dialogs;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -41,6 +42,15 @@ namespace Warehouse.Tests
             Assert.Equal (new [] { "NewSales", "NewReceptions", "NewProductReceptions", "NewCommandsFromKitchen" },
                 BusinessDomain.RestrictionTree.FindNode ("Label/_Barcode Printer").Children.Select (n => n.Name));
             main.Window.Destroy ();
+            // The launcher listens to the item editor for the rest of the run; the other tests' editors go without it.
+            EditNewGoods.EditItemStarted -= Handler (launcher, "EditNewItem_EditItemStarted");
+            EditNewGoods.EditItemCompleted -= Handler (launcher, "EditNewItem_EditItemCompleted");
+            EditNewGoods.EditItemCancelled -= Handler (launcher, "EditNewItem_EditItemCancelled");
+        }
+
+        static EventHandler<EditItemArgs> Handler (object launcher, string method)
+        {
+            return (EventHandler<EditItemArgs>) Delegate.CreateDelegate (typeof (EventHandler<EditItemArgs>), launcher, method);
         }
 
         [Fact]
