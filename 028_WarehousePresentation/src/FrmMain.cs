@@ -25,6 +25,10 @@ namespace Warehouse.Presentation
 
 		/// <summary>Raised after the menus were shown or hidden by the logged user's restrictions.</summary>
 		public event EventHandler RestrictionsReloaded;
+		/// <summary>For the add-ins that show the menus' commands or texts elsewhere (025's search overview); StringsInitialized follows RefreshTranslations.</summary>
+		public event EventHandler MenuShortcutsRefreshed;
+		public event EventHandler StringsInitialized;
+		public event EventHandler ShowHiddenSetupCardsRequested;
 
 		public Window Window
 		{
@@ -39,6 +43,13 @@ namespace Warehouse.Presentation
 		public WorkBook WorkBook
 		{
 			get { return workBook; }
+		}
+
+		/// <summary>Closes every page of the work book (PresentationDomain.ForceCloseAllPages); true once none is left.</summary>
+		public bool CloseAllPages (bool force)
+		{
+			PresentationDomain.ForceCloseAllPages (force);
+			return workBook.PagesCount == 0;
 		}
 
 		public FrmMain ()
@@ -158,6 +169,7 @@ namespace Warehouse.Presentation
 		{
 			Translator.ReloadCatalogs ();
 			mainMenu.RefreshText ();
+			StringsInitialized?.Invoke (this, EventArgs.Empty);
 		}
 	}
 }

@@ -11,8 +11,6 @@ namespace Warehouse.Business.Devices
         StopBits,
         Parity,
         NetworkAddress,
-        /// <summary>The network address of a label scale programmed through its maker's library (AclasFiscalDriver).</summary>
-        Address = NetworkAddress,
         NetworkPort,
         Password,
         DeviceLogicalAddress,
@@ -53,6 +51,19 @@ namespace Warehouse.Business.Devices
         /// <summary>The lines a receipt printer feeds before it cuts the paper.</summary>
         LinesToFeedBeforeCut,
         /// <summary>The kind of customer display a fiscal printer drives (FiscalPrinterDriverBase).</summary>
-        ExternalDisplayType
+        ExternalDisplayType,
+        /// <summary>The operator a USN XML service prints the receipts under (UsnFiscalPrinterDriver).</summary>
+        OperatorId,
+        /// <summary>Whether a USN XML service driver keeps its connection when it has been idle.</summary>
+        IgnoreIdleTimeout,
+        /// <summary>The licence number a USN XML service knows the device by.</summary>
+        DeviceLicenseNumber,
+        /// <summary>The host and port of a USN XML service (EmptyConnectorDriver).</summary>
+        TcpHost,
+        TcpPort,
+        /// <summary>The network address of a label scale programmed through its maker's library (AclasFiscalDriver).</summary>
+        Address,
+        /// <summary>The characters a line of a network kitchen printer holds (EthernetPrinterDriver8).</summary>
+        TextCharsPerLine
     }
 }

@@ -4,10 +4,14 @@ using Gtk;
 
 namespace Warehouse.Presentation.Widgets
 {
-	/// <summary>A caption that is clicked to rename what it names; it carries the caller's data by key.</summary>
+	/// <summary>
+	/// A name shown as text that the user clicks to rename what it names: it keeps the values the
+	/// page ties to it (Data) and calls the page's handler back when clicked.
+	/// </summary>
 	public class RenameableField : EventBox
 	{
 		readonly Label label = new Label { Xalign = 0 };
+		EventHandler clicked;
 
 		public Dictionary<string, object> Data { get; } = new Dictionary<string, object> ();
 
@@ -20,6 +24,7 @@ namespace Warehouse.Presentation.Widgets
 		{
 			Markup = markup;
 			Add (label);
+			ButtonPressEvent += (o, args) => clicked?.Invoke (this, EventArgs.Empty);
 			ShowAll ();
 		}
 
@@ -31,7 +36,7 @@ namespace Warehouse.Presentation.Widgets
 
 		public RenameableField SetOnClick (EventHandler handler)
 		{
-			ButtonReleaseEvent += (o, args) => handler (this, EventArgs.Empty);
+			clicked += handler;
 			return this;
 		}
 	}
