@@ -133,6 +133,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "ItemsManagementUseLots")]
 		public bool ItemsManagementUseLots { get; set; }
 
+		/// <summary>Whether the lines of a document keep the expiration date of their items (then the add-ins' own expiry columns are not offered).</summary>
+		[ConfigurationMember ("false", DbKey = "AllowItemExpirationDate")]
+		public bool AllowItemExpirationDate { get; set; }
+
 		[ConfigurationMember ("true", DbKey = "AutoGenerateItemCodes")]
 		public bool AutoGenerateItemCodes { get; set; }
 
@@ -175,6 +179,13 @@ namespace Warehouse.Business
 		/// <summary>The address e-mail is sent from.</summary>
 		[ConfigurationMember ("")]
 		public string EmailSender { get; set; }
+
+		/// <summary>The currency and language the sale, purchase and transfer receipts were last printed in together (-1, "": the operations' own).</summary>
+		[ConfigurationMember ("-1", PerWorkstation = true)]
+		public long PrintMultipleReceiptsDefaultCurrencyId { get; set; }
+
+		[ConfigurationMember ("", PerWorkstation = true)]
+		public string PrintMultipleReceiptsDefaultLocaleId { get; set; }
 
 		#endregion
 
