@@ -47,7 +47,7 @@ sealed class OperationEditorProvider5 : IOperationEditor
 		// message; otherwise no page is returned.
 		if (docNumber > 0)
 		{
-			FormHelper.ShowMessageHasInvoice<Sale> (
+			FormHelper.ShowMessageHasInvoice (
 				Sale<ConsignmentSaleDetail>.GetById (id),
 				InvoiceBase.GetFormattedDocumentNumber (docNumber),
 				StringResolver.ResolveString (-1290952827),

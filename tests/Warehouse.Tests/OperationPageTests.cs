@@ -133,11 +133,13 @@ namespace Warehouse.Tests
 			Assert.Throws<System.Resources.MissingManifestResourceException> (() => editor.GetEditorPage (1L));
 		}
 
-		// the sales order editor asks for its access right under a hidden name, so it opens no page
-		[Fact]
-		public void TheRegisteredSalesOrderEditorStopsAtItsHiddenAccessName () => BusinessServicesTests.Run ("SQLite", provider => {
+		// the sales order and consignment sale editors ask for their access right under a hidden name, so they open no page
+		[Theory]
+		[InlineData (OperationType.SalesOrder)]
+		[InlineData (OperationType.ConsignmentSale)]
+		public void TheRegisteredSalesOrderAndConsignmentSaleEditorsStopAtTheirHiddenAccessName (OperationType type) => BusinessServicesTests.Run ("SQLite", provider => {
 			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
-			IOperationEditor editor = Mono.Addins.AddinManager.GetExtensionObjects<IOperationEditor> ("/Warehouse/Presentation/OperationEditor").Single (e => e.SupportedType == OperationType.SalesOrder);
+			IOperationEditor editor = Mono.Addins.AddinManager.GetExtensionObjects<IOperationEditor> ("/Warehouse/Presentation/OperationEditor").Single (e => e.SupportedType == type);
 			Assert.Contains ("StringResolver", Record.Exception (() => editor.GetEditorPage (1L)).StackTrace);
 		});
 	}
