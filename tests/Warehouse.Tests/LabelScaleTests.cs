@@ -48,7 +48,7 @@ namespace Warehouse.Tests
 
         /// <summary>The Mercury-183 scale (EthernetScaleDriver), set up in Edit > Devices.</summary>
         [Fact]
-        public void AnItemHandedToTheBinaryLabelScaleArrivesWithItsNameWrappedToTheLineWidth ()
+        public void AnItemHandedToTheBinaryLabelScaleArrivesWithItsNameWrappedToTheLineWidthInItsCodePage ()
         {
             using (var scale = new FakeBinaryLabelScale ())
             using (var dialog = new ChooseEditDevice ()) {
@@ -56,6 +56,7 @@ namespace Warehouse.Tests
                     Find<Entry> (d, "txtName").Text = "Mercury scale";
                     Find<ComboBox> (d, "cboDriver").SetSelection (DriverInfo.GetAll ().Single (i => i.Name == "EthernetScaleDriver").DriverType.FullName);
                     Assert.Equal ("30", Find<Entry> (d, "txtItemTextCharsPerLine").Text);
+                    Assert.Equal ("1251", Find<Entry> (d, "txtEncodingCodePage").Text);
                     Find<Entry> (d, "txtItemTextCharsPerLine").Text = "10";
                     Find<CheckButton> (d, "chkElectronicScale").Active = true;
                     Find<Entry> (d, "txtNetworkAddress").Text = "127.0.0.1";
@@ -67,13 +68,13 @@ namespace Warehouse.Tests
 
                 var connected = (IElectronicScaleController) BusinessDomain.DeviceManager.ConnectDevice (Device.GetAll ().Single (d => d.Name == "Mercury scale"));
                 try {
-                    connected.SetItemInScale ("A-1234567", "White cow cheese", 12.34, "2712345", "", null);
+                    connected.SetItemInScale ("A-1234567", "Сирене бяло краве", 12.34, "2712345", "", null);
                 } finally {
                     connected.Disconnect ();
                 }
 
                 Assert.Equal ("00001234", scale.Items ["034567"].Price);
-                Assert.Equal (new [] { "White cow", "cheese" }, scale.Items ["034567"].Lines);
+                Assert.Equal (new [] { "Сирене", "бяло краве" }, scale.Items ["034567"].Lines);
             }
         }
 

@@ -41,7 +41,8 @@ namespace Warehouse.Presentation.Dialogs
 			{ ConnectParameters.LinesToFeedBeforeCut, () => Translator.GetString ("Lines fed before the cut:") },
 			{ ConnectParameters.ExternalDisplayType, () => Translator.GetString ("External display type:") },
 			{ ConnectParameters.ItemTextCharsPerLine, () => Translator.GetString ("Characters in a line of the item's text:") },
-			{ ConnectParameters.ItemTextLines, () => Translator.GetString ("Text font:") }
+			{ ConnectParameters.ItemTextLines, () => Translator.GetString ("Text font:") },
+			{ ConnectParameters.EncodingCodePage, () => Translator.GetString ("Code page:") }
 		};
 
 		readonly Device device;
@@ -119,6 +120,8 @@ namespace Warehouse.Presentation.Dialogs
 				shown.AddRange (new [] { ConnectParameters.NetworkAddress, ConnectParameters.NetworkPort });
 			if (Attribute (driver, "PasswordUsed", "ConnParamPassword") is true)
 				shown.Add (ConnectParameters.Password);
+			if (Attribute (driver, "InternalEncoding") is true)
+				shown.Add (ConnectParameters.EncodingCodePage);
 			foreach (string name in Enum.GetNames (typeof (ConnectParameters)))
 				if (driver.Attributes.TryGetValue ("ConnParam" + name + "DefVal", out object declaredValue) ||
 					Attribute (driver, "ConnParam" + name + "Visible") is true && driver.Attributes.TryGetValue ("ConnParam" + name, out declaredValue))
@@ -149,6 +152,8 @@ namespace Warehouse.Presentation.Dialogs
 				return Attribute (driver, "BaudRate", "Default baud rate", "ConnParamBaudRateDefVal") ?? 9600;
 			case ConnectParameters.NetworkPort:
 				return Attribute (driver, "ConnParamPortNumberDefVal");
+			case ConnectParameters.EncodingCodePage:
+				return Attribute (driver, "ConnParamInternalEncoding");
 			case ConnectParameters.Password:
 				return Attribute (driver, "Password", "ConnParamPasswordDefVal");
 			default:
