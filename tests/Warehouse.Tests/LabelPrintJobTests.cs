@@ -73,5 +73,35 @@ namespace Warehouse.Tests
             // The setup's print job laid the item's label out: its barcode pattern is resolved.
             Assert.Equal ("400" + tea.Id.ToString ().PadLeft (9, '0'), Item.Cache.GetById (tea.Id).BarCode);
         }
+
+        [Fact]
+        public void TheItemsListsRightClickOffersTheLabelActionForItsSelectedItems ()
+        {
+            BusinessDomain.InitAppConfiguration ();
+            database = PresentationTests.ConnectNewDatabase ("label-items-list");
+            new Item { Name = "Tea", Code = "T1" }.CommitChanges ();
+            new Item { Name = "Cups", Code = "C1" }.CommitChanges ();
+            new Warehouse.BarcodePrinter.Entities.QuickBarcodePrintSetup { LabelName = "A4_50x75_5x4", SheetName = "A4 Sheet", PrinterName = "Print to File" }.CommitChanges ();
+            using (var dialog = new Warehouse.Presentation.Dialogs.ChooseEditGoods ()) {
+                var grid = ChooseEditTests.Find<Warehouse.Component.ListView.ListView> (dialog.DialogControl, "grid");
+                grid.RowHeightProvider = list => 20;
+                dialog.DialogControl.Show ();
+                grid.Selection.Select (0);
+                grid.Selection.Select (1);
+                // A right click (button 3) on the first row, under the header (rows of 20 pixels).
+                Gdk.Event press = Gdk.EventHelper.New (Gdk.EventType.ButtonPress);
+                System.Runtime.InteropServices.Marshal.WriteIntPtr (press.Handle, IntPtr.Size, grid.GdkWindow.Handle);
+                System.Runtime.InteropServices.Marshal.WriteInt64 (press.Handle, 2 * IntPtr.Size + 8, BitConverter.DoubleToInt64Bits (20));
+                System.Runtime.InteropServices.Marshal.WriteInt64 (press.Handle, 2 * IntPtr.Size + 16, BitConverter.DoubleToInt64Bits (30));
+                System.Runtime.InteropServices.Marshal.WriteInt32 (press.Handle, 3 * IntPtr.Size + 28, 3);
+                grid.ProcessEvent (press);
+
+                Gtk.Menu menu = Gtk.Window.ListToplevels ().Where (w => w.Visible).Select (w => w.Child).OfType<Gtk.Menu> ().Single ();
+                Assert.Equal (new [] { "Barcode Print" }, menu.Children.Where (item => item.Visible).Select (item => ((Gtk.Label) ((Gtk.Bin) item).Child).Text));
+                menu.Popdown ();
+                // The selection the menu was given stays: both items.
+                Assert.Equal (2, grid.Selection.Count);
+            }
+        }
     }
 }

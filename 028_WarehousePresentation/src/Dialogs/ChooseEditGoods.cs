@@ -5,6 +5,7 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
+using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation.Widgets;
 using Item = Warehouse.Business.Entities.Item;
@@ -21,6 +22,8 @@ namespace Warehouse.Presentation.Dialogs
 		/// <summary>Where a location to show the items of would be chosen; no such chooser is held here, so it stays hidden.</summary>
 		protected Button btnLocation;
 		protected ItemsGroupsEditPanel groupsPanel;
+		/// <summary>The entity actions (/Warehouse/Presentation/EntityMenuAction) offered on the selected items by a right click.</summary>
+		EntityActionsMenu actionsMenu;
 
 		public override string[] SelectedEntitiesText
 		{
@@ -62,9 +65,26 @@ namespace Warehouse.Presentation.Dialogs
 			algGridGroups.Add (groupsPanel);
 			groupsPanel.Show ();
 			dlgChooseEdit.SetDefaultSize (700, 440);
+			actionsMenu = new EntityActionsMenu (EntityActionsMenuContext.Dialog, "ChooseEditGoods");
+			grid.CellButtonPressEvent += grid_CellButtonPressEvent;
 
 			InitializeFormStrings ();
 			InitializeGrid ();
+		}
+
+		/// <summary>A right click keeps a selection that holds the row (else selects the row) and pops up the actions available for the selected items.</summary>
+		void grid_CellButtonPressEvent (object sender, CellButtonPressEventArgs args)
+		{
+			if (args.EventButton.Button != 3)
+				return;
+			args.RetVal = true;
+			if (!grid.Selection.Contains (args.Cell.Row)) {
+				grid.Selection.Clear ();
+				grid.Selection.Select (args.Cell.Row);
+			}
+			actionsMenu.SetSelection (SelectedItems.Select (item => new SourceItemId (DbTable.Item) { [(DbField) DataField.ItemId] = item.Id }));
+			if (actionsMenu.MainMenu.Children.Any (item => item.Visible))
+				actionsMenu.MainMenu.Popup ();
 		}
 
 		Button ReplaceButton (Button button, EventHandler clicked)
