@@ -22,7 +22,7 @@ namespace Warehouse.Presentation.Dialogs
 		/// <summary>Where a location to show the items of would be chosen; no such chooser is held here, so it stays hidden.</summary>
 		protected Button btnLocation;
 		protected ItemsGroupsEditPanel groupsPanel;
-		/// <summary>The entity actions (/Warehouse/Presentation/EntityMenuAction) offered on the selected items by a right click.</summary>
+		/// <summary>The entity actions (/Warehouse/Presentation/EntityMenuAction) offered on the selected items by a right click, made at the first one.</summary>
 		EntityActionsMenu actionsMenu;
 
 		public override string[] SelectedEntitiesText
@@ -65,7 +65,6 @@ namespace Warehouse.Presentation.Dialogs
 			algGridGroups.Add (groupsPanel);
 			groupsPanel.Show ();
 			dlgChooseEdit.SetDefaultSize (700, 440);
-			actionsMenu = new EntityActionsMenu (EntityActionsMenuContext.Dialog, "ChooseEditGoods");
 			grid.CellButtonPressEvent += grid_CellButtonPressEvent;
 
 			InitializeFormStrings ();
@@ -81,7 +80,9 @@ namespace Warehouse.Presentation.Dialogs
 			if (!grid.Selection.Contains (args.Cell.Row)) {
 				grid.Selection.Clear ();
 				grid.Selection.Select (args.Cell.Row);
+				grid.FocusRow (args.Cell.Row);
 			}
+			actionsMenu = actionsMenu ?? new EntityActionsMenu (EntityActionsMenuContext.Dialog, "ChooseEditGoods");
 			actionsMenu.SetSelection (SelectedItems.Select (item => new SourceItemId (DbTable.Item) { [(DbField) DataField.ItemId] = item.Id }));
 			if (actionsMenu.MainMenu.Children.Any (item => item.Visible))
 				actionsMenu.MainMenu.Popup ();
