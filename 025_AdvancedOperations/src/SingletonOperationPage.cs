@@ -1,5 +1,6 @@
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Component;
 using Warehouse.Presentation;
 
 /// <summary>
