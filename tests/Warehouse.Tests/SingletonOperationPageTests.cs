@@ -22,6 +22,11 @@ namespace Warehouse.Tests
 			Application.Init ();
 		}
 
+		static object Field (object owner, string name)
+		{
+			return owner.GetType ().GetField (name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue (owner);
+		}
+
 		[Fact]
 		public void PickingASearchResultRunsItAndClosesThePage ()
 		{
@@ -33,7 +38,12 @@ namespace Warehouse.Tests
 				book.AddPage (page);
 				Assert.Equal (1, book.PagesCount);
 
-				object layout = page.GetType ().GetField ("_viewProfilesListPage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (page);
+				object layout = Field (page, "_viewProfilesListPage");
+				// The overview checks its setup cards in the background: let that finish before the page goes.
+				object cards = Field (layout, "cards");
+				DateTime end = DateTime.Now.AddSeconds (10);
+				while ((bool) Field (cards, "isRefreshing") && DateTime.Now < end)
+					Application.RunIteration (false);
 				bool ran = false;
 				var picked = new EntryAutoCompleteSelectedEventArgs<SearchResult> { SelectedEntity = new SearchResult ("Sales").SetAction ("Open", () => ran = true) };
 				layout.GetType ().GetMethod ("OnAutoCompleteSelected", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (layout, new object [] { null, picked });
