@@ -8,7 +8,6 @@ using System.Threading;
 using System.Xml.Serialization;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Enums;
 using Warehouse.Business.Operations;
 using Warehouse.Component;
 using Warehouse.Data;
@@ -122,6 +121,14 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 		refreshThread.Start();
 	}
 
+	private static ObjectsContainer<DateTime, long> GetOrdersLastUpdate(DateTime? since, long[] ids)
+	{
+		// Sales are polled only when finished orders are shown, matching what LoadOrders loads.
+		return Operation.GetLastUpdate(OrderDisplaySettings.GetCurrentProfileSettings().ShowFinishedOrdersToo
+			? new[] { OperationType.RestaurantOrder, OperationType.Sale }
+			: new[] { OperationType.RestaurantOrder }, ids, since);
+	}
+
 	private static ObjectsContainer<DateTime, long> GetPropertiesLastUpdate(DateTime? since, long[] ids)
 	{
 		// Sale properties are polled only when finished orders are shown, matching what LoadOrders
@@ -163,7 +170,7 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 	{
 		ComponentHelper.SafeTimeout(delegate
 		{
-			if (PresentationDomain.MainForm.CloseAllPages(false, false))
+			if (PresentationDomain.MainForm.CloseAllPages(false))
 			{
 				PresentationDomain.ChangeUser();
 			}
@@ -188,7 +195,7 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 		{
 			return;
 		}
-		detailList.RecalculateLayout(true);
+		detailList.SetLayoutDirty(true);
 		Reload(true, false);
 	}
 
@@ -209,7 +216,7 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 			detailList.QueueDrawIdle();
 			return;
 		}
-		detailList.RecalculateLayout(true);
+		detailList.SetLayoutDirty(true);
 		detailList.QueueDrawIdle();
 	}
 
@@ -269,7 +276,7 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 			// held.
 			Monitor.Enter(ordersLock);
 			// Restaurant orders are fetched with a cutoff 60 minutes back from BusinessDomain.Now.
-			orders						=Enumerable.ToList(RestaurantOrder.Get(null, null, null, null, null, true, true, BusinessDomain.Now.AddMinutes(-60.0)));
+			orders						=Enumerable.ToList(Enumerable.Where(RestaurantOrder.Get(), (RestaurantOrder order)=>order.TimeStamp>=BusinessDomain.Now.AddMinutes(-60.0)));
 			if (settings.ShowFinishedOrdersToo)
 			{
 				// Finished orders come from sales created within FinishedOrdersMaxAge minutes;
@@ -277,11 +284,10 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 				DateTime minCreatedAt	=BusinessDomain.Now.AddMinutes(-settings.FinishedOrdersMaxAge);
 				DataFilter filter	=new DataFilter()
 				{
-					Values					=new object [3]
+					Values					=new object [2]
 										{
 						minCreatedAt,
-						null,
-						DateRanges.All
+						null
 					},
 					FilteredFields			=new DbField [1]
 										{
@@ -289,12 +295,12 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 					},
 					Logic	=DataFilterLogic.GreaterEqual
 				};
-				IManageableListModel<Sale>			sales	=Sale.GetAll(new DataQuery(filter), OperationType.Any, OperationDocumentState.Any);
+				List<Sale>			sales	=Sale.GetAll(new DataQuery(filter), OperationType.Any, OperationDocumentState.Any);
 				foreach (Sale sale in sales)
 				{
 					sale.LoadDetails(false, null);
 				}
-				orders.AddRange(Enumerable.Select(sales, (Sale sale)=>sale.GetRestaurantOrder()));
+				orders.AddRange(Enumerable.Select(sales, (Sale sale)=>sale.Clone<RestaurantOrder, RestaurantOrderDetail>()));
 			}
 			if (settings.SplitOrderAdditions)
 			{
@@ -369,7 +375,8 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 			if (!settings.LoggedInUserOnly || BusinessDomain.LoggedInUser.Id == order.UserId)
 			{
 				long? tagId	=settings.SelectedUserTagId;
-				if ((tagId!=null) && !UsersTag.ConnectionCache.CheckIfAssigned(order.UserId, tagId.Value, TagConnectionType.Assigned))
+				if ((tagId!=null) && !UsersTag.ConnectionCache.CheckIfAssigned(order.UserId, tagId.Value))
+
 				{
 					continue;
 				}
@@ -398,14 +405,14 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 		// The ticket list is rebuilt off to the side and swapped in under both locks, so drawing
 		// and timestamp scans never see a half-filled list. The lock order is the detail list's
 		// tickets first, then this page's tickets.
-		lock (detailList.GetTickets())
+		lock (detailList.GetItems())
 		{
-			detailList.GetTickets().Clear();
+			detailList.GetItems().Clear();
 			lock (tickets)
 			{
 				tickets.Clear();
 				tickets.AddRange(newTickets);
-				detailList.GetTickets().AddRange(newTickets);
+				detailList.GetItems().AddRange(newTickets);
 			}
 		}
 		if (reloadFromDb)
@@ -577,10 +584,10 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 					{
 						Reload(true, true);
 					}
-					detailList.GetRedrawEvent().Reset();
+					detailList.GetDrawCompleted().Reset();
 					detailList.QueueDrawIdle();
 					// Waits up to one second for the redraw to finish before the next poll.
-					detailList.GetRedrawEvent().WaitOne(1000, false);
+					detailList.GetDrawCompleted().WaitOne(1000, false);
 				}
 				catch (DbConnectionLostException)
 				{
@@ -617,7 +624,7 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 		{
 			try
 			{
-				System.Type pageType	=typeof(RestaurantOrderPage);
+				System.Type pageType	=typeof(KitchenDisplayPage);
 				using (Stream stream	=pageType.Assembly.GetManifestResourceStream(pageType.Namespace + StringDecoder.Decode(-56690006)))
 				{
 					using (SoundPlayer player	=new SoundPlayer(stream))

@@ -45,6 +45,14 @@ namespace Warehouse.Presentation
 		{
 			return true;
 		}
+
+		/// <summary>Raised when the operation is about to be saved, with its lines as they are.</summary>
+		public event EventHandler<OperationSavedEventArgs> BeforeOperationSave;
+
+		protected void OnBeforeOperationSave (Operation saving)
+		{
+			BeforeOperationSave?.Invoke (this, new OperationSavedEventArgs (saving));
+		}
 	}
 
 	/// <summary>
@@ -63,6 +71,12 @@ namespace Warehouse.Presentation
 		protected string pageTitle;
 		/// <summary>The column of the grid the cursor starts in.</summary>
 		protected int cursorAtColumn;
+		/// <summary>Set while the page closes: a value refused then shows no message.</summary>
+		protected bool pageCloseRequested;
+		/// <summary>The operation's partner, as last chosen.</summary>
+		protected Partner partner;
+		/// <summary>The picture of the page's confirmations.</summary>
+		protected const string OK = "Icons.Ok24.png";
 
 		protected readonly EventBox evbIcon = new EventBox { Name = "evbIcon" };
 		protected readonly ListView grid = new ListView { Name = "grid" };
@@ -91,6 +105,13 @@ namespace Warehouse.Presentation
 		readonly Entry txtNote = new Entry { Name = "txtNote" };
 		protected readonly Label lblTotalValue = new Label { Xalign = 1 };
 		protected readonly Label lblTotal = new Label ();
+		/// <summary>Where a page puts a panel of its own, under the header; hidden until the page shows it.</summary>
+		protected readonly Alignment algTopAddonPanel = new Alignment (0, 0, 1, 1) { NoShowAll = true };
+		/// <summary>The page's own buttons, beside the others.</summary>
+		protected readonly VBox vbxAdditionalButtons = new VBox (false, 3);
+		protected readonly Alignment algAdditionalButtons = new Alignment (0, 0, 1, 1) { NoShowAll = true };
+		/// <summary>Holds the Save button.</summary>
+		protected readonly Alignment algSave = new Alignment (0, 0, 1, 1);
 		readonly Widget [] headerRows = new Widget [8];
 
 		protected WbpOperationBase ()
@@ -116,6 +137,8 @@ namespace Warehouse.Presentation
 			txtNote.Changed += (sender, e) => { if (operation != null) operation.Note = txtNote.Text; };
 
 			grid.CellButtonPressEvent += (sender, args) => EditGridCell (args.Cell.Row, args.Cell.Column);
+			grid.CellStyleProvider = (sender, args) => GridCellStyleProvider (sender, args);
+			GridNavigator = new GridNavigator (grid, EditGridField, rowCreator: () => { operation.AddNewDetail (); return true; });
 			var hboFooter = new HBox (false, 6);
 			hboFooter.PackStart (new Label (Translator.GetString ("Note:")), false, false, 0);
 			hboFooter.PackStart (txtNote, true, true, 0);
@@ -123,10 +146,15 @@ namespace Warehouse.Presentation
 			hboFooter.PackStart (lblTotal, false, false, 0);
 			hboFooter.PackStart (lblTotalValue, false, false, 0);
 			var hboButtons = new HBox (false, 6);
+			algSave.Add (btnSave);
+			hboButtons.PackStart (algSave, false, false, 0);
 			foreach ((Button button, string text) in new [] { (btnSave, "Save"), (btnClear, "Clear"), (btnAddDiscount, "Discount"), (btnAddRemoveVAT, "VAT"), (btnImport, "Import") }) {
 				button.Label = Translator.GetString (text);
-				hboButtons.PackStart (button, false, false, 0);
+				if (button != btnSave)
+					hboButtons.PackStart (button, false, false, 0);
 			}
+			algAdditionalButtons.Add (vbxAdditionalButtons);
+			hboButtons.PackStart (algAdditionalButtons, false, false, 0);
 			btnSave.Clicked += (sender, e) => OnOperationSave (true);
 			btnClear.Clicked += (sender, e) => ReInitializeForm (editMode ? operation?.Id : null);
 			btnAddRemoveVAT.Clicked += (sender, e) => { foreach (TDetail detail in operation.Details) detail.VATEvaluate (); SetOperationTotal (); };
@@ -135,6 +163,7 @@ namespace Warehouse.Presentation
 
 			var vbxRoot = new VBox (false, 6) { BorderWidth = 6 };
 			vbxRoot.PackStart (hboHeader, false, true, 0);
+			vbxRoot.PackStart (algTopAddonPanel, false, true, 0);
 			vbxRoot.PackStart (grid, true, true, 0);
 			vbxRoot.PackStart (hboFooter, false, true, 0);
 			vbxRoot.PackStart (hboButtons, false, true, 0);
@@ -163,6 +192,26 @@ namespace Warehouse.Presentation
 		public bool LocationVisible { get => GetRowVisible (1); set => SetRowVisible (1, value); }
 		public bool UserVisible { get => GetRowVisible (2); set => SetRowVisible (2, value); }
 		public bool DateVisible { get => GetRowVisible (3); set => SetRowVisible (3, value); }
+		public bool PartnerSensitive { get => cboPartner.Sensitive; set => cboPartner.Sensitive = value; }
+		public bool LocationSensitive { get => cboLocation.Sensitive; set => cboLocation.Sensitive = value; }
+
+		/// <summary>Moves through the grid's cells as the keys say (Enter, Tab, the arrows), adding a row after the last one where allowed.</summary>
+		protected GridNavigator GridNavigator { get; }
+
+		/// <summary>Puts the focus on the partner; <paramref name="next"/> goes on to the date's next field, the grid.</summary>
+		protected void PartnerFocus (bool next = false)
+		{
+			if (next)
+				DateFocusNext ();
+			else
+				cboPartner.GrabFocus ();
+		}
+
+		/// <summary>Where the focus goes after the date: the item of the last row.</summary>
+		protected virtual void DateFocusNext ()
+		{
+			EditGridField (operation.Details.Count - 1, colItem.Index);
+		}
 
 		public virtual string HelpFile => null;
 
@@ -210,6 +259,7 @@ namespace Warehouse.Presentation
 		{
 			cboPartner.SetSelection (partnerId ?? Partner.DefaultId);
 			operation.PartnerId = cboPartner.GetSelectedValue<long> ();
+			partner = Partner.GetById (operation.PartnerId);
 		}
 
 		protected void SetLocationName (long? locationId = null)
@@ -265,6 +315,14 @@ namespace Warehouse.Presentation
 			SetOperationTotal ();
 		}
 
+		/// <summary>Opens the operation to view only (true): its grid and Save are left insensitive.</summary>
+		public WbpOperationBase SetReadOnly (bool readOnly)
+		{
+			isReadOnly = readOnly;
+			LoadGridsAndPanelsState ();
+			return this;
+		}
+
 		/// <summary>Shows the header rows and the grid columns the page asked for.</summary>
 		protected void LoadGridsAndPanelsState ()
 		{
@@ -284,9 +342,7 @@ namespace Warehouse.Presentation
 			colItem = new Column (Translator.GetString ("Item"), new CellText ("ItemName") { IsEditable = true }, 0.4, "ItemName");
 			colItem.CellEditEnd += (sender, args) => ItemColumnEvaluate (args.Cell.Row, args.NewValue as string);
 			columns.Add (colItem);
-			colQuantity = new Column (Translator.GetString ("Qtty"), new CellTextNumber ("Quantity") { IsEditable = true }, 0.1, "Quantity");
-			colQuantity.CellEditEnd += (sender, args) => EvaluateDetail (args.Cell.Row, detail => detail.Quantity = ToDouble (args.NewValue));
-			columns.Add (colQuantity);
+			InitializeQuantityColumn (columns);
 			InitializePurchasePriceColumn (columns);
 			InitializeSalePriceColumn (columns);
 			InitializeDiscountColumn (columns);
@@ -304,6 +360,31 @@ namespace Warehouse.Presentation
 				InitializeDisabledLotLocationColumn (columns);
 			InitializeTotalColumn (columns);
 			grid.ColumnController = columns;
+		}
+
+		protected virtual void InitializeQuantityColumn (ColumnController columns)
+		{
+			colQuantity = new Column (Translator.GetString ("Qtty"), new CellTextNumber ("Quantity") { IsEditable = true }, 0.1, "Quantity");
+			colQuantity.CellEditEnd += (sender, args) => {
+				int row = args.Cell.Row;
+				if (row >= 0 && row < operation.Details.Count)
+					args.Result = QtyColumnEvaluate (ref row, ToDouble (args.NewValue));
+				SetOperationTotal ();
+			};
+			columns.Add (colQuantity);
+		}
+
+		/// <summary>Takes the quantity typed on the row; false keeps the edit in the cell.</summary>
+		protected virtual bool QtyColumnEvaluate (ref int row, double value)
+		{
+			operation.Details [row].Quantity = value;
+			return true;
+		}
+
+		/// <summary>Gives the line its lot from those the location holds, where lots are kept.</summary>
+		protected void LotsEvaluate (System.Collections.Generic.IEnumerable<TDetail> details, TDetail detail, bool showMessage)
+		{
+			operation.LotsEvaluate (new [] { detail });
 		}
 
 		static double ToDouble (object value) => value is string text ? Number.ParseExpression (text) : Convert.ToDouble (value ?? 0d);
@@ -478,6 +559,11 @@ namespace Warehouse.Presentation
 
 		public override bool EditGridCell (int row, int column)
 		{
+			return EditGridField (row, column);
+		}
+
+		protected virtual bool EditGridField (int row, int column)
+		{
 			return grid.BeginCellEdit (new CellEventArgs (column, row));
 		}
 
@@ -506,6 +592,14 @@ namespace Warehouse.Presentation
 				MessageError.ShowDialog (string.Format (Translator.GetString ("There is no item \"{0}\"!"), text), ErrorSeverity.Warning);
 				return false;
 			}
+			return ItemColumnEvaluate (row, item, true);
+		}
+
+		/// <summary>The item goes on the row, at the price of the operation's price group; a new row follows the last one.</summary>
+		public virtual bool ItemColumnEvaluate (int row, Item item, bool returnItem)
+		{
+			if (item == null || row < 0 || row >= operation.Details.Count)
+				return false;
 			TDetail detail = operation.Details [row];
 			detail.ItemEvaluate (item, operation.GetPriceGroup ());
 			if (detail.Quantity == 0)
@@ -517,12 +611,17 @@ namespace Warehouse.Presentation
 			return true;
 		}
 
+		/// <summary>Gives the style of a cell of the grid; the page's cells are plain.</summary>
+		protected virtual void GridCellStyleProvider (object sender, CellStyleQueryEventArgs e)
+		{
+		}
+
 		#endregion
 
 		#region Saving
 
 		/// <summary>Whether the operation has its partner and location.</summary>
-		protected bool OperationValidate (bool showWarning)
+		protected virtual bool OperationValidate (bool showWarning = true)
 		{
 			if (operation.PartnerId > 0 && operation.LocationId > 0)
 				return true;
@@ -535,7 +634,7 @@ namespace Warehouse.Presentation
 		/// Leaves out the rows with no item or no quantity; false, with the page's warning, when
 		/// none is left.
 		/// </summary>
-		protected bool OperationDetailsValidate (bool showWarning, bool checkAvailability = false, bool checkPrices = false)
+		protected virtual bool OperationDetailsValidate (bool showWarning, bool checkAvailability = false, bool checkPrices = false)
 		{
 			CurrentColumnEvaluate ();
 			for (int i = operation.Details.Count - 1; i >= 0; i--)
@@ -549,6 +648,13 @@ namespace Warehouse.Presentation
 			if (showWarning)
 				MessageError.ShowDialog (GetNoValidRowsWarning (), ErrorSeverity.Warning);
 			return false;
+		}
+
+		/// <summary>Shows the warning about the lines when asked to.</summary>
+		protected void OperationDetailValidationWarning (string message, bool showWarning)
+		{
+			if (showWarning)
+				MessageError.ShowDialog (message, ErrorSeverity.Warning);
 		}
 
 		/// <summary>Ends the editing of the grid before the operation is saved; false when it cannot be.</summary>
@@ -610,9 +716,9 @@ namespace Warehouse.Presentation
 			return true;
 		}
 
-		protected void OnOperationSaved ()
+		protected virtual void OnOperationSaved (Operation saved = null, long? id = null)
 		{
-			OnOperationSaved (operation);
+			base.OnOperationSaved (saved ?? operation);
 		}
 
 		/// <summary>Asks, saves the operation and starts a new one; a derived page saves its own way.</summary>
@@ -623,6 +729,7 @@ namespace Warehouse.Presentation
 			if (askConfirmation && !TryAskForConfirmation (editMode ? GetAskSaveEditDialog () : GetAskSaveNewDialog ()))
 				return;
 			PrepareOperationForSaving ();
+			OnBeforeOperationSave (operation);
 			CommitOperation ();
 			OnOperationSaved ();
 			if (editMode)

@@ -122,5 +122,25 @@ namespace Warehouse.Tests
 				Assert.Null (editor.GetEditorPage (order.Id + 100));
 			});
 		});
+
+		// the warranty card's editor checks a restriction named in the add-in's string resources, which are not shipped: it stops there
+		[Fact]
+		public void TheWarrantyCardEditorStopsAtItsStringResource ()
+		{
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			IOperationEditor editor = Mono.Addins.AddinManager.GetExtensionObjects<IOperationEditor> ("/Warehouse/Presentation/OperationEditor").Single (e => e.GetType ().Name == "DefaultOperationEditor");
+			Assert.Equal (OperationType.WarrantyCard, editor.SupportedType);
+			Assert.Throws<System.Resources.MissingManifestResourceException> (() => editor.GetEditorPage (1L));
+		}
+
+		// the sales order and consignment sale editors ask for their access right under a hidden name, so they open no page
+		[Theory]
+		[InlineData (OperationType.SalesOrder)]
+		[InlineData (OperationType.ConsignmentSale)]
+		public void TheRegisteredSalesOrderAndConsignmentSaleEditorsStopAtTheirHiddenAccessName (OperationType type) => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			IOperationEditor editor = Mono.Addins.AddinManager.GetExtensionObjects<IOperationEditor> ("/Warehouse/Presentation/OperationEditor").Single (e => e.SupportedType == type);
+			Assert.Contains ("StringResolver", Record.Exception (() => editor.GetEditorPage (1L)).StackTrace);
+		});
 	}
 }

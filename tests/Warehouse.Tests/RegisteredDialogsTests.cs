@@ -57,13 +57,15 @@ namespace Warehouse.Tests
                 next.Click ();
                 titles.Add (dialog.Title);
                 next.Click ();
+                // the Hub's introduction stops at its hidden title (logged); Finish
+                next.Click ();
             });
 
             PresentationDomain.RunSetupAssistant ();
 
             Assert.Equal (new [] { "Панель управления.", "Advanced operations app I want to configure all operations", "Serving", "Quick invoices generation", "Barcode and label printing" }, purposes);
             Assert.Equal (new [] { "Purpose", "Feedback" }, titles);
-            Assert.Equal ("BarcodePrintSetup", config.StartupPageClass);
+            Assert.Equal ("SalePage", config.StartupPageClass);
             Assert.True (config.AppSetupFinished);
         }
 

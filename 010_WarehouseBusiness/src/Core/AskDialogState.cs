@@ -11,6 +11,7 @@ namespace Warehouse.Business
 		AlwaysNo,
 		/// <summary>No choice is stored.</summary>
 		Default = NotSaved,
+		NotSet = NotSaved,
 		ShouldAsk = Ask
 	}
 }

@@ -133,6 +133,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "ItemsManagementUseLots")]
 		public bool ItemsManagementUseLots { get; set; }
 
+		/// <summary>Whether the lines of a document keep the expiration date of their items (then the add-ins' own expiry columns are not offered).</summary>
+		[ConfigurationMember ("false", DbKey = "AllowItemExpirationDate")]
+		public bool AllowItemExpirationDate { get; set; }
+
 		[ConfigurationMember ("true", DbKey = "AutoGenerateItemCodes")]
 		public bool AutoGenerateItemCodes { get; set; }
 
@@ -175,6 +179,13 @@ namespace Warehouse.Business
 		/// <summary>The address e-mail is sent from.</summary>
 		[ConfigurationMember ("")]
 		public string EmailSender { get; set; }
+
+		/// <summary>The currency and language the sale, purchase and transfer receipts were last printed in together (-1, "": the operations' own).</summary>
+		[ConfigurationMember ("-1", PerWorkstation = true)]
+		public long PrintMultipleReceiptsDefaultCurrencyId { get; set; }
+
+		[ConfigurationMember ("", PerWorkstation = true)]
+		public string PrintMultipleReceiptsDefaultLocaleId { get; set; }
 
 		#endregion
 
@@ -374,6 +385,14 @@ namespace Warehouse.Business
 		/// <summary>Whether the setup assistant was finished; until then it opens at each start.</summary>
 		[ConfigurationMember ("false")]
 		public bool AppSetupFinished { get; set; }
+
+		/// <summary>Whether a report's result page opens with the view it was last shown in, rather than anew.</summary>
+		[ConfigurationMember ("false")]
+		public bool PreserveLastReportResultView { get; set; }
+
+		/// <summary>The kind of barcode made for the items that have none when their labels are printed.</summary>
+		[ConfigurationMember ("Ean13")]
+		public Warehouse.Component.BarCodeType GeneratedBarcodeType { get; set; }
 
 		/// <summary>The class name of the page the main window opens at the start, as a setup purpose chose it.</summary>
 		[ConfigurationMember ("")]

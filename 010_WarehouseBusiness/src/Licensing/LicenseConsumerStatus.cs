@@ -9,6 +9,8 @@ namespace Warehouse.Business.Licensing
 		Valid,
 		/// <summary>A licence of the limited edition.</summary>
 		Limited,
+		/// <summary>A trial licence.</summary>
+		Test,
 
 		NoLicense = Invalid,
 		OK = Valid,
@@ -17,6 +19,8 @@ namespace Warehouse.Business.Licensing
 		Licensed = Valid,
 		Unlimited = Valid,
 		Correct = Valid,
-		ActiveSubscription = Valid
+		ActiveSubscription = Valid,
+		Terminated = Invalid,
+		Completed = Valid
 	}
 }

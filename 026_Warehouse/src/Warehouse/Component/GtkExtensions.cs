@@ -77,18 +77,22 @@ namespace Warehouse.Component
 		/// </summary>
 		public static void SetSelection (this ComboBox combo, object value)
 		{
-			int index = 0;
-			int found = -1;
+			SetSelection (combo, itemValue => Equals (itemValue, value) || itemValue != null && value != null && itemValue.ToString () == value.ToString ());
+		}
+
+		/// <summary>
+		/// Makes the first item whose value <paramref name="match"/> accepts active; with none none is.
+		/// </summary>
+		public static void SetSelection (this ComboBox combo, System.Func<object, bool> match)
+		{
+			// The values are matched after the walk, so that an error of the match reaches the caller
+			// rather than Gtk's callback.
+			var values = new List<object> ();
 			combo.Model?.Foreach ((model, path, iter) => {
-				object itemValue = ComponentHelper.GetComboValue (model, iter);
-				if (Equals (itemValue, value) || itemValue != null && value != null && itemValue.ToString () == value.ToString ()) {
-					found = index;
-					return true;
-				}
-				index++;
+				values.Add (ComponentHelper.GetComboValue (model, iter));
 				return false;
 			});
-			combo.Active = found;
+			combo.Active = values.FindIndex (value => match (value));
 		}
 
 		/// <summary>
