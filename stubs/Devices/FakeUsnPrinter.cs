@@ -2,8 +2,8 @@
 // FiscalPrinterDriver5): STX, the command prefix, the command code in decimal digits, the data, two
 // length and two sum characters ('0' + nibble), ETX. It is no real printer: it checks each frame's sum
 // (NAK when wrong), keeps the receipts it is sent (a sale opened by its first item, a return or annulment
-// by its header, closed by its payment) and answers the serial number and status requests with a data
-// frame, everything else with ACK.
+// by its header, closed by its payment) and the VAT rates it is set, and answers the serial number and
+// status requests with a data frame, everything else with ACK.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -13,7 +13,7 @@ namespace Warehouse.Stubs
     public sealed class FakeUsnPrinter : LoopbackDevice
     {
         // The command codes the printer knows (the driver's PrinterCommand values), longest first.
-        const int SaleItem = 67, Payment = 73, ReturnItem = 98, ReceiptHeader = 99, SerialNumber = 100, Status = 248;
+        const int SaleItem = 67, Payment = 73, ReturnItem = 98, VatRatesSet = 116, ReceiptHeader = 99, SerialNumber = 100, Status = 248;
         static readonly int [] Codes = { 248, 243, 129, 116, 115, 103, 102, 101, 100, 99, 98, 97, 96, 87, 86, 85, 81, 80, 73, 71, 69, 68, 67 };
         static readonly Encoding Text = Encoding.GetEncoding (1251);
 
@@ -33,6 +33,9 @@ namespace Warehouse.Stubs
         public Receipt Open { get; private set; }
 
         public List<Receipt> Closed { get; } = new List<Receipt> ();
+
+        /// <summary>The data of the last VAT rates command: each rate set in hundredths of a percent, four digits.</summary>
+        public string VatRates { get; private set; }
 
         public string Prefix { get; }
 
@@ -76,6 +79,9 @@ namespace Warehouse.Stubs
                     if (Open == null)
                         Open = new Receipt ();
                     Open.Lines.Add (data);
+                    break;
+                case VatRatesSet:
+                    VatRates = data;
                     break;
                 case Payment:
                     if (Open != null) {

@@ -336,6 +336,23 @@ namespace Warehouse.Tests
             }
         }
 
+        [Fact]
+        public void TheVatGroupsRatesAreSetOnTheReceiptPrinterEachInTheSlotOfItsCode ()
+        {
+            PresentationTests.ConnectNewDatabase ("exchange-vat");
+            using (var printer = new Warehouse.Stubs.FakeUsnPrinter ()) {
+                var device = DeviceManagerTests.AddDevice ("SerialCommandDriver", Business.Devices.DevicePurpose.CashReceiptPrinter, printer.PortSetting);
+                device.Parameters [Business.Devices.ConnectParameters.DeviceCommandPrefix] = printer.Prefix;
+                device.CommitChanges ();
+                var exporter = Exchanger<IDataExporter> ("FiscalPrinter");
+                Assert.True (exporter.IsAvailable);
+                var groups = new [] { new Business.Entities.VATGroup { Code = "B", VatValue = 9 }, new Business.Entities.VATGroup { Code = "A", VatValue = 20 }, new Business.Entities.VATGroup { Code = "Z", VatValue = 5 } };
+                exporter.Export (new ExportSettings (), new DataExchangeSet ("VAT", new DataTable (), false, model: groups));
+                Assert.Equal ("20000900", printer.VatRates);
+                BusinessDomain.DeviceManager.DisconnectDevices ();
+            }
+        }
+
         [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
         public void ItemsAreFoundByTheTagsTheyAreTiedToAndATagByTheTagsUnderIt (string kind)
         {

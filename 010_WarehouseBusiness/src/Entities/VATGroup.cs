@@ -50,8 +50,12 @@ namespace Warehouse.Business.Entities
 		/// <summary>The code of the VAT group a fiscal printer's tax group stands for: its letter, as the device manager reads it back.</summary>
 		public static string GetVATCode (Warehouse.Data.FiscalPrinterTaxGroup taxGroup)
 		{
-			return taxGroup.ToString ();
+			// The group's first name: the enum's other names for it share its value, and ToString may give any of them.
+			return typeof (Warehouse.Data.FiscalPrinterTaxGroup).GetFields (System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).First (f => (Warehouse.Data.FiscalPrinterTaxGroup) f.GetValue (null) == taxGroup).Name;
 		}
+
+		/// <summary>The VAT codes by the fiscal printers' tax groups (<see cref="GetVATCode"/>).</summary>
+		public static Dictionary<Warehouse.Data.FiscalPrinterTaxGroup, string> VatCodes { get; } = Enum.GetValues (typeof (Warehouse.Data.FiscalPrinterTaxGroup)).Cast<Warehouse.Data.FiscalPrinterTaxGroup> ().Distinct ().ToDictionary (g => g, GetVATCode);
 
 		public override string ToString ()
 		{

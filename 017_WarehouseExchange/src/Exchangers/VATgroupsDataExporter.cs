@@ -90,7 +90,8 @@ namespace Warehouse.Exchange.Exchangers
 					bool okToExport = crpd.LastErrorState.Warnings.Count == 0;
 					if (!okToExport) return false;
 
-					return crpd.SupportedCommands.Contains(Warehouse.Data.DeviceCommands.SetVATRate);
+					// The drivers list this command under several names.
+					return crpd.SupportedCommands.Overlaps(new[] { Warehouse.Data.DeviceCommands.SetVATRate, Warehouse.Data.DeviceCommands.SetVATRates, Warehouse.Data.DeviceCommands.SetVatRates, Warehouse.Data.DeviceCommands.ReceiptVATSet, Warehouse.Data.DeviceCommands.FiscalPrinterSetVATRates });
 				}
 				catch // There will be errors in case the cash register is missing.
 				{
