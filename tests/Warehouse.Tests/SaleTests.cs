@@ -84,7 +84,6 @@ namespace Warehouse.Tests
         public void ASavedSaleKeepsItsLinesAndGetsItsInvoiceOnlyWhenSetToDoSo ()
         {
             BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
-            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
             database = PresentationTests.ConnectNewDatabase ("sale");
             Item tea = new Item { Name = "Tea", Code = "T1", MUnit = "pcs", RetailPrice = 2 }.CommitChanges ();
             Partner partner = new Partner { Code = "P1", Name = "Trade Ltd" }.CommitChanges ();
