@@ -381,12 +381,6 @@ namespace Warehouse.Presentation
 			return true;
 		}
 
-		/// <summary>Gives the line its lot from those the location holds, where lots are kept.</summary>
-		protected void LotsEvaluate (System.Collections.Generic.IEnumerable<TDetail> details, TDetail detail, bool showMessage)
-		{
-			operation.LotsEvaluate (new [] { detail });
-		}
-
 		static double ToDouble (object value) => value is string text ? Number.ParseExpression (text) : Convert.ToDouble (value ?? 0d);
 
 		protected virtual void InitializePurchasePriceColumn (ColumnController columns)
