@@ -26,36 +26,29 @@ internal sealed class CreditNoteChooser2 : InvoiceDialogBase
   }
 
   /// <summary>
-  /// HasCreditNotes and ContainsCreditNote are both true exactly when at least one operation is a
-  /// credit note.
+  /// True exactly when at least one operation is a credit note.
   /// </summary>
-  protected override bool HasCreditNotes() {
+  protected override bool HasSales {
+    get {
     return operations.OfType<CreditNote>().Any();
+    }
   }
 
   /// <summary>
   /// Reads operations.Count, so it needs a non-null operations list.
   /// </summary>
-  protected override bool HasDocuments() {
-    return operations.Count > 0;
-  }
+  protected override bool HasOperations => operations.Count > 0;
 
-  protected override bool HasNoPurchaseReturns() {
-    return !operations.OfType<PurchaseReturn>().Any();
-  }
+  protected override bool CanAddSales => !operations.OfType<PurchaseReturn>().Any();
 
-  protected override bool ContainsCreditNote() {
-    return operations.OfType<CreditNote>().Any();
-  }
-
-  protected override Image GetLocalIcon() {
+  protected override Image LoadTitleImage() {
     return FormHelper.LoadLocalImage(StringResolver.ResolveString(-1290954188));
   }
 
   protected override void UpdateTitle() {
     // The title depends on whether the operations include a credit note; with no operations a
     // third title is used.
-    if (HasDocuments()) {
+    if (HasOperations) {
       DialogControl.Title = operations.OfType<CreditNote>().Any() ?
         Translator.GetString(StringResolver.ResolveString(-1290974785)) :
         Translator.GetString(StringResolver.ResolveString(-1290975147));
@@ -65,7 +58,7 @@ internal sealed class CreditNoteChooser2 : InvoiceDialogBase
     DialogControl.Title = Translator.GetString(StringResolver.ResolveString(-1290974841));
   }
 
-  protected override string GetDialogCaption() {
+  protected override string GetDialogName() {
     return Translator.GetString(StringResolver.ResolveString(-1290974743));
   }
 }

@@ -26,17 +26,17 @@ internal sealed class DebitNoteDialog : InvoiceDialogBase
     /// In the constructor that takes a document, null is passed as the operations list, so these
     /// checks depend on the base class supplying a list.
     /// </summary>
-    protected override bool HasDebitNotes() => operations.OfType<DebitNote>().Any();
+    protected override bool HasSales => operations.OfType<DebitNote>().Any();
 
-    protected override bool HasDocuments() => operations.Count > 0;
+    protected override bool HasOperations => operations.Count > 0;
 
-    protected override bool HasNoPurchases() => !operations.OfType<Purchase>().Any();
+    protected override bool CanAddSales => !operations.OfType<Purchase>().Any();
 
-    protected override Image LoadIcon() => FormHelper.LoadLocalImage("printPDF.png");
+    protected override Image LoadTitleImage() => FormHelper.LoadLocalImage("printPDF.png");
 
     protected override void UpdateTitle()
     {
-        if (HasDocuments())
+        if (HasOperations)
         {
             DialogControl.Title = operations.OfType<DebitNote>().Any()
                 ? Translator.GetString("Print debit note invoice")
@@ -48,13 +48,13 @@ internal sealed class DebitNoteDialog : InvoiceDialogBase
         DialogControl.Title = Translator.GetString("Print purchase invoice");
     }
 
-    protected override string GetConfirmLabel() => Translator.GetString("Balance");
+    protected override string GetDialogName() => Translator.GetString("Balance");
 
     /// <summary>
     /// A debit note with no payments yet gets its recorded paid payments attached before being
     /// turned into a sale for the printed document.
     /// </summary>
-    protected override bool OnFinalize(FinalizeAction next)
+    protected override bool ConfirmFinalize(FinalizeAction next)
     {
         var debitNote = ((DebitNoteDocument)detailsDocument).DebitNote;
         if (debitNote != null)
@@ -69,6 +69,6 @@ internal sealed class DebitNoteDialog : InvoiceDialogBase
             docxOperation = debitNote.CreateSale(false);
         }
 
-        return base.OnFinalize(next);
+        return base.ConfirmFinalize(next);
     }
 }

@@ -6,7 +6,6 @@ using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.Helpers;
 using Warehouse.Presentation.Preview;
 
 internal sealed class InvoiceChoiceDialog2 : DocumentChoiceDialog
@@ -70,7 +69,7 @@ internal sealed class InvoiceChoiceDialog2 : DocumentChoiceDialog
 		((ISortable)entities).Sort(StringResolver.ResolveString(-1290953828), SortDirection.Descending);
 		// The filter is stored under queryStateKey after loading, so the same filter can be
 		// restored when the dialog opens again.
-		Warehouse.Business.Entities.DocumentQueryState.SetByClass(queryStateKey, o);
+		DocumentQueryState.SetByClass(queryStateKey, o);
 	}
 
 	protected override void AnnulOperation(Invoice o)

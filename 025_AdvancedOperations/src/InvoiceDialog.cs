@@ -90,7 +90,7 @@ internal sealed class InvoiceDialog : InvoiceDialogBase
         // The "add at cost" title is used only outside the preview dialog and when no sale, sales
         // order or booking is present; a null list also falls into that case.
         if (previewOnly) DialogControl.Title = Translator.GetString("preview_operation.dialog.title");
-        else if (HasOperations) DialogControl.Title = InvoicePreviewDialog == null && (operations == null || !operations.Any(operation => operation is Sale || operation is SalesOrder || operation is Booking)) ? Translator.GetString("add_operation_at_cost.dialog.title") : Translator.GetString("preview_invoice.dialog.title");
+        else if (HasOperations) DialogControl.Title = InvoicePreviewDialog == null && (operations == null || !operations.Any(operation => operation is Sale || operation is SalesOrder || operation.OperationType == OperationType.Booking)) ? Translator.GetString("add_operation_at_cost.dialog.title") : Translator.GetString("preview_invoice.dialog.title");
         else DialogControl.Title = Translator.GetString("new_operation.dialog.title");
     }
 
@@ -103,7 +103,7 @@ internal sealed class InvoiceDialog : InvoiceDialogBase
     {
         // The risk notice is shown at most once. Flag 17 is set after showing it, so later dialogs
         // return early, and trial licences never see it.
-        if (LicenseStatusConsumer.GetFeatureFlag17() || LicenseStatusConsumer.GetInstance()?.Status == LicenseConsumerStatus.Trial) return;
+        if (LicenseStatusConsumer.GetFeatureFlag17() || LicenseStatusConsumer.GetInstance()?.Status == LicenseConsumerStatus.Test) return;
         LicenseManager.ShowErrorDialog(Translator.GetString("invoice_adding_risk_message"));
         LicenseStatusConsumer.SetFeatureFlag17(true);
     }
@@ -113,7 +113,7 @@ internal sealed class InvoiceDialog : InvoiceDialogBase
         var license = LicenseStatusConsumer.GetInstance();
         // Print-twice is refused for any licence that is not a trial, including when no licence
         // instance exists. Returning false keeps the dialog open.
-        if (license == null || license.Status != LicenseConsumerStatus.Trial)
+        if (license == null || license.Status != LicenseConsumerStatus.Test)
         {
             if (action == FinalizeAction.PrintTwice)
             {

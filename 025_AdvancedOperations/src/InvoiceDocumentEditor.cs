@@ -8,10 +8,8 @@ using Warehouse.Business.Documents;
 using Warehouse.Component;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.Toolbox;
 using Warehouse.Component.ListView;
 using Warehouse.AdvancedOperations.Business.Operations;
-using Warehouse.Business.Entities.Locations;
 
 [Extension ("/Warehouse/Presentation/DocumentEditor")]
 sealed class InvoiceDocumentEditor : IDocumentEditor

@@ -58,7 +58,7 @@ internal sealed class InvoicePrintOptions : Gtk.HBox
 			this.chkPrintOriginal.Sensitive = true;
 			this.chkPrintCopy.Active = appConfiguration.InvoicePrintCopy;
 			this.chkPrintCopy.Sensitive = true;
-			this.spnPrintCopy.Value = (double)appConfiguration.InvoicePrintCopyCount;
+			this.spnPrintCopy.Value = (double)appConfiguration.InvoicePrintCopyNumber;
 			this.spnPrintCopy.Sensitive = true;
 			this.chkPrintInternational.Sensitive = true;
 			this.chkPrintSeparately.Active = appConfiguration.InvoicePrintSeparately;
@@ -126,7 +126,7 @@ internal sealed class InvoicePrintOptions : Gtk.HBox
 		};
 		this.spnPrintCopy.ValueChanged += delegate(object o, EventArgs args)
 		{
-			Warehouse.Business.BusinessDomain.AppConfiguration.InvoicePrintCopyCount = this.spnPrintCopy.ValueAsInt;
+			Warehouse.Business.BusinessDomain.AppConfiguration.InvoicePrintCopyNumber = this.spnPrintCopy.ValueAsInt;
 		};
 		this.chkPrintSeparately.Toggled += delegate(object o, EventArgs args)
 		{
@@ -213,7 +213,7 @@ internal sealed class InvoicePrintOptions : Gtk.HBox
 	/// Returns false when the user cancels a hardware error, when any save error occurs, or when no
 	/// refund receipt is produced for a credit note.
 	/// </summary>
-	public bool FinalizeInvoice(Warehouse.Business.Documents.InvoiceBase invoice, Warehouse.Business.FinalizeAction action, bool printCash, Warehouse.Business.Operations.Operation operation)
+	public bool FinalizeInvoice(Warehouse.Business.Documents.InvoiceBase invoice, Warehouse.Business.Operations.FinalizeAction action, bool printCash, Warehouse.Business.Operations.Operation operation)
 	{
 		HardwareErrorResponse response = default(HardwareErrorResponse);
 		bool isCreditNote = invoice is Warehouse.AdvancedOperations.Business.Documents.CreditNoteDocument;
@@ -223,25 +223,25 @@ internal sealed class InvoicePrintOptions : Gtk.HBox
 			// default and some operation has a receipt, either attached or stored with the
 			// matching sale or refund type; a missing payment type also counts as not printing by
 			// default.
-			bool receiptAlreadyPrinted = Warehouse.Business.Entities.PaymentType.Cache.GetById(invoice.PaymentMethod)?.PrintCashReceiptByDefault != true && invoice.GetAllOperations().Any((Warehouse.Business.Operations.Operation o) => o is Warehouse.Business.Operations.IReceiptOperation && (((Warehouse.Business.Operations.IReceiptOperation)o).Receipt ?? Warehouse.Business.Entities.ECRReceipt.GetForOperation(o).FirstOrDefault((Warehouse.Business.Entities.ECRReceipt p) => p.ReceiptType == (isCreditNote ? ECRReceiptType.Refund : ECRReceiptType.Sale))) != null);
+			bool receiptAlreadyPrinted = Warehouse.Business.Entities.PaymentType.Cache.GetById(invoice.PaymentMethod)?.PrintCashReceiptByDefault != true && invoice.GetAllOperations().Any((Warehouse.Business.Operations.Operation o) => o is Warehouse.Business.Operations.IReceiptOperation && (((Warehouse.Business.Operations.IReceiptOperation)o).Receipt ?? Warehouse.Business.Entities.ECRReceipt.GetForOperation(o).FirstOrDefault((Warehouse.Business.Entities.ECRReceipt p) => p.ReceiptType == (isCreditNote ? ECRReceiptType.Refund : ECRReceiptType.FiscalReceipt))) != null);
 			if (isCreditNote)
 			{
 				if (receiptAlreadyPrinted)
 				{
-					action |= Warehouse.Business.FinalizeAction.PrintCashReceiptOnCreditNoteIfNotPrintedByDefault;
+					action |= Warehouse.Business.Operations.FinalizeAction.PrintCashReceiptOnCreditNoteIfNotPrintedByDefault;
 				}
 				else
 				{
-					action |= Warehouse.Business.FinalizeAction.PrintCashReceiptOnCreditNoteAlways;
+					action |= Warehouse.Business.Operations.FinalizeAction.PrintCashReceiptOnCreditNoteAlways;
 				}
 			}
 			else if (receiptAlreadyPrinted)
 			{
-				action |= Warehouse.Business.FinalizeAction.PrintCashReceiptOnInvoiceIfNotPrintedByDefault;
+				action |= Warehouse.Business.Operations.FinalizeAction.PrintCashReceiptOnInvoiceIfNotPrintedByDefault;
 			}
 			else
 			{
-				action |= Warehouse.Business.FinalizeAction.PrintCashReceiptOnInvoiceAlways;
+				action |= Warehouse.Business.Operations.FinalizeAction.PrintCashReceiptOnInvoiceAlways;
 			}
 			// Items are combined and print options applied before finalizing, so the fiscal
 			// receipt shows the same lines as the printed invoice.
@@ -281,7 +281,7 @@ internal sealed class InvoicePrintOptions : Gtk.HBox
 			{
 				// Invoice and credit note slots are mutually exclusive, so devices receive only
 				// the fields matching the document kind.
-				Warehouse.Business.BusinessDomain.DeviceManager.FinalizeOperation(new Warehouse.Business.FinalizeOperationOptions
+				Warehouse.Business.BusinessDomain.DeviceManager.FinalizeOperation(new Warehouse.Business.Operations.FinalizeOperationOptions
 				{
 					Document = invoice,
 					CustomerOrderInvoice = (isCreditNote ? null : (invoice as Warehouse.Business.Documents.Invoice)),
@@ -308,7 +308,7 @@ internal sealed class InvoicePrintOptions : Gtk.HBox
 				Warehouse.Presentation.Dialogs.MessageError.ShowDialog(string.Format(Warehouse.Business.Translator.GetString("Insufficient available quantity for item \"{0}\", warehouse reservation does not cover the required quantity.", null), availabilityException.ItemName), Warehouse.Data.ErrorSeverity.Recoverable, availabilityException, Warehouse.Business.MessageButtons.OK);
 				return false;
 			}
-			catch (Warehouse.Data.InvoiceNumberInUseException exception)
+			catch (Warehouse.Business.Documents.InvoiceNumberInUseException exception)
 			{
 				Warehouse.Presentation.Dialogs.MessageError.ShowDialog(Warehouse.Business.Translator.GetString("Unable to perform automatic renumbering because invoice with this reference number already exists. Please change operation date or update registration data.", null), Warehouse.Data.ErrorSeverity.Critical, exception, Warehouse.Business.MessageButtons.OK);
 				return false;
@@ -346,7 +346,7 @@ internal sealed class InvoicePrintOptions : Gtk.HBox
 				invoiceBase.PrintInternational = false;
 				invoiceBase.IsOriginal = new bool?(true);
 				prepareWrapper();
-				Warehouse.Presentation.FormHelper.PrintPreviewObject(invoiceBase, printerId, printer);
+				Warehouse.Presentation.FormHelper.PrintPreviewObject(invoiceBase, printer);
 			}
 			if (this.chkPrintCopy.Active)
 			{
@@ -358,7 +358,7 @@ internal sealed class InvoicePrintOptions : Gtk.HBox
 					invoiceBase2.PrintInternational = false;
 					invoiceBase2.IsOriginal = new bool?(false);
 					prepareWrapper();
-					Warehouse.Presentation.FormHelper.PrintPreviewObject(invoiceBase2, printerId, printer);
+					Warehouse.Presentation.FormHelper.PrintPreviewObject(invoiceBase2, printer);
 				}
 			}
 			if (this.chkPrintInternational.Active)
@@ -369,7 +369,7 @@ internal sealed class InvoicePrintOptions : Gtk.HBox
 				international.PrintInternational = true;
 				international.IsOriginal = null;
 				prepareWrapper();
-				Warehouse.Presentation.FormHelper.PrintPreviewObject(international, printerId, printer);
+				Warehouse.Presentation.FormHelper.PrintPreviewObject(international, printer);
 				return;
 			}
 		}
@@ -386,7 +386,7 @@ internal sealed class InvoicePrintOptions : Gtk.HBox
 				document = invoice.GetInternational();
 				document.IsOriginal = null;
 			}
-			Warehouse.Presentation.FormHelper.PrintPreviewObject(document, printerId, printer);
+			Warehouse.Presentation.FormHelper.PrintPreviewObject(document, printer);
 		}
 	}
 	public void ApplyPrintOptions(Warehouse.Business.Documents.InvoiceBase invoice)

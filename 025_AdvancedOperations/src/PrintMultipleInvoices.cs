@@ -1,6 +1,7 @@
 using Warehouse.Presentation.Widgets;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
+using Warehouse.Business.Operations;
 using Warehouse.Presentation;
 using Gtk;
 using Warehouse.Presentation.Dialogs;
@@ -12,6 +13,10 @@ using Warehouse.Presentation.Dialogs;
 sealed class PrintMultipleInvoices : PrintMultipleDocuments
 {
     InvoicePrintOptions invoicePrintDialog;
+
+    public PrintMultipleInvoices(params Document[] documents) : base(documents)
+    {
+    }
 
     protected override Image GetDialogIcon() => FormHelper.LoadLocalImage("Resources.Images.SDLinkInvoice.svg");
     protected override void SetDialogTitle() => this.DialogControl.Title = Translator.GetString("InvoicesDialogTitle");

@@ -101,7 +101,8 @@ CREATE TABLE paymenttypes (
   ID {AUTO_ID},
   Name VARCHAR(255) NOT NULL DEFAULT '',
   PaymentMethod INT NOT NULL DEFAULT 0,
-  Nomrev INT NOT NULL DEFAULT 0
+  Nomrev INT NOT NULL DEFAULT 0,
+  PrintCashReceiptByDefault INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE paymentprocessors (

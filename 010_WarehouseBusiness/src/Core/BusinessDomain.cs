@@ -199,6 +199,10 @@ namespace Warehouse.Business
 		public static IList<Exchange.IDataExporter> DataExporters =>
 			AddinManager.GetExtensionObjects<Exchange.IDataExchanger> ("/Warehouse/Business/Exchange").OfType<Exchange.IDataExporter> ().ToList ();
 
+		/// <summary>The exchangers at /Warehouse/Component/InvoiceExchange that send issued invoices on.</summary>
+		public static IList<Exchange.IDataExchanger> InvoiceExporters => AddinManager.IsInitialized ?
+			AddinManager.GetExtensionObjects<Exchange.IDataExchanger> ("/Warehouse/Component/InvoiceExchange").ToList () : new List<Exchange.IDataExchanger> ();
+
 		/// <summary>The ways to create a database, at /Warehouse/Business/DatabaseCreator.</summary>
 		public static IList<IDatabaseCreator> DatabaseCreators =>
 			AddinManager.GetExtensionObjects<IDatabaseCreator> ("/Warehouse/Business/DatabaseCreator").ToList ();

@@ -514,6 +514,33 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "InvoicePrintFiscal")]
 		public bool InvoicePrintFiscal { get; set; }
 
+		/// <summary>The invoice dialogs' print options, as they were last left: each copy printed separately, like lines combined (by lots and prices), a cash receipt printed with the invoice.</summary>
+		[ConfigurationMember ("false")]
+		public bool InvoicePrintSeparately { get; set; }
+
+		[ConfigurationMember ("false")]
+		public bool InvoiceCombineItems { get; set; }
+
+		[ConfigurationMember ("false")]
+		public bool InvoiceCombineLots { get; set; }
+
+		[ConfigurationMember ("false")]
+		public bool InvoiceCombinePrices { get; set; }
+
+		[ConfigurationMember ("false")]
+		public bool InvoicePrintCashReceipt { get; set; }
+
+		/// <summary>Whether a received invoice is created with each purchase, so annulling one asks about its purchase.</summary>
+		[ConfigurationMember ("false")]
+		public bool AutoCreateInvoiceOnPurchase { get; set; }
+
+		/// <summary>The currency and language invoices were last printed in together (-1, "": the invoices' own).</summary>
+		[ConfigurationMember ("-1", PerWorkstation = true)]
+		public long PrintMultipleInvoicesDefaultCurrencyId { get; set; }
+
+		[ConfigurationMember ("", PerWorkstation = true)]
+		public string PrintMultipleInvoicesDefaultLocaleId { get; set; }
+
 		/// <summary>Whether saving a sale also issues its invoice (a setup purpose makes it a custom default).</summary>
 		[ConfigurationMember ("false")]
 		public bool AutoCreateInvoiceOnSale { get; set; }

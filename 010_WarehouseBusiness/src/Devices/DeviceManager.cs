@@ -197,14 +197,17 @@ namespace Warehouse.Business.Devices
 		public void FinalizeOperation (FinalizeOperationOptions options)
 		{
 			CommitDocument (options.Action, options.Sale, options.EditedAdvancePayments, options.FinalPayments);
-			if ((options.Action & FinalizeAction.SaveInvoice) != 0 && options.Invoice != null)
-				options.Invoice.CommitChanges ();
+			if ((options.Action & FinalizeAction.SaveInvoice) != 0)
+				(options.Invoice ?? options.Document)?.CommitChanges ();
 
 			if ((options.Action & (FinalizeAction.PrintFiscal | FinalizeAction.PrintReceiptFromCashDesk)) != 0)
 				PrintFiscalReceipt (options);
 			if ((options.Action & FinalizeAction.PrintKitchen) != 0)
 				foreach (IKitchenPrinterController printer in KitchenPrinters)
 					PrintOrder (printer, options.KitchenSale ?? options.Sale, options.KitchenTitle ?? Title (options.KitchenOrderTitle, printer), options.KitchenShowPrice);
+			if ((options.Action & (FinalizeAction.PrintCashReceiptOnInvoiceAlways | FinalizeAction.PrintCashReceiptOnInvoiceIfNotPrintedByDefault |
+				FinalizeAction.PrintCashReceiptOnCreditNoteAlways | FinalizeAction.PrintCashReceiptOnCreditNoteIfNotPrintedByDefault)) != 0 && CustomerOrderPrinter != null && options.CashReceiptSale != null)
+				PrintOrder (CustomerOrderPrinter, options.CashReceiptSale, null, true);
 			if ((options.Action & FinalizeAction.PrintCustomerOrder) != 0 && CustomerOrderPrinter != null)
 				PrintOrder (CustomerOrderPrinter, options.Sale, Title (options.CustomerOrderTitle, CustomerOrderPrinter), true);
 

@@ -25,6 +25,18 @@ namespace Warehouse.Business.Documents
 			set => OperationNumber = value;
 		}
 
+		public Invoice ()
+		{
+		}
+
+		/// <summary>The invoice drawn up for the operations, dated today: issued (numbered after the last one) for sales, received for purchases.</summary>
+		public Invoice (params Operation [] operations)
+		{
+			Date = BusinessDomain.Today;
+			LoadOperations (operations, operations.All (o => o.OperationType != OperationType.Purchase));
+			TaxDate = OperationDate;
+		}
+
 		public override string Name => NumberString;
 
 		public override string FormName => "Invoice";
@@ -79,6 +91,32 @@ namespace Warehouse.Business.Documents
 			IManageableListModel<Invoice> invoices = BusinessDomain.DataAccessProvider.GetAllDocuments<Invoice> (dataQuery, DocumentType.Invoice, getPurchaseTotal, operationType);
 			invoices.FirstOrDefault ()?.FillDetails (invoices);
 			return invoices;
+		}
+
+		/// <summary>The issued invoice with the number, with its operation's lines; null when there is none.</summary>
+		public static Invoice GetIssuedByNumber (long number)
+		{
+			return WithDetails (table.GetFirst ("InvoiceNumber = @number AND OperationType = @type", new DbParam ("number", number), new DbParam ("type", OperationType.Sale)));
+		}
+
+		/// <summary>The invoice issued for the operation of the type (of any type but a purchase for Any), with its lines; null when there is none.</summary>
+		public static Invoice GetIssuedForOperation (long operationId, OperationType operationType)
+		{
+			return WithDetails (operationType == OperationType.Any ?
+				table.GetFirst ("OperationID = @id AND OperationType <> @type", new DbParam ("id", operationId), new DbParam ("type", OperationType.Purchase)) :
+				table.GetFirst ("OperationID = @id AND OperationType = @type", new DbParam ("id", operationId), new DbParam ("type", operationType)));
+		}
+
+		/// <summary>The invoice received with the purchase, with its lines; null when there is none.</summary>
+		public static Invoice GetReceivedForOperation (long operationId)
+		{
+			return GetIssuedForOperation (operationId, OperationType.Purchase);
+		}
+
+		private static Invoice WithDetails (Invoice invoice)
+		{
+			invoice?.FillDetails (new [] { invoice });
+			return invoice;
 		}
 
 		/// <summary>The number as invoices show it: ten digits, with leading zeros.</summary>

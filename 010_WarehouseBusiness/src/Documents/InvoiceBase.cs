@@ -58,7 +58,8 @@ namespace Warehouse.Business.Documents
 		/// <summary>What the printout is asked for: the original, how many copies, and whether the page printed now is the original.</summary>
 		public bool PrintOriginal { get; set; }
 		public int PrintCopies { get; set; }
-		public bool IsOriginal { get; set; }
+		/// <summary>Whether the printed document is the original or a copy; null for neither (its international form).</summary>
+		public bool? IsOriginal { get; set; }
 		/// <summary>Whether the document is printed in its international form too.</summary>
 		public bool PrintInternational { get; set; }
 
@@ -81,7 +82,7 @@ namespace Warehouse.Business.Documents
 
 		/// <summary>"ORIGINAL" on the original's page, "COPY" on a copy's.</summary>
 		[FormMemberMapping ("InvoiceOriginal")]
-		public string OriginalText => IsOriginal ? Translator.GetString ("ORIGINAL") : Translator.GetString ("COPY");
+		public string OriginalText => IsOriginal == null ? string.Empty : IsOriginal.Value ? Translator.GetString ("ORIGINAL") : Translator.GetString ("COPY");
 
 		/// <summary>The lines of the document's operations.</summary>
 		public List<InvoiceDetail> Details { get; } = new List<InvoiceDetail> ();

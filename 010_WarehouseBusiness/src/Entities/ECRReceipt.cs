@@ -64,6 +64,12 @@ namespace Warehouse.Business.Entities
 		[DbColumn ("ReceiptType")]
 		public ECRReceiptType ReceiptType { get; set; }
 
+		/// <summary>The receipts printed for the operation, in the order they were stored.</summary>
+		public static List<ECRReceipt> GetForOperation (Operations.Operation operation)
+		{
+			return BusinessDomain.DataAccessProvider.GetECRReceiptsForOperation<ECRReceipt> (operation.Id);
+		}
+
 		/// <summary>
 		/// The receipts of the kind, printed on the device of that serial by that operator, with
 		/// that verification code, from one day to another (both whole days included; a null

@@ -104,6 +104,13 @@ namespace Warehouse.Business.Entities
 			return id;
 		}
 
+		/// <summary>The partner that documents for this one are kept under (see GetMainPartnerId).</summary>
+		public Partner GetMainPartner ()
+		{
+			long mainId = GetMainPartnerId (Id);
+			return mainId == Id ? this : GetById (mainId);
+		}
+
 		public static Partner GetById (long id)
 		{
 			return table.GetById (id);

@@ -8,11 +8,13 @@ namespace Warehouse.Business.Entities
 	public partial class PaymentType : ICacheableEntity<PaymentType>
 	{
 		private static readonly EntityTable<PaymentType> table = new EntityTable<PaymentType> ("paymenttypes",
-			"Name", "PaymentMethod=BaseType");
+			"Name", "PaymentMethod=BaseType", "PrintCashReceiptByDefault");
 
 		public long Id { get; set; } = -1;
 		public string Name { get; set; } = string.Empty;
 		public BasePaymentType BaseType { get; set; }
+		/// <summary>Whether a payment of this type has its cash receipt printed with the operation already.</summary>
+		public bool PrintCashReceiptByDefault { get; set; }
 
 		public static CacheEntityCollection<PaymentType> Cache { get; } = new CacheEntityCollection<PaymentType> ();
 

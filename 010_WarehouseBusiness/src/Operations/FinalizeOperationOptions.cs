@@ -33,7 +33,16 @@ namespace Warehouse.Business.Operations
 		// the receipt of the sale it is for, or without a receipt; the last two check the session
 		CashExpenseWithReceiptForCreditNote = 32768,
 		CashExpenseWithReceiptWithSessionCheck = 65536,
-		CashExpenseWithoutReceiptWithSessionCheck = 131072
+		CashExpenseWithoutReceiptWithSessionCheck = 131072,
+		/// <summary>The document is only shown (printed again); nothing is saved.</summary>
+		Preview = 262144,
+		/// <summary>The document is printed twice.</summary>
+		PrintTwice = 524288,
+		/// <summary>The cash receipt of an invoice or credit note is printed on the customer order printer; "IfNotPrintedByDefault" where the operation already has one.</summary>
+		PrintCashReceiptOnInvoiceAlways = 1048576,
+		PrintCashReceiptOnInvoiceIfNotPrintedByDefault = 2097152,
+		PrintCashReceiptOnCreditNoteAlways = 4194304,
+		PrintCashReceiptOnCreditNoteIfNotPrintedByDefault = 8388608
 	}
 
 	public static class FinalizeActionExtensions
@@ -104,6 +113,10 @@ namespace Warehouse.Business.Operations
 		public double CashExpenseAmount { get; set; }
 		public string CashExpenseNote { get; set; }
 		public InvoiceBase CashReceiptCreditNote { get; set; }
+		/// <summary>The invoice or credit note whose cash receipt goes to the customer order printer, and the one it is printed for.</summary>
+		public Invoice CashReceiptInvoice { get; set; }
+		public Invoice CustomerOrderInvoice { get; set; }
+		public InvoiceBase CustomerOrderCreditNote { get; set; }
 
 		/// <summary>A copy of the options, sharing the operations and payments they name.</summary>
 		public object Clone ()

@@ -14,6 +14,11 @@ public abstract partial class DataProvider
     /// The receipts of the type, register, operator and verification code given, printed from one
     /// moment to another (a null matches any), in the order they were stored.
     /// </summary>
+    public List<T> GetECRReceiptsForOperation<T>(long operationId)
+    {
+        return GetEntities<T>("ecrreceipts", "OperationId = @operation", "ID", new DbParam("operation", operationId)).ToList();
+    }
+
     public List<T> GetECRReceipts<T>(int? receiptType, string ecrId, string userName, string receiptCode, DateTime? from, DateTime? to)
     {
         var filters = new List<string>();

@@ -67,6 +67,9 @@ namespace Warehouse.Presentation.Dialogs
 			dlgPrintMultipleDocuments.VBox.Spacing = 6;
 			dlgPrintMultipleDocuments.VBox.PackStart (hboTop, false, true, 0);
 			dlgPrintMultipleDocuments.VBox.PackStart (tblSettings, false, true, 0);
+			Widget printSettings = CreatePrintSettingsWidget ();
+			if (printSettings != null)
+				dlgPrintMultipleDocuments.VBox.PackStart (printSettings, false, true, 0);
 			dlgPrintMultipleDocuments.VBox.ShowAll ();
 			btnCancel = (Button) dlgPrintMultipleDocuments.AddButton (string.Empty, ResponseType.Cancel);
 			btnPrint = new Button (string.Empty) { Name = "btnPrint" };
@@ -108,6 +111,9 @@ namespace Warehouse.Presentation.Dialogs
 				for (int i = 0; i < documents.Length; i++) {
 					if (currency != null && documents [i] is Receipt receipt && receipt.IsLocalizeable)
 						receipt.SetLocalization (currency.Id, currency.ExchangeRate, locale);
+					PrepareDocumentForOutput (documents [i]);
+					if (PrintPreviewDocument (documents [i], -1, documents [i].FormName))
+						continue;
 					using (var print = new GtkFormPrintDocument (ComponentHelper.LoadForm (documents [i])) { JobName = documents [i].Name ?? string.Empty }) {
 						if (settings != null)
 							print.PrintSettings = settings;
@@ -125,6 +131,23 @@ namespace Warehouse.Presentation.Dialogs
 				SetDefaultCurrencyId (currency.Id);
 			SetDefaultLocaleId (locale);
 			return documents.Length > 0;
+		}
+
+		/// <summary>The derived dialog's own print settings, shown under the currency; null for none.</summary>
+		protected virtual Widget CreatePrintSettingsWidget ()
+		{
+			return null;
+		}
+
+		/// <summary>Prints the document the derived dialog's own way, on the form given; false leaves it to this dialog.</summary>
+		protected virtual bool PrintPreviewDocument (Document document, long documentTypeId, string documentLayout)
+		{
+			return false;
+		}
+
+		/// <summary>Readies a document just before it is printed.</summary>
+		protected virtual void PrepareDocumentForOutput (Document document)
+		{
 		}
 
 		protected abstract Image GetDialogIcon ();

@@ -1,4 +1,5 @@
 using System;
+using Warehouse.Business.Operations;
 
 namespace Warehouse.Presentation.Workflow
 {
@@ -15,6 +16,15 @@ namespace Warehouse.Presentation.Workflow
 			return LockedWorkflowManagerType == null ?
 				new UIWorkflowManagerBase () :
 				(UIWorkflowManagerBase) Activator.CreateInstance (LockedWorkflowManagerType);
+		}
+
+		/// <summary>
+		/// Called before a return (a credit note) of <paramref name="sourceSale"/> is saved with its
+		/// cash receipt: a country's workflow that prints refund receipts prints it and sets it on
+		/// the operation. The general workflow prints none, so the operation is left without one.
+		/// </summary>
+		public virtual void BeforeReturnSave (IReceiptOperation operation, Sale sourceSale, bool printReceipt)
+		{
 		}
 	}
 

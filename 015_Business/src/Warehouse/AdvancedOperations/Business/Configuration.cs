@@ -99,6 +99,9 @@ namespace Warehouse.AdvancedOperations.Business
 		private long printMultiplePromotionReceiptsDefaultCurrencyId;
 		private string printMultiplePromotionReceiptsDefaultLocaleId;
 
+		/// <summary>The restriction of the sales (the main menu's sales item), which printing their invoices asks for.</summary>
+		public const string SalesAccessTree = "mnuOperSales";
+
 		/// <summary>
 		/// Resolves this add-in from the application-wide configuration. The cast throws if
 		/// BusinessDomain.AppConfiguration is not a ConfigurationProvider. The result is null or
