@@ -17,7 +17,7 @@ internal sealed class CreditNoteOperationPrinter: IOperationPrinter
 
 	public Warehouse.Data.OperationType SupportedType {
 		get {
-			return CreditNoteDocument.OperationType;
+			return Warehouse.Data.OperationType.CreditNote;
 		}
 	}
 
@@ -25,17 +25,17 @@ internal sealed class CreditNoteOperationPrinter: IOperationPrinter
 	{
 		// When the item carries no sale or purchase operation type, it is taken to be a credit
 		// note.
-		var type = CreditNoteDocument.OperationType;
+		var type = Warehouse.Data.OperationType.CreditNote;
 		object value;
-		if (item.TryGetValue (Warehouse.Data.SaleDataField.OperationType, out value) ||
-			item.TryGetValue (Warehouse.Data.PurchaseDataField.OperationType, out value))
+		if (item.TryGetValue (Warehouse.Data.DataField.OperationType, out value) ||
+			item.TryGetValue (Warehouse.Data.DataField.DocumentOperationType, out value))
 			type = (Warehouse.Data.OperationType)Enum.ToObject (typeof(Warehouse.Data.OperationType), value);
-		return type == CreditNoteDocument.OperationType && BusinessDomain.RestrictionTree.HasAccess (AccessRestrictionSection.PrintOperationsRestriction);
+		return type == Warehouse.Data.OperationType.CreditNote && BusinessDomain.RestrictionTree.HasAccess (Warehouse.AdvancedOperations.Business.Resources.RestrictedResources.OperationPreview);
 	}
 
 	public bool PrintOperations(IEnumerable<long> ops)
 	{
-		if (!BusinessDomain.RestrictionTree.HasAccess (AccessRestrictionSection.PrintOperationsRestriction))
+		if (!BusinessDomain.RestrictionTree.HasAccess (Warehouse.AdvancedOperations.Business.Resources.RestrictedResources.OperationPreview))
 			return false;
 		// Numbers with no issued credit note are dropped; an empty result prints nothing and
 		// returns false.

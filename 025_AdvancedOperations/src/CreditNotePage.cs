@@ -1,21 +1,20 @@
 using System;
 using Gtk;
+using JetBrains.Annotations;
 using Item = Warehouse.Business.Entities.Item;
 using Warehouse.AdvancedOperations.Business;
 using static Warehouse.AdvancedOperations.Business.Configuration;
-using Warehouse.AdvancedOperations.Business.Exceptions;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
-using Warehouse.Business.DataImporter;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Business.Operations;
+using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Data.DataBinding;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.ListViewCellEditors;
 using static System.String;
 
 /// <summary>
@@ -71,7 +70,7 @@ internal sealed class CreditNotePage : WbpOperationBase<CreditNote, CreditNoteDe
             }
 
             // A blocked operation gets the waiting title whether the page is in edit mode or not.
-            if (operation is { State: Operation.OperationState.Blocked })
+            if (operation is { State: OperationState.Blocked })
             {
                 pageTitle = Translator.GetString("CreditNote.OperationWaiting");
             }
@@ -89,8 +88,6 @@ internal sealed class CreditNotePage : WbpOperationBase<CreditNote, CreditNoteDe
             return pageTitle;
         }
     }
-
-    protected override bool CanSaveDrafts => false;
 
     #region Common Methods
 
@@ -116,7 +113,7 @@ internal sealed class CreditNotePage : WbpOperationBase<CreditNote, CreditNoteDe
         {
             operation = new CreditNote();
             operation.AddNewDetail();
-            operation.LoggedInUserId = BusinessDomain.LoggedInUser.Id;
+            operation.LoggedUserId = BusinessDomain.LoggedInUser.Id;
             operation.WorkstationId  = BusinessDomain.CurrentWorkstation.Id;
 
             SetPartnerName();
@@ -263,7 +260,7 @@ internal sealed class CreditNotePage : WbpOperationBase<CreditNote, CreditNoteDe
             return;
         }
 
-        if (!OperationDetailsValidate())
+        if (!OperationDetailsValidate(true))
         {
             return;
         }
@@ -277,7 +274,7 @@ internal sealed class CreditNotePage : WbpOperationBase<CreditNote, CreditNoteDe
             return;
         }
 
-        if (BeforeOperationSaved(null, null, false) == false)
+        if (BeforeOperationSaved() == false)
         {
             return;
         }
@@ -285,12 +282,12 @@ internal sealed class CreditNotePage : WbpOperationBase<CreditNote, CreditNoteDe
         PaymentSettings paymentSettings;
 
         using (var editNewPayment =
-               new EditNewPayment(operation, null, false, false, true)
+               new EditNewPayment(operation)
                {
                    ChangeIsReturned = Addin.CreditNoteChangeIsReturned
                })
         {
-            if (editNewPayment.Run() != DialogResults.Save)
+            if (editNewPayment.Run() != ResponseType.Ok)
             {
                 // Price rule effects on details are cleared whenever the payment dialog is
                 // cancelled.
@@ -314,7 +311,7 @@ internal sealed class CreditNotePage : WbpOperationBase<CreditNote, CreditNoteDe
 
             using (var editProgressDialog = new CreditNoteChooser2(operation))
             {
-                if (editProgressDialog.Run() != DialogResults.Save)
+                if (editProgressDialog.Run() != ResponseType.Ok)
                 {
                     ClearDetailsFromPriceRules(false);
 

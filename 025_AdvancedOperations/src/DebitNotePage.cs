@@ -6,15 +6,14 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Business.Operations;
+using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.EditableCells;
-using Warehouse.Presentation.TreeCells;
 using Warehouse.Presentation.Widgets;
 using Item = Warehouse.Business.Entities.Item;
-using Strings = Warehouse.AdvancedOperations.Resources.Strings;
+using CRTranslator = Warehouse.AdvancedOperations.Resources.Strings;
 
 /// <summary>
 /// Entry page for debit notes; the whole page is built from the constructors, which load or create
@@ -46,12 +45,12 @@ internal sealed class DebitNotePage : WbpOperationBase<DebitNote, DebitNoteDetai
 
     public override string PageDescription
     {
-        get { return Strings.DebitNoteDescription; }
+        get { return CRTranslator.DebitNoteDescription; }
     }
 
     public override string HelpFile
     {
-        get { return Strings.DebitNoteHelpFile; }
+        get { return CRTranslator.DebitNoteHelpFile; }
     }
 
     public override string PageTitle
@@ -62,22 +61,14 @@ internal sealed class DebitNotePage : WbpOperationBase<DebitNote, DebitNoteDetai
             // do not change it.
             if (pageTitle == null)
                 if (operation?.State == OperationState.Active)
-                    pageTitle = Translator.GetString(Strings.Print);
+                    pageTitle = Translator.GetString(CRTranslator.Print);
                 else if (editMode && operation != null)
-                    pageTitle = string.Format(Strings.EditOperation, Translator.GetString(Strings.DebitNote), operation.FormattedOperationNumber);
+                    pageTitle = string.Format(CRTranslator.EditOperation, Translator.GetString(CRTranslator.DebitNote), operation.FormattedOperationNumber);
                 else
-                    pageTitle = Translator.GetString(Strings.DebitNoteDescription);
+                    pageTitle = Translator.GetString(CRTranslator.DebitNoteDescription);
 
             return pageTitle;
         }
-    }
-
-    /// <summary>
-    /// Drafts are off, so a debit note is either saved in full or not at all.
-    /// </summary>
-    protected override bool CanSaveDrafts
-    {
-        get { return false; }
     }
 
     #endregion
@@ -133,7 +124,7 @@ internal sealed class DebitNotePage : WbpOperationBase<DebitNote, DebitNoteDetai
         {
             operation = new DebitNote();
             operation.AddNewDetail();
-            operation.LoggedInUserId = BusinessDomain.LoggedInUser.Id;
+            operation.LoggedUserId = BusinessDomain.LoggedInUser.Id;
             operation.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
 
             SetPartnerName();
@@ -159,8 +150,8 @@ internal sealed class DebitNotePage : WbpOperationBase<DebitNote, DebitNoteDetai
     {
         base.LoadOperation(o);
 
-        operation.SetPropertyValue(Strings.Document, o.GetIntPropertyValue(Strings.Document));
-        operation.SetPropertyValue(Strings.DocumentDate, o.GetDateTimePropertyValue(Strings.DocumentDate));
+        operation.SetPropertyValue(CRTranslator.Document, o.GetIntPropertyValue(CRTranslator.Document));
+        operation.SetPropertyValue(CRTranslator.DocumentDate, o.GetDateTimePropertyValue(CRTranslator.DocumentDate));
     }
 
     /// <summary>
@@ -176,13 +167,13 @@ internal sealed class DebitNotePage : WbpOperationBase<DebitNote, DebitNoteDetai
         base.InitializeSalePriceColumn(o);
         // The sale column shows the price with tax, and its header is changed to match.
         colSalePrice.ListCell.PropertyName = "SellPriceWithTax";
-        colSalePrice.HeaderText = Translator.GetString(Strings.SellPriceWithVat);
+        colSalePrice.HeaderText = Translator.GetString(CRTranslator.SellPriceWithVat);
     }
 
     public override void OnPageAdding()
     {
         //check if the user has restrictions for this operation
-        if (!BusinessDomain.RestrictionTree.HasAccess(Strings.DebitNote))
+        if (!BusinessDomain.RestrictionTree.HasAccess(CRTranslator.DebitNote))
             throw new WorkPageAddException(Translator.GetString("You don't have access to Debit Note operation"));
 
         OnPageAddingFinish();
@@ -267,7 +258,7 @@ internal sealed class DebitNotePage : WbpOperationBase<DebitNote, DebitNoteDetai
         }
         catch (Exception ex)
         {
-            MessageError.ShowDialog(Translator.GetString(Strings.UnableToProcessLoyaltyOperation), ErrorSeverity.Error, ex);
+            MessageError.ShowDialog(Translator.GetString(CRTranslator.UnableToProcessLoyaltyOperation), ErrorSeverity.Error, ex);
 
             // Here false is passed, unlike the cancel paths, which pass true.
             ClearDetailsFromPriceRules(false);
@@ -292,22 +283,22 @@ internal sealed class DebitNotePage : WbpOperationBase<DebitNote, DebitNoteDetai
 
     protected override Message GetAskSaveEditDialog()
     {
-        return new MessageOkCancel(Translator.GetString(Strings.EditDebitNote), string.Empty, Translator.GetString("Save the debit note"), "image.debit_note.png");
+        return new MessageOkCancel(Translator.GetString(CRTranslator.EditDebitNote), string.Empty, Translator.GetString("Save the debit note"), "image.debit_note.png");
     }
 
     protected override Message GetAskSaveNewDialog()
     {
-        return new MessageOkCancel(Translator.GetString(Strings.NewDebitNote), string.Empty, Translator.GetString(Strings.RecordOfPrice), "image.debit_note.png");
+        return new MessageOkCancel(Translator.GetString(CRTranslator.NewDebitNote), string.Empty, Translator.GetString(CRTranslator.RecordOfPrice), "image.debit_note.png");
     }
 
     protected override string GetNoValidRowsWarning()
     {
-        return Translator.GetString(Strings.DebitNoteNoValidRows);
+        return Translator.GetString(CRTranslator.DebitNoteNoValidRows);
     }
 
     protected override string GetInsufficientAvailabilityWarning()
     {
-        return Translator.GetString(Strings.DebitNoteInsufficientAvailability);
+        return Translator.GetString(CRTranslator.DebitNoteInsufficientAvailability);
     }
 
     protected override bool ValidatePurchasePrice(Item itemCache, int columnIndex, bool showMessage)

@@ -35,7 +35,7 @@ sealed class PartnerSearchProvider4 : SearchProviderBase
 			           {
 				           // Both the author and the logged-in user are set to the current user.
 				           DebitNote debitNote = new
-					                                 DebitNote { PartnerId = partner.Id, UserId=BusinessDomain.LoggedInUser.Id, LoggedInUserId=BusinessDomain.LoggedInUser.Id };
+					                                 DebitNote { PartnerId = partner.Id, UserId=BusinessDomain.LoggedInUser.Id, LoggedUserId=BusinessDomain.LoggedInUser.Id };
 				           // One empty detail row is added so the new page opens ready for the
 				           // first item.
 				           debitNote.AddNewDetail();

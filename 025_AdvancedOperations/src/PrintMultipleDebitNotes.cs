@@ -9,6 +9,10 @@ using Warehouse.Presentation.Dialogs;
 /// </summary>
 sealed class PrintMultipleDebitNotes : PrintMultipleDocuments
 {
+    public PrintMultipleDebitNotes(params Warehouse.Business.Documents.Document[] documents) : base(documents)
+    {
+    }
+
     protected override Image GetDialogIcon() => FormHelper.LoadLocalImage(StringResolver.ResolveString(-1290950944));
     protected override void SetDialogTitle() => this.DialogControl.Title = Translator.GetString(StringResolver.ResolveString(-1290966485));
     protected override long GetDefaultCurrencyId() => BusinessDomain.AppConfiguration.PrintMultipleDebitNotesDefaultCurrencyId;

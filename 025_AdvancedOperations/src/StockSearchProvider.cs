@@ -22,7 +22,7 @@ internal sealed class StockSearchProvider : SearchProviderBase
 		if (!CanDoSearchForTerm(term))
 			return new SearchResult[0];
 
-		var provider = Partner.GetAll();
+		var provider = Partner.GetAll(null, null, false);
 		provider.SetFilter(term);
 
 		return provider
@@ -36,7 +36,7 @@ internal sealed class StockSearchProvider : SearchProviderBase
 						{
 							PartnerId = it.Id,
 							UserId = BusinessDomain.LoggedInUser.Id,
-							LoggedInUserId = BusinessDomain.LoggedInUser.Id
+							LoggedUserId = BusinessDomain.LoggedInUser.Id
 						};
 						// Starts with one empty detail line, as a new proforma invoice does.
 						operation.AddNewDetail();

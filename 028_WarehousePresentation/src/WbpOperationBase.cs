@@ -589,6 +589,12 @@ namespace Warehouse.Presentation
 			return ItemColumnEvaluate (row, item, true);
 		}
 
+		/// <summary>The price group the operation's items are priced at (its partner's, else its location's).</summary>
+		protected PriceGroup GetOperationPriceGroup ()
+		{
+			return operation.GetPriceGroup ();
+		}
+
 		/// <summary>The item goes on the row, at the price of the operation's price group; a new row follows the last one.</summary>
 		public virtual bool ItemColumnEvaluate (int row, Item item, bool returnItem)
 		{

@@ -493,6 +493,13 @@ namespace Warehouse.Business
 		[ConfigurationMember ("true", DbKey = "WarnPricesSaleLowerThanPurchase")]
 		public bool WarnPricesSaleLowerThanPurchase { get; set; }
 
+		/// <summary>Whether discounts may be given on operations: in percent, and as a value.</summary>
+		[ConfigurationMember ("true")]
+		public bool AllowPercentDiscounts { get; set; }
+
+		[ConfigurationMember ("true")]
+		public bool AllowValueDiscounts { get; set; }
+
 		/// <summary>Whether documents such as invoices are printed on a document printer.</summary>
 		[ConfigurationMember ("false", DbKey = "DocumentPrinterEnabled")]
 		public bool DocumentPrinterEnabled { get; set; }
@@ -529,6 +536,20 @@ namespace Warehouse.Business
 
 		[ConfigurationMember ("false")]
 		public bool InvoicePrintCashReceipt { get; set; }
+
+		/// <summary>The currency and language debit notes were last printed in together (-1, "": the notes' own).</summary>
+		[ConfigurationMember ("-1", PerWorkstation = true)]
+		public long PrintMultipleDebitNotesDefaultCurrencyId { get; set; }
+
+		[ConfigurationMember ("", PerWorkstation = true)]
+		public string PrintMultipleDebitNotesDefaultLocaleId { get; set; }
+
+		/// <summary>The currency and language credit notes were last printed in together (-1, "": the notes' own).</summary>
+		[ConfigurationMember ("-1", PerWorkstation = true)]
+		public long PrintMultipleCreditNotesDefaultCurrencyId { get; set; }
+
+		[ConfigurationMember ("", PerWorkstation = true)]
+		public string PrintMultipleCreditNotesDefaultLocaleId { get; set; }
 
 		/// <summary>Whether a received invoice is created with each purchase, so annulling one asks about its purchase.</summary>
 		[ConfigurationMember ("false")]

@@ -16,6 +16,9 @@ namespace Warehouse.AdvancedOperations.Business.Operations
     [Extension("/Warehouse/Business/Operations")]
     public class Offer : OperationWithPropertiesBase<OfferDetail>, IAdditionalOperation
     {
+        /// <summary>The restriction of the offers (the main menu's item), which printing them asks for.</summary>
+        public const string TypeKey = "mnuOperOffers";
+
         #region Ctor
         public Offer()
         {

@@ -1,0 +1,17 @@
+namespace Warehouse.AdvancedOperations
+{
+	/// <summary>The restriction names (the main menu's items) the add-in's choosers and printers check, by document.</summary>
+	internal static class Restrictions
+	{
+		internal static class DebitNotes
+		{
+			public const string Edit = "mnuEditDebitNotes";
+		}
+
+		internal static class Consignments
+		{
+			public const string Edit = "mnuEditConsignments";
+			public const string View = "mnuReprintConsignments";
+		}
+	}
+}
