@@ -52,7 +52,7 @@ internal abstract class InvoiceDialogBase : DialogBase
 	}
 
 	/// <summary>Whether the confirm button prints the saved document again instead of issuing a new one.</summary>
-	protected virtual bool MainStartImpl => document.Id >= 0;
+	protected virtual bool MainStartImpl => InvoicePreviewDialog != null;
 
 	protected virtual bool HasOperations => operations.Count > 0;
 
@@ -105,7 +105,7 @@ internal abstract class InvoiceDialogBase : DialogBase
 		var scroll = new ScrolledWindow { grid };
 		scroll.HeightRequest = 200;
 		lblTotal = new Label { Xalign = 1, Text = Currency.ToString (document.TotalPlusVat, document.TotalsPriceType) };
-		if (MainStartImpl)
+		if (document.Id >= 0)
 			InvoicePreviewDialog = scroll;
 
 		printOptions = new InvoicePrintOptions (document.GetType ());

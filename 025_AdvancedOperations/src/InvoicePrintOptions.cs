@@ -47,6 +47,7 @@ internal sealed class InvoicePrintOptions : Gtk.HBox
 	public InvoicePrintOptions(System.Type invoiceType)
 	{
 		Warehouse.Component.ComponentHelper.LoadLocalGlade(this, "Resources.PrintInvoicePanel.xml", "PrintInvoice");
+		((Gtk.Container)this.tblPrintRoot.Parent).Remove(this.tblPrintRoot);
 		this.PackStart(this.tblPrintRoot, true, true, 0u);
 		Warehouse.Business.ConfigurationHolder appConfiguration = Warehouse.Business.BusinessDomain.AppConfiguration;
 		// Without a printer, the print options are unchecked and disabled and the copy count falls
