@@ -24,6 +24,12 @@ namespace Warehouse.Business
         /// <summary>Encoding of the chosen file; null reads it as UTF-8.</summary>
         public System.Text.Encoding Encoding { get; set; }
 
+        /// <summary>The importer that brings the entity's data (a suggestion's automatic import); null = the one the user chooses.</summary>
+        public Exchange.IDataImporter Importer { get; set; }
+
+        /// <summary>The id, on the outside service, of the one document or entity to import; null = the user chooses.</summary>
+        public object ImportEntityId { get; set; }
+
         /// <summary>
         /// Sets only the Location flag. Container stays null.
         /// </summary>

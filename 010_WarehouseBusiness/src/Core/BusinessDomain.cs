@@ -203,6 +203,20 @@ namespace Warehouse.Business
 		public static IList<IDatabaseCreator> DatabaseCreators =>
 			AddinManager.GetExtensionObjects<IDatabaseCreator> ("/Warehouse/Business/DatabaseCreator").ToList ();
 
+		/// <summary>What is offered where an item or partner is not found: the providers at
+		/// /Warehouse/Business/Suggestion/FindMissingEntity, by their order.</summary>
+		public static IList<Suggestion.SuggestionProvider> SuggestionProviders {
+			get {
+				var providers = AddinManager.GetExtensionObjects<Suggestion.SuggestionProvider> ("/Warehouse/Business/Suggestion/FindMissingEntity").ToList ();
+				providers.Sort (Suggestion.SuggestionProvider.CompareOrder);
+				return providers;
+			}
+		}
+
+		/// <summary>The lookups of an entity by a property's value, at /Warehouse/Business/Suggestion/FindEntityByProperty.</summary>
+		public static IList<Suggestion.SuggestionPropertyProvider> SuggestionPropertyProviders =>
+			AddinManager.GetExtensionObjects<Suggestion.SuggestionPropertyProvider> ("/Warehouse/Business/Suggestion/FindEntityByProperty").ToList ();
+
 		/// <summary>The exchangers at /Warehouse/Business/Exchange that read files.</summary>
 		public static IList<Exchange.IDataImporter> DataImporters =>
 			AddinManager.GetExtensionObjects<Exchange.IDataExchanger> ("/Warehouse/Business/Exchange").OfType<Exchange.IDataImporter> ().ToList ();
