@@ -86,7 +86,7 @@ sealed class Coupon
 		var rule = new PriceRule { Enabled = true, Name = "Купон Скидка" };
 		// Listing all seven days makes the weekday condition always pass. The rule therefore
 		// applies on any day, and it is never limited by a schedule.
-		rule.AddCondition( PriceRuleCondition.ConditionType.WeekDayEquals, new List<DayOfWeek> { DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday, DayOfWeek.Thursday, DayOfWeek.Friday, DayOfWeek.Saturday, DayOfWeek.Sunday } );
+		rule.AddCondition( PriceRule.ConditionType.WeekDayEquals, new List<DayOfWeek> { DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday, DayOfWeek.Thursday, DayOfWeek.Friday, DayOfWeek.Saturday, DayOfWeek.Sunday } );
 		// The rule is bound only to sale (outcome) operations, so the coupon does not change
 		// prices on other document types.
 		rule.Operations.Add( OperationType.OutcomeAccount );
@@ -96,7 +96,7 @@ sealed class Coupon
 			case "DISCOUNT_COMMODITY":
 				// CategoryValue is used as a percent rate on every item, since no item or tag
 				// condition is added here.
-				rule.AddAction( PriceRuleAction.ActionType.ItemDiscountRate, CategoryValue );
+				rule.AddAction( PriceRule.ActionType.ItemDiscountRate, CategoryValue );
 				return new[] { rule };
 			
 			case "DISCOUNT_FIXED":
@@ -108,11 +108,11 @@ sealed class Coupon
 						
 						// For ITEM coupons, CategoryItem is looked up as an item code. For ROLE
 						// and CATEGORY coupons it is looked up as a tag name, as shown below.
-						var matchingItem = Item.Cache.GetByCode( CategoryItem );
+						var matchingItem = Item.GetByCode( CategoryItem );
 						if( matchingItem == null )
 							return Array.Empty<PriceRule>();
 						
-						rule.AddCondition( PriceRuleCondition.ConditionType.ItemEquals, matchingItem.Id );
+						rule.AddCondition( PriceRule.ConditionType.ItemEquals, matchingItem.Id );
 						break;
 
 					case "ROLE":
@@ -124,7 +124,7 @@ sealed class Coupon
 						if( matchingTag == null )
 							return Array.Empty<PriceRule>();
 						
-						rule.AddCondition( PriceRuleCondition.ConditionType.ItemTagEquals, matchingTag.Id );
+						rule.AddCondition( PriceRule.ConditionType.ItemTagEquals, matchingTag.Id );
 						break;
 
 					default:
@@ -133,13 +133,13 @@ sealed class Coupon
 				
 				// The same ItemDiscountRate action as the commodity discount. The only difference
 				// is that it is restricted by the item or tag condition added above.
-				rule.AddAction( PriceRuleAction.ActionType.ItemDiscountRate, CategoryValue );
+				rule.AddAction( PriceRule.ActionType.ItemDiscountRate, CategoryValue );
 				return new[] { rule };
 
 			case "DISCOUNT_SUM":
 				// The sum discount is applied as an added amount with VAT, through the configured
 				// discount item. Its PriceOut is CategoryValue and its quantity is 1.
-				rule.AddAction( PriceRuleAction.ActionType.OperationAdditionAmountWithVAT, new SaleDetail { ItemId = TouchScreenConfig.Addin.LoyaltyProviderDiscountItemId, Quantity = 1d, PriceOut = CategoryValue } );
+				rule.AddAction( PriceRule.ActionType.OperationAdditionAmountWithVAT, new SaleDetail { ItemId = TouchScreenConfig.Addin.LoyaltyProviderDiscountItemId, Quantity = 1d, PriceOut = CategoryValue } );
 				return new[] { rule };
 
 			case "PREMIUM_FIXED":
@@ -149,11 +149,11 @@ sealed class Coupon
 						if( string.IsNullOrWhiteSpace( CategoryItem ) )
 							return Array.Empty<PriceRule>();
 						
-						var matchingItem = Item.Cache.GetByCode( CategoryItem );
+						var matchingItem = Item.GetByCode( CategoryItem );
 						if( matchingItem == null )
 							return Array.Empty<PriceRule>();
 						
-						rule.AddCondition( PriceRuleCondition.ConditionType.ItemEquals, matchingItem.Id );
+						rule.AddCondition( PriceRule.ConditionType.ItemEquals, matchingItem.Id );
 						break;
 
 					case "ROLE":
@@ -165,7 +165,7 @@ sealed class Coupon
 						if( matchingTag == null )
 							return Array.Empty<PriceRule>();
 						
-						rule.AddCondition( PriceRuleCondition.ConditionType.ItemTagEquals, matchingTag.Id );
+						rule.AddCondition( PriceRule.ConditionType.ItemTagEquals, matchingTag.Id );
 						break;
 
 					default:
@@ -174,7 +174,7 @@ sealed class Coupon
 				
 				// The premium adds the configured discount item at price CategoryValue when the
 				// item or tag condition matches. It is not a rate discount.
-				rule.AddAction( PriceRuleAction.ActionType.AddItem, new SaleDetail { ItemId = TouchScreenConfig.Addin.LoyaltyProviderDiscountItemId, Quantity = 1d, PriceOut = CategoryValue } );
+				rule.AddAction( PriceRule.ActionType.AddItem, new SaleDetail { ItemId = TouchScreenConfig.Addin.LoyaltyProviderDiscountItemId, Quantity = 1d, PriceOut = CategoryValue } );
 				return new[] { rule };
 		}
 		

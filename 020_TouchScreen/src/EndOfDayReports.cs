@@ -241,7 +241,7 @@ or these orders may not show up on the cash flow report but may appear on the Z-
 			{
 				foreach (var i in endOfDayReports)
 				{
-					if (!TryPrintReport((ReportType)i,
+					if (!TryPrintReport((ReportTypes)i,
 						message => progress.Message = message,
 						userId,
 						report_progress => ReportProgress(progress, report_progress))

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
+using Warehouse.Data;
 using NewtonsoftJson = Newtonsoft.Json;
 
 internal sealed class LoyaltyCoupon
@@ -55,7 +56,7 @@ internal sealed class LoyaltyCoupon
 		};
 		// Listing all seven weekdays makes the rule apply every day.
 		rule
-			.AddCondition(PriceRuleCondition.ConditionType.VendorWekDays,
+			.AddCondition(PriceRule.ConditionType.VendorWekDays,
 				new List<DayOfWeek> { DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday,
 				DayOfWeek.Thursday, DayOfWeek.Friday, DayOfWeek.Saturday, DayOfWeek.Sunday, });
 		rule.Operations.Add(OperationType.Sale);
@@ -66,15 +67,15 @@ internal sealed class LoyaltyCoupon
 			// Cloned before the fixed discount is added, so rule2 shares the conditions and the
 			// Sale operation but has no fixed discount.
 			var rule2 = (PriceRule)rule.Clone();
-			rule.AddAction(PriceRuleAction.ActionType.FixedDiscountForItem, Value);
+			rule.AddAction(PriceRule.ActionType.FixedDiscountForItem, Value);
 
 			if (TouchScreenConfig.Addin.LoyaltyProviderDiscountItemId > 0) {
 				// Totals up to 500 get the fixed discount; totals from 501 upward instead get a
 				// discount item priced at Value percent of 500, e.g. Value 20 gives 500 * 20 /
 				// 100.0 = 100.
-				rule.AddCondition(PriceRuleCondition.ConditionType.ConditionByItemTotalSum, 0, 500);
-				rule2.AddCondition(PriceRuleCondition.ConditionType.ConditionByItemTotalSum, 501, null);
-				rule2.AddAction(PriceRuleAction.ActionType.AddItem, new SaleDetail {
+				rule.AddCondition(PriceRule.ConditionType.ConditionByItemTotalSum, 0, 500);
+				rule2.AddCondition(PriceRule.ConditionType.ConditionByItemTotalSum, 501, null);
+				rule2.AddAction(PriceRule.ActionType.AddItem, new SaleDetail {
 					ItemId = TouchScreenConfig.Addin.LoyaltyProviderDiscountItemId,
 					Quantity = 1,
 					PriceOut = 500 * Value / 100.0,

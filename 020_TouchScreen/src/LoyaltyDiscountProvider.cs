@@ -134,7 +134,7 @@ internal sealed partial class LoyaltyDiscountProvider : LoyaltyProvider
 					continue;
 				}
 
-				var notSyncedLoyalty = OperationProperty.GetAll(OperationType.Sale, null, null, "LoyaltyProperty", new[] { BusinessDomain.CurrentWorkstation.Id }, null, null, null, null, OperationProperty.StatusType.Processing, null, null).OrderBy(add => add.OperationNumber).ToList();
+				var notSyncedLoyalty = OperationProperty.GetAll(OperationType.Sale, key: "LoyaltyProperty", status: OperationProperty.StatusType.Processing).OrderBy(add => add.OperationNumber).ToList();
 				foreach (var operationProperty in notSyncedLoyalty)
 				{
 					// Properties with no operation number, with the number -3 or with an empty
@@ -145,7 +145,7 @@ internal sealed partial class LoyaltyDiscountProvider : LoyaltyProvider
 						continue;
 					}
 
-					var sale = Sale<SaleDetail>.GetById(operationProperty.OperationNumber.Value);
+					var sale = Sale.GetById(operationProperty.OperationNumber.Value);
 					if (sale == null)
 					{
 						// A sale that can no longer be loaded is marked Error, which takes it out
@@ -274,21 +274,21 @@ internal sealed partial class LoyaltyDiscountProvider : LoyaltyProvider
 		// to the base behaviour.
 		if (partner?.Id == this.partnerId && operation != null)
 		{
-			if (this.program?.Loyalty?.UserId != null)
+			if (this.program?.Loyalty?.MemberId != null)
 			{
 				// Finds earlier sales whose property JSON contains this user id, newest account
 				// first. Single quotes in the id are doubled so they stay inside the SQL literal.
 				const string sqlFormat = @"SELECT ""Value"" FROM ""[dbo]"".""OperationProperty"" WHERE ""Key"" = 'LoyaltyProperty' AND ""StringValue"" LIKE '%""Id"":""{0}"",%' COLLATE Latin1_General_100_CS_AS AND ""OperationType"" = @0 ORDER BY ""LoyaltyAccountCreationDate"" DESC;";
 				var date = BusinessDomain.Today;
-				var sqlString = string.Format(sqlFormat, this.program.Loyalty.UserId.Replace("'", "''"));
+				var sqlString = string.Format(sqlFormat, this.program.Loyalty.MemberId.Replace("'", "''"));
 				// Only sales from yesterday to tomorrow whose status is already Finalize count.
 				// The first such match supplies discounts to carry over.
-				var tempLoyaltyOperationProperty = OperationProperty.GetAll(OperationType.Sale, null, null, "LoyaltyProperty", null, null, sqlString, null, null, null, date.AddDays(-1), date.AddDays(1)).FirstOrDefault(add => add.StringValue.Contains("\"Status\":\"Finalize\""));
+				var tempLoyaltyOperationProperty = OperationProperty.GetAll(OperationType.Sale, key: "LoyaltyProperty", stringValueContains: $"\"Id\":\"{this.program.Loyalty.MemberId}\",").Where(p => p.Timestamp >= date.AddDays(-1) && p.Timestamp < date.AddDays(2)).FirstOrDefault(add => add.StringValue.Contains("\"Status\":\"Finalize\""));
 
 				var loyaltyPropertyString = operation.GetStringPropertyValue("LoyaltyProperty");
 				// A new property starts at Modifying, the first stage the worker sends.
 				var loyaltyProperty = !string.IsNullOrWhiteSpace(loyaltyPropertyString) ? Newtonsoft.Json.JsonConvert.DeserializeObject<LoyaltyPropertyData>(loyaltyPropertyString) : new LoyaltyPropertyData { Status = "Modifying" };
-				loyaltyProperty.Id = this.program.Loyalty.UserId;
+				loyaltyProperty.Id = this.program.Loyalty.MemberId;
 				if (tempLoyaltyOperationProperty != null)
 				{
 					var tempLoyaltyProperty = Newtonsoft.Json.JsonConvert.DeserializeObject<LoyaltyPropertyData>(tempLoyaltyOperationProperty.StringValue);
@@ -392,9 +392,9 @@ internal sealed partial class LoyaltyDiscountProvider : LoyaltyProvider
 			}
 		}
 
-		if (program.Loyalty?.UserPoints > 0)
+		if (program.Loyalty?.PosPoints > 0)
 		{
-			statusString += "\n" + string.Format(Translator.GetString("Na računu se ostvaruje {0} bodova"), program.Loyalty.UserPoints);
+			statusString += "\n" + string.Format(Translator.GetString("Na računu se ostvaruje {0} bodova"), program.Loyalty.PosPoints);
 		}
 
 		var appliedDiscounts = program.LoyaltyDiscounts?.Count(add => !add.ValidUntil.HasValue || add.ValidUntil > BusinessDomain.Now);
@@ -477,7 +477,7 @@ internal sealed partial class LoyaltyDiscountProvider : LoyaltyProvider
 
 			// TimeSpent is the local date as yyyyMMdd followed by "0000", 12 characters in all.
 			// The note holds the used sticker count and the cashier name separated by "/".
-			var addPointsResult = this.ISendTransactionRequest(StringDecoder.Decode(-56751000) + WebUtility.UrlEncode(program.Loyalty.UserId), new TimeRecordPayload()
+			var addPointsResult = this.ISendTransactionRequest(StringDecoder.Decode(-56751000) + WebUtility.UrlEncode(program.Loyalty.MemberId), new TimeRecordPayload()
 			{
 				TimeSpent = DateTime.Now.ToString("yyyyMMdd") + "0000",
 				Points = earnedPoints,
@@ -486,7 +486,7 @@ internal sealed partial class LoyaltyDiscountProvider : LoyaltyProvider
 			});
 			if (addPointsResult)
 			{
-				program.Loyalty.UserPoints += earnedPoints;
+				program.Loyalty.PosPoints += earnedPoints;
 			}
 			else
 			{
@@ -524,9 +524,9 @@ internal sealed partial class LoyaltyDiscountProvider : LoyaltyProvider
 
 		// Coupons are cached per loyalty user and fetched again only when the user changes. If the
 		// fetch fails, null is returned and the old cache is kept.
-		if (this.couponRequest?.LoyaltyId != loyaltyInfo.Loyalty.UserId)
+		if (this.couponRequest?.LoyaltyId != loyaltyInfo.Loyalty.MemberId)
 		{
-			var loyaltyUserid = loyaltyInfo.Loyalty.UserId;
+			var loyaltyUserid = loyaltyInfo.Loyalty.MemberId;
 			var filter = new PagedQuery
 			{
 				Page = 0,
@@ -589,7 +589,7 @@ internal sealed partial class LoyaltyDiscountProvider : LoyaltyProvider
 
 		// The program is reloaded from the file only when the operation belongs to a different
 		// user than the cached one. The cache is replaced only when the load succeeds.
-		if (this.program?.Loyalty?.UserId != loyaltyData.Id)
+		if (this.program?.Loyalty?.MemberId != loyaltyData.Id)
 		{
 			var program = this.GetLoyaltyProgramFromFile(loyaltyData.Id);
 
@@ -626,7 +626,7 @@ internal sealed partial class LoyaltyDiscountProvider : LoyaltyProvider
 	private T ISendTransactionRequest<T>(string path, object data, string method)
 	{
 
-		var request = (HttpWebRequest)WebRequest.Create(new Uri(StringDecoder.Decode(-56741304) + path));
+		var request = (HttpWebRequest)WebRequest.Create(new Uri(GetServiceUrl() + path));
 		request.ContentType = "application/json";
 		request.Method = method;
 		request.Headers["Authorization"] = $"JWT {GenerateWebToken()}";
@@ -682,7 +682,7 @@ internal sealed partial class LoyaltyDiscountProvider : LoyaltyProvider
 	/// </summary>
 	private bool ISendTransactionRequest(string path, object data)
 	{
-		var request = (HttpWebRequest)WebRequest.Create(new Uri(StringDecoder.Decode(-56741304) + path));
+		var request = (HttpWebRequest)WebRequest.Create(new Uri(GetServiceUrl() + path));
 		request.ContentType = "application/json";
 		request.Method = "POST";
 		// A fresh token is made for every request because each one lives only one minute.
@@ -729,6 +729,31 @@ internal sealed partial class LoyaltyDiscountProvider : LoyaltyProvider
 			ErrorHandling.LogException(ex);
 			return false;
 		}
+	}
+
+	/// <summary>The service's address: the setting's where it is given.</summary>
+	private static string GetServiceUrl()
+	{
+		var url = TouchScreenConfig.Addin.LoyaltyProviderUrl;
+		return string.IsNullOrWhiteSpace(url) ? StringDecoder.Decode(-56741304) : url.TrimEnd('/');
+	}
+
+	/// <summary>The card's loyalty program (its member and discounts) from the service; null when the card is not a member's.</summary>
+	private LoyaltyInfo GetLoyaltyProgramFromFile(string code)
+	{
+		return string.IsNullOrWhiteSpace(code) ? null : this.ISendTransactionRequest<LoyaltyInfo>($"/api/Loyalty/{WebUtility.UrlEncode(code)}", null, "GET");
+	}
+
+	/// <summary>The member's coupons that the filter selects, from the service; null when the request fails.</summary>
+	private LoyaltyRequest GetCoupon(string userid, PagedQuery filter)
+	{
+		var request = this.ISendTransactionRequest<LoyaltyRequest>($"/api/Coupons/{WebUtility.UrlEncode(userid)}/Query", filter, "POST");
+		if (request != null)
+		{
+			request.LoyaltyId = userid;
+		}
+
+		return request;
 	}
 
 	private string GenerateWebToken()

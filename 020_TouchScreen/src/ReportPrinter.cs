@@ -30,22 +30,19 @@ internal partial class ReportPrinter
       DataQuery dataQuery = ReportProvider.CreateDataQuery();
       if (ForAllUsers)
       {
-         // ShowColumns is false here, so the payment-type column is kept out of the printed
-         // columns. The user branch below sets it to true.
-         dataQuery.Filters.Add(new DataFilter(DataFilterLogic.Same, new DbField[] { paymmentTypeIdField }) {IsValid = true, Values = new object[] { paymentTypeId }, ShowColumns = false});
-         
-         if (!isTransactionList)
-            dataQuery.Filters.Add(new DataFilter(DataFilterLogic.HasFlags, new DbField[] { DataField.OperationOption }) {IsValid = true, Values = new object[] { OperationOption.IsWithdrawal }, ShowColumns = false});
+         // ShowColumns is false here, so the location column is kept out of the printed
+         // columns. The user branch below sets it to true. Every caller hands the till's location
+         // as paymentTypeId, so the rows are those of that location.
+         dataQuery.Filters.Add(new DataFilter(DataFilterLogic.Same, new DbField[] { DataField.LocationId }) {IsValid = true, Values = new object[] { paymentTypeId }, ShowColumns = false});
       }
       else
       {
          // Reads BusinessDomain.LoggedInUser when the query is built, so the report follows
          // whoever is logged in at that moment.
          dataQuery.Filters.Add(new DataFilter(DataFilterLogic.Same, new DbField[] { userIdField }) {IsValid = true, Values = new object[] { BusinessDomain.LoggedInUser.Id }, ShowColumns = true});
-         
-         if (!isTransactionList)
-            dataQuery.Filters.Add(new DataFilter(DataFilterLogic.HasFlags, new DbField[] { DataField.OperationOption }) {IsValid = true, Values = new object[] { OperationOption.IsInsert }, ShowColumns = true});
       }
+      // The rows of the business day: this program keeps no mark of what an earlier end of day closed.
+      dataQuery.Filters.Add(new DataFilter(DataFilterLogic.GreaterOrEqual, new DbField[] { DataField.OperationDate }) {IsValid = true, Values = new object[] { BusinessDomain.Today }, ShowColumns = false});
       // Default ordering is by daily number ascending. Callers that want a different order
       // overwrite OrderBy and OrderDirection after this returns.
       dataQuery.OrderBy = DataField.DailyNumber;
@@ -57,53 +54,53 @@ internal partial class ReportPrinter
    /// and then prints. It returns false only for commands it does not handle, so the caller can
    /// fall back. The X and Z reports ignore paymentTypeId and setTotalAmount.
    /// </summary>
-   protected bool TryPrintReport(ReportType command, Action<string> changeText, long paymentTypeId, Action<double> setTotalAmount)
+   protected bool TryPrintReport(ReportTypes command, Action<string> changeText, long paymentTypeId, Action<double> setTotalAmount)
    {
       switch (command)
       {
-         case ReportType.SalesByUser:
+         case ReportTypes.SalesBySalesOperators:
             changeText(Translator.GetString("Igralci po blagajnikih"));
             GetSalesByUser(paymentTypeId, setTotalAmount);
             return true;
-         case ReportType.TurnoverByUserAndPaymentMethod:
+         case ReportTypes.PrintSalesByCustomPaymentType:
             changeText(Translator.GetString("Promet po vrstah plačila in blagajniku"));
             GetTurnoverByUserAndPaymentMethod(paymentTypeId, setTotalAmount);
             return true;
-         case ReportType.TurnoverAndQuantityByPaymentMethod:
+         case ReportTypes.PrintSalesByOperatorAndPaymentType:
             changeText(Translator.GetString("Promet in količine po blagajnikih in plačilnih sredstvih"));
             GetTurnoverAndQuantityByPaymentMethod(paymentTypeId, setTotalAmount);
             return true;
-         case ReportType.SalesByRestaurantLocations:
+         case ReportTypes.PrintSalesByLocation:
             changeText(Translator.GetString("Prodaja po lokcijah"));
             GetSalesByRestaurantLocations(paymentTypeId, setTotalAmount);
             return true;
-         case ReportType.SalesByItems:
+         case ReportTypes.PrintSalesByItem:
             changeText(Translator.GetString("Prodaja po artiklih skupaj"));
             GetSalesByItems(paymentTypeId, setTotalAmount);
             return true;
-         case ReportType.SalesByItemsForOneLocation:
+         case ReportTypes.PrintSalesByItemGroup:
             changeText(Translator.GetString("Prodaja po individualnih artiklih z lokacij"));
             GetSalesByItemsForOneLocation(paymentTypeId, setTotalAmount);
             return true;
-         case ReportType.SalesByMainItemsGroups:
+         case ReportTypes.PrintSalesByMainItemGroup:
             // This case reuses the caption of SalesByItemsForOneLocation, so both commands show
             // the same text.
             changeText(Translator.GetString("Prodaja po individualnih artiklih z lokacij"));
             GetSalesByMainItemsGroups(paymentTypeId, setTotalAmount);
             return true;
-         case ReportType.CorrectionsTotal:
+         case ReportTypes.PrintCorrections:
             changeText(Translator.GetString("Popravki po vrstah"));
             GetCorrectionsTotal(paymentTypeId, setTotalAmount);
             return true;
-         case ReportType.SalesByDiscount:
+         case ReportTypes.PrintDiscounts:
             changeText(Translator.GetString("Prodaja po popustih"));
             GetSalesByDiscount(paymentTypeId, setTotalAmount);
             return true;
-         case ReportType.DailyXReport:
+         case ReportTypes.XReport:
             changeText(Translator.GetString("Odpiranje predala"));
             PrintDailyXReport();
             return true;
-         case ReportType.DailyZReport:
+         case ReportTypes.ZReport:
             changeText(Translator.GetString("Izpis števcev telironk"));
             PrintDailyZReport();
             return true;
@@ -139,7 +136,7 @@ internal partial class ReportPrinter
 
       // The option passed to the data provider mirrors the flag filter chosen in GetDataQuery:
       // IsWithdrawal for all users, IsInsert for the logged-in user.
-      Print(setTotalAmount, Translator.GetString("Promet po plačilih in uporabnikih"), paymentTypeId, BusinessDomain.DataAccessProvider.ReportTurnoverByPaymentType(dataQuery, ForAllUsers ? OperationOption.IsWithdrawal : OperationOption.IsInsert, BusinessDomain.AppConfiguration.CalculateTurnoverUsingOperationUser), new[]
+      Print(setTotalAmount, Translator.GetString("Promet po plačilih in uporabnikih"), paymentTypeId, BusinessDomain.DataAccessProvider.ReportTurnoverByPaymentType(dataQuery), new[]
       {
          DataField.PaymentTypeName,
          DataField.AmountRestaurant,
@@ -150,7 +147,7 @@ internal partial class ReportPrinter
       var query = GetDataQuery(DataField.OperationUserId, DataField.PaymentTypeId, paymentTypeId, true);
       query.Filters.Add(new DataFilter(DataFilterLogic.OneOf, new DbField[] { DataField.TransactionTypeId }) {Values = new object[] { 2, 16, 34, 27 }});
       
-      Print(setTotalAmount, Translator.GetString("Promet po plačilih in uporabnikih"), paymentTypeId, BusinessDomain.DataAccessProvider.ReportTurnoverByUserAndPaymentType(query, ForAllUsers ? OperationOption.IsWithdrawal : OperationOption.IsInsert, BusinessDomain.AppConfiguration.CalculateTurnoverUsingOperationUser), new[]
+      Print(setTotalAmount, Translator.GetString("Promet po plačilih in uporabnikih"), paymentTypeId, BusinessDomain.DataAccessProvider.ReportTurnoverByUserAndPaymentType(query), new[]
       {
          DataField.SumExpr,
          DataField.SumFloat3,
@@ -218,7 +215,7 @@ internal partial class ReportPrinter
       // these three types.
       dataQuery.Filters.Add(new DataFilter(DataFilterLogic.OneOf, new DbField[] { DataField.OperationTypeId }) {Values = new object[] { (int) OperationType.Cash, (int) OperationType.Withdrawal, (int) OperationType.Payout }});
       
-      var result = BusinessDomain.DataAccessProvider.ReportCorrectionsByTotal(dataQuery, ForAllUsers ? OperationOption.IsWithdrawal : OperationOption.IsInsert);
+      var result = BusinessDomain.DataAccessProvider.ReportCorrectionsByTotal(dataQuery);
       
       // Finds the position of each needed column in the result by matching its StrongField, taking
       // the first match. If a field is missing, its key is never added, and the lookup in the
@@ -271,7 +268,7 @@ internal partial class ReportPrinter
       {
          string reportData = null;
          Dictionary<FiscalPrinterTaxGroup, double> taxGroupAmounts = null;
-         fiscalBoundPrinter.DailyXReport(false, ref reportData, ref taxGroupAmounts);
+         fiscalBoundPrinter.DailyXReport(false, out reportData, out taxGroupAmounts);
       }, false, true), true, true);
    }
 
@@ -286,17 +283,34 @@ internal partial class ReportPrinter
       {
          string reportData = null;
          Dictionary<FiscalPrinterTaxGroup, double> taxGroupAmounts = null;
-         fiscalBoundPrinter.DailyZReport(false, ref reportData, ref taxGroupAmounts);
+         fiscalBoundPrinter.DailyZReport(false, out reportData, out taxGroupAmounts);
       }, false, true), true, true);
 
    }
+   /// <summary>
+   /// Prints the drawer openings of the business day (the cash put in) of the location or of the
+   /// user, whichever is given, on the customer order printer.
+   /// </summary>
+   protected void PrintOpenings(long? locationId, long? userId)
+   {
+      var dataQuery = ReportProvider.CreateDataQuery();
+      dataQuery.Filters.Add(new DataFilter(DataFilterLogic.Same, new DbField[] { DataField.OperationTypeId }) {IsValid = true, Values = new object[] { (int) OperationType.Cash }});
+      dataQuery.Filters.Add(new DataFilter(DataFilterLogic.GreaterOrEqual, new DbField[] { DataField.OperationDate }) {IsValid = true, Values = new object[] { BusinessDomain.Today }});
+      if (locationId != null)
+         dataQuery.Filters.Add(new DataFilter(DataFilterLogic.Same, new DbField[] { DataField.LocationId }) {IsValid = true, Values = new object[] { locationId.Value }});
+      if (userId != null)
+         dataQuery.Filters.Add(new DataFilter(DataFilterLogic.Same, new DbField[] { DataField.TsSaleUserId }) {IsValid = true, Values = new object[] { userId.Value }});
+
+      Print(_ => { }, Translator.GetString("Odpiranja predala"), locationId ?? 0, BusinessDomain.DataAccessProvider.ReportCorrectionsByTotal(dataQuery), DataField.DailyNumber, DataField.AmountRestaurant);
+   }
+
    /// <summary>
    /// Turns the query result into key/value report lines, using the given fields as the column
    /// order.
    /// </summary>
    private void Print(Action<double> setTotalAmount, string reportTypeString, long paymentTypeId, DataQueryResult result, params DataField[] fields)
    {
-      Print(setTotalAmount, reportTypeString, paymentTypeId, Reporting.ReceiptReport.GetReportLines(result, fields));
+      Print(setTotalAmount, reportTypeString, paymentTypeId, Warehouse.Business.Reporting.ReceiptReport.GetReportLines(result, fields));
    }
 
    private void Print(Action<double> setTotalAmount, string reportTypeString, long paymentTypeId, KeyValuePair<string, string>[] reportLines)
@@ -309,8 +323,6 @@ internal partial class ReportPrinter
          // skipped silently.
          if (controller.CustomerOrderPrinter == null) return;
          
-         // Sets the printer's owner to the customer order device before any command is sent.
-         controller.CustomerOrderPrinter.Owner = controller.CustomerOrderDevice;
          // The receipt path is taken only when the printer supports opening, printing (text or
          // key/value) and closing a non-fiscal receipt. If any of these is missing, the code falls
          // through to the kitchen printer check below.
@@ -338,5 +350,51 @@ internal partial class ReportPrinter
                CreateKitchenPrinterCommand(controller, kitchenPrinter, setTotalAmount, reportTypeString, paymentTypeId, reportLines);
          }
       }, false, true, MessageButtons.OK | MessageButtons.RetryCancel | MessageButtons.Ignore);
+   }
+
+   /// <summary>
+   /// Prints the report on a non-fiscal receipt: its title, then a key/value line for each report
+   /// line (a text line where the printer has no key/value command), giving the progress as the
+   /// part of the lines printed.
+   /// </summary>
+   private static void CreateReceiptPrinterCommand(DeviceManager controller, ICashReceiptPrinterController receiptPrinter, Action<double> setTotalAmount, string reportTypeString, long paymentTypeId, KeyValuePair<string, string>[] reportLines)
+   {
+      bool keyValue = receiptPrinter.SupportedCommands.Contains(DeviceCommands.PrintKeyValueNonFiscal);
+      controller.TryDeviceCommand(() =>
+      {
+         receiptPrinter.OpenNonFiscal(false);
+         if (keyValue)
+            receiptPrinter.PrintKeyValueNonFiscal(reportTypeString, string.Empty, " ");
+         else
+            receiptPrinter.PrintTextNonFiscal(reportTypeString);
+         for (var i = 0; i < reportLines.Length; i++)
+         {
+            if (keyValue)
+               receiptPrinter.PrintKeyValueNonFiscal(reportLines[i].Key, reportLines[i].Value, " ");
+            else
+               receiptPrinter.PrintTextNonFiscal(reportLines[i].Key + " " + reportLines[i].Value);
+            setTotalAmount((i + 1) / (double)reportLines.Length);
+         }
+         receiptPrinter.CloseNonFiscal();
+      });
+   }
+
+   /// <summary>
+   /// Prints the report as one free text on the kitchen printer: its title, then each line with
+   /// its value at the right of the printer's line, and cuts the paper where the printer can.
+   /// </summary>
+   private static void CreateKitchenPrinterCommand(DeviceManager controller, IKitchenPrinterController kitchenPrinter, Action<double> setTotalAmount, string reportTypeString, long paymentTypeId, KeyValuePair<string, string>[] reportLines)
+   {
+      int width = Math.Max(kitchenPrinter.TextCharsPerLine, 1);
+      var text = new System.Text.StringBuilder(reportTypeString).AppendLine();
+      foreach (var line in reportLines)
+         text.AppendLine(line.Key + line.Value.PadLeft(Math.Max(width - line.Key.Length, line.Value.Length + 1)));
+      controller.TryDeviceCommand(() =>
+      {
+         kitchenPrinter.PrintFreeText(text.ToString());
+         if (kitchenPrinter.SupportedCommands.Contains(DeviceCommands.KitchenPaperCut))
+            kitchenPrinter.PaperCut();
+      });
+      setTotalAmount(1);
    }
 }

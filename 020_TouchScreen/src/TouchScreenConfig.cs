@@ -358,6 +358,22 @@ internal sealed class TouchScreenConfig : TouchScreenConfiguration, IConfigurati
 		}
 	}
 
+	/// <summary>
+	/// The loyalty service's address; where it is set it stands before the service's own one.
+	/// </summary>
+	[ConfigurationMember("", DbKey = "LoyaltyProviderUrl", PerWorkstation = true)]
+	public string LoyaltyProviderUrl
+	{
+		set
+		{
+			SetClassConfig(ref m_loyaltyProviderUrl, value, "LoyaltyProviderUrl");
+		}
+		get
+		{
+			return m_loyaltyProviderUrl;
+		}
+	}
+
 	[ConfigurationMember("", DbKey = "LoyaltyProviderUserName", PerWorkstation = true)]
 	public string LoyaltyProviderUserName
 	{
@@ -504,6 +520,7 @@ internal sealed class TouchScreenConfig : TouchScreenConfiguration, IConfigurati
 	bool m_showReservationPreview;
 
 	string m_loyaltyProviderCode;
+	string m_loyaltyProviderUrl;
 	string m_loyaltyProviderUserName;
 	string m_loyaltyProviderPassword;
 	long m_loyaltyProviderPartnerId;

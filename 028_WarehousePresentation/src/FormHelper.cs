@@ -79,6 +79,18 @@ namespace Warehouse.Presentation
 			return new Image (LoadPixbuf (name, name, -1, -1));
 		}
 
+		/// <summary>
+		/// Runs the action on a worker thread under a progress window with the message and icon,
+		/// keeping the UI responsive until it ends; a failure of the action is thrown on.
+		/// </summary>
+		public static void InvokeBackgroundAction (System.Action action, System.Action pulse, string icon, string message)
+		{
+			using (var progress = new MessageProgress (message, message, icon, false)) {
+				progress.Show ();
+				ComponentHelper.RunBackgroundAction (action, pulse ?? progress.PulseCallback);
+			}
+		}
+
 		/// <summary>The file extensions of the picture formats Gdk can read, such as "png".</summary>
 		public static string [] GetAllSupportedPictureExtensions ()
 		{

@@ -15,8 +15,12 @@ namespace Warehouse.Business.Entities
 			Active = Pending,
 			/// <summary>The value as the touch screen's kitchen lines name it when it is set (served, ready ...).</summary>
 			Added = Pending,
+			/// <summary>The work is still to do (the loyalty sync's name of a pending value).</summary>
+			Processing = Pending,
 			Completed,
-			Deleted
+			Deleted,
+			/// <summary>The work cannot be done (its operation is gone).</summary>
+			Error
 		}
 
 		private static readonly EntityTable<OperationProperty> table = new EntityTable<OperationProperty> ("operationproperties",

@@ -29,7 +29,16 @@ namespace Warehouse.Business.Entities
 			/// <summary>The operation was paid with the payment type of Value1.</summary>
 			PaymentTypeUsed,
 			/// <summary>The operation's total with VAT is between Value1 and Value2.</summary>
-			DocumentSum
+			DocumentSum,
+			/// <summary>The sum of the operation's lines is between Value1 and Value2 (the loyalty rules' name).</summary>
+			ConditionByItemTotalSum = DocumentSum,
+			/// <summary>The operation is dated on one of the weekdays in the mask Value1 (bit 1 &lt;&lt; DayOfWeek).</summary>
+			WeekDayEquals,
+			VendorWekDays = WeekDayEquals,
+			/// <summary>The line is of the item of Value1 (an operation: one of its lines).</summary>
+			ItemEquals,
+			/// <summary>The line's item is marked with the tag of Value1 (an operation: one of its lines).</summary>
+			ItemTagEquals
 		}
 
 		public enum ActionType
@@ -39,8 +48,20 @@ namespace Warehouse.Business.Entities
 			/// <summary>The line's price is lowered by Value percent.</summary>
 			Discount,
 			/// <summary>The operation gets a line of the item of ItemId at Value percent of its total.</summary>
-			ServiceCharge
+			ServiceCharge,
+			/// <summary>The loyalty rules' names of the discount: Value is a percent (a coupon caps it at Value percent of 500).</summary>
+			ItemDiscountRate = Discount,
+			FixedDiscountForItem = Discount,
+			/// <summary>The operation gets one line of the item of ItemId at the price of Value.</summary>
+			AddItem,
+			OperationAdditionAmountWithVAT = AddItem
 		}
+
+		/// <summary>
+		/// Raised when the rules for an operation are gathered: a handler adds rules of its own (a
+		/// loyalty card's discounts and coupons), which are kept nowhere.
+		/// </summary>
+		public static event EventHandler<PriceRulesForOperationEventArgs> GettingPriceRulesForOperation;
 
 		private static readonly EntityTable<PriceRule> table = new EntityTable<PriceRule> ("pricerules", "Name", "Enabled", "Priority");
 
@@ -48,8 +69,46 @@ namespace Warehouse.Business.Entities
 		public string Name { get; set; } = string.Empty;
 		public bool Enabled { get; set; } = true;
 		public int Priority { get; set; }
-		public List<PriceRuleCondition> Conditions { get; } = new List<PriceRuleCondition> ();
-		public List<PriceRuleAction> Actions { get; } = new List<PriceRuleAction> ();
+		public List<PriceRuleCondition> Conditions { get; private set; } = new List<PriceRuleCondition> ();
+		public List<PriceRuleAction> Actions { get; private set; } = new List<PriceRuleAction> ();
+		/// <summary>The operation types the rule is for; any type while empty.</summary>
+		public List<OperationType> Operations { get; private set; } = new List<OperationType> ();
+
+		/// <summary>Adds a condition: a list of weekdays, or its value and the upper bound (none: no bound).</summary>
+		public PriceRule AddCondition (ConditionType type, params object [] values)
+		{
+			var condition = new PriceRuleCondition { Type = type, Value2 = double.MaxValue };
+			if (values [0] is IEnumerable<DayOfWeek> days)
+				condition.Value1 = days.Aggregate (0, (mask, day) => mask | 1 << (int) day);
+			else
+				condition.Value1 = Convert.ToDouble (values [0]);
+			if (values.Length > 1 && values [1] != null)
+				condition.Value2 = Convert.ToDouble (values [1]);
+			Conditions.Add (condition);
+			return this;
+		}
+
+		/// <summary>Adds an action at the value; a line to add gives its item and price.</summary>
+		public PriceRule AddAction (ActionType type, object value)
+		{
+			var action = new PriceRuleAction { Type = type };
+			if (value is OperationDetail line) {
+				action.ItemId = line.ItemId;
+				action.Value = line.PriceOut;
+			} else
+				action.Value = Convert.ToDouble (value);
+			Actions.Add (action);
+			return this;
+		}
+
+		public object Clone ()
+		{
+			var clone = (PriceRule) MemberwiseClone ();
+			clone.Operations = new List<OperationType> (Operations);
+			clone.Conditions = new List<PriceRuleCondition> (Conditions);
+			clone.Actions = new List<PriceRuleAction> (Actions);
+			return clone;
+		}
 
 		/// <summary>The rules with their conditions and actions.</summary>
 		public static IManageableListModel<PriceRule> GetAll ()
@@ -72,7 +131,7 @@ namespace Warehouse.Business.Entities
 		public static bool ApplyBeforeOperationSaved<T> (Operation<T> operation, Func<PriceRule, bool> confirmation, bool checkOnly, IEnumerable<PriceRule> rules)
 			where T : OperationDetail
 		{
-			List<PriceRule> holding = (rules ?? GetAll ()).Where (r => r.Enabled && r.CheckConditions (operation) && (confirmation == null || confirmation (r))).ToList ();
+			List<PriceRule> holding = (rules ?? GetAll (operation)).Where (r => r.Enabled && r.CheckConditions (operation) && (confirmation == null || confirmation (r))).ToList ();
 			if (checkOnly || holding.Count == 0)
 				return holding.Count > 0;
 
@@ -80,6 +139,18 @@ namespace Warehouse.Business.Entities
 			PriceGroup locationGroup = Entities.Location.Cache.GetById (operation.LocationId)?.PriceGroup ?? PriceGroup.RetailPrice;
 			foreach (T detail in operation.Details)
 				detail.ApplyPriceRules (holding, operation, partnerGroup, locationGroup);
+			foreach (PriceRuleAction action in holding.SelectMany (r => r.Actions).Where (a => a.Type == ActionType.AddItem).ToList ()) {
+				Item item = Item.GetById (action.ItemId);
+				if (item == null || operation.Details.Any (d => d.ItemId == item.Id))
+					continue;
+
+				T line = Activator.CreateInstance<T> ();
+				line.ItemEvaluate (item);
+				line.Quantity = 1;
+				line.PriceOut = action.Value;
+				line.VATEvaluate ();
+				operation.Details.Add (line);
+			}
 			return true;
 		}
 
@@ -91,10 +162,18 @@ namespace Warehouse.Business.Entities
 		{
 		}
 
-		/// <summary>Whether every condition of the rule holds for the operation.</summary>
-		public bool CheckConditions (Operation operation)
+		/// <summary>The stored rules and those that the handlers of GettingPriceRulesForOperation add for the operation.</summary>
+		public static List<PriceRule> GetAll (Operation operation)
 		{
-			return Conditions.All (c => c.Check (operation));
+			var args = new PriceRulesForOperationEventArgs (operation, GetAll ().ToList ());
+			GettingPriceRulesForOperation?.Invoke (null, args);
+			return args.PriceRules;
+		}
+
+		/// <summary>Whether the rule is for the operation's type and every condition holds for it (for the line, where one is given).</summary>
+		public bool CheckConditions (Operation operation, OperationDetail detail = null)
+		{
+			return (Operations.Count == 0 || Operations.Contains (operation.OperationType)) && Conditions.All (c => c.Check (operation, detail));
 		}
 	}
 
@@ -109,9 +188,10 @@ namespace Warehouse.Business.Entities
 		public double Value1 { get; set; }
 		public double Value2 { get; set; }
 
-		/// <summary>Whether the condition holds for the operation.</summary>
-		public bool Check (Operation operation)
+		/// <summary>Whether the condition holds for the operation (an item condition: for the line, or else for one of its lines).</summary>
+		public bool Check (Operation operation, OperationDetail detail = null)
 		{
+			IEnumerable<OperationDetail> lines = detail != null ? new [] { detail } : operation.DetailsBase;
 			DataProvider provider = BusinessDomain.DataAccessProvider;
 			var type = new DbParam ("type", operation.OperationType);
 			var id = new DbParam ("id", operation.Id);
@@ -125,6 +205,12 @@ namespace Warehouse.Business.Entities
 			case PriceRule.ConditionType.PartnersBirthday:
 				DateTime? birthday = Partner.Cache.GetById (operation.PartnerId)?.Birthday;
 				return birthday?.Month == operation.Date.Month && birthday?.Day == operation.Date.Day;
+			case PriceRule.ConditionType.WeekDayEquals:
+				return ((int) Value1 & 1 << (int) operation.Date.DayOfWeek) != 0;
+			case PriceRule.ConditionType.ItemEquals:
+				return lines.Any (l => l.ItemId == (long) Value1);
+			case PriceRule.ConditionType.ItemTagEquals:
+				return lines.Any (l => ItemsTag.ConnectionCache.CheckIfAssigned (l.ItemId, (long) Value1));
 			case PriceRule.ConditionType.DocumentSum:
 				return InRange (operation.TotalPlusVAT);
 			case PriceRule.ConditionType.TurnoverSum:
@@ -166,7 +252,7 @@ namespace Warehouse.Business.Entities
 		/// <summary>Sets the line's sale price as the action says, with its VAT; a service charge is a line of its own.</summary>
 		public void Apply (OperationDetail detail)
 		{
-			if (Type == PriceRule.ActionType.ServiceCharge)
+			if (Type == PriceRule.ActionType.ServiceCharge || Type == PriceRule.ActionType.AddItem)
 				return;
 			if (Type == PriceRule.ActionType.Price)
 				detail.PriceOut = Value;

@@ -268,7 +268,7 @@ namespace Warehouse.Business.Operations
 			}
 
 			foreach (PriceRule rule in rules.Where (r => r.Enabled).OrderByDescending (r => r.Priority))
-				if (rule.CheckConditions (operation))
+				if (rule.CheckConditions (operation, this))
 					foreach (PriceRuleAction action in rule.Actions)
 						action.Apply (this);
 		}

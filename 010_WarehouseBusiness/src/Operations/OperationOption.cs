@@ -10,6 +10,8 @@ namespace Warehouse.Business.Operations
 		/// <summary>The operation is read with the copy saved of it before it was changed.</summary>
 		LoadBackup = 2,
 		/// <summary>The operation's shortages were produced (Operation.AutomaticProduction).</summary>
-		WasProduced = 4
+		WasProduced = 4,
+		/// <summary>The operation is not paid yet (the touch screen's end of day asks for such sales).</summary>
+		Unpaid = 8
 	}
 }

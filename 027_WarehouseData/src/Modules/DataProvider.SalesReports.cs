@@ -68,4 +68,63 @@ FROM operations o
   LEFT JOIN partners p ON p.ID = o.PartnerID
 WHERE o.OperType IN (@order, @sale)
 GROUP BY o.OperType, o.Acct, p.Company", new DbParam("order", OperationType.RestaurantOrder), new DbParam("sale", OperationType.Sale));
+    /// <summary>
+    /// The end-of-day receipt reports (020's ReportPrinter): each row carries its location
+    /// (LocationId), user (TsSaleUserId or OperationUserId), day (OperationDate) and document
+    /// (DailyNumber), which the report's filters and order use, beside the columns it prints.
+    /// Names stand in the label columns the printer reads (MenuItemId, OpenLocationId, SumExpr).
+    /// </summary>
+    private const string EndOfDaySalesSql = @"SELECT o.ObjectID AS LocationId, o.UserID AS TsSaleUserId, o.Date AS OperationDate, MIN(o.Acct) AS DailyNumber,
+  {0}, SUM(o.Qtty) AS QuantityOfRetailItems, SUM(o.Qtty * o.PriceOut) AS SalesAmount
+FROM operations o
+  LEFT JOIN objects l ON l.ID = o.ObjectID
+  LEFT JOIN goods g ON g.ID = o.GoodID
+  LEFT JOIN goodsgroups gg ON gg.ID = g.GroupID
+WHERE o.OperType = @sale{1}
+GROUP BY o.ObjectID, o.UserID, o.Date, {2}";
+
+    private const string EndOfDayPaymentsSql = @"SELECT p.ObjectID AS LocationId, p.UserID AS OperationUserId, p.Date AS OperationDate, MIN(p.Acct) AS DailyNumber,
+  COALESCE(t.Name, '') AS PaymentTypeName, COALESCE(t.Name, '') AS SumExpr, SUM(p.Qtty) AS AmountRestaurant
+FROM payments p
+  LEFT JOIN paymenttypes t ON t.ID = p.Type
+WHERE p.OperType = @sale AND p.Mode = 1
+GROUP BY p.ObjectID, p.UserID, p.Date, p.Type, t.Name";
+
+    /// <summary>Each sale (receipt) with its quantity and total.</summary>
+    public DataQueryResult ReportSalesByUser(DataQuery query) =>
+        ExecuteDataQuery(query, @"SELECT o.ObjectID AS LocationId, o.UserID AS TsSaleUserId, o.Date AS OperationDate, o.Acct AS DailyNumber,
+  SUM(o.Qtty) AS QuantityOfItemsOnPaymentMethod, SUM(o.Qtty * o.PriceOut) AS AmountRestaurant
+FROM operations o
+WHERE o.OperType = @sale
+GROUP BY o.ObjectID, o.UserID, o.Date, o.Acct", new DbParam("sale", OperationType.Sale));
+
+    /// <summary>What was paid for the sales, by payment type.</summary>
+    public DataQueryResult ReportTurnoverByPaymentType(DataQuery query) =>
+        ExecuteDataQuery(query, EndOfDayPaymentsSql, new DbParam("sale", OperationType.Sale));
+
+    /// <summary>What each user took for the sales, by payment type.</summary>
+    public DataQueryResult ReportTurnoverByUserAndPaymentType(DataQuery query) => ReportTurnoverByPaymentType(query);
+
+    /// <summary>The sold quantity and total of each item (MenuItemId) at each location (OpenLocationId).</summary>
+    public DataQueryResult ReportSalesByItems(DataQuery query) =>
+        ExecuteDataQuery(query, string.Format(EndOfDaySalesSql, "COALESCE(g.Name, '') AS MenuItemId, COALESCE(l.Name, '') AS OpenLocationId", string.Empty, "o.GoodID, g.Name, l.Name"),
+            new DbParam("sale", OperationType.Sale));
+
+    /// <summary>The sold quantity and total of each item group, its name first (OpenLocationId, where the printer reads the label).</summary>
+    public DataQueryResult ReportSalesByMainItemGroups(DataQuery query) =>
+        ExecuteDataQuery(query, string.Format(EndOfDaySalesSql, "COALESCE(gg.Name, '') AS OpenLocationId", string.Empty, "g.GroupID, gg.Name"),
+            new DbParam("sale", OperationType.Sale));
+
+    /// <summary>The sold lines with a discount, by item and discount (DiscountId holds the percent).</summary>
+    public DataQueryResult ReportSalesByDiscount(DataQuery query) =>
+        ExecuteDataQuery(query, string.Format(EndOfDaySalesSql, "COALESCE(g.Name, '') AS DiscountName, o.Discount AS DiscountId", " AND o.Discount <> 0", "o.GoodID, g.Name, o.Discount"),
+            new DbParam("sale", OperationType.Sale));
+
+    /// <summary>The cash put in, withdrawn and paid out, by operation type and location.</summary>
+    public DataQueryResult ReportCorrectionsByTotal(DataQuery query) =>
+        ExecuteDataQuery(query, @"SELECT p.OperType AS OperationTypeId, p.ObjectID AS LocationId, p.UserID AS TsSaleUserId, p.Date AS OperationDate, MIN(p.Acct) AS DailyNumber,
+  SUM(p.Qtty) AS AmountRestaurant
+FROM payments p
+WHERE p.OperType IN (@cash, @withdrawal, @payout)
+GROUP BY p.OperType, p.ObjectID, p.UserID, p.Date", new DbParam("cash", OperationType.Cash), new DbParam("withdrawal", OperationType.Withdrawal), new DbParam("payout", OperationType.Payout));
 }

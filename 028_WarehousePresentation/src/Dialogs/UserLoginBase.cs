@@ -24,7 +24,11 @@ namespace Warehouse.Presentation.Dialogs
 			// An owner confirms a deletion of personal data (the Hub's privacy log).
 			Authorize,
 			// An owner confirms joining the database to a sync group.
-			Sync
+			Sync,
+			// An operator or manager logs in to run the end-of-day reports.
+			CloseOperator,
+			// A manager logs in where the logged in user may not go on.
+			ForceManagerLogin
 		}
 
 		public User SelectedUser { get; protected set; }

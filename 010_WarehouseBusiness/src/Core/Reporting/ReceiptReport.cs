@@ -32,6 +32,22 @@ namespace Warehouse.Business.Reporting
 		protected abstract DataQueryResult ExecuteReport ();
 
 		/// <summary>
+		/// The rows of the result as lines to print: the values of the fields the result holds, in
+		/// the order given, the last one as the line's value and the others, joined by spaces, as
+		/// its key; fields the result lacks are left out.
+		/// </summary>
+		public static KeyValuePair<string, string> [] GetReportLines (DataQueryResult result, params DataField [] fields)
+		{
+			int [] columns = fields.Select (field => Array.FindIndex (result.Columns, c => c.Field?.StrongField == field)).Where (i => i >= 0).ToArray ();
+			if (columns.Length == 0)
+				return new KeyValuePair<string, string> [0];
+
+			string Text (object value) => value is double number ? number.ToString ("0.##") : Convert.ToString (value);
+			return result.Result.Select (row => new KeyValuePair<string, string> (
+				string.Join (" ", columns.Take (columns.Length - 1).Select (i => Text (row [i]))), Text (row [columns [columns.Length - 1]]))).ToArray ();
+		}
+
+		/// <summary>
 		/// The query of the receipts of the day of <paramref name="date"/> and of the user
 		/// <paramref name="userId"/>, on DateField and UserField; without them, of every day and user.
 		/// </summary>
