@@ -2,7 +2,7 @@ using System;
 
 /// <summary>Whether a register cash button puts cash into the drawer, takes it out, or offers both.</summary>
 [Flags]
-internal enum RegisterCashDirection
+public enum RegisterCashDirection
 {
 	Deposit = 1,
 	Withdrawal = 2

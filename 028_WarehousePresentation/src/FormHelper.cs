@@ -227,6 +227,32 @@ namespace Warehouse.Presentation
 			}
 		}
 
+		/// <summary>Tells that a document of this number is made from the operation, which the user may change all the same.</summary>
+		public static void ShowWarningEditingInvoicedOperation (long operationId, string documentNumber, string title)
+		{
+			string message = string.Format (Translator.GetString ("Document {1} is made from operation {0}; changing the operation does not change the document."),
+				Warehouse.Business.Operations.Operation.GetFormattedOperationNumber (operationId), documentNumber);
+			using (var dialog = new Message (Translator.GetString (title), null, message, "Icons.Warning32.png") { Buttons = MessageButtons.OK })
+				dialog.Run ();
+		}
+
+		/// <summary>Whether the sale may be opened for changes: not when it is no longer there. <paramref name="readOnlyView"/> stays as it is.</summary>
+		public static bool CheckSaleEditingAllowed (Warehouse.Business.Operations.Operation sale, ref bool readOnlyView)
+		{
+			return sale != null;
+		}
+
+		/// <summary>Gives each filter the saved condition over the same fields, where there is one.</summary>
+		public static void SetDataFilters (System.Collections.Generic.IEnumerable<Reporting.ReportFilterBase> filters, System.Collections.Generic.IEnumerable<DataFilter> dataFilters)
+		{
+			foreach (Reporting.ReportFilterBase filter in filters) {
+				DbField [] fields = filter.GetDataFilter ().FilteredFields;
+				DataFilter saved = dataFilters.FirstOrDefault (f => f.FilteredFields.SequenceEqual (fields));
+				if (saved != null)
+					filter.SetDataFilter (saved);
+			}
+		}
+
 		/// <summary>
 		/// Opens the print preview page of the document on its form, or on the form registered as
 		/// <paramref name="formName"/>, under <paramref name="title"/>.
@@ -238,6 +264,20 @@ namespace Warehouse.Presentation
 
 		/// <summary>Raised with the kind of the records once the file is chosen, before they are exported to it.</summary>
 		public static event EventHandler<EntityActionEventArgs<Type>> DataExported;
+
+		/// <summary>Prints the document on its form with no preview and no print dialog.</summary>
+		public static void PrintObject (DocumentBase document)
+		{
+			using (var print = new Warehouse.Component.Printing.GtkFormPrintDocument (ComponentHelper.LoadForm (document)) { JobName = document.Name })
+				print.Run (PrintOperationAction.Print);
+		}
+
+		/// <summary>Draws up the invoice of a saved sale in the invoice window, as a sale saved with AutoCreateInvoiceOnSale does.</summary>
+		public static void CreateDocument (Warehouse.Business.Operations.Sale sale)
+		{
+			using (var invoice = new NewInvoice (sale))
+				invoice.Run ();
+		}
 
 		/// <summary>
 		/// Exports the data to a file the user chooses: each file exporter of <typeparamref name="T"/>

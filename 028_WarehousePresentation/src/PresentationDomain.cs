@@ -30,6 +30,18 @@ namespace Warehouse.Presentation
 
 		public static FrmMain MainForm { get; private set; }
 
+		/// <summary>The shape of the screen the program runs on, by its width to its height.</summary>
+		public static ScreenResolution ScreenResolution
+		{
+			get
+			{
+				Gdk.Screen screen = Gdk.Screen.Default;
+				double ratio = screen == null || screen.Height == 0 ? 0 : (double) screen.Width / screen.Height;
+				return ratio < 1.25 ? ScreenResolution.NarrowScreenResolution :
+					ratio <= 1.34 ? ScreenResolution.SquareScreenResolution : ScreenResolution.WideScreenResolution;
+			}
+		}
+
 		public static UIWorkflowManagerBase WorkflowManager { get; private set; }
 
 		/// <summary>Starts Gtk; false when there is no display to run on.</summary>

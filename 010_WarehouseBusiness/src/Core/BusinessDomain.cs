@@ -36,6 +36,12 @@ namespace Warehouse.Business
 
 		public static ConfigurationHolder AppConfiguration { get; set; }
 
+		/// <summary>
+		/// The item codes keyed to key shortcuts (KeyShortcuts.KeyToString) that the touch screen adds
+		/// at a key press; nothing in this program assigns any yet.
+		/// </summary>
+		public static Dictionary<string, string> QuickItems { get; } = new Dictionary<string, string> ();
+
 		public static DataProvider DataAccessProvider { get; set; }
 
 		public static User LoggedUser { get; set; }

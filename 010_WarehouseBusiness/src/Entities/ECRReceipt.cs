@@ -75,5 +75,25 @@ namespace Warehouse.Business.Entities
 				startDate?.Date, endDate?.Date.AddDays (1).AddTicks (-1));
 			return count == null ? receipts : receipts.Take (count.Value).ToList ();
 		}
+
+		/// <summary>
+		/// Keeps a receipt printed for the operation: the one given, else a new one, is stored for the
+		/// operation with its kind, the register that printed it and its total (the operation's when
+		/// none is given), and the operation carries it from then on.
+		/// </summary>
+		public static void OnCashReceiptCreated (Operations.Operation operation, ECRReceipt receipt, ECRReceiptType receiptType, string ecrId, double? total)
+		{
+			receipt = receipt ?? new ECRReceipt ();
+			receipt.OperationId = operation.Id;
+			receipt.OperTypeName = operation.OperationType.ToString ();
+			receipt.ReceiptType = receiptType;
+			receipt.ECRID = ecrId ?? receipt.ECRID;
+			receipt.Total = total ?? operation.TotalPlusVAT;
+			receipt.UserName = BusinessDomain.LoggedUser?.Name ?? string.Empty;
+			receipt.UserRealTime = BusinessDomain.Now;
+			BusinessDomain.DataAccessProvider.AddECRReceipt (receipt);
+			if (operation is Operations.IReceiptOperation receiptOperation)
+				receiptOperation.Receipt = receipt;
+		}
 	}
 }

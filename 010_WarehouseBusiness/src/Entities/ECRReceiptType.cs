@@ -4,6 +4,8 @@ namespace Warehouse.Business.Entities
 	public enum ECRReceiptType
 	{
 		/// <summary>A fiscal receipt of a sale, numbered by the fiscal device.</summary>
-		FiscalReceipt = 1
+		FiscalReceipt = 1,
+		/// <summary>A receipt of an order that is not fiscal (a touch-screen bill).</summary>
+		Receipt = 2
 	}
 }

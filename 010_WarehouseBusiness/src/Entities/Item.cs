@@ -323,6 +323,22 @@ namespace Warehouse.Business.Entities
 			return this;
 		}
 
+		/// <summary>Whether the item is also sold in packages (presentations) of its own.</summary>
+		public bool HasAddonUnitItems => GetPresentations ().Count > 0;
+
+		/// <summary>
+		/// The quantity typed before a "*" in a search text ("3*cola"): the text keeps what follows
+		/// it; 0 when the text has no such quantity.
+		/// </summary>
+		public static double GetSearchQuantity (ref string search)
+		{
+			int star = search?.IndexOf ('*') ?? -1;
+			if (star <= 0 || !double.TryParse (search.Substring (0, star), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out double quantity))
+				return 0;
+			search = search.Substring (star + 1);
+			return quantity;
+		}
+
 		/// <summary>The packages the item is also sold in.</summary>
 		public List<Item> GetPresentations ()
 		{

@@ -71,10 +71,10 @@ namespace Warehouse.Business.Entities
 				new DbParam ("type", OperationType.RestaurantOrder), new DbParam ("user", operatorId));
 		}
 
-		/// <summary>The locations where order requests wait.</summary>
-		public static List<long> GetAllLocationsWithRestaurantOrderRequests ()
+		/// <summary>The locations where order requests wait, each with the number of requests.</summary>
+		public static List<ObjectsContainer<long, int>> GetAllLocationsWithRestaurantOrderRequests ()
 		{
-			return BusinessDomain.DataAccessProvider.ExecuteList<long> ("SELECT DISTINCT ObjectID FROM operations WHERE OperType = @type",
+			return BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<long, int>> ("SELECT ObjectID, COUNT(*) FROM operations WHERE OperType = @type GROUP BY ObjectID",
 				new DbParam ("type", OperationType.RestaurantOrderRequest));
 		}
 

@@ -32,6 +32,10 @@ namespace Warehouse.Business.Operations
 		Active = Default,
 		// The names the touch screen gives a stored (opened) order.
 		Opened = Default,
-		Saved = Default
+		Saved = Default,
+		Open = Default,
+		Modified = Default,
+		/// <summary>A touch-screen order whose bill is not to be split until it is printed again.</summary>
+		NoSave
 	}
 }

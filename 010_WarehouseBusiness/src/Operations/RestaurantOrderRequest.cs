@@ -19,6 +19,9 @@ namespace Warehouse.Business.Operations
 			operationType = OperationType.RestaurantOrderRequest;
 		}
 
+		/// <summary>Whether items are asked for; the other requests (a call for the waiter or the bill) carry notes alone.</summary>
+		public bool IsItemsOrder => Details.Any (d => d.ItemId > 0);
+
 		public static RestaurantOrderRequest GetById (long id)
 		{
 			return GetById<RestaurantOrderRequest> (OperationType.RestaurantOrderRequest, id);

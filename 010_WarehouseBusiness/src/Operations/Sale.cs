@@ -138,5 +138,20 @@ namespace Warehouse.Business.Operations
 		{
 			return GetById<Sale> (OperationType.Sale, id);
 		}
+
+		/// <summary>Copies of the lines, with the lines of the same item, price, discount and note made one.</summary>
+		public Warehouse.Data.DataBinding.BindList<SaleDetail> GetCombinedDetails ()
+		{
+			var result = new Warehouse.Data.DataBinding.BindList<SaleDetail> ();
+			foreach (SaleDetail detail in Details) {
+				SaleDetail same = result.FirstOrDefault (d => d.ItemId == detail.ItemId && d.PriceOut.IsEqualTo (detail.PriceOut) &&
+					d.Discount.IsEqualTo (detail.Discount) && d.Note == detail.Note);
+				if (same != null)
+					same.Quantity += detail.Quantity;
+				else
+					result.Add ((SaleDetail) detail.Clone ());
+			}
+			return result;
+		}
 	}
 }

@@ -10,6 +10,9 @@ public abstract partial class DataProvider
         GetEntities<T>("ecrreceipts", "UserRealTime >= @from AND UserRealTime <= @to", "UserRealTime DESC, ID DESC",
             new DbParam("from", from), new DbParam("to", to));
 
+    /// <summary>Stores a receipt printed; it gets its Id.</summary>
+    public void AddECRReceipt(object receipt) => InsertEntity("ecrreceipts", receipt);
+
     /// <summary>
     /// The receipts of the type, register, operator and verification code given, printed from one
     /// moment to another (a null matches any), in the order they were stored.

@@ -37,6 +37,12 @@ namespace Warehouse.Presentation.Dialogs
 		protected Button btnExport;
 		protected Button btnOK;
 		protected Button btnCancel;
+		/// <summary>The left pane beside the grid, and in it the place of a preview of the focused entity.</summary>
+		protected HBox hboLeft;
+		protected Alignment algPreview;
+		protected Alignment algPreviewWidget;
+		/// <summary>The buttons a derived dialog adds under the dialog's own.</summary>
+		protected VBox vboAddons;
 
 		protected BindingListModel<T> entities;
 		/// <summary>The id of the entity the grid selects when it is loaded again.</summary>
@@ -46,6 +52,9 @@ namespace Warehouse.Presentation.Dialogs
 		protected bool newAllowed = true;
 		protected bool editAllowed = true;
 		protected bool deleteAllowed = true;
+		protected bool okAllowed = true;
+		/// <summary>Whether the dialog was disposed, for work that comes back to it later.</summary>
+		protected bool disposed;
 		readonly string filter;
 
 		public override Dialog DialogControl
@@ -55,6 +64,9 @@ namespace Warehouse.Presentation.Dialogs
 
 		/// <summary>The names of the selected entities, as a chooser's caller shows them.</summary>
 		public abstract string[] SelectedEntitiesText { get; }
+
+		/// <summary>The entity of the focused row, or the default when no row is focused.</summary>
+		protected T SelectedEntity => entities != null && grid.FocusedRow >= 0 && grid.FocusedRow < entities.Count ? entities[grid.FocusedRow] : default (T);
 
 		/// <summary>The selected rows' entities, or the focused row's when none is selected.</summary>
 		public virtual T[] SelectedItems
@@ -104,8 +116,17 @@ namespace Warehouse.Presentation.Dialogs
 			btnGroups.Toggled += btnGroups_Toggled;
 			btnImport = AddButton (vbbButtons, new Button (), "btnImport", btnImport_Clicked);
 			btnExport = AddButton (vbbButtons, new Button (), "btnExport", btnExport_Clicked);
+			vboAddons = new VBox (false, 4) { Name = "vboAddons" };
+			vbbButtons.PackStart (vboAddons, false, false, 0);
+			algPreviewWidget = new Alignment (0, 0, 1, 1) { Name = "algPreviewWidget" };
+			algPreview = new Alignment (0, 0, 1, 1) { Name = "algPreview", NoShowAll = true };
+			algPreview.Add (algPreviewWidget);
+			algPreviewWidget.Show ();
+			hboLeft = new HBox (false, 6) { Name = "hboLeft", NoShowAll = true };
+			hboLeft.PackStart (algPreview, true, true, 0);
 			var hboGrid = new HBox (false, 6);
 			hboGrid.PackStart (algGridGroups, false, true, 0);
+			hboGrid.PackStart (hboLeft, false, true, 0);
 			hboGrid.PackStart (grid, true, true, 0);
 			hboGrid.PackStart (vbbButtons, false, false, 0);
 
@@ -160,19 +181,26 @@ namespace Warehouse.Presentation.Dialogs
 		protected abstract void GetAllEntities ();
 
 		/// <summary>Loads the entities again and selects the one of <see cref="selectedId"/>.</summary>
-		protected virtual void ReinitializeGrid (bool reinitGroups, int? selectedGroup)
+		protected virtual void ReinitializeGrid (bool reinitGroups = true, int? selectedGroup = null)
 		{
 			selectedGroupId = selectedGroup;
 			GetAllEntities ();
 			if (entities != null) {
 				entities.SetFilter (txtFilter.Text);
 				grid.Model = entities;
-				SelectEntity ();
+				SelectFirstRow ();
 			}
 			RefreshButtons ();
+			RefreshTotalRows ();
 		}
 
-		void SelectEntity ()
+		/// <summary>Called after the grid was loaded, to show what its rows sum up to.</summary>
+		protected virtual void RefreshTotalRows ()
+		{
+		}
+
+		/// <summary>Selects the row of <see cref="selectedId"/>, or the first row.</summary>
+		protected virtual void SelectFirstRow ()
 		{
 			PropertyInfo id = typeof (T).GetProperty ("Id");
 			int row = entities.Count > 0 ? 0 : -1;
@@ -192,7 +220,7 @@ namespace Warehouse.Presentation.Dialogs
 			btnNew.Sensitive = newAllowed;
 			btnEdit.Sensitive = editAllowed && any;
 			btnDelete.Sensitive = deleteAllowed && any;
-			btnOK.Sensitive = any;
+			btnOK.Sensitive = okAllowed && any;
 		}
 
 		/// <summary>The groups of the entity, for a dialog whose entities have groups.</summary>
@@ -210,7 +238,7 @@ namespace Warehouse.Presentation.Dialogs
 				return;
 			entities.SetFilter (txtFilter.Text);
 			grid.Model = entities;
-			SelectEntity ();
+			SelectFirstRow ();
 			RefreshButtons ();
 		}
 
@@ -272,6 +300,12 @@ namespace Warehouse.Presentation.Dialogs
 					deleted |= DeleteEntity (entity);
 			if (deleted)
 				OnEntitiesChanged ();
+		}
+
+		public override void Dispose ()
+		{
+			disposed = true;
+			base.Dispose ();
 		}
 
 		/// <summary>Deletes the entity, or tells why it stays; true when it was deleted.</summary>

@@ -16,6 +16,27 @@ namespace Warehouse.Presentation.Workflow
 				new UIWorkflowManagerBase () :
 				(UIWorkflowManagerBase) Activator.CreateInstance (LockedWorkflowManagerType);
 		}
+
+		/// <summary>
+		/// Asked before a return of <paramref name="sourceSale"/> is saved; false stops the save. The
+		/// general workflow lets every return through.
+		/// </summary>
+		public virtual bool BeforeReturnSave (Warehouse.Business.Operations.IReceiptOperation operation, Warehouse.Business.Operations.Sale sourceSale, bool printCashReceipt)
+		{
+			return true;
+		}
+
+		/// <summary>Annuls the sale and prints its annulled lines on the customer order printer, as a deleted order.</summary>
+		public virtual void AnnulSaleAndPrint (Warehouse.Business.Operations.Sale sale)
+		{
+			var annulled = sale.Clone<Warehouse.Business.Operations.Sale, Warehouse.Business.Operations.SaleDetail> ();
+			sale.Annul ();
+			Warehouse.Business.BusinessDomain.DeviceManager.FinalizeOperation (new Warehouse.Business.Operations.FinalizeOperationOptions {
+				Action = Warehouse.Business.Operations.FinalizeAction.PrintCustomerOrder,
+				Sale = annulled,
+				CustomerOrderTitle = Warehouse.Business.ReceiptTitleType.KitchenOrderDeletion
+			});
+		}
 	}
 
 	/// <summary>The user-interface workflow of the Bulgarian SUPTO edition.</summary>

@@ -31,6 +31,12 @@ namespace Warehouse.Business.Reporting
 
 		protected abstract DataQueryResult ExecuteReport ();
 
+		/// <summary>Runs the report: the receipts it gives with its columns.</summary>
+		public DataQueryResult Run ()
+		{
+			return ExecuteReport ();
+		}
+
 		/// <summary>
 		/// The query of the receipts of the day of <paramref name="date"/> and of the user
 		/// <paramref name="userId"/>, on DateField and UserField; without them, of every day and user.

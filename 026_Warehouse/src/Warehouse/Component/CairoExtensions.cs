@@ -103,9 +103,15 @@ namespace Warehouse.Component
         /// </summary>
         public static void LoadFromImage (this Warehouse.Business.Entities.ItemImage image, Gtk.Image img, bool thumbnail, string fileName)
         {
+            image.LoadFromImageLimitSize (img, fileName, thumbnail ? 100 : int.MaxValue, thumbnail ? 100 : int.MaxValue);
+        }
+
+        /// <summary>Stores the picture as <see cref="LoadFromImage"/> does, first scaled to fit <paramref name="maxWidth"/> by <paramref name="maxHeight"/> pixels.</summary>
+        public static void LoadFromImageLimitSize (this Warehouse.Business.Entities.ItemImage image, Gtk.Image img, string fileName, int maxWidth, int maxHeight)
+        {
             Gdk.Pixbuf pixbuf = img.Pixbuf;
-            if (thumbnail && (pixbuf.Width > 100 || pixbuf.Height > 100)) {
-                double scale = Math.Min (100d / pixbuf.Width, 100d / pixbuf.Height);
+            if (pixbuf.Width > maxWidth || pixbuf.Height > maxHeight) {
+                double scale = Math.Min ((double) maxWidth / pixbuf.Width, (double) maxHeight / pixbuf.Height);
                 pixbuf = pixbuf.ScaleSimple (Math.Max (1, (int) (pixbuf.Width * scale)), Math.Max (1, (int) (pixbuf.Height * scale)), Gdk.InterpType.Bilinear);
             }
             string extension = System.IO.Path.GetExtension (fileName ?? string.Empty).TrimStart ('.').ToLowerInvariant ();
@@ -144,7 +150,7 @@ namespace Warehouse.Component
             }
         }
 
-        public static Gtk.Image LoadGtkImage (string fileName)
+        public static Gtk.Image LoadGtkImage (this string fileName)
         {
             return File.Exists (fileName) ? LoadGtkImage (File.ReadAllBytes (fileName)) : new Gtk.Image ();
         }
