@@ -31,6 +31,12 @@ namespace Warehouse.Business.Reporting
 
 		protected abstract DataQueryResult ExecuteReport ();
 
+		/// <summary>Runs the report: the receipts it gives with its columns.</summary>
+		public DataQueryResult Run ()
+		{
+			return ExecuteReport ();
+		}
+
 		/// <summary>
 		/// The rows of the result as lines to print: the values of the fields the result holds, in
 		/// the order given, the last one as the line's value and the others, joined by spaces, as
