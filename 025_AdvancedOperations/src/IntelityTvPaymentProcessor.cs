@@ -21,6 +21,33 @@ using Warehouse.Presentation.Search;
 
 internal abstract partial class HotelLinkPaymentProcessor : PaymentProcessorBase
 {
+	// A payment sent to a hotel reservation carries in its transaction number this prefix, the
+	// reservation's code, the separator and its number; FeedbackProvider events go under the
+	// category, and the customer's receipt copy is titled between two marks.
+	protected const string HOTEL_LINK_PREFIX = "HOTEL:";
+	protected const string HOTEL_LINK_SEPARATOR = "|";
+	protected const string DEVICE_CATEGORY = "HotelLink";
+	protected const string HOTEL_PAYMENT_MARK = "***";
+
+	/// <summary>Whether the link's setup asks for the server's port, and the port it offers.</summary>
+	public virtual bool UsesEndpointPort => false;
+
+	public virtual int DefaultEndpointPort => 0;
+
+	/// <summary>The label of the button that maps items groups to the hotel's accounting categories, under the names the links give it.</summary>
+	public virtual string GetPrepaymentLabel() => null;
+
+	public virtual string GetCostHeader() => null;
+
+	public string GetEditItemGroupToAccountingCategoryMapButtonLabel() => GetPrepaymentLabel() ?? GetCostHeader();
+
+	public string GetEditNewItemGroupToAccountingCategoryMapDialogTitle() => GetEditItemGroupToAccountingCategoryMapButtonLabel();
+
+	/// <summary>The hotel program's folders a link names, where it has them.</summary>
+	public virtual string GetDefaultApplicationFolder() => null;
+
+	public virtual string GetSettingsFolder() => null;
+
 	public abstract HotelLinkType GetLinkType();
 
 	protected abstract HotelReservationSearchType[] GetSearchTypes();
@@ -252,205 +279,5 @@ internal abstract partial class HotelLinkPaymentProcessor : PaymentProcessorBase
 	public virtual bool ConfirmReceiptPrint(bool commit)
 	{
 		return true;
-	}
-}
-
-[Extension("/Warehouse/Presentation/OperationPrinter")]
-internal sealed class ProductionProtocolPrinter : IOperationPrinter
-{
-	public OperationType SupportedType => OperationType.ComplexProduction;
-
-	/// <summary>
-	/// The same two checks are repeated in PrintOperations, because printing can be requested
-	/// without asking this method first.
-	/// </summary>
-	public bool CanPrintOperation(SourceItemId o) =>
-		!PresentationDomain.CheckPurchasePricesDisabled() &&
-		BusinessDomain.RestrictionTree.HasAccess("/advanced-operations/craftsmen-production-protocol");
-
-	public bool PrintOperations(IEnumerable<long> o)
-	{
-		if (PresentationDomain.CheckPurchasePricesDisabled())
-		{
-			return false;
-		}
-
-		if (!BusinessDomain.RestrictionTree.HasAccess("/advanced-operations/craftsmen-production-protocol"))
-		{
-			return false;
-		}
-
-		return EntityPrinter.PrintOperations<ComplexProduction>(o, ComplexProduction.GetById, p => new ProductionProtocol(p), Translator.GetString(39286), d => new PrintMultipleProductionProtocols(d));
-	}
-}
-
-internal sealed class PromotionChooser : ChooseOperation<Promotion>
-{
-	private DateTime? start;
-	private DateTime? end;
-
-	public PromotionChooser(DocumentChoiceType mode, DateTime? startDate = null, DateTime? endDate = null) : base(mode, OperationType.Promotion)
-	{
-		start = startDate;
-		end = endDate;
-	}
-
-	public override string HelpFile => $"reference/{SupportedType}/{Mode}".ToLower();
-
-	public override string EditPermissionKey => "/edit/promotion";
-
-	protected override string GetQueryStateKey(DocumentChoiceType type)
-	{
-		return string.Format("choosepromotion{0}", type);
-	}
-
-	protected override Gtk.Image GetSmallIcon() => FormHelper.LoadLocalImage("Promotion24");
-
-	protected override Gtk.Image GetIcon() => FormHelper.LoadLocalImage("Promotion");
-
-	protected override void InitializeFormStrings()
-	{
-		base.InitializeFormStrings();
-		dlgChoose.Title = Translator.GetString(44619);
-	}
-
-	protected override void GetEntities()
-	{
-		// Dates given to the constructor seed the date filter once; the handler is detached while
-		// setting it so this does not trigger a reload, and the fields are cleared so later
-		// reloads keep the user's own range.
-		if (start.HasValue || end.HasValue)
-		{
-			reportFilterDateRange.FilterChanged -= OnReportFilterDateRangeOnFilterChanged;
-			reportFilterDateRange.SetDataFilter(new DataFilter
-			{
-				Values = new object[] { start, end, DateRanges.Custom }
-			});
-			reportFilterDateRange.FilterChanged += OnReportFilterDateRangeOnFilterChanged;
-			start = null;
-			end = null;
-		}
-
-		// With no document date filter both bounds are null and all promotions are loaded.
-		var filter = GetFilter().Filters.FirstOrDefault(f => f.FilteredFields.Any(field => field == Operation.DOCUMENT_DATE_COLUMN_NAME));
-
-		// Values[0] and Values[1] are taken as start and end, matching the order set above.
-		entities = Promotion.GetAll((DateTime?) filter?.Values[0], (DateTime?) filter?.Values[1]);
-
-		base.GetEntities();
-	}
-
-	protected override string[] GetFilterProperties()
-	{
-		return new[] { Operation.NUMBER_COLUMN_NAME };
-	}
-
-	protected override void AddDateColumn(ColumnController controller)
-	{
-		controller.Add(new Column(Translator.GetString(Operation.VALID_AFTER), new CellTextDate(Operation.VALID_AFTER), 0.1, Operation.VALID_AFTER) { MinWidth = 80 });
-		controller.Add(new Column(Translator.GetString(Operation.VALID_UNTIL), new CellTextDate(Operation.VALID_UNTIL), 0.1, Operation.VALID_UNTIL) { MinWidth = 80 });
-		controller.Add(new Column(Translator.GetString(44618), new CellTextLazyPromotionStatus(), 0.1) { MinWidth = 80 });
-	}
-
-	/// <summary>
-	/// Promotions have no partner, location or total, so these columns are left out.
-	/// </summary>
-	protected override void AddPartnerColumn(ColumnController controller)
-	{
-	}
-
-	protected override void AddLocationColumn(ColumnController controller)
-	{
-	}
-
-	protected override void AddTotalColumn(ColumnController controller)
-	{
-	}
-
-	protected override string GetAnnulTitle() => Translator.GetString(44623);
-
-	protected override string GetAnnulQuestion() => Translator.GetString(44624);
-
-	protected override string GetAnnulMultipleTitle() => Translator.GetString(44617);
-
-	protected override string GetAnnulMultipleQuestion(int count) => string.Format(Translator.GetString(44616), count);
-
-	protected override bool GetPreviewVisible() => Warehouse.AdvancedOperations.Business.Configuration.Addin.ShowPromotionPreview;
-
-	protected override void SetPreviewVisible(bool value)
-	{
-		Warehouse.AdvancedOperations.Business.Configuration.Addin.ShowPromotionPreview = value;
-	}
-
-	protected override PreviewOperation GetPreviewWidget()
-	{
-		return new PromotionPreviewOperation();
-	}
-}
-
-internal sealed class PrintMultipleProformaInvoices : PrintMultipleDocuments
-{
-	public PrintMultipleProformaInvoices(params Document[] documents) : base(documents)
-	{
-	}
-
-	protected override Gtk.Image GetDialogIcon() => FormHelper.LoadLocalImage("Proforma24");
-
-	protected override void SetDialogTitle() => DialogControl.Title = Translator.GetString(40430);
-
-	protected override long GetDefaultCurrencyId() => Warehouse.AdvancedOperations.Business.Configuration.Addin.PrintMultipleProformaInvoicesDefaultCurrencyId;
-
-	protected override void SetDefaultCurrencyId(long value) => Warehouse.AdvancedOperations.Business.Configuration.Addin.PrintMultipleProformaInvoicesDefaultCurrencyId = value;
-
-	protected override string GetDefaultLocaleId() => Warehouse.AdvancedOperations.Business.Configuration.Addin.PrintMultipleProformaInvoicesDefaultLocaleId;
-
-	protected override void SetDefaultLocaleId(string value) => Warehouse.AdvancedOperations.Business.Configuration.Addin.PrintMultipleProformaInvoicesDefaultLocaleId = value;
-
-	protected override string GetErrorWhileGeneratingMessage() => Translator.GetString(40442);
-}
-
-internal sealed class CreditNoteSearchProvider : SearchProviderBase
-{
-	public override SearchResult[] Search(string term, int maxLimit)
-	{
-		if (!CanDoSearchForTerm(term))
-		{
-			return Array.Empty<SearchResult>();
-		}
-
-		// Rows are limited before the term filter is applied, so fewer than maxLimit matches can
-		// come back when older credit notes match.
-		var query = ReportProvider.CreateDataQuery(Array.Empty<DataFilter>());
-
-		query.RowsLimit = maxLimit;
-
-		var list = CreditNote.GetAll(query);
-		list.FilterProperties.Add(Operation.NUMBER_COLUMN_NAME, Operation.RELATED_NUMBER_COLUMN_NAME);
-		list.SetFilter(term);
-		// Newest numbers come first.
-		list.Sort(Operation.NUMBER_COLUMN_NAME, SortDirection.Descending);
-
-		return list.Select(entry =>
-		{
-			// The entry is copied into a local so each action and description keeps its own credit
-			// note.
-			var entity = entry;
-			return new SearchResult(Translator.GetString(31854) + " - " + entity.NumberString + " - " + BusinessDomain.GetFormattedDate(entity.Date))
-				.SetAction(Translator.GetString(2), () =>
-				{
-					// The document is loaded again by id when chosen, so the dialog shows current
-					// data rather than the listed row.
-					using var document = new CreditNoteChooser2(Warehouse.AdvancedOperations.Business.Documents.CreditNoteDocument.GetById(entity.Id));
-					document.Run();
-				})
-				.SetDescription(() => new[]
-					{
-						Translator.GetString(33473), Currency.ToString(entity.TotalPlusVATInBaseCurrency, entity.TotalsPriceType),
-						Translator.GetString(31849), entity.NumberString,
-						Translator.GetString(22080), BusinessDomain.GetFormattedDate(entity.Date),
-						Translator.GetString(34563), Partner.Cache.GetById(entity.PartnerId)?.Name,
-						Translator.GetString(18618), entity.Location
-					});
-		}).ToArray();
 	}
 }

@@ -206,7 +206,7 @@ namespace Warehouse.Business.Devices
 				foreach (IKitchenPrinterController printer in KitchenPrinters)
 					PrintOrder (printer, options.KitchenSale ?? options.Sale, options.KitchenTitle ?? Title (options.KitchenOrderTitle, printer), options.KitchenShowPrice);
 			if ((options.Action & FinalizeAction.PrintCustomerOrder) != 0 && CustomerOrderPrinter != null)
-				PrintOrder (CustomerOrderPrinter, options.Sale, Title (options.CustomerOrderTitle, CustomerOrderPrinter), true);
+				PrintOrder (CustomerOrderPrinter, options.CustomerOrderSale ?? options.Sale, Title (options.CustomerOrderTitle, CustomerOrderPrinter), true);
 
 			AfterOperationFinalized?.Invoke (this, new FinalizeOperationEventArgs (options));
 		}

@@ -64,8 +64,17 @@ namespace Warehouse.Business.Entities
 		/// <summary>The processor type it names, among the ones registered.</summary>
 		public PaymentProcessorInfo Info => BusinessDomain.AllPaymentProcessors.FirstOrDefault (p => p.TypeName == TypeName);
 
-		/// <summary>A processor of a type the user cannot choose is not offered for editing.</summary>
-		public bool Hidden => Info?.IsSelectable != true;
+		private bool hidden;
+
+		/// <summary>A processor of a type the user cannot choose, or one an add-in adds hidden, is not offered for editing.</summary>
+		public bool Hidden
+		{
+			get { return hidden || Info?.IsSelectable != true; }
+			set { hidden = value; }
+		}
+
+		/// <summary>Raised each time the records are loaded; an add-in may add processors of its own to the loaded ones.</summary>
+		public static event EventHandler<CollectionEventArgs<PaymentProcessor>> Load;
 
 		/// <summary>The settings a processor of its type is connected with.</summary>
 		public PaymentProcessorParametersCollection GetParameters ()
@@ -144,7 +153,9 @@ namespace Warehouse.Business.Entities
 
 		public static PaymentProcessor [] GetAll ()
 		{
-			return table.GetAll ().ToArray ();
+			var processors = table.GetAll ().ToList ();
+			Load?.Invoke (null, new CollectionEventArgs<PaymentProcessor> (processors));
+			return processors.ToArray ();
 		}
 
 		public static void Delete (long id)

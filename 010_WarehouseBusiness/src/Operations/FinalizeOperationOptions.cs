@@ -33,7 +33,9 @@ namespace Warehouse.Business.Operations
 		// the receipt of the sale it is for, or without a receipt; the last two check the session
 		CashExpenseWithReceiptForCreditNote = 32768,
 		CashExpenseWithReceiptWithSessionCheck = 65536,
-		CashExpenseWithoutReceiptWithSessionCheck = 131072
+		CashExpenseWithoutReceiptWithSessionCheck = 131072,
+		// The copy of a sale charged to a hotel room, printed as the customer's order
+		TransferToHotel = PrintCustomerOrder
 	}
 
 	public static class FinalizeActionExtensions

@@ -280,6 +280,22 @@ namespace Warehouse.Business.Operations
 		public const string AcctField = "Acct";
 		public const string UsrIdField = "UserID";
 
+		/// <summary>
+		/// The keys of the values an operation keeps of the outside system it was sent to (a hotel
+		/// reservation's description, guest, folio and extra id), and of the title printed over it.
+		/// </summary>
+		public const string SYNC_ID_COLUMN_NAME = "SyncId";
+		public const string SYNC_CUSTOM_DATA_COLUMN_NAME = "SyncCustomData";
+		public const string SYNC_FOLIO_COLUMN_NAME = "SyncFolio";
+		public const string SYNC_EXTRA_ID_COLUMN_NAME = "SyncExtraId";
+		public const string TITLE_COLUMN_NAME = "Title";
+
+		/// <summary>A copy of the operation.</summary>
+		public virtual object Clone ()
+		{
+			return MemberwiseClone ();
+		}
+
 		/// <summary>The assemblies the operations were kept in before (the business layers), named in the type names of serialized operations.</summary>
 		public const string LegacyAssemblyName = "Warehouse.Business";
 		public const string OldAssemblyName = "Warehouse.AdvancedOperations.Business";
@@ -879,7 +895,7 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 		}
 
 		/// <summary>A copy of the operation with copies of its lines.</summary>
-		public object Clone ()
+		public override object Clone ()
 		{
 			var copy = (Operation<T>) MemberwiseClone ();
 			copy.details = new BindingList<T> (details.Select (d => (T) d.Clone ()).ToList ());

@@ -45,6 +45,15 @@ namespace Warehouse.Business
 		public virtual bool AllowSaleWithoutCashReceiptPrinter => true;
 		public virtual bool AllowSaleWithoutDisplay => true;
 
+		/// <summary>Whether receipts that another program hands in (a hotel program's cash receipts) may be printed with no sale made here.</summary>
+		public virtual bool AllowCashReceiptWithoutSale => true;
+
+		/// <summary>Gets the copy of a sale charged to a hotel room ready to print; false stops it.</summary>
+		public virtual bool PrepareTransferToHotelReceipt (Operations.FinalizeOperationOptions options)
+		{
+			return true;
+		}
+
 		/// <summary>Whether orders may be placed by themselves (order requests taken automatically).</summary>
 		public virtual bool AllowAutomaticOrders => true;
 
