@@ -1,4 +1,5 @@
 using System;
+using Warehouse.Business.Operations;
 
 namespace Warehouse.Presentation.Workflow
 {
