@@ -55,6 +55,16 @@ namespace Warehouse.Presentation
 			window.Icon = LoadImage (name).Pixbuf;
 		}
 
+		/// <summary>
+		/// The picture chosen for the entity by the selector at /Warehouse/Presentation/ImageSelector
+		/// that handles its table; with none, the picture given.
+		/// </summary>
+		public static string SelectImage (DbTable table, long entityId, string picture)
+		{
+			IImageSelector selector = PresentationDomain.GetAddins<IImageSelector> ("/Warehouse/Presentation/ImageSelector").FirstOrDefault (s => s.SupportedType == table);
+			return selector == null ? picture : selector.SelectImage (entityId, picture);
+		}
+
 		public static Image LoadImage (string name)
 		{
 			return new Image (LoadPixbuf (name, GetResourceName (name), -1, -1));

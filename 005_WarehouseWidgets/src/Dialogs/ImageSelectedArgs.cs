@@ -17,5 +17,10 @@ namespace Warehouse.AdvancedOperations.Editors
         public string FilePath { get; }
 
         public int ImageIndex { get; }
+
+        /// <summary>The thumbnail and the full image of a picture put in the first place, for the editors' main widgets.</summary>
+        public Warehouse.Business.Entities.IEntityImage Thumbnail { get; set; }
+
+        public Warehouse.Business.Entities.IEntityImage FullImage { get; set; }
     }
 }

@@ -7,7 +7,7 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A good or a service that is bought, kept and sold.
 	/// </summary>
-	public partial class Item : ICacheableEntity<Item>, ICloneable
+	public partial class Item : ICacheableEntity<Item>, IPersistableEntity<Item>, ICloneable
 	{
 		/// <summary>A copy of the item's values, to compare them with later ones.</summary>
 		public object Clone ()
@@ -74,6 +74,9 @@ namespace Warehouse.Business.Entities
 		public List<ItemProperty> Properties => properties ??= ItemProperty.Cache.Get (Id).ToList ();
 		private List<ItemProperty> properties;
 
+		/// <summary>The ids of stored properties that the next save deletes.</summary>
+		public List<long> PropertyIdsToRemove { get; } = new List<long> ();
+
 		// The fields the reports filter and order the goods by.
 		public static DbField CodeField { get; } = DataField.ItemCode;
 		public static DbField NameField { get; } = DataField.ItemName;
@@ -88,6 +91,14 @@ namespace Warehouse.Business.Entities
 		{
 			TimeStamp = BusinessDomain.Now;
 			table.Save (this);
+			// The properties read or added (by the editor's pages) are stored with the item.
+			if (properties != null)
+				foreach (ItemProperty property in properties) {
+					property.ItemId = Id;
+					property.CommitChanges ();
+				}
+			PropertyIdsToRemove.ForEach (ItemProperty.Delete);
+			PropertyIdsToRemove.Clear ();
 			Cache.Set (this);
 			return this;
 		}

@@ -18,7 +18,12 @@ namespace Warehouse.Business.Entities
 		public static Dictionary<Guid, Type> AllPropertyTypes { get; } = new Dictionary<Guid, Type> {
 			{ ItemWeightProperty.StaticTypeId, typeof (ItemWeightProperty) },
 			{ ItemEslTagProperty.StaticTypeId, typeof (ItemEslTagProperty) },
-			{ ItemExpirationPeriodProperty.StaticTypeId, typeof (ItemExpirationPeriodProperty) }
+			{ ItemExpirationPeriodProperty.StaticTypeId, typeof (ItemExpirationPeriodProperty) },
+			{ ItemLocationPriceProperty.StaticTypeId, typeof (ItemLocationPriceProperty) },
+			{ ItemLocationMinimalQuantityProperty.StaticTypeId, typeof (ItemLocationMinimalQuantityProperty) },
+			{ ItemLocationNominalQuantityProperty.StaticTypeId, typeof (ItemLocationNominalQuantityProperty) },
+			{ ItemPartnerCodeProperty.StaticTypeId, typeof (ItemPartnerCodeProperty) },
+			{ ItemPartnerNameProperty.StaticTypeId, typeof (ItemPartnerNameProperty) }
 		};
 
 		/// <summary>The properties of the items read so far, by item.</summary>
@@ -97,6 +102,12 @@ namespace Warehouse.Business.Entities
 					transaction.Complete ();
 				}
 			Cache.Remove (ItemId);
+		}
+
+		public static void Delete (long id)
+		{
+			BusinessDomain.DataAccessProvider.ExecuteNonQuery ($"DELETE FROM {Table} WHERE ID = @id", new DbParam ("id", id));
+			Cache.ClearRequest (true);
 		}
 	}
 

@@ -6,7 +6,7 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A customer or supplier.
 	/// </summary>
-	public partial class Partner : ICacheableEntity<Partner>
+	public partial class Partner : ICacheableEntity<Partner>, IPersistableEntity<Partner>
 	{
 		public const long DefaultId = 1;
 

@@ -36,6 +36,7 @@ namespace Warehouse.Presentation.Dialogs
 
         [Glade.Widget] Gtk.Dialog dlgEditNewGoods = null;
 		[Glade.Widget] Gtk.Notebook nbkMain = null;
+		[Glade.Widget] Gtk.Table tblGeneral = null;
 		List<IEditNewItemPage> pages;
 		[Glade.Widget] Gtk.Button btnOK = null;
 		[Glade.Widget] Gtk.Button btnCancel = null;
@@ -1036,6 +1037,12 @@ namespace Warehouse.Presentation.Dialogs
 				if (page.VisibilityWidget != null)
 					dlgEditNewGoods.VBox.PackStart(page.VisibilityWidget, false, false, 0);
 			}
+			// The add-ins' widgets (at /Warehouse/Presentation/EditNewItemMainWidget) each take a column beside the first tab's fields.
+			if (Mono.Addins.AddinManager.IsInitialized)
+				foreach (EditNewItemMainWidget widget in PresentationDomain.GetAddins<EditNewItemMainWidget>("/Warehouse/Presentation/EditNewItemMainWidget").Where(w => w.SupportsGroupType(groupType))) {
+					tblGeneral.Attach(widget, tblGeneral.NColumns, tblGeneral.NColumns + 1, 0, tblGeneral.NRows, Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
+					widget.LoadSettings(goods, nbkMain, pages);
+				}
 		}
 
 		[UsedImplicitly]

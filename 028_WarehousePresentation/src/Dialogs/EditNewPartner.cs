@@ -28,6 +28,7 @@ namespace Warehouse.Presentation.Dialogs
 		[Builder.Object] protected Dialog dlgEditNewPartner;
 		[Builder.Object] protected Notebook nbkMain;
 		[Builder.Object] protected VBox vbxPagesVisibility;
+		[Builder.Object] protected Table tblFields;
 		[Builder.Object] protected Label lblGeneral;
 		[Builder.Object] protected Button btnOK;
 		[Builder.Object] protected Button btnCancel;
@@ -132,6 +133,11 @@ namespace Warehouse.Presentation.Dialogs
 				page.Load (partner);
 				if (page.VisibilityWidget != null)
 					vbxPagesVisibility.PackStart (page.VisibilityWidget, false, false, 0);
+			}
+			// The add-ins' widgets (at /Warehouse/Presentation/EditNewPartnerMainWidget) each take a column beside the fields.
+			foreach (EditNewPartnerMainWidget widget in PresentationDomain.GetAddins<EditNewPartnerMainWidget> ("/Warehouse/Presentation/EditNewPartnerMainWidget")) {
+				tblFields.Attach (widget, tblFields.NColumns, tblFields.NColumns + 1, 0, tblFields.NRows, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+				widget.LoadSettings (partner, nbkMain, pages);
 			}
 		}
 
