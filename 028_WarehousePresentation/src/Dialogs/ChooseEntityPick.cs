@@ -103,6 +103,18 @@ namespace Warehouse.Presentation.Dialogs
 		protected override IEnumerable<Business.Entities.Location> GetAll () => Business.Entities.Location.GetAll ();
 	}
 
+	/// <summary>The locations to pick from, the one given selected when the list opens.</summary>
+	public class ChooseEditLocation : ChooseEditPOS
+	{
+		public ChooseEditLocation (bool pickMode = true, long? selectedLocationId = null, string filter = null, bool multiSelect = true)
+			: base (pickMode, filter ?? string.Empty)
+		{
+			grid.AllowMultipleSelect = multiSelect;
+			selectedId = selectedLocationId;
+			ReinitializeGrid (true, null);
+		}
+	}
+
 	/// <summary>
 	/// The groups to pick from, the enabled ones selected when the list opens; the groups picked
 	/// are the ones enabled after it (all of them with AllGroupsSelected).

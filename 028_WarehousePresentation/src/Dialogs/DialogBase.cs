@@ -104,13 +104,20 @@ namespace Warehouse.Presentation.Dialogs
 			FormHelper.TryHandleKeyPress (o, args, HelpFile);
 		}
 
+		/// <summary>Puts the dialog on the screen without waiting for an answer (a progress window
+		/// shown while its work runs); Run shows it the same way before it waits.</summary>
+		public virtual void Show ()
+		{
+			OnBeforeShown ();
+			BeforeShown?.Invoke (this, EventArgs.Empty);
+			DialogControl.Show ();
+			DialogShown?.Invoke (this, EventArgs.Empty);
+		}
+
 		public virtual ResponseType Run ()
 		{
 			Dialog dialog = DialogControl;
-			OnBeforeShown ();
-			BeforeShown?.Invoke (this, EventArgs.Empty);
-			dialog.Show ();
-			DialogShown?.Invoke (this, EventArgs.Empty);
+			Show ();
 			ComponentHelper.PushModal (dialog);
 			ResponseType response;
 			try {

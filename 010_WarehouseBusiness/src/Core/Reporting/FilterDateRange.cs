@@ -50,13 +50,20 @@ namespace Warehouse.Business.Reporting
 
 		/// <summary>
 		/// A range named by its place in the calendar, given as the third value of a date filter whose
-		/// bounds are empty; the zero value names none.
+		/// bounds are empty; None (or Undefined) names none, and Custom or Range says the bounds are given.
 		/// </summary>
 		public enum DateRanges
 		{
+			None = 0,
 			Today = 1,
 			LastWeek,
-			LastMonth
+			LastMonth,
+			Yesterday,
+			CurrentMonth,
+			ThisYear,
+			Custom,
+			Range,
+			Undefined
 		}
 	}
 }
