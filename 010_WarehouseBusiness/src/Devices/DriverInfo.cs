@@ -29,6 +29,8 @@ namespace Warehouse.Business.Devices
 
 		public bool IsElectronicScaleProgrammingDriver => SupportedCommands.Contains (DeviceCommands.SetItemInScale);
 
+		public bool IsAccessControllerDriver => typeof (IAccessController).IsAssignableFrom (DriverType);
+
 		public string Name => DriverType.Name;
 
 		private DriverInfo (IAddinDriver driver)
