@@ -80,11 +80,11 @@ sealed class AccessControllerDriver : DriverBase<EmptyDeviceConnector>, IAccessC
     {
         // The device address must parse as an integer because it goes into every message as the
         // logical address; a non-numeric value fails before any HTTP traffic.
-        if (!int.TryParse((string)connectParameters[ConnectParameters.DeviceAddress], out ctrlAddress))
+        if (!int.TryParse((string)connectParameters[ConnectParameters.DeviceLogicalAddress], out ctrlAddress))
             throw new HardwareErrorException(new ErrorState(StringDecoder.GetString(442637926), HardwareErrorSeverity.Error), null);
 
-        ipHost = (string)connectParameters[ConnectParameters.IpHost];
-        ipPort = (int)connectParameters[ConnectParameters.IpPort];
+        ipHost = (string)connectParameters[ConnectParameters.NetworkAddress];
+        ipPort = (int)connectParameters[ConnectParameters.NetworkPort];
         httpAddr = string.Format(StringDecoder.GetString(442637854), ipHost, ipPort);
 
         // This encoding turns the request JSON into bytes in GetDataFromController, so it must be
