@@ -55,6 +55,27 @@ namespace Warehouse.Presentation
 			window.Icon = LoadImage (name).Pixbuf;
 		}
 
+		/// <summary>
+		/// Runs <paramref name="action"/> on a thread of its own named <paramref name="name"/> and waits until it is done; on the UI
+		/// thread the main loop goes on meanwhile. An error of the action is logged. <paramref name="title"/> tells what runs.
+		/// </summary>
+		public static void InvokeBackgroundAction (System.Action action, Gtk.Window parent, string name, string title)
+		{
+			Exception error = null;
+			var thread = new System.Threading.Thread (() => {
+				try {
+					action ();
+				} catch (Exception ex) {
+					error = ex;
+				}
+			}) { Name = name, IsBackground = true };
+			thread.Start ();
+			while (!thread.Join (50))
+				ComponentHelper.ProcessUIEvents ();
+			if (error != null)
+				ErrorHandling.LogException (error, title);
+		}
+
 		public static Image LoadImage (string name)
 		{
 			return new Image (LoadPixbuf (name, GetResourceName (name), -1, -1));

@@ -33,7 +33,9 @@ namespace Warehouse.Business.Operations
 		// the receipt of the sale it is for, or without a receipt; the last two check the session
 		CashExpenseWithReceiptForCreditNote = 32768,
 		CashExpenseWithReceiptWithSessionCheck = 65536,
-		CashExpenseWithoutReceiptWithSessionCheck = 131072
+		CashExpenseWithoutReceiptWithSessionCheck = 131072,
+		// Send the users of the sale's access-control lines (their cards scanned) to the access controllers
+		SendUsersToCardReader = 262144
 	}
 
 	public static class FinalizeActionExtensions

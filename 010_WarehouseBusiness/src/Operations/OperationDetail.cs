@@ -347,6 +347,9 @@ namespace Warehouse.Business.Operations
 		/// <summary>The values given to the line, saved with it under its row.</summary>
 		public List<OperationProperty> Properties { get; private set; } = new List<OperationProperty> ();
 
+		/// <summary>Whether the line holds values given to it (Properties is not empty).</summary>
+		public bool HasLoadedProperties => Properties.Count > 0;
+
 		/// <summary>The value kept for the line under the key: the one given to it, else the stored one.</summary>
 		public string GetStringPropertyValue (string key)
 		{
