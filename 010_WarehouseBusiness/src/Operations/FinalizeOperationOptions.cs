@@ -44,7 +44,9 @@ namespace Warehouse.Business.Operations
 		PrintCashReceiptOnInvoiceAlways = 1048576,
 		PrintCashReceiptOnInvoiceIfNotPrintedByDefault = 2097152,
 		PrintCashReceiptOnCreditNoteAlways = 4194304,
-		PrintCashReceiptOnCreditNoteIfNotPrintedByDefault = 8388608
+		PrintCashReceiptOnCreditNoteIfNotPrintedByDefault = 8388608,
+		// Send the users of the sale's access-control lines (their cards scanned) to the access controllers
+		SendUsersToCardReader = 16777216
 	}
 
 	public static class FinalizeActionExtensions
