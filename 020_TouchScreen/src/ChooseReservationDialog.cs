@@ -37,7 +37,7 @@ sealed class ChooseReservationDialog : OperationChooseDialog<Reservation>
 		Initialize();			
 	}
 
-	protected override string DialogNameSuffix => StringDecoder.Decode(-56711000);
+	protected override string GetQueryStateKey() => StringDecoder.Decode(-56711000);
 
 	public override string HelpFile => StringDecoder.Decode(-56710938);
 
@@ -151,7 +151,7 @@ sealed class ChooseReservationDialog : OperationChooseDialog<Reservation>
 			base.btnOK_Clicked(sender, e);
 	}
 
-	protected override string GetDeleteSingleEntityCaption()
+	protected string GetDeleteSingleEntityCaption()
 	{
 		return Translator.GetString("Cancel the reservation");
 	}
@@ -166,7 +166,7 @@ sealed class ChooseReservationDialog : OperationChooseDialog<Reservation>
 
         foreach (var i in entity.Details)
 		{
-            var item = Item.Cache.GetById(i.ItemId);
+            var item = Warehouse.Business.Entities.Item.Cache.GetById(i.ItemId);
             // Details whose item is not in the cache are skipped from the preview.
             if (item != null)
 
@@ -226,7 +226,7 @@ sealed class ChooseReservationDialog : OperationChooseDialog<Reservation>
 				case ResponseType.Ok:
 				{
 					reservation = context.CollectReservation();
-					reservation.CommitChanges(false, false, null, false, true);
+					reservation.CommitChanges();
 
 					OnEntitiesChanged(null);
 					break;
@@ -237,7 +237,7 @@ sealed class ChooseReservationDialog : OperationChooseDialog<Reservation>
 				case ResponseType.Apply:
 				{
 					reservation = context.CollectReservation();
-					reservation.CommitChanges(false, false, null, false, true);
+					reservation.CommitChanges();
 
 					resultAction = context.GetResultAction();
 					dlgChooseEdit.Respond(ResponseType.Apply);
@@ -281,8 +281,8 @@ sealed class ChooseReservationDialog : OperationChooseDialog<Reservation>
 
 		// The query must contain a date filter, because First throws if none is present. Its first
 		// two values are used as the period's start and end.
-		var filter = query.Filters.First(item => item.FilteredFields.Contains(DataField.OperationDate));
-		var filterByWaiter = query.Filters.FirstOrDefault(item => item.FilteredFields.Contains(DataField.OperationsOperatorId));
+		var filter = query.Filters.First(item => item.FilteredFields.Contains(DataField.FinishedAt));
+		var filterByWaiter = query.Filters.FirstOrDefault(item => item.FilteredFields.Contains(DataField.UserId));
 		// The operator filter is optional and is applied only when it is present and valid.
 		long? id = (filterByWaiter != null && filterByWaiter.IsValid) ? (long?)filterByWaiter.Values[0] : null;
 
@@ -291,7 +291,7 @@ sealed class ChooseReservationDialog : OperationChooseDialog<Reservation>
 
     #region Compact
 
-    protected override bool IsPreviewShown()
+    protected override bool IsPreviewShownByDefault()
     {
         return TouchScreenConfig.Addin.ShowReservationPreview;
     }

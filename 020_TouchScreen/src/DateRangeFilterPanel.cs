@@ -5,9 +5,7 @@ using Warehouse.Widgets;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Reporting;
 using Warehouse.Business.Operations;
-using Warehouse.Business.Operations.Subevidence;
 using Warehouse.Business.Inventory;
-using Warehouse.Business.Operations.Templates;
 using Warehouse.Presentation.Reporting;
 using Warehouse.Presentation.Preview;
 using Warehouse.Presentation.Forms;
@@ -74,7 +72,7 @@ internal sealed class DateRangeFilterPanel : ReportFilterBase<FilterDateTimeRang
 	{
 		// The current picker values are pushed into the filter first, so the base clear works on
 		// what the user sees.
-		filter.SetData(panelDateTimeFrom.Value, panelDateTimeTo.Value, default(DateRanges));
+		filter.SetData(panelDateTimeFrom.Value, panelDateTimeTo.Value, default(FilterDateRange.DateRanges));
 
 		base.ClearFilter();
 		// After the base clear the pickers are reloaded from the filter, so they show the reset
@@ -85,7 +83,7 @@ internal sealed class DateRangeFilterPanel : ReportFilterBase<FilterDateTimeRang
 
 	public override DataFilter GetDataFilter()
 	{
-		filter.SetData(panelDateTimeFrom.Value, panelDateTimeTo.Value, default(DateRanges));
+		filter.SetData(panelDateTimeFrom.Value, panelDateTimeTo.Value, default(FilterDateRange.DateRanges));
 
 		var result = filter.GetDataFilter(new object[0]);
 		// Validity is checked without showing errors and as not required, so a range with only one

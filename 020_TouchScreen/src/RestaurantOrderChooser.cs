@@ -31,7 +31,7 @@ internal sealed class RestaurantOrderChooser : OperationChooseDialog<RestaurantO
 		Initialize();
 	}
 
-	protected override string EntityName => "Unpaid order list";
+	protected override string GetQueryStateKey() => "Unpaid order list";
 
 	public override string HelpFile => "html/t_unpaid_order_list.htm";
 
@@ -89,7 +89,7 @@ internal sealed class RestaurantOrderChooser : OperationChooseDialog<RestaurantO
 			new Column(Translator.GetString(StringDecoder.Decode(-56711881), null), StringDecoder.Decode(-56711936), 1d, StringDecoder.Decode(-56711936)) { MinWidth = 100 },
 			new Column(Translator.GetString(StringDecoder.Decode(-56711919), null), new CellTextCurrency(StringDecoder.Decode(-56712047), PriceType.Sale), 1d, StringDecoder.Decode(-56711907)) { MinWidth = 120 }
 		};
-		grid.RowItemLoaded += ordersGrid_RowItemLoaded;
+		grid.CellFocusIn += ordersGrid_RowItemLoaded;
 	}
 
 	protected override void InitializeFormStrings()
@@ -107,7 +107,7 @@ internal sealed class RestaurantOrderChooser : OperationChooseDialog<RestaurantO
 		btnNew.Sensitive = newAllowed && (grid.Model.Count > 0);
 	}
 
-	protected override string GetReportTitle()
+	protected string GetReportTitle()
 	{
 		return Translator.GetString(StringDecoder.Decode(-56711810), null);
 	}
@@ -158,15 +158,14 @@ internal sealed class RestaurantOrderChooser : OperationChooseDialog<RestaurantO
 
 			// Looks for an existing unpaid order of the target user at the same location and
 			// partner, to warn before merging ownership.
-			var orders = RestaurantOrder.Get(order.LocationId, order.PartnerId, user.Id, null, null, true, false, null);
+			var orders = RestaurantOrder.Get(order.LocationId, order.PartnerId, user.Id);
 
 			if (orders.Count > 0)
 			{
 				using (Message msg = new Message(Translator.GetString("Confirm Transfer"),
 					null,
 					string.Format(Translator.GetString("You already have order for {0} on {1} {2}", null), user.Name, order.Location, order.PartnerName),
-					StringDecoder.Decode(-56711419),
-					false))
+					StringDecoder.Decode(-56711419)))
 				{
 					msg.DialogControl.Icon = FormHelper.LoadLocalImage("ts_icon_check_warning_48.png").Pixbuf;
 					msg.Buttons = MessageButtons.Yes | MessageButtons.No;
@@ -220,7 +219,9 @@ internal sealed class RestaurantOrderChooser : OperationChooseDialog<RestaurantO
 		// the kitchen carries the deletion of every line.
 		selectedId = order.Id;
 		order.LoadDetails();
+		Sale deleted = order.CreateDeltaSale(true);
 		order.ClearDetails(true);
+		order.CommitChanges();
 
 		HardwareErrorResponse response;
 		// Finalizing is retried for as long as the hardware error handler asks for a retry.
@@ -231,10 +232,10 @@ internal sealed class RestaurantOrderChooser : OperationChooseDialog<RestaurantO
 			{
 				BusinessDomain.DeviceManager.FinalizeOperation(new FinalizeOperationOptions
 				{
-					Sale = order.CreateSale(true, true, false),
-					Action = FinalizeAction.RestaurantOrder_Correction,
+					Sale = order.CreateSale(true),
+					Action = FinalizeAction.PrintKitchen,
 					RestaurantOrder = order.GetRestaurantOrder(),
-					KitchenOrderDeltaSale = order.CreateDeltaSale(),
+					KitchenSale = deleted,
 					KitchenOrderTitle = ReceiptTitleType.KitchenOrderDeletion
 				});
 			}
@@ -272,8 +273,8 @@ internal sealed class RestaurantOrderChooser : OperationChooseDialog<RestaurantO
 		DataQuery query = BuildQuery();
 		// First throws if the query has no operation-date filter; this chooser relies on the
 		// default filter always adding one.
-		DataFilter dateFilter = query.Filters.First(f => f.FilteredFields.Contains((DbField)DataField.OperationDate));
-		DataFilter operatorFilter = query.Filters.FirstOrDefault(f => f.FilteredFields.Contains((DbField)DataField.OperationUser));
+		DataFilter dateFilter = query.Filters.First(f => f.FilteredFields.Contains((DbField)DataField.FinishedAt));
+		DataFilter operatorFilter = query.Filters.FirstOrDefault(f => f.FilteredFields.Contains((DbField)DataField.UserId));
 		// The operator filter is used only when it is present and valid; otherwise orders of all
 		// operators load.
 		long? operatorId = operatorFilter?.IsValid == true ? (long?)operatorFilter.Values[0] : null;
@@ -291,10 +292,12 @@ internal sealed class RestaurantOrderChooser : OperationChooseDialog<RestaurantO
 			locationIds = Warehouse.TouchScreen.Entity.Get(true).Where(x => x.Type == StringDecoder.Decode(-56719534)).Select(x => x.EntityId).ToArray();
 		}
 
-		entities = RestaurantOrder.Get(locationIds, null, operatorId, (DateTime?)dateFilter.Values[0], (DateTime?)dateFilter.Values[1], true, false, null);
+		entities = new BindingListModel<RestaurantOrder>((locationIds.Length == 0 ? new long?[] { null } : locationIds.Select(id => (long?)id))
+			.SelectMany(id => RestaurantOrder.Get(id, null, operatorId))
+			.Where(o => (dateFilter.Values[0] == null || o.Date >= (DateTime)dateFilter.Values[0]) && (dateFilter.Values[1] == null || o.Date <= (DateTime)dateFilter.Values[1])));
 	}
 
-	protected override bool GetPreviewVisibility()
+	protected override bool IsPreviewShownByDefault()
 	{
 		return TouchScreenConfig.Addin.ShowOrderPreview;
 	}
@@ -309,10 +312,10 @@ internal sealed class RestaurantOrderChooser : OperationChooseDialog<RestaurantO
 		return new RestaurantOrderPreview();
 	}
 
-	private void ordersGrid_RowItemLoaded(object sender, RowEventArgs e)
+	private void ordersGrid_RowItemLoaded(object sender, CellEventArgs e)
 	{
 		// Details are loaded lazily for each row as the grid loads it, so the preview and totals
 		// are filled in.
-		entities[e.Row].LoadDetails();
+		entities[e.Cell.Row].LoadDetails();
 	}
 }

@@ -55,6 +55,14 @@ sealed class OrderRow
         entityOrder = order;
     }
 
+    /// <summary>The row of a customer button of the layout: the partner it names.</summary>
+    public OrderRow(Warehouse.TouchScreen.Entity entity) : this(Partner.Cache.GetById(entity.EntityId), entity)
+    {
+    }
+
+    /// <summary>The customer's id.</summary>
+    public long Id => entityCustomer.Id;
+
     public Warehouse.TouchScreen.Entity GetEntity()
     {
         return entityTouchscreen;

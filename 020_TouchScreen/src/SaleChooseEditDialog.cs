@@ -9,6 +9,7 @@ using Warehouse.Business.Operations;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
+using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Preview;
@@ -26,7 +27,7 @@ internal sealed class SaleChooseEditDialog : OperationChooseDialog<Sale>
 		Initialize();
 	}
 
-	protected override string __nd9ee62c5a60cacac315d4deb()
+	protected override string GetQueryStateKey()
 	{
 		return "eaf50070-e9ab-4a12-ac82-00012000e26f";
 	}
@@ -61,7 +62,7 @@ internal sealed class SaleChooseEditDialog : OperationChooseDialog<Sale>
 		}
 		EnableStatusFilter();
 		ReinitializeGrid(true);
-		grid.Sort("TotalDB", SortDirection.Descending);
+		grid.Sort("Total", SortDirection.Descending);
 		this.InitializeFormStrings();
 		SetButtonLabels();
 	}
@@ -82,7 +83,7 @@ internal sealed class SaleChooseEditDialog : OperationChooseDialog<Sale>
 			new Column (Translator.GetString ("Issuer"), "PartnerName", 1, "PartnerName") { MinWidth = 100 },
 			new Column (Translator.GetString ("Operator"), "OwnerName", 1, "OwnerName") { MinWidth = 100 },
 			new Column (Translator.GetString ("Location"), "LocationName", 1, "LocationName") { MinWidth = 100 },
-			new Column (Translator.GetString ("Price"), new CellTextCurrency ("TotalDB", PriceType.Sale), 1, "TotalDB") { MinWidth = 70 },
+			new Column (Translator.GetString ("Price"), new CellTextCurrency ("Total", PriceType.Sale), 1, "Total") { MinWidth = 70 },
 		};
 	}
 
@@ -98,7 +99,7 @@ internal sealed class SaleChooseEditDialog : OperationChooseDialog<Sale>
 		dlgChooseEdit.Title = Translator.GetString("Selling");
 	}
 
-	protected override string __n5596dfc7daac260854af1e9b()
+	protected string __n5596dfc7daac260854af1e9b()
 	{
 		return Translator.GetString("NoSales");
 	}
@@ -106,12 +107,12 @@ internal sealed class SaleChooseEditDialog : OperationChooseDialog<Sale>
 	protected override IList<DataField> GetExportFields()
 	{
 		return new DataField[] {
-			OperationDocument.NumberField,
-			Partner.OwnNameField,
-			Store.OwnNameField,
-			Location.OwnNameField,
-			Sale.TotalDBField,
-			OperationDocument.IssuedAtField,
+			DataField.OperationNumber,
+			DataField.PartnerName,
+			DataField.OperationsUserName,
+			DataField.LocationName,
+			DataField.GrandTotal,
+			DataField.OperationDate,
 		};
 	}
 
@@ -126,7 +127,7 @@ internal sealed class SaleChooseEditDialog : OperationChooseDialog<Sale>
 	private void DisplayTotals()
 	{
 		// ReSharper disable once RedundantTypeArgumentsOfMethod
-		double total = entities.Sum<Sale>(x => x.TotalDB);
+		double total = entities.Sum<Sale>(x => x.Total);
 		Application.Invoke(delegate {
 			// The dialog may have closed before the queued footer update runs, so touching the
 			// grid here would hit disposed widgets.
@@ -205,10 +206,10 @@ internal sealed class SaleChooseEditDialog : OperationChooseDialog<Sale>
 	protected override void GetAllEntities(string filter)
 	{
 		var query = BuildQuery();
-		entities = Sale.GetAll(query);
+		entities = new BindingListModel<Sale>(Sale.GetAll(query, OperationType.Sale, OperationDocumentState.Any));
 	}
 
-	protected override bool __n41fa1a40cebff840d777cc86()
+	protected override bool IsPreviewShownByDefault()
 	{
 		return TouchScreenConfig.Addin.ShowSalePreview;
 	}
@@ -220,6 +221,6 @@ internal sealed class SaleChooseEditDialog : OperationChooseDialog<Sale>
 
 	protected override PreviewOperation CreatePreview()
 	{
-		return new PreviewSale();
+		return new SalePreviewOperation();
 	}
 }

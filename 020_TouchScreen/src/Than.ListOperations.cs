@@ -1,3 +1,5 @@
+using Warehouse.Component;
+
 internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentation.Dialogs.ChooseEdit<T> where T : Warehouse.Business.Operations.Operation
 {
 	private Warehouse.Business.DebounceHelper filterDebounce;
@@ -16,7 +18,9 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 
 	protected abstract string GetQueryStateKey();
 
-	protected abstract string GetPrintSelectedQuestion();
+	protected virtual string GetPrintSelectedQuestion() => Warehouse.Business.Translator.GetString("Print only the selected rows?");
+
+	public override string[] SelectedEntitiesText => System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(SelectedItems, operation => operation.FormattedOperationNumber));
 
 	protected abstract System.Collections.Generic.IList<Warehouse.Data.DataField> GetExportFields();
 
@@ -78,7 +82,7 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 
 	protected Warehouse.Presentation.Reporting.ReportFilterBase AddDefaultFilter()
 	{
-		return AddFilter(new DateRangeFilterPanel(true, true, Warehouse.Business.DataFilterLabel.CreatedAt, Warehouse.Data.DataField.FinishedAt));
+		return AddFilter(new DateRangeFilterPanel(true, true, Warehouse.Data.DataFilterLabel.CreatedAt, Warehouse.Data.DataField.FinishedAt));
 	}
 
 	protected void AddUserFilter()
@@ -108,7 +112,7 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 			list.RemoveAt(num);
 		}
 		// -1 is the "no selection" value, so picking the first entry applies no user filter.
-		AddFilter(new Warehouse.Presentation.Reporting.ReportFilterChoose<long>(true, true, list.ToArray(), Warehouse.Business.DataFilterLabel.CreatedBy, Warehouse.Data.DataField.UserId)
+		AddFilter(new Warehouse.Presentation.Reporting.ReportFilterChoose<long>(true, true, list.ToArray(), Warehouse.Data.DataFilterLabel.CreatedBy, Warehouse.Data.DataField.UserId)
 		{
 			InvalidValue = -1L
 		});
@@ -240,13 +244,13 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 	protected override void InitializeFormStrings()
 	{
 		base.InitializeFormStrings();
-		btnCancel.SetChildLabelText(Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56720622), null), wrapLabel: false);
-		btnNew.SetChildLabelText(Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56711455), StringDecoder.Decode(-56710268)), wrapLabel: false);
+		btnCancel.SetChildLabelText(Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56720622), null));
+		btnNew.SetChildLabelText(Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56711455), StringDecoder.Decode(-56710268)));
 	}
 
 	protected virtual void SetButtonLabels()
 	{
-		btnOK.SetChildLabelText(Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56710252), null), wrapLabel: false);
+		btnOK.SetChildLabelText(Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56710252), null));
 		btnOK.SetChildImage(Warehouse.Presentation.FormHelper.LoadImage(StringDecoder.Decode(-56710176)));
 	}
 
@@ -287,7 +291,7 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 		{
 			progressDialog = new Warehouse.Presentation.Dialogs.MessageProgress(Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56710192), null));
 			progressDialog.Show();
-			Warehouse.Business.BusinessDomain.DeviceManager.TryReceiptPrinterCommand(PrintReceipt, recover: false, close: true);
+			Warehouse.Business.BusinessDomain.DeviceManager.TryReceiptPrinterCommand(PrintReceipt);
 		}
 		finally
 		{
@@ -312,6 +316,35 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 		});
 	}
 
+	/// <summary>Prints the list's lines, in the printer's width, as a non-fiscal receipt under the list's title.</summary>
+	private void PrintOnReceiptPrinter(Warehouse.Business.DeviceManagerBase deviceManager, Warehouse.Business.Devices.ICashReceiptPrinterController printer, System.Collections.Generic.IEnumerable<T> operations)
+	{
+		System.Collections.Generic.KeyValuePair<string, string>[] lines = GetPrintLines(GetExportFields(), operations);
+		deviceManager.TryDeviceCommand(() => printer.OpenNonFiscal(false));
+		deviceManager.TryDeviceCommand(() => printer.PrintTitleNonFiscal(GetText()));
+		for (int i = 0; i < lines.Length; i++)
+		{
+			string line = FormatLine(lines[i].Key, lines[i].Value, printer.NonFiscalTextCharsPerLine);
+			deviceManager.TryDeviceCommand(() => printer.PrintTextNonFiscal(line));
+			SetProgress(100.0 * (i + 1) / lines.Length);
+		}
+		deviceManager.TryDeviceCommand(printer.CloseNonFiscal);
+	}
+
+	/// <summary>Prints the list's title and lines, in the printer's width, as free text, and cuts the paper.</summary>
+	private void PrintOnKitchenPrinter(Warehouse.Business.DeviceManagerBase deviceManager, Warehouse.Business.Devices.IKitchenPrinterController printer, System.Collections.Generic.IEnumerable<T> operations)
+	{
+		System.Collections.Generic.KeyValuePair<string, string>[] lines = GetPrintLines(GetExportFields(), operations);
+		deviceManager.TryDeviceCommand(() => printer.PrintFreeText(GetText()));
+		for (int i = 0; i < lines.Length; i++)
+		{
+			string line = FormatLine(lines[i].Key, lines[i].Value, printer.TextCharsPerLine);
+			deviceManager.TryDeviceCommand(() => printer.PrintFreeText(line));
+			SetProgress(100.0 * (i + 1) / lines.Length);
+		}
+		deviceManager.TryDeviceCommand(printer.PaperCut);
+	}
+
 	private System.Collections.Generic.KeyValuePair<string, string>[] GetPrintLines(System.Collections.Generic.IList<Warehouse.Data.DataField> fields, System.Collections.Generic.IEnumerable<T> operations)
 	{
 		System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> list = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
@@ -324,7 +357,7 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 		}
 		foreach (T item in operations)
 		{
-			item.LoadDetails(loadTransactions: false);
+			item.LoadDetails();
 			// Points the helper at the current operation; each GetObjectValue below then reads
 			// from that operation.
 			sqlHelper.ChangeObject(item);
@@ -444,9 +477,9 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 		return key + value;
 	}
 
-	protected override void GetNewEntities()
+	protected override void ReinitializeGrid(bool reinitGroups = true, int? selectedGroup = null)
 	{
-		base.GetNewEntities();
+		base.ReinitializeGrid(reinitGroups, selectedGroup);
 		if (entities.Count > 0 && btnPreview.Active)
 		{
 			preview.LoadOperation(SelectedEntity);
@@ -496,9 +529,8 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 		}
 	}
 
-	public override void MakeForTouchFriendly()
+	public void MakeForTouchFriendly()
 	{
-		base.MakeForTouchFriendly();
 		Warehouse.Presentation.FormHelper.MakeButtonBigger(btnClearFilter);
 		Warehouse.Presentation.FormHelper.MakeButtonBigger(btnPreview);
 	}

@@ -259,6 +259,13 @@ namespace Warehouse.TouchScreen
             return CustomConfig.Get(StringDecoder.Decode(-56703822), databaseProfile, key).FirstOrDefault();
         }
 
+        /// <summary>The entity's attachment, or a new one under its key when none is kept yet.</summary>
+        public static CustomConfig GetOrNewAttachment(long entityId)
+        {
+            string key = DatabaseSeeder.AttachmentMarker + entityId.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            return GetAttachment(key) ?? new CustomConfig { Key = key };
+        }
+
         public static void SaveAttachment(CustomConfig attachment)
         {
             attachment.Category = StringDecoder.Decode(-56703822);
