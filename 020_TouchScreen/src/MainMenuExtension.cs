@@ -96,7 +96,7 @@ sealed class MainMenuExtension : IMenuLauncher {
     }
 
     private void OnActivated(object sender, EventArgs e) {
-        PresentationDomain.CreateReport(sender, null);
+        PresentationDomain.CreateReport(sender);
     }
 
     private void MainRestrictionsReloaded(object sender, EventArgs e) {
@@ -106,13 +106,10 @@ sealed class MainMenuExtension : IMenuLauncher {
         // missing; either one is enough.
         var requiredDevice = (!workflowManager.AllowSaleWithoutCashReceiptPrinter && !deviceManager.CashReceiptPrinterConnected) || (!workflowManager.AllowSaleWithoutDisplay && !deviceManager.ExternalDisplayConnected) ? UserRestrictionState.Restricted : UserRestrictionState.Allowed;
 
-        // This lookup has no null check, unlike the other three, so the sale menu item added in
+        // This lookup has no null check, unlike the other one, so the sale menu item added in
         // Initialize must exist.
         this.main.MainMenu.FindMenuItem("NewTouchScreenSale", true).SetRestrictionForAll(requiredDevice);
-        this.main.MainToolbar.FindToolItem("NewTouchScreenSale")?.SetRestrictionForAll(requiredDevice);
-
         this.main.MainMenu.FindMenuItem("NewMobileSale", true)?.SetRestrictionForAll(requiredDevice);
-        this.main.MainToolbar.FindToolItem("NewMobileSale")?.SetRestrictionForAll(requiredDevice);
     }
 
     /// <summary>

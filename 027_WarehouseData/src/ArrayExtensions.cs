@@ -31,6 +31,15 @@ public static class ArrayExtensions
         return -1;
     }
 
+    /// <summary>The index of the last item that matches, or -1.</summary>
+    public static int LastIndexOf<T>(this IList<T> list, Predicate<T> match)
+    {
+        for (int i = list.Count - 1; i >= 0; i--)
+            if (match(list[i]))
+                return i;
+        return -1;
+    }
+
     /// <summary>Whether the value equals one of the values.</summary>
     public static bool IsIn<T>(this T value, params T[] values) => values.Contains(value);
 

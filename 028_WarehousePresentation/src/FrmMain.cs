@@ -146,6 +146,12 @@ namespace Warehouse.Presentation
 			}
 		}
 
+		/// <summary>Tells the listeners (<see cref="MenuShortcutsRefreshed"/>) that menu items were added or replaced.</summary>
+		public void RefreshMenuShortcuts ()
+		{
+			MenuShortcutsRefreshed?.Invoke (this, EventArgs.Empty);
+		}
+
 		/// <summary>Shows only the menu items the logged user may use.</summary>
 		public void RefreshRestrictions ()
 		{

@@ -142,6 +142,17 @@ namespace Warehouse.Presentation.OS
 				Visible = false;
 		}
 
+		/// <summary>Shows the sub-items, at every depth, that the user may use and hides the others, as the main window does for the logged user.</summary>
+		public void ApplyRestriction (long userId)
+		{
+			Warehouse.Business.Entities.User user = Warehouse.Business.Entities.User.GetById (userId);
+			foreach (MenuItemBase subItem in subItems) {
+				if (!subItem.IsSeparator)
+					subItem.Visible = Warehouse.Business.BusinessDomain.RestrictionTree.HasAccess (subItem.Name, user);
+				subItem.ApplyRestriction (userId);
+			}
+		}
+
 		public MenuItemBase OnActivated (EventHandler handler)
 		{
 			Activated += handler;
