@@ -319,30 +319,28 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 	/// <summary>Prints the list's lines, in the printer's width, as a non-fiscal receipt under the list's title.</summary>
 	private void PrintOnReceiptPrinter(Warehouse.Business.DeviceManagerBase deviceManager, Warehouse.Business.Devices.ICashReceiptPrinterController printer, System.Collections.Generic.IEnumerable<T> operations)
 	{
-		System.Collections.Generic.KeyValuePair<string, string>[] lines = GetPrintLines(GetExportFields(), operations);
 		deviceManager.TryDeviceCommand(() => printer.OpenNonFiscal(false));
-		deviceManager.TryDeviceCommand(() => printer.PrintTitleNonFiscal(GetText()));
-		for (int i = 0; i < lines.Length; i++)
-		{
-			string line = FormatLine(lines[i].Key, lines[i].Value, printer.NonFiscalTextCharsPerLine);
-			deviceManager.TryDeviceCommand(() => printer.PrintTextNonFiscal(line));
-			SetProgress(100.0 * (i + 1) / lines.Length);
-		}
+		PrintLines(deviceManager, printer.NonFiscalTextCharsPerLine, printer.PrintTitleNonFiscal, printer.PrintTextNonFiscal, operations);
 		deviceManager.TryDeviceCommand(printer.CloseNonFiscal);
 	}
 
 	/// <summary>Prints the list's title and lines, in the printer's width, as free text, and cuts the paper.</summary>
 	private void PrintOnKitchenPrinter(Warehouse.Business.DeviceManagerBase deviceManager, Warehouse.Business.Devices.IKitchenPrinterController printer, System.Collections.Generic.IEnumerable<T> operations)
 	{
+		PrintLines(deviceManager, printer.TextCharsPerLine, printer.PrintFreeText, printer.PrintFreeText, operations);
+		deviceManager.TryDeviceCommand(printer.PaperCut);
+	}
+
+	private void PrintLines(Warehouse.Business.DeviceManagerBase deviceManager, int width, System.Action<string> printTitle, System.Action<string> printLine, System.Collections.Generic.IEnumerable<T> operations)
+	{
 		System.Collections.Generic.KeyValuePair<string, string>[] lines = GetPrintLines(GetExportFields(), operations);
-		deviceManager.TryDeviceCommand(() => printer.PrintFreeText(GetText()));
+		deviceManager.TryDeviceCommand(() => printTitle(GetText()));
 		for (int i = 0; i < lines.Length; i++)
 		{
-			string line = FormatLine(lines[i].Key, lines[i].Value, printer.TextCharsPerLine);
-			deviceManager.TryDeviceCommand(() => printer.PrintFreeText(line));
+			string line = FormatLine(lines[i].Key, lines[i].Value, width);
+			deviceManager.TryDeviceCommand(() => printLine(line));
 			SetProgress(100.0 * (i + 1) / lines.Length);
 		}
-		deviceManager.TryDeviceCommand(printer.PaperCut);
 	}
 
 	private System.Collections.Generic.KeyValuePair<string, string>[] GetPrintLines(System.Collections.Generic.IList<Warehouse.Data.DataField> fields, System.Collections.Generic.IEnumerable<T> operations)
