@@ -75,32 +75,6 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		OperationDetails
 	}
 
-	/// <summary>How the item grid is edited, or what a tap on an order line does.</summary>
-	private enum EditMode
-	{
-		None,
-		Operate,
-		Configure,
-		ConfigureInterface,
-		ConfigureTabs,
-		ConfigureFooter,
-		Layout,
-		Cells,
-		Color,
-		Icon,
-		Add,
-		Delete,
-		OneItemsList,
-		AllItemsList,
-		DefaultAction,
-		ChangeQuantityAction,
-		ChangeAlternativeUnitAction,
-		AddItemPartAction,
-		DelItemPartAction,
-		ModifyPartAction,
-		ModifyPayAction
-	}
-
 	#region Widgets of the page's layout
 
 	[Widget] private VBox vbxTouchScreenRoot;
