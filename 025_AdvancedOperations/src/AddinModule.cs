@@ -17,7 +17,6 @@ internal sealed class AddinModule : PaymentProcessorProvider
 		new ProtelApiHotelLink(),
 		new PaymentProcessorProvider2(),
 		new FidelioOperaPaymentProcessor(),
-		new MineLorHotelLinkProvider(),
 		new ClockPmsPlusHotelLink(),
         new CreatoSolutionsHotelLinkProvider()
 	};

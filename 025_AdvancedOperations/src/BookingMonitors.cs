@@ -159,32 +159,6 @@ internal sealed class PrintMultipleInvoicesDialog : PrintMultipleDocuments
 
 #endregion
 
-#region GuestInfo
-
-internal sealed class GuestInfo : ContentBlock
-{
-  [JsonProperty("folio")]
-  public string Folio { get; set; }
-
-  [JsonProperty("room")]
-  public string Room { get; set; }
-
-  /// <summary>
-  /// This JSON name is capitalized unlike the others, so serialized data must use "GuestID"
-  /// exactly.
-  /// </summary>
-  [JsonProperty("GuestID")]
-  public string GuestId { get; set; }
-
-  [JsonProperty("guest")]
-  public string Guest { get; set; }
-
-  public GuestInfo()
-  {
-  }
-}
-
-#endregion
 
 [Mono.Addins.Extension("/Warehouse/Presentation/OperationPrinter")]
 internal sealed class PriceChangeOperationPrinter : IOperationPrinter

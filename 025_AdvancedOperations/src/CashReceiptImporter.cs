@@ -14,6 +14,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
+using Warehouse.Data.Utils;
 using Warehouse.Presentation.Dialogs;
 using static Warehouse.Business.BusinessDomain;
 
@@ -98,8 +99,8 @@ internal static class CashReceiptImporter
                 // A missing folder turns the feature off in the saved settings and ends the
                 // thread. _thread is still non-null afterwards, so StartWatcher does nothing until
                 // StopWatcher has run.
+                // The setting is stored as it is set.
                 addin.PrintCashReceiptsEnabled = false;
-                AppConfiguration.SaveSetting<bool>(() => addin.PrintCashReceiptsEnabled, addin);
                 break;
             }
 
@@ -266,7 +267,7 @@ internal static class CashReceiptImporter
                     }
                 }
 
-                cashReceiptSale.Payments.Add(new Payment {Quantity = itemPrice, TypeId = (long) paymentType});
+                cashReceiptSale.Payments.Add(new Payment {Quantity = itemPrice, TypeId = (int) paymentType});
             }
             else
             {
@@ -332,8 +333,8 @@ internal static class CashReceiptImporter
 
         // Printing runs silently through the fiscal printer. If it fails, the file is kept and
         // retried only after it is modified.
-        var printed = DeviceManager.TryReceiptPrinterCommand
-        (recResponse => DeviceManager.FinalizeOperation(new FinalizeOperationOptions
+        var printed = BusinessDomain.DeviceManager.TryReceiptPrinterCommand
+        (recResponse => BusinessDomain.DeviceManager.FinalizeOperation(new FinalizeOperationOptions
             {
                 CashReceiptSale = cashReceiptSale,
                 FinalPayments = cashReceiptSale.Payments,
@@ -343,7 +344,7 @@ internal static class CashReceiptImporter
             , false, true, MessageButtons.All);
 
         if (printed)
-            FeedbackProvider.TrackEvent(TrackingConstants.EventCategory, "FiscalCashReceipts", null);
+            BusinessDomain.FeedbackProvider.TrackEvent(TrackingConstants.EventCategory, "FiscalCashReceipts", null);
 
         return printed;
     }

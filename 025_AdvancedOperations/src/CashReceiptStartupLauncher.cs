@@ -20,7 +20,7 @@ sealed class CashReceiptStartupLauncher : IStartupLauncher
 
 		BusinessDomain.WorkstationInitialized += ( sender, args ) => {
 			// Watch for cash receipts only if printing them is enabled.
-			if( HotelLinkConfiguration.Addin.PrintCashReceiptsEnabled && HotelLinkConfiguration.Addin.Type == GenericDataDriverType.OpenId ) {
+			if( HotelLinkConfiguration.Addin.PrintCashReceiptsEnabled && HotelLinkConfiguration.Addin.Type == Warehouse.AdvancedOperations.HotelLink.HotelLinkType.ProtelApi ) {
 				CashReceiptImporter.StartWatcher( true );
 			}
 			else {

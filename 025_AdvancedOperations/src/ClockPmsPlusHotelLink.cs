@@ -12,6 +12,7 @@ using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.AdvancedOperations.HotelLink;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
 using Warehouse.Data;
 
 [Extension("/Warehouse/Business/PaymentProcessor")]
@@ -84,6 +85,59 @@ internal sealed partial class ClockPmsPlusHotelLink
             Format = StringResolver.ResolveString(-1290990931)
         };
         return new AccountingCategoryItemMap();
+    }
+
+    /// <summary>The stored map of this workstation, or null when none was saved.</summary>
+    static CustomConfig GetCustomConfig() =>
+        CustomConfig.Get(StringResolver.ResolveString(-1290986601), string.Empty, StringResolver.ResolveString(-1290985787), StringResolver.ResolveString(-1290986528), null, BusinessDomain.CurrentWorkstation.Id, true).FirstOrDefault();
+
+    /// <summary>The hotel's price lists; null when the service cannot be reached.</summary>
+    static TaxLine[] GetPriceLists() => GetJson<TaxLine[]>("pms_api", "/price_lists");
+
+    /// <summary>
+    /// Reservations that take charges by room, guest or key card, and the folios of companies and
+    /// events; a record's code is the reservation or folio id the charge is posted to.
+    /// </summary>
+    protected override CustomerRecord[] SearchReservations(string search, HotelReservationSearchType searchType)
+    {
+        string text = WebUtility.UrlEncode(search ?? string.Empty);
+        switch (searchType)
+        {
+            case HotelReservationSearchType.Company:
+                return (GetJson<CompanyFolio[]>("pms_api", "/folios/companies?search=" + text) ?? []).Select(folio => Record(folio.FolioId, folio.ToString(), null, null)).ToArray();
+            case HotelReservationSearchType.Event:
+                return (GetJson<EventCheckInRecord[]>("pms_api", "/folios/events?search=" + text) ?? []).Select(folio => Record(folio.FolioId, folio.ToString(), null, null)).ToArray();
+            default:
+                return (GetJson<HotelReservation[]>("pms_api", "/reservations?" + searchType.ToString().ToLowerInvariant() + "=" + text) ?? [])
+                    .Where(reservation => reservation.AcceptCharges)
+                    .Select(reservation => Record(reservation.Id.ToString(CultureInfo.InvariantCulture), reservation.RoomNumber, reservation.GuestFirstName, reservation.GuestLastName)).ToArray();
+        }
+    }
+
+    static CustomerRecord Record(string code, string description, string firstName, string lastName)
+    {
+        CustomerRecord record = new();
+        record.SetCode(code);
+        record.SetDescription(description);
+        record.SetFirstName(firstName);
+        record.SetLastName(lastName);
+        record.SetIsActive(true);
+        return record;
+    }
+
+    /// <summary>Posts the payment's amount to the reservation or folio under the default accounting category.</summary>
+    protected override bool ConfirmTransaction(Payment payment, string reservationId, string number)
+    {
+        if (payment.ParentOperation is not Sale sale)
+            return false;
+
+        return PostJson("pms_api", "/folios/" + WebUtility.UrlEncode(reservationId) + "/charges", new Dictionary<string, object>
+        {
+            { "text", sale.Id.ToString(CultureInfo.InvariantCulture) },
+            { "amount", payment.Quantity },
+            { "currency", Currency.Default.Name },
+            { "revenue_category", FindAccountingCategory().DefaultAccountingCategory }
+        });
     }
 
     /// <summary>
@@ -219,7 +273,7 @@ internal sealed partial class ClockPmsPlusHotelLink
         {
             ErrorHandling.LogException(webException, severity: ErrorSeverity.Error);
 
-            ErrorResponse error = null;
+            Warehouse.AdvancedOperations.Presentation.Operations.ErrorResponse error = null;
 
             // Error bodies are parsed as ErrorResponse; the user is warned only when it carries an
             // Error text, otherwise the failure is just logged.
@@ -228,7 +282,7 @@ internal sealed partial class ClockPmsPlusHotelLink
                 if (errorStream != null)
                 {
                     using StreamReader reader = new(errorStream);
-                    error = JsonConvert.DeserializeObject<ErrorResponse>(reader.ReadToEnd());
+                    error = JsonConvert.DeserializeObject<Warehouse.AdvancedOperations.Presentation.Operations.ErrorResponse>(reader.ReadToEnd());
                 }
             }
 

@@ -120,6 +120,33 @@ internal sealed partial class CreatoSolutionsHotelLinkProvider : HotelLinkPaymen
         return suggestion;
     }
 
+    private static CustomerRecord[] FindByRoomOrGuest(string term) =>
+        (CallApi<RoomList>("rooms&search=" + term)?.Rooms ?? new List<GuestInfo>()).Select(CreateResult).ToArray();
+
+    private static CustomerRecord[] FindByEvent(string term) =>
+        (CallApi<EventsDocument>("events&search=" + term)?.Events ?? new List<EventReportFilter>()).Select(CreateResult).ToArray();
+
+    private static CustomerRecord[] FindByCompany(string term) =>
+        (CallApi<CompaniesRequest>("companies&search=" + term)?.Companies ?? new List<CompanyInfo>()).Select(CreateResult).ToArray();
+
+    /// <summary>
+    /// The bill posted for the sale: what it is charged to (a folio, an event or a company), the
+    /// internal id and the sale's lines; null for a sale with no lines.
+    /// </summary>
+    private static Dictionary<string, object> CreateBodyFor(Sale sale, string internalId, string paymentType, string paymentValue)
+    {
+        if (sale.Details.Count == 0) return null;
+
+        return new Dictionary<string, object>
+        {
+            { "Type", paymentType },
+            { "Value", paymentValue },
+            { "InternalId", internalId },
+            { "Total", sale.TotalPlusVAT },
+            { "Items", ProcessSaleDetails(sale, Location.Cache.GetById(sale.LocationId)?.Name ?? string.Empty) }
+        };
+    }
+
     private static void SplitReservationNumberAndCompanyCode(string reservationNumber, out string parsedReservationNumber, out string companyCode)
     {
         parsedReservationNumber = string.Empty;
@@ -146,7 +173,7 @@ internal sealed partial class CreatoSolutionsHotelLinkProvider : HotelLinkPaymen
         {
             if (payment.OperationType == OperationType.SalesInvoice || payment.OperationType == OperationType.CashSale)
             {
-                sale = Sale<SaleDetail>.GetById(payment.OperationId);
+                sale = Sale.GetById(payment.OperationId);
             }
         }
 

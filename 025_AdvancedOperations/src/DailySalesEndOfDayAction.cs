@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Operations;
 using Warehouse.Component;
@@ -10,6 +11,7 @@ using Warehouse.Presentation;
 /// End-of-day step that closes paused sales linked to the closing document. It is offered only when
 /// a "basic_processor" payment processor is registered, and only in the manager report.
 /// </summary>
+[Extension("/Warehouse/EndOfDayReport/Custom")]
 internal sealed class DailySalesEndOfDayAction : ICustomEndOfDayAction
 {
     public int Order

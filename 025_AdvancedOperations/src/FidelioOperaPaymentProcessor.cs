@@ -89,13 +89,13 @@ internal sealed partial class FidelioOperaPaymentProcessor : HotelLinkPaymentPro
 
         // The whole reply is logged with control characters escaped when neither a reservation
         // group nor an error block is found.
-        var groupMatch = Regex.Match(replyData, "<GR>(?:<GRES>.*?</GRES>)*</GR>");
+        var groupMatch = Regex.Match(replyData, "<GR>((?:<GRES>.*?</GRES>)*)</GR>");
         if (groupMatch.Success)
         {
             foreach (Match gres in Regex.Matches(groupMatch.Groups[1].Value, "<GRES>(.*?)</GRES>"))
             {
                 var gresData = gres.Groups[1].Value;
-                var resNumMatch = Regex.Match(gresData, "^<RES_NO>(.*?)</RES_NO>");
+                var resNumMatch = Regex.Match(gresData, "^<RES_NO>(.*?)</RES_NO>(.*)$");
                 if (resNumMatch.Success)
                 {
                     var record = new CustomerRecord();
@@ -231,7 +231,7 @@ internal sealed partial class FidelioOperaPaymentProcessor : HotelLinkPaymentPro
                 string.Format("{0}{1}", FieldSeparator, FieldSeparator) +
                 string.Format("{0}{1}{2}", FieldSeparator, FieldSeparator, FieldSeparator) +
                 string.Format("{0}{1}{2}{3}{4}{5}{6}{7}{8}{9}", FieldSeparator, FieldSeparator, sale.TotalPlusVAT, FieldSeparator, FieldSeparator, FieldSeparator, FieldSeparator, FieldSeparator, FieldSeparator, FieldSeparator) +
-                string.Format("{0}{1}{2}{3}{4}{5}{6}{7}", FieldSeparator, sale.Id, FieldSeparator, sale.LoggedInUserId, FieldSeparator, FieldSeparator, FieldSeparator, checkNumber) +
+                string.Format("{0}{1}{2}{3}{4}{5}{6}{7}", FieldSeparator, sale.Id, FieldSeparator, sale.LoggedUserId, FieldSeparator, FieldSeparator, FieldSeparator, checkNumber) +
                 string.Format("{0}{1}{2}{3}", FieldSeparator, now, FieldSeparator, now) +
                 string.Format("{0}", FieldSeparator));
             if (Regex.IsMatch(response, "<ERR>"))
@@ -247,8 +247,8 @@ internal sealed partial class FidelioOperaPaymentProcessor : HotelLinkPaymentPro
             // The transaction number is saved before the receipt is sent. If sending the receipt
             // throws, the method returns false, but the posted charge is already recorded.
             order.CommitChanges(true);
-            var user = User.Cache.GetById(sale.LoggedInUserId);
-            var locationName = Location.Cache.GetById(sale.ChildLocationId.GetValueOrDefault())?.Name ?? "Unknown";
+            var user = User.Cache.GetById(sale.LoggedUserId);
+            var locationName = Location.Cache.GetById(sale.ChildLocationId)?.Name ?? "Unknown";
             var locationText = "  " + locationName + "  ";
             var checkText = string.Format("  #{0}", checkNumber);
             // The receipt is 32 characters wide. The sale id is centred in whatever width the
@@ -326,6 +326,15 @@ internal sealed partial class FidelioOperaPaymentProcessor : HotelLinkPaymentPro
     private static AccountingCategoryItemMap FindAccountingCategory()
     {
         return LoadConfig()?.GetJsonData<AccountingCategoryItemMap>() ?? new AccountingCategoryItemMap();
+    }
+
+    /// <summary>
+    /// The stored map of items groups to the hotel's accounting categories of this workstation, or
+    /// null when none was saved.
+    /// </summary>
+    private static CustomConfig LoadConfig()
+    {
+        return CustomConfig.Get("HotelLink", string.Empty, "FidelioOperaM87", "AccountingCategoryGroupMap", null, BusinessDomain.CurrentWorkstation.Id, true).FirstOrDefault();
     }
 
     public override string GetSettingsFolder() => "Hotelink";

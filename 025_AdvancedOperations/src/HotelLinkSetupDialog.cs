@@ -603,9 +603,9 @@ internal sealed class HotelLinkSetupDialog : DialogBase
             }
         }
         // The watcher is always stopped, so a change of type or disabling printing takes effect.
-        // It is started again only for HotelSystemType.None with printing enabled.
+        // It is started again only for Warehouse.AdvancedOperations.HotelLink.HotelLinkType.ProtelApi with printing enabled.
         CashReceiptImporter.StopWatcher();
-        if (settings.Type == HotelSystemType.None && settings.PrintCashReceiptsEnabled)
+        if (settings.Type == Warehouse.AdvancedOperations.HotelLink.HotelLinkType.ProtelApi && settings.PrintCashReceiptsEnabled)
         {
             // If the config file cannot be written, the save fails and the watcher stays stopped.
             if (!CashReceiptImporter.WriteConfigFile())

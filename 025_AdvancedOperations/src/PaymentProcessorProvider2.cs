@@ -2,11 +2,13 @@ using Mono.Addins;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Text;
 using Warehouse.AdvancedOperations.HotelLink;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
 using Warehouse.Data;
 
 [Extension("/Warehouse/Business/PaymentProcessor")]
@@ -66,10 +68,95 @@ internal sealed partial class PaymentProcessorProvider2 : HotelLinkPaymentProces
         return new AccountingCategoryItemMap();
     }
 
+    /// <summary>The stored map of items groups to the service's accounting categories of this workstation, or null.</summary>
+    private static CustomConfig GetCustomConfig() =>
+        CustomConfig.Get("AccountingCategoryConfigs", string.Empty, "PetroLink", "ApiCategoryItemMap", null, BusinessDomain.CurrentWorkstation.Id, true).FirstOrDefault();
+
+    internal static CustomerRecord[] GetHotelReservationsByRoom(string room) => FindReservations("room", room);
+
+    internal static CustomerRecord[] GetHotelReservationsByGuest(string guest) => FindReservations("guest", guest);
+
+    /// <summary>
+    /// The reservations the service finds by the room or the guest, those that take charges only;
+    /// a record's code is the reservation's number, which the charge is posted to.
+    /// </summary>
+    private static CustomerRecord[] FindReservations(string field, string text)
+    {
+        var found = GetApiJsonData<HotelReservation[]>("/reservations", new Dictionary<string, object> { { field, text } }) ?? Array.Empty<HotelReservation>();
+        return found.Where(reservation => reservation.AcceptCharges).Select(reservation =>
+        {
+            var record = new CustomerRecord();
+            record.SetCode(reservation.Number);
+            record.SetNumber(reservation.Id);
+            record.SetDescription(reservation.RoomNumber);
+            record.SetFirstName(reservation.GuestFirstName);
+            record.SetLastName(reservation.GuestLastName);
+            record.SetIsActive(true);
+            return record;
+        }).ToArray();
+    }
+
+    protected override bool ConfirmTransaction(Payment payment, string reservationNumber, string reservationId) => PostCharge(payment, reservationNumber);
+
+    /// <summary>
+    /// Posts the payment's amount, with the sale's lines under their accounting categories, to the
+    /// reservation; the service's charge number then stands as the payment's transaction number.
+    /// </summary>
+    internal static bool PostCharge(Payment payment, string reservationNumber)
+    {
+        var sale = payment.ParentOperation as Sale ?? (payment.OperationId > 0 ? Sale.GetById(payment.OperationId) : null);
+        if (sale == null)
+            return false;
+
+        var map = RetrieveAccountingMap();
+        var charge = GetApiJsonData<Dictionary<string, object>>("/charges", new Dictionary<string, object>
+        {
+            { "reservation", reservationNumber },
+            { "amount", payment.Quantity },
+            { "reference", sale.Id },
+            { "items", SaleLines(sale, map) }
+        });
+        if (charge == null || !charge.TryGetValue("id", out var chargeId))
+            return false;
+
+        payment.TransactionNumber = "REF: " + chargeId;
+        payment.CommitChanges();
+        payment.ParentOperation = sale;
+        return true;
+    }
+
+    private static List<Dictionary<string, object>> SaleLines(Sale sale, AccountingCategoryItemMap map) =>
+        sale.Details.Select(detail => new Dictionary<string, object>
+        {
+            { "name", detail.ItemName },
+            { "quantity", detail.Quantity },
+            { "total", detail.TotalPlusVAT },
+            { "category", map.GetUsedAccountingCategory(ItemsGroup.Cache.GetById(Item.Cache.GetById(detail.ItemId)?.GroupId ?? -1)?.Code) }
+        }).ToList();
+
+    /// <summary>Sends the sales whose payment waits for the service (the end of the day's pending payments).</summary>
+    public static void ProcessSales(IEnumerable<Sale> sales) => SendSales(sales, "/sales");
+
+    /// <summary>Sends the paused sales the end of the day closes, as closed bills.</summary>
+    public static void ClosePausedOperations(IEnumerable<Sale> sales) => SendSales(sales, "/sales/close");
+
+    /// <summary>Posts each sale with its lines; the number of the sales the service took.</summary>
+    internal static int SendSales(IEnumerable<Sale> sales, string api)
+    {
+        var map = RetrieveAccountingMap();
+        return sales.Count(sale => GetApiJsonData<Dictionary<string, object>>(api, new Dictionary<string, object>
+        {
+            { "reference", sale.Id },
+            { "date", sale.Date },
+            { "total", sale.TotalPlusVAT },
+            { "items", SaleLines(sale, map) }
+        }) != null);
+    }
+
     private static AccountingCategoryItemMap RetrieveAccountingMap() =>
         GetCustomConfig()?.GetJsonData<AccountingCategoryItemMap>() ?? new AccountingCategoryItemMap();
 
-    private static T GetApiJsonData<T>(string api, Dictionary<string, object> data)
+    internal static T GetApiJsonData<T>(string api, Dictionary<string, object> data)
     {
         // A null payload is replaced with an empty one, because the source and key fields are
         // always added.
@@ -92,8 +179,10 @@ internal sealed partial class PaymentProcessorProvider2 : HotelLinkPaymentProces
                 // The key is sent in the JSON body rather than in a header, with surrounding
                 // whitespace trimmed.
                 data["api_key"] = secret.Trim();
-                // The api argument is appended directly to the host, so it must start with "/".
-                var json = wc.UploadString("https://api.tampebe.fi" + api, JsonConvert.SerializeObject(data));
+                // The api argument is appended directly to the host, so it must start with "/"; the
+                // server setting, where it is given, stands for the service's own host.
+                var server = HotelLinkConfiguration.Addin.Server;
+                var json = wc.UploadString((string.IsNullOrWhiteSpace(server) ? "https://api.tampebe.fi" : server.TrimEnd('/')) + api, JsonConvert.SerializeObject(data));
                 return JsonConvert.DeserializeObject<T>(json);
             }
         }

@@ -9,6 +9,9 @@ namespace Warehouse.Business.Entities
 		/// <summary>The accounting category by the items group's code.</summary>
 		public Dictionary<string, string> Categories { get; set; } = new Dictionary<string, string> ();
 
+		/// <summary>The category a hotel link posts what no group's category names under.</summary>
+		public string DefaultAccountingCategory { get; set; }
+
 		/// <summary>The category the group is exported under; empty for a group that is not mapped.</summary>
 		public string GetUsedAccountingCategory (string groupCode)
 		{

@@ -35,7 +35,9 @@ namespace Warehouse.Business.Operations
 		CashExpenseWithReceiptWithSessionCheck = 65536,
 		CashExpenseWithoutReceiptWithSessionCheck = 131072,
 		// The copy of a sale charged to a hotel room, printed as the customer's order
-		TransferToHotel = PrintCustomerOrder
+		TransferToHotel = PrintCustomerOrder,
+		// Print the fiscal receipt of a sale another program hands in
+		SaveAndPrint = PrintFiscal
 	}
 
 	public static class FinalizeActionExtensions

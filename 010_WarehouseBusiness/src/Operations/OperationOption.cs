@@ -10,6 +10,10 @@ namespace Warehouse.Business.Operations
 		/// <summary>The operation is read with the copy saved of it before it was changed.</summary>
 		LoadBackup = 2,
 		/// <summary>The operation's shortages were produced (Operation.AutomaticProduction).</summary>
-		WasProduced = 4
+		WasProduced = 4,
+		/// <summary>A sale whose payment is still to be sent to the hotel link, one closed at the end of the day, and one the hotel link was sent.</summary>
+		PendingPayment = 8,
+		Closed = 16,
+		HotelLinkSynced = 32
 	}
 }

@@ -11,6 +11,9 @@ namespace Warehouse.Business.Payments
 	[TypeExtensionPoint ("/Warehouse/Business/PaymentProcessor")]
 	public abstract class PaymentProcessorBase : PaymentProcessorInfo
 	{
+		/// <summary>The type name of the hotel link that the sales of the day are sent to at its end.</summary>
+		public const string VendusTypeName = "Vendus";
+
 		/// <summary>The settings this processor was connected with.</summary>
 		protected PaymentProcessorParametersCollection connectParams;
 

@@ -20,6 +20,9 @@ public static partial class Constants
     public const string PurchaseOrder = "PurchaseOrder";
     /// <summary>The restriction of the sale returns (the main menu's item).</summary>
     public const string SaleReturnOperation = "mnuOperRefund";
+    /// <summary>The marks a value is put between in a hotel program's configuration file.</summary>
+    public const string TagStartCharacter = "[";
+    public const string TagEndCharacter = "]";
 }
 
 /// <summary>The picture effects of a TV screen beside the slide show's own.</summary>
