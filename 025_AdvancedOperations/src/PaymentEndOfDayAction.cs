@@ -36,10 +36,10 @@ sealed class PaymentEndOfDayAction : ICustomEndOfDayAction
                 var query = ReportProvider.CreateDataQuery();
 
                 // Only sales of the given location are sent.
-                query.Filters.Add(new DataFilter(DataFilterLogic.ExactMatch, DataField.OperationLocationId) { Values = new object[] { locationId } });
+                query.Filters.Add(new DataFilter(DataFilterLogic.ExactMatch, DataField.OperationLocationId) { Values = new object[] { locationId }, IsValid = true });
                 // MaskNotMatch on OperationOptions leaves out sales whose HotelLinkSynced flag is
                 // already set, so a sale that was sent is not sent again.
-                query.Filters.Add(new DataFilter(DataFilterLogic.MaskNotMatch, DataField.OperationOptions) { Values = new object[] { OperationOption.HotelLinkSynced } });
+                query.Filters.Add(new DataFilter(DataFilterLogic.MaskNotMatch, DataField.OperationOptions) { Values = new object[] { OperationOption.HotelLinkSynced }, IsValid = true });
 
                 ProtelApiHotelLink.SendUnsyncedSales(Sale<SaleDetail>.GetAll(query, OperationType.Any, OperationDocumentState.NotSet));
 

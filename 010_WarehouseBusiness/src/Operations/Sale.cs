@@ -77,14 +77,15 @@ namespace Warehouse.Business.Operations
 
 		/// <summary>
 		/// The operations of the type (sales for Any) that the query's filters let through, each
-		/// with its details; the query's date filters look at CreateDate, the operation's date.
+		/// with its details; the query's date filters look at CreateDate, the operation's date, and its
+		/// location filter at OperationLocationId.
 		/// Every document state is listed.
 		/// </summary>
 		public static List<Sale> GetAll (DataQuery query, OperationType operationType, OperationDocumentState documentState)
 		{
 			List<Sale> sales = BusinessDomain.DataAccessProvider.ExecuteDataQuery<Sale> (query ?? new DataQuery (),
 				@"SELECT Acct AS Id, OperType AS OperationType, PartnerID AS PartnerId, ObjectID AS LocationId, UserID AS UserId,
-  OperatorID AS LoggedUserId, Date, Date AS CreateDate, UserRealTime AS TimeStamp FROM operations
+  OperatorID AS LoggedUserId, Date, Date AS CreateDate, UserRealTime AS TimeStamp, ObjectID AS OperationLocationId FROM operations
   WHERE ID IN (SELECT MIN(ID) FROM operations WHERE OperType = @type GROUP BY Acct)",
 				new DbParam ("type", operationType == OperationType.Any ? OperationType.Sale : operationType)).ToList ();
 			foreach (Sale sale in sales)
