@@ -6,7 +6,7 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A customer or supplier.
 	/// </summary>
-	public partial class Partner : ICacheableEntity<Partner>
+	public partial class Partner : ICacheableEntity<Partner>, IPersistableEntity<Partner>
 	{
 		public const long DefaultId = 1;
 
@@ -102,6 +102,13 @@ namespace Warehouse.Business.Entities
 		public static long GetMainPartnerId (long id)
 		{
 			return id;
+		}
+
+		/// <summary>The partner that documents for this one are kept under (see GetMainPartnerId).</summary>
+		public Partner GetMainPartner ()
+		{
+			long mainId = GetMainPartnerId (Id);
+			return mainId == Id ? this : GetById (mainId);
 		}
 
 		public static Partner GetById (long id)

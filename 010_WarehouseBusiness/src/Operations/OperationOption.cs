@@ -11,8 +11,10 @@ namespace Warehouse.Business.Operations
 		LoadBackup = 2,
 		/// <summary>The operation's shortages were produced (Operation.AutomaticProduction).</summary>
 		WasProduced = 4,
+		/// <summary>The operation is not paid yet (the touch screen's end of day asks for such sales).</summary>
+		Unpaid = 8,
 		/// <summary>A sale whose payment is still to be sent to the hotel link, one closed at the end of the day, and one the hotel link was sent.</summary>
-		PendingPayment = 8,
+		PendingPayment = Unpaid,
 		Closed = 16,
 		HotelLinkSynced = 32
 	}
