@@ -4,6 +4,7 @@ using System.Linq;
 using Gtk;
 using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.Business;
+using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
 

@@ -7,6 +7,7 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Business.Payments;
+using Warehouse.Component;
 using Warehouse.Presentation;
 using Warehouse.Stubs;
 using Xunit;
@@ -145,6 +146,31 @@ namespace Warehouse.Tests
 			Assert.True (action.Available);
 			action.Run (1, progress => { });
 			Assert.Equal (new [] { ("/sales", sale.Id, 12d) }, hotel.Sales.ToArray ());
+		}
+
+		[Fact]
+		public void TheAccountingCategoryMapChosenInTheSetupIsKeptForTheWorkstationAndReadBackByTheLink ()
+		{
+			Gtk.Application.Init ();
+			database = PresentationTests.ConnectNewDatabase ("hotel-categories");
+			new ItemsGroup { Code = "7", Name = "Drinks" }.CommitChanges ();
+			object link = Activator.CreateInstance (warehouse.GetType ("FidelioOperaPaymentProcessor"), true);
+			var args = new object [1];
+			var map = (AccountingCategoryItemMap) link.GetType ().GetMethod ("FindAccountingCategory", new [] { typeof (CustomConfig).MakeByRefType () }).Invoke (link, args);
+			var categories = (System.Collections.Generic.Dictionary<string, string>) Call (link, "GetErrorMappings");
+
+			// As the setup's button does it: the map's dialog, OK, and the map kept in its record.
+			object dialog = Activator.CreateInstance (warehouse.GetType ("EditNewItemGroupToAccountingCategoryMap"), map, categories);
+			var groups = (System.Collections.Generic.Dictionary<string, Gtk.ComboBox>) dialog.GetType ().GetField ("groupCategories", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (dialog);
+			groups ["7"].SetSelection ("VISA");
+			Call (dialog, "btnOK_Clicked", null, EventArgs.Empty);
+			var config = (CustomConfig) args [0];
+			Assert.True (config.SetJsonData (map));
+			config.CommitChanges ();
+
+			map = (AccountingCategoryItemMap) link.GetType ().GetMethod ("FindAccountingCategory", new [] { typeof (CustomConfig).MakeByRefType () }).Invoke (link, args);
+			Assert.Equal ("VISA", map.GetUsedAccountingCategory ("7"));
+			Assert.True (((CustomConfig) args [0]).Id > 0);
 		}
 
 		[Fact]

@@ -59,13 +59,28 @@ namespace Warehouse.Business
 				return;
 			PropertyChanged?.Invoke (this, new System.ComponentModel.PropertyChangedEventArgs (name));
 
+			Store (member, name, value, true);
+		}
+
+		void Store (ConfigurationMemberAttribute member, string name, object value, bool saveDatabase)
+		{
 			string text = Convert.ToString (value, CultureInfo.InvariantCulture);
 			if (member.Encrypted && !string.IsNullOrEmpty (text))
 				text = Encryption.EncryptToBase64 (text);
 			if (member.DbKey == null)
 				holder.SaveConfigSetting (GetType ().Name + "." + name, text);
-			else if (BusinessDomain.IsDatabaseConnected)
+			else if (saveDatabase && BusinessDomain.IsDatabaseConnected)
 				BusinessDomain.DataAccessProvider.SetConfiguration (member.DbKey, null, text);
+		}
+
+		/// <summary>Stores every setting again: those the holder keeps, and with <paramref name="saveDatabase"/> the database ones.</summary>
+		internal void Save (bool saveDatabase)
+		{
+			foreach (PropertyInfo property in GetType ().GetProperties (BindingFlags.Public | BindingFlags.Instance)) {
+				var member = property.GetCustomAttribute<ConfigurationMemberAttribute> ();
+				if (member != null && property.CanWrite && holder != null)
+					Store (member, property.Name, property.GetValue (this), saveDatabase);
+			}
 		}
 
 		/// <summary>The form of SetValueConfig the settings of a reference type (text) use.</summary>

@@ -328,6 +328,12 @@ namespace Warehouse.Business
 					BusinessDomain.DataAccessProvider.SetConfiguration (member.Value.DbKey, null, GetText (member.Key));
 		}
 
+		/// <summary>Stores every setting of an add-in's settings, the database ones with <paramref name="saveDatabase"/>; the workstation changes nothing here either.</summary>
+		public void Save (ConfigurationBase addin, bool saveDatabase, Workstation workstation = null)
+		{
+			addin.Save (saveDatabase);
+		}
+
 		/// <summary>
 		/// Gives the settings named, that hold no stored value, their custom defaults
 		/// (ConfigurationProvider.CustomDefaults) and stores them.
