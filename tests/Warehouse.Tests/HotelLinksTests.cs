@@ -149,6 +149,21 @@ namespace Warehouse.Tests
 		}
 
 		[Fact]
+		public void TheMewsTypeLinkFindsARoomOnTheServiceWhileClockAndCreatoStopAtTheirHiddenNames ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("hotel-links");
+			using var hotel = new HotelServiceStub ("hotel-key");
+			hotel.AddReservation (7, "R-7", "201", "Ann", "Lee", true);
+			PaymentProcessorBase link = JoinLink ("MewsSystemsConnectorApi", hotel.Url, 0, 1);
+			Assert.Equal ("PaymentProcessorProvider2", link.GetType ().Name);
+			Assert.Equal (new [] { ("R-7", "201", "Ann Lee") }, Search (link, "201", "Room"));
+
+			// Clock PMS+'s type name is hidden, so the host leaves it out; Creato's address is.
+			Assert.DoesNotContain (BusinessDomain.AllPaymentProcessors, p => p.GetType ().Name == "ClockPmsPlusHotelLink");
+			Assert.Empty (Search (JoinLink ("CreatoSolutions", hotel.Url, 0, 1), "201", "Room"));
+		}
+
+		[Fact]
 		public void TheAccountingCategoryMapChosenInTheSetupIsKeptForTheWorkstationAndReadBackByTheLink ()
 		{
 			Gtk.Application.Init ();
