@@ -112,7 +112,7 @@ internal sealed class AccessControlManagerSetupDialog : DialogBase {
         double logicalAddress = 0;
         // The number check runs even when disabled, so an empty or non-numeric address still
         // blocks saving then.
-        if (!Number.TryParseExpression(txtLogicalAddress.Text, ref logicalAddress)) {
+        if (!Number.TryParseExpression(txtLogicalAddress.Text, out logicalAddress)) {
             MessageError.ShowDialog(Translator.GetString("Logical address must be a number!"), ErrorSeverity.Error, null, MessageButtons.Ok);
             txtLogicalAddress.GrabFocus();
             return false;

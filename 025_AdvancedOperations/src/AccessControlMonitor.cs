@@ -66,6 +66,54 @@ static partial class AccessControlMonitor
         }
     }
 
+    /// <summary>
+    /// The poll of the access controllers, every AccessControlManagerPollInterval seconds: with a valid licence, each enabled
+    /// access controller that keeps events is connected, and its events are read oldest first, written to the application
+    /// log and deleted from it until it has none left. A device that fails is logged and the next one is read.
+    /// </summary>
+    private static void AccessControlAutoCheckoutTimerTick(object state)
+    {
+        if (AccessControlConfiguration.Consumer?.Status != LicenseConsumerStatus.ValidCommercial)
+            return;
+
+        lock (timerSyncroot)
+        {
+            if (accessControlTimer == null)
+                return;
+
+            DeviceManagerBase deviceManager = BusinessDomain.DeviceManager;
+            foreach (Device device in Device.GetAll().Where(o => o.Enabled && o.DriverInfo.IsAccessControllerDriver
+                && o.DriverInfo.SupportedCommands.Contains(DeviceCommands.AccessControllerReadEventOldest)))
+            {
+                IAccessController accessController = null;
+                try
+                {
+                    accessController = (IAccessController)deviceManager.ConnectDevice(device);
+                    while (true)
+                    {
+                        Dictionary<AccessControllerInformation, string> controllerEvent = null;
+                        deviceManager.TryDeviceCommand(delegate { accessController.ReadOldestEvent(out controllerEvent); });
+                        if (!controllerEvent.TryGetValue(AccessControllerInformation.Event, out string eventTime))
+                            break;
+
+                        ApplicationLogEntry.AddNew(string.Format(Translator.GetString("Access controller {0}: card {1} at {2}, result {3}"), device.Name,
+                            controllerEvent[AccessControllerInformation.AccessCode], eventTime, controllerEvent[AccessControllerInformation.CommandResult]));
+                        deviceManager.TryDeviceCommand(accessController.DeleteOldestEvent);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ErrorHandling.LogException(ex);
+                }
+                finally
+                {
+                    if (accessController != null)
+                        deviceManager.DisconnectDevice((IConnectableDevice)accessController);
+                }
+            }
+        }
+    }
+
     private static void ShowLicenseLimitationsWarning()
     {
         if (AccessControlConfiguration.LicenseLimitationWarningDisplayed)
@@ -87,10 +135,9 @@ static partial class AccessControlMonitor
         if (AccessControlConfiguration.Consumer?.Status != LicenseConsumerStatus.ValidCommercial)
             return;
 
-        if ((e.Options.Action & FinalizeOperationActions.SendUsersToCardReader) == 0)    // 32
+        if ((e.Options.Action & FinalizeAction.SendUsersToCardReader) == 0)
             return;
 
-        AccessControlConfiguration addin = AccessControlConfiguration.Addin;
         DeviceManagerBase deviceManager = BusinessDomain.DeviceManager;
         // Only details whose properties are loaded are read, since the card properties live there.
         foreach (SaleDetail saleDetail in e.Options.Sale.Details.Where(o => o.HasLoadedProperties))
@@ -106,9 +153,6 @@ static partial class AccessControlMonitor
                         continue;
 
                     saleUserToSend.StringValue = dialog.GetScannedCode();
-                    // The logical address of the access control manager is stored alongside the
-                    // scanned code.
-                    saleUserToSend.IntValue = addin.AccessControlManagerLogicalAddress;
                     saleUserToSend.CommitChanges();
                 }
 
@@ -122,8 +166,7 @@ static partial class AccessControlMonitor
                         foreach (Device device in Device.GetAll().Where(o => o.Enabled && o.DriverInfo.IsAccessControllerDriver))
                         {
                             IAccessController accessController;
-                            if (!device.DriverInfo.SupportedCommands.Contains(DeviceCommands.GetDeviceInformation)
-                                || !device.DriverInfo.SupportedCommands.Contains(DeviceCommands.EnableCard))
+                            if (!device.DriverInfo.SupportedCommands.Contains(DeviceCommands.AccessControllerEnableCard))
                             {
                                 continue;
                             }
@@ -136,9 +179,7 @@ static partial class AccessControlMonitor
                                 // Hardware info is read first because the card record size sets
                                 // how many access level slots are sent.
                                 deviceManager.TryDeviceCommand(
-                                    delegate { accessController.ReadAccessControllerHardwareInfo(hardwareInfo); },
-                                    retryOnDeviceBusy: false,
-                                    updateLastException: true);
+                                    delegate { accessController.ReadAccessControllerHardwareInfo(hardwareInfo); });
 
                                 string accessControlCardData = saleUserToSend.StringValue;
 
@@ -160,9 +201,7 @@ static partial class AccessControlMonitor
                                     accessLevelIndex[index] = accessLevel;
 
                                 deviceManager.TryDeviceCommand(
-                                    delegate { accessController.EnableCard(accessControlCardData, "/", accessLevelIndex); },
-                                    retryOnDeviceBusy: false,
-                                    updateLastException: true);
+                                    delegate { accessController.EnableCard(accessControlCardData, "/", accessLevelIndex); });
                             }
                             catch (Exception ex)
                             {

@@ -53,7 +53,7 @@ partial class ScanCardDialog : DialogBase
 				Size = PangoStyle.TextSize.XLarge,
 				Text = Translator.GetString ("Scan Card To")
 			},
-			HorizontalAlignment = HorizontalAlignment.CenterAlignment
+			HorizontalAlignment = HorizontalAlignment.Center
 		};
 		labelMessage.Show ();
 		algMessage.Add (labelMessage);
@@ -76,7 +76,7 @@ partial class ScanCardDialog : DialogBase
 	void HandleKeyPress (object sender, KeyPressEventArgs e)
 	{
 		var key = e.Event.Key;
-		if (key == Key.KP_Enter || key == Key.Return) {
+		if (key == Gdk.Key.KP_Enter || key == Gdk.Key.Return) {
 			// Enter finishes the scan at once; the pending timer is stopped so the timeout does
 			// not also run.
 			Debouncer.Stop ();
