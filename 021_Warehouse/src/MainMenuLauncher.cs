@@ -65,7 +65,7 @@ sealed class WarehouseMainMenuLauncher : IMenuLauncher
 		if (!config.CashReceiptPrinterEnabled && !config.CustomerOrdersPrinterEnabled
 			&& BusinessDomain.DeviceManager.KitchenPrinters.Count <= 0)
 		{
-			main.MainMenu.FindMenuItem(StringDecoder.GetString(442636466), true).SetRestrictionForAll(UserRestrictionState.Forbidden);
+			main.MainMenu.FindMenuItem(StringDecoder.GetString(442636466), true).SetRestrictionForAll(UserRestrictionState.Restricted);
 		}
 	}
 }

@@ -5,6 +5,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Data;
 using Warehouse.Presentation;
+using Warehouse.Hardware.Obrarix;
 using Warehouse.Hardware.Obrarix.PrintServer;
 
 using Gtk;

@@ -19,7 +19,9 @@ namespace Warehouse.Business.Devices
         /// <summary>Worse than critical: the command could not be carried out at all (a reply too short to read).</summary>
         Severe,
         /// <summary>The device is taken for off line: what it was sent did not reach it.</summary>
-        ForceOffline
+        ForceOffline,
+        /// <summary>A request through a print server could not be carried out (an unknown or unreadable request, a sale that is not kept).</summary>
+        CommunicationProblem
     }
 
     /// <summary>
