@@ -67,6 +67,8 @@ namespace Warehouse.Business.Devices
         TextCharsPerLine,
         /// <summary>The characters of a line and the lines (the font) of an item's text on a label scale (EthernetScaleDriver).</summary>
         ItemTextCharsPerLine,
-        ItemTextLines
+        ItemTextLines,
+        /// <summary>The handshake of a serial line (System.IO.Ports.Handshake).</summary>
+        Handshake
     }
 }

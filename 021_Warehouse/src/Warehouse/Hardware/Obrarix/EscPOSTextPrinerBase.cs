@@ -32,12 +32,12 @@ namespace Warehouse.Hardware.Obrarix
 		}
 
 		#region ICashReceiptPrinterController
-		public override List<DeviceCommands> SupportedCommands
+		public override HashSet<DeviceCommands> SupportedCommands
 		{
 			get
 			{
 				// Built once on first access and cached for later calls.
-				return _supportedCommands ?? (_supportedCommands = new List<DeviceCommands>
+				return _supportedCommands ?? (_supportedCommands = new HashSet<DeviceCommands>
 				{
                     DeviceCommands.ReceiptOpenNonFiscal,
                     DeviceCommands.ReceiptPrintTextNonFiscal,
@@ -84,10 +84,10 @@ namespace Warehouse.Hardware.Obrarix
 		public override void Connect(ConnectParametersCollection parameters)
 		{
 			Initialize();
-			_hasCashDrawer = (bool) parameters[ConnectParameters.HasCashDrawer];
-			_cashDrawerCode = (string) parameters[ConnectParameters.CashDrawerCode];
-			_txtFiscalAlign = (string) parameters[ConnectParameters.HeaderText];
-			_txtFiscalFooter = (string) parameters[ConnectParameters.FooterText];
+			_hasCashDrawer = (bool) parameters[ConnectParameters.IsCashBoxConnected];
+			_cashDrawerCode = (string) parameters[ConnectParameters.OpenCashDrawerCommand];
+			_txtFiscalAlign = Owner?.HeaderText;
+			_txtFiscalFooter = Owner?.FooterText;
 			_hasTotalOnly = (bool) parameters[ConnectParameters.PrintTotalOnly];
 		}
 
@@ -102,7 +102,7 @@ namespace Warehouse.Hardware.Obrarix
 
 		protected void SetBlankLinesBeforeCut(ConnectParametersCollection parameters)
 		{
-			_blankLines = (int) parameters[ConnectParameters.BlankLinesBeforeCut];
+			_blankLines = (int) parameters[ConnectParameters.LinesToFeedBeforeCut];
 		}
 
         public void SetDateTime(DateTime date)
@@ -283,13 +283,13 @@ namespace Warehouse.Hardware.Obrarix
 			switch (align)
 			{
 				case TextAlign.Center:
-					SendMessage(0, new byte[] { 0x1B, 0x61, 1 });
+					SendMessage(new byte[] { 0x1B, 0x61, 1 });
 					break;
 				case TextAlign.Right:
-					SendMessage(0, new byte[] { 0x1B, 0x61, 2 });
+					SendMessage(new byte[] { 0x1B, 0x61, 2 });
 					break;
 				default:
-					SendMessage(0, new byte[] { 0x1B, 0x61, 0 });
+					SendMessage(new byte[] { 0x1B, 0x61, 0 });
 					break;
 			}
 		}
@@ -305,7 +305,7 @@ namespace Warehouse.Hardware.Obrarix
 				mode += 32;
 			if (strong)
 				mode += 16;
-			SendMessage(0, new byte[] {0x1B, 33, mode});
+			SendMessage(new byte[] {0x1B, 33, mode});
 		}
 
 		private void PrintFreeNameAmount(string name, string amount, char pad)
@@ -491,7 +491,7 @@ namespace Warehouse.Hardware.Obrarix
 			}
 		}
 
-		public virtual void AddItem(string itemCode, string itemName, double quantity, string measUnit, double price, double vatPercent, double extraPercent, FiscalPrinterTaxGroup taxGroup)
+		public virtual void AddItem(string itemCode, string itemName, double quantity, string measUnit, double price, double vatPercent, double extraPercent, FiscalPrinterTaxGroup taxGroup, long itemId = 0)
 		{
 			// Payments close item entry. Once any payment is recorded, adding an item is a
 			// hardware error.
@@ -559,12 +559,12 @@ namespace Warehouse.Hardware.Obrarix
 			items++;
 		}
 
-		public void Subtotal(bool print, bool display)
+		public void SubTotal(bool print, bool display, double discount)
 		{
 			throw new NotSupportedException();
 		}
 
-		public void Payment(double amountPaid, BasePaymentType paymentMethod)
+		public void Payment(double amountPaid, BasePaymentType paymentMethod, long paymentId = 0)
 		{
 			// The total line is printed just before the first payment only. This happens even when
 			// the check below then fails.
@@ -595,8 +595,9 @@ namespace Warehouse.Hardware.Obrarix
 			_paymentInfoTaxes.Add(new KeyValuePair<BasePaymentType, double>(paymentMethod, amountPaid));
 		}
 
-		public void CloseFiscal()
+		public void CloseFiscal(out string message)
 		{
+			message = string.Empty;
 			// Change is the paid sum minus the total. Example: 10.00 paid on 6.75 prints 3.25. An
 			// underpaid receipt prints a negative change line.
 			var t = _paymentInfoTaxes.Sum(p => p.Value);
@@ -641,7 +642,7 @@ namespace Warehouse.Hardware.Obrarix
 			}
 		}
 
-		public void PrintBarcode(GeneratedBarcodeType type, string data, bool printText)
+		public void PrintBarcode(BarcodeType type, string data, bool printText)
 		{
 			throw new NotSupportedException();
 		}
@@ -653,21 +654,21 @@ namespace Warehouse.Hardware.Obrarix
 			// 35.
 			var width = FiscalTextCharsPerLine / 7 * 7;
 
-			var w = signature.InternalInfo.Wrap(width, 10);
+			var w = signature.InternalInfo.WrapLines(width, 10);
 			foreach (string l in w)
 			{
 				PrintTextFiscal(l, TextAlign.Left);
 			}
 
 			PrintTextFiscal(Translator.GetString("Signature by customer:"), TextAlign.Center);
-			w = signature.ReceiptInfo.Wrap(width, 10);
+			w = signature.ReceiptInfo.WrapLines(width, 10);
 			foreach (string l in w)
 			{
 				PrintTextFiscal(l, TextAlign.Left);
 			}
 
 			PrintTextFiscal(Translator.GetString("Device ID:"), TextAlign.Center);
-			w = signature.DeviceId.Wrap(width, 10);
+			w = signature.DeviceId.WrapLines(width, 10);
 			foreach (string l in w)
 			{
 				PrintTextFiscal(l, TextAlign.Left);
@@ -728,14 +729,14 @@ namespace Warehouse.Hardware.Obrarix
 		{
 			// The report is printed by the helper. No closure number or tax amounts come back from
 			// this device, so both outputs are empty.
-			DailyReportHelper.PrintDailyReport(this, Translator.GetString("X report"), false);
+			ZReportPrinter.PrintZReport(this, Translator.GetString("X report"), false);
 			closure = string.Empty;
 			amounts = new Dictionary<FiscalPrinterTaxGroup, double>();
 		}
 
 		public void DailyZReport(bool resetOperations, out string closure, out Dictionary<FiscalPrinterTaxGroup, double> amounts)
 		{
-			DailyReportHelper.PrintDailyReport(this, Translator.GetString("Z report"), true);
+			ZReportPrinter.PrintZReport(this, Translator.GetString("Z report"), true);
 			closure = string.Empty;
 			amounts = new Dictionary<FiscalPrinterTaxGroup, double>();
 		}
@@ -780,7 +781,7 @@ namespace Warehouse.Hardware.Obrarix
 			throw new NotSupportedException();
 		}
 
-		public void RegisterCash(double amount, string cashDescription, string reason)
+		public void RegisterCashExtended(double amount, string cashDescription, string reason)
 		{
 			throw new NotSupportedException();
 		}
@@ -805,10 +806,18 @@ namespace Warehouse.Hardware.Obrarix
 		}
 		#endregion
 
-		public void PrintFormObject(IDocument formObject)
+		public bool TryPrintFormObject(DocumentBase formObject)
 		{
 			throw new NotSupportedException();
 		}
+
+		public void RegisterCash(double amount) => RegisterCashExtended(amount, null, null);
+
+		public void OpenFiscalUSNSale(string uniqueSaleNumber) => throw new NotSupportedException();
+
+		public void OpenFiscalUSNReturn(string uniqueSaleNumber, string documentNumber, DateTime documentDate, string fiscalMemoryNumber) => throw new NotSupportedException();
+
+		public void OpenFiscalUSNAnnul(string uniqueSaleNumber, string documentNumber, DateTime documentDate, string fiscalMemoryNumber) => throw new NotSupportedException();
 
 		private enum AlignType
 		{
@@ -834,6 +843,6 @@ namespace Warehouse.Hardware.Obrarix
 		private string _txtFiscalAlign;
 		private string _txtFiscalFooter;
 		private bool _hasTotalOnly;
-		private List<DeviceCommands> _supportedCommands;
+		private HashSet<DeviceCommands> _supportedCommands;
 	}
 }

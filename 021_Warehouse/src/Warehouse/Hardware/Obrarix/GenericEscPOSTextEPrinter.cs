@@ -11,7 +11,7 @@ namespace Warehouse.Hardware.Obrarix
 	/// Network text-mode printer; it uses the text base class, so no image connector is passed in.
 	/// </summary>
 	[Extension("/Warehouse/Business/Drivers")]
-    public sealed class GenericEscPOSTextEPrinter : EscPOSTextPriner<EthernetDeviceConnector>, IAddinDriver
+    public sealed class GenericEscPOSTextEPrinter : EscPOSTextPrinerBase<EthernetDeviceConnector>, IAddinDriver
 	{
 		public GenericEscPOSTextEPrinter()
 		{}

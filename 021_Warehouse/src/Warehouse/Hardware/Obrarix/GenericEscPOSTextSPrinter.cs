@@ -11,7 +11,7 @@ namespace Warehouse.Hardware.Obrarix
 	/// the same extension attribute.
 	/// </summary>
 	[Extension("/Warehouse/Business/Drivers")]
-	public sealed class GenericEscPOSTextSPrinter : EscPOSTextPriner<SerialDeviceConnector>
+	public sealed class GenericEscPOSTextSPrinter : EscPOSTextPrinerBase<SerialDeviceConnector>
 	{
 		public GenericEscPOSTextSPrinter()
 		{}
