@@ -27,7 +27,7 @@ internal static class LogoRenderer
 		}
 	}
 
-	private static unsafe bool IsDark (Gdk.Pixbuf picture, int x, int y)
+	internal static unsafe bool IsDark (Gdk.Pixbuf picture, int x, int y)
 	{
 		byte* pixel = (byte*) picture.Pixels + y * picture.Rowstride + x * picture.NChannels;
 		return pixel [0] + pixel [1] + pixel [2] < 384;

@@ -45,8 +45,8 @@ internal class SerialFiscalPrinterDriver7 : LicensedPrinterDriver2<SerialDeviceC
                 // Built once and cached, so later changes to the base set are not seen after the
                 // first read.
                 supportedCommands = new HashSet<DeviceCommands>((IEnumerable<DeviceCommands>)base.SupportedCommands);
-                supportedCommands.Add((DeviceCommands)83);
-                supportedCommands.Add((DeviceCommands)26);
+                supportedCommands.Add(DeviceCommands.DailyEJReport);
+                supportedCommands.Add(DeviceCommands.SetGraphicalLogoBitmap);
                 supportedCommands.Add((DeviceCommands)128);
             }
             return supportedCommands;
@@ -104,7 +104,7 @@ internal class SerialFiscalPrinterDriver7 : LicensedPrinterDriver2<SerialDeviceC
     /// </summary>
     public override void DailyEJReport(bool extended, out string report, out Dictionary<FiscalPrinterTaxGroup, double> totals)
     {
-        SendMessage((byte)120, (DeviceCommands)83, extended ? defaultEnc.GetBytes(StringDecoder.GetString(442656107)) : defaultEnc.GetBytes(StringDecoder.GetString(442656098)));
+        SendMessage((byte)120, DeviceCommands.DailyEJReport, extended ? defaultEnc.GetBytes(StringDecoder.GetString(442656107)) : defaultEnc.GetBytes(StringDecoder.GetString(442656098)));
         report = string.Empty;
         totals = new Dictionary<FiscalPrinterTaxGroup, double>();
     }
@@ -137,7 +137,7 @@ internal class SerialFiscalPrinterDriver7 : LicensedPrinterDriver2<SerialDeviceC
         int rows;
         ((ICLPrinter<SerialDeviceConnector>)this).SetGraphicalLogoBitmap(graphicalLogoWidth, graphicalLogoHeight, defaultEnc, fileName, out columns, out rows);
         // Only the row count is sent after the bitmap upload; the column count is not used.
-        base.SendMessage(43, (DeviceCommands)26, defaultEnc.GetBytes(string.Format(StringDecoder.GetString(442656001), (object)rows)));
+        base.SendMessage(43, DeviceCommands.SetGraphicalLogoBitmap, defaultEnc.GetBytes(string.Format(StringDecoder.GetString(442656001), (object)rows)));
     }
 
     /// <summary>

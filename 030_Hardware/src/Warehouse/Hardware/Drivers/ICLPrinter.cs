@@ -86,6 +86,52 @@ namespace Warehouse.Hardware.Drivers
             balance += Math.Round (quantity * price * (100 - discount) / 100, 2, MidpointRounding.AwayFromZero);
         }
 
+        /// <summary>
+        /// Loads the picture in <paramref name="fileName"/> as the printer's logo of <paramref name="width"/> by <paramref name="height"/>
+        /// dots: a row at a time (command 0x73), as the row's number, a separator and hex digits of four dots each (a dark dot is a set bit,
+        /// the leftmost dot the highest), the picture centred in the row. <paramref name="columns"/> is the digits of a row and
+        /// <paramref name="rows"/> the rows sent. A picture that cannot be read or is larger than the logo is a device error.
+        /// </summary>
+        public void SetGraphicalLogoBitmap (int width, int height, Encoding encoding, string fileName, out int columns, out int rows)
+        {
+            Gdk.Pixbuf picture;
+            try {
+                picture = new Gdk.Pixbuf (fileName);
+            } catch (GLib.GException ex) {
+                throw new HardwareErrorException (new ErrorState (ex.Message, HardwareErrorSeverity.Error) { DeviceCommand = DeviceCommands.SetGraphicalLogoBitmap }, ex);
+            }
+            using (picture) {
+                if (picture.Width > width || picture.Height > height)
+                    throw new HardwareErrorException (new ErrorState (string.Format ("The logo is larger than {0}x{1}.", width, height), HardwareErrorSeverity.Error) { DeviceCommand = DeviceCommands.SetGraphicalLogoBitmap });
+
+                columns = width / 4;
+                rows = picture.Height;
+                for (int y = 0; y < rows; y++) {
+                    var row = new List<byte> (encoding.GetBytes (y.ToString (CultureInfo.InvariantCulture) + StringDecoder.GetString (442649372)));
+                    int offset = row.Count;
+                    for (int x = 0; x < (width - picture.Width) / 2 / 4; x++)
+                        row.Add ((byte) '0');
+                    for (int x = 0; x < picture.Width / 4; x++) {
+                        byte digit = 0;
+                        for (int bit = 0; bit < 4; bit++)
+                            if (LogoRenderer.IsDark (picture, x * 4 + bit, y))
+                                digit |= (byte) (1 << (3 - bit));
+                        row.AddRange (encoding.GetBytes (digit.ToString (StringDecoder.GetString (442649291))));
+                    }
+                    while (row.Count < columns + offset)
+                        row.Add ((byte) '0');
+
+                    int timeout = Connector.ReadTimeout;
+                    try {
+                        Connector.ReadTimeout = 10000;
+                        SendMessage (0x73, DeviceCommands.SetGraphicalLogoBitmap, row.ToArray ());
+                    } finally {
+                        Connector.ReadTimeout = timeout;
+                    }
+                }
+            }
+        }
+
         #region Frames
 
         protected void SendMessage (CommandCodes commandType, DeviceCommands deviceCommand, byte [] arguments = null)
