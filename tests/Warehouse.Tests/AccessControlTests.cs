@@ -32,6 +32,18 @@ namespace Warehouse.Tests
 
         static void StopMonitor () => program.GetType ("AccessControlMonitor").GetMethod ("Stop").Invoke (null, null);
 
+        /// <summary>Keeps the handlers of BusinessDomain's start-up events; the action it gives puts them back, so a launcher's handlers end with its test.</summary>
+        internal static System.Action KeepDomainEvents ()
+        {
+            FieldInfo [] events = new [] { "ChangingDatabase", "WorkstationInitialized", "Deinitialized" }
+                .Select (name => typeof (BusinessDomain).GetField (name, BindingFlags.NonPublic | BindingFlags.Static)).ToArray ();
+            object [] kept = events.Select (e => e.GetValue (null)).ToArray ();
+            return () => {
+                for (int i = 0; i < events.Length; i++)
+                    events [i].SetValue (null, kept [i]);
+            };
+        }
+
         public AccessControlTests ()
         {
             Application.Init ();
@@ -70,6 +82,16 @@ namespace Warehouse.Tests
         public void TheStartupStartsTheMonitorWhenEnabledAndUnlicensedAFinishedSaleSendsNoCard ()
         {
             Settings.GetType ().GetProperty ("AccessControlManagerEnabled").SetValue (Settings, true);
+            System.Action restore = KeepDomainEvents ();
+            try {
+                LaunchAndFinishASale ();
+            } finally {
+                restore ();
+            }
+        }
+
+        void LaunchAndFinishASale ()
+        {
             IStartupLauncher launcher = AddinManager.GetExtensionObjects<IStartupLauncher> ("/Warehouse/Presentation/StartUp").Single (l => l.GetType ().Name == "StartupLauncher2");
             launcher.Launch (null);
             Assert.True (BusinessDomain.OnDatabaseConnected ());

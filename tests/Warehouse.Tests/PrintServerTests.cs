@@ -40,6 +40,16 @@ namespace Warehouse.Tests
             PrintServerConfiguration.Addin.PrintServerEnabled = true;
             PrintServerConfiguration.Addin.PrintServerLogicalAddress = "3";
             InternalLogEntry.AddNew ("03\u0001PrintXReport\u00011\u0001true\u0001");
+            System.Action restore = AccessControlTests.KeepDomainEvents ();
+            try {
+                LaunchAndPoll ();
+            } finally {
+                restore ();
+            }
+        }
+
+        void LaunchAndPoll ()
+        {
             IStartupLauncher launcher = AddinManager.GetExtensionObjects<IStartupLauncher> ("/Warehouse/Presentation/StartUp").Single (l => l.GetType ().Name == "PrintServerStartupLauncher");
             launcher.Launch (null);
             Assert.True (BusinessDomain.OnDatabaseConnected ());
