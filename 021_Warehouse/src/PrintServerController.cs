@@ -158,24 +158,18 @@ internal static partial class PrintServerController {
     }
 
     /// <summary>
-    /// A non-fiscal receipt the print server driver sends (under the request name it gives it): a copy that is not for the client
-    /// goes to the kitchen printers when there are any, else the receipt is printed on the receipt printer; the answer is
-    /// written back. A request whose parts have not all come yet is claimed and waits for them.
+    /// Takes a request of the kind <paramref name="command"/> once all its parts have come (one whose parts have not all come is
+    /// claimed and waits for them), hands it to <paramref name="handle"/> and writes the answer back, with the device error when
+    /// there was one, deleting its parts; <paramref name="handle"/> returns false when it answered the request itself.
     /// </summary>
-    private static bool HandlePendingPrint(InternalLogEntry internalLogEntry, string sessionCookie, ICollection<long> ids) {
-        var command = StringDecoder.GetString(442637187);
-        var receipt = DeserializeReceiptChunks<PrintServerReceipt>(internalLogEntry, command, sessionCookie, out var requestId, out var chunk);
-        if (receipt == null) return chunk != null;
+    private static bool HandleRequest<T>(InternalLogEntry internalLogEntry, string sessionCookie, ICollection<long> ids, string command,
+        Func<T, string, ObjectsContainer<string, long>[], bool> handle) where T : class {
+        var request = DeserializeReceiptChunks<T>(internalLogEntry, command, sessionCookie, out var requestId, out var chunk);
+        if (request == null) return chunk != null;
 
-        var deviceManager = BusinessDomain.DeviceManager;
         ErrorState errorState = null;
         try {
-            if (!receipt.ToClient && deviceManager.KitchenPrinters.Count > 0) {
-                foreach (var kitchenPrinter in deviceManager.KitchenPrinters)
-                    PrintKitchenReceipt(deviceManager, kitchenPrinter, receipt);
-            } else {
-                PrintNonFiscalReceipt(deviceManager, deviceManager.ConnectCashReceiptPrinter(), receipt);
-            }
+            if (!handle(request, requestId, chunk)) return true;
         } catch (HardwareErrorException ex) {
             errorState = ex.Error;
         }
@@ -184,61 +178,55 @@ internal static partial class PrintServerController {
     }
 
     /// <summary>
+    /// A non-fiscal receipt the print server driver sends (under the request name it gives it): a copy that is not for the client
+    /// goes to the kitchen printers when there are any, else the receipt is printed on the receipt printer.
+    /// </summary>
+    private static bool HandlePendingPrint(InternalLogEntry internalLogEntry, string sessionCookie, ICollection<long> ids) {
+        return HandleRequest<PrintServerReceipt>(internalLogEntry, sessionCookie, ids, StringDecoder.GetString(442637187), (receipt, requestId, chunk) => {
+            var deviceManager = BusinessDomain.DeviceManager;
+            if (!receipt.ToClient && deviceManager.KitchenPrinters.Count > 0) {
+                foreach (var kitchenPrinter in deviceManager.KitchenPrinters)
+                    PrintKitchenReceipt(deviceManager, kitchenPrinter, receipt);
+            } else {
+                PrintNonFiscalReceipt(deviceManager, deviceManager.ConnectCashReceiptPrinter(), receipt);
+            }
+            return true;
+        });
+    }
+
+    /// <summary>
     /// A fiscal receipt the print server driver sends for a sale (under the request name it gives it): the sale kept under its
     /// operation id, with the lines of the detail ids it lacks, is printed on the receipt printer with the request's payments.
     /// </summary>
     private static bool HandlePendingFiscalPrinter(InternalLogEntry internalLogEntry, string sessionCookie, ICollection<long> ids) {
         var command = StringDecoder.GetString(442636559);
-        var receipt = DeserializeReceiptChunks<PrintServerCashReceipt>(internalLogEntry, command, sessionCookie, out var requestId, out var chunk);
-        if (receipt == null) return chunk != null;
+        return HandleRequest<PrintServerCashReceipt>(internalLogEntry, sessionCookie, ids, command, (receipt, requestId, chunk) => {
+            var sale = long.TryParse(receipt.OperationId, out var operationId) ? Sale.GetById(operationId) ?? new Sale() : new Sale();
+            if (CollectMissingSaleDetails(sessionCookie, command, requestId, chunk, ids, receipt, sale)) return false;
 
-        var sale = long.TryParse(receipt.OperationId, out var operationId) ? Sale.GetById(operationId) ?? new Sale() : new Sale();
-        if (CollectMissingSaleDetails(sessionCookie, command, requestId, chunk, ids, receipt, sale)) return true;
-
-        var options = new FinalizeOperationOptions { Sale = sale, Action = FinalizeAction.PrintFiscal, SilentMode = true };
-        foreach (var payment in receipt.Payments)
-            options.FinalPayments.Add(new Payment { TypeId = (int) payment.PaymentTypeId, Quantity = payment.Amount });
-        ErrorState errorState = null;
-        try {
+            var options = new FinalizeOperationOptions { Sale = sale, Action = FinalizeAction.PrintFiscal, SilentMode = true };
+            foreach (var payment in receipt.Payments)
+                options.FinalPayments.Add(new Payment { TypeId = (int) payment.PaymentTypeId, Quantity = payment.Amount });
             BusinessDomain.DeviceManager.FinalizeOperation(options);
-        } catch (HardwareErrorException ex) {
-            errorState = ex.Error;
-        }
-        DeleteInternalLogEntriesList(sessionCookie, command, requestId, chunk, ids, errorState, string.Empty);
-        return true;
+            return true;
+        });
     }
 
     /// <summary>A voucher (a receipt of its own, "VoucherPrint") is printed on the receipt printer as a non-fiscal receipt.</summary>
     private static bool HandlePendingVoucherPrint(InternalLogEntry internalLogEntry, string sessionCookie, ICollection<long> ids) {
-        const string command = "VoucherPrint";
-        var receipt = DeserializeReceiptChunks<PrintServerReceipt>(internalLogEntry, command, sessionCookie, out var requestId, out var chunk);
-        if (receipt == null) return chunk != null;
-
-        ErrorState errorState = null;
-        try {
+        return HandleRequest<PrintServerReceipt>(internalLogEntry, sessionCookie, ids, "VoucherPrint", (receipt, requestId, chunk) => {
             PrintNonFiscalReceipt(BusinessDomain.DeviceManager, BusinessDomain.DeviceManager.ConnectCashReceiptPrinter(), receipt);
-        } catch (HardwareErrorException ex) {
-            errorState = ex.Error;
-        }
-        DeleteInternalLogEntriesList(sessionCookie, command, requestId, chunk, ids, errorState, string.Empty);
-        return true;
+            return true;
+        });
     }
 
     /// <summary>A payment to add to the day's Z report ("ZReportAddPayment") is registered on the receipt printer as cash in.</summary>
     private static bool HandlePendingZReportAddPayment(InternalLogEntry internalLogEntry, string sessionCookie, ICollection<long> ids) {
-        const string command = "ZReportAddPayment";
-        var payment = DeserializeReceiptChunks<PrintServerCashReceiptPayment>(internalLogEntry, command, sessionCookie, out var requestId, out var chunk);
-        if (payment == null) return chunk != null;
-
-        ErrorState errorState = null;
-        try {
+        return HandleRequest<PrintServerCashReceiptPayment>(internalLogEntry, sessionCookie, ids, "ZReportAddPayment", (payment, requestId, chunk) => {
             var printer = BusinessDomain.DeviceManager.ConnectCashReceiptPrinter();
             BusinessDomain.DeviceManager.TryDeviceCommand(() => printer.RegisterCash(payment.Amount), false, true);
-        } catch (HardwareErrorException ex) {
-            errorState = ex.Error;
-        }
-        DeleteInternalLogEntriesList(sessionCookie, command, requestId, chunk, ids, errorState, string.Empty);
-        return true;
+            return true;
+        });
     }
 
     private static bool HandlePendingFiscalPrinterAction(InternalLogEntry internalLogEntry, string filter, ICollection<long> ids, Func<InternalLogEntry, string, PendingFiscalPrinterActionStatus> handler) {
