@@ -46,7 +46,9 @@ namespace Warehouse.Business.Operations
 		PrintCashReceiptOnCreditNoteAlways = 4194304,
 		PrintCashReceiptOnCreditNoteIfNotPrintedByDefault = 8388608,
 		// Send the users of the sale's access-control lines (their cards scanned) to the access controllers
-		SendUsersToCardReader = 16777216
+		SendUsersToCardReader = 16777216,
+		// Print the fiscal receipt of a sale another program hands in
+		SaveAndPrint = PrintFiscal
 	}
 
 	public static class FinalizeActionExtensions
