@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using Warehouse.Business.Reporting;
+using Warehouse.Data;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+	/// <summary>
+	/// 020's end-of-day reports (EndOfDayReports on ReportPrinter): the actions other parts register
+	/// for them, and the rows of the business day at the till's location that a manager's report prints.
+	/// </summary>
+	[Collection ("ModulesDatabase")]
+	public class EndOfDayReportsTests
+	{
+		static readonly Type reports = typeof (BusinessDomain).Assembly.GetType ("EndOfDayReports");
+
+		// the end-of-day reports read the actions that 019 registers at /Warehouse/EndOfDayReport/Custom
+		[Fact]
+		public void TheEndOfDayReportsReadTheActionsRegisteredForThem ()
+		{
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "end-of-day-addins"));
+			var actions = (System.Collections.IEnumerable) reports.GetMethod ("GetCustomActions").Invoke (null, null);
+			Assert.Contains ("SettleProcessorsAction", actions.Cast<object> ().Select (a => a.GetType ().Name));
+		}
+
+		// a manager's sales-by-item report prints the items sold today at the till's location, and neither another day's nor another location's
+		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+		public void AManagersReportPrintsTheItemsSoldTodayAtTheTillsLocation (string kind) => BusinessServicesTests.Run (kind, provider => {
+			Item tea = new Item { Name = "Tea", RetailPrice = 5 }.CommitChanges ();
+			Location bar = new Location { Name = "Bar" }.CommitChanges ();
+			Location terrace = new Location { Name = "Terrace" }.CommitChanges ();
+			foreach ((Location location, DateTime date, double quantity) in new [] { (bar, BusinessDomain.Today, 2.0), (bar, BusinessDomain.Today.AddDays (-1), 3.0), (terrace, BusinessDomain.Today, 4.0) }) {
+				var sale = new Sale { LocationId = location.Id, Date = date };
+				sale.Details.Add (new SaleDetail { ItemId = tea.Id, ItemName = "Tea", Quantity = quantity, PriceOut = 5 });
+				sale.Commit ();
+			}
+
+			object report = Activator.CreateInstance (reports, new object [] { true, "Day", new int [0] });
+			var query = (DataQuery) reports.BaseType.GetMethod ("GetDataQuery", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke (report, new object [] { DataField.TsSaleUserId, DataField.ClosePaymentType, bar.Id, false });
+			var lines = ReceiptReport.GetReportLines (provider.ReportSalesByItems (query), DataField.MenuItemId, DataField.QuantityOfRetailItems, DataField.SalesAmount);
+			Assert.Equal (new [] { ("Tea 2", "10") }, lines.Select (l => (l.Key, l.Value)).ToArray ());
+		});
+	}
+}
