@@ -95,14 +95,6 @@ internal sealed class CustomEndOfDayReportChooser : ChooseEdit<CustomEndOfDayRep
 		entities.Sort(nameof(CustomEndOfDayReport.Name), SortDirection.Ascending);
 	}
 
-	protected override void SelectFirstRow()
-	{
-		base.SelectFirstRow();
-
-		// With no rows, OK is disabled because btnOK_Clicked has nothing to run.
-		btnOK.Sensitive = grid.Model.Count > 0;
-	}
-
 	protected override void btnOK_Clicked(object sender, EventArgs e)
 	{
 		var index = grid.FocusedRow;
@@ -222,9 +214,9 @@ internal sealed class CustomEndOfDayReportChooser : ChooseEdit<CustomEndOfDayRep
 	/// After any change the report menus are rebuilt and the cache is flushed, so the next GetAll
 	/// reads fresh data.
 	/// </summary>
-	protected override void OnEntitiesChanged(params long[] changedIds)
+	protected override void OnEntitiesChanged(int? groupId = null)
 	{
-		base.OnEntitiesChanged(changedIds);
+		base.OnEntitiesChanged(groupId);
 		MainMenuExtension.RebuildReportMenus();
 		CustomEndOfDayReport.Flush();
 	}

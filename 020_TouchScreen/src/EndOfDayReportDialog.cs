@@ -219,6 +219,10 @@ internal sealed partial class EndOfDayReportDialog : DialogBase, ITouchFriendlyC
 		dlgEditNewEndOfDayReport.Respond(ResponseType.Cancel);
 	}
 
+	// The layout is the embedded EndOfDayReportDialog.glade; the assembly is named first.
+	private const string m_assembly = "Warehouse.TouchScreen";
+	private const string m_widgetTree = "Warehouse.TouchScreen.EndOfDayReportDialog.glade";
+
 	private readonly bool m_isForManager;
 	private string m_buttonLabel;
 	private int[] m_actions;

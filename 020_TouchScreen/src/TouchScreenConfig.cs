@@ -490,7 +490,7 @@ internal sealed class TouchScreenConfig : TouchScreenConfiguration, IConfigurati
 	/// <summary>
 	/// Same lookup as Addin, but against a given provider rather than the global one.
 	/// </summary>
-	public static TouchScreenConfig GetAddin(ConfigurationProvider configProvider)
+	public static TouchScreenConfig GetAddin(ConfigurationHolder configProvider)
     {
 		return (TouchScreenConfig)configProvider.Addins[typeof(TouchScreenConfig)];
     }

@@ -144,7 +144,7 @@ internal sealed class TouchScreenSettingsPage : SettingsPage
 		{
 			if (Message.ShowDialog(Translator.GetString("TouchscreenSettingsPage_RemoveChoice_MultipleQuestion"),
 					null, Translator.GetString("TouchscreenSettingsPage_RemoveConfirmation_Question"), "gtk-remove",
-					MessageButtons.YesNo, false) !=
+					MessageButtons.YesNo) !=
 			    ResponseType.Yes)
 			{
 				return;
@@ -374,7 +374,7 @@ internal sealed class TouchScreenSettingsPage : SettingsPage
 			return;
 		}
 
-		_layoutExportFolder = Path.GetDirectoryName(exportFileFullName);
+		_layoutExportFolder = System.IO.Path.GetDirectoryName(exportFileFullName);
 
 		// The shared static profile is switched so Entity.Get reads the chosen layout; it is
 		// restored in finally even when export fails.
@@ -476,7 +476,7 @@ internal sealed class TouchScreenSettingsPage : SettingsPage
 			// The name becomes a profile name, so it is checked against the profile file name
 			// pattern; the zip file name is only a suggestion.
 			nameEntry.ValidationRegex = Entity.ProfileFilenameRegularExpression;
-			nameEntry.Text = Path.GetFileNameWithoutExtension(importFileFullName);
+			nameEntry.Text = System.IO.Path.GetFileNameWithoutExtension(importFileFullName);
 
 			if (nameEntry.Run() != ResponseType.Ok)
 			{
@@ -502,7 +502,7 @@ internal sealed class TouchScreenSettingsPage : SettingsPage
 			Entity.DeleteProfile(profile);
 		}
 
-		_layoutExportFolder = Path.GetDirectoryName(importFileFullName);
+		_layoutExportFolder = System.IO.Path.GetDirectoryName(importFileFullName);
 
 		string oldProfile = Entity.StaticEntity.DatabaseProfile;
 		try
@@ -680,7 +680,7 @@ internal sealed class TouchScreenSettingsPage : SettingsPage
 				.Select(c => new KeyValuePair<string, string>(c.GetCode(), c.GetDisplayName()))
 				.OrderBy(c => c.Value), "Key", "Value", currentConfiguration.LoyaltyProviderCode);
 
-		cboPriceCheckerPriceGroup.Load(Currency.GetAllSalePriceGroups(true, false), "Key", "Value", currentConfiguration.PriceCheckerPriceGroup);
+		cboPriceCheckerPriceGroup.Load(Currency.GetAllSalePriceGroups(), "Key", "Value", currentConfiguration.PriceCheckerPriceGroup);
 		_selectedPriceCheckerLocationId = currentConfiguration.PriceCheckerLocationId;
 		UpdatePriceCheckerLocationLabel();
 		OverridePriceCheckerLocationSensitivity();
@@ -694,7 +694,7 @@ internal sealed class TouchScreenSettingsPage : SettingsPage
 	{
 		// A non-positive tag id means no limit; cancelling or selecting nothing stores -1 and the
 		// label shows all tags.
-		using (var edit = new ChooseEditItemsTag(_limitSearchItemsTag > 0 ? _limitSearchItemsTag : (long?) null, true, false, false))
+		using (var edit = new ChooseEditItemsTag(true, null))
 		{
 			_limitSearchItemsTag = edit.Run() == ResponseType.Ok && edit.SelectedItems.Length > 0 ? edit.SelectedItems[0].Id : -1;
 		}

@@ -47,5 +47,36 @@ namespace Warehouse.Tests
 			var lines = ReceiptReport.GetReportLines (provider.ReportSalesByItems (query), DataField.MenuItemId, DataField.QuantityOfRetailItems, DataField.SalesAmount);
 			Assert.Equal (new [] { ("Tea 2", "10") }, lines.Select (l => (l.Key, l.Value)).ToArray ());
 		});
-	}
+	
+		// the button's editor shows the reports it prints checked, and OK gives the reports checked then, in the printer's order
+		[Fact]
+		public void TheReportButtonsEditorGivesTheReportsCheckedInIt () => BusinessServicesTests.Run ("SQLite", provider => {
+			Gtk.Application.Init ();
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "end-of-day-addins"));
+			Type dialogType = typeof (BusinessDomain).Assembly.GetType ("EndOfDayReportDialog");
+			Type types = typeof (BusinessDomain).Assembly.GetType ("ReportTypes");
+			int Report (string name) => (int) Enum.Parse (types, name);
+			bool [] shown = null;
+			EventHandler onShown = (sender, args) => GLib.Idle.Add (() => {
+				Gtk.Dialog dialog = ((Warehouse.Presentation.Dialogs.DialogBase) sender).DialogControl;
+				shown = new [] { "chkPrintSalesByItem", "chkPrintZReport", "chkPrintAllSales" }.Select (name => ChooseEditTests.Find<Gtk.CheckButton> (dialog, name).Active).ToArray ();
+				ChooseEditTests.Find<Gtk.CheckButton> (dialog, "chkPrintDiscounts").Active = true;
+				ChooseEditTests.Find<Gtk.Entry> (dialog, "txtButton").Text = "Evening";
+				ChooseEditTests.Find<Gtk.Button> (dialog, "btnOK").Click ();
+				return false;
+			});
+			Warehouse.Presentation.Dialogs.DialogBase.DialogShown += onShown;
+			try {
+				var editor = (Warehouse.Presentation.Dialogs.DialogBase) Activator.CreateInstance (dialogType, new object [] { true, "Day", new [] { Report ("ZReport"), Report ("PrintSalesByItem") } });
+				using (editor) {
+					Assert.Equal (Gtk.ResponseType.Ok, editor.Run ());
+					Assert.Equal ("Evening", dialogType.GetMethod ("GetButtonText").Invoke (editor, null));
+					Assert.Equal (new [] { Report ("PrintSalesByItem"), Report ("PrintDiscounts"), Report ("ZReport") }, (int []) dialogType.GetMethod ("GetSelectedActions").Invoke (editor, null));
+				}
+			} finally {
+				Warehouse.Presentation.Dialogs.DialogBase.DialogShown -= onShown;
+			}
+			Assert.Equal (new [] { true, true, false }, shown);
+		});
+}
 }

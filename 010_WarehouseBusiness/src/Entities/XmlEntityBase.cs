@@ -266,6 +266,15 @@ namespace Warehouse.Business.Entities
 			}
 		}
 
+		/// <summary>Stores the entities in place of all those stored before (a layout read from a file).</summary>
+		public void SaveToDatabase (IEnumerable<T> entities)
+		{
+			lock (WriteLock) {
+				EntityCache = entities.ToArray ();
+				SaveToDatabase ();
+			}
+		}
+
 		private void SaveToDatabase ()
 		{
 			if (!LazyCommit) {

@@ -253,6 +253,16 @@ namespace Warehouse.TouchScreen
             return CustomConfig.GetAllProfiles(StringDecoder.Decode(-56703908));
         }
 
+        /// <summary>What a layout profile's name may be: a file's name, as the profile is exported to a file of that name.</summary>
+        public const string ProfileFilenameRegularExpression = @"^[^\\/:*?""<>|]+$";
+
+        /// <summary>The entity's attachment, or a new one under its key when it has none.</summary>
+        public static CustomConfig GetOrNewAttachment(long entityId)
+        {
+            string key = StringDecoder.Decode(-56703859) + entityId.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            return GetAttachment(key) ?? new CustomConfig { Key = key };
+        }
+
         /// <summary>The attachment (an icon kept in the database) stored under the key.</summary>
         public static CustomConfig GetAttachment(string key)
         {
