@@ -7,5 +7,10 @@ internal static class TranslatableStrings
 	public const string ExitWindowTitle = "Note";
 	public const string LockCode = "Enter the note:";
 	public const string MonitoreaMenu = "Kitchen display";
+	public const string KitchenPrinterButtonsOrderSetup = "Kitchen printer buttons";
+	public const string KitchenPrinterButtons = "Number of kitchen printer buttons:";
+	public const string KitchenPrinterButtonNames = "Names of the kitchen printer buttons";
+	public const string ButtonNumber = "Button {0}";
+	public const string NamesDuplicate = "The name \"{0}\" is given twice. Do you want to keep it?";
 
 }

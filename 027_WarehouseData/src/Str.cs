@@ -10,6 +10,9 @@ public static class Str
 {
     public static bool IsEmpty(string value) => string.IsNullOrWhiteSpace(value);
 
+    /// <summary>The number in the format given, in the current culture (such as "000" for 007).</summary>
+    public static string Int32ToString(int value, string format) => value.ToString(format, CultureInfo.CurrentCulture);
+
     /// <summary>Whether the text is a whole Base64 value.</summary>
     public static bool IsBase64(this string value)
     {

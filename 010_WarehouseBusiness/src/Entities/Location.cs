@@ -11,7 +11,7 @@ namespace Warehouse.Business.Entities
 		public const long DefaultId = 1;
 
 		private static readonly EntityTable<Location> table = new EntityTable<Location> ("objects",
-			"Code", "Name", "Name2", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid", "CurrencyID=CurrencyId");
+			"Code", "Name", "Name2", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid", "CurrencyID=CurrencyId", "ParentID=ParentId");
 
 		public long Id { get; set; } = -1;
 		public string Code { get; set; } = string.Empty;
@@ -19,6 +19,14 @@ namespace Warehouse.Business.Entities
 		public string Name2 { get; set; } = string.Empty;
 		public PriceGroup PriceGroup { get; set; } = PriceGroup.RetailPrice;
 		public long GroupId { get; set; } = 1;
+		/// <summary>The location this one is a part of (a table of a hall); none for a location of its own.</summary>
+		public long? ParentId { get; set; }
+		/// <summary>Whether this is the main location, the one of <see cref="DefaultId"/>; making a location the main one gives it that id.</summary>
+		public bool IsMainLocation
+		{
+			get { return Id == DefaultId; }
+			set { if (value) Id = DefaultId; }
+		}
 		public bool Deleted { get; set; }
 		/// <summary>Names the location to other databases, so that an import finds it again.</summary>
 		public string Guid { get; set; } = System.Guid.NewGuid ().ToString ();
@@ -38,6 +46,18 @@ namespace Warehouse.Business.Entities
 		public static List<Location> GetAll ()
 		{
 			return table.GetAll ("Deleted = 0");
+		}
+
+		/// <summary>
+		/// Checks the location before it is saved: a name, and one no other location has (a warning
+		/// the callback may let pass); false when the callback stops the save.
+		/// </summary>
+		public bool Validate (ValidateCallback callback, StateHolder state)
+		{
+			if (Str.IsEmpty (Name))
+				return callback (new ValidationErrorArgs (Translator.GetString ("Location name cannot be empty!"), ErrorSeverity.Error, 0, state));
+			Location same = table.GetFirst ("Name = @name AND ID <> @id AND Deleted = 0", new DbParam ("name", Name), new DbParam ("id", Id));
+			return same == null || callback (new ValidationErrorArgs (string.Format (Translator.GetString ("Location with the name \"{0}\" already exists!"), Name), ErrorSeverity.Warning, 0, state, same));
 		}
 
 		/// <summary>The locations tied to any of the tags.</summary>

@@ -91,6 +91,24 @@ namespace Warehouse.Business.Entities
 			return table.GetAll ("Deleted = 0");
 		}
 
+		/// <summary>How many partners there are, the deleted ones left out.</summary>
+		public static long GetCount ()
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteScalar<long> ("SELECT COUNT(*) FROM partners WHERE Deleted = 0");
+		}
+
+		/// <summary>
+		/// Checks the partner before it is saved: a name, and one no other partner has (a warning the
+		/// callback may let pass); false when the callback stops the save.
+		/// </summary>
+		public bool Validate (ValidateCallback callback, StateHolder state)
+		{
+			if (Str.IsEmpty (Name))
+				return callback (new ValidationErrorArgs (Translator.GetString ("Partner name cannot be empty!"), ErrorSeverity.Error, 0, state));
+			Partner same = table.GetFirst ("Company = @name AND ID <> @id AND Deleted = 0", new DbParam ("name", Name), new DbParam ("id", Id));
+			return same == null || callback (new ValidationErrorArgs (string.Format (Translator.GetString ("Partner with the name \"{0}\" already exists!"), Name), ErrorSeverity.Warning, 0, state, same));
+		}
+
 		/// <summary>The partners of the group (of all groups with null) whose name has the text, without the default partner where asked.</summary>
 		public static BindingListModel<Partner> GetAll (long? groupId, string name, bool excludeSystemPartner)
 		{
