@@ -94,7 +94,7 @@ sealed class CardPaymentLayout: ReservationLayoutBase
 		using (var tc = new TranslationContext(session.GetLanguage()))
 		{
 			var set = LocalizationSet.FromJson(config.CustomClientCardLocalizationString);
-			var mainMessage = set.GetLocalizedPropertyValue<string>(config, () => config.CustomClientCardMainMessage, session.GetLanguage());
+			var mainMessage = set.GetLocalizedPropertyValue(config, () => config.CustomClientCardMainMessage, session.GetLanguage());
 			// Each custom text from the localization set falls back to a built-in translated
 			// string when blank.
 			if (string.IsNullOrWhiteSpace(mainMessage))
@@ -102,7 +102,7 @@ sealed class CardPaymentLayout: ReservationLayoutBase
 				mainMessage = Translator.GetString("Enter your card to release your batch");
 			}
 			pedir.Text = mainMessage;
-			var subMessage = set.GetLocalizedPropertyValue<string>(config, () => config.CustomClientCardSubMessage, session.GetLanguage());
+			var subMessage = set.GetLocalizedPropertyValue(config, () => config.CustomClientCardSubMessage, session.GetLanguage());
 			if (string.IsNullOrWhiteSpace(subMessage))
 			{
 				subMessage = Translator.GetString("Present your card to the reader or enter it manually");
@@ -110,14 +110,14 @@ sealed class CardPaymentLayout: ReservationLayoutBase
 			mensaje.Text = subMessage;
 			if (entrarManualmente != null)
 			{
-				var enterManuallyValue = set.GetLocalizedPropertyValue<string>(config, () => config.CustomClientCardEnterManuallyMessage, session.GetLanguage());
+				var enterManuallyValue = set.GetLocalizedPropertyValue(config, () => config.CustomClientCardEnterManuallyMessage, session.GetLanguage());
 				if (string.IsNullOrWhiteSpace(enterManuallyValue))
 				{
 					enterManuallyValue = Translator.GetString("Enter manually");
 				}
 				entrarManualmente.Text = enterManuallyValue;
 			}
-			var continueWithoutCardValue = set.GetLocalizedPropertyValue<string>(config, () => config.CustomClientCardContinueWithoutCardMessage, session.GetLanguage());
+			var continueWithoutCardValue = set.GetLocalizedPropertyValue(config, () => config.CustomClientCardContinueWithoutCardMessage, session.GetLanguage());
 			if (string.IsNullOrWhiteSpace(continueWithoutCardValue))
 			{
 				continueWithoutCardValue = Translator.GetString("Continue without card");

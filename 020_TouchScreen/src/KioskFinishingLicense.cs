@@ -32,9 +32,9 @@ internal sealed class KioskFinishingLicense : ILicenseConsumer
 	public void Reinit()
 	{
 		LicenseManager licenseManager = new LicenseManager();
-		orderLicensed = licenseManager.GetTrialLicense() != null;
-		cardLicensed = licenseManager.HasLicenseCount(2);
-		weightLicensed = licenseManager.HasLicenseCount(3);
+		orderLicensed = licenseManager.FindTrialLicense() != null;
+		cardLicensed = licenseManager.HasAtLeast(2);
+		weightLicensed = licenseManager.HasAtLeast(3);
 		KioskSettings kioskConfiguration = KioskSettings.GetCurrentProfile();
 		// Only Order and SaleWithCard can be licensed; any other finishing mode reports Error.
 		switch (kioskConfiguration.FinishOperationAs)

@@ -983,6 +983,33 @@ sealed class KioskSettings : XmlEntityBase<KioskSettings>, ICloneable
 		return mode == ScreenMode.Dark ? ImageResources.Back : ImageResources.BackDark;
 	}
 
+	/// <summary>The background of the kiosk's screens behind their panel: the panel colour of the mode's message theme.</summary>
+	public Cairo.Color GetPanelBgColor()
+	{
+		return GetMessageTheme().PanelBgColor;
+	}
+
+	/// <summary>The camera picture beside a screen's panel (the customer looks into it).</summary>
+	public Gdk.Pixbuf GetCameraImage()
+	{
+		return Warehouse.Presentation.FormHelper.LoadImage(mode == ScreenMode.Dark ? "Camera.png" : "CameraDark.png").Pixbuf;
+	}
+
+	public Warehouse.Widgets.CustomDraw.ResizeableImage GetCancelImage(Gtk.Widget parent)
+	{
+		return new Warehouse.Widgets.CustomDraw.ResizeableImage(parent, Warehouse.Presentation.FormHelper.LoadImage(mode == ScreenMode.Dark ? "Cancel.png" : "CancelDark.png").Pixbuf);
+	}
+
+	public Warehouse.Widgets.CustomDraw.ResizeableImage GetInfoButtonImage(Gtk.Widget parent)
+	{
+		return new Warehouse.Widgets.CustomDraw.ResizeableImage(parent, Warehouse.Presentation.FormHelper.LoadImage(mode == ScreenMode.Dark ? "Info.png" : "InfoDark.png").Pixbuf);
+	}
+
+	public Warehouse.Widgets.CustomDraw.ResizeableImage GetSelectButtonImage(Gtk.Widget parent)
+	{
+		return new Warehouse.Widgets.CustomDraw.ResizeableImage(parent, Warehouse.Presentation.FormHelper.LoadImage(mode == ScreenMode.Dark ? "Select.png" : "SelectDark.png").Pixbuf);
+	}
+
 	public OrderListTheme GetOrderListTheme()
 	{
 		return mode == ScreenMode.Dark ? OrderListDarkTheme.Instance : OrderListLightTheme.Instance;

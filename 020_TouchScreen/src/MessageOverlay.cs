@@ -79,7 +79,7 @@ internal sealed class MessageOverlay : LayoutDialogBase
 				goToReportsButton.RestartAutoPress();
 				closeButton.RestartAutoPress();
 				// The panel is fully opaque in dark mode and slightly translucent otherwise.
-				background.Alpha = kiosk.Mode == Kiosk.ScreenMode.Dark ? 1 : 0.8;
+				background.Alpha = kiosk.Mode == Warehouse.TouchScreen.Kiosk.ScreenMode.Dark ? 1 : 0.8;
 			}
 			else
 			{

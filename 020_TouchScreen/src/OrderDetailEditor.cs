@@ -267,7 +267,7 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 		// Quantity text is capped at 21 and shrunk to fit its area. The item name below reuses the
 		// same cache, so the cap applies to it too.
 		textSizeCache.MaxExactSize = 21f;
-		SizeI sizeI = textSizeCache.FitExactSizeMarkup(cr.Layout, text, new int?((int)quantityArea.Width), new int?((int)quantityArea.Height),
+		SizeI sizeI = textSizeCache.FitExactSizeMarkup(cr.Layout, text, (int)quantityArea.Width, (int)quantityArea.Height,
 			EllipsizeMode.None);
 		cr.Layout.Ellipsize = EllipsizeMode.None;
 		cr.Layout.Alignment = Alignment.Center;
@@ -323,7 +323,7 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 		{
 			using (var translationContext = new TranslationContext(session.GetLanguage()))
 			{
-				DeviceManager.HandleHardwareError(
+				BusinessDomain.DeviceManager.HandleHardwareError(
 					new HardwareErrorException(
 						new ErrorState("Quantity has to be 1 for the fiscal device", HardwareErrorSeverity.Error),
 						null), MessageButtons.OK);
@@ -370,15 +370,10 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 		// Price rules are applied only when the quantity really changes, compared with the value
 		// before rounding.
 		var flag = !Number.IsEqualTo(restaurantOrderDetail2.Quantity, quantity);
-		double quantity2 = restaurantOrderDetail2.Quantity;
 		restaurantOrderDetail2.Quantity = Quantity.Round(quantity);
-		if (flag && restaurantOrderDetail2.ApplyPriceRules(session.GetOrder(), session.GetPartner().PriceGroup,
-			    session.GetLocation().PriceGroup) == PriceRule.Result.FormulaSyntaxError)
-		{
-			// On a formula syntax error the quantity goes back to its old value, but availability
-			// is still checked and quantityChanged still fires.
-			restaurantOrderDetail2.Quantity = quantity2;
-		}
+		if (flag)
+			restaurantOrderDetail2.ApplyPriceRules(PriceRule.GetAll(session.GetOrder()), session.GetOrder(), session.GetPartner().PriceGroup,
+			    session.GetLocation().PriceGroup);
 		CheckAvailability(restaurantOrderDetail2);
 		quantityChanged?.Invoke(this, EventArgs.Empty);
 		// Only a combo head (ComboId set, ComboSetId zero) passes its quantity on to its parts.
@@ -500,7 +495,7 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 						}
 						else
 						{
-							messageRaised?.Invoke(this, new MessageEventArgs(() => string.Format(
+							messageRaised?.Invoke(this, new MessageEventArgs(string.Format(
 								Translator.GetString("Cannot select more than {0} items"), value2), ErrorSeverity.Warning));
 							((CustomDrawToggleButton)cr).Active = false;
 							return;

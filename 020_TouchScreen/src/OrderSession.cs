@@ -195,9 +195,8 @@ internal sealed class OrderSession
         this.order.PartnerId = partner.Id;
         this.order.PartnerName = partner.Name;
         this.order.PartnerName2 = partner.Name2;
-        // Price rules receive the previous partner, so this.partner is replaced only afterwards;
-        // moving the assignment above this call would pass the new partner twice.
-        PriceRule.ReapplyOnPartnerChanged<RestaurantOrderDetail, RestaurantOrderDetail>(this.order, this.partner, (string text, Action action) => action.Invoke(), false);
+        // The rules are applied again for the new partner.
+        PriceRule.ApplyBeforeOperationSaved(this.order, null, false, null);
         this.partner = partner;
     }
 

@@ -208,7 +208,12 @@ namespace Warehouse.Widgets.CustomDraw
             Notification = Information,
             WhiteOrange = Information,
             Warning = Stop,
-            Hand = Hint
+            Hand = Hint,
+            Info = Information,
+            Message = Information,
+            Ok = Completed,
+            TITLE = TextOnly,
+            Custom = TextOnly
         }
 
         /// <summary>

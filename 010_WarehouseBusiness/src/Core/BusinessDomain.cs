@@ -36,6 +36,12 @@ namespace Warehouse.Business
 
 		public static ConfigurationHolder AppConfiguration { get; set; }
 
+		/// <summary>The languages the program has a translation in (the locale folder's catalogs of the program's package).</summary>
+		public static IEnumerable<System.Globalization.CultureInfo> GetAvailableLocales ()
+		{
+			return Warehouse.Component.ComponentHelper.GetAvailableLocales (AppConfiguration.LocalePackageFileName, StoragePaths.LocaleFolder);
+		}
+
 		public static DataProvider DataAccessProvider { get; set; }
 
 		public static User LoggedUser { get; set; }

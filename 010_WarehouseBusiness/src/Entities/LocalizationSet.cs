@@ -3,13 +3,40 @@ using System.Linq.Expressions;
 namespace Warehouse.Business.Entities
 {
 	/// <summary>
-	/// The texts of an entity's properties in other languages. No such texts are stored in this
-	/// build (their store is not in the first commit), so a set gives the entity's own value, or
-	/// the suggested one, for every language.
+	/// The texts of an entity's properties in other languages. An entity's texts are stored in no
+	/// table in this build (their store is not in the first commit), so its set gives the entity's
+	/// own value, or the suggested one; a set read from JSON (a setting's texts) gives its own.
 	/// </summary>
 	public class LocalizationSet
 	{
 		public static LocalizationSetCache Cache { get; } = new LocalizationSetCache ();
+
+		/// <summary>Texts kept as JSON (a setting's texts in other languages): by property name, then by language.</summary>
+		private Dictionary<string, Dictionary<string, string>> texts = new Dictionary<string, Dictionary<string, string>> ();
+
+		/// <summary>The set of the texts kept in <paramref name="json"/>; an empty set for none.</summary>
+		public static LocalizationSet FromJson (string json)
+		{
+			return new LocalizationSet { texts = string.IsNullOrWhiteSpace (json) ? new Dictionary<string, Dictionary<string, string>> () :
+				Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>> (json) };
+		}
+
+		public string ToJson ()
+		{
+			return Newtonsoft.Json.JsonConvert.SerializeObject (texts);
+		}
+
+		/// <summary>Keeps the text of the property in the language; an empty text removes it.</summary>
+		public void SetPropertyValue (Expression<Func<string>> property, string language, string text)
+		{
+			string name = ((MemberExpression) property.Body).Member.Name;
+			if (!texts.TryGetValue (name, out Dictionary<string, string> byLanguage))
+				texts [name] = byLanguage = new Dictionary<string, string> ();
+			if (string.IsNullOrEmpty (text))
+				byLanguage.Remove (language);
+			else
+				byLanguage [language] = text;
+		}
 
 		/// <summary>Deletes the texts kept for the entity in other languages; none are kept in this build.</summary>
 		public static void DeleteForEntity<T> (long id)
@@ -19,7 +46,9 @@ namespace Warehouse.Business.Entities
 		/// <summary>The property's text in the language; the entity's own value when there is none.</summary>
 		public string GetLocalizedPropertyValue<T> (T entity, Expression<Func<string>> property, string language)
 		{
-			return property.Compile () ();
+			string name = (property.Body as MemberExpression)?.Member.Name;
+			return name != null && texts.TryGetValue (name, out Dictionary<string, string> byLanguage) && language != null && byLanguage.TryGetValue (language, out string text)
+				? text : property.Compile () ();
 		}
 
 		/// <summary>The property's text in the language; the suggested text when there is none.</summary>

@@ -21,6 +21,7 @@ namespace Warehouse.Business.Licensing
 		Correct = Valid,
 		ActiveSubscription = Valid,
 		Terminated = Invalid,
+		Error = Invalid,
 		Completed = Valid
 	}
 }
