@@ -21,23 +21,6 @@ namespace Warehouse.Business.Entities
 				Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>> (json) };
 		}
 
-		public string ToJson ()
-		{
-			return Newtonsoft.Json.JsonConvert.SerializeObject (texts);
-		}
-
-		/// <summary>Keeps the text of the property in the language; an empty text removes it.</summary>
-		public void SetPropertyValue (Expression<Func<string>> property, string language, string text)
-		{
-			string name = ((MemberExpression) property.Body).Member.Name;
-			if (!texts.TryGetValue (name, out Dictionary<string, string> byLanguage))
-				texts [name] = byLanguage = new Dictionary<string, string> ();
-			if (string.IsNullOrEmpty (text))
-				byLanguage.Remove (language);
-			else
-				byLanguage [language] = text;
-		}
-
 		/// <summary>Deletes the texts kept for the entity in other languages; none are kept in this build.</summary>
 		public static void DeleteForEntity<T> (long id)
 		{
