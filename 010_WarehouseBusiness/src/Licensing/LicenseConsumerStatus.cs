@@ -22,6 +22,7 @@ namespace Warehouse.Business.Licensing
 		ActiveSubscription = Valid,
 		Terminated = Invalid,
 		Error = Invalid,
-		Completed = Valid
+		Completed = Valid,
+		ValidCommercial = Valid
 	}
 }
