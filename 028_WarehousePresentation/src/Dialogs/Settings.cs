@@ -38,11 +38,20 @@ namespace Warehouse.Presentation.Dialogs
 			btnOK.Clicked += btnOK_Clicked;
 			dlgSettings.ActionArea.PackStart (btnOK);
 
-			foreach (SettingsPage page in pages) {
+			foreach (SettingsPage page in pages.ToList ()) {
 				nbkMain.AppendPage (page, new Label (page.PageTitle));
-				page.InitializeStrings (this);
-				// No other workstation is chosen: the pages show the settings this one uses.
-				page.LoadSettings (BusinessDomain.AppConfiguration, null);
+				bool loaded = false;
+				// No other workstation is chosen: the pages show the settings this one uses. A page
+				// that fails to load is logged and left out, as an add-in that fails.
+				PresentationDomain.RunAddin (() => {
+					page.InitializeStrings (this);
+					page.LoadSettings (BusinessDomain.AppConfiguration, null);
+					loaded = true;
+				});
+				if (loaded)
+					continue;
+				nbkMain.RemovePage (nbkMain.PageNum (page));
+				pages.Remove (page);
 			}
 			dlgSettings.VBox.ShowAll ();
 			dlgSettings.ActionArea.ShowAll ();
