@@ -26,8 +26,6 @@ internal sealed class AutoLearnWeightWorker : IDisposable
 		disposed = false;
 		workerThread = new Thread(ProcessQueue);
 		workerThread.Start();
-		// Runs after Start, so the thread may begin before translation is set up for it.
-		Translator.InitThread(workerThread);
 	}
 
 	public void EnqueueItem(long itemId)
@@ -86,7 +84,7 @@ internal sealed class AutoLearnWeightWorker : IDisposable
 
 				// Newest samples first, so Take below averages the most recent ones; samples
 				// without a number are ignored.
-				List<double> weights = OperationProperty.GetAll(null, null, null, StringDecoder.Decode(-56694580), new[] { operationId }).Where(p => p.NumberValue.HasValue).OrderByDescending(p => p.CreatedAt).Select(p => p.NumberValue.Value).ToList();
+				List<double> weights = OperationProperty.GetAll(null, null, null, StringDecoder.Decode(-56694580), new[] { operationId }).Where(p => p.NumberValue.HasValue).OrderByDescending(p => p.Timestamp).Select(p => p.NumberValue.Value).ToList();
 				if (weights.Count == 0)
 				{
 					continue;

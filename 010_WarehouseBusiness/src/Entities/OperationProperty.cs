@@ -50,6 +50,12 @@ namespace Warehouse.Business.Entities
 			set { StringValue = ToStringValue (value); }
 		}
 
+		/// <summary>The value as a number, or null when it holds none.</summary>
+		public double? NumberValue
+		{
+			get { return double.TryParse (StringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) ? value : (double?) null; }
+		}
+
 		/// <summary>The value as a moment, or null when it holds none.</summary>
 		public DateTime? DateValue
 		{
