@@ -7,6 +7,8 @@ internal static class TranslatableStrings
 	public const string ExitWindowTitle = "Note";
 	public const string LockCode = "Enter the note:";
 	public const string MonitoreaMenu = "Kitchen display";
+	public const string MonitoreaReport = "Kitchen display report";
+	public const string NameOf_heading = "{0}";
 	public const string KitchenPrinterButtonsOrderSetup = "Kitchen printer buttons";
 	public const string KitchenPrinterButtons = "Number of kitchen printer buttons:";
 	public const string KitchenPrinterButtonNames = "Names of the kitchen printer buttons";

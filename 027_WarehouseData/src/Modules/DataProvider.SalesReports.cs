@@ -127,4 +127,23 @@ GROUP BY o.ObjectID, o.UserID, o.Date, o.Acct", new DbParam("sale", OperationTyp
 FROM payments p
 WHERE p.OperType IN (@cash, @withdrawal, @payout)
 GROUP BY p.OperType, p.ObjectID, p.UserID, p.Date", new DbParam("cash", OperationType.Cash), new DbParam("withdrawal", OperationType.Withdrawal), new DbParam("payout", OperationType.Payout));
+
+    /// <summary>
+    /// Each restaurant order line with the times the kitchen reached its stages (kds_lines keeps
+    /// the stage a line is at with the time it got there, so only that stage has a time).
+    /// </summary>
+    public DataQueryResult ReportItemsPreparation(DataQuery query) =>
+        ExecuteDataQuery(query, @"SELECT o.Acct AS DocumentSerial, o.Date AS DocumentDate, o.UserRealTime AS DocumentTime,
+  o.GoodID AS ItemId, COALESCE(g.Name, '') AS ItemName, COALESCE(g.Code, '') AS ItemCode, g.GroupID AS ItemGroupId,
+  COALESCE(l.Name, '') AS LocationName, COALESCE(l.Name, '') AS DocumentArea,
+  COALESCE(u.Name, '') AS OperationsUserName, COALESCE(op.Name, '') AS OperationsOperator,
+  CASE WHEN k.State = 1 THEN k.ChangedAt END AS Preparing, CASE WHEN k.State = 2 THEN k.ChangedAt END AS ReadyToServe,
+  CASE WHEN k.State = 3 THEN k.ChangedAt END AS Served
+FROM operations o
+  LEFT JOIN goods g ON g.ID = o.GoodID
+  LEFT JOIN objects l ON l.ID = o.ObjectID
+  LEFT JOIN users u ON u.ID = o.UserID
+  LEFT JOIN users op ON op.ID = o.OperatorID
+  LEFT JOIN kds_lines k ON k.OperType = o.OperType AND k.DetailID = o.ID
+WHERE o.OperType = @order AND o.GoodID <> 0", new DbParam("order", OperationType.RestaurantOrder));
 }

@@ -78,6 +78,12 @@ namespace Warehouse.Business.Reporting
 			AppendFilter (new FilterFind (constantVisibility, columnVisible, DataFilterLabel.OperationIdUserAuthor, DataField.OperationsUserName));
 		}
 
+		/// <summary>The filter by the user logged in when the operation was made (its operator).</summary>
+		protected void AppendFiltersForOperationLoggedInUser (bool constantVisibility = false, bool columnVisible = true)
+		{
+			AppendFilter (new FilterFind (constantVisibility, columnVisible, DataFilterLabel.OperationIdUserResponsible, DataField.OperationsOperator));
+		}
+
 		/// <summary>The filters that parts add to the reports of an operation type, each made anew for the report.</summary>
 		public static Dictionary<OperationType, List<Func<FilterBase>>> OperTypeAddonFilters { get; } = new Dictionary<OperationType, List<Func<FilterBase>>> ();
 
