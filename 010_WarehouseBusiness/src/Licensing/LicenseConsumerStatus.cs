@@ -23,6 +23,7 @@ namespace Warehouse.Business.Licensing
 		Terminated = Invalid,
 		Error = Invalid,
 		Completed = Valid,
-		ValidCommercial = Valid
+		ValidCommercial = Valid,
+		Admin = Valid
 	}
 }
