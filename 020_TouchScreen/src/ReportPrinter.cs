@@ -342,11 +342,11 @@ internal partial class ReportPrinter
             }
          }
          
-         // The kitchen path is the fallback and needs PrintFreeText. If the printer fits neither
+         // The kitchen path is the fallback and needs its free text command. If the printer fits neither
          // path, nothing is printed.
          if (controller.CustomerOrderPrinter is IKitchenPrinterController kitchenPrinter)
          {
-            if (kitchenPrinter.SupportedCommands.Contains(DeviceCommands.PrintFreeText))
+            if (kitchenPrinter.SupportedCommands.Contains(DeviceCommands.KitchenPrintFreeText))
                CreateKitchenPrinterCommand(controller, kitchenPrinter, setTotalAmount, reportTypeString, paymentTypeId, reportLines);
          }
       }, false, true, MessageButtons.OK | MessageButtons.RetryCancel | MessageButtons.Ignore);

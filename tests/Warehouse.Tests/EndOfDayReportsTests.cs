@@ -78,5 +78,35 @@ namespace Warehouse.Tests
 			}
 			Assert.Equal (new [] { true, true, false }, shown);
 		});
+
+		// a report is printed on the customer order printer: its title, then a line for each row
+		[Fact]
+		public void AReportIsPrintedOnTheCustomerOrderPrinter () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "end-of-day-addins"));
+			Item tea = new Item { Name = "Tea", RetailPrice = 5 }.CommitChanges ();
+			Location bar = new Location { Name = "Bar" }.CommitChanges ();
+			var sale = new Sale { LocationId = bar.Id, Date = BusinessDomain.Today };
+			sale.Details.Add (new SaleDetail { ItemId = tea.Id, ItemName = "Tea", Quantity = 2, PriceOut = 5 });
+			sale.Commit ();
+			using (var printer = new Warehouse.Stubs.FakeKitchenPrinter ()) {
+				DeviceManagerTests.AddDevice ("EscPosKitchenPrinter", Business.Devices.DevicePurpose.CustomerOrderPrinter, printer.PortSetting);
+				try {
+					object report = Activator.CreateInstance (reports, new object [] { true, "Day", new int [0] });
+					var item = Enum.Parse (typeof (BusinessDomain).Assembly.GetType ("ReportTypes"), "PrintSalesByItem");
+					string caption = null;
+					double done = 0;
+					Assert.True ((bool) reports.BaseType.GetMethod ("TryPrintReport", BindingFlags.NonPublic | BindingFlags.Instance)
+						.Invoke (report, new object [] { item, new Action<string> (text => caption = text), bar.Id, new Action<double> (part => done = part) }));
+					for (int i = 0; i < 100 && printer.Tickets.Length == 0; i++)
+						System.Threading.Thread.Sleep (20);
+					string [] lines = Assert.Single (printer.Tickets).Select (line => System.Text.RegularExpressions.Regex.Replace (line.Trim (), " +", " ")).Where (line => line.Length > 0).ToArray ();
+					Assert.Equal (new [] { "Prodaja po artiklih", "Tea 2 10" }, lines);
+					Assert.NotNull (caption);
+					Assert.Equal (1, done);
+				} finally {
+					BusinessDomain.DeviceManager.DisconnectDevices ();
+				}
+			}
+		});
 }
 }
