@@ -35,11 +35,14 @@ namespace Warehouse.Tests
 			string Shown (string language)
 			{
 				session.GetType ().GetMethod ("SetLanguage").Invoke (session, new object [] { language });
+				// shown as the kiosk shows its screens, and hidden again, so that it stops reading the card reader
 				layoutType.GetMethod ("OnLayoutShown").Invoke (layout, null);
+				layoutType.GetMethod ("OnLayoutHidden").Invoke (layout, null);
 				return (string) message.GetType ().GetProperty ("Text").GetValue (message);
 			}
 			Assert.Equal ("Ihre Karte, bitte", Shown ("de"));
 			Assert.Equal ("Your card, please", Shown ("fr"));
+			((IDisposable) layout).Dispose ();
 		}
 
 		// the kiosk's licence consumer reads the kiosk's settings, which stop at their hidden names in the program; handed them, without a licence it licenses no way of finishing an order

@@ -43,11 +43,12 @@ namespace Warehouse.Tests
 
 			Mono.Addins.Addin root = Mono.Addins.AddinManager.Registry.GetAddinRoots ().Single (a => a.LocalId == "Warehouse");
 			Assert.Contains ("/Warehouse/Business/LicenseConsumer", root.Description.ExtensionPoints.Cast<Mono.Addins.Description.ExtensionPoint> ().Select (p => p.Path));
-			// The exchange's consumer (017) reads its licence keys through hidden strings as it is made:
-			// the host logs that and goes on without it.
+			// The exchange's consumer (017) reads its licence keys through hidden strings as it is made,
+			// and the kiosk's (020) its settings, which stop at their hidden names: the host logs that
+			// and goes on without them.
 			// Drivers that other tests connected join the list too (RegisterLicenseConsumer): only the add-ins' are counted.
 			List<Type> types = Mono.Addins.AddinManager.GetExtensionNodes ("/Warehouse/Business/LicenseConsumer").Cast<Mono.Addins.TypeExtensionNode> ().Select (n => n.Type).ToList ();
-			Assert.Equal (types.Count - 1, BusinessDomain.AllLicenseConsumers.Count (consumer => types.Contains (consumer.GetType ())));
+			Assert.Equal (types.Count - 2, BusinessDomain.AllLicenseConsumers.Count (consumer => types.Contains (consumer.GetType ())));
 			Assert.DoesNotContain (BusinessDomain.AllLicenseConsumers, consumer => consumer.GetType ().FullName == "Warehouse.Exchange.LicenseConsumer");
 		}
 	}

@@ -31,11 +31,9 @@ namespace Warehouse.Tests
 			Partner member = new Partner { Name = "Loyalty members" }.CommitChanges ();
 			Item coffee = new Item { Name = "Coffee", RetailPrice = 20 }.CommitChanges ();
 
-			var provider = new ConfigurationProvider ();
-			BusinessDomain.AppConfiguration = provider;
 			Type configType = warehouse.GetType ("TouchScreenConfig");
 			object config = Activator.CreateInstance (configType, true);
-			provider.Addins [configType] = (IConfigurationAddin) config;
+			BusinessDomain.AppConfiguration.Addins [configType] = (IConfigurationAddin) config;
 			foreach ((string name, object value) in new (string, object) [] { ("LoyaltyProviderUrl", service.Url), ("LoyaltyProviderUserName", "till-1"),
 				("LoyaltyProviderPassword", "a-password-of-the-first-till-of-the-shop"), ("LoyaltyProviderPartnerId", member.Id) })
 				configType.GetProperty (name).SetValue (config, value);
@@ -67,6 +65,7 @@ namespace Warehouse.Tests
 				Assert.Equal (18, line.PriceOut, 2);
 			} finally {
 				Call (loyalty, "Release");
+				BusinessDomain.AppConfiguration.Addins.Remove (configType);
 			}
 			// nothing stays subscribed: the sale's lines keep their price
 			var other = new Sale { PartnerId = member.Id, Date = BusinessDomain.Today };
