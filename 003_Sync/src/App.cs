@@ -63,7 +63,7 @@ internal sealed class LicenseSynchronizer : IDisposable
     /// <param name="interruptWorkAction">The interrupt work action.</param>
     /// <param name="update">The update.</param>
     /// <returns><c>true</c> if the local licenses were changed.</returns>
-    public bool TryCheckForUpdate(int databaseId, Action interruptWorkAction, out Warehouse.Business.Entities.Update update)
+    public bool TryCheckForUpdate(int databaseId, Action interruptWorkAction, out Update update)
     {
         Dictionary<string, string> dictionary = new Dictionary<string, string>
         {
@@ -71,14 +71,13 @@ internal sealed class LicenseSynchronizer : IDisposable
             { StringResources.GetString(-1678110184), ((int)PlatformHelper.Platform).ToString(CultureInfo.InvariantCulture) },
             { StringResources.GetString(-1678110199), databaseId.ToString(CultureInfo.InvariantCulture) }
         };
-        LicenseChecker token = new LicenseChecker();
-        token.azz();
+        LicenseManager token = new LicenseManager();
         Dictionary<string, string> dictionary2 = this.ExchangeAsync(token, dictionary, interruptWorkAction).Result;
         bool result = false;
         if (dictionary2 != null)
         {
             string updateJson;
-            update = (!dictionary2.TryGetValue(StringResources.GetString(-1678109981), out updateJson) ? null : JsonConvert.DeserializeObject<Warehouse.Business.Entities.Update>(updateJson));
+            update = (!dictionary2.TryGetValue(StringResources.GetString(-1678109981), out updateJson) ? null : JsonConvert.DeserializeObject<Update>(updateJson));
             result = LicenseSynchronizer.RemoveUnregisteredLicenses(token, dictionary2);
             result |= LicenseSynchronizer.ApplyUnregisteredData(dictionary2);
         }
@@ -97,8 +96,7 @@ internal sealed class LicenseSynchronizer : IDisposable
     public bool TrySynchronize(Action interruptWorkAction)
     {
         Dictionary<string, string> parameters = new Dictionary<string, string>();
-        LicenseChecker token = new LicenseChecker();
-        token.azz();
+        LicenseManager token = new LicenseManager();
         Dictionary<string, string> dictionary = this.ExchangeAsync(token, parameters, interruptWorkAction).Result;
         if (dictionary == null)
         {
@@ -114,7 +112,7 @@ internal sealed class LicenseSynchronizer : IDisposable
     /// <param name="parameters">The request parameters.</param>
     /// <param name="interruptWorkAction">The interrupt work action.</param>
     /// <returns>Task&lt;Dictionary&lt;string, string&gt;&gt;.</returns>
-    private async System.Threading.Tasks.Task<System.Collections.Generic.Dictionary<string, string>> ExchangeAsync(LicenseChecker checker, System.Collections.Generic.Dictionary<string, string> parameters, System.Action interruptWorkAction)
+    private async System.Threading.Tasks.Task<System.Collections.Generic.Dictionary<string, string>> ExchangeAsync(LicenseManager checker, System.Collections.Generic.Dictionary<string, string> parameters, System.Action interruptWorkAction)
     {
         using (System.Security.Cryptography.DES des = System.Security.Cryptography.DES.Create())
         {
@@ -128,7 +126,7 @@ internal sealed class LicenseSynchronizer : IDisposable
                 encryptedIv = rsa.Encrypt(des.IV, false);
                 encryptedKey = rsa.Encrypt(des.Key, false);
             }
-            parameters[StringResources.GetString(-1678110104)] = JsonConvert.SerializeObject(checker.azv().Select(license => license.Serialized).ToArray());
+            parameters[StringResources.GetString(-1678110104)] = JsonConvert.SerializeObject(checker.GetLicenses().Select(license => license.Serialized).ToArray());
             string json = Newtonsoft.Json.JsonConvert.SerializeObject(parameters);
             byte[] payload = Warehouse.Business.Encryption.EncryptArray(System.Text.Encoding.UTF8.GetBytes(json), des.CreateEncryptor());
             System.Threading.Tasks.Task<System.Net.Http.HttpResponseMessage> request = this.PostAsync(StringResources.GetString(-1678110119), new byte[][]
@@ -158,7 +156,7 @@ internal sealed class LicenseSynchronizer : IDisposable
     /// <param name="checker">The license checker.</param>
     /// <param name="response">The service response.</param>
     /// <returns>bool.</returns>
-    private static bool RemoveUnregisteredLicenses(LicenseChecker checker, Dictionary<string, string> response)
+    private static bool RemoveUnregisteredLicenses(LicenseManager checker, Dictionary<string, string> response)
     {
         string hardwareJson;
         if (!response.TryGetValue(StringResources.GetString(-1678109994), out hardwareJson))
@@ -179,7 +177,7 @@ internal sealed class LicenseSynchronizer : IDisposable
                 {
                     string code = hardware.Substring(0, num);
                     string challengeCode = hardware.Substring(num + 1);
-                    foreach (Warehouse.Business.Licensing.License license in checker.azv().Where(l => l.Code == code && l.ChallengeCode == challengeCode))
+                    foreach (Warehouse.Business.Licensing.License license in checker.GetLicenses().Where(l => l.Code == code && l.ChallengeCode == challengeCode))
                     {
                         try
                         {
@@ -223,7 +221,7 @@ internal sealed class LicenseSynchronizer : IDisposable
         {
             try
             {
-                System.IO.File.WriteAllBytes(LicenseChecker.bad(), data);
+                System.IO.File.WriteAllBytes(LicenseManager.FindFreeLicensePath(), data);
                 FeedbackProvider.TrackEvent(StringResources.GetString(-1678059534), StringResources.GetString(-1678110386), null);
             }
             catch (System.Exception ex)
@@ -342,7 +340,7 @@ internal sealed class CompanyByPropertyProvider : Warehouse.Business.Suggestion.
                 { StringResources.GetString(-1678091543), propertyName }
             };
             RestClient restClient = new RestClient();
-            restClient.SetBaseAddress(new System.Uri(ClientConfiguration.GetEndpointBase()));
+            restClient.SetBaseAddress(new System.Uri(Warehouse.Sync.Common.ClientConfiguration.GetEndpointBase()));
             Func<byte[], byte[], byte[], System.Threading.CancellationTokenSource, System.Threading.Tasks.Task<byte[]>> getAsync =
                 (pub, key, restParams, cancellationTokenSource) => restClient.PostBytesAltAsync(pub, key, restParams, cancellationTokenSource.Token);
             ServiceResponse response = new ServiceResponse();

@@ -60,7 +60,7 @@ internal sealed class FindMissingEntitySuggestion : OperationSuggestionProvider
         client.SetBaseAddress(new Uri(ClientConfiguration.GetEndpointBase()));
 
         ServiceResponse response = new ServiceResponse();
-        response.Execute((header, payload, signature, tokenSource) => client.PostBytesAsync(header, payload, signature, tokenSource.Token), request, true);
+        response.Execute((header, payload, signature, tokenSource) => client.PostForBytesAsync(header, payload, signature, tokenSource.Token), request, true);
 
         error = response.ExtractErrorMessage();
 

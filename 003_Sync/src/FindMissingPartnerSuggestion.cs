@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Mono.Addins;
+using Warehouse.Business.Entities;
 using Warehouse.Data;
+using Warehouse.Sync.Common;
 
 [Extension("/Warehouse/Business/Suggestion/FindMissingEntity")]
 internal sealed class FindMissingPartnerSuggestion : OperationSuggestionProvider {
@@ -193,12 +195,12 @@ internal sealed class FindMissingPartnerSuggestion : OperationSuggestionProvider
 		if(!string.IsNullOrWhiteSpace(bulstat)) {
 			// Uses the workflow's company id and tax id labels rather than fixed text.
 			suggestionEntity.Values.Add(new KeyValuePair<string, string>(
-				Warehouse.Business.BusinessDomain.WorkflowManager.CompanyIdLabel,
+				Warehouse.Business.BusinessDomain.WorkflowManager.CompanyIdName,
 				bulstat));
 		}
 		if(!string.IsNullOrWhiteSpace(taxNumber)) {
 			suggestionEntity.Values.Add(new KeyValuePair<string, string>(
-				Warehouse.Business.BusinessDomain.WorkflowManager.CompanyTaxIdLabel,
+				Warehouse.Business.BusinessDomain.WorkflowManager.CompanyTaxIdName,
 				taxNumber));
 		}
 		if(!string.IsNullOrWhiteSpace(liablePerson)) {
@@ -229,7 +231,7 @@ internal sealed class FindMissingPartnerSuggestion : OperationSuggestionProvider
         return true;
 	}
 
-	protected override Warehouse.Business.Exchange.ImportSettings CreateImportSettings() {
+	protected override Warehouse.Business.ImportSettings CreateImportSettings() {
         // Null when no remote ids came back or the catalog has no known company, which means no
         // import is offered.
         if(remoteEntityId == null || remoteCatalogId == null) {
@@ -238,7 +240,7 @@ internal sealed class FindMissingPartnerSuggestion : OperationSuggestionProvider
         if(!GetIconProvider().HasCompany(remoteCatalogId)) {
             return null;
 		}
-        return new Warehouse.Business.Exchange.ImportSettings {
+        return new Warehouse.Business.ImportSettings {
             Importer = new RsGeWaybillImporter2(),
             ImportEntityId = remoteEntityId
         };

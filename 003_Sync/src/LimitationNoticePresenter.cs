@@ -41,13 +41,13 @@ internal sealed class LimitationNoticePresenter : MessagePresenterBase
 		return (int) Message.ShowDialog (Translator.GetString (StringResources.GetString (-1678098399)), string.Empty,
 			string.Format (Translator.GetString ("Are you sure you want to install {0} from our server now? This process could take some time. Please, check your internet connection before this operation."), productName),
 			StringResources.GetString (-1678077371),
-			MessageButtons.YesNo, false) == (int) ResponseType.Yes;
+			MessageButtons.YesNo, MessageButtons.Yes, 0, false) == (int) ResponseType.Yes;
 	}
 
 	/// <see cref="MessagePresenterBase.ShowNotice"/>
 	public override void ShowNotice ()
 	{
-		Message infoDialog = new Message (Translator.GetString ("Vending Software"), null, string.Empty, null, false);
+		Message infoDialog = new Message (Translator.GetString ("Vending Software"), null, string.Empty, null);
 		try
 		{
 			infoDialog.SetMessageImage (FormHelper.LoadLocalImage (StringResources.GetString (-1678076714)));

@@ -19,13 +19,6 @@ internal sealed class EditRegistrationRequest
 }
 
 [MessageContract(IsWrapped = false)]
-internal sealed class ResetRegistrationPasswordMessage
-{
-	[MessageBodyMember(Name = "ResetRegistrationPassword", Namespace = "http://cloud.example/", Order = 0)]
-	public ManageService.ResetRegistrationPasswordRequestBody Body;
-}
-
-[MessageContract(IsWrapped = false)]
 internal sealed class CheckAccessTokenRequest
 {
 	[MessageBodyMember(Name = "CheckAccessToken", Namespace = "http://cloud.example/", Order = 0)]
@@ -44,13 +37,6 @@ internal sealed class GetAllAvailableLocalesRequest
 {
 	[MessageBodyMember(Name = "GetAllAvailableLocales", Namespace = "http://cloud.example/", Order = 0)]
 	public ManageService.GetAllAvailableLocalesRequestBody Body;
-}
-
-[MessageContract(IsWrapped = false)]
-internal sealed class AddReplicaMessage
-{
-	[MessageBodyMember(Name = "AddReplica", Namespace = "http://cloud.example/", Order = 0)]
-	public ManageService.AddReplicaRequestBody Body;
 }
 
 [MessageContract(IsWrapped = false)]
@@ -163,13 +149,6 @@ internal sealed class GetAllSharedDocumentsRequest
 {
 	[MessageBodyMember(Name = "GetAllSharedDocuments", Namespace = "http://cloud.example/", Order = 0)]
 	public ManageService.GetAllSharedDocumentsRequestBody Body;
-}
-
-[MessageContract(IsWrapped = false)]
-internal sealed class GetServiceStatusMessage
-{
-	[MessageBodyMember(Name = "GetServiceStatus", Namespace = "http://cloud.example/", Order = 0)]
-	public ManageService.GetServiceStatusRequestBody Body;
 }
 
 [MessageContract(IsWrapped = false)]

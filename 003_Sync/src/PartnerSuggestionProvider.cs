@@ -4,6 +4,7 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Suggestion;
 using Warehouse.Data;
+using Warehouse.Sync.Common;
 
 [Mono.Addins.Extension("/Warehouse/Business/Suggestion/FindEntityByProperty")]
 internal sealed class PartnerSuggestionProvider : SuggestionPropertyProvider

@@ -9,12 +9,12 @@ using Warehouse.Data;
 /// <summary>
 /// Posts encoded payloads to fixed paths under the base address and owns its HttpClient.
 /// </summary>
-internal sealed class RestClient2 : IDisposable
+internal sealed class RestClient : IDisposable
 {
     private readonly HttpClient client;
     private Uri baseAddress;
 
-    public RestClient2()
+    public RestClient()
     {
         HttpClientHandler handler = new HttpClientHandler
         {
@@ -67,6 +67,14 @@ internal sealed class RestClient2 : IDisposable
     public async Task<byte[]> PostForBytesAsync(byte[] firstPayload, byte[] secondPayload, byte[] thirdPayload, CancellationToken cancellationToken)
     {
         HttpResponseMessage response = await PostAsync(StringResources.GetString(-1678087026), cancellationToken, new[] { firstPayload, secondPayload, thirdPayload });
+        return await response.Content.ReadAsByteArrayAsync();
+    }
+
+    /// <summary>Posts to the other exchange path (the one PostForStringAsync posts to) and
+    /// gives the answer's bytes, as the company lookups read them.</summary>
+    public async Task<byte[]> PostBytesAltAsync(byte[] firstPayload, byte[] secondPayload, byte[] thirdPayload, CancellationToken cancellationToken)
+    {
+        HttpResponseMessage response = await PostAsync(StringResources.GetString(-1678087321), cancellationToken, new[] { firstPayload, secondPayload, thirdPayload });
         return await response.Content.ReadAsByteArrayAsync();
     }
 

@@ -34,6 +34,8 @@ sealed class SyncSettingsHandler : AuthenticationFlowBase
 		{
 			ClientSessionHelper.SetAdapterManager(new SyncSettingsHandler());
 		}
+
+		LimitationNoticePresenter.Register();
 	}
 
 	#region Framework Invocators

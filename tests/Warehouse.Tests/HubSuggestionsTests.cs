@@ -1,0 +1,52 @@
+using System.Reflection;
+using Warehouse.Business;
+using Warehouse.Business.Suggestion;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+	/// <summary>
+	/// The Hub's cloud lookups offered where an item or partner is not found, read at
+	/// /Warehouse/Business/Suggestion/* (BusinessDomain.SuggestionProviders and
+	/// SuggestionPropertyProviders).
+	/// </summary>
+	[Collection ("ModulesDatabase")]
+	public class HubSuggestionsTests : IDisposable
+	{
+		static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
+		readonly ConfigurationHolder formerConfiguration = BusinessDomain.AppConfiguration;
+
+		public HubSuggestionsTests ()
+		{
+			BusinessDomain.AppConfiguration = new InMemoryConfigurationHolder ();
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "hub-suggestions-addins"));
+			// the notice presenter the Hub's start registers as the lookups' icon provider
+			warehouse.GetType ("LimitationNoticePresenter").GetMethod ("Register").Invoke (null, null);
+		}
+
+		public void Dispose () => BusinessDomain.AppConfiguration = formerConfiguration;
+
+		[Fact]
+		public void ThePartnerLookupIsOfferedForATaxNumberOrCompanyIdAndWithoutAReplicaFindsNothing ()
+		{
+			SuggestionPropertyProvider lookup = BusinessDomain.SuggestionPropertyProviders.Single (p => p.GetType ().Name == "PartnerSuggestionProvider");
+			Assert.True (lookup.CheckAvailableForProperty ("TaxNumber", SuggestionEntityType.Partner));
+			Assert.True (lookup.CheckAvailableForProperty ("Bulstat", SuggestionEntityType.Partner));
+			Assert.False (lookup.CheckAvailableForProperty ("Name", SuggestionEntityType.Partner));
+			Assert.False (lookup.CheckAvailableForProperty ("TaxNumber", SuggestionEntityType.Item));
+
+			// no Hub replica: no lookup is made and nothing is handed back
+			object found = null;
+			lookup.GetSuggestedEntityByProperty ("BG123456789", entity => found = entity);
+			Assert.Null (found);
+		}
+
+		[Fact]
+		public void TheCompanyLookupStopsAtItsHiddenPropertyNames ()
+		{
+			SuggestionPropertyProvider lookup = BusinessDomain.SuggestionPropertyProviders.Single (p => p.GetType ().Name == "CompanyByPropertyProvider");
+			Assert.False (lookup.CheckAvailableForProperty ("TaxNumber", SuggestionEntityType.Partner));
+			Assert.Contains ("StringResources", Assert.ThrowsAny<Exception> (() => lookup.CheckAvailableForProperty ("TaxNumber", SuggestionEntityType.Client)).StackTrace);
+		}
+	}
+}
