@@ -30,7 +30,7 @@ internal sealed class ExportEmailProcessor : IExportedFileProcessor
 	/// </summary>
 	public void ProcessExportedFile (ExportSettings settings, string[] resultFileNames, IList<Form> forms)
 	{
-		if (!DataHelper.IsValidEmail (settings.Email)) {
+		if (!Validator.IsValidEmail (settings.Email)) {
 			return;
 		}
 
@@ -49,7 +49,7 @@ internal sealed class ExportEmailProcessor : IExportedFileProcessor
 		if (!string.IsNullOrWhiteSpace (settings.EmailBody)) {
 			settings.EmailBody += Environment.NewLine + Environment.NewLine;
 		}
-		using TranslationContext translationContext = new TranslationContext (form.Document.Localization);
+		using TranslationContext translationContext = new TranslationContext ((form.SourceObject as Warehouse.Business.Documenting.DocumentBase)?.Localization);
 		settings.EmailBody += "--" + Environment.NewLine;
 		settings.EmailBody += string.Format
 				(

@@ -100,7 +100,7 @@ internal sealed class FormExchangeProvider : IDocumentExporter, IDataExchanger
 		if (form == null) { return; }
 
 		// show local
-		using (var dialog = new NewWaybillDialog(SharedDocumentExchange2.DescribeDocument(form.Document))) {
+		using (var dialog = new NewWaybillDialog(SharedDocumentExchange2.DescribeDocument((DocumentBase) form.SourceObject))) {
 			dialog.Run();
 		}
 	}

@@ -14,7 +14,7 @@ internal static class FormShareHelper {
 	/// are only logged and success shows no dialog.
 	/// </summary>
 	public static bool ShareDocuments(string emails, IList<Form> forms, bool absoluteURL, bool batch) {
-		if (!DataHelper.IsValidEmail(emails, false)) {
+		if (!Validator.IsValidEmail(emails)) {
 			return false;
 		}
 		
@@ -31,7 +31,7 @@ internal static class FormShareHelper {
 				anyError = true;
 				break;
 			}
-			var sharingDescription = SharedDocumentExchange2.DescribeDocumentWithContext(formFile.Document);
+			var sharingDescription = SharedDocumentExchange2.DescribeDocumentWithContext((Warehouse.Business.Documenting.DocumentBase) formFile.SourceObject);
 			string jsonShare = JsonConvert.SerializeObject(sharingDescription);
 			errorMsg = SharedDocumentExchange2.SyncWithRetries(manage, client.SendSharedDocument, new Dictionary<string, string>() { { "jSonText", jsonShare },  //NOXLATE
 				                                        { "emails", emails }, 

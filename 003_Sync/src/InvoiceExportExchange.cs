@@ -25,7 +25,7 @@ sealed partial class InvoiceExportExchange : IInvoiceExporter, IDataExchanger
 	/// Also needs the RsGe service both enabled and configured, since export opens its waybill
 	/// dialog.
 	/// </summary>
-	public bool IsAvailable => SharedDocumentExchange2.HasReplicaId() && ServiceHelper.CheckServiceEnabled(ServiceType.RsGe) && ServiceHelper.CheckServiceConfigured(ServiceType.RsGe);
+	public bool IsAvailable => SharedDocumentExchange2.HasReplicaId() && ServiceHelper.CheckServiceEnabled(ServiceType.RsGeConnector) && ServiceHelper.CheckServiceConfigured(ServiceType.RsGeConnector);
 
 	public bool UsesFile => false;
 

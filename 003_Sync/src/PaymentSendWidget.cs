@@ -101,8 +101,8 @@ internal sealed class PaymentSendWidget : IPaymentWidget
         // enabled and configured.
         _isStampValid = SharedDocumentExchange2.HasReplicaId() &&
                         SharedDocumentExchange2.IsInboundOperation(operation.OperationType) &&
-                        ServiceHelper.CheckServiceEnabled(ServiceType.Stamp) &&
-                        ServiceHelper.CheckServiceConfigured(ServiceType.Stamp);
+                        ServiceHelper.CheckServiceEnabled(ServiceType.RsGeConnector) &&
+                        ServiceHelper.CheckServiceConfigured(ServiceType.RsGeConnector);
 
         if (_isStampValid && SyncConfiguration.GetInstance().ShowInPaymentSendToRsGe)
         {

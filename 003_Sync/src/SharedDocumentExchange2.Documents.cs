@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Warehouse.Business;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
@@ -31,7 +32,8 @@ internal static partial class SharedDocumentExchange2
 
     public static SharedDocumentDescription? DescribeDocument(DocumentBase document)
     {
-        if (document is Receipt receipt)
+        // protocols and invoices are receipts too here, with lines of their own
+        if (document is Receipt receipt && !(document is Protocol) && !(document is InvoiceBase))
         {
             var res = CreateDescription(receipt);
             res.Date = receipt.Date;
@@ -58,11 +60,11 @@ internal static partial class SharedDocumentExchange2
         return null;
     }
 
-    private static SharedDocumentDescription CreateDescription(Document document)
+    private static SharedDocumentDescription CreateDescription(Receipt document)
     {
         var res = new SharedDocumentDescription()
         {
-            Number = document.DocumentNumber,
+            Number = (document as InvoiceBase)?.DocumentNumber ?? document.ReceiptNumber,
             Title = document.Name,
             SupplierName = document.SupplierName,
             SupplierNumber = document.SupplierNumber,
@@ -79,28 +81,31 @@ internal static partial class SharedDocumentExchange2
         return res;
     }
 
-    private static SharedDocumentDetailDescription CreateDetailDescription(DocumentDetail detail)
+    private static SharedDocumentDetailDescription CreateDetailDescription(ReceiptDetail detail)
     {
-        var itemBarCode = detail.ItemObject.BarCode;
+        Item item = Item.GetByCode(detail.ItemCode);
+        VATGroup vatGroup = item?.GetVATGroup();
+        double vatRate = vatGroup?.VatValue ?? 0;
+        var itemBarCode = item?.BarCode;
 
         // Falls back to the second barcode when the first is blank.
         if (string.IsNullOrWhiteSpace(itemBarCode))
         {
-            itemBarCode = detail.ItemObject.BarCode2;
+            itemBarCode = item?.BarCode2;
         }
 
-        double vat = detail.VATObject;
+        double vat = BusinessDomain.AppConfiguration.VATIncluded ? detail.Price * vatRate / (100 + vatRate) : detail.Price * vatRate / 100;
         double priceWithoutTax, priceWithTax;
         // When prices include VAT the stored price is gross and the net is derived: price 12 with
         // VAT 2 gives 10 net; otherwise 10 net gives 12 gross.
         if (BusinessDomain.AppConfiguration.VATIncluded)
         {
-            priceWithTax = detail.PriceObject;
+            priceWithTax = detail.Price;
             priceWithoutTax = priceWithTax - vat;
         }
         else
         {
-            priceWithoutTax = detail.PriceObject;
+            priceWithoutTax = detail.Price;
             priceWithTax = priceWithoutTax + vat;
         }
 
@@ -112,12 +117,12 @@ internal static partial class SharedDocumentExchange2
             MUnit = detail.MUnit,
             PriceWithoutTax = priceWithoutTax,
             PriceWithTax = priceWithTax,
-            Tax = detail.VATObject,
-            TaxRate = detail.VATRateObject,
-            TaxCode = detail.VATGroupCode,
-            Quantity = detail.QuantityObject,
-            Discount = detail.DiscountObject,
-            Currency = detail.Currency,
+            Tax = vat,
+            TaxRate = vatRate,
+            TaxCode = vatGroup?.Code,
+            Quantity = detail.Quantity,
+            Discount = detail.Discount,
+            Currency = (Currency.Cache.GetById(detail.CurrencyId) ?? Currency.Default).Name,
         };
     }
 
@@ -130,16 +135,17 @@ internal static partial class SharedDocumentExchange2
             itemBarCode = detail.Item.BarCode2;
         }
 
-        double vat = detail.VAT;
+        // the line's VAT is of all its quantity
+        double vat = detail.Quantity == 0 ? 0 : detail.Vat / detail.Quantity;
         double priceWithoutTax, priceWithTax;
         if (BusinessDomain.AppConfiguration.VATIncluded)
         {
-            priceWithTax = detail.OriginalPrice;
+            priceWithTax = detail.Price;
             priceWithoutTax = priceWithTax - vat;
         }
         else
         {
-            priceWithoutTax = detail.OriginalPrice;
+            priceWithoutTax = detail.Price;
             priceWithTax = priceWithoutTax + vat;
         }
 
@@ -148,12 +154,12 @@ internal static partial class SharedDocumentExchange2
             ItemCode = detail.ItemCode,
             ItemName = detail.ItemName,
             ItemBarcode = itemBarCode,
-            MUnit = detail.MUnitName,
+            MUnit = detail.MUnit,
             PriceWithoutTax = priceWithoutTax,
             PriceWithTax = priceWithTax,
-            Tax = detail.VAT,
+            Tax = vat,
             TaxRate = detail.VatPercent,
-            TaxCode = detail.VatGroupCode,
+            TaxCode = detail.Item?.GetVATGroup()?.Code,
             Quantity = detail.Quantity,
             Discount = detail.Discount,
             Currency = (Currency.Cache.GetById(detail.CurrencyId) ?? Currency.Default).Name,

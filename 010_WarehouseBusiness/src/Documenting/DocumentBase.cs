@@ -25,6 +25,9 @@ namespace Warehouse.Business.Documenting
 
         public abstract string FormName { get; }
 
+        /// <summary>The language the document is printed in; null for the one in use.</summary>
+        public string Localization { get; protected set; }
+
         /// <summary>Whether the user may be asked before the document is printed.</summary>
         public virtual bool CanAskUserBeforePrint => true;
 

@@ -74,6 +74,7 @@ namespace Warehouse.Business.Documents
 		/// <summary>Prints the document again in the currency at the rate, and in the language given (null: the operation's own).</summary>
 		public void SetLocalization (long currencyId, double currencyRate, string localization = null)
 		{
+			Localization = localization;
 			SetLocalizationInternal (currencyId, currencyRate, localization);
 		}
 

@@ -17,6 +17,7 @@ namespace Warehouse.Business.Documents
 		/// </summary>
 		public ReceiptDetail (OperationDetail detail, bool usePriceIn, long currencyId, string localization, long locationId)
 		{
+			CurrencyId = currencyId;
 			ItemCode = detail.ItemCode;
 			ItemName = localization == null ? detail.ItemName : detail.ItemName2;
 			MUnit = detail.MUnitName;
@@ -27,6 +28,9 @@ namespace Warehouse.Business.Documents
 			Note = detail.Note;
 			Total = Currency.Round (Quantity * Price * (100 - Discount) / 100, usePriceIn ? PriceType.PurchaseTotal : PriceType.SaleTotal);
 		}
+
+		/// <summary>The currency the line's prices are in.</summary>
+		public long CurrencyId { get; set; }
 
 		[FormMemberMapping ("detailNumber")]
 		public int Number { get; set; }
