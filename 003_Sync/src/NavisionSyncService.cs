@@ -18,7 +18,7 @@ internal static class NavisionSyncService
     private static NavisionConnector? connector;
     private static NavisionConnectorSettings? settings;
 
-    private static readonly CacheRefreshChecker sync = new(Entity.SynchronizationCollection, false);
+    private static readonly CacheRefreshChecker sync = new(nameof(NavisionConnectorSettings), false);
     private static readonly object lockAdding = new();
     private static Thread? thread;
     private static bool isStopped;
@@ -74,9 +74,7 @@ internal static class NavisionSyncService
 
         // Records the sale as pending for this workstation; the worker later finds it by these
         // values.
-        e.SetPropertyValue(OperationProperty.SectionNameSync, OperationProperty.RequiredValuesOnly, true);
-        e.SetPropertyValue(OperationProperty.SectionNameSync, BusinessDomain.CurrentWorkstation.Id);
-        e.CommitProperties();
+        e.SetPropertyValue(OperationProperty.SectionNameSync, BusinessDomain.CurrentWorkstation.Id, save: true);
         // Pick up the new record immediately instead of waiting up to 30s for the poll timeout
         notify.Set();
     }
@@ -107,7 +105,7 @@ internal static class NavisionSyncService
             // aborted.
             if (!thread.Join(5000))
             {
-                thread.TryAbort();
+                thread.Abort();
             }
             thread = null;
         }
@@ -175,17 +173,13 @@ internal static class NavisionSyncService
 
                 // Only pending marks for this workstation are read, ordered by operation number so
                 // sales go out in commit order.
+                // (a sale sent carries the sent mark beside its pending one)
                 var syncAdds = OperationProperty.GetAll(
                     OperationType.Sale,
-                    null,
-                    null,
-                    OperationProperty.SectionNameSync,
-                    [BusinessDomain.CurrentWorkstation.Id],
-                    OperationProperty.RequiredValuesOnly,
-                    null,
-                    null,
-                    null,
-                    OperationProperty.StatusType.Valid)
+                    key: OperationProperty.SectionNameSync,
+                    stringValueExact: OperationProperty.ToStringValue(BusinessDomain.CurrentWorkstation.Id),
+                    status: OperationProperty.StatusType.Active)
+                    .Where(p => OperationProperty.GetAll(OperationType.Sale, p.OperationNumber, key: OperationProperty.SectionNameNav).Count == 0)
                     .OrderBy(p => p.OperationNumber)
                     .ToList();
                 foreach (var syncAdd in syncAdds)
@@ -195,7 +189,7 @@ internal static class NavisionSyncService
                         continue;
                     }
 
-                    var sale = Sale<SaleDetail>.GetById(syncAdd.OperationNumber.Value);
+                    var sale = Sale.GetById(syncAdd.OperationNumber.Value);
 
                     if (sale == null)
                     {
@@ -226,13 +220,12 @@ internal static class NavisionSyncService
                         {
                             // Success writes a second sync property on the sale; the pending mark
                             // itself is left as it is.
-                            sale.SetPropertyValue(OperationProperty.SectionNameSync, OperationProperty.SectionNameNav, true);
-                            sale.CommitProperties();
+                            sale.SetPropertyValue(OperationProperty.SectionNameNav, true, save: true);
                             // Any success resets the back-off, even if other sales in the same
                             // pass fail.
                             failureCount = 0;
                         }
-                        else if (res == NavisionSendResult.PermanentFailure)
+                        else if (res == NavisionSendResult.AuthError)
                         {
                             hasPermanentErrors = true;
                             // Stops the pass at the first permanent failure so later sales are not
@@ -252,7 +245,7 @@ internal static class NavisionSyncService
                     }
                 }
 
-                if (!ServiceHelper.CheckServiceEnabled(ServiceType.SynchronizationService))
+                if (!ServiceHelper.CheckServiceEnabled(ServiceType.NavisionConnector))
                 {
                     isStopped = true;
                     // Clearing thread here lets a later StartWorker create a new worker, since

@@ -101,5 +101,6 @@ internal sealed class StartupLauncher : IStartupLauncher
 		{
 			LicenseRefreshScheduler.Start();
 		});
+		NavisionSyncService.Subscribe();
 	}
 }

@@ -59,6 +59,7 @@ namespace Warehouse.Business.Entities
 				return false;
 
 			BusinessDomain.DataAccessProvider.SetConfiguration (key, userId, text);
+			System.Threading.Interlocked.Increment (ref version);
 			return true;
 		}
 
@@ -82,9 +83,15 @@ namespace Warehouse.Business.Entities
 		{
 		}
 
-		/// <summary>Called when another site's changes to the configuration arrived; as above, nothing is cached.</summary>
+		/// <summary>Called when another site's changes to the configuration arrived; as above, nothing is cached, but the holders of settings read from it are told (CacheRefreshChecker).</summary>
 		public static void SetCollectionHasChanged ()
 		{
+			System.Threading.Interlocked.Increment (ref version);
 		}
+
+		private static long version;
+
+		/// <summary>Grows each time a value is saved or the sync brings values; what CacheRefreshChecker compares.</summary>
+		internal static long Version => System.Threading.Interlocked.Read (ref version);
 	}
 }

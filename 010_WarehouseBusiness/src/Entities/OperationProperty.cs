@@ -26,6 +26,11 @@ namespace Warehouse.Business.Entities
 		public const string PropertyReferenceNumber = "ReferenceNumber";
 		public const string PropertyReferenceDate = "ReferenceDate";
 
+		/// <summary>The keys a sale to be sent to an outside system is marked under: pending (its value the
+		/// workstation that sends it), and sent to Navision.</summary>
+		public const string SectionNameSync = "Sync";
+		public const string SectionNameNav = "Sync.Nav";
+
 		public long Id { get; set; } = -1;
 		public OperationType? OperationType { get; set; }
 

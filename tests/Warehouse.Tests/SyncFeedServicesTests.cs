@@ -1,0 +1,66 @@
+using System.Reflection;
+using System.Threading;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using Warehouse.Sync.Common;
+using Warehouse.Sync.Common.Navision;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+	/// <summary>
+	/// The Hub's feed services the start-up launcher subscribes: committed sales marked pending
+	/// for this workstation and sent by a background worker to the outside system's stand-in on
+	/// 127.0.0.1, on SQLite.
+	/// </summary>
+	[Collection ("ModulesDatabase")]
+	public class SyncFeedServicesTests : IDisposable
+	{
+		static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
+		readonly string database = PresentationTests.ConnectNewDatabase ("sync-feeds");
+
+		public void Dispose ()
+		{
+			// the services stop their workers when the program leaves the database
+			BusinessDomain.OnChangingDatabase ();
+			File.Delete (database);
+		}
+
+		static Sale CommitSale ()
+		{
+			Partner partner = new Partner { Code = "C-1", Name = "Buyer" }.CommitChanges ();
+			Item soap = new Item { Code = "A-1", Name = "Soap" }.CommitChanges ();
+			var sale = new Sale { PartnerId = partner.Id };
+			sale.Details.Add (new SaleDetail { ItemId = soap.Id, ItemName = "Soap", Quantity = 2, PriceOut = 5 });
+			sale.Commit ();
+			return sale;
+		}
+
+		static bool WaitFor (Func<bool> done)
+		{
+			for (int i = 0; i < 200 && !done (); i++)
+				Thread.Sleep (100);
+			return done ();
+		}
+
+		[Fact]
+		public void TheNavisionFeedSendsACommittedSaleOnceAndMarksItSent ()
+		{
+			using var stub = new NavisionStub ("nav", "secret");
+			ServiceHelper.SetServiceEnabled (ServiceType.NavisionConnector, true);
+			ServiceHelper.SetServiceConfigured (ServiceType.NavisionConnector, true);
+			new NavisionConnectorSettings { EndpointUrl = stub.Url + "/", Username = "nav", Password = "secret" }.SetInLocalConfig ();
+			warehouse.GetType ("NavisionSyncService").GetMethod ("Subscribe").Invoke (null, null);
+			// the worker starts once the workstation is set up on the database
+			Assert.True (BusinessDomain.OnDatabaseConnected ());
+
+			Sale sale = CommitSale ();
+			Assert.True (WaitFor (() => sale.GetStringPropertyValue (OperationProperty.SectionNameNav) != null));
+			Assert.Equal (sale.FormattedOperationNumber, (string) stub.Headers.Values.Single () ["No"]);
+			Assert.Equal ("A-1", (string) stub.Lines.Values.Single () ["No"]);
+			// pending for this workstation, and sent
+			Assert.Equal (BusinessDomain.CurrentWorkstation.Id, sale.GetIntPropertyValue (OperationProperty.SectionNameSync));
+		}
+	}
+}
