@@ -36,6 +36,12 @@ namespace Warehouse.Business
 
 		public static ConfigurationHolder AppConfiguration { get; set; }
 
+		/// <summary>
+		/// The item codes keyed to key shortcuts (KeyShortcuts.KeyToString) that the touch screen adds
+		/// at a key press; nothing in this program assigns any yet.
+		/// </summary>
+		public static Dictionary<string, string> QuickItems { get; } = new Dictionary<string, string> ();
+
 		public static DataProvider DataAccessProvider { get; set; }
 
 		public static User LoggedUser { get; set; }
@@ -198,6 +204,10 @@ namespace Warehouse.Business
 		/// <summary>The exchangers at /Warehouse/Business/Exchange that write files.</summary>
 		public static IList<Exchange.IDataExporter> DataExporters =>
 			AddinManager.GetExtensionObjects<Exchange.IDataExchanger> ("/Warehouse/Business/Exchange").OfType<Exchange.IDataExporter> ().ToList ();
+
+		/// <summary>The exchangers at /Warehouse/Component/InvoiceExchange that send issued invoices on.</summary>
+		public static IList<Exchange.IDataExchanger> InvoiceExporters => AddinManager.IsInitialized ?
+			AddinManager.GetExtensionObjects<Exchange.IDataExchanger> ("/Warehouse/Component/InvoiceExchange").ToList () : new List<Exchange.IDataExchanger> ();
 
 		/// <summary>The ways to create a database, at /Warehouse/Business/DatabaseCreator.</summary>
 		public static IList<IDatabaseCreator> DatabaseCreators =>
