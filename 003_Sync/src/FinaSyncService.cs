@@ -7,7 +7,6 @@ using Warehouse.Sync.Common;
 using Warehouse.Sync.Common.Fina;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
-using Warehouse.Business.Catalog;
 
 sealed partial class FinaSyncService
 {
@@ -84,11 +83,10 @@ sealed partial class FinaSyncService
 
 		// If previous commit failed before remote call, the same sale can keep old sync property values.
 		// Reset property values on each commit so queue processing starts fresh.
-		oper.SetPropertyValue(FinaPropertyName, FinaPropertyStatusName, true);
+		oper.SetPropertyValue(FinaPropertyStatusName, null, save: true);
 		// Tagging with the workstation id keeps the sale in this workstation's queue only, as the
 		// sender filters by it.
-		oper.SetPropertyValue(FinaPropertyName, BusinessDomain.CurrentWorkstation.Id);
-		oper.CommitProperties(true);
+		oper.SetPropertyValue(FinaPropertyName, BusinessDomain.CurrentWorkstation.Id, save: true);
 
 		are.Set();
 	}
@@ -116,7 +114,7 @@ sealed partial class FinaSyncService
 		Aborted = true;
 		are.Set();
 		if(SenderThread != null && !SenderThread.Join(5000))
-			SenderThread.TryAbort();
+			SenderThread.Abort();
 		SenderThread = null;
 	}
 	
@@ -179,8 +177,8 @@ sealed partial class FinaSyncService
 				var hasErrors = false;
 
 				// Both queues are sorted by operation number so older sales post first.
-				var postingProperties = OperationProperty.GetAll(OperationType.Sale, null, null, FinaPropertyName, new[] { BusinessDomain.CurrentWorkstation.Id }, FinaPropertyStatusName, null, null, null, OperationProperty.StatusType.None).OrderBy(x => x.OperationNumber).ToList();
-				var unfisPostingProperties = OperationProperty.GetAll(OperationType.Sale, null, null, FinaPropertyName, new[] { BusinessDomain.CurrentWorkstation.Id }, FinaUnfisPropertyStatusName, null, null, null, OperationProperty.StatusType.None).OrderBy(x => x.OperationNumber).ToList();
+				var postingProperties = GetQueue(null).OrderBy(x => x.OperationNumber).ToList();
+				var unfisPostingProperties = GetQueue(FinaUnfisPropertyStatusName).OrderBy(x => x.OperationNumber).ToList();
 
 				foreach(var prop in postingProperties)
 				{
@@ -189,12 +187,12 @@ sealed partial class FinaSyncService
 					if(!prop.OperationNumber.HasValue || prop.OperationNumber == -3)
 						continue;
 
-					var oper = Sale<SaleDetail>.GetById(prop.OperationNumber.Value);
+					var oper = Sale.GetById(prop.OperationNumber.Value);
 					if(oper == null)
 					{
 						// A missing sale is declined so it leaves the queue instead of failing on
 						// every pass.
-						prop.Status = OperationProperty.StatusType.Declined;
+						prop.Status = OperationProperty.StatusType.Deleted;
 						prop.StringValue = "Saleoperation not Foundt!";
 						prop.CommitChanges();
 						continue;
@@ -220,10 +218,10 @@ sealed partial class FinaSyncService
 					if(!prop.OperationNumber.HasValue || prop.OperationNumber == -3)
 						continue;
 
-					var oper = Sale<SaleDetail>.GetById(prop.OperationNumber.Value);
+					var oper = Sale.GetById(prop.OperationNumber.Value);
 					if(oper == null)
 					{
-						prop.Status = OperationProperty.StatusType.Declined;
+						prop.Status = OperationProperty.StatusType.Deleted;
 						prop.StringValue = "Saleoperation not Foundt!";
 						prop.CommitChanges();
 						continue;
@@ -234,7 +232,7 @@ sealed partial class FinaSyncService
 					{
 						// Payments need the remote id stored on the sale; without it they cannot
 						// be sent and are retried each pass.
-						var fisProp = oper.GetIntPropertyValue("FISCOD");
+						var fisProp = oper.GetIntPropertyValue("FinaDocId");
 						var fisId = (int?) fisProp ?? 0;
 						if(fisId == 0)
 						{
@@ -251,8 +249,7 @@ sealed partial class FinaSyncService
 						{
 							// The payments flag is set only after a successful send, so failed
 							// sends repeat.
-							oper.SetPropertyValue(FinaPropertyName, FinaPaymentsPropertyStatusName, true);
-							oper.CommitProperties(true);
+							oper.SetPropertyValue(FinaPropertyStatusName, FinaPaymentsPropertyStatusName, save: true);
 						}
 						else
 							hasErrors = true;

@@ -102,5 +102,6 @@ internal sealed class StartupLauncher : IStartupLauncher
 			LicenseRefreshScheduler.Start();
 		});
 		NavisionSyncService.Subscribe();
+		FinaSyncService.SubscribeEvents();
 	}
 }

@@ -4,6 +4,7 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Sync.Common;
+using Warehouse.Sync.Common.Fina;
 using Warehouse.Sync.Common.Navision;
 using Xunit;
 
@@ -33,7 +34,9 @@ namespace Warehouse.Tests
 			Item soap = new Item { Code = "A-1", Name = "Soap" }.CommitChanges ();
 			var sale = new Sale { PartnerId = partner.Id };
 			sale.Details.Add (new SaleDetail { ItemId = soap.Id, ItemName = "Soap", Quantity = 2, PriceOut = 5 });
-			sale.Commit ();
+			sale.Payments.Add (new Payment { Mode = PaymentMode.Due, Quantity = 10, TypeId = 1 });
+			// saved as the sale page saves it: the sale, then its payments
+			sale.CommitChanges ();
 			return sale;
 		}
 
@@ -61,6 +64,30 @@ namespace Warehouse.Tests
 			Assert.Equal ("A-1", (string) stub.Lines.Values.Single () ["No"]);
 			// pending for this workstation, and sent
 			Assert.Equal (BusinessDomain.CurrentWorkstation.Id, sale.GetIntPropertyValue (OperationProperty.SectionNameSync));
+		}
+
+		[Fact]
+		public void TheFinaFeedPostsACommittedSaleWithItsCustomerProductAndPayments ()
+		{
+			using var stub = new FinaStub ("fina", "secret", "Cashier", "Register 1");
+			ServiceHelper.SetServiceEnabled (ServiceType.FinaConnector, true);
+			ServiceHelper.SetServiceConfigured (ServiceType.FinaConnector, true);
+			Warehouse.Data.DataHelper.ProductName ??= "MineLor";
+			new FinaConnectorSettings { ApiUrl = stub.Url, Username = "fina", Password = "secret" }.SetInLocalConfig ();
+			warehouse.GetType ("FinaSyncService").GetMethod ("SubscribeEvents").Invoke (null, null);
+			Assert.True (BusinessDomain.OnDatabaseConnected ());
+
+			Sale sale = CommitSale ();
+			Assert.True (WaitFor (() => sale.GetStringPropertyValue ("Status") == FinaConnector.SENT_STATUS));
+			var document = stub.Posted ["sale_documents"].Single ();
+			Assert.Equal ((sale.Id, 10m), ((long) document ["num"], (decimal) document ["amount"]));
+			// the customer and the product are added first, under the partner's and the item's codes
+			Assert.Equal ((int) stub.Posted ["customers"].Single () ["id"], (int) document ["customer"]);
+			Assert.Equal ("A-1", (string) stub.Posted ["products"].Single () ["code"]);
+			// the cash payment is posted against the document, to the first cash register
+			var payment = stub.Posted ["payments"].Single ();
+			Assert.Equal (((int) document ["id"], 10m, (int) stub.Posted ["cashes"].Single () ["id"]), ((int) payment ["ref_id"], (decimal) payment ["amount"], (int) payment ["pay_type_id"]));
+			Assert.Equal ((long) document ["id"], sale.GetIntPropertyValue ("FinaDocId"));
 		}
 	}
 }

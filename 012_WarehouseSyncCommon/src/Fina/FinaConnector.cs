@@ -651,7 +651,7 @@ namespace Warehouse.Sync.Common.Fina
       // sale.Payments must not be null. An empty list is filled in place with a default payment,
       // and GetFinaPaymentTypeProcessor below sees that added payment.
       if (sale.Payments.Count == 0) // Try to make one default cash payment
-        sale.Payments.AddRange(Payment.GetForOperation(sale, PaymentMode.NoPayment));
+        sale.Payments.AddRange(Payment.GetForOperation(sale, PaymentMode.Due));
 
       FinaSaleDocument document = new FinaSaleDocument
       {
@@ -745,14 +745,12 @@ namespace Warehouse.Sync.Common.Fina
       // The status is saved as SaleSent together with the returned document id before payments are
       // sent. If SendPayments returns false the sale stays at SaleSent with its FinaDocId, which
       // separates "document posted" from "fully sent" (Sent).
-      sale.SetPropertyValue("Status", FinaConnector.SALE_SENT_STATUS, saveChanges: true);
-      sale.SetPropertyValue("FinaDocId", (long?)finaDocumentId);
-      sale.CommitProperties();
+      sale.SetPropertyValue("Status", FinaConnector.SALE_SENT_STATUS, save: true);
+      sale.SetPropertyValue("FinaDocId", (long?)finaDocumentId, save: true);
 
       if (SendPayments(sale, finaDocumentId))
       {
-        sale.SetPropertyValue("Status", FinaConnector.SENT_STATUS, saveChanges: true);
-        sale.CommitProperties();
+        sale.SetPropertyValue("Status", FinaConnector.SENT_STATUS, save: true);
       }
 
       return true;
