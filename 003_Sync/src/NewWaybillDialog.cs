@@ -129,9 +129,9 @@ internal sealed class NewWaybillDialog: DialogBase
 		CreateDialogHelper(btnToUIC, txtToUIC, txtToCompany);
 
 		//Load transport details
-		cbeVehicleId.Load(CustomEntitySuggestion.GetSuggestions(@"rs.ge vehicle ID", false), getKey: null, propertyName: null, initialize: true);
-		cbeDriverName.Load(CustomEntitySuggestion.GetSuggestions(@"rs.ge driver name", false), getKey: null, propertyName: null, initialize: true);
-		cbeDriverId.Load(CustomEntitySuggestion.GetSuggestions(@"rs.ge driver ID", false), getKey: null, propertyName: null, initialize: true);
+		cbeVehicleId.Load(CustomEntitySuggestion.GetSuggestions(@"rs.ge vehicle ID", false), valueMember: null, textMember: null);
+		cbeDriverName.Load(CustomEntitySuggestion.GetSuggestions(@"rs.ge driver name", false), valueMember: null, textMember: null);
+		cbeDriverId.Load(CustomEntitySuggestion.GetSuggestions(@"rs.ge driver ID", false), valueMember: null, textMember: null);
 		CreateDialogHelper(btnDriverId, cbeDriverId.Entry, cbeDriverName.Entry);
 
 		//Load transport date
@@ -147,9 +147,8 @@ internal sealed class NewWaybillDialog: DialogBase
 				new KeyValuePair<string, string>(@"Sent",		Translator.GetString(@"Sent",		@"Language")),
 				new KeyValuePair<string, string>(@"Confirmed",	Translator.GetString(@"Confirmed",	@"Language")),
 			},
-			getKey: @"Key",
-			propertyName: @"Value",
-			initialize: true);
+			valueMember: @"Key",
+			textMember: @"Value");
 
 		// The main waybill field starts hidden; only choosing the AW type shows it.
 		lblMainWaybill.Visible = cbeMainWaybill.Visible = false;
@@ -193,8 +192,8 @@ internal sealed class NewWaybillDialog: DialogBase
 					{
 						// If the service call fails, both combos stay empty and only an error is
 						// shown; the dialog stays open.
-						cboWaybillType.Load(waybillTypes, getKey: @"Key", propertyName: @"Value", initialize: true);
-						cboTransportType.Load(transportTypes, getKey: @"Key", propertyName: @"Value", initialize: true);
+						cboWaybillType.Load(waybillTypes, valueMember: @"Key", textMember: @"Value");
+						cboTransportType.Load(transportTypes, valueMember: @"Key", textMember: @"Value");
 					}
 					else
 					{
@@ -212,10 +211,10 @@ internal sealed class NewWaybillDialog: DialogBase
 		dlgNewRsGeWaybill.Title = Translator.GetString(@"RsGeNewWaybill");
 
 		lblFromCompany.SetText(Translator.GetString(@"Company"));
-		lblFromUIC.SetText(BusinessDomain.WorkflowManager.CompanyIdLabel);
+		lblFromUIC.SetText(BusinessDomain.WorkflowManager.CompanyIdName);
 		lblFromAddress.SetText(Translator.GetString(@"StartAddress"));
 		lblToCompany.SetText(Translator.GetString(@"EndCompany"));
-		lblToUIC.SetText(BusinessDomain.WorkflowManager.CompanyIdLabel);
+		lblToUIC.SetText(BusinessDomain.WorkflowManager.CompanyIdName);
 		lblToAddress.SetText(Translator.GetString(@"EndAddress"));
 		lblTransportType.SetText(Translator.GetString(@"TransportType"));
 		lblVehicleId.SetText(Translator.GetString(@"VehicleId"));
@@ -333,7 +332,7 @@ internal sealed class NewWaybillDialog: DialogBase
 				.Take(5) // first five
 				.Select(w => new KeyValuePair<int, string>(w.Id, w.Number)) // load id and number
 				.ToArray();
-			this.cbeMainWaybill.Load(this.mainWaybillOptions.Select(o => o.Value).ToArray(), getKey:null, propertyName:null, initialize: true);
+			this.cbeMainWaybill.Load(this.mainWaybillOptions.Select(o => o.Value).ToArray(), valueMember: null, textMember: null);
 
 			// A suggestion is filled in only when the entry is empty, so a main waybill the user
 			// typed or restored from configuration is never overwritten.
@@ -482,7 +481,7 @@ internal sealed class NewWaybillDialog: DialogBase
 			pd.Show();
 			// A send that fails without a message gets the ErrorUnknown marker, so a null
 			// errorMessage afterwards always means success.
-			if (!SharedDocumentExchange2.TryRunWithRsGe(rs => { if (!rs.SendWaybill(waybill, ref errorMessage) && string.IsNullOrWhiteSpace(errorMessage)) errorMessage = @"ErrorUnknown"; }, (s, args) => pd.PulseCallback()))
+			if (!SharedDocumentExchange2.TryRunWithRsGe(rs => { if (!rs.SendWaybill(waybill, out errorMessage) && string.IsNullOrWhiteSpace(errorMessage)) errorMessage = @"ErrorUnknown"; }, (s, args) => pd.PulseCallback()))
 			{
 				if (string.IsNullOrWhiteSpace(errorMessage))
 				{

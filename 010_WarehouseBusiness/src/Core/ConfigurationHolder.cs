@@ -53,6 +53,19 @@ namespace Warehouse.Business
 		[ConfigurationMember ("100")]
 		public int DbCommandTimeout { get; set; }
 
+		/// <summary>The vehicle, driver and main waybill of the last RS.GE waybill sent, offered on the next one.</summary>
+		[ConfigurationMember ("")]
+		public string RsGeLastVehicleId { get; set; }
+
+		[ConfigurationMember ("")]
+		public string RsGeLastDriverName { get; set; }
+
+		[ConfigurationMember ("")]
+		public string RsGeLastDriverId { get; set; }
+
+		[ConfigurationMember ("")]
+		public string RsGeLastMainWaybill { get; set; }
+
 		/// <summary>The currency the accounting exports name when the default currency has no name.</summary>
 		[ConfigurationMember ("")]
 		public string AccountingMainCurrency { get; set; }

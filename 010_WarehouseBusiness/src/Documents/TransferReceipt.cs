@@ -12,12 +12,18 @@ namespace Warehouse.Business.Documents
 
 		public TransferReceipt (Transfer transfer)
 		{
+			SourceLocationId = transfer.LocationId;
+			TargetLocationId = transfer.TargetLocationId;
 			FillGeneralProperties (transfer);
 			FillSupplier (transfer.LocationId);
 			RecipientName = Entities.Location.Cache.GetById (transfer.TargetLocationId)?.Name;
 			FillTotals (transfer);
 			LoadReceiptDetails (transfer.Details.Select (detail => new ReceiptDetail (detail, false, 1, null, transfer.LocationId)));
 		}
+
+		/// <summary>The locations the goods left and entered.</summary>
+		public long SourceLocationId { get; set; }
+		public long TargetLocationId { get; set; }
 
 		public override string Name => Translator.GetString ("Transfer Receipt");
 

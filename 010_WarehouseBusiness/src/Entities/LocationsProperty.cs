@@ -17,7 +17,8 @@ namespace Warehouse.Business.Entities
 
 		private static LocationsProperty Create (long typeId)
 		{
-			return typeId == LocationMaxCapacityProperty.StaticTypeId ? new LocationMaxCapacityProperty () : new LocationsProperty ();
+			return typeId == LocationMaxCapacityProperty.StaticTypeId ? new LocationMaxCapacityProperty () :
+				typeId == LocationAddressProperty.StaticTypeId ? new LocationAddressProperty () : new LocationsProperty ();
 		}
 
 		public void CommitChanges ()
@@ -56,6 +57,17 @@ namespace Warehouse.Business.Entities
 		public const long StaticTypeId = 1;
 
 		public LocationMaxCapacityProperty ()
+		{
+			TypeId = StaticTypeId;
+		}
+	}
+
+	/// <summary>The address of a location (where a waybill's goods leave from or arrive at), in StringValue.</summary>
+	public class LocationAddressProperty : LocationsProperty
+	{
+		public const long StaticTypeId = 2;
+
+		public LocationAddressProperty ()
 		{
 			TypeId = StaticTypeId;
 		}
