@@ -47,7 +47,7 @@ namespace Warehouse.Tests
 		}
 
 		[Fact]
-		public void ATransfersWaybillGoesFromOneLocationsAddressToTheOthersAndItsSendStopsAtItsProgressWindowsHiddenTitle ()
+		public void ATransfersWaybillGoesFromOneLocationsAddressToTheOthersAndItsLoadAndSendStopAtTheirProgressWindowsHiddenTitles ()
 		{
 			Assert.Contains (Mono.Addins.AddinManager.GetExtensionObjects<IDocumentExporter> ("/Warehouse/Component/DocumentExchange"), e => e.GetType ().Name == "FormExchangeProvider");
 			Assert.Contains (BusinessDomain.InvoiceExporters, e => e.GetType ().Name == "InvoiceExportExchange");
@@ -70,14 +70,20 @@ namespace Warehouse.Tests
 				Assert.Equal (3, Field<ComboBox> (dialog, "cboWaybillStatus").Model.IterNChildren ());
 				Assert.False (Field<ComboBoxEntry> (dialog, "cbeMainWaybill").Visible);
 
-				// the progress window of the send has a hidden title
-				Exception failed = null;
-				GLib.UnhandledExceptionHandler caught = args => { failed = ((Exception) args.ExceptionObject).InnerException; args.ExitApplication = false; };
+				// the load of the waybill and transport types, and the send, stop at their progress windows' hidden titles
+				var failed = new List<Exception> ();
+				GLib.UnhandledExceptionHandler caught = args => { failed.Add (((Exception) args.ExceptionObject).InnerException ?? (Exception) args.ExceptionObject); args.ExitApplication = false; };
 				GLib.ExceptionManager.UnhandledException += caught;
-				Field<Button> (dialog, "btnOK").Click ();
-				GLib.ExceptionManager.UnhandledException -= caught;
-				Assert.Contains ("StringResources.GetString", failed.StackTrace);
-				Assert.Contains ("NewWaybillDialog.HandleBtnOKClicked", failed.StackTrace);
+				try {
+					while (Application.EventsPending ())
+						Application.RunIteration ();
+					Field<Button> (dialog, "btnOK").Click ();
+				} finally {
+					GLib.ExceptionManager.UnhandledException -= caught;
+				}
+				Assert.Equal (2, failed.Count);
+				Assert.All (failed, e => Assert.Contains ("StringResources.GetString", e.StackTrace));
+				Assert.Contains ("NewWaybillDialog.HandleBtnOKClicked", failed [1].StackTrace);
 			}
 		}
 	}
