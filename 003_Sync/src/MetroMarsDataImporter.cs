@@ -139,7 +139,7 @@ internal sealed partial class MetroMarsDataImporter : IDataImporter
         // An invalid license stops the import before any dialog or network call.
         if (WarehouseLicenseConsumer.GetInstance().Status == LicenseConsumerStatus.Invalid)
         {
-            throw new LicenseLimitationException(string.Format(Translator.GetString("To enable this operation you should active {0}."), DataHelper.ProductName) + LicenseChecker.GetShortLicenseValidInfo());
+            throw new LicenseLimitationException(string.Format(Translator.GetString("To enable this operation you should active {0}."), DataHelper.ProductName) + Warehouse.Licensing.LicenseHelper.GetLicenseLimitationWarningAddon());
         }
 
         int daysCount;

@@ -155,8 +155,8 @@ internal sealed partial class RsGeWaybillImporter : IDataImporter, IDataExchange
         data = new object[0];
 
         // A locked licence blocks importing before any dialog opens.
-        if (WarehouseLicenseConsumer.GetInstance ().Status == LicenseConsumerStatus.Locked)
-            throw new LicenseLimitationException (string.Format (Translator.GetString (StringResources.GetString (-1678098018)), DataHelper.ProductName) + LicenseChecker.baf ());
+        if (WarehouseLicenseConsumer.GetInstance ().Status == LicenseConsumerStatus.NoLicense)
+            throw new LicenseLimitationException (string.Format (Translator.GetString (StringResources.GetString (-1678098018)), DataHelper.ProductName) + Warehouse.Licensing.LicenseHelper.GetLicenseLimitationWarningAddon ());
 
         MessageComboBox dialog = new MessageComboBox (Translator.GetString (StringResources.GetString (-1678098399)), StringResources.GetString (-1678074671),
             Translator.GetString ("Acquire waybills of"), StringResources.GetString (-1678077371));
@@ -210,7 +210,7 @@ internal sealed partial class RsGeWaybillImporter : IDataImporter, IDataExchange
                 {
                     try
                     {
-                        waybills = connector.GetAllReceivedWaybills (startDate, endDate);
+                        waybills = connector.GetAllReceivedWaybills (startDate, endDate, null, null, null, null, null);
                         if (waybills == null || waybills.Length == 0)
                             return;
 
