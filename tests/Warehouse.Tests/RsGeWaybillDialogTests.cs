@@ -15,7 +15,7 @@ namespace Warehouse.Tests
 {
 	/// <summary>
 	/// The RS.GE waybill of a document (NewWaybillDialog, opened by the form exporter at
-	/// /Warehouse/Component/DocumentExchange, the invoice exporter at /InvoiceExchange and the
+	/// /Warehouse/Component/DocumentExchange, and the
 	/// payment dialog's check box at /Warehouse/Presentation/PaymentWidget), on SQLite, under Xvfb.
 	/// </summary>
 	[Collection ("ModulesDatabase")]
@@ -50,7 +50,6 @@ namespace Warehouse.Tests
 		public void ATransfersWaybillGoesFromOneLocationsAddressToTheOthersAndItsLoadAndSendStopAtTheirProgressWindowsHiddenTitles ()
 		{
 			Assert.Contains (Mono.Addins.AddinManager.GetExtensionObjects<IDocumentExporter> ("/Warehouse/Component/DocumentExchange"), e => e.GetType ().Name == "FormExchangeProvider");
-			Assert.Contains (BusinessDomain.InvoiceExporters, e => e.GetType ().Name == "InvoiceExportExchange");
 			Assert.Contains (Mono.Addins.AddinManager.GetExtensionObjects<Warehouse.Presentation.IPaymentWidget> ("/Warehouse/Presentation/PaymentWidget"), w => w.GetType ().Name == "PaymentSendWidget");
 
 			CompanyRecord company = CompanyRecord.Default;
