@@ -101,5 +101,7 @@ internal sealed class StartupLauncher : IStartupLauncher
 		{
 			LicenseRefreshScheduler.Start();
 		});
+		NavisionSyncService.Subscribe();
+		FinaSyncService.SubscribeEvents();
 	}
 }
