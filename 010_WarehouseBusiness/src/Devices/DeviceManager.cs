@@ -40,6 +40,12 @@ namespace Warehouse.Business.Devices
 		public event EventHandler HardwareResponseWaitPoll;
 		public event EventHandler ElectronicScaleChanged;
 		public event EventHandler<FinalizeOperationEventArgs> AfterOperationFinalized;
+		/// <summary>Raised for the customer display (a window on a monitor) beside the external display device.</summary>
+		public event EventHandler ClientDisplayShowRegisterClosed;
+		public event EventHandler ClientDisplayShowWelcomeMessage;
+		public event EventHandler<DisplaySaleDetailEventArgs> ClientDisplayShowSaleDetail;
+		public event EventHandler<DisplayTotalEventArgs> ClientDisplayShowTotal;
+		public event EventHandler<DisplayPaymentEventArgs> ClientDisplayShowPayment;
 
 		public override ICashReceiptPrinterController CashReceiptPrinterDriver { get { ConnectDevices (); return cashReceiptPrinter; } }
 
@@ -328,17 +334,20 @@ namespace Warehouse.Business.Devices
 		public void DisplayTotal (double total)
 		{
 			ShowOnDisplay (Translator.GetString ("Total"), Currency.ToString (total, PriceType.Sale));
+			ClientDisplayShowTotal?.Invoke (this, new DisplayTotalEventArgs (total));
 		}
 
 		public void DisplayPayment (double total, double received)
 		{
 			ShowOnDisplay (Translator.GetString ("Total") + " " + Currency.ToString (total, PriceType.Sale),
 				Translator.GetString ("Change") + " " + Currency.ToString (Math.Max (0, received - total), PriceType.Sale));
+			ClientDisplayShowPayment?.Invoke (this, new DisplayPaymentEventArgs (total, received));
 		}
 
 		public void DisplaySaleDetail (Operation operation, List<OperationDetail> details, OperationDetail detail)
 		{
 			ShowOnDisplay (detail.ItemName, detail.Quantity.ToString ("0.###") + " x " + Currency.ToString (detail.PriceOutPlusVAT, PriceType.Sale));
+			ClientDisplayShowSaleDetail?.Invoke (this, new DisplaySaleDetailEventArgs (operation, details, detail));
 		}
 
 		private void ShowOnDisplay (string upper, string lower)
