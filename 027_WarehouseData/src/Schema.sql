@@ -2308,6 +2308,18 @@ CREATE TABLE userstags_users (
   TagID BIGINT NOT NULL
 );
 
+-- The tags that partners are marked with (the customer display's status board shows the orders of one).
+CREATE TABLE partnerstags (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT ''
+);
+
+-- Each partner tied to a tag.
+CREATE TABLE partnerstags_partners (
+  PartnerID BIGINT NOT NULL,
+  TagID BIGINT NOT NULL
+);
+
 -- The tags that locations are marked with (the location types that bookings are made for).
 CREATE TABLE locationstags (
   ID {AUTO_ID},

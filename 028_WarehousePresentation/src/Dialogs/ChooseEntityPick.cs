@@ -179,6 +179,13 @@ namespace Warehouse.Presentation.Dialogs
 		{
 		}
 
+		/// <summary>The list with the tag given selected when it opens.</summary>
+		public ChooseEditUsersTag (long? selectedTagId, bool pickMode) : this (pickMode, string.Empty)
+		{
+			selectedId = selectedTagId;
+			ReinitializeGrid (true, null);
+		}
+
 		protected override IEnumerable<Business.Entities.UsersTag> GetAll () => Business.Entities.UsersTag.GetAll ();
 	}
 
@@ -190,7 +197,32 @@ namespace Warehouse.Presentation.Dialogs
 		{
 		}
 
+		/// <summary>The list with the tag given selected when it opens.</summary>
+		public ChooseEditLocationsTag (long? selectedTagId, bool pickMode) : this (pickMode, string.Empty)
+		{
+			selectedId = selectedTagId;
+			ReinitializeGrid (true, null);
+		}
+
 		protected override IEnumerable<Business.Entities.LocationsTag> GetAll () => Business.Entities.LocationsTag.GetAll (GroupType.All);
+	}
+
+	/// <summary>The partner tags to pick from.</summary>
+	public class ChooseEditPartnersTag : ChooseEntityPick<Business.Entities.PartnersTag>
+	{
+		public ChooseEditPartnersTag (bool pickMode, string filter)
+			: base (pickMode, filter, Translator.GetString ("Tags"), tag => tag.Name)
+		{
+		}
+
+		/// <summary>The list with the tag given selected when it opens.</summary>
+		public ChooseEditPartnersTag (long? selectedTagId, bool pickMode) : this (pickMode, string.Empty)
+		{
+			selectedId = selectedTagId;
+			ReinitializeGrid (true, null);
+		}
+
+		protected override IEnumerable<Business.Entities.PartnersTag> GetAll () => Business.Entities.PartnersTag.GetAll ();
 	}
 
 	/// <summary>The item tags to pick from.</summary>
