@@ -1,9 +1,12 @@
+using System.Linq;
 using System.Xml.Serialization;
 using Warehouse.AdvancedOperations.ClientScreen;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component;
 using Warehouse.Widgets;
+using Warehouse.Widgets.CustomDraw;
+using Warehouse.Widgets.CustomDraw.Themes;
 
 /// <summary>
 /// Registered at the Mono.Addins extension path "/Warehouse/Business/Config", so the instance is
@@ -228,6 +231,72 @@ internal sealed class ClientScreenConfig : ConfigurationBase, IConfigurationAddi
     #endregion
 
 
+    #region Images and colours shown on the display
+    /// <summary>
+    /// The background colour: the colour chosen on the settings page for this workstation when it
+    /// is customized, else a light or dark one by the light mode.
+    /// </summary>
+    public Cairo.Color GetBackgroundColor()
+    {
+        if (BackgroundColor == CustomizableImageState.Custom)
+        {
+            ColorSetting color = CustomConfig.GetOrNew("ClientScreen.BackgroundColor", string.Empty, "ClientScreenSetup", string.Empty, null, BusinessDomain.CurrentWorkstation.Id, "ColorSetting").GetJsonData<ColorSetting>();
+            return new ColorD(color.Red, color.Green, color.Blue);
+        }
+        return LightMode == ClientScreenLightMode.Light ? Colors.Honeydew : OrderGridTheme.Default.BackgroundBorderColor;
+    }
+
+    public Gdk.Pixbuf GetBackgroundImage()
+    {
+        return LoadImages(BackgroundImage, "Customizing the background image", "background image").FirstOrDefault();
+    }
+
+    public ResizeableImage GetUpperImage(Gtk.Widget parent)
+    {
+        return GetResizeableImage(parent, UpperImage, "Customizing the upper image", "upper image");
+    }
+
+    /// <summary>The central image, as a slide show when that is chosen.</summary>
+    public ResizeableImage GetCentralImage(Gtk.Widget parent)
+    {
+        if (CentralImage != CustomizableImageState.SlideShow)
+        {
+            return GetResizeableImage(parent, CentralImage, "Customizing the central image", "central image");
+        }
+        Gdk.Pixbuf[] slides = LoadImages(CentralImage, "Customizing the central image", "central image");
+        return slides.Length == 0 ? null : new ResizeableImagesSlideShow(parent, CentralSlideShowSpeed, CentralSlideShowEffect, slides);
+    }
+
+    public ResizeableImage GetLowerImage(Gtk.Widget parent)
+    {
+        return GetResizeableImage(parent, LowerImage, "Customizing the lower image", "lower image");
+    }
+
+    private ResizeableImage GetResizeableImage(Gtk.Widget parent, CustomizableImageState state, string category, string key)
+    {
+        Gdk.Pixbuf image = LoadImages(state, category, key).FirstOrDefault();
+        return image == null ? null : new ResizeableImage(parent, image);
+    }
+
+    /// <summary>
+    /// The images this workstation stored in the settings page's image dialog under its title and
+    /// name (the picture itself in the record without a slot, the slide show's in slots 0 to 8).
+    /// A default image is in no file, so only custom images and slides are shown.
+    /// </summary>
+    private static Gdk.Pixbuf[] LoadImages(CustomizableImageState state, string category, string key)
+    {
+        if (state != CustomizableImageState.Custom && state != CustomizableImageState.SlideShow)
+        {
+            return new Gdk.Pixbuf[0];
+        }
+        return CustomConfig.Get(Translator.GetString(category), string.Empty, Translator.GetString(key), null, null, BusinessDomain.CurrentWorkstation.Id, true)
+            .Where(c => c.Data != null && (state == CustomizableImageState.Custom ? c.SubKey == string.Empty : c.SubKey != string.Empty))
+            .OrderBy(c => c.SubKey)
+            .Select(c => new Gdk.Pixbuf(c.Data))
+            .ToArray();
+    }
+    #endregion
+
     #region Static accessors
     /// <summary>
     /// Shortcut to the instance held by the application-wide configuration; the cast assumes the
@@ -244,7 +313,7 @@ internal sealed class ClientScreenConfig : ConfigurationBase, IConfigurationAddi
     /// Same lookup against a given provider, for when the settings come from a configuration other
     /// than BusinessDomain.AppConfiguration.
     /// </summary>
-    public static ClientScreenConfig GetAddin(ConfigurationProvider provider)
+    public static ClientScreenConfig GetAddin(ConfigurationHolder provider)
     {
         return (ClientScreenConfig)provider.Addins[typeof(ClientScreenConfig)];
     }

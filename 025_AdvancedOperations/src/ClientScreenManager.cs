@@ -12,7 +12,7 @@ internal abstract class ClientScreenManager : IDisposable {
     protected ClientScreenManager() {}
     public static void ApplyDisplayPosition() {
         var addin = ClientScreenConfig.Addin;
-        if (addin.DisplayPosition == ClientScreenDisplayPosition.ActiveWindow) {
+        if (addin.DisplayPosition == ClientScreenDisplayPosition.None) {
             CloseScreen();
             return;
         }
@@ -45,7 +45,7 @@ internal abstract class ClientScreenManager : IDisposable {
         }
         CloseScreen();
         switch (viewMode) {
-            case ClientScreenViewMode.FullScreen:
+            case ClientScreenViewMode.OrderStatuses:
                 activeScreen = new ClientScreenWindow2(monitorNum);
                 break;
             default:

@@ -8,18 +8,14 @@ using Gtk;
 using Gdk;
 
 
-using Warehouse.Data.Settings;
 using Warehouse.Data.Model;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Presentation;
-using Warehouse.Presentation.Toolbar;
 using Warehouse.Presentation.Search;
 using Warehouse.Presentation.Widgets;
 using Warehouse.Component;
-using Warehouse.Component.Widgets;
-using Warehouse.Component.Widgets.Grid;
 using Warehouse.AdvancedOperations.Business.CRM;
 using Warehouse.AdvancedOperations.Business.Operations;
 

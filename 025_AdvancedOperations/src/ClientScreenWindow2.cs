@@ -48,7 +48,7 @@ internal sealed class ClientScreenWindow2 : ClientScreenManager
 
     protected override ClientScreenViewMode GetViewMode()
     {
-        return ClientScreenViewMode.ClientOrder;
+        return ClientScreenViewMode.OrderStatuses;
     }
 
     public override void Dispose()

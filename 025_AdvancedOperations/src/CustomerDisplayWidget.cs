@@ -9,7 +9,6 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Geometry;
 using Warehouse.Component;
-using Warehouse.Component.Threading;
 using Warehouse.Data;
 using Warehouse.Widgets;
 using Warehouse.Widgets.CustomDraw;
@@ -48,10 +47,10 @@ internal sealed class CustomerDisplayWidget: LayoutBase
 	{
 		var config = ClientScreenConfig.Addin;
 		_background = config.GetBackgroundColor();
-		_centralImage = config.GetCentralImage();
+		_centralImage = config.GetBackgroundImage();
 		_upperImage = config.GetUpperImage(this);
-		_lowerImageLeft = config.GetLowerImageLeft(this);
-		_lowerImageRight = config.GetLowerImageRight(this);
+		_lowerImageLeft = config.GetCentralImage(this);
+		_lowerImageRight = config.GetLowerImage(this);
 		_internalFrame = new RoundedBackground(this)
 		{
 			Alpha = .8
@@ -73,7 +72,7 @@ internal sealed class CustomerDisplayWidget: LayoutBase
 			Visible = false,
 			Foreground = Colors.Honeydew,
 			HorizontalAlignment = Warehouse.Component.Documenting.HorizontalAlignment.Right,
-			Text = Translator.GetString("Total") +"] " + Currency.ToString(0, PriceType.Sales, null),
+			Text = Translator.GetString("Total") +"] " + Currency.ToString(0, PriceType.Sale, null),
 			Markup =
 			{
 				Bold = true
@@ -84,7 +83,7 @@ internal sealed class CustomerDisplayWidget: LayoutBase
 			Visible = false,
 			Foreground = Colors.Honeydew,
 			HorizontalAlignment = Warehouse.Component.Documenting.HorizontalAlignment.Right,
-			Text = Currency.ToString(0, PriceType.Sales, Currency.Secondary),
+			Text = Currency.ToString(0, PriceType.Sale),
 			Markup =
 			{
 				Bold = true
@@ -101,7 +100,7 @@ internal sealed class CustomerDisplayWidget: LayoutBase
 		device.ClientDisplayShowSaleDetail += _saleDetail;
 		device.ClientDisplayShowTotal += _total;
 		device.ClientDisplayShowPayment += _payment;
-		if (BusinessDomain.LoggedInUser.IsSaved)
+		if (BusinessDomain.LoggedInUser?.IsSaved == true)
 		{
 			_welcomeMessage(this, EventArgs.Empty);
 		}
@@ -109,12 +108,12 @@ internal sealed class CustomerDisplayWidget: LayoutBase
 		{
 			_registerClosed(this, EventArgs.Empty);
 		}
-		BusinessDomain.FeedbackProvider.TrackEvent("CustomerDisplay", config.LightMode == LightMode.On? "Light": "Dark", null);
+		BusinessDomain.FeedbackProvider.TrackEvent("CustomerDisplay", config.LightMode == Warehouse.AdvancedOperations.ClientScreen.ClientScreenLightMode.Light? "Light": "Dark", null);
 		if (config.BackgroundColor != CustomizableImageState.Default || config.BackgroundImage != CustomizableImageState.Default)
 		{
 			BusinessDomain.FeedbackProvider.TrackEvent("CustomerDisplay", "Custom background", null);
 		}
-		if (config.UpperImage != CustomizableImageState.Disabled)
+		if (config.UpperImage != CustomizableImageState.None)
 		{
 			BusinessDomain.FeedbackProvider.TrackEvent("CustomerDisplay", config.UpperImage == CustomizableImageState.Custom? "Custom upper image": "Upper image", null);
 		}
@@ -493,14 +492,14 @@ internal sealed class CustomerDisplayWidget: LayoutBase
 		_message.Visible = true;
 		_saleList.LoadSale(e.AllDetails, e.Detail, config.Language);
 		_saleList.Visible = true;
-		_primaryTotal.Text = Translator.GetString("Total") +"] " + Currency.ToString(e.Operation.TotalPlusVAT, PriceType.Sales, null);
+		_primaryTotal.Text = Translator.GetString("Total") +"] " + Currency.ToString(e.Operation.TotalPlusVAT, PriceType.Sale, null);
 		_primaryTotal.Visible = true;
 		// Currency Id 1 is treated as having no separate secondary currency, so the second total
 		// is hidden. The operation total is divided by the secondary rate.
 		if (BusinessDomain.AppConfiguration.ShowOperationTotalsInSecondaryCurrencyToo && Currency.Secondary.Id != 1)
 		{
 			var amount = e.Operation.TotalPlusVAT / Currency.Secondary.ExchangeRate;
-			_secondaryTotal.Text = Currency.ToString(amount, PriceType.Sales, Currency.Secondary);
+			_secondaryTotal.Text = Currency.ToString(amount, PriceType.Sale);
 			_secondaryTotal.Visible = true;
 		}
 		else
@@ -528,16 +527,16 @@ internal sealed class CustomerDisplayWidget: LayoutBase
 		var secondaryCurrency = Currency.Secondary;
 		if (BusinessDomain.AppConfiguration.ShowOperationTotalsInSecondaryCurrencyToo && secondaryCurrency.Id != 1)
 		{
-			secondaryAmount = Currency.ToString(e.TotalReceived / secondaryCurrency.ExchangeRate, PriceType.Sales, secondaryCurrency);
+			secondaryAmount = Currency.ToString(e.TotalReceived / secondaryCurrency.ExchangeRate, PriceType.Sale);
 			if (!Number.IsZero(turnover))
 			{
-			   secondaryTurnover = Currency.ToString(turnover / secondaryCurrency.ExchangeRate, PriceType.Sales, secondaryCurrency);
+			   secondaryTurnover = Currency.ToString(turnover / secondaryCurrency.ExchangeRate, PriceType.Sale);
 			}
 		}
 
 		var message = new StringBuilder();
 		message.AppendLine(Translator.GetString("Amount received"));
-		message.AppendLine(Currency.ToString(e.TotalReceived, PriceType.Sales, null));
+		message.AppendLine(Currency.ToString(e.TotalReceived, PriceType.Sale, null));
 		// The secondary lines stay empty unless the second-currency setting is on and the currency
 		// Id is not 1.
 		if (!String.IsNullOrWhiteSpace(secondaryAmount))
@@ -548,14 +547,14 @@ internal sealed class CustomerDisplayWidget: LayoutBase
 		{
 			message.AppendLine();
 			message.AppendLine(Translator.GetString("Change"));
-			message.AppendLine(Currency.ToString(turnover, PriceType.Sales, null));
+			message.AppendLine(Currency.ToString(turnover, PriceType.Sale, null));
 			if (!String.IsNullOrWhiteSpace(secondaryTurnover))
 			{
 				message.AppendLine(secondaryTurnover);
 			}
 		}
 		_closureMessage.Text = message.ToString();
-		_closureMessage.Type = RoundedMessage.MessageType.Negative;
+		_closureMessage.Type = RoundedMessage.MessageType.CashPayment;
 		_closureMessage.Visible = true;
 		BusinessDomain.FeedbackProvider.TrackEvent("CustomerDisplay", "Show Payment", null);
 	}
@@ -588,7 +587,7 @@ internal sealed class CustomerDisplayWidget: LayoutBase
 			message = Translator.GetString("logged out");
 		}
 		_closureMessage.Text = message;
-		_closureMessage.Type = RoundedMessage.MessageType.Positive;
+		_closureMessage.Type = RoundedMessage.MessageType.Stop;
 		_closureMessage.Visible = true;
 	}
 	private void _showLoggedInMessage()
@@ -603,7 +602,7 @@ internal sealed class CustomerDisplayWidget: LayoutBase
 			message = Translator.GetString("Welcome to") + Environment.NewLine + Translator.GetString("QuickShop");
 		}
 		_closureMessage.Text = message;
-		_closureMessage.Type = RoundedMessage.MessageType.Neutral;
+		_closureMessage.Type = RoundedMessage.MessageType.Welcome;
 		_closureMessage.Visible = true;
 	}
 }

@@ -18,6 +18,7 @@ using Warehouse.Data.Model;
 using Warehouse.Widgets;
 using Warehouse.Widgets.CustomDraw;
 using Warehouse.Widgets.CustomDraw.Themes;
+using Warehouse.AdvancedOperations.ClientScreen;
 using Warehouse.AdvancedOperations.ClientScreen.Themes;
 using Color = Cairo.Color;
 using Rectangle = Gdk.Rectangle;
@@ -70,7 +71,7 @@ internal sealed partial class OrderStatusBoard : LayoutBase
         m_CentralImage = agent.GetCentralImage(this);
         m_BottomImage = agent.GetLowerImage(this);
 
-        var pTheme = agent.LightMode == DarkLightType.Light ? (OrderGridTheme) OrderGridPreparingLightTheme.Instance : OrderGridPreparingDarkTheme.Instance;
+        var pTheme = agent.LightMode == ClientScreenLightMode.Light ? (OrderGridTheme) OrderGridPreparingLightTheme.Instance : OrderGridPreparingDarkTheme.Instance;
         m_PreparingBackground = new RoundedBackground(this) {Color = pTheme.BackgroundBorderColor};
         m_PreparingLabel = new TextMessage(this) 
         {
@@ -81,7 +82,7 @@ internal sealed partial class OrderStatusBoard : LayoutBase
         };
         m_PreparingNumbers = new OrderGridView(this, agent.FontSize) {Theme = pTheme};
 
-        var rTheme = agent.LightMode == DarkLightType.Light ? (OrderGridTheme) OrderGridReadyLightTheme.Instance : OrderGridReadyDarkTheme.Instance;
+        var rTheme = agent.LightMode == ClientScreenLightMode.Light ? (OrderGridTheme) OrderGridReadyLightTheme.Instance : OrderGridReadyDarkTheme.Instance;
         m_ReadyBackground = new RoundedBackground(this) {Color = rTheme.BackgroundBorderColor};
         m_ReadyLabel = new TextMessage(this)
         {
@@ -104,22 +105,22 @@ internal sealed partial class OrderStatusBoard : LayoutBase
         m_ChangeCheckThread = new Thread(ChangesCheckMethod) {Name = nameof(OrderStatusBoard) + " changes"};
         m_ChangeCheckThread.Start();
 
-        BusinessDomain.FeedbackProvider.TrackEvent("OrderGrid", agent.LightMode == DarkLightType.Light ? "LightThemeUsed" : "DarkThemeUsed");
-        if (agent.BackgroundColor != CustomizableImageState.Empty || agent.BackgroundImage != CustomizableImageState.Empty)
+        BusinessDomain.FeedbackProvider.TrackEvent("OrderGrid", agent.LightMode == ClientScreenLightMode.Light ? "LightThemeUsed" : "DarkThemeUsed");
+        if (agent.BackgroundColor != CustomizableImageState.Default || agent.BackgroundImage != CustomizableImageState.Default)
         {
             BusinessDomain.FeedbackProvider.TrackEvent("OrderGrid", "BackgroundImageUsed");
         }
-        if (agent.UpperImage != CustomizableImageState.NotDefined)
+        if (agent.UpperImage != CustomizableImageState.None)
         {
-            BusinessDomain.FeedbackProvider.TrackEvent("OrderGrid", agent.UpperImage == CustomizableImageState.Image ? "UpperImageUsed" : "UpperTextUsed");
+            BusinessDomain.FeedbackProvider.TrackEvent("OrderGrid", agent.UpperImage == CustomizableImageState.Custom ? "UpperImageUsed" : "UpperTextUsed");
         }
-        if (agent.CentralImage != CustomizableImageState.Empty)
+        if (agent.CentralImage != CustomizableImageState.Default)
         {
-            BusinessDomain.FeedbackProvider.TrackEvent("OrderGrid", agent.CentralImage == CustomizableImageState.Image ? "CentralImageUsed" : "CentralTextUsed");
+            BusinessDomain.FeedbackProvider.TrackEvent("OrderGrid", agent.CentralImage == CustomizableImageState.Custom ? "CentralImageUsed" : "CentralTextUsed");
         }
-        if (agent.LowerImage != CustomizableImageState.Empty)
+        if (agent.LowerImage != CustomizableImageState.Default)
         {
-            BusinessDomain.FeedbackProvider.TrackEvent("OrderGrid", agent.LowerImage == CustomizableImageState.Image ? "LowerImageUsed" : "LowerTextUsed");
+            BusinessDomain.FeedbackProvider.TrackEvent("OrderGrid", agent.LowerImage == CustomizableImageState.Custom ? "LowerImageUsed" : "LowerTextUsed");
         }
     }
 
@@ -372,7 +373,7 @@ internal sealed partial class OrderStatusBoard : LayoutBase
 
         lock (m_DrawSyncObject)
         {
-            m_OrderList = RestaurantOrder.Get(null, null, null, null, null, true, false, null).ToList();
+            m_OrderList = RestaurantOrder.Get().ToList();
 
             // Finished sales are those stamped within the last FinishedOrdersMaxAge minutes, for
             // example 30 minutes before 13:00 gives 12:30 up to now.
@@ -383,7 +384,7 @@ internal sealed partial class OrderStatusBoard : LayoutBase
                 var filter = 
                     new DataFilter
                     {
-                        Values = new object[] {date, null, DateRanges.None}, 
+                        Values = new object[] {date, null, Warehouse.Business.Reporting.FilterDateRange.DateRanges.None}, 
                         FilteredFields = new DbField[] { DataField.OperationTimeStamp }, 
                         Logic = DataFilterLogic.Between
                     };
@@ -394,7 +395,7 @@ internal sealed partial class OrderStatusBoard : LayoutBase
                 foreach (Sale sale in finishedOrders)
                     sale.LoadDetails(false);
 
-                m_OrderList.AddRange(finishedOrders.Select(o => o.GetRestaurantOrder()));
+                m_OrderList.AddRange(finishedOrders.Select(o => o.Clone<RestaurantOrder, RestaurantOrderDetail>()));
             }
             var preparingOrders = new List<ObjectsContainer<long, DateTime>>();
             var readyOrders = new List<ObjectsContainer<long, DateTime>>();
@@ -408,7 +409,7 @@ internal sealed partial class OrderStatusBoard : LayoutBase
                     continue;
                 if (m_TagFilterUserId > 0 && !UsersTag.ConnectionCache.CheckIfAssigned(order.UserId, m_TagFilterUserId))
                     continue;
-                if (m_TagFilterLocationId > 0 && !LocationsTag.ConnectionCache.CheckIfAssigned(order.LocationId, m_TagFilterLocationId))
+                if (m_TagFilterLocationId > 0 && !LocationsTag.ConnectionCache.CheckIfAssigned(order.LocationId, m_TagFilterLocationId, TagConnectionType.Assigned))
                     continue;
 
                 order.LoadAllProperties();
@@ -428,12 +429,12 @@ internal sealed partial class OrderStatusBoard : LayoutBase
                 // the ready panel. With neither, it stays in preparing.
                 foreach (var orderDetail in order.Details)
                 {
-                    if (orderDetail.Properties.Any(p => p.Key == PropertyKeys.RestaurantOrderDeliverTime && p.Status == OperationProperty.StatusType.Open))
+                    if (orderDetail.Properties.Any(p => p.Key == PropertyKeys.RestaurantOrderDeliverTime && p.Status == OperationProperty.StatusType.Added))
                     {
                         prepared = true;
                         break;
                     }
-                    if (orderDetail.Properties.FirstOrDefault(p => p.Key == PropertyKeys.RestaurantOrderPrepareTime && p.Status == OperationProperty.StatusType.Open) != null)
+                    if (orderDetail.Properties.FirstOrDefault(p => p.Key == PropertyKeys.RestaurantOrderPrepareTime && p.Status == OperationProperty.StatusType.Added) != null)
                     {
                         partiallyDelivered = true;
                         break;
@@ -503,7 +504,7 @@ internal sealed partial class OrderStatusBoard : LayoutBase
         while (!m_BreakThread)
         {
             // Polling waits until a saved user is logged in and checks again every 100 ms.
-            if (!BusinessDomain.LoggedInUser.IsSaved)
+            if (BusinessDomain.LoggedInUser?.IsSaved != true)
             {
                 Thread.Sleep(100);
                 continue;
@@ -566,6 +567,13 @@ internal sealed partial class OrderStatusBoard : LayoutBase
         base.Dispose();
     }
 
+    private ObjectsContainer<DateTime, long> GetFilter1(long[] ids)
+    {
+        return Operation.GetLastUpdate(
+            m_ShowFinishedOrdersToo
+                ? new [] {OperationType.RestaurantOrder, OperationType.Sale}
+                : new [] {OperationType.RestaurantOrder}, ids, null);
+    }
     private ObjectsContainer<DateTime, long> GetFilter2(long[] ids)
     {
         // Sales are watched only when finished orders are shown, matching what InitializeFilters
@@ -574,7 +582,7 @@ internal sealed partial class OrderStatusBoard : LayoutBase
             m_ShowFinishedOrdersToo 
                 ? new [] {OperationType.RestaurantOrder, OperationType.Sale}
                 : new [] {OperationType.RestaurantOrder}, ids, null,
-            PropertyKeys.RestaurantOrderNumber, PropertyKeys.RestaurantOrderPrepareTime, PropertyKeys.RestaurantOrderDeliverTime);
+            new[] {PropertyKeys.RestaurantOrderNumber, PropertyKeys.RestaurantOrderPrepareTime, PropertyKeys.RestaurantOrderDeliverTime});
     }
     private bool Redraw()
     {

@@ -270,7 +270,7 @@ internal sealed class ClientScreenSettingsPage : SettingsPage
             // Custom/None state waits for SaveSettings.
             CustomConfig customization = CustomConfig.GetOrNew("ClientScreen.BackgroundColor", string.Empty, "ClientScreenSetup", string.Empty, null, BusinessDomain.CurrentWorkstation.Id, "ColorSetting", false);
             // Null error handler and converter list select the default JSON handling.
-            ColorSetting colorSetting = customization.GetJsonData<ColorSetting>((EventHandler<Newtonsoft.Json.Serialization.ErrorEventArgs>)null, (System.Collections.Generic.IList<Newtonsoft.Json.JsonConverter>)null);
+            ColorSetting colorSetting = customization.GetJsonData<ColorSetting>();
             ChooseColor dlgColor = new ChooseColor();
             try
             {
@@ -343,7 +343,7 @@ internal sealed class ClientScreenSettingsPage : SettingsPage
         {
             PangoStyle pangoStyle = new PangoStyle
             {
-                Size = PangoStyle.TextSize.SLarge,
+                Size = PangoStyle.TextSize.Large,
                 Color = Colors.DarkRed
             };
             btnUpperImage.Sensitive = false;
@@ -466,7 +466,7 @@ internal sealed class ClientScreenSettingsPage : SettingsPage
             case CustomizableImageState.Custom:
                 text = Translator.GetString("customized image", "One-third of the client display");
                 break;
-            case CustomizableImageState.Slideshow:
+            case CustomizableImageState.SlideShow:
                 text = Translator.GetString("customized image");
                 break;
             default:
@@ -476,7 +476,7 @@ internal sealed class ClientScreenSettingsPage : SettingsPage
         PangoStyle pangoStyle = new PangoStyle
         {
             Text = text,
-            Size = PangoStyle.TextSize.SLarge
+            Size = PangoStyle.TextSize.Large
         };
         // Bold marks a deviation from the usual state for that slot, not a licence condition.
         if (state != mostUsedOne)
@@ -503,7 +503,7 @@ internal sealed class ClientScreenSettingsPage : SettingsPage
             rbnSpecificMonitor.Active = true;
         }
 
-        if (registration.ViewMode == ClientScreenViewMode.ClientScreen)
+        if (registration.ViewMode == ClientScreenViewMode.ClientOrder)
         {
             rbnShowClientOrder.Active = true;
         }
@@ -603,7 +603,7 @@ internal sealed class ClientScreenSettingsPage : SettingsPage
         // The cast throws if no monitor is selected, even when the specific-monitor option is off;
         // the combo always has entries when Gdk reports at least one monitor.
         registration.MonitorNumber = (int)cboMonitor.GetSelectedValue();
-        registration.ViewMode = rbnShowClientOrder.Active ? ClientScreenViewMode.ClientScreen : ClientScreenViewMode.OrderList;
+        registration.ViewMode = rbnShowClientOrder.Active ? ClientScreenViewMode.ClientOrder : ClientScreenViewMode.OrderStatuses;
         registration.SelectedPartnerTagId = _tag_partner;
         registration.SelectedUserTagId = _tag_warehouse_user;
         registration.SelectedLocationTagId = _tag_warehouse_location;

@@ -1,0 +1,108 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Gtk;
+using Mono.Addins;
+using Warehouse.AdvancedOperations.ClientScreen;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using Warehouse.Presentation;
+using Warehouse.Widgets.CustomDraw;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+	/// <summary>
+	/// 025's customer display: the start-up launcher (StartupLauncher3) has ClientScreenManager open
+	/// the display on the monitor set in ClientScreenConfig when a database is connected, and the
+	/// display (CustomerDisplayWidget) shows what the device manager shows the customer.
+	/// </summary>
+	[Collection ("ModulesDatabase")]
+	public class CustomerDisplayTests : UnlicensedTests
+	{
+		static readonly Assembly program = typeof (BusinessDomain).Assembly;
+
+		static CustomerDisplayTests ()
+		{
+			Application.Init ();
+		}
+
+		public CustomerDisplayTests ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("customer-display");
+			AddinManager.GetExtensionObjects<IStartupLauncher> ("/Warehouse/Presentation/StartUp", false)
+				.Single (launcher => launcher.GetType ().Name == "StartupLauncher3").Launch (null);
+		}
+
+		public override void Dispose ()
+		{
+			Set ("DisplayPosition", ClientScreenDisplayPosition.None);
+			Set ("ViewMode", ClientScreenViewMode.ClientOrder);
+			Manager ("CloseScreen");
+			base.Dispose ();
+		}
+
+		static void Manager (string method) => program.GetType ("ClientScreenManager").GetMethod (method).Invoke (null, null);
+
+		static object ActiveScreen => program.GetType ("ClientScreenManager").GetField ("activeScreen", BindingFlags.NonPublic | BindingFlags.Static).GetValue (null);
+
+		static void Set (string setting, object value)
+		{
+			object config = BusinessDomain.AppConfiguration.Addins [program.GetType ("ClientScreenConfig")];
+			config.GetType ().GetProperty (setting).SetValue (config, value);
+		}
+
+		static T Field<T> (object owner, string name) => (T) owner.GetType ().GetField (name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue (owner);
+
+		[Fact]
+		public void TheDisplayOpenedAtConnectingShowsASalesLinesAsTheyAreAddedThenThePayment ()
+		{
+			Set ("DisplayPosition", ClientScreenDisplayPosition.SpecifiedMonitor);
+			Set ("MonitorNumber", 0);
+			Assert.True (BusinessDomain.OnDatabaseConnected ());
+			object display = Field<object> (ActiveScreen, "display");
+			var message = Field<RoundedMessage> (display, "_closureMessage");
+			var lines = Field<OrderListView> (display, "_saleList");
+			Assert.True (message.Visible);
+
+			var sale = new Sale ();
+			foreach (string name in new [] { "Bread", "Milk" }) {
+				var line = new SaleDetail { ItemName = name, MUnitName = "pcs", Quantity = 2, PriceOut = 1.5 };
+				sale.Details.Add (line);
+				BusinessDomain.DeviceManager.DisplaySaleDetail (sale, sale.Details.Cast<OperationDetail> ().ToList (), line);
+				Assert.Equal (sale.Details.Cast<OperationDetail> (), lines.Items.Select (item => item.Detail));
+				Assert.Same (line, lines.Items.Single (item => item.IsHighlighted).Detail);
+			}
+			Assert.False (message.Visible);
+			Assert.EndsWith (Currency.ToString (sale.TotalPlusVAT, PriceType.Sale), Field<TextMessage> (display, "_primaryTotal").Text);
+
+			BusinessDomain.DeviceManager.DisplayPayment (sale.TotalPlusVAT, 10);
+			Assert.True (message.Visible);
+			Assert.Contains (Currency.ToString (10 - sale.TotalPlusVAT, PriceType.Sale), message.Text);
+		}
+
+		// no monitor of the number set, or no display wanted, closes the display; another view mode on the same monitor replaces it
+		[Fact]
+		public void TheDisplayFollowsThePositionAndViewModeSet ()
+		{
+			Set ("DisplayPosition", ClientScreenDisplayPosition.SpecifiedMonitor);
+			Set ("MonitorNumber", 0);
+			Manager ("ApplyDisplayPosition");
+			object screen = ActiveScreen;
+			Manager ("ApplyDisplayPosition");
+			Assert.Same (screen, ActiveScreen);
+
+			Set ("MonitorNumber", Gdk.Screen.Default.NMonitors);
+			Manager ("ApplyDisplayPosition");
+			Assert.Null (ActiveScreen);
+
+			Set ("MonitorNumber", 0);
+			Set ("ViewMode", ClientScreenViewMode.OrderStatuses);
+			var error = Assert.Throws<TargetInvocationException> (() => Manager ("ApplyDisplayPosition"));
+			// the order status board's window stops at its hidden title
+			Assert.Contains ("ClientScreenWindow2..ctor", error.InnerException.StackTrace);
+			Assert.Null (ActiveScreen);
+		}
+	}
+}
