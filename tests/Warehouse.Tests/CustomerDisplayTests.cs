@@ -22,6 +22,7 @@ namespace Warehouse.Tests
 	public class CustomerDisplayTests : UnlicensedTests
 	{
 		static readonly Assembly program = typeof (BusinessDomain).Assembly;
+		readonly System.Action restoreDomainEvents = AccessControlTests.KeepDomainEvents ();
 
 		static CustomerDisplayTests ()
 		{
@@ -40,6 +41,7 @@ namespace Warehouse.Tests
 			Set ("DisplayPosition", ClientScreenDisplayPosition.None);
 			Set ("ViewMode", ClientScreenViewMode.ClientOrder);
 			Manager ("CloseScreen");
+			restoreDomainEvents ();
 			base.Dispose ();
 		}
 
