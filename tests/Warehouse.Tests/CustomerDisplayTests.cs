@@ -7,9 +7,13 @@ using Warehouse.AdvancedOperations.ClientScreen;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
+using Warehouse.Component;
+using Warehouse.Component.ListView;
 using Warehouse.Presentation;
+using Warehouse.Presentation.Dialogs;
 using Warehouse.Widgets.CustomDraw;
 using Xunit;
+using static Warehouse.Tests.ChooseEditTests;
 
 namespace Warehouse.Tests
 {
@@ -105,6 +109,43 @@ namespace Warehouse.Tests
 			// the order status board's window stops at its hidden title
 			Assert.Contains ("ClientScreenWindow2..ctor", error.InnerException.StackTrace);
 			Assert.Null (ActiveScreen);
+		}
+
+		// the order statuses view's settings: the partner tag picked in its chooser, which opens with it selected next time, the finished orders shown and the labels
+		[Fact]
+		public void TheOrderStatusesSettingsGiveThePartnerTagPickedTheFinishedOrdersAndTheLabels ()
+		{
+			BusinessDomain.DataAccessProvider.ExecuteNonQuery ("INSERT INTO partnerstags (Name) VALUES ('Terrace')");
+			long tag = PartnersTag.GetAll ().Single ().Id;
+			var dialog = (DialogBase) Activator.CreateInstance (program.GetType ("OrderStatusesSettingsDialog"), 0L, 0L, 0L, false, 60, null, null);
+			using (dialog) {
+				Dialog d = dialog.DialogControl;
+				AnswerNext (chooser => {
+					Find<ListView> (chooser, "grid").Selection.Select (0);
+					Find<Button> (chooser, "btnOK").Click ();
+				});
+				Find<Button> (d, "btnShowOrdersFromPartnerTags").Click ();
+				Assert.Contains ("Terrace", Find<Label> (d, "lblbtnShowOrdersFromPartnerTags").Text);
+				int [] selected = null;
+				AnswerNext (chooser => {
+					selected = Find<ListView> (chooser, "grid").Selection.ToArray ();
+					Find<Button> (chooser, "btnOK").Click ();
+				});
+				Find<Button> (d, "btnShowOrdersFromPartnerTags").Click ();
+				Assert.Equal (new [] { 0 }, selected);
+
+				Find<CheckButton> (d, "chkShowFinishedOrdersToo").Active = true;
+				Find<ComboBox> (d, "cboFinishedOrdersMaxAge").SetSelection (90);
+				Find<Entry> (d, "txtCustomReadyLabel").Text = "Pick up here";
+				Find<Button> (d, "btnOK").Click ();
+				T Get<T> (string getter) => (T) dialog.GetType ().GetMethod (getter).Invoke (dialog, null);
+				Assert.Equal (tag, Get<long> ("GetPartnersTagId"));
+				Assert.Equal (0L, Get<long> ("GetUsersTagId"));
+				Assert.True (Get<bool> ("GetShowFinishedOrders"));
+				Assert.Equal (90, Get<int> ("GetFinishedOrdersMaxAge"));
+				Assert.Equal ("Pick up here", Get<string> ("GetCustomReadyLabel"));
+				Assert.Equal (string.Empty, Get<string> ("GetCustomPreparingLabel"));
+			}
 		}
 	}
 }
