@@ -109,6 +109,10 @@ namespace Warehouse.Tests
 			// the order status board's window stops at its hidden title
 			Assert.Contains ("ClientScreenWindow2..ctor", error.InnerException.StackTrace);
 			Assert.Null (ActiveScreen);
+			// and the board itself at the hidden context of its panels' labels
+			error = Assert.Throws<TargetInvocationException> (() => Activator.CreateInstance (program.GetType ("OrderStatusBoard")));
+			Assert.Contains ("OrderStatusBoard..ctor", error.InnerException.StackTrace);
+			Assert.Contains ("StringResolver.ResolveString", error.InnerException.StackTrace);
 		}
 
 		// the order statuses view's settings: the partner tag picked in its chooser, which opens with it selected next time, the finished orders shown and the labels
