@@ -36,6 +36,18 @@ namespace Warehouse.Business
 
 		public static ConfigurationHolder AppConfiguration { get; set; }
 
+		/// <summary>The languages the program has a translation in (the locale folder's catalogs of the program's package).</summary>
+		public static IEnumerable<System.Globalization.CultureInfo> GetAvailableLocales ()
+		{
+			return Warehouse.Component.ComponentHelper.GetAvailableLocales (AppConfiguration.LocalePackageFileName, StoragePaths.LocaleFolder);
+		}
+
+		/// <summary>
+		/// The item codes keyed to key shortcuts (KeyShortcuts.KeyToString) that the touch screen adds
+		/// at a key press; nothing in this program assigns any yet.
+		/// </summary>
+		public static Dictionary<string, string> QuickItems { get; } = new Dictionary<string, string> ();
+
 		public static DataProvider DataAccessProvider { get; set; }
 
 		public static User LoggedUser { get; set; }
@@ -206,6 +218,20 @@ namespace Warehouse.Business
 		/// <summary>The ways to create a database, at /Warehouse/Business/DatabaseCreator.</summary>
 		public static IList<IDatabaseCreator> DatabaseCreators =>
 			AddinManager.GetExtensionObjects<IDatabaseCreator> ("/Warehouse/Business/DatabaseCreator").ToList ();
+
+		/// <summary>What is offered where an item or partner is not found: the providers at
+		/// /Warehouse/Business/Suggestion/FindMissingEntity, by their order.</summary>
+		public static IList<Suggestion.SuggestionProvider> SuggestionProviders {
+			get {
+				var providers = AddinManager.GetExtensionObjects<Suggestion.SuggestionProvider> ("/Warehouse/Business/Suggestion/FindMissingEntity").ToList ();
+				providers.Sort (Suggestion.SuggestionProvider.CompareOrder);
+				return providers;
+			}
+		}
+
+		/// <summary>The lookups of an entity by a property's value, at /Warehouse/Business/Suggestion/FindEntityByProperty.</summary>
+		public static IList<Suggestion.SuggestionPropertyProvider> SuggestionPropertyProviders =>
+			AddinManager.GetExtensionObjects<Suggestion.SuggestionPropertyProvider> ("/Warehouse/Business/Suggestion/FindEntityByProperty").ToList ();
 
 		/// <summary>The exchangers at /Warehouse/Business/Exchange that read files.</summary>
 		public static IList<Exchange.IDataImporter> DataImporters =>

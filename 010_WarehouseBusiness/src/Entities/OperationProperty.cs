@@ -15,8 +15,12 @@ namespace Warehouse.Business.Entities
 			Active = Pending,
 			/// <summary>The value as the touch screen's kitchen lines name it when it is set (served, ready ...).</summary>
 			Added = Pending,
+			/// <summary>The work is still to do (the loyalty sync's name of a pending value).</summary>
+			Processing = Pending,
 			Completed,
-			Deleted
+			Deleted,
+			/// <summary>The work cannot be done (its operation is gone).</summary>
+			Error
 		}
 
 		private static readonly EntityTable<OperationProperty> table = new EntityTable<OperationProperty> ("operationproperties",
@@ -25,6 +29,11 @@ namespace Warehouse.Business.Entities
 		/// <summary>The keys a note keeps the number and date of the document it refers to under.</summary>
 		public const string PropertyReferenceNumber = "ReferenceNumber";
 		public const string PropertyReferenceDate = "ReferenceDate";
+
+		/// <summary>The keys a sale to be sent to an outside system is marked under: pending (its value the
+		/// workstation that sends it), and sent to Navision.</summary>
+		public const string SectionNameSync = "Sync";
+		public const string SectionNameNav = "Sync.Nav";
 
 		public long Id { get; set; } = -1;
 		public OperationType? OperationType { get; set; }
@@ -44,6 +53,12 @@ namespace Warehouse.Business.Entities
 		{
 			get { return long.TryParse (StringValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out long value) ? value : (long?) null; }
 			set { StringValue = ToStringValue (value); }
+		}
+
+		/// <summary>The value as a number, or null when it holds none.</summary>
+		public double? NumberValue
+		{
+			get { return double.TryParse (StringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) ? value : (double?) null; }
 		}
 
 		/// <summary>The value as a moment, or null when it holds none.</summary>

@@ -21,6 +21,9 @@ namespace Warehouse.Business.Licensing
 		Correct = Valid,
 		ActiveSubscription = Valid,
 		Terminated = Invalid,
-		Completed = Valid
+		Error = Invalid,
+		Completed = Valid,
+		ValidCommercial = Valid,
+		Admin = Valid
 	}
 }

@@ -34,6 +34,8 @@ namespace Warehouse.Business.Operations
 		CashExpenseWithReceiptForCreditNote = 32768,
 		CashExpenseWithReceiptWithSessionCheck = 65536,
 		CashExpenseWithoutReceiptWithSessionCheck = 131072,
+		// The copy of a sale charged to a hotel room, printed as the customer's order
+		TransferToHotel = PrintCustomerOrder,
 		/// <summary>The document is only shown (printed again); nothing is saved.</summary>
 		Preview = 262144,
 		/// <summary>The document is printed twice.</summary>
@@ -42,7 +44,11 @@ namespace Warehouse.Business.Operations
 		PrintCashReceiptOnInvoiceAlways = 1048576,
 		PrintCashReceiptOnInvoiceIfNotPrintedByDefault = 2097152,
 		PrintCashReceiptOnCreditNoteAlways = 4194304,
-		PrintCashReceiptOnCreditNoteIfNotPrintedByDefault = 8388608
+		PrintCashReceiptOnCreditNoteIfNotPrintedByDefault = 8388608,
+		// Send the users of the sale's access-control lines (their cards scanned) to the access controllers
+		SendUsersToCardReader = 16777216,
+		// Print the fiscal receipt of a sale another program hands in
+		SaveAndPrint = PrintFiscal
 	}
 
 	public static class FinalizeActionExtensions

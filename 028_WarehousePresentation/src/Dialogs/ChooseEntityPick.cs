@@ -103,6 +103,18 @@ namespace Warehouse.Presentation.Dialogs
 		protected override IEnumerable<Business.Entities.Location> GetAll () => Business.Entities.Location.GetAll ();
 	}
 
+	/// <summary>The locations to pick from, the one given selected when the list opens.</summary>
+	public class ChooseEditLocation : ChooseEditPOS
+	{
+		public ChooseEditLocation (bool pickMode = true, long? selectedLocationId = null, string filter = null, bool multiSelect = true)
+			: base (pickMode, filter ?? string.Empty)
+		{
+			grid.AllowMultipleSelect = multiSelect;
+			selectedId = selectedLocationId;
+			ReinitializeGrid (true, null);
+		}
+	}
+
 	/// <summary>
 	/// The groups to pick from, the enabled ones selected when the list opens; the groups picked
 	/// are the ones enabled after it (all of them with AllGroupsSelected).
@@ -167,6 +179,13 @@ namespace Warehouse.Presentation.Dialogs
 		{
 		}
 
+		/// <summary>The list with the tag given selected when it opens.</summary>
+		public ChooseEditUsersTag (long? selectedTagId, bool pickMode) : this (pickMode, string.Empty)
+		{
+			selectedId = selectedTagId;
+			ReinitializeGrid (true, null);
+		}
+
 		protected override IEnumerable<Business.Entities.UsersTag> GetAll () => Business.Entities.UsersTag.GetAll ();
 	}
 
@@ -178,7 +197,32 @@ namespace Warehouse.Presentation.Dialogs
 		{
 		}
 
+		/// <summary>The list with the tag given selected when it opens.</summary>
+		public ChooseEditLocationsTag (long? selectedTagId, bool pickMode) : this (pickMode, string.Empty)
+		{
+			selectedId = selectedTagId;
+			ReinitializeGrid (true, null);
+		}
+
 		protected override IEnumerable<Business.Entities.LocationsTag> GetAll () => Business.Entities.LocationsTag.GetAll (GroupType.All);
+	}
+
+	/// <summary>The partner tags to pick from.</summary>
+	public class ChooseEditPartnersTag : ChooseEntityPick<Business.Entities.PartnersTag>
+	{
+		public ChooseEditPartnersTag (bool pickMode, string filter)
+			: base (pickMode, filter, Translator.GetString ("Tags"), tag => tag.Name)
+		{
+		}
+
+		/// <summary>The list with the tag given selected when it opens.</summary>
+		public ChooseEditPartnersTag (long? selectedTagId, bool pickMode) : this (pickMode, string.Empty)
+		{
+			selectedId = selectedTagId;
+			ReinitializeGrid (true, null);
+		}
+
+		protected override IEnumerable<Business.Entities.PartnersTag> GetAll () => Business.Entities.PartnersTag.GetAll ();
 	}
 
 	/// <summary>The item tags to pick from.</summary>

@@ -19,12 +19,24 @@ namespace Warehouse.Presentation.Workflow
 		}
 
 		/// <summary>
-		/// Called before a return (a credit note) of <paramref name="sourceSale"/> is saved with its
-		/// cash receipt: a country's workflow that prints refund receipts prints it and sets it on
-		/// the operation. The general workflow prints none, so the operation is left without one.
+		/// Asked before a return of <paramref name="sourceSale"/> is saved; false stops the save. The
+		/// general workflow lets every return through.
 		/// </summary>
-		public virtual void BeforeReturnSave (IReceiptOperation operation, Sale sourceSale, bool printReceipt)
+		public virtual bool BeforeReturnSave (Warehouse.Business.Operations.IReceiptOperation operation, Warehouse.Business.Operations.Sale sourceSale, bool printCashReceipt)
 		{
+			return true;
+		}
+
+		/// <summary>Annuls the sale and prints its annulled lines on the customer order printer, as a deleted order.</summary>
+		public virtual void AnnulSaleAndPrint (Warehouse.Business.Operations.Sale sale)
+		{
+			var annulled = sale.Clone<Warehouse.Business.Operations.Sale, Warehouse.Business.Operations.SaleDetail> ();
+			sale.Annul ();
+			Warehouse.Business.BusinessDomain.DeviceManager.FinalizeOperation (new Warehouse.Business.Operations.FinalizeOperationOptions {
+				Action = Warehouse.Business.Operations.FinalizeAction.PrintCustomerOrder,
+				Sale = annulled,
+				CustomerOrderTitle = Warehouse.Business.ReceiptTitleType.KitchenOrderDeletion
+			});
 		}
 	}
 
