@@ -18,6 +18,7 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Preview;
 using Warehouse.Presentation.Search;
+using Document = Warehouse.Business.Documents.Document;
 
 internal sealed class PrintMultipleProformaInvoices : PrintMultipleDocuments
 {

@@ -145,5 +145,23 @@ namespace Warehouse.Tests
 			Assert.True (note.Id > 0);
 			Assert.Equal (note.Id, provider.ExecuteScalar<long> ("SELECT OperationID FROM invoices WHERE InvoiceNumber = 5 AND OperationType = @type", new DbParam ("type", OperationType.DebitNote)));
 		});
+	
+		// reprint of the documents whose printers waited on the invoicing classes: each shows its print dialog for the saved operation (the proforma invoices' dialog stops at its hidden title)
+		[Theory]
+		[InlineData ("Offer", OperationType.Offer, "Offer")]
+		[InlineData ("WarrantyCard", OperationType.WarrantyCard, "WarrantyCard")]
+		public void ThePrinterOfTheDocumentShowsItsPrintDialog (string operation, OperationType type, string detail) => Run (provider => {
+			string ns = "Warehouse.AdvancedOperations.Business.Operations.";
+			var saved = (Operation) Activator.CreateInstance (typeof (AdvancedOperations.Business.Configuration).Assembly.GetType (ns + operation));
+			var line = (OperationDetail) Activator.CreateInstance (typeof (AdvancedOperations.Business.Configuration).Assembly.GetType (ns + detail + "Detail"));
+			line.ItemId = new Item { Name = "Tea" }.CommitChanges ().Id;
+			line.Quantity = 1;
+			saved.DetailsBase.GetType ().GetMethod ("Add").Invoke (saved.DetailsBase, new object [] { line });
+			saved.Commit ();
+			Dialog shown = null;
+			ChooseEditTests.AnswerNext (dialog => { shown = dialog; dialog.Respond (ResponseType.Cancel); });
+			Assert.True (EntityPrinter.PrintOperations (type, saved.Id));
+			Assert.Equal ("dlgPrintMultipleDocuments", shown.Name);
+		});
 	}
 }
