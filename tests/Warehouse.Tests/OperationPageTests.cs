@@ -30,6 +30,7 @@ namespace Warehouse.Tests
 		[InlineData ("OfferOperationPage", "Create a new offer", "Offers are not available in this edition", "will not be saved", OperationType.Offer)]
 		[InlineData ("PurchaseOrderPage", "Purchase Order", "your license has expired", "your license has expired", OperationType.PurchaseOrder)]
 		[InlineData ("PageSix", "Proforma Invoice", "A functionality restriction was applied", "doesn't support creation of proforma invoices", OperationType.ProformaInvoice)]
+		[InlineData ("CreditNotePage", "CreditNote Description", "CreditNote.LicenseWarning", "AdvancedOperations.Error.LicenseNotFound", OperationType.CreditNote)]
 		[InlineData ("Warehouse.AdvancedOperations.Presentation.Operations.PurchaseReturnPage", "Purchase return (new)", "only 3 documents per day", "The license is invalid", OperationType.PurchaseReturn)]
 		public void TheOperationPageTakesTheItemsTypedAsItsLinesAndRefusesToSaveThemUnlicensed (string pageClass, string title, string openNotice, string saveNotice, OperationType type) => BusinessServicesTests.Run ("SQLite", provider => {
 			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
