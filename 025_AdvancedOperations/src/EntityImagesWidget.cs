@@ -48,7 +48,7 @@ abstract class EntityImagesWidget<T> : Gtk.EventBox where T : IPersistableEntity
 
     protected EntityImagesWidget()
     {
-        ComponentHelper.LoadLocalGlade(this, Branding.ProductName, "conwidget.glade");
+        ComponentHelper.LoadLocalGlade(this, DataHelper.ProductName, "conwidget.glade");
         this.Add(algRoot);
         btnMakePrimary.Label = Translator.GetString("Make primary");
         lblPrimary.SetText(Translator.GetString("Primary image"));

@@ -108,7 +108,7 @@ internal sealed class ImageEditorPage
 		UserImage.Delete(id);
 	}
 
-	protected override void Reorder(int index)
+	protected override void UpdatePrimaryBaseImage(int index)
 	{
 		UserImage.Reorder(userId, index);
 	}

@@ -1,18 +1,17 @@
 using System;
 using System.Linq;
 using Gtk;
-using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Data;
-using Addin = Warehouse.AdvancedOperations.Business.Configuration.Addin;
+using static Warehouse.AdvancedOperations.Business.Configuration;
 using Item = Warehouse.Business.Entities.Item;
 
 /// <summary>
 /// Item images tab on the item edit page; its visibility follows a stored add-in setting.
 /// </summary>
-[Extension("/Warehouse/Presentation/EditNewItemPage")]
+[Mono.Addins.Extension("/Warehouse/Presentation/EditNewItemPage")]
 internal sealed class ItemImagesEditPage : EntityImagesWidget<Item>, Warehouse.Presentation.Widgets.IEditNewItemPage
 {
 	private long itemId;
@@ -110,7 +109,7 @@ internal sealed class ItemImagesEditPage : EntityImagesWidget<Item>, Warehouse.P
 		ItemImage.Delete(id);
 	}
 
-	protected override void ReorderEntityImages(int imageNumber)
+	protected override void UpdatePrimaryBaseImage(int imageNumber)
 	{
 		ItemImage.Reorder(itemId, imageNumber);
 	}

@@ -73,7 +73,7 @@ sealed class LocationImagesPage : EntityImagesWidget<Location>, IEditNewLocation
 
     protected override void DeleteImage(long itemId) => LocationImage.Delete(itemId);
 
-    protected override void ReorderImage(int newIndex) => LocationImage.Reorder(this.locationId, newIndex);
+    protected override void UpdatePrimaryBaseImage(int newIndex) => LocationImage.Reorder(this.locationId, newIndex);
 
     public void CommitChanges(Location entity)
     {

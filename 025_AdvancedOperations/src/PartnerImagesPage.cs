@@ -108,7 +108,7 @@ internal sealed class PartnerImagesPage : EntityImagesWidget<Partner>, IEditNewP
 		PartnerImage.Delete(imgId);
 	}
 
-	protected override void ReorderItems(int index)
+	protected override void UpdatePrimaryBaseImage(int index)
 	{
 		PartnerImage.Reorder(ownerId, index);
 	}

@@ -1114,7 +1114,30 @@ CREATE TABLE goodsimages (
   GoodsID BIGINT NOT NULL,
   Image LONGBLOB NULL,
   Position INT NOT NULL DEFAULT 0,
-  IsThumbnail INT NOT NULL DEFAULT 0
+  IsThumbnail INT NOT NULL DEFAULT 0,
+  Description TEXT NULL,
+  Format VARCHAR(64) NULL
+);
+
+-- Pictures of the locations and of the users, kept as the goods' are.
+CREATE TABLE locationsimages (
+  ID {AUTO_ID},
+  LocationID BIGINT NOT NULL,
+  Position INT NOT NULL DEFAULT 0,
+  IsThumbnail INT NOT NULL DEFAULT 0,
+  Description TEXT NULL,
+  Format VARCHAR(64) NULL,
+  Image LONGBLOB NULL
+);
+
+CREATE TABLE usersimages (
+  ID {AUTO_ID},
+  UserID BIGINT NOT NULL,
+  Position INT NOT NULL DEFAULT 0,
+  IsThumbnail INT NOT NULL DEFAULT 0,
+  Description TEXT NULL,
+  Format VARCHAR(64) NULL,
+  Image LONGBLOB NULL
 );
 
 CREATE TABLE applicationlog (
@@ -2214,6 +2237,7 @@ CREATE TABLE partnersimages (
   Width INT NOT NULL DEFAULT 0,
   Height INT NOT NULL DEFAULT 0,
   Format VARCHAR(64) NULL,
+  Description TEXT NULL,
   Image LONGBLOB NULL
 );
 

@@ -4,6 +4,7 @@ using System.Linq;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Component;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
 using Xunit;
@@ -86,6 +87,45 @@ namespace Warehouse.Tests
                 dialog.GetGoods ().CommitChanges ();
             }
             Assert.NotNull (Item.GetByName ("Tea"));
+        }
+
+        // Behind the editor's licence check, which refuses the images page's changes unlicensed, the
+        // page stores the picture added in its first slot as the item's image and thumbnail.
+        [Fact]
+        public void AnImageAddedOnTheImagesPageIsStoredWithTheItemAndShownBesideItsFields ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("itempages");
+            Item item = new Item { Name = "Tea", MUnit = "kg" }.CommitChanges ();
+            string file = Path.Combine (Path.GetTempPath (), "item-picture.png");
+            new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 300, 150).Save (file, "png");
+            BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+            var shown = new List<string> ();
+            System.EventHandler answer = (sender, e) => {
+                shown.Add (sender.GetType ().Name);
+                GLib.Idle.Add (() => { ((DialogBase) sender).DialogControl.Respond (ResponseType.Ok); return false; });
+            };
+            DialogBase.DialogShown += answer;
+            try {
+                using (var dialog = new EditNewGoods (item)) {
+                    var page = (IEditNewItemPage) Descendants (Find<Notebook> (dialog.DialogControl, "nbkMain")).Single (w => w.GetType ().Name == "ItemImagesEditPage");
+                    Widget main = Descendants (dialog.DialogControl).Single (w => w.GetType ().Name == "ItemImagesWidget");
+                    page.GetType ().GetMethod ("OnImageAdded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke (page, new object [] { null, new AdvancedOperations.Editors.ImageSelectedArgs (file, 0) });
+                    // the main widget now shows the thumbnail the page made
+                    Assert.Contains (Descendants (main), w => w is Warehouse.Widgets.ImageButtonWidget);
+
+                    Assert.False (page.Validate ());
+                    Assert.Equal (new [] { nameof (MessageError) }, shown.ToArray ());
+                    page.CommitChanges (item);
+                }
+            } finally {
+                DialogBase.DialogShown -= answer;
+                BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
+            }
+
+            ItemImage thumbnail = ItemImage.Cache.Get (item.Id, 0, true), full = ItemImage.Cache.Get (item.Id, 0);
+            Assert.Equal ((100, 50), (thumbnail.Data.LoadGtkImage ().Pixbuf.Width, thumbnail.Data.LoadGtkImage ().Pixbuf.Height));
+            Assert.Equal ((false, 300, "png"), (full.IsThumbnail, full.Data.LoadGtkImage ().Pixbuf.Width, full.Format));
         }
     }
 }

@@ -1,10 +1,15 @@
 namespace Warehouse.Business.Entities
 {
-	/// <summary>A picture of a location. Only its cache is kept here, emptied when the sync brings changes of its table.</summary>
-	public class LocationImage : ICacheableEntity<LocationImage>
+	/// <summary>A picture of a location: its full image or its thumbnail, at a position among the location's pictures.</summary>
+	public class LocationImage : EntityImage<LocationImage>
 	{
-		public static CacheEntityCollection<LocationImage> Cache { get; } = new CacheEntityCollection<LocationImage> ();
+		protected override string TableName => "locationsimages";
+		protected override string EntityColumn => "LocationID";
 
-		public long Id { get; set; } = -1;
+		public long LocationId
+		{
+			get { return EntityId; }
+			set { EntityId = value; }
+		}
 	}
 }

@@ -1,10 +1,15 @@
 namespace Warehouse.Business.Entities
 {
-	/// <summary>A picture of a user. Only its cache is kept here, emptied when the sync brings changes of its table.</summary>
-	public class UserImage : ICacheableEntity<UserImage>
+	/// <summary>A picture of a user: its full image or its thumbnail, at a position among the user's pictures.</summary>
+	public class UserImage : EntityImage<UserImage>
 	{
-		public static CacheEntityCollection<UserImage> Cache { get; } = new CacheEntityCollection<UserImage> ();
+		protected override string TableName => "usersimages";
+		protected override string EntityColumn => "UserID";
 
-		public long Id { get; set; } = -1;
+		public long UserId
+		{
+			get { return EntityId; }
+			set { EntityId = value; }
+		}
 	}
 }

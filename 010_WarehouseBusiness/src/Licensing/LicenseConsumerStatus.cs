@@ -16,6 +16,7 @@ namespace Warehouse.Business.Licensing
 		OK = Valid,
 		Ok = Valid,
 		Active = Valid,
+		Authorised = Valid,
 		Licensed = Valid,
 		Unlimited = Valid,
 		Correct = Valid,

@@ -15,6 +15,8 @@ namespace Warehouse.Presentation.Dialogs
 		protected Alignment algContents;
 		protected Button btnOK;
 		protected Button btnCancel;
+		/// <summary>The row of the dialog's buttons, where a derived class may add its own.</summary>
+		protected HButtonBox hboButtons => dlgEditNew.ActionArea;
 
 		public override Dialog DialogControl
 		{

@@ -1037,12 +1037,13 @@ namespace Warehouse.Presentation.Dialogs
 				if (page.VisibilityWidget != null)
 					dlgEditNewGoods.VBox.PackStart(page.VisibilityWidget, false, false, 0);
 			}
-			// The add-ins' widgets (at /Warehouse/Presentation/EditNewItemMainWidget) each take a column beside the first tab's fields.
+			// The add-ins' widgets (at /Warehouse/Presentation/EditNewItemMainWidget) each take a column beside the first tab's fields; one that fails is logged and left out.
 			if (Mono.Addins.AddinManager.IsInitialized)
-				foreach (EditNewItemMainWidget widget in PresentationDomain.GetAddins<EditNewItemMainWidget>("/Warehouse/Presentation/EditNewItemMainWidget").Where(w => w.SupportsGroupType(groupType))) {
-					tblGeneral.Attach(widget, tblGeneral.NColumns, tblGeneral.NColumns + 1, 0, tblGeneral.NRows, Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
-					widget.LoadSettings(goods, nbkMain, pages);
-				}
+				foreach (EditNewItemMainWidget widget in PresentationDomain.GetAddins<EditNewItemMainWidget>("/Warehouse/Presentation/EditNewItemMainWidget").Where(w => w.SupportsGroupType(groupType)))
+					PresentationDomain.RunAddin(() => {
+						widget.LoadSettings(goods, nbkMain, pages);
+						tblGeneral.Attach(widget, tblGeneral.NColumns, tblGeneral.NColumns + 1, 0, tblGeneral.NRows, Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
+					});
 		}
 
 		[UsedImplicitly]

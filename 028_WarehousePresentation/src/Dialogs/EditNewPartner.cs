@@ -134,11 +134,12 @@ namespace Warehouse.Presentation.Dialogs
 				if (page.VisibilityWidget != null)
 					vbxPagesVisibility.PackStart (page.VisibilityWidget, false, false, 0);
 			}
-			// The add-ins' widgets (at /Warehouse/Presentation/EditNewPartnerMainWidget) each take a column beside the fields.
-			foreach (EditNewPartnerMainWidget widget in PresentationDomain.GetAddins<EditNewPartnerMainWidget> ("/Warehouse/Presentation/EditNewPartnerMainWidget")) {
-				tblFields.Attach (widget, tblFields.NColumns, tblFields.NColumns + 1, 0, tblFields.NRows, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
-				widget.LoadSettings (partner, nbkMain, pages);
-			}
+			// The add-ins' widgets (at /Warehouse/Presentation/EditNewPartnerMainWidget) each take a column beside the fields; one that fails is logged and left out.
+			foreach (EditNewPartnerMainWidget widget in PresentationDomain.GetAddins<EditNewPartnerMainWidget> ("/Warehouse/Presentation/EditNewPartnerMainWidget"))
+				PresentationDomain.RunAddin (() => {
+					widget.LoadSettings (partner, nbkMain, pages);
+					tblFields.Attach (widget, tblFields.NColumns, tblFields.NColumns + 1, 0, tblFields.NRows, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+				});
 		}
 
 		/// <summary>The partner with the entries' values, trimmed; stored once OK was answered.</summary>

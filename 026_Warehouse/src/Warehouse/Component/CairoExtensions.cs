@@ -101,7 +101,7 @@ namespace Warehouse.Component
         /// file it came from (PNG for any format Gdk does not write); a thumbnail is first scaled
         /// to fit 100 by 100 pixels.
         /// </summary>
-        public static void LoadFromImage (this Warehouse.Business.Entities.ItemImage image, Gtk.Image img, bool thumbnail, string fileName)
+        public static void LoadFromImage (this Warehouse.Business.Entities.IEntityImage image, Gtk.Image img, bool thumbnail, string fileName)
         {
             Gdk.Pixbuf pixbuf = img.Pixbuf;
             if (thumbnail && (pixbuf.Width > 100 || pixbuf.Height > 100)) {
@@ -111,6 +111,19 @@ namespace Warehouse.Component
             string extension = System.IO.Path.GetExtension (fileName ?? string.Empty).TrimStart ('.').ToLowerInvariant ();
             image.Format = extension == "jpg" || extension == "jpeg" ? "jpeg" : extension == "bmp" || extension == "tiff" ? extension : "png";
             image.Data = pixbuf.SaveToBuffer (image.Format);
+        }
+
+        /// <summary>
+        /// Stores the picture as the item's image at the position, its full image and its
+        /// thumbnail, in the format of the file <paramref name="data"/> it came from.
+        /// </summary>
+        public static void SaveForItem (this Gtk.Image image, long itemId, int position = 0, string data = null)
+        {
+            foreach (bool thumbnail in new [] { false, true }) {
+                var itemImage = new Warehouse.Business.Entities.ItemImage { ItemId = itemId, Position = position, IsThumbnail = thumbnail };
+                itemImage.LoadFromImage (image, thumbnail, data);
+                itemImage.CommitChanges ();
+            }
         }
 
         /// <summary>The picture as a Cairo image surface, to paint with SetSourceSurface.</summary>
