@@ -4,6 +4,7 @@ using System.Linq;
 using Gdk;
 using Gtk;
 using Glade;
+using Warehouse.Business;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
@@ -11,6 +12,8 @@ using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
+using Key = Gdk.Key;
+using RowActivatedArgs = Warehouse.Data.RowActivatedArgs;
 
 /// <summary>
 /// Dialog for choosing one product property that users may select and that is not already in the
@@ -53,7 +56,7 @@ internal sealed class ChooseAddonPropertyDialog : DialogBase
 	/// </summary>
 	public ItemPropertyEditor GetSelectedProperty()
 	{
-		return (ItemPropertyEditor)grid.Model[grid.FocusedRow, "Key"];
+		return (ItemPropertyEditor)((IListModel<KeyValuePair<ItemPropertyEditor, string>>)grid.Model)[grid.FocusedRow, "Key"];
 	}
 
 	protected override void InitializeForm()
@@ -101,7 +104,7 @@ internal sealed class ChooseAddonPropertyDialog : DialogBase
 			}
 		};
 		grid.ColumnController = colums;
-		grid.Model = new BindingListModel(properties);
+		grid.Model = new BindingListModel<KeyValuePair<ItemPropertyEditor, string>>(properties);
 		grid.AllowSelect = true;
 		grid.AllowMultipleSelect = false;
 		grid.CellsFucusable = false;

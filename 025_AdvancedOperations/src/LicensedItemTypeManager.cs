@@ -60,7 +60,7 @@ internal sealed class LicensedItemTypeManager : ItemTypeManagerBase
 	protected override bool OnAddonUnitTypeUsed(BeforeItemEvaluateArgs o)
 	{
 		if (CheckAddonLicense(false)) return true;
-		o.Item = Item.Cache.GetById(o.Item.ParentId.Value);
+		o.Item = Item.Cache.GetById(o.Item.ParentId);
 		return true;
 	}
 

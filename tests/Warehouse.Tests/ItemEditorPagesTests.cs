@@ -89,6 +89,41 @@ namespace Warehouse.Tests
             Assert.NotNull (Item.GetByName ("Tea"));
         }
 
+        // The add-on properties page stores the item type flags on the item: clearing one passes, a newly
+        // set one asks for the licence, which refuses unlicensed. (A property's editor stops at the combo
+        // editor's hidden type id, and the page is then left out.)
+        [Fact]
+        public void TheAddonPropertiesPageClearsAnItemTypeFlagAndRefusesANewOneUnlicensed ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("itempages");
+            Item item = new Item { Name = "Cheese", MUnit = "kg", IsVariablePrice = true }.CommitChanges ();
+            BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+            var shown = new List<string> ();
+            System.EventHandler answer = (sender, e) => {
+                shown.Add (sender.GetType ().Name);
+                GLib.Idle.Add (() => { ((DialogBase) sender).DialogControl.Respond (ResponseType.Ok); return false; });
+            };
+            DialogBase.DialogShown += answer;
+            try {
+                using (var dialog = new EditNewGoods (Item.GetById (item.Id))) {
+                    var page = (IEditNewItemPage) Descendants (Find<Notebook> (dialog.DialogControl, "nbkMain")).Single (w => w.GetType ().Name == "AddonPropertiesPage");
+                    CheckButton variablePrice = Find<CheckButton> ((Widget) page, "chkVariablePrice"), nonInventory = Find<CheckButton> ((Widget) page, "chkNonInventory");
+                    Assert.True (variablePrice.Active);
+                    nonInventory.Active = true;
+                    Assert.False (page.Validate ());
+                    Assert.Equal (new [] { nameof (MessageError) }, shown.ToArray ());
+                    nonInventory.Active = variablePrice.Active = false;
+                    Assert.True (page.Validate ());
+                    page.CommitChanges (item);
+                }
+            } finally {
+                DialogBase.DialogShown -= answer;
+                BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
+            }
+            item.CommitChanges ();
+            Assert.Equal ((false, false), (Item.GetById (item.Id).IsVariablePrice, Item.GetById (item.Id).IsNonInventory));
+        }
+
         // Behind the editor's licence check, which refuses the images page's changes unlicensed, the
         // page stores the picture added in its first slot as the item's image and thumbnail.
         [Fact]

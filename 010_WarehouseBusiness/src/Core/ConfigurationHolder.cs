@@ -71,6 +71,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "AutoProduction")]
 		public bool AutoProduction { get; set; }
 
+		/// <summary>How a distributed charge on a purchase is spread over its lines (DistributedChargeMethods; 0 by the lines' totals).</summary>
+		[ConfigurationMember ("0")]
+		public int DistributedChargeMethod { get; set; }
+
 		[ConfigurationMember ("2", DbKey = "CurrencyPrecision")]
 		public int CurrencyPrecision { get; set; }
 

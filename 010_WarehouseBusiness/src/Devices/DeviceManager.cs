@@ -356,9 +356,17 @@ namespace Warehouse.Business.Devices
 			return GetWeightFromElectronicScale (scale, syncRoot, price, onMeasuring);
 		}
 
-		public double GetWeightFromElectronicScale (IElectronicScaleController scale, object scaleLock, double price, Action onMeasuring)
+		/// <summary>Reads the weight from the connected scale, showing the message that asks for the item to be put on it while it measures.</summary>
+		public double GetWeightFromElectronicScale (double price, Func<string> measuringMessage)
 		{
-			MeasuringWeightStart?.Invoke (this, new ProgressStartEventArgs (Translator.GetString ("Measuring weight...")));
+			IElectronicScaleController scale = ElectronicScaleDriver ??
+				throw new HardwareErrorException (new ErrorState (Translator.GetString ("The electronic scale is not connected."), HardwareErrorSeverity.Error));
+			return GetWeightFromElectronicScale (scale, syncRoot, price, null, measuringMessage ());
+		}
+
+		public double GetWeightFromElectronicScale (IElectronicScaleController scale, object scaleLock, double price, Action onMeasuring, string measuringText = null)
+		{
+			MeasuringWeightStart?.Invoke (this, new ProgressStartEventArgs (measuringText ?? Translator.GetString ("Measuring weight...")));
 			try {
 				onMeasuring?.Invoke ();
 				double weight;

@@ -52,14 +52,34 @@ namespace Warehouse.Business.Entities
 		public ItemType Type { get; set; }
 
 		/// <summary>A service, which is never kept in stock.</summary>
-		public bool IsDiscount => Type.HasFlag (ItemType.Discount);
+		public bool IsDiscount
+		{
+			get => Type.HasFlag (ItemType.Discount);
+			set => SetType (ItemType.Discount, value);
+		}
+		public bool IsVariablePrice { get => Type.HasFlag (ItemType.VariablePrice); set => SetType (ItemType.VariablePrice, value); }
+		public bool IsDistributedCharge { get => Type.HasFlag (ItemType.DistributedCharge); set => SetType (ItemType.DistributedCharge, value); }
+		public bool IsSubscription { get => Type.HasFlag (ItemType.Subscription); set => SetType (ItemType.Subscription, value); }
+		public bool IsAutoWeighing { get => Type.HasFlag (ItemType.AutoWeighing); set => SetType (ItemType.AutoWeighing, value); }
+		public bool IsAddonUnitItem { get => Type.HasFlag (ItemType.AddonUnitItem); set => SetType (ItemType.AddonUnitItem, value); }
+		public bool HasAddonUnitItems { get => Type.HasFlag (ItemType.HasAddonUnitItems); set => SetType (ItemType.HasAddonUnitItems, value); }
+		/// <summary>Whether the item has properties (ItemProperty) of its own.</summary>
+		public bool HasAddonProperties => ItemProperty.Cache.Get (Id).Count > 0;
+
+		private void SetType (ItemType flag, bool value)
+		{
+			Type = value ? Type | flag : Type & ~flag;
+		}
+
+		/// <summary>Asks the handlers whether the item may be used in operations of a type; with none, it may.</summary>
+		public static event EventHandler<ItemMatchesOperationTypeArgs> MatchesOperationTypeRequest;
 		/// <summary>Whether the item is sold as a combo of other items.</summary>
 		public bool IsComboItem => Type.HasFlag (ItemType.Combo);
 
 		public bool IsNonInventory
 		{
-			get => Type == ItemType.Service;
-			set => Type = value ? ItemType.Service : ItemType.None;
+			get => Type.HasFlag (ItemType.NonInventory);
+			set => SetType (ItemType.NonInventory, value);
 		}
 		public long GroupId { get; set; } = 1;
 		public bool Deleted { get; set; }
@@ -116,7 +136,11 @@ namespace Warehouse.Business.Entities
 		public double QuantityIncrement { get; set; } = 1;
 
 		/// <summary>Whether what the stock lacks of the item is never produced when it is sold: automatic production is off, or no recipe makes it.</summary>
-		public bool IsManualProductionOnly => !BusinessDomain.AppConfiguration.AutoProduction || !ComplexRecipe.GetAllByProductId (Id).Any ();
+		public bool IsManualProductionOnly
+		{
+			get => Type.HasFlag (ItemType.ManualProduction) || !BusinessDomain.AppConfiguration.AutoProduction || !ComplexRecipe.GetAllByProductId (Id).Any ();
+			set => SetType (ItemType.ManualProduction, value);
+		}
 
 		public static double GetAvailability (long itemId, long locationId, long lotId = -1)
 		{

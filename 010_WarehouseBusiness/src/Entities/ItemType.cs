@@ -16,6 +16,26 @@ namespace Warehouse.Business.Entities
 		/// <summary>Its lines on an order are never combined into one.</summary>
 		NonCombinable = 0x8000,
 		/// <summary>A discount given as a line of its own.</summary>
-		Discount = 32
+		Discount = 32,
+		/// <summary>Never kept in stock: its lines move no stock (a service is one).</summary>
+		NonInventory = Service,
+		/// <summary>Its price may be changed on a quick sale.</summary>
+		VariablePrice = 0x10000,
+		/// <summary>Never produced automatically when sold.</summary>
+		ManualProduction = 0x20000,
+		/// <summary>A charge on a purchase spread over the lines above it.</summary>
+		DistributedCharge = 0x40000,
+		/// <summary>Sold as a subscription, with a due date.</summary>
+		Subscription = 0x80000,
+		/// <summary>Weighed on the scale when it is put on a line.</summary>
+		AutoWeighing = 0x100000,
+		/// <summary>An add-on unit item (a variant in another measuring unit) that may be sold.</summary>
+		SalesAllowed = 0x200000,
+		/// <summary>An add-on unit item that may be purchased.</summary>
+		PurchaseAllowed = 0x400000,
+		/// <summary>A variant of its parent item in another measuring unit.</summary>
+		AddonUnitItem = 0x800000,
+		/// <summary>The parent of add-on unit items.</summary>
+		HasAddonUnitItems = 0x1000000
 	}
 }

@@ -164,12 +164,36 @@ namespace Warehouse.Business.Operations
 		/// </summary>
 		public virtual bool ItemEvaluate (ItemEvaluateArgs args)
 		{
+			var before = new BeforeItemEvaluateArgs (args.Item);
+			BeforeItemEvaluate?.Invoke (this, before);
+			if (before.Cancelled)
+				return false;
+			args.Item = before.Item;
 			if (!ItemEvaluate (args.Item, args.PriceGroup))
 				return false;
 
+			var after = new AfterItemEvaluateArgs (args.Item, args);
+			AfterItemPopulate?.Invoke (this, after);
 			ResetPriceIn (args.Item, args);
+			AfterItemEvaluate?.Invoke (this, after);
+			args.EvaluatedQuantity = after.EvaluatedQuantity ?? args.EvaluatedQuantity;
 			return true;
 		}
+
+		// The item types' rules (015's ItemTypeManagerBase) hook these for every line: BeforeItemEvaluate,
+		// AfterItemPopulate and AfterItemEvaluate as a line takes an item, AfterPriceInEvaluate as its
+		// purchase price changes.
+		public static event EventHandler<BeforeItemEvaluateArgs> BeforeItemEvaluate;
+		public static event EventHandler<AfterItemEvaluateArgs> AfterItemPopulate, AfterItemEvaluate;
+		public static event EventHandler<AfterPriceInEvaluateArgs> AfterPriceInEvaluate;
+		public static event EventHandler<OperationDetailArgs> OnQuickSaleChangePriceRequest, OnAutoProduceRequest, OnCheckPricesRequest, OnValidateQuantity, BeforeRemoved;
+		public static event EventHandler OnSignReset;
+
+		/// <summary>The type of the line's item.</summary>
+		public ItemType ItemType => Item.Cache.GetById (ItemId)?.Type ?? ItemType.None;
+
+		/// <summary>Whether a scale is connected to weigh the line's item on.</summary>
+		public bool CheckMeasuringWeightIsAvailable () => BusinessDomain.DeviceManager?.ElectronicScaleConnected == true;
 
 		/// <summary>How many of the item's units one unit of the line is, and the rate of the currency its prices are in.</summary>
 		protected double measureRatio = 1;
@@ -186,6 +210,7 @@ namespace Warehouse.Business.Operations
 		{
 			PriceIn = Currency.Round (OriginalPriceIn * (100 - Discount) / 100, PriceType.Purchase);
 			PriceInEvaluate ();
+			AfterPriceInEvaluate?.Invoke (this, new AfterPriceInEvaluateArgs (operation, oldOriginalPriceIn));
 		}
 
 		/// <summary>The purchase prices keep no check of their own here: a changed purchase price stays on the line only.</summary>

@@ -1029,11 +1029,17 @@ namespace Warehouse.Presentation.Dialogs
 			pages = !Mono.Addins.AddinManager.IsInitialized ? new List<IEditNewItemPage>() :
 				PresentationDomain.GetAddins<IEditNewItemPage>("/Warehouse/Presentation/EditNewItemPage")
 				.Where(page => page.SupportsGroupType(groupType)).OrderBy(page => page.Priority).ToList();
-			foreach (IEditNewItemPage page in pages) {
+			foreach (IEditNewItemPage page in pages.ToArray()) {
 				Gtk.Widget label = page.PageLabel;
 				label.Show();
 				page.Index = nbkMain.AppendPage((Gtk.Widget) page, label);
-				page.Load(goods);
+				bool loaded = false;
+				PresentationDomain.RunAddin(() => { page.Load(goods); loaded = true; });
+				if (!loaded) {
+					nbkMain.RemovePage(page.Index);
+					pages.Remove(page);
+					continue;
+				}
 				if (page.VisibilityWidget != null)
 					dlgEditNewGoods.VBox.PackStart(page.VisibilityWidget, false, false, 0);
 			}

@@ -201,7 +201,8 @@ namespace Warehouse.AdvancedOperations.Business.Entities
                     OperationType.AdminSale,
                     OperationType.SalesPointOfService))
             {
-                var isAutoWeighingByPriceRule = args.Operation != null && PriceRule.CheckAutoWeighingEnabled(args.Operation, args.Operation.DetailsBase.ToList(), detail);
+                // This version's price rules have no action that turns weighing on (PriceRule.ActionType).
+                var isAutoWeighingByPriceRule = false;
 
                 if (item.IsAutoWeighing || isAutoWeighingByPriceRule)
                 {
@@ -241,7 +242,7 @@ namespace Warehouse.AdvancedOperations.Business.Entities
             {
                 // Keeps asking the scale while the hardware error handler asks to retry; if it
                 // declines, the line is left unchanged.
-                HardwareErrorResponse response;
+                HardwareErrorResponse response = default;
                 do
                 {
                     response.Retry = false;
