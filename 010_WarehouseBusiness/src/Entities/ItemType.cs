@@ -34,8 +34,6 @@ namespace Warehouse.Business.Entities
 		/// <summary>An add-on unit item that may be purchased.</summary>
 		PurchaseAllowed = 0x400000,
 		/// <summary>A variant of its parent item in another measuring unit.</summary>
-		AddonUnitItem = 0x800000,
-		/// <summary>The parent of add-on unit items.</summary>
-		HasAddonUnitItems = 0x1000000
+		AddonUnitItem = 0x800000
 	}
 }

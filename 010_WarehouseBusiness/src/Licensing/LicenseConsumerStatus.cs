@@ -22,6 +22,7 @@ namespace Warehouse.Business.Licensing
 		Correct = Valid,
 		ActiveSubscription = Valid,
 		Terminated = Invalid,
-		Completed = Valid
+		Completed = Valid,
+		ValidCommercial = Valid
 	}
 }
