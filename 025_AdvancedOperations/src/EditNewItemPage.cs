@@ -5,7 +5,6 @@ using Glade;
 using Gtk;
 using Item = Warehouse.Business.Entities.Item;
 using Mono.Addins;
-using Warehouse.AdvancedOperations.BusinessLogic;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component;
@@ -488,7 +487,7 @@ class EditNewItemPage : EventBox, IEditNewItemPage
     void OnFilterClearClick(object o, EventArgs args)
     {
         // Clearing the grid filter also clears the text box through OnFilterUpdated.
-        _gridControl.SetAutoFilter("", false, false);
+        _gridControl.SetAutoFilter("", false);
     }
 
     /// <summary>

@@ -76,7 +76,8 @@ namespace Warehouse.Tests
             using (var dialog = new EditNewGoods (null)) {
                 // The last operations page names its layout by a hidden string: it is logged and left out.
                 Assert.Equal (5, Find<Notebook> (dialog.DialogControl, "nbkMain").NPages);
-                Assert.Contains ("ItemLastOperationsPage", File.ReadAllText (ErrorHandling.ErrLogFileName));
+                // So do the locations' prices and quantities page and the partners' codes page.
+                Assert.All (new [] { "ItemLastOperationsPage", "EditNewItemPage..ctor", "NewItemPartnerPage..ctor" }, page => Assert.Contains (page, File.ReadAllText (ErrorHandling.ErrLogFileName)));
                 Find<Entry> (dialog.DialogControl, "txtName").Text = "Tea";
                 Find<Entry> (dialog.DialogControl, "txtProekt").Text = "P1";
                 Find<ComboBoxEntry> (dialog.DialogControl, "cboMesUnit").Entry.Text = "kg";
@@ -87,6 +88,29 @@ namespace Warehouse.Tests
                 dialog.GetGoods ().CommitChanges ();
             }
             Assert.NotNull (Item.GetByName ("Tea"));
+        }
+
+        // The properties the item editor's pages add are stored with the item, read back as their own
+        // types, and those the pages took off are deleted.
+        [Fact]
+        public void TheLocationAndPartnerPropertiesAreStoredWithTheItemAndTheRemovedOnesDeleted ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("itempages");
+            Partner supplier = new Partner { Name = "Supplier" }.CommitChanges ();
+            Item item = new Item { Name = "Tea", MUnit = "kg" }.CommitChanges ();
+            item.Properties.Add (new ItemPartnerCodeProperty { Partner = supplier, Code = "T-1", Price = 2.5 });
+            item.Properties.Add (new ItemLocationMinimalQuantityProperty { LocationId = 1, NumberValue = 4 });
+            item.CommitChanges ();
+
+            List<ItemProperty> stored = ItemProperty.GetAll (item.Id);
+            var code = Assert.IsType<ItemPartnerCodeProperty> (stored [0]);
+            Assert.Equal ((supplier.Id, "T-1", 2.5, "Supplier", false), (code.PartnerId.Value, code.Code, code.Price.Value, code.PartnerName, code.IsDirty));
+            Assert.Equal (4d, ItemLocationMinimalQuantityProperty.GetLocationLookup (stored) [1].NumberValue);
+
+            Item read = Item.GetById (item.Id);
+            read.PropertyIdsToRemove.Add (code.Id);
+            read.CommitChanges ();
+            Assert.IsType<ItemLocationMinimalQuantityProperty> (Assert.Single (ItemProperty.GetAll (item.Id)));
         }
 
         // The add-on properties page stores the item type flags on the item: clearing one passes, a newly

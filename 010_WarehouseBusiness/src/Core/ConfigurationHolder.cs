@@ -434,6 +434,14 @@ namespace Warehouse.Business
 		[ConfigurationMember ("true")]
 		public bool ShowInPartnerLastOperations { get; set; }
 
+		/// <summary>Whether the item editor shows the tab of the item's prices and quantities per location.</summary>
+		[ConfigurationMember ("true")]
+		public bool ShowInItemLocationSettings { get; set; }
+
+		/// <summary>Whether the item editor shows the tab of the item's codes, names and prices with partners.</summary>
+		[ConfigurationMember ("true")]
+		public bool ShowInItemPartnerSettings { get; set; }
+
 		/// <summary>Whether the item editor shows the tab of the item's last operations.</summary>
 		[ConfigurationMember ("true")]
 		public bool ShowInItemLastOperations { get; set; }

@@ -27,6 +27,15 @@ namespace Warehouse.Business
 		/// The quantity that <paramref name="expression"/> works out to, such as "2*6" or "1,5"
 		/// (either decimal separator); 0 for an empty or invalid one.
 		/// </summary>
+		/// <summary>Works out the quantity of <paramref name="expression"/>, rounded; false when it is not a quantity.</summary>
+		public static bool TryParseExpression (string expression, out double value)
+		{
+			if (!TryEvaluate (expression, out value))
+				return false;
+			value = Round (value);
+			return true;
+		}
+
 		public static double ParseExpression (string expression)
 		{
 			double value;

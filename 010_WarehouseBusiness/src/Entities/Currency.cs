@@ -112,7 +112,7 @@ namespace Warehouse.Business.Entities
 		/// Works out the amount of <paramref name="expression"/>, rounded to its kind of price;
 		/// false when it is not an amount.
 		/// </summary>
-		public static bool TryParseExpression (string expression, out double value, PriceType priceType)
+		public static bool TryParseExpression (string expression, out double value, PriceType priceType = PriceType.Sale)
 		{
 			if (!Quantity.TryEvaluate (expression, out value))
 				return false;

@@ -46,6 +46,18 @@ namespace Warehouse.Business.Entities
 			return GetAll ().Where (l => tagIds.Any (tag => LocationsTag.ConnectionCache.CheckIfAssigned (l.Id, tag, TagConnectionType.Location))).ToList ();
 		}
 
+		/// <summary>The locations, each with the quantity of the item it holds (Quantity).</summary>
+		public static IManageableListModel<Location> GetAllByItem (long itemId)
+		{
+			List<Location> locations = GetAll ();
+			foreach (Location location in locations)
+				location.Quantity = Item.GetAvailability (itemId, location.Id);
+			return new BindingListModel<Location> (locations);
+		}
+
+		/// <summary>A quantity of an item that a list of locations was read with (GetAllByItem); not kept with the location.</summary>
+		public double Quantity { get; set; }
+
 		/// <summary>The locations a text box suggests as the user types.</summary>
 		public static IManageableListModel<Location> GetForAutoComplete ()
 		{

@@ -86,6 +86,12 @@ namespace Warehouse.Business.Entities
 			};
 		}
 
+		/// <summary>The partners a text box suggests as the user types.</summary>
+		public static IManageableListModel<Partner> GetForAutoComplete ()
+		{
+			return new BindingListModel<Partner> (GetAll ());
+		}
+
 		public static List<Partner> GetAll ()
 		{
 			return table.GetAll ("Deleted = 0");

@@ -16,6 +16,8 @@ namespace Warehouse.Business.Entities
 		PriceGroup7,
 		PriceGroup8,
 		/// <summary>The price group of the location the price is asked for.</summary>
-		Location
+		Location,
+		/// <summary>The first price group under the name the item's partners page gives it.</summary>
+		Group1 = PriceGroup1
 	}
 }

@@ -29,6 +29,10 @@ namespace Warehouse.Business.Entities
 		/// <summary>The sale price with VAT, under the name the price labels give it.</summary>
 		SaleVAT = Sale,
 		RetailPrice = Sale,
-		Final = SaleTotal
+		Final = SaleTotal,
+		/// <summary>A price an item has at a location, under the name the item's locations page gives it.</summary>
+		PriceSource = Sale,
+		/// <summary>The price an item has with a partner, under the name the item's partners page gives it.</summary>
+		Reference = Sale
 	}
 }

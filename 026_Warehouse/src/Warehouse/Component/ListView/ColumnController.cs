@@ -28,9 +28,10 @@ namespace Warehouse.Component.ListView
 
         public Column this [string name] => columns.Find (c => c.Name == name);
 
-        public void Add (Column column)
+        public Column Add (Column column)
         {
             Insert (columns.Count, column);
+            return column;
         }
 
         public void Insert (int index, Column column)
