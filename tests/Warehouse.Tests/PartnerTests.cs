@@ -85,6 +85,37 @@ namespace Warehouse.Tests
             }
         }
 
+        // The partner's photos page keeps its changes until Save: two pictures added, the second made
+        // primary, stored with the partner as its first picture, and its thumbnail shown beside the fields.
+        [Fact]
+        public void ThePhotoMadePrimaryOnTheImagesPageIsStoredFirstAndShownBesideTheFields ()
+        {
+            Partner partner = new Partner { Name = "Member" }.CommitChanges ();
+            string wide = Path.Combine (Path.GetTempPath (), "partner-wide.png"), tall = Path.Combine (Path.GetTempPath (), "partner-tall.png");
+            new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 300, 100).Save (wide, "png");
+            new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 100, 300).Save (tall, "png");
+            BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+            try {
+                using (var editor = new EditNewPartner (partner, null, Data.GroupType.All, true)) {
+                    var page = (Presentation.Widgets.IEditNewPartnerPage) RegisteredDialogsTests.Descendants (Find<Notebook> (editor.DialogControl, "nbkMain")).Single (w => w.GetType ().Name == "PartnerImagesPage");
+                    System.Reflection.MethodInfo add = page.GetType ().GetMethod ("OnImageAdded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                    add.Invoke (page, new object [] { null, new AdvancedOperations.Editors.ImageSelectedArgs (wide, 0) });
+                    add.Invoke (page, new object [] { null, new AdvancedOperations.Editors.ImageSelectedArgs (tall, 1) });
+                    // the second picture is shown (as a click on its side slot does), then made primary
+                    page.GetType ().GetMethod ("SetSelectedIndex").Invoke (page, new object [] { 1 });
+                    Find<Button> ((Widget) page, "btnMakePrimary").Click ();
+                    page.CommitChanges (partner);
+                    Assert.Contains (RegisteredDialogsTests.Descendants (editor.DialogControl), w => w.GetType ().Name == "PartnerImagesWidget");
+                }
+            } finally {
+                BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
+            }
+            Assert.Equal (new [] { (100, 300), (300, 100) }, PartnerImage.GetAll (partner.Id, false).Select (i => {
+                Gdk.Pixbuf picture = Component.CairoExtensions.LoadGtkImage (i.Data).Pixbuf;
+                return (picture.Width, picture.Height);
+            }).ToArray ());
+        }
+
         [Fact]
         public void ThePagesAtThePathShowAsTabsAndTheLastOperationsPageStopsAtItsHiddenLayoutRoot ()
         {
