@@ -28,6 +28,9 @@ namespace Warehouse.Tests
         public ItemEditorPagesTests ()
         {
             BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
+            // each test makes a database of its own, whose first item has the id of the last one's
+            ItemImage.Cache.ClearRequest ();
+            ItemProperty.Cache.ClearRequest (true);
         }
 
         [Fact]
@@ -146,6 +149,41 @@ namespace Warehouse.Tests
             }
             item.CommitChanges ();
             Assert.Equal ((false, false), (Item.GetById (item.Id).IsVariablePrice, Item.GetById (item.Id).IsNonInventory));
+        }
+
+        // The item's image selector (/Warehouse/Presentation/ImageSelector, asked by FormHelper.SelectImage)
+        // stores a picture file given as the item's next image once the user agrees, and answers its position.
+        [Fact]
+        public void TheImageSelectorStoresAPictureFileAsTheItemsImageAndAnswersItsPosition ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("itempages");
+            Item item = new Item { Name = "Tea", MUnit = "kg" }.CommitChanges ();
+            string file = Path.Combine (Path.GetTempPath (), "item-selected.png");
+            new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 200, 200).Save (file, "png");
+            BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+            var shown = new List<string> ();
+            System.EventHandler answer = (sender, e) => {
+                shown.Add (sender.GetType ().Name);
+                var dialog = (DialogBase) sender;
+                GLib.Idle.Add (() => {
+                    if (dialog is Message)
+                        dialog.DialogControl.Respond (ResponseType.Yes);
+                    else
+                        Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                    return false;
+                });
+            };
+            DialogBase.DialogShown += answer;
+            try {
+                Assert.Equal ("0", Presentation.FormHelper.SelectImage (Data.DbTable.Item, item.Id, file));
+                Assert.Equal (new [] { nameof (Message), "ItemImageSelector" }, shown.ToArray ());
+                // a table no selector handles keeps its picture
+                Assert.Equal (file, Presentation.FormHelper.SelectImage (Data.DbTable.CashAccountImages, item.Id, file));
+            } finally {
+                DialogBase.DialogShown -= answer;
+                BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
+            }
+            Assert.Equal ((200, 100), (ItemImage.Cache.Get (item.Id).Data.LoadGtkImage ().Pixbuf.Width, ItemImage.Cache.Get (item.Id, 0, true).Data.LoadGtkImage ().Pixbuf.Width));
         }
 
         // Behind the editor's licence check, which refuses the images page's changes unlicensed, the

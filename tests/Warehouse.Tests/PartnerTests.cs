@@ -91,6 +91,7 @@ namespace Warehouse.Tests
         public void ThePhotoMadePrimaryOnTheImagesPageIsStoredFirstAndShownBesideTheFields ()
         {
             Partner partner = new Partner { Name = "Member" }.CommitChanges ();
+            PartnerImage.Cache.ClearRequest ();
             string wide = Path.Combine (Path.GetTempPath (), "partner-wide.png"), tall = Path.Combine (Path.GetTempPath (), "partner-tall.png");
             new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 300, 100).Save (wide, "png");
             new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 100, 300).Save (tall, "png");
