@@ -62,7 +62,11 @@ namespace Warehouse.Presentation
 		public static string SelectImage (DbTable table, long entityId, string picture)
 		{
 			IImageSelector selector = PresentationDomain.GetAddins<IImageSelector> ("/Warehouse/Presentation/ImageSelector").FirstOrDefault (s => s.SupportedType == table);
-			return selector == null ? picture : selector.SelectImage (entityId, picture);
+			if (selector == null)
+				return picture;
+			// A selector that is a dialog is closed once it has answered.
+			using (selector as IDisposable)
+				return selector.SelectImage (entityId, picture);
 		}
 
 		public static Image LoadImage (string name)

@@ -33,6 +33,12 @@ namespace Warehouse.Tests
             ItemProperty.Cache.ClearRequest (true);
         }
 
+        // Answers each dialog shown with OK, noting its type.
+        static System.EventHandler AnswerOk (List<string> shown) => (sender, e) => {
+            shown.Add (sender.GetType ().Name);
+            GLib.Idle.Add (() => { ((DialogBase) sender).DialogControl.Respond (ResponseType.Ok); return false; });
+        };
+
         [Fact]
         public void TheWeightEditorOfTheRegistryRefusesAWrongToleranceAndStoresTheWeightTyped ()
         {
@@ -50,10 +56,7 @@ namespace Warehouse.Tests
             entries [0].Text = "2*3";
             entries [1].Text = "150";
             var shown = new List<string> ();
-            System.EventHandler answer = (sender, e) => {
-                shown.Add (sender.GetType ().Name);
-                GLib.Idle.Add (() => { ((DialogBase) sender).DialogControl.Respond (ResponseType.Ok); return false; });
-            };
+            System.EventHandler answer = AnswerOk (shown);
             DialogBase.DialogShown += answer;
             try {
                 Assert.False (editor.Validate (property));
@@ -126,10 +129,7 @@ namespace Warehouse.Tests
             Item item = new Item { Name = "Cheese", MUnit = "kg", IsVariablePrice = true }.CommitChanges ();
             BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
             var shown = new List<string> ();
-            System.EventHandler answer = (sender, e) => {
-                shown.Add (sender.GetType ().Name);
-                GLib.Idle.Add (() => { ((DialogBase) sender).DialogControl.Respond (ResponseType.Ok); return false; });
-            };
+            System.EventHandler answer = AnswerOk (shown);
             DialogBase.DialogShown += answer;
             try {
                 using (var dialog = new EditNewGoods (Item.GetById (item.Id))) {
@@ -197,10 +197,7 @@ namespace Warehouse.Tests
             new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 300, 150).Save (file, "png");
             BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
             var shown = new List<string> ();
-            System.EventHandler answer = (sender, e) => {
-                shown.Add (sender.GetType ().Name);
-                GLib.Idle.Add (() => { ((DialogBase) sender).DialogControl.Respond (ResponseType.Ok); return false; });
-            };
+            System.EventHandler answer = AnswerOk (shown);
             DialogBase.DialogShown += answer;
             try {
                 using (var dialog = new EditNewGoods (item)) {
