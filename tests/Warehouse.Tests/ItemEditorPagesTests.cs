@@ -33,6 +33,15 @@ namespace Warehouse.Tests
             ItemProperty.Cache.ClearRequest (true);
         }
 
+        // 015's configuration, which the pages read, in settings of the kind the program holds (the
+        // program itself never loads it: its settings are stored under hidden key names).
+        internal static void AddAdvancedOperationsConfiguration ()
+        {
+            if (!(BusinessDomain.AppConfiguration is ConfigurationProvider))
+                BusinessDomain.AppConfiguration = new ConfigurationProvider ();
+            BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+        }
+
         // Answers each dialog shown with OK, noting its type.
         static System.EventHandler AnswerOk (List<string> shown) => (sender, e) => {
             shown.Add (sender.GetType ().Name);
@@ -127,7 +136,7 @@ namespace Warehouse.Tests
         {
             database = PresentationTests.ConnectNewDatabase ("itempages");
             Item item = new Item { Name = "Cheese", MUnit = "kg", IsVariablePrice = true }.CommitChanges ();
-            BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+            AddAdvancedOperationsConfiguration ();
             var shown = new List<string> ();
             System.EventHandler answer = AnswerOk (shown);
             DialogBase.DialogShown += answer;
@@ -160,7 +169,7 @@ namespace Warehouse.Tests
             Item item = new Item { Name = "Tea", MUnit = "kg" }.CommitChanges ();
             string file = Path.Combine (Path.GetTempPath (), "item-selected.png");
             new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 200, 200).Save (file, "png");
-            BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+            AddAdvancedOperationsConfiguration ();
             var shown = new List<string> ();
             System.EventHandler answer = (sender, e) => {
                 shown.Add (sender.GetType ().Name);
@@ -195,7 +204,7 @@ namespace Warehouse.Tests
             Item item = new Item { Name = "Tea", MUnit = "kg" }.CommitChanges ();
             string file = Path.Combine (Path.GetTempPath (), "item-picture.png");
             new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 300, 150).Save (file, "png");
-            BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+            AddAdvancedOperationsConfiguration ();
             var shown = new List<string> ();
             System.EventHandler answer = AnswerOk (shown);
             DialogBase.DialogShown += answer;

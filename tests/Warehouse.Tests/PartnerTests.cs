@@ -95,7 +95,7 @@ namespace Warehouse.Tests
             string wide = Path.Combine (Path.GetTempPath (), "partner-wide.png"), tall = Path.Combine (Path.GetTempPath (), "partner-tall.png");
             new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 300, 100).Save (wide, "png");
             new Gdk.Pixbuf (Gdk.Colorspace.Rgb, false, 8, 100, 300).Save (tall, "png");
-            BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+            ItemEditorPagesTests.AddAdvancedOperationsConfiguration ();
             try {
                 using (var editor = new EditNewPartner (partner, null, Data.GroupType.All, true)) {
                     var page = (Presentation.Widgets.IEditNewPartnerPage) RegisteredDialogsTests.Descendants (Find<Notebook> (editor.DialogControl, "nbkMain")).Single (w => w.GetType ().Name == "PartnerImagesPage");
