@@ -35,7 +35,8 @@ CREATE TABLE objects (
   GroupID BIGINT NOT NULL DEFAULT 1,
   Deleted INT NOT NULL DEFAULT 0,
   Guid VARCHAR(64) NULL,
-  CurrencyID BIGINT NOT NULL DEFAULT 1
+  CurrencyID BIGINT NOT NULL DEFAULT 1,
+  ParentID BIGINT NULL
 );
 
 CREATE TABLE partners (
@@ -2329,6 +2330,18 @@ CREATE TABLE userstags (
 -- Each user tied to a tag.
 CREATE TABLE userstags_users (
   UserID BIGINT NOT NULL,
+  TagID BIGINT NOT NULL
+);
+
+-- The tags that partners are marked with (the customer display's status board shows the orders of one).
+CREATE TABLE partnerstags (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT ''
+);
+
+-- Each partner tied to a tag.
+CREATE TABLE partnerstags_partners (
+  PartnerID BIGINT NOT NULL,
   TagID BIGINT NOT NULL
 );
 

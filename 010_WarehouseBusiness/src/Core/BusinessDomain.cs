@@ -36,6 +36,12 @@ namespace Warehouse.Business
 
 		public static ConfigurationHolder AppConfiguration { get; set; }
 
+		/// <summary>The languages the program has a translation in (the locale folder's catalogs of the program's package).</summary>
+		public static IEnumerable<System.Globalization.CultureInfo> GetAvailableLocales ()
+		{
+			return Warehouse.Component.ComponentHelper.GetAvailableLocales (AppConfiguration.LocalePackageFileName, StoragePaths.LocaleFolder);
+		}
+
 		/// <summary>
 		/// The item codes keyed to key shortcuts (KeyShortcuts.KeyToString) that the touch screen adds
 		/// at a key press; nothing in this program assigns any yet.

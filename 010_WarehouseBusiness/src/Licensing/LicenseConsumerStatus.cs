@@ -22,6 +22,7 @@ namespace Warehouse.Business.Licensing
 		Correct = Valid,
 		ActiveSubscription = Valid,
 		Terminated = Invalid,
+		Error = Invalid,
 		Completed = Valid,
 		ValidCommercial = Valid,
 		Admin = Valid
