@@ -31,6 +31,9 @@ namespace Warehouse.Tests
 			Partner member = new Partner { Name = "Loyalty members" }.CommitChanges ();
 			Item coffee = new Item { Name = "Coffee", RetailPrice = 20 }.CommitChanges ();
 
+			// the settings' add-in is read from settings of the kind the program holds, whichever test ran before
+			if (!(BusinessDomain.AppConfiguration is ConfigurationProvider))
+				BusinessDomain.AppConfiguration = new ConfigurationProvider ();
 			Type configType = warehouse.GetType ("TouchScreenConfig");
 			object config = Activator.CreateInstance (configType, true);
 			BusinessDomain.AppConfiguration.Addins [configType] = (IConfigurationAddin) config;
