@@ -1029,20 +1029,27 @@ namespace Warehouse.Presentation.Dialogs
 			pages = !Mono.Addins.AddinManager.IsInitialized ? new List<IEditNewItemPage>() :
 				PresentationDomain.GetAddins<IEditNewItemPage>("/Warehouse/Presentation/EditNewItemPage")
 				.Where(page => page.SupportsGroupType(groupType)).OrderBy(page => page.Priority).ToList();
-			foreach (IEditNewItemPage page in pages) {
+			foreach (IEditNewItemPage page in pages.ToArray()) {
 				Gtk.Widget label = page.PageLabel;
 				label.Show();
 				page.Index = nbkMain.AppendPage((Gtk.Widget) page, label);
-				page.Load(goods);
+				bool loaded = false;
+				PresentationDomain.RunAddin(() => { page.Load(goods); loaded = true; });
+				if (!loaded) {
+					nbkMain.RemovePage(page.Index);
+					pages.Remove(page);
+					continue;
+				}
 				if (page.VisibilityWidget != null)
 					dlgEditNewGoods.VBox.PackStart(page.VisibilityWidget, false, false, 0);
 			}
-			// The add-ins' widgets (at /Warehouse/Presentation/EditNewItemMainWidget) each take a column beside the first tab's fields.
+			// The add-ins' widgets (at /Warehouse/Presentation/EditNewItemMainWidget) each take a column beside the first tab's fields; one that fails is logged and left out.
 			if (Mono.Addins.AddinManager.IsInitialized)
-				foreach (EditNewItemMainWidget widget in PresentationDomain.GetAddins<EditNewItemMainWidget>("/Warehouse/Presentation/EditNewItemMainWidget").Where(w => w.SupportsGroupType(groupType))) {
-					tblGeneral.Attach(widget, tblGeneral.NColumns, tblGeneral.NColumns + 1, 0, tblGeneral.NRows, Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
-					widget.LoadSettings(goods, nbkMain, pages);
-				}
+				foreach (EditNewItemMainWidget widget in PresentationDomain.GetAddins<EditNewItemMainWidget>("/Warehouse/Presentation/EditNewItemMainWidget").Where(w => w.SupportsGroupType(groupType)))
+					PresentationDomain.RunAddin(() => {
+						widget.LoadSettings(goods, nbkMain, pages);
+						tblGeneral.Attach(widget, tblGeneral.NColumns, tblGeneral.NColumns + 1, 0, tblGeneral.NRows, Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
+					});
 		}
 
 		[UsedImplicitly]
