@@ -47,11 +47,8 @@ internal sealed class CustomEndOfDayReportChooser : ChooseEdit<CustomEndOfDayRep
 		// Both initialization and the InitializeGrid override touch btnGroups; see the note there
 		// about its state.
 		btnGroups.Visible = false;
-		btnLocation.Visible = false;
 
-		lblGridWidth.WidthRequest = 800;
-
-		groupsPanel.HideDeletedGroup = true;
+		grid.WidthRequest = 800;
 
 		InitializeFormStrings();
 		InitializeGrid();
@@ -67,9 +64,9 @@ internal sealed class CustomEndOfDayReportChooser : ChooseEdit<CustomEndOfDayRep
 
 		// The OK button runs the focused report instead of returning a selection, so its label is
 		// changed to match.
-		btnOK.SetChildLabelText(Translator.GetString("Lock in favorites"), useStock: false);
-		btnCancel.SetChildLabelText(Translator.GetString("Close"), useStock: false);
-		btnNew.SetChildLabelText(Translator.GetString("report", "Name"), useStock: false);
+		btnOK.SetChildLabelText(Translator.GetString("Lock in favorites"), false);
+		btnCancel.SetChildLabelText(Translator.GetString("Close"), false);
+		btnNew.SetChildLabelText(Translator.GetString("report", "Name"), false);
 	}
 
 	protected override void InitializeGrid()
@@ -84,7 +81,6 @@ internal sealed class CustomEndOfDayReportChooser : ChooseEdit<CustomEndOfDayRep
 		// Activating the groups toggle and calling its handler directly shows the groups panel
 		// straight away, because setting Active alone may not raise the handler.
 		btnGroups.Active = true;
-		groupsPanel.GroupsTree.Selection.Changed += GroupsTreeSelection_Changed;
 		btnGroups_Toggled(null, null);
 	}
 
@@ -107,7 +103,7 @@ internal sealed class CustomEndOfDayReportChooser : ChooseEdit<CustomEndOfDayRep
 	protected override void btnNew_Clicked(object sender, EventArgs e)
 	{
 		var isManager = false;
-		using (var reportType = new Message(Translator.GetString("What type of report do you want to create?"), "touchscreen-icon", Translator.GetString("Custom report"), "general-touchscreen", false))
+		using (var reportType = new Message(Translator.GetString("What type of report do you want to create?"), "touchscreen-icon", Translator.GetString("Custom report"), "general-touchscreen"))
 		{
 			// Ok means a general report, Yes means a manager report, and any other response,
 			// including closing the dialog, cancels creation.
@@ -138,7 +134,7 @@ internal sealed class CustomEndOfDayReportChooser : ChooseEdit<CustomEndOfDayRep
 				ReportIds = reportEdit.GetSelectedActions(),
 			};
 
-			if (!customReport.Validate(FormHelper.SimpleValidationCallback))
+			if (!customReport.Validate(FormHelper.SimpleValidationCallback, null))
 				return;
 
 			customReport.CommitChanges();
@@ -176,7 +172,7 @@ internal sealed class CustomEndOfDayReportChooser : ChooseEdit<CustomEndOfDayRep
 			customReport.ReportIds = reportEdit.GetSelectedActions();
 			customReport.Name = reportEdit.GetButtonText();
 
-			if (!customReport.Validate(FormHelper.SimpleValidationCallback))
+			if (!customReport.Validate(FormHelper.SimpleValidationCallback, null))
 				return;
 
 			customReport.CommitChanges();

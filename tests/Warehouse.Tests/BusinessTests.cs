@@ -116,6 +116,23 @@ namespace Warehouse.Tests
 			Assert.True (BusinessDomain.OnDatabaseConnected ());
 		}
 
+		[Fact]
+		public void AFailingHandlerOfTheConnectionIsLoggedAndTheOthersGoOn ()
+		{
+			bool reached = false;
+			EventHandler fail = (sender, args) => throw new KeyNotFoundException ();
+			EventHandler reach = (sender, args) => reached = true;
+			BusinessDomain.WorkstationInitialized += fail;
+			BusinessDomain.WorkstationInitialized += reach;
+			try {
+				Assert.True (ConnectNewDatabase ("SQLite"));
+			} finally {
+				BusinessDomain.WorkstationInitialized -= fail;
+				BusinessDomain.WorkstationInitialized -= reach;
+			}
+			Assert.True (reached);
+		}
+
 		[Theory, MemberData (nameof (Providers))]
 		public void ANewDatabaseHasAnOwnerToLogInWith (string kind)
 		{

@@ -310,10 +310,21 @@ namespace Warehouse.Business
 			ReinitializePaymentProcessors ();
 			AppConfiguration.DatabaseLoad ();
 			var args = new DatabaseConnectedArgs ();
-			DatabaseConnected?.Invoke (null, args);
+			InvokeEach (DatabaseConnected, args);
 			if (!args.Cancelled)
-				WorkstationInitialized?.Invoke (null, EventArgs.Empty);
+				InvokeEach (WorkstationInitialized, EventArgs.Empty);
 			return !args.Cancelled;
+		}
+
+		/// <summary>Calls each handler in turn; one that fails is logged, as an add-in's failure is, and the next goes on.</summary>
+		static void InvokeEach (Delegate handlers, EventArgs args)
+		{
+			foreach (Delegate handler in handlers?.GetInvocationList () ?? new Delegate [0])
+				try {
+					handler.DynamicInvoke (null, args);
+				} catch (System.Reflection.TargetInvocationException ex) {
+					ErrorHandling.LogException (ex.InnerException);
+				}
 		}
 
 		/// <summary>
