@@ -53,6 +53,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("100")]
 		public int DbCommandTimeout { get; set; }
 
+		/// <summary>The time of day when one business day ends and the next starts (the date is not used).</summary>
+		[ConfigurationMember ("00:00:00", DbKey = "BusinessDayStartEndTime")]
+		public DateTime BusinessDayStartEndTime { get; set; }
+
 		/// <summary>The currency the accounting exports name when the default currency has no name.</summary>
 		[ConfigurationMember ("")]
 		public string AccountingMainCurrency { get; set; }

@@ -60,4 +60,15 @@ namespace Warehouse.Business.Entities
 			TypeId = StaticTypeId;
 		}
 	}
+
+	/// <summary>The location (its IntValue) whose properties a location takes where it has none of its own, as a class of tables.</summary>
+	public class ClassReferenceProperty : LocationsProperty
+	{
+		public const long StaticTypeId = 2;
+
+		public ClassReferenceProperty ()
+		{
+			TypeId = StaticTypeId;
+		}
+	}
 }

@@ -146,4 +146,27 @@ FROM operations o
   LEFT JOIN users op ON op.ID = o.OperatorID
   LEFT JOIN kds_lines k ON k.OperType = o.OperType AND k.DetailID = o.ID
 WHERE o.OperType = @order AND o.GoodID <> 0", new DbParam("order", OperationType.RestaurantOrder));
+
+    /// <summary>
+    /// The restaurant orders (the tables' bills) of each business date, location and number of
+    /// guests, with their count and total. An order's guests are its TouchScreenPeopleNumber
+    /// property, else its location's capacity, else the capacity of the location its class refers
+    /// to, else the default; its business date is the day of its time less the business day's start.
+    /// </summary>
+    public DataQueryResult ReportBusinessDateSalesByNumberOfPersons(DataQuery query, DateTime businessDayStart, int defaultPersons, string capacityTypeId, string classReferenceTypeId) =>
+        ExecuteDataQuery(query, @"SELECT BusinessDate, LocationName, NumberOfPersons, COUNT(*) AS OperationsCount, SUM(Total) AS OperationTotalTaxExcluded
+FROM (SELECT MAX(" + GetDateFromDateTime(GetAddMinutes("COALESCE(o.UserRealTime, o.Date)", -(int) businessDayStart.TimeOfDay.TotalMinutes)) + @") AS BusinessDate,
+    MAX(COALESCE(l.Name, '')) AS LocationName,
+    MAX(COALESCE(" + GetCastAsLongStatement("pp.StringValue") + @", cap.IntValue, ccap.IntValue, @persons)) AS NumberOfPersons,
+    SUM(o.Qtty * o.PriceOut) AS Total
+  FROM operations o
+    LEFT JOIN objects l ON l.ID = o.ObjectID
+    LEFT JOIN operationproperties pp ON pp.OperType = o.OperType AND pp.OperationNumber = o.Acct AND pp.PropertyKey = @key
+    LEFT JOIN locationproperties cap ON cap.OwnerID = o.ObjectID AND cap.TypeID = @capacity
+    LEFT JOIN locationproperties cls ON cls.OwnerID = o.ObjectID AND cls.TypeID = @class
+    LEFT JOIN locationproperties ccap ON ccap.OwnerID = cls.IntValue AND ccap.TypeID = @capacity
+  WHERE o.OperType = @order
+  GROUP BY o.Acct) orders
+GROUP BY BusinessDate, LocationName, NumberOfPersons", new DbParam("order", OperationType.RestaurantOrder), new DbParam("persons", defaultPersons),
+            new DbParam("key", "TouchScreenPeopleNumber"), new DbParam("capacity", long.Parse(capacityTypeId)), new DbParam("class", long.Parse(classReferenceTypeId)));
 }
