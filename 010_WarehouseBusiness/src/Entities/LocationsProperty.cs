@@ -17,7 +17,8 @@ namespace Warehouse.Business.Entities
 
 		private static LocationsProperty Create (long typeId)
 		{
-			return typeId == LocationMaxCapacityProperty.StaticTypeId ? new LocationMaxCapacityProperty () : new LocationsProperty ();
+			return typeId == LocationMaxCapacityProperty.StaticTypeId ? new LocationMaxCapacityProperty () :
+				typeId == LocationAddressProperty.StaticTypeId ? new LocationAddressProperty () : new LocationsProperty ();
 		}
 
 		public void CommitChanges ()
@@ -64,9 +65,20 @@ namespace Warehouse.Business.Entities
 	/// <summary>The location (its IntValue) whose properties a location takes where it has none of its own, as a class of tables.</summary>
 	public class ClassReferenceProperty : LocationsProperty
 	{
-		public const long StaticTypeId = 2;
+		public const long StaticTypeId = 3;
 
 		public ClassReferenceProperty ()
+		{
+			TypeId = StaticTypeId;
+		}
+	}
+
+	/// <summary>The address of a location (where a waybill's goods leave from or arrive at), in StringValue.</summary>
+	public class LocationAddressProperty : LocationsProperty
+	{
+		public const long StaticTypeId = 2;
+
+		public LocationAddressProperty ()
 		{
 			TypeId = StaticTypeId;
 		}
