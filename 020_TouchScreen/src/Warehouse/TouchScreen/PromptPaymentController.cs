@@ -66,7 +66,7 @@ namespace Warehouse.TouchScreen
 			var @as = TransactionContext.GetCurrent(BusinessDomain.DataAccessProvider);
 			var on = new ManualResetEvent(false);
 			var result = PaymentProcessorResult.Succeed;
-			_showMessage?.Invoke(() => String.Format(Translator.GetString("TS.OnlinePayment.PaymentPrompt"), Currency.ToString(useOriginalQuantities ? payment.OriginalQuantity : payment.Quantity)) + "\n" + Translator.GetString("TS.OnlinePayment.PaymentPrompt.Tail"), RoundedMessage.MessageType.Payment);
+			_showMessage?.Invoke(() => String.Format(Translator.GetString("TS.OnlinePayment.PaymentPrompt"), Currency.ToString(useOriginalQuantities ? payment.OriginalQuantity : payment.Quantity)) + "\n" + Translator.GetString("TS.OnlinePayment.PaymentPrompt.Tail"), RoundedMessage.MessageType.CardPayment);
 
 			if (showQRPaymentImmediately && (qrPaymentType == BasePaymentType.QrPayment))
 			{
@@ -107,7 +107,7 @@ namespace Warehouse.TouchScreen
 				return qrPaymentType != BasePaymentType.QrPayment
 					? String.Format(Translator.GetString("TS.OnlinePayment.PaymentPrompt"), Currency.ToString(useOriginalQuantities ? payment.OriginalQuantity : payment.Quantity)) + "\n" + Translator.GetString("TS.OnlinePayment.PaymentPrompt.Tail")
 					: String.Format(Translator.GetString("TS.OnlinePayment.PaymentPrompt"), Currency.ToString(useOriginalQuantities ? payment.OriginalQuantity : payment.Quantity)) + "\n" + Translator.GetString("TS.OnlinePayment.PaymentPrompt.Loyalty");
-			}, qrPaymentType == BasePaymentType.QrPayment ? RoundedMessage.MessageType.QrPayment : RoundedMessage.MessageType.Payment);
+			}, qrPaymentType == BasePaymentType.QrPayment ? RoundedMessage.MessageType.CardPayment : RoundedMessage.MessageType.CardPayment);
 
 			if (showLoyaltyCardPrompt && (qrPaymentType == BasePaymentType.QrPayment))
 			{
@@ -129,7 +129,7 @@ namespace Warehouse.TouchScreen
 
 		public override void SetPromptMessage(Func<string> message, BasePaymentType type = BasePaymentType.Card)
 		{
-			_showMessage?.Invoke(message, type == BasePaymentType.QrPayment ? RoundedMessage.MessageType.QrPayment : RoundedMessage.MessageType.Payment);
+			_showMessage?.Invoke(message, type == BasePaymentType.QrPayment ? RoundedMessage.MessageType.CardPayment : RoundedMessage.MessageType.CardPayment);
 		}
 
 		public override void HidePrompt()
