@@ -5,7 +5,6 @@ using Glade;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Enums;
 using Warehouse.Business.Licensing;
 using Warehouse.Component;
 using Warehouse.Data;
@@ -331,9 +330,9 @@ internal sealed partial class KioskProfilePage : EventBox
 
     btnCopyProfile.Clicked += delegate
      {
-       var yesNo = Message.ShowDialog(Translator.GetString("Do you want to copy these kiosk profile preferences to a new kiosk profile?"), "info", Translator.GetString("Copy kiosk profile"), "Copy", MessageButtons.YesNo, false);
+       var yesNo = Message.ShowDialog(Translator.GetString("Do you want to copy these kiosk profile preferences to a new kiosk profile?"), "info", Translator.GetString("Copy kiosk profile"), "Copy", MessageButtons.YesNo);
 
-       if (yesNo != (int)ResponseType.Yes)
+       if (yesNo != ResponseType.Yes)
        {
          return;
        }
@@ -389,7 +388,7 @@ internal sealed partial class KioskProfilePage : EventBox
         // Only an OK response replaces the list. Cancel leaves AvailableLanguages unchanged.
         using (var languagesToShow = new ChooseLanguages(_kioskProfile.AvailableLanguages))
         {
-          if (languagesToShow.Run() != (int)ResponseType.Ok) { return; }
+          if (languagesToShow.Run() != ResponseType.Ok) { return; }
 
           _kioskProfile.AvailableLanguages = languagesToShow.SelectedValues.ToArray();
           UpdateAvailableLanguages();
@@ -418,7 +417,7 @@ internal sealed partial class KioskProfilePage : EventBox
         {
           // Cancelling or confirming with nothing selected clears the tag. The button then shows
           // "Any Tag". Only the first selected tag is kept.
-          if (usersTag.Run() != (int)ResponseType.Ok || usersTag.SelectedItems.Length <= 0)
+          if (usersTag.Run() != ResponseType.Ok || usersTag.SelectedItems.Length <= 0)
           {
             _administratorUsersTagId = null;
           }
@@ -666,7 +665,7 @@ internal sealed partial class KioskProfilePage : EventBox
   {
     using (var operationPartner = new ChooseEditPartner(true, _operationPartnerId))
     {
-      _operationPartnerId = operationPartner.Run() == (int)ResponseType.Ok
+      _operationPartnerId = operationPartner.Run() == ResponseType.Ok
                          && operationPartner.SelectedItems.Length > 0
                          ? (long?)operationPartner.SelectedItems[0].Id
                          : null;
@@ -706,7 +705,7 @@ internal sealed partial class KioskProfilePage : EventBox
   {
     using (var operationLocation = new ChooseEditLocation(true, _operationLocationId, null))
     {
-      _operationLocationId = operationLocation.Run() == (int)ResponseType.Ok
+      _operationLocationId = operationLocation.Run() == ResponseType.Ok
                              && operationLocation.SelectedItems.Length > 0
                              ? (long?)operationLocation.SelectedItems[0].Id
                              : null;
@@ -742,7 +741,7 @@ internal sealed partial class KioskProfilePage : EventBox
   {
     using (var operationUser = new ChooseEditUser(true, _operationUserId))
     {
-      _operationUserId = operationUser.Run() == (int)ResponseType.Ok
+      _operationUserId = operationUser.Run() == ResponseType.Ok
                          && operationUser.SelectedItems.Length > 0
                           ? (long?)operationUser.SelectedItems[0].Id
                          : null;
@@ -815,7 +814,7 @@ internal sealed partial class KioskProfilePage : EventBox
   {
     using (var paymentType = new ChooseEditPaymentType(true, _finishPaymentTypeId))
     {
-      _finishPaymentTypeId = paymentType.Run() == (int)ResponseType.Ok
+      _finishPaymentTypeId = paymentType.Run() == ResponseType.Ok
                     && paymentType.SelectedItems.Length > 0
                              ? (long?)paymentType.SelectedItems[0].Id
                     : null;

@@ -287,7 +287,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		{
 			using (new TranslationContext(session.GetLanguage()))
 			{
-				ShowMessage(args.Message?.Invoke(), RoundedMessage.MessageType.Error, null, 10);
+				ShowMessage(args.Message?.Invoke(), RoundedMessage.MessageType.Stop, null, 10);
 			}
 		});
 		detailEditor.AddQuantityChanged(OnDetailQuantityChanged);
@@ -794,7 +794,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		ProcessIdentification(dialogPositiveEventArgs);
 		if (!dialogPositiveEventArgs.Success)
 		{
-			ShowMessage(dialogPositiveEventArgs.ErrorMessage, RoundedMessage.MessageType.Error, null, 5);
+			ShowMessage(dialogPositiveEventArgs.ErrorMessage, RoundedMessage.MessageType.Stop, null, 5);
 		}
 		RefreshPages();
 	}
@@ -941,7 +941,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 	{
 		using (new TranslationContext(session.GetLanguage()))
 		{
-			ShowMessage(args.Message?.Invoke(), RoundedMessage.MessageType.Error, args.Exception, 10);
+			ShowMessage(args.Message?.Invoke(), RoundedMessage.MessageType.Stop, args.Exception, 10);
 		}
 		// The error stays on screen until it hides. The device manager is then told to ignore the
 		// error without retrying.
@@ -1003,7 +1003,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		case ErrorSeverity.Warning:
 		case ErrorSeverity.Error:
 		case ErrorSeverity.Critical:
-			messageType = RoundedMessage.MessageType.Error;
+			messageType = RoundedMessage.MessageType.Stop;
 			break;
 		// Other severities are not shown on the kiosk.
 		default:
@@ -1311,7 +1311,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		statusMessage.SetAutoHideSeconds(duration);
 		statusMessage.Visible = true;
 		// Only errors are logged; information, printing and success messages are not.
-		if (messageType != RoundedMessage.MessageType.Error)
+		if (messageType != RoundedMessage.MessageType.Stop)
 		{
 			return;
 		}
@@ -1370,7 +1370,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			BusinessDomain.FeedbackProvider.TrackEvent(StringDecoder.Decode(-56695916), StringDecoder.Decode(-56748727));
 			using (new TranslationContext(session.GetLanguage()))
 			{
-				ShowMessage(Translator.GetString(StringDecoder.Decode(-56748636)) + StringDecoder.Decode(-56720689) + Translator.GetString(StringDecoder.Decode(-56748609)), RoundedMessage.MessageType.Success, null, 10);
+				ShowMessage(Translator.GetString(StringDecoder.Decode(-56748636)) + StringDecoder.Decode(-56720689) + Translator.GetString(StringDecoder.Decode(-56748609)), RoundedMessage.MessageType.Completed, null, 10);
 			}
 		}
 		catch (Exception exception)
@@ -1390,7 +1390,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		{
 			using (new TranslationContext(session.GetLanguage()))
 			{
-				ShowMessage(string.Format(Translator.GetString(StringDecoder.Decode(-56748657)), unavailableDetail.ItemName), RoundedMessage.MessageType.Error, null, 10);
+				ShowMessage(string.Format(Translator.GetString(StringDecoder.Decode(-56748657)), unavailableDetail.ItemName), RoundedMessage.MessageType.Stop, null, 10);
 			}
 			return;
 		}
@@ -1444,7 +1444,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		PriceRule.ApplyAfterOperationSaved(options.Sale);
 		using (new TranslationContext(session.GetLanguage()))
 		{
-			ShowMessage(Translator.GetString(StringDecoder.Decode(-56747473)) + StringDecoder.Decode(-56720689) + Translator.GetString(StringDecoder.Decode(-56748609)), RoundedMessage.MessageType.Success, null, 10);
+			ShowMessage(Translator.GetString(StringDecoder.Decode(-56747473)) + StringDecoder.Decode(-56720689) + Translator.GetString(StringDecoder.Decode(-56748609)), RoundedMessage.MessageType.Completed, null, 10);
 		}
 	}
 
@@ -1663,7 +1663,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		{
 			using (new TranslationContext(session.GetLanguage()))
 			{
-				ShowMessage(Translator.GetString(StringDecoder.Decode(-56747394)), RoundedMessage.MessageType.Error, exception, 10);
+				ShowMessage(Translator.GetString(StringDecoder.Decode(-56747394)), RoundedMessage.MessageType.Stop, exception, 10);
 			}
 			return;
 		}
@@ -1678,7 +1678,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		BusinessDomain.FeedbackProvider.TrackEvent(StringDecoder.Decode(-56695916), isCreditNote ? StringDecoder.Decode(-56747385) : StringDecoder.Decode(-56747342));
 		using (new TranslationContext(session.GetLanguage()))
 		{
-			ShowMessage(isCreditNote ? Translator.GetString(StringDecoder.Decode(-56747284)) : Translator.GetString(StringDecoder.Decode(-56747361)), RoundedMessage.MessageType.Success, null, 10);
+			ShowMessage(isCreditNote ? Translator.GetString(StringDecoder.Decode(-56747284)) : Translator.GetString(StringDecoder.Decode(-56747361)), RoundedMessage.MessageType.Completed, null, 10);
 		}
 		// After a completed return, the layout goes back to ordering and the administrator is
 		// signed out.
@@ -1799,7 +1799,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			{
 				using (new TranslationContext(session.GetLanguage()))
 				{
-					ShowMessage(string.Format(Translator.GetString(StringDecoder.Decode(-56748657)), availabilityException.ItemName), RoundedMessage.MessageType.Error, availabilityException, 10);
+					ShowMessage(string.Format(Translator.GetString(StringDecoder.Decode(-56748657)), availabilityException.ItemName), RoundedMessage.MessageType.Stop, availabilityException, 10);
 				}
 				return false;
 			}
@@ -1818,7 +1818,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			{
 				using (new TranslationContext(session.GetLanguage()))
 				{
-					ShowMessage(Translator.GetString(StringDecoder.Decode(-56747394)), RoundedMessage.MessageType.Error, exception, 10);
+					ShowMessage(Translator.GetString(StringDecoder.Decode(-56747394)), RoundedMessage.MessageType.Stop, exception, 10);
 				}
 				return false;
 			}
@@ -3015,7 +3015,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		{
 			using (new TranslationContext(session.GetLanguage()))
 			{
-				ShowMessage(Translator.GetString(StringDecoder.Decode(-56747800)), RoundedMessage.MessageType.Error, null, 10);
+				ShowMessage(Translator.GetString(StringDecoder.Decode(-56747800)), RoundedMessage.MessageType.Stop, null, 10);
 			}
 			return false;
 		}
@@ -3027,11 +3027,11 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		{
 			if (validatedDetail != null)
 			{
-				ShowMessage(string.Format(Translator.GetString(StringDecoder.Decode(-56747823)), validatedDetail.ItemName), RoundedMessage.MessageType.Error, null, 10);
+				ShowMessage(string.Format(Translator.GetString(StringDecoder.Decode(-56747823)), validatedDetail.ItemName), RoundedMessage.MessageType.Stop, null, 10);
 			}
 			else
 			{
-				ShowMessage(Translator.GetString(StringDecoder.Decode(-56747765)), RoundedMessage.MessageType.Error, null, 10);
+				ShowMessage(Translator.GetString(StringDecoder.Decode(-56747765)), RoundedMessage.MessageType.Stop, null, 10);
 			}
 		}
 		return false;
@@ -3472,7 +3472,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 	/// </summary>
 	private void OnStatusMessageHidden(object sender, EventArgs e)
 	{
-		if (statusMessage.GetMessageType() == RoundedMessage.MessageType.Success)
+		if (statusMessage.GetMessageType() == RoundedMessage.MessageType.Completed)
 		{
 			weightLearner.NotifyWorker();
 			orderClosed?.Invoke(sender, e);
