@@ -53,6 +53,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("100")]
 		public int DbCommandTimeout { get; set; }
 
+		/// <summary>The time of day when one business day ends and the next starts (the date is not used).</summary>
+		[ConfigurationMember ("00:00:00", DbKey = "BusinessDayStartEndTime")]
+		public DateTime BusinessDayStartEndTime { get; set; }
+
 		/// <summary>The vehicle, driver and main waybill of the last RS.GE waybill sent, offered on the next one.</summary>
 		[ConfigurationMember ("")]
 		public string RsGeLastVehicleId { get; set; }
