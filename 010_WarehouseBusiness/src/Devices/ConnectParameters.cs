@@ -69,6 +69,13 @@ namespace Warehouse.Business.Devices
         ItemTextCharsPerLine,
         ItemTextLines,
         /// <summary>The handshake of a serial line (System.IO.Ports.Handshake).</summary>
-        Handshake
+        Handshake,
+        /// <summary>Whether a document printer with no port of its own prints on a network printer at IPAddress and Port (GenericDocPrinter).</summary>
+        IsNetworkPrinter,
+        IPAddress,
+        /// <summary>Whether the Port setting holds the network printer's port.</summary>
+        HasPort,
+        /// <summary>The file a file printer writes its pages to (GenericFilePrinter).</summary>
+        FilePrintFile
     }
 }
