@@ -46,9 +46,8 @@ namespace Warehouse.Hardware.Obrarix
 				Connector.NetworkAddress=(String)parameters[ConnectParameters.NetworkAddress];
 				Connector.NetworkPort=(Int32)parameters[ConnectParameters.NetworkPort];
 			}
-            // The double cast through Object is needed because the generic Connector property is
-            // not statically typed as the ESC/POS image connector passed to the base constructor.
-            EscPosImageConnector<EthernetDeviceConnector> s = (EscPosImageConnector<EthernetDeviceConnector>)(Object)Connector;
+            // The ESC/POS image connector passed to the base constructor is GetConnector's.
+            EscPosImageConnector<EthernetDeviceConnector> s = (EscPosImageConnector<EthernetDeviceConnector>)GetConnector();
             Boolean s1 = (Boolean)parameters[ConnectParameters.PrintLogo];
             // DotsPerLine is taken from LineWidth only when PrintLogo is set; otherwise the
             // connector keeps its previous or default width.

@@ -45,7 +45,7 @@ namespace Warehouse.Hardware.Obrarix
 			// Port settings are only written before the port opens; changing them on an open
 			// serial port is not attempted.
 			if(!Connector.IsConnected) {
-				Connector.PortName=(String)parameters[ConnectParameters.PortName];
+				Connector.PortName=(String)parameters[ConnectParameters.Port];
 				Connector.BaudRate=(Int32)parameters[ConnectParameters.BaudRate];
 				Connector.Handshake=(Handshake)parameters[ConnectParameters.Handshake];
 				// The inner handlers turn port failures into critical hardware errors, and the
@@ -69,7 +69,7 @@ namespace Warehouse.Hardware.Obrarix
 			}
             // Logo width is applied after the port opens and whether or not it was already
             // connected, so each Connect call can change it.
-            EscPosImageConnector<SerialDeviceConnector> s = (EscPosImageConnector<SerialDeviceConnector>)(Object)Connector;
+            EscPosImageConnector<SerialDeviceConnector> s = (EscPosImageConnector<SerialDeviceConnector>)GetConnector();
             Boolean s1 = (Boolean)parameters[ConnectParameters.PrintLogo];
             if (s1)
             {

@@ -43,7 +43,7 @@ namespace Warehouse.Hardware.Obrarix
 		{
             // The file path and line width are set on every call, with no IsConnected check, so
             // the latest parameters always win.
-            FileImageConnector s = (FileImageConnector)(Object)Connector;
+            FileImageConnector s = (FileImageConnector)GetConnector();
             s.FilePrn = (String)parameters[ConnectParameters.FilePrintFile];
             // LineWidth is applied unconditionally here, while the ESC/POS drivers apply it only
             // when PrintLogo is set.
