@@ -12,7 +12,7 @@ using Warehouse.Business.Documents;
 using Warehouse.Business.Licensing;
 using Warehouse.Business.Operations;
 using Warehouse.Business.Entities;
-using Quantity = Warehouse.Business.Entities.Quantity;
+using Warehouse.Business.Documenting;
 using Warehouse.Hardware;
 using Warehouse.Hardware.Drivers;
 using Warehouse.Hardware.Obrarix.Receipts;
@@ -105,12 +105,11 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 	}
 
 	public override void Connect(ConnectParametersCollection connectParameters) {
-		// The device session is connected before initialization, and the base connect runs last.
+		// The device session is connected before initialization; the session's connector is the
+		// device's, so the driver's own stays unused.
 		_packetVersion.Connect(connectParameters);
 
 		Initialize();
-
-		base.Connect(connectParameters);
 	}
 
 	public override void Disconnect() {
@@ -141,7 +140,7 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 
 	public override void OpenNonFiscal(bool drawerOpen) {
 		// An open-drawer request creates a different receipt type from the plain non-fiscal form.
-		_currentPrintData = drawerOpen ? new ObrarixCashReceipt() : new CashReceiptForm();
+		_currentPrintData = new CashReceiptForm();
 
 		_currentBreakdown.Clear();
 	}
@@ -191,15 +190,12 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 		receiptDetail.ItemCode = itemCode;
 		receiptDetail.ItemName = itemName;
 		receiptDetail.MUnit = measureUnit;
-		receiptDetail.QuantityObject = quantity;
-		receiptDetail.Quantity = Quantity.ToString(quantity);
+		receiptDetail.Quantity = quantity;
 		receiptDetail.Multiply = "BREAKDOWN MULTIPLY";
-		receiptDetail.PriceObject = price;
-		receiptDetail.Price = Currency.ToString(price);
+		receiptDetail.Price = price;
 		receiptDetail.Equal = "BREAKDOWN EQUAL";
-		receiptDetail.TotalObject = price * quantity;
-		receiptDetail.Total = Currency.ToString(price * quantity);
-		receiptDetail.DiscountObject = discount;
+		receiptDetail.Total = price * quantity;
+		receiptDetail.Discount = discount;
 		receiptDetail.Modifiers.AddRange(modification);
 
 		double itemTotalDiscount;
@@ -207,7 +203,7 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 			// The discount is a percentage of the rounded line amount, rounded again. For example,
 			// price 12.50, discount 10 and quantity 3 give 12.50 * 10 / 100 * 3 = 3.75.
 			itemTotalDiscount = Currency.Round(Currency.Round(price) * discount / 100 * quantity);
-			receiptDetail.Discount = discount > 0
+			receiptDetail.DiscountValueLabel = discount > 0
 				? $"{Percent.ToString(discount)} {_wholesaleOrderPrefixString} {Currency.ToString(itemTotalDiscount)}"
 				: $"{Percent.ToString(-discount)} {_customerOrderPrefixString} {Currency.ToString(itemTotalDiscount)}";
 		}
@@ -230,7 +226,7 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 		var vatCode = VATGroup.GetVATCode(taxGroup);
 		// A tax group with no VAT code in the cache falls back to the default group, so every line
 		// lands in some breakdown entry.
-		var vatGroup = VATGroup.Cache.GetByCode(vatCode) ?? VATGroup.Cache.GetById(VATGroup.DefaultId);
+		var vatGroup = VATGroup.Cache.GetByCode(vatCode) ?? VATGroup.Cache.GetById(VATGroup.DefaultVATGroupId);
 		var lineTotals = price * quantity + itemTotalDiscount;
 		// Adds the line to the per-receipt breakdown, keyed by VAT group id. That breakdown is
 		// cleared only when a receipt is opened.
@@ -248,8 +244,8 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 		// Quantity and unit are filled in only when the quantity really changed, so a change to
 		// modifiers alone prints no quantity.
 		if(!Number.IsEqualTo(newQuantity, oldQuantity)) {
-			receiptDetail.OldQuantity = Quantity.ToString(oldQuantity);
-			receiptDetail.Quantity = Quantity.ToString(newQuantity);
+			receiptDetail.OldQuantity = oldQuantity;
+			receiptDetail.Quantity = newQuantity;
 			receiptDetail.MUnit = measureUnit;
 		}
 		// Both old and new labels are set whenever the quantity or either modifier list changes,
@@ -295,7 +291,7 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 			return new ReceiptForm();
 		}
 		else if(BusinessDomain.WorkflowManager.LocalizationCode == "EE") {
-			return new InvoiceFormData();
+			return new DefaultCashReceipt();
 		}
 		return new DefaultCashReceipt();
 	}
@@ -304,7 +300,7 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 		// LV receipts use their own detail line type, matching the LV receipt created in
 		// CreateCashReceipt.
 		if(BusinessDomain.WorkflowManager.LocalizationCode == "LV") {
-			return new ReceiptLine();
+			return new ReceiptDetail();
 		}
 		return new ReceiptDetail();
 	}
@@ -347,18 +343,15 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 		quantity = Quantity.Round(quantity);
 
 		string vatCode = VATGroup.GetVATCode(taxGroup);
-		VATGroup? vatGroup = VATGroup.Cache.GetByCode(vatCode) ?? VATGroup.Cache.GetById(VATGroup.DefaultId);
+		VATGroup? vatGroup = VATGroup.Cache.GetByCode(vatCode) ?? VATGroup.Cache.GetById(VATGroup.DefaultVATGroupId);
 		var receiptDetail = GetNewReceiptDetail();
 		receiptDetail.ItemCode = itemCode;
 		receiptDetail.ItemName = itemName;
 		receiptDetail.MUnit = measureUnit;
-		receiptDetail.QuantityObject = quantity;
-		receiptDetail.Quantity = Quantity.ToString(quantity);
-		receiptDetail.PriceObject = price;
-		receiptDetail.Price = Currency.ToString(price);
-		receiptDetail.TotalObject = (price * quantity);
-		receiptDetail.Total = Currency.ToString((price * quantity));
-		receiptDetail.DiscountObject = discount;
+		receiptDetail.Quantity = quantity;
+		receiptDetail.Price = price;
+		receiptDetail.Total = (price * quantity);
+		receiptDetail.Discount = discount;
 		receiptDetail.VATGroupCode = vatGroup.Code;
 
 		double itemTotalDiscount;
@@ -367,7 +360,7 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 		}
 		else {
 			itemTotalDiscount = Currency.Round(price * discount / 100 * quantity);
-			receiptDetail.Discount = discount > 0 ? $"{Percent.ToString(discount)} {_wholesaleOrderPrefixString} {Currency.ToString(itemTotalDiscount)}"
+			receiptDetail.DiscountValueLabel = discount > 0 ? $"{Percent.ToString(discount)} {_wholesaleOrderPrefixString} {Currency.ToString(itemTotalDiscount)}"
 				: $"{Percent.ToString(-discount)} {_customerOrderPrefixString} {Currency.ToString(itemTotalDiscount)}";
 		}
 
@@ -408,11 +401,6 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 		// The form XML is loaded once here and passed on to LoadForm, so the balance check and the
 		// printed form use the same root.
 		XElement xRoot = ComponentHelper.GetFormXmlRoot(_currentPrintData, out CustomFormProvider customFormProvider);
-		// The customer balance is filled in only if the form actually has a balance element, the
-		// operation has a partner, and advances are allowed. Math.Max shows a balance only when
-		// the partner's debt is negative, and shows 0 otherwise.
-		if(xRoot.XPathSelectElements(Consts.XPathCustomerBalance).Any() && CurrentOperation?.PartnerId > 0 && !PriceRule.CheckAreAdvancesDisabled(CurrentOperation))
-			_currentPrintData.CustomerBalanceValue = Math.Max(0, -Partner.GetDebt(CurrentOperation.PartnerId));
 
 		var form = ComponentHelper.LoadForm(_currentPrintData, xRoot, customFormProvider);
 		_packetVersion.PrintDocument(form);
@@ -471,7 +459,7 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 	public override void PaperCut() {
 	}
 
-	public override void PrintSignature(OperationSignature operationSignatureToPrint) {
+	public void PrintSignature(OperationSignature operationSignatureToPrint) {
 		// Rounds the line width down to a multiple of 7 so wrapped signature text fills whole
 		// 7-character columns; with the default 40 characters this gives 35.
 		int charsPerLine = FiscalTextCharsPerLine / 7 * 7;

@@ -1,6 +1,7 @@
 using System;
 using Mono.Addins;
 using Warehouse.Business;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Geometry;
 
@@ -11,7 +12,7 @@ sealed class WarehouseDocumentFormTemplate2 : XmlFormProviderBase
     /// The form data type depends on the localization code, and any code not matched here falls
     /// back to DefaultCashReceipt.
     /// </summary>
-    public override Type SourceType
+    public Type SourceType
     {
         get
         {
@@ -21,7 +22,7 @@ sealed class WarehouseDocumentFormTemplate2 : XmlFormProviderBase
             }
             else if (BusinessDomain.WorkflowManager.LocalizationCode == StringDecoder.GetString(442660472))
             {
-                return typeof(InvoiceFormData);
+                return typeof(DefaultCashReceipt);
             }
             return typeof(DefaultCashReceipt);
         }
@@ -44,7 +45,7 @@ sealed class WarehouseDocumentFormTemplate2 : XmlFormProviderBase
                 return new SizeI(350, 1000);
             }
             
-            return new SizeI(driver.GetStatus().GetFormWidth().GetValueOrDefault(), driver.GetStatus().GetFormHeight().GetValueOrDefault());
+            return new SizeI(driver.GetStatus().ErrorCode().GetValueOrDefault(), driver.GetStatus().StatusCode().GetValueOrDefault());
         }
     }
 }

@@ -54,7 +54,7 @@ internal sealed class DocumentPrinterDriver : ConnectorDriver<EmptyDeviceConnect
 	public override void Connect(ConnectParametersCollection parameters)
 	{
 		// The constructor always supplies a FilePrinterDriver, so this cast holds.
-		FilePrinterDriver baseConnector = (FilePrinterDriver)(object)GetPrinterDriver();
+		FilePrinterDriver baseConnector = (FilePrinterDriver)(object)GetDeviceSession();
 		baseConnector.SetOutputDirectory((string)parameters[ConnectParameters.OutputDirectory]);
 		// PaperWidth is read without checking a flag, so the parameter must always be present as
 		// an int.

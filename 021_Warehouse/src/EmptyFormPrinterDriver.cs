@@ -1,3 +1,4 @@
+using Warehouse.Business.Geometry;
 using System;
 
 using Warehouse.Business;
@@ -91,13 +92,14 @@ sealed class EmptyFormPrinterDriver : IDeviceSession<EmptyDeviceConnector>, ISta
 	/// <summary>
 	/// Высота страницы ленты принтера в точках.
 	/// </summary>
-	public int? StatusCode
+	public int? StatusCode()
 	{
-		get
-		{
-			return 1000;
-		}
+		return 1000;
 	}
+
+	public int? ErrorCode() => CustomPaperWidth;
+
+	public EmptyDeviceConnector Connector => null;
 
 	/// <summary>
 	/// Левый отступ страницы ленты принтера в точках.
@@ -159,14 +161,14 @@ sealed class EmptyFormPrinterDriver : IDeviceSession<EmptyDeviceConnector>, ISta
 						form.PageWidth = pageWidth;
 						// The form is laid out against a fixed tall height (the StatusCode value,
 						// 1000) so Draw can measure how much height the content really takes.
-						form.PageHeight = this.StatusCode.Value;
+						form.PageHeight = this.StatusCode().Value;
 
 						// INFO: evaluating the actual height.
 						form.Draw(0, new Warehouse.Business.Geometry.PointD());
 						double rawHeight = form.AllocatedSize.HeightValue;
 						// A non-positive measured height falls back to 1000, so the paper height
 						// is never zero or negative.
-						pageHeight = rawHeight > 0 ? (int)rawHeight : this.StatusCode.Value;
+						pageHeight = rawHeight > 0 ? (int)rawHeight : this.StatusCode().Value;
 					}
 					// The 1x1 surface exists only to back the measuring context and is disposed
 					// before the real print starts.

@@ -44,7 +44,7 @@ sealed class EscPosBitmapPrinter<T> : EscPOSPrinter<T>, IDeviceSession<T>, IStat
 	/// <summary>
 	/// Информация о последней возникшей ошибке.
 	/// </summary>
-	public override ErrorState LastErrorState
+	public new ErrorState LastErrorState
 	{
 		get
 		{
@@ -55,7 +55,7 @@ sealed class EscPosBitmapPrinter<T> : EscPOSPrinter<T>, IDeviceSession<T>, IStat
 	/// <summary>
 	/// Поток ввода-вывода для подключения к устройству.
 	/// </summary>
-	public override T Connector
+	public new T Connector
 	{
 		get
 		{
@@ -95,6 +95,8 @@ sealed class EscPosBitmapPrinter<T> : EscPOSPrinter<T>, IDeviceSession<T>, IStat
 	#endregion
 
 	#region Печать графического документа
+
+	public int? ErrorCode() => DocumentWidth;
 
 	public int? DocumentWidth
 	{

@@ -44,15 +44,15 @@ sealed class EthernetPrinterDriver2: ConnectorDriver<EthernetDeviceConnector>, I
 	/// </summary>
 	public override	void Connect(ConnectParametersCollection	parameters)
 	{
-		if (!GetPrinter().Connector.IsConnected)
+		if (!GetDeviceSession().Connector.IsConnected)
         {
-			GetPrinter().Connector.NetworkAddress = (string)parameters[ConnectParameters.NetworkAddress];
-			GetPrinter().Connector.NetworkPort = (int)parameters[ConnectParameters.NetworkPort];
+			GetDeviceSession().Connector.NetworkAddress = (string)parameters[ConnectParameters.NetworkAddress];
+			GetDeviceSession().Connector.NetworkPort = (int)parameters[ConnectParameters.NetworkPort];
 		}
 
 		// The cast goes through object because the printer is returned as a base type; it always
 		// succeeds because the constructor passes an EscPosBitmapPrinter.
-		EscPosBitmapPrinter<EthernetDeviceConnector> printer = (EscPosBitmapPrinter<EthernetDeviceConnector>)(object)GetPrinter();
+		EscPosBitmapPrinter<EthernetDeviceConnector> printer = (EscPosBitmapPrinter<EthernetDeviceConnector>)(object)GetDeviceSession();
 
 		// The dots-per-line value is read only when graphics printing is on, so it is needed only
 		// then; otherwise the printer keeps its own value.

@@ -52,7 +52,7 @@ internal sealed class EthernetRegisterDriver : ConnectorDriver<EmptyDeviceConnec
 	public override void Connect(ConnectParametersCollection parameters)
 	{
 		// The constructor always supplies an EmptyFormPrinterDriver, so this cast holds.
-		EmptyFormPrinterDriver baseConnector = (EmptyFormPrinterDriver)(object)GetPrinterDriver();
+		EmptyFormPrinterDriver baseConnector = (EmptyFormPrinterDriver)(object)GetDeviceSession();
 		baseConnector.SetUseDefaultPrinter((bool)parameters[ConnectParameters.UseDefaultPrinter]);
 		baseConnector.SetPrinterName((string)parameters[ConnectParameters.PrinterName]);
 		// Both branches call the setter on every connect, so a value from an earlier connect never

@@ -45,7 +45,7 @@ sealed class FileDeviceDriver : ConnectorDriver<EmptyDeviceConnector>, IAddinDri
 	{
 		// The cast holds because the constructor always passes a PngPreviewPrinter to the base
 		// class.
-		PngPreviewPrinter driver = (PngPreviewPrinter) ti();
+		PngPreviewPrinter driver = (PngPreviewPrinter) GetDeviceSession();
 		driver.SetOutputDirectory((string) cp[ConnectParameters.Path]);
 		// For this driver the CharsPerLine parameter holds a width in dots, with 384 as its
 		// default.

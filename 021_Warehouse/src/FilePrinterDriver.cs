@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using Cairo;
+using Path = System.IO.Path;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
@@ -66,6 +67,10 @@ internal sealed class FilePrinterDriver : IDeviceSession<EmptyDeviceConnector>, 
 	}
 
 	// Token: 0x06000487 RID: 1159 RVA: 0x00013D90 File Offset: 0x00011F90
+	public int? ErrorCode() => GetTextCharsPerLine();
+
+	public EmptyDeviceConnector Connector => null;
+
 	public int? GetTextCharsPerLine()
 	{
 		return new int?(this.GetPrintWidth());

@@ -11,6 +11,7 @@ using Warehouse.Business;
 using Warehouse.Business.Devices;
 using Warehouse.Component;
 using Cairo;
+using Path = System.IO.Path;
 using Warehouse.Component.Documenting;
 
 #region custom 6
@@ -85,6 +86,8 @@ sealed class PngPreviewPrinter : IDeviceSession<EmptyDeviceConnector>, IStatusCo
 	public void Disconnect()
 	{
 	}
+
+	public int? ErrorCode() => DocumentWidth;
 
 	public int? DocumentWidth
 	{

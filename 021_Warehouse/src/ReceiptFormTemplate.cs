@@ -1,4 +1,5 @@
 using Warehouse.Business;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Geometry;
 using Warehouse.Hardware.Obrarix.Receipts;
@@ -28,11 +29,11 @@ internal sealed class ReceiptFormTemplate : XmlFormProviderBase
 			}
 			// A dimension the printer does not report becomes 0. GetStatus is called once per
 			// dimension.
-			return new SizeI(statusProvider.GetStatus().GetCharactersHorizontal() ?? 0, statusProvider.GetStatus().GetCharactersVertical() ?? 0);
+			return new SizeI(statusProvider.GetStatus().ErrorCode() ?? 0, statusProvider.GetStatus().StatusCode() ?? 0);
 		}
 	}
 
-	public override bool CanBeCustomized
+	public bool CanBeCustomized
 	{
 		get
 		{

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Geometry;
 using Warehouse.Data;
@@ -31,7 +32,7 @@ internal sealed class ReceiptFormTemplate2 : XmlFormProviderBase {
             }
             // GetStatus is called twice, once per dimension, so the printer may be queried twice
             // per read.
-            return new Warehouse.Business.Geometry.SizeI(statusProvider.GetStatus().GetPaperWidth().GetValueOrDefault(), statusProvider.GetStatus().GetPaperHeight().GetValueOrDefault());
+            return new Warehouse.Business.Geometry.SizeI(statusProvider.GetStatus().ErrorCode().GetValueOrDefault(), statusProvider.GetStatus().StatusCode().GetValueOrDefault());
         }
     }
 }

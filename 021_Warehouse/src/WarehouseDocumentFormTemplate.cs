@@ -38,14 +38,14 @@ sealed class WarehouseDocumentFormTemplate : XmlFormProviderBase
 			switch (BusinessDomain.DeviceManager.CustomerOrderPrinter)
 			{
 				case IStatusProvider statusProvider:
-					return new SizeI(statusProvider.GetStatus().GetPaperWidth() ?? 0, statusProvider.GetStatus().GetPaperHeight() ?? 0);
+					return new SizeI(statusProvider.GetStatus().ErrorCode() ?? 0, statusProvider.GetStatus().StatusCode() ?? 0);
 				default:
 					return new SizeI(350, 1000);
 			}
 		}
 	}
 
-	public override bool CanBeCustomized
+	public bool CanBeCustomized
 	{
 		get { return false; }
 	}

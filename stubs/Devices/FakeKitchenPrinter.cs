@@ -2,8 +2,10 @@
 // gets and ends a ticket at each cut (GS V n); ESC @ (initialize) and ESC d n (feed) are taken and
 // ignored, and DLE EOT n (status) is answered with 0x12, a printer on line. Tickets holds the
 // tickets cut so far. A raster picture (GS v 0 m xL xH yL yH and its rows) is kept by its rows, the
-// strips of one ticket joined; Pictures holds those of the tickets cut so far. It is no real printer.
+// strips of one ticket joined; Pictures holds those of the tickets cut so far, and the rows of a
+// ticket not cut yet as its last picture. It is no real printer.
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace Warehouse.Stubs
@@ -22,7 +24,7 @@ namespace Warehouse.Stubs
 
         public byte [] [] [] Pictures
         {
-            get { lock (this) return pictures.ToArray (); }
+            get { lock (this) return rows.Count == 0 ? pictures.ToArray () : pictures.Append (rows.ToArray ()).ToArray (); }
         }
 
         public string [] [] Tickets

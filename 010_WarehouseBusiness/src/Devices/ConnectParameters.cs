@@ -76,6 +76,20 @@ namespace Warehouse.Business.Devices
         /// <summary>Whether the Port setting holds the network printer's port.</summary>
         HasPort,
         /// <summary>The file a file printer writes its pages to (GenericFilePrinter).</summary>
-        FilePrintFile
+        FilePrintFile,
+        /// <summary>The settings of the document printers (DocumentPrinterDriver, EthernetRegisterDriver, FileDeviceDriver, EthernetPrinterDriver2): the folder
+        /// their pages go to, the system printer, the paper width, the margins in dots and the dots of a line of a printer's pictures.</summary>
+        OutputDirectory,
+        Path,
+        UseDefaultPrinter,
+        PrinterName,
+        UseCustomPaperWidth,
+        PaperWidth,
+        UseMarginLeft,
+        MarginLeft,
+        UseMarginTop,
+        MarginTop,
+        PrintGraphics,
+        DotsPerLine
     }
 }

@@ -48,5 +48,26 @@ namespace Warehouse.Business.Documents
 		public string Note { get; set; }
 		[FormMemberMapping ("detailTotal")]
 		public double Total { get; set; }
+
+		// What a document printer's receipt (021's CashReceiptPrinterDriver3) shows beside a line:
+		// the discount as text, the labels between its numbers, its VAT group, and for a changed
+		// order the quantity and modifiers before the change.
+		public string DiscountValueLabel { get; set; }
+
+		public string Multiply { get; set; }
+
+		public string Equal { get; set; }
+
+		public string VATGroupCode { get; set; }
+
+		public List<string> Modifiers { get; } = new List<string> ();
+
+		public double OldQuantity { get; set; }
+
+		public List<string> OldModifiers { get; } = new List<string> ();
+
+		public string OldModLabel { get; set; }
+
+		public string NewModLabel { get; set; }
 	}
 }

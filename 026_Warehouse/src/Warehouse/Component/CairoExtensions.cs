@@ -80,6 +80,20 @@ namespace Warehouse.Component
                 ((IDisposable) context).Dispose ();
         }
 
+        /// <summary>
+        /// The colour of a pixel of an ARGB32 or RGB24 surface; where nothing is drawn (no
+        /// alpha) it is the white of the paper.
+        /// </summary>
+        public static ColorD GetPixel (this ImageSurface surface, int x, int y)
+        {
+            byte [] data = surface.Data;
+            int at = y * surface.Stride + x * 4;
+            byte alpha = surface.Format == Format.RGB24 ? (byte) 255 : data [at + 3];
+            if (alpha == 0)
+                return new ColorD (1.0, 1.0, 1.0, 0);
+            return new ColorD ((byte) (data [at + 2] * 255 / alpha), (byte) (data [at + 1] * 255 / alpha), (byte) (data [at] * 255 / alpha), alpha);
+        }
+
         public static ColorD ColorShade (this Color color, double ratio)
         {
             return ((ColorD) color).ColorShade (ratio);
@@ -165,10 +179,13 @@ namespace Warehouse.Component
                 cairo_destroy (context.Handle);
         }
 
-        public static void HardDispose (Surface surface, uint referenceCount)
+        public static void HardDispose (this Surface surface, uint referenceCount = 0)
         {
-            for (uint count = surface.ReferenceCount; count > referenceCount && count > 0; count--)
+            // the last reference goes with Dispose, or the finalizer would release it once more
+            for (uint count = surface.ReferenceCount; count > Math.Max (referenceCount, 1); count--)
                 cairo_surface_destroy (surface.Handle);
+            if (referenceCount == 0)
+                surface.Dispose ();
         }
     }
 }

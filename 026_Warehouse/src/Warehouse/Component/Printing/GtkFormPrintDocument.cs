@@ -30,17 +30,18 @@ namespace Warehouse.Component.Printing
 				PrintSettings.Printer = printer;
 		}
 
+		/// <summary>Sets the paper's size; GTK has no paper size in pixels, so a pixel is taken as the point it prints as.</summary>
 		public void SetCustomPaperSize (double width, double height, Unit unit)
 		{
 			PageSetup setup = DefaultPageSetup;
-			setup.PaperSize = new PaperSize ("custom", "custom", width, height, unit);
+			setup.PaperSize = new PaperSize ("custom", "custom", width, height, unit == Unit.Pixel ? Unit.Points : unit);
 			DefaultPageSetup = setup;
 		}
 
 		/// <summary>Keeps the paper's width and sets its height.</summary>
 		public void SetCustomPaperHeight (double height, Unit unit)
 		{
-			SetCustomPaperSize (DefaultPageSetup.GetPaperWidth (unit), height, unit);
+			SetCustomPaperSize (DefaultPageSetup.GetPaperWidth (unit == Unit.Pixel ? Unit.Points : unit), height, unit);
 		}
 
 		/// <summary>The size, in the form's own units, that one printed page holds; the page is scaled to the paper.</summary>
@@ -77,8 +78,10 @@ namespace Warehouse.Component.Printing
 		protected override void OnBeginPrint (PrintContext context)
 		{
 			base.OnBeginPrint (context);
+			// the context's wrapper is released here, not later by the finalizer on its own thread
+			using (Cairo.Context cairo = context.CairoContext)
 			using (Pango.Layout layout = context.CreatePangoLayout ())
-			using (new DrawingProviderCairo (context.CairoContext, layout))
+			using (new DrawingProviderCairo (cairo, layout))
 				NPages = LayOut (context.Width, context.Height);
 		}
 
@@ -104,12 +107,13 @@ namespace Warehouse.Component.Printing
 		protected override void OnDrawPage (PrintContext context, int pageNr)
 		{
 			base.OnDrawPage (context, pageNr);
-			Cairo.Context cairo = context.CairoContext;
-			double scale = context.Width / FormToPrint.PageWidth;
-			cairo.Scale (scale, scale);
-			using (Pango.Layout layout = context.CreatePangoLayout ())
-			using (new DrawingProviderCairo (cairo, layout))
-				FormToPrint.Draw (pageNr, new PointD ());
+			using (Cairo.Context cairo = context.CairoContext) {
+				double scale = context.Width / FormToPrint.PageWidth;
+				cairo.Scale (scale, scale);
+				using (Pango.Layout layout = context.CreatePangoLayout ())
+				using (new DrawingProviderCairo (cairo, layout))
+					FormToPrint.Draw (pageNr, new PointD ());
+			}
 		}
 	}
 }

@@ -15,6 +15,14 @@ namespace Warehouse.Hardware.Drivers
     {
         private HashSet<DeviceCommands> supportedCommands;
         protected int textCharsPerLine = 42;
+        protected int dotsPerLine = 384;
+
+        /// <summary>The dots of a line of the printer's pictures.</summary>
+        public int DotsPerLine
+        {
+            get => dotsPerLine;
+            set => dotsPerLine = value;
+        }
 
         public int TextCharsPerLine => textCharsPerLine;
 
@@ -97,6 +105,22 @@ namespace Warehouse.Hardware.Drivers
             var message = new List<byte> { 0x1D, 0x76, 0x30, 0, (byte) rowBytes, (byte) (rowBytes >> 8), (byte) height, (byte) (height >> 8) };
             message.AddRange (data.Take (rowBytes * height));
             SendMessage (message.ToArray ());
+        }
+
+        /// <summary>
+        /// Prints a picture given as one bit a dot, row after row, <paramref name="width"/> bits a
+        /// row: a set bit is paper, a clear one a printed dot; the rows are
+        /// <paramref name="lineDots"/> dots wide on paper.
+        /// </summary>
+        public void PrintBitmap (System.Collections.BitArray dots, int width, int height, int lineDots)
+        {
+            int rowBytes = (lineDots + 7) / 8;
+            var data = new byte [rowBytes * height];
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < Math.Min (width, lineDots); x++)
+                    if (!dots [y * width + x])
+                        data [y * rowBytes + x / 8] |= (byte) (0x80 >> (x % 8));
+            PrintBitmap (data, lineDots, height, 0);
         }
 
         /// <summary>

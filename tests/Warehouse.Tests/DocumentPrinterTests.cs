@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Warehouse.Business;
+using Warehouse.Business.Devices;
+using Warehouse.Business.Documenting;
+using Warehouse.Business.Documents;
+using Warehouse.Component;
+using Warehouse.Data;
+using Warehouse.Stubs;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+    /// <summary>
+    /// The document printers of 021 (on CashReceiptPrinterDriver3): a receipt is laid out on the
+    /// form of its name and handed to the driver's page printer, which sends it to the stand-in
+    /// ESC/POS printer as a picture or exports it to a file in its folder. The receipt forms the
+    /// part ships are behind a hidden resource name, so the tests add the form as a part adds
+    /// one (ComponentHelper.AddonForms); the drivers' models and settings are hidden strings, so
+    /// the devices list leaves them out and the tests connect them themselves.
+    /// </summary>
+    [Collection ("ModulesDatabase")]
+    public class DocumentPrinterTests : UnlicensedTests
+    {
+        private const string RECEIPT_FORM = "Obrarix.cashpayment";
+
+        private class TestReceiptForm : CustomFormProvider
+        {
+            protected override DocumentBase CreateSampleDocument () => null;
+
+            public override XElement GetFormRoot () => XElement.Parse (@"<Form formName='Obrarix.cashpayment'>
+                <Section><TextBox sourceField='TotalLabel'/></Section>
+                <Section><TextBox sourceField='TotalValue'/></Section>
+              </Form>");
+        }
+
+        public DocumentPrinterTests ()
+        {
+            Gtk.Application.Init ();
+            ComponentHelper.SetUIThread ();
+            database = PresentationTests.ConnectNewDatabase ("documentprinter");
+            ComponentHelper.AddonForms [RECEIPT_FORM] = new TestReceiptForm ();
+        }
+
+        public override void Dispose ()
+        {
+            ComponentHelper.AddonForms.Remove (RECEIPT_FORM);
+            base.Dispose ();
+        }
+
+        private static void PrintReceipt (string driverName, ConnectParametersCollection parameters)
+        {
+            var driver = (ICashReceiptPrinterController) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (driverName), true);
+            driver.Connect (parameters);
+            try {
+                driver.OpenFiscal ();
+                driver.AddItem ("B1", "Bread", 2, "pcs", 1.5, 20, 0, FiscalPrinterTaxGroup.A);
+                driver.Payment (5, BasePaymentType.Cash);
+                driver.CloseFiscal (out _);
+            } finally {
+                driver.Disconnect ();
+            }
+        }
+
+        [Fact]
+        public void TheNetworkDocumentPrinterSendsTheReceiptsFormAsAPicture ()
+        {
+            using (var printer = new FakeKitchenPrinter ()) {
+                PrintReceipt ("EthernetPrinterDriver2", new ConnectParametersCollection {
+                    [ConnectParameters.NetworkAddress] = "127.0.0.1", [ConnectParameters.NetworkPort] = printer.Port,
+                    [ConnectParameters.PrintGraphics] = true, [ConnectParameters.DotsPerLine] = 256
+                });
+
+                for (int i = 0; i < 100 && printer.Pictures.Length == 0; i++)
+                    System.Threading.Thread.Sleep (20);
+                byte [] [] picture = Assert.Single (printer.Pictures);
+                Assert.All (picture, row => Assert.Equal (32, row.Length));
+                // the form's text is printed, the paper around it is not
+                Assert.Contains (picture, row => row.Any (dots => dots != 0));
+                Assert.Contains (picture, row => row.All (dots => dots == 0));
+            }
+        }
+
+        [Fact]
+        public void TheFileDocumentPrinterExportsTheReceiptToItsFolder ()
+        {
+            string folder = Path.Combine (Path.GetTempPath (), "receipts-" + Guid.NewGuid ());
+            try {
+                PrintReceipt ("DocumentPrinterDriver", new ConnectParametersCollection {
+                    [ConnectParameters.OutputDirectory] = folder, [ConnectParameters.PaperWidth] = 384,
+                    [ConnectParameters.UseMarginLeft] = false, [ConnectParameters.UseMarginTop] = false
+                });
+
+                string file = Assert.Single (Directory.GetFiles (folder));
+                Assert.Equal ("FileStReport00001.prn", Path.GetFileName (file));
+                Assert.True (new FileInfo (file).Length > 0);
+            } finally {
+                if (Directory.Exists (folder))
+                    Directory.Delete (folder, true);
+            }
+        }
+    }
+}
