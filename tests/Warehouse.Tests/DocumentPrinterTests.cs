@@ -50,25 +50,11 @@ namespace Warehouse.Tests
             base.Dispose ();
         }
 
-        private static void PrintReceipt (string driverName, ConnectParametersCollection parameters)
-        {
-            var driver = (ICashReceiptPrinterController) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (driverName), true);
-            driver.Connect (parameters);
-            try {
-                driver.OpenFiscal ();
-                driver.AddItem ("B1", "Bread", 2, "pcs", 1.5, 20, 0, FiscalPrinterTaxGroup.A);
-                driver.Payment (5, BasePaymentType.Cash);
-                driver.CloseFiscal (out _);
-            } finally {
-                driver.Disconnect ();
-            }
-        }
-
         [Fact]
         public void TheNetworkDocumentPrinterSendsTheReceiptsFormAsAPicture ()
         {
             using (var printer = new FakeKitchenPrinter ()) {
-                PrintReceipt ("EthernetPrinterDriver2", new ConnectParametersCollection {
+                ImagePrinterTests.PrintReceipt ("EthernetPrinterDriver2", new ConnectParametersCollection {
                     [ConnectParameters.NetworkAddress] = "127.0.0.1", [ConnectParameters.NetworkPort] = printer.Port,
                     [ConnectParameters.PrintGraphics] = true, [ConnectParameters.DotsPerLine] = 256
                 });
@@ -88,7 +74,7 @@ namespace Warehouse.Tests
         {
             string folder = Path.Combine (Path.GetTempPath (), "receipts-" + Guid.NewGuid ());
             try {
-                PrintReceipt ("DocumentPrinterDriver", new ConnectParametersCollection {
+                ImagePrinterTests.PrintReceipt ("DocumentPrinterDriver", new ConnectParametersCollection {
                     [ConnectParameters.OutputDirectory] = folder, [ConnectParameters.PaperWidth] = 384,
                     [ConnectParameters.UseMarginLeft] = false, [ConnectParameters.UseMarginTop] = false
                 });

@@ -23,9 +23,10 @@ namespace Warehouse.Tests
             database = PresentationTests.ConnectNewDatabase ("imageprinter");
         }
 
-        private static ICashReceiptPrinterController PrintReceipt (string driverName, ConnectParametersCollection parameters)
+        /// <summary>Connects the driver and prints a receipt of one item paid in cash on it, as the device manager does.</summary>
+        internal static void PrintReceipt (string driverType, ConnectParametersCollection parameters)
         {
-            var driver = (ICashReceiptPrinterController) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("Warehouse.Hardware.Obrarix." + driverName), true);
+            var driver = (ICashReceiptPrinterController) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (driverType), true);
             driver.Connect (parameters);
             try {
                 driver.OpenFiscal ();
@@ -35,14 +36,13 @@ namespace Warehouse.Tests
             } finally {
                 driver.Disconnect ();
             }
-            return driver;
         }
 
         [Fact]
         public void AReceiptIsSentToTheNetworkPrinterAsAPictureOfItsDotsPerLine ()
         {
             using (var printer = new FakeKitchenPrinter ()) {
-                PrintReceipt ("GenericEscPOSEPrinter", new ConnectParametersCollection {
+                PrintReceipt ("Warehouse.Hardware.Obrarix.GenericEscPOSEPrinter", new ConnectParametersCollection {
                     [ConnectParameters.NetworkAddress] = "127.0.0.1", [ConnectParameters.NetworkPort] = printer.Port,
                     [ConnectParameters.PrintLogo] = true, [ConnectParameters.LineWidth] = 512
                 });
@@ -62,7 +62,7 @@ namespace Warehouse.Tests
         {
             string file = Path.Combine (Path.GetTempPath (), "receipt-" + Guid.NewGuid () + ".png");
             try {
-                PrintReceipt ("GenericFilePrinter", new ConnectParametersCollection {
+                PrintReceipt ("Warehouse.Hardware.Obrarix.GenericFilePrinter", new ConnectParametersCollection {
                     [ConnectParameters.FilePrintFile] = file, [ConnectParameters.LineWidth] = 300
                 });
 

@@ -26,6 +26,7 @@ namespace Warehouse.Tests
 		public void AMembersCardGivesTheLoyaltyPartnerAndItsDiscountLowersTheSale ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("loyalty-provider");
+			BusinessDomain.AppConfiguration = new ConfigurationProvider (); // the add-in's settings are read off the program's provider
 			using var service = new LoyaltyServiceStub ("till-1", "a-password-of-the-first-till-of-the-shop");
 			service.AddMember ("CARD-7", "M-7", 120, new { name = "Ten off", discountCode = "D10", category = "PayWithPoints", value = 10, loyaltyPoints = 50 });
 			Partner member = new Partner { Name = "Loyalty members" }.CommitChanges ();

@@ -77,13 +77,10 @@ namespace Warehouse.Business.Devices
         HasPort,
         /// <summary>The file a file printer writes its pages to (GenericFilePrinter).</summary>
         FilePrintFile,
-        /// <summary>The settings of the document printers (DocumentPrinterDriver, EthernetRegisterDriver, FileDeviceDriver, EthernetPrinterDriver2): the folder
-        /// their pages go to, the system printer, the paper width, the margins in dots and the dots of a line of a printer's pictures.</summary>
+        /// <summary>The settings of the document printers (DocumentPrinterDriver, FileDeviceDriver, EthernetPrinterDriver2): the folder their
+        /// pages go to, the paper width, the margins in dots and the dots of a line of a printer's pictures.</summary>
         OutputDirectory,
         Path,
-        UseDefaultPrinter,
-        PrinterName,
-        UseCustomPaperWidth,
         PaperWidth,
         UseMarginLeft,
         MarginLeft,
