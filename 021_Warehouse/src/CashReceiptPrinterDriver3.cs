@@ -139,7 +139,7 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 	}
 
 	public override void OpenNonFiscal(bool drawerOpen) {
-		// An open-drawer request creates a different receipt type from the plain non-fiscal form.
+		// A kitchen receipt had a form of its own, in no part; it takes the plain non-fiscal form.
 		_currentPrintData = new CashReceiptForm();
 
 		_currentBreakdown.Clear();
@@ -285,8 +285,8 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 
 
 	protected virtual CashReceiptBase CreateCashReceipt() {
-		// The receipt data type depends on the localization code. Any code other than LV or EE
-		// uses the default receipt.
+		// The receipt data type depends on the localization code: LV has its own; EE's, in no
+		// part, and any other code take the default receipt.
 		if(BusinessDomain.WorkflowManager.LocalizationCode == "LV") {
 			return new ReceiptForm();
 		}
@@ -297,8 +297,7 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 	}
 
 	private ReceiptDetail GetNewReceiptDetail() {
-		// LV receipts use their own detail line type, matching the LV receipt created in
-		// CreateCashReceipt.
+		// LV receipts had their own detail line type, of another version; they take the plain one.
 		if(BusinessDomain.WorkflowManager.LocalizationCode == "LV") {
 			return new ReceiptDetail();
 		}
@@ -398,8 +397,7 @@ abstract class CashReceiptPrinterDriver3<TConnectorLegacy, TConnectorPacket> : W
 			.Select(kvp => new KeyValuePair<VATGroup, double>(VATGroup.Cache.GetById(kvp.Key), kvp.Value))
 			.OrderBy(vg => vg.Key.Code));
 
-		// The form XML is loaded once here and passed on to LoadForm, so the balance check and the
-		// printed form use the same root.
+		// The form XML is loaded once here and passed on to LoadForm.
 		XElement xRoot = ComponentHelper.GetFormXmlRoot(_currentPrintData, out CustomFormProvider customFormProvider);
 
 		var form = ComponentHelper.LoadForm(_currentPrintData, xRoot, customFormProvider);
