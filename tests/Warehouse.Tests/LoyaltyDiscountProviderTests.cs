@@ -31,10 +31,6 @@ namespace Warehouse.Tests
 			service.AddMember ("CARD-7", "M-7", 120, new { name = "Ten off", discountCode = "D10", category = "PayWithPoints", value = 10, loyaltyPoints = 50 });
 			Partner member = new Partner { Name = "Loyalty members" }.CommitChanges ();
 			Item coffee = new Item { Name = "Coffee", RetailPrice = 20 }.CommitChanges ();
-
-			// the settings' add-in is read from settings of the kind the program holds, whichever test ran before
-			if (!(BusinessDomain.AppConfiguration is ConfigurationProvider))
-				BusinessDomain.AppConfiguration = new ConfigurationProvider ();
 			Type configType = warehouse.GetType ("TouchScreenConfig");
 			object config = Activator.CreateInstance (configType, true);
 			BusinessDomain.AppConfiguration.Addins [configType] = (IConfigurationAddin) config;
