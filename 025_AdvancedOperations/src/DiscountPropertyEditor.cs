@@ -60,8 +60,8 @@ internal sealed class DiscountPropertyEditor : OperationPropertyEditor
         if (o == OperationType.Promotion)
             return false;
 
-        return BusinessDomain.AppConfiguration.AllowPercentDiscounts ||
-               BusinessDomain.AppConfiguration.AllowValueDiscounts;
+        return BusinessDomain.AppConfiguration.EnablePercentDiscounts ||
+               BusinessDomain.AppConfiguration.EnableValueDiscounts;
     }
 
     public override void Initialize(WbpOperationBase o, List<Gtk.Button> registerKeyPressHandler)
@@ -77,7 +77,7 @@ internal sealed class DiscountPropertyEditor : OperationPropertyEditor
     {
         bool usePriceIn = presenter.Operation.GetUsePriceIn();
         currentGrid = o;
-        var c = new CellTextCurrency(usePriceIn ? "PriceIn" : "CalculatedPriceOut",
+        var c = new CellTextCurrency(usePriceIn ? "PriceIn" : "PriceOut",
                                            usePriceIn ? PriceType.PriceIn : PriceType.PriceOut)
         {
             IsEditable = true
@@ -132,6 +132,6 @@ internal sealed class DiscountPropertyEditor : OperationPropertyEditor
     private void OnColumnCellEditEnd(object o, CellEditEndEventArgs e)
     {
         // A null new value is treated as an empty string.
-        e.Result = (bool?)OnValueChanging(e.Cell, (e.NewValue ?? string.Empty).ToString());
+        e.Result = OnValueChanging(e.Cell, (e.NewValue ?? string.Empty).ToString());
     }
 }

@@ -30,7 +30,7 @@ sealed class OperationDiscountPropertyEditor : OperationPropertyEditor
 		// allowed.
 		if(operation == OperationType.TransportReceipt) return false;
 
-		return BusinessDomain.AppConfiguration.AllowPercentDiscounts;
+		return BusinessDomain.AppConfiguration.EnablePercentDiscounts;
 	}
 
 	public override void Initialize(WbpOperationBase panel, List<Gtk.Button> expenseButtons) => _panel = panel;
@@ -63,7 +63,7 @@ sealed class OperationDiscountPropertyEditor : OperationPropertyEditor
 		detail.ManualDiscount = true;
 		double discount = detail.Discount;
 		if(_panel.CheckDiscountPercent(detail, ref discount)) {
-			detail.Discount = discount;
+			detail.SetDiscount(discount);
 		} else {
 			// If the panel rejects the discount, only the percentage goes back and ManualDiscount
 			// stays set.

@@ -25,7 +25,7 @@ sealed class PercentDiscountColumnEditor : OperationPropertyEditor
 	public override bool CheckAvailableFor(OperationType ot)
 	{
 		// Offered only when percent discounts are enabled, and never for consignment receipts.
-		return ot != OperationType.ConsignmentReceipt && (BusinessDomain.AppConfiguration.AllowPercentDiscounts);
+		return ot != OperationType.ConsignmentReceipt && (BusinessDomain.AppConfiguration.EnablePercentDiscounts);
 	}
 	
 	public override void Initialize(Warehouse.Presentation.WbpOperationBase o, List<Button> l)
@@ -60,7 +60,7 @@ sealed class PercentDiscountColumnEditor : OperationPropertyEditor
 		// goes back to its old value, but ManualDiscount stays set.
 		if (editor.CheckDiscountPercent(detail, ref d))
 		{
-			detail.Discount = d;
+			detail.SetDiscount(d);
 		}
 		else
 		{

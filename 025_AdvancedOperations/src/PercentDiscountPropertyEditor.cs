@@ -51,7 +51,7 @@ sealed class PercentDiscountPropertyEditor : OperationPropertyEditor
 	{
 		// Hidden for stock migrations and whenever percent discounts are disallowed in the
 		// configuration.
-		return operationType != OperationType.StockMigration && BusinessDomain.AppConfiguration.AllowPercentDiscounts;
+		return operationType != OperationType.StockMigration && BusinessDomain.AppConfiguration.EnablePercentDiscounts;
 	}
 
 	public override void Initialize (WbpOperationBase operation, List<Button> buttons)
@@ -88,7 +88,7 @@ sealed class PercentDiscountPropertyEditor : OperationPropertyEditor
 		operation.ManualDiscount = true;
 		double newValue = operation.Discount;
 		if (_operation.CheckDiscountPercent (operation, ref newValue))
-			operation.Discount = newValue;
+			operation.SetDiscount (newValue);
 		else
 		{
 			// Es un caso especial: ManualDiscount tiene preferencia al calcular el descuento,

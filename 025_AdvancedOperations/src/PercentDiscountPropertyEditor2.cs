@@ -47,7 +47,7 @@ internal sealed class PercentDiscountPropertyEditor2 : OperationPropertyEditor
 		if (type == Warehouse.Data.OperationType.ProformaInvoice)
 			return false;
 
-		return Warehouse.Business.BusinessDomain.AppConfiguration.AllowPercentDiscounts;
+		return Warehouse.Business.BusinessDomain.AppConfiguration.EnablePercentDiscounts;
 	}
 
 	public override void Initialize(WbpOperationBase operationPage, List<Gtk.Button> buttons)
@@ -60,7 +60,7 @@ internal sealed class PercentDiscountPropertyEditor2 : OperationPropertyEditor
 		// Kept so evaluate can read the row model of this grid.
 		columnNavigator = operationGrid;
 
-		CellTextPercent cell = new CellTextPercent("Percent")
+		CellTextPercent cell = new CellTextPercent("CumulativeDiscount1")
 		{
 			IsEditable = true
 		};
@@ -71,7 +71,7 @@ internal sealed class PercentDiscountPropertyEditor2 : OperationPropertyEditor
 		};
 
 		column.KeyPressEvent += ColOnKeyPressEvent;
-		column.ButtonPressEvent += delegate(object sender, CellButtonEventArgs args)
+		column.ButtonPressEvent += delegate(object sender, CellButtonPressEventArgs args)
 		{
 			// Evaluates the cell being left before editing moves to the clicked cell.
 			operationForm.CurrentColumnEvaluate();
@@ -93,7 +93,7 @@ internal sealed class PercentDiscountPropertyEditor2 : OperationPropertyEditor
 		// Kept so the value can be restored if the discount check rejects it.
 		double oldCumulativeValue = detail.CumulativeDiscount1;
 
-		detail.CumulativeDiscount1 = Warehouse.Business.Entities.Percent.ParseExpression(number);
+		detail.CumulativeDiscount1 = Warehouse.Business.Percent.ParseExpression(number);
 		detail.ManualDiscount = true;
 
 		double newDiscountValue = detail.Discount;
@@ -104,7 +104,7 @@ internal sealed class PercentDiscountPropertyEditor2 : OperationPropertyEditor
 
 		if (result)
 		{
-			detail.Discount = newDiscountValue;
+			detail.SetDiscount(newDiscountValue);
 		}
 		else
 		{

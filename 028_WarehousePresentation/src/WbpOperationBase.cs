@@ -46,6 +46,23 @@ namespace Warehouse.Presentation
 			return true;
 		}
 
+		/// <summary>
+		/// Whether the line may take the discount in percent: one from 0 to 100, and no more than the
+		/// logged user may give; warns when it may not.
+		/// </summary>
+		public bool CheckDiscountPercent (OperationDetail detail, ref double discount)
+		{
+			if (discount < 0 || discount > 100) {
+				MessageError.ShowDialog (Translator.GetString ("The discount must be a percentage from 0 to 100!"), ErrorSeverity.Warning);
+				return false;
+			}
+			double max = BusinessDomain.LoggedUser?.MaxAllowedDiscount ?? 100;
+			if (discount <= max)
+				return true;
+			MessageError.ShowDialog (string.Format (Translator.GetString ("The discount may not be more than {0}!"), Percent.ToString (max)), ErrorSeverity.Warning);
+			return false;
+		}
+
 		/// <summary>Raised when the operation is about to be saved, with its lines as they are.</summary>
 		public event EventHandler<OperationSavedEventArgs> BeforeOperationSave;
 

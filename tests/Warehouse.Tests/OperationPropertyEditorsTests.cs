@@ -92,5 +92,57 @@ namespace Warehouse.Tests
             Assert.Equal (new DateTime (2026, 5, 6), line.Properties.Single (p => p.Key == "FechaEmisión").DateValue);
             page.Destroy ();
         }
+
+        // the cumulative discount columns (PercentDiscountPropertyEditor2: the first of five): a percentage typed on a line lowers its price and is saved with the sale; one beyond what the user may give is refused with a warning and the line keeps its discount
+        [Fact]
+        public void ADiscountTypedInThePercentColumnLowersTheLinesPriceAndIsSavedAndOneBeyondTheUsersLimitIsRefused ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("property-editor-discount");
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
+            OperationPropertyEditor percent = Assert.Single (OperationPropertyEditor.GetAll (), e => e.GetType ().Name == "PercentDiscountPropertyEditor2");
+            var shown = new List<string> ();
+            System.EventHandler answer = (sender, e) => {
+                shown.Add (sender.GetType ().Name);
+                GLib.Idle.Add (() => { ((Presentation.Dialogs.DialogBase) sender).DialogControl.Respond (ResponseType.Ok); return false; });
+            };
+            Presentation.Dialogs.DialogBase.DialogShown += answer;
+            BusinessDomain.AppConfiguration.EnablePercentDiscounts = true;
+            BusinessDomain.LoggedUser = new User { Id = 1, MaxAllowedDiscount = 25 };
+            var page = new Presentation.WbpSale ();
+            try {
+                Assert.True (percent.CheckAvailableFor (OperationType.Sale));
+                var tea = new Business.Entities.Item { Name = "Tea", RetailPrice = 10 }.CommitChanges ();
+                var sale = (Sale) page.Operation;
+                SaleDetail line = sale.AddNewDetail ();
+                line.ItemEvaluate (tea);
+                line.Quantity = 2;
+                var grid = new ListView { CellsFucusable = true };
+                percent.Initialize (page, new List<Button> ());
+                grid.ColumnController.Add (percent.GetColumn (new GridNavigator (grid, (row, column) => grid.BeginCellEdit (new CellEventArgs (column, row)))));
+                grid.Model = sale.Details;
+
+                Assert.True (grid.BeginCellEdit (new CellEventArgs (0, 0)));
+                Assert.True (grid.EndCellEdit ("20"));
+                Assert.Equal (8, line.PriceOut, 2);
+                Assert.Equal ("20%", grid.ColumnController [0].ListCell.ObjectToString (new CellPosition (0, 0), grid.ColumnController [0].ListCell.GetValue (0)));
+                Assert.Empty (shown);
+
+                Assert.True (grid.BeginCellEdit (new CellEventArgs (0, 0)));
+                Assert.True (grid.EndCellEdit ("30"));
+                Assert.Equal (new [] { "MessageError" }, shown.ToArray ());
+                Assert.Equal (20, line.Discount, 2);
+                Assert.Equal (8, line.PriceOut, 2);
+
+                sale.Commit ();
+                SaleDetail saved = Sale.GetById (sale.Id).Details.Single (d => d.ItemId == tea.Id);
+                Assert.Equal (8, saved.PriceOut, 2);
+                Assert.Equal (20, saved.Discount, 2);
+            } finally {
+                Presentation.Dialogs.DialogBase.DialogShown -= answer;
+                BusinessDomain.AppConfiguration.EnablePercentDiscounts = false;
+                BusinessDomain.LoggedUser = null;
+                page.Destroy ();
+            }
+        }
     }
 }

@@ -123,8 +123,13 @@ namespace Warehouse.Business
 		/// <summary>The states of an operation with their translated names, for a report's filter, after the entry (-1) that lets every state through.</summary>
 		public static KeyValuePair<int, string> [] GetAllOperationStatusFilters ()
 		{
-			return new [] { new KeyValuePair<int, string> (-1, GetString ("All")) }
-				.Concat (Enum.GetValues (typeof (OperationStatus)).Cast<OperationStatus> ().Select (status => new KeyValuePair<int, string> ((int) status, GetEnumNameWords (status)))).ToArray ();
+			return new [] { new KeyValuePair<int, string> (-1, GetString ("All")) }.Concat (GetAllOperationStatuses ()).ToArray ();
+		}
+
+		/// <summary>The states of an operation with their translated names.</summary>
+		public static KeyValuePair<int, string> [] GetAllOperationStatuses ()
+		{
+			return Enum.GetValues (typeof (OperationStatus)).Cast<OperationStatus> ().Select (status => new KeyValuePair<int, string> ((int) status, GetEnumNameWords (status))).ToArray ();
 		}
 
 		/// <summary>The countries by their two-letter codes, for a report's filter, after the entry (empty) that lets every country through.</summary>

@@ -13,6 +13,9 @@ namespace Warehouse.Business.Entities
 		Unknown,
 		/// <summary>The purchase price under the name the cost recalculation gives it.</summary>
 		PriceIn = Purchase,
+		/// <summary>The sale and purchase prices under the names the operation property editors give them.</summary>
+		PriceOut = Sale,
+		In = Purchase,
 		/// <summary>The sale price under the name the write-offs give it.</summary>
 		Retail = Sale,
 		/// <summary>The purchase price under the name the write-offs' documents give it.</summary>

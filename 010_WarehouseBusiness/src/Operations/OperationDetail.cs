@@ -174,6 +174,8 @@ namespace Warehouse.Business.Operations
 		/// <summary>How many of the item's units one unit of the line is, and the rate of the currency its prices are in.</summary>
 		protected double measureRatio = 1;
 		protected double currencyRate = 1;
+		public double MeasureRatio => measureRatio;
+		public double CurrencyRate => currencyRate;
 
 		/// <summary>Gives the line the item's purchase price, in the line's unit and currency.</summary>
 		protected virtual void ResetPriceIn (Item newItem, ItemEvaluateArgs args)
@@ -334,8 +336,39 @@ namespace Warehouse.Business.Operations
 			set { originalPriceOut = value; }
 		}
 
-		/// <summary>The amount the line's discount takes off its price before the discount.</summary>
-		public double DiscountValue => Currency.Round (Quantity * OriginalPriceOut * Discount / 100, TotalsPriceType);
+		/// <summary>
+		/// The amount the line's discount takes off its price before the discount; set, it gives the
+		/// line the discount in percent that takes this amount off the quantity at that price.
+		/// </summary>
+		public double DiscountValue
+		{
+			get { return Currency.Round (Quantity * OriginalPriceOut * Discount / 100, TotalsPriceType); }
+			set {
+				double total = Quantity * (GetUsePriceIn () ? OriginalPriceIn : OriginalPriceOut);
+				SetDiscount (total.IsZero () ? 0 : value * 100 / total);
+			}
+		}
+
+		private readonly double [] cumulativeDiscounts = new double [5];
+
+		/// <summary>
+		/// Five discounts in percent taken one after the other (each off what the ones before leave);
+		/// setting one makes <see cref="Discount"/> what they take off together.
+		/// </summary>
+		public double CumulativeDiscount1 { get => cumulativeDiscounts [0]; set => SetCumulativeDiscount (0, value); }
+		public double CumulativeDiscount2 { get => cumulativeDiscounts [1]; set => SetCumulativeDiscount (1, value); }
+		public double CumulativeDiscount3 { get => cumulativeDiscounts [2]; set => SetCumulativeDiscount (2, value); }
+		public double CumulativeDiscount4 { get => cumulativeDiscounts [3]; set => SetCumulativeDiscount (3, value); }
+		public double CumulativeDiscount5 { get => cumulativeDiscounts [4]; set => SetCumulativeDiscount (4, value); }
+
+		private void SetCumulativeDiscount (int index, double value)
+		{
+			cumulativeDiscounts [index] = value;
+			Discount = 100 - cumulativeDiscounts.Aggregate (100d, (left, discount) => left * (100 - discount) / 100);
+		}
+
+		/// <summary>Whether the line's discount was typed in by the user.</summary>
+		public bool ManualDiscount { get; set; }
 
 		/// <summary>The value kept for the line under the key (an operation property with no operation type, by the line's id), or null.</summary>
 		public double? GetDoublePropertyValue (string key)
