@@ -15,6 +15,8 @@ using Warehouse.Data;
 [Extension("/Warehouse/Presentation/OperationPropertyEditor")]
 sealed class ExpirationDatePropertyEditor2 : DateOperationPropertyEditor
 {
+    long lastLotId;
+
     public ExpirationDatePropertyEditor2()
     {
         // -1 means no lot has been resolved yet, so the first detail is never treated as matching
@@ -82,7 +84,7 @@ sealed class ExpirationDatePropertyEditor2 : DateOperationPropertyEditor
     {
         Lot lot;
         long lotId;
-        lot = OperationRules.FindLotUsingOperationDetail(detail, GetOperation()?.Operation, out lotId);
+        lot = OperationRules.GetLot(detail, GetOperation()?.Operation, out lotId);
         // The property records the item id it was filled for, next to the lot date.
         prop.IntValue = detail.ItemId;
         // Remembered for the next IsDetailFilteredOut call across rows.

@@ -19,6 +19,7 @@ internal sealed class LotNameColumnEditor : OperationPropertyEditor
 	private WbpOperationBase parent;
 	private GridNavigator navigator;
 	private long lastItemId = -1;
+	private const string PropertyKey = "LotName";
 
 	public override bool AppliesToDetailsGrid => true;
 
@@ -36,7 +37,7 @@ internal sealed class LotNameColumnEditor : OperationPropertyEditor
 		}
 
 		// Shown only when the built-in lot-name setting is off, so the two never appear together.
-		return !BusinessDomain.AppConfiguration.AllowItemLotName;
+		return !BusinessDomain.AppConfiguration.ItemsManagementUseLots;
 	}
 
 	public override void Initialize(WbpOperationBase parent, List<Gtk.Button> toolbarButtons)
@@ -97,7 +98,7 @@ internal sealed class LotNameColumnEditor : OperationPropertyEditor
 		OperationDetail operationDetail,
 		OperationProperty lotNameProperty)
 	{
-		var lot = OperationRules.GetSuggestedLot(operationDetail, parent?.Operation, out var productionOrderId);
+		var lot = OperationRules.GetLot(operationDetail, parent?.Operation, out var productionOrderId);
 
 		lotNameProperty.IntValue = operationDetail.ItemId;
 		// The production order id is kept and passed back into the next filter check.

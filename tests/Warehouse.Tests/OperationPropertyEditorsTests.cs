@@ -46,7 +46,7 @@ namespace Warehouse.Tests
             Assert.Equal (moment, lines [0].Properties.Single (p => p.Key == "ItemCommentProperty").DateValue);
         }
 
-        // the columns on PropertyEditor: the expiry date (and the storage place) of a new line comes from the lot its item has at the page's location; a text column keeps the text typed, a date typed as a date
+        // the columns on PropertyEditor: the expiry date (and the storage place, production date and serial number) of a new line comes from the lot its item has at the page's location; a text column keeps the text typed, a date typed as a date
         [Fact]
         public void TheExpiryColumnShowsTheDateOfTheLotTheLocationHoldsAndTheTextColumnKeepsWhatIsTyped ()
         {
@@ -57,11 +57,13 @@ namespace Warehouse.Tests
             OperationPropertyEditor text = Assert.Single (editors, e => e.GetType ().Name == "TextPropertyEditor");
             OperationPropertyEditor place = Assert.Single (editors, e => e.GetType ().Name == "LotLocationEditor");
             OperationPropertyEditor expiryDate = Assert.Single (editors, e => e.GetType ().Name == "ExpirationDatePropertyEditor");
+            OperationPropertyEditor production = Assert.Single (editors, e => e.GetType ().Name == "ExpirationDatePropertyEditor2");
+            OperationPropertyEditor lotName = Assert.Single (editors, e => e.GetType ().Name == "LotNameColumnEditor");
             Assert.True (expiry.CheckAvailableFor (OperationType.Sale));
             Assert.False (text.CheckAvailableFor (OperationType.Quotation));
 
             var coffee = new Business.Entities.Item { Name = "Coffee", Cost = 0.5 }.CommitChanges ();
-            BusinessDomain.DataAccessProvider.ExecuteNonQuery ("INSERT INTO lots (Name, ExpirationDate, Location, PriceIn) VALUES ('B-7', @date, 'Shelf 4', 0.5)", new DbParam ("date", new DateTime (2027, 1, 31)));
+            BusinessDomain.DataAccessProvider.ExecuteNonQuery ("INSERT INTO lots (Name, SerialNumber, ExpirationDate, ProductionDate, Location, PriceIn) VALUES ('B-7', 'SN-70', @date, @made, 'Shelf 4', 0.5)", new DbParam ("date", new DateTime (2027, 1, 31)), new DbParam ("made", new DateTime (2026, 2, 1)));
             var purchase = new Purchase ();
             purchase.AddNewDetail ().ItemEvaluate (coffee);
             purchase.Details [0].Quantity = 3;
@@ -75,7 +77,7 @@ namespace Warehouse.Tests
             line.ItemEvaluate (coffee);
             var grid = new ListView { CellsFucusable = true };
             var navigator = new GridNavigator (grid, (row, column) => grid.BeginCellEdit (new CellEventArgs (column, row)));
-            foreach (OperationPropertyEditor editor in new [] { expiry, text, place, expiryDate }) {
+            foreach (OperationPropertyEditor editor in new [] { expiry, text, place, expiryDate, production, lotName }) {
                 editor.Initialize (page, new List<Button> ());
                 grid.ColumnController.Add (editor.GetColumn (navigator));
             }
@@ -83,6 +85,8 @@ namespace Warehouse.Tests
             Assert.Equal (BusinessDomain.GetFormattedDate (new DateTime (2027, 1, 31)), grid.ColumnController [0].ListCell.ObjectToString (new CellPosition (0, 0), line));
             Assert.Equal ("Shelf 4", grid.ColumnController [2].ListCell.ObjectToString (new CellPosition (2, 0), line));
             Assert.Equal (BusinessDomain.GetFormattedDate (new DateTime (2027, 1, 31)), grid.ColumnController [3].ListCell.ObjectToString (new CellPosition (3, 0), line));
+            Assert.Equal (BusinessDomain.GetFormattedDate (new DateTime (2026, 2, 1)), grid.ColumnController [4].ListCell.ObjectToString (new CellPosition (4, 0), line));
+            Assert.Equal ("SN-70", grid.ColumnController [5].ListCell.ObjectToString (new CellPosition (5, 0), line));
 
             Assert.True (grid.BeginCellEdit (new CellEventArgs (1, 0)));
             Assert.True (grid.EndCellEdit ("F-12"));
