@@ -10,7 +10,7 @@ sealed class OperationEditorAddin: IOperationEditor {
 	public OperationEditorAddin() { }
 
 	public OperationType SupportedType {
-		get {return OperationType.ProformaInvoice;}
+		get {return OperationType.PriceChange;}
 	}
 
 	/// <summary>

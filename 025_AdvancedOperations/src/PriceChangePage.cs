@@ -16,12 +16,9 @@ using Warehouse.Component.Printing;
 using Warehouse.Data;
 using Warehouse.Data.DataBinding;
 using Warehouse.Data.Model;
-using Warehouse.Business.Tasks;
 using Warehouse.Business.Licensing;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Business.Data;
-using Warehouse.Business.Category;
 using Warehouse.AdvancedOperations.Business;
 using Location = Warehouse.Business.Entities.Location;
 using Item = Warehouse.Business.Entities.Item;
@@ -36,6 +33,8 @@ internal sealed class PriceChangePage : WbpOperationBase<PriceChange, PriceChang
     [Widget] private Label lblPriceGroup;
     [Widget] private ComboBox cboPriceGroup;
     private bool loadingPriceGroups;
+    private bool duplicateItemError;
+    private Location location => Location.Cache.GetById(operation.LocationId);
 
     public PriceChangePage() : this(null) { cursorAtColumn = colItem.Index; }
 
@@ -60,7 +59,7 @@ internal sealed class PriceChangePage : WbpOperationBase<PriceChange, PriceChang
         {
             if (pageTitle != null) return pageTitle;
 
-            if (operation?.State == PriceChange.States.Hold)
+            if (operation?.State == OperationState.Pending)
                 pageTitle = Translator.GetString("Operation On-Hold");
             else if (editMode && operation != null)
                 pageTitle = Translator.GetString("Edit") + " - " + operation.FormattedOperationNumber;
@@ -76,7 +75,7 @@ internal sealed class PriceChangePage : WbpOperationBase<PriceChange, PriceChang
         evbIcon.Add(icon);
         icon.Show();
         ComponentHelper.LoadLocalGlade(this, "PriceChange", "pnlPriceChange");
-        algTopAddonPanel.Add(algPanel);
+        algPanel.Reparent(algTopAddonPanel);
         algTopAddonPanel.Show();
 
         // The label text is set here because the panel comes from the Glade file loaded above; the
@@ -112,7 +111,7 @@ internal sealed class PriceChangePage : WbpOperationBase<PriceChange, PriceChang
             operation = new PriceChange();
             operation.AddNewDetail();
 
-            operation.LoggedInUserId = BusinessDomain.LoggedInUser.Id;
+            operation.LoggedUserId = BusinessDomain.LoggedInUser.Id;
             operation.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
 
             SetLocationName();
@@ -151,7 +150,7 @@ internal sealed class PriceChangePage : WbpOperationBase<PriceChange, PriceChang
         try
         {
             loadingPriceGroups = true;
-            cboPriceGroup.Load(Currency.GetAllSalePriceGroups(true), "Name", "Value", (int)operation.PriceGroup);
+            cboPriceGroup.Load(Currency.GetAllSalePriceGroups(), "Key", "Value", (int)operation.PriceGroup);
         }
         finally
         {
@@ -168,7 +167,7 @@ internal sealed class PriceChangePage : WbpOperationBase<PriceChange, PriceChang
         operation.PriceGroup = operation.GetPriceGroup();
         // This reload does not set loadingPriceGroups, so the Changed handler can run during it
         // and reset every OldPrice.
-        cboPriceGroup.Load(Currency.GetAllSalePriceGroups(true), "Name", "Value", (int)operation.PriceGroup);
+        cboPriceGroup.Load(Currency.GetAllSalePriceGroups(), "Key", "Value", (int)operation.PriceGroup);
     }
 
     protected override void InitializeQuantityColumn(ColumnController o)
@@ -306,7 +305,7 @@ internal sealed class PriceChangePage : WbpOperationBase<PriceChange, PriceChang
 
         // A variant item is compared through its parent, so two variants of one parent count as
         // the same line. If the parent is not in the cache, the item itself is used.
-        var itemInGroup = item.ParentId > 0 ? Item.Cache.GetById(item.ParentId.Value) : item;
+        var itemInGroup = item.ParentId > 0 ? Item.Cache.GetById(item.ParentId) : item;
         itemInGroup = itemInGroup ?? item;
         var detail = operation.Details[index];
         // The previous item is read before ItemEvaluate replaces the row's item, so re-entering
@@ -324,9 +323,8 @@ internal sealed class PriceChangePage : WbpOperationBase<PriceChange, PriceChang
 
         if (toReturn && (itemInPreviousRow == null || itemInGroup.Id != itemInPreviousRow.Id))
         {
-            // LastIndexOf can find only the row just edited once it has been updated. The shown
-            // code does not prove that such a match is excluded.
-            var duplicateIndex = operation.Details.LastIndexOf(o => o.IsSimilar(detail, useItemId: true));
+            // Another line of the item, the row just edited left out.
+            var duplicateIndex = operation.Details.LastIndexOf(o => o != detail && o.ItemId == detail.ItemId);
             if (duplicateIndex >= 0)
             {
                 // The new row is removed and focus moves to the earlier matching line. The method
@@ -363,7 +361,7 @@ internal sealed class PriceChangePage : WbpOperationBase<PriceChange, PriceChang
         if (OperationValidate() == false)
             return;
 
-        if (OperationDetailsValidate() == false)
+        if (OperationDetailsValidate(true) == false)
             return;
 
         // The licence is checked again on save even after the startup warning, because the warning
@@ -560,7 +558,6 @@ internal sealed class PriceChangeStartupPage : StartupPage
 
     protected override Type InstanceType
     {
-        // Here the page type returned is BookingOperationPage.
-        get { return typeof(BookingOperationPage); }
+        get { return typeof(PriceChangePage); }
     }
 }

@@ -144,7 +144,7 @@ namespace Warehouse.Presentation
 			cboLocation.Load (Location.GetAll (), "Id", "Name", Location.DefaultId);
 			cboUser.Load (User.GetAll (), "Id", "Name", null);
 			cboPartner.Changed += (sender, e) => { if (operation != null) operation.PartnerId = cboPartner.GetSelectedValue<long> (); };
-			cboLocation.Changed += (sender, e) => { if (operation != null) operation.LocationId = cboLocation.GetSelectedValue<long> (); };
+			cboLocation.Changed += (sender, e) => { if (operation != null) { operation.LocationId = cboLocation.GetSelectedValue<long> (); OnLocationChanged (); } };
 			cboUser.Changed += (sender, e) => { if (operation != null) operation.UserId = cboUser.GetSelectedValue<long> (); };
 			txtDate.Changed += (sender, e) => {
 				DateTime date = BusinessDomain.GetDateValue (txtDate.Text);
@@ -453,6 +453,16 @@ namespace Warehouse.Presentation
 		{
 		}
 
+		/// <summary>The column of the lines' VAT rates: a page that keeps it adds it.</summary>
+		protected virtual void InitializeVatRateColumn (ColumnController columns)
+		{
+		}
+
+		/// <summary>Called when the user picks another location for the operation.</summary>
+		protected virtual void OnLocationChanged ()
+		{
+		}
+
 		/// <summary>
 		/// The columns of lots, serial numbers and their dates are made read-only for every page,
 		/// so that a page can make them editable; those of serial numbers and dates are shown when
@@ -603,7 +613,17 @@ namespace Warehouse.Presentation
 				MessageError.ShowDialog (string.Format (Translator.GetString ("There is no item \"{0}\"!"), text), ErrorSeverity.Warning);
 				return false;
 			}
-			return ItemColumnEvaluate (row, item, true);
+			bool evaluated = ItemColumnEvaluate (row, item, true);
+			// A page whose own evaluation adds no line gets the new last line here.
+			if (evaluated && row == operation.Details.Count - 1)
+				operation.AddNewDetail ();
+			return evaluated;
+		}
+
+		/// <summary>The price group the operation's items are priced at (its partner's, else its location's).</summary>
+		protected virtual PriceGroup GetOperationPriceGroup ()
+		{
+			return operation.GetPriceGroup ();
 		}
 
 		/// <summary>The item goes on the row, at the price of the operation's price group; a new row follows the last one.</summary>

@@ -67,6 +67,51 @@ namespace Warehouse.Tests
 			}
 		});
 
+		// the price change page: a line shows the item's price in the page's price group as the old price and takes the new one typed; the item typed again on another line is refused; unlicensed nothing is saved and the item keeps its price
+		[Fact]
+		public void ThePriceChangePageTakesTheNewPriceOfAnItemOnceAndRefusesToSaveItUnlicensed () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner" };
+			new Partner { Name = "Client" }.CommitChanges ();
+			new Location { Name = "Shop" }.CommitChanges ();
+			var apples = new Business.Entities.Item { Code = "A1", Name = "Apples", RetailPrice = 2, Cost = 1 }.CommitChanges ();
+			var notices = new List<string> ();
+			System.Action<Dialog> answer = dialog => { notices.Add (Text (dialog)); dialog.Respond (ResponseType.Ok); };
+			try {
+				ChooseEditTests.AnswerNext (answer);
+				var page = (WbpOperationBase) System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("PriceChangePage"));
+				Assert.Contains ("non-licenced", Assert.Single (notices));
+				Assert.Equal ("New Price Change", page.PageTitle);
+
+				var grid = ChooseEditTests.Find<ListView> (page, "grid");
+				int oldPrice = grid.ColumnController.Single (c => c.HeaderText.StartsWith ("Old ")).Index;
+				int newPrice = grid.ColumnController.Single (c => c.HeaderText.StartsWith ("New ")).Index;
+				page.EditGridCell (0, 0);
+				grid.EndCellEdit ("A1");
+				page.EditGridCell (0, newPrice);
+				grid.EndCellEdit ("2.5");
+				var change = page.Operation;
+				OperationDetail line = change.DetailsBase.First ();
+				Assert.Equal (("Apples", 2.5), (line.ItemName, line.PriceOut));
+				Assert.Equal (Currency.ToString (2), grid.ColumnController [oldPrice].ListCell.ObjectToString (new CellPosition (oldPrice, 0), line));
+
+				ChooseEditTests.AnswerNext (answer);
+				page.EditGridCell (1, 0);
+				grid.EndCellEdit ("A1");
+				Assert.Contains ("There is already a line for item Apples", notices [1]);
+				Assert.Single (change.DetailsBase, d => d.ItemId == apples.Id);
+
+				ChooseEditTests.AnswerNext (answer);
+				ChooseEditTests.Find<Button> (page, "btnSave").Click ();
+				Assert.Contains ("demo mode", notices.Last ());
+				Assert.Equal (0L, provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM operations WHERE OperType = @type", new DbParam ("type", OperationType.PriceChange)));
+				Assert.Equal (2, Business.Entities.Item.GetById (apples.Id).RetailPrice);
+				page.Destroy ();
+			} finally {
+				BusinessDomain.LoggedUser = null;
+			}
+		});
+
 		// the return and warranty card pages, opened from the start (StartupPageClass), stop at a hidden string before they make their operation
 		[Theory]
 		[InlineData ("ReturnPage", OperationType.Return)]
@@ -104,6 +149,21 @@ namespace Warehouse.Tests
 			WithEditor (OperationType.PurchaseReturn, "_featureFlag05", editor => {
 				var page = editor.GetEditorPage (supplierReturn.Id);
 				Assert.Equal (("Purchase return " + supplierReturn.FormattedOperationNumber, 4.0), (page.PageTitle, page.Operation.DetailsBase.Single ().Quantity));
+				page.Destroy ();
+			});
+		});
+
+		// a price change saved gives the item its new price; the price change editor opens it on its page
+		[Fact]
+		public void TheRegisteredEditorOpensASavedPriceChangeOnItsPage () => BusinessServicesTests.Run ("SQLite", provider => {
+			var pears = new Business.Entities.Item { Name = "Pears", RetailPrice = 3 }.CommitChanges ();
+			var change = new PriceChange ();
+			change.Details.Add (new PriceChangeDetail { ItemId = pears.Id, PriceOut = 3.5 });
+			change.Commit ();
+			Assert.Equal (3.5, Business.Entities.Item.GetById (pears.Id).RetailPrice);
+			WithEditor (OperationType.PriceChange, "_featureFlag23", editor => {
+				var page = editor.GetEditorPage (change.Id);
+				Assert.Equal (("Edit - " + change.FormattedOperationNumber, 3.5), (page.PageTitle, page.Operation.DetailsBase.First ().PriceOut));
 				page.Destroy ();
 			});
 		});

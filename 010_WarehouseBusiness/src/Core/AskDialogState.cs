@@ -12,6 +12,7 @@ namespace Warehouse.Business
 		/// <summary>No choice is stored.</summary>
 		Default = NotSaved,
 		NotSet = NotSaved,
-		ShouldAsk = Ask
+		ShouldAsk = Ask,
+		Undefined = NotSaved
 	}
 }

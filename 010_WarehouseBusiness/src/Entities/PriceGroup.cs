@@ -16,6 +16,8 @@ namespace Warehouse.Business.Entities
 		PriceGroup7,
 		PriceGroup8,
 		/// <summary>The price group of the location the price is asked for.</summary>
-		Location
+		Location,
+		/// <summary>The location's price group under the name the price change page gives it.</summary>
+		PersonalPrice = Location
 	}
 }

@@ -23,6 +23,7 @@ namespace Warehouse.Business.Licensing
 		Terminated = Invalid,
 		Completed = Valid,
 		ValidCommercial = Valid,
-		Admin = Valid
+		Admin = Valid,
+		Normal = Valid
 	}
 }

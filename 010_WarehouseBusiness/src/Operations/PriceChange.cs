@@ -8,6 +8,12 @@ namespace Warehouse.Business.Operations
 	{
 		private const string OldPriceKey = "PriceChangeOldPrice";
 
+		/// <summary>A price change has no quantities: each line stands for one of its item.</summary>
+		public PriceChangeDetail ()
+		{
+			quantity = 1;
+		}
+
 		/// <summary>The item's price in the group before the change; null until it is looked up.</summary>
 		public double? OldPrice
 		{

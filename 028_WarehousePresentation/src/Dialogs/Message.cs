@@ -175,7 +175,7 @@ namespace Warehouse.Presentation.Dialogs
 
 	public class MessageOkCancel : Message
 	{
-		public MessageOkCancel (string title, string icon, string message, string image)
+		public MessageOkCancel (string title, string icon, string message, string image = null)
 			: base (title, icon, message, image)
 		{
 			Buttons = MessageButtons.OK | MessageButtons.Cancel;
@@ -185,7 +185,7 @@ namespace Warehouse.Presentation.Dialogs
 	/// <summary>A Yes/No question whose answer the user may ask to be remembered.</summary>
 	public class MessageYesNoRemember : Message
 	{
-		public MessageYesNoRemember (string title, string icon, string message, string image)
+		public MessageYesNoRemember (string title, string icon, string message, string image = null)
 			: base (title, icon, message, image)
 		{
 			Buttons = MessageButtons.YesNo | MessageButtons.Remember;
