@@ -30,6 +30,11 @@ namespace Warehouse.Business.Entities
 		public const string PropertyReferenceNumber = "ReferenceNumber";
 		public const string PropertyReferenceDate = "ReferenceDate";
 
+		/// <summary>The keys a sale to be sent to an outside system is marked under: pending (its value the
+		/// workstation that sends it), and sent to Navision.</summary>
+		public const string SectionNameSync = "Sync";
+		public const string SectionNameNav = "Sync.Nav";
+
 		public long Id { get; set; } = -1;
 		public OperationType? OperationType { get; set; }
 
@@ -48,6 +53,12 @@ namespace Warehouse.Business.Entities
 		{
 			get { return long.TryParse (StringValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out long value) ? value : (long?) null; }
 			set { StringValue = ToStringValue (value); }
+		}
+
+		/// <summary>The value as a number, or null when it holds none.</summary>
+		public double? NumberValue
+		{
+			get { return double.TryParse (StringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) ? value : (double?) null; }
 		}
 
 		/// <summary>The value as a moment, or null when it holds none.</summary>
