@@ -52,7 +52,7 @@ internal sealed class OperationPartnerCodeEditor : OperationPropertyEditor
 	{
 		// The column goes directly before the "unit" column; when no such column exists, returning
 		// false leaves placement to the default.
-		int index = o.IndexOf(delegate (Column cl)
+		int index = o.ToList().FindIndex(delegate (Column cl)
 		{
 			return cl.ListCell.PropertyName == "unit";
 		});
@@ -61,7 +61,7 @@ internal sealed class OperationPartnerCodeEditor : OperationPropertyEditor
 			return false;
 		}
 
-		o.Insert(col, index);
+		o.Insert(index, col);
 		return true;
 	}
 

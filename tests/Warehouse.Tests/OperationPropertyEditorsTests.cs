@@ -97,6 +97,33 @@ namespace Warehouse.Tests
             page.Destroy ();
         }
 
+        // the partner code column shows the codes the line's item has with the operation's partner
+        [Fact]
+        public void ThePartnerCodeColumnShowsTheItemsCodeWithTheOperationsPartner ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("property-editor-partner-code");
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
+            OperationPropertyEditor code = Assert.Single (OperationPropertyEditor.GetAll (), e => e.GetType ().Name == "OperationPartnerCodeEditor");
+            Partner supplier = new Partner { Name = "Supplier" }.CommitChanges ();
+            Partner other = new Partner { Name = "Other" }.CommitChanges ();
+            var tea = new Business.Entities.Item { Name = "Tea" };
+            tea.Properties.Add (new ItemPartnerCodeProperty { Partner = supplier, Code = "T-1" });
+            tea.Properties.Add (new ItemPartnerCodeProperty { Partner = other, Code = "X-9" });
+            tea.CommitChanges ();
+            var page = new Presentation.WbpSale ();
+            try {
+                var sale = (Sale) page.Operation;
+                sale.PartnerId = supplier.Id;
+                SaleDetail line = sale.AddNewDetail ();
+                line.ItemId = tea.Id;
+                code.Initialize (page, new List<Button> ());
+                Column column = code.GetColumn (new GridNavigator (new ListView (), (row, col) => true));
+                Assert.Equal ("T-1", column.ListCell.ObjectToString (new CellPosition (0, 0), line));
+            } finally {
+                page.Destroy ();
+            }
+        }
+
         // the cumulative discount columns (PercentDiscountPropertyEditor2: the first of five): a percentage typed on a line lowers its price and is saved with the sale; one beyond what the user may give is refused with a warning and the line keeps its discount
         [Fact]
         public void ADiscountTypedInThePercentColumnLowersTheLinesPriceAndIsSavedAndOneBeyondTheUsersLimitIsRefused ()
