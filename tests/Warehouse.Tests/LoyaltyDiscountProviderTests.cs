@@ -25,6 +25,7 @@ namespace Warehouse.Tests
 		[Fact]
 		public void AMembersCardGivesTheLoyaltyPartnerAndItsDiscountLowersTheSale ()
 		{
+			BusinessDomain.InitAppConfiguration (); // the touch screen's settings are read off the program's provider, whatever a test before left
 			database = PresentationTests.ConnectNewDatabase ("loyalty-provider");
 			using var service = new LoyaltyServiceStub ("till-1", "a-password-of-the-first-till-of-the-shop");
 			service.AddMember ("CARD-7", "M-7", 120, new { name = "Ten off", discountCode = "D10", category = "PayWithPoints", value = 10, loyaltyPoints = 50 });
