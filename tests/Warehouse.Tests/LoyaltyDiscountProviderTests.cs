@@ -25,7 +25,6 @@ namespace Warehouse.Tests
 		[Fact]
 		public void AMembersCardGivesTheLoyaltyPartnerAndItsDiscountLowersTheSale ()
 		{
-			BusinessDomain.InitAppConfiguration (); // the touch screen's settings are read off the program's provider, whatever a test before left
 			database = PresentationTests.ConnectNewDatabase ("loyalty-provider");
 			BusinessDomain.AppConfiguration = new ConfigurationProvider (); // the add-in's settings are read off the program's provider
 			using var service = new LoyaltyServiceStub ("till-1", "a-password-of-the-first-till-of-the-shop");
