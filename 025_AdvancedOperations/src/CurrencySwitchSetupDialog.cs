@@ -209,13 +209,13 @@ sealed class CurrencySwitchSetupDialog : DialogBase
                 txtCopyDatabaseName.GrabFocus();
                 return;
             }
-            if (!BusinessDomain.IsValidDatabaseName(databaseName))
+            if (!DataProvider.IsValidDatabaseName(databaseName))
             {
                 MessageError.ShowDialog(Translator.GetString("The database name can only contain alphanumeric characters, space, - (hyphen), @(hyphen), .(dot), _(hyphen)."), "Setup incomplete");
                 txtCopyDatabaseName.GrabFocus();
                 return;
             }
-            if (BusinessDomain.CheckDatabaseExists(databaseName))
+            if (BusinessDomain.DataAccessProvider.CheckDatabaseExists(databaseName))
             {
                 MessageError.ShowDialog(String.Format(Translator.GetString("The database named '{0}' already exists."), databaseName), "Setup incomplete");
                 txtCopyDatabaseName.GrabFocus();

@@ -585,14 +585,14 @@ internal sealed class DatabaseCopyDialog : DialogBase
 			return;
 		}
 
-		if (!BusinessDomain.IsValidDatabaseName(dbName))
+		if (!DataProvider.IsValidDatabaseName(dbName))
 		{
 			MessageError.ShowDialog(Translator.GetString("You must specify a valid name for the database!"), "Warehouse.AdvancedOperations", ErrorSeverity.Warning);
 			txtDatabaseName.GrabFocus();
 			return;
 		}
 
-		if (BusinessDomain.CheckDatabaseExists(dbName))
+		if (BusinessDomain.DataAccessProvider.CheckDatabaseExists(dbName))
 		{
 			MessageError.ShowDialog(String.Format(Translator.GetString("Database {0} already exists!"), dbName), "Warehouse.AdvancedOperations", ErrorSeverity.Warning);
 			txtDatabaseName.GrabFocus();

@@ -6,6 +6,8 @@ using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.AdvancedOperations.Business.Entities;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
+using Warehouse.Business.Documenting;
+using Document = Warehouse.Business.Documents.Document;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using Gtk;
 using Warehouse.Business;
+using Warehouse.Business.Documenting;
+using Document = Warehouse.Business.Documents.Document;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Business.Operations;

@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Warehouse.AdvancedOperations.Business;
 using Warehouse.AdvancedOperations.Business.Bookings;
+using Warehouse.AdvancedOperations.Business.Entities;
 using Warehouse.AdvancedOperations.Business.CRM;
 using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
+using Warehouse.Business.Documenting;
+using Document = Warehouse.Business.Documents.Document;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
@@ -293,5 +297,72 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
     private sealed class MenuItemInfo {
         public string Caption;
         public ProgressReporter Owner;
+    }
+
+    /// <summary>What the purchase cost recalculation is limited to; Closed is set when its progress window is answered (stopped).</summary>
+    private sealed class FilterState {
+        public HashSet<long> LocationIds;
+        public HashSet<long> ItemIds;
+        public DateTime? FromDate;
+        public DateTime? ToDate;
+        public System.Threading.ManualResetEvent Closed;
+
+        internal void OnClosed(object o, Gtk.ResponseArgs args) {
+            Closed.Set();
+        }
+    }
+
+    /// <summary>Hands the calculator's messages and progress, told on its own thread, to the progress window on the Gtk thread.</summary>
+    private sealed class ProgressReporter {
+        public FilterState Filter;
+        public MessageProgress Dialog;
+
+        internal void SetMessage(string message) {
+            MenuItemInfo info = new MenuItemInfo { Caption = message, Owner = this };
+            Warehouse.Component.ComponentHelper.Invoke(() => info.Owner.Dialog.Message = info.Caption, false, false);
+        }
+
+        internal void SetProgress(double progress, string text) {
+            ProgressUpdate update = new ProgressUpdate { Progress = progress, ProgressText = text, Host = this };
+            Warehouse.Component.ComponentHelper.Invoke(update.ApplyProgress, false, false);
+        }
+    }
+
+    /// <summary>The purchase cost recalculation run off the Gtk thread: Finished is set when it ends, however it ends.</summary>
+    private sealed class RecalculationJob {
+        public ProgressReporter Progress;
+        public HashSet<long> LocationFilter;
+        public System.Threading.ManualResetEvent Finished;
+        public CostReCalculator Calculator;
+
+        /// <summary>
+        /// A line counts when its location is one the user may work at (no such locations: all) and
+        /// one chosen, and its item is one of the chosen groups' (none chosen: all).
+        /// </summary>
+        internal bool MatchesFilter(OperationDetailSummary detail) {
+            FilterState filter = Progress.Filter;
+            return (LocationFilter.Count == 0 || LocationFilter.Contains(detail.LocationId))
+                && (filter.LocationIds.Count == 0 || filter.LocationIds.Contains(detail.LocationId))
+                && (filter.ItemIds.Count == 0 || filter.ItemIds.Contains(detail.ItemId));
+        }
+
+        internal void Recalculate() {
+            try {
+                Calculator.ReCalculate(Progress.Filter.FromDate, Progress.Filter.ToDate);
+            } catch (Exception ex) {
+                ErrorHandling.LogException(ex);
+            } finally {
+                Finished.Set();
+            }
+        }
+    }
+
+    /// <summary>Whether the item availability rebuild was stopped from its progress window.</summary>
+    private sealed class AvailabilityUpdateState {
+        public bool Cancelled;
+
+        internal void OnResponse(object o, Gtk.ResponseArgs args) {
+            Cancelled = true;
+        }
     }
 }

@@ -10,6 +10,7 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Reporting;
 using GtkWidget = Gtk.Widget;
+using DateRanges = Warehouse.Business.Reporting.FilterDateRange.DateRanges;
 
 /// <summary>
 /// Asks for a period, locations and whether to void old productions before automatic productions

@@ -12,6 +12,7 @@ using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Reporting;
+using DateRanges = Warehouse.Business.Reporting.FilterDateRange.DateRanges;
 
 sealed class RecalculatePurchasePricesDialog: DialogBase {
 	[Widget]

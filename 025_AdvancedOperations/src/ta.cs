@@ -11,7 +11,6 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.Permissions;
 using Warehouse.Component;
 using Key = Gdk.Key;
 
@@ -199,14 +198,14 @@ internal sealed class ManagementDialog : DialogBase
                 return;
             }
 
-            if(!BusinessDomain.IsValidDatabaseName(databaseName))
+            if(!DataProvider.IsValidDatabaseName(databaseName))
             {
                 MessageError.ShowDialog(Translator.GetString("The name you entered is not a valid database name."), "CopyDatabaseName", ErrorSeverity.Warning);
                 this.txtCopyDatabaseName.GrabFocus();
                 return;
             }
 
-            if(BusinessDomain.CheckDatabaseExists(databaseName))
+            if(BusinessDomain.DataAccessProvider.CheckDatabaseExists(databaseName))
             {
                 MessageError.ShowDialog(string.Format(Translator.GetString("A database named '{0}' already exists. Please enter a different name you want to copy the deleted period in."), databaseName), "CopyDatabaseName", ErrorSeverity.Warning);
                 this.txtCopyDatabaseName.GrabFocus();

@@ -101,6 +101,12 @@ namespace Warehouse.Business
 			return GetEnumNameWords (type);
 		}
 
+		/// <summary>The translated name of the way stock is valued, from the words of its name as for the operation types.</summary>
+		public static string GetItemManagementTypeName (ItemsManagementType type)
+		{
+			return GetEnumNameWords (type);
+		}
+
 		/// <summary>
 		/// The translated name of the device command, from the words of its name as for the
 		/// operation types; a value the commands do not hold is out of range.

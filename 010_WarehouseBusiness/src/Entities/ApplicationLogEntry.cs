@@ -20,6 +20,12 @@ namespace Warehouse.Business.Entities
 				new DbParam ("details", details));
 		}
 
+		/// <summary>Logs the message for the logged in user with this computer's workstation as its details (or the details given).</summary>
+		public static void AddNewWithWorkstation (string message, string details = null)
+		{
+			AddNew (message, -1, details ?? BusinessDomain.CurrentWorkstation.Name);
+		}
+
 		/// <summary>Logs the message at the given time, with the section of the log it belongs to as its details.</summary>
 		public static void AddNew (string message, long userId, System.DateTime logDateTime, string sheetSectionName)
 		{

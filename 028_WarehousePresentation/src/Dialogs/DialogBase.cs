@@ -20,6 +20,9 @@ namespace Warehouse.Presentation.Dialogs
 
 		public abstract Dialog DialogControl { get; }
 
+		/// <summary>Set once the dialog is destroyed, for work that reaches it later (an update queued from another thread).</summary>
+		protected bool disposed;
+
 		/// <summary>Raised by each dialog once it is on the screen, before it runs.</summary>
 		public static event EventHandler DialogShown;
 
@@ -88,6 +91,7 @@ namespace Warehouse.Presentation.Dialogs
 			dialog.Modal = true;
 			dialog.WindowPosition = WindowPosition.CenterOnParent;
 			dialog.KeyPressEvent += Dialog_KeyPressEvent;
+			dialog.DeleteEvent += OnDeleteEvent;
 			Warehouse.Business.Geometry.SizeI? size = DefaultDialogSize;
 			if (size != null)
 				dialog.SetDefaultSize (size.Value.Width, size.Value.Height);
@@ -139,8 +143,14 @@ namespace Warehouse.Presentation.Dialogs
 		{
 		}
 
+		/// <summary>The window's close button was pressed; a dialog that may not be closed so sets the event's RetVal.</summary>
+		protected virtual void OnDeleteEvent (object sender, DeleteEventArgs args)
+		{
+		}
+
 		public virtual void Dispose ()
 		{
+			disposed = true;
 			Dialog dialog = DialogControl;
 			if (dialog != null)
 				dialog.Destroy ();

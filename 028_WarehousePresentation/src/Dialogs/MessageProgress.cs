@@ -90,7 +90,7 @@ namespace Warehouse.Presentation.Dialogs
 		}
 
 		/// <summary>Shows the window without waiting for an answer.</summary>
-		public void Show ()
+		public override void Show ()
 		{
 			dlgMessageProgress.Show ();
 			ProcessEvents ();

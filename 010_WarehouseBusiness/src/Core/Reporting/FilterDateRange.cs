@@ -26,7 +26,42 @@ namespace Warehouse.Business.Reporting
 		{
 			DateFrom = dataFilter.Values.Length > 0 ? (DateTime?) dataFilter.Values [0] : null;
 			DateTo = dataFilter.Values.Length > 1 ? (DateTime?) dataFilter.Values [1] : null;
+			if (DateFrom == null && DateTo == null && dataFilter.Values.Length > 2 && dataFilter.Values [2] is DateRanges range)
+				SetRange (range, DateTime.Today);
 			base.SetDataFilter (dataFilter);
+		}
+
+		/// <summary>Sets the bounds to the days the range names as seen on <paramref name="today"/>, the end at the last second of its last day; a range of no days leaves them open.</summary>
+		void SetRange (DateRanges range, DateTime today)
+		{
+			DateTime first;
+			DateTime last = today;
+			switch (range) {
+			case DateRanges.Today:
+				first = today;
+				break;
+			case DateRanges.Yesterday:
+				first = last = today.AddDays (-1);
+				break;
+			case DateRanges.LastWeek:
+				first = today.AddDays (-6);
+				break;
+			case DateRanges.LastMonth:
+				first = today.AddMonths (-1).AddDays (1);
+				break;
+			case DateRanges.CurrentMonth:
+				first = new DateTime (today.Year, today.Month, 1);
+				last = first.AddMonths (1).AddDays (-1);
+				break;
+			case DateRanges.ThisYear:
+				first = new DateTime (today.Year, 1, 1);
+				last = new DateTime (today.Year, 12, 31);
+				break;
+			default:
+				return;
+			}
+			DateFrom = first;
+			DateTo = last.AddDays (1).AddSeconds (-1);
 		}
 
 		public override string GetExplanation ()
@@ -50,7 +85,7 @@ namespace Warehouse.Business.Reporting
 
 		/// <summary>
 		/// A range named by its place in the calendar, given as the third value of a date filter whose
-		/// bounds are empty; None (or Undefined) names none, and Custom or Range says the bounds are given.
+		/// bounds are empty (SetDataFilter turns it into the bounds); None (or Undefined) names none, and Custom or Range says the bounds are given.
 		/// </summary>
 		public enum DateRanges
 		{

@@ -1,0 +1,112 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Component;
+using Warehouse.Data;
+using Warehouse.Presentation.Dialogs;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+	/// <summary>
+	/// 025's admin tools: the purchase cost and automatic production recalculation dialogs (the
+	/// period they ask for and keep), the database copy's double progress window, and the guest
+	/// check-in shortcut.
+	/// </summary>
+	[Collection ("ModulesDatabase")]
+	public class AdminToolsTests : UnlicensedTests
+	{
+		static AdminToolsTests ()
+		{
+			Application.Init ();
+		}
+
+		static DialogBase Create (string name, params object [] args)
+		{
+			return (DialogBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (name), args);
+		}
+
+		static object Call (object owner, string method, params object [] args)
+		{
+			return owner.GetType ().GetMethod (method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke (owner, args);
+		}
+
+		static object Field (object owner, string name)
+		{
+			return owner.GetType ().GetField (name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue (owner);
+		}
+
+		[Fact]
+		public void PurchaseCostRecalculationOpensOnThisYearAndKeepsThePeriodConfirmed ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("recalculate-costs");
+			DocumentQueryState.SetByClass ("Warehouse.AdvancedOperations.Dialogs.RecalculatePurchasePrices.filterDateRange", new DataQuery ());
+			using (DialogBase dialog = Create ("RecalculatePurchasePricesDialog")) {
+				DataFilter period = (DataFilter) Call (dialog, "GetDataFilter");
+				Assert.Equal (new DateTime (DateTime.Today.Year, 1, 1), period.Values [0]);
+				Assert.Equal (new DateTime (DateTime.Today.Year, 12, 31), period.Values [1]);
+				Assert.Empty ((long []) Call (dialog, "GetSelectedLocationIds"));
+
+				var filter = (Warehouse.Presentation.Reporting.ReportFilterBase) Field (dialog, "filterDateRange");
+				filter.SetDataFilter (new DataFilter { Values = new object [] { new DateTime (2026, 3, 1), new DateTime (2026, 3, 31) } });
+				Call (dialog, "btnOK_Clicked", null, EventArgs.Empty);
+			}
+
+			using (DialogBase dialog = Create ("RecalculatePurchasePricesDialog")) {
+				DataFilter period = (DataFilter) Call (dialog, "GetDataFilter");
+				Assert.Equal (new DateTime (2026, 3, 1), period.Values [0]);
+				Assert.Equal (new DateTime (2026, 3, 31), period.Values [1]);
+			}
+		}
+
+		[Fact]
+		public void AutomaticProductionRecalculationOpensOnYesterdayAndClearEmptiesOnlyThePeriod ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("recalculate-productions");
+			DocumentQueryState.SetByClass ("AutomaticProductionsQueryState", new DataQuery ());
+			using (DialogBase dialog = Create ("RecalculateAutomaticProductionsDialog")) {
+				DataFilter period = (DataFilter) Call (dialog, "GetDataFilter");
+				Assert.Equal (DateTime.Today.AddDays (-1), period.Values [0]);
+				Assert.Equal (DateTime.Today.AddDays (-1), period.Values [1]);
+
+				((CheckButton) Field (dialog, "chkAnnulOldAutomaticProductions")).Active = true;
+				Call (dialog, "btnClear_Clicked", null, EventArgs.Empty);
+
+				period = (DataFilter) Call (dialog, "GetDataFilter");
+				Assert.False (period.IsValid);
+				Assert.True ((bool) Call (dialog, "IsAnnulOldProductionsChecked"));
+			}
+		}
+
+		[Fact]
+		public void DoubleProgressShowsBothBarsAndCancelAsksTheWorkToStop ()
+		{
+			var cancel = new ManualResetEvent (false);
+			using (DialogBase dialog = Create ("DoubleProgressDialog", "Copy", "copy.png", "Tables", cancel)) {
+				dialog.Show ();
+				Call (dialog, "SetOverallProgress", 3, 4);
+				Call (dialog, "SetStepProgress", 50.0, "Items");
+				ComponentHelper.ProcessUIEvents ();
+
+				Assert.Equal (0.75, ((ProgressBar) Field (dialog, "pgbOverallProgress")).Fraction, 3);
+				Assert.Equal (0.5, ((ProgressBar) Field (dialog, "pgbStepProgress")).Fraction, 3);
+				Assert.Equal ("Items", ((Label) Field (dialog, "lblStepProgress")).Text);
+
+				((Button) Field (dialog, "btnCancel")).Click ();
+				Assert.True (cancel.WaitOne (0));
+			}
+		}
+
+		[Fact]
+		public void GuestCheckInShortcutIsCtrlF8 ()
+		{
+			KeyShortcuts.LoadCustomShortcuts ();
+			string map = System.IO.Path.Combine (folder, "accels");
+			AccelMap.Save (map);
+			Assert.Contains ("(gtk_accel_path \"<Warehouse>/mnuOperGuestReservationSearch\" \"<Primary>F8\")", System.IO.File.ReadAllText (map));
+		}
+	}
+}
