@@ -100,20 +100,20 @@ sealed class CurrencySwitchSetupDialog : DialogBase
 
         hasLoadedPrimaryCurrency = false;
         hasLoadedSecondaryCurrency = false;
-        hasPreviouslyStartedCurrencySwitch = LocalConfig.GetBoolValue(ConfigKey.AdvancedOperationsCurrencySwitchStarted);
+        hasPreviouslyStartedCurrencySwitch = LocalConfig.GetBoolValue(ConfigKey.AdvancedOperationsCurrencySwitchStarted, false);
 
         // if the currency switcher is already started, take the initial currency values
         if (hasPreviouslyStartedCurrencySwitch)
         {
             CurrencySwitcher currencySwitch = new CurrencySwitcher();
-            bool hasCompletedSetup = currencySwitch.IsStepCompleted(CurrencySwitcher.StepSetup);
+            bool hasCompletedSetup = currencySwitch.IsStepCompleted(CurrencySwitcher.STEP_SWAP_CURRENCIES);
 
             fromCurrency = currencySwitch.GetDisplayFromCurrency();
             toCurrency = currencySwitch.GetDisplayToCurrency();
             // After setup is completed the saved exchange amount is used; before that the target
             // currency's current rate, or 0 when it is missing.
             currencyChangeRate = hasCompletedSetup
-                ? LocalConfig.GetDoubleValue(ConfigKey.AdvancedOperationsCurrencySwitchExchangeAmount)
+                ? LocalConfig.GetDoubleValue(ConfigKey.AdvancedOperationsCurrencySwitchExchangeAmount, 0)
                 : toCurrency?.ExchangeRate ?? 0;
         }
         else
@@ -181,8 +181,8 @@ sealed class CurrencySwitchSetupDialog : DialogBase
         algWarning.Add(warningMessage);
         
         // The button reads Continue when a switch is already under way.
-        btnOK.SetChildLabelText(hasPreviouslyStartedCurrencySwitch ? Translator.GetString("Continue") : Translator.GetString("Start operation"), keepWidth: false);
-        btnCancel.SetChildLabelText(Translator.GetString("Cancel"), keepWidth: false);
+        btnOK.SetChildLabelText(hasPreviouslyStartedCurrencySwitch ? Translator.GetString("Continue") : Translator.GetString("Start operation"));
+        btnCancel.SetChildLabelText(Translator.GetString("Cancel"));
 
         dlgCurrencySwitchSetup.Title = Translator.GetString("Currency switch setup");
         
@@ -205,19 +205,19 @@ sealed class CurrencySwitchSetupDialog : DialogBase
 
             if (databaseName.Length == 0)
             {
-                MessageError.ShowDialog(Translator.GetString("The database name cannot be empty."), "Setup incomplete");
+                Message.ShowDialog("Setup incomplete", null, Translator.GetString("The database name cannot be empty."), "Icons.Warning32.png");
                 txtCopyDatabaseName.GrabFocus();
                 return;
             }
             if (!DataProvider.IsValidDatabaseName(databaseName))
             {
-                MessageError.ShowDialog(Translator.GetString("The database name can only contain alphanumeric characters, space, - (hyphen), @(hyphen), .(dot), _(hyphen)."), "Setup incomplete");
+                Message.ShowDialog("Setup incomplete", null, Translator.GetString("The database name can only contain alphanumeric characters, space, - (hyphen), @(hyphen), .(dot), _(hyphen)."), "Icons.Warning32.png");
                 txtCopyDatabaseName.GrabFocus();
                 return;
             }
             if (BusinessDomain.DataAccessProvider.CheckDatabaseExists(databaseName))
             {
-                MessageError.ShowDialog(String.Format(Translator.GetString("The database named '{0}' already exists."), databaseName), "Setup incomplete");
+                Message.ShowDialog("Setup incomplete", null, String.Format(Translator.GetString("The database named '{0}' already exists."), databaseName), "Icons.Warning32.png");
                 txtCopyDatabaseName.GrabFocus();
                 return;
             }

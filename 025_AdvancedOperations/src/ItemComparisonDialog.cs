@@ -31,6 +31,9 @@ internal sealed partial class ItemComparisonDialog : DialogBase
     private PictureButton                        _replaceConfirmButton;
     private Boolean                              _replacedWithNew;
 
+    /// <summary>Shown for a count not read yet.</summary>
+    private const String                         EMPTY_VALUE = "-";
+
     public ItemComparisonDialog(Item oldItem, Item newItem)
     {
         _oldItem = oldItem;
@@ -298,52 +301,52 @@ internal sealed partial class ItemComparisonDialog : DialogBase
 
         _replaceItemsTable.Attach(new HSeparator(), 0, 5, currentTableRow, currentTableRow + 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill, 0, 4);
 
-        GenerateItemInfoRow(Currency.GetPriceGroupLabel(PriceGroup.RetailPrice),
+        GenerateItemInfoRow(Currency.GetPriceGroupName(PriceGroup.RetailPrice),
                             Currency.ToEditString(_oldItem.RetailPrice),
                             Currency.ToEditString(_newItem.RetailPrice),
                             () => _oldItem.RetailPrice = _newItem.RetailPrice);
 
-        GenerateItemInfoRow(Currency.GetPriceGroupLabel(PriceGroup.WholesalePrice),
+        GenerateItemInfoRow(Currency.GetPriceGroupName(PriceGroup.WholesalePrice),
                             Currency.ToEditString(_oldItem.WholesalePrice),
                             Currency.ToEditString(_newItem.WholesalePrice),
                             MergeItemsWholesalePrice);
 
-        GenerateItemInfoRow(Currency.GetPriceGroupLabel(PriceGroup.PriceGroup1),
+        GenerateItemInfoRow(Currency.GetPriceGroupName(PriceGroup.PriceGroup1),
                             Currency.ToEditString(_oldItem.PriceGroup1),
                             Currency.ToEditString(_newItem.PriceGroup1),
                             MergeItemsPriceGroup1);
 
-        GenerateItemInfoRow(Currency.GetPriceGroupLabel(PriceGroup.PriceGroup2),
+        GenerateItemInfoRow(Currency.GetPriceGroupName(PriceGroup.PriceGroup2),
                             Currency.ToEditString(_oldItem.PriceGroup2),
                             Currency.ToEditString(_newItem.PriceGroup2),
                             MergeItemsPriceGroup2);
 
-        GenerateItemInfoRow(Currency.GetPriceGroupLabel(PriceGroup.PriceGroup3),
+        GenerateItemInfoRow(Currency.GetPriceGroupName(PriceGroup.PriceGroup3),
                             Currency.ToEditString(_oldItem.PriceGroup3),
                             Currency.ToEditString(_newItem.PriceGroup3),
                             MergeItemsPriceGroup3);
 
-        GenerateItemInfoRow(Currency.GetPriceGroupLabel(PriceGroup.PriceGroup4),
+        GenerateItemInfoRow(Currency.GetPriceGroupName(PriceGroup.PriceGroup4),
                             Currency.ToEditString(_oldItem.PriceGroup4),
                             Currency.ToEditString(_newItem.PriceGroup4),
                             MergeItemsPriceGroup4);
 
-        GenerateItemInfoRow(Currency.GetPriceGroupLabel(PriceGroup.PriceGroup5),
+        GenerateItemInfoRow(Currency.GetPriceGroupName(PriceGroup.PriceGroup5),
                             Currency.ToEditString(_oldItem.PriceGroup5),
                             Currency.ToEditString(_newItem.PriceGroup5),
                             () => _oldItem.PriceGroup5 = _newItem.PriceGroup5);
 
-        GenerateItemInfoRow(Currency.GetPriceGroupLabel(PriceGroup.PriceGroup6),
+        GenerateItemInfoRow(Currency.GetPriceGroupName(PriceGroup.PriceGroup6),
                             Currency.ToEditString(_oldItem.PriceGroup6),
                             Currency.ToEditString(_newItem.PriceGroup6),
                             () => _oldItem.PriceGroup6 = _newItem.PriceGroup6);
 
-        GenerateItemInfoRow(Currency.GetPriceGroupLabel(PriceGroup.PriceGroup7),
+        GenerateItemInfoRow(Currency.GetPriceGroupName(PriceGroup.PriceGroup7),
                             Currency.ToEditString(_oldItem.PriceGroup7),
                             Currency.ToEditString(_newItem.PriceGroup7),
                             MergeItemsPriceGroup7);
 
-        GenerateItemInfoRow(Currency.GetPriceGroupLabel(PriceGroup.PriceGroup8),
+        GenerateItemInfoRow(Currency.GetPriceGroupName(PriceGroup.PriceGroup8),
                             Currency.ToEditString(_oldItem.PriceGroup8),
                             Currency.ToEditString(_newItem.PriceGroup8),
                             () => _oldItem.PriceGroup8 = _newItem.PriceGroup8);
@@ -541,14 +544,14 @@ internal sealed partial class ItemComparisonDialog : DialogBase
         Int64 secondItemId = _newItem.Id;
 
         ComplexRecipe firstComplexRecipe =
-            ComplexRecipe.Cache.GetAllByProductId(firstItemId).FirstOrDefault(
-                o => o.Ingredients.Any(p => p.ItemId == secondItemId));
+            ComplexRecipe.GetAllByProductId(firstItemId).FirstOrDefault(
+                o => o.DetailsMat.Any(p => p.ItemId == secondItemId));
 
         if(firstComplexRecipe != null)
         {
             MessageError.ShowDialog(String.Format(
                 Translator.GetString(TranslationContext.MerchandiseReplacementOperationConflict),
-                firstComplexRecipe.Name,
+                Operation.GetFormattedOperationNumber(firstComplexRecipe.Id),
                 _newItem.Name,
                 _oldItem.Name));
 
@@ -556,14 +559,14 @@ internal sealed partial class ItemComparisonDialog : DialogBase
         }
 
         ComplexRecipe secondComplexRecipe =
-            ComplexRecipe.Cache.GetAllByProductId(secondItemId).FirstOrDefault(
-                o => o.Ingredients.Any(p => p.ItemId == firstItemId));
+            ComplexRecipe.GetAllByProductId(secondItemId).FirstOrDefault(
+                o => o.DetailsMat.Any(p => p.ItemId == firstItemId));
 
         if(secondComplexRecipe != null)
         {
             MessageError.ShowDialog(String.Format(
                 Translator.GetString(TranslationContext.MerchandiseReplacementOperationConflict),
-                secondComplexRecipe.Name,
+                Operation.GetFormattedOperationNumber(secondComplexRecipe.Id),
                 _oldItem.Name,
                 _newItem.Name));
 
@@ -572,7 +575,7 @@ internal sealed partial class ItemComparisonDialog : DialogBase
 
         ComplexProduction firstComplexProduction =
             ComplexProduction.GetAllByProductId(firstItemId).FirstOrDefault(
-                o => o.Ingredients.Any(p => p.ItemId == secondItemId));
+                o => o.DetailsMat.Any(p => p.ItemId == secondItemId));
 
         if(firstComplexProduction != null)
         {
@@ -587,7 +590,7 @@ internal sealed partial class ItemComparisonDialog : DialogBase
 
         ComplexProduction secondComplexProduction =
             ComplexProduction.GetAllByProductId(secondItemId).FirstOrDefault(
-                o => o.Ingredients.Any(p => p.ItemId == firstItemId));
+                o => o.DetailsMat.Any(p => p.ItemId == firstItemId));
 
         if(secondComplexProduction != null)
         {
@@ -637,7 +640,7 @@ internal sealed partial class ItemComparisonDialog : DialogBase
                 // A stock taking that lists both items has its source quantities folded into the
                 // target's detail, rather than having its ItemId reassigned. The source rows are
                 // left at zero.
-                if(operation is StockTaking stockTaking &&
+                if(operation is StockTakingOperation stockTaking &&
                    stockTaking.Details.Any(o => o.ItemId == firstItemId) &&
                    stockTaking.Details.Any(o => o.ItemId == secondItemId))
                 {
@@ -678,8 +681,8 @@ internal sealed partial class ItemComparisonDialog : DialogBase
                 // in the retry loop below.
                 if(BusinessDomain.CanUseLocationInOperation(operation,
                                                             operation.LocationId,
-                                                            ref ruleName,
-                                                            ref errorMessage))
+                                                            out ruleName,
+                                                            out errorMessage))
                 {
                     try
                     {

@@ -4,6 +4,8 @@ using System.Threading;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using Item = Warehouse.Business.Entities.Item;
 using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
@@ -98,6 +100,40 @@ namespace Warehouse.Tests
 				((Button) Field (dialog, "btnCancel")).Click ();
 				Assert.True (cancel.WaitOne (0));
 			}
+		}
+
+		[Fact]
+		public void ItemComparisonRefusesToReplaceAnItemByOneMadeFromIt ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("compare-items");
+			Item flour = new Item { Name = "Flour" }.CommitChanges ();
+			Item bread = new Item { Name = "Bread" }.CommitChanges ();
+			var recipe = new ComplexRecipe ();
+			recipe.DetailsMat.Add (new ComplexRecipeDetail { ItemId = flour.Id, Quantity = 1 });
+			recipe.DetailsProd.Add (new ComplexRecipeDetail { ItemId = bread.Id, Quantity = 1 });
+			recipe.CommitChanges ();
+
+			var shown = new System.Collections.Generic.List<string> ();
+			EventHandler answer = (sender, e) => {
+				shown.Add (sender.GetType ().Name);
+				GLib.Idle.Add (() => { ((DialogBase) sender).DialogControl.Respond (ResponseType.Ok); return false; });
+			};
+			DialogBase.DialogShown += answer;
+			try {
+				using (Create ("ItemComparisonDialog", bread, flour))
+					Assert.Equal (new [] { nameof (MessageError) }, shown.ToArray ());
+			} finally {
+				DialogBase.DialogShown -= answer;
+			}
+		}
+
+		[Fact]
+		public void CurrencySwitchSetupStopsAtTheHiddenTextOfTheNewCurrency ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("currency-switch");
+			Exception error = Record.Exception (() => Create ("CurrencySwitchSetupDialog"));
+			Assert.Contains ("StringResolver", error.ToString ());
+			Assert.Contains ("LoadCurrencyState", error.ToString ());
 		}
 
 		[Fact]

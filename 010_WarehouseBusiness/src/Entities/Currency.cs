@@ -93,6 +93,9 @@ namespace Warehouse.Business.Entities
 		}
 
 		/// <summary>The amount as it is typed in: rounded to its kind of price, without group separators.</summary>
+		/// <summary>A sale price as it is typed.</summary>
+		public static string ToEditString (double value) => ToEditString (value, PriceType.Sale);
+
 		public static string ToEditString (double value, PriceType priceType)
 		{
 			return Round (value, priceType).ToString ("0." + new string ('#', Math.Max (GetPrecision (priceType), 0)));

@@ -92,6 +92,20 @@ namespace Warehouse.Business.Entities
 			return this;
 		}
 
+		/// <summary>Whether the item may be removed: not while an operation names it (then it can only be marked deleted).</summary>
+		public static DeletePermission RequestDelete (long id)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteScalar<long> ("SELECT COUNT(*) FROM operations WHERE GoodID = @id", new DbParam ("id", id)) > 0
+				? DeletePermission.Restricted : DeletePermission.Permitted;
+		}
+
+		/// <summary>Removes the item; RequestDelete says first whether it may be.</summary>
+		public void Delete ()
+		{
+			table.Delete (Id);
+			Cache.Remove (Id);
+		}
+
 		public VATGroup GetVATGroup ()
 		{
 			return VATGroup.Cache.GetById (VatGroupId);

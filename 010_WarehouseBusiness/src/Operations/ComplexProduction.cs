@@ -68,6 +68,15 @@ namespace Warehouse.Business.Operations
 			return LoadById<ComplexProduction> (id);
 		}
 
+		/// <summary>The productions that give the item, with their lines.</summary>
+		public static ComplexProduction [] GetAllByProductId (long itemId)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteList<long> (
+				"SELECT DISTINCT Acct FROM operations WHERE OperType = @type AND GoodID = @item ORDER BY Acct",
+				new DbParam ("type", ProductType), new DbParam ("item", itemId))
+				.Select (GetById).ToArray ();
+		}
+
 		/// <summary>Adds the recipe's materials and products, priced at the group; at the index, or at the end with -1.</summary>
 		public void AddRecipe (ComplexRecipe recipe, PriceGroup priceGroup, int index)
 		{

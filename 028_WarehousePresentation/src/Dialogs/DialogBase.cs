@@ -118,6 +118,12 @@ namespace Warehouse.Presentation.Dialogs
 			DialogShown?.Invoke (this, EventArgs.Empty);
 		}
 
+		/// <summary>Takes the dialog off the screen without closing it.</summary>
+		public virtual void Hide ()
+		{
+			DialogControl.Hide ();
+		}
+
 		public virtual ResponseType Run ()
 		{
 			Dialog dialog = DialogControl;

@@ -96,7 +96,7 @@ namespace Warehouse.Presentation.Dialogs
 			ProcessEvents ();
 		}
 
-		public void Hide ()
+		public override void Hide ()
 		{
 			dlgMessageProgress.Hide ();
 			ProcessEvents ();
