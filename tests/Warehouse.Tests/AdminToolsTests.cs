@@ -137,6 +137,15 @@ namespace Warehouse.Tests
 		}
 
 		[Fact]
+		public void DatabaseCopyStopsAtTheHiddenNameOfItsChoices ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("database-copy");
+			Exception error = Record.Exception (() => Create ("DatabaseCopyDialog"));
+			Assert.Contains ("StringResolver", error.ToString ());
+			Assert.Contains ("DatabaseCopyDialog..cctor", error.ToString ());
+		}
+
+		[Fact]
 		public void GuestCheckInShortcutIsCtrlF8 ()
 		{
 			KeyShortcuts.LoadCustomShortcuts ();
