@@ -16,7 +16,7 @@ namespace Warehouse.Tests
 	/// <summary>
 	/// 025's admin tools: the purchase cost and automatic production recalculation dialogs (the
 	/// period they ask for and keep), the database copy's double progress window, and the guest
-	/// check-in shortcut.
+	/// check-in and delete period shortcuts.
 	/// </summary>
 	[Collection ("ModulesDatabase")]
 	public class AdminToolsTests : UnlicensedTests
@@ -146,12 +146,13 @@ namespace Warehouse.Tests
 		}
 
 		[Fact]
-		public void GuestCheckInShortcutIsCtrlF8 ()
+		public void GuestCheckInIsCtrlF8AndDeletePeriodCtrlT ()
 		{
 			KeyShortcuts.LoadCustomShortcuts ();
 			string map = System.IO.Path.Combine (folder, "accels");
 			AccelMap.Save (map);
 			Assert.Contains ("(gtk_accel_path \"<Warehouse>/mnuOperGuestReservationSearch\" \"<Primary>F8\")", System.IO.File.ReadAllText (map));
+			Assert.Contains ("(gtk_accel_path \"<Warehouse>/Warehouse.AdvancedOperations:DeletePeriod\" \"<Primary>t\")", System.IO.File.ReadAllText (map));
 		}
 	}
 }
