@@ -22,6 +22,7 @@ namespace Warehouse.Business.Licensing
 		ActiveSubscription = Valid,
 		Terminated = Invalid,
 		Completed = Valid,
-		ValidCommercial = Valid
+		ValidCommercial = Valid,
+		Admin = Valid
 	}
 }
