@@ -127,22 +127,16 @@ namespace Warehouse.Tests
 			}
 		}
 
-		[Fact]
-		public void CurrencySwitchSetupStopsAtTheHiddenTextOfTheNewCurrency ()
+		/// <summary>The currency switch setup stops at the hidden text of the new currency, the database copy at a hidden name as its type is first used.</summary>
+		[Theory]
+		[InlineData ("CurrencySwitchSetupDialog", "LoadCurrencyState")]
+		[InlineData ("DatabaseCopyDialog", "DatabaseCopyDialog..cctor")]
+		public void TheDialogStopsAtItsHiddenString (string dialog, string where)
 		{
-			database = PresentationTests.ConnectNewDatabase ("currency-switch");
-			Exception error = Record.Exception (() => Create ("CurrencySwitchSetupDialog"));
+			database = PresentationTests.ConnectNewDatabase ("hidden-" + dialog);
+			Exception error = Record.Exception (() => Create (dialog));
 			Assert.Contains ("StringResolver", error.ToString ());
-			Assert.Contains ("LoadCurrencyState", error.ToString ());
-		}
-
-		[Fact]
-		public void DatabaseCopyStopsAtTheHiddenNameOfItsChoices ()
-		{
-			database = PresentationTests.ConnectNewDatabase ("database-copy");
-			Exception error = Record.Exception (() => Create ("DatabaseCopyDialog"));
-			Assert.Contains ("StringResolver", error.ToString ());
-			Assert.Contains ("DatabaseCopyDialog..cctor", error.ToString ());
+			Assert.Contains (where, error.ToString ());
 		}
 
 		[Fact]
