@@ -90,13 +90,13 @@ namespace Warehouse.Presentation.Dialogs
 		}
 
 		/// <summary>Shows the window without waiting for an answer.</summary>
-		public override void Show ()
+		public new void Show ()
 		{
 			dlgMessageProgress.Show ();
 			ProcessEvents ();
 		}
 
-		public override void Hide ()
+		public new void Hide ()
 		{
 			dlgMessageProgress.Hide ();
 			ProcessEvents ();
