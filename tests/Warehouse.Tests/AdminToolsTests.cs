@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using System.Threading;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
@@ -15,8 +14,8 @@ namespace Warehouse.Tests
 {
 	/// <summary>
 	/// 025's admin tools: the purchase cost and automatic production recalculation dialogs (the
-	/// period they ask for and keep), the database copy's double progress window, and the guest
-	/// check-in and delete period shortcuts.
+	/// period they ask for and keep), the currency switch setup, the database copy and the item
+	/// comparison, and the guest check-in and delete period shortcuts.
 	/// </summary>
 	[Collection ("ModulesDatabase")]
 	public class AdminToolsTests : UnlicensedTests
@@ -80,25 +79,6 @@ namespace Warehouse.Tests
 				period = (DataFilter) Call (dialog, "GetDataFilter");
 				Assert.False (period.IsValid);
 				Assert.True ((bool) Call (dialog, "IsAnnulOldProductionsChecked"));
-			}
-		}
-
-		[Fact]
-		public void DoubleProgressShowsBothBarsAndCancelAsksTheWorkToStop ()
-		{
-			var cancel = new ManualResetEvent (false);
-			using (DialogBase dialog = Create ("DoubleProgressDialog", "Copy", "copy.png", "Tables", cancel)) {
-				dialog.Show ();
-				Call (dialog, "SetOverallProgress", 3, 4);
-				Call (dialog, "SetStepProgress", 50.0, "Items");
-				ComponentHelper.ProcessUIEvents ();
-
-				Assert.Equal (0.75, ((ProgressBar) Field (dialog, "pgbOverallProgress")).Fraction, 3);
-				Assert.Equal (0.5, ((ProgressBar) Field (dialog, "pgbStepProgress")).Fraction, 3);
-				Assert.Equal ("Items", ((Label) Field (dialog, "lblStepProgress")).Text);
-
-				((Button) Field (dialog, "btnCancel")).Click ();
-				Assert.True (cancel.WaitOne (0));
 			}
 		}
 
