@@ -9,7 +9,6 @@ using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Data.Model;
-using Warehouse.Data.Operations;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 

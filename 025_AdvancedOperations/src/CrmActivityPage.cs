@@ -17,6 +17,7 @@ using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
+using Document = Warehouse.Business.Documents.Document;
 
 /// <summary>
 /// Work page for entering and editing a CRM activity whose custom fields
@@ -177,7 +178,7 @@ internal sealed class CrmActivityPage : WbpBase, ITransformTarget
         {
             m_activity = new CrmActivity
             {
-                LoggedInUserId = BusinessDomain.LoggedInUser.Id,
+                LoggedUserId = BusinessDomain.LoggedInUser.Id,
                 WorkstationId = BusinessDomain.CurrentWorkstation.Id,
                 Date = BusinessDomain.Today,
                 LocationId = BusinessDomain.LoggedInUser.DefaultLocationId,
@@ -218,9 +219,9 @@ internal sealed class CrmActivityPage : WbpBase, ITransformTarget
                 if (partner != null) txtPartner.Text = partner.Name;
             }
 
-            if (m_activity.LoggedInUserId > 0)
+            if (m_activity.LoggedUserId > 0)
             {
-                User user = User.Cache.GetById(m_activity.LoggedInUserId);
+                User user = User.Cache.GetById(m_activity.LoggedUserId);
                 if (user != null) txtUser.Text = user.Name;
             }
         }
@@ -330,7 +331,7 @@ internal sealed class CrmActivityPage : WbpBase, ITransformTarget
             .FirstOrDefault(f => f.FieldType == CrmFieldType.DetailPicker);
         if (title_field == null) return;
 
-        m_operation.LoadAllProperties();
+        m_operation.LoadDetails(true);
         // Only the first detail of the source operation is carried over, into the first
         // DetailPicker field by SortOrder.
         OperationDetail detail = m_operation.DetailsBase.FirstOrDefault();
@@ -925,7 +926,7 @@ internal sealed class CrmActivityPage : WbpBase, ITransformTarget
         if (txtItemNameEntry == null || string.IsNullOrWhiteSpace(txtItemNameEntry.Text)) return;
 
         string itemNameText = txtItemNameEntry.Text.Trim();
-        Item item = Item.GetByName(itemNameText);
+        var item = Warehouse.Business.Entities.Item.GetByName(itemNameText);
         // An item name that does not resolve leaves both the field value and its detail unchanged.
         if (item == null) return;
 
@@ -1327,7 +1328,7 @@ internal sealed class CrmActivityPage : WbpBase, ITransformTarget
         if (!string.IsNullOrWhiteSpace(txtUser.Text))
         {
             User user = User.GetByName(txtUser.Text);
-            if (user != null) m_activity.LoggedInUserId = user.Id;
+            if (user != null) m_activity.LoggedUserId = user.Id;
         }
 
         // The location id falls back to 1 when the logged-in user had no default location.
@@ -1416,7 +1417,7 @@ internal sealed class CrmActivityPage : WbpBase, ITransformTarget
         }
 
         // Subscribers receive the committed activity and its location.
-        m_operationSaved?.Invoke(this, new OperationSavedEventArgs { Operation = m_activity, LocationId = m_activity.LocationId });
+        m_operationSaved?.Invoke(this, new OperationSavedEventArgs(m_activity));
 
         RefreshCreatedEntitiesMenu();
 

@@ -17,7 +17,7 @@ using Warehouse.Presentation.Preview;
 /// alanlara göre tek sütunlu bir alet şeridi oluşturur.
 /// </summary>
 [Extension("/Warehouse/Presentation/PreviewOperation")]
-internal sealed class CrmActivityPreview : PreviewOperation, IAdditionalPreviewOperation
+internal sealed class CrmActivityPreview : PreviewOperation<CrmActivity, CrmActivityDetail>, IAdditionalPreviewOperation
 {
 	private CrmActivity crmActivity;
 	private VBox toolbar;
@@ -57,13 +57,12 @@ internal sealed class CrmActivityPreview : PreviewOperation, IAdditionalPreviewO
 		scrolledWindow.Add(viewport);
 		scrolledWindow.Show();
 
-		algGrid.Add(scrolledWindow);
-		algGrid.Show();
+		PackStart(scrolledWindow, true, true, 0);
+		grid.Parent.Hide();
 	}
 
 	private void SetCustomUI()
 	{
-		LocationVisible = false;
 		SrcLocationVisible = false;
 		DstLocationVisible = false;
 

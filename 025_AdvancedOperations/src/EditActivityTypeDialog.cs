@@ -553,7 +553,7 @@ internal sealed class EditActivityTypeDialog : DialogBase
 			.ToList();
 	}
 
-	private void OnFieldsListView_RowActivated(object o, RowActivatedArgs args) => EditSelectedField();
+	private void OnFieldsListView_RowActivated(object o, Warehouse.Data.RowActivatedArgs args) => EditSelectedField();
 	private void OnDocumentsListView_CellFocusIn(object o, CellEventArgs args) => UpdateDocumentButtonsState();
 	private void OnFieldsListView_CellFocusIn(object o, CellEventArgs args) => UpdateMoveButtonsSensitivity();
 

@@ -11,6 +11,10 @@ namespace Warehouse.Business.Entities
 		public const long DefaultId = 1;
 		/// <summary>The lot of a line whose lot is not chosen yet, where lots are kept; LotsEvaluate chooses it.</summary>
 		public const long NoLotId = -1;
+		/// <summary>The lot name of a line that names no lot.</summary>
+		public const string UnspecifiedItemPropertyValue = "NA";
+		/// <summary>The lot a line takes when it names none, under its name.</summary>
+		public static Lot NullLot => new Lot { ID = DefaultId, Name = UnspecifiedItemPropertyValue };
 
 		public long ID { get; set; } = -1;
 		public string Name { get; set; } = string.Empty;

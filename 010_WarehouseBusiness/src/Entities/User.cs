@@ -108,5 +108,7 @@ namespace Warehouse.Business.Entities
 		public double MaxAllowedDiscount { get; set; } = 100;
 		/// <summary>Whether the user may sell at a price of zero.</summary>
 		public bool AllowZeroPrices { get; set; } = true;
+		/// <summary>The search source the CRM activities list was last narrowed to.</summary>
+		public string LastCrmActivityFilterType { get; set; }
 	}
 }

@@ -43,6 +43,7 @@ namespace Warehouse.Presentation.Preview
 		readonly HBox hboPartner = new HBox (false, 4);
 		readonly HBox hboSrcLocation = new HBox (false, 4);
 		readonly HBox hboDstLocation = new HBox (false, 4);
+		readonly HBox hboUser = new HBox (false, 4);
 
 		protected PreviewOperation ()
 		{
@@ -50,7 +51,7 @@ namespace Warehouse.Presentation.Preview
 			AddRow (hboPartner, Translator.GetString ("Partner:"), lblPartnerValue);
 			AddRow (hboSrcLocation, Translator.GetString ("Location:"), lblSrcLocationValue);
 			AddRow (hboDstLocation, Translator.GetString ("To location:"), lblDstLocationValue);
-			AddRow (new HBox (false, 4), Translator.GetString ("User:"), lblUserValue);
+			AddRow (hboUser, Translator.GetString ("User:"), lblUserValue);
 			var scroll = new ScrolledWindow { grid };
 			PackStart (scroll, true, true, 0);
 			lblBigTotal.Text = Translator.GetString ("Total:");
@@ -86,6 +87,12 @@ namespace Warehouse.Presentation.Preview
 		{
 			get { return hboDstLocation.Visible; }
 			set { hboDstLocation.Visible = value; }
+		}
+
+		public bool UserVisible
+		{
+			get { return hboUser.Visible; }
+			set { hboUser.Visible = value; }
 		}
 
 		protected void SetPartner ()

@@ -46,6 +46,10 @@ namespace Warehouse.AdvancedOperations.Business.Operations
     /// Union of every source; a new flag has to be added here too for All to include it.
     /// </summary>
     All = CustomFields | ItemName | SerialNumber | LotName,
+    DefaultFields = None,
+    Phone = 16,
+    Email = 32,
+    PartnerWeb = 64,
   }
 
   /// <summary>
@@ -96,6 +100,14 @@ namespace Warehouse.AdvancedOperations.Business.CRM
     Partner,
     Boolean,
     Item,
+    OrderNumber,
+    PhoneNumber,
+    SectionHeader,
+    Integer = Number,
+    TextArea = LongText,
+    DropDownList = Dropdown,
+    CheckBox = Boolean,
+    DetailPicker = Item,
   }
 
   /// <summary>
@@ -114,5 +126,7 @@ namespace Warehouse.AdvancedOperations.Business.CRM
     ProductionDate = 4,
     LotName = 8,
     LotLocation = 16,
+    Serial = SerialNumber,
+    Lot = LotName,
   }
 }
