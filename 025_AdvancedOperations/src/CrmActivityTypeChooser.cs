@@ -49,6 +49,8 @@ internal sealed class CrmActivityTypeChooser : ChooseEdit<CrmActivityTypeDefinit
 
     InitializeFormStrings();
     InitializeGrid();
+    var hpnMain = (Gtk.Box)grid.Parent;
+    Gtk.Widget tblGrid = grid;
     hpnMain.Remove(tblGrid);
 
     #region Reorder buttons
@@ -68,7 +70,8 @@ internal sealed class CrmActivityTypeChooser : ChooseEdit<CrmActivityTypeDefinit
     btnMoveDown.Show();
     tab.Attach(btnMoveDown, 1, 2, 1, 2, Gtk.AttachOptions.Fill, Gtk.AttachOptions.Shrink, 0, 0);
 
-    hpnMain.Pack2(tab, false, false);
+    hpnMain.PackStart(tab, true, true, 0);
+    hpnMain.ReorderChild(tab, 2);
     #endregion
 
     ReinitializeGrid();
@@ -82,7 +85,6 @@ internal sealed class CrmActivityTypeChooser : ChooseEdit<CrmActivityTypeDefinit
     btnImport.Visible = true;
     btnExport.Visible = true;
     btnGroups.Visible = false;
-    btnLocation.Visible = false;
 
     hboLeft.Hide();
     algGridGroups.Hide();
@@ -190,13 +192,13 @@ internal sealed class CrmActivityTypeChooser : ChooseEdit<CrmActivityTypeDefinit
     }
   }
 
-  protected override void PushModalDialog()
+  protected override void ReinitializeGrid(bool reinitGroups = true, int? selectedGroup = null)
   {
-    base.PushModalDialog();
+    base.ReinitializeGrid(reinitGroups, selectedGroup);
 
     // sort by # column
     colSortOrder.SortDirection = SortDirection.Ascending;
-    ((ISortable)grid.Model).Sort(colSortOrder);
+    ((ISortable)grid.Model).Sort(colSortOrder.Name, colSortOrder.SortDirection);
   }
 
   protected override string KeyForKeyboardBindings => string.Empty;
@@ -262,7 +264,6 @@ internal sealed class CrmActivityTypeChooser : ChooseEdit<CrmActivityTypeDefinit
     }
     catch (ArgumentOutOfRangeException) { return; }
 
-    selectedId = t.Id;
 
     using (var ed = new EditActivityTypeDialog(t))
     {
@@ -273,7 +274,6 @@ internal sealed class CrmActivityTypeChooser : ChooseEdit<CrmActivityTypeDefinit
         ReinitializeGrid(true);
         return;
       }
-      selectedId = ed.GetActivityType().Id;
     }
 
     OnEntitiesChanged();
@@ -289,7 +289,6 @@ internal sealed class CrmActivityTypeChooser : ChooseEdit<CrmActivityTypeDefinit
         ReinitializeGrid(true);
         return;
       }
-      selectedId = ed.GetActivityType().Id;
     }
 
     OnEntitiesChanged();
@@ -317,7 +316,7 @@ internal sealed class CrmActivityTypeChooser : ChooseEdit<CrmActivityTypeDefinit
     string filename = null;
     // The suggested file name is the type's name plus ".json"; if the user cancels the file
     // chooser nothing is written.
-    if (!PresentationDomain.OSIntegration.ChooseFileForSave(Translator.GetString("CrmActivityTypeExportTitleFilePathSelection"), path, $"{t.Name}.json", ref filename, filter))
+    if (!PresentationDomain.OSIntegration.ChooseFileForSave(Translator.GetString("CrmActivityTypeExportTitleFilePathSelection"), path, $"{t.Name}.json", out filename, filter))
       return;
 
     try
@@ -337,7 +336,7 @@ internal sealed class CrmActivityTypeChooser : ChooseEdit<CrmActivityTypeDefinit
 
     var filter = new FileChooserFilter { Name = "json files", FileMasks = new[] { "*.json" } };
     string filename = null;
-    if (!PresentationDomain.OSIntegration.ChooseFileForOpen(Translator.GetString("CrmActivityTypeImportTitleFileSelection"), path, ref filename, filter))
+    if (!PresentationDomain.OSIntegration.ChooseFileForOpen(Translator.GetString("CrmActivityTypeImportTitleFileSelection"), path, out filename, filter))
       return;
 
     try
@@ -366,7 +365,6 @@ internal sealed class CrmActivityTypeChooser : ChooseEdit<CrmActivityTypeDefinit
   protected override bool DeleteEntity(CrmActivityTypeDefinition o,
       System.Collections.Generic.Dictionary<DeletePermission, bool> permission)
   {
-    selectedId = o.Id;
     CrmActivityTypeManager.Delete(o.Id);
     return true;
   }

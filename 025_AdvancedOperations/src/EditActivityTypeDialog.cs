@@ -372,7 +372,7 @@ internal sealed class EditActivityTypeDialog : DialogBase
 	private void FillFields()
 	{
 		List<CrmActivityFieldDefinition> fields = _activityType.Fields.OrderBy(o => o.SortOrder).ToList();
-		_fieldsListView.Model = new BindingListModel(fields);
+		_fieldsListView.Model = new BindingListModel<CrmActivityFieldDefinition>(fields);
 
 		UpdateMoveButtonsSensitivity();
 	}
@@ -539,7 +539,7 @@ internal sealed class EditActivityTypeDialog : DialogBase
 	private void FillDocuments()
 	{
 		RefreshMissingPlaceholders();
-		_documentsListView.Model = new BindingListModel(GetSortedDocumentRows());
+		_documentsListView.Model = new BindingListModel<DocumentRow>(GetSortedDocumentRows());
 		UpdateDocumentButtonsState();
 	}
 
@@ -616,7 +616,7 @@ internal sealed class EditActivityTypeDialog : DialogBase
 			confirmation += Environment.NewLine + Environment.NewLine + string.Format(Translator.GetString("It is also used on activity types: {0}"), string.Join(", ", otherTypes));
 		}
 
-		ResponseType answer = Message.ShowDialog(Translator.GetString("Confirm document removal"), null, confirmation, MessageConstants.QuestionString, MessageButtons.YesNo, false);
+		ResponseType answer = Message.ShowDialog(Translator.GetString("Confirm document removal"), null, confirmation, MessageConstants.QuestionString, MessageButtons.YesNo);
 		if (answer != ResponseType.Yes) return;
 
 		_documents.Remove(matching);
@@ -721,7 +721,7 @@ internal sealed class EditActivityTypeDialog : DialogBase
 		sb.Append(Translator.GetString("Do you confirm for this activity type to be saved anyway?"));
 
 		ResponseType result = Message.ShowDialog(Translator.GetString("Incompatible documents"),
-			null, sb.ToString(), MessageConstants.WarningString, MessageButtons.YesNo, false);
+			null, sb.ToString(), MessageConstants.WarningString, MessageButtons.YesNo);
 
 		return result == ResponseType.Yes;
 	}

@@ -108,6 +108,8 @@ namespace Warehouse.AdvancedOperations.Business.CRM
     DropDownList = Dropdown,
     CheckBox = Boolean,
     DetailPicker = Item,
+    SingleLineText = Text,
+    ItemDetail = Item,
   }
 
   /// <summary>
@@ -128,5 +130,10 @@ namespace Warehouse.AdvancedOperations.Business.CRM
     LotLocation = 16,
     Serial = SerialNumber,
     Lot = LotName,
+    Product = 32,
+    Quantity = 64,
+    UnitPrice = 128,
+    DiscountAmount = 256,
+    Note = 512,
   }
 }

@@ -11,11 +11,11 @@ using Xunit;
 
 namespace Warehouse.Tests
 {
-	/// <summary>025's CRM activity page over a SQLite database, unlicensed.</summary>
+	/// <summary>025's CRM activity screens over a SQLite database, unlicensed.</summary>
 	[Collection ("ModulesDatabase")]
-	public class CrmActivityPageTests
+	public class CrmActivityScreensTests
 	{
-		static CrmActivityPageTests ()
+		static CrmActivityScreensTests ()
 		{
 			Application.Init ();
 		}
@@ -65,6 +65,14 @@ namespace Warehouse.Tests
 			Assert.Contains ("Demo", texts);
 			Assert.DoesNotContain ("People", string.Join (" ", texts));
 			preview.Destroy ();
+		});
+
+		// the list of activity types reads them from the settings table under a hidden key as it opens
+		[Fact]
+		public void TheActivityTypesListStopsAtTheHiddenKeyOfTheTypes () => BusinessServicesTests.Run ("SQLite", provider => {
+			var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("CrmActivityTypeChooser"), true));
+			Assert.Contains ("CrmActivityTypeManager.GetAll", error.InnerException.StackTrace);
+			Assert.Contains ("ResourceStrings", error.InnerException.StackTrace);
 		});
 	}
 }
