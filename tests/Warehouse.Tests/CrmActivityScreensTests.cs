@@ -74,5 +74,19 @@ namespace Warehouse.Tests
 			Assert.Contains ("CrmActivityTypeManager.GetAll", error.InnerException.StackTrace);
 			Assert.Contains ("ResourceStrings", error.InnerException.StackTrace);
 		});
+
+		// the printer and the editor registered for CRM activities print and open nothing while the installation was given no CRM feature word
+		[Fact]
+		public void ThePrinterAndTheEditorOfActivitiesDoNothingWhileActivitiesAreOff () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			var activity = new Warehouse.AdvancedOperations.Business.Operations.CrmActivity { PartnerId = new Partner { Name = "Lead" }.CommitChanges ().Id, ActivityTypeDefinition = VisitType () };
+			activity.Commit ();
+			var printer = Assert.Single (Mono.Addins.AddinManager.GetExtensionObjects<Warehouse.Presentation.IOperationPrinter> ("/Warehouse/Presentation/OperationPrinter"), p => p.SupportedType == OperationType.CrmActivity);
+			Assert.Equal ("CrmActivityPrinter", printer.GetType ().Name);
+			Assert.False (Warehouse.Presentation.EntityPrinter.PrintOperations (OperationType.CrmActivity, activity.Id));
+			var editor = Assert.Single (Mono.Addins.AddinManager.GetExtensionObjects<Warehouse.Presentation.IOperationEditor> ("/Warehouse/Presentation/OperationEditor"), e => e.SupportedType == OperationType.CrmActivity);
+			Assert.Equal ("CrmActivityOperationEditor", editor.GetType ().Name);
+			Assert.False (Warehouse.Presentation.EntityEditor.EditOperation (OperationType.CrmActivity, activity.Id));
+		});
 	}
 }
