@@ -67,10 +67,14 @@ namespace Warehouse.Tests
 			preview.Destroy ();
 		});
 
-		// the list of activity types reads them from the settings table under a hidden key as it opens
-		[Fact]
-		public void TheActivityTypesListStopsAtTheHiddenKeyOfTheTypes () => BusinessServicesTests.Run ("SQLite", provider => {
-			var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("CrmActivityTypeChooser"), true));
+		// the list of activity types and the activities' chooser (its search sources are the types' fields) read the types from the settings table under a hidden key as they open
+		[Theory]
+		[InlineData ("CrmActivityTypeChooser")]
+		[InlineData ("CrmActivityChooser")]
+		public void TheListsStopAtTheHiddenKeyOfTheActivityTypes (string listClass) => BusinessServicesTests.Run ("SQLite", provider => {
+			Type type = typeof (BusinessDomain).Assembly.GetType (listClass);
+			object [] arguments = type.GetConstructors () [0].GetParameters ().Length == 0 ? new object [0] : new object [] { Warehouse.Presentation.DocumentChoiceType.Choose };
+			var error = Assert.Throws<System.Reflection.TargetInvocationException> (() => Activator.CreateInstance (type, arguments));
 			Assert.Contains ("CrmActivityTypeManager.GetAll", error.InnerException.StackTrace);
 			Assert.Contains ("ResourceStrings", error.InnerException.StackTrace);
 		});
