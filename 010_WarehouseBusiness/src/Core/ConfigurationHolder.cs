@@ -53,6 +53,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("100")]
 		public int DbCommandTimeout { get; set; }
 
+		/// <summary>The time of day when one business day ends and the next starts (the date is not used).</summary>
+		[ConfigurationMember ("00:00:00", DbKey = "BusinessDayStartEndTime")]
+		public DateTime BusinessDayStartEndTime { get; set; }
+
 		/// <summary>The vehicle, driver and main waybill of the last RS.GE waybill sent, offered on the next one.</summary>
 		[ConfigurationMember ("")]
 		public string RsGeLastVehicleId { get; set; }
@@ -83,6 +87,10 @@ namespace Warehouse.Business
 		/// <summary>Operations produce what they lack from the items' recipes (Operation.AutomaticProduction).</summary>
 		[ConfigurationMember ("false", DbKey = "AutoProduction")]
 		public bool AutoProduction { get; set; }
+
+		/// <summary>How a distributed charge on a purchase is spread over its lines (DistributedChargeMethods; 0 by the lines' totals).</summary>
+		[ConfigurationMember ("0")]
+		public int DistributedChargeMethod { get; set; }
 
 		[ConfigurationMember ("2", DbKey = "CurrencyPrecision")]
 		public int CurrencyPrecision { get; set; }
@@ -448,6 +456,14 @@ namespace Warehouse.Business
 		/// <summary>Whether the partner editor shows the tab of the partner's last operations.</summary>
 		[ConfigurationMember ("true")]
 		public bool ShowInPartnerLastOperations { get; set; }
+
+		/// <summary>Whether the item editor shows the tab of the item's prices and quantities per location.</summary>
+		[ConfigurationMember ("true")]
+		public bool ShowInItemLocationSettings { get; set; }
+
+		/// <summary>Whether the item editor shows the tab of the item's codes, names and prices with partners.</summary>
+		[ConfigurationMember ("true")]
+		public bool ShowInItemPartnerSettings { get; set; }
 
 		/// <summary>Whether the item editor shows the tab of the item's last operations.</summary>
 		[ConfigurationMember ("true")]
