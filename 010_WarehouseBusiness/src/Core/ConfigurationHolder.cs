@@ -528,12 +528,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("true", DbKey = "WarnPricesSaleLowerThanPurchase")]
 		public bool WarnPricesSaleLowerThanPurchase { get; set; }
 
-		/// <summary>Whether discounts may be given on operations: in percent, and as a value.</summary>
-		[ConfigurationMember ("true")]
-		public bool AllowPercentDiscounts { get; set; }
+		/// <summary>Whether discounts may be given on operations, in percent and as a value: the Enable* settings under other names.</summary>
+		public bool AllowPercentDiscounts { get { return EnablePercentDiscounts; } set { EnablePercentDiscounts = value; } }
 
-		[ConfigurationMember ("true")]
-		public bool AllowValueDiscounts { get; set; }
+		public bool AllowValueDiscounts { get { return EnableValueDiscounts; } set { EnableValueDiscounts = value; } }
 
 		/// <summary>Whether documents such as invoices are printed on a document printer.</summary>
 		[ConfigurationMember ("false", DbKey = "DocumentPrinterEnabled")]
