@@ -106,6 +106,12 @@ CREATE TABLE paymenttypes (
   PrintCashReceiptByDefault INT NOT NULL DEFAULT 0
 );
 
+-- The cash books (payment accounts: a till, a safe, a bank account) that payments are kept in.
+CREATE TABLE paymentaccounts (
+  ID {AUTO_ID},
+  Name VARCHAR(255) NOT NULL DEFAULT ''
+);
+
 CREATE TABLE paymentprocessors (
   ID {AUTO_ID},
   Name VARCHAR(255) NOT NULL DEFAULT '',
@@ -308,7 +314,10 @@ CREATE TABLE payments (
   TransactionNumber VARCHAR(255) NULL,
   OperatorID BIGINT NOT NULL DEFAULT 0,
   CurrencyID BIGINT NOT NULL DEFAULT 1,
-  CurrencyRate DOUBLE NOT NULL DEFAULT 1
+  CurrencyRate DOUBLE NOT NULL DEFAULT 1,
+  Description VARCHAR(255) NULL,
+  PaymentAccountID BIGINT NOT NULL DEFAULT 0,
+  TurnoverTypeID BIGINT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE kds_lines (

@@ -124,6 +124,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false")]
 		public bool LastImportOperationsAsDrafts { get; set; }
 
+		/// <summary>Whether the counted-money panel of the cash dialogs was shown when one was last closed.</summary>
+		[ConfigurationMember ("false")]
+		public bool LastChooseMoneyVisible { get; set; }
+
 		/// <summary>The digits of a document's number, as the invoices and operations number theirs.</summary>
 		[ConfigurationMember ("10", DbKey = "DocumentNumberLength")]
 		public int DocumentNumberLength { get; set; }

@@ -38,7 +38,8 @@ namespace Warehouse.Business.Entities
 		private static readonly EntityTable<Payment> table = new EntityTable<Payment> ("payments",
 			"Acct=OperationId", "OperType=OperationType", "PartnerID=PartnerId", "ObjectID=LocationId", "Qtty=Quantity",
 			"Mode", "Sign", "Date", "EndDate", "UserID=UserId", "Type=TypeId", "TransactionNumber",
-			"CurrencyID=CurrencyId", "CurrencyRate", "UserRealTime=TimeStamp");
+			"CurrencyID=CurrencyId", "CurrencyRate", "UserRealTime=TimeStamp", "Description",
+			"PaymentAccountID=PaymentAccountId", "TurnoverTypeID=TurnoverTypeId");
 
 		public long Id { get; set; } = -1;
 		public long OperationId { get; set; } = -1;
@@ -64,6 +65,12 @@ namespace Warehouse.Business.Entities
 		/// <summary>The payment type of <see cref="TypeId"/>, read once; one that is not kept is a new type of that id, which a caller may give its base type.</summary>
 		public PaymentType Type => type != null && type.Id == TypeId ? type : type = PaymentType.GetById (TypeId) ?? new PaymentType { Id = TypeId };
 		public string TransactionNumber { get; set; }
+		/// <summary>What the money is for, as a cash book entry names it.</summary>
+		public string Description { get; set; }
+		/// <summary>The payment account (paymentaccounts) the money is kept in; 0 for none.</summary>
+		public long PaymentAccountId { get; set; }
+		/// <summary>The turnover type (cashbooktypes) the money is booked under; 0 for none.</summary>
+		public long TurnoverTypeId { get; set; }
 		/// <summary>The currency the amount was paid in, and its rate to the base currency then.</summary>
 		public long CurrencyId { get; set; } = 1;
 		public double CurrencyRate { get; set; } = 1;

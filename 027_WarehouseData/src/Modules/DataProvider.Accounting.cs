@@ -357,6 +357,29 @@ public abstract partial class DataProvider
 
     #region Documents to post
 
+    /// <summary>
+    /// The money paid (Mode 1) in and out (by Sign), one row per payment account, turnover type, payment type
+    /// and location as the flags ask; with no flag, one row of all.
+    /// </summary>
+    public List<T> GetPaymentAccountSummary<T>(bool perPaymentAccount, bool perTurnoverType, bool perPaymentType, bool perLocation)
+    {
+        var groups = new List<string>();
+        string Column(bool per, string expression, string alias)
+        {
+            if (per)
+                groups.Add(expression);
+            return (per ? expression : alias == "PaymentAccountId" ? "0" : "''") + " AS " + alias;
+        }
+        string columns = string.Join(", ", Column(perPaymentAccount, "p.PaymentAccountID", "PaymentAccountId"),
+            Column(perPaymentAccount, "COALESCE(a.Name, '')", "PaymentAccountName"), Column(perTurnoverType, "COALESCE(c.Name, '')", "TurnoverTypeName"),
+            Column(perPaymentType, "COALESCE(t.Name, '')", "PaymentTypeName"), Column(perLocation, "COALESCE(o.Name, '')", "LocationName"));
+        return ExecuteList<T>($@"SELECT {columns}, SUM(CASE WHEN p.Sign >= 0 THEN p.Qtty ELSE 0 END) AS Income,
+                SUM(CASE WHEN p.Sign < 0 THEN p.Qtty ELSE 0 END) AS Expense
+            FROM payments p LEFT JOIN paymentaccounts a ON a.ID = p.PaymentAccountID LEFT JOIN cashbooktypes c ON c.ID = p.TurnoverTypeID
+                LEFT JOIN paymenttypes t ON t.ID = p.Type LEFT JOIN objects o ON o.ID = p.ObjectID
+            WHERE p.Mode = @paid{(groups.Count > 0 ? " GROUP BY " + string.Join(", ", groups) : "")}", new DbParam("paid", 1));
+    }
+
     /// <summary>A payment as a tender: the method of its payment type, the type and the amount.</summary>
     private const string TenderSelect = @"SELECT COALESCE(t.PaymentMethod, 0) AS PaymentMethod, p.Type AS PaymentTypeId, p.Qtty AS Amount
         FROM payments p LEFT JOIN paymenttypes t ON t.ID = p.Type";

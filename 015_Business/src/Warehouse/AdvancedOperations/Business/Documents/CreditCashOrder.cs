@@ -291,6 +291,15 @@ namespace Warehouse.AdvancedOperations.Business.Documents
 		/// </summary>
 		public override bool CanAskUserBeforePrint { get { return false; } }
 
+		[FormMemberMapping("number")]
+		public string DocumentNumber { get; set; }
+
+		[FormMemberMapping("address")]
+		public string SupplierAddress { get; set; }
+
+		[FormMemberMapping("amount")]
+		public double TotalPlusVat { get; set; }
+
 		string _putOn;
 		[FormMemberMapping("putOn")]
 		public string PutOn
