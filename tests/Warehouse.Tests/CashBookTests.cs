@@ -39,21 +39,42 @@ namespace Warehouse.Tests
 			}
 		}
 
+		[Theory, MemberData (nameof (BusinessTests.Providers), MemberType = typeof (BusinessTests))]
+		public void ATransferTakesTheMoneyOutOfOneAccountIntoTheOther (string kind)
+		{
+			using (new BusinessTests ()) {
+				if (!BusinessTests.ConnectNewDatabase (kind))
+					return;
+				PaymentAccount till = new PaymentAccount { Name = "Till" }.CommitChanges ();
+				PaymentAccount safe = new PaymentAccount { Name = "Safe" }.CommitChanges ();
+				new Payment { PaymentAccountId = till.Id, Quantity = 100, Description = "Takings" }.CommitChanges ();
+				new Payment { PaymentAccountId = till.Id, Quantity = 40, Sign = -1, Mode = PaymentMode.TransferCashBook, Description = "To the safe" }.CommitChanges ();
+				new Payment { PaymentAccountId = safe.Id, Quantity = 40, Sign = 1, Mode = PaymentMode.TransferCashBook, Description = "To the safe" }.CommitChanges ();
+				new Payment { PaymentAccountId = safe.Id, TypeId = 2, Quantity = 7 }.CommitChanges ();
+
+				Assert.Equal (new [] { "Till", "Safe" }, PaymentAccount.GetAllPairs ().Select (p => p.Value));
+				Assert.Equal ((60.0, 40.0), (PaymentAccount.GetCurrentBalance (till.Id, 1), PaymentAccount.GetCurrentBalance (safe.Id, 1)));
+				Assert.Equal (new [] { "To the safe", "Takings" }, Payment.GetRecentDescriptions ());
+			}
+		}
+
 		/// <summary>
-		/// The credit cash order dialog loads its layout and counted-money panel, then reads the issuer's
-		/// details from 015's settings, which are left out of the add-ins' settings because loading them
-		/// stops at a hidden string (LastTransformationSourceType): there it stops.
+		/// The credit cash order and transfer dialogs load their layouts, the counted-money panel and
+		/// (the transfer) the payment types and accounts, then read 015's settings, which are left out of
+		/// the add-ins' settings because loading them stops at a hidden string (LastTransformationSourceType):
+		/// there they stop.
 		/// </summary>
 		[Fact]
-		public void TheCreditCashOrderDialogStopsAtTheAddinSettingsThatAHiddenStringKeepsOut ()
+		public void TheCashDialogsStopAtTheAddinSettingsThatAHiddenStringKeepsOut ()
 		{
 			Application.Init ();
 			using var business = new BusinessTests ();
 			BusinessTests.ConnectNewDatabase ("SQLite");
-			var entry = new CashBookEntry { Id = 7, Description = "Advance", Amount = 12.5 };
-			var error = Assert.Throws<TargetInvocationException> (() => Activator.CreateInstance (program.GetType ("CreditCashOrderDialog"), entry));
-			Assert.IsType<System.Collections.Generic.KeyNotFoundException> (error.InnerException);
-			Assert.Contains ("CreditCashOrderDialog.InitializeForm", error.InnerException.StackTrace);
+			foreach (var (type, args) in new [] { ("CreditCashOrderDialog", new object [] { new CashBookEntry { Id = 7, Description = "Advance", Amount = 12.5 } }), ("Warehouse.AdvancedOperations.CashBookTransferDialog", new object [0]) }) {
+				var error = Assert.Throws<TargetInvocationException> (() => Activator.CreateInstance (program.GetType (type), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null));
+				Assert.True (error.InnerException is System.Collections.Generic.KeyNotFoundException, error.InnerException.ToString ());
+				Assert.Contains (type + ".InitializeForm", error.InnerException.StackTrace);
+			}
 			Assert.False (BusinessDomain.AppConfiguration.Addins.ContainsKey (typeof (AdvancedOperations.Business.Configuration)));
 		}
 	}

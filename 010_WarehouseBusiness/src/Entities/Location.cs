@@ -103,6 +103,14 @@ namespace Warehouse.Business.Entities
 			return id;
 		}
 
+		/// <summary>The location the logged-in user is locked to; false when the user is locked to none.</summary>
+		public static bool TryGetLocked (out Location location)
+		{
+			long id = BusinessDomain.LoggedUser?.LockedLocationId ?? -1;
+			location = id > 0 ? Cache.GetById (id) : null;
+			return location != null;
+		}
+
 		public static Location GetById (long id)
 		{
 			return table.GetById (id);

@@ -27,6 +27,8 @@ namespace Warehouse.Business.Entities
 		ChannelPayment = Paid,
 		Out = Paid,
 		Cash = Paid,
+		/// <summary>Money moved from one payment account to another (the cash book's transfers).</summary>
+		TransferCashBook = Paid,
 		Regular = Paid
 	}
 
@@ -131,6 +133,12 @@ namespace Warehouse.Business.Entities
 				new KeyValuePair<int, string> (1, Translator.GetString ("Income")),
 				new KeyValuePair<int, string> (-1, Translator.GetString ("Expense"))
 			};
+		}
+
+		/// <summary>The descriptions given to payments, the last used first.</summary>
+		public static string [] GetRecentDescriptions ()
+		{
+			return BusinessDomain.DataAccessProvider.GetRecentPaymentDescriptions ();
 		}
 
 		public static Payment GetById (long id)

@@ -30,6 +30,12 @@ namespace Warehouse.Business.Entities
 			return table.GetAll ();
 		}
 
+		/// <summary>The payment types by their ids, with their names.</summary>
+		public static KeyValuePair<long, string> [] GetAllPairs ()
+		{
+			return GetAll ().Select (type => new KeyValuePair<long, string> (type.Id, type.Name)).ToArray ();
+		}
+
 		public static PaymentType GetById (long id)
 		{
 			return table.GetById (id);

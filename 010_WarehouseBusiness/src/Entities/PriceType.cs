@@ -29,6 +29,8 @@ namespace Warehouse.Business.Entities
 		/// <summary>The sale price with VAT, under the name the price labels give it.</summary>
 		SaleVAT = Sale,
 		RetailPrice = Sale,
-		Final = SaleTotal
+		Final = SaleTotal,
+		/// <summary>An account's balance, under the name the cash book gives it.</summary>
+		Accounting = SaleTotal
 	}
 }

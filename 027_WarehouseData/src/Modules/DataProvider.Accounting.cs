@@ -380,6 +380,16 @@ public abstract partial class DataProvider
             WHERE p.Mode = @paid{(groups.Count > 0 ? " GROUP BY " + string.Join(", ", groups) : "")}", new DbParam("paid", 1));
     }
 
+    /// <summary>The money paid (Mode 1) of a payment type into the account less what was paid out of it.</summary>
+    public double GetPaymentAccountBalance(long paymentAccountId, long paymentTypeId) =>
+        ExecuteScalar<double>(@"SELECT COALESCE(SUM(CASE WHEN Sign < 0 THEN -Qtty ELSE Qtty END), 0) FROM payments
+            WHERE Mode = 1 AND PaymentAccountID = @account AND Type = @type", new DbParam("account", paymentAccountId), new DbParam("type", paymentTypeId));
+
+    /// <summary>The descriptions given to payments, the last used first.</summary>
+    public string[] GetRecentPaymentDescriptions() =>
+        ExecuteList<string>(@"SELECT Description FROM payments WHERE Description IS NOT NULL AND Description <> ''
+            GROUP BY Description ORDER BY MAX(ID) DESC LIMIT 20").ToArray();
+
     /// <summary>A payment as a tender: the method of its payment type, the type and the amount.</summary>
     private const string TenderSelect = @"SELECT COALESCE(t.PaymentMethod, 0) AS PaymentMethod, p.Type AS PaymentTypeId, p.Qtty AS Amount
         FROM payments p LEFT JOIN paymenttypes t ON t.ID = p.Type";

@@ -101,7 +101,7 @@ namespace Warehouse.AdvancedOperations
 			ChooseFieldHelper.AttachHandlers (txtDstLocation, btnDstLocation, DataField.LocationName);
 			// The current description is listed first. Union drops it if it repeats among the
 			// recent ones.
-			cbeDescription.Load (new string[] {mDebitPayment.Description}.Union (Payment.GetRecentDescriptions ()), string.Empty, string.Empty, mDebitPayment.Description);
+			cbeDescription.Load (new string[] {mDebitPayment.Description}.Union (Payment.GetRecentDescriptions ()), null, null, mDebitPayment.Description);
 			
 			// A locked location is only looked up for a payment with a negative Id. When one is
 			// found, the source fields are disabled and prefilled.
@@ -113,10 +113,10 @@ namespace Warehouse.AdvancedOperations
 			if (mDebitLocation != null)
 				txtSrcLocation.Text = mDebitLocation.Name;
 			
-			cboSrcPaymentType.Load (PaymentType.GetAllPairs (), "Select One", string.Empty, mDebitPayment.TypeId);
-			cboDstPaymentType.Load (PaymentType.GetAllPairs (), "Select One", string.Empty, mCreditPayment.TypeId);
-			cboSrcPaymentAccount.Load (PaymentAccount.GetAllPairs (), "Select One", string.Empty, mDebitPayment.PaymentAccountId);
-			cboDstPaymentAccount.Load (PaymentAccount.GetAllPairs (), "Select One", string.Empty, mCreditPayment.PaymentAccountId);
+			cboSrcPaymentType.Load (PaymentType.GetAllPairs (), "Key", "Value", (long) mDebitPayment.TypeId);
+			cboDstPaymentType.Load (PaymentType.GetAllPairs (), "Key", "Value", (long) mCreditPayment.TypeId);
+			cboSrcPaymentAccount.Load (PaymentAccount.GetAllPairs (), "Key", "Value", mDebitPayment.PaymentAccountId);
+			cboDstPaymentAccount.Load (PaymentAccount.GetAllPairs (), "Key", "Value", mCreditPayment.PaymentAccountId);
 			
 			txtAmount.Text = Currency.ToEditString (mDebitPayment.Quantity, PriceType.Sale);
 			
@@ -188,7 +188,7 @@ namespace Warehouse.AdvancedOperations
 			mDebitPayment.Date = BusinessDomain.GetDateValue (txtDate.Text);
 			mDebitPayment.Description = cbeDescription.Entry.Text;
 			mDebitPayment.LocationId = mDebitLocation.Id;
-			mDebitPayment.TypeId = (long) cboSrcPaymentType.GetSelectedValue ();
+			mDebitPayment.TypeId = (int) (long) cboSrcPaymentType.GetSelectedValue ();
 			mDebitPayment.PaymentAccountId = (long) cboSrcPaymentAccount.GetSelectedValue ();
 			mDebitPayment.Quantity = Currency.ParseExpression (txtAmount.Text, PriceType.Sale);
 			
@@ -197,7 +197,7 @@ namespace Warehouse.AdvancedOperations
 			mCreditPayment.Date = mDebitPayment.Date;
 			mCreditPayment.Description = mDebitPayment.Description;
 			mCreditPayment.LocationId = mCreditLocation.Id;
-			mCreditPayment.TypeId = (long) cboDstPaymentType.GetSelectedValue ();
+			mCreditPayment.TypeId = (int) (long) cboDstPaymentType.GetSelectedValue ();
 			mCreditPayment.PaymentAccountId = (long) cboDstPaymentAccount.GetSelectedValue ();
 			mCreditPayment.Quantity = mDebitPayment.Quantity;
 
