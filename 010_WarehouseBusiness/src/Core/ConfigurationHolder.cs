@@ -84,6 +84,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "AutoProduction")]
 		public bool AutoProduction { get; set; }
 
+		/// <summary>How a distributed charge on a purchase is spread over its lines (DistributedChargeMethods; 0 by the lines' totals).</summary>
+		[ConfigurationMember ("0")]
+		public int DistributedChargeMethod { get; set; }
+
 		[ConfigurationMember ("2", DbKey = "CurrencyPrecision")]
 		public int CurrencyPrecision { get; set; }
 
@@ -452,6 +456,14 @@ namespace Warehouse.Business
 		/// <summary>Whether the partner editor shows the tab of the partner's last operations.</summary>
 		[ConfigurationMember ("true")]
 		public bool ShowInPartnerLastOperations { get; set; }
+
+		/// <summary>Whether the item editor shows the tab of the item's prices and quantities per location.</summary>
+		[ConfigurationMember ("true")]
+		public bool ShowInItemLocationSettings { get; set; }
+
+		/// <summary>Whether the item editor shows the tab of the item's codes, names and prices with partners.</summary>
+		[ConfigurationMember ("true")]
+		public bool ShowInItemPartnerSettings { get; set; }
 
 		/// <summary>Whether the item editor shows the tab of the item's last operations.</summary>
 		[ConfigurationMember ("true")]

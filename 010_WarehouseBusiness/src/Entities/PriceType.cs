@@ -30,6 +30,10 @@ namespace Warehouse.Business.Entities
 		SaleVAT = Sale,
 		RetailPrice = Sale,
 		Final = SaleTotal,
+		/// <summary>A price an item has at a location, under the name the item's locations page gives it.</summary>
+		PriceSource = Sale,
+		/// <summary>The price an item has with a partner, under the name the item's partners page gives it.</summary>
+		Reference = Sale,
 		/// <summary>An account's balance, under the name the cash book gives it.</summary>
 		Accounting = SaleTotal
 	}
