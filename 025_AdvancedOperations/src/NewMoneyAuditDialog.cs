@@ -94,21 +94,21 @@ internal sealed class NewMoneyAuditDialog : DialogBase
         txtDate.Text = BusinessDomain.GetFormattedDate(newPayment.Date);
         ChooseFieldHelper.AttachHandlers(txtDate, btnDate, DataField.Date, null, null);
         ChooseFieldHelper.AttachHandlers(txtLocation, btnLocation, DataField.FromLocationName, null, null);
-        cbeDescription.Load(new [] {newPayment.Description}.Union(Payment.GetRecentDescriptions()), string.Empty, string.Empty, newPayment.Description);
+        cbeDescription.Load(new [] {newPayment.Description}.Union(Payment.GetRecentDescriptions()), null, null, newPayment.Description);
 
         var lockLocation = false;
         // Only a new payment (negative Id) takes the locked location. When one is locked, both
         // location fields are disabled.
-        if (newPayment.Id < 0) lockLocation = Location.TryGetLocked(ref location);
+        if (newPayment.Id < 0) lockLocation = Location.TryGetLocked(out location);
         txtLocation.Sensitive = !lockLocation;
         btnLocation.Sensitive = !lockLocation;
         if (location != null) txtLocation.Text = location.Name;
 
-        cboPaymentType.Load(PaymentType.GetAllPairs(), string.Empty, string.Empty, newPayment.TypeId);
+        cboPaymentType.Load(PaymentType.GetAllPairs(), "Key", "Value", (long) newPayment.TypeId);
         cboPaymentType.Changed += OnPaymentTypeChanged;
-        cboPaymentAccount.Load(PaymentAccount.GetAllPairs(), string.Empty, string.Empty, newPayment.PaymentAccountId);
+        cboPaymentAccount.Load(PaymentAccount.GetAllPairs(), "Key", "Value", newPayment.PaymentAccountId);
         cboPaymentAccount.Changed += (sender, e) => RefreshBalance();
-        txtCountedAmount.Text = Currency.ToEditString(newPayment.Quantity);
+        txtCountedAmount.Text = Currency.ToEditString(newPayment.Quantity, PriceType.Common);
         txtCountedAmount.Changed += OnCountedAmountChanged;
         algMoneyPanel.Add(chooseMoneyPanel);
         chooseMoneyPanel.TotalChanged += OnMoneyTotalChanged;
@@ -188,7 +188,7 @@ internal sealed class NewMoneyAuditDialog : DialogBase
         {
             // If no location was picked, the typed name is looked up. An unknown name keeps the
             // dialog open with focus on the field.
-            location = Location.Cache.GetByName(txtLocation.Text.Trim(), OperationType.Unknown);
+            location = Location.Cache.GetByName(txtLocation.Text.Trim());
             if (location == null)
             {
                 MessageError.ShowDialog(Translator.GetString("exceptions.select_location"), ErrorSeverity.Medium, null, MessageButtons.Ok);
@@ -203,7 +203,7 @@ internal sealed class NewMoneyAuditDialog : DialogBase
         newPayment.Date = BusinessDomain.GetDateValue(txtDate.Text);
         newPayment.Description = cbeDescription.Entry.Text;
         newPayment.LocationId = location.Id;
-        newPayment.TypeId = (long) cboPaymentType.GetSelectedValue();
+        newPayment.TypeId = (int) (long) cboPaymentType.GetSelectedValue();
         newPayment.PaymentAccountId = (long) cboPaymentAccount.GetSelectedValue();
         // Sign is -1, 0 or 1, and Quantity is always non-negative. Example: a difference of -10
         // gives Sign -1 and Quantity 10.
@@ -242,7 +242,7 @@ internal sealed class NewMoneyAuditDialog : DialogBase
     {
         // Writing the panel total into the entry raises Changed, which refreshes the difference
         // labels.
-        txtCountedAmount.Text = Currency.ToEditString(chooseMoneyPanel.GetTotal());
+        txtCountedAmount.Text = Currency.ToEditString(chooseMoneyPanel.GetTotal(), PriceType.Common);
     }
 
     private readonly ChooseMoneyPanel chooseMoneyPanel = new ChooseMoneyPanel(PriceType.Common) {Visible = false};

@@ -59,8 +59,8 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>
-		/// The credit cash order and transfer dialogs load their layouts, the counted-money panel and
-		/// (the transfer) the payment types and accounts, then read 015's settings, which are left out of
+		/// The money audit dialog stops at its layout's hidden name. The credit cash order and transfer dialogs
+		/// load their layouts, the counted-money panel and (the transfer) the payment types and accounts, then read 015's settings, which are left out of
 		/// the add-ins' settings because loading them stops at a hidden string (LastTransformationSourceType):
 		/// there they stop.
 		/// </summary>
@@ -70,10 +70,14 @@ namespace Warehouse.Tests
 			Application.Init ();
 			using var business = new BusinessTests ();
 			BusinessTests.ConnectNewDatabase ("SQLite");
-			foreach (var (type, args) in new [] { ("CreditCashOrderDialog", new object [] { new CashBookEntry { Id = 7, Description = "Advance", Amount = 12.5 } }), ("Warehouse.AdvancedOperations.CashBookTransferDialog", new object [0]) }) {
+			foreach (var (type, args) in new [] { ("CreditCashOrderDialog", new object [] { new CashBookEntry { Id = 7, Description = "Advance", Amount = 12.5 } }), ("Warehouse.AdvancedOperations.CashBookTransferDialog", new object [0]), ("NewMoneyAuditDialog", new object [0]) }) {
 				var error = Assert.Throws<TargetInvocationException> (() => Activator.CreateInstance (program.GetType (type), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null));
-				Assert.True (error.InnerException is System.Collections.Generic.KeyNotFoundException, error.InnerException.ToString ());
 				Assert.Contains (type + ".InitializeForm", error.InnerException.StackTrace);
+				// the money audit's layout is named by a hidden string, so it stops before its layout
+				if (type == "NewMoneyAuditDialog")
+					Assert.Contains ("StringResolver", error.InnerException.StackTrace);
+				else
+					Assert.True (error.InnerException is System.Collections.Generic.KeyNotFoundException, error.InnerException.ToString ());
 			}
 			Assert.False (BusinessDomain.AppConfiguration.Addins.ContainsKey (typeof (AdvancedOperations.Business.Configuration)));
 		}

@@ -29,6 +29,8 @@ namespace Warehouse.Business.Entities
 		Cash = Paid,
 		/// <summary>Money moved from one payment account to another (the cash book's transfers).</summary>
 		TransferCashBook = Paid,
+		/// <summary>The difference a count of an account's money found (the cash book's money audits).</summary>
+		MoneyAudit = Paid,
 		Regular = Paid
 	}
 

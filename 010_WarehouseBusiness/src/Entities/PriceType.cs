@@ -35,6 +35,10 @@ namespace Warehouse.Business.Entities
 		/// <summary>The price an item has with a partner, under the name the item's partners page gives it.</summary>
 		Reference = Sale,
 		/// <summary>An account's balance, under the name the cash book gives it.</summary>
-		Accounting = SaleTotal
+		Accounting = SaleTotal,
+		/// <summary>An amount counted in the cash book, under the name its money audit gives it.</summary>
+		Common = Sale,
+		/// <summary>An amount as the cash book shows it, under the name its money audit gives it.</summary>
+		Presentation = SaleTotal
 	}
 }
