@@ -110,13 +110,13 @@ internal sealed class CashBookPaymentDialog : DialogBase
 		txtDate.Text = BusinessDomain.GetFormattedDate(payment.Date);
 		ChooseFieldHelper.AttachHandlers(txtDate, btnDate, DataField.Date);
 
-		var txtPartnerHandler = new EntryAutoComplete<Partner>(SearchCriteria.Contains);
+		var txtPartnerHandler = new EntryAutoComplete<Partner>(nameof(Partner.Name));
 		txtPartnerHandler.Entry = txtPartner;
 		txtPartnerHandler.SourceModel = Partner.GetForAutoComplete();
 		txtPartnerHandler.Selected += txtPartner_Selected;
 		ChooseFieldHelper.AttachHandlers(txtPartner, btnPartner, DataField.PartnerName, (o, _) => partner = (Partner)o);
 
-		var txtLocationHandler = new EntryAutoComplete<Location>(SearchCriteria.Contains);
+		var txtLocationHandler = new EntryAutoComplete<Location>(nameof(Location.Name));
 		txtLocationHandler.Entry = txtLocation;
 		txtLocationHandler.SourceModel = Location.GetForAutoComplete();
 		txtLocationHandler.Selected += txtLocation_Selected;
@@ -125,7 +125,7 @@ internal sealed class CashBookPaymentDialog : DialogBase
 		bool isPartnerLocked = false;
 		// Locked partner or location is only applied to unsaved payments (Id < 0). Existing
 		// payments keep their stored values and stay editable.
-		if (payment.Id < 0) isPartnerLocked = Partner.TryGetLocked(ref partner);
+		if (payment.Id < 0) isPartnerLocked = Partner.TryGetLocked(out partner);
 		txtPartner.Sensitive = !isPartnerLocked;
 		btnPartner.Sensitive = !isPartnerLocked;
 		// Falls back to the payment's stored partner only when no locked partner was applied.
@@ -135,26 +135,20 @@ internal sealed class CashBookPaymentDialog : DialogBase
 
 		// The current description is put first, so the entry shows it even if it is not among the
 		// recent ones. Union drops duplicates.
-		cbeDescriptions.Load(new[] { payment.Description }.Union(Payment.GetRecentDescriptions()), string.Empty, string.Empty, payment.Description);
+		cbeDescriptions.Load(new[] { payment.Description }.Union(Payment.GetRecentDescriptions()), null, null, payment.Description);
 
-		// Builds a Location from the payment's own fields instead of loading it from the cache. A
-		// locked location below can still replace it.
+		// The payment's location; a locked location below can still replace it.
 		if (payment.LocationId > 0)
-			location = new Location()
-			{
-				Id = payment.LocationId,
-				Name = payment.LocationName,
-				Code = payment.LocationCode
-			};
+			location = Location.Cache.GetById(payment.LocationId);
 		bool isLocationLocked = false;
-		if (payment.Id < 0) isLocationLocked = Location.TryGetLocked(ref location);
+		if (payment.Id < 0) isLocationLocked = Location.TryGetLocked(out Location locked) && (location = locked) != null;
 		txtLocation.Sensitive = !isLocationLocked;
 		btnLocation.Sensitive = !isLocationLocked;
 		if (location != null) txtLocation.Text = location.Name;
 
-		cboTurnoverType.Load(TurnoverType.GetAllPairs(), "", null, payment.TurnoverTypeId);
-		cboPaymentType.Load(PaymentType.GetAllPairs(), "", null, payment.TypeId);
-		cboPaymentAccount.Load(PaymentAccount.GetAllPairs(), "", null, payment.PaymentAccountId);
+		cboTurnoverType.Load(CashbookType.GetAll(), "Id", "Name", payment.TurnoverTypeId);
+		cboPaymentType.Load(PaymentType.GetAllPairs(), "Key", "Value", (long) payment.TypeId);
+		cboPaymentAccount.Load(PaymentAccount.GetAllPairs(), "Key", "Value", payment.PaymentAccountId);
 		txtAmount.Text = Currency.ToEditString(payment.Quantity, PriceType.Purchase);
 		algChooseMoney.Add(moneyPanel);
 		moneyPanel.TotalChanged += TotalRowsPanel_TotalChanged;
@@ -195,8 +189,8 @@ internal sealed class CashBookPaymentDialog : DialogBase
 	/// </summary>
 	private void cboTypes_Changed(object o, EventArgs a)
 	{
-		var turnoverType = TurnoverType.Cache.GetById(cboTurnoverType.GetSelectedValue<long>());
-		chkPrintCashOrder.Sensitive = turnoverType.BaseType != BaseTurnoverType.Purchase;
+		var turnoverType = CashbookType.Cache.GetById(cboTurnoverType.GetSelectedValue<long>());
+		chkPrintCashOrder.Sensitive = turnoverType?.BaseType != TurnoverType.Purchase;
 		if (!chkPrintCashOrder.Sensitive) chkPrintCashOrder.Active = false;
 	}
 
@@ -252,7 +246,7 @@ internal sealed class CashBookPaymentDialog : DialogBase
 		payment.Description = cbeDescriptions.Entry.Text;
 		payment.LocationId = location.Id;
 		payment.TurnoverTypeId = cboTurnoverType.GetSelectedValue<long>();
-		payment.TypeId = cboPaymentType.GetSelectedValue<long>();
+		payment.TypeId = (int) cboPaymentType.GetSelectedValue<long>();
 		payment.PaymentAccountId = cboPaymentAccount.GetSelectedValue<long>();
 		payment.Quantity = quantity;
 		// Must run after TurnoverTypeId is set, because the sign comes from the selected turnover

@@ -32,6 +32,8 @@ namespace Warehouse.Tests
 
 				Payment loaded = Payment.GetById (paid.Id);
 				Assert.Equal (("Rent of May", 1L, rent.Id), (loaded.Description, loaded.PaymentAccountId, loaded.TurnoverTypeId));
+				// a payment takes the sign of its turnover type's kind: out for an expense, in for an income
+				Assert.Equal ((-1, 1), (loaded.TurnoverType.DefaultPaymentSign, new CashbookType { BaseType = TurnoverType.IncomeSale }.DefaultPaymentSign));
 				var perAccount = PaymentAccountSummary.GetAll (true, false, false, false).OrderBy (s => s.PaymentAccountId).ToList ();
 				Assert.Equal (new [] { (1L, 80.0, 0.0, 80.0), (2L, 0.0, 20.0, -20.0) }, perAccount.Select (s => (s.PaymentAccountId, s.Income, s.Expense, s.Balance)));
 				Assert.Equal (new [] { "", "Rent" }, PaymentAccountSummary.GetAll (false, true, false, false).Select (s => s.TurnoverTypeName).OrderBy (n => n));
@@ -60,7 +62,7 @@ namespace Warehouse.Tests
 
 		/// <summary>
 		/// The money audit dialog stops at its layout's hidden name. The credit cash order and transfer dialogs
-		/// load their layouts, the counted-money panel and (the transfer) the payment types and accounts, then read 015's settings, which are left out of
+		/// and the cash book payment dialog load their layouts, the counted-money panel and the payment types and accounts, then read 015's settings, which are left out of
 		/// the add-ins' settings because loading them stops at a hidden string (LastTransformationSourceType):
 		/// there they stop.
 		/// </summary>
@@ -70,7 +72,7 @@ namespace Warehouse.Tests
 			Application.Init ();
 			using var business = new BusinessTests ();
 			BusinessTests.ConnectNewDatabase ("SQLite");
-			foreach (var (type, args) in new [] { ("CreditCashOrderDialog", new object [] { new CashBookEntry { Id = 7, Description = "Advance", Amount = 12.5 } }), ("Warehouse.AdvancedOperations.CashBookTransferDialog", new object [0]), ("NewMoneyAuditDialog", new object [0]) }) {
+			foreach (var (type, args) in new [] { ("CreditCashOrderDialog", new object [] { new CashBookEntry { Id = 7, Description = "Advance", Amount = 12.5 } }), ("Warehouse.AdvancedOperations.CashBookTransferDialog", new object [0]), ("NewMoneyAuditDialog", new object [0]), ("CashBookPaymentDialog", new object [0]) }) {
 				var error = Assert.Throws<TargetInvocationException> (() => Activator.CreateInstance (program.GetType (type), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null));
 				Assert.Contains (type + ".InitializeForm", error.InnerException.StackTrace);
 				// the money audit's layout is named by a hidden string, so it stops before its layout

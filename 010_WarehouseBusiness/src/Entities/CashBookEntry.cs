@@ -67,27 +67,31 @@ namespace Warehouse.Business.Entities
 			set { Sign = value == TurnoverDirection.Income || value == TurnoverDirection.Credit ? 1 : -1; }
 		}
 
-		public CashBookEntry CommitChanges ()
+		/// <summary>+1 for money of an income kind, -1 for any other; null for the documents' kinds, which keep their direction.</summary>
+		public static int? GetSign (TurnoverType type)
 		{
-			switch (TurnoverType) {
+			switch (type) {
 			// the turnovers of the documents that may take money in or out keep their direction
 			case TurnoverType.RetailTrade:
 			case TurnoverType.CreditNote:
 			case TurnoverType.DebitNote:
 			case TurnoverType.PurchaseReturn:
-				break;
+				return null;
 			case TurnoverType.Income:
 			case TurnoverType.IncomeSale:
 			case TurnoverType.IncomeDeposit:
 			case TurnoverType.Sale:
 			case TurnoverType.ReservationAdvance:
 			case TurnoverType.SaleTip:
-				Sign = 1;
-				break;
+				return 1;
 			default:
-				Sign = -1;
-				break;
+				return -1;
 			}
+		}
+
+		public CashBookEntry CommitChanges ()
+		{
+			Sign = GetSign (TurnoverType) ?? Sign;
 			table.Save (this);
 			return this;
 		}

@@ -98,6 +98,9 @@ namespace Warehouse.Business.Entities
             return BusinessDomain.DataAccessProvider.GetAllCashbookTypes<CashbookType>();
         }
 
+        /// <summary>The sign a payment of this type takes: +1 for money in, -1 for money out.</summary>
+        public int DefaultPaymentSign => CashBookEntry.GetSign(BaseType) ?? 1;
+
         public static CashbookType GetById(long cashbookTypeId)
         {
             CashbookType obj = BusinessDomain.DataAccessProvider.GetCashbookTypesById<CashbookType>(cashbookTypeId);

@@ -87,6 +87,14 @@ namespace Warehouse.Business.Entities
 		}
 
 		/// <summary>The partners a text box suggests as the user types.</summary>
+		/// <summary>The partner the logged-in user is locked to; false when the user is locked to none.</summary>
+		public static bool TryGetLocked (out Partner partner)
+		{
+			long id = BusinessDomain.LoggedUser?.LockedPartnerId ?? 0;
+			partner = id > 0 ? Cache.GetById (id) : null;
+			return partner != null;
+		}
+
 		public static IManageableListModel<Partner> GetForAutoComplete ()
 		{
 			return new BindingListModel<Partner> (GetAll ());

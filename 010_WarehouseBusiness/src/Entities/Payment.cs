@@ -31,6 +31,8 @@ namespace Warehouse.Business.Entities
 		TransferCashBook = Paid,
 		/// <summary>The difference a count of an account's money found (the cash book's money audits).</summary>
 		MoneyAudit = Paid,
+		/// <summary>Money paid in or out of the cash book by hand (the cash book's payments).</summary>
+		AdHoc = Paid,
 		Regular = Paid
 	}
 
@@ -75,6 +77,8 @@ namespace Warehouse.Business.Entities
 		public long PaymentAccountId { get; set; }
 		/// <summary>The turnover type (cashbooktypes) the money is booked under; 0 for none.</summary>
 		public long TurnoverTypeId { get; set; }
+		/// <summary>The turnover type of <see cref="TurnoverTypeId"/>; null for none.</summary>
+		public CashbookType TurnoverType => CashbookType.Cache.GetById (TurnoverTypeId);
 		/// <summary>The currency the amount was paid in, and its rate to the base currency then.</summary>
 		public long CurrencyId { get; set; } = 1;
 		public double CurrencyRate { get; set; } = 1;
