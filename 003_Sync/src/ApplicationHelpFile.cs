@@ -4,4 +4,5 @@
 internal static class ApplicationHelpFile
 {
 	public const string WelcomeForm = "WelcomeDialog.html";
+	public const string ReceiveReceiptForm = "ReceiveReceiptForm.html";
 }

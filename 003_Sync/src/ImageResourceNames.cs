@@ -8,4 +8,5 @@ internal static class ImageResourceNames
 	public const string ButtonOK = "ok.png";
 	public const string ButtonCancel = "cancel.png";
 	public const string DocumentManufacture = "document-manufacture.png";
+	public const string DocumentReceive = "document-receive.png";
 }

@@ -11,7 +11,6 @@ using Warehouse.Component;
 using Warehouse.Business.Operations;
 using Warehouse.Business.Exchange;
 using Warehouse.Licensing;
-using Warehouse.Business.Sales;
 using Warehouse.Business.BarcodeGenerators;
 using Warehouse.Sync.Common.MetroMars;
 

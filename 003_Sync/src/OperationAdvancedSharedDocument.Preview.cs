@@ -9,7 +9,6 @@ using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.Forms.Operations;
 using Warehouse.Presentation.Preview;
 using Warehouse.Sync.Common.MetroMars;
 

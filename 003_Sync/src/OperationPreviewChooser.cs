@@ -83,7 +83,7 @@ internal abstract class OperationPreviewChooser<T> : Choose<T>
 				this.preview.LoadOperation(base.SelectedItem);
 			}
 		};
-		this.grid.Model = new BindingListModel();
+		this.grid.Model = new BindingListModel<T>(new T[0]);
 		// The preview must be built before the toggle is restored, because RebuildPreview decides
 		// whether the button is visible.
 		this.RebuildPreview();
@@ -132,7 +132,7 @@ internal abstract class OperationPreviewChooser<T> : Choose<T>
 		}
 		// When loading fails the grid gets an empty list and the dialog is cancelled on the next
 		// main-loop pass, not during GetEntities.
-		this.entities = new BindingListModel<T>();
+		this.entities = new BindingListModel<T>(new T[0]);
 		GLib.Timeout.Add(0U, new GLib.TimeoutHandler(this.CancelDialog));
 	}
 

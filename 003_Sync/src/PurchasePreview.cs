@@ -26,7 +26,7 @@ internal sealed class PurchasePreview : AsyncPreviewOperation<Purchase, Purchase
     /// <summary>
     /// Intended to do additional operations with the remote updated object
     /// </summary>
-    protected override void DoAdditionalInitialization(MetroMarsInvoice receivedInvoice)
+    protected override void PreviewBaseForm_ShownHandler(MetroMarsInvoice receivedInvoice)
     {
         // A missing invoice leaves nothing to preview, so the operation is cleared and no details
         // are loaded.

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Gtk;
 using Warehouse.Business;
+using DateRanges = Warehouse.Business.Reporting.FilterDateRange.DateRanges;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Component;
@@ -184,7 +185,7 @@ internal sealed partial class RsGeWaybillChooseDialog : OperationPreviewChooser<
                     : new Column(Translator.GetString(StringResources.GetString(-1678075824)), new CellText(StringResources.GetString(-1678075840)), 0.10, StringResources.GetString(-1678075840)) {MinWidth = 70}
                 ,
                 new Column(Translator.GetString(StringResources.GetString(-1678075855)),
-	                new CellTextCurrency(StringResources.GetString(-1678075855), _clientSale ? PriceType.SellPrice : PriceType.BuyPrice),
+	                new CellTextCurrency(StringResources.GetString(-1678075855), _clientSale ? PriceType.Sale : PriceType.Purchase),
 	                0.10, StringResources.GetString(-1678075855))
 	                {MinWidth = 70},
 				new Column(Translator.GetString(StringResources.GetString(-1678074930)),
@@ -262,7 +263,7 @@ internal sealed partial class RsGeWaybillChooseDialog : OperationPreviewChooser<
 			DataFilter filterDate = null;
 			DataQuery queryDescriptor = null;
 			// A saved query keeps the date range as its second filter, after the base filter.
-			if (DocumentQueryState.TryGetByClass(queryStateKey, ref queryDescriptor))
+			if (DocumentQueryState.TryGetByClass(queryStateKey, out queryDescriptor))
 			{
                 filterDate = queryDescriptor.Filters.Count > 1 ? queryDescriptor.Filters[1] : null;
 			}

@@ -174,10 +174,9 @@ sealed class RsGeWaybillImporter2 : IDataImporter
     /// </summary>
     public void Import( ImportSettings settings, out object[] exportedData )
     {
-        LicenseChecker licenseManager = new LicenseChecker();
-        if( licenseManager.bas( false ) == null )
+        if( WarehouseLicenseConsumer.GetInstance().Status == LicenseConsumerStatus.NoLicense )
         {
-            throw new LicenseLimitationException( String.Format( Translator.GetString( StringResources.GetString( -1678094783 ) ), DataHelper.ProductName ) + LicenseChecker.baf() );
+            throw new LicenseLimitationException( String.Format( Translator.GetString( StringResources.GetString( -1678094783 ) ), DataHelper.ProductName ) + Warehouse.Licensing.LicenseHelper.GetLicenseLimitationWarningAddon() );
         }
 
         exportedData = new object[ 0 ];
@@ -267,7 +266,7 @@ sealed class RsGeWaybillImporter2 : IDataImporter
             Price = RsGeWaybillImporter2.GetImportPrice( w ),
             Quantity = (double)w.Quantity,
             MUnit = w.ItemUnit,
-            VATGroupName = VATGroup.Cache.GetByCode( w.TaxCode, OperationType.Any )?.Name ?? VATGroup.Cache.GetById( VATGroup.DefaultId )?.Name ?? string.Empty
+            VATGroupName = VATGroup.Cache.GetByCode( w.TaxCode, OperationType.Any )?.Name ?? VATGroup.Cache.GetById( VATGroup.DefaultVATGroupId )?.Name ?? string.Empty
         } ).Cast<object>().ToArray();
 
         // Without a waybill number the note and the waybill id property are left unchanged.
@@ -312,10 +311,10 @@ sealed class RsGeWaybillImporter2 : IDataImporter
 		else
 		{
 			// Otherwise, VAT is substracted from import price,to get VAT-free value.
-			VATGroup vatGroup = VATGroup.Cache.GetById( VATGroup.DefaultId );
+			VATGroup vatGroup = VATGroup.Cache.GetById( VATGroup.DefaultVATGroupId );
 
 			// Removes the default group's VAT, e.g. 118 at 18% gives 118 * 100 / 118 = 100.
-			return (double)itemPrice * 100 / ( 100 + vatGroup.TotalVatValue );
+			return (double)itemPrice * 100 / ( 100 + vatGroup.VatValue );
 		}
 	}
 

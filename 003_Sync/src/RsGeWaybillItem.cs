@@ -10,8 +10,8 @@ sealed class RsGeWaybillItem : PriceInOperationDetail
 
 	public RsGeWaybillItem(Warehouse.Sync.Common.RsGe.RsGeWaybillDetailDescription description)
 	{
-		itemName = description.ItemName;
-		mUnitName = description.ItemUnit;
+		ItemName = description.ItemName;
+		MUnitName = description.ItemUnit;
 		quantity = (double)description.Quantity;
 		// Unit price is total divided by quantity, e.g. 30 / 4 = 7.5; with zero quantity the
 		// listed price is used to avoid dividing by zero.

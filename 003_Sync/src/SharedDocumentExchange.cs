@@ -180,15 +180,15 @@ internal sealed class SharedDocumentExchange : IDataImporter, IDataExchanger
 	/// </summary>
 	public void Import(ImportSettings settings, out object[] data)
 	{
-		if (new LicenseChecker().GetActiveLicense(false) == null)
+		if (WarehouseLicenseConsumer.GetInstance().Status == LicenseConsumerStatus.NoLicense)
 		{
-			throw new LicenseLimitationException(string.Format(Translator.GetString(StringResources.GetString(-1678066956), null), DataHelper.ProductName) + LicenseChecker.GetLimitationDetails());
+			throw new LicenseLimitationException(string.Format(Translator.GetString(StringResources.GetString(-1678066956), null), DataHelper.ProductName) + Warehouse.Licensing.LicenseHelper.GetLicenseLimitationWarningAddon());
 		}
 		// Set before any early return so callers always get a non-null, possibly empty, array.
 		data = Array.Empty<object>();
 		// When the service is off or unconfigured, the user may only be offered to open the
 		// manager; nothing is imported either way.
-		if (!ServiceHelper.CheckServiceEnabled(ServiceType.HoReCa) || !ServiceHelper.CheckServiceConfigured(ServiceType.HoReCa))
+		if (!ServiceHelper.CheckServiceEnabled(ServiceType.AiDocumentImporter) || !ServiceHelper.CheckServiceConfigured(ServiceType.AiDocumentImporter))
 		{
 			using (MessageOkCancel messageOkCancel = new MessageOkCancel(Translator.GetString(StringResources.GetString(-1678067088), null), StringResources.GetString(-1678074680), Translator.GetString(StringResources.GetString(-1678067042), null), StringResources.GetString(-1678077371)))
 			{

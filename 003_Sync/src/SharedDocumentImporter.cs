@@ -111,12 +111,12 @@ internal sealed class SharedDocumentImporter : IDataImporter, IDataExchanger
 	{
 		// Import is refused without a license check result, with a message naming the required
 		// editions.
-		if (new LicenseChecker().Check(false) == null)
+		if (WarehouseLicenseConsumer.GetInstance().Status == LicenseConsumerStatus.NoLicense)
 		{
 			throw new LicenseLimitationException(
 				string.Format(Translator.GetString("{0} Professional, Analytics or Enterprise"),
 					Warehouse.Data.DataHelper.ProductName) +
-				LicenseChecker.GetPurchaseMessageFull());
+				Warehouse.Licensing.LicenseHelper.GetLicenseLimitationWarningAddon());
 		}
 		
 		// Set before any early return so the out parameter is never null for the caller.

@@ -73,7 +73,7 @@ internal sealed class SharedDocumentsDialog : OperationPreviewChooser<SharedDocu
             new Column(Translator.GetString("Date"), new CellTextDate("Date"), 0.1) { MinWidth = 70 },
             new Column(Translator.GetString("Partner name"), new CellText("PartnerName"), 0.5) { MinWidth = 70 },
             new Column(Translator.GetString("City"), new CellText("City"), 0.5) { MinWidth = 70 },
-            new Column(Translator.GetString("Total"), new CellTextCurrency(BusinessDomain.AppConfiguration.VATIncluded ? "TotalWithoutVAT" : "Total", PriceType.RetailTotal), 0.1) { MinWidth = 70 },
+            new Column(Translator.GetString("Total"), new CellTextCurrency(BusinessDomain.AppConfiguration.VATIncluded ? "TotalWithoutVAT" : "Total", PriceType.SaleTotal), 0.1) { MinWidth = 70 },
         };
     }
 
@@ -84,7 +84,7 @@ internal sealed class SharedDocumentsDialog : OperationPreviewChooser<SharedDocu
     protected override bool LoadEntities(EventHandler authProcessRefresher)
     {
         var operation = new ServiceResponse();
-        operation.Execute(operation.CreateClient().GetSharedDocuments, null, true);
+        operation.Execute(operation.CreateClient().GetAllSharedDocuments, null, true);
 
         string? error = operation.ExtractErrorMessage();
         if (operation.GetResult() == null || operation.HasFailed() || error != null)

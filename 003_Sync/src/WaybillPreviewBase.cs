@@ -84,7 +84,7 @@ internal abstract class WaybillPreviewBase<OperationStaff, OperationStaffDetail>
     }
     protected override void InitializeSalePriceColumn(ColumnController columnController)
     {
-        var cellTextCurrency = new CellTextCurrency("SalePrice", PriceType.BasePriceSale);
+        var cellTextCurrency = new CellTextCurrency("SalePrice", PriceType.Sale);
         colSalePrice = new Column(Translator.GetString("Sale price"), cellTextCurrency, 0.1) { MinWidth = 70 };
         columnController.Add(colSalePrice);
     }
@@ -134,7 +134,7 @@ internal sealed class WaybillOperationPreview : WaybillPreviewBase<WaybillOperat
     {
         // Shows the waybill's own Price field with price type Zero, rather than the base sale
         // price the base class uses.
-        var cellTextCurrency = new CellTextCurrency("Price", PriceType.Zero);
+        var cellTextCurrency = new CellTextCurrency("Price", PriceType.Sale);
         colSalePrice = new Column(Translator.GetString("Sale price"), cellTextCurrency, 0.1) { MinWidth = 70 };
         columnController.Add(colSalePrice);
     }

@@ -6,7 +6,7 @@ using RsGeWaybillDescription = Warehouse.Sync.Common.RsGe.RsGeWaybillDescription
 
 internal sealed class WaybillPreviewOperation : WaybillPreviewBase<WaybillOperation2, RsGeWaybillItem>
 {
-	protected override void InitializePreview (RsGeWaybillDescription ws_operation)
+	protected override void LoadWaybillOperation (RsGeWaybillDescription ws_operation)
 	{
 		// A null description leaves no operation to preview; otherwise details are forced before
 		// the operation is built from them.

@@ -15,8 +15,8 @@ internal sealed class WaybillPriceOutDetail : PriceOutOperationDetail
 	/// </summary>
 	public WaybillPriceOutDetail (RsGeWaybillDetailDescription descriptor)
 	{
-		itemName = descriptor.ItemName;
-		mUnitName = descriptor.ItemUnit;
+		ItemName = descriptor.ItemName;
+		MUnitName = descriptor.ItemUnit;
 		quantity = (double)descriptor.Quantity;
 		PriceOut = (double)(descriptor.Quantity != 0 ? descriptor.Total / descriptor.Quantity : descriptor.Price);
 	}

@@ -27,6 +27,9 @@ namespace Warehouse.Business
         /// <summary>The importer that brings the entity's data (a suggestion's automatic import); null = the one the user chooses.</summary>
         public Exchange.IDataImporter Importer { get; set; }
 
+        /// <summary>The page that asks for the import (an operation's page, whose partner and date an importer may set); null = none.</summary>
+        public object Sender { get; set; }
+
         /// <summary>The id, on the outside service, of the one document or entity to import; null = the user chooses.</summary>
         public object ImportEntityId { get; set; }
 

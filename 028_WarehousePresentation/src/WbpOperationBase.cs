@@ -1,6 +1,9 @@
 using System;
 using Warehouse.Business.Operations;
 using System.Linq;
+using System.Collections.Generic;
+using Warehouse.Business.Exchange;
+using Warehouse.Business.Licensing;
 using Gtk;
 using Item = Warehouse.Business.Entities.Item;
 using Warehouse.Business.Entities;
@@ -32,6 +35,16 @@ namespace Warehouse.Presentation
 
 		/// <summary>Takes the partner, location, user, date, note and lines of another operation (one the page is made from).</summary>
 		public virtual void LoadOperation (Operation source)
+		{
+		}
+
+		/// <summary>Sets the operation's partner (an importer that brings its document's partner).</summary>
+		public virtual void SetPartner (Partner partner)
+		{
+		}
+
+		/// <summary>Sets the operation's date (an importer that brings its document's date).</summary>
+		public virtual void SetDate (DateTime date)
 		{
 		}
 
@@ -280,7 +293,12 @@ namespace Warehouse.Presentation
 				SetUserName (user.Id);
 		}
 
-		protected void SetDate (DateTime date)
+		public override void SetPartner (Partner partner)
+		{
+			SetPartnerName (partner?.Id);
+		}
+
+		public override void SetDate (DateTime date)
 		{
 			operation.Date = date;
 			txtDate.Text = BusinessDomain.GetFormattedDate (date);
@@ -530,12 +548,82 @@ namespace Warehouse.Presentation
 			SetOperationTotal ();
 		}
 
-		/// <summary>Adds the lines read from a file the user chooses before the empty last line.</summary>
+		/// <summary>
+		/// Adds, before the empty last line, the lines read from a file the user chooses or, where
+		/// importers of an operation's lines from an outside service are available (a waybill, an
+		/// invoice, a shared document), from the one the user picks.
+		/// </summary>
 		void btnImport_Clicked (object sender, EventArgs e)
 		{
 			CurrentColumnEvaluate ();
-			FormHelper.ImportData<TDetail> (null, (o, args) => operation.Details.Insert (Math.Max (operation.Details.Count - 1, 0), args.Entity), new ImportSettings ());
+			if (!ChooseImportService (out IDataImporter service))
+				return;
+			if (service == null)
+				FormHelper.ImportData<TDetail> (null, (o, args) => operation.Details.Insert (Math.Max (operation.Details.Count - 1, 0), args.Entity), new ImportSettings ());
+			else
+				ImportLines (service);
 			SetOperationTotal ();
+		}
+
+		/// <summary>The service importer the user picks, null for a file (the only choice when no service importer is available); false when the user cancels.</summary>
+		bool ChooseImportService (out IDataImporter service)
+		{
+			service = null;
+			IDataImporter [] services = BusinessDomain.DataImporters.Where (i => !i.UsesFile && i.SupportsType (typeof (OperationImportDescription)) && IsAvailable (i)).ToArray ();
+			if (services.Length == 0)
+				return true;
+
+			using (var dialog = new MessageComboBox (Translator.GetString ("Import"), null, Translator.GetString ("Import from:"))) {
+				dialog.ComboBox.Load (new [] { new KeyValuePair<int, string> (-1, Translator.GetString ("File")) }
+					.Concat (services.Select ((s, i) => new KeyValuePair<int, string> (i, s.ExchangeType))), "Key", "Value", -1);
+				if (dialog.Run () != ResponseType.Ok)
+					return false;
+				int chosen = dialog.ComboBox.GetSelectedValue<int> ();
+				service = chosen < 0 ? null : services [chosen];
+				return true;
+			}
+		}
+
+		/// <summary>Whether the importer is offered; one whose add-in fails to tell is logged and left out, as the host does with an add-in's failure.</summary>
+		static bool IsAvailable (IDataImporter importer)
+		{
+			try {
+				return importer.IsAvailable;
+			} catch (Exception ex) {
+				ex.LogException ();
+				return false;
+			}
+		}
+
+		/// <summary>The lines the importer brings into the operation, each by its item's barcode, code or name (an item none has is made), with its quantity, price, discount and lot.</summary>
+		void ImportLines (IDataImporter importer)
+		{
+			object [] lines;
+			try {
+				importer.Import (new ImportSettings (operation) { Sender = this }, out lines);
+			} catch (LicenseLimitationException ex) {
+				MessageError.ShowDialog (ex.Message, ErrorSeverity.Warning);
+				return;
+			}
+			foreach (OperationImportDescription line in lines.OfType<OperationImportDescription> ()) {
+				Item item = (string.IsNullOrWhiteSpace (line.Barcode) ? null : Item.GetByBarCode (line.Barcode)) ??
+					(string.IsNullOrWhiteSpace (line.Code) ? null : Item.GetByCode (line.Code)) ?? Item.GetByName (line.ItemName) ??
+					new Item { Name = line.ItemName ?? string.Empty, Code = line.Code ?? string.Empty, BarCode = line.Barcode ?? string.Empty, MUnit = line.MUnit ?? string.Empty,
+						VatGroupId = VATGroup.GetAll ().FirstOrDefault (g => g.Name == line.VATGroupName)?.Id ?? VATGroup.DefaultVATGroupId }.CommitChanges ();
+				var detail = new TDetail ();
+				detail.ItemEvaluate (item);
+				detail.Quantity = line.Quantity;
+				detail.Discount = line.Discount;
+				if (line.Price != null && detail.GetUsePriceIn ())
+					detail.OriginalPriceInEvaluate (line.Price.Value, operation);
+				else if (line.Price != null)
+					detail.PriceOut = line.Price.Value;
+				if (!string.IsNullOrEmpty (line.Lot))
+					detail.Lot = line.Lot;
+				if (line.ExpirationDate > DateTime.MinValue)
+					detail.ExpirationDate = line.ExpirationDate;
+				operation.Details.Insert (Math.Max (operation.Details.Count - 1, 0), detail);
+			}
 		}
 
 		protected void BindGrid ()

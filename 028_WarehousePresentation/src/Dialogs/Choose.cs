@@ -29,6 +29,11 @@ namespace Warehouse.Presentation.Dialogs
 		protected Label lblGridHeight;
 		protected ListView grid;
 		protected VBox vbxAdditionalButtons;
+		protected Alignment algAdditionalButtons;
+		/// <summary>The pane beside the grid where a chooser shows a preview of the focused entity (hidden at first), and the box the preview goes in.</summary>
+		protected Alignment algPreview;
+		protected Alignment algPreviewWidget;
+		protected bool disposed;
 		protected Button btnOK;
 		protected Button btnCancel;
 		protected ReportFilterDateRange reportFilterDateRange;
@@ -86,14 +91,19 @@ namespace Warehouse.Presentation.Dialogs
 			tblGrid.Attach (lblGridHeight, 0, 1, 1, 2, AttachOptions.Shrink, AttachOptions.Fill, 0, 0);
 			tblGrid.Attach (grid, 1, 2, 1, 2, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Expand | AttachOptions.Fill, 0, 0);
 			vbxAdditionalButtons = new VBox (false, 4);
+			algAdditionalButtons = new Alignment (0, 0, 1, 1) { vbxAdditionalButtons };
+			algPreviewWidget = new Alignment (0, 0, 1, 1);
+			algPreview = new Alignment (0, 0, 1, 1) { algPreviewWidget };
 			var hboGrid = new HBox (false, 6);
 			hboGrid.PackStart (tblGrid, true, true, 0);
-			hboGrid.PackStart (vbxAdditionalButtons, false, false, 0);
+			hboGrid.PackStart (algPreview, true, true, 0);
+			hboGrid.PackStart (algAdditionalButtons, false, false, 0);
 
 			dlgChoose.VBox.Spacing = 6;
 			dlgChoose.VBox.PackStart (hboTop, false, true, 0);
 			dlgChoose.VBox.PackStart (hboGrid, true, true, 0);
 			dlgChoose.VBox.ShowAll ();
+			algPreview.Hide ();
 			btnCancel = AddButton (dlgChoose.ActionArea, "btnCancel", btnCancel_Clicked);
 			btnOK = AddButton (dlgChoose.ActionArea, "btnOK", btnOK_Clicked);
 			dlgChoose.ActionArea.ShowAll ();
@@ -124,6 +134,8 @@ namespace Warehouse.Presentation.Dialogs
 
 			if (DocumentQueryState.TryGetByClass (queryStateKey, out DataQuery last) && last.Filters.Count > 0)
 				reportFilterDateRange.SetDataFilter (last.Filters [0]);
+			else if (GetDefaultDateRangeFilter () is DataFilter byDefault)
+				reportFilterDateRange.SetDataFilter (byDefault);
 			tableFilter.Attach (reportFilterDateRange.Label, 0, 1, 1, 2, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
 			tableFilter.Attach (reportFilterDateRange.EntryWidget, 1, 3, 1, 2, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
 			reportFilterDateRange.FilterChanged += OnReportFilterDateRangeOnFilterChanged;
@@ -136,6 +148,12 @@ namespace Warehouse.Presentation.Dialogs
 			btnClear.SetChildLabelText (Translator.GetString ("Clear"));
 			btnOK.SetChildLabelText (Translator.GetString ("OK"));
 			btnCancel.SetChildLabelText (Translator.GetString ("Cancel"));
+		}
+
+		/// <summary>The date range a chooser starts with when no last query is kept; null for none.</summary>
+		protected virtual DataFilter GetDefaultDateRangeFilter ()
+		{
+			return null;
 		}
 
 		/// <summary>The filter of the entities' dates; null where they are not dated.</summary>
@@ -197,6 +215,12 @@ namespace Warehouse.Presentation.Dialogs
 		{
 			if (SelectedObjects.Count > 0)
 				dlgChoose.Respond (ResponseType.Ok);
+		}
+
+		public override void Dispose ()
+		{
+			disposed = true;
+			base.Dispose ();
 		}
 
 		/// <summary>Closes the dialog as cancelled; false, so that it runs once from a timeout.</summary>

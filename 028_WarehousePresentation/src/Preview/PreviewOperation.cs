@@ -44,22 +44,35 @@ namespace Warehouse.Presentation.Preview
 		readonly HBox hboSrcLocation = new HBox (false, 4);
 		readonly HBox hboDstLocation = new HBox (false, 4);
 
+		/// <summary>Where a preview that loads its operation in the background shows that it is loading.</summary>
+		protected readonly Alignment algLoading = new Alignment (0.5f, 0.5f, 0, 0);
+		/// <summary>The partner, location and user rows above the details.</summary>
+		protected readonly Alignment algTop = new Alignment (0, 0, 1, 1);
+		/// <summary>The details' grid and the total below it.</summary>
+		protected readonly VBox vboDetails = new VBox (false, 4);
+		readonly VBox vboTop = new VBox (false, 4);
+
 		protected PreviewOperation ()
 		{
 			Spacing = 4;
+			PackStart (algLoading, false, false, 0);
+			algTop.Add (vboTop);
+			PackStart (algTop, false, false, 0);
 			AddRow (hboPartner, Translator.GetString ("Partner:"), lblPartnerValue);
 			AddRow (hboSrcLocation, Translator.GetString ("Location:"), lblSrcLocationValue);
 			AddRow (hboDstLocation, Translator.GetString ("To location:"), lblDstLocationValue);
 			AddRow (new HBox (false, 4), Translator.GetString ("User:"), lblUserValue);
 			var scroll = new ScrolledWindow { grid };
-			PackStart (scroll, true, true, 0);
+			vboDetails.PackStart (scroll, true, true, 0);
 			lblBigTotal.Text = Translator.GetString ("Total:");
 			var hboTotal = new HBox (false, 4);
 			hboTotal.PackEnd (lblBigTotalValue, false, false, 0);
 			hboTotal.PackEnd (lblBigTotal, false, false, 0);
-			PackStart (hboTotal, false, false, 0);
+			vboDetails.PackStart (hboTotal, false, false, 0);
+			PackStart (vboDetails, true, true, 0);
 			DstLocationVisible = false;
 			ShowAll ();
+			algLoading.Hide ();
 			hboDstLocation.NoShowAll = true;
 		}
 
@@ -67,7 +80,7 @@ namespace Warehouse.Presentation.Preview
 		{
 			row.PackStart (new Label (label), false, false, 0);
 			row.PackStart (value, false, false, 0);
-			PackStart (row, false, false, 0);
+			vboTop.PackStart (row, false, false, 0);
 		}
 
 		public bool PartnerVisible
