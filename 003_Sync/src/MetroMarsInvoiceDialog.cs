@@ -291,7 +291,7 @@ internal sealed partial class MetroMarsInvoiceDialog : OperationPreviewChooser<M
 				// The handler is detached while the narrowed range is written back, so that
 				// updating the filter control does not raise its own change handling.
 				reportFilterDateRange.FilterChanged -= OnReportFilterDateRangeOnFilterChanged;
-				reportFilterDateRange.SetFilter(fromDate.Value, toDate.Value, DateRanges.None);
+				reportFilterDateRange.SetDataFilter(new DataFilter { Values = new object[] { fromDate.Value, toDate.Value, DateRanges.None } });
 				reportFilterDateRange.FilterChanged += OnReportFilterDateRangeOnFilterChanged;
 				MessageError.ShowDialog(
 					string.Format(Translator.GetString("dateRangeLimited"),
@@ -318,8 +318,8 @@ internal sealed partial class MetroMarsInvoiceDialog : OperationPreviewChooser<M
 			if (this._invoices.TryGetValue(invoice.Id, out CacheEntry status) && status.GetOperation() != null)
 			{
 				SourceItemId result = new SourceItemId(DbTable.Operation);
-				result.Add(ColumnNames.OperationType, status.GetOperation().OperationType);
-				result.Add(ColumnNames.OperationId, status.GetOperation().Id);
+				result.Add(DataField.OperationType, status.GetOperation().OperationType);
+				result.Add(DataField.OperationId, status.GetOperation().Id);
 				return result;
 			}
 

@@ -77,7 +77,7 @@ sealed class MetroMarsInvoiceImporter : IDataImporter, IDataExchanger
 		// Only a professional license may import; otherwise the user sees the limitation text plus
 		// the welcome message.
 		if (new LicenseChecker().GetProfessional(false) == null)
-			throw new LicenseLimitationException(string.Format(Translator.GetString("METROMARS_LIMITATION"), DataHelper.ProductName) + LicenseChecker.GetWelcome());
+			throw new LicenseLimitationException(string.Format(Translator.GetString("METROMARS_LIMITATION"), DataHelper.ProductName) + Warehouse.Licensing.LicenseHelper.GetLicenseLimitationWarningAddon());
 
 		// Set before any early return so the out parameter is assigned and cancelled or empty
 		// imports yield zero rows.

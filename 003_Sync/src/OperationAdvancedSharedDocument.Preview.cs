@@ -104,7 +104,7 @@ internal abstract class AsyncPreviewOperation<T, T0> : PreviewOperation<T, T0>
 		{
             // Errors are shown on the UI thread since this may run in the background; the
             // unchanged local invoice is returned.
-            ComponentHelper.Invoke(() => MessageError.ShowDialog(Translator.GetString("Failed to get invoice from cloud"), severity: Warehouse.Data.ErrorSeverity.Error, exception: ex));
+            ComponentHelper.Invoke(() => MessageError.ShowDialog(Translator.GetString("Failed to get invoice from cloud"), severity: Warehouse.Data.ErrorSeverity.Error, ex: ex));
          	return localInvoice;
 		}
 	}

@@ -57,7 +57,7 @@ internal sealed class PurchasePreview : AsyncPreviewOperation<Purchase, Purchase
                 ItemName = invoiceDetail.ItemName,
                 Quantity = (double)invoiceDetail.Quantity,
                 PriceIn = (double)invoiceDetail.UnitPrice,
-                VatPercent = (double)invoiceDetail.TaxRate,
+                VATIn = (double)(invoiceDetail.UnitPrice * invoiceDetail.TaxRate / 100),
                 MUnitName = invoiceDetail.MeasureUnit
             });
     }

@@ -614,6 +614,7 @@ namespace Warehouse.Presentation
 				detail.ItemEvaluate (item);
 				detail.Quantity = line.Quantity;
 				detail.Discount = line.Discount;
+				detail.ImportInfo = new OperationDetailImportInfo { SourceItemCode = line.Code, SourceItemBarcode = line.Barcode };
 				if (line.Price != null && detail.GetUsePriceIn ())
 					detail.OriginalPriceInEvaluate (line.Price.Value, operation);
 				else if (line.Price != null)

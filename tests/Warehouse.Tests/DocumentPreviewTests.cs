@@ -81,6 +81,7 @@ namespace Warehouse.Tests
 		[Theory]
 		[InlineData ("RsGeWaybillChooseDialog")]
 		[InlineData ("SharedDocumentsDialog")]
+		[InlineData ("MetroMarsInvoiceDialog")]
 		public void TheChooserStopsAtItsHiddenStrings (string chooser)
 		{
 			var error = Assert.Throws<TargetInvocationException> (() => System.Activator.CreateInstance (warehouse.GetType (chooser), new Purchase ()));

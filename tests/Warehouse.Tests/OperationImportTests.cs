@@ -58,6 +58,7 @@ namespace Warehouse.Tests
 		[Theory]
 		[InlineData ("SharedDocumentImporter")]
 		[InlineData ("RsGeWaybillImporter2")]
+		[InlineData ("MetroMarsInvoiceImporter")]
 		public void TheServiceImportIsRefusedUnlicensedBeforeItsChooser (string importerClass) => BusinessServicesTests.Run ("SQLite", provider => {
 			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "operation-import-addins"));
 			var importer = BusinessDomain.DataImporters.Single (i => i.GetType ().Name == importerClass);

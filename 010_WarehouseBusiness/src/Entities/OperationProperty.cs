@@ -28,6 +28,8 @@ namespace Warehouse.Business.Entities
 
 		/// <summary>The keys a note keeps the number and date of the document it refers to under.</summary>
 		public const string PropertyReferenceNumber = "ReferenceNumber";
+		/// <summary>The key of an outside service's invoice (a METRO invoice) that the operation was imported from.</summary>
+		public const string CONNECTOR_INVOICE_ID = "ConnectorInvoiceId";
 		public const string PropertyReferenceDate = "ReferenceDate";
 
 		/// <summary>The keys a sale to be sent to an outside system is marked under: pending (its value the

@@ -639,6 +639,13 @@ namespace Warehouse.Business.Operations
 		/// <summary>Whether the details were read.</summary>
 		protected bool detailsLoaded;
 
+		/// <summary>Whether the details were read; an operation built with its lines in memory (a preview's) sets it, so they are not read.</summary>
+		public bool DetailsLoaded
+		{
+			get => detailsLoaded;
+			set => detailsLoaded = value;
+		}
+
 		public override void LoadDetails ()
 		{
 			LoadDetailsInternal (false);

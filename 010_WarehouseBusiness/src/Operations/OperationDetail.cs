@@ -233,6 +233,9 @@ namespace Warehouse.Business.Operations
 			set { mUnitName = value; }
 		}
 
+		/// <summary>The source document's item code and barcode of a line imported from an outside service; null for a line typed.</summary>
+		public OperationDetailImportInfo ImportInfo { get; set; }
+
 		public string ItemCode
 		{
 			get { return itemCode ?? Item?.Code; }
