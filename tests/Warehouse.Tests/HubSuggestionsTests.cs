@@ -48,5 +48,15 @@ namespace Warehouse.Tests
 			Assert.False (lookup.CheckAvailableForProperty ("TaxNumber", SuggestionEntityType.Partner));
 			Assert.Contains ("StringResources", Assert.ThrowsAny<Exception> (() => lookup.CheckAvailableForProperty ("TaxNumber", SuggestionEntityType.Client)).StackTrace);
 		}
+
+		[Fact]
+		public void ThePartnerLookupByCodeIsOfferedForAMostlyDigitsTextAndWithoutAReplicaAddsNoEntry ()
+		{
+			SuggestionProvider lookup = BusinessDomain.SuggestionProviders.Single (p => p.GetType ().Name == "FindMissingPartnerSuggestion");
+			Assert.True (lookup.CheckAvailableFor ("BG204567890", null, SuggestionEntityType.Partner));
+			Assert.False (lookup.CheckAvailableFor ("Trade Ltd 5", null, SuggestionEntityType.Partner));
+			Assert.False (lookup.CheckAvailableFor ("204567890", null, SuggestionEntityType.Item));
+			Assert.DoesNotContain (lookup.GetSuggestions ("204567890", null, null, Warehouse.Data.OperationType.Purchase, Warehouse.Business.Entities.PriceGroup.RetailPrice), e => e.OnAutoImport != null);
+		}
 	}
 }
