@@ -1,7 +1,5 @@
-using System.Linq;
+using System.Collections.Generic;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Operations;
-using Warehouse.Component;
 
 /// <summary>
 /// The chooser's check thread: finds, for each invoice the grid has drawn, the local operation
@@ -12,39 +10,13 @@ internal sealed partial class MetroMarsInvoiceDialog
 {
 	private void CheckThreadMain()
 	{
-		while (true)
-		{
-			_checkEvent.WaitOne();
-			if (_threadStopped)
-				return;
-
-			CacheEntry entry;
-			lock (_checkQueue)
+		LookUpImportedOperations(_checkQueue, _checkEvent, () => _threadStopped,
+			entry => new KeyValuePair<string, string>(OperationProperty.CONNECTOR_INVOICE_ID, entry.GetInvoiceId()),
+			(entry, property, operation) =>
 			{
-				if (_checkQueue.Count == 0)
-				{
-					_checkEvent.Reset();
-					if (_threadStopped)
-						return;
-					continue;
-				}
-				entry = _checkQueue.Dequeue();
-			}
-
-			OperationProperty property = OperationProperty.GetAll(key: OperationProperty.CONNECTOR_INVOICE_ID, stringValueExact: entry.GetInvoiceId()).FirstOrDefault();
-			if (property?.OperationType == null || property.OperationNumber == null)
-				continue;
-
-			entry.SetOperationProperty(property);
-			entry.SetOperation(Operation.GetById(property.OperationType.Value, property.OperationNumber.Value));
-			entry.SetVerified(property.IntValue == 1);
-			ComponentHelper.Invoke(() =>
-			{
-				if (_threadStopped)
-					return;
-				grid.QueueDraw();
-				MetroMarsInvoices_SelectionChanged();
-			}, false, false);
-		}
+				entry.SetOperationProperty(property);
+				entry.SetOperation(operation);
+				entry.SetVerified(property.IntValue == 1);
+			}, MetroMarsInvoices_SelectionChanged);
 	}
 }

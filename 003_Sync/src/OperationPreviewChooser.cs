@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Warehouse.Business.Entities;
 using System.Threading;
 using Gtk;
 using Warehouse.Business;
@@ -204,6 +207,50 @@ internal abstract class OperationPreviewChooser<T> : Choose<T>
 	{
 		this.dlgChoose.Respond(ResponseType.Cancel);
 		return false;
+	}
+
+	/// <summary>
+	/// The loop of a chooser's thread that finds, for each row the grid has drawn and queued, the
+	/// local operation its document was imported into (the operation property under the key with
+	/// the document's id), hands them to <paramref name="found"/> and has the grid drawn again,
+	/// until the chooser closes.
+	/// </summary>
+	protected void LookUpImportedOperations<TEntry>(Queue<TEntry> queue, ManualResetEvent signal, Func<bool> closing,
+		Func<TEntry, KeyValuePair<string, string>> keyAndId, System.Action<TEntry, OperationProperty, Operation> found, System.Action shown)
+	{
+		while (true)
+		{
+			signal.WaitOne();
+			if (closing())
+				return;
+
+			TEntry entry;
+			lock (queue)
+			{
+				if (queue.Count == 0)
+				{
+					signal.Reset();
+					if (closing())
+						return;
+					continue;
+				}
+				entry = queue.Dequeue();
+			}
+
+			KeyValuePair<string, string> lookup = keyAndId(entry);
+			OperationProperty property = OperationProperty.GetAll(key: lookup.Key, stringValueExact: lookup.Value).FirstOrDefault();
+			if (property?.OperationType == null || property.OperationNumber == null)
+				continue;
+
+			found(entry, property, Operation.GetById(property.OperationType.Value, property.OperationNumber.Value));
+			ComponentHelper.Invoke(() =>
+			{
+				if (closing())
+					return;
+				this.grid.QueueDraw();
+				shown();
+			}, false, false);
+		}
 	}
 
 	protected readonly Operation CurrentOperation;

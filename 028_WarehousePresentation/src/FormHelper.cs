@@ -329,8 +329,9 @@ namespace Warehouse.Presentation
 		/// </summary>
 		public static bool ImportData<T> (IDataImporter importer, EventHandler<ImportEventArgs<T>> imported, ImportSettings settings) where T : new ()
 		{
+			// the importers of an operation's lines from a service (no property map) are not asked their availability here
 			IDataImporter [] importers = importer != null ? new [] { importer } :
-				BusinessDomain.DataImporters.Where (i => i.IsAvailable && i.UsesFile && i.UsesPropertyMap && i.SupportsType (typeof (T))).ToArray ();
+				BusinessDomain.DataImporters.Where (i => i.UsesFile && i.UsesPropertyMap && i.SupportsType (typeof (T)) && i.IsAvailable).ToArray ();
 			string file;
 			FileChooserFilter [] filters = GetFileFilters (importers);
 			if (importers.Length == 0 || !PresentationDomain.OSIntegration.ChooseFile (Translator.GetString ("Import"), false, null, out file, out FileChooserFilter chosen, filters))

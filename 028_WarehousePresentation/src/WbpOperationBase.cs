@@ -565,11 +565,11 @@ namespace Warehouse.Presentation
 			SetOperationTotal ();
 		}
 
-		/// <summary>The service importer the user picks, null for a file (the only choice when no service importer is available); false when the user cancels.</summary>
+		/// <summary>The service importer the user picks (one that brings an operation's lines itself, not by a map of a file's columns), null for a file (the only choice when no service importer is available); false when the user cancels.</summary>
 		bool ChooseImportService (out IDataImporter service)
 		{
 			service = null;
-			IDataImporter [] services = BusinessDomain.DataImporters.Where (i => !i.UsesFile && i.SupportsType (typeof (OperationImportDescription)) && IsAvailable (i)).ToArray ();
+			IDataImporter [] services = BusinessDomain.DataImporters.Where (i => !i.UsesPropertyMap && i.SupportsType (typeof (OperationImportDescription)) && IsAvailable (i)).ToArray ();
 			if (services.Length == 0)
 				return true;
 
@@ -598,9 +598,14 @@ namespace Warehouse.Presentation
 		/// <summary>The lines the importer brings into the operation, each by its item's barcode, code or name (an item none has is made), with its quantity, price, discount and lot.</summary>
 		void ImportLines (IDataImporter importer)
 		{
+			// an importer that reads a file (a document the cloud converts) has the user choose it
+			string file = null;
+			if (importer.UsesFile && !PresentationDomain.OSIntegration.ChooseFileForOpen (Translator.GetString ("Import"), null, out file,
+				new OS.FileChooserFilter { Name = importer.ExchangeType, FileMasks = importer.FileMasks }))
+				return;
 			object [] lines;
 			try {
-				importer.Import (new ImportSettings (operation) { Sender = this }, out lines);
+				importer.Import (new ImportSettings (operation) { Sender = this, FileName = file }, out lines);
 			} catch (LicenseLimitationException ex) {
 				MessageError.ShowDialog (ex.Message, ErrorSeverity.Warning);
 				return;

@@ -53,9 +53,19 @@ namespace Warehouse.Tests
         /// exchange shows first reads hidden strings, so the tests mark it as shown, as it is after
         /// its first showing.
         /// </summary>
+        /// <summary>Whether the exchanger's id is the one given; the Hub's service importers, whose ids are hidden strings, are none of these.</summary>
+        static bool HasId (IDataExchanger exchanger, string id)
+        {
+            try {
+                return exchanger.ExchangeId == id;
+            } catch (Exception) {
+                return false;
+            }
+        }
+
         static T Exchanger<T> (string id) where T : IDataExchanger
         {
-            T exchanger = BusinessDomain.DataExporters.OfType<T> ().Concat (BusinessDomain.DataImporters.OfType<T> ()).First (e => e.ExchangeId == id);
+            T exchanger = BusinessDomain.DataExporters.OfType<T> ().Concat (BusinessDomain.DataImporters.OfType<T> ()).First (e => HasId (e, id));
             for (Type type = exchanger.GetType (); type != null; type = type.BaseType)
                 type.GetProperty ("SuppressLicenseLimitationWarning", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue (null, true);
             return exchanger;
