@@ -84,6 +84,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "AutoProduction")]
 		public bool AutoProduction { get; set; }
 
+		/// <summary>How a distributed charge on a purchase is spread over its lines (DistributedChargeMethods; 0 by the lines' totals).</summary>
+		[ConfigurationMember ("0")]
+		public int DistributedChargeMethod { get; set; }
+
 		[ConfigurationMember ("2", DbKey = "CurrencyPrecision")]
 		public int CurrencyPrecision { get; set; }
 
@@ -449,6 +453,14 @@ namespace Warehouse.Business
 		[ConfigurationMember ("true")]
 		public bool ShowInPartnerLastOperations { get; set; }
 
+		/// <summary>Whether the item editor shows the tab of the item's prices and quantities per location.</summary>
+		[ConfigurationMember ("true")]
+		public bool ShowInItemLocationSettings { get; set; }
+
+		/// <summary>Whether the item editor shows the tab of the item's codes, names and prices with partners.</summary>
+		[ConfigurationMember ("true")]
+		public bool ShowInItemPartnerSettings { get; set; }
+
 		/// <summary>Whether the item editor shows the tab of the item's last operations.</summary>
 		[ConfigurationMember ("true")]
 		public bool ShowInItemLastOperations { get; set; }
@@ -512,6 +524,13 @@ namespace Warehouse.Business
 		[ConfigurationMember ("true", DbKey = "WarnPricesSaleLowerThanPurchase")]
 		public bool WarnPricesSaleLowerThanPurchase { get; set; }
 
+		/// <summary>Whether discounts may be given on operations: in percent, and as a value.</summary>
+		[ConfigurationMember ("true")]
+		public bool AllowPercentDiscounts { get; set; }
+
+		[ConfigurationMember ("true")]
+		public bool AllowValueDiscounts { get; set; }
+
 		/// <summary>Whether documents such as invoices are printed on a document printer.</summary>
 		[ConfigurationMember ("false", DbKey = "DocumentPrinterEnabled")]
 		public bool DocumentPrinterEnabled { get; set; }
@@ -548,6 +567,20 @@ namespace Warehouse.Business
 
 		[ConfigurationMember ("false")]
 		public bool InvoicePrintCashReceipt { get; set; }
+
+		/// <summary>The currency and language debit notes were last printed in together (-1, "": the notes' own).</summary>
+		[ConfigurationMember ("-1", PerWorkstation = true)]
+		public long PrintMultipleDebitNotesDefaultCurrencyId { get; set; }
+
+		[ConfigurationMember ("", PerWorkstation = true)]
+		public string PrintMultipleDebitNotesDefaultLocaleId { get; set; }
+
+		/// <summary>The currency and language credit notes were last printed in together (-1, "": the notes' own).</summary>
+		[ConfigurationMember ("-1", PerWorkstation = true)]
+		public long PrintMultipleCreditNotesDefaultCurrencyId { get; set; }
+
+		[ConfigurationMember ("", PerWorkstation = true)]
+		public string PrintMultipleCreditNotesDefaultLocaleId { get; set; }
 
 		/// <summary>Whether a received invoice is created with each purchase, so annulling one asks about its purchase.</summary>
 		[ConfigurationMember ("false")]
