@@ -58,5 +58,21 @@ namespace Warehouse.Tests
 			Assert.False (lookup.CheckAvailableFor ("204567890", null, SuggestionEntityType.Item));
 			Assert.DoesNotContain (lookup.GetSuggestions ("204567890", null, null, Warehouse.Data.OperationType.Purchase, Warehouse.Business.Entities.PriceGroup.RetailPrice), e => e.OnAutoImport != null);
 		}
+
+		[Fact]
+		public void TheItemLookupIsOfferedForA13Or14DigitBarcodeAndWithoutAReplicaOffersTheHub ()
+		{
+			SuggestionProvider lookup = BusinessDomain.SuggestionProviders.Single (p => p.GetType ().Name == "FindMissingEntitySuggestion");
+			Assert.True (lookup.CheckAvailableFor ("4006381333931", null, SuggestionEntityType.Item));
+			Assert.False (lookup.CheckAvailableFor ("400638133393", null, SuggestionEntityType.Item));
+			Assert.False (lookup.CheckAvailableFor ("4006381333931", null, SuggestionEntityType.Partner));
+
+			// no Hub replica: one entry, which tells of the Hub and hands nothing on
+			SuggestionEntity entry = Assert.Single (lookup.GetSuggestions ("4006381333931", null, null, Warehouse.Data.OperationType.Sale, Warehouse.Business.Entities.PriceGroup.RetailPrice));
+			Assert.Equal ("Sync.PendingData.NoLicense", entry.Title);
+			Assert.StartsWith ("Install ", entry.LongValue);
+			Assert.False (entry.BeforeSuggested (entry));
+			Assert.Null (entry.OnSuggestedArgs);
+		}
 	}
 }

@@ -261,6 +261,11 @@ namespace Warehouse.Business.Operations
 		/// <summary>The source document's item code and barcode of a line imported from an outside service; null for a line typed.</summary>
 		public OperationDetailImportInfo ImportInfo { get; set; }
 
+		/// <summary>The barcode and the catalog number of the line's item.</summary>
+		public string ItemBarcode => Item?.BarCode;
+
+		public string ItemCatalog => Item?.Catalog;
+
 		public string ItemCode
 		{
 			get { return itemCode ?? Item?.Code; }
