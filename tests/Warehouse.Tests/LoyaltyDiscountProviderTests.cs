@@ -26,14 +26,11 @@ namespace Warehouse.Tests
 		public void AMembersCardGivesTheLoyaltyPartnerAndItsDiscountLowersTheSale ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("loyalty-provider");
+			BusinessDomain.AppConfiguration = new ConfigurationProvider (); // the add-in's settings are read off the program's provider
 			using var service = new LoyaltyServiceStub ("till-1", "a-password-of-the-first-till-of-the-shop");
 			service.AddMember ("CARD-7", "M-7", 120, new { name = "Ten off", discountCode = "D10", category = "PayWithPoints", value = 10, loyaltyPoints = 50 });
 			Partner member = new Partner { Name = "Loyalty members" }.CommitChanges ();
 			Item coffee = new Item { Name = "Coffee", RetailPrice = 20 }.CommitChanges ();
-
-			// the settings' add-in is read from settings of the kind the program holds, whichever test ran before
-			if (!(BusinessDomain.AppConfiguration is ConfigurationProvider))
-				BusinessDomain.AppConfiguration = new ConfigurationProvider ();
 			Type configType = warehouse.GetType ("TouchScreenConfig");
 			object config = Activator.CreateInstance (configType, true);
 			BusinessDomain.AppConfiguration.Addins [configType] = (IConfigurationAddin) config;

@@ -101,6 +101,12 @@ namespace Warehouse.Business
 			return GetEnumNameWords (type);
 		}
 
+		/// <summary>The translated name of the way stock is valued, from the words of its name as for the operation types.</summary>
+		public static string GetItemManagementTypeName (ItemsManagementType type)
+		{
+			return GetEnumNameWords (type);
+		}
+
 		/// <summary>
 		/// The translated name of the device command, from the words of its name as for the
 		/// operation types; a value the commands do not hold is out of range.
@@ -123,8 +129,13 @@ namespace Warehouse.Business
 		/// <summary>The states of an operation with their translated names, for a report's filter, after the entry (-1) that lets every state through.</summary>
 		public static KeyValuePair<int, string> [] GetAllOperationStatusFilters ()
 		{
-			return new [] { new KeyValuePair<int, string> (-1, GetString ("All")) }
-				.Concat (Enum.GetValues (typeof (OperationStatus)).Cast<OperationStatus> ().Select (status => new KeyValuePair<int, string> ((int) status, GetEnumNameWords (status)))).ToArray ();
+			return new [] { new KeyValuePair<int, string> (-1, GetString ("All")) }.Concat (GetAllOperationStatuses ()).ToArray ();
+		}
+
+		/// <summary>The states of an operation with their translated names.</summary>
+		public static KeyValuePair<int, string> [] GetAllOperationStatuses ()
+		{
+			return Enum.GetValues (typeof (OperationStatus)).Cast<OperationStatus> ().Select (status => new KeyValuePair<int, string> ((int) status, GetEnumNameWords (status))).ToArray ();
 		}
 
 		/// <summary>The countries by their two-letter codes, for a report's filter, after the entry (empty) that lets every country through.</summary>

@@ -62,6 +62,17 @@ namespace Warehouse.Business.Entities
 		}
 	}
 
+	/// <summary>The location (its IntValue) whose properties a location takes where it has none of its own, as a class of tables.</summary>
+	public class ClassReferenceProperty : LocationsProperty
+	{
+		public const long StaticTypeId = 3;
+
+		public ClassReferenceProperty ()
+		{
+			TypeId = StaticTypeId;
+		}
+	}
+
 	/// <summary>The address of a location (where a waybill's goods leave from or arrive at), in StringValue.</summary>
 	public class LocationAddressProperty : LocationsProperty
 	{

@@ -43,6 +43,7 @@ namespace Warehouse.Presentation.Preview
 		readonly HBox hboPartner = new HBox (false, 4);
 		readonly HBox hboSrcLocation = new HBox (false, 4);
 		readonly HBox hboDstLocation = new HBox (false, 4);
+		readonly HBox hboUser = new HBox (false, 4);
 
 		/// <summary>Where a preview that loads its operation in the background shows that it is loading.</summary>
 		protected readonly Alignment algLoading = new Alignment (0.5f, 0.5f, 0, 0);
@@ -61,7 +62,7 @@ namespace Warehouse.Presentation.Preview
 			AddRow (hboPartner, Translator.GetString ("Partner:"), lblPartnerValue);
 			AddRow (hboSrcLocation, Translator.GetString ("Location:"), lblSrcLocationValue);
 			AddRow (hboDstLocation, Translator.GetString ("To location:"), lblDstLocationValue);
-			AddRow (new HBox (false, 4), Translator.GetString ("User:"), lblUserValue);
+			AddRow (hboUser, Translator.GetString ("User:"), lblUserValue);
 			var scroll = new ScrolledWindow { grid };
 			vboDetails.PackStart (scroll, true, true, 0);
 			lblBigTotal.Text = Translator.GetString ("Total:");
@@ -99,6 +100,12 @@ namespace Warehouse.Presentation.Preview
 		{
 			get { return hboDstLocation.Visible; }
 			set { hboDstLocation.Visible = value; }
+		}
+
+		public bool UserVisible
+		{
+			get { return hboUser.Visible; }
+			set { hboUser.Visible = value; }
 		}
 
 		protected void SetPartner ()
