@@ -26,7 +26,7 @@ internal sealed class PurchasePreview : AsyncPreviewOperation<Purchase, Purchase
     /// <summary>
     /// Intended to do additional operations with the remote updated object
     /// </summary>
-    protected override void DoAdditionalInitialization(MetroMarsInvoice receivedInvoice)
+    protected override void PreviewBaseForm_ShownHandler(MetroMarsInvoice receivedInvoice)
     {
         // A missing invoice leaves nothing to preview, so the operation is cleared and no details
         // are loaded.
@@ -57,7 +57,7 @@ internal sealed class PurchasePreview : AsyncPreviewOperation<Purchase, Purchase
                 ItemName = invoiceDetail.ItemName,
                 Quantity = (double)invoiceDetail.Quantity,
                 PriceIn = (double)invoiceDetail.UnitPrice,
-                VatPercent = (double)invoiceDetail.TaxRate,
+                VATIn = (double)(invoiceDetail.UnitPrice * invoiceDetail.TaxRate / 100),
                 MUnitName = invoiceDetail.MeasureUnit
             });
     }
