@@ -163,9 +163,9 @@ internal sealed class ChooseCreditNoteDialog : ChooseOperationBase<CreditNoteDoc
 		total = SelectedItems.Sum((CreditNoteDocument document) =>
 		{
 			Operation operation = document.GetOperation();
-			operation.SetLocalization(currency.Id, currency.ExchangeRate, null);
+			operation.SetCurrency(currency.Id, currency.ExchangeRate);
 			return operation.TotalPlusVAT;
 		});
-		return Currency.ToString(total, Currency.GetPrecision(PriceType.CostPrice), currency);
+		return Currency.ToString(total, Currency.GetPrecision(PriceType.Purchase), currency);
 	}
 }

@@ -51,7 +51,7 @@ sealed class DebitNoteChoiceDialog : ChooseOperationBase<DebitNoteDocument> {
 	public override string EditPermissionKey
 	{
 		// Edit rights come from the debit note action key with the ".Edit" suffix.
-		get { return CommonAction.DocumentDebitNote + ".Edit"; }
+		get { return Warehouse.AdvancedOperations.Resources.Strings.DebitNote + ".Edit"; }
 	}
 
 	protected override void InitializeFormStrings () {
@@ -62,7 +62,7 @@ sealed class DebitNoteChoiceDialog : ChooseOperationBase<DebitNoteDocument> {
 	}
 
 	protected override ReportFilterDateRange GetDateRangeFilter () {
-		return new ReportFilterDateRange (true, true, DataFilterLabel.IssueDate, Doc.Date);
+		return new ReportFilterDateRange (true, true, DataFilterLabel.IssueDate, DataField.DocumentDate);
 	}
 
 	#endregion
@@ -152,12 +152,12 @@ sealed class DebitNoteChoiceDialog : ChooseOperationBase<DebitNoteDocument> {
 	protected override string GetTotalInCurrency (double total, Currency currency) {
 		total = SelectedItems.Sum (d => {
 			var op = d.GetOperation ();
-			op.SetLocalization (currency.Id, currency.ExchangeRate);
+			op.SetCurrency (currency.Id, currency.ExchangeRate);
 			return op.TotalPlusVAT;
 		});
 		// Rounded with the cost-price precision, matching received debit notes, which are valued
 		// at cost.
-		return Currency.ToString (total, Currency.GetPrecision (PriceType.Cost), currency);
+		return Currency.ToString (total, Currency.GetPrecision (PriceType.Purchase), currency);
 	}
 
 	#endregion

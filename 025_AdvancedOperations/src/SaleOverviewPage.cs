@@ -60,7 +60,7 @@ internal sealed class SaleOverviewPage : WbpBase
 	private readonly ReportFilterDateRange filterDateCreateRange, filterDateAccrueRange;
 	private readonly ReportFilterFind filterUserAuthorFind, filterUserResponsibleFind, filterNumberFind, filterNumberDocumentFind;
 	private readonly ReportFilterChoose<long> filterWorkstationChoose;
-	private readonly ReportFilterChoose filterDocumentNumberChoose;
+	private readonly ReportFilterChoose<int> filterDocumentNumberChoose;
 	private readonly bool grantEdit, grantDelete, grantIssueInvoice, grantPayment;
 	private DebounceHelper debouncer;
 
@@ -93,7 +93,7 @@ internal sealed class SaleOverviewPage : WbpBase
 		filterNumberDocumentFind = new ReportFilterFind(false, true, DataFilterLabel.OperationDocumentNumber, DataField.O_NumberDocument);
 		// -1 marks the choice that applies no workstation filter.
 		filterWorkstationChoose = new ReportFilterChoose<long>(false, true, Workstation.GetAllFilters(), DataFilterLabel.OperationWorkstation, DataField.O_IdWorkstation) {InvalidValue = -1};
-		filterDocumentNumberChoose = new ReportFilterChoose(true, true, new[] {new KeyValuePair<int, string>(2, Translator.GetString("Invoice", String.Empty)), new KeyValuePair<int, string>(2002, Translator.GetString("Cash receipt", String.Empty)), new KeyValuePair<int, string>(-1, Translator.GetString("Without document", String.Empty))}, DataFilterLabel.OperationDocumentType, DataField.O_TypeDocument);
+		filterDocumentNumberChoose = new ReportFilterChoose<int>(true, true, new[] {new KeyValuePair<int, string>(2, Translator.GetString("Invoice", String.Empty)), new KeyValuePair<int, string>(2002, Translator.GetString("Cash receipt", String.Empty)), new KeyValuePair<int, string>(-1, Translator.GetString("Without document", String.Empty))}, DataFilterLabel.OperationDocumentType, DataField.O_TypeDocument);
 		ComponentHelper.LoadLocalGlade(this, "WbpSaleList", "hboRoot");
 		base.Add(hboRoot);
 		hboRoot.KeyPressEvent += WbpKeyPress;

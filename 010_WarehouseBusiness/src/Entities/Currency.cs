@@ -92,6 +92,13 @@ namespace Warehouse.Business.Entities
 			return Math.Round (value, decimals, MidpointRounding.AwayFromZero).ToString ("N" + decimals);
 		}
 
+		/// <summary>The amount written with <paramref name="numberOfDecimals"/> decimals in the currency's symbol format.</summary>
+		public static string ToString (double value, int numberOfDecimals, Currency currency)
+		{
+			string amount = ToString (value, PriceType.Sale, numberOfDecimals);
+			return string.IsNullOrEmpty (currency?.SymbolFormat) ? amount : string.Format (currency.SymbolFormat, amount);
+		}
+
 		/// <summary>The amount as it is typed in: rounded to its kind of price, without group separators.</summary>
 		public static string ToEditString (double value, PriceType priceType)
 		{

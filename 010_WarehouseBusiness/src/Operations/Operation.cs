@@ -188,6 +188,11 @@ namespace Warehouse.Business.Operations
 		/// <summary>The total with VAT in the base currency.</summary>
 		public virtual double TotalPlusVATInBaseCurrency => TotalPlusVAT;
 
+		/// <summary>Puts the operation's prices in the currency whose rate is given; one without lines has none to put.</summary>
+		public virtual void SetCurrency (long currencyId, double currencyRate)
+		{
+		}
+
 		/// <summary>Set where the operation is valued at purchase or sale prices by choice; else its kind decides.</summary>
 		protected bool? usePriceIn;
 
@@ -854,7 +859,7 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 		public override double TotalPlusVATInBaseCurrency => Currency.Round (TotalPlusVAT * currencyRate, TotalsPriceType);
 
 		/// <summary>Puts the lines' prices in the currency whose rate (its value in the base currency) is given, from the one they were in.</summary>
-		public void SetCurrency (long currencyId, double currencyRate)
+		public override void SetCurrency (long currencyId, double currencyRate)
 		{
 			double factor = this.currencyRate / currencyRate;
 			foreach (T detail in details) {
