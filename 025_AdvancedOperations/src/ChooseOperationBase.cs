@@ -57,8 +57,9 @@ public abstract class ChooseOperationBase<T> : Choose<T>
 		btnPreview.Add (new Label ());
 		vbxAdditionalButtons.PackStart (btnPreview, false, false, 0);
 		btnPreview.ShowAll ();
-		lblTotal = new Label { Xalign = 1 };
+		lblTotal = new Label { Name = "lblTotal", Xalign = 1 };
 		cboCurrency = ComboBox.NewText ();
+		cboCurrency.Name = "cboCurrency";
 		foreach (Currency currency in Currency.GetAll ())
 			cboCurrency.AppendText (currency.Name);
 		cboCurrency.Active = Currency.GetAll ().Count > 0 ? 0 : -1;
