@@ -47,6 +47,10 @@ namespace Warehouse.Business.Operations
 		}
 
 		public static DbField NumberField { get; } = DataField.OperationNumber;
+		/// <summary>The property lists of operations are filtered and sorted by for the operation's number.</summary>
+		public const string NUMBER_COLUMN_NAME = nameof (FormattedOperationNumber);
+		/// <summary>The property for the number of the document issued for the operation, where it has one.</summary>
+		public const string RELATED_NUMBER_COLUMN_NAME = "NumberString";
 		public static DbField DateField { get; } = DataField.OperationDate;
 		public static DbField TypeField { get; } = DataField.OperationType;
 		public static DbField IsCancelledField { get; } = DataField.OperationIsAnnulled;
