@@ -46,6 +46,23 @@ namespace Warehouse.Presentation
 			return true;
 		}
 
+		/// <summary>
+		/// Whether the line may take the discount in percent: one from 0 to 100, and no more than the
+		/// logged user may give; warns when it may not.
+		/// </summary>
+		public bool CheckDiscountPercent (OperationDetail detail, ref double discount)
+		{
+			if (discount < 0 || discount > 100) {
+				MessageError.ShowDialog (Translator.GetString ("The discount must be a percentage from 0 to 100!"), ErrorSeverity.Warning);
+				return false;
+			}
+			double max = BusinessDomain.LoggedUser?.MaxAllowedDiscount ?? 100;
+			if (discount <= max)
+				return true;
+			MessageError.ShowDialog (string.Format (Translator.GetString ("The discount may not be more than {0}!"), Percent.ToString (max)), ErrorSeverity.Warning);
+			return false;
+		}
+
 		/// <summary>Raised when the operation is about to be saved, with its lines as they are.</summary>
 		public event EventHandler<OperationSavedEventArgs> BeforeOperationSave;
 
@@ -127,7 +144,7 @@ namespace Warehouse.Presentation
 			cboLocation.Load (Location.GetAll (), "Id", "Name", Location.DefaultId);
 			cboUser.Load (User.GetAll (), "Id", "Name", null);
 			cboPartner.Changed += (sender, e) => { if (operation != null) operation.PartnerId = cboPartner.GetSelectedValue<long> (); };
-			cboLocation.Changed += (sender, e) => { if (operation != null) operation.LocationId = cboLocation.GetSelectedValue<long> (); };
+			cboLocation.Changed += (sender, e) => { if (operation != null) { operation.LocationId = cboLocation.GetSelectedValue<long> (); OnLocationChanged (); } };
 			cboUser.Changed += (sender, e) => { if (operation != null) operation.UserId = cboUser.GetSelectedValue<long> (); };
 			txtDate.Changed += (sender, e) => {
 				DateTime date = BusinessDomain.GetDateValue (txtDate.Text);
@@ -436,6 +453,16 @@ namespace Warehouse.Presentation
 		{
 		}
 
+		/// <summary>The column of the lines' VAT rates: a page that keeps it adds it.</summary>
+		protected virtual void InitializeVatRateColumn (ColumnController columns)
+		{
+		}
+
+		/// <summary>Called when the user picks another location for the operation.</summary>
+		protected virtual void OnLocationChanged ()
+		{
+		}
+
 		/// <summary>
 		/// The columns of lots, serial numbers and their dates are made read-only for every page,
 		/// so that a page can make them editable; those of serial numbers and dates are shown when
@@ -586,11 +613,15 @@ namespace Warehouse.Presentation
 				MessageError.ShowDialog (string.Format (Translator.GetString ("There is no item \"{0}\"!"), text), ErrorSeverity.Warning);
 				return false;
 			}
-			return ItemColumnEvaluate (row, item, true);
+			bool evaluated = ItemColumnEvaluate (row, item, true);
+			// A page whose own evaluation adds no line gets the new last line here.
+			if (evaluated && row == operation.Details.Count - 1)
+				operation.AddNewDetail ();
+			return evaluated;
 		}
 
 		/// <summary>The price group the operation's items are priced at (its partner's, else its location's).</summary>
-		protected PriceGroup GetOperationPriceGroup ()
+		protected virtual PriceGroup GetOperationPriceGroup ()
 		{
 			return operation.GetPriceGroup ();
 		}

@@ -18,6 +18,8 @@ namespace Warehouse.Business.Entities
 		/// <summary>The price group of the location the price is asked for.</summary>
 		Location,
 		/// <summary>The first price group under the name the item's partners page gives it.</summary>
-		Group1 = PriceGroup1
+		Group1 = PriceGroup1,
+		/// <summary>The location's price group under the name the price change page gives it.</summary>
+		PersonalPrice = Location
 	}
 }

@@ -25,6 +25,7 @@ namespace Warehouse.Business.Licensing
 		Error = Invalid,
 		Completed = Valid,
 		ValidCommercial = Valid,
-		Admin = Valid
+		Admin = Valid,
+		Normal = Valid
 	}
 }
