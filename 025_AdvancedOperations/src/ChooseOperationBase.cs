@@ -154,25 +154,8 @@ public abstract class ChooseOperationBase<T> : Choose<T>
 		base.btnOK_Clicked (sender, e);
 	}
 
-	/// <summary>Asks whether the picked documents are to be annulled, annuls each and lists the rest.</summary>
 	void btnAnnul_Clicked (object sender, EventArgs e)
 	{
-		T [] selected = SelectedItems;
-		if (selected.Length == 0)
-			return;
-
-		ResponseType answer = selected.Length == 1
-			? Message.ShowQuestionDialog (GetAnnulTitle (), GetAnnulQuestion ())
-			: Message.ShowQuestionDialog (GetAnnulMultipleTitle (), GetAnnulMultipleQuestion (selected.Length));
-		if (answer != ResponseType.Yes)
-			return;
-
-		foreach (T document in selected)
-			try {
-				AnnulOperation (document);
-			} catch (Exception ex) {
-				MessageError.ShowDialog (Translator.GetString ("The document could not be annulled."), ErrorSeverity.Error, ex);
-			}
-		RefreshEntities ();
+		AnnulPicked (GetAnnulTitle (), GetAnnulQuestion (), GetAnnulMultipleTitle (), GetAnnulMultipleQuestion, AnnulOperation, document => (document as InvoiceBase)?.NumberString);
 	}
 }

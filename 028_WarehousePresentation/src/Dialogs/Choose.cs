@@ -267,6 +267,28 @@ namespace Warehouse.Presentation.Dialogs
 			SelectFirstRow ();
 		}
 
+		/// <summary>Asks whether the picked entities are to be annulled (one question for one, another for several), annuls each and lists the rest.</summary>
+		protected void AnnulPicked (string title, string question, string multipleTitle, Func<int, string> multipleQuestion, Action<T> annul, Func<T, string> name)
+		{
+			T [] selected = SelectedItems;
+			if (selected.Length == 0)
+				return;
+
+			ResponseType answer = selected.Length == 1
+				? Message.ShowQuestionDialog (title, question)
+				: Message.ShowQuestionDialog (multipleTitle, multipleQuestion (selected.Length));
+			if (answer != ResponseType.Yes)
+				return;
+
+			foreach (T entity in selected)
+				try {
+					annul (entity);
+				} catch (Exception ex) {
+					MessageError.ShowDialog (string.Format (Translator.GetString ("The document {0} could not be annulled."), name (entity)), ErrorSeverity.Error, ex);
+				}
+			RefreshEntities ();
+		}
+
 		protected virtual void SelectFirstRow ()
 		{
 			grid.Selection.Clear ();

@@ -231,23 +231,7 @@ namespace Warehouse.Presentation.Dialogs
 		/// <summary>Asks whether the picked operations are to be annulled, annuls them and lists the rest.</summary>
 		protected virtual void btnAnnul_Clicked (object sender, EventArgs e)
 		{
-			T [] selected = SelectedItems;
-			if (selected.Length == 0)
-				return;
-
-			ResponseType answer = selected.Length == 1
-				? Message.ShowQuestionDialog (GetAnnulTitle (), GetAnnulQuestion ())
-				: Message.ShowQuestionDialog (GetAnnulMultipleTitle (), GetAnnulMultipleQuestion (selected.Length));
-			if (answer != ResponseType.Yes)
-				return;
-
-			foreach (T operation in selected)
-				try {
-					operation.Annul ();
-				} catch (Exception ex) {
-					MessageError.ShowDialog (string.Format (Translator.GetString ("The document {0} could not be annulled."), operation.FormattedOperationNumber), ErrorSeverity.Error, ex);
-				}
-			RefreshEntities ();
+			AnnulPicked (GetAnnulTitle (), GetAnnulQuestion (), GetAnnulMultipleTitle (), GetAnnulMultipleQuestion, operation => operation.Annul (), operation => operation.FormattedOperationNumber);
 		}
 
 		protected virtual string GetAnnulTitle ()
