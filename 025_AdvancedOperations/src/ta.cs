@@ -11,23 +11,8 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.Permissions;
 using Warehouse.Component;
 using Key = Gdk.Key;
-
-[Extension("/Warehouse/Component/KeyShortcuts")]
-internal sealed class DeletePeriodShortcut : ICustomKeyShortcut
-{
-    public DeletePeriodShortcut() { }
-
-    public string Parent { get { return string.Empty; } }
-    public string Path { get { return AdvancedOperationsAddin.Name + ":DeletePeriod"; } }
-    public string Type { get { return "View"; } }
-    public string Label { get { return Translator.GetString("Delete period..."); } }
-    public Key DefaultKey { get { return Key.T; } }
-    public ModifierType DefaultModifier { get { return KeyShortcuts.ControlModifier; } }
-    public int Ordinal { get { return -1; } }
-}
 
 internal sealed class ManagementDialog : DialogBase
 {
@@ -199,14 +184,14 @@ internal sealed class ManagementDialog : DialogBase
                 return;
             }
 
-            if(!BusinessDomain.IsValidDatabaseName(databaseName))
+            if(!DataProvider.IsValidDatabaseName(databaseName))
             {
                 MessageError.ShowDialog(Translator.GetString("The name you entered is not a valid database name."), "CopyDatabaseName", ErrorSeverity.Warning);
                 this.txtCopyDatabaseName.GrabFocus();
                 return;
             }
 
-            if(BusinessDomain.CheckDatabaseExists(databaseName))
+            if(BusinessDomain.DataAccessProvider.CheckDatabaseExists(databaseName))
             {
                 MessageError.ShowDialog(string.Format(Translator.GetString("A database named '{0}' already exists. Please enter a different name you want to copy the deleted period in."), databaseName), "CopyDatabaseName", ErrorSeverity.Warning);
                 this.txtCopyDatabaseName.GrabFocus();
