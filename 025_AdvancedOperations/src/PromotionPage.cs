@@ -19,6 +19,7 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Action = System.Action;
 using Item = Warehouse.Business.Entities.Item;
+using Location = Warehouse.Business.Entities.Location;
 
 internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetail>
 {
@@ -39,6 +40,8 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
     [Widget] private Label lblPriceGroup = null;
     [Widget] private ComboBox cboPriceGroup = null;
     private bool myPropertyChanged;        
+    private bool duplicateItemError;
+    private Location location => Location.Cache.GetById(operation.LocationId);
 
     #region Constructors
     public PromotionPage() : this(null)
@@ -82,7 +85,7 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
         evbIcon.Add(icon);
         icon.Show();
         ComponentHelper.LoadLocalGlade(this, "AdvancedOperations", "Promotion");
-        algTopAddonPanel.Add(algPanel);
+        algPanel.Reparent(algTopAddonPanel);
         algTopAddonPanel.Show();
 
         lblStart.SetText(Translator.GetString("511-Start"));
@@ -119,6 +122,7 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
         CheckLicense();
 
         btnImport.Visible = BusinessDomain.DataImporters.Count > 0;
+        btnClear.Clicked += btnClear_Clicked;
     }
 
     /// <summary>
@@ -167,7 +171,7 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
     /// After addon properties change, a full refresh (null sender) rewrites the time fields to
     /// match the now visible or hidden state.
     /// </summary>
-    public override void OnAddonPropertiesChanged() 
+    public void OnAddonPropertiesChanged()
     {
         OnAddonPropertiesChangedHandler();
         PropertyChangedHandler(null, null);
@@ -190,7 +194,7 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
         { // New operation
             operation = new Promotion();
             operation.AddNewDetail();
-            operation.LoggedInUserId = BusinessDomain.LoggedInUser.Id;
+            operation.LoggedUserId = BusinessDomain.LoggedInUser.Id;
             operation.WorkstationId = BusinessDomain.CurrentWorkstation.Id;
 
             SetLocationName();
@@ -238,14 +242,12 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
             else TxtStartDateFocusPrevious();
             return;
         }
-        EditFormField(FormFields.From);
         txtStartDate.GrabFocus();
     }
 
     [GLib.ConnectBefore]
     private void TxtStartDateFocused(object o, FocusedArgs args)
     {
-        EditFormField(FormFields.From);
     }
 
     [GLib.ConnectBefore]
@@ -275,7 +277,7 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
 
     private void TxtStartDateFocusPrevious()
     {
-        DateFocus(false);
+        txtDate.GrabFocus();
     }
 
     private void TxtStartDateFocusNext()
@@ -292,14 +294,12 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
             else TxtEndDateFocusPrevious();
             return;
         }
-        EditFormField(FormFields.To);
         txtEndDate.GrabFocus();
     }
     
     [GLib.ConnectBefore]
     private void TxtEndDateFocused(object o, FocusedArgs args)
     {
-        EditFormField(FormFields.To);
     }
 
     [GLib.ConnectBefore]
@@ -511,7 +511,7 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
             if (cbeDays.Entry != sender) cbeDays.Entry.Text = ((int)days).ToString(CultureInfo.InvariantCulture);
             // The price group combo and the time fields are only reloaded on a full refresh, so
             // typing in a date or day count does not reset the user's group or time choice.
-            if (sender == null) cboPriceGroup.Load(Currency.GetAllSalePriceGroups(true, false), "Key", "Value", (int)operation.PriceGroup);
+            if (sender == null) cboPriceGroup.Load(Currency.GetAllSalePriceGroups(), "Key", "Value", (int)operation.PriceGroup);
 
             if (txtStartTime.Visible && sender == null) txtStartTime.Text = operation.Start == null ? "00:00" : BusinessDomain.GetFormattedTime((DateTime)operation.Start);
             if (txtEndTime.Visible && sender == null) txtEndTime.Text = operation.End == null ? "00:00" : BusinessDomain.GetFormattedTime((DateTime)operation.End);
@@ -573,7 +573,7 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
         // Changing the location picks that location's price group and reloads the combo so both
         // agree.
         operation.PriceGroup = operation.GetPriceGroup();
-        cboPriceGroup.Load(Currency.GetAllSalePriceGroups(true, false), "Key", "Value", (int)operation.PriceGroup);
+        cboPriceGroup.Load(Currency.GetAllSalePriceGroups(), "Key", "Value", (int)operation.PriceGroup);
     }
     
     protected override void InitializeQuantityColumn(ColumnController o) { }
@@ -635,7 +635,7 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
 
     public override void OnPageAdding()
     {
-        if (!BusinessDomain.RestrictionTree.HasAccess(SecurityRights.Operations_Promoted_Price))
+        if (!BusinessDomain.RestrictionTree.HasAccess("Promotions"))
             throw new WorkPageAddException(Translator.GetString("511-AccessRights"));
         OnPageAddingFinish();
     }
@@ -677,7 +677,7 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
             // re-evaluating the same item on its own row would otherwise find itself.
             if (detailItem == null || itemMatrix.Id != detailItem.Id)
             {
-                var index = operation.Details.LastIndexOf((d) => (d.IsSimilar(detail, true, true, true, true, false, true)));
+                var index = operation.Details.LastIndexOf((d) => (d != detail && d.ItemId == detail.ItemId));
                 if (index >= 0)
                 {
                     // A duplicate row is removed and the cursor moves to the existing row.
@@ -756,7 +756,7 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
             var askPrintReceipt = BusinessDomain.AppConfiguration.GetPrintDocument<PromotionReceipt>();
             // The user is asked only while no remembered choice exists; Positive prints without
             // asking, Negative never prints.
-            if (askPrintReceipt == AskDialogState.Unknown)
+            if (askPrintReceipt == AskDialogState.Undefined)
             {
                 var printReceipt = new MessageYesNoRemember(Translator.GetString("514-PrintOperationReceipt"), string.Empty,
                     Translator.GetString("514-AskPrintOperationReceipt"), "dialog-question.png");
@@ -766,14 +766,14 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
                     if (printReceiptResponse == ResponseType.Yes) printNow = true;
                     if (printReceipt.RememberChoice)
                         BusinessDomain.AppConfiguration.SetPrintDocument<PromotionReceipt>(printReceiptResponse == ResponseType.Yes
-                            ? AskDialogState.Positive : AskDialogState.Negative);
+                            ? AskDialogState.Yes : AskDialogState.No);
                 }
                 finally
                 {
                     printReceipt.Dispose();
                 }
             }
-            else if (askPrintReceipt == AskDialogState.Positive) printNow = true;
+            else if (askPrintReceipt == AskDialogState.Yes) printNow = true;
         }
 
         if (printNow)
@@ -800,9 +800,8 @@ internal sealed class PromotionPage : WbpOperationBase<Promotion, PromotionDetai
         operation.Commit();
     }
 
-    protected override void btnClear_Clicked(object o, EventArgs args)
+    private void btnClear_Clicked(object o, EventArgs args)
     {
-        base.btnClear_Clicked(o, args);
         // Clearing also resets the day count to its default of 1; the check avoids raising a
         // Changed event when it is already 1.
         if (cbeDays.Entry.Text != "1") cbeDays.Entry.Text = "1";

@@ -118,7 +118,7 @@ namespace Warehouse.Presentation
 		readonly ComboBox cboPartner = ComboBox.NewText ();
 		readonly ComboBox cboLocation = ComboBox.NewText ();
 		readonly ComboBox cboUser = ComboBox.NewText ();
-		readonly Entry txtDate = new Entry { Name = "txtDate", WidthChars = 12 };
+		protected readonly Entry txtDate = new Entry { Name = "txtDate", WidthChars = 12 };
 		readonly Entry txtNote = new Entry { Name = "txtNote" };
 		protected readonly Label lblTotalValue = new Label { Xalign = 1 };
 		protected readonly Label lblTotal = new Label ();

@@ -117,6 +117,12 @@ namespace Warehouse.Business.Entities
 			return table.GetAll (filters.Count == 0 ? null : string.Join (" AND ", filters), parameters.ToArray ());
 		}
 
+		/// <summary>The keys of the properties set for the operation type itself (no operation number), the active ones only when asked.</summary>
+		public static List<string> GetAddonProperties (OperationType operationType, bool activeOnly = false)
+		{
+			return GetAll (operationType, 0, status: activeOnly ? StatusType.Active : (StatusType?) null).Select (p => p.Key).ToList ();
+		}
+
 		public static OperationProperty GetById (long id)
 		{
 			return GetAll (id: id).FirstOrDefault ();

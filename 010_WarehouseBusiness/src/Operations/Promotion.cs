@@ -1,3 +1,4 @@
+using Warehouse.Business.Entities;
 using Warehouse.Data;
 
 namespace Warehouse.Business.Operations
@@ -5,6 +6,11 @@ namespace Warehouse.Business.Operations
 	/// <summary>A line of a promotion: the item and the sale price it is sold at while the promotion runs.</summary>
 	public class PromotionDetail : OperationDetail
 	{
+		/// <summary>A promotion has no quantities: each line stands for one of its item.</summary>
+		public PromotionDetail ()
+		{
+			quantity = 1;
+		}
 	}
 
 	/// <summary>
@@ -15,6 +21,7 @@ namespace Warehouse.Business.Operations
 	{
 		private const string StartKey = "PromotionStart";
 		private const string EndKey = "PromotionEnd";
+		private const string PriceGroupKey = "PromotionPriceGroup";
 
 		public Promotion ()
 		{
@@ -33,8 +40,20 @@ namespace Warehouse.Business.Operations
 			set { SetPropertyValue (EndKey, value); }
 		}
 
+		/// <summary>The price group whose prices the promotion's prices stand beside on its page.</summary>
+		public PriceGroup PriceGroup
+		{
+			get { return (PriceGroup) (GetIntPropertyValue (PriceGroupKey) ?? (long) PriceGroup.RetailPrice); }
+			set { SetPropertyValue (PriceGroupKey, (int) value); }
+		}
+
 		public override void Commit ()
 		{
+			foreach (PromotionDetail detail in Details) {
+				Promotion other = GetActive (detail.ItemId, locationId, Start ?? BusinessDomain.Today);
+				if (other != null && other.Id != Id)
+					throw new ItemAlreadyInPromotionException (detail.ItemId, other.Id);
+			}
 			CommitOperation ();
 			CommitPropertiesAndFinalize (true);
 		}
