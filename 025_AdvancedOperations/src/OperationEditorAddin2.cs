@@ -17,7 +17,7 @@ internal sealed class OperationEditorAddin2 : IOperationEditor
 
 	public Warehouse.Data.OperationType SupportedType
 	{
-		get { return Warehouse.Data.OperationType.ProformaInvoice; }
+		get { return Warehouse.Data.OperationType.Promotion; }
 	}
 
 	public bool CanEditOperation(long operationId)
