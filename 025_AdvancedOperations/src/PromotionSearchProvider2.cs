@@ -5,6 +5,7 @@ using Warehouse.AdvancedOperations.Business;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
+using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Search;
@@ -22,10 +23,10 @@ sealed class PromotionSearchProvider2 : SearchProviderBase
 	    // The result cap is passed straight through as the row limit for loading promotions.
 	    int? users = maxCount;
         IManageableListModel<Promotion> promotions = Promotion.GetAll(null, null, users);
-        promotions.FilterProperties.Add(Field.Number);
+        promotions.FilterProperties.Add("FormattedOperationNumber");
         promotions.SetFilter(terms);
         // Newest numbers come first, so with a capped load the highest-numbered matches are shown.
-        promotions.Sort(Field.Number, SortDirection.Descending);
+        promotions.Sort("FormattedOperationNumber", SortDirection.Descending);
         return promotions.Select(o =>
         {
             SearchResult searchResult =
@@ -42,7 +43,7 @@ sealed class PromotionSearchProvider2 : SearchProviderBase
             // cheap.
             searchResult.SetDescription(() =>
             {
-                o.LoadDetails();
+                o.LoadDetails(true);
 
                 return
                 [

@@ -58,5 +58,30 @@ namespace Warehouse.Tests
 				BusinessDomain.LoggedUser = null;
 			}
 		});
+
+		// a promotion saved runs from its start: another with its item at the location is refused, and the search by its number finds it with its period
+		[Fact]
+		public void APromotionSavedRefusesItsItemToAnotherAndIsFoundByItsNumber () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner" };
+			var apples = new Business.Entities.Item { Code = "A1", Name = "Apples", RetailPrice = 2, Cost = 1 }.CommitChanges ();
+			try {
+				Promotion NewPromotion () {
+					var promotion = new Promotion { Start = BusinessDomain.Today, End = BusinessDomain.Today.AddDays (3) };
+					promotion.AddNewDetail ().ItemId = apples.Id;
+					promotion.Details [0].PriceOut = 1.5;
+					return promotion;
+				}
+				var first = NewPromotion ();
+				first.Commit ();
+				var refused = Assert.Throws<ItemAlreadyInPromotionException> (() => NewPromotion ().Commit ());
+				Assert.Equal ((apples.Id, first.Id), (refused.ItemId, refused.PromotionId));
+
+				var found = Assert.Single (((Warehouse.Presentation.Search.SearchProviderBase) System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("PromotionSearchProvider2"))).Search (first.Id.ToString (), 10));
+				Assert.Contains (first.FormattedOperationNumber, found.Text);
+				Assert.Contains (BusinessDomain.GetFormattedDate (BusinessDomain.Today.AddDays (3)), found.GetDescription ());
+			} finally {
+				BusinessDomain.LoggedUser = null;
+			}
+		});
 	}
 }

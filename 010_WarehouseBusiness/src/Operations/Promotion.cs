@@ -65,6 +65,15 @@ namespace Warehouse.Business.Operations
 			return promotion;
 		}
 
+		/// <summary>The promotions dated from <paramref name="start"/> to <paramref name="end"/> (open at a side not given), at most <paramref name="rowsLimit"/> of them.</summary>
+		public static Warehouse.Data.Model.LazyListModel<Promotion> GetAll (DateTime? start, DateTime? end, int? rowsLimit = null)
+		{
+			var query = new DataQuery { RowsLimit = rowsLimit ?? 0 };
+			if (start != null || end != null)
+				query.Filters.Add (new DataFilter (DataFilterLogic.Between, DataField.OperationDate) { Values = new object [] { start ?? DateTime.MinValue, end ?? DateTime.MaxValue }, IsValid = true });
+			return GetAll<Promotion> (OperationType.Promotion, query);
+		}
+
 		/// <summary>The promotion at the location that runs on the date and has a line of the item, the latest first; or null.</summary>
 		public static Promotion GetActive (long itemId, long locationId, DateTime date)
 		{
