@@ -20,7 +20,7 @@ namespace Warehouse.Tests
 			Application.Init ();
 		}
 
-		static string Text (Dialog dialog) => string.Join (" ", All<Label> (dialog).Select (l => l.Text));
+		internal static string Text (Dialog dialog) => string.Join (" ", All<Label> (dialog).Select (l => l.Text));
 
 		static IEnumerable<T> All<T> (Widget widget) where T : Widget =>
 			(widget is T found ? new [] { found } : new T [0]).Concat ((widget as Container)?.Children.SelectMany (All<T>) ?? new T [0]);

@@ -20,11 +20,6 @@ namespace Warehouse.Tests
 			Application.Init ();
 		}
 
-		static string Text (Dialog dialog) => string.Join (" ", OperationPageTestsAll<Label> (dialog).Select (l => l.Text));
-
-		static IEnumerable<T> OperationPageTestsAll<T> (Widget widget) where T : Widget =>
-			(widget is T found ? new [] { found } : new T [0]).Concat ((widget as Container)?.Children.SelectMany (OperationPageTestsAll<T>) ?? new T [0]);
-
 		// the promotion typed on the page (its period, an item at its promoted price) is refused by its own save unlicensed
 		[Fact]
 		public void ThePromotionTypedOnThePageIsRefusedByItsSaveUnlicensed () => BusinessServicesTests.Run ("SQLite", provider => {
@@ -33,7 +28,7 @@ namespace Warehouse.Tests
 			new Location { Name = "Shop" }.CommitChanges ();
 			new Business.Entities.Item { Code = "A1", Name = "Apples", RetailPrice = 2, Cost = 1 }.CommitChanges ();
 			var notices = new List<string> ();
-			System.Action<Dialog> answer = dialog => { notices.Add (Text (dialog)); dialog.Respond (ResponseType.Ok); };
+			System.Action<Dialog> answer = dialog => { notices.Add (OperationPageTests.Text (dialog)); dialog.Respond (ResponseType.Ok); };
 			try {
 				ChooseEditTests.AnswerNext (answer);
 				var page = (WbpOperationBase) System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("PromotionPage"));
