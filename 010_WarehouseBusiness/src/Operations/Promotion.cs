@@ -1,3 +1,4 @@
+using Warehouse.Business.Entities;
 using Warehouse.Data;
 
 namespace Warehouse.Business.Operations
@@ -5,6 +6,11 @@ namespace Warehouse.Business.Operations
 	/// <summary>A line of a promotion: the item and the sale price it is sold at while the promotion runs.</summary>
 	public class PromotionDetail : OperationDetail
 	{
+		/// <summary>A promotion has no quantities: each line stands for one of its item.</summary>
+		public PromotionDetail ()
+		{
+			quantity = 1;
+		}
 	}
 
 	/// <summary>
@@ -15,6 +21,7 @@ namespace Warehouse.Business.Operations
 	{
 		private const string StartKey = "PromotionStart";
 		private const string EndKey = "PromotionEnd";
+		private const string PriceGroupKey = "PromotionPriceGroup";
 
 		public Promotion ()
 		{
@@ -33,8 +40,20 @@ namespace Warehouse.Business.Operations
 			set { SetPropertyValue (EndKey, value); }
 		}
 
+		/// <summary>The price group whose prices the promotion's prices stand beside on its page.</summary>
+		public PriceGroup PriceGroup
+		{
+			get { return (PriceGroup) (GetIntPropertyValue (PriceGroupKey) ?? (long) PriceGroup.RetailPrice); }
+			set { SetPropertyValue (PriceGroupKey, (int) value); }
+		}
+
 		public override void Commit ()
 		{
+			foreach (PromotionDetail detail in Details) {
+				Promotion other = GetActive (detail.ItemId, locationId, Start ?? BusinessDomain.Today);
+				if (other != null && other.Id != Id)
+					throw new ItemAlreadyInPromotionException (detail.ItemId, other.Id);
+			}
 			CommitOperation ();
 			CommitPropertiesAndFinalize (true);
 		}
@@ -44,6 +63,15 @@ namespace Warehouse.Business.Operations
 			Promotion promotion = GetById<Promotion> (OperationType.Promotion, id);
 			promotion?.LoadAllProperties ();
 			return promotion;
+		}
+
+		/// <summary>The promotions dated from <paramref name="start"/> to <paramref name="end"/> (open at a side not given), at most <paramref name="rowsLimit"/> of them.</summary>
+		public static Warehouse.Data.Model.LazyListModel<Promotion> GetAll (DateTime? start, DateTime? end, int? rowsLimit = null)
+		{
+			var query = new DataQuery { RowsLimit = rowsLimit ?? 0 };
+			if (start != null || end != null)
+				query.Filters.Add (new DataFilter (DataFilterLogic.Between, DataField.OperationDate) { Values = new object [] { start ?? DateTime.MinValue, end ?? DateTime.MaxValue }, IsValid = true });
+			return GetAll<Promotion> (OperationType.Promotion, query);
 		}
 
 		/// <summary>The promotion at the location that runs on the date and has a line of the item, the latest first; or null.</summary>
