@@ -87,6 +87,11 @@ namespace Warehouse.Business.Devices
         UseMarginTop,
         MarginTop,
         PrintGraphics,
-        DotsPerLine
+        DotsPerLine,
+        /// <summary>The system printer the form printer (EthernetRegisterDriver) prints on: the default one, or PrinterName, on
+        /// paper PaperWidth wide where UseCustomPaperWidth is set.</summary>
+        UseDefaultPrinter,
+        PrinterName,
+        UseCustomPaperWidth
     }
 }
