@@ -208,6 +208,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("", PerWorkstation = true)]
 		public string PrintMultipleReceiptsDefaultLocaleId { get; set; }
 
+		/// <summary>Whether the document printer on the system printer prints through Windows' own printing (Win32 only) instead of GTK's.</summary>
+		[ConfigurationMember ("false", PerWorkstation = true)]
+		public bool UseNativeReceiptPrinting { get; set; }
+
 		#endregion
 
 		/// <summary>Whether an enabled device (Edit > Devices) serves each purpose.</summary>
