@@ -87,5 +87,37 @@ namespace Warehouse.Tests
                     Directory.Delete (folder, true);
             }
         }
+
+        [Fact]
+        public void TheFormPrinterPrintsTheReceiptOnTheNamedSystemPrinter ()
+        {
+            string folder = Path.Combine (Path.GetTempPath (), "form-printer-" + Guid.NewGuid ());
+            string current = Environment.CurrentDirectory;
+            Directory.CreateDirectory (folder);
+            try {
+                // Gtk's test printers, which write test-output.pdf in the current folder: with no
+                // print service the other backends wait for one, and Gtk finds no virtual printer
+                // (Print to File) by name.
+                Gtk.Settings.Default.SetStringProperty ("gtk-print-backends", "test", "test");
+                Environment.CurrentDirectory = folder;
+                ImagePrinterTests.PrintReceipt ("EthernetRegisterDriver", new ConnectParametersCollection {
+                    [ConnectParameters.UseDefaultPrinter] = false, [ConnectParameters.PrinterName] = "Print to Test Printer 1",
+                    [ConnectParameters.UseCustomPaperWidth] = true, [ConnectParameters.PaperWidth] = 384,
+                    [ConnectParameters.UseMarginLeft] = false, [ConnectParameters.UseMarginTop] = false
+                });
+
+                string output = Path.Combine (folder, "test-output.pdf");
+                for (int i = 0; i < 100 && !File.Exists (output); i++)
+                    while (Gtk.Application.EventsPending ()) Gtk.Application.RunIteration ();
+                string pdf = File.ReadAllText (output);
+                Assert.StartsWith ("%PDF", pdf);
+                Assert.Single (System.Text.RegularExpressions.Regex.Matches (pdf, @"/Type /Page\b"));
+                // one page of the connected paper width, as tall as the receipt's form
+                Assert.Matches (@"/MediaBox \[ ?0 0 384 \d+", pdf);
+            } finally {
+                Environment.CurrentDirectory = current;
+                Directory.Delete (folder, true);
+            }
+        }
     }
 }
