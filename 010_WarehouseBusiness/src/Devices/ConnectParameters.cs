@@ -92,6 +92,8 @@ namespace Warehouse.Business.Devices
         /// paper PaperWidth wide where UseCustomPaperWidth is set.</summary>
         UseDefaultPrinter,
         PrinterName,
-        UseCustomPaperWidth
+        UseCustomPaperWidth,
+        /// <summary>The handshake setting under the name the write-only serial printer (SerialPortDriver4) reads it by.</summary>
+        CharLength = Handshake
     }
 }

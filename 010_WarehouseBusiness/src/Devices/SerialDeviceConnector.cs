@@ -30,6 +30,9 @@ namespace Warehouse.Business.Devices
 
         public string NewLine { get; set; } = "\n";
 
+        /// <summary>A line the driver only writes to (a printer that sends nothing back): what comes in is not handed on.</summary>
+        public bool WriteOnly { get; set; }
+
         public bool DtrEnable
         {
             get { return port != null && port.DtrEnable; }
@@ -95,7 +98,10 @@ namespace Warehouse.Business.Devices
         {
             port?.Dispose ();
             port = new SerialPort (PortName ?? "COM1", BaudRate, Parity, DataBits, StopBits);
-            port.DataReceived += (sender, e) => OnDataReceived ();
+            port.DataReceived += (sender, e) => {
+                if (!WriteOnly)
+                    OnDataReceived ();
+            };
             return port;
         }
 
