@@ -116,6 +116,7 @@ namespace Warehouse.Tests
                 Assert.Matches (@"/MediaBox \[ ?0 0 384 \d+", pdf);
             } finally {
                 Environment.CurrentDirectory = current;
+                Gtk.Settings.Default.SetStringProperty ("gtk-print-backends", "file", "test");
                 Directory.Delete (folder, true);
             }
         }

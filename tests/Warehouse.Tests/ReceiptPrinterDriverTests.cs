@@ -83,5 +83,36 @@ namespace Warehouse.Tests
                 Assert.Contains ("Product quantity exceeds limit", error.Error.Errors);
             }
         }
+
+        [Fact]
+        public void TheWriteOnlySerialPrinterPrintsTheReceiptOnItsLine ()
+        {
+            using (var printer = new FakeKitchenPrinter ()) {
+                var driver = (DriverBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("SerialPortDriver4"), true);
+                driver.Owner = new Device ();
+                var receipts = (ICashReceiptPrinterController) driver;
+                receipts.Connect (new ConnectParametersCollection {
+                    [ConnectParameters.Port] = "socket://127.0.0.1:" + printer.Port, [ConnectParameters.Handshake] = 0,
+                    [ConnectParameters.CharsInLine] = 36, [ConnectParameters.LinesToFeedBeforeCut] = 0, [ConnectParameters.EncodingCodePage] = 866,
+                    [ConnectParameters.OpenCashDrawer] = false, [ConnectParameters.OpenCashDrawerCommand] = "", [ConnectParameters.InitCommands] = "",
+                    [ConnectParameters.CloseCommands] = "", [ConnectParameters.PrintTotalOnly] = false
+                });
+                try {
+                    receipts.OpenFiscal ();
+                    receipts.AddItem ("B1", "Bread", 2, "pcs", 1.5, 20, 0, FiscalPrinterTaxGroup.A);
+                    receipts.Payment (5, BasePaymentType.Cash);
+                    receipts.CloseFiscal (out _);
+                } finally {
+                    receipts.Disconnect ();
+                }
+
+                for (int i = 0; i < 100 && printer.Tickets.Length == 0; i++)
+                    System.Threading.Thread.Sleep (20);
+                string [] receipt = Assert.Single (printer.Tickets).Select (line => line.TrimEnd ('\r')).ToArray ();
+                Assert.Contains ("Bread 2", receipt);
+                Assert.Contains ("Cash 5.00", receipt);
+                Assert.Equal ("Change 2.00", receipt.Last ());
+            }
+        }
     }
 }
