@@ -23,10 +23,12 @@ namespace Warehouse.Tests
             database = PresentationTests.ConnectNewDatabase ("imageprinter");
         }
 
-        /// <summary>Connects the driver and prints a receipt of one item paid in cash on it, as the device manager does.</summary>
-        internal static void PrintReceipt (string driverType, ConnectParametersCollection parameters)
+        /// <summary>Connects the driver (of the device given, where its receipts read the device's settings) and prints a receipt of one item paid in cash on it, as the device manager does.</summary>
+        internal static void PrintReceipt (string driverType, ConnectParametersCollection parameters, Warehouse.Business.Entities.Device owner = null)
         {
             var driver = (ICashReceiptPrinterController) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (driverType), true);
+            if (owner != null)
+                ((DriverBase) driver).Owner = owner;
             driver.Connect (parameters);
             try {
                 driver.OpenFiscal ();

@@ -88,23 +88,12 @@ namespace Warehouse.Tests
         public void TheWriteOnlySerialPrinterPrintsTheReceiptOnItsLine ()
         {
             using (var printer = new FakeKitchenPrinter ()) {
-                var driver = (DriverBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("SerialPortDriver4"), true);
-                driver.Owner = new Device ();
-                var receipts = (ICashReceiptPrinterController) driver;
-                receipts.Connect (new ConnectParametersCollection {
+                ImagePrinterTests.PrintReceipt ("SerialPortDriver4", new ConnectParametersCollection {
                     [ConnectParameters.Port] = "socket://127.0.0.1:" + printer.Port, [ConnectParameters.Handshake] = 0,
                     [ConnectParameters.CharsInLine] = 36, [ConnectParameters.LinesToFeedBeforeCut] = 0, [ConnectParameters.EncodingCodePage] = 866,
                     [ConnectParameters.OpenCashDrawer] = false, [ConnectParameters.OpenCashDrawerCommand] = "", [ConnectParameters.InitCommands] = "",
                     [ConnectParameters.CloseCommands] = "", [ConnectParameters.PrintTotalOnly] = false
-                });
-                try {
-                    receipts.OpenFiscal ();
-                    receipts.AddItem ("B1", "Bread", 2, "pcs", 1.5, 20, 0, FiscalPrinterTaxGroup.A);
-                    receipts.Payment (5, BasePaymentType.Cash);
-                    receipts.CloseFiscal (out _);
-                } finally {
-                    receipts.Disconnect ();
-                }
+                }, new Device ());
 
                 for (int i = 0; i < 100 && printer.Tickets.Length == 0; i++)
                     System.Threading.Thread.Sleep (20);
