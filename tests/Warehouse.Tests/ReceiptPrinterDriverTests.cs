@@ -83,5 +83,25 @@ namespace Warehouse.Tests
                 Assert.Contains ("Product quantity exceeds limit", error.Error.Errors);
             }
         }
+
+        [Fact]
+        public void TheWriteOnlySerialPrinterPrintsTheReceiptOnItsLine ()
+        {
+            using (var printer = new FakeKitchenPrinter ()) {
+                ImagePrinterTests.PrintReceipt ("SerialPortDriver4", new ConnectParametersCollection {
+                    [ConnectParameters.Port] = "socket://127.0.0.1:" + printer.Port, [ConnectParameters.Handshake] = 0,
+                    [ConnectParameters.CharsInLine] = 36, [ConnectParameters.LinesToFeedBeforeCut] = 0, [ConnectParameters.EncodingCodePage] = 866,
+                    [ConnectParameters.OpenCashDrawer] = false, [ConnectParameters.OpenCashDrawerCommand] = "", [ConnectParameters.InitCommands] = "",
+                    [ConnectParameters.CloseCommands] = "", [ConnectParameters.PrintTotalOnly] = false
+                }, new Device ());
+
+                for (int i = 0; i < 100 && printer.Tickets.Length == 0; i++)
+                    System.Threading.Thread.Sleep (20);
+                string [] receipt = Assert.Single (printer.Tickets).Select (line => line.TrimEnd ('\r')).ToArray ();
+                Assert.Contains ("Bread 2", receipt);
+                Assert.Contains ("Cash 5.00", receipt);
+                Assert.Equal ("Change 2.00", receipt.Last ());
+            }
+        }
     }
 }

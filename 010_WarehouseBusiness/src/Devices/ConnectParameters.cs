@@ -87,6 +87,13 @@ namespace Warehouse.Business.Devices
         UseMarginTop,
         MarginTop,
         PrintGraphics,
-        DotsPerLine
+        DotsPerLine,
+        /// <summary>The system printer the form printer (EthernetRegisterDriver) prints on: the default one, or PrinterName, on
+        /// paper PaperWidth wide where UseCustomPaperWidth is set.</summary>
+        UseDefaultPrinter,
+        PrinterName,
+        UseCustomPaperWidth,
+        /// <summary>The handshake setting under the name the write-only serial printer (SerialPortDriver4) reads it by.</summary>
+        CharLength = Handshake
     }
 }
