@@ -18,6 +18,7 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Preview;
 using Warehouse.Presentation.Search;
+using DateRanges = Warehouse.Business.Reporting.FilterDateRange.DateRanges;
 
 internal sealed class PromotionChooser : ChooseOperation<Promotion>
 {
@@ -30,7 +31,7 @@ internal sealed class PromotionChooser : ChooseOperation<Promotion>
 		end = endDate;
 	}
 
-	public override string HelpFile => $"reference/{SupportedType}/{Mode}".ToLower();
+	public override string HelpFile => $"reference/{operationType}/{choiceType}".ToLower();
 
 	public override string EditPermissionKey => "/edit/promotion";
 
@@ -67,7 +68,7 @@ internal sealed class PromotionChooser : ChooseOperation<Promotion>
 		}
 
 		// With no document date filter both bounds are null and all promotions are loaded.
-		var filter = GetFilter().Filters.FirstOrDefault(f => f.FilteredFields.Any(field => field == Operation.DOCUMENT_DATE_COLUMN_NAME));
+		var filter = GetFilter().Filters.FirstOrDefault(f => f.FilteredFields.Any(field => field == Operation.DateField));
 
 		// Values[0] and Values[1] are taken as start and end, matching the order set above.
 		entities = Promotion.GetAll((DateTime?) filter?.Values[0], (DateTime?) filter?.Values[1]);
@@ -82,8 +83,8 @@ internal sealed class PromotionChooser : ChooseOperation<Promotion>
 
 	protected override void AddDateColumn(ColumnController controller)
 	{
-		controller.Add(new Column(Translator.GetString(Operation.VALID_AFTER), new CellTextDate(Operation.VALID_AFTER), 0.1, Operation.VALID_AFTER) { MinWidth = 80 });
-		controller.Add(new Column(Translator.GetString(Operation.VALID_UNTIL), new CellTextDate(Operation.VALID_UNTIL), 0.1, Operation.VALID_UNTIL) { MinWidth = 80 });
+		controller.Add(new Column(Translator.GetString(nameof(Promotion.Start)), new CellTextDate(nameof(Promotion.Start)), 0.1, nameof(Promotion.Start)) { MinWidth = 80 });
+		controller.Add(new Column(Translator.GetString(nameof(Promotion.End)), new CellTextDate(nameof(Promotion.End)), 0.1, nameof(Promotion.End)) { MinWidth = 80 });
 		controller.Add(new Column(Translator.GetString(44618), new CellTextLazyPromotionStatus(), 0.1) { MinWidth = 80 });
 	}
 

@@ -78,6 +78,35 @@ namespace Warehouse.Tests
 			}
 		});
 
+		// reprint of productions and recipes: their protocols (materials and products at purchase prices) in their print dialogs
+		[Fact]
+		public void ProductionsAndRecipesArePrintedAsProtocolsOfTheirMaterialsAndProducts () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			BusinessDomain.AppConfiguration = new ConfigurationProvider ();
+			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner" };
+			long flour = new Business.Entities.Item { Name = "Flour" }.CommitChanges ().Id, bread = new Business.Entities.Item { Name = "Bread" }.CommitChanges ().Id;
+			var recipe = new ComplexRecipe ();
+			recipe.DetailsMat.Add (new ComplexRecipeDetail { ItemId = flour, Quantity = 2, PriceIn = 1.5 });
+			recipe.DetailsProd.Add (new ComplexRecipeDetail { ItemId = bread, Quantity = 1 });
+			recipe.CommitChanges ();
+			var production = new ComplexProduction ();
+			production.AddRecipe (ComplexRecipe.GetById (recipe.Id), PriceGroup.RetailPrice, -1);
+			production.DetailsMat [0].PriceIn = 1.5;
+			production.Commit ();
+			var titles = new List<string> ();
+			try {
+				ChooseEditTests.AnswerNext (dialog => { titles.Add (dialog.Title); dialog.Respond (ResponseType.Cancel); });
+				Assert.True (EntityPrinter.PrintOperations (Data.OperationType.Production, production.Id)); // the ComplexProduction printer names its error title by a hidden string
+				ChooseEditTests.AnswerNext (dialog => { titles.Add (dialog.Title); dialog.Respond (ResponseType.Cancel); });
+				Assert.True (EntityPrinter.PrintOperations (Data.OperationType.ComplexRecipeMaterial, recipe.Id));
+				Assert.Equal (new [] { "Print Production Protocols", "Print Recipe Protocols" }, titles);
+				var protocol = new ProductionProtocol (ComplexProduction.GetById (production.Id));
+				Assert.Equal (("Flour", 3.0, "Bread"), (protocol.ProtocolDetails.Single ().ItemName, protocol.Total, protocol.ProductDetails.Single ().ItemName));
+			} finally {
+				BusinessDomain.LoggedUser = null;
+			}
+		});
+
 		// a transfer's receipt is made out to the location the goods entered, with the lines as they left the source
 		[Fact]
 		public void ATransferReceiptNamesItsTargetLocationAndTheLinesThatLeftTheSource () => BusinessServicesTests.Run ("SQLite", provider => {

@@ -13,6 +13,9 @@ namespace Warehouse.Business
 	{
 		private static ITranslationProvider helper;
 
+		/// <summary>The text of a supplier's column, translated where it is shown.</summary>
+		public const string Supplier = "Supplier";
+
 		public static void Init (ITranslationProvider provider)
 		{
 			helper = provider;

@@ -1,0 +1,13 @@
+namespace Warehouse.Presentation.Properties
+{
+	/// <summary>The texts of the presentation's dialogs named by their purpose, translated where they are shown.</summary>
+	public static class Resources
+	{
+		public const string OperationOutlaySalesOrder = "Sales Orders";
+		public const string AnnulSalesOrderTitle = "Annul Sales Order";
+		public const string AnnulSalesOrderMessage = "Do you want to annul the selected sales order?";
+		public const string AnnulSalesOrdersTitle = "Annul Sales Orders";
+		public const string AnnulSalesOrdersMessage = "Do you want to annul the {0} selected sales orders?";
+		public const string AnnulOperationPartner = "Only documents of one partner can be annulled together.";
+	}
+}
