@@ -21,7 +21,7 @@ using Warehouse.Presentation.Widgets;
 // Preview (impresión) específica de operaciones de pérdida.
 // ------------------------------------------------------------
 [Extension("/Warehouse/Presentation/PreviewOperation")]
-internal sealed class WastePreviewOperation : PreviewOperation<Waste, WasteDetail>, IAdditionalPreviewOperation
+internal sealed class WastePreviewOperation : PreviewOperation<Waste, Warehouse.Business.Operations.WasteDetail>, IAdditionalPreviewOperation
 {
     public WastePreviewOperation()
     {

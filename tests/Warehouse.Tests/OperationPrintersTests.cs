@@ -115,6 +115,20 @@ namespace Warehouse.Tests
 			Assert.Equal (("Store", 8.0, 4.0), (receipt.RecipientName, receipt.TotalPlusVat, receipt.ReceiptDetails.Single ().Price));
 		});
 
+		// the waste preview (WPF.cs) shows a saved waste's lines
+		[Fact]
+		public void TheWastePreviewShowsTheLinesOfTheWaste () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner" };
+			try {
+				var waste = (Waste) Saved (Data.OperationType.Waste, 0);
+				var preview = (PreviewOperation) System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("WastePreviewOperation"));
+				preview.LoadOperation (Waste.GetById (waste.Id));
+				Assert.Equal (1, All<Component.ListView.ListView> (preview).Single ().Model.Count);
+			} finally {
+				BusinessDomain.LoggedUser = null;
+			}
+		});
+
 		// the invoice's preview shows the purchase it is issued for: its supplier and its lines
 		[Fact]
 		public void ThePurchasePreviewShowsThePurchaseOfAReceivedInvoice () => BusinessServicesTests.Run ("SQLite", provider => {

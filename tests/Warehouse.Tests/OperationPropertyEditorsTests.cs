@@ -97,6 +97,28 @@ namespace Warehouse.Tests
             page.Destroy ();
         }
 
+        // the note column (WPF.cs) keeps the note typed on the line, also where the page is read-only
+        [Fact]
+        public void TheNoteColumnKeepsTheNoteTypedOnTheLine ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("operation-note-column");
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
+            OperationPropertyEditor note = Assert.Single (OperationPropertyEditor.GetAll (), e => e.GetType ().Name == "OperationNoteEditor2");
+            Assert.False (note.CheckAvailableFor (OperationType.Proforma));
+            var page = new Presentation.WbpSale ();
+            SaleDetail line = ((Sale) page.Operation).AddNewDetail ();
+            var grid = new ListView { CellsFucusable = true };
+            note.Initialize (page, new List<Button> ());
+            Column column = note.GetColumn (new GridNavigator (grid, (row, col) => grid.BeginCellEdit (new CellEventArgs (col, row))));
+            grid.ColumnController.Add (column);
+            grid.Model = ((Sale) page.Operation).Details;
+            note.OnSetReadOnly (column);
+            Assert.True (grid.BeginCellEdit (new CellEventArgs (0, 0)));
+            Assert.True (grid.EndCellEdit ("fragile"));
+            Assert.Equal ("fragile", line.Note);
+            page.Destroy ();
+        }
+
         // the partner code column shows the codes the line's item has with the operation's partner
         [Fact]
         public void ThePartnerCodeColumnShowsTheItemsCodeWithTheOperationsPartner ()
