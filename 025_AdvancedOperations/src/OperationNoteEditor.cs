@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Gtk;
 using Warehouse.Business;
+using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;

@@ -119,6 +119,17 @@ namespace Warehouse.Tests
             page.Destroy ();
         }
 
+        // the touch screen's panel editors are read at their path: the note editor's button is made, and it stops at its hidden key as it is bound to an operation
+        [Fact]
+        public void TheTouchScreensNoteEditorIsReadAtItsPathAndStopsAtItsHiddenKey ()
+        {
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
+            TouchOperationPropertyEditor note = Assert.Single (TouchOperationPropertyEditor.GetAll (), e => e.GetType ().Name == "OperationNoteEditor");
+            Assert.True (note.CanBeRequired && note.CheckAvailableFor (OperationType.Sale));
+            Assert.IsType<Button> (note.EditorWidget);
+            Assert.ThrowsAny<Exception> (() => note.Initialize (new Sale ()));
+        }
+
         // the partner code column shows the codes the line's item has with the operation's partner
         [Fact]
         public void ThePartnerCodeColumnShowsTheItemsCodeWithTheOperationsPartner ()

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Gtk;
+using Mono.Addins;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 
@@ -10,6 +11,7 @@ namespace Warehouse.Presentation.Widgets
 	/// at /Warehouse/Presentation/TouchOperationPropertyEditor; the panel shows those the user
 	/// chose, by Order, and asks those the user made required before the operation is saved.
 	/// </summary>
+	[TypeExtensionPoint ("/Warehouse/Presentation/TouchOperationPropertyEditor")]
 	public abstract class TouchOperationPropertyEditor
 	{
 		/// <summary>The name the user's choice of the editor is kept under.</summary>
