@@ -21,7 +21,7 @@ sealed class ReturnChoiceDialog : ChooseOperation<Return>
 
     public override string HelpFile => "Warehouse.AdvancedOperations.Resources.res.Help.SalesReturnList.htm";
 
-    public override string EditPermissionKey => RestrictionTree.SalesReturn;
+    public override string EditPermissionKey => OperationType.SalesReturn.GetKeyword();
 
     protected override string GetQueryStateKey(DocumentChoiceType choiceType)
     {

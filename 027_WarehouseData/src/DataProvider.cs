@@ -69,6 +69,9 @@ public abstract partial class DataProvider : IDisposable
 
     public virtual bool SupportsBackup => false;
 
+    /// <summary>Whether the database is on a server that other workstations may use at once (not a file of this workstation).</summary>
+    public virtual bool UsesServer => true;
+
     /// <summary>Whether a backup is best restored over the current database rather than as a new one.</summary>
     public virtual bool PrefersRestoreInPlace => false;
 

@@ -291,6 +291,21 @@ namespace Warehouse.Presentation
 		/// <summary>Raised with the kind of the records once the file is chosen, before they are exported to it.</summary>
 		public static event EventHandler<EntityActionEventArgs<Type>> DataExported;
 
+		/// <summary>
+		/// Prints the operations picked in the chooser: each, with its lines, made into its document,
+		/// and the documents shown in the print dialog <paramref name="createDialog"/> makes; one that
+		/// fails is reported under <paramref name="errorTitle"/>.
+		/// </summary>
+		public static bool PrintSelectedOperations<T> (Choose<T> chooser, Func<T, DocumentBase> createDocument, string errorTitle, Func<Document [], DialogBase> createDialog) where T : Warehouse.Business.Operations.Operation
+		{
+			var picked = chooser.SelectedItems.GroupBy (o => o.Id).ToDictionary (g => g.Key, g => g.First ());
+			return EntityPrinter.PrintOperations (picked.Keys, id => {
+				T operation = picked [id];
+				operation.LoadDetails ();
+				return operation;
+			}, operation => (Document) createDocument (operation), errorTitle, createDialog);
+		}
+
 		/// <summary>Prints the document on its form with no preview and no print dialog.</summary>
 		public static void PrintObject (DocumentBase document)
 		{

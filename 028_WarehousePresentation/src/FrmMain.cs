@@ -42,6 +42,9 @@ namespace Warehouse.Presentation
 			get { return mainMenu; }
 		}
 
+		/// <summary>The buttons of the main toolbar (see <see cref="ToolItemCollection"/>).</summary>
+		public ToolItemCollection MainToolbar { get; } = new ToolItemCollection ();
+
 		public WorkBook WorkBook
 		{
 			get { return workBook; }

@@ -135,6 +135,24 @@ namespace Warehouse.Presentation
 			ComponentHelper.Invoke (Application.Quit, false, true);
 		}
 
+		/// <summary>
+		/// Once the Gtk thread is free, starts the program again with the same arguments and ends this
+		/// one (after a tool has changed the database it works on).
+		/// </summary>
+		public static void QueueRestart ()
+		{
+			GLib.Idle.Add (() => {
+				string exe = System.Reflection.Assembly.GetEntryAssembly ().Location;
+				string args = string.Join (" ", Environment.GetCommandLineArgs ().Skip (1).Select (a => "\"" + a + "\""));
+				if (Type.GetType ("Mono.Runtime") != null)
+					System.Diagnostics.Process.Start ("mono", "\"" + exe + "\" " + args);
+				else
+					System.Diagnostics.Process.Start (exe, args);
+				Quit (true);
+				return false;
+			});
+		}
+
 		/// <summary>Runs <paramref name="action"/> on the Gtk thread and waits for it.</summary>
 		public static void Invoke (System.Action action)
 		{

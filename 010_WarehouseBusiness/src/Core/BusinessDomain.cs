@@ -85,7 +85,8 @@ namespace Warehouse.Business
 		/// <summary>Raised when the database and the add-ins were let go.</summary>
 		public static event EventHandler Deinitialized;
 
-		public static DateTime Now => DateTime.Now;
+		/// <summary>The time now, or the time a <see cref="DateTimeContext"/> of this thread sets.</summary>
+		public static DateTime Now => DateTimeContext.Current?.GetTimeNow?.Invoke () ?? DateTime.Now;
 
 		public static DateTime Today => DateTime.Today;
 

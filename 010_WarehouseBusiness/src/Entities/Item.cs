@@ -162,6 +162,29 @@ namespace Warehouse.Business.Entities
 				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("lot", lotId));
 		}
 
+		/// <summary>
+		/// What the location held of the item (of one lot where <paramref name="lotId"/> is given) after
+		/// the operations saved up to <paramref name="date"/> (all of them at DateTime.MaxValue),
+		/// leaving out the operation <paramref name="operationId"/> and the line <paramref name="detailId"/>.
+		/// </summary>
+		public static double GetAvailabilityAtDateTime (long itemId, long locationId, DateTime date, long? lotId, long? operationId, long? detailId)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteScalar<double> (
+				"SELECT COALESCE(SUM(Qtty * Sign), 0) FROM operations WHERE GoodID = @item AND ObjectID = @location AND (@lot IS NULL OR LotID = @lot)" +
+				" AND (@date IS NULL OR COALESCE(UserRealTime, Date) <= @date) AND (@operation IS NULL OR Acct <> @operation) AND (@detail IS NULL OR ID <> @detail)",
+				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("lot", lotId),
+				new DbParam ("date", date == DateTime.MaxValue ? (object) null : date), new DbParam ("operation", operationId), new DbParam ("detail", detailId));
+		}
+
+		/// <summary>What the location held of each lot of the item up to <paramref name="date"/>: quantity, the lot's purchase price, lot id and lot name.</summary>
+		public static List<ObjectsContainer<double, double, long, string>> GetLotsAvailabilityAtDate (long itemId, long locationId, DateTime date)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<double, double, long, string>> (
+				"SELECT COALESCE(SUM(o.Qtty * o.Sign), 0), COALESCE(MAX(l.PriceIn), 0), o.LotID, o.Lot FROM operations o LEFT JOIN lots l ON l.ID = o.LotID" +
+				" WHERE o.GoodID = @item AND o.ObjectID = @location AND o.Sign <> 0 AND (@date IS NULL OR COALESCE(o.UserRealTime, o.Date) <= @date) GROUP BY o.LotID, o.Lot",
+				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("date", date == DateTime.MaxValue ? (object) null : date));
+		}
+
 		/// <summary>The price and discount of the item's last purchase at the location, and its date; DateTime.MinValue when it was never bought there.</summary>
 		public static ObjectsContainer<double, double, DateTime> GetLastPurchasePriceDiscountDate (long itemId, long locationId)
 		{

@@ -4,6 +4,10 @@ namespace Warehouse.Business.Entities
 	public enum UserRestrictionState
 	{
 		Allowed,
-		Restricted
+		Restricted,
+		/// <summary>Only to look at: restricted for use.</summary>
+		Read = Restricted,
+		Write = Allowed,
+		ReadWrite = Allowed
 	}
 }

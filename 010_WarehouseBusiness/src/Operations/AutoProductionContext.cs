@@ -11,5 +11,11 @@ namespace Warehouse.Business.Operations
 		public long LocationId { get; }
 
 		public Action<Operation> BeforeProductionCommit { get; set; }
+
+		/// <summary>What the location holds of a line's item before the line; null: what it holds now.</summary>
+		public Func<OperationDetail, double> GetItemAvailability { get; set; }
+
+		/// <summary>Whether the productions' purchase prices are worked out again from their materials.</summary>
+		public bool PriceInRecalculate { get; set; } = true;
 	}
 }

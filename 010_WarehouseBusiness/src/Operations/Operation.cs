@@ -163,7 +163,7 @@ namespace Warehouse.Business.Operations
 		{
 			long at = context?.LocationId ?? locationId;
 			foreach (OperationDetail detail in DetailsBase.ToList ()) {
-				double missing = detail.Quantity - Item.GetAvailability (detail.ItemId, at);
+				double missing = detail.Quantity - (context?.GetItemAvailability?.Invoke (detail) ?? Item.GetAvailability (detail.ItemId, at));
 				ComplexRecipe recipe = missing > 0 ? ComplexRecipe.GetAllByProductId (detail.ItemId).FirstOrDefault () : null;
 				if (recipe == null)
 					continue;
@@ -174,7 +174,8 @@ namespace Warehouse.Business.Operations
 				if (product == null)
 					continue;
 				product.QuantityEvaluate (missing, production);
-				production.RecalculatePrices ();
+				if (context?.PriceInRecalculate ?? true)
+					production.RecalculatePrices ();
 				context?.BeforeProductionCommit?.Invoke (production);
 				production.Commit ();
 			}

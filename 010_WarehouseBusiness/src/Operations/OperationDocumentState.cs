@@ -4,6 +4,7 @@ namespace Warehouse.Business.Operations
 	public enum OperationDocumentState
 	{
 		Any = -1,
-		NotSet = Any
+		NotSet = Any,
+		All = Any
 	}
 }

@@ -45,6 +45,9 @@ namespace Warehouse.Business
 		public virtual bool AllowSaleWithoutCashReceiptPrinter => true;
 		public virtual bool AllowSaleWithoutDisplay => true;
 
+		/// <summary>Whether saved operations may be deleted for good (the owner's delete-period tool).</summary>
+		public virtual bool AllowPermanentOperationsDeletion => true;
+
 		/// <summary>Whether receipts that another program hands in (a hotel program's cash receipts) may be printed with no sale made here.</summary>
 		public virtual bool AllowCashReceiptWithoutSale => true;
 

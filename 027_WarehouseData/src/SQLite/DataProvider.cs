@@ -44,6 +44,8 @@ public class DataProvider : Warehouse.Data.SQL.DataProvider
 
     public override bool SupportsBackup => true;
 
+    public override bool UsesServer => false;
+
     /// <summary>The program works on one database file, so a backup is restored over it.</summary>
     public override bool PrefersRestoreInPlace => true;
 

@@ -28,7 +28,11 @@ namespace Warehouse.Presentation.Dialogs
 			// An operator or manager logs in to run the end-of-day reports.
 			CloseOperator,
 			// A manager logs in where the logged in user may not go on.
-			ForceManagerLogin
+			ForceManagerLogin,
+			// A user logs in again to allow a tool after which the program restarts (delete period, database copy).
+			ApplicationExit,
+			// A user logs in again to allow switching the database to another currency.
+			CurrencySwitch
 		}
 
 		public User SelectedUser { get; protected set; }

@@ -116,6 +116,11 @@ namespace Warehouse.Presentation.OS
 			return this;
 		}
 
+		public MenuItemBase SetToolbarLocalImage (string imageName)
+		{
+			return this;
+		}
+
 		public MenuItemBase SetBigToolbarImage (string imageName)
 		{
 			return this;

@@ -124,6 +124,27 @@ namespace Warehouse.Component
 
         private static readonly Dictionary<string, XElement> formRoots = new Dictionary<string, XElement> ();
 
+        /// <summary>Adds the provider's form to <see cref="AddonForms"/> under its form name.</summary>
+        public static void RegisterAddonForm (Warehouse.Business.Documents.CustomFormProvider provider)
+        {
+            AddonForms [provider.FormName] = provider;
+        }
+
+        public static void UnregisterAddonForm (string formName)
+        {
+            AddonForms.Remove (formName);
+        }
+
+        /// <summary>Raised when a part has changed its forms in <see cref="AddonForms"/>.</summary>
+        public static event EventHandler AddonFormsChanged;
+
+        /// <summary>Forgets the template roots read so far, so that changed forms are read again, and tells <see cref="AddonFormsChanged"/>.</summary>
+        public static void NotifyAddonFormsChanged ()
+        {
+            formRoots.Clear ();
+            AddonFormsChanged?.Invoke (null, EventArgs.Empty);
+        }
+
         /// <summary>
         /// The template root of a document's form: its template file if it has one (or one by its
         /// file name in baseFolder), else the root of the form provider whose sample document has
