@@ -11,13 +11,13 @@ using Warehouse.Business.Operations;
 internal sealed class OperationEditorProvider2 : IOperationEditor
 {
 	/// <summary>
-	/// Registered through Mono.Addins as the editor for the EditAtuRule operation type.
+	/// Registered through Mono.Addins as the editor for write-offs.
 	/// </summary>
-	public OperationType SupportedType { get { return OperationType.EditAtuRule; } }
+	public OperationType SupportedType { get { return OperationType.WriteOff; } }
 
 	public bool CanEditOperation(long operationId)
 	{
-		return BusinessDomain.RestrictionTree.HasAccess(RestrictionTree.Nodes.EditInventory.Read);
+		return BusinessDomain.RestrictionTree.HasAccess(Warehouse.AdvancedOperations.Restrictions.WriteOffs.Edit);
 	}
 
 	/// <summary>
@@ -25,7 +25,7 @@ internal sealed class OperationEditorProvider2 : IOperationEditor
 	/// </summary>
 	public WbpOperationBase GetEditorPage(object operationId)
 	{
-		if (!BusinessDomain.RestrictionTree.HasAccess(RestrictionTree.Nodes.EditInventory.Read))
+		if (!BusinessDomain.RestrictionTree.HasAccess(Warehouse.AdvancedOperations.Restrictions.WriteOffs.Edit))
 			return null;
 
 		try

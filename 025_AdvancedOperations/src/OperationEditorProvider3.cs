@@ -8,7 +8,7 @@ using Warehouse.Business.Operations;
 [Mono.Addins.Extension("/Warehouse/Presentation/OperationEditor")]
 class OperationEditorProvider3 : IOperationEditor
 {
-    public OperationType SupportedType => OperationType.ConsignmentReturn;
+    public OperationType SupportedType => OperationType.Waste;
 
     public bool CanEditOperation(long id)
     {

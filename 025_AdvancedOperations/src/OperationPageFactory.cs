@@ -4,14 +4,16 @@ using System.Linq;
 using Mono.Addins;
 using Warehouse.AdvancedOperations;
 using Warehouse.AdvancedOperations.Business.CRM;
+using Warehouse.AdvancedOperations.Presentation.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Component;
 using Warehouse.Data;
+using Warehouse.Data.Utils;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using PriceGroup = Warehouse.Data.PriceGroup;
+using PriceGroup = Warehouse.Business.Entities.PriceGroup;
 
 // ReSharper disable once CheckNamespace
 internal static class OperationPageFactory
@@ -46,8 +48,8 @@ internal static class OperationPageFactory
                     Translator.GetOperationTypeGlobalName(OperationType.StockTaking)),
                 new KeyValuePair<OperationType, string>(OperationType.Transfer,
                     Translator.GetOperationTypeGlobalName(OperationType.Transfer)),
-                new KeyValuePair<OperationType, string>(OperationType.WasteReceipt,
-                    Translator.GetOperationTypeGlobalName(OperationType.WasteReceipt)),
+                new KeyValuePair<OperationType, string>(OperationType.Waste,
+                    Translator.GetOperationTypeGlobalName(OperationType.Waste)),
                 new KeyValuePair<OperationType, string>(OperationType.Production,
                     Translator.GetOperationTypeGlobalName(OperationType.Production)),
                 new KeyValuePair<OperationType, string>(OperationType.CreditNote,
@@ -58,8 +60,8 @@ internal static class OperationPageFactory
                     Translator.GetOperationTypeGlobalName(OperationType.Return)),
                 new KeyValuePair<OperationType, string>(OperationType.ProformaInvoice,
                     Translator.GetOperationTypeGlobalName(OperationType.ProformaInvoice)),
-                new KeyValuePair<OperationType, string>(OperationType.Quotation,
-                    Translator.GetOperationTypeGlobalName(OperationType.Quotation)),
+                new KeyValuePair<OperationType, string>(OperationType.Offer,
+                    Translator.GetOperationTypeGlobalName(OperationType.Offer)),
                 new KeyValuePair<OperationType, string>(OperationType.SalesOrder,
                     Translator.GetOperationTypeGlobalName(OperationType.SalesOrder)),
                 new KeyValuePair<OperationType, string>(OperationType.PurchaseOrder,
@@ -68,8 +70,8 @@ internal static class OperationPageFactory
                     Translator.GetOperationTypeGlobalName(OperationType.PurchaseReturn)),
                 new KeyValuePair<OperationType, string>(OperationType.WarrantyCard,
                     Translator.GetOperationTypeGlobalName(OperationType.WarrantyCard)),
-                new KeyValuePair<OperationType, string>(OperationType.BlankDocument,
-                    Translator.GetOperationTypeGlobalName(OperationType.BlankDocument)),
+                new KeyValuePair<OperationType, string>(OperationType.WriteOff,
+                    Translator.GetOperationTypeGlobalName(OperationType.WriteOff)),
                 new KeyValuePair<OperationType, string>(OperationType.Promotion,
                     Translator.GetOperationTypeGlobalName(OperationType.Promotion)),
                 new KeyValuePair<OperationType, string>(OperationType.PriceChange,
@@ -131,7 +133,7 @@ internal static class OperationPageFactory
             case OperationType.Sale:
                 workPage = new WbpSale();
                 break;
-            case OperationType.WasteReceipt:
+            case OperationType.Waste:
                 workPage = new OperationEditPage();
                 break;
             case OperationType.StockTaking:
@@ -157,7 +159,7 @@ internal static class OperationPageFactory
             case OperationType.ProformaInvoice:
                 workPage = new PageSix();
                 break;
-            case OperationType.Quotation:
+            case OperationType.Offer:
                 workPage = new OfferOperationPage();
                 break;
             case OperationType.SalesOrder:
@@ -172,7 +174,7 @@ internal static class OperationPageFactory
             case OperationType.WarrantyCard:
                 workPage = new WarrantyCardPage();
                 break;
-            case OperationType.BlankDocument:
+            case OperationType.WriteOff:
                 workPage = new BlankDocumentPage();
                 break;
             case OperationType.ConsignmentSale:
@@ -407,8 +409,8 @@ internal static class OperationPageFactory
     {
         // A missing partner or location falls back to Price1 for that side before the two groups
         // are combined.
-        PriceGroup partner = Partner.Cache.GetById(operation.PartnerId)?.PriceGroup ?? PriceGroup.Price1;
-        PriceGroup location = Location.Cache.GetById(operation.LocationId)?.PriceGroup ?? PriceGroup.Price1;
+        PriceGroup partner = Partner.Cache.GetById(operation.PartnerId)?.PriceGroup ?? PriceGroup.RetailPrice;
+        PriceGroup location = Location.Cache.GetById(operation.LocationId)?.PriceGroup ?? PriceGroup.RetailPrice;
         var newGroup = Operation.GetPriceGroup(partner, location);
         ApplyPriceTypesToDetails(operation.DetailsBase, operation.LocationId, newGroup);
         ApplyPriceTypesToDetails(operation.AdditionalDetailsBase, operation.LocationId, newGroup);

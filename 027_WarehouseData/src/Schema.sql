@@ -2305,7 +2305,12 @@ CREATE TABLE workstations (
 CREATE TABLE transformations (
   ID {AUTO_ID},
   FromOperationID BIGINT NOT NULL DEFAULT 0,
-  ToOperationID BIGINT NOT NULL DEFAULT 0
+  ToOperationID BIGINT NOT NULL DEFAULT 0,
+  RootOperationID BIGINT NOT NULL DEFAULT 0,
+  RootOperationType INT NOT NULL DEFAULT 0,
+  FromOperationType INT NOT NULL DEFAULT 0,
+  ToOperationType INT NOT NULL DEFAULT 0,
+  UserID BIGINT NOT NULL DEFAULT 0
 );
 
 -- The cloud sync replica each report date row was made by.

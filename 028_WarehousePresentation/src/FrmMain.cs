@@ -135,14 +135,16 @@ namespace Warehouse.Presentation
 
 		/// <summary>
 		/// Opens <paramref name="page"/> in the work book; a page that refuses to open (it throws
-		/// WorkPageAddException) tells the user why.
+		/// WorkPageAddException) tells the user why; whether it was opened.
 		/// </summary>
-		public void AddNewPage (WbpBase page, bool select = true)
+		public bool AddNewPage (WbpBase page, bool select = true)
 		{
 			try {
 				workBook.AddPage (page, select);
+				return true;
 			} catch (WorkPageAddException ex) {
 				MessageError.ShowDialog (ex.Message, ErrorSeverity.Warning);
+				return false;
 			}
 		}
 

@@ -8,6 +8,9 @@ namespace Warehouse.Presentation
 	{
 		public Operation Operation { get; }
 
+		/// <summary>The location the operation was saved at.</summary>
+		public long LocationId => Operation.LocationId;
+
 		public OperationSavedEventArgs (Operation operation)
 		{
 			Operation = operation;

@@ -20,7 +20,7 @@ namespace Warehouse.Presentation
 	/// columns or buttons to the page reach the operation and the grid through it, and learn when
 	/// the operation is saved.
 	/// </summary>
-	public abstract class WbpOperationBase : WbpBase
+	public abstract class WbpOperationBase : WbpBase, ITransformTarget
 	{
 		public abstract Operation Operation { get; }
 
@@ -32,6 +32,11 @@ namespace Warehouse.Presentation
 
 		/// <summary>Takes the value being edited in the current cell of the grid into the operation.</summary>
 		public abstract void CurrentColumnEvaluate ();
+
+		/// <summary>Saves the operation, asking first when told to; a page that saves its operation does it here.</summary>
+		public virtual void OnOperationSave (bool askConfirmation)
+		{
+		}
 
 		/// <summary>Takes the partner, location, user, date, note and lines of another operation (one the page is made from).</summary>
 		public virtual void LoadOperation (Operation source)
@@ -847,7 +852,7 @@ namespace Warehouse.Presentation
 		}
 
 		/// <summary>Asks, saves the operation and starts a new one; a derived page saves its own way.</summary>
-		public virtual void OnOperationSave (bool askConfirmation)
+		public override void OnOperationSave (bool askConfirmation)
 		{
 			if (!OperationValidate (true) || !OperationDetailsValidate (true) || !BeforeOperationSaved ())
 				return;

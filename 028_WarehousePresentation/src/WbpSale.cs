@@ -150,6 +150,24 @@ namespace Warehouse.Presentation
 			txtItem.Text = string.Empty;
 		}
 
+		/// <summary>The sale takes the partner, location and lines of the operation it is made from.</summary>
+		public override void LoadOperation (Operation source)
+		{
+			cboPartner.SetSelection (source.PartnerId);
+			cboLocation.SetSelection (source.LocationId);
+			NewSale ();
+			foreach (OperationDetail detail in source.DetailsBase) {
+				SaleDetail line = sale.AddNewDetail ();
+				line.PopulateFrom (detail, true);
+			}
+			RefreshTotal ();
+		}
+
+		public override void OnOperationSave (bool askConfirmation)
+		{
+			btnSave_Clicked (this, EventArgs.Empty);
+		}
+
 		void btnSave_Clicked (object sender, EventArgs e)
 		{
 			CurrentColumnEvaluate ();
@@ -198,6 +216,15 @@ namespace Warehouse.Presentation
 		protected abstract void InitializeForm (long? operationId);
 
 		protected abstract TOper GetById (long operationId);
+
+		protected override Message GetAskSaveEditDialog () => new MessageOkCancel (PageTitle, OK, Translator.GetString ("Do you want to save the changes to this operation?"));
+
+		protected override Message GetAskSaveNewDialog () => new MessageOkCancel (PageTitle, OK, Translator.GetString ("Do you want to save the operation?"));
+
+		protected override string GetNoValidRowsWarning () => Translator.GetString ("Please add at least one item to the operation.");
+
+		/// <summary>The page's title: the kind of operation, with its number once it is saved.</summary>
+		protected string GetOperationTitle (string name) => editMode ? string.Format ("{0} {1}", name, operation.FormattedOperationNumber) : name;
 
 		protected override void ReInitializeForm (long? operationId)
 		{

@@ -496,6 +496,14 @@ namespace Warehouse.Business
 			DocumentAdded?.Invoke (document, operation);
 		}
 
+		/// <summary>Raised when an operation is made from another (a transformation), with the operation it started from and the new one.</summary>
+		public static event Action<Operations.Transformation, Operations.Operation, Operations.Operation> TransformationAdded;
+
+		public static void OnTransformationAdded (Operations.Transformation transformation, Operations.Operation rootOperation, Operations.Operation newOperation)
+		{
+			TransformationAdded?.Invoke (transformation, rootOperation, newOperation);
+		}
+
 		/// <summary>Hands the edit of an operation to the site that manages it: true when it was taken and nothing is saved here.</summary>
 		public static bool RequestOperationEdit (Operations.Operation operation)
 		{

@@ -162,6 +162,14 @@ namespace Warehouse.Business.Entities
 				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("lot", lotId));
 		}
 
+		/// <summary>The purchase price the location's stock of the item is kept at (its last store row), where each store keeps its own price; the item's cost where it has no stock there.</summary>
+		public double GetStorePriceIn (long locationId)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteScalar<double?> (
+				"SELECT Price FROM store WHERE GoodID = @item AND ObjectID = @location ORDER BY ID DESC LIMIT 1",
+				new DbParam ("item", Id), new DbParam ("location", locationId)) ?? Cost;
+		}
+
 		/// <summary>The price and discount of the item's last purchase at the location, and its date; DateTime.MinValue when it was never bought there.</summary>
 		public static ObjectsContainer<double, double, DateTime> GetLastPurchasePriceDiscountDate (long itemId, long locationId)
 		{

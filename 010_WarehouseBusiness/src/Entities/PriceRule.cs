@@ -162,6 +162,20 @@ namespace Warehouse.Business.Entities
 		{
 		}
 
+		/// <summary>
+		/// Whether the rules let an operation of <paramref name="targetType"/> be made from the
+		/// operation. No condition or action of the rules is about transformations, so none refuses.
+		/// </summary>
+		public static bool ApplyOnTransformationStarted (Operation operation, OperationType targetType)
+		{
+			return true;
+		}
+
+		/// <summary>What the rules do once the operation made from this one is saved; as with ApplyAfterOperationSaved, none is left to apply.</summary>
+		public static void ApplyOnTransformationCompleted (Operation operation, OperationType targetType)
+		{
+		}
+
 		/// <summary>The stored rules and those that the handlers of GettingPriceRulesForOperation add for the operation.</summary>
 		public static List<PriceRule> GetAll (Operation operation)
 		{

@@ -56,6 +56,20 @@ namespace Warehouse.Business.Operations
 
 		public BindingList<ComplexProductionDetail> DetailsProd => detailsProd;
 
+		/// <summary>The products.</summary>
+		public override IEnumerable<OperationDetail> AdditionalDetailsBase
+		{
+			get => detailsProd;
+			set => detailsProd = new BindingList<ComplexProductionDetail> (value.Select (d => d as ComplexProductionDetail ?? CopyProduct (d)).ToList ());
+		}
+
+		private static ComplexProductionDetail CopyProduct (OperationDetail detail)
+		{
+			var product = new ComplexProductionDetail ();
+			product.PopulateFrom (detail, true);
+			return product;
+		}
+
 		public override void LoadDetails ()
 		{
 			details = LoadLines (MaterialType);

@@ -180,8 +180,29 @@ namespace Warehouse.Business.Operations
 			}
 		}
 
-		/// <summary>The details, whatever their type.</summary>
-		public abstract IEnumerable<OperationDetail> DetailsBase { get; }
+		/// <summary>The details, whatever their type; set, they become the operation's own lines (a transformation's).</summary>
+		public abstract IEnumerable<OperationDetail> DetailsBase { get; set; }
+
+		private IEnumerable<OperationDetail> additionalDetails = Enumerable.Empty<OperationDetail> ();
+
+		/// <summary>The second list of lines (a production's products); an operation with one list keeps the lines set here for the operation made from it.</summary>
+		public virtual IEnumerable<OperationDetail> AdditionalDetailsBase
+		{
+			get => additionalDetails;
+			set => additionalDetails = value;
+		}
+
+		/// <summary>
+		/// Whether another operation may be made from this one: it needs lines with an item. Else
+		/// <paramref name="error"/> is told why.
+		/// </summary>
+		public bool CheckCanTransform (Action<string> error = null)
+		{
+			if (DetailsBase.Concat (AdditionalDetailsBase).Any (d => d.ItemId > 0))
+				return true;
+			error?.Invoke (Translator.GetString ("The operation has no lines to transform."));
+			return false;
+		}
 
 		public abstract double Total { get; }
 
@@ -629,7 +650,19 @@ namespace Warehouse.Business.Operations
 
 		public BindingList<T> Details => details;
 
-		public override IEnumerable<OperationDetail> DetailsBase => details;
+		public override IEnumerable<OperationDetail> DetailsBase
+		{
+			get => details;
+			set => details = new BindingList<T> (value.Select (d => d as T ?? CopyDetail (d)).ToList ());
+		}
+
+		private static T CopyDetail (OperationDetail detail)
+		{
+			var line = (T) Activator.CreateInstance (typeof (T));
+			line.PopulateFrom (detail, true);
+			return line;
+		}
+
 
 		public override double Total => Currency.Round (details.Sum (d => d.Total), TotalsPriceType);
 

@@ -341,6 +341,9 @@ namespace Warehouse.Business.Operations
 		/// <summary>Whether the sale price was typed in rather than taken from the item.</summary>
 		public bool ManualSalePrice { get; set; }
 
+		/// <summary>Whether the line's purchase price was typed in by the user.</summary>
+		public bool ManualPurchasePrice { get; set; }
+
 		/// <summary>Whether the line's modifiers (such as its combo's choices) changed since it was sent.</summary>
 		public bool IsDirtyModifier { get; set; }
 

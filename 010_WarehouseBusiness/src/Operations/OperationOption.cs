@@ -16,6 +16,8 @@ namespace Warehouse.Business.Operations
 		/// <summary>A sale whose payment is still to be sent to the hotel link, one closed at the end of the day, and one the hotel link was sent.</summary>
 		PendingPayment = Unpaid,
 		Closed = 16,
-		HotelLinkSynced = 32
+		HotelLinkSynced = 32,
+		/// <summary>The line repeats one of another operation (a draft saved twice); the launcher's processing of drafts annuls such operations.</summary>
+		HasDuplicate = 64
 	}
 }

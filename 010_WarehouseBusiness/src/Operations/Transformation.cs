@@ -1,4 +1,5 @@
 using Warehouse.Business.Entities;
+using Warehouse.Data;
 
 namespace Warehouse.Business.Operations
 {
@@ -8,7 +9,8 @@ namespace Warehouse.Business.Operations
 	public class Transformation : IIdentifiableEntity
 	{
 		private static readonly EntityTable<Transformation> table = new EntityTable<Transformation> ("transformations",
-			"FromOperationID=FromOperationId", "ToOperationID=ToOperationId");
+			"FromOperationID=FromOperationId", "ToOperationID=ToOperationId", "RootOperationID=RootOperationId", "RootOperationType",
+			"FromOperationType", "ToOperationType", "UserID=UserId");
 
 		public long Id { get; set; } = -1;
 
@@ -17,6 +19,18 @@ namespace Warehouse.Business.Operations
 
 		/// <summary>The number of the operation they went into.</summary>
 		public long ToOperationId { get; set; }
+
+		/// <summary>The operation the chain of transformations started from, and its kind.</summary>
+		public long RootOperationId { get; set; }
+
+		public OperationType RootOperationType { get; set; }
+
+		public OperationType FromOperationType { get; set; }
+
+		public OperationType ToOperationType { get; set; }
+
+		/// <summary>The user who made the new operation.</summary>
+		public long UserId { get; set; }
 
 		public static Transformation GetById (long id)
 		{

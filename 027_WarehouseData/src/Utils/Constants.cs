@@ -9,6 +9,9 @@ public static partial class Constants
     /// <summary>The root widget of the dashboard's report chooser layout.</summary>
     public const string FORM_NAME = "dlgChooseReport";
 
+    /// <summary>Where add-ins give the pages of their own operation types (IOperationPageCreator).</summary>
+    public const string OperationsExtensionPointPath = "/Warehouse/AdvancedOperations/OperationPageCreator";
+
     public const string SPACE = " ";
     public const string PARENTHESIS_RIGHT = ")";
     public const string POINTS = "...";

@@ -13,5 +13,10 @@ namespace Warehouse.AdvancedOperations
 			public const string Edit = "mnuEditConsignments";
 			public const string View = "mnuReprintConsignments";
 		}
+
+		internal static class WriteOffs
+		{
+			public const string Edit = "mnuEditWriteOffs";
+		}
 	}
 }
