@@ -317,7 +317,8 @@ CREATE TABLE payments (
   CurrencyRate DOUBLE NOT NULL DEFAULT 1,
   Description VARCHAR(255) NULL,
   PaymentAccountID BIGINT NOT NULL DEFAULT 0,
-  TurnoverTypeID BIGINT NOT NULL DEFAULT 0
+  TurnoverTypeID BIGINT NOT NULL DEFAULT 0,
+  WorkstationID BIGINT NULL
 );
 
 CREATE TABLE kds_lines (

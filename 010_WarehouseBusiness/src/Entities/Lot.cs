@@ -16,6 +16,12 @@ namespace Warehouse.Business.Entities
 		/// <summary>The lot a line takes when it names none, under its name.</summary>
 		public static Lot NullLot => new Lot { ID = DefaultId, Name = UnspecifiedItemPropertyValue };
 
+		/// <summary>Whether the lot name is the default lot's: none, or the unspecified value.</summary>
+		public static bool IsDefaultLot (string name) => string.IsNullOrEmpty (name) || name == UnspecifiedItemPropertyValue;
+
+		/// <summary>Whether two lot names name one lot; every default name is the default lot.</summary>
+		public static bool CompareLots (string first, string second) => IsDefaultLot (first) ? IsDefaultLot (second) : first == second;
+
 		public long ID { get; set; } = -1;
 		public string Name { get; set; } = string.Empty;
 		public string SerialNumber { get; set; }

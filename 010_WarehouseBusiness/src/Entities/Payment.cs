@@ -33,6 +33,8 @@ namespace Warehouse.Business.Entities
 		MoneyAudit = Paid,
 		/// <summary>Money paid in or out of the cash book by hand (the cash book's payments).</summary>
 		AdHoc = Paid,
+		/// <summary>Money paid before there is an operation for it (Payment.CommitAdvance).</summary>
+		Advance = Paid,
 		Regular = Paid
 	}
 
@@ -45,7 +47,7 @@ namespace Warehouse.Business.Entities
 			"Acct=OperationId", "OperType=OperationType", "PartnerID=PartnerId", "ObjectID=LocationId", "Qtty=Quantity",
 			"Mode", "Sign", "Date", "EndDate", "UserID=UserId", "Type=TypeId", "TransactionNumber",
 			"CurrencyID=CurrencyId", "CurrencyRate", "UserRealTime=TimeStamp", "Description",
-			"PaymentAccountID=PaymentAccountId", "TurnoverTypeID=TurnoverTypeId");
+			"PaymentAccountID=PaymentAccountId", "TurnoverTypeID=TurnoverTypeId", "WorkstationID=WorkstationId");
 
 		public long Id { get; set; } = -1;
 		public long OperationId { get; set; } = -1;
@@ -79,6 +81,8 @@ namespace Warehouse.Business.Entities
 		public long TurnoverTypeId { get; set; }
 		/// <summary>The turnover type of <see cref="TurnoverTypeId"/>; null for none.</summary>
 		public CashbookType TurnoverType => CashbookType.Cache.GetById (TurnoverTypeId);
+		/// <summary>The workstation the payment was entered at; null for none.</summary>
+		public long? WorkstationId { get; set; }
 		/// <summary>The currency the amount was paid in, and its rate to the base currency then.</summary>
 		public long CurrencyId { get; set; } = 1;
 		public double CurrencyRate { get; set; } = 1;
@@ -178,10 +182,13 @@ namespace Warehouse.Business.Entities
 		/// Saves money paid before there is an operation for it: a paid incoming payment under a
 		/// number of its own.
 		/// </summary>
-		public Payment CommitAdvance ()
+		public Payment CommitAdvance () => CommitAdvance (OperationType.IncomingPayment);
+
+		/// <summary>Saves money paid in (IncomingPayment) or out (OutgoingPayment) before there is an operation for it, under a number of its own.</summary>
+		public Payment CommitAdvance (OperationType operationType)
 		{
 			Mode = PaymentMode.Paid;
-			OperationType = OperationType.IncomingPayment;
+			OperationType = operationType;
 			OperationId = BusinessDomain.DataAccessProvider.CreateNewOperationId (OperationType, LocationId, OperationState.Default);
 			return CommitChanges ();
 		}

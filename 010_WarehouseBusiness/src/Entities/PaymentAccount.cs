@@ -10,6 +10,9 @@ namespace Warehouse.Business.Entities
 	{
 		private static readonly EntityTable<PaymentAccount> table = new EntityTable<PaymentAccount> ("paymentaccounts", "Name");
 
+		/// <summary>The first account, the till that cash of no other account is kept in.</summary>
+		public const long Cash = 1;
+
 		public long Id { get; set; } = -1;
 		public string Name { get; set; } = string.Empty;
 

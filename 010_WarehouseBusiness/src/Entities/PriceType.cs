@@ -39,6 +39,8 @@ namespace Warehouse.Business.Entities
 		Reference = Sale,
 		/// <summary>An account's balance, under the name the cash book gives it.</summary>
 		Accounting = SaleTotal,
+		/// <summary>A balance of money, under the name the period closing gives it.</summary>
+		BalanceAmount = SaleTotal,
 		/// <summary>An amount counted in the cash book, under the name its money audit gives it.</summary>
 		Common = Sale,
 		/// <summary>An amount as the cash book shows it, under the name its money audit gives it.</summary>

@@ -22,7 +22,10 @@ namespace Warehouse.Business.Entities
 		RetailTrade,
 		CreditNote,
 		DebitNote,
-		PurchaseReturn
+		PurchaseReturn,
+		/// <summary>Money in and out under the names the period closing gives them.</summary>
+		Incoming = Income,
+		Outgoing = Expense
 	}
 
 	/// <summary>Which way the money of a cash book entry goes: into the register (Income, Credit) or out of it (Outgo, Debit).</summary>
