@@ -57,6 +57,17 @@ namespace Warehouse.Presentation
 			return workBook.PagesCount == 0;
 		}
 
+		/// <summary>
+		/// Closes every page once the user agrees, told <paramref name="reason"/> (no question with no
+		/// page open); false when the user refuses or a page stays.
+		/// </summary>
+		public bool CloseAllPages (string reason)
+		{
+			if (workBook.PagesCount > 0 && Message.ShowDialog (Translator.GetString ("Close all pages"), null, reason, "Icons.Question32.png", MessageButtons.OKCancel) != ResponseType.Ok)
+				return false;
+			return CloseAllPages (false);
+		}
+
 		public FrmMain ()
 		{
 			frmMain = new Window (DataHelper.ProductFullName) { Name = "frmMain" };

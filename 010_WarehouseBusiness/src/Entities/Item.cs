@@ -300,15 +300,15 @@ namespace Warehouse.Business.Entities
 		}
 
 		/// <summary>
-		/// The items of the group (all groups with null) that are tied to one of the tags, none of
-		/// the types in <paramref name="excludedTypes"/>.
+		/// The items of the group (all groups with null) that are tied to one of the tags (with no tags:
+		/// all), none of the types in <paramref name="excludedTypes"/>.
 		/// </summary>
 		public static List<Item> GetAll (long? groupId, long [] tagIds, bool onlyAvailable, bool autoStart, bool getRestricted, params ItemType [] excludedTypes)
 		{
-			var tagged = new HashSet<long> (tagIds.SelectMany (tag => BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<long, long>> (
+			var tagged = new HashSet<long> ((tagIds ?? new long [0]).SelectMany (tag => BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<long, long>> (
 				"SELECT ItemID, TagID FROM itemstags_items WHERE TagID = @tag", new DbParam ("tag", tag)).Select (c => c.Value1)));
 			return GetAll (groupId, onlyAvailable, autoStart, getRestricted, false)
-				.Where (item => tagged.Contains (item.Id) && !excludedTypes.Any (type => type != ItemType.None && item.Type.HasFlag (type))).ToList ();
+				.Where (item => (tagIds == null || tagged.Contains (item.Id)) && !excludedTypes.Any (type => type != ItemType.None && item.Type.HasFlag (type))).ToList ();
 		}
 
 		/// <summary>The items a text box suggests as the user types; the available ones only with <paramref name="onlyAvailable"/>.</summary>

@@ -34,6 +34,9 @@ namespace Warehouse.Business.Entities
 		/// <summary>An add-on unit item that may be purchased.</summary>
 		PurchaseAllowed = 0x400000,
 		/// <summary>A variant of its parent item in another measuring unit.</summary>
-		AddonUnitItem = 0x800000
+		AddonUnitItem = 0x800000,
+		/// <summary>A room's calendar: what a booking of the room sells (kept out of the cost recalculation).</summary>
+		RoomCalendar = 0x1000000,
+		Undefined = None
 	}
 }

@@ -77,6 +77,12 @@ namespace Warehouse.Business.Operations
 		}
 
 		/// <summary>The production of the number with its lines, or null.</summary>
+		/// <summary>The complexproductions that the query lets through, without their lines.</summary>
+		public static Warehouse.Data.Model.LazyListModel<ComplexProduction> GetAll (DataQuery query)
+		{
+			return GetAll<ComplexProduction> (OperationType.ComplexProduction, query);
+		}
+
 		public static ComplexProduction GetById (long id)
 		{
 			return LoadById<ComplexProduction> (id);

@@ -26,6 +26,12 @@ namespace Warehouse.Business.Operations
 
 		protected override int Sign => 1;
 
+		/// <summary>The purchases that the query lets through, without their lines.</summary>
+		public static Warehouse.Data.Model.LazyListModel<Purchase> GetAll (DataQuery query)
+		{
+			return GetAll<Purchase> (OperationType.Purchase, query);
+		}
+
 		public static Purchase GetById (long id)
 		{
 			return GetById<Purchase> (OperationType.Purchase, id);

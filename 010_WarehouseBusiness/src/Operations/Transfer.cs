@@ -38,6 +38,12 @@ FROM operations WHERE ID = @id", new DbParam ("target", TargetLocationId), new D
 		}
 
 		/// <summary>The transfer with the lines that left its source, and the location they entered.</summary>
+		/// <summary>The transfers that the query lets through, without their lines.</summary>
+		public static Warehouse.Data.Model.LazyListModel<Transfer> GetAll (DataQuery query)
+		{
+			return GetAll<Transfer> (OperationType.Transfer, query);
+		}
+
 		public static Transfer GetById (long id)
 		{
 			Transfer transfer = GetById<Transfer> (OperationType.Transfer, id);

@@ -12,6 +12,9 @@ namespace Warehouse.Business
 	/// </summary>
 	public static class ReportProvider
 	{
+		/// <summary>The CRM activity types a report filter offers (id, name); null while CRM activities are off.</summary>
+		public static Func<System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<string, string>>> CrmActivityTypeLookupProvider { get; set; }
+
 		public static DataQuery CreateDataQuery (params DataFilter [] filters)
 		{
 			return new DataQuery (filters);

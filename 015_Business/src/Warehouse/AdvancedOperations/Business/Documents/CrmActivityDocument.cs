@@ -221,6 +221,9 @@ namespace Warehouse.AdvancedOperations.Business.Documents
     /// </summary>
     public class CrmActivityDynamicFormProvider : CustomFormProvider
     {
+        /// <summary>What the names of the activity types' menu items begin with (the type's id follows).</summary>
+        public const string WindowNamePrefix = "CrmActivity";
+
         private static CrmActivityDocumentConfig config;
         private static CrmActivityTypeDefinition activityTypeDefinition;
 
