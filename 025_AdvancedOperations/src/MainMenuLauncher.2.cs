@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Warehouse.AdvancedOperations;
 using Warehouse.AdvancedOperations.Business.CRM;
 using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.AdvancedOperations.Business.Operations;
@@ -18,6 +17,9 @@ using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.AdvancedOperations;
+using Warehouse.AdvancedOperations.Presentation.Dialogs;
+using Warehouse.AdvancedOperations.Presentation.Operations;
 using Warehouse.Presentation.OS;
 
 internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
@@ -25,6 +27,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
     private FrmMain mainForm;
     private static readonly System.Collections.Generic.HashSet<string> itemNames = new System.Collections.Generic.HashSet<string>();
 
+#if BOOKINGS
     private void AddReportMenuEntry(object o, EntityActionEventArgs<Warehouse.Presentation.Workflow.UIWorkflowManagerBase> e)
     {
         // Only the main form and this add-on's workflow get the report entry.
@@ -43,18 +46,19 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         // report type.
         PresentationDomain.ReportsTree.InsertAfter("Bank", new[] { new ReportEntryNode(guestsESTI.Name, typeof(ReportBookedGuestsESTI)) });
     }
+#endif
 
     private void OnNewSaleActivated(object o, EventArgs e)
     {
         using (var frm = new ChooseSale(DocumentChoiceType.Choose))
         {
-            if (frm.Run() == (int)WindowCloseTypes.OK)
+            if (frm.Run() == Gtk.ResponseType.Ok)
             {
                 Sale sale = frm.SelectedItem;
                 sale.LoadDetails();
                 // A chosen sale opens as a return built from it; cancelling the chooser opens an
                 // empty return page instead.
-                OperationPageFactory.OpenOperationPage(new[] { sale }, OperationType.Return, OperationDetailsType.ProductOrGood, OperationDetailsType.ProductOrGood, false, false, true, false);
+                OperationPageFactory.OpenOperationPage(new[] { sale }, OperationType.Return, OperationDetailsType.Source, OperationDetailsType.Source, false, false, true, false);
             }
             else
             {
@@ -83,7 +87,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             using (var frm = new ChooseSale(DocumentChoiceType.AddNew))
             {
                 frm.DialogControl.Title = Warehouse.Business.Translator.GetString("Invoice", null);
-                if (frm.Run() != (int)WindowCloseTypes.OK)
+                if (frm.Run() != Gtk.ResponseType.Ok)
                 {
                     return;
                 }
@@ -100,7 +104,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 using (var dlg = new MessageOkCancel(Warehouse.Business.Translator.GetString("Invoice", null), string.Empty, Warehouse.Business.Translator.GetString("One of the orders is already child of another!", null), "Cancel"))
                 {
                     dlg.DialogControl.Icon = FormHelper.LoadLocalImage("image-add_small").Pixbuf;
-                    if (dlg.Run() != (int)WindowCloseTypes.OK)
+                    if (dlg.Run() != Gtk.ResponseType.Ok)
                     {
                         relogin = true;
                     }
@@ -138,7 +142,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             using (var frm = new SalesOrderChooser(DocumentChoiceType.AddNew))
             {
                 frm.DialogControl.Title = Warehouse.Business.Translator.GetString("Invoice", null);
-                if (frm.Run() != (int)WindowCloseTypes.OK)
+                if (frm.Run() != Gtk.ResponseType.Ok)
                 {
                     return;
                 }
@@ -153,7 +157,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 using (var dlg = new MessageOkCancel(Warehouse.Business.Translator.GetString("New Invoice from Sales Order", null), string.Empty, Warehouse.Business.Translator.GetString("One of the orders is already child of another!", null), "Cancel"))
                 {
                     dlg.DialogControl.Icon = FormHelper.LoadLocalImage("image-add_small").Pixbuf;
-                    if (dlg.Run() != (int)WindowCloseTypes.OK)
+                    if (dlg.Run() != Gtk.ResponseType.Ok)
                     {
                         relogin = true;
                     }
@@ -192,7 +196,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             using (var frm = new ChoosePurchase(DocumentChoiceType.AddNew))
             {
                 frm.DialogControl.Title = Warehouse.Business.Translator.GetString("New Purchase Invoice", null);
-                if (frm.Run() != (int)WindowCloseTypes.OK)
+                if (frm.Run() != Gtk.ResponseType.Ok)
                 {
                     return;
                 }
@@ -210,7 +214,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 using (var dlg = new MessageOkCancel(Warehouse.Business.Translator.GetString("New Purchase Invoice", null), string.Empty, Warehouse.Business.Translator.GetString("You cannot invoice for future dates!", null), "Cancel"))
                 {
                     dlg.DialogControl.Icon = FormHelper.LoadLocalImage("new-from-activity_small").Pixbuf;
-                    if (dlg.Run() != (int)WindowCloseTypes.OK)
+                    if (dlg.Run() != Gtk.ResponseType.Ok)
                     {
                         relogin = true;
                     }
@@ -234,7 +238,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             using (var frm = new PurchaseReturnChooseDialog(DocumentChoiceType.AddNew))
             {
                 frm.DialogControl.Title = Warehouse.Business.Translator.GetString("New Purchase Return Invoice", null);
-                if (frm.Run() != (int)WindowCloseTypes.OK)
+                if (frm.Run() != Gtk.ResponseType.Ok)
                 {
                     return;
                 }
@@ -251,7 +255,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 using (var dlg = new MessageOkCancel(Warehouse.Business.Translator.GetString("New Purchase Return Invoice", null), string.Empty, Warehouse.Business.Translator.GetString("You cannot invoice for future dates!", null), "Cancel"))
                 {
                     dlg.DialogControl.Icon = FormHelper.LoadLocalImage("image-preview_small").Pixbuf;
-                    if (dlg.Run() != (int)WindowCloseTypes.OK)
+                    if (dlg.Run() != Gtk.ResponseType.Ok)
                     {
                         relogin = true;
                     }
@@ -280,7 +284,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         IList<object> selectedSales;
         using (var frm = new TransformationSourceDialog())
         {
-            if (frm.Run() != (int)WindowCloseTypes.OK)
+            if (frm.Run() != Gtk.ResponseType.Ok)
             {
                 return;
             }
@@ -338,7 +342,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         IList<long> selectedSales;
         using (var frm = new WriteOffChooser(DocumentChoiceType.DoNotDisplay))
         {
-            if (frm.Run() != (int)WindowCloseTypes.OK)
+            if (frm.Run() != Gtk.ResponseType.Ok)
             {
                 return;
             }
@@ -360,7 +364,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         IList<long> selectedSales;
         using (var frm = new PurchaseReturnChooseDialog(DocumentChoiceType.DoNotDisplay))
         {
-            if (frm.Run() != (int)WindowCloseTypes.OK)
+            if (frm.Run() != Gtk.ResponseType.Ok)
             {
                 return;
             }
@@ -376,7 +380,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
     {
         using (var frm = new ConsignmentChooser(DocumentChoiceType.DoNotDisplay, true))
         {
-            if (frm.Run() == (int)WindowCloseTypes.OK)
+            if (frm.Run() == Gtk.ResponseType.Ok)
             {
                 // The page opens read-only when the chooser was in read-only view.
                 try { mainForm.AddNewPage(new ConsignmentPage(frm.SelectedItemId).SetReadOnly(frm.ReadOnlyView)); }
@@ -389,7 +393,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
     {
         using (var frm = new ChooseSale(DocumentChoiceType.DoNotDisplay, OperationType.ConsignmentSale))
         {
-            if (frm.Run() == (int)WindowCloseTypes.OK)
+            if (frm.Run() == Gtk.ResponseType.Ok)
             {
                 try { mainForm.AddNewPage(new ConsignmentSalePage(frm.SelectedItemId).SetReadOnly(frm.ReadOnlyView)); }
                 catch (OperationNotFoundException) { }
@@ -401,7 +405,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
     {
         using (var frm = new ConsignmentReturnChooser(DocumentChoiceType.DoNotDisplay))
         {
-            if (frm.Run() == (int)WindowCloseTypes.OK)
+            if (frm.Run() == Gtk.ResponseType.Ok)
             {
                 try { mainForm.AddNewPage(new ConsignmentReturnPage(frm.SelectedItemId)); }
                 catch (OperationNotFoundException) { }
@@ -414,7 +418,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         IList<long> selectedSales;
         using (var frm = new ProformaInvoiceChooser(DocumentChoiceType.DoNotDisplay))
         {
-            if (frm.Run() != (int)WindowCloseTypes.OK)
+            if (frm.Run() != Gtk.ResponseType.Ok)
             {
                 return;
             }
@@ -430,7 +434,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         bool readOnlyView;
         using (var frm = new SalesOrderChooser(DocumentChoiceType.DoNotDisplay))
         {
-            if (frm.Run() != (int)WindowCloseTypes.OK)
+            if (frm.Run() != Gtk.ResponseType.Ok)
             {
                 return;
             }
@@ -447,7 +451,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
     {
         using (var frm = new WarrantyCardChooseDialog(DocumentChoiceType.DoNotDisplay))
         {
-            if (frm.Run() == (int)WindowCloseTypes.OK)
+            if (frm.Run() == Gtk.ResponseType.Ok)
             {
                 try { mainForm.AddNewPage(new WarrantyCardPage(frm.SelectedItemId)); }
                 catch (OperationNotFoundException) { }
@@ -461,9 +465,9 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         {
             // OK alone is not enough; nothing opens when the chooser returns without a selected
             // id.
-            if (frm.Run() == (int)WindowCloseTypes.OK && frm.SelectedItemId.HasValue)
+            if (frm.Run() == Gtk.ResponseType.Ok && frm.SelectedItemId >= 0)
             {
-                try { mainForm.AddNewPage(new CrmActivityPage(frm.SelectedItemId.Value)); }
+                try { mainForm.AddNewPage(new CrmActivityPage(frm.SelectedItemId)); }
                 catch (OperationNotFoundException) { }
             }
         }
@@ -521,14 +525,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             // Item names are the provider's window prefix plus the type id, one per activity type.
             baseItem.SubItems.Add(os.CreateMenuItem(CrmActivityDynamicFormProvider.WindowNamePrefix + localType.Id, () => localType.Name).SetImage("stock_report-template").OnActivated((_, __) =>
             {
-                var frm = mainForm.AddNewPage(new CrmActivityPage(localType.Id));
-                // The page's change tracking is reset after it opens, so a fresh activity page is
-                // not reported as already changed.
-                if (frm.Widget != null)
-                {
-                    frm.Widget.IssueChanges = true;
-                    frm.Widget.ClearChangesState();
-                }
+                mainForm.AddNewPage(new CrmActivityPage(localType));
             }), true);
         }
 
@@ -558,7 +555,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         IList<long> selectedItemIds;
         using (var frm = new PriceChangeChooser(DocumentChoiceType.DoNotDisplay))
         {
-            if (frm.Run() != (int)WindowCloseTypes.OK)
+            if (frm.Run() != Gtk.ResponseType.Ok)
             {
                 return;
             }
@@ -570,10 +567,11 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 
     private void OpenBookings(object o, EventArgs e)
     {
+#if BOOKINGS
         IList<long> selectedItemIds;
         using (var frm = new BookingChooseDialog(DocumentChoiceType.DoNotDisplay))
         {
-            if (frm.Run() != (int)WindowCloseTypes.OK)
+            if (frm.Run() != Gtk.ResponseType.Ok)
             {
                 return;
             }
@@ -581,5 +579,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         }
         try { foreach (var id in selectedItemIds) { mainForm.AddNewPage(new BookingPage(id)); } }
         catch (OperationNotFoundException) { }
+#endif
     }
 }

@@ -161,6 +161,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 	}
 	private void PrintBookingConfirmations(object o, EventArgs args)
 	{
+#if BOOKINGS
 		BookingChoice chooser = new BookingChoice(DocumentChoiceType.Print, null, null, null);
 		try
 		{
@@ -176,9 +177,11 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 				((IDisposable)chooser).Dispose();
 			}
 		}
+#endif
 	}
 	private void PrintBookingConfirmationsForProfile(object o, EventArgs args)
 	{
+#if BOOKINGS
 		// The current profile is captured once, before the chooser runs, and reused for every bill
 		// built from the selection.
 		AdvancedOperationsMainMenuLauncher.BookingBillContext context = new AdvancedOperationsMainMenuLauncher.BookingBillContext();
@@ -198,6 +201,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 				((IDisposable)chooser).Dispose();
 			}
 		}
+#endif
 	}
 	/// <summary>
 	/// The chooser is disposed before printing, so its selection is copied out first.
@@ -286,6 +290,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 		{
 			return;
 		}
+#if BOOKINGS
 		BookingProfilesDialog dialog = new BookingProfilesDialog(BookingProfilesDialog.DialogStartMode.Normal);
 		try
 		{
@@ -298,6 +303,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 				((IDisposable)dialog).Dispose();
 			}
 		}
+#endif
 	}
 	private static void ShowSimpleReport(object o, EventArgs args)
 	{
@@ -412,7 +418,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 		ApplicationLogEntry.AddNewWithWorkstation(string.Format(Translator.GetString(StringResolver.ResolveString(-1291001721), null), string.Join(StringResolver.ResolveString(-1290944155), list)), null);
 		DataQuery dataQuery = default(DataQuery);
 		DataFilter documentFilter;
-		if (DocumentQueryState.TryGetByClass(StringResolver.ResolveString(-1290963851), ref dataQuery))
+		if (DocumentQueryState.TryGetByClass(StringResolver.ResolveString(-1290963851), out dataQuery))
 		{
 			documentFilter = ((dataQuery.Filters.Count > 0) ? dataQuery.Filters[0] : null);
 		}
@@ -453,7 +459,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 			LicenseManager.ShowErrorDialog(Translator.GetString(StringResolver.ResolveString(-1291001833), null));
 			return;
 		}
-		Message message = new Message(Translator.GetString(StringResolver.ResolveString(-1291001466), null), null, Translator.GetString(StringResolver.ResolveString(-1291001366), null), StringResolver.ResolveString(-1290936915), false);
+		Message message = new Message(Translator.GetString(StringResolver.ResolveString(-1291001466), null), null, Translator.GetString(StringResolver.ResolveString(-1291001366), null), StringResolver.ResolveString(-1290936915));
 		ResponseType responseType;
 		try
 		{
@@ -521,7 +527,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 				// Raised for the duration of the rebuild and restored in the finally below, even
 				// after an error or a cancel.
 				dataAccessProvider.CommandTimeout = 100000;
-				IManageableListModel<Item> all = Item.GetAll(null, null, false, true, false, 0, 0);
+				IManageableListModel<Item> all = new BindingListModel<Item>(Item.GetAll(null, null, false, true, false, 0, 0));
 				locationFilter.LocationIdSet = BusinessDomain.GetAllLocationsWithOperationsAccess();
 				// An empty access set means no restriction, so the list is filtered only when the
 				// set has entries.

@@ -13,6 +13,7 @@ using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Item = Warehouse.Business.Entities.Item;
 using Warehouse.AdvancedOperations.Business.Operations;
 
 internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
@@ -125,13 +126,13 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 								return;
 							}
 
-							List<Location> usableLocations = BusinessDomain.GetAllLocationsWithOperationsAccess();
+							HashSet<long> usableLocations = BusinessDomain.GetAllLocationsWithOperationsAccess();
 
 							// An empty access list keeps every loaded operation rather than
 							// removing all of them.
 							if(usableLocations.Count > 0)
 							{
-								operations.RemoveAll(op => !usableLocations.Contains(op.Location));
+								operations.RemoveAll(op => !usableLocations.Contains(op.LocationId));
 							}
 
 							// No chosen locations means all locations; only a non-empty selection
@@ -187,7 +188,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 							// Only the first ingredient's duplicate flag is checked. An annulled
 							// production is also taken out of the list so the replay below skips
 							// it.
-							if(production.Ingredients[0].Options.HasFlag(OperationDetailOption.HasDuplicate))
+							if(production.DetailsMat[0].Options.HasFlag(OperationOption.HasDuplicate))
 							{
 								production.Annul();
 								operations.Remove(production);
@@ -480,7 +481,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 
 	void OpenReport (object o, EventArgs args)
 	{
-		PresentationDomain.CreateReport (o, null, null, null);
+		PresentationDomain.CreateReport (o);
 	}
 
 	#endregion Commands
@@ -549,17 +550,23 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 
 	void OpenPageEleven (object o, EventArgs args)
 	{
+#if BOOKINGS
 		mainForm.AddNewPage(new BookingOperationPage(), false);
+#endif
 	}
 
 	void OpenPageTwelve (object o, EventArgs args)
 	{
+#if BOOKINGS
 		mainForm.AddNewPage(new BookingPage(), false);
+#endif
 	}
 
 	void OpenPageThirteen (object o, EventArgs args)
 	{
+#if BOOKINGS
 		mainForm.AddNewPage(new BookingSheetPage(), false);
+#endif
 	}
 
 	void OpenPageFourteen (object o, EventArgs args)

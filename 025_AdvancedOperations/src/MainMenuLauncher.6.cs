@@ -15,6 +15,9 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.AdvancedOperations;
+using Warehouse.AdvancedOperations.Presentation.Dialogs;
+using Warehouse.AdvancedOperations.Presentation.Operations;
 
 internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher {
     private sealed partial class DelegateCache {
@@ -148,6 +151,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             return new PrintMultiplePriceChangeProtocolsDialog(o);
         }
 
+#if BOOKINGS
         internal long GetBookingDetailLocationId(BookingDetail o) {
             return o.LocationId;
         }
@@ -162,6 +166,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             return doc;
         }
 
+#endif
         internal Partner GetPartnerById(long o) {
             return Partner.Cache.GetById(o);
         }
@@ -185,7 +190,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         internal IEnumerable<long> GetItemIdsForPartner(long o) {
             // The selector delegate is created once and kept in ItemIdSelector, so later calls
             // reuse the same instance.
-            return Item.GetAll(o, null, false, false, true, Warehouse.Data.ItemType.RoomCalendar, Warehouse.Data.ItemType.Undefined).Select(ItemIdSelector ?? (ItemIdSelector = Instance.GetItemId));
+            return Item.GetAll(o, null, false, false, true, ItemType.RoomCalendar, ItemType.Undefined).Select(ItemIdSelector ?? (ItemIdSelector = Instance.GetItemId));
         }
 
         internal long GetItemId(Item o) {
@@ -223,6 +228,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         }
     }
 
+#if BOOKINGS
     private sealed class BookingCardContext {
         public Booking Booking;
 
@@ -239,6 +245,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         }
     }
 
+#endif
     private sealed class LocationFilter {
         public HashSet<long> ExcludedLocationIds;
 
@@ -260,6 +267,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         }
     }
 
+#if BOOKINGS
     private sealed class BookingBillContext {
         public BookingProfile BookingProfile;
 
@@ -294,6 +302,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         }
     }
 
+#endif
     private sealed class MenuItemInfo {
         public string Caption;
         public ProgressReporter Owner;

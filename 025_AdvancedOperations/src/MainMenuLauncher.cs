@@ -18,6 +18,9 @@ using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.AdvancedOperations;
+using Warehouse.AdvancedOperations.Presentation.Dialogs;
+using Warehouse.AdvancedOperations.Presentation.Operations;
 using Warehouse.Presentation.OS;
 using Warehouse.Presentation.Workflow;
 
@@ -35,7 +38,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         // when they are created.
         this.mainForm = o;
         OSIntegration instance = PresentationDomain.OSIntegration;
-        RestrictionNode restrictionTree = BusinessDomain.RestrictionTree;
+        RestrictionTree restrictionTree = BusinessDomain.RestrictionTree;
         RestrictionNode restrictionNode;
 
         MenuItemBase menuItemBase = instance.CreateMenuItem(StringResolver.ResolveString(-1291006869), DelegateCache.Instance.GetText1).SetLocalImage(StringResolver.ResolveString(-1290975260)).OnActivated(new EventHandler(this.OpenPageOne));
@@ -86,6 +89,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         menuItemBase6.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007299), DelegateCache.Instance.GetText14).SetLocalImage(StringResolver.ResolveString(-1290944587)).OnActivated(new EventHandler(this.ProcessSalesOrders)), true);
         menuItemBase6.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007333), DelegateCache.Instance.GetText15).SetLocalImage(StringResolver.ResolveString(-1290956386)).OnActivated(delegate(object sender, EventArgs args)
         {
+#if BOOKINGS
             BookingOperationPage.PrintSalesInvoice(() =>
             {
                 using (BookingChoice bookingChoice = new BookingChoice(DocumentChoiceType.CreateChildDocument, null, null, null))
@@ -98,6 +102,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                     return new ObjectsContainer<IList<Booking>, bool>(bookingChoice.SelectedItems, bookingChoice.IsWarningAccepted());
                 }
             });
+#endif
         }), true);
         // Loops back to the purchase chooser whenever the user declines to go on with purchases
         // that already have child documents. Only Ok on the warning leaves the loop and opens the
@@ -192,7 +197,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                     // Only the single SelectedItem has its details loaded, while the whole
                     // SelectedItems list goes to the operation page.
                     consignmentChooser.SelectedItem.LoadDetails(false, null);
-                    OperationPageFactory.OpenOperationPage(consignmentChooser.SelectedItems, OperationType.ConsignmentSale, OperationDetailsType.Sale, OperationDetailsType.Sale, false, false, true, true);
+                    OperationPageFactory.OpenOperationPage(consignmentChooser.SelectedItems, OperationType.ConsignmentSale, OperationDetailsType.Source, OperationDetailsType.Source, false, false, true, true);
                 }
             }
         }), true);
@@ -203,7 +208,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 if (consignmentChooser.Run() == Gtk.ResponseType.Ok)
                 {
                     consignmentChooser.SelectedItem.LoadDetails(false, null);
-                    OperationPageFactory.OpenOperationPage(consignmentChooser.SelectedItems, OperationType.ConsignmentReturn, OperationDetailsType.Sale, OperationDetailsType.Sale, false, false, true, true);
+                    OperationPageFactory.OpenOperationPage(consignmentChooser.SelectedItems, OperationType.ConsignmentReturn, OperationDetailsType.Source, OperationDetailsType.Source, false, false, true, true);
                 }
             }
         }), true);
@@ -218,12 +223,12 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         menuItemBase10.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007577), DelegateCache.Instance.GetText34).SetLocalImage(StringResolver.ResolveString(-1290950220)).OnActivated(new EventHandler(this.OpenNewPurchase)), true).SetSearchProvider(new PartnerSearchProvider());
         menuItemBase10.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007609), DelegateCache.Instance.GetText35).SetLocalImage(StringResolver.ResolveString(-1290946188)).OnActivated(delegate(object sender, EventArgs args)
         {
-            using (ChooseSale chooseSale = new ChooseSale(DocumentChoiceType.Choose, OperationType.Any, null))
+            using (ChooseSale chooseSale = new ChooseSale(DocumentChoiceType.Choose, OperationType.Any))
             {
                 if (chooseSale.Run() == Gtk.ResponseType.Ok)
                 {
                     chooseSale.SelectedItem.LoadDetails(false, null);
-                    OperationPageFactory.OpenOperationPage(chooseSale.SelectedItems, OperationType.WarrantyCard, OperationDetailsType.Sale, OperationDetailsType.Sale, false, true, true, false);
+                    OperationPageFactory.OpenOperationPage(chooseSale.SelectedItems, OperationType.WarrantyCard, OperationDetailsType.Source, OperationDetailsType.Source, false, true, true, false);
                 }
             }
         }), true);
@@ -250,7 +255,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             BusinessDomain.DatabaseConnected += delegate(object sender, DatabaseConnectedArgs args)
             {
                 this.RebuildActivityMenu();
-                this.RegisterAddonForms();
+                RegisterAddonForms();
             };
             CrmActivityTypeManager.DocumentTemplatesChanged += new EventHandler(DelegateCache.Instance.RunCommand1);
         }
@@ -265,7 +270,9 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         menuItemBase12.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004389), () => Translator.GetString(StringResolver.ResolveString(-1291008968))).SetLocalImage(StringResolver.ResolveString(-1290942455)).OnActivated(new EventHandler(this.OpenPageTwelve)), true);
         menuItemBase12.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004296), DelegateCache.Instance.GetText43).SetLocalImage(StringResolver.ResolveString(-1291004328)).OnActivated(delegate(object sender, EventArgs args)
         {
+#if BOOKINGS
             this.mainForm.AddNewPage(new BookingPlanPage(), false);
+#endif
         }), true);
         menuItemBase12.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004029), DelegateCache.Instance.GetText44).SetLocalImage(StringResolver.ResolveString(-1291003908)).OnActivated(new EventHandler(this.OpenPageThirteen)), true);
         restrictionNode = restrictionTree.FindNode(StringResolver.ResolveString(-1291004296));
@@ -494,6 +501,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         this.mainForm.MainMenu.InsertAfter((menuItemBase22 != null) ? menuItemBase22.Name : menuItemBase21.Name, menuItemBase23, true);
         menuItemBase23.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290964347), () => Translator.GetString(StringResolver.ResolveString(-1291009264))).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
         {
+#if BOOKINGS
             List<long> selectedItemIds;
             using (BookingChoice bookingChoice = new BookingChoice(DocumentChoiceType.Edit, null, null, null))
             {
@@ -514,6 +522,9 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             {
             }
         }), true).SetSearchProvider(new BookingSearchProvider());
+#else
+        }), true);
+#endif
         restrictionTree.FindNode(StringResolver.ResolveString(-1290964347)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004982), DelegateCache.Instance.GetText79).RestrictByDefaultFor(new BaseUserLevel[1]));
         menuItemBase23.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291005149), DelegateCache.Instance.GetText80).SetLocalImage(StringResolver.ResolveString(-1290942455)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenBookings)), true);
         restrictionTree.FindNode(StringResolver.ResolveString(-1291005149)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291005155), DelegateCache.Instance.GetText81).RestrictByDefaultFor(new BaseUserLevel[1]));
@@ -631,7 +642,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         MenuItemBase menuItemBase33 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005656), DelegateCache.Instance.GetText90).SetLocalImage(StringResolver.ResolveString(-1290965549)).SetToolbarImage(StringResolver.ResolveString(-1291005099));
         menuItemBase33.Activated += delegate(object sender, EventArgs args)
         {
-            using (ChooseSale chooseSale = new ChooseSale(DocumentChoiceType.Print, OperationType.ConsignmentSale, null))
+            using (ChooseSale chooseSale = new ChooseSale(DocumentChoiceType.Print, OperationType.ConsignmentSale))
             {
                 if (chooseSale.Run() == Gtk.ResponseType.Ok)
                 {
@@ -712,6 +723,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         menuItemBase38.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290987540), DelegateCache.Instance.GetText102).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintBookingConfirmationsForProfile)), true);
         menuItemBase38.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290988320), DelegateCache.Instance.GetText103).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
         {
+#if BOOKINGS
             using (BookingChoice bookingChoice = new BookingChoice(DocumentChoiceType.Print, null, null, null))
             {
                 if (bookingChoice.Run() == Gtk.ResponseType.Ok)
@@ -719,18 +731,19 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                     FormHelper.PrintSelectedOperations<Booking>(bookingChoice, new Func<Booking, DocumentBase>(DelegateCache.Instance.CreateBookingRegistrationCards), Translator.GetString(StringResolver.ResolveString(-1290988336)), null);
                 }
             }
+#endif
         }), true);
         this.mainForm.MainMenu.InsertAfter(menuItemBase38.Name, instance.CreateSeparator(string.Empty), false);
         // Anchors after whichever of the two existing entries is in the menu.
         string text2 = (this.mainForm.MainMenu.FindMenuItem(StringResolver.ResolveString(-1291001880), true) != null) ? StringResolver.ResolveString(-1291001880) : StringResolver.ResolveString(-1291001869);
         MenuItemBase menuItemBase39 = instance.CreateMenuItem(StringResolver.ResolveString(-1291001900), DelegateCache.Instance.GetText104);
         // InsertAfter returns the inserted item, so the handler is attached to it directly.
-        this.mainForm.MainMenu.InsertAfter(text2, menuItemBase39, true).Activated += new EventHandler(this.ShowBatchReport);
+        this.mainForm.MainMenu.InsertAfter(text2, menuItemBase39, true).Activated += new EventHandler(ShowBatchReport);
         MenuItemBase menuItemBase40 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002060), () => Translator.GetString(StringResolver.ResolveString(-1291009994))).SetImage(StringResolver.ResolveString(-1290935490));
-        this.mainForm.MainMenu.InsertAfter(menuItemBase39.Name, menuItemBase40, true).Activated += new EventHandler(this.CloseAllPagesThenRun);
+        this.mainForm.MainMenu.InsertAfter(menuItemBase39.Name, menuItemBase40, true).Activated += new EventHandler(CloseAllPagesThenRun);
         restrictionTree.FindNode(menuItemBase40.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
         MenuItemBase menuItemBase41 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002090), DelegateCache.Instance.GetText105);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase40.Name, menuItemBase41, true).Activated += new EventHandler(this.ShowSimpleReport);
+        this.mainForm.MainMenu.InsertAfter(menuItemBase40.Name, menuItemBase41, true).Activated += new EventHandler(ShowSimpleReport);
         restrictionTree.FindNode(menuItemBase41.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
         MenuItemBase menuItemBase42 = instance.CreateMenuItem(StringResolver.ResolveString(-1291001990), () => Translator.GetString(StringResolver.ResolveString(-1291009948)));
         this.mainForm.MainMenu.InsertAfter(StringResolver.ResolveString(-1291002025), menuItemBase42, true).Activated += new EventHandler(this.RecalculateCosts);
@@ -1027,6 +1040,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         menuItemBase78.SubItems.Add(menuItemBase75, true);
         menuItemBase78.SubItems.Add(menuItemBase76, true);
         menuItemBase78.SubItems.Add(menuItemBase77, true);
+#if BOOKINGS
         PresentationDomain.ReportsTree.InsertAfter((menuItemBase68 != null) ? menuItemBase68.Name : menuItemBase67.Name, new ReportEntryNode[]
         {
             new ReportEntryNode(menuItemBase78.Name, null, new ReportEntryNode[]
@@ -1042,6 +1056,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 new ReportEntryNode(menuItemBase77.Name, typeof(ReportBookingMealsByDate), new ReportEntryNode[0])
             })
         });
+#endif
         this.mainForm.MainMenu.InsertAfter(menuItemBase78.Name, instance.CreateSeparator(string.Empty), false);
         // This entry is the only one here placed with InsertBefore, so it goes in front of an
         // existing entry.
@@ -1088,7 +1103,9 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         o.RestrictionsReloaded += eventHandler;
         // Report menu entries that depend on the UI workflow manager are added once that manager
         // is created, not now.
+#if BOOKINGS
         UIWorkflowManagerBase.WorkflowManagerCreated += new EventHandler<EntityActionEventArgs<UIWorkflowManagerBase>>(this.AddReportMenuEntry);
-        this.sharedInstance = new LicensedItemTypeManager();
+#endif
+        sharedInstance = new LicensedItemTypeManager();
     }
 }
