@@ -4,7 +4,9 @@ using System.Linq;
 
 using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business.Documents;
+using Warehouse.AdvancedOperations.Business.Data;
 using Warehouse.Business;
+using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
@@ -69,7 +71,7 @@ namespace Warehouse.AdvancedOperations
             {
                 foreach (Operation @as in entities)
                 {
-                    @as.RetrievalMode = RetrievalMode.Full;
+                    @as.RetrievalMode = RetrievalMode.FullData;
                 }
             }
 
@@ -133,7 +135,7 @@ namespace Warehouse.AdvancedOperations
             Operation A = SelectedItem;
 
             // With no child documents the action goes ahead unchanged.
-            List<DocumentDescription> @do = A.GetAllChildDocuments();
+            List<DocumentDescription> @do = A.GetAllChildDocuments(true);
             if (@do.Count == 0)
             {
                 return true;
