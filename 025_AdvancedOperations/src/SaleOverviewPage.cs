@@ -18,6 +18,7 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Reporting;
 using ColumnController = Warehouse.Component.ListView.ColumnController;
+using DateRanges = Warehouse.Business.Reporting.FilterDateRange.DateRanges;
 
 /// <summary>
 /// Page listing sales that match the filter panel, with the line items and payments of the selected
@@ -323,7 +324,7 @@ internal sealed class SaleOverviewPage : WbpBase
 	private void FillFilter()
 	{
 		var query = default(DataQuery);
-		DocumentQueryState.TryGetByClass(PresentationConstants.QueryStateSale, ref query);
+		DocumentQueryState.TryGetByClass(PresentationConstants.QueryStateSale, out query);
 
 		FillFilterItem(filterIdRange, query, this.gridColumnId);
 		FillFilterItem(filterDateCreateRange, query, this.gridColumnDateCreate);
@@ -500,14 +501,14 @@ internal sealed class SaleOverviewPage : WbpBase
 				sale.Payments.AddRange(Payment.GetForOperation(sale, PaymentMode.Fiscal));
 			}
 
-			this.ltvDetails.Model = new BindingListModel(sale.Details);
+			this.ltvDetails.Model = new BindingListModel<SaleDescriptionDetail>(sale.Details);
 			this.ltbDetailsNumber.FooterText = sale.Details.Count.ToString();
 			this.ltbDetailsColumnQuantity.FooterText = totalQuantity;
 
 			// Account names are reloaded on every selection, so the lookup follows the accounts
 			// the user may currently view.
 			ltvPaymentsCell_Account.Load(PaymentAccount.GetAllowedToView().Select(o => new KeyValuePair<long, string>(o.Id, o.Name)));
-			var binding = new BindingListModel(sale.Payments);
+			var binding = new BindingListModel<Payment>(sale.Payments);
 			binding.Adjustment = o =>
 			{
 				if (!(o is Payment payment))

@@ -69,6 +69,24 @@ namespace Warehouse.Presentation
 			vbxSaleRoot.Show ();
 		}
 
+		/// <summary>The saved sale <paramref name="id"/>, to edit; OperationNotFoundException when there is none.</summary>
+		public WbpSale (long id)
+			: this ()
+		{
+			sale = Sale.GetById (id) ?? throw new OperationNotFoundException ();
+			cboPartner.SetSelection (sale.PartnerId);
+			cboLocation.SetSelection (sale.LocationId);
+			grid.Model = sale.Details;
+			RefreshTotal ();
+		}
+
+		/// <summary>Opens the sale to view only (true): its lines, partner and location can't be changed, nor the sale saved.</summary>
+		public WbpSale SetReadOnly (bool readOnly)
+		{
+			grid.Sensitive = cboPartner.Sensitive = cboLocation.Sensitive = txtItem.Sensitive = lblAddItem.Parent.Sensitive = lblSave.Parent.Sensitive = !readOnly;
+			return this;
+		}
+
 		public override string PageTitle
 		{
 			get { return Translator.GetString ("Sale"); }

@@ -541,6 +541,13 @@ namespace Warehouse.Business
 
 		public bool AllowValueDiscounts { get { return EnableValueDiscounts; } set { EnableValueDiscounts = value; } }
 
+		/// <summary>Whether the sales overview shows the items' codes and the lines' markup beside their prices.</summary>
+		[ConfigurationMember ("true")]
+		public bool EnableItemCode { get; set; }
+
+		[ConfigurationMember ("false")]
+		public bool EnableMarkup { get; set; }
+
 		/// <summary>Whether documents such as invoices are printed on a document printer.</summary>
 		[ConfigurationMember ("false", DbKey = "DocumentPrinterEnabled")]
 		public bool DocumentPrinterEnabled { get; set; }

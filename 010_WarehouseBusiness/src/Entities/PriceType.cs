@@ -29,6 +29,10 @@ namespace Warehouse.Business.Entities
 		Intermediate = SaleTotal,
 		/// <summary>A receipt's total after its discounts, under the name the receipt printers' layouts give it.</summary>
 		Discount = SaleTotal,
+		/// <summary>The sale and purchase prices under the names the sales overview gives them (PriceBasic: an amount in the base currency).</summary>
+		PriceBasic = Sale,
+		PriceSale = Sale,
+		PricePurchase = Purchase,
 		/// <summary>The sale price with VAT, under the name the price labels give it.</summary>
 		SaleVAT = Sale,
 		RetailPrice = Sale,

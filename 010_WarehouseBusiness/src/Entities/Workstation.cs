@@ -19,6 +19,19 @@ namespace Warehouse.Business.Entities
 		/// <summary>The computer's name.</summary>
 		public string Name { get; set; } = string.Empty;
 
+		/// <summary>The workstations stored, in the order they were added.</summary>
+		public static List<Workstation> GetAll ()
+		{
+			return table.GetAll ();
+		}
+
+		/// <summary>The workstations by their ids for a report's filter, after the entry (-1) that lets every workstation through.</summary>
+		public static KeyValuePair<long, string> [] GetAllFilters ()
+		{
+			return new [] { new KeyValuePair<long, string> (-1, Translator.GetString ("All")) }
+				.Concat (GetAll ().Select (workstation => new KeyValuePair<long, string> (workstation.Id, workstation.Name))).ToArray ();
+		}
+
 		/// <summary>The workstation named <paramref name="name"/>; a new one is stored.</summary>
 		internal static Workstation GetOrAdd (string name)
 		{

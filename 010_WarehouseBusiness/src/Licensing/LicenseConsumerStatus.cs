@@ -26,6 +26,7 @@ namespace Warehouse.Business.Licensing
 		Completed = Valid,
 		ValidCommercial = Valid,
 		Admin = Valid,
-		Normal = Valid
+		Normal = Valid,
+		Confirmed = Valid
 	}
 }

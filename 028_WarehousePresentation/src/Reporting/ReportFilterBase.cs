@@ -31,6 +31,10 @@ namespace Warehouse.Presentation.Reporting
 		}
 
 		public abstract Widget Label { get; }
+		/// <summary>The label under the name the list pages' filter panels read it.</summary>
+		public Widget LabelWidget => Label;
+		/// <summary>The fields the filter filters on, the first of them the one a saved filter is matched by.</summary>
+		public abstract DbField [] FilteredFields { get; }
 		public abstract Widget EntryWidget { get; }
 		public abstract bool ColumnVisible { get; set; }
 
@@ -64,6 +68,14 @@ namespace Warehouse.Presentation.Reporting
 
 		public override Widget Label => label;
 		public override Widget EntryWidget => entry;
+		public override DbField [] FilteredFields => filter.FilteredFields;
+
+		/// <summary>The label's text, in place of the filter's own name.</summary>
+		public string LabelText
+		{
+			get { return label.Text; }
+			set { label.Text = value + ":"; }
+		}
 
 		public override bool ColumnVisible
 		{

@@ -69,6 +69,14 @@ namespace Warehouse.Presentation.Reporting
 			txtTo.Text = GetText (filter.DateTo);
 		}
 
+		/// <summary>Shows the days from <paramref name="from"/> to <paramref name="to"/>; with both empty, the days <paramref name="range"/> names.</summary>
+		public void SetFilter (DateTime? from, DateTime? to, FilterDateRange.DateRanges range)
+		{
+			DataFilter dataFilter = filter.GetDataFilter ();
+			dataFilter.Values = new object [] { from, to, range };
+			SetDataFilter (dataFilter);
+		}
+
 		public override void ClearFilter ()
 		{
 			base.ClearFilter ();

@@ -31,6 +31,21 @@ namespace Warehouse.Component.ListView
 
         public bool IsEditable { get; set; }
 
+        /// <summary>How the cell's text is aligned, and the text of a header or footer it stands for.</summary>
+        public Pango.Alignment Alignment { get; set; } = Pango.Alignment.Left;
+
+        /// <summary>How many columns a footer cell's text spans, from its own on.</summary>
+        public int ColumnSpan { get; set; } = 1;
+
+        /// <summary>
+        /// A cell drawn as a link: the pointer over it is a hand, and OnLinkButtonEnter and
+        /// OnLinkButtonLeave tell when it comes and goes.
+        /// </summary>
+        public bool IsLinkButton { get; set; }
+
+        /// <summary>A mouse press on a cell of this column, before the column's handlers see it.</summary>
+        public event EventHandler<CellButtonEventArgs> ButtonPressEvent;
+
         /// <summary>
         /// Styles the text of this cell's column; asked before the ListView's own provider.
         /// </summary>
@@ -77,7 +92,24 @@ namespace Warehouse.Component.ListView
 
         public void BindCell (int row)
         {
+            BindListItem (row);
+        }
+
+        /// <summary>
+        /// Takes the value the cell shows in <paramref name="row"/> as its bound object; a cell
+        /// that can't show the row throws CellNotValidException.
+        /// </summary>
+        public virtual void BindListItem (int row)
+        {
             boundObject = GetValue (row);
+        }
+
+        /// <summary>
+        /// Styles the cell's text: its own provider decides, else the ListView's.
+        /// </summary>
+        public virtual void GetCellStyle (object sender, CellStyleQueryEventArgs args)
+        {
+            (CellStyleProvider ?? parentColumn?.ParentListView?.CellStyleProvider)?.Invoke (sender, args);
         }
 
         public virtual string ObjectToString (CellPosition position, object value)
@@ -124,13 +156,33 @@ namespace Warehouse.Component.ListView
         {
         }
 
+        internal void RaiseButtonPressEvent (CellButtonPressEventArgs args) => OnButtonPressEvent (args);
+
         /// <summary>
-        /// A mouse press on a cell of this column; the column's ButtonPressEvent handlers see it.
+        /// A mouse press on a cell of this column; the cell's and the column's ButtonPressEvent
+        /// handlers see it.
         /// </summary>
-        protected internal virtual void OnButtonPressEvent (CellButtonPressEventArgs args)
+        protected virtual void OnButtonPressEvent (CellButtonEventArgs args)
         {
-            parentColumn?.OnButtonPress (args);
-            parentColumn?.ParentListView?.OnCellButtonPress (args);
+            ButtonPressEvent?.Invoke (this, args);
+            if (!(args is CellButtonPressEventArgs press))
+                return;
+            parentColumn?.OnButtonPress (press);
+            parentColumn?.ParentListView?.OnCellButtonPress (press);
+        }
+
+        internal void RaiseLinkButtonEnter (CellPosition cell) => OnLinkButtonEnter (cell);
+
+        internal void RaiseLinkButtonLeave (CellPosition cell) => OnLinkButtonLeave (cell);
+
+        /// <summary>The pointer came over the link cell at <paramref name="cell"/>.</summary>
+        protected virtual void OnLinkButtonEnter (CellPosition cell)
+        {
+        }
+
+        /// <summary>The pointer left the link cell at <paramref name="cell"/>.</summary>
+        protected virtual void OnLinkButtonLeave (CellPosition cell)
+        {
         }
 
         /// <summary>

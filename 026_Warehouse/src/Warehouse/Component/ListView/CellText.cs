@@ -12,8 +12,6 @@ namespace Warehouse.Component.ListView
 
         public Pango.EllipsizeMode EllipsizeMode { get; set; } = Pango.EllipsizeMode.End;
 
-        public Pango.Alignment Alignment { get; set; } = Pango.Alignment.Left;
-
         public Entry Entry { get; private set; }
 
         /// <summary>Suggestions shown under the entry the cell is edited in.</summary>
@@ -30,8 +28,14 @@ namespace Warehouse.Component.ListView
 
         public override string ObjectToString (CellPosition position, object value)
         {
+            return TryObjectToStringRequest (position, value) ?? base.ObjectToString (position, value);
+        }
+
+        /// <summary>The text the ObjectToStringRequest handlers give the value; null without handlers.</summary>
+        protected string TryObjectToStringRequest (CellPosition position, object value)
+        {
             if (ObjectToStringRequest == null)
-                return base.ObjectToString (position, value);
+                return null;
             var args = new TextRequestEventArgs (position, value, base.ObjectToString (position, value));
             ObjectToStringRequest (this, args);
             return args.Text;
@@ -111,7 +115,12 @@ namespace Warehouse.Component.ListView
                 return;
             }
 
-            string text = ObjectToString (position, GetValue (position.Row));
+            try {
+                BindListItem (position.Row);
+            } catch (CellNotValidException) {
+                return;
+            }
+            string text = ObjectToString (position, boundObject);
             if (string.IsNullOrEmpty (text))
                 return;
 
@@ -119,7 +128,10 @@ namespace Warehouse.Component.ListView
             layout.Width = (int) ((context.Area.Width - HPadding * 2) * Pango.Scale.PangoScale);
             layout.Ellipsize = EllipsizeMode;
             layout.Alignment = Alignment;
-            layout.SetMarkup (ParentColumn.ParentListView.QueryCellStyle (state, position).GetMarkup (text));
+            PangoStyle style = ParentColumn.ParentListView.QueryCellStyle (state, position);
+            if (IsLinkButton)
+                style.Underline = true;
+            layout.SetMarkup (style.GetMarkup (text));
             layout.GetPixelSize (out int _, out int height);
 
             Gdk.Color color = context.Widget.Style.Text (state);

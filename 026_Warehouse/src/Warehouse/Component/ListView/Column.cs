@@ -38,9 +38,9 @@ namespace Warehouse.Component.ListView
         public Cell HeaderCell { get; set; } = new CellText (string.Empty);
 
         /// <summary>
-        /// The cell whose alignment the footer text takes; without one the footer is left-aligned.
+        /// The cell whose alignment and column span the footer text takes.
         /// </summary>
-        public Cell FooterCell { get; set; }
+        public Cell FooterCell { get; set; } = new CellText (string.Empty);
 
         public bool Visible
         {

@@ -30,7 +30,7 @@ namespace Warehouse.Component.ListView
         {
             HasWindow = true;
             CanFocus = true;
-            Events |= EventMask.ButtonPressMask | EventMask.KeyPressMask | EventMask.ScrollMask | EventMask.PointerMotionMask;
+            Events |= EventMask.ButtonPressMask | EventMask.KeyPressMask | EventMask.ScrollMask | EventMask.PointerMotionMask | EventMask.LeaveNotifyMask;
             ColumnController = new ColumnController ();
             theme = GtkTheme.CreateTheme (this);
         }
@@ -134,8 +134,10 @@ namespace Warehouse.Component.ListView
         public PangoStyle QueryCellStyle (StateType state, CellPosition cell)
         {
             var args = new CellStyleQueryEventArgs (state, cell) { RowObject = GetRowObject (cell.Row) };
-            CellStyleProvider provider = cell.Column >= 0 && cell.Column < columnController.Count ? columnController [cell.Column].ListCell.CellStyleProvider : null;
-            (provider ?? CellStyleProvider)?.Invoke (this, args);
+            if (cell.Column >= 0 && cell.Column < columnController.Count)
+                columnController [cell.Column].ListCell.GetCellStyle (this, args);
+            else
+                CellStyleProvider?.Invoke (this, args);
             return args.Style ?? new PangoStyle ();
         }
 
@@ -431,7 +433,7 @@ namespace Warehouse.Component.ListView
             if (!cell.IsValid)
                 return base.OnButtonPressEvent (evnt);
             var args = new CellButtonPressEventArgs (cell, evnt);
-            columnController [cell.Column].ListCell.OnButtonPressEvent (args);
+            columnController [cell.Column].ListCell.RaiseButtonPressEvent (args);
             if (args.RetVal != null)
                 return true;
             if (editedCell.IsValid && editedCell != cell)
@@ -459,7 +461,45 @@ namespace Warehouse.Component.ListView
             CellPosition cell = CellAt ((int) evnt.X, (int) evnt.Y);
             if (cell.IsValid)
                 CellMotionNotifyEvent?.Invoke (this, new CellMotionEventArgs (cell, evnt));
+            SetLinkCell (cell.IsValid && columnController [cell.Column].ListCell.IsLinkButton ? cell : CellPosition.Empty);
             return base.OnMotionNotifyEvent (evnt);
+        }
+
+        protected override bool OnLeaveNotifyEvent (EventCrossing evnt)
+        {
+            SetLinkCell (CellPosition.Empty);
+            return base.OnLeaveNotifyEvent (evnt);
+        }
+
+        private CellPosition linkCell = CellPosition.Empty;
+
+        /// <summary>Tells the link cell the pointer left, and the one it came over, that it did; over a link the pointer is a hand.</summary>
+        private void SetLinkCell (CellPosition cell)
+        {
+            if (cell == linkCell)
+                return;
+            CellPosition left = linkCell;
+            linkCell = cell;
+            if (left.IsValid && left.Column < columnController.Count)
+                columnController [left.Column].ListCell.RaiseLinkButtonLeave (left);
+            if (GdkWindow != null)
+                GdkWindow.Cursor = cell.IsValid ? new Cursor (CursorType.Hand2) : null;
+            if (cell.IsValid)
+                columnController [cell.Column].ListCell.RaiseLinkButtonEnter (cell);
+        }
+
+        /// <summary>Forgets a press on the header that would move a column when the button is let go.</summary>
+        public void ResetButtonPressState ()
+        {
+            reorderedColumn = -1;
+        }
+
+        /// <summary>The top left corner of the cell at <paramref name="column"/> and <paramref name="row"/>, in the ListView's own coordinates.</summary>
+        public Gdk.Point GetCellPosition (int column, int row)
+        {
+            GetColumnWidths (Allocation.Width, out int [] offsets);
+            int x = column >= 0 && column < offsets.Length ? offsets [column] : 0;
+            return new Gdk.Point (x, HeaderHeight + (row - topRow) * RowHeight);
         }
 
         protected override bool OnScrollEvent (EventScroll evnt)
@@ -632,9 +672,13 @@ namespace Warehouse.Component.ListView
             for (int i = 0; i < widths.Length; i++) {
                 if (widths [i] == 0)
                     continue;
-                layout.Width = (int) (Math.Max (widths [i] - 8, 1) * Pango.Scale.PangoScale);
+                Cell textCell = cell (columnController [i]);
+                int width = widths [i];
+                for (int j = i + 1; j < widths.Length && j < i + (textCell?.ColumnSpan ?? 1); j++)
+                    width += widths [j];
+                layout.Width = (int) (Math.Max (width - 8, 1) * Pango.Scale.PangoScale);
                 layout.Ellipsize = Pango.EllipsizeMode.End;
-                layout.Alignment = (cell (columnController [i]) as CellText)?.Alignment ?? Pango.Alignment.Left;
+                layout.Alignment = textCell?.Alignment ?? Pango.Alignment.Left;
                 PangoStyle textStyle = style?.Invoke (i);
                 if (textStyle != null) {
                     textStyle.Text = text (columnController [i]) ?? string.Empty;

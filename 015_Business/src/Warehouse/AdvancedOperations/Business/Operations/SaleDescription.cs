@@ -106,6 +106,11 @@ namespace Warehouse.AdvancedOperations.Business.Operations
             }
         }
 
+        /// <summary>
+        /// The sale's total with its VAT, the amount its row in the database keeps.
+        /// </summary>
+        public double TotalDB => TotalPlusVAT;
+
         public static IManageableListModel<SaleDescription> GetAll(DataQuery dataQuery = null)
         {
             // The query is passed by reference, so the helper may replace it before it reaches the
