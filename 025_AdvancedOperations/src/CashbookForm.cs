@@ -264,7 +264,7 @@ internal sealed class CashbookForm : WbpBase
 
     private readonly ReportFilterRange _filterRangeDocumentNumber = new ReportFilterRange(false, true, DataFilterLabel.LocalDocumentNumber, DataField.DocumentNumberLocal);
     private readonly ReportFilterDateRange _filterDateRangeDate = new ReportFilterDateRange(false, true, DataFilterLabel.DocumentDate, DataField.DocumentDate);
-    private readonly ReportFilterChoose _filterChooseOperationType = new ReportFilterChoose(false, true, Operation.GetAllTypeFilters(false), DataFilterLabel.OperationType, DataField.OperationType);
+    private readonly ReportFilterChoose<int> _filterChooseOperationType = new ReportFilterChoose<int>(false, true, Operation.GetAllTypeFilters(false), DataFilterLabel.OperationType, DataField.OperationType);
 
     private readonly ReportFilterRange _filterRangePaymentNumber = new ReportFilterRange(false, false, DataFilterLabel.PaymentNumber, DataField.PaymentNumber);        
     private readonly ReportFilterDateRange _filterDateRangePaymentDate = new ReportFilterDateRange(false, false, DataFilterLabel.PaymentDate, DataField.PaymentDate) { LabelText = Translator.GetString(StringResolver.ResolveString(-1291012341)) };

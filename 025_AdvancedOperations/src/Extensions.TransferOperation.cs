@@ -14,7 +14,6 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
 using Warehouse.Data;
-using Warehouse.Sync.ModelPayloads;
 
 /// <summary>
 /// Adds an "Available" column to transfer and adjustment detail grids showing stock at the source

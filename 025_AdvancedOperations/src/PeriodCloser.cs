@@ -177,7 +177,7 @@ internal sealed partial class PeriodCloser
             #endregion Delete reservations
 
             // Read once so every location uses the same lot setting.
-            setup.UseLots = ((ConfigurationHolderBase)BusinessDomain.AppConfiguration).ItemsManagementUseLots;
+            setup.UseLots = BusinessDomain.AppConfiguration.ItemsManagementUseLots;
 
             #region Foreach location do
             // One transaction per location, so a failure or stop keeps locations already finished
@@ -601,7 +601,7 @@ internal sealed partial class PeriodCloser
 
         string error = null;
         string warning = null;
-        return BusinessDomain.CanUseLocationInOperation(new Operation { OperationType = OperationType.Any }, locationId, ref error, ref warning);
+        return BusinessDomain.CanUseLocationInOperation(null, locationId, out error, out warning);
     }
     #endregion CanUseLocation
 
@@ -615,7 +615,7 @@ internal sealed partial class PeriodCloser
         var user = _fromLocalDbToTrafficStudio ? 1 : -100;
 
         Location currentLocation = null;
-        Location.TryGetLocked(ref currentLocation);
+        Location.TryGetLocked(out currentLocation);
 
         var description = _fromLocalDbToTrafficStudio ? string.Format(Translator.GetString("Делба на їай перевтмба на оулшвйф {0}"), _date.ToString("dd/MM/yyyy HH:mm")) : string.Empty;
 
@@ -639,7 +639,7 @@ internal sealed partial class PeriodCloser
                 Sign = matrix.Value2 * sign,
                 PaymentAccountId = matrix.Value3,
                 TurnoverTypeId = matrix.Value4,
-                TypeId = matrix.Value5,
+                TypeId = (int) matrix.Value5,
                 UserId = user,
                 WorkstationId = BusinessDomain.CurrentWorkstation?.Id
             };
@@ -659,7 +659,7 @@ internal sealed partial class PeriodCloser
         var user = _fromLocalDbToTrafficStudio ? 1 : -100;
 
         Location currentLocation = null;
-        Location.TryGetLocked(ref currentLocation);
+        Location.TryGetLocked(out currentLocation);
         
         var description = _fromLocalDbToTrafficStudio ? string.Format(Translator.GetString("Делба на їай перевтмба на оулшвйф {0}"), _date.ToString("dd/MM/yyyy HH:mm")) : string.Empty;
         foreach (var matrix in partnersDebtPayments)
@@ -677,7 +677,7 @@ internal sealed partial class PeriodCloser
                 Description = description,
                 LocationId = currentLocation == null ? -100 : currentLocation.Id,
                 TurnoverTypeId = (long) (sign > 0 ? TurnoverType.Incoming : TurnoverType.Outgoing),
-                TypeId = (long) (TransactionType.Balance),
+                TypeId = 1,
                 PaymentAccountId = (long) (PaymentAccount.Cash),
                 Quantity = Math.Abs(quantity),
                 Sign = sign,
@@ -744,7 +744,7 @@ internal sealed partial class PeriodCloser
     void DeleteTransfers(List<ObjectsContainer<long, long, double, double, double, long, string>> operationItemAvailability, long[] locationIds)
     {
         // Rows with zero quantity now are dropped, so for them the saved quantity stays whole.
-        var balanceOperationsAtDate = DataProviderExtender.GetOperationsAvailabilityAt(_date, ((ConfigurationHolderBase)BusinessDomain.AppConfiguration).ItemsManagementUseLots, locationIds).Where(active => !Number.IsZero(active.Value5)).ToList();
+        var balanceOperationsAtDate = DataProviderExtender.GetOperationsAvailabilityAt(_date, BusinessDomain.AppConfiguration.ItemsManagementUseLots, locationIds).Where(active => !Number.IsZero(active.Value5)).ToList();
         foreach (var locationId in locationIds)
         {
             var locationOperations = operationItemAvailability.Where(operation => operation.Value1 == locationId);
@@ -780,7 +780,7 @@ internal sealed partial class PeriodCloser
         {
             Description = Translator.GetString("Manual correction", "PeriodClosing") + ":" + _date,
             Amount = Math.Abs(fakeCorrectionAmount),
-            TurnoverType = fakeCorrectionAmount > 0 ? BaseTurnoverType.BalanceIncome : BaseTurnoverType.BalanceExpence,
+            TurnoverType = fakeCorrectionAmount > 0 ? TurnoverType.Income : TurnoverType.Expense,
             LocationId = locationId,
             UserId = user,
             Date = _date
