@@ -83,6 +83,13 @@ public abstract partial class DataProvider : IDisposable
     /// <summary>The newest patch of the schema this version knows; the schema has had none yet.</summary>
     public virtual int LatestPatchVersion => 0;
 
+    /// <summary>Opens and closes a connection to the database, or to the server while none is set; throws when neither can be reached.</summary>
+    public void TryConnect()
+    {
+        using DbConnection connection = CreateConnection(string.IsNullOrEmpty(Database) ? null : Database);
+        connection.Open();
+    }
+
     public bool IsDatabaseConnected
     {
         get
@@ -106,6 +113,8 @@ public abstract partial class DataProvider : IDisposable
     /// <summary>Makes the empty database the schema is then created in.</summary>
     protected abstract void CreateEmptyDatabaseCore(string databaseName);
     public abstract void DropDatabase(string databaseName);
+    /// <summary>Gives the current database the new name, which it keeps as the current one; progress goes from 0 to 100. False when the new name is taken.</summary>
+    public abstract bool RenameDatabase(string newName, Action<double> progress);
     /// <summary>The schema's column type of an auto-increment primary key.</summary>
     protected abstract string AutoIdColumn { get; }
     protected abstract string LastAutoIdSql { get; }

@@ -63,6 +63,18 @@ public class DataProvider : Warehouse.Data.SQL.DataProvider
         ExecuteOnServer($"DROP DATABASE {Quote(databaseName)}", databaseName, false);
     }
 
+    public override bool RenameDatabase(string newName, Action<double> progress)
+    {
+        if (CheckDatabaseExists(newName))
+            return false;
+        string oldName = Database;
+        Database = null;
+        ExecuteOnServer($"ALTER DATABASE {Quote(oldName)} MODIFY NAME = {Quote(newName)}", null, false);
+        Database = newName;
+        progress(100);
+        return true;
+    }
+
     // SupportsBackup stays false: the program's backup has no SQL Server engine.
     public override Backup.BackupSnapshot OpenBackupSnapshot() => throw new NotSupportedException();
 

@@ -64,6 +64,23 @@ public class DataProvider : Warehouse.Data.SQL.DataProvider
         ExecuteOnServer($"DROP DATABASE IF EXISTS {Quote(databaseName)}", databaseName, false);
     }
 
+    /// <summary>Moves the database's tables one by one into a new database of the new name, then drops the emptied one.</summary>
+    public override bool RenameDatabase(string newName, Action<double> progress)
+    {
+        string oldName = Database;
+        if (CheckDatabaseExists(newName))
+            return false;
+        List<string> tables = ExecuteList<string>("SELECT TABLE_NAME FROM information_schema.TABLES WHERE TABLE_SCHEMA = @name", new DbParam("name", oldName));
+        CreateEmptyDatabaseCore(newName);
+        for (int i = 0; i < tables.Count; i++) {
+            ExecuteOnServer($"RENAME TABLE {Quote(oldName)}.{Quote(tables[i])} TO {Quote(newName)}.{Quote(tables[i])}", null, false);
+            progress(100.0 * (i + 1) / tables.Count);
+        }
+        DropDatabase(oldName);
+        Database = newName;
+        return true;
+    }
+
     protected override string AutoIdColumn => "BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY";
     protected override string LastAutoIdSql => "SELECT LAST_INSERT_ID()";
 

@@ -39,6 +39,20 @@ public class DataProvider : Warehouse.Data.SQL.DataProvider
         File.Delete(GetFileName(databaseName));
     }
 
+    /// <summary>Moves the database's file to the new name's.</summary>
+    public override bool RenameDatabase(string newName, Action<double> progress)
+    {
+        string file = GetFileName(Database);
+        if (CheckDatabaseExists(newName))
+            return false;
+        Database = null;
+        SqliteConnection.ClearAllPools();
+        File.Move(file, GetFileName(newName));
+        Database = newName;
+        progress(100);
+        return true;
+    }
+
     protected override string AutoIdColumn => "INTEGER PRIMARY KEY AUTOINCREMENT";
     protected override string LastAutoIdSql => "SELECT last_insert_rowid()";
 
