@@ -180,6 +180,55 @@ namespace Warehouse.Presentation
 			return false;
 		}
 
+		/// <summary>
+		/// Lets the texts of the entry's property in other languages be edited: the entry's (or text
+		/// view's) context menu gets a "Translations" item, which lists the available languages with
+		/// the set's text in each and keeps what is typed in <paramref name="set"/> (the caller saves
+		/// the set). <paramref name="languages"/> limits the list (all available ones for null); a
+		/// read-only list shows the texts without keeping changes; with <paramref name="copyWhenEmpty"/>
+		/// a language without a text of its own starts from the entry's text.
+		/// </summary>
+		public static void LocalizeEntry (this Widget entry, System.Linq.Expressions.Expression<Func<string>> property, Warehouse.Business.Entities.LocalizationSet set, string [] languages = null, bool readOnly = false, bool copyWhenEmpty = false)
+		{
+			string name = ((System.Linq.Expressions.MemberExpression) property.Body).Member.Name;
+			PopulatePopupHandler addItem = (o, args) => {
+				var item = new MenuItem (Translator.GetString ("Translations..."));
+				item.Activated += (sender, e) => EditLocalizations (entry, name, set, languages, readOnly, copyWhenEmpty);
+				item.Show ();
+				args.Menu.Append (item);
+			};
+			if (entry is TextView textView)
+				textView.PopulatePopup += addItem;
+			else if ((entry as Entry ?? (entry as Bin)?.Child as Entry) is Entry textEntry)
+				textEntry.PopulatePopup += addItem;
+		}
+
+		/// <summary>The languages' texts of one property in a dialog; on OK they are kept in the set. Answers the dialog's response.</summary>
+		public static ResponseType EditLocalizations (Widget entry, string property, Warehouse.Business.Entities.LocalizationSet set, string [] languages = null, bool readOnly = false, bool copyWhenEmpty = false)
+		{
+			string own = entry is TextView textView ? textView.Buffer.Text : (entry as Entry ?? (entry as Bin)?.Child as Entry)?.Text;
+			var cultures = BusinessDomain.GetAvailableLocales ().Where (c => languages == null || languages.Contains (c.Name)).ToList ();
+			using (var dialog = new Dialog (Translator.GetString ("Translations"), entry.Toplevel as Gtk.Window, DialogFlags.Modal)) {
+				var table = new Table ((uint) Math.Max (1, cultures.Count), 2, false) { RowSpacing = 4, ColumnSpacing = 8, BorderWidth = 8 };
+				var entries = new Entry [cultures.Count];
+				for (int i = 0; i < cultures.Count; i++) {
+					table.Attach (new Label (cultures [i].DisplayName) { Xalign = 0 }, 0, 1, (uint) i, (uint) i + 1, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+					entries [i] = new Entry (set.GetText (property, cultures [i].Name) ?? (copyWhenEmpty ? own ?? string.Empty : string.Empty)) { IsEditable = !readOnly, WidthChars = 40 };
+					table.Attach (entries [i], 1, 2, (uint) i, (uint) i + 1);
+				}
+				dialog.VBox.PackStart (table, true, true, 0);
+				dialog.AddButton (Stock.Cancel, ResponseType.Cancel);
+				dialog.AddButton (Stock.Ok, ResponseType.Ok);
+				dialog.ShowAll ();
+				var response = (ResponseType) dialog.Run ();
+				if (response == ResponseType.Ok && !readOnly)
+					for (int i = 0; i < cultures.Count; i++)
+						set.SetText (property, cultures [i].Name, entries [i].Text);
+				dialog.Destroy ();
+				return response;
+			}
+		}
+
 		/// <summary>Shows the help of <paramref name="topic"/> through the brand's resources.</summary>
 		public static void ShowWindowHelp (string topic)
 		{

@@ -21,6 +21,29 @@ namespace Warehouse.Business.Entities
 				Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>> (json) };
 		}
 
+		/// <summary>The texts kept, as JSON: what <see cref="FromJson"/> reads back.</summary>
+		public string ToJson ()
+		{
+			return Newtonsoft.Json.JsonConvert.SerializeObject (texts);
+		}
+
+		/// <summary>The text kept for the property in the language; null when there is none.</summary>
+		public string GetText (string property, string language)
+		{
+			return texts.TryGetValue (property, out Dictionary<string, string> byLanguage) && byLanguage.TryGetValue (language, out string text) ? text : null;
+		}
+
+		/// <summary>Keeps the property's text in the language; an empty text drops it.</summary>
+		public void SetText (string property, string language, string text)
+		{
+			if (!texts.TryGetValue (property, out Dictionary<string, string> byLanguage))
+				texts [property] = byLanguage = new Dictionary<string, string> ();
+			if (string.IsNullOrEmpty (text))
+				byLanguage.Remove (language);
+			else
+				byLanguage [language] = text;
+		}
+
 		/// <summary>Deletes the texts kept for the entity in other languages; none are kept in this build.</summary>
 		public static void DeleteForEntity<T> (long id)
 		{

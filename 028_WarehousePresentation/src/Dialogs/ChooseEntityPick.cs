@@ -269,6 +269,19 @@ namespace Warehouse.Presentation.Dialogs
 		protected override IEnumerable<Business.Entities.User> GetAll () => Business.Entities.User.GetAll ();
 	}
 
+	/// <summary>The payment types to pick from, the one given selected when the list opens.</summary>
+	public class ChooseEditPaymentType : ChooseEntityPick<Business.Entities.PaymentType>
+	{
+		public ChooseEditPaymentType (bool pickMode, long? selectedPaymentTypeId)
+			: base (pickMode, string.Empty, Translator.GetString ("Payment types"), type => type.Name)
+		{
+			selectedId = selectedPaymentTypeId;
+			ReinitializeGrid (true, null);
+		}
+
+		protected override IEnumerable<Business.Entities.PaymentType> GetAll () => Business.Entities.PaymentType.GetAll ();
+	}
+
 	/// <summary>The partners to pick from.</summary>
 	public class ChooseEditPartner : ChooseEntityPick<Business.Entities.Partner>
 	{
@@ -279,6 +292,13 @@ namespace Warehouse.Presentation.Dialogs
 		public ChooseEditPartner (bool pickMode, string filter)
 			: base (pickMode, filter, Translator.GetString ("Partners"), partner => partner.Name)
 		{
+		}
+
+		/// <summary>The list with the partner given selected when it opens.</summary>
+		public ChooseEditPartner (bool pickMode, long? selectedPartnerId) : this (pickMode, string.Empty)
+		{
+			selectedId = selectedPartnerId;
+			ReinitializeGrid (true, null);
 		}
 
 		protected override IEnumerable<Business.Entities.Partner> GetAll () => Business.Entities.Partner.GetAll ();
