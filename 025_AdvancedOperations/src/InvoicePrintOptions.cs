@@ -91,7 +91,7 @@ internal sealed class InvoicePrintOptions : Gtk.HBox
 		{
 			foreach (Warehouse.Component.IInvoiceExporter current in 
 				from o in Warehouse.Business.BusinessDomain.InvoiceExporters.OfType<Warehouse.Component.IInvoiceExporter>()
-				where o.IsAvailable && o.SupportsType(invoiceType)
+				where o.SupportsType(invoiceType) && Warehouse.Business.Exchange.ExchangeHelper.IsAvailable(o)
 				select o)
 			{
 				Gtk.CheckButton checkButton = new Gtk.CheckButton

@@ -596,7 +596,7 @@ namespace Warehouse.Presentation
 		bool ChooseImportService (out IDataImporter service)
 		{
 			service = null;
-			IDataImporter [] services = BusinessDomain.DataImporters.Where (i => !i.UsesPropertyMap && i.SupportsType (typeof (OperationImportDescription)) && IsAvailable (i)).ToArray ();
+			IDataImporter [] services = BusinessDomain.DataImporters.Where (i => !i.UsesPropertyMap && i.SupportsType (typeof (OperationImportDescription)) && ExchangeHelper.IsAvailable (i)).ToArray ();
 			if (services.Length == 0)
 				return true;
 
@@ -608,17 +608,6 @@ namespace Warehouse.Presentation
 				int chosen = dialog.ComboBox.GetSelectedValue<int> ();
 				service = chosen < 0 ? null : services [chosen];
 				return true;
-			}
-		}
-
-		/// <summary>Whether the importer is offered; one whose add-in fails to tell is logged and left out, as the host does with an add-in's failure.</summary>
-		static bool IsAvailable (IDataImporter importer)
-		{
-			try {
-				return importer.IsAvailable;
-			} catch (Exception ex) {
-				ex.LogException ();
-				return false;
 			}
 		}
 

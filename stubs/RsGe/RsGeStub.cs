@@ -1,9 +1,10 @@
 // Stand-in for the Georgian revenue service's waybill web service (not the real service): a small
 // SOAP 1.1 server on 127.0.0.1 that RsGeClient is pointed at by the RsGeServiceUrl setting. It knows
 // one service user with its password and seller number, and keeps the waybills it is given in memory:
-// save_waybill stores a waybill with goods and gives it an id, send_waybill activates a saved one and
+// save_waybill stores a waybill with goods and gives it an id (in either client's form: goods with the seller's
+// number, or items with it as SELLER_ID, which answers a RESULT with its STATUS), send_waybill activates a saved one and
 // numbers it, close_waybill ends an active one, del_waybill deletes a saved one, ref_waybill cancels an
-// active or closed one and confirm_waybill marks one as confirmed. A call with the wrong user or
+// active or closed one and confirm_waybill marks one as confirmed; get_error_codes describes -1. A call with the wrong user or
 // password, or one that does not fit the waybill's state, answers -1. The tests compile it in.
 using System;
 using System.Collections.Concurrent;
@@ -63,9 +64,19 @@ public sealed class RsGeStub : LoopbackHttpServer
         }
         if (!known)
             return Result(-1);
+        if (method == "get_error_codes")
+            return Result(new XElement("ERRORS", new XElement("ERROR", new XElement("ID", -1), new XElement("DESCRIPTION", "The waybill is refused"))));
 
         if (method == "save_waybill") {
             XElement data = call.Element(service + "waybill")?.Elements().FirstOrDefault();
+            // the Hub connector's form (012's RsGeConnector): WAYBILL_ITEMS, the seller number chek_service_user gave as SELLER_ID, answered with a RESULT's STATUS (0 saved) and ID
+            if (data?.Element("WAYBILL_ITEMS") != null) {
+                if (!data.Element("WAYBILL_ITEMS").Elements("WAYBILL_ITEM").Any() || (long?) data.Element("SELLER_ID") != sellerId)
+                    return Result(new XElement("RESULT", new XElement("STATUS", -1)));
+                long saved = Interlocked.Increment(ref lastId);
+                Waybills[saved] = new Waybill { Data = data };
+                return Result(new XElement("RESULT", new XElement("STATUS", 0), new XElement("ID", saved)));
+            }
             if (data == null || !data.Elements("GOODS_LIST").Elements("GOODS").Any() || (long?) data.Element("SELER_UN_ID") != sellerId)
                 return Result(-1);
             long id = (long?) data.Element("ID") ?? 0;

@@ -8,6 +8,7 @@ using Warehouse.Component;
 using Warehouse.Component.Documenting;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Sync.Common.Exchange;
+using Warehouse.Sync.Common.RsGe;
 using Xunit;
 using Item = Warehouse.Business.Entities.Item;
 
@@ -16,7 +17,8 @@ namespace Warehouse.Tests
 	/// <summary>
 	/// The RS.GE waybill of a document (NewWaybillDialog, opened by the form exporter at
 	/// /Warehouse/Component/DocumentExchange, and the
-	/// payment dialog's check box at /Warehouse/Presentation/PaymentWidget), on SQLite, under Xvfb.
+	/// payment dialog's check box at /Warehouse/Presentation/PaymentWidget, and for an issued invoice by the invoice exporter at
+	/// /Warehouse/Component/InvoiceExchange), on SQLite, under Xvfb.
 	/// </summary>
 	[Collection ("ModulesDatabase")]
 	public class RsGeWaybillDialogTests : IDisposable
@@ -83,6 +85,51 @@ namespace Warehouse.Tests
 				Assert.Equal (2, failed.Count);
 				Assert.All (failed, e => Assert.Contains ("StringResources.GetString", e.StackTrace));
 				Assert.Contains ("NewWaybillDialog.HandleBtnOKClicked", failed [1].StackTrace);
+			}
+		}
+
+		// the invoice exporter's availability asks for the Hub's replica, which stops at a hidden name: the print options leave it out, logged; its dialog takes the invoice's parties and lines, and the waybill it makes is saved on the stand-in
+		[Fact]
+		public void AnIssuedInvoicesWaybillCarriesItsPartnerAndLinesToTheServiceAndTheInvoicePrintOptionsLeaveItsExporterOut ()
+		{
+			var exporter = BusinessDomain.InvoiceExporters.OfType<IInvoiceExporter> ().Single (e => e.GetType ().Name == "InvoiceExportExchange");
+			using (var options = (Widget) Activator.CreateInstance (warehouse.GetType ("InvoicePrintOptions"), typeof (Invoice)))
+				Assert.Empty (Field<Gtk.VBox> (options, "vboPrintAddons").Children);
+
+			var sale = new Sale { PartnerId = new Partner { Name = "Client Ltd", Bulstat = "205555111" }.CommitChanges ().Id };
+			sale.Details.Add (new SaleDetail { ItemId = new Item { Name = "Tea" }.CommitChanges ().Id, ItemName = "Tea", Quantity = 2, PriceOut = 5 });
+			sale.Commit ();
+			Invoice.CreateFromSale (sale).CommitChanges ();
+			Invoice invoice = Invoice.GetIssuedForOperation (sale.Id, Warehouse.Data.OperationType.Sale);
+			string recipient = null;
+			ChooseEditTests.AnswerNext (dialog => { recipient = ChooseEditTests.Find<Entry> (dialog, "txtToCompany").Text; dialog.Respond (ResponseType.Cancel); });
+			// the load of the waybill types stops at its progress window's hidden title, in the dialog's own loop
+			GLib.UnhandledExceptionHandler caught = args => args.ExitApplication = false;
+			GLib.ExceptionManager.UnhandledException += caught;
+			try {
+				exporter.Export (invoice);
+			} finally {
+				GLib.ExceptionManager.UnhandledException -= caught;
+			}
+			Assert.Equal ("Client Ltd", recipient);
+
+			using var stub = new RsGeStub ("seller", "secret", 777);
+			string before = BusinessDomain.AppConfiguration.RsGeServiceUrl;
+			BusinessDomain.AppConfiguration.RsGeServiceUrl = stub.Url;
+			try {
+				using DialogBase dialog = (DialogBase) Activator.CreateInstance (warehouse.GetType ("NewWaybillDialog"), warehouse.GetType ("SharedDocumentExchange2").GetMethod ("DescribeDocument").Invoke (null, new object [] { invoice }));
+				var waybill = (RsGeWaybillDescription) dialog.GetType ().GetMethod ("CreateWaybill", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (dialog, null);
+				var connector = new RsGeConnector ("seller", "secret", 0, 0);
+				Assert.True (connector.CheckUserAndPassword ());
+				Assert.True (connector.SendWaybill (waybill, out string error), error);
+				var saved = stub.Waybills.Values.Single ().Data;
+				Assert.Equal (("205555111", "Tea", "2"), ((string) saved.Element ("BUYER_TIN"), (string) saved.Descendants ("WAYBILL_ITEM").Single ().Element ("NAME"), (string) saved.Descendants ("WAYBILL_ITEM").Single ().Element ("QUANTITY")));
+				// one with no lines is refused, with the service's text for its status
+				waybill.Details = new RsGeWaybillDetailDescription [0];
+				Assert.False (connector.SendWaybill (waybill, out error));
+				Assert.Equal ("The waybill is refused", error);
+			} finally {
+				BusinessDomain.AppConfiguration.RsGeServiceUrl = before;
 			}
 		}
 	}

@@ -21,6 +21,17 @@ namespace Warehouse.Business.Exchange
 	/// </summary>
 	public static class ExchangeHelper
 	{
+		/// <summary>Whether the exchanger is offered; one whose add-in fails to tell is logged and left out, as the host does with an add-in's failure.</summary>
+		public static bool IsAvailable (IDataExchanger exchanger)
+		{
+			try {
+				return exchanger.IsAvailable;
+			} catch (Exception ex) {
+				ex.LogException ();
+				return false;
+			}
+		}
+
 		/// <summary>
 		/// Hands each row of the file as a new <typeparamref name="T"/> to <paramref name="imported"/>.
 		/// A file without a column that an import needs is refused before any row is read; when the
