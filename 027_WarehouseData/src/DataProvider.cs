@@ -191,6 +191,40 @@ public abstract partial class DataProvider : IDisposable
 
     protected virtual string AllColumnsSql => "SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @table";
 
+    // The columns of the tables the local replica mirror (003's DatabaseSyncManager) copies, each read from the database's own schema.
+    private DbField[] TableFields(string table) => GetAllColumns(table).Select(column => new DbField(column)).ToArray();
+
+    public DbField[] ConfigurationDefaultFields => TableFields("configuration");
+    public DbField[] ItemsGroupDefaultFields => TableFields("goodsgroups");
+    public DbField[] ItemDefaultFields => TableFields("goods");
+    public DbField[] ItemsTagDefaultFields => TableFields("itemstags");
+    public DbField[] ItemImageDefaultFields => TableFields("goodsimages");
+    public DbField[] ItemPropertyDefaultFields => TableFields("goodsproperties");
+    public DbField[] LocationsGroupDefaultFields => TableFields("objectsgroups");
+    public DbField[] LocationDefaultFields => TableFields("objects");
+    public DbField[] LocationsTagDefaultFields => TableFields("locationstags");
+    public DbField[] LocationImageDefaultFields => TableFields("locationsimages");
+    public DbField[] LocationPropertyDefaultFields => TableFields("locationproperties");
+    public DbField[] PartnersGroupDefaultFields => TableFields("partnersgroups");
+    public DbField[] PartnerDefaultFields => TableFields("partners");
+    public DbField[] PartnersTagDefaultFields => TableFields("partnerstags");
+    public DbField[] PartnerImageDefaultFields => TableFields("partnersimages");
+    public DbField[] PartnerPropertyDefaultFields => TableFields("partnerproperties");
+    public DbField[] UserDefaultFields => TableFields("users");
+    public DbField[] UsersTagDefaultFields => TableFields("userstags");
+    public DbField[] UserImageDefaultFields => TableFields("usersimages");
+    public DbField[] CurrencyDefaultFields => TableFields("currencies");
+    public DbField[] VATGroupDefaultFields => TableFields("vatgroups");
+    public DbField[] WorkstationDefaultFields => TableFields("workstations");
+    public DbField[] PriceRulesDefaultFields => TableFields("pricerules");
+    public DbField[] PaymentTypeDefaultFields => TableFields("paymenttypes");
+    public DbField[] PaymentAccountDefaultFields => TableFields("paymentaccounts");
+    public DbField[] OperationDefaultFields => TableFields("operations");
+    public DbField[] OperationPropertyDefaultFields => TableFields("operationproperties");
+    public DbField[] CustomConfigDefaultFields => TableFields("customconfig");
+    public DbField[] ECRReceiptDefaultFields => TableFields("ecrreceipts");
+    public DbField[] InternalLogDefaultFields => TableFields("internallog");
+
     /// <summary>Widens the id columns of the table to 64-bit integers.</summary>
     public virtual void ConvertTableForBigIds(string table, params string[] fields)
     {
