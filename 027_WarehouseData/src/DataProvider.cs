@@ -86,6 +86,13 @@ public abstract partial class DataProvider : IDisposable
     /// <summary>The newest patch of the schema this version knows; the schema has had none yet.</summary>
     public virtual int LatestPatchVersion => 0;
 
+    /// <summary>Opens and closes a connection to the database, or to the server while none is set; throws when neither can be reached.</summary>
+    public void TryConnect()
+    {
+        using DbConnection connection = CreateConnection(string.IsNullOrEmpty(Database) ? null : Database);
+        connection.Open();
+    }
+
     public bool IsDatabaseConnected
     {
         get
@@ -109,6 +116,8 @@ public abstract partial class DataProvider : IDisposable
     /// <summary>Makes the empty database the schema is then created in.</summary>
     protected abstract void CreateEmptyDatabaseCore(string databaseName);
     public abstract void DropDatabase(string databaseName);
+    /// <summary>Gives the current database the new name, which it keeps as the current one; progress goes from 0 to 100. False when the new name is taken.</summary>
+    public abstract bool RenameDatabase(string newName, Action<double> progress);
     /// <summary>The schema's column type of an auto-increment primary key.</summary>
     protected abstract string AutoIdColumn { get; }
     protected abstract string LastAutoIdSql { get; }
@@ -193,6 +202,40 @@ public abstract partial class DataProvider : IDisposable
         new HashSet<string>(ExecuteList<string>(AllColumnsSql, new DbParam("table", table)), StringComparer.OrdinalIgnoreCase);
 
     protected virtual string AllColumnsSql => "SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @table";
+
+    // The columns of the tables the local replica mirror (003's DatabaseSyncManager) copies, each read from the database's own schema.
+    private DbField[] TableFields(string table) => GetAllColumns(table).Select(column => new DbField(column)).ToArray();
+
+    public DbField[] ConfigurationDefaultFields => TableFields("configuration");
+    public DbField[] ItemsGroupDefaultFields => TableFields("goodsgroups");
+    public DbField[] ItemDefaultFields => TableFields("goods");
+    public DbField[] ItemsTagDefaultFields => TableFields("itemstags");
+    public DbField[] ItemImageDefaultFields => TableFields("goodsimages");
+    public DbField[] ItemPropertyDefaultFields => TableFields("goodsproperties");
+    public DbField[] LocationsGroupDefaultFields => TableFields("objectsgroups");
+    public DbField[] LocationDefaultFields => TableFields("objects");
+    public DbField[] LocationsTagDefaultFields => TableFields("locationstags");
+    public DbField[] LocationImageDefaultFields => TableFields("locationsimages");
+    public DbField[] LocationPropertyDefaultFields => TableFields("locationproperties");
+    public DbField[] PartnersGroupDefaultFields => TableFields("partnersgroups");
+    public DbField[] PartnerDefaultFields => TableFields("partners");
+    public DbField[] PartnersTagDefaultFields => TableFields("partnerstags");
+    public DbField[] PartnerImageDefaultFields => TableFields("partnersimages");
+    public DbField[] PartnerPropertyDefaultFields => TableFields("partnerproperties");
+    public DbField[] UserDefaultFields => TableFields("users");
+    public DbField[] UsersTagDefaultFields => TableFields("userstags");
+    public DbField[] UserImageDefaultFields => TableFields("usersimages");
+    public DbField[] CurrencyDefaultFields => TableFields("currencies");
+    public DbField[] VATGroupDefaultFields => TableFields("vatgroups");
+    public DbField[] WorkstationDefaultFields => TableFields("workstations");
+    public DbField[] PriceRulesDefaultFields => TableFields("pricerules");
+    public DbField[] PaymentTypeDefaultFields => TableFields("paymenttypes");
+    public DbField[] PaymentAccountDefaultFields => TableFields("paymentaccounts");
+    public DbField[] OperationDefaultFields => TableFields("operations");
+    public DbField[] OperationPropertyDefaultFields => TableFields("operationproperties");
+    public DbField[] CustomConfigDefaultFields => TableFields("customconfig");
+    public DbField[] ECRReceiptDefaultFields => TableFields("ecrreceipts");
+    public DbField[] InternalLogDefaultFields => TableFields("internallog");
 
     /// <summary>Widens the id columns of the table to 64-bit integers.</summary>
     public virtual void ConvertTableForBigIds(string table, params string[] fields)
