@@ -1,4 +1,5 @@
 using Gtk;
+using Warehouse.AdvancedOperations;
 using Warehouse.AdvancedOperations.Business;
 using Warehouse.AdvancedOperations.Business.Bookings;
 using static Warehouse.AdvancedOperations.Business.Configuration;
