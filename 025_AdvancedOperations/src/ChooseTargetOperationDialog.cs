@@ -76,7 +76,7 @@ internal sealed class ChooseTargetOperationDialog : DialogBase
 
 		txtFilter.Changed += txtFilter_OnChanged;
 		txtFilter.Activated += (o, a) => listView.ActivateRow();
-		btnClear.Clicked += (o, a) => listView.SetAutoFilter(string.Empty);
+		btnClear.Clicked += (o, a) => listView.SetAutoFilter(string.Empty, true);
 
 		var image = FormHelper.LoadLocalImage("operation_transformation.png");
 		dlgChooseTargetOperation.Icon = image.Pixbuf;
@@ -91,9 +91,8 @@ internal sealed class ChooseTargetOperationDialog : DialogBase
 		btnOK.Clicked += OnOkClicked;
 		btnCancel.Clicked += OnCancelClicked;
 
-		// Date, price and annul options appear only when at least one source is approved or
-		// processed.
-		var containsAllowedForAnnulment = sourceOperations.Any(o => o.State.IsIn(OperationState.Approved, OperationState.Processed));
+		// Date, price and annul options appear only when at least one source is saved.
+		var containsAllowedForAnnulment = sourceOperations.Any(o => o.State == SaveState.Saved);
 		chkUseSourceDate.Active = BusinessDomain.AppConfiguration.LastUseSourceDocumentDate;
 		chkUseSourceDate.Visible = containsAllowedForAnnulment;
 		chkAnnulSource.Visible = containsAllowedForAnnulment;
@@ -133,7 +132,7 @@ internal sealed class ChooseTargetOperationDialog : DialogBase
 	{
 		// The model is read through the untyped list interface so a row can be looked up by
 		// property name.
-		var listModel = (IListModel)model;
+		var listModel = model;
 		// No focused row, or a stale index after filtering, yields Unknown, which the OK handler
 		// ignores.
 		if (listView.FocusedRow < 0 || listView.FocusedRow >= listModel.Count)
@@ -197,7 +196,7 @@ internal sealed class ChooseTargetOperationDialog : DialogBase
 			index = 0;
 		};
 		listView.Selection.Select(index);
-		listView.FocusRow(index, useAlignment: true);
+		listView.FocusRow(index, scrollToRow: true);
 	}
 
 	private void ListView_OnFocusIn(object sender, CellEventArgs args)
@@ -286,7 +285,7 @@ internal sealed class ChooseTargetOperationDialog : DialogBase
 		}
 		else
 		{
-			listView.DefocusCell();
+			listView.FocusedCell = CellPosition.Empty;
 
 			btnOK.Sensitive = false;
 		}
@@ -306,7 +305,7 @@ internal sealed class ChooseTargetOperationDialog : DialogBase
 				Translator.GetString("You are about to complete the current operation and create a new one."),
 				string.Empty,
 				Translator.GetString("Annul current operation and create a new one"),
-				buttons: MessageButtons.YesNo) != DialogResponse.Yes)
+				null, MessageButtons.YesNo) != ResponseType.Yes)
 		{
 			return;
 		}

@@ -31,12 +31,12 @@ internal sealed class ConsignmentOperationEditor : IOperationEditor
 
     public bool CanEditOperation(long id)
     {
-        return BusinessDomain.RestrictionTree.HasAccess(Strings.Consignment);
+        return BusinessDomain.RestrictionTree.HasAccess(Warehouse.AdvancedOperations.Resources.Strings.Consignment);
     }
 
     public WbpOperationBase GetEditorPage(object o)
     {
-        if (!BusinessDomain.RestrictionTree.HasAccess(Strings.Consignment))
+        if (!BusinessDomain.RestrictionTree.HasAccess(Warehouse.AdvancedOperations.Resources.Strings.Consignment))
             return null;
 
         var id = (long) o;
@@ -65,7 +65,7 @@ internal sealed class ConsignmentOperationEditor : IOperationEditor
         {
             try
             {
-                return new ConsignmentPage(id).SetReadOnly();
+                return new ConsignmentPage(id).SetReadOnly(true);
             }
             catch (OperationNotFoundException)
             {

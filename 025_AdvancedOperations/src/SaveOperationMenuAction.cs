@@ -58,7 +58,7 @@ internal sealed class SaveOperationMenuAction : IEntityMenuAction
 
 	public EntityMenuActionResult Execute(List<SourceItemId> selection, string source)
 	{
-		WbpBase currentPage = PresentationDomain.MainForm.WorkBook.CurrentPage;
+		WbpBase currentPage = PresentationDomain.MainForm.WorkBook.CurrentPage as WbpBase;
 		WbpOperationBase operationPage = currentPage as WbpOperationBase;
 
 		if (operationPage?.Operation == null)
@@ -67,7 +67,7 @@ internal sealed class SaveOperationMenuAction : IEntityMenuAction
 		if (!OperationPageFactory.CanTransformOperation(operationPage.Operation))
 			return EntityMenuActionResult.None;
 
-		using (Message message = new Message(Translator.GetString(StringResolver.ResolveString(-1290945591)), string.Empty, Translator.GetString(StringResolver.ResolveString(-1290988274)), StringResolver.ResolveString(-1290936915), false))
+		using (Message message = new Message(Translator.GetString(StringResolver.ResolveString(-1290945591)), string.Empty, Translator.GetString(StringResolver.ResolveString(-1290988274)), StringResolver.ResolveString(-1290936915)))
 		{
 			message.Buttons = MessageButtons.YesNo;
 

@@ -119,7 +119,7 @@ sealed class TransformMenuAction : IEntityMenuAction
 
 	public EntityMenuActionResult Execute(List<SourceItemId> sourceItems, string actionPointIdentity)
 	{
-		FeedbackProvider.TrackEvent("Document Workspace Actions", "Transform into...", actionPointIdentity);
+		BusinessDomain.FeedbackProvider.TrackEvent("Document Workspace Actions", "Transform into...", actionPointIdentity);
 		var operationArray = new List<Operation>();
 		var selectedOperationType = (OperationType) (- 1);
 		// Duplicate selections are collapsed so the same document is not passed to the dialog
@@ -186,7 +186,7 @@ sealed class TransformMenuAction : IEntityMenuAction
 		// Nothing transformable means no dialog and a cancelled result.
 		if (operationArray.Count <= 0) return EntityMenuActionResult.Cancelled;
 		using (var transformationDialog = new ChooseTargetOperationDialog(operationArray.ToArray()))
-			return transformationDialog.Run() == (int) ResponseType.Ok ? EntityMenuActionResult.Success : EntityMenuActionResult.Cancelled;
+			return transformationDialog.Run() == ResponseType.Ok ? EntityMenuActionResult.Success : EntityMenuActionResult.Cancelled;
 	}
 
 	#endregion

@@ -132,6 +132,13 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false")]
 		public bool LastImportOperationsAsDrafts { get; set; }
 
+		/// <summary>Whether the last transformation of operations kept the source's date, and its prices; the next one starts from them.</summary>
+		[ConfigurationMember ("false")]
+		public bool LastUseSourceDocumentDate { get; set; }
+
+		[ConfigurationMember ("false")]
+		public bool LastUseSourcePrices { get; set; }
+
 		/// <summary>Whether the counted-money panel of the cash dialogs was shown when one was last closed.</summary>
 		[ConfigurationMember ("false")]
 		public bool LastChooseMoneyVisible { get; set; }

@@ -94,6 +94,14 @@ namespace Warehouse.Business.Documents
 		}
 
 		/// <summary>The issued invoice with the number, with its operation's lines; null when there is none.</summary>
+		/// <summary>The operation a document of a list (a row of the invoices table) is kept under; null when it names none.</summary>
+		public static Operation GetOperation (SourceItemId entity)
+		{
+			long? id = entity.GetLongValue (DataField.Id, DataField.Operation_Id);
+			long operationId = id.HasValue ? BusinessDomain.DataAccessProvider.ExecuteScalar<long> ("SELECT OperationID FROM invoices WHERE ID = @id", new DbParam ("id", id.Value)) : -1;
+			return operationId > 0 ? Operation.GetById (GetOperationType (entity), operationId) : null;
+		}
+
 		public static Invoice GetIssuedByNumber (long number)
 		{
 			return WithDetails (table.GetFirst ("InvoiceNumber = @number AND OperationType = @type", new DbParam ("number", number), new DbParam ("type", OperationType.Sale)));

@@ -115,6 +115,12 @@ namespace Warehouse.AdvancedOperations.Business
 		/// </summary>
 		public static Configuration GetAddinForConfig(ConfigurationProvider config) => (Configuration)config.Addins[typeof(Configuration)];
 
+		/// <summary>The help topic of the transformation's dialogs.</summary>
+		public string HelpFile => "operation_transformation";
+
+		/// <summary>The layout of the chooser of a transformation's target (ChooseTargetOperationDialog, 025).</summary>
+		public string OperationTransformationGladeFile => "ChooseTargetOperation.glade";
+
 		public static IList<KeyValuePair<OperationType, string>> AllTransformableOperations
 		{
 			get
