@@ -13,11 +13,11 @@ using static Warehouse.Data.DataField;
 [Mono.Addins.Extension("/Warehouse/Presentation/EntityMenuAction")]
 internal sealed class CreateSaleMenuAction : IEntityMenuAction
 {
-	private static readonly DataField[] OperationTypeFields = { OperationTypeField };
-	private static readonly DataField[] ServicePriceFields = { ItemField, ServicePriceField };
-	private static readonly DataField[] ServiceQuantityFields = { ItemField, ServiceQuantityField };
-	private static readonly DataField[] ServiceLoyaltyCardIdField = { LoyaltyCardIdField };
-	private static readonly DataField[] ServiceTimeStampField = { TimeStampField };
+	private static readonly DataField[] OperationTypeFields = { DataField.OperationType };
+	private static readonly DataField[] ServicePriceFields = { ItemPrice };
+	private static readonly DataField[] ServiceQuantityFields = { DataField.Quantity };
+	private static readonly DataField[] ServiceLoyaltyCardIdField = { LoyaltyCardId };
+	private static readonly DataField[] ServiceTimeStampField = { OperationTimeStamp };
 	
 	public int Priority => 4;
 	
@@ -25,7 +25,7 @@ internal sealed class CreateSaleMenuAction : IEntityMenuAction
 	
 	public Gtk.Widget GetMenuImage() => FormHelper.LoadLocalImage("saleActionMenu.png");
 	
-	public bool AvailableForSelection(List<SourceItemId> o) => o.Any(id => id.GetLongValue(ItemField, ItemSerialNumberField) != null);
+	public bool AvailableForSelection(List<SourceItemId> o) => o.Any(id => id.GetLongValue(EntityId, ItemId) != null);
 
 	public EntityMenuActionResult Execute(List<SourceItemId> o, string @as)
 	{
@@ -33,15 +33,15 @@ internal sealed class CreateSaleMenuAction : IEntityMenuAction
 
 		var id = BusinessDomain.LoggedInUser;
 		var locationId = Location.GetDefaultId();
-		var priceGroup = Location.Cache.GetById(locationId)?.PriceGroup ?? PriceGroup.Retail;
+		var priceGroup = Location.Cache.GetById(locationId)?.PriceGroup ?? PriceGroup.RetailPrice;
 		var detail = new Sale
 		{
 			UserId = id.Id,
 			UserName = id.Name,
 			UserName2 = id.Name2,
-			LoggedInUserId = id.Id,
-			LoggedInUserName = id.Name,
-			LoggedInUserName2 = id.Name2,
+			LoggedUserId = id.Id,
+			LoggedUserName = id.Name,
+			LoggedUserName2 = id.Name2,
 			LocationId = locationId	
 		};
 		
@@ -49,7 +49,7 @@ internal sealed class CreateSaleMenuAction : IEntityMenuAction
 		
 		foreach (var sourceItem in o)
 		{
-			var itemId = sourceItem.GetLongValue(ItemField, ItemSerialNumberField);
+			var itemId = sourceItem.GetLongValue(EntityId, ItemId);
 			// Selected rows with no item or serial-number id are skipped here, matching
 			// AvailableForSelection, which enables the action if at least one row has such an id.
 			if(itemId == null) continue;
@@ -57,7 +57,7 @@ internal sealed class CreateSaleMenuAction : IEntityMenuAction
 			var day = new SaleDetail();
 			bool evaluated = day.ItemEvaluate(new ItemEvaluateArgs
 			{
-				Item = Item.Cache.GetById(itemId.Value),
+				Item = Warehouse.Business.Entities.Item.Cache.GetById(itemId.Value),
 				UpdatePrice = true,
 				Operation = detail,
 				PriceGroup = priceGroup
@@ -75,14 +75,14 @@ internal sealed class CreateSaleMenuAction : IEntityMenuAction
 			double price = sourceItem.GetDoubleValue(ServicePriceFields) ?? 0;
 			if (price > 0)
 			{	
-				day.Price = price;
+				day.PriceOut = price;
 				
 				// Only rows whose operation type is 105 carry the price validity period; other
 				// rows with a price get the price alone.
 				if ((sourceItem.GetLongValue(OperationTypeFields) ?? -1) == 105)
 				{
-					day.SetPropertyValue("ValidFrom", sourceItem.GetDateTimeValue(ServicePriceValidFromField));
-					day.SetPropertyValue("ValidTo", sourceItem.GetDateTimeValue(ServicePriceValidToField));
+					day.SetPropertyValue("ValidFrom", sourceItem.GetDateTimeValue(Comment));
+					day.SetPropertyValue("ValidTo", sourceItem.GetDateTimeValue(Comment2));
 				}
 			}
 

@@ -1253,4 +1253,6 @@ public enum DataField
     ECRReceiptEntryMethod,
     ECRReceiptRecordNo,
     OperationStatus,
+    /// <summary>The loyalty card a list's row names (the sale made from the row takes it).</summary>
+    LoyaltyCardId,
 }

@@ -31,8 +31,15 @@ namespace Warehouse.Presentation
 		public EntityActionsMenu (EntityActionsMenuContext context, string sourceInfo)
 		{
 			this.sourceInfo = sourceInfo;
+			// An action that fails to give its label or picture is logged and left out, as the host does with an add-in's failure.
 			foreach (IEntityMenuAction action in CustomActions) {
-				var item = new ImageMenuItem (action.MenuLabel) { Image = action.GetMenuImage (), Data = { ["action"] = action } };
+				ImageMenuItem item;
+				try {
+					item = new ImageMenuItem (action.MenuLabel) { Image = action.GetMenuImage (), Data = { ["action"] = action } };
+				} catch (Exception ex) {
+					Business.ErrorHandling.LogException (ex);
+					continue;
+				}
 				item.Activated += (sender, args) => Execute (action);
 				MainMenu.Append (item);
 			}
@@ -59,7 +66,14 @@ namespace Warehouse.Presentation
 
 		private void Execute (IEntityMenuAction action)
 		{
-			EntityMenuActionResult result = action.Execute (selection, sourceInfo);
+			EntityMenuActionResult result;
+			try {
+				result = action.Execute (selection, sourceInfo);
+			} catch (Exception ex) {
+				// an action that fails is logged, and the page that offered it goes on
+				Business.ErrorHandling.LogException (ex);
+				return;
+			}
 			ActionExecuted?.Invoke (this, new EntityActionEventArgs (action, result));
 		}
 	}
