@@ -2,6 +2,7 @@ using System;
 
 using Warehouse.Business;
 using Warehouse.Presentation;
+using CRTranslator = Warehouse.AdvancedOperations.Resources.Strings;
 
 /// <summary>
 /// Registered at this extension path so the work book lists this entry among its start-up pages.

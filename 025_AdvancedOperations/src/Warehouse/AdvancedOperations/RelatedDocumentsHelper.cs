@@ -4,7 +4,6 @@ using Warehouse.Business.Operations;
 using Warehouse.Business.Documents;
 using Warehouse.Data;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Services;
 using Warehouse.AdvancedOperations.Business.Operations;
 using System.Linq;
 using Warehouse.AdvancedOperations.Business.Documents;

@@ -18,6 +18,7 @@ namespace Warehouse.AdvancedOperations.Resources
 		internal static string ConfirmSaveEditedConsignment => Get (nameof (ConfirmSaveEditedConsignment));
 		internal static string ConfirmSaveNewConsignment => Get (nameof (ConfirmSaveNewConsignment));
 		internal static string Consignment => Get (nameof (Consignment));
+		internal static string ConsignmentSaleAdd => Get (nameof (ConsignmentSaleAdd));
 		internal static string ConsignmentCardTitle => Get (nameof (ConsignmentCardTitle));
 		internal static string ContinueWorkOnOperation => Get (nameof (ContinueWorkOnOperation));
 		internal static string CreateNewConsignmentSale => Get (nameof (CreateNewConsignmentSale));

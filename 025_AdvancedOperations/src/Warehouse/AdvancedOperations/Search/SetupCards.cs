@@ -1,6 +1,5 @@
 using System.Linq;
 using Warehouse.Data;
-using Warehouse.Business.Services;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Presentation;

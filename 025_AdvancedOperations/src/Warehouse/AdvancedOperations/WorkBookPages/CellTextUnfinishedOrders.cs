@@ -1,4 +1,5 @@
 using System;
+using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
@@ -33,7 +34,7 @@ namespace Warehouse.AdvancedOperations.WorkBookPages
 		public override void GetCellStyle(object sender, CellStyleQueryEventArgs args)
 		{
 			// Blue is applied only in the normal state, so selection styles are left alone.
-			if (args.State == CellStyle.Normal)
+			if (args.State == Gtk.StateType.Normal)
 			{
 				if (boundObject is double)
 				{
