@@ -317,7 +317,8 @@ CREATE TABLE payments (
   CurrencyRate DOUBLE NOT NULL DEFAULT 1,
   Description VARCHAR(255) NULL,
   PaymentAccountID BIGINT NOT NULL DEFAULT 0,
-  TurnoverTypeID BIGINT NOT NULL DEFAULT 0
+  TurnoverTypeID BIGINT NOT NULL DEFAULT 0,
+  WorkstationID BIGINT NULL
 );
 
 CREATE TABLE kds_lines (
@@ -2305,7 +2306,12 @@ CREATE TABLE workstations (
 CREATE TABLE transformations (
   ID {AUTO_ID},
   FromOperationID BIGINT NOT NULL DEFAULT 0,
-  ToOperationID BIGINT NOT NULL DEFAULT 0
+  ToOperationID BIGINT NOT NULL DEFAULT 0,
+  RootOperationID BIGINT NOT NULL DEFAULT 0,
+  RootOperationType INT NOT NULL DEFAULT 0,
+  FromOperationType INT NOT NULL DEFAULT 0,
+  ToOperationType INT NOT NULL DEFAULT 0,
+  UserID BIGINT NOT NULL DEFAULT 0
 );
 
 -- The cloud sync replica each report date row was made by.
