@@ -66,8 +66,13 @@ namespace Warehouse.Business.Documents
 		/// <summary>Whether this is the document's international form (GetInternational).</summary>
 		public virtual bool IsInternational => false;
 
+		/// <summary>The number with its leading zeros; set, its digits give the number (0 for none).</summary>
 		[FormMemberMapping ("InvoiceNumber")]
-		public string NumberString => Invoice.GetFormattedInvoiceNumber (Number);
+		public string NumberString
+		{
+			get => Invoice.GetFormattedInvoiceNumber (Number);
+			set => Number = long.TryParse (value, out long number) ? number : 0;
+		}
 
 		/// <summary>The number as the documents' lists show it, at the configured length.</summary>
 		public string DocumentNumber => GetFormattedDocumentNumber (Number);

@@ -37,6 +37,17 @@ namespace Warehouse.Business.Operations
 			return table.GetById (id);
 		}
 
+		/// <summary>
+		/// The transformations of the operation of the type and number: those that made it
+		/// (Backward, its sources), those made from it (Child) or both, in the order they were made.
+		/// </summary>
+		public static List<Transformation> GetAll (OperationType operationType, long operationId, TransformationDirection direction)
+		{
+			const string made = "(ToOperationType = @type AND ToOperationID = @id)", madeFrom = "(FromOperationType = @type AND FromOperationID = @id)";
+			string where = direction == TransformationDirection.Backward ? made : direction == TransformationDirection.Child ? madeFrom : made + " OR " + madeFrom;
+			return table.GetAll (where, new DbParam ("type", (int) operationType), new DbParam ("id", operationId));
+		}
+
 		public Transformation CommitChanges ()
 		{
 			table.Save (this);

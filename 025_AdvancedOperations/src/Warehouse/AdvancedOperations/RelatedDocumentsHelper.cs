@@ -56,6 +56,31 @@ namespace Warehouse.AdvancedOperations
 		}
 
 		/// <summary>
+		/// The operations related to the operation by transformations, in the order they were made:
+		/// those it was made from (Source) and those made from it (Child), each with its date. An
+		/// operation no longer in the database is left out.
+		/// </summary>
+		public static IEnumerable<OperationWrapper> GetRelatedDocuments(OperationType operationType, long operationNumber)
+		{
+			foreach (Transformation transformation in Transformation.GetAll(operationType, operationNumber, TransformationDirection.Both))
+			{
+				bool source = transformation.ToOperationType == operationType && transformation.ToOperationId == operationNumber;
+				var related = new OperationWrapper
+				{
+					Id = source ? transformation.FromOperationId : transformation.ToOperationId,
+					OperationType = source ? transformation.FromOperationType : transformation.ToOperationType,
+					TransformationDirection = source ? TransformationDirection.Source : TransformationDirection.Child
+				};
+				DateTime? date = BusinessDomain.DataAccessProvider.ExecuteScalar<DateTime?>("SELECT MIN(Date) FROM operations WHERE OperType = @type AND Acct = @id",
+					new DbParam("type", (int)related.OperationType), new DbParam("id", related.Id));
+				if (date == null)
+					continue;
+				related.Date = date.Value;
+				yield return related;
+			}
+		}
+
+		/// <summary>
 		/// Gets the arrow representation for a transformation direction
 		/// </summary>
 		/// <param name="direction">The transformation direction</param>
