@@ -4,6 +4,8 @@ namespace Warehouse.Data
     public enum CreateDatabaseType
     {
         WithBasicInformation,
-        ThinClient
+        ThinClient,
+        /// <summary>Only the schema, for the data a database copy brings.</summary>
+        DatabasesAndUsers
     }
 }

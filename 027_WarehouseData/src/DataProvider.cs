@@ -135,6 +135,26 @@ public abstract partial class DataProvider : IDisposable
         ExecuteNonQuery("INSERT INTO system (Version) VALUES (@version)", new DbParam("version", ProviderVersion));
     }
 
+    /// <summary>Creates the database with the schema, as <see cref="CreateDatabase(string)"/>; the type's basic data is the business layer's (BusinessDomain.CreateDatabase).</summary>
+    public void CreateDatabase(string databaseName, CreateDatabaseType type, Action<double> progress)
+    {
+        CreateDatabase(databaseName);
+        progress(100);
+    }
+
+    /// <summary>The highest operation number; 0 when there is none.</summary>
+    public long GetMaxOperationId() => ExecuteScalar<long>("SELECT COALESCE(MAX(Acct), 0) FROM operations");
+
+    /// <summary>Whether an operation of the type has that number.</summary>
+    public bool CheckOperationExistsById(OperationType type, long id) =>
+        ExecuteScalar<long>("SELECT COUNT(*) FROM operations WHERE OperType = @type AND Acct = @id", new DbParam("type", (int) type), new DbParam("id", id)) > 0;
+
+    /// <summary>Puts every stock movement into the default lot, as when lots are not kept.</summary>
+    public void DisableLots() => ExecuteNonQuery("UPDATE operations SET LotID = @id, Lot = @name", new DbParam("id", 1L), new DbParam("name", "NA"));
+
+    /// <summary>The users that are not deleted, with their level.</summary>
+    public List<T> GetAllUsers<T>() => ExecuteList<T>("SELECT ID AS Id, Code, Name, UserLevel FROM users WHERE Deleted = 0");
+
     /// <summary>The CREATE statements of the schema, in this provider's dialect.</summary>
     public IEnumerable<string> GetSchemaStatements()
     {

@@ -29,7 +29,7 @@ public abstract partial class DataProvider
     /// <summary>The most parameters one statement may take, or null for no limit.</summary>
     public virtual int? MaxParams => 65535;
 
-    public virtual int PurchaseCurrencyPrecision => 4;
+    public int PurchaseCurrencyPrecision { get; set; } = 4;
 
     /// <summary>The clause that limits the rows a batch of deletes reads.</summary>
     public string LimitDelete => " LIMIT " + MaxDeletedRows.ToString(CultureInfo.InvariantCulture);

@@ -42,6 +42,12 @@ namespace Warehouse.Business
 			return restrictedLevels.Contains (level);
 		}
 
+		/// <summary>The names of the node and of every node under it.</summary>
+		public List<string> GetRestrictionNames ()
+		{
+			return new [] { Name }.Concat (Children.SelectMany (child => child.GetRestrictionNames ())).ToList ();
+		}
+
 		public RestrictionNode FindNode (string name)
 		{
 			if (Name == name)

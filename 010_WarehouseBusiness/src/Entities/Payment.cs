@@ -35,6 +35,9 @@ namespace Warehouse.Business.Entities
 		AdHoc = Paid,
 		/// <summary>Money paid before there is an operation for it (Payment.CommitAdvance).</summary>
 		Advance = Paid,
+		/// <summary>Money owed and money paid under the names the database copy's opening stock gives them.</summary>
+		CreditAmount = Due,
+		CashReceived = Paid,
 		Regular = Paid
 	}
 
@@ -103,6 +106,12 @@ namespace Warehouse.Business.Entities
 			LocationId = operation.LocationId;
 			UserId = operation.UserId;
 			Mode = mode;
+		}
+
+		/// <summary>A payment of the payment type for the operation.</summary>
+		public Payment (Operation operation, int typeId, PaymentMode mode) : this (operation, mode)
+		{
+			TypeId = typeId;
 		}
 
 		/// <summary>

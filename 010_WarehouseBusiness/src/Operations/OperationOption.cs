@@ -18,6 +18,8 @@ namespace Warehouse.Business.Operations
 		Closed = 16,
 		HotelLinkSynced = 32,
 		/// <summary>The line repeats one of another operation (a draft saved twice); the launcher's processing of drafts annuls such operations.</summary>
-		HasDuplicate = 64
+		HasDuplicate = 64,
+		/// <summary>A line of opening stock whose price out is to be averaged from the item's movements (the database copy's stock takings).</summary>
+		CalculateAveragePriceOutFromMovements = 128
 	}
 }

@@ -101,6 +101,10 @@ namespace Warehouse.AdvancedOperations.Business
 
 		/// <summary>The restriction of the sales (the main menu's sales item), which printing their invoices asks for.</summary>
 		public const string SalesAccessTree = "mnuOperSales";
+		/// <summary>What the name of a database copy's temporary database starts with (DatabaseCloner).</summary>
+		public const string WarehouseBackupDatabasePrefix = "WarehouseBackup_";
+		/// <summary>The setting of the lot an item's entry goes into when lots are not kept.</summary>
+		public const string DefaultItemEntryLot = "DefaultItemEntryLot";
 
 		/// <summary>
 		/// Resolves this add-in from the application-wide configuration. The cast throws if
