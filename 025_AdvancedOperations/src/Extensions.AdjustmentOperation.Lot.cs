@@ -99,7 +99,7 @@ sealed class LotNameEditor: OperationPropertyEditor
 	void UpdateLotPropertyStringValue (OperationDetail detail, OperationProperty property)
 	{
 		// Default lots leave the property text unchanged so no placeholder lot name is shown.
-		Lot lot = OperationRules.TryGetLot (detail, editor?.Operation, out long sourceLocationId);
+		Lot lot = OperationRules.GetLot (detail, editor?.Operation, out long sourceLocationId);
 		property.IntValue = detail.ItemId;
 		itemIdForHighlight = sourceLocationId;
 	
@@ -118,7 +118,7 @@ sealed class LotNameEditor: OperationPropertyEditor
 
 	void OperationDetailLotKeyPress (object sender, CellKeyPressEventArgs e)
 	{
-		grid.ColumnKeyPress (e, new CellValueEvaluator (OnCellEdited));
+		grid.ColumnKeyPress (e, OnCellEdited);
 	}
 
 	/// <summary>

@@ -14,6 +14,7 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
 using Warehouse.Data;
+using Item = Warehouse.Business.Entities.Item;
 
 /// <summary>
 /// Adds an "Available" column to transfer and adjustment detail grids showing stock at the source
@@ -58,7 +59,7 @@ sealed class TransferClearEditor: OperationPropertyEditor
 			return;
 
 		var copySourceAvailabilityButton = new PictureButton (Translator.GetString ("Available"), "update-available-32.png");
-		copySourceAvailabilityButton.SetData (Transfer.PropertyKeys.SourceAvailability, true);
+		copySourceAvailabilityButton.Data [Transfer.PropertyKeys.SourceAvailability] = true;
 		copySourceAvailabilityButton.Clicked += delegate {
 			var transfer = editor.Operation as Transfer;
 			if (transfer == null)
@@ -148,13 +149,13 @@ sealed class TransferClearEditor: OperationPropertyEditor
 
 	public override bool TryCustomAttachColumn (ColumnController columns, Warehouse.Component.ListView.Column newColumn)
 	{
-		var index = ArrayExtensions.IndexOf (columns, o => o.ListCell.PropertyName == OperationDetailExtended.PropertyNames.LotName);
+		var index = ArrayExtensions.IndexOf (columns.ToList (), o => o.ListCell.PropertyName == nameof (OperationDetail.Lot));
 		// Zero is also rejected, so the column is never placed first; false lets the default
 		// placement apply.
 		if (index <= 0) {
 			return false;
 		}
-		columns.Insert (newColumn, index);
+		columns.Insert (index, newColumn);
 		return true;
 	}
 
@@ -191,7 +192,7 @@ sealed class TransferClearEditor: OperationPropertyEditor
 				// as "-".
 				propertyAvailable.NumberValue = item.IsNonInventory
 					? (double?)null
-					: Item.GetAvailability (transfer.ItemId, sourceLocationId, null, null, false) / transfer.MeasureRatio;
+					: Item.GetAvailability (transfer.ItemId, sourceLocationId) / transfer.MeasureRatio;
 			}
 			// The key is stored even when the item is not in the cache, so a missing item is not
 			// looked up again on every redraw.

@@ -24,6 +24,10 @@ namespace Warehouse.Presentation
 	{
 		public abstract Operation Operation { get; }
 
+		/// <summary>The box the add-ins' buttons of the page go in (OperationPropertyEditor.Initialize); null where the page has none.</summary>
+		public virtual Box AdditionalButtons => null;
+		public virtual bool AdditionalButtonsVisible { get; set; }
+
 		/// <summary>Raised after the page has saved its operation.</summary>
 		public event EventHandler<OperationSavedEventArgs> OperationSaved;
 
@@ -145,6 +149,9 @@ namespace Warehouse.Presentation
 		/// <summary>The page's own buttons, beside the others.</summary>
 		protected readonly VBox vbxAdditionalButtons = new VBox (false, 3);
 		protected readonly Alignment algAdditionalButtons = new Alignment (0, 0, 1, 1) { NoShowAll = true };
+		/// <summary>The box the add-ins' buttons of the page go in.</summary>
+		public override Box AdditionalButtons => vbxAdditionalButtons;
+		public override bool AdditionalButtonsVisible { get => algAdditionalButtons.Visible; set => algAdditionalButtons.Visible = value; }
 		/// <summary>Holds the Save button.</summary>
 		protected readonly Alignment algSave = new Alignment (0, 0, 1, 1);
 		readonly Widget [] headerRows = new Widget [8];

@@ -158,6 +158,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "ItemsManagementUseLots")]
 		public bool ItemsManagementUseLots { get; set; }
 
+		/// <summary>Whether a line may name its item's lot itself (then the add-ins' own lot column is not offered).</summary>
+		[ConfigurationMember ("false", DbKey = "AllowItemLotName")]
+		public bool AllowItemLotName { get; set; }
+
 		/// <summary>Whether the lines of a document keep the expiration date of their items (then the add-ins' own expiry columns are not offered).</summary>
 		[ConfigurationMember ("false", DbKey = "AllowItemExpirationDate")]
 		public bool AllowItemExpirationDate { get; set; }

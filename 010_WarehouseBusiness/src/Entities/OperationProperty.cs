@@ -57,10 +57,13 @@ namespace Warehouse.Business.Entities
 			set { StringValue = ToStringValue (value); }
 		}
 
-		/// <summary>The value as a number, or null when it holds none.</summary>
+		private double? numberValue;
+
+		/// <summary>The value as a number: the one a line's column set to show beside its text (not saved), else the one the text holds, or null.</summary>
 		public double? NumberValue
 		{
-			get { return double.TryParse (StringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) ? value : (double?) null; }
+			get { return numberValue ?? (double.TryParse (StringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) ? value : (double?) null); }
+			set { numberValue = value; }
 		}
 
 		/// <summary>The value as a moment, or null when it holds none.</summary>

@@ -38,6 +38,8 @@ namespace Warehouse.Business.Entities
 		public long GroupId { get; set; } = 1;
 		public bool Deleted { get; set; }
 		public bool HideItemsPurchasePrice { get; set; }
+		/// <summary>Whether the user is not shown how much of an item a location holds.</summary>
+		public bool HideItemsAvailability { get; set; }
 		/// <summary>The only location the user works in, or -1 for any.</summary>
 		public long LockedLocationId { get; set; } = -1;
 		/// <summary>The group of locations the user works in, or 0 for any.</summary>

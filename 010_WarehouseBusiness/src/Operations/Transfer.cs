@@ -17,6 +17,16 @@ namespace Warehouse.Business.Operations
 			operationType = OperationType.Transfer;
 		}
 
+		/// <summary>The keys of the properties the transfer columns keep on a line.</summary>
+		public static class PropertyKeys
+		{
+			/// <summary>What the source location holds of the line's item.</summary>
+			public const string SourceAvailability = "SourceAvailability";
+			public const string AvailablePropertyKey = "Available";
+			/// <summary>The lot the line takes; also the lot column's title.</summary>
+			public const string TransferredLot = "Lot";
+		}
+
 		public long TargetLocationId { get; set; } = Entities.Location.DefaultId;
 
 		/// <summary>The location the goods leave: the transfer's own location.</summary>
