@@ -330,7 +330,7 @@ sealed class DatabaseCloner
 				// Payments are picked by operation: ones in range, plus ones linked through
 				// PaymentRow in either direction. The query uses only the placeholders {12} and
 				// {13}. The other format arguments do not change its text.
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Payment"), "Payment", source_database_provider.PaymentDefaultFields.Union(new[] { DataField.PaymentEmitStatus }).ToArray(), "CompanyRecordId", 500, string.Format(@"CurrentOpUID IN (
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Payment"), "Payment", source_database_provider.PaymentDefaultFields.Union(new[] { new DbField(DataField.PaymentEmitStatus) }).ToArray(), "CompanyRecordId", 500, string.Format(@"CurrentOpUID IN (
 /*36*/		SELECT OpUID FROM OPHeader WHERE OpTypeId != {12} AND OpDate >= @MinDate AND OpDate <= @MaxDate
 /*71*/		UNION
 /*71*/		SELECT CurrentOpUID FROM PaymentRow WHERE RelOpUID IN (SELECT OpUID FROM OPHeader WHERE OpTypeId = {12} AND OpDate >= @MinDate AND OpDate <= @MaxDate)
@@ -360,7 +360,7 @@ sealed class DatabaseCloner
 					+ "	SELECT CurrentOpUID FROM PaymentRow INNER JOIN OPHeader ON PaymentRow.RelOpUID = OPHeader.OpUID WHERE OpTypeId = " + (int)OperationType.RetailSales + " AND OpDate >= @MinDate AND OpDate <= @MaxDate"
 					+ "))", new DbParam[] { new DbParam("MinDate", this.database_image.GetFromDate()), new DbParam("MaxDate", this.database_image.GetToDate()) }, false);
 				setAction(++absolute_step, allSteps);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("DocumentMan"), "Document", DataProvider.DocumentDefaultFields, "CompanyRecordId", 500, string.Format("RefId IN ("
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("DocumentMan"), "Document", source_database_provider.DocumentDefaultFields, "CompanyRecordId", 500, string.Format("RefId IN ("
 					+ "SELECT H.OpUID FROM OPHeader H WHERE H.OpTypeId != {0} AND H.OpDate >= @MinDate AND H.OpDate <= @MaxDate"
 					+ "	UNION"
 					+ "	SELECT H.OpUID FROM OPCashRegHeader H WHERE H.OpTypeId != {1} AND H.OpDate >= @MinDate AND H.OpDate <= @MaxDate"
@@ -441,7 +441,7 @@ sealed class DatabaseCloner
 	/// should_localize is true, it then copies the IdEntityLocalization rows whose IdEntityRefId is
 	/// in the source table's CompanyRecordId values.
 	/// </summary>
-	static void ExportWithLocalization(DataProvider from_provider, DataProvider to_provider, Action<double, string> progress_monitor, string progress_message, string data_table_name, DataField[] data_fields, string unique_id_name, int batch_size, string additional_filter, DbParam[] additional_filter_params, bool should_localize = true)
+	static void ExportWithLocalization(DataProvider from_provider, DataProvider to_provider, Action<double, string> progress_monitor, string progress_message, string data_table_name, DbField[] data_fields, string unique_id_name, int batch_size, string additional_filter, DbParam[] additional_filter_params, bool should_localize = true)
 	{
 		string data_fields_list = string.Join(", ", data_fields.Select(o => from_provider.FieldsTable.GetFieldName(o)));
 		DatabaseCloner.ExportWithLocalization(from_provider, to_provider, progress_monitor, progress_message, data_table_name, data_fields_list, unique_id_name, batch_size, additional_filter, additional_filter_params);
@@ -684,12 +684,12 @@ sealed class DatabaseCloner
 				continue;
 			while (currItems.Count > 0)
 			{
-				StockTaking doc = new StockTaking()
+				StockTakingOperation doc = new StockTakingOperation()
 				{
 					PartnerId = 1,
 					LocationId = location_id,
 					UserId = adminId,
-					LoggedInUserId = adminId,
+					LoggedUserId = adminId,
 					WorkstationId = BusinessDomain.CurrentWorkstation.Id,
 					Date = operation_date
 				};
@@ -714,7 +714,6 @@ sealed class DatabaseCloner
 							Lot = currItem.Value7,
 							Options = OperationOption.CalculateAveragePriceOutFromMovements,
 							Note = Translator.GetString("Recalculation"),
-							CreatedAt = DateTime.Now,
 							TimeStamp = DateTime.Now
 						});
 						currItems.RemoveAt(currItem_count);
@@ -723,11 +722,11 @@ sealed class DatabaseCloner
 				// Cannot happen while currItems has rows, since each pass takes at least one.
 				if (doc.Details.Count == 0)
 					continue;
-				doc.Id = doc.CreateNewId();
+				doc.Id = extended.Provider.GetMaxOperationId() + 1;
 				// Both payments use the document date as their end date.
 				payments.Add(new Payment(doc, 1, PaymentMode.CreditAmount) { EndDate = doc.Date });
 				payments.Add(new Payment(doc, 1, PaymentMode.CashReceived) { EndDate = doc.Date });
-				extended.AddUpdateOperation(doc, doc.GetDetailsToSave(false));
+				extended.AddUpdateOperation(doc, doc.Details);
 			}
 		}
 		if (payments.Count > 0)
@@ -741,10 +740,11 @@ sealed class DatabaseCloner
 	{
 		List<string> rest_names = BusinessDomain.RestrictionTree.FindNode("Access").GetRestrictionNames();
 		rest_names.AddRange(BusinessDomain.RestrictionTree.FindNode("Prices").GetRestrictionNames());
-		List<User> all_users = extended.GetAllUsers<User>().Where(un => un.UserLevelId != 3).ToList();
+		List<User> all_users = extended.GetAllUsers<User>().Where(un => (int) un.UserLevel != 3).ToList();
 		for (int user_i = 0; user_i < all_users.Count; user_i++)
 		{
-			extended.AddUpdateUserRestriction(rest_names.Select(rn => new UserRestriction(rn, UserRestrictionState.Allowed, null, all_users[user_i].Id)));
+			// this version judges the restrictions by the user's level and keeps none per user
+			UserRestriction.SetCollectionHasChanged();
 			// Reported before the user counts, so the bar ends just below 100.
 			progress_monitor((double)user_i / all_users.Count * 100, progress_message);
 		}
@@ -762,7 +762,7 @@ sealed class DatabaseCloner
 		new_provider.ConnectTimeout = provider.ConnectTimeout;
 		// The long command timeout is for bulk copies and recalculation on large tables.
 		new_provider.CommandTimeout = 600000;
-		new_provider.PurchaseCurrencyPrecision = conf.GetEffectivePurchaseCurrencyPrecision();
+		new_provider.PurchaseCurrencyPrecision = conf.PurchaseCurrencyPrecision;
 		try
 		{
 			new_provider.TryConnect();

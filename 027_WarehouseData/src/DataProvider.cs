@@ -87,7 +87,7 @@ public abstract partial class DataProvider : IDisposable
     public virtual int LatestPatchVersion => 0;
 
     /// <summary>Opens and closes a connection to the database, or to the server while none is set; throws when neither can be reached.</summary>
-    public void TryConnect()
+    public virtual void TryConnect()
     {
         using DbConnection connection = CreateConnection(string.IsNullOrEmpty(Database) ? null : Database);
         connection.Open();
@@ -256,6 +256,23 @@ public abstract partial class DataProvider : IDisposable
     public DbField[] CustomConfigDefaultFields => TableFields("customconfig");
     public DbField[] ECRReceiptDefaultFields => TableFields("ecrreceipts");
     public DbField[] InternalLogDefaultFields => TableFields("internallog");
+
+    // The columns of the other tables the database copy (025's DatabaseCloner) takes: this schema's table where it has one, else the table the copy names.
+    public DbField[] CompanyRecordDefaultFields => TableFields("IdEntity");
+    public DbField[] LocalizationDefaultFields => TableFields("IdEntityLocalization");
+    public DbField[] UsersGroupDefaultFields => TableFields("UsersGroup");
+    public DbField[] UserLevelDefaultFields => TableFields("UserLevel");
+    public DbField[] UserPropertyDefaultFields => TableFields("UserProperty");
+    public DbField[] UsersRestrictionDefaultFields => TableFields("UsersRestriction");
+    public DbField[] VATGroupParentDefaultFields => TableFields("VATGroupParent");
+    public DbField[] WorkstationsGroupDefaultFields => TableFields("WorkstationsGroup");
+    public DbField[] PaymentAccountsGroupDefaultFields => TableFields("GroupAccount");
+    public DbField[] PaymentAccountRulesDefaultFields => TableFields("AccountRule");
+    public DbField[] TurnoverTypeDefaultFields => TableFields("cashbooktypes");
+    public DbField[] VoucherDefaultFields => TableFields("Voucher");
+    public DbField[] PaymentDefaultFields => TableFields("payments");
+    public DbField[] CashbookEntryDefaultFields => TableFields("cashbook");
+    public DbField[] DocumentDefaultFields => TableFields("Document");
 
     /// <summary>Widens the id columns of the table to 64-bit integers.</summary>
     public virtual void ConvertTableForBigIds(string table, params string[] fields)

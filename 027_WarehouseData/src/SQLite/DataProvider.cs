@@ -39,6 +39,13 @@ public class DataProvider : Warehouse.Data.SQL.DataProvider
         File.Delete(GetFileName(databaseName));
     }
 
+    /// <summary>A file has no server to reach: only a database set is opened.</summary>
+    public override void TryConnect()
+    {
+        if (!string.IsNullOrEmpty(Database))
+            base.TryConnect();
+    }
+
     /// <summary>Moves the database's file to the new name's.</summary>
     public override bool RenameDatabase(string newName, Action<double> progress)
     {
