@@ -22,6 +22,28 @@ namespace Warehouse.Business.Entities
 			return this;
 		}
 
+		/// <summary>
+		/// Whether the logged in user may see the account's payments: this version keeps no rights
+		/// per account (restrictions go by the user's level, UserRestriction), so every account that
+		/// exists is open, and so is a payment kept in none (0).
+		/// </summary>
+		public static bool CanUserView (long paymentAccountId)
+		{
+			return paymentAccountId <= 0 || table.GetById (paymentAccountId) != null;
+		}
+
+		/// <summary>The accounts the logged in user may see: every one (see CanUserView).</summary>
+		public static List<PaymentAccount> GetAllowedToView ()
+		{
+			return table.GetAll ();
+		}
+
+		/// <summary>The accounts by their ids for a report's filter, after the entry (-1) that lets every account through.</summary>
+		public static KeyValuePair<long, string> [] GetAllFilters ()
+		{
+			return new [] { new KeyValuePair<long, string> (-1, Translator.GetString ("All")) }.Concat (GetAllPairs ()).ToArray ();
+		}
+
 		/// <summary>The accounts by their ids, with their names.</summary>
 		public static KeyValuePair<long, string> [] GetAllPairs ()
 		{
