@@ -162,14 +162,6 @@ namespace Warehouse.Business.Entities
 				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("lot", lotId));
 		}
 
-		/// <summary>The purchase price the location's stock of the item is kept at (its last store row), where each store keeps its own price; the item's cost where it has no stock there.</summary>
-		public double GetStorePriceIn (long locationId)
-		{
-			return BusinessDomain.DataAccessProvider.ExecuteScalar<double?> (
-				"SELECT Price FROM store WHERE GoodID = @item AND ObjectID = @location ORDER BY ID DESC LIMIT 1",
-				new DbParam ("item", Id), new DbParam ("location", locationId)) ?? Cost;
-		}
-
 		/// <summary>
 		/// What the location held of the item (of one lot where <paramref name="lotId"/> is given) after
 		/// the operations saved up to <paramref name="date"/> (all of them at DateTime.MaxValue),
@@ -191,6 +183,14 @@ namespace Warehouse.Business.Entities
 				"SELECT COALESCE(SUM(o.Qtty * o.Sign), 0), COALESCE(MAX(l.PriceIn), 0), o.LotID, o.Lot FROM operations o LEFT JOIN lots l ON l.ID = o.LotID" +
 				" WHERE o.GoodID = @item AND o.ObjectID = @location AND o.Sign <> 0 AND (@date IS NULL OR COALESCE(o.UserRealTime, o.Date) <= @date) GROUP BY o.LotID, o.Lot",
 				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("date", date == DateTime.MaxValue ? (object) null : date));
+		}
+
+		/// <summary>The purchase price the location's stock of the item is kept at (its last store row), where each store keeps its own price; the item's cost where it has no stock there.</summary>
+		public double GetStorePriceIn (long locationId)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteScalar<double?> (
+				"SELECT Price FROM store WHERE GoodID = @item AND ObjectID = @location ORDER BY ID DESC LIMIT 1",
+				new DbParam ("item", Id), new DbParam ("location", locationId)) ?? Cost;
 		}
 
 		/// <summary>The price and discount of the item's last purchase at the location, and its date; DateTime.MinValue when it was never bought there.</summary>
@@ -300,15 +300,15 @@ namespace Warehouse.Business.Entities
 		}
 
 		/// <summary>
-		/// The items of the group (all groups with null) that are tied to one of the tags, none of
-		/// the types in <paramref name="excludedTypes"/>.
+		/// The items of the group (all groups with null) that are tied to one of the tags (with no tags:
+		/// all), none of the types in <paramref name="excludedTypes"/>.
 		/// </summary>
 		public static List<Item> GetAll (long? groupId, long [] tagIds, bool onlyAvailable, bool autoStart, bool getRestricted, params ItemType [] excludedTypes)
 		{
-			var tagged = new HashSet<long> (tagIds.SelectMany (tag => BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<long, long>> (
+			var tagged = new HashSet<long> ((tagIds ?? new long [0]).SelectMany (tag => BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<long, long>> (
 				"SELECT ItemID, TagID FROM itemstags_items WHERE TagID = @tag", new DbParam ("tag", tag)).Select (c => c.Value1)));
 			return GetAll (groupId, onlyAvailable, autoStart, getRestricted, false)
-				.Where (item => tagged.Contains (item.Id) && !excludedTypes.Any (type => type != ItemType.None && item.Type.HasFlag (type))).ToList ();
+				.Where (item => (tagIds == null || tagged.Contains (item.Id)) && !excludedTypes.Any (type => type != ItemType.None && item.Type.HasFlag (type))).ToList ();
 		}
 
 		/// <summary>The items a text box suggests as the user types; the available ones only with <paramref name="onlyAvailable"/>.</summary>
