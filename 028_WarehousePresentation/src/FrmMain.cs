@@ -42,6 +42,9 @@ namespace Warehouse.Presentation
 			get { return mainMenu; }
 		}
 
+		/// <summary>The buttons of the main toolbar (see <see cref="ToolItemCollection"/>).</summary>
+		public ToolItemCollection MainToolbar { get; } = new ToolItemCollection ();
+
 		public WorkBook WorkBook
 		{
 			get { return workBook; }
@@ -52,6 +55,17 @@ namespace Warehouse.Presentation
 		{
 			PresentationDomain.ForceCloseAllPages (force);
 			return workBook.PagesCount == 0;
+		}
+
+		/// <summary>
+		/// Closes every page once the user agrees, told <paramref name="reason"/> (no question with no
+		/// page open); false when the user refuses or a page stays.
+		/// </summary>
+		public bool CloseAllPages (string reason)
+		{
+			if (workBook.PagesCount > 0 && Message.ShowDialog (Translator.GetString ("Close all pages"), null, reason, "Icons.Question32.png", MessageButtons.OKCancel) != ResponseType.Ok)
+				return false;
+			return CloseAllPages (false);
 		}
 
 		public FrmMain ()
@@ -135,14 +149,16 @@ namespace Warehouse.Presentation
 
 		/// <summary>
 		/// Opens <paramref name="page"/> in the work book; a page that refuses to open (it throws
-		/// WorkPageAddException) tells the user why.
+		/// WorkPageAddException) tells the user why; whether it was opened.
 		/// </summary>
-		public void AddNewPage (WbpBase page, bool select = true)
+		public bool AddNewPage (WbpBase page, bool select = true)
 		{
 			try {
 				workBook.AddPage (page, select);
+				return true;
 			} catch (WorkPageAddException ex) {
 				MessageError.ShowDialog (ex.Message, ErrorSeverity.Warning);
+				return false;
 			}
 		}
 

@@ -29,6 +29,10 @@ namespace Warehouse.Business.Entities
 		Intermediate = SaleTotal,
 		/// <summary>A receipt's total after its discounts, under the name the receipt printers' layouts give it.</summary>
 		Discount = SaleTotal,
+		/// <summary>The sale and purchase prices under the names the sales overview gives them (PriceBasic: an amount in the base currency).</summary>
+		PriceBasic = Sale,
+		PriceSale = Sale,
+		PricePurchase = Purchase,
 		/// <summary>The sale price with VAT, under the name the price labels give it.</summary>
 		SaleVAT = Sale,
 		RetailPrice = Sale,
@@ -39,6 +43,8 @@ namespace Warehouse.Business.Entities
 		Reference = Sale,
 		/// <summary>An account's balance, under the name the cash book gives it.</summary>
 		Accounting = SaleTotal,
+		/// <summary>A balance of money, under the name the period closing gives it.</summary>
+		BalanceAmount = SaleTotal,
 		/// <summary>An amount counted in the cash book, under the name its money audit gives it.</summary>
 		Common = Sale,
 		/// <summary>An amount as the cash book shows it, under the name its money audit gives it.</summary>
