@@ -89,7 +89,7 @@ sealed class PartnerCurrencyEditor : OperationPropertyEditor
 
 		// Only a new operation still on currency 1 takes the partner's preferred currency; a saved
 		// operation or one with another currency keeps the currency it has.
-		if (currencyId == 1 && baseOperation.State == OperationState.New)
+		if (currencyId == 1 && baseOperation.State == SaveState.New)
 			UpdatePartner ();
 		else
 			cmbCurrencies.SetSelection (currencyId);
@@ -109,7 +109,7 @@ sealed class PartnerCurrencyEditor : OperationPropertyEditor
 			return;
 		
 		cmbCurrencies = new ComboBox ();
-		cmbCurrencies.Load (Currency.GetAll (), "Name", "Id", true);
+		cmbCurrencies.Load (Currency.GetAll (), "Id", "Name");
 		cmbCurrencies.Changed += HandleChange;
 		cmbCurrencies.Show ();
 	}
@@ -227,7 +227,7 @@ sealed class ChooseMeasUnitDialog : DialogBase
 	{
 		scwGrid.Add (listView = new ListView { Name = "listView" });
 		listView.Show ();
-		listView.Model = new BindingListModel (MUnits);
+		listView.Model = new BindingListModel<ObjectsContainer<Item, string>> (MUnits);
 		listView.ColumnController = new ColumnController () {
 			new Column (string.Empty, "Value2", 1d, "Value2") { MinWidth = 100 }
 		};
@@ -239,13 +239,13 @@ sealed class ChooseMeasUnitDialog : DialogBase
 		listView.RowActivated += HandleRowActivated;
 		listView.EnableAutoFilter = true;
 		listView.CellStyleProvider = (o, e) => e.Style = new PangoStyle {
-			Size = PangoStyle.TextSize.x11pt
+			Size = PangoStyle.TextSize.NormalPlus
 		};
 		listView.RowHeightProvider = (w) => rowHeight;
 		listView.GrabFocus ();
 		
 		Pango.Layout layout = new Pango.Layout (listView.PangoContext);
-		layout.SetMarkup (new PangoStyle { Size = PangoStyle.TextSize.x11pt }.GetMarkup ("Tmp"));
+		layout.SetMarkup (new PangoStyle { Size = PangoStyle.TextSize.NormalPlus }.GetMarkup ("Tmp"));
 		// The row height is twice the pixel height of one line of sample text in the 11pt cell
 		// style; RowHeightProvider reads it later, after this is set.
 		layout.GetPixelSize (out _, out rowHeight);
@@ -272,7 +272,7 @@ sealed class AvailabilityColumnEditor : OperationPropertyEditor
 
 	public override bool AppliesToDetailsGrid => true;
 		
-	public override string Key => nameof (OperationDetail.TechnologicalCardId);
+	public override string Key => "TechnologicalCardId";
 		
 	public override string Name => Translator.GetString ("TechnologicalCard", "TechnologicalCard");
 
@@ -294,19 +294,19 @@ sealed class AvailabilityColumnEditor : OperationPropertyEditor
 	{
 		CellText cellText = new CellText (string.Empty) { Alignment = Pango.Alignment.Right };
 		cellText.ObjectToStringRequest += HandleObjectToStringRequest;
-		return new Column (Translator.GetString (nameof (OperationDetail.TechnologicalCardId), "TechnologicalCard"), cellText, 0.1) {
+		return new Column (Translator.GetString ("TechnologicalCardId", "TechnologicalCard"), cellText, 0.1) {
 			MinWidth = 70
 		};
 	}
 	
 	public override bool TryCustomAttachColumn (ColumnController cc, Column column)
 	{
-		int index = cc.IndexOf (o => o.ListCell.PropertyName == "Expenditure_Quantity");
+		int index = cc.IndexOf (cc.FirstOrDefault (o => o.ListCell.PropertyName == "Expenditure_Quantity"));
 		// Index 0 or no quantity column falls back to default placement.
 		if (index <= 0)
 			return false;
 		
-		cc.Insert (column, index);
+		cc.Insert (index, column);
 		return true;
 	}
 
@@ -315,9 +315,9 @@ sealed class AvailabilityColumnEditor : OperationPropertyEditor
 		OperationDetail detail = (OperationDetail)e.Obj;
 		// The TechnologicalCardId property serves as a per-row cache: NumberValue holds the
 		// availability and StringValue the key it was computed for.
-		var card = detail.Properties.FirstOrDefault (o => o.Key == nameof (OperationDetail.TechnologicalCardId));
+		var card = detail.Properties.FirstOrDefault (o => o.Key == "TechnologicalCardId");
 		if (card == null) {
-			card = new OperationProperty { Key = nameof (OperationDetail.TechnologicalCardId) };
+			card = new OperationProperty { Key = "TechnologicalCardId" };
 			detail.Properties.Add (card);
 		}
 		Transfer transfer = operation.Operation as Transfer;
@@ -337,7 +337,7 @@ sealed class AvailabilityColumnEditor : OperationPropertyEditor
 				// unit, for example 24 base units at ratio 12 shows 2. Non-inventory items show
 				// nothing.
 				card.NumberValue = item.IsNonInventory ? (double?)null :
-					Item.GetAvailability (detail.ItemId, transfer.TargetLocationId, null, null, false) / detail.MeasureRatio; 
+					Item.GetAvailability (detail.ItemId, transfer.TargetLocationId) / detail.MeasureRatio; 
 			}
 			card.StringValue = currentMarker;
 		}

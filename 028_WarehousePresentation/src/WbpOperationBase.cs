@@ -31,6 +31,14 @@ namespace Warehouse.Presentation
 		/// <summary>Raised after the page has saved its operation.</summary>
 		public event EventHandler<OperationSavedEventArgs> OperationSaved;
 
+		/// <summary>Raised when the operation on the page takes another partner.</summary>
+		public event EventHandler PartnerSet;
+
+		protected void OnPartnerSet ()
+		{
+			PartnerSet?.Invoke (this, EventArgs.Empty);
+		}
+
 		/// <summary>Starts editing the cell of the details grid at this row and column; false when the cell can't be edited.</summary>
 		public abstract bool EditGridCell (int row, int column);
 
@@ -168,7 +176,7 @@ namespace Warehouse.Presentation
 			cboPartner.Load (Partner.GetAll (), "Id", "Name", Partner.DefaultId);
 			cboLocation.Load (Location.GetAll (), "Id", "Name", Location.DefaultId);
 			cboUser.Load (User.GetAll (), "Id", "Name", null);
-			cboPartner.Changed += (sender, e) => { if (operation != null) operation.PartnerId = cboPartner.GetSelectedValue<long> (); };
+			cboPartner.Changed += (sender, e) => { if (operation != null) { operation.PartnerId = cboPartner.GetSelectedValue<long> (); OnPartnerSet (); } };
 			cboLocation.Changed += (sender, e) => { if (operation != null) { operation.LocationId = cboLocation.GetSelectedValue<long> (); OnLocationChanged (); } };
 			cboUser.Changed += (sender, e) => { if (operation != null) operation.UserId = cboUser.GetSelectedValue<long> (); };
 			txtDate.Changed += (sender, e) => {

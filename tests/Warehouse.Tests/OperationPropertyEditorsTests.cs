@@ -130,6 +130,29 @@ namespace Warehouse.Tests
             Assert.ThrowsAny<Exception> (() => note.Initialize (new Sale ()));
         }
 
+        // the currency editor: a partner chosen on the page puts the operation's prices in the partner's preferred currency
+        [Fact]
+        public void ThePartnersPreferredCurrencyIsTakenByTheOperationWhenThePartnerIsChosen () => BusinessServicesTests.Run ("SQLite", provider => {
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "advanced-operations-addins"));
+            BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner" };
+            Currency euro = new Currency { Code = "EUR", Name = "Euro", ExchangeRate = 2 }.CommitChanges ();
+            Partner client = new Partner { Name = "Client" }.CommitChanges ();
+            Partner.Cache.GetById (client.Id).Properties.Add (new PartnerPreferredCurrencyProperty { CurrencyId = euro.Id });
+            OperationPropertyEditor currency = Assert.Single (OperationPropertyEditor.GetAll (), e => e.GetType ().Name == "PartnerCurrencyEditor");
+            try {
+                ChooseEditTests.AnswerNext (dialog => dialog.Respond (ResponseType.Cancel)); // the page's licence notice
+                var page = (Presentation.WbpOperationBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("OfferOperationPage"));
+                Operation offer = page.Operation;
+                offer.DetailsBase.First ().PriceOut = 10;
+                currency.Initialize (page, new List<Button> ());
+                page.SetPartner (client);
+                Assert.Equal ((euro.Id, 5.0), (offer.GetCurrencyId (), offer.DetailsBase.First ().PriceOut));
+                page.Destroy ();
+            } finally {
+                BusinessDomain.LoggedUser = null;
+            }
+        });
+
         // the partner code column shows the codes the line's item has with the operation's partner
         [Fact]
         public void ThePartnerCodeColumnShowsTheItemsCodeWithTheOperationsPartner ()

@@ -217,6 +217,15 @@ namespace Warehouse.Business.Operations
 		/// <summary>Puts the operation's prices in the currency whose rate is given; one without lines has none to put.</summary>
 		public virtual void SetCurrency (long currencyId, double currencyRate)
 		{
+			this.currencyId = currencyId;
+		}
+
+		private long currencyId = 1;
+
+		/// <summary>The currency SetCurrency put the operation's prices in; the first (base) one until then.</summary>
+		public long GetCurrencyId ()
+		{
+			return currencyId;
 		}
 
 		/// <summary>Set where the operation is valued at purchase or sale prices by choice; else its kind decides.</summary>
@@ -906,6 +915,7 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 		/// <summary>Puts the lines' prices in the currency whose rate (its value in the base currency) is given, from the one they were in.</summary>
 		public override void SetCurrency (long currencyId, double currencyRate)
 		{
+			base.SetCurrency (currencyId, currencyRate);
 			double factor = this.currencyRate / currencyRate;
 			foreach (T detail in details) {
 				detail.PriceIn *= factor;
