@@ -38,8 +38,8 @@ internal sealed class KioskController : IDisposable
 	{
 		window = new Window("Kiosk") {
 			IconList = new[] {
-				FormHelper.LoadImage(Ui.Images.TouchscreenIco).Pixbuf,
-				FormHelper.LoadImage(Ui.Images.EndSelling16X).Pixbuf,
+				FormHelper.LoadImage("TouchscreenIco.png").Pixbuf,
+				FormHelper.LoadImage("EndSelling16X.png").Pixbuf,
 			},
 			WindowPosition = WindowPosition.Center,
 		};
@@ -239,7 +239,7 @@ internal sealed class KioskController : IDisposable
 			}
 
 			if (autoLogoutDialog == null) {
-				autoLogoutDialog = new MessageOverlay(orderPage, settings, settings.GetAutoCancelDelay(), 10, -1);
+				autoLogoutDialog = new MessageOverlay(orderPage, settings, settings.GetPanelBgColor(), 10, -1);
 				autoLogoutDialog.AddConfirmed(OnAutoCancel);
 				autoLogoutDialog.AddCancelled(OnNotCancel);
 			}

@@ -413,7 +413,7 @@ internal sealed partial class KioskProfilePage : EventBox
     UpdateAdministratorUsersTag();
     btnAdministratorUsersTag.Clicked += delegate
       {
-        using (var usersTag = new ChooseEditUsersTag(_administratorUsersTagId, true, false, false))
+        using (var usersTag = new ChooseEditUsersTag(_administratorUsersTagId, true))
         {
           // Cancelling or confirming with nothing selected clears the tag. The button then shows
           // "Any Tag". Only the first selected tag is kept.
@@ -610,9 +610,9 @@ internal sealed partial class KioskProfilePage : EventBox
   /// one separately. When nothing matches, nothing changes. A failure partway leaves the entries
   /// before it already moved.
   /// </summary>
-  static void ChangeCustomConfigProfile(string baseKey, string originalSubKey, string newSubKey)
+  static void ChangeCustomConfigProfile(string baseKey, string originalSubKey, string newSubKey, string key = null)
   {
-    var notPerUserCustomConfigs = CustomConfig.Get(baseKey, originalSubKey, null, null, null, null, true);
+    var notPerUserCustomConfigs = CustomConfig.Get(baseKey, originalSubKey, key, null, null, null, true);
 
     foreach (var notPerUserCustomConfig in notPerUserCustomConfigs)
     {
@@ -990,7 +990,7 @@ internal sealed partial class KioskProfilePage : EventBox
   void btnCustomizeWelcomeScreen_Clicked(object sender, EventArgs e)
   {
     // Show sub dialog
-    using (var welcomeScreenPage = new WelcomeScreenSettingsDialog(_kioskProfile, ((ToggleButton)rbnLightMode).Active ? ScreenMode.Light : ScreenMode.Dark))
+    using (var welcomeScreenPage = new Warehouse.TouchScreen.WelcomeScreenSettingsDialog(_kioskProfile, ((ToggleButton)rbnLightMode).Active ? ScreenMode.Light : ScreenMode.Dark))
     {
       welcomeScreenPage.Run();
     }

@@ -175,8 +175,8 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 	{
 		settings = kioskSettings;
 		session = orderSession;
-		backgroundColor = kioskSettings.GetBackgroundColor();
-		backgroundImage = kioskSettings.GetBackgroundImage();
+		backgroundColor = kioskSettings.GetPanelBgColor();
+		backgroundImage = kioskSettings.GetCameraImage();
 		MessageTheme messageTheme = kioskSettings.GetMessageTheme();
 		panelBackground = new RoundedBackground(this)
 		{
@@ -287,7 +287,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		{
 			using (new TranslationContext(session.GetLanguage()))
 			{
-				ShowMessage(args.Message?.Invoke(), RoundedMessage.MessageType.Stop, null, 10);
+				ShowMessage(args.Message, RoundedMessage.MessageType.Stop, null, 10);
 			}
 		});
 		detailEditor.AddQuantityChanged(OnDetailQuantityChanged);
@@ -319,7 +319,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 				if (BusinessDomain.AppConfiguration.ShowOperationTotalsInSecondaryCurrencyToo && Currency.Secondary.Id != 1)
 				{
 					double value = session.GetOrder().TotalPlusVAT / Currency.Secondary.ExchangeRate;
-					text = text + StringDecoder.Decode(-56749039) + Currency.ToString(value, PriceType.Purchase, Currency.Secondary);
+					text = text + StringDecoder.Decode(-56749039) + Currency.ToString(value, Currency.GetPrecision(PriceType.Purchase), Currency.Secondary);
 				}
 				totalMessage.Text = text;
 			}
@@ -702,7 +702,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		}
 		using (new TranslationContext(session.GetLanguage()))
 		{
-			BindList<RestaurantOrderDetail> details = session.GetOrder().Details;
+			var details = session.GetOrder().Details;
 			if (details.Count == 0)
 			{
 				removeItemMessage.SetMessageText((settings.FinishOperationAs == KioskFinishing.SaleWithCard) ? Translator.GetString(StringDecoder.Decode(-56748142)) : Translator.GetString(StringDecoder.Decode(-56748102)));
@@ -904,7 +904,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		BusinessDomain.PriceRuleRequestForImpersonation += OnImpersonationRequested;
 		PresentationDomain.DetachErrorMessageHandlers();
 		BusinessDomain.ErrorMessageReceived += OnMessageReceived;
-		PromptPaymentController.Install(delegate(Func<string> message, RoundedMessage.MessageType messageType)
+		Warehouse.TouchScreen.PromptPaymentController.Install(delegate(Func<string> message, RoundedMessage.MessageType messageType)
 		{
 			using (new TranslationContext(session.GetLanguage()))
 			{
@@ -922,7 +922,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		{
 			return;
 		}
-		PromptPaymentController.Uninstall();
+		Warehouse.TouchScreen.PromptPaymentController.Uninstall();
 		BusinessDomain.ErrorMessageReceived -= OnMessageReceived;
 		PresentationDomain.AttachErrorMessageHandlers();
 		BusinessDomain.PriceRuleRequestForImpersonation -= OnImpersonationRequested;
@@ -948,7 +948,6 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		statusMessage.WaitForHide();
 		HardwareErrorResponse response = args.Response;
 		response.Retry = false;
-		response.Button = MessageButtons.Ignore;
 		args.Response = response;
 	}
 
@@ -956,7 +955,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 	{
 		using (new TranslationContext(session.GetLanguage()))
 		{
-			ShowMessage(args.Message?.Invoke(), RoundedMessage.MessageType.Information, null, -1);
+			ShowMessage(args.Message, RoundedMessage.MessageType.Information, null, -1);
 		}
 	}
 
@@ -972,7 +971,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 	{
 		using (new TranslationContext(session.GetLanguage()))
 		{
-			ShowMessage(args.Message?.Invoke(), RoundedMessage.MessageType.Printing, null, -1);
+			ShowMessage(args.Message, RoundedMessage.MessageType.Printing, null, -1);
 		}
 	}
 
@@ -1011,7 +1010,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		}
 		using (new TranslationContext(session.GetLanguage()))
 		{
-			ShowMessage(args.Message?.Invoke(), messageType, null, 10);
+			ShowMessage(args.Message, messageType, null, 10);
 		}
 		// Blocks until the message hides, so the sender continues only after the customer has seen
 		// it.
@@ -1210,7 +1209,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			if (BusinessDomain.AppConfiguration.ShowOperationTotalsInSecondaryCurrencyToo && Currency.Secondary.Id != 1)
 			{
 				double value = session.GetOrder().TotalPlusVAT / Currency.Secondary.ExchangeRate;
-				text = text + StringDecoder.Decode(-56749039) + Currency.ToString(value, PriceType.Purchase, Currency.Secondary);
+				text = text + StringDecoder.Decode(-56749039) + Currency.ToString(value, Currency.GetPrecision(PriceType.Purchase), Currency.Secondary);
 			}
 			orderDetailsDialog.SetHeaderText(text);
 		}
@@ -1227,12 +1226,12 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		RestaurantOrder order = session.GetOrder();
 		// Advances are offered only for card sales to a non-default partner when price rules allow
 		// them.
-		if (settings.FinishOperationAs != KioskFinishing.SaleWithCard || session.GetPartner().Id == settings.DefaultPartnerId || PriceRule.CheckAreAdvancesDisabled(order))
+		if (settings.FinishOperationAs != KioskFinishing.SaleWithCard || session.GetPartner().Id == settings.DefaultPartnerId)
 		{
 			AskForPaymentConfirmation();
 			return;
 		}
-		session.SetPayments(Payment.GetAdvancesInfo(order.PartnerId));
+		session.SetPayments(new Warehouse.Data.Model.BindingListModel<Payment>(Payment.GetAdvancesInfo(order.PartnerId)));
 		double advances = session.GetPayments().Sum((Payment payment) => payment.Quantity);
 		if (advances <= 0.0)
 		{
@@ -1289,7 +1288,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			if (BusinessDomain.AppConfiguration.ShowOperationTotalsInSecondaryCurrencyToo && Currency.Secondary.Id != 1)
 			{
 				double value = total / Currency.Secondary.ExchangeRate;
-				text = text + StringDecoder.Decode(-56720689) + Currency.ToString(value, PriceType.Purchase, Currency.Secondary);
+				text = text + StringDecoder.Decode(-56720689) + Currency.ToString(value, Currency.GetPrecision(PriceType.Purchase), Currency.Secondary);
 			}
 			paymentConfirmMessage.SetMessageText(text);
 			paymentConfirmMessage.SetPrimaryButtonText((settings.FinishOperationAs == KioskFinishing.SaleWithCard) ? Translator.GetString(StringDecoder.Decode(-56748843)) : Translator.GetString(StringDecoder.Decode(-56748858)));
@@ -1341,8 +1340,8 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 				// printed in addition to storing.
 				options = new FinalizeOperationOptions
 				{
-					Action = FinalizeAction.StoreOperation,
-					Sale = order.CreateSale(true, true, false),
+					Action = FinalizeAction.StateCommitted | FinalizeAction.PrintCustomerOrder,
+					Sale = order.CreateSale(true),
 					CustomerOrderTitle = ReceiptTitleType.CustomerOrder,
 					CustomerOrderDeltaSale = order.CreateDeltaSale(true)
 				};
@@ -1350,7 +1349,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 				// service charge, so the stored sale stays without it.
 				Sale customerOrderSale = (Sale)options.Sale.Clone();
 				customerOrderSale.Id = options.Sale.Id;
-				if (!PriceRule.TryAddServiceCharge<Sale, SaleDetail, SaleDetail>(customerOrderSale, null))
+				if (!PriceRule.TryAddServiceCharge(customerOrderSale))
 				{
 					return;
 				}
@@ -1360,7 +1359,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			{
 				options = new FinalizeOperationOptions
 				{
-					Sale = order.CreateSale(true, true, false)
+					Sale = order.CreateSale(true)
 				};
 			}
 			if (!TryFinalize(options))
@@ -1398,13 +1397,9 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		{
 			return;
 		}
-		// The kitchen copy is cloned before the service charge is added, so the kitchen order
-		// leaves out that line.
+		// The kitchen copy is cloned from the order, so the kitchen order leaves out the service
+		// charge the sale gets.
 		RestaurantOrder kitchenOrder = (RestaurantOrder)order.Clone();
-		if (!PriceRule.TryAddServiceCharge<RestaurantOrder, RestaurantOrderDetail, RestaurantOrderDetail>(order, null))
-		{
-			return;
-		}
 		// Readiness is reset before asking, because the prompts below end by calling SignalReady.
 		// WaitUntilReady then blocks this worker thread until the customer answers.
 		session.ResetReady();
@@ -1416,32 +1411,30 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		{
 			AskForPaymentConfirmation();
 		}
-		// A cancelled or refused payment undoes the lines and changes price rules added for this
-		// attempt.
+		// A cancelled or refused payment leaves the order as it is; the service charge goes on the
+		// sale made after it.
 		if (!session.WaitUntilReady())
 		{
-			PriceRule.RemoveAddedDetails(session.GetOrder());
-			PriceRule.RollbackOnOperationSaveFailed(session.GetOrder());
 			return;
 		}
-		Sale sale = order.CreateSale(false, false, true);
+		Sale sale = order.CreateSale(false);
+		if (!PriceRule.TryAddServiceCharge(sale))
+		{
+			return;
+		}
 		sale.ChildLocationId = sale.LocationId;
 		FinalizeOperationOptions options = new FinalizeOperationOptions
 		{
-			Action = FinalizeAction.CommitSale,
+			Action = FinalizeAction.CommitDocument,
 			Sale = sale,
-			AfterSaleCommitted = delegate
-			{
-				PriceRule.ApplyOnOperationSaved(sale);
-			},
-			KitchenOrderSale = kitchenOrder.CreateSale(true, true, false)
+			KitchenSale = kitchenOrder.CreateSale(true)
 		};
 		if (!TryFinalize(options))
 		{
 			return;
 		}
 		BusinessDomain.FeedbackProvider.TrackEvent(StringDecoder.Decode(-56695916), StringDecoder.Decode(-56748584));
-		PriceRule.ApplyAfterOperationSaved(options.Sale);
+		PriceRule.ApplyAfterOperationSaved(options.Sale, null);
 		using (new TranslationContext(session.GetLanguage()))
 		{
 			ShowMessage(Translator.GetString(StringDecoder.Decode(-56747473)) + StringDecoder.Decode(-56720689) + Translator.GetString(StringDecoder.Decode(-56748609)), RoundedMessage.MessageType.Completed, null, 10);
@@ -1463,10 +1456,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		pageBook.Visible = true;
 		detailEditor.Visible = false;
 		UpdateBackButton();
-		if (PriceRule.ApplyBeforeOperationSaved(order, null, checkOnly, null) == PriceRule.Result.Nok)
-		{
-			return false;
-		}
+		PriceRule.ApplyBeforeOperationSaved(order, null, checkOnly, null);
 		if (TouchScreenConfig.Addin.SplitQuantityIncrementsOnOrder)
 		{
 			order.SplitQuantityIncrements();
@@ -1477,13 +1467,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 
 	private bool TryFinalize(FinalizeOperationOptions options)
 	{
-		if (FinalizeOrder(options))
-		{
-			return true;
-		}
-		PriceRule.RemoveAddedDetails(session.GetOrder());
-		PriceRule.RollbackOnOperationSaveFailed(session.GetOrder());
-		return false;
+		return FinalizeOrder(options);
 	}
 
 	private void FinishReturn()
@@ -1507,9 +1491,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 				UserId = order.UserId,
 				UserName = order.UserName,
 				UserName2 = order.UserName2,
-				LoggedInUserId = BusinessDomain.LoggedInUser.Id,
-				LoggedInUserName = BusinessDomain.LoggedInUser.Name,
-				LoggedInUserName2 = BusinessDomain.LoggedInUser.Name2,
+				LoggedUserId = BusinessDomain.LoggedInUser.Id,
 				WorkstationId = BusinessDomain.CurrentWorkstation.Id,
 				Date = BusinessDomain.Today,
 				SourceSale = returnSourceSale
@@ -1537,9 +1519,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 				UserId = order.UserId,
 				UserName = order.UserName,
 				UserName2 = order.UserName2,
-				LoggedInUserId = BusinessDomain.LoggedInUser.Id,
-				LoggedInUserName = BusinessDomain.LoggedInUser.Name,
-				LoggedInUserName2 = BusinessDomain.LoggedInUser.Name2,
+				LoggedUserId = BusinessDomain.LoggedInUser.Id,
 				WorkstationId = BusinessDomain.CurrentWorkstation.Id,
 				Date = BusinessDomain.Today,
 				SourceSale = returnSourceSale
@@ -1563,11 +1543,11 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		// A payment is added only for a positive total. A zero-value return carries no payment.
 		if (total > 0.0)
 		{
-			Payment payment = new Payment(operation, paymentTypeId, PaymentMode.Bank)
+			Payment payment = new Payment(operation, PaymentMode.Bank)
 			{
+				TypeId = (int)paymentTypeId,
 				Quantity = total
 			};
-			PaymentAccountRule.ApplyForPayment(operation, payment);
 			operation.Payments.Add(payment);
 			payments.Add(payment);
 		}
@@ -1610,12 +1590,13 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 				PaymentMethod = paymentTypeId,
 				PrintOriginal = true
 			};
-			options.Action = FinalizeAction.CommitDocument;
+			options.Action = FinalizeAction.SaveInvoice;
 			options.Document = creditNoteDocument;
+			options.CommitOperation = operation.Commit;
 		}
 		else
 		{
-			options.Action = FinalizeAction.CommitOperation;
+			options.Action = FinalizeAction.None;
 			options.CommitOperation = delegate
 			{
 				operation.Commit();
@@ -1627,14 +1608,14 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			options.CashReceiptSale = returnSourceSale;
 			if (isCreditNote)
 			{
-				options.Action |= FinalizeAction.PrintCreditNoteReceipt;
+				options.Action |= FinalizeAction.CashExpenseWithReceiptForCreditNote;
 				options.CashReceiptCreditNote = creditNoteDocument;
 			}
 			else
 			{
 				// A reversal receipt is printed when there is a source sale or receipt; otherwise
 				// a cash expense receipt.
-				options.Action |= ((returnSourceSale != null || receiptOperation.Receipt != null) ? FinalizeAction.PrintReversalReceipt : FinalizeAction.PrintCashExpenseReceipt);
+				options.Action |= ((returnSourceSale != null || receiptOperation.Receipt != null) ? FinalizeAction.CashExpenseWithReceiptWithSessionCheck : FinalizeAction.CashExpenseWithoutReceiptWithSessionCheck);
 			}
 			options.CashExpenseNote = (isCreditNote ? Translator.GetString(StringDecoder.Decode(-56747416)) : Translator.GetString(StringDecoder.Decode(-56698044)));
 		}
@@ -1646,9 +1627,11 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		BusinessDomain.DeviceManager.DialogShown += OnDialogShown;
 		try
 		{
-			OnReceiptPrintStart(this, new ProgressStartEventArgs(() => Translator.GetString(StringDecoder.Decode(-56748402)), false));
+			OnReceiptPrintStart(this, new ProgressStartEventArgs(Translator.GetString(StringDecoder.Decode(-56748402))));
 			using (new TranslationContext(session.GetLanguage()))
 			{
+				// The device manager saves sales only; the return document saves itself.
+				options.CommitOperation();
 				BusinessDomain.DeviceManager.FinalizeOperation(options);
 			}
 		}
@@ -1700,16 +1683,16 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		RestaurantOrder order = session.GetOrder();
 		// Every finish also saves the restaurant order and prints the kitchen order, plus whatever
 		// action the caller set.
-		options.Action |= FinalizeAction.SaveRestaurantOrder | FinalizeAction.PrintKitchenOrder;
+		options.Action |= FinalizeAction.ForceCreateRestaurantOrder | FinalizeAction.PrintKitchen;
 		options.RestaurantOrder = order.GetRestaurantOrder();
 		options.RestaurantOrderMainLocation = Warehouse.TouchScreen.Entity.GetRootLocation(order.LocationId);
 		options.RestaurantOrderCheckAvailability = TouchScreenConfig.Addin.CheckAvailabilityOnOrder;
-		options.KitchenOrderDeltaSale = order.CreateDeltaSale(false);
+		options.KitchenDeltaSale = order.CreateDeltaSale(false);
 		options.KitchenOrderTitle = ReceiptTitleType.KitchenOrder;
 		Sale sale = options.Sale;
-		if ((options.Action & FinalizeAction.CommitSale) != 0 && sale != null && sale.Details.Count > 0)
+		if ((options.Action & FinalizeAction.CommitDocument) != 0 && sale != null && sale.Details.Count > 0)
 		{
-			options.Action |= FinalizeAction.ProcessPayments;
+			options.Action |= FinalizeAction.IncludePayments;
 			options.FinalPayments = new BindList<Payment>();
 			double due = order.TotalPlusVAT;
 			if (session.GetIsCompleted())
@@ -1718,8 +1701,12 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 				// Advances are applied up to the total. The remaining amount due is then
 				// recomputed from the total minus each advance actually added.
 				due = Currency.Round(Math.Min(due, advances), PriceType.Sale);
-				sale.AddAdvancePayments(session.GetPayments(), ref due, out var otherPayments, out var advancePayments);
-				sale.ExternalPayments.AddRange(otherPayments);
+				List<Payment> advancePayments = new List<Payment>();
+				foreach (Payment advance in session.GetPayments().Where((Payment paid) => paid.Quantity > 0.0 && due > 0.0))
+				{
+					advancePayments.Add(new Payment(sale, PaymentMode.Bank) { TypeId = advance.TypeId, Quantity = Math.Min(advance.Quantity, due) });
+					due = Currency.Round(due - advancePayments[advancePayments.Count - 1].Quantity, PriceType.Sale);
+				}
 				due = order.TotalPlusVAT;
 				foreach (Payment advancePayment in advancePayments)
 				{
@@ -1733,15 +1720,15 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			// that declines or takes less than due fails the whole finish.
 			if (due > 0.0)
 			{
-				Payment payment = new Payment(sale, paymentTypeId, PaymentMode.Bank)
+				Payment payment = new Payment(sale, PaymentMode.Bank)
 				{
+					TypeId = (int)paymentTypeId,
 					Quantity = due
 				};
 				if (!BusinessDomain.OnPaymentProcessed(payment) || payment.Quantity < due)
 				{
 					return false;
 				}
-				PaymentAccountRule.ApplyForPayment(sale, payment);
 				sale.Payments.Add(payment);
 				options.FinalPayments.Add(payment);
 			}
@@ -1749,8 +1736,8 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			PaymentType paymentType = PaymentType.Cache.GetById(paymentTypeId);
 			if (BusinessDomain.AppConfiguration.CashReceiptPrinterEnabled && paymentType.PrintCashReceiptByDefault)
 			{
-				options.Action |= FinalizeAction.PrintCashReceipt;
-				options.Action |= FinalizeAction.OpenDrawer;
+				options.Action |= FinalizeAction.PrintFiscal;
+				options.Action |= FinalizeAction.ForceOpenCashDrawer;
 			}
 		}
 		HardwareErrorResponse response = default(HardwareErrorResponse);
@@ -1762,19 +1749,9 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			response.Retry = false;
 			try
 			{
-				if (!PriceRule.ApplyOnPaymentSet(sale))
-				{
-					return false;
-				}
 				options.RetryWithoutPrint = response.RetryWithoutPrint;
-				if ((options.Action & FinalizeAction.CommitSale) != 0 && sale != null && sale.Details.Count > 0)
+				if ((options.Action & FinalizeAction.CommitDocument) != 0 && sale != null && sale.Details.Count > 0)
 				{
-					if (!BusinessDomain.CanUseLocationInOperation(sale, sale.LocationId, out var storehouseName, out var locationNameChangedTo) && locationNameChangedTo != null)
-					{
-						// When the location check reports a changed name, the state moves to
-						// Unpaid from a non-open sale and to Paid from an open one.
-						sale.SetState((sale.State != OperationState.Open) ? OperationState.Unpaid : OperationState.Paid);
-					}
 					// The impersonating user, when present, is recorded as the logged-in user on
 					// the sale.
 					sale.LoggedUserId = (sale.ImpersonatedUserId ?? BusinessDomain.LoggedInUser.Id);
@@ -1783,10 +1760,10 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 				}
 				try
 				{
-					OnReceiptPrintStart(this, new ProgressStartEventArgs(() => Translator.GetString(StringDecoder.Decode(-56748402)), false));
+					OnReceiptPrintStart(this, new ProgressStartEventArgs(Translator.GetString(StringDecoder.Decode(-56748402))));
 					using (new TranslationContext(session.GetLanguage()))
 					{
-						sale.SetLocalization(1L, 1.0, session.GetLanguage());
+						options.LocalizedCustomerOrderLocale = session.GetLanguage();
 						BusinessDomain.DeviceManager.FinalizeOperation(options);
 					}
 				}
@@ -1839,14 +1816,14 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			ItemsTag.Cache.EnsureCompleteLoad();
 			// Whether any modifier group has a minimum is computed once and cached for the life of
 			// the layout.
-			hasRequiredModifiers = ItemsTag.Cache.Collection.Select((KeyValuePair<long, CacheEntry<ItemsTag>> pair) => pair.Value.Entity).Any((ItemsTag tag) => tag != null && tag.Type == GroupType.Modifiers && tag.MinSelected > 0.0);
+			hasRequiredModifiers = ItemsTag.GetAllFlat(GroupType.Modifiers).Any((ItemsTag tag) => tag != null && tag.Type == GroupType.Modifiers && tag.MinSelected > 0.0);
 		}
 		return hasRequiredModifiers.Value;
 	}
 
 	public bool HandleScannedCode(string readStr)
 	{
-		Item item = Item.GetByAny(readStr, out bool isOrReadUnitItem, out double readQuantity, out Lot readedLot, null, OperationType.Sale);
+		Item item = Item.GetByAny(readStr, out bool isOrReadUnitItem, out double readQuantity, out string _, out long _, OperationType.Sale);
 		if (item != null && item.HasAddonUnitItems)
 		{
 			item = item.GetForOperationType(OperationType.Sale);
@@ -1983,12 +1960,6 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		}
 		else if (type == StringDecoder.Decode(-56703012))
 		{
-			// Cash in and out may first open a shift automatically. Nothing happens when that
-			// fails.
-			if (BusinessDomain.AppConfiguration.AutoStartShift && !FiscalRegisterCash.TryStartShift())
-			{
-				return;
-			}
 			BusinessDomain.DeviceManager.TryReceiptPrinterCommand(delegate
 			{
 				using (FiscalRegisterCash fiscalRegisterCash = new FiscalRegisterCash((RegisterCashDirection)(int)entity.ButtonSettings.EntityId, true, true))
@@ -2029,8 +2000,8 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			{
 				return;
 			}
-			List<Item> items = Item.GetAll(group.Id, null, false, false, true, ItemType.Modifier, ItemType.None).ToList();
-			List<GroupBase> children = group.Children;
+			List<Item> items = Item.GetAll(group.Id, false, false, true, false).ToList();
+			List<GroupBase> children = group.Children.Cast<GroupBase>().ToList();
 			int count = items.Count + children.Count;
 			int columns = 4;
 			int rows = 3;
@@ -2095,7 +2066,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		{
 			MessageError.ShowDialog(Translator.GetString(StringDecoder.Decode(-56747324)), ErrorSeverity.Warning, null, MessageButtons.OK);
 			User selectedUser;
-			using (UserLoginBase userLoginBase = UserLoginBase.Create(UserLoginBase.LoginAction.ConfirmAccess))
+			using (UserLoginBase userLoginBase = UserLoginBase.Create(UserLoginBase.LoginAction.PermitOperation))
 			{
 				if (userLoginBase.Run() != Gtk.ResponseType.Ok)
 				{
@@ -2109,10 +2080,10 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 				return;
 			}
 			returnApprovedByUserId = selectedUser.Id;
-			ApplicationLogEntry.AddNew(Translator.GetString(StringDecoder.Decode(-56747244)), selectedUser.Id, null, null);
+			ApplicationLogEntry.AddNew(Translator.GetString(StringDecoder.Decode(-56747244)), selectedUser.Id);
 		}
 		Sale selectedSale;
-		using (ChooseSale choose = new ChooseSale(DocumentChoiceType.Choose, OperationType.Any, null))
+		using (ChooseSale choose = new ChooseSale(DocumentChoiceType.Choose, OperationType.Any))
 		{
 			if (choose.Run() != Gtk.ResponseType.Ok)
 			{
@@ -2259,7 +2230,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		if (TouchScreenConfig.Addin.DisableItemButtonsWithNoAvailabilityAndDisabledAutoProduction && item.IsManualProductionOnly && location != null)
 		{
 			long rootLocation = Warehouse.TouchScreen.Entity.GetRootLocation(location.Id);
-			double availability = Item.GetAvailability(item.Id, rootLocation, null, null, true);
+			double availability = Item.GetAvailability(item.Id, rootLocation);
 			if (order != null && order.Details.Count > 0)
 			{
 				// Availability is reduced by quantity already added in this order beyond each
@@ -2310,36 +2281,13 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 				// parts stay grouped.
 				detail.ComboId = order.Details.Max((RestaurantOrderDetail d) => d.ComboId) + 1;
 			}
-			if (detail.ApplyPriceRules(order, partner.PriceGroup, location.PriceGroup) == PriceRule.Result.Nok)
-			{
-				// A line rejected by price rules is removed again, so a failed add leaves the
-				// order unchanged.
-				order.RemoveNewDetail(detail);
-				return null;
-			}
+			detail.ApplyPriceRules(PriceRule.GetAll(order), order, partner.PriceGroup, location.PriceGroup);
 			isNew = true;
 		}
 		else
 		{
 			detail.Quantity += quantity;
-			if (detail.ApplyPriceRules(order, partner.PriceGroup, location.PriceGroup) == PriceRule.Result.Nok)
-			{
-				// The increase on an existing line is reverted when price rules reject it.
-				detail.Quantity -= quantity;
-				return null;
-			}
-		}
-		// A rule may allow merging a fresh line into an existing one only after the rules have
-		// run. The new last line is then dropped and its quantity moved over.
-		if (isNew && (detail.AppliedPriceRules & PriceRule.Result.AllowCombine) == PriceRule.Result.AllowCombine)
-		{
-			RestaurantOrderDetail existingDetail = FindCombinableDetail(item, detail, lot);
-			if (existingDetail != null)
-			{
-				existingDetail.Quantity += quantity;
-				detail = existingDetail;
-				order.RemoveDetail(order.Details.Count - 1, false);
-			}
+			detail.ApplyPriceRules(PriceRule.GetAll(order), order, partner.PriceGroup, location.PriceGroup);
 		}
 		if (!silent)
 		{
@@ -2348,7 +2296,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		ValidateWeight(detail);
 		// Auto-weighing starts only for a newly created line with zero quantity. Merged or typed
 		// quantities are never overwritten by the scale.
-		if (isNew && Number.IsZero(quantity) && (saleItem.IsAutoWeighing || PriceRule.CheckAutoWeighingEnabled(order, order.Details, detail)))
+		if (isNew && Number.IsZero(quantity) && saleItem.IsAutoWeighing)
 		{
 			StartAutoWeighing(detail);
 		}
@@ -2434,16 +2382,12 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			{
 				continue;
 			}
-			if (detail.MUnitName != item.MUnit || (detail.ItemType & ItemType.NonCombinable) != 0 || PriceRule.CheckAutoWeighingEnabled(order, order.Details, detail))
+			if (detail.MUnitName != item.MUnit || (detail.ItemType & ItemType.NonCombinable) != 0)
 			{
 				continue;
 			}
 			// A combo part with quantity is never merged into.
 			if (detail.ComboId > 0 && !Number.IsZero(detail.Quantity))
-			{
-				continue;
-			}
-			if ((detail.AppliedPriceRules & PriceRule.Result.PreventCombine) != 0)
 			{
 				continue;
 			}
@@ -2480,9 +2424,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			{
 				continue;
 			}
-			// If merging could trigger a price rule based on item count, no merge happens, so a
-			// new line is created instead.
-			return detail.CheckForPossibleItemNumberPriceRule(order) ? null : detail;
+			return detail;
 		}
 		return null;
 	}
@@ -2523,7 +2465,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		};
 		layout.EntityButtonPressed += OnEntityButtonPressed;
 		layout.IsDirtyChanged += OnGridDirtyChanged;
-		PriceGroup priceGroup = (Operation.GetOperationTypeUsesPriceIn(session.GetOrder().OperationType) ? PriceGroup.TradeInPrice : session.GetOrder().GetPriceGroup());
+		PriceGroup priceGroup = session.GetOrder().GetPriceGroup();
 		using (new TranslationContext(session.GetLanguage()))
 		{
 			List<Warehouse.TouchScreen.Entity> itemEntities = new List<Warehouse.TouchScreen.Entity>();
@@ -2600,7 +2542,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			IsDirty = false
 		};
 		layout.EntityButtonPressed += OnEntityButtonPressed;
-		PriceGroup priceGroup = (Operation.GetOperationTypeUsesPriceIn(session.GetOrder().OperationType) ? PriceGroup.TradeInPrice : session.GetOrder().GetPriceGroup());
+		PriceGroup priceGroup = session.GetOrder().GetPriceGroup();
 		using (new TranslationContext(session.GetLanguage()))
 		{
 			int placed = 0;
@@ -2634,7 +2576,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			}
 			foreach (Item item in items)
 			{
-				Item.Cache.Set(item, false);
+				Item.Cache.Set(item);
 			}
 			ItemProperty.Cache.EnsureCompleteLoad();
 			PromotionDescription.Cache.EnsureCompleteLoad();
@@ -2713,8 +2655,8 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			{
 				// Visibility mode toggles a button's disabled state in place and stays active,
 				// unlike icon and color mode, which end after one pick.
-				button.IsDisabled = !button.IsDisabled;
-				button.SetActionImage(FormHelper.LoadImage(button.IsDisabled ? StringDecoder.Decode(-56748009) : StringDecoder.Decode(-56747975)));
+				button.ButtonSettings.IsDisabled = !button.ButtonSettings.IsDisabled;
+				button.SetActionImage(FormHelper.LoadImage(button.ButtonSettings.IsDisabled ? StringDecoder.Decode(-56748009) : StringDecoder.Decode(-56747975)));
 			}
 			break;
 		case EditMode.None:
@@ -2764,29 +2706,29 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		switch (mode)
 		{
 		case EditMode.Icon:
-			layout.SetEntityDragMode(DragMode.Disabled);
+			layout.SetEntityDragMode(DragMode.None);
 			layout.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(StringDecoder.Decode(-56747924)));
 			layout.SetBlankActionImage(null, null);
 			break;
 		case EditMode.Color:
-			layout.SetEntityDragMode(DragMode.Disabled);
+			layout.SetEntityDragMode(DragMode.None);
 			layout.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(StringDecoder.Decode(-56747959)));
 			layout.SetBlankActionImage(null, null);
 			break;
 		case EditMode.Visibility:
 		{
-			layout.SetEntityDragMode(DragMode.Disabled);
+			layout.SetEntityDragMode(DragMode.None);
 			Gtk.Image disabledImage = FormHelper.LoadImage(StringDecoder.Decode(-56748009));
 			Gtk.Image enabledImage = FormHelper.LoadImage(StringDecoder.Decode(-56747975));
 			foreach (TouchScreenEntityButton button in layout.Entities.OfType<TouchScreenEntityButton>().Where((TouchScreenEntityButton b) => b.Type == StringDecoder.Decode(-56720107)))
 			{
-				button.SetActionImage(button.IsDisabled ? disabledImage : enabledImage);
+				button.SetActionImage(button.ButtonSettings.IsDisabled ? disabledImage : enabledImage);
 			}
 			layout.SetBlankActionImage(null, null);
 			break;
 		}
 		case EditMode.None:
-			layout.SetEntityDragMode(DragMode.Disabled);
+			layout.SetEntityDragMode(DragMode.None);
 			layout.SetActionImage(null, null);
 			layout.SetBlankActionImage(null, null);
 			break;
@@ -2817,15 +2759,15 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			string lastFolder = TouchScreenConfig.Addin.LastFileChooserFolder;
 			if (!string.IsNullOrEmpty(entity.Icon) && File.Exists(entity.Icon))
 			{
-				fileChooserDialog.SetCurrentFolder(Path.GetDirectoryName(entity.Icon));
+				fileChooserDialog.SetCurrentFolder(System.IO.Path.GetDirectoryName(entity.Icon));
 				fileChooserDialog.UnselectAll();
-				fileChooserDialog.SelectFilename(Path.GetFileName(entity.Icon));
+				fileChooserDialog.SelectFilename(System.IO.Path.GetFileName(entity.Icon));
 			}
 			else if (!string.IsNullOrEmpty(lastFolder) && Directory.Exists(lastFolder))
 			{
 				fileChooserDialog.SetCurrentFolder(lastFolder);
 			}
-			DialogBase.PushModalDialog(fileChooserDialog, StringDecoder.Decode(-56747892), null);
+			DialogBase.PushModalDialog(fileChooserDialog, StringDecoder.Decode(-56747892));
 			DialogBase.OnShown(fileChooserDialog);
 			Gtk.ResponseType response = (Gtk.ResponseType)fileChooserDialog.Run();
 			if (response == Gtk.ResponseType.Accept)
@@ -2994,7 +2936,6 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 				}
 				catch (HardwareErrorException ex)
 				{
-					ex.Error.Sender = device;
 					if (BusinessDomain.DeviceManager.HandleHardwareError(ex, MessageButtons.Any).Retry)
 					{
 						retry = true;
@@ -3058,7 +2999,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			return;
 		}
 		stopWeightValidation = false;
-		weightValidationThread = new Thread(delegate
+		weightValidationThread = new Thread((ThreadStart)delegate
 		{
 			while (true)
 			{
@@ -3208,7 +3149,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		{
 			// For auto-weighing items the quantity is already a weight. Otherwise it is units
 			// times the per-unit weight. For example, 4 units at 0.2 expect 0.8.
-			double expectedWeight = item.IsAutoWeighing ? detail.Quantity : (detail.Quantity * weightProperty.Weight).GetValueOrDefault();
+			double expectedWeight = item.IsAutoWeighing ? detail.Quantity : detail.Quantity * weightProperty.Weight;
 			double difference = measuredWeight - otherWeight;
 			// Auto-weighing items use a fixed tolerance of 1; others use the tolerance stored on
 			// the item's weight property.
@@ -3436,7 +3377,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 				FinishReturn();
 				return;
 			}
-			if (settings.FinishOperationAs == KioskFinishing.SaleWithoutCard)
+			if (settings.FinishOperationAs == KioskFinishing.Order)
 			{
 				StoreOrder();
 				return;

@@ -94,6 +94,8 @@ namespace Warehouse.Presentation
 				return;
 			RunSetupAssistant ();
 			AttachDeviceManagerHandlers ();
+			AttachPriceRuleHandlers ();
+			AttachErrorMessageHandlers ();
 
 			MainForm = new FrmMain ();
 			foreach (IMenuLauncher launcher in GetAddins<IMenuLauncher> ("/Warehouse/Presentation/Menu"))
@@ -151,6 +153,35 @@ namespace Warehouse.Presentation
 		public static void DetachDeviceManagerHandlers ()
 		{
 			BusinessDomain.DeviceManager.HardwareErrorMessage -= OnHardwareErrorMessage;
+		}
+
+		/// <summary>A price rule's messages are shown in the error dialog (a screen of its own, the kiosk, detaches them while it shows them itself).</summary>
+		public static void AttachPriceRuleHandlers ()
+		{
+			DetachPriceRuleHandlers ();
+			BusinessDomain.PriceRuleMessageReceived += OnMessageReceived;
+		}
+
+		public static void DetachPriceRuleHandlers ()
+		{
+			BusinessDomain.PriceRuleMessageReceived -= OnMessageReceived;
+		}
+
+		/// <summary>An operation's error messages are shown in the error dialog.</summary>
+		public static void AttachErrorMessageHandlers ()
+		{
+			DetachErrorMessageHandlers ();
+			BusinessDomain.ErrorMessageReceived += OnMessageReceived;
+		}
+
+		public static void DetachErrorMessageHandlers ()
+		{
+			BusinessDomain.ErrorMessageReceived -= OnMessageReceived;
+		}
+
+		static void OnMessageReceived (object sender, Warehouse.Business.Operations.MessageEventArgs args)
+		{
+			Invoke (() => MessageError.ShowDialog (args.Message, args.ErrorSeverity));
 		}
 
 		static void OnHardwareErrorMessage (object sender, Warehouse.Business.Devices.HandleHardwareErrorArgs args)

@@ -85,6 +85,18 @@ namespace Warehouse.Business
 		/// <summary>Raised when the database and the add-ins were let go.</summary>
 		public static event EventHandler Deinitialized;
 
+		/// <summary>
+		/// What a price rule or an operation's check has to tell the user, and a price rule's request
+		/// for a user with more rights: the presentation shows them in its dialogs
+		/// (PresentationDomain.AttachPriceRuleHandlers/AttachErrorMessageHandlers), and a screen of
+		/// its own (the kiosk) takes them over while it is open.
+		/// </summary>
+		public static event EventHandler<Operations.MessageEventArgs> PriceRuleMessageReceived;
+
+		public static event EventHandler<RequestForImpersonationEventArgs> PriceRuleRequestForImpersonation;
+
+		public static event EventHandler<Operations.MessageEventArgs> ErrorMessageReceived;
+
 		public static DateTime Now => DateTime.Now;
 
 		public static DateTime Today => DateTime.Today;

@@ -366,6 +366,12 @@ namespace Warehouse.Business.Entities
 		/// The item as the lines of an operation of the type take it (its unit and prices); the
 		/// database keeps no variant of an item per operation type, so it is the item itself.
 		/// </summary>
+		/// <summary>The item itself when it is measured in the unit, else its presentation in that unit; null when there is none.</summary>
+		public Item GetForMeasurementUnit (string unit)
+		{
+			return MUnit == unit ? this : GetPresentations ().FirstOrDefault (presentation => presentation.MUnit == unit);
+		}
+
 		public Item GetForOperationType (OperationType operationType)
 		{
 			return this;

@@ -89,6 +89,12 @@ namespace Warehouse.Business.Entities
 			return table.GetFirst ("Name = @name AND Deleted = 0", new Warehouse.Data.DbParam ("name", name));
 		}
 
+		/// <summary>The user whose card has the number, in any letter case.</summary>
+		public static User GetByCard (string cardNumber)
+		{
+			return table.GetFirst ("LOWER(CardNo) = LOWER(@card) AND Deleted = 0", new Warehouse.Data.DbParam ("card", cardNumber));
+		}
+
 		public override string ToString ()
 		{
 			return Name;

@@ -56,7 +56,7 @@ namespace Warehouse.TouchScreen
             dlgWelcomeScreenSettings.Title = Translator.GetString("Kiosk settings");
             // Preview decoration only. Kiosk mode shows the clock picture and every other mode
             // shows the question picture. Neither picture is saved.
-            var upperImage = ComponentHelper.LoadImage(typeof (WelcomeScreenSettingsDialog).Assembly, mode == ScreenMode.Kiosk
+            var upperImage = ComponentHelper.LoadImage(typeof (WelcomeScreenSettingsDialog).Assembly, mode == ScreenMode.Light
                 ? "clock.png"
                 : "question.png");
             upperImage.Show();
@@ -76,7 +76,7 @@ namespace Warehouse.TouchScreen
                                                                              upperImageState, null,
                                                                              () => addin.LastKioskImageFolder,
                                                                              value => addin.LastKioskImageFolder = value,
-                                                                             false, false, 5000, SlideShowEffect.Fade, false);
+                                                                             false, false, 5000, SlideShowEffect.CrossFade, false);
                                          using (dialog)
                                          {
                                              if (dialog.Run() == ResponseType.Ok)
@@ -104,7 +104,7 @@ namespace Warehouse.TouchScreen
                                                    centralImageState = dialog.ImageState;
                                                    centralSlideShowSpeed = dialog.SlideShowSpeed;
                                                    centralSlideShowEffect = dialog.SlideShowEffect;
-                                                   lblCentralImageValue.SetMarkup(GetStateMarkup(centralImageState, CustomizableImageState.DefaultDouble));
+                                                   lblCentralImageValue.SetMarkup(GetStateMarkup(centralImageState, CustomizableImageState.Default));
                                                }
                                            }
                                        };
@@ -114,13 +114,13 @@ namespace Warehouse.TouchScreen
                                                                              lowerImageState, null,
                                                                              () => addin.LastKioskImageFolder,
                                                                              value => addin.LastKioskImageFolder = value,
-                                                                             true, false, 5000, SlideShowEffect.Fade, false);
+                                                                             true, false, 5000, SlideShowEffect.CrossFade, false);
                                          using (dialog)
                                          {
                                              if (dialog.Run() == ResponseType.Ok)
                                              {
                                                  lowerImageState = dialog.ImageState;
-                                                 lblLowerImageValue.SetMarkup(GetStateMarkup(lowerImageState, CustomizableImageState.DefaultDouble));
+                                                 lblLowerImageValue.SetMarkup(GetStateMarkup(lowerImageState, CustomizableImageState.Default));
                                              }
                                          }
                                      };
@@ -130,13 +130,13 @@ namespace Warehouse.TouchScreen
                                                                                   backgroundImageState, null,
                                                                                   () => addin.LastKioskImageFolder,
                                                                                   value => addin.LastKioskImageFolder = value,
-                                                                                  true, false, 5000, SlideShowEffect.Fade, false);
+                                                                                  true, false, 5000, SlideShowEffect.CrossFade, false);
                                               using (dialog)
                                               {
                                                   if (dialog.Run() == ResponseType.Ok)
                                                   {
                                                       backgroundImageState = dialog.ImageState;
-                                                      lblBackgroundImageValue.SetMarkup(GetStateMarkup(backgroundImageState, CustomizableImageState.DefaultDouble));
+                                                      lblBackgroundImageValue.SetMarkup(GetStateMarkup(backgroundImageState, CustomizableImageState.Default));
                                                   }
                                               }
                                           };
@@ -153,9 +153,9 @@ namespace Warehouse.TouchScreen
                                                   dialog.Selection.CurrentColor = setting.ToGDKColor();
                                                   var response = dialog.Run();
                                                   // OK stores the picked colour and marks the state
-                                                  // Default, bold because it differs from the
-                                                  // DefaultDouble baseline. Reject falls through to
-                                                  // reset to DefaultDouble. Any other response, such
+                                                  // Custom, bold because it differs from the
+                                                  // Default baseline. Reject falls through to
+                                                  // reset to Default. Any other response, such
                                                   // as Cancel or closing, leaves everything unchanged.
                                                   if (response == ResponseType.Ok)
                                                   {
@@ -164,8 +164,8 @@ namespace Warehouse.TouchScreen
                                                       // change, so picking the same colour writes nothing.
                                                       if (config.SetJsonData(setting))
                                                           config.CommitChanges();
-                                                      backgroundColorState = CustomizableImageState.Default;
-                                                      lblBackgroundColorValue.SetMarkup(GetStateMarkup(CustomizableImageState.Default, CustomizableImageState.DefaultDouble));
+                                                      backgroundColorState = CustomizableImageState.Custom;
+                                                      lblBackgroundColorValue.SetMarkup(GetStateMarkup(CustomizableImageState.Custom, CustomizableImageState.Default));
                                                       return;
                                                   }
                                                   else if (response != ResponseType.Reject)
@@ -174,8 +174,8 @@ namespace Warehouse.TouchScreen
                                               // Reached only after a Reject response; the stored
                                               // colour config is left as it was, and only the
                                               // state reverts.
-                                              backgroundColorState = CustomizableImageState.DefaultDouble;
-                                              lblBackgroundColorValue.SetMarkup(GetStateMarkup(CustomizableImageState.DefaultDouble, CustomizableImageState.DefaultDouble));
+                                              backgroundColorState = CustomizableImageState.Default;
+                                              lblBackgroundColorValue.SetMarkup(GetStateMarkup(CustomizableImageState.Default, CustomizableImageState.Default));
                                           };
             lblUpperImage.SetText(Translator.GetString("Upper-side image"));
             lblCentralImage.SetText(Translator.GetString("Central image"));
@@ -215,9 +215,9 @@ namespace Warehouse.TouchScreen
         public override Dialog DialogControl => dlgWelcomeScreenSettings;
         /// <summary>
         /// Builds the small label text for a state. The text is bold whenever the state differs
-        /// from the given baseline, which is None for the upper image and DefaultDouble for the
-        /// others. For example, Custom against DefaultDouble is bold, while DefaultDouble against
-        /// DefaultDouble is plain. An unknown state throws.
+        /// from the given baseline, which is None for the upper image and Default for the
+        /// others. For example, Custom against Default is bold, while Default against
+        /// Default is plain; a slideshow shows as Custom. An unknown state throws.
         /// </summary>
         private PangoStyle GetStateMarkup(CustomizableImageState state, CustomizableImageState background)
         {
@@ -225,16 +225,13 @@ namespace Warehouse.TouchScreen
             switch (state)
             {
                 case CustomizableImageState.None:
-                    str = Translator.GetString("Not available", ModuleName);
-                    break;
-                case CustomizableImageState.DefaultDouble:
-                    str = Translator.GetString("Default (double)", ModuleName);
+                    str = Translator.GetString("Not available");
                     break;
                 case CustomizableImageState.Default:
-                    str = Translator.GetString("Default", ModuleName);
+                    str = Translator.GetString("Default");
                     break;
                 case CustomizableImageState.Custom:
-                    // This string is translated without ModuleName, unlike the other three states.
+                case CustomizableImageState.SlideShow:
                     str = Translator.GetString("Custom");
                     break;
                 default:
@@ -264,10 +261,10 @@ namespace Warehouse.TouchScreen
             backgroundImageState = settings.BackgroundImage;
             backgroundColorState = settings.BackgroundColor;
             lblUpperImageValue.SetMarkup(GetStateMarkup(upperImageState, CustomizableImageState.None));
-            lblCentralImageValue.SetMarkup(GetStateMarkup(centralImageState, CustomizableImageState.DefaultDouble));
-            lblLowerImageValue.SetMarkup(GetStateMarkup(lowerImageState, CustomizableImageState.DefaultDouble));
-            lblBackgroundImageValue.SetMarkup(GetStateMarkup(backgroundImageState, CustomizableImageState.DefaultDouble));
-            lblBackgroundColorValue.SetMarkup(GetStateMarkup(backgroundColorState, CustomizableImageState.DefaultDouble));
+            lblCentralImageValue.SetMarkup(GetStateMarkup(centralImageState, CustomizableImageState.Default));
+            lblLowerImageValue.SetMarkup(GetStateMarkup(lowerImageState, CustomizableImageState.Default));
+            lblBackgroundImageValue.SetMarkup(GetStateMarkup(backgroundImageState, CustomizableImageState.Default));
+            lblBackgroundColorValue.SetMarkup(GetStateMarkup(backgroundColorState, CustomizableImageState.Default));
             // Loaded before LocalizeEntry, which edits this same set; SaveSettings later
             // serialises the set back.
             welcomeMessageLocalization = LocalizationSet.FromJson(settings.CustomWelcomeMessageLocalizationString);

@@ -64,6 +64,15 @@ namespace Warehouse.Component
 
         private static bool IsUIThread => uiThreadId < 0 || uiThreadId == Thread.CurrentThread.ManagedThreadId;
 
+        /// <summary>Takes the child out of the container (a window, an alignment) and answers it; null when it has none.</summary>
+        public static Widget RemoveChild (this Bin bin)
+        {
+            Widget child = bin.Child;
+            if (child != null)
+                bin.Remove (child);
+            return child;
+        }
+
         #region Layouts
 
         /// <summary>
