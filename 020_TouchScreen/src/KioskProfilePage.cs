@@ -210,7 +210,7 @@ internal sealed partial class KioskProfilePage : EventBox
     _originalName = kioskProfile.Name;
 
     // Loading of GUI
-    ComponentHelper.LoadLocalGlade(this, this.GetType().Name, "glade-widget-root");
+    ComponentHelper.LoadLocalGlade(this, this.GetType().Name, nameof(tblKioskProfilePageRoot));
 
     this.Add(tblKioskProfilePageRoot);
 

@@ -52,7 +52,7 @@ namespace Warehouse.TouchScreen
         public WelcomeScreenSettingsDialog(KioskSettings settings, ScreenMode mode)
         {
             this.settings = settings;
-            ComponentHelper.LoadLocalGlade(this, "WelcomeScreenSettings", ".glade.");
+            ComponentHelper.LoadLocalGlade(this, "WelcomeScreenSettings");
             dlgWelcomeScreenSettings.Title = Translator.GetString("Kiosk settings");
             // Preview decoration only. Kiosk mode shows the clock picture and every other mode
             // shows the question picture. Neither picture is saved.
