@@ -13,6 +13,11 @@ partial class DatabaseSeeder
     static readonly Warehouse.TouchScreen.Entity[] AlternateEntities;
     /// <summary>The start of the key an entity's icon is kept under as an attachment (TouchScreenEntityButton looks such icons up).</summary>
     public const string AttachmentMarker = "attachment:";
+    /// <summary>
+    /// The type of the layout's entities whose icon files are kept with their item (IconSaveCustomizer): of
+    /// the entities DbCreated hands on (boxes, mini buttons, horizontal boxes), the one that is a button.
+    /// </summary>
+    protected const string AttachmentTypeCode = "MiniButton";
 
     public DatabaseSeeder()
     {

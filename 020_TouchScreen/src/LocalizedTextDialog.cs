@@ -17,7 +17,9 @@ internal sealed class LocalizedTextDialog : MessageEntry
 		ValidationRegex = @"\S";
 		ValidationErrorMessage = Translator.GetString("Text is required.");
 
-		localizationSet = new LocalizationSet(textsByLocale);
+		localizationSet = new LocalizationSet();
+		foreach (KeyValuePair<string, string> localized in textsByLocale)
+			localizationSet.SetText(nameof(Text), localized.Key, localized.Value);
 		SetTextLocalizations(localizationSet);
 	}
 
@@ -29,6 +31,6 @@ internal sealed class LocalizedTextDialog : MessageEntry
 	/// </summary>
 	public KeyValuePair<string, string>[] ToPairs()
 	{
-		return localizationSet.Select(le => new KeyValuePair<string, string>(le.Locale, le.Value)).ToArray();
+		return localizationSet.GetTexts(nameof(Text)).ToArray();
 	}
 }

@@ -16,5 +16,8 @@ internal static class TranslatableStrings
 	public const string Warning = "Warning: ";
 	public const string DeleteDetail = "Delete the line";
 	public const string NamesDuplicate = "The name \"{0}\" is given twice. Do you want to keep it?";
+	public const string CmdOrderForCustomer = "Order for a customer";
+	public const string CmdInsertCustomer = "Enter the customer's name:";
+	public const string ValidationCustomer = "The name may hold 1 to 40 letters without spaces.";
 
 }

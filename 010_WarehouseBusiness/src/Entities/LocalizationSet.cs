@@ -33,6 +33,12 @@ namespace Warehouse.Business.Entities
 			return texts.TryGetValue (property, out Dictionary<string, string> byLanguage) && byLanguage.TryGetValue (language, out string text) ? text : null;
 		}
 
+		/// <summary>The texts kept for the property, by language.</summary>
+		public IEnumerable<KeyValuePair<string, string>> GetTexts (string property)
+		{
+			return texts.TryGetValue (property, out Dictionary<string, string> byLanguage) ? byLanguage : Enumerable.Empty<KeyValuePair<string, string>> ();
+		}
+
 		/// <summary>Keeps the property's text in the language; an empty text drops it.</summary>
 		public void SetText (string property, string language, string text)
 		{

@@ -19,6 +19,12 @@ namespace Warehouse.Presentation.Dialogs
 			set { txtEntry.Text = value ?? string.Empty; }
 		}
 
+		/// <summary>Lets the text's translations be edited and kept in <paramref name="localizations"/> (FormHelper.LocalizeEntry).</summary>
+		public void SetTextLocalizations (Business.Entities.LocalizationSet localizations)
+		{
+			txtEntry.LocalizeEntry (() => Text, localizations);
+		}
+
 		public string ValidationRegex { get; set; }
 
 		public string ValidationErrorMessage { get; set; }
