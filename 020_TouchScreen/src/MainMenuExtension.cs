@@ -33,9 +33,9 @@ sealed class MainMenuExtension : IMenuLauncher {
 
         this.main = main;
 
-        // The sale item goes after "Executions" when that menu exists, otherwise after "Sales";
-        // the same anchor is passed to the restriction tree later.
-        var insertAfter = this.main.MainMenu.FindMenuItem("Executions", true) != null? "Executions" : "Sales";
+        // The sale item goes after "Executions" when that menu exists, otherwise after the
+        // Operations menu; the same anchor is passed to the restriction tree later.
+        var insertAfter = this.main.MainMenu.FindMenuItem("Executions", true) != null? "Executions" : "mnuOperations";
         this.main.MainMenu.InsertAfter(insertAfter, menuItem);
 
         menuItem = os.CreateMenuItem("NewMobileSale",
@@ -59,15 +59,15 @@ sealed class MainMenuExtension : IMenuLauncher {
         // as sender to CreateReport, which the ReportEntryNode registered under the same name ties
         // to a report type.
         var memMenu = os.CreateMenuItem("OpenCashDrawer", () => Translator.GetString("Open cash drawer")).SetToolbarImage("TouchScreenRun.png").OnActivated(OnActivated);
-        this.main.MainMenu.InsertAfter("Measures", memMenu, true);
+        this.main.MainMenu.InsertAfter("mnuRepLast", memMenu, true);
 
-        PresentationDomain.ReportsTree.InsertAfter("Measures",
+        PresentationDomain.ReportsTree.InsertAfter("mnuRepSalesByPointsOfSale",
             new ReportEntryNode(memMenu.Name, typeof(BusinessDateSalesByPersonsReport)));
 
         var memMenu2 = os.CreateMenuItem("OpenDisplayReceipt", () => Translator.GetString("Open display receipt")).SetToolbarImage("TouchScreenRun.png").OnActivated(OnActivated);
-        this.main.MainMenu.InsertAfter("Bills of Materials", memMenu2, true);
+        this.main.MainMenu.InsertAfter("mnuRepLast", memMenu2, true);
 
-        PresentationDomain.ReportsTree.InsertAfter("Bills of Materials",
+        PresentationDomain.ReportsTree.InsertAfter("mnuRepSalesByPointsOfSale",
             new ReportEntryNode(memMenu2.Name, typeof(OrderReportQuery)));
 
         TouchScreenConfiguration.AddRestrictionNodes(insertAfter);
@@ -122,7 +122,7 @@ sealed class MainMenuExtension : IMenuLauncher {
             return;
         }
 
-        var measuresMenuItem = main.MainMenu.FindMenuItem("Measures", true);
+        var measuresMenuItem = main.MainMenu.FindMenuItem("mnuReports", true);
 
         // The start is one before the first "Ordinal_" item, taking in the separator ahead of the
         // reports; without reports it falls back to just after "OpenCashDrawer".
@@ -140,7 +140,7 @@ sealed class MainMenuExtension : IMenuLauncher {
             }
         }
 
-        var measures = BusinessDomain.RestrictionTree.FindNode("Measures");
+        var measures = BusinessDomain.RestrictionTree.FindNode("mnuReports");
 
         var firstRestrictionIndex = measures.Children.IndexOf(x => x.Name.StartsWith("Ordinal_"));
         // The restriction tree has no separators, so here the first "Ordinal_" node itself is the

@@ -4,6 +4,7 @@ using System.Reflection;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Presentation;
+using Warehouse.Presentation.OS;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -45,10 +46,28 @@ namespace Warehouse.Tests
 				Assert.True (sale >= 0);
 				Assert.Equal (sale + 1, names.IndexOf ("NewMobileSale"));
 				Assert.Equal (sale + 2, names.IndexOf ("PriceChecker"));
+				Assert.Equal (names.IndexOf ("mnuOperations") + 1, sale);
+				// its reports stand in the Reports menu: the sales by business date and guests ask for their filters, then read the touch screen's settings, whose names are hidden
+				MenuItemBase reports = main.MainMenu.FindMenuItem ("mnuReports", true);
+				RegisteredDialogsTests.WhenShown ("dlgReportFilter", dialog => RegisteredDialogsTests.Descendants (dialog).OfType<Button> ().Single (b => b.Name == "btnOK").Click ());
+				Exception report = Assert.ThrowsAny<Exception> (() => PresentationDomain.CreateReport (reports.SubItems.FindMenuItem ("OpenCashDrawer", false)));
+				Assert.Contains ("at BusinessDateSalesByPersonsReport.ExecuteReport", report.StackTrace);
+				Assert.Contains ("at TouchScreenConfig.get_Addin", report.StackTrace);
+				// at a database connection the start-up launcher adds the custom end-of-day reports' New... to it, restricted as the logged user is
+				BusinessDomain.LoggedInUser = Warehouse.Business.Entities.User.GetById (1);
+				var night = new Warehouse.TouchScreen.CustomEndOfDayReport { Name = "Night" };
+				night.CommitChanges ();
+				warehouse.GetType ("MainMenuExtension").GetMethod ("RebuildReportMenus").Invoke (null, null);
+				Assert.NotNull (reports.SubItems.FindMenuItem ("newCustomMeasure", false));
+				Assert.NotNull (reports.SubItems.FindMenuItem (Warehouse.TouchScreen.CustomEndOfDayReport.GetRestrictionName (night.Id), false));
+				// New... opens the chooser of the custom end-of-day reports
+				using (var chooser = (Warehouse.Presentation.Dialogs.DialogBase) Activator.CreateInstance (warehouse.GetType ("CustomEndOfDayReportChooser")))
+					Assert.Equal (1, RegisteredDialogsTests.Descendants (chooser.DialogControl).OfType<Warehouse.Component.ListView.ListView> ().Single ().Model.Count);
 				// Mobile Sale's kiosk start page loads its layout by a hidden name
 				Exception kiosk = Assert.ThrowsAny<Exception> (() => Activator.CreateInstance (warehouse.GetType ("KioskStartPage"), true));
 				Assert.Contains ("at KioskStartPage.LocalInitialize", (kiosk.InnerException ?? kiosk).StackTrace);
 			} finally {
+				BusinessDomain.LoggedInUser = null;
 				SetMainForm (null);
 				main.Window.Destroy ();
 			}
