@@ -97,7 +97,8 @@ namespace Warehouse.Business
 
 		public static event EventHandler<Operations.MessageEventArgs> ErrorMessageReceived;
 
-		public static DateTime Now => DateTime.Now;
+		/// <summary>The time now, or the time a <see cref="DateTimeContext"/> of this thread sets.</summary>
+		public static DateTime Now => DateTimeContext.Current?.GetTimeNow?.Invoke () ?? DateTime.Now;
 
 		public static DateTime Today => DateTime.Today;
 
