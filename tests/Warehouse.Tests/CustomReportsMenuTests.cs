@@ -18,7 +18,7 @@ namespace Warehouse.Tests
             Application.Init ();
         }
 
-        static void SetMainForm (FrmMain main)
+        internal static void SetMainForm (FrmMain main)
         {
             typeof (PresentationDomain).GetProperty ("MainForm").GetSetMethod (true).Invoke (null, new object [] { main });
         }

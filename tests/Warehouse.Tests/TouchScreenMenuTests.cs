@@ -23,18 +23,13 @@ namespace Warehouse.Tests
 			Application.Init ();
 		}
 
-		static void SetMainForm (FrmMain main)
-		{
-			typeof (PresentationDomain).GetProperty ("MainForm").GetSetMethod (true).Invoke (null, new object [] { main });
-		}
-
 		// the launcher puts Touch Screen Sale, Mobile Sale and Price Checker in the menu, in that order, and then stops at its restriction names' hidden strings
 		[Fact]
 		public void TheLauncherAddsTheTouchSaleMobileSaleAndPriceCheckerItems ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("touch-screen-menu");
 			var main = new FrmMain ();
-			SetMainForm (main);
+			CustomReportsMenuTests.SetMainForm (main);
 			try {
 				IMenuLauncher launcher = Mono.Addins.AddinManager.GetExtensionObjects<IMenuLauncher> ("/Warehouse/Presentation/Menu").Single (l => l.GetType ().Name == "MainMenuExtension");
 
@@ -68,7 +63,7 @@ namespace Warehouse.Tests
 				Assert.Contains ("at KioskStartPage.LocalInitialize", (kiosk.InnerException ?? kiosk).StackTrace);
 			} finally {
 				BusinessDomain.LoggedInUser = null;
-				SetMainForm (null);
+				CustomReportsMenuTests.SetMainForm (null);
 				main.Window.Destroy ();
 			}
 		}
