@@ -85,6 +85,18 @@ namespace Warehouse.Business
 		/// <summary>Raised when the database and the add-ins were let go.</summary>
 		public static event EventHandler Deinitialized;
 
+		/// <summary>
+		/// What a price rule or an operation's check has to tell the user, and a price rule's request
+		/// for a user with more rights: the presentation shows them in its dialogs
+		/// (PresentationDomain.AttachPriceRuleHandlers/AttachErrorMessageHandlers), and a screen of
+		/// its own (the kiosk) takes them over while it is open.
+		/// </summary>
+		public static event EventHandler<Operations.MessageEventArgs> PriceRuleMessageReceived;
+
+		public static event EventHandler<RequestForImpersonationEventArgs> PriceRuleRequestForImpersonation;
+
+		public static event EventHandler<Operations.MessageEventArgs> ErrorMessageReceived;
+
 		/// <summary>The time now, or the time a <see cref="DateTimeContext"/> of this thread sets.</summary>
 		public static DateTime Now => DateTimeContext.Current?.GetTimeNow?.Invoke () ?? DateTime.Now;
 
