@@ -93,6 +93,10 @@ namespace Warehouse.Business.Devices
         UseDefaultPrinter,
         PrinterName,
         UseCustomPaperWidth,
+        /// <summary>The online fiscal device's certificate (its thumbprint) and the serials of its maker and of the tax service provider (TanzaniaVfdDriver).</summary>
+        DeviceSerial,
+        ManufacturerPSSerial,
+        ProviderPSSerial,
         /// <summary>The handshake setting under the name the write-only serial printer (SerialPortDriver4) reads it by.</summary>
         CharLength = Handshake
     }

@@ -92,6 +92,11 @@ namespace Warehouse.Business.Devices
         {
         }
 
+        /// <summary>Removes what the driver keeps for a device that is deleted.</summary>
+        public virtual void Delete (ConnectParametersCollection parameters)
+        {
+        }
+
         /// <summary>
         /// Texts go to the device in this code page; a code page the system does not know leaves
         /// the encoding as it was.

@@ -37,6 +37,12 @@ namespace Warehouse.Business.Devices
             Error = error;
         }
 
+        /// <summary>A device failed with one error of the severity.</summary>
+        public HardwareErrorException (string error, HardwareErrorSeverity severity, Exception innerException)
+            : this (new ErrorState (error, severity), innerException)
+        {
+        }
+
         /// <summary>A device refused the command with the code <paramref name="command"/>.</summary>
         public HardwareErrorException (ErrorState error, byte command)
             : this (error)

@@ -112,8 +112,16 @@ namespace Warehouse.Business.Entities
 			return GetAll ().FirstOrDefault (d => d.IsActive && (d.Purpose & DevicePurpose.SalesDataController) != 0);
 		}
 
+		/// <summary>Deletes the device; its driver first removes what it keeps for it.</summary>
 		public static void Delete (long id)
 		{
+			Device device = GetById (id);
+			try {
+				if (device?.DriverInfo != null && Activator.CreateInstance (device.DriverInfo.DriverType, true) is DriverBase driver)
+					driver.Delete (device.GetParameters ());
+			} catch (Exception ex) {
+				ErrorHandling.LogException (ex, null, Warehouse.Data.ErrorSeverity.Warning);
+			}
 			instance.DeleteEntity (id);
 		}
 

@@ -136,6 +136,9 @@ namespace Warehouse.Hardware.Drivers
 
         public virtual void OperatorsReport () => throw new NotSupportedException ();
 
+        /// <summary>Prints again the daily report of the given day.</summary>
+        public virtual void ReprintZReport (DateTime date) => throw new NotSupportedException ();
+
         public virtual void PrintBarcode (BarcodeType type, string code, bool printCode) => throw new NotSupportedException ();
 
         public virtual void OpenCashDrawer () => throw new NotSupportedException ();
