@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
 using Warehouse.Business.Entities;
+using Warehouse.Business.EventLog;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Data.DataBinding;
@@ -68,9 +69,10 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
     }
     private string SelectUrl(string productionUrl, string testUrl)
     {
-        if (!BusinessDomain.TanzaniaVFDTestMode)
-            return productionUrl;
-        return testUrl;
+        string url = BusinessDomain.TanzaniaVFDTestMode ? testUrl : productionUrl;
+        // the TanzaniaVFDServiceUrl setting, where set, points the calls at another host
+        string serviceUrl = BusinessDomain.AppConfiguration.TanzaniaVFDServiceUrl;
+        return string.IsNullOrEmpty(serviceUrl) ? url : serviceUrl.TrimEnd('/') + new Uri(url).AbsolutePath;
     }
 
     public override SerializableDictionary<string, object> GetAttributes()
@@ -206,7 +208,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
         }
 
         var totalSaleAmount = payments.Sum(payment => payment.Quantity);
-        ECRReceipt.OnCashReceiptCreated(sale, null, ECRReceiptType.FiscalReceipt, null, totalSaleAmount);
+        ECRReceipt.OnCashReceiptCreated(sale, eCRReceipt, ECRReceiptType.FiscalReceipt, null, totalSaleAmount);
 
         var partner = Partner.Cache.GetById(sale.PartnerId);
         var partnerDocumentProperty = ((partner != null) ? partner.Properties.OfType<PartnerDocumentProperty>().FirstOrDefault() : null);
@@ -246,7 +248,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
             customerId = string.Empty;
         }
 
-        sale.Signature = new OperationSignature
+        sale.Signature = new SaleSignature
         {
             ReceiptId = eCRReceipt.ReceiptId,
             ZReportId = counters.CurrentZReportNumber,
@@ -355,7 +357,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
                     if (sale != null)
                     {
                         sale.Receipt = receipt;
-                        sale.Payments.AddRange(Payment.GetForOperation(sale, PaymentMode.NonCashless));
+                        sale.Payments.AddRange(Warehouse.Business.Entities.Payment.GetForOperation(sale, PaymentMode.NonCashless));
                     }
                     return sale;
                 }).Where(sale => sale != null).ToList();
@@ -651,7 +653,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
             if (sale != null)
             {
                 sale.Receipt = receipt;
-                sale.Payments.AddRange(Payment.GetForOperation(sale, PaymentMode.NonCashless));
+                sale.Payments.AddRange(Warehouse.Business.Entities.Payment.GetForOperation(sale, PaymentMode.NonCashless));
             }
             return sale;
         }).Where(sale => sale != null).ToList();
@@ -677,7 +679,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
         if (zReport == null)
         {
             throw new HardwareErrorException(
-                    new ErrorState("ErrorCountersNotReadFromDevice", HardwareErrorSeverity.Critical).SetError("PreviousZReportDoesNotExist"), null);
+                    new ErrorState("ErrorCountersNotReadFromDevice", HardwareErrorSeverity.Critical) { Errors = { "PreviousZReportDoesNotExist" } }, null);
         }
         BusinessDomain.DeviceManager.TryReceiptPrinterCommand(
                    delegate (HardwareErrorResponse hr)
@@ -873,7 +875,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
                     // The entries are sorted by message, which starts with the Z number, so older
                     // reports are confirmed before newer ones.
                     foreach (InternalLogEntry current in InternalLogEntry.GetAll(
-                                 "Z report #" + this.registration.Serial + "/", null).OrderBy(entry => entry.Message))
+                                 "Z report #" + this.registration.Serial + "/").OrderBy(entry => entry.Message))
                     {
                         // The log message has the form "Z report
                         // #serial/zNumber/certSerial/signedXml". The pattern skips the first two
@@ -1022,7 +1024,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
         }
         if (vatGroupsCreated)
         {
-            BusinessDomain.OnErrorMessage(new MessageEventArgs(() => Translator.GetString("TaxGroupsCreated"), ErrorSeverity.Information));
+            BusinessDomain.OnErrorMessage(new MessageEventArgs(Translator.GetString("TaxGroupsCreated"), ErrorSeverity.Information));
         }
     }
 
@@ -1232,7 +1234,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
 
         if (sale.Payments.Count == 0)
         {
-            sale.Payments.AddRange(Payment.GetForOperation(sale, PaymentMode.NonCashless));
+            sale.Payments.AddRange(Warehouse.Business.Entities.Payment.GetForOperation(sale, PaymentMode.NonCashless));
         }
 
         double vatOutTotal = 0.0;
@@ -1244,13 +1246,13 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
         foreach (SaleDetail saleDetail in sale.Details)
         {
             string vatCode;
-            switch (saleDetail.VatGroupCode)
+            switch (saleDetail.VatGroup?.Code)
             {
                 case "B":
                 case "C":
                 case "D":
                 case "PT-Exempt":
-                    vatCode = saleDetail.VatGroupCode;
+                    vatCode = saleDetail.VatGroup?.Code;
                     break;
 
                 case "ПТ": // backward compatible support for ПТ.
@@ -1264,7 +1266,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
 
             {
                 // calc VAT
-                var amount = saleDetail.VatOut * saleDetail.Quantity;
+                var amount = saleDetail.VATOut * saleDetail.Quantity;
                 if (totalDiscVatByVatCode.ContainsKey(vatCode))
                 {
                     totalDiscVatByVatCode[vatCode] += amount;
@@ -1299,7 +1301,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
         // If the total is zero, the rate is forced to 0. This avoids a division by zero, and every
         // group then keeps its undiscounted amount.
         var discountRate = Number.IsZero(sale.VAT) ? 0 : (sale.VAT - vatOutTotal) / sale.VAT;
-        var priceWithoutVATDiscountRate = Number.IsZero(sale.TotalWithoutVAT) ? 0 : (sale.TotalWithoutVAT - priceOutTotal) / sale.TotalWithoutVAT;
+        var priceWithoutVATDiscountRate = Number.IsZero(sale.Total) ? 0 : (sale.Total - priceOutTotal) / sale.Total;
 
         // distribute the discount over the VAT groups.
         foreach (var catAmount in totalDiscVatByVatCode)
@@ -1342,7 +1344,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
                 Item item = detail.Item ?? (detail.Item = Item.Cache.GetById(detail.ItemId));
 
                 string taxCode;
-                switch (detail.VatGroupCode)
+                switch (detail.VatGroup?.Code)
                 {
                     case "B":
                         taxCode = "2";
@@ -1371,7 +1373,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
             })),
             new XElement("Summary", new object[]
             {
-                new XElement("TotalTaxExcl", sale.TotalWithoutVAT.ToString("F2", numberFormat)),
+                new XElement("TotalTaxExcl", sale.Total.ToString("F2", numberFormat)),
                 new XElement("TotalTaxIncl", sale.TotalPlusVAT.ToString("F2", numberFormat)),
                 new XElement("Discount", Currency.Round(sale.Details.Sum(detail => detail.GetWithVAT(detail.DiscountValue, false)), PriceType.Purchase).ToString("F2", numberFormat))
             }),
@@ -1788,7 +1790,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
 
         var testModeLabel = BusinessDomain.TanzaniaVFDTestMode ? "TEST" : string.Empty;
 
-        BusinessDomain.OnErrorMessage(new MessageEventArgs(() => string.Format(
+        BusinessDomain.OnErrorMessage(new MessageEventArgs(string.Format(
             "Device status = {0}\r\nLast Z report = {1}\r\nCount of approved receipts = {2}\r\nCount of completed receipts = {3}\r\nX-Cisp-Session:  = {4}\r\nServer:   {5}",
             conn,
             counters?.LastZReportSent?.ToString("yyyy-MM-dd HH:mm:ss"),

@@ -14,6 +14,12 @@ public class FieldTranslationCollection
 
     public string GetFieldAlias(DbField field) => field.ToString();
 
+    /// <summary>Whether a field's other column (the one that holds prices with VAT) is read; the providers name one column per field.</summary>
+    public bool UseAltNames { get; set; }
+
+    /// <summary>The column a field is read from, as SQL text names it.</summary>
+    public string GetFieldFullName(DbField field) => GetFieldName(field);
+
     /// <summary>The field whose alias the result column has, or null.</summary>
     public DbField GetFieldByAlias(string alias) =>
         (Enum.TryParse(alias, false, out DataField field) || Enum.TryParse(alias, true, out field)) && Enum.IsDefined(typeof(DataField), field) ? field : null;

@@ -2292,7 +2292,8 @@ CREATE TABLE ecrreceipts (
   ECRReceiptID VARCHAR(255) NOT NULL DEFAULT '',
   Description VARCHAR(255) NOT NULL DEFAULT '',
   OperationId BIGINT NOT NULL DEFAULT 0,
-  ReceiptType INT NOT NULL DEFAULT 0
+  ReceiptType INT NOT NULL DEFAULT 0,
+  ECRFMemoryID VARCHAR(255) NOT NULL DEFAULT ''
 );
 
 -- The workstations: the computers the program runs on, by name.

@@ -451,6 +451,21 @@ namespace Warehouse.Business
 		/// <summary>The devices the operations are finished on.</summary>
 		public static DeviceManager DeviceManager { get; } = new DeviceManager ();
 
+		/// <summary>Whether the Tanzanian online fiscal device works with the tax service's test hosts (the setting of that name).</summary>
+		public static bool TanzaniaVFDTestMode => AppConfiguration?.TanzaniaVFDTestMode ?? false;
+
+		/// <summary>Raised with a message a device or a background job has for the user.</summary>
+		public static event EventHandler<Operations.MessageEventArgs> ErrorMessage;
+
+		/// <summary>Hands a message for the user to the ErrorMessage handlers; with none, it goes to the error log.</summary>
+		public static void OnErrorMessage (Operations.MessageEventArgs args)
+		{
+			if (ErrorMessage != null)
+				ErrorMessage (null, args);
+			else
+				ErrorHandling.LogError (args.Message, args.ErrorSeverity);
+		}
+
 		/// <summary>The date in the given format; the short date of the interface language when there is none.</summary>
 		public static string GetFormattedDate (DateTime date, string format)
 		{

@@ -379,6 +379,14 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false")]
 		public bool VerboseErrorLogging { get; set; }
 
+		/// <summary>Whether the Tanzanian online fiscal device (TanzaniaVfdDriver) works with the tax service's test hosts.</summary>
+		[ConfigurationMember ("false")]
+		public bool TanzaniaVFDTestMode { get; set; }
+
+		/// <summary>The address (scheme, host and port) that the Tanzanian online fiscal device's calls go to in place of the service's own host; empty for the service's.</summary>
+		[ConfigurationMember ("")]
+		public string TanzaniaVFDServiceUrl { get; set; }
+
 		/// <summary>The address of the revenue service's waybill web service.</summary>
 		[ConfigurationMember ("https://services.rs.ge/WayBillService/WayBillService.asmx")]
 		public string RsGeServiceUrl { get; set; }

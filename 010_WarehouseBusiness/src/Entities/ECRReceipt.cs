@@ -64,6 +64,19 @@ namespace Warehouse.Business.Entities
 		[DbColumn ("ReceiptType")]
 		public ECRReceiptType ReceiptType { get; set; }
 
+		/// <summary>The fiscal memory the receipt is in; an online fiscal device keeps there where the receipt is on its way to the tax service.</summary>
+		[DbColumn ("ECRFMemoryID")]
+		public string ECRFMemoryID { get; set; } = string.Empty;
+
+		/// <summary>The kind of operation the receipt was printed for.</summary>
+		public OperationType OperationType => Enum.TryParse (OperTypeName, out OperationType type) ? type : OperationType.Any;
+
+		/// <summary>Stores the receipt's changes.</summary>
+		public void CommitChanges ()
+		{
+			BusinessDomain.DataAccessProvider.SaveECRReceipt (this);
+		}
+
 		/// <summary>The receipts printed for the operation, in the order they were stored.</summary>
 		public static List<ECRReceipt> GetForOperation (Operations.Operation operation)
 		{
@@ -71,7 +84,7 @@ namespace Warehouse.Business.Entities
 		}
 
 		/// <summary>
-		/// The receipts of the kind, printed on the device of that serial by that operator, with
+		/// The receipts of the kind, printed on the device of that serial into that fiscal memory, with
 		/// that verification code, from one day to another (both whole days included; a null
 		/// matches any), in the order they were stored; at most <paramref name="count"/> of them.
 		/// </summary>
@@ -83,7 +96,7 @@ namespace Warehouse.Business.Entities
 		}
 
 		/// <summary>
-		/// Keeps a receipt printed for the operation: the one given, else a new one, is stored for the
+		/// Keeps a receipt printed for the operation: the one given (stored again where it was), else a new one, is stored for the
 		/// operation with its kind, the register that printed it and its total (the operation's when
 		/// none is given), and the operation carries it from then on.
 		/// </summary>
@@ -97,7 +110,7 @@ namespace Warehouse.Business.Entities
 			receipt.Total = total ?? operation.TotalPlusVAT;
 			receipt.UserName = BusinessDomain.LoggedUser?.Name ?? string.Empty;
 			receipt.UserRealTime = BusinessDomain.Now;
-			BusinessDomain.DataAccessProvider.AddECRReceipt (receipt);
+			BusinessDomain.DataAccessProvider.SaveECRReceipt (receipt);
 			if (operation is Operations.IReceiptOperation receiptOperation)
 				receiptOperation.Receipt = receipt;
 		}

@@ -18,6 +18,10 @@ namespace Warehouse.Business.Entities
 			ResidentPermit,
 			/// <summary>The identity card under the name the fiscal printers' customer data give it.</summary>
 			ID = IdentityCard,
+			/// <summary>A foreigner's identity document.</summary>
+			AlienID,
+			/// <summary>A foreign company's registration number.</summary>
+			BulstatForeign,
 			Other
 		}
 

@@ -33,7 +33,9 @@ namespace Warehouse.Business.Entities
 		MoneyAudit = Paid,
 		/// <summary>Money paid in or out of the cash book by hand (the cash book's payments).</summary>
 		AdHoc = Paid,
-		Regular = Paid
+		Regular = Paid,
+		/// <summary>Money paid, of any payment type, as an online fiscal device reports it.</summary>
+		NonCashless = Paid
 	}
 
 	/// <summary>

@@ -54,6 +54,14 @@ namespace Warehouse.Business.Entities
 			return typeof (Warehouse.Data.FiscalPrinterTaxGroup).GetFields (System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).First (f => (Warehouse.Data.FiscalPrinterTaxGroup) f.GetValue (null) == taxGroup).Name;
 		}
 
+		/// <summary>The fiscal printer's tax group a VAT code stands for (<see cref="GetVATCode"/> read back); an exempt code gives Exempt, one of no group Unknown.</summary>
+		public static Warehouse.Data.FiscalPrinterTaxGroup GetVATCodeValue (string code)
+		{
+			if (Enum.TryParse (code, true, out Warehouse.Data.FiscalPrinterTaxGroup taxGroup))
+				return taxGroup;
+			return code != null && code.IndexOf ("Exempt", StringComparison.OrdinalIgnoreCase) >= 0 ? Warehouse.Data.FiscalPrinterTaxGroup.Exempt : Warehouse.Data.FiscalPrinterTaxGroup.Unknown;
+		}
+
 		/// <summary>The VAT codes by the fiscal printers' tax groups (<see cref="GetVATCode"/>).</summary>
 		public static Dictionary<Warehouse.Data.FiscalPrinterTaxGroup, string> VatCodes { get; } = Enum.GetValues (typeof (Warehouse.Data.FiscalPrinterTaxGroup)).Cast<Warehouse.Data.FiscalPrinterTaxGroup> ().Distinct ().ToDictionary (g => g, GetVATCode);
 

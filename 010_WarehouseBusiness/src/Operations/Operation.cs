@@ -345,6 +345,12 @@ namespace Warehouse.Business.Operations
 			return names.Count == 0 ? "NULL" : string.Join (", ", names);
 		}
 
+		/// <summary>The next number of a fiscal receipt on the online fiscal device of that serial: one past the highest it gave.</summary>
+		public static long CreateNewFiscalSaleId (string deviceSerial)
+		{
+			return ECRReceipt.Get (null, null, deviceSerial, null, null, null, null).Select (r => r.ReceiptId).DefaultIfEmpty (0).Max () + 1;
+		}
+
 		/// <summary>The type, user and location of each pending operation.</summary>
 		public static List<ObjectsContainer<OperationType, long, long>> GetAllPending ()
 		{

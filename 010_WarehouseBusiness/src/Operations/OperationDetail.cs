@@ -529,6 +529,16 @@ namespace Warehouse.Business.Operations
 
 		public double PriceOutPlusVAT => PriceOut + VATOut;
 
+		/// <summary>The sale price with VAT before the line's discount.</summary>
+		public double OriginalPriceOutPlusVAT => Currency.Round (OriginalPriceOut * (1 + VatRate / 100), PriceType.Sale);
+
+		/// <summary>An amount of the line with the line's VAT added, rounded as the line's totals where <paramref name="round"/>.</summary>
+		public double GetWithVAT (double value, bool round)
+		{
+			double withVAT = value * (1 + VatRate / 100);
+			return round ? Currency.Round (withVAT, TotalsPriceType) : withVAT;
+		}
+
 		// The prices are kept without VAT: the names under which the accounting exports read them.
 		public double PriceOutWithoutVAT => PriceOut;
 		public double PriceInWithoutVAT => PriceIn;

@@ -123,6 +123,19 @@ namespace Warehouse.Business.Operations
 			operationType = OperationType.Sale;
 		}
 
+		/// <summary>Takes the change out of the payments: what is paid over the total comes off the last payments made, so they add up to the total.</summary>
+		public void SubtractChange ()
+		{
+			double change = Payments.Where (p => p.Mode == PaymentMode.Paid).Sum (p => p.Quantity) - TotalPlusVAT;
+			foreach (Payment payment in Payments.Where (p => p.Mode == PaymentMode.Paid).Reverse ().ToList ()) {
+				if (change <= 0)
+					break;
+				double taken = Math.Min (change, payment.Quantity);
+				payment.Quantity -= taken;
+				change -= taken;
+			}
+		}
+
 		/// <summary>What the fiscal device signed the sale's receipt with, when it gave a signature.</summary>
 		public SaleSignature Signature { get; set; }
 

@@ -10,8 +10,8 @@ public abstract partial class DataProvider
         GetEntities<T>("ecrreceipts", "UserRealTime >= @from AND UserRealTime <= @to", "UserRealTime DESC, ID DESC",
             new DbParam("from", from), new DbParam("to", to));
 
-    /// <summary>Stores a receipt printed; it gets its Id.</summary>
-    public void AddECRReceipt(object receipt) => InsertEntity("ecrreceipts", receipt);
+    /// <summary>Stores a receipt printed (a new one gets its Id) or its changes.</summary>
+    public void SaveECRReceipt(object receipt) => SaveEntity("ecrreceipts", receipt);
 
     /// <summary>
     /// The receipts of the type, register, operator and verification code given, printed from one
@@ -22,11 +22,11 @@ public abstract partial class DataProvider
         return GetEntities<T>("ecrreceipts", "OperationId = @operation", "ID", new DbParam("operation", operationId)).ToList();
     }
 
-    public List<T> GetECRReceipts<T>(int? receiptType, string ecrId, string userName, string receiptCode, DateTime? from, DateTime? to)
+    public List<T> GetECRReceipts<T>(int? receiptType, string ecrId, string fiscalMemoryId, string receiptCode, DateTime? from, DateTime? to)
     {
         var filters = new List<string>();
         var parameters = new List<DbParam>();
-        foreach (var (column, value) in new (string, object)[] { ("ReceiptType", receiptType), ("ECRID", ecrId), ("UserName", userName), ("ECRReceiptID", receiptCode) })
+        foreach (var (column, value) in new (string, object)[] { ("ReceiptType", receiptType), ("ECRID", ecrId), ("ECRFMemoryID", fiscalMemoryId), ("ECRReceiptID", receiptCode) })
             if (value != null) {
                 filters.Add($"{column} = @{column}");
                 parameters.Add(new DbParam(column, value));

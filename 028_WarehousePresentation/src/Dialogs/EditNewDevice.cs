@@ -42,7 +42,10 @@ namespace Warehouse.Presentation.Dialogs
 			{ ConnectParameters.ExternalDisplayType, () => Translator.GetString ("External display type:") },
 			{ ConnectParameters.ItemTextCharsPerLine, () => Translator.GetString ("Characters in a line of the item's text:") },
 			{ ConnectParameters.ItemTextLines, () => Translator.GetString ("Text font:") },
-			{ ConnectParameters.EncodingCodePage, () => Translator.GetString ("Code page:") }
+			{ ConnectParameters.EncodingCodePage, () => Translator.GetString ("Code page:") },
+			{ ConnectParameters.DeviceSerial, () => Translator.GetString ("Certificate thumbprint:") },
+			{ ConnectParameters.ManufacturerPSSerial, () => Translator.GetString ("Manufacturer serial:") },
+			{ ConnectParameters.ProviderPSSerial, () => Translator.GetString ("Provider serial:") }
 		};
 
 		readonly Device device;
@@ -122,6 +125,9 @@ namespace Warehouse.Presentation.Dialogs
 				shown.Add (ConnectParameters.Password);
 			if (Attribute (driver, "InternalEncoding") is true)
 				shown.Add (ConnectParameters.EncodingCodePage);
+			// an online fiscal device of a tax service provider is known by its certificate and serials
+			if (Attribute (driver, "$Driver.ProviderSerial") != null)
+				shown.AddRange (new [] { ConnectParameters.DeviceSerial, ConnectParameters.ManufacturerPSSerial, ConnectParameters.ProviderPSSerial });
 			foreach (string name in Enum.GetNames (typeof (ConnectParameters)))
 				if (driver.Attributes.TryGetValue ("ConnParam" + name + "DefVal", out object declaredValue) ||
 					Attribute (driver, "ConnParam" + name + "Visible") is true && driver.Attributes.TryGetValue ("ConnParam" + name, out declaredValue))

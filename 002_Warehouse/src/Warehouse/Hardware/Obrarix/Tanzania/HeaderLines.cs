@@ -56,6 +56,14 @@ namespace Warehouse.Hardware.Obrarix.Tanzania
         }
 
 
+        /// <summary>Keeps the header lines for the registration's device.</summary>
+        public void CommitChanges(RegistrationResponse registration)
+        {
+            CustomConfig config = CustomConfig.GetOrNew(CONFIG_CATEGORY, string.Empty, registration.Serial, HEADER_LINES_CONFIG_KEY, null, null, "JSON");
+            if (config.SetJsonData(this))
+                config.CommitChanges();
+        }
+
         public static void Delete(RegistrationResponse registration)
         {
             // Removes every header-line entry stored under this device serial.

@@ -407,10 +407,25 @@ namespace Warehouse.Hardware.Obrarix.Tanzania
             return Load(confXml);
         }
 
-        /// <summary>The registration that the stored registration answer (its XML) holds.</summary>
+        /// <summary>
+        /// The registration kept under the key (a device's certificate thumbprint, see
+        /// <see cref="CommitChanges"/>); else the one that the text, a stored registration answer
+        /// (its XML), holds; null when it is neither.
+        /// </summary>
         public static RegistrationResponse Load(string registrationXml)
         {
-            return Parse(registrationXml);
+            CustomConfig stored = CustomConfig.Get(CONFIG_CATEGORY, string.Empty, registrationXml, DATAOBJECT_KEY).FirstOrDefault();
+            if (stored != null)
+                return stored.GetJsonData<RegistrationResponse>();
+            return registrationXml.TrimStart().StartsWith("<") ? Parse(registrationXml) : null;
+        }
+
+        /// <summary>Keeps the registration under the key (a device's certificate thumbprint).</summary>
+        public void CommitChanges(string certThumbprint)
+        {
+            CustomConfig config = CustomConfig.GetOrNew(CONFIG_CATEGORY, string.Empty, certThumbprint, DATAOBJECT_KEY, null, null, "JSON");
+            if (config.SetJsonData(this))
+                config.CommitChanges();
         }
 
         public void Delete(string certThumbprint)
