@@ -85,7 +85,8 @@ namespace Warehouse.Business
 		/// <summary>Raised when the database and the add-ins were let go.</summary>
 		public static event EventHandler Deinitialized;
 
-		public static DateTime Now => DateTime.Now;
+		/// <summary>The time now, or the time a <see cref="DateTimeContext"/> of this thread sets.</summary>
+		public static DateTime Now => DateTimeContext.Current?.GetTimeNow?.Invoke () ?? DateTime.Now;
 
 		public static DateTime Today => DateTime.Today;
 
@@ -494,6 +495,14 @@ namespace Warehouse.Business
 		public static void OnDocumentAdded (Documents.InvoiceBase document, Operations.Operation operation)
 		{
 			DocumentAdded?.Invoke (document, operation);
+		}
+
+		/// <summary>Raised when an operation is made from another (a transformation), with the operation it started from and the new one.</summary>
+		public static event Action<Operations.Transformation, Operations.Operation, Operations.Operation> TransformationAdded;
+
+		public static void OnTransformationAdded (Operations.Transformation transformation, Operations.Operation rootOperation, Operations.Operation newOperation)
+		{
+			TransformationAdded?.Invoke (transformation, rootOperation, newOperation);
 		}
 
 		/// <summary>Hands the edit of an operation to the site that manages it: true when it was taken and nothing is saved here.</summary>
