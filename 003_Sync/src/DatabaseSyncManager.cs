@@ -243,8 +243,6 @@ internal static class DatabaseSyncManager
                         }
                         _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678051248), mainDataProvider.PartnerImageDefaultFields, keyColumn, null, typeof(PartnerImage), modifiedColumn);
                         _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678051112), mainDataProvider.PartnerPropertyDefaultFields, keyColumn, null, typeof(PartnerProperty), modifiedColumn);
-                        _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678096020), mainDataProvider.UserLevelDefaultFields, keyColumn, null, typeof(UserLevel), null);
-                        _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678051069), mainDataProvider.UsersGroupDefaultFields, keyColumn, null, typeof(UsersGroup), null);
                         _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678050985), mainDataProvider.UserDefaultFields, keyColumn, null, typeof(User), null);
                         if (_SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678050939), mainDataProvider.UsersTagDefaultFields, keyColumn, null, typeof(UsersTag), null))
                         {
@@ -252,22 +250,12 @@ internal static class DatabaseSyncManager
                             _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678050881), StringResources.GetString(-1678095668), keyColumn, null, null, null);
                         }
                         _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678051055), mainDataProvider.UserImageDefaultFields, keyColumn, null, typeof(UserImage), modifiedColumn);
-                        _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678050879), mainDataProvider.UserPropertyDefaultFields, keyColumn, null, typeof(UserProperty), modifiedColumn);
-                        _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678050656), mainDataProvider.UsersRestrictionDefaultFields, keyColumn, null, typeof(UserRestriction), null);
                         _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678096067), mainDataProvider.CurrencyDefaultFields, keyColumn, null, typeof(Currency), null);
-                        if (_SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678051211), mainDataProvider.VATGroupDefaultFields, keyColumn, null, typeof(VATGroup), null))
-                        {
-                            _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678096084), mainDataProvider.VATGroupParentDefaultFields, keyColumn, null, (Type)null, null);
-                        }
-                        _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678051158), mainDataProvider.WorkstationsGroupDefaultFields, keyColumn, null, typeof(WorkstationsGroup), null);
+                        _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678051211), mainDataProvider.VATGroupDefaultFields, keyColumn, null, typeof(VATGroup), null);
                         _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678050950), mainDataProvider.WorkstationDefaultFields, keyColumn, null, typeof(Workstation), null);
                         _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678051187), mainDataProvider.PriceRulesDefaultFields, keyColumn, null, typeof(PriceRule), null);
                         _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678050679), mainDataProvider.PaymentTypeDefaultFields, keyColumn, null, typeof(PaymentType), null);
-                        _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678096123), mainDataProvider.PaymentAccountsGroupDefaultFields, keyColumn, null, typeof(PaymentAccountsGroup), null);
                         _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678095879), mainDataProvider.PaymentAccountDefaultFields, keyColumn, null, typeof(PaymentAccount), null);
-                        _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678095913), mainDataProvider.PaymentAccountRulesDefaultFields, keyColumn, null, typeof(PaymentAccountRule), null);
-                        _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678095927), mainDataProvider.TurnoverTypeDefaultFields, keyColumn, null, typeof(TurnoverType), null);
-                        _SyncTable(mainDataProvider, databaseReplica, StringResources.GetString(-1678095963), mainDataProvider.VoucherDefaultFields, keyColumn, null, typeof(Voucher), null);
 
                         // Operations of these three types are excluded from the mirrored operation
                         // and property tables.
@@ -346,7 +334,7 @@ internal static class DatabaseSyncManager
         // The command timeout is set from the 10-minute constant, so long bulk copies are not cut
         // off.
         replicaDataProvider.CommandTimeout = _WebClientLongTimeoutMilliseconds;
-        replicaDataProvider.PurchaseCurrencyPrecision = config.GetEffectivePurchaseCurrencyPrecision();
+        replicaDataProvider.PurchaseCurrencyPrecision = config.PurchaseCurrencyPrecision;
         try
         {
             replicaDataProvider.TryConnect();
@@ -400,7 +388,7 @@ internal static class DatabaseSyncManager
     /// deletes each source row once it is copied. replicaOperationIds maps each old key to its new
     /// key. Returns false, and leaves the map empty, when no rows match.
     /// </summary>
-    static bool _SyncOperationIds(SQLDataProvider fromDataProvider, SQLDataProvider toDataProvider, string tableName, DataField[] sourceTableFields, out Dictionary<long, long> replicaOperationIds, string keyFieldName, string filter, Action<List<DbParam>> specializedConversion)
+    static bool _SyncOperationIds(SQLDataProvider fromDataProvider, SQLDataProvider toDataProvider, string tableName, DbField[] sourceTableFields, out Dictionary<long, long> replicaOperationIds, string keyFieldName, string filter, Action<List<DbParam>> specializedConversion)
     {
         replicaOperationIds = new Dictionary<long, long>();
 
@@ -505,7 +493,7 @@ internal static class DatabaseSyncManager
         return true;
     }
 
-    static bool _SyncTable(DataProvider fromDataProvider, DataProvider toDataProvider, string sourceTableName, DataField[] sourceTableFields, string keyColumn, string syncFilter, Type overridenWarehouseEntityType, string modificationDateField)
+    static bool _SyncTable(DataProvider fromDataProvider, DataProvider toDataProvider, string sourceTableName, DbField[] sourceTableFields, string keyColumn, string syncFilter, Type overridenWarehouseEntityType, string modificationDateField)
     {
         string sourceTableFieldList = String.Join(StringResources.GetString(-1678050423), sourceTableFields.Select(f => fromDataProvider.FieldsTable.GetFieldName(f)));
         return _SyncTable(fromDataProvider, toDataProvider, sourceTableName, sourceTableFieldList, keyColumn, syncFilter, overridenWarehouseEntityType != null ? overridenWarehouseEntityType.Name : null, modificationDateField);
@@ -860,7 +848,6 @@ internal static class DatabaseSyncManager
             BusinessDomain.InitDataAccessProvider();
             BusinessDomain.OnDatabaseConnected();
             BusinessDomain.AppConfiguration.DatabaseLoad();
-            BusinessDomain.OnWorkstationInitialized();
             BusinessDomain.FeedbackProvider.TrackEvent(StringResources.GetString(-1678095754), StringResources.GetString(-1678092769), null);
         }
         finally
@@ -900,17 +887,13 @@ internal static class DatabaseSyncManager
         if (configParts.Length < 7)
             return false;
 
-        var dataProviderDescription = BusinessDomain.AllDataAccessProviders.FirstOrDefault(d => d.TypeName == configParts[1]);
-        if (dataProviderDescription == null)
-            return false;
-
         if (dataAccessProvider != null)
         {
             dataAccessProvider.DisconnectedMode = true;
         }
 
         BusinessDomain.OnChangingDatabase();
-        BusinessDomain.AppConfiguration.DbProvider = dataProviderDescription.ProviderType.FullName;
+        BusinessDomain.AppConfiguration.DbProvider = configParts[1];
         // configParts[0] is the fixed prefix, so parts 1 to 6 are provider type, server, port,
         // user, encrypted password and database, in the order GetParametersString writes them plus
         // the database name appended by _SetReplicaId.
@@ -929,7 +912,6 @@ internal static class DatabaseSyncManager
         }
         BusinessDomain.OnDatabaseConnected();
         BusinessDomain.AppConfiguration.DatabaseLoad();
-        BusinessDomain.OnWorkstationInitialized();
         BusinessDomain.FeedbackProvider.TrackEvent(StringResources.GetString(-1678095754), StringResources.GetString(-1678092548), null);
         return true;
     }

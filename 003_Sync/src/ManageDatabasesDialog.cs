@@ -197,13 +197,17 @@ internal sealed class ManageDatabasesDialog : DialogBase
 	}
 
 	/// <summary>
-	/// Add database is shown only when no local replica exists and a database is connected. The
-	/// offline buttons (the local replica mirror, DatabaseSyncManager) stay hidden.
+	/// Add database is shown only when no local replica exists and a database is connected online.
+	/// The offline buttons are mutually exclusive and both stay hidden when replicas cannot sync.
 	/// </summary>
 	private void UpdateControlsState ()
 	{
 		Guid? databaseReplicaId = ((IClientSyncAdapter)ClientSessionHelper.GetClientAdapter (null))?.GetReplicaId (false);
-		btnAddDatabase.Visible = !databaseReplicaId.HasValue && BusinessDomain.IsDatabaseConnected;
+		btnAddDatabase.Visible = !databaseReplicaId.HasValue && BusinessDomain.IsDatabaseConnected && DatabaseSyncManager.GetState () != ConnectionMode.Disconnected;
+		bool isOfflineModeUsed = DatabaseSyncManager.CanSyncReplica ();
+		bool isOfflineModeManuallyEnabled = isOfflineModeUsed && DatabaseSyncManager.HasReplicaId ();
+		btnEnableOfflineMode.Visible = isOfflineModeUsed && !isOfflineModeManuallyEnabled;
+		btnDisableOfflineMode.Visible = isOfflineModeUsed && isOfflineModeManuallyEnabled;
 	}
 
 	private void btnChangePassword_Clicked (object sender, EventArgs e)

@@ -17,10 +17,11 @@ internal sealed class StartupLauncher : IStartupLauncher
 	public void Launch(Action<string> setSplashText)
 	{
 		SyncSettingsHandler.Register();
-		// Stops the sync manager and clears cached state before the database changes, so nothing
+		// Stops both sync managers and clears cached state before the database changes, so nothing
 		// syncs against the old connection.
 		BusinessDomain.ChangingDatabase += delegate(object x, EventArgs y)
 		{
+			DatabaseSyncManager.StopSync();
 			ClientSessionHelper.GetAdapterManager().ResetGdprState();
 			SyncManager.StopSync();
 			SharedDocumentExchange2.Reset();
@@ -28,6 +29,24 @@ internal sealed class StartupLauncher : IStartupLauncher
 		BusinessDomain.DatabaseConnected += delegate(object x, DatabaseConnectedArgs y)
 		{
 			DatabaseConnectedArgs dbDelegate = y;
+			// TryRestoreConnection can raise DatabaseConnected again; this flag stops that nested
+			// call from restarting sync.
+			if (StartupLauncher.isRestoringConnection)
+			{
+				return;
+			}
+			if (DatabaseSyncManager.IsReplicaDatabase(BusinessDomain.DataAccessProvider))
+			{
+				try
+				{
+					StartupLauncher.isRestoringConnection = true;
+					DatabaseSyncManager.TryRestoreConnection();
+				}
+				finally
+				{
+					StartupLauncher.isRestoringConnection = false;
+				}
+			}
 			SyncManager.StartSync();
 			// Any failure below sets Cancelled on the connect arguments, which rejects the
 			// connection after the user sees the error.
@@ -86,11 +105,14 @@ internal sealed class StartupLauncher : IStartupLauncher
 		};
 		BusinessDomain.WorkstationInitialized += delegate(object x, EventArgs y)
 		{
-			// The group sync is paused until a database connects.
+			DatabaseSyncManager.StartSync();
+			// Database sync runs per workstation, while the other sync is paused until a database
+			// connects.
 			SyncManager.PauseSync();
 		};
 		BusinessDomain.Deinitialized += delegate(object x, EventArgs y)
 		{
+			DatabaseSyncManager.StopSync();
 			ClientSessionHelper.GetAdapterManager().ResetGdprState();
 			SyncManager.StopSync();
 			SharedDocumentExchange2.Reset();
@@ -104,4 +126,9 @@ internal sealed class StartupLauncher : IStartupLauncher
 		NavisionSyncService.Subscribe();
 		FinaSyncService.SubscribeEvents();
 	}
+
+	/// <summary>
+	/// Shared by all handlers; set only while a replica connection is being restored.
+	/// </summary>
+	private static bool isRestoringConnection;
 }

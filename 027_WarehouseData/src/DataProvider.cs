@@ -72,6 +72,13 @@ public abstract partial class DataProvider : IDisposable
     /// <summary>Whether the database is on a server that other workstations may use at once (not a file of this workstation).</summary>
     public virtual bool UsesServer => true;
 
+    /// <summary>Whether a connection names a server port, a user and a password: a database on a server does, a file does not.</summary>
+    public bool UsesServerPort => UsesServer;
+
+    public bool UsesUser => UsesServer;
+
+    public bool UsesPassword => UsesServer;
+
     /// <summary>Whether a backup is best restored over the current database rather than as a new one.</summary>
     public virtual bool PrefersRestoreInPlace => false;
 
@@ -183,6 +190,14 @@ public abstract partial class DataProvider : IDisposable
     /// <summary>The version the schema of the product was made for (its row of the system table), or null.</summary>
     public string GetSchemaVersion(int productId) =>
         ExecuteScalar<string>("SELECT Version FROM system WHERE ProductID = @product", new DbParam("product", productId));
+
+    /// <summary>Throws when the database's schema is of another version than the one given; this version's schema has had no upgrade, so there is none to report progress of.</summary>
+    public void CheckCompatible(string version, Action<double> upgradeProgress)
+    {
+        string schemaVersion = GetSchemaVersion(1);
+        if (schemaVersion != version)
+            throw new InvalidOperationException("The database " + Database + " has the schema version " + schemaVersion + ", not " + version + ".");
+    }
 
     /// <summary>The version of the database server.</summary>
     public string GetDatabaseVersion()

@@ -29,7 +29,7 @@ public abstract partial class DataProvider
     /// <summary>The most parameters one statement may take, or null for no limit.</summary>
     public virtual int? MaxParams => 65535;
 
-    public virtual int PurchaseCurrencyPrecision => 4;
+    public int PurchaseCurrencyPrecision { get; set; } = 4;
 
     /// <summary>The clause that limits the rows a batch of deletes reads.</summary>
     public string LimitDelete => " LIMIT " + MaxDeletedRows.ToString(CultureInfo.InvariantCulture);
@@ -186,6 +186,16 @@ public abstract partial class DataProvider
                 parameters.AddRange(row.Select(p => new DbParam("b" + index + "_" + p.ParameterName.TrimStart('@'), p.Value)));
             }
             ExecuteNonQuery("INSERT INTO " + table + " (" + columns + ") VALUES " + string.Join(", ", values) + " " + suffix, parameters.ToArray());
+        }
+    }
+
+    /// <summary>Deletes the rows of the table whose key column holds one of the keys, as many in one statement as the provider allows.</summary>
+    public void BulkDelete(string table, string keyColumn, List<object> keys, string suffix)
+    {
+        int batch = Math.Max(1, Math.Min(MaxDeletedRows, MaxParams ?? int.MaxValue));
+        for (int start = 0; start < keys.Count; start += batch) {
+            DbParam[] parameters = keys.Skip(start).Take(batch).Select((key, i) => new DbParam("k" + i, key)).ToArray();
+            ExecuteNonQuery("DELETE FROM " + table + " WHERE " + keyColumn + " IN (" + string.Join(", ", parameters.Select(p => "@" + p.ParameterName)) + ") " + suffix, parameters);
         }
     }
 

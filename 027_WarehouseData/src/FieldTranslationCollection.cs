@@ -14,6 +14,9 @@ public class FieldTranslationCollection
 
     public string GetFieldAlias(DbField field) => field.ToString();
 
+    /// <summary>The name a statement gives the parameter of that name.</summary>
+    public string GetParameterName(string parameterName) => "@" + parameterName;
+
     /// <summary>The field whose alias the result column has, or null.</summary>
     public DbField GetFieldByAlias(string alias) =>
         (Enum.TryParse(alias, false, out DataField field) || Enum.TryParse(alias, true, out field)) && Enum.IsDefined(typeof(DataField), field) ? field : null;

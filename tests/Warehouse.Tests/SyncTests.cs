@@ -257,4 +257,25 @@ public class SyncTests
         var failed = Assert.Throws<TargetInvocationException>(() => startSync.Invoke(null, null));
         Assert.Contains("StringResources", failed.InnerException.StackTrace);
     });
+
+    // the local replica mirror (DatabaseSyncManager, started by the Hub's start-up launcher): it copies each table by the columns the schema gives it;
+    // its start tells the listeners it tries to connect and stops at its thread's hidden name, and the replica's id and the replica database are known by hidden names
+    [Fact]
+    public void TheReplicaMirrorsStartStopsAtItsThreadsHiddenNameAfterItTellsItTriesToConnect() => Run("SQLite", provider => {
+        Assert.Contains("BarCode1", provider.ItemDefaultFields.Select(f => provider.FieldsTable.GetFieldName(f)));
+        Type mirror = warehouse.GetType("DatabaseSyncManager");
+        var states = new System.Collections.Generic.List<ConnectionMode>();
+        EventHandler listener = (o, e) => states.Add((ConnectionMode) mirror.GetMethod("GetState").Invoke(null, null));
+        mirror.GetMethod("AddStatusListener").Invoke(null, new object[] { listener });
+        try {
+            var failed = Assert.Throws<TargetInvocationException>(() => mirror.GetMethod("StartSync").Invoke(null, null));
+            Assert.Contains("StringResources", failed.InnerException.StackTrace);
+            Assert.Equal(new[] { ConnectionMode.TryingConnect }, states.ToArray());
+            foreach (var (name, args) in new[] { ("HasReplicaId", new object[0]), ("IsReplicaDatabase", new object[] { provider }) })
+                Assert.Contains("StringResources", Assert.Throws<TargetInvocationException>(() => mirror.GetMethod(name).Invoke(null, args)).InnerException.StackTrace);
+        } finally {
+            mirror.GetMethod("StopSync").Invoke(null, null);
+            mirror.GetMethod("RemoveStatusListener").Invoke(null, new object[] { listener });
+        }
+    });
 }

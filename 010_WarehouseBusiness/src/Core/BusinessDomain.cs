@@ -201,6 +201,9 @@ namespace Warehouse.Business
 
 		public static bool IsDatabaseConnected => DataAccessProvider != null && DataAccessProvider.IsDatabaseConnected;
 
+		/// <summary>Whether the open database is a local file (SQLite) rather than one on a server.</summary>
+		public static bool IsLocalDatabase => DataAccessProvider is Warehouse.Data.SQLite.DataProvider;
+
 		/// <summary>When the sync last brought the database up to date (the local setting Sync.LastSyncTime that the Hub's
 		/// sync adapter writes); DateTime.MinValue when it never did.</summary>
 		public static DateTime GetDatabaseLastUpdate ()

@@ -48,6 +48,46 @@ namespace Warehouse.Business
 			return values;
 		}
 
+		/// <summary>Local settings set or removed (null) since the last save, by key.</summary>
+		private readonly Dictionary<string, string> pendingLocalSettings = new Dictionary<string, string> ();
+
+		/// <summary>
+		/// The settings this computer keeps in its settings file under keys of their own, beside the
+		/// program's (the sync's replica ids, by the connection they belong to); a change is kept
+		/// until SaveLocalSettings.
+		/// </summary>
+		public bool TryGetLocalSetting (string key, ref string value)
+		{
+			if (!pendingLocalSettings.TryGetValue (key, out string text) && !ReadFile ().TryGetValue (key, out text) || text == null)
+				return false;
+			value = text;
+			return true;
+		}
+
+		public void SetLocalSetting (string key, string value) => pendingLocalSettings [key] = value;
+
+		public void RemoveLocalSetting (string key) => pendingLocalSettings [key] = null;
+
+		public IEnumerable<KeyValuePair<string, string>> GetAllLocalSettingsWithPrefix (string prefix)
+		{
+			var settings = ReadFile ();
+			foreach (var pending in pendingLocalSettings)
+				settings [pending.Key] = pending.Value;
+			return settings.Where (setting => setting.Value != null && setting.Key.StartsWith (prefix, StringComparison.Ordinal)).ToList ();
+		}
+
+		public void SaveLocalSettings ()
+		{
+			foreach (var pending in pendingLocalSettings.Where (setting => setting.Value != null))
+				SaveConfigSetting (pending.Key, pending.Value);
+			if (pendingLocalSettings.ContainsValue (null) && File.Exists (ConfigFilePath)) {
+				XDocument doc = XDocument.Load (ConfigFilePath);
+				doc.Root.Element ("appSettings")?.Elements ("add").Where (add => pendingLocalSettings.TryGetValue ((string) add.Attribute ("key") ?? string.Empty, out string text) && text == null).Remove ();
+				doc.Save (ConfigFilePath);
+			}
+			pendingLocalSettings.Clear ();
+		}
+
 		protected internal override string ReadConfigSetting (string key)
 		{
 			return ReadFile ().TryGetValue (key, out string text) ? text : null;

@@ -32,6 +32,13 @@ namespace Warehouse.Business.Entities
 				.Concat (GetAll ().Select (workstation => new KeyValuePair<long, string> (workstation.Id, workstation.Name))).ToArray ();
 		}
 
+		/// <summary>Stores this workstation under its id in the database of <paramref name="provider"/> (the local replica) when it is not there, so it is the current one there too.</summary>
+		public void SetAsCurrent (DataProvider provider)
+		{
+			if (provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM workstations WHERE ID = @id", new DbParam ("id", Id)) == 0)
+				provider.ExecuteNonQuery ("INSERT INTO workstations (ID, Name) VALUES (@id, @name)", new DbParam ("id", Id), new DbParam ("name", Name));
+		}
+
 		/// <summary>The workstation named <paramref name="name"/>; a new one is stored.</summary>
 		internal static Workstation GetOrAdd (string name)
 		{
