@@ -103,20 +103,16 @@ namespace Warehouse.Tests
 			Invoice invoice = Invoice.GetIssuedForOperation (sale.Id, Warehouse.Data.OperationType.Sale);
 			string recipient = null;
 			ChooseEditTests.AnswerNext (dialog => { recipient = ChooseEditTests.Find<Entry> (dialog, "txtToCompany").Text; dialog.Respond (ResponseType.Cancel); });
-			// the load of the waybill types stops at its progress window's hidden title, in the dialog's own loop
+			// each dialog's load of the waybill types stops at its progress window's hidden title, in the main loop
 			GLib.UnhandledExceptionHandler caught = args => args.ExitApplication = false;
 			GLib.ExceptionManager.UnhandledException += caught;
-			try {
-				exporter.Export (invoice);
-			} finally {
-				GLib.ExceptionManager.UnhandledException -= caught;
-			}
-			Assert.Equal ("Client Ltd", recipient);
-
 			using var stub = new RsGeStub ("seller", "secret", 777);
 			string before = BusinessDomain.AppConfiguration.RsGeServiceUrl;
-			BusinessDomain.AppConfiguration.RsGeServiceUrl = stub.Url;
 			try {
+				exporter.Export (invoice);
+				Assert.Equal ("Client Ltd", recipient);
+
+				BusinessDomain.AppConfiguration.RsGeServiceUrl = stub.Url;
 				using DialogBase dialog = (DialogBase) Activator.CreateInstance (warehouse.GetType ("NewWaybillDialog"), warehouse.GetType ("SharedDocumentExchange2").GetMethod ("DescribeDocument").Invoke (null, new object [] { invoice }));
 				var waybill = (RsGeWaybillDescription) dialog.GetType ().GetMethod ("CreateWaybill", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (dialog, null);
 				var connector = new RsGeConnector ("seller", "secret", 0, 0);
@@ -130,6 +126,9 @@ namespace Warehouse.Tests
 				Assert.Equal ("The waybill is refused", error);
 			} finally {
 				BusinessDomain.AppConfiguration.RsGeServiceUrl = before;
+				while (Application.EventsPending ())
+					Application.RunIteration ();
+				GLib.ExceptionManager.UnhandledException -= caught;
 			}
 		}
 	}
