@@ -17,6 +17,16 @@ namespace Warehouse.Business.Operations
 			operationType = OperationType.Transfer;
 		}
 
+		/// <summary>The keys of the properties the transfer columns keep on a line.</summary>
+		public static class PropertyKeys
+		{
+			/// <summary>What the source location holds of the line's item.</summary>
+			public const string SourceAvailability = "SourceAvailability";
+			public const string AvailablePropertyKey = "Available";
+			/// <summary>The lot the line takes; also the lot column's title.</summary>
+			public const string TransferredLot = "Lot";
+		}
+
 		public long TargetLocationId { get; set; } = Entities.Location.DefaultId;
 
 		/// <summary>The location the goods leave: the transfer's own location.</summary>
@@ -38,6 +48,12 @@ FROM operations WHERE ID = @id", new DbParam ("target", TargetLocationId), new D
 		}
 
 		/// <summary>The transfer with the lines that left its source, and the location they entered.</summary>
+		/// <summary>The transfers that the query lets through, without their lines.</summary>
+		public static Warehouse.Data.Model.LazyListModel<Transfer> GetAll (DataQuery query)
+		{
+			return GetAll<Transfer> (OperationType.Transfer, query);
+		}
+
 		public static Transfer GetById (long id)
 		{
 			Transfer transfer = GetById<Transfer> (OperationType.Transfer, id);
