@@ -189,6 +189,16 @@ public abstract partial class DataProvider
         }
     }
 
+    /// <summary>Deletes the rows of the table whose key column holds one of the keys, as many in one statement as the provider allows.</summary>
+    public void BulkDelete(string table, string keyColumn, List<object> keys, string suffix)
+    {
+        int batch = Math.Max(1, Math.Min(MaxDeletedRows, MaxParams ?? int.MaxValue));
+        for (int start = 0; start < keys.Count; start += batch) {
+            DbParam[] parameters = keys.Skip(start).Take(batch).Select((key, i) => new DbParam("k" + i, key)).ToArray();
+            ExecuteNonQuery("DELETE FROM " + table + " WHERE " + keyColumn + " IN (" + string.Join(", ", parameters.Select(p => "@" + p.ParameterName)) + ") " + suffix, parameters);
+        }
+    }
+
     /// <summary>Makes a temporary table of ids under a name no other one has, and gives that name back.</summary>
     public void CreateTempIdTable(ref string name)
     {

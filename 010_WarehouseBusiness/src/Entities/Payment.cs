@@ -38,7 +38,9 @@ namespace Warehouse.Business.Entities
 		/// <summary>Money owed and money paid under the names the database copy's opening stock gives them.</summary>
 		CreditAmount = Due,
 		CashReceived = Paid,
-		Regular = Paid
+		Regular = Paid,
+		/// <summary>Money paid, of any payment type, as an online fiscal device reports it.</summary>
+		NonCashless = Paid
 	}
 
 	/// <summary>
