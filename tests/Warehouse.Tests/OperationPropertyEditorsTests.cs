@@ -8,6 +8,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
+using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
 using Xunit;
 
@@ -139,8 +140,10 @@ namespace Warehouse.Tests
             Partner client = new Partner { Name = "Client" }.CommitChanges ();
             Partner.Cache.GetById (client.Id).Properties.Add (new PartnerPreferredCurrencyProperty { CurrencyId = euro.Id });
             OperationPropertyEditor currency = Assert.Single (OperationPropertyEditor.GetAll (), e => e.GetType ().Name == "PartnerCurrencyEditor");
+            // the page's licence notice is closed as it shows
+            EventHandler notice = (sender, e) => GLib.Idle.Add (() => { ((DialogBase) sender).DialogControl.Respond (ResponseType.Cancel); return false; });
+            DialogBase.DialogShown += notice;
             try {
-                ChooseEditTests.AnswerNext (dialog => dialog.Respond (ResponseType.Cancel)); // the page's licence notice
                 var page = (Presentation.WbpOperationBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("OfferOperationPage"));
                 Operation offer = page.Operation;
                 offer.DetailsBase.First ().PriceOut = 10;
@@ -149,6 +152,7 @@ namespace Warehouse.Tests
                 Assert.Equal ((euro.Id, 5.0), (offer.GetCurrencyId (), offer.DetailsBase.First ().PriceOut));
                 page.Destroy ();
             } finally {
+                DialogBase.DialogShown -= notice;
                 BusinessDomain.LoggedUser = null;
             }
         });
