@@ -97,7 +97,8 @@ namespace Warehouse.Tests
                 grid.ProcessEvent (press);
 
                 Gtk.Menu menu = Gtk.Window.ListToplevels ().Where (w => w.Visible).Select (w => w.Child).OfType<Gtk.Menu> ().Single ();
-                Assert.Equal (new [] { "Barcode Print" }, menu.Children.Where (item => item.Visible).Select (item => ((Gtk.Label) ((Gtk.Bin) item).Child).Text));
+                // 025's sale action (CreateSaleMenuAction) comes first by its priority.
+                Assert.Equal (new [] { "Sale", "Barcode Print" }, menu.Children.Where (item => item.Visible).Select (item => ((Gtk.Label) ((Gtk.Bin) item).Child).Text));
                 menu.Popdown ();
                 // The selection the menu was given stays: both items.
                 Assert.Equal (2, grid.Selection.Count);
