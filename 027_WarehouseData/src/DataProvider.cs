@@ -72,6 +72,13 @@ public abstract partial class DataProvider : IDisposable
     /// <summary>Whether the database is on a server that other workstations may use at once (not a file of this workstation).</summary>
     public virtual bool UsesServer => true;
 
+    /// <summary>Whether a connection names a server port, a user and a password: a database on a server does, a file does not.</summary>
+    public bool UsesServerPort => UsesServer;
+
+    public bool UsesUser => UsesServer;
+
+    public bool UsesPassword => UsesServer;
+
     /// <summary>Whether a backup is best restored over the current database rather than as a new one.</summary>
     public virtual bool PrefersRestoreInPlace => false;
 
@@ -87,7 +94,7 @@ public abstract partial class DataProvider : IDisposable
     public virtual int LatestPatchVersion => 0;
 
     /// <summary>Opens and closes a connection to the database, or to the server while none is set; throws when neither can be reached.</summary>
-    public void TryConnect()
+    public virtual void TryConnect()
     {
         using DbConnection connection = CreateConnection(string.IsNullOrEmpty(Database) ? null : Database);
         connection.Open();
@@ -138,6 +145,26 @@ public abstract partial class DataProvider : IDisposable
         ExecuteNonQuery("INSERT INTO system (Version) VALUES (@version)", new DbParam("version", ProviderVersion));
     }
 
+    /// <summary>Creates the database with the schema, as <see cref="CreateDatabase(string)"/>; the type's basic data is the business layer's (BusinessDomain.CreateDatabase).</summary>
+    public void CreateDatabase(string databaseName, CreateDatabaseType type, Action<double> progress)
+    {
+        CreateDatabase(databaseName);
+        progress(100);
+    }
+
+    /// <summary>The highest operation number; 0 when there is none.</summary>
+    public long GetMaxOperationId() => ExecuteScalar<long>("SELECT COALESCE(MAX(Acct), 0) FROM operations");
+
+    /// <summary>Whether an operation of the type has that number.</summary>
+    public bool CheckOperationExistsById(OperationType type, long id) =>
+        ExecuteScalar<long>("SELECT COUNT(*) FROM operations WHERE OperType = @type AND Acct = @id", new DbParam("type", (int) type), new DbParam("id", id)) > 0;
+
+    /// <summary>Puts every stock movement into the default lot, as when lots are not kept.</summary>
+    public void DisableLots() => ExecuteNonQuery("UPDATE operations SET LotID = @id, Lot = @name", new DbParam("id", 1L), new DbParam("name", "NA"));
+
+    /// <summary>The users that are not deleted, with their level.</summary>
+    public List<T> GetAllUsers<T>() => ExecuteList<T>("SELECT ID AS Id, Code, Name, UserLevel FROM users WHERE Deleted = 0");
+
     /// <summary>The CREATE statements of the schema, in this provider's dialect.</summary>
     public IEnumerable<string> GetSchemaStatements()
     {
@@ -183,6 +210,14 @@ public abstract partial class DataProvider : IDisposable
     /// <summary>The version the schema of the product was made for (its row of the system table), or null.</summary>
     public string GetSchemaVersion(int productId) =>
         ExecuteScalar<string>("SELECT Version FROM system WHERE ProductID = @product", new DbParam("product", productId));
+
+    /// <summary>Throws when the database's schema is of another version than the one given; this version's schema has had no upgrade, so there is none to report progress of.</summary>
+    public void CheckCompatible(string version, Action<double> upgradeProgress)
+    {
+        string schemaVersion = GetSchemaVersion(1);
+        if (schemaVersion != version)
+            throw new InvalidOperationException("The database " + Database + " has the schema version " + schemaVersion + ", not " + version + ".");
+    }
 
     /// <summary>The version of the database server.</summary>
     public string GetDatabaseVersion()
@@ -236,6 +271,23 @@ public abstract partial class DataProvider : IDisposable
     public DbField[] CustomConfigDefaultFields => TableFields("customconfig");
     public DbField[] ECRReceiptDefaultFields => TableFields("ecrreceipts");
     public DbField[] InternalLogDefaultFields => TableFields("internallog");
+
+    // The columns of the other tables the database copy (025's DatabaseCloner) takes: this schema's table where it has one, else the table the copy names.
+    public DbField[] CompanyRecordDefaultFields => TableFields("IdEntity");
+    public DbField[] LocalizationDefaultFields => TableFields("IdEntityLocalization");
+    public DbField[] UsersGroupDefaultFields => TableFields("UsersGroup");
+    public DbField[] UserLevelDefaultFields => TableFields("UserLevel");
+    public DbField[] UserPropertyDefaultFields => TableFields("UserProperty");
+    public DbField[] UsersRestrictionDefaultFields => TableFields("UsersRestriction");
+    public DbField[] VATGroupParentDefaultFields => TableFields("VATGroupParent");
+    public DbField[] WorkstationsGroupDefaultFields => TableFields("WorkstationsGroup");
+    public DbField[] PaymentAccountsGroupDefaultFields => TableFields("GroupAccount");
+    public DbField[] PaymentAccountRulesDefaultFields => TableFields("AccountRule");
+    public DbField[] TurnoverTypeDefaultFields => TableFields("cashbooktypes");
+    public DbField[] VoucherDefaultFields => TableFields("Voucher");
+    public DbField[] PaymentDefaultFields => TableFields("payments");
+    public DbField[] CashbookEntryDefaultFields => TableFields("cashbook");
+    public DbField[] DocumentDefaultFields => TableFields("Document");
 
     /// <summary>Widens the id columns of the table to 64-bit integers.</summary>
     public virtual void ConvertTableForBigIds(string table, params string[] fields)
