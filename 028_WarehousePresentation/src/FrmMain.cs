@@ -42,6 +42,9 @@ namespace Warehouse.Presentation
 			get { return mainMenu; }
 		}
 
+		/// <summary>The buttons of the main toolbar (see <see cref="ToolItemCollection"/>).</summary>
+		public ToolItemCollection MainToolbar { get; } = new ToolItemCollection ();
+
 		public WorkBook WorkBook
 		{
 			get { return workBook; }
@@ -52,6 +55,17 @@ namespace Warehouse.Presentation
 		{
 			PresentationDomain.ForceCloseAllPages (force);
 			return workBook.PagesCount == 0;
+		}
+
+		/// <summary>
+		/// Closes every page once the user agrees, told <paramref name="reason"/> (no question with no
+		/// page open); false when the user refuses or a page stays.
+		/// </summary>
+		public bool CloseAllPages (string reason)
+		{
+			if (workBook.PagesCount > 0 && Message.ShowDialog (Translator.GetString ("Close all pages"), null, reason, "Icons.Question32.png", MessageButtons.OKCancel) != ResponseType.Ok)
+				return false;
+			return CloseAllPages (false);
 		}
 
 		public FrmMain ()

@@ -94,6 +94,8 @@ namespace Warehouse.Presentation
 				return;
 			RunSetupAssistant ();
 			AttachDeviceManagerHandlers ();
+			AttachPriceRuleHandlers ();
+			AttachErrorMessageHandlers ();
 
 			MainForm = new FrmMain ();
 			foreach (IMenuLauncher launcher in GetAddins<IMenuLauncher> ("/Warehouse/Presentation/Menu"))
@@ -135,6 +137,24 @@ namespace Warehouse.Presentation
 			ComponentHelper.Invoke (Application.Quit, false, true);
 		}
 
+		/// <summary>
+		/// Once the Gtk thread is free, starts the program again with the same arguments and ends this
+		/// one (after a tool has changed the database it works on).
+		/// </summary>
+		public static void QueueRestart ()
+		{
+			GLib.Idle.Add (() => {
+				string exe = System.Reflection.Assembly.GetEntryAssembly ().Location;
+				string args = string.Join (" ", Environment.GetCommandLineArgs ().Skip (1).Select (a => "\"" + a + "\""));
+				if (Type.GetType ("Mono.Runtime") != null)
+					System.Diagnostics.Process.Start ("mono", "\"" + exe + "\" " + args);
+				else
+					System.Diagnostics.Process.Start (exe, args);
+				Quit (true);
+				return false;
+			});
+		}
+
 		/// <summary>Runs <paramref name="action"/> on the Gtk thread and waits for it.</summary>
 		public static void Invoke (System.Action action)
 		{
@@ -151,6 +171,35 @@ namespace Warehouse.Presentation
 		public static void DetachDeviceManagerHandlers ()
 		{
 			BusinessDomain.DeviceManager.HardwareErrorMessage -= OnHardwareErrorMessage;
+		}
+
+		/// <summary>A price rule's messages are shown in the error dialog (a screen of its own, the kiosk, detaches them while it shows them itself).</summary>
+		public static void AttachPriceRuleHandlers ()
+		{
+			DetachPriceRuleHandlers ();
+			BusinessDomain.PriceRuleMessageReceived += OnMessageReceived;
+		}
+
+		public static void DetachPriceRuleHandlers ()
+		{
+			BusinessDomain.PriceRuleMessageReceived -= OnMessageReceived;
+		}
+
+		/// <summary>An operation's error messages are shown in the error dialog.</summary>
+		public static void AttachErrorMessageHandlers ()
+		{
+			DetachErrorMessageHandlers ();
+			BusinessDomain.ErrorMessageReceived += OnMessageReceived;
+		}
+
+		public static void DetachErrorMessageHandlers ()
+		{
+			BusinessDomain.ErrorMessageReceived -= OnMessageReceived;
+		}
+
+		static void OnMessageReceived (object sender, Warehouse.Business.Operations.MessageEventArgs args)
+		{
+			Invoke (() => MessageError.ShowDialog (args.Message, args.ErrorSeverity));
 		}
 
 		static void OnHardwareErrorMessage (object sender, Warehouse.Business.Devices.HandleHardwareErrorArgs args)

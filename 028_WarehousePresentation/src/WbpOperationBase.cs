@@ -24,6 +24,10 @@ namespace Warehouse.Presentation
 	{
 		public abstract Operation Operation { get; }
 
+		/// <summary>The box the add-ins' buttons of the page go in (OperationPropertyEditor.Initialize); null where the page has none.</summary>
+		public virtual Box AdditionalButtons => null;
+		public virtual bool AdditionalButtonsVisible { get; set; }
+
 		/// <summary>Raised after the page has saved its operation.</summary>
 		public event EventHandler<OperationSavedEventArgs> OperationSaved;
 
@@ -145,6 +149,9 @@ namespace Warehouse.Presentation
 		/// <summary>The page's own buttons, beside the others.</summary>
 		protected readonly VBox vbxAdditionalButtons = new VBox (false, 3);
 		protected readonly Alignment algAdditionalButtons = new Alignment (0, 0, 1, 1) { NoShowAll = true };
+		/// <summary>The box the add-ins' buttons of the page go in.</summary>
+		public override Box AdditionalButtons => vbxAdditionalButtons;
+		public override bool AdditionalButtonsVisible { get => algAdditionalButtons.Visible; set => algAdditionalButtons.Visible = value; }
 		/// <summary>Holds the Save button.</summary>
 		protected readonly Alignment algSave = new Alignment (0, 0, 1, 1);
 		readonly Widget [] headerRows = new Widget [8];
@@ -601,7 +608,7 @@ namespace Warehouse.Presentation
 		bool ChooseImportService (out IDataImporter service)
 		{
 			service = null;
-			IDataImporter [] services = BusinessDomain.DataImporters.Where (i => !i.UsesPropertyMap && i.SupportsType (typeof (OperationImportDescription)) && IsAvailable (i)).ToArray ();
+			IDataImporter [] services = BusinessDomain.DataImporters.Where (i => !i.UsesPropertyMap && i.SupportsType (typeof (OperationImportDescription)) && ExchangeHelper.IsAvailable (i)).ToArray ();
 			if (services.Length == 0)
 				return true;
 
@@ -613,17 +620,6 @@ namespace Warehouse.Presentation
 				int chosen = dialog.ComboBox.GetSelectedValue<int> ();
 				service = chosen < 0 ? null : services [chosen];
 				return true;
-			}
-		}
-
-		/// <summary>Whether the importer is offered; one whose add-in fails to tell is logged and left out, as the host does with an add-in's failure.</summary>
-		static bool IsAvailable (IDataImporter importer)
-		{
-			try {
-				return importer.IsAvailable;
-			} catch (Exception ex) {
-				ex.LogException ();
-				return false;
 			}
 		}
 

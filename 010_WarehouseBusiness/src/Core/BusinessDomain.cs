@@ -85,7 +85,20 @@ namespace Warehouse.Business
 		/// <summary>Raised when the database and the add-ins were let go.</summary>
 		public static event EventHandler Deinitialized;
 
-		public static DateTime Now => DateTime.Now;
+		/// <summary>
+		/// What a price rule or an operation's check has to tell the user, and a price rule's request
+		/// for a user with more rights: the presentation shows them in its dialogs
+		/// (PresentationDomain.AttachPriceRuleHandlers/AttachErrorMessageHandlers), and a screen of
+		/// its own (the kiosk) takes them over while it is open.
+		/// </summary>
+		public static event EventHandler<Operations.MessageEventArgs> PriceRuleMessageReceived;
+
+		public static event EventHandler<RequestForImpersonationEventArgs> PriceRuleRequestForImpersonation;
+
+		public static event EventHandler<Operations.MessageEventArgs> ErrorMessageReceived;
+
+		/// <summary>The time now, or the time a <see cref="DateTimeContext"/> of this thread sets.</summary>
+		public static DateTime Now => DateTimeContext.Current?.GetTimeNow?.Invoke () ?? DateTime.Now;
 
 		public static DateTime Today => DateTime.Today;
 
@@ -199,6 +212,9 @@ namespace Warehouse.Business
 		}
 
 		public static bool IsDatabaseConnected => DataAccessProvider != null && DataAccessProvider.IsDatabaseConnected;
+
+		/// <summary>Whether the open database is a local file (SQLite) rather than one on a server.</summary>
+		public static bool IsLocalDatabase => DataAccessProvider is Warehouse.Data.SQLite.DataProvider;
 
 		/// <summary>When the sync last brought the database up to date (the local setting Sync.LastSyncTime that the Hub's
 		/// sync adapter writes); DateTime.MinValue when it never did.</summary>
@@ -450,6 +466,21 @@ namespace Warehouse.Business
 
 		/// <summary>The devices the operations are finished on.</summary>
 		public static DeviceManager DeviceManager { get; } = new DeviceManager ();
+
+		/// <summary>Whether the Tanzanian online fiscal device works with the tax service's test hosts (the setting of that name).</summary>
+		public static bool TanzaniaVFDTestMode => AppConfiguration?.TanzaniaVFDTestMode ?? false;
+
+		/// <summary>Raised with a message a device or a background job has for the user.</summary>
+		public static event EventHandler<Operations.MessageEventArgs> ErrorMessage;
+
+		/// <summary>Hands a message for the user to the ErrorMessage handlers; with none, it goes to the error log.</summary>
+		public static void OnErrorMessage (Operations.MessageEventArgs args)
+		{
+			if (ErrorMessage != null)
+				ErrorMessage (null, args);
+			else
+				ErrorHandling.LogError (args.Message, args.ErrorSeverity);
+		}
 
 		/// <summary>The date in the given format; the short date of the interface language when there is none.</summary>
 		public static string GetFormattedDate (DateTime date, string format)

@@ -132,6 +132,13 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false")]
 		public bool LastImportOperationsAsDrafts { get; set; }
 
+		/// <summary>Whether the last transformation of operations kept the source's date, and its prices; the next one starts from them.</summary>
+		[ConfigurationMember ("false")]
+		public bool LastUseSourceDocumentDate { get; set; }
+
+		[ConfigurationMember ("false")]
+		public bool LastUseSourcePrices { get; set; }
+
 		/// <summary>Whether the counted-money panel of the cash dialogs was shown when one was last closed.</summary>
 		[ConfigurationMember ("false")]
 		public bool LastChooseMoneyVisible { get; set; }
@@ -157,6 +164,10 @@ namespace Warehouse.Business
 
 		[ConfigurationMember ("false", DbKey = "ItemsManagementUseLots")]
 		public bool ItemsManagementUseLots { get; set; }
+
+		/// <summary>Whether a line may name its item's lot itself (then the add-ins' own lot column is not offered).</summary>
+		[ConfigurationMember ("false", DbKey = "AllowItemLotName")]
+		public bool AllowItemLotName { get; set; }
 
 		/// <summary>Whether the lines of a document keep the expiration date of their items (then the add-ins' own expiry columns are not offered).</summary>
 		[ConfigurationMember ("false", DbKey = "AllowItemExpirationDate")]
@@ -378,6 +389,14 @@ namespace Warehouse.Business
 		/// <summary>Whether the error log keeps the details of every error.</summary>
 		[ConfigurationMember ("false")]
 		public bool VerboseErrorLogging { get; set; }
+
+		/// <summary>Whether the Tanzanian online fiscal device (TanzaniaVfdDriver) works with the tax service's test hosts.</summary>
+		[ConfigurationMember ("false")]
+		public bool TanzaniaVFDTestMode { get; set; }
+
+		/// <summary>The address (scheme, host and port) that the Tanzanian online fiscal device's calls go to in place of the service's own host; empty for the service's.</summary>
+		[ConfigurationMember ("")]
+		public string TanzaniaVFDServiceUrl { get; set; }
 
 		/// <summary>The address of the revenue service's waybill web service.</summary>
 		[ConfigurationMember ("https://services.rs.ge/WayBillService/WayBillService.asmx")]

@@ -163,7 +163,7 @@ namespace Warehouse.Business.Operations
 		{
 			long at = context?.LocationId ?? locationId;
 			foreach (OperationDetail detail in DetailsBase.ToList ()) {
-				double missing = detail.Quantity - Item.GetAvailability (detail.ItemId, at);
+				double missing = detail.Quantity - (context?.GetItemAvailability?.Invoke (detail) ?? Item.GetAvailability (detail.ItemId, at));
 				ComplexRecipe recipe = missing > 0 ? ComplexRecipe.GetAllByProductId (detail.ItemId).FirstOrDefault () : null;
 				if (recipe == null)
 					continue;
@@ -174,7 +174,8 @@ namespace Warehouse.Business.Operations
 				if (product == null)
 					continue;
 				product.QuantityEvaluate (missing, production);
-				production.RecalculatePrices ();
+				if (context?.PriceInRecalculate ?? true)
+					production.RecalculatePrices ();
 				context?.BeforeProductionCommit?.Invoke (production);
 				production.Commit ();
 			}
@@ -364,6 +365,12 @@ namespace Warehouse.Business.Operations
 				parameters.Add (new DbParam (name + (names.Count - 1), value));
 			}
 			return names.Count == 0 ? "NULL" : string.Join (", ", names);
+		}
+
+		/// <summary>The next number of a fiscal receipt on the online fiscal device of that serial: one past the highest it gave.</summary>
+		public static long CreateNewFiscalSaleId (string deviceSerial)
+		{
+			return ECRReceipt.Get (null, null, deviceSerial, null, null, null, null).Select (r => r.ReceiptId).DefaultIfEmpty (0).Max () + 1;
 		}
 
 		/// <summary>The type, user and location of each pending operation.</summary>

@@ -101,6 +101,10 @@ namespace Warehouse.AdvancedOperations.Business
 
 		/// <summary>The restriction of the sales (the main menu's sales item), which printing their invoices asks for.</summary>
 		public const string SalesAccessTree = "mnuOperSales";
+		/// <summary>What the name of a database copy's temporary database starts with (DatabaseCloner).</summary>
+		public const string WarehouseBackupDatabasePrefix = "WarehouseBackup_";
+		/// <summary>The setting of the lot an item's entry goes into when lots are not kept.</summary>
+		public const string DefaultItemEntryLot = "DefaultItemEntryLot";
 
 		/// <summary>
 		/// Resolves this add-in from the application-wide configuration. The cast throws if
@@ -114,6 +118,12 @@ namespace Warehouse.AdvancedOperations.Business
 		/// configuration other than the global one.
 		/// </summary>
 		public static Configuration GetAddinForConfig(ConfigurationProvider config) => (Configuration)config.Addins[typeof(Configuration)];
+
+		/// <summary>The help topic of the transformation's dialogs.</summary>
+		public string HelpFile => "operation_transformation";
+
+		/// <summary>The layout of the chooser of a transformation's target (ChooseTargetOperationDialog, 025).</summary>
+		public string OperationTransformationGladeFile => "ChooseTargetOperation.glade";
 
 		public static IList<KeyValuePair<OperationType, string>> AllTransformableOperations
 		{
