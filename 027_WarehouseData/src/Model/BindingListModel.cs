@@ -57,7 +57,14 @@ public partial class BindingListModel<T> : IManageableListModel<T>, IList
         Refresh();
     }
 
-    public Func<T, T> Adjustment { get; set; }
+    private Func<T, T> adjustment;
+
+    /// <summary>Gives the item a row shows in place of the item itself; an item it gives null for is not shown.</summary>
+    public Func<T, T> Adjustment
+    {
+        get => adjustment;
+        set { adjustment = value; Refresh(); }
+    }
 
     public FilterProperties FilterProperties { get; } = new FilterProperties();
     public string Filter { get; private set; } = string.Empty;
@@ -97,6 +104,8 @@ public partial class BindingListModel<T> : IManageableListModel<T>, IList
     {
         string[] words = Filter.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         IEnumerable<T> items = words.Length == 0 ? source : source.Where(item => Matches(item, words));
+        if (adjustment != null)
+            items = items.Where(item => adjustment(item) != null);
         if (!string.IsNullOrEmpty(sortProperty) && sortDirection != SortDirection.None)
             items = sortDirection == SortDirection.Ascending
                 ? items.OrderBy(item => Value(item, sortProperty), Comparer<object>.Default)
