@@ -61,7 +61,7 @@ namespace Warehouse.Tests
             string home = NewHome ();
             string output = RunStart ("MineLor", WriteConfig (home, "MineLor", "MineLor.exe.config"), "wrong", "ok");
             Assert.Contains ("Invalid user name or password!", output);
-            Assert.Contains ("main window: Label/_Barcode Printer mnuFile mnuEdit mnuOperations mnuReports mnuTools Label/_Barcode Printer ReportsMenu Report mnuHelp", output);
+            Assert.Contains ("main window: Label/_Barcode Printer mnuFile mnuEdit mnuOperations NewTouchScreenSale NewMobileSale PriceChecker mnuReports mnuTools Label/_Barcode Printer ReportsMenu Report mnuHelp", output);
             Assert.True (File.Exists (Path.Combine (home, "db.db3")), output);
         }
 

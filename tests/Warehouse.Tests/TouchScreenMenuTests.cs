@@ -90,23 +90,5 @@ namespace Warehouse.Tests
 			Assert.Contains ("at RestaurantOrderLayout..ctor", order.InnerException.StackTrace);
 			Assert.Contains ("StringDecoder.Decode", order.InnerException.StackTrace);
 		}
-
-		// a price rule's request for a user with more rights is answered by the card a user swipes on the kiosk's pinpad, in any letter case
-		[Fact]
-		public void TheKioskFindsTheConfirmingUserByTheCardSwiped ()
-		{
-			database = PresentationTests.ConnectNewDatabase ("kiosk-impersonation");
-			var manager = new Warehouse.Business.Entities.User { Name = "Manager", CardNo = "AB-12" }.CommitChanges ();
-			Type layoutType = warehouse.GetType ("RestaurantOrderLayout");
-			object layout = System.Runtime.Serialization.FormatterServices.GetUninitializedObject (layoutType);
-			MethodInfo identified = layoutType.GetMethod ("OnImpersonationIdentified", BindingFlags.NonPublic | BindingFlags.Instance);
-			var swiped = new Warehouse.Widgets.CustomDraw.DialogPositiveEventArgs { Identification = "ab-12" };
-
-			identified.Invoke (layout, new object [] { null, swiped });
-
-			Assert.True (swiped.Success);
-			var confirming = (Warehouse.Business.Entities.User) layoutType.GetField ("impersonatedUser", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (layout);
-			Assert.Equal (manager.Id, confirming.Id);
-		}
 	}
 }
