@@ -7,7 +7,7 @@ using Warehouse.Hardware;
 /// Serial fiscal driver for a wider print head, with 46 characters per line.
 /// </summary>
 [Mono.Addins.Extension("/Warehouse/Business/Drivers")]
-sealed class WideSerialFiscalDriver : FiscalPrinterDriverBase<SerialDeviceConnector>, IAddinDriver, IExternalDisplayController, IConnectableDevice, IDisposable
+sealed class WideSerialFiscalDriver : UsnFiscalPrinter2<SerialDeviceConnector>, IAddinDriver, IExternalDisplayController, IConnectableDevice, IDisposable
 {
     public WideSerialFiscalDriver() : base()
     { }
