@@ -69,6 +69,16 @@ public abstract partial class DataProvider : IDisposable
 
     public virtual bool SupportsBackup => false;
 
+    /// <summary>Whether the database is on a server that other workstations may use at once (not a file of this workstation).</summary>
+    public virtual bool UsesServer => true;
+
+    /// <summary>Whether a connection names a server port, a user and a password: a database on a server does, a file does not.</summary>
+    public bool UsesServerPort => UsesServer;
+
+    public bool UsesUser => UsesServer;
+
+    public bool UsesPassword => UsesServer;
+
     /// <summary>Whether a backup is best restored over the current database rather than as a new one.</summary>
     public virtual bool PrefersRestoreInPlace => false;
 
@@ -82,6 +92,13 @@ public abstract partial class DataProvider : IDisposable
 
     /// <summary>The newest patch of the schema this version knows; the schema has had none yet.</summary>
     public virtual int LatestPatchVersion => 0;
+
+    /// <summary>Opens and closes a connection to the database, or to the server while none is set; throws when neither can be reached.</summary>
+    public virtual void TryConnect()
+    {
+        using DbConnection connection = CreateConnection(string.IsNullOrEmpty(Database) ? null : Database);
+        connection.Open();
+    }
 
     public bool IsDatabaseConnected
     {
@@ -106,6 +123,8 @@ public abstract partial class DataProvider : IDisposable
     /// <summary>Makes the empty database the schema is then created in.</summary>
     protected abstract void CreateEmptyDatabaseCore(string databaseName);
     public abstract void DropDatabase(string databaseName);
+    /// <summary>Gives the current database the new name, which it keeps as the current one; progress goes from 0 to 100. False when the new name is taken.</summary>
+    public abstract bool RenameDatabase(string newName, Action<double> progress);
     /// <summary>The schema's column type of an auto-increment primary key.</summary>
     protected abstract string AutoIdColumn { get; }
     protected abstract string LastAutoIdSql { get; }
@@ -125,6 +144,26 @@ public abstract partial class DataProvider : IDisposable
             ExecuteNonQuery(statement);
         ExecuteNonQuery("INSERT INTO system (Version) VALUES (@version)", new DbParam("version", ProviderVersion));
     }
+
+    /// <summary>Creates the database with the schema, as <see cref="CreateDatabase(string)"/>; the type's basic data is the business layer's (BusinessDomain.CreateDatabase).</summary>
+    public void CreateDatabase(string databaseName, CreateDatabaseType type, Action<double> progress)
+    {
+        CreateDatabase(databaseName);
+        progress(100);
+    }
+
+    /// <summary>The highest operation number; 0 when there is none.</summary>
+    public long GetMaxOperationId() => ExecuteScalar<long>("SELECT COALESCE(MAX(Acct), 0) FROM operations");
+
+    /// <summary>Whether an operation of the type has that number.</summary>
+    public bool CheckOperationExistsById(OperationType type, long id) =>
+        ExecuteScalar<long>("SELECT COUNT(*) FROM operations WHERE OperType = @type AND Acct = @id", new DbParam("type", (int) type), new DbParam("id", id)) > 0;
+
+    /// <summary>Puts every stock movement into the default lot, as when lots are not kept.</summary>
+    public void DisableLots() => ExecuteNonQuery("UPDATE operations SET LotID = @id, Lot = @name", new DbParam("id", 1L), new DbParam("name", "NA"));
+
+    /// <summary>The users that are not deleted, with their level.</summary>
+    public List<T> GetAllUsers<T>() => ExecuteList<T>("SELECT ID AS Id, Code, Name, UserLevel FROM users WHERE Deleted = 0");
 
     /// <summary>The CREATE statements of the schema, in this provider's dialect.</summary>
     public IEnumerable<string> GetSchemaStatements()
@@ -172,6 +211,14 @@ public abstract partial class DataProvider : IDisposable
     public string GetSchemaVersion(int productId) =>
         ExecuteScalar<string>("SELECT Version FROM system WHERE ProductID = @product", new DbParam("product", productId));
 
+    /// <summary>Throws when the database's schema is of another version than the one given; this version's schema has had no upgrade, so there is none to report progress of.</summary>
+    public void CheckCompatible(string version, Action<double> upgradeProgress)
+    {
+        string schemaVersion = GetSchemaVersion(1);
+        if (schemaVersion != version)
+            throw new InvalidOperationException("The database " + Database + " has the schema version " + schemaVersion + ", not " + version + ".");
+    }
+
     /// <summary>The version of the database server.</summary>
     public string GetDatabaseVersion()
     {
@@ -190,6 +237,57 @@ public abstract partial class DataProvider : IDisposable
         new HashSet<string>(ExecuteList<string>(AllColumnsSql, new DbParam("table", table)), StringComparer.OrdinalIgnoreCase);
 
     protected virtual string AllColumnsSql => "SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @table";
+
+    // The columns of the tables the local replica mirror (003's DatabaseSyncManager) copies, each read from the database's own schema.
+    private DbField[] TableFields(string table) => GetAllColumns(table).Select(column => new DbField(column)).ToArray();
+
+    public DbField[] ConfigurationDefaultFields => TableFields("configuration");
+    public DbField[] ItemsGroupDefaultFields => TableFields("goodsgroups");
+    public DbField[] ItemDefaultFields => TableFields("goods");
+    public DbField[] ItemsTagDefaultFields => TableFields("itemstags");
+    public DbField[] ItemImageDefaultFields => TableFields("goodsimages");
+    public DbField[] ItemPropertyDefaultFields => TableFields("goodsproperties");
+    public DbField[] LocationsGroupDefaultFields => TableFields("objectsgroups");
+    public DbField[] LocationDefaultFields => TableFields("objects");
+    public DbField[] LocationsTagDefaultFields => TableFields("locationstags");
+    public DbField[] LocationImageDefaultFields => TableFields("locationsimages");
+    public DbField[] LocationPropertyDefaultFields => TableFields("locationproperties");
+    public DbField[] PartnersGroupDefaultFields => TableFields("partnersgroups");
+    public DbField[] PartnerDefaultFields => TableFields("partners");
+    public DbField[] PartnersTagDefaultFields => TableFields("partnerstags");
+    public DbField[] PartnerImageDefaultFields => TableFields("partnersimages");
+    public DbField[] PartnerPropertyDefaultFields => TableFields("partnerproperties");
+    public DbField[] UserDefaultFields => TableFields("users");
+    public DbField[] UsersTagDefaultFields => TableFields("userstags");
+    public DbField[] UserImageDefaultFields => TableFields("usersimages");
+    public DbField[] CurrencyDefaultFields => TableFields("currencies");
+    public DbField[] VATGroupDefaultFields => TableFields("vatgroups");
+    public DbField[] WorkstationDefaultFields => TableFields("workstations");
+    public DbField[] PriceRulesDefaultFields => TableFields("pricerules");
+    public DbField[] PaymentTypeDefaultFields => TableFields("paymenttypes");
+    public DbField[] PaymentAccountDefaultFields => TableFields("paymentaccounts");
+    public DbField[] OperationDefaultFields => TableFields("operations");
+    public DbField[] OperationPropertyDefaultFields => TableFields("operationproperties");
+    public DbField[] CustomConfigDefaultFields => TableFields("customconfig");
+    public DbField[] ECRReceiptDefaultFields => TableFields("ecrreceipts");
+    public DbField[] InternalLogDefaultFields => TableFields("internallog");
+
+    // The columns of the other tables the database copy (025's DatabaseCloner) takes: this schema's table where it has one, else the table the copy names.
+    public DbField[] CompanyRecordDefaultFields => TableFields("IdEntity");
+    public DbField[] LocalizationDefaultFields => TableFields("IdEntityLocalization");
+    public DbField[] UsersGroupDefaultFields => TableFields("UsersGroup");
+    public DbField[] UserLevelDefaultFields => TableFields("UserLevel");
+    public DbField[] UserPropertyDefaultFields => TableFields("UserProperty");
+    public DbField[] UsersRestrictionDefaultFields => TableFields("UsersRestriction");
+    public DbField[] VATGroupParentDefaultFields => TableFields("VATGroupParent");
+    public DbField[] WorkstationsGroupDefaultFields => TableFields("WorkstationsGroup");
+    public DbField[] PaymentAccountsGroupDefaultFields => TableFields("GroupAccount");
+    public DbField[] PaymentAccountRulesDefaultFields => TableFields("AccountRule");
+    public DbField[] TurnoverTypeDefaultFields => TableFields("cashbooktypes");
+    public DbField[] VoucherDefaultFields => TableFields("Voucher");
+    public DbField[] PaymentDefaultFields => TableFields("payments");
+    public DbField[] CashbookEntryDefaultFields => TableFields("cashbook");
+    public DbField[] DocumentDefaultFields => TableFields("Document");
 
     /// <summary>Widens the id columns of the table to 64-bit integers.</summary>
     public virtual void ConvertTableForBigIds(string table, params string[] fields)

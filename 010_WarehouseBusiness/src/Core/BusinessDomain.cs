@@ -85,7 +85,20 @@ namespace Warehouse.Business
 		/// <summary>Raised when the database and the add-ins were let go.</summary>
 		public static event EventHandler Deinitialized;
 
-		public static DateTime Now => DateTime.Now;
+		/// <summary>
+		/// What a price rule or an operation's check has to tell the user, and a price rule's request
+		/// for a user with more rights: the presentation shows them in its dialogs
+		/// (PresentationDomain.AttachPriceRuleHandlers/AttachErrorMessageHandlers), and a screen of
+		/// its own (the kiosk) takes them over while it is open.
+		/// </summary>
+		public static event EventHandler<Operations.MessageEventArgs> PriceRuleMessageReceived;
+
+		public static event EventHandler<RequestForImpersonationEventArgs> PriceRuleRequestForImpersonation;
+
+		public static event EventHandler<Operations.MessageEventArgs> ErrorMessageReceived;
+
+		/// <summary>The time now, or the time a <see cref="DateTimeContext"/> of this thread sets.</summary>
+		public static DateTime Now => DateTimeContext.Current?.GetTimeNow?.Invoke () ?? DateTime.Now;
 
 		public static DateTime Today => DateTime.Today;
 
@@ -199,6 +212,9 @@ namespace Warehouse.Business
 		}
 
 		public static bool IsDatabaseConnected => DataAccessProvider != null && DataAccessProvider.IsDatabaseConnected;
+
+		/// <summary>Whether the open database is a local file (SQLite) rather than one on a server.</summary>
+		public static bool IsLocalDatabase => DataAccessProvider is Warehouse.Data.SQLite.DataProvider;
 
 		/// <summary>When the sync last brought the database up to date (the local setting Sync.LastSyncTime that the Hub's
 		/// sync adapter writes); DateTime.MinValue when it never did.</summary>
@@ -509,6 +525,14 @@ namespace Warehouse.Business
 		public static void OnDocumentAdded (Documents.InvoiceBase document, Operations.Operation operation)
 		{
 			DocumentAdded?.Invoke (document, operation);
+		}
+
+		/// <summary>Raised when an operation is made from another (a transformation), with the operation it started from and the new one.</summary>
+		public static event Action<Operations.Transformation, Operations.Operation, Operations.Operation> TransformationAdded;
+
+		public static void OnTransformationAdded (Operations.Transformation transformation, Operations.Operation rootOperation, Operations.Operation newOperation)
+		{
+			TransformationAdded?.Invoke (transformation, rootOperation, newOperation);
 		}
 
 		/// <summary>Hands the edit of an operation to the site that manages it: true when it was taken and nothing is saved here.</summary>

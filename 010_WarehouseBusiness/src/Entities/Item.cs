@@ -162,6 +162,37 @@ namespace Warehouse.Business.Entities
 				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("lot", lotId));
 		}
 
+		/// <summary>
+		/// What the location held of the item (of one lot where <paramref name="lotId"/> is given) after
+		/// the operations saved up to <paramref name="date"/> (all of them at DateTime.MaxValue),
+		/// leaving out the operation <paramref name="operationId"/> and the line <paramref name="detailId"/>.
+		/// </summary>
+		public static double GetAvailabilityAtDateTime (long itemId, long locationId, DateTime date, long? lotId, long? operationId, long? detailId)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteScalar<double> (
+				"SELECT COALESCE(SUM(Qtty * Sign), 0) FROM operations WHERE GoodID = @item AND ObjectID = @location AND (@lot IS NULL OR LotID = @lot)" +
+				" AND (@date IS NULL OR COALESCE(UserRealTime, Date) <= @date) AND (@operation IS NULL OR Acct <> @operation) AND (@detail IS NULL OR ID <> @detail)",
+				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("lot", lotId),
+				new DbParam ("date", date == DateTime.MaxValue ? (object) null : date), new DbParam ("operation", operationId), new DbParam ("detail", detailId));
+		}
+
+		/// <summary>What the location held of each lot of the item up to <paramref name="date"/>: quantity, the lot's purchase price, lot id and lot name.</summary>
+		public static List<ObjectsContainer<double, double, long, string>> GetLotsAvailabilityAtDate (long itemId, long locationId, DateTime date)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<double, double, long, string>> (
+				"SELECT COALESCE(SUM(o.Qtty * o.Sign), 0), COALESCE(MAX(l.PriceIn), 0), o.LotID, o.Lot FROM operations o LEFT JOIN lots l ON l.ID = o.LotID" +
+				" WHERE o.GoodID = @item AND o.ObjectID = @location AND o.Sign <> 0 AND (@date IS NULL OR COALESCE(o.UserRealTime, o.Date) <= @date) GROUP BY o.LotID, o.Lot",
+				new DbParam ("item", itemId), new DbParam ("location", locationId), new DbParam ("date", date == DateTime.MaxValue ? (object) null : date));
+		}
+
+		/// <summary>The purchase price the location's stock of the item is kept at (its last store row), where each store keeps its own price; the item's cost where it has no stock there.</summary>
+		public double GetStorePriceIn (long locationId)
+		{
+			return BusinessDomain.DataAccessProvider.ExecuteScalar<double?> (
+				"SELECT Price FROM store WHERE GoodID = @item AND ObjectID = @location ORDER BY ID DESC LIMIT 1",
+				new DbParam ("item", Id), new DbParam ("location", locationId)) ?? Cost;
+		}
+
 		/// <summary>The price and discount of the item's last purchase at the location, and its date; DateTime.MinValue when it was never bought there.</summary>
 		public static ObjectsContainer<double, double, DateTime> GetLastPurchasePriceDiscountDate (long itemId, long locationId)
 		{
@@ -269,15 +300,15 @@ namespace Warehouse.Business.Entities
 		}
 
 		/// <summary>
-		/// The items of the group (all groups with null) that are tied to one of the tags, none of
-		/// the types in <paramref name="excludedTypes"/>.
+		/// The items of the group (all groups with null) that are tied to one of the tags (with no tags:
+		/// all), none of the types in <paramref name="excludedTypes"/>.
 		/// </summary>
 		public static List<Item> GetAll (long? groupId, long [] tagIds, bool onlyAvailable, bool autoStart, bool getRestricted, params ItemType [] excludedTypes)
 		{
-			var tagged = new HashSet<long> (tagIds.SelectMany (tag => BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<long, long>> (
+			var tagged = new HashSet<long> ((tagIds ?? new long [0]).SelectMany (tag => BusinessDomain.DataAccessProvider.ExecuteList<ObjectsContainer<long, long>> (
 				"SELECT ItemID, TagID FROM itemstags_items WHERE TagID = @tag", new DbParam ("tag", tag)).Select (c => c.Value1)));
 			return GetAll (groupId, onlyAvailable, autoStart, getRestricted, false)
-				.Where (item => tagged.Contains (item.Id) && !excludedTypes.Any (type => type != ItemType.None && item.Type.HasFlag (type))).ToList ();
+				.Where (item => (tagIds == null || tagged.Contains (item.Id)) && !excludedTypes.Any (type => type != ItemType.None && item.Type.HasFlag (type))).ToList ();
 		}
 
 		/// <summary>The items a text box suggests as the user types; the available ones only with <paramref name="onlyAvailable"/>.</summary>
@@ -366,6 +397,12 @@ namespace Warehouse.Business.Entities
 		/// The item as the lines of an operation of the type take it (its unit and prices); the
 		/// database keeps no variant of an item per operation type, so it is the item itself.
 		/// </summary>
+		/// <summary>The item itself when it is measured in the unit, else its presentation in that unit; null when there is none.</summary>
+		public Item GetForMeasurementUnit (string unit)
+		{
+			return MUnit == unit ? this : GetPresentations ().FirstOrDefault (presentation => presentation.MUnit == unit);
+		}
+
 		public Item GetForOperationType (OperationType operationType)
 		{
 			return this;

@@ -38,6 +38,8 @@ namespace Warehouse.Business.Entities
 		public long GroupId { get; set; } = 1;
 		public bool Deleted { get; set; }
 		public bool HideItemsPurchasePrice { get; set; }
+		/// <summary>Whether the user is not shown how much of an item a location holds.</summary>
+		public bool HideItemsAvailability { get; set; }
 		/// <summary>The only location the user works in, or -1 for any.</summary>
 		public long LockedLocationId { get; set; } = -1;
 		/// <summary>The group of locations the user works in, or 0 for any.</summary>
@@ -87,6 +89,12 @@ namespace Warehouse.Business.Entities
 		public static User GetByName (string name)
 		{
 			return table.GetFirst ("Name = @name AND Deleted = 0", new Warehouse.Data.DbParam ("name", name));
+		}
+
+		/// <summary>The user whose card has the number, in any letter case.</summary>
+		public static User GetByCard (string cardNumber)
+		{
+			return table.GetFirst ("LOWER(CardNo) = LOWER(@card) AND Deleted = 0", new Warehouse.Data.DbParam ("card", cardNumber));
 		}
 
 		public override string ToString ()

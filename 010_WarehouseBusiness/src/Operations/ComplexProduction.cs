@@ -56,6 +56,20 @@ namespace Warehouse.Business.Operations
 
 		public BindingList<ComplexProductionDetail> DetailsProd => detailsProd;
 
+		/// <summary>The products.</summary>
+		public override IEnumerable<OperationDetail> AdditionalDetailsBase
+		{
+			get => detailsProd;
+			set => detailsProd = new BindingList<ComplexProductionDetail> (value.Select (d => d as ComplexProductionDetail ?? CopyProduct (d)).ToList ());
+		}
+
+		private static ComplexProductionDetail CopyProduct (OperationDetail detail)
+		{
+			var product = new ComplexProductionDetail ();
+			product.PopulateFrom (detail, true);
+			return product;
+		}
+
 		public override void LoadDetails ()
 		{
 			details = LoadLines (MaterialType);
@@ -63,6 +77,12 @@ namespace Warehouse.Business.Operations
 		}
 
 		/// <summary>The production of the number with its lines, or null.</summary>
+		/// <summary>The complexproductions that the query lets through, without their lines.</summary>
+		public static Warehouse.Data.Model.LazyListModel<ComplexProduction> GetAll (DataQuery query)
+		{
+			return GetAll<ComplexProduction> (OperationType.ComplexProduction, query);
+		}
+
 		public static ComplexProduction GetById (long id)
 		{
 			return LoadById<ComplexProduction> (id);

@@ -39,10 +39,33 @@ public class DataProvider : Warehouse.Data.SQL.DataProvider
         File.Delete(GetFileName(databaseName));
     }
 
+    /// <summary>A file has no server to reach: only a database set is opened.</summary>
+    public override void TryConnect()
+    {
+        if (!string.IsNullOrEmpty(Database))
+            base.TryConnect();
+    }
+
+    /// <summary>Moves the database's file to the new name's.</summary>
+    public override bool RenameDatabase(string newName, Action<double> progress)
+    {
+        string file = GetFileName(Database);
+        if (CheckDatabaseExists(newName))
+            return false;
+        Database = null;
+        SqliteConnection.ClearAllPools();
+        File.Move(file, GetFileName(newName));
+        Database = newName;
+        progress(100);
+        return true;
+    }
+
     protected override string AutoIdColumn => "INTEGER PRIMARY KEY AUTOINCREMENT";
     protected override string LastAutoIdSql => "SELECT last_insert_rowid()";
 
     public override bool SupportsBackup => true;
+
+    public override bool UsesServer => false;
 
     /// <summary>The program works on one database file, so a backup is restored over it.</summary>
     public override bool PrefersRestoreInPlace => true;

@@ -64,6 +64,15 @@ namespace Warehouse.Component
 
         private static bool IsUIThread => uiThreadId < 0 || uiThreadId == Thread.CurrentThread.ManagedThreadId;
 
+        /// <summary>Takes the child out of the container (a window, an alignment) and answers it; null when it has none.</summary>
+        public static Widget RemoveChild (this Bin bin)
+        {
+            Widget child = bin.Child;
+            if (child != null)
+                bin.Remove (child);
+            return child;
+        }
+
         #region Layouts
 
         /// <summary>
@@ -123,6 +132,27 @@ namespace Warehouse.Component
         public static Dictionary<string, Warehouse.Business.Documents.CustomFormProvider> AddonForms { get; } = new Dictionary<string, Warehouse.Business.Documents.CustomFormProvider> ();
 
         private static readonly Dictionary<string, XElement> formRoots = new Dictionary<string, XElement> ();
+
+        /// <summary>Adds the provider's form to <see cref="AddonForms"/> under its form name.</summary>
+        public static void RegisterAddonForm (Warehouse.Business.Documents.CustomFormProvider provider)
+        {
+            AddonForms [provider.FormName] = provider;
+        }
+
+        public static void UnregisterAddonForm (string formName)
+        {
+            AddonForms.Remove (formName);
+        }
+
+        /// <summary>Raised when a part has changed its forms in <see cref="AddonForms"/>.</summary>
+        public static event EventHandler AddonFormsChanged;
+
+        /// <summary>Forgets the template roots read so far, so that changed forms are read again, and tells <see cref="AddonFormsChanged"/>.</summary>
+        public static void NotifyAddonFormsChanged ()
+        {
+            formRoots.Clear ();
+            AddonFormsChanged?.Invoke (null, EventArgs.Empty);
+        }
 
         /// <summary>
         /// The template root of a document's form: its template file if it has one (or one by its
