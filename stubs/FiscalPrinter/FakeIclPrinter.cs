@@ -75,7 +75,8 @@ namespace Warehouse.Stubs
             // A frame sent again with the same sequence number gets the answer it had, unrun.
             if (seq == lastSeq && lastAnswer != null)
                 return lastAnswer;
-            string args = Encoding.ASCII.GetString (frame, 4, end - 4);
+            // bytes over 127 are kept as the characters of the same number (the printer's own table)
+            string args = Encoding.GetEncoding (28591).GetString (frame, 4, end - 4);
             var status = new byte [6] { 0x80, 0x80, 0x80, 0x80, 0x80, 0x80 };
             string data = Execute (command, args, status);
             if (receiptOpen)

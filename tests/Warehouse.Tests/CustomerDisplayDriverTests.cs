@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
 using Warehouse.Stubs;
@@ -62,6 +63,22 @@ namespace Warehouse.Tests
                     Eventually (() => display.Lower.Length > 0);
                     Assert.Equal ("Total", display.Upper);
                     Assert.Equal ("12.50 BG", display.Lower);
+                } finally {
+                    driver.Disconnect ();
+                }
+            }
+        }
+
+        [Fact]
+        public void TheCyrillicVfdDisplayShowsCyrillicTextInCodePage866 ()
+        {
+            using (var display = new FakeCustomerDisplay ()) {
+                var driver = Connect ("Warehouse.Hardware.Obrarix.VFD600DGE", new ConnectParametersCollection { [ConnectParameters.Port] = display.PortSetting });
+                try {
+                    driver.Initialize ();
+                    driver.DisplayUpperText ("Итого");
+                    Eventually (() => display.Upper.Length > 0);
+                    Assert.Equal (new string (System.Text.Encoding.GetEncoding (866).GetBytes ("Итого").Select (b => (char) b).ToArray ()), display.Upper);
                 } finally {
                     driver.Disconnect ();
                 }

@@ -149,6 +149,22 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void TheNarrowPrinterSendsCyrillicTextInTheMikTable ()
+        {
+            using (var device = new FakeIclPrinter ()) {
+                var printer = (ICashReceiptPrinterController) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("NarrowPrinterDriver"), true);
+                printer.Connect (new ConnectParametersCollection { [ConnectParameters.Port] = device.PortSetting, [ConnectParameters.Password] = "0000" });
+                try {
+                    printer.OpenNonFiscal (false);
+                    printer.PrintTextNonFiscal ("Хляб 1");
+                    Assert.StartsWith ("\u0095\u00ab\u00bf\u00a1 1", device.NonFiscalLines.Single ());
+                } finally {
+                    printer.Disconnect ();
+                }
+            }
+        }
+
+        [Fact]
         public void IclPrinterResendsABrokenAnswerAndStopsOnTheStatusErrors ()
         {
             using (var device = new FakeIclPrinter ()) {

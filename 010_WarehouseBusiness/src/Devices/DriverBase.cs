@@ -130,14 +130,20 @@ namespace Warehouse.Business.Devices
             /// <summary>The device's table is the code page it is set to, 866 or 1251, with nothing beside it.</summary>
             Cp866,
             CP866 = Cp866,
+            /// <summary>A display's Cyrillic table, which is code page 866 (VFD600DGE).</summary>
+            CyrillicCP866 = Cp866,
             Win1251,
-            WINDOWS1251 = Win1251
+            WINDOWS1251 = Win1251,
+            /// <summary>The Bulgarian DOS table MIK: the Cyrillic letters А to я at 0x80 to 0xBF, the other characters in the code page.</summary>
+            Mik
         }
 
         protected CustomEncoding customEnc;
 
         protected byte [] GetTextBytes (string text)
         {
+            if (customEnc == CustomEncoding.Mik)
+                return text.SelectMany (c => c >= '\u0410' && c <= '\u044F' ? new [] { (byte) (0x80 + c - '\u0410') } : defaultEnc.GetBytes (c.ToString ())).ToArray ();
             if (customEnc != CustomEncoding.Latvian)
                 return defaultEnc.GetBytes (text);
 

@@ -22,13 +22,13 @@ public sealed class VFD600DGE : VFDDisplayBase, IAddinDriver
 	{
 		return new SerializableDictionary<string, object>
 		{
-			{q.ds(901873687), true}
+			{StringDecoder.GetString(901873687), true}
 		};
 	}
 	
 	public override DeviceInfo[] GetSupportedDevices()
 	{
-return new DeviceInfo[]{ new DeviceInfo(q.ds(901877041)) };
+return new DeviceInfo[]{ new DeviceInfo(StringDecoder.GetString(901877041)) };
 	}
 	
 	public override void Connect(ConnectParametersCollection parameters)
