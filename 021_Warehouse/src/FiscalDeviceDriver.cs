@@ -304,7 +304,7 @@ internal sealed class FiscalDeviceDriver : DriverBase<EmptyDeviceConnector>, IAd
 
             Receipt response = this.SaveReceipt(saleData);
             // Receipts are signed with local time, not a time returned by the device.
-            sale.Signature = new OperationSignature
+            sale.Signature = new SaleSignature
             {
                 ReceiptId = sale.Id,
                 FiscalDateTime = DateTime.Now,
@@ -415,7 +415,7 @@ internal sealed class FiscalDeviceDriver : DriverBase<EmptyDeviceConnector>, IAd
             // still sent to the device but keep no signature.
             if (operation is ISignedOperation signedOper)
             {
-                signedOper.Signature = new OperationSignature()
+                signedOper.Signature = new SaleSignature()
                 {
                     ReceiptId = operation.Id,
                     FiscalDateTime = DateTime.Now,
@@ -511,7 +511,7 @@ internal sealed class FiscalDeviceDriver : DriverBase<EmptyDeviceConnector>, IAd
             QtyUnitCode = GetItemUnitCode(item.MUnit),
             PkgUnitCode = "KG",
             ItemClassCode = GetDepCode(item),
-            InitialStock = Math.Max(0d, Item.GetAvailability(item.Id, locationId, null, null, false) + diff),
+            InitialStock = Math.Max(0d, Item.GetAvailability(item.Id, locationId) + diff),
         };
 
         try
@@ -565,7 +565,7 @@ internal sealed class FiscalDeviceDriver : DriverBase<EmptyDeviceConnector>, IAd
                 return;
             }
 
-            double stock = Math.Max(0d, Item.GetAvailability(itemId, locationId, null, null, false) + diff);
+            double stock = Math.Max(0d, Item.GetAvailability(itemId, locationId) + diff);
 
             // international tax groups
             const string vgIntsC = "C";

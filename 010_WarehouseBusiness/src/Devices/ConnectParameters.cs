@@ -97,6 +97,10 @@ namespace Warehouse.Business.Devices
         DeviceSerial,
         ManufacturerPSSerial,
         ProviderPSSerial,
+        /// <summary>The user a device's service is logged in with (FiscalDeviceDriver), beside Password.</summary>
+        Username,
+        /// <summary>The network address under the name FiscalDeviceDriver reads it by.</summary>
+        IpAddress = NetworkAddress,
         /// <summary>The handshake setting under the name the write-only serial printer (SerialPortDriver4) reads it by.</summary>
         CharLength = Handshake
     }

@@ -20,7 +20,7 @@ namespace Warehouse.Business.Entities
 			"PriceOut1=WholesalePrice", "PriceOut2=RetailPrice", "PriceOut3=PriceGroup1", "PriceOut4=PriceGroup2",
 			"PriceOut5=PriceGroup3", "PriceOut6=PriceGroup4", "PriceOut7=PriceGroup5", "PriceOut8=PriceGroup6", "PriceOut9=PriceGroup7",
 			"PriceOut10=PriceGroup8", "Weight", "Volume", "TaxGroup=VatGroupId", "Type", "GroupID=GroupId", "Deleted", "Guid",
-			"Description", "Catalog1=Catalog", "Catalog2", "Catalog3", "Measure2=MUnit2", "MinQtty=MinimalQuantity", "NomQtty=NominalQuantity",
+			"Description", "Catalog1=Catalog", "Catalog2", "Catalog3", "CommodityCode", "Measure2=MUnit2", "MinQtty=MinimalQuantity", "NomQtty=NominalQuantity",
 			"ParentID=ParentId", "PresentationRatio", "Measure3=MUnit3", "Ratio2=MUnitRatio2", "CodVes", "Delim", "ProektID=ProektId", "ChangeTime=TimeStamp", "QuantityIncrement");
 
 		public long Id { get; set; } = -1;
@@ -345,6 +345,8 @@ namespace Warehouse.Business.Entities
 		public string Catalog { get; set; } = string.Empty;
 		public string Catalog2 { get; set; } = string.Empty;
 		public string Catalog3 { get; set; } = string.Empty;
+		/// <summary>The item's code in the customs' commodity list; a fiscal service reads its department from it (DEP:code).</summary>
+		public string CommodityCode { get; set; } = string.Empty;
 		/// <summary>The second measuring unit; one of it holds MUnitRatio of the first.</summary>
 		public string MUnit2 { get; set; } = string.Empty;
 		/// <summary>The quantity below which the item should be ordered again.</summary>
