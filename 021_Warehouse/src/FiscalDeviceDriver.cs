@@ -98,7 +98,7 @@ internal sealed class FiscalDeviceDriver : DriverBase<EmptyDeviceConnector>, IAd
             _client = new HttpClient();
         }
 
-        string baseUrl = (string)connectionParams[ConnectParameters.IpAddress];
+        string baseUrl = (string)connectionParams[ConnectParameters.NetworkAddress];
         if (!baseUrl.StartsWith("http://") && !baseUrl.StartsWith("https://"))
         {
             baseUrl = "https://" + baseUrl;

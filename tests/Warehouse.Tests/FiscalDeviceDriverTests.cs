@@ -26,7 +26,7 @@ namespace Warehouse.Tests
             database = PresentationTests.ConnectNewDatabase ("fiscal-rest");
             var driver = (ISalesDataController) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("FiscalDeviceDriver"), true);
             using (var service = new FiscalRestApiStub ("user", "secret")) {
-                var parameters = new ConnectParametersCollection { [ConnectParameters.IpAddress] = "http://127.0.0.1", [ConnectParameters.Port] = service.Port,
+                var parameters = new ConnectParametersCollection { [ConnectParameters.NetworkAddress] = "http://127.0.0.1", [ConnectParameters.Port] = service.Port,
                     [ConnectParameters.Username] = "user", [ConnectParameters.Password] = "secret" };
                 Assert.Throws<HardwareErrorException> (() => driver.Connect (parameters));
                 try {

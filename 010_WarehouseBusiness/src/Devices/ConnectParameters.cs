@@ -99,8 +99,6 @@ namespace Warehouse.Business.Devices
         ProviderPSSerial,
         /// <summary>The user a device's service is logged in with (FiscalDeviceDriver), beside Password.</summary>
         Username,
-        /// <summary>The network address under the name FiscalDeviceDriver reads it by.</summary>
-        IpAddress = NetworkAddress,
         /// <summary>The handshake setting under the name the write-only serial printer (SerialPortDriver4) reads it by.</summary>
         CharLength = Handshake
     }
