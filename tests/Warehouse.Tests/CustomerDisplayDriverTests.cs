@@ -60,7 +60,7 @@ namespace Warehouse.Tests
                     driver.Initialize ();
                     driver.DisplayUpperText ("Total");
                     driver.DisplayLowerText ("12.50 BGN");
-                    Eventually (() => display.Lower.Length > 0);
+                    Eventually (() => display.Lower.Length >= 8);
                     Assert.Equal ("Total", display.Upper);
                     Assert.Equal ("12.50 BG", display.Lower);
                 } finally {
@@ -77,7 +77,7 @@ namespace Warehouse.Tests
                 try {
                     driver.Initialize ();
                     driver.DisplayUpperText ("Итого");
-                    Eventually (() => display.Upper.Length > 0);
+                    Eventually (() => display.Upper.Length >= 5);
                     Assert.Equal (new string (System.Text.Encoding.GetEncoding (866).GetBytes ("Итого").Select (b => (char) b).ToArray ()), display.Upper);
                 } finally {
                     driver.Disconnect ();
