@@ -175,6 +175,12 @@ namespace Warehouse.Business.Entities
 			return ToString (ExchangeRate == 0 ? value : value / ExchangeRate, priceType);
 		}
 
+		/// <summary>An amount of the base currency as it is edited in this currency (divided by its exchange rate).</summary>
+		public string ToEditStringFromBaseCurrency (double value, PriceType priceType)
+		{
+			return ToEditString (ExchangeRate == 0 ? value : value / ExchangeRate, priceType);
+		}
+
 		/// <summary>A sale amount, written with <paramref name="numberOfDecimals"/> decimals, or the sale precision when null.</summary>
 		public static string ToString (double value, int? numberOfDecimals = null)
 		{

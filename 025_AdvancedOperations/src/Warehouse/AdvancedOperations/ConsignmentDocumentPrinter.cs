@@ -6,12 +6,11 @@ using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
-using Warehouse.Data.EntityProviders;
+using Warehouse.AdvancedOperations.Business.Data;
 using Warehouse.Data.Model;
 using Warehouse.Presentation;
-using Warehouse.Presentation.Controls;
+using Warehouse.AdvancedOperations.Presentation.Dialogs;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.FormPrinting;
 using Warehouse.Presentation.Preview;
 using Warehouse.Presentation.Reporting;
 using Warehouse.Presentation.Search;
@@ -46,10 +45,10 @@ namespace Warehouse.AdvancedOperations
                 return false;
             }
 
-            // Each id is loaded with RetrievalMode.None, wrapped in a ConsignmentProtocol form and
+            // Each id is loaded with RetrievalMode.Default, wrapped in a ConsignmentProtocol form and
             // shown through a DocumentsDialog under the translated title.
             return EntityPrinter.PrintOperations(o, A =>
-				Operation.GetById(A, RetrievalMode.None), O => new ConsignmentProtocol(O), Translator.GetString("Consignment protocol"), R => new DocumentsDialog(R));
+				Operation.GetById(A, RetrievalMode.Default), O => new ConsignmentProtocol(O), Translator.GetString("Consignment protocol"), R => new DocumentsDialog(R));
 		}
 		
 	}

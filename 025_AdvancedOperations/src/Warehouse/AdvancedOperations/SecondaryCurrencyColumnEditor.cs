@@ -67,7 +67,7 @@ namespace Warehouse.AdvancedOperations
 			
 			Column column = new Column (String.Format (Translator.GetString ("{0} Price"), Currency.Secondary.Name), cell, 0.1) {MinWidth = 70};
 			column.KeyPressEvent += column_KeyPressEvent;
-			column.ButtonPressEvent += delegate(object sender, CellButtonEventArgs e)
+			column.ButtonPressEvent += delegate(object sender, CellButtonPressEventArgs e)
 			{
 				// The current column is evaluated before editing moves to the clicked cell, so a
 				// pending edit is applied first.
