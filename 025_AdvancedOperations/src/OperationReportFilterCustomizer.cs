@@ -1,10 +1,9 @@
 using System.Linq;
 using Warehouse.AdvancedOperations.Business;
 using Warehouse.Business;
-using Warehouse.Business.Operations;
+using Warehouse.Business.Entities;
 using Warehouse.Business.Reporting;
 using Warehouse.Data;
-using static Warehouse.Data.DataField;
 
 [Mono.Addins.Extension("/Warehouse/Business/OperationReport/Customizer")]
 internal sealed class OperationReportFilterCustomizer : IOperationReportCustomizer
@@ -23,6 +22,6 @@ internal sealed class OperationReportFilterCustomizer : IOperationReportCustomiz
 			return default;
 
 		return new FilterChoose(false, false, Translator.GetAllOperationStatusFilters(),
-			DataFilterLabel.Operation_Status, new[] {(DbField) OperationStatusField});
+			DataFilterLabel.Operation_Status, new[] {(DbField) DataField.OperationStatus});
 	}
 }

@@ -84,7 +84,7 @@ namespace Warehouse.Business.Reporting
 			AppendFilter (new FilterFind (constantVisibility, columnVisible, DataFilterLabel.OperationIdUserResponsible, DataField.OperationsOperator));
 		}
 
-		/// <summary>The filters that parts add to the reports of an operation type, each made anew for the report.</summary>
+		/// <summary>The filters that parts add to the reports of an operation type, each made anew for the report (then those of the add-ins at /Warehouse/Business/OperationReport/Customizer).</summary>
 		public static Dictionary<OperationType, List<Func<FilterBase>>> OperTypeAddonFilters { get; } = new Dictionary<OperationType, List<Func<FilterBase>>> ();
 
 		protected void AppendOperTypeAddonFilters (OperationType type)
@@ -92,6 +92,13 @@ namespace Warehouse.Business.Reporting
 			if (OperTypeAddonFilters.TryGetValue (type, out List<Func<FilterBase>> filters))
 				foreach (Func<FilterBase> filter in filters)
 					AppendFilter (filter ());
+			if (!Mono.Addins.AddinManager.IsInitialized)
+				return;
+			foreach (IOperationReportCustomizer customizer in Mono.Addins.AddinManager.GetExtensionObjects<IOperationReportCustomizer> ("/Warehouse/Business/OperationReport/Customizer", false).OrderBy (c => c.Order)) {
+				FilterBase filter = customizer.GetFilter (type);
+				if (filter != null)
+					AppendFilter (filter);
+			}
 		}
 
 		/// <summary>The query of the filters as they are set: each filter's condition, in the filters' order.</summary>
