@@ -362,9 +362,22 @@ namespace Warehouse.Presentation
 				print.Run (PrintOperationAction.Print);
 		}
 
-		/// <summary>Draws up the invoice of a saved sale in the invoice window, as a sale saved with AutoCreateInvoiceOnSale does.</summary>
+		/// <summary>
+		/// Draws up the invoice of a saved sale, as a sale saved with AutoCreateInvoiceOnSale does: in
+		/// the window of the add-in at /Warehouse/Presentation/DocumentCreator that takes the sale (its
+		/// failure is logged), else in the invoice window.
+		/// </summary>
 		public static void CreateDocument (Warehouse.Business.Operations.Sale sale)
 		{
+			IDocumentCreator creator = PresentationDomain.GetAddins<IDocumentCreator> ("/Warehouse/Presentation/DocumentCreator").FirstOrDefault (c => c.SupportsOperaiton (sale));
+			if (creator != null) {
+				try {
+					creator.Run (sale);
+				} catch (Exception ex) {
+					ErrorHandling.LogException (ex, ErrorSeverity.Error);
+				}
+				return;
+			}
 			using (var invoice = new NewInvoice (sale))
 				invoice.Run ();
 		}
