@@ -43,7 +43,7 @@ sealed class WarrantyPeriodSettingsWidget : SettingsOperationsWidget
         get { return 10; }
     }
 
-    public override void InitializeStrings(Settings settings)
+    public override void InitializeStrings(Warehouse.Presentation.Dialogs.Settings settings)
     {
         // Registers this row's labels so the settings search can find them.
         settings.AddToSearchIndex(mainWidget);

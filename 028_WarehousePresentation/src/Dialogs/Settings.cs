@@ -8,7 +8,7 @@ namespace Warehouse.Presentation.Dialogs
 {
 	/// <summary>
 	/// The settings dialog: one tab a page registered at /Warehouse/Presentation/Settings, in the
-	/// order of their priority. Ok stores every page; a page that refuses keeps the dialog open
+	/// order of their priority, then the Operations tab of the operations' settings rows. Ok stores every page; a page that refuses keeps the dialog open
 	/// on it. The search box shows the page of the first setting whose text holds what is typed.
 	/// </summary>
 	public class Settings : DialogBase
@@ -17,6 +17,9 @@ namespace Warehouse.Presentation.Dialogs
 		readonly Notebook nbkMain = new Notebook { Name = "nbkMain", Scrollable = true };
 		readonly Entry txtSearch = new Entry { Name = "txtSearch" };
 		readonly List<SettingsPage> pages;
+		/// <summary>The rows of the Operations page (add-ins at /Warehouse/Presentation/SettingsOperationsWidget), after the other pages.</summary>
+		readonly List<SettingsOperationsWidget> operationsWidgets;
+		readonly VBox vbxOperations = new VBox (false, 4) { Name = "vbxOperations", BorderWidth = 6 };
 		readonly List<KeyValuePair<Widget, string>> searchIndex = new List<KeyValuePair<Widget, string>> ();
 
 		public override Dialog DialogControl
@@ -53,6 +56,21 @@ namespace Warehouse.Presentation.Dialogs
 				nbkMain.RemovePage (nbkMain.PageNum (page));
 				pages.Remove (page);
 			}
+			operationsWidgets = PresentationDomain.GetAddins<SettingsOperationsWidget> ("/Warehouse/Presentation/SettingsOperationsWidget").OrderBy (row => row.Priority).ToList ();
+			foreach (SettingsOperationsWidget row in operationsWidgets.ToList ()) {
+				bool loaded = false;
+				PresentationDomain.RunAddin (() => {
+					row.InitializeStrings (this);
+					row.LoadSettings ((ConfigurationProvider) BusinessDomain.AppConfiguration);
+					loaded = true;
+				});
+				if (loaded)
+					vbxOperations.PackStart (row.Widget, false, true, 0);
+				else
+					operationsWidgets.Remove (row);
+			}
+			if (operationsWidgets.Count > 0)
+				nbkMain.AppendPage (vbxOperations, new Label (Translator.GetString ("Operations")));
 			dlgSettings.VBox.ShowAll ();
 			dlgSettings.ActionArea.ShowAll ();
 			Initialize ();
@@ -113,6 +131,15 @@ namespace Warehouse.Presentation.Dialogs
 				if (page.SaveSettings (BusinessDomain.AppConfiguration))
 					continue;
 				nbkMain.CurrentPage = pages.IndexOf (page);
+				return;
+			}
+			foreach (SettingsOperationsWidget row in operationsWidgets) {
+				// a row that fails is logged, as an add-in that fails, and the others are stored
+				bool refused = false;
+				PresentationDomain.RunAddin (() => refused = !row.SaveSettings ((ConfigurationProvider) BusinessDomain.AppConfiguration));
+				if (!refused)
+					continue;
+				nbkMain.CurrentPage = nbkMain.PageNum (vbxOperations);
 				return;
 			}
 			dlgSettings.Respond (ResponseType.Ok);
