@@ -10,6 +10,8 @@ using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Reporting;
 using Xunit;
 
+[assembly: Warehouse.Tests.ChooseEditTests.DropUnusedAnswers]
+
 namespace Warehouse.Tests
 {
     /// <summary>
@@ -42,6 +44,16 @@ namespace Warehouse.Tests
 
         /// <summary>Answers the next dialog that is shown with <paramref name="answer"/>, from its own main loop.</summary>
         internal static void AnswerNext (Action<Dialog> answer) => answers.Enqueue (answer);
+
+        /// <summary>Drops the answers a test left for dialogs that it never showed, so that they don't answer the next test's dialogs.</summary>
+        internal sealed class DropUnusedAnswersAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+        {
+            public override void After (System.Reflection.MethodInfo methodUnderTest)
+            {
+                if (answers.Count > 0) System.IO.File.AppendAllText ("/tmp/leak.log", methodUnderTest.DeclaringType.Name + "." + methodUnderTest.Name + " " + answers.Count + "\n");
+                answers.Clear ();
+            }
+        }
 
         static void FillProject (Dialog dialog, string code, string name)
         {
