@@ -3,7 +3,6 @@ using Warehouse.Business;
 using Warehouse.Component;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Component.PropertyGrid;
 using Warehouse.Data;
 using Warehouse.Data.Model;
 using Warehouse.Business.Entities;
@@ -197,7 +196,7 @@ internal sealed class MealSettingsDialog: DialogBase {
 	/// The item list is fetched on first request only and reused by all six entries.
 	/// </summary>
 	private IManageableListModel<Item> OnItemsModelRequested() {
-		return items ?? (items = Item.GetForAutoComplete(false, null)); 
+		return items ?? (items = Item.GetForAutoComplete(false)); 
 	}
 
 	/// <summary>

@@ -68,7 +68,7 @@ internal sealed class RateTypeChooser : Choose<RateTypeSettings>
         grid.ColumnController = new ColumnController
             {
                 new Column(Translator.GetString("Name"), "Name", 0.3, "Name") { MinWidth = 70 },
-                new Column(Translator.GetString("Price"), new CellTextCurrency("Price", PriceType.Base), 0.3, "Price") { MinWidth = 70 }
+                new Column(Translator.GetString("Price"), new CellTextCurrency("BaseRate", PriceType.Sale), 0.3, "BaseRate") { MinWidth = 70 }
             };
 
         grid.Model = entities;

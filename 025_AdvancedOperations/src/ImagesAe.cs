@@ -1,0 +1,7 @@
+/// <summary>
+/// Names of the hotel screens' images, loaded with FormHelper.LoadLocalImage (a missing one shows as a blank placeholder).
+/// </summary>
+internal static class ImagesAe
+{
+	public const string Rates11 = "AdvancedOperations.Presentation.Resources.Images.Icons.Rates11.png";
+}
