@@ -122,7 +122,7 @@ sealed class MainMenuExtension : IMenuLauncher {
             return;
         }
 
-        var measuresMenuItem = main.MainMenu.FindMenuItem("mnuReports", true);
+        var measuresMenuItem = main.MainMenu.FindMenuItem("Measures", true);
 
         // The start is one before the first "Ordinal_" item, taking in the separator ahead of the
         // reports; without reports it falls back to just after "OpenCashDrawer".
@@ -140,7 +140,7 @@ sealed class MainMenuExtension : IMenuLauncher {
             }
         }
 
-        var measures = BusinessDomain.RestrictionTree.FindNode("mnuReports");
+        var measures = BusinessDomain.RestrictionTree.FindNode("Measures");
 
         var firstRestrictionIndex = measures.Children.IndexOf(x => x.Name.StartsWith("Ordinal_"));
         // The restriction tree has no separators, so here the first "Ordinal_" node itself is the

@@ -48,21 +48,16 @@ namespace Warehouse.Tests
 				Exception report = Assert.ThrowsAny<Exception> (() => PresentationDomain.CreateReport (reports.SubItems.FindMenuItem ("OpenCashDrawer", false)));
 				Assert.Contains ("at BusinessDateSalesByPersonsReport.ExecuteReport", report.StackTrace);
 				Assert.Contains ("at TouchScreenConfig.get_Addin", report.StackTrace);
-				// at a database connection the start-up launcher adds the custom end-of-day reports' New... to it, restricted as the logged user is
-				BusinessDomain.LoggedInUser = Warehouse.Business.Entities.User.GetById (1);
 				var night = new Warehouse.TouchScreen.CustomEndOfDayReport { Name = "Night" };
 				night.CommitChanges ();
-				warehouse.GetType ("MainMenuExtension").GetMethod ("RebuildReportMenus").Invoke (null, null);
-				Assert.NotNull (reports.SubItems.FindMenuItem ("newCustomMeasure", false));
-				Assert.NotNull (reports.SubItems.FindMenuItem (Warehouse.TouchScreen.CustomEndOfDayReport.GetRestrictionName (night.Id), false));
-				// New... opens the chooser of the custom end-of-day reports
+				// the custom end-of-day reports' chooser (New... of the Measures menu, which this main window lacks) lists a stored one
 				using (var chooser = (Warehouse.Presentation.Dialogs.DialogBase) Activator.CreateInstance (warehouse.GetType ("CustomEndOfDayReportChooser")))
 					Assert.Equal (1, RegisteredDialogsTests.Descendants (chooser.DialogControl).OfType<Warehouse.Component.ListView.ListView> ().Single ().Model.Count);
 				// Mobile Sale's kiosk start page loads its layout by a hidden name
 				Exception kiosk = Assert.ThrowsAny<Exception> (() => Activator.CreateInstance (warehouse.GetType ("KioskStartPage"), true));
 				Assert.Contains ("at KioskStartPage.LocalInitialize", (kiosk.InnerException ?? kiosk).StackTrace);
 			} finally {
-				BusinessDomain.LoggedInUser = null;
+				PresentationDomain.ReportsTree.FindNode (node => node.Name == "mnuReports").Children.RemoveAll (node => node.Name == "OpenCashDrawer" || node.Name == "OpenDisplayReceipt");
 				CustomReportsMenuTests.SetMainForm (null);
 				main.Window.Destroy ();
 			}
