@@ -8,6 +8,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
+using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
 using Xunit;
 
@@ -118,6 +119,43 @@ namespace Warehouse.Tests
             Assert.Equal ("fragile", line.Note);
             page.Destroy ();
         }
+
+        // the touch screen's panel editors are read at their path: the note editor's button is made, and it stops at its hidden key as it is bound to an operation
+        [Fact]
+        public void TheTouchScreensNoteEditorIsReadAtItsPathAndStopsAtItsHiddenKey ()
+        {
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
+            TouchOperationPropertyEditor note = Assert.Single (TouchOperationPropertyEditor.GetAll (), e => e.GetType ().Name == "OperationNoteEditor");
+            Assert.True (note.CanBeRequired && note.CheckAvailableFor (OperationType.Sale));
+            Assert.IsType<Button> (note.EditorWidget);
+            Assert.ThrowsAny<Exception> (() => note.Initialize (new Sale ()));
+        }
+
+        // the currency editor: a partner chosen on the page puts the operation's prices in the partner's preferred currency
+        [Fact]
+        public void ThePartnersPreferredCurrencyIsTakenByTheOperationWhenThePartnerIsChosen () => BusinessServicesTests.Run ("SQLite", provider => {
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "advanced-operations-addins"));
+            BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner" };
+            Currency euro = new Currency { Code = "EUR", Name = "Euro", ExchangeRate = 2 }.CommitChanges ();
+            Partner client = new Partner { Name = "Client" }.CommitChanges ();
+            Partner.Cache.GetById (client.Id).Properties.Add (new PartnerPreferredCurrencyProperty { CurrencyId = euro.Id });
+            OperationPropertyEditor currency = Assert.Single (OperationPropertyEditor.GetAll (), e => e.GetType ().Name == "PartnerCurrencyEditor");
+            // the page's licence notice is closed as it shows
+            EventHandler notice = (sender, e) => GLib.Idle.Add (() => { ((DialogBase) sender).DialogControl.Respond (ResponseType.Cancel); return false; });
+            DialogBase.DialogShown += notice;
+            try {
+                var page = (Presentation.WbpOperationBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("OfferOperationPage"));
+                Operation offer = page.Operation;
+                offer.DetailsBase.First ().PriceOut = 10;
+                currency.Initialize (page, new List<Button> ());
+                page.SetPartner (client);
+                Assert.Equal ((euro.Id, 5.0), (offer.GetCurrencyId (), offer.DetailsBase.First ().PriceOut));
+                page.Destroy ();
+            } finally {
+                DialogBase.DialogShown -= notice;
+                BusinessDomain.LoggedUser = null;
+            }
+        });
 
         // the partner code column shows the codes the line's item has with the operation's partner
         [Fact]
