@@ -48,11 +48,7 @@ namespace Warehouse.Tests
         /// <summary>Drops the answers a test left for dialogs that it never showed, so that they don't answer the next test's dialogs.</summary>
         internal sealed class DropUnusedAnswersAttribute : Xunit.Sdk.BeforeAfterTestAttribute
         {
-            public override void After (System.Reflection.MethodInfo methodUnderTest)
-            {
-                if (answers.Count > 0) System.IO.File.AppendAllText ("/tmp/leak.log", methodUnderTest.DeclaringType.Name + "." + methodUnderTest.Name + " " + answers.Count + "\n");
-                answers.Clear ();
-            }
+            public override void After (System.Reflection.MethodInfo methodUnderTest) => answers.Clear ();
         }
 
         static void FillProject (Dialog dialog, string code, string name)

@@ -22,6 +22,7 @@ public class OperationReprintTests
         BusinessDomain.LoggedUser = new Warehouse.Business.Entities.User { Id = 1, Name = "Owner" };
         // the add-in's settings (the print dialog's language) with their defaults: their stored keys are hidden
         BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        BusinessDomain.AppConfiguration = new ConfigurationProvider();
         BusinessDomain.AppConfiguration.Addins[typeof(Warehouse.AdvancedOperations.Business.Configuration)] = new Warehouse.AdvancedOperations.Business.Configuration();
         var waste = new Waste { LocationId = 1 };
         waste.Details.Add(new WasteDetail { ItemId = new Item { Name = "Milk" }.CommitChanges().Id, ItemName = "Milk", Quantity = 1 });
