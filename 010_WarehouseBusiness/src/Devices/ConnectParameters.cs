@@ -97,6 +97,8 @@ namespace Warehouse.Business.Devices
         DeviceSerial,
         ManufacturerPSSerial,
         ProviderPSSerial,
+        /// <summary>The user a device's service is logged in with (FiscalDeviceDriver), beside Password.</summary>
+        Username,
         /// <summary>The handshake setting under the name the write-only serial printer (SerialPortDriver4) reads it by.</summary>
         CharLength = Handshake
     }
