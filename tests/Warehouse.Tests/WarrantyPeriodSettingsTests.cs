@@ -18,15 +18,18 @@ namespace Warehouse.Tests
         public void TheOperationsPageShowsTheDefaultWarrantyPeriodAndStopsAtItsHiddenKey ()
         {
             database = PresentationTests.ConnectNewDatabase ("warranty-period-settings");
+            BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+            ConfigurationHolder previous = BusinessDomain.AppConfiguration;
+            BusinessDomain.AppConfiguration = new ConfigurationProvider (); // the rows are handed the program's provider
             Application.Init ();
-            BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperationsConfiguration));
-            using (var settings = new Settings ())
-                Assert.Null (ChooseEditTests.Find<VBox> (settings.DialogControl, "vbxOperations"));
-
-            var configuration = new AdvancedOperationsConfiguration ();
-            typeof (AdvancedOperationsConfiguration).GetField ("defaultWarrantyPeriod", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue (configuration, "12");
-            BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperationsConfiguration)] = configuration;
             try {
+                BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperationsConfiguration));
+                using (var settings = new Settings ())
+                    Assert.Null (ChooseEditTests.Find<VBox> (settings.DialogControl, "vbxOperations"));
+
+                var configuration = new AdvancedOperationsConfiguration ();
+                typeof (AdvancedOperationsConfiguration).GetField ("defaultWarrantyPeriod", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue (configuration, "12");
+                BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperationsConfiguration)] = configuration;
                 using (var settings = new Settings ()) {
                     Entry period = ((Container) ((Container) ChooseEditTests.Find<VBox> (settings.DialogControl, "vbxOperations").Children.Single ()).Children.Single ()).Children.OfType<Entry> ().Single ();
                     Assert.Equal ("12", period.Text);
@@ -39,7 +42,7 @@ namespace Warehouse.Tests
                 }
                 Assert.Equal ("12", configuration.DefaultWarrantyPeriod);
             } finally {
-                BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperationsConfiguration));
+                BusinessDomain.AppConfiguration = previous;
             }
         }
     }
