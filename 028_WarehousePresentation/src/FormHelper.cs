@@ -364,8 +364,8 @@ namespace Warehouse.Presentation
 
 		/// <summary>
 		/// Draws up the invoice of a saved sale, as a sale saved with AutoCreateInvoiceOnSale does: in
-		/// the window of the add-in at /Warehouse/Presentation/DocumentCreator that takes the sale (its
-		/// failure is logged), else in the invoice window.
+		/// the window of the add-in at /Warehouse/Presentation/DocumentCreator that takes the sale, else
+		/// (or where the add-in's window fails, which is logged) in the invoice window.
 		/// </summary>
 		public static void CreateDocument (Warehouse.Business.Operations.Sale sale)
 		{
@@ -373,10 +373,10 @@ namespace Warehouse.Presentation
 			if (creator != null) {
 				try {
 					creator.Run (sale);
+					return;
 				} catch (Exception ex) {
 					ErrorHandling.LogException (ex, ErrorSeverity.Error);
 				}
-				return;
 			}
 			using (var invoice = new NewInvoice (sale))
 				invoice.Run ();

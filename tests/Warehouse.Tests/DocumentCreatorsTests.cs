@@ -23,7 +23,7 @@ namespace Warehouse.Tests
             Application.Init ();
         }
 
-        // a saved sale's document goes to the sale creator, which stops at its hidden restriction (logged, no window); a purchase's creator opens the invoice dialog
+        // a saved sale's document goes to the sale creator, which stops at its hidden restriction (logged), so the invoice window opens; a purchase's creator opens the invoice dialog
         [Fact]
         public void TheCreatorsTakeTheirOperationsAndThePurchaseOneOpensTheInvoiceDialog () => BusinessServicesTests.Run ("SQLite", provider => {
             BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
@@ -44,7 +44,7 @@ namespace Warehouse.Tests
             Presentation.Dialogs.DialogBase.DialogShown += answer;
             try {
                 FormHelper.CreateDocument (sale);
-                Assert.Empty (shown);
+                Assert.Equal (new [] { nameof (Presentation.Dialogs.NewInvoice) }, shown);
 
                 IDocumentCreator creator = Mono.Addins.AddinManager.GetExtensionObjects<IDocumentCreator> ("/Warehouse/Presentation/DocumentCreator").Single (c => c.SupportsOperaiton (purchase));
                 Assert.False (creator.SupportsOperaiton (sale));
