@@ -71,6 +71,8 @@ internal sealed class ManagementDialog : DialogBase
     protected override void InitializeForm()
     {
         ComponentHelper.LoadLocalGlade(this, AdvancedOperationsAddin.Name, "dlgDeletePeriod");
+        // The progress is set through the bar's adjustment, which a bar loaded from a layout has not.
+        this.pgbDeletion.Adjustment = new Adjustment(0, 0, 100, 1, 10, 0);
 
         this.btnOK.SetChildImage(FormHelper.LoadImage("OK"));
         this.btnCancel.SetChildImage(FormHelper.LoadImage("Cancel"));

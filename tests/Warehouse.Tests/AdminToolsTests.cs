@@ -86,6 +86,8 @@ namespace Warehouse.Tests
 		public void ItemComparisonRefusesToReplaceAnItemByOneMadeFromIt ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("compare-items");
+			// the dialog counts the items' operations on a worker: this thread is the one that shows them
+			Warehouse.Component.ComponentHelper.SetUIThread ();
 			Item flour = new Item { Name = "Flour" }.CommitChanges ();
 			Item bread = new Item { Name = "Bread" }.CommitChanges ();
 			var recipe = new ComplexRecipe ();

@@ -31,6 +31,8 @@ namespace Warehouse.Tests
         public void TheDialogRefusesANonOwnerAndATakenCopyNameAndStopsAtTheCopysAndTheClosingsOtherSchema ()
         {
             database = PresentationTests.ConnectNewDatabase ("delete-period");
+            // the copy reports its progress from its worker: this thread is the one that draws it
+            Warehouse.Component.ComponentHelper.SetUIThread ();
             var shown = new List<string> ();
             EventHandler answer = (sender, e) => {
                 shown.Add (typeof (Message).GetField ("lblMessage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (sender) is Label label ? label.Text : sender.GetType ().Name);
