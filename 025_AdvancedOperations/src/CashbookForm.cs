@@ -13,6 +13,7 @@ using Warehouse.Business.Operations;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
+using Warehouse.AdvancedOperations;
 using Warehouse.AdvancedOperations.Business;
 using Warehouse.AdvancedOperations.Business.Entities;
 using Warehouse.Data.Model;
@@ -264,7 +265,7 @@ internal sealed class CashbookForm : WbpBase
 
     private readonly ReportFilterRange _filterRangeDocumentNumber = new ReportFilterRange(false, true, DataFilterLabel.LocalDocumentNumber, DataField.DocumentNumberLocal);
     private readonly ReportFilterDateRange _filterDateRangeDate = new ReportFilterDateRange(false, true, DataFilterLabel.DocumentDate, DataField.DocumentDate);
-    private readonly ReportFilterChoose<int> _filterChooseOperationType = new ReportFilterChoose<int>(false, true, Operation.GetAllTypeFilters(false), DataFilterLabel.OperationType, DataField.OperationType);
+    private readonly ReportFilterChoose<int> _filterChooseOperationType = new ReportFilterChoose<int>(false, true, Operation.GetAllWithPaymentFilters(), DataFilterLabel.OperationType, DataField.OperationType);
 
     private readonly ReportFilterRange _filterRangePaymentNumber = new ReportFilterRange(false, false, DataFilterLabel.PaymentNumber, DataField.PaymentNumber);        
     private readonly ReportFilterDateRange _filterDateRangePaymentDate = new ReportFilterDateRange(false, false, DataFilterLabel.PaymentDate, DataField.PaymentDate) { LabelText = Translator.GetString(StringResolver.ResolveString(-1291012341)) };
@@ -302,7 +303,7 @@ internal sealed class CashbookForm : WbpBase
     private void InitializeFilter()
     {
         DataQuery query = null;
-        DocumentQueryState.TryGetByClass(StringResolver.ResolveString(-1291012310), ref query);
+        DocumentQueryState.TryGetByClass(StringResolver.ResolveString(-1291012310), out query);
         InitializeFilterPart(_filterRangeDocumentNumber, query, _colDocumentNumber);
         InitializeFilterPart(_filterDateRangeDate, query, _colDocumentDate);
         InitializeFilterPart(_filterChooseOperationType, query, _colOperationType);
@@ -406,7 +407,7 @@ internal sealed class CashbookForm : WbpBase
         _colLocation = controller.Add(new Column(Translator.GetString(StringResolver.ResolveString(-1290940784)), StringResolver.ResolveString(-1290961388), 3.0, StringResolver.ResolveString(-1290961388)) { MinWidth = 80 });
         _colDocumentRemarks = controller.Add(new Column(Translator.GetString(StringResolver.ResolveString(-1290992398)), StringResolver.ResolveString(-1291013611), 3.0, StringResolver.ResolveString(-1291013611)) { MinWidth = 80 });
         var lookup1 = new CellTextLookup<long>(StringResolver.ResolveString(-1291013532));
-        lookup1.Load(TurnoverType.GetAll().Select(o => new KeyValuePair<long, string>(o.Id, o.Name)));
+        lookup1.Load(CashbookType.GetAll().Select(o => new KeyValuePair<long, string>(o.Id, o.Name)));
         _colPaymentTurnoverTypeId = controller.Add(new Column(Translator.GetString(StringResolver.ResolveString(-1291013519)), lookup1, 2.0, StringResolver.ResolveString(-1291013532)) { MinWidth = 80 });
         var lookup2 = new CellTextLookup<long>(StringResolver.ResolveString(-1290991959));
         lookup2.Load(PaymentType.GetAll().Select(o => new KeyValuePair<long, string>(o.Id, o.Name)));
@@ -602,8 +603,8 @@ internal sealed class CashbookForm : WbpBase
     }
 
     /// <summary>
-    /// Opens the print dialog that matches the base turnover type and previews the resulting
-    /// document. Payments without a turnover type, and base types not listed, print nothing.
+    /// Opens the cash order's print dialog and previews the resulting document. Payments without
+    /// a turnover type print nothing.
     /// </summary>
     static void ImportOperation(Payment payment)
     {
@@ -612,33 +613,14 @@ internal sealed class CashbookForm : WbpBase
             return;
         }
 
-        switch (payment.TurnoverType.BaseType)
+        // This version's turnover types have no transfer base types (the debit cash order's), so
+        // every payment of a turnover type prints on the credit cash order.
+        using (var form = new CreditCashOrderDialog(payment))
         {
-            case BaseTurnoverType.MoneyReceipt:
-            case BaseTurnoverType.MoneyExpense:
-            case BaseTurnoverType.MoneyRefundToSupplier:
-            case BaseTurnoverType.MoneyRefundByCustomer:
-            case BaseTurnoverType.MoneyCharge:
-            case BaseTurnoverType.MoneyPrepayed:
-                using (var form = new CreditCashOrderDialog(payment))
-                {
-                    if ((int)form.Run() == (Int32)ResponseType.Ok)
-                    {
-                        FormHelper.PrintPreviewObject(form.GetDocument());
-                    }
-                }
-                break;
-            case BaseTurnoverType.TransferFromSupplier:
-            case BaseTurnoverType.TransferByCustomer:
-            case BaseTurnoverType.TransferToSupplier:
-                using (var form = new DebitCashOrderPrintDialog(payment))
-                {
-                    if ((int)form.Run() == (Int32)ResponseType.Ok)
-                    {
-                        FormHelper.PrintPreviewObject(form.GetCashOrder());
-                    }
-                }
-                break;
+            if ((int)form.Run() == (Int32)ResponseType.Ok)
+            {
+                FormHelper.PrintPreviewObject(form.GetDocument());
+            }
         }
     }
 
@@ -925,7 +907,7 @@ internal sealed class CashbookForm : WbpBase
         var sure = Message.ShowDialog(Translator.GetString(StringResolver.ResolveString(-1291013708)), string.Empty,
                                             Translator.GetString(StringResolver.ResolveString(-1291013735)),
                                             StringResolver.ResolveString(-1290936915),
-                                            MessageButtons.Delete | MessageButtons.Cancel, false);
+                                            MessageButtons.Delete | MessageButtons.Cancel, MessageButtons.Cancel, 0, false);
         if ((Int32)sure != (Int32)ResponseType.Yes)
         {
             return;
@@ -1040,9 +1022,7 @@ internal sealed class CashbookForm : WbpBase
         // Reads the first selected index without a range check, so it depends on the selection
         // matching the current list.
         btnCashOrder.Sensitive = enabled && _allowToEdit &&
-                                 (_bindingListPayments[_listViewPayments.Selection[0]].TurnoverType == null ||
-                                 _bindingListPayments[_listViewPayments.Selection[0]].TurnoverType.BaseType !=
-                                 BaseTurnoverType.CashAudit);
+                                 _bindingListPayments[_listViewPayments.Selection[0]].OperationType != OperationType.CashAudit;
     }
 
     #region ReportWorker class
@@ -1105,7 +1085,7 @@ internal sealed class CashbookForm : WbpBase
                     {
                         // The worker may finish after the form was closed; touching disposed
                         // widgets from the callback would fail, so the results are dropped.
-                        if (owner.disposed) // Parent has closed, discard this thread's results
+                        if (owner._reportRefreshIfNeeded == null) // Parent has closed (Dispose dropped its debouncer), discard this thread's results
                         {
                             return;
                         }
@@ -1199,7 +1179,7 @@ internal sealed class CashbookForm : WbpBase
                     return;
                 }
 
-                this._listViewSummary.Model = new BindingListModel(summaries);
+                this._listViewSummary.Model = new BindingListModel<PaymentAccountSummary>(summaries);
                 this._colIncomeSummary.FooterValue = totalIncome;
                 this._colIncomeSummary.FooterText = Currency.ToString(totalIncome);
                 this._colExpenseSummary.FooterValue = totalExpense;

@@ -21,6 +21,16 @@ namespace Warehouse.Business.Documents
 
 		public bool ReportHasFooter { get; set; }
 
+		/// <summary>What the report's rows were chosen by (its filters in words), printed under the title.</summary>
+		[FormMemberMapping ("FilterSummary")]
+		public string FilterSummary { get; set; }
+
+		/// <summary>Takes the rows the report shows.</summary>
+		public void SetReportDetails (DataTable details)
+		{
+			ReportDetails = details;
+		}
+
 		/// <summary>The name the document is known by, such as in a file name; the title unless one is set.</summary>
 		public override string Name => name ?? ReportName;
 

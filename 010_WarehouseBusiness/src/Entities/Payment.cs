@@ -162,6 +162,23 @@ namespace Warehouse.Business.Entities
 			return BusinessDomain.DataAccessProvider.GetRecentPaymentDescriptions ();
 		}
 
+		/// <summary>The cash book's payments (money paid) under the query (DataProvider.GetAllPayments).</summary>
+		public static Warehouse.Data.Model.LazyListModel<Payment> GetAll (DataQuery query)
+		{
+			return BusinessDomain.DataAccessProvider.GetAllPayments<Payment> (query);
+		}
+
+		/// <summary>The amount as money paid in (a sign of 0 or more), else 0.</summary>
+		public double Income => Sign >= 0 ? Quantity : 0;
+
+		/// <summary>The amount as money paid out (a negative sign), else 0.</summary>
+		public double Expense => Sign < 0 ? Quantity : 0;
+
+		public void Delete ()
+		{
+			table.Delete (Id);
+		}
+
 		public static Payment GetById (long id)
 		{
 			return table.GetById (id);

@@ -48,6 +48,9 @@ namespace Warehouse.Business.Entities
 		/// <summary>An amount counted in the cash book, under the name its money audit gives it.</summary>
 		Common = Sale,
 		/// <summary>An amount as the cash book shows it, under the name its money audit gives it.</summary>
-		Presentation = SaleTotal
+		Presentation = SaleTotal,
+		/// <summary>The money paid in and out, under the names the cash book gives it.</summary>
+		Income = SaleTotal,
+		Expense = SaleTotal
 	}
 }

@@ -380,6 +380,29 @@ public abstract partial class DataProvider
             WHERE p.Mode = @paid{(groups.Count > 0 ? " GROUP BY " + string.Join(", ", groups) : "")}", new DbParam("paid", 1));
     }
 
+    /// <summary>
+    /// The cash book's payments (money paid, Mode 1) under the query, with their number and date
+    /// (an advance's own, an operation's payment's its operation's), partner and location names and
+    /// description under the names the cash book's filters give them (this schema's partners keep no position).
+    /// </summary>
+    public LazyListModel<T> GetAllPayments<T>(DataQuery query) => ExecuteDataQuery<T>(query, CashBookPaymentsSelect, new DbParam("paid", 1));
+
+    /// <summary>The money paid in less that paid out, of the payments under the query but its document date filter, dated before the date.</summary>
+    public double GetPaymentBalanceBeforeDate(DateTime date, DataQuery query)
+    {
+        var values = new List<DbParam> { new DbParam("paid", 1), new DbParam("before", date.Date) };
+        var others = new DataQuery(query.Filters.Where(f => !f.FilteredFields.Any(field => field.StrongField == DataField.DocumentDate)).ToArray());
+        return ExecuteScalar<double>($@"SELECT COALESCE(SUM(CASE WHEN Sign < 0 THEN -Quantity ELSE Quantity END), 0)
+            FROM ({GetDataQueryStatement(others, CashBookPaymentsSelect, values)}) balance WHERE DocumentDate < @before", values.ToArray());
+    }
+
+    private const string CashBookPaymentsSelect = @"SELECT p.ID AS Id, p.Acct AS OperationId, p.OperType AS OperationType, p.PartnerID AS PartnerId,
+            p.ObjectID AS LocationId, p.Qtty AS Quantity, p.Mode, p.Sign, p.Date, p.UserID AS UserId, p.Type AS TypeId, p.Description,
+            p.PaymentAccountID AS PaymentAccountId, p.TurnoverTypeID AS TurnoverTypeId, p.Acct AS DocumentNumberLocal, p.Date AS DocumentDate,
+            p.ID AS PaymentNumber, p.Date AS PaymentDate, COALESCE(pa.Company, '') AS PartnerName, '' AS PartnerPosition,
+            COALESCE(o.Name, '') AS LocationName, p.Description AS DocumentRemarks, p.Type AS PaymentTypeId
+        FROM payments p LEFT JOIN partners pa ON pa.ID = p.PartnerID LEFT JOIN objects o ON o.ID = p.ObjectID WHERE p.Mode = @paid";
+
     /// <summary>The money paid (Mode 1) of a payment type into the account less what was paid out of it.</summary>
     public double GetPaymentAccountBalance(long paymentAccountId, long paymentTypeId) =>
         ExecuteScalar<double>(@"SELECT COALESCE(SUM(CASE WHEN Sign < 0 THEN -Qtty ELSE Qtty END), 0) FROM payments

@@ -41,6 +41,10 @@ namespace Warehouse.Presentation.Reporting
 		public abstract DataFilter GetDataFilter ();
 		public abstract void SetDataFilter (DataFilter dataFilter);
 		public abstract void ClearFilter ();
+		/// <summary>The filter's values in words, for a report's summary of its filters.</summary>
+		public abstract string GetExplanation ();
+		/// <summary>The filter's label without its colon.</summary>
+		public abstract string GetFilterLabel ();
 
 		/// <summary>Whether the typed values can be read; <paramref name="selectErrors"/> selects the text that cannot.</summary>
 		public abstract bool ValidateFilter (bool selectErrors, bool skipNulls);
@@ -126,5 +130,9 @@ namespace Warehouse.Presentation.Reporting
 		{
 			filter.Clear ();
 		}
+
+		public override string GetExplanation () => filter.GetExplanation ();
+
+		public override string GetFilterLabel () => label.Text.TrimEnd (':');
 	}
 }

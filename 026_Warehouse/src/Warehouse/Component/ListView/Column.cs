@@ -31,6 +31,8 @@ namespace Warehouse.Component.ListView
         /// <summary>The direction its list is sorted in by its callers.</summary>
         public Warehouse.Data.SortDirection SortDirection { get; set; }
         public string FooterText { get; set; }
+        /// <summary>The value the footer's text shows (a total), for a table of the list (ListView.ToDataTable).</summary>
+        public object FooterValue { get; set; }
 
         /// <summary>
         /// The cell whose alignment the header text takes.

@@ -128,6 +128,31 @@ namespace Warehouse.Component.ListView
         public object GetRowObject (int row) => model != null && row >= 0 && row < model.Count ? model [row] : null;
 
         /// <summary>
+        /// The visible columns' rows as a table under the columns' headers, for a report or an export:
+        /// <paramref name="formatted"/> as the cells show them, else as their values (a column of
+        /// values of one type takes that type). A visible footer is one more row: its texts, or
+        /// the values behind them (Column.FooterValue).
+        /// </summary>
+        public System.Data.DataTable ToDataTable (bool formatted)
+        {
+            var table = new System.Data.DataTable ();
+            Column [] columns = columnController == null ? new Column [0] : columnController.Where (c => c.Visible).ToArray ();
+            object [] [] rows = Enumerable.Range (0, RowCount).Select (row => columns.Select ((c, i) => {
+                object value = c.ListCell.GetValue (row);
+                return formatted ? c.ListCell.ObjectToString (new CellPosition (i, row), value) : value;
+            }).ToArray ()).ToArray ();
+            for (int i = 0; i < columns.Length; i++) {
+                Type [] types = rows.Select (r => r [i]).Where (v => v != null).Select (v => v.GetType ()).Distinct ().ToArray ();
+                table.Columns.Add (columns [i].HeaderText, formatted || types.Length != 1 ? typeof (string) : types [0]);
+            }
+            foreach (object [] row in rows)
+                table.Rows.Add (row.Select ((v, i) => v == null ? DBNull.Value : table.Columns [i].DataType == typeof (string) ? v.ToString () : v).ToArray ());
+            if (FooterVisible)
+                table.Rows.Add (columns.Select ((c, i) => (formatted ? c.FooterText : c.FooterValue ?? (table.Columns [i].DataType == typeof (string) ? c.FooterText : null)) ?? (object) DBNull.Value).ToArray ());
+            return table;
+        }
+
+        /// <summary>
         /// The style of the text of <paramref name="cell"/>: the column cell's provider decides,
         /// else the ListView's; without either the text is plain.
         /// </summary>
