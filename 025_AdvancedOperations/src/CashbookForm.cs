@@ -1014,8 +1014,7 @@ internal sealed class CashbookForm : WbpBase
 
     void OnPaymentSelectionChanged(object sender, EventArgs e)
     {
-        // The cash order button stays off for audit payments, since ImportOperation has no print
-        // dialog for them.
+        // The cash order button stays off for audit payments.
         var enabled = _listViewPayments.Selection.Count > 0;
         btnEdit.Sensitive = enabled && _allowToEdit;
         btnDelete.Sensitive = enabled && _allowToDelete;
