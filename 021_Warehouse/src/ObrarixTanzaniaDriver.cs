@@ -26,13 +26,7 @@ internal sealed class ObrarixTanzaniaDriver : CashReceiptPrinterBase<EmptyDevice
     public override SerializableDictionary<string, object> GetAttributes()
     {
         SerializableDictionary<string, object> attrs = new SerializableDictionary<string, object>();
-        attrs.Add(TXT.Tanzania_VFDM_UI_VFDMP_Url_Label, "http://");
-        attrs.Add(AttributeKeys.ShowPageTab, true);
-        attrs.Add(AttributeKeys.ShowPageTabScript, true);
-        attrs.Add(AttributeKeys.PageTabScript, "function ShowNotSupported()\r\n{\r\n    OpenErrorDialog(_t.ProcessorProblemNotSupportedScript);\r\n}\r\n\r\nvar StatusTbl = document.getElementById(\"StatusTable\");\r\nif (StatusTbl != null)\r\n{\r\n    var ThreeDotsElms = StatusTbl.getElementsByClassName(\"TableCell NameCell ThreeDots\");\r\n    if (ThreeDotsElms != null)\r\n    {\r\n        for (var itemIndx = 0; itemIndx < ThreeDotsElms.length; ++itemIndx)\r\n        {\r\n            ThreeDotsElms[itemIndx].title = ThreeDotsElms[itemIndx].innerHTML;\r\n        }\r\n    }\r\n}");
-        attrs.Add(AttributeKeys.ShowFillData, true);
-        attrs.Add(AttributeKeys.FillDataScript, "\r\nvar webAddrElm = document.getElementById(\"f80102\");\r\nif (webAddrElm != null)\r\n{\r\n    if (webAddrElm.value == \'\')\r\n    {\r\n        webAddrElm.value = \'http://\';\r\n    }\r\n}\r\n\r\nfunction ConfigurationCommonTimer()\r\n{\r\n    CheckProcessorAddressFormat();    \r\n    setTimeout(\"ConfigurationCommonTimer()\", 50);\r\n}\r\n\r\nfunction CheckProcessorAddressFormat()\r\n{\r\n    var procType = document.getElementById(\"f80108\");\r\n    var tbProcIPorCOMPort = document.getElementById(\"f80102\");\r\n    var markerProcTestField = document.getElementById(\"extraLabelProcessorAddress\");\r\n    var markerClrTestField = document.getElementById(\"extraColorProcessorAddress\");\r\n    \r\n    mainMarkerColor = \'#666666\';\r\n\r\n    if (procType.value == \'3\')\r\n    {\r\n        if (!IsValidWebStr(tbProcIPorCOMPort.value))\r\n        {\r\n            markerProcTestField.style.display = \'\';\r\n            markerClrTestField.style.display = \'\';\r\n            markerClrTestField.style.backgroundColor = mainMarkerColor;\r\n        }\r\n        else\r\n        {\r\n            markerProcTestField.style.display = \'none\';\r\n            markerClrTestField.style.display = \'none\';\r\n        }\r\n    }\r\n    else\r\n    {\r\n        markerProcTestField.style.display = \'none\';\r\n        markerClrTestField.style.display = \'none\';\r\n    }\r\n}\r\n");
-        attrs.Add(AttributeKeys.ShowSettingsAsWindow, true);
+        attrs.Add("ConnParamAddressDefVal", "http://");
         attrs.Add(StringDecoder.GetString(442630706), StringDecoder.GetString(442630876));
         attrs.Add(StringDecoder.GetString(442630860), true);
         attrs.Add(StringDecoder.GetString(442648955), true);
@@ -67,7 +61,7 @@ internal sealed class ObrarixTanzaniaDriver : CashReceiptPrinterBase<EmptyDevice
     {
         string addr = (string)p[ConnectParameters.Address];
         int port = (int)p[ConnectParameters.Port];
-        string userName = (string)p[ConnectParameters.UserName];
+        string userName = (string)p[ConnectParameters.Username];
         string password = (string)p[ConnectParameters.Password];
         string path = (string)p[ConnectParameters.Path];
         if (!addr.Contains(StringDecoder.GetString(442680281)) && !addr.Contains(StringDecoder.GetString(442680269)))
@@ -110,6 +104,43 @@ internal sealed class ObrarixTanzaniaDriver : CashReceiptPrinterBase<EmptyDevice
     {
         _client?.Dispose();
         _client = null;
+    }
+
+    /// <summary>
+    /// Posts the sale to the CashAPI's execute as a receipt request (its lines with their tax codes, the
+    /// sale type of its largest payment) and keeps the receipt numbers of the answer as the sale's signature.
+    /// </summary>
+    public void SignSale(Sale sale, BindList<Warehouse.Business.Entities.Payment> payments)
+    {
+        var request = new Warehouse.Server.TZVFDRest.Models.ReceiptRequest
+        {
+            TraderInvoiceNo = sale.Id.ToString(CultureInfo.InvariantCulture),
+            TotalAmount = (decimal) sale.TotalPlusVAT,
+            PaymentType = SaleTypeFromPayments(payments),
+            SalesItems = sale.Details.Select(d => new Warehouse.Server.TZVFDRest.Models.ReceiptItem
+            {
+                Name = d.ItemName,
+                Qty = (decimal) d.Quantity,
+                UnitPrice = (decimal) d.UnitPriceOutPlusVAT,
+                Amount = (decimal) d.TotalPlusVAT,
+                Discount = Math.Max(0m, (decimal) d.OriginalTotalPlusVAT - (decimal) d.TotalPlusVAT),
+                TaxCode = TaxCodeStr(d.VatGroup)
+            }).ToList()
+        };
+        var answer = DeserializeObject<Warehouse.Server.TZVFDRest.Models.PostReceiptResponse>(_client.PostPayload(JsonConvert.SerializeObject(request)));
+        if (answer?.Data == null)
+        {
+            throw new HardwareErrorException(new ErrorState("communication_error", HardwareErrorSeverity.LockingFailure),
+                new Exception("CashAPI receipt refused: " + answer?.Message));
+        }
+        sale.Signature = new SaleSignature
+        {
+            ReceiptId = answer.Data.ReceiptNo,
+            DailyReceiptId = answer.Data.Dc,
+            DeviceId = _registrationInfo.Serial,
+            CompanyNumber = _registrationInfo.TIN,
+            CompanyName = _registrationInfo.Name
+        };
     }
 
     public void SignReturn(Warehouse.Business.Operations.Operation doc, Warehouse.Business.Operations.Sale saleDoc, Warehouse.Data.DataBinding.BindList<Warehouse.Business.Entities.Payment> payments)
@@ -177,12 +208,12 @@ internal sealed class ObrarixTanzaniaDriver : CashReceiptPrinterBase<EmptyDevice
                 statInfo?.TIN,
                 statInfo?.Name
             );
-            BusinessDomain.OnErrorMessage(new Warehouse.Business.Entities.MessageEventArgs(() => msg));
+            BusinessDomain.OnErrorMessage(new Warehouse.Business.Operations.MessageEventArgs(msg, ErrorSeverity.Information));
         }
         catch (Exception err)
         {
             string msg = "Device is not connected: " + err.Message;
-            BusinessDomain.OnErrorMessage(new Warehouse.Business.Entities.MessageEventArgs(() => msg, ErrorSeverity.Error));
+            BusinessDomain.OnErrorMessage(new Warehouse.Business.Operations.MessageEventArgs(msg, ErrorSeverity.Error));
         }
     }
 
