@@ -10,7 +10,6 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
 using System.Collections;
-using Warehouse.Widgets.Gtk;
 
 internal sealed class ChooseItemsDialog:DialogBase
 {

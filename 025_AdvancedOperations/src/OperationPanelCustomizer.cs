@@ -11,7 +11,6 @@ using Warehouse.Component.ListView;
 using static Warehouse.Business.BusinessDomain;
 using Warehouse.Data;
 using Warehouse.Presentation;
-using Warehouse.Presentation.ListGrid;
 using Warehouse.Presentation.Widgets;
 
 [Extension("/Warehouse/Presentation/WbpOperationBase/Customizer")]
@@ -116,7 +115,7 @@ sealed partial class OperationPanelCustomizer : EntityBookPage, IOperationScreen
 
 			enclosingBox.PackStart(scroller, true, true, 0);
 			// The Customize button appears only for users with edit access to the customizer.
-			if (RestrictionTree.HasAccess("AvailabemovementalOperation/Customizer/Edit"))
+			if (BusinessDomain.RestrictionTree.HasAccess("AvailabemovementalOperation/Customizer/Edit"))
 			{
 				Button personalizeButton = new Button(Translator.GetString("Customize"));
 				personalizeButton.Clicked += CheckInCustomizeClicked;
@@ -141,7 +140,7 @@ sealed partial class OperationPanelCustomizer : EntityBookPage, IOperationScreen
 			ShowAll();
 
 			// Add this page to the wbp's book
-			book.AddPage(this, hasProperties, null);
+			book.AddPage(this, hasProperties);
 			return;
 		}
 		ReloadOperationPanel();
@@ -216,10 +215,10 @@ sealed partial class OperationPanelCustomizer : EntityBookPage, IOperationScreen
 		string[] payload, payload1;
 		try
 		{
-			if (propertySelection.Run() != (int)ResponseType.Ok)
+			if (propertySelection.Run() != ResponseType.Ok)
 				return;
-			payload = propertySelection.GetFieldsForOperationPanel();
-			payload1 = propertySelection.GetFieldsForDetailsGrid();
+			payload = propertySelection.GetSelectedKeys();
+			payload1 = propertySelection.GetRequiredKeys();
 		}
 		finally
 		{
@@ -357,7 +356,7 @@ sealed partial class OperationPanelCustomizer : EntityBookPage, IOperationScreen
 			if (!o.TryCustomAttachColumn(_currentlyAppliedGrid.ColumnController, c))
 			{
 				if (_currentlyAppliedGridFirstColumn != null)
-					_currentlyAppliedGrid.ColumnController.Insert(c, _currentlyAppliedGridFirstColumn.Index);
+					_currentlyAppliedGrid.ColumnController.Insert(_currentlyAppliedGridFirstColumn.Index, c);
 				else
 					_currentlyAppliedGrid.ColumnController.Add(c);
 			}
@@ -393,7 +392,7 @@ sealed partial class OperationPanelCustomizer : EntityBookPage, IOperationScreen
 			if (!o.TryCustomAttachColumn(_currentlyAppliedTotalsGrid.ColumnController, c))
 			{
 				if (_currentlyAppliedTotalsFirstColumn != null)
-					_currentlyAppliedTotalsGrid.ColumnController.Insert(c, _currentlyAppliedTotalsFirstColumn.Index);
+					_currentlyAppliedTotalsGrid.ColumnController.Insert(_currentlyAppliedTotalsFirstColumn.Index, c);
 				else
 					_currentlyAppliedTotalsGrid.ColumnController.Add(c);
 			}
@@ -429,6 +428,20 @@ sealed partial class OperationPanelCustomizer : EntityBookPage, IOperationScreen
 			LicenseStatusConsumer.SetFeatureFlag18(true);
 		}
 		return false;
+	}
+
+	/// <summary>
+	/// Takes the page and reads the two selections kept for its document type: the properties the
+	/// panel and the grids show, and those the user made required.
+	/// </summary>
+	void LoadCustomizations(WbpOperationBase wbpOperation)
+	{
+		_wbpOperationBase = wbpOperation;
+		string key = wbpOperation.Operation.OperationType.ToString();
+		_configPanel = CustomConfig.GetOrNew("OperationPanelCustomizer", string.Empty, key, "Panel", null, null, "JSON");
+		_configGrid = CustomConfig.GetOrNew("OperationPanelCustomizer", string.Empty, key, "Grid", null, null, "JSON");
+		_configPanelProperties = new HashSet<string>(_configPanel.GetJsonData<string[]>() ?? new string[0]);
+		_configGridProperties = new HashSet<string>(_configGrid.GetJsonData<string[]>() ?? new string[0]);
 	}
 
 	bool CheckAvailableFor(OperationPropertyEditor o)

@@ -12,6 +12,7 @@ using Warehouse.Component.ListView;
 using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.Widgets;
 
 namespace Warehouse.Presentation
 {
@@ -44,6 +45,11 @@ namespace Warehouse.Presentation
 
 		/// <summary>Takes the value being edited in the current cell of the grid into the operation.</summary>
 		public abstract void CurrentColumnEvaluate ();
+
+		/// <summary>Called by an add-in after it changed which of the operation's properties the page shows.</summary>
+		public virtual void OnAddonPropertiesChanged ()
+		{
+		}
 
 		/// <summary>Saves the operation, asking first when told to; a page that saves its operation does it here.</summary>
 		public virtual void OnOperationSave (bool askConfirmation)
@@ -160,6 +166,13 @@ namespace Warehouse.Presentation
 		/// <summary>The box the add-ins' buttons of the page go in.</summary>
 		public override Box AdditionalButtons => vbxAdditionalButtons;
 		public override bool AdditionalButtonsVisible { get => algAdditionalButtons.Visible; set => algAdditionalButtons.Visible = value; }
+		/// <summary>The pages the add-ins' customizers (IOperationScreenCustomizer) add under the header; hidden while it has none.</summary>
+		protected readonly CustomEntityBook addonBook = new CustomEntityBook { NoShowAll = true };
+		List<IOperationScreenCustomizer> customizers;
+
+		/// <summary>The customizers at /Warehouse/Presentation/WbpOperationBase/Customizer, one of each for this page, by Order.</summary>
+		protected IEnumerable<IOperationScreenCustomizer> Customizers => customizers ?? (customizers = (Mono.Addins.AddinManager.IsInitialized ?
+			PresentationDomain.GetAddins<IOperationScreenCustomizer> ("/Warehouse/Presentation/WbpOperationBase/Customizer") : new IOperationScreenCustomizer [0]).OrderBy (c => c.Order).ToList ());
 		/// <summary>Holds the Save button.</summary>
 		protected readonly Alignment algSave = new Alignment (0, 0, 1, 1);
 		readonly Widget [] headerRows = new Widget [8];
@@ -214,6 +227,7 @@ namespace Warehouse.Presentation
 			var vbxRoot = new VBox (false, 6) { BorderWidth = 6 };
 			vbxRoot.PackStart (hboHeader, false, true, 0);
 			vbxRoot.PackStart (algTopAddonPanel, false, true, 0);
+			vbxRoot.PackStart (addonBook, false, true, 0);
 			vbxRoot.PackStart (grid, true, true, 0);
 			vbxRoot.PackStart (hboFooter, false, true, 0);
 			vbxRoot.PackStart (hboButtons, false, true, 0);
@@ -375,6 +389,8 @@ namespace Warehouse.Presentation
 		{
 			isReadOnly = readOnly;
 			LoadGridsAndPanelsState ();
+			foreach (IOperationScreenCustomizer customizer in Customizers)
+				PresentationDomain.RunAddin (() => customizer.OnSetReadOnly (this));
 			return this;
 		}
 
@@ -415,6 +431,12 @@ namespace Warehouse.Presentation
 				InitializeDisabledLotLocationColumn (columns);
 			InitializeTotalColumn (columns);
 			grid.ColumnController = columns;
+			foreach (IOperationScreenCustomizer customizer in Customizers)
+				PresentationDomain.RunAddin (() => {
+					customizer.InitializePanel (this, addonBook);
+					customizer.InitializeGrid (this, grid, GridNavigator, null, false);
+				});
+			addonBook.Visible = addonBook.PagesCount > 0;
 		}
 
 		protected virtual void InitializeQuantityColumn (ColumnController columns)

@@ -262,6 +262,11 @@ namespace Warehouse.Business.Operations
 		/// <summary>The values kept beside the operation (its operation properties).</summary>
 		public List<OperationProperty> Properties => OperationProperty.GetAll (operationType, id);
 
+		/// <summary>Reads the values kept beside the operation; this one reads them on each request.</summary>
+		public virtual void LoadAllProperties ()
+		{
+		}
+
 		/// <summary>The value the operation keeps under the key (its operation properties), or null.</summary>
 		public virtual string GetStringPropertyValue (string key)
 		{

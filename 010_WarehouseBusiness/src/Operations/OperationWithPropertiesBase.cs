@@ -30,7 +30,7 @@ namespace Warehouse.Business.Operations
 		}
 
 		/// <summary>Reads the values kept beside the operation, keeping those given here under keys not stored yet.</summary>
-		public void LoadAllProperties ()
+		public override void LoadAllProperties ()
 		{
 			List<OperationProperty> stored = OperationProperty.GetAll (operationType, id);
 			Properties = stored.Concat (Properties.Where (p => p.Id < 0 && stored.All (s => s.Key != p.Key))).ToList ();

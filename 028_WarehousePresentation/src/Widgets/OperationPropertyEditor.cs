@@ -12,23 +12,8 @@ namespace Warehouse.Presentation.Widgets
 	/// operation's panel, or as a column of the details grid.
 	/// </summary>
 	[TypeExtensionPoint ("/Warehouse/Presentation/OperationPropertyEditor")]
-	public abstract class OperationPropertyEditor
+	public abstract class OperationPropertyEditor : OperationPropertyEditorBase
 	{
-		/// <summary>The key the configuration keeps when the user picks this property.</summary>
-		public abstract string Key { get; }
-
-		public abstract string Name { get; }
-
-		public virtual int Order
-		{
-			get { return 0; }
-		}
-
-		public virtual bool AppliesToDetailsGrid
-		{
-			get { return false; }
-		}
-
 		public virtual bool AppliesToOperationPanel
 		{
 			get { return !AppliesToDetailsGrid; }
@@ -42,11 +27,6 @@ namespace Warehouse.Presentation.Widgets
 		public virtual Widget EditorWidget
 		{
 			get { return null; }
-		}
-
-		public virtual bool CheckAvailableFor (OperationType operationType)
-		{
-			return true;
 		}
 
 		public virtual void Initialize (WbpOperationBase operation, List<Button> buttons)

@@ -12,27 +12,9 @@ namespace Warehouse.Presentation.Widgets
 	/// chose, by Order, and asks those the user made required before the operation is saved.
 	/// </summary>
 	[TypeExtensionPoint ("/Warehouse/Presentation/TouchOperationPropertyEditor")]
-	public abstract class TouchOperationPropertyEditor
+	public abstract class TouchOperationPropertyEditor : OperationPropertyEditorBase
 	{
-		/// <summary>The name the user's choice of the editor is kept under.</summary>
-		public abstract string Key { get; }
-
-		public abstract string Name { get; }
-
-		public virtual int Order => 0;
-
-		/// <summary>Whether the editor is a column of the lines' grid rather than a widget of the panel.</summary>
-		public virtual bool AppliesToDetailsGrid => false;
-
-		/// <summary>Whether the user may make the value required before the operation is saved.</summary>
-		public virtual bool CanBeRequired => false;
-
 		public abstract Widget EditorWidget { get; }
-
-		public virtual bool CheckAvailableFor (OperationType operationType)
-		{
-			return true;
-		}
 
 		/// <summary>Binds the editor to the operation shown.</summary>
 		public abstract void Initialize (Operation operation);
