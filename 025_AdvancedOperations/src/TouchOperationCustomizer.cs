@@ -6,14 +6,12 @@ using Mono.Addins;
 using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
-using Warehouse.Business.Configuration;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Licensing;
 using Warehouse.Business.Operations;
 using Warehouse.Business.TouchOperations;
 using Warehouse.Component;
 using Warehouse.Data;
-using Warehouse.Data.HttpApi.V2_3.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
@@ -22,7 +20,7 @@ using Gtk;
 using Gdk;
 using Newtonsoft.Json.Linq;
 
-[Extension("/Warehouse/Presentation/TouchOperationScreenCustomizer")]
+[Extension("/TouchScreen/OperationScreenCustomizers")]
 sealed partial class TouchOperationCustomizer : ITouchOperationScreenCustomizer
 {
 	#region ITouchOperationScreenCustomizer Members
@@ -104,6 +102,20 @@ sealed partial class TouchOperationCustomizer : ITouchOperationScreenCustomizer
 	private List<TouchOperationPropertyEditor> touchOperationPropertyEditors;
 
 	/// <summary>
+	/// Takes the operation and reads the two selections kept for its type: the editors shown and
+	/// those the user made required.
+	/// </summary>
+	private void LoadCfg(Operation operation)
+	{
+		this.operation = operation;
+		string key = operation.OperationType.ToString();
+		editorKeys = CustomConfig.GetOrNew("TouchOperationCustomizer", string.Empty, key, "Selected", null, null, "JSON");
+		requiredEditorKeysConfig = CustomConfig.GetOrNew("TouchOperationCustomizer", string.Empty, key, "Required", null, null, "JSON");
+		selectedEditorKeys = new HashSet<string>(editorKeys.GetJsonData<string[]>() ?? new string[0]);
+		requiredEditorKeys = new HashSet<string>(requiredEditorKeysConfig.GetJsonData<string[]>() ?? new string[0]);
+	}
+
+	/// <summary>
 	/// Rebuilds the table from scratch, one row per selected editor that does not belong to the
 	/// details grid, in editor Order.
 	/// </summary>
@@ -156,8 +168,8 @@ sealed partial class TouchOperationCustomizer : ITouchOperationScreenCustomizer
 			{
 				return;
 			}
-			selected = dlg.GetSelectedEditorKeyValues();
-			required = dlg.GetRequiredEditorKeyValues();
+			selected = dlg.GetSelectedKeys();
+			required = dlg.GetRequiredKeys();
 		}
 
 		//an active license is required to save the editor settings
