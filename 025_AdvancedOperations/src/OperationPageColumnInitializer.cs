@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Gtk;
+using Item = Warehouse.Business.Entities.Item;
 
 using Mono.Addins;
 
@@ -14,6 +15,7 @@ using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.Widgets;
 
 // This is a cell initializer addin that catches a click on the N column of an operation's
 // grid. It allows the user to select an alternative measure unit for the currently selected
@@ -104,7 +106,7 @@ sealed class OperationPageColumnInitializer: IOperationPageColumnInitializer {
 		
 		var currentUnit = operationDetail.MUnitName;
 		
-		var list = Item.GetAllByParentId(item.Id).Where(o => o.IsAddonUnitItem).ToList();
+		var list = item.GetPresentations().Where(o => o.IsAddonUnitItem).ToList();
 		
 		if (list.Count == 0)
 			return;

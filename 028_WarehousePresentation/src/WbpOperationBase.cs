@@ -46,6 +46,15 @@ namespace Warehouse.Presentation
 		/// <summary>Takes the value being edited in the current cell of the grid into the operation.</summary>
 		public abstract void CurrentColumnEvaluate ();
 
+		/// <summary>The item goes on the row of the details grid; a page that takes no item this way takes none.</summary>
+		public virtual bool ItemColumnEvaluate (int row, Item item, bool returnItem) => false;
+
+		/// <summary>Starts editing the cell of the page's second grid; a page with no second grid has none to edit.</summary>
+		public virtual bool EditSecondGridCell (int row, int column) => false;
+
+		/// <summary>The item goes on the row of the page's second grid; a page with no second grid takes none.</summary>
+		public virtual bool SecondItemColumnEvaluate (int row, Item item, bool returnItem) => false;
+
 		/// <summary>Called by an add-in after it changed which of the operation's properties the page shows.</summary>
 		public virtual void OnAddonPropertiesChanged ()
 		{
@@ -173,6 +182,12 @@ namespace Warehouse.Presentation
 		/// <summary>The customizers at /Warehouse/Presentation/WbpOperationBase/Customizer, one of each for this page, by Order.</summary>
 		protected IEnumerable<IOperationScreenCustomizer> Customizers => customizers ?? (customizers = (Mono.Addins.AddinManager.IsInitialized ?
 			PresentationDomain.GetAddins<IOperationScreenCustomizer> ("/Warehouse/Presentation/WbpOperationBase/Customizer") : new IOperationScreenCustomizer [0]).OrderBy (c => c.Order).ToList ());
+		List<IOperationPageColumnInitializer> columnInitializers;
+
+		/// <summary>The add-ins at /Warehouse/Presentation/WbpOperationBase/InitializeColumn, one of each for this page.</summary>
+		protected IEnumerable<IOperationPageColumnInitializer> ColumnInitializers => columnInitializers ?? (columnInitializers = Mono.Addins.AddinManager.IsInitialized ?
+			PresentationDomain.GetAddins<IOperationPageColumnInitializer> ("/Warehouse/Presentation/WbpOperationBase/InitializeColumn").ToList () : new List<IOperationPageColumnInitializer> ());
+
 		/// <summary>Holds the Save button.</summary>
 		protected readonly Alignment algSave = new Alignment (0, 0, 1, 1);
 		readonly Widget [] headerRows = new Widget [8];
@@ -409,6 +424,8 @@ namespace Warehouse.Presentation
 		/// <summary>Sets the grid's columns: the item and quantity, then each column the page does not leave out.</summary>
 		protected virtual void InitializeGrid ()
 		{
+			foreach (IOperationPageColumnInitializer initializer in ColumnInitializers)
+				initializer.Deinitialize (grid);
 			var columns = new ColumnController ();
 			colItem = new Column (Translator.GetString ("Item"), new CellText ("ItemName") { IsEditable = true }, 0.4, "ItemName");
 			colItem.CellEditEnd += (sender, args) => ItemColumnEvaluate (args.Cell.Row, args.NewValue as string);
@@ -431,6 +448,9 @@ namespace Warehouse.Presentation
 				InitializeDisabledLotLocationColumn (columns);
 			InitializeTotalColumn (columns);
 			grid.ColumnController = columns;
+			foreach (IOperationPageColumnInitializer initializer in ColumnInitializers)
+				foreach (Column column in columns)
+					initializer.Initialize (this, grid, column, false);
 			foreach (IOperationScreenCustomizer customizer in Customizers)
 				PresentationDomain.RunAddin (() => {
 					customizer.InitializePanel (this, addonBook);
@@ -752,7 +772,7 @@ namespace Warehouse.Presentation
 		}
 
 		/// <summary>The item goes on the row, at the price of the operation's price group; a new row follows the last one.</summary>
-		public virtual bool ItemColumnEvaluate (int row, Item item, bool returnItem)
+		public override bool ItemColumnEvaluate (int row, Item item, bool returnItem)
 		{
 			if (item == null || row < 0 || row >= operation.Details.Count)
 				return false;

@@ -53,6 +53,12 @@ namespace Warehouse.Tests
 		public void TheCustomizerStopsAtItsHiddenStringOnACreditNoteAndLeavesOtherPagesAlone () => BusinessServicesTests.Run ("SQLite", provider => {
 			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "advanced-operations-addins"));
 			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner" };
+			// the pages' licence notices are shown once a run: taken as shown here, and given back after
+			Type licence = typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer");
+			object Flag (string name, params object [] value) => licence.GetMethod ((value.Length == 0 ? "Get" : "Set") + name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).Invoke (null, value);
+			var shown = new [] { Flag ("FeatureFlag02"), Flag ("FeatureFlag05") };
+			Flag ("FeatureFlag02", true);
+			Flag ("FeatureFlag05", true);
 			EventHandler answer = (sender, e) => GLib.Idle.Add (() => { ((DialogBase) sender).DialogControl.Respond (ResponseType.Cancel); return false; });
 			DialogBase.DialogShown += answer;
 			try {
@@ -73,6 +79,8 @@ namespace Warehouse.Tests
 				Assert.DoesNotContain ("OperationPanelCustomizer", Open ("Warehouse.AdvancedOperations.Presentation.Operations.PurchaseReturnPage"));
 			} finally {
 				DialogBase.DialogShown -= answer;
+				Flag ("FeatureFlag02", shown [0]);
+				Flag ("FeatureFlag05", shown [1]);
 				BusinessDomain.LoggedUser = null;
 			}
 		});
