@@ -12,6 +12,7 @@ using Warehouse.Component.ListView;
 using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.Widgets;
 
 namespace Warehouse.Presentation
 {
@@ -44,6 +45,20 @@ namespace Warehouse.Presentation
 
 		/// <summary>Takes the value being edited in the current cell of the grid into the operation.</summary>
 		public abstract void CurrentColumnEvaluate ();
+
+		/// <summary>The item goes on the row of the details grid; a page that takes no item this way takes none.</summary>
+		public virtual bool ItemColumnEvaluate (int row, Item item, bool returnItem) => false;
+
+		/// <summary>Starts editing the cell of the page's second grid; a page with no second grid has none to edit.</summary>
+		public virtual bool EditSecondGridCell (int row, int column) => false;
+
+		/// <summary>The item goes on the row of the page's second grid; a page with no second grid takes none.</summary>
+		public virtual bool SecondItemColumnEvaluate (int row, Item item, bool returnItem) => false;
+
+		/// <summary>Called by an add-in after it changed which of the operation's properties the page shows.</summary>
+		public virtual void OnAddonPropertiesChanged ()
+		{
+		}
 
 		/// <summary>Saves the operation, asking first when told to; a page that saves its operation does it here.</summary>
 		public virtual void OnOperationSave (bool askConfirmation)
@@ -160,6 +175,19 @@ namespace Warehouse.Presentation
 		/// <summary>The box the add-ins' buttons of the page go in.</summary>
 		public override Box AdditionalButtons => vbxAdditionalButtons;
 		public override bool AdditionalButtonsVisible { get => algAdditionalButtons.Visible; set => algAdditionalButtons.Visible = value; }
+		/// <summary>The pages the add-ins' customizers (IOperationScreenCustomizer) add under the header; hidden while it has none.</summary>
+		protected readonly CustomEntityBook addonBook = new CustomEntityBook { NoShowAll = true };
+		List<IOperationScreenCustomizer> customizers;
+
+		/// <summary>The customizers at /Warehouse/Presentation/WbpOperationBase/Customizer, one of each for this page, by Order.</summary>
+		protected IEnumerable<IOperationScreenCustomizer> Customizers => customizers ?? (customizers = (Mono.Addins.AddinManager.IsInitialized ?
+			PresentationDomain.GetAddins<IOperationScreenCustomizer> ("/Warehouse/Presentation/WbpOperationBase/Customizer") : new IOperationScreenCustomizer [0]).OrderBy (c => c.Order).ToList ());
+		List<IOperationPageColumnInitializer> columnInitializers;
+
+		/// <summary>The add-ins at /Warehouse/Presentation/WbpOperationBase/InitializeColumn, one of each for this page.</summary>
+		protected IEnumerable<IOperationPageColumnInitializer> ColumnInitializers => columnInitializers ?? (columnInitializers = Mono.Addins.AddinManager.IsInitialized ?
+			PresentationDomain.GetAddins<IOperationPageColumnInitializer> ("/Warehouse/Presentation/WbpOperationBase/InitializeColumn").ToList () : new List<IOperationPageColumnInitializer> ());
+
 		/// <summary>Holds the Save button.</summary>
 		protected readonly Alignment algSave = new Alignment (0, 0, 1, 1);
 		readonly Widget [] headerRows = new Widget [8];
@@ -214,6 +242,7 @@ namespace Warehouse.Presentation
 			var vbxRoot = new VBox (false, 6) { BorderWidth = 6 };
 			vbxRoot.PackStart (hboHeader, false, true, 0);
 			vbxRoot.PackStart (algTopAddonPanel, false, true, 0);
+			vbxRoot.PackStart (addonBook, false, true, 0);
 			vbxRoot.PackStart (grid, true, true, 0);
 			vbxRoot.PackStart (hboFooter, false, true, 0);
 			vbxRoot.PackStart (hboButtons, false, true, 0);
@@ -375,6 +404,8 @@ namespace Warehouse.Presentation
 		{
 			isReadOnly = readOnly;
 			LoadGridsAndPanelsState ();
+			foreach (IOperationScreenCustomizer customizer in Customizers)
+				PresentationDomain.RunAddin (() => customizer.OnSetReadOnly (this));
 			return this;
 		}
 
@@ -393,6 +424,8 @@ namespace Warehouse.Presentation
 		/// <summary>Sets the grid's columns: the item and quantity, then each column the page does not leave out.</summary>
 		protected virtual void InitializeGrid ()
 		{
+			foreach (IOperationPageColumnInitializer initializer in ColumnInitializers)
+				initializer.Deinitialize (grid);
 			var columns = new ColumnController ();
 			colItem = new Column (Translator.GetString ("Item"), new CellText ("ItemName") { IsEditable = true }, 0.4, "ItemName");
 			colItem.CellEditEnd += (sender, args) => ItemColumnEvaluate (args.Cell.Row, args.NewValue as string);
@@ -415,6 +448,15 @@ namespace Warehouse.Presentation
 				InitializeDisabledLotLocationColumn (columns);
 			InitializeTotalColumn (columns);
 			grid.ColumnController = columns;
+			foreach (IOperationPageColumnInitializer initializer in ColumnInitializers)
+				foreach (Column column in columns)
+					initializer.Initialize (this, grid, column, false);
+			foreach (IOperationScreenCustomizer customizer in Customizers)
+				PresentationDomain.RunAddin (() => {
+					customizer.InitializePanel (this, addonBook);
+					customizer.InitializeGrid (this, grid, GridNavigator, null, false);
+				});
+			addonBook.Visible = addonBook.PagesCount > 0;
 		}
 
 		protected virtual void InitializeQuantityColumn (ColumnController columns)
@@ -730,7 +772,7 @@ namespace Warehouse.Presentation
 		}
 
 		/// <summary>The item goes on the row, at the price of the operation's price group; a new row follows the last one.</summary>
-		public virtual bool ItemColumnEvaluate (int row, Item item, bool returnItem)
+		public override bool ItemColumnEvaluate (int row, Item item, bool returnItem)
 		{
 			if (item == null || row < 0 || row >= operation.Details.Count)
 				return false;
