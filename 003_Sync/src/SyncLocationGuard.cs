@@ -82,7 +82,7 @@ internal abstract class SyncLocationGuard : IDataWorkflowExtender
 
         // A Ready operation already exists, so a foreign location can only be handled as a pending
         // edit; otherwise it can only be created as pending.
-        if (operation.State == OperationState.Ready)
+        if (operation.State == SaveState.Saved)
         {
             if (DatabaseRegistry.IsPendingEditAvailable(type))
             {
@@ -115,7 +115,7 @@ internal abstract class SyncLocationGuard : IDataWorkflowExtender
     public bool WaitForPendingOperationToComplete(Operation operation, int waitSecondCount)
     {
         // Nothing to wait for when the operation is already Ready or no server can complete it.
-        if (operation.State == OperationState.Ready || DatabaseSyncManager.GetState() == ConnectionMode.Disconnected)
+        if (operation.State == SaveState.Saved || DatabaseSyncManager.GetState() == ConnectionMode.Disconnected)
         {
             return true;
         }
@@ -145,7 +145,7 @@ internal abstract class SyncLocationGuard : IDataWorkflowExtender
                     return false;
                 }
             }
-            while (operation.State != OperationState.Ready && DateTime.Now < endAt);
+            while (operation.State != SaveState.Saved && DateTime.Now < endAt);
         }
         finally
         {
@@ -153,7 +153,7 @@ internal abstract class SyncLocationGuard : IDataWorkflowExtender
             ReleaseWaitToken(waitToken);
         }
 
-        return operation.State == OperationState.Ready;
+        return operation.State == SaveState.Saved;
     }
 
     /// <summary>
@@ -301,7 +301,7 @@ internal abstract class SyncLocationGuard : IDataWorkflowExtender
         }
 
         // Annulled operations are refused before any type-specific rule can allow them.
-        if (operation.State == OperationState.Annulled)
+        if (operation.OperationState == OperationState.Deleted)
         {
             message = Translator.GetString("Annuled operations cannot ether edited or annulled.");
 
@@ -363,6 +363,7 @@ internal abstract class SyncLocationGuard : IDataWorkflowExtender
             return result;
         }
 
+#if BOOKINGS
         var booking = context as Booking;
 
         if (booking != null)
@@ -376,6 +377,8 @@ internal abstract class SyncLocationGuard : IDataWorkflowExtender
                 return true;
             }
         }
+
+#endif
 
         if (DatabaseRegistry.IsUnrestrictedEditAvailable(operation.OperationType))
         {
@@ -516,7 +519,7 @@ internal abstract class SyncLocationGuard : IDataWorkflowExtender
 
     public void OnDocumentAdded(InvoiceBase invoice, Operation operation)
     {
-        Helper.RequestDocumentNumberRefresh(invoice, operation);
+        Helper.RequestDocumentNumberRefresh(invoice as Invoice, operation);
     }
 
     public void OnTransformationAdded(Transformation transformation, Operation operation, Operation recosumationOperation)

@@ -339,6 +339,14 @@ public abstract partial class DataProvider : IDisposable
     /// <summary>Raised after each command that may write (the cloud sync watches the writes).</summary>
     public event EventHandler<DataCommandEventArgs> CommandExecuted;
 
+    /// <summary>Raised when a location is saved for the first time (the sync hands it to the replica that manages it).</summary>
+    public event EventHandler<LocationAddedArgs> LocationAdded;
+
+    public void OnLocationAdded(long locationId)
+    {
+        LocationAdded?.Invoke(this, new LocationAddedArgs(locationId));
+    }
+
     public int ExecuteNonQuery(string sql, params DbParam[] parameters)
     {
         using DbCommand command = CreateCommand(GetConnection(), sql, parameters);

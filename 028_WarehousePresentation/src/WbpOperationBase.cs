@@ -70,10 +70,10 @@ namespace Warehouse.Presentation
 			OperationSaved?.Invoke (this, new OperationSavedEventArgs (saved));
 		}
 
-		/// <summary>Whether the operation the page saved is saved at its location; pages save at once, so it is.</summary>
+		/// <summary>Whether the operation the page saved is saved at its location: the data workflow extenders wait up to five seconds for one another site still has to save.</summary>
 		public bool WaitForPendingOperationCompletion (Operation saved, long locationId)
 		{
-			return true;
+			return BusinessDomain.WaitForPendingOperationToComplete (saved, 5000);
 		}
 
 		/// <summary>
@@ -844,10 +844,10 @@ namespace Warehouse.Presentation
 			return true;
 		}
 
-		/// <summary>The operation is saved at once, so nothing is pending.</summary>
+		/// <summary>Whether the page's operation is saved at its location (see the public overload).</summary>
 		protected bool WaitForPendingOperationCompletion ()
 		{
-			return true;
+			return WaitForPendingOperationCompletion (operation, operation.LocationId);
 		}
 
 		protected virtual void OnOperationSaved (Operation saved = null, long? id = null)

@@ -102,11 +102,65 @@ namespace Warehouse.Business
 
 		public static DateTime Today => DateTime.Today;
 
-		/// <summary>The locations the logged-in user may work in; empty when the user is bound to none.</summary>
+		/// <summary>The locations the logged-in user may work in (the one the user is bound to, else those the data workflow extenders give); empty when there is no such limit.</summary>
 		public static HashSet<long> GetAllLocationsWithOperationsAccess ()
 		{
 			long locked = LoggedUser?.LockedLocationId ?? -1;
-			return locked > 0 ? new HashSet<long> { locked } : new HashSet<long> ();
+			if (locked > 0)
+				return new HashSet<long> { locked };
+
+			var locations = new HashSet<long> ();
+			foreach (IDataWorkflowExtender extender in DataWorkflowExtenders)
+				locations.UnionWith (extender.GetAllLocationsWithOperationsAccess ());
+			return locations;
+		}
+
+		private static List<IDataWorkflowExtender> dataWorkflowExtenders;
+		private static DataProvider dataWorkflowProvider;
+
+		/// <summary>
+		/// The extenders at /Warehouse/Business/Extend, bound to the open database when first asked
+		/// for and let go when the program leaves it (or another provider is set); one that fails to
+		/// bind is logged and left out.
+		/// </summary>
+		public static IList<IDataWorkflowExtender> DataWorkflowExtenders
+		{
+			get
+			{
+				if (dataWorkflowProvider != DataAccessProvider)
+					DeinitializeDataWorkflowExtenders ();
+				if (dataWorkflowExtenders != null || !AddinManager.IsInitialized || DataAccessProvider == null)
+					return dataWorkflowExtenders ?? new List<IDataWorkflowExtender> ();
+
+				dataWorkflowExtenders = new List<IDataWorkflowExtender> ();
+				dataWorkflowProvider = DataAccessProvider;
+				foreach (IDataWorkflowExtenderAddin extender in AddinManager.GetExtensionObjects<IDataWorkflowExtenderAddin> ("/Warehouse/Business/Extend"))
+					try {
+						extender.Initialize (DataAccessProvider);
+						dataWorkflowExtenders.Add (extender);
+					} catch (Exception ex) {
+						ErrorHandling.LogException (ex, ErrorSeverity.Warning);
+					}
+				return dataWorkflowExtenders;
+			}
+		}
+
+		private static void DeinitializeDataWorkflowExtenders ()
+		{
+			if (dataWorkflowExtenders != null)
+				foreach (IDataWorkflowExtender extender in dataWorkflowExtenders)
+					extender.Deinitialize ();
+			dataWorkflowExtenders = null;
+			dataWorkflowProvider = null;
+		}
+
+		/// <summary>
+		/// Whether the extenders see the operation saved (Ready) within the time in milliseconds; a
+		/// page waits so before it prints or pays an operation another site still has to save.
+		/// </summary>
+		public static bool WaitForPendingOperationToComplete (Operations.Operation operation, int waitSecondCount)
+		{
+			return DataWorkflowExtenders.All (e => e.WaitForPendingOperationToComplete (operation, waitSecondCount));
 		}
 
 		#region Dates and times as the user reads and types them
@@ -208,6 +262,10 @@ namespace Warehouse.Business
 				error = Translator.GetString ("The location does not exist.");
 			else if (LoggedInUser != null && LoggedInUser.LockedLocationId > 0 && LoggedInUser.LockedLocationId != locationId)
 				error = Translator.GetString ("You may work only in your own location.");
+			else if (operation != null)
+				foreach (IDataWorkflowExtender extender in DataWorkflowExtenders)
+					if (!extender.CanUseLocationInOperation (operation, locationId, out error, out warning))
+						return false;
 			return error == null;
 		}
 
@@ -261,6 +319,7 @@ namespace Warehouse.Business
 		{
 			ConfigurationHolder config = AppConfiguration;
 			ChangingDatabase?.Invoke (null, EventArgs.Empty);
+			DeinitializeDataWorkflowExtenders ();
 			DataAccessProvider?.Dispose ();
 			DataAccessProvider = CreateProvider (config.DbProvider, config.DbServer, config.DbServerPort, config.DbUser, config.DbPassword);
 			try {
@@ -457,6 +516,7 @@ namespace Warehouse.Business
 			ReinitializePaymentProcessors ();
 			allPaymentProcessors = null;
 			LoggedUser = null;
+			DeinitializeDataWorkflowExtenders ();
 			DataAccessProvider?.Dispose ();
 			DataAccessProvider = null;
 			if (AddinManager.IsInitialized)
@@ -517,6 +577,8 @@ namespace Warehouse.Business
 		public static void RequestOperationAnnul (Operations.Operation operation)
 		{
 			OperationAnnulRequestHandler?.Invoke (operation);
+			foreach (IDataWorkflowExtender extender in DataWorkflowExtenders)
+				extender.RequestOperationAnnul (operation);
 		}
 
 		/// <summary>Raised when a document (an invoice or a note) is saved for an operation.</summary>
@@ -525,6 +587,8 @@ namespace Warehouse.Business
 		public static void OnDocumentAdded (Documents.InvoiceBase document, Operations.Operation operation)
 		{
 			DocumentAdded?.Invoke (document, operation);
+			foreach (IDataWorkflowExtender extender in DataWorkflowExtenders)
+				extender.OnDocumentAdded (document, operation);
 		}
 
 		/// <summary>Raised when an operation is made from another (a transformation), with the operation it started from and the new one.</summary>
@@ -533,12 +597,14 @@ namespace Warehouse.Business
 		public static void OnTransformationAdded (Operations.Transformation transformation, Operations.Operation rootOperation, Operations.Operation newOperation)
 		{
 			TransformationAdded?.Invoke (transformation, rootOperation, newOperation);
+			foreach (IDataWorkflowExtender extender in DataWorkflowExtenders)
+				extender.OnTransformationAdded (transformation, rootOperation, newOperation);
 		}
 
 		/// <summary>Hands the edit of an operation to the site that manages it: true when it was taken and nothing is saved here.</summary>
 		public static bool RequestOperationEdit (Operations.Operation operation)
 		{
-			return OperationEditRequestHandler?.Invoke (operation) ?? false;
+			return OperationEditRequestHandler?.Invoke (operation) ?? DataWorkflowExtenders.Any (e => e.RequestOperationEdit (operation));
 		}
 	}
 }

@@ -38,8 +38,11 @@ namespace Warehouse.Business.Entities
 
 		public Location CommitChanges ()
 		{
+			bool isNew = Id < 0;
 			table.Save (this);
 			Cache.Set (this);
+			if (isNew)
+				BusinessDomain.DataAccessProvider?.OnLocationAdded (Id);
 			return this;
 		}
 

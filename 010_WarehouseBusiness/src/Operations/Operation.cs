@@ -429,6 +429,30 @@ namespace Warehouse.Business.Operations
 				new DbParam ("detail", detailId), new DbParam ("type", (int) operationType.GetValueOrDefault ()));
 		}
 
+		/// <summary>
+		/// Takes the number the stored operation has now, found by its first line's row (a pending
+		/// operation gets one when the site that manages it saves it); false when the lookup fails.
+		/// </summary>
+		public bool RefreshIDByDetail ()
+		{
+			OperationDetail first = DetailsBase.FirstOrDefault ();
+			if (first == null)
+				return false;
+
+			long? stored;
+			try {
+				stored = GetIdByDetailId (first.DetailId, operationType);
+			} catch (Exception ex) {
+				ErrorHandling.LogException (ex, ErrorSeverity.Warning);
+				return false;
+			}
+			if (stored == null)
+				return false;
+
+			id = stored.Value;
+			return true;
+		}
+
 		/// <summary>The price group the operation is priced at: the partner's, or else the location's.</summary>
 		public PriceGroup GetPriceGroup ()
 		{
