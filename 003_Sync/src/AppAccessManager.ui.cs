@@ -3,13 +3,9 @@ using System.Linq;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
-using Warehouse.Data.FileSystem;
 using Warehouse.Business.Licensing;
-using Warehouse.Business.WebContracts;
-using Warehouse.Data.WebServices;
 using Warehouse.Presentation.Dialogs;
 using System.Threading;
-using Warehouse.Business.Events;
 using Warehouse.Presentation;
 using System.IO;
 using Warehouse.Presentation.OS;
@@ -21,7 +17,7 @@ internal static class AppAccessManager
 	{
 		if (SyncConfiguration.GetInstance().ShowOfflineModeExplanation)
 		{
-			MessageError messageError = new MessageError(Translator.GetString(StringResources.GetString(-1678092886) + string.Format(Translator.GetString(StringResources.GetString(-1678093236)), DataHelper.ProductName) + StringResources.GetString(-1678060458) + Translator.GetString(StringResources.GetString(-1678093149))))
+			MessageError messageError = new MessageError(Translator.GetString(StringResources.GetString(-1678092886) + string.Format(Translator.GetString(StringResources.GetString(-1678093236)), DataHelper.ProductName) + StringResources.GetString(-1678060458) + Translator.GetString(StringResources.GetString(-1678093149))), ErrorSeverity.Information)
 			{
 				Buttons = MessageButtons.OK | MessageButtons.DontAskAgain
 			};
@@ -45,12 +41,14 @@ internal static class AppAccessManager
 		// A missing license consumer is treated the same as an invalid license.
 		if (licenseConsumer == null || licenseConsumer.Status != LicenseConsumerStatus.Valid)
 		{
-			LicenseChecker.bae(Translator.GetString(StringResources.GetString(-1678093542)));
+			MessageError.ShowDialog(Translator.GetString(StringResources.GetString(-1678093542)), ErrorSeverity.Warning);
+			using (LicensingInfoDialog dialog = new LicensingInfoDialog())
+				dialog.Run();
 			return false;
 		}
 		// Even the owner must pass an administrator-only login; any response other than OK cancels
 		// the switch with no side effects.
-		using (UserLoginBase messageDialog = UserLoginBase.Create(UserLoginBase.LoginAction.AdministratorOnly))
+		using (UserLoginBase messageDialog = UserLoginBase.Create(UserLoginBase.LoginAction.Authorize))
 		{
 			if (messageDialog.Run() != Gtk.ResponseType.Ok)
 			{
@@ -71,7 +69,7 @@ internal static class AppAccessManager
 			MessageError.ShowDialog(Translator.GetString(StringResources.GetString(-1678093379)), ErrorSeverity.Warning);
 			return false;
 		}
-		using (UserLoginBase messageDialog = UserLoginBase.Create(UserLoginBase.LoginAction.AdministratorOnly))
+		using (UserLoginBase messageDialog = UserLoginBase.Create(UserLoginBase.LoginAction.Authorize))
 		{
 			if (messageDialog.Run() != Gtk.ResponseType.Ok)
 			{
@@ -95,7 +93,9 @@ internal static class AppAccessManager
 		WarehouseLicenseConsumer licenseConsumer = WarehouseLicenseConsumer.GetInstance();
 		if (licenseConsumer == null || licenseConsumer.Status != LicenseConsumerStatus.Valid)
 		{
-			LicenseChecker.bae(Translator.GetString(StringResources.GetString(-1678093542)));
+			MessageError.ShowDialog(Translator.GetString(StringResources.GetString(-1678093542)), ErrorSeverity.Warning);
+			using (LicensingInfoDialog dialog = new LicensingInfoDialog())
+				dialog.Run();
 		}
 		else if (DatabaseSyncManager.LoadReplicaId() != null)
 		{
@@ -112,7 +112,7 @@ internal static class AppAccessManager
 
 	public static void RunWithProgressDialog()
 	{
-		using (MessageProgress dialog = new MessageProgress(Translator.GetString(StringResources.GetString(-1678093439)), Translator.GetString(StringResources.GetString(-1678093585)), (string)null, allowCancel: false))
+		using (MessageProgress dialog = new MessageProgress(Translator.GetString(StringResources.GetString(-1678093439)), Translator.GetString(StringResources.GetString(-1678093585)), (string)null, cancellable: false))
 		{
 			dialog.Show();
 			AutoResetEvent are = new AutoResetEvent(initialState: false);
@@ -138,7 +138,7 @@ internal static class AppAccessManager
 	public static void RunWithProgressAndReport()
 	{
 		bool flag = false;
-		using (MessageProgress dialog = new MessageProgress(Translator.GetString(StringResources.GetString(-1678093779)), Translator.GetString(StringResources.GetString(-1678093624)), (string)null, allowCancel: false))
+		using (MessageProgress dialog = new MessageProgress(Translator.GetString(StringResources.GetString(-1678093779)), Translator.GetString(StringResources.GetString(-1678093624)), (string)null, cancellable: false))
 		{
 			dialog.Show();
 			AutoResetEvent are = new AutoResetEvent(initialState: false);
@@ -174,10 +174,10 @@ internal static class AppAccessManager
 		{
 			return;
 		}
-		MainFormBase mainForm = PresentationDomain.MainForm;
+		FrmMain mainForm = PresentationDomain.MainForm;
 		MenuItemCollectionBase mainMenu = mainForm.MainMenu;
 		ToolItemCollection mainToolbar = mainForm.MainToolbar;
-		RestrictionNode restrictionTree = BusinessDomain.RestrictionTree;
+		RestrictionTree restrictionTree = BusinessDomain.RestrictionTree;
 		// Each known group grants read-write to all its children except one excluded child; any
 		// other group is granted read-write as a whole.
 		foreach (RestrictionNode child in restrictionTree.FindNode(StringResources.GetString(-1678093990)).Children)
@@ -199,7 +199,7 @@ internal static class AppAccessManager
 				{
 					if (childNode.Name != StringResources.GetString(-1678094231))
 					{
-						GrantReadWrite(childNode, mainToolbar, mainMenu, childNode.Name);
+						GrantReadWrite(restrictionTree, mainToolbar, mainMenu, childNode.Name);
 					}
 					else
 					{
@@ -249,7 +249,7 @@ internal static class AppAccessManager
 			{
 				foreach (RestrictionNode childNode in child.Children.Where(node => node.Name != StringResources.GetString(-1678092877)))
 				{
-					GrantReadWrite(childNode, mainToolbar, mainMenu, childNode.Name);
+					GrantReadWrite(restrictionTree, mainToolbar, mainMenu, childNode.Name);
 				}
 			}
 			else if (name == StringResources.GetString(-1678093876))
@@ -268,7 +268,7 @@ internal static class AppAccessManager
 			}
 			else
 			{
-				GrantReadWrite(child, mainToolbar, mainMenu, child.Name);
+				GrantReadWrite(restrictionTree, mainToolbar, mainMenu, child.Name);
 			}
 		}
 		// These named nodes are granted from the root, so they are found wherever they sit in the
@@ -291,7 +291,7 @@ internal static class AppAccessManager
 	/// Grants read-write on the named restriction node, on the toolbar items it maps to, and on the
 	/// menu item with the same name. A name not found in the tree or menu is skipped silently.
 	/// </summary>
-	private static void GrantReadWrite(RestrictionNode root, ToolItemCollection toolbar, MenuItemCollectionBase menu, string nodeName)
+	private static void GrantReadWrite(RestrictionTree root, ToolItemCollection toolbar, MenuItemCollectionBase menu, string nodeName)
 	{
 		ToolItemCollection tic = toolbar;
 		RestrictionNode me = root.FindNode(nodeName);
@@ -301,7 +301,7 @@ internal static class AppAccessManager
 			// Toolbar items are reached only through the node's restriction names, so a name
 			// missing from the tree leaves the toolbar unchanged, while the menu item is still
 			// looked up directly.
-			me.GetRestrictionNames(getToolbar: true, getMenu: true).ForEach(delegate(string restrictionName)
+			me.GetRestrictionNames().ForEach(delegate(string restrictionName)
 			{
 				tic.FindToolItem(restrictionName)?.SetRestrictionForAll(UserRestrictionState.ReadWrite);
 			});

@@ -17,7 +17,7 @@ internal sealed class DatabaseLostHandler : IDatabaseConnectionLostHandler
     /// </summary>
     public void OnErrorMessageCreated(MessageError messageError)
     {
-        if (!DatabaseSyncManager.HasReplicaId() || WarehouseLicenseConsumer.GetInstance().Status != LicenseConsumerStatus.Sync)
+        if (!DatabaseSyncManager.HasReplicaId() || WarehouseLicenseConsumer.GetInstance().Status != LicenseConsumerStatus.Valid)
         {
             return;
         }
@@ -28,13 +28,13 @@ internal sealed class DatabaseLostHandler : IDatabaseConnectionLostHandler
 
     public bool OnErrorMessageResponse(ResponseType response)
     {
-        if (!DatabaseSyncManager.HasReplicaId() || WarehouseLicenseConsumer.GetInstance().Status != LicenseConsumerStatus.Sync)
+        if (!DatabaseSyncManager.HasReplicaId() || WarehouseLicenseConsumer.GetInstance().Status != LicenseConsumerStatus.Valid)
         {
             return false;
         }
 
-        // Only the Help response triggers the resync; everything else is left to other handlers.
-        if (response != ResponseType.Help)
+        // Only the Resync (Reset) button's response triggers the resync; everything else is left to other handlers.
+        if (response != ResponseType.Reject)
         {
             return false;
         }

@@ -109,6 +109,10 @@ internal sealed class SyncMainMenuLauncher : IMenuLauncher
 
 		// events
 		main.RestrictionsReloaded += OnRestrictionsReloaded;
+		// OnRestrictionsReloaded is attached before ApplyRestrictionsToMenus, so the support
+		// item's restriction is set before the menus are updated from it; a failure of it is
+		// logged, as the host does an add-in's.
+		main.RestrictionsReloaded += (sender, e) => PresentationDomain.RunAddin(() => AppAccessManager.ApplyRestrictionsToMenus(sender, e));
 	}
 	
 	private void OnRestrictionsReloaded(object sender, System.EventArgs e)

@@ -84,6 +84,14 @@ internal sealed class ManageDatabasesDialog : DialogBase
 		};
 
 		btnAddDatabase.Clicked += btnAddDatabase_Clicked;
+		btnEnableOfflineMode.Clicked += (sender, e) =>
+		{
+			if (AppAccessManager.TryLicensedLogin ())
+			{
+				UpdateControlsState ();
+			}
+		};
+		btnDisableOfflineMode.Clicked += btnDisableOfflineMode_Clicked;
 
 		Menu menu = new Menu ();
 		ImageMenuItem miHistory = new ImageMenuItem (Translator.GetString ("View operations online"));
@@ -256,5 +264,13 @@ internal sealed class ManageDatabasesDialog : DialogBase
 		}
 
 		UpdateControlsState ();
+	}
+
+	private void btnDisableOfflineMode_Clicked (object sender, EventArgs e)
+	{
+		if (AppAccessManager.TryOwnerLogin ())
+		{
+			UpdateControlsState ();
+		}
 	}
 }

@@ -4,6 +4,7 @@ using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Component;
 using Warehouse.Presentation.Widgets;
+using Warehouse.Sync.Common;
 using Warehouse.Sync.Common.MetroMars;
 
 [Extension("/Warehouse/Presentation/StatusWidget")]
@@ -77,26 +78,26 @@ internal sealed class SyncStatusWidget : IStatusWidget
 					break;
 				case ConnectionMode.Checking:
 					text = Translator.GetString("METROMARS_CHECKING");
-					_spinner.Update(_warningSpinnerColor, 100);
+					_spinner.Update(_warningSpinnerColor, 100, null);
 					break;
 				case ConnectionMode.Fetching:
 					text = Translator.GetString("METROMARS_FETCHING");
-					_spinner.Update(_warningSpinnerColor, 100);
+					_spinner.Update(_warningSpinnerColor, 100, null);
 					break;
 				case ConnectionMode.Online:
 					text = Translator.GetString("METROMARS_ONLINE");
 					color = Colors.Green;
-					_spinner.Update(_onlineSpinnerColor, 100);
+					_spinner.Update(_onlineSpinnerColor, 100, null);
 					break;
 				case ConnectionMode.Offline:
 					text = Translator.GetString("METROMARS_OFFLINE");
 					color = Colors.Red;
-					_spinner.Update(Colors.Red, 100);
+					_spinner.Update(Colors.Red, 100, null);
 					break;
 				case ConnectionMode.Error:
 					text = Translator.GetString("METROMARS_ERROR");
 					color = Colors.Red;
-					_spinner.Update(Colors.Red, 100);
+					_spinner.Update(Colors.Red, 100, null);
 					break;
 				default:
 					break;

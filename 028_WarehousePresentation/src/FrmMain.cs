@@ -24,6 +24,7 @@ namespace Warehouse.Presentation
 		readonly MenuBar mnbMain = new MenuBar ();
 		readonly MenuItemCollectionBase mainMenu;
 		readonly WorkBook workBook = new WorkBook ();
+		readonly List<IStatusWidget> statusWidgets = new List<IStatusWidget> ();
 
 		/// <summary>Raised after the menus were shown or hidden by the logged user's restrictions.</summary>
 		public event EventHandler RestrictionsReloaded;
@@ -110,6 +111,7 @@ namespace Warehouse.Presentation
 				PresentationDomain.RunAddin (() => {
 					statusBar.PackStart (status.Widget, false, false, 0);
 					status.Refresh (true);
+					statusWidgets.Add (status);
 				});
 			vbox.PackEnd (statusBar, false, true, 0);
 			frmMain.Add (vbox);
@@ -166,6 +168,13 @@ namespace Warehouse.Presentation
 		public void RefreshMenuShortcuts ()
 		{
 			MenuShortcutsRefreshed?.Invoke (this, EventArgs.Empty);
+		}
+
+		/// <summary>Has the status bar's widgets show the state of the database the program is on now.</summary>
+		public void RefreshStatusBar ()
+		{
+			foreach (IStatusWidget status in statusWidgets)
+				PresentationDomain.RunAddin (() => status.Refresh (false));
 		}
 
 		/// <summary>Shows only the menu items the logged user may use.</summary>

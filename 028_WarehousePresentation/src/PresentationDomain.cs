@@ -264,6 +264,12 @@ namespace Warehouse.Presentation
 				MainForm.RefreshRestrictions ();
 		}
 
+		/// <summary>Shows the main window's status after the program switched its database (its title, the product's name, stays).</summary>
+		public static void RefreshMainFormTitleAndStatusBar ()
+		{
+			MainForm?.RefreshStatusBar ();
+		}
+
 		/// <summary>
 		/// The designer of documents' print forms, registered at /Warehouse/Presentation/DocumentDesigner
 		/// (the print preview's Document designer); null when no add-in gives one.
@@ -414,6 +420,8 @@ namespace Warehouse.Presentation
 		/// <summary>
 		/// Tells the user that the database connection was lost when the error, or one it wraps,
 		/// is a <see cref="DbConnectionLostException"/>; false, with nothing shown, for any other error.
+		/// The handlers at /Warehouse/Presentation/DatabaseConnectionLostHandler may add buttons to
+		/// the message and take the answer.
 		/// </summary>
 		public static bool ShowDatabaseConnectionLostMessage (Exception ex)
 		{
@@ -421,7 +429,18 @@ namespace Warehouse.Presentation
 				if (!(e is DbConnectionLostException))
 					continue;
 
-				MessageError.ShowDialog (Translator.GetString ("The connection to the database was lost."), ErrorSeverity.Error, e);
+				List<IDatabaseConnectionLostHandler> handlers = GetAddins<IDatabaseConnectionLostHandler> ("/Warehouse/Presentation/DatabaseConnectionLostHandler").ToList ();
+				using (MessageError message = new MessageError (Translator.GetString ("The connection to the database was lost."), ErrorSeverity.Error, e)) {
+					foreach (IDatabaseConnectionLostHandler handler in handlers)
+						RunAddin (() => handler.OnErrorMessageCreated (message));
+					ResponseType response = message.Run ();
+					foreach (IDatabaseConnectionLostHandler handler in handlers) {
+						bool handled = false;
+						RunAddin (() => handled = handler.OnErrorMessageResponse (response));
+						if (handled)
+							break;
+					}
+				}
 				return true;
 			}
 			return false;

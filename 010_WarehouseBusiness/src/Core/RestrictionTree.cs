@@ -42,6 +42,19 @@ namespace Warehouse.Business
 			return restrictedLevels.Contains (level);
 		}
 
+		/// <summary>
+		/// Gives the node and every node under it to all users (Allowed) or to none (Restricted),
+		/// in place of the levels it was restricted for by default.
+		/// </summary>
+		public void SetRestrictionForAll (UserRestrictionState state)
+		{
+			restrictedLevels.Clear ();
+			if (state == UserRestrictionState.Restricted)
+				restrictedLevels.UnionWith ((UserLevel []) Enum.GetValues (typeof (UserLevel)));
+			foreach (RestrictionNode child in Children)
+				child.SetRestrictionForAll (state);
+		}
+
 		/// <summary>The names of the node and of every node under it.</summary>
 		public List<string> GetRestrictionNames ()
 		{
