@@ -14,6 +14,7 @@ namespace Warehouse.Tests
     /// business domain asks them, and the hooks they rest on: a new location's event and a pending
     /// operation's wait for its number.
     /// </summary>
+    [Collection ("ModulesDatabase")]
     public class DataWorkflowExtenderTests : UnlicensedTests
     {
         [Fact]

@@ -16,6 +16,7 @@ namespace Warehouse.Tests
     /// message's handlers, the replica's status in the main window's status bar, the menus it
     /// unlocks on a replica and where each stops at its hidden names; the restriction rule it rests on.
     /// </summary>
+    [Collection ("ModulesDatabase")]
     public class OfflineModeTests : UnlicensedTests
     {
         static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
