@@ -264,6 +264,7 @@ public class SyncTests
     public void TheReplicaMirrorsStartStopsAtItsThreadsHiddenNameAfterItTellsItTriesToConnect() => Run("SQLite", provider => {
         Assert.Contains("BarCode1", provider.ItemDefaultFields.Select(f => provider.FieldsTable.GetFieldName(f)));
         Type mirror = warehouse.GetType("DatabaseSyncManager");
+        BusinessDomain.AppConfiguration = new ConfigurationProvider(); // the replica id is kept in the program's settings file, not in an earlier test's in-memory holder
         var states = new System.Collections.Generic.List<ConnectionMode>();
         EventHandler listener = (o, e) => states.Add((ConnectionMode) mirror.GetMethod("GetState").Invoke(null, null));
         mirror.GetMethod("AddStatusListener").Invoke(null, new object[] { listener });
