@@ -69,8 +69,10 @@ namespace Warehouse.Tests
 					Assert.NotNull (ChooseEditTests.Find<Warehouse.Component.ListView.ListView> (page, "grid").ColumnController.FirstOrDefault ());
 					Assert.False (((Container) ChooseEditTests.Find<Widget> (page, "grid").Parent).Children.OfType<CustomEntityBook> ().Single ().Visible);
 					page.Destroy ();
-					string log = File.Exists (ErrorHandling.ErrLogFileName) ? File.ReadAllText (ErrorHandling.ErrLogFileName) : string.Empty;
-					return log.Substring ((int) Math.Min (logged, log.Length));
+					// the log's length is counted in bytes: what was logged since is read from there
+					byte [] log = File.Exists (ErrorHandling.ErrLogFileName) ? File.ReadAllBytes (ErrorHandling.ErrLogFileName) : new byte [0];
+					int from = (int) Math.Min (logged, log.Length);
+					return System.Text.Encoding.UTF8.GetString (log, from, log.Length - from);
 				}
 
 				string creditNote = Open ("CreditNotePage");
