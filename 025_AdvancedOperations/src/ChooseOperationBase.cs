@@ -23,7 +23,7 @@ public abstract class ChooseOperationBase<T> : Choose<T>
 	protected const string COL_PARTNER = "RecipientName";
 	protected const string COL_DATE = "DateString";
 
-	protected readonly OperationType operationType;
+	protected OperationType operationType;
 	protected Button btnAnnul;
 	protected ToggleButton btnPreview;
 	protected PreviewOperation preview;
@@ -68,28 +68,65 @@ public abstract class ChooseOperationBase<T> : Choose<T>
 		hboTotal.PackStart (cboCurrency, false, false, 0);
 		hboTotal.ShowAll ();
 		dlgChoose.VBox.PackStart (hboTotal, false, true, 0);
-		preview = GetPreviewWidget ();
-		btnPreview.Visible = preview != null;
-		if (preview != null) {
-			preview.NoShowAll = true;
-			dlgChoose.VBox.PackStart (preview, true, true, 0);
-			btnPreview.Toggled += (o, args) => {
+		btnPreview.Toggled += (o, args) => {
+			if (preview != null)
 				preview.Visible = btnPreview.Active;
-				SetPreviewVisible (btnPreview.Active);
-				LoadPreview ();
-			};
-			btnPreview.Active = GetPreviewVisible ();
-		}
+			SetPreviewVisible (btnPreview.Active);
+			LoadPreview ();
+		};
+		UpdatePreviewWidget ();
+		btnPreview.Active = preview != null && GetPreviewVisible ();
 		grid.CellFocusIn += (o, args) => LoadPreview ();
 		grid.Selection.Changed += (o, args) => ShowTotal ();
 		cboCurrency.Changed += (o, args) => ShowTotal ();
+		InitializeGrid ();
+		InitializeFormStrings ();
+	}
+
+	protected override void InitializeGrid ()
+	{
+		base.InitializeGrid ();
+		RefreshGridColumns ();
+	}
+
+	/// <summary>Sets the grid's columns again from the column hooks, for a chooser whose columns follow a choice.</summary>
+	protected void RefreshGridColumns ()
+	{
 		var columns = new ColumnController ();
 		AddNumberColumn (columns);
-		columns.Add (new Column (Translator.GetString ("Date"), COL_DATE, 0.1, COL_DATE) { MinWidth = 80 });
+		AddDateColumn (columns);
 		AddPartnerColumn (columns);
-		columns.Add (new Column (Translator.GetString ("Amount"), new CellTextCurrency ("TotalPlusVat"), 0.1, "TotalPlusVat") { MinWidth = 70 });
+		AddLocationColumn (columns);
+		AddTotalColumn (columns);
 		grid.ColumnController = columns;
-		InitializeFormStrings ();
+	}
+
+	/// <summary>Puts the preview GetPreviewWidget gives in place of the one shown.</summary>
+	protected void UpdatePreviewWidget ()
+	{
+		preview?.Destroy ();
+		preview = GetPreviewWidget ();
+		btnPreview.Visible = preview != null;
+		if (preview == null)
+			return;
+		preview.NoShowAll = true;
+		preview.Visible = btnPreview.Active;
+		dlgChoose.VBox.PackStart (preview, true, true, 0);
+	}
+
+	protected virtual void AddDateColumn (ColumnController columns)
+	{
+		columns.Add (new Column (Translator.GetString ("Date"), new CellTextDate ("Date"), 0.1, "Date") { MinWidth = 80 });
+	}
+
+	protected virtual void AddLocationColumn (ColumnController columns)
+	{
+		columns.Add (new Column (Translator.GetString ("Location"), "Location", 0.2, "Location") { MinWidth = 70 });
+	}
+
+	protected virtual void AddTotalColumn (ColumnController columns)
+	{
+		columns.Add (new Column (Translator.GetString ("Amount"), new CellTextCurrency ("TotalPlusVat"), 0.1, "TotalPlusVat") { MinWidth = 70 });
 	}
 
 	protected override void InitializeFormStrings ()
@@ -103,23 +140,44 @@ public abstract class ChooseOperationBase<T> : Choose<T>
 
 	protected abstract Image GetIcon ();
 
-	protected abstract bool GetPreviewVisible ();
+	protected virtual bool GetPreviewVisible ()
+	{
+		return false;
+	}
 
-	protected abstract void SetPreviewVisible (bool visible);
+	protected virtual void SetPreviewVisible (bool visible)
+	{
+	}
 
-	protected abstract PreviewOperation GetPreviewWidget ();
+	/// <summary>The preview of the focused document; null for none.</summary>
+	protected virtual PreviewOperation GetPreviewWidget ()
+	{
+		return null;
+	}
 
 	protected abstract void AddNumberColumn (ColumnController columns);
 
 	protected abstract void AddPartnerColumn (ColumnController columns);
 
-	protected abstract string GetAnnulTitle ();
+	protected virtual string GetAnnulTitle ()
+	{
+		return Translator.GetString ("Annul");
+	}
 
-	protected abstract string GetAnnulQuestion ();
+	protected virtual string GetAnnulQuestion ()
+	{
+		return Translator.GetString ("Do you want to annul the selected document?");
+	}
 
-	protected abstract string GetAnnulMultipleTitle ();
+	protected virtual string GetAnnulMultipleTitle ()
+	{
+		return GetAnnulTitle ();
+	}
 
-	protected abstract string GetAnnulMultipleQuestion (int count);
+	protected virtual string GetAnnulMultipleQuestion (int count)
+	{
+		return string.Format (Translator.GetString ("Do you want to annul the {0} selected documents?"), count);
+	}
 
 	protected abstract void AnnulOperation (T document);
 
@@ -131,8 +189,8 @@ public abstract class ChooseOperationBase<T> : Choose<T>
 
 	void LoadPreview ()
 	{
-		if (preview != null && btnPreview.Active && SelectedItem is InvoiceBase document)
-			preview.LoadOperation (document.GetOperation ());
+		if (preview != null && btnPreview.Active && SelectedItem != null)
+			preview.LoadOperation (SelectedItem);
 	}
 
 	/// <summary>Shows the picked documents' total in the chosen currency.</summary>

@@ -220,6 +220,12 @@ namespace Warehouse.Business.Operations
 			this.currencyId = currencyId;
 		}
 
+		/// <summary>Puts the operation's prices in the currency at the rate given, as its printed documents are put (Receipt.SetLocalization); the language is the documents' own.</summary>
+		public void SetLocalization (long currencyId, double currencyRate, string localization = null)
+		{
+			SetCurrency (currencyId, currencyRate);
+		}
+
 		private long currencyId = 1;
 
 		/// <summary>The currency SetCurrency put the operation's prices in; the first (base) one until then.</summary>

@@ -57,6 +57,11 @@ namespace Warehouse.Business.Operations
 			}
 		}
 
+		public static Warehouse.Data.Model.LazyListModel<StockTakingOperation> GetAll (DataQuery query)
+		{
+			return GetAll<StockTakingOperation> (OperationType.StockTaking, query);
+		}
+
 		public static StockTakingOperation GetById (long id)
 		{
 			return GetById<StockTakingOperation> (OperationType.StockTaking, id);

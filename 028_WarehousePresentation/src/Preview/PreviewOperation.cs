@@ -213,6 +213,18 @@ namespace Warehouse.Presentation.Preview
 		{
 		}
 
+		/// <summary>Shows the operation given (null: an empty preview): its partner, locations, user, lines and total.</summary>
+		protected void Show (TOper shown)
+		{
+			operation = shown;
+			SetPartner ();
+			SetLocation ();
+			SetUser ();
+			SetOperationTotalAndEditMode ();
+			InitializeGrid ();
+			BindGrid ();
+		}
+
 		protected void BindGrid ()
 		{
 			BindGrid (grid, operation?.Details);
