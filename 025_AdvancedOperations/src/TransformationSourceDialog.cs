@@ -125,7 +125,7 @@ internal sealed class TransformationSourceDialog : ChooseOperationBase<object>
                 break;
 
             case OperationType.Sale:
-                entities = new BindingListModel<object>(Sale<SaleDetail>.GetAll(filter), true);
+                entities = new BindingListModel<object>(Sale<SaleDetail>.GetAll(filter, OperationType.Sale, OperationDocumentState.Any), true);
                 break;
 
             case OperationType.Waste:
@@ -133,7 +133,7 @@ internal sealed class TransformationSourceDialog : ChooseOperationBase<object>
                 break;
 
             case OperationType.StockTaking:
-                entities = new BindingListModel<object>(StockTaking.GetAll(filter));
+                entities = new BindingListModel<object>(StockTakingOperation.GetAll(filter));
                 break;
 
             case OperationType.Production:
@@ -232,8 +232,6 @@ internal sealed class TransformationSourceDialog : ChooseOperationBase<object>
         // After a reload, the stored type is synced, pending requests are dropped and the old
         // selection is cleared so no row from the previous type stays selected.
         this.operationType = o;
-        this.annulmentRequests = null;
-        this.editRequests = null;
         this.grid.Selection.Clear();
         // The filter is saved under the shared query state key so it is restored the next time the
         // dialog opens.
@@ -254,7 +252,7 @@ internal sealed class TransformationSourceDialog : ChooseOperationBase<object>
         }
         else
         {
-            column = new Column(Translator.GetString("Invoice number"), new CellTextDocumentNumber("Numbering on device"), 0.1, InvoiceField.Number);
+            column = new Column(Translator.GetString("Invoice number"), new CellTextDocumentNumber(InvoiceField.Number), 0.1, InvoiceField.Number);
             column.MinWidth = 90;
         }
 
@@ -418,7 +416,7 @@ internal sealed class TransformationSourceDialog : ChooseOperationBase<object>
             return;
         }
 
-        if (SelectedItems.Count > 1)
+        if (SelectedItems.Length > 1)
         {
             LicenseStatusConsumer license = LicenseStatusConsumer.GetInstance();
 
@@ -507,6 +505,6 @@ internal sealed class TransformationSourceDialog : ChooseOperationBase<object>
                 return operation.TotalPlusVAT;
             });
 
-        return Currency.ToString(total, Currency.GetPrecision(PriceType.Integer), currency);
+        return Currency.ToString(total, Currency.GetPrecision(PriceType.SaleTotal), currency);
     }
 }
