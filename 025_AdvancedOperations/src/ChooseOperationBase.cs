@@ -29,6 +29,8 @@ public abstract class ChooseOperationBase<T> : Choose<T>
 	protected PreviewOperation preview;
 	protected Label lblTotal;
 	protected ComboBox cboCurrency;
+	/// <summary>The entity actions the picked documents are offered on a right click; null while no add-ins are loaded.</summary>
+	protected EntityActionsMenu actionsMenu;
 
 	protected ChooseOperationBase (DocumentChoiceType choiceType, OperationType operationType) : base (choiceType)
 	{
@@ -77,7 +79,15 @@ public abstract class ChooseOperationBase<T> : Choose<T>
 		UpdatePreviewWidget ();
 		btnPreview.Active = preview != null && GetPreviewVisible ();
 		grid.CellFocusIn += (o, args) => LoadPreview ();
-		grid.Selection.Changed += (o, args) => ShowTotal ();
+		if (Mono.Addins.AddinManager.IsInitialized)
+			actionsMenu = new EntityActionsMenu (EntityActionsMenuContext.Dialog, GetType ().Name);
+		grid.CellButtonPressEvent += (o, args) => {
+			if (args.EventButton.Button != 3 || actionsMenu == null || !actionsMenu.MainMenu.Children.Any (item => item.Visible))
+				return;
+			args.RetVal = true;
+			actionsMenu.MainMenu.Popup ();
+		};
+		grid.Selection.Changed += SelectionOnChanged;
 		cboCurrency.Changed += (o, args) => ShowTotal ();
 		InitializeGrid ();
 		InitializeFormStrings ();
@@ -155,7 +165,10 @@ public abstract class ChooseOperationBase<T> : Choose<T>
 		return null;
 	}
 
-	protected abstract void AddNumberColumn (ColumnController columns);
+	protected virtual void AddNumberColumn (ColumnController columns)
+	{
+		columns.Add (new Column (Translator.GetString ("Number"), new CellTextDocumentNumber ("Id"), 0.1, "Id") { MinWidth = 70 });
+	}
 
 	protected abstract void AddPartnerColumn (ColumnController columns);
 
@@ -191,6 +204,11 @@ public abstract class ChooseOperationBase<T> : Choose<T>
 	{
 		if (preview != null && btnPreview.Active && SelectedItem != null)
 			preview.LoadOperation (SelectedItem);
+	}
+
+	protected virtual void SelectionOnChanged (object sender, EventArgs e)
+	{
+		ShowTotal ();
 	}
 
 	/// <summary>Shows the picked documents' total in the chosen currency.</summary>

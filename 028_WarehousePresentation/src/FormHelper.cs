@@ -79,6 +79,17 @@ namespace Warehouse.Presentation
 			return new Image (LoadPixbuf (name, GetResourceName (name), width, height));
 		}
 
+		/// <summary>Puts the widget that <paramref name="wrap"/> builds around <paramref name="widget"/> in the widget's place in its table.</summary>
+		public static void WrapWidget (Widget widget, Func<Widget, Widget> wrap)
+		{
+			var table = (Table) widget.Parent;
+			var place = (Table.TableChild) table [widget];
+			uint left = place.LeftAttach, right = place.RightAttach, top = place.TopAttach, bottom = place.BottomAttach;
+			AttachOptions xOptions = place.XOptions, yOptions = place.YOptions;
+			table.Remove (widget);
+			table.Attach (wrap (widget), left, right, top, bottom, xOptions, yOptions, 0, 0);
+		}
+
 		public static Image LoadLocalImage (string name)
 		{
 			return new Image (LoadPixbuf (name, name, -1, -1));

@@ -51,6 +51,9 @@ namespace Warehouse.Presentation.Dialogs
 		protected ToggleButton btnPreview;
 		protected Alignment algPreview;
 		protected PreviewOperation preview;
+		/// <summary>The add-ins that add their filters and columns to the chooser (/Warehouse/Presentation/OperationChoose/Customizer), by Order.</summary>
+		readonly IOperationChooseCustomizer [] customizers = (Mono.Addins.AddinManager.IsInitialized ?
+			PresentationDomain.GetAddins<IOperationChooseCustomizer> ("/Warehouse/Presentation/OperationChoose/Customizer") : new IOperationChooseCustomizer [0]).OrderBy (c => c.Order).ToArray ();
 
 		protected ChooseOperation (DocumentChoiceType choiceType, OperationType operationType)
 			: this (false, choiceType, operationType, true)
@@ -102,6 +105,8 @@ namespace Warehouse.Presentation.Dialogs
 			btnPreview.Visible = preview != null;
 			dlgChoose.VBox.PackStart (algPreview, true, true, 0);
 			grid.CellFocusIn += (o, args) => LoadPreview ();
+			foreach (IOperationChooseCustomizer customizer in customizers)
+				PresentationDomain.RunAddin (() => customizer.CustomizeFilter (txtFilter, queryStateKey, RefreshEntities));
 
 			InitializeFormStrings ();
 			InitializeGrid ();
@@ -126,6 +131,8 @@ namespace Warehouse.Presentation.Dialogs
 			AddPartnerColumn (columns);
 			AddLocationColumn (columns);
 			AddTotalColumn (columns);
+			foreach (IOperationChooseCustomizer customizer in customizers)
+				PresentationDomain.RunAddin (() => customizer.AddAddonColumns (columns));
 			grid.ColumnController = columns;
 		}
 
@@ -152,6 +159,15 @@ namespace Warehouse.Presentation.Dialogs
 		protected virtual void AddTotalColumn (ColumnController columnController)
 		{
 			columnController.Add (new Column (Translator.GetString ("Amount"), new CellTextCurrency ("Total"), 0.1, "Total") { MinWidth = 70 });
+		}
+
+		/// <summary>The query the operations are read with: the date range and the customizers' filters.</summary>
+		protected override DataQuery GetFilter ()
+		{
+			DataQuery query = base.GetFilter ();
+			foreach (IOperationChooseCustomizer customizer in customizers)
+				PresentationDomain.RunAddin (() => customizer.GetFilter (query));
+			return query;
 		}
 
 		/// <summary>The properties the filter text is looked for in.</summary>

@@ -24,6 +24,9 @@ namespace Warehouse.Component.ListView
 
         public int Count => columns.Count;
 
+        /// <summary>Whether a right click on the list's header offers the columns the user may show and hide (Column.UserShowable).</summary>
+        public bool EnableColumnMenu { get; set; }
+
         public Column this [int index] => columns [index];
 
         public Column this [string name] => columns.Find (c => c.Name == name);

@@ -437,6 +437,10 @@ namespace Warehouse.Component.ListView
         {
             if (!HasFocus)
                 GrabFocus ();
+            if (columnController != null && columnController.EnableColumnMenu && evnt.Button == 3 && evnt.Y < HeaderHeight) {
+                ShowColumnMenu ();
+                return true;
+            }
             if (AllowColumnsReorder && evnt.Y < HeaderHeight)
                 reorderedColumn = HeaderColumnAt (evnt.X);
             if (SortColumnsHint && evnt.Y < HeaderHeight && model is Warehouse.Data.Model.ISortable sortable) {
@@ -514,6 +518,20 @@ namespace Warehouse.Component.ListView
         }
 
         /// <summary>Forgets a press on the header that would move a column when the button is let go.</summary>
+        /// <summary>Pops up a check item for each column the user may show, which shows or hides it.</summary>
+        public Menu ShowColumnMenu ()
+        {
+            var menu = new Menu ();
+            foreach (Column column in columnController.Where (c => c.UserShowable)) {
+                var item = new CheckMenuItem (column.HeaderText) { Active = column.Visible };
+                item.Toggled += (sender, args) => column.Visible = item.Active;
+                menu.Append (item);
+            }
+            menu.ShowAll ();
+            menu.Popup ();
+            return menu;
+        }
+
         public void ResetButtonPressState ()
         {
             reorderedColumn = -1;
