@@ -5,7 +5,6 @@ using Warehouse.Business.Entities;
 using System.Linq;
 using Warehouse.Component.ListView;
 using Warehouse.Component;
-using Warehouse.AdvancedOperations.Sync.Commands;
 using Mono.Addins;
 using Warehouse.Presentation;
 using Warehouse.Business;
@@ -36,7 +35,7 @@ internal sealed class OperationChooseCustomizer: IOperationChooseCustomizer
 
 		DataQuery dq;
 		if (DocumentQueryState.TryGetByClass (key, out dq)) {
-			var item = dq.Filters.FirstOrDefault (o => o.FilteredFields.Any (f => f == AdvancedOperationDataField.OperationStatus));
+			var item = dq.Filters.FirstOrDefault (o => o.FilteredFields.Any (f => f == DataField.OperationStatus));
 			if (item != null && item.Values.Length != 0 && item.Values [0] != null) {
 				if (!int.TryParse (item.Values [0].ToString (), out filter))
 					filter = -1;
@@ -68,7 +67,7 @@ internal sealed class OperationChooseCustomizer: IOperationChooseCustomizer
 			return;
 		var val = status.GetSelectedValue ();
 		// The filter is always added, but -1 marks it invalid so it does not restrict the query.
-		dq.Filters.Add (new DataFilter (AdvancedOperationDataField.OperationStatus) { Values = new[] { val }, IsValid = ((int)val) != -1});
+		dq.Filters.Add (new DataFilter (DataField.OperationStatus) { Values = new[] { val }, IsValid = ((int)val) != -1});
 	}
 
 	public void AddAddonColumns (ColumnController columns)
@@ -76,12 +75,12 @@ internal sealed class OperationChooseCustomizer: IOperationChooseCustomizer
 		columns.EnableColumnMenu = true;
 		// The number column goes in at index 0 and starts hidden; the user can show it from the
 		// column menu enabled just above.
-		columns.Insert(new Column(Translator.GetString(Warehouse.Sync.Common.Translations.Id), new RelatedDocumentsCell(), 0.10){
-			MinWidth = 50, UserShowable = true, Visible = false, SerializationKey = AdvancedOperationDataField.Number.ToString()
-		}, 0);
+		columns.Insert(0, new Column(Translator.GetString("Id"), new RelatedDocumentsCell(), 0.10){
+			MinWidth = 50, UserShowable = true, Visible = false
+		});
 
 		if (showStatus) {
-			columns.Add (new Column (Translator.GetReportFieldColumnName(AdvancedOperationDataField.OperationStatus), new CellTextLazyOperationStatus (), 0.10) { 
+			columns.Add (new Column (Translator.GetReportFieldColumnName(DataField.OperationStatus), new CellTextLazyOperationStatus (), 0.10) { 
 				MinWidth = 70
 			});
 		}

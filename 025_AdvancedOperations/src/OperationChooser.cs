@@ -13,6 +13,7 @@ using Warehouse.Business.Documents;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.Presentation.Dialogs;
+using DateRanges = Warehouse.Business.Reporting.FilterDateRange.DateRanges;
 
 /// <summary>
 /// Read-only link browser: OK and Annul are hidden, and Cancel becomes a close button.
@@ -25,7 +26,7 @@ internal sealed class OperationChooser : ChooseOperationBase<object>
 	private long? relatedId;
 
 	public OperationChooser(SourceItemId source)
-		: base(false, DocumentChoiceType.Operation, OperationType.CorrectionInByInventory, true)
+		: base(DocumentChoiceType.Operation, OperationType.CorrectionInByInventory)
 	{
 		InitializeInvoice(source);
 		btnOK.Visible = false;
@@ -56,7 +57,7 @@ internal sealed class OperationChooser : ChooseOperationBase<object>
 				this.operationType = (OperationType)Enum.ToObject(typeof(OperationType), source[DataField.OperationType]);
 				this.relatedPrintoutNumber = Convert.ToInt64(source[DataField.OperationNumber]);
 				this.relatedOperationType = InvoiceBase.GetOperationType(source);
-				this.relatedShortNumber = source[DataField.Number]?.ToString();
+				this.relatedShortNumber = source.GetValue(DataField.Number)?.ToString();
 				// Convert.ToInt64 of a null Number gives 0; a non-numeric Number throws
 				// FormatException.
 				this.relatedId = Convert.ToInt64(relatedShortNumber);
@@ -90,9 +91,16 @@ internal sealed class OperationChooser : ChooseOperationBase<object>
 		return result;
 	}
 
+	/// <summary>Lists the documents a transformation made the source from and made from it.</summary>
+	protected override void GetEntities()
+	{
+		entities = new BindingListModel<object>(Warehouse.AdvancedOperations.RelatedDocumentsHelper.GetRelatedDocuments(operationType, relatedPrintoutNumber).Cast<object>().ToList());
+		base.GetEntities();
+	}
+
 	protected override void SelectionOnChanged(object o, EventArgs args)
 	{
-		RefreshTotals();
+		ShowTotal();
 		// Rows whose wrapper yields no source id are left out of the action menu selection.
 		actionsMenu.SetSelection(grid.Selection.Select(row => GetSourceItemId(row)).Where(x => x != null));
 	}
@@ -111,7 +119,7 @@ internal sealed class OperationChooser : ChooseOperationBase<object>
 		directionCell.ButtonPressEvent += OnDirectionCellButtonPressEvent;
 		cc.Add(new Column(Translator.GetString("Direcția relației"), directionCell, 0.1) { MinWidth = 50 });
 		CellTextLookup<OperationType> typeCell = new CellTextLookup<OperationType>("OperationType")
-			{ Lookup = Enum.GetValues(typeof(OperationType)).Cast<OperationType>().ToDictionary(x => x, x => Translator.GetOperationTypeGlobalName(x)) };
+			{ Lookup = Enum.GetValues(typeof(OperationType)).Cast<OperationType>().Distinct().ToDictionary(x => x, x => Translator.GetOperationTypeGlobalName(x)) };
 		cc.Add(new Column(Translator.GetString("Tip operație"), typeCell, 0.1) { MinWidth = 90 });
 		base.AddNumberColumn(cc);
 	}
@@ -125,9 +133,7 @@ internal sealed class OperationChooser : ChooseOperationBase<object>
 		SourceItemId source = ((OperationWrapper)entities[args.Cell.Row]).GetSourceItemId();
 		if (source == null)
 			return;
-		// Operation types are mapped to their base types before the action availability check.
-		source.ModifyOperationTypesToBase();
-		var actionsMenu = EntityActionsMenu.CustomActions.OfType<CustomEntityAction>().FirstOrDefault();
+		var actionsMenu = EntityActionsMenu.CustomActions.OfType<IEntityMenuAction>().FirstOrDefault();
 		// Does nothing unless the first custom entity action accepts this document.
 		if (actionsMenu == null || !actionsMenu.AvailableForSelection(new List<SourceItemId> { source }))
 			return;
@@ -142,10 +148,9 @@ internal sealed class OperationChooser : ChooseOperationBase<object>
 				RefreshEntities();
 				break;
 			}
-			// Any other table cannot be browsed here, so the menu action is reported as cancelled.
+			// Any other table cannot be browsed here.
 			default:
 			{
-				base.EntityMenuActionResult = EntityMenuActionResult.ActionCanceled;
 				break;
 			}
 		}
@@ -189,6 +194,6 @@ internal sealed class OperationChooser : ChooseOperationBase<object>
 			operation.SetLocalization(currency.Id, currency.ExchangeRate);
 			return operation.TotalPlusVAT;
 		});
-		return Currency.ToString(total, Currency.GetPrecision(PriceType.SalePriceVatExcluded), currency);
+		return Currency.ToString(total, Currency.GetPrecision(PriceType.Sale), currency);
 	}
 }

@@ -43,7 +43,7 @@ internal sealed class RelatedDocumentsCell : CellText
 
     public override void BindListItem(int row)
     {
-        Warehouse.Data.Model.IListModel model = base.parentColumn.ParentListView.Model;
+        System.Collections.IList model = base.parentColumn.ParentListView.Model;
         try
         {
             boundObject = model[row];
@@ -114,7 +114,7 @@ internal sealed class RelatedDocumentsCell : CellText
         {
             return;
         }
-        SourceItemId sourceItemId = new SourceItemId(DbTable.Operations, null)
+        SourceItemId sourceItemId = new SourceItemId(DbTable.Operation, null)
         {
             {
                 DataField.OperationType,
@@ -127,7 +127,7 @@ internal sealed class RelatedDocumentsCell : CellText
         };
         // Only the first registered custom action is consulted; without one, or when it rejects
         // this operation, the click is ignored.
-        CustomEntityAction customAction = EntityActionsMenu.CustomActions.OfType<CustomEntityAction>().FirstOrDefault();
+        IEntityMenuAction customAction = EntityActionsMenu.CustomActions.OfType<IEntityMenuAction>().FirstOrDefault();
         if (customAction == null || !customAction.AvailableForSelection(new List<SourceItemId>
         {
             sourceItemId
@@ -209,7 +209,7 @@ internal sealed class RelatedDocumentsCell : CellText
 
     private Operation GetOperation(int row)
     {
-        Warehouse.Data.Model.IListModel model = base.parentColumn.ParentListView.Model;
+        System.Collections.IList model = base.parentColumn.ParentListView.Model;
         // Out-of-range rows or a missing model yield null, and callers treat that as "nothing to
         // do".
         if (model == null || row < 0 || row >= model.Count)
