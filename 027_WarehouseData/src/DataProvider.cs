@@ -625,6 +625,34 @@ GROUP BY o.OperType, o.Acct";
                 return ExecuteDataQuery(last, string.Format(OperationsSummarySql, string.Join(", ", types.Select(t => "@" + t.ParameterName))), types);
         }
 
+    // The lines of the saved promotions and price changes with their item, location and user; a
+    // value kept beside the operation (its start, end, price group) or its line (the price before)
+    // is an operation property under its key, a moment kept as round-trip text read as "yyyy-MM-dd HH:mm:ss".
+    private const string PromotionsAndPriceChangesSql = @"SELECT o.Date AS DocDate, o.Acct AS DocNumber, o.ID AS ADCDocLineNumber, o.PartnerID AS PartnerID,
+    {0}, COALESCE(l.Name, '') AS LocationName, COALESCE(g.Code, '') AS ItemCode, COALESCE(g.Name, '') AS ItemName, g.GroupID AS ItemGroupId,
+    o.PriceOut AS OperationDetailPriceOut, COALESCE(u.Name, '') AS OperationsUserName
+FROM operations o
+    LEFT JOIN objects l ON l.ID = o.ObjectID
+    LEFT JOIN goods g ON g.ID = o.GoodID
+    LEFT JOIN users u ON u.ID = o.UserID
+    LEFT JOIN operationproperties p1 ON p1.OperType = o.OperType AND p1.OperationNumber = o.Acct AND p1.PropertyKey = @key1
+    LEFT JOIN operationproperties p2 ON {1} AND p2.PropertyKey = @key2
+WHERE o.OperType = @type AND o.Acct > 0";
+
+    private static string PropertyMoment(string property) => "REPLACE(SUBSTR(" + property + ".StringValue, 1, 19), 'T', ' ')";
+
+    /// <summary>The promotions' lines with the promotion's start (ValueDate) and end (ValueDate2) and the item's promotion price.</summary>
+    public DataQueryResult ReportPromotions(DataQuery query) =>
+        ExecuteDataQuery(query, string.Format(PromotionsAndPriceChangesSql, PropertyMoment("p1") + " AS ValueDate, " + PropertyMoment("p2") + " AS ValueDate2",
+            "p2.OperType = o.OperType AND p2.OperationNumber = o.Acct"),
+            new DbParam("type", (int) OperationType.Promotion), new DbParam("key1", "PromotionStart"), new DbParam("key2", "PromotionEnd"));
+
+    /// <summary>The price changes' lines with the changed price group (CurrencyID, retail when none is kept), the new price and the one before (OldPrice); a price change has no expiry.</summary>
+    public DataQueryResult ReportPriceChanges(DataQuery query) =>
+        ExecuteDataQuery(query, string.Format(PromotionsAndPriceChangesSql, "NULL AS ExpireDate, COALESCE(" + GetCastAsLongStatement("p1.StringValue") + ", 0) AS CurrencyID, CAST(p2.StringValue AS DECIMAL(18, 4)) AS OldPrice",
+            "p2.OperType IS NULL AND p2.OperationNumber = o.ID"),
+            new DbParam("type", (int) OperationType.PriceChange), new DbParam("key1", "PriceChangePriceGroup"), new DbParam("key2", "PriceChangeOldPrice"));
+
     // The revisions of the tables the POS terminals load: each row carries the revision (Nomrev) it
     // was last changed in, a table's revision is its highest, and a terminal is sent the rows newer
     // than the revision it holds; one at revision 0 holds nothing and is sent every row that is not deleted.

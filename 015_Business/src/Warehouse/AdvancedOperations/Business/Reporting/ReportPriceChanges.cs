@@ -32,7 +32,7 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
             // Price groups are chosen through the currency field, so the listed choices come from
             // the price group filter set and not from plain currencies.
             AppendFilter(new Warehouse.Business.Reporting.FilterChoose(true, true, Currency.GetAllPriceGroupFilters(), DataFilterLabel.CurrencyPriceGroup, DataField.CurrencyID));
-            AppendFilter(new Warehouse.Business.Reporting.FilterFind(false, false, DataFilterLabel.DocFilter, DataField.FileName));
+            AppendFilter(new Warehouse.Business.Reporting.FilterFind(false, false, DataFilterLabel.DocFilter, DataField.DocNumber));
 
             // Partner id stays in the sort even though no partner filter is offered, so rows are
             // still grouped by partner.
@@ -60,6 +60,6 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
         /// <param name="dataQuery">The data query</param>
         /// <returns></returns>
         public override Warehouse.Data.DataQueryResult ExecuteReport(Warehouse.Data.DataQuery dataQuery) =>
-            Warehouse.Business.BusinessDomain.DataAccessProvider.ReportPriceChanges(dataQuery, "VW_PARTNERITEMPRICE", "v_S_PARTNERITEMPRICES");
+            Warehouse.Business.BusinessDomain.DataAccessProvider.ReportPriceChanges(dataQuery);
     }
 }

@@ -32,7 +32,7 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
             AppendFilter(new Warehouse.Business.Reporting.FilterDateRange(false, true, DataFilterLabel.ExpireDate2, DataField.ValueDate2));
             AppendFiltersForItem(false, true, true, true, false, false, false);
             AppendFiltersForOperationUser(true, true);
-            AppendFilter(new Warehouse.Business.Reporting.FilterFind(false, false, DataFilterLabel.DocFilter, DataField.FileName));
+            AppendFilter(new Warehouse.Business.Reporting.FilterFind(false, false, DataFilterLabel.DocFilter, DataField.DocNumber));
 
             // Sorting by start then end date after the document date lists promotions in the order
             // they take effect.
@@ -60,6 +60,6 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
         /// <param name="dataQuery">The data query</param>
         /// <returns></returns>
         public override Warehouse.Data.DataQueryResult ExecuteReport(Warehouse.Data.DataQuery dataQuery) =>
-            Warehouse.Business.BusinessDomain.DataAccessProvider.ReportPromotions(dataQuery, "VW_BUSINESSDOCUPROMOTION", "v_B_DOCUPROMOTIONS", "BusinessDocumentListMenuNodeCode");
+            Warehouse.Business.BusinessDomain.DataAccessProvider.ReportPromotions(dataQuery);
     }
 }
