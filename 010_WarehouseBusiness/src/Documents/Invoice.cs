@@ -46,6 +46,16 @@ namespace Warehouse.Business.Documents
 			return MemberwiseClone ();
 		}
 
+		/// <summary>The invoice in its international form, with this one's operations and lines.</summary>
+		public override InvoiceBase GetInternational ()
+		{
+			var international = new InternationalInvoice ();
+			CopyTo (international);
+			international.allOperations.AddRange (allOperations);
+			international.Details.AddRange (Details);
+			return international;
+		}
+
 		/// <summary>The invoice a sale is issued with: the number after the last issued one, dated today.</summary>
 		public static Invoice CreateFromSale (Sale sale)
 		{
