@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Warehouse.AdvancedOperations.Business.Planning;
+using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component;
 using Warehouse.Component.ListView;

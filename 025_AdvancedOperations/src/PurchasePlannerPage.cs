@@ -17,13 +17,14 @@ using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Reporting;
-using Warehouse.Presentation.WBObjects;
 using Warehouse.Widgets;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WorkBook = Warehouse.Widgets.WorkBook;
+using WorkBook = Warehouse.Component.WorkBook.WorkBook;
 using FormHelper = Warehouse.Presentation.FormHelper;
+using Item = Warehouse.Business.Entities.Item;
+using Key = Gdk.Key;
 
 internal sealed class PurchasePlannerPage : WbpBase
 {
@@ -169,7 +170,7 @@ internal sealed class PurchasePlannerPage : WbpBase
 	{
 		// Load last filter from database
 		DataQuery queryState = null;
-		DocumentQueryState.TryGetByClass("PurchasePlanner", ref queryState);
+		DocumentQueryState.TryGetByClass("PurchasePlanner", out queryState);
 
 		// Add filter items
 		ReportFilterItem(_rptItems, queryState);
@@ -310,7 +311,7 @@ internal sealed class PurchasePlannerPage : WbpBase
 				return;
 			}
 
-			Configuration.Addin.PurchasePlannerStatuses = dialog.Selected.ToArray();
+			Configuration.Addin.PurchasePlannerStatuses = dialog.SelectedValues.ToArray();
 			// A new status set reloads at once without the debounce, because this is a single
 			// deliberate action.
 			LoadForecast();
@@ -368,14 +369,14 @@ internal sealed class PurchasePlannerPage : WbpBase
 	{
 		// Columns
 		var lsc = new ColumnController();
-		lsc.Add(new Column(Translator.GetString("Item"), "Name", 5, "Name")
+		lsc.Add(new Column(Translator.GetString("Item"), "ItemName", 5, "ItemName")
 		{
 			MinWidth = 80, FooterText = $"{_data?.Count ?? 0} {Translator.GetString("Items")}"
 		});
 		lsc.Add(new Column(Translator.GetString("Promotion status"),
-			new CellTextPromotionStatus("Location_StatusesId"), 1, "Location_StatusesId") {MinWidth = 120});
+			new CellTextPromotionStatus("PromotionStatus"), 1, "PromotionStatus") {MinWidth = 120});
 		_lscUnfinishedOrders = new Column($"{Translator.GetString("Unfinished purchase orders", "already included in stock")} ({Translator.GetString("already included in stock")}",
-			new CellTextUnfinishedOrders("UnfinishedPurchaseOrders"), 1, "UnfinishedPurchaseOrders")
+			new CellTextUnfinishedOrders("UnfinishedOrdersQuantity"), 1, "UnfinishedOrdersQuantity")
 		{
 			MinWidth = 80,
 			Visible = Configuration.Addin.PurchasePlannerTreatPurchaseOrdersAsPurchased

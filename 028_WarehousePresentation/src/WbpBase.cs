@@ -32,6 +32,15 @@ namespace Warehouse.Presentation
 		/// </summary>
 		public event KeyPressEventHandler OuterKeyPressed;
 
+		/// <summary>Whether the page was disposed, for work that comes back to it later.</summary>
+		protected bool disposed;
+
+		public override void Dispose ()
+		{
+			disposed = true;
+			base.Dispose ();
+		}
+
 		internal void OnOuterKeyPressed (object sender, KeyPressEventArgs args)
 		{
 			OuterKeyPressed?.Invoke (sender, args);

@@ -353,6 +353,18 @@ namespace Warehouse.Business.Entities
 		public double MinimalQuantity { get; set; }
 		/// <summary>The quantity the item is normally kept at.</summary>
 		public double NominalQuantity { get; set; }
+
+		/// <summary>The minimal quantity the location keeps of the item, else the item's own.</summary>
+		public double GetMinimalQuantity (long locationId)
+		{
+			return ItemLocationMinimalQuantityProperty.GetLocationLookup (Properties).TryGetValue (locationId, out var property) ? property.NumberValue ?? 0 : MinimalQuantity;
+		}
+
+		/// <summary>The nominal quantity the location keeps of the item, else the item's own.</summary>
+		public double GetNominalQuantity (long locationId)
+		{
+			return ItemLocationNominalQuantityProperty.GetLocationLookup (Properties).TryGetValue (locationId, out var property) ? property.NumberValue ?? 0 : NominalQuantity;
+		}
 		/// <summary>For a presentation (a package of another item), the item it packs; else 0.</summary>
 		public long ParentId { get; set; }
 		/// <summary>For a presentation, how many units of its item it holds.</summary>

@@ -38,7 +38,11 @@ namespace Warehouse.Business.Entities
 			/// <summary>The line is of the item of Value1 (an operation: one of its lines).</summary>
 			ItemEquals,
 			/// <summary>The line's item is marked with the tag of Value1 (an operation: one of its lines).</summary>
-			ItemTagEquals
+			ItemTagEquals,
+			/// <summary>The operation is dated from Value1 to Value2 (OLE automation dates).</summary>
+			Date,
+			/// <summary>The operation is at the location of Value1.</summary>
+			Location
 		}
 
 		public enum ActionType
@@ -219,6 +223,10 @@ namespace Warehouse.Business.Entities
 			case PriceRule.ConditionType.PartnersBirthday:
 				DateTime? birthday = Partner.Cache.GetById (operation.PartnerId)?.Birthday;
 				return birthday?.Month == operation.Date.Month && birthday?.Day == operation.Date.Day;
+			case PriceRule.ConditionType.Date:
+				return InRange (operation.Date.ToOADate ());
+			case PriceRule.ConditionType.Location:
+				return operation.LocationId == (long) Value1;
 			case PriceRule.ConditionType.WeekDayEquals:
 				return ((int) Value1 & 1 << (int) operation.Date.DayOfWeek) != 0;
 			case PriceRule.ConditionType.ItemEquals:

@@ -1,4 +1,5 @@
 using Warehouse.Business.Entities;
+using Warehouse.Data;
 
 namespace Warehouse.Business.Operations
 {
@@ -22,6 +23,31 @@ namespace Warehouse.Business.Operations
 		public PriceGroup PriceGroup { get; set; }
 		/// <summary>The price the promotion sells the item at.</summary>
 		public double PromoPrice { get; set; }
+		public long ItemId { get; set; }
+		/// <summary>Where the promotion stands against today.</summary>
+		public PromotionStatus PromotionStatus { get; set; }
+
+		/// <summary>
+		/// A description of each item line of the promotions whose period meets the days from
+		/// <paramref name="start"/> to <paramref name="end"/>. This version's promotions have no
+		/// partner, so <paramref name="partnerId"/> picks none out.
+		/// </summary>
+		public static PromotionDescription [] GetAllActive (long? partnerId, DateTime start, DateTime end)
+		{
+			DateTime today = BusinessDomain.Today;
+			return BusinessDomain.DataAccessProvider.ExecuteList<long> ("SELECT DISTINCT Acct FROM operations WHERE OperType = @type AND Acct > 0",
+				new DbParam ("type", OperationType.Promotion))
+				.Select (Promotion.GetById)
+				.Where (p => p != null && (p.Start ?? DateTime.MinValue) <= end && start <= (p.End ?? DateTime.MaxValue))
+				.SelectMany (p => p.Details.Select (d => new PromotionDescription {
+					ItemId = d.ItemId,
+					Start = p.Start ?? DateTime.MinValue,
+					End = p.End ?? DateTime.MaxValue,
+					PriceGroup = p.PriceGroup,
+					PromoPrice = d.PriceOut,
+					PromotionStatus = p.Start > today ? PromotionStatus.NotStarted : p.End < today ? PromotionStatus.Ended : PromotionStatus.Running
+				})).ToArray ();
+		}
 	}
 
 	public class PromotionDescriptionCache

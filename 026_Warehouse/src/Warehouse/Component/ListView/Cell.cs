@@ -141,6 +141,14 @@ namespace Warehouse.Component.ListView
         /// </summary>
         public abstract void Render (CellContext context, StateType state, CellPosition position);
 
+        /// <summary>What the ListView asks the cell to draw: a cell with Background draws its own background first.</summary>
+        public virtual ListCellRenderMode SupportedRenderModes => ListCellRenderMode.Content;
+
+        /// <summary>Draws the cell's background in context.Area, before its content.</summary>
+        public virtual void RenderBackground (CellContext context, StateType state, CellPosition position)
+        {
+        }
+
         /// <summary>
         /// Puts an editor over the cell. False when the cell can't be edited.
         /// </summary>

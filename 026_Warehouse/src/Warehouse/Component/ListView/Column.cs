@@ -44,6 +44,15 @@ namespace Warehouse.Component.ListView
         /// </summary>
         public Cell FooterCell { get; set; } = new CellText (string.Empty);
 
+        /// <summary>The text of the ListView's second header line (ListView.Header1Visible) over this column.</summary>
+        public string Header1Text { get; set; }
+
+        /// <summary>The cell whose alignment and column span the second header line's text takes.</summary>
+        public Cell Header1Cell { get; set; }
+
+        /// <summary>What the column's owner keeps with it.</summary>
+        public object Tag { get; set; }
+
         public bool Visible
         {
             get { return visible; }

@@ -88,6 +88,9 @@ namespace Warehouse.Component.ListView
         public CellStyleProvider CellStyleProvider { get; set; }
         public bool HeaderVisible { get; set; } = true;
 
+        /// <summary>A second header line above the header: the columns' Header1Text, spanning as their Header1Cell tells.</summary>
+        public bool Header1Visible { get; set; }
+
         /// <summary>When set, a column's header dragged onto another's moves the column to that place (<see cref="ColumnsReordered"/>).</summary>
         public bool AllowColumnsReorder { get; set; }
 
@@ -582,7 +585,10 @@ namespace Warehouse.Component.ListView
             }
         }
 
-        private int HeaderHeight => !HeaderVisible ? 0 : HeaderHeightProvider != null ? Math.Max (1, HeaderHeightProvider (this)) : RowHeight;
+        private int HeaderHeight => !HeaderVisible ? 0 : Header1Height + (HeaderHeightProvider != null ? Math.Max (1, HeaderHeightProvider (this)) : RowHeight);
+
+        /// <summary>Two lines of text for the second header line.</summary>
+        private int Header1Height => HeaderVisible && Header1Visible ? RowHeight * 2 - 8 : 0;
 
         private int FooterHeight => FooterVisible ? RowHeight : 0;
 
@@ -663,8 +669,10 @@ namespace Warehouse.Component.ListView
                         cr.Save ();
                         cr.Rectangle (area.X, area.Y, area.Width, area.Height);
                         cr.Clip ();
-                        columnController [i].ListCell.Render (new CellContext { Context = cr, Layout = layout, Area = area, Sensitive = Sensitive, Widget = this, Theme = theme },
-                            state, position);
+                        var cellContext = new CellContext { Context = cr, Layout = layout, Area = area, Sensitive = Sensitive, Widget = this, Theme = theme };
+                        if ((columnController [i].ListCell.SupportedRenderModes & ListCellRenderMode.Background) != 0)
+                            columnController [i].ListCell.RenderBackground (cellContext, state, position);
+                        columnController [i].ListCell.Render (cellContext, state, position);
                         cr.Restore ();
                         if (CellsFucusable && position == focusedCell || !CellsFucusable && i == 0 && row == focusedCell.Row) {
                             SetColor (cr, Style.Text (state));
@@ -675,8 +683,10 @@ namespace Warehouse.Component.ListView
                     }
                 }
 
+                if (HeaderVisible && Header1Visible)
+                    DrawLine (cr, layout, 0, widths, offsets, c => c.Header1Text, c => c.Header1Cell, height: Header1Height);
                 if (HeaderVisible)
-                    DrawLine (cr, layout, 0, widths, offsets, c => SortColumnsHint && c.Index == sortedColumn ?
+                    DrawLine (cr, layout, Header1Height, widths, offsets, c => SortColumnsHint && c.Index == sortedColumn ?
                         c.HeaderText + (sortedDirection == Warehouse.Data.SortDirection.Ascending ? " \u25B2" : " \u25BC") : c.HeaderText, c => c.HeaderCell,
                         HeaderStyleProvider == null ? (Func<int, PangoStyle>) null : i => {
                             var args = new CellStyleQueryEventArgs (StateType.Normal, new CellPosition (i, -1));
@@ -689,10 +699,10 @@ namespace Warehouse.Component.ListView
             return base.OnExposeEvent (evnt);
         }
 
-        private void DrawLine (Cairo.Context cr, Pango.Layout layout, int y, int [] widths, int [] offsets, Func<Column, string> text, Func<Column, Cell> cell, Func<int, PangoStyle> style = null)
+        private void DrawLine (Cairo.Context cr, Pango.Layout layout, int y, int [] widths, int [] offsets, Func<Column, string> text, Func<Column, Cell> cell, Func<int, PangoStyle> style = null, int height = 0)
         {
             SetColor (cr, Style.Background (StateType.Active));
-            cr.Rectangle (0, y, Allocation.Width, style != null ? HeaderHeight : RowHeight);
+            cr.Rectangle (0, y, Allocation.Width, height > 0 ? height : style != null ? HeaderHeight - y : RowHeight);
             cr.Fill ();
             for (int i = 0; i < widths.Length; i++) {
                 if (widths [i] == 0)

@@ -112,38 +112,38 @@ namespace Warehouse.AdvancedOperations.Business.Planning
 
 			// Look also for promotions via PriceRule on items from attached partners, locations, etc.
 			// This will also take into account items with promotions from currently not attached location/item group/item tag/etc.
-			foreach (PriceRule rule in PriceRule.Cache.GetAll())
+			foreach (PriceRule rule in PriceRule.GetAll())
 			{
-				var dateCondition = rule.Conditions.FirstOrDefault(a => a.Type == PriceRuleCondition.ConditionType.Date);
-				if (dateCondition == null || dateCondition.IsException) continue;
+				var dateCondition = rule.Conditions.FirstOrDefault(a => a.Type == PriceRule.ConditionType.Date);
+				if (dateCondition == null) continue;
 
 				// Rules whose actions are all promotion or special-price actions are skipped here.
-				if (rule.Actions.All(a => a.Type == PriceRuleAction.ActionType.ItemIsInPromotion || a.Type == PriceRuleAction.ActionType.SpecialPrice)) continue;
+				if (rule.Actions.All(a => a.Type == PriceRule.ActionType.Price)) continue;
 
-				var start = (DateTime)((object[])dateCondition.Values)[0];
-				var end = (DateTime)((object[])dateCondition.Values)[1];
+				var start = DateTime.FromOADate(dateCondition.Value1);
+				var end = DateTime.FromOADate(dateCondition.Value2);
 
-				var locationCondition = rule.Conditions.FirstOrDefault(a => a.Type == PriceRuleCondition.ConditionType.Location);
+				var locationCondition = rule.Conditions.FirstOrDefault(a => a.Type == PriceRule.ConditionType.Location);
 				// A location condition wins over partner and item tag conditions; only the first
 				// non-exception condition type in this order is used.
-				if (locationCondition != null && !locationCondition.IsException)
-					foreach (var locationId in (object[])locationCondition.Values)
+				if (locationCondition != null)
+					foreach (var locationId in new[] { locationCondition.Value1 })
 						promotionDates[Convert.ToInt64(locationId)] = new ObjectsContainer<DateTime, DateTime>(start, end);
 				else
 				{
-					var partnerCondition = rule.Conditions.FirstOrDefault(a => a.Type == PriceRuleCondition.ConditionType.Partner);
-					if (partnerCondition != null && !partnerCondition.IsException)
-						foreach (var partnerId in (object[])partnerCondition.Values)
-							foreach (var item in Item.GetAll(Convert.ToInt64(partnerId), itemTypes: ItemType.All))
+					var partnerCondition = rule.Conditions.FirstOrDefault(a => a.Type == PriceRule.ConditionType.Partner);
+					if (partnerCondition != null)
+						foreach (var partnerId in new[] { partnerCondition.Value1 })
+							foreach (var item in Item.GetAll())
 								promotionDates[item.Id] = new ObjectsContainer<DateTime, DateTime>(start, end);
 					else
 					{
-						var itemTagCondition = rule.Conditions.FirstOrDefault(a => a.Type == PriceRuleCondition.ConditionType.ItemTag);
-						if (itemTagCondition != null && !itemTagCondition.IsException)
-							foreach (var itemTagId in (object[])itemTagCondition.Values)
+						var itemTagCondition = rule.Conditions.FirstOrDefault(a => a.Type == PriceRule.ConditionType.ItemTagEquals);
+						if (itemTagCondition != null)
+							foreach (var itemTagId in new[] { itemTagCondition.Value1 })
 							{
 								var itemTagIds = new[] { Convert.ToInt64(itemTagId) };
-								foreach (var item in Item.GetAll(itemTags: itemTagIds, itemTypes: ItemType.All))
+								foreach (var item in Item.GetAll(null, itemTagIds, false, false, false))
 									promotionDates[item.Id] = new ObjectsContainer<DateTime, DateTime>(start, end);
 							}
 					}
@@ -290,7 +290,7 @@ namespace Warehouse.AdvancedOperations.Business.Planning
 			// A single selected location is used; with none or several, the default location is
 			// used.
 			long locationId = (settings.LocationIds?.Length == 1 ? settings.LocationIds[0] : Location.GetDefaultId());
-			var order = new PurchaseOrder() { PartnerId = Partner.GetDefaultId(), LocationId = locationId, UserId = BusinessDomain.LoggedInUser.Id, LoggedInUserId = BusinessDomain.LoggedInUser.Id };
+			var order = new PurchaseOrder() { PartnerId = Partner.GetDefaultId(), LocationId = locationId, UserId = BusinessDomain.LoggedInUser.Id, LoggedUserId = BusinessDomain.LoggedInUser.Id };
 
 			foreach (var itemForecast in GetInventoryForecast())
 			{
