@@ -8,7 +8,6 @@ using Warehouse.AdvancedOperations.Business;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
-using Warehouse.Business.Templates;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
@@ -18,6 +17,7 @@ using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Search;
 using Warehouse.Presentation.Widgets;
 using Warehouse.Widgets;
+using Warehouse.AdvancedOperations;
 
 /// <summary>
 /// Registered as a login-screen extension; only the plain login action is supported, every other
@@ -203,9 +203,9 @@ sealed class WriteOffSearchProvider2 : SearchProviderBase
         // The limit is applied by the query, before the filter, sort and projection that follow.
         dq.RowsLimit = limit;
         var wos = Warehouse.AdvancedOperations.Business.Operations.WriteOff.GetAll(dq);
-        wos.FilterProperties.Add(Warehouse.AdvancedOperations.Business.Operations.WriteOff.OperationNumberPropertyName);
+        wos.FilterProperties.Add(Warehouse.AdvancedOperations.Business.Operations.WriteOff.NUMBER_COLUMN_NAME);
         wos.SetFilter(src);
-        wos.Sort(Warehouse.AdvancedOperations.Business.Operations.WriteOff.OperationNumberPropertyName, SortDirection.Descending);
+        wos.Sort(Warehouse.AdvancedOperations.Business.Operations.WriteOff.NUMBER_COLUMN_NAME, SortDirection.Descending);
         return wos.Select(o => new SearchResult(
             String.Concat(Translator.GetString("Write off"), " ", o.FormattedOperationNumber, " ", BusinessDomain.GetFormattedDate(o.Date))
             )

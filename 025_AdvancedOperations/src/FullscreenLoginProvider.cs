@@ -6,6 +6,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Component;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Widgets;
+using Warehouse.AdvancedOperations;
 
 /// <summary>
 /// Registered as a login dialog provider; the host picks among providers by Order and by the login
@@ -47,7 +48,7 @@ sealed class FullscreenLoginProvider : IUserLogin
 	public bool SupportsLoginAction (UserLoginBase.LoginAction o)
 	{
 		// Only the default login action is handled, so other actions fall to other providers.
-		return o == UserLoginBase.LoginAction.Default;
+		return o == UserLoginBase.LoginAction.Login;
 	}
 
 	public UserLoginBase CreateDialog (UserLoginBase.LoginAction o)

@@ -1,4 +1,7 @@
+using System.Linq;
 using Mono.Addins;
+using Warehouse.Business.Entities;
+using Warehouse.Component;
 using Warehouse.Widgets;
 using Warehouse.Business;
 using Warehouse.Widgets.CustomDraw;
@@ -35,7 +38,7 @@ internal sealed class FullscreenSettingsAddin : ConfigurationBase, IConfiguratio
 		}
 	}
 
-	public static FullscreenSettingsAddin GetAddin(ConfigurationProvider provider)
+	public static FullscreenSettingsAddin GetAddin(ConfigurationHolder provider)
 	{
 		return (FullscreenSettingsAddin)provider.Addins[typeof(FullscreenSettingsAddin)];
 	}
@@ -204,6 +207,55 @@ internal sealed class FullscreenSettingsAddin : ConfigurationBase, IConfiguratio
 			SetValueConfig(ref darkShowVersion, value, "DarkFullscreenShowVersion");
 		}
 	}
+
+	/// <summary>
+	/// The login screen's colours and images per theme: an image the customization dialog stored
+	/// for this workstation under the theme's profile when its state is Custom (a default image is
+	/// in no file), the colour chosen there once stored (the dialog then sets the state None).
+	/// </summary>
+	public Cairo.Color GetDarkBackgroundColor() => GetBackgroundColor(DarkFullscreenBackgroundColor, () => DarkProfile, new Cairo.Color(0x11 / 255d, 0x11 / 255d, 0x11 / 255d));
+
+	public Cairo.Color GetLightBackgroundColor() => GetBackgroundColor(LightFullscreenBackgroundColor, () => LightProfile, new Cairo.Color(0xF5 / 255d, 0xF5 / 255d, 0xF5 / 255d));
+
+	public Gdk.Pixbuf GetDarkBackgroundImage() => LoadImage(DarkFullscreenBackgroundImage, () => DarkProfile, "Background Color");
+
+	public Gdk.Pixbuf GetLightBackgroundImage() => LoadImage(LightFullscreenBackgroundImage, () => LightProfile, "Background Color");
+
+	public ResizeableImage CreateDarkUpperImage(Gtk.Widget parent) => CreateImage(parent, LoadImage(DarkFullscreenUpperImage, () => DarkProfile, "Upper Banner"));
+
+	public ResizeableImage CreateLightUpperImage(Gtk.Widget parent) => CreateImage(parent, LoadImage(LightFullscreenUpperImage, () => LightProfile, "Upper Banner"));
+
+	public ResizeableImage CreateDarkCentralImage(Gtk.Widget parent) => CreateImage(parent, LoadImage(DarkFullscreenCentralImage, () => DarkProfile, "Central Banner"));
+
+	public ResizeableImage CreateLightCentralImage(Gtk.Widget parent) => CreateImage(parent, LoadImage(LightFullscreenCentralImage, () => LightProfile, "Central Banner"));
+
+	public ResizeableImage CreateDarkLowerImage(Gtk.Widget parent) => CreateImage(parent, LoadImage(DarkFullscreenLowerImage, () => DarkProfile, "Lower Banner"));
+
+	public ResizeableImage CreateLightLowerImage(Gtk.Widget parent) => CreateImage(parent, LoadImage(LightFullscreenLowerImage, () => LightProfile, "Lower Banner"));
+
+	// The profiles the two login providers open the customization dialog with.
+	const string DarkProfile = "Customizations";
+
+	static string LightProfile => StringResolver.ResolveString(-1291025865);
+
+	static Cairo.Color GetBackgroundColor(CustomizableImageState state, System.Func<string> profile, Cairo.Color defaultColor)
+	{
+		if (state != CustomizableImageState.None)
+			return defaultColor;
+		ColorSetting color = CustomConfig.GetOrNew("Advanced Operations", profile(), "Background Color", string.Empty, null, BusinessDomain.CurrentWorkstation.Id, "Launcher/Windows", false).GetJsonData<ColorSetting>();
+		return new ColorD(color.Red, color.Green, color.Blue);
+	}
+
+	static Gdk.Pixbuf LoadImage(CustomizableImageState state, System.Func<string> profile, string key)
+	{
+		if (state != CustomizableImageState.Custom)
+			return null;
+		CustomConfig image = CustomConfig.Get("Upper Image", profile(), key, null, null, BusinessDomain.CurrentWorkstation.Id, true)
+			.FirstOrDefault(c => c.Data != null && c.SubKey == string.Empty);
+		return image == null ? null : new Gdk.Pixbuf(image.Data);
+	}
+
+	static ResizeableImage CreateImage(Gtk.Widget parent, Gdk.Pixbuf image) => image == null ? null : new ResizeableImage(parent, image);
 
 	/// <summary>
 	/// Alpha 0.8 makes the rounded background 80 percent opaque; CreateRoundedBackground keeps the

@@ -119,7 +119,7 @@ internal sealed class UserLoginDialog: UserLoginBase
 	#region Events handler
 	void LoadForm()
 	{
-		users = User.GetAllForSelection (true);
+		users = User.GetAll ();
 		lc.LoadUsers(users);
 	}
 	#endregion
@@ -134,7 +134,7 @@ internal sealed class UserLoginDialog: UserLoginBase
 		PresentationDomain.DisableCardReader(OnCardRead);
 	}
 
-	public override void DisableCancel ()
+	public void DisableCancel ()
 	{
 		window.Deletable = false;
 		lc.GetPinpad ().CloseDisabled = true;
@@ -149,14 +149,14 @@ internal sealed class UserLoginDialog: UserLoginBase
 		if (!crd.CheckPassword(lc.GetPassword()))
 			crd = !string.IsNullOrWhiteSpace(lc.GetPassword()) ? User.GetByCard(lc.GetPassword()) : null;
 
-		// For Login, only the user already logged in is accepted.
-		if (crd == null || !crd.IsAvailableOnWorkstation || (loginAction == LoginAction.Login && crd.Id != BusinessDomain.LoggedInUser.Id)) {
+		// For Login, only the user already logged in is accepted (anyone when no one is).
+		if (crd == null || crd.Deleted || (loginAction == LoginAction.Login && BusinessDomain.LoggedInUser != null && crd.Id != BusinessDomain.LoggedInUser.Id)) {
 			if (loginAction == LoginAction.Login)
 				lc.ShowError(Translator.GetString("Accessing denied"));
 			else {
 				// Only shift substitution records the failed attempt, against the user chosen in
 				// the list.
-				u.LogFailedLogin ();
+				ApplicationLogEntry.AddNew (Translator.GetString ("Failed login"), u.Id);
 				lc.ShowError(Translator.GetString("Unable to authorize shift substitution"));
 			}
 			
@@ -170,26 +170,25 @@ internal sealed class UserLoginDialog: UserLoginBase
 	}
 	
 	/// <summary>
-	/// Login changes no state; ChangeUser switches and saves the current user; ShiftSubstitution
-	/// only stores the chosen user.
+	/// Login switches to the user and keeps it as the last one logged in; every action hands the
+	/// user on in SelectedUser.
 	/// </summary>
 	void RegisterLoginAction (User user)
 	{
-		if (loginAction == LoginAction.ChangeUser) {
+		if (loginAction == LoginAction.Login) {
 			BusinessDomain.LoggedInUser = user;
 			var c = BusinessDomain.AppConfiguration;
 			c.LastLoggedInUserId = user.Id;
 			c.SaveSetting(() => c.LastLoggedInUserId);
-			user.LogSuccessfulLogin ();
-		} else if (loginAction == LoginAction.ShiftSubstitution) {
-			selectedUser = user;
+			ApplicationLogEntry.AddNew (Translator.GetString ("Successful login"), user.Id);
 		}
+		SelectedUser = user;
 	}
 
 	void OnCardRead (object sender, IdentificationReadArgs args)
 	{
 		var user = User.GetByCard(args.Identification);
-		if (user == null || !user.IsAvailableOnWorkstation || (loginAction == LoginAction.Login && user.Id != BusinessDomain.LoggedInUser.Id)) {
+		if (user == null || user.Deleted || (loginAction == LoginAction.Login && BusinessDomain.LoggedInUser != null && user.Id != BusinessDomain.LoggedInUser.Id)) {
 			lc.ShowError(Translator.GetString("No user is associated with the specified card."));
 			return;
 		}

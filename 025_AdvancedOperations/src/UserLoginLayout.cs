@@ -153,7 +153,7 @@ internal sealed class UserLoginLayout : LayoutBase
         // stays usable.
         userSelectPanel.AddSelectionChangedHandler((sender, e) =>
         {
-            if (loginAction != Warehouse.Presentation.Dialogs.UserLoginBase.LoginAction.Override)
+            if (loginAction != Warehouse.Presentation.Dialogs.UserLoginBase.LoginAction.PermitOperation)
             {
                 loadingMessagePanel.Visible = true;
             }
@@ -230,7 +230,7 @@ internal sealed class UserLoginLayout : LayoutBase
         var background_image = isDark ? config.DarkFullscreenBackgroundImage : config.LightFullscreenBackgroundImage;
         // The background counts as customised when either its color or its image is not in the
         // Text state.
-        if (background != Warehouse.Widgets.CustomizableImageState.Text || background_image != Warehouse.Widgets.CustomizableImageState.Text)
+        if (background != Warehouse.Widgets.CustomizableImageState.Default || background_image != Warehouse.Widgets.CustomizableImageState.Default)
         {
             BusinessDomain.FeedbackProvider.TrackEvent("PDVtouch", "full_bk_color_image", null);
         }
@@ -240,19 +240,19 @@ internal sealed class UserLoginLayout : LayoutBase
         // compared with Text.
         if (upper != Warehouse.Widgets.CustomizableImageState.Default)
         {
-            BusinessDomain.FeedbackProvider.TrackEvent("PDVtouch", upper == Warehouse.Widgets.CustomizableImageState.Image ? "full_superior_image" : "full_superior_color", null);
+            BusinessDomain.FeedbackProvider.TrackEvent("PDVtouch", upper == Warehouse.Widgets.CustomizableImageState.Custom ? "full_superior_image" : "full_superior_color", null);
         }
 
         var central = isDark ? config.DarkFullscreenCentralImage : config.LightFullscreenCentralImage;
-        if (central != Warehouse.Widgets.CustomizableImageState.Text)
+        if (central != Warehouse.Widgets.CustomizableImageState.Default)
         {
-            BusinessDomain.FeedbackProvider.TrackEvent("PDVtouch", central == Warehouse.Widgets.CustomizableImageState.Image ? "full_central_image" : "full_central_color", null);
+            BusinessDomain.FeedbackProvider.TrackEvent("PDVtouch", central == Warehouse.Widgets.CustomizableImageState.Custom ? "full_central_image" : "full_central_color", null);
         }
 
         var lower = isDark ? config.DarkFullscreenLowerImage : config.LightFullscreenLowerImage;
-        if (lower != Warehouse.Widgets.CustomizableImageState.Text)
+        if (lower != Warehouse.Widgets.CustomizableImageState.Default)
         {
-            BusinessDomain.FeedbackProvider.TrackEvent("PDVtouch", lower == Warehouse.Widgets.CustomizableImageState.Image ? "full_inferior_image" : "full_inferior_color", null);
+            BusinessDomain.FeedbackProvider.TrackEvent("PDVtouch", lower == Warehouse.Widgets.CustomizableImageState.Custom ? "full_inferior_image" : "full_inferior_color", null);
         }
     }
 

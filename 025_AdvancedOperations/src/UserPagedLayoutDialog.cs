@@ -103,12 +103,12 @@ sealed class UserPagedLayoutDialog : LayoutDialogBase
     {
         _userSelector = userSelector;
 
-        _btnClose = new ImageButton(this, ImageResources.Clear, Position: WidgetPosition.Single, cornersToRound: CairoCorners.TopRight)
+        _btnClose = new ImageButton(this, ImageResources.Clear, ImageResources.Clear, Geometry.WidgetPosition.Single, CairoCorners.TopRight, 10)
         {
             Theme = ButtonThemeDialogImageButton.Instance
         }.OnPressed(OnCloseButtonPushed);
 
-        _btnUp = new ImageButton(this, ImageResources.ArrowUp, ImageResources.ArrowUpDisabled, Position: WidgetPosition.Top, cornersToRound: CairoCorners.TopLeft | CairoCorners.TopRight)
+        _btnUp = new ImageButton(this, ImageResources.ArrowUp, ImageResources.ArrowUpDisabled, Geometry.WidgetPosition.Top, CairoCorners.TopLeft | CairoCorners.TopRight, 10)
         {
             Theme = ButtonThemeImageButton.Instance
         }.OnPressed(_ =>
@@ -120,7 +120,7 @@ sealed class UserPagedLayoutDialog : LayoutDialogBase
             QueueDrawIdle();
         });
 
-        _btnDown = new ImageButton(this, ImageResources.ArrowDown, ImageResources.ArrowDownDisabled, Position: WidgetPosition.Bottom, cornersToRound: CairoCorners.BottomLeft | CairoCorners.BottomRight)
+        _btnDown = new ImageButton(this, ImageResources.ArrowDown, ImageResources.ArrowDownDisabled, Geometry.WidgetPosition.Bottom, CairoCorners.BottomLeft | CairoCorners.BottomRight, 10)
         {
             Theme = ButtonThemeImageButton.Instance
         }.OnPressed(_ =>
@@ -151,7 +151,7 @@ sealed class UserPagedLayoutDialog : LayoutDialogBase
     {
         recalculateWindowSizesRequested = false;
         var area = Allocation;
-        var windowAlloc = area.GetRectangleI();
+        var windowAlloc = ((Gdk.Rectangle) area).GetRectangleI();
 
         // Margins are 60 and 145 pixels from 1024x768 up and shrink in proportion on smaller
         // windows; content is centred, so each margin is used twice.

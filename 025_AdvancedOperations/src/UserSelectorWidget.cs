@@ -75,7 +75,7 @@ sealed partial class UserSelectorWidget : CustomDrawable
 
         // The text size is measured without ellipsizing so it can centre vertically. Ellipsizing
         // is then turned on so that long names are cut to the text width.
-        SizeI textSize = _fontCacher.FitExactSizeMarkup(cr.Layout, style, null, (int)(allocation.Height / 2.5), Pango.EllipsizeMode.None);
+        SizeI textSize = _fontCacher.FitExactSizeMarkup(cr.Layout, style, int.MaxValue, (int)(allocation.Height / 2.5), Pango.EllipsizeMode.None);
         cr.Layout.Ellipsize = Pango.EllipsizeMode.End;
         cr.Layout.Alignment = Pango.Alignment.Center;
         cr.Layout.Width = (int)(albuleftedgeElementsWidth * Pango.Scale.PangoScale);
@@ -103,7 +103,7 @@ sealed partial class UserSelectorWidget : CustomDrawable
             }
             catch (Exception ex)
             {
-                if (!ex.HasException<DbConnectionLostException>())
+                if (!DataHelper.HasException<DbConnectionLostException>(ex))
                 {
                     ErrorHandling.LogException(ex);
                 }
@@ -341,7 +341,15 @@ sealed partial class UserSelectorWidget : CustomDrawable
     public void SetUsers(List<User> users, long? selectedUserId)
     {
         _users = users;
-        SetSelectedItem(selectedUserId);
+        SelectUser(selectedUserId);
+    }
+
+    /// <summary>Shows the user with the id as the selected one, with that user's picture.</summary>
+    public void SelectUser(long? userId)
+    {
+        _selectedUserId = userId;
+        _image = null;
+        QueueDrawIdle();
     }
 
     public User GetSelectedUser()

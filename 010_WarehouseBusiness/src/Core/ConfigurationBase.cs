@@ -83,6 +83,12 @@ namespace Warehouse.Business
 			}
 		}
 
+		/// <summary>Stores one setting, named by its property.</summary>
+		internal void Save (string name)
+		{
+			Store (Member (name), name, GetType ().GetProperty (name).GetValue (this), true);
+		}
+
 		/// <summary>The form of SetValueConfig the settings of a reference type (text) use.</summary>
 		protected void SetClassConfig<T> (ref T field, T value, [CallerMemberName] string name = null) where T : class
 		{

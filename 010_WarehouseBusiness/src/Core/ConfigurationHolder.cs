@@ -220,6 +220,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("-1", PerWorkstation = true)]
 		public long PrintMultipleReceiptsDefaultCurrencyId { get; set; }
 
+		/// <summary>The user who logged in last on this computer, whom the next login offers first.</summary>
+		[ConfigurationMember ("-1")]
+		public long LastLoggedInUserId { get; set; }
+
 		[ConfigurationMember ("", PerWorkstation = true)]
 		public string PrintMultipleReceiptsDefaultLocaleId { get; set; }
 
@@ -332,6 +336,12 @@ namespace Warehouse.Business
 				SaveConfigSetting (property);
 			else
 				BusinessDomain.DataAccessProvider.SetConfiguration (member.DbKey, null, GetText (property));
+		}
+
+		/// <summary>Stores one setting of an add-in's settings (a ConfigurationBase in Addins).</summary>
+		public void SaveSetting<T> (Expression<Func<T>> setting, ConfigurationBase addin)
+		{
+			addin.Save (GetProperty (setting).Name);
 		}
 
 		/// <summary>

@@ -37,8 +37,19 @@ namespace Warehouse.Presentation.Dialogs
 
 		public User SelectedUser { get; protected set; }
 
+		/// <summary>
+		/// The dialog of the first login add-in at /Warehouse/Presentation/Dialogs/UserLogin (by
+		/// Order) that supports the action; where none does, or its dialog fails (logged), the
+		/// program's own.
+		/// </summary>
 		public static UserLoginBase Create (LoginAction action)
 		{
+			foreach (IUserLogin login in PresentationDomain.GetAddins<IUserLogin> ("/Warehouse/Presentation/Dialogs/UserLogin").OrderBy (l => l.Order)) {
+				UserLoginBase dialog = null;
+				PresentationDomain.RunAddin (() => dialog = login.SupportsLoginAction (action) ? login.CreateDialog (action) : null);
+				if (dialog != null)
+					return dialog;
+			}
 			return new UserLogin (action);
 		}
 	}

@@ -233,7 +233,7 @@ namespace Warehouse.AdvancedOperations
 					if (imageCustomization.Run() == ResponseType.Ok)
 					{
 						centralImageState = imageCustomization.ImageState;
-						lblCentralImageValue.SetMarkup(GetStateStyle(centralImageState, CustomizableImageState.Set));
+						lblCentralImageValue.SetMarkup(GetStateStyle(centralImageState, CustomizableImageState.Custom));
 					}
 				}
 			};
@@ -247,7 +247,7 @@ namespace Warehouse.AdvancedOperations
 					if (imageCustomization.Run() == ResponseType.Ok)
 					{
 						lowerImageState = imageCustomization.ImageState;
-						lblLowerImageValue.SetMarkup(GetStateStyle(lowerImageState, CustomizableImageState.Set));
+						lblLowerImageValue.SetMarkup(GetStateStyle(lowerImageState, CustomizableImageState.Custom));
 					}
 				}
 			};
@@ -261,7 +261,7 @@ namespace Warehouse.AdvancedOperations
 					if (imageCustomization.Run() == ResponseType.Ok)
 					{
 						backgroundImageState = imageCustomization.ImageState;
-						lblBackgroundImageValue.SetMarkup(GetStateStyle(backgroundImageState, CustomizableImageState.Set));
+						lblBackgroundImageValue.SetMarkup(GetStateStyle(backgroundImageState, CustomizableImageState.Custom));
 					}
 				}
 			};
@@ -271,7 +271,7 @@ namespace Warehouse.AdvancedOperations
 				// GetOrNew supplies a config entry even when none exists yet, so the read below
 				// always has one to work on.
 				CustomConfig customConfig = CustomConfig.GetOrNew("Advanced Operations", customizationKey, "Background Color", string.Empty, null, new long?(BusinessDomain.CurrentWorkstation.Id), "Launcher/Windows", false);
-				ColorSetting jsonData = customConfig.GetJsonData<ColorSetting>(null, null);
+				ColorSetting jsonData = customConfig.GetJsonData<ColorSetting>();
 				using (ChooseColor chooseColor = new ChooseColor())
 				{
 					// Opens the chooser on the stored colour, so cancelling and reopening shows
@@ -289,15 +289,15 @@ namespace Warehouse.AdvancedOperations
 						}
 						// After Ok, the colour is persisted here rather than carried back through
 						// the returned state.
-						backgroundColorState = CustomizableImageState.Disabled;
-						lblBackgroundColorValue.SetMarkup(GetStateStyle(CustomizableImageState.Disabled, CustomizableImageState.Set));
+						backgroundColorState = CustomizableImageState.None;
+						lblBackgroundColorValue.SetMarkup(GetStateStyle(CustomizableImageState.None, CustomizableImageState.Custom));
 						return;
 					}
 					// Any other response, such as Cancel or closing the window, matches neither
 					// case and leaves the state and label untouched.
 					case ResponseType.Reject:
-						backgroundColorState = CustomizableImageState.Set;
-						lblBackgroundColorValue.SetMarkup(GetStateStyle(CustomizableImageState.Set, CustomizableImageState.Set));
+						backgroundColorState = CustomizableImageState.Custom;
+						lblBackgroundColorValue.SetMarkup(GetStateStyle(CustomizableImageState.Custom, CustomizableImageState.Custom));
 						return;
 					}
 				}
@@ -328,7 +328,7 @@ namespace Warehouse.AdvancedOperations
 			dlgCustomization.Title = Translator.GetString("Appearance Customization");
 			LicenseStatusConsumer consumer = LicenseStatusConsumer.GetInstance();
 			// A missing licence consumer counts as unlicensed.
-			bool flag = consumer != null && consumer.GetSecondaryStatus() == LicenseConsumerStatus.LicenseRegisteredAndEnabled;
+			bool flag = consumer != null && consumer.GetSecondaryStatus() == LicenseConsumerStatus.Valid;
 			PangoStyle pangoStyle = new PangoStyle
 			{
 				Text = Translator.GetString("You need to enable PRO features to use this."),
@@ -350,28 +350,28 @@ namespace Warehouse.AdvancedOperations
 			lblCentralImage.SetText(Translator.GetString("Central banner image:"));
 			// When unlicensed, locked slots always show "(set)" in plain text, whatever their
 			// stored state.
-			lblCentralImageValue.SetMarkup(flag ? GetStateStyle(centralImageState, CustomizableImageState.Set) : GetStateStyle(CustomizableImageState.Set, CustomizableImageState.Set));
+			lblCentralImageValue.SetMarkup(flag ? GetStateStyle(centralImageState, CustomizableImageState.Custom) : GetStateStyle(CustomizableImageState.Custom, CustomizableImageState.Custom));
 			lblCentralImageWarning.SetMarkup(new PangoStyle
 			{
 				Text = Translator.GetString("It's recommended to use a translucent image."),
 				Color = (flag ? Colors.DarkGreen : Colors.DarkRed)
 			});
 			lblLowerImage.SetText(Translator.GetString("Lower banner image:"));
-			lblLowerImageValue.SetMarkup(flag ? GetStateStyle(lowerImageState, CustomizableImageState.Set) : GetStateStyle(CustomizableImageState.Set, CustomizableImageState.Set));
+			lblLowerImageValue.SetMarkup(flag ? GetStateStyle(lowerImageState, CustomizableImageState.Custom) : GetStateStyle(CustomizableImageState.Custom, CustomizableImageState.Custom));
 			lblLowerImageWarning.SetMarkup(new PangoStyle
 			{
 				Text = Translator.GetString("It's recommended to use a translucent image."),
 				Color = (flag ? Colors.DarkGreen : Colors.DarkRed)
 			});
 			lblBackgroundImage.SetText(Translator.GetString("Background image:"));
-			lblBackgroundImageValue.SetMarkup(flag ? GetStateStyle(backgroundImageState, CustomizableImageState.Set) : GetStateStyle(CustomizableImageState.Set, CustomizableImageState.Set));
+			lblBackgroundImageValue.SetMarkup(flag ? GetStateStyle(backgroundImageState, CustomizableImageState.Custom) : GetStateStyle(CustomizableImageState.Custom, CustomizableImageState.Custom));
 			lblBackgroundImageWarning.SetMarkup(new PangoStyle
 			{
 				Text = Translator.GetString("It's recommended to use a translucent image."),
 				Color = (flag ? Colors.DarkGreen : Colors.DarkRed)
 			});
 			lblBackgroundColor.SetText(Translator.GetString("Background color:"));
-			lblBackgroundColorValue.SetMarkup(flag ? GetStateStyle(backgroundColorState, CustomizableImageState.Set) : GetStateStyle(CustomizableImageState.Set, CustomizableImageState.Set));
+			lblBackgroundColorValue.SetMarkup(flag ? GetStateStyle(backgroundColorState, CustomizableImageState.Custom) : GetStateStyle(CustomizableImageState.Custom, CustomizableImageState.Custom));
 			lblBackgroundColorWarning.SetMarkup(new PangoStyle
 			{
 				Text = Translator.GetString("It's recommended to use a translucent image."),
@@ -396,10 +396,10 @@ namespace Warehouse.AdvancedOperations
 			case CustomizableImageState.Default:
 				text = Translator.GetString("(default)", "CustomizableImageState.Default");
 				break;
-			case CustomizableImageState.Set:
+			case CustomizableImageState.Custom:
 				text = Translator.GetString("(set)", "CustomizableImageState.Default");
 				break;
-			case CustomizableImageState.Disabled:
+			case CustomizableImageState.None:
 				text = Translator.GetString("(disabled)", "CustomizableImageState.Default");
 				break;
 			default:
