@@ -54,12 +54,14 @@ public class SearchProvidersTests
         Assert.Contains("PartnerSearchProvider3.GetReturnOperationSearchResult", Record.Exception(() => Create("PartnerSearchProvider3").Search("CASH", 10)).StackTrace);
     });
 
-    // the write-off and sales order searches read their documents through 015's given statements (SQL Server syntax), where they stop
+    // the write-off searches (the launcher's WriteOffSearchProvider2 too) and the sales order search read their documents through 015's given statements (SQL Server syntax), where they stop
     [Fact]
     public void TheWriteOffAndSalesOrderSearchesStopInTheirGivenStatements() => BusinessServicesTests.Run("SQLite", provider => {
         BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
         Assert.Empty(Create("Warehouse.AdvancedOperations.WriteOffSearchProvider").Search("bread", 10)); // numbers only
         Assert.Contains("syntax error", Record.Exception(() => Create("Warehouse.AdvancedOperations.WriteOffSearchProvider").Search("1", 10)).Message);
+        Assert.Empty(Create("WriteOffSearchProvider2").Search("bread", 10));
+        Assert.Contains("syntax error", Record.Exception(() => Create("WriteOffSearchProvider2").Search("1", 10)).Message);
         Assert.Contains("syntax error", Record.Exception(() => Create("SalesOrderSearchProvider").Search("client", 10)).Message);
     });
 }
