@@ -24,16 +24,16 @@ sealed class ItemPropertyValueEditor : ItemPropertyEditor
     /// straight back to DateUnit in every handler below.
     /// </summary>
     readonly KeyValuePair<long, string>[] dataExpressions = {
-        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.Equal, Translator.GetString("Equal to")),
-        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.GreaterThan, Translator.GetString("Greater than")),
-        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.NotGreaterThan, Translator.GetString("Not greater than")),
-        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.LowerThan, Translator.GetString("Lower than")),
-        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.NotLowerThan, Translator.GetString("Not lower than")),
-        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.NotEqual, Translator.GetString("Not equal to")),
-        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.NoOperation, Translator.GetString("<No operation>")),
-        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.NoValue, Translator.GetString(StringResolver.ResolveString(-1290993022))),
-        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.AnyValue, Translator.GetString(StringResolver.ResolveString(-1290992918))),
-        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.DateValue, Translator.GetString("Date"))
+        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.Minutes, Translator.GetString("Equal to")),
+        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.Hours, Translator.GetString("Greater than")),
+        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.Days, Translator.GetString("Not greater than")),
+        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.Weeks, Translator.GetString("Lower than")),
+        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.Months, Translator.GetString("Not lower than")),
+        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.Years, Translator.GetString("Not equal to")),
+        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.EndOfWeek, Translator.GetString("<No operation>")),
+        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.EndOfMonth, Translator.GetString(StringResolver.ResolveString(-1290993022))),
+        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.EndOfYear, Translator.GetString(StringResolver.ResolveString(-1290992918))),
+        new KeyValuePair<long, string>((long)DueDateItemProperty.DateUnit.ExactTime, Translator.GetString("Date"))
     };
 
     public ItemPropertyValueEditor()
@@ -108,16 +108,16 @@ sealed class ItemPropertyValueEditor : ItemPropertyEditor
 
         // This cast assumes an item is selected; every key in the combo is a DateUnit value.
         switch ((DueDateItemProperty.DateUnit)(long)cboOperator.GetSelectedValue()) {
-            case DueDateItemProperty.DateUnit.Equal:
-            case DueDateItemProperty.DateUnit.GreaterThan:
-            case DueDateItemProperty.DateUnit.NotGreaterThan:
-            case DueDateItemProperty.DateUnit.LowerThan:
-            case DueDateItemProperty.DateUnit.NotLowerThan:
-            case DueDateItemProperty.DateUnit.NotEqual:
+            case DueDateItemProperty.DateUnit.Minutes:
+            case DueDateItemProperty.DateUnit.Hours:
+            case DueDateItemProperty.DateUnit.Days:
+            case DueDateItemProperty.DateUnit.Weeks:
+            case DueDateItemProperty.DateUnit.Months:
+            case DueDateItemProperty.DateUnit.Years:
                 txtValue.Visible = true;
                 txtValue.GrabFocus();
                 break;
-            case DueDateItemProperty.DateUnit.DateValue:
+            case DueDateItemProperty.DateUnit.ExactTime:
                 txtDate.Visible = true;
                 txtDate.GrabFocus();
                 break;
@@ -151,12 +151,12 @@ sealed class ItemPropertyValueEditor : ItemPropertyEditor
         // A value is required with numeric comparisons
         double expirationValue;
         switch ((DueDateItemProperty.DateUnit)(long)cboOperator.GetSelectedValue()) {
-            case DueDateItemProperty.DateUnit.Equal:
-            case DueDateItemProperty.DateUnit.GreaterThan:
-            case DueDateItemProperty.DateUnit.NotGreaterThan:
-            case DueDateItemProperty.DateUnit.LowerThan:
-            case DueDateItemProperty.DateUnit.NotLowerThan:
-            case DueDateItemProperty.DateUnit.NotEqual:
+            case DueDateItemProperty.DateUnit.Minutes:
+            case DueDateItemProperty.DateUnit.Hours:
+            case DueDateItemProperty.DateUnit.Days:
+            case DueDateItemProperty.DateUnit.Weeks:
+            case DueDateItemProperty.DateUnit.Months:
+            case DueDateItemProperty.DateUnit.Years:
 
                 // A day count must parse and be at least 1, so 0 or a negative count is rejected;
                 // expressions such as "2*7" are accepted by TryParseExpression.
@@ -166,7 +166,7 @@ sealed class ItemPropertyValueEditor : ItemPropertyEditor
                 }
                 break;
                 
-            case DueDateItemProperty.DateUnit.DateValue:
+            case DueDateItemProperty.DateUnit.ExactTime:
                 
                 // The value must be later than current day
                 if (BusinessDomain.GetDateValue(txtDate.Text) < DateTime.Today.AddDays(1)) {
@@ -187,19 +187,19 @@ sealed class ItemPropertyValueEditor : ItemPropertyEditor
         property.IntValue = (long)operatorValue;
         
         switch (operatorValue) {
-            case DueDateItemProperty.DateUnit.Equal:
-            case DueDateItemProperty.DateUnit.GreaterThan:
-            case DueDateItemProperty.DateUnit.NotGreaterThan:
-            case DueDateItemProperty.DateUnit.LowerThan:
-            case DueDateItemProperty.DateUnit.NotLowerThan:
-            case DueDateItemProperty.DateUnit.NotEqual:
+            case DueDateItemProperty.DateUnit.Minutes:
+            case DueDateItemProperty.DateUnit.Hours:
+            case DueDateItemProperty.DateUnit.Days:
+            case DueDateItemProperty.DateUnit.Weeks:
+            case DueDateItemProperty.DateUnit.Months:
+            case DueDateItemProperty.DateUnit.Years:
                 property.NumberValue = Number.ParseExpression(txtValue.Text);
                 // Only the field that belongs to the operator is kept; the other is cleared so a
                 // stale number or date is not saved with the property.
                 property.DateValue = null;
                 break;
                 
-            case DueDateItemProperty.DateUnit.DateValue:
+            case DueDateItemProperty.DateUnit.ExactTime:
                 property.NumberValue = null;
                 property.DateValue = BusinessDomain.GetDateValue(txtDate.Text);
                 break;
