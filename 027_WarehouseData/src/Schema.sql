@@ -256,6 +256,38 @@ CREATE TABLE operationproperties (
 );
 
 
+-- The operations' change log (OperationWithPropertiesBase.LogChanges): each time an operation is
+-- logged, a copy of its header (Kind 0), properties (1), lines (2), payments (3) and invoices (4).
+-- OperType is the operation's type at its first copy, plus 1000 at an edit, plus 2000 at a cancellation.
+CREATE TABLE operationchanges (
+  ID {AUTO_ID},
+  Kind INT NOT NULL DEFAULT 0,
+  OperType INT NOT NULL,
+  Acct BIGINT NOT NULL,
+  DetailID BIGINT NOT NULL DEFAULT 0,
+  ObjectID BIGINT NOT NULL DEFAULT 0,
+  GoodID BIGINT NOT NULL DEFAULT 0,
+  Qtty DOUBLE NOT NULL DEFAULT 0,
+  PriceIn DOUBLE NOT NULL DEFAULT 0,
+  PriceOut DOUBLE NOT NULL DEFAULT 0,
+  Discount DOUBLE NOT NULL DEFAULT 0,
+  Mode INT NOT NULL DEFAULT 0,
+  TypeID BIGINT NOT NULL DEFAULT 0,
+  PropertyKey VARCHAR(255) NULL,
+  IntValue BIGINT NULL,
+  StringValue TEXT NULL,
+  DateValue DATETIME NULL,
+  Recipient VARCHAR(255) NULL,
+  RecipientEGN VARCHAR(255) NULL,
+  Provider VARCHAR(255) NULL,
+  Reason VARCHAR(255) NULL,
+  Description VARCHAR(255) NULL,
+  Location VARCHAR(255) NULL,
+  UserID BIGINT NOT NULL DEFAULT 0,
+  CreatedAt DATETIME NULL,
+  UserRealTime DATETIME NULL
+);
+
 CREATE TABLE operationstemp (
   ID {AUTO_ID},
   OperType INT NOT NULL,

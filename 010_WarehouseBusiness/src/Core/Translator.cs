@@ -104,6 +104,18 @@ namespace Warehouse.Business
 			return GetEnumNameWords (type);
 		}
 
+		/// <summary>The translated name of the operation type, under the name the change history and the bookable locations report give it.</summary>
+		public static string GetOperationTypeName (OperationType type)
+		{
+			return GetOperationTypeGlobalName (type);
+		}
+
+		/// <summary>The translated name of the operation's state, from the words of its name.</summary>
+		public static string GetOperationStatusName (OperationStatus status)
+		{
+			return GetEnumNameWords (status);
+		}
+
 		/// <summary>The translated name of the way stock is valued, from the words of its name as for the operation types.</summary>
 		public static string GetItemManagementTypeName (ItemsManagementType type)
 		{
@@ -127,6 +139,12 @@ namespace Warehouse.Business
 			var filters = Enum.GetValues (typeof (BookingStatus)).Cast<BookingStatus> ()
 				.Select (status => new KeyValuePair<int, string> ((int) status, GetEnumNameWords (status)));
 			return (includeAll ? new [] { new KeyValuePair<int, string> (-1, GetString ("All")) }.Concat (filters) : filters).ToArray ();
+		}
+
+		/// <summary>The states of a booking's stays with their translated names (GetAllBookingStatusFilters), under the name a booking's log gives them.</summary>
+		public static KeyValuePair<int, string> [] GetAllBookingStatuses (bool includeAll)
+		{
+			return GetAllBookingStatusFilters (includeAll);
 		}
 
 		/// <summary>The states of an operation with their translated names, for a report's filter, after the entry (-1) that lets every state through.</summary>

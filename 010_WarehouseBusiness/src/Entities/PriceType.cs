@@ -51,6 +51,9 @@ namespace Warehouse.Business.Entities
 		Presentation = SaleTotal,
 		/// <summary>The money paid in and out, under the names the cash book gives it.</summary>
 		Income = SaleTotal,
-		Expense = SaleTotal
+		Expense = SaleTotal,
+		/// <summary>A line's price and a payment's amount, under the names the change history gives them.</summary>
+		Default = Sale,
+		Out = SaleTotal
 	}
 }

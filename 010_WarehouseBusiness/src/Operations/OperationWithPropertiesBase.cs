@@ -22,11 +22,49 @@ namespace Warehouse.Business.Operations
 		public new OperationState State => id < 0 ? OperationState.New : id == 0 ? OperationState.Pending : OperationState.Active;
 
 		/// <summary>
-		/// Records the changes made to the operation since it was read. The change history is kept
-		/// by the kinds that override this; the base records none.
+		/// Records the operation as it stands in its change log (operationchanges, read back by the
+		/// change history): its header, values, lines (those not saved yet only with
+		/// <paramref name="logNewDetailChanges"/>), payments and invoices. The first record of an
+		/// operation is its creation; each later one an edit, or a cancellation. An operation with no
+		/// number yet has nothing to be recorded under.
 		/// </summary>
 		public virtual void LogChanges (bool cancellingOperation = false, bool logNewDetailChanges = true)
 		{
+			if (id <= 0)
+				return;
+
+			DataProvider provider = BusinessDomain.DataAccessProvider;
+			DateTime now = BusinessDomain.Now;
+			bool first = provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM operationchanges WHERE Kind = 0 AND OperType % 1000 = @type AND Acct = @id",
+				new DbParam ("type", operationType), new DbParam ("id", id)) == 0;
+			DateTime created = first && TimeStamp != DateTime.MinValue ? TimeStamp : now;
+			var type = new DbParam ("type", (int) operationType + (first ? 0 : cancellingOperation ? 2000 : 1000));
+			var number = new DbParam ("id", id);
+			var user = new DbParam ("user", BusinessDomain.LoggedUser?.Id ?? loggedUserId);
+			var createdAt = new DbParam ("created", new DateTime (created.Ticks - created.Ticks % TimeSpan.TicksPerSecond));
+			var time = new DbParam ("time", now);
+
+			provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, ObjectID, UserID, CreatedAt, UserRealTime)
+VALUES (0, @type, @id, @location, @user, @created, @time)", type, number, new DbParam ("location", locationId), user, createdAt, time);
+			foreach (OperationProperty property in Properties)
+				provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, DetailID, PropertyKey, IntValue, StringValue, DateValue, UserID, CreatedAt, UserRealTime)
+VALUES (1, @type, @id, @detail, @key, @int, @string, @date, @user, @created, @time)", type, number, new DbParam ("detail", id),
+					new DbParam ("key", property.Key), new DbParam ("int", property.IntValue), new DbParam ("string", property.StringValue),
+					new DbParam ("date", property.DateValue), user, createdAt, time);
+			foreach (T detail in details.Where (d => logNewDetailChanges || d.Id >= 0))
+				provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, DetailID, GoodID, Qtty, PriceIn, PriceOut, Discount, UserID, CreatedAt, UserRealTime)
+VALUES (2, @type, @id, @detail, @item, @quantity, @priceIn, @priceOut, @discount, @user, @created, @time)", type, number,
+					new DbParam ("detail", detail.Id), new DbParam ("item", detail.ItemId), new DbParam ("quantity", detail.Quantity),
+					new DbParam ("priceIn", detail.PriceIn), new DbParam ("priceOut", detail.PriceOut), new DbParam ("discount", detail.Discount),
+					user, createdAt, time);
+			provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, DetailID, Qtty, Mode, TypeID, UserID, CreatedAt, UserRealTime)
+SELECT 3, @type, @id, ID, Qtty, Mode, Type, @user, UserRealTime, @time FROM payments WHERE OperType = @operType AND Acct = @id",
+				type, number, new DbParam ("operType", operationType), user, time);
+			provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, DetailID, StringValue, Mode, TypeID, DateValue,
+  Recipient, RecipientEGN, Provider, Reason, Description, Location, UserID, CreatedAt, UserRealTime)
+SELECT 4, @type, @id, ID, InvoiceNumber, DocumentType, PaymentMethodID, TaxDate,
+  Recipient, RecipientEGN, Provider, Reason, Description, Location, @user, @created, @time FROM invoices WHERE OperationType = @operType AND OperationID = @id",
+				type, number, new DbParam ("operType", operationType), user, createdAt, time);
 		}
 
 		/// <summary>Reads the values kept beside the operation, keeping those given here under keys not stored yet.</summary>

@@ -78,4 +78,39 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, 0,
   OperatorID AS LoggedUserId, Date, UserRealTime AS TimeStamp, SrcDocID AS ReferenceDocumentId FROM operations
   WHERE OperType = @type AND SrcDocID = @reference ORDER BY ID",
             new DbParam("type", OperationType.OtherExpenses), new DbParam("reference", referenceId));
+
+    /// <summary>The records of the operation's change log (operationchanges) of one kind, in the order they were made.</summary>
+    private List<T> GetOperationLog<T>(int kind, string columns, long operationId, OperationType operationType) =>
+        ExecuteList<T>($@"SELECT {columns} FROM operationchanges c LEFT JOIN users u ON u.ID = c.UserID
+  LEFT JOIN objects o ON o.ID = c.ObjectID LEFT JOIN goods g ON g.ID = c.GoodID
+  WHERE c.Kind = @kind AND c.OperType % 1000 = @type AND c.Acct = @id ORDER BY c.ID",
+            new DbParam("kind", kind), new DbParam("type", operationType), new DbParam("id", operationId));
+
+    /// <summary>The operation's header each time it was logged: its location and who logged it when.</summary>
+    public List<T> GetOperationChanges<T>(long operationId, OperationType operationType) =>
+        GetOperationLog<T>(0, @"c.Acct AS OperationId, c.OperType AS OperationType, c.ObjectID AS OperationLocation2Id, o.Name AS OperationLocationName,
+  c.CreatedAt AS OperationCreatedAt, c.UserRealTime AS OperationUserRealTime, u.Name AS OperationPropertyUserName", operationId, operationType);
+
+    /// <summary>The operation's properties each time it was logged.</summary>
+    public List<T> GetOperationPropertyChanges<T>(long operationId, OperationType operationType) =>
+        GetOperationLog<T>(1, @"c.DetailID AS OperationPropertyOperationId, c.OperType AS OperationPropertyOperationType, c.PropertyKey AS OperationPropertyKey,
+  c.IntValue AS OperationPropertyIntValue, c.StringValue AS OperationPropertyStringValue, c.DateValue AS OperationPropertyDateValue,
+  c.CreatedAt AS OperationPropertyCreatedAt, c.UserRealTime AS OperationPropertyUserRealTime, u.Name AS OperationPropertyUserName", operationId, operationType);
+
+    /// <summary>The operation's lines each time it was logged.</summary>
+    public List<T> GetOperationDetailChanges<T>(long operationId, OperationType operationType) =>
+        GetOperationLog<T>(2, @"c.DetailID AS OperationId, c.Acct AS OperationNumber, c.OperType AS OperationType, c.GoodID AS ItemId, g.Name AS ItemName,
+  c.Qtty AS Quantity, c.PriceIn AS PriceIn, c.PriceOut AS PriceOut, c.Discount AS Discount, c.UserRealTime AS OperationUserRealTime,
+  c.CreatedAt AS OperationCreatedAt, u.Name AS OperationDetailUserName", operationId, operationType);
+
+    /// <summary>The operation's payments each time it was logged.</summary>
+    public List<T> GetOperationPaymentChanges<T>(long operationId, OperationType operationType) =>
+        GetOperationLog<T>(3, @"c.DetailID AS sfPayment, c.Acct AS sfOperationId, c.OperType AS sfOperType, c.Qtty AS sfAmount, c.Mode AS sfLevel,
+  c.TypeID AS sfPaymentChangePaymentType, u.Name AS sfUserName, c.UserRealTime AS sfLogTime, c.CreatedAt AS sfModTime", operationId, operationType);
+
+    /// <summary>The operation's invoices each time it was logged.</summary>
+    public List<T> GetOperationDocumentChanges<T>(long operationId, OperationType operationType) =>
+        GetOperationLog<T>(4, @"c.StringValue AS InvoiceNumber, c.Mode AS DocumentType, c.OperType AS OperationType, c.TypeID AS PaymentTypeId,
+  c.DateValue AS TaxDate, c.Recipient AS Recipient, c.RecipientEGN AS RecipientEGN, c.Provider AS Provider, c.Reason AS Reason,
+  c.Description AS Description, c.Location AS Location, u.Name AS UserName, c.UserRealTime AS UserRealTime, c.CreatedAt AS CreatedAt", operationId, operationType);
 }
