@@ -88,6 +88,8 @@ namespace Warehouse.Presentation
 			mainMenu.Add (os.CreateMenuItem ("mnuEdit", () => Translator.GetString ("_Edit"),
 				ListMenuItem ("mnuEditGoods", () => Translator.GetString ("_Items"), () => new ChooseEditGoods ()),
 				ListMenuItem ("mnuEditPartners", () => Translator.GetString ("_Partners"), () => new ChooseEditPartner (false, string.Empty)),
+				ListMenuItem ("mnuEditObjects", () => Translator.GetString ("_Locations"), () => new ChooseEditPOS (false, string.Empty)),
+				ListMenuItem ("mnuEditUsers", () => Translator.GetString ("_Users"), () => new ChooseEditUser (false, string.Empty)),
 				ListMenuItem ("mnuEditIncomeExpenseTypes", () => Translator.GetString ("Income and expense _types"), () => new ChooseEditCashbookType ()),
 				ListMenuItem ("mnuEditProekt", () => Translator.GetString ("P_rojects"), () => new ChooseEditProekt ()),
 				ListMenuItem ("mnuEditKassa", () => Translator.GetString ("_Cash registers"), () => new ChooseEditKassa ()),

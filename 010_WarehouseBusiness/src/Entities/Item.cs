@@ -429,7 +429,13 @@ namespace Warehouse.Business.Entities
 		/// <summary>The packages the item is also sold in.</summary>
 		public List<Item> GetPresentations ()
 		{
-			return table.GetAll ("ParentID = @id AND Deleted = 0", new DbParam ("id", Id));
+			return GetAllByParentId (Id);
+		}
+
+		/// <summary>The items that are not deleted whose parent is the item given: its presentations and add-on unit items.</summary>
+		public static List<Item> GetAllByParentId (long parentId)
+		{
+			return table.GetAll ("ParentID = @id AND Deleted = 0", new DbParam ("id", parentId));
 		}
 
 		/// <summary>The quantity in the location at the end of the date (or at the moment, with a time of day).</summary>

@@ -6,7 +6,7 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A place goods are kept and sold from: a store, a warehouse, a restaurant's hall.
 	/// </summary>
-	public partial class Location : ICacheableEntity<Location>
+	public partial class Location : ICacheableEntity<Location>, IPersistableEntity<Location>
 	{
 		public const long DefaultId = 1;
 

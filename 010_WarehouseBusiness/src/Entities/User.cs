@@ -5,7 +5,7 @@ namespace Warehouse.Business.Entities
 	/// <summary>
 	/// A user of the program: logs in with a password and gets the rights of a level.
 	/// </summary>
-	public partial class User : ICacheableEntity<User>
+	public partial class User : ICacheableEntity<User>, IPersistableEntity<User>
 	{
 		public const long DefaultId = 1;
 

@@ -70,10 +70,38 @@ namespace Warehouse.Presentation.Dialogs
 
 		protected override void btnNew_Clicked (object o, EventArgs args)
 		{
+			Edit (default (T));
 		}
 
 		protected override void btnEdit_Clicked (object o, EventArgs args)
 		{
+			if (grid.FocusedRow >= 0)
+				Edit (entities [grid.FocusedRow]);
+		}
+
+		/// <summary>
+		/// Makes (entity null) or edits a record in the list's own editor, which stores it: the
+		/// record's id once the editor answered OK, else null. A list with no editor has none.
+		/// </summary>
+		protected virtual long? EditEntity (T entity)
+		{
+			return null;
+		}
+
+		void Edit (T entity)
+		{
+			long? id = EditEntity (entity);
+			if (id == null)
+				return;
+			selectedId = id;
+			OnEntitiesChanged ();
+		}
+
+		/// <summary>Offers New and Edit, for a list that has an editor.</summary>
+		protected void AllowNewAndEdit ()
+		{
+			newAllowed = editAllowed = true;
+			btnNew.Visible = btnEdit.Visible = true;
 		}
 
 		protected override bool DeleteEntity (T entity, Dictionary<DeletePermission, bool> answers)
@@ -101,6 +129,18 @@ namespace Warehouse.Presentation.Dialogs
 		}
 
 		protected override IEnumerable<Business.Entities.Location> GetAll () => Business.Entities.Location.GetAll ();
+
+		protected override void InitializeForm ()
+		{
+			base.InitializeForm ();
+			AllowNewAndEdit ();
+		}
+
+		protected override long? EditEntity (Business.Entities.Location location)
+		{
+			using (var dlg = new EditNewLocation (location))
+				return dlg.Run () == Gtk.ResponseType.Ok ? dlg.Entity.Id : (long?) null;
+		}
 	}
 
 	/// <summary>The locations to pick from, the one given selected when the list opens.</summary>
@@ -267,6 +307,18 @@ namespace Warehouse.Presentation.Dialogs
 		}
 
 		protected override IEnumerable<Business.Entities.User> GetAll () => Business.Entities.User.GetAll ();
+
+		protected override void InitializeForm ()
+		{
+			base.InitializeForm ();
+			AllowNewAndEdit ();
+		}
+
+		protected override long? EditEntity (Business.Entities.User user)
+		{
+			using (var dlg = new EditNewUser (user))
+				return dlg.Run () == Gtk.ResponseType.Ok ? dlg.Entity.Id : (long?) null;
+		}
 	}
 
 	/// <summary>The payment types to pick from, the one given selected when the list opens.</summary>
