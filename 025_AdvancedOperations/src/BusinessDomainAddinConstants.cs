@@ -4,4 +4,6 @@
 internal static class BusinessDomainAddinConstants
 {
 	public const string SDLinkCategory = "SDLink";
+	public const string FeedbackEventSmiImages = "SMI images";
+	public const string FeedbackEventEdited = "Edited";
 }

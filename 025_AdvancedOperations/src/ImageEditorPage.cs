@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using Gtk;
-using Mono.Addins;
 
 using Warehouse.Business;
 using Warehouse.Business.Entities;
@@ -15,7 +14,7 @@ using Warehouse.Presentation.Widgets;
 /// User edit page for proforma invoice images. Its own visibility and its checkbox both follow the
 /// Addin.ShowInUserImages setting.
 /// </summary>
-[Extension("/Warehouse/Presentation/EditNewUserPage")]
+[Mono.Addins.Extension("/Warehouse/Presentation/EditNewUserPage")]
 internal sealed class ImageEditorPage 
 	: EntityImagesWidget<User>, IEditNewUserPage
 {

@@ -37,10 +37,8 @@ internal sealed class UserImageWidget : EditNewUserMainWidget
 		// Without an image editor page the photo is still shown, but editor changes are not
 		// tracked, visibility is not synced, and adding an image does nothing.
 		if (imageEditor == null) return;
-		imageEditor.AddImageLoadedHandler(OnEditorImageChanged);
-		imageEditor.AddImageChangedHandler(OnEditorImageChanged);
-		imageEditor.AddShownHandler(OnEditorVisibilityChanged);
-		imageEditor.AddHiddenHandler(OnEditorVisibilityChanged);
+		imageEditor.AddImageSelected(OnEditorImageChanged);
+		imageEditor.AddVisibilityChanged(OnEditorVisibilityChanged);
 	}
 
 	private void RebuildImageButton()
@@ -52,7 +50,7 @@ internal sealed class UserImageWidget : EditNewUserMainWidget
 		Add(box);
 		if (thumbnail != null)
 		{
-			var button = new ImageButtonWidget(thumbnail.Data, 0);
+			var button = new ImageButtonWidget(thumbnail.Data, 0, false);
 			button.ImageSelected += OnImageButtonSelected;
 			button.ImageAdded += OnImageButtonAdded;
 			box.PackStart(button, true, true, 0);

@@ -18,11 +18,11 @@ namespace Warehouse.Presentation.Dialogs
 	/// </summary>
 	public abstract class EditNewWithPages<T, TPage> : EditNew where T : class, IPersistableEntity<T>, new () where TPage : class, IEditNewPage<T>
 	{
-		protected readonly Notebook nbkMain = new Notebook ();
+		protected readonly Notebook nbkMain = new Notebook { Name = "nbkMain" };
 		protected readonly Table tblFields = new Table (2, 2, false) { RowSpacing = 4, ColumnSpacing = 6, BorderWidth = 6 };
 		readonly VBox vbxPagesVisibility = new VBox ();
-		protected readonly Entry txtCode = new Entry ();
-		protected readonly Entry txtName = new Entry ();
+		protected readonly Entry txtCode = new Entry { Name = "txtCode" };
+		protected readonly Entry txtName = new Entry { Name = "txtName" };
 		protected List<TPage> pages;
 
 		public T Entity { get; }
@@ -89,7 +89,12 @@ namespace Warehouse.Presentation.Dialogs
 				txtName.GrabFocus ();
 				return;
 			}
-			TPage refused = pages.FirstOrDefault (page => !page.Validate ());
+			// A page whose check fails is logged and refuses.
+			TPage refused = pages.FirstOrDefault (page => {
+				bool valid = false;
+				PresentationDomain.RunAddin (() => valid = page.Validate ());
+				return !valid;
+			});
 			if (refused != null) {
 				nbkMain.CurrentPage = refused.Index;
 				return;
