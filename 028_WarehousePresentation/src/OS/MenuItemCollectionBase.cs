@@ -121,8 +121,17 @@ namespace Warehouse.Presentation.OS
 				Add (item);
 			else
 				holder.Insert (holder.IndexOf (holder.FindMenuItem (name, false)) + offset, item);
-			if (!item.IsSeparator && BusinessDomain.RestrictionTree.FindNode (item.Name) == null)
+			if (item.IsSeparator || BusinessDomain.RestrictionTree.FindNode (item.Name) != null)
+				return item;
+			// Beside an item with no node (a separator) the node goes in its menu's node, before
+			// the node of the next item that has one.
+			RestrictionNode menu = holder?.owner == null || BusinessDomain.RestrictionTree.FindNode (name) != null ? null : BusinessDomain.RestrictionTree.FindNode (holder.owner.Name);
+			if (menu == null)
 				BusinessDomain.RestrictionTree.InsertAfter (name, new RestrictionNode (item.Name, null));
+			else {
+				int next = holder.Skip (holder.IndexOf (item) + 1).Select (i => menu.Children.FindIndex (n => n.Name == i.Name)).Where (i => i >= 0).DefaultIfEmpty (menu.Children.Count).First ();
+				menu.Children.Insert (next, new RestrictionNode (item.Name, null));
+			}
 			return item;
 		}
 
