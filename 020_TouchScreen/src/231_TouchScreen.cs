@@ -33,11 +33,16 @@ internal sealed class TouchScreenStartupLauncher : IStartupLauncher
 
         BusinessDomain.Deinitialized += delegate { LoyaltyProvider.ResetActive(); };
 
-        BusinessDomain.DatabaseConnected += delegate
+        void RebuildReportMenus()
         {
             MainMenuExtension.RebuildReportMenus();
             ComponentHelper.Invoke(() => PresentationDomain.RefreshMainFormRestrictions(true), false, false);
-        };
+        }
+
+        BusinessDomain.DatabaseConnected += delegate { RebuildReportMenus(); };
+        // The program connects its first database before its main window exists: the report
+        // menus of that one are made once the window shows.
+        PresentationDomain.MainFormShown += delegate { RebuildReportMenus(); };
     }
     #endregion
 }

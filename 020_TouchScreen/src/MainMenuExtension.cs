@@ -114,7 +114,7 @@ sealed class MainMenuExtension : IMenuLauncher {
 
     /// <summary>
     /// Removes the custom report items between the fixed entries and "newCustomMeasure", then
-    /// rebuilds them from the database in both the menu and the restriction tree.
+    /// rebuilds them from the database in both the Reports menu and its restriction node.
     /// </summary>
     public static void RebuildReportMenus() {
         var main = PresentationDomain.MainForm;
@@ -122,11 +122,11 @@ sealed class MainMenuExtension : IMenuLauncher {
             return;
         }
 
-        var measuresMenuItem = main.MainMenu.FindMenuItem("Measures", true);
+        var measuresMenuItem = main.MainMenu.FindMenuItem("mnuReports", true);
 
-        // The start is one before the first "Ordinal_" item, taking in the separator ahead of the
+        // The start is one before the first report item, taking in the separator ahead of the
         // reports; without reports it falls back to just after "OpenCashDrawer".
-        var first = measuresMenuItem.SubItems.IndexOf(x => x.Name.StartsWith("Ordinal_")) - 1;
+        var first = measuresMenuItem.SubItems.IndexOf(x => x.Name.StartsWith(CustomEndOfDayReport.RESTRICTION_NAME_PREFIX)) - 1;
         if (first < 0) {
             first = measuresMenuItem.SubItems.IndexOf(x => x.Name == "OpenCashDrawer") + 1;
         }
@@ -140,17 +140,18 @@ sealed class MainMenuExtension : IMenuLauncher {
             }
         }
 
-        var measures = BusinessDomain.RestrictionTree.FindNode("Measures");
+        var measures = BusinessDomain.RestrictionTree.FindNode("mnuReports");
 
-        var firstRestrictionIndex = measures.Children.IndexOf(x => x.Name.StartsWith("Ordinal_"));
-        // The restriction tree has no separators, so here the first "Ordinal_" node itself is the
+        var firstRestrictionIndex = measures.Children.IndexOf(x => x.Name.StartsWith(CustomEndOfDayReport.RESTRICTION_NAME_PREFIX));
+        // The restriction tree has no separators, so here the first report node itself is the
         // start.
         if (firstRestrictionIndex <= 0) {
             firstRestrictionIndex = measures.Children.IndexOf(x => x.Name == "OpenCashDrawer") + 1;
         }
         var lastRestrictionIndex = measures.Children.LastIndexOf(x => x.Name == "newCustomMeasure");
 
-        if (firstRestrictionIndex >= 0 && lastRestrictionIndex > firstRestrictionIndex) {
+        // Without reports and separators "newCustomMeasure" itself is the first node to remove.
+        if (firstRestrictionIndex >= 0 && lastRestrictionIndex >= firstRestrictionIndex) {
             for (var i = lastRestrictionIndex; i >= firstRestrictionIndex; --i) {
                 measures.Children.RemoveAt(i);
             }
@@ -192,7 +193,8 @@ sealed class MainMenuExtension : IMenuLauncher {
                 new RestrictionNode("sendMeasuresToDistributionCenter", () => Translator.GetString("Allow sending reports to distribution"))
             }));
 
-        // New and rebuilt measure nodes are restricted for operators unless granted.
+        // The menu's own node is restricted for operators unless granted: on the Reports menu
+        // this hides the whole menu from them.
         restrictions.RestrictByDefaultFor(BaseUserLevel.Operator);
     }
 

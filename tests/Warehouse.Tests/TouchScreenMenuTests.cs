@@ -50,7 +50,7 @@ namespace Warehouse.Tests
 				Assert.Contains ("at TouchScreenConfig.get_Addin", report.StackTrace);
 				var night = new Warehouse.TouchScreen.CustomEndOfDayReport { Name = "Night" };
 				night.CommitChanges ();
-				// the custom end-of-day reports' chooser (New... of the Measures menu, which this main window lacks) lists a stored one
+				// the custom end-of-day reports' chooser (New... of the Reports menu) lists a stored one
 				using (var chooser = (Warehouse.Presentation.Dialogs.DialogBase) Activator.CreateInstance (warehouse.GetType ("CustomEndOfDayReportChooser")))
 					Assert.Equal (1, RegisteredDialogsTests.Descendants (chooser.DialogControl).OfType<Warehouse.Component.ListView.ListView> ().Single ().Model.Count);
 				// Mobile Sale's kiosk start page loads its layout by a hidden name
@@ -58,6 +58,50 @@ namespace Warehouse.Tests
 				Assert.Contains ("at KioskStartPage.LocalInitialize", (kiosk.InnerException ?? kiosk).StackTrace);
 			} finally {
 				PresentationDomain.ReportsTree.FindNode (node => node.Name == "mnuReports").Children.RemoveAll (node => node.Name == "OpenCashDrawer" || node.Name == "OpenDisplayReceipt");
+				CustomReportsMenuTests.SetMainForm (null);
+				main.Window.Destroy ();
+			}
+		}
+
+		// the custom end-of-day reports stand in the Reports menu and its restriction node before New..., once however often they are rebuilt; running one stops at the layout entities' hidden storage name; the menu's node is then restricted for operators, so they lose the whole Reports menu
+		[Fact]
+		public void TheCustomEndOfDayReportsAreRebuiltOnceInTheReportsMenu ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("end-of-day-menus");
+			var main = new FrmMain ();
+			CustomReportsMenuTests.SetMainForm (main);
+			Type extension = warehouse.GetType ("MainMenuExtension");
+			RestrictionNode node = BusinessDomain.RestrictionTree.FindNode ("mnuReports");
+			BusinessDomain.LoggedUser = new Warehouse.Business.Entities.User { Id = 1 };
+			try {
+				Assert.ThrowsAny<Exception> (() => Mono.Addins.AddinManager.GetExtensionObjects<IMenuLauncher> ("/Warehouse/Presentation/Menu").Single (l => l.GetType () == extension).Initialize (main));
+				Warehouse.TouchScreen.CustomEndOfDayReport.Flush ();
+				var night = new Warehouse.TouchScreen.CustomEndOfDayReport { Name = "Night" };
+				night.CommitChanges ();
+				string name = Warehouse.TouchScreen.CustomEndOfDayReport.GetRestrictionName (night.Id);
+				extension.GetMethod ("RebuildReportMenus").Invoke (null, null);
+				extension.GetMethod ("RebuildReportMenus").Invoke (null, null);
+
+				MenuItemBase reports = main.MainMenu.FindMenuItem ("mnuReports", true);
+				Assert.Equal (new [] { "mnuRepLast", "OpenDisplayReceipt", "OpenCashDrawer", "", name, "", "newCustomMeasure" }, reports.SubItems.Select (item => item.Name));
+				var names = node.Children.Select (child => child.Name).ToList ();
+				Assert.Equal (new [] { "OpenCashDrawer", name, "newCustomMeasure" }, names.Skip (names.Count - 3));
+				Assert.Contains ("mnuRepSales", names);
+				Assert.Equal ("Night...", node.FindNode (name).Text);
+
+				var run = Assert.ThrowsAny<Exception> (() => extension.GetMethod ("ExecuteMeasureActivated", BindingFlags.NonPublic | BindingFlags.Static).Invoke (null, new object [] { reports.SubItems.FindMenuItem (name, false), EventArgs.Empty }));
+				Assert.Contains ("at Warehouse.TouchScreen.CustomEndOfDayReport.Execute", run.InnerException.StackTrace);
+				Assert.Contains ("at Warehouse.TouchScreen.Entity.get_DatabaseCategory", run.InnerException.StackTrace);
+
+				BusinessDomain.LoggedUser = new Warehouse.Business.Entities.User { Id = 1, UserLevel = UserLevel.Operator };
+				main.RefreshRestrictions ();
+				Assert.False (reports.Visible);
+				Assert.True (main.MainMenu.FindMenuItem ("mnuTools", false).Visible);
+			} finally {
+				BusinessDomain.LoggedUser = null;
+				node.Children.RemoveAll (child => child.Name.StartsWith (Warehouse.TouchScreen.CustomEndOfDayReport.RESTRICTION_NAME_PREFIX) || child.Name == "newCustomMeasure");
+				node.SetRestrictionForAll (Warehouse.Business.Entities.UserRestrictionState.Allowed);
+				PresentationDomain.ReportsTree.FindNode (n => n.Name == "mnuReports").Children.RemoveAll (n => n.Name == "OpenCashDrawer" || n.Name == "OpenDisplayReceipt");
 				CustomReportsMenuTests.SetMainForm (null);
 				main.Window.Destroy ();
 			}
