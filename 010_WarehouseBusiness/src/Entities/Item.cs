@@ -353,6 +353,18 @@ namespace Warehouse.Business.Entities
 		public double MinimalQuantity { get; set; }
 		/// <summary>The quantity the item is normally kept at.</summary>
 		public double NominalQuantity { get; set; }
+
+		/// <summary>The minimal quantity the location keeps of the item, else the item's own.</summary>
+		public double GetMinimalQuantity (long locationId)
+		{
+			return ItemLocationMinimalQuantityProperty.GetLocationLookup (Properties).TryGetValue (locationId, out var property) ? property.NumberValue ?? 0 : MinimalQuantity;
+		}
+
+		/// <summary>The nominal quantity the location keeps of the item, else the item's own.</summary>
+		public double GetNominalQuantity (long locationId)
+		{
+			return ItemLocationNominalQuantityProperty.GetLocationLookup (Properties).TryGetValue (locationId, out var property) ? property.NumberValue ?? 0 : NominalQuantity;
+		}
 		/// <summary>For a presentation (a package of another item), the item it packs; else 0.</summary>
 		public long ParentId { get; set; }
 		/// <summary>For a presentation, how many units of its item it holds.</summary>
@@ -429,7 +441,13 @@ namespace Warehouse.Business.Entities
 		/// <summary>The packages the item is also sold in.</summary>
 		public List<Item> GetPresentations ()
 		{
-			return table.GetAll ("ParentID = @id AND Deleted = 0", new DbParam ("id", Id));
+			return GetAllByParentId (Id);
+		}
+
+		/// <summary>The items that are not deleted whose parent is the item given: its presentations and add-on unit items.</summary>
+		public static List<Item> GetAllByParentId (long parentId)
+		{
+			return table.GetAll ("ParentID = @id AND Deleted = 0", new DbParam ("id", parentId));
 		}
 
 		/// <summary>The quantity in the location at the end of the date (or at the moment, with a time of day).</summary>
