@@ -22,17 +22,6 @@ using Item = Warehouse.Business.Entities.Item;
 [Collection("ModulesDatabase")]
 public class RelatedDocumentsCellTests
 {
-    static Sale SavedSale()
-    {
-        var sale = new Sale { PartnerId = new Partner { Name = "Client" }.CommitChanges().Id };
-        sale.Details.Add(new SaleDetail { ItemId = new Item { Name = "Tea" }.CommitChanges().Id, ItemName = "Tea", Quantity = 1, PriceOut = 5 });
-        sale.Commit();
-        return sale;
-    }
-
-    static void Transform(Operation from, Operation to) =>
-        new Transformation { FromOperationId = from.Id, FromOperationType = from.OperationType, ToOperationId = to.Id, ToOperationType = to.OperationType }.CommitChanges();
-
     static void InitAddins()
     {
         Application.Init();
@@ -56,8 +45,8 @@ public class RelatedDocumentsCellTests
 
     [Fact]
     public void TheOperationChoosersShowTheArrowOfTheRelatedDocumentsAndTheirTooltip() => BusinessServicesTests.Run("SQLite", provider => {
-        Sale source = SavedSale(), target = SavedSale(), alone = SavedSale();
-        Transform(source, target);
+        Sale source = RelatedDocumentsTests.SavedSale(), target = RelatedDocumentsTests.SavedSale(), alone = RelatedDocumentsTests.SavedSale();
+        RelatedDocumentsTests.Transform(source, target);
         InitAddins();
         using (var chooser = new ChooseSale(DocumentChoiceType.Edit)) {
             chooser.DialogControl.Show();
@@ -89,9 +78,9 @@ public class RelatedDocumentsCellTests
 
     [Fact]
     public void TheRelatedDocumentsChooserListsWhatATransformationMadeTheOperationFromAndInto() => BusinessServicesTests.Run("SQLite", provider => {
-        Sale first = SavedSale(), second = SavedSale(), third = SavedSale();
-        Transform(first, second);
-        Transform(second, third);
+        Sale first = RelatedDocumentsTests.SavedSale(), second = RelatedDocumentsTests.SavedSale(), third = RelatedDocumentsTests.SavedSale();
+        RelatedDocumentsTests.Transform(first, second);
+        RelatedDocumentsTests.Transform(second, third);
         InitAddins();
         // made as the related documents cell makes it, for the operation clicked
         var source = new SourceItemId(DbTable.Operation) { { DataField.OperationType, OperationType.Sale }, { DataField.OperationNumber, second.Id } };

@@ -12,7 +12,7 @@ namespace Warehouse.Tests
 	[Collection ("ModulesDatabase")]
 	public class RelatedDocumentsTests
 	{
-		static Sale SavedSale ()
+		internal static Sale SavedSale ()
 		{
 			var sale = new Sale { PartnerId = new Partner { Name = "Client" }.CommitChanges ().Id };
 			sale.Details.Add (new SaleDetail { ItemId = new Item { Name = "Tea" }.CommitChanges ().Id, ItemName = "Tea", Quantity = 1, PriceOut = 5 });
@@ -20,7 +20,7 @@ namespace Warehouse.Tests
 			return sale;
 		}
 
-		static void Transform (Operation from, Operation to) =>
+		internal static void Transform (Operation from, Operation to) =>
 			new Transformation { FromOperationId = from.Id, FromOperationType = from.OperationType, ToOperationId = to.Id, ToOperationType = to.OperationType }.CommitChanges ();
 
 		[Theory]

@@ -50,20 +50,12 @@ public class TransformationSourceDialogTests
         return failed;
     }
 
-    static Sale SavedSale()
-    {
-        var sale = new Sale { PartnerId = new Partner { Name = "Client" }.CommitChanges().Id };
-        sale.Details.Add(new SaleDetail { ItemId = new Item { Name = "Tea" }.CommitChanges().Id, ItemName = "Tea", Quantity = 2, PriceOut = 5 });
-        sale.Commit();
-        return sale;
-    }
-
     static string Text(Widget widget) => widget is Label label ? label.Text + " " :
         (widget as Container)?.Children.Aggregate("", (text, child) => text + Text(child)) ?? "";
 
     [Fact]
     public void TheDocumentsOfTheChosenTypeArePickedAndHandedToTheTargetChooser() => BusinessServicesTests.Run("SQLite", provider => {
-        Sale sale = SavedSale();
+        Sale sale = RelatedDocumentsTests.SavedSale();
         var purchase = new Purchase { PartnerId = sale.PartnerId };
         purchase.Details.Add(new PurchaseDetail { ItemId = sale.Details[0].ItemId, ItemName = "Tea", Quantity = 2, PriceIn = 5 });
         purchase.Commit();
@@ -107,8 +99,8 @@ public class TransformationSourceDialogTests
 
     [Fact]
     public void SeveralDocumentsNeedALicenceAndATypeItDoesNotReadIsRefused() => BusinessServicesTests.Run("SQLite", provider => {
-        SavedSale();
-        SavedSale();
+        RelatedDocumentsTests.SavedSale();
+        RelatedDocumentsTests.SavedSale();
         using (var dialog = Open()) {
             ListView grid = ChooseEditTests.Find<ListView>(dialog.DialogControl, "grid");
             grid.Selection.Select(0);
