@@ -21,7 +21,7 @@ internal sealed class PageFourteen : WbpBase
 		var employees = new CellTextLookup<long> ("EmployeeId").Load (Employee.GetAll ().ToDictionary (e => e.Id, e => e.FullName));
 		grid.ColumnController = new ColumnController {
 			new Column (Translator.GetString ("Date"), new CellTextDate ("Date"), 0.15) { MinWidth = 70 },
-			new Column (Translator.GetString ("Employee"), employees, 1),
+			new Column (Translator.GetString ("Employee"), employees, 0.3),
 			new Column (Translator.GetString ("Clock-in"), "MorningIn", 0.1) { MinWidth = 70 },
 			new Column (Translator.GetString ("Hours"), "Hours", 0.1) { MinWidth = 70 }
 		};
