@@ -9,7 +9,10 @@ using Warehouse.AdvancedOperations.Business.Planning;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
+using Warehouse.Component;
+using Warehouse.Component.ListView;
 using Warehouse.Data;
+using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Xunit;
 using Item = Warehouse.Business.Entities.Item;
@@ -75,6 +78,31 @@ namespace Warehouse.Tests
 					while (failed.IsEmpty && DateTime.Now < end)
 						Application.RunIteration (false);
 					Assert.Contains ("set_PurchasePlannerDaysToAnalyze", Assert.Single (failed).StackTrace);
+
+					// the grid a forecast fills: a column a day under its month's header, the order and
+					// delivery days marked below, the stock in each cell and red where it runs out
+					Item tea = new Item { Name = "Tea" }.CommitChanges ();
+					var estimator = Estimator (new InventoryEstimatorSettings { ExpectedDaysToDelivery = 1, ExpectedDaysToNextPurchaseOrder = 1 },
+						new [] { Sold (tea, 7, 25) }, new Dictionary<long, double> { { tea.Id, 20 } });
+					var data = new BindingListModel<ItemInventoryForecast> (estimator.GetInventoryForecast (), true);
+					page.GetField ("_analyzer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue (planner, estimator);
+					page.GetField ("_data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue (planner, data);
+					page.GetMethod ("InitializeGrid", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (planner, null);
+					var grid = (ListView) page.GetField ("_lsv", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (planner);
+					grid.Model = data;
+					var days = Enumerable.Range (3, grid.ColumnController.Count - 3).Select (i => grid.ColumnController [i]).ToList ();
+					Assert.Equal (new object [] { today, today.AddDays (1), today.AddDays (2) }, days.Select (c => c.Tag));
+					Assert.Equal ("Date\n" + today.ToString ("MMM yyyy"), days [0].Header1Text);
+					Assert.Equal (new [] { "Make Purchase Order", "Delivery", "Delivery" }, days.Select (c => c.FooterText));
+					Assert.Equal (Quantity.ToString (-5.0), days [0].ListCell.ObjectToString (new CellPosition (3, 0), null));
+					var style = new CellStyleQueryEventArgs (StateType.Normal, new CellPosition (4, 0));
+					grid.CellStyleProvider (grid, style);
+					Assert.Equal ((Colors.Red, true), (style.Style.Color, style.Style.Bold));
+
+					// unlicensed no purchase order is made
+					ChooseEditTests.AnswerNext (dialog => { notice = string.Join (" ", ((Container) dialog.VBox.Children [0]).AllChildren.OfType<Label> ().Select (l => l.Text)); dialog.Respond (ResponseType.DeleteEvent); });
+					ChooseEditTests.Find<Button> (planner, "btnMakePurchaseOrder").Click ();
+					Assert.Contains ("License has expired.", notice);
 				}
 			} finally {
 				GLib.ExceptionManager.UnhandledException -= caught;

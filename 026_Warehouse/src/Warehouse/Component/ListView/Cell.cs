@@ -144,7 +144,7 @@ namespace Warehouse.Component.ListView
         /// <summary>What the ListView asks the cell to draw: a cell with Background draws its own background first.</summary>
         public virtual ListCellRenderMode SupportedRenderModes => ListCellRenderMode.Content;
 
-        /// <summary>Draws the cell's background in context.Area, before its content.</summary>
+        /// <summary>Draws the cell's background before its content, with the cell's top left corner at 0, 0 (context.Area tells its size).</summary>
         public virtual void RenderBackground (CellContext context, StateType state, CellPosition position)
         {
         }

@@ -670,8 +670,12 @@ namespace Warehouse.Component.ListView
                         cr.Rectangle (area.X, area.Y, area.Width, area.Height);
                         cr.Clip ();
                         var cellContext = new CellContext { Context = cr, Layout = layout, Area = area, Sensitive = Sensitive, Widget = this, Theme = theme };
-                        if ((columnController [i].ListCell.SupportedRenderModes & ListCellRenderMode.Background) != 0)
+                        if ((columnController [i].ListCell.SupportedRenderModes & ListCellRenderMode.Background) != 0) {
+                            cr.Save ();
+                            cr.Translate (area.X, area.Y);
                             columnController [i].ListCell.RenderBackground (cellContext, state, position);
+                            cr.Restore ();
+                        }
                         columnController [i].ListCell.Render (cellContext, state, position);
                         cr.Restore ();
                         if (CellsFucusable && position == focusedCell || !CellsFucusable && i == 0 && row == focusedCell.Row) {
@@ -718,8 +722,11 @@ namespace Warehouse.Component.ListView
                 if (textStyle != null) {
                     textStyle.Text = text (columnController [i]) ?? string.Empty;
                     layout.SetMarkup (textStyle);
-                } else
+                } else {
+                    // the rows' text styles stay on the layout until set again
+                    layout.Attributes = new Pango.AttrList ();
                     layout.SetText (text (columnController [i]) ?? string.Empty);
+                }
                 SetColor (cr, Style.Foreground (StateType.Normal));
                 cr.MoveTo (offsets [i] + 4, y + 4);
                 Pango.CairoHelper.ShowLayout (cr, layout);
