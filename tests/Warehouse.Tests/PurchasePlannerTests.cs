@@ -111,7 +111,7 @@ namespace Warehouse.Tests
 		});
 
 		// the forecast: each day's sales are the average of the same weekdays sold before, leaving out
-		// the days of the item's promotion; pending orders come in on the first day
+		// the days of the item's promotion unless it sold only then; pending orders come in on the first day
 		[Fact]
 		public void TheForecastAveragesTheSameWeekdaysOutsideThePromotionAndAddsThePendingOrders () => BusinessServicesTests.Run ("SQLite", provider => {
 			Item tea = new Item { Name = "Tea", RetailPrice = 2 }.CommitChanges ();
@@ -119,9 +119,17 @@ namespace Warehouse.Tests
 			promotion.Details.Add (new PromotionDetail { ItemId = tea.Id, Quantity = 1, PriceOut = 1 });
 			promotion.Commit ();
 
+			// salt sold only in its promotion and has no stock: the whole history counts, from none
+			Item salt = new Item { Name = "Salt" }.CommitChanges ();
+			promotion = new Promotion { Start = today.AddDays (-8), End = today.AddDays (-6) };
+			promotion.Details.Add (new PromotionDetail { ItemId = salt.Id, Quantity = 1, PriceOut = 1 });
+			promotion.Commit ();
+
 			var estimator = Estimator (new InventoryEstimatorSettings { PastDaysToAnalyze = 30, ExpectedDaysToDelivery = 1, ExpectedDaysToNextPurchaseOrder = 1, TreatPurchaseOrdersAsPurchased = true },
-				new [] { Sold (tea, 7, 4), Sold (tea, 14, 6), Sold (tea, 6, 3) }, new Dictionary<long, double> { { tea.Id, 20 } }, new Dictionary<long, double> { { tea.Id, 10 } });
-			ItemInventoryForecast forecast = Assert.Single (estimator.GetInventoryForecast ());
+				new [] { Sold (tea, 7, 4), Sold (tea, 14, 6), Sold (tea, 6, 3), Sold (salt, 7, 2) }, new Dictionary<long, double> { { tea.Id, 20 } }, new Dictionary<long, double> { { tea.Id, 10 } });
+			List<ItemInventoryForecast> forecasts = estimator.GetInventoryForecast ();
+			Assert.Equal (new [] { -2.0, -2, -2 }, forecasts.Single (f => f.ItemId == salt.Id).Inventory.OrderBy (d => d.Key).Select (d => d.Value));
+			ItemInventoryForecast forecast = forecasts.Single (f => f.ItemId == tea.Id);
 
 			Assert.Equal ("Tea", forecast.ItemName);
 			Assert.Equal (PromotionStatus.Ended, forecast.PromotionStatus);
