@@ -28,8 +28,7 @@ public class OperationChangeHistoryTests
         offer.Commit();
         // a new offer has no number when it is logged: nothing is recorded under it
         Assert.Equal(0, provider.ExecuteScalar<long>("SELECT COUNT(*) FROM operationchanges"));
-        time = time.AddMinutes(1);
-        offer.Commit();
+        // its first edit is logged (before it is saved) after the offer as it was stored, which stands for its creation
         time = time.AddMinutes(1);
         offer.Details[0].Quantity = 5;
         offer.LocationId = 2;

@@ -23,10 +23,10 @@ namespace Warehouse.Business.Operations
 
 		/// <summary>
 		/// Records the operation as it stands in its change log (operationchanges, read back by the
-		/// change history): its header, values, lines (those not saved yet only with
-		/// <paramref name="logNewDetailChanges"/>), payments and invoices. The first record of an
-		/// operation is its creation; each later one an edit, or a cancellation. An operation with no
-		/// number yet has nothing to be recorded under.
+		/// change history) as an edit, or a cancellation: its header, values, lines (those not saved
+		/// yet only with <paramref name="logNewDetailChanges"/>), payments and invoices. Before its
+		/// first record the operation as it was stored is recorded as its creation. An operation with
+		/// no number yet has nothing to be recorded under.
 		/// </summary>
 		public virtual void LogChanges (bool cancellingOperation = false, bool logNewDetailChanges = true)
 		{
@@ -34,37 +34,51 @@ namespace Warehouse.Business.Operations
 				return;
 
 			DataProvider provider = BusinessDomain.DataAccessProvider;
-			DateTime now = BusinessDomain.Now;
-			bool first = provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM operationchanges WHERE Kind = 0 AND OperType % 1000 = @type AND Acct = @id",
-				new DbParam ("type", operationType), new DbParam ("id", id)) == 0;
-			DateTime created = first && TimeStamp != DateTime.MinValue ? TimeStamp : now;
-			var type = new DbParam ("type", (int) operationType + (first ? 0 : cancellingOperation ? 2000 : 1000));
 			var number = new DbParam ("id", id);
+			var storedType = new DbParam ("operType", operationType);
 			var user = new DbParam ("user", BusinessDomain.LoggedUser?.Id ?? loggedUserId);
-			var createdAt = new DbParam ("created", new DateTime (created.Ticks - created.Ticks % TimeSpan.TicksPerSecond));
-			var time = new DbParam ("time", now);
+			if (provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM operationchanges WHERE Kind = 0 AND OperType % 1000 = @operType AND Acct = @id", storedType, number) == 0) {
+				DateTime created = provider.ExecuteScalar<DateTime?> ("SELECT MIN(UserRealTime) FROM operations WHERE OperType = @operType AND Acct = @id", storedType, number) ??
+					(TimeStamp != DateTime.MinValue ? TimeStamp : BusinessDomain.Now);
+				var createdAt = new DbParam ("time", new DateTime (created.Ticks - created.Ticks % TimeSpan.TicksPerSecond));
+				var creation = new DbParam ("type", operationType);
+				long storedLocation = provider.ExecuteScalar<long?> ("SELECT MIN(ObjectID) FROM operations WHERE OperType = @operType AND Acct = @id", storedType, number) ?? locationId;
+				LogCopy (provider, creation, number, storedType, user, createdAt, storedLocation, OperationProperty.GetAll (operationType, id), null);
+			}
+			var type = new DbParam ("type", (int) operationType + (cancellingOperation ? 2000 : 1000));
+			LogCopy (provider, type, number, storedType, user, new DbParam ("time", BusinessDomain.Now), locationId, Properties,
+				details.Where (d => logNewDetailChanges || d.Id >= 0));
+		}
 
+		/// <summary>One record of the change log: the header at the location, the values and lines given (the stored lines without), the stored payments and invoices.</summary>
+		private static void LogCopy (DataProvider provider, DbParam type, DbParam number, DbParam storedType, DbParam user, DbParam time, long location,
+			IEnumerable<OperationProperty> properties, IEnumerable<T> lines)
+		{
 			provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, ObjectID, UserID, CreatedAt, UserRealTime)
-VALUES (0, @type, @id, @location, @user, @created, @time)", type, number, new DbParam ("location", locationId), user, createdAt, time);
-			foreach (OperationProperty property in Properties)
+VALUES (0, @type, @id, @location, @user, @time, @time)", type, number, new DbParam ("location", location), user, time);
+			foreach (OperationProperty property in properties)
 				provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, DetailID, PropertyKey, IntValue, StringValue, DateValue, UserID, CreatedAt, UserRealTime)
-VALUES (1, @type, @id, @detail, @key, @int, @string, @date, @user, @created, @time)", type, number, new DbParam ("detail", id),
+VALUES (1, @type, @id, @id, @key, @int, @string, @date, @user, @time, @time)", type, number,
 					new DbParam ("key", property.Key), new DbParam ("int", property.IntValue), new DbParam ("string", property.StringValue),
-					new DbParam ("date", property.DateValue), user, createdAt, time);
-			foreach (T detail in details.Where (d => logNewDetailChanges || d.Id >= 0))
+					new DbParam ("date", property.DateValue), user, time);
+			if (lines == null)
 				provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, DetailID, GoodID, Qtty, PriceIn, PriceOut, Discount, UserID, CreatedAt, UserRealTime)
-VALUES (2, @type, @id, @detail, @item, @quantity, @priceIn, @priceOut, @discount, @user, @created, @time)", type, number,
-					new DbParam ("detail", detail.Id), new DbParam ("item", detail.ItemId), new DbParam ("quantity", detail.Quantity),
-					new DbParam ("priceIn", detail.PriceIn), new DbParam ("priceOut", detail.PriceOut), new DbParam ("discount", detail.Discount),
-					user, createdAt, time);
+SELECT 2, @type, @id, ID, GoodID, Qtty, PriceIn, PriceOut, Discount, @user, @time, @time FROM operations WHERE OperType = @operType AND Acct = @id",
+					type, number, storedType, user, time);
+			else
+				foreach (T detail in lines)
+					provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, DetailID, GoodID, Qtty, PriceIn, PriceOut, Discount, UserID, CreatedAt, UserRealTime)
+VALUES (2, @type, @id, @detail, @item, @quantity, @priceIn, @priceOut, @discount, @user, @time, @time)", type, number,
+						new DbParam ("detail", detail.Id), new DbParam ("item", detail.ItemId), new DbParam ("quantity", detail.Quantity),
+						new DbParam ("priceIn", detail.PriceIn), new DbParam ("priceOut", detail.PriceOut), new DbParam ("discount", detail.Discount), user, time);
 			provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, DetailID, Qtty, Mode, TypeID, UserID, CreatedAt, UserRealTime)
 SELECT 3, @type, @id, ID, Qtty, Mode, Type, @user, UserRealTime, @time FROM payments WHERE OperType = @operType AND Acct = @id",
-				type, number, new DbParam ("operType", operationType), user, time);
+				type, number, storedType, user, time);
 			provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, DetailID, StringValue, Mode, TypeID, DateValue,
   Recipient, RecipientEGN, Provider, Reason, Description, Location, UserID, CreatedAt, UserRealTime)
 SELECT 4, @type, @id, ID, InvoiceNumber, DocumentType, PaymentMethodID, TaxDate,
-  Recipient, RecipientEGN, Provider, Reason, Description, Location, @user, @created, @time FROM invoices WHERE OperationType = @operType AND OperationID = @id",
-				type, number, new DbParam ("operType", operationType), user, createdAt, time);
+  Recipient, RecipientEGN, Provider, Reason, Description, Location, @user, @time, @time FROM invoices WHERE OperationType = @operType AND OperationID = @id",
+				type, number, storedType, user, time);
 		}
 
 		/// <summary>Reads the values kept beside the operation, keeping those given here under keys not stored yet.</summary>
