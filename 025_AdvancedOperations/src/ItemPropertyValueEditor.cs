@@ -101,7 +101,7 @@ sealed class ItemPropertyValueEditor : ItemPropertyEditor
     // Update text controls
     void updateControls(object o, EventArgs e)
     {
-        // Both entries are hidden first, so NoOperation, NoValue and AnyValue end up showing no
+        // Both entries are hidden first, so EndOfWeek, EndOfMonth and EndOfYear end up showing no
         // entry at all.
         txtValue.Visible = false;
         txtDate.Visible = false;
