@@ -28,6 +28,8 @@ namespace Warehouse.Component.ListView
         /// </summary>
         public double Width { get; set; }
         public int MinWidth { get; set; }
+        /// <summary>Whether the user may show and hide the column from the list's column menu (ColumnController.EnableColumnMenu).</summary>
+        public bool UserShowable { get; set; }
         /// <summary>The direction its list is sorted in by its callers.</summary>
         public Warehouse.Data.SortDirection SortDirection { get; set; }
         public string FooterText { get; set; }
@@ -43,6 +45,15 @@ namespace Warehouse.Component.ListView
         /// The cell whose alignment and column span the footer text takes.
         /// </summary>
         public Cell FooterCell { get; set; } = new CellText (string.Empty);
+
+        /// <summary>The text of the ListView's second header line (ListView.Header1Visible) over this column.</summary>
+        public string Header1Text { get; set; }
+
+        /// <summary>The cell whose alignment and column span the second header line's text takes.</summary>
+        public Cell Header1Cell { get; set; }
+
+        /// <summary>What the column's owner keeps with it.</summary>
+        public object Tag { get; set; }
 
         public bool Visible
         {
