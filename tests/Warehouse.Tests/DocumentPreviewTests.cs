@@ -27,7 +27,7 @@ namespace Warehouse.Tests
 			Application.Init ();
 		}
 
-		static IEnumerable<T> All<T> (Widget widget) where T : Widget =>
+		internal static IEnumerable<T> All<T> (Widget widget) where T : Widget =>
 			(widget is T found ? new [] { found } : new T [0]).Concat ((widget as Container)?.Children.SelectMany (All<T>) ?? new T [0]);
 
 		/// <summary>Loads the document into the preview once its first (empty) load is done, and runs the main loop until its lines are shown.</summary>
