@@ -83,9 +83,12 @@ namespace Warehouse.Tests
 				extension.GetMethod ("RebuildReportMenus").Invoke (null, null);
 
 				MenuItemBase reports = main.MainMenu.FindMenuItem ("mnuReports", true);
-				Assert.Equal (new [] { "mnuRepLast", "OpenDisplayReceipt", "OpenCashDrawer", "", name, "", "newCustomMeasure" }, reports.SubItems.Select (item => item.Name));
+				// (an earlier test's report, committed late, may stand beside it)
+				string [] stored = Warehouse.TouchScreen.CustomEndOfDayReport.GetAll ().OrderBy (r => r.Name).Select (r => Warehouse.TouchScreen.CustomEndOfDayReport.GetRestrictionName (r.Id)).ToArray ();
+				Assert.Contains (name, stored);
+				Assert.Equal (new [] { "mnuRepLast", "OpenDisplayReceipt", "OpenCashDrawer", "" }.Concat (stored).Concat (new [] { "", "newCustomMeasure" }), reports.SubItems.Select (item => item.Name));
 				var names = node.Children.Select (child => child.Name).ToList ();
-				Assert.Equal (new [] { "OpenCashDrawer", name, "newCustomMeasure" }, names.Skip (names.Count - 3));
+				Assert.Equal (new [] { "OpenCashDrawer" }.Concat (stored).Concat (new [] { "newCustomMeasure" }), names.Skip (names.Count - stored.Length - 2));
 				Assert.Contains ("mnuRepSales", names);
 				Assert.Equal ("Night...", node.FindNode (name).Text);
 
@@ -105,6 +108,20 @@ namespace Warehouse.Tests
 				CustomReportsMenuTests.SetMainForm (null);
 				main.Window.Destroy ();
 			}
+		}
+
+		// ten of 020's twelve key shortcuts enter the accelerator map at the start with their default keys; the two report ones name their menu by hidden strings and are left out
+		[Fact]
+		public void TheTouchScreensShortcutsEnterTheAcceleratorMapButTheReportOnes ()
+		{
+			Warehouse.Component.KeyShortcuts.LoadCustomShortcuts ();
+
+			var entries = new System.Collections.Generic.Dictionary<string, (uint, Gdk.ModifierType)> ();
+			AccelMap.ForeachUnfiltered (IntPtr.Zero, (data, path, key, mods, changed) => entries [path] = (key, mods));
+			Assert.Equal (((uint) Gdk.Key.F2, (Gdk.ModifierType) 0), entries ["<Warehouse>/RestaurantOrder/Add"]);
+			Assert.Equal ((uint) Gdk.Key.Delete, entries ["<Warehouse>/Sales/DataFromParser"].Item1);
+			Assert.Equal ((uint) Gdk.Key.F9, entries ["<Warehouse>/Global-touchScreen"].Item1);
+			Assert.DoesNotContain (entries.Keys, path => path.EndsWith ("/paymentsByCard"));
 		}
 
 		// the kiosk's Start opens its window on a session, which starts at a hidden name; the order screen given a session stops at its watermark's hidden text
