@@ -189,6 +189,17 @@ namespace Warehouse.Tests
 			}
 		}
 
+		// the Hub's data synchronization shortcut enters the accelerator map at the start with Ctrl+Shift+I
+		[Fact]
+		public void TheHubsShortcutEntersTheAcceleratorMap ()
+		{
+			SyncSettings ();
+			KeyShortcuts.LoadCustomShortcuts ();
+			(uint key, Gdk.ModifierType modifier) found = default;
+			AccelMap.ForeachUnfiltered (IntPtr.Zero, (data, path, key, mods, changed) => { if (path == "<Warehouse>/server_data_synchronization") found = (key, mods); });
+			Assert.Equal (((uint) Gdk.Key.I, KeyShortcuts.ControlModifier | Gdk.ModifierType.ShiftMask), found);
+		}
+
 		[Fact]
 		public void TheSetupAssistantsHubIntroductionStopsAtItsHiddenTitle ()
 		{
