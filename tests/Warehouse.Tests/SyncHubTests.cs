@@ -189,6 +189,33 @@ namespace Warehouse.Tests
 			}
 		}
 
+		// the database and group manager loads its layout, then asks the Hub's session whether this database is a replica, which stops at its hidden name
+		[Fact]
+		public void TheDatabaseManagerStopsAtTheHubSessionsHiddenName ()
+		{
+			SyncSettings ();
+			var failed = Assert.IsType<TypeInitializationException> (Assert.Throws<TargetInvocationException> (() => Activator.CreateInstance (warehouse.GetType ("ManageDatabasesDialog"), new object [] { false })).InnerException);
+			Assert.Equal ("ClientSessionHelper", failed.TypeName);
+			Assert.Contains ("at ManageDatabasesDialog.UpdateControlsState", failed.StackTrace);
+		}
+
+		// the cloud login offers the last e-mail used; its Continue stops at the Manage service's hidden address
+		[Fact]
+		public void TheCloudLoginOffersTheLastEmailAndItsContinueStopsAtTheServicesHiddenAddress ()
+		{
+			SyncSettings (("ICLastEmail", "owner@shop.test"));
+			using (var login = (Warehouse.Presentation.Dialogs.DialogBase) Activator.CreateInstance (warehouse.GetType ("SyncUserLoginDialog"))) {
+				var widgets = RegisteredDialogsTests.Descendants (login.DialogControl).ToList ();
+				Assert.Equal ("owner@shop.test", widgets.OfType<Entry> ().Single (e => e.Name == "txtEmail").Text);
+				Exception failed = null;
+				GLib.UnhandledExceptionHandler caught = args => { failed = ((Exception) args.ExceptionObject).InnerException; args.ExitApplication = false; };
+				GLib.ExceptionManager.UnhandledException += caught;
+				widgets.OfType<Button> ().Single (b => b.Name == "btnOK").Click ();
+				GLib.ExceptionManager.UnhandledException -= caught;
+				Assert.Contains ("at ManageServiceClient.GetEndpointAddress", failed.StackTrace);
+			}
+		}
+
 		// the Hub's data synchronization shortcut enters the accelerator map at the start with Ctrl+Shift+I
 		[Fact]
 		public void TheHubsShortcutEntersTheAcceleratorMap ()
