@@ -216,6 +216,30 @@ namespace Warehouse.Tests
 			}
 		}
 
+		// creating a sync group offers the company's name for the group and the database's name; OK stops at the Manage service's hidden address
+		[Fact]
+		public void TheGroupCreationOffersTheCompanyAndDatabaseNamesAndItsOkStopsAtTheServicesHiddenAddress ()
+		{
+			SyncSettings ();
+			string database = PresentationTests.ConnectNewDatabase ("sync-group");
+			BusinessDomain.AppConfiguration.DbDatabase = "shop";
+			Warehouse.Business.Entities.CompanyRecord company = Warehouse.Business.Entities.CompanyRecord.Default;
+			company.Name = "Trade Ltd";
+			company.CommitChanges ();
+			using (var create = (Warehouse.Presentation.Dialogs.DialogBase) Activator.CreateInstance (warehouse.GetType ("SyncGroupCreateDialog"), new object [] { false })) {
+				var widgets = RegisteredDialogsTests.Descendants (create.DialogControl).ToList ();
+				Assert.Equal (("shop", "Trade Ltd"), (widgets.OfType<Entry> ().Single (e => e.Name == "txtDatabase").Text, widgets.OfType<Entry> ().Single (e => e.Name == "txtGroup").Text));
+				Assert.False (widgets.Single (w => w.Name == "algJoinCreate").Visible);
+				Exception failed = null;
+				GLib.UnhandledExceptionHandler caught = args => { failed = ((Exception) args.ExceptionObject).InnerException; args.ExitApplication = false; };
+				GLib.ExceptionManager.UnhandledException += caught;
+				widgets.OfType<Button> ().Single (b => b.Name == "btnAdd").Click ();
+				GLib.ExceptionManager.UnhandledException -= caught;
+				Assert.Contains ("at ManageServiceClient.GetEndpointAddress", failed.StackTrace);
+			}
+			File.Delete (database);
+		}
+
 		// the Hub's data synchronization shortcut enters the accelerator map at the start with Ctrl+Shift+I
 		[Fact]
 		public void TheHubsShortcutEntersTheAcceleratorMap ()
