@@ -9,7 +9,10 @@ using Warehouse.AdvancedOperations.Business.Planning;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
+using Warehouse.Component;
+using Warehouse.Component.ListView;
 using Warehouse.Data;
+using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Xunit;
 using Item = Warehouse.Business.Entities.Item;
@@ -75,6 +78,31 @@ namespace Warehouse.Tests
 					while (failed.IsEmpty && DateTime.Now < end)
 						Application.RunIteration (false);
 					Assert.Contains ("set_PurchasePlannerDaysToAnalyze", Assert.Single (failed).StackTrace);
+
+					// the grid a forecast fills: a column a day under its month's header, the order and
+					// delivery days marked below, the stock in each cell and red where it runs out
+					Item tea = new Item { Name = "Tea" }.CommitChanges ();
+					var estimator = Estimator (new InventoryEstimatorSettings { ExpectedDaysToDelivery = 1, ExpectedDaysToNextPurchaseOrder = 1 },
+						new [] { Sold (tea, 7, 25) }, new Dictionary<long, double> { { tea.Id, 20 } });
+					var data = new BindingListModel<ItemInventoryForecast> (estimator.GetInventoryForecast (), true);
+					page.GetField ("_analyzer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue (planner, estimator);
+					page.GetField ("_data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue (planner, data);
+					page.GetMethod ("InitializeGrid", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (planner, null);
+					var grid = (ListView) page.GetField ("_lsv", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (planner);
+					grid.Model = data;
+					var days = Enumerable.Range (3, grid.ColumnController.Count - 3).Select (i => grid.ColumnController [i]).ToList ();
+					Assert.Equal (new object [] { today, today.AddDays (1), today.AddDays (2) }, days.Select (c => c.Tag));
+					Assert.Equal ("Date\n" + today.ToString ("MMM yyyy"), days [0].Header1Text);
+					Assert.Equal (new [] { "Make Purchase Order", "Delivery", "Delivery" }, days.Select (c => c.FooterText));
+					Assert.Equal (Quantity.ToString (-5.0), days [0].ListCell.ObjectToString (new CellPosition (3, 0), null));
+					var style = new CellStyleQueryEventArgs (StateType.Normal, new CellPosition (4, 0));
+					grid.CellStyleProvider (grid, style);
+					Assert.Equal ((Colors.Red, true), (style.Style.Color, style.Style.Bold));
+
+					// unlicensed no purchase order is made
+					ChooseEditTests.AnswerNext (dialog => { notice = string.Join (" ", ((Container) dialog.VBox.Children [0]).AllChildren.OfType<Label> ().Select (l => l.Text)); dialog.Respond (ResponseType.DeleteEvent); });
+					ChooseEditTests.Find<Button> (planner, "btnMakePurchaseOrder").Click ();
+					Assert.Contains ("License has expired.", notice);
 				}
 			} finally {
 				GLib.ExceptionManager.UnhandledException -= caught;
@@ -83,7 +111,7 @@ namespace Warehouse.Tests
 		});
 
 		// the forecast: each day's sales are the average of the same weekdays sold before, leaving out
-		// the days of the item's promotion; pending orders come in on the first day
+		// the days of the item's promotion unless it sold only then; pending orders come in on the first day
 		[Fact]
 		public void TheForecastAveragesTheSameWeekdaysOutsideThePromotionAndAddsThePendingOrders () => BusinessServicesTests.Run ("SQLite", provider => {
 			Item tea = new Item { Name = "Tea", RetailPrice = 2 }.CommitChanges ();
@@ -91,9 +119,17 @@ namespace Warehouse.Tests
 			promotion.Details.Add (new PromotionDetail { ItemId = tea.Id, Quantity = 1, PriceOut = 1 });
 			promotion.Commit ();
 
+			// salt sold only in its promotion and has no stock: the whole history counts, from none
+			Item salt = new Item { Name = "Salt" }.CommitChanges ();
+			promotion = new Promotion { Start = today.AddDays (-8), End = today.AddDays (-6) };
+			promotion.Details.Add (new PromotionDetail { ItemId = salt.Id, Quantity = 1, PriceOut = 1 });
+			promotion.Commit ();
+
 			var estimator = Estimator (new InventoryEstimatorSettings { PastDaysToAnalyze = 30, ExpectedDaysToDelivery = 1, ExpectedDaysToNextPurchaseOrder = 1, TreatPurchaseOrdersAsPurchased = true },
-				new [] { Sold (tea, 7, 4), Sold (tea, 14, 6), Sold (tea, 6, 3) }, new Dictionary<long, double> { { tea.Id, 20 } }, new Dictionary<long, double> { { tea.Id, 10 } });
-			ItemInventoryForecast forecast = Assert.Single (estimator.GetInventoryForecast ());
+				new [] { Sold (tea, 7, 4), Sold (tea, 14, 6), Sold (tea, 6, 3), Sold (salt, 7, 2) }, new Dictionary<long, double> { { tea.Id, 20 } }, new Dictionary<long, double> { { tea.Id, 10 } });
+			List<ItemInventoryForecast> forecasts = estimator.GetInventoryForecast ();
+			Assert.Equal (new [] { -2.0, -2, -2 }, forecasts.Single (f => f.ItemId == salt.Id).Inventory.OrderBy (d => d.Key).Select (d => d.Value));
+			ItemInventoryForecast forecast = forecasts.Single (f => f.ItemId == tea.Id);
 
 			Assert.Equal ("Tea", forecast.ItemName);
 			Assert.Equal (PromotionStatus.Ended, forecast.PromotionStatus);
