@@ -18,7 +18,7 @@ internal sealed class AddonUnitItemsWidget : Warehouse.Presentation.Widgets.Edit
     private readonly Table _variantTable;
     private Item _parentItem;
     private long _vatGroupId;
-    private EditNewItem _parentForm;
+    private EditNewGoods _parentForm;
     private List<Item> _variants;
     private bool? _updatePrice;
 
@@ -160,8 +160,6 @@ internal sealed class AddonUnitItemsWidget : Warehouse.Presentation.Widgets.Edit
         _modifiedVariants.Remove(updatedItem);
         _modifiedVariants.Add(updatedItem);
         _variantNameLocalizations[updatedItem] = localizationSet;
-        UnSetHasVariantType(updatedItem, ItemType.Serialized);
-        UnSetHasVariantType(updatedItem, ItemType.Batch);
         CreateLayout();
     }
 
@@ -191,8 +189,6 @@ internal sealed class AddonUnitItemsWidget : Warehouse.Presentation.Widgets.Edit
         _variants.Add(newVariant);
         _modifiedVariants.Add(newVariant);
         _variantNameLocalizations[newVariant] = localizationSet;
-        UnSetHasVariantType(newVariant, ItemType.Serialized);
-        UnSetHasVariantType(newVariant, ItemType.Batch);
         CreateLayout();
     }
     
@@ -231,7 +227,7 @@ internal sealed class AddonUnitItemsWidget : Warehouse.Presentation.Widgets.Edit
     /// The handler is removed before it is added, so loading the widget again does not subscribe
     /// twice. New items (Id &lt;= 0) start with no variants.
     /// </summary>
-    public override void LoadSettings(Item item, EditNewItem parent)
+    public override void LoadSettings(Item item, EditNewGoods parent)
     {
         _parentItem = item;
         _parentForm = parent;
@@ -240,8 +236,8 @@ internal sealed class AddonUnitItemsWidget : Warehouse.Presentation.Widgets.Edit
             ? Item.GetAllByParentId(item.Id).Where(i => i.IsAddonUnitItem).ToList()
             : new List<Item>();
         CreateLayout();
-        parent.PricesPanel.PriceChanged -= OnPriceChanged;
-        parent.PricesPanel.PriceChanged += OnPriceChanged;
+        parent.PriceChanged -= OnPriceChanged;
+        parent.PriceChanged += OnPriceChanged;
     }
 
     /// <summary>
@@ -257,7 +253,7 @@ internal sealed class AddonUnitItemsWidget : Warehouse.Presentation.Widgets.Edit
             _updatePrice = (int)Message.ShowDialog(Translator.GetString("Update {0} times?"),
                                null,
                                Translator.GetString("If yes, {0} will also be updated."), "question.updateprice",
-                               MessageButtons.YesNo, false) == (int)ResponseType.Yes;
+                               MessageButtons.YesNo) == (int)ResponseType.Yes;
 
         if (!_updatePrice.Value)
             return;
@@ -328,11 +324,7 @@ internal sealed class AddonUnitItemsWidget : Warehouse.Presentation.Widgets.Edit
         if ((_modifiedVariants.Count > 0 || _deletedVariants.Count > 0) && !LicensedItemTypeManager.CheckAddonLicense(true))
             return false;
 
-        // The parent is saved again only when setting HasAddonUnitItems changed its Type.
-        var initialItemType = item.Type;
-        item.HasAddonUnitItems = saveChangedVariants.Count > 0;
-        if (item.Type != initialItemType)
-            item.CommitChanges();
+        // The parent's HasAddonUnitItems follows from the variants stored under its id.
         foreach (var variant in _modifiedVariants)
         {
             if (_deletedVariants.Contains(variant))

@@ -39,7 +39,7 @@ sealed partial class EditNewMeasUnitItemDialog : DialogBase
     /// not by value.
     /// </summary>
     readonly List<Item> allItems;           // All items having the same item code (the base item plus the measurement unit items)
-	readonly EditNewItem parentDialog;
+	readonly EditNewGoods parentDialog;
 	readonly Item baseItem;            		// main item, the base Item
 
     /// <summary>
@@ -61,12 +61,12 @@ sealed partial class EditNewMeasUnitItemDialog : DialogBase
     LocalizationSet fields;
 
     // Constructors		
-    public EditNewMeasUnitItemDialog(Item measUnitItem, List<Item> allItems, EditNewItem parentDialog)
+    public EditNewMeasUnitItemDialog(Item measUnitItem, List<Item> allItems, EditNewGoods parentDialog)
     {
         this.item = measUnitItem;
         this.allItems = allItems;
         this.parentDialog = parentDialog;
-        baseItem = parentDialog.GetItem();
+        baseItem = parentDialog.GetGoods();
 
         Initialize();
     }
@@ -184,7 +184,7 @@ sealed partial class EditNewMeasUnitItemDialog : DialogBase
             } else
                 lblMesRatioSuffix.SetText(" " + baseItem.MUnit + " / " + cbeMesUnit.Entry.Text);
         };
-        cbeMesUnit.Load(measUnits);
+        cbeMesUnit.Load(measUnits, "Name", "Name");
         
         // Populate Data
         if (!string.IsNullOrWhiteSpace(item.MUnit))
@@ -203,7 +203,7 @@ sealed partial class EditNewMeasUnitItemDialog : DialogBase
                 rebuildPricesRatio = Message.ShowDialog(
                     Translator.GetString("Recalculate the prices of the items based on this conversion factor change?"),
                     null, Translator.GetString("This conversion factor has changed."),
-                    "warning", MessageButtons.YesNo, false) == ResponseType.Yes;
+                    "warning", MessageButtons.YesNo) == ResponseType.Yes;
             }
             if (rebuildPricesRatio.Value)
                 rebuild(ratio);
@@ -213,15 +213,15 @@ sealed partial class EditNewMeasUnitItemDialog : DialogBase
             initialUnityConversion = item.MUnitRatio;
         };
         
-        chkUseByDefaultForSales.Active = (item.Type & ItemType.UnityItemDefaultForSales) == ItemType.UnityItemDefaultForSales;
-        chkUseByDefaultForPurchases.Active = (item.Type & ItemType.UnityItemDefaultForPurchases) == ItemType.UnityItemDefaultForPurchases;
+        chkUseByDefaultForSales.Active = (item.Type & ItemType.SalesAllowed) == ItemType.SalesAllowed;
+        chkUseByDefaultForPurchases.Active = (item.Type & ItemType.PurchaseAllowed) == ItemType.PurchaseAllowed;
 
         // New one must inherit VAT Group from base item
         if (item.Id < 0)
             item.VatGroupId = baseItem.VatGroupId;
 
-        var vatGroups = VATGroup.GetAll().Select(o => new KeyValuePair<long, string>(o.Id, "{0} {1}".With(o.Name, Percent.ToString(o.TotalVatValue))));
-        cboVATGroup.Load(vatGroups.ToList(), true, item.VatGroupId);
+        var vatGroups = VATGroup.GetAll().Select(o => new KeyValuePair<long, string>(o.Id, string.Format("{0} {1}", o.Name, Percent.ToString(o.VatValue))));
+        cboVATGroup.Load(vatGroups.ToList(), false, item.VatGroupId);
         
         // Prices
         if (addNewMeasUnit)
@@ -233,12 +233,21 @@ sealed partial class EditNewMeasUnitItemDialog : DialogBase
         FormHelper.LocalizeEntry(cbeMesUnit, () => item.MUnit, fields, null, true, item.Id < 0);
     }
 
+    /// <summary>The unit item's prices: the base item's, each times the conversion factor.</summary>
+    void rebuild(double ratio)
+    {
+        var prices = new Item();
+        foreach (PriceGroup group in Enumerable.Range((int)PriceGroup.RetailPrice, PriceGroup.PriceGroup8 - PriceGroup.RetailPrice + 1))
+            prices.SetPriceGroupPrice(group, baseItem.GetPriceGroupPrice(group) * ratio);
+        pnlItemPrices.LoadPrices(prices);
+    }
+
     // Protection for return throught dialog default behavior
     [GLib.ConnectBefore()]
     void Dialog_KeyPressEvent(object o, KeyPressEventArgs args)
     {
         var tecla = args.Event.Key;
-        if (tecla == Key.KP_Enter || tecla == Key.Return) {
+        if (tecla == Gdk.Key.KP_Enter || tecla == Gdk.Key.Return) {
             if (pnlItemBarcodes.BarcodeFocused() && nbkMain.Page == 1 || btnSave.HasFocus) {
                 dlgEditNewMeasUnitItem.PropagateKeyEvent(args.Event);
             }
@@ -252,7 +261,6 @@ sealed partial class EditNewMeasUnitItemDialog : DialogBase
         // leaves the item changed.
         item.MUnit = cbeMesUnit.Entry.Text.Trim();
         item.MUnitRatio = Number.ParseExpression(txtMesRatio.Text);
-        item.IsHidden = true;                   // Secondary measurement units can not be visualized in items list
         item.IsAddonUnitItem = true;            // Mark this item as an item unit
 
         // IsNonInventory Property is used to lock Conversion Unit Editing
@@ -260,14 +268,14 @@ sealed partial class EditNewMeasUnitItemDialog : DialogBase
         item.IsNonInventory = true;
         
         if (chkUseByDefaultForSales.Active)
-            item.Type |= ItemType.UnityItemDefaultForSales;
+            item.Type |= ItemType.SalesAllowed;
         else
-            item.Type &= ~ItemType.UnityItemDefaultForSales;
+            item.Type &= ~ItemType.SalesAllowed;
         
         if (chkUseByDefaultForPurchases.Active)
-            item.Type |= ItemType.UnityItemDefaultForPurchases;
+            item.Type |= ItemType.PurchaseAllowed;
         else
-            item.Type &= ~ItemType.UnityItemDefaultForPurchases;
+            item.Type &= ~ItemType.PurchaseAllowed;
         
         item.VatGroupId = (long)cboVATGroup.GetSelectedValue();
         
@@ -295,15 +303,15 @@ sealed partial class EditNewMeasUnitItemDialog : DialogBase
         CollectItem();
 
         // Unit of measure is required
-        if (string.IsNullOrWhiteSpace(item.MUnit) && !errorMessageHandler(new ValidationErrorArgs(
+        if (string.IsNullOrWhiteSpace(item.MUnit) && !errorMessageHandler(
                 Translator.GetString("Measurement unit could not be empty"), ErrorSeverity.Error,
-                (int)Item.ErrorCodes.UnityIsNecessary, null, null, null)))
+                Item.ErrorCodes.MeasureIsEmpty, null))
 			return false;
         // A unit name equal to the base unit, or to another unit item under the same code, is
         // rejected; "&&" binds tighter than "||" here, so either case fails.
         if (baseItem.MUnit == item.MUnit || allItems.Any(o => o.MUnit == item.MUnit && !ReferenceEquals(o, item)))
-            if (!errorMessageHandler(new ValidationErrorArgs(Translator.GetString("Invalid measurement unit! It is already used as main measurement unit in this item or has been assigned to another unit of measure."),
-			                       ErrorSeverity.Error, (int)Item.ErrorCodes.UnityIsNecessary, null, null, null))) return false;
+            if (!errorMessageHandler(Translator.GetString("Invalid measurement unit! It is already used as main measurement unit in this item or has been assigned to another unit of measure."),
+			                       ErrorSeverity.Error, Item.ErrorCodes.MeasureIsEmpty, null)) return false;
 
         // It must validate with the item validation rules
         pnlItemBarcodes.OnValidate();
@@ -314,17 +322,12 @@ sealed partial class EditNewMeasUnitItemDialog : DialogBase
     }
 
     // Error handler for validation process
-    bool errorMessageHandler(ValidationErrorArgs e)
+    bool errorMessageHandler(string message, ErrorSeverity severity, Item.ErrorCodes errorCode, object state)
     {
-        var errorCode = (Item.ErrorCodes)e.Code;
-        // These codes are informational and never stop validation.
-        if (errorCode == Item.ErrorCodes.NoError || errorCode == Item.ErrorCodes.UnityCreated)
-            return true;
-
-        using (var dlgMessage = new MessageError(e.Message, e.Severity)) {
+        using (var dlgMessage = new MessageError(message, severity)) {
             // Recoverable errors let the user continue by answering Yes; any other answer, or any
             // other severity, stops and moves to the field.
-            if (e.Severity == ErrorSeverity.Recoverable) {
+            if (severity == ErrorSeverity.Recoverable) {
                 dlgMessage.Buttons = MessageButtons.YesNo;
                 if (dlgMessage.Run() != ResponseType.Yes) {
                     JumpToField(errorCode);
@@ -343,14 +346,14 @@ sealed partial class EditNewMeasUnitItemDialog : DialogBase
     void JumpToField(Item.ErrorCodes code)
     {
         switch (code) {
-            case Item.ErrorCodes.RequiredName:
-            case Item.ErrorCodes.DuplicatedName:
+            case Item.ErrorCodes.NameIsEmpty:
+            case Item.ErrorCodes.NameAlreadyExists:
                 // Name errors point at page 1, the barcodes tab, whatever that page holds in the
                 // glade layout.
                 nbkMain.CurrentPage = 1;
                 break;
 
-            case Item.ErrorCodes.UnityIsNecessary:
+            case Item.ErrorCodes.MeasureIsEmpty:
                 nbkMain.CurrentPage = 0;
                 cbeMesUnit.GrabFocus();
                 break;

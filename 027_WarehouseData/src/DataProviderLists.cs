@@ -34,4 +34,8 @@ public abstract partial class DataProvider
     public T GetItemById<T>(long id) => ExecuteObject<T>(@"SELECT ID AS Id, Code, BarCode1 AS BarCode, BarCode2, BarCode3, Name, Name2, Measure1 AS MUnit,
             Ratio AS MUnitRatio, PriceIn AS Cost, PriceOut2 AS RetailPrice, TaxGroup AS VatGroupId, Type, GroupID AS GroupId, Deleted, Guid
           FROM goods WHERE ID = @id", new DbParam("id", id));
+
+    /// <summary>The measuring units the goods that are not deleted are measured in, by name, as T with a Name.</summary>
+    public List<T> GetAllMeasUnits<T>() => ExecuteList<T>("SELECT DISTINCT Measure1 AS Name FROM goods WHERE Deleted = 0 AND Measure1 <> @empty ORDER BY Measure1",
+        new DbParam("empty", string.Empty));
 }

@@ -14,6 +14,8 @@ using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
 
+[assembly: Mono.Addins.ExtensionPoint ("/Warehouse/Presentation/WbpOperationBase/OperationDetailEditor", ObjectType = typeof (IOperationDetailEditor))]
+
 namespace Warehouse.Presentation
 {
 	/// <summary>
@@ -188,6 +190,25 @@ namespace Warehouse.Presentation
 		protected IEnumerable<IOperationPageColumnInitializer> ColumnInitializers => columnInitializers ?? (columnInitializers = Mono.Addins.AddinManager.IsInitialized ?
 			PresentationDomain.GetAddins<IOperationPageColumnInitializer> ("/Warehouse/Presentation/WbpOperationBase/InitializeColumn").ToList () : new List<IOperationPageColumnInitializer> ());
 
+		List<IOperationDetailEditor> detailEditors;
+
+		/// <summary>The add-ins at /Warehouse/Presentation/WbpOperationBase/OperationDetailEditor, one of each for this page.</summary>
+		protected IEnumerable<IOperationDetailEditor> DetailEditors => detailEditors ?? (detailEditors = Mono.Addins.AddinManager.IsInitialized ?
+			PresentationDomain.GetAddins<IOperationDetailEditor> ("/Warehouse/Presentation/WbpOperationBase/OperationDetailEditor").ToList () : new List<IOperationDetailEditor> ());
+
+		/// <summary>
+		/// A click on a line's cell asks each detail editor to edit the line for the cell's column
+		/// (such as taking the item in another measuring unit); one that fails is logged.
+		/// </summary>
+		void EditDetailProperty (int row, int column)
+		{
+			if (isReadOnly || operation == null || row < 0 || row >= operation.Details.Count || column < 0 || column >= grid.ColumnController.Count)
+				return;
+			foreach (IOperationDetailEditor editor in DetailEditors)
+				PresentationDomain.RunAddin (() => editor.EditProperty (operation.LocationId, operation.PartnerId, operation.Details [row], grid.ColumnController [column].Name, GetOperationPriceGroup ()));
+			SetOperationTotal ();
+		}
+
 		/// <summary>Holds the Save button.</summary>
 		protected readonly Alignment algSave = new Alignment (0, 0, 1, 1);
 		readonly Widget [] headerRows = new Widget [8];
@@ -214,7 +235,10 @@ namespace Warehouse.Presentation
 			};
 			txtNote.Changed += (sender, e) => { if (operation != null) operation.Note = txtNote.Text; };
 
-			grid.CellButtonPressEvent += (sender, args) => EditGridCell (args.Cell.Row, args.Cell.Column);
+			grid.CellButtonPressEvent += (sender, args) => {
+				EditDetailProperty (args.Cell.Row, args.Cell.Column);
+				EditGridCell (args.Cell.Row, args.Cell.Column);
+			};
 			grid.CellStyleProvider = (sender, args) => GridCellStyleProvider (sender, args);
 			GridNavigator = new GridNavigator (grid, EditGridField, rowCreator: () => { operation.AddNewDetail (); return true; });
 			var hboFooter = new HBox (false, 6);

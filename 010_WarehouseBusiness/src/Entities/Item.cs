@@ -566,16 +566,18 @@ namespace Warehouse.Business.Entities
 			if (callback == null)
 				throw new ArgumentNullException (nameof (callback));
 
-			if (Str.IsEmpty (Name)) {
+			// An add-on unit item carries its parent's name and code, which the parent's editor copies into it on save.
+			bool ownName = !IsAddonUnitItem;
+			if (ownName && Str.IsEmpty (Name)) {
 				if (!callback (Translator.GetString ("Item name cannot be empty!"), ErrorSeverity.Error, ErrorCodes.NameIsEmpty, state))
 					return false;
-			} else if (table.GetFirst ("Name = @name AND ID <> @id AND Deleted = 0", new DbParam ("name", Name), new DbParam ("id", Id)) != null) {
+			} else if (ownName && table.GetFirst ("Name = @name AND ID <> @id AND Deleted = 0", new DbParam ("name", Name), new DbParam ("id", Id)) != null) {
 				if (!callback (string.Format (Translator.GetString ("Item with the name \"{0}\" already exists!"), Name),
 					ErrorSeverity.Warning, ErrorCodes.NameAlreadyExists, state))
 					return false;
 			}
 
-			if (Str.IsEmpty (Code) && !callback (Translator.GetString ("Item code cannot be empty!"), ErrorSeverity.Error, ErrorCodes.IdIsEmpty, state))
+			if (ownName && Str.IsEmpty (Code) && !callback (Translator.GetString ("Item code cannot be empty!"), ErrorSeverity.Error, ErrorCodes.IdIsEmpty, state))
 				return false;
 
 			if (Str.IsEmpty (MUnit) && !callback (Translator.GetString ("Measure cannot be empty!"), ErrorSeverity.Error, ErrorCodes.MeasureIsEmpty, state))

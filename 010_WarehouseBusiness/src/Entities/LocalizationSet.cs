@@ -50,6 +50,11 @@ namespace Warehouse.Business.Entities
 				byLanguage [language] = text;
 		}
 
+		/// <summary>Stores the set as the texts of the entity; none are kept in this build.</summary>
+		public void CommitChanges (long id)
+		{
+		}
+
 		/// <summary>Deletes the texts kept for the entity in other languages; none are kept in this build.</summary>
 		public static void DeleteForEntity<T> (long id)
 		{

@@ -161,6 +161,13 @@ namespace Warehouse.Presentation.Dialogs
 		/// <summary>Raised when the editor is accepted, with the item holding the values entered.</summary>
 		public static event EventHandler<EditItemArgs> EditItemCompleted;
 		public static event EventHandler<EditItemArgs> EditItemCancelled;
+		/// <summary>Raised when the user leaves a price entry whose value was changed.</summary>
+		public event EventHandler<PriceEventArgs> PriceChanged;
+
+		/// <summary>The entry of the item's code.</summary>
+		public Gtk.Entry CodeEntry => txtCode;
+
+		List<EditNewItemAdditionalInfoWidget> additionalInfoWidgets = new List<EditNewItemAdditionalInfoWidget>();
 
 		public EditNewGoods(Item goods)
 		{
@@ -223,6 +230,16 @@ namespace Warehouse.Presentation.Dialogs
 			txtPriceGroup6.Data.Add(0, PriceGroup.PriceGroup6);
 			txtPriceGroup7.Data.Add(0, PriceGroup.PriceGroup7);
 			txtPriceGroup8.Data.Add(0, PriceGroup.PriceGroup8);
+			foreach (Gtk.Entry price in tblPrices.FocusChain) {
+				bool changed = false;
+				price.Changed += delegate { changed = true; };
+				price.FocusOutEvent += delegate {
+					if (!changed || !Currency.IsValidExpression(price.Text))
+						return;
+					changed = false;
+					PriceChanged?.Invoke(this, new PriceEventArgs { PriceGroup = (PriceGroup) price.Data[0], Value = Currency.ParseExpression(price.Text, PriceType.Sale) });
+				};
+			}
 
 			// order is important
 			orderedDictionary = new OrderedDictionary();
@@ -1050,6 +1067,14 @@ namespace Warehouse.Presentation.Dialogs
 						widget.LoadSettings(goods, nbkMain, pages);
 						tblGeneral.Attach(widget, tblGeneral.NColumns, tblGeneral.NColumns + 1, 0, tblGeneral.NRows, Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
 					});
+			// The widgets at /Warehouse/Presentation/EditNewItemAdditionalInfoWidget take a column beside them the same way.
+			if (Mono.Addins.AddinManager.IsInitialized)
+				foreach (EditNewItemAdditionalInfoWidget widget in PresentationDomain.GetAddins<EditNewItemAdditionalInfoWidget>("/Warehouse/Presentation/EditNewItemAdditionalInfoWidget").Where(w => w.SupportsGroupType(groupType)))
+					PresentationDomain.RunAddin(() => {
+						widget.LoadSettings(goods, this);
+						tblGeneral.Attach(widget, tblGeneral.NColumns, tblGeneral.NColumns + 1, 0, tblGeneral.NRows, Gtk.AttachOptions.Fill, Gtk.AttachOptions.Fill, 0, 0);
+						additionalInfoWidgets.Add(widget);
+					});
 		}
 
 		[UsedImplicitly]
@@ -1063,9 +1088,16 @@ namespace Warehouse.Presentation.Dialogs
 				nbkMain.CurrentPage = refused.Index;
 				return;
 			}
+			if (additionalInfoWidgets.Any(widget => !widget.Validate(GetGoods())))
+				return;
 			// The pages write into the item the caller stores.
 			foreach (IEditNewItemPage page in pages)
 				page.CommitChanges(goods);
+			// The widgets store what they keep under the item's id, so a new item is stored first.
+			if (additionalInfoWidgets.Count > 0 && goods.Id < 0)
+				goods.CommitChanges();
+			if (additionalInfoWidgets.Any(widget => !widget.CommitChanges(goods)))
+				return;
 
 			OnClosing();
 			EditItemCompleted?.Invoke(this, new EditItemArgs(goods));
