@@ -53,6 +53,7 @@ namespace Warehouse.Tests
         public void TheLocationsAndUsersListsMakeAndEditThemInTheirEditors ()
         {
             using (var list = new ChooseEditPOS (false, string.Empty)) {
+                Assert.True (Find<Button> (list.DialogControl, "btnNew").Sensitive);
                 AnswerNext (d => Fill (d, "S2", " Store 2 "));
                 Find<Button> (list.DialogControl, "btnNew").Click ();
                 Assert.Equal ("S2", Location.GetByName ("Store 2").Code);

@@ -38,8 +38,11 @@ namespace Warehouse.Presentation.Dialogs
 
 		protected override void InitializeForm ()
 		{
+			if (HasEditor)
+				newAllowed = editAllowed = true;
 			base.InitializeForm ();
-			btnNew.Visible = btnEdit.Visible = btnDelete.Visible = btnGroups.Visible = btnImport.Visible = btnExport.Visible = false;
+			btnDelete.Visible = btnGroups.Visible = btnImport.Visible = btnExport.Visible = false;
+			btnNew.Visible = btnEdit.Visible = HasEditor;
 			dlgChooseEdit.SetDefaultSize (500, 400);
 			InitializeFormStrings ();
 			InitializeGrid ();
@@ -97,12 +100,8 @@ namespace Warehouse.Presentation.Dialogs
 			OnEntitiesChanged ();
 		}
 
-		/// <summary>Offers New and Edit, for a list that has an editor.</summary>
-		protected void AllowNewAndEdit ()
-		{
-			newAllowed = editAllowed = true;
-			btnNew.Visible = btnEdit.Visible = true;
-		}
+		/// <summary>Whether the list makes and edits its records in an editor of its own (EditEntity), offering New and Edit.</summary>
+		protected virtual bool HasEditor => false;
 
 		protected override bool DeleteEntity (T entity, Dictionary<DeletePermission, bool> answers)
 		{
@@ -130,11 +129,7 @@ namespace Warehouse.Presentation.Dialogs
 
 		protected override IEnumerable<Business.Entities.Location> GetAll () => Business.Entities.Location.GetAll ();
 
-		protected override void InitializeForm ()
-		{
-			base.InitializeForm ();
-			AllowNewAndEdit ();
-		}
+		protected override bool HasEditor => true;
 
 		protected override long? EditEntity (Business.Entities.Location location)
 		{
@@ -308,11 +303,7 @@ namespace Warehouse.Presentation.Dialogs
 
 		protected override IEnumerable<Business.Entities.User> GetAll () => Business.Entities.User.GetAll ();
 
-		protected override void InitializeForm ()
-		{
-			base.InitializeForm ();
-			AllowNewAndEdit ();
-		}
+		protected override bool HasEditor => true;
 
 		protected override long? EditEntity (Business.Entities.User user)
 		{
