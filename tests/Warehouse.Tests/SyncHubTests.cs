@@ -199,6 +199,26 @@ namespace Warehouse.Tests
 			Assert.Contains ("at ManageDatabasesDialog.UpdateControlsState", failed.StackTrace);
 		}
 
+		// the manager's groups panel without a group asks to create or connect one and shows the licensing tab; a group's replicas tab stops at its hidden string
+		[Fact]
+		public void TheGroupsPanelShowsTheLicensingTabAndAGroupsReplicasStopAtTheirHiddenString ()
+		{
+			SyncSettings ();
+			Type panelType = warehouse.GetType ("SyncGroupsPanel");
+			var panel = (Container) Activator.CreateInstance (panelType, new Warehouse.Sync.Common.UserProfileDescription (), null, false);
+			var texts = RegisteredDialogsTests.Descendants (panel).OfType<Label> ().Select (l => l.Text).ToList ();
+			Assert.Contains ("Use the buttons below to create or connect to a group:", texts);
+			Assert.Contains ("Registered user:", texts);
+			Assert.Contains ("Start trial", texts);
+			panel.Destroy ();
+
+			var group = new Warehouse.Sync.Common.GroupDescription { Id = Guid.NewGuid (), Name = "Shop", Replicas = new Warehouse.Sync.Common.ReplicaDescription [0],
+				Locations = new Warehouse.Sync.Common.LocationDescription [0], Accesses = new Warehouse.Sync.Common.AccessDescription [0], Services = new Warehouse.Sync.Common.ServiceDescription [0] };
+			var failed = Assert.Throws<TargetInvocationException> (() => Activator.CreateInstance (panelType, new Warehouse.Sync.Common.UserProfileDescription { Groups = new [] { group } }, null, false));
+			Assert.Contains ("at ReplicaGroupPanel.Populate", failed.InnerException.StackTrace);
+			Assert.Contains ("ResourceStrings", failed.InnerException.StackTrace);
+		}
+
 		// the cloud login offers the last e-mail used; its Continue stops at the Manage service's hidden address
 		[Fact]
 		public void TheCloudLoginOffersTheLastEmailAndItsContinueStopsAtTheServicesHiddenAddress ()
