@@ -210,6 +210,17 @@ namespace Warehouse.Tests
 			Assert.Contains ("Use the buttons below to create or connect to a group:", texts);
 			Assert.Contains ("Registered user:", texts);
 			Assert.Contains ("Start trial", texts);
+			// "I have a license" asks for the licence key and its start date; the key sent stops at the Manage service's hidden address
+			ChooseEditTests.AnswerNext (dialog => {
+				ChooseEditTests.Find<Entry> (dialog, "txtCode").Text = "abcd-efgh-ijkl";
+				ChooseEditTests.Find<Button> (dialog, "btnOK").Click ();
+			});
+			Exception sent = null;
+			GLib.UnhandledExceptionHandler caught = args => { sent = ((Exception) args.ExceptionObject).InnerException; args.ExitApplication = false; };
+			GLib.ExceptionManager.UnhandledException += caught;
+			RegisteredDialogsTests.Descendants (panel).OfType<Button> ().Single (b => b.Name == "btnAddLicense").Click ();
+			GLib.ExceptionManager.UnhandledException -= caught;
+			Assert.Contains ("at ManageServiceClient.GetEndpointAddress", sent.StackTrace);
 			panel.Destroy ();
 
 			var group = new Warehouse.Sync.Common.GroupDescription { Id = Guid.NewGuid (), Name = "Shop", Replicas = new Warehouse.Sync.Common.ReplicaDescription [0],
