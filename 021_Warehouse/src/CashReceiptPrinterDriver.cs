@@ -310,7 +310,7 @@ internal abstract class
 
     }
 
-    public override void GetDiagnosticInfo(bool full, out string serialNo, out DateTime dateTime,
+    public void GetDiagnosticInfo(bool full, out string serialNo, out DateTime dateTime,
         out string fiscalMemoryNo, out int receiptNumber, out string fwVersion, out string delimeter)
     {
         CheckReceiptOpening();

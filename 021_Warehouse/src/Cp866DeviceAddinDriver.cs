@@ -26,13 +26,9 @@ sealed class Cp866DeviceAddinDriver : LicensedPrinter
 	{
 		SerializableDictionary<string, object> attributes = new SerializableDictionary<string, object>();
 		attributes.Add(AttributeKeys.IsPrinter, true);
-		attributes.Add(AttributeKeys.IsFiscalPrinter, true);
-		// The device takes text in code page 866, which Connect applies through SetEncoding.
-		attributes.Add(AttributeKeys.RequiresEncoding, "cp866");
-		attributes.Add(AttributeKeys.RequiresPort, true);
-		attributes.Add(AttributeKeys.RequiresBaudRate, 9600);
-		attributes.Add(AttributeKeys.RequiresPassword, true);
-		attributes.Add(AttributeKeys.UsesWholeSalePrices, true);
+		attributes.Add(PortNameAttrName, true);
+		attributes.Add(BaudRateAttrName, 9600);
+		attributes.Add("PasswordUsed", true);
 		return attributes;
 	}
 

@@ -5,10 +5,10 @@ using Newtonsoft.Json;
 /// </summary>
 sealed class DeviceRequestEnvelope
 {
-    ConfigurableBase data;
+    CheckDataDriverBase data;
 
     [JsonProperty("requestData")]
-    public ConfigurableBase Data
+    public CheckDataDriverBase Data
     {
         get { return data; }
         set { data = value; }

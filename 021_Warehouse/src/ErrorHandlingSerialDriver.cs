@@ -5,7 +5,7 @@ using Warehouse.Hardware;
 using System.IO.Ports;
 
 [Extension( "/Warehouse/Business/Drivers" )]
-internal sealed class ErrorHandlingSerialDriver : BasicSerialDriver, IAddinDriver {
+internal sealed class ErrorHandlingSerialDriver : DriverBase<SerialDeviceConnector>, IAddinDriver {
     public ErrorHandlingSerialDriver ( )
     {
     }

@@ -21,16 +21,9 @@ internal sealed class EthernetFiscalDriver2 : EthernetDriverBase<EthernetDeviceC
 	public override SerializableDictionary<string, object> GetAttributes()
 	{
 		var attributes = new SerializableDictionary<string, object>();
-		attributes.Add(ConnectParameters.HasDisplayKey, true);
-		attributes.Add(ConnectParameters.MaxDisplayQueueLengthKey, 4999);
-		attributes.Add(ConnectParameters.HasPrinterKey, true);
-		attributes.Add(ConnectParameters.DeviceConnectionKey, ConnectParameters.SerialConnectionKey);
-		attributes.Add(ConnectParameters.HasPaperCutter, true);
-		attributes.Add(ConnectParameters.EncodingCodePageKey, 1251);
-		attributes.Add(ConnectParameters.ItemLineFiscalKey, true);
-		attributes.Add(ConnectParameters.HasPaperCutterKey, true);
-		attributes.Add(ConnectParameters.IsSmartInitKey, true);
-		attributes.Add(ConnectParameters.IsIntegratedKey, true);
+		attributes.Add(GetDriverAttrName(ExternalDisplayAttrName), true);
+		attributes.Add(AttributeKeys.IsPrinter, true);
+		attributes.Add("ConnParamEncodingCodePageDefVal", 1251);
 		return attributes;
 	}
 
@@ -39,7 +32,6 @@ internal sealed class EthernetFiscalDriver2 : EthernetDriverBase<EthernetDeviceC
 		return new DeviceInfo[]
 		{
 			new DeviceInfo(
-				Translator.TranslateBRD(BusinessDomain.AppConfiguration.Localization),
 				"MunaIT EasyPoS/Fina Money FE/MyFP/FVG"),
 		};
 	}

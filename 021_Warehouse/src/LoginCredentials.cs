@@ -7,7 +7,7 @@ using Warehouse.Hardware.Obrarix;
 /// <summary>
 /// Credentials serialized to JSON as "name" and "password".
 /// </summary>
-internal sealed class LoginCredentials : ConfigurableBase {
+internal sealed class LoginCredentials : CheckDataDriverBase {
     private string userName;
     private string password;
     public LoginCredentials ( )

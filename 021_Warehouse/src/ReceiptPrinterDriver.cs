@@ -29,7 +29,7 @@ sealed class ReceiptPrinterDriver : OleCashReceiptPrinter, IAddinDriver
 
 	protected override void ApplyConnectParameters(ConnectParametersCollection cp)
 	{
-		string ipAddress = (string) cp[ConnectParameters.IpAddress];
+		string ipAddress = (string) cp[ConnectParameters.IPAddress];
 		int port = (int) cp[ConnectParameters.Port];
 
 		// The first call receives the value 1, and only then is the host and port passed in.

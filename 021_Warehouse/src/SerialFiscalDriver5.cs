@@ -16,15 +16,10 @@ internal sealed class SerialFiscalDriver5 : ClPrinterDriverBase<SerialDeviceConn
 	public override SerializableDictionary<string, object> GetAttributes()
 	{
 		var attributes = new SerializableDictionary<string, object>();
-        attributes.Add(ConnectParameters.HasDisplayKey, true);
-        attributes.Add(ConnectParameters.HasPrinterKey, true);
-        attributes.Add(ConnectParameters.DeviceConnectionKey, ConnectParameters.SerialConnectionKey);
-        attributes.Add(ConnectParameters.HasPaperCutter, true);
-        attributes.Add(ConnectParameters.BaudRateKey, 115200);
-        attributes.Add(ConnectParameters.HasPaperCutterKey, true);
-        attributes.Add(ConnectParameters.EncodingCodePageKey, 1251);
-        attributes.Add(ConnectParameters.ItemLineFiscalKey, true);
-        attributes.Add(ConnectParameters.IsIntegratedKey, true);
+        attributes.Add(AttributeKeys.IsPrinter, true);
+        attributes.Add(PortNameAttrName, true);
+        attributes.Add(BaudRateAttrName, 115200);
+        attributes.Add("ConnParamEncodingCodePageDefVal", 1251);
         return attributes;
     }
 
@@ -33,7 +28,6 @@ internal sealed class SerialFiscalDriver5 : ClPrinterDriverBase<SerialDeviceConn
 		return new DeviceInfo[]
 		{
 			new DeviceInfo(
-				Translator.TranslateBRD(BusinessDomain.AppConfiguration.Localization),
 				"VLADISLAV"),
 		};
 	}

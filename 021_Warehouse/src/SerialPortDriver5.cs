@@ -42,7 +42,7 @@ sealed class SerialPortDriver5 : OleCashReceiptPrinter, IAddinDriver
 	protected override void ApplyConnectParameters(ConnectParametersCollection connectParameters)
 	{
 		//separate parameter from port name
-		string portNumberString = Str.Filter((string)connectParameters[ConnectParameters.PortName], Char.IsDigit);
+		string portNumberString = Str.Filter((string)connectParameters[ConnectParameters.Port], Char.IsDigit);
 
 		// A port name with no digits at all cannot be mapped to a number, so connecting fails as a
 		// connection problem instead of an Int32.Parse exception.

@@ -17,13 +17,9 @@ internal sealed class SerialPosDisplayDriver : LicensedPrinterDriver3<SerialDevi
 	public override SerializableDictionary<string, object> GetAttributes()
 	{
 		var attributes = new SerializableDictionary<string, object>();
-		attributes.Add(ConnectParameters.HasDisplayKey, true);
-		attributes.Add(ConnectParameters.HasPrinterKey, true);
-		attributes.Add(ConnectParameters.DeviceConnectionKey, ConnectParameters.SerialConnectionKey);
-		attributes.Add(ConnectParameters.HasPaperCutter, true);
-		attributes.Add(ConnectParameters.BaudRateKey, 115200);
-		attributes.Add(ConnectParameters.ItemLineFiscalKey, true);
-		attributes.Add(ConnectParameters.IsIntegratedKey, true);
+		attributes.Add(AttributeKeys.IsPrinter, true);
+		attributes.Add(PortNameAttrName, true);
+		attributes.Add(BaudRateAttrName, 115200);
 		return attributes;
 	}
 
@@ -32,7 +28,6 @@ internal sealed class SerialPosDisplayDriver : LicensedPrinterDriver3<SerialDevi
 		return new DeviceInfo[]
 		{
 			new DeviceInfo(
-				Translator.TranslateBRD(BusinessDomain.AppConfiguration.Localization),
 				"MunaIT Pim"),
 		};
 	}
