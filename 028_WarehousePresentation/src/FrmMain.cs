@@ -97,7 +97,17 @@ namespace Warehouse.Presentation
 				ListMenuItem ("mnuEditOperPOS", () => Translator.GetString ("POS _operators"), () => new ChooseEditOperPOS ()),
 				ListMenuItem ("mnuEditInfKart", () => Translator.GetString ("C_ards"), () => new ChooseEditInfKart ()),
 				ListMenuItem ("mnuEditDevices", () => Translator.GetString ("Devices"), () => new ChooseEditDevice ())));
-			mainMenu.Add (os.CreateMenuItem ("mnuOperations", () => Translator.GetString ("_Operations")));
+			// The operations open their pages; each item has a restriction node of its name under the
+			// menu's node (registered once for the program).
+			RestrictionNode operations = BusinessDomain.RestrictionTree.FindNode ("mnuOperations");
+			if (operations == null)
+				BusinessDomain.RestrictionTree.Nodes.Add (operations = new RestrictionNode ("mnuOperations", () => Translator.GetString ("Operations")));
+			mainMenu.Add (os.CreateMenuItem ("mnuOperations", () => Translator.GetString ("_Operations"),
+				PageMenuItem (operations, "mnuOperSales", () => Translator.GetString ("_Sale"), () => new WbpSale ()),
+				PageMenuItem (operations, "mnuOperDeliveries", () => Translator.GetString ("_Purchase"), () => new WbpPurchase ()),
+				PageMenuItem (operations, "mnuOperProduction", () => Translator.GetString ("P_roduction"), () => new WbpProduction ()),
+				PageMenuItem (operations, "mnuOperTransfer", () => Translator.GetString ("_Transfer"), () => new WbpTransfer ()),
+				PageMenuItem (operations, "mnuEditAdminRevision", () => Translator.GetString ("Stock-_taking"), () => new WbpStockTaking ())));
 			mainMenu.Add (os.CreateMenuItem ("mnuReports", () => Translator.GetString ("_Reports"), os.CreateSeparator ("mnuRepLast")));
 			MenuItemBase setup = os.CreateMenuItem ("mnuToolsSetup", () => Translator.GetString ("_Settings..."));
 			setup.Activated += (sender, e) => PresentationDomain.ShowSettings ();
@@ -127,6 +137,15 @@ namespace Warehouse.Presentation
 				using (DialogBase dialog = list ())
 					dialog.Run ();
 			};
+			return item;
+		}
+
+		MenuItemBase PageMenuItem (RestrictionNode menu, string name, Func<string> text, Func<WbpBase> page)
+		{
+			if (menu.FindNode (name) == null)
+				menu.Children.Add (new RestrictionNode (name, () => text ().Replace ("_", string.Empty)));
+			MenuItemBase item = PresentationDomain.OSIntegration.CreateMenuItem (name, text);
+			item.Activated += (sender, e) => AddNewPage (page ());
 			return item;
 		}
 
