@@ -40,8 +40,9 @@ namespace Warehouse.Tests
 			new Business.Entities.Item { Code = "A1", Name = "Apples", RetailPrice = 2, Cost = 2 }.CommitChanges ();
 			var notices = new List<string> ();
 			try {
-				// unlicensed, opening the page tells that offers are not in this edition (the offer page tells it once a run: an earlier test's page may have told it)
-				typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetMethod ("SetFeatureFlag12", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke (null, new object [] { false });
+				// unlicensed, opening the page tells that offers are not in this edition (the offer page, and the return pages' trial limit, tell it once a run: an earlier test's page may have told it)
+				foreach (string flag in new [] { "SetFeatureFlag12", "SetFeatureFlag05" })
+					typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetMethod (flag, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke (null, new object [] { false });
 				ChooseEditTests.AnswerNext (dialog => { notices.Add (Text (dialog)); dialog.Respond (ResponseType.Cancel); });
 				var page = (WbpOperationBase) System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (pageClass));
 				Assert.Contains (openNotice, Assert.Single (notices));
