@@ -131,6 +131,9 @@ namespace Warehouse.Tests
 					GLib.Idle.Add (() => { ((DialogBase) sender).DialogControl.Respond (ResponseType.Cancel); return false; });
 				};
 				DialogBase.DialogShown += answer;
+				// the page tells its licence notice once a run (FeatureFlag05): the flag is left as it was
+				Type licence = typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer");
+				object told = licence.GetMethod ("GetFeatureFlag05", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).Invoke (null, null);
 				try {
 					var page = (WbpOperationBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("Warehouse.AdvancedOperations.Presentation.Operations.PurchaseReturnPage"));
 					var grid = Find<ListView> (page, "grid");
@@ -141,6 +144,7 @@ namespace Warehouse.Tests
 					Assert.Equal ("bottle", page.Operation.DetailsBase.First ().MUnitName);
 					page.Destroy ();
 				} finally {
+					licence.GetMethod ("SetFeatureFlag05", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).Invoke (null, new [] { told });
 					DialogBase.DialogShown -= answer;
 					BusinessDomain.LoggedUser = null;
 				}
