@@ -199,6 +199,37 @@ namespace Warehouse.Tests
 			Assert.Contains ("at ManageDatabasesDialog.UpdateControlsState", failed.StackTrace);
 		}
 
+		// the manager's groups panel without a group asks to create or connect one and shows the licensing tab; a group's replicas tab stops at its hidden string
+		[Fact]
+		public void TheGroupsPanelShowsTheLicensingTabAndAGroupsReplicasStopAtTheirHiddenString ()
+		{
+			SyncSettings ();
+			Type panelType = warehouse.GetType ("SyncGroupsPanel");
+			var panel = (Container) Activator.CreateInstance (panelType, new Warehouse.Sync.Common.UserProfileDescription (), null, false);
+			var texts = RegisteredDialogsTests.Descendants (panel).OfType<Label> ().Select (l => l.Text).ToList ();
+			Assert.Contains ("Use the buttons below to create or connect to a group:", texts);
+			Assert.Contains ("Registered user:", texts);
+			Assert.Contains ("Start trial", texts);
+			// "I have a license" asks for the licence key and its start date; the key sent stops at the Manage service's hidden address
+			ChooseEditTests.AnswerNext (dialog => {
+				ChooseEditTests.Find<Entry> (dialog, "txtCode").Text = "abcd-efgh-ijkl";
+				ChooseEditTests.Find<Button> (dialog, "btnOK").Click ();
+			});
+			Exception sent = null;
+			GLib.UnhandledExceptionHandler caught = args => { sent = ((Exception) args.ExceptionObject).InnerException; args.ExitApplication = false; };
+			GLib.ExceptionManager.UnhandledException += caught;
+			RegisteredDialogsTests.Descendants (panel).OfType<Button> ().Single (b => b.Name == "btnAddLicense").Click ();
+			GLib.ExceptionManager.UnhandledException -= caught;
+			Assert.Contains ("at ManageServiceClient.GetEndpointAddress", sent.StackTrace);
+			panel.Destroy ();
+
+			var group = new Warehouse.Sync.Common.GroupDescription { Id = Guid.NewGuid (), Name = "Shop", Replicas = new Warehouse.Sync.Common.ReplicaDescription [0],
+				Locations = new Warehouse.Sync.Common.LocationDescription [0], Accesses = new Warehouse.Sync.Common.AccessDescription [0], Services = new Warehouse.Sync.Common.ServiceDescription [0] };
+			var failed = Assert.Throws<TargetInvocationException> (() => Activator.CreateInstance (panelType, new Warehouse.Sync.Common.UserProfileDescription { Groups = new [] { group } }, null, false));
+			Assert.Contains ("at ReplicaGroupPanel.Populate", failed.InnerException.StackTrace);
+			Assert.Contains ("ResourceStrings", failed.InnerException.StackTrace);
+		}
+
 		// the cloud login offers the last e-mail used; its Continue stops at the Manage service's hidden address
 		[Fact]
 		public void TheCloudLoginOffersTheLastEmailAndItsContinueStopsAtTheServicesHiddenAddress ()
