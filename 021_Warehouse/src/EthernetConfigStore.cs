@@ -100,7 +100,7 @@ internal class EthernetConfigStore : ConnectorDriverBase<EthernetDeviceConnector
 		// Three zero bytes are returned when the property is null, the period is undefined or the
 		// length is not positive.
 		var retVal = new byte[3]; // If length is 0.
-		if (property == null || property.PeriodType == ItemExpirationPeriodProperty.PeriodTypes.Undefined ||
+		if (property == null || property.PeriodType == ItemExpirationPeriodProperty.PeriodTypes.notSet ||
 			property.PeriodLength <= 0)
 		{
 			return retVal;
@@ -108,21 +108,21 @@ internal class EthernetConfigStore : ConnectorDriverBase<EthernetDeviceConnector
 
 		// The first two bytes hold the length big-endian and the third byte holds the unit: 0x01
 		// for days, 0x02 for months. Only the low 16 bits of the length are kept.
-		if (property.PeriodType == ItemExpirationPeriodProperty.PeriodTypes.Days)
+		if (property.PeriodType == ItemExpirationPeriodProperty.PeriodTypes.days)
 		{
 			retVal = new[] { (byte)(property.PeriodLength >> 8), (byte)(property.PeriodLength), (byte)(0x01) };
 		}
-		if (property.PeriodType == ItemExpirationPeriodProperty.PeriodTypes.Weeks)
+		if (property.PeriodType == ItemExpirationPeriodProperty.PeriodTypes.weeks)
 		{
 			// Weeks are sent as days, e.g. 3 weeks gives 21, which becomes bytes 0x00 0x15 0x01.
 			int shelfLifeInDays = property.PeriodLength * 7;
 			retVal = new[] { (byte)(shelfLifeInDays >> 8), (byte)(shelfLifeInDays), (byte)(0x01) };
 		}
-		else if (property.PeriodType == ItemExpirationPeriodProperty.PeriodTypes.Months)
+		else if (property.PeriodType == ItemExpirationPeriodProperty.PeriodTypes.months)
 		{
 			retVal = new[] { (byte)(property.PeriodLength >> 8), (byte)(property.PeriodLength), (byte)(0x02) };
 		}
-		else if (property.PeriodType == ItemExpirationPeriodProperty.PeriodTypes.Years)
+		else if (property.PeriodType == ItemExpirationPeriodProperty.PeriodTypes.years)
 		{
 			// Years are sent as months, e.g. 2 years gives 24, which becomes bytes 0x00 0x18 0x02.
 			int shelfLifeInMonths = property.PeriodLength * 12;

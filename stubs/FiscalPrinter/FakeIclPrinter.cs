@@ -122,8 +122,10 @@ namespace Warehouse.Stubs
                         status [0] |= 1;
                         return string.Empty;
                     }
-                    char group = parts [1] [0];
-                    string [] priced = parts [1].Substring (1).Split (',');
+                    // a group may come as 0x0C and its digit (the Viki Tango)
+                    string line = parts [1].TrimStart ('\x0c');
+                    char group = line [0];
+                    string [] priced = line.Substring (1).Split (',');
                     string [] priceQuantity = priced [0].Split ('*');
                     double price = double.Parse (priceQuantity [0], CultureInfo.InvariantCulture);
                     double quantity = priceQuantity.Length > 1 ? double.Parse (priceQuantity [1], CultureInfo.InvariantCulture) : 1;
