@@ -57,5 +57,28 @@ namespace Warehouse.Tests
                 }
             }
         }
+
+        // Unlicensed, the POST-KASSA printer's wrapper takes five lines a receipt; the sixth stops
+        // before it reaches the printer, at its hidden message.
+        [Fact]
+        public void ThePostKassaPrinterTakesFiveLinesAReceiptUnlicensed ()
+        {
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins"));
+            using (var device = new FakeIclPrinter ()) {
+                ICashReceiptPrinterController printer = Create ("Cp866DeviceAddinDriver");
+                printer.Connect (new ConnectParametersCollection { [ConnectParameters.Port] = device.PortSetting, [ConnectParameters.Password] = "0000" });
+                try {
+                    printer.Initialize ();
+                    printer.OpenFiscal ();
+                    for (int i = 0; i < 5; i++)
+                        printer.AddItem ("1", "Bread", 1, "pcs", 1, 0, 0, FiscalPrinterTaxGroup.A);
+                    Assert.Throws<NullReferenceException> (() => printer.AddItem ("1", "Bread", 1, "pcs", 1, 0, 0, FiscalPrinterTaxGroup.A));
+                    printer.GetFiscalReceiptStatus (true, out bool opened, out int lines, out double amount, out double paid);
+                    Assert.Equal (5, lines);
+                } finally {
+                    printer.Disconnect ();
+                }
+            }
+        }
     }
 }
