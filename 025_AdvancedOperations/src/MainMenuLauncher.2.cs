@@ -281,6 +281,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 
     private void ProcessOperations(object o, EventArgs e)
     {
+#if TransformationSourceDialog
         IList<object> selectedSales;
         using (var frm = new TransformationSourceDialog())
         {
@@ -335,6 +336,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         {
             dlg.Run();
         }
+#endif
     }
 
     private void OpenWriteOffs(object sender, EventArgs e)
