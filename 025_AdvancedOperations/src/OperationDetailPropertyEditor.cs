@@ -6,7 +6,7 @@ using Warehouse.Presentation;
 /// <summary>
 /// Lets the user swap one detail row to an add-on unit item, for one column only.
 /// </summary>
-[Mono.Addins.Extension("/Warehouse/Presentation/WbpOperationBase/OperationDetailEditor")]
+[Mono.Addins.Extension("/Warehouse/TouchScreen/OperationDetailEditors")]
 internal sealed class OperationDetailPropertyEditor : IOperationDetailEditor
 {
 	public void EditProperty(long locationId, long partnerId, OperationDetail opDetail, string columnName, PriceGroup priceGroup)

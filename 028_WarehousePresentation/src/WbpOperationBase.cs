@@ -14,8 +14,6 @@ using Warehouse.Data;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
 
-[assembly: Mono.Addins.ExtensionPoint ("/Warehouse/Presentation/WbpOperationBase/OperationDetailEditor", ObjectType = typeof (IOperationDetailEditor))]
-
 namespace Warehouse.Presentation
 {
 	/// <summary>
@@ -192,9 +190,9 @@ namespace Warehouse.Presentation
 
 		List<IOperationDetailEditor> detailEditors;
 
-		/// <summary>The add-ins at /Warehouse/Presentation/WbpOperationBase/OperationDetailEditor, one of each for this page.</summary>
+		/// <summary>The add-ins at /Warehouse/TouchScreen/OperationDetailEditors, one of each for this page.</summary>
 		protected IEnumerable<IOperationDetailEditor> DetailEditors => detailEditors ?? (detailEditors = Mono.Addins.AddinManager.IsInitialized ?
-			PresentationDomain.GetAddins<IOperationDetailEditor> ("/Warehouse/Presentation/WbpOperationBase/OperationDetailEditor").ToList () : new List<IOperationDetailEditor> ());
+			PresentationDomain.GetAddins<IOperationDetailEditor> ("/Warehouse/TouchScreen/OperationDetailEditors").ToList () : new List<IOperationDetailEditor> ());
 
 		/// <summary>
 		/// A click on a line's cell asks each detail editor to edit the line for the cell's column

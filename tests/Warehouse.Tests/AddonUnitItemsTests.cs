@@ -20,7 +20,7 @@ namespace Warehouse.Tests
 	/// (Item.GetAllByParentId), made in the item editor's widget (AddonUnitItemsWidget at
 	/// /Warehouse/Presentation/EditNewItemAdditionalInfoWidget, its dialog EditNewMeasUnitItemDialog)
 	/// and taken on an operation's line (OperationDetailPropertyEditor at
-	/// /Warehouse/Presentation/WbpOperationBase/OperationDetailEditor).
+	/// /Warehouse/TouchScreen/OperationDetailEditors).
 	/// </summary>
 	[Collection ("ModulesDatabase")]
 	public class AddonUnitItemsTests
