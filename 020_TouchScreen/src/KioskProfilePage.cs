@@ -374,7 +374,7 @@ internal sealed partial class KioskProfilePage : EventBox
 
     languages.AddRange(BusinessDomain.GetAvailableLocales().OrderBy(l => l.Name).Select(l => new KeyValuePair<string, string>(l.Name, l.NativeName.ToFirstUpper())));
 
-    cboLanguage.Load(languages, "Name", "Value", kioskProfile.Language ?? string.Empty);
+    cboLanguage.Load(languages, "Key", "Value", kioskProfile.Language ?? string.Empty);
     ((ToggleButton)chkShowLanguageSelection).Active = kioskProfile.ShowLanguageSelection;
 
     // Runs once before the handler is attached so the languages button starts enabled or disabled
@@ -445,7 +445,7 @@ internal sealed partial class KioskProfilePage : EventBox
                               new KeyValuePair<int, string>(1800000, Translator.GetString("After 30 minutes"))
                             };
 
-    cboAutoCancelAfterInactivity.Load(comboSource2, "Name", "Value", kioskProfile.AutoCancelAfterInactivity);
+    cboAutoCancelAfterInactivity.Load(comboSource2, "Key", "Value", kioskProfile.AutoCancelAfterInactivity);
 
     btnCustomizeClientCardScreen.Clicked += delegate
       {

@@ -3165,9 +3165,9 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		else
 		{
 			double difference = measuredWeight - otherWeight;
-			// With no known item weight, any increase above 0.01 is accepted as this detail's
-			// weight. The per-unit value is then recorded.
-			if (difference > 0.01)
+			// With no known item weight, the profile either refuses the sale or accepts any increase
+			// above its minimal weight as this detail's weight. The per-unit value is then recorded.
+			if (settings.AcceptItemsWithoutWeight && difference > settings.MinimalAcceptedItemWeight)
 			{
 				detail.SetPropertyValue(StringDecoder.Decode(-56694580), new double?(item.IsAutoWeighing ? difference : (difference / detail.Quantity)));
 				if (!item.IsAutoWeighing)

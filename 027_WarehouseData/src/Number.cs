@@ -20,8 +20,8 @@ public static class Number
 
     public static bool IsEqualTo(this double value, double other) => IsZero(value - other);
 
-    /// <summary>True when the two differ by no more than the tolerance.</summary>
-    public static bool IsSimilarTo(double value, double other, double tolerance) => Math.Abs(value - other) <= tolerance + Epsilon;
+    /// <summary>True when the two differ by no more than the tolerance, in percent of the value (an item weight's tolerance).</summary>
+    public static bool IsSimilarTo(double value, double other, double tolerance) => Math.Abs(value - other) <= Math.Abs(value) * tolerance / 100 + Epsilon;
 
     /// <summary>True when the value has no fractional part.</summary>
     public static bool IsWhole(double value) => IsZero(value - Math.Round(value));

@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
+using Gtk;
+using Warehouse.Business;
+using Warehouse.Business.Devices;
+using Warehouse.Business.Entities;
+using Warehouse.Business.Operations;
+using Warehouse.Presentation.Dialogs;
+using Warehouse.Stubs;
+using Xunit;
+using Item = Warehouse.Business.Entities.Item;
+using static Warehouse.Tests.ChooseEditTests;
+
+namespace Warehouse.Tests
+{
+	/// <summary>
+	/// 020's kiosk weight validation: the scale and rules chosen in the kiosk profile's
+	/// WeightValidationDialog, and the order screen (RestaurantOrderLayout) weighing each line on that
+	/// scale (the serial scale stand-in) through the device manager. Where the screen accepts a weight
+	/// it keeps it under a hidden property name, so an accepted line stops there.
+	/// </summary>
+	[Collection ("ModulesDatabase")]
+	public class WeightValidationTests : UnlicensedTests
+	{
+		static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
+		static readonly Type configType = warehouse.GetType ("KioskConfiguration");
+		readonly List<object> screens = new List<object> ();
+
+		public WeightValidationTests ()
+		{
+			Application.Init ();
+			database = PresentationTests.ConnectNewDatabase ("weight-validation");
+			BusinessDomain.AppConfiguration.Addins [configType] = (IConfigurationAddin) Activator.CreateInstance (configType, true);
+			ItemProperty.Cache.ClearRequest (true);
+		}
+
+		public override void Dispose ()
+		{
+			foreach (object screen in screens)
+				if (screen.GetType ().GetField ("validationScale", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (screen) is IConnectableDevice scale)
+					BusinessDomain.DeviceManager.DisconnectDevice (scale);
+			BusinessDomain.DeviceManager.DisconnectDevices ();
+			BusinessDomain.AppConfiguration.Addins.Remove (configType);
+			base.Dispose ();
+		}
+
+		static void Set (object target, string property, object value) => target.GetType ().GetProperty (property).SetValue (target, value);
+
+		static object Profile (long? scaleId, bool acceptItemsWithoutWeight = true, double minimalWeight = 0.01)
+		{
+			object profile = Activator.CreateInstance (warehouse.GetType ("KioskSettings"), true);
+			Set (profile, "EnableWeightValidation", true);
+			Set (profile, "ValidationScaleId", scaleId);
+			Set (profile, "AcceptItemsWithoutWeight", acceptItemsWithoutWeight);
+			Set (profile, "MinimalAcceptedItemWeight", minimalWeight);
+			return profile;
+		}
+
+		static RestaurantOrderDetail Line (string name, double quantity, double? weight = null, int tolerance = 0)
+		{
+			Item item = new Item { Name = name, MUnit = "pcs" }.CommitChanges ();
+			if (weight.HasValue)
+				new ItemWeightProperty { ItemId = item.Id, Weight = weight.Value, Tolerance = tolerance }.CommitChanges ();
+			return new RestaurantOrderDetail { ItemId = item.Id, ItemName = name, MUnitName = "pcs", Quantity = quantity };
+		}
+
+		/// <summary>
+		/// The order screen stops in its constructor at its watermark's hidden text (TouchScreenMenuTests),
+		/// so it is made without it, with the fields its weight check uses, on the profile and an order of
+		/// the lines; it connects its validation scale as it does when shown.
+		/// </summary>
+		object OrderScreen (object profile, params RestaurantOrderDetail [] lines)
+		{
+			Type type = warehouse.GetType ("RestaurantOrderLayout");
+			object screen = FormatterServices.GetUninitializedObject (type);
+			GC.SuppressFinalize (screen);
+			object session = FormatterServices.GetUninitializedObject (warehouse.GetType ("OrderSession"));
+			var order = new RestaurantOrder ();
+			foreach (RestaurantOrderDetail line in lines)
+				order.Details.Add (line);
+			session.GetType ().GetMethod ("SetOrder").Invoke (session, new object [] { order });
+			foreach (var field in new (string, object) [] { ("settings", profile), ("session", session), ("scaleReady", new ManualResetEvent (false)), ("scaleLock", new object ()) })
+				type.GetField (field.Item1, BindingFlags.NonPublic | BindingFlags.Instance).SetValue (screen, field.Item2);
+			screens.Add (screen);
+			Call (screen, "ConnectValidationScale");
+			return screen;
+		}
+
+		static object Call (object target, string method, params object [] args)
+		{
+			try {
+				return target.GetType ().GetMethod (method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke (target, args);
+			} catch (TargetInvocationException error) {
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture (error.InnerException).Throw ();
+				throw;
+			}
+		}
+
+		static bool Check (object screen, RestaurantOrderDetail line) => (bool) Call (screen, "CheckDetailWeight", line);
+
+		/// <summary>An accepted weight is kept on the line under a hidden property name, where the check stops.</summary>
+		static void AssertAccepted (object screen, RestaurantOrderDetail line)
+		{
+			Exception stop = Assert.ThrowsAny<Exception> (() => Check (screen, line));
+			Assert.Contains ("StringDecoder.Decode", stop.StackTrace);
+			Assert.Contains ("CheckDetailWeight", stop.StackTrace);
+		}
+
+		static void ChooseScale (Dialog dialog, string name)
+		{
+			AnswerNext (chooser => {
+				Find<Entry> (chooser, "txtFilter").Text = name;
+				Find<Button> (chooser, "btnOK").Click ();
+			});
+			Find<Button> (dialog, "btnWeightValidationScale").Click ();
+		}
+
+		// the scale picked in the kiosk profile's weight validation settings is kept with the profile; the order screen weighs a line on it: 4 pieces of 0.25 kg are accepted at 1 kg and refused at 0.5 kg
+		[Fact]
+		public void TheScaleChosenInTheKioskProfileWeighsTheItemsSold ()
+		{
+			using (var scale = new FakeScale ()) {
+				Device device = DeviceManagerTests.AddDevice ("SerialScaleDriver4", DevicePurpose.ElectronicScale, scale.PortSetting);
+				long profileId;
+				using (var dialog = (DialogBase) Activator.CreateInstance (warehouse.GetType ("SettingsDialog2"), true)) {
+					Widget page = RegisteredDialogsTests.Descendants (dialog.DialogControl).OfType<Notebook> ().Single ().GetNthPage (0);
+					Find<CheckButton> (page, "chkEnableWeightValidation").Active = true;
+					AnswerNext (settings => {
+						ChooseScale (settings, device.Name);
+						Find<Button> (settings, "btnOK").Click ();
+					});
+					Find<Button> (page, "btnWeightValidationSettings").Click ();
+					// OK saves the profile, then stops at the hidden name of the setting that makes it the current one
+					Exception stop = Assert.ThrowsAny<Exception> (() => Call (dialog, "btnOK_Click", null, EventArgs.Empty));
+					Assert.Contains ("KioskConfiguration.set_LayoutProfileId", stop.StackTrace);
+					object saved = Call (page, "GetProfile");
+					profileId = (long) saved.GetType ().GetProperty ("Id").GetValue (saved);
+				}
+				object profile = warehouse.GetType ("KioskSettings").GetMethod ("FindById").Invoke (null, new object [] { profileId });
+				Assert.Equal (device.Id, profile.GetType ().GetProperty ("ValidationScaleId").GetValue (profile));
+
+				RestaurantOrderDetail cake = Line ("Cake", 4, 0.25, 5);
+				object screen = OrderScreen (profile, cake);
+				scale.Weight = 0.5;
+				Assert.False (Check (screen, cake));
+				scale.Weight = 1;
+				AssertAccepted (screen, cake);
+				Assert.Equal (2, scale.Polls);
+			}
+		}
+	}
+}
