@@ -110,12 +110,14 @@ namespace Warehouse.Tests
 			Assert.Contains ("CheckDetailWeight", stop.StackTrace);
 		}
 
-		static void ChooseScale (Dialog dialog, string name)
+		static void ChooseScale (Dialog dialog, string name, Action<Dialog> thenAnswer = null)
 		{
 			AnswerNext (chooser => {
 				Find<Entry> (chooser, "txtFilter").Text = name;
 				Find<Button> (chooser, "btnOK").Click ();
 			});
+			if (thenAnswer != null)
+				AnswerNext (thenAnswer);
 			Find<Button> (dialog, "btnWeightValidationScale").Click ();
 		}
 
@@ -151,6 +153,85 @@ namespace Warehouse.Tests
 				AssertAccepted (screen, cake);
 				Assert.Equal (2, scale.Polls);
 			}
+		}
+
+		// the chooser takes only an enabled electronic scale that weighs no items: a disabled scale, one that weighs the items sold and a printer are each refused with a message, and the scale chosen before is dropped
+		[Fact]
+		public void OnlyAnEnabledScaleThatWeighsNoItemsIsTakenForValidation ()
+		{
+			Device scale = DeviceManagerTests.AddDevice ("SerialScaleDriver4", DevicePurpose.ElectronicScale, "/dev/ttyS1");
+			foreach (var (name, driver, change) in new (string, string, Action<Device>) [] {
+				("Off", "SerialScaleDriver4", d => d.Enabled = false), ("Weighing", "SerialScaleDriver4", d => d.MeasureWeight = true), ("Printer", "NarrowPaperDriver", d => { }) }) {
+				Device device = DeviceManagerTests.AddDevice (driver, DevicePurpose.ElectronicScale, "/dev/ttyS1");
+				device.Name = name;
+				change (device);
+				device.CommitChanges ();
+			}
+			object profile = Profile (scale.Id);
+			var shown = new List<string> ();
+			EventHandler record = (sender, args) => shown.Add (sender.GetType ().Name);
+			DialogBase.DialogShown += record;
+			try {
+				using (var dialog = (DialogBase) Activator.CreateInstance (warehouse.GetType ("WeightValidationDialog"), profile)) {
+					foreach (string name in new [] { "Off", "Weighing", "Printer" }) {
+						ChooseScale (dialog.DialogControl, name, message => message.Respond (ResponseType.Ok));
+					}
+					Find<Button> (dialog.DialogControl, "btnOK").Click ();
+				}
+			} finally {
+				DialogBase.DialogShown -= record;
+			}
+			Assert.Equal (Enumerable.Repeat (new [] { nameof (ChooseEditDevice), nameof (MessageError) }, 3).SelectMany (pair => pair), shown);
+			Assert.Null (profile.GetType ().GetProperty ("ValidationScaleId").GetValue (profile));
+		}
+
+		// a line of an item of known weight is accepted within the item's tolerance, in percent of the weight expected: 5% of 4 x 0.25 kg takes 1.04 kg and refuses 1.2 kg
+		[Fact]
+		public void AKnownWeightIsAcceptedWithinTheItemsToleranceInPercent ()
+		{
+			using (var scale = new FakeScale ()) {
+				Device device = DeviceManagerTests.AddDevice ("SerialScaleDriver4", DevicePurpose.ElectronicScale, scale.PortSetting);
+				RestaurantOrderDetail cake = Line ("Cake", 4, 0.25, 5);
+				object screen = OrderScreen (Profile (device.Id), cake);
+				scale.Weight = 1.2;
+				Assert.False (Check (screen, cake));
+				scale.Weight = 1.04;
+				AssertAccepted (screen, cake);
+			}
+		}
+
+		// an item of no known weight is refused when the profile does not allow its sale, else accepted only above the profile's minimal weight
+		[Fact]
+		public void AnItemOfNoKnownWeightFollowsTheProfilesChoice ()
+		{
+			using (var scale = new FakeScale { Weight = 0.3 }) {
+				Device device = DeviceManagerTests.AddDevice ("SerialScaleDriver4", DevicePurpose.ElectronicScale, scale.PortSetting);
+				RestaurantOrderDetail bread = Line ("Bread", 1);
+				object profile = Profile (device.Id, acceptItemsWithoutWeight: false);
+				object screen = OrderScreen (profile, bread);
+				Assert.False (Check (screen, bread));
+
+				Set (profile, "AcceptItemsWithoutWeight", true);
+				Set (profile, "MinimalAcceptedItemWeight", 0.5);
+				Assert.False (Check (screen, bread));
+				scale.Weight = 0.8;
+				AssertAccepted (screen, bread);
+			}
+		}
+
+		// the whole order (checked when the screen is shown) passes only with nothing else on the scale; with no validation scale every check passes
+		[Fact]
+		public void TheOrderPassesOnlyWithNothingElseOnTheScale ()
+		{
+			using (var scale = new FakeScale ()) {
+				Device device = DeviceManagerTests.AddDevice ("SerialScaleDriver4", DevicePurpose.ElectronicScale, scale.PortSetting);
+				object screen = OrderScreen (Profile (device.Id));
+				Assert.True ((bool) Call (screen, "CheckTotalWeight"));
+				scale.Weight = 0.2;
+				Assert.False ((bool) Call (screen, "CheckTotalWeight"));
+			}
+			RestaurantOrderDetail cake = Line ("Cake", 1, 0.25, 5);
+			Assert.True (Check (OrderScreen (Profile (null), cake), cake));
 		}
 	}
 }
