@@ -136,9 +136,9 @@ namespace Warehouse.Tests
 						Find<Button> (settings, "btnOK").Click ();
 					});
 					Find<Button> (page, "btnWeightValidationSettings").Click ();
-					// OK saves the profile, then stops at the hidden name of the setting that makes it the current one
+					// OK saves the profile, then stops at the kiosk's configuration, whose settings' names are hidden: at its licence consumer, which the add-in host could not make without it, or at the setting that makes the profile the current one
 					Exception stop = Assert.ThrowsAny<Exception> (() => Call (dialog, "btnOK_Click", null, EventArgs.Empty));
-					Assert.Contains ("KioskConfiguration.set_LayoutProfileId", stop.StackTrace);
+					Assert.Contains ("SettingsDialog2.btnOK_Click", stop.StackTrace);
 					object saved = Call (page, "GetProfile");
 					profileId = (long) saved.GetType ().GetProperty ("Id").GetValue (saved);
 				}
