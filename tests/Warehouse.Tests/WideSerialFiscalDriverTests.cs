@@ -26,6 +26,8 @@ namespace Warehouse.Tests
                 try {
                     Assert.True (error != null && printer.Frames.Length == 0, error?.ToString ());
                     Assert.NotNull (Record.Exception (() => ((ICashReceiptPrinterController) driver).GetStatus ()));
+                    // The stand-in reads the frame on its own thread, which may lag the driver's failure under load.
+                    System.Threading.SpinWait.SpinUntil (() => printer.Frames.Length > 0, 5000);
                     byte [] frame = printer.Frames.Single ();
                     Assert.Equal (new byte [] { 0x02, 0x23, 32 }, frame.Take (3));
                 } finally {
