@@ -8,6 +8,7 @@ using Gtk;
 using Item = Warehouse.Business.Entities.Item;
 using Warehouse.Business.Entities;
 using Warehouse.Business;
+using Warehouse.Business.Suggestion;
 using Warehouse.Component.ListView;
 using Warehouse.Component;
 using Warehouse.Data;
@@ -54,6 +55,33 @@ namespace Warehouse.Presentation
 
 		/// <summary>The item goes on the row of the page's second grid; a page with no second grid takes none.</summary>
 		public virtual bool SecondItemColumnEvaluate (int row, Item item, bool returnItem) => false;
+
+		/// <summary>
+		/// The item the suggestion providers (/Warehouse/Business/Suggestion/FindMissingEntity) offer for a text no
+		/// item has, as chosen from their visible entries; with no entry the page's warning that there is no such item.
+		/// A new item handed on is saved; null when none is offered or chosen, or the chosen entry skips itself or hands on no item.
+		/// </summary>
+		protected Item GetSuggestedItem (string text, OperationDetail detail)
+		{
+			SuggestionEntity [] entries = BusinessDomain.SuggestionProviders.Where (p => p.CheckAvailableFor (text, detail, SuggestionEntityType.Item))
+				.SelectMany (p => p.GetSuggestions (text, Operation, detail, Operation.OperationType, Operation.GetPriceGroup ())).Where (e => e.Visible).ToArray ();
+			string message = string.Format (Translator.GetString ("There is no item \"{0}\"!"), text);
+			if (entries.Length == 0) {
+				MessageError.ShowDialog (message, ErrorSeverity.Warning);
+				return null;
+			}
+			using (var dialog = new MessageComboBox (PageTitle, null, message)) {
+				dialog.ComboBox.Load (entries.Select ((e, i) => new KeyValuePair<int, string> (i, string.IsNullOrEmpty (e.LongValue) ? e.Title : e.Title + ": " + e.LongValue)), "Key", "Value", 0);
+				if (dialog.Run () != ResponseType.Ok)
+					return null;
+				SuggestionEntity entry = entries [dialog.ComboBox.GetSelectedValue<int> ()];
+				if (entry.BeforeSuggested?.Invoke (entry) == true)
+					return null;
+				// a new item (one the provider brought from elsewhere) is saved to go on a line
+				Item item = entry.OnSuggestedArgs?.Entity as Item;
+				return item?.Id < 0 ? item.CommitChanges () : item;
+			}
+		}
 
 		/// <summary>Called by an add-in after it changed which of the operation's properties the page shows.</summary>
 		public virtual void OnAddonPropertiesChanged ()
@@ -775,11 +803,9 @@ namespace Warehouse.Presentation
 			text = text?.Trim () ?? string.Empty;
 			if (text.Length == 0 || row < 0 || row >= operation.Details.Count)
 				return false;
-			Item item = Item.GetByCode (text) ?? Item.GetByBarCode (text) ?? Item.GetByName (text);
-			if (item == null) {
-				MessageError.ShowDialog (string.Format (Translator.GetString ("There is no item \"{0}\"!"), text), ErrorSeverity.Warning);
+			Item item = Item.GetByCode (text) ?? Item.GetByBarCode (text) ?? Item.GetByName (text) ?? GetSuggestedItem (text, operation.Details [row]);
+			if (item == null)
 				return false;
-			}
 			bool evaluated = ItemColumnEvaluate (row, item, true);
 			// A page whose own evaluation adds no line gets the new last line here.
 			if (evaluated && row == operation.Details.Count - 1)

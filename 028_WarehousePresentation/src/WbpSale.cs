@@ -148,11 +148,9 @@ namespace Warehouse.Presentation
 				btnAddItem_Clicked (sender, e);
 				return;
 			}
-			Item item = Item.GetByCode (text) ?? Item.GetByBarCode (text) ?? Item.GetByName (text);
-			if (item == null) {
-				MessageError.ShowDialog (string.Format (Translator.GetString ("There is no item \"{0}\"!"), text), ErrorSeverity.Warning);
+			Item item = Item.GetByCode (text) ?? Item.GetByBarCode (text) ?? Item.GetByName (text) ?? GetSuggestedItem (text, null);
+			if (item == null)
 				return;
-			}
 			AddItem (item);
 			txtItem.Text = string.Empty;
 		}
