@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
@@ -8,10 +7,10 @@ using Warehouse.Business.Operations;
 using Warehouse.Business.Suggestion;
 using Warehouse.Data;
 using Warehouse.Presentation;
-using Warehouse.Presentation.Dialogs;
 using Xunit;
 using Item = Warehouse.Business.Entities.Item;
 using static Warehouse.Tests.ChooseEditTests;
+using static Warehouse.Tests.RegisteredDialogsTests;
 
 namespace Warehouse.Tests
 {
@@ -53,7 +52,7 @@ namespace Warehouse.Tests
 			string [] offered = null;
 			void Choose (Dialog dialog, int entry)
 			{
-				ComboBox choice = dialog.VBox.AllChildren.OfType<Widget> ().SelectMany (Descendants).OfType<ComboBox> ().Single ();
+				ComboBox choice = Descendants (dialog).OfType<ComboBox> ().Single ();
 				offered = ((ListStore) choice.Model).Cast<object []> ().Select (row => (string) row [0]).ToArray ();
 				choice.Active = entry;
 				dialog.Respond (ResponseType.Ok);
@@ -61,7 +60,7 @@ namespace Warehouse.Tests
 
 			// none available: the page says there is no such item
 			string [] warning = null;
-			AnswerNext (dialog => { warning = dialog.VBox.AllChildren.OfType<Widget> ().SelectMany (Descendants).OfType<Label> ().Select (l => l.Text).ToArray (); dialog.Respond (ResponseType.Ok); });
+			AnswerNext (dialog => { warning = Descendants (dialog).OfType<Label> ().Select (l => l.Text).ToArray (); dialog.Respond (ResponseType.Ok); });
 			item.Text = "400638133393";
 			item.Activate ();
 			Assert.Contains ("There is no item \"400638133393\"!", warning);
@@ -84,8 +83,5 @@ namespace Warehouse.Tests
 			Assert.Equal (("Shelf", 4d), (Item.GetById (Assert.Single (details).ItemId).Name, details [0].PriceOut));
 			Assert.Equal (string.Empty, item.Text);
 		}
-
-		static System.Collections.Generic.IEnumerable<Widget> Descendants (Widget widget) =>
-			new [] { widget }.Concat (widget is Container container ? container.AllChildren.OfType<Widget> ().SelectMany (Descendants) : Enumerable.Empty<Widget> ());
 	}
 }
