@@ -188,6 +188,25 @@ namespace Warehouse.Presentation
 		protected IEnumerable<IOperationPageColumnInitializer> ColumnInitializers => columnInitializers ?? (columnInitializers = Mono.Addins.AddinManager.IsInitialized ?
 			PresentationDomain.GetAddins<IOperationPageColumnInitializer> ("/Warehouse/Presentation/WbpOperationBase/InitializeColumn").ToList () : new List<IOperationPageColumnInitializer> ());
 
+		List<IOperationDetailEditor> detailEditors;
+
+		/// <summary>The add-ins at /Warehouse/TouchScreen/OperationDetailEditors, one of each for this page.</summary>
+		protected IEnumerable<IOperationDetailEditor> DetailEditors => detailEditors ?? (detailEditors = Mono.Addins.AddinManager.IsInitialized ?
+			PresentationDomain.GetAddins<IOperationDetailEditor> ("/Warehouse/TouchScreen/OperationDetailEditors").ToList () : new List<IOperationDetailEditor> ());
+
+		/// <summary>
+		/// A click on a line's cell asks each detail editor to edit the line for the cell's column
+		/// (such as taking the item in another measuring unit); one that fails is logged.
+		/// </summary>
+		void EditDetailProperty (int row, int column)
+		{
+			if (isReadOnly || operation == null || row < 0 || row >= operation.Details.Count || column < 0 || column >= grid.ColumnController.Count)
+				return;
+			foreach (IOperationDetailEditor editor in DetailEditors)
+				PresentationDomain.RunAddin (() => editor.EditProperty (operation.LocationId, operation.PartnerId, operation.Details [row], grid.ColumnController [column].Name, GetOperationPriceGroup ()));
+			SetOperationTotal ();
+		}
+
 		/// <summary>Holds the Save button.</summary>
 		protected readonly Alignment algSave = new Alignment (0, 0, 1, 1);
 		readonly Widget [] headerRows = new Widget [8];
@@ -214,7 +233,10 @@ namespace Warehouse.Presentation
 			};
 			txtNote.Changed += (sender, e) => { if (operation != null) operation.Note = txtNote.Text; };
 
-			grid.CellButtonPressEvent += (sender, args) => EditGridCell (args.Cell.Row, args.Cell.Column);
+			grid.CellButtonPressEvent += (sender, args) => {
+				EditDetailProperty (args.Cell.Row, args.Cell.Column);
+				EditGridCell (args.Cell.Row, args.Cell.Column);
+			};
 			grid.CellStyleProvider = (sender, args) => GridCellStyleProvider (sender, args);
 			GridNavigator = new GridNavigator (grid, EditGridField, rowCreator: () => { operation.AddNewDetail (); return true; });
 			var hboFooter = new HBox (false, 6);

@@ -189,6 +189,99 @@ namespace Warehouse.Tests
 			}
 		}
 
+		// the database and group manager loads its layout, then asks the Hub's session whether this database is a replica, which stops at its hidden name
+		[Fact]
+		public void TheDatabaseManagerStopsAtTheHubSessionsHiddenName ()
+		{
+			SyncSettings ();
+			var failed = Assert.IsType<TypeInitializationException> (Assert.Throws<TargetInvocationException> (() => Activator.CreateInstance (warehouse.GetType ("ManageDatabasesDialog"), new object [] { false })).InnerException);
+			Assert.Equal ("ClientSessionHelper", failed.TypeName);
+			Assert.Contains ("at ManageDatabasesDialog.UpdateControlsState", failed.StackTrace);
+		}
+
+		// the manager's groups panel without a group asks to create or connect one and shows the licensing tab; a group's replicas tab stops at its hidden string
+		[Fact]
+		public void TheGroupsPanelShowsTheLicensingTabAndAGroupsReplicasStopAtTheirHiddenString ()
+		{
+			SyncSettings ();
+			Type panelType = warehouse.GetType ("SyncGroupsPanel");
+			var panel = (Container) Activator.CreateInstance (panelType, new Warehouse.Sync.Common.UserProfileDescription (), null, false);
+			var texts = RegisteredDialogsTests.Descendants (panel).OfType<Label> ().Select (l => l.Text).ToList ();
+			Assert.Contains ("Use the buttons below to create or connect to a group:", texts);
+			Assert.Contains ("Registered user:", texts);
+			Assert.Contains ("Start trial", texts);
+			// "I have a license" asks for the licence key and its start date; the key sent stops at the Manage service's hidden address
+			ChooseEditTests.AnswerNext (dialog => {
+				ChooseEditTests.Find<Entry> (dialog, "txtCode").Text = "abcd-efgh-ijkl";
+				ChooseEditTests.Find<Button> (dialog, "btnOK").Click ();
+			});
+			Exception sent = null;
+			GLib.UnhandledExceptionHandler caught = args => { sent = ((Exception) args.ExceptionObject).InnerException; args.ExitApplication = false; };
+			GLib.ExceptionManager.UnhandledException += caught;
+			RegisteredDialogsTests.Descendants (panel).OfType<Button> ().Single (b => b.Name == "btnAddLicense").Click ();
+			GLib.ExceptionManager.UnhandledException -= caught;
+			Assert.Contains ("at ManageServiceClient.GetEndpointAddress", sent.StackTrace);
+			panel.Destroy ();
+
+			var group = new Warehouse.Sync.Common.GroupDescription { Id = Guid.NewGuid (), Name = "Shop", Replicas = new Warehouse.Sync.Common.ReplicaDescription [0],
+				Locations = new Warehouse.Sync.Common.LocationDescription [0], Accesses = new Warehouse.Sync.Common.AccessDescription [0], Services = new Warehouse.Sync.Common.ServiceDescription [0] };
+			var failed = Assert.Throws<TargetInvocationException> (() => Activator.CreateInstance (panelType, new Warehouse.Sync.Common.UserProfileDescription { Groups = new [] { group } }, null, false));
+			Assert.Contains ("at ReplicaGroupPanel.Populate", failed.InnerException.StackTrace);
+			Assert.Contains ("ResourceStrings", failed.InnerException.StackTrace);
+		}
+
+		// the cloud login offers the last e-mail used; its Continue stops at the Manage service's hidden address
+		[Fact]
+		public void TheCloudLoginOffersTheLastEmailAndItsContinueStopsAtTheServicesHiddenAddress ()
+		{
+			SyncSettings (("ICLastEmail", "owner@shop.test"));
+			using (var login = (Warehouse.Presentation.Dialogs.DialogBase) Activator.CreateInstance (warehouse.GetType ("SyncUserLoginDialog"))) {
+				var widgets = RegisteredDialogsTests.Descendants (login.DialogControl).ToList ();
+				Assert.Equal ("owner@shop.test", widgets.OfType<Entry> ().Single (e => e.Name == "txtEmail").Text);
+				Exception failed = null;
+				GLib.UnhandledExceptionHandler caught = args => { failed = ((Exception) args.ExceptionObject).InnerException; args.ExitApplication = false; };
+				GLib.ExceptionManager.UnhandledException += caught;
+				widgets.OfType<Button> ().Single (b => b.Name == "btnOK").Click ();
+				GLib.ExceptionManager.UnhandledException -= caught;
+				Assert.Contains ("at ManageServiceClient.GetEndpointAddress", failed.StackTrace);
+			}
+		}
+
+		// creating a sync group offers the company's name for the group and the database's name; OK stops at the Manage service's hidden address
+		[Fact]
+		public void TheGroupCreationOffersTheCompanyAndDatabaseNamesAndItsOkStopsAtTheServicesHiddenAddress ()
+		{
+			SyncSettings ();
+			string database = PresentationTests.ConnectNewDatabase ("sync-group");
+			BusinessDomain.AppConfiguration.DbDatabase = "shop";
+			Warehouse.Business.Entities.CompanyRecord company = Warehouse.Business.Entities.CompanyRecord.Default;
+			company.Name = "Trade Ltd";
+			company.CommitChanges ();
+			using (var create = (Warehouse.Presentation.Dialogs.DialogBase) Activator.CreateInstance (warehouse.GetType ("SyncGroupCreateDialog"), new object [] { false })) {
+				var widgets = RegisteredDialogsTests.Descendants (create.DialogControl).ToList ();
+				Assert.Equal (("shop", "Trade Ltd"), (widgets.OfType<Entry> ().Single (e => e.Name == "txtDatabase").Text, widgets.OfType<Entry> ().Single (e => e.Name == "txtGroup").Text));
+				Assert.False (widgets.Single (w => w.Name == "algJoinCreate").Visible);
+				Exception failed = null;
+				GLib.UnhandledExceptionHandler caught = args => { failed = ((Exception) args.ExceptionObject).InnerException; args.ExitApplication = false; };
+				GLib.ExceptionManager.UnhandledException += caught;
+				widgets.OfType<Button> ().Single (b => b.Name == "btnAdd").Click ();
+				GLib.ExceptionManager.UnhandledException -= caught;
+				Assert.Contains ("at ManageServiceClient.GetEndpointAddress", failed.StackTrace);
+			}
+			File.Delete (database);
+		}
+
+		// the Hub's data synchronization shortcut enters the accelerator map at the start with Ctrl+Shift+I
+		[Fact]
+		public void TheHubsShortcutEntersTheAcceleratorMap ()
+		{
+			SyncSettings ();
+			KeyShortcuts.LoadCustomShortcuts ();
+			(uint key, Gdk.ModifierType modifier) found = default;
+			AccelMap.ForeachUnfiltered (IntPtr.Zero, (data, path, key, mods, changed) => { if (path == "<Warehouse>/server_data_synchronization") found = (key, mods); });
+			Assert.Equal (((uint) Gdk.Key.I, KeyShortcuts.ControlModifier | Gdk.ModifierType.ShiftMask), found);
+		}
+
 		[Fact]
 		public void TheSetupAssistantsHubIntroductionStopsAtItsHiddenTitle ()
 		{

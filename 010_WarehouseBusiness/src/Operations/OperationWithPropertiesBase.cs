@@ -22,11 +22,63 @@ namespace Warehouse.Business.Operations
 		public new OperationState State => id < 0 ? OperationState.New : id == 0 ? OperationState.Pending : OperationState.Active;
 
 		/// <summary>
-		/// Records the changes made to the operation since it was read. The change history is kept
-		/// by the kinds that override this; the base records none.
+		/// Records the operation as it stands in its change log (operationchanges, read back by the
+		/// change history) as an edit, or a cancellation: its header, values, lines (those not saved
+		/// yet only with <paramref name="logNewDetailChanges"/>), payments and invoices. Before its
+		/// first record the operation as it was stored is recorded as its creation. An operation with
+		/// no number yet has nothing to be recorded under.
 		/// </summary>
 		public virtual void LogChanges (bool cancellingOperation = false, bool logNewDetailChanges = true)
 		{
+			if (id <= 0)
+				return;
+
+			DataProvider provider = BusinessDomain.DataAccessProvider;
+			var number = new DbParam ("id", id);
+			var storedType = new DbParam ("operType", operationType);
+			var user = new DbParam ("user", BusinessDomain.LoggedUser?.Id ?? loggedUserId);
+			if (provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM operationchanges WHERE Kind = 0 AND OperType % 1000 = @operType AND Acct = @id", storedType, number) == 0) {
+				DateTime created = provider.ExecuteScalar<DateTime?> ("SELECT MIN(UserRealTime) FROM operations WHERE OperType = @operType AND Acct = @id", storedType, number) ??
+					(TimeStamp != DateTime.MinValue ? TimeStamp : BusinessDomain.Now);
+				var createdAt = new DbParam ("time", new DateTime (created.Ticks - created.Ticks % TimeSpan.TicksPerSecond));
+				var creation = new DbParam ("type", operationType);
+				long storedLocation = provider.ExecuteScalar<long?> ("SELECT MIN(ObjectID) FROM operations WHERE OperType = @operType AND Acct = @id", storedType, number) ?? locationId;
+				LogCopy (provider, creation, number, storedType, user, createdAt, storedLocation, OperationProperty.GetAll (operationType, id), null);
+			}
+			var type = new DbParam ("type", (int) operationType + (cancellingOperation ? 2000 : 1000));
+			LogCopy (provider, type, number, storedType, user, new DbParam ("time", BusinessDomain.Now), locationId, Properties,
+				details.Where (d => logNewDetailChanges || d.Id >= 0));
+		}
+
+		/// <summary>One record of the change log: the header at the location, the values and lines given (the stored lines without), the stored payments and invoices.</summary>
+		private static void LogCopy (DataProvider provider, DbParam type, DbParam number, DbParam storedType, DbParam user, DbParam time, long location,
+			IEnumerable<OperationProperty> properties, IEnumerable<T> lines)
+		{
+			provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, ObjectID, UserID, CreatedAt, UserRealTime)
+VALUES (0, @type, @id, @location, @user, @time, @time)", type, number, new DbParam ("location", location), user, time);
+			foreach (OperationProperty property in properties)
+				provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, DetailID, PropertyKey, IntValue, StringValue, DateValue, UserID, CreatedAt, UserRealTime)
+VALUES (1, @type, @id, @id, @key, @int, @string, @date, @user, @time, @time)", type, number,
+					new DbParam ("key", property.Key), new DbParam ("int", property.IntValue), new DbParam ("string", property.StringValue),
+					new DbParam ("date", property.DateValue), user, time);
+			if (lines == null)
+				provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, DetailID, GoodID, Qtty, PriceIn, PriceOut, Discount, UserID, CreatedAt, UserRealTime)
+SELECT 2, @type, @id, ID, GoodID, Qtty, PriceIn, PriceOut, Discount, @user, @time, @time FROM operations WHERE OperType = @operType AND Acct = @id",
+					type, number, storedType, user, time);
+			else
+				foreach (T detail in lines)
+					provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, DetailID, GoodID, Qtty, PriceIn, PriceOut, Discount, UserID, CreatedAt, UserRealTime)
+VALUES (2, @type, @id, @detail, @item, @quantity, @priceIn, @priceOut, @discount, @user, @time, @time)", type, number,
+						new DbParam ("detail", detail.Id), new DbParam ("item", detail.ItemId), new DbParam ("quantity", detail.Quantity),
+						new DbParam ("priceIn", detail.PriceIn), new DbParam ("priceOut", detail.PriceOut), new DbParam ("discount", detail.Discount), user, time);
+			provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, DetailID, Qtty, Mode, TypeID, UserID, CreatedAt, UserRealTime)
+SELECT 3, @type, @id, ID, Qtty, Mode, Type, @user, UserRealTime, @time FROM payments WHERE OperType = @operType AND Acct = @id",
+				type, number, storedType, user, time);
+			provider.ExecuteNonQuery (@"INSERT INTO operationchanges (Kind, OperType, Acct, DetailID, StringValue, Mode, TypeID, DateValue,
+  Recipient, RecipientEGN, Provider, Reason, Description, Location, UserID, CreatedAt, UserRealTime)
+SELECT 4, @type, @id, ID, InvoiceNumber, DocumentType, PaymentMethodID, TaxDate,
+  Recipient, RecipientEGN, Provider, Reason, Description, Location, @user, @time, @time FROM invoices WHERE OperationType = @operType AND OperationID = @id",
+				type, number, storedType, user, time);
 		}
 
 		/// <summary>Reads the values kept beside the operation, keeping those given here under keys not stored yet.</summary>

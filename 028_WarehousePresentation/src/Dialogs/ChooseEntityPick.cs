@@ -38,8 +38,11 @@ namespace Warehouse.Presentation.Dialogs
 
 		protected override void InitializeForm ()
 		{
+			if (HasEditor)
+				newAllowed = editAllowed = true;
 			base.InitializeForm ();
-			btnNew.Visible = btnEdit.Visible = btnDelete.Visible = btnGroups.Visible = btnImport.Visible = btnExport.Visible = false;
+			btnDelete.Visible = btnGroups.Visible = btnImport.Visible = btnExport.Visible = false;
+			btnNew.Visible = btnEdit.Visible = HasEditor;
 			dlgChooseEdit.SetDefaultSize (500, 400);
 			InitializeFormStrings ();
 			InitializeGrid ();
@@ -70,11 +73,35 @@ namespace Warehouse.Presentation.Dialogs
 
 		protected override void btnNew_Clicked (object o, EventArgs args)
 		{
+			Edit (default (T));
 		}
 
 		protected override void btnEdit_Clicked (object o, EventArgs args)
 		{
+			if (grid.FocusedRow >= 0)
+				Edit (entities [grid.FocusedRow]);
 		}
+
+		/// <summary>
+		/// Makes (entity null) or edits a record in the list's own editor, which stores it: the
+		/// record's id once the editor answered OK, else null. A list with no editor has none.
+		/// </summary>
+		protected virtual long? EditEntity (T entity)
+		{
+			return null;
+		}
+
+		void Edit (T entity)
+		{
+			long? id = EditEntity (entity);
+			if (id == null)
+				return;
+			selectedId = id;
+			OnEntitiesChanged ();
+		}
+
+		/// <summary>Whether the list makes and edits its records in an editor of its own (EditEntity), offering New and Edit.</summary>
+		protected virtual bool HasEditor => false;
 
 		protected override bool DeleteEntity (T entity, Dictionary<DeletePermission, bool> answers)
 		{
@@ -101,6 +128,14 @@ namespace Warehouse.Presentation.Dialogs
 		}
 
 		protected override IEnumerable<Business.Entities.Location> GetAll () => Business.Entities.Location.GetAll ();
+
+		protected override bool HasEditor => true;
+
+		protected override long? EditEntity (Business.Entities.Location location)
+		{
+			using (var dlg = new EditNewLocation (location))
+				return dlg.Run () == Gtk.ResponseType.Ok ? dlg.Entity.Id : (long?) null;
+		}
 	}
 
 	/// <summary>The locations to pick from, the one given selected when the list opens.</summary>
@@ -267,6 +302,14 @@ namespace Warehouse.Presentation.Dialogs
 		}
 
 		protected override IEnumerable<Business.Entities.User> GetAll () => Business.Entities.User.GetAll ();
+
+		protected override bool HasEditor => true;
+
+		protected override long? EditEntity (Business.Entities.User user)
+		{
+			using (var dlg = new EditNewUser (user))
+				return dlg.Run () == Gtk.ResponseType.Ok ? dlg.Entity.Id : (long?) null;
+		}
 	}
 
 	/// <summary>The payment types to pick from, the one given selected when the list opens.</summary>
