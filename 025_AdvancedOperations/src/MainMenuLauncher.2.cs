@@ -281,7 +281,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 
     private void ProcessOperations(object o, EventArgs e)
     {
-#if TransformationSourceDialog
         IList<object> selectedSales;
         using (var frm = new TransformationSourceDialog())
         {
@@ -336,7 +335,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         {
             dlg.Run();
         }
-#endif
     }
 
     private void OpenWriteOffs(object sender, EventArgs e)

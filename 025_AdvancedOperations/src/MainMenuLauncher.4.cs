@@ -535,9 +535,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 
 	void OpenPageTen (object o, EventArgs args)
 	{
-#if PurchasePlannerPage
 		mainForm.AddNewPage(new PurchasePlannerPage(), false);
-#endif
 	}
 
 	void ShowDialogAndRefresh (object o, EventArgs args)
@@ -573,9 +571,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 
 	void OpenPageFourteen (object o, EventArgs args)
 	{
-#if PageFourteen
 		mainForm.AddNewPage(new PageFourteen(), false);
-#endif
 	}
 
 	#endregion Pages

@@ -540,11 +540,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             }
         }).SetSearchProvider(new WasteSearchProvider());
         this.mainForm.MainMenu.InsertAfter(StringResolver.ResolveString(-1291005763), menuItemBase24, true);
-        MenuItemBase menuItemBase25 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005795), DelegateCache.Instance.GetText83).SetLocalImage(StringResolver.ResolveString(-1290976244)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintWriteOffReceipts))
-#if WriteOffSearchProvider2
-            .SetSearchProvider(new WriteOffSearchProvider2())
-#endif
-            ;
+        MenuItemBase menuItemBase25 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005795), DelegateCache.Instance.GetText83).SetLocalImage(StringResolver.ResolveString(-1290976244)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintWriteOffReceipts)).SetSearchProvider(new WriteOffSearchProvider2());
         this.mainForm.MainMenu.InsertAfter(menuItemBase24.Name, menuItemBase25, true);
         MenuItemBase menuItemBase26 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005699), () => Translator.GetString(StringResolver.ResolveString(-1291009340))).SetImage(StringResolver.ResolveString(-1290948276)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
         {
@@ -1006,10 +1002,8 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 new ReportEntryNode(menuItemBase62.Name, typeof(ReportSalesOrders), new ReportEntryNode[0]),
                 new ReportEntryNode(menuItemBase63.Name, typeof(ReportPurchaseOrders), new ReportEntryNode[0]),
                 new ReportEntryNode(menuItemBase64.Name, typeof(ReportWarrantyCards), new ReportEntryNode[0]),
-#if ReportPromotions
                 new ReportEntryNode(menuItemBase65.Name, typeof(ReportPromotions), new ReportEntryNode[0]),
                 new ReportEntryNode(menuItemBase66.Name, typeof(ReportPriceChanges), new ReportEntryNode[0])
-#endif
             })
         });
         MenuItemBase menuItemBase68 = null;

@@ -76,16 +76,17 @@ namespace Warehouse.Tests
 			Assert.Equal (items, main.MainMenu.Count);
 		});
 
-		// New: the waste, proforma invoice and purchase order entries open their empty pages (unlicensed, the last two after their licence notices)
+		// New: the waste, open working days, proforma invoice and purchase order entries open their empty pages (unlicensed, the last two after their licence notices)
 		[Fact]
 		public void TheNewEntriesOpenTheirEmptyPages () => InMainWindow ((main, run) => {
 			var notices = new System.Collections.Generic.List<string> ();
 			run ("OpenPageOne");
+			run ("OpenPageFourteen");
 			ChooseEditTests.AnswerNext (dialog => { notices.Add (OperationPageTests.Text (dialog)); dialog.Respond (ResponseType.Cancel); });
 			run ("OpenPageSix");
 			ChooseEditTests.AnswerNext (dialog => { notices.Add (OperationPageTests.Text (dialog)); dialog.Respond (ResponseType.Cancel); });
 			run ("OpenNewPurchase");
-			Assert.Equal (new [] { "OperationEditPage", "PageSix", "PurchaseOrderPage" }, Enumerable.Range (0, main.WorkBook.PagesCount).Select (i => main.WorkBook.GetPageAt (i).GetType ().Name));
+			Assert.Equal (new [] { "OperationEditPage", "PageFourteen", "PageSix", "PurchaseOrderPage" }, Enumerable.Range (0, main.WorkBook.PagesCount).Select (i => main.WorkBook.GetPageAt (i).GetType ().Name));
 			// the proforma page tells its notice once a run (an earlier test's page may have told it)
 			Assert.Contains ("your license has expired", notices.Last ());
 		});
@@ -108,6 +109,23 @@ namespace Warehouse.Tests
 			Assert.Equal ("PageSix", page.GetType ().Name);
 			Assert.Equal (proforma.Id, page.Operation.Id);
 			Assert.Equal (3.0, page.Operation.DetailsBase.First ().Quantity);
+		});
+
+		// Transform: the sale picked in the source chooser (unlicensed, one document after the upgrade notice) is handed to the target chooser
+		[Fact]
+		public void TheSalePickedForTransformationIsHandedToTheTargetChooser () => InMainWindow ((main, run) => {
+			SavedSale (5);
+			// the type the source chooser was last left on; its setting's key is hidden
+			typeof (AdvancedOperations.Business.Configuration).GetField ("lastTransformationSourceType", BindingFlags.NonPublic | BindingFlags.Instance)
+				.SetValue (BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)], OperationType.Sale);
+			// the upgrade notice is told once a run: told again here
+			typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetMethod ("SetFeatureFlag08", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).Invoke (null, new object [] { false });
+			string target = null;
+			ChooseEditTests.AnswerNext (ClickOk);
+			ChooseEditTests.AnswerNext (notice => notice.Respond (ResponseType.Ok));
+			ChooseEditTests.AnswerNext (dialog => { target = dialog.Title; dialog.Respond (ResponseType.Cancel); });
+			run ("ProcessOperations");
+			Assert.Equal ("Select the target operation type", target);
 		});
 
 		// Invoicing: the sale picked is invoiced under the number typed in the invoice dialog
