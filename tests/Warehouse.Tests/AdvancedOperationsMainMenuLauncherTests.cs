@@ -36,8 +36,10 @@ namespace Warehouse.Tests
 			BusinessDomain.AppConfiguration = new ConfigurationProvider ();
 			BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
 			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner", UserLevel = UserLevel.Owner };
-			// the invoice dialog's one-time licence notice taken as shown
-			typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetMethod ("SetFeatureFlag17", BindingFlags.NonPublic | BindingFlags.Static).Invoke (null, new object [] { true });
+			// the licence notices told once a run: the proforma (04), transformation (08) and purchase order (11) ones told again, the invoice dialog's (17) taken as told; left as they were after the test
+			var told = new System.Collections.Generic.Dictionary<string, bool> { ["04"] = false, ["08"] = false, ["11"] = false, ["17"] = true };
+			foreach (string flag in told.Keys.ToList ())
+				told [flag] = SetNoticeFlag (flag, told [flag]);
 			var main = new FrmMain ();
 			SetMainForm (main);
 			object launcher = Activator.CreateInstance (launcherType, true);
@@ -46,12 +48,23 @@ namespace Warehouse.Tests
 				test (main, handler => launcherType.GetMethod (handler, BindingFlags.NonPublic | BindingFlags.Instance)
 					.Invoke (launcher, new object [] { null, EventArgs.Empty }));
 			} finally {
+				foreach (var flag in told)
+					SetNoticeFlag (flag.Key, flag.Value);
 				SetMainForm (null);
 				main.Window.Destroy ();
 				BusinessDomain.LoggedUser = null;
 				BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
 			}
 		});
+
+		/// <summary>Sets a licence notice's once-a-run flag; returns what it was.</summary>
+		static bool SetNoticeFlag (string flag, bool value)
+		{
+			Type licence = typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer");
+			var was = (bool) licence.GetMethod ("GetFeatureFlag" + flag, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).Invoke (null, null);
+			licence.GetMethod ("SetFeatureFlag" + flag, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).Invoke (null, new object [] { value });
+			return was;
+		}
 
 		static void SetMainForm (FrmMain main) =>
 			typeof (PresentationDomain).GetProperty ("MainForm").GetSetMethod (true).Invoke (null, new object [] { main });
@@ -87,8 +100,8 @@ namespace Warehouse.Tests
 			ChooseEditTests.AnswerNext (dialog => { notices.Add (OperationPageTests.Text (dialog)); dialog.Respond (ResponseType.Cancel); });
 			run ("OpenNewPurchase");
 			Assert.Equal (new [] { "OperationEditPage", "PageFourteen", "PageSix", "PurchaseOrderPage" }, Enumerable.Range (0, main.WorkBook.PagesCount).Select (i => main.WorkBook.GetPageAt (i).GetType ().Name));
-			// the proforma page tells its notice once a run (an earlier test's page may have told it)
-			Assert.Contains ("your license has expired", notices.Last ());
+			Assert.Contains ("A functionality restriction was applied", notices [0]);
+			Assert.Contains ("your license has expired", notices [1]);
 		});
 
 		// Edit: the proforma invoice picked in its chooser opens on its page; a cancelled chooser opens nothing
@@ -118,8 +131,6 @@ namespace Warehouse.Tests
 			// the type the source chooser was last left on; its setting's key is hidden
 			typeof (AdvancedOperations.Business.Configuration).GetField ("lastTransformationSourceType", BindingFlags.NonPublic | BindingFlags.Instance)
 				.SetValue (BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)], OperationType.Sale);
-			// the upgrade notice is told once a run: told again here
-			typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetMethod ("SetFeatureFlag08", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).Invoke (null, new object [] { false });
 			string target = null;
 			ChooseEditTests.AnswerNext (ClickOk);
 			ChooseEditTests.AnswerNext (notice => notice.Respond (ResponseType.Ok));
