@@ -139,6 +139,20 @@ namespace Warehouse.Tests
 			Assert.Equal ("Select the target operation type", target);
 		});
 
+		// Reprint: the proforma invoice picked in its chooser goes to the print step, which stops at the print's hidden title
+		[Fact]
+		public void TheProformaInvoicePickedForReprintStopsAtThePrintsHiddenTitle () => InMainWindow ((main, run) => {
+			var proforma = new ProformaInvoice { PartnerId = new Partner { Name = "Ann" }.CommitChanges ().Id };
+			proforma.Details.Add (new ProformaInvoiceDetail { ItemId = new Item { Name = "Tea" }.CommitChanges ().Id, ItemName = "Tea", Quantity = 3, PriceOut = 10 });
+			proforma.Commit ();
+			int listed = 0;
+			ChooseEditTests.AnswerNext (dialog => { listed = ChooseEditTests.Find<Warehouse.Component.ListView.ListView> (dialog, "grid").Model.Count; ClickOk (dialog); });
+			var stop = Assert.ThrowsAny<Exception> (() => run ("PrintProformaInvoices"));
+			Assert.Equal (1, listed);
+			Assert.Contains ("StringResolver", stop.InnerException.StackTrace);
+			Assert.DoesNotContain ("Chooser", stop.InnerException.StackTrace);
+		});
+
 		// Invoicing: the sale picked is invoiced under the number typed in the invoice dialog
 		[Fact]
 		public void TheSalePickedForInvoicingIsInvoicedUnderTheNumberTyped () => InMainWindow ((main, run) => {
