@@ -172,26 +172,6 @@ public abstract class ChooseOperationBase<T> : Choose<T>
 
 	protected abstract void AddPartnerColumn (ColumnController columns);
 
-	protected virtual string GetAnnulTitle ()
-	{
-		return Translator.GetString ("Annul");
-	}
-
-	protected virtual string GetAnnulQuestion ()
-	{
-		return Translator.GetString ("Do you want to annul the selected document?");
-	}
-
-	protected virtual string GetAnnulMultipleTitle ()
-	{
-		return GetAnnulTitle ();
-	}
-
-	protected virtual string GetAnnulMultipleQuestion (int count)
-	{
-		return string.Format (Translator.GetString ("Do you want to annul the {0} selected documents?"), count);
-	}
-
 	protected abstract void AnnulOperation (T document);
 
 	/// <summary>The document's total in the base currency, with its operation loaded.</summary>

@@ -291,6 +291,27 @@ namespace Warehouse.Presentation.Dialogs
 			SelectFirstRow ();
 		}
 
+		/// <summary>The texts AnnulPicked asks with; the choosers of each kind of document override them.</summary>
+		protected virtual string GetAnnulTitle ()
+		{
+			return Translator.GetString ("Annul");
+		}
+
+		protected virtual string GetAnnulQuestion ()
+		{
+			return Translator.GetString ("Do you want to annul the selected document?");
+		}
+
+		protected virtual string GetAnnulMultipleTitle ()
+		{
+			return GetAnnulTitle ();
+		}
+
+		protected virtual string GetAnnulMultipleQuestion (int count)
+		{
+			return string.Format (Translator.GetString ("Do you want to annul the {0} selected documents?"), count);
+		}
+
 		/// <summary>Asks whether the picked entities are to be annulled (one question for one, another for several), annuls each and lists the rest.</summary>
 		protected void AnnulPicked (string title, string question, string multipleTitle, Func<int, string> multipleQuestion, Action<T> annul, Func<T, string> name)
 		{

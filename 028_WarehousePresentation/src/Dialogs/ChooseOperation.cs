@@ -249,25 +249,5 @@ namespace Warehouse.Presentation.Dialogs
 		{
 			AnnulPicked (GetAnnulTitle (), GetAnnulQuestion (), GetAnnulMultipleTitle (), GetAnnulMultipleQuestion, operation => operation.Annul (), operation => operation.FormattedOperationNumber);
 		}
-
-		protected virtual string GetAnnulTitle ()
-		{
-			return Translator.GetString ("Annul");
-		}
-
-		protected virtual string GetAnnulQuestion ()
-		{
-			return Translator.GetString ("Do you want to annul the selected document?");
-		}
-
-		protected virtual string GetAnnulMultipleTitle ()
-		{
-			return GetAnnulTitle ();
-		}
-
-		protected virtual string GetAnnulMultipleQuestion (int count)
-		{
-			return string.Format (Translator.GetString ("Do you want to annul the {0} selected documents?"), count);
-		}
 	}
 }
