@@ -40,7 +40,7 @@ internal sealed class BookingLayoutSettingsPage : SettingsPage {
 		base.Add (tblBookingsSetupRoot);
 		cboLayoutStyle.Changed += new global::System.EventHandler (cboLayoutStyle_Changed);
 		btnRemoveLayoutStyle.Clicked += delegate(object sender, global::System.EventArgs args) {
-			if (global::Warehouse.Presentation.Dialogs.Message.ShowDialog (Translator.GetString (StringResolver.ResolveString(-1290932696), null), null, Translator.GetString (StringResolver.ResolveString(-1290932684), null), StringResolver.ResolveString(-1290936915), global::Warehouse.Business.MessageButtons.YesNo, false) != ResponseType.Yes)
+			if (global::Warehouse.Presentation.Dialogs.Message.ShowDialog (Translator.GetString (StringResolver.ResolveString(-1290932696), null), null, Translator.GetString (StringResolver.ResolveString(-1290932684), null), StringResolver.ResolveString(-1290936915), global::Warehouse.Business.MessageButtons.YesNo) != ResponseType.Yes)
 				return ;
 			// Removes the profile currently selected in the combo, then reloads with an empty
 			// selection, which also disables the remove button.

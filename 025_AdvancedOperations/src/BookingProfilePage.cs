@@ -88,7 +88,7 @@ internal sealed class BookingProfilePage : EventBox
 		algPluralLocationName.Add(new RenameableField(new PangoStyle { Text = bookingProfile.LocationPluralName, Bold = true }).SetData("Plural", true).SetOnClick(RenameableField_OnClick));
 
 		lblBillingInterval.SetText(Translator.GetString("Billing interval:"));
-		cboBillingInterval.Load(Booking.GetAllBillingIntervals(), "BillingInterval", "Description", bookingProfile.BillingInterval);
+		cboBillingInterval.Load(BookingProfile.GetAllBillingIntervals(), "Key", "Value", bookingProfile.BillingInterval);
 		cboBillingInterval.Changed += OnCboBillingIntervalChanged;
 		// Run once so the arrival/departure check box starts with the lock that matches the loaded
 		// interval. This must come before the check box handler runs below.
@@ -232,7 +232,7 @@ internal sealed class BookingProfilePage : EventBox
 	/// </summary>
 	private void OnCboBillingIntervalChanged(object sender, EventArgs e)
 	{
-		if ((BillingInterval)cboBillingInterval.GetSelectedValue() == BillingInterval.ByNight)
+		if ((BillingInterval)cboBillingInterval.GetSelectedValue() == BillingInterval.Daily)
 			chkEnableArrivalAndDepartureTimes.Sensitive = true;
 		else
 		{
@@ -318,26 +318,34 @@ internal sealed class BookingProfilePage : EventBox
 
 	private void LocationTypesButton_Clicked(object sender, EventArgs e)
 	{
+#if BOOKINGS
 		using LocationTypesDialog f = new(bookingProfile);
 		f.Run();
+#endif
 	}
 
 	private void RateTypesButton_Clicked(object sender, EventArgs e)
 	{
+#if BOOKINGS
 		using RateTypeEditor f = new(bookingProfile);
 		f.Run();
+#endif
 	}
 
 	private void RateAdjustmentsButton_Clicked(object sender, EventArgs e)
 	{
+#if BOOKINGS
 		using PriceRuleFilterDialog f = new(null);
 		f.Run();
+#endif
 	}
 
 	private void PackagesButton_Clicked(object sender, EventArgs e)
 	{
+#if BOOKINGS
 		using PackageSettingsChooser f = new(bookingProfile);
 		f.Run();
+#endif
 	}
 
 	private void DepositsButton_Clicked(object sender, EventArgs e)

@@ -14,6 +14,20 @@ using Warehouse.AdvancedOperations.Business.Bookings;
 
 sealed partial class BookingProfilesDialog : DialogBase
 {
+    /// <summary>
+    /// The section of the active profile that the dialog opens at start; Normal opens none.
+    /// </summary>
+    public enum DialogStartMode
+    {
+        Normal,
+        LocationTypes,
+        RateTypes,
+        RateAdjustments,
+        Packages,
+        Deposits,
+        Meals
+    }
+
     private readonly DialogStartMode editingFlag;
 
     [Glade.Widget] Gtk.Dialog dlgSettings;
@@ -49,7 +63,7 @@ sealed partial class BookingProfilesDialog : DialogBase
 
     protected override void InitializeForm()
     {
-        GtkBuilder.LoadLocalGlade(this, "BookingConfigurationDialog.glade", "Warehouse.AdvancedOperations");
+        GtkBuilder.LoadLocalGlade(this, "BookingConfigurationDialog.glade", "dlgSettings");
 
         dlgSettings.Icon = FormHelper.LoadImage("ic_settings_white_50dp.png").Pixbuf;
         GtkBuilder.DisableTouchFriendly(dlgSettings);
@@ -179,7 +193,7 @@ sealed partial class BookingProfilesDialog : DialogBase
         // unsaved pages are simply removed.
         if (id > 0) {
             if (Warehouse.Presentation.Dialogs.Message.ShowDialog(
-                Translator.GetString("Are you sure you want to permanently delete this profile?"), "ic_settings_white_50dp.png", Translator.GetString("Delete"), "delete", MessageButtons.YesNo) != MessageResult.Yes) {
+                Translator.GetString("Are you sure you want to permanently delete this profile?"), "ic_settings_white_50dp.png", Translator.GetString("Delete"), "delete", MessageButtons.YesNo) != ResponseType.Yes) {
                 return; // Odmitnuti smazani
             }
         }

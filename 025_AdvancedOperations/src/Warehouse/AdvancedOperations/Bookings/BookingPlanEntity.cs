@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Warehouse.Business.Entities;
 using Warehouse.Widgets;
 
 namespace Warehouse.AdvancedOperations.Bookings
@@ -15,7 +16,11 @@ namespace Warehouse.AdvancedOperations.Bookings
 		static DateTime? entityCacheRefresh;
 		static readonly object writeLock = new object ();
 		static string lastDatabaseProfile = string.Empty;
+		static string databaseProfile = string.Empty;
 		static readonly BookingPlanEntity staticEntity = new BookingPlanEntity ();
+
+		/// <summary>The entity the static helpers and the layout settings page set the profile in use on.</summary>
+		public static BookingPlanEntity StaticEntity => staticEntity;
 
 		protected override BookingPlanEntity [] EntityCache
 		{
@@ -27,6 +32,14 @@ namespace Warehouse.AdvancedOperations.Bookings
 
 		protected override string DatabaseCategory => "BookingPlan";
 
+		/// <summary>The plan layout profile in use (BookingConfiguration.BookingPlanLayoutProfile); "" is the default one.</summary>
+		[Newtonsoft.Json.JsonIgnore]
+		public override string DatabaseProfile
+		{
+			get => databaseProfile;
+			set => databaseProfile = value;
+		}
+
 		protected override string LastDatabaseProfile
 		{
 			get => lastDatabaseProfile;
@@ -36,6 +49,23 @@ namespace Warehouse.AdvancedOperations.Bookings
 		public static IEnumerable<BookingPlanEntity> Get (bool clone = true)
 		{
 			return staticEntity.GetAllEntities (clone);
+		}
+
+		/// <summary>The names of the plan layout profiles stored in the database.</summary>
+		public static string [] GetAllProfiles ()
+		{
+			return CustomConfig.GetAllProfiles (staticEntity.DatabaseCategory);
+		}
+
+		/// <summary>Makes a new layout profile, a copy of the one in use, and puts it in use.</summary>
+		public static void CreateProfile (string profile)
+		{
+			staticEntity.CreateNewProfile (profile);
+		}
+
+		public static void DeleteProfile (string profile)
+		{
+			staticEntity.DeleteExistingProfile (profile);
 		}
 
 		public static void Delete (long id)

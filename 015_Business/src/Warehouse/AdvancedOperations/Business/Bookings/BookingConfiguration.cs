@@ -392,7 +392,7 @@ namespace Warehouse.AdvancedOperations.Business.Bookings
         /// configuration and throws if config is null.
         /// </summary>
         public static BookingConfiguration GetAddinForConfig(
-            ConfigurationProvider config)
+            ConfigurationHolder config)
         {
             return ((BookingConfiguration)config.Addins[typeof(
                 BookingConfiguration)]);

@@ -68,6 +68,15 @@ namespace Warehouse.AdvancedOperations.Business.Bookings
             factory.DeleteEntity(id);
         }
 
+        public static KeyValuePair<BillingInterval, string>[] GetAllBillingIntervals()
+        {
+            return new[]
+            {
+                new KeyValuePair<BillingInterval, string>(BillingInterval.Daily, Translator.GetString("BookingBillingIntervalDaily")),
+                new KeyValuePair<BillingInterval, string>(BillingInterval.Hourly, Translator.GetString("BookingBillingIntervalHourly")),
+            };
+        }
+
         public static IEnumerable<BookingProfile> GetAll()
         {
             return factory.GetAllEntities(true);

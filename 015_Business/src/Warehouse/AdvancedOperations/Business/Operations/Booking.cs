@@ -1737,15 +1737,6 @@ namespace Warehouse.AdvancedOperations.Business.Operations
             return op;
         }
 
-        public static KeyValuePair<BillingInterval, string>[] GetAllBillingIntervals()
-        {
-            return new[]
-            {
-                new KeyValuePair<BillingInterval, string>(BillingInterval.Daily, Translator.GetString("BookingBillingIntervalDaily")),
-                new KeyValuePair<BillingInterval, string>(BillingInterval.Hourly, Translator.GetString("BookingBillingIntervalHourly")),
-            };
-        }
-
         public static KeyValuePair<int, string>[] GetAllQuantityMultipliers()
         {
             return new[]
