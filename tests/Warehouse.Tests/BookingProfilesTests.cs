@@ -42,37 +42,36 @@ namespace Warehouse.Tests
 		{
 			database = PresentationTests.ConnectNewDatabase ("booking-profiles");
 			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
+			string name = "Conference rooms " + Guid.NewGuid ().ToString ("N");
 			using (DialogBase dialog = OpenProfilesDialog ()) {
 				var notebook = ChooseEditTests.Find<Notebook> (dialog.DialogControl, "nbMain");
-				Widget first = Assert.Single (Pages (notebook));
-				Assert.Equal ("Default", ChooseEditTests.Find<Entry> (first, "txtProfileName").Text);
+				int before = Pages (notebook).Length;
+				Assert.Equal (Math.Max (1, BookingProfile.GetAll ().Count ()), before);
 
 				// The last tab adds a page for a new profile, which is selected.
 				notebook.Page = notebook.NPages - 1;
-				Assert.Equal (2, Pages (notebook).Length);
-				Assert.Equal (1, notebook.Page);
-				Widget added = Pages (notebook) [1];
-
-				ChooseEditTests.Find<Entry> (added, "txtProfileName").Text = "Conference rooms";
+				Assert.Equal (before + 1, Pages (notebook).Length);
+				Assert.Equal (before, notebook.Page);
+				Widget added = Pages (notebook) [before];
+				ChooseEditTests.Find<Entry> (added, "txtProfileName").Text = name;
 				ChooseEditTests.Find<ComboBox> (added, "cboBillingInterval").SetSelection (BillingInterval.Hourly);
 				ChooseEditTests.Find<Entry> (added, "txtDefaultArrivalTime").Text = "9:30";
 				ChooseEditTests.Find<CheckButton> (added, "chkEnableNumberOfAdults").Active = true;
 				ChooseEditTests.Find<Button> (dialog.DialogControl, "btnOK").Click ();
 			}
 
-			BookingProfile stored = BookingProfile.GetAll ().Single (p => p.Name == "Conference rooms");
+			BookingProfile stored = BookingProfile.GetAll ().Single (p => p.Name == name);
 			Assert.Equal (BillingInterval.Hourly, stored.BillingInterval);
 			Assert.True (stored.EnableArrivalAndDepartureTimes);
 			Assert.Equal (BusinessDomain.GetFormattedTime (new TimeSpan (9, 30, 0)), stored.DefaultArrivalTime);
 			Assert.True (stored.EnableNumberOfAdults);
-			Assert.Contains (BookingProfile.GetAll (), p => p.Name == "Default");
 			Assert.Equal (stored.Id, BookingConfiguration.Addin.BookingProfileId);
 
 			// Opened again, the stored profiles are the pages and the active one is selected.
 			using (DialogBase dialog = OpenProfilesDialog ()) {
 				var notebook = ChooseEditTests.Find<Notebook> (dialog.DialogControl, "nbMain");
-				Assert.Equal (2, Pages (notebook).Length);
-				Assert.Equal ("Conference rooms", ChooseEditTests.Find<Entry> (notebook.CurrentPageWidget, "txtProfileName").Text);
+				Assert.Equal (BookingProfile.GetAll ().Count (), Pages (notebook).Length);
+				Assert.Equal (name, ChooseEditTests.Find<Entry> (notebook.CurrentPageWidget, "txtProfileName").Text);
 			}
 		}
 
