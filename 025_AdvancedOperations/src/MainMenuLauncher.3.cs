@@ -291,7 +291,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 		{
 			return;
 		}
-#if BOOKINGS
 		BookingProfilesDialog dialog = new BookingProfilesDialog(BookingProfilesDialog.DialogStartMode.Normal);
 		try
 		{
@@ -304,7 +303,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 				((IDisposable)dialog).Dispose();
 			}
 		}
-#endif
 	}
 	private static void ShowSimpleReport(object o, EventArgs args)
 	{
