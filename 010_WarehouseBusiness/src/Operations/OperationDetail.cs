@@ -439,9 +439,11 @@ namespace Warehouse.Business.Operations
 			string text = OperationProperty.ToStringValue (value);
 			OperationProperty property = Properties.FirstOrDefault (p => p.Key == key);
 			if (property == null) {
-				if (text == GetStringPropertyValue (key))
+				// a stored value is changed where it is, not stored a second time under its key
+				property = Id < 0 ? null : OperationProperty.GetAll (null, Id, key: key).FirstOrDefault (p => p.OperationType == null);
+				if (property?.StringValue == text)
 					return false;
-				Properties.Add (property = new OperationProperty { Key = key });
+				Properties.Add (property ??= new OperationProperty { Key = key });
 			} else if (property.StringValue == text)
 				return false;
 			property.StringValue = text;

@@ -33,9 +33,12 @@ namespace Warehouse.Business.Operations
 		/// <summary>The receipt of the cash register the sale was printed on, or null.</summary>
 		public ECRReceipt Receipt { get; set; }
 
+		/// <summary>Saves the sale with its lines and the values kept beside it (Properties).</summary>
 		public override void Commit ()
 		{
+			bool existed = id >= 0;
 			base.Commit ();
+			CommitPropertiesAndFinalize (existed);
 			Committed?.Invoke (this, this);
 		}
 
