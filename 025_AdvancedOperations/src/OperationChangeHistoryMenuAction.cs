@@ -106,14 +106,12 @@ internal sealed class OperationChangeHistoryMenuAction : IEntityMenuAction
 		ReportQueryBase query;
 		DataQueryResult result;
 
-#if BOOKINGS
 		if (operationCode == 104)
 		{
 			query = new BookingChangeHistoryNaturalLanguageQuery(operationId);
 			result = query.ExecuteReport(ReportProvider.CreateDataQuery());
 		}
 		else
-#endif
 		{
 			query = new GeneralOperationChangeHistoryNaturalLanguageQuery(operationId, (OperationType)operationCode);
 			result = query.ExecuteReport(ReportProvider.CreateDataQuery());

@@ -170,7 +170,9 @@ public enum DataField
     OperationPropertyUserName,
     PriceIn,
     ItemIdField,
+    [ColumnName("Timestamp")]
     ChangeHistory_Timestamp,
+    [ColumnName("Description")]
     ChangeHistory_Description,
     CountryCode,
     ValueDate,

@@ -63,6 +63,12 @@ namespace Warehouse.Business.Entities
 			return same == null || callback (new ValidationErrorArgs (string.Format (Translator.GetString ("Location with the name \"{0}\" already exists!"), Name), ErrorSeverity.Warning, 0, state, same));
 		}
 
+		/// <summary>The location this one belongs to (GetMainLocationId), the one whose company issues its documents.</summary>
+		public Location GetMainLocation ()
+		{
+			return Cache.GetById (GetMainLocationId (Id));
+		}
+
 		/// <summary>Whether the location is a part of another one (a room of a hotel's building).</summary>
 		public bool IsSubLocation => ParentId > 0;
 

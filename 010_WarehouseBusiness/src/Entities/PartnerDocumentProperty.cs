@@ -25,6 +25,13 @@ namespace Warehouse.Business.Entities
 			Other
 		}
 
+		/// <summary>The kinds of documents: their value (IntValue), kind and name.</summary>
+		public static List<Tuple<long?, DocumentType, string>> GetAllTypes ()
+		{
+			return Enum.GetValues (typeof (DocumentType)).Cast<DocumentType> ().Distinct ()
+				.Select (t => Tuple.Create ((long?) t, t, Translator.GetString (t.ToString ()))).ToList ();
+		}
+
 		public PartnerDocumentProperty ()
 		{
 			TypeId = StaticTypeId;
@@ -40,6 +47,48 @@ namespace Warehouse.Business.Entities
 		{
 			get => StringValue;
 			set => StringValue = value;
+		}
+	}
+
+	/// <summary>A guest's sex (IntValue: 1 male, 2 female).</summary>
+	public class PartnerGenderProperty : PartnerProperty
+	{
+		public const long StaticTypeId = 3;
+
+		public PartnerGenderProperty ()
+		{
+			TypeId = StaticTypeId;
+		}
+
+		/// <summary>The sexes: their value (IntValue), short and full name.</summary>
+		public static List<Tuple<long?, string, string>> GetAllTypes ()
+		{
+			return new List<Tuple<long?, string, string>> {
+				Tuple.Create ((long?) 1, Translator.GetString ("M"), Translator.GetString ("Male")),
+				Tuple.Create ((long?) 2, Translator.GetString ("F"), Translator.GetString ("Female"))
+			};
+		}
+	}
+
+	/// <summary>A guest's nationality, as the two-letter code of the country (StringValue; PartnerProperty.GetAllCountries).</summary>
+	public class PartnerCountryProperty : PartnerProperty
+	{
+		public const long StaticTypeId = 4;
+
+		public PartnerCountryProperty ()
+		{
+			TypeId = StaticTypeId;
+		}
+	}
+
+	/// <summary>The country that issued a guest's identity document, as its two-letter code (StringValue).</summary>
+	public class PartnerDocumentIssueCountryProperty : PartnerProperty
+	{
+		public const long StaticTypeId = 5;
+
+		public PartnerDocumentIssueCountryProperty ()
+		{
+			TypeId = StaticTypeId;
 		}
 	}
 }

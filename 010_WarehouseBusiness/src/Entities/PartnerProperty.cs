@@ -35,12 +35,24 @@ namespace Warehouse.Business.Entities
 		private static PartnerProperty Create (long typeId)
 		{
 			return typeId == PartnerPreferredCurrencyProperty.StaticTypeId ? new PartnerPreferredCurrencyProperty () :
-				typeId == PartnerDocumentProperty.StaticTypeId ? new PartnerDocumentProperty () : new PartnerProperty ();
+				typeId == PartnerDocumentProperty.StaticTypeId ? new PartnerDocumentProperty () :
+				typeId == PartnerGenderProperty.StaticTypeId ? new PartnerGenderProperty () :
+				typeId == PartnerCountryProperty.StaticTypeId ? new PartnerCountryProperty () :
+				typeId == PartnerDocumentIssueCountryProperty.StaticTypeId ? new PartnerDocumentIssueCountryProperty () : new PartnerProperty ();
 		}
 
 		public void CommitChanges ()
 		{
 			Save (Table);
+		}
+
+		/// <summary>The countries, by their two-letter code, with their names, as a guest's nationality and a document's country are kept.</summary>
+		public static List<KeyValuePair<string, string>> GetAllCountries ()
+		{
+			return System.Globalization.CultureInfo.GetCultures (System.Globalization.CultureTypes.SpecificCultures)
+				.Select (c => { try { return new System.Globalization.RegionInfo (c.Name); } catch (ArgumentException) { return null; } })
+				.Where (r => r != null && r.TwoLetterISORegionName.Length == 2).GroupBy (r => r.TwoLetterISORegionName)
+				.Select (g => new KeyValuePair<string, string> (g.Key, g.First ().EnglishName)).OrderBy (p => p.Value).ToList ();
 		}
 	}
 

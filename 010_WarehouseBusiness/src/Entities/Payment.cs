@@ -19,6 +19,8 @@ namespace Warehouse.Business.Entities
 		/// <summary>A booking's names of the money paid and the money owed.</summary>
 		Income = Paid,
 		Expense = Due,
+		/// <summary>A booking bill's name of the payments it lists: the money paid.</summary>
+		BookkeppingEntry = Paid,
 		Normal = Paid,
 		Sale = Paid,
 		Bank = Paid,

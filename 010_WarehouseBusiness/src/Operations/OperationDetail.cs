@@ -363,6 +363,14 @@ namespace Warehouse.Business.Operations
 			return other.ItemId == ItemId && other.LotId == LotId && other.PriceOut.IsEqualTo (PriceOut);
 		}
 
+		/// <summary>Whether the other line is of the same item and, where asked, has the same lot, purchase price, discount, sale price, note and VAT.</summary>
+		public bool IsSimilar (OperationDetail other, bool checkLot, bool checkPriceIn, bool checkDiscount, bool checkPriceOut, bool checkNote, bool checkVAT)
+		{
+			return other.ItemId == ItemId && (!checkLot || other.LotId == LotId) && (!checkPriceIn || other.PriceIn.IsEqualTo (PriceIn)) &&
+				(!checkDiscount || other.Discount.IsEqualTo (Discount)) && (!checkPriceOut || other.PriceOut.IsEqualTo (PriceOut)) &&
+				(!checkNote || other.Note == Note) && (!checkVAT || other.VATOut.IsEqualTo (VATOut));
+		}
+
 		private double? originalPriceOut;
 
 		/// <summary>The sale price before the line's discount; the sale price until it is given.</summary>

@@ -31,7 +31,7 @@ namespace Warehouse.AdvancedOperations.Business.Documents
 			this.combineDetails = combineDetails;
 			this.booking = booking;
 			// The location label is capitalised once here because it is used as a column header.
-			locationSingleName = Data.Str.ToFirstUpper(locationSingleName);
+			locationSingleName = Warehouse.Data.Str.ToFirstUpper(locationSingleName);
 			this.locationName = locationSingleName;
 
 			// A booking-level arrival wins; otherwise the earliest arrival among the additional

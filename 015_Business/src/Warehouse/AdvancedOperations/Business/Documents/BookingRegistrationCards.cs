@@ -1,4 +1,5 @@
 using Warehouse.Business;
+using Warehouse.Business.Documenting;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
 using Warehouse.Data.DataBinding;
@@ -70,7 +71,7 @@ namespace Warehouse.AdvancedOperations.Business.Documents
 		{
 			get
 			{
-				return Document.CurrentPageFormat;
+				return Warehouse.Business.Documents.Document.CurrentPageFormat;
 			}
 		}
 
@@ -82,7 +83,7 @@ namespace Warehouse.AdvancedOperations.Business.Documents
 		{
 			get
 			{
-				return Document.TotalPagesFormat;
+				return Warehouse.Business.Documents.Document.TotalPagesFormat;
 			}
 		}
 
@@ -94,7 +95,7 @@ namespace Warehouse.AdvancedOperations.Business.Documents
 		{
 			get
 			{
-				return Document.ProductId;
+				return Warehouse.Business.Documents.Document.ProductId;
 			}
 		}
 

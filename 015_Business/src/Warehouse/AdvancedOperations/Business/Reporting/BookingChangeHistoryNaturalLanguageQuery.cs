@@ -1,4 +1,3 @@
-#if BOOKINGS
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Reporting;
@@ -23,4 +22,3 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
         }
     }
 }
-#endif
