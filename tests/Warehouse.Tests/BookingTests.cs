@@ -79,4 +79,87 @@ public class BookingTests
         Assert.Equal(BookingStatus.Cancelled, Booking.GetById(other.Id).AdditionalDetails[0].BookingStatus);
         Assert.Equal(BookingStatus.CheckedOut, Booking.GetById(booking.Id).AdditionalDetails[0].BookingStatus);
     });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void TheBillConfirmationAndRegistrationCardsAreMadeFromABookingAndPrintedOnTheirForms(string kind) => Run(kind, provider => {
+        BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
+        var profile = new BookingProfile { Name = "Hotel" };
+        new CompanyRecord { Name = "Hotel Ltd", IsDefault = true }.CommitChanges();
+        Partner guest = new Partner { Name = "Guest", Name2 = "Ann Lee", Birthday = new DateTime(1990, 5, 1) }.CommitChanges();
+        new PartnerCountryProperty { PartnerId = guest.Id, StringValue = "FR" }.CommitChanges();
+        new PartnerGenderProperty { PartnerId = guest.Id, IntValue = 2 }.CommitChanges();
+        Location room = new Location { Name = "101" }.CommitChanges();
+        Item rate = new Item { Name = "Night", RetailPrice = 50 }.CommitChanges();
+        Booking booking = NewBooking(profile, guest, room, rate);
+        booking.Commit(profile);
+        booking = Booking.GetById(booking.Id);
+
+        // the bill lists each night with its date and room; combined, the nights of a price are one line
+        var bill = new Warehouse.AdvancedOperations.Business.Documents.BookingBill(false, booking, "room");
+        Assert.Equal((2, 100.0), (bill.ReceiptDetails.Count, bill.TotalPlusVat));
+        Assert.All(bill.ReceiptDetails.Cast<Warehouse.AdvancedOperations.Business.Documents.BookingReceiptDetail>(), d => Assert.Equal("101", d.Location));
+        Assert.Equal(("Room", BusinessDomain.GetFormattedDate(arrival)), (bill.DetailHeaderLocation, bill.Arrival));
+        var confirmation = new Warehouse.AdvancedOperations.Business.Documents.BookingConfirmation(true, booking, "room");
+        Assert.Equal(2.0, confirmation.ReceiptDetails.Single().Quantity);
+        // their forms name their layouts by hidden strings: printing stops there
+        foreach (Warehouse.Business.Documenting.DocumentBase document in new Warehouse.Business.Documenting.DocumentBase[] { bill, confirmation })
+            Assert.Contains("ResourceStrings", Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(document, out _, useCache: false)).StackTrace);
+
+        // a card for the guest of the stay, printed on its layout
+        var cards = new Warehouse.AdvancedOperations.Business.Documents.BookingRegistrationCards();
+        cards.RegistrationCards.Add(new Warehouse.AdvancedOperations.Business.Documents.BookingRegistrationCard(booking, booking.AdditionalDetails[0], guest));
+        var card = cards.RegistrationCards[0];
+        Assert.Equal(("101", "Ann Lee", "Female", "France", BusinessDomain.GetFormattedDate(new DateTime(1990, 5, 1))),
+            (card.RoomValue, card.GuestFirstAndLastNameValue, card.SexValue, card.GuestNationalityValue, card.GuestBirthdayValue));
+        Warehouse.Component.Documenting.Form form = Warehouse.Component.ComponentHelper.LoadForm(cards);
+        var table = form.Children.OfType<Warehouse.Component.Documenting.VBox>().Single().Children.OfType<Warehouse.Component.Documenting.Table>().Single();
+        Assert.Equal(2, table.Rows.Count);
+        Assert.Contains("Ann Lee", ((Warehouse.Component.Documenting.TableRow) table.Rows[1]).Children.Cast<Warehouse.Component.Documenting.TableCell>()
+            .SelectMany(c => c.Children).OfType<Warehouse.Component.Documenting.TextBox>().Select(b => b.BindableFields[b.SourceField]));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void ThePriceRulesOfARoomTypeAndOfTheDaysApplyWhenTheStayMovesToSuchARoomOrDay(string kind) => Run(kind, provider => {
+        var profile = new BookingProfile { Name = "Hotel" };
+        Partner guest = new Partner { Name = "Guest" }.CommitChanges();
+        var suites = new LocationsTag { Name = "Suites", Code = "S" };
+        suites.CommitChanges();
+        Location room = new Location { Name = "101" }.CommitChanges();
+        Location suite = new Location { Name = "201" }.CommitChanges();
+        LocationsTag.AttachToLocation(suite.Id, suites.Id, TagConnectionType.Attached);
+        Item rate = new Item { Name = "Night", RetailPrice = 50 }.CommitChanges();
+        void Rule(PriceRule.ConditionType condition, double value1, double value2, double price)
+        {
+            provider.ExecuteNonQuery("INSERT INTO pricerules (Name, Priority) VALUES ('Rule', 1)");
+            long id = provider.GetLastAutoId();
+            provider.ExecuteNonQuery("INSERT INTO pricerule_actions (RuleID, Type, Value) VALUES (@id, @type, @value)",
+                new DbParam("id", id), new DbParam("type", (int) PriceRuleAction.ActionType.SetFixedPrice), new DbParam("value", price));
+            provider.ExecuteNonQuery("INSERT INTO pricerule_conditions (RuleID, Type, Value1, Value2) VALUES (@id, @type, @v1, @v2)",
+                new DbParam("id", id), new DbParam("type", (int) condition), new DbParam("v1", value1), new DbParam("v2", value2));
+        }
+        Rule(PriceRuleCondition.ConditionType.LocationTag, suites.Id, double.MaxValue, 80);
+        Booking booking = NewBooking(profile, guest, room, rate);
+        // the suites' rule does not hold in an ordinary room
+        Assert.All(booking.Details, d => Assert.Equal(50, d.PriceOut));
+
+        BookingDetail stay = booking.AdditionalDetails[0];
+        stay.LocationEvaluate(suite, profile);
+        booking.AdjustSaleDetails(profile, stay);
+        booking.ReapplyPriceRulesOnLocationChanged(stay, room);
+        Assert.All(booking.Details, d => Assert.Equal((suite.Id, 80.0), (d.LocationId, d.PriceOut)));
+
+        // a rule of the days from the 13th holds for the nights that move onto them
+        stay.LocationEvaluate(room, profile);
+        booking.AdjustSaleDetails(profile, stay);
+        Rule(PriceRuleCondition.ConditionType.Booking, arrival.Date.AddDays(3).ToOADate(), arrival.Date.AddDays(30).ToOADate(), 60);
+        DateTime oldArrival = stay.Arrival.Value;
+        stay.Arrival = oldArrival.AddDays(2);
+        stay.Departure = stay.Departure.Value.AddDays(2);
+        booking.AdjustSaleDetails(profile, stay);
+        booking.ReapplyPriceRulesOnDateChanged(stay, oldArrival);
+        Assert.Equal(new[] { (arrival.Date.AddDays(2), 50.0), (arrival.Date.AddDays(3), 60.0) },
+            booking.Details.Where(d => d.Quantity > 0).OrderBy(d => d.SaleDate).Select(d => (d.SaleDate, d.PriceOut)));
+        booking.Commit(profile);
+        Assert.Equal(110, Booking.GetById(booking.Id).TotalDue);
+    });
 }
