@@ -162,4 +162,41 @@ public class BookingTests
         booking.Commit(profile);
         Assert.Equal(110, Booking.GetById(booking.Id).TotalDue);
     });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void ANightWithAnInvoiceIsNotChangedAStayIsCheckedOutWhenPaidAndTheRoomsFreeForTheDatesStopAtTheExtendersStatement(string kind) => Run(kind, provider => {
+        var profile = new BookingProfile { Name = "Hotel" };
+        Partner guest = new Partner { Name = "Guest" }.CommitChanges();
+        Location room = new Location { Name = "101" }.CommitChanges();
+        Item rate = new Item { Name = "Night", RetailPrice = 50 }.CommitChanges();
+        Booking booking = NewBooking(profile, guest, room, rate);
+        booking.Commit(profile);
+        booking = Booking.GetById(booking.Id);
+        BookingDetail stay = booking.AdditionalDetails[0];
+
+        // a stay still reserved is checked out only when nothing is owed for the booking
+        stay.BookingStatus = BookingStatus.Reservation;
+        foreach (Sale night in booking.AllSales)
+            new Payment(night, PaymentMode.Due) { Quantity = 50 }.CommitChanges();
+        booking.ReloadPayments();
+        Assert.False(booking.CanCheckOut(stay));
+        foreach (Sale night in booking.AllSales)
+            new Payment(night, PaymentMode.Paid) { Quantity = 50 }.CommitChanges();
+        booking.ReloadPayments();
+        Assert.Equal((100.0, 100.0), (booking.TotalDue, booking.TotalPaid));
+        Assert.True(booking.CanCheckOut(stay));
+
+        // once the first night's sale is invoiced, its line may not be changed
+        Warehouse.Business.Documents.Invoice invoice = Warehouse.Business.Documents.Invoice.CreateFromSale(booking.AllSales.OrderBy(s => s.Date).First());
+        invoice.CommitChanges();
+        BookingSaleDetail first = booking.Details.OrderBy(d => d.SaleDate).First();
+        var refused = Assert.Throws<ReadOnlyOperationException>(() => first.CheckEditingAllowed());
+        Assert.Equal((ReadOnlyOperationException.ErrorReason.LinkedDocuments, first.SaleId, invoice.Number.ToString()), (refused.Reason, refused.SaleId, refused.InvoiceNumber));
+        booking.Details.OrderBy(d => d.SaleDate).Last().CheckEditingAllowed();
+
+        // the rooms free for the dates are read from another schema's bookings by the extender's given statement: the search stops there
+        Exception stopped = Record.Exception(() => booking.GetAllAvailableLocations(new[] { 1L }));
+        Assert.Contains("BookingUsage.GetAllUsages", stopped.StackTrace);
+        Assert.Contains("operation", stopped.Message);
+    });
 }

@@ -52,12 +52,10 @@ namespace Warehouse.Business.Operations
 			set => SetPropertyValue ("ChildOperationType", value == OperationProperty.ChildOperationType.None ? (long?) null : (long) value);
 		}
 
-		/// <summary>Ties the sale to the operation that made it (kept with the sale under ReferenceDocumentId, its number), and to its line where one is given (BookingDetailId).</summary>
-		public void SetParentOperationPropertyValue (Operation parent, long? parentDetailId)
+		/// <summary>Ties the sale to the operation that made it, kept with the sale under ReferenceDocumentId (its number); the room a caller names is the sale's own location.</summary>
+		public void SetParentOperationPropertyValue (Operation parent, string locationId)
 		{
 			SetPropertyValue ("ReferenceDocumentId", parent.Id);
-			if (parentDetailId.HasValue)
-				SetPropertyValue ("BookingDetailId", parentDetailId.Value);
 		}
 
 		/// <summary>

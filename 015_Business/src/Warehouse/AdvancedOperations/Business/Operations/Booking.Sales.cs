@@ -18,7 +18,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
     {
         List<DocumentDescription> allChildDocumentsCache;
 
-        /// <summary>The saved sales made for the booking's stays (read once), each with its lines.</summary>
+        /// <summary>The saved sales made for the booking's stays (read once), each with its lines and its payments (read again where none are held, as after ReloadPayments).</summary>
         public List<Sale> AllSales
         {
             get
@@ -30,14 +30,14 @@ namespace Warehouse.AdvancedOperations.Business.Operations
                         foreach (var saleId in GetAllPossibleBookingIds().Select(a => a.Item1).Distinct())
                         {
                             var sale = Sale.GetById(saleId);
-                            if (sale == null)
-                                continue;
-                            sale.Payments.Clear();
-                            foreach (var payment in Payment.GetForOperation(sale))
-                                sale.Payments.Add(payment);
-                            allSales.Add(sale);
+                            if (sale != null)
+                                allSales.Add(sale);
                         }
                 }
+
+                foreach (var sale in allSales.Where(a => a.Id > 0 && a.Payments.Count == 0))
+                    foreach (var payment in Payment.GetForOperation(sale))
+                        sale.Payments.Add(payment);
 
                 return allSales;
             }

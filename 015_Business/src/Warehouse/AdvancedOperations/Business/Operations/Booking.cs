@@ -1577,11 +1577,12 @@ namespace Warehouse.AdvancedOperations.Business.Operations
             if (State == OperationState.Active)
                 allProperties.AddRange(OperationProperty.GetAll(OperationType.Sale, null, null, "ReferenceDocumentId", intValues: new[] { id }));
 
-            // Each entry is a sale id plus an optional room id read from the property's text
-            // value. Duplicates are removed.
+            // Each entry is a sale id; the property's text value is the stay or booking it links
+            // to, not a room, so no room is given and the payments keep the sale's room.
+            // Duplicates are removed.
             return allProperties
                 .Where(a => a.OperationNumber.HasValue)
-                .Select(a => new Tuple<long, long?>(a.OperationNumber.Value, long.TryParse(a.StringValue, out var result) ? result : null))
+                .Select(a => new Tuple<long, long?>(a.OperationNumber.Value, null))
                 .Distinct().ToArray();
         }
 
