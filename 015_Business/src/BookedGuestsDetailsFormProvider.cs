@@ -17,6 +17,6 @@ internal sealed class BookedGuestsDetailsFormProvider : CustomFormProvider
 	{
 		return (BusinessDomain.WorkflowManager.LocalizationCode.IsIn("ka","el")
 			? BusinessHelper.LoadXML(typeof(Warehouse.AdvancedOperations.Business.Documents.BookedGuestsDetailsReport).Assembly, "Warehouse.AdvancedOperations.Business.Documents.DocumentPrintForm.Reservation.GuestRegistrationCard.Guests.xml").Root
-			: BusinessHelper.LoadXML(typeof(Warehouse.Business.Documents.DocumentBase).Assembly, "Warehouse.Business.Documents.DocumentPrintForm.Reservation.GuestsRegistration.xml").Root);
+			: BusinessHelper.LoadXML(typeof(Warehouse.Business.Documenting.DocumentBase).Assembly, "Warehouse.Business.Documents.DocumentPrintForm.Reservation.GuestsRegistration.xml").Root);
 	}
 }

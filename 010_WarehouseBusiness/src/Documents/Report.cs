@@ -25,10 +25,11 @@ namespace Warehouse.Business.Documents
 		[FormMemberMapping ("FilterSummary")]
 		public string FilterSummary { get; set; }
 
-		/// <summary>Takes the rows the report shows.</summary>
-		public void SetReportDetails (DataTable details)
+		/// <summary>Takes the rows the report shows; the report itself.</summary>
+		public virtual Report SetReportDetails (DataTable details)
 		{
 			ReportDetails = details;
+			return this;
 		}
 
 		/// <summary>The name the document is known by, such as in a file name; the title unless one is set.</summary>

@@ -22,6 +22,8 @@ namespace Warehouse.Business.Entities
 		public string TaxNumber { get; set; } = string.Empty;
 		public string Bulstat { get; set; } = string.Empty;
 		public bool IsDefault { get; set; }
+		/// <summary>The company's account for VAT at its bank, which a tourist board's report names the company by; not kept in the companies' table, so empty unless set.</summary>
+		public string BankVATAccount { get; set; } = string.Empty;
 		public bool IsSaved => Id > 0;
 
 		public static CacheEntityCollection<CompanyRecord> Cache { get; } = new CacheEntityCollection<CompanyRecord> ();

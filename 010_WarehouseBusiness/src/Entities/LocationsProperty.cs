@@ -83,6 +83,17 @@ namespace Warehouse.Business.Entities
 		{
 			TypeId = StaticTypeId;
 		}
+
+		/// <summary>The states of a room a report filters by, after "all" (-1): occupied (set at a check-in), out of order and open, as the bookings' statements name them.</summary>
+		public static KeyValuePair<long, string> [] GetAllBaseFilters ()
+		{
+			return new [] {
+				new KeyValuePair<long, string> (-1, Translator.GetString ("All")),
+				new KeyValuePair<long, string> (1, Translator.GetString ("Occupied")),
+				new KeyValuePair<long, string> (4, Translator.GetString ("Out of order")),
+				new KeyValuePair<long, string> (5, Translator.GetString ("Open"))
+			};
+		}
 	}
 
 	/// <summary>The address of a location (where a waybill's goods leave from or arrive at), in StringValue.</summary>

@@ -25,11 +25,11 @@ namespace Warehouse.Business.Entities
 			Other
 		}
 
-		/// <summary>The kinds of documents: their value (IntValue), kind and name.</summary>
-		public static List<Tuple<long?, DocumentType, string>> GetAllTypes ()
+		/// <summary>The kinds of documents: their value (IntValue), key and name.</summary>
+		public static Tuple<int, string, string> [] GetAllTypes ()
 		{
 			return Enum.GetValues (typeof (DocumentType)).Cast<DocumentType> ().Distinct ()
-				.Select (t => Tuple.Create ((long?) t, t, Translator.GetString (t.ToString ()))).ToList ();
+				.Select (t => Tuple.Create ((int) t, t.ToString (), Translator.GetString (t.ToString ()))).ToArray ();
 		}
 
 		public PartnerDocumentProperty ()
@@ -61,11 +61,11 @@ namespace Warehouse.Business.Entities
 		}
 
 		/// <summary>The sexes: their value (IntValue), short and full name.</summary>
-		public static List<Tuple<long?, string, string>> GetAllTypes ()
+		public static Tuple<int, string, string> [] GetAllTypes ()
 		{
-			return new List<Tuple<long?, string, string>> {
-				Tuple.Create ((long?) 1, Translator.GetString ("M"), Translator.GetString ("Male")),
-				Tuple.Create ((long?) 2, Translator.GetString ("F"), Translator.GetString ("Female"))
+			return new [] {
+				Tuple.Create (1, Translator.GetString ("M"), Translator.GetString ("Male")),
+				Tuple.Create (2, Translator.GetString ("F"), Translator.GetString ("Female"))
 			};
 		}
 	}
@@ -76,6 +76,17 @@ namespace Warehouse.Business.Entities
 		public const long StaticTypeId = 4;
 
 		public PartnerCountryProperty ()
+		{
+			TypeId = StaticTypeId;
+		}
+	}
+
+	/// <summary>A guest's date of birth (DateValue), where the partner's own Birthday is not given.</summary>
+	public class PartnerBirthdayProperty : PartnerProperty
+	{
+		public const long StaticTypeId = 6;
+
+		public PartnerBirthdayProperty ()
 		{
 			TypeId = StaticTypeId;
 		}

@@ -38,7 +38,8 @@ namespace Warehouse.Business.Entities
 				typeId == PartnerDocumentProperty.StaticTypeId ? new PartnerDocumentProperty () :
 				typeId == PartnerGenderProperty.StaticTypeId ? new PartnerGenderProperty () :
 				typeId == PartnerCountryProperty.StaticTypeId ? new PartnerCountryProperty () :
-				typeId == PartnerDocumentIssueCountryProperty.StaticTypeId ? new PartnerDocumentIssueCountryProperty () : new PartnerProperty ();
+				typeId == PartnerDocumentIssueCountryProperty.StaticTypeId ? new PartnerDocumentIssueCountryProperty () :
+				typeId == PartnerBirthdayProperty.StaticTypeId ? new PartnerBirthdayProperty () : new PartnerProperty ();
 		}
 
 		public void CommitChanges ()

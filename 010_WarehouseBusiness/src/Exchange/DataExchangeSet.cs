@@ -18,6 +18,10 @@ namespace Warehouse.Business.Exchange
 		public IList Model { get; }
 		public DbField [] ColumnFields { get; }
 
+		/// <summary>Where a report gives its own headers and rows as text for the export (a tourist board's format), how it gives them.</summary>
+		public Func<DataExchangeSet, IEnumerable<string>> GetStringHeaderValuesHandler { get; set; }
+		public Func<DataExchangeSet, DataRow, IEnumerable<string>> GetStringRowValuesHandler { get; set; }
+
 		public DataExchangeSet (string title, DataTable contents, bool hasFooter, DataType [] columnTypes = null, IList model = null, DbField [] columnFields = null)
 		{
 			Title = title;

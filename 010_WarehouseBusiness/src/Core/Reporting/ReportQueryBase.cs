@@ -118,5 +118,17 @@ namespace Warehouse.Business.Reporting
 		}
 
 		public abstract DataQueryResult ExecuteReport (DataQuery dataQuery);
+
+		/// <summary>The report as it is printed from the rows it gave: its title on the plain report form; a kind of report with its own form makes its own.</summary>
+		public virtual Documents.Report GetReportPrintObject (DataQueryResult queryResultSet)
+		{
+			return new Documents.Report { ReportName = Name, ReportDate = BusinessDomain.GetFormattedDate (BusinessDomain.Today) };
+		}
+
+		/// <summary>The rows the report gives as they are exported; a kind of report that writes them otherwise sets its handlers on them.</summary>
+		public virtual Exchange.DataExchangeSet GetExportData (Exchange.DataExchangeSet exchangeSet)
+		{
+			return exchangeSet;
+		}
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business.Bookings;
+using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
@@ -215,7 +216,7 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
 
             // The result is expected to be the DataQuery itself, carrying its filters. Only the
             // first filter on DateField is used.
-            var filterDateRange = ((DataQuery)queryResultSet).Filters.FirstOrDefault(a => a.FilteredFields.Any(d => d == DataField.DateField));
+            var filterDateRange = queryResultSet.Query.Filters.FirstOrDefault(a => a.FilteredFields.Any(d => d == DataField.DateField));
             if (filterDateRange != null)
             {
                 // Values must be an object array with the start at index 0 and the end at index 1.

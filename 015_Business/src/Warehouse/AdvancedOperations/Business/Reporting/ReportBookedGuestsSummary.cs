@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
@@ -56,7 +57,7 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
             DateTime? to = null;
             // Takes the first filter on Date, which is the date range filter added in the
             // constructor, so Values[0] and Values[1] are its from and to bounds.
-            DataFilter dataFilter = ((DataQuery)queryResultSet).Filters.FirstOrDefault(a => a.FilteredFields.Any(d => d == DataField.Date));
+            DataFilter dataFilter = queryResultSet.Query.Filters.FirstOrDefault(a => a.FilteredFields.Any(d => d == DataField.Date));
             if (dataFilter != null)
             {
                 // Both bounds stay null when no date filter is present. The print object then gets
