@@ -199,4 +199,21 @@ public class BookingTests
         Assert.Contains("BookingUsage.GetAllUsages", stopped.StackTrace);
         Assert.Contains("operation", stopped.Message);
     });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void TheBookedGuestsReportsStopAtTheirHiddenNamesOrTheExtendersGivenStatements(string kind) => Run(kind, provider => {
+        Configuration.DataAccessExtenderType = null;
+        new CompanyRecord { Name = "Hotel Ltd", IsDefault = true }.CommitChanges();
+        Exception Run(Func<Warehouse.Business.Reporting.ReportQueryBase> make) =>
+            Record.Exception(() => { var report = make(); report.ExecuteReport(report.GetDataQuery()).Result.Count.ToString(); });
+        // the guests' details read another schema's bookings by the extender's given statement
+        Exception details = Run(() => new Warehouse.AdvancedOperations.Business.Reporting.ReportBookedGuestsDetails());
+        Assert.Contains("DataAccessExtender.ReportBookedGuestsDetails", details.StackTrace);
+        Assert.Contains("operation", details.Message);
+        // the others name their keys, titles or statements by hidden strings
+        foreach (Func<Warehouse.Business.Reporting.ReportQueryBase> make in new Func<Warehouse.Business.Reporting.ReportQueryBase>[] {
+            () => new Warehouse.AdvancedOperations.Business.Reporting.ReportBookedGuestsSummary(), () => new Warehouse.AdvancedOperations.Business.Reporting.ReportHousekeeping(),
+            () => new Warehouse.AdvancedOperations.Business.Reporting.ReportBookedGuestsESTI(), () => new Warehouse.AdvancedOperations.Business.Reporting.ReportBookableLocations() })
+            Assert.Contains("ResourceStrings.GetString", Run(make).StackTrace);
+    });
 }
