@@ -201,7 +201,7 @@ public class BookingTests
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
-    public void TheBookedGuestsReportsStopAtTheirHiddenNamesOrTheExtendersGivenStatements(string kind) => Run(kind, provider => {
+    public void TheBookedGuestsReportsAndTheChangeHistoryStopAtTheirHiddenNamesOrTheExtendersGivenStatements(string kind) => Run(kind, provider => {
         Configuration.DataAccessExtenderType = null;
         new CompanyRecord { Name = "Hotel Ltd", IsDefault = true }.CommitChanges();
         Exception Run(Func<Warehouse.Business.Reporting.ReportQueryBase> make) =>
@@ -215,5 +215,10 @@ public class BookingTests
             () => new Warehouse.AdvancedOperations.Business.Reporting.ReportBookedGuestsSummary(), () => new Warehouse.AdvancedOperations.Business.Reporting.ReportHousekeeping(),
             () => new Warehouse.AdvancedOperations.Business.Reporting.ReportBookedGuestsESTI(), () => new Warehouse.AdvancedOperations.Business.Reporting.ReportBookableLocations() })
             Assert.Contains("ResourceStrings.GetString", Run(make).StackTrace);
+        // a booking's change history (the change history menu's for a booking) reads its payment changes by the extender's hidden statement
+        var history = new Warehouse.AdvancedOperations.Business.Reporting.BookingChangeHistoryNaturalLanguageQuery(1);
+        Exception stopped = Record.Exception(() => history.ExecuteReport(history.GetDataQuery()).Result.Count.ToString());
+        Assert.Contains("GetBookingPaymentChanges", stopped.StackTrace);
+        Assert.Contains("ResourceStrings.GetString", stopped.StackTrace);
     });
 }
