@@ -18,7 +18,8 @@ namespace Warehouse.Business.Entities
 		private static LocationsProperty Create (long typeId)
 		{
 			return typeId == LocationMaxCapacityProperty.StaticTypeId ? new LocationMaxCapacityProperty () :
-				typeId == LocationAddressProperty.StaticTypeId ? new LocationAddressProperty () : new LocationsProperty ();
+				typeId == LocationAddressProperty.StaticTypeId ? new LocationAddressProperty () :
+				typeId == LocationBookingStatusProperty.StaticTypeId ? new LocationBookingStatusProperty () : new LocationsProperty ();
 		}
 
 		public void CommitChanges ()
@@ -70,6 +71,28 @@ namespace Warehouse.Business.Entities
 		public ClassReferenceProperty ()
 		{
 			TypeId = StaticTypeId;
+		}
+	}
+
+	/// <summary>The housekeeping state of a room (its IntValue): set to 1, occupied, when a guest checks in.</summary>
+	public class LocationBookingStatusProperty : LocationsProperty
+	{
+		public const long StaticTypeId = 4;
+
+		public LocationBookingStatusProperty ()
+		{
+			TypeId = StaticTypeId;
+		}
+
+		/// <summary>The states of a room a report filters by, after "all" (-1): occupied (set at a check-in), out of order and open, as the bookings' statements name them.</summary>
+		public static KeyValuePair<long, string> [] GetAllBaseFilters ()
+		{
+			return new [] {
+				new KeyValuePair<long, string> (-1, Translator.GetString ("All")),
+				new KeyValuePair<long, string> (1, Translator.GetString ("Occupied")),
+				new KeyValuePair<long, string> (4, Translator.GetString ("Out of order")),
+				new KeyValuePair<long, string> (5, Translator.GetString ("Open"))
+			};
 		}
 	}
 

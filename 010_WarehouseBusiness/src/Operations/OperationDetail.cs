@@ -363,6 +363,14 @@ namespace Warehouse.Business.Operations
 			return other.ItemId == ItemId && other.LotId == LotId && other.PriceOut.IsEqualTo (PriceOut);
 		}
 
+		/// <summary>Whether the other line is of the same item and, where asked, has the same lot, purchase price, discount, sale price, note and VAT.</summary>
+		public bool IsSimilar (OperationDetail other, bool checkLot, bool checkPriceIn, bool checkDiscount, bool checkPriceOut, bool checkNote, bool checkVAT)
+		{
+			return other.ItemId == ItemId && (!checkLot || other.LotId == LotId) && (!checkPriceIn || other.PriceIn.IsEqualTo (PriceIn)) &&
+				(!checkDiscount || other.Discount.IsEqualTo (Discount)) && (!checkPriceOut || other.PriceOut.IsEqualTo (PriceOut)) &&
+				(!checkNote || other.Note == Note) && (!checkVAT || other.VATOut.IsEqualTo (VATOut));
+		}
+
 		private double? originalPriceOut;
 
 		/// <summary>The sale price before the line's discount; the sale price until it is given.</summary>
@@ -414,7 +422,8 @@ namespace Warehouse.Business.Operations
 		}
 
 		/// <summary>The values given to the line, saved with it under its row.</summary>
-		public List<OperationProperty> Properties { get; private set; } = new List<OperationProperty> ();
+		public List<OperationProperty> Properties { get => properties; set => properties = value; }
+		protected List<OperationProperty> properties = new List<OperationProperty> ();
 
 		/// <summary>Whether the line holds values given to it (Properties is not empty).</summary>
 		public bool HasLoadedProperties => Properties.Count > 0;
@@ -432,13 +441,22 @@ namespace Warehouse.Business.Operations
 			return new OperationProperty { StringValue = GetStringPropertyValue (key) }.DateValue;
 		}
 
-		/// <summary>Keeps the value for the line under the key, saved with the line.</summary>
-		public void SetPropertyValue (string key, object value)
+		/// <summary>Keeps the value for the line under the key, saved with the line; true when it changed.</summary>
+		public bool SetPropertyValue (string key, object value)
 		{
+			string text = OperationProperty.ToStringValue (value);
 			OperationProperty property = Properties.FirstOrDefault (p => p.Key == key);
-			if (property == null)
-				Properties.Add (property = new OperationProperty { Key = key });
-			property.StringValue = OperationProperty.ToStringValue (value);
+			if (property == null) {
+				// a stored value is changed where it is, not stored a second time under its key
+				property = Id < 0 ? null : OperationProperty.GetAll (null, Id, key: key).FirstOrDefault (p => p.OperationType == null);
+				if (property?.StringValue == text)
+					return false;
+				Properties.Add (property ??= new OperationProperty { Key = key });
+			} else if (property.StringValue == text)
+				return false;
+			property.StringValue = text;
+			IsDirty = true;
+			return true;
 		}
 
 		/// <summary>Moves the values kept for the line from its former row to its new one and saves those given to it.</summary>
