@@ -10,7 +10,6 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Widgets;
 using Object = System.Object;
-using RepeaterButton = Warehouse.Widgets.RepeaterButton;
 
 /// <summary>
 /// Horizontal picker for a booking's arrival date, optional arrival hour and minute, optional adult
@@ -174,14 +173,14 @@ sealed class BookingDateTimePicker: HBox
 		ShowAll();
 	}
 
-	private static RepeaterButton CreateArrowButton(String imageName, EventHandler handler)
+	private static Warehouse.Widgets.RepeaterButton CreateArrowButton(String imageName, EventHandler handler)
 	{
 		Alignment alignment = new Alignment(0, 0, 1, 1);
 		alignment.Child = FormHelper.LoadImage(imageName);
 		alignment.LeftPadding = 5;
 		alignment.RightPadding = 5;
 
-		RepeaterButton button = new RepeaterButton();
+		Warehouse.Widgets.RepeaterButton button = new Warehouse.Widgets.RepeaterButton();
 		button.Add(alignment);
 		button.RepeatPressed += handler;
 

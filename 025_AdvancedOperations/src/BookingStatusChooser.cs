@@ -84,7 +84,7 @@ internal sealed class BookingStatusChooser : Choose<KeyValuePair<int, string>>
 
         // The selection is deferred to the main loop with a zero-delay timeout so that it runs
         // after the grid has been bound and shown.
-        Timeout.Add(0, SelectProperty);
+        GLib.Timeout.Add(0, SelectProperty);
     }
 
     private bool SelectProperty()

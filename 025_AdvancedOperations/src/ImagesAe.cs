@@ -4,4 +4,7 @@
 internal static class ImagesAe
 {
 	public const string Rates11 = "AdvancedOperations.Presentation.Resources.Images.Icons.Rates11.png";
+	public const string Generic = "AdvancedOperations.Presentation.Resources.Images.Icons.Generic.png";
+	public const string Room11 = "AdvancedOperations.Presentation.Resources.Images.Icons.Room11.png";
+	public const string Booked = "AdvancedOperations.Presentation.Resources.Images.Icons.Booked.png";
 }

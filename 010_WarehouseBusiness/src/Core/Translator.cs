@@ -147,6 +147,12 @@ namespace Warehouse.Business
 			return GetAllBookingStatusFilters (includeAll);
 		}
 
+		/// <summary>The states of a booking's stays with their translated names (GetAllBookingStatuses), for the booking page's status chooser.</summary>
+		public static KeyValuePair<int, string> [] GetAllBlockingStatuses ()
+		{
+			return GetAllBookingStatuses (false);
+		}
+
 		/// <summary>The states of an operation with their translated names, for a report's filter, after the entry (-1) that lets every state through.</summary>
 		public static KeyValuePair<int, string> [] GetAllOperationStatusFilters ()
 		{

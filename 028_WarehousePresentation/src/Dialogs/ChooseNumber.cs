@@ -29,6 +29,12 @@ namespace Warehouse.Presentation.Dialogs
 			Initialize ();
 		}
 
+		/// <summary>A whole number (GetInteger), negative only where allowed, starting from <paramref name="initialValue"/>.</summary>
+		public ChooseNumber (double? initialValue, bool allowNegative)
+			: this (initialValue, allowNegative, false, null, null)
+		{
+		}
+
 		/// <summary>
 		/// The touch screen's form: a number, negative and with a fraction only where allowed,
 		/// starting from <paramref name="initialValue"/> or <paramref name="text"/>, its texts in the

@@ -194,6 +194,10 @@ namespace Warehouse.AdvancedOperations.Business.Bookings
             set { this.LocationPluralCustomName = value; }
         }
 
+        /// <summary>The plural name of the locations (LocationPluralName), under the name the status chooser reads.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public string LocationsName => LocationPluralName;
+
         [Newtonsoft.Json.JsonIgnore]
         public string LocationPluralDefaultName => Translator.GetString("Locations");
 
