@@ -25,6 +25,9 @@ namespace Warehouse.Business.Entities
 
 		public string Code { get; set; } = string.Empty;
 
+		/// <summary>The kind of the tag; tags are not kept by kind, so it is not stored.</summary>
+		public GroupType Type { get; set; }
+
 		public static LocationsTag GetById (long id)
 		{
 			return table.GetById (id);
@@ -45,6 +48,12 @@ namespace Warehouse.Business.Entities
 		{
 			table.Save (this);
 			Cache.Set (this);
+		}
+
+		/// <summary>A tag has no relations of its own to commit beside it.</summary>
+		public void CommitChanges (bool commitRelations)
+		{
+			CommitChanges ();
 		}
 
 		public static void AttachToLocation (long locationId, long tagId, TagConnectionType type)

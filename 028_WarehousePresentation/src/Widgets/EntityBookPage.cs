@@ -13,9 +13,13 @@ namespace Warehouse.Presentation.Widgets
 
 		public Button TabButton { get; set; }
 
+		/// <summary>Raised when the page agrees to close, for its owner to take it out of the book.</summary>
+		public event System.EventHandler PageClose;
+
 		/// <summary>Whether the page lets the book close it; a page with unsaved work may refuse.</summary>
 		public virtual bool RequestPageClose ()
 		{
+			PageClose?.Invoke (this, System.EventArgs.Empty);
 			return true;
 		}
 

@@ -102,6 +102,8 @@ namespace Warehouse.Component
 
         public bool Equals (ColorD other) => R == other.R && G == other.G && B == other.B && A == other.A;
 
+        public bool Equal (ColorD other) => Equals (other);
+
         public override bool Equals (object obj) => obj is ColorD other && Equals (other);
 
         public override int GetHashCode () => (R, G, B, A).GetHashCode ();

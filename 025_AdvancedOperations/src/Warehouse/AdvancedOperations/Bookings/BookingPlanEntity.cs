@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Warehouse.Business;
+using Warehouse.Business.Operations;
 using Warehouse.Business.Entities;
 using Warehouse.Widgets;
 
@@ -71,6 +75,44 @@ namespace Warehouse.AdvancedOperations.Bookings
 		public static void Delete (long id)
 		{
 			staticEntity.DeleteEntity (id);
+		}
+
+		/// <summary>Writes what waits to be written and reads the entries again next time.</summary>
+		public static void Flush ()
+		{
+			staticEntity.FlushCache ();
+		}
+
+		/// <summary>Whether the location may be booked by the operation: the program's location check, whose warning the user may accept.</summary>
+		public static bool IsLocationAllowed (Operation operation, long locationId, out string error, out string warning)
+		{
+			return BusinessDomain.CanUseLocationInOperation (operation, locationId, out error, out warning);
+		}
+
+		const string AttachmentCategory = "BookingPlanAttachment";
+
+		/// <summary>The entry's attachment (a plan's background picture), or a new one under its key when it has none.</summary>
+		public static CustomConfig GetOrNewAttachment (long entityId)
+		{
+			string key = AttachmentCategory + entityId.ToString (CultureInfo.InvariantCulture);
+			return GetAttachment (key) ?? new CustomConfig { Key = key };
+		}
+
+		public static CustomConfig GetAttachment (string key)
+		{
+			return CustomConfig.Get (AttachmentCategory, databaseProfile, key).FirstOrDefault ();
+		}
+
+		public static void SaveAttachment (CustomConfig attachment)
+		{
+			attachment.Category = AttachmentCategory;
+			attachment.Profile = databaseProfile;
+			attachment.CommitChanges ();
+		}
+
+		public static void DeleteAttachment (long entityId)
+		{
+			CustomConfig.Delete (AttachmentCategory, databaseProfile, AttachmentCategory + entityId.ToString (CultureInfo.InvariantCulture));
 		}
 	}
 }

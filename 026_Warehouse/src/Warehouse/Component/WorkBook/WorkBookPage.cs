@@ -55,6 +55,12 @@ namespace Warehouse.Component.WorkBook
 		{
 		}
 
+		/// <summary>Closes the page as <see cref="RequestClose"/> does.</summary>
+		public void Close ()
+		{
+			RequestClose ();
+		}
+
 		/// <summary>
 		/// Asks the page whether it may close and, unless it refuses, closes it. Returns whether it
 		/// closed.

@@ -505,7 +505,7 @@ namespace Warehouse.AdvancedOperations.Business.Bookings
         /// Returns maximum number of adults for given location, taken from its capacity property or from settings of its location type.
         /// </summary>
         /// <returns>Maximum number of adults, or null if none is defined.</returns>
-        public int? GetLocationMaxAdultsCapacity(long locationId, long? locationTypeId)
+        public int? GetLocationMaxAdultsCapacity(long locationId, long? locationTypeId = null)
         {
             // A per-location max capacity property takes precedence over the type setting. The
             // long? cast keeps null when the property is absent.
