@@ -12,7 +12,7 @@ internal sealed class BookingLocation : OperationPageBase
 
 	public BookingLocation( Int32 hotelLinkReservationType, BookingConfiguration configuration, BookingProfile profile )
 	{
-		if( configuration.BookingSheetViewType.IsIn( BookingSheetViewType.Booking, BookingSheetViewType.Both ) )
+		if( configuration.BookingSheetViewType.IsIn( BookingSheetViewType.Locations, BookingSheetViewType.LocationAndLocationType ) )
 		{
 			// Only one of the two names is set from the view type; the other keeps its empty
 			// default.

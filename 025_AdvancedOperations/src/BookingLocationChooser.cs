@@ -119,7 +119,7 @@ internal sealed class BookingLocationChooser : Choose<BookingLocation3>
         // location name.
         using (var dialog = new BookingLocationChooser(blockedLocation, bookingProfile ?? Warehouse.AdvancedOperations.Business.Bookings.BookingProfile.GetCurrent(), allowMultipleSelect, additionalDatailShowPrice))
         {
-            if (dialog.Run() == (int)ResponseType.Ok)
+            if (dialog.Run() == ResponseType.Ok)
             {
                 selectedItems = dialog.SelectedItems;
             }

@@ -23,7 +23,7 @@ internal sealed class BookingLocationInfo : OperationPageBase
         // Only one of the two labels is filled: time-based and mixed sheets get LocationName,
         // every other view type gets LocationTypeName. The other label keeps its empty-string
         // default.
-        if (configuration.BookingSheetViewType.IsIn(BookingSheetViewType.TimeBased, BookingSheetViewType.Mixed))
+        if (configuration.BookingSheetViewType.IsIn(BookingSheetViewType.Locations, BookingSheetViewType.LocationAndLocationType))
             this.locationNameLabel = Str.ToFirstUpper(string.Format(Translator.GetString("{0}Name", "Filter"), bookingProfile.LocationPluralName));
         else
             this.locationTypeNameLabel = Str.ToFirstUpper(string.Format(Translator.GetString("{0}Name", "Filter"), bookingProfile.LocationPluralName));

@@ -15,7 +15,7 @@ internal sealed class BookingSheetLocation : OperationPageBase
     public BookingSheetLocation(int statusOperationNumber, BookingConfiguration configuration, BookingProfile profile)
     {
         // Only one of the two names gets the label, chosen by view type; the other stays empty.
-        if (configuration.BookingSheetViewType == BookingSheetViewType.DesksAndRooms || configuration.BookingSheetViewType == BookingSheetViewType.RoomsAndDesks)
+        if (configuration.BookingSheetViewType == BookingSheetViewType.Locations || configuration.BookingSheetViewType == BookingSheetViewType.LocationAndLocationType)
         {
             locationName = Str.ToFirstUpper(string.Format(Translator.GetString("{0} number"), profile.LocationPluralName));
         }

@@ -567,20 +567,20 @@ internal sealed partial class BookingSheetPage
 		cboView.Load(new KeyValuePair<int, string>[]
 		{
 			new KeyValuePair<int, string>((int)BookingSheetViewType.Locations, Str.ToFirstUpper(profile.LocationSingleName)),
-			new KeyValuePair<int, string>((int)BookingSheetViewType.LocationsAndTypes, Str.ToFirstUpper(profile.LocationSingleName + " & " + Str.ToFirstUpper(profile.LocationTypeSingleName))),
+			new KeyValuePair<int, string>((int)BookingSheetViewType.LocationAndLocationType, Str.ToFirstUpper(profile.LocationSingleName + " & " + Str.ToFirstUpper(profile.LocationTypeSingleName))),
 			new KeyValuePair<int, string>((int)BookingSheetViewType.LocationTypes, Str.ToFirstUpper(profile.LocationTypeSingleName))
-		}, nameProperty: "Value", valueProperty: "Key",
+		},
 			selectedValue: (int)BookingConfiguration.Addin.BookingSheetViewType);
 
 		// Location type view
 
 		cboLocationTypeView.Load(new[]
 		{
-			new KeyValuePair<int, string>((int)BookingSheetLocationTypeViewType.Compress, Translator.GetString("_Compress")),
-			new KeyValuePair<int, string>((int)BookingSheetLocationTypeViewType.Expand, Translator.GetString("_Expand")),
-			new KeyValuePair<int, string>((int)BookingSheetLocationTypeViewType.ExpandStable, Translator.GetString("Expand__stable_")),
-			new KeyValuePair<int, string>((int)BookingSheetLocationTypeViewType.ExpandWithoutOverlaps, Translator.GetString("_Expand_without_overlaps"))
-		}, nameProperty: "Value", valueProperty: "Key",
+			new KeyValuePair<int, string>((int)BookingSheetLocationTypeViewType.Free, Translator.GetString("Free")),
+			new KeyValuePair<int, string>((int)BookingSheetLocationTypeViewType.Total, Translator.GetString("Total")),
+			new KeyValuePair<int, string>((int)BookingSheetLocationTypeViewType.Occupied, Translator.GetString("Occupied")),
+			new KeyValuePair<int, string>((int)BookingSheetLocationTypeViewType.Occupancy, Translator.GetString("Occupancy"))
+		},
 			selectedValue: (int)BookingConfiguration.Addin.BookingSheetLocationTypeViewType);
 
 		// Panels
@@ -758,7 +758,7 @@ internal sealed partial class BookingSheetPage
 		// returned. The handler is removed first so it runs only once.
 		GLib.Idle.Add(() =>
 		{
-			dummy.Close();
+			dummy.RequestClose();
 			return false;
 		});
 
@@ -1256,7 +1256,7 @@ internal sealed partial class BookingSheetPage
 		TimeSpan shift;
 
 		// One column step equals one day for daily billing, otherwise one hour.
-		var dayInterval = profile.BillingInterval == BillingInterval.Day ? new TimeSpan(1, 0, 0, 0) : new TimeSpan(1, 0, 0);
+		var dayInterval = profile.BillingInterval == BillingInterval.Daily ? new TimeSpan(1, 0, 0, 0) : new TimeSpan(1, 0, 0);
 
 		var planIndex = row.GetSecondFilterId().Value;
 
@@ -1414,7 +1414,7 @@ internal sealed partial class BookingSheetPage
 			}
 		}
 
-		var byDay = profile.BillingInterval == BillingInterval.Day;
+		var byDay = profile.BillingInterval == BillingInterval.Daily;
 		string question;
 
 		if (movingType == ItemKind.Start)
@@ -1823,7 +1823,7 @@ internal sealed partial class BookingSheetPage
 		if (Array.IndexOf(new[]
 			{
 				BookingSheetViewType.Locations,
-				BookingSheetViewType.LocationsAndTypes
+				BookingSheetViewType.LocationAndLocationType
 			}, config.BookingSheetViewType) >= 0)
 		{
 			var columnTextList = new CellText("Value")
@@ -1841,7 +1841,7 @@ internal sealed partial class BookingSheetPage
 		if (Array.IndexOf(new[]
 			{
 				BookingSheetViewType.LocationTypes,
-				BookingSheetViewType.LocationsAndTypes
+				BookingSheetViewType.LocationAndLocationType
 			}, config.BookingSheetViewType) >= 0)
 		{
 			var columnText = new CellText("LocationTypeName")
@@ -1864,7 +1864,7 @@ internal sealed partial class BookingSheetPage
 		    Array.IndexOf(new[]
 		    {
 			    BookingSheetViewType.Locations,
-			    BookingSheetViewType.LocationsAndTypes
+			    BookingSheetViewType.LocationAndLocationType
 		    }, config.BookingSheetViewType) >= 0)
 		{
 			var columnLookup = new CellTextLookup<int>(StringResolver.ResolveString(-1291014153))
@@ -1884,7 +1884,7 @@ internal sealed partial class BookingSheetPage
 		}
 
 		// One grid column per billing unit: one day for daily billing, otherwise one hour.
-		var dayStep = profile.BillingInterval == BillingInterval.Day ? new TimeSpan(1, 0, 0, 0) : new TimeSpan(1, 0, 0);
+		var dayStep = profile.BillingInterval == BillingInterval.Daily ? new TimeSpan(1, 0, 0, 0) : new TimeSpan(1, 0, 0);
 
 		string headerText = null;
 		CellTextHeader headerCell = null;
@@ -1894,7 +1894,7 @@ internal sealed partial class BookingSheetPage
 		for (var absTime = leftDate; absTime < rightDate; absTime = absTime.Add(dayStep))
 		{
 			string headerText1, header1Text;
-			if (profile.BillingInterval == BillingInterval.Day)
+			if (profile.BillingInterval == BillingInterval.Daily)
 			{
 				headerText1 = absTime.ToString("HH:mm");
 				header1Text = absTime.ToString("ddd dd");
@@ -2143,13 +2143,13 @@ internal sealed partial class BookingSheetPage
 					// In the location-types view there is one row per type, built by ToGk with no
 					// location. The summary rows come after them. Union also drops duplicate
 					// references.
-					bookingListModel = new BindingListModel<LocationBase>(GetLocationTypes().Select(o => ToGk(o)).Union(MergeRows(config)), resetAllProperties: true);
+					bookingListModel = new BindingListModel<LocationBase>(GetLocationTypes().Select(o => ToGk(o)).Union(MergeRows(config)));
 
 					bookingListModel.FilterProperties.Add("LocationTypeName");
 				}
 				else
 				{
-					bookingListModel = new BindingListModel<LocationBase>(GetLocations().Select(o => new LocationRow(o, profile.GetLocationType(o.Id), profile)).Union(MergeRows(config)), resetAllProperties: true);
+					bookingListModel = new BindingListModel<LocationBase>(GetLocations().Select(o => new LocationRow(o, profile.GetLocationType(o.Id), profile)).Union(MergeRows(config)));
 
 					bookingListModel.FilterProperties.Add("Value");
 					bookingListModel.FilterProperties.Add("LocationTypeName");

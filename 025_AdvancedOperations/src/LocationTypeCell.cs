@@ -54,7 +54,7 @@ internal sealed class LocationTypeCell :
       // With day-only billing the bar is shifted 13 hours into the slot. It then spans from that
       // point in this column to the same point in the next column.
       TimeSpan dayOffset = TimeSpan.Zero;
-      if (BookingProfile.GetCurrent().BillingInterval == BillingInterval.OnlyDay)
+      if (BookingProfile.GetCurrent().BillingInterval == BillingInterval.Daily)
         dayOffset = TimeSpan.FromHours(13.0);
       // Occupancy is checked against the end of this slot, not its start.
       DateTime referenceTime = this.StartTime.Add(this.Duration);
@@ -209,7 +209,7 @@ internal sealed class LocationTypeCell :
         else
         {
           TimeSpan time = TimeSpan.Zero;
-          if (BookingProfile.GetCurrent().BillingInterval == BillingInterval.OnlyDay)
+          if (BookingProfile.GetCurrent().BillingInterval == BillingInterval.Daily)
             time = TimeSpan.FromHours(13.0);
           double offsetRatio = time.TotalSeconds / this.Duration.TotalSeconds;
           left = (int) (context.Area.Width * offsetRatio);

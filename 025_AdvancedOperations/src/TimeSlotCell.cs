@@ -109,7 +109,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 	                                                 StateType state, CellPosition pos)
 	{
 		TimeSpan offsetHours = TimeSpan.Zero;
-		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Day)
+		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Daily)
 			offsetHours = TimeSpan.FromHours(13);
 		
 		DateTime slotEnd = StartTime.Add(Duration);
@@ -183,7 +183,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 	{
 		BookingProfile profile = BookingProfile.GetCurrent();
 		TimeSpan offsetHours = TimeSpan.Zero;
-		if(profile.BillingInterval == BillingInterval.Day)
+		if(profile.BillingInterval == BillingInterval.Daily)
 			offsetHours = TimeSpan.FromHours(13);
 		
 		DateTime slotEnd = StartTime.Add(Duration);
@@ -255,7 +255,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		filter.Owner = this;
 		
 		TimeSpan offsetHours = TimeSpan.Zero;
-		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Day)
+		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Daily)
 			offsetHours = TimeSpan.FromHours(13);
 		
 		filter.EndTime = StartTime.Add(Duration);
@@ -357,7 +357,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		filter.Owner = this;
 		
 		TimeSpan offsetHours = TimeSpan.Zero;
-		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Day)
+		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Daily)
 			offsetHours = TimeSpan.FromHours(13);
 
 		filter.EndTime = StartTime.Add(Duration);
@@ -446,7 +446,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		filter.Owner = this;
 		
 		TimeSpan offsetHours = TimeSpan.Zero;
-		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Day)
+		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Daily)
 			offsetHours = TimeSpan.FromHours(13);
 
 		filter.EndTime = StartTime.Add(Duration);
@@ -560,6 +560,12 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		return (StartTime <= date && date < StartTime.Add(Duration));
 	}
 
+	/// <summary>Whether the guests of the stay are in for the whole slot (up to <paramref name="endTime"/>): the location is in use.</summary>
+	private bool IsInUse (BookingDetail detail, DateTime endTime)
+	{
+		return detail.ArrivalDate <= StartTime && endTime <= detail.DepartureDate && detail.BookingStatus == BookingStatus.CheckedIn;
+	}
+
 	private sealed partial class OccupancyFilter
 	{
 		public TimeSlotCell Owner;
@@ -573,6 +579,8 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		{
 			return detail.ArrivalDate <= Owner.StartTime && EndTime <= detail.DepartureDate && detail.BookingStatus == BookingStatus.Confirmed;
 		}
+
+		internal bool IsActiveInSlot (BookingDetail detail) => Owner.IsInUse (detail, EndTime);
 	}
 
 	private sealed partial class CountFilter
@@ -584,6 +592,8 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		{
 			return detail.ArrivalDate <= Owner.StartTime && EndTime <= detail.DepartureDate && detail.BookingStatus == BookingStatus.Confirmed;
 		}
+
+		internal bool IsActiveInSlot (BookingDetail detail) => Owner.IsInUse (detail, EndTime);
 	}
 
 	private sealed partial class BookingFilter
@@ -595,5 +605,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		{
 			return detail.ArrivalDate <= Owner.StartTime && EndTime <= detail.DepartureDate && detail.BookingStatus == BookingStatus.Confirmed;
 		}
+
+		internal bool IsActiveInSlot (BookingDetail detail) => Owner.IsInUse (detail, EndTime);
 	}
 }

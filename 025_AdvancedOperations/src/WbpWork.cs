@@ -10,6 +10,9 @@ internal abstract class LocationBase
 
     public abstract string LocationTypeName { get; }
 
+    /// <summary>The name the sheet's first column shows and its filter matches.</summary>
+    public string Value => LocationName;
+
     public abstract int LocationStatus { get; set; }
 
     public virtual void AssignBookings(List<Booking> bookings) { }
@@ -31,7 +34,7 @@ internal sealed class BookingLocation2 : OperationPageBase
     /// </summary>
     public BookingLocation2(int locationId, BookingConfiguration configuration)
     {
-        if (configuration.BookingSheetViewType.IsIn(BookingSheetViewType.Day, BookingSheetViewType.Month))
+        if (configuration.BookingSheetViewType.IsIn(BookingSheetViewType.Locations, BookingSheetViewType.LocationAndLocationType))
         {
             locationName = Translator.GetString("AggregatedOperations");
         }

@@ -10,6 +10,16 @@ namespace Warehouse.Data
 		CheckedOut,
 		NoShow,
 		Cancelled,
-		Blocking
+		Blocking,
+		/// <summary>The names the booking sheet gives a booked stay and a cancelled one.</summary>
+		Confirmed = Booked,
+		Deleted = Cancelled,
+		/// <summary>The states the booking sheet counts or previews besides (a stay waiting, merged, pending or approved, or moved to another booking).</summary>
+		Waiting,
+		MergedUnit,
+		Pending,
+		WaitForApprove,
+		Approved,
+		Transfered
 	}
 }

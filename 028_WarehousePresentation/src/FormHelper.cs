@@ -302,10 +302,16 @@ namespace Warehouse.Presentation
 		/// </summary>
 		public static void ShowMessageHasInvoice (Warehouse.Business.Operations.Operation operation, string documentNumber, string title, ref bool readOnlyView, bool annul = false, DocumentChoiceType choiceType = DocumentChoiceType.None, Pixbuf icon = null)
 		{
+			ShowMessageHasInvoice (operation.OperationType, operation.Id, documentNumber, title, ref readOnlyView, annul, choiceType, icon);
+		}
+
+		/// <summary>The same, for the operation of this type and id (a booking that an invoice was made from).</summary>
+		public static void ShowMessageHasInvoice (OperationType operationType, long operationId, string documentNumber, string title, ref bool readOnlyView, bool annul, DocumentChoiceType choiceType, Pixbuf icon)
+		{
 			string message = string.Format (annul ?
 				Translator.GetString ("Document {1} is made from operation {0}, so the operation can't be annulled.") :
 				Translator.GetString ("Document {1} is made from operation {0}, so the operation can't be changed. Do you want to view it?"),
-				operation.FormattedOperationNumber, documentNumber);
+				Warehouse.Business.Operations.Operation.GetFormattedOperationNumber (operationId), documentNumber);
 			using (var dialog = new Message (title == null ? DataHelper.ProductFullName : Translator.GetString (title), null, message, "Icons.Warning32.png") { Buttons = annul ? MessageButtons.OK : MessageButtons.YesNo }) {
 				if (icon != null)
 					dialog.DialogControl.Icon = icon;

@@ -25,6 +25,9 @@ namespace Warehouse.Business.Entities
 
 		public string Code { get; set; } = string.Empty;
 
+		/// <summary>A tag made only to be shown, such as the "all types" entry of the booking sheet's list; not stored.</summary>
+		public bool IsSpecial { get; set; }
+
 		public static LocationsTag GetById (long id)
 		{
 			return table.GetById (id);

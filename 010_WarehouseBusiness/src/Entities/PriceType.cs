@@ -15,6 +15,8 @@ namespace Warehouse.Business.Entities
 		PriceIn = Purchase,
 		/// <summary>The sale and purchase prices under the names the operation property editors give them.</summary>
 		PriceOut = Sale,
+		/// <summary>The location's own sale price (the booking location chooser).</summary>
+		Own = Sale,
 		In = Purchase,
 		/// <summary>The sale price under the name the write-offs give it.</summary>
 		Retail = Sale,

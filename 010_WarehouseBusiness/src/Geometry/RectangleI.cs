@@ -48,6 +48,12 @@ namespace Warehouse.Business.Geometry
 			return x >= X && x < X + Width && y >= Y && y < Y + Height;
 		}
 
+		/// <summary>Whether the point of a pointer event (in fractions of a pixel) lies in the rectangle.</summary>
+		public bool Contains (double x, double y)
+		{
+			return x >= X && x < X + Width && y >= Y && y < Y + Height;
+		}
+
 		public bool Contains (PointI point)
 		{
 			return Contains (point.X, point.Y);

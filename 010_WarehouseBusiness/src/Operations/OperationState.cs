@@ -34,6 +34,9 @@ namespace Warehouse.Business.Operations
 		Opened = Default,
 		Saved = Default,
 		Open = Default,
+		/// <summary>The names the booking sheet gives a saved booking and one of its moves waiting to be approved.</summary>
+		Complete = Default,
+		SavedPending = PendingEdit,
 		Modified = Default,
 		/// <summary>A touch-screen order whose bill is not to be split until it is printed again.</summary>
 		NoSave

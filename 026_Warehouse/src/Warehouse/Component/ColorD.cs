@@ -54,6 +54,10 @@ namespace Warehouse.Component
         /// </summary>
         public ColorD SetAlpha (double alpha) => new ColorD (R, G, B, alpha);
 
+        /// <summary>This colour moved toward <paramref name="other"/> by <paramref name="amount"/> (0 gives this one, 1 the other).</summary>
+        public ColorD AlphaBlend (ColorD other, double amount) =>
+            new ColorD (R + (other.R - R) * amount, G + (other.G - G) * amount, B + (other.B - B) * amount, A + (other.A - A) * amount);
+
         public ColorD ColorShade (double ratio)
         {
             double max = Math.Max (R, Math.Max (G, B));

@@ -68,6 +68,12 @@ namespace Warehouse.AdvancedOperations.Bookings
 			staticEntity.DeleteExistingProfile (profile);
 		}
 
+		/// <summary>Writes the changes still waiting and drops the cached entities (a page that shows them closes).</summary>
+		public static void Flush ()
+		{
+			staticEntity.FlushCache ();
+		}
+
 		public static void Delete (long id)
 		{
 			staticEntity.DeleteEntity (id);

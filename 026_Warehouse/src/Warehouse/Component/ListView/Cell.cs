@@ -37,6 +37,9 @@ namespace Warehouse.Component.ListView
         /// <summary>How many columns a footer cell's text spans, from its own on.</summary>
         public int ColumnSpan { get; set; } = 1;
 
+        /// <summary>A line is drawn at the right edge of the cell.</summary>
+        public bool DrawColumnSeparators { get; set; }
+
         /// <summary>
         /// A cell drawn as a link: the pointer over it is a hand, and OnLinkButtonEnter and
         /// OnLinkButtonLeave tell when it comes and goes.
@@ -146,6 +149,11 @@ namespace Warehouse.Component.ListView
 
         /// <summary>Draws the cell's background before its content, with the cell's top left corner at 0, 0 (context.Area tells its size).</summary>
         public virtual void RenderBackground (CellContext context, StateType state, CellPosition position)
+        {
+        }
+
+        /// <summary>Draws over the cell's content (a cell with Foreground in its render modes).</summary>
+        public virtual void RenderForeground (CellContext context, StateType state, CellPosition position)
         {
         }
 

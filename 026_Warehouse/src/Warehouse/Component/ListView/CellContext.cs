@@ -13,5 +13,7 @@ namespace Warehouse.Component.ListView
         public Theme Theme { get; set; }
         /// <summary>Text is drawn in the style's foreground colour rather than its text colour.</summary>
         public bool TextAsForeground { get; set; }
+        /// <summary>The x and width of each of the list's columns, as drawn.</summary>
+        public ListView.CachedColumn [] ColumnCache { get; set; }
     }
 }

@@ -8,7 +8,8 @@ namespace Warehouse.Component.ListView
 	{
 		public enum TextSource
 		{
-			ColumnFooterText1
+			ColumnFooterText1,
+			Header1
 		}
 
 		public CellTextHeader ()

@@ -28,6 +28,8 @@ namespace Warehouse.Component.ListView
         /// </summary>
         public double Width { get; set; }
         public int MinWidth { get; set; }
+        /// <summary>A column that stays in view: every column of a ListView does, as the columns share its width.</summary>
+        public bool IsFrozen { get; set; }
         /// <summary>Whether the user may show and hide the column from the list's column menu (ColumnController.EnableColumnMenu).</summary>
         public bool UserShowable { get; set; }
         /// <summary>The direction its list is sorted in by its callers.</summary>

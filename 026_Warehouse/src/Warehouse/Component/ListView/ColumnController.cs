@@ -64,6 +64,9 @@ namespace Warehouse.Component.ListView
 
         public int IndexOf (Column column) => columns.IndexOf (column);
 
+        /// <summary>The index of the first column that matches, or -1.</summary>
+        public int IndexOf (Func<Column, bool> match) => columns.FindIndex (c => match (c));
+
         public IEnumerator<Column> GetEnumerator () => columns.GetEnumerator ();
 
         IEnumerator IEnumerable.GetEnumerator () => GetEnumerator ();

@@ -7,6 +7,10 @@ namespace Warehouse.Component.ListView
 	public enum ListCellRenderMode
 	{
 		Content = 1,
-		Background = 2
+		Background = 2,
+		/// <summary>The cell draws over its content too (RenderForeground).</summary>
+		Foreground = 4,
+		/// <summary>The cell draws its content from its own top left corner at 0, 0, as its background.</summary>
+		FullRow = 8
 	}
 }

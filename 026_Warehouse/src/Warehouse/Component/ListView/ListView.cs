@@ -30,7 +30,7 @@ namespace Warehouse.Component.ListView
         {
             HasWindow = true;
             CanFocus = true;
-            Events |= EventMask.ButtonPressMask | EventMask.KeyPressMask | EventMask.ScrollMask | EventMask.PointerMotionMask | EventMask.LeaveNotifyMask;
+            Events |= EventMask.ButtonPressMask | EventMask.ButtonReleaseMask | EventMask.KeyPressMask | EventMask.ScrollMask | EventMask.PointerMotionMask | EventMask.LeaveNotifyMask;
             ColumnController = new ColumnController ();
             theme = GtkTheme.CreateTheme (this);
         }
@@ -110,8 +110,34 @@ namespace Warehouse.Component.ListView
             return -1;
         }
 
+        /// <summary>The column and row of the cell the pressed mouse button went down on; -1 when none is pressed.</summary>
+        public int PressedColumnIndex { get; private set; } = -1;
+        public int PressedRowIndex { get; private set; } = -1;
+
+        /// <summary>Whether dragging in the list may scroll it; a page dragging its own items turns it off.</summary>
+        public bool AllowDragScroll { get; set; } = true;
+
+        /// <summary>The mouse button was released over a cell.</summary>
+        public event CellButtonPressEventHandler CellButtonReleaseEvent;
+
+        /// <summary>The column in the middle of the list.</summary>
+        public int GetColumnAtCenter () => HeaderColumnAt (Allocation.Width / 2);
+
+        /// <summary>Brings <paramref name="column"/> in view: every column is, as the columns share the list's width.</summary>
+        public void CenterColumn (int column) => QueueDraw ();
+
+        public struct CachedColumn
+        {
+            public int X;
+            public int Width;
+        }
+
         protected override bool OnButtonReleaseEvent (EventButton evnt)
         {
+            CellPosition released = CellAt ((int) evnt.X, (int) evnt.Y);
+            if (released.IsValid && PressedRowIndex >= 0)
+                CellButtonReleaseEvent?.Invoke (this, new CellButtonPressEventArgs (released, evnt));
+            PressedColumnIndex = PressedRowIndex = -1;
             int source = reorderedColumn;
             reorderedColumn = -1;
             int target = source >= 0 && evnt.Y < HeaderHeight ? HeaderColumnAt (evnt.X) : -1;
@@ -464,6 +490,8 @@ namespace Warehouse.Component.ListView
             CellPosition cell = CellAt ((int) evnt.X, (int) evnt.Y);
             if (!cell.IsValid)
                 return base.OnButtonPressEvent (evnt);
+            PressedColumnIndex = cell.Column;
+            PressedRowIndex = cell.Row;
             var args = new CellButtonPressEventArgs (cell, evnt);
             columnController [cell.Column].ListCell.RaiseButtonPressEvent (args);
             if (args.RetVal != null)
@@ -669,6 +697,7 @@ namespace Warehouse.Component.ListView
                 SetColor (cr, Style.Base (StateType.Normal));
                 cr.Paint ();
 
+                var columnCache = widths.Select ((w, i) => new CachedColumn { X = offsets [i], Width = w }).ToArray ();
                 int y = HeaderHeight;
                 int last = Math.Min (RowCount, topRow + VisibleRowCount + 1);
                 for (int row = topRow; row < last; row++, y += RowHeight) {
@@ -687,14 +716,29 @@ namespace Warehouse.Component.ListView
                         cr.Save ();
                         cr.Rectangle (area.X, area.Y, area.Width, area.Height);
                         cr.Clip ();
-                        var cellContext = new CellContext { Context = cr, Layout = layout, Area = area, Sensitive = Sensitive, Widget = this, Theme = theme };
-                        if ((columnController [i].ListCell.SupportedRenderModes & ListCellRenderMode.Background) != 0) {
+                        var cellContext = new CellContext { Context = cr, Layout = layout, Area = area, Sensitive = Sensitive, Widget = this, Theme = theme, ColumnCache = columnCache };
+                        Cell cell = columnController [i].ListCell;
+                        if ((cell.SupportedRenderModes & ListCellRenderMode.Background) != 0) {
                             cr.Save ();
                             cr.Translate (area.X, area.Y);
-                            columnController [i].ListCell.RenderBackground (cellContext, state, position);
+                            cell.RenderBackground (cellContext, state, position);
                             cr.Restore ();
                         }
-                        columnController [i].ListCell.Render (cellContext, state, position);
+                        bool fromCorner = (cell.SupportedRenderModes & ListCellRenderMode.FullRow) != 0;
+                        if (fromCorner)
+                            cr.Translate (area.X, area.Y);
+                        cell.Render (cellContext, state, position);
+                        if ((cell.SupportedRenderModes & ListCellRenderMode.Foreground) != 0)
+                            cell.RenderForeground (cellContext, state, position);
+                        if (fromCorner)
+                            cr.Translate (-area.X, -area.Y);
+                        if (cell.DrawColumnSeparators) {
+                            SetColor (cr, Style.Mid (StateType.Normal));
+                            cr.LineWidth = 1;
+                            cr.MoveTo (area.Right - 0.5, area.Y);
+                            cr.LineTo (area.Right - 0.5, area.Bottom);
+                            cr.Stroke ();
+                        }
                         cr.Restore ();
                         if (CellsFucusable && position == focusedCell || !CellsFucusable && i == 0 && row == focusedCell.Row) {
                             SetColor (cr, Style.Text (state));
@@ -825,6 +869,9 @@ namespace Warehouse.Component.ListView
             AutoFilterChanged?.Invoke (this, EventArgs.Empty);
             AutoFilterApplied?.Invoke (this, EventArgs.Empty);
         }
+
+        /// <summary>Filters again by <paramref name="filter"/>; the rows are matched again even when the text is the same.</summary>
+        public void SetAutoFilter (string filter, bool force, bool selectFirst) => SetAutoFilter (filter, selectFirst);
 
         /// <summary>The filter text changed.</summary>
         public event EventHandler AutoFilterChanged;

@@ -3,6 +3,9 @@ namespace Warehouse.AdvancedOperations.Business.Bookings
 	/// <summary>Which count the booking sheet shows for a location type.</summary>
 	public enum BookingSheetLocationTypeViewType
 	{
-		Free
+		Free,
+		Total,
+		Occupied,
+		Occupancy
 	}
 }
