@@ -28,6 +28,9 @@ namespace Warehouse.Business.Entities
 		/// <summary>The kind of the tag; tags are not kept by kind, so it is not stored.</summary>
 		public GroupType Type { get; set; }
 
+		/// <summary>A tag made only to be shown, such as the "all types" entry of the booking sheet's list; not stored.</summary>
+		public bool IsSpecial { get; set; }
+
 		public static LocationsTag GetById (long id)
 		{
 			return table.GetById (id);

@@ -72,15 +72,15 @@ namespace Warehouse.AdvancedOperations.Bookings
 			staticEntity.DeleteExistingProfile (profile);
 		}
 
-		public static void Delete (long id)
-		{
-			staticEntity.DeleteEntity (id);
-		}
-
-		/// <summary>Writes what waits to be written and reads the entries again next time.</summary>
+		/// <summary>Writes the changes still waiting and drops the cached entities (a page that shows them closes).</summary>
 		public static void Flush ()
 		{
 			staticEntity.FlushCache ();
+		}
+
+		public static void Delete (long id)
+		{
+			staticEntity.DeleteEntity (id);
 		}
 
 		/// <summary>Whether the location may be booked by the operation: the program's location check, whose warning the user may accept.</summary>
