@@ -17,6 +17,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Business.Geometry;
 using Warehouse.Business.Licensing;
 using Warehouse.Business.Operations;
+using Warehouse.Business.TouchOperations;
 using Warehouse.Component;
 using Warehouse.Component.WorkBook;
 using Warehouse.Data;
@@ -688,7 +689,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
         }
 
         string entityTypeOf;
-        if (choosenValue == LocationTypeChooseDialog.LocationChoice.Room)
+        if (choosenValue == LocationTypeChooseDialog.LocationChoice.LocationsGroup)
         {
             entityTypeOf = "FloorPlan";
         }
@@ -881,7 +882,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
             {
                 case LocationMode.Booking:
                     floorPlan.SetEntityDragMode(DragMode.None);
-                    floorPlan.SetEntityPressMode(PressMode.Click);
+                    floorPlan.SetEntityPressMode(PressMode.Button);
                     floorPlan.AllowLayoutScroll = true;
                     floorPlan.RegularCursor = null;
                     floorPlan.SetActionImage(null, null);
@@ -901,7 +902,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
                     break;
                 case LocationMode.Add:
                     floorPlan.SetEntityDragMode(DragMode.None);
-                    floorPlan.SetEntityPressMode(PressMode.Click);
+                    floorPlan.SetEntityPressMode(PressMode.Button);
                     floorPlan.AllowLayoutScroll = false;
                     floorPlan.RegularCursor = new Gdk.Cursor(CursorType.Crosshair);
                     floorPlan.SetActionImage(null, null);
@@ -910,7 +911,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
                     break;
                 case LocationMode.Remove:
                     floorPlan.SetEntityDragMode(DragMode.None);
-                    floorPlan.SetEntityPressMode(PressMode.Click);
+                    floorPlan.SetEntityPressMode(PressMode.Button);
                     floorPlan.AllowLayoutScroll = true;
                     floorPlan.RegularCursor = null;
                     floorPlan.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(StringResolver.ResolveString(-1290961566)));
@@ -919,7 +920,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
                     break;
                 case LocationMode.Move:
                     floorPlan.SetEntityDragMode(DragMode.Move);
-                    floorPlan.SetEntityPressMode(PressMode.Click);
+                    floorPlan.SetEntityPressMode(PressMode.Button);
                     floorPlan.AllowLayoutScroll = true;
                     floorPlan.RegularCursor = null;
                     floorPlan.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName("transaction_32.png"));
@@ -928,7 +929,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
                     break;
                 case LocationMode.Resize:
                     floorPlan.SetEntityDragMode(DragMode.Resize);
-                    floorPlan.SetEntityPressMode(PressMode.Click);
+                    floorPlan.SetEntityPressMode(PressMode.Button);
                     floorPlan.AllowLayoutScroll = true;
                     floorPlan.RegularCursor = null;
                     floorPlan.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName("roulette_32.png"));
@@ -937,7 +938,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
                     break;
                 case LocationMode.Rotate:
                     floorPlan.SetEntityDragMode(DragMode.None);
-                    floorPlan.SetEntityPressMode(PressMode.Click);
+                    floorPlan.SetEntityPressMode(PressMode.Button);
                     floorPlan.AllowLayoutScroll = true;
                     floorPlan.RegularCursor = null;
                     floorPlan.SetActionImage(DataHelper.ResourcesAssembly, FormHelper.GetResourceName(StringResolver.ResolveString(-1291018216)));
@@ -1024,7 +1025,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
 
         string error;
         string warning;
-        if (BookingPlanEntity.IsLocationAllowed(new Operation { OperationType = OperationType.Order }, location.Id, out error, out warning))
+        if (BookingPlanEntity.IsLocationAllowed(new Booking { OperationType = OperationType.Order }, location.Id, out error, out warning))
         {
             return true;
         }
@@ -1070,10 +1071,10 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
         BookingProfile current = BookingProfile.GetCurrent();
         DateTime startDate;
         DateTime endDate;
-        // For nightly billing, the search window runs from noon of the chosen day to 11:59 the
+        // For daily (nightly) billing, the search window runs from noon of the chosen day to 11:59 the
         // next day. For example, a date of 5 March gives 12:00 on 5 March through 11:59 on 6
         // March.
-        if (current.BillingInterval == BillingInterval.Night)
+        if (current.BillingInterval == BillingInterval.Daily)
         {
             dateTime = dateTime.Date;
             startDate = dateTime.AddHours(12.0);
@@ -1095,8 +1096,8 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
             // matching booking only.
             bool inService = source[0].AdditionalDetails[0].BookingStatus.IsIn(new[]
             {
-                BookingStatus.ReadyForService,
-                BookingStatus.InService
+                BookingStatus.PaidInAdvance,
+                BookingStatus.CheckedIn
             });
             long? operationId;
             // One match opens directly; with several, the user picks one, and cancelling or
@@ -1169,7 +1170,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
         }
 
         TimeSpan? departureTime = null;
-        if (current.BillingInterval == BillingInterval.Night && current.EnableArrivalAndDepartureTimes)
+        if (current.BillingInterval == BillingInterval.Daily && current.EnableArrivalAndDepartureTimes)
         {
             TimeSpan arrivalTime = BusinessDomain.GetTimeValue(current.DefaultArrivalTime);
             // An arrival time of zero minutes leaves the date at midnight.
@@ -1610,7 +1611,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
 
                 // The chooser is pushed onto the modal dialog stack before it runs, and popped
                 // after it is destroyed.
-                DialogBase.PushModalDialog(fileChooser, "DeleteThisHack", null);
+                DialogBase.PushModalDialog(fileChooser, "DeleteThisHack");
                 DialogBase.OnShown(fileChooser);
                 ResponseType response = (ResponseType)fileChooser.Run();
                 if (response == ResponseType.Accept)

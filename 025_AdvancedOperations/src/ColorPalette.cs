@@ -1,8 +1,11 @@
+using System.Linq;
+using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Component;
+using Warehouse.Data;
 
 /// <summary>
 /// The colours the booking sheet's cells draw with: free places green, occupied ones red, the
-/// weekends grey, the current time dark red.
+/// weekends grey, the current time dark red; the booking plan's rooms by their stay's status.
 /// </summary>
 internal static class ColorPalette
 {
@@ -15,4 +18,37 @@ internal static class ColorPalette
 	public static ColorD DarkRedTone () => Colors.DarkRed;
 
 	public static ColorD LightGreenShade () => Colors.LightGreen;
+
+	/// <summary>
+	/// The colour of the booking's stay on the location; a booking with no stay there
+	/// (<paramref name="noLocation"/>) is painted in the colour of a stay it does not place.
+	/// </summary>
+	public static ColorD GetBookingStatusColor (Booking booking, long locationId, bool noLocation)
+	{
+		BookingDetail detail = noLocation ? null : booking.AdditionalDetails.FirstOrDefault (d => d.LocationId == locationId);
+		if (detail == null)
+			return Colors.Silver;
+
+		switch (detail.BookingStatus) {
+			case BookingStatus.CheckedIn:
+				return Colors.LightGreen;
+			case BookingStatus.PaidInAdvance:
+				return Colors.Honeydew;
+			case BookingStatus.CheckedOut:
+				return Colors.LightGray;
+			case BookingStatus.NoShow:
+			case BookingStatus.Cancelled:
+				return Colors.LightPink;
+			default:
+				return Colors.Orange;
+		}
+	}
+
+	public static ColorD LightGrayShade () => Colors.LightGray;
+
+	public static ColorD DimGrayShade () => Colors.DimGray;
+
+	public static ColorD HoneydewShade () => Colors.Honeydew;
+
+	public static ColorD DarkRedShade () => Colors.DarkRed;
 }

@@ -200,16 +200,16 @@ internal sealed class LocationBookingButton : ButtonEntity<BookingPlanEntity>
         var toDate = o;
         // With daily billing, the window covers the whole day, 00:00 to 23:59, rather than the
         // single instant.
-        if (BookingProfile.GetCurrent().BillingInterval == BillingInterval.Day)
+        if (BookingProfile.GetCurrent().BillingInterval == BillingInterval.Daily)
         {
             fromDate = o.Date;
             toDate = o.Date.AddDays(1).AddMinutes(-1);
         }
-        // Takes the earliest-arriving booking that still has a non-closed detail for this
+        // Takes the earliest-arriving booking that still has a non-cancelled detail for this
         // location.
         var booking = Booking.GetAll(locationId: location.Id, fromDate: fromDate, toDate: toDate)
             .OrderBy(x => x.Arrival)
-            .FirstOrDefault(x => x.AdditionalDetails.Any(y => y.LocationId == location.Id && y.BookingStatus != BookingStatus.Closed));
+            .FirstOrDefault(x => x.AdditionalDetails.Any(y => y.LocationId == location.Id && y.BookingStatus != BookingStatus.Cancelled));
 
         SetBookingDate(o, booking);
     }
@@ -232,7 +232,7 @@ internal sealed class LocationBookingButton : ButtonEntity<BookingPlanEntity>
         {
             var fromDate = o;
             var toDate = o;
-            if (BookingProfile.GetCurrent().BillingInterval == BillingInterval.Day)
+            if (BookingProfile.GetCurrent().BillingInterval == BillingInterval.Daily)
             {
                 fromDate = o.Date;
                 toDate = o.Date.AddDays(1).AddMinutes(-1);
@@ -240,7 +240,7 @@ internal sealed class LocationBookingButton : ButtonEntity<BookingPlanEntity>
             bookings = Booking.GetAll(fromDate: fromDate, toDate: toDate).OrderBy(z => z.Arrival).ToList();
         }
 
-        // Unlike the single-tile overload, closed details are not excluded here. The list is
+        // Unlike the single-tile overload, cancelled details are not excluded here. The list is
         // assumed to be sorted by arrival already.
         var booking = bookings.FirstOrDefault(x => x.AdditionalDetails.Any(y => y.LocationId == location.Id));
 
@@ -267,19 +267,19 @@ internal sealed class LocationBookingButton : ButtonEntity<BookingPlanEntity>
                 _color = Colors.Black;
                 switch (detail.BookingStatus)
                 {
-                    case BookingStatus.Open:
+                    case BookingStatus.CheckedIn:
                         SetImage(_top_left, _arr_green ?? (_arr_green = FormHelper.LoadLocalImage("arr-green.gif")));
                         break;
-                    case BookingStatus.Closed:
+                    case BookingStatus.Cancelled:
                         SetImage(_top_left, _arr_gray ?? (_arr_gray = FormHelper.LoadLocalImage("arr-gray.gif")));
                         break;
-                    case BookingStatus.Paid:
+                    case BookingStatus.PaidInAdvance:
                         SetImage(_top_left, _arr_blue ?? (_arr_blue = FormHelper.LoadLocalImage("arr-blue.gif")));
                         break;
-                    case BookingStatus.SoldAndDelivered:
+                    case BookingStatus.CheckedOut:
                         SetImage(_top_left, _arr_darkgray ?? (_arr_darkgray = FormHelper.LoadLocalImage("arr-darkgray.gif")));
                         break;
-                    case BookingStatus.Incomplete:
+                    case BookingStatus.Reservation:
                         SetImage(_top_left, null);
                         color = ColorPalette.LightGrayShade();
                         break;
@@ -301,7 +301,7 @@ internal sealed class LocationBookingButton : ButtonEntity<BookingPlanEntity>
                 // billing, a 2.5-hour span counts as 3.
                 if (detail.Departure != null && detail.Arrival != null)
                 {
-                    if (bookingSettings.BillingInterval == BillingInterval.Day)
+                    if (bookingSettings.BillingInterval == BillingInterval.Daily)
                     {
                         var eta = (int)Math.Ceiling((detail.Departure.Value - detail.Arrival.Value).TotalDays);
                         var ata = (int)Math.Ceiling((date - detail.Arrival.Value).TotalDays);
@@ -337,7 +337,7 @@ internal sealed class LocationBookingButton : ButtonEntity<BookingPlanEntity>
                 _event_box.ModifyBg(state, color.ToGDKColor());
 
             // Bookings that are not yet confirmed show a clock in place of the guest count.
-            if (detail != null && detail.BookingStatus.IsIn(BookingStatus.Incomplete, BookingStatus.Booked))
+            if (detail != null && detail.BookingStatus.IsIn(BookingStatus.Reservation, BookingStatus.Booked))
             {
                 SetImage(_bottom_right, _clock ?? (_clock = FormHelper.LoadLocalImage("clock.gif")));
                 SetImage(_bottom_middle_right, null);

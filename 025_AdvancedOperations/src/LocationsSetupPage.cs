@@ -8,7 +8,6 @@ using Warehouse.AdvancedOperations.Bookings;
 using Warehouse.Business;
 using static Warehouse.Business.BusinessDomain;
 using Warehouse.Business.Entities;
-using Warehouse.Business.Views;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;

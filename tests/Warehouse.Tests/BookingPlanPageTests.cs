@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Gtk;
+using Mono.Addins;
+using Warehouse.AdvancedOperations.Bookings;
+using Warehouse.AdvancedOperations.Business.Bookings;
+using Warehouse.AdvancedOperations.Business.Operations;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Data;
+using Warehouse.Presentation;
+using Warehouse.Presentation.Dialogs;
+using Warehouse.Presentation.Search;
+using Warehouse.Presentation.SetupAssistant;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+	/// <summary>
+	/// 025's booking plan: its start-up launcher, the rooms' buttons and the arranger that places
+	/// them, the hotel's setup cards and their locations page.
+	/// </summary>
+	[Collection ("ModulesDatabase")]
+	public class BookingPlanPageTests : UnlicensedTests
+	{
+		static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
+
+		static BookingPlanPageTests ()
+		{
+			Application.Init ();
+		}
+
+		static object Call (object target, string method, params object [] args) =>
+			target.GetType ().GetMethod (method, args.Select (a => a.GetType ()).ToArray ()).Invoke (target, args);
+
+		// the launcher at /Warehouse/Presentation/StartUp puts the configured plan layout profile in use once the workstation is ready
+		[Fact]
+		public void TheStartupPutsTheConfiguredPlanProfileInUseWhenTheDatabaseIsConnected ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("booking-plan-startup");
+			IStartupLauncher startup = AddinManager.GetExtensionObjects<IStartupLauncher> ("/Warehouse/Presentation/StartUp")
+				.Single (l => l.GetType ().Name == "BookingPlanStartup");
+			startup.Launch (null);
+			BookingConfiguration.Addin.BookingPlanLayoutProfile = "Summer";
+			try {
+				Assert.True (BusinessDomain.OnDatabaseConnected ());
+				Assert.Equal ("Summer", BookingPlanEntity.StaticEntity.DatabaseProfile);
+			} finally {
+				BookingConfiguration.Addin.BookingPlanLayoutProfile = string.Empty;
+				BookingPlanEntity.StaticEntity.DatabaseProfile = string.Empty;
+			}
+		}
+
+		// the arranger places free rooms as a near-square grid centred on the point asked, skips rooms already placed, and places none when the grid does not fit the plan
+		[Fact]
+		public void TheArrangerPlacesTheFreeRoomsInAGridThatFitsThePlan ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("booking-plan-arranger");
+			Location [] rooms = Enumerable.Range (1, 5).Select (i => new Location { Name = "Room " + i }.CommitChanges ()).ToArray ();
+			Type arrangerType = warehouse.GetType ("LocationArranger");
+			bool Arrange (BookingPlanEntity plan, IEnumerable<Location> free, HashSet<long> placed) =>
+				(bool) arrangerType.GetMethod ("ArrangeLocations", BindingFlags.NonPublic | BindingFlags.Instance, null,
+					new [] { typeof (IEnumerable<Location>), typeof (Location), typeof (int), typeof (int), typeof (string), typeof (HashSet<long>) }, null)
+				.Invoke (Activator.CreateInstance (arrangerType, plan, null, null), new object [] { free, null, 20, 20, "Location", placed });
+
+			var narrow = new BookingPlanEntity { Width = 400, Height = 2000 };
+			Assert.False (Arrange (narrow, rooms, new HashSet<long> ()));
+			Assert.Empty (BookingPlanEntity.Get ());
+
+			var placed = new HashSet<long> { rooms [4].Id };
+			Assert.True (Arrange (new BookingPlanEntity { Width = 2000, Height = 2000 }, rooms, placed));
+			BookingPlanEntity [] boxes = BookingPlanEntity.Get ().OrderBy (e => e.Y).ThenBy (e => e.X).ToArray ();
+			Assert.Equal (rooms.Take (4).Select (r => r.Id), boxes.Select (b => b.EntityId));
+			// 4 rooms: 2 columns of 100 x 60 boxes, 130 apart, rows 90 apart, the grid held inside the plan's corner
+			Assert.Equal (new [] { 30, 160, 30, 160 }, boxes.Select (b => b.X.Value));
+			Assert.Equal (new [] { 30, 30, 120, 120 }, boxes.Select (b => b.Y.Value));
+			Assert.All (boxes, b => Assert.Equal ("Location", b.Type));
+			Assert.False (Arrange (new BookingPlanEntity { Width = 2000, Height = 2000 }, rooms, placed));
+		}
+
+		// a hotel is offered the room types card; its locations page (one numbered set of rooms; the subgroups' rows name their types in a hidden tooltip) saves the rooms, their type and its capacity in the booking profile, then stops at the plan's hidden entry type
+		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+		public void TheRoomTypesCardsPageSavesTheRoomsAndTheirTypesAndStopsAtThePlansHiddenType (string kind) => BusinessServicesTests.Run (kind, provider => {
+			var page = (LocationsSetup) Activator.CreateInstance (warehouse.GetType ("AdvancedOperationsLocationsSetupPage"), true);
+			var widget = (Container) page.GetPageWidget ();
+			// one set of rooms: the number of rooms, the name they are numbered under and the adults a room takes
+			Descendants (widget).OfType<SpinButton> ().Single (s => s.Adjustment.Upper == 100).Value = 3;
+			Descendants (widget).OfType<Entry> ().Single (e => e.Sensitive && !(e is SpinButton)).Text = "Room";
+			Descendants (widget).OfType<SpinButton> ().First (s => s.Adjustment.Upper == 20).Value = 3;
+			Assert.True (page.Validate ());
+
+			Exception stop = Assert.ThrowsAny<Exception> (() => page.CommitChanges ());
+			Assert.Contains ("StringResolver", stop.ToString ());
+			Assert.Equal (new [] { "Room 1", "Room 2", "Room 3" }, Location.GetAll ().Where (l => l.ParentId == 1).Select (l => l.Name).OrderBy (n => n));
+			LocationTypeSettings type = BookingProfile.GetCurrent ().LocationTypesSettings.Single ();
+			Assert.Equal ("Room", LocationsTag.GetById (type.TagId).Name);
+			Assert.Equal (3, type.MaxAdults);
+			Assert.Equal (Location.GetAll ().Where (l => l.ParentId == 1).Select (l => l.Id).OrderBy (id => id), type.LocationIds.OrderBy (id => id));
+		});
+
+		// a room's button shows the stay of the booking that holds it, with the nights so far of the stay's nights, and the free look without one;
+		// asked alone, it reads the room's bookings for the day through the booking list's given statement, which stops on this schema
+		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+		public void ARoomsButtonShowsTheStayThatHoldsItAndIsFreeWithoutOne (string kind) => BusinessServicesTests.Run (kind, provider => {
+			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner", UserLevel = UserLevel.Owner };
+			try {
+				Location room = new Location { Name = "Room 7" }.CommitChanges ();
+				object button = Activator.CreateInstance (warehouse.GetType ("LocationBookingButton"), room);
+				Label Shown (string slot) => (Label) ((Alignment) button.GetType ().GetField (slot, BindingFlags.NonPublic | BindingFlags.Instance).GetValue (button)).Child;
+				MethodInfo update = button.GetType ().GetMethod ("UpdateBooking", new [] { typeof (DateTime), typeof (List<Booking>).MakeByRefType () });
+
+				var booking = new Booking ();
+				BookingDetail stay = booking.AddNewAdditionalDetail ();
+				stay.LocationId = room.Id;
+				stay.Arrival = new DateTime (2026, 3, 1, 10, 0, 0);
+				stay.Departure = new DateTime (2026, 3, 4, 10, 0, 0);
+				stay.BookingStatus = BookingStatus.CheckedIn;
+				var other = new Booking ();
+				other.AddNewAdditionalDetail ().LocationId = room.Id + 1;
+
+				update.Invoke (button, new object [] { new DateTime (2026, 3, 2, 12, 0, 0), new List<Booking> { other, booking } });
+				Assert.Equal ("2/3", Shown ("_bottom_middle").Text);
+
+				update.Invoke (button, new object [] { new DateTime (2026, 3, 2, 12, 0, 0), new List<Booking> { other } });
+				Assert.Null (Shown ("_bottom_middle"));
+
+				Exception stop = Assert.ThrowsAny<Exception> (() => Call (button, "UpdateBooking", new DateTime (2026, 3, 2, 12, 0, 0)));
+				Assert.Contains ("Booking.GetAll", stop.ToString ());
+			} finally {
+				BusinessDomain.LoggedUser = null;
+			}
+		});
+
+		static IEnumerable<Widget> Descendants (Widget widget) =>
+			new [] { widget }.Concat ((widget as Container)?.Children.SelectMany (Descendants) ?? Enumerable.Empty<Widget> ());
+	}
+}
