@@ -1395,7 +1395,7 @@ internal sealed partial class BookingSheetPage
 
 		// When the current location cannot be used and an error was given, the booking is set back
 		// to a pending state on save, after the user agrees.
-		var needsStateChange = !BusinessDomain.CanUseLocationInOperation(booking, detail.LocationId, ref locationWarning, ref locationError) && locationError != null;
+		var needsStateChange = !BusinessDomain.CanUseLocationInOperation(booking, detail.LocationId, out locationWarning, out locationError) && locationError != null;
 		var hasLocationTarget = deltaY != 0 && (location != null || locationType != null);
 
 		var targetName = string.Empty;
@@ -1495,7 +1495,7 @@ internal sealed partial class BookingSheetPage
 		}
 
 		string replaceError = null;
-		if (location != null && !detail.CheckLocationCanBeReplaced(location, profile, ref replaceError))
+		if (location != null && !detail.CheckLocationCanBeReplaced(location, profile, out replaceError))
 		{
 			MessageError.ShowDialog(replaceError, ErrorSeverity.Warning, null, MessageButtons.OK);
 			return;

@@ -41,7 +41,19 @@ internal sealed class LocationRow : LocationBase
 
 	public override string LocationTypeName => locationType?.Name ?? string.Empty;
 
-	public override int LocationStatus { get; set; }
+	/// <summary>The location's status (LocationBookingStatusProperty); a location that has none is free.</summary>
+	public override int LocationStatus
+	{
+		get => (int) (StatusProperty ()?.IntValue ?? 0);
+		set {
+			LocationsProperty property = StatusProperty () ?? new LocationBookingStatusProperty { LocationId = location.Id };
+			property.IntValue = value;
+			property.CommitChanges ();
+		}
+	}
+
+	LocationsProperty StatusProperty () =>
+		location == null ? null : LocationsProperty.Cache.Get (location.Id).OfType<LocationBookingStatusProperty> ().FirstOrDefault ();
 
 	public Location GetLocation () => location;
 

@@ -77,11 +77,13 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 			return;
 		}
 
+#if BOOKINGS
 		BookingLocationItem locationItem = boundObject as BookingLocationItem;
 		if(locationItem != null) {
 			RenderLocationItem (locationItem, context, state, pos);
 			return;
 		}
+#endif
 
 		BookingSheetLocation sheetLocation = boundObject as BookingSheetLocation;
 		if(sheetLocation != null) {
@@ -120,7 +122,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		// slot is ignored. Each booking must be an Operation<BookingSaleDetail, BookingDetail>, or
 		// the cast throws.
 		int bookedCount = bookings == null ? 0 : bookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Count(d => d.ArrivalDate <= StartTime && slotEnd <= d.DepartureDate && d.BookingStatus == BookingStatus.Confirmed);
 		
 		// With day billing the block starts 13 hours into the slot. For a 24-hour Duration the
@@ -178,6 +180,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		}
 	}
 
+#if BOOKINGS
 	private void RenderLocationItem(BookingLocationItem locationItem, CellContext context,
 	                                              StateType state, CellPosition pos)
 	{
@@ -191,7 +194,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		List<Booking> bookings = locationItem.GetBookings();
 		// A null booking list becomes an empty list below, so the sums show 0 rather than failing.
 		List<BookingDetail> activeDetails = bookings == null ? null : bookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Where(s => s.ArrivalDate <= StartTime && slotEnd <= s.DepartureDate
 			            && s.BookingStatus.IsIn(BookingStatus.Pending, BookingStatus.WaitForApprove, BookingStatus.Approved)).ToList();
 		if(activeDetails == null)
@@ -247,6 +250,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 			PangoCairoHelper.ShowLayout (context.Context, context.Layout);
 		}
 	}
+#endif
 
 	private void RenderSheetLocation(BookingSheetLocation sheetLocation, CellContext context,
 	                                                         StateType state, CellPosition pos)
@@ -262,11 +266,11 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		
 		List<Booking> bookings = sheetLocation.GetBookings();
 		int activeBookingsCount = bookings == null ? 0 : bookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Count(filter.IsActiveInSlot);
 		List<Booking> allBookings = sheetLocation.GetBookings();
 		int bookingsCount = allBookings == null ? 0 : allBookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Count(filter.IsBookedInSlot);
 
 		double offsetFactor = (offsetHours.TotalSeconds/Duration.TotalSeconds);
@@ -364,11 +368,11 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		
 		List<Booking> bookings = locationInfo.GetBookings();
 		int activeBookingsCount = bookings == null ? 0 : bookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Count(filter.IsActiveInSlot);
 		List<Booking> allBookings = locationInfo.GetBookings();
 		int bookingsCount = allBookings == null ? 0 : allBookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Count(filter.IsBookedInSlotByCount);
 
 		double offsetFactor = (offsetHours.TotalSeconds/Duration.TotalSeconds);
@@ -453,11 +457,11 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		
 		List<Booking> bookings = location.GetBookings();
 		int activeBookingsCount = bookings == null ? 0 : bookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Count(filter.IsActiveInSlot);
 		List<Booking> allBookings = location.GetBookings();
 		int bookingsCount = allBookings == null ? 0 : allBookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Count(filter.IsBookedInSlotByStatus);
 
 		double offsetFactor = (offsetHours.TotalSeconds/Duration.TotalSeconds);

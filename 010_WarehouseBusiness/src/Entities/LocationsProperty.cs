@@ -83,6 +83,18 @@ namespace Warehouse.Business.Entities
 		{
 			TypeId = StaticTypeId;
 		}
+
+		/// <summary>The statuses a location can be given (IntValue), with their translated names: a checked-in stay makes it occupied.</summary>
+		public static KeyValuePair<int, string> [] GetAllBase ()
+		{
+			return new [] {
+				new KeyValuePair<int, string> (0, Translator.GetString ("Free")),
+				new KeyValuePair<int, string> (1, Translator.GetString ("Occupied")),
+				new KeyValuePair<int, string> (2, Translator.GetString ("Dirty")),
+				new KeyValuePair<int, string> (3, Translator.GetString ("Inspected")),
+				new KeyValuePair<int, string> (4, Translator.GetString ("Unavailable"))
+			};
+		}
 	}
 
 	/// <summary>The address of a location (where a waybill's goods leave from or arrive at), in StringValue.</summary>
