@@ -1099,6 +1099,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
                 BookingStatus.PaidInAdvance,
                 BookingStatus.CheckedIn
             });
+#if BOOKINGS
             long? operationId;
             // One match opens directly; with several, the user picks one, and cancelling or
             // picking nothing does nothing.
@@ -1165,6 +1166,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
             catch (OperationNotFoundException)
             {
             }
+#endif
 
             return;
         }
@@ -1193,6 +1195,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
         bookingDetail.Quantity = 1.0;
         bookingDetail.Adults = dateTimePickerLocationManage.GetAdultCount();
         booking.AdjustBookingDetails(current, dateTime, null, null, departureTime, 1, null, false);
+#if BOOKINGS
         try
         {
             BookingOperationPage page = new BookingOperationPage();
@@ -1209,6 +1212,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
         catch (OperationNotFoundException)
         {
         }
+#endif
     }
 
     private void OnOrderSaved(object sender, OperationSavedEventArgs args)
@@ -1338,7 +1342,9 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
 
         try
         {
+#if BOOKINGS
             BookingOperationPage.LoadProfile(BookingProfile.GetCurrent());
+#endif
         }
         finally
         {
@@ -1653,7 +1659,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
                 fileChooser.Dispose();
             }
         };
-        screenCustomizers = AddinManager.GetExtensionObjects<ITouchOperationScreenCustomizer>("/Warehouse/OperationScreenCustomizer")
+        screenCustomizers = AddinManager.GetExtensionObjects<ITouchOperationScreenCustomizer>("/TouchScreen/OperationScreenCustomizers")
             .OrderBy(o => o.Order).ToList();
     }
 

@@ -270,9 +270,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         menuItemBase12.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004389), () => Translator.GetString(StringResolver.ResolveString(-1291008968))).SetLocalImage(StringResolver.ResolveString(-1290942455)).OnActivated(new EventHandler(this.OpenPageTwelve)), true);
         menuItemBase12.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004296), DelegateCache.Instance.GetText43).SetLocalImage(StringResolver.ResolveString(-1291004328)).OnActivated(delegate(object sender, EventArgs args)
         {
-#if BOOKINGS
             this.mainForm.AddNewPage(new BookingPlanPage(), false);
-#endif
         }), true);
         menuItemBase12.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004029), DelegateCache.Instance.GetText44).SetLocalImage(StringResolver.ResolveString(-1291003908)).OnActivated(new EventHandler(this.OpenPageThirteen)), true);
         restrictionNode = restrictionTree.FindNode(StringResolver.ResolveString(-1291004296));

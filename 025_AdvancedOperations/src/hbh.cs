@@ -7,16 +7,12 @@ using Warehouse.AdvancedOperations.Business.Bookings;
 using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.AdvancedOperations.Business.Resources;
-using Warehouse.AdvancedOperations.HCI;
-using Warehouse.AdvancedOperations.Presentation.Booking;
-using Warehouse.AdvancedOperations.Presentation.Common;
 using Warehouse.AdvancedOperations.Presentation.Dialogs;
 using Warehouse.Business;
 using Warehouse.Business.Devices;
 using Warehouse.Business.Entities;
 using Warehouse.Data;
 using Warehouse.Presentation;
-using Warehouse.Presentation.Common;
 using Warehouse.Presentation.Dialogs;
 
 #endregion

@@ -53,6 +53,24 @@ namespace Warehouse.Tests
 			}
 		}
 
+		// the main menu's booking plan entry makes the page: its side panel's first tab opens the home plan, whose entry type is hidden (the stop is logged),
+		// and the page stops at the hidden texts of its date picker
+		[Fact]
+		public void TheBookingPlanPageStopsAtTheHomePlansHiddenTypeAndItsDatePickersHiddenText ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("booking-plan-page");
+			var failed = new List<Exception> ();
+			GLib.UnhandledExceptionHandler caught = args => { failed.Add ((Exception) args.ExceptionObject); args.ExitApplication = false; };
+			GLib.ExceptionManager.UnhandledException += caught;
+			try {
+				Exception stop = Assert.ThrowsAny<Exception> (() => Activator.CreateInstance (warehouse.GetType ("BookingPlanPage"), true));
+				Assert.Contains ("BookingDateTimePicker..ctor", stop.ToString ());
+				Assert.Contains ("LocationArranger.GetOrCreatePlan", Assert.Single (failed).ToString ());
+			} finally {
+				GLib.ExceptionManager.UnhandledException -= caught;
+			}
+		}
+
 		// the arranger places free rooms as a near-square grid centred on the point asked, skips rooms already placed, and places none when the grid does not fit the plan
 		[Fact]
 		public void TheArrangerPlacesTheFreeRoomsInAGridThatFitsThePlan ()
