@@ -76,6 +76,7 @@ namespace Warehouse.Tests
 		public void TheArrangerPlacesTheFreeRoomsInAGridThatFitsThePlan ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("booking-plan-arranger");
+			BookingPlanEntity.Flush ();
 			Location [] rooms = Enumerable.Range (1, 5).Select (i => new Location { Name = "Room " + i }.CommitChanges ()).ToArray ();
 			Type arrangerType = warehouse.GetType ("LocationArranger");
 			bool Arrange (BookingPlanEntity plan, IEnumerable<Location> free, HashSet<long> placed) =>
@@ -98,24 +99,47 @@ namespace Warehouse.Tests
 			Assert.False (Arrange (new BookingPlanEntity { Width = 2000, Height = 2000 }, rooms, placed));
 		}
 
-		// a hotel is offered the room types card; its locations page (one numbered set of rooms; the subgroups' rows name their types in a hidden tooltip) saves the rooms, their type and its capacity in the booking profile, then stops at the plan's hidden entry type
+		// a hotel is offered the room types card, then the rates card; the room types' locations page (one numbered set of rooms; the subgroups' rows name their types in a hidden tooltip) saves the rooms, their type and its capacity in the booking profile, then stops at the plan's hidden entry type
 		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
 		public void TheRoomTypesCardsPageSavesTheRoomsAndTheirTypesAndStopsAtThePlansHiddenType (string kind) => BusinessServicesTests.Run (kind, provider => {
-			var page = (LocationsSetup) Activator.CreateInstance (warehouse.GetType ("AdvancedOperationsLocationsSetupPage"), true);
-			var widget = (Container) page.GetPageWidget ();
-			// one set of rooms: the number of rooms, the name they are numbered under and the adults a room takes
-			Descendants (widget).OfType<SpinButton> ().Single (s => s.Adjustment.Upper == 100).Value = 3;
-			Descendants (widget).OfType<Entry> ().Single (e => e.Sensitive && !(e is SpinButton)).Text = "Room";
-			Descendants (widget).OfType<SpinButton> ().First (s => s.Adjustment.Upper == 20).Value = 3;
-			Assert.True (page.Validate ());
+			SetupCardBase [] cards = AddinManager.GetExtensionObjects<SetupCardBase> ("/Warehouse/Presentation/Search/SetupCards", false);
+			SetupCardBase card = cards.Single (c => c.Id == "SetupLocationsHotel"), rates = cards.Single (c => c.Id == "SetupRatesHotel");
+			BusinessType was = BusinessDomain.AppConfiguration.BusinessType;
+			try {
+				BusinessDomain.AppConfiguration.BusinessType = BusinessType.Restaurant;
+				Assert.False (card.IsAvailable ());
+				BusinessDomain.AppConfiguration.BusinessType = BusinessType.Hotel;
+				Assert.True (card.IsAvailable ());
 
-			Exception stop = Assert.ThrowsAny<Exception> (() => page.CommitChanges ());
-			Assert.Contains ("StringResolver", stop.ToString ());
-			Assert.Equal (new [] { "Room 1", "Room 2", "Room 3" }, Location.GetAll ().Where (l => l.ParentId == 1).Select (l => l.Name).OrderBy (n => n));
-			LocationTypeSettings type = BookingProfile.GetCurrent ().LocationTypesSettings.Single ();
-			Assert.Equal ("Room", LocationsTag.GetById (type.TagId).Name);
-			Assert.Equal (3, type.MaxAdults);
-			Assert.Equal (Location.GetAll ().Where (l => l.ParentId == 1).Select (l => l.Id).OrderBy (id => id), type.LocationIds.OrderBy (id => id));
+				var page = (LocationsSetup) card.GetType ().GetMethod ("CreateLocationsSetup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (card, null);
+				var widget = (Container) page.GetPageWidget ();
+				// one set of rooms: the number of rooms, the name they are numbered under and the adults a room takes
+				Descendants (widget).OfType<SpinButton> ().Single (s => s.Adjustment.Upper == 100).Value = 3;
+				Descendants (widget).OfType<Entry> ().Single (e => e.Sensitive && !(e is SpinButton)).Text = "Room";
+				Descendants (widget).OfType<SpinButton> ().First (s => s.Adjustment.Upper == 20).Value = 3;
+				Assert.True (page.Validate ());
+
+				Exception stop = Assert.ThrowsAny<Exception> (() => page.CommitChanges ());
+				Assert.Contains ("StringResolver", stop.ToString ());
+				Assert.Equal (new [] { "Room 1", "Room 2", "Room 3" }, Location.GetAll ().Where (l => l.ParentId == 1).Select (l => l.Name).OrderBy (n => n));
+				LocationTypeSettings type = BookingProfile.GetCurrent ().LocationTypesSettings.Single ();
+				Assert.Equal ("Room", LocationsTag.GetById (type.TagId).Name);
+				Assert.Equal (3, type.MaxAdults);
+				Assert.Equal (Location.GetAll ().Where (l => l.ParentId == 1).Select (l => l.Id).OrderBy (id => id), type.LocationIds.OrderBy (id => id));
+
+				// the rates card follows the room types: offered to a hotel with types and no rates (the profiles are kept a while, so another test's rates are cleared), dismissed once a rate names an item
+				BookingProfile profile = BookingProfile.GetCurrent ();
+				profile.RateTypesSettings.Clear ();
+				profile.CommitChanges ();
+				Assert.True (rates.IsAvailable ());
+				Assert.False (rates.ShouldAutoDismiss ());
+				profile.RateTypesSettings.Add (new RateTypeSettings { Name = "Standard", ItemId = new Warehouse.Business.Entities.Item { Name = "Night" }.CommitChanges ().Id });
+				profile.CommitChanges ();
+				Assert.False (rates.IsAvailable ());
+				Assert.True (rates.ShouldAutoDismiss ());
+			} finally {
+				BusinessDomain.AppConfiguration.BusinessType = was;
+			}
 		});
 
 		// a room's button shows the stay of the booking that holds it, with the nights so far of the stay's nights, and the free look without one;
