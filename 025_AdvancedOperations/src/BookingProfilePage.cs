@@ -318,10 +318,8 @@ internal sealed class BookingProfilePage : EventBox
 
 	private void LocationTypesButton_Clicked(object sender, EventArgs e)
 	{
-#if BOOKINGS
 		using LocationTypesDialog f = new(bookingProfile);
 		f.Run();
-#endif
 	}
 
 	private void RateTypesButton_Clicked(object sender, EventArgs e)
@@ -334,10 +332,8 @@ internal sealed class BookingProfilePage : EventBox
 
 	private void RateAdjustmentsButton_Clicked(object sender, EventArgs e)
 	{
-#if BOOKINGS
 		using PriceRuleFilterDialog f = new(null);
 		f.Run();
-#endif
 	}
 
 	private void PackagesButton_Clicked(object sender, EventArgs e)

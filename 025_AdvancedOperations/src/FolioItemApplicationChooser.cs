@@ -11,6 +11,12 @@ using Warehouse.Presentation.Dialogs;
 /// </summary>
 sealed class FolioItemApplicationChooser : ChooseCheckBoxesBase
 {
+	/// <summary>The flags of <paramref name="applications"/> start ticked.</summary>
+	public FolioItemApplicationChooser(BookingFolioItemApplication applications)
+		: base(Booking.GetAllFolioItemApplications().Select(item => (long)item.Key).Where(flag => ((long)applications & flag) == flag))
+	{
+	}
+
 	public BookingFolioItemApplication GetSelectedApplications()
 	{
 		// Aggregate throws on an empty selection, so this relies on the base dialog requiring at

@@ -45,11 +45,11 @@ sealed class LocationTypesDialog : DialogBase
 
     protected override void InitializeForm()
     {
-        ComponentHelper.LoadLocalGlade(this, "EditLocationTypesTags.glade", "Warehouse.AdvancedOperations.Presentation.Bookings.Layout.");
+        ComponentHelper.LoadLocalGlade(this, "EditLocationTypesTags.glade");
         dlgEditLocationTypes.Icon = FormHelper.LoadImage("Icons.LocationTypes16.png").Pixbuf;
 
-        btnOK.SetChildImage(FormHelper.LoadImage(Stock.Apply), null);
-        btnCancel.SetChildImage(FormHelper.LoadImage(Stock.Cancel), null);
+        btnOK.SetChildImage(FormHelper.LoadImage(Gtk.Stock.Apply), null);
+        btnCancel.SetChildImage(FormHelper.LoadImage(Gtk.Stock.Cancel), null);
 
         btnOK.Clicked += btnOK_Clicked;
         btnCancel.Clicked += (o, e) =>

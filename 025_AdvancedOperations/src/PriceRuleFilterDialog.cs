@@ -65,7 +65,7 @@ internal sealed class PriceRuleFilterDialog : ChooseEditPriceRule
 
         // Preselect the fixed value when one exists; only the first value of the condition is
         // shown.
-        cmbSearchLocation.Load(locationTypes, "Name", "Id", condition?.Values?[0]);
+        cmbSearchLocation.Load(locationTypes, "Id", "Name", condition?.Values?[0]);
 
         cmbSearchLocation.Changed += this.CmbSearchLocation_Changed;
         cmbSearchLocation.Show();
@@ -97,7 +97,7 @@ internal sealed class PriceRuleFilterDialog : ChooseEditPriceRule
             Sensitive = condition == null
         };
 
-        cmbSearchRate.Load(rateTypes, "Name", "Id", condition?.Values?[0]);
+        cmbSearchRate.Load(rateTypes, "ItemId", "Name", condition?.Values?[0]);
 
         cmbSearchRate.Changed += this.CmbSearchRate_Changed;
         cmbSearchRate.Show();
@@ -208,7 +208,7 @@ internal sealed class PriceRuleFilterDialog : ChooseEditPriceRule
                 // Detach the handler while resetting so the grid is rebuilt once at the end, not
                 // once per combo.
                 cmbSearchLocation.Changed -= this.CmbSearchLocation_Changed;
-                cmbSearchLocation.SetSelection(0);
+                cmbSearchLocation.Active = 0;
                 cmbSearchLocation.Changed += this.CmbSearchLocation_Changed;
                 dirty = true;
             }
@@ -220,7 +220,7 @@ internal sealed class PriceRuleFilterDialog : ChooseEditPriceRule
             if (selectedValue > 0)
             {
                 cmbSearchRate.Changed -= this.CmbSearchRate_Changed;
-                cmbSearchRate.SetSelection(0);
+                cmbSearchRate.Active = 0;
                 cmbSearchRate.Changed += this.CmbSearchRate_Changed;
                 dirty = true;
             }

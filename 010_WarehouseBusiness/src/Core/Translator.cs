@@ -15,6 +15,8 @@ namespace Warehouse.Business
 
 		/// <summary>The text of a supplier's column, translated where it is shown.</summary>
 		public const string Supplier = "Supplier";
+		/// <summary>The texts of a dialog's seats column, its title ("Edit {0}") and its buttons.</summary>
+		public const string Seats = "Seats", EditDocument = "Edit {0}", Ok = "OK", Cancel = "Cancel";
 
 		public static void Init (ITranslationProvider provider)
 		{

@@ -8,10 +8,14 @@ namespace Warehouse.Business.Entities
 	/// A rule that changes the price of an operation's lines: where all its conditions hold, its
 	/// actions apply, the rules of the highest priority first.
 	/// </summary>
-	public partial class PriceRule : ICacheableEntity<PriceRule>
+	public partial class PriceRule : PriceRuleKinds, ICacheableEntity<PriceRule>
 	{
 		public static CacheEntityCollection<PriceRule> Cache { get; } = new CacheEntityCollection<PriceRule> ();
+	}
 
+	/// <summary>The kinds of the rules' conditions and actions, named through PriceRule, PriceRuleCondition and PriceRuleAction alike.</summary>
+	public abstract class PriceRuleKinds
+	{
 		public enum ConditionType
 		{
 			/// <summary>The operation's partner is the one of Value1.</summary>
@@ -42,7 +46,11 @@ namespace Warehouse.Business.Entities
 			/// <summary>The operation is dated from Value1 to Value2 (OLE automation dates).</summary>
 			Date,
 			/// <summary>The operation is at the location of Value1.</summary>
-			Location
+			Location,
+			/// <summary>A booking's line is for a location of the type (location tag) of Value1.</summary>
+			LocationTypeEqual,
+			/// <summary>A booking's line is at the rate whose item is Value1.</summary>
+			RateTypeEqual
 		}
 
 		public enum ActionType
@@ -60,6 +68,10 @@ namespace Warehouse.Business.Entities
 			AddItem,
 			OperationAdditionAmountWithVAT = AddItem
 		}
+	}
+
+	public partial class PriceRule
+	{
 
 		/// <summary>
 		/// Raised when the rules for an operation are gathered: a handler adds rules of its own (a
@@ -125,6 +137,39 @@ namespace Warehouse.Business.Entities
 				rule.Actions.AddRange (actions [rule.Id]);
 			}
 			return new BindingListModel<PriceRule> (rules);
+		}
+
+		/// <summary>Stores the rule with its conditions and actions in place of those it had.</summary>
+		public void CommitChanges ()
+		{
+			using (var transaction = new DbTransaction (BusinessDomain.DataAccessProvider)) {
+				table.Save (this);
+				DeleteParts (Id);
+				foreach (PriceRuleCondition condition in Conditions) {
+					condition.RuleId = Id;
+					PriceRuleCondition.Table.Insert (condition, false);
+				}
+				foreach (PriceRuleAction action in Actions) {
+					action.RuleId = Id;
+					PriceRuleAction.Table.Insert (action, false);
+				}
+				transaction.Complete ();
+			}
+		}
+
+		public static void Delete (long id)
+		{
+			DeleteParts (id);
+			table.Delete (id);
+		}
+
+		private static void DeleteParts (long id)
+		{
+			var rule = new DbParam ("rule", id);
+			foreach (PriceRuleCondition condition in PriceRuleCondition.Table.GetAll ("RuleID = @rule", rule))
+				PriceRuleCondition.Table.Delete (condition.Id);
+			foreach (PriceRuleAction action in PriceRuleAction.Table.GetAll ("RuleID = @rule", rule))
+				PriceRuleAction.Table.Delete (action.Id);
 		}
 
 		/// <summary>
@@ -195,7 +240,7 @@ namespace Warehouse.Business.Entities
 		}
 	}
 
-	public class PriceRuleCondition : IIdentifiableEntity
+	public class PriceRuleCondition : PriceRuleKinds, IIdentifiableEntity
 	{
 		internal static readonly EntityTable<PriceRuleCondition> Table = new EntityTable<PriceRuleCondition> ("pricerule_conditions",
 			"RuleID=RuleId", "Type", "Value1", "Value2");
@@ -205,6 +250,30 @@ namespace Warehouse.Business.Entities
 		public PriceRule.ConditionType Type { get; set; }
 		public double Value1 { get; set; }
 		public double Value2 { get; set; }
+		private object [] values;
+		/// <summary>The condition's values as its callers give them: an id, or a range's bounds (Value1 and Value2).</summary>
+		public object [] Values => values ?? new object [] { Value1, Value2 };
+		/// <summary>Whether the rule applies where the condition does not hold.</summary>
+		public bool IsException { get; set; }
+
+		public PriceRuleCondition ()
+		{
+		}
+
+		public PriceRuleCondition (ConditionType type, object [] values, bool isException)
+		{
+			Type = type;
+			IsException = isException;
+			SetValues (values);
+		}
+
+		/// <summary>Keeps the values, the first as Value1 and the second (none: no bound) as Value2.</summary>
+		public void SetValues (object [] newValues)
+		{
+			values = newValues;
+			Value1 = newValues.Length > 0 ? Convert.ToDouble (newValues [0]) : 0;
+			Value2 = newValues.Length > 1 ? Convert.ToDouble (newValues [1]) : double.MaxValue;
+		}
 
 		/// <summary>Whether the condition holds for the operation (an item condition: for the line, or else for one of its lines).</summary>
 		public bool Check (Operation operation, OperationDetail detail = null)
@@ -259,7 +328,7 @@ namespace Warehouse.Business.Entities
 		}
 	}
 
-	public class PriceRuleAction : IIdentifiableEntity
+	public class PriceRuleAction : PriceRuleKinds, IIdentifiableEntity
 	{
 		internal static readonly EntityTable<PriceRuleAction> Table = new EntityTable<PriceRuleAction> ("pricerule_actions",
 			"RuleID=RuleId", "Type", "Value", "ItemID=ItemId");

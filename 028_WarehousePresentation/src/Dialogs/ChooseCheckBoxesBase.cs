@@ -70,4 +70,12 @@ namespace Warehouse.Presentation.Dialogs
 			dlgChooseCheckBoxes.Respond (ResponseType.Ok);
 		}
 	}
+
+	/// <summary>The chooser of values kept as numbers, such as the flags of an enum.</summary>
+	public abstract class ChooseCheckBoxesBase : ChooseCheckBoxesBase<long>
+	{
+		protected ChooseCheckBoxesBase (IEnumerable<long> preSelected) : base (preSelected, 0)
+		{
+		}
+	}
 }

@@ -43,6 +43,8 @@ namespace Warehouse.Presentation.Dialogs
 		protected Alignment algPreviewWidget;
 		/// <summary>The buttons a derived dialog adds under the dialog's own.</summary>
 		protected VBox vboAddons;
+		/// <summary>Where a derived dialog shows how many rows the grid holds.</summary>
+		protected Label lblRowsValue;
 
 		protected BindingListModel<T> entities;
 		/// <summary>The id of the entity the grid selects when it is loaded again.</summary>
@@ -139,9 +141,11 @@ namespace Warehouse.Presentation.Dialogs
 			dlgChooseEdit.VBox.PackStart (hboTop, false, true, 0);
 			dlgChooseEdit.VBox.PackStart (hboGrid, true, true, 0);
 			dlgChooseEdit.VBox.PackStart (viewportHelp, false, true, 0);
+			lblRowsValue = new Label { Name = "lblRowsValue", Xalign = 1 };
+			dlgChooseEdit.VBox.PackStart (lblRowsValue, false, true, 0);
 			dlgChooseEdit.VBox.ShowAll ();
 			// Not response buttons: OK answers only when something is selected.
-			btnCancel = AddButton (dlgChooseEdit.ActionArea, new Button (), "btnCancel", (o, args) => dlgChooseEdit.Respond (ResponseType.Cancel));
+			btnCancel = AddButton (dlgChooseEdit.ActionArea, new Button (), "btnCancel", btnCancel_Clicked);
 			btnOK = AddButton (dlgChooseEdit.ActionArea, new Button (), "btnOK", btnOK_Clicked);
 			dlgChooseEdit.ActionArea.ShowAll ();
 			btnOK.Visible = pickMode;
@@ -202,16 +206,21 @@ namespace Warehouse.Presentation.Dialogs
 		/// <summary>Selects the row of <see cref="selectedId"/>, or the first row.</summary>
 		protected virtual void SelectFirstRow ()
 		{
-			PropertyInfo id = typeof (T).GetProperty ("Id");
 			int row = entities.Count > 0 ? 0 : -1;
-			for (int i = 0; selectedId != null && id != null && i < entities.Count; i++)
-				if (Convert.ToInt64 (id.GetValue (entities[i])) == selectedId)
+			for (int i = 0; selectedId != null && i < entities.Count; i++)
+				if (Convert.ToInt64 (GetEntityId (entities[i]) ?? -1) == selectedId)
 					row = i;
 			grid.Selection.Clear ();
 			if (row < 0)
 				return;
 			grid.Selection.Select (row);
 			grid.FocusRow (row);
+		}
+
+		/// <summary>The id <see cref="selectedId"/> is compared with: the entity's Id, or null without one.</summary>
+		protected virtual object GetEntityId (T entity)
+		{
+			return typeof (T).GetProperty ("Id")?.GetValue (entity);
 		}
 
 		void RefreshButtons ()
@@ -257,6 +266,11 @@ namespace Warehouse.Presentation.Dialogs
 				btnOK_Clicked (sender, args);
 			else if (btnEdit.Sensitive)
 				btnEdit_Clicked (sender, args);
+		}
+
+		protected virtual void btnCancel_Clicked (object o, EventArgs args)
+		{
+			dlgChooseEdit.Respond (ResponseType.Cancel);
 		}
 
 		protected virtual void btnOK_Clicked (object o, EventArgs args)

@@ -239,6 +239,24 @@ namespace Warehouse.Presentation.Dialogs
 			ReinitializeGrid (true, null);
 		}
 
+		/// <summary>The list where several tags are picked at once when <paramref name="multiSelect"/>; tags have no editor, so <paramref name="allowEdit"/> offers none.</summary>
+		public ChooseEditLocationsTag (long? selectedTagId, bool pickMode, bool multiSelect, bool allowEdit) : this (selectedTagId, pickMode)
+		{
+			grid.AllowMultipleSelect = multiSelect;
+		}
+
+		/// <summary>Selects the rows of the tags given.</summary>
+		public void EnableGroups (long [] ids)
+		{
+			grid.Selection.Clear ();
+			for (int i = 0; i < entities.Count; i++)
+				if (ids.Contains (entities [i].Id))
+					grid.Selection.Select (i);
+		}
+
+		/// <summary>The ids of the selected tags.</summary>
+		public long [] GetEnabledGroupIds () => SelectedItems.Select (tag => tag.Id).ToArray ();
+
 		protected override IEnumerable<Business.Entities.LocationsTag> GetAll () => Business.Entities.LocationsTag.GetAll (GroupType.All);
 	}
 

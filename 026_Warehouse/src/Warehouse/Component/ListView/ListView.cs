@@ -826,6 +826,15 @@ namespace Warehouse.Component.ListView
             AutoFilterApplied?.Invoke (this, EventArgs.Empty);
         }
 
+        /// <summary>As SetAutoFilter (filter, selectFirst); with <paramref name="force"/> also while auto filtering is off.</summary>
+        public void SetAutoFilter (string filter, bool selectFirst, bool force)
+        {
+            bool enabled = EnableAutoFilter;
+            EnableAutoFilter |= force;
+            SetAutoFilter (filter, selectFirst);
+            EnableAutoFilter = enabled;
+        }
+
         /// <summary>The filter text changed.</summary>
         public event EventHandler AutoFilterChanged;
 

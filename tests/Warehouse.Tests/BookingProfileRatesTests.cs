@@ -1,0 +1,145 @@
+using System;
+using System.IO;
+using System.Linq;
+using Gtk;
+using Warehouse.AdvancedOperations.Business;
+using Warehouse.AdvancedOperations.Business.Bookings;
+using Warehouse.Business;
+using Warehouse.Business.Entities;
+using Warehouse.Component;
+using Warehouse.Component.ListView;
+using Warehouse.Data;
+using Xunit;
+
+namespace Warehouse.Tests
+{
+	/// <summary>
+	/// 025's booking profile page: its room types (location types and their seats) and its rate
+	/// adjustments (price rules by room type and rate), opened by the page's own buttons.
+	/// </summary>
+	[Collection ("ModulesDatabase")]
+	public class BookingProfileRatesTests : DatabaseTests
+	{
+		static BookingProfileRatesTests ()
+		{
+			Application.Init ();
+		}
+
+		static LocationsTag Tag (string code, string name)
+		{
+			var tag = new LocationsTag { Code = code, Name = name };
+			tag.CommitChanges ();
+			return tag;
+		}
+
+		/// <summary>The current profile with a double room type (3 seats) and a rate sold as an item.</summary>
+		static BookingProfile CurrentProfile (LocationsTag roomType, long rateItem)
+		{
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
+			var profile = new BookingProfile { Name = "Rooms " + Guid.NewGuid ().ToString ("N") };
+			profile.LocationTypesSettings = new [] { new LocationTypeSettings { TagId = roomType.Id, MaxAdults = 3 } }.ToList ();
+			profile.RateTypesSettings = new [] { new RateTypeSettings { Name = "Standard", ItemId = rateItem } }.ToList ();
+			profile.CommitChanges ();
+			BookingConfiguration.Addin.BookingProfileId = profile.Id;
+			return profile;
+		}
+
+		static void ClickPageButton (BookingProfile profile, string button)
+		{
+			var page = (Widget) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("BookingProfilePage"), profile);
+			ChooseEditTests.Find<Button> (page, button).Click ();
+		}
+
+		[Fact]
+		public void TheRoomTypesButtonKeepsTheChosenTypesWithTheirSeatsAndANewTypeGetsOne ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("booking-room-types");
+			LocationsTag doubleRoom = Tag ("D", "Double"), suite = Tag ("S", "Suite");
+			BookingProfile profile = CurrentProfile (doubleRoom, 1);
+
+			ChooseEditTests.AnswerNext (d => {
+				ChooseEditTests.Find<Button> (d, "btnSelectLocationTypeTags").Click ();
+				Assert.Equal (2, ChooseEditTests.Find<ListView> (d, "grid").Model.Count);
+				ChooseEditTests.Find<Button> (d, "btnOK").Click ();
+			});
+			// The tags chooser starts with the profile's type selected; the suite is added.
+			ChooseEditTests.AnswerNext (d => {
+				ListView tags = ChooseEditTests.Find<ListView> (d, "grid");
+				Assert.Equal (new [] { 0 }, tags.Selection.ToArray ());
+				tags.Selection.Select (1);
+				ChooseEditTests.Find<Button> (d, "btnOK").Click ();
+			});
+			ClickPageButton (profile, "btnLocationTypes");
+
+			profile.CommitChanges ();
+			BookingProfile kept = BookingProfile.GetAll ().Single (p => p.Id == profile.Id);
+			Assert.Equal (new [] { (doubleRoom.Id, 3), (suite.Id, 1) }, kept.LocationTypesSettings.Select (s => (s.TagId, s.MaxAdults)));
+			Assert.Equal (new [] { "Double", "Suite" }, kept.GetAllLocationTypes ().Select (t => t.Name));
+		}
+
+		[Fact]
+		public void TheRateAdjustmentsButtonMakesARuleForTheChosenRoomTypeAndRateAndListsItForThemOnly ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("booking-rate-adjustments");
+			LocationsTag doubleRoom = Tag ("D", "Double");
+			BookingProfile profile = CurrentProfile (doubleRoom, 7);
+			new PriceRule { Name = "Happy hour" }.AddCondition (PriceRule.ConditionType.Location, 1).CommitChanges ();
+
+			ChooseEditTests.AnswerNext (d => {
+				ListView grid = ChooseEditTests.Find<ListView> (d, "grid");
+				Assert.Equal (new [] { "Happy hour" }, grid.Model.Cast<PriceRule> ().Select (r => r.Name));
+				Table filter = ChooseEditTests.Find<Table> (d, "tblFilter");
+				ComboBox [] combos = filter.Children.OfType<ComboBox> ().OrderBy (c => ((Table.TableChild) filter [c]).LeftAttach).ToArray ();
+				// Choosing the room type and the rate lists only their rules: none yet.
+				combos [0].SetSelection (doubleRoom.Id);
+				combos [1].SetSelection (7L);
+				Assert.Equal (0, grid.Model.Count);
+
+				ChooseEditTests.AnswerNext (m => {
+					ChooseEditTests.Find<Entry> (m, "txtEntry").Text = "Double at standard";
+					m.Respond (ResponseType.Ok);
+				});
+				ChooseEditTests.Find<Button> (d, "btnNew").Click ();
+				Assert.Equal (new [] { "Double at standard" }, grid.Model.Cast<PriceRule> ().Select (r => r.Name));
+
+				// Clearing the filter lists every rule again.
+				ChooseEditTests.Find<Button> (d, "btnClear").Click ();
+				Assert.Equal (2, grid.Model.Count);
+				d.Respond (ResponseType.Cancel);
+			});
+			ClickPageButton (profile, "btnRateAdjustments");
+
+			PriceRule rule = PriceRule.GetAll ().Single (r => r.Name == "Double at standard");
+			Assert.Equal (new [] { (PriceRule.ConditionType.LocationTypeEqual, (double) doubleRoom.Id), (PriceRule.ConditionType.RateTypeEqual, 7d) },
+				rule.Conditions.Select (c => (c.Type, c.Value1)));
+		}
+
+		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+		public void ARuleStoredAgainKeepsOnlyItsNewConditionsAndActionsAndItsDeletionTakesThemAlong (string kind)
+		{
+			DataProvider provider = ModulesDatabaseCollection.Connect (kind);
+			if (provider == null)
+				return;
+			try {
+				var rule = new PriceRule { Name = "Suite rate" };
+				rule.Conditions.Add (new PriceRuleCondition (PriceRuleCondition.ConditionType.LocationTypeEqual, new object [] { 4L }, false));
+				rule.AddAction (PriceRule.ActionType.Price, 120).CommitChanges ();
+				rule.Conditions.Clear ();
+				rule.Conditions.Add (new PriceRuleCondition (PriceRuleCondition.ConditionType.RateTypeEqual, new object [] { 9L }, false));
+				rule.CommitChanges ();
+
+				PriceRule stored = Assert.Single (PriceRule.GetAll ());
+				Assert.Equal (PriceRule.ConditionType.RateTypeEqual, Assert.Single (stored.Conditions).Type);
+				Assert.Equal (9, stored.Conditions [0].Value1);
+				Assert.Equal (120, Assert.Single (stored.Actions).Value);
+
+				PriceRule.Delete (stored.Id);
+				Assert.Empty (PriceRule.GetAll ());
+				Assert.Equal (0L, provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM pricerule_conditions"));
+				Assert.Equal (0L, provider.ExecuteScalar<long> ("SELECT COUNT(*) FROM pricerule_actions"));
+			} finally {
+				ModulesDatabaseCollection.Drop (provider);
+			}
+		}
+	}
+}
