@@ -110,7 +110,7 @@ namespace Warehouse.Tests
 			ClickPageButton (profile, "btnRateAdjustments");
 
 			PriceRule rule = PriceRule.GetAll ().Single (r => r.Name == "Double at standard");
-			Assert.Equal (new [] { (PriceRule.ConditionType.LocationTypeEqual, (double) doubleRoom.Id), (PriceRule.ConditionType.RateTypeEqual, 7d) },
+			Assert.Equal (new [] { (PriceRuleCondition.ConditionType.LocationTypeEqual, (double) doubleRoom.Id), (PriceRuleCondition.ConditionType.RateTypeEqual, 7d) },
 				rule.Conditions.Select (c => (c.Type, c.Value1)));
 		}
 
@@ -129,7 +129,7 @@ namespace Warehouse.Tests
 				rule.CommitChanges ();
 
 				PriceRule stored = Assert.Single (PriceRule.GetAll ());
-				Assert.Equal (PriceRule.ConditionType.RateTypeEqual, Assert.Single (stored.Conditions).Type);
+				Assert.Equal (PriceRuleCondition.ConditionType.RateTypeEqual, Assert.Single (stored.Conditions).Type);
 				Assert.Equal (9, stored.Conditions [0].Value1);
 				Assert.Equal (120, Assert.Single (stored.Actions).Value);
 

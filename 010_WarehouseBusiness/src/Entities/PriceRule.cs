@@ -8,14 +8,10 @@ namespace Warehouse.Business.Entities
 	/// A rule that changes the price of an operation's lines: where all its conditions hold, its
 	/// actions apply, the rules of the highest priority first.
 	/// </summary>
-	public partial class PriceRule : PriceRuleKinds, ICacheableEntity<PriceRule>
+	public partial class PriceRule : ICacheableEntity<PriceRule>
 	{
 		public static CacheEntityCollection<PriceRule> Cache { get; } = new CacheEntityCollection<PriceRule> ();
-	}
 
-	/// <summary>The kinds of the rules' conditions and actions, named through PriceRule, PriceRuleCondition and PriceRuleAction alike.</summary>
-	public abstract class PriceRuleKinds
-	{
 		public enum ConditionType
 		{
 			/// <summary>The operation's partner is the one of Value1.</summary>
@@ -47,10 +43,10 @@ namespace Warehouse.Business.Entities
 			Date,
 			/// <summary>The operation is at the location of Value1.</summary>
 			Location,
-			/// <summary>A booking's line is for a location of the type (location tag) of Value1.</summary>
-			LocationTypeEqual,
-			/// <summary>A booking's line is at the rate whose item is Value1.</summary>
-			RateTypeEqual
+			/// <summary>The operation's location, or the room type of its stay (ArrivalClusterId), is tied to the location tag of Value1.</summary>
+			LocationTag,
+			/// <summary>The operation's child location is tied to the location tag of Value1.</summary>
+			ChildLocationTag
 		}
 
 		public enum ActionType
@@ -68,10 +64,6 @@ namespace Warehouse.Business.Entities
 			AddItem,
 			OperationAdditionAmountWithVAT = AddItem
 		}
-	}
-
-	public partial class PriceRule
-	{
 
 		/// <summary>
 		/// Raised when the rules for an operation are gathered: a handler adds rules of its own (a
@@ -240,7 +232,7 @@ namespace Warehouse.Business.Entities
 		}
 	}
 
-	public class PriceRuleCondition : PriceRuleKinds, IIdentifiableEntity
+	public partial class PriceRuleCondition : IIdentifiableEntity
 	{
 		internal static readonly EntityTable<PriceRuleCondition> Table = new EntityTable<PriceRuleCondition> ("pricerule_conditions",
 			"RuleID=RuleId", "Type", "Value1", "Value2");
@@ -250,33 +242,14 @@ namespace Warehouse.Business.Entities
 		public PriceRule.ConditionType Type { get; set; }
 		public double Value1 { get; set; }
 		public double Value2 { get; set; }
-		private object [] values;
-		/// <summary>The condition's values as its callers give them: an id, or a range's bounds (Value1 and Value2).</summary>
-		public object [] Values => values ?? new object [] { Value1, Value2 };
-		/// <summary>Whether the rule applies where the condition does not hold.</summary>
-		public bool IsException { get; set; }
-
-		public PriceRuleCondition ()
-		{
-		}
-
-		public PriceRuleCondition (ConditionType type, object [] values, bool isException)
-		{
-			Type = type;
-			IsException = isException;
-			SetValues (values);
-		}
-
-		/// <summary>Keeps the values, the first as Value1 and the second (none: no bound) as Value2.</summary>
-		public void SetValues (object [] newValues)
-		{
-			values = newValues;
-			Value1 = newValues.Length > 0 ? Convert.ToDouble (newValues [0]) : 0;
-			Value2 = newValues.Length > 1 ? Convert.ToDouble (newValues [1]) : double.MaxValue;
-		}
 
 		/// <summary>Whether the condition holds for the operation (an item condition: for the line, or else for one of its lines).</summary>
 		public bool Check (Operation operation, OperationDetail detail = null)
+		{
+			return CheckType (operation, detail) != IsException;
+		}
+
+		private bool CheckType (Operation operation, OperationDetail detail)
 		{
 			IEnumerable<OperationDetail> lines = detail != null ? new [] { detail } : operation.DetailsBase;
 			DataProvider provider = BusinessDomain.DataAccessProvider;
@@ -296,6 +269,13 @@ namespace Warehouse.Business.Entities
 				return InRange (operation.Date.ToOADate ());
 			case PriceRule.ConditionType.Location:
 				return operation.LocationId == (long) Value1;
+			case PriceRule.ConditionType.LocationTag:
+				return operation.GetIntPropertyValue ("ArrivalClusterId") == (long) Value1 ||
+					LocationsTag.ConnectionCache.CheckIfAssigned (operation.LocationId, (long) Value1, TagConnectionType.Attached) ||
+					LocationsTag.ConnectionCache.CheckIfAssigned (operation.LocationId, (long) Value1, TagConnectionType.Location);
+			case PriceRule.ConditionType.ChildLocationTag:
+				return LocationsTag.ConnectionCache.CheckIfAssigned (operation.ChildLocationId, (long) Value1, TagConnectionType.Attached) ||
+					LocationsTag.ConnectionCache.CheckIfAssigned (operation.ChildLocationId, (long) Value1, TagConnectionType.Location);
 			case PriceRule.ConditionType.WeekDayEquals:
 				return ((int) Value1 & 1 << (int) operation.Date.DayOfWeek) != 0;
 			case PriceRule.ConditionType.ItemEquals:
@@ -328,7 +308,7 @@ namespace Warehouse.Business.Entities
 		}
 	}
 
-	public class PriceRuleAction : PriceRuleKinds, IIdentifiableEntity
+	public partial class PriceRuleAction : IIdentifiableEntity
 	{
 		internal static readonly EntityTable<PriceRuleAction> Table = new EntityTable<PriceRuleAction> ("pricerule_actions",
 			"RuleID=RuleId", "Type", "Value", "ItemID=ItemId");
