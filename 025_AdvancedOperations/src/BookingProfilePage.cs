@@ -338,10 +338,8 @@ internal sealed class BookingProfilePage : EventBox
 
 	private void PackagesButton_Clicked(object sender, EventArgs e)
 	{
-#if BOOKINGS
 		using PackageSettingsChooser f = new(bookingProfile);
 		f.Run();
-#endif
 	}
 
 	private void DepositsButton_Clicked(object sender, EventArgs e)

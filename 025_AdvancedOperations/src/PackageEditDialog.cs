@@ -117,7 +117,7 @@ internal sealed class PackageEditDialog : DialogBase
         {
             rbnApplyToAllRateTypes.Active = false;
             rbnApplyToRateType.Active = true;
-            cboApplyToRateType.Load(items, "Value", "Key", _package.RateItemId.Value);
+            cboApplyToRateType.Load(items, "Key", "Value", _package.RateItemId.Value);
         }
         else
         {
@@ -125,7 +125,7 @@ internal sealed class PackageEditDialog : DialogBase
             rbnApplyToRateType.Active = false;
             // With no rate item stored, the combo still loads and selects a default entry, so
             // switching to a particular rate type has a value ready.
-            cboApplyToRateType.Load(items, "Value", "Key", true);
+            cboApplyToRateType.Load(items, "Key", "Value", true);
         }
 
         rbnApplyToRateType.Toggled += OnApplyToRateTypeToggle;
@@ -186,7 +186,7 @@ internal sealed class PackageEditDialog : DialogBase
 
         ColumnController columns = new ColumnController();
 
-        var cellText = new CellText("Name")
+        var cellText = new CellText("ItemName")
         {
             IsEditable = true,
             PlaceholderText = Translator.GetString(MessageCatalog.Dialogs.NEW_ITEMS_ENTRY_PLACEHOLDER_TEXT)
@@ -198,12 +198,12 @@ internal sealed class PackageEditDialog : DialogBase
         this._itemColumn.EditNext += OnItemEditNext;
         columns.Add(this._itemColumn);
 
-        if (((ConfigurationHolderBase)BusinessDomain.AppConfiguration).ShowAutoCompleteForItems)
+        if (BusinessDomain.AppConfiguration.ShowAutoCompleteForItems)
         {
             var entryAutoComplete = new EntryAutoComplete<Item>("ItemName") { OnModelRequested = () => _entryItemModel ?? (_entryItemModel = Item.GetForAutoComplete()) };
             entryAutoComplete.Selected += delegate(object sender, EntryAutoCompleteSelectedEventArgs<Item> args)
             {
-                if (this.SetCurrentEntryItemName(this._grid.EditedCell, args.SelectedEntity.GetForOperationType(Item.OperationType).Name)) 
+                if (this.SetCurrentEntryItemName(this._grid.EditedCell, args.SelectedEntity.GetForOperationType(OperationType.Booking).Name)) 
                     this._gridNavigator.EditNext(this._itemColumn.Index, this._grid.EditedCell.Row, Gdk.Key.Return);
             };
             cellText.AutoComplete = (EntryAutoComplete)entryAutoComplete;
@@ -215,7 +215,7 @@ internal sealed class PackageEditDialog : DialogBase
         _quantityColumn.KeyPressEvent += OnPackageQuantityCellKeyPress;
         columns.Add(this._quantityColumn);
 
-        var cellTextMultiplier = new CellTextLookup<QuantityMultiplier>("Multiplier").Load(Booking.GetAllQuantityMultipliers().Select(o => new KeyValuePair<QuantityMultiplier, string>((QuantityMultiplier)o.Key, o.Value)));
+        var cellTextMultiplier = new CellTextLookup<QuantityMultiplier>("QuantityMultiplier").Load(Booking.GetAllQuantityMultipliers().Select(o => new KeyValuePair<QuantityMultiplier, string>((QuantityMultiplier)o.Key, o.Value)));
         this._multiplierColumn = new Column(Translator.GetString(MessageCatalog.AdvancedOperations.TEMPLATE_EDITOR_MULTIPLIER_CAPTION), cellTextMultiplier, 0.1) { MinWidth = 70 };
         this._multiplierColumn.ButtonPressEvent += OnMultiplierCellButtonPress;
         columns.Add(this._multiplierColumn);
@@ -232,7 +232,7 @@ internal sealed class PackageEditDialog : DialogBase
         columns.Add(this._applicationColumn);
         
         _grid.ColumnController = columns;
-        _grid.Model = new BindingListModel(_items);
+        _grid.Model = new BindingListModel<PackageItemSettings>(_items);
         _grid.AllowSelect = false;
         _grid.CellsFucusable = true;
         _grid.ManualFocusChange = true;
@@ -261,10 +261,9 @@ internal sealed class PackageEditDialog : DialogBase
         if (packageItem.ItemId >= 0 && packageItem.ItemName == value) return true;
         
         double quantity;
-        Lot lot;
         // Also sets _forceSameAction, which OnItemEditNext reads to decide whether to jump
         // straight to the next row's item cell.
-        Item item = Item.GetByAny(value, out _forceSameAction, out quantity, out lot, null, Item.OperationType);
+        Item item = Item.GetByAny(value, out _forceSameAction, out quantity, out _, out _, OperationType.Booking);
 
         return packageItem.ItemEvaluate(item);
     }
@@ -343,7 +342,7 @@ internal sealed class PackageEditDialog : DialogBase
         QuantityMultiplierChooser selectMultiplier = new QuantityMultiplierChooser(packageItem.QuantityMultiplier);
         try
         {
-            if (selectMultiplier.Run() != ResponseType.Ok || selectMultiplier.SelectedItems.Count <= 0)
+            if (selectMultiplier.Run() != ResponseType.Ok || selectMultiplier.SelectedItems.Length <= 0)
                 return;
 
             packageItem.QuantityMultiplier = (QuantityMultiplier)selectMultiplier.SelectedItem.Key;
@@ -510,7 +509,7 @@ internal sealed class PackageEditDialog : DialogBase
         // With selectCurrent the chooser starts on the row's existing item.
         if (selectCurrent) itemId = _items[currentRow].ItemId;
 
-        ChooseEditItem selectItem = new ChooseEditItem(value, itemId, -1, -1, PriceGroup.LodgingPrice);
+        ChooseEditItem selectItem = new ChooseEditItem(value, itemId);
         try
         {
             if (selectItem.Run() == ResponseType.Ok)
@@ -526,7 +525,7 @@ internal sealed class PackageEditDialog : DialogBase
                         _items.Add(packageItem);
                     }
 
-                    packageItem.ItemEvaluate(item.GetForOperationType(Item.OperationType));
+                    packageItem.ItemEvaluate(item.GetForOperationType(OperationType.Booking));
                     currentRow++;
                 }
                 // The loop leaves currentRow one row past the last filled row; this steps it back

@@ -50,7 +50,7 @@ internal sealed class QuantityMultiplierChooser : Choose<KeyValuePair<int, strin
 
         grid.ColumnController = new Warehouse.Component.ListView.ColumnController
         {
-            new Warehouse.Component.ListView.Column(Translator.GetString("Quantity Multipliers"), "Value", 1.0, "Value") { MinWidth = 70d }
+            new Warehouse.Component.ListView.Column(Translator.GetString("Quantity Multipliers"), "Value", 1.0, "Value") { MinWidth = 70 }
         };
         grid.Model = entities;
     }

@@ -75,8 +75,8 @@ internal sealed class RateTypeEditor: DialogBase {
     protected override void InitializeFormStrings() {
         base.InitializeFormStrings();
         this.dlgEditRateTypes.Title = Translator.GetString(o.RateTypesOfThisProfile);
-        this.btnOK.SetChildLabelText(Translator.GetString(StringResources.Create), false);
-        this.btnCancel.SetChildLabelText(Translator.GetString(StringResources.Cancel), false);
+        this.btnOK.SetChildLabelText(Translator.GetString(o.Create), false);
+        this.btnCancel.SetChildLabelText(Translator.GetString(o.Cancel), false);
     }
 
     #region grid

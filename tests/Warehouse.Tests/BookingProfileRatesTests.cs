@@ -4,18 +4,22 @@ using System.Linq;
 using Gtk;
 using Warehouse.AdvancedOperations.Business;
 using Warehouse.AdvancedOperations.Business.Bookings;
+using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
+using Warehouse.Presentation.Dialogs;
 using Xunit;
+using Item = Warehouse.Business.Entities.Item;
 
 namespace Warehouse.Tests
 {
 	/// <summary>
-	/// 025's booking profile page: its room types (location types and their seats) and its rate
-	/// adjustments (price rules by room type and rate), opened by the page's own buttons.
+	/// 025's booking profile page: its room types (location types and their seats), its rate
+	/// adjustments (price rules by room type and rate), opened by the page's own buttons, and its
+	/// packages (the list stops at its hidden icon name; the package editor and its choosers).
 	/// </summary>
 	[Collection ("ModulesDatabase")]
 	public class BookingProfileRatesTests : DatabaseTests
@@ -113,6 +117,72 @@ namespace Warehouse.Tests
 			Assert.Equal (new [] { (PriceRuleCondition.ConditionType.LocationTypeEqual, (double) doubleRoom.Id), (PriceRuleCondition.ConditionType.RateTypeEqual, 7d) },
 				rule.Conditions.Select (c => (c.Type, c.Value1)));
 		}
+
+		static object Make (string type, params object [] args) => Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (type), args);
+
+		[Fact]
+		public void APackageKeepsTheItemTypedInItsGridForTheChosenRateTypeAndTheListStopsAtItsHiddenIcon ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("booking-packages");
+			Item breakfast = new Item { Code = "BF", Name = "Breakfast", RetailPrice = 12 }.CommitChanges ();
+			BookingProfile profile = CurrentProfile (Tag ("D", "Double"), 7);
+			Exception error = Record.Exception (() => Make ("PackageSettingsChooser", profile));
+			Assert.Contains ("StringResolver", error.ToString ());
+
+			var editor = (DialogBase) Make ("PackageEditDialog", new PackageSettings (), profile);
+			Dialog dialog = editor.DialogControl;
+			var responses = new System.Collections.Generic.List<ResponseType> ();
+			dialog.Response += (o, args) => responses.Add (args.ResponseId);
+			ChooseEditTests.Find<RadioButton> (dialog, "rbnApplyToRateType").Active = true;
+			ChooseEditTests.Find<ComboBox> (dialog, "cboApplyToRateType").SetSelection (7L);
+			ChooseEditTests.Find<RadioButton> (dialog, "rbnSubtractFromRate").Active = true;
+
+			// Without a name the package is refused and the editor stays open.
+			ChooseEditTests.AnswerNext (d => d.Respond (ResponseType.Ok));
+			ChooseEditTests.Find<Button> (dialog, "btnOK").Click ();
+			Assert.Empty (responses);
+
+			ChooseEditTests.Find<Entry> (dialog, "txtName").Text = "Bed and breakfast";
+			ListView grid = ChooseEditTests.Find<ListView> (dialog, "List");
+			grid.BeginCellEdit (new CellEventArgs (0, 0));
+			((CellText) grid.ColumnController [0].ListCell).Entry.Text = "BF";
+			ChooseEditTests.Find<Button> (dialog, "btnOK").Click ();
+			Assert.Equal (ResponseType.Ok, Assert.Single (responses));
+
+			var package = (PackageSettings) editor.GetType ().GetMethod ("GetSettings").Invoke (editor, null);
+			Assert.Equal ("Bed and breakfast", package.Name);
+			Assert.Equal (7, package.RateItemId);
+			Assert.True (package.SubtractFromRate);
+			PackageItemSettings item = Assert.Single (package.Items);
+			Assert.Equal ((breakfast.Id, 1d, 12d), (item.ItemId, item.Quantity, item.Price));
+			editor.Dispose ();
+		}
+
+		[Fact]
+		public void TheChargedDaysChooserCombinesTheTickedDaysAndRefusesNone ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("booking-folio-days");
+			using (var chooser = (ChooseCheckBoxesBase) Make ("FolioItemApplicationChooser", BookingFolioItemApplication.FirstDayOfStay | BookingFolioItemApplication.LastDayOfStay)) {
+				Assert.Equal (new long [] { 2, 4 }, chooser.SelectedValues);
+				CheckButton [] boxes = Boxes (chooser.DialogControl);
+				Assert.Equal (new [] { false, true, true }, boxes.Select (b => b.Active));
+
+				foreach (CheckButton box in boxes)
+					box.Active = false;
+				ChooseEditTests.AnswerNext (d => d.Respond (ResponseType.Ok));
+				ChooseEditTests.Find<Button> (chooser.DialogControl, "btnOK").Click ();
+				Assert.Equal (new long [] { 2, 4 }, chooser.SelectedValues);
+
+				boxes [0].Active = true;
+				boxes [2].Active = true;
+				ChooseEditTests.Find<Button> (chooser.DialogControl, "btnOK").Click ();
+				Assert.Equal (BookingFolioItemApplication.ActiveDay | BookingFolioItemApplication.LastDayOfStay,
+					chooser.GetType ().GetMethod ("GetSelectedApplications").Invoke (chooser, null));
+			}
+		}
+
+		static CheckButton [] Boxes (Widget widget) => widget is CheckButton box ? new [] { box } :
+			(widget as Container)?.Children.SelectMany (Boxes).ToArray () ?? new CheckButton [0];
 
 		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
 		public void ARuleStoredAgainKeepsOnlyItsNewConditionsAndActionsAndItsDeletionTakesThemAlong (string kind)

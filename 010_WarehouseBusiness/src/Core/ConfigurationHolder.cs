@@ -106,6 +106,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "SubtractRestaurantOrdersFromAvailability")]
 		public bool SubtractRestaurantOrdersFromAvailability { get; set; }
 
+		/// <summary>Whether an item typed in a grid's cell is offered from a list of the items its text matches.</summary>
+		[ConfigurationMember ("false", DbKey = "ShowAutoCompleteForItems")]
+		public bool ShowAutoCompleteForItems { get; set; }
+
 		/// <summary>The hours a table reservation lasts unless it says otherwise.</summary>
 		[ConfigurationMember ("2", DbKey = "DefaultReservationStay")]
 		public int DefaultReservationStay { get; set; }

@@ -21,6 +21,8 @@ namespace Warehouse.Business.Entities
 		/// <summary>The purchase price under the name the write-offs' documents give it.</summary>
 		PurchasePrice = Purchase,
 		SalePrice = Sale,
+		/// <summary>The sale price of an item under the name a booking profile's packages give it.</summary>
+		Item = Sale,
 		/// <summary>The sale price without VAT, under the name the fiscal printers' drivers give it.</summary>
 		SellingExcludingTax = Sale,
 		/// <summary>The sale price under the name the receipt printers' layouts give it.</summary>

@@ -6,5 +6,12 @@ namespace Warehouse.Presentation.Dialogs
 		public ChooseEditItem (bool pickMode) : base (pickMode, string.Empty)
 		{
 		}
+
+		/// <summary>The items to pick from, filtered by <paramref name="filter"/>, with the item given selected.</summary>
+		public ChooseEditItem (string filter, long? selectedItemId) : base (true, filter)
+		{
+			selectedId = selectedItemId;
+			ReinitializeGrid (true, null);
+		}
 	}
 }

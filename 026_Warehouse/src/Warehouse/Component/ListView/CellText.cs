@@ -17,6 +17,9 @@ namespace Warehouse.Component.ListView
         /// <summary>Suggestions shown under the entry the cell is edited in.</summary>
         public EntryAutoComplete AutoComplete { get; set; }
 
+        /// <summary>What the cell shows while its value gives no text.</summary>
+        public string PlaceholderText { get; set; }
+
         public CellText (string propertyName)
             : base (propertyName)
         {
@@ -121,6 +124,8 @@ namespace Warehouse.Component.ListView
                 return;
             }
             string text = ObjectToString (position, boundObject);
+            if (string.IsNullOrEmpty (text))
+                text = PlaceholderText;
             if (string.IsNullOrEmpty (text))
                 return;
 
