@@ -324,10 +324,8 @@ internal sealed class BookingProfilePage : EventBox
 
 	private void RateTypesButton_Clicked(object sender, EventArgs e)
 	{
-#if BOOKINGS
 		using RateTypeEditor f = new(bookingProfile);
 		f.Run();
-#endif
 	}
 
 	private void RateAdjustmentsButton_Clicked(object sender, EventArgs e)

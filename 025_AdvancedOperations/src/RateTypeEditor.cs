@@ -90,7 +90,7 @@ internal sealed class RateTypeEditor: DialogBase {
         var locationTags = this.mBookingProfile.GetAllLocationTypes();
 
         var cc = new ColumnController();
-        CellText cell = new CellText(Property.Name)
+        CellText cell = new CellText(nameof(RateTypeRow.Name))
             {
                 IsEditable = true
             };
@@ -99,7 +99,7 @@ internal sealed class RateTypeEditor: DialogBase {
         this.mItemNameColumn.KeyPressEvent += gvColumn_LocationTypeName_KeyPressEvent;
         cc.Add(this.mItemNameColumn);
 
-        cell = new CellText(Property.ItemName) { IsEditable = true };
+        cell = new CellText(nameof(RateTypeRow.ItemName)) { IsEditable = true };
         cell.PlaceholderText = Translator.GetString(o.RateTypesEdit_ColumnPlaceholderText_RateType);
         this.mRateColumn = new Column(Translator.GetString(o.RateTypesEdit_GridHeader_Item, o.StringWithBrackets),
             cell, 1.0d) { MinWidth = 100};
@@ -109,9 +109,9 @@ internal sealed class RateTypeEditor: DialogBase {
         cc.Add(this.mRateColumn);
 
         if (BusinessDomain.AppConfiguration.ShowAutoCompleteForItems) {
-            var autoComplete = new EntryAutoComplete<Item>(Property.Name) {
+            var autoComplete = new EntryAutoComplete<Item>(nameof(Item.Name)) {
                 OnModelRequested = () => this.mItemAutoCompleteModel ??
-                                         (this.mItemAutoCompleteModel = Item.GetForAutoComplete(false, null))
+                                         (this.mItemAutoCompleteModel = Item.GetForAutoComplete(false))
             };
             autoComplete.Selected += mRowAutoComplete_Selected;
             cell.AutoComplete = autoComplete;
@@ -140,7 +140,7 @@ internal sealed class RateTypeEditor: DialogBase {
             cc.Add(rateColumn);
         }
         this.mListView.ColumnController = cc;
-        this.mListView.Model = new BindingListModel(this.mRates);
+        this.mListView.Model = new BindingListModel<RateTypeRow>(this.mRates);
         this.mListView.AllowSelect = false;
         this.mListView.CellsFucusable = true;
         this.mListView.ManualFocusChange = true;
@@ -214,7 +214,7 @@ internal sealed class RateTypeEditor: DialogBase {
             return true; //edit existing value, but not changed
         // GetByAny may set mIsEditQuantity, which mRateType_EditNext reads to decide whether to go
         // on to the next row.
-        var item = Item.GetByAny(newValue, ref mIsEditQuantity);
+        var item = Item.GetByAny(newValue, out mIsEditQuantity, out _, out _, out _);
         // LoadItem returns false when no item matched, which keeps the cell in edit so the value
         // can be corrected.
         return ltp.LoadItem(item, this.mBookingProfile);
@@ -547,7 +547,7 @@ internal sealed class RateTypeEditor: DialogBase {
             set {
                 if (this.mName == value) return;
                 this.mName = value;
-                this.onPropertyChanged(Property.Name);
+                this.onPropertyChanged(nameof(RateTypeRow.Name));
             }
         }
         public long ItemId {
@@ -555,7 +555,7 @@ internal sealed class RateTypeEditor: DialogBase {
             set {
                 if (this.mItemId == value) return;
                 this.mItemId = value;
-                this.onPropertyChanged(Property.ItemId);
+                this.onPropertyChanged(nameof(RateTypeRow.ItemId));
             }
         }
 
@@ -564,7 +564,7 @@ internal sealed class RateTypeEditor: DialogBase {
             set {
                 if (this.mItemName == value) return;
                 this.mItemName = value;
-                this.onPropertyChanged(Property.ItemName);
+                this.onPropertyChanged(nameof(RateTypeRow.ItemName));
             }
         }
 
@@ -601,7 +601,7 @@ internal sealed class RateTypeEditor: DialogBase {
                 } else {
                     this.LocationTypeRate[locationTypeSettings.TagId] = item.RetailPrice;
                 }
-                onPropertyChanged(Property.Value);
+                onPropertyChanged(nameof(RateTypeRow.LocationTypeRate));
             }
 
             return true;

@@ -118,6 +118,44 @@ namespace Warehouse.Tests
 				rule.Conditions.Select (c => (c.Type, c.Value1)));
 		}
 
+		[Fact]
+		public void TheRateTypesButtonKeepsARoomTypesRateAsARuleThatPricesItsBookingsAndRefusesARateWithoutItem ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("booking-rate-types");
+			Item standard = new Item { Code = "ST", Name = "Standard night", RetailPrice = 70 }.CommitChanges ();
+			LocationsTag doubleRoom = Tag ("D", "Double");
+			BookingProfile profile = CurrentProfile (doubleRoom, standard.Id);
+
+			ChooseEditTests.AnswerNext (d => {
+				ListView grid = ChooseEditTests.Find<ListView> (d, "Types");
+				Cell rate = grid.ColumnController [2].ListCell;
+				Assert.Equal (Currency.ToString (70, PriceType.Sale), rate.ObjectToString (new CellPosition (2, 0), rate.GetValue (0)));
+				grid.BeginCellEdit (new CellEventArgs (2, 0));
+				((CellText) rate).Entry.Text = "90";
+				ChooseEditTests.Find<Button> (d, "btnOK").Click ();
+			});
+			ClickPageButton (profile, "btnRateTypes");
+
+			Assert.Equal (90, BookingDetail.GetBaseRateAdjustment (doubleRoom.Id, standard.Id));
+			Assert.Null (BookingDetail.GetBaseRateAdjustment (Tag ("S", "Suite").Id, standard.Id));
+			Assert.Equal (new [] { ("Standard", standard.Id) }, profile.RateTypesSettings.Select (r => (r.Name, r.ItemId)));
+
+			// Opened again it shows the rule's rate; a rate left without a name is refused.
+			ChooseEditTests.AnswerNext (d => {
+				ListView grid = ChooseEditTests.Find<ListView> (d, "Types");
+				Assert.Equal (Currency.ToString (90, PriceType.Sale), grid.ColumnController [2].ListCell.ObjectToString (new CellPosition (2, 0), grid.ColumnController [2].ListCell.GetValue (0)));
+				grid.BeginCellEdit (new CellEventArgs (0, 0));
+				((CellText) grid.ColumnController [0].ListCell).Entry.Text = string.Empty;
+				string refused = null;
+				ChooseEditTests.AnswerNext (m => { refused = m.Title; m.Respond (ResponseType.Ok); });
+				ChooseEditTests.Find<Button> (d, "btnOK").Click ();
+				Assert.NotNull (refused);
+				d.Respond (ResponseType.Cancel);
+			});
+			ClickPageButton (profile, "btnRateTypes");
+			Assert.Equal ("Standard", Assert.Single (profile.RateTypesSettings).Name);
+		}
+
 		static object Make (string type, params object [] args) => Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (type), args);
 
 		[Fact]

@@ -131,39 +131,6 @@ namespace Warehouse.Business.Entities
 			return new BindingListModel<PriceRule> (rules);
 		}
 
-		/// <summary>Stores the rule with its conditions and actions in place of those it had.</summary>
-		public void CommitChanges ()
-		{
-			using (var transaction = new DbTransaction (BusinessDomain.DataAccessProvider)) {
-				table.Save (this);
-				DeleteParts (Id);
-				foreach (PriceRuleCondition condition in Conditions) {
-					condition.RuleId = Id;
-					PriceRuleCondition.Table.Insert (condition, false);
-				}
-				foreach (PriceRuleAction action in Actions) {
-					action.RuleId = Id;
-					PriceRuleAction.Table.Insert (action, false);
-				}
-				transaction.Complete ();
-			}
-		}
-
-		public static void Delete (long id)
-		{
-			DeleteParts (id);
-			table.Delete (id);
-		}
-
-		private static void DeleteParts (long id)
-		{
-			var rule = new DbParam ("rule", id);
-			foreach (PriceRuleCondition condition in PriceRuleCondition.Table.GetAll ("RuleID = @rule", rule))
-				PriceRuleCondition.Table.Delete (condition.Id);
-			foreach (PriceRuleAction action in PriceRuleAction.Table.GetAll ("RuleID = @rule", rule))
-				PriceRuleAction.Table.Delete (action.Id);
-		}
-
 		/// <summary>
 		/// Applies the rules (all of them with null) to every line of the operation before it is
 		/// saved, at the price groups of its partner and location; a rule the confirmation refuses

@@ -30,7 +30,7 @@ namespace Warehouse.Component
 
 		private const ModifierType Modifiers = ModifierType.ControlMask | ModifierType.ShiftMask | ModifierType.Mod1Mask;
 
-		public static bool IsScreenModifierControl (ModifierType state)
+		public static bool IsScreenModifierControl (this ModifierType state)
 		{
 			return (state & ControlModifier) != 0;
 		}
