@@ -10,6 +10,7 @@ using Warehouse.Presentation.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Item = Warehouse.Business.Entities.Item;
 
 internal sealed class RateTypesDialog : EditNew {
     private readonly BookingProfile profile;

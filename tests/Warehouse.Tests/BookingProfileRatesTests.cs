@@ -154,6 +154,9 @@ namespace Warehouse.Tests
 			});
 			ClickPageButton (profile, "btnRateTypes");
 			Assert.Equal ("Standard", Assert.Single (profile.RateTypesSettings).Name);
+
+			// The hotel setup's rates dialog, which makes such rules too, stops as it is made, at its rates' hidden default names.
+			Assert.Contains ("StringResolver", Record.Exception (() => Make ("RateTypesDialog")).ToString ());
 		}
 
 		static object Make (string type, params object [] args) => Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (type), args);

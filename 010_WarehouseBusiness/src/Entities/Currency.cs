@@ -112,6 +112,8 @@ namespace Warehouse.Business.Entities
 		/// The amount that <paramref name="expression"/> works out to, such as "10*1.2", rounded
 		/// to its kind of price; 0 for an empty or invalid one.
 		/// </summary>
+		public static double ParseExpression (string expression) => ParseExpression (expression, PriceType.Sale);
+
 		public static double ParseExpression (string expression, PriceType priceType)
 		{
 			double value;

@@ -86,6 +86,9 @@ namespace Warehouse.Business.Entities
 			public const PriceRule.ConditionType Item = PriceRule.ConditionType.ItemEquals;
 			public const PriceRule.ConditionType rateItem = Item;
 			public const PriceRule.ConditionType RateTypeEqual = Item;
+			/// <summary>The names the hotel setup's rates dialog gives the room type and the rate.</summary>
+			public const PriceRule.ConditionType ObjectProperty = LocationTag;
+			public const PriceRule.ConditionType ObjectIsLastOfKind = Item;
 		}
 
 		public PriceRuleCondition ()
