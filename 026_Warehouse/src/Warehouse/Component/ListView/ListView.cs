@@ -870,8 +870,14 @@ namespace Warehouse.Component.ListView
             AutoFilterApplied?.Invoke (this, EventArgs.Empty);
         }
 
-        /// <summary>Filters again by <paramref name="filter"/>; the rows are matched again even when the text is the same.</summary>
-        public void SetAutoFilter (string filter, bool force, bool selectFirst) => SetAutoFilter (filter, selectFirst);
+        /// <summary>As SetAutoFilter (filter, selectFirst); with <paramref name="force"/> also while auto filtering is off.</summary>
+        public void SetAutoFilter (string filter, bool selectFirst, bool force)
+        {
+            bool enabled = EnableAutoFilter;
+            EnableAutoFilter |= force;
+            SetAutoFilter (filter, selectFirst);
+            EnableAutoFilter = enabled;
+        }
 
         /// <summary>The filter text changed.</summary>
         public event EventHandler AutoFilterChanged;
