@@ -127,7 +127,7 @@ namespace Warehouse.Tests
 				Assert.Equal (3, type.MaxAdults);
 				Assert.Equal (Location.GetAll ().Where (l => l.ParentId == 1).Select (l => l.Id).OrderBy (id => id), type.LocationIds.OrderBy (id => id));
 
-				// the rates card follows the room types: offered to a hotel with types and no rates (the profiles are kept a while, so another test's rates are cleared), dismissed once a rate names an item
+				// the rates card follows the room types: offered to a hotel with types and no rates (the profiles are kept a while, so another test's rates are cleared), dismissed once a rate names an item; its action opens the rates dialog
 				BookingProfile profile = BookingProfile.GetCurrent ();
 				profile.RateTypesSettings.Clear ();
 				profile.CommitChanges ();
@@ -137,6 +137,10 @@ namespace Warehouse.Tests
 				profile.CommitChanges ();
 				Assert.False (rates.IsAvailable ());
 				Assert.True (rates.ShouldAutoDismiss ());
+				// its action opens the rates dialog, which stops as it is made at its rates' hidden default names
+				Exception ratesStop = Assert.ThrowsAny<Exception> (() => rates.Execute ());
+				Assert.Contains ("RateTypesDialog..ctor", ratesStop.ToString ());
+				Assert.Contains ("StringResolver", ratesStop.ToString ());
 			} finally {
 				BusinessDomain.AppConfiguration.BusinessType = was;
 			}

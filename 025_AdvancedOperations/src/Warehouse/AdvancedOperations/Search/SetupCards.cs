@@ -135,12 +135,10 @@ namespace Warehouse.AdvancedOperations.Search
 
 			// The dialog is disposed before the refresh is raised, so the refresh sees any rates
 			// saved in it.
-#if BOOKINGS
 			using (RateTypesDialog dialog = new RateTypesDialog())
 			{
 				result = (int)dialog.Run() == (int)Gtk.ResponseType.Ok;
 			}
-#endif
 
 			// Refresh is requested whatever the response, since rates may have changed before the
 			// dialog was cancelled.
