@@ -207,7 +207,7 @@ internal sealed class LocationBookingButton : ButtonEntity<BookingPlanEntity>
         }
         // Takes the earliest-arriving booking that still has a non-cancelled detail for this
         // location.
-        var booking = Booking.GetAll(locationId: location.Id, fromDate: fromDate, toDate: toDate)
+        var booking = Booking.GetAll(locationId: location.Id, from: fromDate, to: toDate)
             .OrderBy(x => x.Arrival)
             .FirstOrDefault(x => x.AdditionalDetails.Any(y => y.LocationId == location.Id && y.BookingStatus != BookingStatus.Cancelled));
 
@@ -237,7 +237,7 @@ internal sealed class LocationBookingButton : ButtonEntity<BookingPlanEntity>
                 fromDate = o.Date;
                 toDate = o.Date.AddDays(1).AddMinutes(-1);
             }
-            bookings = Booking.GetAll(fromDate: fromDate, toDate: toDate).OrderBy(z => z.Arrival).ToList();
+            bookings = Booking.GetAll(from: fromDate, to: toDate).OrderBy(z => z.Arrival).ToList();
         }
 
         // Unlike the single-tile overload, cancelled details are not excluded here. The list is

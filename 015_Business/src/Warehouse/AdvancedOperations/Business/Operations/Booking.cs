@@ -1518,9 +1518,9 @@ namespace Warehouse.AdvancedOperations.Business.Operations
         }
         #endregion
         #region static methods
-        public static IManageableListModel<Booking> GetAll(long? locationId = null, long? customerId = null, long? userId = null, DateTime? fromDate = null, DateTime? toDate = null, bool loadDetails = true, bool loadAdditionalDetails = true, bool? loadBlockings = null, int? resultsLimit = null)
+        public static IManageableListModel<Booking> GetAll(long? locationId = null, long? customerId = null, long? userId = null, DateTime? from = null, DateTime? to = null, bool loadDetails = true, bool loadAdditionalDetails = true, bool? loadBlockings = null, int? resultsLimit = null)
         {
-            var bookings = Configuration.DataProviderExtender.GetAllBookings<Booking>(locationId, customerId, userId, fromDate, toDate, loadBlockings, resultsLimit, "booking_arrival_time", "booking_departure_time", "booking_adjustments");
+            var bookings = Configuration.DataProviderExtender.GetAllBookings<Booking>(locationId, customerId, userId, from, to, loadBlockings, resultsLimit, "booking_arrival_time", "booking_departure_time", "booking_adjustments");
             if (loadDetails)
             {
                 foreach (var b in bookings)        
