@@ -32,6 +32,13 @@ namespace Warehouse.Tests
 			Application.Init ();
 		}
 
+		/// <summary>The plan's entries are kept a while: those of this test's database are dropped with it.</summary>
+		public override void Dispose ()
+		{
+			BookingPlanEntity.Flush ();
+			base.Dispose ();
+		}
+
 		static object Call (object target, string method, params object [] args) =>
 			target.GetType ().GetMethod (method, args.Select (a => a.GetType ()).ToArray ()).Invoke (target, args);
 
