@@ -70,7 +70,12 @@ namespace Warehouse.Tests
 			GLib.UnhandledExceptionHandler caught = args => { failed.Add ((Exception) args.ExceptionObject); args.ExitApplication = false; };
 			GLib.ExceptionManager.UnhandledException += caught;
 			try {
-				Exception stop = Assert.ThrowsAny<Exception> (() => Activator.CreateInstance (warehouse.GetType ("BookingPlanPage"), true));
+				// the entry's handler is the launcher's one method that makes the page
+				ConstructorInfo page = warehouse.GetType ("BookingPlanPage").GetConstructor (Type.EmptyTypes);
+				byte [] makesPage = new byte [] { 0x73 }.Concat (BitConverter.GetBytes (page.MetadataToken)).ToArray ();
+				Type launcher = warehouse.GetType ("AdvancedOperationsMainMenuLauncher");
+				MethodInfo entry = launcher.GetMethods (BindingFlags.NonPublic | BindingFlags.Instance).Single (m => Contains (m.GetMethodBody ()?.GetILAsByteArray (), makesPage));
+				Exception stop = Assert.ThrowsAny<Exception> (() => entry.Invoke (Activator.CreateInstance (launcher, true), new object [] { null, EventArgs.Empty }));
 				Assert.Contains ("BookingDateTimePicker..ctor", stop.ToString ());
 				Assert.Contains ("LocationArranger.GetOrCreatePlan", Assert.Single (failed).ToString ());
 			} finally {
@@ -185,6 +190,9 @@ namespace Warehouse.Tests
 				BusinessDomain.LoggedUser = null;
 			}
 		});
+
+		static bool Contains (byte [] code, byte [] part) =>
+			code != null && code.Length >= part.Length && Enumerable.Range (0, code.Length - part.Length + 1).Any (i => code.Skip (i).Take (part.Length).SequenceEqual (part));
 
 		static IEnumerable<Widget> Descendants (Widget widget) =>
 			new [] { widget }.Concat ((widget as Container)?.Children.SelectMany (Descendants) ?? Enumerable.Empty<Widget> ());
