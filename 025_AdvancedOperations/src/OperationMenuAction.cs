@@ -5,6 +5,8 @@ using System.Text;
 using Mono.Addins;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
+using Warehouse.Business.Devices;
+using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Presentation;
@@ -80,7 +82,23 @@ sealed class OperationMenuAction : IEntityMenuAction
 		if (operationType == null) { return false; }
 
 		// The shared type must carry the CashierTurnover add-on property.
-		return OperationProperty.GetAddonProperties(operationType, true).Contains("CashierTurnover");
+		return OperationProperty.GetAddonProperties(operationType.Value, true).Contains("CashierTurnover");
+	}
+
+	/// <summary>
+	/// Prints the daily Z report of the fiscal printer the turnover went through; nothing is done
+	/// without one that has the command.
+	/// </summary>
+	public EntityMenuActionResult Execute(List<SourceItemId> selectedEntities, string sourceInfo)
+	{
+		var printer = (BusinessDomain.DeviceManager.SalesDataControllerDriver as ICashReceiptPrinterController) ?? BusinessDomain.DeviceManager.CashReceiptPrinterDriver as ICashReceiptPrinterController;
+		if (printer == null || !printer.SupportedCommands.Contains(DeviceCommands.DailyZReport))
+			return EntityMenuActionResult.NotPerformed;
+
+		return BusinessDomain.DeviceManager.TryReceiptPrinterCommand(error => BusinessDomain.DeviceManager.TryDeviceCommand(() =>
+			printer.DailyZReport(false, out _, out _), false, true), true, true)
+			? EntityMenuActionResult.Success
+			: EntityMenuActionResult.NotPerformed;
 	}
 
 	#endregion

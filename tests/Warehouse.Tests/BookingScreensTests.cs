@@ -101,5 +101,21 @@ namespace Warehouse.Tests
 				BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
 			}
 		});
+
+		// the Z report entry of the entity menus: offered for saved operations of one type that keeps the cashier turnover; with no fiscal printer it does nothing
+		[Fact]
+		public void TheZReportIsOfferedForSavedOperationsOfATypeKeepingTheCashierTurnover () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			IEntityMenuAction action = Assert.Single (EntityActionsMenu.CustomActions, a => a.GetType ().Name == "OperationMenuAction");
+			SourceItemId Operation (OperationType type, long number) => new SourceItemId (DbTable.Operations) { [(DbField) DataField.OperationType] = (int) type, [(DbField) DataField.OperationNumber] = number };
+			Assert.False (action.AvailableForSelection (new List<SourceItemId> { Operation (OperationType.Sale, 4) }));
+
+			new OperationProperty { OperationType = OperationType.Sale, OperationNumber = 0, Key = "CashierTurnover", Status = OperationProperty.StatusType.Active }.CommitChanges ();
+			Assert.True (action.AvailableForSelection (new List<SourceItemId> { Operation (OperationType.Sale, 4), Operation (OperationType.Sale, 5) }));
+			// an unsaved one, or one of another type, takes it away
+			Assert.False (action.AvailableForSelection (new List<SourceItemId> { Operation (OperationType.Sale, 4), Operation (OperationType.Sale, -1) }));
+			Assert.False (action.AvailableForSelection (new List<SourceItemId> { Operation (OperationType.Sale, 4), Operation (OperationType.Purchase, 5) }));
+			Assert.Equal (EntityMenuActionResult.NotPerformed, action.Execute (new List<SourceItemId> { Operation (OperationType.Sale, 4) }, "test"));
+		});
 	}
 }
