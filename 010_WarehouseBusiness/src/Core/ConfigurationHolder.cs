@@ -118,6 +118,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "LogAllChangesInOperations")]
 		public bool LogAllChangesInOperations { get; set; }
 
+		/// <summary>Whether a sale added to a booking is read again from the database first, with the changes other stations made.</summary>
+		[ConfigurationMember ("false", DbKey = "CheckForExternalModificationBeforeSave")]
+		public bool CheckForExternalModificationBeforeSave { get; set; }
+
 		/// <summary>Whether operation totals are shown in the secondary currency too.</summary>
 		[ConfigurationMember ("false", DbKey = "ShowOperationTotalsInSecondaryCurrencyToo")]
 		public bool ShowOperationTotalsInSecondaryCurrencyToo { get; set; }

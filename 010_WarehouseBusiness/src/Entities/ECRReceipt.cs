@@ -83,6 +83,18 @@ namespace Warehouse.Business.Entities
 			return BusinessDomain.DataAccessProvider.GetECRReceiptsForOperation<ECRReceipt> (operation.Id);
 		}
 
+		/// <summary>The receipts printed for the operation of the type and number.</summary>
+		public static List<ECRReceipt> Get (OperationType operationType, long operationId)
+		{
+			return BusinessDomain.DataAccessProvider.GetECRReceiptsForOperation<ECRReceipt> (operationId).Where (r => r.OperationType == operationType).ToList ();
+		}
+
+		/// <summary>Whether the device gave the receipt its unique sale number.</summary>
+		public bool CheckContainsUniqueSaleNumber ()
+		{
+			return !string.IsNullOrEmpty (ECRReceiptID);
+		}
+
 		/// <summary>
 		/// The receipts of the kind, printed on the device of that serial into that fiscal memory, with
 		/// that verification code, from one day to another (both whole days included; a null

@@ -63,6 +63,15 @@ namespace Warehouse.Business.Entities
 			return same == null || callback (new ValidationErrorArgs (string.Format (Translator.GetString ("Location with the name \"{0}\" already exists!"), Name), ErrorSeverity.Warning, 0, state, same));
 		}
 
+		/// <summary>Whether the location is a part of another one (a room of a hotel's building).</summary>
+		public bool IsSubLocation => ParentId > 0;
+
+		/// <summary>How many locations (of the group, where one is given) are tied to any of the tags.</summary>
+		public static int GetCount (long? groupId, long [] tagIds)
+		{
+			return GetAll (tagIds).Count (l => groupId == null || l.GroupId == groupId);
+		}
+
 		/// <summary>The locations tied to any of the tags.</summary>
 		public static List<Location> GetAll (long [] tagIds)
 		{

@@ -18,7 +18,8 @@ namespace Warehouse.Business.Entities
 		private static LocationsProperty Create (long typeId)
 		{
 			return typeId == LocationMaxCapacityProperty.StaticTypeId ? new LocationMaxCapacityProperty () :
-				typeId == LocationAddressProperty.StaticTypeId ? new LocationAddressProperty () : new LocationsProperty ();
+				typeId == LocationAddressProperty.StaticTypeId ? new LocationAddressProperty () :
+				typeId == LocationBookingStatusProperty.StaticTypeId ? new LocationBookingStatusProperty () : new LocationsProperty ();
 		}
 
 		public void CommitChanges ()
@@ -68,6 +69,17 @@ namespace Warehouse.Business.Entities
 		public const long StaticTypeId = 3;
 
 		public ClassReferenceProperty ()
+		{
+			TypeId = StaticTypeId;
+		}
+	}
+
+	/// <summary>The housekeeping state of a room (its IntValue): set to 1, occupied, when a guest checks in.</summary>
+	public class LocationBookingStatusProperty : LocationsProperty
+	{
+		public const long StaticTypeId = 4;
+
+		public LocationBookingStatusProperty ()
 		{
 			TypeId = StaticTypeId;
 		}

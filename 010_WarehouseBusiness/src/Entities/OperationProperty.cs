@@ -23,6 +23,16 @@ namespace Warehouse.Business.Entities
 			Error
 		}
 
+		/// <summary>What a sale made by a booking stands for under it (kept as its parent's property): its lines, a payment, a deposit.</summary>
+		public enum ChildOperationType
+		{
+			None,
+			DetailsForParent,
+			BookingPayment,
+			BookingFirstDeposit,
+			BookingDepositsAfterFirst
+		}
+
 		private static readonly EntityTable<OperationProperty> table = new EntityTable<OperationProperty> ("operationproperties",
 			"OperType=OperationType", "OperationNumber", "PropertyKey=Key", "StringValue", "Status", "Timestamp");
 
@@ -44,6 +54,8 @@ namespace Warehouse.Business.Entities
 		public OperationProperty Clone () => (OperationProperty) MemberwiseClone ();
 
 		public long? OperationNumber { get; set; }
+		/// <summary>The line the value is kept for, where it is kept for one of the operation's lines; not stored with operation values.</summary>
+		public long? OperationDetailId { get; set; }
 		public string Key { get; set; } = string.Empty;
 		public string StringValue { get; set; }
 		public StatusType Status { get; set; }
@@ -105,7 +117,7 @@ namespace Warehouse.Business.Entities
 		/// equal to <paramref name="stringValueExact"/>, or holding <paramref name="stringValueContains"/>.
 		/// </summary>
 		public static List<OperationProperty> GetAll (OperationType? operationType = null, long? operationNumber = null, long? id = null, string key = null,
-			long [] operationNumbers = null, string stringValueExact = null, string stringValueContains = null, StatusType? status = null)
+			long [] operationNumbers = null, string stringValueExact = null, string stringValueContains = null, StatusType? status = null, long [] intValues = null)
 		{
 			var filters = new List<string> ();
 			var parameters = new List<DbParam> ();
@@ -117,6 +129,10 @@ namespace Warehouse.Business.Entities
 				filters.Add ($"{filter.column} {filter.op} @p{parameters.Count}");
 				parameters.Add (new DbParam ("p" + parameters.Count, filter.value));
 			}
+			if (intValues != null) {
+				filters.Add (intValues.Length == 0 ? "1 = 0" : $"StringValue IN ({string.Join (", ", intValues.Select ((v, i) => "@v" + i))})");
+				parameters.AddRange (intValues.Select ((v, i) => new DbParam ("v" + i, v.ToString (CultureInfo.InvariantCulture))));
+			}
 			if (operationNumbers != null)
 				filters.Add (operationNumbers.Length == 0 ? "1 = 0" : $"OperationNumber IN ({string.Join (", ", operationNumbers.Select (n => (long?) n))})");
 			return table.GetAll (filters.Count == 0 ? null : string.Join (" AND ", filters), parameters.ToArray ());
@@ -126,6 +142,11 @@ namespace Warehouse.Business.Entities
 		public static List<string> GetAddonProperties (OperationType operationType, bool activeOnly = false)
 		{
 			return GetAll (operationType, 0, status: activeOnly ? StatusType.Active : (StatusType?) null).Select (p => p.Key).ToList ();
+		}
+
+		public static void Delete (long id)
+		{
+			table.Delete (id);
 		}
 
 		public static OperationProperty GetById (long id)

@@ -16,6 +16,9 @@ namespace Warehouse.Business.Entities
 		External = Paid,
 		Fiscal = Paid,
 		Enter = Paid,
+		/// <summary>A booking's names of the money paid and the money owed.</summary>
+		Income = Paid,
+		Expense = Due,
 		Normal = Paid,
 		Sale = Paid,
 		Bank = Paid,
@@ -188,6 +191,12 @@ namespace Warehouse.Business.Entities
 		{
 			return table.GetAll ("OperType = @type AND Acct = @id AND Mode = @mode",
 				new DbParam ("type", operation.OperationType), new DbParam ("id", operation.Id), new DbParam ("mode", mode)).ToArray ();
+		}
+
+		/// <summary>The payments of the operation, owed and paid.</summary>
+		public static Payment [] GetForOperation (Operation operation)
+		{
+			return table.GetAll ("OperType = @type AND Acct = @id", new DbParam ("type", operation.OperationType), new DbParam ("id", operation.Id)).ToArray ();
 		}
 
 		/// <summary>The advances the partner paid (CommitAdvance).</summary>

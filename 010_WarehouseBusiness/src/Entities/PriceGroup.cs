@@ -20,6 +20,8 @@ namespace Warehouse.Business.Entities
 		/// <summary>The first price group under the name the item's partners page gives it.</summary>
 		Group1 = PriceGroup1,
 		/// <summary>The location's price group under the name the price change page gives it.</summary>
-		PersonalPrice = Location
+		PersonalPrice = Location,
+		/// <summary>Where a line goes back from what price rules did: the price it had before them.</summary>
+		Quantities
 	}
 }

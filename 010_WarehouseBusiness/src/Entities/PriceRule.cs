@@ -42,7 +42,11 @@ namespace Warehouse.Business.Entities
 			/// <summary>The operation is dated from Value1 to Value2 (OLE automation dates).</summary>
 			Date,
 			/// <summary>The operation is at the location of Value1.</summary>
-			Location
+			Location,
+			/// <summary>The operation's location, or the room type of its stay (ArrivalClusterId), is tied to the location tag of Value1.</summary>
+			LocationTag,
+			/// <summary>The operation's child location is tied to the location tag of Value1.</summary>
+			ChildLocationTag
 		}
 
 		public enum ActionType
@@ -195,7 +199,7 @@ namespace Warehouse.Business.Entities
 		}
 	}
 
-	public class PriceRuleCondition : IIdentifiableEntity
+	public partial class PriceRuleCondition : IIdentifiableEntity
 	{
 		internal static readonly EntityTable<PriceRuleCondition> Table = new EntityTable<PriceRuleCondition> ("pricerule_conditions",
 			"RuleID=RuleId", "Type", "Value1", "Value2");
@@ -208,6 +212,11 @@ namespace Warehouse.Business.Entities
 
 		/// <summary>Whether the condition holds for the operation (an item condition: for the line, or else for one of its lines).</summary>
 		public bool Check (Operation operation, OperationDetail detail = null)
+		{
+			return CheckType (operation, detail) != IsException;
+		}
+
+		private bool CheckType (Operation operation, OperationDetail detail)
 		{
 			IEnumerable<OperationDetail> lines = detail != null ? new [] { detail } : operation.DetailsBase;
 			DataProvider provider = BusinessDomain.DataAccessProvider;
@@ -227,6 +236,13 @@ namespace Warehouse.Business.Entities
 				return InRange (operation.Date.ToOADate ());
 			case PriceRule.ConditionType.Location:
 				return operation.LocationId == (long) Value1;
+			case PriceRule.ConditionType.LocationTag:
+				return operation.GetIntPropertyValue ("ArrivalClusterId") == (long) Value1 ||
+					LocationsTag.ConnectionCache.CheckIfAssigned (operation.LocationId, (long) Value1, TagConnectionType.Attached) ||
+					LocationsTag.ConnectionCache.CheckIfAssigned (operation.LocationId, (long) Value1, TagConnectionType.Location);
+			case PriceRule.ConditionType.ChildLocationTag:
+				return LocationsTag.ConnectionCache.CheckIfAssigned (operation.ChildLocationId, (long) Value1, TagConnectionType.Attached) ||
+					LocationsTag.ConnectionCache.CheckIfAssigned (operation.ChildLocationId, (long) Value1, TagConnectionType.Location);
 			case PriceRule.ConditionType.WeekDayEquals:
 				return ((int) Value1 & 1 << (int) operation.Date.DayOfWeek) != 0;
 			case PriceRule.ConditionType.ItemEquals:
@@ -259,7 +275,7 @@ namespace Warehouse.Business.Entities
 		}
 	}
 
-	public class PriceRuleAction : IIdentifiableEntity
+	public partial class PriceRuleAction : IIdentifiableEntity
 	{
 		internal static readonly EntityTable<PriceRuleAction> Table = new EntityTable<PriceRuleAction> ("pricerule_actions",
 			"RuleID=RuleId", "Type", "Value", "ItemID=ItemId");

@@ -124,7 +124,10 @@ namespace Warehouse.Business.Operations
 		public long WorkstationId { get; set; }
 
 		/// <summary>The root location of a restaurant table the operation is made at, whose stock its lines take.</summary>
-		public long ChildLocationId { get; set; }
+		public virtual long ChildLocationId { get; set; }
+
+		/// <summary>The booking's name of the user logged in when the operation was made (LoggedUserId).</summary>
+		public long LoggedInUserId { get => loggedUserId; set => loggedUserId = value; }
 
 		public long LoggedUserId
 		{
@@ -314,7 +317,7 @@ namespace Warehouse.Business.Operations
 		/// Called once the operation is saved, or its changes are handed on to the site that manages
 		/// it: what it holds is no longer an unsaved change.
 		/// </summary>
-		public void AfterOperationSaved (bool changesHandedOn)
+		public virtual void AfterOperationSaved (bool changesHandedOn)
 		{
 			IsDirty = false;
 		}
@@ -487,7 +490,7 @@ namespace Warehouse.Business.Operations
 		/// The documents drawn up for the operation in the invoices table, the first first: of every
 		/// kind (invoices and the notes that correct them), or with <paramref name="allTypes"/> false the invoices only.
 		/// </summary>
-		public List<Documents.DocumentDescription> GetAllChildDocuments (bool allTypes)
+		public virtual List<Documents.DocumentDescription> GetAllChildDocuments (bool allTypes)
 		{
 			return BusinessDomain.DataAccessProvider.ExecuteList<Documents.DocumentDescription> (
 				"SELECT DocumentType AS Type, InvoiceNumber AS Number, InvoiceDate AS Date FROM invoices WHERE OperationID = @id AND OperationType = @type AND (@all = 1 OR DocumentType = @invoice) ORDER BY ID",
@@ -544,7 +547,7 @@ namespace Warehouse.Business.Operations
 
 		/// <summary>The number of the document this operation belongs to, such as the production of its expenses.</summary>
 		protected long referenceDocumentId;
-		public long ReferenceDocumentId { get => referenceDocumentId; set => referenceDocumentId = value; }
+		public virtual long ReferenceDocumentId { get => referenceDocumentId; set => referenceDocumentId = value; }
 
 		public string FormattedOperationNumber => GetFormattedOperationNumber ();
 
@@ -896,8 +899,12 @@ VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
 				new DbParam ("type", type)));
 		}
 
+		/// <summary>The lines taken out of the operation (RemoveDetail) since it was read.</summary>
+		public List<T> RemovedDetails { get; } = new List<T> ();
+
 		public void RemoveDetail (int index, bool logChange)
 		{
+			RemovedDetails.Add (details [index]);
 			details.RemoveAt (index);
 		}
 

@@ -42,5 +42,40 @@ namespace Warehouse.Business.Operations
 		{
 			provider.AddUpdateOperation (operation, details, subtractRestaurantOrders, itemsManagementType, allowNegativeAvailability);
 		}
+
+		/// <summary>
+		/// Saves the operation as rows of lines of another kind than its own (a booking's stays), in
+		/// one transaction: each row at the line's location (the operation's where the line has
+		/// none) and, with <paramref name="keepReferences"/>, with the document the line refers to.
+		/// The rows are written anew each time; the operation must have its number.
+		/// </summary>
+		public static void AddUpdateOperation<TDetail> (this DataProvider provider, Operation operation, IEnumerable<TDetail> details,
+			bool subtractRestaurantOrders, ItemsManagementType itemsManagementType, bool allowNegativeAvailability, DataField referenceField, bool keepReferences = false) where TDetail : OperationDetail
+		{
+			if (operation.TimeStamp == DateTime.MinValue)
+				operation.TimeStamp = BusinessDomain.Now;
+			using (var transaction = new DbTransaction (provider)) {
+				var type = new DbParam ("type", operation.OperationType);
+				var number = new DbParam ("id", operation.Id);
+				provider.ExecuteNonQuery ("DELETE FROM operations WHERE OperType = @type AND Acct = @id", type, number);
+				foreach (TDetail detail in details) {
+					provider.ExecuteNonQuery (@"INSERT INTO operations (OperType, Acct, GoodID, PartnerID, ObjectID, OperatorID, Qtty, Sign,
+  PriceIn, PriceOut, VATIn, VATOut, Discount, Date, Lot, LotID, Note, SrcDocID, UserID, UserRealTime)
+VALUES (@type, @id, @item, @partner, @location, @operator, @quantity, @sign,
+  @priceIn, @priceOut, @vatIn, @vatOut, @discount, @date, @lot, @lotId, @note, @reference, @user, @timeStamp)",
+						type, number, new DbParam ("item", detail.ItemId), new DbParam ("partner", operation.PartnerId),
+						new DbParam ("location", detail.LocationId > 0 ? detail.LocationId : operation.LocationId), new DbParam ("operator", operation.LoggedUserId),
+						new DbParam ("quantity", detail.Quantity), new DbParam ("sign", detail.DetailSign ?? 0), new DbParam ("priceIn", detail.PriceIn),
+						new DbParam ("priceOut", detail.PriceOut), new DbParam ("vatIn", detail.VATIn), new DbParam ("vatOut", detail.VATOut),
+						new DbParam ("discount", detail.Discount), new DbParam ("date", operation.Date), new DbParam ("lot", detail.Lot),
+						new DbParam ("lotId", detail.LotId), new DbParam ("note", detail.Note), new DbParam ("reference", keepReferences ? detail.ReferenceDocumentId : (long?) null),
+						new DbParam ("user", operation.UserId), new DbParam ("timeStamp", operation.TimeStamp));
+					long oldId = detail.Id;
+					detail.Id = provider.GetLastAutoId ();
+					detail.CommitProperties (oldId);
+				}
+				transaction.Complete ();
+			}
+		}
 	}
 }

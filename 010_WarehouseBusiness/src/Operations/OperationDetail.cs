@@ -414,7 +414,8 @@ namespace Warehouse.Business.Operations
 		}
 
 		/// <summary>The values given to the line, saved with it under its row.</summary>
-		public List<OperationProperty> Properties { get; private set; } = new List<OperationProperty> ();
+		public List<OperationProperty> Properties { get => properties; set => properties = value; }
+		protected List<OperationProperty> properties = new List<OperationProperty> ();
 
 		/// <summary>Whether the line holds values given to it (Properties is not empty).</summary>
 		public bool HasLoadedProperties => Properties.Count > 0;
@@ -432,13 +433,20 @@ namespace Warehouse.Business.Operations
 			return new OperationProperty { StringValue = GetStringPropertyValue (key) }.DateValue;
 		}
 
-		/// <summary>Keeps the value for the line under the key, saved with the line.</summary>
-		public void SetPropertyValue (string key, object value)
+		/// <summary>Keeps the value for the line under the key, saved with the line; true when it changed.</summary>
+		public bool SetPropertyValue (string key, object value)
 		{
+			string text = OperationProperty.ToStringValue (value);
 			OperationProperty property = Properties.FirstOrDefault (p => p.Key == key);
-			if (property == null)
+			if (property == null) {
+				if (text == GetStringPropertyValue (key))
+					return false;
 				Properties.Add (property = new OperationProperty { Key = key });
-			property.StringValue = OperationProperty.ToStringValue (value);
+			} else if (property.StringValue == text)
+				return false;
+			property.StringValue = text;
+			IsDirty = true;
+			return true;
 		}
 
 		/// <summary>Moves the values kept for the line from its former row to its new one and saves those given to it.</summary>

@@ -36,6 +36,9 @@ namespace Warehouse.Business.Operations
 		Open = Default,
 		Modified = Default,
 		/// <summary>A touch-screen order whose bill is not to be split until it is printed again.</summary>
-		NoSave
+		NoSave,
+		/// <summary>A saved booking's sales being corrected, and a sale annulled with its booking.</summary>
+		Correction,
+		Annulled
 	}
 }

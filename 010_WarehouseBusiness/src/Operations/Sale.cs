@@ -42,6 +42,30 @@ namespace Warehouse.Business.Operations
 		/// <summary>What the fiscal device signed the sale's receipt with, when it gave a signature.</summary>
 		public SaleSignature Signature { get; set; }
 
+		/// <summary>What the sale stands for under the operation that made it (a booking's lines, a payment, a deposit); kept with the sale.</summary>
+		public OperationProperty.ChildOperationType ChildOperationType
+		{
+			get => (OperationProperty.ChildOperationType) (GetIntPropertyValue ("ChildOperationType") ?? 0);
+			set => SetPropertyValue ("ChildOperationType", value == OperationProperty.ChildOperationType.None ? (long?) null : (long) value);
+		}
+
+		/// <summary>Ties the sale to the operation that made it (kept with the sale under ReferenceDocumentId, its number), and to its line where one is given (BookingDetailId).</summary>
+		public void SetParentOperationPropertyValue (Operation parent, long? parentDetailId)
+		{
+			SetPropertyValue ("ReferenceDocumentId", parent.Id);
+			if (parentDetailId.HasValue)
+				SetPropertyValue ("BookingDetailId", parentDetailId.Value);
+		}
+
+		/// <summary>
+		/// Before the sales are annulled: true when none of them was printed on a fiscal device. A
+		/// printed receipt is annulled on its device, which nothing here does, so then it is false and nothing is annulled.
+		/// </summary>
+		public static bool PrintCashReceiptAnnulment (List<Sale> sales)
+		{
+			return sales.All (s => s.Id < 0 || ECRReceipt.Get (s.OperationType, s.Id).All (r => r.ReceiptType != ECRReceiptType.FiscalReceipt));
+		}
+
 		/// <summary>The plain sale that stands for this one, as it is printed and paid.</summary>
 		public virtual Sale GetSale ()
 		{

@@ -31,6 +31,9 @@ public class BindList<T> : BindingList<T>
         ResetBindings();
     }
 
+    /// <summary>The index of the item, or -1 when it is none of the list's.</summary>
+    public int IndexOf(object item) => item is T value ? IndexOf(value) : -1;
+
     /// <summary>Takes the item out, telling the views which item it was (CustomListChangedEventArgs.DeletedObject).</summary>
     protected override void RemoveItem(int index)
     {

@@ -11,5 +11,11 @@ public class CustomListChangedEventArgs : ListChangedEventArgs
         DeletedObject = deletedObject;
     }
 
+    /// <summary>A change of the item at the index, with no item taken out.</summary>
+    public CustomListChangedEventArgs(ListChangedType listChangedType, int newIndex)
+        : this(listChangedType, newIndex, null)
+    {
+    }
+
     public object DeletedObject { get; }
 }

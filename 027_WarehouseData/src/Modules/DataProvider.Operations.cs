@@ -29,6 +29,21 @@ public abstract partial class DataProvider
     }
 
     /// <summary>
+    /// The lines of the operation, each with the location it is at (a booking's room), the document
+    /// it refers to and the time it was saved; the partner, location, date, users, lots and
+    /// <paramref name="usePriceIn"/> are the caller's and change nothing read.
+    /// </summary>
+    public IEnumerable<T> GetOperationDetailsById<T>(OperationType operationType, long id, long? partnerId, long locationId, DateTime? date,
+        long userId, long loggedUserId, bool useLots, bool usePriceIn) =>
+        ExecuteList<T>($@"SELECT {OperationDetailColumns}, ObjectID AS LocationId, COALESCE(SrcDocID, 0) AS ReferenceDocumentId, UserRealTime AS TimeStamp
+            FROM operations WHERE OperType = @type AND Acct = @id ORDER BY ID", new DbParam("type", operationType), new DbParam("id", id));
+
+    /// <summary>The documents (invoices and the like) issued for the operation, as the type T.</summary>
+    public List<T> GetAllDocumentsForOperation<T>(long operationId, OperationType operationType) =>
+        ExecuteList<T>("SELECT DocumentType AS Type, InvoiceNumber AS Number, InvoiceDate AS Date FROM invoices WHERE OperationID = @id AND OperationType = @type ORDER BY ID",
+            new DbParam("id", operationId), new DbParam("type", operationType));
+
+    /// <summary>
     /// The next number of an operation of the type; the numbers run per type, and count the
     /// payments too, as some operations (tips, advances) are only their payments.
     /// </summary>

@@ -39,7 +39,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
         }
 
         [DbColumn(DataField.ChildLocationId, true)]
-        public override long? ChildLocationId { get => base.ChildLocationId; set => base.ChildLocationId = value; }
+        public override long ChildLocationId { get => base.ChildLocationId; set => base.ChildLocationId = value; }
         [DbColumn(DataField.ReferenceDocumentId)]
         public override long ReferenceDocumentId { get => base.ReferenceDocumentId; set => base.ReferenceDocumentId = value; }
         [JsonIgnore]
@@ -258,7 +258,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
             bool newOperation;
             try
             {
-                transaction.SnapshotObject(this, withDependencies: false);
+                transaction.SnapshotObject(this, false);
                 LogChanges(profile, false);
                 newOperation = true;
                 switch (State)
@@ -519,7 +519,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
             if (additionalDetailsLoaded)
                 return;
 
-            var details = BusinessDomain.DataAccessProvider.GetOperationDetailsById<BookingDetail>(OperationType.Booking, id, null, locationId, null, userId, loggedInUserId, BusinessDomain.AppConfiguration.ItemsManagementUseLots, false);
+            var details = BusinessDomain.DataAccessProvider.GetOperationDetailsById<BookingDetail>(OperationType.Booking, id, null, locationId, null, userId, loggedUserId, BusinessDomain.AppConfiguration.ItemsManagementUseLots, false);
             // A deleted booking keeps only the stays that belong to its own reference document.
             if (State == OperationState.Deleted)
             {
@@ -1355,7 +1355,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
             // rules see each day's lines together, just as they would in a real sale.
             foreach (var saleDetailsGroup in details.Where(a => a.SourceDetail == detail).GroupBy(a => $"{a.SaleDate}_{a.SaleId}_{a.LocationId}"))
             {
-                var sale = new Warehouse.Business.Operations.Operation<BookingSaleDetail>()
+                var sale = new Warehouse.Business.Operations.Sale<BookingSaleDetail>()
                 {
                     PartnerId = partnerId,
                     OperationType = OperationType.Booking
@@ -1402,7 +1402,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
                     PartnerId = partnerId,
                     LocationId = det.LocationId,
                     UserId = det.SaleUserId <= 0 ? userId : det.SaleUserId,
-                    LoggedInUserId = det.SaleLoggedInUserId <= 0 ? loggedInUserId : det.SaleLoggedInUserId,
+                    LoggedInUserId = det.SaleLoggedInUserId <= 0 ? loggedUserId : det.SaleLoggedInUserId,
                     Date = det.SaleDate.Date
                 };
                 // Existing sales get their income payments back, moved to the sale's room. New
@@ -1470,13 +1470,13 @@ namespace Warehouse.AdvancedOperations.Business.Operations
         {
             var s = sale;
             if (BusinessDomain.AppConfiguration.CheckForExternalModificationBeforeSave)
-                s = Sale<SaleDetail>.GetById(s.Id);
+                s = Sale.GetById(s.Id);
 
             details.AddRange(s.Details.Select(a => BookingSaleDetail.GetFromSaleDetail(s, a, additionalDetails)));
             AllSales.Add(s);
             // Payments are rebuilt the next time they are read so they include the new sale.
             allPayments = null;
-            ApplicationLogEntry.AddNew(string.Format(Warehouse.Business.Translator.GetString("BookingLogSalesAdded"), s.Id, this.Id, Currency.ToString(s.TotalPlusVAT, PriceType.Sale)), loggedInUserId);
+            ApplicationLogEntry.AddNew(string.Format(Warehouse.Business.Translator.GetString("BookingLogSalesAdded"), s.Id, this.Id, Currency.ToString(s.TotalPlusVAT, PriceType.Sale)), loggedUserId);
         }
 
         public void ReloadPayments()
@@ -1547,7 +1547,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
         {
             LoadAdditionalDetails(false);
 
-            var allProperties = OperationProperty.GetAll(OperationType.Sale, null, null, "BookingDetailId", additionalDetails.Select(a => a.DetailId).ToArray());
+            var allProperties = OperationProperty.GetAll(OperationType.Sale, null, null, "BookingDetailId", intValues: additionalDetails.Select(a => a.DetailId).ToArray());
             // Properties that point at a positive detail id are dropped. A negative one is
             // resolved to its document through the matching detail id, and the property is dropped
             // when no document is found. Properties with no detail id are kept as they are.
@@ -1575,7 +1575,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
 
             // Active bookings also pick up sales linked only by the reference document.
             if (State == OperationState.Active)
-                allProperties.AddRange(OperationProperty.GetAll(OperationType.Sale, null, null, "ReferenceDocumentId", new[] { id }));
+                allProperties.AddRange(OperationProperty.GetAll(OperationType.Sale, null, null, "ReferenceDocumentId", intValues: new[] { id }));
 
             // Each entry is a sale id plus an optional room id read from the property's text
             // value. Duplicates are removed.
@@ -1644,7 +1644,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
                 if (locationTypesUsage.TryGetValue(locationType.Id, out var libraryItemUsage))
                     count = libraryItemUsage.MaxCapacity - libraryItemUsage.GetMaxUsage();
                 else
-                    count = Location.GetCount(null, new[] { locationType.Id });
+                    count = Warehouse.Business.Entities.Location.GetCount(null, new[] { locationType.Id });
 
                 if (count > 0)
                     availableLocationTypes.Add(new BookingTypeAvailability(locationType, count));
@@ -1668,7 +1668,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
                 foreach (var locationType in locationTagIds.Select(LocationsTag.GetById).Where(a => a != null))
                 {
                     locationTypesUsage.TryGetValue(locationType.Id, out var libraryItemUsage);
-                    var maxCapacity = libraryItemUsage?.MaxCapacity ?? Location.GetCount(null, new[] { locationType.Id });
+                    var maxCapacity = libraryItemUsage?.MaxCapacity ?? Warehouse.Business.Entities.Location.GetCount(null, new[] { locationType.Id });
 
                     var usagePerDay = new List<int>();
                     for (var time = from.Value; time < to; time = time.AddDays(1))

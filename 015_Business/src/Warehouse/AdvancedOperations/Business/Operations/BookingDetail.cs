@@ -467,7 +467,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
 				return isEvaluated;
 			}
 
-			double? baseRateAdjustment = GetBaseRateAdjustment(LocationTypeId, itemId);
+			double? baseRateAdjustment = GetBaseRateAdjustment(LocationTypeId, ItemId);
 
 			if (baseRateAdjustment != null)
 			{

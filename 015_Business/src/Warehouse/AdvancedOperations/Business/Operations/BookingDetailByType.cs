@@ -45,6 +45,11 @@ namespace Warehouse.AdvancedOperations.Business.Operations
             rateTypeName = first.RateTypeName;
         }
 
+        /// <summary>The group of the one stay.</summary>
+        public BookingDetailByType(Booking booking, BookingDetail sourceDetail) : this(booking, new[] { sourceDetail })
+        {
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         public List<BookingDetail> Details
