@@ -6,19 +6,15 @@ using Warehouse.AdvancedOperations.Business;
 using Warehouse.AdvancedOperations.Business.Bookings;
 using static Warehouse.AdvancedOperations.Business.Configuration;
 using Warehouse.AdvancedOperations.Business.Operations;
-using Warehouse.AdvancedOperations.Business.Printing;
-using Warehouse.AdvancedOperations.Business.Printing.Verbose;
 using Warehouse.Business;
-using Warehouse.Business.Configuration;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
-using Warehouse.Presentation.Modules.Shared.Operations.Data;
-using Warehouse.Presentation.PaymentCards.Operations;
 using Warehouse.Presentation.Preview;
 using Warehouse.Presentation.Reporting;
+using static Warehouse.Business.Reporting.FilterDateRange;
 using Component = Warehouse.Component;
 
 internal sealed class BookingChoice : ChooseOperation<Booking>
@@ -97,9 +93,9 @@ internal sealed class BookingChoice : ChooseOperation<Booking>
         // The date range was pushed into the report filter above, so the overlap bounds are read
         // back from it here; Values[0] and Values[1] are from and to, and both are null when no
         // Booking date filter is set.
-        DataFilter dateFilter = GetFilter().Filters.FirstOrDefault(_ => _.FilteredFields.Any(f => f == DataField.Booking));
+        DataFilter dateFilter = GetFilter().Filters.FirstOrDefault(_ => _.FilteredFields.Any(f => f == DataField.OperationDate));
 
-        entities = Booking.GetAll(idClient, fromDate: (DateTime?)dateFilter?.Values[0], toDate: (DateTime?)dateFilter?.Values[1], showAnnulated: false);
+        entities = Booking.GetAll(idClient, from: (DateTime?)dateFilter?.Values[0], to: (DateTime?)dateFilter?.Values[1]);
 
         base.GetEntities();
 
@@ -112,7 +108,7 @@ internal sealed class BookingChoice : ChooseOperation<Booking>
     {
         // Day billing shows dates only; any other interval shows time as well, since stays can
         // then start or end within a day.
-        if (BookingProfile.GetCurrent().BillingInterval == BillingInterval.Day)
+        if (BookingProfile.GetCurrent().BillingInterval == BillingInterval.Daily)
         {
             columnController.Add(
                 new Component.ListView.Column(Translator.GetString("DateFrom"),

@@ -10,6 +10,7 @@ using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Preview;
+using static Warehouse.Business.Reporting.FilterDateRange;
 
 /// <summary>
 /// Booking picker with an optional fixed customer and an optional initial date range.
@@ -80,7 +81,7 @@ internal sealed class BookingChooseDialog : ChooseOperation<Booking>
 
 		// Values[0] and Values[1] are read as the from and to bounds; a missing filter or a
 		// non-date value passes null, meaning an open bound.
-		var filter = GetFilter().Filters.FirstOrDefault(o => o.FilteredFields.Any(f => f == DataField.BookingDateTime));
+		var filter = GetFilter().Filters.FirstOrDefault(o => o.FilteredFields.Any(f => f == DataField.OperationDate));
 		entities = Booking.GetAll(
 			customerId,
 			null,
