@@ -47,7 +47,7 @@ namespace Warehouse.Tests
 			return Booking.GetById (booking.Id);
 		}
 
-		// the preview of the focused booking: its nights, or, once a stay is checked in, its stays with their dates and states
+		// the preview of the focused booking: its nights, one a line, or, once a stay is checked in, its stays with their dates and states
 		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
 		public void ThePreviewShowsTheNightsOfABookingAndTheStaysOfOneCheckedIn (string kind) => BusinessServicesTests.Run (kind, provider => {
 			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
@@ -58,6 +58,7 @@ namespace Warehouse.Tests
 
 			preview.LoadOperation (booking);
 			Assert.Same (booking.Details, grid.Model);
+			Assert.Equal (2, grid.Model.Count);
 			Assert.Equal ("Item", grid.ColumnController [0].HeaderText);
 
 			booking.AdditionalDetails [0].CheckIn ();
