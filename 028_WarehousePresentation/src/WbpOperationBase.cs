@@ -284,7 +284,7 @@ namespace Warehouse.Presentation
 			algAdditionalButtons.Add (vbxAdditionalButtons);
 			hboButtons.PackStart (algAdditionalButtons, false, false, 0);
 			btnSave.Clicked += (sender, e) => OnOperationSave (true);
-			btnClear.Clicked += (sender, e) => ReInitializeForm (editMode ? operation?.Id : null);
+			btnClear.Clicked += (sender, e) => btnClear_Clicked (sender, e);
 			btnAddRemoveVAT.Clicked += (sender, e) => { foreach (TDetail detail in operation.Details) detail.VATEvaluate (); SetOperationTotal (); };
 			btnAddDiscount.Clicked += btnAddDiscount_Clicked;
 			btnImport.Clicked += btnImport_Clicked;
@@ -437,13 +437,13 @@ namespace Warehouse.Presentation
 			lblTotalValue.SetText (string.Empty);
 		}
 
-		protected void SetOperationTotalAndEditMode ()
+		protected virtual void SetOperationTotalAndEditMode ()
 		{
 			editMode = true;
 			SetOperationTotal ();
 		}
 
-		protected void SetOperationTotalAndNewMode ()
+		protected virtual void SetOperationTotalAndNewMode ()
 		{
 			editMode = false;
 			SetOperationTotal ();
@@ -760,7 +760,7 @@ namespace Warehouse.Presentation
 			}
 		}
 
-		protected void BindGrid ()
+		protected virtual void BindGrid ()
 		{
 			grid.Model = operation.Details;
 			SetOperationTotal ();
@@ -838,6 +838,60 @@ namespace Warehouse.Presentation
 		/// <summary>Gives the style of a cell of the grid; the page's cells are plain.</summary>
 		protected virtual void GridCellStyleProvider (object sender, CellStyleQueryEventArgs e)
 		{
+		}
+
+		/// <summary>Gives the page's labels their texts.</summary>
+		protected virtual void InitializeFormStrings ()
+		{
+		}
+
+		/// <summary>Sets up the grid's footers when the operations' statistics are shown.</summary>
+		protected virtual void InitializeStatistics ()
+		{
+		}
+
+		/// <summary>Writes the operation's statistics in the grid's footers.</summary>
+		protected virtual void UpdateStatistics ()
+		{
+		}
+
+		/// <summary>Removes the grid's edited row; a page whose rows need asking or a correction overrides it.</summary>
+		protected virtual void DeleteGridRow (bool showDialogBeforeDeletion, bool asCorrection = true)
+		{
+			int row = grid.EditedCell.Row;
+			if (row < 0 || row >= operation.Details.Count)
+				return;
+			grid.CancelCellEdit ();
+			operation.Details.RemoveAt (row);
+			if (operation.Details.Count == 0)
+				operation.AddNewDetail ();
+			SetOperationTotal ();
+		}
+
+		/// <summary>A click on the sale price cell starts its edit.</summary>
+		protected virtual void SalePriceColumn_ButtonPressEvent (object o, CellButtonEventArgs args)
+		{
+			EditGridCell (args.Cell.Row, args.Cell.Column);
+		}
+
+		/// <summary>Clear starts the page over, once the user agrees.</summary>
+		protected virtual void btnClear_Clicked (object sender, EventArgs e)
+		{
+			if (ShowQuestionForOperationClear ())
+				ReInitializeForm (editMode ? operation?.Id : null);
+		}
+
+		/// <summary>Whether the page may be cleared; a page that asks first overrides it.</summary>
+		protected virtual bool ShowQuestionForOperationClear ()
+		{
+			return true;
+		}
+
+		/// <summary>Leaves the edit of the grid's cell without taking its value.</summary>
+		protected virtual void CancelEditing ()
+		{
+			if (grid.EditedCell.IsValid)
+				grid.CancelCellEdit ();
 		}
 
 		#endregion
