@@ -3,6 +3,7 @@ using Warehouse.Business;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
 using Warehouse.Presentation;
+using Warehouse.AdvancedOperations.Presentation.Operations;
 
 [Extension("/Warehouse/Presentation/OperationEditor")]
 internal sealed class OperationEditorProvider : IOperationEditor {

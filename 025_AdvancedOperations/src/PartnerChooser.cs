@@ -139,7 +139,7 @@ internal sealed class PartnerChooser : ChooseEdit<Partner>
         var dlg = new EditNewPartner(partner, null, GroupType.All, true);
         try
         {
-            if (dlg.Run() != (int)ResponseType.Ok)
+            if (dlg.Run() != ResponseType.Ok)
             {
                 // A cancelled edit still reloads the grid so that unsaved changes to the entity
                 // are discarded.
@@ -155,7 +155,7 @@ internal sealed class PartnerChooser : ChooseEdit<Partner>
             dlg.Dispose();
         }
 
-        OnEntitiesChanged(GetEntityGroups(partner));
+        OnEntitiesChanged((int?)GetEntityGroups(partner)?.FirstOrDefault());
     }
 
     protected override void btnNew_Clicked(object sender, EventArgs e)
@@ -165,7 +165,7 @@ internal sealed class PartnerChooser : ChooseEdit<Partner>
         var dlg = new ChooseEditPartner(true, string.Empty);
         try
         {
-            if (dlg.Run() != (int)ResponseType.Ok)
+            if (dlg.Run() != ResponseType.Ok)
             {
                 ReinitializeGrid(true);
                 return;
@@ -203,7 +203,7 @@ internal sealed class PartnerChooser : ChooseEdit<Partner>
         var dlg = new MessageOkCancel(Translator.GetString("Partner removal"), "partner.svg", string.Format(Translator.GetString("You have selected 1 partner to remove. Are you sure in this?"), partner.Name), "delete");
         try
         {
-            return dlg.Run() == (int)ResponseType.Ok;
+            return dlg.Run() == ResponseType.Ok;
         }
         finally
         {
@@ -216,7 +216,7 @@ internal sealed class PartnerChooser : ChooseEdit<Partner>
         var dlg = new MessageOkCancel(Translator.GetString("Partners removal"), "partner.svg", string.Format(Translator.GetString("You have selected {0} partners to remove. Are you sure in this?"), count), "delete");
         try
         {
-            return dlg.Run() == (int)ResponseType.Ok;
+            return dlg.Run() == ResponseType.Ok;
         }
         finally
         {

@@ -29,6 +29,8 @@ namespace Warehouse.Presentation.Dialogs
 		protected ListView grid;
 		protected Viewport viewportHelp;
 		protected Label lblHelp;
+		/// <summary>The count of the grid's rows, under the filter.</summary>
+		protected Label lblRowsValue;
 		protected Button btnNew;
 		protected Button btnEdit;
 		protected Button btnDelete;
@@ -101,6 +103,8 @@ namespace Warehouse.Presentation.Dialogs
 			tblFilter = new Table (2, 3, false) { Name = "tblFilter", ColumnSpacing = 6, RowSpacing = 4 };
 			tblFilter.Attach (lblFilter, 0, 1, 0, 1, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
 			tblFilter.Attach (txtFilter, 1, 3, 0, 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			lblRowsValue = new Label { Name = "lblRowsValue", Xalign = 1 };
+			tblFilter.Attach (lblRowsValue, 2, 3, 1, 2, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
 			var hboTop = new HBox (false, 6);
 			hboTop.PackStart (algDialogIcon, false, false, 0);
 			hboTop.PackStart (tblFilter, true, true, 0);
@@ -230,6 +234,12 @@ namespace Warehouse.Presentation.Dialogs
 		protected virtual void OnEntitiesChanged (int? groupId = null)
 		{
 			ReinitializeGrid (true, groupId);
+		}
+
+		/// <summary>Edit is allowed to a user who may edit the entities or only preview them.</summary>
+		protected void CheckForEditOrPreviewAvailability (string editKey, string previewKey)
+		{
+			editAllowed = BusinessDomain.RestrictionTree.HasAccess (editKey) || BusinessDomain.RestrictionTree.HasAccess (previewKey);
 		}
 
 		void txtFilter_Changed (object sender, EventArgs e)
