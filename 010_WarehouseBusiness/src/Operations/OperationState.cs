@@ -38,7 +38,7 @@ namespace Warehouse.Business.Operations
 		/// <summary>A touch-screen order whose bill is not to be split until it is printed again.</summary>
 		NoSave,
 		/// <summary>A saved booking's sales being corrected, and a sale annulled with its booking.</summary>
-		Correction,
+		Correction = InProgress + 1,
 		Annulled
 	}
 }
