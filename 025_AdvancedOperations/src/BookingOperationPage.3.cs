@@ -13,6 +13,7 @@ using Gtk;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Operations;
+using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;

@@ -282,7 +282,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 			transaction.Complete();
 			return true;
 		}
-		catch (Warehouse.Business.ReadOnlyOperationException exc)
+		catch (ReadOnlyOperationException exc)
 		{
 			ShowReadOnlyError(exc);
 			return false;

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Gtk;
-using ST = global::Warehouse.Business.StringTable.SR;
+using SR = global::Warehouse.Business.StringTable.SR;
 using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Business;
@@ -53,7 +53,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
         // to warn about.
         if (!o.CheckLocationsChangeForLocationTypes(false, out locationNames, out newLocationTypesToLocationIds))
             return;
-        if (Message.ShowQuestionDialog(ST._Q.Signal, string.Concat(string.Format(ST._Q.ChangeLocationsProfileQ, o.LocationPluralName), "\r\n", locationNames, "\r\n", string.Format(ST._Q.UpdateLocationsToBookingProfileQ, o.LocationPluralName))) == QuestionButton.Yes)
+        if (Message.ShowQuestionDialog(SR._Q.Signal, string.Concat(string.Format(SR._Q.ChangeLocationsProfileQ, o.LocationPluralName), "\r\n", locationNames, "\r\n", string.Format(SR._Q.UpdateLocationsToBookingProfileQ, o.LocationPluralName))) == QuestionButton.Yes)
             Booking.UpdateLocationTypeForLocations(newLocationTypesToLocationIds);
         // The second call, with true, runs whether or not the user agreed, so the check is
         // completed in both cases.
@@ -67,7 +67,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
         var array = operation.AdditionalDetails.Where(o2 => o2.CanBeSplitted).ToList();
         if (array.Count == 0)
         {
-            MessageError.ShowDialog(ST._Q.FailedToPerformOperation, ErrorSeverity.Warning, null, MessageButtons.OK);
+            MessageError.ShowDialog(SR._Q.FailedToPerformOperation, ErrorSeverity.Warning, null, MessageButtons.OK);
             return;
         }
         var isHourlyBooking = bookingProfile.BillingInterval == BillingInterval.Hourly;
@@ -85,14 +85,14 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
         }
         if (!anyDetail)
         {
-            MessageError.ShowDialog(isHourlyBooking ? ST._Q.NonSpecifiedAdjustmentHourly : ST._Q.NonSpecifiedAdjustmentDaily, ErrorSeverity.Warning, null, MessageButtons.OK);
+            MessageError.ShowDialog(isHourlyBooking ? SR._Q.NonSpecifiedAdjustmentHourly : SR._Q.NonSpecifiedAdjustmentDaily, ErrorSeverity.Warning, null, MessageButtons.OK);
             return;
         }
         BookingDetail result = null;
         if (array.Count > 1)
         {
             var detailList = array.Select(o2 => new IdNamePair<long, string>(o2.DetailId, string.Concat(o2.LocationTypeName, ": ", o2.LocationName))).ToList();
-            using (MessageComboBox dialog = new MessageComboBox(ST._Q.ChooseLocationSplit, null, ST._Q.Options))
+            using (MessageComboBox dialog = new MessageComboBox(SR._Q.ChooseLocationSplit, null, SR._Q.Options))
             {
                 dialog.DialogControl.Icon = FormHelper.LoadLocalImage("IconWarehouse.png").Pixbuf;
                 dialog.ComboBox.Load(detailList, "Value", "Key");
@@ -109,7 +109,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
             result = array[0];
         else
         {
-            MessageError.ShowDialog(ST._Q.NoDetailCanBeSplit, ErrorSeverity.Warning, null, MessageButtons.OK);
+            MessageError.ShowDialog(SR._Q.NoDetailCanBeSplit, ErrorSeverity.Warning, null, MessageButtons.OK);
             return;
         }
         // The selected id may not match an item, and the split points below need both ends of the

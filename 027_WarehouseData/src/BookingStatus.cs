@@ -10,6 +10,9 @@ namespace Warehouse.Data
 		CheckedOut,
 		NoShow,
 		Cancelled,
-		Blocking
+		Blocking,
+		/// <summary>A stay booked and not yet checked in, as the booking page names it.</summary>
+		Active = Booked,
+		Available = Booked
 	}
 }

@@ -197,6 +197,19 @@ namespace Warehouse.Presentation
 		protected readonly Label lblTotal = new Label ();
 		/// <summary>Where a page puts a panel of its own, under the header; hidden until the page shows it.</summary>
 		protected readonly Alignment algTopAddonPanel = new Alignment (0, 0, 1, 1) { NoShowAll = true };
+		/// <summary>Where a page puts a panel of its own, between the header and the grid.</summary>
+		protected readonly Alignment algMiddlePannel = new Alignment (0, 0, 1, 1);
+		/// <summary>The amount before tax and the tax beside the total; hidden until a page shows them.</summary>
+		protected readonly Table tblTotal = new Table (2, 2, false) { ColumnSpacing = 6, NoShowAll = true };
+		protected readonly Label lblAmount = new Label { Xalign = 1 };
+		protected readonly Label lblAmountValue = new Label { Xalign = 1 };
+		protected readonly CheckButton chkTax = new CheckButton ();
+		protected readonly Label lblTaxValue = new Label { Xalign = 1 };
+		/// <summary>The page's settings button; hidden until a page shows it.</summary>
+		protected readonly Button btnSettings = new Button { Name = "btnSettings", NoShowAll = true };
+		/// <summary>The fields of the page's form the cursor can be at, besides the grid.</summary>
+		protected enum FormFields { Grid, Date, Time, BookingStatus }
+		protected FormFields cursorAtField;
 		/// <summary>The page's own buttons, beside the others.</summary>
 		protected readonly VBox vbxAdditionalButtons = new VBox (false, 3);
 		protected readonly Alignment algAdditionalButtons = new Alignment (0, 0, 1, 1) { NoShowAll = true };
@@ -273,6 +286,11 @@ namespace Warehouse.Presentation
 			lblTotal.Text = Translator.GetString ("Total:");
 			hboFooter.PackStart (lblTotal, false, false, 0);
 			hboFooter.PackStart (lblTotalValue, false, false, 0);
+			tblTotal.Attach (lblAmount, 0, 1, 0, 1, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+			tblTotal.Attach (lblAmountValue, 1, 2, 0, 1, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+			tblTotal.Attach (chkTax, 0, 1, 1, 2, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+			tblTotal.Attach (lblTaxValue, 1, 2, 1, 2, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+			hboFooter.PackStart (tblTotal, false, false, 0);
 			var hboButtons = new HBox (false, 6);
 			algSave.Add (btnSave);
 			hboButtons.PackStart (algSave, false, false, 0);
@@ -283,6 +301,8 @@ namespace Warehouse.Presentation
 			}
 			algAdditionalButtons.Add (vbxAdditionalButtons);
 			hboButtons.PackStart (algAdditionalButtons, false, false, 0);
+			btnSettings.Add (new Label ());
+			hboButtons.PackEnd (btnSettings, false, false, 0);
 			btnSave.Clicked += (sender, e) => OnOperationSave (true);
 			btnClear.Clicked += (sender, e) => btnClear_Clicked (sender, e);
 			btnAddRemoveVAT.Clicked += (sender, e) => { foreach (TDetail detail in operation.Details) detail.VATEvaluate (); SetOperationTotal (); };
@@ -292,6 +312,7 @@ namespace Warehouse.Presentation
 			var vbxRoot = new VBox (false, 6) { BorderWidth = 6 };
 			vbxRoot.PackStart (hboHeader, false, true, 0);
 			vbxRoot.PackStart (algTopAddonPanel, false, true, 0);
+			vbxRoot.PackStart (algMiddlePannel, false, true, 0);
 			vbxRoot.PackStart (addonBook, false, true, 0);
 			vbxRoot.PackStart (grid, true, true, 0);
 			vbxRoot.PackStart (hboFooter, false, true, 0);
@@ -334,6 +355,42 @@ namespace Warehouse.Presentation
 				DateFocusNext ();
 			else
 				cboPartner.GrabFocus ();
+		}
+
+		/// <summary>Puts the focus on the date; <paramref name="next"/> goes on to the date's next field.</summary>
+		protected void DateFocus (bool next = false)
+		{
+			if (next) {
+				DateFocusNext ();
+				return;
+			}
+			EditFormField (FormFields.Date);
+			txtDate.GrabFocus ();
+		}
+
+		/// <summary>Puts the focus on the form's first field, the partner.</summary>
+		protected void FocusFirstEntry ()
+		{
+			PartnerFocus ();
+		}
+
+		/// <summary>Starts the edit of the first row of the grid, at the column the cursor starts in.</summary>
+		protected bool EditFirstGridField ()
+		{
+			return EditGridField (0, cursorAtColumn);
+		}
+
+		/// <summary>The cursor leaves the grid for the form's field given.</summary>
+		protected void EditFormField (FormFields field)
+		{
+			CancelEditing ();
+			cursorAtField = field;
+			InitializeHelpStrings ();
+		}
+
+		/// <summary>Shows the help of the field the cursor is at.</summary>
+		protected virtual void InitializeHelpStrings ()
+		{
 		}
 
 		/// <summary>Where the focus goes after the date: the item of the last row.</summary>
@@ -879,6 +936,31 @@ namespace Warehouse.Presentation
 		{
 			if (ShowQuestionForOperationClear ())
 				ReInitializeForm (editMode ? operation?.Id : null);
+		}
+
+		/// <summary>Whether the user lets the page be cleared.</summary>
+		protected bool AskForOperationClear ()
+		{
+			return ShowQuestionForOperationClear ();
+		}
+
+		/// <summary>Whether the lines given may be corrected: not on a page opened to view only.</summary>
+		protected bool CheckCorrectionsPossible (params OperationDetail [] details)
+		{
+			return !isReadOnly;
+		}
+
+		/// <summary>Whether the grid's cells may be edited now; the grid takes no edit on a page opened to view only.</summary>
+		protected bool CanEditGridCell ()
+		{
+			grid.DisableEdit = isReadOnly || operation == null;
+			return !grid.DisableEdit;
+		}
+
+		/// <summary>Shows the operation's total again after its lines changed.</summary>
+		protected void UpdateOperationTotal ()
+		{
+			SetOperationTotal ();
 		}
 
 		/// <summary>Whether the page may be cleared; a page that asks first overrides it.</summary>

@@ -13,6 +13,8 @@ namespace Warehouse.Business
 		Default = NotSaved,
 		NotSet = NotSaved,
 		ShouldAsk = Ask,
-		Undefined = NotSaved
+		Undefined = NotSaved,
+		Always = AlwaysYes,
+		Never = AlwaysNo
 	}
 }

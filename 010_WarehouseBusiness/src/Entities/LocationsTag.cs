@@ -8,7 +8,8 @@ namespace Warehouse.Business.Entities
 		Default,
 		Location,
 		Attached,
-		Assigned
+		Assigned,
+		LocationsAssigned = Assigned
 	}
 
 	/// <summary>

@@ -54,6 +54,8 @@ namespace Warehouse.Business.Entities
 		Expense = SaleTotal,
 		/// <summary>A line's price and a payment's amount, under the names the change history gives them.</summary>
 		Default = Sale,
-		Out = SaleTotal
+		Out = SaleTotal,
+		/// <summary>A value of no price type, as the booking page parses an expression.</summary>
+		None = Unknown
 	}
 }

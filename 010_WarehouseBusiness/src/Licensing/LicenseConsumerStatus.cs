@@ -27,6 +27,7 @@ namespace Warehouse.Business.Licensing
 		ValidCommercial = Valid,
 		Admin = Valid,
 		Normal = Valid,
-		Confirmed = Valid
+		Confirmed = Valid,
+		ConsumerVerified = Valid
 	}
 }

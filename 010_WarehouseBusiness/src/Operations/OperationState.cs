@@ -39,6 +39,9 @@ namespace Warehouse.Business.Operations
 		NoSave,
 		/// <summary>A saved booking's sales being corrected, and a sale annulled with its booking.</summary>
 		Correction = InProgress + 1,
-		Annulled
+		Annulled,
+		/// <summary>A saved sale, as the booking page names it, and a booking quote, kept as a draft.</summary>
+		Closed = Default,
+		Virtual = Draft
 	}
 }

@@ -23,7 +23,11 @@ namespace Warehouse.AdvancedOperations.Business.Operations
   public enum BillingInterval
   {
     Daily,
-    Hourly
+    Hourly,
+    // The names the booking page gives the intervals.
+    ByNight = Daily,
+    Nights = Daily,
+    Hours = Hourly
   }
 
   /// <summary>

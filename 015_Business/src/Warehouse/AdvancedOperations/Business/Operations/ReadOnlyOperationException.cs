@@ -7,7 +7,9 @@ namespace Warehouse.AdvancedOperations.Business.Operations
     {
         public enum ErrorReason
         {
-            LinkedDocuments
+            LinkedDocuments,
+            HasInvoice,
+            InWork
         }
 
         public ErrorReason Reason { get; set; }
