@@ -102,7 +102,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
             }
 
             // On cancel the cell goes back into edit mode instead of moving on.
-            if(dialog.Run() != (Int32)ResponseType.Ok)
+            if(dialog.Run() != ResponseType.Ok)
             {
                 this.EditGridField(grid.EditedCell.Row, this.ArrivalColumn.Index);
                 return;
@@ -250,7 +250,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
                 dialog.Selection = initialDate;
             }
 
-            if(dialog.Run() != (Int32)ResponseType.Ok)
+            if(dialog.Run() != ResponseType.Ok)
             {
                 this.EditGridField(grid.EditedCell.Row, this.DepartureColumn.Index);
                 return;
@@ -404,7 +404,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
             {
                 var response = form.Run();
 
-                if(response == (Int32)ResponseType.Ok)
+                if(response == ResponseType.Ok)
                 {
                     type = form.SelectedItem.Type;
                 }

@@ -273,9 +273,9 @@ internal sealed partial class BookingOperationPage: WbpOperationWithPriceRules<B
 
     void ChooseRateType(string title, bool plus)
     {
-        var context = new BaseRateUpdater { Owner = this };
+        var context = new RateTypeBaseRateApplier { page = this };
         var detail = operation.AdditionalDetails[grid.EditedCell.Row];
-        context.BaseRateAdjustmentId = detail.LocationTypeId;
+        context.rateTypeId = detail.LocationTypeId;
         RateTypeSettings selected = null;
         // Unlike the cached model, the chooser list applies the base rate adjustment for the row's
         // location type to each rate type.

@@ -6,6 +6,7 @@ using SR = global::Warehouse.Business.StringTable.SR;
 using Warehouse.Component;
 using Warehouse.Data;
 using Warehouse.Business;
+using Warehouse.Business.Operations;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.AdvancedOperations.Business.Operations;
@@ -53,7 +54,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
         // to warn about.
         if (!o.CheckLocationsChangeForLocationTypes(false, out locationNames, out newLocationTypesToLocationIds))
             return;
-        if (Message.ShowQuestionDialog(SR._Q.Signal, string.Concat(string.Format(SR._Q.ChangeLocationsProfileQ, o.LocationPluralName), "\r\n", locationNames, "\r\n", string.Format(SR._Q.UpdateLocationsToBookingProfileQ, o.LocationPluralName))) == QuestionButton.Yes)
+        if (Message.ShowQuestionDialog(SR._Q.Signal, string.Concat(string.Format(SR._Q.ChangeLocationsProfileQ, o.LocationPluralName), "\r\n", locationNames, "\r\n", string.Format(SR._Q.UpdateLocationsToBookingProfileQ, o.LocationPluralName))) == ResponseType.Yes)
             Booking.UpdateLocationTypeForLocations(newLocationTypesToLocationIds);
         // The second call, with true, runs whether or not the user agreed, so the check is
         // completed in both cases.
@@ -91,7 +92,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
         BookingDetail result = null;
         if (array.Count > 1)
         {
-            var detailList = array.Select(o2 => new IdNamePair<long, string>(o2.DetailId, string.Concat(o2.LocationTypeName, ": ", o2.LocationName))).ToList();
+            var detailList = array.Select(o2 => new KeyValuePair<long, string>(o2.DetailId, string.Concat(o2.LocationTypeName, ": ", o2.LocationName))).ToList();
             using (MessageComboBox dialog = new MessageComboBox(SR._Q.ChooseLocationSplit, null, SR._Q.Options))
             {
                 dialog.DialogControl.Icon = FormHelper.LoadLocalImage("IconWarehouse.png").Pixbuf;

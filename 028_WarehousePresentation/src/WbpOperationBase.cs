@@ -210,6 +210,8 @@ namespace Warehouse.Presentation
 		/// <summary>The fields of the page's form the cursor can be at, besides the grid.</summary>
 		protected enum FormFields { Grid, Date, Time, BookingStatus }
 		protected FormFields cursorAtField;
+		/// <summary>The style of a line whose quantity was taken to zero: it stays, struck through.</summary>
+		protected readonly PangoStyle deletedRowHighlight = new PangoStyle { Strikethrough = true };
 		/// <summary>The page's own buttons, beside the others.</summary>
 		protected readonly VBox vbxAdditionalButtons = new VBox (false, 3);
 		protected readonly Alignment algAdditionalButtons = new Alignment (0, 0, 1, 1) { NoShowAll = true };

@@ -336,6 +336,28 @@ namespace Warehouse.AdvancedOperations.Business.Operations
 			}
 		}
 
+		/// <summary>The stay's item, quantity, room and first day, under the names the booking operation page reads them by.</summary>
+		public long ProductId => ItemId;
+		public double ProductQuantity => Quantity;
+		public long ResourceId => LocationId;
+		public DateTime? SaleDate => Arrival?.Date;
+
+		/// <summary>A line that books neither a room nor a room type: a service booked with the stays.</summary>
+		public bool IsServiceReservation => LocationId <= 0 && !(LocationTypeId > 0);
+
+		/// <summary>A stay billed by its time: it has both its arrival and its departure; such a stay can be split in two.</summary>
+		public bool IsTimeDependent => Arrival.HasValue && Departure.HasValue;
+		public bool CanBeSplitted => IsTimeDependent;
+
+		/// <summary>A stay in a room: it can be checked out.</summary>
+		public bool IsLocationDependent => LocationId > 0;
+
+		/// <summary>A stay not checked in yet: it can be checked in.</summary>
+		public bool ProductTrackStockLevel => BookingStatus == BookingStatus.Booked || BookingStatus == BookingStatus.Reservation || BookingStatus == BookingStatus.PaidInAdvance;
+
+		/// <summary>The stay's room type and room, as the booking operation page lists the stays to choose from.</summary>
+		public string GetIdentificationName () => string.Concat (LocationTypeName, ": ", LocationName);
+
 		Booking bookingDocument;
 
 		[JsonIgnore]
