@@ -54,6 +54,8 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 
 	public override void RenderBackground (Warehouse.Component.ListView.CellContext context, StateType state, CellPosition pos)
 	{
+		// The slot is drawn for the row's object (its summary row or location row), bound first.
+		BindListItem (pos.Row);
 		base.RenderBackground (context, state, pos);
 				
 		// Weekend slots get a grey fill over the base background. It stops 2 px short on the right
