@@ -28,6 +28,7 @@ namespace Warehouse.Business.Licensing
 		Admin = Valid,
 		Normal = Valid,
 		Confirmed = Valid,
-		ConsumerVerified = Valid
+		ConsumerVerified = Valid,
+		Available = Valid
 	}
 }
