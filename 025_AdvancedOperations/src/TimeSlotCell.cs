@@ -54,6 +54,8 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 
 	public override void RenderBackground (Warehouse.Component.ListView.CellContext context, StateType state, CellPosition pos)
 	{
+		// The slot is drawn for the row's object (its summary row or location row), bound first.
+		BindListItem (pos.Row);
 		base.RenderBackground (context, state, pos);
 				
 		// Weekend slots get a grey fill over the base background. It stops 2 px short on the right
@@ -77,11 +79,13 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 			return;
 		}
 
+#if BOOKINGS
 		BookingLocationItem locationItem = boundObject as BookingLocationItem;
 		if(locationItem != null) {
 			RenderLocationItem (locationItem, context, state, pos);
 			return;
 		}
+#endif
 
 		BookingSheetLocation sheetLocation = boundObject as BookingSheetLocation;
 		if(sheetLocation != null) {
@@ -109,7 +113,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 	                                                 StateType state, CellPosition pos)
 	{
 		TimeSpan offsetHours = TimeSpan.Zero;
-		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Day)
+		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Daily)
 			offsetHours = TimeSpan.FromHours(13);
 		
 		DateTime slotEnd = StartTime.Add(Duration);
@@ -120,7 +124,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		// slot is ignored. Each booking must be an Operation<BookingSaleDetail, BookingDetail>, or
 		// the cast throws.
 		int bookedCount = bookings == null ? 0 : bookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Count(d => d.ArrivalDate <= StartTime && slotEnd <= d.DepartureDate && d.BookingStatus == BookingStatus.Confirmed);
 		
 		// With day billing the block starts 13 hours into the slot. For a 24-hour Duration the
@@ -178,12 +182,13 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		}
 	}
 
+#if BOOKINGS
 	private void RenderLocationItem(BookingLocationItem locationItem, CellContext context,
 	                                              StateType state, CellPosition pos)
 	{
 		BookingProfile profile = BookingProfile.GetCurrent();
 		TimeSpan offsetHours = TimeSpan.Zero;
-		if(profile.BillingInterval == BillingInterval.Day)
+		if(profile.BillingInterval == BillingInterval.Daily)
 			offsetHours = TimeSpan.FromHours(13);
 		
 		DateTime slotEnd = StartTime.Add(Duration);
@@ -191,7 +196,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		List<Booking> bookings = locationItem.GetBookings();
 		// A null booking list becomes an empty list below, so the sums show 0 rather than failing.
 		List<BookingDetail> activeDetails = bookings == null ? null : bookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Where(s => s.ArrivalDate <= StartTime && slotEnd <= s.DepartureDate
 			            && s.BookingStatus.IsIn(BookingStatus.Pending, BookingStatus.WaitForApprove, BookingStatus.Approved)).ToList();
 		if(activeDetails == null)
@@ -247,6 +252,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 			PangoCairoHelper.ShowLayout (context.Context, context.Layout);
 		}
 	}
+#endif
 
 	private void RenderSheetLocation(BookingSheetLocation sheetLocation, CellContext context,
 	                                                         StateType state, CellPosition pos)
@@ -255,18 +261,18 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		filter.Owner = this;
 		
 		TimeSpan offsetHours = TimeSpan.Zero;
-		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Day)
+		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Daily)
 			offsetHours = TimeSpan.FromHours(13);
 		
 		filter.EndTime = StartTime.Add(Duration);
 		
 		List<Booking> bookings = sheetLocation.GetBookings();
 		int activeBookingsCount = bookings == null ? 0 : bookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Count(filter.IsActiveInSlot);
 		List<Booking> allBookings = sheetLocation.GetBookings();
 		int bookingsCount = allBookings == null ? 0 : allBookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Count(filter.IsBookedInSlot);
 
 		double offsetFactor = (offsetHours.TotalSeconds/Duration.TotalSeconds);
@@ -357,18 +363,18 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		filter.Owner = this;
 		
 		TimeSpan offsetHours = TimeSpan.Zero;
-		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Day)
+		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Daily)
 			offsetHours = TimeSpan.FromHours(13);
 
 		filter.EndTime = StartTime.Add(Duration);
 		
 		List<Booking> bookings = locationInfo.GetBookings();
 		int activeBookingsCount = bookings == null ? 0 : bookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Count(filter.IsActiveInSlot);
 		List<Booking> allBookings = locationInfo.GetBookings();
 		int bookingsCount = allBookings == null ? 0 : allBookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Count(filter.IsBookedInSlotByCount);
 
 		double offsetFactor = (offsetHours.TotalSeconds/Duration.TotalSeconds);
@@ -446,18 +452,18 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		filter.Owner = this;
 		
 		TimeSpan offsetHours = TimeSpan.Zero;
-		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Day)
+		if(BookingProfile.GetCurrent().BillingInterval == BillingInterval.Daily)
 			offsetHours = TimeSpan.FromHours(13);
 
 		filter.EndTime = StartTime.Add(Duration);
 		
 		List<Booking> bookings = location.GetBookings();
 		int activeBookingsCount = bookings == null ? 0 : bookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Count(filter.IsActiveInSlot);
 		List<Booking> allBookings = location.GetBookings();
 		int bookingsCount = allBookings == null ? 0 : allBookings
-			.SelectMany(b => ((Operation<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
+			.SelectMany(b => ((OperationWithPropertiesBase<BookingSaleDetail, BookingDetail>) b).AdditionalDetails)
 			.Count(filter.IsBookedInSlotByStatus);
 
 		double offsetFactor = (offsetHours.TotalSeconds/Duration.TotalSeconds);
@@ -560,6 +566,12 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		return (StartTime <= date && date < StartTime.Add(Duration));
 	}
 
+	/// <summary>Whether the guests of the stay are in for the whole slot (up to <paramref name="endTime"/>): the location is in use.</summary>
+	private bool IsInUse (BookingDetail detail, DateTime endTime)
+	{
+		return detail.ArrivalDate <= StartTime && endTime <= detail.DepartureDate && detail.BookingStatus == BookingStatus.CheckedIn;
+	}
+
 	private sealed partial class OccupancyFilter
 	{
 		public TimeSlotCell Owner;
@@ -573,6 +585,8 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		{
 			return detail.ArrivalDate <= Owner.StartTime && EndTime <= detail.DepartureDate && detail.BookingStatus == BookingStatus.Confirmed;
 		}
+
+		internal bool IsActiveInSlot (BookingDetail detail) => Owner.IsInUse (detail, EndTime);
 	}
 
 	private sealed partial class CountFilter
@@ -584,6 +598,8 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		{
 			return detail.ArrivalDate <= Owner.StartTime && EndTime <= detail.DepartureDate && detail.BookingStatus == BookingStatus.Confirmed;
 		}
+
+		internal bool IsActiveInSlot (BookingDetail detail) => Owner.IsInUse (detail, EndTime);
 	}
 
 	private sealed partial class BookingFilter
@@ -595,5 +611,7 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		{
 			return detail.ArrivalDate <= Owner.StartTime && EndTime <= detail.DepartureDate && detail.BookingStatus == BookingStatus.Confirmed;
 		}
+
+		internal bool IsActiveInSlot (BookingDetail detail) => Owner.IsInUse (detail, EndTime);
 	}
 }

@@ -27,6 +27,8 @@ namespace Warehouse.Business.Licensing
 		ValidCommercial = Valid,
 		Admin = Valid,
 		Normal = Valid,
-		Confirmed = Valid
+		Confirmed = Valid,
+		ConsumerVerified = Valid,
+		Available = Valid
 	}
 }
