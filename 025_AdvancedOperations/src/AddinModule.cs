@@ -18,7 +18,8 @@ internal sealed class AddinModule : PaymentProcessorProvider
 		new PaymentProcessorProvider2(),
 		new FidelioOperaPaymentProcessor(),
 		new ClockPmsPlusHotelLink(),
-        new CreatoSolutionsHotelLinkProvider()
+        new CreatoSolutionsHotelLinkProvider(),
+		new MineLorHotelLinkProvider()
 	};
 
 	public override HotelLinkPaymentProcessor[] GetProcessorTypes()

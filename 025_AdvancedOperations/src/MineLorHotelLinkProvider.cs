@@ -38,11 +38,11 @@ internal sealed class MineLorHotelLinkProvider : HotelLinkPaymentProcessor {
             case HotelReservationSearchType.Room: {
                     // Room search: rooms whose name matches the filter, then bookings on each room
                     // that cover the current moment.
-                    var locations = Location.GetAll(id: null, ids: null, loadDisposed: false);
+                    var locations = Location.GetAll(id: null, ids: null, includeDeleted: false);
                     locations.FilterProperties.Add("Name");
                     locations.SetFilter(searchText);
                     return locations.SelectMany(location => {
-                        return Booking.GetAll(locationId: location.Id, fromDateTime: Now, toDateTime: Now, ignoreDateLimitation: true, loadDetails: true, arrivalDeparture: false).Where(booking => {
+                        return Booking.GetAll(locationId: location.Id, from: Now, to: Now, loadDetails: true).Where(booking => {
                             // A booking is kept only if it has an active detail for this very
                             // room; a booking spanning several rooms yields one record per
                             // matching room.
@@ -66,7 +66,7 @@ internal sealed class MineLorHotelLinkProvider : HotelLinkPaymentProcessor {
                     // Both sides are lowered with the invariant culture so the guest match ignores
                     // case the same way on every locale.
                     searchText = searchText.ToLowerInvariant();
-                    return Booking.GetAll(fromDateTime: Now, toDateTime: Now, ignoreDateLimitation: true, loadDetails: true, arrivalDeparture: false).Where(booking => {
+                    return Booking.GetAll(from: Now, to: Now, loadDetails: true).Where(booking => {
                         return booking.AdditionalDetails.Any(detail => detail.BookingStatus == BookingStatus.Active);
                     }).SelectMany(booking => {
                         List<CustomerRecord> result = new List<CustomerRecord>();
@@ -100,7 +100,7 @@ internal sealed class MineLorHotelLinkProvider : HotelLinkPaymentProcessor {
             // account payments with a stored positive operation id.
             if (payment.OperationType == OperationType.SalesOrder || payment.OperationType == OperationType.Account) {
                 if (payment.OperationId > 0) {
-                    sale = Sale<SaleDetail>.GetById(payment.OperationId);
+                    sale = Sale<SaleDetail>.GetById<Sale>(payment.OperationId);
                 }
             }
             if (sale == null) {

@@ -36,17 +36,18 @@ namespace Warehouse.Tests
 				Application.RunIteration ();
 		}
 
-		// the status choosers of a booking's line: every state listed, the line's own picked once the dialog runs
+		// the status choosers of a booking's line (every state listed, the line's own picked once the dialog runs) and of a room on the booking sheet (its statuses)
 		[Theory]
-		[InlineData ("BookingStatusChooseDialog")]
-		[InlineData ("BookingStatusDialog")]
-		public void TheStatusChooserListsTheStatesAndPicksTheLinesOwn (string chooser) => BusinessServicesTests.Run ("SQLite", provider => {
-			using (var dialog = (Choose<KeyValuePair<int, string>>) Activator.CreateInstance (Type (chooser), BookingStatus.CheckedIn)) {
+		[InlineData ("BookingStatusChooseDialog", BookingStatus.CheckedIn)]
+		[InlineData ("BookingStatusDialog", BookingStatus.CheckedIn)]
+		[InlineData ("BookingStatusChooser", 1)]
+		public void TheStatusChooserListsTheStatesAndPicksTheLinesOwn (string chooser, object status) => BusinessServicesTests.Run ("SQLite", provider => {
+			using (var dialog = (Choose<KeyValuePair<int, string>>) Activator.CreateInstance (Type (chooser), status)) {
 				var grid = ChooseEditTests.Find<ListView> (dialog.DialogControl, "grid");
-				Assert.Equal (Enum.GetValues (typeof (BookingStatus)).Length, grid.Model.Count);
+				Assert.Equal (status is int ? LocationBookingStatusProperty.GetAllBase ().Length : Enum.GetValues (typeof (BookingStatus)).Length, grid.Model.Count);
 				dialog.DialogControl.Show ();
 				Pump ();
-				Assert.Equal ((int) BookingStatus.CheckedIn, dialog.SelectedItem.Key);
+				Assert.Equal (Convert.ToInt32 (status), dialog.SelectedItem.Key);
 			}
 		});
 

@@ -135,6 +135,12 @@ SELECT 4, @type, @id, ID, InvoiceNumber, DocumentType, PaymentMethodID, TaxDate,
 			}
 		}
 
+		/// <summary>Saves the values kept beside the operation (CommitPropertiesAndFinalize), as a hotel link does after it sets them on a saved sale.</summary>
+		public void CommitProperties (bool operationExisted)
+		{
+			CommitPropertiesAndFinalize (operationExisted);
+		}
+
 		/// <summary>Saves the values kept beside the operation (CommitPropertiesAndFinalize); a return whose lines all went back changes nothing more here.</summary>
 		protected void CommitProperties (bool operationExisted, bool completelyReturned)
 		{
