@@ -211,7 +211,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
             // A non-null location that cannot replace the current one stops the whole change with
             // a warning. No LocationEvaluate, AdjustSaleDetails or price rule reapply runs after
             // it.
-            if (NewLocation != null && !od.CheckLocationCanBeReplaced(NewLocation, Owner.bookingProfile, ref failReason))
+            if (NewLocation != null && !od.CheckLocationCanBeReplaced(NewLocation, Owner.bookingProfile, out failReason))
             {
                 MessageError.ShowDialog(failReason, Warehouse.Data.ErrorSeverity.Warning);
                 return;

@@ -479,7 +479,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
         }
 
         // The text is looked up by name first, then by code.
-        var location = Location.Cache.GetByName(text) ?? Location.Cache.GetByCode(text); 
+        var location = Location.Cache.GetByName(text) ?? Location.GetByCode(text); 
 
         if(location != null)
         {

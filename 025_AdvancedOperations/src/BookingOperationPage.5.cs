@@ -48,7 +48,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 
 		try {
 
-			if (dialog.Run () == Gtk.ResponseType.Ok && dialog.SelectedItems.Count > 0) {
+			if (dialog.Run () == Gtk.ResponseType.Ok && dialog.SelectedItems.Length > 0) {
 				result = dialog.SelectedItem;
 			}
 
@@ -140,7 +140,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 
 					// Every installment detail sharing this line's transfer gets the same manual
 					// price, so the installments stay consistent with the booking line.
-					foreach (var it in operation.Details.Where(it => it.TransferId == detail.Transfer.Id))
+					foreach (var it in operation.Details.Where(it => it.SourceDetail == detail))
 					{
 						// Auto-check is enabled only while the prices are written and disabled
 						// again before the manual flag is set.
@@ -159,7 +159,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 					// again and its price is copied to the installments.
 					detail.RateTypeEvaluate(detail.RateTypeName, detail.ItemId);
 
-					foreach (var it in operation.Details.Where(it => it.TransferId == detail.Transfer.Id)) {
+					foreach (var it in operation.Details.Where(it => it.SourceDetail == detail)) {
 						it.EnableAutoCheckForEditing ();
 						it.OriginalPriceOut = detail.OriginalPriceOut;
 						it.OriginalPriceOutBeforePackages = detail.OriginalPriceOut;

@@ -42,7 +42,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 
 	private void OnDepartureTimeCellKeyPress(object o, CellKeyPressEventArgs a)
 	{
-		this.GetGridNavigator().ColumnKeyPress(a, new CellValueEvaluator(this.ApplyDepartureTime), null);
+		this.GetGridNavigator().ColumnKeyPress(a, this.ApplyDepartureTime, null);
 	}
 
 	private bool EvaluateLocationName(CellPosition o, string key)
@@ -115,8 +115,8 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 
 	private void OnLocationCellKeyPress(object o, CellKeyPressEventArgs a)
 	{
-		this.GetGridNavigator().ColumnKeyPress(a, new CellValueEvaluator(this.EvaluateLocationName),
-			new CellValueChooser(this.ChooseLocation3));
+		this.GetGridNavigator().ColumnKeyPress(a, this.EvaluateLocationName,
+			this.ChooseLocation3);
 	}
 
 	private bool EvaluateQuantityExpression(CellPosition o, string key)
@@ -145,7 +145,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 
 	private void OnQuantityCellKeyPress(object o, CellKeyPressEventArgs a)
 	{
-		this.GetGridNavigator().ColumnKeyPress(a, new CellValueEvaluator(this.EvaluateQuantityExpression), null);
+		this.GetGridNavigator().ColumnKeyPress(a, this.EvaluateQuantityExpression, null);
 	}
 
 	private bool EvaluateRateTypeName(CellPosition o, string key)
@@ -299,12 +299,11 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 		{
 			case ReadOnlyOperationException.ErrorReason.HasInvoice:
 				FormHelper.ShowMessageHasInvoice(OperationType.Sale, o.SaleId,
-					o.InvoiceNumber, Translation.Save, ref choice);
+					o.InvoiceNumber, Translation.Save, ref choice, false, DocumentChoiceType.None, null);
 				break;
 			case ReadOnlyOperationException.ErrorReason.InWork:
 				MessageError.ShowDialog(
-					Translator.GetString(Translation.GeRArticleDisableChanges),
-					Translation.Save);
+					Translator.GetString(Translation.GeRArticleDisableChanges), ErrorSeverity.Warning);
 				break;
 			default:
 				return;

@@ -205,7 +205,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 		}
 		else
 		{
-            ReInitializeForm();
+            ReInitializeForm(null);
 		}
 	}
 
@@ -215,7 +215,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 
 		// A cash receipt notification is raised only when the commit produced a receipt.
 		if (operation.Receipt != null)
-			ECRReceipt.OnCashReceiptCreated<Booking>(operation);
+			ECRReceipt.OnCashReceiptCreated(operation, operation.Receipt, operation.Receipt.ReceiptType, null, null);
 	}
 
 	protected override Message GetAskSaveEditDialog()
@@ -463,7 +463,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 
 		if (Message.ShowQuestionDialog(Translator.GetString("CheckIn"), string.Format(Translator.GetString("Would you like to process check-in for {0} {1}?"),
 			profile.LocationSingleName, loc.Name),
-			string.Empty, GlobalCons.File_BookingPage_png, MessageButtons.YesNo, LoadCardIcon)
+			string.Empty, GlobalCons.File_BookingPage_png, MessageButtons.YesNo, null)
 			!= ResponseType.Yes)
 		{
 			return false;

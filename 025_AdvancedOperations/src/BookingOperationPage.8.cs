@@ -135,7 +135,7 @@ internal sealed partial class BookingOperationPage:
                 string.Empty,
                 StringResolver.ResolveString(-1290936915),
                 MessageButtons.Yes | MessageButtons.No,
-                () => PixbufHelper.LoadLocalImage("WarehouseCheckInRoom.svgz")) != ResponseType.Yes)
+                null) != ResponseType.Yes)
             return false;
 
         // The detail is checked out only after the user answers Yes.
@@ -177,7 +177,7 @@ internal sealed partial class BookingOperationPage:
             string.Empty,
             StringResolver.ResolveString(-1290936915),
             MessageButtons.Yes | MessageButtons.No,
-            () => PixbufHelper.LoadLocalImage("WarehouseCheckInRoom.svgz"));
+            null);
 
         if (result != ResponseType.Yes)
             return false;
@@ -407,8 +407,7 @@ internal sealed partial class BookingOperationPage:
                     Translator.GetString("Payments annulment"),
                     string.Empty,
                     Translator.GetString("Payments amount is negative. New document with negative amount will be created."),
-                    "Create, do not ask anymore",
-                    false);
+                    null);
 
                 using (sl)
                 {

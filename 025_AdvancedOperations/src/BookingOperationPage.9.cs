@@ -2,7 +2,6 @@ using Gtk;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Warehouse.AdvancedOperations.AppCore;
 using Warehouse.AdvancedOperations.Business.Bookings;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
@@ -167,7 +166,7 @@ internal sealed partial class BookingOperationPage: WbpOperationWithPriceRules<B
 		if (!int.TryParse(cbeLocations.Entry.Text, out var value)) return;
 		RunInTransaction(() =>
 		{
-			operation.AdjustBookingDetails(bookingProfile, locationsQuantity: value);
+			operation.AdjustBookingDetails(bookingProfile, locations: value);
 		});
 	}
 
@@ -362,7 +361,7 @@ internal sealed partial class BookingOperationPage: WbpOperationWithPriceRules<B
 
 	private void ForEachSaleDetail()
 	{
-		operation.Details.ForEach(o => o.CheckOut());
+		foreach (var o in operation.Details) o.CheckOut();
 	}
 
 	private bool CanCheckOutDetail(BookingDetail o)

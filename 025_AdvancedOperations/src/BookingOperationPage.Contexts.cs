@@ -101,4 +101,27 @@ internal sealed partial class BookingOperationPage
 		internal BookingSaleDetail MapToBookingSaleDetail(SaleDetail o) =>
 			BookingSaleDetail.GetFromSaleDetail(sale, o, context.context.Owner.operation.AdditionalDetails);
 	}
+	/// <summary>The stay of the grid's row takes the location type given (LocationAssignContext).</summary>
+	private void EvaluateLocations(CellPosition position, LocationsTag locationTag)
+	{
+		new LocationAssignContext { Owner = this, CellPosition = position, LocationTag = locationTag }.AssignLocationTag();
+	}
+
+	/// <summary>A stay not checked in yet: one that can still be checked in or marked a no-show.</summary>
+	private static bool IsPendingStatus(BookingDetail o) => o.ProductTrackStockLevel;
+
+	/// <summary>The page's selectors and conditions over its lines, made once.</summary>
+	private sealed class DelegateCache
+	{
+		public static readonly DelegateCache DefaultInstance = new DelegateCache();
+
+		internal bool HasItemId(BookingDetail o) => o.ItemId > 0;
+		internal bool HasItemIdByType(BookingDetailByType o) => o.ItemId > 0;
+		internal bool HasSaleItemId(BookingSaleDetail o) => o.ItemId > 0;
+		internal long GetAdults(BookingDetail o) => o.Adults ?? 0;
+		internal long GetChildren(BookingDetail o) => o.Children ?? 0;
+		internal long GetLocationId(BookingDetail o) => o.LocationId;
+		internal long GetTypeTagIdForRate(LocationTypeSettings o) => o.TagId;
+		internal bool IsPendingStatus(BookingDetail o) => BookingOperationPage.IsPendingStatus(o);
+	}
 }

@@ -126,11 +126,11 @@ internal sealed partial class BookingOperationPage: WbpOperationWithPriceRules<B
         // Only a double click opens the chooser; a single click just moves or ends the cell edit.
         if (!grid.DisableEdit && e.EventButton.Type == EventType.TwoButtonPress)
 
-            GridNavigator.ChooseCellValue(ApplyLocationValue, ChooseLocation2, grid.EditedCellValue?.ToString() ?? String.Empty);
+            GridNavigator.ChooseCellValue(SetLocationByText, ChooseLocation2, grid.EditedCellValue?.ToString() ?? String.Empty);
     }
 
     void OnLocationKeyPress2(object o, CellKeyPressEventArgs e) =>
-        GridNavigator.ColumnKeyPress(e, ApplyLocationValue, ChooseLocation2);
+        GridNavigator.ColumnKeyPress(e, SetLocationByText, ChooseLocation2);
     #endregion 
 
     #region Adults

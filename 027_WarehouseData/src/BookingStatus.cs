@@ -23,6 +23,7 @@ namespace Warehouse.Data
 		Transfered,
 		/// <summary>A stay booked and not yet checked in, as the booking page names it.</summary>
 		Active = Booked,
+		Created = Booked,
 		Available = Booked
 	}
 }

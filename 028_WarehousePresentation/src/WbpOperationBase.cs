@@ -1048,6 +1048,22 @@ namespace Warehouse.Presentation
 				operation.LoggedUserId = user.Id;
 		}
 
+		/// <summary>Prepares the operation given (the page's own when none), at the location given when one is, for saving.</summary>
+		protected void PrepareOperationForSaving (Operation saving, long? locationId = null)
+		{
+			if (saving == null) {
+				if (locationId.HasValue)
+					operation.LocationId = locationId.Value;
+				PrepareOperationForSaving ();
+				return;
+			}
+			if (locationId.HasValue)
+				saving.LocationId = locationId.Value;
+			User user = BusinessDomain.LoggedUser;
+			if (user != null)
+				saving.LoggedUserId = user.Id;
+		}
+
 		/// <summary>Starts editing the quantity of the first line of the item of that name.</summary>
 		protected void EditGridField (string itemName)
 		{

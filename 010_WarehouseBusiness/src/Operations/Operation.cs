@@ -126,6 +126,10 @@ namespace Warehouse.Business.Operations
 		/// <summary>The root location of a restaurant table the operation is made at, whose stock its lines take.</summary>
 		public virtual long ChildLocationId { get; set; }
 
+		/// <summary>The names of the operation's child location, as the location's are kept (Location, Location2).</summary>
+		public string ChildLocation { get; set; }
+		public string ChildLocation2 { get; set; }
+
 		/// <summary>The booking's name of the user logged in when the operation was made (LoggedUserId).</summary>
 		public long LoggedInUserId { get => loggedUserId; set => loggedUserId = value; }
 
@@ -230,6 +234,9 @@ namespace Warehouse.Business.Operations
 		}
 
 		private long currencyId = 1;
+
+		/// <summary>The currency the operation's prices are in (GetCurrencyId).</summary>
+		public long CurrencyId => currencyId;
 
 		/// <summary>The currency SetCurrency put the operation's prices in; the first (base) one until then.</summary>
 		public long GetCurrencyId ()

@@ -1,3 +1,4 @@
+using System.Linq;
 using Gtk;
 using Warehouse.Business;
 using Warehouse.Business.Operations;
@@ -17,6 +18,15 @@ namespace Warehouse.Presentation.Dialogs
 		{
 		}
 
+		/// <summary>The chooser of the sales of the numbers given only.</summary>
+		public ChooseSale (DocumentChoiceType choiceType, OperationType operationType, long [] saleIds)
+			: this (choiceType, operationType)
+		{
+			this.saleIds = saleIds;
+		}
+
+		readonly long [] saleIds;
+
 		public override string EditPermissionKey => OperationType.Sale.GetKeyword ();
 
 		protected override string GetQueryStateKey (DocumentChoiceType choiceType) => $"Dialog{choiceType}ShowSales";
@@ -33,7 +43,8 @@ namespace Warehouse.Presentation.Dialogs
 
 		protected override void GetEntities ()
 		{
-			entities = new BindingListModel<Sale> (Sale.GetAll (GetFilter (), operationType, OperationDocumentState.Any));
+			entities = saleIds == null ? new BindingListModel<Sale> (Sale.GetAll (GetFilter (), operationType, OperationDocumentState.Any)) :
+				new BindingListModel<Sale> (saleIds.Select (Sale.GetById).Where (sale => sale != null));
 			base.GetEntities ();
 		}
 	}

@@ -24,6 +24,10 @@ namespace Warehouse.AdvancedOperations.Business.Bookings
             set { this.tagId = value; }
         }
 
+        /// <summary>The location type's tag, under the name the booking operation page reads it by.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public long LocationTypeId => TagId;
+
         public int MaxAdults
         {
             get { return this.maxAdults; }
