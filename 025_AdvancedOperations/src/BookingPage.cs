@@ -18,6 +18,7 @@ using Warehouse.Data.Model;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.Widgets;
+using Key = Gdk.Key;
 
 internal sealed class BookingPage : WbpOperationWithPriceRules<Booking, BookingSaleDetail, BookingDetail> {
     [Widget] private Alignment algPanel;
@@ -77,7 +78,7 @@ internal sealed class BookingPage : WbpOperationWithPriceRules<Booking, BookingS
     public override string PageTitle {
         get {
             if (pageTitle == null)
-                if (operation?.State == Operation.ValidState.CorrectionCommitted)
+                if (operation?.State == OperationState.Correction)
                     pageTitle = Translator.GetString("Cancellation");
                 else if (editMode && operation != null)
                     pageTitle = string.Format("Modifying {0} {1}",
@@ -102,7 +103,7 @@ internal sealed class BookingPage : WbpOperationWithPriceRules<Booking, BookingS
         lblArrival.SetText(Translator.GetString("Arrival:"));
         lblDeparture.SetText(Translator.GetString("Departure:"));
         lblStay.SetText(Translator.GetString("Stay:"));
-        lblStayMeasUnit.SetText(bookingProfile.BillingInterval == BillingInterval.Day
+        lblStayMeasUnit.SetText(bookingProfile.BillingInterval == BillingInterval.Daily
             ? Translator.GetString("days")
             : Translator.GetString("hours"));
         lblLocations.SetText(string.Format(Translator.GetString("{0} number:", "Locations count entry title"),
@@ -382,6 +383,35 @@ internal sealed class BookingPage : WbpOperationWithPriceRules<Booking, BookingS
         grid.QueueDraw();
     }
 
+    /// <summary>
+    /// The stays' columns, in place of the item columns: arrival and departure (with their times
+    /// where the profile keeps them), the location type, the location and the state. Each
+    /// evaluates what is typed and, on a double click, lets the user choose.
+    /// </summary>
+    protected override void InitializeGrid() {
+        Column Add(ColumnController columns, string title, Cell cell, CellButtonPressEventHandler pressed, CellKeyPressEventHandler keyPressed, EventHandler<CellEditEndEventArgs> editEnd) {
+            var column = new Column(title, cell, 0.1) { MinWidth = 70 };
+            column.ButtonPressEvent += pressed;
+            if (keyPressed != null) column.KeyPressEvent += keyPressed;
+            if (editEnd != null) column.CellEditEnd += editEnd;
+            columns.Add(column);
+            return column;
+        }
+
+        var controller = new ColumnController();
+        clmArrival = Add(controller, Translator.GetString("Arrival"), new CellTextDate("ArrivalDate") { IsEditable = true }, OnArrivalCellButtonPressed, OnArrivalCellKeyPressed, OnArrivalCellEditEnd);
+        if (bookingProfile.EnableArrivalAndDepartureTimes)
+            clmArrivalTime = Add(controller, Translator.GetString("Arrival time"), new CellTextDateTime("ArrivalTime") { IsEditable = true }, OnArrivalTimeCellButtonPressed, OnArrivalTimeCellKeyPressed, OnArrivalTimeCellEditEnd);
+        clmDeparture = Add(controller, Translator.GetString("Departure"), new CellTextDate("DepartureDate") { IsEditable = true }, OnDepartureCellButtonPressed, OnDepartureCellKeyPressed, OnDepartureCellEditEnd);
+        if (bookingProfile.EnableArrivalAndDepartureTimes)
+            clmDepartureTime = Add(controller, Translator.GetString("Departure time"), new CellTextDateTime("DepartureTime") { IsEditable = true }, OnDepartureTimeCellButtonPressed, OnDepartureTimeCellKeyPressed, OnDepartureTimeCellEditEnd);
+        clmLocationType = Add(controller, bookingProfile.LocationTypeSingleName, new CellText("LocationTypeName") { IsEditable = true }, OnLocationTypeCellButtonPressed, OnLocationTypeCellKeyPressed, OnLocationTypeCellEditEnd);
+        clmLocation = Add(controller, bookingProfile.LocationSingleName.ToFirstUpper(), new CellText("LocationName") { IsEditable = true }, OnLocationCellButtonPressed, OnLocationCellKeyPressed, OnLocationCellEditEnd);
+        clmStatus = Add(controller, Translator.GetString("Status"), new CellTextLookup<BookingStatus>("BookingStatus")
+            .Load(Translator.GetAllBookingStatuses(false).Select(s => new KeyValuePair<BookingStatus, string>((BookingStatus)s.Key, s.Value))), OnStatusCellButtonPressed, null, null);
+        grid.ColumnController = controller;
+    }
+
     protected override void BindGrid() {
         base.BindGrid(grid, operation.AdditionalDetails);
         GridNavigator.RowCreator = AddGridRow;
@@ -609,13 +639,13 @@ internal sealed class BookingPage : WbpOperationWithPriceRules<Booking, BookingS
             int? duration;
             if (operation.Departure != null && operation.Arrival != null) {
                 switch (bookingProfile.BillingInterval) {
-                    case BillingInterval.Day:
+                    case BillingInterval.Daily:
                         // Day billing counts calendar days and ignores times. For example, arrival
                         // 10th 22:00 and departure 12th 08:00 give 2.
                         duration = ((DateTime)operation.Departure).Date.Subtract(((DateTime)operation.Arrival).Date)
                             .Days;
                         break;
-                    case BillingInterval.Hour:
+                    case BillingInterval.Hourly:
                         // Hour billing truncates toward zero. For example, 26.5 hours gives 26.
                         duration = (int)((DateTime)operation.Departure).Subtract((DateTime)operation.Arrival)
                             .TotalHours;
@@ -959,7 +989,7 @@ internal sealed class BookingPage : WbpOperationWithPriceRules<Booking, BookingS
             return true;
 
         // Lookup tries the name first and falls back to the location code.
-        var location = Location.Cache.GetByName(value) ?? Location.Cache.GetByCode(value);
+        var location = Location.Cache.GetByName(value) ?? Location.GetByCode(value);
 
         if (location != null) {
             if (operation.AdditionalDetails.Any(d => d.LocationId == location.Id && d != locationDetail))
@@ -992,7 +1022,7 @@ internal sealed class BookingPage : WbpOperationWithPriceRules<Booking, BookingS
             var currentLocation = locationDetail.Location;
             string errorMessage = null;
 
-            if (location != null && !locationDetail.CheckLocationCanBeReplaced(location, bookingProfile, ref errorMessage)) {
+            if (location != null && !locationDetail.CheckLocationCanBeReplaced(location, bookingProfile, out errorMessage)) {
                 MessageError.ShowDialog(errorMessage, ErrorSeverity.Important, null, MessageButtons.Ok);
                 return;
             }
@@ -1141,7 +1171,7 @@ internal sealed class BookingPage : WbpOperationWithPriceRules<Booking, BookingS
         KeyValuePair<int, string> newBookingStatus;
         using (var bookingStatusEditor = new BookingStatusChooseDialog(bookingDetail.BookingStatus)) {
             if (bookingStatusEditor.Run() != ResponseType.Ok ||
-                bookingStatusEditor.SelectedItems.Count == 0)
+                bookingStatusEditor.SelectedItems.Length == 0)
                 return;
 
             newBookingStatus = bookingStatusEditor.SelectedItem;
@@ -1202,7 +1232,7 @@ internal sealed class BookingPage : WbpOperationWithPriceRules<Booking, BookingS
         switch (ex.Reason) {
             case ReadOnlyOperationException.ErrorReason.HasInvoice:
                 FormHelper.ShowMessageHasInvoice(OperationType.Sale, ex.SaleId, ex.InvoiceNumber,
-                    "Action impossible...", ref anyPageClosed);
+                    "Action impossible...", ref anyPageClosed, false, DocumentChoiceType.None, null);
                 return;
             case ReadOnlyOperationException.ErrorReason.BasedDocumentsAlreadyCorrected:
                 MessageError.ShowDialog(Translator.GetString("You have already made a correction in this full sales document."), "Action impossible...", ErrorSeverity.Important);
@@ -1327,7 +1357,7 @@ internal sealed class BookingPage : WbpOperationWithPriceRules<Booking, BookingS
         operation.Commit();
 
         if (operation.Receipt != null) {
-            ECRReceipt.OnCashReceiptCreated(operation, null, ECRReceiptType.Payment);
+            ECRReceipt.OnCashReceiptCreated(operation, operation.Receipt, operation.Receipt.ReceiptType, null, null);
         }
     }
 
@@ -1707,6 +1737,6 @@ internal sealed class BookingPage : WbpOperationWithPriceRules<Booking, BookingS
     }
 
     private void CheckDetailsEditingAllowed() {
-        operation.Details.ForEach(detail => detail.CheckEditingAllowed());
+        foreach (var detail in operation.Details) detail.CheckEditingAllowed();
     }
 }

@@ -24,6 +24,8 @@ namespace Warehouse.Data
 		/// <summary>A stay booked and not yet checked in, as the booking page names it.</summary>
 		Active = Booked,
 		Created = Booked,
-		Available = Booked
+		Available = Booked,
+		/// <summary>A stay checked in, as the booking page's accept button names it.</summary>
+		InCheckIn = CheckedIn
 	}
 }

@@ -208,8 +208,11 @@ namespace Warehouse.Presentation
 		/// <summary>The page's settings button; hidden until a page shows it.</summary>
 		protected readonly Button btnSettings = new Button { Name = "btnSettings", NoShowAll = true };
 		/// <summary>The fields of the page's form the cursor can be at, besides the grid.</summary>
-		protected enum FormFields { Grid, Date, Time, BookingStatus }
+		protected enum FormFields { Grid, Date, Time, BookingStatus, DateEnd }
 		protected FormFields cursorAtField;
+		/// <summary>Whether the line's item was typed as a barcode, and its quantity taken from it, until the next line is evaluated (the booking page clears both).</summary>
+		protected bool barcodeUsed;
+		protected bool qttyHandled;
 		/// <summary>The style of a line whose quantity was taken to zero: it stays, struck through.</summary>
 		protected readonly PangoStyle deletedRowHighlight = new PangoStyle { Strikethrough = true };
 		/// <summary>The page's own buttons, beside the others.</summary>

@@ -44,7 +44,7 @@ namespace Warehouse.Tests
 		public void TheStatusChooserListsTheStatesAndPicksTheLinesOwn (string chooser, object status) => BusinessServicesTests.Run ("SQLite", provider => {
 			using (var dialog = (Choose<KeyValuePair<int, string>>) Activator.CreateInstance (Type (chooser), status)) {
 				var grid = ChooseEditTests.Find<ListView> (dialog.DialogControl, "grid");
-				Assert.Equal (status is int ? LocationBookingStatusProperty.GetAllBase ().Length : Enum.GetValues (typeof (BookingStatus)).Length, grid.Model.Count);
+				Assert.Equal (status is int ? LocationBookingStatusProperty.GetAllBase ().Length : Enum.GetValues (typeof (BookingStatus)).Cast<BookingStatus> ().Distinct ().Count (), grid.Model.Count);
 				dialog.DialogControl.Show ();
 				Pump ();
 				Assert.Equal (Convert.ToInt32 (status), dialog.SelectedItem.Key);

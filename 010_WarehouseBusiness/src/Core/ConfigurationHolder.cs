@@ -122,6 +122,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "CheckForExternalModificationBeforeSave")]
 		public bool CheckForExternalModificationBeforeSave { get; set; }
 
+		/// <summary>Whether an operation page shows the count of its lines under the grid.</summary>
+		[ConfigurationMember ("false", DbKey = "ShowOperationStatistics")]
+		public bool ShowOperationStatistics { get; set; }
+
 		/// <summary>Whether operation totals are shown in the secondary currency too.</summary>
 		[ConfigurationMember ("false", DbKey = "ShowOperationTotalsInSecondaryCurrencyToo")]
 		public bool ShowOperationTotalsInSecondaryCurrencyToo { get; set; }

@@ -164,6 +164,15 @@ namespace Warehouse.Presentation.Dialogs
 			}
 		}
 
+		/// <summary>The message with the buttons given, and the choice to remember the answer where <paramref name="remember"/>.</summary>
+		public static ResponseType ShowDialog (string title, string icon, string message, string image, MessageButtons buttons, bool remember)
+		{
+			using (Message dialog = new Message (title, icon, message, image)) {
+				dialog.Buttons = buttons | (remember ? MessageButtons.Remember : 0);
+				return dialog.Run ();
+			}
+		}
+
 		public static ResponseType ShowDialog (string title, string icon, string message, string image, MessageButtons buttons = MessageButtons.OK)
 		{
 			using (Message dialog = new Message (title, icon, message, image)) {
