@@ -36,17 +36,18 @@ namespace Warehouse.Tests
 				Application.RunIteration ();
 		}
 
-		// the status choosers of a booking's line: every state listed, the line's own picked once the dialog runs
+		// the status choosers of a booking's line (every state listed, the line's own picked once the dialog runs) and of a room on the booking sheet (its statuses)
 		[Theory]
-		[InlineData ("BookingStatusChooseDialog")]
-		[InlineData ("BookingStatusDialog")]
-		public void TheStatusChooserListsTheStatesAndPicksTheLinesOwn (string chooser) => BusinessServicesTests.Run ("SQLite", provider => {
-			using (var dialog = (Choose<KeyValuePair<int, string>>) Activator.CreateInstance (Type (chooser), BookingStatus.CheckedIn)) {
+		[InlineData ("BookingStatusChooseDialog", BookingStatus.CheckedIn)]
+		[InlineData ("BookingStatusDialog", BookingStatus.CheckedIn)]
+		[InlineData ("BookingStatusChooser", 1)]
+		public void TheStatusChooserListsTheStatesAndPicksTheLinesOwn (string chooser, object status) => BusinessServicesTests.Run ("SQLite", provider => {
+			using (var dialog = (Choose<KeyValuePair<int, string>>) Activator.CreateInstance (Type (chooser), status)) {
 				var grid = ChooseEditTests.Find<ListView> (dialog.DialogControl, "grid");
-				Assert.Equal (Enum.GetValues (typeof (BookingStatus)).Length, grid.Model.Count);
+				Assert.Equal (status is int ? LocationBookingStatusProperty.GetAllBase ().Length : Enum.GetValues (typeof (BookingStatus)).Cast<BookingStatus> ().Distinct ().Count (), grid.Model.Count);
 				dialog.DialogControl.Show ();
 				Pump ();
-				Assert.Equal ((int) BookingStatus.CheckedIn, dialog.SelectedItem.Key);
+				Assert.Equal (Convert.ToInt32 (status), dialog.SelectedItem.Key);
 			}
 		});
 
@@ -100,6 +101,22 @@ namespace Warehouse.Tests
 				BusinessDomain.LoggedUser = null;
 				BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
 			}
+		});
+
+		// the Z report entry of the entity menus: offered for saved operations of one type that keeps the cashier turnover; with no fiscal printer it does nothing
+		[Fact]
+		public void TheZReportIsOfferedForSavedOperationsOfATypeKeepingTheCashierTurnover () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			IEntityMenuAction action = Assert.Single (EntityActionsMenu.CustomActions, a => a.GetType ().Name == "OperationMenuAction");
+			SourceItemId Operation (OperationType type, long number) => new SourceItemId (DbTable.Operations) { [(DbField) DataField.OperationType] = (int) type, [(DbField) DataField.OperationNumber] = number };
+			Assert.False (action.AvailableForSelection (new List<SourceItemId> { Operation (OperationType.Sale, 4) }));
+
+			new OperationProperty { OperationType = OperationType.Sale, OperationNumber = 0, Key = "CashierTurnover", Status = OperationProperty.StatusType.Active }.CommitChanges ();
+			Assert.True (action.AvailableForSelection (new List<SourceItemId> { Operation (OperationType.Sale, 4), Operation (OperationType.Sale, 5) }));
+			// an unsaved one, or one of another type, takes it away
+			Assert.False (action.AvailableForSelection (new List<SourceItemId> { Operation (OperationType.Sale, 4), Operation (OperationType.Sale, -1) }));
+			Assert.False (action.AvailableForSelection (new List<SourceItemId> { Operation (OperationType.Sale, 4), Operation (OperationType.Purchase, 5) }));
+			Assert.Equal (EntityMenuActionResult.NotPerformed, action.Execute (new List<SourceItemId> { Operation (OperationType.Sale, 4) }, "test"));
 		});
 	}
 }

@@ -33,9 +33,12 @@ namespace Warehouse.Business.Operations
 		/// <summary>The receipt of the cash register the sale was printed on, or null.</summary>
 		public ECRReceipt Receipt { get; set; }
 
+		/// <summary>Saves the sale with its lines and the values kept beside it (Properties).</summary>
 		public override void Commit ()
 		{
+			bool existed = id >= 0;
 			base.Commit ();
+			CommitPropertiesAndFinalize (existed);
 			Committed?.Invoke (this, this);
 		}
 
@@ -55,6 +58,20 @@ namespace Warehouse.Business.Operations
 			SetPropertyValue ("ReferenceDocumentId", parent.Id);
 			if (parentDetailId.HasValue)
 				SetPropertyValue ("BookingDetailId", parentDetailId.Value);
+		}
+
+		/// <summary>The receipts printed for the sale, and their count.</summary>
+		public List<ECRReceipt> ECRReceiptsList => ECRReceipt.GetForOperation (this);
+		public int TotalECRReceiptsCount => ECRReceiptsList.Count;
+
+		/// <summary>The sale's total with VAT in the base currency.</summary>
+		public double ConvertedTotalAmount => TotalPlusVATInBaseCurrency;
+
+		/// <summary>Ties the sale to the operation that made it, and to the room of that operation it was made for (Op.ReservationLocationId).</summary>
+		public void SetParentOperationPropertyValue (Operation parent, string reservationLocationId)
+		{
+			SetParentOperationPropertyValue (parent, (long?) null);
+			SetPropertyValue ("Op.ReservationLocationId", reservationLocationId);
 		}
 
 		/// <summary>

@@ -29,6 +29,8 @@ namespace Warehouse.Presentation.Dialogs
 		protected ListView grid;
 		protected Viewport viewportHelp;
 		protected Label lblHelp;
+		/// <summary>The count of the grid's rows, under the filter.</summary>
+		protected Label lblRowsValue;
 		protected Button btnNew;
 		protected Button btnEdit;
 		protected Button btnDelete;
@@ -43,8 +45,6 @@ namespace Warehouse.Presentation.Dialogs
 		protected Alignment algPreviewWidget;
 		/// <summary>The buttons a derived dialog adds under the dialog's own.</summary>
 		protected VBox vboAddons;
-		/// <summary>Where a derived dialog shows how many rows the grid holds.</summary>
-		protected Label lblRowsValue;
 
 		protected BindingListModel<T> entities;
 		/// <summary>The id of the entity the grid selects when it is loaded again.</summary>
@@ -103,6 +103,8 @@ namespace Warehouse.Presentation.Dialogs
 			tblFilter = new Table (2, 3, false) { Name = "tblFilter", ColumnSpacing = 6, RowSpacing = 4 };
 			tblFilter.Attach (lblFilter, 0, 1, 0, 1, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
 			tblFilter.Attach (txtFilter, 1, 3, 0, 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			lblRowsValue = new Label { Name = "lblRowsValue", Xalign = 1 };
+			tblFilter.Attach (lblRowsValue, 2, 3, 1, 2, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
 			var hboTop = new HBox (false, 6);
 			hboTop.PackStart (algDialogIcon, false, false, 0);
 			hboTop.PackStart (tblFilter, true, true, 0);
@@ -141,8 +143,6 @@ namespace Warehouse.Presentation.Dialogs
 			dlgChooseEdit.VBox.PackStart (hboTop, false, true, 0);
 			dlgChooseEdit.VBox.PackStart (hboGrid, true, true, 0);
 			dlgChooseEdit.VBox.PackStart (viewportHelp, false, true, 0);
-			lblRowsValue = new Label { Name = "lblRowsValue", Xalign = 1 };
-			dlgChooseEdit.VBox.PackStart (lblRowsValue, false, true, 0);
 			dlgChooseEdit.VBox.ShowAll ();
 			// Not response buttons: OK answers only when something is selected.
 			btnCancel = AddButton (dlgChooseEdit.ActionArea, new Button (), "btnCancel", btnCancel_Clicked);
@@ -239,6 +239,12 @@ namespace Warehouse.Presentation.Dialogs
 		protected virtual void OnEntitiesChanged (int? groupId = null)
 		{
 			ReinitializeGrid (true, groupId);
+		}
+
+		/// <summary>Edit is allowed to a user who may edit the entities or only preview them.</summary>
+		protected void CheckForEditOrPreviewAvailability (string editKey, string previewKey)
+		{
+			editAllowed = BusinessDomain.RestrictionTree.HasAccess (editKey) || BusinessDomain.RestrictionTree.HasAccess (previewKey);
 		}
 
 		void txtFilter_Changed (object sender, EventArgs e)
