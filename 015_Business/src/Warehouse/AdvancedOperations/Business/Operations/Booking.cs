@@ -1452,7 +1452,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
                 if (time.TotalSeconds > 0)
                     sale.SetPropertyValue("SaleTime", new DateTime(2000, 1, 1).Add(time));
 
-                sale.SetParentOperationPropertyValue(this, (long?) null);
+                sale.SetParentOperationPropertyValue(this, null);
                 // The sale's own receipt is preferred; when there is none, the booking's receipt
                 // is used.
                 sale.Receipt = ECRReceipt.GetForOperation(sale).FirstOrDefault(a => a.ReceiptType == ECRReceiptType.Sale) ??
@@ -1577,11 +1577,12 @@ namespace Warehouse.AdvancedOperations.Business.Operations
             if (State == OperationState.Active)
                 allProperties.AddRange(OperationProperty.GetAll(OperationType.Sale, null, null, "ReferenceDocumentId", intValues: new[] { id }));
 
-            // Each entry is a sale id plus an optional room id read from the property's text
-            // value. Duplicates are removed.
+            // Each entry is a sale id; the property's text value is the stay or booking it links
+            // to, not a room, so no room is given and the payments keep the sale's room.
+            // Duplicates are removed.
             return allProperties
                 .Where(a => a.OperationNumber.HasValue)
-                .Select(a => new Tuple<long, long?>(a.OperationNumber.Value, long.TryParse(a.StringValue, out var result) ? result : null))
+                .Select(a => new Tuple<long, long?>(a.OperationNumber.Value, null))
                 .Distinct().ToArray();
         }
 
