@@ -148,7 +148,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 
         internal bool ClosePage()
         {
-            Page.Close();
+            Page.RequestClose();
             return false;
         }
 
@@ -282,7 +282,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 
             GLib.Idle.Add(delegate ()
                                  {
-                                     Page.Close();
+                                     Page.RequestClose();
                                      return false;
                                  });
         }

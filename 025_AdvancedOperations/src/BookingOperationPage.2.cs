@@ -148,13 +148,13 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 	protected override void SetOperationTotalAndEditMode()
 	{
 		base.SetOperationTotalAndEditMode();
-		UpdateViewDetail();
+		UpdateGridView();
 	}
 	
 	protected override void SetOperationTotalAndNewMode()
 	{
 		base.SetOperationTotalAndNewMode();
-		UpdateViewDetail();
+		UpdateGridView();
 	}
 
 	protected override void InitializeFormStrings()

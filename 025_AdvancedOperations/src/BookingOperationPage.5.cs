@@ -103,7 +103,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 			operation.AdjustSaleDetails (bookingProfile, detail);
 		}
 
-		UpdateNonEditableGridValues ();
+		UpdateGridView ();
 	}
 
 	void OnStatusCellButtonPress (object o, CellButtonEventArgs args)

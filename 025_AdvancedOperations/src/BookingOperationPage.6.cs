@@ -349,14 +349,14 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 			var amountPaid = this.operation.TotalPaid;
 			this.lblAmountValue.SetText(
 				Currency.ToString(totalPlusVAT,
-					this.operation.TotalsPriceType, this.operation.CurrencyId));
+					this.operation.TotalsPriceType));
 
 			this.lblPaidValue.SetText(
 				Currency.ToString(amountPaid,
-					this.operation.TotalsPriceType, this.operation.CurrencyId));
+					this.operation.TotalsPriceType));
 
 			this.lblTotalValue.SetText(Currency.ToString(totalPlusVAT - amountPaid,
-				this.operation.TotalsPriceType, this.operation.CurrencyId));
+				this.operation.TotalsPriceType));
 		}
 
 		this.lblAmountValue.Visible = visible;

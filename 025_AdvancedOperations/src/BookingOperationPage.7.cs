@@ -448,7 +448,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 		{
             CheckInDetail(operation, detail, bookingProfile);
         }
-        CheckinModifyGridRows();
+        UpdateGridView();
     }
 
     /// <summary>

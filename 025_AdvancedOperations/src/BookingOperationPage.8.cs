@@ -6,6 +6,7 @@ using Gtk;
 using Warehouse.AdvancedOperations.Business.Bookings;
 using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.AdvancedOperations.Business.Operations;
+using DateRanges = Warehouse.Business.Reporting.FilterDateRange.DateRanges;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;

@@ -361,7 +361,7 @@ internal sealed partial class BookingOperationPage: WbpOperationWithPriceRules<B
 
 	private void ForEachSaleDetail()
 	{
-		foreach (var o in operation.Details) o.CheckOut();
+		foreach (var o in operation.Details) o.CheckEditingAllowed();
 	}
 
 	private bool CanCheckOutDetail(BookingDetail o)

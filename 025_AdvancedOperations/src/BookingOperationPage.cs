@@ -234,12 +234,12 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
                 txtArrivalDate,
                 btnArrivalDate,
                 DataField.Booking_ArrivalDate,
-                OnArrivalDateChosen,
+                OnFillingRepositoryChecklistWindowSaved,
                 null);
         txtArrivalDate.KeyPressEvent += OnArrivalDateKeyPress;
         txtArrivalDate.Focused += OnArrivalDateFocused;
         txtArrivalDate.ButtonPressEvent += OnArrivalDateButtonPress;
-        txtArrivalDate.Changed += OnArrivalEntryChanged;
+        txtArrivalDate.Changed += OnButtonAcceptDeparturesClicked;
 
         // Time entries are shown only when the profile enables them. GetArrivalTime and
         // GetDepartureTime return null while an entry is hidden, so this visibility is what turns
@@ -394,7 +394,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 
                 // Totals are recalculated once after all chosen details are checked out, not after
                 // each one.
-                UpdateOperationTotalAmount();
+                UpdateGridView();
 
                 return;
             };
@@ -414,7 +414,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
                 foreach (var d in l)
                     MarkNoShow(operation, d, bookingProfile);
 
-                UpdateOperationTotalAmount();
+                UpdateGridView();
 
                 return;
             };
@@ -436,7 +436,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 
         CheckOutMenuItem = new ImageMenuItem(Translator.GetString("CreateMaintenanceOrder"));
         CheckOutMenuItem.Image = FormHelper.LoadImage(StringResolver.ResolveString(-1291020917));
-        CheckOutMenuItem.Activated += OnCheckOutActivated;
+        CheckOutMenuItem.Activated += OnCheckOutClicked;
         relatedOperationsMenu.Append(CheckOutMenuItem);
 
         DetailsMenuItem = new ImageMenuItem(Translator.GetString("UpdateMaintenanceOrder"));
@@ -467,12 +467,12 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 
         SplitDetailMenuItem = new ImageMenuItem(Translator.GetString("AssignRate"));
         SplitDetailMenuItem.Image = FormHelper.LoadImage("AssignRate.png");
-        SplitDetailMenuItem.Activated += OnSplitDetailActivated;
+        SplitDetailMenuItem.Activated += OnMenuSplitItemActivated;
         menuRecommendedRate.Append(SplitDetailMenuItem);
 
         MergeDetailsMenuItem = new ImageMenuItem(Translator.GetString("DeassignRate"));
         MergeDetailsMenuItem.Image = FormHelper.LoadImage("DeassignRate.png");
-        MergeDetailsMenuItem.Activated += OnMergeDetailsActivated;
+        MergeDetailsMenuItem.Activated += OnMenuButtonMergeActivated;
         menuRecommendedRate.Append(MergeDetailsMenuItem);
 
         menuRecommendedRate.ShowAll();
@@ -505,7 +505,7 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
         {
             btnSettings.SetChildImage(FormHelper.LoadImage("Settings.png"));
             btnSettings.SetChildLabelText(Translator.GetString("Settings"), false);
-            btnSettings.Clicked += CloseAllAndRun;
+            btnSettings.Clicked += AdvancedOperationsMainMenuLauncher.CloseAllPagesThenRun;
 
             btnSettings.ShowAll();
         }

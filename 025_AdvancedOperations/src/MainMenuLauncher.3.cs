@@ -283,7 +283,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 			}
 		}
 	}
-	private static void CloseAllPagesThenRun(object o, EventArgs args)
+	internal static void CloseAllPagesThenRun(object o, EventArgs args)
 	{
 		// The profiles dialog opens only if every open page agrees to close. A refusal aborts the
 		// action.

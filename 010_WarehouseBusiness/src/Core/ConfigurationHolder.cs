@@ -29,6 +29,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("true")]
 		public bool Mode24Hours { get; set; }
 
+		/// <summary>The operation pages show the count and sums of their lines under their grids.</summary>
+		[ConfigurationMember ("false")]
+		public bool ShowOperationStatistics { get; set; }
+
 		[ConfigurationMember ("Warehouse.Data.SQLite.DataProvider")]
 		public string DbProvider { get; set; }
 

@@ -126,5 +126,11 @@ namespace Warehouse.Business.Entities
 			if (operation is Operations.IReceiptOperation receiptOperation)
 				receiptOperation.Receipt = receipt;
 		}
+
+		/// <summary>Deletes the stored receipt, as the payments of its sale are annulled.</summary>
+		public void Delete ()
+		{
+			BusinessDomain.DataAccessProvider.DeleteECRReceipt (Id);
+		}
 	}
 }

@@ -3,6 +3,12 @@ using Warehouse.Data;
 
 namespace Warehouse.Business.Entities
 {
+	/// <summary>The kind of partner a list of partners' documents is for.</summary>
+	public enum PartnerType
+	{
+		Client
+	}
+
 	/// <summary>
 	/// A customer or supplier.
 	/// </summary>

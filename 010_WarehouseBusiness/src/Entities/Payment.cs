@@ -3,6 +3,13 @@ using Warehouse.Data;
 
 namespace Warehouse.Business.Entities
 {
+	/// <summary>Which payments a list of payments shows: all, or those still owed.</summary>
+	public enum PaymentBalanceState
+	{
+		Any,
+		NotPaid
+	}
+
 	public enum PaymentMode
 	{
 		/// <summary>Money that is owed for the operation.</summary>

@@ -234,10 +234,6 @@ namespace Warehouse.Business.Operations
 		}
 
 		private long currencyId = 1;
-
-		/// <summary>The currency the operation's prices are in (GetCurrencyId).</summary>
-		public long CurrencyId => currencyId;
-
 		/// <summary>The currency SetCurrency put the operation's prices in; the first (base) one until then.</summary>
 		public long GetCurrencyId ()
 		{

@@ -22,6 +22,9 @@ namespace Warehouse.Business.Operations
 		{
 			return quantity > 0;
 		}
+
+		/// <summary>Whether the line's quantity is one its kind takes.</summary>
+		public bool ValidateQuantity () => ValidateQuantityValue ();
 		public double PriceIn { get; set; }
 		public double PriceOut { get; set; }
 		/// <summary>The VAT of one unit at the purchase price.</summary>

@@ -13,6 +13,9 @@ public abstract partial class DataProvider
     /// <summary>Stores a receipt printed (a new one gets its Id) or its changes.</summary>
     public void SaveECRReceipt(object receipt) => SaveEntity("ecrreceipts", receipt);
 
+    /// <summary>Deletes a stored receipt.</summary>
+    public void DeleteECRReceipt(long id) => ExecuteNonQuery("DELETE FROM ecrreceipts WHERE ID = @id", new DbParam("id", id));
+
     /// <summary>
     /// The receipts of the type, register, operator and verification code given, printed from one
     /// moment to another (a null matches any), in the order they were stored.

@@ -164,6 +164,12 @@ namespace Warehouse.Presentation.Dialogs
 			}
 		}
 
+		/// <summary>Tells the user the message under its title, with OK.</summary>
+		public static ResponseType ShowMessageDialog (string title, string message)
+		{
+			return ShowDialog (title, null, message, "Icons.Warning32.png");
+		}
+
 		public static ResponseType ShowDialog (string title, string icon, string message, string image, MessageButtons buttons = MessageButtons.OK)
 		{
 			using (Message dialog = new Message (title, icon, message, image)) {

@@ -92,6 +92,24 @@ namespace Warehouse.AdvancedOperations.Business.Operations
         }
         [JsonIgnore]
         public double TotalDebt => TotalDue - TotalPaid;
+
+        /// <summary>The first fault of the booking's stays against the profile's billing, Ok when they have none.</summary>
+        public BookingEvaluationResult ProfileEvaluate(BookingProfile profile)
+        {
+            foreach (var detail in additionalDetails.Where(d => d.Arrival.HasValue && d.Departure.HasValue))
+            {
+                var stay = detail.Departure.Value - detail.Arrival.Value;
+                if (stay < TimeSpan.Zero)
+                    return BookingEvaluationResult.DepartureBeforeArrival;
+                if (stay == TimeSpan.Zero)
+                    return BookingEvaluationResult.ArrivalAfterStay;
+                if (profile.BillingInterval == BillingInterval.Hourly ? stay.TotalHours < 1 : detail.Departure.Value.Date <= detail.Arrival.Value.Date)
+                    return BookingEvaluationResult.PeriodIsOverTheMaximum;
+            }
+            if (id < 0 && (profile.BillingInterval == BillingInterval.Hourly ? Arrival < BusinessDomain.Now : Arrival?.Date < BusinessDomain.Today))
+                return BookingEvaluationResult.ArrivalBeforeCurrentTime;
+            return BookingEvaluationResult.Ok;
+        }
         [JsonIgnore]
         public DateTime? Arrival
         {

@@ -31,6 +31,22 @@ namespace Warehouse.AdvancedOperations.Business.Operations
   }
 
   /// <summary>
+  /// What a booking's stays are found to be against its profile (Booking.ProfileEvaluate).
+  /// </summary>
+  public enum BookingEvaluationResult
+  {
+    Ok,
+    /// <summary>A stay arrives when it departs: it has no time between.</summary>
+    ArrivalAfterStay,
+    /// <summary>A booking not saved yet arrives before the current time (before today, billed by the night).</summary>
+    ArrivalBeforeCurrentTime,
+    /// <summary>A stay departs before it arrives.</summary>
+    DepartureBeforeArrival,
+    /// <summary>A stay is shorter than the profile bills: an hour, or a night.</summary>
+    PeriodIsOverTheMaximum
+  }
+
+  /// <summary>
   /// Flags, combinable with bitwise OR; each value is a distinct bit so a search can cover several
   /// sources at once.
   /// </summary>
