@@ -66,12 +66,7 @@ internal sealed partial class BookingOperationPage:
             bookingDetail.GuestsIds
                 .Select(Partner.Cache.GetById)
                 .Where(partner => partner != null)
-                .Select(partner => new BookingRegistrationCard
-                {
-                    Booking = booking,
-                    BookingDetail = bookingDetail,
-                    Guest = partner
-                }));
+                .Select(partner => new BookingRegistrationCard(booking, bookingDetail, partner)));
 
         FormHelper.PrintPreviewObject(bookingRegistrationCards);
     }

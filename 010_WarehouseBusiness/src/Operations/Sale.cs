@@ -65,13 +65,6 @@ namespace Warehouse.Business.Operations
 		/// <summary>The sale's total with VAT in the base currency.</summary>
 		public double ConvertedTotalAmount => TotalPlusVATInBaseCurrency;
 
-		/// <summary>Ties the sale to the operation that made it, and to the room of that operation it was made for (Op.ReservationLocationId).</summary>
-		public void SetParentOperationPropertyValue (Operation parent, string reservationLocationId)
-		{
-			SetParentOperationPropertyValue (parent, (long?) null);
-			SetPropertyValue ("Op.ReservationLocationId", reservationLocationId);
-		}
-
 		/// <summary>
 		/// Before the sales are annulled: true when none of them was printed on a fiscal device. A
 		/// printed receipt is annulled on its device, which nothing here does, so then it is false and nothing is annulled.

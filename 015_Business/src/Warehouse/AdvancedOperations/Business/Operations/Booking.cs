@@ -1470,7 +1470,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
                 if (time.TotalSeconds > 0)
                     sale.SetPropertyValue("SaleTime", new DateTime(2000, 1, 1).Add(time));
 
-                sale.SetParentOperationPropertyValue(this, (long?) null);
+                sale.SetParentOperationPropertyValue(this, null);
                 // The sale's own receipt is preferred; when there is none, the booking's receipt
                 // is used.
                 sale.Receipt = ECRReceipt.GetForOperation(sale).FirstOrDefault(a => a.ReceiptType == ECRReceiptType.Sale) ??
