@@ -550,9 +550,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 
 	void OpenPageEleven (object o, EventArgs args)
 	{
-#if BOOKINGS
 		mainForm.AddNewPage(new BookingOperationPage(), false);
-#endif
 	}
 
 	void OpenPageTwelve (object o, EventArgs args)

@@ -89,7 +89,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         menuItemBase6.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007299), DelegateCache.Instance.GetText14).SetLocalImage(StringResolver.ResolveString(-1290944587)).OnActivated(new EventHandler(this.ProcessSalesOrders)), true);
         menuItemBase6.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007333), DelegateCache.Instance.GetText15).SetLocalImage(StringResolver.ResolveString(-1290956386)).OnActivated(delegate(object sender, EventArgs args)
         {
-#if BOOKINGS
             BookingOperationPage.PrintSalesInvoice(() =>
             {
                 using (BookingChoice bookingChoice = new BookingChoice(DocumentChoiceType.CreateChildDocument, null, null, null))
@@ -102,7 +101,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                     return new ObjectsContainer<IList<Booking>, bool>(bookingChoice.SelectedItems, bookingChoice.IsWarningAccepted());
                 }
             });
-#endif
         }), true);
         // Loops back to the purchase chooser whenever the user declines to go on with purchases
         // that already have child documents. Only Ok on the warning leaves the loop and opens the
