@@ -6,6 +6,7 @@ using Gtk;
 using Warehouse.AdvancedOperations.Business.Bookings;
 using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.AdvancedOperations.Business.Operations;
+using DateRanges = Warehouse.Business.Reporting.FilterDateRange.DateRanges;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
@@ -65,12 +66,7 @@ internal sealed partial class BookingOperationPage:
             bookingDetail.GuestsIds
                 .Select(Partner.Cache.GetById)
                 .Where(partner => partner != null)
-                .Select(partner => new BookingRegistrationCard
-                {
-                    Booking = booking,
-                    BookingDetail = bookingDetail,
-                    Guest = partner
-                }));
+                .Select(partner => new BookingRegistrationCard(booking, bookingDetail, partner)));
 
         FormHelper.PrintPreviewObject(bookingRegistrationCards);
     }
