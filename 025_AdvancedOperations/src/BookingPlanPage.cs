@@ -1099,7 +1099,6 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
                 BookingStatus.PaidInAdvance,
                 BookingStatus.CheckedIn
             });
-#if BOOKINGS
             long? operationId;
             // One match opens directly; with several, the user picks one, and cancelling or
             // picking nothing does nothing.
@@ -1166,7 +1165,6 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
             catch (OperationNotFoundException)
             {
             }
-#endif
 
             return;
         }
@@ -1195,7 +1193,6 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
         bookingDetail.Quantity = 1.0;
         bookingDetail.Adults = dateTimePickerLocationManage.GetAdultCount();
         booking.AdjustBookingDetails(current, dateTime, null, null, departureTime, 1, null, false);
-#if BOOKINGS
         try
         {
             BookingOperationPage page = new BookingOperationPage();
@@ -1212,7 +1209,6 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
         catch (OperationNotFoundException)
         {
         }
-#endif
     }
 
     private void OnOrderSaved(object sender, OperationSavedEventArgs args)
@@ -1342,9 +1338,7 @@ internal sealed partial class BookingPlanPage : WbpBase, IAutoSaveablePage, IOpe
 
         try
         {
-#if BOOKINGS
-            BookingOperationPage.LoadProfile(BookingProfile.GetCurrent());
-#endif
+            BookingOperationPage.LocationProfileWarning(BookingProfile.GetCurrent());
         }
         finally
         {

@@ -31,7 +31,7 @@ internal sealed class BookingLocationItem : OperationPageBase
     {
         // The label goes to LocationName or to LocationTypeName depending on the sheet view type.
         // The other property stays an empty string.
-        if ( bookingConfiguration.BookingSheetViewType.IsIn(BookingSheetViewType.Disabled, BookingSheetViewType.OnlyGuestFolio) )
+        if ( bookingConfiguration.BookingSheetViewType.IsIn(BookingSheetViewType.Locations, BookingSheetViewType.LocationAndLocationType) )
             locationName = Translator.GetString("Pending Payments");
         else
             locationTypeName = Translator.GetString("Pending Payments");
@@ -95,7 +95,7 @@ internal sealed class PrintBookingRegistrationCardsAction : EntityMenuActionBase
     public override EntityMenuActionResult Execute(List<SourceItemId> selection, string origin)
     {
         // The event is tracked before the access check, so denied attempts are recorded too.
-        BusinessDomain.FeedbackProvider.TrackEvent(FeedbackCategories.EntityMenuOption, "Registration Cards", origin);
+        BusinessDomain.FeedbackProvider.TrackEvent(FEEDBACK_CATEGORY, "Registration Cards", origin);
 
         // Access is checked again because Execute can be reached without a prior
         // AvailableForSelection call.

@@ -191,6 +191,43 @@ namespace Warehouse.Tests
 			}
 		});
 
+		// the entity menus' registration cards action: offered for a booking, it shows a preview of a card for each guest of its stays
+		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+		public void TheRegistrationCardsActionPreviewsACardForEachGuestOfABooking (string kind) => BusinessServicesTests.Run (kind, provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner", UserLevel = UserLevel.Owner };
+			PropertyInfo mainForm = typeof (PresentationDomain).GetProperty ("MainForm");
+			var main = new FrmMain ();
+			mainForm.GetSetMethod (true).Invoke (null, new object [] { main });
+			try {
+				var profile = new BookingProfile { Name = "Hotel" };
+				new CompanyRecord { Name = "Hotel Ltd", IsDefault = true }.CommitChanges ();
+				Partner guest = new Partner { Name = "Guest", Name2 = "Ann Lee" }.CommitChanges (), friend = new Partner { Name = "Friend", Name2 = "Bo Berg" }.CommitChanges ();
+				Location room = new Location { Name = "101" }.CommitChanges ();
+				var booking = new Booking { PartnerId = guest.Id };
+				booking.AdjustBookingDetails (profile, new DateTime (2026, 3, 10), new TimeSpan (14, 0, 0), new DateTime (2026, 3, 12), new TimeSpan (11, 0, 0), null, 1);
+				booking.AdditionalDetails [0].LocationEvaluate (room, profile);
+				booking.AdditionalDetails [0].GuestsIds = new [] { guest.Id, friend.Id };
+				booking.Commit (profile);
+
+				IEntityMenuAction action = Assert.Single (EntityActionsMenu.CustomActions, a => a.GetType ().Name == "PrintBookingRegistrationCardsAction");
+				SourceItemId Operation (OperationType type, long number) => new SourceItemId (DbTable.Operation) { { DataField.OperationType, type }, { DataField.OperationNumber, number } };
+				Assert.False (action.AvailableForSelection (new List<SourceItemId> { Operation (OperationType.Sale, booking.Id) }));
+				var selection = new List<SourceItemId> { Operation (OperationType.Booking, booking.Id) };
+				Assert.True (action.AvailableForSelection (selection));
+
+				Assert.Equal (EntityMenuActionResult.Success, action.Execute (selection, "test"));
+				var preview = Assert.IsType<WbpPrintPreview> (main.WorkBook.CurrentPage);
+				var cards = (Warehouse.AdvancedOperations.Business.Documents.BookingRegistrationCards) typeof (WbpPrintPreview)
+					.GetField ("document", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (preview);
+				Assert.Equal (new [] { "Ann Lee", "Bo Berg" }, cards.RegistrationCards.Select (c => c.GuestFirstAndLastNameValue));
+			} finally {
+				mainForm.GetSetMethod (true).Invoke (null, new object [] { null });
+				main.Window.Destroy ();
+				BusinessDomain.LoggedUser = null;
+			}
+		});
+
 		static bool Contains (byte [] code, byte [] part) =>
 			code != null && code.Length >= part.Length && Enumerable.Range (0, code.Length - part.Length + 1).Any (i => code.Skip (i).Take (part.Length).SequenceEqual (part));
 
