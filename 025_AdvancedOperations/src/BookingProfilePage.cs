@@ -318,34 +318,26 @@ internal sealed class BookingProfilePage : EventBox
 
 	private void LocationTypesButton_Clicked(object sender, EventArgs e)
 	{
-#if BOOKINGS
 		using LocationTypesDialog f = new(bookingProfile);
 		f.Run();
-#endif
 	}
 
 	private void RateTypesButton_Clicked(object sender, EventArgs e)
 	{
-#if BOOKINGS
 		using RateTypeEditor f = new(bookingProfile);
 		f.Run();
-#endif
 	}
 
 	private void RateAdjustmentsButton_Clicked(object sender, EventArgs e)
 	{
-#if BOOKINGS
 		using PriceRuleFilterDialog f = new(null);
 		f.Run();
-#endif
 	}
 
 	private void PackagesButton_Clicked(object sender, EventArgs e)
 	{
-#if BOOKINGS
 		using PackageSettingsChooser f = new(bookingProfile);
 		f.Run();
-#endif
 	}
 
 	private void DepositsButton_Clicked(object sender, EventArgs e)

@@ -106,6 +106,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false", DbKey = "SubtractRestaurantOrdersFromAvailability")]
 		public bool SubtractRestaurantOrdersFromAvailability { get; set; }
 
+		/// <summary>Whether an item typed in a grid's cell is offered from a list of the items its text matches.</summary>
+		[ConfigurationMember ("false", DbKey = "ShowAutoCompleteForItems")]
+		public bool ShowAutoCompleteForItems { get; set; }
+
 		/// <summary>The hours a table reservation lasts unless it says otherwise.</summary>
 		[ConfigurationMember ("2", DbKey = "DefaultReservationStay")]
 		public int DefaultReservationStay { get; set; }
@@ -121,6 +125,10 @@ namespace Warehouse.Business
 		/// <summary>Whether a sale added to a booking is read again from the database first, with the changes other stations made.</summary>
 		[ConfigurationMember ("false", DbKey = "CheckForExternalModificationBeforeSave")]
 		public bool CheckForExternalModificationBeforeSave { get; set; }
+
+		/// <summary>Whether an operation page shows the count of its lines under the grid.</summary>
+		[ConfigurationMember ("false", DbKey = "ShowOperationStatistics")]
+		public bool ShowOperationStatistics { get; set; }
 
 		/// <summary>Whether operation totals are shown in the secondary currency too.</summary>
 		[ConfigurationMember ("false", DbKey = "ShowOperationTotalsInSecondaryCurrencyToo")]

@@ -34,11 +34,17 @@ namespace Warehouse.Business.Operations
 		Opened = Default,
 		Saved = Default,
 		Open = Default,
+		/// <summary>The names the booking sheet gives a saved booking and one of its moves waiting to be approved.</summary>
+		Complete = Default,
+		SavedPending = PendingEdit,
 		Modified = Default,
 		/// <summary>A touch-screen order whose bill is not to be split until it is printed again.</summary>
 		NoSave,
 		/// <summary>A saved booking's sales being corrected, and a sale annulled with its booking.</summary>
 		Correction = InProgress + 1,
-		Annulled
+		Annulled,
+		/// <summary>A saved sale, as the booking page names it, and a booking quote, kept as a draft.</summary>
+		Closed = Default,
+		Virtual = Draft
 	}
 }

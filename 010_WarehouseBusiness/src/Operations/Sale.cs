@@ -58,6 +58,13 @@ namespace Warehouse.Business.Operations
 			SetPropertyValue ("ReferenceDocumentId", parent.Id);
 		}
 
+		/// <summary>The receipts printed for the sale, and their count.</summary>
+		public List<ECRReceipt> ECRReceiptsList => ECRReceipt.GetForOperation (this);
+		public int TotalECRReceiptsCount => ECRReceiptsList.Count;
+
+		/// <summary>The sale's total with VAT in the base currency.</summary>
+		public double ConvertedTotalAmount => TotalPlusVATInBaseCurrency;
+
 		/// <summary>
 		/// Before the sales are annulled: true when none of them was printed on a fiscal device. A
 		/// printed receipt is annulled on its device, which nothing here does, so then it is false and nothing is annulled.

@@ -29,6 +29,8 @@ namespace Warehouse.Presentation.Dialogs
 		protected ListView grid;
 		protected Viewport viewportHelp;
 		protected Label lblHelp;
+		/// <summary>The count of the grid's rows, under the filter.</summary>
+		protected Label lblRowsValue;
 		protected Button btnNew;
 		protected Button btnEdit;
 		protected Button btnDelete;
@@ -101,6 +103,8 @@ namespace Warehouse.Presentation.Dialogs
 			tblFilter = new Table (2, 3, false) { Name = "tblFilter", ColumnSpacing = 6, RowSpacing = 4 };
 			tblFilter.Attach (lblFilter, 0, 1, 0, 1, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
 			tblFilter.Attach (txtFilter, 1, 3, 0, 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
+			lblRowsValue = new Label { Name = "lblRowsValue", Xalign = 1 };
+			tblFilter.Attach (lblRowsValue, 2, 3, 1, 2, AttachOptions.Fill, AttachOptions.Shrink, 0, 0);
 			var hboTop = new HBox (false, 6);
 			hboTop.PackStart (algDialogIcon, false, false, 0);
 			hboTop.PackStart (tblFilter, true, true, 0);
@@ -141,7 +145,7 @@ namespace Warehouse.Presentation.Dialogs
 			dlgChooseEdit.VBox.PackStart (viewportHelp, false, true, 0);
 			dlgChooseEdit.VBox.ShowAll ();
 			// Not response buttons: OK answers only when something is selected.
-			btnCancel = AddButton (dlgChooseEdit.ActionArea, new Button (), "btnCancel", (o, args) => dlgChooseEdit.Respond (ResponseType.Cancel));
+			btnCancel = AddButton (dlgChooseEdit.ActionArea, new Button (), "btnCancel", btnCancel_Clicked);
 			btnOK = AddButton (dlgChooseEdit.ActionArea, new Button (), "btnOK", btnOK_Clicked);
 			dlgChooseEdit.ActionArea.ShowAll ();
 			btnOK.Visible = pickMode;
@@ -202,16 +206,21 @@ namespace Warehouse.Presentation.Dialogs
 		/// <summary>Selects the row of <see cref="selectedId"/>, or the first row.</summary>
 		protected virtual void SelectFirstRow ()
 		{
-			PropertyInfo id = typeof (T).GetProperty ("Id");
 			int row = entities.Count > 0 ? 0 : -1;
-			for (int i = 0; selectedId != null && id != null && i < entities.Count; i++)
-				if (Convert.ToInt64 (id.GetValue (entities[i])) == selectedId)
+			for (int i = 0; selectedId != null && i < entities.Count; i++)
+				if (Convert.ToInt64 (GetEntityId (entities[i]) ?? -1) == selectedId)
 					row = i;
 			grid.Selection.Clear ();
 			if (row < 0)
 				return;
 			grid.Selection.Select (row);
 			grid.FocusRow (row);
+		}
+
+		/// <summary>The id <see cref="selectedId"/> is compared with: the entity's Id, or null without one.</summary>
+		protected virtual object GetEntityId (T entity)
+		{
+			return typeof (T).GetProperty ("Id")?.GetValue (entity);
 		}
 
 		void RefreshButtons ()
@@ -230,6 +239,12 @@ namespace Warehouse.Presentation.Dialogs
 		protected virtual void OnEntitiesChanged (int? groupId = null)
 		{
 			ReinitializeGrid (true, groupId);
+		}
+
+		/// <summary>Edit is allowed to a user who may edit the entities or only preview them.</summary>
+		protected void CheckForEditOrPreviewAvailability (string editKey, string previewKey)
+		{
+			editAllowed = BusinessDomain.RestrictionTree.HasAccess (editKey) || BusinessDomain.RestrictionTree.HasAccess (previewKey);
 		}
 
 		void txtFilter_Changed (object sender, EventArgs e)
@@ -257,6 +272,11 @@ namespace Warehouse.Presentation.Dialogs
 				btnOK_Clicked (sender, args);
 			else if (btnEdit.Sensitive)
 				btnEdit_Clicked (sender, args);
+		}
+
+		protected virtual void btnCancel_Clicked (object o, EventArgs args)
+		{
+			dlgChooseEdit.Respond (ResponseType.Cancel);
 		}
 
 		protected virtual void btnOK_Clicked (object o, EventArgs args)
