@@ -32,7 +32,7 @@ public class BindList<T> : BindingList<T>
     }
 
     /// <summary>The index of the item, or -1 when it is none of the list's.</summary>
-    public int IndexOf(object item) => item is T value ? IndexOf(value) : -1;
+    public int IndexOf(object item) => item is T value ? base.IndexOf(value) : -1;
 
     /// <summary>Takes the item out, telling the views which item it was (CustomListChangedEventArgs.DeletedObject).</summary>
     protected override void RemoveItem(int index)
