@@ -33,6 +33,9 @@ namespace Warehouse.Business
         /// <summary>The id, on the outside service, of the one document or entity to import; null = the user chooses.</summary>
         public object ImportEntityId { get; set; }
 
+        /// <summary>What the imported entities' checks are handed (the type of the operations an import makes).</summary>
+        public Entities.StateHolder State { get; set; }
+
         /// <summary>
         /// Sets only the Location flag. Container stays null.
         /// </summary>

@@ -78,9 +78,13 @@ namespace Warehouse.Exchange
 
 		static void exportToAccounting_Activated(object sender, EventArgs e)
 		{
+#if EXPORT_1C
 			using (DialogBase dlg = AccountingConfiguration.Addin.AccountingProgram == AccountingPrograms.OneC
 				                        ? new ExportTo1C()
 				                        : (DialogBase)new ExportToAccounting())
+#else
+			using (DialogBase dlg = new ExportToAccounting())
+#endif
 				if (dlg.Run() == Gtk.ResponseType.Apply)
 				{
 					PresentationDomain.ShowSettings(typeof(AccountingSettingsPage));
@@ -329,7 +333,7 @@ namespace Warehouse.Exchange
 
 
 			// Notify the dialog about the partners of the exported operations
-			var choose = sender as Gtk.Dialog;
+			var choose = sender as Choose;
 			choose?.OnExported(exportList.Select(i => i.PartnerId).Distinct().ToList());
 		}
 

@@ -30,6 +30,9 @@ public static class Str
     public static string GetFormattedString(string code) =>
         string.Join("-", Enumerable.Range(0, (code.Length + 3) / 4).Select(i => code.Substring(i * 4, Math.Min(4, code.Length - i * 4))));
 
+    /// <summary>The words of a name written in camel case: "ServicesTransfer" gives "Services Transfer".</summary>
+    public static string CamelSpace(string value) => System.Text.RegularExpressions.Regex.Replace(value ?? string.Empty, "(?<=[a-z])(?=[A-Z])", " ");
+
     public static string ToFirstUpper(this string value) =>
         string.IsNullOrEmpty(value) ? value : char.ToUpperInvariant(value[0]) + value.Substring(1);
 

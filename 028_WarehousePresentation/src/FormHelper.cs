@@ -192,6 +192,15 @@ namespace Warehouse.Presentation
 		}
 
 		/// <summary>
+		/// The callback the checks of a long job (an import) report to: shows the check's message
+		/// and answers whether to go on (OK) or stop (Cancel).
+		/// </summary>
+		public static bool InteractiveValidationCallback (Warehouse.Business.Entities.ValidationErrorArgs args)
+		{
+			return Dialogs.MessageError.ShowDialog (args.Message, args.Severity, null, MessageButtons.OKCancel) == ResponseType.Ok;
+		}
+
+		/// <summary>
 		/// Lets the texts of the entry's property in other languages be edited: the entry's (or text
 		/// view's) context menu gets a "Translations" item, which lists the available languages with
 		/// the set's text in each and keeps what is typed in <paramref name="set"/> (the caller saves

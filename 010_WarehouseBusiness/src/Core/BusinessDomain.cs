@@ -269,6 +269,12 @@ namespace Warehouse.Business
 			return error == null;
 		}
 
+		/// <summary>Whether the transfer brings its goods into its target location here: no extender keeps the target elsewhere.</summary>
+		public static bool CanIncreaseStoreAvailabilityOnTransfer (object context)
+		{
+			return DataWorkflowExtenders.All (extender => extender.CanIncreaseStoreAvailabilityOnTransfer (context));
+		}
+
 		public static bool IsDatabaseConnected => DataAccessProvider != null && DataAccessProvider.IsDatabaseConnected;
 
 		/// <summary>Whether the open database is a local file (SQLite) rather than one on a server.</summary>

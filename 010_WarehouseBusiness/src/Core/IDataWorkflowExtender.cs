@@ -32,5 +32,8 @@ namespace Warehouse.Business
 
 		/// <summary>The locations the operations may be worked on in; empty when there is no such limit.</summary>
 		HashSet<long> GetAllLocationsWithOperationsAccess ();
+
+		/// <summary>Whether a transfer (the context) brings its goods into its target location here.</summary>
+		bool CanIncreaseStoreAvailabilityOnTransfer (object context);
 	}
 }

@@ -95,6 +95,12 @@ namespace Warehouse.Business
 			return GetString (ResourceStrings.GetString (id));
 		}
 
+		/// <summary>A text named by its numeric id, translated in the context named by the second id (both hidden, as above).</summary>
+		public static string GetString (int id, int contextId)
+		{
+			return GetString (ResourceStrings.GetString (id), ResourceStrings.GetString (contextId));
+		}
+
 		/// <summary>
 		/// The translated name of the operation type: the words of its name, such as "Purchase
 		/// order" for PurchaseOrder. Of the names a value has, the one not written in capitals is used.

@@ -28,6 +28,9 @@ namespace Warehouse.Business.Devices
         /// </summary>
         public DeviceCommands DeviceCommand { get; set; }
 
+        /// <summary>The device the errors came from, for the messages that name it; null when not told.</summary>
+        public object Sender { get; set; }
+
         public ErrorState ()
         {
         }

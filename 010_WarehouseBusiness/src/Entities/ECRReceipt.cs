@@ -16,6 +16,8 @@ namespace Warehouse.Business.Entities
 		[DbColumn (DataField.ECRReceiptRealTime)]
 		public DateTime UserRealTime { get; set; }
 
+		public DateTime ReceiptDate { get => UserRealTime; set => UserRealTime = value; }
+
 		[DbColumn (DataField.ECRReceiptUserName, 255)]
 		public string UserName { get; set; } = string.Empty;
 
@@ -100,6 +102,11 @@ namespace Warehouse.Business.Entities
 		/// operation with its kind, the register that printed it and its total (the operation's when
 		/// none is given), and the operation carries it from then on.
 		/// </summary>
+		public static void OnCashReceiptCreated (Operations.Operation operation, ECRReceipt receipt, string ecrId, ECRReceiptType receiptType)
+		{
+			OnCashReceiptCreated (operation, receipt, receiptType, ecrId, null);
+		}
+
 		public static void OnCashReceiptCreated (Operations.Operation operation, ECRReceipt receipt, ECRReceiptType receiptType, string ecrId, double? total)
 		{
 			receipt = receipt ?? new ECRReceipt ();

@@ -5,6 +5,7 @@ namespace Warehouse.Business.Entities
 	{
 		/// <summary>A fiscal receipt of a sale, numbered by the fiscal device.</summary>
 		FiscalReceipt = 1,
+		Fiscal = FiscalReceipt,
 		/// <summary>A receipt of an order that is not fiscal (a touch-screen bill).</summary>
 		Receipt = 2,
 		/// <summary>A receipt of money given back (a return or a credit note).</summary>

@@ -42,6 +42,12 @@ namespace Warehouse.Business.Entities
 	{
 		private readonly Dictionary<string, object> values = new Dictionary<string, object> ();
 
+		/// <summary>The type of the operations an import makes.</summary>
+		public OperationType OperationType { get; set; }
+
+		/// <summary>The progress dialog a long check runs under, which its messages hide behind; null when none.</summary>
+		public object MessageProgress { get; set; }
+
 		/// <summary>A value the caller keeps by name for the callback; null when none is kept.</summary>
 		public object this [string key]
 		{

@@ -272,6 +272,11 @@ namespace Warehouse.Business.Entities
 			return table.GetFirst ("Name = @name AND Deleted = 0", new DbParam ("name", name));
 		}
 
+		public static Item GetByCatalog (string catalog)
+		{
+			return table.GetFirst ("Catalog1 = @catalog AND Deleted = 0", new DbParam ("catalog", catalog));
+		}
+
 		public static Item GetByGuid (string guid)
 		{
 			return table.GetFirst ("Guid = @guid", new DbParam ("guid", guid));
@@ -623,6 +628,22 @@ namespace Warehouse.Business.Entities
 		public static Item GetByCode (this CacheEntityCollection<Item> cache, string code, OperationType operationType)
 		{
 			Item item = Item.GetByCode (code)?.GetForOperationType (operationType);
+			cache.Set (item);
+			return item;
+		}
+
+		/// <summary>The item with this catalog number, as the operation type takes it, cached once read; null when none has it.</summary>
+		public static Item GetByCatalog (this CacheEntityCollection<Item> cache, string catalog, OperationType operationType)
+		{
+			Item item = Item.GetByCatalog (catalog)?.GetForOperationType (operationType);
+			cache.Set (item);
+			return item;
+		}
+
+		/// <summary>The item of this name, as the operation type takes it, cached once read; null when none has it.</summary>
+		public static Item GetByName (this CacheEntityCollection<Item> cache, string name, OperationType operationType)
+		{
+			Item item = Item.GetByName (name)?.GetForOperationType (operationType);
 			cache.Set (item);
 			return item;
 		}

@@ -174,4 +174,15 @@ namespace Warehouse.Business.Entities
 			return table.GetFirst ("Name = @name AND Deleted = 0", new DbParam ("name", name));
 		}
 	}
+
+	public static class LocationCache
+	{
+		/// <summary>The location of the code, cached once read; null when none has it.</summary>
+		public static Location GetByCode (this CacheEntityCollection<Location> cache, string code)
+		{
+			Location location = Location.GetByCode (code);
+			cache.Set (location);
+			return location;
+		}
+	}
 }

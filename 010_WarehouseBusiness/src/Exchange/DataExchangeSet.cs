@@ -17,6 +17,8 @@ namespace Warehouse.Business.Exchange
 		public DataType [] ColumnTypes { get; }
 		public IList Model { get; }
 		public DbField [] ColumnFields { get; }
+		/// <summary>The location whose prices the exported items take (its price rules and promotions); 0 for none.</summary>
+		public long LocationId { get; set; }
 
 		public DataExchangeSet (string title, DataTable contents, bool hasFooter, DataType [] columnTypes = null, IList model = null, DbField [] columnFields = null)
 		{

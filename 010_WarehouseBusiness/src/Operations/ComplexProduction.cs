@@ -56,6 +56,11 @@ namespace Warehouse.Business.Operations
 
 		public BindingList<ComplexProductionDetail> DetailsProd => detailsProd;
 
+		public override OperationDetail AddNewAdditionalGenericDetail ()
+		{
+			return detailsProd.AddNew ();
+		}
+
 		/// <summary>The products.</summary>
 		public override IEnumerable<OperationDetail> AdditionalDetailsBase
 		{

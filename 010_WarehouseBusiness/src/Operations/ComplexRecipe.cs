@@ -32,6 +32,18 @@ namespace Warehouse.Business.Operations
 		/// <summary>The products.</summary>
 		public BindingList<ComplexRecipeDetail> DetailsProd => detailsProd;
 
+		public BindingList<ComplexRecipeDetail> Ingredients => details;
+
+		public BindingList<ComplexRecipeDetail> Products => detailsProd;
+
+		/// <summary>The recipe's name: that of the item it gives.</summary>
+		public string Name { get; set; }
+
+		public override OperationDetail AddNewAdditionalGenericDetail ()
+		{
+			return detailsProd.AddNew ();
+		}
+
 		public override void LoadDetails ()
 		{
 			details = LoadLines (MaterialType);

@@ -51,6 +51,9 @@ namespace Warehouse.Business.Operations
 		public const string NUMBER_COLUMN_NAME = nameof (FormattedOperationNumber);
 		/// <summary>The property for the number of the document issued for the operation, where it has one.</summary>
 		public const string RELATED_NUMBER_COLUMN_NAME = "NumberString";
+		/// <summary>The keys the number and date of the invoice issued for the operation are kept under with its values.</summary>
+		public const string NUMBER_PROPERTY_NAME = "InvoiceNumber";
+		public const string DATE_PROPERTY_NAME = "InvoiceDate";
 		public static DbField DateField { get; } = DataField.OperationDate;
 		public static DbField TypeField { get; } = DataField.OperationType;
 		public static DbField IsCancelledField { get; } = DataField.OperationIsAnnulled;
@@ -191,6 +194,20 @@ namespace Warehouse.Business.Operations
 		{
 			get => additionalDetails;
 			set => additionalDetails = value;
+		}
+
+		/// <summary>Adds a new line to the details (DetailsBase).</summary>
+		public abstract OperationDetail AddNewGenericDetail ();
+
+		/// <summary>Adds a new line to the second list (AdditionalDetailsBase); an operation with one list adds it to its details.</summary>
+		public virtual OperationDetail AddNewAdditionalGenericDetail ()
+		{
+			return AddNewGenericDetail ();
+		}
+
+		/// <summary>Records the operation in its change log; an operation that keeps none records nothing.</summary>
+		public virtual void LogChanges (bool cancellingOperation = false, bool logNewDetailChanges = true)
+		{
 		}
 
 		/// <summary>
@@ -722,6 +739,11 @@ namespace Warehouse.Business.Operations
 		public virtual T AddNewDetail ()
 		{
 			return details.AddNew ();
+		}
+
+		public override OperationDetail AddNewGenericDetail ()
+		{
+			return AddNewDetail ();
 		}
 
 		public virtual void ClearDetails (bool logChange = true)

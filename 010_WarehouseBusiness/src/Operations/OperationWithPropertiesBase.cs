@@ -28,7 +28,7 @@ namespace Warehouse.Business.Operations
 		/// first record the operation as it was stored is recorded as its creation. An operation with
 		/// no number yet has nothing to be recorded under.
 		/// </summary>
-		public virtual void LogChanges (bool cancellingOperation = false, bool logNewDetailChanges = true)
+		public override void LogChanges (bool cancellingOperation = false, bool logNewDetailChanges = true)
 		{
 			if (id <= 0)
 				return;

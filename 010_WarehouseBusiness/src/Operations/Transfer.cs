@@ -38,12 +38,28 @@ namespace Warehouse.Business.Operations
 			DataProvider provider = BusinessDomain.DataAccessProvider;
 			using (var transaction = new DbTransaction (provider)) {
 				CommitOperation ();
-				foreach (TransferDetail detail in details)
+				foreach (TransferDetail detail in increaseStoreAvailability ? details : Enumerable.Empty<TransferDetail> ())
 					provider.ExecuteNonQuery (@"INSERT INTO operations (OperType, Acct, GoodID, PartnerID, ObjectID, OperatorID, Qtty, Sign,
   PriceIn, PriceOut, VATIn, VATOut, Discount, Date, Lot, LotID, Note, UserID, UserRealTime)
 SELECT OperType, Acct, GoodID, PartnerID, @target, OperatorID, Qtty, 1, PriceIn, PriceOut, VATIn, VATOut, Discount, Date, Lot, LotID, Note, UserID, UserRealTime
 FROM operations WHERE ID = @id", new DbParam ("target", TargetLocationId), new DbParam ("id", detail.Id));
 				transaction.Complete ();
+			}
+		}
+
+		private bool increaseStoreAvailability = true;
+
+		/// <summary>Saves the transfer, its goods entering the target only when <paramref name="increaseStoreAvailability"/> (another site keeps the target's stock), and its payments when asked.</summary>
+		public void CommitChanges (bool increaseStoreAvailability, bool savePayments)
+		{
+			this.increaseStoreAvailability = increaseStoreAvailability;
+			try {
+				if (savePayments)
+					CommitChanges ();
+				else
+					Commit ();
+			} finally {
+				this.increaseStoreAvailability = true;
 			}
 		}
 

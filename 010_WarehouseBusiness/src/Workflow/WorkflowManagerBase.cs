@@ -82,6 +82,11 @@ namespace Warehouse.Business
 		/// Whether a custom document's template is one this workflow can print: a form read from
 		/// its XML. A template that is not is reported to the callback with the state.
 		/// </summary>
+		public virtual bool BeforeOperationImported (Operations.Operation operation)
+		{
+			return true;
+		}
+
 		public virtual bool CustomDocumentValidate (string xml, Entities.ValidateCallback callback, Entities.StateHolder state)
 		{
 			string error;

@@ -50,7 +50,7 @@ namespace Warehouse.Exchange.Dialogs
         {
             // Reads the row that holds keyboard focus rather than the selection. The key handler
             // and SelectFirstRow keep the two on the same row.
-            get { return (Device)_grid.Model[_grid.FocusedRow, (int)Data.DataField.DeviceId]; }
+            get { return (Device)((BindingListModel)_grid.Model)[_grid.FocusedRow, (int)Data.DataField.DeviceId]; }
         }
         
         public PriceGroup SelectedPriceGroup
@@ -61,6 +61,16 @@ namespace Warehouse.Exchange.Dialogs
         public bool AllDevices
         {
             get { return chkAllElectronicScales.Active; }
+        }
+
+        protected override void InitializeForm()
+        {
+            ComponentHelper.LoadLocalGlade(this, "ChooseElectronicScale.glade", "dlgChooseElectronicScale");
+            base.InitializeForm();
+            InitializeFormStrings();
+            CreateGrid();
+            cboPriceGroup.Load(Currency.GetAllSalePriceGroups(), "Key", "Value", (int)PriceGroup.RetailPrice);
+            chkAllElectronicScales.Active = ExchangeConfiguration.Addin.ChooseAllElectronicScales;
         }
 
         protected override void InitializeFormStrings()

@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace Warehouse.Exchange.Exchangers
 {
-    public class OperationExchangeDataModel : IStrongEntity, IPersistableEntity<OperationExchangeDataModel>
+    public partial class OperationExchangeDataModel : IStrongEntity, IPersistableEntity<OperationExchangeDataModel>
 	{
 		private OperationType _operationType;
 		private bool _partnerRequired;

@@ -162,3 +162,25 @@ public partial class BindingListModel<T> : IManageableListModel<T>, IList
 
     public object this[int index, string property] => Value(view[index], property);
 }
+
+/// <summary>
+/// A list model of pairs (such as KeyValuePair): a row shows the pair's value as its Name and
+/// stands for the pair's key, which the indexer of a row and a field gives back.
+/// </summary>
+public class BindingListModel : BindingListModel<BindingListModel.Pair>
+{
+    public class Pair
+    {
+        public object Key { get; set; }
+        public object Value { get; set; }
+        public string Name => Convert.ToString(Value);
+    }
+
+    public BindingListModel(IEnumerable pairs)
+        : base(pairs.Cast<object>().Select(p => new Pair { Key = p.GetType().GetProperty("Key")?.GetValue(p) ?? p, Value = p.GetType().GetProperty("Value")?.GetValue(p) ?? p }))
+    {
+    }
+
+    /// <summary>What the row stands for (its pair's key), read by the field that names it.</summary>
+    public object this[int index, int field] => this[index].Key;
+}

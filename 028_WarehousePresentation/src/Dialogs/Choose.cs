@@ -54,6 +54,12 @@ namespace Warehouse.Presentation.Dialogs
 		/// <summary>The restriction that editing the listed entities needs; null for none.</summary>
 		public virtual string EditPermissionKey => null;
 
+		/// <summary>Tells (ChooseOperation.Exported) that the operations of these partners were exported.</summary>
+		public void OnExported (IEnumerable<long> partnerIds)
+		{
+			ChooseOperation.OnExported (this, partnerIds);
+		}
+
 		public abstract IList<object> SelectedObjects { get; }
 
 		public abstract IList<object> AllVisibleObjects { get; }

@@ -28,6 +28,14 @@ namespace Warehouse.Presentation.Dialogs
 			ChooseOperationOpened?.Invoke (chooser, EventArgs.Empty);
 		}
 
+		/// <summary>Tells that the chooser's operations of these partners were exported.</summary>
+		internal static void OnExported (Choose chooser, IEnumerable<long> partnerIds)
+		{
+			if (Exported != null)
+				foreach (long partnerId in partnerIds)
+					Exported (chooser, new EntityActionEventArgs<Business.Entities.Partner> (Business.Entities.Partner.GetById (partnerId)));
+		}
+
 		internal static void OnExporting (Choose chooser)
 		{
 			ChooseOperationExporting?.Invoke (chooser, new OperationsExportingEventArgs (chooser.AllVisibleObjects, chooser.SelectedObjects));

@@ -86,6 +86,14 @@ namespace Warehouse.Presentation.Dialogs
 			Buttons = MessageButtons.OK;
 		}
 
+		/// <param name="remember">Whether the dialog asks to remember the answer.</param>
+		public Message (string title, string icon, string message, string image, bool remember)
+			: this (title, icon, message, image)
+		{
+			if (remember)
+				Buttons |= MessageButtons.Remember;
+		}
+
 		/// <summary>
 		/// Counts down <paramref name="seconds"/> on the button's label, then answers
 		/// <paramref name="response"/> as if it was pressed.
