@@ -2401,6 +2401,16 @@ CREATE TABLE locationstags (
   Code VARCHAR(255) NOT NULL DEFAULT ''
 );
 
+-- The properties of companies: a typed value each (its type says what it means).
+CREATE TABLE companyproperties (
+  ID {AUTO_ID},
+  OwnerID BIGINT NOT NULL,
+  TypeID BIGINT NOT NULL,
+  IntValue BIGINT NULL,
+  StringValue VARCHAR(255) NULL,
+  DateValue DATETIME NULL
+);
+
 -- The properties of partners: a typed value each (its type says what it means).
 CREATE TABLE partnerproperties (
   ID {AUTO_ID},

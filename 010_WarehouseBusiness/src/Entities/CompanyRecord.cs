@@ -24,6 +24,9 @@ namespace Warehouse.Business.Entities
 		public bool IsDefault { get; set; }
 		public bool IsSaved => Id > 0;
 
+		/// <summary>The company's properties (its GLN and postal code among them).</summary>
+		public List<CompanyRecordProperty> Properties => Id < 0 ? new List<CompanyRecordProperty> () : CompanyRecordProperty.GetAll (Id);
+
 		public static CacheEntityCollection<CompanyRecord> Cache { get; } = new CacheEntityCollection<CompanyRecord> ();
 
 		/// <summary>The default company, or else the first one; null in a database without companies.</summary>
@@ -60,5 +63,26 @@ namespace Warehouse.Business.Entities
 		{
 			return Name;
 		}
+	}
+
+	/// <summary>A property of a company; a property of a known type is read by its own class.</summary>
+	public class CompanyRecordProperty : EntityProperty
+	{
+		public static List<CompanyRecordProperty> GetAll (long companyId)
+		{
+			return Load ("companyproperties", typeId => typeId == CompanyRecordGLNProperty.StaticTypeId ? new CompanyRecordGLNProperty () :
+				typeId == CompanyRecordPostalCodeProperty.StaticTypeId ? new CompanyRecordPostalCodeProperty () : new CompanyRecordProperty (), companyId, null);
+		}
+	}
+
+	/// <summary>The company's Global Location Number, which e-invoices name it by.</summary>
+	public class CompanyRecordGLNProperty : CompanyRecordProperty
+	{
+		public const long StaticTypeId = 1;
+	}
+
+	public class CompanyRecordPostalCodeProperty : CompanyRecordProperty
+	{
+		public const long StaticTypeId = 2;
 	}
 }

@@ -35,7 +35,9 @@ namespace Warehouse.Business.Entities
 		private static PartnerProperty Create (long typeId)
 		{
 			return typeId == PartnerPreferredCurrencyProperty.StaticTypeId ? new PartnerPreferredCurrencyProperty () :
-				typeId == PartnerDocumentProperty.StaticTypeId ? new PartnerDocumentProperty () : new PartnerProperty ();
+				typeId == PartnerDocumentProperty.StaticTypeId ? new PartnerDocumentProperty () :
+				typeId == PartnerGLNProperty.StaticTypeId ? new PartnerGLNProperty () :
+				typeId == PartnerPostalCodeProperty.StaticTypeId ? new PartnerPostalCodeProperty () : new PartnerProperty ();
 		}
 
 		public void CommitChanges ()
@@ -58,6 +60,27 @@ namespace Warehouse.Business.Entities
 		{
 			get => IntValue ?? 1;
 			set => IntValue = value;
+		}
+	}
+
+	/// <summary>The partner's Global Location Number, which e-invoices name it by.</summary>
+	public class PartnerGLNProperty : PartnerProperty
+	{
+		public const long StaticTypeId = 3;
+
+		public PartnerGLNProperty ()
+		{
+			TypeId = StaticTypeId;
+		}
+	}
+
+	public class PartnerPostalCodeProperty : PartnerProperty
+	{
+		public const long StaticTypeId = 4;
+
+		public PartnerPostalCodeProperty ()
+		{
+			TypeId = StaticTypeId;
 		}
 	}
 }

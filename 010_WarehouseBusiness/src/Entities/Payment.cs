@@ -40,7 +40,9 @@ namespace Warehouse.Business.Entities
 		CashReceived = Paid,
 		Regular = Paid,
 		/// <summary>Money paid, of any payment type, as an online fiscal device reports it.</summary>
-		NonCashless = Paid
+		NonCashless = Paid,
+		/// <summary>Not a mode: any of them, as a filter (GetForOperation).</summary>
+		All = -1
 	}
 
 	/// <summary>
@@ -186,7 +188,7 @@ namespace Warehouse.Business.Entities
 
 		public static Payment [] GetForOperation (Operation operation, PaymentMode mode)
 		{
-			return table.GetAll ("OperType = @type AND Acct = @id AND Mode = @mode",
+			return table.GetAll ("OperType = @type AND Acct = @id AND (Mode = @mode OR @mode = -1)",
 				new DbParam ("type", operation.OperationType), new DbParam ("id", operation.Id), new DbParam ("mode", mode)).ToArray ();
 		}
 

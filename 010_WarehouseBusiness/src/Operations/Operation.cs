@@ -624,6 +624,9 @@ namespace Warehouse.Business.Operations
 				dataQuery.Filters.Add (new DataFilter (DataFilterLogic.Equal, DataField.OperationLocationId) { Values = new object [] { lockedLocationId }, IsValid = true });
 		}
 
+		/// <summary>The payment still owed for the operation (its due date is its EndDate); null when none is given.</summary>
+		public Payment Debt => Payments.FirstOrDefault (p => p.Mode == PaymentMode.Due);
+
 		/// <summary>The payments saved with the operation by CommitChanges.</summary>
 		public BindList<Payment> Payments { get; } = new BindList<Payment> ();
 

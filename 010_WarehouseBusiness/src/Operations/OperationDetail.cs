@@ -544,6 +544,7 @@ namespace Warehouse.Business.Operations
 
 		// The prices are kept without VAT: the names under which the accounting exports read them.
 		public double PriceOutWithoutVAT => PriceOut;
+		public double PriceWithoutVAT => Price;
 		public double PriceInWithoutVAT => PriceIn;
 		public double OriginalPriceOutWithoutVAT => OriginalPriceOut;
 		public double PriceInPlusVAT => PriceIn + VATIn;
