@@ -408,7 +408,7 @@ namespace Warehouse.Presentation
 		/// </summary>
 		public static void ExportData<T> (FileNameFormat fileName, string title, DataExchangeSet data)
 		{
-			IDataExporter [] exporters = BusinessDomain.DataExporters.Where (e => e.UsesFile && e.SupportsType (typeof (T)) && ExchangeHelper.IsAvailable (e)).ToArray ();
+			IDataExporter [] exporters = BusinessDomain.DataExporters.Where (e => e.IsAvailable && e.UsesFile && e.SupportsType (typeof (T))).ToArray ();
 			string file;
 			FileChooserFilter [] filters = GetFileFilters (exporters);
 			if (exporters.Length == 0 || !PresentationDomain.OSIntegration.ChooseFile (title, true,

@@ -262,8 +262,11 @@ namespace Warehouse.Business.Entities
 			return table.GetFirst ("Code = @code AND Deleted = 0", new DbParam ("code", code));
 		}
 
+		/// <summary>The item of the barcode; none for an empty one.</summary>
 		public static Item GetByBarCode (string barCode)
 		{
+			if (string.IsNullOrEmpty (barCode))
+				return null;
 			return table.GetFirst ("BarCode1 = @barCode AND Deleted = 0", new DbParam ("barCode", barCode));
 		}
 
@@ -274,6 +277,8 @@ namespace Warehouse.Business.Entities
 
 		public static Item GetByCatalog (string catalog)
 		{
+			if (string.IsNullOrEmpty (catalog))
+				return null;
 			return table.GetFirst ("Catalog1 = @catalog AND Deleted = 0", new DbParam ("catalog", catalog));
 		}
 

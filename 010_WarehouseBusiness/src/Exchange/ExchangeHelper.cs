@@ -21,11 +21,11 @@ namespace Warehouse.Business.Exchange
 	/// </summary>
 	public static class ExchangeHelper
 	{
-		/// <summary>Whether the exchanger is offered; one whose add-in fails to tell, or to name its file type, is logged and left out, as the host does with an add-in's failure.</summary>
+		/// <summary>Whether the exchanger is offered; one whose add-in fails to tell is logged and left out, as the host does with an add-in's failure.</summary>
 		public static bool IsAvailable (IDataExchanger exchanger)
 		{
 			try {
-				return exchanger.IsAvailable && exchanger.ExchangeType != null;
+				return exchanger.IsAvailable;
 			} catch (Exception ex) {
 				ex.LogException ();
 				return false;

@@ -332,9 +332,9 @@ namespace Warehouse.Exchange.Exchangers
 						Item.Cache.GetByName(ItemName, _operationType) ??
 							new Item
 							{
-								Code = ItemCode,
+								Code = ItemCode ?? string.Empty,
 								Name = ItemName,
-								BarCode = ItemBarcode,
+								BarCode = ItemBarcode ?? string.Empty,
 								MUnit = MUnitName
 							}.CommitChanges();			
 			}
@@ -385,6 +385,7 @@ namespace Warehouse.Exchange.Exchangers
 					else
 					{
 						detail.OriginalPriceOut = Price.Value;
+						detail.TotalEvaluate();
 					}
 				}
 			}
