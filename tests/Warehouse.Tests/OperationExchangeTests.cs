@@ -126,7 +126,7 @@ namespace Warehouse.Tests
         }
 
         [Fact]
-        public void AnImportedSalesItemsMarkedForTheScaleAreSentToTheLabelScaleChosenAtTheirPrice ()
+        public void AnImportedSalesItemsMarkedForTheScaleAreSentToTheLabelScaleChosenAtTheirPromotionPriceThere ()
         {
             PresentationTests.ConnectNewDatabase ("exchange-scale");
             BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins"));
@@ -134,7 +134,12 @@ namespace Warehouse.Tests
                 AddScale ("Label scale", scale.Port);
                 Item cheese = ScaleItem ("7", "Cheese", "A B C D E F G H", 12.34);
                 ScaleItem ("8", "Bag", "3800000000001", 0.1);
-                var sale = new Sale { Date = new DateTime (2026, 12, 1) };
+                // a promotion runs at the sale's location
+                var shop = new Location { Name = "Shop" }.CommitChanges ();
+                var promotion = new Promotion { LocationId = shop.Id, Start = BusinessDomain.Today.AddDays (-1), End = BusinessDomain.Today.AddDays (1) };
+                promotion.Details.Add (new PromotionDetail { ItemId = cheese.Id, Quantity = 1, PriceOut = 9.99 });
+                promotion.Commit ();
+                var sale = new Sale { LocationId = shop.Id, Date = new DateTime (2026, 12, 1) };
                 sale.Details.Add (new SaleDetail { ItemId = cheese.Id, Quantity = 1 });
                 sale.Details.Add (new SaleDetail { ItemId = Item.GetByCode ("8").Id, Quantity = 1 });
 
@@ -146,7 +151,7 @@ namespace Warehouse.Tests
                 BusinessDomain.DeviceManager.DisconnectDevices ();
 
                 var (price, text) = Assert.Single (scale.Items).Value;
-                Assert.Equal ("1234", price);
+                Assert.Equal ("999", price);
                 Assert.StartsWith ("Cheese", text);
             }
         }
