@@ -426,7 +426,7 @@ namespace Warehouse.Presentation
 		/// <summary>
 		/// Reads a file the user chooses, through <paramref name="importer"/> or else the importer of
 		/// <typeparamref name="T"/> that its extension picks, and hands each row to
-		/// <paramref name="imported"/>. The chosen file is kept in <paramref name="settings"/>.
+		/// <paramref name="imported"/>, checked first with the settings' state where they give one. The chosen file is kept in <paramref name="settings"/>.
 		/// </summary>
 		public static bool ImportData<T> (IDataImporter importer, EventHandler<ImportEventArgs<T>> imported, ImportSettings settings) where T : new ()
 		{
@@ -440,7 +440,11 @@ namespace Warehouse.Presentation
 
 			settings.FileName = file;
 			try {
-				ExchangeHelper.ImportObjects<T> (GetExchanger (importers, filters, chosen, file), settings, entity => imported (null, new ImportEventArgs<T> (entity)));
+				// with a state to check them with (an import of operations), rows that fail their checks are not handed on
+				ExchangeHelper.ImportObjects<T> (GetExchanger (importers, filters, chosen, file), settings, entity => {
+					if (settings.State == null || !(entity is Warehouse.Business.Entities.IStrongEntity strong) || strong.Validate (InteractiveValidationCallback, settings.State))
+						imported (null, new ImportEventArgs<T> (entity));
+				});
 			} catch (LicenseLimitationException ex) {
 				MessageError.ShowDialog (ex.Message, ErrorSeverity.Warning);
 			} catch (FormatException ex) {

@@ -68,6 +68,44 @@ namespace Warehouse.Tests
         });
 
         [Fact]
+        public void TheRowsWrittenToAFileAreReadBackCheckedForTheImportsTypeAndARowTheUserStopsAtIsLeftOut () => BusinessServicesTests.Run ("SQLite", provider => {
+            BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins"));
+            SuppressLicenceWarning ();
+            Sale sale = SaveSale (new Item { Code = "C1", Name = "Coffee" }.CommitChanges (), 2, 3);
+            sale.LoadDetails ();
+            var rows = Warehouse.Exchange.Exchangers.OperationExchangeDataModel.Create (sale);
+            rows.Add (new Warehouse.Exchange.Exchangers.OperationExchangeDataModel { OperationNumber = 9, OperationDate = sale.Date, PartnerName = "Ann", LocationName = "Nowhere", ItemName = "Tea" });
+            string file = Path.Combine (Path.GetTempPath (), "operations-" + Guid.NewGuid ().ToString ("N") + ".bsv");
+            BusinessDomain.DataExporters.Single (e => e.GetType ().Name == "CSVDataExporter").Export (new ExportSettings { FileName = file },
+                new DataExchangeSet ("Sales", null, false, null, new Data.Model.BindingListModel<Warehouse.Exchange.Exchangers.OperationExchangeDataModel> (rows)));
+
+            GLib.Timeout.Add (20, () => {
+                var chooser = Window.ListToplevels ().OfType<FileChooserDialog> ().FirstOrDefault (w => w.Visible);
+                if (chooser == null)
+                    return true;
+                if (chooser.Filename != file)
+                    chooser.SetFilename (file);
+                else
+                    chooser.Respond (ResponseType.Accept);
+                return chooser.Filename != file || chooser.Visible;
+            });
+            string message = null;
+            AnswerNext (d => {
+                message = string.Join ("\n", RegisteredDialogsTests.Descendants (d).OfType<Label> ().Select (l => l.Text));
+                d.Respond (ResponseType.Cancel);
+            });
+            var read = new List<Warehouse.Exchange.Exchangers.OperationExchangeDataModel> ();
+            var settings = new ImportSettings { State = new StateHolder { OperationType = OperationType.Sale } };
+            Assert.True (Presentation.FormHelper.ImportData<Warehouse.Exchange.Exchangers.OperationExchangeDataModel> (
+                BusinessDomain.DataImporters.Single (i => i.GetType ().Name == "CSVDataImporter"), (sender, args) => read.Add (args.Entity), settings));
+            Assert.Contains ("Nowhere", message);
+            var row = Assert.Single (read);
+            // the row was checked for the import's type, which the operation it makes takes
+            Assert.IsType<Sale> (row.CreateOperation (file));
+            Assert.Equal (("Ann", "Shop", "Coffee", 2.0), (row.PartnerName, row.LocationName, row.ItemName, row.Quantity));
+        });
+
+        [Fact]
         public void TheChecksReportEachMissingFieldInTurnAndStopWhereTheCallbackSaysSo () => BusinessServicesTests.Run ("SQLite", provider => {
             var found = new List<int> ();
             var empty = new Warehouse.Exchange.Exchangers.OperationExchangeDataModel ();
@@ -115,10 +153,13 @@ namespace Warehouse.Tests
         static Item ScaleItem (string code, string name, string barcode, double price) =>
             new Item { Code = code, Name = name, Name2 = name, BarCode = barcode, RetailPrice = price }.CommitChanges ();
 
+        /// <summary>The licence warning an unlicensed exchange shows first reads hidden strings: it counts as shown, as after its first showing.</summary>
+        static void SuppressLicenceWarning () =>
+            exchange.GetType ("Warehouse.Exchange.Exchangers.ExchangerBase").GetProperty ("SuppressLicenseLimitationWarning", BindingFlags.Static | BindingFlags.NonPublic).SetValue (null, true);
+
         static Device AddScale (string name, int port)
         {
-            // the licence warning an unlicensed exchange shows first reads hidden strings: it counts as shown
-            exchange.GetType ("Warehouse.Exchange.Exchangers.ExchangerBase").GetProperty ("SuppressLicenseLimitationWarning", BindingFlags.Static | BindingFlags.NonPublic).SetValue (null, true);
+            SuppressLicenceWarning ();
             return new Device {
             Name = name, Driver = DriverInfo.GetAll ().Single (d => d.Name == "EthernetPrinterDriver6").DriverType.FullName, Purpose = DevicePurpose.ElectronicScale,
             Parameters = { [ConnectParameters.NetworkAddress] = "127.0.0.1", [ConnectParameters.NetworkPort] = port }
