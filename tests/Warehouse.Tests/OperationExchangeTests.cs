@@ -83,11 +83,12 @@ namespace Warehouse.Tests
                 var chooser = Window.ListToplevels ().OfType<FileChooserDialog> ().FirstOrDefault (w => w.Visible);
                 if (chooser == null)
                     return true;
-                if (chooser.Filename != file)
+                if (chooser.Filename != file) {
                     chooser.SetFilename (file);
-                else
-                    chooser.Respond (ResponseType.Accept);
-                return chooser.Filename != file || chooser.Visible;
+                    return true;
+                }
+                chooser.Respond (ResponseType.Accept);
+                return false;
             });
             string message = null;
             AnswerNext (d => {
