@@ -192,6 +192,15 @@ namespace Warehouse.Presentation
 		}
 
 		/// <summary>
+		/// The callback the checks of a long job (an import) report to: shows the check's message
+		/// and answers whether to go on (OK) or stop (Cancel).
+		/// </summary>
+		public static bool InteractiveValidationCallback (Warehouse.Business.Entities.ValidationErrorArgs args)
+		{
+			return Dialogs.MessageError.ShowDialog (args.Message, args.Severity, null, MessageButtons.OKCancel) == ResponseType.Ok;
+		}
+
+		/// <summary>
 		/// Lets the texts of the entry's property in other languages be edited: the entry's (or text
 		/// view's) context menu gets a "Translations" item, which lists the available languages with
 		/// the set's text in each and keeps what is typed in <paramref name="set"/> (the caller saves
@@ -423,7 +432,7 @@ namespace Warehouse.Presentation
 		/// <summary>
 		/// Reads a file the user chooses, through <paramref name="importer"/> or else the importer of
 		/// <typeparamref name="T"/> that its extension picks, and hands each row to
-		/// <paramref name="imported"/>. The chosen file is kept in <paramref name="settings"/>.
+		/// <paramref name="imported"/>, checked first with the settings' state where they give one. The chosen file is kept in <paramref name="settings"/>.
 		/// </summary>
 		public static bool ImportData<T> (IDataImporter importer, EventHandler<ImportEventArgs<T>> imported, ImportSettings settings) where T : new ()
 		{
@@ -437,7 +446,11 @@ namespace Warehouse.Presentation
 
 			settings.FileName = file;
 			try {
-				ExchangeHelper.ImportObjects<T> (GetExchanger (importers, filters, chosen, file), settings, entity => imported (null, new ImportEventArgs<T> (entity)));
+				// with a state to check them with (an import of operations), rows that fail their checks are not handed on
+				ExchangeHelper.ImportObjects<T> (GetExchanger (importers, filters, chosen, file), settings, entity => {
+					if (settings.State == null || !(entity is Warehouse.Business.Entities.IStrongEntity strong) || strong.Validate (InteractiveValidationCallback, settings.State))
+						imported (null, new ImportEventArgs<T> (entity));
+				});
 			} catch (LicenseLimitationException ex) {
 				MessageError.ShowDialog (ex.Message, ErrorSeverity.Warning);
 			} catch (FormatException ex) {

@@ -7,6 +7,7 @@ namespace Warehouse.Business.Entities
 		FiscalReceipt = 1,
 		/// <summary>A booking's name of a sale's fiscal receipt.</summary>
 		Sale = FiscalReceipt,
+		Fiscal = FiscalReceipt,
 		/// <summary>A receipt of an order that is not fiscal (a touch-screen bill).</summary>
 		Receipt = 2,
 		/// <summary>A receipt of money given back (a return or a credit note).</summary>

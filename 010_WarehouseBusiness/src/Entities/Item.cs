@@ -262,14 +262,24 @@ namespace Warehouse.Business.Entities
 			return table.GetFirst ("Code = @code AND Deleted = 0", new DbParam ("code", code));
 		}
 
+		/// <summary>The item of the barcode; none for an empty one.</summary>
 		public static Item GetByBarCode (string barCode)
 		{
+			if (string.IsNullOrEmpty (barCode))
+				return null;
 			return table.GetFirst ("BarCode1 = @barCode AND Deleted = 0", new DbParam ("barCode", barCode));
 		}
 
 		public static Item GetByName (string name)
 		{
 			return table.GetFirst ("Name = @name AND Deleted = 0", new DbParam ("name", name));
+		}
+
+		public static Item GetByCatalog (string catalog)
+		{
+			if (string.IsNullOrEmpty (catalog))
+				return null;
+			return table.GetFirst ("Catalog1 = @catalog AND Deleted = 0", new DbParam ("catalog", catalog));
 		}
 
 		public static Item GetByGuid (string guid)
@@ -623,6 +633,22 @@ namespace Warehouse.Business.Entities
 		public static Item GetByCode (this CacheEntityCollection<Item> cache, string code, OperationType operationType)
 		{
 			Item item = Item.GetByCode (code)?.GetForOperationType (operationType);
+			cache.Set (item);
+			return item;
+		}
+
+		/// <summary>The item with this catalog number, as the operation type takes it, cached once read; null when none has it.</summary>
+		public static Item GetByCatalog (this CacheEntityCollection<Item> cache, string catalog, OperationType operationType)
+		{
+			Item item = Item.GetByCatalog (catalog)?.GetForOperationType (operationType);
+			cache.Set (item);
+			return item;
+		}
+
+		/// <summary>The item of this name, as the operation type takes it, cached once read; null when none has it.</summary>
+		public static Item GetByName (this CacheEntityCollection<Item> cache, string name, OperationType operationType)
+		{
+			Item item = Item.GetByName (name)?.GetForOperationType (operationType);
 			cache.Set (item);
 			return item;
 		}

@@ -39,7 +39,9 @@ namespace Warehouse.Business.Entities
 				typeId == PartnerGenderProperty.StaticTypeId ? new PartnerGenderProperty () :
 				typeId == PartnerCountryProperty.StaticTypeId ? new PartnerCountryProperty () :
 				typeId == PartnerDocumentIssueCountryProperty.StaticTypeId ? new PartnerDocumentIssueCountryProperty () :
-				typeId == PartnerBirthdayProperty.StaticTypeId ? new PartnerBirthdayProperty () : new PartnerProperty ();
+				typeId == PartnerBirthdayProperty.StaticTypeId ? new PartnerBirthdayProperty () :
+				typeId == PartnerGLNProperty.StaticTypeId ? new PartnerGLNProperty () :
+				typeId == PartnerPostalCodeProperty.StaticTypeId ? new PartnerPostalCodeProperty () : new PartnerProperty ();
 		}
 
 		public void CommitChanges ()
@@ -71,6 +73,27 @@ namespace Warehouse.Business.Entities
 		{
 			get => IntValue ?? 1;
 			set => IntValue = value;
+		}
+	}
+
+	/// <summary>The partner's Global Location Number, which e-invoices name it by.</summary>
+	public class PartnerGLNProperty : PartnerProperty
+	{
+		public const long StaticTypeId = 7;
+
+		public PartnerGLNProperty ()
+		{
+			TypeId = StaticTypeId;
+		}
+	}
+
+	public class PartnerPostalCodeProperty : PartnerProperty
+	{
+		public const long StaticTypeId = 8;
+
+		public PartnerPostalCodeProperty ()
+		{
+			TypeId = StaticTypeId;
 		}
 	}
 }

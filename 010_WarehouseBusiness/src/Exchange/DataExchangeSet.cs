@@ -17,6 +17,8 @@ namespace Warehouse.Business.Exchange
 		public DataType [] ColumnTypes { get; }
 		public IList Model { get; }
 		public DbField [] ColumnFields { get; }
+		/// <summary>The location whose prices the exported items take (its price rules and promotions); 0 for none.</summary>
+		public long LocationId { get; set; }
 
 		/// <summary>Where a report gives its own headers and rows as text for the export (a tourist board's format), how it gives them.</summary>
 		public Func<DataExchangeSet, IEnumerable<string>> GetStringHeaderValuesHandler { get; set; }

@@ -51,6 +51,9 @@ namespace Warehouse.Business.Operations
 		public const string NUMBER_COLUMN_NAME = nameof (FormattedOperationNumber);
 		/// <summary>The property for the number of the document issued for the operation, where it has one.</summary>
 		public const string RELATED_NUMBER_COLUMN_NAME = "NumberString";
+		/// <summary>The keys the number and date of the invoice issued for the operation are kept under with its values.</summary>
+		public const string NUMBER_PROPERTY_NAME = "InvoiceNumber";
+		public const string DATE_PROPERTY_NAME = "InvoiceDate";
 		public static DbField DateField { get; } = DataField.OperationDate;
 		public static DbField TypeField { get; } = DataField.OperationType;
 		public static DbField IsCancelledField { get; } = DataField.OperationIsAnnulled;
@@ -198,6 +201,20 @@ namespace Warehouse.Business.Operations
 		{
 			get => additionalDetails;
 			set => additionalDetails = value;
+		}
+
+		/// <summary>Adds a new line to the details (DetailsBase).</summary>
+		public abstract OperationDetail AddNewGenericDetail ();
+
+		/// <summary>Adds a new line to the second list (AdditionalDetailsBase); an operation with one list adds it to its details.</summary>
+		public virtual OperationDetail AddNewAdditionalGenericDetail ()
+		{
+			return AddNewGenericDetail ();
+		}
+
+		/// <summary>Records the operation in its change log; an operation that keeps none records nothing.</summary>
+		public virtual void LogChanges (bool cancellingOperation = false, bool logNewDetailChanges = true)
+		{
 		}
 
 		/// <summary>
@@ -613,6 +630,9 @@ namespace Warehouse.Business.Operations
 				dataQuery.Filters.Add (new DataFilter (DataFilterLogic.Equal, DataField.OperationLocationId) { Values = new object [] { lockedLocationId }, IsValid = true });
 		}
 
+		/// <summary>The payment still owed for the operation (its due date is its EndDate); null when none is given.</summary>
+		public Payment Debt => Payments.FirstOrDefault (p => p.Mode == PaymentMode.Due);
+
 		/// <summary>The payments saved with the operation by CommitChanges.</summary>
 		public BindList<Payment> Payments { get; } = new BindList<Payment> ();
 
@@ -728,6 +748,11 @@ namespace Warehouse.Business.Operations
 		public virtual T AddNewDetail ()
 		{
 			return details.AddNew ();
+		}
+
+		public override OperationDetail AddNewGenericDetail ()
+		{
+			return AddNewDetail ();
 		}
 
 		public virtual void ClearDetails (bool logChange = true)
