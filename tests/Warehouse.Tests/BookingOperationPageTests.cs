@@ -141,5 +141,45 @@ namespace Warehouse.Tests
 			Invoice invoice = booking.AllSales.Select (sale => Invoice.GetIssuedForOperation (sale.Id, OperationType.Sale)).Single (i => i != null);
 			Assert.Equal ((77L, "Night"), (invoice.Number, invoice.Details.First ().ItemName));
 		});
+		// the page's arrival and departure fields warn of the stays' dates against the profile: a departure before the arrival, no time between, less than a night (an hour, billed by the hour), a new booking arriving before today
+		[Fact]
+		public void TheStaysDatesAreFoundWrongAgainstTheProfileAsThePageWarnsOfThem () => Run ("SQLite", provider => {
+			DateTime today = BusinessDomain.Today;
+			BookingEvaluationResult Evaluate (DateTime arrival, DateTime departure, BillingInterval interval = BillingInterval.Daily)
+			{
+				var booking = new Booking ();
+				booking.AdditionalDetails.Add (new BookingDetail { Arrival = arrival, Departure = departure });
+				booking.Arrival = arrival;
+				return booking.ProfileEvaluate (new BookingProfile { BillingInterval = interval });
+			}
+			Assert.Equal (BookingEvaluationResult.Ok, Evaluate (today.AddHours (14), today.AddDays (2).AddHours (11)));
+			Assert.Equal (BookingEvaluationResult.DepartureBeforeArrival, Evaluate (today.AddDays (2), today.AddDays (1)));
+			Assert.Equal (BookingEvaluationResult.ArrivalAfterStay, Evaluate (today.AddDays (1), today.AddDays (1)));
+			Assert.Equal (BookingEvaluationResult.PeriodIsOverTheMaximum, Evaluate (today.AddHours (9), today.AddHours (20)));
+			Assert.Equal (BookingEvaluationResult.PeriodIsOverTheMaximum, Evaluate (today.AddHours (9), today.AddHours (9.5), BillingInterval.Hourly));
+			Assert.Equal (BookingEvaluationResult.Ok, Evaluate (today.AddHours (9), today.AddHours (11), BillingInterval.Hourly));
+			Assert.Equal (BookingEvaluationResult.ArrivalBeforeCurrentTime, Evaluate (today.AddDays (-1), today.AddDays (1)));
+		});
+		// the stays' guests chooser (PartnerChooser) lists the partners it is given: New is allowed below the expected count only, and Delete takes a guest off the list, not out of the partners
+		[Fact]
+		public void TheGuestsChooserAddsUpToItsCountAndRemovesGuestsFromItsListOnly () => Run ("SQLite", provider => {
+			Partner first = new Partner { Name = "Ann" }.CommitChanges ();
+			Partner second = new Partner { Name = "Bob" }.CommitChanges ();
+			Type chooserType = typeof (BusinessDomain).Assembly.GetType ("PartnerChooser");
+			Presentation.Dialogs.DialogBase Chooser (params long [] guests) => (Presentation.Dialogs.DialogBase) Activator.CreateInstance (chooserType, guests, (long?) 1, (long?) 1);
+			using (var full = Chooser (first.Id, second.Id)) {
+				Assert.Equal (2, ChooseEditTests.Find<Warehouse.Component.ListView.ListView> (full.DialogControl, "grid").Model.Count);
+				Assert.Equal ("2", ChooseEditTests.Find<Label> (full.DialogControl, "lblRowsValue").Text);
+				Assert.False (ChooseEditTests.Find<Button> (full.DialogControl, "btnNew").Sensitive);
+			}
+			using (var one = Chooser (first.Id)) {
+				Dialog dialog = one.DialogControl;
+				Assert.True (ChooseEditTests.Find<Button> (dialog, "btnNew").Sensitive);
+				ChooseEditTests.AnswerNext (d => d.Respond (ResponseType.Ok));
+				ChooseEditTests.Find<Button> (dialog, "btnDelete").Click ();
+				Assert.Equal (0, ChooseEditTests.Find<Warehouse.Component.ListView.ListView> (dialog, "grid").Model.Count);
+				Assert.Equal ("Ann", Partner.GetById (first.Id).Name);
+			}
+		});
 	}
 }
