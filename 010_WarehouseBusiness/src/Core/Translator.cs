@@ -136,7 +136,7 @@ namespace Warehouse.Business
 		/// <summary>The states of a booking's stays with their translated names, for a report's filter; with <paramref name="includeAll"/> first the entry (-1) that lets every state through.</summary>
 		public static KeyValuePair<int, string> [] GetAllBookingStatusFilters (bool includeAll)
 		{
-			var filters = Enum.GetValues (typeof (BookingStatus)).Cast<BookingStatus> ()
+			var filters = Enum.GetValues (typeof (BookingStatus)).Cast<BookingStatus> ().Distinct ()
 				.Select (status => new KeyValuePair<int, string> ((int) status, GetEnumNameWords (status)));
 			return (includeAll ? new [] { new KeyValuePair<int, string> (-1, GetString ("All")) }.Concat (filters) : filters).ToArray ();
 		}
