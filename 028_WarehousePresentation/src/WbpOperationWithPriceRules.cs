@@ -64,11 +64,13 @@ namespace Warehouse.Presentation
 			};
 			secondGrid.CellStyleProvider = (sender, args) => SecondGridCellStyleProvider (sender, args);
 			SecondGridNavigator = new GridNavigator (secondGrid, (row, column) => secondGrid.BeginCellEdit (new CellEventArgs (column, row)));
+			// under the page's grid
 			if (Child is Box root) {
+				int below = System.Array.IndexOf (root.Children, grid) + 1;
 				root.PackStart (lblSecondGridDescription, false, true, 0);
 				root.PackStart (secondGrid, true, true, 0);
-				root.ReorderChild (lblSecondGridDescription, 4);
-				root.ReorderChild (secondGrid, 5);
+				root.ReorderChild (lblSecondGridDescription, below);
+				root.ReorderChild (secondGrid, below + 1);
 			}
 		}
 
