@@ -567,7 +567,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 
     private void OpenBookings(object o, EventArgs e)
     {
-#if BOOKINGS
         IList<long> selectedItemIds;
         using (var frm = new BookingChooseDialog(DocumentChoiceType.DoNotDisplay))
         {
@@ -579,6 +578,5 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         }
         try { foreach (var id in selectedItemIds) { mainForm.AddNewPage(new BookingPage(id)); } }
         catch (OperationNotFoundException) { }
-#endif
     }
 }

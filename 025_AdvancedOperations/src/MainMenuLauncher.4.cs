@@ -557,9 +557,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 
 	void OpenPageTwelve (object o, EventArgs args)
 	{
-#if BOOKINGS
 		mainForm.AddNewPage(new BookingPage(), false);
-#endif
 	}
 
 	void OpenPageThirteen (object o, EventArgs args)

@@ -68,5 +68,42 @@ namespace Warehouse.Tests
 				BusinessDomain.LoggedUser = null;
 			}
 		});
+
+		// the main menu launcher's entries: new booking makes the page, which stops as it is added at its hidden restriction name; edit bookings opens the booking chooser, whose read stops at 015's given statement (logged), and cancelled opens nothing
+		[Fact]
+		public void TheLaunchersEntriesOpenTheBookingPageAndTheBookingChooser () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner", UserLevel = UserLevel.Owner };
+			System.Type launcherType = typeof (BusinessDomain).Assembly.GetType ("AdvancedOperationsMainMenuLauncher");
+			var main = new FrmMain ();
+			var mainForm = typeof (PresentationDomain).GetProperty ("MainForm");
+			mainForm.GetSetMethod (true).Invoke (null, new object [] { main });
+			object launcher = System.Activator.CreateInstance (launcherType, true);
+			launcherType.GetField ("mainForm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue (launcher, main);
+			void Run (string handler) => launcherType.GetMethod (handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke (launcher, new object [] { null, System.EventArgs.Empty });
+			var failed = new System.Collections.Concurrent.ConcurrentQueue<System.Exception> ();
+			GLib.UnhandledExceptionHandler caught = args => { failed.Enqueue ((System.Exception) args.ExceptionObject); args.ExitApplication = false; };
+			GLib.ExceptionManager.UnhandledException += caught;
+			var titles = new List<string> ();
+			try {
+				typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetMethod ("SetFeatureFlag19", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke (null, new object [] { false });
+				ChooseEditTests.AnswerNext (dialog => dialog.Respond (ResponseType.Cancel));
+				Assert.Contains ("BookingPage.OnPageAdding", Record.Exception (() => Run ("OpenPageTwelve")).InnerException.StackTrace);
+				Assert.Equal (0, main.WorkBook.PagesCount);
+
+				ChooseEditTests.AnswerNext (dialog => { titles.Add (dialog.Title); dialog.Respond (ResponseType.Cancel); });
+				Run ("OpenBookings");
+				Assert.Equal ("Choose a booking", Assert.Single (titles));
+				Assert.Contains ("BookingChooseDialog.GetEntities", Assert.Single (failed).ToString ());
+				Assert.Equal (0, main.WorkBook.PagesCount);
+			} finally {
+				GLib.ExceptionManager.UnhandledException -= caught;
+				mainForm.GetSetMethod (true).Invoke (null, new object [] { null });
+				main.Window.Destroy ();
+				BusinessDomain.LoggedUser = null;
+				BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
+			}
+		});
 	}
 }
