@@ -29,6 +29,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("true")]
 		public bool Mode24Hours { get; set; }
 
+		/// <summary>The operation pages show the count and sums of their lines under their grids.</summary>
+		[ConfigurationMember ("false")]
+		public bool ShowOperationStatistics { get; set; }
+
 		[ConfigurationMember ("Warehouse.Data.SQLite.DataProvider")]
 		public string DbProvider { get; set; }
 
@@ -121,10 +125,6 @@ namespace Warehouse.Business
 		/// <summary>Whether a sale added to a booking is read again from the database first, with the changes other stations made.</summary>
 		[ConfigurationMember ("false", DbKey = "CheckForExternalModificationBeforeSave")]
 		public bool CheckForExternalModificationBeforeSave { get; set; }
-
-		/// <summary>Whether an operation page shows the count of its lines under the grid.</summary>
-		[ConfigurationMember ("false", DbKey = "ShowOperationStatistics")]
-		public bool ShowOperationStatistics { get; set; }
 
 		/// <summary>Whether operation totals are shown in the secondary currency too.</summary>
 		[ConfigurationMember ("false", DbKey = "ShowOperationTotalsInSecondaryCurrencyToo")]
