@@ -16,12 +16,12 @@ internal sealed class BookingLocation : OperationPageBase
 		{
 			// Only one of the two names is set from the view type; the other keeps its empty
 			// default.
-			LocationName = String.Format( Translator.GetString( "This {1} hasn't a {0} in the system - you can update reservation number", "HotelLink" ), profile.LocationPluralName )
+			LocationName = String.Format( Translator.GetString( "This {1} hasn't a {0} in the system - you can update reservation number", "HotelLink" ), profile.LocationPluralName, profile.LocationSingleName )
 									 .ToFirstUpper();
 		}
 		else
 		{
-			LocationTypeName = String.Format( Translator.GetString( "This {1} hasn't a {0} in the system - you can update reservation number", "HotelLink" ), profile.LocationPluralName )
+			LocationTypeName = String.Format( Translator.GetString( "This {1} hasn't a {0} in the system - you can update reservation number", "HotelLink" ), profile.LocationPluralName, profile.LocationSingleName )
 										 .ToFirstUpper();
 		}
 

@@ -152,6 +152,7 @@ internal sealed partial class BookingSheetPage
 	/// </summary>
 	private bool moveToLeft = false;
 
+#if BOOKINGS
 	/// <summary>
 	/// Single booking popup panel
 	/// </summary>
@@ -161,6 +162,7 @@ internal sealed partial class BookingSheetPage
 	/// Multiple bookings popup panel
 	/// </summary>
 	private BookingListPreviewTooltip periodsQuote = null;
+#endif
 
 	/// <summary>
 	/// Semaphore for auto filter check
@@ -735,12 +737,14 @@ internal sealed partial class BookingSheetPage
 				bookingList.QueueDraw();
 			}
 		};
+#if BOOKINGS
 
 		periodsPropertiesCardView = new BookingPreviewTooltip(this);
 		periodsPropertiesCardView.AddOperationSaved(HandleOperationSaved);
 
 		periodsQuote = new BookingListPreviewTooltip(this);
 		periodsQuote.AddOperationSavedHandler(HandleListOperationSaved);
+#endif
 	}
 
 	/// <summary>
@@ -791,8 +795,10 @@ internal sealed partial class BookingSheetPage
 			return;
 		}
 
+#if BOOKINGS
 		periodsPropertiesCardView.Hide();
 		periodsQuote.Hide();
+#endif
 
 		if (@as.Cell.Column > 0)
 		{
@@ -814,6 +820,7 @@ internal sealed partial class BookingSheetPage
 						{
 							// The status chooser runs modally from an idle callback, after the
 							// button press event has finished.
+#if BOOKINGS
 							GLib.Idle.Add(() =>
 							{
 								var form = new BookingStatusChooser(row.LocationStatus);
@@ -834,6 +841,7 @@ internal sealed partial class BookingSheetPage
 
 								return false;
 							});
+#endif
 						}
 					}
 
@@ -905,8 +913,10 @@ internal sealed partial class BookingSheetPage
 			}
 		}
 
+#if BOOKINGS
 		periodsPropertiesCardView.Hide();
 		periodsQuote.Hide();
+#endif
 
 		if (found.Count == 0)
 		{
@@ -916,15 +926,19 @@ internal sealed partial class BookingSheetPage
 		// One booking shows the single-booking card. Several show the list popup.
 		if (found.Count == 1)
 		{
+#if BOOKINGS
 			periodsPropertiesCardView.SetPosition(bookingList, new Gdk.Point((int)pointerX, (int)pointerY));
 			periodsPropertiesCardView.ShowBooking(found[0].Value1, found[0].Value2);
 			periodsPropertiesCardView.Show();
+#endif
 			return true;
 		}
 
+#if BOOKINGS
 		periodsQuote.SetPosition(bookingList, new Gdk.Point((int)pointerX, (int)pointerY));
 		periodsQuote.ShowBookings(found);
 		periodsQuote.Show();
+#endif
 		return true;
 	}
 
@@ -1161,8 +1175,10 @@ internal sealed partial class BookingSheetPage
 			{
 				sel.SetSelected(true);
 
+#if BOOKINGS
 				periodsPropertiesCardView.Hide();
 				periodsQuote.Hide();
+#endif
 			}
 
 			HighlightBookingListRect(sel, o.Cell.Row);
@@ -1919,10 +1935,14 @@ internal sealed partial class BookingSheetPage
 			}
 			else
 			{
+#if BOOKINGS
 				lcCell = new BookingCellRenderer(absTime, dayStep, absTime == leftDate)
 				{
 					DrawColumnSeparators = true
 				};
+#else
+				continue;
+#endif
 			}
 
 			var modelColumn = new Column(headerText1, lcCell, 1.0)
@@ -2088,7 +2108,9 @@ internal sealed partial class BookingSheetPage
 
 		try
 		{
+#if BOOKINGS
 			BookingOperationPage.Preload(profile);
+#endif
 		}
 		finally
 		{
@@ -2268,10 +2290,12 @@ internal sealed partial class BookingSheetPage
 			custom.Add(new BookingLocation(GetLocations().Count, o, profile));
 		}
 
+#if BOOKINGS
 		if (o.ShowBookingSheetSummaryTotalGuests)
 		{
 			custom.Add(new BookingLocationItem(GetLocations().Count, o, profile));
 		}
+#endif
 
 		if (o.ShowBookingSheetSummaryInUseLocations)
 		{

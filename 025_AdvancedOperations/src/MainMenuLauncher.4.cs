@@ -564,9 +564,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 
 	void OpenPageThirteen (object o, EventArgs args)
 	{
-#if BOOKINGS
 		mainForm.AddNewPage(new BookingSheetPage(), false);
-#endif
 	}
 
 	void OpenPageFourteen (object o, EventArgs args)

@@ -2,15 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using Gtk;
 using Warehouse.AdvancedOperations.Business.Bookings;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Geometry;
+using Warehouse.Component;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
 using Warehouse.Data.Model;
+using Warehouse.Presentation.Widgets;
 using Xunit;
 
 namespace Warehouse.Tests
@@ -74,45 +78,146 @@ namespace Warehouse.Tests
 			return stay;
 		}
 
-		[Fact]
-		public void TheRoomTypesViewDrawsAStayInTheDaysItCoversOnItsTypesRow ()
+		static readonly Type pageType = Type ("BookingSheetPage");
+
+		static object Field (object page, string name) => pageType.GetField (name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue (page);
+
+		static void Set (object page, string name, object value) => pageType.GetField (name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue (page, value);
+
+		static object Invoke (object page, string name) => pageType.GetMethod (name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke (page, null);
+
+		static void Pump ()
 		{
-			database = PresentationTests.ConnectNewDatabase ("booking-sheet");
-			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
-			var (_, types, profile, booking) = Hotel ();
+			while (Application.EventsPending ())
+				Application.RunIteration ();
+		}
 
-			// The sheet's types view: a row per room type, a day column per slot from the 9th to the 13th.
-			var rows = types.Select (type => Row (null, type.Id, profile)).ToArray ();
-			foreach (object row in rows)
-				Call (row, "AssignBookings", new List<Booking> { booking });
-			var columns = new ColumnController { new Column ("Type", "LocationTypeName", 1.0) };
-			var day = TimeSpan.FromDays (1);
-			for (var date = new DateTime (2026, 3, 9); date < new DateTime (2026, 3, 14); date += day) {
-				var cell = (Cell) Activator.CreateInstance (Type ("LocationTypeCell"), date, day, false);
-				Call (cell, "SetViewType", BookingSheetLocationTypeViewType.Occupied);
-				columns.Add (new Column (date.ToString ("dd"), cell, 1.0));
-			}
-			var list = new ListView { ColumnController = columns, Model = new BindingListModel<object> (rows) };
-			using (var window = new Window ("sheet") { DefaultWidth = 600, DefaultHeight = 120 }) {
-				window.Add (list);
+		/// <summary>
+		/// The sheet as its constructor builds it up to its first hidden label (which it skips): its
+		/// layout, side panel, grid, date and zoom, for the profile's rooms, shown in a window and
+		/// loaded once by its own refresh.
+		/// </summary>
+		static void InSheet (BookingProfile profile, BookingConfiguration config, Action<object, ListView> test, List<Booking> read = null)
+		{
+			BusinessDomain.AppConfiguration.Addins [typeof (BookingConfiguration)] = config;
+			config.BookingSheetZoom = 7;
+			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner", UserLevel = UserLevel.Owner };
+			object page = FormatterServices.GetUninitializedObject (pageType);
+			Set (page, "profile", profile);
+			page.LoadLocalGlade ("Booking", "mz.glade");
+			Invoke (page, "InitializeControllers");
+			Invoke (page, "InitializeGrid");
+			// what SetupEnableCheckCenterByTime sets before its date panel, which stops at its hidden
+			// image names: the refresh's debounce, the date (today half the zoom in) and the zoom
+			Set (page, "debounce", new Warehouse.Component.GtkDebounceHelper ((System.Action) Delegate.CreateDelegate (typeof (System.Action), page, "ScheduleRefresh"), 500));
+			object date = FormatterServices.GetUninitializedObject (Type ("DateTimePickerBox"));
+			date.GetType ().GetField ("selectedDate", BindingFlags.NonPublic | BindingFlags.Instance).SetValue (date, BusinessDomain.Now.AddDays (config.BookingSheetZoom / 2 - 1));
+			Set (page, "bookingDatePanel", date);
+			var zoom = ((HScale) Field (page, "hscZoom")).Adjustment;
+			zoom.Upper = 30;
+			zoom.Value = config.BookingSheetZoom;
+			Set (page, "lastSelectedArea", read);
+			using (var window = new Window ("sheet") { DefaultWidth = 900, DefaultHeight = 300 }) {
+				window.Add ((Widget) Field (page, "vbxBookingSheetRoot"));
 				window.ShowAll ();
-				while (Application.EventsPending ())
-					Application.RunIteration ();
-				list.GdkWindow.ProcessUpdates (true);
-				while (Application.EventsPending ())
-					Application.RunIteration ();
-
-				int [] widths = list.GetColumnWidths (list.Allocation.Width, out int [] offsets);
-				var doubles = (Dictionary<long, RectangleI>) Call (rows [0], "GetRectangles");
-				var suites = (Dictionary<long, RectangleI>) Call (rows [1], "GetRectangles");
-				// Booked on the nights of the 10th and 11th: drawn from the 10th's column to the 12th's
-				// (each night from 13:00 into the next day); the 9th and the 12th's night are free.
-				RectangleI stay = doubles [7];
-				Assert.InRange (stay.X, offsets [2] + 1, offsets [3] - 1);
-				Assert.InRange (stay.Right, offsets [4] + 1, offsets [4] + widths [4] - 1);
-				Assert.Empty (suites);
+				Pump ();
+				Invoke (page, "ScheduleRefresh");
+				Pump ();
+				try {
+					test (page, (ListView) Field (page, "bookingList"));
+				} finally {
+					// the page closes: its refresh ends
+					((IDisposable) Field (page, "debounce")).Dispose ();
+					Set (page, "debounce", null);
+					BusinessDomain.LoggedUser = null;
+					BusinessDomain.AppConfiguration.Addins.Remove (typeof (BookingConfiguration));
+				}
 			}
 		}
+
+		[Fact]
+		public void TheMenusSheetEntryOpensThePageWhichStopsAtItsFirstHiddenLabel ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("booking-sheet-menu");
+			Type launcher = Type ("AdvancedOperationsMainMenuLauncher");
+			var stop = Assert.ThrowsAny<Exception> (() => launcher.GetMethod ("OpenPageThirteen", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke (Activator.CreateInstance (launcher, true), new object [] { null, EventArgs.Empty }));
+			// its layout loaded and its first labels set, the side panel's check boxes are named by hidden strings
+			Assert.Contains ("BookingSheetPage.InitializeControls", stop.InnerException.StackTrace);
+			Assert.Contains ("StringResolver", stop.InnerException.StackTrace);
+		}
+
+		static Booking SavedBooking (BookingProfile profile, Location room, DateTime arrival)
+		{
+			var booking = new Booking { PartnerId = new Partner { Name = "Guest" }.CommitChanges ().Id };
+			booking.AdjustBookingDetails (profile, arrival.Date, new TimeSpan (14, 0, 0), arrival.Date.AddDays (2), new TimeSpan (11, 0, 0), null, 1);
+			booking.AdditionalDetails [0].LocationEvaluate (room, profile);
+			booking.RateTypeEvaluate (profile, booking.AdditionalDetails [0], "Standard", new Warehouse.Business.Entities.Item { Name = "Night", RetailPrice = 50 }.CommitChanges ().Id);
+			booking.Commit (profile);
+			return booking;
+		}
+
+		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+		public void TheTypesViewShowsARowPerRoomTypeAndAStayInTheDaysItCovers (string kind) => BusinessServicesTests.Run (kind, provider => {
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "advanced-operations-addins"));
+			LocationsProperty.Cache.ClearRequest (true);
+			var (rooms, types, profile, _) = Hotel ();
+			DateTime arrival = BusinessDomain.Now.Date.AddDays (1);
+			Booking booking = Booking.GetById (SavedBooking (profile, rooms [0], arrival).Id);
+			// (its occupied rooms counted: the free and occupancy counts are formatted by hidden strings)
+			var config = new BookingConfiguration { BookingSheetViewType = BookingSheetViewType.LocationTypes, BookingSheetLocationTypeViewType = BookingSheetLocationTypeViewType.Occupied, ShowBookingSheetSummaryTotalLocations = true };
+			// the bookings of the days shown, which the page's read (Booking.GetAll) stops at given SQL
+			// of another schema's tables before filling
+			var read = new List<Booking> { booking };
+			InSheet (profile, config, (page, list) => {
+				Assert.Same (read, Field (page, "lastSelectedArea"));
+				// a row per room type, then the summary rows: a separator and the rooms' total
+				object [] rows = list.Model.Cast<object> ().ToArray ();
+				Assert.Equal (new [] { "LocationRow", "LocationRow", "NullLocationInfo", "BookingLocation" }, rows.Select (row => row.GetType ().Name));
+				Assert.Equal (new [] { "Double", "Suite" }, rows.Take (2).Select (row => ((LocationsTag) Call (row, "GetLocationType")).Name));
+				Assert.Equal (3L, Call (rows [3], "GetLocationId"));
+				// the type column, then a day column per day of the zoom, today among them
+				var days = list.ColumnController.Skip (1).Select (column => column.ListCell).ToArray ();
+				Assert.Equal (7, days.Length);
+				Assert.All (days, cell => Assert.Equal ("LocationTypeCell", cell.GetType ().Name));
+				int first = Array.FindIndex (days, cell => (DateTime) Call (cell, "GetStartTime") == arrival) + 1;
+
+				list.GdkWindow.ProcessUpdates (true);
+				Pump ();
+				int [] widths = list.GetColumnWidths (list.Allocation.Width, out int [] offsets);
+				var drawn = Assert.Single ((Dictionary<long, RectangleI>) Call (rows [0], "GetRectangles"));
+				Assert.Equal (booking.AdditionalDetails [0].DetailId, drawn.Key);
+				// booked the nights of its two days: drawn from its first day's column into the day it
+				// leaves; the days before and after are free, and the suites have none
+				Assert.InRange (drawn.Value.X, offsets [first] + 1, offsets [first + 1] - 1);
+				Assert.InRange (drawn.Value.Right, offsets [first + 2] + 1, offsets [first + 2] + widths [first + 2] - 1);
+				Assert.Empty ((Dictionary<long, RectangleI>) Call (rows [1], "GetRectangles"));
+			}, read);
+		});
+
+		[Fact]
+		public void TheRoomsViewListsTheRoomsAndItsTypeFilterKeepsTheCheckedTypesRooms () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "advanced-operations-addins"));
+			var (_, types, profile, _) = Hotel ();
+			InSheet (profile, new BookingConfiguration { BookingSheetViewType = BookingSheetViewType.Locations }, (page, list) => {
+				string [] Shown () => list.Model.Cast<object> ().Select (row => (string) row.GetType ().GetProperty ("Value").GetValue (row)).ToArray ();
+				Assert.Equal (new [] { "101", "102", "201" }, Shown ());
+
+				var panel = (GroupsPanel<GroupBase>) Field (page, "locationTypesPanel");
+				void Toggle (int row) => ((CellRendererToggle) panel.GroupsTree.Columns [0].Cells [0]).Activate (null, panel.GroupsTree, row.ToString (), Gdk.Rectangle.Zero, Gdk.Rectangle.Zero, CellRendererState.Selected);
+				// the first entry is every type; checking the suites unchecks it
+				Toggle (2);
+				Assert.Equal (new long [] { types [1].Id }, panel.GetEnabledGroupIds ());
+				Assert.Equal (new [] { "201" }, Shown ());
+				Toggle (1);
+				Assert.Equal (new [] { "101", "102", "201" }, Shown ());
+				// the last type unchecked checks every type again
+				Toggle (1);
+				Toggle (2);
+				Assert.Equal (new long [] { -1 }, panel.GetEnabledGroupIds ());
+				Assert.Equal (3, Shown ().Length);
+			});
+		});
 
 		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
 		public void RowsKeepTheBookingsOfTheirRoomOrTypeCountTheTypesRoomsAndStoreARoomsStatus (string kind)
