@@ -2177,8 +2177,8 @@ internal sealed partial class BookingSheetPage
 					bookingListModel.FilterProperties.Add("LocationTypeName");
 				}
 
-				// LocationCustomFilterMatch accepts only items that are OperationPageBase.
-				// Matching on the listed filter properties is left to the model itself.
+				// LocationCustomFilterMatch accepts the summary rows (OperationPageBase) and the rows
+				// whose listed filter properties hold every word typed.
 				bookingListModel.CustomFilterMatch = LocationCustomFilterMatch;
 
 				// The type filter is applied per row. A null enabledGroupIds (the "all" entry is
@@ -2264,7 +2264,8 @@ internal sealed partial class BookingSheetPage
 	/// </summary>
 	private static bool LocationCustomFilterMatch(LocationBase o, string[] values, string[] properties)
 	{
-		return o is OperationPageBase;
+		return o is OperationPageBase || values.All(value => properties.Any(property =>
+			(o.GetType().GetProperty(property)?.GetValue(o) as string)?.IndexOf(value, StringComparison.CurrentCultureIgnoreCase) >= 0));
 	}
 
 	/// <summary>

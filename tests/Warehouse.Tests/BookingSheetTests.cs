@@ -202,6 +202,10 @@ namespace Warehouse.Tests
 			InSheet (profile, new BookingConfiguration { BookingSheetViewType = BookingSheetViewType.Locations }, (page, list) => {
 				string [] Shown () => list.Model.Cast<object> ().Select (row => (string) row.GetType ().GetProperty ("Value").GetValue (row)).ToArray ();
 				Assert.Equal (new [] { "101", "102", "201" }, Shown ());
+				// the name typed in the side panel filters the rooms
+				((Entry) Field (page, "txtLocation")).Text = "20";
+				Assert.Equal (new [] { "201" }, Shown ());
+				((Entry) Field (page, "txtLocation")).Text = string.Empty;
 
 				var panel = (GroupsPanel<GroupBase>) Field (page, "locationTypesPanel");
 				void Toggle (int row) => ((CellRendererToggle) panel.GroupsTree.Columns [0].Cells [0]).Activate (null, panel.GroupsTree, row.ToString (), Gdk.Rectangle.Zero, Gdk.Rectangle.Zero, CellRendererState.Selected);
