@@ -9,6 +9,7 @@ using Warehouse.Business;
 using Warehouse.Data;
 using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
+using CRTranslator = Warehouse.AdvancedOperations.Resources.Strings;
 
 [Extension("/Warehouse/Presentation/EntityMenuAction")]
 internal sealed class BookingBillMenuAction : EntityMenuActionBase
@@ -34,7 +35,7 @@ internal sealed class BookingBillMenuAction : EntityMenuActionBase
     /// </summary>
     public override bool AvailableForSelection(List<SourceItemId> o)
     {
-        return BusinessDomain.RestrictionTree.HasAccess(Warehouse.AdvancedOperations.Business.Restrictions.PartnerBooking) && AnyBookingSelected(o);
+        return BusinessDomain.RestrictionTree.HasAccess(Warehouse.AdvancedOperations.Restrictions.PartnerBooking) && AnyBookingSelected(o);
     }
 
     public override EntityMenuActionResult Execute(List<SourceItemId> o, string feedbackLabel)
@@ -42,7 +43,7 @@ internal sealed class BookingBillMenuAction : EntityMenuActionBase
         BusinessDomain.FeedbackProvider.TrackEvent(CategoriesStrings.ListGridMenu, MenuLabel, feedbackLabel);
 
         // Access is checked again because rights may change after the menu is built.
-        if (!BusinessDomain.RestrictionTree.HasAccess(Warehouse.AdvancedOperations.Business.Restrictions.PartnerBooking))
+        if (!BusinessDomain.RestrictionTree.HasAccess(Warehouse.AdvancedOperations.Restrictions.PartnerBooking))
         {
             return EntityMenuActionResult.NotPerformed;
         }

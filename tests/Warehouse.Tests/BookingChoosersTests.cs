@@ -98,5 +98,37 @@ namespace Warehouse.Tests
 			Assert.Contains ("StringResolver", error.StackTrace);
 			Assert.Contains ("BookingSearchProvider.Search", error.StackTrace);
 		});
+
+		// the entity menus' booking actions, offered for a selection holding a booking: the confirmation of each booking is made for a print preview, whose form names its layout by a hidden string, so the action reports the failure and goes on; the bill's label is a resource string the add-in does not ship, so the menus leave it out
+		[Fact]
+		public void TheConfirmationOfTheSelectedBookingStopsAtItsFormAndTheBillAtItsLabel () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner", UserLevel = UserLevel.Owner };
+			Booking booking = SavedBooking (new BookingProfile { Name = "Hotel" });
+			var actions = Warehouse.Presentation.EntityActionsMenu.CustomActions.ToList ();
+			Warehouse.Presentation.IEntityMenuAction confirmation = actions.Single (a => a.GetType ().Name == "BookingConfirmationMenuAction");
+			Warehouse.Presentation.IEntityMenuAction bill = actions.Single (a => a.GetType ().Name == "BookingBillMenuAction");
+			SourceItemId Row (OperationType type, long number) => new SourceItemId (DbTable.Operation) { [(DbField) DataField.OperationType] = (int) type, [(DbField) DataField.OperationNumber] = number };
+			var selection = new System.Collections.Generic.List<SourceItemId> { Row (OperationType.Sale, 3), Row (OperationType.Booking, booking.Id) };
+			Assert.True (confirmation.AvailableForSelection (selection));
+			Assert.True (bill.AvailableForSelection (selection));
+			Assert.False (confirmation.AvailableForSelection (new System.Collections.Generic.List<SourceItemId> { Row (OperationType.Sale, 3) }));
+			Assert.Equal ("MissingManifestResourceException", Record.Exception (() => bill.MenuLabel).GetType ().Name);
+
+			var main = new FrmMain ();
+			var mainForm = typeof (PresentationDomain).GetProperty ("MainForm");
+			mainForm.GetSetMethod (true).Invoke (null, new object [] { main });
+			var shown = new System.Collections.Generic.List<string> ();
+			ChooseEditTests.AnswerNext (dialog => { shown.Add (OperationPageTests.Text (dialog)); dialog.Respond (ResponseType.Cancel); });
+			try {
+				Assert.Equal (Warehouse.Presentation.EntityMenuActionResult.Success, confirmation.Execute (selection, "test"));
+				Assert.Contains ("There was an error while generating the booking confirmation document", Assert.Single (shown));
+				Assert.Equal (0, main.WorkBook.PagesCount);
+			} finally {
+				mainForm.GetSetMethod (true).Invoke (null, new object [] { null });
+				main.Window.Destroy ();
+				BusinessDomain.LoggedUser = null;
+			}
+		});
 	}
 }

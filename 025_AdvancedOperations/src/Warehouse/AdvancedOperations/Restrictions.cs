@@ -14,6 +14,9 @@ namespace Warehouse.AdvancedOperations
 			public const string View = "mnuReprintConsignments";
 		}
 
+		/// <summary>The bookings' menu item, which the bill of a booking is printed under too.</summary>
+		public const string PartnerBooking = "mnuOperPartnerBooking";
+
 		internal static class WriteOffs
 		{
 			public const string Edit = "mnuEditWriteOffs";

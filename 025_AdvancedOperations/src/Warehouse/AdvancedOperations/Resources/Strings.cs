@@ -15,6 +15,7 @@ namespace Warehouse.AdvancedOperations.Resources
 
 		static string Get (string name) => ResourceManager.GetString (name);
 
+		internal static string BookingPrintPreview => Get (nameof (BookingPrintPreview));
 		internal static string ConfirmSaveEditedConsignment => Get (nameof (ConfirmSaveEditedConsignment));
 		internal static string ConfirmSaveNewConsignment => Get (nameof (ConfirmSaveNewConsignment));
 		internal static string Consignment => Get (nameof (Consignment));
@@ -31,6 +32,7 @@ namespace Warehouse.AdvancedOperations.Resources
 		internal static string DocumentDate => Get (nameof (DocumentDate));
 		internal static string EditDebitNote => Get (nameof (EditDebitNote));
 		internal static string EditOperation => Get (nameof (EditOperation));
+		internal static string FailedToPrintWhileLoadingFromServer => Get (nameof (FailedToPrintWhileLoadingFromServer));
 		internal static string InsufficientAvailability => Get (nameof (InsufficientAvailability));
 		internal static string NewDebitNote => Get (nameof (NewDebitNote));
 		internal static string OperationEmpty => Get (nameof (OperationEmpty));
