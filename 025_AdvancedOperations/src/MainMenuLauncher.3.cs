@@ -162,7 +162,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 	}
 	private void PrintBookingConfirmations(object o, EventArgs args)
 	{
-#if BOOKINGS
 		BookingChoice chooser = new BookingChoice(DocumentChoiceType.Print, null, null, null);
 		try
 		{
@@ -178,11 +177,9 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 				((IDisposable)chooser).Dispose();
 			}
 		}
-#endif
 	}
 	private void PrintBookingConfirmationsForProfile(object o, EventArgs args)
 	{
-#if BOOKINGS
 		// The current profile is captured once, before the chooser runs, and reused for every bill
 		// built from the selection.
 		AdvancedOperationsMainMenuLauncher.BookingBillContext context = new AdvancedOperationsMainMenuLauncher.BookingBillContext();
@@ -202,7 +199,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 				((IDisposable)chooser).Dispose();
 			}
 		}
-#endif
 	}
 	/// <summary>
 	/// The chooser is disposed before printing, so its selection is copied out first.

@@ -264,9 +264,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 #if BOOKINGS
         public static Func<Booking, DocumentBase> Mapper35;
 #endif
-#if BOOKINGS
         public static Func<BookingDetail, long> Selector2;
-#endif
         public static Func<OperationProperty, bool> Predicate11;
         public static Func<long, Partner> Mapper36;
         public static Func<Partner, bool> Predicate12;

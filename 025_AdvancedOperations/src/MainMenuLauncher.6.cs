@@ -151,7 +151,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             return new PrintMultiplePriceChangeProtocolsDialog(o);
         }
 
-#if BOOKINGS
         internal long GetBookingDetailLocationId(BookingDetail o) {
             return o.LocationId;
         }
@@ -166,7 +165,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             return doc;
         }
 
-#endif
         internal Partner GetPartnerById(long o) {
             return Partner.Cache.GetById(o);
         }
@@ -228,7 +226,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         }
     }
 
-#if BOOKINGS
     private sealed class BookingCardContext {
         public Booking Booking;
 
@@ -245,7 +242,16 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         }
     }
 
-#endif
+    /// <summary>Makes the registration card of a guest of one stay of the context's booking (written here: the first commit's file calls it and holds no such class).</summary>
+    private sealed class BookingCardFactory {
+        public BookingCardContext Context;
+        public BookingDetail Booking;
+
+        internal BookingRegistrationCard CreateCard(Partner guest) {
+            return new BookingRegistrationCard(Context.Booking, Booking, guest);
+        }
+    }
+
     private sealed class LocationFilter {
         public HashSet<long> ExcludedLocationIds;
 
@@ -267,7 +273,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         }
     }
 
-#if BOOKINGS
     private sealed class BookingBillContext {
         public BookingProfile BookingProfile;
 
@@ -302,7 +307,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         }
     }
 
-#endif
     private sealed class MenuItemInfo {
         public string Caption;
         public ProgressReporter Owner;

@@ -723,7 +723,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         menuItemBase38.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290987540), DelegateCache.Instance.GetText102).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintBookingConfirmationsForProfile)), true);
         menuItemBase38.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290988320), DelegateCache.Instance.GetText103).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
         {
-#if BOOKINGS
             using (BookingChoice bookingChoice = new BookingChoice(DocumentChoiceType.Print, null, null, null))
             {
                 if (bookingChoice.Run() == Gtk.ResponseType.Ok)
@@ -731,7 +730,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                     FormHelper.PrintSelectedOperations<Booking>(bookingChoice, new Func<Booking, DocumentBase>(DelegateCache.Instance.CreateBookingRegistrationCards), Translator.GetString(StringResolver.ResolveString(-1290988336)), null);
                 }
             }
-#endif
         }), true);
         this.mainForm.MainMenu.InsertAfter(menuItemBase38.Name, instance.CreateSeparator(string.Empty), false);
         // Anchors after whichever of the two existing entries is in the menu.

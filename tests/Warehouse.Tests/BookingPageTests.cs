@@ -69,7 +69,7 @@ namespace Warehouse.Tests
 			}
 		});
 
-		// the main menu launcher's entries: new booking makes the page, which stops as it is added at its hidden restriction name; edit bookings opens the booking chooser, whose read stops at 015's given statement (logged), and cancelled opens nothing
+		// the main menu launcher's entries: new booking makes the page, which stops as it is added at its hidden restriction name; edit bookings and reprint confirmations open the booking choosers, whose read stops at 015's given statement (logged), and cancelled open or print nothing
 		[Fact]
 		public void TheLaunchersEntriesOpenTheBookingPageAndTheBookingChooser () => BusinessServicesTests.Run ("SQLite", provider => {
 			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
@@ -97,6 +97,19 @@ namespace Warehouse.Tests
 				Assert.Equal ("Choose a booking", Assert.Single (titles));
 				Assert.Contains ("BookingChooseDialog.GetEntities", Assert.Single (failed).ToString ());
 				Assert.Equal (0, main.WorkBook.PagesCount);
+
+				// reprint confirmations: the booking chooser for print, stopped the same way
+				ChooseEditTests.AnswerNext (dialog => { titles.Add (dialog.Title); dialog.Respond (ResponseType.Cancel); });
+				Run ("PrintBookingConfirmations");
+				Assert.Equal ("Booking and guest registration", titles [1]);
+				Assert.Contains ("BookingChoice.GetEntities", failed.Last ().ToString ());
+				// past the chooser, the registration cards of a booking picked: a card for each guest of each stay
+				Booking saved = BookingChoosersTests.SavedBooking (new BookingProfile { Name = "Hotel" });
+				System.Type cache = launcherType.GetNestedType ("DelegateCache", System.Reflection.BindingFlags.NonPublic);
+				object cards = cache.GetMethod ("CreateBookingRegistrationCards", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+					.Invoke (cache.GetField ("Instance", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue (null), new object [] { saved });
+				var card = Assert.Single (((Warehouse.AdvancedOperations.Business.Documents.BookingRegistrationCards) cards).RegistrationCards);
+				Assert.Equal ("101", card.RoomValue);
 			} finally {
 				GLib.ExceptionManager.UnhandledException -= caught;
 				mainForm.GetSetMethod (true).Invoke (null, new object [] { null });
