@@ -47,7 +47,7 @@ namespace Warehouse.Tests
 			return Booking.GetById (booking.Id);
 		}
 
-		// the preview of the focused booking: its nights, or, once a stay is checked in, its stays with their dates and states
+		// the preview of the focused booking: its nights, one a line, or, once a stay is checked in, its stays with their dates and states
 		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
 		public void ThePreviewShowsTheNightsOfABookingAndTheStaysOfOneCheckedIn (string kind) => BusinessServicesTests.Run (kind, provider => {
 			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
@@ -58,6 +58,7 @@ namespace Warehouse.Tests
 
 			preview.LoadOperation (booking);
 			Assert.Same (booking.Details, grid.Model);
+			Assert.Equal (2, grid.Model.Count);
 			Assert.Equal ("Item", grid.ColumnController [0].HeaderText);
 
 			booking.AdditionalDetails [0].CheckIn ();
@@ -96,6 +97,38 @@ namespace Warehouse.Tests
 			Exception error = Record.Exception (() => search.Search ("Guest", 10));
 			Assert.Contains ("StringResolver", error.StackTrace);
 			Assert.Contains ("BookingSearchProvider.Search", error.StackTrace);
+		});
+
+		// the entity menus' booking actions, offered for a selection holding a booking: the confirmation of each booking is made for a print preview, whose form names its layout by a hidden string, so the action reports the failure and goes on; the bill's label is a resource string the add-in does not ship, so the menus leave it out
+		[Fact]
+		public void TheConfirmationOfTheSelectedBookingStopsAtItsFormAndTheBillAtItsLabel () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner", UserLevel = UserLevel.Owner };
+			Booking booking = SavedBooking (new BookingProfile { Name = "Hotel" });
+			var actions = Warehouse.Presentation.EntityActionsMenu.CustomActions.ToList ();
+			Warehouse.Presentation.IEntityMenuAction confirmation = actions.Single (a => a.GetType ().Name == "BookingConfirmationMenuAction");
+			Warehouse.Presentation.IEntityMenuAction bill = actions.Single (a => a.GetType ().Name == "BookingBillMenuAction");
+			SourceItemId Row (OperationType type, long number) => new SourceItemId (DbTable.Operation) { [(DbField) DataField.OperationType] = (int) type, [(DbField) DataField.OperationNumber] = number };
+			var selection = new System.Collections.Generic.List<SourceItemId> { Row (OperationType.Sale, 3), Row (OperationType.Booking, booking.Id) };
+			Assert.True (confirmation.AvailableForSelection (selection));
+			Assert.True (bill.AvailableForSelection (selection));
+			Assert.False (confirmation.AvailableForSelection (new System.Collections.Generic.List<SourceItemId> { Row (OperationType.Sale, 3) }));
+			Assert.Equal ("MissingManifestResourceException", Record.Exception (() => bill.MenuLabel).GetType ().Name);
+
+			var main = new FrmMain ();
+			var mainForm = typeof (PresentationDomain).GetProperty ("MainForm");
+			mainForm.GetSetMethod (true).Invoke (null, new object [] { main });
+			var shown = new System.Collections.Generic.List<string> ();
+			ChooseEditTests.AnswerNext (dialog => { shown.Add (OperationPageTests.Text (dialog)); dialog.Respond (ResponseType.Cancel); });
+			try {
+				Assert.Equal (Warehouse.Presentation.EntityMenuActionResult.Success, confirmation.Execute (selection, "test"));
+				Assert.Contains ("There was an error while generating the booking confirmation document", Assert.Single (shown));
+				Assert.Equal (0, main.WorkBook.PagesCount);
+			} finally {
+				mainForm.GetSetMethod (true).Invoke (null, new object [] { null });
+				main.Window.Destroy ();
+				BusinessDomain.LoggedUser = null;
+			}
 		});
 	}
 }
