@@ -117,21 +117,22 @@ namespace Warehouse.Tests
 			zoom.Upper = 30;
 			zoom.Value = config.BookingSheetZoom;
 			Set (page, "lastSelectedArea", read);
-			using (var window = new Window ("sheet") { DefaultWidth = 900, DefaultHeight = 300 }) {
-				window.Add ((Widget) Field (page, "vbxBookingSheetRoot"));
-				window.ShowAll ();
+			var window = new Window ("sheet") { DefaultWidth = 900, DefaultHeight = 300 };
+			window.Add ((Widget) Field (page, "vbxBookingSheetRoot"));
+			window.ShowAll ();
+			Pump ();
+			Invoke (page, "ScheduleRefresh");
+			Pump ();
+			try {
+				test (page, (ListView) Field (page, "bookingList"));
+			} finally {
+				// the page closes: its refresh ends
+				((IDisposable) Field (page, "debounce")).Dispose ();
+				Set (page, "debounce", null);
+				window.Destroy ();
 				Pump ();
-				Invoke (page, "ScheduleRefresh");
-				Pump ();
-				try {
-					test (page, (ListView) Field (page, "bookingList"));
-				} finally {
-					// the page closes: its refresh ends
-					((IDisposable) Field (page, "debounce")).Dispose ();
-					Set (page, "debounce", null);
-					BusinessDomain.LoggedUser = null;
-					BusinessDomain.AppConfiguration.Addins.Remove (typeof (BookingConfiguration));
-				}
+				BusinessDomain.LoggedUser = null;
+				BusinessDomain.AppConfiguration.Addins.Remove (typeof (BookingConfiguration));
 			}
 		}
 
@@ -139,9 +140,11 @@ namespace Warehouse.Tests
 		public void TheMenusSheetEntryOpensThePageWhichStopsAtItsFirstHiddenLabel ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("booking-sheet-menu");
+			BusinessDomain.AppConfiguration.Addins [typeof (BookingConfiguration)] = new BookingConfiguration ();
 			Type launcher = Type ("AdvancedOperationsMainMenuLauncher");
 			var stop = Assert.ThrowsAny<Exception> (() => launcher.GetMethod ("OpenPageThirteen", BindingFlags.NonPublic | BindingFlags.Instance)
 				.Invoke (Activator.CreateInstance (launcher, true), new object [] { null, EventArgs.Empty }));
+			BusinessDomain.AppConfiguration.Addins.Remove (typeof (BookingConfiguration));
 			// its layout loaded and its first labels set, the side panel's check boxes are named by hidden strings
 			Assert.Contains ("BookingSheetPage.InitializeControls", stop.InnerException.StackTrace);
 			Assert.Contains ("StringResolver", stop.InnerException.StackTrace);
