@@ -30,6 +30,9 @@ namespace Warehouse.Component {
 			Hide
 		}
 
+		/// <summary>The container the tooltip was made for (a derived tooltip refreshes it).</summary>
+		protected Container parent => parentControl;
+
 		public CustomToolTip(Container parent) : base(WindowType.Popup) {
 			parentControl = parent;
 			Name = "tooltip_window";

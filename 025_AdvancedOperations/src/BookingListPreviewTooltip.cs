@@ -79,6 +79,30 @@ internal sealed class BookingListPreviewTooltip: CustomToolTip
 	}
 
 	/// <summary>
+	/// Lists the bookings under the pointer (written here: the booking sheet calls it, no file holds
+	/// it), a button for each with its number, guest and dates; a stay checked in or out is pending
+	/// (it opens on the booking page, as the single booking's card opens it).
+	/// </summary>
+	public void ShowBookings(System.Collections.Generic.List<Warehouse.Data.ObjectsContainer<Warehouse.AdvancedOperations.Business.Operations.Booking, Warehouse.AdvancedOperations.Business.Operations.BookingDetail>> bookings)
+	{
+		foreach (Widget child in tblMain.Children)
+			tblMain.Remove(child);
+		tblMain.Resize((uint)Math.Max(1, bookings.Count), 1);
+		for (int i = 0; i < bookings.Count; i++)
+		{
+			var booking = bookings[i].Value1;
+			var detail = bookings[i].Value2;
+			var button = new Button(string.Format("{0} {1}  {2} - {3}", booking.FormattedOperationNumber, booking.PartnerName,
+				_formatDate(detail.Arrival, _bookingProfile), _formatDate(detail.Departure, _bookingProfile)));
+			button.Data["Id"] = booking.Id;
+			button.Data["IsPending"] = detail.BookingStatus == Warehouse.Data.BookingStatus.CheckedIn || detail.BookingStatus == Warehouse.Data.BookingStatus.CheckedOut;
+			button.Clicked += _detailSelected;
+			tblMain.Attach(button, 0, 1, (uint)i, (uint)i + 1, AttachOptions.Fill | AttachOptions.Expand, AttachOptions.Fill, 0, 0);
+			button.Show();
+		}
+	}
+
+	/// <summary>
 	/// The button carries the booking Id and pending flag in its Data. Pending bookings open in
 	/// BookingPage and others open in BookingOperationPage.
 	/// </summary>

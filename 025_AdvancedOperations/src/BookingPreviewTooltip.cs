@@ -2,6 +2,7 @@ using System;
 using Warehouse.AdvancedOperations.Business.Bookings;
 using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business;
+using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Component;
 using Warehouse.Data;
@@ -103,6 +104,38 @@ internal sealed class BookingPreviewTooltip : CustomToolTip
 
         BorderWidth = 0;
         Add(vwpBookingPreviewTooltipRoot);
+    }
+
+    /// <summary>
+    /// Fills the card with the booking's stay (written here: the booking sheet calls it, no file
+    /// holds it): its dates, state, adults, children, guests and the booking's notes. Check-in is
+    /// offered for a stay not yet checked in, check-out for one checked in, no-show for a booked one.
+    /// </summary>
+    public void ShowBooking(Booking booking, BookingDetail bookingDetail)
+    {
+        _booking = booking;
+        _bookingDetail = bookingDetail;
+
+        lblArrivalValue.SetText(ToFormattedArrivalAndDepartureTimes(bookingDetail.Arrival, _bookingProfile));
+        lblDepartureValue.SetText(ToFormattedArrivalAndDepartureTimes(bookingDetail.Departure, _bookingProfile));
+        lblBookingStatusValue.SetText(Array.Find(Translator.GetAllBookingStatuses(false), Find).Value);
+        lblAdultsValue.SetText((bookingDetail.Adults ?? 0).ToString());
+        lblChildrenValue.SetText((bookingDetail.Children ?? 0).ToString());
+
+        foreach (Widget child in vboGuests.Children)
+            vboGuests.Remove(child);
+        foreach (long guestId in bookingDetail.GuestsIds)
+        {
+            var guest = new Label(Partner.Cache.GetById(guestId)?.Name) { Xalign = 0 };
+            vboGuests.PackStart(guest, false, false, 0);
+            guest.Show();
+        }
+
+        _notesLabel.Text = booking.Note ?? string.Empty;
+
+        btnCheckIn.Sensitive = bookingDetail.BookingStatus != BookingStatus.CheckedIn && bookingDetail.BookingStatus != BookingStatus.CheckedOut;
+        btnCheckOut.Sensitive = bookingDetail.BookingStatus == BookingStatus.CheckedIn;
+        btnNoShow.Sensitive = bookingDetail.BookingStatus == BookingStatus.Booked;
     }
 
     /// <summary>

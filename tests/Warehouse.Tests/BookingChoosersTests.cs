@@ -130,5 +130,40 @@ namespace Warehouse.Tests
 				BusinessDomain.LoggedUser = null;
 			}
 		});
+
+		// the booking sheet's card of a stay (its dates, state, adults and guests; check-in asked and saved) and its list of several bookings, a button each
+		[Fact]
+		public void TheCardShowsTheStayAndChecksItInAndTheListHasAButtonForEachBooking () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner", UserLevel = UserLevel.Owner };
+			var profile = new BookingProfile { Name = "Hotel" };
+			Booking booking = SavedBooking (profile);
+			BookingDetail stay = booking.AdditionalDetails [0];
+			var failed = new System.Collections.Concurrent.ConcurrentQueue<Exception> ();
+			GLib.UnhandledExceptionHandler caught = args => { failed.Enqueue ((Exception) args.ExceptionObject); args.ExitApplication = false; };
+			GLib.ExceptionManager.UnhandledException += caught;
+			var sheet = new VBox ();
+			try {
+				var card = (Warehouse.Component.CustomToolTip) Activator.CreateInstance (Type ("BookingPreviewTooltip"), sheet);
+				card.GetType ().GetMethod ("ShowBooking").Invoke (card, new object [] { booking, stay });
+				Assert.StartsWith (BusinessDomain.GetFormattedDate (new DateTime (2026, 3, 10)), ChooseEditTests.Find<Label> (card, "lblArrivalValue").Text);
+				Assert.Equal ("Guest", ChooseEditTests.Find<VBox> (card, "vboGuests").Children.OfType<Label> ().Single ().Text);
+				Assert.False (ChooseEditTests.Find<Button> (card, "btnCheckOut").Sensitive);
+
+				var asked = new System.Collections.Generic.List<string> ();
+				ChooseEditTests.AnswerNext (dialog => { asked.Add (OperationPageTests.Text (dialog)); dialog.Respond (ResponseType.Yes); });
+				ChooseEditTests.Find<Button> (card, "btnCheckIn").Click ();
+				Assert.Contains ("Would you like to process check-in", Assert.Single (asked));
+				Assert.Equal (BookingStatus.CheckedIn, Booking.GetById (booking.Id).AdditionalDetails [0].BookingStatus);
+
+				var list = (Warehouse.Component.CustomToolTip) Activator.CreateInstance (Type ("BookingListPreviewTooltip"), sheet);
+				var found = new System.Collections.Generic.List<ObjectsContainer<Booking, BookingDetail>> { new ObjectsContainer<Booking, BookingDetail> (booking, stay), new ObjectsContainer<Booking, BookingDetail> (booking, stay) };
+				list.GetType ().GetMethod ("ShowBookings").Invoke (list, new object [] { found });
+				Assert.Equal (2, ChooseEditTests.Find<Table> (list, "tblMain").Children.OfType<Button> ().Count ());
+			} finally {
+				GLib.ExceptionManager.UnhandledException -= caught;
+				BusinessDomain.LoggedUser = null;
+			}
+		});
 	}
 }

@@ -48,6 +48,12 @@ namespace Warehouse.Business.Operations
 			return true;
 		}
 
+		/// <summary>Saves the line's values under the operation given, its changes logged (as the booking sheet's card saves a stay checked in or out).</summary>
+		public void CommitProperties (Operation operation)
+		{
+			CommitProperties (operation, true, false);
+		}
+
 		/// <summary>
 		/// Saves the values given to the line under its row, once the operation saved it; a value
 		/// left empty is deleted (trackChanges, annulling and trackDetailIdChange leave the values as they are here).
