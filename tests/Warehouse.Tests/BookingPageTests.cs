@@ -25,7 +25,9 @@ namespace Warehouse.Tests
 		{
 			typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetMethod ("SetFeatureFlag19", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke (null, new object [] { false });
 			ChooseEditTests.AnswerNext (dialog => { notices.Add (OperationPageTests.Text (dialog)); dialog.Respond (ResponseType.Cancel); });
-			return (WbpOperationBase) System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("BookingPage"), args);
+			// a new one as the Bookings start page (WorkBookPage2) names it for the main window to make
+			string page = args.Length > 0 ? "BookingPage" : Mono.Addins.AddinManager.GetExtensionObjects<StartupPage> ("/Warehouse/Presentation/WorkBook", false).Single (p => p.Title == "Bookings").ClassName;
+			return (WbpOperationBase) System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType (page), args);
 		}
 
 		// a new booking: its dates typed in the header make its stay, the number of locations its stays; unlicensed it is not saved
@@ -90,6 +92,8 @@ namespace Warehouse.Tests
 				typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetMethod ("SetFeatureFlag19", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke (null, new object [] { false });
 				ChooseEditTests.AnswerNext (dialog => dialog.Respond (ResponseType.Cancel));
 				Assert.Contains ("BookingPage.OnPageAdding", Record.Exception (() => Run ("OpenPageTwelve")).InnerException.StackTrace);
+				// the booking plan's start page names its title by a hidden string, so it stops as it is made
+				Assert.Contains ("StringResolver", Record.Exception (() => System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("StartupWorkBookPage"), true)).ToString ());
 				Assert.Equal (0, main.WorkBook.PagesCount);
 
 				ChooseEditTests.AnswerNext (dialog => { titles.Add (dialog.Title); dialog.Respond (ResponseType.Cancel); });
