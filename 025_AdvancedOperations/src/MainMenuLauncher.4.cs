@@ -550,16 +550,12 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 
 	void OpenPageEleven (object o, EventArgs args)
 	{
-#if BOOKINGS
 		mainForm.AddNewPage(new BookingOperationPage(), false);
-#endif
 	}
 
 	void OpenPageTwelve (object o, EventArgs args)
 	{
-#if BOOKINGS
 		mainForm.AddNewPage(new BookingPage(), false);
-#endif
 	}
 
 	void OpenPageThirteen (object o, EventArgs args)

@@ -89,7 +89,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         menuItemBase6.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007299), DelegateCache.Instance.GetText14).SetLocalImage(StringResolver.ResolveString(-1290944587)).OnActivated(new EventHandler(this.ProcessSalesOrders)), true);
         menuItemBase6.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007333), DelegateCache.Instance.GetText15).SetLocalImage(StringResolver.ResolveString(-1290956386)).OnActivated(delegate(object sender, EventArgs args)
         {
-#if BOOKINGS
             BookingOperationPage.PrintSalesInvoice(() =>
             {
                 using (BookingChoice bookingChoice = new BookingChoice(DocumentChoiceType.CreateChildDocument, null, null, null))
@@ -102,7 +101,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                     return new ObjectsContainer<IList<Booking>, bool>(bookingChoice.SelectedItems, bookingChoice.IsWarningAccepted());
                 }
             });
-#endif
         }), true);
         // Loops back to the purchase chooser whenever the user declines to go on with purchases
         // that already have child documents. Only Ok on the warning leaves the loop and opens the
@@ -270,9 +268,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         menuItemBase12.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004389), () => Translator.GetString(StringResolver.ResolveString(-1291008968))).SetLocalImage(StringResolver.ResolveString(-1290942455)).OnActivated(new EventHandler(this.OpenPageTwelve)), true);
         menuItemBase12.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004296), DelegateCache.Instance.GetText43).SetLocalImage(StringResolver.ResolveString(-1291004328)).OnActivated(delegate(object sender, EventArgs args)
         {
-#if BOOKINGS
             this.mainForm.AddNewPage(new BookingPlanPage(), false);
-#endif
         }), true);
         menuItemBase12.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004029), DelegateCache.Instance.GetText44).SetLocalImage(StringResolver.ResolveString(-1291003908)).OnActivated(new EventHandler(this.OpenPageThirteen)), true);
         restrictionNode = restrictionTree.FindNode(StringResolver.ResolveString(-1291004296));
@@ -723,7 +719,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         menuItemBase38.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290987540), DelegateCache.Instance.GetText102).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintBookingConfirmationsForProfile)), true);
         menuItemBase38.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290988320), DelegateCache.Instance.GetText103).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
         {
-#if BOOKINGS
             using (BookingChoice bookingChoice = new BookingChoice(DocumentChoiceType.Print, null, null, null))
             {
                 if (bookingChoice.Run() == Gtk.ResponseType.Ok)
@@ -731,7 +726,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                     FormHelper.PrintSelectedOperations<Booking>(bookingChoice, new Func<Booking, DocumentBase>(DelegateCache.Instance.CreateBookingRegistrationCards), Translator.GetString(StringResolver.ResolveString(-1290988336)), null);
                 }
             }
-#endif
         }), true);
         this.mainForm.MainMenu.InsertAfter(menuItemBase38.Name, instance.CreateSeparator(string.Empty), false);
         // Anchors after whichever of the two existing entries is in the menu.

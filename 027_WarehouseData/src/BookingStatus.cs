@@ -20,6 +20,12 @@ namespace Warehouse.Data
 		Pending,
 		WaitForApprove,
 		Approved,
-		Transfered
+		Transfered,
+		/// <summary>A stay booked and not yet checked in, as the booking page names it.</summary>
+		Active = Booked,
+		Created = Booked,
+		Available = Booked,
+		/// <summary>A stay checked in, as the booking page's accept button names it.</summary>
+		InCheckIn = CheckedIn
 	}
 }

@@ -197,6 +197,24 @@ namespace Warehouse.Presentation
 		protected readonly Label lblTotal = new Label ();
 		/// <summary>Where a page puts a panel of its own, under the header; hidden until the page shows it.</summary>
 		protected readonly Alignment algTopAddonPanel = new Alignment (0, 0, 1, 1) { NoShowAll = true };
+		/// <summary>Where a page puts a panel of its own, between the header and the grid.</summary>
+		protected readonly Alignment algMiddlePannel = new Alignment (0, 0, 1, 1);
+		/// <summary>The amount before tax and the tax beside the total; hidden until a page shows them.</summary>
+		protected readonly Table tblTotal = new Table (2, 2, false) { ColumnSpacing = 6, NoShowAll = true };
+		protected readonly Label lblAmount = new Label { Xalign = 1 };
+		protected readonly Label lblAmountValue = new Label { Xalign = 1 };
+		protected readonly CheckButton chkTax = new CheckButton ();
+		protected readonly Label lblTaxValue = new Label { Xalign = 1 };
+		/// <summary>The page's settings button; hidden until a page shows it.</summary>
+		protected readonly Button btnSettings = new Button { Name = "btnSettings", NoShowAll = true };
+		/// <summary>The fields of the page's form the cursor can be at, besides the grid.</summary>
+		protected enum FormFields { Grid, Date, Time, BookingStatus, DateEnd }
+		protected FormFields cursorAtField;
+		/// <summary>Whether the line's item was typed as a barcode, and its quantity taken from it, until the next line is evaluated (the booking page clears both).</summary>
+		protected bool barcodeUsed;
+		protected bool qttyHandled;
+		/// <summary>The style of a line whose quantity was taken to zero: it stays, struck through.</summary>
+		protected readonly PangoStyle deletedRowHighlight = new PangoStyle { Strikethrough = true };
 		/// <summary>The page's own buttons, beside the others.</summary>
 		protected readonly VBox vbxAdditionalButtons = new VBox (false, 3);
 		protected readonly Alignment algAdditionalButtons = new Alignment (0, 0, 1, 1) { NoShowAll = true };
@@ -273,6 +291,11 @@ namespace Warehouse.Presentation
 			lblTotal.Text = Translator.GetString ("Total:");
 			hboFooter.PackStart (lblTotal, false, false, 0);
 			hboFooter.PackStart (lblTotalValue, false, false, 0);
+			tblTotal.Attach (lblAmount, 0, 1, 0, 1, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+			tblTotal.Attach (lblAmountValue, 1, 2, 0, 1, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+			tblTotal.Attach (chkTax, 0, 1, 1, 2, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+			tblTotal.Attach (lblTaxValue, 1, 2, 1, 2, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+			hboFooter.PackStart (tblTotal, false, false, 0);
 			var hboButtons = new HBox (false, 6);
 			algSave.Add (btnSave);
 			hboButtons.PackStart (algSave, false, false, 0);
@@ -283,8 +306,10 @@ namespace Warehouse.Presentation
 			}
 			algAdditionalButtons.Add (vbxAdditionalButtons);
 			hboButtons.PackStart (algAdditionalButtons, false, false, 0);
+			btnSettings.Add (new Label ());
+			hboButtons.PackEnd (btnSettings, false, false, 0);
 			btnSave.Clicked += (sender, e) => OnOperationSave (true);
-			btnClear.Clicked += (sender, e) => ReInitializeForm (editMode ? operation?.Id : null);
+			btnClear.Clicked += (sender, e) => btnClear_Clicked (sender, e);
 			btnAddRemoveVAT.Clicked += (sender, e) => { foreach (TDetail detail in operation.Details) detail.VATEvaluate (); SetOperationTotal (); };
 			btnAddDiscount.Clicked += btnAddDiscount_Clicked;
 			btnImport.Clicked += btnImport_Clicked;
@@ -292,6 +317,7 @@ namespace Warehouse.Presentation
 			var vbxRoot = new VBox (false, 6) { BorderWidth = 6 };
 			vbxRoot.PackStart (hboHeader, false, true, 0);
 			vbxRoot.PackStart (algTopAddonPanel, false, true, 0);
+			vbxRoot.PackStart (algMiddlePannel, false, true, 0);
 			vbxRoot.PackStart (addonBook, false, true, 0);
 			vbxRoot.PackStart (grid, true, true, 0);
 			vbxRoot.PackStart (hboFooter, false, true, 0);
@@ -334,6 +360,42 @@ namespace Warehouse.Presentation
 				DateFocusNext ();
 			else
 				cboPartner.GrabFocus ();
+		}
+
+		/// <summary>Puts the focus on the date; <paramref name="next"/> goes on to the date's next field.</summary>
+		protected void DateFocus (bool next = false)
+		{
+			if (next) {
+				DateFocusNext ();
+				return;
+			}
+			EditFormField (FormFields.Date);
+			txtDate.GrabFocus ();
+		}
+
+		/// <summary>Puts the focus on the form's first field, the partner.</summary>
+		protected void FocusFirstEntry ()
+		{
+			PartnerFocus ();
+		}
+
+		/// <summary>Starts the edit of the first row of the grid, at the column the cursor starts in.</summary>
+		protected bool EditFirstGridField ()
+		{
+			return EditGridField (0, cursorAtColumn);
+		}
+
+		/// <summary>The cursor leaves the grid for the form's field given.</summary>
+		protected void EditFormField (FormFields field)
+		{
+			CancelEditing ();
+			cursorAtField = field;
+			InitializeHelpStrings ();
+		}
+
+		/// <summary>Shows the help of the field the cursor is at.</summary>
+		protected virtual void InitializeHelpStrings ()
+		{
 		}
 
 		/// <summary>Where the focus goes after the date: the item of the last row.</summary>
@@ -437,13 +499,13 @@ namespace Warehouse.Presentation
 			lblTotalValue.SetText (string.Empty);
 		}
 
-		protected void SetOperationTotalAndEditMode ()
+		protected virtual void SetOperationTotalAndEditMode ()
 		{
 			editMode = true;
 			SetOperationTotal ();
 		}
 
-		protected void SetOperationTotalAndNewMode ()
+		protected virtual void SetOperationTotalAndNewMode ()
 		{
 			editMode = false;
 			SetOperationTotal ();
@@ -760,7 +822,7 @@ namespace Warehouse.Presentation
 			}
 		}
 
-		protected void BindGrid ()
+		protected virtual void BindGrid ()
 		{
 			grid.Model = operation.Details;
 			SetOperationTotal ();
@@ -840,6 +902,85 @@ namespace Warehouse.Presentation
 		{
 		}
 
+		/// <summary>Gives the page's labels their texts.</summary>
+		protected virtual void InitializeFormStrings ()
+		{
+		}
+
+		/// <summary>Sets up the grid's footers when the operations' statistics are shown.</summary>
+		protected virtual void InitializeStatistics ()
+		{
+		}
+
+		/// <summary>Writes the operation's statistics in the grid's footers.</summary>
+		protected virtual void UpdateStatistics ()
+		{
+		}
+
+		/// <summary>Removes the grid's edited row; a page whose rows need asking or a correction overrides it.</summary>
+		protected virtual void DeleteGridRow (bool showDialogBeforeDeletion, bool asCorrection = true)
+		{
+			int row = grid.EditedCell.Row;
+			if (row < 0 || row >= operation.Details.Count)
+				return;
+			grid.CancelCellEdit ();
+			operation.Details.RemoveAt (row);
+			if (operation.Details.Count == 0)
+				operation.AddNewDetail ();
+			SetOperationTotal ();
+		}
+
+		/// <summary>A click on the sale price cell starts its edit.</summary>
+		protected virtual void SalePriceColumn_ButtonPressEvent (object o, CellButtonEventArgs args)
+		{
+			EditGridCell (args.Cell.Row, args.Cell.Column);
+		}
+
+		/// <summary>Clear starts the page over, once the user agrees.</summary>
+		protected virtual void btnClear_Clicked (object sender, EventArgs e)
+		{
+			if (ShowQuestionForOperationClear ())
+				ReInitializeForm (editMode ? operation?.Id : null);
+		}
+
+		/// <summary>Whether the user lets the page be cleared.</summary>
+		protected bool AskForOperationClear ()
+		{
+			return ShowQuestionForOperationClear ();
+		}
+
+		/// <summary>Whether the lines given may be corrected: not on a page opened to view only.</summary>
+		protected bool CheckCorrectionsPossible (params OperationDetail [] details)
+		{
+			return !isReadOnly;
+		}
+
+		/// <summary>Whether the grid's cells may be edited now; the grid takes no edit on a page opened to view only.</summary>
+		protected bool CanEditGridCell ()
+		{
+			grid.DisableEdit = isReadOnly || operation == null;
+			return !grid.DisableEdit;
+		}
+
+		/// <summary>Shows the operation's total again after its lines changed.</summary>
+		protected void UpdateOperationTotal ()
+		{
+			SetOperationTotal ();
+		}
+
+		/// <summary>Whether the page may be cleared; a page that asks first overrides it.</summary>
+		protected virtual bool ShowQuestionForOperationClear ()
+		{
+			return true;
+		}
+
+		/// <summary>Leaves the edit of the grid's cell without taking its value.</summary>
+		protected virtual void CancelEditing ()
+		{
+			if (grid.EditedCell.IsValid)
+				grid.CancelCellEdit ();
+		}
+
 		#endregion
 
 		#region Saving
@@ -908,6 +1049,22 @@ namespace Warehouse.Presentation
 			User user = BusinessDomain.LoggedUser;
 			if (user != null)
 				operation.LoggedUserId = user.Id;
+		}
+
+		/// <summary>Prepares the operation given (the page's own when none), at the location given when one is, for saving.</summary>
+		protected void PrepareOperationForSaving (Operation saving, long? locationId = null)
+		{
+			if (saving == null) {
+				if (locationId.HasValue)
+					operation.LocationId = locationId.Value;
+				PrepareOperationForSaving ();
+				return;
+			}
+			if (locationId.HasValue)
+				saving.LocationId = locationId.Value;
+			User user = BusinessDomain.LoggedUser;
+			if (user != null)
+				saving.LoggedUserId = user.Id;
 		}
 
 		/// <summary>Starts editing the quantity of the first line of the item of that name.</summary>

@@ -29,6 +29,10 @@ namespace Warehouse.Business
 		[ConfigurationMember ("true")]
 		public bool Mode24Hours { get; set; }
 
+		/// <summary>The operation pages show the count and sums of their lines under their grids.</summary>
+		[ConfigurationMember ("false")]
+		public bool ShowOperationStatistics { get; set; }
+
 		[ConfigurationMember ("Warehouse.Data.SQLite.DataProvider")]
 		public string DbProvider { get; set; }
 
@@ -105,6 +109,10 @@ namespace Warehouse.Business
 		/// <summary>Whether what the open restaurant orders hold counts as taken when the availability of a write-off or return is checked.</summary>
 		[ConfigurationMember ("false", DbKey = "SubtractRestaurantOrdersFromAvailability")]
 		public bool SubtractRestaurantOrdersFromAvailability { get; set; }
+
+		/// <summary>Whether an item typed in a grid's cell is offered from a list of the items its text matches.</summary>
+		[ConfigurationMember ("false", DbKey = "ShowAutoCompleteForItems")]
+		public bool ShowAutoCompleteForItems { get; set; }
 
 		/// <summary>The hours a table reservation lasts unless it says otherwise.</summary>
 		[ConfigurationMember ("2", DbKey = "DefaultReservationStay")]

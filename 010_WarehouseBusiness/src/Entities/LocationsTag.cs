@@ -8,7 +8,8 @@ namespace Warehouse.Business.Entities
 		Default,
 		Location,
 		Attached,
-		Assigned
+		Assigned,
+		LocationsAssigned = Assigned
 	}
 
 	/// <summary>
@@ -24,6 +25,9 @@ namespace Warehouse.Business.Entities
 		public static LocationsTagConnections ConnectionCache { get; } = new LocationsTagConnections ();
 
 		public string Code { get; set; } = string.Empty;
+
+		/// <summary>The kind of the tag; tags are not kept by kind, so it is not stored.</summary>
+		public GroupType Type { get; set; }
 
 		/// <summary>A tag made only to be shown, such as the "all types" entry of the booking sheet's list; not stored.</summary>
 		public bool IsSpecial { get; set; }
@@ -48,6 +52,12 @@ namespace Warehouse.Business.Entities
 		{
 			table.Save (this);
 			Cache.Set (this);
+		}
+
+		/// <summary>A tag has no relations of its own to commit beside it.</summary>
+		public void CommitChanges (bool commitRelations)
+		{
+			CommitChanges ();
 		}
 
 		public static void AttachToLocation (long locationId, long tagId, TagConnectionType type)

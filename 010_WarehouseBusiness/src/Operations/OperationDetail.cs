@@ -22,6 +22,9 @@ namespace Warehouse.Business.Operations
 		{
 			return quantity > 0;
 		}
+
+		/// <summary>Whether the line's quantity is one its kind takes.</summary>
+		public bool ValidateQuantity () => ValidateQuantityValue ();
 		public double PriceIn { get; set; }
 		public double PriceOut { get; set; }
 		/// <summary>The VAT of one unit at the purchase price.</summary>
@@ -361,6 +364,14 @@ namespace Warehouse.Business.Operations
 		public bool IsSimilar (OperationDetail other)
 		{
 			return other.ItemId == ItemId && other.LotId == LotId && other.PriceOut.IsEqualTo (PriceOut);
+		}
+
+		/// <summary>Whether the other line is of the same item and, where asked, has the same lot, purchase price, discount, sale price, note and VAT.</summary>
+		public bool IsSimilar (OperationDetail other, bool checkLot, bool checkPriceIn, bool checkDiscount, bool checkPriceOut, bool checkNote, bool checkVAT)
+		{
+			return other.ItemId == ItemId && (!checkLot || other.LotId == LotId) && (!checkPriceIn || other.PriceIn.IsEqualTo (PriceIn)) &&
+				(!checkDiscount || other.Discount.IsEqualTo (Discount)) && (!checkPriceOut || other.PriceOut.IsEqualTo (PriceOut)) &&
+				(!checkNote || other.Note == Note) && (!checkVAT || other.VATOut.IsEqualTo (VATOut));
 		}
 
 		private double? originalPriceOut;

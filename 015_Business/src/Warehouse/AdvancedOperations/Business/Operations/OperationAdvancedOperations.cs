@@ -23,7 +23,27 @@ namespace Warehouse.AdvancedOperations.Business.Operations
   public enum BillingInterval
   {
     Daily,
-    Hourly
+    Hourly,
+    // The names the booking page gives the intervals.
+    ByNight = Daily,
+    Nights = Daily,
+    Hours = Hourly
+  }
+
+  /// <summary>
+  /// What a booking's stays are found to be against its profile (Booking.ProfileEvaluate).
+  /// </summary>
+  public enum BookingEvaluationResult
+  {
+    Ok,
+    /// <summary>A stay arrives when it departs: it has no time between.</summary>
+    ArrivalAfterStay,
+    /// <summary>A booking not saved yet arrives before the current time (before today, billed by the night).</summary>
+    ArrivalBeforeCurrentTime,
+    /// <summary>A stay departs before it arrives.</summary>
+    DepartureBeforeArrival,
+    /// <summary>A stay is shorter than the profile bills: an hour, or a night.</summary>
+    PeriodIsOverTheMaximum
   }
 
   /// <summary>
