@@ -3,6 +3,7 @@ using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Business.Operations;
 using Warehouse.Component.ListView;
 using Warehouse.Data;
+using Warehouse.Presentation;
 
 /// <summary>
 /// The booking sheet's change stamps of the bookings, their stays and their confirmations, and
@@ -54,11 +55,9 @@ internal sealed partial class BookingSheetPage
 		else
 			stay.LocationTypeEvaluate (marked.GetLocationType ());
 		booking.AdjustBookingDetails (profile, first.GetStartTime (), null, last.GetEndTime (), null, null, 1);
-#if BOOKINGS
 		var page = new BookingOperationPage ();
 		page.OperationSaved += HandleChangePart1Save;
 		PresentationDomain.MainForm.AddNewPage (page, false);
 		page.LoadOperation (booking);
-#endif
 	}
 }

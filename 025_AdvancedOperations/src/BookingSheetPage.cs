@@ -152,7 +152,6 @@ internal sealed partial class BookingSheetPage
 	/// </summary>
 	private bool moveToLeft = false;
 
-#if BOOKINGS
 	/// <summary>
 	/// Single booking popup panel
 	/// </summary>
@@ -162,7 +161,6 @@ internal sealed partial class BookingSheetPage
 	/// Multiple bookings popup panel
 	/// </summary>
 	private BookingListPreviewTooltip periodsQuote = null;
-#endif
 
 	/// <summary>
 	/// Semaphore for auto filter check
@@ -737,14 +735,12 @@ internal sealed partial class BookingSheetPage
 				bookingList.QueueDraw();
 			}
 		};
-#if BOOKINGS
 
 		periodsPropertiesCardView = new BookingPreviewTooltip(this);
 		periodsPropertiesCardView.AddOperationSaved(HandleOperationSaved);
 
 		periodsQuote = new BookingListPreviewTooltip(this);
 		periodsQuote.AddOperationSavedHandler(HandleListOperationSaved);
-#endif
 	}
 
 	/// <summary>
@@ -795,10 +791,8 @@ internal sealed partial class BookingSheetPage
 			return;
 		}
 
-#if BOOKINGS
 		periodsPropertiesCardView.Hide();
 		periodsQuote.Hide();
-#endif
 
 		if (@as.Cell.Column > 0)
 		{
@@ -820,14 +814,13 @@ internal sealed partial class BookingSheetPage
 						{
 							// The status chooser runs modally from an idle callback, after the
 							// button press event has finished.
-#if BOOKINGS
 							GLib.Idle.Add(() =>
 							{
 								var form = new BookingStatusChooser(row.LocationStatus);
 
 								try
 								{
-									if ((int)form.Run() == (int)GtkResponseType.Ok && form.SelectedItems.Count > 0)
+									if ((int)form.Run() == (int)GtkResponseType.Ok && form.SelectedItems.Length > 0)
 									{
 										row.LocationStatus = form.SelectedItem.Key;
 
@@ -841,7 +834,6 @@ internal sealed partial class BookingSheetPage
 
 								return false;
 							});
-#endif
 						}
 					}
 
@@ -913,10 +905,8 @@ internal sealed partial class BookingSheetPage
 			}
 		}
 
-#if BOOKINGS
 		periodsPropertiesCardView.Hide();
 		periodsQuote.Hide();
-#endif
 
 		if (found.Count == 0)
 		{
@@ -926,19 +916,15 @@ internal sealed partial class BookingSheetPage
 		// One booking shows the single-booking card. Several show the list popup.
 		if (found.Count == 1)
 		{
-#if BOOKINGS
 			periodsPropertiesCardView.SetPosition(bookingList, new Gdk.Point((int)pointerX, (int)pointerY));
 			periodsPropertiesCardView.ShowBooking(found[0].Value1, found[0].Value2);
 			periodsPropertiesCardView.Show();
-#endif
 			return true;
 		}
 
-#if BOOKINGS
 		periodsQuote.SetPosition(bookingList, new Gdk.Point((int)pointerX, (int)pointerY));
 		periodsQuote.ShowBookings(found);
 		periodsQuote.Show();
-#endif
 		return true;
 	}
 
@@ -1175,10 +1161,8 @@ internal sealed partial class BookingSheetPage
 			{
 				sel.SetSelected(true);
 
-#if BOOKINGS
 				periodsPropertiesCardView.Hide();
 				periodsQuote.Hide();
-#endif
 			}
 
 			HighlightBookingListRect(sel, o.Cell.Row);
@@ -2291,12 +2275,10 @@ internal sealed partial class BookingSheetPage
 			custom.Add(new BookingLocation(GetLocations().Count, o, profile));
 		}
 
-#if BOOKINGS
 		if (o.ShowBookingSheetSummaryTotalGuests)
 		{
 			custom.Add(new BookingLocationItem(GetLocations().Count, o, profile));
 		}
-#endif
 
 		if (o.ShowBookingSheetSummaryInUseLocations)
 		{

@@ -79,13 +79,11 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 			return;
 		}
 
-#if BOOKINGS
 		BookingLocationItem locationItem = boundObject as BookingLocationItem;
 		if(locationItem != null) {
 			RenderLocationItem (locationItem, context, state, pos);
 			return;
 		}
-#endif
 
 		BookingSheetLocation sheetLocation = boundObject as BookingSheetLocation;
 		if(sheetLocation != null) {
@@ -182,7 +180,6 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 		}
 	}
 
-#if BOOKINGS
 	private void RenderLocationItem(BookingLocationItem locationItem, CellContext context,
 	                                              StateType state, CellPosition pos)
 	{
@@ -252,7 +249,6 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 			PangoCairoHelper.ShowLayout (context.Context, context.Layout);
 		}
 	}
-#endif
 
 	private void RenderSheetLocation(BookingSheetLocation sheetLocation, CellContext context,
 	                                                         StateType state, CellPosition pos)

@@ -84,7 +84,7 @@ namespace Warehouse.Tests
 
 		static void Set (object page, string name, object value) => pageType.GetField (name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue (page, value);
 
-		static object Invoke (object page, string name) => pageType.GetMethod (name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke (page, null);
+		static object Invoke (object page, string name, params object [] args) => pageType.GetMethod (name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke (page, args);
 
 		static void Pump ()
 		{
@@ -196,6 +196,24 @@ namespace Warehouse.Tests
 				Assert.InRange (drawn.Value.Right, offsets [first + 2] + 1, offsets [first + 2] + widths [first + 2] - 1);
 				Assert.Empty ((Dictionary<long, RectangleI>) Call (rows [1], "GetRectangles"));
 			}, read);
+		});
+
+		[Fact]
+		public void DaysMarkedOnAFreeRowStartABookingOnTheBookingPage () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "advanced-operations-addins"));
+			var (_, _, profile, _) = Hotel ();
+			var config = new BookingConfiguration { BookingSheetViewType = BookingSheetViewType.LocationTypes, BookingSheetLocationTypeViewType = BookingSheetLocationTypeViewType.Occupied };
+			InSheet (profile, config, (page, list) => {
+				// the press on the suites' row marks its days, the pointer dragged over two of them
+				object suites = list.Model [1];
+				Call (suites, "SetLayout", new ObjectsContainer<int, int> (2, 3));
+				var release = new CellButtonPressEventArgs (new CellPosition (3, 1), null);
+				var stop = Assert.ThrowsAny<Exception> (() => Invoke (page, "HandleBookingListButtonRelease", null, release));
+				Assert.Null (Call (suites, "GetLayout"));
+				// the booking of those days opens on the booking page, which stops at its hidden label
+				Assert.Contains ("BookingOperationPage.InitializeControls", stop.InnerException.StackTrace);
+				Assert.Contains ("BookingSheetPage.HandleBookingListButtonRelease", stop.InnerException.StackTrace);
+			});
 		});
 
 		[Fact]
