@@ -820,7 +820,7 @@ internal sealed partial class BookingSheetPage
 
 								try
 								{
-									if ((int)form.Run() == (int)GtkResponseType.Ok && form.SelectedItems.Count > 0)
+									if ((int)form.Run() == (int)GtkResponseType.Ok && form.SelectedItems.Length > 0)
 									{
 										row.LocationStatus = form.SelectedItem.Key;
 
@@ -1919,10 +1919,14 @@ internal sealed partial class BookingSheetPage
 			}
 			else
 			{
+#if BOOKINGS
 				lcCell = new BookingCellRenderer(absTime, dayStep, absTime == leftDate)
 				{
 					DrawColumnSeparators = true
 				};
+#else
+				continue;
+#endif
 			}
 
 			var modelColumn = new Column(headerText1, lcCell, 1.0)
@@ -2088,7 +2092,9 @@ internal sealed partial class BookingSheetPage
 
 		try
 		{
+#if BOOKINGS
 			BookingOperationPage.Preload(profile);
+#endif
 		}
 		finally
 		{
@@ -2155,8 +2161,8 @@ internal sealed partial class BookingSheetPage
 					bookingListModel.FilterProperties.Add("LocationTypeName");
 				}
 
-				// LocationCustomFilterMatch accepts only items that are OperationPageBase.
-				// Matching on the listed filter properties is left to the model itself.
+				// LocationCustomFilterMatch accepts the summary rows (OperationPageBase) and the rows
+				// whose listed filter properties hold every word typed.
 				bookingListModel.CustomFilterMatch = LocationCustomFilterMatch;
 
 				// The type filter is applied per row. A null enabledGroupIds (the "all" entry is
@@ -2242,7 +2248,8 @@ internal sealed partial class BookingSheetPage
 	/// </summary>
 	private static bool LocationCustomFilterMatch(LocationBase o, string[] values, string[] properties)
 	{
-		return o is OperationPageBase;
+		return o is OperationPageBase || values.All(value => properties.Any(property =>
+			(o.GetType().GetProperty(property)?.GetValue(o) as string)?.IndexOf(value, StringComparison.CurrentCultureIgnoreCase) >= 0));
 	}
 
 	/// <summary>

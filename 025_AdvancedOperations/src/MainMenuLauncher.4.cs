@@ -555,16 +555,12 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 
 	void OpenPageTwelve (object o, EventArgs args)
 	{
-#if BOOKINGS
 		mainForm.AddNewPage(new BookingPage(), false);
-#endif
 	}
 
 	void OpenPageThirteen (object o, EventArgs args)
 	{
-#if BOOKINGS
 		mainForm.AddNewPage(new BookingSheetPage(), false);
-#endif
 	}
 
 	void OpenPageFourteen (object o, EventArgs args)
