@@ -17,7 +17,12 @@ using Xunit;
 [Collection("ModulesDatabase")]
 public class BookingTests
 {
-    private static void Run(string kind, Action<DataProvider> test) => BusinessServicesTests.Run(kind, test);
+    /// <summary>The bookings' settings are read off the program's provider, which an earlier test may have replaced.</summary>
+    private static void Run(string kind, Action<DataProvider> test)
+    {
+        BusinessDomain.AppConfiguration = new ConfigurationProvider();
+        BusinessServicesTests.Run(kind, test);
+    }
 
     private static readonly DateTime arrival = new DateTime(2026, 3, 10, 14, 0, 0);
 
