@@ -92,14 +92,28 @@ namespace Warehouse.Tests
 				Application.RunIteration ();
 		}
 
+		/// <summary>Runs <paramref name="test"/> with <paramref name="config"/> as the booking settings, then puts back those that were there.</summary>
+		static void WithBookingSettings (BookingConfiguration config, System.Action test)
+		{
+			var addins = BusinessDomain.AppConfiguration.Addins;
+			addins.TryGetValue (typeof (BookingConfiguration), out IConfigurationAddin before);
+			addins [typeof (BookingConfiguration)] = config;
+			try {
+				test ();
+			} finally {
+				if (before != null)
+					addins [typeof (BookingConfiguration)] = before;
+				else
+					addins.Remove (typeof (BookingConfiguration));
+			}
+		}
+
 		/// <summary>
 		/// The sheet as its constructor builds it up to its first hidden label (which it skips): its
 		/// layout, side panel, grid, date and zoom, for the profile's rooms, shown in a window and
 		/// loaded once by its own refresh.
 		/// </summary>
-		static void InSheet (BookingProfile profile, BookingConfiguration config, Action<object, ListView> test, List<Booking> read = null)
-		{
-			BusinessDomain.AppConfiguration.Addins [typeof (BookingConfiguration)] = config;
+		static void InSheet (BookingProfile profile, BookingConfiguration config, Action<object, ListView> test, List<Booking> read = null) => WithBookingSettings (config, () => {
 			config.BookingSheetZoom = 7;
 			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner", UserLevel = UserLevel.Owner };
 			object page = FormatterServices.GetUninitializedObject (pageType);
@@ -132,19 +146,17 @@ namespace Warehouse.Tests
 				window.Destroy ();
 				Pump ();
 				BusinessDomain.LoggedUser = null;
-				BusinessDomain.AppConfiguration.Addins.Remove (typeof (BookingConfiguration));
 			}
-		}
+		});
 
 		[Fact]
 		public void TheMenusSheetEntryOpensThePageWhichStopsAtItsFirstHiddenLabel ()
 		{
 			database = PresentationTests.ConnectNewDatabase ("booking-sheet-menu");
-			BusinessDomain.AppConfiguration.Addins [typeof (BookingConfiguration)] = new BookingConfiguration ();
 			Type launcher = Type ("AdvancedOperationsMainMenuLauncher");
-			var stop = Assert.ThrowsAny<Exception> (() => launcher.GetMethod ("OpenPageThirteen", BindingFlags.NonPublic | BindingFlags.Instance)
-				.Invoke (Activator.CreateInstance (launcher, true), new object [] { null, EventArgs.Empty }));
-			BusinessDomain.AppConfiguration.Addins.Remove (typeof (BookingConfiguration));
+			Exception stop = null;
+			WithBookingSettings (new BookingConfiguration (), () => stop = Assert.ThrowsAny<Exception> (() => launcher.GetMethod ("OpenPageThirteen", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke (Activator.CreateInstance (launcher, true), new object [] { null, EventArgs.Empty })));
 			// its layout loaded and its first labels set, the side panel's check boxes are named by hidden strings
 			Assert.Contains ("BookingSheetPage.InitializeControls", stop.InnerException.StackTrace);
 			Assert.Contains ("StringResolver", stop.InnerException.StackTrace);
@@ -267,9 +279,9 @@ namespace Warehouse.Tests
 				Assert.Equal (new [] { 2L, 1L }, typeRows.Select (row => (long) Call (row, "GetLocationsCount")));
 
 				// The status column's value: kept as the room's property, free when it has none.
-				roomRows [1].GetType ().GetProperty ("LocationStatus").SetValue (roomRows [1], 3);
+				roomRows [1].GetType ().GetProperty ("LocationStatus").SetValue (roomRows [1], 4);
 				object again = Row (rooms [1], types [0].Id, profile);
-				Assert.Equal (3, again.GetType ().GetProperty ("LocationStatus").GetValue (again));
+				Assert.Equal (4, again.GetType ().GetProperty ("LocationStatus").GetValue (again));
 				Assert.Equal (0, roomRows [0].GetType ().GetProperty ("LocationStatus").GetValue (roomRows [0]));
 			} finally {
 				ModulesDatabaseCollection.Drop (provider);

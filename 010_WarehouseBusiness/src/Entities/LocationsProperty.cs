@@ -84,16 +84,10 @@ namespace Warehouse.Business.Entities
 			TypeId = StaticTypeId;
 		}
 
-		/// <summary>The statuses a location can be given (IntValue), with their translated names: a checked-in stay makes it occupied.</summary>
+		/// <summary>The states a room can be given (IntValue), with their translated names: the filters' states but "all".</summary>
 		public static KeyValuePair<int, string> [] GetAllBase ()
 		{
-			return new [] {
-				new KeyValuePair<int, string> (0, Translator.GetString ("Free")),
-				new KeyValuePair<int, string> (1, Translator.GetString ("Occupied")),
-				new KeyValuePair<int, string> (2, Translator.GetString ("Dirty")),
-				new KeyValuePair<int, string> (3, Translator.GetString ("Inspected")),
-				new KeyValuePair<int, string> (4, Translator.GetString ("Unavailable"))
-			};
+			return GetAllBaseFilters ().Where (state => state.Key >= 0).Select (state => new KeyValuePair<int, string> ((int) state.Key, state.Value)).ToArray ();
 		}
 
 		/// <summary>The states of a room a report filters by, after "all" (-1): occupied (set at a check-in), out of order and open, as the bookings' statements name them.</summary>
