@@ -497,7 +497,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         this.mainForm.MainMenu.InsertAfter((menuItemBase22 != null) ? menuItemBase22.Name : menuItemBase21.Name, menuItemBase23, true);
         menuItemBase23.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290964347), () => Translator.GetString(StringResolver.ResolveString(-1291009264))).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
         {
-#if BOOKINGS
             List<long> selectedItemIds;
             using (BookingChoice bookingChoice = new BookingChoice(DocumentChoiceType.Edit, null, null, null))
             {
@@ -518,9 +517,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             {
             }
         }), true).SetSearchProvider(new BookingSearchProvider());
-#else
-        }), true);
-#endif
         restrictionTree.FindNode(StringResolver.ResolveString(-1290964347)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004982), DelegateCache.Instance.GetText79).RestrictByDefaultFor(new BaseUserLevel[1]));
         menuItemBase23.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291005149), DelegateCache.Instance.GetText80).SetLocalImage(StringResolver.ResolveString(-1290942455)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenBookings)), true);
         restrictionTree.FindNode(StringResolver.ResolveString(-1291005149)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291005155), DelegateCache.Instance.GetText81).RestrictByDefaultFor(new BaseUserLevel[1]));
