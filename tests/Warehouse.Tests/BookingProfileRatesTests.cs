@@ -205,7 +205,7 @@ namespace Warehouse.Tests
 			database = PresentationTests.ConnectNewDatabase ("booking-folio-days");
 			using (var chooser = (ChooseCheckBoxesBase) Make ("FolioItemApplicationChooser", BookingFolioItemApplication.FirstDayOfStay | BookingFolioItemApplication.LastDayOfStay)) {
 				Assert.Equal (new long [] { 2, 4 }, chooser.SelectedValues);
-				CheckButton [] boxes = Boxes (chooser.DialogControl);
+				CheckButton [] boxes = RegisteredDialogsTests.Descendants (chooser.DialogControl).OfType<CheckButton> ().ToArray ();
 				Assert.Equal (new [] { false, true, true }, boxes.Select (b => b.Active));
 
 				foreach (CheckButton box in boxes)
@@ -222,8 +222,17 @@ namespace Warehouse.Tests
 			}
 		}
 
-		static CheckButton [] Boxes (Widget widget) => widget is CheckButton box ? new [] { box } :
-			(widget as Container)?.Children.SelectMany (Boxes).ToArray () ?? new CheckButton [0];
+		[Fact]
+		public void TheMultiplierChooserListsTheMultipliersWithThePackageItemsOneSelected ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("booking-multipliers");
+			using (var chooser = (Choose<System.Collections.Generic.KeyValuePair<int, string>>) Make ("QuantityMultiplierChooser", QuantityMultiplier.PerAdult)) {
+				Assert.Equal (3, ChooseEditTests.Find<ListView> (chooser.DialogControl, "grid").Model.Count);
+				while (Application.EventsPending ())
+					Application.RunIteration ();
+				Assert.Equal ((int) QuantityMultiplier.PerAdult, chooser.SelectedItem.Key);
+			}
+		}
 
 		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
 		public void ARuleStoredAgainKeepsOnlyItsNewConditionsAndActionsAndItsDeletionTakesThemAlong (string kind)
