@@ -79,11 +79,15 @@ namespace Warehouse.Presentation.Dialogs
 			return filter;
 		}
 
-		/// <summary>A new rule with the filter's conditions, actions and operations.</summary>
+		/// <summary>A new rule with copies of the filter's conditions and actions, and its operations.</summary>
 		protected virtual PriceRule GetNewPriceRule ()
 		{
-			PriceRule rule = (PriceRule) (filter?.Clone () ?? new PriceRule ());
-			rule.Id = -1;
+			var rule = new PriceRule ();
+			if (filter == null)
+				return rule;
+			rule.Conditions.AddRange (filter.Conditions.Select (c => new PriceRuleCondition (c.Type, c.Values, c.IsException)));
+			rule.Actions.AddRange (filter.Actions.Select (a => new PriceRuleAction (a.Type, a.Values)));
+			rule.Operations.AddRange (filter.Operations);
 			return rule;
 		}
 
