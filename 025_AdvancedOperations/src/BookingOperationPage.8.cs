@@ -6,6 +6,7 @@ using Gtk;
 using Warehouse.AdvancedOperations.Business.Bookings;
 using Warehouse.AdvancedOperations.Business.Documents;
 using Warehouse.AdvancedOperations.Business.Operations;
+using DateRanges = Warehouse.Business.Reporting.FilterDateRange.DateRanges;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
 using Warehouse.Business.Entities;
@@ -65,12 +66,7 @@ internal sealed partial class BookingOperationPage:
             bookingDetail.GuestsIds
                 .Select(Partner.Cache.GetById)
                 .Where(partner => partner != null)
-                .Select(partner => new BookingRegistrationCard
-                {
-                    Booking = booking,
-                    BookingDetail = bookingDetail,
-                    Guest = partner
-                }));
+                .Select(partner => new BookingRegistrationCard(booking, bookingDetail, partner)));
 
         FormHelper.PrintPreviewObject(bookingRegistrationCards);
     }
@@ -135,7 +131,7 @@ internal sealed partial class BookingOperationPage:
                 string.Empty,
                 StringResolver.ResolveString(-1290936915),
                 MessageButtons.Yes | MessageButtons.No,
-                () => PixbufHelper.LoadLocalImage("WarehouseCheckInRoom.svgz")) != ResponseType.Yes)
+                null) != ResponseType.Yes)
             return false;
 
         // The detail is checked out only after the user answers Yes.
@@ -177,7 +173,7 @@ internal sealed partial class BookingOperationPage:
             string.Empty,
             StringResolver.ResolveString(-1290936915),
             MessageButtons.Yes | MessageButtons.No,
-            () => PixbufHelper.LoadLocalImage("WarehouseCheckInRoom.svgz"));
+            null);
 
         if (result != ResponseType.Yes)
             return false;
@@ -407,8 +403,7 @@ internal sealed partial class BookingOperationPage:
                     Translator.GetString("Payments annulment"),
                     string.Empty,
                     Translator.GetString("Payments amount is negative. New document with negative amount will be created."),
-                    "Create, do not ask anymore",
-                    false);
+                    null);
 
                 using (sl)
                 {

@@ -138,7 +138,7 @@ namespace Warehouse.Business
 		/// <summary>The states of a booking's stays with their translated names, for a report's filter; with <paramref name="includeAll"/> first the entry (-1) that lets every state through.</summary>
 		public static KeyValuePair<int, string> [] GetAllBookingStatusFilters (bool includeAll)
 		{
-			var filters = Enum.GetValues (typeof (BookingStatus)).Cast<BookingStatus> ()
+			var filters = Enum.GetValues (typeof (BookingStatus)).Cast<BookingStatus> ().Distinct ()
 				.Select (status => new KeyValuePair<int, string> ((int) status, GetEnumNameWords (status)));
 			return (includeAll ? new [] { new KeyValuePair<int, string> (-1, GetString ("All")) }.Concat (filters) : filters).ToArray ();
 		}
@@ -147,6 +147,12 @@ namespace Warehouse.Business
 		public static KeyValuePair<int, string> [] GetAllBookingStatuses (bool includeAll)
 		{
 			return GetAllBookingStatusFilters (includeAll);
+		}
+
+		/// <summary>The states of a booking's stays with their translated names (GetAllBookingStatuses), for the booking page's status chooser.</summary>
+		public static KeyValuePair<int, string> [] GetAllBlockingStatuses ()
+		{
+			return GetAllBookingStatuses (false);
 		}
 
 		/// <summary>The states of an operation with their translated names, for a report's filter, after the entry (-1) that lets every state through.</summary>

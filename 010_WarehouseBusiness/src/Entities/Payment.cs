@@ -3,6 +3,13 @@ using Warehouse.Data;
 
 namespace Warehouse.Business.Entities
 {
+	/// <summary>Which payments a list of payments shows: all, or those still owed.</summary>
+	public enum PaymentBalanceState
+	{
+		Any,
+		NotPaid
+	}
+
 	public enum PaymentMode
 	{
 		/// <summary>Money that is owed for the operation.</summary>
@@ -19,6 +26,8 @@ namespace Warehouse.Business.Entities
 		/// <summary>A booking's names of the money paid and the money owed.</summary>
 		Income = Paid,
 		Expense = Due,
+		/// <summary>A booking bill's name of the payments it lists: the money paid.</summary>
+		BookkeppingEntry = Paid,
 		Normal = Paid,
 		Sale = Paid,
 		Bank = Paid,

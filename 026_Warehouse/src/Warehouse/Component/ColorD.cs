@@ -54,6 +54,10 @@ namespace Warehouse.Component
         /// </summary>
         public ColorD SetAlpha (double alpha) => new ColorD (R, G, B, alpha);
 
+        /// <summary>This colour moved toward <paramref name="other"/> by <paramref name="amount"/> (0 gives this one, 1 the other).</summary>
+        public ColorD AlphaBlend (ColorD other, double amount) =>
+            new ColorD (R + (other.R - R) * amount, G + (other.G - G) * amount, B + (other.B - B) * amount, A + (other.A - A) * amount);
+
         public ColorD ColorShade (double ratio)
         {
             double max = Math.Max (R, Math.Max (G, B));
@@ -101,6 +105,8 @@ namespace Warehouse.Component
         public static implicit operator ColorD (Cairo.Color color) => new ColorD (color.R, color.G, color.B, color.A);
 
         public bool Equals (ColorD other) => R == other.R && G == other.G && B == other.B && A == other.A;
+
+        public bool Equal (ColorD other) => Equals (other);
 
         public override bool Equals (object obj) => obj is ColorD other && Equals (other);
 
