@@ -141,6 +141,9 @@ namespace Warehouse.Presentation
 			return builder;
 		}
 
+		/// <summary>Loads the GtkBuilder layout into the <c>[Builder.Object]</c> fields of a page.</summary>
+		public static Builder LoadGlade (this Widget target, string file, string root) => LoadGlade ((object) target, file, root);
+
 		static Stream OpenLayout (string file)
 		{
 			Stream stream = OpenResource (PRESENTATION_NAMESPACE + "." + file) ?? OpenResource (file);
@@ -190,6 +193,11 @@ namespace Warehouse.Presentation
 			Dialogs.MessageError.ShowDialog (args.Message, args.Severity);
 			return false;
 		}
+
+		/// <summary>The callback of an import's checks: answers false, so a row that fails a check is left out, and shows nothing.</summary>
+		public static bool SilentValidationCallback (Warehouse.Business.Entities.ValidationErrorArgs args) => false;
+
+		public static bool SilentValidationCallback (string message, ErrorSeverity severity, Warehouse.Business.Entities.Item.ErrorCodes code, object state) => false;
 
 		/// <summary>
 		/// Lets the texts of the entry's property in other languages be edited: the entry's (or text

@@ -25,5 +25,11 @@ namespace Warehouse.Presentation
 
 		/// <summary>Stores what the page shows; false when a value is wrong and the dialog must stay.</summary>
 		public abstract bool SaveSettings (ConfigurationHolder config);
+
+		/// <summary>The label of the page's tab, for a page that shows more than its title there.</summary>
+		public virtual Widget PageLabel => new Label (PageTitle);
+
+		/// <summary>Stores what a page that keeps its settings apart from the configuration shows.</summary>
+		public virtual bool SaveSettings () => true;
 	}
 }

@@ -132,6 +132,9 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false")]
 		public bool LastImportOperationsAsDrafts { get; set; }
 
+		/// <summary>The folder of the last file the setup assistant's import pages chose.</summary>
+		public string LastImportFolder { get; set; }
+
 		/// <summary>Whether the last transformation of operations kept the source's date, and its prices; the next one starts from them.</summary>
 		[ConfigurationMember ("false")]
 		public bool LastUseSourceDocumentDate { get; set; }

@@ -83,6 +83,12 @@ namespace Warehouse.Business
 			return Math.Round (value, 2, MidpointRounding.AwayFromZero).ToString ("0.##") + "%";
 		}
 
+		/// <summary>The percentage with <paramref name="decimals"/> decimals at most, such as "12.5%".</summary>
+		public static string ToString (double value, int decimals)
+		{
+			return Math.Round (value, decimals, MidpointRounding.AwayFromZero).ToString ("0." + new string ('#', decimals)) + "%";
+		}
+
 		/// <summary>The percentage as it is typed in, such as "12.5".</summary>
 		public static string ToEditString (double value)
 		{

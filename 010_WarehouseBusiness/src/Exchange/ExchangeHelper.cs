@@ -70,6 +70,25 @@ namespace Warehouse.Business.Exchange
 				throw limitation;
 		}
 
+		/// <summary>
+		/// Hands each row of <paramref name="fileName"/> as a new <typeparamref name="T"/>, filled from
+		/// the columns <paramref name="propertyMap"/> gives, to <paramref name="callback"/>, which may stop the import.
+		/// </summary>
+		public static void ImportObjects<T> (IDataImporter importer, string fileName, PropertyMap propertyMap, ImportObjectCallback<T> callback) where T : new ()
+		{
+			importer.ImportWithPropertyMap (new ImportSettings { FileName = fileName }, out string [] [] rows);
+			rows = rows ?? new string [0] [];
+			for (int i = 0; i < rows.Length; i++) {
+				var entity = new T ();
+				foreach (var column in propertyMap)
+					if (column.Value < rows [i].Length && !string.IsNullOrWhiteSpace (rows [i] [column.Value]))
+						column.Key.SetValue (entity, Parse (rows [i] [column.Value].Trim (), column.Key.PropertyType));
+				callback (entity, i + 1, i, rows.Length, out bool cancel);
+				if (cancel)
+					return;
+			}
+		}
+
 		/// <summary>The text as a value of the type: numbers and dates in the current culture, else the invariant one.</summary>
 		static object Parse (string text, Type type)
 		{

@@ -7,6 +7,7 @@ namespace Warehouse.Exchange.SetupAssistant {
 	using Mono.Addins;
 	using Warehouse.Business;
 	using Warehouse.Business.Entities;
+	using Warehouse.Business.Exchange;
 	using Warehouse.Component;
 	using Warehouse.Data;
 	using Warehouse.Presentation;
@@ -14,6 +15,7 @@ namespace Warehouse.Exchange.SetupAssistant {
 	using Warehouse.Presentation.OS;
 	using Warehouse.Presentation.SetupAssistant;
 	using Assistant = Warehouse.Presentation.SetupAssistant.Assistant;
+	using Item = Warehouse.Business.Entities.Item;
 
 
 	/// <summary>
@@ -168,10 +170,10 @@ namespace Warehouse.Exchange.SetupAssistant {
 					propertyMap = p.PropertyMap;
 				}
 			} catch (IOException ex) {
-				MessageError.ShowDialog (Translator.GetString (G.no (-1358609156)), errorMessage: ex);
+				MessageError.ShowDialog (Translator.GetString (G.no (-1358609156)), ex: ex);
 				return false;
 			} catch (Exception ex) {
-				MessageError.ShowDialog (Translator.GetString (G.no (-1358609304)), errorMessage: ex);
+				MessageError.ShowDialog (Translator.GetString (G.no (-1358609304)), ex: ex);
 				return false;
 			}
 

@@ -28,7 +28,7 @@ namespace Warehouse.Presentation.Dialogs
 		[Builder.Object]
 		protected Label lblSettingsProfile;
 		[Builder.Object]
-		protected ComboBoxText cmbProfiles;
+		protected ComboBox cmbProfiles;
 		[Builder.Object]
 		protected Button btnRemove;
 		[Builder.Object]
@@ -314,7 +314,7 @@ namespace Warehouse.Presentation.Dialogs
 					Label label = new Label(pt.Name);
 					label.Xalign = 0;
 					label.Yalign = 0.5f;
-					label.MarginStart = label.MarginEnd = 10;
+					label.Xpad = 10;
 					vboxSPaymentsTypesLabels.PackStart(label, true, true, 0);
 
 
@@ -368,7 +368,6 @@ namespace Warehouse.Presentation.Dialogs
 				CheckButton button = new CheckButton(receiptReports[i].Title);
 				button.Data.Add("name", receiptName);
 				allPrints.Add(button);
-				button.Halign = Align.Start;
 
 
 				// Integer division splits the reports into three columns. With 9 reports, 9/3 is
@@ -421,7 +420,7 @@ namespace Warehouse.Presentation.Dialogs
 
 		void BtnShiftDefaultPaymentType_Clicked(object sender, System.EventArgs e)
 		{
-			ChooseEditPaymentType cept = new ChooseEditPaymentType(true, "");
+			ChooseEditPaymentType cept = new ChooseEditPaymentType(true, null);
 
 			if ((ResponseType)cept.Run() != ResponseType.Ok || cept.SelectedItems.Length <= 0)
 				return;
@@ -496,6 +495,14 @@ namespace Warehouse.Presentation.Dialogs
 		}
 
 		public override int Priority => 11;
+
+		public override string PageTitle => Translator.GetString("Shift");
+
+		public override void InitializeStrings(Settings settings) { }
+
+		public override void LoadSettings(ConfigurationHolder config, Workstation workstation) { }
+
+		public override bool SaveSettings(ConfigurationHolder config) => SaveSettings();
 
 		/// <summary>
 		/// Checkbox values are copied into the settings objects only here. Button choices were

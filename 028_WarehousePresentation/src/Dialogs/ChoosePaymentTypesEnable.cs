@@ -47,7 +47,7 @@ namespace Warehouse.Presentation.Dialogs
             FormHelper.LoadGlade(this, "Dialogs.ChoosePaymentTypesEnable.ui", "dlgChoosePaymentTypesEnable");
 
             Gtk.Image img = FormHelper.LoadImage("PaymentType.png", 24, 24); algDialogIcon.Add(img); img.Show();
-            CssHelper.SetFontCss(this.lblTitle, ExtraFonts.FromString("bold"));
+            this.lblTitle.ModifyFont(Pango.FontDescription.FromString("bold"));
             btnOK.SetChildImage(FormHelper.LoadImage("Ok.png", 24, 24));
             btnCancel.SetChildImage(FormHelper.LoadImage("Cancel.png", 24, 24));
 
@@ -69,7 +69,7 @@ namespace Warehouse.Presentation.Dialogs
                         typeof(object),
 		        });
 
-            LazyListModel<PaymentType> paymentTypes = PaymentType.GetAll();
+            List<PaymentType> paymentTypes = PaymentType.GetAll();
 
             // Walks backwards so RemoveAt does not shift the indices still to be checked; ids with
             // no matching payment type are dropped from the caller's list.
@@ -107,9 +107,6 @@ namespace Warehouse.Presentation.Dialogs
 
             treeView.AppendColumn(productColumn);
             treeView.AppendColumn(chosenColumn);
-
-            // Lets a touch on the row flip the tick as well as a click on the cell.
-            treeView.ToggleOnTouch(chosenColumn, toggleCell);
         }
 
         protected override void InitializeFormStrings()

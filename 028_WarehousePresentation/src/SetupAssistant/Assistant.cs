@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Gtk;
 using Warehouse.Business;
@@ -18,6 +19,8 @@ namespace Warehouse.Presentation.SetupAssistant
 		readonly Alignment algBody = new Alignment (0, 0, 1, 1) { BorderWidth = 6 };
 		readonly Button btnNext;
 		int current = -1;
+		readonly Queue<BackgroundJob> jobs = new Queue<BackgroundJob> ();
+		bool jobsRunning;
 
 		public override Dialog DialogControl
 		{
@@ -77,17 +80,51 @@ namespace Warehouse.Presentation.SetupAssistant
 			btnNext.Label = Translator.GetString (index == steps.Length - 1 ? "Finish" : "Next");
 		}
 
+		/// <summary>Runs <paramref name="job"/> off the UI thread, after the jobs enqueued before it.</summary>
+		public void EnqueueBackgroundJob (BackgroundJob job)
+		{
+			lock (jobs) {
+				jobs.Enqueue (job);
+				if (jobsRunning)
+					return;
+				jobsRunning = true;
+			}
+			Warehouse.Data.DataHelper.FireAndForget (() => {
+				while (true) {
+					BackgroundJob next;
+					lock (jobs) {
+						if (jobs.Count == 0) {
+							jobsRunning = false;
+							return;
+						}
+						next = jobs.Dequeue ();
+					}
+					next.Run ();
+				}
+			});
+		}
+
+		/// <summary>The assistant answers once the background jobs are done, the screen going on meanwhile.</summary>
+		void RespondOk ()
+		{
+			while (jobsRunning) {
+				Warehouse.Component.ComponentHelper.ProcessUIEvents ();
+				System.Threading.Thread.Sleep (20);
+			}
+			dlgAssistant.Respond (ResponseType.Ok);
+		}
+
 		void btnNext_Clicked (object sender, EventArgs e)
 		{
 			if (current >= steps.Length) {
-				dlgAssistant.Respond (ResponseType.Ok);
+				RespondOk ();
 				return;
 			}
 			StepBase step = steps [current];
 			if (!step.Complete (this))
 				return;
 			if (step.IsSingleComplete || current == steps.Length - 1)
-				dlgAssistant.Respond (ResponseType.Ok);
+				RespondOk ();
 			else
 				ShowStep (current + 1);
 		}

@@ -14,6 +14,15 @@ namespace Warehouse.Presentation.SetupAssistant
 
 		public abstract bool Validate ();
 
-		public abstract void CommitChanges ();
+		public virtual void CommitChanges ()
+		{
+		}
+
+		/// <summary>Saves what was entered as a step of the setup assistant, whose background jobs may do the work; false keeps the assistant on the step.</summary>
+		public virtual bool CommitChanges (StepLocations step, Assistant assistant)
+		{
+			CommitChanges ();
+			return true;
+		}
 	}
 }

@@ -30,7 +30,9 @@ namespace Warehouse.Component
             XLarge,
             ExtraLarge,
             XXLarge,
-            Huge
+            Huge,
+            /// <summary>The setup assistant's progress texts' name for <see cref="Tiny"/>.</summary>
+            XX_Small = Tiny
         }
 
         private bool escape = true;
