@@ -58,10 +58,10 @@ internal sealed class StockTakingPrinter : IOperationPrinter
 			return false;
 		}
 
-		return EntityPrinter.PrintOperations<Warehouse.Business.Operations.StockTaking>(ids, Warehouse.Business.Operations.StockTaking.GetById, delegate(Warehouse.Business.Operations.StockTaking stockTaking)
+		return EntityPrinter.PrintOperations<StockTakingOperation>(ids, StockTakingOperation.GetById, delegate(StockTakingOperation stockTaking)
 		{
 			return new StockTakingProtocol(stockTaking);
-		}, Translator.GetString(StringResolver.ResolveString(-1291000229)), (Document[] documents) => new PrintMultipleStockTakingProtocols(documents));
+		}, Translator.GetString(StringResolver.ResolveString(-1291000229)), (Warehouse.Business.Documents.Document[] documents) => new PrintMultipleStockTakingProtocols(documents));
 	}
 }
 
@@ -517,6 +517,6 @@ internal sealed class EditNewItemPage2 : EventBox, IEditNewItemPage
 
 	private void HandleClearClicked(object sender, EventArgs e)
 	{
-		grid.SetAutoFilter(string.Empty, false, false);
+		grid.SetAutoFilter(string.Empty, false);
 	}
 }

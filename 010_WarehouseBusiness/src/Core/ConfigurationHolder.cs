@@ -505,6 +505,14 @@ namespace Warehouse.Business
 		[ConfigurationMember ("true")]
 		public bool ShowInItemPartnerSettings { get; set; }
 
+		/// <summary>Whether the item editor shows the tab of the item's lots.</summary>
+		[ConfigurationMember ("true")]
+		public bool ShowInItemLots { get; set; }
+
+		/// <summary>The prices a stock taking is valued at; at purchase prices its protocol is not printed for a user who may not see them.</summary>
+		[ConfigurationMember ("PurchasePrice")]
+		public PriceType StockTakingPrice { get; set; }
+
 		/// <summary>Whether the item editor shows the tab of the item's last operations.</summary>
 		[ConfigurationMember ("true")]
 		public bool ShowInItemLastOperations { get; set; }

@@ -5,6 +5,7 @@ namespace Warehouse.Component.Documenting
 		Left,
 		Center,
 		Centre = Center,
+		Middle = Center,
 		Right,
 		Justified
 	}
