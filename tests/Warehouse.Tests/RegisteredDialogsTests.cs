@@ -56,15 +56,21 @@ namespace Warehouse.Tests
                 titles.Add (dialog.Title);
                 next.Click ();
                 titles.Add (dialog.Title);
-                next.Click ();
-                // the Hub's introduction stops at its hidden title (logged); Finish
-                next.Click ();
+                // the database choice offers its choices once its search for a server on the Internet is over; the embedded database finishes the setup
+                GLib.Timeout.Add (100, () => {
+                    RadioButton sqlite = Descendants (dialog).OfType<RadioButton> ().FirstOrDefault (r => Descendants (r).OfType<Label> ().Any (l => l.Text.Contains (">Embedded SQLite database<")));
+                    if (sqlite == null)
+                        return true;
+                    sqlite.Active = true;
+                    next.Click ();
+                    return false;
+                });
             });
 
             PresentationDomain.RunSetupAssistant ();
 
             Assert.Equal (new [] { "Панель управления.", "Advanced operations app I want to configure all operations", "Serving", "Quick invoices generation", "Barcode and label printing" }, purposes);
-            Assert.Equal (new [] { "Purpose", "Feedback" }, titles);
+            Assert.Equal (new [] { "Purpose", "Install new or alternate version of Warehouse" }, titles);
             Assert.Equal ("SalePage", config.StartupPageClass);
             Assert.True (config.AppSetupFinished);
         }

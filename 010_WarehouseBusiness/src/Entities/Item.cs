@@ -24,17 +24,17 @@ namespace Warehouse.Business.Entities
 			"ParentID=ParentId", "PresentationRatio", "Measure3=MUnit3", "Ratio2=MUnitRatio2", "CodVes", "Delim", "ProektID=ProektId", "ChangeTime=TimeStamp", "QuantityIncrement");
 
 		public long Id { get; set; } = -1;
-		public string Code { get; set; } = string.Empty;
-		public string BarCode { get; set; } = string.Empty;
+		[ExchangeProperty ("Code", false, Warehouse.Data.DataField.ItemCode)] public string Code { get; set; } = string.Empty;
+		[ExchangeProperty ("Barcode", false, Warehouse.Data.DataField.ItemBarcode1)] public string BarCode { get; set; } = string.Empty;
 		public string BarCode2 { get; set; } = string.Empty;
 		public string BarCode3 { get; set; } = string.Empty;
-		public string Name { get; set; } = string.Empty;
+		[ExchangeProperty ("Name", true, Warehouse.Data.DataField.ItemName)] public string Name { get; set; } = string.Empty;
 		public string Name2 { get; set; } = string.Empty;
-		public string MUnit { get; set; } = string.Empty;
+		[ExchangeProperty ("Measure", false, Warehouse.Data.DataField.ItemMeasUnit)] public string MUnit { get; set; } = string.Empty;
 		public double MUnitRatio { get; set; } = 1;
 		/// <summary>The purchase price.</summary>
-		public double Cost { get; set; }
-		public double RetailPrice { get; set; }
+		[ExchangeProperty ("Purchase price", false, Warehouse.Data.DataField.ItemPurchasePrice)] public double Cost { get; set; }
+		[ExchangeProperty ("Retail price", false, Warehouse.Data.DataField.ItemPriceRetail)] public double RetailPrice { get; set; }
 		public double WholesalePrice { get; set; }
 		public double PriceGroup1 { get; set; }
 		public double PriceGroup2 { get; set; }

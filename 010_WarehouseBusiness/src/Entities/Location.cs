@@ -14,8 +14,8 @@ namespace Warehouse.Business.Entities
 			"Code", "Name", "Name2", "PriceGroup", "GroupID=GroupId", "Deleted", "Guid", "CurrencyID=CurrencyId", "ParentID=ParentId");
 
 		public long Id { get; set; } = -1;
-		public string Code { get; set; } = string.Empty;
-		public string Name { get; set; } = string.Empty;
+		[ExchangeProperty ("Code", false, Warehouse.Data.DataField.LocationCode)] public string Code { get; set; } = string.Empty;
+		[ExchangeProperty ("Name", true, Warehouse.Data.DataField.LocationName)] public string Name { get; set; } = string.Empty;
 		public string Name2 { get; set; } = string.Empty;
 		public PriceGroup PriceGroup { get; set; } = PriceGroup.RetailPrice;
 		public long GroupId { get; set; } = 1;

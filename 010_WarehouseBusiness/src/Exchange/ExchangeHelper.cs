@@ -72,11 +72,18 @@ namespace Warehouse.Business.Exchange
 
 		/// <summary>
 		/// Hands each row of <paramref name="fileName"/> as a new <typeparamref name="T"/>, filled from
-		/// the columns <paramref name="propertyMap"/> gives, to <paramref name="callback"/>, which may stop the import.
+		/// the columns <paramref name="propertyMap"/> gives, to <paramref name="callback"/>, which may stop the import;
+		/// when the licence cuts the rows short, the rows read are handed on and the limitation is thrown then.
 		/// </summary>
 		public static void ImportObjects<T> (IDataImporter importer, string fileName, PropertyMap propertyMap, ImportObjectCallback<T> callback) where T : new ()
 		{
-			importer.ImportWithPropertyMap (new ImportSettings { FileName = fileName }, out string [] [] rows);
+			string [] [] rows = null;
+			LicenseLimitationException limitation = null;
+			try {
+				importer.ImportWithPropertyMap (new ImportSettings { FileName = fileName }, out rows);
+			} catch (LicenseLimitationException ex) {
+				limitation = ex;
+			}
 			rows = rows ?? new string [0] [];
 			for (int i = 0; i < rows.Length; i++) {
 				var entity = new T ();
@@ -87,6 +94,8 @@ namespace Warehouse.Business.Exchange
 				if (cancel)
 					return;
 			}
+			if (limitation != null)
+				throw limitation;
 		}
 
 		/// <summary>The text as a value of the type: numbers and dates in the current culture, else the invariant one.</summary>

@@ -152,7 +152,6 @@ namespace Warehouse.Presentation.Dialogs
 			if(ShiftSettingsGlobal.ProfileList().Length == 0)
 				{
 				ShiftSettingsGlobal.InitAccountingGlobalProfile();
-				profilesList = ShiftSettingsGlobal.ProfileList();
 				}
 			ShiftSettingsGlobal = ShiftSettingsGlobal.LoadCurrentProfile();
 

@@ -6,6 +6,7 @@ namespace Warehouse.Presentation.SetupAssistant
 	/// its widget, the check of what was entered and its saving, which may leave work to the
 	/// assistant's background jobs.
 	/// </summary>
+	[Mono.Addins.TypeExtensionPoint ("/Warehouse/Presentation/SetupAssistant/ItemsSetup")]
 	public abstract class ItemsSetup
 	{
 		public abstract int Ordinal { get; }

@@ -4,6 +4,7 @@ namespace Warehouse.Presentation.SetupAssistant
 	/// A setup page that enters the locations of a kind of business (a setup card shows it): its
 	/// place among the pages, its label, its widget, the check of what was entered and its saving.
 	/// </summary>
+	[Mono.Addins.TypeExtensionPoint ("/Warehouse/Presentation/SetupAssistant/LocationsSetup")]
 	public abstract class LocationsSetup
 	{
 		public abstract int Ordinal { get; }
