@@ -58,7 +58,7 @@ namespace Warehouse.Tests
                 titles.Add (dialog.Title);
                 // the database choice offers its choices once its search for a server on the Internet is over; the embedded database finishes the setup
                 GLib.Timeout.Add (100, () => {
-                    RadioButton sqlite = Descendants (dialog).OfType<RadioButton> ().FirstOrDefault (r => Descendants (r).OfType<Label> ().Any (l => l.Text.Contains (">Embedded SQLite database<")));
+                    RadioButton sqlite = Descendants (dialog).OfType<RadioButton> ().FirstOrDefault (r => Descendants (r).OfType<Label> ().Any (l => l.Text == "Embedded SQLite database"));
                     if (sqlite == null)
                         return true;
                     sqlite.Active = true;

@@ -191,7 +191,7 @@ namespace Warehouse.Tests
 		}
 
 		static RadioButton Choice (StepBase step, string text) =>
-			Descendants (step.Body).OfType<RadioButton> ().Single (r => Descendants (r).OfType<Label> ().Any (l => l.Text.Contains (">" + text + "<")));
+			Descendants (step.Body).OfType<RadioButton> ().Single (r => Descendants (r).OfType<Label> ().Any (l => l.Text == text));
 
 		// Database choice: the embedded database is chosen at once; MySQL with no server on the
 		// Internet asks, in a background job, the password of the configured server and keeps it when it connects

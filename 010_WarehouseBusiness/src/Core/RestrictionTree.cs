@@ -77,9 +77,6 @@ namespace Warehouse.Business
 	{
 		public List<RestrictionNode> Nodes { get; } = new List<RestrictionNode> ();
 
-		/// <summary>The restriction of the complex recipes (their main menu item), which their printer checks.</summary>
-		public const string ComplexRecipe = "mnuOperProductionComplexRecipes";
-
 		/// <summary>
 		/// Puts <paramref name="nodes"/> right after the node named <paramref name="name"/>, beside it;
 		/// when no node has that name, at the end of the tree.

@@ -42,6 +42,16 @@ namespace Warehouse.Component
 			ComponentHelper.SetLabelText (label, text);
 		}
 
+		/// <summary>Shows the style's text, with its markup, in the first label inside a button or other container.</summary>
+		public static void SetChildLabelText (this Container container, PangoStyle style, bool useMnemonic = true)
+		{
+			Label label = FindChild<Label> (container);
+			if (label == null)
+				return;
+			label.UseUnderline = useMnemonic;
+			label.SetMarkup (style);
+		}
+
 		/// <summary>
 		/// Shows the picture of <paramref name="image"/> in the first image inside a button or
 		/// other container, or in the one named <paramref name="childName"/>.
