@@ -144,6 +144,9 @@ namespace Warehouse.Business
 		[ConfigurationMember ("false")]
 		public bool LastImportOperationsAsDrafts { get; set; }
 
+		/// <summary>The folder of the last file the setup assistant's import pages chose.</summary>
+		public string LastImportFolder { get; set; }
+
 		/// <summary>Whether the last transformation of operations kept the source's date, and its prices; the next one starts from them.</summary>
 		[ConfigurationMember ("false")]
 		public bool LastUseSourceDocumentDate { get; set; }
@@ -513,6 +516,14 @@ namespace Warehouse.Business
 		/// <summary>Whether the item editor shows the tab of the item's codes, names and prices with partners.</summary>
 		[ConfigurationMember ("true")]
 		public bool ShowInItemPartnerSettings { get; set; }
+
+		/// <summary>Whether the item editor shows the tab of the item's lots.</summary>
+		[ConfigurationMember ("true")]
+		public bool ShowInItemLots { get; set; }
+
+		/// <summary>The prices a stock taking is valued at; at purchase prices its protocol is not printed for a user who may not see them.</summary>
+		[ConfigurationMember ("PurchasePrice")]
+		public PriceType StockTakingPrice { get; set; }
 
 		/// <summary>Whether the item editor shows the tab of the item's last operations.</summary>
 		[ConfigurationMember ("true")]

@@ -70,6 +70,34 @@ namespace Warehouse.Business.Exchange
 				throw limitation;
 		}
 
+		/// <summary>
+		/// Hands each row of <paramref name="fileName"/> as a new <typeparamref name="T"/>, filled from
+		/// the columns <paramref name="propertyMap"/> gives, to <paramref name="callback"/>, which may stop the import;
+		/// when the licence cuts the rows short, the rows read are handed on and the limitation is thrown then.
+		/// </summary>
+		public static void ImportObjects<T> (IDataImporter importer, string fileName, PropertyMap propertyMap, ImportObjectCallback<T> callback) where T : new ()
+		{
+			string [] [] rows = null;
+			LicenseLimitationException limitation = null;
+			try {
+				importer.ImportWithPropertyMap (new ImportSettings { FileName = fileName }, out rows);
+			} catch (LicenseLimitationException ex) {
+				limitation = ex;
+			}
+			rows = rows ?? new string [0] [];
+			for (int i = 0; i < rows.Length; i++) {
+				var entity = new T ();
+				foreach (var column in propertyMap)
+					if (column.Value < rows [i].Length && !string.IsNullOrWhiteSpace (rows [i] [column.Value]))
+						column.Key.SetValue (entity, Parse (rows [i] [column.Value].Trim (), column.Key.PropertyType));
+				callback (entity, i + 1, i, rows.Length, out bool cancel);
+				if (cancel)
+					return;
+			}
+			if (limitation != null)
+				throw limitation;
+		}
+
 		/// <summary>The text as a value of the type: numbers and dates in the current culture, else the invariant one.</summary>
 		static object Parse (string text, Type type)
 		{
