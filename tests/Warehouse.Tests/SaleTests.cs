@@ -37,10 +37,16 @@ namespace Warehouse.Tests
             AnswerNext (dialog => {
                 Enumerable.Range (0, 9).Select (i => Find<RadioButton> (dialog, "rbnPurpose" + i))
                     .First (choice => Find<Label> (choice, "GtkLabel").Text == "Quick invoices generation").Active = true;
-                bool answered = false;
-                dialog.Response += (o, args) => answered = true;
-                while (!answered)
+                Find<Button> (dialog, "btnNext").Click ();
+                // the database choice offers its choices once its search for a server is over; the embedded database finishes the setup
+                GLib.Timeout.Add (100, () => {
+                    RadioButton sqlite = RegisteredDialogsTests.Descendants (dialog).OfType<RadioButton> ().FirstOrDefault (r => RegisteredDialogsTests.Descendants (r).OfType<Label> ().Any (l => l.Text == "Embedded SQLite database"));
+                    if (sqlite == null)
+                        return true;
+                    sqlite.Active = true;
                     Find<Button> (dialog, "btnNext").Click ();
+                    return false;
+                });
             });
             try {
                 PresentationDomain.RunSetupAssistant ();
