@@ -432,7 +432,7 @@ namespace Warehouse.Presentation.Dialogs
 
 		void BtnShiftPaymentsTypesEnable_Clicked(object sender, System.EventArgs e)
 		{
-			ChoosePaymentTypesEnable cptsEnable = new ChoosePaymentTypesEnable(ShiftSettingsProfile.ShiftPaymentsTypesEnable);
+			using (ChoosePaymentTypesEnable cptsEnable = new ChoosePaymentTypesEnable(ShiftSettingsProfile.ShiftPaymentsTypesEnable)) {
 
 			// An empty selection is treated like cancel, so this dialog cannot set the enabled
 			// list to zero types.
@@ -442,28 +442,31 @@ namespace Warehouse.Presentation.Dialogs
 			ShiftSettingsProfile.ShiftPaymentsTypesEnable = cptsEnable.SelectedIds;
 			// The button shows how many payment types are enabled, not their names.
 			btnShiftPaymentsTypesEnable.Label = cptsEnable.SelectedIds.Count.ToString();
+			}
 		}
 
 		void BtnTransferCBTypeInOnClicked(object sender, System.EventArgs e)
 		{
-			ChooseEditCashbookType cecashbookType = new ChooseEditCashbookType(true);
+			using (ChooseEditCashbookType cecashbookType = new ChooseEditCashbookType(true)) {
 
 			if ((ResponseType)cecashbookType.Run() != ResponseType.Ok || cecashbookType.SelectedItems.Length <= 0)
 				return;
 			
 			ShiftSettingsGlobal.TransferCBTypeIn = cecashbookType.SelectedItems[0].Id;
 			btnTransferCBTypeIn.Label = cecashbookType.SelectedItems[0].Name;
+			}
 		}
 
 		void BtnTransferCBTypeOutOnClicked(object sender, System.EventArgs e)
 		{
-			ChooseEditCashbookType cecashbookType = new ChooseEditCashbookType(true);
+			using (ChooseEditCashbookType cecashbookType = new ChooseEditCashbookType(true)) {
 
 			if ((ResponseType)cecashbookType.Run() != ResponseType.Ok || cecashbookType.SelectedItems.Length <= 0)
 				return;
 			
 			ShiftSettingsGlobal.TransferCBTypeOut = cecashbookType.SelectedItems[0].Id;
 			btnTransferCBTypeOut.Label = cecashbookType.SelectedItems[0].Name;
+			}
 		}
 
 		void BtnPTEntityOnClicked(object sender, System.EventArgs e)
