@@ -1919,14 +1919,10 @@ internal sealed partial class BookingSheetPage
 			}
 			else
 			{
-#if BOOKINGS
 				lcCell = new BookingCellRenderer(absTime, dayStep, absTime == leftDate)
 				{
 					DrawColumnSeparators = true
 				};
-#else
-				continue;
-#endif
 			}
 
 			var modelColumn = new Column(headerText1, lcCell, 1.0)
@@ -2092,9 +2088,7 @@ internal sealed partial class BookingSheetPage
 
 		try
 		{
-#if BOOKINGS
-			BookingOperationPage.Preload(profile);
-#endif
+			BookingOperationPage.LocationProfileWarning(profile);
 		}
 		finally
 		{

@@ -51,4 +51,10 @@ internal static class ColorPalette
 	public static ColorD HoneydewShade () => Colors.Honeydew;
 
 	public static ColorD DarkRedShade () => Colors.DarkRed;
+
+	public static ColorD GainsboroShade () => new ColorD ((byte) 0xDC, (byte) 0xDC, (byte) 0xDC);
+
+	public static ColorD GainsboroTone () => GainsboroShade ().ColorShade (0.9);
+
+	public static ColorD StrongRed () => Colors.Red;
 }

@@ -132,5 +132,9 @@ internal enum ItemKind
 {
 	Start,
 	Finish,
-	AreaFull
+	AreaFull,
+	/// <summary>The names the booking sheet's rooms view gives them.</summary>
+	Left = Start,
+	Right = Finish,
+	Center = AreaFull
 }

@@ -21,6 +21,11 @@ namespace Warehouse.Data
 		WaitForApprove,
 		Approved,
 		Transfered,
+		/// <summary>The states the booking sheet's rooms view draws besides (a stay given its room, refunded, overbooked or tentative).</summary>
+		Allocated,
+		Refunded,
+		Overbooked,
+		Tentative,
 		/// <summary>A stay booked and not yet checked in, as the booking page names it.</summary>
 		Active = Booked,
 		Created = Booked,

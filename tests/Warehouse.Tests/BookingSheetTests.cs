@@ -210,6 +210,43 @@ namespace Warehouse.Tests
 			}, read);
 		});
 
+		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+		public void TheRoomsViewDrawsAStayAcrossTheDaysItCoversOnItsRoomsRow (string kind) => BusinessServicesTests.Run (kind, provider => {
+			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "advanced-operations-addins"));
+			LocationsProperty.Cache.ClearRequest (true);
+			var (rooms, _, profile, _) = Hotel ();
+			DateTime arrival = BusinessDomain.Now.Date.AddDays (1);
+			Booking booking = Booking.GetById (SavedBooking (profile, rooms [0], arrival).Id);
+			// the icon of a booked stay is named by a hidden string (an exception in a draw ends Gtk#'s
+			// program): the test gives the surface that read would fill
+			FieldInfo icon = Type ("BookingCellRenderer").GetField ("icon_filled", BindingFlags.NonPublic | BindingFlags.Static);
+			icon.SetValue (null, new Cairo.ImageSurface (Cairo.Format.Argb32, 16, 16));
+			try {
+				InSheet (profile, new BookingConfiguration { BookingSheetViewType = BookingSheetViewType.Locations }, (page, list) => {
+					// a day column per day of the zoom, drawn by the rooms view's stays
+					var columns = list.ColumnController.ToList ();
+					int first = columns.FindIndex (column => column.ListCell.GetType ().Name == "BookingCellRenderer" && (DateTime) Call (column.ListCell, "GetStartTime") == arrival);
+					Assert.Equal (7, columns.Count (column => column.ListCell.GetType ().Name == "BookingCellRenderer"));
+
+					list.GdkWindow.ProcessUpdates (true);
+					Pump ();
+					int [] widths = list.GetColumnWidths (list.Allocation.Width, out int [] offsets);
+					object [] rows = list.Model.Cast<object> ().Where (row => row.GetType ().Name == "LocationRow").ToArray ();
+					object Of (Location room) => rows.Single (row => ((Location) Call (row, "GetLocation")).Id == room.Id);
+					var drawn = Assert.Single ((Dictionary<long, RectangleI>) Call (Of (rooms [0]), "GetRectangles"));
+					Assert.Equal (booking.AdditionalDetails [0].DetailId, drawn.Key);
+					// arriving at 14:00, drawn from the second half of its day's column, to the first
+					// half of the day it leaves at 11:00; the other rooms are free
+					Assert.InRange (drawn.Value.X, offsets [first] + widths [first] / 2, offsets [first + 1] - 1);
+					Assert.InRange (drawn.Value.Right, offsets [first + 2] + 1, offsets [first + 2] + widths [first + 2] / 2);
+					Assert.Empty ((Dictionary<long, RectangleI>) Call (Of (rooms [1]), "GetRectangles"));
+					Assert.Empty ((Dictionary<long, RectangleI>) Call (Of (rooms [2]), "GetRectangles"));
+				}, new List<Booking> { booking });
+			} finally {
+				icon.SetValue (null, null);
+			}
+		});
+
 		[Fact]
 		public void DaysMarkedOnAFreeRowStartABookingOnTheBookingPage () => BusinessServicesTests.Run ("SQLite", provider => {
 			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "advanced-operations-addins"));

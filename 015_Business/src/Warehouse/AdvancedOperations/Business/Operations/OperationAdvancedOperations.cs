@@ -27,6 +27,7 @@ namespace Warehouse.AdvancedOperations.Business.Operations
     // The names the booking page gives the intervals.
     ByNight = Daily,
     Nights = Daily,
+    Day = Daily,
     Hours = Hourly
   }
 
