@@ -26,8 +26,8 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 {
     private FrmMain mainForm;
     private static readonly System.Collections.Generic.HashSet<string> itemNames = new System.Collections.Generic.HashSet<string>();
+    private const string ReportBookedGuestsESTIMenuItemLabel = "mnuRepBookedGuestsESTI";
 
-#if BOOKINGS
     private void AddReportMenuEntry(object o, EntityActionEventArgs<Warehouse.Presentation.Workflow.UIWorkflowManagerBase> e)
     {
         // Only the main form and this add-on's workflow get the report entry.
@@ -46,7 +46,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         // report type.
         PresentationDomain.ReportsTree.InsertAfter("Bank", new[] { new ReportEntryNode(guestsESTI.Name, typeof(ReportBookedGuestsESTI)) });
     }
-#endif
 
     private void OnNewSaleActivated(object o, EventArgs e)
     {

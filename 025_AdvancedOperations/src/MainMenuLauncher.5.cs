@@ -218,9 +218,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         public static Func<Sale, double> Mapper2;
         public static Func<SalesOrder, bool> Predicate2;
         public static Func<SalesOrder, double> Mapper3;
-#if BOOKINGS
         public static Func<ObjectsContainer<IList<Booking>, bool>> Predicate3;
-#endif
         public static Func<Purchase, bool> Predicate4;
         public static Func<PurchaseReturn, bool> Predicate5;
         public static Func<Purchase, bool> Predicate6;
@@ -261,16 +259,12 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         public static Func<Document[], DialogBase> Mapper32;
         public static Func<PriceChange, DocumentBase> Mapper33;
         public static Func<Document[], DialogBase> Mapper34;
-#if BOOKINGS
         public static Func<Booking, DocumentBase> Mapper35;
-#endif
         public static Func<BookingDetail, long> Selector2;
         public static Func<OperationProperty, bool> Predicate11;
         public static Func<long, Partner> Mapper36;
         public static Func<Partner, bool> Predicate12;
-#if BOOKINGS
         public static Func<Booking, DocumentBase> Mapper37;
-#endif
         public static Func<DebitNote, DebitNoteDocument> Mapper38;
         public static Func<DebitNoteDocument, bool> Predicate13;
         public static Func<DebitNote, DebitNoteDocument> Mapper39;

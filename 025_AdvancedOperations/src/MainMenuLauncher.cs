@@ -1030,7 +1030,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         menuItemBase78.SubItems.Add(menuItemBase75, true);
         menuItemBase78.SubItems.Add(menuItemBase76, true);
         menuItemBase78.SubItems.Add(menuItemBase77, true);
-#if BOOKINGS
         PresentationDomain.ReportsTree.InsertAfter((menuItemBase68 != null) ? menuItemBase68.Name : menuItemBase67.Name, new ReportEntryNode[]
         {
             new ReportEntryNode(menuItemBase78.Name, null, new ReportEntryNode[]
@@ -1046,7 +1045,6 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 new ReportEntryNode(menuItemBase77.Name, typeof(ReportBookingMealsByDate), new ReportEntryNode[0])
             })
         });
-#endif
         this.mainForm.MainMenu.InsertAfter(menuItemBase78.Name, instance.CreateSeparator(string.Empty), false);
         // This entry is the only one here placed with InsertBefore, so it goes in front of an
         // existing entry.
@@ -1093,9 +1091,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         o.RestrictionsReloaded += eventHandler;
         // Report menu entries that depend on the UI workflow manager are added once that manager
         // is created, not now.
-#if BOOKINGS
         UIWorkflowManagerBase.WorkflowManagerCreated += new EventHandler<EntityActionEventArgs<UIWorkflowManagerBase>>(this.AddReportMenuEntry);
-#endif
         sharedInstance = new LicensedItemTypeManager();
     }
 }

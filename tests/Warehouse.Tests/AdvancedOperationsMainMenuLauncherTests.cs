@@ -216,5 +216,25 @@ namespace Warehouse.Tests
 				PresentationDomain.ReportsTree.Children.Remove (entry);
 			}
 		});
+
+		// The booking reports' entries: the booked guests' report asks for its filters, then stops at
+		// its hidden query text (015's resource strings)
+		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+		public void ABookingReportEntryAsksForItsFiltersAndStopsAtTheReportsStatement (string kind) => InMainWindow ((main, run) => {
+			var entry = new ReportEntryNode ("mnuRepBookedGuestsSummary", typeof (AdvancedOperations.Business.Reporting.ReportBookedGuestsSummary));
+			PresentationDomain.ReportsTree.Children.Add (entry);
+			string filters = null;
+			try {
+				RegisteredDialogsTests.WhenShown ("dlgReportFilter", dialog => { filters = dialog.Title; ClickOk (dialog); });
+				var stop = Assert.ThrowsAny<Exception> (() => launcherType.GetMethod ("OpenReport", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (Activator.CreateInstance (launcherType, true),
+					new object [] { PresentationDomain.OSIntegration.CreateMenuItem (entry.Name, null), EventArgs.Empty }));
+				Assert.NotNull (filters);
+				Assert.Contains ("ReportBookedGuestsSummary.ExecuteReport", stop.InnerException.StackTrace);
+				Assert.Contains ("ResourceStrings", stop.InnerException.StackTrace);
+				Assert.Equal (0, main.WorkBook.PagesCount);
+			} finally {
+				PresentationDomain.ReportsTree.Children.Remove (entry);
+			}
+		}, kind);
 	}
 }

@@ -11,11 +11,19 @@ namespace Warehouse.Presentation.Workflow
 	{
 		public static Type LockedWorkflowManagerType { get; set; }
 
+		/// <summary>Raised when the program makes its user-interface workflow.</summary>
+		public static event EventHandler<EntityActionEventArgs<UIWorkflowManagerBase>> WorkflowManagerCreated;
+
+		/// <summary>The country code of the business workflow this one is the user-interface side of.</summary>
+		public virtual string LocalizationCode => Warehouse.Business.BusinessDomain.WorkflowManager?.LocalizationCode ?? string.Empty;
+
 		internal static UIWorkflowManagerBase Create ()
 		{
-			return LockedWorkflowManagerType == null ?
+			UIWorkflowManagerBase manager = LockedWorkflowManagerType == null ?
 				new UIWorkflowManagerBase () :
 				(UIWorkflowManagerBase) Activator.CreateInstance (LockedWorkflowManagerType);
+			WorkflowManagerCreated?.Invoke (null, new EntityActionEventArgs<UIWorkflowManagerBase> (manager));
+			return manager;
 		}
 
 		/// <summary>
