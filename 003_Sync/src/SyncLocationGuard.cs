@@ -363,7 +363,6 @@ internal abstract class SyncLocationGuard : IDataWorkflowExtender
             return result;
         }
 
-#if BOOKINGS
         var booking = context as Booking;
 
         if (booking != null)
@@ -377,8 +376,6 @@ internal abstract class SyncLocationGuard : IDataWorkflowExtender
                 return true;
             }
         }
-
-#endif
 
         if (DatabaseRegistry.IsUnrestrictedEditAvailable(operation.OperationType))
         {

@@ -218,7 +218,7 @@ namespace Warehouse.Tests
 		});
 
 		// The booking reports' entries: the booked guests' report asks for its filters, then stops at
-		// its hidden query text (015's resource strings)
+		// a hidden string (015's resource strings)
 		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
 		public void ABookingReportEntryAsksForItsFiltersAndStopsAtTheReportsStatement (string kind) => InMainWindow ((main, run) => {
 			var entry = new ReportEntryNode ("mnuRepBookedGuestsSummary", typeof (AdvancedOperations.Business.Reporting.ReportBookedGuestsSummary));

@@ -54,7 +54,7 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>Two double rooms and a suite, the profile's two room types, and a booking of the first room from the 10th at 14:00 to the 12th at 12:00.</summary>
-		static (Location [] rooms, LocationsTag [] types, BookingProfile profile, Booking booking) Hotel ()
+		internal static (Location [] rooms, LocationsTag [] types, BookingProfile profile, Booking booking) Hotel ()
 		{
 			LocationsTag doubles = Tag ("Double"), suites = Tag ("Suite");
 			Location [] rooms = { Room ("101", doubles), Room ("102", doubles), Room ("201", suites) };
@@ -162,7 +162,7 @@ namespace Warehouse.Tests
 			Assert.Contains ("StringResolver", stop.InnerException.StackTrace);
 		}
 
-		static Booking SavedBooking (BookingProfile profile, Location room, DateTime arrival)
+		internal static Booking SavedBooking (BookingProfile profile, Location room, DateTime arrival)
 		{
 			var booking = new Booking { PartnerId = new Partner { Name = "Guest" }.CommitChanges ().Id };
 			booking.AdjustBookingDetails (profile, arrival.Date, new TimeSpan (14, 0, 0), arrival.Date.AddDays (2), new TimeSpan (11, 0, 0), null, 1);

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using Warehouse.AdvancedOperations.Business.Operations;
 using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
@@ -66,5 +68,35 @@ namespace Warehouse.Tests
 
             Assert.True (BusinessDomain.WaitForPendingOperationToComplete (sale, 5000));
         }
+
+        // the guard on a replica: a booking may be edited when each of its stays is at a location
+        // this replica manages or whose manager is unknown (the rule for other operations takes only
+        // the former)
+        [Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
+        public void TheGuardLetsABookingBeEditedWhenAllItsStaysAreAtLocalOrUnknownLocations (string kind) => BusinessServicesTests.Run (kind, provider => {
+            BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+            var (rooms, _, profile, _) = BookingSheetTests.Hotel ();
+            var assembly = typeof (BusinessDomain).Assembly;
+            var adapter = (Warehouse.Sync.Common.IClientManagingAdapter) Activator.CreateInstance (assembly.GetType (
+                provider is Warehouse.Data.SQLite.DataProvider ? "SqliteDatabaseUpdater" : "MySqlDataProviderHost"), provider);
+            provider.ExecuteNonQuery ("INSERT INTO Report_Dates (ReplicaID) VALUES (NULL)");
+            Guid replica = Guid.NewGuid ();
+            adapter.SetReplicaId (replica);
+            // who manages each location, as the adapter's read (given SQL of another schema's
+            // table) would fill it: the first room this replica, the second no one known, the rest
+            // another replica
+            var management = Location.GetAll ().ToDictionary (l => l.Id, l => l.Id == rooms [0].Id ? replica.ToString () : l.Id == rooms [1].Id ? string.Empty : Guid.NewGuid ().ToString ());
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            typeof (Warehouse.Sync.Common.DatabaseAdapterBase).GetField ("_locationsManagement", flags).SetValue (adapter, management);
+            typeof (Warehouse.Sync.Common.DatabaseAdapterBase).GetField ("_locationsManagementExpiration", flags).SetValue (adapter, DateTime.Now);
+            // the guard as its binding makes it past the hidden name it reads
+            object guard = Activator.CreateInstance (assembly.GetType ("MessageProgressExtender"), true);
+            assembly.GetType ("SyncLocationGuard").GetField ("_clientManagingAdapter", flags).SetValue (guard, adapter);
+
+            DateTime arrival = BusinessDomain.Now.Date.AddDays (1);
+            MethodInfo canEdit = guard.GetType ().GetMethod ("CanEditOperation");
+            bool CanEdit (Location room) => (bool) canEdit.Invoke (guard, new object [] { Booking.GetById (BookingSheetTests.SavedBooking (profile, room, arrival).Id), null, null });
+            Assert.Equal (new [] { true, true, false }, rooms.Select (CanEdit));
+        });
     }
 }
