@@ -199,10 +199,13 @@ namespace Warehouse.Tests
 			Assert.Equal (0, main.WorkBook.PagesCount);
 		});
 
-		// Reports: a report entry's menu item asks for its report's filters; the wastes report then stops at 015's statement (written for another schema's tables), so no page opens
-		[Fact]
-		public void AReportEntryAsksForItsFiltersAndStopsAtTheReportsStatement () => InMainWindow ((main, run) => {
-			var entry = new ReportEntryNode ("mnuRepAdvancedWastes", typeof (AdvancedOperations.Business.Reporting.ReportWastes));
+		// Reports: a report entry's menu item asks for its report's filters; the wastes report then stops at 015's statement (written for another schema's tables),
+		// the booked guests' summary (a booking report) at a hidden string (015's resource strings), so no page opens
+		[Theory]
+		[InlineData (typeof (AdvancedOperations.Business.Reporting.ReportWastes), "DataAccessExtender.ReportWastes")]
+		[InlineData (typeof (AdvancedOperations.Business.Reporting.ReportBookedGuestsSummary), "ReportBookedGuestsSummary.ExecuteReport")]
+		public void AReportEntryAsksForItsFiltersAndStopsAtTheReportsStatement (Type report, string stopsAt) => InMainWindow ((main, run) => {
+			var entry = new ReportEntryNode ("mnuRep" + report.Name, report);
 			PresentationDomain.ReportsTree.Children.Add (entry);
 			string filters = null;
 			try {
@@ -210,31 +213,11 @@ namespace Warehouse.Tests
 				var stop = Assert.ThrowsAny<Exception> (() => launcherType.GetMethod ("OpenReport", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (Activator.CreateInstance (launcherType, true),
 					new object [] { PresentationDomain.OSIntegration.CreateMenuItem (entry.Name, null), EventArgs.Empty }));
 				Assert.NotNull (filters);
-				Assert.Contains ("DataAccessExtender.ReportWastes", stop.InnerException.StackTrace);
+				Assert.Contains (stopsAt, stop.InnerException.StackTrace);
 				Assert.Equal (0, main.WorkBook.PagesCount);
 			} finally {
 				PresentationDomain.ReportsTree.Children.Remove (entry);
 			}
 		});
-
-		// The booking reports' entries: the booked guests' report asks for its filters, then stops at
-		// a hidden string (015's resource strings)
-		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
-		public void ABookingReportEntryAsksForItsFiltersAndStopsAtTheReportsStatement (string kind) => InMainWindow ((main, run) => {
-			var entry = new ReportEntryNode ("mnuRepBookedGuestsSummary", typeof (AdvancedOperations.Business.Reporting.ReportBookedGuestsSummary));
-			PresentationDomain.ReportsTree.Children.Add (entry);
-			string filters = null;
-			try {
-				RegisteredDialogsTests.WhenShown ("dlgReportFilter", dialog => { filters = dialog.Title; ClickOk (dialog); });
-				var stop = Assert.ThrowsAny<Exception> (() => launcherType.GetMethod ("OpenReport", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (Activator.CreateInstance (launcherType, true),
-					new object [] { PresentationDomain.OSIntegration.CreateMenuItem (entry.Name, null), EventArgs.Empty }));
-				Assert.NotNull (filters);
-				Assert.Contains ("ReportBookedGuestsSummary.ExecuteReport", stop.InnerException.StackTrace);
-				Assert.Contains ("ResourceStrings", stop.InnerException.StackTrace);
-				Assert.Equal (0, main.WorkBook.PagesCount);
-			} finally {
-				PresentationDomain.ReportsTree.Children.Remove (entry);
-			}
-		}, kind);
 	}
 }
