@@ -57,9 +57,6 @@ namespace Warehouse.Presentation.Dialogs
 			btnLocation.Add (new Label ());
 			((Box) btnNew.Parent).PackStart (btnLocation, false, false, 0);
 
-			// Cancel answers through btnCancel_Clicked, which a derived dialog extends.
-			btnCancel = ReplaceButton (btnCancel, btnCancel_Clicked);
-
 			groupsPanel = new ItemsGroupsEditPanel (true) { WidthRequest = 180 };
 			groupsPanel.GroupSelected += (sender, e) => ReinitializeGrid (false, groupsPanel.GetSelectedGroupId ());
 			algGridGroups.Add (groupsPanel);
@@ -86,23 +83,6 @@ namespace Warehouse.Presentation.Dialogs
 			actionsMenu.SetSelection (SelectedItems.Select (item => new SourceItemId (DbTable.Item) { [(DbField) DataField.ItemId] = item.Id }));
 			if (actionsMenu.MainMenu.Children.Any (item => item.Visible))
 				actionsMenu.MainMenu.Popup ();
-		}
-
-		Button ReplaceButton (Button button, EventHandler clicked)
-		{
-			var replacement = new Button { Name = button.Name, Visible = button.Visible };
-			replacement.Add (new Label ());
-			replacement.Child.Show ();
-			replacement.Clicked += clicked;
-			dlgChooseEdit.ActionArea.Remove (button);
-			button.Destroy ();
-			dlgChooseEdit.ActionArea.PackStart (replacement, false, false, 0);
-			return replacement;
-		}
-
-		protected virtual void btnCancel_Clicked (object o, EventArgs args)
-		{
-			dlgChooseEdit.Respond (ResponseType.Cancel);
 		}
 
 		protected override void InitializeFormStrings ()
