@@ -549,12 +549,15 @@ public abstract partial class DataProvider : IDisposable
         TransactionState state = CurrentTransaction;
         if (state == null) {
             DbConnection connection = GetConnection();
-            state = new TransactionState { Connection = connection, Transaction = connection.BeginTransaction(isolation) };
+            state = new TransactionState { Connection = connection, Transaction = BeginTransaction(connection, isolation) };
             lock (connectionsLock)
                 transactions[Thread.CurrentThread.ManagedThreadId] = state;
         }
         state.Depth++;
     }
+
+    protected virtual System.Data.Common.DbTransaction BeginTransaction(DbConnection connection, IsolationLevel isolation) =>
+        connection.BeginTransaction(isolation);
 
     /// <summary>
     /// Ends one level of the thread's transaction; the outermost level commits, unless a level

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Warehouse.Data;
 using Xunit;
 
@@ -148,6 +149,39 @@ public class DataTests
                 transaction.Complete();
             }
             Assert.Equal("kept", provider.ExecuteScalar<string>("SELECT Name FROM goods"));
+        } finally {
+            Drop(provider);
+        }
+    }
+
+    // A save and a lazy commit on another thread (which reads, then writes) at once: each waits for the other, and both stand.
+    [Theory, MemberData(nameof(Providers))]
+    public void TransactionsOfTwoThreadsWaitForEachOtherAndBothStand(string kind)
+    {
+        DataProvider provider = NewDatabase(kind);
+        if (provider == null) return;
+        provider.CommandTimeout = 5;
+        try {
+            Exception error = null;
+            var other = new Thread(() => {
+                try {
+                    using var commit = new DbTransaction(provider);
+                    provider.ExecuteScalar<int>("SELECT COUNT(*) FROM goods");
+                    provider.ExecuteNonQuery("INSERT INTO goods (Name) VALUES ('committed')");
+                    commit.Complete();
+                } catch (Exception ex) {
+                    error = ex;
+                }
+            });
+            using (var save = new DbTransaction(provider)) {
+                provider.ExecuteNonQuery("INSERT INTO goods (Name) VALUES ('saved')");
+                other.Start();
+                Thread.Sleep(500);
+                save.Complete();
+            }
+            other.Join();
+            Assert.Null(error);
+            Assert.Equal(2, provider.ExecuteScalar<int>("SELECT COUNT(*) FROM goods"));
         } finally {
             Drop(provider);
         }

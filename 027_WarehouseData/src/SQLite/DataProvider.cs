@@ -21,6 +21,15 @@ public class DataProvider : Warehouse.Data.SQL.DataProvider
     protected override DbConnection CreateConnection(string databaseName) =>
         new SqliteConnection($"Data Source={GetFileName(databaseName)};Version=3;Default Timeout={CommandTimeout};Foreign Keys=False");
 
+    /// <summary>
+    /// A transaction takes the file's write lock as it begins (BEGIN IMMEDIATE), so the transactions of two
+    /// threads (a save and a lazy commit on a timer's thread) wait for each other; begun deferred, one that
+    /// read first would keep its read lock while waiting to write, the other's commit would wait for that
+    /// lock, and both would fail as locked.
+    /// </summary>
+    protected override System.Data.Common.DbTransaction BeginTransaction(DbConnection connection, System.Data.IsolationLevel isolation) =>
+        connection.BeginTransaction(System.Data.IsolationLevel.Serializable);
+
     public override bool CheckDatabaseExists(string databaseName) =>
         !string.IsNullOrEmpty(databaseName) && File.Exists(GetFileName(databaseName));
 
