@@ -83,7 +83,6 @@ namespace Warehouse.Tests
 				extension.GetMethod ("RebuildReportMenus").Invoke (null, null);
 
 				MenuItemBase reports = main.MainMenu.FindMenuItem ("mnuReports", true);
-				// (an earlier test's report, committed late, may stand beside it)
 				string [] stored = Warehouse.TouchScreen.CustomEndOfDayReport.GetAll ().OrderBy (r => r.Name).Select (r => Warehouse.TouchScreen.CustomEndOfDayReport.GetRestrictionName (r.Id)).ToArray ();
 				Assert.Contains (name, stored);
 				Assert.Equal (new [] { "mnuRepLast", "OpenDisplayReceipt", "OpenCashDrawer", "" }.Concat (stored).Concat (new [] { "", "newCustomMeasure" }), reports.SubItems.Select (item => item.Name));

@@ -60,6 +60,27 @@ namespace Warehouse.Tests
             Assert.Null (ItemModifier.GetByName ("No salt"));
         }
 
+        // a modifier added just before the program changes its database is written, a moment later, to the database it was added in and not to the next one
+        [Fact]
+        public void AModifierAddedJustBeforeTheDatabaseChangesIsKeptInItsOwnDatabase ()
+        {
+            string first = PresentationTests.ConnectNewDatabase ("touch-modifiers-first");
+            try {
+                ItemModifier.Flush ();
+                new ItemModifier { Name = "No salt" }.CommitChanges ();
+                database = PresentationTests.ConnectNewDatabase ("touch-modifiers-next");
+                System.Threading.Thread.Sleep (1500);
+                Assert.Empty (CustomConfig.Get ("ItemModifiers"));
+                using (DataProvider provider = DataProvider.CreateProvider (typeof (Data.SQLite.DataProvider).FullName, null, string.Empty, 0, string.Empty, string.Empty)) {
+                    provider.Database = first;
+                    Assert.Equal (22, provider.ExecuteScalar<int> ("SELECT COUNT(*) FROM customconfig WHERE Category = @category", new DbParam ("category", "ItemModifiers")));
+                }
+            } finally {
+                ItemModifier.Flush ();
+                System.IO.File.Delete (first);
+            }
+        }
+
         [Fact]
         public void TheLayoutEntitiesStopAtTheirHiddenStorageName ()
         {

@@ -281,7 +281,14 @@ namespace Warehouse.Business.Entities
 				WriteDatabase ();
 				return;
 			}
-			CommitDebouncer ??= new DebounceHelper (WriteDatabase, 1000);
+			if (CommitDebouncer == null) {
+				CommitDebouncer = new DebounceHelper (WriteDatabase, 1000);
+				// a commit that still waits, or is being written, is done in the database it was made in before the program leaves it
+				BusinessDomain.ChangingDatabase += (sender, e) => {
+					lock (WriteLock)
+						CommitDebouncer.ExecuteIfDebouncing ();
+				};
+			}
 			CommitDebouncer.Signal ();
 		}
 
