@@ -212,6 +212,8 @@ namespace Warehouse.Tests
         {
             if (database == null)
                 return;
+            // the program leaves the database: what its workers and lazy commits still have for it is done
+            BusinessDomain.OnChangingDatabase ();
             BusinessDomain.Deinitialize ();
             File.Delete (database);
         }
