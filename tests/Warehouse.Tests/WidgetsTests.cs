@@ -1049,6 +1049,41 @@ namespace Warehouse.Tests
             popup.Destroy ();
             window.Destroy ();
         }
+
+        [Fact]
+        public void TextEntryAutoCompleteFiltersOnAPoolThread_ButRedrawsItsSuggestionsOnlyFromTheGtkLoop ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var entry = new Warehouse.Widgets.CustomDraw.TextEntry (layout) { OpenVirtualKeyboardOnClick = false };
+            var model = new Warehouse.Data.Model.BindingListModel<string> (new [] { "banana", "apple", "grape" });
+            var popup = new Warehouse.Widgets.CustomDraw.TextEntryAutoComplete<string> { Entry = entry, OnModelRequested = () => model };
+            Window window = ShowLayout (layout);
+            void Press (Gdk.Key key) => entry.OnKeyPressEvent (entry, new KeyPressEventArgs { Args = new object [] { MakeKey (key) } });
+            void WaitForTheFilter (int count)
+            {
+                for (int i = 0; i < 40 && model.Count != count; i++)
+                    System.Threading.Thread.Sleep (25);
+                System.Threading.Thread.Sleep (100);
+                Assert.Equal (count, model.Count);
+            }
+
+            Press (Gdk.Key.a);
+            Press (Gdk.Key.p);
+            WaitForTheFilter (2);
+            RunPending ();
+            Click (layout, entry.Allocation);
+            Assert.True (popup.Visible);
+            Assert.Null (popup.GdkWindow.UpdateArea);
+
+            // the filter's pool thread leaves the shown popup to be redrawn by the Gtk loop; Gtk is not thread-safe
+            Press (Gdk.Key.p);
+            WaitForTheFilter (1);
+            Assert.Null (popup.GdkWindow.UpdateArea);
+            RunPending ();
+            Assert.True (popup.Visible);
+            popup.Destroy ();
+            window.Destroy ();
+        }
 }
 }
 

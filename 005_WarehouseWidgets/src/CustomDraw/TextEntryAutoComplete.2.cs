@@ -510,8 +510,13 @@ namespace Warehouse.Widgets.CustomDraw
 
         private void SourceModel_ListChanged(object sender, ListChangedEventArgs e)
         {
+            // SetFilter raises this on the filter's pool thread, so the redraw goes to the GTK main loop
             if (e.ListChangedType == ListChangedType.Reset)
-                QueueDraw();
+                Idle.Add(delegate
+                {
+                    QueueDraw();
+                    return false;
+                });
         }
         #endregion
 
