@@ -46,6 +46,8 @@ namespace Warehouse.Tests
             var config = new InMemoryConfigurationHolder ();
             BusinessDomain.AppConfiguration = config;
             BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
+            // the database choice searches for a server on a worker: this thread is the one that shows its choices
+            Warehouse.Component.ComponentHelper.SetUIThread ();
             var purposes = new List<string> ();
             var titles = new List<string> ();
             WhenShown ("dlgAssistant", dialog => {

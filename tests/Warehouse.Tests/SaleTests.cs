@@ -34,6 +34,8 @@ namespace Warehouse.Tests
             var config = new InMemoryConfigurationHolder ();
             BusinessDomain.AppConfiguration = config;
             BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "registered-dialogs-addins"));
+            // the database choice searches for a server on a worker: this thread is the one that shows its choices
+            ComponentHelper.SetUIThread ();
             AnswerNext (dialog => {
                 Enumerable.Range (0, 9).Select (i => Find<RadioButton> (dialog, "rbnPurpose" + i))
                     .First (choice => Find<Label> (choice, "GtkLabel").Text == "Quick invoices generation").Active = true;
