@@ -46,7 +46,7 @@ namespace Warehouse.Tests
         public void Dispose ()
         {
             Directory.Delete (folder, true);
-            File.Delete (database);
+            DatabaseTests.Leave (database);
         }
 
         /// <summary>Exports the issued and received invoices through the registered exporter of that id into the folder.</summary>

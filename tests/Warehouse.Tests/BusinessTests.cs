@@ -30,6 +30,7 @@ namespace Warehouse.Tests
 
 		public void Dispose ()
 		{
+			BusinessDomain.OnChangingDatabase ();
 			if (BusinessDomain.DataAccessProvider?.Database is string database)
 				BusinessDomain.DataAccessProvider.DropDatabase (database);
 			BusinessDomain.Deinitialize ();

@@ -37,7 +37,7 @@ namespace Warehouse.Tests
 			sale.Commit ();
 		}
 
-		public void Dispose () => File.Delete (database);
+		public void Dispose () => DatabaseTests.Leave (database);
 
 		static SharedDocumentDescription Describe (string method, object document) =>
 			(SharedDocumentDescription) exchange.GetMethod (method).Invoke (null, new [] { document });

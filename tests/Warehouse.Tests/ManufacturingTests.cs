@@ -34,6 +34,7 @@ public class ModulesDatabaseCollection
 
     public static void Drop(DataProvider provider)
     {
+        BusinessDomain.OnChangingDatabase();
         BusinessDomain.DataAccessProvider = null;
         provider.DropDatabase(provider.Database);
         provider.Dispose();

@@ -210,9 +210,16 @@ namespace Warehouse.Tests
 
         public virtual void Dispose ()
         {
-            if (database == null)
-                return;
-            // the program leaves the database: what its workers and lazy commits still have for it is done
+            if (database != null)
+                Leave (database);
+        }
+
+        /// <summary>
+        /// Leaves the database as the program does, so that what its workers and lazy commits still have for it is
+        /// done in it, and deletes it: the next test does not find it connected.
+        /// </summary>
+        internal static void Leave (string database)
+        {
             BusinessDomain.OnChangingDatabase ();
             BusinessDomain.Deinitialize ();
             File.Delete (database);

@@ -119,8 +119,7 @@ namespace Warehouse.Tests
                 var row = Assert.Single (result.Result);
                 Assert.Equal (10, Convert.ToDouble (row [Array.FindIndex (result.Columns, c => c.Name == "OperationDetailTotalOut")]));
             } finally {
-                BusinessDomain.Deinitialize ();
-                File.Delete (database);
+                DatabaseTests.Leave (database);
             }
         }
 

@@ -37,7 +37,7 @@ namespace Warehouse.Tests
 			BusinessDomain.InitAddins (Path.Combine (Path.GetTempPath (), "warehouse-tests-addins"));
 		}
 
-		public void Dispose () => File.Delete (database);
+		public void Dispose () => DatabaseTests.Leave (database);
 
 		static T Field<T> (object dialog, string name) =>
 			(T) dialog.GetType ().GetField (name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue (dialog);

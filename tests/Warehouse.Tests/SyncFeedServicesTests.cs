@@ -24,8 +24,7 @@ namespace Warehouse.Tests
 		public void Dispose ()
 		{
 			// the services stop their workers when the program leaves the database
-			BusinessDomain.OnChangingDatabase ();
-			File.Delete (database);
+			DatabaseTests.Leave (database);
 		}
 
 		static Sale CommitSale ()

@@ -268,7 +268,7 @@ namespace Warehouse.Tests
 				GLib.ExceptionManager.UnhandledException -= caught;
 				Assert.Contains ("at ManageServiceClient.GetEndpointAddress", failed.StackTrace);
 			}
-			File.Delete (database);
+			DatabaseTests.Leave (database);
 		}
 
 		// the Hub's data synchronization shortcut enters the accelerator map at the start with Ctrl+Shift+I
