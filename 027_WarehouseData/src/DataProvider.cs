@@ -556,6 +556,7 @@ public abstract partial class DataProvider : IDisposable
         state.Depth++;
     }
 
+    /// <summary>Begins a transaction on the connection; a provider may take its locks otherwise.</summary>
     protected virtual System.Data.Common.DbTransaction BeginTransaction(DbConnection connection, IsolationLevel isolation) =>
         connection.BeginTransaction(isolation);
 
