@@ -157,7 +157,7 @@ namespace Warehouse.Tests
 			Assert.Equal (BookingEvaluationResult.ArrivalAfterStay, Evaluate (today.AddDays (1), today.AddDays (1)));
 			Assert.Equal (BookingEvaluationResult.PeriodIsOverTheMaximum, Evaluate (today.AddHours (9), today.AddHours (20)));
 			Assert.Equal (BookingEvaluationResult.PeriodIsOverTheMaximum, Evaluate (today.AddHours (9), today.AddHours (9.5), BillingInterval.Hourly));
-			Assert.Equal (BookingEvaluationResult.Ok, Evaluate (today.AddHours (9), today.AddHours (11), BillingInterval.Hourly));
+			Assert.Equal (BookingEvaluationResult.Ok, Evaluate (today.AddDays (1).AddHours (9), today.AddDays (1).AddHours (11), BillingInterval.Hourly));
 			Assert.Equal (BookingEvaluationResult.ArrivalBeforeCurrentTime, Evaluate (today.AddDays (-1), today.AddDays (1)));
 		});
 		// the stays' guests chooser (PartnerChooser) lists the partners it is given: New is allowed below the expected count only, and Delete takes a guest off the list, not out of the partners
