@@ -137,6 +137,14 @@ sealed class FileWatcherServer : ServerBase
         }
         catch (Exception ex)
         {
+            exit = true;
+            if (backgroundThread != null)
+            {
+                notificationEvent.Set();
+                backgroundThread.Join(TimeSpan.FromSeconds(10));
+                backgroundThread = null;
+            }
+
             LastError = ex.Message;
             ErrorHandling.LogException(ex);
         }
