@@ -45,10 +45,10 @@ internal static class ForexFileParser
 
         foreach (var rawLine in lines)
         {
-            // Blank lines and lines starting with ';' are skipped before matching, so the flag
-            // comparisons at the end never see those ';' lines and both flags stay false.
+            // Blank lines and lines starting with ';' are skipped before matching, except the
+            // ";START_FLAG_" marker lines, which reach the flag comparisons at the end.
             var line = rawLine.Trim();
-            if (string.IsNullOrEmpty(line) || line.StartsWith(";"))
+            if (string.IsNullOrEmpty(line) || (line.StartsWith(";") && !line.StartsWith(";START_FLAG_", StringComparison.OrdinalIgnoreCase)))
                 continue;
 
             // Order matters: the currency pattern is tried before the party pattern, and a line

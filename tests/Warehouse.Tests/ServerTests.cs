@@ -338,12 +338,13 @@ namespace Warehouse.Tests
         {
             string file = Path.Combine (folder, "BDC1.xml");
             File.WriteAllLines (file, new [] { "USD cash 100.50 TZS 2500", "EUR cash 20 TZS 2700.5",
-                "E VN REF7 John CRDB Dar*TZ001", "**R-0042" });
+                "E VN REF7 John CRDB Dar*TZ001", "**R-0042", ";START_FLAG_BEGIN_REPORT" });
             var args = new object [] { file, null };
             object transaction = warehouse.GetType ("ForexFileParser").GetMethod ("ParseFile").Invoke (null, args);
             Assert.Null (args [1]);
             Assert.Equal ("Buying", Get (transaction, "GetTransactionType").ToString ());
             Assert.Equal ("R-0042", Get (transaction, "GetReference"));
+            Assert.Equal ((true, false), ((bool) Get (transaction, "GetIsSettled"), (bool) Get (transaction, "GetIsCancelled")));
             var legs = ((System.Collections.IEnumerable) Get (transaction, "GetLegs")).Cast<object> ()
                 .Select (leg => (Get (leg, "GetCurrency"), (double) Get (leg, "GetAmount"), (double) Get (leg, "GetRate"))).ToArray ();
             Assert.Equal (new [] { ("USD", 100.5, 2500d), ("EUR", 20d, 2700.5) }, legs.Select (l => ((string) l.Item1, l.Item2, l.Item3)));
