@@ -155,6 +155,7 @@ sealed class FormImageRenderer
 			}
 		}
 
+		System.Runtime.InteropServices.Marshal.Copy(data, 0, surface.DataPtr, data.Length);
 		surface.MarkDirty();
 	}
 
