@@ -121,7 +121,7 @@ abstract class SelfHostedApiServer : ServerBase
 			return;
 		string scheme = GetUseHttps() ? "https" : "http";
 
-		var baseUri = new Uri(string.Format("{0}://localhost:{1}/{2}", scheme, GetPort(), GetBasePath()));
+		var baseUri = new Uri(string.Format("{0}://localhost:{1}/{2}", scheme, GetPort(), (GetBasePath() ?? string.Empty).TrimStart('/')));
 
 		try
 		{
