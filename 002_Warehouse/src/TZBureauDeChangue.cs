@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Text;
 using System.Globalization;
+using System.IO;
 using Warehouse.Data;
 using Warehouse.Business;
 using Warehouse.Business.Documents;
@@ -27,7 +28,7 @@ static class ReceiptXmlBuilder
 
         // The writer must be disposed before reading sb, so every element is flushed and closed
         // first.
-        using (XmlWriter writer = XmlWriter.Create(sb, settings))
+        using (XmlWriter writer = XmlWriter.Create(new Utf8StringWriter(sb), settings))
         {
             writer.WriteStartDocument();
             writer.WriteStartElement("EFDI");
@@ -136,6 +137,22 @@ static class ReceiptXmlBuilder
             return StringResolver.Lookup(-1335689472);
 
         return "Other";
+    }
+
+    /// <summary>
+    /// String writer that reports UTF-8, so the XML declaration names UTF-8.
+    /// </summary>
+    private sealed class Utf8StringWriter : StringWriter
+    {
+        public Utf8StringWriter(StringBuilder sb)
+            : base(sb, CultureInfo.InvariantCulture)
+        {
+        }
+
+        public override Encoding Encoding
+        {
+            get { return Encoding.UTF8; }
+        }
     }
 }
 
