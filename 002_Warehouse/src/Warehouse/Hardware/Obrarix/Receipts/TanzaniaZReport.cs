@@ -402,8 +402,8 @@ namespace Warehouse.Hardware.Obrarix.Receipts
 			foreach (var letter in new[] { "A", "B", "E", "D", "C" })
 			{
 				// Padding rows get groupid 0, which is also the key used for lines with no VAT
-				// group. The exempt and non-exempt totals below are split by groupid, so rows
-				// sharing an id always fall on the same side.
+				// group. The exempt and non-exempt totals below are split by tax letter, so the
+				// shared id does not affect them.
 				if (taxDetails.All(e => e.TaxName != letter))
 					taxDetails.Add(new { groupid = 0L, TaxName = letter, TaxRate = GetTaxRateFromName(letter), TaxAmount = 0.0, Turnover = 0.0, Total = 0.0 });
 			}
@@ -475,7 +475,7 @@ namespace Warehouse.Hardware.Obrarix.Receipts
 			// Lets clean up
 			var zrep = zReport;
 			var i = 1;
-			var exemptTurnover = new HashSet<long>();
+			var exemptTurnover = new HashSet<string>();
 
 			foreach (var td in taxDetails)
 			{
@@ -487,19 +487,18 @@ namespace Warehouse.Hardware.Obrarix.Receipts
 					TaxAmount = td.TaxAmount.ToString("F2", customFormat)
 				});
 
-				// Exemption is tracked by group id rather than by letter. Any other row whose
-				// groupid matches a D or C row is also counted as exempt.
+				// Exemption is tracked by letter. Only D and C rows are counted as exempt.
 				if (td.TaxName.IsIn("D", "C"))
 				{
-					exemptTurnover.Add(td.groupid);
+					exemptTurnover.Add(td.TaxName);
 				}
 
 			}
 
-			zrep.TaxTotalTurnover = taxDetails.Where(e => !exemptTurnover.Contains(e.groupid)).Sum(e => e.Turnover).ToString("F2", customFormat);
-			zrep.TaxTotalNet = taxDetails.Where(e => !exemptTurnover.Contains(e.groupid)).Sum(e => e.Total).ToString("F2", customFormat);
-			zrep.TaxTotalVat = taxDetails.Where(e => !exemptTurnover.Contains(e.groupid)).Sum(e => e.TaxAmount).ToString("F2", customFormat);
-			zrep.TaxTotalExemptTurnover = taxDetails.Where(e => exemptTurnover.Contains(e.groupid)).Sum(e => e.Turnover).ToString("F2", customFormat);
+			zrep.TaxTotalTurnover = taxDetails.Where(e => !exemptTurnover.Contains(e.TaxName)).Sum(e => e.Turnover).ToString("F2", customFormat);
+			zrep.TaxTotalNet = taxDetails.Where(e => !exemptTurnover.Contains(e.TaxName)).Sum(e => e.Total).ToString("F2", customFormat);
+			zrep.TaxTotalVat = taxDetails.Where(e => !exemptTurnover.Contains(e.TaxName)).Sum(e => e.TaxAmount).ToString("F2", customFormat);
+			zrep.TaxTotalExemptTurnover = taxDetails.Where(e => exemptTurnover.Contains(e.TaxName)).Sum(e => e.Turnover).ToString("F2", customFormat);
 
 			return zrep;
 		}
