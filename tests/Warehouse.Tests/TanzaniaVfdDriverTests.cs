@@ -74,6 +74,9 @@ namespace Warehouse.Tests
                     Assert.Equal (23.6, payments [0].Quantity, 2);
                     ECRReceipt receipt = ECRReceipt.Get (null, null, "10TZ100", "APPROVED", null, null, null).Single ();
                     Assert.Equal ((1L, "RC1", sale.Id), (receipt.ReceiptId, receipt.ECRReceiptID, receipt.OperationId));
+                    // its description gives back the daily number and the time that its upload is built from
+                    Assert.True (Counters.TryGetReceiptCounters (receipt, out string daily, out _, out DateTime time), receipt.Description);
+                    Assert.Equal (("1", sale.TimeStamp.ToString ("s")), (daily, time.ToString ("s")));
                     Assert.Equal (("RC1", 1L), (sale.Signature.ReceiptVerificationCode, sale.Signature.DailyReceiptId));
                     Assert.Equal (2, Operation.CreateNewFiscalSaleId ("10TZ100"));
 

@@ -196,7 +196,7 @@ namespace Warehouse.Hardware.Obrarix.Tanzania
             long dailyCounter = receipt.ReceiptId - DailyCounterStart + 1;
 
             receipt.ECRReceiptID = registration.ReceiptCode + receipt.ReceiptId;
-            receipt.Description = string.Format("{0} : {1} , ZNR:{2:yyyyMMdd}:{3}, {4:D} :{4:T}", registration.ReceiptCode, receipt.ReceiptId, dailyCounter, currentZReportNumber, sale.TimeStamp);
+            receipt.Description = string.Format(CultureInfo.InvariantCulture, "{0} : {1} , ZNR:{3}:{2}, {4:dd/M/yyyyTH:mm:ss}", registration.ReceiptCode, receipt.ReceiptId, dailyCounter, currentZReportNumber, sale.TimeStamp);
             // Counters are persisted only when the period changes. Ordinary receipts only modify
             // the receipt.
             if (zChanged)
@@ -309,10 +309,10 @@ namespace Warehouse.Hardware.Obrarix.Tanzania
                 return false;
             }
 
-            dailyCounter = mtch.Groups["c"].Value;
-            zNumber = mtch.Groups["z"].Value;
-            string dateTime = mtch.Groups["td"].Value;
-            return DateTime.TryParseExact(zNumber + dateTime, "yyyyMMddddd/M/yyyyTH:mm:ss", null, DateTimeStyles.AssumeLocal, out receiptDateTime);
+            dailyCounter = mtch.Groups[2].Value;
+            zNumber = mtch.Groups[1].Value;
+            string dateTime = mtch.Groups[3].Value;
+            return DateTime.TryParseExact(dateTime, "dd/M/yyyyTH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out receiptDateTime);
         }
 
         #region ICloneable implementation
