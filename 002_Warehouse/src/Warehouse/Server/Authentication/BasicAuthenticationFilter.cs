@@ -125,7 +125,7 @@ namespace Warehouse.Server.Authentication
 				if (routeMethod == "*" || string.Equals(routeMethod, method, StringComparison.OrdinalIgnoreCase))
 				{
 					if (path.EndsWith(routePath, StringComparison.OrdinalIgnoreCase)
-						|| path.Contains(routePath + "/"))
+						|| path.IndexOf(routePath + "/", StringComparison.OrdinalIgnoreCase) >= 0)
 						return true;
 				}
 			}
