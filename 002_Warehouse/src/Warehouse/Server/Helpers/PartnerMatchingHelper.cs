@@ -104,8 +104,8 @@ namespace Warehouse.Server.Helpers
             string name, string phone, string idType, string otherId)
         {
             // Name comparison is exact and case-sensitive, and a null name matches only a partner
-            // whose name is null.
-            if (candidate.Name != name) return false;
+            // saved under the default name.
+            if (candidate.Name != (name ?? "Клиент")) return false;
             // A null phone skips the phone check, but an empty phone must equal the candidate's
             // telephone.
             if (phone != null && candidate.Telephone != phone) return false;
