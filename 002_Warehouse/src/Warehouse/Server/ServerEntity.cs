@@ -462,12 +462,12 @@ namespace Warehouse.Server
     public static DeletePermission RequestDelete(long serverId)
     {
       // Negative ids are always rejected; an existing server may be deleted, with notification,
-      // only while it is enabled.
+      // whether it is enabled or not.
       if (serverId < 0)
         return DeletePermission.Rejected;
 
       var serverEntity = GetById(serverId);
-      if (serverEntity != null && serverEntity.Enabled)
+      if (serverEntity != null)
         return DeletePermission.AllowWithNotify;
 
       return DeletePermission.Rejected;
