@@ -184,7 +184,7 @@ namespace Warehouse.Server.TZVFDRest.Controllers
                     // The tax is recomputed from the detail totals rather than taken from the
                     // signature, so it is always in the base currency.
                     decimal taxAmount = Math.Round((decimal)sale.Details.Sum(d => CalculateVatAmount(d)), 2);
-                    decimal totalDiscount = Math.Round((decimal)sale.Details.Sum(d => d.Discount), 2);
+                    decimal totalDiscount = Math.Round((decimal)sale.Details.Sum(d => d.DiscountValue), 2);
                     Partner partner = sale.PartnerId > 0 ? Partner.Cache.GetById(sale.PartnerId) : null;
                     SaleSignature sig = sale.Signature;
                     // When the sale has no fiscal signature, the sale ID stands in for the receipt
