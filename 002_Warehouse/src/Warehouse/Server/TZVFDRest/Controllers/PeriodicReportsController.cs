@@ -136,7 +136,7 @@ namespace Warehouse.Server.TZVFDRest.Controllers
                 // groups the sales produced.
                 fiscalVatRateTotals = fiscalVatRateTotals.OrderBy(v => v.Code).ToList();
 
-                decimal fiscalDiscountTotal = (decimal)salesResult.Sum(sale => sale.Details.Sum(d => d.Discount));
+                decimal fiscalDiscountTotal = (decimal)salesResult.Sum(sale => sale.Details.Sum(d => d.DiscountValue));
                 // Counts every sale in the range as one fiscal ticket; void counts are reported as
                 // zero.
                 int fiscalTicketsCount = salesResult.Count;
