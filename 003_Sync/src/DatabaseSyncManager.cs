@@ -369,8 +369,8 @@ internal static class DatabaseSyncManager
                     _SyncOperationIds(databaseReplica, mainDataProvider, StringResources.GetString(-1678096373), databaseReplica.ECRReceiptDefaultFields, out _, StringResources.GetString(-1678095848), StringResources.GetString(-1678096155), p => _RemapReceiptParams(p, replicaOperationIds));
                     _SyncOperationIds(databaseReplica, mainDataProvider, StringResources.GetString(-1678050810), databaseReplica.InternalLogDefaultFields, out _, StringResources.GetString(-1678095848), StringResources.GetString(-1678096172), p => _RemapInternalLogParams(p, replicaOperationIds));
                 }
-                replicaTransaction.Complete();
                 masterTransaction.Complete();
+                replicaTransaction.Complete();
             }
             finally
             {
@@ -461,6 +461,8 @@ internal static class DatabaseSyncManager
             }
 
             // Get next checkpoint
+            if (rows.Count == 0)
+                break;
             string nextCheckpoint = rows[rows.Count - 1].First(p => p.ParameterName == keyFieldName).Value.ToString();
 
             // Copy data to destination database
@@ -623,6 +625,8 @@ internal static class DatabaseSyncManager
                     }
                 }
                 // Get next checkpoint
+                if (rows.Count == 0)
+                    break;
                 string nextCheckpoint = rows[rows.Count - 1].First(p => p.ParameterName == keyColumn).Value.ToString();
 
                 // Copy data to destination database
