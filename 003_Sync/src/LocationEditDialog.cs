@@ -136,9 +136,10 @@ internal sealed class LocationEditDialog : DialogBase {
 
             // Reassigning all locations runs in one transaction so a failure partway leaves no
             // location half-moved.
+            var managingReplicaId = location.ManagedByReplicaId;
             using (var transaction = new DbTransaction(BusinessDomain.DataAccessProvider, System.Data.IsolationLevel.ReadCommitted)) {
                 foreach (var replicaLocation in group.Locations)
-                    if (replicaLocation.ManagedByReplicaId == SyncManager.GetReplicaId2() || SyncManager.IsRunning()) {
+                    if (replicaLocation.ManagedByReplicaId == managingReplicaId) {
                         clientAdapter.SetManagingReplicaForLocation(replicaLocation.Id, id);
                         // The in-memory description is updated along with the database so the
                         // caller sees the new replica.
