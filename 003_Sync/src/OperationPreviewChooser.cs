@@ -127,8 +127,11 @@ internal abstract class OperationPreviewChooser<T> : Choose<T>
 			// the new model.
 			GLib.Timeout.Add(0U, delegate()
 			{
-				base.SelectFirstRow();
-				this.grid.GrabFocus();
+				this.SelectFirstRow();
+				if (!this.disposed)
+				{
+					this.grid.GrabFocus();
+				}
 				return false;
 			});
 			return;
