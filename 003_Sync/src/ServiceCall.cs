@@ -81,6 +81,7 @@ internal class ServiceCall<T0> {
 	/// </summary>
 	public void Execute(Func<byte[], byte[], byte[], T0> action, Dictionary<string, string> data, bool hasToPlaceAccessToken) {
 		this.hasFailed = false;
+		this.hasTimedOut = false;
 		this.exception = null;
 		this.result = default(T0);
 		hasReturned = false;
@@ -126,6 +127,7 @@ internal class ServiceCall<T0> {
 	/// </summary>
 	public void Execute(Func<byte[], byte[], byte[], CancellationTokenSource, Task<T0>> asyncTask, Dictionary<string, string> data, bool hasToPlaceAccessToken) {
 		this.hasFailed = false;
+		this.hasTimedOut = false;
 		this.exception = null;
 		this.result = default(T0);
 		hasReturned = false;
@@ -162,8 +164,10 @@ internal class ServiceCall<T0> {
 			ErrorHandling.LogException(ex, "Unknown error in WCF task./r/nData Sent: ", ErrorSeverity.Critical);
 			exception = ex;
 			hasFailed = true;
+			cts.Cancel();
+			return;
 		}
-		// Reached after a timeout or an exception, so both cases are also marked as timed out.
+		// Reached after a timeout, so the call is marked as timed out.
 		cts.Cancel();
 		hasFailed = true;
 		hasTimedOut = true;
