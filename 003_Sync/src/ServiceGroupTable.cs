@@ -13,7 +13,7 @@ sealed partial class ServiceGroupTable : Gtk.Table
 {
 	GroupDescription Group;
 	readonly Dialog dialog;
-	List<ServiceDescription> services;
+	List<ServiceDescription> services = new List<ServiceDescription>();
 	bool suspendUpdate;
 
 	#region Constructor
