@@ -186,6 +186,7 @@ internal sealed partial class MetroMarsDataImporter : IDataImporter
         var to = BusinessDomain.Today;
         MetroMarsInvoice[] invoices = null;
         MetroMarsInvoice sample = null;
+        Exception requestException = null;
 
         using (var progress = new MessageProgress(Translator.GetString("Retreiving data"), Translator.GetString("Get document list"), "warehouse_sync_16", false))
         {
@@ -215,10 +216,13 @@ internal sealed partial class MetroMarsDataImporter : IDataImporter
                 }
                 catch (Exception ex)
                 {
-                    MessageError.ShowDialog(Translator.GetString("Fail to contact metroMars service"), ErrorSeverity.Warning, ex);
+                    requestException = ex;
                 }
             }, progress.PulseCallback, 100);
         }
+
+        if (requestException != null)
+            MessageError.ShowDialog(Translator.GetString("Fail to contact metroMars service"), ErrorSeverity.Warning, requestException);
 
         if (invoices is null || invoices.Length == 0)
         {

@@ -199,6 +199,7 @@ internal sealed partial class RsGeWaybillImporter : IDataImporter, IDataExchange
         DateTime startDate = BusinessDomain.Today.AddDays (-downloadedDays);
         DateTime endDate = BusinessDomain.Today;
         RsGeWaybillDescription[] waybills = null;
+        Exception requestException = null;
 
         MessageProgress progress = new MessageProgress (Translator.GetString ("Import Progress"), Translator.GetString ("Waiting for the last waybills..."), StringResources.GetString (-1678074680), false);
         try
@@ -223,7 +224,7 @@ internal sealed partial class RsGeWaybillImporter : IDataImporter, IDataExchange
                     }
                     catch (Exception ex)
                     {
-                        MessageError.ShowDialog (Translator.GetString ("Error happened during waybill downloading."), ErrorSeverity.Normal, ex);
+                        requestException = ex;
                     }
                 },
                 progress.PulseCallback);
@@ -232,6 +233,9 @@ internal sealed partial class RsGeWaybillImporter : IDataImporter, IDataExchange
         {
             progress.Dispose ();
         }
+
+        if (requestException != null)
+            MessageError.ShowDialog (Translator.GetString ("Error happened during waybill downloading."), ErrorSeverity.Normal, requestException);
 
         if (waybills == null || waybills.Length == 0)
         {

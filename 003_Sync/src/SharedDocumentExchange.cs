@@ -219,6 +219,7 @@ internal sealed class SharedDocumentExchange : IDataImporter, IDataExchanger
 		}
 		string errorCode = null;
 		string text = null;
+		Exception requestException = null;
 		using (MessageProgress messageProgress = new MessageProgress(Translator.GetString(StringResources.GetString(-1678067415), null), Translator.GetString(StringResources.GetString(-1678066800), null), StringResources.GetString(-1678074680), false))
 		{
 			messageProgress.Show();
@@ -249,7 +250,7 @@ internal sealed class SharedDocumentExchange : IDataImporter, IDataExchanger
 				{
 					// An exception here leaves errorCode and text null, so the code after the
 					// dialog also reports the empty reply.
-					MessageError.ShowDialog(Translator.GetString(StringResources.GetString(-1678066936), null), ErrorSeverity.Error, exception, MessageButtons.Ok);
+					requestException = exception;
 				}
 			}, delegate
 			{
@@ -265,6 +266,10 @@ internal sealed class SharedDocumentExchange : IDataImporter, IDataExchanger
 				messageProgress.CustomProgressText = true;
 				messageProgress.ProgressText = Translator.GetString(StringResources.GetString(-1678066800), null);
 			}, 100);
+		}
+		if (requestException != null)
+		{
+			MessageError.ShowDialog(Translator.GetString(StringResources.GetString(-1678066936), null), ErrorSeverity.Error, requestException, MessageButtons.Ok);
 		}
 		if (!string.IsNullOrWhiteSpace(errorCode))
 		{
