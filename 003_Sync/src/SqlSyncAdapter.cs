@@ -1876,7 +1876,7 @@ internal abstract class SqlSyncAdapter<DataProviderType, DataSyncProvisionerType
 					{
 						// Reserved IDs survive the wipe; the configuration table gets an extra
 						// filter appended.
-						this.DataProvider.ExecuteNonQuery("DELETE FROM " + table.Table + (table.ReservedIds != null ? " WHERE " + table.IdField + " NOT IN(" + String.Join(",", table.ReservedIds) + ")" : String.Empty) +
+						this.DataProvider.ExecuteNonQuery("DELETE FROM " + table.Table + (table.ReservedIds != null && table.ReservedIds.Length > 0 ? " WHERE " + table.IdField + " NOT IN(" + String.Join(",", table.ReservedIds) + ")" : String.Empty) +
 							(table.Table == StringResources.GetString(-1678050324) ? StringResources.GetString(-1678081168) : String.Empty));
 					}
 					finally
