@@ -120,10 +120,9 @@ internal sealed class SupportInformationDialog : DialogBase
 
 	private void btnAddress_OnClicked(object sender, EventArgs e)
 	{
-		// Coordinates take precedence over the address text. A latitude or longitude of zero or
-		// below fails this test, so any place south of the equator or west of Greenwich falls
-		// through to the address.
-		if (_icSupportConfigDto.ICSupportCoordsLat > 0 && _icSupportConfigDto.ICSupportCoordsLon > 0)
+		// Coordinates take precedence over the address text. Coordinates that are zero on both
+		// axes count as unset and fall through to the address.
+		if (_icSupportConfigDto.ICSupportCoordsLat != 0 || _icSupportConfigDto.ICSupportCoordsLon != 0)
 		{
 			// Invariant separators keep the query parseable whatever the UI culture, e.g. 48.2082
 			// stays "48.2082" instead of "48,2082", which would split into extra values.
@@ -185,7 +184,7 @@ internal sealed class SupportInformationDialog : DialogBase
 			});
 			algAddressValue.ShowAll();
 		}
-		else if (_icSupportConfigDto.ICSupportCoordsLat > 0 && _icSupportConfigDto.ICSupportCoordsLon > 0)
+		else if (_icSupportConfigDto.ICSupportCoordsLat != 0 || _icSupportConfigDto.ICSupportCoordsLon != 0)
 		{
 			NumberFormatInfo numInfo = new NumberFormatInfo
 			{

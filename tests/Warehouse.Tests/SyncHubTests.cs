@@ -65,6 +65,19 @@ namespace Warehouse.Tests
 			}
 		}
 	
+		// a dealer south of the equator and west of Greenwich: its coordinates stand in for the address too
+		[Fact]
+		public void SupportInformationOffersTheDealersCoordinatesSouthAndWestOfZero ()
+		{
+			SyncSettings (("ICSupportCompany", "Dealer SA"), ("ICSupportCoordsLat", -34.6), ("ICSupportCoordsLon", -58.38));
+
+			var dialog = (IDisposable) Activator.CreateInstance (warehouse.GetType ("SupportInformationDialog"));
+			using (dialog) {
+				Assert.Contains ("Lat: -34.6, Lon: -58.38", ((WrapLabel) Field<Alignment> (dialog, "algAddressValue").Child).Markup);
+				Assert.True (Field<Button> (dialog, "btnAddress").Visible);
+			}
+		}
+
 		[Fact]
 		public void TheHubsLicenceConsumerIsReadAtItsPathAndHasNoLicenceWithoutOne ()
 		{
