@@ -151,15 +151,20 @@ internal sealed class SyncGroupCreateDialog : DialogBase {
         if (combining && rbnJoinExisting.Active) {
             if (BusinessDomain.LoggedInUser.UserLevel.IsOwner == false) {
                 MessageError.ShowDialog(Translator.GetString("Only users with 'Owner' level may create sync groups!"));
+                dlgSyncGroupCreate.Show();
                 return;
             }
 
-            if (Message.ShowQuestionDialog(Translator.GetString("Are you really sure you want to create sync group?"), Translator.GetString("All sync groups for company Database will be deleted and current sync group will be added to it!"), string.Empty, "customquestion.png") != ResponseType.Yes)
+            if (Message.ShowQuestionDialog(Translator.GetString("Are you really sure you want to create sync group?"), Translator.GetString("All sync groups for company Database will be deleted and current sync group will be added to it!"), string.Empty, "customquestion.png") != ResponseType.Yes) {
+                dlgSyncGroupCreate.Show();
                 return;
+            }
 
             using (var dlg = UserLoginBase.Create(UserLoginBase.LoginAction.Sync)) {
-                if (dlg.Run() != ResponseType.Ok)
+                if (dlg.Run() != ResponseType.Ok) {
+                    dlgSyncGroupCreate.Show();
                     return;
+                }
             }
 
             // On failure the dialog reappears, and the join path returns without going through the
