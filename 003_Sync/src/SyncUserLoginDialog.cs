@@ -165,10 +165,9 @@ internal sealed class SyncUserLoginDialog : DialogBase
 				}
 				MessageError.ShowDialog(Translator.GetString("LoginDataNotConfirmed"), ErrorSeverity.Error, oWebService.GetLastError());
 				txtPassword.GrabFocus();
-				// After a plain login failure the loop goes on only if a code prompt earlier set
-				// the retry flag; otherwise the user fixes the password and presses Continue
-				// again.
-				continue;
+				// After a plain login failure the loop ends, so the user fixes the password and
+				// presses Continue again.
+				break;
 			} while (blFirstRequestForCode);
 		};
 		
