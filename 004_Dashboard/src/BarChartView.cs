@@ -297,12 +297,13 @@ sealed partial class BarChartView : Container
 			foreach (BarChartItemCollection d1 in GetItemGroups())
 			{
 
-				// Step from one group to the next is one bar plus the gap. If the previous group
-				// had fewer items than the largest, the missing bars are added so groups line up.
+				// Step from one group to the next is one bar plus the gap. In a cluster, if the
+				// previous group had fewer items than the largest, the missing bars are added so
+				// groups line up.
 				// With a maximum of 3 and a previous group of 1, that adds 2·x2.
 				double currentElementXYSpaceWidth = x2 + halfGapValue;
 
-				if (beforeSeries != null && beforeSeries.Count < max_groups_count)
+				if (GetOptions().GetGroupType() == ItemGroupTypes.Cluster && beforeSeries != null && beforeSeries.Count < max_groups_count)
 				{
 					currentElementXYSpaceWidth += (max_groups_count - beforeSeries.Count) * x2;
 				}
