@@ -377,7 +377,7 @@ sealed partial class ChartContext : Container
         {
             return null;
         }
-        var changedLocation = new PointF(location.X - Allocation.Width / 2, location.Y - (Allocation.Height + GetSettings().HorizontalThickness()) / 2f);
+        var changedLocation = new PointF(location.X - padding.Left - (Allocation.Width - padding.Width) / 2, location.Y - padding.Top - (Allocation.Height - padding.Height + GetSettings().HorizontalThickness()) / 2f);
 
         // A first slice that crosses both axes has its arc drawn last, in front of the others. It
         // is tested first for that reason, using only its top and arc regions.
