@@ -15,8 +15,8 @@ internal sealed class ItemCollection : IList<BarChartItemCollection>, IList
     private readonly List<BarChartItemCollection> groups;
 
     /// <summary>
-    /// The extent fields are refreshed only by RecomputeExtents; Add, Clear, Insert, RemoveAt and
-    /// the indexer leave them as they were.
+    /// The extent fields are refreshed only by RecomputeExtents; Add, Clear, Insert and the indexer
+    /// leave them as they were.
     /// </summary>
     private double primaryMax = 0.0;
     private double secondaryMax = 0.0;
@@ -330,9 +330,10 @@ internal sealed class ItemCollection : IList<BarChartItemCollection>, IList
     /// <param name="value">The group to insert into the collection.</param>
     public void Insert(int index, BarChartItemCollection value)
     {
-        // Unlike Add, the group is attached before insertion and the bar count is not recomputed.
+        // Unlike Add, the group is attached before insertion.
         value.Attach(this.chart, this);
         this.groups.Insert(index, value);
+        this.RecomputeMaxItems();
         this.chart.BarGroupDataChanged();
     }
 
@@ -345,6 +346,8 @@ internal sealed class ItemCollection : IList<BarChartItemCollection>, IList
         // The group is detached before removal, as the index is no longer valid for it afterwards.
         this.groups[index].Attach(null, null);
         this.groups.RemoveAt(index);
+        this.RecomputeExtents();
+        this.RecomputeMaxItems();
         this.chart.BarGroupDataChanged();
     }
 
