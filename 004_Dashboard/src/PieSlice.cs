@@ -447,8 +447,8 @@ sealed class PieSlice : IComparable<PieSlice>
             // Its two front pieces, from 0 to the end and from the start to π, are both drawn.
             firstSegment = true;
             lastSegment = true;
-            angles[1] = GetStartAngle();
-            angles[2] = GetEndAngle();
+            angles[1] = GetEndAngle();
+            angles[2] = GetStartAngle();
         }
 
         for (int index = 1; index <= 2; index++)
