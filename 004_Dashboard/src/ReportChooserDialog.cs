@@ -181,7 +181,7 @@ internal sealed class ReportChooserDialog : DialogBase
 	public KeyValuePair<Type, object> GetSelectedNode()
 	{
 		tvTree.Selection.GetSelected(out TreeIter iter);
-		return (KeyValuePair<Type, object>)tsTreeStore.GetValue(iter, 1);
+		return tsTreeStore.GetValue(iter, 1) is KeyValuePair<Type, object> pair ? pair : new KeyValuePair<Type, object>();
 	}
 
 	public string GetSelectedName()

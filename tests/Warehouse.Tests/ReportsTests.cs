@@ -85,6 +85,29 @@ namespace Warehouse.Tests
             }
         }
 
+        [Fact]
+        public void OkBeforeAnyReportIsSelectedWarnsAndKeepsTheDialogOpen ()
+        {
+            var failed = new List<object> ();
+            GLib.UnhandledExceptionHandler caught = args => { failed.Add (args.ExceptionObject); args.ExitApplication = false; };
+            GLib.ExceptionManager.UnhandledException += caught;
+            try {
+                int warnings = 0;
+                ResponseType response = RunChooser ((d, tree) => {
+                    tree.Selection.UnselectAll ();
+                    ChooseEditTests.AnswerNext (message => { warnings++; message.Respond (ResponseType.Ok); });
+                    ChooseEditTests.Find<Button> (d, "btnOK").Click ();
+                    Choose (d, tree, "0:1");
+                }, out KeyValuePair<Type, object> chosen);
+
+                Assert.Empty (failed);
+                Assert.Equal (1, warnings);
+                Assert.Equal ((ResponseType.Ok, typeof (ReportQuerySalesByGoods)), (response, chosen.Key));
+            } finally {
+                GLib.ExceptionManager.UnhandledException -= caught;
+            }
+        }
+
         /// <summary>The entry boxes of the filter dialog's rows, in the report's filter order.</summary>
         static Entry [] Boxes (Dialog dialog, int row)
         {
