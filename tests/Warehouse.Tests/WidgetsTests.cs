@@ -996,6 +996,21 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void CustomDrawBookRemovingItsOnlyPageLeavesNoCurrentPage ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var book = new Warehouse.Widgets.CustomDraw.CustomDrawBook (layout);
+            book.AddPage (new Warehouse.Widgets.CustomDraw.CustomDrawBookPage (book, "One"), true);
+            Window window = ShowLayout (layout);
+
+            book.RemovePage (0);
+            Assert.Null (book.CurrentPage);
+            Assert.Null (book.CurrentFrozenPage);
+            RunPending ();
+            window.Destroy ();
+        }
+
+        [Fact]
         public void TextEntryTypesCharacterKeysButNotShortcuts_BackSpaceDropsOne_AndEscapeClears ()
         {
             var entry = new Warehouse.Widgets.CustomDraw.TextEntry (new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false));

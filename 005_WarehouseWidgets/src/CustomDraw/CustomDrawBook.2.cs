@@ -284,13 +284,15 @@ namespace Warehouse.Widgets.CustomDraw
 				aRecursionRemovePageProtection = true;
 				T xNewCurrentPage = default(T);
 				// When the current page is removed, the next page takes over, or the previous one
-				// if it was last. If it was the only page, nothing takes over.
+				// if it was last. If it was the only page, the selection is cleared.
 				if (aCurrentPage == aPages[pageNumber])
 				{
 					if (aPages.Count > pageNumber + 1)
 						xNewCurrentPage = aPages[pageNumber + 1];
 					else if (pageNumber > 0)
 						xNewCurrentPage = aPages[pageNumber - 1];
+					else
+						CurrentPage = null;
 				}
 				// The page, its frozen description and its tab are disposed before their slots are
 				// removed, so all three lists shrink together.
