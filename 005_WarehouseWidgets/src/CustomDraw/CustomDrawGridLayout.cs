@@ -194,6 +194,8 @@ namespace Warehouse.Widgets.CustomDraw
             // its stored Width/Height, which must both have values for the casts to succeed.
             set
             {
+                if (value != null && layoutSettings != null)
+                    SetSize((int)value.Width, (int)value.Height);
                 layoutSettings = value;
                 if (value != null)
                     SetSize((int)value.Width, (int)value.Height);
