@@ -42,22 +42,22 @@ namespace Warehouse.Widgets.CustomDraw
 						cWidth += Options.HorizontalSpacing;
 					cWidth += minimalSize[i].Width;
 					cWidth += actualDrawables[i].Packing.PaddingHorizontal;
-					if(rowHeight < minimalSize[i].Height + actualDrawables[i].Packing.PaddingVertical)
-						rowHeight = minimalSize[i].Height + actualDrawables[i].Packing.PaddingVertical;
-					if(cWidth > width)
+					if(cWidth > width && currentRow.Count > 0)
 					{
 						// The child that overflowed is stepped back so the outer loop's increment
 						// starts the next row with it.
 						i--;
 						break;
 					}
+					if(rowHeight < minimalSize[i].Height + actualDrawables[i].Packing.PaddingVertical)
+						rowHeight = minimalSize[i].Height + actualDrawables[i].Packing.PaddingVertical;
 					actualWidth = Math.Max(cWidth, actualWidth);
 					currentRow.Add(actualDrawables[i]);
 					if(width == null)
 						break;
 				}
-				// A child wider than the whole width leaves the row empty; measuring stops there
-				// so the loop cannot repeat forever.
+				// A child wider than the whole width takes a row of its own, so no row stays
+				// empty; an empty one would end the measuring.
 				if(currentRow.Count == 0)
 					break;
 				if(cHeight > 0)
@@ -98,13 +98,13 @@ namespace Warehouse.Widgets.CustomDraw
 						cWidth += Options.HorizontalSpacing;
 					cWidth += minimalSize[i].Width;
 					cWidth += actualDrawables[i].Packing.PaddingHorizontal;
-					if(rowHeight < minimalSize[i].Height + actualDrawables[i].Packing.PaddingVertical)
-						rowHeight = minimalSize[i].Height + actualDrawables[i].Packing.PaddingVertical;
-					if(cWidth > allocation.Width)
+					if(cWidth > allocation.Width && currentRow.Count > 0)
 					{
 						i--;
 						break;
 					}
+					if(rowHeight < minimalSize[i].Height + actualDrawables[i].Packing.PaddingVertical)
+						rowHeight = minimalSize[i].Height + actualDrawables[i].Packing.PaddingVertical;
 					currentRow.Add(actualDrawables[i]);
 				}
 				if(rows.Count > 0)
