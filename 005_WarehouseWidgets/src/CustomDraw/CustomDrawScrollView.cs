@@ -132,7 +132,7 @@ namespace Warehouse.Widgets.CustomDraw
 				var gap2 = mousePoint == Point.Zero ? 0 : (int)myRect.Width * 10 / 100;
 				if(virtualX < -gap2)
 					virtualX = -gap2;
-				var virtualRect = new RectangleD(0, 0, MinVirtualWidth, MinVirtualHeight);
+				var virtualRect = new RectangleD(myRect.X, myRect.Y, MinVirtualWidth, MinVirtualHeight);
 				foreach(var item in Drawables)
 					virtualRect.Union(item.OriginalAllocation);
 				// The content extent is at least MinVirtualWidth by MinVirtualHeight. Example:
