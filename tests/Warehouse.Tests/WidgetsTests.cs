@@ -705,6 +705,20 @@ namespace Warehouse.Tests
             window.Destroy ();
         }
 
+        [Fact]
+        public void OrderListViewTappedBeforeAnySaleIsLoadedActivatesWithNoFocusedItem ()
+        {
+            var layout = new OrderLayout ();
+            int activated = 0;
+            layout.List.RowActivated += (s, e) => activated++;
+            Window window = ShowLayout (layout);
+
+            Click (layout, layout.List.Allocation);
+            Assert.Equal (1, activated);
+            Assert.Null (layout.List.FocusedItem);
+            window.Destroy ();
+        }
+
         private class NumbersLayout : Warehouse.Widgets.CustomDraw.LayoutBase
         {
             public readonly Warehouse.Widgets.CustomDraw.OrderGridView Grid;

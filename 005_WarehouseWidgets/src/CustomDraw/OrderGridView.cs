@@ -74,7 +74,7 @@ namespace Warehouse.Widgets.CustomDraw {
 
 		public OrderGridViewItem FocusedItem {
 			get {
-				if (itemSelected < 0 || itemSelected >= items.Count) { return null; }
+				if (items == null || itemSelected < 0 || itemSelected >= items.Count) { return null; }
 				return items[itemSelected];
 			}
 		}

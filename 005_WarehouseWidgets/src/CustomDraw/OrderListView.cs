@@ -107,7 +107,7 @@ namespace Warehouse.Widgets.CustomDraw
             get 
             {
                 // Also guards against -1, which is the value used when no row is focused.
-                if (focusedRow < 0 || focusedRow >= drawables.Count)
+                if (drawables == null || focusedRow < 0 || focusedRow >= drawables.Count)
                 {
                     return null;
                 }
@@ -322,7 +322,13 @@ namespace Warehouse.Widgets.CustomDraw
                 {
                     AutoReset = true
                 };
-                warnTimer.Elapsed += WarnTimerTick;
+                warnTimer.Elapsed += (s, args) => Gtk.Application.Invoke(delegate
+                {
+                    if (warnTimer.Enabled)
+                    {
+                        WarnTimerTick(s, args);
+                    }
+                });
             }
             detailToWarnAbout = detail;
             warningMessage = message;
@@ -347,7 +353,7 @@ namespace Warehouse.Widgets.CustomDraw
         }
 
         /// <summary>
-        /// Runs on a System.Timers thread pool thread, not the GTK thread. Each tick swaps between
+        /// Runs on the GTK thread; timer ticks are passed to it with Gtk.Application.Invoke. Each tick swaps between
         /// a highlight with the message and one without it.
         /// </summary>
         void WarnTimerTick(object sender, System.Timers.ElapsedEventArgs e)
