@@ -623,6 +623,23 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void PinpadWithCloseDisabledHiddenAndShownAgainKeepsCancelHiddenAndNeverCancelsItself ()
+        {
+            var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);
+            var pinpad = new Warehouse.Widgets.CustomDraw.Pinpad (layout, "OK", "Cancel", 1) { CloseDisabled = true };
+            int cancel = 0;
+            pinpad.NegativePressed += (s, e) => cancel++;
+            Window window = ShowLayout (layout);
+
+            pinpad.Visible = false;
+            pinpad.Visible = true;
+            Wait (1600);
+            Assert.False (pinpad.NegativeButton.Visible);
+            Assert.Equal (0, cancel);
+            window.Destroy ();
+        }
+
+        [Fact]
         public void ToggleButtonFlipsOnEachClick_AndWithoutAllowToggleOnlyReportsTheClick ()
         {
             var layout = new Warehouse.Widgets.CustomDraw.EmptyLayout (null, false);

@@ -238,19 +238,18 @@ namespace Warehouse.Widgets.CustomDraw
                 _visible = value;
 
                 // Child visibility is set after the notification; hiding also hides NegativeButton
-                // explicitly, and showing restarts its countdown.
+                // explicitly, and showing restarts its countdown unless closing is disabled.
                 OnVisibilityChanged(_visible);
 
                 foreach (var button in _buttons)
                 {
-                    // This also re-shows the negative button even when CloseDisabled had hidden
-                    // it.
-                    button.Visible = _visible;
+                    // The negative button stays hidden while CloseDisabled is set.
+                    button.Visible = _visible && !(_closeDisabled && button == NegativeButton);
                 }
 
                 if (NegativeButton != null)
                 {
-                    if (_visible)
+                    if (_visible && !_closeDisabled)
                     {
                         NegativeButton.RestartAutoPress();
                     }
