@@ -200,6 +200,12 @@ namespace Warehouse.Widgets.CustomDraw
                 QueueDrawIdle();
             }
 
+            if (progress >= 1)
+            {
+                base.OnDraw(context);
+                return;
+            }
+
             context.SetSourcePixbuf(pixbuf, pixbufPosition.X, pixbufPosition.Y);
             context.Context.PaintWithAlpha(progress);
         }
