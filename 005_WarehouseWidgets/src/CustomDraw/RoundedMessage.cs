@@ -14,6 +14,7 @@ namespace Warehouse.Widgets.CustomDraw
     public class RoundedMessage : CustomDrawable
     {
         private readonly PangoTextSizeMeasurementCache measurementCache = new PangoTextSizeMeasurementCache();
+        private readonly PangoTextSizeMeasurementCache hintMeasurementCache = new PangoTextSizeMeasurementCache();
         private string text;
         private MessageType type = MessageType.Information;
         private PangoStyle markup;
@@ -106,8 +107,8 @@ namespace Warehouse.Widgets.CustomDraw
             if (type == MessageType.Hint)
             {
                 displayMarkup = new PangoStyle { Text = text, Italic = true };
-                measurementCache.MinExactSize = 10;
-                measurementCache.MaxExactSize = 14;
+                hintMeasurementCache.MinExactSize = 10;
+                hintMeasurementCache.MaxExactSize = 14;
             }
 
             var alloc = Allocation;
@@ -132,7 +133,7 @@ namespace Warehouse.Widgets.CustomDraw
 
             // Leaves a 10-pixel margin on each side. For example, a 300x120 box fits the text into
             // 280x100.
-            var textSize = measurementCache.FitExactSizeMarkup(context.Layout, finalMarkup,
+            var textSize = (type == MessageType.Hint ? hintMeasurementCache : measurementCache).FitExactSizeMarkup(context.Layout, finalMarkup,
                 (int)(alloc.Width - 20), (int)(alloc.Height - 20));
 
             context.Layout.Ellipsize = Pango.EllipsizeMode.None;
@@ -147,7 +148,7 @@ namespace Warehouse.Widgets.CustomDraw
             switch (horizontalAlignment)
             {
                 case HorizontalAlignment.Left: context.MoveTo(alloc.X + 10, alloc.Y); break;
-                case HorizontalAlignment.Right: context.MoveTo(alloc.X + alloc.Width - 10, alloc.Y); break;
+                case HorizontalAlignment.Right: context.MoveTo(alloc.X + alloc.Width - 10 - textSize.Width, alloc.Y); break;
                 default: context.MoveTo(alloc.X + (alloc.Width - textSize.Width) / 2d, alloc.Y); break;
             }
             context.SetColor(fg);
