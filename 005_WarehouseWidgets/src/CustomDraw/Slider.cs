@@ -128,7 +128,7 @@ namespace Warehouse.Widgets.CustomDraw
 
             // Width of the filled part. For example, a value of 50 in 0..100 with a width of 230
             // gives 50 * 200 / 100 = 100 pixels.
-            var tx = (currentValue - minValue) * (alloc.Width - 30) / (maxValue - minValue);
+            var tx = maxValue == minValue ? 0 : (currentValue - minValue) * (alloc.Width - 30) / (maxValue - minValue);
 
             context.SetColor(GetCurrentColor());
             context.RoundedRectangle(alloc.X + 10 + 3, startX + 3, tx, 4,
