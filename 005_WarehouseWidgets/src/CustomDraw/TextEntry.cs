@@ -183,7 +183,7 @@ namespace Warehouse.Widgets.CustomDraw
             switch (alignment)
             {
                 case HorizontalAlignment.Center: dx = x + (totalWidth - textSize.Width) / 2; break;
-                case HorizontalAlignment.Right: dx = x + totalWidth - 10; break;
+                case HorizontalAlignment.Right: dx = x + totalWidth - textSize.Width - 10; break;
                 default: dx = x + 10; break;
             }
 
