@@ -461,7 +461,7 @@ namespace Warehouse.Widgets.CustomDraw
                 if (x < width) // selection in main cell
                     selectedRow = Math.Min(y1 / CalculateComponentHeights(), modelCount);
                 else
-                    selectedSubRow = Math.Min(y1 / CalculateComponentHeights(), subCellCount);
+                    selectedSubRow = Math.Min(y1 / CalculateComponentHeights(), subCellCount - 1);
             }
             else // no sub cell
                 selectedRow = Math.Min(y1 / CalculateComponentHeights(), modelCount);
