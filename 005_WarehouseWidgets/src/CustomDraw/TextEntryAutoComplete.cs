@@ -209,6 +209,7 @@ namespace Warehouse.Widgets.CustomDraw
         /// </summary>
         public override void Dispose()
         {
+            visibleAutoCompletes.Remove(this);
             hideDebounceHelper.Dispose();
             hideDebounceHelper = null;
             onHideDebounce.Dispose();
