@@ -216,6 +216,9 @@ namespace Warehouse.Presentation.Widgets {
 				var page = pageList[pageNumber];
 				pages.Remove(page);
 				pageList.RemoveAt(pageNumber);
+				if (ReferenceEquals(currentPage, page)) {
+					currentPage = pageList.Count > 0 ? pageList[Math.Min(pageNumber, pageList.Count - 1)] : null;
+				}
 				var button = buttonList[pageNumber];
 				tableTabs.Remove(button);
 				buttonList.RemoveAt(pageNumber);
