@@ -77,12 +77,15 @@ namespace Warehouse.Widgets
 			}
 			set
 			{
-				this.layoutSettings = value;
 				if ((object)value == null)
+				{
+					this.layoutSettings = value;
 					return;
+				}
 				// Assumes that both Width and Height are set on any non-null settings. Value
 				// throws if either one is empty.
 				this.SetSize(value.Width.Value, value.Height.Value);
+				this.layoutSettings = value;
 			}
 		}
 
@@ -171,7 +174,7 @@ namespace Warehouse.Widgets
 			// Width and Height still report the old size until the settings are updated at the
 			// end. The fill loop below depends on that to add blanks only in the newly gained
 			// cells.
-			this.Resize((uint)(w + 1), (uint)(h + 1));
+			this.Resize((uint)(h + 1), (uint)(w + 1));
 			for (int x = 0; x < w; ++x)
 			{
 				for (int y = 0; y < h; ++y)
@@ -610,12 +613,12 @@ namespace Warehouse.Widgets
 					if (this.draggedEntity.X > column)
 						newX = Math.Max(column, 0);
 					else
-						newX = this.draggedEntity.X + this.draggedEntity.Width <= column ? Math.Min(column - this.draggedEntity.Width + 1, this.Width - 1) : this.draggedEntity.X;
+						newX = this.draggedEntity.X + this.draggedEntity.Width <= column ? Math.Min(column - this.draggedEntity.Width + 1, this.Width - this.draggedEntity.Width) : this.draggedEntity.X;
 					int newY;
 					if (this.draggedEntity.Y > row)
 						newY = Math.Max(row, 0);
 					else
-						newY = this.draggedEntity.Y + this.draggedEntity.Height <= row ? Math.Min(row - this.draggedEntity.Height + 1, this.Height - 1) : this.draggedEntity.Y;
+						newY = this.draggedEntity.Y + this.draggedEntity.Height <= row ? Math.Min(row - this.draggedEntity.Height + 1, this.Height - this.draggedEntity.Height) : this.draggedEntity.Y;
 					// The offset is computed before the move, from the current allocation, because
 					// the allocation is not updated until GTK lays the grid out again.
 					int newOffsetX = widget.Allocation.Location.X + (newX - this.draggedEntity.X) * cellWidth;
