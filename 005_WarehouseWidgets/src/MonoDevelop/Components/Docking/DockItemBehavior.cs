@@ -17,8 +17,8 @@ namespace MonoDevelop.Components.Docking
 		NoGrip = 1 << 5,
 		Sticky = 1 << 6,
 		/// <summary>
-		/// Has the same bit as NoGrip, so testing either flag matches both.
+		/// Has its own bit, distinct from NoGrip.
 		/// </summary>
-		Locked = 1 << 5,
+		Locked = 1 << 7,
 	}
 }
