@@ -126,15 +126,14 @@ internal sealed class ReportChooseDialog : ChooseEdit<CustomReport>
 
 	/// <summary>
 	/// The filter string is not used. Only the first selected group id counts, and only entries of
-	/// type Report are kept. With no group selected, GetAll is returned unfiltered, including
-	/// entries of other entity types.
+	/// type Report are kept. With no group selected, all entries of type Report are returned.
 	/// </summary>
 	protected override void GetAllEntities(string filterString)
 	{
 		this.entities = new BindingListModel<CustomReport>
 			(this.selectedGroupIds != null && this.selectedGroupIds.Length > 0
 				? CustomReport.GetAll ().Where (counter => counter.GroupId == this.selectedGroupIds[0] && counter.EntityType == CustomReportEntityType.Report).ToArray()
-				: CustomReport.GetAll (), true);
+				: CustomReport.GetAll ().Where (counter => counter.EntityType == CustomReportEntityType.Report).ToArray(), true);
 
 		this.entities.FilterProperties.Add ("Name");
 		this.entities.Sort ("Name", SortDirection.Ascending);
