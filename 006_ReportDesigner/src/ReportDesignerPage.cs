@@ -718,9 +718,8 @@ internal sealed class ReportDesignerPage : WbpBase
 			}
 			editReportDialog.BuildReport().CommitChanges();
 			MenuIntegration.ReinitializeReportsStructure();
-			// Saves the dock layout as on page close once the report is committed and the reports
-			// menu rebuilt.
-			OnPageClose();
+			// Saves the dock layout once the report is committed and the reports menu rebuilt.
+			this.dockFrame.SaveWorkstationLayouts(ReportDesignerConfig.DockLayoutFile);
 			CustomReport.Flush();
 		}
 		finally
