@@ -302,8 +302,8 @@ internal sealed partial class ReportFieldEditor : global::Gtk.HBox, global::Syst
         rbnAlwaysInvisible.Label = global::Warehouse.Business.Translator.GetString("ALWAYS_INVISIBLE");
         rbnSelectableAndVisibileByDefault.Label = global::Warehouse.Business.Translator.GetString("SELECTABLE_AND_VISIBLE");
         rbnSelectableAndInvisibileByDefault.Label = global::Warehouse.Business.Translator.GetString("SELECTABLE_AND_INVISIBLE");
-        rbnVisibleTagsAll.Label = global::Warehouse.Business.Translator.GetString("VISIBLE_TO_ALL_WITH_THIS_TAG");
-        rbnVisibleTag.Label = global::Warehouse.Business.Translator.GetString("VISIBLE_TO_ALL");
+        rbnVisibleTagsAll.Label = global::Warehouse.Business.Translator.GetString("VISIBLE_TO_ALL");
+        rbnVisibleTag.Label = global::Warehouse.Business.Translator.GetString("VISIBLE_TO_ALL_WITH_THIS_TAG");
         lblGrouping.SetText(global::Warehouse.Business.Translator.GetString("COLUMN_AGGREGATION"));
         rbnNoGroup.Label = global::Warehouse.Business.Translator.GetString("NO_GROUPING");
         rbnGroup.Label = global::Warehouse.Business.Translator.GetString("GROUP_BY_THIS_COLUMN");
@@ -780,7 +780,7 @@ internal sealed partial class ReportFieldEditor : global::Gtk.HBox, global::Syst
     private static string GetFilterOrNothing(global::Warehouse.ReportDesigner.StaticFilter item) {
         var logic = item.CombineLogic;
         if (logic == global::Warehouse.Data.ConditionCombineLogic.Nand || logic == global::Warehouse.Data.ConditionCombineLogic.Nor) {
-            return string.Format("WRITE_TO_REPORT_WHEN_IT_MEETS_THIS_CONDITION", global::Warehouse.Business.Translator.GetString("RECORD_NOT_WHERE"), global::Warehouse.Data.Str.ToFirstLower(item.GetDescription()));
+            return string.Format("{0} {1}", global::Warehouse.Business.Translator.GetString("RECORD_NOT_WHERE"), global::Warehouse.Data.Str.ToFirstLower(item.GetDescription()));
         }
 
         return item.GetDescription();
@@ -798,7 +798,7 @@ internal sealed partial class ReportFieldEditor : global::Gtk.HBox, global::Syst
         default: str = global::Warehouse.Business.Translator.GetString("AND"); break;
         }
 
-        return string.Format("WRITE_TO_REPORT_WHEN_IT_MEETS_THIS_CONDITION", str, global::Warehouse.Data.Str.ToFirstLower(item.GetDescription()));
+        return string.Format("{0} {1}", str, global::Warehouse.Data.Str.ToFirstLower(item.GetDescription()));
     }
 
     /// <summary>
