@@ -11,8 +11,8 @@ using Warehouse.Component;
 using Warehouse.Presentation.Reporting;
 
 /// <summary>
-/// The panel shows exactly one child. It is the scrolled filter table when there are filters, and a
-/// "No settings" label when there are none.
+/// The panel shows exactly one child. It is the scrolled filter table when there are filters or a sort
+/// order, and a "No settings" label when there are neither.
 /// </summary>
 internal sealed class ReportFilterPanel : VBox
 {
@@ -58,7 +58,7 @@ internal sealed class ReportFilterPanel : VBox
 
 	public DbField GetOrderBy ()
 	{
-		return reportSortBy.OrderBy;
+		return reportSortBy != null ? reportSortBy.OrderBy : default (DbField);
 	}
 
 	public void AddFiltersChanged (ListChangedEventHandler onListChanged)
@@ -88,7 +88,7 @@ internal sealed class ReportFilterPanel : VBox
 		if (Children.Length > 0) {
 			Remove (Children [0]);
 		}
-		if (reportFilters.Count > 0) {
+		if (reportFilters.Count > 0 || reportSortBy != null) {
 			PackStart (scrolled, true, true, 0);
 		} else {
 			PackStart (lblNoReportFilters, true, true, 0);
