@@ -23,7 +23,7 @@ namespace Warehouse.ReportDesigner
 
 		private DataFilter[] defaultFilters = new DataFilter[0];
 		private string sql;
-		private int[] hidden;
+		private int[] hidden = new int[0];
 		private int? limit;
 		private bool allFieldsFilterable;
 
