@@ -241,17 +241,15 @@ namespace Warehouse.ReportDesigner
 		}
 
 		/// <summary>
-		/// The hash uses parent, source and settings, which equality ignores, so two equal nodes
-		/// can hash differently.
+		/// The hash uses the table and the number of fields, which equality also compares, so two
+		/// equal nodes hash alike.
 		/// </summary>
 		public override int GetHashCode()
 		{
 			unchecked
 			{
 				var hashCode = table.HasValue ? table.Value.GetHashCode() : 0;
-				hashCode = (hashCode * 397) ^ (parent != null ? parent.GetHashCode() : 0);
-				hashCode = (hashCode * 397) ^ (parentSource != null ? parentSource.GetHashCode() : 0);
-				return (hashCode * 397) ^ (settings != null ? settings.GetHashCode() : 0);
+				return (hashCode * 397) ^ (settings != null && settings.Fields != null ? settings.Fields.Length : 0);
 			}
 		}
 	}
