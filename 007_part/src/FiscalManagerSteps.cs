@@ -124,7 +124,7 @@ using Warehouse.Data;
 				for (int i = 0; i < 8; i++)
 					AddSampleItem(fPrinter, i, 3);
 
-				fPrinter.Payment(1, BasePaymentType.Cash, 0);
+				fPrinter.Payment(2, BasePaymentType.Cash, 0);
 				string receiptNumber = null;
 				fPrinter.CloseFiscal(out receiptNumber);
 			}
