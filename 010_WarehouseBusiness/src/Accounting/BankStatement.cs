@@ -76,14 +76,15 @@ namespace Warehouse.Business.Accounting
         {
             // The header is saved first so that Id is set before the lines are stamped with it.
             BusinessDomain.DataAccessProvider.AddBankStatement(this);
-            // Lines are bound to this header and always start unmatched.
+            // Lines are bound to this header; lines new to it start unmatched.
             foreach (var line in Lines)
             {
+                // Lines not already on this header start unmatched; lines already on it keep
+                // their matches.
+                if (line.StatementId != Id)
+                    line.MatchedJournalLineId = null;
                 // Every line is rebound to this header, whatever statement it carried before.
                 line.StatementId = Id;
-                // Saving clears every match, so committing an already matched statement drops all
-                // its matches and they have to be redone.
-                line.MatchedJournalLineId = null;
             }
             // Replace any prior lines for this statement.
             BusinessDomain.DataAccessProvider.ReplaceStatementLines(Id, Lines.Cast<object>());
