@@ -377,6 +377,9 @@ namespace Warehouse.Business.Accounting
 
             if (legs.Count == 0)
             {
+                // A row that now skips must not keep an entry posted for it earlier.
+                if (entry != null)
+                    provider.DeleteJournalEntriesBySource(9018, entry.Id);
                 if (skip == Skip.TypeUnmapped)
                     result.Unmapped++;
                 else
