@@ -187,12 +187,13 @@ public static class ClosingAccruals
                 // The reversal is dated the day after the period ends, so it falls into the next
                 // period.
                 var reverseOn = period.DateTo.Date.AddDays(1);
-                // If the next period is closed or locked, the reversal is silently not written
-                // while the accrual still posts. Past the configured books, it posts with no
-                // period.
-                if (TryResolveOpenPeriod(db, reverseOn, out long? nextPeriod))
-                    WriteAccrual(db, reverseOn, nextPeriod, kind, balance, counter,
-                        amount, 9028, sourceAcct, userId, sign: -1);
+                // If the next period is closed or locked, nothing is posted and the accrual is
+                // refused. Past the configured books, it posts with no period.
+                if (!TryResolveOpenPeriod(db, reverseOn, out long? nextPeriod))
+                    throw new InvalidOperationException(
+                        "The following period is closed or locked; reopen it before posting a reversing accrual.");
+                WriteAccrual(db, reverseOn, nextPeriod, kind, balance, counter,
+                    amount, 9028, sourceAcct, userId, sign: -1);
             }
 
             transaction.Complete();
