@@ -79,7 +79,15 @@ namespace Warehouse.Business.Accounting
 		public long? DetectCash(long cashCountId, long locationId, DateTime date,
 			double difference, long userId)
 		{
-			if (Math.Abs(difference) < 0.005) return null;
+			if (Math.Abs(difference) < 0.005)
+			{
+				using (var voidScope = new DbTransaction(BusinessDomain.DataAccessProvider))
+				{
+					VoidOpenFor(9021, cashCountId);
+					voidScope.Complete();
+				}
+				return null;
+			}
 
 			CashbookPostingService.LocationMap().TryGetValue(locationId, out var cashTypeId);
 
