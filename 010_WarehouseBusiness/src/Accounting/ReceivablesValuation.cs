@@ -328,6 +328,9 @@ namespace Warehouse.Business.Accounting
                 provider.GetOpenItems(controlAccountId, yearEndPrevious, isReceivable, operType), 0, 0, 1);
 
             var valuation = Build(side, asOf, rows, turnover, yearStartValuation.OverduePercent, topCount);
+            // The turnover covers January 1 through asOf, so the daily volume uses that day count.
+            var periodDays = (asOf.Date - yearStart).TotalDays + 1;
+            valuation.CycleDays = Number.IsZero(turnover) ? 0 : Math.Round(valuation.Total / (turnover / periodDays), 1);
             var account = Account.GetById(controlAccountId);
             valuation.ControlAccountCode = account == null ? string.Empty : account.Code;
             return valuation;
