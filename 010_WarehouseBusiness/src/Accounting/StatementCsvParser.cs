@@ -66,7 +66,8 @@ namespace Warehouse.Business.Accounting
             var dateCol = IndexOf(header, DateHeaders);
             var descCol = IndexOf(header, DescriptionHeaders);
             var refCol = IndexOf(header, ReferenceHeaders);
-            var amountCol = IndexOf(header, AmountHeaders);
+            // Una columna cuyo título es de fecha (p. ej. "fecha valor") no es de importe.
+            var amountCol = IndexOf(header.Select(h => DateHeaders.Any(h.Contains) ? string.Empty : h).ToList(), AmountHeaders);
             var debitCol = IndexOf(header, DebitHeaders);
             var creditCol = IndexOf(header, CreditHeaders);
 
@@ -275,10 +276,22 @@ namespace Warehouse.Business.Accounting
             // Coma y punto: el que aparece último es el separador decimal.
             var lastComma = cleaned.LastIndexOf(',');
             var lastDot = cleaned.LastIndexOf('.');
-            // With only one separator type present, that separator is treated as the decimal. So
-            // "1.234" parses as 1.234, not 1234, and "1,234" as 1.234.
+            // With only one separator type present, it is a thousands mark when it repeats or is
+            // followed by exactly three digits after a non-zero integer part; otherwise it is the
+            // decimal. So "1.234" and "1,234" parse as 1234, and "0.125" as 0.125.
             var decimalSep = lastComma > lastDot ? ',' : '.';
             var thousandSep = decimalSep == ',' ? '.' : ',';
+            if (lastComma < 0 || lastDot < 0)
+            {
+                var only = lastComma >= 0 ? ',' : '.';
+                var pos = Math.Max(lastComma, lastDot);
+                if (pos >= 0 && (cleaned.IndexOf(only) != pos
+                    || (cleaned.Length - pos - 1 == 3 && pos > 0 && cleaned.Substring(0, pos) != "0")))
+                {
+                    thousandSep = only;
+                    decimalSep = only == ',' ? '.' : ',';
+                }
+            }
 
             // Every occurrence of the other separator is removed as a thousands mark. Example:
             // "1.234,56" becomes "1234.56".
