@@ -255,7 +255,7 @@ public static class ApprovalDecisions
 
         // Only lines with a positive quantity are carried over. A draft that has already been
         // voided has none, so approving the same draft twice books nothing the second time.
-        foreach (var line in draft.Details.Where(d => d.Quantity > 0))
+        foreach (var line in draft.Details.Where(d => d.Quantity > 0 && Item.GetById(d.ItemId) != null))
             CopyAdjustmentLine(
                 committed.AddNewDetail(),
                 line,
@@ -386,9 +386,9 @@ public static class ApprovalDecisions
             item.GetPriceGroupPrice(
                 Warehouse.Business.Operations.Operation
                     .GetPriceGroup(1, locationId));
+        target.SetUsePriceIn(true);
         target.PriceIn     =
             target.GetItemPriceIn(item);
-        target.SetUsePriceIn(true);
         target.VATEvaluate();
         target.PriceInEvaluate();
     }
