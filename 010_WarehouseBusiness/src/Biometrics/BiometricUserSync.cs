@@ -103,7 +103,7 @@ namespace Warehouse.Business.Biometrics
                 if (user.Allowed == false)
                 {
                     // A user who may no longer enter is removed from the terminal.
-                    if (stored != null && fingers.Count > 0)
+                    if (stored != null)
                     {
                         BiometricCommand.Enqueue(device.Id, ZkAdmsProtocol.DeleteUser(user.UserId));
                         BiometricDeviceUser.Remove(device.Id, user.UserId);
