@@ -375,9 +375,9 @@ namespace Warehouse.Business
             Socket? socket = null;
             try
             {
-                // The port test always uses an IPv4 socket against the first IPv4 address, or the
-                // remembered one, which may be the only address tried.
-                socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                // The port test uses a socket of the address's family against the first IPv4
+                // address, or the remembered one, which may be the only address tried.
+                socket = new Socket(ipv4[0].AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 using (var timeout = CancellationTokenSource.CreateLinkedTokenSource(cancellation))
                 {
                     // The connect is capped at ten seconds; a drop by a firewall ends as
