@@ -41,9 +41,11 @@ namespace Warehouse.Business
 			properties.Add(autoBalance);
 			properties.Add(objectID);
 			// serverVersion and selectedServerVersion are never assigned in the constructor, so
-			// null reaches this collection.
-			properties.Add(serverVersion);
-			properties.Add(selectedServerVersion);
+			// they are added only when set.
+			if (serverVersion != null)
+				properties.Add(serverVersion);
+			if (selectedServerVersion != null)
+				properties.Add(selectedServerVersion);
 			properties.Add(sectionName);
         }
 
