@@ -151,11 +151,9 @@ namespace Warehouse.Business.Contracts
                 new DbParam("uploadedBy", userId),
                 new DbParam("uploadedAt", document.UploadedAt));
 
-            // The new ID is taken as the highest ID for this contract, so it relies on IDs growing
-            // with every insert.
-            document.Id = BusinessDomain.DataAccessProvider.ExecuteScalar<long>(
-                "SELECT MAX(ID) FROM ct_documents WHERE ContractID = @contractId",
-                new DbParam("contractId", contractId));
+            // The new ID is the one this connection's insert was given, whatever others insert
+            // meanwhile.
+            document.Id = BusinessDomain.DataAccessProvider.GetLastAutoId();
             return document;
         }
 
