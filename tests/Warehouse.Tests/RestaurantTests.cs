@@ -29,6 +29,11 @@ public class RestaurantTests
             Assert.True(loaded.Groups[1].Hidden);
             Assert.True(ComboDefinition.Cache.IsCombo(9));
 
+            // A copy for editing keeps the options, and so does the definition it was made from.
+            ComboDefinition copy = loaded.Clone();
+            Assert.Equal(new long[] { 3, 4 }, copy.Groups[0].Options.Select(o => o.ItemId));
+            Assert.Equal(new long[] { 3, 4 }, loaded.Groups[0].Options.Select(o => o.ItemId));
+
             // Saving again replaces the groups and options instead of adding to them.
             loaded.Groups.RemoveAt(1);
             loaded.Save();

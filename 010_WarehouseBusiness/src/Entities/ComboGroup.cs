@@ -44,12 +44,12 @@ public class ComboGroup
 
     public string HiddenLabel => !Hidden ? Translator.GetString("No") : Translator.GetString("Yes");
 
-    public List<ComboOption> Options { get; } = new();
+    public List<ComboOption> Options { get; private set; } = new();
 
     public ComboGroup Clone()
     {
         var clone = (ComboGroup) MemberwiseClone();
-        clone.Options.Clear();
+        clone.Options = new List<ComboOption>();
         clone.Options.AddRange(Options.Select(o => o.Clone()));
         return clone;
     }
