@@ -24,8 +24,8 @@ public class AssetMovementService
 		if (movement.Date == default)
 			return Translator.GetString("The movement needs a date.");
 
-		// Once an asset has been disposed of, only a commissioning may still be recorded for it.
-		if (asset.Status == FixedAssetStatus.Disposed && movement.Kind != AssetMovementKind.Commissioning)
+		// Once an asset has been disposed of, no movement may still be recorded for it.
+		if (asset.Status == FixedAssetStatus.Disposed)
 			return Translator.GetString("The asset is already disposed of.");
 
 		switch (movement.Kind)
