@@ -46,9 +46,11 @@ namespace Warehouse.Business.Hr
                 {
                     if (!IsPayableIn(employee, run.PeriodFrom, run.PeriodTo)) continue;
 
-                    var contract = Contract.GetForDate(employee.Id, run.PeriodTo);
-                    // An employee with no contract on the period's last day gets no payslip and is
-                    // only counted, so the run still completes.
+                    // Someone whose employment ended mid-period has no contract on the last day, so
+                    // the contract held on the period's first day is used instead.
+                    var contract = Contract.GetForDate(employee.Id, run.PeriodTo) ?? Contract.GetForDate(employee.Id, run.PeriodFrom);
+                    // An employee with no contract on the period's last or first day gets no payslip
+                    // and is only counted, so the run still completes.
                     if (contract == null) { result.EmployeesWithoutContract++; continue; }
 
                     var context = BuildContext(employee, contract, run, componentsById, hoursByEmployee, unpaidLeave);

@@ -91,8 +91,9 @@ public class VacationLedgerService
 
 			double taken = overlapping.Where(leave => leave.EmployeeId == slip.EmployeeId).Sum(leave => leave.DaysWithin(run.PeriodFrom, run.PeriodTo));
 			(double earned, double spent) = Movement(run.PeriodFrom, run.PeriodTo, rate, taken);
-			// Valued at the contract in force at the end of the period.
-			Contract? contract = Contract.GetForDate(slip.EmployeeId, run.PeriodTo);
+			// Valued at the contract in force at the end of the period, or for someone whose
+			// employment ended mid-period, at the one held on its first day.
+			Contract? contract = Contract.GetForDate(slip.EmployeeId, run.PeriodTo) ?? Contract.GetForDate(slip.EmployeeId, run.PeriodFrom);
 			// With no contract in force the amounts are zero, but the days are still recorded.
 			double monthlyBase = contract?.BaseSalary ?? 0;
 			double earnedAmount = AmountFor(monthlyBase, earned);
