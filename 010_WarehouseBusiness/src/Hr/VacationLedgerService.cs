@@ -129,9 +129,12 @@ public class VacationLedgerService
 	private VacationLedgerEntry WriteOpening(Employee employee, DateTime periodFrom, double rate, long userId)
 	{
 		DateTime asOf = periodFrom.Date.AddDays(-1);
-		// Leave is filtered by its start date only, so leave starting on or before asOf counts in
-		// full even when it runs past it.
-		double used = VacationBalance.UsedDays(employee.Id, Leave.GetAll().Where(leave => leave.DateFrom.Date <= asOf).ToList(), LeaveType.GetAll().ToList());
+		// Leave is filtered by its start date only; the days of such leave falling on or after the
+		// period are taken back out, since the runs that cover them record them.
+		List<Leave> startedBefore = Leave.GetAll().Where(leave => leave.DateFrom.Date <= asOf).ToList();
+		List<LeaveType> types = LeaveType.GetAll().ToList();
+		double used = VacationBalance.UsedDays(employee.Id, startedBefore, types);
+		used -= startedBefore.Where(leave => leave.EmployeeId == employee.Id && leave.Status == LeaveStatus.Approved && types.Any(type => type.CountsAsVacation && type.Id == leave.LeaveTypeId)).Sum(leave => leave.DaysWithin(periodFrom.Date, DateTime.MaxValue.Date));
 		(_, _, double days) = VacationBalance.Compute(VacationBalance.MonthsOfService(employee.HireDate ?? asOf, employee.EndDate, asOf), rate, used);
 		Contract? contract = Contract.GetForDate(employee.Id, asOf);
 
