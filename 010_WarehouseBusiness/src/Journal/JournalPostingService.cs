@@ -38,7 +38,7 @@ namespace Warehouse.Business.Journal
 
             return PostSingleAmount(9014, payment.Id, payment.AmountBase, payment.CreatedAt,
                 Describe(Translator.GetString("Journal collection"), payment.Id, PartnerName(payment.PartnerId ?? account?.PartnerId), account?.Name),
-                payment.PartnerId ?? 0L, userId);
+                payment.PartnerId ?? account?.PartnerId ?? 0L, userId);
         }
 
         /// <summary>Posts the applied total of a completed settlement run.</summary>
