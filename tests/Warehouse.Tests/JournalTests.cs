@@ -27,6 +27,13 @@ public class JournalTests
             Assert.Equal(DeletePermission.Restricted, provider.CanDeleteJournalAccount(account.Id));
             Assert.Equal(JournalWallet.EnsureForBusiness().Id, JournalWallet.EnsureForBusiness().Id);
             Assert.NotEqual(JournalWallet.EnsureForUser(3).Id, JournalWallet.EnsureForPartner(3).Id);
+
+            // a part added to the finished task is charged to the client too
+            decimal owed = JournalWallet.GetBalance(JournalWallet.EnsureForPartner(5).Id);
+            new JournalTaskPart { TaskId = task.Id, GoodId = 3, Quantity = 1, ItemBasePrice = 7, TotalCostBase = 7 }.CommitChanges();
+            JournalTaskService.RefreshAccountTotal(account.Id);
+            Assert.Equal(27m, JournalAccount.GetById(account.Id).Total);
+            Assert.Equal(owed + 7m, JournalWallet.GetBalance(JournalWallet.EnsureForPartner(5).Id));
         } finally {
             ModulesDatabaseCollection.Drop(provider);
         }

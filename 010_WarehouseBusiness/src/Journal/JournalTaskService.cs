@@ -158,8 +158,32 @@ namespace Warehouse.Business.Journal
             if (JournalMath.AreAmountsEqual(total, account.Total))
                 return;
 
-            account.Total = total;
-            account.CommitChanges();
+            decimal difference = total - account.Total;
+            JournalTask task = JournalTask.GetById(account.TaskId.Value);
+
+            using (DbTransaction transaction = new DbTransaction(BusinessDomain.DataAccessProvider))
+            {
+                account.Total = total;
+                account.CommitChanges();
+
+                // With the task closed, the client was already charged the previous total, so only
+                // the difference goes to the wallet.
+                if (task != null && task.IsClosed)
+                {
+                    new JournalTransaction
+                    {
+                        WalletId = JournalWallet.EnsureForPartner(task.PartnerId).Id,
+                        PaymentId = null,
+                        AmountBase = Math.Abs(difference),
+                        Sign = difference > 0 ? JournalTransactionSign.Positive : JournalTransactionSign.Negative,
+                        Note = string.Format("{0} #{1}", Translator.GetString("Task"), task.Id),
+                        CreatedBy = account.CreatedBy,
+                        CreatedAt = DateTime.Now
+                    }.CommitChanges();
+                }
+
+                transaction.Complete();
+            }
         }
 
         /// <summary>
