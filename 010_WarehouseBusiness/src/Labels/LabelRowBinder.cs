@@ -65,9 +65,12 @@ namespace Warehouse.Business.Labels
             string number = leading.Value;
             string rest = value.Substring(leading.Length);
 
-            // The current culture is tried first, then the invariant culture. If neither parses,
+            // The current culture is tried first without group separators, then the invariant
+            // culture, then the current culture with group separators. If none parses,
             // the text passes through as it is.
-            if (!double.TryParse(number, NumberStyles.Any, CultureInfo.CurrentCulture, out double price) && !double.TryParse(number, NumberStyles.Any, Invariant, out price)) return value;
+            if (!double.TryParse(number, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out double price)
+                && !double.TryParse(number, NumberStyles.Any, Invariant, out price)
+                && !double.TryParse(number, NumberStyles.Any, CultureInfo.CurrentCulture, out price)) return value;
 
             // Zero or negative multipliers are ignored. A multiplier of 2 turns "5" into 10 before
             // formatting.
