@@ -46,6 +46,16 @@ msgstr ""Zeilen\numbruch""
     }
 
     [Fact]
+    public void AHeadersCommentsAreWrittenOnceAfterALoadAndSave()
+    {
+        const string text = "# German translation\n#, fuzzy\nmsgid \"\"\nmsgstr \"\"\n\"Language: de\\n\"\n\nmsgid \"Save\"\nmsgstr \"Speichern\"\n";
+        var written = new StringWriter();
+        PoFile.Parse(new StringReader(text)).Write(written);
+
+        Assert.Equal(text, written.ToString());
+    }
+
+    [Fact]
     public void ATranslationContextTranslatesIntoItsLanguageUntilItIsDisposed()
     {
         ITranslationProvider previous = Translator.GetHelper();

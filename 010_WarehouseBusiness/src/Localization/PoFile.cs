@@ -424,6 +424,10 @@ public sealed class PoFile
 				{
 					file.Header = current;
 					current.TranslatorComments.Clear();
+					current.ExtractedComments.Clear();
+					current.References.Clear();
+					current.Flags.Clear();
+					current.PreviousLines.Clear();
 				}
 				else
 				{
