@@ -47,6 +47,8 @@ public sealed class TranslationCatalogSet
 
 	public bool IsDirty { get; private set; }
 
+	private bool deltaUnreadable;
+
 	public event EventHandler<TranslationRow>? RowChanged;
 
 	public static string TemplatePath(string packageName)
@@ -81,7 +83,10 @@ public sealed class TranslationCatalogSet
 		AppRegional = TryLoad(System.IO.Path.Combine(AppCatalogFolder(Locale), PackageName + ".po"));
 		AppBase = BaseLocale != null ? TryLoad(System.IO.Path.Combine(AppCatalogFolder(BaseLocale), PackageName + ".po")) : null;
 
+		// An admin's own delta that exists but cannot be read is replaced by an empty one below,
+		// so SaveDelta is kept from writing that over it.
 		var delta = TryLoad(UserPoPath);
+		deltaUnreadable = delta == null && System.IO.File.Exists(UserPoPath);
 		if (delta == null)
 		{
 			delta = new PoFile();
@@ -351,6 +356,9 @@ public sealed class TranslationCatalogSet
 
 	public void SaveDelta()
 	{
+		if (deltaUnreadable)
+			throw new InvalidOperationException(string.Format(Translator.GetString("{0} could not be read, so it is not written over."), UserPoPath));
+
 		// Entries with an empty msgstr are dropped before saving; obsolete and plural entries are
 		// kept.
 		UserDelta.Entries.RemoveAll(e => !e.Obsolete && !e.IsPlural && e.MsgStr.Length == 0);
