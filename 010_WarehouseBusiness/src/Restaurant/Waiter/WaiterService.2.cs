@@ -660,7 +660,7 @@ public static class WaiterService
                         Name = detail.ItemName ?? string.Empty,
                         Quantity = detail.Quantity,
                         // Parent line plus its children, per unit, including VAT: what a bundle of these costs.
-                        Price = Math.Round((detail.PriceOutPlusVAT + children.Sum(c => c.PriceOutPlusVAT * c.Quantity)) / detail.Quantity, 2),
+                        Price = Math.Round(detail.PriceOutPlusVAT + children.Sum(c => c.PriceOutPlusVAT * c.Quantity) / detail.Quantity, 2),
                         Promo = detail.PromotionForDetailHashCode != 0,
                         Components = children.Select(c => c.ItemName ?? string.Empty).ToList(),
                     });
