@@ -295,6 +295,17 @@ public class GuestServicesTests
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void AnAppointmentDoesNotStartInTheBufferThePreviousOneLeaves(string kind) => RunWithDefaults(kind, provider => {
+        Item haircut = new Item { Name = "Haircut", RetailPrice = 15 }.CommitChanges();
+        BookableService service = new BookableService { ItemId = haircut.Id, DurationMinutes = 30, BufferMinutes = 15 }.CommitChanges();
+        Resource chair = new Resource { Code = "C1", Name = "Chair", Kind = ResourceKind.Staff }.CommitChanges();
+        DateTime start = DateTime.Today.AddHours(10);
+
+        ResvBookingService.SaveAppointment(null, 1, service, chair, start, null, 1);
+        Assert.Throws<InvalidOperationException>(() => ResvBookingService.SaveAppointment(null, 1, service, chair, start.AddMinutes(30), null, 1));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void WaitersOrderIsKeptAndPrintedAsASale(string kind) => RunWithDefaults(kind, provider => {
         Item soup = new Item { Name = "Soup", RetailPrice = 5 }.CommitChanges();
         var request = new WaiterSaveRequest { TableId = 1, PartnerId = 1, Lines = { new WaiterLineInput { ItemId = soup.Id, Quantity = 2, Note = "hot" } } };

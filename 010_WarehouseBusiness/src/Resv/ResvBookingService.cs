@@ -161,7 +161,8 @@ namespace Warehouse.Business.Resv
 				throw new InvalidOperationException(Translator.GetString("Only a draft or confirmed booking can be edited"));
 
 			// The duration is at least one minute, so the range is never empty. With 60 minutes
-			// and a 15-minute buffer, 10:00 books 10:00 to 11:00 and checks 10:00 to 11:15.
+			// and a 15-minute buffer, 10:00 books 10:00 to 11:00 and checks and holds the resource
+			// lines from 10:00 to 11:15.
 			DateTime end = start.AddMinutes(Math.Max(1, service.DurationMinutes));
 
 			using (DbTransaction transaction = new DbTransaction(BusinessDomain.DataAccessProvider))
@@ -222,7 +223,7 @@ namespace Warehouse.Business.Resv
 						ResourceId = picked[i].Id,
 						ItemId = item.Id,
 						StartDate = start,
-						EndDate = end,
+						EndDate = end.AddMinutes(Math.Max(0, service.BufferMinutes)),
 						Qty = 1,
 						Price = i == 0 ? charge : 0
 					}.CommitChanges();
