@@ -587,10 +587,10 @@ namespace Warehouse.Business.Resv
                 // Everything after the first separator is the identity, so the identity may
                 // contain the separator again.
                 string identity = key.Substring(separator + 1);
-                // Resources have no case here and unknown names fall through, so those entries
-                // stay in the state.
+                // Unknown names fall through, so those entries stay in the state.
                 switch (key.Substring(0, separator))
                 {
+                    case "Resources": NewState.Resources.Remove(identity); break;
                     case "Schedules": NewState.Schedules.Remove(identity); break;
                     case "Memberships": NewState.Memberships.Remove(identity); break;
                     case "Passes": NewState.Passes.Remove(identity); break;
