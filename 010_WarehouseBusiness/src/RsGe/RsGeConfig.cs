@@ -490,9 +490,18 @@ namespace Warehouse.Business.RsGe
 				return UnitOther;
 			}
 
-			if (GetUnitMap().TryGetValue(unitName, out var id))
+			var map = GetUnitMap();
+			if (map.TryGetValue(unitName, out var id))
 			{
 				return id;
+			}
+
+			foreach (var mapped in map)
+			{
+				if (string.Equals(mapped.Key.Trim().TrimEnd('.'), unitName, StringComparison.CurrentCultureIgnoreCase))
+				{
+					return mapped.Value;
+				}
 			}
 
 			foreach (var unit in GetServiceUnits())
