@@ -127,7 +127,7 @@ namespace Warehouse.Business.RsGe
 			// Lookup is by barcode first, then by name. A deleted match is not reused, and a new
 			// item is created in its place.
 			var item = barCode.Length > 0 ? Item.GetByBarCode(barCode) : null;
-			if (item == null && name.Length > 0)
+			if ((item == null || item.Deleted) && name.Length > 0)
 			{
 				item = Item.GetByName(name);
 			}
