@@ -166,7 +166,12 @@ namespace Warehouse.Business.RsGe
 					// in the database so only one station works on it.
 					if (!row.TryLock(DateTime.Now)) continue; // another station took it over
 
-					await ProcessAsync(row, config, client, result, cancel);
+					// The row is read again once it is locked, so a request made after the list
+					// was read is the one processed.
+					RsGeWaybill current = RsGeWaybill.Get(row.OperationType, row.Acct);
+					if (current == null) continue; // the row was removed meanwhile
+
+					await ProcessAsync(current, config, client, result, cancel);
 				}
 
 				return result;
