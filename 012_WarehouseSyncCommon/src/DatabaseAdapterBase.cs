@@ -511,7 +511,7 @@ namespace Warehouse.Sync.Common
 				if (_pendingDocumentNumbers.ContainsKey(documentId))
 					return false;
 
-				_pendingDocumentNumbers[documentId] = new ObjectsContainer<string, long>(regexRes.Groups[5].Value, logId);
+				_pendingDocumentNumbers[documentId] = new ObjectsContainer<string, long>(regexRes.Groups[3].Value, logId);
 
 				_pendingLogEntriesToBeDeleted.Add(logId);
 
@@ -858,12 +858,19 @@ namespace Warehouse.Sync.Common
 						}
 
 						InternalLogEntry.Delete(item.Value3);
+						_pendingEdits.Remove(item.Value1);
 					}
 				}
 
 				actFailedAnnulsferrers = failedAnnulsferrers;
 			}
 			while (processedKeys.Count > 0 && failedAnnulsferrers.Count > 0);
+
+			foreach (var key in processedKeys)
+			{
+				_pendingEdits.Remove(key);
+				removed = true;
+			}
 
 			return removed;
 		}
