@@ -183,7 +183,7 @@ public class EntityItem
                 {
                     if (valueObj is Newtonsoft.Json.Linq.JToken token)
                     {
-                        if (token.HasValues)
+                        if (token.HasValues || (token as Newtonsoft.Json.Linq.JValue)?.Value != null)
                         {
                             // To which timezone does this refer to by default? local or UTC?
                             valueObj = (DateTime?)token;
@@ -215,7 +215,7 @@ public class EntityItem
                     {
                         if (valueObj is Newtonsoft.Json.Linq.JToken token)
                         {
-                            if (token.HasValues)
+                            if (token.HasValues || (token as Newtonsoft.Json.Linq.JValue)?.Value != null)
                             {
                                 valueObj = (byte[])token;
                             }
@@ -239,7 +239,7 @@ public class EntityItem
                     {
                         if (valueObj is Newtonsoft.Json.Linq.JToken token)
                         {
-                            if (token.HasValues)
+                            if (token.HasValues || (token as Newtonsoft.Json.Linq.JValue)?.Value != null)
                             {
                                 valueObj = (string)token;
                             }
@@ -537,6 +537,10 @@ public class EntityItem
                 return Number.IsEqualTo(d, (double)other);
             }
         }
+        if (a is byte[] bytes && other is byte[] otherBytes)
+        {
+            return bytes.SequenceEqual(otherBytes);
+        }
         return a.Equals(other);
     }
 
@@ -572,7 +576,7 @@ public class EntityItem
 
     public override int GetHashCode()
     {
-        return ((((_values != null) ? _values.GetHashCode() : 0) * 397) ^ ((Table != null) ? Table.GetHashCode() : 0)) * 397 ^ ((IdField != null) ? IdField.GetHashCode() : 0);
+        return ((((_values != null) ? _values.Count : 0) * 397) ^ ((Table != null) ? Table.GetHashCode() : 0)) * 397 ^ ((IdField != null) ? IdField.GetHashCode() : 0);
     }
 
     public override string ToString()
