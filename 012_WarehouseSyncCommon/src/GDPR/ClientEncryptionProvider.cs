@@ -360,7 +360,7 @@ namespace Warehouse.Sync.Common.GDPR
 			}
 			catch (Exception)
 			{
-				result = text;
+				throw;
 			}
 
 			return result;
