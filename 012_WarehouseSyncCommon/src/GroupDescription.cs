@@ -109,7 +109,7 @@ namespace Warehouse.Sync.Common
 			switch (localeToUse)
 			{
 				case SyderiaCultures.Russian:
-					return url.Replace("/en/", "/bg/");
+					return url.Replace("/en/", "/ru/");
 				case SyderiaCultures.English:
 				case SyderiaCultures.Turkish:
 				case SyderiaCultures.Romanian:
@@ -284,9 +284,9 @@ namespace Warehouse.Sync.Common
 			var retVal = new HashSet<long>();
 			foreach (var logEntry in InternalLogEntry.GetAll(level: LogLevel.OperationAnnul))
 			{
-				// Skips the first four characters (the code prefix and separator) before
+				// Skips the first three characters (the code prefix and separator) before
 				// splitting, so index 0 is the operation type.
-				var logNew = logEntry.Message.Substring(4).Split('|');
+				var logNew = logEntry.Message.Substring(3).Split('|');
 				if (logNew.Length < 3)
 				{
 					continue;
@@ -406,16 +406,16 @@ namespace Warehouse.Sync.Common
 				var message = logEntry.Message;
 				// Result keys are "operationType|detailId"; the detail part is empty when the
 				// relation was a plain operation id.
-				var logNew = Regex.Match(message, @"07\|-?\d+\|(-?\d+)\|(\d+|/detail(\d+))?\|(\d+)\|");
+				var logNew = Regex.Match(message, @"02\|-?\d+\|(-?\d+)\|(\d+|/detail(\d+))?\|(\d+)\|");
 				if (logNew.Success)
 				{
 					retVal.Add(logNew.Groups[4].Value + "|" + logNew.Groups[3].Value);
 				}
 				else
 				{
-					// Fallback pattern for messages starting with 04, whose groups are numbered
+					// Fallback pattern for messages starting with 03, whose groups are numbered
 					// one lower.
-					logNew = Regex.Match(message, @"04\|-?\d+\|(-?\d+)\|(\d+|/detail(\d+))?\|(\d+)\|");
+					logNew = Regex.Match(message, @"03\|-?\d+\|(\d+|/detail(\d+))?\|(\d+)\|");
 					if (logNew.Success)
 					{
 						retVal.Add(logNew.Groups[3].Value + "|" + logNew.Groups[2].Value);

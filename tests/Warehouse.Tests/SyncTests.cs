@@ -145,6 +145,23 @@ public class SyncTests
     });
 
     [Fact]
+    public void AnAnnulmentOfAnotherSitesOperationIsKeptAsARequestForIt() => Run("SQLite", provider => {
+        Sale putaway = NewSale();
+        putaway.OperationType = OperationType.ALEVEL_PUTAWAY;
+        putaway.LocationId = 1;
+        Operation.GetPendingHandlers[OperationType.ALEVEL_PUTAWAY] = id => null;
+        User user = BusinessDomain.LoggedUser;
+        BusinessDomain.LoggedUser = new User { Id = 1 };
+        try {
+            Helper.RequestOperationAnnul(putaway);
+            Assert.Equal(new[] { 31L }, Helper.GetAllOperationAnnulmentRequests(OperationType.ALEVEL_PUTAWAY));
+        } finally {
+            Operation.GetPendingHandlers.Remove(OperationType.ALEVEL_PUTAWAY);
+            BusinessDomain.LoggedUser = user;
+        }
+    });
+
+    [Fact]
     public void GdprSettingsEncryptAPartnersEmailCutToFitItsColumnAndReadItBack()
     {
         byte[] key = Enumerable.Range(1, 32).Select(i => (byte) i).ToArray(), iv = Enumerable.Range(1, 16).Select(i => (byte) i).ToArray();
