@@ -135,7 +135,7 @@ namespace Warehouse.Sync.Common.MetroMars
         {
             try
             {
-                var response = _httpClient.GetAsync("/rest/b2b/articleLibrary").Result;
+                var response = _httpClient.GetAsync($"{metroServer}/rest/b2b/articleLibrary").Result;
                 string result = response.Content.ReadAsStringAsync().Result;
 
                 if (!response.IsSuccessStatusCode)
@@ -161,7 +161,7 @@ namespace Warehouse.Sync.Common.MetroMars
         {
             try
             {
-                var response = _httpClient.GetAsync("/rest/b2b/articles/waiting").Result;
+                var response = _httpClient.GetAsync($"{metroServer}/rest/b2b/articles/waiting").Result;
                 string result = response.Content.ReadAsStringAsync().Result;
 
                 if (!response.IsSuccessStatusCode)
