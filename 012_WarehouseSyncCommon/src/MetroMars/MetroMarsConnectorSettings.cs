@@ -231,11 +231,17 @@ namespace Warehouse.Sync.Common.MetroMars
                 // without a culture.
                 dataChanged |= ConfigEntry.SaveValue($"Sync.MarsShop_{locIdStr}_StartDate", startDate.Value.ToString("yyyy-MM-dd"));
 
+                // A missing argument falls back to the stored InitialStartDate
+                if (!initialStartDate.HasValue && DateTime.TryParse(ConfigEntry.GetStringValue($"Sync.MarsShop_{locIdStr}_InitialStartDate"), out var storedInitialStartDate))
+                {
+                    initialStartDate = storedInitialStartDate;
+                }
+
                 // InitialStartDate should not be later than StartDate
                 if (!initialStartDate.HasValue || initialStartDate > startDate)
                 {
-                    // This clamp can overwrite a stored InitialStartDate that was earlier than the
-                    // new StartDate, because a missing argument also takes StartDate.
+                    // A stored InitialStartDate earlier than the new StartDate is kept; only a
+                    // later or absent one takes StartDate.
                     initialStartDate = startDate;
                 }
             }
