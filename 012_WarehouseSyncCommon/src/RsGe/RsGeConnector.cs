@@ -71,7 +71,7 @@ namespace Warehouse.Sync.Common.RsGe
                 String.Empty, String.Empty, carNumber, beginDateFrom, beginDateTo, createdFrom, createdTo, driverTin,
                 activateDateFrom, activateDateTo, cost, String.Empty, closeDateFrom, closeDateTo, String.Empty, String.Empty);
 
-            if (result.Name == "ERROR")
+            if (result.Name != "ERROR")
             {
                 return result.ChildNodes.Cast<XmlNode>().Select(_GetWaybill).ToArray();
             }
@@ -96,7 +96,7 @@ namespace Warehouse.Sync.Common.RsGe
                 String.Empty, String.Empty, carNumber, beginDateFrom, beginDateTo, createdFrom, createdTo, driverTin,
                 activateDateFrom, activateDateTo, cost, String.Empty, closeDateFrom, closeDateTo, String.Empty, String.Empty);
 
-            if (result.Name == "ERROR")
+            if (result.Name != "ERROR")
             {
                 return result.ChildNodes.Cast<XmlNode>().Select(_GetWaybill).ToArray();
             }
@@ -325,7 +325,7 @@ namespace Warehouse.Sync.Common.RsGe
                         // is. Whichever of UNIT_ID and UNIT_TXT comes later in the XML wins.
                         if (node.InnerText != "99")
                         {
-                            var index = GetUnits().IndexOf((a) => a.Key == node.InnerText);
+                            var index = GetUnits().FindIndex((a) => a.Key == node.InnerText);
                             if (index >= 0)
                             {
                                 detail.ItemUnit = GetUnits()[index].Value;
