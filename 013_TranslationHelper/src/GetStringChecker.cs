@@ -15,6 +15,11 @@ namespace TranslationHelper
         {
             context = null;
             message = string.Empty;
+            if (instr.Operand == null)
+            {
+                return false;
+            }
+
             string operandString = instr.Operand.ToString();
 
             // Matches on the operand's text form, so any type's GetString with this exact
