@@ -261,9 +261,9 @@ using Warehouse.DocumentDesigner;
                     // Images that are already attached are not loaded a second time.
                     if (!string.IsNullOrEmpty(imageFileName) && !DocumentForm.Attachments.Any(atch => atch.Key == imageFileName))
                     {
-                        // Combining with an empty string leaves just the file name, so it is
-                        // looked up relative to the current working directory.
-                        string imagePath = System.IO.Path.Combine(String.Empty, imageFileName);
+                        // The image is looked up at the location stored in the attribute,
+                        // including any directory part it holds.
+                        string imagePath = keyOfAttachment.Value;
                         if (System.IO.File.Exists(imagePath))
                         {
                             try
