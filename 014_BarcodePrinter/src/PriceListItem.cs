@@ -433,7 +433,7 @@ internal sealed class PriceListItem : Warehouse.Business.Entities.Item, Warehous
 		int decimalDigits = Currency.GetPrecision(type);
 
 		if(decimalDigits > 0)
-			return value.ToString("0." + decimalDigits, CultureInfo.InvariantCulture).Replace(".", string.Empty);
+			return value.ToString("0." + new string('0', decimalDigits), CultureInfo.InvariantCulture).Replace(".", string.Empty);
 		else
 			return value.ToString(CultureInfo.InvariantCulture).Replace(".", string.Empty);
 	}
