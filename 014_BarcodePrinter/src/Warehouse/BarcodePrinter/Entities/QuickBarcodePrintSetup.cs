@@ -168,16 +168,13 @@ namespace Warehouse.BarcodePrinter.Entities
             }
             catch (InvalidOperationException)
             {
-                // Do nothing
+                // The caller is told that the setup was not saved, and no log entry is written.
+                throw;
             }
             finally
             {
                 System.Threading.Monitor.Exit(_writeLock);
             }
-
-            // When an InvalidOperationException is swallowed, the entity is returned unsaved and
-            // no log entry is written.
-            return this;
         }
 
         // Deletes this entity from database / file storage
