@@ -98,6 +98,16 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void APredefinedA4SheetLaysItsLabelsOutOnA4Paper ()
+        {
+            BusinessDomain.InitAppConfiguration ();
+            database = PresentationTests.ConnectNewDatabase ("barcode-a4-sheet");
+            // 13 rows of 5 labels on A4's 210 x 297 mm, less the sheet's margins.
+            var sheet = new Sheet ("99.1 x 38.1mm (13L x 5R)", true);
+            Assert.Equal (new [] { 38, 21 }, new [] { sheet.GetLabelSize ().Width, sheet.GetLabelSize ().Height });
+        }
+
+        [Fact]
         public void TheLabelFilesAndTheReportDesignersLayoutAreNamedForBackups ()
         {
             string [] paths = AddinManager.GetExtensionObjects<IConfigFileBackupPathsProvider> ("/Warehouse/Data/ConfigFileBackupPaths")

@@ -231,9 +231,9 @@ namespace Warehouse.BarcodePrinter
         {
             get
             {
-                // No paper size named "A4 / A3" is ever added by GetPaperSizes, so in practice
-                // this falls through to the first list entry or a 10 x 10 default.
-                _paperSize ??= (GetPaperSizes(null).FirstOrDefault(o => o.PaperName == "A4 / A3") ?? new PaperSize(Translator.GetString("Automatic"), 10, 10));
+                // The default is the printer's A4 size, or a 210 x 297 A4 size when the printer
+                // does not offer one.
+                _paperSize ??= (GetPaperSizes(null).FirstOrDefault(o => o.PaperName == "A4") ?? new PaperSize("A4", 210, 297));
                 // A size that is not yet in millimetres is converted once, in place, and then
                 // flagged. For example, a width of 827 becomes 210.
                 if (!PaperSizeInMm)
