@@ -194,7 +194,7 @@ from
 	tbldokumentebi d 
 	left outer join tbpartners as companies on companies.kodi = mosalebamde 
 where 
-	d.stt >99 or d.isrulad  <> 3 and d.mod_= 2 and (d.stt in ({12}))
+	(d.stt >99 or d.isrulad  <> 3) and d.mod_= 2 and (d.stt in ({12}))
 limit 0, {13}", fieldTranslations.GetFieldAlias(DataField.OperationId), fieldTranslations.GetFieldAlias(DataField.OperationNumber), fieldTranslations.GetFieldAlias(DataField.OperationPartner), fieldTranslations.GetFieldAlias(DataField.OperationDate), fieldTranslations.GetFieldAlias(DataField.DocumentOperationType), fieldTranslations.GetFieldAlias(DataField.DocumentDetailLocalItemId), dataProvider.GetOperationDetailMeasureColumn(), fieldTranslations.GetFieldAlias(DataField.DocumentDetailQuantity), dataProvider.GetOperationDetailPriceOut(query), fieldTranslations.GetFieldAlias(DataField.DocumentDetailPriceOut), fieldTranslations.GetFieldAlias(DataField.DocumentDetailTotalOut), ResourceStrings.GetString(-936561345), operationsClause, decimals), new DbParam[0]);
 	}
 
@@ -457,7 +457,7 @@ where
 		if (cancellationToken.WaitOne(1))
 			return;
 
-		// The range runs from midnight of the date up to and including midnight of the next day,
+		// The range runs from midnight of the date up to but not including midnight of the next day,
 		// so the time of day on the stored values is ignored.
 		var dateFrom = date.Date;
 		var dateTo = date.Date.AddDays(1);
@@ -468,7 +468,7 @@ update tblmal as m
 set"
 + @"			m.price_out	= ((arjebi + 100.0)/100)	 * m.price_out 
 WHERE
-	m.tarigi >=@from and m.tarigi <=@to and m.shig_cod <> 0  and m.inv_repdan = 0 and (stt_operaciis_tipi = 5 or(d.stt = 54 and m.inv_repdan= 0 ));", new DbParam("percentage", percentage), new DbParam("from", dateFrom), new DbParam("to", dateTo));
+	m.tarigi >=@from and m.tarigi <@to and m.shig_cod <> 0  and m.inv_repdan = 0 and (stt_operaciis_tipi = 5 or(d.stt = 54 and m.inv_repdan= 0 ));", new DbParam("percentage", percentage), new DbParam("from", dateFrom), new DbParam("to", dateTo));
 	}
 
 	public List<DateTime> GetPaymentDates()
@@ -637,7 +637,7 @@ where ID_ = @ruleId", new DbParam("settings", Encoding.UTF8.GetBytes(updatedJson
 			{
 				var result = parentValue / percentage;
 
-				return json.Replace(parentPart + ",\\\"q\\\":\\\"" + parentMatch.Groups[2].Value, parentPart + ",\\\"q\\\":\\\"" + result.ToString(CultureInfo.InvariantCulture));
+				return json.Replace(parentPart + "\",\"q\":\"" + parentMatch.Groups[2].Value, parentPart + "\",\"q\":\"" + result.ToString(CultureInfo.InvariantCulture));
 			}
 		}
 
@@ -808,7 +808,7 @@ group by
 		if (locationId.HasValue)
 			queryClauses.Add("sub_magazina=@location_id");
 
-		if (locationId.HasValue)
+		if (supplierInvoiceNumber != null)
 			queryClauses.Add("id_msasalebidan=@supplier_invoice_number");
 
 		// The ids are joined as invariant-culture numbers into an IN list. An empty array adds no
@@ -817,7 +817,7 @@ group by
 			queryClauses.Add("id_msasalebidan in (" + string.Join(",", ids.Select(all => all.ToString(CultureInfo.InvariantCulture))) + ")");
 
 		var where = queryClauses.Count > 0
-			? "where " + string.Join(" and ", queryClauses)
+			? " where " + string.Join(" and ", queryClauses)
 			: string.Empty;
 
 		return dataProvider.ExecuteList<ObjectsContainer<long, long, double, double, double, long, string, long>>(@"
