@@ -4,6 +4,7 @@ using Warehouse.Business.Documenting;
 using System.Xml.Linq;
 using Mono.Addins;
 
+[Extension("/Warehouse/Business/Documenting/FormTemplate")]
 internal sealed class CrmActivityFormProvider : CustomFormProvider
 {
 	protected override DocumentBase CreateSampleDocument()
