@@ -74,10 +74,10 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
             // compare as double.
             double baseMeasureQuantity = Convert.ToDouble(sql.GetObjectValue(DataField.OperationDetailQuantity));
             double availableQuantity = dataProvider.ExecuteScalar<double>(ResourceStrings.GetString(-936552408), sql.Parameters);
-            // The insert or update is refused when the requested base-measure quantity is below
+            // The insert or update is refused when the requested base-measure quantity exceeds
             // the scalar returned by the availability query. The check runs per line before that
             // line is written, so lines written before a failing one are already saved.
-            if (baseMeasureQuantity < availableQuantity)
+            if (baseMeasureQuantity > availableQuantity)
                 throw new InsufficientItemAvailabilityException((string)sql.GetObjectValue(DataField.ItemName), (long)sql.GetObjectValue(DataField.OperationDetailItemId));
             // Every line is saved with the actual-price-in field and with the final flag set to
             // true.
@@ -304,10 +304,10 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
                 for (int i = 0; i < cfValues.Length; i++)
                 {
                     // Each value gets a placeholder p0, p1 and so on, by its index. For example,
-                    // two values produce the IN list "(@p0,(@p1" along with the parameters p0 and
+                    // two values produce the IN list "@p0,@p1" along with the parameters p0 and
                     // p1.
                     string paramName = "p" + i.ToString(CultureInfo.InvariantCulture);
-                    collArray.Add("(@" + paramName);
+                    collArray.Add("@" + paramName);
                     parameters.Add(new DbParam(paramName, cfValues[i]));
                 }
                 predicates.Add(string.Format(ResourceStrings.GetString(-936542505), dataProvider.GetGroupConcatStatement(ResourceStrings.GetString(-936542579), ResourceStrings.GetString(-936542533))
@@ -519,7 +519,7 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
     public void UpdateOperationDetailsVatIn(DateTime purchaseDateFrom, OperationType[] operationTypesIn, bool setInclusive)
     {
         // Create where in statement
-        string operationTypeIn = string.Join(",", operationTypesIn.Select(x => x.ToString(CultureInfo.InvariantCulture)));
+        string operationTypeIn = string.Join(",", operationTypesIn.Select(x => ((int)x).ToString(CultureInfo.InvariantCulture)));
 
         string where = ResourceStrings.GetString(-936542006) + operationTypeIn +
                        ResourceStrings.GetString(-936541982) + 1.ToString(CultureInfo.InvariantCulture) + ResourceStrings.GetString(-936541376);
