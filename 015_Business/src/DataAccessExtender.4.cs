@@ -107,10 +107,16 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
             dataProvider.ExecuteNonQuery(@"UPDATE [Operations] SET [ParentID] = NULL, [TransferID] = NULL WHERE [ParentID] = @operationId AND [Type] = @type", param);
             dataProvider.ExecuteNonQuery(@"UPDATE [Operations] SET [Log] = NULL WHERE [ID] = @operationId", param);
 
-            // Any operation whose number still equals its own ID gets the type abbreviation plus
-            // the source operation ID. For example, with source ID 57 the new number is the
-            // abbreviation followed by "57".
-            dataProvider.ExecuteNonQuery(@"UPDATE [Operations] SET [Number] = @operationId WHERE [Number] = CONVERT(nvarchar(50), [ID])", new DbParam("@operationId", abbr + operationId.ToString(CultureInfo.InvariantCulture)));
+            // Any operation of this pass whose number still equals its own ID gets the type
+            // abbreviation plus the source operation ID. For example, with source ID 57 the new
+            // number is the abbreviation followed by "57".
+            dataProvider.ExecuteNonQuery(@"UPDATE [Operations] SET [Number] = @operationId WHERE [Number] = CONVERT(nvarchar(50), [ID])
+                    AND ([ID] = @sourceId OR ([TransferID] = @sourceId AND [Type] = @type) OR [ID] IN (" + string.Join(",", ids.Select((id, i) => "@id" + i.ToString(CultureInfo.InvariantCulture))) + "))",
+                new[] {
+                    new DbParam("@operationId", abbr + operationId.ToString(CultureInfo.InvariantCulture)),
+                    new DbParam("@sourceId", operationId),
+                    new DbParam("@type", (int)operationType) }
+                .Concat(ids.Select((id, i) => new DbParam("@id" + i.ToString(CultureInfo.InvariantCulture), id))).ToArray());
 
             // The next pass searches from the number just after this source operation's ID.
             fromNumber = operationId + 1;
