@@ -192,7 +192,7 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
         string mappingIds = string.Join(", ", mappingTo.Select(x => x.ToString()));
 
         string sql =
-            "SELECT r.rs_no Value1, IsNull(lr.loc_res_res_rs, 0) Value2 " +
+            "SELECT r.rs_no Value1, IsNull(lr.loc_res_location, 0) Value2 " +
             "FROM dbo.location_resource lr, dbo.resource r " +
             "WHERE r.rs_no = lr.loc_res_res_rs " +
                 "AND r.rs_no IN (" + resourceIds + ") " +
@@ -352,7 +352,7 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
                     var locTypesParams = locationProductGroupNames.Select((x, i) => new DbParam("@ProductGroup" + i.ToString(CultureInfo.InvariantCulture), x)).ToArray();
                     var filterString = string.Join(", ", locationProductGroupNames.Select((x, i) => "@ProductGroup" + i.ToString(CultureInfo.InvariantCulture)));
                     foundLocTypeIds = dataProvider.ExecuteList<long>(string.Format(@"
-                        SELECT l.loc_no 
+                        SELECT DISTINCT l.loc_type
                         FROM location l
                         WHERE l.loc_type IN (
                             SELECT lpg_loc_loc_id 
