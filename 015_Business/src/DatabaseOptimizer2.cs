@@ -8,7 +8,7 @@ internal sealed class DatabaseOptimizer2 : DataAccessExtender
 		try
 		{
 			Provider.ExecuteNonQuery(@"
-CREATE TEMPORARY TABLE _gravity_deletion_entries(DocumentId int, ProductRowId int)
+CREATE TEMPORARY TABLE _gravity_deletion_entries(DocumentId int, ProductRowId int);
 
 INSERT INTO _gravity_deletion_entries(DocumentId, ProductRowId)
 	SELECT DocumentId, ProductRowId
