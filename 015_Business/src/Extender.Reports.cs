@@ -291,7 +291,7 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
                 // Without a subgroup selection all active subgroups of the table are used except
                 // the ignored ones.
                 if (selectedLocationSubGroups == null)
-                       selectedLocationSubGroups = dataProvider.ExecuteList<ObjectsContainer<long, string>>("SELECT LP.LocationSubGroupId, LP.LocationSubGroupName FROM  LocationSubGroups LP JOIN LocationSubGroups L ON ( L.LocationSubGroupName = LP.LocationSubGroupName AND L.RowStatus = 0) WHERE LP.LocationSubGroupRowTableId = 1015 AND LP.RowStatus = 0 AND L.LocationSubGroupId NOT IN (" + string.Join(",", ignoredLocationsGroupIds.Select(v => v.ToString())) + ")", new DbParam[] { });
+                       selectedLocationSubGroups = dataProvider.ExecuteList<ObjectsContainer<long, string>>("SELECT LP.LocationSubGroupId, LP.LocationSubGroupName FROM  LocationSubGroups LP JOIN LocationSubGroups L ON ( L.LocationSubGroupName = LP.LocationSubGroupName AND L.RowStatus = 0) WHERE LP.LocationSubGroupRowTableId = 1015 AND LP.RowStatus = 0" + (ignoredLocationsGroupIds.Length > 0 ? " AND L.LocationSubGroupId NOT IN (" + string.Join(",", ignoredLocationsGroupIds.Select(v => v.ToString())) + ")" : string.Empty), new DbParam[] { });
 
                 List<DbParam> queryParameters = new List<DbParam>()
                 {
@@ -406,7 +406,7 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
 					, dataProvider.GetDateFromDateTime(dataProvider.GetAddMinutes(dataProvider.GetDateFromDateTime(ResourceStrings.GetString(-936555972)), -1))
 					, dataProvider.GetDaysEnumerationTable(ResourceStrings.GetString(-936555986), fromDate.Value, toDate.Value)
 					, dataProvider.AdjustSqlBeforeExecute("@BookingsCount")
-					, dataProvider.AdjustSqlBeforeExecute("@@BookedCount")
+					, dataProvider.AdjustSqlBeforeExecute("@BookedCount")
 					, dataProvider.AdjustSqlBeforeExecute("@InHouseCount")
 					, dataProvider.AdjustSqlBeforeExecute("@ClearedCount")
 					, 104
@@ -438,29 +438,29 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
                 List<string> statementLines = new List<string>();
 
                 if (mealPreferencesCodeG1Id > 0)
-                        statementLines.Add(string.Format("MC.MealCodeId={0} AS {1}", mealPreferencesCodeG1Id, fieldTranslations.GetFieldAlias(DbField.MealCodeG1)));
+                        statementLines.Add(string.Format("COUNT(IF(MC.MealCodeId={0}, 1, NULL)) AS {1}", mealPreferencesCodeG1Id, fieldTranslations.GetFieldAlias(DbField.MealCodeG1)));
 
                 if (mealPreferencesCodeG2Id > 0)
-                        statementLines.Add(string.Format("MC.MealCodeId={0} AS {1}", mealPreferencesCodeG2Id, fieldTranslations.GetFieldAlias(DbField.MealCodeG2)));
+                        statementLines.Add(string.Format("COUNT(IF(MC.MealCodeId={0}, 1, NULL)) AS {1}", mealPreferencesCodeG2Id, fieldTranslations.GetFieldAlias(DbField.MealCodeG2)));
 
                 // A combined count appears only when both codes of the pair are set.
                 if (mealPreferencesCodeG1Id > 0 && mealPreferencesCodeG2Id > 0)
                         statementLines.Add(string.Format("COUNT(IF(MC.MealCodeId={0} OR MC.MealCodeId={1}, 1, NULL)) AS {2}", mealPreferencesCodeG1Id, mealPreferencesCodeG2Id, fieldTranslations.GetFieldAlias(DbField.MealCodeG1G2)));
 
                 if (mealPreferencesCodeG3Id > 0)
-                        statementLines.Add(string.Format("MC.MealCodeId={0} AS {1}", mealPreferencesCodeG3Id, fieldTranslations.GetFieldAlias(DbField.MealCodeG3)));
+                        statementLines.Add(string.Format("COUNT(IF(MC.MealCodeId={0}, 1, NULL)) AS {1}", mealPreferencesCodeG3Id, fieldTranslations.GetFieldAlias(DbField.MealCodeG3)));
 
                 if (mealPreferencesCodeG4Id > 0)
-                        statementLines.Add(string.Format("MC.MealCodeId={0} AS {1}", mealPreferencesCodeG4Id, fieldTranslations.GetFieldAlias(DbField.MealCodeG4)));
+                        statementLines.Add(string.Format("COUNT(IF(MC.MealCodeId={0}, 1, NULL)) AS {1}", mealPreferencesCodeG4Id, fieldTranslations.GetFieldAlias(DbField.MealCodeG4)));
 
                 if (mealPreferencesCodeG3Id > 0 && mealPreferencesCodeG4Id > 0)
                         statementLines.Add(string.Format("COUNT(IF(MC.MealCodeId={0} OR MC.MealCodeId={1}, 1, NULL)) AS {2}", mealPreferencesCodeG3Id, mealPreferencesCodeG4Id, fieldTranslations.GetFieldAlias(DbField.MealCodeG3G4)));
 
                 if (arrangementMealCodeG1Id > 0)
-                        statementLines.Add(string.Format("MC.MealCodeId={0} AS {1}", arrangementMealCodeG1Id, fieldTranslations.GetFieldAlias(DbField.AccommodationMealCodeG1)));
+                        statementLines.Add(string.Format("COUNT(IF(MC.MealCodeId={0}, 1, NULL)) AS {1}", arrangementMealCodeG1Id, fieldTranslations.GetFieldAlias(DbField.AccommodationMealCodeG1)));
 
                 if (arrangementMealCodeG2Id > 0)
-                        statementLines.Add(string.Format("MC.MealCodeId={0} AS {1}", arrangementMealCodeG2Id, fieldTranslations.GetFieldAlias(DbField.AccommodationMealCodeG2)));
+                        statementLines.Add(string.Format("COUNT(IF(MC.MealCodeId={0}, 1, NULL)) AS {1}", arrangementMealCodeG2Id, fieldTranslations.GetFieldAlias(DbField.AccommodationMealCodeG2)));
 
                 if (arrangementMealCodeG1Id > 0 && arrangementMealCodeG2Id > 0)
                         statementLines.Add(string.Format("COUNT(IF(MC.MealCodeId={0} OR MC.MealCodeId={1}, 1, NULL)) AS {2}", arrangementMealCodeG1Id, arrangementMealCodeG2Id, fieldTranslations.GetFieldAlias(DbField.AccommodationMealCodeG1G2)));
@@ -526,7 +526,7 @@ SELECT Data.* FROM ({0}
 					LEFT JOIN Bookings B ON (O.OperationId = B.BookingOperationId AND B.RowStatus = 0)
 					LEFT JOIN Operations P ON (B.BookingOperationId = P.OperationId AND P.RowStatus = 0)
 					LEFT JOIN Operations L ON (OpL.OperationId = L.OperationId AND L.RowStatus = 0) 
-WHERE B.BookingId IS NOT NULL {1}{2}) Data", dataProvider.OperationMainLocationPartnerAliases, withGroupBy ? String.Empty : " HAVING ActivityCount",
+WHERE B.BookingId IS NOT NULL {2}{1}) Data", dataProvider.OperationMainLocationPartnerAliases, withGroupBy ? String.Empty : " HAVING ActivityCount",
 dataProvider.OperationMainLocationPartnerGroupBy);
 
                 return dataProvider.ExecuteDataQuery<T>(dataQuery, queryStatement);
