@@ -53,7 +53,7 @@ namespace Warehouse.AdvancedOperations.Business.Bookings
                 // The name passed here is the DbKey, not always the property name; keep them in
                 // step with the attribute.
                 SetValueConfig<long>(ref bookingProfileId, value,
-                    "BookingProfileId");
+                    "BookingLayoutProfile");
             }
         }
 
