@@ -658,7 +658,7 @@ namespace Warehouse.AdvancedOperations.Business.Bookings
                         foreach(var addedLocation in matchedLocationIds)
                         {
                             var location = Location.Cache.GetById(addedLocation);
-                            messages.Add(string.Format(Translator.GetString("{0} '{1}' removed from '{2}' type"), this.LocationSingleName, location.Name, locationTag.Name));
+                            messages.Add(string.Format(Translator.GetString("{0} '{1}' removed from '{2}' type"), this.LocationSingleName, location?.Name ?? addedLocation.ToString(), locationTag.Name));
                         }
 
                         // Stored ids are rewritten only when updateConfiguration is true.
