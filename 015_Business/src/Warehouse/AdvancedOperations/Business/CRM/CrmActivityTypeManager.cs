@@ -78,6 +78,7 @@ namespace Warehouse.AdvancedOperations.Business.CRM
 		{
 			CustomConfig.Delete(ResourceStrings.GetString(-936574176), string.Empty, id.ToString());
 			CustomConfig.Delete(ResourceStrings.GetString(-936574131), string.Empty, id.ToString());
+			CustomConfig.SetCollectionHasChanged(ResourceStrings.GetString(-936574176));
 			InvalidateCache();
 			DocumentTemplatesChanged?.Invoke(null, EventArgs.Empty);
 		}
@@ -135,6 +136,7 @@ namespace Warehouse.AdvancedOperations.Business.CRM
 		public static void DeleteDocument(Guid documentId)
 		{
 			CustomConfig.Delete(ResourceStrings.GetString(-936574059), string.Empty, documentId.ToString());
+			CustomConfig.SetCollectionHasChanged(ResourceStrings.GetString(-936574059));
 			InvalidateDocumentCache();
 			DocumentTemplatesChanged?.Invoke(null, EventArgs.Empty);
 		}
