@@ -204,6 +204,31 @@ public class AdvancedOperationsBusinessTests
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void TheCostRecalculationPricesARecipeWhoseMaterialIsMadeByARecipeListedAfterIt(string kind) => Run(kind, provider => {
+        Item wheat = new Item { Name = "Wheat", Cost = 1 }.CommitChanges();
+        Item flour = new Item { Name = "Flour", Cost = 2 }.CommitChanges();
+        Item dough = new Item { Name = "Dough" }.CommitChanges();
+        Item bread = new Item { Name = "Bread" }.CommitChanges();
+        ComplexRecipe Recipe(Item material, Item product)
+        {
+            var recipe = new ComplexRecipe();
+            recipe.DetailsMat.Add(new ComplexRecipeDetail { ItemId = material.Id, Quantity = 2 });
+            recipe.DetailsProd.Add(new ComplexRecipeDetail { ItemId = product.Id, Quantity = 1 });
+            recipe.CommitChanges();
+            return recipe;
+        }
+        // the dough's and the bread's recipes come before the flour's, which makes the dough's material
+        ComplexRecipe doughRecipe = Recipe(flour, dough);
+        Recipe(dough, bread);
+        Recipe(wheat, flour);
+        flour.Cost = 5;
+        flour.CommitChanges();
+
+        new CostReCalculator().ReCalculateRecipesOnly();
+        Assert.Equal(10, ComplexRecipe.GetById(doughRecipe.Id).DetailsProd.Single().PriceIn, 6);
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void TheOperationTypesAreSavedWithTheirDetailsAndReadBackByTheirTypeThroughTheRegistry(string kind) => Run(kind, provider => {
         BusinessDomain.InitAddins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "advanced-operations-addins"));
         Partner partner = new Partner { Name = "Client" }.CommitChanges();

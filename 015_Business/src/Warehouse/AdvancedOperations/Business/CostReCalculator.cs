@@ -239,10 +239,10 @@ namespace Warehouse.AdvancedOperations.Business
                 {
                     recipes.RemoveAt((int) recipeId);
                     // Removing shifts the next recipe into this index. Setting the index to
-                    // recipeId - 2 makes the loop's ++ land on recipeId - 1, so the preceding
-                    // recipe is checked again now that one producer is gone. Recipes whose
+                    // -1 makes the loop's ++ land on 0, so all remaining recipes are checked
+                    // again now that one producer is gone. Recipes whose
                     // ingredients stay produced by a remaining recipe are never committed.
-                    recipeId = Math.Max(recipeId - 2, -1);
+                    recipeId = -1;
                     foreach (var pair in recipesMap)
                         pair.Value.Remove(recipe);
                     // Reloads the recipe by id before its ingredients are repriced from the cached
