@@ -185,7 +185,7 @@ namespace Warehouse.AdvancedOperations.Business.Documents
 
 				BusinessDomain.DataAccessProvider.AddDocument(this, BusinessDomain.AppConfiguration.DocumentNumberLength, isCreditNote);
 
-				BusinessDomain.OnDocumentAdded(this, this.creditNote);
+				BusinessDomain.OnDocumentAdded(this, isCreditNote ? this.creditNote : this.allOperations.LastOrDefault());
 
 				// If anything above throws, Complete is not reached and the transaction does not
 				// complete, including the credit note commit.
