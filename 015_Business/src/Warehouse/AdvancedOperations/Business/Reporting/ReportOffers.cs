@@ -26,7 +26,7 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
 
             // Document date and expiry date are both shown by default, so an offer can be limited
             // by when it was issued and by when it runs out.
-            AppendFilter(new Warehouse.Business.Reporting.FilterRange(true, true, DataFilterLabel.DocDate, DataField.DocDate));
+            AppendFilter(new Warehouse.Business.Reporting.FilterDateRange(true, true, DataFilterLabel.DocDate, DataField.DocDate));
             AppendFilter(new Warehouse.Business.Reporting.FilterDateRange(true, true, DataFilterLabel.ExpireDate, DataField.ExpireDate));
             AppendFiltersForItem(false, true, true, true, false, false, false);
             AppendFiltersForLots();

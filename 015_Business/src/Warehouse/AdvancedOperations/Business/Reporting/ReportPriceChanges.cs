@@ -24,7 +24,7 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
             // group narrow the rows.
             Name = Translator.GetString("Price changes report");
 
-            AppendFilter(new Warehouse.Business.Reporting.FilterRange(true, true, DataFilterLabel.DocDate, DataField.DocDate));
+            AppendFilter(new Warehouse.Business.Reporting.FilterDateRange(true, true, DataFilterLabel.DocDate, DataField.DocDate));
             // The expiry filter is available but hidden by default, unlike the order reports.
             AppendFilter(new Warehouse.Business.Reporting.FilterDateRange(false, true, DataFilterLabel.ExpireDate, DataField.ExpireDate));
             AppendFiltersForItem(false, true, true, true, false, false, false);

@@ -26,7 +26,7 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
 
             // Document date is the first filter and the leading sort key, so date limits narrow
             // the most significant column.
-            AppendFilter(new Warehouse.Business.Reporting.FilterRange(true, true, DataFilterLabel.DocDate, DataField.DocDate));
+            AppendFilter(new Warehouse.Business.Reporting.FilterDateRange(true, true, DataFilterLabel.DocDate, DataField.DocDate));
             AppendFilter(new Warehouse.Business.Reporting.FilterDateRange(true, true, DataFilterLabel.ExpireDate, DataField.ExpireDate));
             AppendFiltersForItem(false, true, true, true, false, false, false);
             AppendFiltersForLots();

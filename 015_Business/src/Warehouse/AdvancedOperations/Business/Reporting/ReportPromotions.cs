@@ -24,7 +24,7 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
             // untranslated key "Promotions".
             Name = Translator.GetString("Promotions report");
 
-            AppendFilter(new Warehouse.Business.Reporting.FilterRange(true, true, DataFilterLabel.DocDate, DataField.DocDate));
+            AppendFilter(new Warehouse.Business.Reporting.FilterDateRange(true, true, DataFilterLabel.DocDate, DataField.DocDate));
             // A promotion has a start and an end date, filtered separately through ValueDate and
             // ValueDate2; both are hidden by default.
             AppendFilter(new Warehouse.Business.Reporting.FilterDateRange(false, true, DataFilterLabel.ValueDate, DataField.ValueDate));

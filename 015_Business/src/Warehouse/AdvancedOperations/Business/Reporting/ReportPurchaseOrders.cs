@@ -23,7 +23,7 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
             // This report shares its filter set with the purchase returns report.
             Name = Translator.GetString("Purchase orders report");
 
-            AppendFilter(new Warehouse.Business.Reporting.FilterRange(true, true, DataFilterLabel.DocDate, DataField.DocDate));
+            AppendFilter(new Warehouse.Business.Reporting.FilterDateRange(true, true, DataFilterLabel.DocDate, DataField.DocDate));
             AppendFilter(new Warehouse.Business.Reporting.FilterDateRange(true, true, DataFilterLabel.ExpireDate, DataField.ExpireDate));
             AppendFiltersForItem(false, true, true, true, false, false, false);
             AppendFiltersForLots();

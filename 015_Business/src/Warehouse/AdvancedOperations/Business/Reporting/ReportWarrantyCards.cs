@@ -24,7 +24,7 @@ namespace Warehouse.AdvancedOperations.Business.Reporting
             // reports.
             Name = Translator.GetString("Warranty cards report");
 
-            AppendFilter(new Warehouse.Business.Reporting.FilterRange(true, true, DataFilterLabel.DocDate, DataField.DocDate));
+            AppendFilter(new Warehouse.Business.Reporting.FilterDateRange(true, true, DataFilterLabel.DocDate, DataField.DocDate));
             AppendFilter(new Warehouse.Business.Reporting.FilterDateRange(true, true, DataFilterLabel.ExpireDate, DataField.ExpireDate));
             AppendFiltersForItem(false, true, true, true, false, false, false);
             AppendFiltersForPartner(false, true);
