@@ -141,7 +141,7 @@ namespace Warehouse.Exchange.Accounting
                         // makes ExportInvoiceLine skip the document, but it still counts toward
                         // the limit.
                         var operation = CreditNote.GetById(creditNote.OperationNumber);
-                        ExportInvoiceLine(creditNote, operation, operation.Details.Cast<OperationDetail>().ToArray(),
+                        ExportInvoiceLine(creditNote, operation, operation?.Details.Cast<OperationDetail>().ToArray(),
                             saleWriter, saleDetailWriter, ref anySale, ref anySaleDetail);
                     }
                 }
@@ -160,7 +160,7 @@ namespace Warehouse.Exchange.Accounting
                         }
 
                         var operation = DebitNote.GetById(debitNote.OperationNumber);
-                        ExportInvoiceLine(debitNote, operation, operation.Details.Cast<OperationDetail>().ToArray(),
+                        ExportInvoiceLine(debitNote, operation, operation?.Details.Cast<OperationDetail>().ToArray(),
                             saleWriter, saleDetailWriter, ref anySale, ref anySaleDetail);
                     }
                 }
@@ -363,6 +363,10 @@ namespace Warehouse.Exchange.Accounting
             else if (vatPercent.IsEqualTo(0.0D))
             {
                 values.Add("3");
+            }
+            else
+            {
+                values.Add(string.Empty);
             }
             values.Add(invoice.Reason);
             values.Add(string.Empty);
