@@ -317,10 +317,10 @@ namespace Warehouse.Exchange.Accounting
 				totalWithoutVAT += tmp;
 			}
 			// This is the share of the total that the item sum lacks, taken as a fraction of the
-			// total. With a total of 120 and items summing to 100 it is 20/120, about 0.167, and a
-			// 100 group becomes about 116.67 after rounding. A zero total gives 0, which avoids
+			// item sum. With a total of 120 and items summing to 100 it is 20/100, 0.2, and a
+			// 100 group becomes 120. A zero item sum gives 0, which avoids
 			// dividing by zero.
-			double percent = Number.IsZero(invoice.Total) ? 0 : (invoice.Total - totalWithoutVAT) / invoice.Total;
+			double percent = Number.IsZero(totalWithoutVAT) ? 0 : (invoice.Total - totalWithoutVAT) / totalWithoutVAT;
 			foreach (var kvp in vatGroups) {
 				double tmp = Currency.Round((1 + percent) * kvp.Value, invoice.TotalsPriceType);
 				switch (kvp.Key) {
