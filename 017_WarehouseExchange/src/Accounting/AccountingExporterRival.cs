@@ -266,8 +266,8 @@ namespace Warehouse.Exchange.Accounting
 				finalTotalVat.ToString("#####0.00", numberFormat),
 				partner.Bulstat ?? string.Empty,
 				partner.TaxNumber ?? string.Empty,
-				Str.Filter(partner.Name ?? string.Empty, delegate(char ch) { return ch != '^' && ch != '\r' && ch != '\n'; }),
-				Str.Filter(partner.City ?? string.Empty, delegate(char ch) { return ch != '^' && ch != '\r' && ch != '\n'; }),
+				Str.Filter(partner.Name ?? string.Empty, delegate(char ch) { return ch != '^' && ch != ';' && ch != '\r' && ch != '\n'; }),
+				Str.Filter(partner.City ?? string.Empty, delegate(char ch) { return ch != '^' && ch != ';' && ch != '\r' && ch != '\n'; }),
 				isReceivedDocument ? "получен" : "издаден"
 			};
 
