@@ -250,7 +250,7 @@ namespace Warehouse.Exchange.Accounting
 		{
 			// update filters
 			var dataFilters = filters
-				.Select(f => new DataFilter(f.Logic, f.FilteredFields.Contains(DataField.OperationsCategory) ? DataField.Subcategory : DataField.OperationName) { Values = f.Values, IsValid = f.IsValid })
+				.Select(f => new DataFilter(f.Logic, f.FilteredFields.Contains(DataField.OperationsCategory) ? new DbField[] { DataField.Subcategory } : f.FilteredFields) { Values = f.Values, IsValid = f.IsValid })
 				.ToArray();
 
 			// calculate cash flow income
@@ -327,12 +327,12 @@ namespace Warehouse.Exchange.Accounting
 					break;
 
 				case (int)DocumentType.OtherIncomeAccrued:
-					typeText = "Credit Note";
+					typeText = "Debit Note";
 					paymentText = "COFF";
 					break;
 
 				case (int)DocumentType.OtherExpensesAccrued:
-					typeText = "Cash Flow";
+					typeText = "Credit Note";
 					paymentText = "CRED";
 					flag = -1;
 					break;
@@ -418,7 +418,7 @@ namespace Warehouse.Exchange.Accounting
 				writer.Write(partner.BankName + ", " + partner.BankAccount + "\",");
 				writer.Write(paymentText + "\",");
 				writer.Write(operationNote + "\",");
-				writer.WriteLine("#0.00");
+				writer.WriteLine(0m.ToString("#0.00", CultureInfo.InvariantCulture));
 			}
 		}
 
