@@ -93,6 +93,7 @@ namespace Warehouse.Tests
             Assert.Contains ("0000000001", text);
             Assert.Contains ("0000000077", text);
             Assert.Contains ("Tea", text);
+            Assert.Contains ("\tfakt_prod\t", text);
         }
 
         [Fact]

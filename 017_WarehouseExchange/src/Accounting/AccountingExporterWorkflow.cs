@@ -304,7 +304,7 @@ namespace Warehouse.Exchange.Accounting
 				document.Description, //Изрично описание
 				document.Date.ToString("dd.MM.yyyy"),//Дата
 				(location.Name ?? string.Empty).Filter(IsValidChar),//фирма
-				type == OperationType.DebitNote ? "fakt_prod" :
+				type == OperationType.SaleInvoice || type == OperationType.DebitNote ? "fakt_prod" :
 					type == OperationType.PurchaseInvoice ? "fakt_dost" : type == OperationType.CreditNote ? mainOperation.OperationType == OperationType.PurchaseReturn ? "dost_krj" : "prod_krj" : "fakt_razhod",
 					//Вид документ
 				string.Empty, //Документ N
