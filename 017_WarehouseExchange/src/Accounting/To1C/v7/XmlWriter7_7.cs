@@ -99,8 +99,8 @@ namespace Warehouse.Exchange.Accounting.To1C.v7
                 {OperationType.WRITE_OFF, "ОтражениеВУчетеПроизводства"},
                 {OperationType.RETURN, "ОтражениеВУчетеПоставки"},
                 {OperationType.CONSIGNMENT_SALE, "ОтражениеВУчетеРеализации"},
-                {OperationType.PAY_IN, "РасходныйКассовыйОрдер"},
-                {OperationType.PAY_OUT, "ПриходныйКассовыйОрдер"},
+                {OperationType.PAY_IN, "ПриходныйКассовыйОрдер"},
+                {OperationType.PAY_OUT, "РасходныйКассовыйОрдер"},
                 {OperationType.PRODUCTION, "ОтражениеВУчетеПроизводства"}
             };
             objectTypes = new Dictionary<string, string>
