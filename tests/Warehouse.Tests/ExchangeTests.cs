@@ -154,6 +154,14 @@ namespace Warehouse.Tests
             Assert.Equal (headerLength + 2 * recordLength, dbf.Length);
             string second = Encoding.ASCII.GetString (dbf, headerLength + recordLength, recordLength);
             Assert.Equal (" C2Tea 1            " + "1.25".PadLeft (18), second);
+
+            // a yes/no column is a logical field of one byte
+            var table = new DataTable ();
+            table.Columns.Add ("Active", typeof (bool));
+            table.Rows.Add (true);
+            dbf = File.ReadAllBytes (Export ("DBF", "active.dbf", new DataExchangeSet ("Items", table, false, new [] { DataType.Boolean })));
+            Assert.Equal ('L', (char) dbf [32 + 11]);
+            Assert.Equal (" T", Encoding.ASCII.GetString (dbf, 32 + 32 + 1, 2));
         }
 
         [Fact]

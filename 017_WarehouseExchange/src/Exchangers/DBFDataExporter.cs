@@ -95,8 +95,11 @@ namespace Warehouse.Exchange.Exchangers
 				switch ((DataType)(exportData.ColumnTypes?[i] ?? DataType.String))
 				{
 					case DataType.Boolean:
-					// Boolean columns are also written as dates, 8 bytes wide, through
-					// Convert.ToDateTime.
+						// Boolean columns are written as logical fields, 1 byte wide.
+						columnTypes[i] = CDataType.Logical;
+						columnLength[i] = 1;
+						columnPresition[i] = 0;
+						break;
 					case DataType.Date:
 					case DataType.DateTime:
 						columnTypes[i] = CDataType.Date;
@@ -237,6 +240,9 @@ namespace Warehouse.Exchange.Exchangers
 								// A null date is written as DateTime.MinValue, giving 00010101.
 								var dateValue = Convert.ToDateTime(value ?? DateTime.MinValue);
 								headerData.AddRange(encoding.GetBytes(dateValue.ToString("yyyyMMdd")));
+								break;
+							case CDataType.Logical:
+								headerData.Add(value == null ? (byte)'?' : Convert.ToBoolean(value) ? (byte)'T' : (byte)'F');
 								break;
 							case CDataType.Float:
 							case CDataType.Numeric:
