@@ -92,6 +92,7 @@ namespace Warehouse.Exchange.Exchangers
                 // The invoice number names the file, so two documents with the same number
                 // overwrite each other.
                 string outputPath = string.Format(t.eo(1045579098), directory, doc.InvoiceNumber, extension);
+                Directory.CreateDirectory(directory);
                 BuildInvoiceXml(operation, doc, callerGln, callerCompany)
                     .Save(outputPath);
                 exported.Add(outputPath);
