@@ -418,10 +418,10 @@ namespace Warehouse.Exchange.Exchangers
                     else
                     {
                         var sb = new StringBuilder(c.Value2);
-                        // Walks up until a parent index of 0 or less. A parent index missing from
+                        // Walks up until a negative parent index. A parent index missing from
                         // the tree throws KeyNotFoundException, and a loop in the parents never
                         // ends.
-                        while (c.Value1 > 0)
+                        while (c.Value1 >= 0)
                         {
                             c = dicGroupsTree[c.Value1];
                             sb.Insert(0, c.Value2 + " / ");
