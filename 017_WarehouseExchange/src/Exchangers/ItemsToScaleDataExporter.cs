@@ -232,9 +232,9 @@ namespace Warehouse.Exchange.Exchangers
 										// An item is sent only if one of its two barcodes contains
 										// the marker; the second barcode is tried only when the
 										// first lacks it.
-										if (!barCode.ToUpperInvariant().Contains("A B C D E F G H"))
+										if (barCode == null || !barCode.ToUpperInvariant().Contains("A B C D E F G H"))
 											barCode = item.BarCode2;
-										if (barCode.ToUpperInvariant().Contains("A B C D E F G H"))
+										if (barCode != null && barCode.ToUpperInvariant().Contains("A B C D E F G H"))
 										{
 											// The start command is sent lazily, just before the
 											// first item, so a scale with no matching items is
