@@ -378,9 +378,9 @@ namespace Warehouse.Exchange.Exchangers
 					// GetUsePriceIn flag picks the field both ways.
 					if (detail.GetUsePriceIn())
 					{
-						// The incoming price is divided by the detail's currency rate before it is
-						// stored. For example, a price of 10 at a rate of 2 becomes 5.
-						detail.OriginalPriceInEvaluate(Price.Value / detail.CurrencyRate);
+						// The incoming price is stored as it was read, the same value that export
+						// writes.
+						detail.OriginalPriceInEvaluate(Price.Value);
 					}
 					else
 					{
