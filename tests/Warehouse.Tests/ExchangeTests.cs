@@ -107,6 +107,10 @@ namespace Warehouse.Tests
             importer.ImportWithPropertyMap (settings, out string [] [] rows);
             Assert.Equal (new [] { "C1", "Coffee; \"Arabica\"", 2.5.ToString () }, rows [0]);
             Assert.Equal (2, rows.Length);
+            // a blank line between the rows is passed over, the rows after it are read
+            File.WriteAllLines (file, new [] { lines [0], lines [1], "", lines [2] });
+            importer.ImportWithPropertyMap (settings, out rows);
+            Assert.Equal (2, rows.Length);
         }
             [Fact]
         public void XmlExportReadsBackByItsColumnNames ()

@@ -59,7 +59,7 @@ namespace Warehouse.Exchange.Exchangers
 				throw new ArgumentException("No document name has been provided to Export.");
 			}
 			string[] headers = null;
-			using (StreamReader sr = new StreamReader(File.Open(settings.FileName, FileMode.Open), settings.Encoding ?? Encoding.UTF8))
+			using (StreamReader sr = new StreamReader(File.Open(settings.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), settings.Encoding ?? Encoding.UTF8))
 			{
 				headers = GetDataHeaders(sr);
 			}
@@ -85,7 +85,7 @@ namespace Warehouse.Exchange.Exchangers
 			DisplayLicenseLimitationWarning();
 
 			bool limitationReached;
-			using (StreamReader sr = new StreamReader(File.Open(settings.FileName, FileMode.Open), settings.Encoding ?? Encoding.UTF8))
+			using (StreamReader sr = new StreamReader(File.Open(settings.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), settings.Encoding ?? Encoding.UTF8))
 			{
 				data = Import(sr, out limitationReached);
 			}
@@ -130,7 +130,7 @@ namespace Warehouse.Exchange.Exchangers
 		/// Reads one logical record, which may span several physical lines when a quoted field
 		/// holds a line break. Fields are trimmed, and the separator falls back to a comma when
 		/// Separator is null or empty. A trailing empty field is dropped, and an empty physical
-		/// line yields null, which callers treat as end of data.
+		/// line yields an empty array. Null is returned only at end of data.
 		/// </summary>
 		private string[] ReadLine(StreamReader sr)
 		{
@@ -214,7 +214,7 @@ namespace Warehouse.Exchange.Exchangers
 			{
 				parts.Add(sb.ToString().Trim());
 			}
-			return parts.Count > 0 ? parts.ToArray() : null; // When new line causes error this is crucial for termination. 
+			return parts.Count > 0 || str != null ? parts.ToArray() : null; // When new line causes error this is crucial for termination. 
 		}
 
 		#region Nested type: States
