@@ -25,7 +25,7 @@ namespace Warehouse.Exchange.Accounting
 
 		public override string[] FileMasks => new string[] { "*.csv" };
 
-		public override string DefaultFileExtension => FileMasks.First();
+		public override string DefaultFileExtension => FileMasks.First().TrimStart('*');
 
 		public bool CanExportReceivedInvoices => true;
 

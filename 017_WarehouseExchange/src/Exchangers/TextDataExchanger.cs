@@ -48,7 +48,7 @@ namespace Warehouse.Exchange.Exchangers
 		{
 			get
 			{
-				return FileMasks[0];
+				return FileMasks[0].TrimStart('*');
 			}
 		}
 		#endregion
