@@ -139,7 +139,7 @@ namespace Warehouse.Exchange.Exchangers
 									}
 									else
 									{
-										cell.Style.Numberformat.Format = shortDatePattern;
+										cell.Style.Numberformat.Format = shortDatePattern + " " + shortTimePattern;
 									}
 								}
 								catch (Exception)
@@ -148,10 +148,12 @@ namespace Warehouse.Exchange.Exchangers
 								}
 								break;
 							case DataType.Date:
+								// Date columns get the date pattern, Time columns the time pattern,
+								// while Datetime gets date plus time formatting.
+								cell.Style.Numberformat.Format = shortDatePattern;
+								break;
 							case DataType.Time:
-								// Date and Time columns get date plus time formatting, while
-								// Datetime gets the date pattern only.
-								cell.Style.Numberformat.Format = shortDatePattern + " " + shortTimePattern;
+								cell.Style.Numberformat.Format = shortTimePattern;
 								break;
 							case DataType.Money:
 								cell.Value = Currency.Round(Convert.ToDouble(valueToSet), PriceType.SaleTotal);
