@@ -294,11 +294,28 @@ internal static class UpdateInstaller {
 			}
 			ErrorHandling.LogException (webException.InnerException);
 		};
-		DataHelper.FireAndForget (() => webClient.DownloadFileAsync (new Uri (url), localPath, Path.GetDirectoryName (localPath)));
-		while (!finished && string.IsNullOrEmpty (downloadError)) {
+		DataHelper.FireAndForget (() => {
+			try {
+				webClient.DownloadFileAsync (new Uri (url), localPath, Path.GetDirectoryName (localPath));
+			} catch (Exception ex) {
+				ErrorHandling.LogException (ex);
+				downloadError = Translator.GetString (ResourceStrings.GetString (214202663));
+			}
+		});
+		long lastReceived = 0L;
+		DateTime timeout = DateTime.Now;
+		while (!finished && string.IsNullOrEmpty (downloadError) && timeout.AddSeconds (UpdateConfigAddin.Addin.UpdatesFetchTimeout) > DateTime.Now) {
 			if (progressCallback != null)
 				progressCallback ((double) (bytesReceived * 100L) / totalBytes);
+			if (bytesReceived > lastReceived) {
+				timeout = DateTime.Now;
+				lastReceived = bytesReceived;
+			}
 			Thread.Sleep (70);
+		}
+		if (!finished && string.IsNullOrEmpty (downloadError)) {
+			webClient.CancelAsync ();
+			downloadError = Translator.GetString (ResourceStrings.GetString (214202663));
 		}
 		if (!string.IsNullOrEmpty (downloadError) && File.Exists (localPath))
 			DeleteFetchedFile (localPath);
