@@ -116,6 +116,9 @@ sealed partial class DatabaseSetupStep : StepBase
 
 	public override bool Complete (Assistant parent)
 	{
+		if (radBtnMySql == null)
+			return false;
+
 		ConfigurationHolder appConfig = BusinessDomain.AppConfiguration;
 		// The database name is cleared so that a later step picks or creates it.
 		appConfig.DbDatabase = string.Empty;
@@ -169,7 +172,7 @@ sealed partial class DatabaseSetupStep : StepBase
 		}
 
 		StringBuilder output = new StringBuilder ();
-		string args = "bash -c \"sudo mysqladmin -p" + dbPassword + " create " + database + "\"";
+		string args = "-c \"sudo mysqladmin -p" + dbPassword + " create " + database + "\"";
 		string lastOutputLine = PlatformHelper.RunApplication ("/bin/bash", args, false, null, output, true);
 		
 		// good return has quoted string as last write

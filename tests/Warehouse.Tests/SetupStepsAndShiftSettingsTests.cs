@@ -203,6 +203,11 @@ namespace Warehouse.Tests
 			BusinessDomain.AppConfiguration = config;
 			Warehouse.Component.ComponentHelper.SetUIThread ();
 			using (var assistant = new Assistant ()) {
+				// Next while the search is still going keeps the step
+				var searching = (StepBase) Activator.CreateInstance (warehouse.GetType ("DatabaseSetupStep"), true);
+				Assert.NotNull (searching.Body);
+				Assert.False (searching.Complete (assistant));
+
 				StepBase step = DatabaseStep ();
 				Choice (step, "Embedded SQLite database").Active = true;
 				Assert.True (step.Complete (assistant));
