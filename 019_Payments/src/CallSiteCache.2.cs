@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 
 internal sealed partial class CallSiteCache
@@ -16,11 +17,11 @@ internal sealed partial class CallSiteCache
         }
 
         WriteLog(ResourceStrings.GetLocalizedString(1533592685), ResourceStrings.GetLocalizedString(1533607075));
+        DateTime promptDeadline = DateTime.UtcNow.AddSeconds(45);
         while (true)
         {
             // Loops until the terminal shows the expected prompt. Each pass waits up to 45 for the
-            // state, so a terminal that keeps reaching the state without that prompt loops
-            // indefinitely.
+            // state, and the loop gives up once 45 have passed in total without that prompt.
             if (!WaitForState(ResourceStrings.GetLocalizedString(1533607059), 45, delayAdvisor, result))
             {
                 result.SetCardHolder(ResourceStrings.GetLocalizedString(1533607008));
@@ -34,6 +35,11 @@ internal sealed partial class CallSiteCache
             }
 
             WriteLog(ResourceStrings.GetLocalizedString(1533592685), ResourceStrings.GetLocalizedString(1533607393));
+            if (DateTime.UtcNow >= promptDeadline)
+            {
+                result.SetCardHolder(ResourceStrings.GetLocalizedString(1533607008));
+                return result;
+            }
         }
 
         // The Phone argument is compared against the terminal's operator code. A mismatch aborts
