@@ -113,10 +113,13 @@ internal sealed class GatewayPaymentProcessor : LicensedProcessorBase
 
                 while (DateTime.Now < timeout)
                 {
-                    // A signalled event means the user cancelled the prompt, so it returns without
-                    // cancelling on the terminal.
+                    // A signalled event means the user cancelled the prompt, so the sale is
+                    // cancelled on the terminal before returning.
                     if (ev.WaitOne(3000))
+                    {
+                        api.CancelTransaction(jpTerminalId);
                         return;
+                    }
 
                     // A null status, from a network error or an error reply, is treated as still
                     // pending, and polling continues.
