@@ -180,12 +180,12 @@ internal sealed class TlvMessage
                 }
                 // Length 2 byte format
                 valueLength = (data[idx] << 8) + data[idx + 1];
-                valueOffset = idx;
-                if (idx + valueLength + 2 > data.Length)
+                valueOffset = idx + 2;
+                if (valueOffset + valueLength + 2 > data.Length)
                 {
                     return false;
                 }
-                idx = idx + valueLength;
+                idx = valueOffset + valueLength;
                 if (data[idx] != 0x0D || data[idx + 1] != 0x0A)
                 {
                     // missing CRLF
