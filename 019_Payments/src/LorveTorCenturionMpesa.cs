@@ -336,6 +336,8 @@ sealed class MpesaPaymentProcessor : LicensedProcessorBase
 
     ErrorResponse ReversalRequest(string transactionId, ManualResetEvent cancelEvent, Action onTimerCallback)
     {
+        try
+        {
         using (HttpClient httpClient = new HttpClient())
         {
             HttpRequestMessage requestMessage = new HttpRequestMessage(
@@ -378,6 +380,12 @@ sealed class MpesaPaymentProcessor : LicensedProcessorBase
             }
 
             return ProcessPaymentResponse(pairs, taskResult.Result);
+        }
+        }
+        catch (Exception ex)
+        {
+            ErrorHandling.LogException(ex, null, ErrorSeverity.Warning);
+            return null;
         }
     }
 
