@@ -155,9 +155,9 @@ internal abstract class MyPosProcessorBase : LicensedProcessorBase
                 Thread.Sleep(10);
             }
 
-            // Blocks up to 120 s without pumping the UI; the loop below then only runs if endTime
-            // has not yet passed.
-            waitEvent.WaitOne(120000);
+            // Briefly checks for an already-arrived result; the loop below pumps the UI until
+            // endTime.
+            waitEvent.WaitOne(1);
 
             while (DateTime.Now < endTime && !waitEvent.WaitOne(1))
             {
@@ -196,8 +196,8 @@ internal abstract class MyPosProcessorBase : LicensedProcessorBase
 
             // authcode
             payment.TransactionNumber = GetTransactionPrefix() +
-                transactionResult.TranData.AuthCode + "-" +
-                transactionResult.TranData.RRN;
+                transactionResult.TranData?.AuthCode + "-" +
+                transactionResult.TranData?.RRN;
 
             if (charsPerLine > 0 && transactionResult.TranData != null)
             {
