@@ -143,11 +143,11 @@ sealed class PaymentProcessor2 : LicensedProcessorBase
                            string transactionNumber = p.TransactionNumber;
                            // Payments without a LOGID| reference yield null and are dropped by the
                            // HasValue filter below.
-                           if (!p.TransactionNumber.StartsWith("LOGID|"))
+                           if (transactionNumber == null || !transactionNumber.StartsWith("LOGID|"))
                            {
                                return (long?)null;
                            }
-                           String[] parts = transactionNumber.Substring(7).Split('|');
+                           String[] parts = transactionNumber.Substring(6).Split('|');
                            // The reference must split into exactly two parts, the sequence and the
                            // code. Any other shape is skipped rather than failing the whole set.
                            if (parts.Length != 2)
@@ -211,7 +211,7 @@ sealed class PaymentProcessor2 : LicensedProcessorBase
         {
             // The same parsing as in ProcessPayment. A malformed LOGID reference fails here
             // instead of being skipped.
-            String[] parts = payment.TransactionNumber.Substring(7).Split('|');
+            String[] parts = payment.TransactionNumber.Substring(6).Split('|');
             if (parts.Length != 2)
             {
                 return PaymentProcessorResult.Failed;

@@ -453,6 +453,24 @@ namespace Warehouse.Tests
 			Assert.Equal (2, Business.EventLog.InternalLogEntry.GetAll ("ChooseMobileMoneyPayment").Count);
 		}
 
+		/// <summary>
+		/// A card payment paired with the internal log's entry (LOGID|entry|code) is, once saved,
+		/// marked fiscal with its code by the card matching processor, which deletes that entry.
+		/// </summary>
+		[Fact]
+		public void ASavedCardPaymentPairedWithALogEntryIsMarkedFiscalAndItsEntryDeleted ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			Business.EventLog.InternalLogEntry.AddNew ("ChooseMobileMoneyPaymentT1");
+			long entry = Business.EventLog.InternalLogEntry.GetAll ("ChooseMobileMoneyPayment").Single ().Id;
+			new PaymentProcessor { Name = "Pos", Enabled = true, TypeName = "Pos", PaymentTypeIds = new long [] { 2 } }.CommitChanges ();
+			var sale = new Business.Operations.Sale ();
+			new Payment (sale, PaymentMode.Paid) { TypeId = 2, Quantity = 5, TransactionNumber = "LOGID|" + entry + "|A1" }.CommitChanges ();
+
+			Assert.Equal ("FISCAL|A1", Payment.GetForOperation (sale, PaymentMode.Paid).Single ().TransactionNumber);
+			Assert.Empty (Business.EventLog.InternalLogEntry.GetAll ("ChooseMobileMoneyPayment"));
+		}
+
 		/// <summary>The one frame the terminal got, once its line has been read (the processor does not wait for its answer).</summary>
 		/// <summary>The end-of-day action of that class, as the end-of-day report reads it.</summary>
 		static Presentation.ICustomEndOfDayAction EndOfDayAction (string name)
