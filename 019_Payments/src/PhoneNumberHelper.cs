@@ -25,7 +25,7 @@ sealed class PhoneNumberHelper : IPhoneNumberHelper
 		// The "370" country code is rewritten with a leading plus.
 		if (cleanedNumber.StartsWith("370"))
 		{
-			return "+370" + cleanedNumber.Substring(2);
+			return "+370" + cleanedNumber.Substring(3);
 		}
 		
 		return cleanedNumber;
