@@ -315,7 +315,7 @@ internal sealed class PinpadSession : PinpadProtocol
 				// Bytes after the first two are payload for the host.
 				secureSocket.Write(data, 2, data.Length - 2);
 			}
-			else
+			else if (connection != null)
 			{
 				connection.Send(data, 2, data.Length - 2);
 			}
