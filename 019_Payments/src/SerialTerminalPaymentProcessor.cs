@@ -395,7 +395,7 @@ internal sealed class SerialTerminalPaymentProcessor : ReceiptPrinterBase
 				bool success = false;
 				try
 				{
-					var oldPaymentData = documentItem.TransactionNumber.Substring(6).Split(';');
+					var oldPaymentData = documentItem.TransactionNumber.Substring(4).Split(';');
 					var currency = Currency.Default;
 					// The reversal uses the original amount because, in the reversal path, the
 					// current quantity has already been set to zero.

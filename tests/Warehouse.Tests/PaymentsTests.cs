@@ -253,6 +253,28 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>
+		/// Deleting a payment the Ingenico terminal approved asks the terminal for its reversal
+		/// (function 4) on the card number and the original amount the payment keeps.
+		/// </summary>
+		[Fact]
+		public void TheIngenicoTerminalIsAskedToReverseADeletedPaymentOnItsCardNumber ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("payments");
+			using (var terminal = new Stubs.FakeIngenicoTerminal ()) {
+				var processor = (PaymentProcessorBase) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("SerialTerminalPaymentProcessor"), true);
+				processor.Connect (new PaymentProcessor { PaymentTypeIds = new long [] { 2 }, SerialPort = terminal.PortSetting, BaudRate = 115200, TerminalId = "T0001" }.GetParameters ());
+				var payment = new Payment (new Business.Operations.Sale (), PaymentMode.Paid) { TypeId = 2, Quantity = 0, OriginalQuantity = 12.5, TransactionNumber = "TID:4111********1111" };
+				try {
+					processor.PaymentDeleting (payment);
+				} finally {
+					processor.Disconnect ();
+				}
+				var sent = Assert.Single (terminal.Frames);
+				Assert.Equal (("4", "4111********1111", "1250"), (sent [24], sent [2], sent [4]));
+			}
+		}
+
+		/// <summary>
 		/// The Ingenico end-of-day action (EndOfDayBatchAction) is offered once an Ingenico processor is
 		/// set up; its run asks each terminal for its end-of-day report and stops at the hidden format of
 		/// the request's trace number (logged): the terminal gets no frame.
