@@ -379,10 +379,10 @@ internal abstract partial class TerminalPaymentProcessor : ReceiptPrinterBase
             // Marker lines themselves are never stored. A start marker discards everything
             // gathered so far for the list that is filled inside the section, and an end marker
             // discards the other list.
-            if      ( line.StartsWith ( "##Start Store##" ) ) { isStoreSection = true;  customerLines.Clear ( ); }
-            else if ( line.StartsWith ( "##End Store##" ) )   { isStoreSection = false; storeLines.Clear ( );    }
-            else if ( isStoreSection )                         customerLines.Add ( line );
-            else                                               storeLines.Add ( line );
+            if      ( line.StartsWith ( "##Start Store##" ) ) { isStoreSection = true;  storeLines.Clear ( );    }
+            else if ( line.StartsWith ( "##End Store##" ) )   { isStoreSection = false; customerLines.Clear ( ); }
+            else if ( isStoreSection )                         storeLines.Add ( line );
+            else                                               customerLines.Add ( line );
         }
 
         // ApplyTransactionLines is only called when at least one line was collected, so
@@ -501,7 +501,7 @@ internal abstract partial class TerminalPaymentProcessor : ReceiptPrinterBase
             // parsed message extends the wait.
             if ( String.IsNullOrWhiteSpace ( responseText ) ) continue;
 
-            Match match = Regex.Match ( responseText, "(?<=\\<//Response\\>\r\n\\<//retMessage\\>\r\n\\<//Response\\>\r\n\\<//retMessage\\>\r\n).*" );
+            Match match = Regex.Match ( responseText, "(?<=\\<//Response\\>\r\n\\<//retMessage\\>\r\n\\<//Response\\>\r\n\\<//retMessage\\>\r\n)(?<jsonMessage>.*)" );
             if ( !match.Success ) continue;
 
             EventEnvelope responseData;
