@@ -523,9 +523,9 @@ class PinpadProtocol
                     }
                 }
 
-                // No complete header arrived before the deadline, so nothing is returned from this
-                // pass.
-                if (length < 0)
+                // No complete header or frame arrived before the deadline, so nothing is returned
+                // from this pass.
+                if (length < 0 || frame.Count < total)
                     continue;
 
                 // Frames claiming more than 2048 payload bytes are dropped.
@@ -754,7 +754,7 @@ class PinpadProtocol
     {
         // Response codes 19, 17 and 49 use command 6 with an action byte; other devices use
         // command 54 subcommands.
-        if (ResponseCode == 19)
+        if (ResponseCode == 19 || ResponseCode == 17 || ResponseCode == 49)
         {
             byte[] bytes = new byte[1];
             bytes[0] = 1;
