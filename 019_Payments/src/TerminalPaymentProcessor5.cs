@@ -277,7 +277,7 @@ sealed class TerminalPaymentProcessor5 : LicensedProcessorBase
 				return null;
 			}
 
-			string responsePrefix = prefix + responseKey + ":";
+			string responsePrefix = prefix + responseKey;
 			DateTime deadline = DateTime.Now.AddSeconds(180);
 
 			while (DateTime.Now < deadline)
