@@ -418,7 +418,7 @@ namespace Warehouse.Exchange.Accounting
 				writer.Write(partner.BankName + ", " + partner.BankAccount + "\",");
 				writer.Write(paymentText + "\",");
 				writer.Write(operationNote + "\",");
-				writer.WriteLine(0m.ToString("#0.00", CultureInfo.InvariantCulture));
+				writer.WriteLine("0.00");
 			}
 		}
 
