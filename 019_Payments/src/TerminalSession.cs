@@ -128,6 +128,7 @@ internal sealed class TerminalSession
 							}
 							break;
 						}
+						break;
 					}
 					// Resets all state so the next frame is parsed from scratch.
 					received.Clear();
