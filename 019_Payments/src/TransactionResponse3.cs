@@ -116,9 +116,8 @@ internal sealed class TransactionResponse3
 		Tlv tlvDate = Tlv.FindLastTag(0x9Au, mTlvs);
 		Tlv tlvTime = Tlv.FindLastTag(0x9F21u, mTlvs);
 		
-		// The current time is used only when both the date and time tags are missing. If only one
-		// of them is present, the other is null and the concatenation throws.
-		if (tlvDate == null && tlvTime == null)
+		// The current time is used when either the date or the time tag is missing.
+		if (tlvDate == null || tlvTime == null)
 			return DateTime.Now;
 		
 		// The date and time tags are BCD, so their hex text reads as digits, e.g. "240131" +
@@ -232,9 +231,8 @@ internal sealed class TransactionResponse3
 	public string FormatBaseAmount()
 	{
 		int amount = GetBaseAmount();
-		// The format string uses only the first argument, and amount / 100 is integer division, so
-		// 1234 prints as "12.00", not "12.34".
-		return string.Format("{0:0.00}", amount / 100, amount % 100);
+		// The amount is in minor units, so 1234 prints as "12.34".
+		return string.Format("{0:0.00}", amount / 100m, amount % 100);
 	}
 	
 	public string FormatBaseAmountUnits()
@@ -284,9 +282,8 @@ internal sealed class TransactionResponse3
 		if (tlv != null)
 		{
 			ulong value = tlv.IntValue;
-			// Same format as FormatBaseAmount. Only the integer-divided units are printed, and the
-			// cents argument is unused.
-			return string.Format("{0:0.00}", (int)(value / 100), (int)(value % 100));
+			// Same format as FormatBaseAmount. The value is in minor units, so the cents are kept.
+			return string.Format("{0:0.00}", value / 100m, (int)(value % 100));
 		}
 		
 		return string.Empty;
@@ -325,7 +322,7 @@ internal sealed class TransactionResponse3
 	public string FormatChangeAmount()
 	{
 		int amount = GetChangeAmount();
-		return string.Format("{0:0.00}", amount / 100, amount % 100);
+		return string.Format("{0:0.00}", amount / 100m, amount % 100);
 	}
 	
 	public int GetTipAmount()
@@ -343,7 +340,7 @@ internal sealed class TransactionResponse3
 		if (tlv != null)
 		{
 			ulong value = tlv.IntValue;
-			return string.Format("{0:0.00}", (int)(value / 100), (int)(value % 100));
+			return string.Format("{0:0.00}", value / 100m, (int)(value % 100));
 		}
 		
 		return string.Empty;
@@ -391,7 +388,7 @@ internal sealed class TransactionResponse3
 		if (tlv != null)
 		{
 			ulong value = tlv.IntValue;
-			return string.Format("{0:0.00}", (int)(value / 100), (int)(value % 100));
+			return string.Format("{0:0.00}", value / 100m, (int)(value % 100));
 		}
 		
 		return string.Empty;
@@ -412,7 +409,7 @@ internal sealed class TransactionResponse3
 		if (tlv != null)
 		{
 			ulong value = tlv.IntValue;
-			return string.Format("{0:0.00}", (int)(value / 100), (int)(value % 100));
+			return string.Format("{0:0.00}", value / 100m, (int)(value % 100));
 		}
 		
 		return string.Empty;
@@ -436,7 +433,7 @@ internal sealed class TransactionResponse3
 	public string FormatGrandTotal()
 	{
 		int amount = GetGrandTotalAmount();
-		return string.Format("{0:0.00}", amount / 100, amount % 100);
+		return string.Format("{0:0.00}", amount / 100m, amount % 100);
 	}
 	
 	/// <summary>
@@ -448,7 +445,7 @@ internal sealed class TransactionResponse3
 	public string FormatSubtotal()
 	{
 		int amount = GetSubtotalAmount();
-		return string.Format("{0:0.00}", amount / 100, amount % 100);
+		return string.Format("{0:0.00}", amount / 100m, amount % 100);
 	}
 	
 	public bool IsOnlineAuthorized()
