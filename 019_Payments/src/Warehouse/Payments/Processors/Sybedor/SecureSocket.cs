@@ -69,7 +69,7 @@ namespace Warehouse.Payments.Processors.Sybedor
 
 			Console.WriteLine("Certificate error: {0}", sslPolicyErrors);
 
-			return true;
+			return false;
 		}
 
 		public void Connect(string address, int port, string serverName)
@@ -139,8 +139,18 @@ namespace Warehouse.Payments.Processors.Sybedor
 					{
 						(_onSocketData)?.Invoke(buf.SubArray(0, bytes));
 					}
+					else
+					{
+						Close();
+						break;
+					}
 				}
 				catch (System.ObjectDisposedException)
+				{
+					Close();
+					break;
+				}
+				catch (System.IO.IOException ex) when ((ex.InnerException as SocketException)?.SocketErrorCode != SocketError.TimedOut)
 				{
 					Close();
 					break;
