@@ -605,9 +605,9 @@ internal sealed partial class DetailRow
     }
 
     private bool ApplyMeasuredQuantity(ref bool changed, double quantity) {
-        // Zero and negative weights are rejected unless zero weight is allowed. When it is
-        // allowed, negative weights pass too.
-        if (!TouchScreenConfiguration.AllowMeasureZeroWeight && (Warehouse.Data.Number.IsZero(quantity) || quantity < 0.0)) {
+        // Negative weights are always rejected. Zero weights are rejected unless zero weight is
+        // allowed.
+        if (quantity < 0.0 || (!TouchScreenConfiguration.AllowMeasureZeroWeight && Warehouse.Data.Number.IsZero(quantity))) {
             MessageError.ShowDialog(Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56702718)), ErrorSeverity.Warning, null, MessageButtons.OK);
             return false;
         }
