@@ -234,11 +234,14 @@ or these orders may not show up on the cash flow report but may appear on the Z-
 			progress.Show();
 
 			var resetEvent = new ManualResetEvent(false);
+			Exception error = null;
 
 			// Reports run off the UI thread while this loop keeps the UI responsive, polling every
 			// millisecond until the worker signals that it is done.
 			DataHelper.FireAndForget(() =>
 			{
+				try
+				{
 				foreach (var i in endOfDayReports)
 				{
 					if (!TryPrintReport((ReportTypes)i,
@@ -260,11 +263,23 @@ or these orders may not show up on the cash flow report but may appear on the Z-
 					}
 				}
 
-				resetEvent.Set();
+				}
+				catch (Exception ex)
+				{
+					error = ex;
+				}
+				finally
+				{
+					resetEvent.Set();
+				}
 			});
 
 			while (!resetEvent.WaitOne(1))
 				ComponentHelper.ProcessUIEvents();
+
+			// A report that failed on the worker is thrown again here, on the UI thread.
+			if (error != null)
+				throw new System.Reflection.TargetInvocationException(error);
 		}
 		finally
 		{
