@@ -266,15 +266,17 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 
 	private void LoadOrders(OrderDisplaySettings settings, bool reloadFromDb)
 	{
+		bool lockTaken	=false;
+		try
+		{
 		if (reloadFromDb)
 		{
 			lastOrderUpdate						=GetOrdersLastUpdate(null, Array.Empty<long>());
 			lastPropertyUpdate					=GetPropertiesLastUpdate(null, Array.Empty<long>());
 			// ordersLock is held across the database load and ticket rebuild and released at the
 			// end of this method only when reloadFromDb is true; callers outside the page can take
-			// the same lock through GetOrdersLock. An exception before the release leaves the lock
-			// held.
-			Monitor.Enter(ordersLock);
+			// the same lock through GetOrdersLock. An exception also releases the lock.
+			Monitor.Enter(ordersLock, ref lockTaken);
 			// Restaurant orders are fetched with a cutoff 60 minutes back from BusinessDomain.Now.
 			orders						=Enumerable.ToList(Enumerable.Where(RestaurantOrder.Get(), (RestaurantOrder order)=>order.TimeStamp>=BusinessDomain.Now.AddMinutes(-60.0)));
 			if (settings.ShowFinishedOrdersToo)
@@ -415,9 +417,13 @@ internal sealed partial class KitchenDisplayPage : WbpBase, IAutoSaveablePage, I
 				detailList.GetItems().AddRange(newTickets);
 			}
 		}
-		if (reloadFromDb)
+		}
+		finally
 		{
-			Monitor.Exit(ordersLock);
+			if (lockTaken)
+			{
+				Monitor.Exit(ordersLock);
+			}
 		}
 	}
 
