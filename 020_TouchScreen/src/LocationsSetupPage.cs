@@ -198,8 +198,8 @@ internal sealed class LocationsSetupPage: LocationsSetup
 			return;
 		}
 
-		// The root is saved with Id 1 and marked main; StoreChildLocations sets leaf ParentId to
-		// 1, so the two must stay in step.
+		// The root is saved with Id 1 and marked main; StoreChildLocations gives each child the id
+		// of the node above it.
 		LocationNode mainLocation = validationLocationList [0];
 		mainLocation.GetLocation().Id = 1;
 		mainLocation.GetLocation().IsMainLocation = true;
@@ -232,9 +232,7 @@ internal sealed class LocationsSetupPage: LocationsSetup
 		List<Location> childLocationObjects = new List<Location>();
 
 		foreach (var child in parentLocation.GetChildren()) {
-			if (child.GetChildren().Count == 0) {
-				child.GetLocation().ParentId = 1;
-			}
+			child.GetLocation().ParentId = parentLocation.GetLocation().Id;
 			child.SaveLocation();
 			childLocationObjects.Add(child.GetLocation());
 		}
@@ -402,7 +400,7 @@ internal sealed class LocationsSetupPage: LocationsSetup
 					// by the new spin.
 					lastUs = spin.Value;
 				}
-				SpinButton column2 = new SpinButton(lastUs, 100, 1) { Alignment = 1 };
+				SpinButton column2 = new SpinButton(1, 100, 1) { Alignment = 1, Value = lastUs };
 
 				locationContentsDictionary[location] = column2;
 				locations.Attach(column0, 0, 1, index, index + 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill, 10, 0);

@@ -72,6 +72,22 @@ namespace Warehouse.Tests
 			Assert.Contains ("StringDecoder.Decode", Assert.ThrowsAny<Exception> (() => waiters.CommitChanges ()).ToString ());
 		}
 
+		// a group's level count, raised and then kept over a new group count, can be lowered again
+		[Fact]
+		public void AGroupsLevelCountCanBeLoweredAfterTheGroupCountChanges ()
+		{
+			Gtk.Application.Init ();
+			var page = (LocationsSetup) Activator.CreateInstance (warehouse.GetType ("LocationsSetupPage"), true);
+			Func<string, object> field = name => page.GetType ().GetField (name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue (page);
+			page.GetPageWidget ();
+			((Gtk.RadioButton) field ("canUseIndividualElements")).Active = true;
+			Func<Gtk.SpinButton> firstLevels = () => (Gtk.SpinButton) ((System.Collections.IDictionary) field ("locationContentsDictionary")) [((System.Collections.IList) field ("locationsList")) [0]];
+			firstLevels ().Value = 3;
+			((Gtk.SpinButton) field ("globalUs")).Value = 2;
+			firstLevels ().Value = 1;
+			Assert.Equal (1, firstLevels ().Value);
+		}
+
 		static System.Collections.Generic.IEnumerable<Gtk.Widget> Descendants (Gtk.Widget widget) =>
 			new [] { widget }.Concat ((widget as Gtk.Container)?.Children.SelectMany (Descendants) ?? Enumerable.Empty<Gtk.Widget> ());
 	}
