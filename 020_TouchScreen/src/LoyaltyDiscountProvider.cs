@@ -294,7 +294,7 @@ internal sealed partial class LoyaltyDiscountProvider : LoyaltyProvider
 					var tempLoyaltyProperty = Newtonsoft.Json.JsonConvert.DeserializeObject<LoyaltyPropertyData>(tempLoyaltyOperationProperty.StringValue);
 					// Only carried-over codes that still exist in the current program are added.
 					// AppliedDiscounts is a set, so repeated codes are stored once.
-					foreach (string appliedDiscount in tempLoyaltyProperty.AppliedDiscounts)
+					foreach (string appliedDiscount in tempLoyaltyProperty.AppliedDiscounts ?? new HashSet<string>())
 					{
 						var discount = this.program.LoyaltyDiscounts.FirstOrDefault(check => check.DiscountCode == appliedDiscount);
 						if (discount == null)

@@ -73,5 +73,35 @@ namespace Warehouse.Tests
 			other.SetPropertyValue ("LoyaltyProperty", "{\"Id\":\"M-7\",\"AppliedDiscounts\":[\"D10\"]}");
 			Assert.False (PriceRule.ApplyBeforeOperationSaved (other, null, false, null));
 		}
+
+		// the card of a member whose sale of the day was finalized with no discount is applied again: the new sale takes the member
+		[Fact]
+		public void AMembersCardIsAppliedAfterTheDaysSaleWithNoDiscount ()
+		{
+			database = PresentationTests.ConnectNewDatabase ("loyalty-provider-again");
+			BusinessDomain.AppConfiguration = new ConfigurationProvider ();
+			using var service = new LoyaltyServiceStub ("till-1", "a-password-of-the-first-till-of-the-shop");
+			service.AddMember ("CARD-7", "M-7", 120, new { name = "Ten off", discountCode = "D10", category = "PayWithPoints", value = 10, loyaltyPoints = 50 });
+			Partner member = new Partner { Name = "Loyalty members" }.CommitChanges ();
+			new OperationProperty { OperationType = Warehouse.Data.OperationType.Sale, OperationNumber = 1, Key = "LoyaltyProperty",
+				StringValue = "{\"Id\":\"M-7\",\"Status\":\"Finalize\",\"AppliedDiscounts\":null,\"AppliedCoupons\":null}" }.CommitChanges ();
+			Type configType = warehouse.GetType ("TouchScreenConfig");
+			object config = Activator.CreateInstance (configType, true);
+			BusinessDomain.AppConfiguration.Addins [configType] = (IConfigurationAddin) config;
+			foreach ((string name, object value) in new (string, object) [] { ("LoyaltyProviderUrl", service.Url), ("LoyaltyProviderUserName", "till-1"),
+				("LoyaltyProviderPassword", "a-password-of-the-first-till-of-the-shop"), ("LoyaltyProviderPartnerId", member.Id) })
+				configType.GetProperty (name).SetValue (config, value);
+
+			object loyalty = Activator.CreateInstance (warehouse.GetType ("LoyaltyDiscountProvider"), true);
+			Call (loyalty, "Initialize");
+			try {
+				var sale = new Sale { PartnerId = member.Id, Date = BusinessDomain.Today };
+				Call (loyalty, "ApplyPartner", sale, (Partner) Call (loyalty, "FindPartnerByCard", "CARD-7"));
+				Assert.Equal ("M-7", (string) JObject.Parse (sale.GetStringPropertyValue ("LoyaltyProperty")) ["Id"]);
+			} finally {
+				Call (loyalty, "Release");
+				BusinessDomain.AppConfiguration.Addins.Remove (configType);
+			}
+		}
 	}
 }
