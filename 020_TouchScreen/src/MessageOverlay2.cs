@@ -169,7 +169,8 @@ internal sealed class MessageOverlay2 : LayoutDialogBase
 
 		this.closeDelaySeconds = seconds;
 
-		this.EnableCloseDelay();
+		if (this.visible)
+			this.EnableCloseDelay();
 	}
 
 	public void SetButtonVisible(bool enabled)
