@@ -522,6 +522,7 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 
 	private void RestoreModifierSelection()
 	{
+		string note = orderDetail.Note;
 		foreach (CustomDrawToggleButton customDrawToggleButton in from container in modifierGroups
 			from x in container.Value4
 			select x)
@@ -529,11 +530,11 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 			// All buttons are cleared first, so a line with a null note shows no modifiers.
 			customDrawToggleButton.Active = false;
 		}
-		if (orderDetail.Note == null)
+		if (note == null)
 		{
 			return;
 		}
-		foreach (string part in orderDetail.Note.Trim().Split(','))
+		foreach (string part in note.Trim().Split(','))
 		{
 			if (!string.IsNullOrWhiteSpace(part))
 			{
