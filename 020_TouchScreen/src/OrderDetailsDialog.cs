@@ -143,6 +143,8 @@ sealed class OrderDetailsDialog : LayoutDialogBase
                 this.detailVisible = false;
                 this.saleItemsListView.Visible = true;
                 this.saleItemsDetailView.Visible = false;
+                this.butonPay.Text = this.buttonPayTextBeforeDetail;
+                this.butonBack.Sensitive = true;
                 this.butonBack.Visible = true;
                 this.butonPay.Visible = true;
                 // Dark mode draws the panel fully opaque; other modes leave it slightly
