@@ -179,6 +179,9 @@ internal sealed class OrderSession
         this.payments = null;
         this.discount = 0.0;
         this.isCompleted = false;
+        this.impersonatedUser = null;
+        this.canImpersonate = false;
+        this.impersonatedUserHasAccess = null;
         // Clears any previous signal so a reused session blocks again until the new order is
         // ready.
         this.ResetReady();
