@@ -71,9 +71,9 @@ sealed class PopupDialog : LayoutDialogBase
 			
 			if( value )
 			{
-				// Showing the popup turns slider 1 back on. This also resets any hiding done
-				// earlier by SetMessagesVisible.
-				slider1.Visible = true;
+				// Showing the popup turns slider 1 back on with its labels, unless SetMessagesVisible
+				// hid that group (the labels keep its state), and queues a layout pass.
+				SetMessagesVisible( lblInput1.Visible );
 				btnConfirm.Visible = true;
 				btnConfirm.RestartAutoPress();
 
