@@ -158,7 +158,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
 					points.Add(new Point(x, y));
 					amount--;
 				}
-			col = visual.Width ?? -1;
+			col = (visual.Width ?? 0) - 1;
 		}
 
 		positions = points.ToArray();
