@@ -782,7 +782,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase,
         DateTime toTime;
         DateTime now = DateTime.Now;
         // The search window is built around the current local time and is capped by the value 60.
-        fromTime = now.AddHours(-Math.Min(BusinessDomain.AppConfiguration.DefaultReservationStay, 60));
+        fromTime = now.AddMinutes(-Math.Min(BusinessDomain.AppConfiguration.DefaultReservationStay, 60));
         toTime = now.AddMinutes(Math.Min(BusinessDomain.AppConfiguration.DefaultReservationStay, 60));
 
         Reservation reservation = null;
