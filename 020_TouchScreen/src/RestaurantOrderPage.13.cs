@@ -538,6 +538,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
 				case OperationType.RestaurantOrderRequest:
 					ApplyOrder();
+					if (!orderRequestCommitted)
+						return;
 					break;
 
 				case OperationType.Return:
@@ -613,6 +615,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		return true;
 	}
 
+	private bool orderRequestCommitted;
+
 	private void ApplyOrder()
 	{
 		RestaurantOrderRequest newOrder = currentOrder2.Clone<RestaurantOrderRequest, RestaurantOrderRequestDetail>();
@@ -620,12 +624,14 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
 		try
 		{
-			// A commit failure is shown to the user and the event is not tracked, yet
-			// CompleteOperation still resets the page.
+			// A commit failure is shown to the user and the event is not tracked, and
+			// CompleteOperation keeps the order on screen.
 			newOrder.Commit();
+			orderRequestCommitted = true;
 		}
 		catch (Exception ex)
 		{
+			orderRequestCommitted = false;
 			MessageError.ShowDialog(Translator.GetString(StringDecoder.Decode(-56747394)), ErrorSeverity.Error, ex, MessageButtons.OK);
 			return;
 		}
