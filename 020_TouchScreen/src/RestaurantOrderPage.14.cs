@@ -272,18 +272,20 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             }
             options.CashExpenseNote = hasInvoice ? Translator.GetString("Correction") : Translator.GetString("Return");
         }
+        finalizeAttempt:
         try
         {
             BusinessDomain.DeviceManager.FinalizeOperation(options);
         }
         catch (HardwareErrorException hardwareError)
         {
-            // Execution falls through to success only when the user chooses retry. The operation
-            // is not re-run here.
+            // When the user chooses retry, the operation is run again. Otherwise the return is
+            // abandoned.
             if (!BusinessDomain.DeviceManager.HandleHardwareError(hardwareError).Retry)
             {
                 return false;
             }
+            goto finalizeAttempt;
         }
         catch (Exception exception)
         {
