@@ -242,7 +242,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 				{
 					deviceResponse = BusinessDomain.DeviceManager.HandleHardwareError(error, MessageButtons.Retry | MessageButtons.Cancel);
 					if (!deviceResponse.Retry)
-						return false;
+						break;
 				}
 			}
 			while (deviceResponse.Retry);
