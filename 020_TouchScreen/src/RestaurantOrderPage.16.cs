@@ -170,7 +170,7 @@ sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, IOperatio
 			Translator.GetString( StringDecoder.Decode( -56753890 ) ),
 			StringDecoder.Decode( -56712028 ) ) {
 			Theme = all,
-			Visible = Visible = l_bAllowOrderReports
+			Visible = l_bAllowOrderReports
 		}.OnPressed( OpenOrderSelection );
 		salesReportButton = new BoldButton( l_oPage,
 			Translator.GetString( StringDecoder.Decode( -56704651 ) ),
