@@ -400,9 +400,10 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
     void SelectRow(int row) {
       customersList.Selection.Clear();
       if(BusinessDomain.LoggedInUser.LockedPartnerId > 0) {
-        IListModel<OrderRow> m = (IListModel<OrderRow>)customersList.Model;
+        IListModel m = (IListModel)customersList.Model;
         for(int i = 0; i < ((IListModel)m).Count; i++) {
-          if(m[i].GetPartner().Id == BusinessDomain.LoggedInUser.LockedPartnerId &&
+          Partner p = m[i] as Partner ?? (m[i] as OrderRow)?.GetPartner();
+          if(p != null && p.Id == BusinessDomain.LoggedInUser.LockedPartnerId &&
              selectedCustomer != null) {
             customersList.FocusRow(i, true);
             customersList.Selection.Select(i);

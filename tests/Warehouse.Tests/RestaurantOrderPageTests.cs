@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using Mono.Addins;
 using Warehouse.Business;
 using Warehouse.Business.Entities;
@@ -90,6 +91,27 @@ namespace Warehouse.Tests
 			Assert.True (chosen.IsValid);
 			Assert.Equal (new object [] { 7L }, chosen.Values);
 		});
+
+		// a waiter locked to a partner opens the partner search: the row of that partner is selected
+		[Fact]
+		public void ThePartnerSearchSelectsTheRowOfTheWaitersLockedPartner ()
+		{
+			Type pageType = warehouse.GetType ("RestaurantOrderPage");
+			object page = FormatterServices.GetUninitializedObject (pageType);
+			var partners = new [] { new Partner { Id = 3, Name = "Bar" }, new Partner { Id = 7, Name = "Terrace" } };
+			var list = new Component.ListView.ListView { Model = new Data.Model.LazyListModel<Partner> (partners) };
+			const BindingFlags field = BindingFlags.Instance | BindingFlags.NonPublic;
+			pageType.GetField ("customersList", field).SetValue (page, list);
+			pageType.GetField ("selectedCustomer", field).SetValue (page, Activator.CreateInstance (warehouse.GetType ("OrderRow"), partners [1]));
+			User before = BusinessDomain.LoggedInUser;
+			BusinessDomain.LoggedInUser = new User { Id = 2, LockedPartnerId = 7 };
+			try {
+				pageType.GetMethod ("SelectRow", field).Invoke (page, new object [] { 0 });
+			} finally {
+				BusinessDomain.LoggedInUser = before;
+			}
+			Assert.Equal (new [] { 1 }, list.Selection.ToArray ());
+		}
 
 		// a quantity typed before a star is taken from the search text; lines of one item, price, discount and note are one line when the order is finished
 		[Fact]
