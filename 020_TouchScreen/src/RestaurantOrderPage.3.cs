@@ -338,7 +338,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
 			// With the toggle off, the quantity and discount table shows again and both side
 			// panels are hidden.
-			if (!checkToggle.Active)
+			if (!btn.Active)
 			{
 				comboPanel.Visible = false;
 				comboOverflowPanel.Visible = false;
