@@ -65,8 +65,9 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 				if (!commentSet)
 				{
 					// A comment with no matching button is placed on the first button whose Tag is
-					// null. If no such button exists, the comment is not shown on any button.
-					var freeButton = noteByButton.FirstOrDefault(i => i.Key.Tag == null).Key;
+					// null and that holds no comment yet. If no such button exists, the comment is
+					// not shown on any button.
+					var freeButton = noteByButton.FirstOrDefault(i => i.Key.Tag == null && !i.Key.Active).Key;
 
 					if (freeButton != null)
 					{
@@ -213,16 +214,23 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
 	void DecreaseDiscount(CustomDrawButton button)
 	{
+		if (selectedDetail == null)
+			return;
 		ApplyDiscount(selectedDetail.Discount - 1, null);
 	}
 
 	void IncreaseDiscount(CustomDrawButton button)
 	{
+		if (selectedDetail == null)
+			return;
 		ApplyDiscount(selectedDetail.Discount + 1, null);
 	}
 
 	void SetDiscountFromDialog(CustomDrawButton button)
 	{
+		if (selectedDetail == null)
+			return;
+
 		using (var dialog = new ChooseNumber())
 		{
 			if (dialog.Run() != ResponseType.Ok)
@@ -233,16 +241,23 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
 	void DecreaseDiscountValue(CustomDrawButton button)
 	{
+		if (selectedDetail == null)
+			return;
 		ApplyDiscountPercent(selectedDetail.DiscountValue - 1);
 	}
 
 	void IncreaseDiscountValue(CustomDrawButton button)
 	{
+		if (selectedDetail == null)
+			return;
 		ApplyDiscountPercent(selectedDetail.DiscountValue + 1);
 	}
 
 	void SetDiscountValueFromDialog(CustomDrawButton button)
 	{
+		if (selectedDetail == null)
+			return;
+
 		using (var dialog = new ChooseNumber())
 		{
 			if (dialog.Run() != ResponseType.Ok)
