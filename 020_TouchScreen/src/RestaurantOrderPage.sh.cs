@@ -789,11 +789,13 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
         int idx = this.customersList.FocusedRow;
 
-        // Nothing is focused, so there is no row to remove.
-        if (idx < 0)
+        // Nothing valid is focused, so there is no row to remove.
+        if (idx < 0 || idx >= this.customersList.Model.Count)
             return;
 
-        var p = this.customerModel[idx];
+        var row = this.customersList.Model[idx];
+
+        var p = row as OrderRow ?? new OrderRow(row as Partner);
 
         x.entityId = p.GetPartner().Id;
 
