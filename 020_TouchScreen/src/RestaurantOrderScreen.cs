@@ -32,6 +32,10 @@ sealed class OrderRow
     {
         entityCustomer = customer;
         entityTouchscreen = new Warehouse.TouchScreen.Entity();
+        if (customer != null)
+        {
+            entityTouchscreen.EntityId = customer.Id;
+        }
     }
 
     public OrderRow(Partner customer, Warehouse.TouchScreen.Entity entity)
