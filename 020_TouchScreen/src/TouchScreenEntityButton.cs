@@ -828,35 +828,46 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 		this.markup = "...";
 		this.Sensitive = false;
 		// The lookup runs in the background. Both exit paths below call Set() again, so the next
-		// refresh can start. An exception before either Set() would leave every later refresh
-		// returning early.
+		// refresh can start. An exception goes to GLib's handler, which logs it without ending the
+		// program, and the finally block still releases the event.
 		DataHelper.FireAndForget(delegate
 		{
-			if (this.operation != null)
+			try
 			{
-				long? num = this.defferedMarkupPartnerId;
-				long partnerId = this.operation.PartnerId;
-				// The advances are summed only when the order's partner differs from the cached
-				// one. Repeated refreshes for the same partner reuse deferredMarkupPartnerBalance
-				// without querying again.
-				if (!(num.GetValueOrDefault() == partnerId & num != null))
+				if (this.operation != null)
 				{
-					this.defferedMarkupPartnerId = new long?(this.operation.PartnerId);
-					this.deferredMarkupPartnerBalance = new double?(Enumerable.Sum<Payment>(Payment.GetAdvancesInfo(this.operation.PartnerId), (Payment x) => x.Quantity));
+					long? num = this.defferedMarkupPartnerId;
+					long partnerId = this.operation.PartnerId;
+					// The advances are summed only when the order's partner differs from the cached
+					// one. Repeated refreshes for the same partner reuse deferredMarkupPartnerBalance
+					// without querying again.
+					if (!(num.GetValueOrDefault() == partnerId & num != null))
+					{
+						this.defferedMarkupPartnerId = new long?(this.operation.PartnerId);
+						this.deferredMarkupPartnerBalance = new double?(Enumerable.Sum<Payment>(Payment.GetAdvancesInfo(this.operation.PartnerId), (Payment x) => x.Quantity));
+					}
 				}
-			}
-			// With no order, no known balance, or a balance of zero or less, the button shows no
-			// text and stays disabled whatever isSensitive says.
-			if (this.operation == null || this.deferredMarkupPartnerBalance == null || this.deferredMarkupPartnerBalance.Value <= 0.0)
-			{
-				this.markup = null;
-				base.Sensitive = false;
+				// With no order, no known balance, or a balance of zero or less, the button shows no
+				// text and stays disabled whatever isSensitive says.
+				if (this.operation == null || this.deferredMarkupPartnerBalance == null || this.deferredMarkupPartnerBalance.Value <= 0.0)
+				{
+					this.markup = null;
+					base.Sensitive = false;
+					this.isDeferredMarkupOperationUserDiscountLaunched.Set();
+					return;
+				}
+				this.markup = Warehouse.Business.Entities.Currency.DefaultForPartnersBalance.ToStringFromBaseCurrency(this.deferredMarkupPartnerBalance.Value, this.operation.TotalsPriceType);
+				base.Sensitive = isSensitive;
 				this.isDeferredMarkupOperationUserDiscountLaunched.Set();
-				return;
 			}
-			this.markup = Warehouse.Business.Entities.Currency.DefaultForPartnersBalance.ToStringFromBaseCurrency(this.deferredMarkupPartnerBalance.Value, this.operation.TotalsPriceType);
-			base.Sensitive = isSensitive;
-			this.isDeferredMarkupOperationUserDiscountLaunched.Set();
+			catch (Exception ex)
+			{
+				GLib.ExceptionManager.RaiseUnhandledException(ex, false);
+			}
+			finally
+			{
+				this.isDeferredMarkupOperationUserDiscountLaunched.Set();
+			}
 		});
 	}
 }
