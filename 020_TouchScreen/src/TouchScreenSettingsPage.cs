@@ -195,7 +195,7 @@ internal sealed class TouchScreenSettingsPage : SettingsPage
 		dialog.AddToSearchIndex(algAskTransferCustomerOnCardScanned, Translator.GetString("TouchscreenSettingsPage_AskTransferCustomerOnCardScanned_Label"));
 
 		dialog.AddToSearchIndexAndSetLabel(chkShowCustomerAddressAndPhone,
-			Translator.GetString("TouchscreenSettingsPage_EnableOrderButtonWithNoItems_CheckBox"));
+			Translator.GetString("TouchscreenSettingsPage_ShowCustomerAddressAndPhone_CheckBox"));
 		dialog.AddToSearchIndexAndSetLabel(chkChooseLocationAfterCustomer,
 			Translator.GetString("TouchscreenSettingsPage_ChooseLocationAfterCustomer_CheckBox"));
 		dialog.AddToSearchIndexAndSetLabel(chkAskForNumberOfPeople,
@@ -488,6 +488,7 @@ internal sealed class TouchScreenSettingsPage : SettingsPage
 
 		// An existing profile with the same name is deleted only after the user confirms;
 		// declining leaves it untouched and imports nothing.
+		bool overwrite = false;
 		if (Entity.GetAllProfiles().Any(p => p == profile))
 		{
 			if (Message.ShowQuestionDialog(Translator.GetString("TouchscreenSettingsPage_ImportLayout_Title"),
@@ -497,9 +498,8 @@ internal sealed class TouchScreenSettingsPage : SettingsPage
 				return;
 			}
 
-			// The old profile is deleted before the archive is read, so a failed import afterwards
-			// leaves neither the old nor the new layout.
-			Entity.DeleteProfile(profile);
+			// The old profile is deleted only once the archive has been read successfully.
+			overwrite = true;
 		}
 
 		_layoutExportFolder = System.IO.Path.GetDirectoryName(importFileFullName);
@@ -513,6 +513,7 @@ internal sealed class TouchScreenSettingsPage : SettingsPage
 
 			Entity[] entities = null;
 			List<CustomConfig> attachments = new List<CustomConfig>();
+			List<Tuple<long, byte[], string>> images = new List<Tuple<long, byte[], string>>();
 
 			using (FileStream inputStream = File.OpenRead(importFileFullName))
 			using (ZipFile zipFile = new ZipFile(inputStream))
@@ -534,14 +535,8 @@ internal sealed class TouchScreenSettingsPage : SettingsPage
 					}
 					else if (Regex.Match(zipEntryName, @"touchscreen_layout_images/(?<id>\d+)\.(?<format>.+)") is Match match && match.Success)
 					{
-						// An existing attachment with this id is reused and overwritten, otherwise
-						// a new one is created.
-						CustomConfig attachment = Entity.GetOrNewAttachment(Convert.ToInt64(match.Groups["id"].Value));
-
-						attachment.Data = zipFile.GetInputStream(entry).ToArray();
-						attachment.Format = match.Groups["format"].Value;
-
-						attachments.Add(attachment);
+						images.Add(Tuple.Create(Convert.ToInt64(match.Groups["id"].Value),
+							zipFile.GetInputStream(entry).ToArray(), match.Groups["format"].Value));
 					}
 
 					zipFile.IsStreamOwner = true;
@@ -553,6 +548,23 @@ internal sealed class TouchScreenSettingsPage : SettingsPage
 			if (entities == null)
 			{
 				throw new Exception();
+			}
+
+			if (overwrite)
+			{
+				Entity.DeleteProfile(profile);
+			}
+
+			foreach (Tuple<long, byte[], string> image in images)
+			{
+				// An existing attachment with this id is reused and overwritten, otherwise
+				// a new one is created.
+				CustomConfig attachment = Entity.GetOrNewAttachment(image.Item1);
+
+				attachment.Data = image.Item2;
+				attachment.Format = image.Item3;
+
+				attachments.Add(attachment);
 			}
 
 			// Entities are saved before the attachments, and nothing is saved until the whole
