@@ -293,7 +293,7 @@ internal sealed class TransferCustomerDialog : DialogBase, ITouchFriendlyCustomi
         scrolledWindow.Add(listView);
         listView.Show();
 
-        var renderer = new OrderDetailCell { OperationProvider = () => operation };
+        var renderer = new OrderDetailCell { OperationProvider = () => scrolledWindow == swnDstOperation ? _targetCustomerOperation : operation };
         renderer.SetTextScale(TouchScreenConfig.Addin.GridRowHeight);
         listView.ColumnController = new ColumnController { new Column(string.Empty, renderer, 1) { MinWidth = 100 } };
         listView.AllowSelect = true;
@@ -324,6 +324,8 @@ internal sealed class TransferCustomerDialog : DialogBase, ITouchFriendlyCustomi
     private void cboTargetOperator_Changed(object sender, EventArgs e)
     {
         LoadTarget();
+        _targetOperationPriceRuleDetails.Clear();
+        _targetOperationPriceRuleDetails.AddRange(_targetCustomerOperation.Details);
     }
 
     private void LoadSource()
