@@ -197,6 +197,7 @@ namespace Warehouse.TouchScreen.Dialogs
         private void ResetView()
         {
             this.item = null;
+            this.promo_price = -1;
 
             this.lblInstruction.Visible = true;
             this.lblItemName.Visible = false;
@@ -210,6 +211,7 @@ namespace Warehouse.TouchScreen.Dialogs
         private void ResetViewItemNotFound()
         {
             this.item = null;
+            this.promo_price = -1;
 
             this.lblInstruction.Visible = true;
             this.lblItemName.Visible = true;
