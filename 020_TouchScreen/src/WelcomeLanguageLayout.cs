@@ -37,8 +37,8 @@ sealed class WelcomeLanguageLayout : ReservationLayoutBase
             Type = RoundedMessage.MessageType.Custom
         };
 
-        // noModeEnabledMessage is created only in this branch, so it is null whenever language
-        // buttons can exist.
+        // noModeEnabledMessage is created only when no language button exists, so it is null
+        // whenever language buttons exist.
         if (!widget.ShowLanguageSelection || widget.AvailableLanguages == null ||
             widget.AvailableLanguages.Length == 0)
         {
@@ -73,6 +73,15 @@ sealed class WelcomeLanguageLayout : ReservationLayoutBase
                 {
                     Theme = buttonTheme
                 }.SetIsButtonActive(locale == session.GetLanguage(), true).OnToggled(activeButton => ActiveButtonChanged(activeButton, locale)));
+            }
+
+            if (customButtons.Count == 0)
+            {
+                noModeEnabledMessage = new TextMessage(this, null)
+                {
+                    MessageSeverity = ErrorSeverity.Error,
+                    Foreground = widget.GetMessageTheme().PanelFgColor
+                };
             }
         }
 
@@ -275,8 +284,7 @@ sealed class WelcomeLanguageLayout : ReservationLayoutBase
         }
         else
         {
-            // Only reached with no buttons; noModeEnabledMessage is non-null then unless every
-            // configured locale was missing from the available list.
+            // Only reached with no buttons; noModeEnabledMessage is always non-null then.
             this.noModeEnabledMessage.Allocation = allocation;
         }
     }
