@@ -104,7 +104,7 @@ internal class ClPrinter<TConnector>: ICLPrinter<TConnector>, ILicenseConsumer w
 		// The counter goes up before the base call, so an item the base rejects still counts
 		// toward the limit.
 		itemCount++;
-		base.AddItem (name, code, quantity, measureUnitName, priceWithVAT, vatAmount, price, taxGroup);
+		base.AddItem (name, code, quantity, measureUnitName, priceWithVAT, vatAmount, price, taxGroup, internalCode);
 	}
 
 	public override void CancelFiscalOperation (out bool annulled)

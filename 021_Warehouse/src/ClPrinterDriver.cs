@@ -219,8 +219,7 @@ internal class ClPrinterDriver<T> : ICLPrinter<T>, ILicenseConsumer where T : De
 	public override void AddItem(string name, string expCode, double amount, string unitType, double unitPrice, double discountAmount, double discount, FiscalPrinterTaxGroup taxGroup, long identity = 0)
 	{
 		CheckLicenseLimit(amount, unitPrice);
-		// Identity is always passed as zero to the base call.
-		base.AddItem(name, expCode, amount, unitType, unitPrice, discountAmount, discount, taxGroup, 0);
+		base.AddItem(name, expCode, amount, unitType, unitPrice, discountAmount, discount, taxGroup, identity);
 	}
 
 	#endregion
