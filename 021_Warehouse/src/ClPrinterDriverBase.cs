@@ -282,7 +282,7 @@ internal abstract class ClPrinterDriverBase<T>: ICLPrinter<T>, ILicenseConsumer
 	{
 		lines = Math.Min(lines, 99);
 		lines = Math.Max(lines, 1);
-		SendMessage(0x2C, DeviceCommands.FeedPaper, new byte[]{ (byte) lines, 0x09 });
+		SendMessage(0x2C, DeviceCommands.FeedPaper, defaultEnc.GetBytes(lines.ToString(CultureInfo.InvariantCulture) + "\t"));
 	}
 
 	/// <summary>
