@@ -23,7 +23,7 @@ sealed class CompactPrinterDriver : TimedSerialDriverBase, IAddinDriver
     }
 
     /// <summary>
-    /// Frames start at byte 2 and end at byte 1; the weight is taken from the bytes in between.
+    /// Frames start at byte 2 and end at byte 3; the weight is taken from the bytes in between.
     /// </summary>
     protected override byte GetFrameStartByte()
     {
@@ -32,7 +32,7 @@ sealed class CompactPrinterDriver : TimedSerialDriverBase, IAddinDriver
 
     protected override byte? GetFrameEndByte()
     {
-        return 1;
+        return 3;
     }
 
     /// <summary>
