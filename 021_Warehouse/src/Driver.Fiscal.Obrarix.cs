@@ -365,6 +365,7 @@ abstract partial class FiscalPrinterDriver5<T0> : ExtendedFiscalPrinterBase<T0> 
 		}
 
 		this.PrintPayment(0, PaymentType2.Cash); // do the payment
+		isClosed = true;
 
 		// cleaning up.
 		this.payments.Clear();
