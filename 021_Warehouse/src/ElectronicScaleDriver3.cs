@@ -138,7 +138,7 @@ abstract class ElectronicScaleDriver3 : ElectronicScaleBase<SerialDeviceConnecto
 		}
 
 		//проверяем на наличие данных
-		if (Received.Count == 0)
+		if (Received.Count < 29)
 		{
 			throw new CommandNotAcknowledgedException("Весы не ответили.");
 		}
