@@ -80,11 +80,11 @@ internal sealed class EthernetPrinterDriver : ConnectorDriverBase<EthernetDevice
 		builder.AppendFormat(
 			StringDecoder.GetString(442649955),
 			esc);
-		// The expiration code must have at least 7 characters or Substring throws.
+		// At most the first 7 characters of the expiration code are sent.
 		builder.AppendFormat(
 			StringDecoder.GetString(442649874),
 			esc,
-			expCode.Substring(0, 7));
+			expCode.Substring(0, Math.Min(7, expCode.Length)));
 		builder.AppendFormat(
 			StringDecoder.GetString(442649703),
 			esc,
