@@ -68,9 +68,8 @@ sealed class EthernetPrinterDriver6 : ConnectorDriverBase<EthernetDeviceConnecto
 			stb.AppendFormat("{0}A{0}", (char)0x1B);    // A - головка весов
 			stb.AppendFormat("{0}{1}{0}", (char)0x1B, selector);
 			stb.AppendFormat("{0}S{0}", (char)0x1B);
-			// Substring throws if the number has fewer than 7 characters, and any characters past
-			// the seventh are dropped.
-			stb.AppendFormat("{0}{1}{0}", (char)0x1B, number.Substring(0, 7));       //номер PLU по которому сохранить
+			// Any characters past the seventh are dropped.
+			stb.AppendFormat("{0}{1}{0}", (char)0x1B, number.Substring(0, Math.Min(7, number.Length)));       //номер PLU по которому сохранить
 			// The price goes in hundredths, so 12.34 is sent as 1234.
 			stb.AppendFormat("{0}{1}{0}", (char)0x1B, Math.Round((price * 100))); //цена
 			stb.AppendFormat("{0}{1}{0}", (char)0x1B, 0); //код цены (0) весового (1) штучнго

@@ -76,7 +76,7 @@ sealed class EthernetScaleDriver: ConnectorDriverBase<EthernetDeviceConnector>, 
 		AddBinHexString(bytes, Str.PadOrTrimLeft(Math.Round(price * 100).ToString("0"), 8, '0'));
 		bytes.Add((byte)((add > 0) ? 0x15 : 0x11));
 		bytes.Add((byte)(5));
-		AddBinHexString(bytes, barcodeText.Substring(0, 7).Filter(char.IsDigit).PadRight(8, '0'));
+		AddBinHexString(bytes, barcodeText.Substring(0, Math.Min(7, barcodeText.Length)).Filter(char.IsDigit).PadRight(8, '0'));
 		bytes.Add(0x00);
 		bytes.Add(0x00);
 		bytes.Add((byte)(check ? 0x01 : 0x02));

@@ -46,6 +46,25 @@ namespace Warehouse.Tests
             }
         }
 
+        [Fact]
+        public void AnItemWithAShortPluIsKeptUnderItsPlu ()
+        {
+            using (var scale = new FakeLabelScale ()) {
+                Device device = new Device {
+                    Name = "Label scale", Driver = DriverInfo.GetAll ().Single (d => d.Name == "EthernetPrinterDriver6").DriverType.FullName, Purpose = DevicePurpose.ElectronicScale,
+                    Parameters = { [ConnectParameters.NetworkAddress] = "127.0.0.1", [ConnectParameters.NetworkPort] = scale.Port }
+                }.CommitChanges ();
+                var connected = (IElectronicScaleController) BusinessDomain.DeviceManager.ConnectDevice (device);
+                try {
+                    connected.SetItemInScale ("1", "Cheese", 12.34, "42", "", null);
+                } finally {
+                    connected.Disconnect ();
+                }
+
+                Assert.Equal ("1234", scale.Items ["42"].Price);
+            }
+        }
+
         /// <summary>The Mercury-183 scale (EthernetScaleDriver), set up in Edit > Devices.</summary>
         [Fact]
         public void AnItemHandedToTheBinaryLabelScaleArrivesWithItsNameWrappedToTheLineWidthInItsCodePage ()
