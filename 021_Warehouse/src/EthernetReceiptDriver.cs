@@ -19,7 +19,7 @@ internal sealed class EthernetReceiptDriver : FiscalPrinterBase3<EthernetDeviceC
 		attributes.Add(ConnectParameters.HasDisplayKey, true);
 		attributes.Add(ConnectParameters.MaxDisplayQueueLengthKey, 4999);
 		attributes.Add(ConnectParameters.HasPrinterKey, true);
-		attributes.Add(ConnectParameters.DeviceConnectionKey, ConnectParameters.SerialConnectionKey);
+		attributes.Add(ConnectParameters.DeviceConnectionKey, ConnectParameters.EthernetConnectionKey);
 		attributes.Add(ConnectParameters.HasPaperCutter, true);
 		attributes.Add(ConnectParameters.EncodingCodePageKey, 1251);
 		attributes.Add(ConnectParameters.ItemLineFiscalKey, true);
