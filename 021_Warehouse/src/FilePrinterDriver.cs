@@ -125,10 +125,10 @@ internal sealed class FilePrinterDriver : IDeviceSession<EmptyDeviceConnector>, 
 				{
 					string fileName = Path.GetFileName(path);
 					int num2;
-					// Only names of at least 13 characters whose five characters from index 8
+					// Only names of at least 17 characters whose five characters from index 12
 					// parse as an integer count, e.g. "FileStReport00007.prn" gives 7; other .prn
 					// files are ignored.
-					if (fileName.Length >= 13 && int.TryParse(fileName.Substring(8, 5), out num2) && num2 > num)
+					if (fileName.Length >= 17 && int.TryParse(fileName.Substring(12, 5), out num2) && num2 > num)
 					{
 						num = num2;
 					}

@@ -89,6 +89,26 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void TheFileDocumentPrinterNumbersAnExportAfterTheLastOneInItsFolder ()
+        {
+            string folder = Path.Combine (Path.GetTempPath (), "receipts-" + Guid.NewGuid ());
+            try {
+                Directory.CreateDirectory (folder);
+                File.WriteAllText (Path.Combine (folder, "FileStReport00007.prn"), "earlier report");
+                ImagePrinterTests.PrintReceipt ("DocumentPrinterDriver", new ConnectParametersCollection {
+                    [ConnectParameters.OutputDirectory] = folder, [ConnectParameters.PaperWidth] = 384,
+                    [ConnectParameters.UseMarginLeft] = false, [ConnectParameters.UseMarginTop] = false
+                });
+
+                Assert.True (File.Exists (Path.Combine (folder, "FileStReport00008.prn")));
+                Assert.Equal ("earlier report", File.ReadAllText (Path.Combine (folder, "FileStReport00007.prn")));
+            } finally {
+                if (Directory.Exists (folder))
+                    Directory.Delete (folder, true);
+            }
+        }
+
+        [Fact]
         public void TheFormPrinterPrintsTheReceiptOnTheNamedSystemPrinter ()
         {
             string folder = Path.Combine (Path.GetTempPath (), "form-printer-" + Guid.NewGuid ());
