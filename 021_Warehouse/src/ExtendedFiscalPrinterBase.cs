@@ -78,11 +78,11 @@ internal abstract class ExtendedFiscalPrinterBase<T> : FiscalPrinterBase<T>
 
 		// çàîêðúãëÿíå ïî òðè çíàêà ñëåä äåñåòè÷íàòà òî÷êà
 		price = Math.Round(price * 100, MidpointRounding.AwayFromZero);
-		if (price > 99999999)
-			price = 99999999;
+		if (price > 9999999)
+			price = 9999999;
 		quantity = Math.Round(quantity * 1000, MidpointRounding.AwayFromZero);
-		if (quantity > 99999999)
-			quantity = 99999999;
+		if (quantity > 9999999)
+			quantity = 9999999;
 
 		StringBuilder command = new StringBuilder();
 		command.Append(((int)quantity).ToString("D07"));

@@ -91,7 +91,7 @@ internal abstract partial class FiscalPrinterBase<T>
 	public override void SetDateTime(DateTime dateTime)
 	{
 		SendCommand(PrinterCommand.FiscalDeviceDateTimeSet, DeviceCommands.DeviceDateTimeSet,
-			defaultEnc.GetBytes(dateTime.ToString("yyMMdd"))
+			defaultEnc.GetBytes(dateTime.ToString("yyMMddHHmmss"))
 			);
 	}
 
@@ -213,11 +213,11 @@ internal abstract partial class FiscalPrinterBase<T>
 
 		// çàîêðúãëÿíå ïî òðè çíàêà ñëåä äåñåòè÷íàòà òî÷êà
 		price = Math.Round(price * 100, MidpointRounding.AwayFromZero);
-		if (price > 99999999)
-			price = 99999999;
+		if (price > 9999999)
+			price = 9999999;
 		quantity = Math.Round(quantity * 1000, MidpointRounding.AwayFromZero);
-		if (quantity > 99999999)
-			quantity = 99999999;
+		if (quantity > 9999999)
+			quantity = 9999999;
 
 		StringBuilder command = new StringBuilder();
 
