@@ -58,17 +58,13 @@ internal abstract partial class FiscalPrinterBase4<T> :
             // status here.
             _supportedCommands ??= new HashSet<DeviceCommands>()
             {
-                DeviceCommands.CloseRotatedNonFiscal,
                 DeviceCommands.CloseFiscal,
                 DeviceCommands.CloseNonFiscal,
-                DeviceCommands.InitFiscal,
-                DeviceCommands.OpenRotatedNonFiscal,
                 DeviceCommands.OpenFiscal,
                 DeviceCommands.OpenNonFiscal,
                 DeviceCommands.PrintBarcode,
                 DeviceCommands.PrintKeyValueNonFiscal,
                 DeviceCommands.PrintTextNonFiscal,
-                DeviceCommands.PrintTextRotatedNonFiscal,
                 DeviceCommands.PrintTitleNonFiscal,
                 DeviceCommands.PrintDuplicate,
                 DeviceCommands.AddItem,
