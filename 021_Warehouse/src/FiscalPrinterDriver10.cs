@@ -62,7 +62,7 @@ internal sealed class FiscalPrinterDriver10 : ClPrinterDriverBase<SerialDeviceCo
     {
         if (!Connector.IsConnected) {
             this.Connector.SetPortName( cp );
-            this.Connector.SetBaudRate( cp, 9600 );
+            this.Connector.SetBaudRate( cp, 115200 );
             this.SetPassword( cp );
             this.SetEncoding( 1251 );
             // Georgian custom encoding is chosen alongside code page 1251 on a fresh connection.
