@@ -1371,9 +1371,15 @@ internal abstract partial class FiscalPrinterDriver6<TDeviceConnector>
                 }
 
                 // Any reply other than 0x40 counts as a failed round, not an error.
-                if (Connector.SendMessage(new[] { (byte)0x09 }) && Connector.ReceiveByte() == 0x40)
+                try
                 {
-                    return true;
+                    if (Connector.SendMessage(new[] { (byte)0x09 }) && Connector.ReceiveByte() == 0x40)
+                    {
+                        return true;
+                    }
+                }
+                catch (TimeoutException)
+                {
                 }
             }
 
