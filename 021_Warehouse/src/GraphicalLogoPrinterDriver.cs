@@ -64,7 +64,7 @@ internal sealed class GraphicalLogoPrinterDriver : EthernetDriverBase<SerialDevi
 		if (!Connector.IsConnected)
 		{
 			Connector.SetPortName(parameters);
-			Connector.SetBaudRate(parameters, 9600);
+			Connector.SetBaudRate(parameters, 115200);
 			// Password and encoding come from the connection parameters, so they are only applied
 			// while the port is still closed.
 			base.SetPassword(parameters);
