@@ -358,11 +358,12 @@ internal abstract partial class ReceiptPrinterDriver2 : CashReceiptPrinterBase<S
 		ResponseEvt.Reset();
 
 		//Insert into command list and signal to the printer
-		commandQueue.Enqueue(msg);
+		lock (commandQueue)
+			commandQueue.Enqueue(msg);
 		MessageQueueEvt.Set();
 
-		//Wait for response no longer than 1 second
-		if (!ResponseEvt.WaitOne(1000, false))
+		//Wait for response as long as the update thread may retry the command, one read timeout and 50 ms each
+		if (!ResponseEvt.WaitOne(msg.GetRetryCount() * (Connector.ReadTimeout + 50) + 1000, false))
 		{
 			//Throw error if exception handler was not fired
 			if (LastException == null)
@@ -464,9 +465,15 @@ internal abstract partial class ReceiptPrinterDriver2 : CashReceiptPrinterBase<S
 				MessageQueueEvt.WaitOne(1000, false);
 
 				//Proccess command list
-				while (commandQueue.Count > 0)
+				while (true)
 				{
-					PrinterCommand msg = commandQueue.Dequeue();
+					PrinterCommand msg;
+					lock (commandQueue)
+					{
+						if (commandQueue.Count == 0)
+							break;
+						msg = commandQueue.Dequeue();
+					}
 					// Marks that a caller is waiting, so a failure inside CmdSEND still releases
 					// it through ResponseEvt.
 					exception = true;
@@ -554,13 +561,13 @@ internal abstract partial class ReceiptPrinterDriver2 : CashReceiptPrinterBase<S
 		List<byte> data = new List<byte>();
 		if (buff != null && buff.Length > 0)
 		{
-			if (buff[0] == startMarker)
+			if (buff[0] == startMarker && buff.Length > 7)
 			{
 				//Get printer state
 				LastResponseCode = (CommandCode)defaultEnc.GetChars(buff, 7, 1)[0];
 				if (LastResponseCode == CommandCode.Z)
 				{
-					for (int i = 8; i < 13; i++)
+					for (int i = 8; i < 13 && i < buff.Length; i++)
 					{
 						data.Add(buff[i]);
 					}
@@ -570,7 +577,7 @@ internal abstract partial class ReceiptPrinterDriver2 : CashReceiptPrinterBase<S
 			{
 				LastResponseCode = CommandCode.Info;
 				// For an error frame the six bytes after the marker become the response data.
-				for (int i = 1; i < 7; i++)
+				for (int i = 1; i < 7 && i < buff.Length; i++)
 				{
 					data.Add(buff[i]);
 				}
