@@ -54,8 +54,8 @@ internal abstract class ScaleProtocolBase<T0> : DeviceDriverBase<T0> where T0 : 
   /// </summary>
   private static string HexNum(double value, int decDigits = 0, int hexDigits = 2) {
     value *= Math.Pow(10, decDigits);
-    // Fractions are truncated, not rounded, after scaling.
-    var hex = HexString((int) value);
+    // The scaled value is rounded to the nearest whole number.
+    var hex = HexString((int) Math.Round(value));
     var result = string.Empty;
 
     for(int i = hex.Length - 2; i >= 0; i -= 2)
