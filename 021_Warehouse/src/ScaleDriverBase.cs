@@ -13,9 +13,9 @@ using Warehouse.Business.Devices;
 internal abstract class ScaleDriverBase: ElectronicScaleBase<SerialDeviceConnector>
 {
     /// <summary>
-    /// Starts at 1, so a read before any successful reply returns 1 rather than 0.
+    /// Starts at 0, so a read before any successful reply returns 0.
     /// </summary>
-    private double _weight = 1;
+    private double _weight = 0;
 
     public override void Initialize()
     {
