@@ -27,7 +27,7 @@ internal sealed class SerialScaleDriver6 : ElectronicScaleBase<SerialDeviceConne
         get
         {
             // Built once and cached; only weight reading is offered.
-            return _supportedCommands??(_supportedCommands= new HashSet<DeviceCommands>(){DeviceCommands.Weight});
+            return _supportedCommands??(_supportedCommands= new HashSet<DeviceCommands>(){DeviceCommands.GetWeight});
         }
     }
     /// <summary>
