@@ -134,7 +134,7 @@ internal class UsnFiscalPrinter<TConnector> : ClPrinterDriverBase<TConnector>
 		{
 			// discount options are not used, so discount is always percentage
 			nfi.NumberDecimalSeparator = priceDecimalSeparator;
-			sb.AppendFormat("x,{0}{1}", itemDiscountPercent > 0 ? '+' : '-', Math.Abs(itemDiscountPercent).ToString("0.00", nfi));
+			sb.AppendFormat(";x,{0}{1}", itemDiscountPercent > 0 ? '+' : '-', Math.Abs(itemDiscountPercent).ToString("0.00", nfi));
 		}
 		else
 		{
