@@ -1344,11 +1344,13 @@ internal abstract class UsnFiscalPrinterDriver<T> : CashReceiptPrinterBase<T>, I
         }
 
         currentTotal = 0.0;
-        // This loop reads Sum_0 through Sum_7. Missing or unparsable sums add 0.
-        for (int i = 0; i < 8; i++)
+        // This loop reads Sum_1 through Sum_6, then Summa and Summa2 are added. Missing or unparsable sums add 0.
+        for (int i = 1; i < 7; i++)
         {
             currentTotal += QueryStatusElementParamToDouble(queryStatusElement, string.Format("Sum_{0}", i), formatInfo);
         }
+        currentTotal += QueryStatusElementParamToDouble(queryStatusElement, "Summa", formatInfo) +
+            QueryStatusElementParamToDouble(queryStatusElement, "Summa2", formatInfo);
 
         rosTaxVal = 0.0;
         if (showRosTaxVal)
@@ -1614,12 +1616,8 @@ internal abstract class UsnFiscalPrinterDriver<T> : CashReceiptPrinterBase<T>, I
     /// </summary>
     public void OpenCashDrawer()
     {
-        // The drawer opens only when the idle-timeout setting was on at connect. Otherwise the
-        // call does nothing.
-        if (ignoreIdleTimeout)
-        {
-            ExecuteCommand("OpenDrawer", DeviceCommands.CashDrawerOpen);
-        }
+        // The drawer opens on every call.
+        ExecuteCommand("OpenDrawer", DeviceCommands.CashDrawerOpen);
     }
 
     #endregion
