@@ -210,7 +210,9 @@ internal sealed class AclasFiscalDriver : ConnectorDriverBase<EmptyDeviceConnect
 				// WaitForTask blocks until the SDK has finished with the file. This keeps the send
 				// synchronous, so the file is not deleted below while the SDK is still reading it,
 				// and the callback delegate stays referenced for the whole task.
-				AclasSDK_WaitForTask(AclasSDK_ExecTaskA(info.DeviceId, info.PortNumber, info.DeviceTypeId, 0U, 0U, dataFilePath, new TaskCallback((status, index, total, userData) => { }), null));
+				TaskCallback callback = new TaskCallback((status, index, total, userData) => { });
+				AclasSDK_WaitForTask(AclasSDK_ExecTaskA(info.DeviceId, info.PortNumber, info.DeviceTypeId, 0U, 0U, dataFilePath, callback, null));
+				GC.KeepAlive(callback);
 			}
 			// Deleting and resetting the path here means the next SetItemInScale writes a new
 			// header into a new file.
