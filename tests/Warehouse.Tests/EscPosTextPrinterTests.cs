@@ -48,5 +48,32 @@ namespace Warehouse.Tests
                 Assert.Contains (ticket, line => line.Contains ("2") && line.Contains ("text change align"));
             }
         }
+
+        // the device manager cancels a receipt whose printing failed; the text printer ends it with a cut
+        [Fact]
+        public void ACancelledReceiptIsCutAndTheNextOneStartsFromNothing ()
+        {
+            using (var printer = new FakeKitchenPrinter ()) {
+                var driver = (ICashReceiptPrinterController) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("Warehouse.Hardware.Obrarix.GenericEscPOSTextEPrinter"), true);
+                driver.Connect (new ConnectParametersCollection {
+                    [ConnectParameters.NetworkAddress] = "127.0.0.1", [ConnectParameters.NetworkPort] = printer.Port,
+                    [ConnectParameters.TextCharsPerLine] = 32, [ConnectParameters.LinesToFeedBeforeCut] = 0,
+                    [ConnectParameters.IsCashBoxConnected] = false, [ConnectParameters.OpenCashDrawerCommand] = string.Empty, [ConnectParameters.PrintTotalOnly] = false
+                });
+                try {
+                    driver.OpenFiscal ();
+                    driver.AddItem ("B1", "Bread", 2, "pcs", 1.5, 20, 0, FiscalPrinterTaxGroup.A);
+                    driver.CancelFiscalOperation (out bool annulled);
+                    Assert.True (annulled);
+                    Assert.Throws<HardwareErrorException> (() => driver.Payment (5, BasePaymentType.Cash));
+                } finally {
+                    driver.Disconnect ();
+                }
+
+                for (int i = 0; i < 100 && printer.Tickets.Length == 0; i++)
+                    System.Threading.Thread.Sleep (20);
+                Assert.Contains (Assert.Single (printer.Tickets), line => line.Contains ("Bread"));
+            }
+        }
     }
 }

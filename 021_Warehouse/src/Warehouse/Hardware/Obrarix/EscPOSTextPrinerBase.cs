@@ -386,7 +386,10 @@ namespace Warehouse.Hardware.Obrarix
 
 		public void AddItemNonFiscal(string itemCode, string itemName, double quantity, string measUnit, double price, double vatPercent, double extraPercent, long itemGroupId, FiscalPrinterTaxGroup taxGroup, string[] modifiers)
 		{
-			throw new NotSupportedException();
+			PrintKeyValueNonFiscal(itemName ?? string.Empty, string.Format("{0} {1}", Quantity.ToString(Quantity.Round(quantity)), measUnit), " ");
+			if (modifiers != null)
+				foreach (string m in modifiers)
+					PrintTextNonFiscal("  " + m);
 		}
 
 		public void AddModifiedItemNonFiscal(string itemCode, string itemName, double oldQuantity, double quantity, string measUnit, double price, double vatPercent, double extraPercent, FiscalPrinterTaxGroup taxGroup, string[] oldModifiers, string[] modifiers)
@@ -621,7 +624,15 @@ namespace Warehouse.Hardware.Obrarix
 
 		public void CancelFiscalOperation(out bool annulled)
 		{
-			throw new NotSupportedException();
+			items = 0;
+			_fiscalTotal = 0;
+			_paymentInfoTaxes.Clear();
+			SetPrintMode(false, false);
+			SetAlignment(TextAlign.Left);
+			if (_blankLines > 0)
+				PaperFeed(_blankLines);
+			PaperCut();
+			annulled = true;
 		}
 
 		public void PrintTextFiscal(string text, TextAlign align)
