@@ -91,7 +91,7 @@ internal abstract partial class FiscalPrinterDriver3 : CashReceiptPrinterBase<Se
     private byte[] toBCD(double value, short dec, short count)
     {
         var result = new byte[count];
-        var sValue = string.Format("{0:" + (count * 2) + "}", (long)(value * Math.Pow(10, dec)));
+        var sValue = string.Format("{0:D" + (count * 2) + "}", (long)(value * Math.Pow(10, dec)));
         for (var i = 0; i < count; i++)
         {
             result[i] = Convert.ToByte(sValue.Substring((count - i - 1) * 2, 2), 16);
