@@ -193,7 +193,7 @@ namespace Warehouse.Hardware.Obrarix.Generic
 				code = code.Substring(1);
 
 			if (code.EndsWith("\r"))
-				code = code.Substring(0, code.Length - 2);
+				code = code.Substring(0, code.Length - 1);
 
 			return code;
 		}
