@@ -48,6 +48,18 @@ namespace Warehouse.Tests
             }
         }
 
+        // unlicensed, a receipt takes five items; one opened after an unfinished one takes its own five
+        [Fact]
+        public void AReceiptOpenedAfterAnUnfinishedOneTakesItsOwnFiveItems ()
+        {
+            var driver = (Warehouse.Business.Devices.ICashReceiptPrinterController) System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("Warehouse.Hardware.Obrarix.ObrarixPrintServerDriver"), true);
+            driver.OpenFiscal ();
+            for (int i = 0; i < 5; i++)
+                driver.AddItem ("B1", "Bread", 1, "pcs", 1.5, 20, 0, Warehouse.Data.FiscalPrinterTaxGroup.A);
+            driver.OpenFiscal ();
+            driver.AddItem ("B1", "Bread", 1, "pcs", 1.5, 20, 0, Warehouse.Data.FiscalPrinterTaxGroup.A);
+        }
+
         void LaunchAndPoll ()
         {
             IStartupLauncher launcher = AddinManager.GetExtensionObjects<IStartupLauncher> ("/Warehouse/Presentation/StartUp").Single (l => l.GetType ().Name == "PrintServerStartupLauncher");

@@ -328,12 +328,20 @@ namespace Warehouse.Hardware.Obrarix
 		{
 			receiptType = FiscalOperationKind.Normal;
 
+			count = 0;
+
+			total = 0;
+
 			receipt = new PrintServerCashReceipt();
 		}
 
 		public override void OpenFiscalUSNSale(string fmId)
 		{
 			receiptType = FiscalOperationKind.Normal;
+
+			count = 0;
+
+			total = 0;
 
 			receipt = new PrintServerCashReceipt { USN = fmId };
 		}
@@ -342,12 +350,20 @@ namespace Warehouse.Hardware.Obrarix
 		{
 			receiptType = FiscalOperationKind.Annulment;
 
+			count = 0;
+
+			total = 0;
+
 			receipt = new PrintServerCashReceipt { USN = fmId, ECRReceiptID = ecrId, ECRReceiptTimestamp = timestamp, ECRFMemoryID = fmMemory };
 		}
 
 		public override void OpenFiscalUSNReturn(string fmId, string ecrId, DateTime timestamp, string fmMemory)
 		{
 			receiptType = FiscalOperationKind.Return;
+
+			count = 0;
+
+			total = 0;
 
 			receipt = new PrintServerCashReceipt { USN = fmId, ECRReceiptID = ecrId, ECRReceiptTimestamp = timestamp, ECRFMemoryID = fmMemory };
 		}
