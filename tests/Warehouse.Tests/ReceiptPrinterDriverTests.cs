@@ -67,7 +67,7 @@ namespace Warehouse.Tests
                 string [] receipt = Assert.Single (printer.Tickets).Select (line => line.TrimEnd ('\r')).ToArray ();
                 Assert.Contains ("Bread 2", receipt);
                 Assert.Contains ("pcs 1.50x3.00", receipt);
-                Assert.Contains (receipt, line => line.StartsWith ("Check") && line.EndsWith ("3.00"));
+                Assert.Contains (receipt, line => line.StartsWith ("TOTAL") && line.EndsWith ("3.00"));
                 Assert.Equal ("Cash 3.00", receipt.Last ());
             }
         }

@@ -100,9 +100,9 @@ namespace Warehouse.Hardware.Obrarix
 		}
 		public virtual void PrintTotals(double total, double globalDiscount, Dictionary<long, double> taxGroups) {
 			this.Driver.SetDoubleSize(this.Driver.Owner.DoubleTextWidth, true);
-			// The total is printed double height next to the check number label, then the user's
+			// The total is printed double height next to the total label, then the user's
 			// text size is restored.
-			this.Driver.PrintPaddedLine(this.checkNumberLabel, Currency.ToString(total, PriceType.Discount), '.');
+			this.Driver.PrintPaddedLine(this.totalLabel, Currency.ToString(total, PriceType.Discount), '.');
 			this.Driver.SetDoubleSize(this.Driver.Owner.DoubleTextWidth, this.Driver.Owner.DoubleTextHeight);
 
 			var cur = Currency.Secondary;
