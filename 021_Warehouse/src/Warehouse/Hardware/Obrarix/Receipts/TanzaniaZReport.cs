@@ -299,11 +299,10 @@ namespace Warehouse.Hardware.Obrarix.Receipts
             NetAmount = row.TaxableValue.ToString("0.00", enUsNumberFormat),
             TaxAmount = row.VAT.ToString("0.00", enUsNumberFormat)
           });
-          // Rows with rate D or E count as exempt turnover. Matching happens by VATID, so every
-          // padding row (VATID 0) and any row grouped under key 0 follows the exempt status of
-          // whichever row added 0 to the set. For example, if padding row D is present, the
-          // null-VAT-group row (key 0, rate A) moves from taxable totals to exempt turnover.
-          if (row.TaxRate.IsIn(new[] { "D", "E" }))
+          // Rows with rate D or E count as exempt turnover. Matching happens by VATID, so VATID 0,
+          // shared by padding rows and the null-VAT-group row (rate A), is never marked exempt.
+          // Padding rows carry zero amounts, so the totals are not affected by them.
+          if (row.VATID != 0 && row.TaxRate.IsIn(new[] { "D", "E" }))
             exemptedIDs.Add(row.VATID);
         }
 
