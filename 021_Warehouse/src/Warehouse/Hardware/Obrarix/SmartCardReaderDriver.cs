@@ -204,12 +204,17 @@ namespace Warehouse.Hardware.Obrarix
 						continue;
 					}
 
-					// The success status 90 00 is removed; any other status bytes stay in the ID.
+					// The success status 90 00 is removed; any other status is a failed read.
 					// For example, 04 A1 B2 C3 90 00 gives "04A1B2C3".
 					if (sale[num2 - 2] == 0x90 && sale[num2 - 1] == 0x0)
 					{
 						// окончание без ошибок
 						num2 -= 2;
+					}
+					else
+					{
+						_failedReading = true;
+						continue;
 					}
 
 					string newCardId = BitConverter.ToString(sale, 0, num2).Replace("-", string.Empty);
