@@ -204,7 +204,7 @@ namespace Warehouse.Hardware.Obrarix.Tanzania
         public static bool TryGetReceiptCounters(ECRReceipt receipt, out string dailyCounter, out string zNumber, out DateTime receiptDateTime)
         {
             // Regex supports negative receipt numbers and dots in receipt numbering
-            var match = Regex.Match(receipt.Description, @"(\d{10}); (-?[\d.]+); (\d+); (\d+); *(\d*:*\d+:o*\d+)");
+            var match = Regex.Match(receipt.Description, @"(\d{10}); (-?[\d.]+); (\d+); (\d+); *(?:\d{4}-\d{2}-\d{2} )?(\d*:*\d+:o*\d+)");
             if (!match.Success)
             {
                 dailyCounter = null;
@@ -487,7 +487,7 @@ namespace Warehouse.Hardware.Obrarix.Tanzania
                             if (taxCode.StartsWith("Rate_")
                                 && double.TryParse(xRates.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out double rate))
                             {
-                                registration.TaxCodes[taxCode.Substring(4)] = rate;
+                                registration.TaxCodes[taxCode.Substring(5)] = rate;
                             }
                         }
                         break;
