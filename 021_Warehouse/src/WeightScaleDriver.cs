@@ -15,7 +15,7 @@ internal sealed class WeightScaleDriver : TimedSerialDriverBase, IAddinDriver {
     {
         return new Warehouse.Data.SerializableDictionary<string, object>() {
             {
-                "PrecheckPrinterDriver", true
+                "PrecheckPrinterDriver", false
             }
         };
     }
