@@ -47,7 +47,6 @@ internal static class ZReportPrinter
 		var now = BusinessDomain.Now;
 		printer.OpenNonFiscal(false);
 		printer.PrintTitleNonFiscal(title);
-		printer.PrintTextNonFiscal("No data for the selected interval");
 		foreach (var item in reportLines)
 		{
 			printer.PrintKeyValueNonFiscal(item.Key, item.Value, string.Empty);
