@@ -201,8 +201,11 @@ internal class FiscalPrinterBase5<T0> : ICLPrinter<T0>, ILicenseConsumer where T
         {
             fiscalPrinterModel = mat.Groups["version"].Value;
             DateTime.TryParseExact(mat.Groups["date"].Value, "dd-MM-yy", CultureInfo.InvariantCulture, DateTimeStyles.None, out fiscalPrinterTimestamp);
-            var hoursResult = fiscalPrinterTimestamp.AddHours(int.Parse(mat.Groups["hours"].Value));
-            fiscalPrinterTimestamp = hoursResult.AddMinutes(int.Parse(mat.Groups["minutes"].Value));
+            if (mat.Groups["hours"].Success && mat.Groups["minutes"].Success)
+            {
+                var hoursResult = fiscalPrinterTimestamp.AddHours(int.Parse(mat.Groups["hours"].Value));
+                fiscalPrinterTimestamp = hoursResult.AddMinutes(int.Parse(mat.Groups["minutes"].Value));
+            }
         }
 
         else
