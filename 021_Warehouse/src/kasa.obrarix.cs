@@ -55,9 +55,9 @@ internal sealed class SerialReceiptPrinterDriver4 : RestrictedFiscalPrinterDrive
 	{
 		if (!Connector.IsConnected) {
 			Connector.SetPortName (parameters);
-			// 9600 is the fallback baud rate passed to the connector when the parameters give
+			// 115200 is the fallback baud rate passed to the connector when the parameters give
 			// none.
-			Connector.SetBaudRate (parameters, 9600);
+			Connector.SetBaudRate (parameters, 115200);
 
 			SetPassword (parameters);
 			SetEncoding (parameters);
