@@ -85,6 +85,7 @@ sealed class CustomDocumentSchemaProvider : DocumentSchemaProvider
 				}
 				catch (Exception exception) {
 					ErrorHandling.LogException (exception, null);
+					anyError = true;
 				}
 			}
 		}
