@@ -165,6 +165,8 @@ internal sealed class DesignTable : Table, IDocumentPage
             for (int i = this.Columns.Count; i < count; i++)
             {
                 var column = new TableColumn();
+                styleOwners[column.HeaderStyle] = column;
+                styleOwners[column.FooterStyle] = column;
                 if ((object) this.header != null && this.HasHeader)
                 {
                     TextBox textBox = DocumentHelper.FormObjectCreator.CreateTextBox();

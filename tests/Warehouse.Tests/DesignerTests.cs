@@ -279,6 +279,17 @@ namespace Warehouse.Tests
             Assert.Equal (2, table.Children.Count);
         }
 
+        [Fact]
+        public void AColumnAddedToATableWithoutAFooterHasItsFooterStyleEdited ()
+        {
+            Warehouse.Component.Documenting.Table table;
+            using (new DesignScope ())
+                table = (Warehouse.Component.Documenting.Table) System.Activator.CreateInstance (DesignerType ("DesignTable"));
+            Call (table, "AddColumns", 2, true);
+            table.Columns [1].FooterStyle.LoadFromString ("width:30");
+            Assert.Equal ("width:30", table.Columns [1].FooterStyle.ToString ());
+        }
+
         class Line
         {
             [FormMemberMapping ("item")]
