@@ -166,7 +166,7 @@ sealed class DrawableObjectPage
 
 		currentHandler.Refresh();
 
-		var topMost = formDrawable.TopMost as FormDrawableContainer;
+		var topMost = formDrawable?.TopMost as FormDrawableContainer;
 		// Layout and listeners are skipped when there is no live top-level container, but Detach
 		// still runs.
 		if (topMost != null && !topMost.IsDisposed)
