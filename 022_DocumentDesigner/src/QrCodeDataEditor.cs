@@ -68,7 +68,7 @@ sealed class QrCodeDataEditor : ComponentBinding <QRCodeItem>
 			new KeyValuePair <QRCodeGenerator.ECCLevel, string>(QRCodeGenerator.ECCLevel.M, Translator.GetString ("QRCodeProperties.EccLevel.M", "(15%)")),
 			new KeyValuePair <QRCodeGenerator.ECCLevel, string>(QRCodeGenerator.ECCLevel.Q, Translator.GetString ("QRCodeProperties.EccLevel.Q", "(25%)")),
 			new KeyValuePair <QRCodeGenerator.ECCLevel, string>(QRCodeGenerator.ECCLevel.H, Translator.GetString ("QRCodeProperties.EccLevel.H", "(30%)")),
-		}, "Value", "Key", this.GetComponent ().EccLevel);
+		}, "Key", "Value", this.GetComponent ().EccLevel);
 	}		
 
 	private void rbtnSourceField_Toggled(object sender, System.EventArgs e)
