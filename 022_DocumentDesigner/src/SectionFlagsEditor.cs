@@ -64,8 +64,8 @@ sealed class SectionFlagsEditor : ComponentBinding <Form>
 		if (((CheckButton) sender).Active) {
 			if (this.GetComponent ().PageFooter == null) {
 				var s = new PageSection();
-				// The footer section is given the AsPageOverlay appearance, not AsPageFooter.
-				s.SectionType = Section.Appearance.AsPageOverlay;
+				// The footer section is given the AsPageFooter appearance.
+				s.SectionType = Section.Appearance.AsPageFooter;
 				s.Children.Add(new PlaceholderTextBox() { Text = Translator.GetString("SectionRegion.Footer") });
 				this.GetComponent ().PageFooter = s;
 			}

@@ -172,7 +172,7 @@ namespace Warehouse.Tests
             ChooseEditTests.Find<CheckButton> (widget, "chkHeader").Active = true;
             ChooseEditTests.Find<CheckButton> (widget, "chkFooter").Active = true;
             Assert.NotNull (FindText (page.DocumentForm.PageHeader, "SectionRegion.Header"));
-            Assert.Equal (Section.Appearance.AsPageOverlay, page.DocumentForm.PageFooter.SectionType);
+            Assert.Equal (Section.Appearance.AsPageFooter, page.DocumentForm.PageFooter.SectionType);
             ChooseEditTests.Find<CheckButton> (widget, "chkFooter").Active = false;
             Assert.Null (page.DocumentForm.PageFooter);
 
