@@ -240,6 +240,7 @@ internal sealed class StyleEditor
 
 		if (style.HFill != null)
 		{
+			chkHFill.Inconsistent = false;
 			chkHFill.Active = style.HFill.Value;
 		}
 		else
@@ -253,6 +254,7 @@ internal sealed class StyleEditor
 		this.setFill = true;
 		if (style.VFill != null)
 		{
+			chkVFill.Inconsistent = false;
 			chkVFill.Active = style.VFill.Value;
 		}
 		else
@@ -401,7 +403,7 @@ internal sealed class StyleEditor
 			colorChooser.DialogControl.Title = message;
 			colorChooser.Selection.CurrentColor = selectedColour.ToGDKColor();
 			// The chooser works with alpha from 0 to 65535, while ColorD.A runs from 0 to 1.
-			colorChooser.Selection.CurrentAlpha = (ushort)(selectedColour.A * 255);
+			colorChooser.Selection.CurrentAlpha = (ushort)(selectedColour.A * 65535);
 
 			switch ((ResponseType)colorChooser.Run())
 			{
