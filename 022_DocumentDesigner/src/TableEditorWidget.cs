@@ -257,7 +257,7 @@ internal sealed class TableEditorWidget : ComponentBinding<DesignTable>
 
 		// A DataTable or any non-string enumerable can feed rows; strings are left out because
 		// they are enumerable too. Only bool fields can decide the footer.
-		foreach (KeyValuePair<string, object> kvp in (Dictionary<string, object>) GetComponent().BindableFields.Values)
+		foreach (KeyValuePair<string, object> kvp in GetComponent().BindableFields)
 		{
 			// table is being bound
 			if (kvp.Value is DataTable || (!(kvp.Value is string) && kvp.Value is System.Collections.IEnumerable))
@@ -381,17 +381,18 @@ internal sealed class TableEditorWidget : ComponentBinding<DesignTable>
 		}
 		else if (rbnHasFooter.Active)
 		{
+			GetComponent().SourceTableHasFooterSource = string.Empty;
 			// Guard: the footer is created only once, when switching on from no footer.
 			if (GetComponent().SourceTableHasFooter) return;
 			GetComponent().SourceTableHasFooter = true;
-			GetComponent().SourceTableHasFooterSource = string.Empty;
 			GetComponent().RefreshFooter();
 		}
 		else
 		{
-			// A footer field already chosen is kept; choosing a different field in the combo
-			// leaves the stored one unchanged.
-			if (!string.IsNullOrEmpty(GetComponent().SourceTableHasFooterSource)) 
+			// A footer field already chosen is kept while the combo still shows it; choosing a
+			// different field in the combo replaces the stored one.
+			if (!string.IsNullOrEmpty(GetComponent().SourceTableHasFooterSource) &&
+				GetComponent().SourceTableHasFooterSource == (string) cboBoundFooter.GetSelectedValue()) 
 				return;
 			GetComponent().SourceTableHasFooterSource = (string) cboBoundFooter.GetSelectedValue();
 			// Marks the chosen boolean field true in the bindable data so the footer appears in
