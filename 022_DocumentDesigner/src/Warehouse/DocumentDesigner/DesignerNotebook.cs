@@ -701,6 +701,7 @@ namespace Warehouse.DocumentDesigner
 			// Maps each child list to its tree row so list change events can find where to update.
 			// Every inserted container row subscribes here, including rows added during a rebuild.
 			_documentStructureTreeStoreEventSources[container.Children] = args.Iter;
+			container.Children.ListChanged -= DocumentStructureTreeStoreListChanged;
 			container.Children.ListChanged += DocumentStructureTreeStoreListChanged;
 		}
 
