@@ -280,6 +280,18 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void ATablesBoundColumnDraggedOntoTheLastCellMovesAfterIt ()
+        {
+            var lines = new BindableFieldsContainer (new Dictionary<string, object> { ["lines"] = new [] { new Line { Item = "Tea", Quantity = 2 } } });
+            var table = (Warehouse.Component.Documenting.Table) DocumentHelper.FormObjectCreator.CreateObject (new XElement ("Table", new XAttribute ("sourceTable", "lines")), lines);
+            List<string> order = table.Columns.Select (c => c.HeaderText).ToList ();
+            var row = (FormDrawableContainer) table.Children [0];
+            object [] args = { row.Children [row.Children.Count - 1], row.Children [0] };
+            Assert.True ((bool) typeof (DesignerPrintPreview).GetMethod ("SwitchTableColumns", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke (null, args));
+            Assert.Equal (order.Skip (1).Concat (order.Take (1)), table.Columns.Select (c => c.HeaderText));
+        }
+
+        [Fact]
         public void AColumnAddedToATableWithoutAFooterHasItsFooterStyleEdited ()
         {
             Warehouse.Component.Documenting.Table table;

@@ -181,7 +181,7 @@ namespace Warehouse.DocumentDesigner
 
 		public void EnsureSelectedVisible()
 		{
-			if (selectedDocElement != null && selectedDocElement.Distribution.IsInAnyPage(Columns, StartPage, StartPage + (Rows * Columns)))
+			if (selectedDocElement != null && !selectedDocElement.Distribution.IsInAnyPage(Columns, StartPage, StartPage + (Rows * Columns)))
 				StartPage = selectedDocElement.Distribution.GetFirstPage(Columns);
 		}
 
@@ -473,13 +473,13 @@ namespace Warehouse.DocumentDesigner
 				// When the table has a SourceTable, the column definition moves instead of the
 				// cells, and the cells are rebuilt on the next allocation.
 				bool isBefore = dest.ParentPosition == 0 || dest.ParentPosition == source.ParentPosition - 1;
+				// The row index is read before RemoveAt, which makes the rows again.
+				int rowPos = ((FormDrawableObject)dest.Parent).ParentPosition;
 				table.Columns.RemoveAt(source.ParentPosition);
 
-				int pos = dest.ParentPosition + (isBefore ? 0 : 1);
+				int pos = dest.ParentPosition + (isBefore ? 0 : 1) - (dest.ParentPosition > source.ParentPosition ? 1 : 0);
 				table.Columns.Insert(pos, column);
 				table.QueueAllocate();
-
-				int rowPos = ((FormDrawableObject)dest.Parent).ParentPosition;
 
 				var destRow = (FormDrawableContainer)table.Children[rowPos];
 				// The moved cell object is replaced with the cell now at the new position, so
