@@ -90,6 +90,8 @@ namespace Warehouse.DocumentDesigner
                 spbLength.Adjustment.Lower = -1;
 
                 spbLength.Value = -1;
+
+                GetComponent().Length = null;
             }
         }
 
