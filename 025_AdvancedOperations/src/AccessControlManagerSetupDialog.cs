@@ -85,9 +85,9 @@ internal sealed class AccessControlManagerSetupDialog : DialogBase {
             { 600, string.Format(Translator.GetString("{0} min"), 10) },
             { 1800, string.Format(Translator.GetString("{0} min"), 30) },
             { 3600, string.Format(Translator.GetString("{0} hour"), 1) },
-            { 10800,string.Format(Translator.GetString("{0} card skip"), 3) },
-            { 21600,string.Format(Translator.GetString("{0} card skip"), 6) },
-            { 43200,string.Format(Translator.GetString("{0} card skip"), 12) }
+            { 10800,string.Format(Translator.GetString("{0} hours"), 3) },
+            { 21600,string.Format(Translator.GetString("{0} hours"), 6) },
+            { 43200,string.Format(Translator.GetString("{0} hours"), 12) }
         }, "Key", "Value", AccessControlConfiguration.Addin.AccessControlManagerPollInterval);
         // Called directly once so the fields start enabled or disabled to match the loaded
         // checkbox.
