@@ -200,13 +200,12 @@ sealed class WriteOffSearchProvider2 : SearchProviderBase
             return System.Array.Empty<SearchResult>();
         }
         DataQuery dq = ReportProvider.CreateDataQuery();
-        // The limit is applied by the query, before the filter, sort and projection that follow.
-        dq.RowsLimit = limit;
+        // The limit is applied after the filter and sort, before the projection that follows.
         var wos = Warehouse.AdvancedOperations.Business.Operations.WriteOff.GetAll(dq);
         wos.FilterProperties.Add(Warehouse.AdvancedOperations.Business.Operations.WriteOff.NUMBER_COLUMN_NAME);
         wos.SetFilter(src);
         wos.Sort(Warehouse.AdvancedOperations.Business.Operations.WriteOff.NUMBER_COLUMN_NAME, SortDirection.Descending);
-        return wos.Select(o => new SearchResult(
+        return wos.Take(limit).Select(o => new SearchResult(
             String.Concat(Translator.GetString("Write off"), " ", o.FormattedOperationNumber, " ", BusinessDomain.GetFormattedDate(o.Date))
             )
             .SetAction(Translator.GetString("Print"), delegate {

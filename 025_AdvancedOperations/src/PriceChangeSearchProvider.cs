@@ -18,8 +18,6 @@ internal sealed class PriceChangeSearchProvider
         }
 
         DataQuery dataQuery = ReportProvider.CreateDataQuery();
-        // The limit is applied in the query, so at most limit rows are loaded.
-        dataQuery.RowsLimit = limit;
 
         var operations = PriceChange.GetAll(dataQuery);
         // The filter property must be registered before SetFilter so the term is matched against
@@ -28,7 +26,7 @@ internal sealed class PriceChangeSearchProvider
         operations.SetFilter(term);
         operations.Sort(StringResolver.ResolveString(-1290937529), SortDirection.Descending);
 
-        return operations.Select(
+        return operations.Take(limit).Select(
                 o => new SearchResult(
                         $"{Translator.GetString(StringResolver.ResolveString(-1290997410))}{StringResolver.ResolveString(-1290944155)}{o.FormattedOperationNumber}{StringResolver.ResolveString(-1290944155)}{BusinessDomain.GetFormattedDate(o.Date)}")
                     .SetAction(

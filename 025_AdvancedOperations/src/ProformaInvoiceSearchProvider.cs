@@ -21,10 +21,6 @@ internal sealed class ProformaInvoiceSearchProvider : SearchProviderBase
 		}
 
 		var query = ReportProvider.CreateDataQuery();
-		// The row limit goes into the query, so the database returns at most this many invoices
-		// before the text filter runs.
-		query.RowsLimit = limit;
-
 		var all = ProformaInvoice.GetAll(query);
 		all.FilterProperties.Add(nameof(Operation.FormattedOperationNumber));
 		all.FilterProperties.Add(nameof(Partner));
@@ -33,7 +29,7 @@ internal sealed class ProformaInvoiceSearchProvider : SearchProviderBase
 
 		// The description is built lazily; details are loaded only when a result's description is
 		// requested.
-		var results = all.Select(o => new SearchResult($"{Translator.GetString("Proforma Invoice")} / {o.FormattedOperationNumber} / {BusinessDomain.GetFormattedDate(o.Date)}")
+		var results = all.Take(limit).Select(o => new SearchResult($"{Translator.GetString("Proforma Invoice")} / {o.FormattedOperationNumber} / {BusinessDomain.GetFormattedDate(o.Date)}")
 			.SetAction(Translator.GetString("Open"), () => EntityEditor.EditOperation(OperationType.ProformaInvoice, o.Id))
 			.SetDescription(() =>
 			{

@@ -20,7 +20,6 @@ internal sealed class PurchaseOrderSearchProvider2 : SearchProviderBase
         if (!CanDoSearchForTerm(filter)) return Array.Empty<SearchResult>();
 
         DataQuery query = ReportProvider.CreateDataQuery();
-        query.RowsLimit = limitTo;
         var model = PurchaseOrder.GetAll(query);
 
         model.FilterProperties.Add("FormattedOperationNumber", "Note");
@@ -28,7 +27,7 @@ internal sealed class PurchaseOrderSearchProvider2 : SearchProviderBase
 
         model.Sort("FormattedOperationNumber", SortDirection.Descending);
 
-        return model.Select(o =>
+        return model.Take(limitTo).Select(o =>
         {
             return new SearchResult($"{Translator.GetString("Purchase order")} {o.FormattedOperationNumber} {BusinessDomain.GetFormattedDate(o.Date)}")
                 .SetAction(Translator.GetString("Edit"), () =>

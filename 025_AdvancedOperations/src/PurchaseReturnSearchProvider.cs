@@ -16,16 +16,13 @@ internal sealed class PurchaseReturnSearchProvider : SearchProviderBase
             return Array.Empty<SearchResult>();
 
         var query = ReportProvider.CreateDataQuery();
-        // The row limit is applied by the data query itself, before the in-memory filter below
-        // runs.
-        query.RowsLimit = limit;
         var list = PurchaseReturn.GetAll(query);
         // Filtering only matches the operation number and the partner name.
         list.FilterProperties.Add("FormattedOperationNumber", "PartnerName");
         list.SetFilter(term);
         list.Sort("FormattedOperationNumber", SortDirection.Descending);
         // Each result line is tab-separated: the label, the formatted number and the date.
-        return list.Select(o => new SearchResult(Translator.GetString("Purchase return") + "\t" + o.FormattedOperationNumber + "\t" + BusinessDomain.GetFormattedDate(o.Date))
+        return list.Take(limit).Select(o => new SearchResult(Translator.GetString("Purchase return") + "\t" + o.FormattedOperationNumber + "\t" + BusinessDomain.GetFormattedDate(o.Date))
             .SetAction(Translator.GetString("Edit"), () => EntityEditor.EditOperation(OperationType.PurchaseReturn, o.Id))
             .SetDescription(() => {
                 // Details are loaded lazily, only when a description is requested, so listing

@@ -22,13 +22,12 @@ sealed class SalesOrderSearchProvider : SearchProviderBase
         }
 
         DataQuery query = ReportProvider.CreateDataQuery();
-        query.RowsLimit = limit;
         IManageableListModel<SalesOrder> source = SalesOrder.GetAll(query);
         source.FilterProperties.Add(new[] { "FormattedOperationNumber", "PartnerName" });
         source.SetFilter(term);
         source.Sort("FormattedOperationNumber", SortDirection.Descending);
 
-        return source.Select(o =>
+        return source.Take(limit).Select(o =>
         {
             return new SearchResult(Translator.GetString("Order") + " " + o.FormattedOperationNumber + " " +
                 BusinessDomain.GetFormattedDate(o.Date))

@@ -27,10 +27,6 @@ internal sealed class WarrantyCardSearchProvider : SearchProviderBase
         }
 
         var query = ReportProvider.CreateDataQuery();
-        // The limit is applied in the data query, so at most that many cards are loaded before
-        // filtering and sorting.
-        query.RowsLimit = limit;
-
         var warrantyCards = WarrantyCard.GetAll(query);
         // The filter maps the "Id" key to the operation number, so the term is matched against
         // document numbers.
@@ -39,7 +35,7 @@ internal sealed class WarrantyCardSearchProvider : SearchProviderBase
         // Newest cards come first because ids are sorted descending.
         warrantyCards.Sort("Id", SortDirection.Descending);
 
-        return (from o in warrantyCards
+        return (from o in warrantyCards.Take(limit)
             select new SearchResult($"{Translator.GetString("Warranty card")} ‒ {o.FormattedOperationNumber} ‒ {BusinessDomain.GetFormattedDate(o.Date)}")
                 .SetAction(Translator.GetString("EditEntity"), () => EntityPrinter.PrintOperations(OperationType.Operation, o.Id))
                 .SetDescription(() =>

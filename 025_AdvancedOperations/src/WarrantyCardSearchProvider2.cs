@@ -20,15 +20,12 @@ sealed class WarrantyCardSearchProvider2 : SearchProviderBase
 			return Array.Empty<SearchResult>();
 
 		DataQuery query = ReportProvider.CreateDataQuery(Array.Empty<DataFilter>());
-		// The row limit is applied to the query before filtering, so fewer than the limit may
-		// match the term.
-		query.RowsLimit = limitResultsTo;
 		var partnerReceipts = WarrantyCard.GetAll(query);
 		partnerReceipts.FilterProperties.Add("FormattedOperationNumber", "PartnerName");
 		partnerReceipts.SetFilter(term);
 		partnerReceipts.Sort("FormattedOperationNumber", SortDirection.Descending);
 
-		return partnerReceipts.Select(o => new SearchResult(
+		return partnerReceipts.Take(limitResultsTo).Select(o => new SearchResult(
 			Translator.GetString("Partner Promotion Receipt") + " " + o.FormattedOperationNumber + " " + BusinessDomain.GetFormattedDate(o.Date))
 			.SetAction(Translator.GetString("Edit"), delegate {
 				EntityEditor.EditOperation(OperationType.WarrantyCard, o.Id);

@@ -30,16 +30,12 @@ internal sealed class WasteSearchProvider2 : SearchProviderBase
       return Array.Empty<SearchResult>();
 
     var query = ReportProvider.CreateDataQuery();
-    // The row limit is applied in the query, before the text filter, so fewer than limit matches
-    // may come back even when more exist.
-    query.RowsLimit = limit;
-
     var wastes = Waste.GetAll(query);
     wastes.FilterProperties.Add("FormattedOperationNumber");
     wastes.SetFilter(text);
     wastes.Sort("FormattedOperationNumber", SortDirection.Descending);
 
-    return wastes.Select(o => new SearchResult(Translator.GetString("Waste") + " " + o.FormattedOperationNumber + " " + BusinessDomain.GetFormattedDate(o.Date))
+    return wastes.Take(limit).Select(o => new SearchResult(Translator.GetString("Waste") + " " + o.FormattedOperationNumber + " " + BusinessDomain.GetFormattedDate(o.Date))
       .SetAction(Translator.GetString("Open"), () => EntityEditor.EditOperation(OperationType.Waste, o.Id))
       .SetDescription(() =>
       {
