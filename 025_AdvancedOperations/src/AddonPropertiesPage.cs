@@ -505,6 +505,7 @@ internal sealed class AddonPropertiesPage : EventBox, IEditNewItemPage
                 }
                 else
                 {
+                    o.Properties.Remove(p);
                     _editors.RemoveAt(i);
                 }
             }
