@@ -156,6 +156,7 @@ internal sealed class AddonUnitItemsWidget : Warehouse.Presentation.Widgets.Edit
         // The dialog returns the collected item, which may be a different object. The slot is
         // replaced by index, and the modified list and localization map are keyed by the returned
         // object.
+        _modifiedVariants.Remove(_variants[index]);
         _variants[index] = updatedItem;
         _modifiedVariants.Remove(updatedItem);
         _modifiedVariants.Add(updatedItem);
