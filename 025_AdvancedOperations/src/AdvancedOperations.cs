@@ -455,9 +455,14 @@ internal sealed class EditNewItemPage2 : EventBox, IEditNewItemPage
 				return;
 			}
 
-			// The chosen date goes straight to the lot and, unlike EvaluateCellValue, does not add
-			// the lot to changedLots.
-			lotsModel[grid.EditedCell.Row].ExpirationDate = dialog.Selection;
+			// The chosen date goes straight to the lot and, like EvaluateCellValue, adds the lot to
+			// changedLots.
+			Lot lot = lotsModel[grid.EditedCell.Row];
+			lot.ExpirationDate = dialog.Selection;
+			if (changedLots.All(changed => changed != lot || changed.LocationId != lot.LocationId))
+			{
+				changedLots.Add(lot);
+			}
 			gridNavigator.EditNext(colExpirationDate.Index, grid.EditedCell.Row, Gdk.Key.Return);
 		}
 	}
@@ -478,7 +483,12 @@ internal sealed class EditNewItemPage2 : EventBox, IEditNewItemPage
 				return;
 			}
 
-			lotsModel[grid.EditedCell.Row].ProductionDate = dialog.Selection;
+			Lot lot = lotsModel[grid.EditedCell.Row];
+			lot.ProductionDate = dialog.Selection;
+			if (changedLots.All(changed => changed != lot || changed.LocationId != lot.LocationId))
+			{
+				changedLots.Add(lot);
+			}
 			gridNavigator.EditNext(colProductionDate.Index, grid.EditedCell.Row, Gdk.Key.Return);
 		}
 	}
