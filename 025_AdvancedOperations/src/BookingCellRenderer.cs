@@ -118,7 +118,7 @@ sealed class BookingCellRenderer : TimeSlotCell
 				{
 					var endStayPercent = (stay.Departure.Value - startColumn).TotalSeconds / Duration.TotalSeconds;
 
-					width += (int)(cached.Width * endStayPercent);
+					width += (int)(cached.Width * endStayPercent) - startCell;
 					break;
 				}
 				
