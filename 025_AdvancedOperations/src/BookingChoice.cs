@@ -234,24 +234,24 @@ internal sealed class BookingChoice : ChooseOperation<Booking>
             }
         }
 
-        if (choiceType == DocumentChoiceType.Edit)
-        {
-            // Asked on every edit; a Yes both triggers the invoice lookup below and is what
-            // IsWarningAccepted returns afterwards.
-            canSendInvoice = Message.ShowQuestionDialog(
-                Translator.GetString("Do you want to verify?"),
-                Translator.GetString("Invoice has already been created for the booking."),
-                string.Empty,
-                "warehouse-verify-document", MessageButtons.YesNo) == ResponseType.Yes;
-        }
-
-        if (isAnnulRequest || canSendInvoice)
+        if (isAnnulRequest || choiceType == DocumentChoiceType.Edit)
         {
             // Getting the sale operation made from booking: SelectedItems
             Sale sale = SelectedItems.SelectMany(_ => _.AllSales.Where(s => s.GetAllChildDocuments(true).Count > 0)).FirstOrDefault();
 
             if (sale != null)
             {
+                if (choiceType == DocumentChoiceType.Edit)
+                {
+                    // Asked when an edited booking has an invoice; a Yes is what
+                    // IsWarningAccepted returns afterwards.
+                    canSendInvoice = Message.ShowQuestionDialog(
+                        Translator.GetString("Do you want to verify?"),
+                        Translator.GetString("Invoice has already been created for the booking."),
+                        string.Empty,
+                        "warehouse-verify-document", MessageButtons.YesNo) == ResponseType.Yes;
+                }
+
                 // Index 0 is valid because the sale was chosen for having at least one child
                 // document.
                 var doc = sale.GetAllChildDocuments(true)[0];
