@@ -302,6 +302,8 @@ sealed class BookingDateTimePicker: HBox
 
 	private void OnTimeChanged(Object sender, EventArgs e)
 	{
+		if (hourCombo.Active >= 0 && minuteCombo.Active >= 0)
+			selectedDate = selectedDate.Date.AddHours(hours[hourCombo.Active].Key).AddMinutes(minutes[minuteCombo.Active].Key);
 		valueChanged?.Invoke(this, EventArgs.Empty);
 	}
 

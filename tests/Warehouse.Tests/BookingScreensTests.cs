@@ -51,7 +51,7 @@ namespace Warehouse.Tests
 			}
 		});
 
-		// the booking plan's date picker: its captions are hidden, so it stops as it is made; its time is rounded up to the next ten minutes
+		// the booking plan's date picker: its captions are hidden, so it stops as it is made; its time is rounded up to the next ten minutes, and a time picked in its combos is the one it hands on
 		[Fact]
 		public void TheDatePickerStopsAtItsHiddenCaptionAndRoundsTheTimeUpToTenMinutes () => BusinessServicesTests.Run ("SQLite", provider => {
 			Type pickerType = Type ("BookingDateTimePicker");
@@ -81,6 +81,13 @@ namespace Warehouse.Tests
 			// past the last step the hour (and here the day) rolls over
 			Assert.Equal (new DateTime (2026, 3, 2, 0, 0, 0), Selected (new DateTime (2026, 3, 1, 23, 55, 0)));
 			Assert.Equal (0, hourCombo.Active);
+
+			// a time picked in its combos is the time it hands on
+			Selected (new DateTime (2026, 3, 1, 14, 40, 0));
+			hourCombo.Active = 9;
+			minuteCombo.Active = 3;
+			pickerType.GetMethod ("OnTimeChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (picker, new object [] { minuteCombo, EventArgs.Empty });
+			Assert.Equal (new DateTime (2026, 3, 1, 9, 30, 0), pickerType.GetMethod ("GetSelectedDate").Invoke (picker, null));
 		});
 
 		// the monitors' price change printer: a saved price change is printed on its protocol in its print dialog
