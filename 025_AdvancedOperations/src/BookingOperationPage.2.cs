@@ -201,6 +201,10 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 		{
 			colAdditionalQuantity.FooterCell=new CellTextFooter{Alignment=Pango.Alignment.Right};
 		}
+		if(colAdditionalTotal!=null)
+		{
+			colAdditionalTotal.FooterCell=new CellTextFooter{Alignment=Pango.Alignment.Right};
+		}
 		listView.FooterVisible=true;
 		arrivalColumn.FooterCell=new CellTextFooter();
 		if(colTypeQuantity!=null)
