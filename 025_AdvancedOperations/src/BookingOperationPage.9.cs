@@ -48,7 +48,7 @@ internal sealed partial class BookingOperationPage: WbpOperationWithPriceRules<B
 
 	private void OnArrivalDateChanged(object o, EventArgs args)
 	{
-		RefreshBookingFields(o, ApplyArrivalTimeChange);
+		RefreshBookingFields(o, ApplyArrivalDate);
 	}
 
 	private bool ApplyArrivalTimeChange()
