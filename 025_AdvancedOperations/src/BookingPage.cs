@@ -892,7 +892,7 @@ internal sealed class BookingPage : WbpOperationWithPriceRules<Booking, BookingS
                     operation.AdjustSaleDetails(bookingProfile, locationDetail);
                 } else if (locationDetail.LocationId > 0) {
                     var locationTypeId = bookingProfile.GetLocationType(locationDetail.LocationId);
-                    if (locationTypeId > 0) {
+                    if (locationTypeId > 0 && locationTypeId != locationType?.Id) {
                         locationType = LocationsTag.Cache.GetById(locationTypeId);
                         if (locationType != null)
                             retry = true;
@@ -1463,7 +1463,7 @@ internal sealed class BookingPage : WbpOperationWithPriceRules<Booking, BookingS
             if (grid.EditedCell.IsValid)
                 grid.CancelCellEdit();
 
-            RunInTransaction(CheckDetailsEditingAllowed);
+            if (!RunInTransaction(CheckDetailsEditingAllowed)) return;
 
             try {
                 operation.Annul();
