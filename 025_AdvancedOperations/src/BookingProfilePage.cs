@@ -94,7 +94,7 @@ internal sealed class BookingProfilePage : EventBox
 		// interval. This must come before the check box handler runs below.
 		OnCboBillingIntervalChanged(null, null);
 		chkEnableArrivalAndDepartureTimes.Label = Translator.GetString("Arrival and departure times");
-		chkEnableArrivalAndDepartureTimes.Active = bookingProfile.EnableArrivalAndDepartureTimes;
+		chkEnableArrivalAndDepartureTimes.Active = bookingProfile.EnableArrivalAndDepartureTimes || !chkEnableArrivalAndDepartureTimes.Sensitive;
 		chkEnableArrivalAndDepartureTimes.Toggled += OnCheckArrivalAndDepartureToggled;
 		// Run after the interval handler, which may have forced the check box on, so the time
 		// entries start enabled or disabled to match.
