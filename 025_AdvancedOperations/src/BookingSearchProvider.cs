@@ -12,15 +12,15 @@ internal sealed class BookingSearchProvider : Presentation.Search.SearchProvider
 		if(!CanDoSearchForTerm(q))
 			return Array.Empty<Presentation.Search.SearchResult>();
 
-		// The page size is applied at fetch time, so filtering by the search term below works only
-		// on at most limit rows and can return fewer matches than exist.
-		var bookings = AdvOperations.Booking.GetAll(null, null, null, null, null, false, false, false, limit);
+		// All rows are fetched so the search term filters every booking; the page size is applied
+		// to the filtered, sorted results.
+		var bookings = AdvOperations.Booking.GetAll(null, null, null, null, null, false, false, false, int.MaxValue);
 		bookings.FilterProperties.Add(new[] { StringResolver.ResolveString(-1290937529), StringResolver.ResolveString(-1290956436) });
 		bookings.SetFilter(q);
 		bookings.Sort(StringResolver.ResolveString(-1290937529), Data.SortDirection.Descending);
 		// Each result reads o from the filtered, sorted list; the action and description closures
 		// capture that same booking.
-		return bookings.Select(o => new Presentation.Search.SearchResult(Business.Translator.GetString(StringResolver.ResolveString(-1290941362)) + StringResolver.ResolveString(-1290944155) + o.FormattedOperationNumber + StringResolver.ResolveString(-1290944155) + Business.BusinessDomain.GetFormattedDate(o.Date))
+		return bookings.Take(limit).Select(o => new Presentation.Search.SearchResult(Business.Translator.GetString(StringResolver.ResolveString(-1290941362)) + StringResolver.ResolveString(-1290944155) + o.FormattedOperationNumber + StringResolver.ResolveString(-1290944155) + Business.BusinessDomain.GetFormattedDate(o.Date))
 			.SetAction(Business.Translator.GetString(StringResolver.ResolveString(-1290944164)), () => Presentation.EntityEditor.EditOperation(Data.OperationType.Booking, o.Id))
 			.SetDescription(() => {
 				// Details load only when the description is asked for, so listing results costs no
