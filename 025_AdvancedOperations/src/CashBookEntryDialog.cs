@@ -86,7 +86,7 @@ internal sealed class CashBookEntryDialog : DialogBase
     
     public bool ShouldPrintCashOrder()
     {
-        return chkPrintCashOrder.Active;
+        return chkPrintCashOrder.Active && chkPrintCashOrder.Sensitive;
     }
     
     protected override void InitializeForm()
@@ -183,9 +183,9 @@ internal sealed class CashBookEntryDialog : DialogBase
 
     private void btnOK_Clicked(object o, EventArgs @as)
     {
-        // Reached when no location was prebuilt or locked; a name that is not in the cache stops
-        // the save and returns focus to the field.
-        if (location == null)
+        // Reached when no location was prebuilt or locked, or the field no longer shows its name; a
+        // name that is not in the cache stops the save and returns focus to the field.
+        if (location == null || location.Name != txtLocation.Text)
         {
             location = Location.Cache.GetByName(txtLocation.Text.Trim());
             if (location == null)
