@@ -210,7 +210,7 @@ internal sealed class CashBookPaymentDialog : DialogBase
 	private void btnOK_Clicked(object o, EventArgs a)
 	{
 		// Typed text that was never picked from the list is resolved by exact name after trimming.
-		if (partner is null)
+		if (partner is null || partner.Name != txtPartner.Text)
 		{
 			partner = Partner.Cache.GetByName(txtPartner.Text.Trim());
 			if (partner is null)
@@ -221,7 +221,7 @@ internal sealed class CashBookPaymentDialog : DialogBase
 			}
 		}
 
-		if (location is null)
+		if (location is null || location.Name != txtLocation.Text)
 		{
 			location = Location.Cache.GetByName(txtLocation.Text.Trim());
 			if (location is null)
