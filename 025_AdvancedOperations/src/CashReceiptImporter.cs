@@ -191,9 +191,9 @@ internal static class CashReceiptImporter
             return false;
         }
 
-        // Only receipts whose version attribute is "payment" are processed. Any other value leaves
-        // the file in place and cached.
-        if (attr.Value != "payment")
+        // Only receipts whose version attribute is at least MinimumSoftwareVersion are processed.
+        // Any other value leaves the file in place and cached.
+        if (!Version.TryParse(attr.Value, out var receiptVersion) || receiptVersion < MinimumSoftwareVersion)
             return false;
 
         attr = root.Attribute("total");

@@ -205,7 +205,7 @@ namespace Warehouse.Tests
 
 			Directory.CreateDirectory (receipts);
 			string receipt = Path.Combine (receipts, "receipt_1.xml");
-			File.WriteAllText (receipt, "<fiscal_receipt version=\"payment\" total=\"12\"><item name=\"Tea\" price=\"6\" quantity=\"2\" type=\"sale\" vatGroup=\"1\"/></fiscal_receipt>");
+			File.WriteAllText (receipt, "<fiscal_receipt version=\"18.8.9.1\" total=\"12\"><item name=\"Tea\" price=\"6\" quantity=\"2\" type=\"sale\" vatGroup=\"1\"/></fiscal_receipt>");
 			importer.GetMethod ("StartWatcher").Invoke (null, new object [] { true });
 			Thread.Sleep (1500);
 			importer.GetMethod ("StopWatcher").Invoke (null, null);
