@@ -1054,15 +1054,15 @@ internal sealed class CashbookForm : WbpBase
                 // the grid reloads with payment number or date filters active do not queue another
                 // debounced reload.
                 owner._ignoreColumnVisibilityToggle = owner.IsPassingAnyFilter(query);
-                owner._bindingListPayments = Payment.GetAll(query);
+                var payments = Payment.GetAll(query);
                 // Rows are passed through PaymentAllowToAccess, which returns null for payments
                 // whose account the user may not view; the totals below are summed after this is
                 // set.
-                owner._bindingListPayments.Adjustment = owner.PaymentAllowToAccess;
+                payments.Adjustment = owner.PaymentAllowToAccess;
                 double incomeTotal =
-                    Currency.Round(owner._bindingListPayments.Sum(o => o.Income), PriceType.Income);
+                    Currency.Round(payments.Sum(o => o.Income), PriceType.Income);
                 double expenseTotal =
-                    Currency.Round(owner._bindingListPayments.Sum(o => o.Expense), PriceType.Expense);
+                    Currency.Round(payments.Sum(o => o.Expense), PriceType.Expense);
                 double openingAmount = 0;
                 // The opening balance is only queried when the document date filter has a DateTime
                 // as its first value; otherwise the footer falls back to the total-only format.
@@ -1089,6 +1089,7 @@ internal sealed class CashbookForm : WbpBase
                             return;
                         }
 
+                        owner._bindingListPayments = payments;
                         owner._listViewPayments.Model = owner._bindingListPayments;
 
                         // Keep selection when returning, best effort
@@ -1173,7 +1174,7 @@ internal sealed class CashbookForm : WbpBase
 
             ComponentHelper.Invoke(() =>
             {
-                if (this._listViewSummary == null || this.algSummary == null)
+                if (this.disposed || this._listViewSummary == null || this.algSummary == null)
                 {
                     return;
                 }
