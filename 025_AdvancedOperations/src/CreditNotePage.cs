@@ -76,7 +76,7 @@ internal sealed class CreditNotePage : WbpOperationBase<CreditNote, CreditNoteDe
             }
             else if (editMode && operation != null)
             {
-                pageTitle = Format("EditEntity",
+                pageTitle = Format(Translator.GetString("Edit {0} {1}"),
                                    Translator.GetString("CreditNote Description"),
                                    operation.FormattedOperationNumber);
             }
