@@ -1042,7 +1042,7 @@ internal sealed class CrmActivityPage : WbpBase, ITransformTarget
                 if (widget is CheckButton chk)
                 {
                     long? flag = m_activity.GetIntPropertyValue(field.Id.ToString());
-                    chk.Active = flag.HasValue && flag.Value != 0;
+                    if (flag.HasValue) chk.Active = flag.Value != 0;
                 }
             }
             else
@@ -1213,6 +1213,7 @@ internal sealed class CrmActivityPage : WbpBase, ITransformTarget
                 {
                     var entries = hboxDt.Children.OfType<Gtk.Entry>().ToArray();
                     string dt = entries.Length > 0 ? entries[0].Text : string.Empty;
+                    if (string.IsNullOrWhiteSpace(dt)) return string.Empty;
                     // A missing time entry defaults to midnight. For example, a date of
                     // "12.05.2023" with an empty time box gives "12.05.2023 " and "12.05.2023
                     // 00:00" when no time entry exists.
