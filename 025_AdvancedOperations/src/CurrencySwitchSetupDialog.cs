@@ -154,7 +154,7 @@ sealed class CurrencySwitchSetupDialog : DialogBase
 
         // Default copy name is the database name, an underscore and the lower-case currency name;
         // with no currency an extra underscore is appended.
-        txtCopyDatabaseName.Text = BusinessDomain.DataAccessProvider.Database + "_" + (fromCurrency?.Name.ToLowerInvariant() ?? "_");
+        txtCopyDatabaseName.Text = BusinessDomain.DataAccessProvider.Database + "_" + (fromCurrency?.Name?.ToLowerInvariant() ?? "_");
 
         // if the setup for the currency switcher has already been started, prefill all the values that have previously been used
         if (hasPreviouslyStartedCurrencySwitch)
