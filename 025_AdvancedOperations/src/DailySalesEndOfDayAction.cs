@@ -54,11 +54,14 @@ internal sealed class DailySalesEndOfDayAction : ICustomEndOfDayAction
     {
         var locker = new System.Threading.AutoResetEvent(false);
         DataHelper.FireAndForget(() => {
-            var query = ReportProvider.CreateDataQuery();
-            query.Filters.Add(new DataFilter(DataFilterLogic.Equal, DataField.ToDocumentId) { Values = new object[] { operationId } });
-            query.Filters.Add(new DataFilter(DataFilterLogic.And, DataField.ToOption) { Values = new object[] { OperationOption.Closed } });
-            PaymentProcessorProvider2.ClosePausedOperations(Sale.GetAll(query, OperationType.Unknown, OperationDocumentState.NotSet));
-            locker.Set();
+            try {
+                var query = ReportProvider.CreateDataQuery();
+                query.Filters.Add(new DataFilter(DataFilterLogic.Equal, DataField.ToDocumentId) { Values = new object[] { operationId } });
+                query.Filters.Add(new DataFilter(DataFilterLogic.And, DataField.ToOption) { Values = new object[] { OperationOption.Closed } });
+                PaymentProcessorProvider2.ClosePausedOperations(Sale.GetAll(query, OperationType.Unknown, OperationDocumentState.NotSet));
+            } finally {
+                locker.Set();
+            }
         });
         while (!locker.WaitOne(500)) ComponentHelper.ProcessUIEvents();
     }
