@@ -99,6 +99,8 @@ sealed class DatabaseCloner
 		// The source is a new connection to the current database, kept apart from the shared
 		// provider for the whole copy.
 		Warehouse.Data.SQL.DataProvider source_database_provider = CreateProvider();
+		if (source_database_provider == null)
+			return false;
 		source_database_provider.Database = BusinessDomain.DataAccessProvider.Database;
 		this.database_image.SetSourceProvider(source_database_provider);
 
@@ -138,8 +140,8 @@ sealed class DatabaseCloner
 			if (this.database_image.GetSelectedTables().Contains(EntityKind.GeneralSettings))
 			{
 				setAction(++absolute_step, allSteps);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Configuration"), "Configuration", source_database_provider.ConfigurationDefaultFields, "CompanyRecordId", 500, "ConfigurationId", null, false);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Configuration"), "CustomConfiguration", source_database_provider.CustomConfigDefaultFields, "CompanyRecordId", 500, "ConfigurationId", null, false);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Configuration"), "Configuration", source_database_provider.ConfigurationDefaultFields, "CompanyRecordId", 500, null, null, false);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Configuration"), "CustomConfiguration", source_database_provider.CustomConfigDefaultFields, "CompanyRecordId", 500, null, null, false);
 			}
 
 			if (this.database_image.GetSelectedTables().Contains(EntityKind.Items))
@@ -284,27 +286,26 @@ sealed class DatabaseCloner
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Prices"), "Voucher", source_database_provider.VoucherDefaultFields, "CompanyRecordId", 500, null, null, true);
 			}
 
-			// With both settings groups chosen, each row carries its user and a workstation id
-			// found in Configuration. That counts as two steps. Either group alone counts as one
-			// step, and the missing id is written as an empty string.
+			// With both settings groups chosen, the copy counts as two steps. Either group alone
+			// counts as one step.
 			if (this.database_image.GetSelectedTables().Contains(EntityKind.UserSettings) && this.database_image.GetSelectedTables().Contains(EntityKind.WorkstationSettings))
 			{
 				setAction(++absolute_step, allSteps);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "Configuration", source_database_provider.ConfigurationDefaultFields, "CompanyRecordId", 500, "UserId, (SELECT Value FROM Configuration WHERE CompanyRecordId = T.CompanyRecordId AND Name = 'PublicConfigWorkstationId') AS WorkstationId", null, false);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "Configuration", source_database_provider.ConfigurationDefaultFields, "CompanyRecordId", 500, null, null, false);
 				setAction(++absolute_step, allSteps);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "CustomConfiguration", source_database_provider.CustomConfigDefaultFields, "CompanyRecordId", 500, "UserId, (SELECT Value FROM Configuration WHERE CompanyRecordId = T.CompanyRecordId AND Name = 'PublicConfigWorkstationId') AS WorkstationId", null, false);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "CustomConfiguration", source_database_provider.CustomConfigDefaultFields, "CompanyRecordId", 500, null, null, false);
 			}
 			else if (this.database_image.GetSelectedTables().Contains(EntityKind.UserSettings))
 			{
 				setAction(++absolute_step, allSteps);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "Configuration", source_database_provider.ConfigurationDefaultFields, "CompanyRecordId", 500, "UserId, '' AS WorkstationId", null, false);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "CustomConfiguration", source_database_provider.CustomConfigDefaultFields, "CompanyRecordId", 500, "UserId, '' AS WorkstationId", null, false);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "Configuration", source_database_provider.ConfigurationDefaultFields, "CompanyRecordId", 500, null, null, false);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "CustomConfiguration", source_database_provider.CustomConfigDefaultFields, "CompanyRecordId", 500, null, null, false);
 			}
 			else if (this.database_image.GetSelectedTables().Contains(EntityKind.WorkstationSettings))
 			{
 				setAction(++absolute_step, allSteps);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "Configuration", source_database_provider.ConfigurationDefaultFields, "CompanyRecordId", 500, "'' AS UserId, WorkstationId", null, false);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "CustomConfiguration", source_database_provider.CustomConfigDefaultFields, "CompanyRecordId", 500, "'' AS UserId, WorkstationId", null, false);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "Configuration", source_database_provider.ConfigurationDefaultFields, "CompanyRecordId", 500, null, null, false);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "CustomConfiguration", source_database_provider.CustomConfigDefaultFields, "CompanyRecordId", 500, null, null, false);
 			}
 
 			if (this.database_image.GetSelectedTables().Contains(EntityKind.Recipes))
@@ -313,8 +314,8 @@ sealed class DatabaseCloner
 				// Recipes are copied apart from the date range. The Operations block below leaves
 				// out those two operation types, so no header is copied twice.
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("TransferOperations"), "OPHeader", source_database_provider.OperationDefaultFields, "CompanyRecordId", 500, string.Format("OpTypeId = {0} OR OpTypeId = {1}", (int)OperationType.Recipe, (int)OperationType.RecipesProduction), null, false);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("TransferOperations"), "OPHeaderProperty", "OPHeaderPropertyId, OpUID, Name, Value", "OPHeaderPropertyId, OpUID, Name, Value", 500, "SELECT OPHB.OpUID, PP.Name, OPHBP.Value FROM OPHeaderProperty OPHBP INNER JOIN PaymentProperty PP ON OPHBP.PropertyId = PP.PropertyId, "
-					+ "OPHeader OPHB WHERE OPHB.OpUID = OPHBP.OpUID AND (OPHB.OpTypeId = " + DataProvider.OperationAbbreviations[OperationType.Recipe] + ")", null);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("TransferOperations"), "OPHeaderProperty", "OPHeaderPropertyId, OpUID, Name, Value", "OPHeaderPropertyId", 500, string.Format("OpUID IN (SELECT OPHB.OpUID FROM OPHeader OPHB "
+					+ "WHERE OPHB.OpTypeId = {0} OR OPHB.OpTypeId = {1})", (int)OperationType.Recipe, (int)OperationType.RecipesProduction), null);
 			}
 
 			if (this.database_image.GetSelectedTables().Contains(EntityKind.Operations))
@@ -322,10 +323,10 @@ sealed class DatabaseCloner
 				setAction(++absolute_step, allSteps);
 				// MinDate and MaxDate bound operation dates in the queries of this block. The
 				// interval includes both ends.
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("TransferOperations"), "OPHeader", source_database_provider.OperationDefaultFields, "CompanyRecordId", 500, string.Format("OpTypeId NOT IN ({0}, {1})", (int)OperationType.Recipe, (int)OperationType.RecipesProduction), new DbParam[] { new DbParam("MinDate", this.database_image.GetFromDate()), new DbParam("MaxDate", this.database_image.GetToDate()) }, false);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("TransferOperations"), "OPHeader", source_database_provider.OperationDefaultFields, "CompanyRecordId", 500, string.Format("OpTypeId NOT IN ({0}, {1}, {2}, {3}, {4}) AND OpDate >= @MinDate AND OpDate <= @MaxDate", (int)OperationType.Recipe, (int)OperationType.RecipesProduction, 15, 16, 17), new DbParam[] { new DbParam("MinDate", this.database_image.GetFromDate()), new DbParam("MaxDate", this.database_image.GetToDate()) }, false);
 				setAction(++absolute_step, allSteps);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("TransferOperations"), "OPHeaderProperty", source_database_provider.OperationPropertyDefaultFields, "CompanyRecordId", 500, string.Format("SELECT OPHB.OpUID, PP.Name, OPHBP.Value FROM OPHeaderProperty OPHBP INNER JOIN PaymentProperty PP ON OPHBP.PropertyId = PP.PropertyId, "
-					+ "OPHeader OPHB WHERE OPHB.OpUID = OPHBP.OpUID AND OPHB.OpTypeId NOT IN ({0}, {1}) AND OPHB.OpDate >= @MinDate AND OPHB.OpDate <= @MaxDate", (int)OperationType.Recipe, (int)OperationType.RecipesProduction), new DbParam[] { new DbParam("MinDate", this.database_image.GetFromDate()), new DbParam("MaxDate", this.database_image.GetToDate()) }, false);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("TransferOperations"), "OPHeaderProperty", source_database_provider.OperationPropertyDefaultFields, "CompanyRecordId", 500, string.Format("OpUID IN (SELECT OPHB.OpUID FROM OPHeader OPHB "
+					+ "WHERE OPHB.OpTypeId NOT IN ({0}, {1}) AND OPHB.OpDate >= @MinDate AND OPHB.OpDate <= @MaxDate)", (int)OperationType.Recipe, (int)OperationType.RecipesProduction), new DbParam[] { new DbParam("MinDate", this.database_image.GetFromDate()), new DbParam("MaxDate", this.database_image.GetToDate()) }, false);
 				setAction(++absolute_step, allSteps);
 				// Payments are picked by operation: ones in range, plus ones linked through
 				// PaymentRow in either direction. The query uses only the placeholders {12} and
@@ -372,7 +373,7 @@ sealed class DatabaseCloner
 				setAction(++absolute_step, allSteps);
 				// The headers of these three type ids are copied in a separate step from the one
 				// above. Only the MinDate and MaxDate parameters are passed here.
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("TransferOperations"), "OPHeader", source_database_provider.OperationDefaultFields, "CompanyRecordId", 500, string.Format("OpTypeId IN ({0}, {1}, {2})", 15, 16, 17), new DbParam[] { new DbParam("MinDate", this.database_image.GetFromDate()), new DbParam("MaxDate", this.database_image.GetToDate()) }, false);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("TransferOperations"), "OPHeader", source_database_provider.OperationDefaultFields, "CompanyRecordId", 500, string.Format("OpTypeId IN ({0}, {1}, {2}) AND OpDate >= @MinDate AND OpDate <= @MaxDate", 15, 16, 17), new DbParam[] { new DbParam("MinDate", this.database_image.GetFromDate()), new DbParam("MaxDate", this.database_image.GetToDate()) }, false);
 				setAction(++absolute_step, allSteps);
 				// The last of the 8 Operations steps.
 				ExportRegistryValues(source_database_provider, new_database_provider, updateAction, Translator.GetString("Exporting registry"));
@@ -530,13 +531,13 @@ sealed class DatabaseCloner
 
 						try
 						{
-							// If reading values fails, the error is logged and the row keeps the
-							// buffer's previous values.
+							// If reading values fails, the error is logged and the copy stops.
 							reader.GetValues(data_row);
 						}
 						catch (Exception exception)
 						{
 							ErrorHandling.LogException(exception);
+							throw;
 						}
 
 						rows.Add(columns.Select((c, cIndex) => new DbParam(c, data_row[cIndex])).ToList());
@@ -752,7 +753,7 @@ sealed class DatabaseCloner
 
 	/// <summary>
 	/// Opens a new connection with the current server and credentials. Returns null when connecting
-	/// fails, and the exception is logged. Callers use the result without a null check.
+	/// fails, and the exception is logged. Process returns false when the source result is null.
 	/// </summary>
 	static Warehouse.Data.SQL.DataProvider CreateProvider()
 	{
