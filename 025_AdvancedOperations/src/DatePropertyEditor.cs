@@ -126,8 +126,8 @@ sealed class DatePropertyEditor: PropertyEditor
 
 	public override void OnSetReadOnly (Column col)
 	{
-		// Editing stays allowed when the grid is made read-only.
-		col.ListCell.IsEditable = true;
+		// Editing is turned off when the grid is made read-only.
+		col.ListCell.IsEditable = false;
 	}
 	#endregion
 

@@ -156,7 +156,7 @@ sealed class ExpirationDateEditor: PropertyEditor
 
 	public override void OnSetReadOnly (Column col)
 	{
-		col.ListCell.IsEditable = true;
+		col.ListCell.IsEditable = false;
 	}
 	#endregion
 

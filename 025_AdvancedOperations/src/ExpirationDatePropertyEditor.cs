@@ -138,11 +138,11 @@ sealed class ExpirationDatePropertyEditor : DateOperationPropertyEditor
 	}
 
 	/// <summary>
-	/// Keeps the column editable even when the grid is put into read-only mode.
+	/// Makes the column not editable when the grid is put into read-only mode.
 	/// </summary>
 	public override void OnSetReadOnly (Warehouse.Component.ListView.Column o)
 	{
-		o.ListCell.IsEditable = true;
+		o.ListCell.IsEditable = false;
 	}
     long lastItemId = -1;
 }

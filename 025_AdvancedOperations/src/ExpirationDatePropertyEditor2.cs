@@ -112,8 +112,8 @@ sealed class ExpirationDatePropertyEditor2 : DateOperationPropertyEditor
 
     public override void OnSetReadOnly(Column col)
     {
-        // The column stays editable even when the grid is set read-only.
-        col.ListCell.IsEditable = true;
+        // The column is not editable when the grid is set read-only.
+        col.ListCell.IsEditable = false;
     }
 
     void col_CellEditEnd(object sender, CellEditEndEventArgs e)

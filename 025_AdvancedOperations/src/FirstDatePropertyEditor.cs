@@ -106,10 +106,10 @@ sealed class FirstDatePropertyEditor : DateOperationPropertyEditor
 	}
 
 	/// <summary>
-	/// Stays editable even when the grid is set to read-only.
+	/// Is not editable when the grid is set to read-only.
 	/// </summary>
 	public override void OnSetReadOnly (Warehouse.Component.ListView.Column o)
 	{
-		o.ListCell.IsEditable = true;
+		o.ListCell.IsEditable = false;
 	}
 }

@@ -516,8 +516,9 @@ namespace Warehouse.Presentation
 		{
 			isReadOnly = readOnly;
 			LoadGridsAndPanelsState ();
-			foreach (IOperationScreenCustomizer customizer in Customizers)
-				PresentationDomain.RunAddin (() => customizer.OnSetReadOnly (this));
+			if (readOnly)
+				foreach (IOperationScreenCustomizer customizer in Customizers)
+					PresentationDomain.RunAddin (() => customizer.OnSetReadOnly (this));
 			return this;
 		}
 
