@@ -106,6 +106,9 @@ internal sealed class DateTimePickerBox : HBox
 
 	public DateTime GetSelectedDate()
 	{
+		if (hourCombo != null && minuteCombo != null && hourCombo.Active >= 0 && minuteCombo.Active >= 0)
+			return selectedDate.Date.AddHours(hours[hourCombo.Active].Key).AddMinutes(minutes[minuteCombo.Active].Key);
+
 		return selectedDate;
 	}
 
