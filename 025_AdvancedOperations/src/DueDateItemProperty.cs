@@ -100,11 +100,15 @@ internal sealed partial class DueDateItemProperty : ItemProperty
 					break;
 			}
 
-			// Subtracting one second turns a midnight boundary into 23:59:59 of the day before,
-			// for example end of month 31 becomes 30 at 23:59:59.
+			// Date-based units end at 23:59:59 of the computed day, for example end of month 31
+			// becomes 31 at 23:59:59; sub-day and exact times lose one second.
 			if( setting.DateValue != null ) {
 				// Break the value to the end of a minute so that the shown minutes look nicer.
-				setting.DateValue = setting.DateValue.Value.AddSeconds( -1d );
+				var dueDate = setting.DateValue.Value;
+				if( !(offset is DateUnit.Hours or DateUnit.Minutes or DateUnit.ExactTime) )
+					dueDate = dueDate.Date.AddDays( 1d );
+
+				setting.DateValue = dueDate.AddSeconds( -1d );
 			}
 		}
 
