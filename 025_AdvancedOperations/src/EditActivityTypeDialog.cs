@@ -229,7 +229,7 @@ internal sealed class EditActivityTypeDialog : DialogBase
 
 		ColumnController columnController = new ColumnController();
 
-		CellTextLookup<bool> isUsedCell = new CellTextLookup<bool>("Is used")
+		CellTextLookup<bool> isUsedCell = new CellTextLookup<bool>("IsUsed")
 		{
 			Lookup = new Dictionary<bool, string>
 			{
@@ -238,7 +238,7 @@ internal sealed class EditActivityTypeDialog : DialogBase
 			}
 		};
 
-		_documentIsUsedColumn = new Column(Translator.GetString("Is used"), isUsedCell, 0.1, "Is used") { MinWidth = 60 };
+		_documentIsUsedColumn = new Column(Translator.GetString("Is used"), isUsedCell, 0.1, "IsUsed") { MinWidth = 60 };
 		_documentIsUsedColumn.ButtonPressEvent += (o, e) =>
 		{
 			// Only a single press toggles the flag, so the extra events from a double click do not
@@ -764,15 +764,14 @@ internal sealed class EditActivityTypeDialog : DialogBase
 			}
 		}
 
-		// All templates that referenced the old activity-type ID now reference the new one
+		// All templates that referenced the old activity-type ID now also reference the new one
 		foreach (CrmActivityDocumentConfig document in _documents)
 		{
 			if (document.TargetActivityTypeIds == null) continue;
 			if (!document.TargetActivityTypeIds.Contains(oldActivityTypeId)) continue;
 
-			// The old Id is swapped for the new one without adding it twice. Each changed document
+			// The new Id is added next to the old one without adding it twice. Each changed document
 			// is queued so the new target is persisted.
-			document.TargetActivityTypeIds.Remove(oldActivityTypeId);
 			if (!document.TargetActivityTypeIds.Contains(_activityType.Id))
 				document.TargetActivityTypeIds.Add(_activityType.Id);
 
@@ -876,5 +875,8 @@ internal sealed class EditActivityTypeDialog : DialogBase
 		public Guid GetDocumentId() => _documentId;
 		public string GetTemplateName() => _templateName;
 		public bool IsTargetedHere() => _isUsed;
+
+		public string TemplateName => _templateName;
+		public bool IsUsed => _isUsed;
 	}
 }
