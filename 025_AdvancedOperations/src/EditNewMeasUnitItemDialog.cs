@@ -208,9 +208,8 @@ sealed partial class EditNewMeasUnitItemDialog : DialogBase
             if (rebuildPricesRatio.Value)
                 rebuild(ratio);
 
-            // This resets to item.MUnitRatio, which is written only by CollectItem, so it may not
-            // equal the ratio just entered.
-            initialUnityConversion = item.MUnitRatio;
+            // The ratio just entered becomes the baseline for the next change.
+            initialUnityConversion = ratio;
         };
         
         chkUseByDefaultForSales.Active = (item.Type & ItemType.SalesAllowed) == ItemType.SalesAllowed;
