@@ -77,6 +77,8 @@ abstract class EntityImagesWidget<T> : Gtk.EventBox where T : IPersistableEntity
                 }
                 shown++;
             }
+            if(currentIndex < primaryIndex)
+                primaryIndex--;
             // If the primary now points past the remaining images, the first one becomes primary.
             if(data.Count - deleted.Count <= primaryIndex)
                 primaryIndex = 0;
@@ -418,7 +420,7 @@ abstract class EntityImagesWidget<T> : Gtk.EventBox where T : IPersistableEntity
         // Also runs when the first entry's stored position is not 0, so the stored primary order
         // is corrected even without a new choice.
         if(primaryIndex > 0 || (data.Count > 0 && data[0] != null && data[0].Position > 0))
-            UpdatePrimaryBaseImage(convertToDataIndex(primaryIndex));
+            UpdatePrimaryBaseImage(primaryIndex);
         deleted.Clear();
         changed.Clear();
         return changes;
@@ -426,7 +428,7 @@ abstract class EntityImagesWidget<T> : Gtk.EventBox where T : IPersistableEntity
 
     /// <summary>
     /// Turns a visible index into a data index by skipping deleted entries; with entry 0 deleted,
-    /// visible 0 gives 1 only once inside the loop, so visible 1 gives 2.
+    /// visible 0 gives 1 and visible 1 gives 2.
     /// </summary>
     int convertToDataIndex(int index)
     {
@@ -438,6 +440,8 @@ abstract class EntityImagesWidget<T> : Gtk.EventBox where T : IPersistableEntity
                 inprogressCount++;
             dataIndex++;
         }
+        while(deleted.Contains(dataIndex))
+            dataIndex++;
         return dataIndex;
     }
 
