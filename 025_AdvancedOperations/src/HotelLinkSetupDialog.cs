@@ -585,10 +585,10 @@ internal sealed class HotelLinkSetupDialog : DialogBase
         settings.VATGroupBMapping = txtVATGroupB.Text;
         settings.VATGroupCMapping = txtVATGroupC.Text;
         settings.VATGroupDMapping = txtVATGroupD.Text;
-        if (settings.PrintCashReceiptsEnabled)
+        if (settings.PrintCashReceiptsEnabled && nbkFunctions.GetNthPage(1).Visible)
         {
-            // The folder checks apply only to visible fields. These fields are hidden together
-            // with the printing page when the processor does not allow it.
+            // The folder checks apply only to visible fields on the printing page. That page is
+            // hidden when the processor does not allow it, and then no folder is checked.
             if (txtXMLInvoicesFolder.Visible && string.IsNullOrWhiteSpace(txtXMLInvoicesFolder.Text))
             {
                 ShowInvalidSettingsError();
