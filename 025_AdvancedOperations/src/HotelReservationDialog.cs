@@ -202,20 +202,30 @@ internal sealed class HotelReservationDialog : DialogBase
                 DisplayLoadingMessage();
 
                 var completeEvent = new ManualResetEvent(false);
+                Exception searchError = null;
 
                 DataHelper.FireAndForget(() =>
                                          {
-                                             var arguments =
-                                                 new HotelSearchEventArgs();
-                                             arguments.SetSearchText(txtSearch.Text);
-                                             arguments.SetSearchType(
-                                                 HotelLinkConfiguration.Addin.LastSearchType);
+                                             try
+                                             {
+                                                 var arguments =
+                                                     new HotelSearchEventArgs();
+                                                 arguments.SetSearchText(txtSearch.Text);
+                                                 arguments.SetSearchType(
+                                                     HotelLinkConfiguration.Addin.LastSearchType);
 
-                                             eventHandler(this, arguments);
+                                                 eventHandler(this, arguments);
 
-                                             reservations = arguments.GetSearchFilters();
-
-                                             completeEvent.Set();
+                                                 reservations = arguments.GetSearchFilters();
+                                             }
+                                             catch ( Exception ex )
+                                             {
+                                                 searchError = ex;
+                                             }
+                                             finally
+                                             {
+                                                 completeEvent.Set();
+                                             }
                                          });
 
                 // The UI thread waits in 100 ms slices and processes pending events in between.
@@ -223,6 +233,9 @@ internal sealed class HotelReservationDialog : DialogBase
                 // handler.
                 while ( !completeEvent.WaitOne(100) )
                     ComponentHelper.ProcessUIEvents();
+
+                if ( searchError != null )
+                    throw searchError;
             }
         }
         catch ( Exception exception )
