@@ -175,7 +175,12 @@ internal sealed class InvoicePrintOptions : Gtk.HBox
 	}
 	private void ChkCombineItems_Toggled(object sender, EventArgs args)
 	{
-		Warehouse.Business.BusinessDomain.AppConfiguration.InvoiceCombineItems = this.chkCombineItems.Active;
+		// The initial call from the constructor passes no sender and must not overwrite the saved
+		// setting.
+		if (sender != null)
+		{
+			Warehouse.Business.BusinessDomain.AppConfiguration.InvoiceCombineItems = this.chkCombineItems.Active;
+		}
 		this.chkCombineLots.Sensitive = this.chkCombineItems.Active;
 		this.chkCombinePrices.Sensitive = this.chkCombineItems.Active;
 		// Switching combining off also clears lots and prices, so they cannot stay active while
