@@ -104,7 +104,7 @@ internal sealed class InvoiceReceiptPaymentWidget : IPaymentWidget
 
         // The computed visibility is stored so that the checkbox can later show the button again
         // without working it all out a second time.
-        invoiceButtonVisible = buttonInvoice.Visible;
+        invoiceButtonVisible = buttonInvoice.Visible && o.GetAllChildDocuments(true).Count == 0;
 
         // The button is hidden when the setting is off or the operation already has child
         // documents.
