@@ -465,6 +465,8 @@ internal sealed partial class ItemComparisonDialog : DialogBase
 
         if(CanReplaceItems() == false)
         {
+            _replaceItemsDialog.Respond(ResponseType.Cancel);
+
             return;
         }
 
@@ -738,27 +740,27 @@ internal sealed partial class ItemComparisonDialog : DialogBase
                 ComponentHelper.Invoke(() =>
                 {
                     progressDialog.Message = Translator.GetString(TranslationContext.MerchandiseReplacementProgressRetryTransactions);
-
-                    previousOperationCount = currentOperationCount;
-
-                    // This polls at most 100 × 100 ms, about 10 s, and breaks as soon as the count
-                    // referencing firstItemId goes down.
-                    for(Int32 attempt = 0; attempt < 100; attempt++)
-                    {
-                        progressDialog.PulseCallback();
-                        Thread.Sleep(100);
-
-                        // This now counts all operations still referencing firstItemId, not only
-                        // the ones that requested edits. So the final zero check requires that
-                        // every reference has gone.
-                        currentOperationCount = DataProviderExtender.GetAllOperationsByItemId(firstItemId).Count;
-
-                        if(currentOperationCount < previousOperationCount)
-                        {
-                            break;
-                        }
-                    }
                 }, false, true);
+
+                previousOperationCount = currentOperationCount;
+
+                // This polls at most 100 × 100 ms, about 10 s, and breaks as soon as the count
+                // referencing firstItemId goes down.
+                for(Int32 attempt = 0; attempt < 100; attempt++)
+                {
+                    ComponentHelper.Invoke(() => progressDialog.PulseCallback(), false, true);
+                    Thread.Sleep(100);
+
+                    // This now counts all operations still referencing firstItemId, not only
+                    // the ones that requested edits. So the final zero check requires that
+                    // every reference has gone.
+                    currentOperationCount = DataProviderExtender.GetAllOperationsByItemId(firstItemId).Count;
+
+                    if(currentOperationCount < previousOperationCount)
+                    {
+                        break;
+                    }
+                }
             }
 
             for(Int32 retryIndex = 0; retryIndex < pendingOperations.Count; retryIndex++)
