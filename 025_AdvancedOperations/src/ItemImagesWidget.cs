@@ -22,6 +22,7 @@ internal sealed class ItemImagesWidget : EditNewItemMainWidget {
 
     public override void LoadSettings(Item item, Gtk.Notebook notebook, System.Collections.Generic.List<Warehouse.Presentation.Widgets.IEditNewItemPage> allPages) {
         _itemId = item.Id;
+        _fullImage = null;
         _notebook = notebook;
         // Thumbnail only here; the full image is loaded on demand when the button is clicked.
         _thumbnail = ItemImage.Cache.Get(_itemId, 0, true);
