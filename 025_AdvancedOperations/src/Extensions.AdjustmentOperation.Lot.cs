@@ -122,11 +122,11 @@ sealed class LotNameEditor: OperationPropertyEditor
 	}
 
 	/// <summary>
-	/// Kept editable even when the editor asks the column to become read-only.
+	/// Not editable when the editor asks the column to become read-only.
 	/// </summary>
 	public override void OnSetReadOnly (Warehouse.Component.ListView.Column column)
 	{
-		column.ListCell.IsEditable = true;
+		column.ListCell.IsEditable = false;
 	}
 
 	void OperationDetailLotEditEnd (object sender, CellEditEndEventArgs e)

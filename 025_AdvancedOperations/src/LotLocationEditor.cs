@@ -152,11 +152,11 @@ sealed class LotLocationEditor : OperationPropertyEditor
     }
 
     /// <summary>
-    /// The column stays editable even when the document is read-only.
+    /// The column is not editable when the document is read-only.
     /// </summary>
     public override void OnSetReadOnly(Column column)
     {
-        column.ListCell.IsEditable = true;
+        column.ListCell.IsEditable = false;
     }
 
     private void EntryAutoComplete_Selected(object sender, EntryAutoCompleteSelectedEventArgs<string> e)

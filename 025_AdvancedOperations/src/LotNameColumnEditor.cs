@@ -131,8 +131,8 @@ internal sealed class LotNameColumnEditor : OperationPropertyEditor
 	///<inheritdoc/>
 	public override void OnSetReadOnly(Column column)
 	{
-		// The cell stays editable even when the grid is set read-only.
-		column.ListCell.IsEditable = true;
+		// The cell is not editable when the grid is set read-only.
+		column.ListCell.IsEditable = false;
 	}
 
 	private void Column_CellEditEnd(object sender, CellEditEndEventArgs args)
