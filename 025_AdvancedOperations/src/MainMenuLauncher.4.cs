@@ -77,6 +77,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 				dp.CommandTimeout = 100000;
 				
 				List<Operation> operations = null;
+				Exception loadError = null;
 				using (ManualResetEvent queryDone = new ManualResetEvent (false)) {
 					DataHelper.FireAndForget (() => {
 						try
@@ -157,6 +158,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 						catch (Exception ex)
 						{
 							ErrorHandling.LogException(ex);
+							loadError = ex;
 						}
 						finally
 						{
@@ -170,6 +172,9 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
 					while (!queryDone.WaitOne (100)) {
 						pw.PulseCallback ();
 					}
+
+					if (loadError != null)
+						throw loadError;
 
 					if(isDraft)
 					{
