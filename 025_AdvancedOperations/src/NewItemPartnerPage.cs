@@ -35,6 +35,7 @@ internal sealed class NewItemPartnerPage : Gtk.EventBox, IEditNewItemPage {
     /// </summary>
     private readonly HashSet<long> removedCodeIds = new HashSet<long>();
     private readonly HashSet<long> removedNameIds = new HashSet<long>();
+    private readonly Dictionary<ItemPartnerCodeProperty, string> typedNames = new Dictionary<ItemPartnerCodeProperty, string>();
     private Warehouse.Business.Entities.Item item;
     private List<ItemPartnerCodeProperty> codeProperties;
     private List<ItemPartnerNameProperty> nameProperties;
@@ -139,6 +140,7 @@ internal sealed class NewItemPartnerPage : Gtk.EventBox, IEditNewItemPage {
             foreach (var row in this.rows) {
                 row.Value1.PartnerName = row.Value2.Text;
                 row.Value1.Code = row.Value4.Text;
+                this.typedNames[row.Value1] = row.Value7.Text;
                 row.Value1.Price = double.TryParse(row.Value5.Text, out var price) ? price : (double?) null;
             }
         }
@@ -158,7 +160,7 @@ internal sealed class NewItemPartnerPage : Gtk.EventBox, IEditNewItemPage {
                 continue;
             }
 
-            var partnerItemName = this.nameProperties.FirstOrDefault(p => p.PartnerId == property.PartnerId)?.Name ?? string.Empty;
+            var partnerItemName = this.typedNames.TryGetValue(property, out var typedName) ? typedName : this.nameProperties.FirstOrDefault(p => p.PartnerId == property.PartnerId)?.Name ?? string.Empty;
 
             var partnerEntry = new Gtk.Entry {
                 Text = property.PartnerName,
