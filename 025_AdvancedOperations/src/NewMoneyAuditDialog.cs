@@ -152,15 +152,25 @@ internal sealed class NewMoneyAuditDialog : DialogBase
         var paymentAccountId = 0L;
         // The combo values are read synchronously on the UI thread, the balance is queried off it,
         // and the labels are then updated back on the UI thread.
+        var request = 0;
         ComponentHelper.Invoke(() =>
         {
             lblExpectedAmountValue.SetText("-");
             lblDifferenceAmountValue.SetText("-");
+            balanceLoaded = false;
+            btnOK.Sensitive = false;
+            request = ++balanceRequest;
             paymentTypeId = (long) cboPaymentType.GetSelectedValue();
             paymentAccountId = (long) cboPaymentAccount.GetSelectedValue();
         }, true, true);
-        expectedBalance = PaymentAccount.GetCurrentBalance(paymentAccountId, paymentTypeId);
-        ComponentHelper.Invoke(UpdateAmounts, false, false);
+        var balance = PaymentAccount.GetCurrentBalance(paymentAccountId, paymentTypeId);
+        ComponentHelper.Invoke(() =>
+        {
+            if (request != balanceRequest) return;
+            expectedBalance = balance;
+            balanceLoaded = true;
+            UpdateAmounts();
+        }, false, false);
     }
 
     private void UpdateAmounts()
@@ -170,7 +180,7 @@ internal sealed class NewMoneyAuditDialog : DialogBase
         // Example: counted 120.50 with expected 100.00 shows a difference of 20.50; counted 90
         // shows -10.00.
         lblDifferenceAmountValue.SetText(Currency.ToString(Currency.Round(countedBalance - expectedBalance, PriceType.Presentation), PriceType.Presentation));
-        btnOK.Sensitive = true;
+        btnOK.Sensitive = balanceLoaded;
     }
 
     private void btnMoney_Toggled(object o, EventArgs @as)
@@ -248,6 +258,8 @@ internal sealed class NewMoneyAuditDialog : DialogBase
     private readonly ChooseMoneyPanel chooseMoneyPanel = new ChooseMoneyPanel(PriceType.Common) {Visible = false};
     private readonly Payment newPayment;
     private double expectedBalance;
+    private bool balanceLoaded;
+    private int balanceRequest;
 
     public NewMoneyAuditDialog()
     {
