@@ -347,8 +347,8 @@ sealed partial class OperationPanelCustomizer : EntityBookPage, IOperationScreen
 
 		foreach (OperationPropertyEditor o in GetAvailableEditors())
 		{
-			// The grid selection is read from the panel property set here, not from the grid set.
-			if (!o.AppliesToDetailsGrid || !_configPanelProperties.Contains(o.Key))
+			// The grid selection is read from the grid property set.
+			if (!o.AppliesToDetailsGrid || !_configGridProperties.Contains(o.Key))
 				continue;
 
 			o.Initialize(_wbpOperationBase, _buttons);
@@ -384,7 +384,7 @@ sealed partial class OperationPanelCustomizer : EntityBookPage, IOperationScreen
 
 		foreach (OperationPropertyEditor o in GetAvailableEditors())
 		{
-			if (!o.AppliesToDetailsGrid || !_configPanelProperties.Contains(o.Key))
+			if (!o.AppliesToDetailsGrid || !_configGridProperties.Contains(o.Key))
 				continue;
 
 			o.Initialize(_wbpOperationBase, _buttons);
