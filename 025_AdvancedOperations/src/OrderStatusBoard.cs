@@ -350,13 +350,16 @@ internal sealed partial class OrderStatusBoard : LayoutBase
             m_CentralImage.OnDraw(ctx);
         if (m_HasBottomImage)
             m_BottomImage.OnDraw(ctx);
-        m_PreparingBackground.OnDraw(ctx);
-        m_PreparingLabel.OnDraw(ctx);
-        m_PreparingNumbers.OnDraw(ctx);
-        m_ReadyBackground.OnDraw(ctx);
-        m_ReadyLabel.OnDraw(ctx);
-        m_ReadyHighlighted.OnDraw(ctx);
-        m_ReadyNumbers.OnDraw(ctx);
+        lock (m_DrawSyncObject)
+        {
+            m_PreparingBackground.OnDraw(ctx);
+            m_PreparingLabel.OnDraw(ctx);
+            m_PreparingNumbers.OnDraw(ctx);
+            m_ReadyBackground.OnDraw(ctx);
+            m_ReadyLabel.OnDraw(ctx);
+            m_ReadyHighlighted.OnDraw(ctx);
+            m_ReadyNumbers.OnDraw(ctx);
+        }
 
         // Clearing the flag lets a pending idle Redraw skip its draw. Setting the handle releases
         // the polling thread waiting for this frame.
