@@ -183,8 +183,8 @@ internal sealed class PageSix : WbpOperationWithPriceRules<Warehouse.AdvancedOpe
 	{
 		base.InitializeSalePriceColumn(cols);
 
-		// The sale price column cell reads the Percent property.
-		colSalePrice.ListCell.PropertyName = "Percent";
+		// The sale price column cell reads the PriceOut property.
+		colSalePrice.ListCell.PropertyName = "PriceOut";
 	}
 
 	protected override void InitializeLotNameColumn(ColumnController cols)
