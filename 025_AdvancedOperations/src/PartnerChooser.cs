@@ -172,14 +172,18 @@ internal sealed class PartnerChooser : ChooseEdit<Partner>
             }
 
             // Only as many picks as the remaining capacity allows are kept. For example, a limit
-            // of 3 with 2 partners present keeps 1. With no limits set the count is negative, and
-            // Take then returns nothing.
-            var selected = dlg.SelectedItems.Take((int)(minimum.GetValueOrDefault() + expected.GetValueOrDefault() - partners.Count)).ToArray();
+            // of 3 with 2 partners present keeps 1. With no limits set every pick is kept.
+            var selected = (minimum.HasValue || expected.HasValue
+                ? dlg.SelectedItems.Take((int)(minimum.GetValueOrDefault() + expected.GetValueOrDefault() - partners.Count))
+                : dlg.SelectedItems).ToArray();
             // Union drops ids that are already in the list, so duplicates are never added.
             partners = partners.Union(selected.Select(o => o.Id)).ToList();
-            // The last kept pick becomes the focused row; this throws if nothing was kept.
-            Partner partner = selected[selected.Length - 1];
-            selectedId = partner.Id;
+            // The last kept pick becomes the focused row, if anything was kept.
+            if (selected.Length > 0)
+            {
+                Partner partner = selected[selected.Length - 1];
+                selectedId = partner.Id;
+            }
         }
         finally
         {
