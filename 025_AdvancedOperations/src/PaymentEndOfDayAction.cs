@@ -41,11 +41,15 @@ sealed class PaymentEndOfDayAction : ICustomEndOfDayAction
                 // already set, so a sale that was sent is not sent again.
                 query.Filters.Add(new DataFilter(DataFilterLogic.MaskNotMatch, DataField.OperationOptions) { Values = new object[] { OperationOption.HotelLinkSynced }, IsValid = true });
 
-                ProtelApiHotelLink.SendUnsyncedSales(Sale<SaleDetail>.GetAll(query, OperationType.Any, OperationDocumentState.NotSet));
-
-                // If the send throws before this line, the signal is never set and the wait loop
-                // below keeps pumping events.
-                receivedSignal.Set();
+                try
+                {
+                    ProtelApiHotelLink.SendUnsyncedSales(Sale<SaleDetail>.GetAll(query, OperationType.Any, OperationDocumentState.NotSet));
+                }
+                finally
+                {
+                    // The signal is set even if the send throws, so the wait loop below ends.
+                    receivedSignal.Set();
+                }
             });
 
             // Polling instead of one blocking wait, because blocking the UI thread would freeze
