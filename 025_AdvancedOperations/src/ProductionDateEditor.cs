@@ -155,7 +155,7 @@ sealed class ProductionDateEditor: PropertyEditor
 
 	public override void OnSetReadOnly (Column col)
 	{
-		col.ListCell.IsEditable = true;
+		col.ListCell.IsEditable = false;
 	}
 	#endregion
 
