@@ -53,9 +53,9 @@ internal sealed class PromotionTimeEditor : OperationPropertyEditor
 
     public override bool CheckAvailableFor(OperationType o)
     {
-        // Returns true for every type except Promotion; this is the only thing the editor's
+        // Returns true only for Promotion; this is the only thing the editor's
         // availability depends on.
-        return o != OperationType.Promotion;
+        return o == OperationType.Promotion;
     }
 
     public override void Initialize(WbpOperationBase aParent, List<Button> aFooterButtons)
