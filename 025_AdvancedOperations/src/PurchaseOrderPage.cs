@@ -111,7 +111,7 @@ internal sealed class PurchaseOrderPage : WbpOperationWithPriceRules<PurchaseOrd
 			SetLocationName(operation.LocationId);
 			SetUserName(operation.UserId);
 			SetDate(operation.Date);
-			SetNote(null);
+			SetNote(operation.Note);
 
 			SetOperationTotalAndEditMode();
 		}
