@@ -30,7 +30,7 @@ internal sealed class PurchaseOrderSearchProvider2 : SearchProviderBase
         return model.Take(limitTo).Select(o =>
         {
             return new SearchResult($"{Translator.GetString("Purchase order")} {o.FormattedOperationNumber} {BusinessDomain.GetFormattedDate(o.Date)}")
-                .SetAction(Translator.GetString("Edit"), () =>
+                .SetAction(Translator.GetString("Print"), () =>
                 {
                     EntityPrinter.PrintOperations(OperationType.PurchaseOrder, new long[] { o.Id });
                 })
