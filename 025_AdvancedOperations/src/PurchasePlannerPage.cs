@@ -648,13 +648,10 @@ internal sealed class PurchasePlannerPage : WbpBase
 					SelectedPurchaseOrderStatuses = Configuration.Addin.PurchasePlannerStatuses
 				});
 
-				// _analyzer and _data are replaced on the worker thread while the GTK thread may
-				// still be drawing with the old ones. The model is swapped into the list view only
+				// _analyzer is replaced on the worker thread while the GTK thread may still be
+				// drawing with the old one. The data, columns and model are swapped in only
 				// inside Invoke.
-				_data = new BindingListModel<ItemInventoryForecast>(_analyzer.GetInventoryForecast(), true);
-
-				// Initialize columns
-				InitializeGrid();
+				var data = new BindingListModel<ItemInventoryForecast>(_analyzer.GetInventoryForecast(), true);
 
 				ComponentHelper.Invoke(() =>
 				{
@@ -674,6 +671,9 @@ internal sealed class PurchasePlannerPage : WbpBase
 					}
 
 					// Set data
+					_data = data;
+					// Initialize columns
+					InitializeGrid();
 					_lsv.Model = _data;
 					UpdateUnfinishedPurchaseOrdersColumn();
 
@@ -699,6 +699,13 @@ internal sealed class PurchasePlannerPage : WbpBase
 			}
 			catch (Exception ex)
 			{
+				// Queued to the main loop, as the worker must not touch the widgets.
+				GLib.Idle.Add(() =>
+				{
+					_forecastInProgress = false;
+					if (!disposed) { SetDataLoadingWidget(scwGrid); }
+					return false;
+				});
 				GLib.ExceptionManager.RaiseUnhandledException(ex, false);
 			}
 		});

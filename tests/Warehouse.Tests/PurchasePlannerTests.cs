@@ -110,6 +110,41 @@ namespace Warehouse.Tests
 			}
 		});
 
+		// a forecast that fails clears its in-progress flag, so Refresh runs the next one (which
+		// stops at the same hidden setting name) instead of only asking for a rerun
+		[Fact]
+		public void AFailedForecastLetsRefreshRunTheNextOne () => BusinessServicesTests.Run ("SQLite", provider => {
+			BusinessDomain.InitAddins (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "advanced-operations-addins"));
+			BusinessDomain.AppConfiguration = new ConfigurationProvider ();
+			BusinessDomain.AppConfiguration.Addins [typeof (AdvancedOperations.Business.Configuration)] = new AdvancedOperations.Business.Configuration ();
+			Type page = typeof (BusinessDomain).Assembly.GetType ("PurchasePlannerPage");
+			typeof (BusinessDomain).Assembly.GetType ("LicenseStatusConsumer").GetMethod ("SetFeatureFlag24", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Public).Invoke (null, new object [] { false });
+			ChooseEditTests.AnswerNext (dialog => dialog.Respond (ResponseType.DeleteEvent));
+			var failed = new ConcurrentQueue<Exception> ();
+			GLib.UnhandledExceptionHandler caught = args => { failed.Enqueue ((Exception) args.ExceptionObject); args.ExitApplication = false; };
+			GLib.ExceptionManager.UnhandledException += caught;
+			void WaitForFailures (int count)
+			{
+				DateTime end = DateTime.Now.AddSeconds (20);
+				while (failed.Count < count && DateTime.Now < end)
+					Application.RunIteration (false);
+			}
+			try {
+				using (var planner = (WbpBase) Activator.CreateInstance (page, true)) {
+					WaitForFailures (1);
+					Assert.Single (failed);
+					while (Application.EventsPending ())
+						Application.RunIteration (false);
+					ChooseEditTests.Find<Button> (planner, "btnRefresh").Click ();
+					WaitForFailures (2);
+					Assert.Equal (2, failed.Count);
+				}
+			} finally {
+				GLib.ExceptionManager.UnhandledException -= caught;
+				BusinessDomain.AppConfiguration.Addins.Remove (typeof (AdvancedOperations.Business.Configuration));
+			}
+		});
+
 		// the forecast: each day's sales are the average of the same weekdays sold before, leaving out
 		// the days of the item's promotion unless it sold only then; pending orders come in on the first day
 		[Fact]
