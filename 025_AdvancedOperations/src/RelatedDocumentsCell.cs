@@ -67,7 +67,12 @@ internal sealed class RelatedDocumentsCell : CellText
             return string.Empty;
         }
         TransformationDirection? direction;
-        if (directions.TryGetValue(operation.Id, out direction))
+        bool cached;
+        lock (directions)
+        {
+            cached = directions.TryGetValue(operation.Id, out direction);
+        }
+        if (cached)
         {
             if (direction == null)
             {
@@ -90,9 +95,12 @@ internal sealed class RelatedDocumentsCell : CellText
                     {
                         transformationDirection = RelatedDocumentsHelper.GetRelatedDocumentsDirection(operationType, operationId);
                     }
-                    // The result is stored outside the lock, and the list is redrawn so the cached
+                    // The result is stored outside the lookup lock, and the list is redrawn so the cached
                     // arrow replaces the placeholder.
-                    directions[operationId] = transformationDirection;
+                    lock (directions)
+                    {
+                        directions[operationId] = transformationDirection;
+                    }
                     this.parentColumn.ParentListView.QueueDrawIdle();
                 });
         }
@@ -110,7 +118,12 @@ internal sealed class RelatedDocumentsCell : CellText
         TransformationDirection? value;
         // Clicks do nothing until the direction is cached and non-null, so only rows already
         // showing an arrow react.
-        if (!directions.TryGetValue(operation.Id, out value) || value == null)
+        bool cached;
+        lock (directions)
+        {
+            cached = directions.TryGetValue(operation.Id, out value);
+        }
+        if (!cached || value == null)
         {
             return;
         }
@@ -154,7 +167,12 @@ internal sealed class RelatedDocumentsCell : CellText
             return;
         }
         TransformationDirection? value;
-        if (!directions.TryGetValue(operation.Id, out value) || value == null)
+        bool cached;
+        lock (directions)
+        {
+            cached = directions.TryGetValue(operation.Id, out value);
+        }
+        if (!cached || value == null)
         {
             return;
         }
