@@ -55,5 +55,5 @@ internal sealed class ReturnPreviewOperation : PreviewOperation<AdvancedReturn, 
 	{
 	}
 
-	public OperationType OperationType => OperationType.ExpenseOperation;
+	public OperationType OperationType => OperationType.Return;
 }
