@@ -384,14 +384,13 @@ internal sealed class SaleOverviewPage : WbpBase
 
 		void Work()
 		{
+			IManageableListModel<SaleDescription> model;
 			try
 			{
 				DocumentQueryState.SetByClass(PresentationConstants.QueryStateSale, query);
-				// Unsubscribes from the previous model before replacing it, so a late ListChanged
-				// from the old list cannot overwrite the totals of the new one.
-				if (this.gridModel != null) this.gridModel.ListChanged -= this.ListChanged;
-				this.gridModel = SaleDescription.GetAll(query);
-				this.gridModel.ListChanged += this.ListChanged;
+				// The previous model is unsubscribed before it is replaced on the UI thread, so a
+				// late ListChanged from the old list cannot overwrite the totals of the new one.
+				model = SaleDescription.GetAll(query);
 				// Widget changes must happen on the GTK thread, so the model is bound through
 				// Invoke.
 				ComponentHelper.Invoke(Run, false);
@@ -406,6 +405,9 @@ internal sealed class SaleOverviewPage : WbpBase
 
 			void Run()
 			{
+				if (this.gridModel != null) this.gridModel.ListChanged -= this.ListChanged;
+				this.gridModel = model;
+				this.gridModel.ListChanged += this.ListChanged;
 				this.ltvGrid.Model = (IListModel)this.gridModel;
 				if (this.gridModel.Count == 0)
 				{
