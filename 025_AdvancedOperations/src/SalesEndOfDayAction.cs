@@ -53,6 +53,8 @@ internal sealed class SalesEndOfDayAction : ICustomEndOfDayAction
 		AutoResetEvent completion = new AutoResetEvent(false);
 		DataHelper.FireAndForget(() =>
 		{
+			try
+			{
 			// Selects only the given sale, and only while it still carries the PendingPayment
 			// option.
 			DataQuery query = ReportProvider.CreateDataQuery(new DataFilter[0]);
@@ -63,10 +65,14 @@ internal sealed class SalesEndOfDayAction : ICustomEndOfDayAction
 			filter.Values = new object[] { OperationOption.PendingPayment };
 			query.Filters.Add(filter);
 			PaymentProcessorProvider2.ProcessSales(Sale<SaleDetail>.GetAll(query, OperationType.Any, OperationDocumentState.Any));
-			completion.Set();
+			}
+			finally
+			{
+				completion.Set();
+			}
 		});
 
-		// Waits with no timeout; if the background work throws before Set, this loop never ends.
+		// Waits with no timeout; the background work always signals completion, even when it throws.
 		while (!completion.WaitOne(500))
 		{
 			ComponentHelper.ProcessUIEvents();
