@@ -121,7 +121,7 @@ sealed class SalesOrderPage : WbpOperationWithPriceRules<E.SalesOrder, E.SalesOr
 			base.SetLocationName(operation.LocationId);
 			base.SetUserName(operation.UserId);
 			SetDate(operation.Date);
-			base.SetNote(null);
+			base.SetNote(operation.Note);
 			SetOperationTotalAndEditMode();
 		}
 		else
