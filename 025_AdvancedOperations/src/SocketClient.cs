@@ -61,7 +61,6 @@ internal sealed class SocketClient
 		{
 			hostEntry = Dns.GetHostEntry(host);
 		}
-		AutoResetEvent autoResetEvent = new AutoResetEvent(false);
 
 		// Each resolved address is tried in turn; the first socket connected within the connect
 		// timeout wins, and failed sockets are closed before the next attempt.
@@ -70,7 +69,7 @@ internal sealed class SocketClient
 			IPEndPoint endPoint = new IPEndPoint(currentAddress, port);
 
 			Socket socket = new Socket(endPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-			autoResetEvent.Reset();
+			AutoResetEvent autoResetEvent = new AutoResetEvent(false);
 			socket.BeginConnect(endPoint, (asyncResult) => { autoResetEvent.Set(); }, null);
 
 			// A timed-out wait leaves Connected false, so the address counts as failed even if the
