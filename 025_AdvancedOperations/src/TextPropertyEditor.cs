@@ -127,8 +127,8 @@ sealed class TextPropertyEditor: PropertyEditor
 
 	public override void OnSetReadOnly (Column col)
 	{
-		// The cell stays editable even when the grid is set read-only.
-		col.ListCell.IsEditable = true;
+		// The cell is not editable when the grid is set read-only.
+		col.ListCell.IsEditable = false;
 	}
 	#endregion
 }
