@@ -192,6 +192,7 @@ sealed partial class TouchOperationCustomizer : ITouchOperationScreenCustomizer
 		// repacking.
 		touchOperationPropertyEditors = null;
 		InitializePackingMetadata();
+		widgetContainer.ShowAll();
 	}
 
 	private IEnumerable<TouchOperationPropertyEditor> TouchOperationPropertyEditors
