@@ -196,9 +196,9 @@ internal sealed class UserLoginLayout : LayoutBase
         var showVersion = isDark ? config.DarkFullscreenShowVersion : config.LightFullscreenShowVersion;
         if (showVersion)
         {
-            // The text ends in a trailing separator, and its non-blank value is what makes the
+            // The text ends in the version number, and its non-blank value is what makes the
             // layout reserve space for the version line.
-            txtVersion.Text = DataHelper.ProductFullName + " - ";
+            txtVersion.Text = DataHelper.ProductFullName + " - " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             txtVersion.Visible = true;
         }
 
