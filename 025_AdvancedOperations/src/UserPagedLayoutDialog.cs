@@ -334,6 +334,7 @@ sealed class UserPagedLayoutDialog : LayoutDialogBase
     public void SetUsers(List<User> entities)
     {
         _buttons.Clear();
+        _topRow = 0;
         // Replaces all tiles; their positions are set only by the next layout pass.
         _buttons.AddRange(entities.Select(bc => new BookingTile(this, bc.Name, bc.Id).WithClickAction(UserTile_OnPressed)));
     }
