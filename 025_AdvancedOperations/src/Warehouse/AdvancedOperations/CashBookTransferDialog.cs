@@ -161,9 +161,10 @@ namespace Warehouse.AdvancedOperations
 		
 		void btnOK_Clicked (object o, EventArgs e)
 		{
-			// The source location is resolved from the typed name only when none was set earlier,
-			// for example by the lock. A name with no match keeps the dialog open.
-			if (mDebitLocation == null) {
+			// The source location is resolved from the typed name when none was set earlier,
+			// for example by the lock, or when the typed name differs from it. A name with no
+			// match keeps the dialog open.
+			if (mDebitLocation == null || mDebitLocation.Name != txtSrcLocation.Text.Trim ()) {
 				mDebitLocation = Location.Cache.GetByName (txtSrcLocation.Text.Trim ());
 				if (mDebitLocation == null)
 				{
@@ -173,7 +174,7 @@ namespace Warehouse.AdvancedOperations
 				}
 			}
 			
-			if (mCreditLocation == null) {
+			if (mCreditLocation == null || mCreditLocation.Name != txtDstLocation.Text.Trim ()) {
 				mCreditLocation = Location.Cache.GetByName (txtDstLocation.Text.Trim ());
 				if (mCreditLocation == null)
 				{
