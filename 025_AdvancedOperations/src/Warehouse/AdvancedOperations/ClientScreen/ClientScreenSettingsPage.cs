@@ -268,7 +268,7 @@ internal sealed class ClientScreenSettingsPage : SettingsPage
             // The background colour is stored as a separate per-workstation JSON record and
             // committed at once when the dialog returns Ok, independent of SaveSettings; only the
             // Custom/None state waits for SaveSettings.
-            CustomConfig customization = CustomConfig.GetOrNew("ClientScreen.BackgroundColor", string.Empty, "ClientScreenSetup", string.Empty, null, BusinessDomain.CurrentWorkstation.Id, "ColorSetting", false);
+            CustomConfig customization = CustomConfig.GetOrNew("ClientScreen.BackgroundColor", string.Empty, "ClientScreenSetup", string.Empty, null, _workstation_id, "ColorSetting", false);
             // Null error handler and converter list select the default JSON handling.
             ColorSetting colorSetting = customization.GetJsonData<ColorSetting>();
             ChooseColor dlgColor = new ChooseColor();
