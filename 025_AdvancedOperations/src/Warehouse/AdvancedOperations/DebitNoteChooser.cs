@@ -71,9 +71,9 @@ namespace Warehouse.AdvancedOperations
 
 		protected override void AddNumberColumn(Component.ListView.ColumnController @as)
 		{
-			// The number cell also reads the Comment property.
+			// The number cell reads the Number property.
 			@as.Add(new Component.ListView.Column(Translator.GetString("Number"),
-				new Component.ListView.CellTextDocumentNumber("Comment"), 0.1, "Number") { MinWidth = 90 });
+				new Component.ListView.CellTextDocumentNumber("Number"), 0.1, "Number") { MinWidth = 90 });
         }
 
         protected override void AddPartnerColumn(Component.ListView.ColumnController @as)
