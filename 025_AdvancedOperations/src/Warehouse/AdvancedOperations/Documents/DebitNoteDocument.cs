@@ -145,8 +145,8 @@ namespace Warehouse.AdvancedOperations.Documents
 			if (document == null) {
 				return null;
 			}
-			// The document id is used to look up the debit note operation.
-			var debitNote = DebitNote.GetById (id);
+			// The document's operation number is used to look up the debit note operation.
+			var debitNote = DebitNote.GetById (document.OperationNumber);
 			if (debitNote != null) document.Fill (debitNote);
 			return document;
 		}
