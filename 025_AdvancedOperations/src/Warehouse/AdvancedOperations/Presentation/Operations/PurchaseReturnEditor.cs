@@ -61,8 +61,7 @@ namespace Warehouse.AdvancedOperations.Presentation.Operations
             }
 
             DataQuery dq = ReportProvider.CreateDataQuery ();
-            // Caps the rows loaded before the text filter is applied.
-            dq.RowsLimit = limit;
+            // The result count is capped after the text filter is applied.
 
             var operations = PurchaseOrder.GetAll(dq);
 
@@ -73,7 +72,7 @@ namespace Warehouse.AdvancedOperations.Presentation.Operations
             // Newest numbers come first.
             operations.Sort ("OperationNumeration", SortDirection.Desc);
 
-            return operations.Select(o => new SearchResult(
+            return operations.Take(limit).Select(o => new SearchResult(
                 Translator.GetString("Purchase order") + " " + o.FormattedOperationNumber + " " + BusinessDomain.GetFormattedDate(o.Date))
                 .SetAction(Translator.GetString("Open"), () =>
                 {
