@@ -640,7 +640,7 @@ namespace Warehouse.AdvancedOperations.Search
             // card.
             for (int index = 0; index < dismissBounds.Count; index++)
             {
-                if (dismissBounds[index].Contains(mouseX, mouseY))
+                if (visibleCards[index].CanDismiss && dismissBounds[index].Contains(mouseX, mouseY))
                 {
                     DismissCard(visibleCards[index]);
                     args.RetVal = true;
