@@ -37,7 +37,7 @@ internal sealed class WarrantyCardSearchProvider : SearchProviderBase
 
         return (from o in warrantyCards.Take(limit)
             select new SearchResult($"{Translator.GetString("Warranty card")} ‒ {o.FormattedOperationNumber} ‒ {BusinessDomain.GetFormattedDate(o.Date)}")
-                .SetAction(Translator.GetString("EditEntity"), () => EntityPrinter.PrintOperations(OperationType.Operation, o.Id))
+                .SetAction(Translator.GetString("EditEntity"), () => EntityPrinter.PrintOperations(OperationType.WarrantyCard, o.Id))
                 .SetDescription(() =>
                 {
                     // Details are loaded only when the description is requested, keeping the

@@ -76,7 +76,7 @@ namespace Warehouse.AdvancedOperations.Presentation.Operations
                 Translator.GetString("Purchase order") + " " + o.FormattedOperationNumber + " " + BusinessDomain.GetFormattedDate(o.Date))
                 .SetAction(Translator.GetString("Open"), () =>
                 {
-                    EntityEditor.EditOperation(OperationType.Order, o.Id);
+                    EntityEditor.EditOperation(OperationType.PurchaseOrder, o.Id);
                 })
                 .SetDescription(() =>
                 {
