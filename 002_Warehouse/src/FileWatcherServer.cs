@@ -138,12 +138,7 @@ sealed class FileWatcherServer : ServerBase
         catch (Exception ex)
         {
             exit = true;
-            if (backgroundThread != null)
-            {
-                notificationEvent.Set();
-                backgroundThread.Join(TimeSpan.FromSeconds(10));
-                backgroundThread = null;
-            }
+            StopBackgroundThread();
 
             LastError = ex.Message;
             ErrorHandling.LogException(ex);
@@ -166,15 +161,7 @@ sealed class FileWatcherServer : ServerBase
                 watcher = null;
             }
 
-            if (backgroundThread != null)
-            {
-                // just to stop the WaitOne
-                notificationEvent.Set();
-
-                // wait for the background thread to finish
-                backgroundThread.Join(TimeSpan.FromSeconds(10));
-                backgroundThread = null;
-            }
+            StopBackgroundThread();
 
             FtpUploadQueue.StopUploader();
 
@@ -185,6 +172,19 @@ sealed class FileWatcherServer : ServerBase
         {
             LastError = ex.Message;
             ErrorHandling.LogException(ex);
+        }
+    }
+
+    private void StopBackgroundThread()
+    {
+        if (backgroundThread != null)
+        {
+            // just to stop the WaitOne
+            notificationEvent.Set();
+
+            // wait for the background thread to finish
+            backgroundThread.Join(TimeSpan.FromSeconds(10));
+            backgroundThread = null;
         }
     }
 
