@@ -475,7 +475,6 @@ namespace Warehouse.Hardware.Obrarix.Receipts
 			// Lets clean up
 			var zrep = zReport;
 			var i = 1;
-			var exemptTurnover = new HashSet<string>();
 
 			foreach (var td in taxDetails)
 			{
@@ -486,19 +485,13 @@ namespace Warehouse.Hardware.Obrarix.Receipts
 					NetAmount = td.Total.ToString("F2", customFormat),
 					TaxAmount = td.TaxAmount.ToString("F2", customFormat)
 				});
-
-				// Exemption is tracked by letter. Only D and C rows are counted as exempt.
-				if (td.TaxName.IsIn("D", "C"))
-				{
-					exemptTurnover.Add(td.TaxName);
-				}
-
 			}
 
-			zrep.TaxTotalTurnover = taxDetails.Where(e => !exemptTurnover.Contains(e.TaxName)).Sum(e => e.Turnover).ToString("F2", customFormat);
-			zrep.TaxTotalNet = taxDetails.Where(e => !exemptTurnover.Contains(e.TaxName)).Sum(e => e.Total).ToString("F2", customFormat);
-			zrep.TaxTotalVat = taxDetails.Where(e => !exemptTurnover.Contains(e.TaxName)).Sum(e => e.TaxAmount).ToString("F2", customFormat);
-			zrep.TaxTotalExemptTurnover = taxDetails.Where(e => exemptTurnover.Contains(e.TaxName)).Sum(e => e.Turnover).ToString("F2", customFormat);
+			// Exemption is tracked by letter. Only D and C rows are counted as exempt.
+			zrep.TaxTotalTurnover = taxDetails.Where(e => !e.TaxName.IsIn("D", "C")).Sum(e => e.Turnover).ToString("F2", customFormat);
+			zrep.TaxTotalNet = taxDetails.Where(e => !e.TaxName.IsIn("D", "C")).Sum(e => e.Total).ToString("F2", customFormat);
+			zrep.TaxTotalVat = taxDetails.Where(e => !e.TaxName.IsIn("D", "C")).Sum(e => e.TaxAmount).ToString("F2", customFormat);
+			zrep.TaxTotalExemptTurnover = taxDetails.Where(e => e.TaxName.IsIn("D", "C")).Sum(e => e.Turnover).ToString("F2", customFormat);
 
 			return zrep;
 		}
