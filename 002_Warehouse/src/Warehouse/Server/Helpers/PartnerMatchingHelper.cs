@@ -11,6 +11,9 @@ namespace Warehouse.Server.Helpers
     /// </summary>
     public static class PartnerMatchingHelper
     {
+        /// <summary>Name given to a partner created without one.</summary>
+        private const string DefaultPartnerName = "Клиент";
+
         /// <summary>
         /// Strict match or auto-create a partner from CustInfo data.
         /// Matching: name + phone + (bulstat if idType=1) must all match.
@@ -36,7 +39,7 @@ namespace Warehouse.Server.Helpers
             // Auto-create
             var partner = new Partner
             {
-                Name = custName ?? "Клиент",
+                Name = custName ?? DefaultPartnerName,
                 Telephone = custPhone ?? string.Empty
             };
             // Only the TIN id type sets Bulstat; other id types go into a document property.
@@ -105,7 +108,7 @@ namespace Warehouse.Server.Helpers
         {
             // Name comparison is exact and case-sensitive, and a null name matches only a partner
             // saved under the default name.
-            if (candidate.Name != (name ?? "Клиент")) return false;
+            if (candidate.Name != (name ?? DefaultPartnerName)) return false;
             // A null phone skips the phone check, but an empty phone must equal the candidate's
             // telephone.
             if (phone != null && candidate.Telephone != phone) return false;
