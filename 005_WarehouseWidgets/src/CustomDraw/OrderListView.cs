@@ -353,8 +353,8 @@ namespace Warehouse.Widgets.CustomDraw
         }
 
         /// <summary>
-        /// Runs on the GTK thread; timer ticks are passed to it with Gtk.Application.Invoke. Each tick swaps between
-        /// a highlight with the message and one without it.
+        /// Runs on the GTK thread; timer ticks are passed to it with Gtk.Application.Invoke. Each
+        /// tick swaps between a highlight with the message and one without it.
         /// </summary>
         void WarnTimerTick(object sender, System.Timers.ElapsedEventArgs e)
         {
