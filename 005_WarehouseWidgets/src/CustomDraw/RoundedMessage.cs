@@ -14,7 +14,11 @@ namespace Warehouse.Widgets.CustomDraw
     public class RoundedMessage : CustomDrawable
     {
         private readonly PangoTextSizeMeasurementCache measurementCache = new PangoTextSizeMeasurementCache();
-        private readonly PangoTextSizeMeasurementCache hintMeasurementCache = new PangoTextSizeMeasurementCache();
+        private readonly PangoTextSizeMeasurementCache hintMeasurementCache = new PangoTextSizeMeasurementCache
+        {
+            MinExactSize = 10,
+            MaxExactSize = 14
+        };
         private string text;
         private MessageType type = MessageType.Information;
         private PangoStyle markup;
@@ -107,8 +111,6 @@ namespace Warehouse.Widgets.CustomDraw
             if (type == MessageType.Hint)
             {
                 displayMarkup = new PangoStyle { Text = text, Italic = true };
-                hintMeasurementCache.MinExactSize = 10;
-                hintMeasurementCache.MaxExactSize = 14;
             }
 
             var alloc = Allocation;
