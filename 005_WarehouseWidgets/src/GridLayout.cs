@@ -77,14 +77,10 @@ namespace Warehouse.Widgets
 			}
 			set
 			{
-				if ((object)value == null)
-				{
-					this.layoutSettings = value;
-					return;
-				}
 				// Assumes that both Width and Height are set on any non-null settings. Value
 				// throws if either one is empty.
-				this.SetSize(value.Width.Value, value.Height.Value);
+				if ((object)value != null)
+					this.SetSize(value.Width.Value, value.Height.Value);
 				this.layoutSettings = value;
 			}
 		}
