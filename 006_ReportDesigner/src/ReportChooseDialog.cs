@@ -130,10 +130,9 @@ internal sealed class ReportChooseDialog : ChooseEdit<CustomReport>
 	/// </summary>
 	protected override void GetAllEntities(string filterString)
 	{
+		bool anyGroup = this.selectedGroupIds == null || this.selectedGroupIds.Length == 0;
 		this.entities = new BindingListModel<CustomReport>
-			(this.selectedGroupIds != null && this.selectedGroupIds.Length > 0
-				? CustomReport.GetAll ().Where (counter => counter.GroupId == this.selectedGroupIds[0] && counter.EntityType == CustomReportEntityType.Report).ToArray()
-				: CustomReport.GetAll ().Where (counter => counter.EntityType == CustomReportEntityType.Report).ToArray(), true);
+			(CustomReport.GetAll ().Where (counter => (anyGroup || counter.GroupId == this.selectedGroupIds[0]) && counter.EntityType == CustomReportEntityType.Report).ToArray(), true);
 
 		this.entities.FilterProperties.Add ("Name");
 		this.entities.Sort ("Name", SortDirection.Ascending);
