@@ -76,11 +76,10 @@ namespace Warehouse.Business.Accounting
         {
             // The header is saved first so that Id is set before the lines are stamped with it.
             BusinessDomain.DataAccessProvider.AddBankStatement(this);
-            // Lines are bound to this header; lines new to it start unmatched.
+            // Lines are bound to this header. Lines new to it start unmatched; lines already on it
+            // keep their matches.
             foreach (var line in Lines)
             {
-                // Lines not already on this header start unmatched; lines already on it keep
-                // their matches.
                 if (line.StatementId != Id)
                     line.MatchedJournalLineId = null;
                 // Every line is rebound to this header, whatever statement it carried before.
