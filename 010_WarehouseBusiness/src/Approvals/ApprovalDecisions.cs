@@ -253,8 +253,9 @@ public static class ApprovalDecisions
                 Note       = draft.Note
             };
 
-        // Only lines with a positive quantity are carried over. A draft that has already been
-        // voided has none, so approving the same draft twice books nothing the second time.
+        // Only lines with a positive quantity and an existing item are carried over. A draft that
+        // has already been voided has none, so approving the same draft twice books nothing the
+        // second time.
         foreach (var line in draft.Details.Where(d => d.Quantity > 0 && Item.GetById(d.ItemId) != null))
             CopyAdjustmentLine(
                 committed.AddNewDetail(),
