@@ -97,9 +97,7 @@ namespace Warehouse.Business.Hr
 					new DbParam("note", Note ?? (object)DBNull.Value),
 					new DbParam("createdBy", userId),
 					new DbParam("createdAt", DateTime.Now));
-				Id = EmployeeRecords.Read(@"
-                SELECT MAX(ID) FROM hr_discipline WHERE EmployeeID = @employeeId", EmployeeId,
-					reader => Convert.ToInt64(reader.GetValue(0)))[0];
+				Id = BusinessDomain.DataAccessProvider.GetLastAutoId();
 			}
 		}
 	}

@@ -103,10 +103,7 @@ namespace Warehouse.Business.Hr
                     (RunID, EmployeeID, Number, Date, BearerName, BearerIdCard, Amount, Note, UserID, CreatedAt)
                 VALUES (@runId, @employeeId, @number, @date, @bearerName, @bearerIdCard, @amount, @note, @userId, @createdAt)",
                 parameters);
-                Id = Convert.ToInt64(BusinessDomain.DataAccessProvider.ExecuteScalar(@"
-                SELECT MAX(ID) FROM hr_pay_authorisations
-                WHERE RunID = @runId AND EmployeeID = @employeeId AND Number = @number AND UserID = @userId",
-                parameters));
+                Id = BusinessDomain.DataAccessProvider.GetLastAutoId();
             }
         }
 
