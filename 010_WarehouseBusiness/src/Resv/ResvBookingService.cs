@@ -164,13 +164,14 @@ namespace Warehouse.Business.Resv
 			// and a 15-minute buffer, 10:00 books 10:00 to 11:00 and checks and holds the resource
 			// lines from 10:00 to 11:15.
 			DateTime end = start.AddMinutes(Math.Max(1, service.DurationMinutes));
+			DateTime heldEnd = end.AddMinutes(Math.Max(0, service.BufferMinutes));
 
 			using (DbTransaction transaction = new DbTransaction(BusinessDomain.DataAccessProvider))
 			{
 				foreach (Resource resource in picked)
 				{
 					// the buffer the service leaves behind must be free as well
-					if (!IsSlotFree(resource, start, end.AddMinutes(Math.Max(0, service.BufferMinutes)), booking.Id))
+					if (!IsSlotFree(resource, start, heldEnd, booking.Id))
 						throw new InvalidOperationException(string.Format(Translator.GetString("{0} is fully booked in that time range"), resource.Name));
 				}
 
@@ -223,7 +224,7 @@ namespace Warehouse.Business.Resv
 						ResourceId = picked[i].Id,
 						ItemId = item.Id,
 						StartDate = start,
-						EndDate = end.AddMinutes(Math.Max(0, service.BufferMinutes)),
+						EndDate = heldEnd,
 						Qty = 1,
 						Price = i == 0 ? charge : 0
 					}.CommitChanges();
