@@ -325,42 +325,35 @@ namespace Warehouse.Sync.Common.GDPR
 
 			string result;
 
-			try
+			while (true)
 			{
-				while (true)
+				ICryptoTransform encrypt;
+
+				if (settings.Algorithm == "AES")
 				{
-					ICryptoTransform encrypt;
-
-					if (settings.Algorithm == "AES")
+					lock (ClientEncryptionProvider.aes)
 					{
-						lock (ClientEncryptionProvider.aes)
-						{
-							ClientEncryptionProvider.aes.IV = settings.IV;
-							ClientEncryptionProvider.aes.Key = settings.Key;
-							encrypt = ClientEncryptionProvider.aes.CreateEncryptor();
-						}
+						ClientEncryptionProvider.aes.IV = settings.IV;
+						ClientEncryptionProvider.aes.Key = settings.Key;
+						encrypt = ClientEncryptionProvider.aes.CreateEncryptor();
 					}
-					else
-					{
-						result = text;
-						break;
-					}
-
-					byte[] encrypted = Encryption.EncryptArray(Encoding.UTF8.GetBytes(text), encrypt);
-
-					string withPrefix = "\xA0#" + Convert.ToBase64String(encrypted);
-					if (!maxLength.HasValue || withPrefix.Length <= maxLength.Value || text.Length <= 0)
-					{
-						result = withPrefix;
-						break;
-					}
-
-					text = text.Substring(0, text.Length - 1);
 				}
-			}
-			catch (Exception)
-			{
-				throw;
+				else
+				{
+					result = text;
+					break;
+				}
+
+				byte[] encrypted = Encryption.EncryptArray(Encoding.UTF8.GetBytes(text), encrypt);
+
+				string withPrefix = "\xA0#" + Convert.ToBase64String(encrypted);
+				if (!maxLength.HasValue || withPrefix.Length <= maxLength.Value || text.Length <= 0)
+				{
+					result = withPrefix;
+					break;
+				}
+
+				text = text.Substring(0, text.Length - 1);
 			}
 
 			return result;
