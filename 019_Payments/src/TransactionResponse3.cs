@@ -232,7 +232,7 @@ internal sealed class TransactionResponse3
 	{
 		int amount = GetBaseAmount();
 		// The amount is in minor units, so 1234 prints as "12.34".
-		return string.Format("{0:0.00}", amount / 100m, amount % 100);
+		return string.Format("{0:0.00}", amount / 100m);
 	}
 	
 	public string FormatBaseAmountUnits()
@@ -283,7 +283,7 @@ internal sealed class TransactionResponse3
 		{
 			ulong value = tlv.IntValue;
 			// Same format as FormatBaseAmount. The value is in minor units, so the cents are kept.
-			return string.Format("{0:0.00}", value / 100m, (int)(value % 100));
+			return string.Format("{0:0.00}", value / 100m);
 		}
 		
 		return string.Empty;
@@ -322,7 +322,7 @@ internal sealed class TransactionResponse3
 	public string FormatChangeAmount()
 	{
 		int amount = GetChangeAmount();
-		return string.Format("{0:0.00}", amount / 100m, amount % 100);
+		return string.Format("{0:0.00}", amount / 100m);
 	}
 	
 	public int GetTipAmount()
@@ -340,7 +340,7 @@ internal sealed class TransactionResponse3
 		if (tlv != null)
 		{
 			ulong value = tlv.IntValue;
-			return string.Format("{0:0.00}", value / 100m, (int)(value % 100));
+			return string.Format("{0:0.00}", value / 100m);
 		}
 		
 		return string.Empty;
@@ -388,7 +388,7 @@ internal sealed class TransactionResponse3
 		if (tlv != null)
 		{
 			ulong value = tlv.IntValue;
-			return string.Format("{0:0.00}", value / 100m, (int)(value % 100));
+			return string.Format("{0:0.00}", value / 100m);
 		}
 		
 		return string.Empty;
@@ -409,7 +409,7 @@ internal sealed class TransactionResponse3
 		if (tlv != null)
 		{
 			ulong value = tlv.IntValue;
-			return string.Format("{0:0.00}", value / 100m, (int)(value % 100));
+			return string.Format("{0:0.00}", value / 100m);
 		}
 		
 		return string.Empty;
@@ -433,7 +433,7 @@ internal sealed class TransactionResponse3
 	public string FormatGrandTotal()
 	{
 		int amount = GetGrandTotalAmount();
-		return string.Format("{0:0.00}", amount / 100m, amount % 100);
+		return string.Format("{0:0.00}", amount / 100m);
 	}
 	
 	/// <summary>
@@ -445,7 +445,7 @@ internal sealed class TransactionResponse3
 	public string FormatSubtotal()
 	{
 		int amount = GetSubtotalAmount();
-		return string.Format("{0:0.00}", amount / 100m, amount % 100);
+		return string.Format("{0:0.00}", amount / 100m);
 	}
 	
 	public bool IsOnlineAuthorized()
