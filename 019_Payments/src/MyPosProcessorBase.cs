@@ -155,10 +155,6 @@ internal abstract class MyPosProcessorBase : LicensedProcessorBase
                 Thread.Sleep(10);
             }
 
-            // Briefly checks for an already-arrived result; the loop below pumps the UI until
-            // endTime.
-            waitEvent.WaitOne(1);
-
             while (DateTime.Now < endTime && !waitEvent.WaitOne(1))
             {
                 PaymentUIController.Controller.ProcessUI();
