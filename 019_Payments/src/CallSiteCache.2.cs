@@ -22,7 +22,7 @@ internal sealed partial class CallSiteCache
         {
             // Loops until the terminal shows the expected prompt. Each pass waits up to 45 for the
             // state, and the loop gives up once 45 have passed in total without that prompt.
-            if (!WaitForState(ResourceStrings.GetLocalizedString(1533607059), 45, delayAdvisor, result))
+            if (DateTime.UtcNow >= promptDeadline || !WaitForState(ResourceStrings.GetLocalizedString(1533607059), 45, delayAdvisor, result))
             {
                 result.SetCardHolder(ResourceStrings.GetLocalizedString(1533607008));
                 return result;
@@ -35,11 +35,6 @@ internal sealed partial class CallSiteCache
             }
 
             WriteLog(ResourceStrings.GetLocalizedString(1533592685), ResourceStrings.GetLocalizedString(1533607393));
-            if (DateTime.UtcNow >= promptDeadline)
-            {
-                result.SetCardHolder(ResourceStrings.GetLocalizedString(1533607008));
-                return result;
-            }
         }
 
         // The Phone argument is compared against the terminal's operator code. A mismatch aborts
