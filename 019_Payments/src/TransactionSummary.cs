@@ -171,7 +171,7 @@ sealed class TransactionSummary
     {
         // The labels in this text do not follow the field names, so read the values by their
         // position.
-        return string.Concat(string.Format("CashierName: {0}, CashierInstanceCode: {1}, CashierInstanceId: {2}", GetResponseCode(), GetResponseMessage(), GetAmount()) + string.Format(", ItemId: {0}, ItemName: {1}, ItemMeasureUnit: {2}", GetBalance(), GetCurrency(), GetCardHolder()), string.Format("{0}CashierName: {1}, Manufacturer: {2}, Model: {3}, InstanceName: {4}, PaidInFiscal: {5}", new object[] {", ", GetCardNumber(), GetExpiryDate(), GetReference(), GetTerminal(), GetIsReversed()}));
+        return string.Concat(string.Format("CashierName: {0}, CashierInstanceCode: {1}, CashierInstanceId: {2}", GetResponseCode(), GetResponseMessage(), GetAmount()) + string.Format(", ItemId: {0}, ItemName: {1}, ItemMeasureUnit: {2}", GetBalance(), GetCurrency(), GetCardHolder()), string.Format(", CashierName: {0}, Manufacturer: {1}, Model: {2}, InstanceName: {3}, PaidInFiscal: {4}", new object[] {GetCardNumber(), GetExpiryDate(), GetReference(), GetTerminal(), GetIsReversed()}));
     }
 
     /// <summary>
