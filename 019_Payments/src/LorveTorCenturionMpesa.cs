@@ -338,49 +338,49 @@ sealed class MpesaPaymentProcessor : LicensedProcessorBase
     {
         try
         {
-        using (HttpClient httpClient = new HttpClient())
-        {
-            HttpRequestMessage requestMessage = new HttpRequestMessage(
-                HttpMethod.Post,
-                new Uri("https://api.safaricom.co.ke/mpesa/reversal/v1/request")
-            );
-
-            KeyValuePair<string, string>[] pairs = new[]
+            using (HttpClient httpClient = new HttpClient())
             {
-                new KeyValuePair<string, string>("CheckoutRequestID", transactionId)
-            };
+                HttpRequestMessage requestMessage = new HttpRequestMessage(
+                    HttpMethod.Post,
+                    new Uri("https://api.safaricom.co.ke/mpesa/reversal/v1/request")
+                );
 
-            requestMessage.Content = new FormUrlEncodedContent(pairs);
-            CreateSignature(requestMessage, pairs);
-
-            Task<HttpResponseMessage> task = httpClient.SendAsync(requestMessage);
-            while (!task.Wait(100))
-            {
-                if (cancelEvent != null && cancelEvent.WaitOne(1))
+                KeyValuePair<string, string>[] pairs = new[]
                 {
-                    httpClient.CancelPendingRequests();
-                    return null;
+                    new KeyValuePair<string, string>("CheckoutRequestID", transactionId)
+                };
+
+                requestMessage.Content = new FormUrlEncodedContent(pairs);
+                CreateSignature(requestMessage, pairs);
+
+                Task<HttpResponseMessage> task = httpClient.SendAsync(requestMessage);
+                while (!task.Wait(100))
+                {
+                    if (cancelEvent != null && cancelEvent.WaitOne(1))
+                    {
+                        httpClient.CancelPendingRequests();
+                        return null;
+                    }
+
+                    if (onTimerCallback != null)
+                        onTimerCallback();
                 }
 
-                if (onTimerCallback != null)
-                    onTimerCallback();
-            }
-
-            Task<string> taskResult = task.Result.Content.ReadAsStringAsync();
-            while (!taskResult.Wait(100))
-            {
-                if (cancelEvent != null && cancelEvent.WaitOne(1))
+                Task<string> taskResult = task.Result.Content.ReadAsStringAsync();
+                while (!taskResult.Wait(100))
                 {
-                    httpClient.CancelPendingRequests();
-                    return null;
+                    if (cancelEvent != null && cancelEvent.WaitOne(1))
+                    {
+                        httpClient.CancelPendingRequests();
+                        return null;
+                    }
+
+                    if (onTimerCallback != null)
+                        onTimerCallback();
                 }
 
-                if (onTimerCallback != null)
-                    onTimerCallback();
+                return ProcessPaymentResponse(pairs, taskResult.Result);
             }
-
-            return ProcessPaymentResponse(pairs, taskResult.Result);
-        }
         }
         catch (Exception ex)
         {
