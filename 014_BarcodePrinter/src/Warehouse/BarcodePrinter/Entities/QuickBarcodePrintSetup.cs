@@ -166,11 +166,6 @@ namespace Warehouse.BarcodePrinter.Entities
                 ApplicationLogEntry.AddNew(isNew ? string.Format(Translator.GetString("A new barcode print setup was <strong>added</strong>: {0}."), Name) : string.Format(Translator.GetString("A barcode print setup was <strong>edited</strong>: {0}."), Name));
                 return this;
             }
-            catch (InvalidOperationException)
-            {
-                // The caller is told that the setup was not saved, and no log entry is written.
-                throw;
-            }
             finally
             {
                 System.Threading.Monitor.Exit(_writeLock);
