@@ -126,7 +126,6 @@ internal sealed class TerminalSession
 								DeviceMessage2 extra = new DeviceMessage2(extraBytes, ref offset);
 								fields[extra.GetStatusCode()] = extra;
 							}
-							break;
 						}
 						break;
 					}
