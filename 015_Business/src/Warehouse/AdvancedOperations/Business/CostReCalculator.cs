@@ -238,10 +238,10 @@ namespace Warehouse.AdvancedOperations.Business
                 if (!recipe.DetailsMat.Any(c => recipesMap.TryGetValue(c.ItemId, out var r) && r.Count > 0))
                 {
                     recipes.RemoveAt((int) recipeId);
-                    // Removing shifts the next recipe into this index. Setting the index to
-                    // -1 makes the loop's ++ land on 0, so all remaining recipes are checked
-                    // again now that one producer is gone. Recipes whose
-                    // ingredients stay produced by a remaining recipe are never committed.
+                    // Removing shifts the next recipe into this index. Setting the index to -1
+                    // makes the loop's ++ land on 0, so all remaining recipes are checked again
+                    // now that one producer is gone. Recipes whose ingredients stay produced by a
+                    // remaining recipe are never committed.
                     recipeId = -1;
                     foreach (var pair in recipesMap)
                         pair.Value.Remove(recipe);
