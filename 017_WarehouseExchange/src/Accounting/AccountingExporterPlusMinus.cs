@@ -318,8 +318,7 @@ namespace Warehouse.Exchange.Accounting
 			}
 			// This is the share of the total that the item sum lacks, taken as a fraction of the
 			// item sum. With a total of 120 and items summing to 100 it is 20/100, 0.2, and a
-			// 100 group becomes 120. A zero item sum gives 0, which avoids
-			// dividing by zero.
+			// 100 group becomes 120. A zero item sum gives 0, which avoids dividing by zero.
 			double percent = Number.IsZero(totalWithoutVAT) ? 0 : (invoice.Total - totalWithoutVAT) / totalWithoutVAT;
 			foreach (var kvp in vatGroups) {
 				double tmp = Currency.Round((1 + percent) * kvp.Value, invoice.TotalsPriceType);
