@@ -12,7 +12,6 @@ using Warehouse.Presentation;
 using Warehouse.Presentation.Dialogs;
 using Warehouse.TouchScreen;
 using System.Linq;
-using System.Threading;
 using Gtk;
 using Mono.Addins;
 
@@ -233,15 +232,10 @@ or these orders may not show up on the cash flow report but may appear on the Z-
 		{
 			progress.Show();
 
-			var resetEvent = new ManualResetEvent(false);
-			Exception error = null;
-
-			// Reports run off the UI thread while this loop keeps the UI responsive, polling every
-			// millisecond until the worker signals that it is done.
-			DataHelper.FireAndForget(() =>
+			// Reports run off the UI thread while the UI stays responsive, polling every
+			// millisecond until the worker is done; a report that fails is thrown again here.
+			ComponentHelper.RunBackgroundAction(() =>
 			{
-				try
-				{
 				foreach (var i in endOfDayReports)
 				{
 					if (!TryPrintReport((ReportTypes)i,
@@ -262,24 +256,7 @@ or these orders may not show up on the cash flow report but may appear on the Z-
 						}
 					}
 				}
-
-				}
-				catch (Exception ex)
-				{
-					error = ex;
-				}
-				finally
-				{
-					resetEvent.Set();
-				}
-			});
-
-			while (!resetEvent.WaitOne(1))
-				ComponentHelper.ProcessUIEvents();
-
-			// A report that failed on the worker is thrown again here, on the UI thread.
-			if (error != null)
-				throw new System.Reflection.TargetInvocationException(error);
+			}, null, 1);
 		}
 		finally
 		{
