@@ -827,9 +827,9 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 		// so the balance cannot be tapped while it is being recalculated.
 		this.markup = "...";
 		this.Sensitive = false;
-		// The lookup runs in the background. Both exit paths below call Set() again, so the next
-		// refresh can start. An exception goes to GLib's handler, which logs it without ending the
-		// program, and the finally block still releases the event.
+		// The lookup runs in the background. The finally block calls Set() again, so the next
+		// refresh can start; an exception goes to GLib's handler, which logs it without ending the
+		// program.
 		DataHelper.FireAndForget(delegate
 		{
 			try
@@ -853,12 +853,10 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 				{
 					this.markup = null;
 					base.Sensitive = false;
-					this.isDeferredMarkupOperationUserDiscountLaunched.Set();
 					return;
 				}
 				this.markup = Warehouse.Business.Entities.Currency.DefaultForPartnersBalance.ToStringFromBaseCurrency(this.deferredMarkupPartnerBalance.Value, this.operation.TotalsPriceType);
 				base.Sensitive = isSensitive;
-				this.isDeferredMarkupOperationUserDiscountLaunched.Set();
 			}
 			catch (Exception ex)
 			{
