@@ -537,8 +537,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 					break;
 
 				case OperationType.RestaurantOrderRequest:
-					ApplyOrder();
-					if (!orderRequestCommitted)
+					if (!ApplyOrder())
 						return;
 					break;
 
@@ -615,9 +614,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		return true;
 	}
 
-	private bool orderRequestCommitted;
-
-	private void ApplyOrder()
+	private bool ApplyOrder()
 	{
 		RestaurantOrderRequest newOrder = currentOrder2.Clone<RestaurantOrderRequest, RestaurantOrderRequestDetail>();
 		newOrder.OperationType = OperationType.RestaurantOrderRequest;
@@ -627,16 +624,15 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			// A commit failure is shown to the user and the event is not tracked, and
 			// CompleteOperation keeps the order on screen.
 			newOrder.Commit();
-			orderRequestCommitted = true;
 		}
 		catch (Exception ex)
 		{
-			orderRequestCommitted = false;
 			MessageError.ShowDialog(Translator.GetString(StringDecoder.Decode(-56747394)), ErrorSeverity.Error, ex, MessageButtons.OK);
-			return;
+			return false;
 		}
 
 		BusinessDomain.FeedbackProvider.TrackEvent(StringDecoder.Decode(-56737008), StringDecoder.Decode(-56737703), null);
+		return true;
 	}
 
 	#endregion
