@@ -401,7 +401,7 @@ sealed partial class RestaurantOrderPage : Warehouse.Presentation.WbpBase, Wareh
       customersList.Selection.Clear();
       if(BusinessDomain.LoggedInUser.LockedPartnerId > 0) {
         IListModel m = (IListModel)customersList.Model;
-        for(int i = 0; i < ((IListModel)m).Count; i++) {
+        for(int i = 0; i < m.Count; i++) {
           Partner p = m[i] as Partner ?? (m[i] as OrderRow)?.GetPartner();
           if(p != null && p.Id == BusinessDomain.LoggedInUser.LockedPartnerId &&
              selectedCustomer != null) {
