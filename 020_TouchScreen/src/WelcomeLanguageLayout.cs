@@ -37,18 +37,8 @@ sealed class WelcomeLanguageLayout : ReservationLayoutBase
             Type = RoundedMessage.MessageType.Custom
         };
 
-        // noModeEnabledMessage is created only when no language button exists, so it is null
-        // whenever language buttons exist.
-        if (!widget.ShowLanguageSelection || widget.AvailableLanguages == null ||
-            widget.AvailableLanguages.Length == 0)
-        {
-            noModeEnabledMessage = new TextMessage(this, null)
-            {
-                MessageSeverity = ErrorSeverity.Error,
-                Foreground = widget.GetMessageTheme().PanelFgColor
-            };
-        }
-        else
+        if (widget.ShowLanguageSelection && widget.AvailableLanguages != null &&
+            widget.AvailableLanguages.Length > 0)
         {
             // Maps locale name to display text; a configured locale missing from this map gets no
             // button.
@@ -74,15 +64,17 @@ sealed class WelcomeLanguageLayout : ReservationLayoutBase
                     Theme = buttonTheme
                 }.SetIsButtonActive(locale == session.GetLanguage(), true).OnToggled(activeButton => ActiveButtonChanged(activeButton, locale)));
             }
+        }
 
-            if (customButtons.Count == 0)
+        // noModeEnabledMessage is created only when no language button exists, so it is null
+        // whenever language buttons exist.
+        if (customButtons.Count == 0)
+        {
+            noModeEnabledMessage = new TextMessage(this, null)
             {
-                noModeEnabledMessage = new TextMessage(this, null)
-                {
-                    MessageSeverity = ErrorSeverity.Error,
-                    Foreground = widget.GetMessageTheme().PanelFgColor
-                };
-            }
+                MessageSeverity = ErrorSeverity.Error,
+                Foreground = widget.GetMessageTheme().PanelFgColor
+            };
         }
 
         okButton = new CustomDrawButton(this, null, null, -1, true)
