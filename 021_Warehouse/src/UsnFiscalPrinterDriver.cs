@@ -1616,7 +1616,6 @@ internal abstract class UsnFiscalPrinterDriver<T> : CashReceiptPrinterBase<T>, I
     /// </summary>
     public void OpenCashDrawer()
     {
-        // The drawer opens on every call.
         ExecuteCommand("OpenDrawer", DeviceCommands.CashDrawerOpen);
     }
 
