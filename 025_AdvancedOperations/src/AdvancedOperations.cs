@@ -399,15 +399,22 @@ internal sealed class EditNewItemPage2 : EventBox, IEditNewItemPage
 			lot.Location = value;
 		}
 
-		// A lot is added once per edit session; the check compares by reference, so the same Lot
-		// object edited in several cells is committed only once, while a different object for the
-		// same lot at another location is added separately.
+		MarkLotChanged(lot);
+
+		return true;
+	}
+
+	/// <summary>
+	/// A lot is added once per edit session; the check compares by reference, so the same Lot
+	/// object edited in several cells is committed only once, while a different object for the
+	/// same lot at another location is added separately.
+	/// </summary>
+	private void MarkLotChanged(Lot lot)
+	{
 		if (changedLots.All(changed => changed != lot || changed.LocationId != lot.LocationId))
 		{
 			changedLots.Add(lot);
 		}
-
-		return true;
 	}
 
 	private void NavigateCell(object sender, CellKeyPressEventArgs e)
@@ -459,10 +466,7 @@ internal sealed class EditNewItemPage2 : EventBox, IEditNewItemPage
 			// changedLots.
 			Lot lot = lotsModel[grid.EditedCell.Row];
 			lot.ExpirationDate = dialog.Selection;
-			if (changedLots.All(changed => changed != lot || changed.LocationId != lot.LocationId))
-			{
-				changedLots.Add(lot);
-			}
+			MarkLotChanged(lot);
 			gridNavigator.EditNext(colExpirationDate.Index, grid.EditedCell.Row, Gdk.Key.Return);
 		}
 	}
@@ -485,10 +489,7 @@ internal sealed class EditNewItemPage2 : EventBox, IEditNewItemPage
 
 			Lot lot = lotsModel[grid.EditedCell.Row];
 			lot.ProductionDate = dialog.Selection;
-			if (changedLots.All(changed => changed != lot || changed.LocationId != lot.LocationId))
-			{
-				changedLots.Add(lot);
-			}
+			MarkLotChanged(lot);
 			gridNavigator.EditNext(colProductionDate.Index, grid.EditedCell.Row, Gdk.Key.Return);
 		}
 	}
