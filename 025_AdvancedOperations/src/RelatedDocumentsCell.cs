@@ -67,12 +67,7 @@ internal sealed class RelatedDocumentsCell : CellText
             return string.Empty;
         }
         TransformationDirection? direction;
-        bool cached;
-        lock (directions)
-        {
-            cached = directions.TryGetValue(operation.Id, out direction);
-        }
-        if (cached)
+        if (TryGetCachedDirection(operation.Id, out direction))
         {
             if (direction == null)
             {
@@ -95,8 +90,8 @@ internal sealed class RelatedDocumentsCell : CellText
                     {
                         transformationDirection = RelatedDocumentsHelper.GetRelatedDocumentsDirection(operationType, operationId);
                     }
-                    // The result is stored outside the lookup lock, and the list is redrawn so the cached
-                    // arrow replaces the placeholder.
+                    // The result is stored outside the lookup lock, and the list is redrawn so the
+                    // cached arrow replaces the placeholder.
                     lock (directions)
                     {
                         directions[operationId] = transformationDirection;
@@ -118,12 +113,7 @@ internal sealed class RelatedDocumentsCell : CellText
         TransformationDirection? value;
         // Clicks do nothing until the direction is cached and non-null, so only rows already
         // showing an arrow react.
-        bool cached;
-        lock (directions)
-        {
-            cached = directions.TryGetValue(operation.Id, out value);
-        }
-        if (!cached || value == null)
+        if (!TryGetCachedDirection(operation.Id, out value) || value == null)
         {
             return;
         }
@@ -167,12 +157,7 @@ internal sealed class RelatedDocumentsCell : CellText
             return;
         }
         TransformationDirection? value;
-        bool cached;
-        lock (directions)
-        {
-            cached = directions.TryGetValue(operation.Id, out value);
-        }
-        if (!cached || value == null)
+        if (!TryGetCachedDirection(operation.Id, out value) || value == null)
         {
             return;
         }
@@ -235,5 +220,16 @@ internal sealed class RelatedDocumentsCell : CellText
             return null;
         }
         return (model[row] as Operation);
+    }
+
+    /// <summary>
+    /// Reads the cache under its lock, as the lookups write to it from worker threads.
+    /// </summary>
+    private bool TryGetCachedDirection(long operationId, out TransformationDirection? direction)
+    {
+        lock (directions)
+        {
+            return directions.TryGetValue(operationId, out direction);
+        }
     }
 }
