@@ -116,10 +116,9 @@ sealed class CrmActivitySearchProvider : SearchProviderBase
 		c.FilterProperties.Add(new[] { "subject", "contact_name" });
 		c.SetFilter(term);
 		c.Sort("subject", Warehouse.Data.SortDirection.Descending);
-		var matches = c.Take(limit);
 		// Partner and user names are looked up only when the description is requested, and come
 		// back null when the id is not in the cache.
-		return matches.Select(o =>
+		return c.Take(limit).Select(o =>
 			new SearchResult(Translator.GetString("CRM Activity") + " - " + o.FormattedOperationNumber + " - " + BusinessDomain.GetFormattedDate(o.Date))
 				.SetAction(Translator.GetString("Print"), () => EntityPrinter.PrintOperations(Warehouse.Data.OperationType.CrmActivity, o.Id))
 				.SetDescription(() => new[]
