@@ -61,7 +61,6 @@ namespace Warehouse.AdvancedOperations.Presentation.Operations
             }
 
             DataQuery dq = ReportProvider.CreateDataQuery ();
-            // The result count is capped after the text filter is applied.
 
             var operations = PurchaseOrder.GetAll(dq);
 
