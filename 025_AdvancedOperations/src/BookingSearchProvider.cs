@@ -14,7 +14,7 @@ internal sealed class BookingSearchProvider : Presentation.Search.SearchProvider
 
 		// All rows are fetched so the search term filters every booking; the page size is applied
 		// to the filtered, sorted results.
-		var bookings = AdvOperations.Booking.GetAll(null, null, null, null, null, false, false, false, int.MaxValue);
+		var bookings = AdvOperations.Booking.GetAll(null, null, null, null, null, false, false, false);
 		bookings.FilterProperties.Add(new[] { StringResolver.ResolveString(-1290937529), StringResolver.ResolveString(-1290956436) });
 		bookings.SetFilter(q);
 		bookings.Sort(StringResolver.ResolveString(-1290937529), Data.SortDirection.Descending);
