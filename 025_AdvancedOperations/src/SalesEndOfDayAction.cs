@@ -55,16 +55,16 @@ internal sealed class SalesEndOfDayAction : ICustomEndOfDayAction
 		{
 			try
 			{
-			// Selects only the given sale, and only while it still carries the PendingPayment
-			// option.
-			DataQuery query = ReportProvider.CreateDataQuery(new DataFilter[0]);
-			DataFilter filter = new DataFilter(DataFilterLogic.ExactMatch, new DbField[] { DataField.OperationId });
-			filter.Values = new object[] { saleId };
-			query.Filters.Add(filter);
-			filter = new DataFilter(DataFilterLogic.HasFlags, new DbField[] { DataField.OperationOptions });
-			filter.Values = new object[] { OperationOption.PendingPayment };
-			query.Filters.Add(filter);
-			PaymentProcessorProvider2.ProcessSales(Sale<SaleDetail>.GetAll(query, OperationType.Any, OperationDocumentState.Any));
+				// Selects only the given sale, and only while it still carries the PendingPayment
+				// option.
+				DataQuery query = ReportProvider.CreateDataQuery(new DataFilter[0]);
+				DataFilter filter = new DataFilter(DataFilterLogic.ExactMatch, new DbField[] { DataField.OperationId });
+				filter.Values = new object[] { saleId };
+				query.Filters.Add(filter);
+				filter = new DataFilter(DataFilterLogic.HasFlags, new DbField[] { DataField.OperationOptions });
+				filter.Values = new object[] { OperationOption.PendingPayment };
+				query.Filters.Add(filter);
+				PaymentProcessorProvider2.ProcessSales(Sale<SaleDetail>.GetAll(query, OperationType.Any, OperationDocumentState.Any));
 			}
 			finally
 			{
