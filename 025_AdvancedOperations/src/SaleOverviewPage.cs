@@ -388,8 +388,6 @@ internal sealed class SaleOverviewPage : WbpBase
 			try
 			{
 				DocumentQueryState.SetByClass(PresentationConstants.QueryStateSale, query);
-				// The previous model is unsubscribed before it is replaced on the UI thread, so a
-				// late ListChanged from the old list cannot overwrite the totals of the new one.
 				model = SaleDescription.GetAll(query);
 				// Widget changes must happen on the GTK thread, so the model is bound through
 				// Invoke.
@@ -405,6 +403,8 @@ internal sealed class SaleOverviewPage : WbpBase
 
 			void Run()
 			{
+				// Unsubscribes from the previous model before replacing it, so a late ListChanged
+				// from the old list cannot overwrite the totals of the new one.
 				if (this.gridModel != null) this.gridModel.ListChanged -= this.ListChanged;
 				this.gridModel = model;
 				this.gridModel.ListChanged += this.ListChanged;
