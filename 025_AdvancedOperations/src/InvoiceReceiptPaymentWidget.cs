@@ -102,13 +102,15 @@ internal sealed class InvoiceReceiptPaymentWidget : IPaymentWidget
                 && !o.OperationType.IsIn(OperationType.LoyaltyCardRequest, OperationType.ValueVoucherInput)
                 && BusinessDomain.RestrictionTree.HasAccess(PresentationStrings.AllowChangePartnerWhenPrintingInvoice);
 
+        bool hasChildDocuments = o.GetAllChildDocuments(true).Count > 0;
+
         // The computed visibility is stored so that the checkbox can later show the button again
         // without working it all out a second time.
-        invoiceButtonVisible = buttonInvoice.Visible && o.GetAllChildDocuments(true).Count == 0;
+        invoiceButtonVisible = buttonInvoice.Visible && !hasChildDocuments;
 
         // The button is hidden when the setting is off or the operation already has child
         // documents.
-        if (!BusinessDomain.AppConfiguration.ShowInPaymentPrintInvoiceReceipt || o.GetAllChildDocuments(true).Count > 0)
+        if (!BusinessDomain.AppConfiguration.ShowInPaymentPrintInvoiceReceipt || hasChildDocuments)
             buttonInvoice.Hide();
 
         ConfigurationHolder config = BusinessDomain.AppConfiguration;
