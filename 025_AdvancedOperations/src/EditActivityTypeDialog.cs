@@ -299,7 +299,7 @@ internal sealed class EditActivityTypeDialog : DialogBase
 		DocumentRow row = rows[args.Cell.Row];
 		// Only documents offered on this activity type are coloured. Missing placeholders are
 		// never recorded for the others.
-		if (!row.IsTargetedHere()) return;
+		if (!row.IsUsed) return;
 
 		if (_documentMissingPlaceholders.TryGetValue(row.GetDocumentId(), out HashSet<string> missing) && missing.Count > 0)
 		{
@@ -873,8 +873,6 @@ internal sealed class EditActivityTypeDialog : DialogBase
 		}
 
 		public Guid GetDocumentId() => _documentId;
-		public string GetTemplateName() => _templateName;
-		public bool IsTargetedHere() => _isUsed;
 
 		public string TemplateName => _templateName;
 		public bool IsUsed => _isUsed;
