@@ -295,13 +295,7 @@ sealed class DatabaseCloner
 				setAction(++absolute_step, allSteps);
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "CustomConfiguration", source_database_provider.CustomConfigDefaultFields, "CompanyRecordId", 500, null, null, false);
 			}
-			else if (this.database_image.GetSelectedTables().Contains(EntityKind.UserSettings))
-			{
-				setAction(++absolute_step, allSteps);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "Configuration", source_database_provider.ConfigurationDefaultFields, "CompanyRecordId", 500, null, null, false);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "CustomConfiguration", source_database_provider.CustomConfigDefaultFields, "CompanyRecordId", 500, null, null, false);
-			}
-			else if (this.database_image.GetSelectedTables().Contains(EntityKind.WorkstationSettings))
+			else if (this.database_image.GetSelectedTables().Contains(EntityKind.UserSettings) || this.database_image.GetSelectedTables().Contains(EntityKind.WorkstationSettings))
 			{
 				setAction(++absolute_step, allSteps);
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("AppData"), "Configuration", source_database_provider.ConfigurationDefaultFields, "CompanyRecordId", 500, null, null, false);
