@@ -410,14 +410,15 @@ internal sealed partial class BookingOperationPage:
                     sl.DialogControl.Icon = FormHelper.LoadLocalImage("WarehouseFiscalECR.svgz").Pixbuf;
                     sl.Buttons = MessageButtons.Ok;
                     // The flag is set only if the negative-total notice is dismissed without
-                    // acknowledging it. The loop then goes back to selection rather than on to the invoice.
+                    // acknowledging it. The loop then goes back to selection rather than on to
+                    // the invoice.
                     if (sl.Run() != ResponseType.Ok)
                         showAnnulMessage = true;
                 }
             }
 
-            // When a warning was not accepted, no invoice is created on this pass. The user is taken
-            // back to the selection instead.
+            // When a warning was not accepted, no invoice is created on this pass. The user is
+            // taken back to the selection instead.
             if (showAnnulMessage)
                 continue;
 
