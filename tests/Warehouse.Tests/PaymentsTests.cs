@@ -220,6 +220,22 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>
+		/// The pinpad's answer gives its amounts in minor units: the card slip prints them with their
+		/// cents, and a date without its time tag falls back to the current time.
+		/// </summary>
+		[Fact]
+		public void ThePinpadsAnswerPrintsItsAmountsWithTheirCents ()
+		{
+			var tlvs = new [] { new Warehouse.Payments.Processors.Sybedor.Tlv (0x81, new byte [] { 0x04, 0xD2 }), new Warehouse.Payments.Processors.Sybedor.Tlv (0xDF04, new byte [] { 0x04, 0xD2 }), new Warehouse.Payments.Processors.Sybedor.Tlv (0x9A, new byte [] { 0x24, 0x01, 0x31 }) };
+			object response = Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("TransactionResponse3"), new object [] { tlvs });
+			string Call (string method) => (string) response.GetType ().GetMethod (method).Invoke (response, null);
+			Assert.Equal (12.34m.ToString ("0.00"), Call ("FormatBaseAmount"));
+			Assert.Equal (12.34m.ToString ("0.00"), Call ("FormatTotalAmount"));
+			Assert.Equal (12.34m.ToString ("0.00"), Call ("FormatGrandTotal"));
+			Assert.Equal (DateTime.Today, ((DateTime) response.GetType ().GetMethod ("GetTransactionDateTime").Invoke (response, null)).Date);
+		}
+
+		/// <summary>
 		/// The Ingenico terminal (SerialTerminalPaymentProcessor, "IngenicoDSmart") behind the licence
 		/// check, on the stand-in its port setting points at: a sale goes as one frame with the amount in
 		/// minor units, function 1 and the terminal id; the card that holds too little declines it (the
@@ -507,22 +523,6 @@ namespace Warehouse.Tests
 		}
 
 		/// <summary>A processor that refuses the card payments (type 2) of <c>limit</c> or more, and notes the saved payments.</summary>
-		/// <summary>
-		/// The pinpad's answer gives its amounts in minor units: the card slip prints them with their
-		/// cents, and a date without its time tag falls back to the current time.
-		/// </summary>
-		[Fact]
-		public void ThePinpadsAnswerPrintsItsAmountsWithTheirCents ()
-		{
-			var tlvs = new [] { new Warehouse.Payments.Processors.Sybedor.Tlv (0x81, new byte [] { 0x04, 0xD2 }), new Warehouse.Payments.Processors.Sybedor.Tlv (0xDF04, new byte [] { 0x04, 0xD2 }), new Warehouse.Payments.Processors.Sybedor.Tlv (0x9A, new byte [] { 0x24, 0x01, 0x31 }) };
-			object response = Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("TransactionResponse3"), new object [] { tlvs });
-			string Call (string method) => (string) response.GetType ().GetMethod (method).Invoke (response, null);
-			Assert.Equal (12.34m.ToString ("0.00"), Call ("FormatBaseAmount"));
-			Assert.Equal (12.34m.ToString ("0.00"), Call ("FormatTotalAmount"));
-			Assert.Equal (12.34m.ToString ("0.00"), Call ("FormatGrandTotal"));
-			Assert.Equal (DateTime.Today, ((DateTime) response.GetType ().GetMethod ("GetTransactionDateTime").Invoke (response, null)).Date);
-		}
-
 		sealed class CardOnlyUnder : PaymentProcessorBase
 		{
 			readonly double limit;
