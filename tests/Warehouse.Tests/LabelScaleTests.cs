@@ -38,29 +38,13 @@ namespace Warehouse.Tests
                 var connected = (IElectronicScaleController) BusinessDomain.DeviceManager.ConnectDevice (device);
                 try {
                     connected.SetItemInScale ("1", "Cheese", 12.34, "1234567", "14.12`2026", null);
-                } finally {
-                    connected.Disconnect ();
-                }
-
-                Assert.Equal (("1234", "Cheese\nИзгот: 14.12\n2026"), scale.Items ["1234567"]);
-            }
-        }
-
-        [Fact]
-        public void AnItemWithAShortPluIsKeptUnderItsPlu ()
-        {
-            using (var scale = new FakeLabelScale ()) {
-                Device device = new Device {
-                    Name = "Label scale", Driver = DriverInfo.GetAll ().Single (d => d.Name == "EthernetPrinterDriver6").DriverType.FullName, Purpose = DevicePurpose.ElectronicScale,
-                    Parameters = { [ConnectParameters.NetworkAddress] = "127.0.0.1", [ConnectParameters.NetworkPort] = scale.Port }
-                }.CommitChanges ();
-                var connected = (IElectronicScaleController) BusinessDomain.DeviceManager.ConnectDevice (device);
-                try {
                     connected.SetItemInScale ("1", "Cheese", 12.34, "42", "", null);
                 } finally {
                     connected.Disconnect ();
                 }
 
+                Assert.Equal (("1234", "Cheese\nИзгот: 14.12\n2026"), scale.Items ["1234567"]);
+                // a PLU shorter than seven characters is kept whole
                 Assert.Equal ("1234", scale.Items ["42"].Price);
             }
         }
