@@ -92,19 +92,12 @@ namespace Warehouse.Tests
             var a4 = new Sheet ("A4 Sheet", true);
             Assert.Equal (new [] { 1, 1 }, new [] { a4.Rows, a4.Columns });
             Assert.Equal (210, a4.GetLabelSize ().Width);
-            // The sheets reach the database a second after the last change.
-            System.Threading.Thread.Sleep (1500);
-            Assert.Contains ("Shelf labels", System.Text.Encoding.UTF8.GetString (Assert.Single (Business.Entities.CustomConfig.Get ("labels")).Data));
-        }
-
-        [Fact]
-        public void APredefinedA4SheetLaysItsLabelsOutOnA4Paper ()
-        {
-            BusinessDomain.InitAppConfiguration ();
-            database = PresentationTests.ConnectNewDatabase ("barcode-a4-sheet");
             // 13 rows of 5 labels on A4's 210 x 297 mm, less the sheet's margins.
             var sheet = new Sheet ("99.1 x 38.1mm (13L x 5R)", true);
             Assert.Equal (new [] { 38, 21 }, new [] { sheet.GetLabelSize ().Width, sheet.GetLabelSize ().Height });
+            // The sheets reach the database a second after the last change.
+            System.Threading.Thread.Sleep (1500);
+            Assert.Contains ("Shelf labels", System.Text.Encoding.UTF8.GetString (Assert.Single (Business.Entities.CustomConfig.Get ("labels")).Data));
         }
 
         [Fact]
