@@ -73,32 +73,20 @@ namespace Warehouse.Tests
         public void TheFileDocumentPrinterExportsTheReceiptToItsFolder ()
         {
             string folder = Path.Combine (Path.GetTempPath (), "receipts-" + Guid.NewGuid ());
+            void Export () => ImagePrinterTests.PrintReceipt ("DocumentPrinterDriver", new ConnectParametersCollection {
+                [ConnectParameters.OutputDirectory] = folder, [ConnectParameters.PaperWidth] = 384,
+                [ConnectParameters.UseMarginLeft] = false, [ConnectParameters.UseMarginTop] = false
+            });
             try {
-                ImagePrinterTests.PrintReceipt ("DocumentPrinterDriver", new ConnectParametersCollection {
-                    [ConnectParameters.OutputDirectory] = folder, [ConnectParameters.PaperWidth] = 384,
-                    [ConnectParameters.UseMarginLeft] = false, [ConnectParameters.UseMarginTop] = false
-                });
+                Export ();
 
                 string file = Assert.Single (Directory.GetFiles (folder));
                 Assert.Equal ("FileStReport00001.prn", Path.GetFileName (file));
                 Assert.True (new FileInfo (file).Length > 0);
-            } finally {
-                if (Directory.Exists (folder))
-                    Directory.Delete (folder, true);
-            }
-        }
 
-        [Fact]
-        public void TheFileDocumentPrinterNumbersAnExportAfterTheLastOneInItsFolder ()
-        {
-            string folder = Path.Combine (Path.GetTempPath (), "receipts-" + Guid.NewGuid ());
-            try {
-                Directory.CreateDirectory (folder);
+                // the next export is numbered after the last one in the folder and leaves the earlier ones
                 File.WriteAllText (Path.Combine (folder, "FileStReport00007.prn"), "earlier report");
-                ImagePrinterTests.PrintReceipt ("DocumentPrinterDriver", new ConnectParametersCollection {
-                    [ConnectParameters.OutputDirectory] = folder, [ConnectParameters.PaperWidth] = 384,
-                    [ConnectParameters.UseMarginLeft] = false, [ConnectParameters.UseMarginTop] = false
-                });
+                Export ();
 
                 Assert.True (File.Exists (Path.Combine (folder, "FileStReport00008.prn")));
                 Assert.Equal ("earlier report", File.ReadAllText (Path.Combine (folder, "FileStReport00007.prn")));
