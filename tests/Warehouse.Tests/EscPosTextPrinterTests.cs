@@ -21,16 +21,23 @@ namespace Warehouse.Tests
             database = PresentationTests.ConnectNewDatabase ("textprinter");
         }
 
+        /// <summary>The network text printer, connected to the stand-in printer.</summary>
+        static ICashReceiptPrinterController Connect (FakeKitchenPrinter printer)
+        {
+            var driver = (ICashReceiptPrinterController) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("Warehouse.Hardware.Obrarix.GenericEscPOSTextEPrinter"), true);
+            driver.Connect (new ConnectParametersCollection {
+                [ConnectParameters.NetworkAddress] = "127.0.0.1", [ConnectParameters.NetworkPort] = printer.Port,
+                [ConnectParameters.TextCharsPerLine] = 32, [ConnectParameters.LinesToFeedBeforeCut] = 0,
+                [ConnectParameters.IsCashBoxConnected] = false, [ConnectParameters.OpenCashDrawerCommand] = string.Empty, [ConnectParameters.PrintTotalOnly] = false
+            });
+            return driver;
+        }
+
         [Fact]
         public void AReceiptIsPrintedAsTextWithItsItemsTotalAndChange ()
         {
             using (var printer = new FakeKitchenPrinter ()) {
-                var driver = (ICashReceiptPrinterController) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("Warehouse.Hardware.Obrarix.GenericEscPOSTextEPrinter"), true);
-                driver.Connect (new ConnectParametersCollection {
-                    [ConnectParameters.NetworkAddress] = "127.0.0.1", [ConnectParameters.NetworkPort] = printer.Port,
-                    [ConnectParameters.TextCharsPerLine] = 32, [ConnectParameters.LinesToFeedBeforeCut] = 0,
-                    [ConnectParameters.IsCashBoxConnected] = false, [ConnectParameters.OpenCashDrawerCommand] = string.Empty, [ConnectParameters.PrintTotalOnly] = false
-                });
+                ICashReceiptPrinterController driver = Connect (printer);
                 try {
                     driver.OpenFiscal ();
                     driver.AddItem ("B1", "Bread", 2, "pcs", 1.5, 20, 0, FiscalPrinterTaxGroup.A);
@@ -54,12 +61,7 @@ namespace Warehouse.Tests
         public void ACancelledReceiptIsCutAndTheNextOneStartsFromNothing ()
         {
             using (var printer = new FakeKitchenPrinter ()) {
-                var driver = (ICashReceiptPrinterController) Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("Warehouse.Hardware.Obrarix.GenericEscPOSTextEPrinter"), true);
-                driver.Connect (new ConnectParametersCollection {
-                    [ConnectParameters.NetworkAddress] = "127.0.0.1", [ConnectParameters.NetworkPort] = printer.Port,
-                    [ConnectParameters.TextCharsPerLine] = 32, [ConnectParameters.LinesToFeedBeforeCut] = 0,
-                    [ConnectParameters.IsCashBoxConnected] = false, [ConnectParameters.OpenCashDrawerCommand] = string.Empty, [ConnectParameters.PrintTotalOnly] = false
-                });
+                ICashReceiptPrinterController driver = Connect (printer);
                 try {
                     driver.OpenFiscal ();
                     driver.AddItem ("B1", "Bread", 2, "pcs", 1.5, 20, 0, FiscalPrinterTaxGroup.A);
