@@ -26,7 +26,7 @@ sealed class WarrantyCardSearchProvider2 : SearchProviderBase
 		partnerReceipts.Sort("FormattedOperationNumber", SortDirection.Descending);
 
 		return partnerReceipts.Take(limitResultsTo).Select(o => new SearchResult(
-			Translator.GetString("Partner Promotion Receipt") + " " + o.FormattedOperationNumber + " " + BusinessDomain.GetFormattedDate(o.Date))
+			Translator.GetString("Warranty Card") + " " + o.FormattedOperationNumber + " " + BusinessDomain.GetFormattedDate(o.Date))
 			.SetAction(Translator.GetString("Edit"), delegate {
 				EntityEditor.EditOperation(OperationType.WarrantyCard, o.Id);
 			})
