@@ -121,14 +121,17 @@ namespace Warehouse.Component
 
 				// Windows are not detached themselves. Their template window would be the widget
 				// itself, so it is never destroyed here.
-				if (widget == null || widget is Gtk.Window)
+				if (widget == null)
 					continue;
 
 				kept.Add (widget);
 
+				if (widget is Gtk.Window)
+					continue;
+
 				// The template window is noted before removal, while the widget still has its
 				// parent chain.
-				var window = widget.Toplevel;
+				var window = widget.Toplevel as Gtk.Window;
 
 				if (window != null && window != widget)
 					roots.Add (window);
