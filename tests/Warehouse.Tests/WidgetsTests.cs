@@ -878,6 +878,15 @@ namespace Warehouse.Tests
             Assert.Equal ("apricot", grid.ToDataTable ().Rows [0] [0]);
             window.Destroy ();
         }
+
+        [Fact]
+        public void CairoContextWrapperReleasesItsContextAndSurfaceReferencesWhenDisposedByUsing ()
+        {
+            using (var surface = new Cairo.ImageSurface (Cairo.Format.Argb32, 4, 4)) {
+                using (new CairoContextWrapper (new Cairo.Context (surface))) { }
+                Assert.Equal (1u, surface.ReferenceCount);
+            }
+        }
     
         [Fact]
         public void ImageViewerShowsTheImageWithItsDescription_AndCloseAnswersClose ()

@@ -22,12 +22,23 @@ namespace Warehouse.Component
 
 		public new void Dispose()
 	    {
-		    context.Dispose();
+		    base.Dispose();
+		}
 
-			// The reference counts are brought back down to one below their counts at wrap time,
-			// which releases the reference this wrapper and its base took.
+		protected override void Dispose(bool disposing)
+	    {
+		    if (!disposing)
+		    {
+			    base.Dispose(disposing);
+			    return;
+		    }
+
+			// The reference counts are brought back down to their counts at wrap time while the
+			// context still lives; disposing the wrapped context then releases its own reference.
 			CairoExtensions.HardDispose(Target, initialSurfaceReferenceCount - 1);
-		    CairoExtensions.HardDispose(    this, initialReferenceCount - 1);
+		    CairoExtensions.HardDispose(    this, initialReferenceCount);
+
+		    context.Dispose();
 		}
 	}
 }
