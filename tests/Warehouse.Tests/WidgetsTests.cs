@@ -880,6 +880,23 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void DataGridFollowsDeletionsAndNullValuesOfItsList_ExportsEachColumnsOwnSource_AndRebindsOneColumnSet ()
+        {
+            var rows = new System.ComponentModel.BindingList<PriceRow> { new PriceRow { Name = "pear", Price = 1 }, new PriceRow { Name = "fig", Price = 2 } };
+            var grid = new DataGrid { DataSource = rows };
+            grid.DataBind (new DataGridColumn [] { new DataGridColumnFloat ("Price", "Price") });
+            rows [0].Name = null;
+            rows.ResetItem (0);
+            rows.RemoveAt (0);
+            Assert.Equal (1, grid.SourceRowsCount);
+            Assert.Equal ("2", grid.ToDataTable ().Rows [0] [0]);
+
+            grid.DataBind ();
+            grid.Rebind ();
+            Assert.Equal (2, ((TreeView) ((ScrolledWindow) grid.Children [0]).Child).Columns.Length);
+        }
+
+        [Fact]
         public void CairoContextWrapperReleasesItsContextAndSurfaceReferencesWhenDisposedByUsing ()
         {
             using (var surface = new Cairo.ImageSurface (Cairo.Format.Argb32, 4, 4)) {
