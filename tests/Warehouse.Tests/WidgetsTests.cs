@@ -897,6 +897,24 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void DataGridDateColumnOpensItsEditorOnTheDateInTheEditFormat ()
+        {
+            var table = new System.Data.DataTable ();
+            table.Columns.Add ("Date", typeof (DateTime));
+            table.Rows.Add (new DateTime (2026, 2, 3));
+            var grid = new DataGrid { DataSource = table };
+            grid.DataBind (new DataGridColumn [] { new DataGridColumnDate ("Date", "Date") { ViewModeFormat = "dd.MM.yyyy", EditModeFormat = "yyyy-MM-dd" } });
+            var window = new Window ("grid") { grid };
+            window.ShowAll ();
+            RunPending ();
+
+            grid.SetCursor (0, 0, true);
+            RunPending ();
+            Assert.Equal ("2026-02-03", ((Entry) ((TreeView) ((ScrolledWindow) grid.Children [0]).Child).Children [0]).Text);
+            window.Destroy ();
+        }
+
+        [Fact]
         public void CairoContextWrapperReleasesItsContextAndSurfaceReferencesWhenDisposedByUsing ()
         {
             using (var surface = new Cairo.ImageSurface (Cairo.Format.Argb32, 4, 4)) {

@@ -90,7 +90,7 @@ namespace Warehouse.Component
 			if (args.TreeChildren[0] is Gtk.Entry)
 			{
 				Gtk.Entry editEntry = (Gtk.Entry)args.TreeChildren[0];
-				editEntry.Text = CellToString(editEntry.Text);
+				editEntry.Text = CellToString(BusinessDomain.GetDateValue(editEntry.Text, viewModeFormat));
 			}
 			
 			base.OnCellFocusReceived(sender, args);
