@@ -152,6 +152,9 @@ namespace Warehouse.Component.ListView
 
 			// The bound value must be the currency id as text; long.Parse throws on anything else.
 			var counter = Warehouse.Business.Entities.Currency.Cache.GetById(long.Parse(data));
+			// An unknown currency shows nothing, as its editor does.
+			if (counter == null)
+				return;
 
 			/*query the ListView.CellStyleProvider delegate to check if there is custom styling 
 			 * (ie. colour and font) to apply to the cell's markup*/
@@ -258,7 +261,11 @@ namespace Warehouse.Component.ListView
 						// Enter commits the edited cell, or starts editing any other cell.
 						if (editCell == args.Cell)
 						{
-							EndCellEdit(ParseObject(Entry.Text));
+							var currencyId = FindCurrencyId(Entry.Text);
+							if (currencyId != null)
+								EndCellEdit(ParseObject(currencyId.Value.ToString()));
+							else
+								CancelCellEdit();
 						}
 						else
 						{
@@ -315,7 +322,8 @@ namespace Warehouse.Component.ListView
 			}
 			BindListItem(args.Cell.Row);
 			// A non-numeric bound value throws here.
-			Entry.Text = Warehouse.Business.Entities.Currency.Cache.GetById(long.Parse(boundObject.ToString())).Name;
+			var currency = boundObject == null ? null : Warehouse.Business.Entities.Currency.Cache.GetById(long.Parse(boundObject.ToString()));
+			Entry.Text = currency != null ? currency.Name : string.Empty;
 			// Removing before adding keeps one handler per event across repeated edits.
 			Entry.KeyPressEvent -= EntryKeyPressEvent;
 			Entry.KeyPressEvent += EntryKeyPressEvent;
@@ -327,6 +335,14 @@ namespace Warehouse.Component.ListView
 			return true;
 		}
 		bool restartEdit;
+
+		private static long? FindCurrencyId(string name)
+		{
+			foreach (var item in Warehouse.Business.Entities.Currency.GetAll())
+				if (item.Name == name)
+					return item.Id;
+			return null;
+		}
 
 		/// <summary>
 		/// Ask the cell to finish editing its current data. If the
