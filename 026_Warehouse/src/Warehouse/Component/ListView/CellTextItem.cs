@@ -197,10 +197,20 @@ namespace Warehouse.Component.ListView
 				// use time.
 				if (layoutCache.Count > 100000)
 				{
-					layoutCache = layoutCache
+					var kept = layoutCache
 						.OrderByDescending(p => p.Value.Value1)
 						.Take(1000)
 						.ToDictionary(p => p.Key, p => p.Value);
+					foreach (var p in layoutCache)
+					{
+						if (kept.ContainsKey(p.Key))
+							continue;
+						// The surface is released after its context, down to its last reference.
+						var surface = p.Value.Value2.Target;
+						p.Value.Value2.Dispose();
+						surface.HardDispose();
+					}
+					layoutCache = kept;
 
 				}
 			}
