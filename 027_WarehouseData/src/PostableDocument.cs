@@ -48,5 +48,5 @@ public long Acct { get; set; }
 
     /// <summary>Everything a journal entry is derived from.</summary>
     public string Hash => FormattableString.Invariant(
-        $"{Acct}|{PartnerId}|{LocationId}|{Gross:F4}|{Net:F4}|{Vat:F4}|{Cost:F4}|{LineCount}|{Date:yyyy-MM-dd}");
+        $"{Acct}|{PartnerId}|{LocationId}|{Gross:F4}|{Net:F4}|{Vat:F4}|{Cost:F4}|{LineCount}|{Date:yyyy-MM-dd}|{string.Join(";", Tenders.GroupBy(t => (t.PaymentMethod, t.PaymentTypeId)).OrderBy(g => g.Key).Select(g => FormattableString.Invariant($"{g.Key.PaymentMethod}:{g.Key.PaymentTypeId}:{g.Sum(t => t.Amount):F4}")))}");
 }

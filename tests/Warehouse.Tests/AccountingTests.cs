@@ -87,4 +87,30 @@ public class AccountingTests
             ModulesDatabaseCollection.Drop(provider);
         }
     }
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void AReceiptPaidByCardInsteadOfCashIsPostedAgain(string kind)
+    {
+        DataProvider provider = ModulesDatabaseCollection.Connect(kind);
+        if (provider == null) return;
+        BusinessDomain.AppConfiguration ??= new ConfigurationProvider();
+        try {
+            Account cash = NewAccount("101", AccountType.Asset), card = NewAccount("102", AccountType.Asset), receivable = NewAccount("135", AccountType.Asset);
+            Rule(PostingSourceTypes.SaleSettlement, PostingLeg.Debit, cash);
+            Rule(PostingSourceTypes.SaleSettlement, PostingLeg.Credit, receivable);
+            provider.ExecuteNonQuery("INSERT INTO paymenttypes (ID, Name, PaymentMethod) VALUES (11, 'Cash', 1), (12, 'Card', 3)");
+            provider.ExecuteNonQuery("INSERT INTO acc_payment_type_accounts (PaymentTypeID, AccountID) VALUES (12, @card)", new DbParam("card", card.Id));
+            DateTime day = DateTime.Today.AddDays(-1);
+            provider.ExecuteNonQuery("INSERT INTO payments (OperType, Acct, Qtty, Type, Date) VALUES (2, 7, 100, 11, @day)", new DbParam("day", day));
+
+            var engine = new PostingEngine();
+            Assert.Equal(1, engine.Post(day, DateTime.Today, 1).Created);
+            provider.ExecuteNonQuery("UPDATE payments SET Type = 12");
+            Assert.Equal(1, engine.Post(day, DateTime.Today, 1).Updated);
+            Assert.Equal(0, provider.GetAccountBalanceBefore(cash.Id, DateTime.Today.AddDays(1), 0));
+            Assert.Equal(100, provider.GetAccountBalanceBefore(card.Id, DateTime.Today.AddDays(1), 0));
+        } finally {
+            ModulesDatabaseCollection.Drop(provider);
+        }
+    }
 }
