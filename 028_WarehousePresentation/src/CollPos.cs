@@ -152,14 +152,15 @@ namespace Warehouse.Presentation
 			// because the buffer is built by plain concatenation.
 			if (pozpos + 1 == tekpoz)
 			{
+				int kvstp = kvst, smp = sm;
 				Gtk.Application.Invoke (delegate {
-					if (sm == 1)
+					if (smp == 1)
 					{
 						TextIter iter = frm.Buffer.GetIterAtLine (0);
 						TextIter iter1 = frm.Buffer.GetIterAtLine (1);
 						frm.Buffer.Delete (ref iter,ref iter1);
 					}
-					TextIter iter2 = frm.Buffer.GetIterAtLine (kvst);
+					TextIter iter2 = frm.Buffer.GetIterAtLine (kvstp);
 					TextMark tm = frm.Buffer.CreateMark ("eot",iter2,false);
 					frm.ScrollToMark (tm, 0, false, 0, 0);
 					frm.Buffer.Insert (ref iter2,soobwind);
@@ -327,17 +328,19 @@ namespace Warehouse.Presentation
 					nst = kvstnov - 1;
 					soob [nst] = soobwind;
 				}
-				mpos[pozpos].SoobPos = soob;
+				if (nst >= 0)
+					mpos[pozpos].SoobPos = soob;
 				if (pozpos + 1 == tekpoz && nst >= 0)
 				{
+					int nstp = nst, smp = sm;
 					Gtk.Application.Invoke (delegate {
-						if (sm == 1)
+						if (smp == 1)
 						{
 							TextIter iter1 = frm.Buffer.GetIterAtLine (0);
 							TextIter iter2 = frm.Buffer.GetIterAtLine (1);
 							frm.Buffer.Delete (ref iter1,ref iter2);
 						}
-						TextIter iter = frm.Buffer.GetIterAtLine (nst);
+						TextIter iter = frm.Buffer.GetIterAtLine (nstp);
 						TextMark tm = frm.Buffer.CreateMark ("eot",iter,false);
 						frm.ScrollToMark (tm, 0, false, 0, 0);
 						frm.Buffer.Insert (ref iter,soobwind);
@@ -392,7 +395,8 @@ namespace Warehouse.Presentation
 					nst = kvstnov - 1;
 					soob [nst] = soobwind;
 				}
-				this.soob = soob;
+				if (nst >= 0)
+					this.soob = soob;
 				if (tekpoz == 0 && nst >= 0)
 				{
 					Gtk.Application.Invoke (delegate {
