@@ -385,7 +385,7 @@ namespace Warehouse.Presentation.Designer
 
 			public XElement InsertAfter (XElement sibling, string kind)
 			{
-				var fresh = CreateElement (kind, sibling.Parent);
+				var fresh = CreateElement (kind, TreeParent (sibling));
 				Place (fresh, sibling, Placement.After);
 				return fresh;
 			}
@@ -435,12 +435,14 @@ namespace Warehouse.Presentation.Designer
 					return false;
 				var siblings = e.Parent.Elements ().ToList ();
 				// Moving works among raw XML siblings, so a Column moves only within its Columns
-				// wrapper. A delta of zero removes and reinserts the element in place, at the cost
-				// of an undo entry.
+				// wrapper. A delta of zero leaves the element in place, at the cost of an undo
+				// entry.
 				int position = siblings.IndexOf (e) + delta;
 				if (position < 0 || position >= siblings.Count)
 					return false;
 				Snapshot ();
+				if (delta == 0)
+					return true;
 				e.Remove ();
 				// With delta below zero the element lands before the sibling now at the target
 				// position; otherwise after it. For example, with siblings A B C, moving A by +1
