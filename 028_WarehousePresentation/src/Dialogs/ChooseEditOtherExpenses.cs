@@ -34,6 +34,7 @@ namespace Warehouse.Presentation.Dialogs
 
         public ChooseEditOtherExpenses() : base()
         {
+            this.OtherExpensesReference = new OtherExpenses();
             Initialize();
         }
 
