@@ -263,7 +263,7 @@ namespace Warehouse.Presentation.Dialogs {
 			infkart.IdVlad = idpartner;
 			// Converts the percent back to the stored hundredths, so 12.5 becomes 1250. The cast
 			// truncates, so any precision past two decimals is dropped.
-			infkart.Skid = (Int32)(this.skid * 100);
+			infkart.Skid = (Int32)((Decimal)this.skid * 100);
 			infkart.BegDate = this.datefrom;
             infkart.EndDate = this.dateto;
 			infkart.Active = active.Active ? (byte)1 : (byte)0;
