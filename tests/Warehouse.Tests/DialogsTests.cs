@@ -231,6 +231,18 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void CashRegisterEditorSavesAnEditedAmount ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("dialogs");
+            using (var dialog = new EditNewKassa (new Kassa { Code = "K1", Name = "Till", Summa = 1250 })) {
+                Entry amount = Find<Entry> (dialog.DialogControl, "txtSumma");
+                Assert.Equal ((12.5).ToString (), amount.Text);
+                amount.Text = "20";
+                Assert.Equal (2000, dialog.GetKassa ().Summa);
+            }
+        }
+
+        [Fact]
         public void CardEditorSavesTheOwnerPickedFromThePartnersAndRefusesADiscountOfAHundred ()
         {
             database = PresentationTests.ConnectNewDatabase ("dialogs");

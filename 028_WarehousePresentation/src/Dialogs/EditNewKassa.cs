@@ -183,6 +183,9 @@ namespace Warehouse.Presentation.Dialogs
 			kassa.IdSklad = idskl;
 			// Fiscal is stored as 1 or 0.
 			kassa.Fiscal = (chkFisc.Active) ? (byte)1 : (byte)0;
+			double summa;
+			if (double.TryParse(txtSumma.Text.Trim(), out summa))
+				kassa.Summa = (int)Math.Round(summa * 100.0);
 			kassa.Proekts = proektsid;
 			
 			return kassa;
