@@ -243,6 +243,22 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void ProjectEditorRefusesAnExistingCodeTypedWithALeadingSpace ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("dialogs");
+            new Proekt { Code = "P1", Name = "Shop" }.CommitChanges ();
+            using (var dialog = new EditNewProekt (null)) {
+                var responses = new List<ResponseType> ();
+                dialog.DialogControl.Response += (o, args) => responses.Add (args.ResponseId);
+                Find<Entry> (dialog.DialogControl, "txtCode").Text = " P1";
+                Find<Entry> (dialog.DialogControl, "txtName").Text = "Stock";
+                AnswerNext (error => error.Respond (ResponseType.Ok));
+                Find<Button> (dialog.DialogControl, "btnOK").Click ();
+                Assert.Empty (responses);
+            }
+        }
+
+        [Fact]
         public void CardEditorSavesTheOwnerPickedFromThePartnersAndRefusesADiscountOfAHundred ()
         {
             database = PresentationTests.ConnectNewDatabase ("dialogs");

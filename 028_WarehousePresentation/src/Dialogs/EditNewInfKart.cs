@@ -302,7 +302,7 @@ namespace Warehouse.Presentation.Dialogs {
 
 			// The uniqueness check skips the card being edited by comparing Id. A new card keeps
 			// its unsaved Id for this comparison.
-			InfKart currInfKart = InfKart.GetByCode(entcodkart.Text);
+			InfKart currInfKart = InfKart.GetByCode(entcodkart.Text.Trim());
 			
 			if ((currInfKart != null) && (currInfKart.Id != infkart.Id)) {
 				MessageError.ShowDialog(Translator.GetString("Card with this code already exists !"), ErrorSeverity.Error, null);
@@ -311,7 +311,7 @@ namespace Warehouse.Presentation.Dialogs {
 				return false;
 			}
 
-            currInfKart = InfKart.GetByName(entname.Text);
+            currInfKart = InfKart.GetByName(entname.Text.Trim());
 
             if ((currInfKart != null) && (currInfKart.Id != infkart.Id)) {
                 MessageError.ShowDialog(Translator.GetString("Card with this name already exists !"), ErrorSeverity.Error, null);

@@ -356,7 +356,7 @@ namespace Warehouse.Presentation.Dialogs
 				return false;
 			}
 			
-			Kassa checkKassa = Kassa.GetByCode(txtCode.Text);
+			Kassa checkKassa = Kassa.GetByCode(txtCode.Text.Trim());
 			if (checkKassa != null)
 			{
 				// An edited Kassa may keep its own code. A match only counts as a duplicate when
@@ -369,7 +369,7 @@ namespace Warehouse.Presentation.Dialogs
 				}
 			}
 			
-			checkKassa = Kassa.GetByName(txtName.Text);
+			checkKassa = Kassa.GetByName(txtName.Text.Trim());
 			if (checkKassa != null)
 			{
 				if (checkKassa.Id != kassa.Id)

@@ -225,7 +225,7 @@ namespace Warehouse.Presentation.Dialogs {
 
             // The duplicate checks ignore the terminal being edited by comparing Id, so re-saving
             // a terminal unchanged passes.
-            POSterm currPOSterm = POSterm.GetByCode(IdPOS.Text);
+            POSterm currPOSterm = POSterm.GetByCode(IdPOS.Text.Trim());
 			
 			if ((currPOSterm != null) && (currPOSterm.Id != posterm.Id)) {
                 MessageError.ShowDialog(Translator.GetString("POS with this ID already exists !"), ErrorSeverity.Error, null);
@@ -234,7 +234,7 @@ namespace Warehouse.Presentation.Dialogs {
 				return false;
 			}
 
-            currPOSterm = POSterm.GetByName(txtName.Text);
+            currPOSterm = POSterm.GetByName(txtName.Text.Trim());
 
             if ((currPOSterm != null) && (currPOSterm.Id != posterm.Id)) {
                 MessageError.ShowDialog(Translator.GetString("POS with this name already exists !"), ErrorSeverity.Error, null);

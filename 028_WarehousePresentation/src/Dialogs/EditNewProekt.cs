@@ -109,9 +109,8 @@ namespace Warehouse.Presentation.Dialogs
 				return false;
 			}
 
-			// Looks up the code without trimming it, unlike the empty check and GetProekt; padded
-			// input may miss a match.
-			Proekt proekt = Proekt.GetByCode(txtCode.Text);    
+			// Looks up the trimmed code, the same value the empty check and GetProekt use.
+			Proekt proekt = Proekt.GetByCode(txtCode.Text.Trim());    
 			// A match with the same Id is the record being edited, not a duplicate. A new
 			// project's Id comes from new Proekt().
 			if (proekt != null && proekt.Id != this.proekt.Id)
@@ -121,7 +120,7 @@ namespace Warehouse.Presentation.Dialogs
 				return false;
 			}
 
-			proekt = Proekt.GetByName(txtName.Text);    
+			proekt = Proekt.GetByName(txtName.Text.Trim());    
 			if (proekt != null && proekt.Id != this.proekt.Id)
 			{
 				MessageError.ShowDialog(Translator.GetString("Project with this name already exists !"), ErrorSeverity.Error, null);
