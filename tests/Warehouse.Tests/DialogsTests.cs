@@ -198,6 +198,43 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void PlanPricesSavesADatePickedAfterTabbingThroughAnUnchangedDate ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("dialogs");
+            Item tea = new Item { Name = "Tea", Code = "T1", MUnit = "pcs", Cost = 2 }.CommitChanges ();
+            new CenaGoods { Id = (int) tea.Id, RegularPrice = 5, PlanDate = BusinessDomain.Today.AddDays (3) }.CommitChanges ();
+            DateTime picked = BusinessDomain.Today.AddDays (5);
+            using (var dialog = new EditPlanPrices ()) {
+                ListView grid = Find<ListView> (dialog.DialogControl, "grid");
+                dialog.DialogControl.Show ();
+                grid.BeginCellEdit (new CellEventArgs (7, 0));
+                AnswerNext (chooser => { Find<Calendar> (chooser, "calDate").Date = picked; Find<Button> (chooser, "btnOK").Click (); });
+                Press (((CellText) grid.ColumnController [7].ListCell).Entry, Gdk.Key.Tab);
+                AnswerNext (question => question.Respond (ResponseType.Yes));
+                Find<Button> (dialog.DialogControl, "btnNew").Click ();
+            }
+            Assert.Equal (picked, CenaGoods.GetById ((int) tea.Id).PlanDate.Date);
+        }
+
+        [Fact]
+        public void PlanPricesRightArrowInsideTheTypedPriceStaysInTheCell ()
+        {
+            database = PresentationTests.ConnectNewDatabase ("dialogs");
+            new Item { Name = "Tea", Code = "T1", MUnit = "pcs", Cost = 2 }.CommitChanges ();
+            using (var dialog = new EditPlanPrices ()) {
+                ListView grid = Find<ListView> (dialog.DialogControl, "grid");
+                dialog.DialogControl.Show ();
+                grid.BeginCellEdit (new CellEventArgs (6, 0));
+                Entry entry = ((CellText) grid.ColumnController [6].ListCell).Entry;
+                entry.Text = "55";
+                entry.Position = 1;
+                Press (entry, Gdk.Key.Right);
+                Assert.Equal (6, grid.EditedCell.Column);
+                Assert.Equal ("55", entry.Text);
+            }
+        }
+
+        [Fact]
         public void CashRegisterEditorSavesTheLocationAndProjectsPickedFromTheirLists ()
         {
             database = PresentationTests.ConnectNewDatabase ("dialogs");

@@ -404,6 +404,8 @@ namespace Warehouse.Presentation.Dialogs
                 case Key.Right:
                     // The right arrow first moves the text cursor inside the entry. It leaves the
                     // cell only when the cursor is already at the end of the text.
+                    if (args.Editing && args.Entry.CursorPosition != args.Entry.Text.Length)
+                        break;
                     if (args.Editing && args.Entry.CursorPosition == args.Entry.Text.Length && !CellEvaluate(args.Entry.Text, otnColumn))
                         CellEdit(grid.FocusedCell.Row, otnColumn);
                     else
@@ -413,8 +415,9 @@ namespace Warehouse.Presentation.Dialogs
                 // Arrow left
                 case Key.Left:
                     // The left arrow leaves the cell when the cursor is at either end of the text.
-                    // Otherwise the text is evaluated and the edit moves back to the previous
-                    // editable column.
+                    // Otherwise it only moves the text cursor inside the entry.
+                    if (args.Editing && args.Entry.CursorPosition != args.Entry.Text.Length && args.Entry.CursorPosition != 0)
+                        break;
                     if (args.Editing && (args.Entry.CursorPosition == args.Entry.Text.Length || args.Entry.CursorPosition == 0) && !CellEvaluate(args.Entry.Text, otnColumn))
                         CellEdit (grid.FocusedCell.Row, otnColumn);
                     else
@@ -474,7 +477,10 @@ namespace Warehouse.Presentation.Dialogs
 					// Formatting the selection and parsing it back normalises the picked value the
 					// same way typed dates are parsed.
 					var dateValue = BusinessDomain.GetFormattedDateTime(dlgChooseDate.Selection);
-					entities[row].PlanDate = BusinessDomain.GetDateValue(dateValue);
+					DateTime picked = BusinessDomain.GetDateValue(dateValue);
+					if (entities[row].PlanDate != picked)
+						dirty[row] = true;
+					entities[row].PlanDate = picked;
 				}
 			}
 			finally
