@@ -396,6 +396,7 @@ namespace Warehouse.Presentation.Dialogs
 			UpdateCounts();
 		}
 
+		[GLib.ConnectBefore]
 		private void txtTranslation_KeyPressEvent(object o, KeyPressEventArgs args)
 		{
 			// Ctrl+Enter accepts the edit and moves to the next string.
