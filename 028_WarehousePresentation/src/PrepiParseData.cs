@@ -789,8 +789,6 @@ namespace Warehouse.Presentation
 						message=" Ошибка : клиент с кодом "+kodKart.ToString()+" отсутствует в базе ";
 						return 228;
 					}
-					infkart.SumPokup += (int)usumma;
-					infkart.CommitUpdate();
 				}
 
 				Location Sklad = Location.GetById(iSkl);
@@ -872,6 +870,11 @@ namespace Warehouse.Presentation
 						options.EditedAdvancePayments.AddRange(advancePayments);
 						BusinessDomain.DeviceManager.FinalizeOperation(options);
 						message=" продажа ";
+						if(infkart!=null) 
+						{
+							infkart.SumPokup += (int)usumma;
+							infkart.CommitUpdate();
+						}
 					}
 					else 
 					{
@@ -1721,6 +1724,7 @@ namespace Warehouse.Presentation
 						}
 					}
 				}
+				if(bproekt==false) skladId.Add(kodfkas>0?idSkl:idSkl1);
 				index+=16;
 			}
 			
@@ -2150,6 +2154,7 @@ namespace Warehouse.Presentation
 			int len1=payments.Count;
 			int idmax=0;
 			byte j=1;
+			int ik=0;
 			for(int i=0;i<len1;i++) 
 			{
 				byte otklup=0;
@@ -2190,6 +2195,7 @@ namespace Warehouse.Presentation
 					sdata.Add(basf);
 					sdata.Add(card);
 					sdata.Add(prb);
+					ik++;
 					
 					sprlen+=len+4;
 					
@@ -2209,7 +2215,7 @@ namespace Warehouse.Presentation
 			sdata[15]=sbuf[2];
 			sdata[16]=sbuf[3];
 			
-			sbuf=BitConverter.GetBytes(len1);
+			sbuf=BitConverter.GetBytes(ik);
 			sdata[17]=sbuf[0];
 			sdata[18]=sbuf[1];
 			sdata[19]=sbuf[2];

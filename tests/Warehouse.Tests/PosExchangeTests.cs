@@ -230,6 +230,7 @@ namespace Warehouse.Tests
                 answer = Exchange (Frame (1, new byte [] { 5 }));
                 Assert.Equal (2, BitConverter.ToInt32 (answer, 13));
                 Assert.Equal ("Card", System.Text.Encoding.ASCII.GetString (answer, 42, answer [41]));
+                Assert.Equal (1, BitConverter.ToInt32 (answer, 17));
                 Assert.Equal (answer.Length, 21 + BitConverter.ToInt32 (answer, 21) + 4 + 2);
             });
         }
@@ -302,6 +303,17 @@ namespace Warehouse.Tests
                 byte [] answer = Exchange (Frame (14, stock));
                 Assert.Equal (14, answer [3]);
                 Assert.Equal (3000u, BitConverter.ToUInt32 (answer, 25));
+            });
+        }
+
+        [Fact]
+        public void StockOfAnItemOutsideTheRegistersProjectsIsSentFromTheRegistersLocation ()
+        {
+            Run ("SQLite", provider => {
+                var milk = new Item { Name = "Milk", ProektId = 2 }.CommitChanges ();
+                byte [] stock = new byte [] { 0, 0, 0, 0, 0, 1, 0, 0, 0 }.Concat (BitConverter.GetBytes (1))
+                    .Concat (BitConverter.GetBytes ((int) milk.Id)).Concat (new byte [12]).ToArray ();
+                Assert.Equal (14, Exchange (Frame (14, stock)) [3]);
             });
         }
 
