@@ -50,6 +50,7 @@ namespace Warehouse.Presentation.Visualization
 		{
 			Hexpand = true;
 			Vexpand = true;
+			AddEvents((int)(Gdk.EventMask.PointerMotionMask | Gdk.EventMask.LeaveNotifyMask));
 
 			MotionNotifyEvent += (o, args) =>
 			{
