@@ -127,6 +127,7 @@ namespace Warehouse.Presentation.Visualization
                 }
 
                 listChangedRaised = false;
+                loadGeneration++;
 
                 if (!query.Result.Start()) {
                     // When Start reports there is nothing to wait for, the handler is called
@@ -146,6 +147,7 @@ namespace Warehouse.Presentation.Visualization
         public override void SetFilter(string filter)
         {
             listChangedRaised = false;
+            loadGeneration++;
             dataQueryResult.Result.SetFilter(filter);
             SwitchToWidget(imgLoading);
         }
@@ -153,6 +155,7 @@ namespace Warehouse.Presentation.Visualization
         public override void Refresh()
         {
             listChangedRaised = false;
+            loadGeneration++;
             dataQueryResult.Result.Restart();
             SwitchToWidget(imgLoading);
         }
@@ -399,7 +402,7 @@ namespace Warehouse.Presentation.Visualization
                 if (settings.Aggregation == ChartAggregation.Count) {
                     // A count chart only needs one series; without one the
                     // category column itself is counted.
-                    seriesList = seriesList.Take(1).DefaultIfEmpty(CategoryIndex).ToList();
+                    seriesList = seriesList.Take(1).DefaultIfEmpty(CategoryIndex).Where(i => i >= 0).ToList();
                 }
                 seriesIndexes = seriesList.ToArray();
                 seriesTypes = seriesIndexes.Select(i => ReportProvider.GetDataFieldType(result.Columns[i].Field)).ToArray();
