@@ -126,9 +126,9 @@ namespace Warehouse.Presentation
                 dlg.Run();
                 dlg.Destroy();
                 OnPageClose();
+                return;
             }
-            // This runs after the catch as well, so sw is null if opening the log failed before it
-            // was assigned.
+            // This runs only when the log was opened, so sw is assigned here.
             int Port = BusinessDomain.AppConfiguration.PosPort;
             int Kv = BusinessDomain.AppConfiguration.PosKvstring;
             ComServer = new Server(Port, Kv, collpos, sw);
