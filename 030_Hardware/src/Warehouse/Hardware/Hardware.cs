@@ -22,9 +22,9 @@ public abstract class BimcoScale : ElectronicScaleBase
     private const int RESPONSE_SIZE = 4;
     /// <summary>
     /// This holds the last weight that decoded. A reply of 0xBB or a failed exchange leaves it as
-    /// it was, so GetWeight can return a stale value, or 1 before the first reply.
+    /// it was, so GetWeight can return a stale value, or 0 before the first reply.
     /// </summary>
-    private double lastReceivedValue = 1;
+    private double lastReceivedValue = 0;
     private readonly Object syncRoot = new Object();
     protected const int MSG_SEND_RETRIES = 2;
     protected const int MSG_SEND_RETRY_WAIT = 100;
@@ -290,10 +290,9 @@ public abstract class MettlerToledoScale : ElectronicScaleBase
                 ++errorCounter;
             }
         }
-        // Unlike the Bimco driver, a partial reply is accepted here. UnpackMessage then needs at
-        // least 29 bytes, so a short reply makes GetRange throw an ArgumentException, which no
-        // catch in SendMessage handles.
-        if (response.Count == 0)
+        // As in the Bimco driver, anything short of the full 29 bytes counts as not acknowledged,
+        // which lets SendMessage retry. UnpackMessage needs at least 29 bytes.
+        if (response.Count < RESPONSE_SIZE)
             throw new CommandNotAcknowledgedException("Unable to receive acknoledgement from the scale");
         return response.ToArray();
     }
@@ -414,7 +413,7 @@ public abstract class VediaScale : ElectronicScaleBase
                 ++errorCounter;
             }
         }
-        if (response.Count == 0)
+        if (response.Count < RESPONSE_SIZE)
             throw new CommandNotAcknowledgedException("Unable to receive acknoledgement from the scale");
         return response.ToArray();
     }
@@ -422,7 +421,7 @@ public abstract class VediaScale : ElectronicScaleBase
     {
         Double result = 0;
         for (var i = size - 1; i >= start; i--)
-            result += (((bytes[i] >> 4) * MSG_RECEIVE_RETRIES + bytes[i] & 0xF) * Math.Pow(10, i));
+            result += (((bytes[i] >> 4) * MSG_RECEIVE_RETRIES + (bytes[i] & 0xF)) * Math.Pow(100, i - start));
         return result;
     }
 }
