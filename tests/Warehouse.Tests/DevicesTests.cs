@@ -95,6 +95,19 @@ namespace Warehouse.Tests
             }
         }
 
+        // The Bimco scale base (031) has no model class, so a plain model stands for it.
+        private class BimcoModel : Warehouse.Hardware.Daisy.BimcoScale
+        {
+            public override void Connect (ConnectParametersCollection parameters) { }
+        }
+
+        [Fact]
+        public void ABimcoScaleThatHasNotAnsweredWeighsNothing ()
+        {
+            new BimcoModel ().GetWeight (out double weight);
+            Assert.Equal (0, weight);
+        }
+
         // The fiscal printer drivers all derive from ICLPrinter<T> through licence wrappers that
         // wait for the licence classes, so a plain model on the ethernet connector stands for them.
         private class IclModel : ICLPrinter<EthernetDeviceConnector>

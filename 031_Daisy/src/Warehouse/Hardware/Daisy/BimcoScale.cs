@@ -15,7 +15,7 @@ public abstract class BimcoScale : ElectronicScaleBase<SerialDeviceConnector>
     protected const int MSG_RECEIVE_RETRIES = 10;
     protected const int MSG_RECEIVE_RETRY_WAIT = 5;
 
-    private double lastWeight = 1.0;
+    private double lastWeight = 0.0;
     protected BimcoScale() { }
 
     public override void Initialize()
