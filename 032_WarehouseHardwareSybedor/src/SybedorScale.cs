@@ -194,9 +194,10 @@ namespace Warehouse.Hardware.Sybedor
                         
                         var receivedData = ReceiveMessage();
                         // The 17-byte reply holds weight in bytes 0-5 (thousandths), unit price in
-                        // bytes 6-10 and total in bytes 11-16 (hundredths). A shorter reply makes
-                        // the indexing here throw IndexOutOfRangeException, which none of the
-                        // catch blocks handle.
+                        // bytes 6-10 and total in bytes 11-16 (hundredths). A shorter reply is
+                        // treated as unacknowledged so that the request is tried again.
+                        if (receivedData.Length < 17)
+                            throw new CommandNotAcknowledgedException(Messages.MSG_DEVICE_CONNECTION_ERROR);
                         _weight = GetDoubleFromControl(receivedData, 0, 6) / 1000;
                         _price = GetDoubleFromControl(receivedData, 6, 5) / 100;
                         _total = GetDoubleFromControl(receivedData, 11, 6) / 100;
