@@ -901,8 +901,8 @@ internal abstract partial class FiscalPrinter : CashReceiptPrinterBase<SerialDev
 			{
 				if (!Connector.IsConnected)
 				{
-					// With the port closed the request returns without error or retry.
-					return;
+					// With the port closed the request fails, so the caller knows it was not sent.
+					throw new HardwareErrorException(new ErrorState("Device is not connected", HardwareErrorSeverity.Critical), null);
 				}
 
 				try

@@ -624,9 +624,9 @@ internal abstract partial class FiscalPrinterBase<T>
 				{
 					if (!this.Connector.IsConnected)
 					{
-						// A dropped connection ends the call quietly, with no error and no reply
-						// data.
-						return;
+						// A dropped connection raises an offline error, so the caller knows the
+						// command was not sent.
+						throw new HardwareErrorException(new ErrorState(ERR_IS_OFFLINE, HardwareErrorSeverity.Fatal));
 					}
 
 					try

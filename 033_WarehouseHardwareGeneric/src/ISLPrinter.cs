@@ -465,7 +465,7 @@ namespace Warehouse.Hardware.Generic
             discount = Math.Min(discount, 99.99);
             discount = Math.Max(discount, -99.99);
             // After this step the value is in hundredths, for example 12.5 becomes 1250. That
-            // value is the one formatted with "0#.00", so 1250 is sent as "1250.00".
+            // value is sent as four digits, so 1250 is sent as "1250".
             discount = Math.Round(discount * 100.0, MidpointRounding.AwayFromZero);
 
             List<byte> args = new List<byte>();
@@ -481,7 +481,7 @@ namespace Warehouse.Hardware.Generic
                 discount = -discount;
             }
 
-            args.AddRange(defaultEnc.GetBytes(discount.ToString("0#.00")));
+            args.AddRange(defaultEnc.GetBytes(discount.ToString("0000")));
             SendCommand(CommandCodes.AddPercentDiscount, args.ToArray());
         }
 
@@ -649,13 +649,16 @@ namespace Warehouse.Hardware.Generic
             // This reads what the last exchange stored. If no frame came back, receivedArguments
             // may hold an earlier reply or be null.
             string dateTime = this.defaultEnc.GetString(this.receivedArguments);
+            if (!string.IsNullOrEmpty(this.logicalAddress) && dateTime.StartsWith(this.logicalAddress, StringComparison.Ordinal))
+            {
+                dateTime = dateTime.Substring(this.logicalAddress.Length);
+            }
 
-            // Only minutes are parsed. If the text does not match, today's date at midnight is
-            // used and no error is raised.
+            // Only minutes are parsed. If the text does not match, an error is raised.
             string dateTimeFormat = "yyMMddHHmm";
             if (!DateTime.TryParseExact(dateTime, dateTimeFormat, null, DateTimeStyles.None, out printerDateTime))
             {
-                printerDateTime = DateTime.Today;
+                throw new HardwareErrorException(new ErrorState(ERR_CONTROL_RESULT, HardwareErrorSeverity.Fatal));
             }
         }
 
@@ -852,11 +855,11 @@ namespace Warehouse.Hardware.Generic
                 // Обикновенно "MaxSendRetries" е 1 при ISL,
                 for (result = 0; result < this.Connector.MaxSendRetries; result++)
                 {
-                    // A disconnected connector returns silently, so the caller cannot tell the
+                    // A disconnected connector raises an offline error, so the caller knows the
                     // command was not sent.
                     if (!this.Connector.IsConnected)
                     {
-                        return;
+                        throw new HardwareErrorException(new ErrorState(ERR_IS_OFFLINE, HardwareErrorSeverity.Fatal));
                     }
 
                     #region Send

@@ -177,6 +177,20 @@ namespace Warehouse.Tests
             }
         }
 
+        // The ISL-type printer base (033) has no model class, so a plain model stands for it; the
+        // address is what a model's Connect would set.
+        private class IslModel : Warehouse.Hardware.Generic.ISLPrinter
+        {
+            public IslModel () { logicalAddress = "01"; }
+        }
+
+        [Fact]
+        public void AnIslPrinterThatIsNotConnectedFailsTheSaleInsteadOfSkippingIt ()
+        {
+            var error = Assert.Throws<HardwareErrorException> (() => new IslModel ().AddItem ("1", "Bread", 1, "pcs", 1.5, 0, 0, FiscalPrinterTaxGroup.A));
+            Assert.Equal (HardwareErrorSeverity.Fatal, error.Error.Severity);
+        }
+
         [Fact]
         public void IclPrinterResendsABrokenAnswerAndStopsOnTheStatusErrors ()
         {
