@@ -164,7 +164,7 @@ namespace Warehouse.Hardware.Shtrih
             // yields bytes 50 12 00 00 00.
             byte[] Result = new byte[ProbelParamSht];
             string Str = "{0:" + "d" + (ProbelParamSht * 2) + "}";
-            Str = string.Format(Str, (long)(X * Math.Pow(10, ProbelParamInt)));
+            Str = string.Format(Str, (long)Math.Round(X * Math.Pow(10, ProbelParamInt), MidpointRounding.AwayFromZero));
             for (int i = 0; i < ProbelParamSht; i++)
             {
                 // Each two-digit pair is read as hex, so digits "50" become byte 0x50, not 50.
@@ -596,10 +596,10 @@ namespace Warehouse.Hardware.Shtrih
         {
             switch (paymentMethod)
             {
-                case BasePaymentType.BankTransfer: pSettings.TopByCart = amountPaid; break;
-                case BasePaymentType.Card: pSettings.TopByClient = amountPaid; break;
+                case BasePaymentType.BankTransfer: pSettings.TopByCart += amountPaid; break;
+                case BasePaymentType.Card: pSettings.TopByClient += amountPaid; break;
                 case BasePaymentType.Coupon: pSettings.TopByCredit = amountPaid; break;
-                default: { pSettings.TopCash = amountPaid; pSettings.ProcNal = true; }; break;
+                default: { pSettings.TopCash += amountPaid; pSettings.ProcNal = true; }; break;
             }
             // Coupon sums are folded into TopByClient, so TopByCredit is always 0 when CloseFiscal
             // runs.

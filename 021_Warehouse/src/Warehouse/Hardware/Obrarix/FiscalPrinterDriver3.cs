@@ -86,12 +86,12 @@ internal abstract partial class FiscalPrinterDriver3 : CashReceiptPrinterBase<Se
     /// Writes the value scaled by 10^dec as packed decimal digits. The string is cut into
     /// two-character pairs from its right end, so the least significant pair goes into result[0].
     /// Each pair is parsed as hex, so the decimal digits "12" become byte 0x12. Fractional digits
-    /// beyond dec are dropped by the cast to long.
+    /// beyond dec are rounded, halves away from zero.
     /// </summary>
     private byte[] toBCD(double value, short dec, short count)
     {
         var result = new byte[count];
-        var sValue = string.Format("{0:D" + (count * 2) + "}", (long)(value * Math.Pow(10, dec)));
+        var sValue = string.Format("{0:D" + (count * 2) + "}", (long)Math.Round(value * Math.Pow(10, dec), MidpointRounding.AwayFromZero));
         for (var i = 0; i < count; i++)
         {
             result[i] = Convert.ToByte(sValue.Substring((count - i - 1) * 2, 2), 16);
@@ -540,7 +540,7 @@ internal abstract partial class FiscalPrinterDriver3 : CashReceiptPrinterBase<Se
     public override void Payment(double payment, BasePaymentType paymentType, long paymentCode = 0)
     {
         // Payment types map by their integer value. -2 and 4 are pending, 2 is secondary, 3
-        // replaces the paid total, and everything else sets the items total and marks a payment.
+        // adds to the paid total, and everything else adds to the items total and marks a payment.
         switch ((int)paymentType)
         {
             case -2:
@@ -549,18 +549,18 @@ internal abstract partial class FiscalPrinterDriver3 : CashReceiptPrinterBase<Se
                 break;
 
             case 2:
-                opDoc.SecondaryPayment = payment;
+                opDoc.SecondaryPayment += payment;
                 break;
 
             case 3:
-                opDoc.PaidTotal = payment;
+                opDoc.PaidTotal += payment;
                 break;
 
             case -1:
             case 0:
             case 1:
             default:
-                opDoc.ItemsTotal = payment;
+                opDoc.ItemsTotal += payment;
                 opDoc.HasPayment = true;
                 break;
         }
