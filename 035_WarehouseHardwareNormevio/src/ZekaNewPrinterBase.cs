@@ -169,9 +169,9 @@ namespace Warehouse.Hardware.Normevio
             var nfi = new NumberFormatInfo();
             nfi.NumberDecimalSeparator = ".";
             // Rates are clamped to ±99.99 and written with two decimals and at least five
-            // characters. For example, 9.5 becomes "09.50". Each rate string ends in ';' and the
-            // caller adds another, so every group is followed by two separators.
-            return vatRate.Value.ToString("0.00", nfi).PadLeft(5, '0') + ";";
+            // characters. For example, 9.5 becomes "09.50". The caller adds the ';' after each
+            // group, so every group is followed by one separator.
+            return vatRate.Value.ToString("0.00", nfi).PadLeft(5, '0');
         }
 
         public override void SetDateTime(DateTime date)
