@@ -577,14 +577,22 @@ namespace Warehouse.Hardware.Normevio
                 if (messageBytes[0] == markerStart)
                 {
                     // The command byte sits at index 7 because it follows the one start marker and
-                    // the six logical address bytes; a reply shorter than 8 bytes throws
-                    // IndexOutOfRangeException here.
+                    // the six logical address bytes; a reply shorter than 8 bytes is treated as
+                    // corrupted data.
+                    if (messageBytes.Length < 8)
+                    {
+                        throw new CommandNotAcknowledgedException(Resources.CorruptedDataTransfer);
+                    }
                     receivedCommand = (CommandCodes)defaultEnc.GetChars(messageBytes, 7, 1)[0];
                     switch (receivedCommand)
                     {
                         case CommandCodes.ReceiptPrinted:
                             // A receipt printed notice carries five argument bytes at indexes 8 to
                             // 12, so it must be at least 13 bytes long.
+                            if (messageBytes.Length < 8 + 5)
+                            {
+                                throw new CommandNotAcknowledgedException(Resources.CorruptedDataTransfer);
+                            }
                             for (Int32 i = 8; i < 8 + 5; ++i)
                             {
                                 retVal.Add(messageBytes[i]);
