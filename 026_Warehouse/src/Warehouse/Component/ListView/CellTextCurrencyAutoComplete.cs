@@ -261,9 +261,9 @@ namespace Warehouse.Component.ListView
 						// Enter commits the edited cell, or starts editing any other cell.
 						if (editCell == args.Cell)
 						{
-							var currencyId = FindCurrencyId(Entry.Text);
-							if (currencyId != null)
-								EndCellEdit(ParseObject(currencyId.Value.ToString()));
+							var currency = Warehouse.Business.Entities.Currency.GetAll().FirstOrDefault(c => c.Name == Entry.Text);
+							if (currency != null)
+								EndCellEdit(ParseObject(currency.Id.ToString()));
 							else
 								CancelCellEdit();
 						}
@@ -335,14 +335,6 @@ namespace Warehouse.Component.ListView
 			return true;
 		}
 		bool restartEdit;
-
-		private static long? FindCurrencyId(string name)
-		{
-			foreach (var item in Warehouse.Business.Entities.Currency.GetAll())
-				if (item.Name == name)
-					return item.Id;
-			return null;
-		}
 
 		/// <summary>
 		/// Ask the cell to finish editing its current data. If the
