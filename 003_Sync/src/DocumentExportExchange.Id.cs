@@ -1,5 +1,4 @@
-/// <summary>The id of the exporter that shares documents by e-mail through the cloud (the half of
-/// DocumentExportExchange that holds it was not in the first commit).</summary>
+/// <summary>The id of the exporter that shares documents by e-mail through the cloud.</summary>
 sealed partial class DocumentExportExchange
 {
 	private const string postingExchangeId = "Cloud sharing";

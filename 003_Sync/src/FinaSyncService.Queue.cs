@@ -6,8 +6,7 @@ using Warehouse.Data;
 using Warehouse.Sync.Common.Fina;
 
 /// <summary>
-/// The marks the Fina feed keeps on a sale (the half of FinaSyncService that names them was not in
-/// the first commit): the workstation that sends it (Fina), and how far it went (the connector's
+/// The marks the Fina feed keeps on a sale: the workstation that sends it (Fina), and how far it went (the connector's
 /// Status: none yet, the document sent, or the payments sent too).
 /// </summary>
 sealed partial class FinaSyncService

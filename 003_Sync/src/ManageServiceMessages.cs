@@ -1,5 +1,5 @@
-// The Manage service's request and response messages that the other files of this part lack,
-// written from the calls ManageServiceClient makes: each request body carries the call's arguments
+// The Manage service's request and response messages of the calls ManageServiceClient makes
+// that the other message files do not hold: each request body carries the call's arguments
 // in order and each response body its result (the same form as the messages beside them).
 using System.Runtime.Serialization;
 using System.ServiceModel;

@@ -4,8 +4,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Sync.Common.MetroMars;
 
 /// <summary>
-/// The making of the items of a METRO invoice (the half of MetroMarsDataImporter that the first
-/// commit lacks): each line whose METRO article no item has yet becomes an item with the article's
+/// The making of the items of a METRO invoice: each line whose METRO article no item has yet becomes an item with the article's
 /// EAN as its barcode and, with the supplier known, METRO's article code and price as its partner
 /// code and price.
 /// </summary>

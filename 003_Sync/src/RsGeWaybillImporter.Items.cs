@@ -4,8 +4,7 @@ using Warehouse.Business.Entities;
 using Warehouse.Sync.Common.RsGe;
 
 /// <summary>
-/// The making of the items of a received waybill (the half of RsGeWaybillImporter that the first
-/// commit lacks): its goods that no item has yet, a line with an EAN-13 or EAN-8 code by that
+/// The making of the items of a received waybill: its goods that no item has yet, a line with an EAN-13 or EAN-8 code by that
 /// barcode; a line the seller codes its own way (a service rendered) only when services are asked
 /// for, known by the seller's code among the item's partner codes.
 /// </summary>

@@ -2,7 +2,7 @@ using Warehouse.Business;
 using Warehouse.Sync.Common;
 
 /// <summary>
-/// The other half of the group's services table: the names its pictures, texts and buttons use.
+/// The names the group's services table gives its pictures, texts and buttons.
 /// </summary>
 sealed partial class ServiceGroupTable
 {

@@ -12,7 +12,7 @@ using Warehouse.Sync.Common;
 using Warehouse.Sync.Common.Exchange;
 using Warehouse.Sync.Common.RsGe;
 
-/// <summary>The descriptions of documents shared through the cloud (another version of the documents' members).</summary>
+/// <summary>The descriptions of documents shared through the cloud.</summary>
 internal static partial class SharedDocumentExchange2
 {
     internal static SharedDocumentDescription? DescribeDocumentWithContext(DocumentBase document)

@@ -3,8 +3,8 @@
 // its command, writes the answer back, logs to the page's log file and shows the exchange in
 // the page's text view (CollPos).
 //
-// The frame layout is this project's own reading of what the handlers build and take; the
-// terminals' protocol is not in the tree. One frame each way, integers little-endian:
+// The frame layout is the one the handlers build and take. One frame each way, integers
+// little-endian:
 //   bytes 0-2  zero
 //   byte 3     the command of a request, or the status the handler answered with
 //   bytes 4-7  n, the length of the data

@@ -4,7 +4,7 @@ namespace Warehouse.Business.Entities
 {
 	/// <summary>
 	/// The texts of an entity's properties in other languages. An entity's texts are stored in no
-	/// table in this build (their store is not in the first commit), so its set gives the entity's
+	/// table, so its set gives the entity's
 	/// own value, or the suggested one; a set read from JSON (a setting's texts) gives its own.
 	/// </summary>
 	public class LocalizationSet
@@ -50,12 +50,12 @@ namespace Warehouse.Business.Entities
 				byLanguage [language] = text;
 		}
 
-		/// <summary>Stores the set as the texts of the entity; none are kept in this build.</summary>
+		/// <summary>Stores the set as the texts of the entity; none are kept.</summary>
 		public void CommitChanges (long id)
 		{
 		}
 
-		/// <summary>Deletes the texts kept for the entity in other languages; none are kept in this build.</summary>
+		/// <summary>Deletes the texts kept for the entity in other languages; none are kept.</summary>
 		public static void DeleteForEntity<T> (long id)
 		{
 		}

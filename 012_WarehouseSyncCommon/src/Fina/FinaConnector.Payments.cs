@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 
 namespace Warehouse.Sync.Common.Fina
 {
-  /// <summary>The payments half of the connector (not in the first commit): the sale's payments, each
+  /// <summary>The payments of the connector: the sale's payments, each
   /// posted against the sale document FINA gave its id to.</summary>
   public partial class FinaConnector
   {

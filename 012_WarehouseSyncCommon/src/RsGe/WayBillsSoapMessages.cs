@@ -1,5 +1,5 @@
-// The WayBillsSoap service's request and response messages that Reference.cs lacks, written from the
-// calls WayBillsSoapClient makes: each request body holds the operation's arguments in order, each
+// The WayBillsSoap service's request and response messages of the calls WayBillsSoapClient makes
+// that Reference.cs does not hold: each request body holds the operation's arguments in order, each
 // response body its result and then its out values (the same form as the messages in Reference.cs).
 namespace Warehouse.Sync.Common.RsGe
 {
