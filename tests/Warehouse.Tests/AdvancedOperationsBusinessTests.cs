@@ -467,7 +467,7 @@ public class AdvancedOperationsBusinessTests
         Assert.Throws<InsufficientItemAvailabilityException>(() => tooMuch.Commit());
         Assert.Equal(2L, provider.ExecuteScalar<long>("SELECT COUNT(*) FROM cashbook"));
 
-        // their documents find their form providers and stop at the layouts the first commit lacks
+        // their documents find their form providers and stop at their layouts, which are not shipped
         foreach (Warehouse.Business.Documenting.DocumentBase printed in new Warehouse.Business.Documenting.DocumentBase[] {
             new Warehouse.AdvancedOperations.Business.Documents.ReturnDocument(read), new Warehouse.AdvancedOperations.Business.Documents.PurchaseReturnDocument(supplierReturn) }) {
             Exception error = Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(printed, out var formProvider, useCache: false));
@@ -580,7 +580,7 @@ public class AdvancedOperationsBusinessTests
         var document = new Warehouse.AdvancedOperations.Business.Documents.CrmActivityDocument(read, config);
         Dictionary<string, object> fields = Warehouse.Business.Documents.CustomFormProvider.GetFormFields(document);
         Assert.Equal(("Demo", "Lead"), (fields["Subject"], fields["recipientName"]));
-        // the form of the document's template is the activity form, which the first commit lacks
+        // the form of the document's template is the activity form, which is not shipped
         var formProvider = Warehouse.AdvancedOperations.Business.Documents.CrmActivityDynamicFormProvider.Create(config, read.ActivityTypeDefinition);
         Assert.Equal("Visit report", formProvider.FormName);
         Assert.IsType<NullReferenceException>(Record.Exception(() => formProvider.GetFormRoot()));
@@ -654,7 +654,7 @@ public class AdvancedOperationsBusinessTests
         Assert.Equal(("Firma", "Fees", "Ana", "123"), (fields["company"], fields["for"], fields["putOn"], fields["id"]));
         fields = Warehouse.Business.Documents.CustomFormProvider.GetFormFields(debit);
         Assert.Equal(("Firma", "Refund", "Ivo"), (fields["company"], fields["for"], fields["receivedBy"]));
-        // the debit order's layout is not in the first commit; the credit order's is named by a hidden string
+        // the debit order's layout is not shipped; the credit order's is named by a hidden string
         Exception error = Record.Exception(() => Warehouse.Component.ComponentHelper.GetFormXmlRoot(debit, out _, useCache: false));
         Assert.IsType<NullReferenceException>(error);
         Assert.Contains("DebitCashOrderFormProvider.GetFormRoot", error.StackTrace);

@@ -12,8 +12,8 @@ using Xunit;
 namespace Warehouse.Tests
 {
     /// <summary>
-    /// 025's add-ins at /Warehouse/Presentation/OperationPropertyEditor and ItemPropertyEditor that
-    /// this session joined: the "Parent credit note" line column (OperationTextColumnEditor on
+    /// 025's add-ins at /Warehouse/Presentation/OperationPropertyEditor and ItemPropertyEditor:
+    /// the "Parent credit note" line column (OperationTextColumnEditor on
     /// OperationColumnEditorBase) and the due date's editor (ItemPropertyValueEditor).
     /// </summary>
     public class OperationColumnEditorTests : DatabaseTests
