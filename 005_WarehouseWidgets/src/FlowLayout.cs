@@ -383,27 +383,27 @@ namespace Warehouse.Widgets
         /// <summary>
         /// Rounds to the nearer multiple of step, clamped to min and max. With step 10, 37 gives 30
         /// and 40, and since rem 7 is more than 10/2, it returns 40. 33 returns 30. When max cuts
-        /// val2 short, delta shrinks and rounding up needs a larger rem.
+        /// upper short, delta shrinks and rounding up needs a larger rem.
         /// </summary>
         private int Snap(int value, int min, int max, int step)
         {
-            int val1 = (value / step) * step;
-            if (val1 < min)
+            int lower = (value / step) * step;
+            if (lower < min)
             {
-                val1 = min;
+                lower = min;
             }
-            int val2 = val1 + step;
-            if (val2 > max)
+            int upper = lower + step;
+            if (upper > max)
             {
-                val2 = max;
+                upper = max;
             }
-            int delta = val2 - val1;
+            int delta = upper - lower;
             int rem = value % step;
             if (delta / 2 < rem)
             {
-                return val2;
+                return upper;
             }
-            return val1;
+            return lower;
         }
 
         #endregion

@@ -647,25 +647,25 @@ namespace Warehouse.Widgets.CustomDraw
                     _mainContext.Stroke();
                 }
 
-                string text0 = null;
-                Gtk.Image image2 = null;
+                string rowText = null;
+                Gtk.Image rowImage = null;
                 // Empty by default, so a failed lookup draws the row with no sub entry marker.
-                var subCell2 = Array.Empty<T>();
+                var rowSubEntities = Array.Empty<T>();
                 try
                 {
                     var valueToCheckPatternAgainst =
                         string.IsNullOrWhiteSpace(_mainEntityPropertyName) ? model[i] : model[i, _mainEntityPropertyName]; 
-                    text0 = valueToCheckPatternAgainst?.ToString() ?? string.Empty;
-                    image2 = (string.IsNullOrWhiteSpace(_helperImagePropertyName) ? model[i] : model[i, _helperImagePropertyName]) as Gtk.Image;
-                    subCell2 = (string.IsNullOrWhiteSpace(_subEntitiesPropertyName) ? null : model[i, _subEntitiesPropertyName]) as T[];
+                    rowText = valueToCheckPatternAgainst?.ToString() ?? string.Empty;
+                    rowImage = (string.IsNullOrWhiteSpace(_helperImagePropertyName) ? model[i] : model[i, _helperImagePropertyName]) as Gtk.Image;
+                    rowSubEntities = (string.IsNullOrWhiteSpace(_subEntitiesPropertyName) ? null : model[i, _subEntitiesPropertyName]) as T[];
                 }
                 catch (ArgumentOutOfRangeException){ }
                 catch(DbConnectionLostException){ }
                 
                 // Rows whose text is empty are skipped, but their slot is kept, so row positions
                 // still line up with indices.
-                if (!string.IsNullOrEmpty(text0))
-                    DrawRow(text0, image2, rectangleMain, selectedRow == i ? StateType.Selected : StateType.Normal, subCell2 is { Length: > 0 }, null);
+                if (!string.IsNullOrEmpty(rowText))
+                    DrawRow(rowText, rowImage, rectangleMain, selectedRow == i ? StateType.Selected : StateType.Normal, rowSubEntities is { Length: > 0 }, null);
                 rectangleMain.Y += rectangleMain.Height;
             }
 
@@ -692,25 +692,25 @@ namespace Warehouse.Widgets.CustomDraw
                         _mainContext.Stroke();
                     }
                     
-                    string text1 = null;
-                    Gtk.Image image1 = null;
-                    string text2 = null;
+                    string subRowText = null;
+                    Gtk.Image subRowImage = null;
+                    string subRowInfo = null;
                     try
                     {
                         var valueToCheckSubPatternAgainst =
                             string.IsNullOrWhiteSpace(_mainEntityPropertyName) ? subCell[i] : subCell[i]?.GetPropertyValue(_mainEntityPropertyName); 
-                        text1 = valueToCheckSubPatternAgainst?.ToString() ?? string.Empty;
-                        image1 = (string.IsNullOrWhiteSpace(_helperImagePropertyName) ? subCell[i] : subCell[i]?.GetPropertyValue((_helperImagePropertyName))) as Gtk.Image;
-                        text2 = (string.IsNullOrWhiteSpace(_subEntityInfoPropertyName) ? null : subCell[i]?.GetPropertyValue(_subEntityInfoPropertyName)) as string;
+                        subRowText = valueToCheckSubPatternAgainst?.ToString() ?? string.Empty;
+                        subRowImage = (string.IsNullOrWhiteSpace(_helperImagePropertyName) ? subCell[i] : subCell[i]?.GetPropertyValue((_helperImagePropertyName))) as Gtk.Image;
+                        subRowInfo = (string.IsNullOrWhiteSpace(_subEntityInfoPropertyName) ? null : subCell[i]?.GetPropertyValue(_subEntityInfoPropertyName)) as string;
                         // A missing or non-string info value becomes empty, so DrawRow draws no
                         // info text.
-                        if (text2 == null)
-                            text2 = string.Empty;
+                        if (subRowInfo == null)
+                            subRowInfo = string.Empty;
                     }
                     catch (ArgumentOutOfRangeException){ }
                     catch(DbConnectionLostException){ }
-                    if (!string.IsNullOrEmpty(text1))
-                        DrawRow(text1, image1, rectangleMain, selectedSubRow == i ? StateType.Selected : StateType.Normal, false, text2);
+                    if (!string.IsNullOrEmpty(subRowText))
+                        DrawRow(subRowText, subRowImage, rectangleMain, selectedSubRow == i ? StateType.Selected : StateType.Normal, false, subRowInfo);
                     rectangleMain.Y += rectangleMain.Height;
                 }
 
