@@ -306,31 +306,31 @@ internal sealed class ReplicaGroupPanel : Table
             DateTime currentTime = SyncManager.GetServerTime();
             TimeSpan interval = currentTime - val;
 
-            string val3 = Translator.ToFriendlyTimeAgoString(val, currentTime);
+            string timeAgo = Translator.ToFriendlyTimeAgoString(val, currentTime);
 
             // Colour rules: under 5 minutes green, over 7 days red, over 1 day dark orange,
             // anything else uncoloured; e.g. 3 days ago is dark orange.
             if (interval.TotalMinutes < 5)
-                val3 = new PangoStyle
+                timeAgo = new PangoStyle
                        {
-                           Text = val3,
+                           Text = timeAgo,
                            Color = Colors.Green
                        };
             else if (interval.TotalDays > 7)
-                val3 = new PangoStyle
+                timeAgo = new PangoStyle
                        {
-                           Text = val3,
+                           Text = timeAgo,
                            Color = Colors.Red
                        };
             else if (interval.TotalDays > 1)
-                val3 = new PangoStyle
+                timeAgo = new PangoStyle
                        {
-                           Text = val3,
+                           Text = timeAgo,
                            Color = Colors.DarkOrange
                        };
 
             msg2 = string.Format(StringResources.GetString(-1678082540), Translator.GetString(StringResources.GetString(-1678082534), null),
-                                 val3);
+                                 timeAgo);
         }
         else
         {

@@ -82,10 +82,10 @@ internal sealed class SyncGroupsPanel : VBox
 				num = i;
 			}
 			Container item = CreateGroupTabLabel(groupDescription);
-			EntityBookRouter item2 = CreateGroupBook(groupDescription, flag);
-			groupsNotebook.AppendPage(item2.GetEntityBook(), item);
+			EntityBookRouter groupRouter = CreateGroupBook(groupDescription, flag);
+			groupsNotebook.AppendPage(groupRouter.GetEntityBook(), item);
 			groupTabLabels.Add(item);
-			groupRouters.Add(item2);
+			groupRouters.Add(groupRouter);
 		}
 		// No groups: a single hint page stands in. It has no router, so GetSelectedRouter returns
 		// null for it and the timer does nothing.
@@ -486,14 +486,14 @@ internal sealed class SyncGroupsPanel : VBox
 				text
 			}
 		}, true);
-		string text2 = response.ExtractErrorMessage();
+		string errorMessage = response.ExtractErrorMessage();
 		// This check comes before the failure test, so when it matches, no error dialog or change
 		// event follows.
-		if (ClientSessionHelper.IsUserRegistered(text2))
+		if (ClientSessionHelper.IsUserRegistered(errorMessage))
 		{
 			return;
 		}
-		if (text2 != null || response.HasFailed())
+		if (errorMessage != null || response.HasFailed())
 		{
 			MessageError.ShowDialog(Translator.GetString("Sorry, there was a problem adding the replica"));
 			return;

@@ -239,24 +239,24 @@ internal sealed class ReportDesignerPage : WbpBase
 	/// </summary>
 	void LoadCustomReport()
 	{
-		List<FieldNode> list = new List<FieldNode>();
-		List<FieldsSource> list2 = new List<FieldsSource>();
+		List<FieldNode> fieldNodes = new List<FieldNode>();
+		List<FieldsSource> sources = new List<FieldsSource>();
 		foreach (ColumnSettings columnSettings in this.currentReport.Columns)
 		{
 			FieldNode fieldNode;
 			FieldsSource item = this.fieldCatalog.FindSourceForSettings(out fieldNode, columnSettings, availableFieldsSource);
 			if (item != null && !(fieldNode == null))
 			{
-				list.Add(fieldNode);
-				if (!list2.Contains(item))
+				fieldNodes.Add(fieldNode);
+				if (!sources.Contains(item))
 				{
-					list2.Add(item);
+					sources.Add(item);
 				}
 			}
 		}
-		this.fieldCatalog.AddLinkingSources(list2);
-		this.sourceSelector.SetSources(list2);
-		this.selectedFieldsManager.Populate(list2, list);
+		this.fieldCatalog.AddLinkingSources(sources);
+		this.sourceSelector.SetSources(sources);
+		this.selectedFieldsManager.Populate(sources, fieldNodes);
 		this.RefreshReportPreview();
 		this.RefreshReportFilter();
 	}

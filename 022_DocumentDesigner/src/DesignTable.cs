@@ -769,23 +769,23 @@ internal sealed class DesignTable : Table, IDocumentPage
     {
         // Focus is restored only in the one cell that held the edit. focusedRowIndex is -1 after
         // any new edit, so this never matches then.
-        bool flag1 = rowType == focusedRowType && row.ParentPosition == focusedRowIndex;
+        bool isFocusedRow = rowType == focusedRowType && row.ParentPosition == focusedRowIndex;
         for (int i = 0; i < columns.Count; i++)
         {
             var tableColumn = columns[i];
             var container = new BindableFieldsContainer(bindableFields);
-            bool flag2 = flag1 && i == focusedColumnIndex;
+            bool isFocusedCell = isFocusedRow && i == focusedColumnIndex;
             TableCell tableCell;
             if (i < row.Children.Count)
             {
                 tableCell = (TableCell) row.Children[i];
                 TrackObject(tableCell, false, 20);
-                row.InitializeCell(tableCell, tableColumn, container, rowType, flag2 ? focusedTemplateObject : null, focusedTemplateIndex);
+                row.InitializeCell(tableCell, tableColumn, container, rowType, isFocusedCell ? focusedTemplateObject : null, focusedTemplateIndex);
                 TrackObject(tableCell, true, 20);
             }
             else
             {
-                tableCell = row.CreateCell(tableColumn, container, rowType, flag2 ? focusedTemplateObject : null, focusedTemplateIndex);
+                tableCell = row.CreateCell(tableColumn, container, rowType, isFocusedCell ? focusedTemplateObject : null, focusedTemplateIndex);
             }
             var textboxes = FormDrawableContainer.GetTextBoxes(tableCell.Children);
             switch (rowType)
