@@ -4,7 +4,7 @@ partial class DatabaseSeeder
 
 {
     /// <summary>
-    /// Standard starter records, filled by the static constructor in DatabaseSeeder.2.cs.
+    /// Standard starter records, filled by the static constructor in DatabaseSeeder.StarterEntities.cs.
     /// </summary>
     static readonly Warehouse.TouchScreen.Entity[] StandardEntities;
     /// <summary>
