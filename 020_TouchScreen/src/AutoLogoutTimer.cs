@@ -2,7 +2,7 @@ using System;
 
 /// <summary>
 /// The program-wide inactivity timer that every touch on the order page and the kiosk restarts.
-/// No setting of the first commit gives it a time-out, so a restart only notes when the last
+/// No setting gives it a time-out, so a restart only notes when the last
 /// activity was.
 /// </summary>
 internal static class AutoLogoutTimer

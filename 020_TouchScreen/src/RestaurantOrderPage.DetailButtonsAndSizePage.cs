@@ -303,11 +303,11 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		// label at build time.
 		rowHeightButton.SetChildLabelText(TouchScreenConfig.Addin.GridRowHeight.ToString());
 
-		// #4653 po inicializaci se nastaví šířka podle minulého běhu
+		// po inicializaci se nastaví šířka podle minulého běhu
 		// přes timeout event, tak aby se zavolaly budoucí inicializace
 		ComponentHelper.SafeTimeout(ClampPanedPosition, 0);
 
-		// #4653 Dodatečná snaha na nastavování jinak defaultní šířky panelu
+		// Dodatečná snaha na nastavování jinak defaultní šířky panelu
 		hpaOperation.ExposeEvent += OnExpose;
 	}
 	
