@@ -91,11 +91,11 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 	{
 		set
 		{
-			long? num = this.locationId;
-			long? num2 = value;
+			long? oldLocationId = this.locationId;
+			long? newLocationId = value;
 			// This is a null-aware equality test: null and null are equal, and null is not equal
 			// to 0. The value is stored only when it actually changes.
-			if (!(num.GetValueOrDefault() == num2.GetValueOrDefault() & num.HasValue == num2.HasValue))
+			if (!(oldLocationId.GetValueOrDefault() == newLocationId.GetValueOrDefault() & oldLocationId.HasValue == newLocationId.HasValue))
 			{
 				this.locationId = value;
 				if (base.Type == Entity.Types.Item)
@@ -518,7 +518,7 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 				double priceWithVAT = this.item.GetPriceWithVAT(priceGroupPrice, PriceType.Sale);
 				text = Warehouse.Business.Entities.Currency.ToString(priceWithVAT, PriceType.Sale);
 			}
-			string text2 = null;
+			string stockText = null;
 			if (TouchScreenConfig.Addin.DisableItemButtonsWithNoAvailabilityAndDisabledAutoProduction && this.item.IsManualProductionOnly && this.locationId != null && this.locationId > 0L)
 			{
 				long? locationId = this.locationId;
@@ -530,18 +530,18 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 					// retail purchase. The difference Quantity - OriginalQuantity counts only
 					// changes made in this order. For example, 10 in stock with a line of 3 whose
 					// original quantity was 1 leaves 8.
-					double num = Warehouse.Business.Entities.Item.GetAvailability(this.item.Id, this.locationId.Value);
+					double available = Warehouse.Business.Entities.Item.GetAvailability(this.item.Id, this.locationId.Value);
 					if (this.operation != null && this.operation.Details.Count > 0)
 					{
 						RestaurantOrderDetail restaurantOrderDetail = this.operation.Details[0];
 						if (((OperationDetail)restaurantOrderDetail).Sign < 0 || this.operation.OperationType == OperationType.SupervisorRetailPurchase)
 						{
-							num -= this.operation.Details.Where((RestaurantOrderDetail x) => x.ItemId == this.item.Id).Sum((RestaurantOrderDetail x) => ((OperationDetail)x).Quantity - x.OriginalQuantity);
+							available -= this.operation.Details.Where((RestaurantOrderDetail x) => x.ItemId == this.item.Id).Sum((RestaurantOrderDetail x) => ((OperationDetail)x).Quantity - x.OriginalQuantity);
 						}
 					}
-					text2 = Warehouse.Business.Quantity.Round(num).ToString();
+					stockText = Warehouse.Business.Quantity.Round(available).ToString();
 					// A button with zero or negative stock cannot be tapped.
-					base.Sensitive = (num > 0.0);
+					base.Sensitive = (available > 0.0);
 				}
 			}
 			// When an action image is present, it keeps the button enabled even if the button is
@@ -552,20 +552,20 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 			}
 			// The bottom caption reads stock, then "x", then the unit, then the price. For
 			// example, "8xpcs 4.50".
-			if (text2 != null && text != null)
+			if (stockText != null && text != null)
 			{
 				this.markup = string.Concat(new string[]
 				{
-					text2,
+					stockText,
 					"x",
 					this.item.MUnit,
 					" ",
 					text
 				});
 			}
-			else if (text2 != null)
+			else if (stockText != null)
 			{
-				this.markup = text2 + "x" + this.item.MUnit;
+				this.markup = stockText + "x" + this.item.MUnit;
 			}
 			else if (text != null)
 			{
@@ -714,11 +714,11 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 		RectangleD allocation = base.Allocation;
 		// The caption height is 6/31 of (height − 10), capped at markupFontHeight. For example, a
 		// 134-high button gives 124*6/31 = 24.
-		int num = Math.Min((int)(allocation.Height - 10.0) * 6 / 31, this.markupFontHeight);
+		int captionHeight = Math.Min((int)(allocation.Height - 10.0) * 6 / 31, this.markupFontHeight);
 		// Reserving the bottom margin first keeps the main content from overlapping the caption
 		// row drawn below.
 		MarginsD margins = base.ContentMargins;
-		margins.Bottom = ((this.entityImage == null && this.actionImage == null && string.IsNullOrWhiteSpace(this.markup)) ? 5 : (5 + num));
+		margins.Bottom = ((this.entityImage == null && this.actionImage == null && string.IsNullOrWhiteSpace(this.markup)) ? 5 : (5 + captionHeight));
 		base.ContentMargins = margins;
 		base.OnDraw(c);
 		if (!base.Visible)
@@ -745,12 +745,12 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 			Bold = true
 		};
 		int? maxWidth = ((this.entityImage != null) || (this.actionImage != null)) ? new int?((int)(allocation.Width - 10.0 - (double)this.marginRight - (double)this.marginTop)) : new int?((int)(allocation.Width - 10.0));
-		SizeI sizeI = this.markupFontSizeCache.FitSizeMarkup(c.Layout, pangoStyle, maxWidth.Value, num);
+		SizeI sizeI = this.markupFontSizeCache.FitSizeMarkup(c.Layout, pangoStyle, maxWidth.Value, captionHeight);
 		// The width is clamped only when the text overflows. Clamping switches the layout to end
 		// ellipsizing further down.
-		int? num2 = (!string.IsNullOrWhiteSpace(pangoStyle.Text) && sizeI.Width > maxWidth) ? maxWidth : null;
-		double num3 = allocation.X + (allocation.Width - ((num2 != null) ? num2.Value : sizeI.Width)) / 2.0;
-		double num4 = allocation.Y + allocation.Height - (double)num + (double)((num - sizeI.Height) / 2) - 5.0;
+		int? clampedWidth = (!string.IsNullOrWhiteSpace(pangoStyle.Text) && sizeI.Width > maxWidth) ? maxWidth : null;
+		double textX = allocation.X + (allocation.Width - ((clampedWidth != null) ? clampedWidth.Value : sizeI.Width)) / 2.0;
+		double textY = allocation.Y + allocation.Height - (double)captionHeight + (double)((captionHeight - sizeI.Height) / 2) - 5.0;
 		ColorD color = base.GetFadedFgColor();
 		if (this.bgColor != null)
 		{
@@ -760,19 +760,19 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 			{
 				ColorD rectColor = this.Sensitive ? this.Theme.BgColor : this.Theme.DisabledBgColor;
 				rectColor.A = 0.3;
-				RectangleD rect = new RectangleD(num3, num4, (double)((num2 != null) ? num2.Value : sizeI.Width), (double)sizeI.Height);
+				RectangleD rect = new RectangleD(textX, textY, (double)((clampedWidth != null) ? clampedWidth.Value : sizeI.Width), (double)sizeI.Height);
 				rect.Inflate(3.0, 1.0);
 				c.SetColor(rectColor);
 				c.RoundedRectangle(rect, 3.0, CairoCorners.All, false);
 				c.Fill();
 			}
 		}
-		if (num2 != null)
+		if (clampedWidth != null)
 		{
 			c.Layout.Ellipsize = Pango.EllipsizeMode.End;
 			// Pango widths are in Pango units, so pixels are multiplied by PangoScale. A width of
 			// -1 turns wrapping off.
-			c.Layout.Width = (int)(num2.Value * Pango.Scale.PangoScale);
+			c.Layout.Width = (int)(clampedWidth.Value * Pango.Scale.PangoScale);
 		}
 		else
 		{
@@ -782,7 +782,7 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 		c.Layout.Alignment = Pango.Alignment.Center;
 		c.Layout.SetMarkup((string)pangoStyle);
 		c.SetColor(color);
-		c.MoveTo(num3, num4);
+		c.MoveTo(textX, textY);
 		c.ShowLayout();
 	}
 
