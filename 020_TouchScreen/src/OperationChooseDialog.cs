@@ -93,23 +93,23 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 		};
 		// Records the list position of the user with Id 1. The list starts at position 1 because
 		// index 0 holds the "all users" entry with value -1.
-		int num = -1;
-		int num2 = 1;
+		int userOneIndex = -1;
+		int position = 1;
 		System.Collections.Generic.IEnumerable<Warehouse.Business.Entities.User> collection = System.Linq.Enumerable.OrderBy(Warehouse.Business.Entities.User.GetAll(), (Warehouse.Business.Entities.User user) => user.Name);
 		foreach (Warehouse.Business.Entities.User item in collection)
 		{
 			if (item.Id == 1)
 			{
-				num = num2;
+				userOneIndex = position;
 			}
 			list.Add(new System.Collections.Generic.KeyValuePair<long, string>(item.Id, item.Name));
-			num2++;
+			position++;
 		}
 		// The user with Id 1 is dropped only when at least two users exist, so a single-user list
 		// keeps its only entry.
-		if (num2 > 2 && num >= 0)
+		if (position > 2 && userOneIndex >= 0)
 		{
-			list.RemoveAt(num);
+			list.RemoveAt(userOneIndex);
 		}
 		// -1 is the "no selection" value, so picking the first entry applies no user filter.
 		AddFilter(new Warehouse.Presentation.Reporting.ReportFilterChoose<long>(true, true, list.ToArray(), Warehouse.Data.DataFilterLabel.CreatedBy, Warehouse.Data.DataField.UserId)
@@ -346,7 +346,7 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 	private System.Collections.Generic.KeyValuePair<string, string>[] GetPrintLines(System.Collections.Generic.IList<Warehouse.Data.DataField> fields, System.Collections.Generic.IEnumerable<T> operations)
 	{
 		System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> list = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
-		double num = 0.0;
+		double totalSum = 0.0;
 		Warehouse.Data.SqlHelper sqlHelper = Warehouse.Business.BusinessDomain.DataAccessProvider?.GetSqlHelper();
 		// With no data access provider, nothing is printed and an empty array is returned.
 		if (sqlHelper == null)
@@ -359,12 +359,12 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 			// Points the helper at the current operation; each GetObjectValue below then reads
 			// from that operation.
 			sqlHelper.ChangeObject(item);
-			foreach (Warehouse.Data.DataField item2 in fields)
+			foreach (Warehouse.Data.DataField field in fields)
 			{
-				object obj = sqlHelper.GetObjectValue(item2);
+				object obj = sqlHelper.GetObjectValue(field);
 				string key;
 				string text;
-				switch (item2)
+				switch (field)
 				{
 				case Warehouse.Data.DataField.Id:
 					key = Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56711121), null);
@@ -424,10 +424,10 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 				{
 					// Unboxes directly, so GrandTotal must come back as a boxed double and not
 					// null. The value also adds to the overall sum.
-					double num2 = (double)obj;
+					double grandTotal = (double)obj;
 					key = Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56711100), null);
-					text = Warehouse.Business.Entities.Currency.ToString(num2);
-					num += num2;
+					text = Warehouse.Business.Entities.Currency.ToString(grandTotal);
+					totalSum += grandTotal;
 					break;
 				}
 				default:
@@ -443,9 +443,9 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 		}
 		// The total line is added only when the summed grand totals are positive; for example,
 		// 12.50 + 7.50 adds a total line of 20.00.
-		if (num > 0.0)
+		if (totalSum > 0.0)
 		{
-			list.Add(new System.Collections.Generic.KeyValuePair<string, string>(Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56711082), null), Warehouse.Business.Entities.Currency.ToString(num)));
+			list.Add(new System.Collections.Generic.KeyValuePair<string, string>(Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56711082), null), Warehouse.Business.Entities.Currency.ToString(totalSum)));
 		}
 		return list.ToArray();
 	}
