@@ -235,13 +235,13 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 				RectangleD[] array = rectangleD.CutFromTop(num).SplitHorizontally(4, 5.0, null, null);
 				for (var j = 0; j < 4; j++)
 				{
-					var num2 = i + j;
+					var index = i + j;
 					// The last row may be partial. The remaining cells are left unassigned.
-					if (num2 >= value.Count)
+					if (index >= value.Count)
 					{
 						break;
 					}
-					value[num2].Allocation = array[j];
+					value[index].Allocation = array[j];
 				}
 			}
 		}
@@ -474,14 +474,14 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 				ItemsTag value = objectsContainer.Value1;
 				if (value != null && value.MaxSelected != null)
 				{
-					int num = objectsContainer.Value4.Count(delegate(CustomDrawToggleButton x) { return x.Active; });
-					double value2 = objectsContainer.Value1.MaxSelected.Value;
+					int activeCount = objectsContainer.Value4.Count(delegate(CustomDrawToggleButton x) { return x.Active; });
+					double maxSelected = objectsContainer.Value1.MaxSelected.Value;
 					// A limit of 1 acts like radio buttons: the other buttons in the group are
 					// switched off. A higher limit rejects the new choice with a warning, and the
 					// method returns before the note is rewritten.
-					if (value2 < num)
+					if (maxSelected < activeCount)
 					{
-						if (Number.IsEqualTo(value2, 1.0))
+						if (Number.IsEqualTo(maxSelected, 1.0))
 						{
 							foreach (CustomDrawToggleButton customDrawToggleButton in objectsContainer.Value4)
 							{
@@ -496,12 +496,12 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 						else
 						{
 							messageRaised?.Invoke(this, new MessageEventArgs(string.Format(
-								Translator.GetString("Cannot select more than {0} items"), value2), ErrorSeverity.Warning));
+								Translator.GetString("Cannot select more than {0} items"), maxSelected), ErrorSeverity.Warning));
 							((CustomDrawToggleButton)cr).Active = false;
 							return;
 						}
 					}
-					else if (Number.IsEqualTo(value2, num) && Number.IsEqualTo(value2, 1.0) &&
+					else if (Number.IsEqualTo(maxSelected, activeCount) && Number.IsEqualTo(maxSelected, 1.0) &&
 					         modifierGroups.Count((ObjectsContainer<ItemsTag, List<Item>, CustomDrawDivider, List<CustomDrawToggleButton>>
 						         x) => x.Value1 != null) == 1)
 					{
