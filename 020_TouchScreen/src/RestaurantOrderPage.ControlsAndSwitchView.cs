@@ -155,7 +155,7 @@ using Warehouse.Widgets.CustomDraw;
 			var book=new CustomDrawBook(layout,false);
 			book.Theme=all;book.TabButtonMaxWidth=160;
 			pageBook=book;
-			CreatePocessDefinedButtons();
+			CreateProcessDefinedButtons();
 			InitializeOperationTabs();
 			BuildActionButtons();
 			InitializeBookPages();

@@ -232,7 +232,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		autoLogoutButton.Pressed += (sender, args) => ReturnToLogin();
 	}
 
-	private void CreatePocessDefinedButtons()
+	private void CreateProcessDefinedButtons()
 	{
 		// Button state updates are debounced by 100 ms so a burst of changes triggers one update.
 		refreshDebounce = new GtkDebounceHelper(UpdateButtons, 100);
