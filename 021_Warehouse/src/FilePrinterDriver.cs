@@ -120,25 +120,25 @@ internal sealed class FilePrinterDriver : IDeviceSession<EmptyDeviceConnector>, 
 				}
 				// Stays 0 when the folder has no matching files, so the first export is numbered
 				// 00001.
-				int num = 0;
+				int lastFileNumber = 0;
 				foreach (string path in Directory.GetFiles(this.topFolder, "*.prn"))
 				{
 					string fileName = Path.GetFileName(path);
-					int num2;
+					int fileNumber;
 					// Only names of at least 17 characters whose five characters from index 12
 					// parse as an integer count, e.g. "FileStReport00007.prn" gives 7; other .prn
 					// files are ignored.
-					if (fileName.Length >= 17 && int.TryParse(fileName.Substring(12, 5), out num2) && num2 > num)
+					if (fileName.Length >= 17 && int.TryParse(fileName.Substring(12, 5), out fileNumber) && fileNumber > lastFileNumber)
 					{
-						num = num2;
+						lastFileNumber = fileNumber;
 					}
 				}
 				// Paper width is never below 192, even if a smaller print width was set.
-				int num3 = Math.Max(192, this.paperWidth);
+				int paperPixelWidth = Math.Max(192, this.paperWidth);
 				// Printable width is paper width minus both margins, floored at 1; e.g. 384 - 20 -
 				// 20 = 344, and missing margins count as 0.
-				int value = Math.Max(1, num3 - this.ltMargin.GetValueOrDefault() - this.rbMargin.GetValueOrDefault());
-				int num4;
+				int printableWidth = Math.Max(1, paperPixelWidth - this.ltMargin.GetValueOrDefault() - this.rbMargin.GetValueOrDefault());
+				int pageHeight;
 				// A 1x1 surface is enough here because this pass only measures the form's height
 				// and nothing from it is kept.
 				ImageSurface imageSurface = new ImageSurface(Format.ARGB32, 1, 1);
@@ -148,14 +148,14 @@ internal sealed class FilePrinterDriver : IDeviceSession<EmptyDeviceConnector>, 
 					{
 						using (DrawingProviderCairo drawingProviderCairo = new DrawingProviderCairo(context, layout))
 						{
-							form2.PageWidth = (float)value;
+							form2.PageWidth = (float)printableWidth;
 							// The status code value of 1000 doubles as the page height for
 							// measuring and as the fallback height when the form reports none.
 							form2.PageHeight = (float)this.StatusCode().Value;
 							form2.Draw(0, default(Warehouse.Business.Geometry.PointD));
 							double heightValue = form2.AllocatedSize.HeightValue;
 							// A zero or negative measured height falls back to 1000.
-							num4 = ((heightValue > 0.0) ? ((int)heightValue) : this.StatusCode().Value);
+							pageHeight = ((heightValue > 0.0) ? ((int)heightValue) : this.StatusCode().Value);
 						}
 					}
 				}
@@ -190,11 +190,11 @@ internal sealed class FilePrinterDriver : IDeviceSession<EmptyDeviceConnector>, 
 					}
 					// Paper size is the pixel size divided by 1.3899, e.g. 384 / 1.3899 ≈ 276.3,
 					// while the page size stays in raw pixels.
-					gtkFormPrintDocument.SetCustomPaperSize((double)num3 / 1.3899, (double)num4 / 1.3899, Unit.Pixel);
-					gtkFormPrintDocument.SetCustomPageSize(value, num4);
+					gtkFormPrintDocument.SetCustomPaperSize((double)paperPixelWidth / 1.3899, (double)pageHeight / 1.3899, Unit.Pixel);
+					gtkFormPrintDocument.SetCustomPageSize(printableWidth, pageHeight);
 					// The next number is the highest found plus one, padded to five digits, e.g. 7
 					// becomes "FileStReport00008.prn".
-					gtkFormPrintDocument.ExportFilename = Path.Combine(this.topFolder, string.Format("FileStReport{0}.prn", (num + 1).ToString(CultureInfo.InvariantCulture).PadLeft(5, '0')));
+					gtkFormPrintDocument.ExportFilename = Path.Combine(this.topFolder, string.Format("FileStReport{0}.prn", (lastFileNumber + 1).ToString(CultureInfo.InvariantCulture).PadLeft(5, '0')));
 					gtkFormPrintDocument.Run(PrintOperationAction.Export);
 				}
 			}

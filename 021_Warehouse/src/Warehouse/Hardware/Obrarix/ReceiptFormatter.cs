@@ -152,19 +152,19 @@ namespace Warehouse.Hardware.Obrarix
 		protected virtual List<string> BuildVatLines(List<KeyValuePair<VATGroup, double>> kvpVATes)
 		{
 			List<string> list = new List<string>();
-			double num = 0.0;
+			double total = 0.0;
 			foreach(KeyValuePair<VATGroup, double> keyValuePair in kvpVATes)
 			{
-				var text = keyValuePair.Key.Name + "  " + Percent.ToString(keyValuePair.Key.VatValue);
-				var text2 = Currency.ToString(keyValuePair.Value, PriceType.Wholesale);
-				list.Add(text.PadRight(this.Driver.NonFiscalTextCharsPerLine - text2.Length, '.') + text2);
-				num += keyValuePair.Value;
+				var groupLabel = keyValuePair.Key.Name + "  " + Percent.ToString(keyValuePair.Key.VatValue);
+				var amountText = Currency.ToString(keyValuePair.Value, PriceType.Wholesale);
+				list.Add(groupLabel.PadRight(this.Driver.NonFiscalTextCharsPerLine - amountText.Length, '.') + amountText);
+				total += keyValuePair.Value;
 			}
 			// A total line is added only when there are two or more groups, since one group's line
 			// already shows the sum.
 			if(kvpVATes.Count > 1)
 			{
-				var text = Currency.ToString(num, PriceType.Wholesale);
+				var text = Currency.ToString(total, PriceType.Wholesale);
 				list.Add(totalLabel.PadRight(this.Driver.NonFiscalTextCharsPerLine - text.Length, '.') + text);
 			}
 			return list;

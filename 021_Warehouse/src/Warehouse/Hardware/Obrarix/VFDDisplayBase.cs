@@ -48,13 +48,13 @@ if (text.Length == 0)
 {
 text = StringDecoder.GetString(901873804);
 }
-byte b = 13;
-byte b2 = 11;
+byte carriageReturn = 13;
+byte verticalTab = 11;
 System.Collections.Generic.List<byte> list = new System.Collections.Generic.List<byte>();
 // This prefix comes before the text bytes; the lower line adds byte 10 after it to move to the
 // second row.
-list.Add(b);
-list.Add(b2);
+list.Add(carriageReturn);
+list.Add(verticalTab);
 System.Collections.Generic.List<byte> list2 = list;
 list2.AddRange(base.GetTextBytes(text));
 SendMessage(list2.ToArray());
@@ -67,13 +67,13 @@ if (text.Length == 0)
 {
 text = StringDecoder.GetString(901873804);
 }
-byte b = 13;
-byte b2 = 11;
-byte b3 = 10;
+byte carriageReturn = 13;
+byte verticalTab = 11;
+byte lineFeed = 10;
 System.Collections.Generic.List<byte> list = new System.Collections.Generic.List<byte>();
-list.Add(b);
-list.Add(b2);
-list.Add(b3);
+list.Add(carriageReturn);
+list.Add(verticalTab);
+list.Add(lineFeed);
 System.Collections.Generic.List<byte> list2 = list;
 list2.AddRange(base.GetTextBytes(text));
 SendMessage(list2.ToArray());
