@@ -109,7 +109,6 @@ internal sealed class FilePrinterDriver : IDeviceSession<EmptyDeviceConnector>, 
 	// Token: 0x0600048D RID: 1165 RVA: 0x00013DA8 File Offset: 0x00011FA8
 	public void PrintDocument(Form form)
 	{
-		Form form2 = form;
 		ComponentHelper.Invoke(delegate
 		{
 			try
@@ -148,12 +147,12 @@ internal sealed class FilePrinterDriver : IDeviceSession<EmptyDeviceConnector>, 
 					{
 						using (DrawingProviderCairo drawingProviderCairo = new DrawingProviderCairo(context, layout))
 						{
-							form2.PageWidth = (float)printableWidth;
+							form.PageWidth = (float)printableWidth;
 							// The status code value of 1000 doubles as the page height for
 							// measuring and as the fallback height when the form reports none.
-							form2.PageHeight = (float)this.StatusCode().Value;
-							form2.Draw(0, default(Warehouse.Business.Geometry.PointD));
-							double heightValue = form2.AllocatedSize.HeightValue;
+							form.PageHeight = (float)this.StatusCode().Value;
+							form.Draw(0, default(Warehouse.Business.Geometry.PointD));
+							double heightValue = form.AllocatedSize.HeightValue;
 							// A zero or negative measured height falls back to 1000.
 							pageHeight = ((heightValue > 0.0) ? ((int)heightValue) : this.StatusCode().Value);
 						}
@@ -162,26 +161,26 @@ internal sealed class FilePrinterDriver : IDeviceSession<EmptyDeviceConnector>, 
 				CairoExtensions.HardDispose(imageSurface, 0U);
 				// The measuring pass leaves layout state on the form, so margins and page size are
 				// reset and layout is queued again before the real export.
-				form2.PageMargins.Top = int.MaxValue;
-				form2.PageMargins.Bottom = int.MaxValue;
-				form2.PageMargins.Left = int.MaxValue;
-				form2.PageMargins.Right = int.MaxValue;
-				form2.PageWidth = -1f;
-				form2.PageHeight = -1f;
-				form2.QueueCalculateDown(true);
-				form2.QueueAllocateDown(true);
-				form2.QueueRedistributeDown();
+				form.PageMargins.Top = int.MaxValue;
+				form.PageMargins.Bottom = int.MaxValue;
+				form.PageMargins.Left = int.MaxValue;
+				form.PageMargins.Right = int.MaxValue;
+				form.PageWidth = -1f;
+				form.PageHeight = -1f;
+				form.QueueCalculateDown(true);
+				form.QueueAllocateDown(true);
+				form.QueueRedistributeDown();
 				// With no margins set at all, zero margins and UseFullPage are used; if either is
 				// set, a missing one counts as 0.
 				if (this.ltMargin == null && this.rbMargin == null)
 				{
-					form2.PrinterMargins = new MarginsI(0, 0, 0, 0, UnitType.Pixel);
+					form.PrinterMargins = new MarginsI(0, 0, 0, 0, UnitType.Pixel);
 				}
 				else
 				{
-					form2.PrinterMargins = new MarginsI(this.ltMargin.GetValueOrDefault(), this.rbMargin.GetValueOrDefault(), 0, 0, UnitType.Pixel);
+					form.PrinterMargins = new MarginsI(this.ltMargin.GetValueOrDefault(), this.rbMargin.GetValueOrDefault(), 0, 0, UnitType.Pixel);
 				}
-				using (GtkFormPrintDocument gtkFormPrintDocument = new GtkFormPrintDocument(form2))
+				using (GtkFormPrintDocument gtkFormPrintDocument = new GtkFormPrintDocument(form))
 				{
 					gtkFormPrintDocument.SetPrinterSettings(null);
 					if (this.ltMargin == null && this.rbMargin == null)

@@ -55,9 +55,8 @@ System.Collections.Generic.List<byte> list = new System.Collections.Generic.List
 // second row.
 list.Add(carriageReturn);
 list.Add(verticalTab);
-System.Collections.Generic.List<byte> list2 = list;
-list2.AddRange(base.GetTextBytes(text));
-SendMessage(list2.ToArray());
+list.AddRange(base.GetTextBytes(text));
+SendMessage(list.ToArray());
 	}
 	
 	public override void DisplayLowerText(string text)
@@ -74,9 +73,8 @@ System.Collections.Generic.List<byte> list = new System.Collections.Generic.List
 list.Add(carriageReturn);
 list.Add(verticalTab);
 list.Add(lineFeed);
-System.Collections.Generic.List<byte> list2 = list;
-list2.AddRange(base.GetTextBytes(text));
-SendMessage(list2.ToArray());
+list.AddRange(base.GetTextBytes(text));
+SendMessage(list.ToArray());
 	}
 
 	#endregion
