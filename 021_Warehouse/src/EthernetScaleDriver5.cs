@@ -85,22 +85,22 @@ internal sealed class EthernetScaleDriver5 : TextCommandBase<EthernetDeviceConne
         // The number command is sent first and given 100 ms before the item record follows.
         this.Connector.SendMessage( BuildNumberCommand( id ) );
         System.Threading.Thread.Sleep( 100 );
-        System.Text.StringBuilder text2 = new System.Text.StringBuilder();
+        System.Text.StringBuilder latinName = new System.Text.StringBuilder();
         string text = name;
-        int num = 0;
-        while (num < text.Length) {
-            char c = text[ num ];
-            char c2;
+        int index = 0;
+        while (index < text.Length) {
+            char c = text[ index ];
+            char latinChar;
             // Characters missing from the table are upper-cased instead, so a name like "ქa"
             // becomes "qA".
-            if (EthernetScaleDriver5.georgianToLatin.TryGetValue( c, out c2 )) {
-                text2.Append( c2 );
+            if (EthernetScaleDriver5.georgianToLatin.TryGetValue( c, out latinChar )) {
+                latinName.Append( latinChar );
             } else {
-                text2.Append( c.ToString().ToUpper() );
+                latinName.Append( c.ToString().ToUpper() );
             }
-            num++;
+            index++;
         }
-        this.Connector.SendMessage( BuildReceiptCommand( id, text2.ToString(), unitPrice, barcode ) );
+        this.Connector.SendMessage( BuildReceiptCommand( id, latinName.ToString(), unitPrice, barcode ) );
         System.Threading.Thread.Sleep( 100 );
         // Any reply bytes left after the upload are drained so they cannot be read as the answer
         // to a later command.
