@@ -86,10 +86,9 @@ internal sealed class EthernetScaleDriver5 : TextCommandBase<EthernetDeviceConne
         this.Connector.SendMessage( BuildNumberCommand( id ) );
         System.Threading.Thread.Sleep( 100 );
         System.Text.StringBuilder latinName = new System.Text.StringBuilder();
-        string text = name;
         int index = 0;
-        while (index < text.Length) {
-            char c = text[ index ];
+        while (index < name.Length) {
+            char c = name[ index ];
             char latinChar;
             // Characters missing from the table are upper-cased instead, so a name like "ქa"
             // becomes "qA".
