@@ -48,16 +48,15 @@ if (text.Length == 0)
 {
 text = StringDecoder.GetString(901873804);
 }
-byte b = 13;
-byte b2 = 11;
+byte carriageReturn = 13;
+byte verticalTab = 11;
 System.Collections.Generic.List<byte> list = new System.Collections.Generic.List<byte>();
 // This prefix comes before the text bytes; the lower line adds byte 10 after it to move to the
 // second row.
-list.Add(b);
-list.Add(b2);
-System.Collections.Generic.List<byte> list2 = list;
-list2.AddRange(base.GetTextBytes(text));
-SendMessage(list2.ToArray());
+list.Add(carriageReturn);
+list.Add(verticalTab);
+list.AddRange(base.GetTextBytes(text));
+SendMessage(list.ToArray());
 	}
 	
 	public override void DisplayLowerText(string text)
@@ -67,16 +66,15 @@ if (text.Length == 0)
 {
 text = StringDecoder.GetString(901873804);
 }
-byte b = 13;
-byte b2 = 11;
-byte b3 = 10;
+byte carriageReturn = 13;
+byte verticalTab = 11;
+byte lineFeed = 10;
 System.Collections.Generic.List<byte> list = new System.Collections.Generic.List<byte>();
-list.Add(b);
-list.Add(b2);
-list.Add(b3);
-System.Collections.Generic.List<byte> list2 = list;
-list2.AddRange(base.GetTextBytes(text));
-SendMessage(list2.ToArray());
+list.Add(carriageReturn);
+list.Add(verticalTab);
+list.Add(lineFeed);
+list.AddRange(base.GetTextBytes(text));
+SendMessage(list.ToArray());
 	}
 
 	#endregion
