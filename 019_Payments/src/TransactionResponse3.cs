@@ -663,7 +663,7 @@ internal sealed class TransactionResponse3
 		// subtracted, e.g. 32771 is shown as #3.
 		if (pinPadError > PaymentEngineErrorBase)
 			return
-				Language.GetPaymentEngineError((PЕErrors)pinPadError) + " #" + (pinPadError - PaymentEngineErrorBase) + "'";
+				Language.GetPaymentEngineError((PEErrors)pinPadError) + " #" + (pinPadError - PaymentEngineErrorBase) + "'";
 		
 		if (pinPadError > 0)
 			return

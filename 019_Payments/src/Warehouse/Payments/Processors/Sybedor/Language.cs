@@ -175,33 +175,33 @@ namespace Warehouse.Payments.Processors.Sybedor
         };
 
         /// <summary>
-        /// These are chip card error texts keyed by PЕErrors, with English first and Bulgarian
+        /// These are chip card error texts keyed by PEErrors, with English first and Bulgarian
         /// second. A code that is not listed gives an empty string from GetPaymentEngineError.
         /// </summary>
-        public static readonly Dictionary<PЕErrors, string[]> PaymentEngineError = new Dictionary<PЕErrors, string[]> {
-            { PЕErrors.PAY_CHIP_ERR_NO_COMMON_APPLICATION, new string[]{ "No Common Application", "Не съществува общо приложение" } },
-            { PЕErrors.PAY_CHIP_ERR_BLOCKED_APPLICATION, new string[]{ "Blocked Application", "Блокирано приложение" } },
-            { PЕErrors.PAY_CHIP_ERR_FAILURE, new string[]{ "Failed Error", "Чип операцията закъсна" } },
-            { PЕErrors.PAY_CHIP_ERR_NO_DATA_FOUND, new string[]{ "No Data Found", "няма данни" } },
-            { PЕErrors.PAY_CHIP_ERR_SYSTEM_ERROR, new string[]{ "System Error", "Чип системна грешка" } },
-            { PЕErrors.PAY_CHIP_ERR_DATA_FORMAT_ERROR, new string[]{ "Data Format Error", "Чип грешка при форматирането" } },
-            { PЕErrors.PAY_CHIP_ERR_INVALID_ATR, new string[]{ "Invalid ATR", "Грешка при анализа на ATR" } },
-            { PЕErrors.PAY_CHIP_ERR_ABORT_TRANSACTION, new string[]{ "Transaction Aborted", "Прекъсна трансакцията" } },
-            { PЕErrors.PAY_CHIP_ERR_APPLICATION_NOT_FOUND, new string[]{ "Application Not Found", "Приложението не е открито" } },
-            { PЕErrors.PAY_CHIP_ERR_INVALID_APPLICATION, new string[]{ "Invalid Application", "Невалидно приложение" } },
-            { PЕErrors.PAY_CHIP_ERR_ERROR_IN_APPLICATION, new string[]{ "Application Error", "Грешка от гледна точка на чипа" } },
-            { PЕErrors.PAY_CHIP_ERR_CARD_BLOCKED, new string[]{ "Chip Card Blocked", "Блокирана чип карта" } },
-            { PЕErrors.PAY_CHIP_ERR_NO_SCRIPT_LOADED, new string[]{ "No Script Loaded", "Не е зареден скрипт" } },
-            { PЕErrors.PAY_CHIP_ERR_TAG_NOT_FOUND, new string[]{ "Tag not found", "Етикетът не е открит" } },
-            { PЕErrors.PAY_CHIP_ERR_INVALID_TAG, new string[]{ "Invalid Tag", "Невалиден етикет(TAG)" } },
-            { PЕErrors.PAY_CHIP_ERR_INVALID_LENGTH, new string[]{ "Invalid Length", "Невалидна дължина" } },
-            { PЕErrors.PAY_CHIP_ERR_INVALID_HASH, new string[]{ "Invalid Hash", "Невалиден код на съобщението" } },
-            { PЕErrors.PAY_CHIP_ERR_INVALID_KEY, new string[]{ "Invalid Key", "Невалиден ключ" } },
-            { PЕErrors.PAY_CHIP_ERR_NO_MORE_KEYS, new string[]{ "No More Keys", "Няма повече ключове" } },
-            { PЕErrors.PAY_CHIP_ERR_EMV_ERROR_AC_PROCESS, new string[]{ "Transaction Error", "Възникна грешка при транзакцията" } },
-            { PЕErrors.PAY_CHIP_ERR_EMV_ERROR_AC_DENIED, new string[]{ "AC Process Denied", "Обработката е отказана" } },
-            { PЕErrors.PAY_CHIP_ERR_NO_CURRENT_METHOD, new string[]{ "No Current Method", "Няма открит текущ метод" } },
-            { PЕErrors.PAY_CHIP_ERR_RESULT_ALREADY_LOADED, new string[]{ "Result Already Loaded", "Резултатът вече е зареден" } }
+        public static readonly Dictionary<PEErrors, string[]> PaymentEngineError = new Dictionary<PEErrors, string[]> {
+            { PEErrors.PAY_CHIP_ERR_NO_COMMON_APPLICATION, new string[]{ "No Common Application", "Не съществува общо приложение" } },
+            { PEErrors.PAY_CHIP_ERR_BLOCKED_APPLICATION, new string[]{ "Blocked Application", "Блокирано приложение" } },
+            { PEErrors.PAY_CHIP_ERR_FAILURE, new string[]{ "Failed Error", "Чип операцията закъсна" } },
+            { PEErrors.PAY_CHIP_ERR_NO_DATA_FOUND, new string[]{ "No Data Found", "няма данни" } },
+            { PEErrors.PAY_CHIP_ERR_SYSTEM_ERROR, new string[]{ "System Error", "Чип системна грешка" } },
+            { PEErrors.PAY_CHIP_ERR_DATA_FORMAT_ERROR, new string[]{ "Data Format Error", "Чип грешка при форматирането" } },
+            { PEErrors.PAY_CHIP_ERR_INVALID_ATR, new string[]{ "Invalid ATR", "Грешка при анализа на ATR" } },
+            { PEErrors.PAY_CHIP_ERR_ABORT_TRANSACTION, new string[]{ "Transaction Aborted", "Прекъсна трансакцията" } },
+            { PEErrors.PAY_CHIP_ERR_APPLICATION_NOT_FOUND, new string[]{ "Application Not Found", "Приложението не е открито" } },
+            { PEErrors.PAY_CHIP_ERR_INVALID_APPLICATION, new string[]{ "Invalid Application", "Невалидно приложение" } },
+            { PEErrors.PAY_CHIP_ERR_ERROR_IN_APPLICATION, new string[]{ "Application Error", "Грешка от гледна точка на чипа" } },
+            { PEErrors.PAY_CHIP_ERR_CARD_BLOCKED, new string[]{ "Chip Card Blocked", "Блокирана чип карта" } },
+            { PEErrors.PAY_CHIP_ERR_NO_SCRIPT_LOADED, new string[]{ "No Script Loaded", "Не е зареден скрипт" } },
+            { PEErrors.PAY_CHIP_ERR_TAG_NOT_FOUND, new string[]{ "Tag not found", "Етикетът не е открит" } },
+            { PEErrors.PAY_CHIP_ERR_INVALID_TAG, new string[]{ "Invalid Tag", "Невалиден етикет(TAG)" } },
+            { PEErrors.PAY_CHIP_ERR_INVALID_LENGTH, new string[]{ "Invalid Length", "Невалидна дължина" } },
+            { PEErrors.PAY_CHIP_ERR_INVALID_HASH, new string[]{ "Invalid Hash", "Невалиден код на съобщението" } },
+            { PEErrors.PAY_CHIP_ERR_INVALID_KEY, new string[]{ "Invalid Key", "Невалиден ключ" } },
+            { PEErrors.PAY_CHIP_ERR_NO_MORE_KEYS, new string[]{ "No More Keys", "Няма повече ключове" } },
+            { PEErrors.PAY_CHIP_ERR_EMV_ERROR_AC_PROCESS, new string[]{ "Transaction Error", "Възникна грешка при транзакцията" } },
+            { PEErrors.PAY_CHIP_ERR_EMV_ERROR_AC_DENIED, new string[]{ "AC Process Denied", "Обработката е отказана" } },
+            { PEErrors.PAY_CHIP_ERR_NO_CURRENT_METHOD, new string[]{ "No Current Method", "Няма открит текущ метод" } },
+            { PEErrors.PAY_CHIP_ERR_RESULT_ALREADY_LOADED, new string[]{ "Result Already Loaded", "Резултатът вече е зареден" } }
         };
 
         /// <summary>
@@ -367,7 +367,7 @@ namespace Warehouse.Payments.Processors.Sybedor
         /// This returns the chip card error text for the current language, or an empty string when
         /// the code has no entry.
         /// </summary>
-        public static string GetPaymentEngineError(PЕErrors index)
+        public static string GetPaymentEngineError(PEErrors index)
         {
             if (PaymentEngineError.ContainsKey(index))
             {

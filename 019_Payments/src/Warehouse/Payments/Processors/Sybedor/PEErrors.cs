@@ -3,7 +3,7 @@ namespace Warehouse.Payments.Processors.Sybedor {
 	/// Chip errors occupy the 0x80xx block and the contactless one is 0x9001. Values are hex, e.g.
 	/// 0x803A is 32826. Gaps such as 0x8004 to 0x800B are unassigned.
 	/// </summary>
-	public enum PЕErrors
+	public enum PEErrors
 	{
 		PAY_CHIP_ERR_NO_COMMON_APPLICATION = 0x8003,
 		PAY_CHIP_ERR_BLOCKED_APPLICATION = 0x800C,
