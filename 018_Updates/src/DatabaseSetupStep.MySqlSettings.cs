@@ -6,7 +6,7 @@ using Warehouse.Presentation.Dialogs;
 using Warehouse.Presentation.SetupAssistant;
 
 /// <summary>
-/// The other half of the database choice step (Updates.cs): the background job that, when MySQL
+/// The other half of the database choice step (DatabaseSetupStep.cs): the background job that, when MySQL
 /// was chosen and no server was found on the Internet, asks for the password of the configured
 /// user of the configured server (this computer's, by default), checks that it connects, and with
 /// "Configure the database server now" makes the program's database there (CreateDb). The
