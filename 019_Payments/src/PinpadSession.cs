@@ -377,11 +377,11 @@ internal sealed class PinpadSession : PinpadProtocol
 			StopKeepAlive();
 			// Full tag read first, then the tags carried in the report itself, so report values
 			// come after and win with FindLastTag lookups.
-			Tlv[] array = ReadAllTags();
+			Tlv[] allTags = ReadAllTags();
 			List<Tlv> list = new List<Tlv>();
-			Tlv[] array2 = Tlv.DecodeTags(data, 1, data.Length - 1);
-			list.AddRange(array);
-			list.AddRange(array2);
+			Tlv[] reportTags = Tlv.DecodeTags(data, 1, data.Length - 1);
+			list.AddRange(allTags);
+			list.AddRange(reportTags);
 			// The command that started this transaction is added as a two-byte tag so listeners
 			// can tell which operation produced the result.
 			list.Add(Tlv.TlvWithInt(57104u, (int)currentCommand, 2));
@@ -401,20 +401,19 @@ internal sealed class PinpadSession : PinpadProtocol
 		{
 			return;
 		}
-		Tlv[] array3 = Tlv.DecodeTags(data, 1, data.Length - 1);
-		List<string> list2 = new List<string>();
-		Tlv[] array4 = array3;
-		foreach (Tlv tlv in array4)
+		Tlv[] stringTags = Tlv.DecodeTags(data, 1, data.Length - 1);
+		List<string> receivedStrings = new List<string>();
+		foreach (Tlv tlv in stringTags)
 		{
 			if (tlv.Tag == 14663937)
 			{
-				list2.Add(tlv.StringValue);
+				receivedStrings.Add(tlv.StringValue);
 			}
 		}
-		Connector.LogTextData(ResourceStrings.GetLocalizedString(1533569364) + string.Join(ResourceStrings.GetLocalizedString(1533560452), list2));
+		Connector.LogTextData(ResourceStrings.GetLocalizedString(1533569364) + string.Join(ResourceStrings.GetLocalizedString(1533560452), receivedStrings));
 		if (stringsReceived != null)
 		{
-			stringsReceived(this, list2.ToArray());
+			stringsReceived(this, receivedStrings.ToArray());
 		}
 		else
 		{
@@ -533,10 +532,10 @@ internal sealed class PinpadSession : PinpadProtocol
 
 	public Tlv[] ReadTags(BoricaTags[] tags)
 	{
-		byte[] array = Tlv.MakeTagList(Array.ConvertAll(tags, (BoricaTags tag) => (ulong)tag));
-		Tlv[] array2 = Tlv.DecodeTags(SendReadCommand(2, array));
-		LogTags(tags, array2, ResourceStrings.GetLocalizedString(1533569664));
-		return array2;
+		byte[] tagList = Tlv.MakeTagList(Array.ConvertAll(tags, (BoricaTags tag) => (ulong)tag));
+		Tlv[] readTags = Tlv.DecodeTags(SendReadCommand(2, tagList));
+		LogTags(tags, readTags, ResourceStrings.GetLocalizedString(1533569664));
+		return readTags;
 	}
 
 	public Tlv[] ReadAllTags()
@@ -666,14 +665,14 @@ internal sealed class PinpadSession : PinpadProtocol
 			// Splits on comma or dot and reads minor units: "12.5" gives 1250, "12.05" gives 1205,
 			// "12" gives 1200. A part after the separator longer than two digits is added as it
 			// is, so "1.234" gives 334.
-			string[] array = amount.Split(',', '.');
-			int num = int.Parse(array[0]) * 100;
-			int num2 = int.Parse(array[1]);
-			if (array[1].Length == 1)
+			string[] parts = amount.Split(',', '.');
+			int wholeUnits = int.Parse(parts[0]) * 100;
+			int minorUnits = int.Parse(parts[1]);
+			if (parts[1].Length == 1)
 			{
-				num2 *= 10;
+				minorUnits *= 10;
 			}
-			return num + num2;
+			return wholeUnits + minorUnits;
 		}
 		return int.Parse(amount) * 100;
 	}
