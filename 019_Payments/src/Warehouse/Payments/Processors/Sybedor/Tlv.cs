@@ -300,8 +300,8 @@ namespace Warehouse.Payments.Processors.Sybedor
 					int len = 0;
 					if ((data[i] & 0x80) != 0)
 					{
-						int b1 = data[i++] & 0x7F;
-						for (int j = 0; j < b1; j++)
+						int lengthBytes = data[i++] & 0x7F;
+						for (int j = 0; j < lengthBytes; j++)
 						{
 							len <<= 8;
 							len |= data[i];
