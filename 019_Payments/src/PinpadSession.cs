@@ -837,26 +837,26 @@ internal sealed class PinpadSession : PinpadProtocol
 				// A record is kept only if tag 57093 is 0, tag 57106 is present and not 1, and tag
 				// 57104 is neither 5 nor 9. Tag 57104 is assumed present once the first two checks
 				// pass.
-				Tlv tlv = Tlv.FindLastTag(57093u, array);
-				if (tlv == null)
+				Tlv resultTag = Tlv.FindLastTag(57093u, array);
+				if (resultTag == null)
 				{
 					continue;
 				}
-				if (tlv.IntValue != 0)
+				if (resultTag.IntValue != 0)
 				{
 					continue;
 				}
-				Tlv tlv2 = Tlv.FindLastTag(57106u, array);
-				if (tlv2 == null)
+				Tlv toTypeTag = Tlv.FindLastTag(57106u, array);
+				if (toTypeTag == null)
 				{
 					continue;
 				}
-				if (tlv2.IntValue == 1)
+				if (toTypeTag.IntValue == 1)
 				{
 					continue;
 				}
-				Tlv tlv3 = Tlv.FindLastTag(57104u, array);
-				if (tlv3.IntValue != 5 && tlv3.IntValue != 9)
+				Tlv transactionTypeTag = Tlv.FindLastTag(57104u, array);
+				if (transactionTypeTag.IntValue != 5 && transactionTypeTag.IntValue != 9)
 				{
 					list.Add(array);
 				}
