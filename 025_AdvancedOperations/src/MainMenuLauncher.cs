@@ -284,19 +284,19 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004673), DelegateCache.Instance.GetText48));
         MenuItemBase menuItemBase14 = instance.CreateMenuItem(StringResolver.ResolveString(-1291004708), () => Translator.GetString(StringResolver.ResolveString(-1291008535))).SetLocalImage(StringResolver.ResolveString(-1290948366));
         menuItemBase14.Activated += this.ProcessOperations;
-        string text;
+        string anchor;
         // Uses the preferred anchor when another module has already added it, and falls back to
         // the bookings group otherwise. Without the check, InsertAfter would get a name that is
         // missing from the menu.
         if (this.mainForm.MainMenu.FindMenuItem(StringResolver.ResolveString(-1291004890), true) != null)
         {
-            text = StringResolver.ResolveString(-1291004890);
+            anchor = StringResolver.ResolveString(-1291004890);
         }
         else
         {
-            text = menuItemBase12.Name;
+            anchor = menuItemBase12.Name;
         }
-        this.mainForm.MainMenu.InsertAfter(text, menuItemBase14, true);
+        this.mainForm.MainMenu.InsertAfter(anchor, menuItemBase14, true);
         restrictionNode = restrictionTree.FindNode(menuItemBase14.Name);
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004915), DelegateCache.Instance.GetText49).RestrictByDefaultFor(new BaseUserLevel[1]));
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004819), DelegateCache.Instance.GetText50).RestrictByDefaultFor(new BaseUserLevel[1]));
@@ -725,10 +725,10 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         }), true);
         this.mainForm.MainMenu.InsertAfter(menuItemBase38.Name, instance.CreateSeparator(string.Empty), false);
         // Anchors after whichever of the two existing entries is in the menu.
-        string text2 = (this.mainForm.MainMenu.FindMenuItem(StringResolver.ResolveString(-1291001880), true) != null) ? StringResolver.ResolveString(-1291001880) : StringResolver.ResolveString(-1291001869);
+        string reportAnchor = (this.mainForm.MainMenu.FindMenuItem(StringResolver.ResolveString(-1291001880), true) != null) ? StringResolver.ResolveString(-1291001880) : StringResolver.ResolveString(-1291001869);
         MenuItemBase menuItemBase39 = instance.CreateMenuItem(StringResolver.ResolveString(-1291001900), DelegateCache.Instance.GetText104);
         // InsertAfter returns the inserted item, so the handler is attached to it directly.
-        this.mainForm.MainMenu.InsertAfter(text2, menuItemBase39, true).Activated += new EventHandler(ShowBatchReport);
+        this.mainForm.MainMenu.InsertAfter(reportAnchor, menuItemBase39, true).Activated += new EventHandler(ShowBatchReport);
         MenuItemBase menuItemBase40 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002060), () => Translator.GetString(StringResolver.ResolveString(-1291009994))).SetImage(StringResolver.ResolveString(-1290935490));
         this.mainForm.MainMenu.InsertAfter(menuItemBase39.Name, menuItemBase40, true).Activated += new EventHandler(CloseAllPagesThenRun);
         restrictionTree.FindNode(menuItemBase40.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
