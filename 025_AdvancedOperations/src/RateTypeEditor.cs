@@ -59,10 +59,10 @@ internal sealed class RateTypeEditor: DialogBase {
     }
 
     protected override void InitializeForm() {
-        ComponentHelper.LoadLocalGlade(this, s.BookingProfileSettingsDialog);
-        this.dlgEditRateTypes.Icon = FormHelper.LoadLocalImage(s.IconImage).Pixbuf;
-        btnOK.SetChildImage(FormHelper.LoadImage(k.btnOK));
-        btnCancel.SetChildImage(FormHelper.LoadImage(k.btnCancel));
+        ComponentHelper.LoadLocalGlade(this, RateTypeEditorResources.BookingProfileSettingsDialog);
+        this.dlgEditRateTypes.Icon = FormHelper.LoadLocalImage(RateTypeEditorResources.IconImage).Pixbuf;
+        btnOK.SetChildImage(FormHelper.LoadImage(RateTypeEditorImages.btnOK));
+        btnCancel.SetChildImage(FormHelper.LoadImage(RateTypeEditorImages.btnCancel));
 
         this.btnOK.Clicked += btnOK_Clicked;
         this.btnCancel.Clicked += (o, v) => this.dlgEditRateTypes.Respond(ResponseType.Cancel);
@@ -325,7 +325,7 @@ internal sealed class RateTypeEditor: DialogBase {
             Translator.GetString(o.RateTypesEdit_DeleteQuestion),
             Translator.GetString(o.RateTypesEdit_DeleteQuestion_MainText),
             string.Empty,
-            k.btnDelete) != ResponseType.Yes) {
+            RateTypeEditorImages.btnDelete) != ResponseType.Yes) {
             // When deletion is declined, editing returns to the first column of the same row.
             this.mListView_CellStartEdit(row, 0);
             return;
