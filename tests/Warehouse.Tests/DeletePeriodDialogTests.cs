@@ -10,7 +10,7 @@ using Xunit;
 namespace Warehouse.Tests
 {
     /// <summary>
-    /// 025's delete period dialog (ManagementDialog in ta.cs): its layout and defaults, the checks
+    /// 025's delete period dialog (ManagementDialog): its layout and defaults, the checks
     /// before anything is deleted, and the database copy (DatabaseCloner) and period closing
     /// (PeriodCloser) it runs, which stop at their given SQL on another schema's tables.
     /// </summary>

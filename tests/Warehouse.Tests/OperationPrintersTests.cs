@@ -115,7 +115,7 @@ namespace Warehouse.Tests
 			Assert.Equal (("Store", 8.0, 4.0), (receipt.RecipientName, receipt.TotalPlusVat, receipt.ReceiptDetails.Single ().Price));
 		});
 
-		// the waste preview (WPF.cs) shows a saved waste's lines
+		// the waste preview (WastePreviewOperation.cs) shows a saved waste's lines
 		[Fact]
 		public void TheWastePreviewShowsTheLinesOfTheWaste () => BusinessServicesTests.Run ("SQLite", provider => {
 			BusinessDomain.LoggedUser = new User { Id = 1, Name = "Owner" };

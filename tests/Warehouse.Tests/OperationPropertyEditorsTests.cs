@@ -98,7 +98,7 @@ namespace Warehouse.Tests
             page.Destroy ();
         }
 
-        // the note column (WPF.cs) keeps the note typed on the line, also where the page is read-only
+        // the note column (OperationNoteEditor2, in WastePreviewOperation.cs) keeps the note typed on the line, also where the page is read-only
         [Fact]
         public void TheNoteColumnKeepsTheNoteTypedOnTheLine ()
         {
