@@ -1,7 +1,7 @@
 /// <summary>
 /// The hidden-string decoder under the name 003's callers use; it hands on to ResourceStrings.
 /// (003's own StringResources.cs is half a decoder: DecryptString, its cache and ResourceMode are
-/// not in the first commit, so it stays out.)
+/// in no file, so it stays out.)
 /// </summary>
 internal static class StringResources
 {

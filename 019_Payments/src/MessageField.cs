@@ -2,7 +2,7 @@
 /// The fields of an Ingenico terminal frame, each sent as its number byte, a two-byte length and
 /// its text (DeviceMessage2). The numbers of the card fields follow the ISO 8583 data elements
 /// their names carry; the receipt, host channel and header fields are this project's choice, as
-/// the terminal's own numbering is not in the first commit.
+/// no file gives the terminal's own numbering.
 /// </summary>
 internal enum MessageField : byte
 {

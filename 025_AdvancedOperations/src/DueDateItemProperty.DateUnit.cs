@@ -1,5 +1,5 @@
 /// <summary>
-/// The half of DueDateItemProperty that the first commit lacks: the units of the offset its
+/// The other half of DueDateItemProperty: the units of the offset its
 /// IntValue stores (no value counts in days).
 /// </summary>
 internal sealed partial class DueDateItemProperty

@@ -242,7 +242,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         }
     }
 
-    /// <summary>Makes the registration card of a guest of one stay of the context's booking (written here: the first commit's file calls it and holds no such class).</summary>
+    /// <summary>Makes the registration card of a guest of one stay of the context's booking.</summary>
     private sealed class BookingCardFactory {
         public BookingCardContext Context;
         public BookingDetail Booking;

@@ -3,8 +3,8 @@ namespace Warehouse.AdvancedOperations.Resources
 	/// <summary>
 	/// The add-in's string resources (Warehouse.AdvancedOperations.Resources.Strings): each text is
 	/// read by its name from the resources embedded in the assembly (the consignment sale page
-	/// reads them as CRTranslator). The resource itself is not in
-	/// the first commit and none is shipped, so a read stops with MissingManifestResourceException.
+	/// reads them as CRTranslator). The resource itself is not
+	/// shipped, so a read stops with MissingManifestResourceException.
 	/// </summary>
 	internal static class Strings
 	{
