@@ -199,27 +199,27 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 		// Row height scales with the parent's height against a 768 pixel baseline, so a 1080 high
 		// parent gives 1080 * 50 / 768 = 70. Integer division truncates. Without a parent the
 		// height is 50.
-		var num = ((parentLayoutBase?.Allocation.Height) ?? 768) * 50 / 768;
+		var rowHeight = ((parentLayoutBase?.Allocation.Height) ?? 768) * 50 / 768;
 		RectangleD rectangleD = base.Allocation;
 		// The header row is cut from a copy, so the modifier rows below start from the full
 		// allocation minus this row.
-		RectangleD rectangleD2 = rectangleD.CutFromTop(num);
+		RectangleD headerRow = rectangleD.CutFromTop(rowHeight);
 		// Buttons are placed right to left. Hidden buttons take no space, so the quantity and name
 		// areas widen instead.
 		if (removeButton.Visible)
 		{
-			removeButton.Allocation = rectangleD2.CutFromRight(num * 2);
-			rectangleD2.CutFromRight(5.0);
+			removeButton.Allocation = headerRow.CutFromRight(rowHeight * 2);
+			headerRow.CutFromRight(5.0);
 		}
-		increaseButton.Allocation = rectangleD2.CutFromRight(num);
-		rectangleD2.CutFromRight(5.0);
-		quantityArea = rectangleD2.CutFromRight(num * 2);
+		increaseButton.Allocation = headerRow.CutFromRight(rowHeight);
+		headerRow.CutFromRight(5.0);
+		quantityArea = headerRow.CutFromRight(rowHeight * 2);
 		if (decreaseButton.Visible)
 		{
-			rectangleD2.CutFromRight(5.0);
-			decreaseButton.Allocation = rectangleD2.CutFromRight(num);
+			headerRow.CutFromRight(5.0);
+			decreaseButton.Allocation = headerRow.CutFromRight(rowHeight);
 		}
-		itemNameArea = rectangleD2;
+		itemNameArea = headerRow;
 		foreach (ObjectsContainer<ItemsTag, List<Item>, CustomDrawDivider, List<CustomDrawToggleButton>> objectsContainer in modifierGroups)
 		{
 			// Each group gets a 40 pixel divider, then rows of four buttons with 5 pixel gaps. A
@@ -232,7 +232,7 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 				{
 					rectangleD.CutFromTop(5.0);
 				}
-				RectangleD[] array = rectangleD.CutFromTop(num).SplitHorizontally(4, 5.0, null, null);
+				RectangleD[] rowCells = rectangleD.CutFromTop(rowHeight).SplitHorizontally(4, 5.0, null, null);
 				for (var j = 0; j < 4; j++)
 				{
 					var index = i + j;
@@ -241,7 +241,7 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 					{
 						break;
 					}
-					value[index].Allocation = array[j];
+					value[index].Allocation = rowCells[j];
 				}
 			}
 		}
@@ -330,8 +330,8 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 				return;
 			}
 		}
-		double num = orderDetail.Quantity + 1.0;
-		SetQuantity(num);
+		double newQuantity = orderDetail.Quantity + 1.0;
+		SetQuantity(newQuantity);
 	}
 
 	private void OnRemovePressed(CustomDrawButton cr)
@@ -358,44 +358,44 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 	/// </summary>
 	private void SetQuantity(double quantity, RestaurantOrderDetail restaurantOrderDetail = null)
 	{
-		RestaurantOrderDetail restaurantOrderDetail2 = restaurantOrderDetail;
-		if (restaurantOrderDetail2 == null)
+		RestaurantOrderDetail targetDetail = restaurantOrderDetail;
+		if (targetDetail == null)
 		{
-			restaurantOrderDetail2 = orderDetail;
+			targetDetail = orderDetail;
 		}
-		if (restaurantOrderDetail2 == null)
+		if (targetDetail == null)
 		{
 			return;
 		}
 		// Price rules are applied only when the quantity really changes, compared with the value
 		// before rounding.
-		var flag = !Number.IsEqualTo(restaurantOrderDetail2.Quantity, quantity);
-		restaurantOrderDetail2.Quantity = Quantity.Round(quantity);
-		if (flag)
-			restaurantOrderDetail2.ApplyPriceRules(PriceRule.GetAll(session.GetOrder()), session.GetOrder(), session.GetPartner().PriceGroup,
+		var quantityDiffers = !Number.IsEqualTo(targetDetail.Quantity, quantity);
+		targetDetail.Quantity = Quantity.Round(quantity);
+		if (quantityDiffers)
+			targetDetail.ApplyPriceRules(PriceRule.GetAll(session.GetOrder()), session.GetOrder(), session.GetPartner().PriceGroup,
 			    session.GetLocation().PriceGroup);
-		CheckAvailability(restaurantOrderDetail2);
+		CheckAvailability(targetDetail);
 		quantityChanged?.Invoke(this, EventArgs.Empty);
 		// Only a combo head (ComboId set, ComboSetId zero) passes its quantity on to its parts.
 		// Parts and plain lines stop here.
-		if (restaurantOrderDetail2.ComboId == 0L)
+		if (targetDetail.ComboId == 0L)
 		{
 			return;
 		}
-		if (restaurantOrderDetail2.ComboSetId > 0L)
+		if (targetDetail.ComboSetId > 0L)
 		{
 			return;
 		}
-		foreach (RestaurantOrderDetail restaurantOrderDetail3 in session.GetOrder().Details.Where(delegate(RestaurantOrderDetail item)
+		foreach (RestaurantOrderDetail comboPart in session.GetOrder().Details.Where(delegate(RestaurantOrderDetail item)
 		         {
 			         // Parts already at zero are skipped, so parts that were removed are not
 			         // brought back. Each part raises its own quantityChanged.
-			         return item.ComboId == restaurantOrderDetail2.ComboId && item.ComboSetId > 0L &&
+			         return item.ComboId == targetDetail.ComboId && item.ComboSetId > 0L &&
 			                !Number.IsZero(item.Quantity);
 		         }))
 		{
 			// Parts get the requested quantity, not the head's rounded or reverted one.
-			SetQuantity(quantity, restaurantOrderDetail3);
+			SetQuantity(quantity, comboPart);
 		}
 	}
 
@@ -426,13 +426,13 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 		foreach (ItemsTag itemsTag in orderDetail.GetAllModifierClasses())
 		{
 			List<Item> modifiers = orderDetail.GetModifiers(itemsTag.Id);
-			var customDrawDivider2 = new CustomDrawDivider(this)
+			var groupDivider = new CustomDrawDivider(this)
 			{
 				Theme = settings.GetButtonTheme(),
 				IsHorizontal = true
 			};
 			List<CustomDrawToggleButton> list = new List<CustomDrawToggleButton>();
-			var num = 0;
+			var buttonIndex = 0;
 			foreach (Item item in modifiers)
 			{
 				var name = LocalizationSet.Cache.GetForEntity<Item>(item.Id)
@@ -440,17 +440,17 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 				           item.Name;
 				// The column and row hints match the four-per-row layout used in
 				// RecalculateWindowSizes.
-				CustomDrawToggleButton customDrawToggleButton2 = new CustomDrawToggleButton(this, name, num % 4,
-					num / 4)
+				CustomDrawToggleButton modifierButton = new CustomDrawToggleButton(this, name, buttonIndex % 4,
+					buttonIndex / 4)
 				{
 					Theme = settings.GetButtonTheme()
 				};
-				customDrawToggleButton2.Toggled += OnModifierToggled;
-				list.Add(customDrawToggleButton2);
-				num++;
+				modifierButton.Toggled += OnModifierToggled;
+				list.Add(modifierButton);
+				buttonIndex++;
 			}
 			modifierGroups.Add(new ObjectsContainer<ItemsTag, List<Item>, CustomDrawDivider, List<CustomDrawToggleButton>>(
-				itemsTag, modifiers, customDrawDivider2, list));
+				itemsTag, modifiers, groupDivider, list));
 		}
 
 		// Caches which item the buttons were built for, so Bind rebuilds them only when the item
@@ -538,17 +538,17 @@ internal sealed class OrderDetailEditor : CustomDrawableContainer
 		{
 			if (!string.IsNullOrWhiteSpace(part))
 			{
-				foreach (CustomDrawToggleButton customDrawToggleButton2 in modifierGroups
+				foreach (CustomDrawToggleButton modifierButton in modifierGroups
 					.SelectMany(delegate(ObjectsContainer<ItemsTag, List<Item>, CustomDrawDivider, List<CustomDrawToggleButton>> x) { return x.Value4; }))
 				{
 					// Matching is by the trimmed display text, and only the first button with that
 					// text is turned on. The same name in two groups selects only the first. Parts
 					// matching no button are ignored.
-					if (customDrawToggleButton2.Text == part.Trim())
+					if (modifierButton.Text == part.Trim())
 					{
 						// Turning a button on here raises Toggled, which may apply group limits
 						// and rewrite the note.
-						customDrawToggleButton2.Active = true;
+						modifierButton.Active = true;
 						break;
 					}
 				}
