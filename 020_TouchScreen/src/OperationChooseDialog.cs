@@ -58,7 +58,7 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 	{
 		// Always removes the first child; the counter only fixes how many removals happen, since
 		// Children shrinks on each Remove.
-		for (int num = tblFilter.Children.Length - 1; num >= 0; num--)
+		for (int remaining = tblFilter.Children.Length - 1; remaining >= 0; remaining--)
 		{
 			tblFilter.Remove(tblFilter.Children[0]);
 		}
@@ -361,30 +361,30 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 			sqlHelper.ChangeObject(item);
 			foreach (Warehouse.Data.DataField field in fields)
 			{
-				object obj = sqlHelper.GetObjectValue(field);
+				object fieldValue = sqlHelper.GetObjectValue(field);
 				string key;
 				string text;
 				switch (field)
 				{
 				case Warehouse.Data.DataField.Id:
 					key = Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56711121), null);
-					text = Warehouse.Business.Operations.Operation.GetFormattedOperationNumber(System.Convert.ToInt64(obj));
+					text = Warehouse.Business.Operations.Operation.GetFormattedOperationNumber(System.Convert.ToInt64(fieldValue));
 					break;
 				case Warehouse.Data.DataField.FinishedAt:
 				case Warehouse.Data.DataField.LastModifiedAt:
 				case Warehouse.Data.DataField.CreatedAt:
 					// A null finish or modify time falls back to the creation time, so the
 					// unboxing cast below always gets a value.
-					if (obj == null)
+					if (fieldValue == null)
 					{
-						obj = item.CreatedAt;
+						fieldValue = item.CreatedAt;
 					}
 					key = Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56711105), null);
-					text = Warehouse.Business.BusinessDomain.GetFormattedDateTime((System.DateTime)obj);
+					text = Warehouse.Business.BusinessDomain.GetFormattedDateTime((System.DateTime)fieldValue);
 					break;
 				case Warehouse.Data.DataField.CreatedByName:
 					key = Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56711154), null);
-					text = ((obj != null) ? obj.ToString() : null);
+					text = ((fieldValue != null) ? fieldValue.ToString() : null);
 					// When a name or number is empty, its id is printed instead, or an empty
 					// string if both are missing.
 					if (string.IsNullOrEmpty(text))
@@ -394,7 +394,7 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 					break;
 				case Warehouse.Data.DataField.TableNumber:
 					key = Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56711138), null);
-					text = ((obj != null) ? obj.ToString() : null);
+					text = ((fieldValue != null) ? fieldValue.ToString() : null);
 					if (string.IsNullOrEmpty(text))
 					{
 						text = sqlHelper.GetObjectValue(Warehouse.Data.DataField.TableId)?.ToString() ?? string.Empty;
@@ -402,7 +402,7 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 					break;
 				case Warehouse.Data.DataField.RestaurantTableNumber:
 					key = Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56711138), null);
-					text = ((obj != null) ? obj.ToString() : null);
+					text = ((fieldValue != null) ? fieldValue.ToString() : null);
 					if (string.IsNullOrEmpty(text))
 					{
 						text = sqlHelper.GetObjectValue(Warehouse.Data.DataField.RestaurantTableId)?.ToString() ?? string.Empty;
@@ -410,7 +410,7 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 					break;
 				case Warehouse.Data.DataField.CourierNumber:
 					key = Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56711058), null);
-					text = ((obj != null) ? obj.ToString() : null);
+					text = ((fieldValue != null) ? fieldValue.ToString() : null);
 					if (string.IsNullOrEmpty(text))
 					{
 						text = sqlHelper.GetObjectValue(Warehouse.Data.DataField.CourierId)?.ToString() ?? string.Empty;
@@ -418,13 +418,13 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 					break;
 				case Warehouse.Data.DataField.PartnerCardNumber:
 					key = Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56711048), null);
-					text = ((obj != null) ? obj.ToString() : null);
+					text = ((fieldValue != null) ? fieldValue.ToString() : null);
 					break;
 				case Warehouse.Data.DataField.GrandTotal:
 				{
 					// Unboxes directly, so GrandTotal must come back as a boxed double and not
 					// null. The value also adds to the overall sum.
-					double grandTotal = (double)obj;
+					double grandTotal = (double)fieldValue;
 					key = Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56711100), null);
 					text = Warehouse.Business.Entities.Currency.ToString(grandTotal);
 					totalSum += grandTotal;
@@ -463,14 +463,14 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 		// Space left after the key. For example, width 32 with a 10-character key leaves 22: a
 		// shorter value is right-aligned into 22 columns, and a longer one keeps 22 characters on
 		// the line and wraps the rest at full width.
-		int num = width - key.Length;
-		if (value.Length > num)
+		int valueWidth = width - key.Length;
+		if (value.Length > valueWidth)
 		{
-			value = value.Substring(0, num) + StringDecoder.Decode(-56720689) + Warehouse.Data.Str.Wrap(value.Substring(num), width);
+			value = value.Substring(0, valueWidth) + StringDecoder.Decode(-56720689) + Warehouse.Data.Str.Wrap(value.Substring(valueWidth), width);
 		}
 		else
 		{
-			value = value.PadLeft(num);
+			value = value.PadLeft(valueWidth);
 		}
 		return key + value;
 	}
@@ -497,9 +497,9 @@ internal abstract partial class OperationChooseDialog<T> : Warehouse.Presentatio
 		base.SelectFirstRow();
 		// The preview stays hidden when the grid is empty, even if the toggle is on, so
 		// LoadOperation never runs without a row.
-		bool flag = grid.Model.Count > 0;
-		algPreview.Visible = flag && btnPreview.Active;
-		if (flag && btnPreview.Active)
+		bool hasRows = grid.Model.Count > 0;
+		algPreview.Visible = hasRows && btnPreview.Active;
+		if (hasRows && btnPreview.Active)
 		{
 			preview.LoadOperation(SelectedEntity);
 		}
