@@ -341,10 +341,10 @@ internal sealed class DetailListWidget : CustomEventWindowWidget
             // afterwards.
             if (height > contentArea.Height)
             {
-                OrderTicket[] array = orderTicket.Split(contentArea.Height, ticketBaseHeight, lineHeight);
-                for (int j = 0; j < array.Length; j++)
+                OrderTicket[] pieces = orderTicket.Split(contentArea.Height, ticketBaseHeight, lineHeight);
+                for (int j = 0; j < pieces.Length; j++)
                 {
-                    tickets.Insert(i + j + 1, array[j]);
+                    tickets.Insert(i + j + 1, pieces[j]);
                 }
                 height = orderTicket.CalculateHeight(ticketBaseHeight, lineHeight);
             }
@@ -370,7 +370,7 @@ internal sealed class DetailListWidget : CustomEventWindowWidget
 
     protected override bool OnMotionNotifyEvent(EventMotion args)
     {
-        bool flag = false;
+        bool hoverChanged = false;
         lock (tickets)
         {
             foreach (OrderTicket ticket in tickets)
@@ -379,11 +379,11 @@ internal sealed class DetailListWidget : CustomEventWindowWidget
                 {
                     // The |= operator does not short-circuit, so every row updates its hover state
                     // even after an earlier row reported a change.
-                    flag |= row.UpdateHover(args);
+                    hoverChanged |= row.UpdateHover(args);
                 }
             }
         }
-        if (flag)
+        if (hoverChanged)
         {
             QueueDraw();
         }
@@ -399,7 +399,7 @@ internal sealed class DetailListWidget : CustomEventWindowWidget
             if (args.Button == 1 && args.Type == EventType.ButtonPress)
             {
                 bool reloadRequested = false;
-                bool flag = false;
+                bool rowClicked = false;
                 bool changeAllStatusesTogether = OrderDisplaySettings.GetCurrentProfileSettings().ChangeAllStatusesTogether;
                 OrderStatus? status = null;
                 DetailRow clickedRow = null;
@@ -415,7 +415,7 @@ internal sealed class DetailListWidget : CustomEventWindowWidget
                             {
                                 if (row.HandleClick(args, ref reloadRequested))
                                 {
-                                    flag = true;
+                                    rowClicked = true;
                                     if (!changeAllStatusesTogether)
                                     {
                                         break;
@@ -433,7 +433,7 @@ internal sealed class DetailListWidget : CustomEventWindowWidget
                                     break;
                                 }
                             }
-                            if (!flag)
+                            if (!rowClicked)
                             {
                                 continue;
                             }
@@ -457,7 +457,7 @@ internal sealed class DetailListWidget : CustomEventWindowWidget
                 {
                     parentPage.Reload(false, false);
                 }
-                if (flag)
+                if (rowClicked)
                 {
                     QueueDraw();
                     return true;

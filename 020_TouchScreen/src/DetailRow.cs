@@ -361,10 +361,10 @@ internal sealed partial class DetailRow
         }
         layout.Alignment = Pango.Alignment.Left;
         layout.Ellipsize = Pango.EllipsizeMode.End;
-        bool flag;
+        bool sizeReduced;
         SizeI nameSize;
         do {
-            flag = false;
+            sizeReduced = false;
             layout.Width = (int) (textWidth * 2.0 * Pango.Scale.PangoScale);
             layout.SetMarkup(itemStyle.SetText(itemName, true));
             // The name is measured at twice the available width and ellipsized at the end. The
@@ -373,9 +373,9 @@ internal sealed partial class DetailRow
             nameSize = this.measureCache.MeasureMarkup(layout, itemStyle.SetText(itemName, true), new double?(textWidth * 2.0), Pango.EllipsizeMode.End);
             if (nameSize.Width > textWidth && itemStyle.Size > PangoStyle.TextSize.Large) {
                 itemStyle.Size--;
-                flag = true;
+                sizeReduced = true;
             }
-        } while (flag);
+        } while (sizeReduced);
         layout.Width = (int) (textWidth * Pango.Scale.PangoScale);
         cr.SetColor(Colors.Black);
         cr.MoveTo((double) x, (double) (area.Y + 2));
@@ -407,7 +407,7 @@ internal sealed partial class DetailRow
         int noteTop = area.Y + 4 + nameSize.Height;
         int noteHeight = area.Y + area.Height - noteTop - 2;
         do {
-            flag = false;
+            sizeReduced = false;
             layout.Width = (int) (textWidth * Pango.Scale.PangoScale);
             layout.SetMarkup(noteStyle.SetText(note, true));
             SizeI noteSize = this.measureCache.MeasureMarkup(layout, noteStyle.SetText(note, true), new double?(textWidth), Pango.EllipsizeMode.None);
@@ -416,7 +416,7 @@ internal sealed partial class DetailRow
             if (noteSize.Height > noteHeight) {
                 if (noteStyle.Size > PangoStyle.TextSize.Medium) {
                     noteStyle.Size--;
-                    flag = true;
+                    sizeReduced = true;
                 }
                 else {
                     // Assumes equal line heights. For example, a 90 px note over 3 lines gives 30
@@ -438,7 +438,7 @@ internal sealed partial class DetailRow
                     }
                 }
             }
-        } while (flag);
+        } while (sizeReduced);
         layout.Width = (int) (textWidth * Pango.Scale.PangoScale);
         // The clip stops a note that cannot be shortened further from spilling past the row's
         // bottom edge.
