@@ -82,7 +82,7 @@ internal sealed class OrderListView2 : CustomDrawScrollView
                     Text = userOrders.Value1.Name
                 };
                 customDrawLabel.FitTextSize = false;
-                CustomDrawLabel customDrawLabel2 = new CustomDrawLabel(customDrawableContainer)
+                CustomDrawLabel ordersTotalLabel = new CustomDrawLabel(customDrawableContainer)
                 {
                     HorizontalAlignment = HorizontalAlignment.Left,
                     FitTextSize = false
@@ -108,17 +108,17 @@ internal sealed class OrderListView2 : CustomDrawScrollView
                 };
                 // Running total of this waiter's orders including VAT, shown under the name once
                 // all buttons are added.
-                double num = 0.0;
+                double ordersTotal = 0.0;
                 foreach (RestaurantOrder order in userOrders.Value2)
                 {
                     RestaurantOrderButton orderButton = new RestaurantOrderButton(customDrawOverflowPanel, order);
                     orderButton.Theme = theme;
                     orderButton.OnPressed(OnOrderButtonPressed);
-                    num += order.TotalPlusVAT;
+                    ordersTotal += order.TotalPlusVAT;
                 }
-                customDrawLabel2.Markup = new PangoStyle
+                ordersTotalLabel.Markup = new PangoStyle
                 {
-                    Text = string.Format(Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56736052)), Currency.ToString(num, PriceType.Sale))
+                    Text = string.Format(Warehouse.Business.Translator.GetString(StringDecoder.Decode(-56736052)), Currency.ToString(ordersTotal, PriceType.Sale))
                 };
                 // The new-order button sits with the logged-in user's own group, added at most
                 // once.
@@ -139,7 +139,7 @@ internal sealed class OrderListView2 : CustomDrawScrollView
             }
             if (row > 0)
             {
-                CustomDrawDivider customDrawDivider2 = new CustomDrawDivider(customDrawTable)
+                CustomDrawDivider ownRowDivider = new CustomDrawDivider(customDrawTable)
                 {
                     Packing = 
                     {
@@ -147,14 +147,14 @@ internal sealed class OrderListView2 : CustomDrawScrollView
                         Width = 2
                     }
                 };
-                customDrawDivider2.Packing.Y = row++;
-                customDrawDivider2.Packing.Height = 1;
-                customDrawDivider2.Packing.ExpandWidth = true;
-                customDrawDivider2.Packing.PaddingVertical = 10;
-                customDrawDivider2.IsHorizontal = true;
+                ownRowDivider.Packing.Y = row++;
+                ownRowDivider.Packing.Height = 1;
+                ownRowDivider.Packing.ExpandWidth = true;
+                ownRowDivider.Packing.PaddingVertical = 10;
+                ownRowDivider.IsHorizontal = true;
             }
             // Uses the current row, since row was already moved past the last group or divider.
-            CustomDrawLabel customDrawLabel3 = new CustomDrawLabel(customDrawTable)
+            CustomDrawLabel ownNameLabel = new CustomDrawLabel(customDrawTable)
             {
                 Packing = 
                 {
@@ -166,13 +166,13 @@ internal sealed class OrderListView2 : CustomDrawScrollView
                 },
                 HorizontalAlignment = HorizontalAlignment.Left
             };
-            customDrawLabel3.Markup = new PangoStyle
+            ownNameLabel.Markup = new PangoStyle
             {
                 Bold = true,
                 Size = PangoStyle.TextSize.Huge,
                 Text = BusinessDomain.LoggedInUser.Name
             };
-            customDrawLabel3.FitTextSize = false;
+            ownNameLabel.FitTextSize = false;
             PaddedImageButton newOrderButton = new PaddedImageButton(new CustomDrawOverflowPanel(customDrawTable)
             {
                 Options = 
@@ -195,7 +195,7 @@ internal sealed class OrderListView2 : CustomDrawScrollView
         }
         else
         {
-            CustomDrawOverflowPanel customDrawOverflowPanel2 = new CustomDrawOverflowPanel(customDrawTable)
+            CustomDrawOverflowPanel ordersPanel = new CustomDrawOverflowPanel(customDrawTable)
             {
                 Options = 
                 {
@@ -215,11 +215,11 @@ internal sealed class OrderListView2 : CustomDrawScrollView
             // Flat layout: all orders in the given order, followed by one new-order button.
             foreach (RestaurantOrder order in orders)
             {
-                RestaurantOrderButton orderButton2 = new RestaurantOrderButton(customDrawOverflowPanel2, order);
-                orderButton2.Theme = theme;
-                orderButton2.OnPressed(OnOrderButtonPressed);
+                RestaurantOrderButton orderButton = new RestaurantOrderButton(ordersPanel, order);
+                orderButton.Theme = theme;
+                orderButton.OnPressed(OnOrderButtonPressed);
             }
-            new PaddedImageButton(customDrawOverflowPanel2)
+            new PaddedImageButton(ordersPanel)
             {
                 Theme = theme
             }.OnPressed(OnCheckoutButtonPressed);
