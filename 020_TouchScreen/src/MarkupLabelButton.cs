@@ -169,21 +169,21 @@ sealed class MarkupLabelButton : CustomDrawButton
 		}
 		if (hasLabel) {
 			var labelCopy = (PangoStyle)labelToDraw.Clone ();
-			var textSize2 = textSizeCache.FitMarkup (TextFitType, dc.Layout, labelCopy, (int)(innerArea.Width * XContentFill / 50), (int)(innerArea.Height * YContentFill / 100));
+			var labelSize = textSizeCache.FitMarkup (TextFitType, dc.Layout, labelCopy, (int)(innerArea.Width * XContentFill / 50), (int)(innerArea.Height * YContentFill / 100));
 			// Right-aligned with a 3 px inset, mirroring the 3 px left inset of the primary label.
-			var textCoordinates = new PointD (innerArea.X + innerArea.Width - textSize2.Width - 3, innerArea.Y + (innerArea.Height - textSize2.Height) / 2);
+			var textCoordinates = new PointD (innerArea.X + innerArea.Width - labelSize.Width - 3, innerArea.Y + (innerArea.Height - labelSize.Height) / 2);
 			var color = GetFadedFgColor ();
 			if (bgColor.HasValue && color.IsDark () == bgColor.Value.IsDark ()) {
 				var textBgColor = Sensitive ? theme.BgColor : theme.DisabledBgColor;
 				textBgColor.A = .3;
-				textBg = new RectangleD (textCoordinates.X, textCoordinates.Y, textSize2.Width, textSize2.Height);
+				textBg = new RectangleD (textCoordinates.X, textCoordinates.Y, labelSize.Width, labelSize.Height);
 				textBg.Inflate (3, 1);
 				dc.SetColor (textBgColor);
 				dc.RoundedRectangle (textBg, 3, CairoCorners.All);
 				dc.Fill ();
 			}
 			dc.Layout.Alignment = Pango.Alignment.Right;
-			dc.Layout.Width = (int)(Pango.Scale.PangoScale * textSize2.Width);
+			dc.Layout.Width = (int)(Pango.Scale.PangoScale * labelSize.Width);
 			dc.Layout.SetMarkup (labelCopy);
 			dc.MoveTo (textCoordinates.X, textCoordinates.Y);
 			dc.SetColor (color);

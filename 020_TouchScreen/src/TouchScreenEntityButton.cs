@@ -242,10 +242,10 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 				if (!string.IsNullOrWhiteSpace(locale) && button.NameLocalizations != null && button.NameLocalizations.Length != 0)
 				{
 					// If no localization matches the locale, the plain Name is kept.
-					int num = button.NameLocalizations.IndexOf((KeyValuePair<string, string> add) => add.Key == locale);
-					if (num >= 0)
+					int localizationIndex = button.NameLocalizations.IndexOf((KeyValuePair<string, string> add) => add.Key == locale);
+					if (localizationIndex >= 0)
 					{
-						text = button.NameLocalizations[num].Value;
+						text = button.NameLocalizations[localizationIndex].Value;
 					}
 				}
 				this.SetMarkup(text, PangoStyle.TextSize.Default, null);
@@ -836,12 +836,12 @@ internal sealed class TouchScreenEntityButton : CustomDrawButtonEntity<Entity>
 			{
 				if (this.operation != null)
 				{
-					long? num = this.defferedMarkupPartnerId;
+					long? cachedPartnerId = this.defferedMarkupPartnerId;
 					long partnerId = this.operation.PartnerId;
 					// The advances are summed only when the order's partner differs from the cached
 					// one. Repeated refreshes for the same partner reuse deferredMarkupPartnerBalance
 					// without querying again.
-					if (!(num.GetValueOrDefault() == partnerId & num != null))
+					if (!(cachedPartnerId.GetValueOrDefault() == partnerId & cachedPartnerId != null))
 					{
 						this.defferedMarkupPartnerId = new long?(this.operation.PartnerId);
 						this.deferredMarkupPartnerBalance = new double?(Enumerable.Sum<Payment>(Payment.GetAdvancesInfo(this.operation.PartnerId), (Payment x) => x.Quantity));
