@@ -351,15 +351,15 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
 		// A null result is treated as placement having failed outright, and is reported separately
 		// from individual missing items.
-		var items2 = FilterAndPlaceItems(items, grayCategory.ButtonSettings.Id, null, 0, 0, parentCategory);
-		if (items2 != null)
-			missingItems.AddRange(items2);
+		var unplacedItems = FilterAndPlaceItems(items, grayCategory.ButtonSettings.Id, null, 0, 0, parentCategory);
+		if (unplacedItems != null)
+			missingItems.AddRange(unplacedItems);
 
 		// Only a strict call shows dialogs. Nested calls just pass their missing items up to the
 		// caller.
 		if (strict)
 		{
-			if (items2 == null)
+			if (unplacedItems == null)
 			{
 				MessageError.ShowDialog(Translator.GetString(Messages.OperationItemWizPageMissingItems));
 			}

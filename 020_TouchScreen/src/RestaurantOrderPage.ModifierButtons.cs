@@ -320,12 +320,11 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 		CustomDrawButton addModifierButton = addButton;
 
 		CustomDrawToggleButton editToggle = checkToggle;
-		CustomDrawDivider divider2 = detailDivider;
 		bool visible;
 
 		// Edit controls show only for stored free modifiers and only when UI editing is allowed.
 		visible = (modifierClasses.Length == 0) ? TouchScreenConfiguration.AllowUIEdit : false;
-		divider2.Visible = visible;
+		detailDivider.Visible = visible;
 		editToggle.Visible = visible;
 		addModifierButton.Visible = visible;
 	}

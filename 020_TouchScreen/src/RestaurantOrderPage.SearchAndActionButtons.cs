@@ -61,9 +61,9 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 
         this.vboCustomersSearchKeypad.PackStart(this.numberPad, false, true, 0);
 
-        Label label1;
+        Label clearLabel;
 
-        label1 = new Label()
+        clearLabel = new Label()
         {
             Markup = new PangoStyle()
             {
@@ -73,15 +73,15 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
             },
         };
 
-        Alignment alignment1 = new Alignment(0.5f, 0.5f, 1, 1) { TopPadding = 8, BottomPadding = 8, LeftPadding = 5, RightPadding = 5 };
+        Alignment clearAlignment = new Alignment(0.5f, 0.5f, 1, 1) { TopPadding = 8, BottomPadding = 8, LeftPadding = 5, RightPadding = 5 };
 
-        alignment1.Add(label1);
+        clearAlignment.Add(clearLabel);
 
         Button btnCustomersFilterClearSearch;
 
         btnCustomersFilterClearSearch = new Button();
 
-        btnCustomersFilterClearSearch.Add(alignment1);
+        btnCustomersFilterClearSearch.Add(clearAlignment);
 
         btnCustomersFilterClearSearch.Clicked += this.OnPasteCustomerFilter;
 
