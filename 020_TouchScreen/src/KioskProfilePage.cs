@@ -432,7 +432,7 @@ internal sealed partial class KioskProfilePage : EventBox
 
     // Values are milliseconds, and -1 means never. For example, 60000 ms is 1 minute and 1800000
     // ms is 30 minutes. SaveProfile reads the selected value back with an int cast.
-    var comboSource2 = new List<KeyValuePair<int, string>>
+    var inactivityTimeouts = new List<KeyValuePair<int, string>>
                             {
                               new KeyValuePair<int, string>(-1, Translator.GetString("Never")),
                               new KeyValuePair<int, string>(60000, Translator.GetString("After 1 minute")),
@@ -445,7 +445,7 @@ internal sealed partial class KioskProfilePage : EventBox
                               new KeyValuePair<int, string>(1800000, Translator.GetString("After 30 minutes"))
                             };
 
-    cboAutoCancelAfterInactivity.Load(comboSource2, "Key", "Value", kioskProfile.AutoCancelAfterInactivity);
+    cboAutoCancelAfterInactivity.Load(inactivityTimeouts, "Key", "Value", kioskProfile.AutoCancelAfterInactivity);
 
     btnCustomizeClientCardScreen.Clicked += delegate
       {

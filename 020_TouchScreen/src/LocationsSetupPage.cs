@@ -368,13 +368,13 @@ internal sealed class LocationsSetupPage: LocationsSetup
 				if (locationNamesDictionary.TryGetValue(location, out entry)) {
 					name = entry.Text;
 				}
-				Entry column0 = new Entry(name)
+				Entry nameEntry = new Entry(name)
 				{
 					WidthChars = 10
 				};
-				locationNamesDictionary[location] = column0;
+				locationNamesDictionary[location] = nameEntry;
 				// Two entries per row: index 5 goes to column 1, row 2.
-				locations.Attach(column0, index & 1, (index & 1) + 1, index / 2, (index / 2) + 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill, 10, 0);
+				locations.Attach(nameEntry, index & 1, (index & 1) + 1, index / 2, (index / 2) + 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill, 10, 0);
 
 				index++;
 			}
@@ -385,13 +385,13 @@ internal sealed class LocationsSetupPage: LocationsSetup
 				if (locationNamesDictionary.TryGetValue(location, out entry)) {
 					name = entry.Text;
 				}
-				Entry column0 = new Entry(name)
+				Entry nameEntry = new Entry(name)
 				{
 					WidthChars = 10
 				};
 
-				locationNamesDictionary[location] = column0;
-				Label column1 = new Label(Translator.GetString("from 1 to"));
+				locationNamesDictionary[location] = nameEntry;
+				Label fromLabel = new Label(Translator.GetString("from 1 to"));
 
 				double lastUs = 1;
 				SpinButton spin;
@@ -400,12 +400,12 @@ internal sealed class LocationsSetupPage: LocationsSetup
 					// by the new spin.
 					lastUs = spin.Value;
 				}
-				SpinButton column2 = new SpinButton(1, 100, 1) { Alignment = 1, Value = lastUs };
+				SpinButton rangeEndSpin = new SpinButton(1, 100, 1) { Alignment = 1, Value = lastUs };
 
-				locationContentsDictionary[location] = column2;
-				locations.Attach(column0, 0, 1, index, index + 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill, 10, 0);
-				locations.Attach(column1, 1, 2, index, index + 1, AttachOptions.Fill, AttachOptions.Fill, 4, 0);
-				locations.Attach(column2, 2, 3, index, index + 1, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
+				locationContentsDictionary[location] = rangeEndSpin;
+				locations.Attach(nameEntry, 0, 1, index, index + 1, AttachOptions.Expand | AttachOptions.Fill, AttachOptions.Fill, 10, 0);
+				locations.Attach(fromLabel, 1, 2, index, index + 1, AttachOptions.Fill, AttachOptions.Fill, 4, 0);
+				locations.Attach(rangeEndSpin, 2, 3, index, index + 1, AttachOptions.Fill, AttachOptions.Fill, 0, 0);
 
 				index++;
 			}

@@ -58,17 +58,17 @@ sealed class MainMenuExtension : IMenuLauncher {
         // The cash drawer and display receipt items run reports: OnActivated passes the menu item
         // as sender to CreateReport, which the ReportEntryNode registered under the same name ties
         // to a report type.
-        var memMenu = os.CreateMenuItem("OpenCashDrawer", () => Translator.GetString("Open cash drawer")).SetToolbarImage("TouchScreenRun.png").OnActivated(OnActivated);
-        this.main.MainMenu.InsertAfter("mnuRepLast", memMenu, true);
+        var cashDrawerMenuItem = os.CreateMenuItem("OpenCashDrawer", () => Translator.GetString("Open cash drawer")).SetToolbarImage("TouchScreenRun.png").OnActivated(OnActivated);
+        this.main.MainMenu.InsertAfter("mnuRepLast", cashDrawerMenuItem, true);
 
         PresentationDomain.ReportsTree.InsertAfter("mnuRepSalesByPointsOfSale",
-            new ReportEntryNode(memMenu.Name, typeof(BusinessDateSalesByPersonsReport)));
+            new ReportEntryNode(cashDrawerMenuItem.Name, typeof(BusinessDateSalesByPersonsReport)));
 
-        var memMenu2 = os.CreateMenuItem("OpenDisplayReceipt", () => Translator.GetString("Open display receipt")).SetToolbarImage("TouchScreenRun.png").OnActivated(OnActivated);
-        this.main.MainMenu.InsertAfter("mnuRepLast", memMenu2, true);
+        var displayReceiptMenuItem = os.CreateMenuItem("OpenDisplayReceipt", () => Translator.GetString("Open display receipt")).SetToolbarImage("TouchScreenRun.png").OnActivated(OnActivated);
+        this.main.MainMenu.InsertAfter("mnuRepLast", displayReceiptMenuItem, true);
 
         PresentationDomain.ReportsTree.InsertAfter("mnuRepSalesByPointsOfSale",
-            new ReportEntryNode(memMenu2.Name, typeof(OrderReportQuery)));
+            new ReportEntryNode(displayReceiptMenuItem.Name, typeof(OrderReportQuery)));
 
         TouchScreenConfiguration.AddRestrictionNodes(insertAfter);
 

@@ -155,9 +155,9 @@ abstract class ReservationLayoutBase : LayoutBase
 
 		// The panel starts right of the button column and is half the width less two gaps. At
 		// 1024x768 that is 422x608 at (557, 80), ending 45 pixels before the right edge.
-		var rect2 = new RectangleD(rect.X + left_width, rect.Y + btnStart, rect.Width / 2 - (2 * btnWidth), rect.Height - (2 * btnStart));
-		mainPanel.Allocation = rect2;
-		OnWideLayoutArranged(rect, rect2);
+		var panelRect = new RectangleD(rect.X + left_width, rect.Y + btnStart, rect.Width / 2 - (2 * btnWidth), rect.Height - (2 * btnStart));
+		mainPanel.Allocation = panelRect;
+		OnWideLayoutArranged(rect, panelRect);
 	}
 
 	private void ArrangePortrait(Rectangle rect)
@@ -218,9 +218,9 @@ abstract class ReservationLayoutBase : LayoutBase
 				cancelButtonVisible = false;
 		}
 
-		var rect2 = new RectangleD(rect.X + startX, rect.Y + startY, rect.Width - (2 * startX), rect.Height - startY - bottomHeight);
-		mainPanel.Allocation = rect2;
-		OnNarrowLayoutArranged(rect, rect2);
+		var panelRect = new RectangleD(rect.X + startX, rect.Y + startY, rect.Width - (2 * startX), rect.Height - startY - bottomHeight);
+		mainPanel.Allocation = panelRect;
+		OnNarrowLayoutArranged(rect, panelRect);
 	}
 
 	protected override void OnDraw(CustomDrawContext cr)
