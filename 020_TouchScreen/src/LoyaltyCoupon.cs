@@ -64,9 +64,9 @@ internal sealed class LoyaltyCoupon
 		// CategoryCode is compared directly; reading Category here would throw, because
 		// "PayWithPoints" is not one of its mapped codes.
 		if (CategoryCode == "PayWithPoints") {
-			// Cloned before the fixed discount is added, so rule2 shares the conditions and the
+			// Cloned before the fixed discount is added, so discountItemRule shares the conditions and the
 			// Sale operation but has no fixed discount.
-			var rule2 = (PriceRule)rule.Clone();
+			var discountItemRule = (PriceRule)rule.Clone();
 			rule.AddAction(PriceRule.ActionType.FixedDiscountForItem, Value);
 
 			if (TouchScreenConfig.Addin.LoyaltyProviderDiscountItemId > 0) {
@@ -74,14 +74,14 @@ internal sealed class LoyaltyCoupon
 				// discount item priced at Value percent of 500, e.g. Value 20 gives 500 * 20 /
 				// 100.0 = 100.
 				rule.AddCondition(PriceRule.ConditionType.ConditionByItemTotalSum, 0, 500);
-				rule2.AddCondition(PriceRule.ConditionType.ConditionByItemTotalSum, 501, null);
-				rule2.AddAction(PriceRule.ActionType.AddItem, new SaleDetail {
+				discountItemRule.AddCondition(PriceRule.ConditionType.ConditionByItemTotalSum, 501, null);
+				discountItemRule.AddAction(PriceRule.ActionType.AddItem, new SaleDetail {
 					ItemId = TouchScreenConfig.Addin.LoyaltyProviderDiscountItemId,
 					Quantity = 1,
 					PriceOut = 500 * Value / 100.0,
 				});
 
-				return new[] { rule, rule2 };
+				return new[] { rule, discountItemRule };
 			}
 
 			return new[] { rule };

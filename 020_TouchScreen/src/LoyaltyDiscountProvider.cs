@@ -644,8 +644,8 @@ internal sealed partial class LoyaltyDiscountProvider : LoyaltyProvider
 			}
 
 			using (var response = request.GetResponse())
-			using (var data1 = response.GetResponseStream())
-			using (var reader = new System.IO.StreamReader(data1))
+			using (var responseStream = response.GetResponseStream())
+			using (var reader = new System.IO.StreamReader(responseStream))
 			{
 				var htmlResponse = reader.ReadToEnd();
 				var serverResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(htmlResponse);
@@ -699,8 +699,8 @@ internal sealed partial class LoyaltyDiscountProvider : LoyaltyProvider
 			}
 
 			using (var response = request.GetResponse())
-			using (var data1 = response.GetResponseStream())
-			using (var reader = new System.IO.StreamReader(data1))
+			using (var responseStream = response.GetResponseStream())
+			using (var reader = new System.IO.StreamReader(responseStream))
 			{
 				reader.ReadToEnd();
 			}
