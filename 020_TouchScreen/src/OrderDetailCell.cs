@@ -219,20 +219,20 @@ sealed class OrderDetailCell : Warehouse.Component.ListView.Cell
         // Negative item ids are shown as the fixed text "amount", not as a unit price.
         if (operationDetail.ItemId < 0)
             priceString = totalString = "amount";
-        string str = Number.IsEqualTo(operationDetail.Quantity, 1.0) ? totalString : string.Format("{0:0.#####} x {1} = {2}", operationDetail.Quantity, priceString, totalString);
-        context.Layout.SetMarkup(style.GetMarkup(str));
+        string amountText = Number.IsEqualTo(operationDetail.Quantity, 1.0) ? totalString : string.Format("{0:0.#####} x {1} = {2}", operationDetail.Quantity, priceString, totalString);
+        context.Layout.SetMarkup(style.GetMarkup(amountText));
         context.Layout.GetPixelSize(out int width, out int height);
         // Falls back from "qty x price = total" to "qty unit x total", then to the total alone,
         // each time the text does not fit the width.
         if ((width * Pango.Scale.PangoScale) >= layoutWidth && !Number.IsEqualTo(operationDetail.Quantity, 1.0))
         {
-            str = string.Format("{0:0.#####} {1} x {2}", operationDetail.Quantity, operationDetail.MUnitName, totalString);
-            context.Layout.SetMarkup(style.GetMarkup(str));
+            amountText = string.Format("{0:0.#####} {1} x {2}", operationDetail.Quantity, operationDetail.MUnitName, totalString);
+            context.Layout.SetMarkup(style.GetMarkup(amountText));
             context.Layout.GetPixelSize(out width, out height);
             if ((width * Pango.Scale.PangoScale) >= layoutWidth)
             {
-                str = totalString;
-                context.Layout.SetMarkup(style.GetMarkup(str));
+                amountText = totalString;
+                context.Layout.SetMarkup(style.GetMarkup(amountText));
                 context.Layout.GetPixelSize(out width, out height);
             }
         }

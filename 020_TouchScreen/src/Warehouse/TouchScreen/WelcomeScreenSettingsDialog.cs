@@ -221,25 +221,25 @@ namespace Warehouse.TouchScreen
         /// </summary>
         private PangoStyle GetStateMarkup(CustomizableImageState state, CustomizableImageState background)
         {
-            string str;
+            string stateText;
             switch (state)
             {
                 case CustomizableImageState.None:
-                    str = Translator.GetString("Not available");
+                    stateText = Translator.GetString("Not available");
                     break;
                 case CustomizableImageState.Default:
-                    str = Translator.GetString("Default");
+                    stateText = Translator.GetString("Default");
                     break;
                 case CustomizableImageState.Custom:
                 case CustomizableImageState.SlideShow:
-                    str = Translator.GetString("Custom");
+                    stateText = Translator.GetString("Custom");
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof (state), state, null);
             }
             var pangoStyle = new PangoStyle
                              {
-                                 Text = str,
+                                 Text = stateText,
                                  Size = PangoStyle.TextSize.Small
                              };
             if (state != background)
