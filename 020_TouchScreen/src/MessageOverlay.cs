@@ -179,10 +179,10 @@ internal sealed class MessageOverlay : LayoutDialogBase
 		dialog.Inflate(-allocation.Width * 165 / 768, 0);
 		// Top and bottom margins differ (213 versus 137 per 1024), so in portrait the panel sits
 		// above centre rather than centred.
-		var y1 = (allocation.Height * 213 / 1024);
-		var y2 = (allocation.Height * 137 / 1024);
-		dialog.Y += y1;
-		dialog.Height -= y1 + y2;
+		var topMargin = (allocation.Height * 213 / 1024);
+		var bottomMargin = (allocation.Height * 137 / 1024);
+		dialog.Y += topMargin;
+		dialog.Height -= topMargin + bottomMargin;
 
 		background.Allocation = dialog;
 

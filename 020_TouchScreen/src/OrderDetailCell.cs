@@ -49,13 +49,13 @@ sealed class OrderDetailCell : Warehouse.Component.ListView.Cell
     public int MeasureHeight(Pango.Layout srcLayout)
     {
         srcLayout.SetMarkup(new PangoStyle { Size = sizeBigFont, Bold = boldBigFont }.GetMarkup("Enter"));
-        srcLayout.GetPixelSize(out int tmpWidth, out int h1);
+        srcLayout.GetPixelSize(out int tmpWidth, out int bigLineHeight);
         srcLayout.SetMarkup(new PangoStyle { Size = sizeMediumFont, Bold = boldMediumFont }.GetMarkup("Enter"));
-        srcLayout.GetPixelSize(out tmpWidth, out int h2);
+        srcLayout.GetPixelSize(out tmpWidth, out int mediumLineHeight);
         srcLayout.SetMarkup(new PangoStyle { Size = sizeSmallFont, Bold = boldSmallFont }.GetMarkup("Enter"));
-        srcLayout.GetPixelSize(out tmpWidth, out int h3);
+        srcLayout.GetPixelSize(out tmpWidth, out int smallLineHeight);
 
-        return h1 + h2 + h3 + 8 + 8;
+        return bigLineHeight + mediumLineHeight + smallLineHeight + 8 + 8;
     }
 
     /// <summary>

@@ -221,11 +221,11 @@ internal sealed class ToggleLabelButton : CustomDrawToggleButton
 			// readable.
 			if (bgColor != null && bgColor.Value.IsDark() == oldColor.IsDark())
 			{
-				var c2 = Sensitive ? theme.BgColor : theme.DisabledBgColor;
-				c2.A = 0.3;
+				var textBgColor = Sensitive ? theme.BgColor : theme.DisabledBgColor;
+				textBgColor.A = 0.3;
 				var bgRect = new RectangleD(origin.X, origin.Y, labelSize.Width, labelSize.Height);
 				bgRect.Inflate(3, 1);
-				g.SetColor(c2);
+				g.SetColor(textBgColor);
 				g.RoundedRectangle(bgRect, 3, CairoCorners.All, false);
 				g.Fill();
 			}
@@ -291,11 +291,11 @@ internal sealed class ToggleLabelButton : CustomDrawToggleButton
 			var oldColor = GetFadedFgColor();
 			if (bgColor != null && bgColor.Value.IsDark() == oldColor.IsDark())
 			{
-				var c2 = Sensitive ? theme.BgColor : theme.DisabledBgColor;
-				c2.A = 0.3;
+				var textBgColor = Sensitive ? theme.BgColor : theme.DisabledBgColor;
+				textBgColor.A = 0.3;
 				var bgRect = new RectangleD(origin.X, origin.Y, labelSize.Width, labelSize.Height);
 				bgRect.Inflate(3, 1);
-				g.SetColor(c2);
+				g.SetColor(textBgColor);
 				g.RoundedRectangle(bgRect, 3, CairoCorners.All, false);
 				g.Fill();
 			}
