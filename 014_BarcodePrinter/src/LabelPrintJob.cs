@@ -180,7 +180,7 @@ sealed class LabelPrintJob : IDisposable
 						return;
 					}
 					Form barForm;
-					VBox tmpvb;
+					VBox labelBox;
 					using (barForm = new Form(GetLabel().Template, new BindableFieldsContainer(codes[index++])))
 					{
 						ObjectStyle style = (ObjectStyle)barForm.Style.Clone();
@@ -190,10 +190,10 @@ sealed class LabelPrintJob : IDisposable
 						style.Height = GetLabel().Size.Height - 2 * style.Spacing - style.YStart;
 						style.HFill = false;
 						style.VFill = false;
-						tmpvb = new VBox {Style = style};
+						labelBox = new VBox {Style = style};
 						// Children are moved into the VBox and cleared from the form so disposing
 						// the form does not affect them.
-						tmpvb.Children.AddRange(barForm.Children);
+						labelBox.Children.AddRange(barForm.Children);
 						barForm.Children.Clear();
 					}
 
@@ -202,7 +202,7 @@ sealed class LabelPrintJob : IDisposable
 					cell.Style.AllowVBreak = true;
 					cell.Style.HPadding = 0f;
 					cell.Style.VPadding = 0f;
-					cell.Template.Add(tmpvb);
+					cell.Template.Add(labelBox);
 					tr.Children.Add(cell);
 				}
 				table.Children.Add(tr);
