@@ -787,14 +787,14 @@ internal sealed class PinpadSession : PinpadProtocol
 
 	public TransactionData ReadDeviceInfo()
 	{
-		byte[] array = SendReadCommand(6, null);
+		byte[] response = SendReadCommand(6, null);
 		return new TransactionData
 		{
-			Reference = PinpadProtocol.ReadAsciiString(array, 0, 20),
-			Summary = PinpadProtocol.ReadAsciiString(array, 20, 10),
-			Code = PinpadProtocol.FormatVersion((array[30] << 24) | (array[31] << 16) | (array[32] << 8) | array[33]),
-			Message = PinpadProtocol.ReadAsciiString(array, 34, 8),
-			Details = (DeviceType)array[42]
+			Reference = PinpadProtocol.ReadAsciiString(response, 0, 20),
+			Summary = PinpadProtocol.ReadAsciiString(response, 20, 10),
+			Code = PinpadProtocol.FormatVersion((response[30] << 24) | (response[31] << 16) | (response[32] << 8) | response[33]),
+			Message = PinpadProtocol.ReadAsciiString(response, 34, 8),
+			Details = (DeviceType)response[42]
 		};
 	}
 
@@ -832,12 +832,12 @@ internal sealed class PinpadSession : PinpadProtocol
 		{
 			try
 			{
-				Tlv[] array = ReadTagGroup(step);
+				Tlv[] tagGroup = ReadTagGroup(step);
 				step = ReadStep.Next;
 				// A record is kept only if tag 57093 is 0, tag 57106 is present and not 1, and tag
 				// 57104 is neither 5 nor 9. Tag 57104 is assumed present once the first two checks
 				// pass.
-				Tlv resultTag = Tlv.FindLastTag(57093u, array);
+				Tlv resultTag = Tlv.FindLastTag(57093u, tagGroup);
 				if (resultTag == null)
 				{
 					continue;
@@ -846,7 +846,7 @@ internal sealed class PinpadSession : PinpadProtocol
 				{
 					continue;
 				}
-				Tlv toTypeTag = Tlv.FindLastTag(57106u, array);
+				Tlv toTypeTag = Tlv.FindLastTag(57106u, tagGroup);
 				if (toTypeTag == null)
 				{
 					continue;
@@ -855,10 +855,10 @@ internal sealed class PinpadSession : PinpadProtocol
 				{
 					continue;
 				}
-				Tlv transactionTypeTag = Tlv.FindLastTag(57104u, array);
+				Tlv transactionTypeTag = Tlv.FindLastTag(57104u, tagGroup);
 				if (transactionTypeTag.IntValue != 5 && transactionTypeTag.IntValue != 9)
 				{
-					list.Add(array);
+					list.Add(tagGroup);
 				}
 			}
 			catch (PinpadException ex)
@@ -886,19 +886,19 @@ internal sealed class PinpadSession : PinpadProtocol
 	public Tlv[] ReadTagGroupByTags(ReadStep step, BoricaTags[] tags)
 	{
 		List<byte> list = new List<byte>();
-		int num = (int)step;
+		int stepValue = (int)step;
 		Tlv[] result;
 		// The step goes first as a big-endian 16-bit value, followed by the list of requested
 		// tags.
 		byte[] value = new byte[2]
 		{
-			(byte)(num >> 8),
-			(byte)num
+			(byte)(stepValue >> 8),
+			(byte)stepValue
 		};
-		byte[] array = Tlv.MakeTagList(Array.ConvertAll(tags, (BoricaTags tag) => (ulong)tag));
+		byte[] tagList = Tlv.MakeTagList(Array.ConvertAll(tags, (BoricaTags tag) => (ulong)tag));
 		list = new List<byte>();
 		list.AddRange(value);
-		list.AddRange(array);
+		list.AddRange(tagList);
 		result = Tlv.DecodeTags(SendReadCommand(4, list.ToArray()));
 		LogTags(tags, result, ResourceStrings.GetLocalizedString(1533570034));
 		return result;
@@ -910,16 +910,16 @@ internal sealed class PinpadSession : PinpadProtocol
 
 	public int ReadProtocolVersion()
 	{
-		byte[] array = SendReadCommand(5, null);
-		return (array[0] << 8) | array[1];
+		byte[] response = SendReadCommand(5, null);
+		return (response[0] << 8) | response[1];
 	}
 
 	public DateTime ReadDeviceTime()
 	{
-		byte[] array = SendReadCommand(7, null);
+		byte[] response = SendReadCommand(7, null);
 		// The pad sends its time as year minus 2000 followed by month, day, hour, minute and
 		// second bytes.
-		return new DateTime(array[0] + 2000, array[1], array[2], array[3], array[4], array[5]);
+		return new DateTime(response[0] + 2000, response[1], response[2], response[3], response[4], response[5]);
 	}
 
 	public void SyncDeviceTime()
@@ -944,10 +944,10 @@ internal sealed class PinpadSession : PinpadProtocol
 
 	public ProcessState ReadSecurityState()
 	{
-		byte[] array = SendReadCommand(26, null);
+		byte[] response = SendReadCommand(26, null);
 		ProcessState state = new ProcessState();
 		// Any other first byte leaves the session state at its default.
-		switch (array[0])
+		switch (response[0])
 		{
 		case 0:
 			state.session = CardReaderState.Idle;
@@ -959,7 +959,7 @@ internal sealed class PinpadSession : PinpadProtocol
 			state.session = CardReaderState.CardPresent;
 			break;
 		}
-		state.isActive = array[1] != 0;
+		state.isActive = response[1] != 0;
 		return state;
 	}
 
@@ -972,10 +972,10 @@ internal sealed class PinpadSession : PinpadProtocol
 			(byte)(amount >> 8),
 			(byte)amount
 		};
-		byte[] array = Tlv.MakeTagList(Array.ConvertAll(tags, (BoricaTags tag) => (ulong)tag));
+		byte[] tagList = Tlv.MakeTagList(Array.ConvertAll(tags, (BoricaTags tag) => (ulong)tag));
 		List<byte> list = new List<byte>();
 		list.AddRange(value);
-		list.AddRange(array);
+		list.AddRange(tagList);
 		return Tlv.DecodeTags(SendReadCommand(36, list.ToArray()));
 	}
 
