@@ -353,42 +353,42 @@ internal sealed class CompanyByPropertyProvider : Warehouse.Business.Suggestion.
             }
             Warehouse.Business.BusinessDomain.FeedbackProvider.TrackEvent(StringResources.GetString(-1678076878), StringResources.GetString(-1678091594), null);
             System.Collections.Generic.Dictionary<string, string> result = response.GetHeaders();
-            bool flag = result.TryGetValue(StringResources.GetString(-1678060549), out string value);
-            if (result.TryGetValue(StringResources.GetString(-1678091625), out string value2))
+            bool anyFound = result.TryGetValue(StringResources.GetString(-1678060549), out string name);
+            if (result.TryGetValue(StringResources.GetString(-1678091625), out string bulstat))
             {
-                flag = true;
+                anyFound = true;
             }
-            if (result.TryGetValue(StringResources.GetString(-1678091623), out string value3))
+            if (result.TryGetValue(StringResources.GetString(-1678091623), out string taxNumber))
             {
-                flag = true;
+                anyFound = true;
             }
-            if (result.TryGetValue(StringResources.GetString(-1678091645), out string value4))
+            if (result.TryGetValue(StringResources.GetString(-1678091645), out string liablePerson))
             {
-                flag = true;
+                anyFound = true;
             }
-            if (result.TryGetValue(StringResources.GetString(-1678091908), out string value5))
+            if (result.TryGetValue(StringResources.GetString(-1678091908), out string city))
             {
-                flag = true;
+                anyFound = true;
             }
-            if (result.TryGetValue(StringResources.GetString(-1678091935), out string value6))
+            if (result.TryGetValue(StringResources.GetString(-1678091935), out string address))
             {
-                flag = true;
+                anyFound = true;
             }
-            if (result.TryGetValue(StringResources.GetString(-1678065827), out string value7))
+            if (result.TryGetValue(StringResources.GetString(-1678065827), out string email))
             {
-                flag = true;
+                anyFound = true;
             }
-            if (flag)
+            if (anyFound)
             {
                 callback(new Warehouse.Business.Entities.CompanyRecord
                 {
-                    Name = value,
-                    Bulstat = value2,
-                    TaxNumber = value3,
-                    LiablePerson = value4,
-                    City = value5,
-                    Address = value6,
-                    Email = value7
+                    Name = name,
+                    Bulstat = bulstat,
+                    TaxNumber = taxNumber,
+                    LiablePerson = liablePerson,
+                    City = city,
+                    Address = address,
+                    Email = email
                 });
             }
         });

@@ -137,7 +137,7 @@ internal static class AppAccessManager
 
 	public static void RunWithProgressAndReport()
 	{
-		bool flag = false;
+		bool reconnected = false;
 		using (MessageProgress dialog = new MessageProgress(Translator.GetString(StringResources.GetString(-1678093779)), Translator.GetString(StringResources.GetString(-1678093624)), (string)null, cancellable: false))
 		{
 			dialog.Show();
@@ -146,7 +146,7 @@ internal static class AppAccessManager
 			{
 				// The result is written on the worker thread and read after the wait loop ends;
 				// the event's Set/WaitOne pair orders the write before the read.
-				flag = DatabaseSyncManager.TryRestoreConnection();
+				reconnected = DatabaseSyncManager.TryRestoreConnection();
 				are.Set();
 			});
 			while (!are.WaitOne(100))
@@ -158,7 +158,7 @@ internal static class AppAccessManager
 		PresentationDomain.RefreshMainFormTitleAndStatusBar();
 		// The failure warning is shown after the refresh, so the main form already shows the state
 		// it fell back to when the user reads it.
-		if (!flag)
+		if (!reconnected)
 		{
 			MessageError.ShowDialog(Translator.GetString(StringResources.GetString(-1678093654)), ErrorSeverity.Warning);
 		}

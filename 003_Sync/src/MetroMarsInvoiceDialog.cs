@@ -159,7 +159,7 @@ internal sealed partial class MetroMarsInvoiceDialog : OperationPreviewChooser<M
 		grid.Selection.Changed += OnGrid_SelectionChanged;
 	}
 
-	private void GridOnCellStyleProvider(object obj, CellStyleQueryEventArgs args)
+	private void GridOnCellStyleProvider(object sender, CellStyleQueryEventArgs args)
 	{
 		MetroMarsInvoice visibleInvoice;
 		// The cell query can arrive while the model is being replaced, so an out-of-range row is

@@ -30,22 +30,22 @@ internal sealed class MssqlSyncHandler : SqlSyncAdapter<Warehouse.Data.MSSQL.Dat
         HashSet<string> dateFields = new HashSet<string>(table.DateFields);
 
         // Convert date fields from json to MSSQL compatible format and handle overflow
-        foreach (var item1 in item.Values.ToArray())
+        foreach (var entry in item.Values.ToArray())
         {
-            if (item1.Value is DateTime value)
+            if (entry.Value is DateTime value)
             {
-                if (dateFields.Contains(item1.Key))
+                if (dateFields.Contains(entry.Key))
                 {
                     // Earlier dates, such as DateTime.MinValue, are raised to 1753-01-01 rather
                     // than failing the insert.
                     if (value < mssqlMinDate)
                     {
-                        (item.Values)[item1.Key] = mssqlMinDate;
+                        (item.Values)[entry.Key] = mssqlMinDate;
                     }
                 }
                 else
                 {
-                    (item.Values)[item1.Key] = value.ToString("yyyy-MM-dd");
+                    (item.Values)[entry.Key] = value.ToString("yyyy-MM-dd");
                 }
             }
         }

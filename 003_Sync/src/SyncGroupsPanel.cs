@@ -67,7 +67,7 @@ internal sealed class SyncGroupsPanel : VBox
 		{
 			profile.Groups = Array.Empty<GroupDescription>();
 		}
-		int num = 0;
+		int initialPage = 0;
 		// If several groups contain this computer's replica, the last one found becomes the
 		// initial page. With showLicensing set, no group is marked current.
 		Guid? replicaId = SyncManager.GetReplicaId2();
@@ -76,13 +76,13 @@ internal sealed class SyncGroupsPanel : VBox
 			GroupDescription groupDescription = profile.Groups[i];
 			// The flag also tells CreateGroupBook whether this is the current group, which decides
 			// that book's opening page.
-			bool flag = !showLicensing && replicaId.HasValue && groupDescription.Replicas.Any(replica => replica.Id == replicaId);
-			if (flag)
+			bool isCurrentGroup = !showLicensing && replicaId.HasValue && groupDescription.Replicas.Any(replica => replica.Id == replicaId);
+			if (isCurrentGroup)
 			{
-				num = i;
+				initialPage = i;
 			}
 			Container item = CreateGroupTabLabel(groupDescription);
-			EntityBookRouter groupRouter = CreateGroupBook(groupDescription, flag);
+			EntityBookRouter groupRouter = CreateGroupBook(groupDescription, isCurrentGroup);
 			groupsNotebook.AppendPage(groupRouter.GetEntityBook(), item);
 			groupTabLabels.Add(item);
 			groupRouters.Add(groupRouter);
@@ -187,14 +187,14 @@ internal sealed class SyncGroupsPanel : VBox
 		groupsNotebook.AppendPage(CreateLicensingPage(profile.LicensingStatus), child7);
 		if (showLicensing)
 		{
-			num = groupsNotebook.NPages - 1;
+			initialPage = groupsNotebook.NPages - 1;
 		}
 		groupsNotebook.SwitchPage += OnNotebookSwitchPage;
 		// Connected before CurrentPage is set, so a change of page runs ShowTabButtons.
-		groupsNotebook.CurrentPage = num;
+		groupsNotebook.CurrentPage = initialPage;
 		// Setting CurrentPage to the page already shown (0) raises no SwitchPage, so the tab
 		// buttons and combo are synced by hand.
-		if (num == 0)
+		if (initialPage == 0)
 		{
 			ShowTabButtons(0u);
 			if (groupCombo != null)
@@ -288,18 +288,18 @@ internal sealed class SyncGroupsPanel : VBox
 	/// </summary>
 	private void OnRefreshTimerElapsed(object sender, ElapsedEventArgs e)
 	{
-		Widget obj = null;
+		Widget toplevel = null;
 		try
 		{
 			// Reading Toplevel from this thread may throw. The exception is logged, and the timer
 			// is stopped as if the window were not mapped.
-			obj = base.Toplevel;
+			toplevel = base.Toplevel;
 		}
 		catch (Exception value)
 		{
 			ErrorHandling.LogException(value, null, ErrorSeverity.Handled);
 		}
-		if (obj?.IsMapped != true)
+		if (toplevel?.IsMapped != true)
 		{
 			refreshTimer.Enabled = false;
 			return;
@@ -539,13 +539,13 @@ internal sealed class SyncGroupsPanel : VBox
 					group.Id.ToString()
 				}
 			}, true);
-			bool flag = response.HasFailed();
+			bool failed = response.HasFailed();
 			string text = response.ExtractErrorMessage();
 			if (ClientSessionHelper.IsUserRegistered(text))
 			{
 				return;
 			}
-			if (text != null || flag)
+			if (text != null || failed)
 			{
 				MessageError.ShowDialog(Translator.GetString("Sorry, there was a problem leaving the group"));
 				return;
@@ -892,11 +892,11 @@ internal sealed class SyncGroupsPanel : VBox
 		// Pages that are not a CustomEntityBook (the hint and licensing pages) store 0 as their
 		// inner page.
 		Warehouse.Presentation.Widgets.CustomEntityBook customEntityBook = groupsNotebook.GetNthPage(groupsNotebook.CurrentPage) as Warehouse.Presentation.Widgets.CustomEntityBook;
-		ValuePair obj = new ValuePair();
-		obj.SetFirstValue(groupsNotebook.CurrentPage);
+		ValuePair viewState = new ValuePair();
+		viewState.SetFirstValue(groupsNotebook.CurrentPage);
 		// Example: group page 2 showing its Replication tab saves (2, 2).
-		obj.SetSecondValue(customEntityBook?.CurrentPageIndex ?? 0);
-		return obj;
+		viewState.SetSecondValue(customEntityBook?.CurrentPageIndex ?? 0);
+		return viewState;
 	}
 
 	public void RestoreViewState(ValuePair state)
