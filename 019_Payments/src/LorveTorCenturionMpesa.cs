@@ -402,8 +402,8 @@ sealed class MpesaPaymentProcessor : LicensedProcessorBase
         {
             byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(sb.ToString()));
             string value = Str.ToString(hash, "X", false).ToLower();
-            byte[] hash2 = Encoding.UTF8.GetBytes((string)connectParams[PaymentProcessorParameters.KeyToken] + "|" + value);
-            requestMessage.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Shared", Convert.ToBase64String(hash2));
+            byte[] credentialBytes = Encoding.UTF8.GetBytes((string)connectParams[PaymentProcessorParameters.KeyToken] + "|" + value);
+            requestMessage.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Shared", Convert.ToBase64String(credentialBytes));
         }
     }
 
@@ -423,8 +423,8 @@ sealed class MpesaPaymentProcessor : LicensedProcessorBase
             {
                 byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(sb.ToString()));
                 string value = Str.ToString(hash, "X", false).ToLower();
-                byte[] hash2 = Encoding.UTF8.GetBytes((string)connectParams[PaymentProcessorParameters.KeyToken] + "|" + value);
-                ErrorHandling.LogError("StkPush ValidateMissingReturn, Payload=" + sb.ToString() + ", Hash = " + value + ", Parameters = " + hash2, ErrorSeverity.Warning);
+                byte[] credentialBytes = Encoding.UTF8.GetBytes((string)connectParams[PaymentProcessorParameters.KeyToken] + "|" + value);
+                ErrorHandling.LogError("StkPush ValidateMissingReturn, Payload=" + sb.ToString() + ", Hash = " + value + ", Parameters = " + credentialBytes, ErrorSeverity.Warning);
             }
         }
 

@@ -735,9 +735,9 @@ class PinpadProtocol
                 offset += 4;
                 // The serial number is optional and read from at most 16 trailing bytes.
                 if (data.Length > offset) {
-                    int l2 = Math.Min(16, data.Length - offset);
-                    SerialNumber = ReadAsciiString(data, offset, l2);
-                    offset += l2;
+                    int serialLength = Math.Min(16, data.Length - offset);
+                    SerialNumber = ReadAsciiString(data, offset, serialLength);
+                    offset += serialLength;
                 }
             }
             SessionKeyHex = Utils.HexToString(SessionKey);

@@ -28,12 +28,12 @@ internal sealed class TransactionRecord2 : DeviceCommand
         _eft_transaction_id = _eft_transaction_id + (data[3] - '0');
         _trans_type = (MessageKind2)data[4];
         Encoding encoding = Encoding.ASCII;
-        long num;
+        long amountInHundredths;
         // A non-numeric amount field leaves the amount at 0 instead of throwing.
-        if (long.TryParse(encoding.GetString(data, 5, 12), out num))
+        if (long.TryParse(encoding.GetString(data, 5, 12), out amountInHundredths))
         {
             // Amount travels in hundredths; "000000012345" becomes 123.45.
-            _req_amount = num / (double)100;
+            _req_amount = amountInHundredths / (double)100;
         }
         _unidentified_data = encoding.GetString(data, 17, 3);
         // A non-numeric field silently yields 0 through TryParse.

@@ -123,31 +123,31 @@ namespace Warehouse.Payments.Processors.Sybedor
 		public static byte[] StringToHex(string str)
 		{
 			str = str.Trim().ToLower();
-			byte num = 0;
+			byte currentByte = 0;
 			int count = 0;
 			var bytes = new List<byte>();
 			for (int i = 0; i < str.Length; i++)
 			{
-				num <<= 4;
+				currentByte <<= 4;
 				var ch = str[i];
 				if ((ch < '0') || ((ch > '9') && (ch < 'a') || (ch > 'f')))
 				{
-					num = 0;
+					currentByte = 0;
 					count = 0;
 				}
 				else
 				{
 					if ((ch >= '0') && (ch <= '9'))
-						num |= (byte)(ch - '0');
+						currentByte |= (byte)(ch - '0');
 					else
-						num |= (byte)((ch - 'a' + (byte)10));
+						currentByte |= (byte)((ch - 'a' + (byte)10));
 
 					count++;
 
 					if (count == 2)
 					{
-						bytes.Add(num);
-						num = 0;
+						bytes.Add(currentByte);
+						currentByte = 0;
 						count = 0;
 					}
 				}

@@ -68,7 +68,7 @@ namespace Warehouse.Payments.Processors.Sybedor
 		public static byte[] StringToHexMom(string str)
 		{
 			char c;
-			byte num = 0;
+			byte currentByte = 0;
 			int count = 0;
 			var bytes = new List<byte>();
 			bool isAscii = false;
@@ -90,21 +90,21 @@ namespace Warehouse.Payments.Processors.Sybedor
 
 					if ((c >= 'a' && c <= 'f') || (c >= 'A' && c <= 'F') || (c >= '0' && c <= '9'))
 					{
-						num <<= 4;
+						currentByte <<= 4;
 						if (c >= 'a' && c <= 'f')
-							num |= (byte)(c - 'a' + 10);
+							currentByte |= (byte)(c - 'a' + 10);
 
 						if (c >= 'A' && c <= 'F')
-							num |= (byte)(c - 'A' + 10);
+							currentByte |= (byte)(c - 'A' + 10);
 
 						if (c >= '0' && c <= '9')
-							num |= (byte)(c - '0');
+							currentByte |= (byte)(c - '0');
 
 						count++;
 						if (count >= 2)
 						{
-							bytes.Add(num);
-							num = 0;
+							bytes.Add(currentByte);
+							currentByte = 0;
 							count = 0;
 						}
 					}
