@@ -398,25 +398,25 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
         };
         // Each date predicate is appended only when its bound exists. Its parameter is added at
         // the same time, so the SQL text and the parameter list stay in step.
-        string timePredicate1;
+        string dateFromPredicate;
         if (dateFrom.HasValue)
         {
-            timePredicate1 = "AND PurchaseDate >= @DateFrom ";
+            dateFromPredicate = "AND PurchaseDate >= @DateFrom ";
             parameters.Add(new DbParam("DateFrom", dateFrom.Value));
         }
         else
-            timePredicate1 = string.Empty;
-        string timePredicate2;
+            dateFromPredicate = string.Empty;
+        string dateToPredicate;
         if (dateTo.HasValue)
         {
-            timePredicate2 = "AND PurchaseDate <= @DateTo ";
+            dateToPredicate = "AND PurchaseDate <= @DateTo ";
             // One day is added to the upper bound so that rows on the dateTo day itself are still
             // matched even when they carry a time of day. For example, dateTo 10 March becomes 11
             // March 00:00.
             parameters.Add(new DbParam("DateTo", dateTo.Value.AddDays(1)));
         }
         else
-            timePredicate2 = string.Empty;
+            dateToPredicate = string.Empty;
         // The type value is written straight into the SQL text rather than bound as a parameter.
         // This is only valid because it is an int, formatted without separators.
         string typePredicate = type.HasValue ? ResourceStrings.GetString(-936566208) + type.Value.ToString() : string.Empty;
@@ -432,7 +432,7 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
             fieldTranslations.GetFieldAlias(DataField.OperationDetailLotId) + ResourceStrings.GetString(-936540510) +
             fieldTranslations.GetFieldAlias(DataField.OperationDetailPriceIn) + ResourceStrings.GetString(-936540475) +
             fieldTranslations.GetFieldAlias(DataField.OperationUserId) + ResourceStrings.GetString(-936540417) +
-                timePredicate1 + timePredicate2 + typePredicate, parameters.ToArray());
+                dateFromPredicate + dateToPredicate + typePredicate, parameters.ToArray());
     }
 
     public DateTime? GetFirstOperationDate()

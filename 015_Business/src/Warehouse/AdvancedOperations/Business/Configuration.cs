@@ -950,7 +950,7 @@ namespace Warehouse.AdvancedOperations.Business
 					// "1,,x,-2,3" gives "1","x","-2","3", then 1,-1,-2,3, and the result is
 					// statuses 1 and 3. TryParse uses the current culture and allows leading and
 					// trailing spaces, so " 2" is read as 2.
-					OperationStatus[] array = (from a in purchasePlannerPurchaseOrderStatuses.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(delegate(string a)
+					OperationStatus[] parsedStatuses = (from a in purchasePlannerPurchaseOrderStatuses.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(delegate(string a)
 					{
 						int result;
 						return (!int.TryParse(a, out result)) ? (-1) : result;
@@ -958,9 +958,9 @@ namespace Warehouse.AdvancedOperations.Business
 						select (OperationStatus)a).ToArray();
 					// If every entry was invalid or negative, the stored text is ignored and the
 					// built-in set is used.
-					if (array.Length != 0)
+					if (parsedStatuses.Length != 0)
 					{
-						return array;
+						return parsedStatuses;
 					}
 				}
 				// The fallback is default(OperationStatus), meaning value 0, plus Ordered and

@@ -197,13 +197,13 @@ namespace Warehouse.AdvancedOperations.Business.Documents
 		public override InvoiceBase GetInternational()
 		{
 			// The international copy shares the same credit note object, not a copy of it.
-			CreditNoteDocument obj = new InternationalCreditNoteDocument();
-			base.CopyTo(obj);
+			CreditNoteDocument internationalDocument = new InternationalCreditNoteDocument();
+			base.CopyTo(internationalDocument);
 
-			obj.creditNote = this.creditNote;
-			obj.LoadOperationInfo(this.creditNote);
+			internationalDocument.creditNote = this.creditNote;
+			internationalDocument.LoadOperationInfo(this.creditNote);
 
-			return obj;
+			return internationalDocument;
 		}
 
 		/// <param name="operations"></param>
