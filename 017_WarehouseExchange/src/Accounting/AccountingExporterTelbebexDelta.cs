@@ -164,8 +164,8 @@ namespace Warehouse.Exchange.Accounting
 			Partner partner = null;
 
 			// Debit notes map to OtherIncomeAccrued and credit notes to OtherExpensesAccrued; only
-			// the latter gets flag -1, which negates the total and VAT written below.
-			GetTypeParameters((int)type, invoice.OperationType, out string typeText, out int flag, out string paymentText, out int vatGroup, out int docSubtype);
+			// the latter gets signFactor -1, which negates the total and VAT written below.
+			GetTypeParameters((int)type, invoice.OperationType, out string typeText, out int signFactor, out string paymentText, out int vatGroup, out int docSubtype);
 
 			writer.Write(string.Format("\"{0}\"", vatGroup));
 			writer.Write(invoice.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "\",");
@@ -176,9 +176,9 @@ namespace Warehouse.Exchange.Accounting
 			if (invoice.PartnerId != null)
 				partner = Partner.Cache.GetById(invoice.PartnerId.Value);
 
-			// flag is 1 or -1, so the total keeps its sign or flips; InvariantCulture keeps a dot
+			// signFactor is 1 or -1, so the total keeps its sign or flips; InvariantCulture keeps a dot
 			// as the decimal separator whatever the user's locale.
-			writer.Write((partyVatValue * flag).ToString("#0.00", CultureInfo.InvariantCulture) + "\",");
+			writer.Write((partyVatValue * signFactor).ToString("#0.00", CultureInfo.InvariantCulture) + "\",");
 			writer.Write(string.Format("\"{0}\"", docSubtype));
 
 			writer.Write((partner?.Name2 ?? invoice.RecipientName) + "\",");
@@ -192,7 +192,7 @@ namespace Warehouse.Exchange.Accounting
 
 			writer.Write(paymentText + "\",");
 			writer.Write(invoice.Description + "\",");
-			writer.WriteLine((invoice.Vat * flag).ToString("#0.00", CultureInfo.InvariantCulture));
+			writer.WriteLine((invoice.Vat * signFactor).ToString("#0.00", CultureInfo.InvariantCulture));
 
 			// write payments
 			if (filters.ExportPayments)
@@ -299,15 +299,15 @@ namespace Warehouse.Exchange.Accounting
 		/// <param name="docType">Document type.</param>
 		/// <param name="operationType">Operation type.</param>
 		/// <param name="typeText">Type - Operation value.</param>
-		/// <param name="flag">A flag denoteing whether "Total" should be included or excluded.</param>
+		/// <param name="signFactor">A flag denoteing whether "Total" should be included or excluded.</param>
 		/// <param name="paymentText">Forma Plashtane - Payment method value.</param>
 		/// <param name="vatGroup">Document VAT group value.</param>
 		/// <param name="docSubtype">Operation subtype value.</param>
-		private static void GetTypeParameters(int docType, OperationType operationType, out string typeText, out int flag, out string paymentText, out int vatGroup, out int docSubtype)
+		private static void GetTypeParameters(int docType, OperationType operationType, out string typeText, out int signFactor, out string paymentText, out int vatGroup, out int docSubtype)
 		{
-			// Defaults fit a sale or issued document: flag 1, VAT group 2, subtype 16. A docType
+			// Defaults fit a sale or issued document: signFactor 1, VAT group 2, subtype 16. A docType
 			// outside the listed cases keeps these with an empty typeText and payment text "NA".
-			flag = 1;
+			signFactor = 1;
 			vatGroup = 2;
 			docSubtype = 16;
 			typeText = string.Empty;
@@ -334,7 +334,7 @@ namespace Warehouse.Exchange.Accounting
 				case (int)DocumentType.OtherExpensesAccrued:
 					typeText = "Credit Note";
 					paymentText = "CRED";
-					flag = -1;
+					signFactor = -1;
 					break;
 			}
 

@@ -463,7 +463,7 @@ namespace Warehouse.Exchange.Exchangers
                     var itemsRow = lstItemsRowsInternal[itemRowID];
 
                     // Only barcodes of eight or more characters are kept, joined with ';'.
-                    var barCodes = dicItemsBarCodes.TryGetValue(itemRowID, out var array) ? string.Join(";", array.Where(s => s.Length >= 8)) : string.Empty;
+                    var barCodes = dicItemsBarCodes.TryGetValue(itemRowID, out var rowBarCodes) ? string.Join(";", rowBarCodes.Where(s => s.Length >= 8)) : string.Empty;
 
                     var barCode = (string)itemsRow[idxBarCode];
                     var tags = new List<string>();
@@ -613,16 +613,16 @@ namespace Warehouse.Exchange.Exchangers
                 case RecordType.Integer:
                 case RecordType.Double:
                 case RecordType.Logical:
-                    int num = bytes[0];
+                    int intValue = bytes[0];
                     if (size > 1)
                     {
-                        num += bytes[1] << 8;
+                        intValue += bytes[1] << 8;
                         if (size > 2)
                         {
-                            num += bytes[2] << 16;
+                            intValue += bytes[2] << 16;
                             if (size > 3)
                             {
-                                num += bytes[3] << 24;
+                                intValue += bytes[3] << 24;
                             }
                         }
                     }
@@ -633,9 +633,9 @@ namespace Warehouse.Exchange.Exchangers
                     {
                         // Because of this shift, renumbered codes and kept codes are compared as
                         // text in the same dictionaries.
-                        return (num + 1).ToString(CultureInfo.InvariantCulture);
+                        return (intValue + 1).ToString(CultureInfo.InvariantCulture);
                     }
-                    return num;
+                    return intValue;
 
                 case RecordType.TypeFloat:
                 case RecordType.Number:
