@@ -260,8 +260,7 @@ internal static class FtpUploadQueue
 		for (int i = 1; i <= 24 * 60; i++)
 		{
 			DateTime newTime = original.AddMinutes(i);
-			string dp1 = $@"{prefix}_{newTime:yyyyMMdd}_{newTime:HHmmss}.xml";
-			string newFileName = dp1;
+			string newFileName = $@"{prefix}_{newTime:yyyyMMdd}_{newTime:HHmmss}.xml";
 			bool exists = OperationProperty.GetAll(
 				key: @"tz_forex_export", stringValueContains: newFileName
 			).Count > 0;

@@ -133,22 +133,22 @@ internal sealed class ItemChooserDialog
 
 	protected override bool AskDeleteSingleEntity(LabelTemplate entity)
 	{
-		var obj = new MessageOkCancel(Translator.GetString("ItemIsAboutToDeleteTitle"), null,
+		var dialog = new MessageOkCancel(Translator.GetString("ItemIsAboutToDeleteTitle"), null,
 			string.Format(Translator.GetString("ItemIsAboutToDeleteMessage"), entity.Name),
 			"Delete"
 		);
-		using (obj)
-			return obj.Run() == ResponseType.Ok;
+		using (dialog)
+			return dialog.Run() == ResponseType.Ok;
 	}
 
 	protected override bool AskDeleteMultipleEntities(int entityCount)
 	{
-		var obj = new MessageOkCancel(Translator.GetString("AreYouSureTitle"), null,
+		var dialog = new MessageOkCancel(Translator.GetString("AreYouSureTitle"), null,
 			string.Format(Translator.GetString("DeleteRelativesConfirmation"), entityCount),
 			"Delete"
 		);
-		using (obj)
-			return obj.Run() == ResponseType.Ok;
+		using (dialog)
+			return dialog.Run() == ResponseType.Ok;
 	}
 
 	protected override long[] GetEntityGroups(LabelTemplate item)
