@@ -147,25 +147,25 @@ internal sealed class FindMissingPartnerSuggestion : OperationSuggestionProvider
 
         // A local match is looked up by company id first, then by tax number; blank values are
         // skipped.
-        Warehouse.Business.Entities.Partner partner2 = null;
+        Warehouse.Business.Entities.Partner localPartner = null;
         if(!string.IsNullOrWhiteSpace(bulstat)) {
-            partner2 = Warehouse.Business.Entities.Partner.GetByBulstat(bulstat);
+            localPartner = Warehouse.Business.Entities.Partner.GetByBulstat(bulstat);
         }
-        if(partner2 == null && !string.IsNullOrWhiteSpace(taxNumber)) {
-            partner2 = Warehouse.Business.Entities.Partner.GetByTaxNumber(taxNumber);
+        if(localPartner == null && !string.IsNullOrWhiteSpace(taxNumber)) {
+            localPartner = Warehouse.Business.Entities.Partner.GetByTaxNumber(taxNumber);
         }
         // An existing local partner replaces the cloud suggestion, so the same partner is not
         // imported twice.
-        if(partner2 != null) {
+        if(localPartner != null) {
             FillPartnerSuggestion(Warehouse.Business.Translator.GetString(StringResources.GetString(-1678088214), null),
-                partner2.Name,
-                partner2.Bulstat,
-                partner2.TaxNumber,
-                partner2.LiablePerson,
-                partner2.City,
-                partner2.Address,
-                partner2.Email, localPartnerSuggestion);
-            localPartnerSuggestion.OnSuggestedArgs = new Warehouse.Business.Suggestion.EntitySuggestedEventArgs(partner2);
+                localPartner.Name,
+                localPartner.Bulstat,
+                localPartner.TaxNumber,
+                localPartner.LiablePerson,
+                localPartner.City,
+                localPartner.Address,
+                localPartner.Email, localPartnerSuggestion);
+            localPartnerSuggestion.OnSuggestedArgs = new Warehouse.Business.Suggestion.EntitySuggestedEventArgs(localPartner);
             localPartnerSuggestion.Visible = true;
             currentSuggestion.Visible = false;
         }

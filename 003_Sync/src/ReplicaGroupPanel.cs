@@ -295,7 +295,7 @@ internal sealed class ReplicaGroupPanel : Table
 
     private static string GetLastSyncCaption(ReplicaDescription desc)
     {
-        string msg2;
+        string syncCaption;
 
         // A replica that has never synced gets red placeholder text instead of a time.
         if (desc.LastSyncTimestamp != null)
@@ -329,12 +329,12 @@ internal sealed class ReplicaGroupPanel : Table
                            Color = Colors.DarkOrange
                        };
 
-            msg2 = string.Format(StringResources.GetString(-1678082540), Translator.GetString(StringResources.GetString(-1678082534), null),
+            syncCaption = string.Format(StringResources.GetString(-1678082540), Translator.GetString(StringResources.GetString(-1678082534), null),
                                  timeAgo);
         }
         else
         {
-            msg2 = new PangoStyle {Text = Translator.GetString(StringResources.GetString(-1678082315), StringResources.GetString(-1678082324)),
+            syncCaption = new PangoStyle {Text = Translator.GetString(StringResources.GetString(-1678082315), StringResources.GetString(-1678082324)),
                                    Color = Colors.Red};
         }
 
@@ -343,7 +343,7 @@ internal sealed class ReplicaGroupPanel : Table
                {
                    Size = PangoStyle.TextSize.Small,
                    Italic = true
-               }.SetText(msg2, false);
+               }.SetText(syncCaption, false);
     }
 
     private void button_Clicked(object sender, EventArgs e)

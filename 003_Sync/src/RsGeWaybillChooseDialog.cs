@@ -387,19 +387,19 @@ internal sealed partial class RsGeWaybillChooseDialog : OperationPreviewChooser<
 
         dateFilter = pDataQuery.Filters[1];
 
-        DateTime? from2 = null;
+        DateTime? beginDateFrom = null;
         if (dateFilter.Values[0] != null)
-            from2 = (DateTime)dateFilter.Values[0];
+            beginDateFrom = (DateTime)dateFilter.Values[0];
 
-        DateTime? to2 = null;
+        DateTime? beginDateTo = null;
         if (dateFilter.Values[1] != null)
-            to2 = (DateTime)dateFilter.Values[1];
+            beginDateTo = (DateTime)dateFilter.Values[1];
 
 		// The status argument differs between buy and other operations.
 		string astatus = _buy ? StringResources.GetString(-1678075893) : StringResources.GetString(-1678075877); 
 		entities = new BindingListModel<RsGeWaybillDescription>(_clientSale 
-			? connector.GetAllSentWaybills(from, to, from2, to2, string.Empty, string.Empty, astatus) 
-			: connector.GetAllReceivedWaybills(from, to, from2, to2, string.Empty, string.Empty, astatus),
+			? connector.GetAllSentWaybills(from, to, beginDateFrom, beginDateTo, string.Empty, string.Empty, astatus) 
+			: connector.GetAllReceivedWaybills(from, to, beginDateFrom, beginDateTo, string.Empty, string.Empty, astatus),
 			true);
 
 		entities.FilterProperties.Add(StringResources.GetString(-1678074911));

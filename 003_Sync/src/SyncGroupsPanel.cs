@@ -103,17 +103,17 @@ internal sealed class SyncGroupsPanel : VBox
 				VerticalAlignment = Warehouse.Component.Documenting.VerticalAlignment.Middle
 			};
 			child.Show();
-			Label child2 = new Label(Translator.GetString("Log Out"));
-			Alignment child3 = new Alignment(1f, 1f, 1f, 1f)
+			Label hintTabLabel = new Label(Translator.GetString("Log Out"));
+			Alignment hintTab = new Alignment(1f, 1f, 1f, 1f)
 			{
 				TopPadding = 3u,
 				BottomPadding = 3u,
 				LeftPadding = 1u,
 				RightPadding = 0u
 			};
-			child3.Add(child2);
-			child3.ShowAll();
-			groupsNotebook.AppendPage(child, child3);
+			hintTab.Add(hintTabLabel);
+			hintTab.ShowAll();
+			groupsNotebook.AppendPage(child, hintTab);
 		}
 		else if (groupsNotebook.NPages > 5)
 		{
@@ -137,15 +137,15 @@ internal sealed class SyncGroupsPanel : VBox
 			groupCombo.Load(list, null, "Log Out", true);
 			groupCombo.Changed += OnGroupComboChanged;
 			hBox.PackStart(groupCombo, expand: true, fill: true, 4u);
-			Image child4 = FormHelper.LoadImage("addgreen.png");
-			addReplicaButton = new Button(child4)
+			Image buttonImage = FormHelper.LoadImage("addgreen.png");
+			addReplicaButton = new Button(buttonImage)
 			{
 				Relief = ReliefStyle.None
 			};
 			addReplicaButton.Clicked += OnAddReplicaClicked;
 			hBox.PackStart(addReplicaButton, expand: false, fill: true, 0u);
-			child4 = FormHelper.LoadImage("delete.png");
-			leaveGroupButton = new Button(child4)
+			buttonImage = FormHelper.LoadImage("delete.png");
+			leaveGroupButton = new Button(buttonImage)
 			{
 				Relief = ReliefStyle.None
 			};
@@ -155,7 +155,7 @@ internal sealed class SyncGroupsPanel : VBox
 			{
 				WidthRequest = 40
 			}, expand: false, fill: true, 0u);
-			Label child5 = new Label(Translator.GetString("Log Out"));
+			Label licensingLabel = new Label(Translator.GetString("Log Out"));
 			Alignment alignment = new Alignment(1f, 1f, 1f, 1f)
 			{
 				TopPadding = 3u,
@@ -163,7 +163,7 @@ internal sealed class SyncGroupsPanel : VBox
 				LeftPadding = 1u,
 				RightPadding = 0u
 			};
-			alignment.Add(child5);
+			alignment.Add(licensingLabel);
 			Button licensingButton = new Button(alignment);
 			licensingButton.Clicked += OnLicensingClicked;
 			hBox.PackStart(licensingButton, expand: false, fill: true, 0u);
@@ -172,19 +172,19 @@ internal sealed class SyncGroupsPanel : VBox
 			groupsNotebook.ShowTabs = false;
 			base.Spacing = 4;
 		}
-		Label child6 = new Label(Translator.GetString("Log Out"));
-		Alignment child7 = new Alignment(1f, 1f, 1f, 1f)
+		Label licensingTabLabel = new Label(Translator.GetString("Log Out"));
+		Alignment licensingTab = new Alignment(1f, 1f, 1f, 1f)
 		{
 			TopPadding = 3u,
 			BottomPadding = 3u,
 			LeftPadding = 1u,
 			RightPadding = 0u
 		};
-		child7.Add(child6);
-		child7.ShowAll();
+		licensingTab.Add(licensingTabLabel);
+		licensingTab.ShowAll();
 		// Added after every group page, so its index is always NPages - 1. OnLicensingClicked and
 		// the showLicensing branch depend on this.
-		groupsNotebook.AppendPage(CreateLicensingPage(profile.LicensingStatus), child7);
+		groupsNotebook.AppendPage(CreateLicensingPage(profile.LicensingStatus), licensingTab);
 		if (showLicensing)
 		{
 			initialPage = groupsNotebook.NPages - 1;
@@ -430,15 +430,15 @@ internal sealed class SyncGroupsPanel : VBox
 				AddReplica(group);
 			};
 			hBox.PackStart(button, expand: false, fill: true, 0u);
-			Button button2 = new Button(FormHelper.LoadImage("delete.png"))
+			Button leaveButton = new Button(FormHelper.LoadImage("delete.png"))
 			{
 				Relief = ReliefStyle.None
 			};
-			button2.Clicked += delegate
+			leaveButton.Clicked += delegate
 			{
 				LeaveGroup(group);
 			};
-			hBox.PackStart(button2, expand: false, fill: true, 0u);
+			hBox.PackStart(leaveButton, expand: false, fill: true, 0u);
 		}
 		Alignment alignment = new Alignment(1f, 1f, 1f, 1f)
 		{
@@ -577,11 +577,11 @@ internal sealed class SyncGroupsPanel : VBox
 		LocationReplicaTable replicaTable;
 		LicensingWidget licensingWidget;
 		SupportInfoPanel supportInfo;
-		CustomEntityBook customEntityBook2 = new CustomEntityBook()
+		CustomEntityBook groupBook = new CustomEntityBook()
 		{
 			TabsPosition = PositionType.Bottom
 		};
-		customEntityBook2.Show();
+		groupBook.Show();
 		ReplicaGroupPanel groupPanel = new ReplicaGroupPanel(group, this);
 		groupPanel.AddChanged(delegate(object sender, EventArgs e)
 		{
@@ -610,12 +610,12 @@ internal sealed class SyncGroupsPanel : VBox
 		};
 		scrolledWindow.Add(child);
 		scrolledWindow.Show();
-		Warehouse.Presentation.Widgets.EntityBookPage page2 = new Warehouse.Presentation.Widgets.EntityBookPage
+		Warehouse.Presentation.Widgets.EntityBookPage generalPage = new Warehouse.Presentation.Widgets.EntityBookPage
 		{
 			TabButton = CreateTabButton(Translator.GetString("General"), FormHelper.LoadImage("gohome.png"))
 		};
-		page2.Add(scrolledWindow);
-		customEntityBook2.AddPage(page2, false);
+		generalPage.Add(scrolledWindow);
+		groupBook.AddPage(generalPage, false);
 		AccessListTable accessTable = new AccessListTable(group);
 		accessTable.AddChangedHandler(delegate(object sender, EventArgs e)
 		{
@@ -649,7 +649,7 @@ internal sealed class SyncGroupsPanel : VBox
 			TabButton = CreateTabButton(Translator.GetString("Services"), FormHelper.LoadImage("network-server.png"))
 		};
 		page.Add(scrolledWindow);
-		customEntityBook2.AddPage(page, false);
+		groupBook.AddPage(page, false);
 		alignment = new Alignment(0f, 0f, 1f, 1f)
 		{
 			LeftPadding = 4u,
@@ -671,7 +671,7 @@ internal sealed class SyncGroupsPanel : VBox
 		}
 		else
 		{
-			WrapLabel child2 = new WrapLabel
+			WrapLabel hintLabel = new WrapLabel
 			{
 				Markup = new PangoStyle
 				{
@@ -682,8 +682,8 @@ internal sealed class SyncGroupsPanel : VBox
 				HorizontalAlignment = HorizontalAlignment.Center,
 				VerticalAlignment = Warehouse.Component.Documenting.VerticalAlignment.Middle
 			};
-			child2.Show();
-			alignment.Add(child2);
+			hintLabel.Show();
+			alignment.Add(hintLabel);
 			replicaTable = null;
 		}
 		child = new Viewport
@@ -704,7 +704,7 @@ internal sealed class SyncGroupsPanel : VBox
 			TabButton = CreateTabButton(Translator.GetString("Replication"), FormHelper.LoadImage("network-transmit-receive.png"))
 		};
 		page.Add(scrolledWindow);
-		customEntityBook2.AddPage(page, false);
+		groupBook.AddPage(page, false);
 		licensingWidget = new LicensingWidget(group);
 		ServiceGroupTable accessesWidget = new ServiceGroupTable(group, parentDialog);
 		accessesWidget.Show();
@@ -735,7 +735,7 @@ internal sealed class SyncGroupsPanel : VBox
 			TabButton = CreateTabButton(Translator.GetString("Access"), FormHelper.LoadLocalImage("ghost16.png"))
 		};
 		page.Add(scrolledWindow);
-		customEntityBook2.AddPage(page, false);
+		groupBook.AddPage(page, false);
 		licensingWidget.AddLicensesChanged(delegate(object sender, EventArgs e)
 		{
 			groupChanged?.Invoke(sender, new FlagEventArgs(true));
@@ -768,8 +768,8 @@ internal sealed class SyncGroupsPanel : VBox
 			TabButton = CreateTabButton(Translator.GetString("IP"), FormHelper.LoadLocalImage("an5.ico"))
 		};
 		page.Add(scrolledWindow);
-		customEntityBook2.AddPage(page, false);
-		customEntityBook = customEntityBook2;
+		groupBook.AddPage(page, false);
+		customEntityBook = groupBook;
 		// The book is built with no support page yet, so PagesCount - 1 is the licensing page.
 		// During group creation the current group opens on it.
 		if (isCurrentGroup && SyncManager.GetState() == SyncState.CreateGroup)
@@ -784,20 +784,20 @@ internal sealed class SyncGroupsPanel : VBox
 		{
 			supportInfo = new SupportInfoPanel(group.SupportInfo);
 			supportInfo.Show();
-			Alignment child3 = new Alignment(0f, 0f, 1f, 1f)
+			Alignment supportAlignment = new Alignment(0f, 0f, 1f, 1f)
 			{
 				LeftPadding = 4u,
 				TopPadding = 4u,
 				RightPadding = 4u,
 				BottomPadding = 4u
 			};
-			child3.Add(supportInfo);
-			child3.Show();
+			supportAlignment.Add(supportInfo);
+			supportAlignment.Show();
 			child = new Viewport
 			{
 				ShadowType = ShadowType.None
 			};
-			child.Add(child3);
+			child.Add(supportAlignment);
 			child.Show();
 			scrolledWindow = new ScrolledWindow
 			{
@@ -874,15 +874,15 @@ internal sealed class SyncGroupsPanel : VBox
 			hBox.PackStart(image, expand: false, fill: true, 0u);
 		}
 		hBox.PackStart(child, expand: false, fill: true, 0u);
-		Alignment child2 = new Alignment(1f, 1f, 1f, 1f)
+		Alignment buttonAlignment = new Alignment(1f, 1f, 1f, 1f)
 		{
 			TopPadding = 3u,
 			BottomPadding = 3u,
 			LeftPadding = 3u,
 			RightPadding = 3u
 		};
-		child2.Add(hBox);
-		Button button = new Button(child2);
+		buttonAlignment.Add(hBox);
+		Button button = new Button(buttonAlignment);
 		button.ShowAll();
 		return button;
 	}
