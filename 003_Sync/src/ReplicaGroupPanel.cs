@@ -302,11 +302,11 @@ internal sealed class ReplicaGroupPanel : Table
         {
             // The stored timestamp is made local before being compared with server time; the
             // interval is negative if the server clock is behind.
-            DateTime val = desc.LastSyncTimestamp.Value.ToLocalTime();
+            DateTime lastSyncTime = desc.LastSyncTimestamp.Value.ToLocalTime();
             DateTime currentTime = SyncManager.GetServerTime();
-            TimeSpan interval = currentTime - val;
+            TimeSpan interval = currentTime - lastSyncTime;
 
-            string timeAgo = Translator.ToFriendlyTimeAgoString(val, currentTime);
+            string timeAgo = Translator.ToFriendlyTimeAgoString(lastSyncTime, currentTime);
 
             // Colour rules: under 5 minutes green, over 7 days red, over 1 day dark orange,
             // anything else uncoloured; e.g. 3 days ago is dark orange.

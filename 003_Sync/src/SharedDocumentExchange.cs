@@ -237,13 +237,13 @@ internal sealed class SharedDocumentExchange : IDataImporter, IDataExchanger
 					// Matches the five-minute HttpClient timeout in SendRequest, since 300 seconds
 					// equals 5 minutes.
 					response.SetTimeout(300);
-					Dictionary<string, string> dictionary = new Dictionary<string, string>();
-					dictionary.Add(StringResources.GetString(-1678066866), Convert.ToBase64String(fileData));
-					dictionary.Add(StringResources.GetString(-1678066888), StringResources.GetString(-1678060431));
-					dictionary.Add(StringResources.GetString(-1678066903), StringResources.GetString(-1678066918));
+					Dictionary<string, string> requestParams = new Dictionary<string, string>();
+					requestParams.Add(StringResources.GetString(-1678066866), Convert.ToBase64String(fileData));
+					requestParams.Add(StringResources.GetString(-1678066888), StringResources.GetString(-1678060431));
+					requestParams.Add(StringResources.GetString(-1678066903), StringResources.GetString(-1678066918));
 					// SyncWithRetries receives SendRequest as the transport; a non-empty errorCode
 					// takes precedence over any reply text.
-					errorCode = SharedDocumentExchange2.SyncWithRetries(response, new Func<byte[], byte[], byte[], byte[]>(SharedDocumentExchange.SendRequest), dictionary);
+					errorCode = SharedDocumentExchange2.SyncWithRetries(response, new Func<byte[], byte[], byte[], byte[]>(SharedDocumentExchange.SendRequest), requestParams);
 					text = response.GetText();
 				}
 				catch (Exception exception)
