@@ -203,13 +203,13 @@ sealed class AccessControllerDriver : DriverBase<EmptyDeviceConnector>, IAccessC
             {
                 // Entries beyond the fourth are ignored. Only hours and minutes are sent; seconds
                 // and whole days of a TimeSpan are lost.
-                var times2 = i < times.Count ? times[i] : new Tuple<TimeSpan, TimeSpan>(TimeSpan.Zero, TimeSpan.Zero);
+                var slot = i < times.Count ? times[i] : new Tuple<TimeSpan, TimeSpan>(TimeSpan.Zero, TimeSpan.Zero);
 
-                sbHex.Append(times2.Item1.Hours.ToString().PadLeft(2, '0'));
-                sbHex.Append(times2.Item1.Minutes.ToString().PadLeft(2, '0'));
+                sbHex.Append(slot.Item1.Hours.ToString().PadLeft(2, '0'));
+                sbHex.Append(slot.Item1.Minutes.ToString().PadLeft(2, '0'));
 
-                sbHex.Append(times2.Item2.Hours.ToString().PadLeft(2, '0'));
-                sbHex.Append(times2.Item2.Minutes.ToString().PadLeft(2, '0'));
+                sbHex.Append(slot.Item2.Hours.ToString().PadLeft(2, '0'));
+                sbHex.Append(slot.Item2.Minutes.ToString().PadLeft(2, '0'));
             }
         }
         sbHex.Append(StringDecoder.GetString(442649324));
@@ -360,14 +360,14 @@ sealed class AccessControllerDriver : DriverBase<EmptyDeviceConnector>, IAccessC
             return;
         }
 
-        var data2 = new Dictionary<AccessControllerInformation, string>();
+        var statusValues = new Dictionary<AccessControllerInformation, string>();
 
         // Fixed record layout: two 10-character encoded times, a 2-digit hex seconds count, then
         // six 2-character date and time fields reassembled here in reverse order.
-        data2.Add(AccessControllerInformation.ControllerTime, int.Parse(DecodeResponse(data.Substring(0, 10))).ToString(CultureInfo.InvariantCulture));
-        data2.Add(AccessControllerInformation.CurrentTime, int.Parse(DecodeResponse(data.Substring(10, 10))).ToString(CultureInfo.InvariantCulture));
-        data2.Add(AccessControllerInformation.SecondsSinceLastEvent, int.Parse(data.Substring(20, 2), NumberStyles.HexNumber).ToString(CultureInfo.InvariantCulture));
-        data2.Add(AccessControllerInformation.Event, data.Substring(34, 2)
+        statusValues.Add(AccessControllerInformation.ControllerTime, int.Parse(DecodeResponse(data.Substring(0, 10))).ToString(CultureInfo.InvariantCulture));
+        statusValues.Add(AccessControllerInformation.CurrentTime, int.Parse(DecodeResponse(data.Substring(10, 10))).ToString(CultureInfo.InvariantCulture));
+        statusValues.Add(AccessControllerInformation.SecondsSinceLastEvent, int.Parse(data.Substring(20, 2), NumberStyles.HexNumber).ToString(CultureInfo.InvariantCulture));
+        statusValues.Add(AccessControllerInformation.Event, data.Substring(34, 2)
                       + StringDecoder.GetString(442631497)
                       + data.Substring(32, 2)
                       + StringDecoder.GetString(442631497)
@@ -379,11 +379,11 @@ sealed class AccessControllerDriver : DriverBase<EmptyDeviceConnector>, IAccessC
                       + StringDecoder.GetString(442647065)
                       + data.Substring(22, 2));
         // Positions 62 onward, if present, are ignored.
-        data2.Add(AccessControllerInformation.AccessCode, DecodeResponse(data.Substring(36, 20)));
-        data2.Add(AccessControllerInformation.LastCommand, DecodeResponse(data.Substring(56, 2)));
-        data2.Add(AccessControllerInformation.CommandResult, data.Substring(58, 4));
+        statusValues.Add(AccessControllerInformation.AccessCode, DecodeResponse(data.Substring(36, 20)));
+        statusValues.Add(AccessControllerInformation.LastCommand, DecodeResponse(data.Substring(56, 2)));
+        statusValues.Add(AccessControllerInformation.CommandResult, data.Substring(58, 4));
 
-        ctrlStatus = data2;
+        ctrlStatus = statusValues;
     }
 
     public void DeleteOldestEvent()

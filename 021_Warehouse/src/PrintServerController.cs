@@ -421,8 +421,8 @@ internal static partial class PrintServerController {
             }
 
             BusinessDomain.DeviceManager.TryDeviceCommand(() => {
-                string serial1;
-                string serial2;
+                string fpSerial;
+                string fiscalMemSerial;
                 string reportResult;
                 Dictionary<FiscalPrinterTaxGroup, double> taxTotals;
                 bool printToDisplay;
@@ -434,8 +434,8 @@ internal static partial class PrintServerController {
                 bool cancelled;
                 switch (command) {
                     case DeviceCommands.PrintSerialNumbers:
-                        fiscalPrinter.GetSerialNumbers(out serial1, out serial2);
-                        InformProcessingResult(sessionCookie, cmdStr, uid, serial1 + StringDecoder.GetString(442636743) + serial2, null);
+                        fiscalPrinter.GetSerialNumbers(out fpSerial, out fiscalMemSerial);
+                        InformProcessingResult(sessionCookie, cmdStr, uid, fpSerial + StringDecoder.GetString(442636743) + fiscalMemSerial, null);
                         break;
                     case DeviceCommands.Duplicate:
                         fiscalPrinter.PrintDuplicate();

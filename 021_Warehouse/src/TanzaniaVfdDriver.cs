@@ -429,31 +429,31 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
 
         foreach (VATGroup current in VATGroup.GetAll())
         {
-            var text = current.Code;
+            var taxCode = current.Code;
 
             // Old databases store the exempt group under the Cyrillic code. It is mapped to
             // "PT-Exempt" so that it matches the tax codes returned by the registration.
-            if (text == "ПТ") // backward compatible code of the exempt group
-                text = "PT-Exempt";
+            if (taxCode == "ПТ") // backward compatible code of the exempt group
+                taxCode = "PT-Exempt";
 
-            double num;
+            double taxRate;
             // Only groups that appear in the registration's tax codes get a rate and a label.
             // Groups with sales but no matching code keep an empty label and print as "A".
-            if (text.IsIn("A", "B", "C", "D", "PT-Exempt", string.Empty) && registration.GetTaxCodes().TryGetValue(text, out num))
+            if (taxCode.IsIn("A", "B", "C", "D", "PT-Exempt", string.Empty) && registration.GetTaxCodes().TryGetValue(taxCode, out taxRate))
             {
                 var groupCaption = reportGroupCaption.FirstOrDefault(summary => summary.GetNumber() == current.Id);
                 if (groupCaption == null)
                 {
                     var summary = new ReceiptSummary();
                     summary.SetNumber(current.Id);
-                    summary.SetLabel(text);
-                    summary.SetAmount(num);
+                    summary.SetLabel(taxCode);
+                    summary.SetAmount(taxRate);
                     reportGroupCaption.Add(summary);
                 }
                 else
                 {
-                    groupCaption.SetLabel(text);
-                    groupCaption.SetAmount(num);
+                    groupCaption.SetLabel(taxCode);
+                    groupCaption.SetAmount(taxRate);
                 }
             }
         }
@@ -1007,17 +1007,17 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
         bool isVatRegistered = registration.IsVatRegistered;
         foreach (KeyValuePair<string, double> keyValuePair in registration.GetTaxCodes())
         {
-            double num = isVatRegistered ? keyValuePair.Value : 0.0;
+            double vatRate = isVatRegistered ? keyValuePair.Value : 0.0;
 
             var vatGroup = VATGroup.Cache.GetByCode(keyValuePair.Key);
             if (vatGroup == null)
             {
-                new VATGroup { Code = keyValuePair.Key, VatValue = num, Name = keyValuePair.Key }.CommitChanges();
+                new VATGroup { Code = keyValuePair.Key, VatValue = vatRate, Name = keyValuePair.Key }.CommitChanges();
                 vatGroupsCreated = true;
             }
-            else if (!Number.IsEqualTo(vatGroup.VatValue, num))
+            else if (!Number.IsEqualTo(vatGroup.VatValue, vatRate))
             {
-                vatGroup.VatValue = num;
+                vatGroup.VatValue = vatRate;
                 vatGroup.CommitChanges();
                 vatGroupsCreated = true;
             }
@@ -1503,11 +1503,11 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
         vatGroup = VATGroup.Cache.GetByCode("D");
         if (vatGroup != null)
         {
-            var totalByTaxType2 = list.FirstOrDefault(row => row.Value1 == vatGroup.Id);
-            if (totalByTaxType2 != null)
+            var totalByTaxType = list.FirstOrDefault(row => row.Value1 == vatGroup.Id);
+            if (totalByTaxType != null)
             {
-                counters.TotalGrossD = Number.Round(totalByTaxType2.Value4, 2);
-                counters.GrossSales = Number.Round(counters.GrossSales + totalByTaxType2.Value4, 2);
+                counters.TotalGrossD = Number.Round(totalByTaxType.Value4, 2);
+                counters.GrossSales = Number.Round(counters.GrossSales + totalByTaxType.Value4, 2);
             }
         }
 
@@ -1516,11 +1516,11 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
         vatGroup = VATGroup.Cache.GetByCode("PT-Exempt");
         if (vatGroup != null)
         {
-            var totalByTaxType3 = list.FirstOrDefault(row => row.Value1 == vatGroup.Id);
-            if (totalByTaxType3 != null)
+            var totalByTaxType = list.FirstOrDefault(row => row.Value1 == vatGroup.Id);
+            if (totalByTaxType != null)
             {
-                counters.TotalGrossE = Number.Round(totalByTaxType3.Value4, 2);
-                counters.GrossSales = Number.Round(counters.GrossSales + totalByTaxType3.Value4, 2);
+                counters.TotalGrossE = Number.Round(totalByTaxType.Value4, 2);
+                counters.GrossSales = Number.Round(counters.GrossSales + totalByTaxType.Value4, 2);
             }
         }
     }
@@ -1540,66 +1540,66 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
         VATGroup vatGroup = VATGroup.Cache.GetByCode("A");
         if (vatGroup != null)
         {
-            var totalByTaxType4 = dataByTaxType.FirstOrDefault(row => row.Value1 == vatGroup.Id);
-            if (totalByTaxType4 != null)
+            var totalByTaxType = dataByTaxType.FirstOrDefault(row => row.Value1 == vatGroup.Id);
+            if (totalByTaxType != null)
             {
-                counters.TotalTaxA = Number.Round(counters.TotalTaxA + totalByTaxType4.Value2, 2);
-                counters.TotalNetA = Number.Round(counters.TotalNetA + totalByTaxType4.Value3, 2);
+                counters.TotalTaxA = Number.Round(counters.TotalTaxA + totalByTaxType.Value2, 2);
+                counters.TotalNetA = Number.Round(counters.TotalNetA + totalByTaxType.Value3, 2);
 
                 // The Value4 + TotalGross sum is nullable. GetValueOrDefault turns a null into 0
                 // before rounding.
-                counters.TotalGrossA = Number.Round((totalByTaxType4.Value4 + counters.TotalGrossA).GetValueOrDefault(), 2);
-                counters.GrossSales = Number.Round(counters.GrossSales + totalByTaxType4.Value4, 2);
+                counters.TotalGrossA = Number.Round((totalByTaxType.Value4 + counters.TotalGrossA).GetValueOrDefault(), 2);
+                counters.GrossSales = Number.Round(counters.GrossSales + totalByTaxType.Value4, 2);
             }
         }
 
         vatGroup = VATGroup.Cache.GetByCode("B");
         if (vatGroup != null)
         {
-            var totalByTaxType4 = dataByTaxType.FirstOrDefault(row => row.Value1 == vatGroup.Id);
-            if (totalByTaxType4 != null)
+            var totalByTaxType = dataByTaxType.FirstOrDefault(row => row.Value1 == vatGroup.Id);
+            if (totalByTaxType != null)
             {
-                counters.TotalTaxB = Number.Round(counters.TotalTaxB + totalByTaxType4.Value2, 2);
-                counters.TotalNetB = Number.Round(counters.TotalNetB + totalByTaxType4.Value3, 2);
+                counters.TotalTaxB = Number.Round(counters.TotalTaxB + totalByTaxType.Value2, 2);
+                counters.TotalNetB = Number.Round(counters.TotalNetB + totalByTaxType.Value3, 2);
 
-                counters.TotalGrossB = Number.Round((totalByTaxType4.Value4 + counters.TotalGrossB).GetValueOrDefault(), 2);
-                counters.GrossSales = Number.Round(counters.GrossSales + totalByTaxType4.Value4, 2);
+                counters.TotalGrossB = Number.Round((totalByTaxType.Value4 + counters.TotalGrossB).GetValueOrDefault(), 2);
+                counters.GrossSales = Number.Round(counters.GrossSales + totalByTaxType.Value4, 2);
             }
         }
 
         vatGroup = VATGroup.Cache.GetByCode("C");
         if (vatGroup != null)
         {
-            var totalByTaxType4 = dataByTaxType.FirstOrDefault(row => row.Value1 == vatGroup.Id);
-            if (totalByTaxType4 != null)
+            var totalByTaxType = dataByTaxType.FirstOrDefault(row => row.Value1 == vatGroup.Id);
+            if (totalByTaxType != null)
             {
-                counters.TotalTaxC = Number.Round(counters.TotalTaxC + totalByTaxType4.Value2, 2);
-                counters.TotalNetC = Number.Round(counters.TotalNetC + totalByTaxType4.Value3, 2);
+                counters.TotalTaxC = Number.Round(counters.TotalTaxC + totalByTaxType.Value2, 2);
+                counters.TotalNetC = Number.Round(counters.TotalNetC + totalByTaxType.Value3, 2);
 
-                counters.TotalGrossC = Number.Round((totalByTaxType4.Value4 + counters.TotalGrossC).GetValueOrDefault(), 2);
-                counters.GrossSales = Number.Round(counters.GrossSales + totalByTaxType4.Value4, 2);
+                counters.TotalGrossC = Number.Round((totalByTaxType.Value4 + counters.TotalGrossC).GetValueOrDefault(), 2);
+                counters.GrossSales = Number.Round(counters.GrossSales + totalByTaxType.Value4, 2);
             }
         }
 
         vatGroup = VATGroup.Cache.GetByCode("D");
         if (vatGroup != null)
         {
-            var totalByTaxType4 = dataByTaxType.FirstOrDefault(row => row.Value1 == vatGroup.Id);
-            if (totalByTaxType4 != null)
+            var totalByTaxType = dataByTaxType.FirstOrDefault(row => row.Value1 == vatGroup.Id);
+            if (totalByTaxType != null)
             {
-                counters.TotalGrossD = Number.Round((totalByTaxType4.Value4 + counters.TotalGrossD).GetValueOrDefault(), 2);
-                counters.GrossSales = Number.Round(counters.GrossSales + totalByTaxType4.Value4, 2);
+                counters.TotalGrossD = Number.Round((totalByTaxType.Value4 + counters.TotalGrossD).GetValueOrDefault(), 2);
+                counters.GrossSales = Number.Round(counters.GrossSales + totalByTaxType.Value4, 2);
             }
         }
 
         vatGroup = VATGroup.Cache.GetByCode("PT-Exempt");
         if (vatGroup != null)
         {
-            var totalByTaxType4 = dataByTaxType.FirstOrDefault(row => row.Value1 == vatGroup.Id);
-            if (totalByTaxType4 != null)
+            var totalByTaxType = dataByTaxType.FirstOrDefault(row => row.Value1 == vatGroup.Id);
+            if (totalByTaxType != null)
             {
-                counters.TotalGrossE = Number.Round((totalByTaxType4.Value4 + counters.TotalGrossE).GetValueOrDefault(), 2);
-                counters.GrossSales = Number.Round(counters.GrossSales + totalByTaxType4.Value4, 2);
+                counters.TotalGrossE = Number.Round((totalByTaxType.Value4 + counters.TotalGrossE).GetValueOrDefault(), 2);
+                counters.GrossSales = Number.Round(counters.GrossSales + totalByTaxType.Value4, 2);
             }
         }
     }

@@ -51,12 +51,12 @@ internal sealed class WeightScaleDriver : TimedSerialDriverBase, IAddinDriver {
     {
         // Weight is packed BCD in bytes 1 to 3, read as grams; bytes 34 12 05 give 51234 g =
         // 51.234 kg. This parse always reports success.
-        int num = bytes[ 1 ] & 15;
-        num = num + ( ( ( bytes[ 1 ] >> 4 ) & 15 ) * 10 );
-        num = num + ( ( bytes[ 2 ] & 15 ) * 100 );
-        num = num + ( ( ( bytes[ 2 ] >> 4 ) & 15 ) * 1000 );
-        num = num + ( ( bytes[ 3 ] & 15 ) * 10000 );
-        amount = num / 1000.0;
+        int grams = bytes[ 1 ] & 15;
+        grams = grams + ( ( ( bytes[ 1 ] >> 4 ) & 15 ) * 10 );
+        grams = grams + ( ( bytes[ 2 ] & 15 ) * 100 );
+        grams = grams + ( ( ( bytes[ 2 ] >> 4 ) & 15 ) * 1000 );
+        grams = grams + ( ( bytes[ 3 ] & 15 ) * 10000 );
+        amount = grams / 1000.0;
         return true;
     }
 }

@@ -337,10 +337,10 @@ namespace Warehouse.Hardware.Obrarix
 			SetPrintMode(false, false);
 
 			SetAlignment(TextAlign.Left);
-			string dt1 = BusinessDomain.GetFormattedDate(BusinessDomain.Today);
-			string dt2 = BusinessDomain.Now.ToString("HH:mm:ss");
+			string dateText = BusinessDomain.GetFormattedDate(BusinessDomain.Today);
+			string timeText = BusinessDomain.Now.ToString("HH:mm:ss");
 			// The date is on the left and the time is right-aligned on the same line.
-			PrintFreeText(dt1.PadRight(base.TextCharsPerLine - dt2.Length) + dt2);
+			PrintFreeText(dateText.PadRight(base.TextCharsPerLine - timeText.Length) + timeText);
 		}
 
 		public void PrintTextNonFiscal(string text)
@@ -426,9 +426,9 @@ namespace Warehouse.Hardware.Obrarix
 			SetPrintMode(false, false);
 
 			SetAlignment(TextAlign.Left);
-			string dt1 = BusinessDomain.GetFormattedDate(BusinessDomain.Today);
-			string dt2 = BusinessDomain.Now.ToString("HH:mm:ss");
-			PrintFreeText(dt1.PadRight(base.TextCharsPerLine - dt2.Length) + dt2);
+			string dateText = BusinessDomain.GetFormattedDate(BusinessDomain.Today);
+			string timeText = BusinessDomain.Now.ToString("HH:mm:ss");
+			PrintFreeText(dateText.PadRight(base.TextCharsPerLine - timeText.Length) + timeText);
 			PaperFeed();
 
 			// Per-receipt state is reset here. AddItem and Payment rely on it, so OpenFiscal must
