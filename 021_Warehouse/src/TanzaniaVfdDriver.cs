@@ -711,26 +711,26 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
 
         foreach (VATGroup current in VATGroup.GetAll())
         {
-            var text = current.Code;
+            var taxCode = current.Code;
 
-            if (text == "ПТ") // backward compatible code of the exempt group
-                text = "PT-Exempt";
+            if (taxCode == "ПТ") // backward compatible code of the exempt group
+                taxCode = "PT-Exempt";
 
             double rate;
-            if (text.IsIn("A", "B", "C", "D", "PT-Exempt", string.Empty) && registration.GetTaxCodes().TryGetValue(text, out rate))
+            if (taxCode.IsIn("A", "B", "C", "D", "PT-Exempt", string.Empty) && registration.GetTaxCodes().TryGetValue(taxCode, out rate))
             {
                 var groupCaption = reportGroupCaption.FirstOrDefault(summary => summary.GetNumber() == current.Id);
                 if (groupCaption == null)
                 {
                     var summary = new ReceiptSummary();
                     summary.SetNumber(current.Id);
-                    summary.SetLabel(text);
+                    summary.SetLabel(taxCode);
                     summary.SetAmount(rate);
                     reportGroupCaption.Add(summary);
                 }
                 else
                 {
-                    groupCaption.SetLabel(text);
+                    groupCaption.SetLabel(taxCode);
                     groupCaption.SetAmount(rate);
                 }
             }
