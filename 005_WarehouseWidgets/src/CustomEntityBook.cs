@@ -290,10 +290,10 @@ namespace Warehouse.Presentation.Widgets {
 			content.Show();
 			box.PackStart(content, false, true, 2);
 			
-			var button2 = new Gtk.Button(box);
+			var tabButton = new Gtk.Button(box);
 			
-			page.TabButton = button2;
-			return button2;
+			page.TabButton = tabButton;
+			return tabButton;
 		}
 	}
 }

@@ -227,7 +227,7 @@ namespace Warehouse.Widgets
 			// out.
 			if (countFree && countInUse)
 				return this.entities.Count;
-			int num = 0;
+			int count = 0;
 			foreach (ILayoutEntity<TEnt> entity in this.entities)
 			{
 				int? width;
@@ -241,14 +241,14 @@ namespace Warehouse.Widgets
 						if (entity is BlankEntity<TEnt>)
 						{
 							if (countFree)
-								++num;
+								++count;
 						}
 						else if (countInUse)
-							++num;
+							++count;
 					}
 				}
 			}
-			return num;
+			return count;
 		}
 
 		public void AddEntity(ILayoutEntity<TEnt> entity, int xPos, int yPos, AttachOptions xAttach = (AttachOptions.Expand | AttachOptions.Shrink | AttachOptions.Fill), AttachOptions yAttach = (AttachOptions.Expand | AttachOptions.Shrink | AttachOptions.Fill))
@@ -384,60 +384,60 @@ namespace Warehouse.Widgets
 				return false;
 			if (entity.Width == width && entity.Height == height)
 				return true;
-			bool flag = true;
+			bool spaceFree = true;
 			// When the entity grows in both directions, the new diagonal corner block must be free
 			// of real items, or the resize is refused as a whole.
 			if (entity.Width < width && entity.Height < height)
 			{
-				for (int x = entity.X + entity.Width; x < entity.X + width & flag; ++x)
+				for (int x = entity.X + entity.Width; x < entity.X + width & spaceFree; ++x)
 				{
 					for (int y = entity.Y + entity.Height; y < entity.Y + height; ++y)
 					{
 						ILayoutEntity<TEnt> entityAt = this.GetEntityAt(x, y);
 						if (entityAt != null && !(entityAt is BlankEntity<TEnt>))
 						{
-							flag = false;
+							spaceFree = false;
 							break;
 						}
 					}
 				}
-				if (!flag)
+				if (!spaceFree)
 					return false;
 			}
 			if (entity.Width < width)
 			{
-				for (int x = entity.X + entity.Width; x < entity.X + width && flag; ++x)
+				for (int x = entity.X + entity.Width; x < entity.X + width && spaceFree; ++x)
 				{
 					for (int y = entity.Y; y < entity.Y + entity.Height; ++y)
 					{
 						ILayoutEntity<TEnt> entityAt = this.GetEntityAt(x, y);
 						if (entityAt != null && !(entityAt is BlankEntity<TEnt>))
 						{
-							flag = false;
+							spaceFree = false;
 							break;
 						}
 					}
 					// A growing side stops at the first row or column that holds a real item. The
 					// resize then goes ahead smaller and is not refused.
-					if (!flag)
+					if (!spaceFree)
 						width = x - entity.X;
 				}
 			}
-			flag = true;
+			spaceFree = true;
 			if (entity.Height < height)
 			{
-				for (int y = entity.Y + entity.Height; y < entity.Y + height && flag; ++y)
+				for (int y = entity.Y + entity.Height; y < entity.Y + height && spaceFree; ++y)
 				{
 					for (int x = entity.X; x < entity.X + entity.Width; ++x)
 					{
 						ILayoutEntity<TEnt> entityAt = this.GetEntityAt(x, y);
 						if (entityAt != null && !(entityAt is BlankEntity<TEnt>))
 						{
-							flag = false;
+							spaceFree = false;
 							break;
 						}
 					}
-					if (!flag)
+					if (!spaceFree)
 						height = y - entity.Y;
 				}
 			}
@@ -677,7 +677,7 @@ namespace Warehouse.Widgets
 		{
 			if (this.pressedEntity == null)
 				return;
-			bool flag = false;
+			bool activated = false;
 			if (this.draggedEntity != null)
 			{
 				Point location = new Point()
@@ -691,7 +691,7 @@ namespace Warehouse.Widgets
 				if ((object)buttonEntity != null && Math.Abs(this.pressPoint.X - location.X) < 2 && Math.Abs(this.pressPoint.Y - location.Y) < 2)
 				{
 					((Widget)buttonEntity).Activate();
-					flag = true;
+					activated = true;
 				}
 				this.draggedEntity = (ILayoutEntity<TEnt>)null;
 				this.offsetX = 0;
@@ -700,7 +700,7 @@ namespace Warehouse.Widgets
 				e.RetVal = (object)true;
 			}
 			// A click that has already activated the button does not also raise ButtonReleased.
-			if (!flag)
+			if (!activated)
 			{
 				try
 				{

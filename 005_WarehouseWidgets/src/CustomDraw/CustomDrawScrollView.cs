@@ -129,9 +129,9 @@ namespace Warehouse.Widgets.CustomDraw
 				var gap = mousePoint == Point.Zero ? 0 : (int)myRect.Height * 10 / 100;
 				if(virtualY < -gap)
 					virtualY = -gap;
-				var gap2 = mousePoint == Point.Zero ? 0 : (int)myRect.Width * 10 / 100;
-				if(virtualX < -gap2)
-					virtualX = -gap2;
+				var horizontalGap = mousePoint == Point.Zero ? 0 : (int)myRect.Width * 10 / 100;
+				if(virtualX < -horizontalGap)
+					virtualX = -horizontalGap;
 				var virtualRect = new RectangleD(myRect.X, myRect.Y, MinVirtualWidth, MinVirtualHeight);
 				foreach(var item in Drawables)
 					virtualRect.Union(item.OriginalAllocation);
@@ -141,7 +141,7 @@ namespace Warehouse.Widgets.CustomDraw
 				var height = virtualRect.Height + gap;
 				if(height < virtualY + myRect.Height && virtualY > 0)
 					virtualY = Math.Max(0, (int)(height - myRect.Height));
-				var width = virtualRect.Width + gap2;
+				var width = virtualRect.Width + horizontalGap;
 				if(width < virtualX + myRect.Width && virtualX > 0)
 					virtualX = Math.Max(0, (int)(width - myRect.Width));
 				foreach(var item in Drawables)
