@@ -267,18 +267,18 @@ internal sealed class FieldTreePanel : VBox
         {
             // A parent reached from a child always has children, so this early return cannot
             // happen in practice.
-            if (!_store.IterChildren(out var iter2, iter))
+            if (!_store.IterChildren(out var childIter, iter))
             {
                 return;
             }
 
             do
             {
-                if ((bool)_store.GetValue(iter2, 2))
+                if ((bool)_store.GetValue(childIter, 2))
                 {
                     return;
                 }
-            } while (_store.IterNext(ref iter2));
+            } while (_store.IterNext(ref childIter));
         }
 
         _store.SetValue(iter, 2, active);
@@ -315,15 +315,15 @@ internal sealed class FieldTreePanel : VBox
             container.Add(node);
         }
 
-        if (!_store.IterChildren(out var iter2, iter))
+        if (!_store.IterChildren(out var childIter, iter))
         {
             return container.ToArray();
         }
 
         do
         {
-            container.AddRange(this.GetCheckedNodes(iter2));
-        } while (_store.IterNext(ref iter2));
+            container.AddRange(this.GetCheckedNodes(childIter));
+        } while (_store.IterNext(ref childIter));
 
         return container.ToArray();
     }
@@ -517,14 +517,14 @@ internal sealed class FieldTreePanel : VBox
             return false;
         }
 
-        _store.GetIter(out var iter2, path);
+        _store.GetIter(out var foundIter, path);
 
         // SetToggle writes the same value again and also spreads it to children and parents, then
         // raises the toggled and selection events.
-        _store.SetValue(iter2, 2, active);
+        _store.SetValue(foundIter, 2, active);
 
         var toggled = new ToggledArgs { Args = new object[] { path.ToString() } };
-        this.SetToggle(toggled, iter2, active);
+        this.SetToggle(toggled, foundIter, active);
 
         return true;
     }
@@ -543,9 +543,9 @@ internal sealed class FieldTreePanel : VBox
                 return _store.GetPath(iter);
             }
 
-            if (_store.IterChildren(out var iter2, iter))
+            if (_store.IterChildren(out var childIter, iter))
             {
-                var path = this.DescendantSelect(iter2, field);
+                var path = this.DescendantSelect(childIter, field);
                 if (path != null)
                 {
                     return path;

@@ -478,41 +478,41 @@ internal sealed class ReportDesignerPage : WbpBase
 		// aggregation, or the new aggregation is not None, every non-aggregated column is promoted
 		// to Max. Otherwise aggregation is cleared on all of them.
 		FieldNode[] selected = this.selectedFieldsManager.GetCheckedNodes();
-		bool flag = false;
+		bool hasConstantAggregation = false;
 		foreach (FieldNode fieldNode in selected)
 		{
 			if (fieldNode.GetSettings().Aggregation != AggregationType.None && fieldNode.GetSettings().ConstantAggregation)
 			{
-				flag = true;
+				hasConstantAggregation = true;
 				break;
 			}
 		}
-		if (flag || newAggregation != AggregationType.None)
+		if (hasConstantAggregation || newAggregation != AggregationType.None)
 		{
-			foreach (FieldNode fieldNode2 in selected)
+			foreach (FieldNode fieldNode in selected)
 			{
-				if (fieldNode2.GetSettings().Aggregation == AggregationType.None)
+				if (fieldNode.GetSettings().Aggregation == AggregationType.None)
 				{
-					fieldNode2.GetSettings().Aggregation = AggregationType.Max;
+					fieldNode.GetSettings().Aggregation = AggregationType.Max;
 				}
 			}
 		}
 		else
 		{
-			foreach (FieldNode fieldNode3 in selected)
+			foreach (FieldNode fieldNode in selected)
 			{
-				fieldNode3.GetSettings().Aggregation = AggregationType.None;
+				fieldNode.GetSettings().Aggregation = AggregationType.None;
 			}
 		}
 		// Returns false only when a constant aggregation exists and the requested aggregation is
 		// None, which means the request to drop aggregation could not be honoured.
-		return !flag || newAggregation != AggregationType.None;
+		return !hasConstantAggregation || newAggregation != AggregationType.None;
 	}
 
 	void RefreshReportPreview()
 	{
 		FieldNode[] selected = this.selectedFieldsManager.GetCheckedNodes();
-		bool flag = false;
+		bool hasVisibleField = false;
 		foreach (FieldNode fieldNode in selected)
 		{
 			ColumnSettings columnSettings = fieldNode.GetSettings();
@@ -520,14 +520,14 @@ internal sealed class ReportDesignerPage : WbpBase
 			// fields and is not invisible. Otherwise the preview is cleared and no query is run.
 			if (columnSettings.Fields.Length != 0 && columnSettings.Visibility != VisibilityType.AlwaysInvisible && columnSettings.Visibility != VisibilityType.SelectableAndInvisible)
 			{
-				flag = true;
+				hasVisibleField = true;
 				break;
 			}
 		}
-		this.btnSave.Sensitive = flag;
-		this.btnTest.Sensitive = flag;
+		this.btnSave.Sensitive = hasVisibleField;
+		this.btnTest.Sensitive = hasVisibleField;
 		DataQueryResult resultDataTable = null;
-		if (flag)
+		if (hasVisibleField)
 		{
 			this.query.RebuildFromNodes(selected, true);
 			using (ThreadScope threadScope = new ThreadScope())
@@ -566,10 +566,10 @@ internal sealed class ReportDesignerPage : WbpBase
 	{
 		foreach (DockItem dockItem in this.dockFrame.GetItems())
 		{
-			bool flag;
-			if (this.dockingFlags.TryGetValue(dockItem.Id, out flag))
+			bool visible;
+			if (this.dockingFlags.TryGetValue(dockItem.Id, out visible))
 			{
-				dockItem.Visible = flag;
+				dockItem.Visible = visible;
 			}
 		}
 	}
@@ -868,7 +868,7 @@ internal sealed class ReportDesignerPage : WbpBase
 	{
 		// The preview limit and name are saved here and restored in finally, so the full run is
 		// unlimited without changing the live preview query.
-		int? num = this.query.Limit;
+		int? previewLimit = this.query.Limit;
 		string name = this.query.Name;
 		WbpReportResult wbp;
 		try
@@ -899,7 +899,7 @@ internal sealed class ReportDesignerPage : WbpBase
 		}
 		finally
 		{
-			this.query.Limit = num;
+			this.query.Limit = previewLimit;
 			this.query.Name = name;
 		}
 		// Reached only when the filter dialog returned Ok, since every other path returns or

@@ -641,11 +641,11 @@ internal sealed partial class ReportFieldEditor : global::Gtk.HBox, global::Syst
         // Remove preceding controls
         for (var i = tblStaticFilters.Children.Length - 1; i >= 0; i--) {
             var child = tblStaticFilters.Children[i];
-            var child2 = child as global::Gtk.Button;
-            if (child2 != null) {
-                child2.Clicked -= filterNew_OnClicked;
-                child2.Clicked -= filterEdit_OnClicked;
-                child2.Clicked -= filterRemove_OnClicked;
+            var button = child as global::Gtk.Button;
+            if (button != null) {
+                button.Clicked -= filterNew_OnClicked;
+                button.Clicked -= filterEdit_OnClicked;
+                button.Clicked -= filterRemove_OnClicked;
             }
 
             tblStaticFilters.Remove(child);
