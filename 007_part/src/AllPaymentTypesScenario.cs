@@ -42,7 +42,7 @@ internal sealed class AllPaymentTypesScenario : DeviceCommandTable
 		printer.Payment(20d, (Warehouse.Data.BasePaymentType)2, 0L);
 		printer.Payment(30d, (Warehouse.Data.BasePaymentType)4, 0L);
 		printer.Payment(100d, (Warehouse.Data.BasePaymentType)1, 0L);
-		string str2;
-		printer.CloseFiscal(out str2);
+		string message;
+		printer.CloseFiscal(out message);
 	}
 }
