@@ -712,14 +712,14 @@ namespace Warehouse.Hardware.Generic
 
             // The numbers are clamped to 0 to 9999 and then ordered, so a reversed range is
             // swapped rather than rejected.
-            int start1 = Math.Min(end, start);
-            int end2 = Math.Max(end, start);
+            int firstNumber = Math.Min(end, start);
+            int lastNumber = Math.Max(end, start);
 
             // The leading "00" selects the detailed report and "01" the short one. Both use the
             // same command code.
             StringBuilder args = new StringBuilder("00");
-            args.Append(start1.ToString("0000"));
-            args.Append(end2.ToString("0000"));
+            args.Append(firstNumber.ToString("0000"));
+            args.Append(lastNumber.ToString("0000"));
             SendCommand(CommandCodes.FMReportByNumbers, this.defaultEnc.GetBytes(args.ToString()));
         }
 
@@ -733,12 +733,12 @@ namespace Warehouse.Hardware.Generic
             end = Math.Min(end, 9999);
             end = Math.Max(end, 0);
 
-            int start1 = Math.Min(end, start);
-            int end2 = Math.Max(end, start);
+            int firstNumber = Math.Min(end, start);
+            int lastNumber = Math.Max(end, start);
 
             StringBuilder args = new StringBuilder("01");
-            args.Append(start1.ToString("0000"));
-            args.Append(end2.ToString("0000"));
+            args.Append(firstNumber.ToString("0000"));
+            args.Append(lastNumber.ToString("0000"));
             SendCommand(CommandCodes.FMReportByNumbers, this.defaultEnc.GetBytes(args.ToString()));
         }
 
