@@ -213,8 +213,7 @@ namespace Warehouse.Widgets.CustomDraw
         /// </summary>
         public static T OnToggled<T>(this T button, Action<CustomDrawToggleButton> action) where T : CustomDrawToggleButton
         {
-            Action<CustomDrawToggleButton> act = action;
-            button.Toggled += (a, b) => act(button);
+            button.Toggled += (a, b) => action(button);
 
             return button;
         }

@@ -268,11 +268,9 @@ namespace Warehouse.Widgets.CustomDraw
             get => base.Sensitive;
             set
             {
-                var sensitive = value;
+                base.Sensitive = value;
 
-                base.Sensitive = sensitive;
-
-                _buttons.ForEach(a => a.Sensitive = sensitive);
+                _buttons.ForEach(a => a.Sensitive = value);
             }
         }
 
