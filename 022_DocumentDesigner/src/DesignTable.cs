@@ -173,14 +173,14 @@ internal sealed class DesignTable : Table, IDocumentPage
                     column.HeaderTemplate.Add(textBox);
                     styleOwners[column.HeaderStyle] = textBox;
                 }
-                TextBox textBox2 = DocumentHelper.FormObjectCreator.CreateTextBox();
-                column.ItemTemplate.Add(textBox2);
-                styleOwners[column.ItemStyle] = textBox2;
+                TextBox itemTextBox = DocumentHelper.FormObjectCreator.CreateTextBox();
+                column.ItemTemplate.Add(itemTextBox);
+                styleOwners[column.ItemStyle] = itemTextBox;
                 if ((object) this.footer != null && this.SourceTableHasFooter)
                 {
-                    TextBox textBox3 = DocumentHelper.FormObjectCreator.CreateTextBox();
-                    column.FooterTemplate.Add(textBox3);
-                    styleOwners[column.FooterStyle] = textBox3;
+                    TextBox footerTextBox = DocumentHelper.FormObjectCreator.CreateTextBox();
+                    column.FooterTemplate.Add(footerTextBox);
+                    styleOwners[column.FooterStyle] = footerTextBox;
                 }
                 if (createCells)
                 {
@@ -273,8 +273,8 @@ internal sealed class DesignTable : Table, IDocumentPage
         {
             return;
         }
-        bool flag = IsInsideCellOrColumn(formObject);
-        if (flag)
+        bool insideCellOrColumn = IsInsideCellOrColumn(formObject);
+        if (insideCellOrColumn)
         {
             // Removing before adding keeps one handler per object, even when the same object is
             // tracked more than once.
@@ -300,7 +300,7 @@ internal sealed class DesignTable : Table, IDocumentPage
         }
         if (formObject is FormDrawableContainer formDrawableContainer)
         {
-            TrackList(formDrawableContainer.Children, formDrawableContainer, track, flag, depthLimit);
+            TrackList(formDrawableContainer.Children, formDrawableContainer, track, insideCellOrColumn, depthLimit);
         }
         if (formObject is TableColumn tableColumn)
         {
@@ -550,12 +550,12 @@ internal sealed class DesignTable : Table, IDocumentPage
                                 table.focusedTemplateIndex = templateIndex;
                                 table.focusedTemplateObject = firstObj;
                             }
-                            var obj = (FormObject) firstObj.Clone();
+                            var clone = (FormObject) firstObj.Clone();
                             // Untracking first removes any handlers the clone may carry. Tracking
                             // again then leaves exactly one subscription per event.
-                            table.TrackObject(obj, false, 20);
-                            bindList.Add(obj);
-                            table.TrackObject(obj, true, 20);
+                            table.TrackObject(clone, false, 20);
+                            bindList.Add(clone);
+                            table.TrackObject(clone, true, 20);
                         }
                         table.OnColumnTemplateChanged(parentPosition, rowType);
                         table.QueueAllocateDown();
@@ -865,10 +865,10 @@ internal sealed class DesignTable : Table, IDocumentPage
                 bool isDataBound = false;
                 string name = null;
                 bool inTable = textBox.IsInDataBoundTable(ref isDataBound, ref name);
-                object obj = null;
-                if (inTable & isDataBound && textBox.BindableFields.TryGetValue(name, ref obj) && obj != null && !(obj is string))
+                object fieldValue = null;
+                if (inTable & isDataBound && textBox.BindableFields.TryGetValue(name, ref fieldValue) && fieldValue != null && !(fieldValue is string))
                 {
-                    var itemType = obj.GetType().GetInterface(typeof(IEnumerable<>).FullName)?.GetGenericArguments().Last();
+                    var itemType = fieldValue.GetType().GetInterface(typeof(IEnumerable<>).FullName)?.GetGenericArguments().Last();
                     if (itemType != null && itemType != typeof(string))
                     {
                         var val = itemType.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy).Where(property => property.PropertyType == typeof(string) || property.PropertyType.GetInterface(typeof(IEnumerable).FullName) == null).SelectMany(property => property.GetCustomAttributes<FormMemberMappingAttribute>(true).Select(mapping => new FormMember(property, mapping))).FirstOrDefault(member => member?.ReportField == textBox.SourceField && member?.IsStatic == true)?.GetValue(null)?.ToString();
@@ -891,18 +891,18 @@ internal sealed class DesignTable : Table, IDocumentPage
             // filled, so the template is never blank.
             if (i < list.Count)
             {
-                string text2 = StringDecoder.Decode(-653588212) + (autoColumns ? StringDecoder.Decode(-653588099) : columnTitle) + StringDecoder.Decode(-653588220);
+                string templateText = StringDecoder.Decode(-653588212) + (autoColumns ? StringDecoder.Decode(-653588099) : columnTitle) + StringDecoder.Decode(-653588220);
                 var itemTextBox = list[i];
-                var container2 = new BindableFieldsContainer(fields);
+                var templateFields = new BindableFieldsContainer(fields);
                 if (itemTextBox.SourceField != null)
                 {
-                    container2[itemTextBox.SourceField] = text2;
+                    templateFields[itemTextBox.SourceField] = templateText;
                 }
 
-                itemTextBox.BindableFields = container2;
+                itemTextBox.BindableFields = templateFields;
                 if (itemTextBox.SourceField != null && string.IsNullOrWhiteSpace(itemTextBox.Text))
                 {
-                    itemTextBox.Text = text2;
+                    itemTextBox.Text = templateText;
                 }
             }
             if (string.IsNullOrEmpty(textBox.Text))

@@ -128,8 +128,8 @@ sealed class DrawableObjectPage
 		
 		handler.AttachToNotebook (nbRoot, 2);
 		
-		var p22 = (Gtk.Container) nbRoot.GetNthPage (0);
-		var basicBinChild = p22.Children [0] as Bin;
+		var firstPage = (Gtk.Container) nbRoot.GetNthPage (0);
+		var basicBinChild = firstPage.Children [0] as Bin;
 		// Empties the first page's bin before inserting the new editor widget; a bin holds one
 		// child.
 		while (basicBinChild.Children.Length != 0) {
@@ -139,11 +139,11 @@ sealed class DrawableObjectPage
 			basicBinChild.Child = handler.GetWidget ();
 		}
 		currentHandler = handler;
-		var oldVisible = p22.Visible;
+		var oldVisible = firstPage.Visible;
 		// Editors without a widget, such as NullEditor, hide the first page; switch to it only
 		// when it becomes visible again.
-		p22.Visible = handler.GetWidget () != null;
-		if (p22.Visible && oldVisible != p22.Visible) {
+		firstPage.Visible = handler.GetWidget () != null;
+		if (firstPage.Visible && oldVisible != firstPage.Visible) {
 			nbRoot.CurrentPage = 0;
 		}
 		SetDrawableObject (drawable);

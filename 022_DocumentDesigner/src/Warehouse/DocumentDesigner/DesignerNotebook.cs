@@ -437,8 +437,8 @@ namespace Warehouse.DocumentDesigner
 
 			// The position passed here is ignored for levels above zero, because those rows are
 			// always appended.
-			foreach (var obj in container.Children.OfType<FormDrawableObject>())
-				AppendToDocumentStructure(iter, isHeader ? _documentStructureTreeStore.IterNChildren() : _documentStructureTreeStore.IterNChildren(parent), obj, (level + 1));
+			foreach (var child in container.Children.OfType<FormDrawableObject>())
+				AppendToDocumentStructure(iter, isHeader ? _documentStructureTreeStore.IterNChildren() : _documentStructureTreeStore.IterNChildren(parent), child, (level + 1));
 		}
 
 		/// <summary>
@@ -447,13 +447,13 @@ namespace Warehouse.DocumentDesigner
 		/// <param name="formObject">The form object</param>
 		private static string GetDocumentStructureText(FormDrawableObject formObject)
 		{
-			var obj = formObject as IDocumentPage;
+			var page = formObject as IDocumentPage;
 			// Every element shown in the tree must implement IDocumentPage; any other type throws
 			// here.
 			if (!(formObject is IDocumentPage))
 				throw new InvalidCastException($"Cannot create an ObjectDesigner from a {formObject.GetType().Name} ({formObject}).");
 
-			return obj.Name;
+			return page.Name;
 		}
 
 		/// <summary>
@@ -494,14 +494,14 @@ namespace Warehouse.DocumentDesigner
 
 			for (var iter = _documentStructureTreeStore.IterNChildren() - 1; iter >= 0; iter--)
 			{
-				TreeIter iter2;
-				_documentStructureTreeStore.IterNthChild(out iter2, iter);
+				TreeIter rowIter;
+				_documentStructureTreeStore.IterNthChild(out rowIter, iter);
 
 				// Iterating from the last top-level row down keeps earlier indexes valid while
 				// rows are removed.
-				if (_documentStructureTreeStore.GetValue(iter2, 1) == Document.Document.FormToPrint) continue;
+				if (_documentStructureTreeStore.GetValue(rowIter, 1) == Document.Document.FormToPrint) continue;
 
-				_documentStructureTreeStore.Remove(ref iter2);
+				_documentStructureTreeStore.Remove(ref rowIter);
 			}
 
 			// Header
@@ -762,8 +762,8 @@ namespace Warehouse.DocumentDesigner
 			{
 				_documentStructureTreeStoreEventSources.Remove(container.Children);
 				container.Children.ListChanged -= DocumentStructureTreeStoreListChanged;
-				for (var i2 = container.Children.Count - 1; i2 >= 0; i2--)
-					RemoveDocumentStructureItem(i2, child);
+				for (var childIndex = container.Children.Count - 1; childIndex >= 0; childIndex--)
+					RemoveDocumentStructureItem(childIndex, child);
 			}
 
 			_documentStructureTreeStore.Remove(ref child);

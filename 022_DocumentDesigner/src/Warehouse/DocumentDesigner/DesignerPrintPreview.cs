@@ -155,20 +155,20 @@ namespace Warehouse.DocumentDesigner
 			}
 		}
 
-		private double GetDrawableWidth(FormDrawableObject obj)
+		private double GetDrawableWidth(FormDrawableObject element)
 		{
-			PageDistribution dist = obj.Distribution;
+			PageDistribution dist = element.Distribution;
 			MarginsI margins = Document.FormToPrint.PageMargins;
 
 			// Each extra page column the element spans adds both side margins plus a 10-unit gap.
 			// With 2 columns spanned, margins 20 and 20 and width 300, this gives 300 + 2 * 50 =
 			// 400 before zoom.
-			return (obj.ActualSize.Width + ((dist.RightColumn - dist.LeftColumn) * (margins.Left + margins.Right + 10))) * FormZoomX;
+			return (element.ActualSize.Width + ((dist.RightColumn - dist.LeftColumn) * (margins.Left + margins.Right + 10))) * FormZoomX;
 		}
 
-		private double GetDrawableHeight(FormDrawableObject obj)
+		private double GetDrawableHeight(FormDrawableObject element)
 		{
-			PageDistribution dist = obj.Distribution;
+			PageDistribution dist = element.Distribution;
 			Section header = Document.FormToPrint.PageHeader;
 			Section footer = Document.FormToPrint.PageFooter;
 			MarginsI margins = Document.FormToPrint.PageMargins;
@@ -176,7 +176,7 @@ namespace Warehouse.DocumentDesigner
 			// Each extra page row spanned adds top and bottom margins, the 10-unit gap and the
 			// page header and footer heights, since those repeat on every page the element
 			// crosses.
-			return (obj.ActualSize.Height + ((dist.LowerRow - dist.UpperRow) * (margins.Top + margins.Bottom + 10 + (header == null ? 0 : header.ActualSize.Height) + (footer == null ? 0 : footer.ActualSize.Height)))) * FormZoomY;
+			return (element.ActualSize.Height + ((dist.LowerRow - dist.UpperRow) * (margins.Top + margins.Bottom + 10 + (header == null ? 0 : header.ActualSize.Height) + (footer == null ? 0 : footer.ActualSize.Height)))) * FormZoomY;
 		}
 
 		public void EnsureSelectedVisible()
@@ -462,9 +462,9 @@ namespace Warehouse.DocumentDesigner
 						// The same before-or-after rule applies to each column's cell. The index
 						// is read before RemoveAt, so moving cell 3 to 1 inserts at 2, after the
 						// old cell 1.
-						bool isBefore2 = newCell.ParentPosition == 0 || newCell.ParentPosition == oldCell.ParentPosition - 1;
+						bool isBefore = newCell.ParentPosition == 0 || newCell.ParentPosition == oldCell.ParentPosition - 1;
 						clmn.Children.RemoveAt(oldCell.ParentPosition);
-						clmn.Children.Insert(newCell.ParentPosition + (isBefore2 ? 0 : 1), oldCell);
+						clmn.Children.Insert(newCell.ParentPosition + (isBefore ? 0 : 1), oldCell);
 					}
 				}
 			}
@@ -514,34 +514,34 @@ namespace Warehouse.DocumentDesigner
 			}
 		}
 
-		private void ForceHeight(FormObject obj, FormObject parent)
+		private void ForceHeight(FormObject element, FormObject parent)
 		{
 			// While a placeholder is shown, the new element is given a 50-unit width to match the
 			// bar drawn during the drag.
 			if (hoverPlaceholder.Width > 0)
-				obj.Style.Width = 50;
+				element.Style.Width = 50;
 
-			obj.Style.RelativeHeight = parent.Style.RelativeHeight;
-			obj.Style.Height = parent.Style.Height;
+			element.Style.RelativeHeight = parent.Style.RelativeHeight;
+			element.Style.Height = parent.Style.Height;
 
 			//  default to 100% height if parent had the defaults
-			if ((obj.Style.RelativeHeight ?? 0) == 0 && (obj.Style.Height ?? 0) == 0)
-				obj.Style.RelativeHeight = 100;
+			if ((element.Style.RelativeHeight ?? 0) == 0 && (element.Style.Height ?? 0) == 0)
+				element.Style.RelativeHeight = 100;
 		}
 
-		private void ForceWidth(FormObject obj, FormObject parent)
+		private void ForceWidth(FormObject element, FormObject parent)
 		{
-			obj.Style.RelativeWidth = parent.Style.RelativeWidth;
-			obj.Style.Width = parent.Style.Width;
+			element.Style.RelativeWidth = parent.Style.RelativeWidth;
+			element.Style.Width = parent.Style.Width;
 
 			//  default to 100% width if parent had the defaults
-			if ((obj.Style.RelativeWidth ?? 0) == 0 && (obj.Style.Width ?? 0) == 0)
-				obj.Style.RelativeWidth = 100;
+			if ((element.Style.RelativeWidth ?? 0) == 0 && (element.Style.Width ?? 0) == 0)
+				element.Style.RelativeWidth = 100;
 
 			// While a placeholder is shown, the new element is given a 20-unit height to match the
 			// bar drawn during the drag.
 			if (hoverPlaceholder.Height > 0)
-				obj.Style.Height = 20;
+				element.Style.Height = 20;
 		}
 
 		private static int GetChildIndex(FormDrawableContainer container, FormObject child)
