@@ -156,14 +156,14 @@ namespace Warehouse.Presentation
 				Gtk.Application.Invoke (delegate {
 					if (smp == 1)
 					{
-						TextIter iter = frm.Buffer.GetIterAtLine (0);
-						TextIter iter1 = frm.Buffer.GetIterAtLine (1);
-						frm.Buffer.Delete (ref iter,ref iter1);
+						TextIter firstLineStart = frm.Buffer.GetIterAtLine (0);
+						TextIter secondLineStart = frm.Buffer.GetIterAtLine (1);
+						frm.Buffer.Delete (ref firstLineStart,ref secondLineStart);
 					}
-					TextIter iter2 = frm.Buffer.GetIterAtLine (kvstp);
-					TextMark tm = frm.Buffer.CreateMark ("eot",iter2,false);
+					TextIter insertIter = frm.Buffer.GetIterAtLine (kvstp);
+					TextMark tm = frm.Buffer.CreateMark ("eot",insertIter,false);
 					frm.ScrollToMark (tm, 0, false, 0, 0);
-					frm.Buffer.Insert (ref iter2,soobwind);
+					frm.Buffer.Insert (ref insertIter,soobwind);
 				});
 			}
 			nompozs = -1;
@@ -197,14 +197,14 @@ namespace Warehouse.Presentation
 				Gtk.Application.Invoke (delegate {
 					if (sm == 1)
 					{
-						TextIter iter = frm.Buffer.GetIterAtLine (0);
-						TextIter iter1 = frm.Buffer.GetIterAtLine (1);
-						frm.Buffer.Delete (ref iter,ref iter1);
+						TextIter firstLineStart = frm.Buffer.GetIterAtLine (0);
+						TextIter secondLineStart = frm.Buffer.GetIterAtLine (1);
+						frm.Buffer.Delete (ref firstLineStart,ref secondLineStart);
 					}
-					TextIter iter2 = frm.Buffer.GetIterAtLine (kvst);
-					TextMark tm = frm.Buffer.CreateMark ("eot",iter2,false);
+					TextIter insertIter = frm.Buffer.GetIterAtLine (kvst);
+					TextMark tm = frm.Buffer.CreateMark ("eot",insertIter,false);
 					frm.ScrollToMark (tm, 0, false, 0, 0);
-					frm.Buffer.Insert (ref iter2,soobwind);
+					frm.Buffer.Insert (ref insertIter,soobwind);
 				});
 			}			
 		}
@@ -336,9 +336,9 @@ namespace Warehouse.Presentation
 					Gtk.Application.Invoke (delegate {
 						if (smp == 1)
 						{
-							TextIter iter1 = frm.Buffer.GetIterAtLine (0);
-							TextIter iter2 = frm.Buffer.GetIterAtLine (1);
-							frm.Buffer.Delete (ref iter1,ref iter2);
+							TextIter firstLineStart = frm.Buffer.GetIterAtLine (0);
+							TextIter secondLineStart = frm.Buffer.GetIterAtLine (1);
+							frm.Buffer.Delete (ref firstLineStart,ref secondLineStart);
 						}
 						TextIter iter = frm.Buffer.GetIterAtLine (nstp);
 						TextMark tm = frm.Buffer.CreateMark ("eot",iter,false);
@@ -402,9 +402,9 @@ namespace Warehouse.Presentation
 					Gtk.Application.Invoke (delegate {
 						if (sm == 1)
 						{
-							TextIter iter1 = frm.Buffer.GetIterAtLine (0);
-							TextIter iter2 = frm.Buffer.GetIterAtLine (1);
-							frm.Buffer.Delete (ref iter1,ref iter2);
+							TextIter firstLineStart = frm.Buffer.GetIterAtLine (0);
+							TextIter secondLineStart = frm.Buffer.GetIterAtLine (1);
+							frm.Buffer.Delete (ref firstLineStart,ref secondLineStart);
 						}
 						TextIter iter = frm.Buffer.GetIterAtLine (nst);
 						TextMark tm = frm.Buffer.CreateMark ("eot",iter,false);

@@ -397,11 +397,11 @@ namespace Warehouse.Presentation.Dialogs
 			// true.
 			idskl = (int) item.Id;
 			
-			CompanyRecord item1 = CompanyRecord.GetByName(txtCompRec.Text);
-			if (item1 == null)
+			CompanyRecord companyRecord = CompanyRecord.GetByName(txtCompRec.Text);
+			if (companyRecord == null)
 			{
-				item1 = CompanyRecord.GetByCode(txtCompRec.Text);
-				if (item1 == null)
+				companyRecord = CompanyRecord.GetByCode(txtCompRec.Text);
+				if (companyRecord == null)
 				{
 					txtCompRec.GrabFocus();
 					return false;
@@ -427,7 +427,7 @@ namespace Warehouse.Presentation.Dialogs
 			
 			// idcomprec is set only when every check passes. GetKassa reads idskl and idcomprec,
 			// so it gives the picked ids only after a successful Validate.
-			idcomprec = (int) item1.Id;
+			idcomprec = (int) companyRecord.Id;
 			
 			return true;
 		}
