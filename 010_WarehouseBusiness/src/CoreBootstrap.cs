@@ -30,26 +30,26 @@ namespace Warehouse.Business
             {
                 // These defaults apply only when nothing has set AppConfiguration yet; a
                 // configuration that was passed in is used as it is.
-                var configuration2 = configuration ?? new InMemoryConfigurationHolder();
+                var appConfiguration = configuration ?? new InMemoryConfigurationHolder();
                 if (configuration is null)
                 {
-                    configuration2.DbConnectTimeout = 20;
-                    configuration2.DbCommandTimeout = 100;
-                    configuration2.QuantityPrecision = 3;
-                    configuration2.CurrencyPrecision = 2;
-                    configuration2.PurchaseCurrencyPrecision = 3;
-                    configuration2.AutoGenerateItemCodes = true;
-                    configuration2.AutoGeneratePartnerCodes = true;
-                    configuration2.AutoGenerateLocationCodes = true;
-                    configuration2.AutoGenerateUserCodes = true;
-                    configuration2.ItemCodePattern = "#";
-                    configuration2.PartnerCodePattern = "#";
-                    configuration2.LocationCodePattern = "#";
-                    configuration2.UserCodePattern = "#";
-                    configuration2.UseSystemLocalization = false;
-                    configuration2.Mode24Hours = true;
+                    appConfiguration.DbConnectTimeout = 20;
+                    appConfiguration.DbCommandTimeout = 100;
+                    appConfiguration.QuantityPrecision = 3;
+                    appConfiguration.CurrencyPrecision = 2;
+                    appConfiguration.PurchaseCurrencyPrecision = 3;
+                    appConfiguration.AutoGenerateItemCodes = true;
+                    appConfiguration.AutoGeneratePartnerCodes = true;
+                    appConfiguration.AutoGenerateLocationCodes = true;
+                    appConfiguration.AutoGenerateUserCodes = true;
+                    appConfiguration.ItemCodePattern = "#";
+                    appConfiguration.PartnerCodePattern = "#";
+                    appConfiguration.LocationCodePattern = "#";
+                    appConfiguration.UserCodePattern = "#";
+                    appConfiguration.UseSystemLocalization = false;
+                    appConfiguration.Mode24Hours = true;
                 }
-                BusinessDomain.AppConfiguration = configuration2;
+                BusinessDomain.AppConfiguration = appConfiguration;
             }
             if (Translator.GetHelper() is null)
             {

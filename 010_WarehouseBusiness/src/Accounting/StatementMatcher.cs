@@ -59,23 +59,23 @@ namespace Warehouse.Business.Accounting
             var pairs = new List<ScoredPair>();
             foreach (var line in lines)
             {
-                foreach (var book1 in book)
+                foreach (var movement in book)
                 {
                     // The amount comparison is signed, so a statement charge only matches a book
                     // movement of the same sign within the tolerance.
-                    if (Math.Abs(book1.Amount - line.Amount) > options.AmountTolerance)
+                    if (Math.Abs(movement.Amount - line.Amount) > options.AmountTolerance)
                         continue;
 
                     // Only the date parts are compared, so the time of day never widens the gap.
-                    var dayGap = Math.Abs((book1.Date.Date - line.Date.Date).Days);
+                    var dayGap = Math.Abs((movement.Date.Date - line.Date.Date).Days);
                     if (dayGap > options.DateToleranceDays)
                         continue;
 
-                    var sameReference = HasSharedReference(line, book1);
+                    var sameReference = HasSharedReference(line, movement);
                     pairs.Add(new ScoredPair
                     {
                         Line = line,
-                        Book = book1,
+                        Book = movement,
                         DayGap = dayGap,
                         SameReference = sameReference,
                         Confidence = Score(dayGap, options.DateToleranceDays, sameReference)

@@ -117,16 +117,16 @@ namespace Warehouse.Business.Backup
 					return raw;
 
 				case BackupValueType.Decimal:
-					if (raw is long integer2)
-						return (decimal)integer2;
+					if (raw is long longValue)
+						return (decimal)longValue;
 					return raw;
 
 				// A decimal outside the long range, or with a fraction, stays a decimal.
 				case BackupValueType.Int:
 					// A decimal with no fraction that fits goes back to an integer.
-					if (raw is decimal dec2 && dec2 == decimal.Truncate(dec2) &&
-						dec2 >= long.MinValue && dec2 <= long.MaxValue)
-						return (long)dec2;
+					if (raw is decimal decimalValue && decimalValue == decimal.Truncate(decimalValue) &&
+						decimalValue >= long.MinValue && decimalValue <= long.MaxValue)
+						return (long)decimalValue;
 					return raw;
 
 				default:

@@ -103,23 +103,23 @@ namespace Warehouse.Business.Entities
 
         public static CashbookType GetById(long cashbookTypeId)
         {
-            CashbookType obj = BusinessDomain.DataAccessProvider.GetCashbookTypesById<CashbookType>(cashbookTypeId);
-            cache.Set(obj);
-            return obj;
+            CashbookType cashbookType = BusinessDomain.DataAccessProvider.GetCashbookTypesById<CashbookType>(cashbookTypeId);
+            cache.Set(cashbookType);
+            return cashbookType;
         }
 
         public static CashbookType GetByName(string cashbookTypeName)
         {
-            CashbookType obj = BusinessDomain.DataAccessProvider.GetCashbookTypesByName<CashbookType>(cashbookTypeName);
-            cache.Set(obj);
-            return obj;
+            CashbookType cashbookType = BusinessDomain.DataAccessProvider.GetCashbookTypesByName<CashbookType>(cashbookTypeName);
+            cache.Set(cashbookType);
+            return cashbookType;
         }
 
         public static CashbookType GetByName2(string cashbookTypeName)
         {
-            CashbookType obj = BusinessDomain.DataAccessProvider.GetCashbookTypesByName<CashbookType>(cashbookTypeName);
-            cache.Set(obj);
-            return obj;
+            CashbookType cashbookType = BusinessDomain.DataAccessProvider.GetCashbookTypesByName<CashbookType>(cashbookTypeName);
+            cache.Set(cashbookType);
+            return cashbookType;
         }
 
         public override string ToString()

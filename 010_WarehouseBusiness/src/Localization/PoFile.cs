@@ -306,23 +306,23 @@ public sealed class PoFile
 			}
 
 			string text = Unescape(Quoted(value));
-			var entry2 = Current;
+			var currentEntry = Current;
 			if (obsolete)
-				entry2.Obsolete = true;
+				currentEntry.Obsolete = true;
 
 			if (keyword == "msgctxt")
 			{
 				if (hasMsgId)
 				{
 					Flush();
-					entry2 = Current;
+					currentEntry = Current;
 					if (obsolete)
-						entry2.Obsolete = true;
+						currentEntry.Obsolete = true;
 				}
 				target = new StringBuilder(text);
 				// An empty Context is set at once, so msgctxt "" stays apart from having no
 				// context even before CommitPending fills in the text.
-				entry2.Context = string.Empty;
+				currentEntry.Context = string.Empty;
 				pending = Pending.Context;
 				return;
 			}
@@ -332,9 +332,9 @@ public sealed class PoFile
 				if (hasMsgId)
 				{
 					Flush();
-					entry2 = Current;
+					currentEntry = Current;
 					if (obsolete)
-						entry2.Obsolete = true;
+						currentEntry.Obsolete = true;
 				}
 				// Whatever string was open (usually msgctxt) is stored before msgid starts a new
 				// one; every keyword below does the same.

@@ -150,11 +150,11 @@ namespace Warehouse.Business.Operations
         /// </summary>
         public static OtherExpenses GetByReferenceId(long srcDocID)
         {
-            var obj = BusinessDomain.DataAccessProvider.GetOtherExpenseByReferenceId<OtherExpenses>(srcDocID);
+            var expense = BusinessDomain.DataAccessProvider.GetOtherExpenseByReferenceId<OtherExpenses>(srcDocID);
             // Returns null when no operation references srcDocID; a loaded one starts clean.
-            if (obj != null)
-                obj.IsDirty = false;
-            return obj;
+            if (expense != null)
+                expense.IsDirty = false;
+            return expense;
         }
 
         protected override long CreateNewId()
