@@ -209,7 +209,7 @@ namespace Warehouse.Presentation
 			index+=1;
 			int len1=(int)data[index];
 			index+=1;
-			String str1 = cp866.GetString(data,index,len1);
+			String invoiceNumber = cp866.GetString(data,index,len1);
 			index+=len1;
 			UInt32 tim=BitConverter.ToUInt32(data,index);
 			DateTime Time=m_datn.AddSeconds(tim);
@@ -279,7 +279,7 @@ namespace Warehouse.Presentation
 				Item tovar=Item.GetById(tovar_id);
 				if(tovar==null) 
 				{
-					message=" Приходная накладная № "+str1+" товар с ID "+tovar_id.ToString()+" отсутствует в базе ";
+					message=" Приходная накладная № "+invoiceNumber+" товар с ID "+tovar_id.ToString()+" отсутствует в базе ";
 					return 228;
 				}
 
@@ -926,19 +926,19 @@ namespace Warehouse.Presentation
 				int idnomrev=list[i].Nomrev;
 				if(idnomrev>idmax) idmax=idnomrev;
 				byte[] buff1 = BitConverter.GetBytes(id);
-				String str=list[i].Code;
-				byte[] buff2=cp866.GetBytes(str);
+				String code=list[i].Code;
+				byte[] buff2=cp866.GetBytes(code);
 				byte len2=(byte)buff2.Length;
 				
-				String str1=list[i].Name;
-				byte[] buff3 = Get866bytes(str1);
+				String name=list[i].Name;
+				byte[] buff3 = Get866bytes(name);
 				byte len3= (byte)buff3.Length;
 
 				int ract=0;
-				String str2 = list[i].ParentCode;
-				if(str2!=string.Empty) 
+				String parentCode = list[i].ParentCode;
+				if(parentCode!=string.Empty) 
 				{
-					ItemsGroup gp = ItemsGroup.GetByCode(str2);
+					ItemsGroup gp = ItemsGroup.GetByCode(parentCode);
 					if (gp!=null) ract=(int)gp.Id;
 				}
 				byte[] buff4 = BitConverter.GetBytes(ract);
@@ -1026,12 +1026,12 @@ namespace Warehouse.Presentation
 				uint icode=0;
 				UInt32.TryParse(goods.Code,out icode);
 				byte[] buff1a = BitConverter.GetBytes(icode);
-				String str1=goods.Name;
-				byte[] buff3 = Get866bytes(str1);
+				String name=goods.Name;
+				byte[] buff3 = Get866bytes(name);
 				byte len3= (byte)buff3.Length;
 
-				String str1a=goods.Name2;
-				byte[] buff3a = Get866bytes(str1a);
+				String name2=goods.Name2;
+				byte[] buff3a = Get866bytes(name2);
 				byte len31= (byte)buff3a.Length;
 
 				UInt32 ushler = (UInt32)goods.CodVes;
@@ -1041,25 +1041,25 @@ namespace Warehouse.Presentation
 				int ract=(int)goods.GroupId;
 				byte[] buff5 = BitConverter.GetBytes(ract);
 
-				String str2=goods.Description;
-				byte[] buff2=Get866bytes(str2);
+				String description=goods.Description;
+				byte[] buff2=Get866bytes(description);
 				byte len2=(byte)buff2.Length;
 				byte przam=0;
 				byte prfact=1;
 				
 				long vatgroup = goods.VatGroupId;
 				VATGroup vat = VATGroup.GetById(vatgroup);
-				String str3="000000";
+				String vatText="000000";
 				if(vat!=null) 
 				{
 					int vatvalue = (int)vat.VatValue;
 					if(vatvalue!=0) 
 					{
-						str3 = vatvalue<10?"0"+(vatvalue*100).ToString()+"00":(vatvalue*100).ToString()+"00";
+						vatText = vatvalue<10?"0"+(vatvalue*100).ToString()+"00":(vatvalue*100).ToString()+"00";
 					}
 				}
 				
-				byte[] buff6 = cp866.GetBytes(str3);
+				byte[] buff6 = cp866.GetBytes(vatText);
 				byte len33= (byte)buff6.Length; 
 				
 				String str4="000000";
@@ -1076,8 +1076,8 @@ namespace Warehouse.Presentation
 				byte[] buff10 = BitConverter.GetBytes(zas);
 				byte cod_otd=(byte)goods.ProektId;
 
-				String str5=goods.MUnit;
-				byte[] buff11=Get866bytes(str5);
+				String mUnit=goods.MUnit;
+				byte[] buff11=Get866bytes(mUnit);
 				byte len35=(byte)(buff11.Length);
 				UInt32 skol=1;
 				byte[] buff12 = BitConverter.GetBytes(skol);
@@ -1817,19 +1817,19 @@ namespace Warehouse.Presentation
 				if(idnomrev>idmax) idmax=idnomrev;
 				InfKart infkart=InfKart.GetById(id);
 				byte[] buff1 = BitConverter.GetBytes(id);
-				String str2 = infkart.CodKart;
-				byte[] buff2=cp866.GetBytes(str2);
+				String codKart = infkart.CodKart;
+				byte[] buff2=cp866.GetBytes(codKart);
 				byte len2=(byte)buff2.Length;
 				
-				String str1=infkart.Name;
-				byte[] buff3 = Get866bytes(str1);
+				String name=infkart.Name;
+				byte[] buff3 = Get866bytes(name);
 				byte len3= (byte)buff3.Length;
 
 				int ract=infkart.IdVlad;
 				byte[] buff4 = BitConverter.GetBytes(ract);
 
-				String str3 = infkart.Koment;
-				byte[] buff5=Get866bytes(str3);
+				String koment = infkart.Koment;
+				byte[] buff5=Get866bytes(koment);
 				byte len4=(byte)buff5.Length;
 
 				
@@ -1854,8 +1854,8 @@ namespace Warehouse.Presentation
 				int cena=infkart.Bonus;
 				byte[] buff8 = BitConverter.GetBytes(cena);
 
-				String str4 = infkart.TextInCheck;
-				byte[] buff11= cp866.GetBytes(str4);
+				String textInCheck = infkart.TextInCheck;
+				byte[] buff11= cp866.GetBytes(textInCheck);
 				byte len5 = (byte)buff11.Length;
 
 				byte del=(byte)infkart.Deleted;
@@ -1959,20 +1959,20 @@ namespace Warehouse.Presentation
 				if(idnomrev>idmax) idmax=idnomrev;
 				Partner partn=Partner.GetById(id);
 				byte[] buff1 = BitConverter.GetBytes(id);
-				String str2 = partn.Code;
-				byte[] buff2=cp866.GetBytes(str2);
+				String code = partn.Code;
+				byte[] buff2=cp866.GetBytes(code);
 				byte len2=(byte)buff2.Length;
 				
-				String str1=partn.Name;
-				byte[] buff3 = Get866bytes(str1);
+				String name=partn.Name;
+				byte[] buff3 = Get866bytes(name);
 				byte len3= (byte)buff3.Length;
 
-				String str3 = partn.TaxNumber;
-				byte[] buff4=cp866.GetBytes(str3);
+				String taxNumber = partn.TaxNumber;
+				byte[] buff4=cp866.GetBytes(taxNumber);
 				byte len4=(byte)buff4.Length;
 				
-				String str4 = partn.Bulstat;
-				byte[] buff5=cp866.GetBytes(str4);
+				String bulstat = partn.Bulstat;
+				byte[] buff5=cp866.GetBytes(bulstat);
 				byte len5=(byte)buff5.Length;
 				
 				byte skid=0;
@@ -2066,11 +2066,11 @@ namespace Warehouse.Presentation
 				if(idnomrev>idmax) idmax=idnomrev;
 				OperatorPOS opof=OperatorPOS.GetById(id);
 				byte[] buff1 = BitConverter.GetBytes(id);
-				String str1=opof.Name;
-				byte[] buff2 = Get866bytes(str1);
+				String name=opof.Name;
+				byte[] buff2 = Get866bytes(name);
 				byte len2= (byte)buff2.Length;
-				String str2=opof.Passw;
-				byte[] buff3=cp866.GetBytes(str2);
+				String passw=opof.Passw;
+				byte[] buff3=cp866.GetBytes(passw);
 				byte len3=(byte)buff3.Length;
 				
 				byte[] prava=opof.Rights;
@@ -2160,12 +2160,12 @@ namespace Warehouse.Presentation
 				byte otklup=0;
 				int id=(int)payments[i].Id;
 				byte[] buff1 = BitConverter.GetBytes(id);
-				String str1=payments[i].Name;
+				String name=payments[i].Name;
 				int idnomrev=payments[i].Nomrev;
 				if(idnomrev>nomrev) 
 				{
 					if(idnomrev>idmax) idmax=idnomrev;
-					byte[] buff2=Get866bytes(str1);
+					byte[] buff2=Get866bytes(name);
 					byte len2=(byte)buff2.Length;
 					
 					byte baseType=(byte)payments[i].BaseType;
@@ -2283,7 +2283,7 @@ namespace Warehouse.Presentation
 					string namemagaz = kas.Name;
 					byte[] buff2 = Get866bytes(namemagaz);
 					byte len2=(byte)buff2.Length;
-					byte num=1;
+					byte fiscal=1;
 					string namef=firm.Name;
 					byte[] buff3 = Get866bytes(namef);
 					byte len3=(byte)buff3.Length;
@@ -2295,7 +2295,7 @@ namespace Warehouse.Presentation
 					sdata.Add(idmgaz);
 					sdata.Add(len2);
 					sdata.AddRange(buff2);
-					sdata.Add(num);
+					sdata.Add(fiscal);
 					sdata.Add(len3);
 					sdata.AddRange(buff3);
 					sprlen+=len+4;
@@ -2320,7 +2320,7 @@ namespace Warehouse.Presentation
 					string namemagaz = kas.Name;
 					byte[] buff2 = Get866bytes(namemagaz);
 					byte len2=(byte)buff2.Length;
-					byte num=0;
+					byte fiscal=0;
 					string namef=firm.Name;
 					byte[] buff3 = Get866bytes(namef);
 					byte len3=(byte)buff3.Length;
@@ -2332,7 +2332,7 @@ namespace Warehouse.Presentation
 					sdata.Add(idmgaz);
 					sdata.Add(len2);
 					sdata.AddRange(buff2);
-					sdata.Add(num);
+					sdata.Add(fiscal);
 					sdata.Add(len3);
 					sdata.AddRange(buff3);
 					sprlen+=len+4;
@@ -2446,22 +2446,22 @@ namespace Warehouse.Presentation
 				string[] strfil = System.IO.Directory.GetFiles(Path.Combine(path, "ServerFiles", "FirmwareUpdate"),"resposFront*.tar.gz");
 				if(strfil.Length>0) 
 				{
-					foreach(string str1 in strfil) 
+					foreach(string filePath in strfil) 
 					{
-						string[] strs=str1.Split(new char[] { '_','.' });
-						int o1=strs.Length-3;
-						int o2=strs.Length-4;
-						if(o2>=0 && o1>=0) 
+						string[] strs=filePath.Split(new char[] { '_','.' });
+						int timeIndex=strs.Length-3;
+						int dateIndex=strs.Length-4;
+						if(dateIndex>=0 && timeIndex>=0) 
 						{
-							string str2=strs[o2];
-							string str3=strs[o1];
-							str2=str2+" "+str3.Replace('-',':');
-							if (System.DateTime.TryParse(str2, out datc)) 
+							string dateText=strs[dateIndex];
+							string timeText=strs[timeIndex];
+							dateText=dateText+" "+timeText.Replace('-',':');
+							if (System.DateTime.TryParse(dateText, out datc)) 
 							{
 								if(datc>datt) 
 								{
 									datt=datc;
-									namefl=str1;
+									namefl=filePath;
 									terr=0;
 								}
 							}
