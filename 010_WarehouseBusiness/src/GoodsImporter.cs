@@ -79,8 +79,8 @@ namespace Warehouse.Business
                				//Загрузка групп товаров
                if (File.Exists(filegroup)) 
                 {
-                	string[] f1 = File.ReadAllLines(filegroup);
-                	foreach(string str in f1)
+                	string[] groupLines = File.ReadAllLines(filegroup);
+                	foreach(string str in groupLines)
                 	{
 						string[] arr=str.Split(new char[]{';'});							
 						// A group line is read as Id;Name;Guid;ParentGuid. A non-numeric Id
@@ -233,31 +233,31 @@ namespace Warehouse.Business
             }
 
                //Импорт документа
-            System.Xml.XmlDocument xdoc1 = new System.Xml.XmlDocument();    
-            xdoc1.XmlResolver = null;
-            System.IO.FileStream fs1 = new System.IO.FileStream(file, System.IO.FileMode.Open);
-            xdoc1.Load(fs1);
-            fs1.Close();
-			XmlNodeList bloklist1=xdoc1.GetElementsByTagName("blok");
+            System.Xml.XmlDocument goodsXdoc = new System.Xml.XmlDocument();    
+            goodsXdoc.XmlResolver = null;
+            System.IO.FileStream goodsStream = new System.IO.FileStream(file, System.IO.FileMode.Open);
+            goodsXdoc.Load(goodsStream);
+            goodsStream.Close();
+			XmlNodeList goodsBloklist=goodsXdoc.GetElementsByTagName("blok");
 			// Product XML is matched by position, the same as the groups: each block needs Name,
 			// Name2, Code, MUnit, Quantity, TradePrice, RegularPrice, GroupGuid and Guid.
-			data=new string[bloklist1.Count][];
-            for (int i=0;i<bloklist1.Count;i++)
+			data=new string[goodsBloklist.Count][];
+            for (int i=0;i<goodsBloklist.Count;i++)
             {
-                XmlElement blokelem1=(XmlElement)xdoc1.GetElementsByTagName("blok")[i];
-                string id=blokelem1.GetAttribute("ID"); 
+                XmlElement goodsBlokelem=(XmlElement)goodsXdoc.GetElementsByTagName("blok")[i];
+                string id=goodsBlokelem.GetAttribute("ID"); 
       
-           		XmlElement nameelem=(XmlElement)xdoc1.GetElementsByTagName("Name")[i];
-				XmlElement actelem=(XmlElement)xdoc1.GetElementsByTagName("Name2")[i]; 
-				XmlElement codeelem=(XmlElement)xdoc1.GetElementsByTagName("Code")[i];
-				XmlElement unitelem=(XmlElement)xdoc1.GetElementsByTagName("MUnit")[i];
-				XmlElement ostatelem=(XmlElement)xdoc1.GetElementsByTagName("Quantity")[i];
-				XmlElement operelem=(XmlElement)xdoc1.GetElementsByTagName("TradePrice")[i];
-				XmlElement prodelem=(XmlElement)xdoc1.GetElementsByTagName("RegularPrice")[i];
-				XmlElement groupelem=(XmlElement)xdoc1.GetElementsByTagName("GroupGuid")[i];
+           		XmlElement nameelem=(XmlElement)goodsXdoc.GetElementsByTagName("Name")[i];
+				XmlElement actelem=(XmlElement)goodsXdoc.GetElementsByTagName("Name2")[i]; 
+				XmlElement codeelem=(XmlElement)goodsXdoc.GetElementsByTagName("Code")[i];
+				XmlElement unitelem=(XmlElement)goodsXdoc.GetElementsByTagName("MUnit")[i];
+				XmlElement ostatelem=(XmlElement)goodsXdoc.GetElementsByTagName("Quantity")[i];
+				XmlElement operelem=(XmlElement)goodsXdoc.GetElementsByTagName("TradePrice")[i];
+				XmlElement prodelem=(XmlElement)goodsXdoc.GetElementsByTagName("RegularPrice")[i];
+				XmlElement groupelem=(XmlElement)goodsXdoc.GetElementsByTagName("GroupGuid")[i];
 				// "Guid" is counted across the whole document; a GroupGuid element is not counted
 				// here because the tag name is matched exactly.
-				XmlElement guidelem=(XmlElement)xdoc1.GetElementsByTagName("Guid")[i];
+				XmlElement guidelem=(XmlElement)goodsXdoc.GetElementsByTagName("Guid")[i];
 				
 				string nam=nameelem.InnerText;
 				string ac=actelem.InnerText;

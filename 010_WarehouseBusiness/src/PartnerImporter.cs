@@ -79,8 +79,8 @@ namespace Warehouse.Business
                				//Загрузка групп партнеров
                if (File.Exists(filegroup)) 
                 {
-                	string[] f1 = File.ReadAllLines(filegroup);
-                	foreach(string str in f1)
+                	string[] groupLines = File.ReadAllLines(filegroup);
+                	foreach(string str in groupLines)
                 	{
 						string[] arr=str.Split(new char[]{';'});							
 						// A group line is read as Id;Name;Guid;ParentGuid. A bad Id, or fewer than
@@ -225,37 +225,37 @@ namespace Warehouse.Business
             }
 
                //Импорт документа
-            System.Xml.XmlDocument xdoc1 = new System.Xml.XmlDocument();    
-            xdoc1.XmlResolver = null;
-            System.IO.FileStream fs1 = new System.IO.FileStream(file, System.IO.FileMode.Open);
-            xdoc1.Load(fs1);
-            fs1.Close();
-			XmlNodeList bloklist1=xdoc1.GetElementsByTagName("blok");
+            System.Xml.XmlDocument partnersXdoc = new System.Xml.XmlDocument();    
+            partnersXdoc.XmlResolver = null;
+            System.IO.FileStream partnersStream = new System.IO.FileStream(file, System.IO.FileMode.Open);
+            partnersXdoc.Load(partnersStream);
+            partnersStream.Close();
+			XmlNodeList partnersBloklist=partnersXdoc.GetElementsByTagName("blok");
 			// Every partner block has to carry each of the seventeen named child elements. Any one
 			// that is missing shifts the pairing for later blocks, or leaves a null that throws.
-			data=new string[bloklist1.Count][];
-            for (int i=0;i<bloklist1.Count;i++)
+			data=new string[partnersBloklist.Count][];
+            for (int i=0;i<partnersBloklist.Count;i++)
             {
-                XmlElement blokelem1=(XmlElement)xdoc1.GetElementsByTagName("blok")[i];
-                string id=blokelem1.GetAttribute("ID"); 
+                XmlElement partnersBlokelem=(XmlElement)partnersXdoc.GetElementsByTagName("blok")[i];
+                string id=partnersBlokelem.GetAttribute("ID"); 
       
-           		XmlElement nameelem=(XmlElement)xdoc1.GetElementsByTagName("Name")[i];
-				XmlElement actelem=(XmlElement)xdoc1.GetElementsByTagName("LiablePerson")[i]; 
-				XmlElement cityelem=(XmlElement)xdoc1.GetElementsByTagName("City")[i];
-				XmlElement addresselem=(XmlElement)xdoc1.GetElementsByTagName("Address")[i];
-				XmlElement telem=(XmlElement)xdoc1.GetElementsByTagName("Telephone")[i];
-				XmlElement innelem=(XmlElement)xdoc1.GetElementsByTagName("INN")[i];
-				XmlElement codeelem=(XmlElement)xdoc1.GetElementsByTagName("Code")[i];
-				XmlElement faxelem=(XmlElement)xdoc1.GetElementsByTagName("Fax")[i];
-				XmlElement emailelem=(XmlElement)xdoc1.GetElementsByTagName("Email")[i];
-				XmlElement banknameelem=(XmlElement)xdoc1.GetElementsByTagName("BankName")[i];
-				XmlElement bankcodelem=(XmlElement)xdoc1.GetElementsByTagName("BankCode")[i];
-				XmlElement bankacctelem=(XmlElement)xdoc1.GetElementsByTagName("BankAcct")[i];
-				XmlElement pricegroupelem=(XmlElement)xdoc1.GetElementsByTagName("PriceGroup")[i];
-				XmlElement typepartelem=(XmlElement)xdoc1.GetElementsByTagName("Typepart")[i];
-				XmlElement okpoelem=(XmlElement)xdoc1.GetElementsByTagName("Okpo")[i];
-				XmlElement groupelem=(XmlElement)xdoc1.GetElementsByTagName("GroupGuid")[i];
-				XmlElement guidelem=(XmlElement)xdoc1.GetElementsByTagName("Guid")[i];
+           		XmlElement nameelem=(XmlElement)partnersXdoc.GetElementsByTagName("Name")[i];
+				XmlElement actelem=(XmlElement)partnersXdoc.GetElementsByTagName("LiablePerson")[i]; 
+				XmlElement cityelem=(XmlElement)partnersXdoc.GetElementsByTagName("City")[i];
+				XmlElement addresselem=(XmlElement)partnersXdoc.GetElementsByTagName("Address")[i];
+				XmlElement telem=(XmlElement)partnersXdoc.GetElementsByTagName("Telephone")[i];
+				XmlElement innelem=(XmlElement)partnersXdoc.GetElementsByTagName("INN")[i];
+				XmlElement codeelem=(XmlElement)partnersXdoc.GetElementsByTagName("Code")[i];
+				XmlElement faxelem=(XmlElement)partnersXdoc.GetElementsByTagName("Fax")[i];
+				XmlElement emailelem=(XmlElement)partnersXdoc.GetElementsByTagName("Email")[i];
+				XmlElement banknameelem=(XmlElement)partnersXdoc.GetElementsByTagName("BankName")[i];
+				XmlElement bankcodelem=(XmlElement)partnersXdoc.GetElementsByTagName("BankCode")[i];
+				XmlElement bankacctelem=(XmlElement)partnersXdoc.GetElementsByTagName("BankAcct")[i];
+				XmlElement pricegroupelem=(XmlElement)partnersXdoc.GetElementsByTagName("PriceGroup")[i];
+				XmlElement typepartelem=(XmlElement)partnersXdoc.GetElementsByTagName("Typepart")[i];
+				XmlElement okpoelem=(XmlElement)partnersXdoc.GetElementsByTagName("Okpo")[i];
+				XmlElement groupelem=(XmlElement)partnersXdoc.GetElementsByTagName("GroupGuid")[i];
+				XmlElement guidelem=(XmlElement)partnersXdoc.GetElementsByTagName("Guid")[i];
 				
 				string nam=nameelem.InnerText;
 				string ac=actelem.InnerText;

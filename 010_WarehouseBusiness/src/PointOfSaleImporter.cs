@@ -102,11 +102,11 @@ namespace Warehouse.Business
 			if ((ext!=".xml")){
 				if (File.Exists(GroupFile)){
 					string[] fText = System.IO.File.ReadAllLines (GroupFile);
-					foreach (string string1 in fText) {
+					foreach (string groupLine in fText) {
 						// The fields are read as id;name;guid;parentGuid. This differs from the
 						// exporter's Id;Name;ParentId;Guid order. A line with fewer than four
 						// fields throws.
-						string[] groups = string1.Split(';');
+						string[] groups = groupLine.Split(';');
 						int id = int.Parse(groups[0] );
 						string name = groups[1];
 						string code = groups[2];
@@ -149,13 +149,13 @@ namespace Warehouse.Business
 					md.Destroy();
 					
 				}
-				string[] fText1 = System.IO.File.ReadAllLines (file);
-				int count =fText1.Length ;
+				string[] locationLines = System.IO.File.ReadAllLines (file);
+				int count =locationLines.Length ;
 				data = new string[count][];
 				for ( int i = 0; i< count  ;i++) {
 					// Column 5 is taken as the guid and column 3 as the group guid. A line with
 					// fewer than six fields throws.
-					data[i] = fText1[i].Split (';');
+					data[i] = locationLines[i].Split (';');
 					string code = data[i][5];
 					Location price = Location.GetByGuid(code);
 					// A known guid replaces the file id with the local id, so existing records are
@@ -180,9 +180,9 @@ namespace Warehouse.Business
 				if (File.Exists(GroupFile)){
 					XmlDocument xDoc = new XmlDocument();
 					xDoc.XmlResolver = null;
-					FileStream file1 = new FileStream(GroupFile, FileMode.Open);
-					xDoc.Load(file1);
-					file1.Close();
+					FileStream groupStream = new FileStream(GroupFile, FileMode.Open);
+					xDoc.Load(groupStream);
+					groupStream.Close();
 					XmlNodeList xList = xDoc.GetElementsByTagName("blok");
 					for (int i = 0; i < xList.Count; i++)
 					{
@@ -243,24 +243,24 @@ namespace Warehouse.Business
 				
 				
 				
-				XmlDocument xDoc1 = new XmlDocument();
-				xDoc1.XmlResolver = null;
-				FileStream file2 = new FileStream(file, FileMode.Open);
-				xDoc1.Load(file2);
-				file2.Close();
-				XmlNodeList xList1 = xDoc1.GetElementsByTagName("blok");
-				data = new string[xList1.Count][];
-				for (int i = 0; i < xList1.Count; i++)
+				XmlDocument locationsDoc = new XmlDocument();
+				locationsDoc.XmlResolver = null;
+				FileStream locationsStream = new FileStream(file, FileMode.Open);
+				locationsDoc.Load(locationsStream);
+				locationsStream.Close();
+				XmlNodeList locationBlocks = locationsDoc.GetElementsByTagName("blok");
+				data = new string[locationBlocks.Count][];
+				for (int i = 0; i < locationBlocks.Count; i++)
 				{
-					XmlElement xElement = (XmlElement)(xDoc1.GetElementsByTagName("blok")[i]);
+					XmlElement xElement = (XmlElement)(locationsDoc.GetElementsByTagName("blok")[i]);
 					string xId = xElement.GetAttribute("ID");
-					XmlElement xName = (XmlElement)(xDoc1.GetElementsByTagName("Name")[i]);
-					XmlElement xCode = (XmlElement)(xDoc1.GetElementsByTagName("Code")[i]);
+					XmlElement xName = (XmlElement)(locationsDoc.GetElementsByTagName("Name")[i]);
+					XmlElement xCode = (XmlElement)(locationsDoc.GetElementsByTagName("Code")[i]);
 					// A "GroupGuid" element is required in every block. If it is absent, the cast
 					// result is null and reading its text throws.
-					XmlElement xGroup = (XmlElement)(xDoc1.GetElementsByTagName("GroupGuid")[i]);
-					XmlElement xPriceGr = (XmlElement)(xDoc1.GetElementsByTagName("PriceGroup")[i]);
-					XmlElement xGuid = (XmlElement)(xDoc1.GetElementsByTagName("Guid")[i]);
+					XmlElement xGroup = (XmlElement)(locationsDoc.GetElementsByTagName("GroupGuid")[i]);
+					XmlElement xPriceGr = (XmlElement)(locationsDoc.GetElementsByTagName("PriceGroup")[i]);
+					XmlElement xGuid = (XmlElement)(locationsDoc.GetElementsByTagName("Guid")[i]);
 					
 					
 					string name = xName.InnerText;
@@ -274,7 +274,7 @@ namespace Warehouse.Business
 					if (pg != null  ) 
 						groupid = (int)pg.Id ;
 					
-					string groupid1 = groupid.ToString();
+					string groupIdText = groupid.ToString();
 					
 					
 					string guid = xGuid.InnerText;
@@ -289,7 +289,7 @@ namespace Warehouse.Business
 					// Each row is built as id, name, code, group id, price group, guid, matching
 					// the GetDataHeaders order.
 					data[i] = new string[]{xId,name,code,
-						groupid1,price,guid };
+						groupIdText,price,guid };
 					
 				}
 				
