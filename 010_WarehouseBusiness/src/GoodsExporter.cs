@@ -191,59 +191,59 @@ namespace Warehouse.Business
 
                 // The product file is built the same way: an empty "head" root, one "blok" per
                 // product.
-                XmlTextWriter w1 = new XmlTextWriter(file,System.Text.Encoding.UTF8);
-                w1.WriteStartDocument();
-                w1.WriteStartElement("head");
-                w1.WriteEndElement();
-                w1.Close();
-                XmlDocument doc1 = new XmlDocument();
-                doc1.Load(file);
+                XmlTextWriter goodsWriter = new XmlTextWriter(file,System.Text.Encoding.UTF8);
+                goodsWriter.WriteStartDocument();
+                goodsWriter.WriteStartElement("head");
+                goodsWriter.WriteEndElement();
+                goodsWriter.Close();
+                XmlDocument goodsDoc = new XmlDocument();
+                goodsDoc.Load(file);
 
                 for (int i=0; i<count; i++)
                 {
                     int goodid=(int)res.Result[i][0];
                     Item g = Item.GetById(goodid);
 
-                    XmlNode node = doc1.CreateElement("blok");
-                    doc1.DocumentElement.AppendChild(node);
+                    XmlNode node = goodsDoc.CreateElement("blok");
+                    goodsDoc.DocumentElement.AppendChild(node);
 
-                    XmlAttribute attr=doc1.CreateAttribute("ID");
+                    XmlAttribute attr=goodsDoc.CreateAttribute("ID");
                     string id= g.Id.ToString();
                     attr.Value=id;
                     node.Attributes.Append(attr);
                
-                    XmlNode n=doc1.CreateElement("Code");
+                    XmlNode n=goodsDoc.CreateElement("Code");
                     n.InnerText=g.Code;
                     node.AppendChild(n);
 
-                    XmlNode n1=doc1.CreateElement("Name");
-                    n1.InnerText=g.Name;
-                    node.AppendChild(n1);
+                    XmlNode nameNode=goodsDoc.CreateElement("Name");
+                    nameNode.InnerText=g.Name;
+                    node.AppendChild(nameNode);
 
-                    XmlNode a=doc1.CreateElement("MUnit");
+                    XmlNode a=goodsDoc.CreateElement("MUnit");
                     a.InnerText=g.MUnit;
                     node.AppendChild(a);
 
-                    XmlNode b=doc1.CreateElement("TradePrice");
+                    XmlNode b=goodsDoc.CreateElement("TradePrice");
                     string tr=g.WholesalePrice.ToString();
                     b.InnerText=tr;
                     node.AppendChild(b);
 
-                    XmlNode c=doc1.CreateElement("RegularPrice");
+                    XmlNode c=goodsDoc.CreateElement("RegularPrice");
                     string rg=g.RetailPrice.ToString();
                     c.InnerText=rg;
                     node.AppendChild(c);
 
-                    XmlNode d=doc1.CreateElement("GroupId");
+                    XmlNode d=goodsDoc.CreateElement("GroupId");
                     string grp=g.GroupId.ToString();
                     d.InnerText=grp;
                     node.AppendChild(d);
 
-                    XmlNode gq=doc1.CreateElement("Guid");
+                    XmlNode gq=goodsDoc.CreateElement("Guid");
                     gq.InnerText=g.Guid;
                     node.AppendChild(gq);
                  }
-                doc1.Save(file);
+                goodsDoc.Save(file);
               }
 		}
 	}

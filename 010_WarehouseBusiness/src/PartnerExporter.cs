@@ -171,17 +171,17 @@ namespace Warehouse.Business
 				
 				for (i=0;i<countgr;i++){
 					int id = (int)((LazyListModel<LazyTableDataRow>) dtr.Result)[i][0];
-					Partner pg1 = Partner.GetById(id);
+					Partner partner = Partner.GetById(id);
 					
 					// The price group and business type are written as their integer enum values,
 					// not their names.
-					int pgr = (int)pg1.PriceGroup ;
-					int bustype = (int)pg1.BusinessType ;
+					int pgr = (int)partner.PriceGroup ;
+					int bustype = (int)partner.BusinessType ;
 					// Partner line layout has 18 fields. Position matters to any reader, and a ';'
 					// in any text field breaks the layout.
-					PG =pg1.Id+";"+pg1.Code +";"+pg1.Name +";"
-						+ pg1.LiablePerson +";"+ pg1.City+";"  +pg1.Address+";"  +pg1.Telephone+";"+ pg1.Bulstat+";"+pg1.Fax+";" + pg1.Email+";" +  pg1.BankName+";" +  pg1.BankCode +";" +  pg1.BankAccount +";"
-						+  pgr.ToString()+";"+bustype.ToString()+";" +  pg1.TaxNumber+";"+ pg1.GroupId +";"+pg1.Guid;
+					PG =partner.Id+";"+partner.Code +";"+partner.Name +";"
+						+ partner.LiablePerson +";"+ partner.City+";"  +partner.Address+";"  +partner.Telephone+";"+ partner.Bulstat+";"+partner.Fax+";" + partner.Email+";" +  partner.BankName+";" +  partner.BankCode +";" +  partner.BankAccount +";"
+						+  pgr.ToString()+";"+bustype.ToString()+";" +  partner.TaxNumber+";"+ partner.GroupId +";"+partner.Guid;
 					
 					filestr.WriteLine(PG);
 				}
@@ -261,86 +261,86 @@ namespace Warehouse.Business
 
 				for (i=0;i<countgr;i++){
 					int id = (int)((LazyListModel<LazyTableDataRow>) dtr.Result)[i][0];
-					Partner pg1 = Partner.GetById(id);
+					Partner partner = Partner.GetById(id);
 					
 					XmlNode aa = ff.CreateElement("blok");
 					ff.DocumentElement.AppendChild (aa);
 					
 					XmlAttribute catt = ff.CreateAttribute("ID");
-					catt.Value = pg1.Id.ToString();
+					catt.Value = partner.Id.ToString();
 					aa.Attributes.Append(catt);
 					
 					
 					
 					XmlNode codenum = ff.CreateElement ("Code");
-					codenum.InnerText = pg1.Code;
+					codenum.InnerText = partner.Code;
 					aa.AppendChild(codenum);
 					
 					XmlNode name = ff.CreateElement ("Name");
-					name.InnerText = pg1.Name;
+					name.InnerText = partner.Name;
 					aa.AppendChild(name);
 					
 					XmlNode liableperson = ff.CreateElement ("LiablePerson");
-					liableperson.InnerText = pg1.LiablePerson;
+					liableperson.InnerText = partner.LiablePerson;
 					aa.AppendChild(liableperson);
 					
 					XmlNode city = ff.CreateElement ("City");
-					city.InnerText = pg1.City ;
+					city.InnerText = partner.City ;
 					aa.AppendChild(city);
 					
 					XmlNode address = ff.CreateElement ("Address");
-					address.InnerText = pg1.Address ;
+					address.InnerText = partner.Address ;
 					aa.AppendChild(address);
 					
 					XmlNode telephone = ff.CreateElement ("Telephone");
-					telephone.InnerText = pg1.Telephone  ;
+					telephone.InnerText = partner.Telephone  ;
 					aa.AppendChild(telephone);
 					
 					// Bulstat goes out under the element name "INN" and TaxNumber under "Okpo".
 					// Readers must use these element names.
 					XmlNode bulstat = ff.CreateElement ("INN");
-					bulstat.InnerText = pg1.Bulstat  ;
+					bulstat.InnerText = partner.Bulstat  ;
 					aa.AppendChild(bulstat);
 					
 					XmlNode fax = ff.CreateElement ("Fax");
-					fax.InnerText = pg1.Fax;
+					fax.InnerText = partner.Fax;
 					aa.AppendChild(fax);
 					
 					XmlNode emailnode = ff.CreateElement ("Email");
-					emailnode.InnerText = pg1.Email    ;
+					emailnode.InnerText = partner.Email    ;
 					aa.AppendChild(emailnode);
 					
 					XmlNode bankname = ff.CreateElement ("BankName");
-					bankname.InnerText = pg1.BankName  ;
+					bankname.InnerText = partner.BankName  ;
 					aa.AppendChild(bankname);
 					
 					XmlNode bankcode = ff.CreateElement ("BankCode");
-					bankcode.InnerText = pg1.BankCode;
+					bankcode.InnerText = partner.BankCode;
 					aa.AppendChild(bankcode);
 					
 					XmlNode bankacct = ff.CreateElement ("BankAcct");
-					bankacct.InnerText = pg1.BankAccount ;
+					bankacct.InnerText = partner.BankAccount ;
 					aa.AppendChild(bankacct);
 					
 					XmlNode pricegroup = ff.CreateElement ("PriceGroup");
-					pricegroup.InnerText = ((int)pg1.PriceGroup).ToString();
+					pricegroup.InnerText = ((int)partner.PriceGroup).ToString();
 					aa.AppendChild(pricegroup);
 					
 					
 					XmlNode typepart = ff.CreateElement ("Typepart");
-					typepart.InnerText = ((int)pg1.BusinessType).ToString();
+					typepart.InnerText = ((int)partner.BusinessType).ToString();
 					aa.AppendChild(typepart);
 					
 					XmlNode okpo = ff.CreateElement ("Okpo");
-					okpo.InnerText = pg1.TaxNumber  ;
+					okpo.InnerText = partner.TaxNumber  ;
 					aa.AppendChild(okpo);
 					
 					XmlNode group = ff.CreateElement ("GroupId");
-					group.InnerText = pg1.GroupId.ToString() ;
+					group.InnerText = partner.GroupId.ToString() ;
 					aa.AppendChild(group);
 					
 					XmlNode guid = ff.CreateElement ("Guid");
-					guid.InnerText = pg1.Guid ;
+					guid.InnerText = partner.Guid ;
 					aa.AppendChild(guid);
 					
 				}

@@ -98,7 +98,7 @@ namespace Warehouse.Business
 		{
 			
 System.IO.FileInfo fi =new FileInfo(file);
-string file1 = fi.Extension.ToLower();
+string ext = fi.Extension.ToLower();
 string filedet;
 	
 // A root directory name already ends with a separator, so one is added only outside the root. The
@@ -116,7 +116,7 @@ else filedet=fi.DirectoryName + "det" + fi.Name;
 
             // Only a lowercased ".xml" extension selects XML output; every other extension, or
             // none, produces semicolon-separated text.
-            if (file1 != ".xml")
+            if (ext != ".xml")
             {
 	
 
@@ -218,22 +218,22 @@ RetSale op = RetSale.GetById (opid);
 		writer.Close ();
 		
 		
-		FileStream fs1;
+		FileStream detailStream;
 	
 	
 		if (System.IO.File.Exists(filedet )) 
 											
 {
-	fs1 = System.IO.File.Open(filedet, FileMode.Truncate); //Очищаем файл каждый раз при перезаписи
+	detailStream = System.IO.File.Open(filedet, FileMode.Truncate); //Очищаем файл каждый раз при перезаписи
 }
 else 
 {														
-	fs1 = System.IO.File.Open(filedet, FileMode.Append);//Если файла нет, то создаем его	
+	detailStream = System.IO.File.Open(filedet, FileMode.Append);//Если файла нет, то создаем его	
 }			
 
 
 
-		StreamWriter writer1 = new StreamWriter(fs1);
+		StreamWriter detailWriter = new StreamWriter(detailStream);
 		
 
 		foreach (DataRow row in data.Rows) {
@@ -301,7 +301,7 @@ RetSale op = RetSale.GetById (opid);
 								// Detail line: id;type;method;amount;date;end date, with both
 								// dates as day-month-year.
 								line = opid +";"+ typ +";"+ metod +";" + Sum + ";" + Date.ToString( "dd-MM-yyyy") + ";" +  EndDate.ToString( "dd-MM-yyyy");
-		writer1.WriteLine(line);
+		detailWriter.WriteLine(line);
 								s++;
 							}
 						
@@ -309,7 +309,7 @@ RetSale op = RetSale.GetById (opid);
 						
 
 				//1Закрываем файл
-		writer1.Close ();
+		detailWriter.Close ();
 }
 else
 {
@@ -389,27 +389,27 @@ RetSale op = RetSale.GetById (opid);
 					fff.Value = opid.ToString();
 					nd.Attributes.Append(fff);
 				
-					XmlNode nd1=xDoc.CreateElement("Type");
-					nd1.InnerText = typ.ToString();
-					nd.AppendChild(nd1);
+					XmlNode typeNode=xDoc.CreateElement("Type");
+					typeNode.InnerText = typ.ToString();
+					nd.AppendChild(typeNode);
 					
-					XmlNode nd2=xDoc.CreateElement("PartnerId");
-					nd2.InnerText = pId.ToString();
-					nd.AppendChild(nd2);
+					XmlNode partnerIdNode=xDoc.CreateElement("PartnerId");
+					partnerIdNode.InnerText = pId.ToString();
+					nd.AppendChild(partnerIdNode);
 					
-					XmlNode nd3=xDoc.CreateElement("SkladId");
-					nd3.InnerText = posId.ToString();
-					nd.AppendChild(nd3);
+					XmlNode skladIdNode=xDoc.CreateElement("SkladId");
+					skladIdNode.InnerText = posId.ToString();
+					nd.AppendChild(skladIdNode);
 					
 					// Sum is an extra element compared with the sales and purchase headers. It
 					// holds the document total with VAT, formatted by the current culture.
-					XmlNode nd3a=xDoc.CreateElement("Sum");
-					nd3a.InnerText = sum.ToString();
-					nd.AppendChild(nd3a);
+					XmlNode sumNode=xDoc.CreateElement("Sum");
+					sumNode.InnerText = sum.ToString();
+					nd.AppendChild(sumNode);
 					
-					XmlNode nd4=xDoc.CreateElement("Date");
-					nd4.InnerText = opDate.ToString("dd-MM-yyyy");
-					nd.AppendChild(nd4);
+					XmlNode dateNode=xDoc.CreateElement("Date");
+					dateNode.InnerText = opDate.ToString("dd-MM-yyyy");
+					nd.AppendChild(dateNode);
 				
 				
 					
@@ -501,27 +501,27 @@ RetSale op = RetSale.GetById (opid);
 					fff.Value = opid.ToString();
 					nd.Attributes.Append(fff);
 				
-					XmlNode nd1=xDoc.CreateElement("Type");
-					nd1.InnerText = typ.ToString();
-					nd.AppendChild(nd1);
+					XmlNode typeNode=xDoc.CreateElement("Type");
+					typeNode.InnerText = typ.ToString();
+					nd.AppendChild(typeNode);
 					
 				
 					
-					XmlNode nd2=xDoc.CreateElement("Metod");
-					nd2.InnerText = metod.ToString();
-					nd.AppendChild(nd2);
+					XmlNode metodNode=xDoc.CreateElement("Metod");
+					metodNode.InnerText = metod.ToString();
+					nd.AppendChild(metodNode);
 					
-					XmlNode nd3=xDoc.CreateElement("Payment");
-					nd3.InnerText = Sum.ToString();
-					nd.AppendChild(nd3);
+					XmlNode paymentNode=xDoc.CreateElement("Payment");
+					paymentNode.InnerText = Sum.ToString();
+					nd.AppendChild(paymentNode);
 					
-					XmlNode nd4=xDoc.CreateElement("Date");
-					nd4.InnerText = Date.ToString("dd-MM-yyyy");
-					nd.AppendChild(nd4);
+					XmlNode dateNode=xDoc.CreateElement("Date");
+					dateNode.InnerText = Date.ToString("dd-MM-yyyy");
+					nd.AppendChild(dateNode);
 					
-					XmlNode nd4a=xDoc.CreateElement("EndDate");
-					nd4a.InnerText = EndDate.ToString("dd-MM-yyyy");
-					nd.AppendChild(nd4a);
+					XmlNode endDateNode=xDoc.CreateElement("EndDate");
+					endDateNode.InnerText = EndDate.ToString("dd-MM-yyyy");
+					nd.AppendChild(endDateNode);
 								s++;
 								
 							}						

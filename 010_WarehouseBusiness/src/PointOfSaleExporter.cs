@@ -151,12 +151,12 @@ namespace Warehouse.Business
 				for (i=0;i<countgr;i++){
 					
 					int id = dt[i];
-					Location pg1 =  Location.GetById(id);
+					Location location =  Location.GetById(id);
 					
 					
 					// Point-of-sale line layout: Id;Code;Name;PriceGroup;GroupId;Guid. PriceGroup
 					// is written as its integer enum value. Field text is not escaped.
-					PG =pg1.Id+";"+pg1.Code +";"+pg1.Name +";"			+  (int)pg1.PriceGroup+";"+pg1.GroupId +";"+pg1.Guid;
+					PG =location.Id+";"+location.Code +";"+location.Name +";"			+  (int)location.PriceGroup+";"+location.GroupId +";"+location.Guid;
 					
 					filestr.WriteLine(PG);
 				}
@@ -230,33 +230,33 @@ namespace Warehouse.Business
 				for (i=0;i<countgr;i++){
 					
 					int id = dt[i];
-					Location pg1 =  Location.GetById(id);
+					Location location =  Location.GetById(id);
 					
 					XmlNode aa = ff.CreateElement("blok");
 					ff.DocumentElement.AppendChild (aa);
 					
 					XmlAttribute catt = ff.CreateAttribute("ID");
-					catt.Value = pg1.Id.ToString();
+					catt.Value = location.Id.ToString();
 					aa.Attributes.Append(catt);
 					
 					XmlNode code = ff.CreateElement ("Code");
-					code.InnerText = pg1.Code ;
+					code.InnerText = location.Code ;
 					aa.AppendChild(code);
 					
 					XmlNode name = ff.CreateElement ("Name");
-					name.InnerText = pg1.Name;
+					name.InnerText = location.Name;
 					aa.AppendChild(name);
 					
 					XmlNode pricegroup = ff.CreateElement ("PriceGroup");
-					pricegroup.InnerText = ((int)pg1.PriceGroup).ToString();
+					pricegroup.InnerText = ((int)location.PriceGroup).ToString();
 					aa.AppendChild(pricegroup);
 					
 					XmlNode group = ff.CreateElement ("GroupId");
-					group.InnerText = pg1.GroupId.ToString() ;
+					group.InnerText = location.GroupId.ToString() ;
 					aa.AppendChild(group);
 					
 					XmlNode guid = ff.CreateElement ("Guid");
-					guid.InnerText = pg1.Guid ;
+					guid.InnerText = location.Guid ;
 					aa.AppendChild(guid);
 					
 				}

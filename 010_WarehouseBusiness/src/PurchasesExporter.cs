@@ -97,7 +97,7 @@ namespace Warehouse.Business
             // The detail file goes next to the main file, named as "det" plus the main file's
             // name; for a main file in.txt the detail file is detin.txt.
             System.IO.FileInfo fi = new FileInfo (file);
-            string file1 = fi.Extension.ToLower ();
+            string ext = fi.Extension.ToLower ();
             string filedet;
 	
             // A root directory name already ends with a separator, so the separator is added only
@@ -116,7 +116,7 @@ namespace Warehouse.Business
 
             // The extension is compared in lowercase; only ".xml" selects XML, and every other
             // extension, or none, produces semicolon-separated text.
-            if (file1 != ".xml") {
+            if (ext != ".xml") {
 
 
                 FileStream fs;
@@ -164,18 +164,18 @@ namespace Warehouse.Business
                 writer.Close ();
 		
 		
-                FileStream fs1;
+                FileStream detailStream;
 	
 	
                 if (System.IO.File.Exists (filedet)) {
-                    fs1 = System.IO.File.Open (filedet, FileMode.Truncate); //Очищаем файл каждый раз при перезаписи
+                    detailStream = System.IO.File.Open (filedet, FileMode.Truncate); //Очищаем файл каждый раз при перезаписи
                 } else {
-                    fs1 = System.IO.File.Open (filedet, FileMode.Append); //Если файла нет, то создаем его	
+                    detailStream = System.IO.File.Open (filedet, FileMode.Append); //Если файла нет, то создаем его	
                 }			
 
 
 
-                StreamWriter writer1 = new StreamWriter (fs1);
+                StreamWriter detailWriter = new StreamWriter (detailStream);
 		
 
                 // Each purchase is fetched again by id, so detail lines keep the row order of the
@@ -206,14 +206,14 @@ namespace Warehouse.Business
                         // in;price out;discount. That is one field more than the sales export. The
                         // doubles follow the current culture's decimal separator.
                         line = (int)opId + ";" + opType + ";" + goodsId + ";" + quantity + ";" + cenaTotalVATnds + ";" + cenaTotalVAT + ";" + discount;
-                        writer1.WriteLine (line);
+                        detailWriter.WriteLine (line);
                         y++;
                     }
                 }//foreach
 						
 
                 //1Закрываем файл
-                writer1.Close ();
+                detailWriter.Close ();
             } else {
                 // XmlTextWriter overwrites any existing file with an empty "head" root. The file
                 // is reloaded as a DOM so that "blok" elements can be appended under that root.
@@ -242,21 +242,21 @@ namespace Warehouse.Business
                     fff.Value = opId.ToString ();
                     nd.Attributes.Append (fff);
 				
-                    XmlNode nd1 = xDoc.CreateElement ("Type");
-                    nd1.InnerText = opType.ToString ();
-                    nd.AppendChild (nd1);
+                    XmlNode typeNode = xDoc.CreateElement ("Type");
+                    typeNode.InnerText = opType.ToString ();
+                    nd.AppendChild (typeNode);
 					
-                    XmlNode nd2 = xDoc.CreateElement ("PartnerId");
-                    nd2.InnerText = pId.ToString ();
-                    nd.AppendChild (nd2);
+                    XmlNode partnerIdNode = xDoc.CreateElement ("PartnerId");
+                    partnerIdNode.InnerText = pId.ToString ();
+                    nd.AppendChild (partnerIdNode);
 					
-                    XmlNode nd3 = xDoc.CreateElement ("SkladId");
-                    nd3.InnerText = posId.ToString ();
-                    nd.AppendChild (nd3);
+                    XmlNode skladIdNode = xDoc.CreateElement ("SkladId");
+                    skladIdNode.InnerText = posId.ToString ();
+                    nd.AppendChild (skladIdNode);
 					
-                    XmlNode nd4 = xDoc.CreateElement ("Date");
-                    nd4.InnerText = opDate.ToString ("dd-MM-yyyy");
-                    nd.AppendChild (nd4);
+                    XmlNode dateNode = xDoc.CreateElement ("Date");
+                    dateNode.InnerText = opDate.ToString ("dd-MM-yyyy");
+                    nd.AppendChild (dateNode);
 				
 				
 					
@@ -315,31 +315,31 @@ namespace Warehouse.Business
                         fff.Value = opId.ToString ();
                         nd.Attributes.Append (fff);
 				
-                        XmlNode nd1 = xDoc.CreateElement ("Type");
-                        nd1.InnerText = opType.ToString ();
-                        nd.AppendChild (nd1);
+                        XmlNode typeNode = xDoc.CreateElement ("Type");
+                        typeNode.InnerText = opType.ToString ();
+                        nd.AppendChild (typeNode);
 					
-                        XmlNode nd2 = xDoc.CreateElement ("GoodsId");
-                        nd2.InnerText = goodsId.ToString ();
-                        nd.AppendChild (nd2);
+                        XmlNode goodsIdNode = xDoc.CreateElement ("GoodsId");
+                        goodsIdNode.InnerText = goodsId.ToString ();
+                        nd.AppendChild (goodsIdNode);
 					
-                        XmlNode nd3 = xDoc.CreateElement ("Quantity");
-                        nd3.InnerText = quantity.ToString ();
-                        nd.AppendChild (nd3);
+                        XmlNode quantityNode = xDoc.CreateElement ("Quantity");
+                        quantityNode.InnerText = quantity.ToString ();
+                        nd.AppendChild (quantityNode);
 						
                         // CenaIn and CenaOut appear in the same order as in the text format:
                         // purchase price, then selling price.
-                        XmlNode nd5 = xDoc.CreateElement ("CenaIn");
-                        nd5.InnerText = cenaTotalVATnds.ToString ();
-                        nd.AppendChild (nd5);
+                        XmlNode cenaInNode = xDoc.CreateElement ("CenaIn");
+                        cenaInNode.InnerText = cenaTotalVATnds.ToString ();
+                        nd.AppendChild (cenaInNode);
 						
-                        XmlNode nd4 = xDoc.CreateElement ("CenaOut");
-                        nd4.InnerText = cenaTotalVAT.ToString ();
-                        nd.AppendChild (nd4);
+                        XmlNode cenaOutNode = xDoc.CreateElement ("CenaOut");
+                        cenaOutNode.InnerText = cenaTotalVAT.ToString ();
+                        nd.AppendChild (cenaOutNode);
 					
-                        XmlNode nd41 = xDoc.CreateElement ("Discount");
-                        nd41.InnerText = discount.ToString ();
-                        nd.AppendChild (nd41);
+                        XmlNode discountNode = xDoc.CreateElement ("Discount");
+                        discountNode.InnerText = discount.ToString ();
+                        nd.AppendChild (discountNode);
                         y++;
 						
                     }

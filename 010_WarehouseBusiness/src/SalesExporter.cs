@@ -96,7 +96,7 @@ public override void Export (string file, bool toFile, string email, string emai
 // The detail file goes next to the main file, named as "det" plus the main file's name; for a main
 // file report.txt the detail file is detreport.txt.
 System.IO.FileInfo fi =new FileInfo(file);
-string file1 = fi.Extension.ToLower();
+string ext = fi.Extension.ToLower();
 string filedet;
 	
 // A root directory name already ends with a separator, so the separator is added only when the
@@ -114,7 +114,7 @@ else filedet=fi.DirectoryName + "det" + fi.Name;
 
             // The extension is lowercased first, so ".xml" and ".XML" both choose XML. Any other
             // extension, or none, gives semicolon-separated text.
-            if (file1 != ".xml")
+            if (ext != ".xml")
             {
 	
 
@@ -168,22 +168,22 @@ else
 		writer.Close ();
 		
 		
-		FileStream fs1;
+		FileStream detailStream;
 	
 	
 		if (System.IO.File.Exists(filedet )) 
 											
 {
-	fs1 = System.IO.File.Open(filedet, FileMode.Truncate); //Очищаем файл каждый раз при перезаписи
+	detailStream = System.IO.File.Open(filedet, FileMode.Truncate); //Очищаем файл каждый раз при перезаписи
 }
 else 
 {														
-	fs1 = System.IO.File.Open(filedet, FileMode.Append);//Если файла нет, то создаем его	
+	detailStream = System.IO.File.Open(filedet, FileMode.Append);//Если файла нет, то создаем его	
 }			
 
 
 
-		StreamWriter writer1 = new StreamWriter(fs1);
+		StreamWriter detailWriter = new StreamWriter(detailStream);
 		
 
 		// Each operation is loaded again by id in this pass. The detail rows therefore follow the
@@ -211,14 +211,14 @@ else
 						// Detail line: id;type;goods;quantity;price out;discount. The doubles use
 						// the current culture, so the decimal separator can be a comma.
 						line = (int)opId + ";" + opType+";"+ goodsId +";" + quantity +";"+ cenaTotalVAT +";" + discount;
-						writer1.WriteLine(line);
+						detailWriter.WriteLine(line);
 						y++;
 							}
 						}//foreach
 						
 
 				//1Закрываем файл
-		writer1.Close ();
+		detailWriter.Close ();
 }
 else
 {
@@ -249,21 +249,21 @@ else
 					fff.Value = opId.ToString();
 					nd.Attributes.Append(fff);
 				
-					XmlNode nd1=xDoc.CreateElement("Type");
-					nd1.InnerText = opType.ToString();
-					nd.AppendChild(nd1);
+					XmlNode typeNode=xDoc.CreateElement("Type");
+					typeNode.InnerText = opType.ToString();
+					nd.AppendChild(typeNode);
 					
-					XmlNode nd2=xDoc.CreateElement("PartnerId");
-					nd2.InnerText = pId.ToString();
-					nd.AppendChild(nd2);
+					XmlNode partnerIdNode=xDoc.CreateElement("PartnerId");
+					partnerIdNode.InnerText = pId.ToString();
+					nd.AppendChild(partnerIdNode);
 					
-					XmlNode nd3=xDoc.CreateElement("SkladId");
-					nd3.InnerText = posId.ToString();
-					nd.AppendChild(nd3);
+					XmlNode skladIdNode=xDoc.CreateElement("SkladId");
+					skladIdNode.InnerText = posId.ToString();
+					nd.AppendChild(skladIdNode);
 					
-					XmlNode nd4=xDoc.CreateElement("Date");
-					nd4.InnerText = opDate.ToString("dd-MM-yyyy");
-					nd.AppendChild(nd4);
+					XmlNode dateNode=xDoc.CreateElement("Date");
+					dateNode.InnerText = opDate.ToString("dd-MM-yyyy");
+					nd.AppendChild(dateNode);
 				
 				
 					
@@ -319,26 +319,26 @@ else
 					fff.Value = opId.ToString();
 					nd.Attributes.Append(fff);
 				
-					XmlNode nd1=xDoc.CreateElement("Type");
-					nd1.InnerText = opType.ToString();
-					nd.AppendChild(nd1);
+					XmlNode typeNode=xDoc.CreateElement("Type");
+					typeNode.InnerText = opType.ToString();
+					nd.AppendChild(typeNode);
 					
-					XmlNode nd2=xDoc.CreateElement("GoodsId");
-					nd2.InnerText = goodsId.ToString();
-					nd.AppendChild(nd2);
+					XmlNode goodsIdNode=xDoc.CreateElement("GoodsId");
+					goodsIdNode.InnerText = goodsId.ToString();
+					nd.AppendChild(goodsIdNode);
 					
-					XmlNode nd3=xDoc.CreateElement("Quantity");
-					nd3.InnerText = quantity.ToString();
-					nd.AppendChild(nd3);
+					XmlNode quantityNode=xDoc.CreateElement("Quantity");
+					quantityNode.InnerText = quantity.ToString();
+					nd.AppendChild(quantityNode);
 					
-					XmlNode nd4=xDoc.CreateElement("Cena");
+					XmlNode cenaNode=xDoc.CreateElement("Cena");
 					// Number text comes from the current culture, as in the text format.
-					nd4.InnerText = cenaTotalVAT.ToString();
-					nd.AppendChild(nd4);
+					cenaNode.InnerText = cenaTotalVAT.ToString();
+					nd.AppendChild(cenaNode);
 					
-					XmlNode nd41=xDoc.CreateElement("Discount");
-					nd41.InnerText = discount.ToString();
-					nd.AppendChild(nd41);
+					XmlNode discountNode=xDoc.CreateElement("Discount");
+					discountNode.InnerText = discount.ToString();
+					nd.AppendChild(discountNode);
 						y++;
 							}
 						}//foreach
