@@ -41,53 +41,53 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         RestrictionTree restrictionTree = BusinessDomain.RestrictionTree;
         RestrictionNode restrictionNode;
 
-        MenuItemBase menuItemBase = instance.CreateMenuItem(StringResolver.ResolveString(-1291006869), DelegateCache.Instance.GetText1).SetLocalImage(StringResolver.ResolveString(-1290975260)).OnActivated(new EventHandler(this.OpenPageOne));
+        MenuItemBase newWasteItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291006869), DelegateCache.Instance.GetText1).SetLocalImage(StringResolver.ResolveString(-1290975260)).OnActivated(new EventHandler(this.OpenPageOne));
         // The first entry is anchored to an existing menu name, and each later entry in this group
         // chains off the previous entry's Name.
-        this.mainForm.MainMenu.InsertAfter(StringResolver.ResolveString(-1291006858), menuItemBase, true);
+        this.mainForm.MainMenu.InsertAfter(StringResolver.ResolveString(-1291006858), newWasteItem, true);
 
-        MenuItemBase menuItemBase2 = instance.CreateMenuItem(StringResolver.ResolveString(-1291006884), DelegateCache.Instance.GetText2).SetLocalImage(StringResolver.ResolveString(-1290976244)).OnActivated(delegate(object sender, EventArgs args)
+        MenuItemBase newWriteOffItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291006884), DelegateCache.Instance.GetText2).SetLocalImage(StringResolver.ResolveString(-1290976244)).OnActivated(delegate(object sender, EventArgs args)
         {
             this.mainForm.AddNewPage(new BlankDocumentPage(), false);
         });
-        this.mainForm.MainMenu.InsertAfter(menuItemBase.Name, menuItemBase2, true);
-        MenuItemBase menuItemBase3 = instance.CreateMenuItem(StringResolver.ResolveString(-1291006550), DelegateCache.Instance.GetText3).SetImage(StringResolver.ResolveString(-1290948276)).OnActivated(new EventHandler(this.OnNewSaleActivated)).SetSearchProvider(new PartnerSearchProvider3());
+        this.mainForm.MainMenu.InsertAfter(newWasteItem.Name, newWriteOffItem, true);
+        MenuItemBase newReturnItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291006550), DelegateCache.Instance.GetText3).SetImage(StringResolver.ResolveString(-1290948276)).OnActivated(new EventHandler(this.OnNewSaleActivated)).SetSearchProvider(new PartnerSearchProvider3());
 
-        this.mainForm.MainMenu.InsertAfter(menuItemBase2.Name, menuItemBase3, true);
-        MenuItemBase menuItemBase4 = instance.CreateMenuItem(StringResolver.ResolveString(-1291006538), DelegateCache.Instance.GetText4).SetLocalImage(StringResolver.ResolveString(-1290947044)).OnActivated(delegate(object sender, EventArgs args)
+        this.mainForm.MainMenu.InsertAfter(newWriteOffItem.Name, newReturnItem, true);
+        MenuItemBase newPurchaseReturnItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291006538), DelegateCache.Instance.GetText4).SetLocalImage(StringResolver.ResolveString(-1290947044)).OnActivated(delegate(object sender, EventArgs args)
         {
             if (!PresentationDomain.CheckPurchasePricesDisabled())
             {
                 this.mainForm.AddNewPage(new PurchaseReturnPage(), false);
             }
         }).SetSearchProvider(new PartnerSearchProvider2());
-        this.mainForm.MainMenu.InsertAfter(menuItemBase3.Name, menuItemBase4, true);
-        MenuItemBase menuItemBase5 = instance.CreateMenuItem(StringResolver.ResolveString(-1291006566), DelegateCache.Instance.GetText5);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase4.Name, menuItemBase5, true);
-        menuItemBase5.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291006491), DelegateCache.Instance.GetText6).SetLocalImage(StringResolver.ResolveString(-1290950944)).OnActivated(new EventHandler(this.OpenPageTwo)).SetSearchProvider(new PartnerSearchProvider4()), true);
-        menuItemBase5.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291006516), DelegateCache.Instance.GetText7).SetLocalImage(StringResolver.ResolveString(-1290954188)).OnActivated(new EventHandler(this.OpenPageThree)).SetSearchProvider(new StockSearchProvider()), true);
-        menuItemBase5.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291006508), DelegateCache.Instance.GetText8).SetLocalImage(StringResolver.ResolveString(-1290950944)).OnActivated(new EventHandler(this.ProcessPurchases)), true);
-        menuItemBase5.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291006662), DelegateCache.Instance.GetText9).SetLocalImage(StringResolver.ResolveString(-1290954188)).OnActivated(new EventHandler(this.ProcessPurchaseReturns)), true);
-        menuItemBase5.SubItems.Add(instance.CreateSeparator(string.Empty));
-        menuItemBase5.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290950982), DelegateCache.Instance.GetText10).SetLocalImage(StringResolver.ResolveString(-1290950944)).OnActivated(new EventHandler(this.OpenDocumentChooser)), true);
-        menuItemBase5.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290954036), () => Translator.GetString(StringResolver.ResolveString(-1290978854))).SetLocalImage(StringResolver.ResolveString(-1290954188)).OnActivated(delegate(object sender, EventArgs args)
+        this.mainForm.MainMenu.InsertAfter(newReturnItem.Name, newPurchaseReturnItem, true);
+        MenuItemBase newDebitCreditNotesMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291006566), DelegateCache.Instance.GetText5);
+        this.mainForm.MainMenu.InsertAfter(newPurchaseReturnItem.Name, newDebitCreditNotesMenu, true);
+        newDebitCreditNotesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291006491), DelegateCache.Instance.GetText6).SetLocalImage(StringResolver.ResolveString(-1290950944)).OnActivated(new EventHandler(this.OpenPageTwo)).SetSearchProvider(new PartnerSearchProvider4()), true);
+        newDebitCreditNotesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291006516), DelegateCache.Instance.GetText7).SetLocalImage(StringResolver.ResolveString(-1290954188)).OnActivated(new EventHandler(this.OpenPageThree)).SetSearchProvider(new StockSearchProvider()), true);
+        newDebitCreditNotesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291006508), DelegateCache.Instance.GetText8).SetLocalImage(StringResolver.ResolveString(-1290950944)).OnActivated(new EventHandler(this.ProcessPurchases)), true);
+        newDebitCreditNotesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291006662), DelegateCache.Instance.GetText9).SetLocalImage(StringResolver.ResolveString(-1290954188)).OnActivated(new EventHandler(this.ProcessPurchaseReturns)), true);
+        newDebitCreditNotesMenu.SubItems.Add(instance.CreateSeparator(string.Empty));
+        newDebitCreditNotesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290950982), DelegateCache.Instance.GetText10).SetLocalImage(StringResolver.ResolveString(-1290950944)).OnActivated(new EventHandler(this.OpenDocumentChooser)), true);
+        newDebitCreditNotesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290954036), () => Translator.GetString(StringResolver.ResolveString(-1290978854))).SetLocalImage(StringResolver.ResolveString(-1290954188)).OnActivated(delegate(object sender, EventArgs args)
         {
             using (CreditNoteChooser creditNoteChooser = new CreditNoteChooser(DocumentChoiceType.Annul))
             {
                 creditNoteChooser.Run();
             }
         }), true);
-        menuItemBase5.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291006695), DelegateCache.Instance.GetText11).SetLocalImage(StringResolver.ResolveString(-1290950944)).OnActivated(new EventHandler(DelegateCache.Instance.OpenFirstDialog)), true);
-        menuItemBase5.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291006604), () => Translator.GetString(StringResolver.ResolveString(-1290979048))).SetLocalImage(StringResolver.ResolveString(-1290954188)).OnActivated(new EventHandler(DelegateCache.Instance.OpenSecondDialog)), true);
+        newDebitCreditNotesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291006695), DelegateCache.Instance.GetText11).SetLocalImage(StringResolver.ResolveString(-1290950944)).OnActivated(new EventHandler(DelegateCache.Instance.OpenFirstDialog)), true);
+        newDebitCreditNotesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291006604), () => Translator.GetString(StringResolver.ResolveString(-1290979048))).SetLocalImage(StringResolver.ResolveString(-1290954188)).OnActivated(new EventHandler(DelegateCache.Instance.OpenSecondDialog)), true);
         // Both this separator and the submenu above are inserted after the same item, so the
         // separator lands between that item and the submenu. The last argument is false here,
         // unlike the menu items.
-        this.mainForm.MainMenu.InsertAfter(menuItemBase4.Name, instance.CreateSeparator(string.Empty), false);
-        MenuItemBase menuItemBase6 = instance.CreateMenuItem(StringResolver.ResolveString(-1291006640), DelegateCache.Instance.GetText12);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase5.Name, menuItemBase6, true);
-        menuItemBase6.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290992141), DelegateCache.Instance.GetText13).SetImage(StringResolver.ResolveString(-1290952827)).SetToolbarLocalImage(StringResolver.ResolveString(-1290952101)).OnActivated(new EventHandler(this.ProcessSalesInvoices)), true);
-        menuItemBase6.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007299), DelegateCache.Instance.GetText14).SetLocalImage(StringResolver.ResolveString(-1290944587)).OnActivated(new EventHandler(this.ProcessSalesOrders)), true);
-        menuItemBase6.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007333), DelegateCache.Instance.GetText15).SetLocalImage(StringResolver.ResolveString(-1290956386)).OnActivated(delegate(object sender, EventArgs args)
+        this.mainForm.MainMenu.InsertAfter(newPurchaseReturnItem.Name, instance.CreateSeparator(string.Empty), false);
+        MenuItemBase newInvoicesMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291006640), DelegateCache.Instance.GetText12);
+        this.mainForm.MainMenu.InsertAfter(newDebitCreditNotesMenu.Name, newInvoicesMenu, true);
+        newInvoicesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290992141), DelegateCache.Instance.GetText13).SetImage(StringResolver.ResolveString(-1290952827)).SetToolbarLocalImage(StringResolver.ResolveString(-1290952101)).OnActivated(new EventHandler(this.ProcessSalesInvoices)), true);
+        newInvoicesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007299), DelegateCache.Instance.GetText14).SetLocalImage(StringResolver.ResolveString(-1290944587)).OnActivated(new EventHandler(this.ProcessSalesOrders)), true);
+        newInvoicesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007333), DelegateCache.Instance.GetText15).SetLocalImage(StringResolver.ResolveString(-1290956386)).OnActivated(delegate(object sender, EventArgs args)
         {
             BookingOperationPage.PrintSalesInvoice(() =>
             {
@@ -105,7 +105,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         // Loops back to the purchase chooser whenever the user declines to go on with purchases
         // that already have child documents. Only Ok on the warning leaves the loop and opens the
         // invoice dialog.
-        menuItemBase6.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290990627), DelegateCache.Instance.GetText16).SetImage(StringResolver.ResolveString(-1291007242)).OnActivated(delegate(object sender, EventArgs args)
+        newInvoicesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290990627), DelegateCache.Instance.GetText16).SetImage(StringResolver.ResolveString(-1291007242)).OnActivated(delegate(object sender, EventArgs args)
         {
             bool flag;
             IList<Purchase> purchases;
@@ -146,9 +146,9 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 invoiceDialog.Run();
             }
         }), true);
-        menuItemBase6.SubItems.Add(instance.CreateSeparator(string.Empty));
-        menuItemBase6.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290952502), DelegateCache.Instance.GetText17).SetLocalImage(StringResolver.ResolveString(-1290952101)).OnActivated(new EventHandler(DelegateCache.Instance.OpenThirdDialog)), true);
-        menuItemBase6.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290947706), DelegateCache.Instance.GetText18).SetLocalImage(StringResolver.ResolveString(-1290952101)).OnActivated(delegate(object sender, EventArgs args)
+        newInvoicesMenu.SubItems.Add(instance.CreateSeparator(string.Empty));
+        newInvoicesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290952502), DelegateCache.Instance.GetText17).SetLocalImage(StringResolver.ResolveString(-1290952101)).OnActivated(new EventHandler(DelegateCache.Instance.OpenThirdDialog)), true);
+        newInvoicesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290947706), DelegateCache.Instance.GetText18).SetLocalImage(StringResolver.ResolveString(-1290952101)).OnActivated(delegate(object sender, EventArgs args)
         {
             using (InvoiceChoiceDialog2 invoiceChoiceDialog = new InvoiceChoiceDialog2(DocumentChoiceType.Annul))
             {
@@ -157,36 +157,36 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         }), true);
         // The restriction node for a menu item is looked up by that item's Name, so the item must
         // be inserted before FindNode runs.
-        restrictionNode = restrictionTree.FindNode(menuItemBase6.Name);
+        restrictionNode = restrictionTree.FindNode(newInvoicesMenu.Name);
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1290969498), () => Translator.GetString(StringResolver.ResolveString(-1291008500))));
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1290969531), DelegateCache.Instance.GetText19));
-        MenuItemBase menuItemBase7 = instance.CreateMenuItem(StringResolver.ResolveString(-1291007271), DelegateCache.Instance.GetText20).SetImage(StringResolver.ResolveString(-1291007454));
-        menuItemBase7.Activated += this.OpenPageFour;
-        this.mainForm.MainMenu.InsertAfter(menuItemBase6.Name, menuItemBase7, true);
+        MenuItemBase cashbookItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291007271), DelegateCache.Instance.GetText20).SetImage(StringResolver.ResolveString(-1291007454));
+        cashbookItem.Activated += this.OpenPageFour;
+        this.mainForm.MainMenu.InsertAfter(newInvoicesMenu.Name, cashbookItem, true);
         // A one-element BaseUserLevel array holds only the enum's default value, so this restricts
         // by default for that single level. The explicit lists further down name three levels
         // instead.
-        restrictionNode = restrictionTree.FindNode(menuItemBase7.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
+        restrictionNode = restrictionTree.FindNode(cashbookItem.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291007483), DelegateCache.Instance.GetText21));
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291007388), DelegateCache.Instance.GetText22));
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291007420), DelegateCache.Instance.GetText23));
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291007066), DelegateCache.Instance.GetText24));
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291007102), () => Translator.GetString(StringResolver.ResolveString(-1291008091))));
-        MenuItemBase menuItemBase8 = instance.CreateMenuItem(StringResolver.ResolveString(-1291006984), DelegateCache.Instance.GetText25).SetLocalImage(StringResolver.ResolveString(-1291007033)).SetBigToolbarLocalImage(StringResolver.ResolveString(-1291007224));
-        menuItemBase8.Activated += delegate(object sender, EventArgs args)
+        MenuItemBase saleOverviewItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291006984), DelegateCache.Instance.GetText25).SetLocalImage(StringResolver.ResolveString(-1291007033)).SetBigToolbarLocalImage(StringResolver.ResolveString(-1291007224));
+        saleOverviewItem.Activated += delegate(object sender, EventArgs args)
         {
             this.mainForm.AddNewPage(new SaleOverviewPage(), false);
         };
 
-        this.mainForm.MainMenu.InsertAfter(menuItemBase7.Name, menuItemBase8, true);
+        this.mainForm.MainMenu.InsertAfter(cashbookItem.Name, saleOverviewItem, true);
 
-        restrictionNode = restrictionTree.FindNode(menuItemBase8.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
+        restrictionNode = restrictionTree.FindNode(saleOverviewItem.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291007119), DelegateCache.Instance.GetText26));
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291007145), DelegateCache.Instance.GetText27));
-        MenuItemBase menuItemBase9 = instance.CreateMenuItem(StringResolver.ResolveString(-1291007817), DelegateCache.Instance.GetText28);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase8.Name, menuItemBase9, true);
-        menuItemBase9.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007847), () => Translator.GetString(StringResolver.ResolveString(-1291008109))).SetLocalImage(StringResolver.ResolveString(-1290952918)).OnActivated(new EventHandler(this.OpenPageFive)), true);
-        menuItemBase9.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007745), DelegateCache.Instance.GetText29).SetLocalImage(StringResolver.ResolveString(-1290965549)).OnActivated(delegate(object sender, EventArgs args)
+        MenuItemBase newConsignmentsMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291007817), DelegateCache.Instance.GetText28);
+        this.mainForm.MainMenu.InsertAfter(saleOverviewItem.Name, newConsignmentsMenu, true);
+        newConsignmentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007847), () => Translator.GetString(StringResolver.ResolveString(-1291008109))).SetLocalImage(StringResolver.ResolveString(-1290952918)).OnActivated(new EventHandler(this.OpenPageFive)), true);
+        newConsignmentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007745), DelegateCache.Instance.GetText29).SetLocalImage(StringResolver.ResolveString(-1290965549)).OnActivated(delegate(object sender, EventArgs args)
         {
             using (ConsignmentChooser consignmentChooser = new ConsignmentChooser(DocumentChoiceType.Choose, false))
             {
@@ -199,7 +199,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 }
             }
         }), true);
-        menuItemBase9.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007781), DelegateCache.Instance.GetText30).SetLocalImage(StringResolver.ResolveString(-1290953642)).OnActivated(delegate(object sender, EventArgs args)
+        newConsignmentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007781), DelegateCache.Instance.GetText30).SetLocalImage(StringResolver.ResolveString(-1290953642)).OnActivated(delegate(object sender, EventArgs args)
         {
             using (ConsignmentChooser consignmentChooser = new ConsignmentChooser(DocumentChoiceType.Choose, false))
             {
@@ -210,16 +210,16 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 }
             }
         }), true);
-        MenuItemBase menuItemBase10 = instance.CreateMenuItem(StringResolver.ResolveString(-1291007941), DelegateCache.Instance.GetText31);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase9.Name, menuItemBase10, true);
-        menuItemBase10.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007997), DelegateCache.Instance.GetText32).SetLocalImage(StringResolver.ResolveString(-1290949272)).OnActivated(new EventHandler(this.OpenPageSix)), true).SetSearchProvider(new ProformaSearchProvider());
-        menuItemBase10.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007901), DelegateCache.Instance.GetText33).SetLocalImage(StringResolver.ResolveString(-1290949113)).OnActivated(delegate(object sender, EventArgs args)
+        MenuItemBase newDocumentsMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291007941), DelegateCache.Instance.GetText31);
+        this.mainForm.MainMenu.InsertAfter(newConsignmentsMenu.Name, newDocumentsMenu, true);
+        newDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007997), DelegateCache.Instance.GetText32).SetLocalImage(StringResolver.ResolveString(-1290949272)).OnActivated(new EventHandler(this.OpenPageSix)), true).SetSearchProvider(new ProformaSearchProvider());
+        newDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007901), DelegateCache.Instance.GetText33).SetLocalImage(StringResolver.ResolveString(-1290949113)).OnActivated(delegate(object sender, EventArgs args)
         {
             this.mainForm.AddNewPage(new OfferOperationPage(), false);
         }), true).SetSearchProvider(new PartnerSearchProvider6());
-        menuItemBase10.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007935), () => Translator.GetString(StringResolver.ResolveString(-1291008231))).SetLocalImage(StringResolver.ResolveString(-1290944587)).OnActivated(new EventHandler(this.OpenPageSeven)), true).SetSearchProvider(new PartnerSearchProvider5());
-        menuItemBase10.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007577), DelegateCache.Instance.GetText34).SetLocalImage(StringResolver.ResolveString(-1290950220)).OnActivated(new EventHandler(this.OpenNewPurchase)), true).SetSearchProvider(new PartnerSearchProvider());
-        menuItemBase10.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007609), DelegateCache.Instance.GetText35).SetLocalImage(StringResolver.ResolveString(-1290946188)).OnActivated(delegate(object sender, EventArgs args)
+        newDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007935), () => Translator.GetString(StringResolver.ResolveString(-1291008231))).SetLocalImage(StringResolver.ResolveString(-1290944587)).OnActivated(new EventHandler(this.OpenPageSeven)), true).SetSearchProvider(new PartnerSearchProvider5());
+        newDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007577), DelegateCache.Instance.GetText34).SetLocalImage(StringResolver.ResolveString(-1290950220)).OnActivated(new EventHandler(this.OpenNewPurchase)), true).SetSearchProvider(new PartnerSearchProvider());
+        newDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007609), DelegateCache.Instance.GetText35).SetLocalImage(StringResolver.ResolveString(-1290946188)).OnActivated(delegate(object sender, EventArgs args)
         {
             using (ChooseSale chooseSale = new ChooseSale(DocumentChoiceType.Choose, OperationType.Any))
             {
@@ -230,23 +230,23 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 }
             }
         }), true);
-        menuItemBase10.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007519), () => Translator.GetString(StringResolver.ResolveString(-1291008164))).SetLocalImage(StringResolver.ResolveString(-1290949680)).OnActivated(new EventHandler(this.OpenPageEight)), true);
-        menuItemBase10.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007549), DelegateCache.Instance.GetText36).SetLocalImage(StringResolver.ResolveString(-1290949454)).OnActivated(new EventHandler(this.OpenPageNine)), true);
-        menuItemBase10.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007681), DelegateCache.Instance.GetText37).SetLocalImage(StringResolver.ResolveString(-1291007722)).SetBigToolbarLocalImage(StringResolver.ResolveString(-1291007659)).OnActivated(new EventHandler(this.OpenPageTen)), true);
+        newDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007519), () => Translator.GetString(StringResolver.ResolveString(-1291008164))).SetLocalImage(StringResolver.ResolveString(-1290949680)).OnActivated(new EventHandler(this.OpenPageEight)), true);
+        newDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007549), DelegateCache.Instance.GetText36).SetLocalImage(StringResolver.ResolveString(-1290949454)).OnActivated(new EventHandler(this.OpenPageNine)), true);
+        newDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291007681), DelegateCache.Instance.GetText37).SetLocalImage(StringResolver.ResolveString(-1291007722)).SetBigToolbarLocalImage(StringResolver.ResolveString(-1291007659)).OnActivated(new EventHandler(this.OpenPageTen)), true);
         // Stays null when CRM activities are turned off, and the next group then anchors to
-        // menuItemBase10 instead.
-        MenuItemBase menuItemBase11 = null;
+        // newDocumentsMenu instead.
+        MenuItemBase crmActivitiesMenu = null;
         if (CrmActivityTypeManager.EnableCrmActivities)
         {
-            menuItemBase11 = instance.CreateMenuItem(StringResolver.ResolveString(-1291004268), () => Translator.GetString(StringResolver.ResolveString(-1291008890)));
-            this.mainForm.MainMenu.InsertAfter(menuItemBase10.Name, menuItemBase11, true);
-            menuItemBase11.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004161), DelegateCache.Instance.GetText38).SetImage(StringResolver.ResolveString(-1290935490)).OnActivated(new EventHandler(this.ShowDialogAndRefresh)), true);
-            RestrictionNode restrictionNode3 = restrictionTree.FindNode(StringResolver.ResolveString(-1291004161)).RestrictByDefaultFor(new BaseUserLevel[1]);
-            restrictionNode3.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1290950811), () => Translator.GetString(StringResolver.ResolveString(-1290939193), StringResolver.ResolveString(-1290951658))));
-            restrictionNode3.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1290950817), DelegateCache.Instance.GetText39));
-            restrictionNode3.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1290951502), DelegateCache.Instance.GetText40));
-            restrictionNode3.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1290951449), () => Translator.GetString(StringResolver.ResolveString(-1291008771))));
-            restrictionNode3.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1290951468), DelegateCache.Instance.GetText41));
+            crmActivitiesMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291004268), () => Translator.GetString(StringResolver.ResolveString(-1291008890)));
+            this.mainForm.MainMenu.InsertAfter(newDocumentsMenu.Name, crmActivitiesMenu, true);
+            crmActivitiesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004161), DelegateCache.Instance.GetText38).SetImage(StringResolver.ResolveString(-1290935490)).OnActivated(new EventHandler(this.ShowDialogAndRefresh)), true);
+            RestrictionNode activityTypesRestrictionNode = restrictionTree.FindNode(StringResolver.ResolveString(-1291004161)).RestrictByDefaultFor(new BaseUserLevel[1]);
+            activityTypesRestrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1290950811), () => Translator.GetString(StringResolver.ResolveString(-1290939193), StringResolver.ResolveString(-1290951658))));
+            activityTypesRestrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1290950817), DelegateCache.Instance.GetText39));
+            activityTypesRestrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1290951502), DelegateCache.Instance.GetText40));
+            activityTypesRestrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1290951449), () => Translator.GetString(StringResolver.ResolveString(-1291008771))));
+            activityTypesRestrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1290951468), DelegateCache.Instance.GetText41));
             // The activity menu and addon forms are rebuilt on every database connection, because
             // activity types and document templates belong to each database. The handler is added
             // only when CRM activities are on.
@@ -257,33 +257,33 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             };
             CrmActivityTypeManager.DocumentTemplatesChanged += new EventHandler(DelegateCache.Instance.RunCommand1);
         }
-        MenuItemBase menuItemBase12 = instance.CreateMenuItem(StringResolver.ResolveString(-1291004197), () => Translator.GetString(StringResolver.ResolveString(-1290941362)));
+        MenuItemBase bookingsMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291004197), () => Translator.GetString(StringResolver.ResolveString(-1290941362)));
         // Anchors after the CRM group when it exists, otherwise after the previous group, so the
         // menu order holds in both cases.
-        this.mainForm.MainMenu.InsertAfter((menuItemBase11 != null) ? menuItemBase11.Name : menuItemBase10.Name, menuItemBase12, true);
-        menuItemBase12.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290944196), DelegateCache.Instance.GetText42).SetLocalImage(StringResolver.ResolveString(-1290956386)).OnActivated(new EventHandler(this.OpenPageEleven)), true);
+        this.mainForm.MainMenu.InsertAfter((crmActivitiesMenu != null) ? crmActivitiesMenu.Name : newDocumentsMenu.Name, bookingsMenu, true);
+        bookingsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290944196), DelegateCache.Instance.GetText42).SetLocalImage(StringResolver.ResolveString(-1290956386)).OnActivated(new EventHandler(this.OpenPageEleven)), true);
         restrictionNode = restrictionTree.FindNode(StringResolver.ResolveString(-1290944196));
         // This child permission is restricted by default for Operator, Manager and Administrator.
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004384), () => Translator.GetString(StringResolver.ResolveString(-1291008825))).RestrictByDefaultFor(new BaseUserLevel[] { BaseUserLevel.Operator, BaseUserLevel.Manager, BaseUserLevel.Administrator }));
-        menuItemBase12.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004389), () => Translator.GetString(StringResolver.ResolveString(-1291008968))).SetLocalImage(StringResolver.ResolveString(-1290942455)).OnActivated(new EventHandler(this.OpenPageTwelve)), true);
-        menuItemBase12.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004296), DelegateCache.Instance.GetText43).SetLocalImage(StringResolver.ResolveString(-1291004328)).OnActivated(delegate(object sender, EventArgs args)
+        bookingsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004389), () => Translator.GetString(StringResolver.ResolveString(-1291008968))).SetLocalImage(StringResolver.ResolveString(-1290942455)).OnActivated(new EventHandler(this.OpenPageTwelve)), true);
+        bookingsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004296), DelegateCache.Instance.GetText43).SetLocalImage(StringResolver.ResolveString(-1291004328)).OnActivated(delegate(object sender, EventArgs args)
         {
             this.mainForm.AddNewPage(new BookingPlanPage(), false);
         }), true);
-        menuItemBase12.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004029), DelegateCache.Instance.GetText44).SetLocalImage(StringResolver.ResolveString(-1291003908)).OnActivated(new EventHandler(this.OpenPageThirteen)), true);
+        bookingsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291004029), DelegateCache.Instance.GetText44).SetLocalImage(StringResolver.ResolveString(-1291003908)).OnActivated(new EventHandler(this.OpenPageThirteen)), true);
         restrictionNode = restrictionTree.FindNode(StringResolver.ResolveString(-1291004296));
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004128), DelegateCache.Instance.GetText45).RestrictByDefaultFor(new BaseUserLevel[1]));
-        MenuItemBase menuItemBase13 = instance.CreateMenuItem(StringResolver.ResolveString(-1291004130), () => Translator.GetString(StringResolver.ResolveString(-1291008952))).SetLocalImage(StringResolver.ResolveString(-1291004057));
-        menuItemBase13.Activated += this.OpenPageFourteen;
+        MenuItemBase openWorkingDaysItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291004130), () => Translator.GetString(StringResolver.ResolveString(-1291008952))).SetLocalImage(StringResolver.ResolveString(-1291004057));
+        openWorkingDaysItem.Activated += this.OpenPageFourteen;
         // This entry is anchored to an existing menu name, not to the chain built above, so it
         // lands in a different part of the menu.
-        this.mainForm.MainMenu.InsertAfter(StringResolver.ResolveString(-1291004758), menuItemBase13, true);
-        restrictionNode = restrictionTree.FindNode(menuItemBase13.Name);
+        this.mainForm.MainMenu.InsertAfter(StringResolver.ResolveString(-1291004758), openWorkingDaysItem, true);
+        restrictionNode = restrictionTree.FindNode(openWorkingDaysItem.Name);
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004747), DelegateCache.Instance.GetText46));
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004774), DelegateCache.Instance.GetText47));
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004673), DelegateCache.Instance.GetText48));
-        MenuItemBase menuItemBase14 = instance.CreateMenuItem(StringResolver.ResolveString(-1291004708), () => Translator.GetString(StringResolver.ResolveString(-1291008535))).SetLocalImage(StringResolver.ResolveString(-1290948366));
-        menuItemBase14.Activated += this.ProcessOperations;
+        MenuItemBase transformationItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291004708), () => Translator.GetString(StringResolver.ResolveString(-1291008535))).SetLocalImage(StringResolver.ResolveString(-1290948366));
+        transformationItem.Activated += this.ProcessOperations;
         string anchor;
         // Uses the preferred anchor when another module has already added it, and falls back to
         // the bookings group otherwise. Without the check, InsertAfter would get a name that is
@@ -294,10 +294,10 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         }
         else
         {
-            anchor = menuItemBase12.Name;
+            anchor = bookingsMenu.Name;
         }
-        this.mainForm.MainMenu.InsertAfter(anchor, menuItemBase14, true);
-        restrictionNode = restrictionTree.FindNode(menuItemBase14.Name);
+        this.mainForm.MainMenu.InsertAfter(anchor, transformationItem, true);
+        restrictionNode = restrictionTree.FindNode(transformationItem.Name);
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004915), DelegateCache.Instance.GetText49).RestrictByDefaultFor(new BaseUserLevel[1]));
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004819), DelegateCache.Instance.GetText50).RestrictByDefaultFor(new BaseUserLevel[1]));
         restrictionNode.Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004814), DelegateCache.Instance.GetText51).RestrictByDefaultFor(new BaseUserLevel[1]));
@@ -309,7 +309,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         {
             new RestrictionNode(StringResolver.ResolveString(-1290990238), DelegateCache.Instance.GetText53).RestrictByDefaultFor(new BaseUserLevel[1])
         });
-        MenuItemBase menuItemBase15 = instance.CreateMenuItem(StringResolver.ResolveString(-1290975305), DelegateCache.Instance.GetText54).SetLocalImage(StringResolver.ResolveString(-1290975260)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
+        MenuItemBase editWasteItem = instance.CreateMenuItem(StringResolver.ResolveString(-1290975305), DelegateCache.Instance.GetText54).SetLocalImage(StringResolver.ResolveString(-1290975260)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
         {
             List<long> selectedItemIds;
             using (WasteChoiceDialog wasteChoiceDialog = new WasteChoiceDialog(DocumentChoiceType.Edit))
@@ -334,14 +334,14 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             {
             }
         }).SetSearchProvider(new WasteSearchProvider2());
-        this.mainForm.MainMenu.InsertAfter(StringResolver.ResolveString(-1291004466), menuItemBase15, true);
+        this.mainForm.MainMenu.InsertAfter(StringResolver.ResolveString(-1291004466), editWasteItem, true);
         // The child permission name is the menu item's Name plus a shared suffix, so each edit
         // entry gets its own distinct child node.
-        restrictionTree.FindNode(menuItemBase15.Name).Children.Add(new RestrictionNode(menuItemBase15.Name + StringResolver.ResolveString(-1291004464), DelegateCache.Instance.GetText55).RestrictByDefaultFor(new BaseUserLevel[1]));
-        MenuItemBase menuItemBase16 = instance.CreateMenuItem(StringResolver.ResolveString(-1290976056), () => Translator.GetString(StringResolver.ResolveString(-1291009287))).SetLocalImage(StringResolver.ResolveString(-1290976244)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenWriteOffs)).SetSearchProvider(new WriteOffSearchProvider());
-        this.mainForm.MainMenu.InsertAfter(menuItemBase15.Name, menuItemBase16, true);
-        restrictionTree.FindNode(menuItemBase16.Name).Children.Add(new RestrictionNode(menuItemBase16.Name + StringResolver.ResolveString(-1291004464), DelegateCache.Instance.GetText56).RestrictByDefaultFor(new BaseUserLevel[1]));
-        MenuItemBase menuItemBase17 = instance.CreateMenuItem(StringResolver.ResolveString(-1290948323), DelegateCache.Instance.GetText57).SetImage(StringResolver.ResolveString(-1290948276)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
+        restrictionTree.FindNode(editWasteItem.Name).Children.Add(new RestrictionNode(editWasteItem.Name + StringResolver.ResolveString(-1291004464), DelegateCache.Instance.GetText55).RestrictByDefaultFor(new BaseUserLevel[1]));
+        MenuItemBase editWriteOffsItem = instance.CreateMenuItem(StringResolver.ResolveString(-1290976056), () => Translator.GetString(StringResolver.ResolveString(-1291009287))).SetLocalImage(StringResolver.ResolveString(-1290976244)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenWriteOffs)).SetSearchProvider(new WriteOffSearchProvider());
+        this.mainForm.MainMenu.InsertAfter(editWasteItem.Name, editWriteOffsItem, true);
+        restrictionTree.FindNode(editWriteOffsItem.Name).Children.Add(new RestrictionNode(editWriteOffsItem.Name + StringResolver.ResolveString(-1291004464), DelegateCache.Instance.GetText56).RestrictByDefaultFor(new BaseUserLevel[1]));
+        MenuItemBase editReturnsItem = instance.CreateMenuItem(StringResolver.ResolveString(-1290948323), DelegateCache.Instance.GetText57).SetImage(StringResolver.ResolveString(-1290948276)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
         {
             List<long> selectedItemIds;
             using (ReturnChoiceDialog returnChoiceDialog = new ReturnChoiceDialog(DocumentChoiceType.Edit))
@@ -363,14 +363,14 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             {
             }
         }).SetSearchProvider(new ReturnSearchProvider2());
-        this.mainForm.MainMenu.InsertAfter(menuItemBase16.Name, menuItemBase17, true);
-        restrictionTree.FindNode(menuItemBase17.Name).Children.Add(new RestrictionNode(menuItemBase17.Name + StringResolver.ResolveString(-1291004464), () => Translator.GetString(StringResolver.ResolveString(-1291008782))).RestrictByDefaultFor(new BaseUserLevel[1]));
-        MenuItemBase menuItemBase18 = instance.CreateMenuItem(StringResolver.ResolveString(-1290946851), DelegateCache.Instance.GetText58).SetLocalImage(StringResolver.ResolveString(-1290947044)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenPurchaseReturns)).SetSearchProvider(new PurchaseReturnSearchProvider());
-        this.mainForm.MainMenu.InsertAfter(menuItemBase17.Name, menuItemBase18, true);
-        restrictionTree.FindNode(menuItemBase18.Name).Children.Add(new RestrictionNode(menuItemBase18.Name + StringResolver.ResolveString(-1291004464), DelegateCache.Instance.GetText59).RestrictByDefaultFor(new BaseUserLevel[1]));
-        MenuItemBase menuItemBase19 = instance.CreateMenuItem(StringResolver.ResolveString(-1291004640), () => Translator.GetString(StringResolver.ResolveString(-1290978956)));
-        this.mainForm.MainMenu.InsertAfter(menuItemBase18.Name, menuItemBase19, true);
-        menuItemBase19.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290952467), DelegateCache.Instance.GetText60).SetLocalImage(StringResolver.ResolveString(-1290952101)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
+        this.mainForm.MainMenu.InsertAfter(editWriteOffsItem.Name, editReturnsItem, true);
+        restrictionTree.FindNode(editReturnsItem.Name).Children.Add(new RestrictionNode(editReturnsItem.Name + StringResolver.ResolveString(-1291004464), () => Translator.GetString(StringResolver.ResolveString(-1291008782))).RestrictByDefaultFor(new BaseUserLevel[1]));
+        MenuItemBase editPurchaseReturnsItem = instance.CreateMenuItem(StringResolver.ResolveString(-1290946851), DelegateCache.Instance.GetText58).SetLocalImage(StringResolver.ResolveString(-1290947044)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenPurchaseReturns)).SetSearchProvider(new PurchaseReturnSearchProvider());
+        this.mainForm.MainMenu.InsertAfter(editReturnsItem.Name, editPurchaseReturnsItem, true);
+        restrictionTree.FindNode(editPurchaseReturnsItem.Name).Children.Add(new RestrictionNode(editPurchaseReturnsItem.Name + StringResolver.ResolveString(-1291004464), DelegateCache.Instance.GetText59).RestrictByDefaultFor(new BaseUserLevel[1]));
+        MenuItemBase editInvoicesMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291004640), () => Translator.GetString(StringResolver.ResolveString(-1290978956)));
+        this.mainForm.MainMenu.InsertAfter(editPurchaseReturnsItem.Name, editInvoicesMenu, true);
+        editInvoicesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290952467), DelegateCache.Instance.GetText60).SetLocalImage(StringResolver.ResolveString(-1290952101)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
         {
             using (InvoiceChoiceDialog invoiceChoiceDialog = new InvoiceChoiceDialog(DocumentChoiceType.Edit))
             {
@@ -390,23 +390,23 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 }
             }
         }), true);
-        menuItemBase19.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290948015), DelegateCache.Instance.GetText61).SetLocalImage(StringResolver.ResolveString(-1290952101)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(DelegateCache.Instance.OpenInvoiceChooser)), true);
-        // Inserted after menuItemBase18, which also anchors menuItemBase19, so the separator ends
+        editInvoicesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290948015), DelegateCache.Instance.GetText61).SetLocalImage(StringResolver.ResolveString(-1290952101)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(DelegateCache.Instance.OpenInvoiceChooser)), true);
+        // Inserted after editPurchaseReturnsItem, which also anchors editInvoicesMenu, so the separator ends
         // up between the two.
-        this.mainForm.MainMenu.InsertAfter(menuItemBase18.Name, instance.CreateSeparator(string.Empty), false);
-        MenuItemBase menuItemBase20 = instance.CreateMenuItem(StringResolver.ResolveString(-1290964023), DelegateCache.Instance.GetText62);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase19.Name, menuItemBase20, true);
-        menuItemBase20.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290952724), DelegateCache.Instance.GetText63).SetLocalImage(StringResolver.ResolveString(-1290952918)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenConsignment)), true);
+        this.mainForm.MainMenu.InsertAfter(editPurchaseReturnsItem.Name, instance.CreateSeparator(string.Empty), false);
+        MenuItemBase editConsignmentsMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1290964023), DelegateCache.Instance.GetText62);
+        this.mainForm.MainMenu.InsertAfter(editInvoicesMenu.Name, editConsignmentsMenu, true);
+        editConsignmentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290952724), DelegateCache.Instance.GetText63).SetLocalImage(StringResolver.ResolveString(-1290952918)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenConsignment)), true);
         restrictionTree.FindNode(StringResolver.ResolveString(-1290952724)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004666), DelegateCache.Instance.GetText64).RestrictByDefaultFor(new BaseUserLevel[1]));
-        menuItemBase20.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290964177), DelegateCache.Instance.GetText65).SetLocalImage(StringResolver.ResolveString(-1290965549)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenSale)), true);
+        editConsignmentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290964177), DelegateCache.Instance.GetText65).SetLocalImage(StringResolver.ResolveString(-1290965549)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenSale)), true);
         restrictionTree.FindNode(StringResolver.ResolveString(-1290964177)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004551), DelegateCache.Instance.GetText66).RestrictByDefaultFor(new BaseUserLevel[1]));
-        menuItemBase20.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290953724), () => Translator.GetString(StringResolver.ResolveString(-1291009442))).SetLocalImage(StringResolver.ResolveString(-1290953642)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenConsignmentReturn)), true);
+        editConsignmentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290953724), () => Translator.GetString(StringResolver.ResolveString(-1291009442))).SetLocalImage(StringResolver.ResolveString(-1290953642)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenConsignmentReturn)), true);
         restrictionTree.FindNode(StringResolver.ResolveString(-1290953724)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291005270), DelegateCache.Instance.GetText67).RestrictByDefaultFor(new BaseUserLevel[1]));
-        MenuItemBase menuItemBase21 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005286), DelegateCache.Instance.GetText68);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase20.Name, menuItemBase21, true);
-        menuItemBase21.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290949338), DelegateCache.Instance.GetText69).SetLocalImage(StringResolver.ResolveString(-1290949272)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenProformaInvoices)), true).SetSearchProvider(new ProformaInvoiceSearchProvider());
+        MenuItemBase editDocumentsMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291005286), DelegateCache.Instance.GetText68);
+        this.mainForm.MainMenu.InsertAfter(editConsignmentsMenu.Name, editDocumentsMenu, true);
+        editDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290949338), DelegateCache.Instance.GetText69).SetLocalImage(StringResolver.ResolveString(-1290949272)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenProformaInvoices)), true).SetSearchProvider(new ProformaInvoiceSearchProvider());
         restrictionTree.FindNode(StringResolver.ResolveString(-1290949338)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291005187), DelegateCache.Instance.GetText70).RestrictByDefaultFor(new BaseUserLevel[1]));
-        menuItemBase21.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290948911), DelegateCache.Instance.GetText71).SetLocalImage(StringResolver.ResolveString(-1290949113)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
+        editDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290948911), DelegateCache.Instance.GetText71).SetLocalImage(StringResolver.ResolveString(-1290949113)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
         {
             List<long> selectedItemIds;
             using (OfferChooseDialog offerChooseDialog = new OfferChooseDialog(DocumentChoiceType.Edit))
@@ -429,9 +429,9 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             }
         }), true).SetSearchProvider(new OfferSearchProvider2());
         restrictionTree.FindNode(StringResolver.ResolveString(-1290948911)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291005224), DelegateCache.Instance.GetText72).RestrictByDefaultFor(new BaseUserLevel[1]));
-        menuItemBase21.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290944950), () => Translator.GetString(StringResolver.ResolveString(-1291009125))).SetLocalImage(StringResolver.ResolveString(-1290944587)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenSalesOrders)), true).SetSearchProvider(new SalesOrderSearchProvider());
+        editDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290944950), () => Translator.GetString(StringResolver.ResolveString(-1291009125))).SetLocalImage(StringResolver.ResolveString(-1290944587)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenSalesOrders)), true).SetSearchProvider(new SalesOrderSearchProvider());
         restrictionTree.FindNode(StringResolver.ResolveString(-1290944950)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291005383), DelegateCache.Instance.GetText73).RestrictByDefaultFor(new BaseUserLevel[1]));
-        menuItemBase21.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290950580), DelegateCache.Instance.GetText74).SetLocalImage(StringResolver.ResolveString(-1290950220)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
+        editDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290950580), DelegateCache.Instance.GetText74).SetLocalImage(StringResolver.ResolveString(-1290950220)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
         {
             // Leaves before any chooser opens when purchase prices are hidden for this user. The
             // purchase return actions use the same guard.
@@ -460,9 +460,9 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             }
         }), true).SetSearchProvider(new PurchaseOrderSearchProvider());
         restrictionTree.FindNode(StringResolver.ResolveString(-1290950580)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291005414), () => Translator.GetString(StringResolver.ResolveString(-1291008782))).RestrictByDefaultFor(new BaseUserLevel[1]));
-        menuItemBase21.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290946241), () => Translator.GetString(StringResolver.ResolveString(-1291009080))).SetLocalImage(StringResolver.ResolveString(-1290946188)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenWarrantyCard)), true).SetSearchProvider(new WarrantyCardSearchProvider2());
+        editDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290946241), () => Translator.GetString(StringResolver.ResolveString(-1291009080))).SetLocalImage(StringResolver.ResolveString(-1290946188)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenWarrantyCard)), true).SetSearchProvider(new WarrantyCardSearchProvider2());
         restrictionTree.FindNode(StringResolver.ResolveString(-1290946241)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291005323), DelegateCache.Instance.GetText75).RestrictByDefaultFor(new BaseUserLevel[1]));
-        menuItemBase21.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290949654), () => Translator.GetString(StringResolver.ResolveString(-1291009065))).SetLocalImage(StringResolver.ResolveString(-1290949680)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
+        editDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290949654), () => Translator.GetString(StringResolver.ResolveString(-1291009065))).SetLocalImage(StringResolver.ResolveString(-1290949680)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
         {
             List<long> selectedItemIds;
             using (PromotionChooser promotionChooser = new PromotionChooser(DocumentChoiceType.Edit, null, null))
@@ -485,17 +485,17 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             }
         }), true).SetSearchProvider(new PromotionSearchProvider2());
         restrictionTree.FindNode(StringResolver.ResolveString(-1290949654)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291005011), () => Translator.GetString(StringResolver.ResolveString(-1291008782))).RestrictByDefaultFor(new BaseUserLevel[1]));
-        menuItemBase21.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290948792), DelegateCache.Instance.GetText76).SetLocalImage(StringResolver.ResolveString(-1290949454)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenPriceChanges)), true).SetSearchProvider(new PriceChangeSearchProvider2());
+        editDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290948792), DelegateCache.Instance.GetText76).SetLocalImage(StringResolver.ResolveString(-1290949454)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenPriceChanges)), true).SetSearchProvider(new PriceChangeSearchProvider2());
         restrictionTree.FindNode(StringResolver.ResolveString(-1290948792)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291005046), () => Translator.GetString(StringResolver.ResolveString(-1291008782))).RestrictByDefaultFor(new BaseUserLevel[1]));
-        MenuItemBase menuItemBase22 = null;
+        MenuItemBase editCrmActivitiesItem = null;
         if (CrmActivityTypeManager.EnableCrmActivities)
         {
-            menuItemBase22 = instance.CreateMenuItem(StringResolver.ResolveString(-1290954624), DelegateCache.Instance.GetText77).SetImage(StringResolver.ResolveString(-1290954357)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenCrmActivity)).SetSearchProvider(new CrmActivitySearchProvider2());
-            this.mainForm.MainMenu.InsertAfter(menuItemBase21.Name, menuItemBase22, true);
+            editCrmActivitiesItem = instance.CreateMenuItem(StringResolver.ResolveString(-1290954624), DelegateCache.Instance.GetText77).SetImage(StringResolver.ResolveString(-1290954357)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenCrmActivity)).SetSearchProvider(new CrmActivitySearchProvider2());
+            this.mainForm.MainMenu.InsertAfter(editDocumentsMenu.Name, editCrmActivitiesItem, true);
         }
-        MenuItemBase menuItemBase23 = instance.CreateMenuItem(StringResolver.ResolveString(-1291004959), DelegateCache.Instance.GetText78);
-        this.mainForm.MainMenu.InsertAfter((menuItemBase22 != null) ? menuItemBase22.Name : menuItemBase21.Name, menuItemBase23, true);
-        menuItemBase23.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290964347), () => Translator.GetString(StringResolver.ResolveString(-1291009264))).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
+        MenuItemBase editBookingsMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291004959), DelegateCache.Instance.GetText78);
+        this.mainForm.MainMenu.InsertAfter((editCrmActivitiesItem != null) ? editCrmActivitiesItem.Name : editDocumentsMenu.Name, editBookingsMenu, true);
+        editBookingsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290964347), () => Translator.GetString(StringResolver.ResolveString(-1291009264))).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(delegate(object sender, EventArgs args)
         {
             List<long> selectedItemIds;
             using (BookingChoice bookingChoice = new BookingChoice(DocumentChoiceType.Edit, null, null, null))
@@ -518,10 +518,10 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             }
         }), true).SetSearchProvider(new BookingSearchProvider());
         restrictionTree.FindNode(StringResolver.ResolveString(-1290964347)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291004982), DelegateCache.Instance.GetText79).RestrictByDefaultFor(new BaseUserLevel[1]));
-        menuItemBase23.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291005149), DelegateCache.Instance.GetText80).SetLocalImage(StringResolver.ResolveString(-1290942455)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenBookings)), true);
+        editBookingsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291005149), DelegateCache.Instance.GetText80).SetLocalImage(StringResolver.ResolveString(-1290942455)).SetToolbarImage(StringResolver.ResolveString(-1290971766)).OnActivated(new EventHandler(this.OpenBookings)), true);
         restrictionTree.FindNode(StringResolver.ResolveString(-1291005149)).Children.Add(new RestrictionNode(StringResolver.ResolveString(-1291005155), DelegateCache.Instance.GetText81).RestrictByDefaultFor(new BaseUserLevel[1]));
-        this.mainForm.MainMenu.InsertAfter(menuItemBase23.Name, instance.CreateSeparator(string.Empty), false);
-        MenuItemBase menuItemBase24 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005072), DelegateCache.Instance.GetText82).SetLocalImage(StringResolver.ResolveString(-1290975260)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
+        this.mainForm.MainMenu.InsertAfter(editBookingsMenu.Name, instance.CreateSeparator(string.Empty), false);
+        MenuItemBase printWasteItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291005072), DelegateCache.Instance.GetText82).SetLocalImage(StringResolver.ResolveString(-1290975260)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
         {
             using (WasteChoiceDialog wasteChoiceDialog = new WasteChoiceDialog(DocumentChoiceType.Print))
             {
@@ -531,10 +531,10 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 }
             }
         }).SetSearchProvider(new WasteSearchProvider());
-        this.mainForm.MainMenu.InsertAfter(StringResolver.ResolveString(-1291005763), menuItemBase24, true);
-        MenuItemBase menuItemBase25 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005795), DelegateCache.Instance.GetText83).SetLocalImage(StringResolver.ResolveString(-1290976244)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintWriteOffReceipts)).SetSearchProvider(new WriteOffSearchProvider2());
-        this.mainForm.MainMenu.InsertAfter(menuItemBase24.Name, menuItemBase25, true);
-        MenuItemBase menuItemBase26 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005699), () => Translator.GetString(StringResolver.ResolveString(-1291009340))).SetImage(StringResolver.ResolveString(-1290948276)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
+        this.mainForm.MainMenu.InsertAfter(StringResolver.ResolveString(-1291005763), printWasteItem, true);
+        MenuItemBase printWriteOffsItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291005795), DelegateCache.Instance.GetText83).SetLocalImage(StringResolver.ResolveString(-1290976244)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintWriteOffReceipts)).SetSearchProvider(new WriteOffSearchProvider2());
+        this.mainForm.MainMenu.InsertAfter(printWasteItem.Name, printWriteOffsItem, true);
+        MenuItemBase printReturnsItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291005699), () => Translator.GetString(StringResolver.ResolveString(-1291009340))).SetImage(StringResolver.ResolveString(-1290948276)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
         {
             using (ReturnChoiceDialog returnChoiceDialog = new ReturnChoiceDialog(DocumentChoiceType.Print))
             {
@@ -544,8 +544,8 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 }
             }
         }).SetSearchProvider(new ReturnSearchProvider());
-        this.mainForm.MainMenu.InsertAfter(menuItemBase25.Name, menuItemBase26, true);
-        MenuItemBase menuItemBase27 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005757), DelegateCache.Instance.GetText84).SetLocalImage(StringResolver.ResolveString(-1290947044)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
+        this.mainForm.MainMenu.InsertAfter(printWriteOffsItem.Name, printReturnsItem, true);
+        MenuItemBase printPurchaseReturnsItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291005757), DelegateCache.Instance.GetText84).SetLocalImage(StringResolver.ResolveString(-1290947044)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
         {
             if (PresentationDomain.CheckPurchasePricesDisabled())
             {
@@ -559,8 +559,8 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 }
             }
         }).SetSearchProvider(new PurchaseReturnSearchProvider2());
-        this.mainForm.MainMenu.InsertAfter(menuItemBase26.Name, menuItemBase27, true);
-        MenuItemBase menuItemBase28 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005895), () => Translator.GetString(StringResolver.ResolveString(-1291009165))).SetLocalImage(StringResolver.ResolveString(-1290950944)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
+        this.mainForm.MainMenu.InsertAfter(printReturnsItem.Name, printPurchaseReturnsItem, true);
+        MenuItemBase printDebitNotesItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291005895), () => Translator.GetString(StringResolver.ResolveString(-1291009165))).SetLocalImage(StringResolver.ResolveString(-1290950944)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
         {
             IList<DebitNote> debitNotes;
             using (DebitNoteChooser debitNoteChooser = new DebitNoteChooser(DocumentChoiceType.Print))
@@ -589,18 +589,18 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 }
             }
         }).SetSearchProvider(new DebitNoteSearchProvider());
-        // Created here, but only added to the submenu below, after menuItemBase30 is inserted.
-        MenuItemBase menuItemBase29 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005842), DelegateCache.Instance.GetText85).SetLocalImage(StringResolver.ResolveString(-1290954188)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintCreditNotes)).SetSearchProvider(new CreditNoteSearchProvider());
-        MenuItemBase menuItemBase30 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005860), DelegateCache.Instance.GetText86);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase27.Name, menuItemBase30, true);
-        menuItemBase30.SubItems.Add(menuItemBase28, true);
-        menuItemBase30.SubItems.Add(menuItemBase29, true);
-        // menuItemBase27 anchors both the submenu and this separator, so the separator lands
+        // Created here, but only added to the submenu below, after printDebitCreditNotesMenu is inserted.
+        MenuItemBase printCreditNotesItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291005842), DelegateCache.Instance.GetText85).SetLocalImage(StringResolver.ResolveString(-1290954188)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintCreditNotes)).SetSearchProvider(new CreditNoteSearchProvider());
+        MenuItemBase printDebitCreditNotesMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291005860), DelegateCache.Instance.GetText86);
+        this.mainForm.MainMenu.InsertAfter(printPurchaseReturnsItem.Name, printDebitCreditNotesMenu, true);
+        printDebitCreditNotesMenu.SubItems.Add(printDebitNotesItem, true);
+        printDebitCreditNotesMenu.SubItems.Add(printCreditNotesItem, true);
+        // printPurchaseReturnsItem anchors both the submenu and this separator, so the separator lands
         // between them.
-        this.mainForm.MainMenu.InsertAfter(menuItemBase27.Name, instance.CreateSeparator(string.Empty), false);
-        MenuItemBase menuItemBase31 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005535), DelegateCache.Instance.GetText87);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase30.Name, menuItemBase31, true);
-        menuItemBase31.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291005539), DelegateCache.Instance.GetText88).SetLocalImage(StringResolver.ResolveString(-1290952101)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
+        this.mainForm.MainMenu.InsertAfter(printPurchaseReturnsItem.Name, instance.CreateSeparator(string.Empty), false);
+        MenuItemBase printInvoicesMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291005535), DelegateCache.Instance.GetText87);
+        this.mainForm.MainMenu.InsertAfter(printDebitCreditNotesMenu.Name, printInvoicesMenu, true);
+        printInvoicesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291005539), DelegateCache.Instance.GetText88).SetLocalImage(StringResolver.ResolveString(-1290952101)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
         {
             IList<Invoice> invoices;
             using (InvoiceChoiceDialog invoiceChoiceDialog = new InvoiceChoiceDialog(DocumentChoiceType.Print))
@@ -629,10 +629,10 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 }
             }
         }), true).SetSearchProvider(new InvoiceSearchProvider());
-        MenuItemBase menuItemBase32 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005456), DelegateCache.Instance.GetText89).SetLocalImage(StringResolver.ResolveString(-1290952918)).SetToolbarImage(StringResolver.ResolveString(-1291005099));
-        menuItemBase32.Activated += this.PrintConsignments;
-        MenuItemBase menuItemBase33 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005656), DelegateCache.Instance.GetText90).SetLocalImage(StringResolver.ResolveString(-1290965549)).SetToolbarImage(StringResolver.ResolveString(-1291005099));
-        menuItemBase33.Activated += delegate(object sender, EventArgs args)
+        MenuItemBase printConsignmentsItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291005456), DelegateCache.Instance.GetText89).SetLocalImage(StringResolver.ResolveString(-1290952918)).SetToolbarImage(StringResolver.ResolveString(-1291005099));
+        printConsignmentsItem.Activated += this.PrintConsignments;
+        MenuItemBase printConsignmentSalesItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291005656), DelegateCache.Instance.GetText90).SetLocalImage(StringResolver.ResolveString(-1290965549)).SetToolbarImage(StringResolver.ResolveString(-1291005099));
+        printConsignmentSalesItem.Activated += delegate(object sender, EventArgs args)
         {
             using (ChooseSale chooseSale = new ChooseSale(DocumentChoiceType.Print, OperationType.ConsignmentSale))
             {
@@ -642,17 +642,17 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 }
             }
         };
-        MenuItemBase menuItemBase34 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005695), DelegateCache.Instance.GetText91).SetLocalImage(StringResolver.ResolveString(-1290953642)).SetToolbarImage(StringResolver.ResolveString(-1291005099));
-        menuItemBase34.Activated += this.PrintConsignmentReturns;
-        MenuItemBase menuItemBase35 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005573), () => Translator.GetString(StringResolver.ResolveString(-1291008128)));
-        this.mainForm.MainMenu.InsertAfter(menuItemBase31.Name, menuItemBase35, true);
-        menuItemBase35.SubItems.Add(menuItemBase32, true);
-        menuItemBase35.SubItems.Add(menuItemBase33, true);
-        menuItemBase35.SubItems.Add(menuItemBase34, true);
-        MenuItemBase menuItemBase36 = instance.CreateMenuItem(StringResolver.ResolveString(-1291005609), DelegateCache.Instance.GetText92);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase35.Name, menuItemBase36, true);
-        menuItemBase36.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291002192), DelegateCache.Instance.GetText93).SetLocalImage(StringResolver.ResolveString(-1290949272)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintProformaInvoices)), true).SetSearchProvider(new ProformaInvoiceSearchProvider2());
-        menuItemBase36.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291002224), DelegateCache.Instance.GetText94).SetLocalImage(StringResolver.ResolveString(-1290949113)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
+        MenuItemBase printConsignmentReturnsItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291005695), DelegateCache.Instance.GetText91).SetLocalImage(StringResolver.ResolveString(-1290953642)).SetToolbarImage(StringResolver.ResolveString(-1291005099));
+        printConsignmentReturnsItem.Activated += this.PrintConsignmentReturns;
+        MenuItemBase printConsignmentsMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291005573), () => Translator.GetString(StringResolver.ResolveString(-1291008128)));
+        this.mainForm.MainMenu.InsertAfter(printInvoicesMenu.Name, printConsignmentsMenu, true);
+        printConsignmentsMenu.SubItems.Add(printConsignmentsItem, true);
+        printConsignmentsMenu.SubItems.Add(printConsignmentSalesItem, true);
+        printConsignmentsMenu.SubItems.Add(printConsignmentReturnsItem, true);
+        MenuItemBase printDocumentsMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291005609), DelegateCache.Instance.GetText92);
+        this.mainForm.MainMenu.InsertAfter(printConsignmentsMenu.Name, printDocumentsMenu, true);
+        printDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291002192), DelegateCache.Instance.GetText93).SetLocalImage(StringResolver.ResolveString(-1290949272)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintProformaInvoices)), true).SetSearchProvider(new ProformaInvoiceSearchProvider2());
+        printDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291002224), DelegateCache.Instance.GetText94).SetLocalImage(StringResolver.ResolveString(-1290949113)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
         {
             using (OfferChooseDialog offerChooseDialog = new OfferChooseDialog(DocumentChoiceType.Print))
             {
@@ -662,7 +662,7 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 }
             }
         }), true).SetSearchProvider(new OfferSearchProvider());
-        menuItemBase36.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291002122), DelegateCache.Instance.GetText95).SetLocalImage(StringResolver.ResolveString(-1290944587)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
+        printDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291002122), DelegateCache.Instance.GetText95).SetLocalImage(StringResolver.ResolveString(-1290944587)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
         {
             using (SalesOrderChooser salesOrderChooser = new SalesOrderChooser(DocumentChoiceType.Print))
             {
@@ -672,10 +672,10 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 }
             }
         }), true).SetSearchProvider(new SalesOrderSearchProvider2());
-        menuItemBase36.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291002156), DelegateCache.Instance.GetText96).SetLocalImage(StringResolver.ResolveString(-1290950220)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintPurchaseOrders)), true).SetSearchProvider(new PurchaseOrderSearchProvider2());
-        menuItemBase36.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291002316), () => Translator.GetString(StringResolver.ResolveString(-1291009080))).SetLocalImage(StringResolver.ResolveString(-1290946188)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintWarrantyCards)), true).SetSearchProvider(new WarrantyCardSearchProvider());
-        menuItemBase36.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291002346), DelegateCache.Instance.GetText97).SetLocalImage(StringResolver.ResolveString(-1290949680)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintPromotions)), true).SetSearchProvider(new PromotionSearchProvider());
-        menuItemBase36.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291002256), DelegateCache.Instance.GetText98).SetLocalImage(StringResolver.ResolveString(-1290949454)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
+        printDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291002156), DelegateCache.Instance.GetText96).SetLocalImage(StringResolver.ResolveString(-1290950220)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintPurchaseOrders)), true).SetSearchProvider(new PurchaseOrderSearchProvider2());
+        printDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291002316), () => Translator.GetString(StringResolver.ResolveString(-1291009080))).SetLocalImage(StringResolver.ResolveString(-1290946188)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintWarrantyCards)), true).SetSearchProvider(new WarrantyCardSearchProvider());
+        printDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291002346), DelegateCache.Instance.GetText97).SetLocalImage(StringResolver.ResolveString(-1290949680)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintPromotions)), true).SetSearchProvider(new PromotionSearchProvider());
+        printDocumentsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1291002256), DelegateCache.Instance.GetText98).SetLocalImage(StringResolver.ResolveString(-1290949454)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
         {
             using (PriceChangeChooser priceChangeChooser = new PriceChangeChooser(DocumentChoiceType.Print))
             {
@@ -685,10 +685,10 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 }
             }
         }), true).SetSearchProvider(new PriceChangeSearchProvider());
-        MenuItemBase menuItemBase37 = null;
+        MenuItemBase printCrmActivitiesItem = null;
         if (CrmActivityTypeManager.EnableCrmActivities)
         {
-            menuItemBase37 = instance.CreateMenuItem(StringResolver.ResolveString(-1291001940), DelegateCache.Instance.GetText99).SetImage(StringResolver.ResolveString(-1290954357)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
+            printCrmActivitiesItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291001940), DelegateCache.Instance.GetText99).SetImage(StringResolver.ResolveString(-1290954357)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
             {
                 IList<CrmActivity> selectedItems;
                 using (CrmActivityChooser crmActivityChooser = new CrmActivityChooser(DocumentChoiceType.Print))
@@ -707,13 +707,13 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 long[] activityIds = selectedItems.Select(new Func<CrmActivity, long>(DelegateCache.Instance.GetCrmActivityId)).ToArray();
                 new CrmActivityPrinter().PrintOperations(activityIds);
             }).SetSearchProvider(new CrmActivitySearchProvider());
-            this.mainForm.MainMenu.InsertAfter(menuItemBase36.Name, menuItemBase37, true);
+            this.mainForm.MainMenu.InsertAfter(printDocumentsMenu.Name, printCrmActivitiesItem, true);
         }
-        MenuItemBase menuItemBase38 = instance.CreateMenuItem(StringResolver.ResolveString(-1291001975), DelegateCache.Instance.GetText100);
-        this.mainForm.MainMenu.InsertAfter((menuItemBase37 != null) ? menuItemBase37.Name : menuItemBase36.Name, menuItemBase38, true);
-        menuItemBase38.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290987757), DelegateCache.Instance.GetText101).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintBookingConfirmations)), true);
-        menuItemBase38.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290987540), DelegateCache.Instance.GetText102).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintBookingConfirmationsForProfile)), true);
-        menuItemBase38.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290988320), DelegateCache.Instance.GetText103).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
+        MenuItemBase printBookingsMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291001975), DelegateCache.Instance.GetText100);
+        this.mainForm.MainMenu.InsertAfter((printCrmActivitiesItem != null) ? printCrmActivitiesItem.Name : printDocumentsMenu.Name, printBookingsMenu, true);
+        printBookingsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290987757), DelegateCache.Instance.GetText101).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintBookingConfirmations)), true);
+        printBookingsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290987540), DelegateCache.Instance.GetText102).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(new EventHandler(this.PrintBookingConfirmationsForProfile)), true);
+        printBookingsMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290988320), DelegateCache.Instance.GetText103).SetLocalImage(StringResolver.ResolveString(-1290956386)).SetToolbarImage(StringResolver.ResolveString(-1291005099)).OnActivated(delegate(object sender, EventArgs args)
         {
             using (BookingChoice bookingChoice = new BookingChoice(DocumentChoiceType.Print, null, null, null))
             {
@@ -723,57 +723,57 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 }
             }
         }), true);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase38.Name, instance.CreateSeparator(string.Empty), false);
+        this.mainForm.MainMenu.InsertAfter(printBookingsMenu.Name, instance.CreateSeparator(string.Empty), false);
         // Anchors after whichever of the two existing entries is in the menu.
         string reportAnchor = (this.mainForm.MainMenu.FindMenuItem(StringResolver.ResolveString(-1291001880), true) != null) ? StringResolver.ResolveString(-1291001880) : StringResolver.ResolveString(-1291001869);
-        MenuItemBase menuItemBase39 = instance.CreateMenuItem(StringResolver.ResolveString(-1291001900), DelegateCache.Instance.GetText104);
+        MenuItemBase accessControlSetupItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291001900), DelegateCache.Instance.GetText104);
         // InsertAfter returns the inserted item, so the handler is attached to it directly.
-        this.mainForm.MainMenu.InsertAfter(reportAnchor, menuItemBase39, true).Activated += new EventHandler(ShowBatchReport);
-        MenuItemBase menuItemBase40 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002060), () => Translator.GetString(StringResolver.ResolveString(-1291009994))).SetImage(StringResolver.ResolveString(-1290935490));
-        this.mainForm.MainMenu.InsertAfter(menuItemBase39.Name, menuItemBase40, true).Activated += new EventHandler(CloseAllPagesThenRun);
-        restrictionTree.FindNode(menuItemBase40.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
-        MenuItemBase menuItemBase41 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002090), DelegateCache.Instance.GetText105);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase40.Name, menuItemBase41, true).Activated += new EventHandler(ShowSimpleReport);
-        restrictionTree.FindNode(menuItemBase41.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
-        MenuItemBase menuItemBase42 = instance.CreateMenuItem(StringResolver.ResolveString(-1291001990), () => Translator.GetString(StringResolver.ResolveString(-1291009948)));
-        this.mainForm.MainMenu.InsertAfter(StringResolver.ResolveString(-1291002025), menuItemBase42, true).Activated += new EventHandler(this.RecalculateCosts);
-        restrictionTree.FindNode(menuItemBase42.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
-        MenuItemBase menuItemBase43 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002748), () => Translator.GetString(StringResolver.ResolveString(-1291009983)));
-        this.mainForm.MainMenu.InsertAfter(menuItemBase42.Name, menuItemBase43, true).Activated += new EventHandler(this.UpdateItemAvailability);
-        restrictionTree.FindNode(menuItemBase43.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
-        MenuItemBase menuItemBase44 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002645), DelegateCache.Instance.GetText106);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase43.Name, menuItemBase44, true).Activated += new EventHandler(this.RunAutomaticProductions);
-        restrictionTree.FindNode(menuItemBase44.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
+        this.mainForm.MainMenu.InsertAfter(reportAnchor, accessControlSetupItem, true).Activated += new EventHandler(ShowBatchReport);
+        MenuItemBase bookingProfilesItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002060), () => Translator.GetString(StringResolver.ResolveString(-1291009994))).SetImage(StringResolver.ResolveString(-1290935490));
+        this.mainForm.MainMenu.InsertAfter(accessControlSetupItem.Name, bookingProfilesItem, true).Activated += new EventHandler(CloseAllPagesThenRun);
+        restrictionTree.FindNode(bookingProfilesItem.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
+        MenuItemBase hotelLinkSetupItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002090), DelegateCache.Instance.GetText105);
+        this.mainForm.MainMenu.InsertAfter(bookingProfilesItem.Name, hotelLinkSetupItem, true).Activated += new EventHandler(ShowSimpleReport);
+        restrictionTree.FindNode(hotelLinkSetupItem.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
+        MenuItemBase recalculateCostsItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291001990), () => Translator.GetString(StringResolver.ResolveString(-1291009948)));
+        this.mainForm.MainMenu.InsertAfter(StringResolver.ResolveString(-1291002025), recalculateCostsItem, true).Activated += new EventHandler(this.RecalculateCosts);
+        restrictionTree.FindNode(recalculateCostsItem.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
+        MenuItemBase updateItemAvailabilityItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002748), () => Translator.GetString(StringResolver.ResolveString(-1291009983)));
+        this.mainForm.MainMenu.InsertAfter(recalculateCostsItem.Name, updateItemAvailabilityItem, true).Activated += new EventHandler(this.UpdateItemAvailability);
+        restrictionTree.FindNode(updateItemAvailabilityItem.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
+        MenuItemBase automaticProductionsItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002645), DelegateCache.Instance.GetText106);
+        this.mainForm.MainMenu.InsertAfter(updateItemAvailabilityItem.Name, automaticProductionsItem, true).Activated += new EventHandler(this.RunAutomaticProductions);
+        restrictionTree.FindNode(automaticProductionsItem.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
         // Tracks the current anchor, because the next entry is inserted after the owner panel only
         // when that entry exists.
-        string name = menuItemBase44.Name;
+        string name = automaticProductionsItem.Name;
         // The permanent-deletion entry is added only when the workflow allows deleting operations
         // for good.
         if (BusinessDomain.WorkflowManager.AllowPermanentOperationsDeletion)
         {
-            MenuItemBase menuItemBase45 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002679), DelegateCache.Instance.GetText107);
-            this.mainForm.MainMenu.InsertAfter(name, menuItemBase45, true).Activated += new EventHandler(this.OpenOwnerPanel);
-            restrictionTree.FindNode(menuItemBase45.Name).RestrictByDefaultFor(new BaseUserLevel[]
+            MenuItemBase managementItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002679), DelegateCache.Instance.GetText107);
+            this.mainForm.MainMenu.InsertAfter(name, managementItem, true).Activated += new EventHandler(this.OpenOwnerPanel);
+            restrictionTree.FindNode(managementItem.Name).RestrictByDefaultFor(new BaseUserLevel[]
             {
                 BaseUserLevel.Manager,
                 BaseUserLevel.Administrator,
                 BaseUserLevel.Operator
             });
-            name = menuItemBase45.Name;
+            name = managementItem.Name;
         }
-        MenuItemBase menuItemBase46 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002845), () => Translator.GetString(StringResolver.ResolveString(-1291009539)));
-        this.mainForm.MainMenu.InsertAfter(name, menuItemBase46, true).Activated += new EventHandler(this.RunDatabaseMigration);
-        restrictionTree.FindNode(menuItemBase46.Name).RestrictByDefaultFor(new BaseUserLevel[]
+        MenuItemBase databaseCopyItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002845), () => Translator.GetString(StringResolver.ResolveString(-1291009539)));
+        this.mainForm.MainMenu.InsertAfter(name, databaseCopyItem, true).Activated += new EventHandler(this.RunDatabaseMigration);
+        restrictionTree.FindNode(databaseCopyItem.Name).RestrictByDefaultFor(new BaseUserLevel[]
         {
             BaseUserLevel.Manager,
             BaseUserLevel.Administrator,
             BaseUserLevel.Operator
         });
-        MenuItemBase menuItemBase47 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002859), DelegateCache.Instance.GetText108);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase46.Name, menuItemBase47, true).Activated += new EventHandler(this.CompareSelectedItems);
-        restrictionTree.FindNode(menuItemBase47.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
-        MenuItemBase menuItemBase48 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002758), DelegateCache.Instance.GetText109).SetImage(StringResolver.ResolveString(-1291002789));
-        this.mainForm.MainMenu.InsertAfter(menuItemBase47.Name, menuItemBase48, true).Activated += new EventHandler(delegate(object sender, EventArgs args)
+        MenuItemBase compareItemsItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002859), DelegateCache.Instance.GetText108);
+        this.mainForm.MainMenu.InsertAfter(databaseCopyItem.Name, compareItemsItem, true).Activated += new EventHandler(this.CompareSelectedItems);
+        restrictionTree.FindNode(compareItemsItem.Name).RestrictByDefaultFor(new BaseUserLevel[1]);
+        MenuItemBase currencySwitchItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002758), DelegateCache.Instance.GetText109).SetImage(StringResolver.ResolveString(-1291002789));
+        this.mainForm.MainMenu.InsertAfter(compareItemsItem.Name, currencySwitchItem, true).Activated += new EventHandler(delegate(object sender, EventArgs args)
         {
             // Only the owner may switch currencies, whatever rights were granted in the
             // restriction tree.
@@ -900,152 +900,152 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             // that were just converted.
             Currency.Cache.Clear();
         });
-        restrictionTree.FindNode(menuItemBase48.Name).RestrictByDefaultFor(new BaseUserLevel[]
+        restrictionTree.FindNode(currencySwitchItem.Name).RestrictByDefaultFor(new BaseUserLevel[]
         {
             BaseUserLevel.Manager,
             BaseUserLevel.Administrator,
             BaseUserLevel.Operator
         });
-        MenuItemBase menuItemBase49 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002434), DelegateCache.Instance.GetText110).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        this.mainForm.MainMenu.InsertAfter(StringResolver.ResolveString(-1291002488), menuItemBase49, true);
+        MenuItemBase wasteReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002434), DelegateCache.Instance.GetText110).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        this.mainForm.MainMenu.InsertAfter(StringResolver.ResolveString(-1291002488), wasteReportItem, true);
         // Each report menu entry also gets a matching ReportEntryNode under the same name, placed
         // after the same anchor as in the menu. Both trees must be kept in step.
         PresentationDomain.ReportsTree.InsertAfter(StringResolver.ResolveString(-1291002488), new ReportEntryNode[]
         {
-            new ReportEntryNode(menuItemBase49.Name, typeof(ReportWastes), new ReportEntryNode[0])
+            new ReportEntryNode(wasteReportItem.Name, typeof(ReportWastes), new ReportEntryNode[0])
         });
-        MenuItemBase menuItemBase50 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002475), DelegateCache.Instance.GetText111).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        this.mainForm.MainMenu.InsertAfter(menuItemBase49.Name, menuItemBase50, true);
-        PresentationDomain.ReportsTree.InsertAfter(menuItemBase49.Name, new ReportEntryNode[]
+        MenuItemBase writeOffsReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002475), DelegateCache.Instance.GetText111).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        this.mainForm.MainMenu.InsertAfter(wasteReportItem.Name, writeOffsReportItem, true);
+        PresentationDomain.ReportsTree.InsertAfter(wasteReportItem.Name, new ReportEntryNode[]
         {
-            new ReportEntryNode(menuItemBase50.Name, typeof(ReportWriteOffs), new ReportEntryNode[0])
+            new ReportEntryNode(writeOffsReportItem.Name, typeof(ReportWriteOffs), new ReportEntryNode[0])
         });
-        MenuItemBase menuItemBase51 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002398), () => Translator.GetString(StringResolver.ResolveString(-1291009770))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        this.mainForm.MainMenu.InsertAfter(menuItemBase50.Name, menuItemBase51, true);
-        PresentationDomain.ReportsTree.InsertAfter(menuItemBase50.Name, new ReportEntryNode[]
+        MenuItemBase returnsReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002398), () => Translator.GetString(StringResolver.ResolveString(-1291009770))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        this.mainForm.MainMenu.InsertAfter(writeOffsReportItem.Name, returnsReportItem, true);
+        PresentationDomain.ReportsTree.InsertAfter(writeOffsReportItem.Name, new ReportEntryNode[]
         {
-            new ReportEntryNode(menuItemBase51.Name, typeof(ReportReturns), new ReportEntryNode[0])
+            new ReportEntryNode(returnsReportItem.Name, typeof(ReportReturns), new ReportEntryNode[0])
         });
-        MenuItemBase menuItemBase52 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002419), () => Translator.GetString(StringResolver.ResolveString(-1291009689))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        this.mainForm.MainMenu.InsertAfter(menuItemBase51.Name, menuItemBase52, true);
-        PresentationDomain.ReportsTree.InsertAfter(menuItemBase51.Name, new ReportEntryNode[]
+        MenuItemBase purchaseReturnsReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002419), () => Translator.GetString(StringResolver.ResolveString(-1291009689))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        this.mainForm.MainMenu.InsertAfter(returnsReportItem.Name, purchaseReturnsReportItem, true);
+        PresentationDomain.ReportsTree.InsertAfter(returnsReportItem.Name, new ReportEntryNode[]
         {
-            new ReportEntryNode(menuItemBase52.Name, typeof(ReportPurchaseReturns), new ReportEntryNode[0])
+            new ReportEntryNode(purchaseReturnsReportItem.Name, typeof(ReportPurchaseReturns), new ReportEntryNode[0])
         });
-        MenuItemBase menuItemBase53 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002416), DelegateCache.Instance.GetText112).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase54 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002575), DelegateCache.Instance.GetText113).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase55 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002607), DelegateCache.Instance.GetText114);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase52.Name, menuItemBase55, true);
-        menuItemBase55.SubItems.Add(menuItemBase54, true);
-        menuItemBase55.SubItems.Add(menuItemBase53, true);
+        MenuItemBase creditNotesReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002416), DelegateCache.Instance.GetText112).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase debitNotesReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002575), DelegateCache.Instance.GetText113).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase debitCreditNotesReportsMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291002607), DelegateCache.Instance.GetText114);
+        this.mainForm.MainMenu.InsertAfter(purchaseReturnsReportItem.Name, debitCreditNotesReportsMenu, true);
+        debitCreditNotesReportsMenu.SubItems.Add(debitNotesReportItem, true);
+        debitCreditNotesReportsMenu.SubItems.Add(creditNotesReportItem, true);
         // Grouping nodes have a null report type and carry their reports as children.
-        PresentationDomain.ReportsTree.InsertAfter(menuItemBase52.Name, new ReportEntryNode[]
+        PresentationDomain.ReportsTree.InsertAfter(purchaseReturnsReportItem.Name, new ReportEntryNode[]
         {
             new ReportEntryNode(StringResolver.ResolveString(-1291002607), null, new ReportEntryNode[]
             {
-                new ReportEntryNode(menuItemBase54.Name, typeof(ReportDebitNotes), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase53.Name, typeof(ReportCreditNotes), new ReportEntryNode[0])
+                new ReportEntryNode(debitNotesReportItem.Name, typeof(ReportDebitNotes), new ReportEntryNode[0]),
+                new ReportEntryNode(creditNotesReportItem.Name, typeof(ReportCreditNotes), new ReportEntryNode[0])
             })
         });
-        // Inserted after menuItemBase52, which also anchors menuItemBase55, so the separator sits
+        // Inserted after purchaseReturnsReportItem, which also anchors debitCreditNotesReportsMenu, so the separator sits
         // between them.
-        this.mainForm.MainMenu.InsertAfter(menuItemBase52.Name, instance.CreateSeparator(string.Empty), false);
-        MenuItemBase menuItemBase56 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002525), DelegateCache.Instance.GetText115).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase57 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002560), DelegateCache.Instance.GetText116).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase58 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003227), DelegateCache.Instance.GetText117).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase59 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003253), DelegateCache.Instance.GetText118);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase55.Name, menuItemBase59, true);
-        menuItemBase59.SubItems.Add(menuItemBase56, true);
-        menuItemBase59.SubItems.Add(menuItemBase57, true);
-        menuItemBase59.SubItems.Add(menuItemBase58, true);
-        PresentationDomain.ReportsTree.InsertAfter(menuItemBase55.Name, new ReportEntryNode[]
+        this.mainForm.MainMenu.InsertAfter(purchaseReturnsReportItem.Name, instance.CreateSeparator(string.Empty), false);
+        MenuItemBase consignmentsReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002525), DelegateCache.Instance.GetText115).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase consignmentsFlowReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002560), DelegateCache.Instance.GetText116).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase consigneesDebtReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003227), DelegateCache.Instance.GetText117).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase consignmentReportsMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291003253), DelegateCache.Instance.GetText118);
+        this.mainForm.MainMenu.InsertAfter(debitCreditNotesReportsMenu.Name, consignmentReportsMenu, true);
+        consignmentReportsMenu.SubItems.Add(consignmentsReportItem, true);
+        consignmentReportsMenu.SubItems.Add(consignmentsFlowReportItem, true);
+        consignmentReportsMenu.SubItems.Add(consigneesDebtReportItem, true);
+        PresentationDomain.ReportsTree.InsertAfter(debitCreditNotesReportsMenu.Name, new ReportEntryNode[]
         {
             new ReportEntryNode(StringResolver.ResolveString(-1291003253), null, new ReportEntryNode[]
             {
-                new ReportEntryNode(menuItemBase56.Name, typeof(ReportConsignments), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase57.Name, typeof(ReportConsignmentsFlow), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase58.Name, typeof(ReportConsigneesDebt), new ReportEntryNode[0])
+                new ReportEntryNode(consignmentsReportItem.Name, typeof(ReportConsignments), new ReportEntryNode[0]),
+                new ReportEntryNode(consignmentsFlowReportItem.Name, typeof(ReportConsignmentsFlow), new ReportEntryNode[0]),
+                new ReportEntryNode(consigneesDebtReportItem.Name, typeof(ReportConsigneesDebt), new ReportEntryNode[0])
             })
         });
-        MenuItemBase menuItemBase60 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003156), DelegateCache.Instance.GetText119).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase61 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003149), DelegateCache.Instance.GetText120).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase62 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003184), () => Translator.GetString(StringResolver.ResolveString(-1291006422))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase63 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003339), DelegateCache.Instance.GetText121).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase64 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003365), () => Translator.GetString(StringResolver.ResolveString(-1291006439))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase65 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003276), () => Translator.GetString(StringResolver.ResolveString(-1291006367))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase66 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003307), DelegateCache.Instance.GetText122).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase67 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002960), DelegateCache.Instance.GetText123);
-        this.mainForm.MainMenu.InsertAfter(menuItemBase59.Name, menuItemBase67, true);
-        menuItemBase67.SubItems.Add(menuItemBase60, true);
-        menuItemBase67.SubItems.Add(menuItemBase61, true);
-        menuItemBase67.SubItems.Add(menuItemBase62, true);
-        menuItemBase67.SubItems.Add(menuItemBase63, true);
-        menuItemBase67.SubItems.Add(menuItemBase64, true);
-        menuItemBase67.SubItems.Add(menuItemBase65, true);
-        menuItemBase67.SubItems.Add(menuItemBase66, true);
-        PresentationDomain.ReportsTree.InsertAfter(menuItemBase59.Name, new ReportEntryNode[]
+        MenuItemBase proformaInvoicesReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003156), DelegateCache.Instance.GetText119).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase offersReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003149), DelegateCache.Instance.GetText120).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase salesOrdersReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003184), () => Translator.GetString(StringResolver.ResolveString(-1291006422))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase purchaseOrdersReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003339), DelegateCache.Instance.GetText121).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase warrantyCardsReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003365), () => Translator.GetString(StringResolver.ResolveString(-1291006439))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase promotionsReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003276), () => Translator.GetString(StringResolver.ResolveString(-1291006367))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase priceChangesReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003307), DelegateCache.Instance.GetText122).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase documentReportsMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291002960), DelegateCache.Instance.GetText123);
+        this.mainForm.MainMenu.InsertAfter(consignmentReportsMenu.Name, documentReportsMenu, true);
+        documentReportsMenu.SubItems.Add(proformaInvoicesReportItem, true);
+        documentReportsMenu.SubItems.Add(offersReportItem, true);
+        documentReportsMenu.SubItems.Add(salesOrdersReportItem, true);
+        documentReportsMenu.SubItems.Add(purchaseOrdersReportItem, true);
+        documentReportsMenu.SubItems.Add(warrantyCardsReportItem, true);
+        documentReportsMenu.SubItems.Add(promotionsReportItem, true);
+        documentReportsMenu.SubItems.Add(priceChangesReportItem, true);
+        PresentationDomain.ReportsTree.InsertAfter(consignmentReportsMenu.Name, new ReportEntryNode[]
         {
-            new ReportEntryNode(menuItemBase67.Name, null, new ReportEntryNode[]
+            new ReportEntryNode(documentReportsMenu.Name, null, new ReportEntryNode[]
             {
-                new ReportEntryNode(menuItemBase60.Name, typeof(ReportProformaInvoices), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase61.Name, typeof(ReportOffers), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase62.Name, typeof(ReportSalesOrders), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase63.Name, typeof(ReportPurchaseOrders), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase64.Name, typeof(ReportWarrantyCards), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase65.Name, typeof(ReportPromotions), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase66.Name, typeof(ReportPriceChanges), new ReportEntryNode[0])
+                new ReportEntryNode(proformaInvoicesReportItem.Name, typeof(ReportProformaInvoices), new ReportEntryNode[0]),
+                new ReportEntryNode(offersReportItem.Name, typeof(ReportOffers), new ReportEntryNode[0]),
+                new ReportEntryNode(salesOrdersReportItem.Name, typeof(ReportSalesOrders), new ReportEntryNode[0]),
+                new ReportEntryNode(purchaseOrdersReportItem.Name, typeof(ReportPurchaseOrders), new ReportEntryNode[0]),
+                new ReportEntryNode(warrantyCardsReportItem.Name, typeof(ReportWarrantyCards), new ReportEntryNode[0]),
+                new ReportEntryNode(promotionsReportItem.Name, typeof(ReportPromotions), new ReportEntryNode[0]),
+                new ReportEntryNode(priceChangesReportItem.Name, typeof(ReportPriceChanges), new ReportEntryNode[0])
             })
         });
-        MenuItemBase menuItemBase68 = null;
+        MenuItemBase crmActivitiesReportItem = null;
         if (CrmActivityTypeManager.EnableCrmActivities)
         {
-            menuItemBase68 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002977), () => Translator.GetString(StringResolver.ResolveString(-1291009272))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-            this.mainForm.MainMenu.InsertAfter(menuItemBase67.Name, menuItemBase68, true);
-            PresentationDomain.ReportsTree.InsertAfter(menuItemBase67.Name, new ReportEntryNode[]
+            crmActivitiesReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002977), () => Translator.GetString(StringResolver.ResolveString(-1291009272))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+            this.mainForm.MainMenu.InsertAfter(documentReportsMenu.Name, crmActivitiesReportItem, true);
+            PresentationDomain.ReportsTree.InsertAfter(documentReportsMenu.Name, new ReportEntryNode[]
             {
-                new ReportEntryNode(menuItemBase68.Name, typeof(ReportCrmActivities), new ReportEntryNode[0])
+                new ReportEntryNode(crmActivitiesReportItem.Name, typeof(ReportCrmActivities), new ReportEntryNode[0])
             });
             // Report filters get the CRM activity type list only when CRM activities are on.
             ReportProvider.CrmActivityTypeLookupProvider = new Func<IEnumerable<KeyValuePair<string, string>>>(DelegateCache.Instance.ActivityTypePairs);
         }
-        MenuItemBase menuItemBase69 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002911), () => Translator.GetString(StringResolver.ResolveString(-1291006380))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase70 = instance.CreateMenuItem(StringResolver.ResolveString(-1291002940), () => Translator.GetString(StringResolver.ResolveString(-1291006042))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase71 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003103), DelegateCache.Instance.LocationPluralCaption).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase72 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003105), () => Translator.GetString(StringResolver.ResolveString(-1291005959))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase73 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003018), DelegateCache.Instance.HintCaption).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase74 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003731), DelegateCache.Instance.TitleCaption).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase75 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003722), DelegateCache.Instance.SubtitleCaption).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase76 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003749), DelegateCache.Instance.ConfirmCaption).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase77 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003664), () => Translator.GetString(StringResolver.ResolveString(-1291006139))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
-        MenuItemBase menuItemBase78 = instance.CreateMenuItem(StringResolver.ResolveString(-1291003689), DelegateCache.Instance.CancelCaption);
+        MenuItemBase bookingsReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002911), () => Translator.GetString(StringResolver.ResolveString(-1291006380))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase bookingDueAmountsReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291002940), () => Translator.GetString(StringResolver.ResolveString(-1291006042))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase bookableLocationsReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003103), DelegateCache.Instance.LocationPluralCaption).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase bookedGuestsSummaryReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003105), () => Translator.GetString(StringResolver.ResolveString(-1291005959))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase bookedGuestsDetailsReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003018), DelegateCache.Instance.HintCaption).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase housekeepingReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003731), DelegateCache.Instance.TitleCaption).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase bookingOccupancyReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003722), DelegateCache.Instance.SubtitleCaption).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase bookingOccupancyPerMonthReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003749), DelegateCache.Instance.ConfirmCaption).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase bookingMealsByDateReportItem = instance.CreateMenuItem(StringResolver.ResolveString(-1291003664), () => Translator.GetString(StringResolver.ResolveString(-1291006139))).SetToolbarImage(StringResolver.ResolveString(-1290954357)).OnActivated(new EventHandler(this.OpenReport));
+        MenuItemBase bookingReportsMenu = instance.CreateMenuItem(StringResolver.ResolveString(-1291003689), DelegateCache.Instance.CancelCaption);
         // Falls back to the previous group when the CRM report is missing, in both the menu and
         // the reports tree.
-        this.mainForm.MainMenu.InsertAfter((menuItemBase68 != null) ? menuItemBase68.Name : menuItemBase67.Name, menuItemBase78, true);
-        menuItemBase78.SubItems.Add(menuItemBase69, true);
-        menuItemBase78.SubItems.Add(menuItemBase70, true);
-        menuItemBase78.SubItems.Add(menuItemBase71, true);
-        menuItemBase78.SubItems.Add(menuItemBase72, true);
-        menuItemBase78.SubItems.Add(menuItemBase73, true);
-        menuItemBase78.SubItems.Add(menuItemBase74, true);
-        menuItemBase78.SubItems.Add(menuItemBase75, true);
-        menuItemBase78.SubItems.Add(menuItemBase76, true);
-        menuItemBase78.SubItems.Add(menuItemBase77, true);
-        PresentationDomain.ReportsTree.InsertAfter((menuItemBase68 != null) ? menuItemBase68.Name : menuItemBase67.Name, new ReportEntryNode[]
+        this.mainForm.MainMenu.InsertAfter((crmActivitiesReportItem != null) ? crmActivitiesReportItem.Name : documentReportsMenu.Name, bookingReportsMenu, true);
+        bookingReportsMenu.SubItems.Add(bookingsReportItem, true);
+        bookingReportsMenu.SubItems.Add(bookingDueAmountsReportItem, true);
+        bookingReportsMenu.SubItems.Add(bookableLocationsReportItem, true);
+        bookingReportsMenu.SubItems.Add(bookedGuestsSummaryReportItem, true);
+        bookingReportsMenu.SubItems.Add(bookedGuestsDetailsReportItem, true);
+        bookingReportsMenu.SubItems.Add(housekeepingReportItem, true);
+        bookingReportsMenu.SubItems.Add(bookingOccupancyReportItem, true);
+        bookingReportsMenu.SubItems.Add(bookingOccupancyPerMonthReportItem, true);
+        bookingReportsMenu.SubItems.Add(bookingMealsByDateReportItem, true);
+        PresentationDomain.ReportsTree.InsertAfter((crmActivitiesReportItem != null) ? crmActivitiesReportItem.Name : documentReportsMenu.Name, new ReportEntryNode[]
         {
-            new ReportEntryNode(menuItemBase78.Name, null, new ReportEntryNode[]
+            new ReportEntryNode(bookingReportsMenu.Name, null, new ReportEntryNode[]
             {
-                new ReportEntryNode(menuItemBase69.Name, typeof(ReportBookings), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase70.Name, typeof(ReportBookingDueAmounts), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase71.Name, typeof(ReportBookableLocations), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase72.Name, typeof(ReportBookedGuestsSummary), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase73.Name, typeof(ReportBookedGuestsDetails), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase74.Name, typeof(ReportHousekeeping), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase75.Name, typeof(ReportBookingOccupancy), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase76.Name, typeof(ReportBookingOccupancyPerMonth), new ReportEntryNode[0]),
-                new ReportEntryNode(menuItemBase77.Name, typeof(ReportBookingMealsByDate), new ReportEntryNode[0])
+                new ReportEntryNode(bookingsReportItem.Name, typeof(ReportBookings), new ReportEntryNode[0]),
+                new ReportEntryNode(bookingDueAmountsReportItem.Name, typeof(ReportBookingDueAmounts), new ReportEntryNode[0]),
+                new ReportEntryNode(bookableLocationsReportItem.Name, typeof(ReportBookableLocations), new ReportEntryNode[0]),
+                new ReportEntryNode(bookedGuestsSummaryReportItem.Name, typeof(ReportBookedGuestsSummary), new ReportEntryNode[0]),
+                new ReportEntryNode(bookedGuestsDetailsReportItem.Name, typeof(ReportBookedGuestsDetails), new ReportEntryNode[0]),
+                new ReportEntryNode(housekeepingReportItem.Name, typeof(ReportHousekeeping), new ReportEntryNode[0]),
+                new ReportEntryNode(bookingOccupancyReportItem.Name, typeof(ReportBookingOccupancy), new ReportEntryNode[0]),
+                new ReportEntryNode(bookingOccupancyPerMonthReportItem.Name, typeof(ReportBookingOccupancyPerMonth), new ReportEntryNode[0]),
+                new ReportEntryNode(bookingMealsByDateReportItem.Name, typeof(ReportBookingMealsByDate), new ReportEntryNode[0])
             })
         });
-        this.mainForm.MainMenu.InsertAfter(menuItemBase78.Name, instance.CreateSeparator(string.Empty), false);
+        this.mainForm.MainMenu.InsertAfter(bookingReportsMenu.Name, instance.CreateSeparator(string.Empty), false);
         // This entry is the only one here placed with InsertBefore, so it goes in front of an
         // existing entry.
         this.mainForm.MainMenu.InsertBefore(StringResolver.ResolveString(-1291003869), instance.CreateMenuItem(StringResolver.ResolveString(-1291003898), DelegateCache.Instance.CloseCaption).SetImage(StringResolver.ResolveString(-1291003886)).OnActivated(delegate(object sender, EventArgs args)
@@ -1069,20 +1069,20 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                 restrictionForAll = UserRestrictionState.Write;
             }
             this.mainForm.MainMenu.FindMenuItem(StringResolver.ResolveString(-1291004130), true).SetRestrictionForAll(restrictionForAll);
-            ToolItemBase toolItemBase = this.mainForm.MainToolbar.FindToolItem(StringResolver.ResolveString(-1291004130));
-            if (toolItemBase != null)
+            ToolItemBase openWorkingDaysToolItem = this.mainForm.MainToolbar.FindToolItem(StringResolver.ResolveString(-1291004130));
+            if (openWorkingDaysToolItem != null)
             {
-                toolItemBase.SetRestrictionForAll(restrictionForAll);
+                openWorkingDaysToolItem.SetRestrictionForAll(restrictionForAll);
             }
-            MenuItemBase menuItemBase79 = this.mainForm.MainMenu.FindMenuItem(StringResolver.ResolveString(-1290944196), true);
-            if (menuItemBase79 != null)
+            MenuItemBase bookingItem = this.mainForm.MainMenu.FindMenuItem(StringResolver.ResolveString(-1290944196), true);
+            if (bookingItem != null)
             {
-                menuItemBase79.SetRestrictionForAll(restrictionForAll);
+                bookingItem.SetRestrictionForAll(restrictionForAll);
             }
-            ToolItemBase toolItemBase2 = this.mainForm.MainToolbar.FindToolItem(StringResolver.ResolveString(-1290944196));
-            if (toolItemBase2 != null)
+            ToolItemBase bookingToolItem = this.mainForm.MainToolbar.FindToolItem(StringResolver.ResolveString(-1290944196));
+            if (bookingToolItem != null)
             {
-                toolItemBase2.SetRestrictionForAll(restrictionForAll);
+                bookingToolItem.SetRestrictionForAll(restrictionForAll);
             }
         };
         // Runs both when the window is first shown and after every restrictions reload, because a
