@@ -16,36 +16,36 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 		/// </summary>
 		internal void AssignLocationTag()
 		{
-			BookingDetail o = Owner.operation.AdditionalDetails[CellPosition.Row];
-			bool flag;
+			BookingDetail detail = Owner.operation.AdditionalDetails[CellPosition.Row];
+			bool tagChanged;
 			do
 			{
-				flag = false;
-				if (o.LocationTypeEvaluate(LocationTag))
+				tagChanged = false;
+				if (detail.LocationTypeEvaluate(LocationTag))
 				{
 					Owner.itemModel = null;
 					// Keeps a location only if it is assigned to the chosen tag; otherwise the
 					// cell's location is cleared.
-					if (o.LocationId > 0L && !LocationsTag.ConnectionCache.CheckIfAssigned(o.LocationId, LocationTag.Id, TagConnectionType.LocationsAssigned))
+					if (detail.LocationId > 0L && !LocationsTag.ConnectionCache.CheckIfAssigned(detail.LocationId, LocationTag.Id, TagConnectionType.LocationsAssigned))
 					{
 						Owner.SetLocationByText(CellPosition, null);
 					}
-					Owner.operation.AdjustSaleDetails(Owner.bookingProfile, o, null);
+					Owner.operation.AdjustSaleDetails(Owner.bookingProfile, detail, null);
 				}
-				else if (o.LocationId > 0L)
+				else if (detail.LocationId > 0L)
 				{
-					long locationType = Owner.bookingProfile.GetLocationType(o.LocationId);
+					long locationType = Owner.bookingProfile.GetLocationType(detail.LocationId);
 					if (locationType > 0L)
 					{
 						LocationTag = LocationsTag.Cache.GetById(locationType);
 						if (LocationTag != null)
 						{
-							flag = true;
+							tagChanged = true;
 						}
 					}
 				}
 			}
-			while (flag);
+			while (tagChanged);
 		}
 	}
 

@@ -65,15 +65,15 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
     {
         if (operation == null)
             return;
-        var array = operation.AdditionalDetails.Where(o2 => o2.CanBeSplitted).ToList();
-        if (array.Count == 0)
+        var splittableDetails = operation.AdditionalDetails.Where(detail => detail.CanBeSplitted).ToList();
+        if (splittableDetails.Count == 0)
         {
             MessageError.ShowDialog(SR._Q.FailedToPerformOperation, ErrorSeverity.Warning, null, MessageButtons.OK);
             return;
         }
         var isHourlyBooking = bookingProfile.BillingInterval == BillingInterval.Hourly;
         var anyDetail = false;
-        foreach (BookingDetail item in array)
+        foreach (BookingDetail item in splittableDetails)
         {
             // Only items longer than one billing unit (more than 1 hour when hourly, more than 1
             // day otherwise) can be split; both ends must be set or the subtraction would throw on
@@ -90,9 +90,9 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
             return;
         }
         BookingDetail result = null;
-        if (array.Count > 1)
+        if (splittableDetails.Count > 1)
         {
-            var detailList = array.Select(o2 => new KeyValuePair<long, string>(o2.DetailId, string.Concat(o2.LocationTypeName, ": ", o2.LocationName))).ToList();
+            var detailList = splittableDetails.Select(detail => new KeyValuePair<long, string>(detail.DetailId, string.Concat(detail.LocationTypeName, ": ", detail.LocationName))).ToList();
             using (MessageComboBox dialog = new MessageComboBox(SR._Q.ChooseLocationSplit, null, SR._Q.Options))
             {
                 dialog.DialogControl.Icon = FormHelper.LoadLocalImage("IconWarehouse.png").Pixbuf;
@@ -103,11 +103,11 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
                 var detailId = dialog.ComboBox.GetSelectedValue();
                 if (detailId == null)
                     return;
-                result = array.FirstOrDefault(o2 => o2.DetailId == (long)detailId);
+                result = splittableDetails.FirstOrDefault(detail => detail.DetailId == (long)detailId);
             }
         }
-        else if (array.Count == 1)
-            result = array[0];
+        else if (splittableDetails.Count == 1)
+            result = splittableDetails[0];
         else
         {
             MessageError.ShowDialog(SR._Q.NoDetailCanBeSplit, ErrorSeverity.Warning, null, MessageButtons.OK);

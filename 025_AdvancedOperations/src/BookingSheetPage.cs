@@ -1334,10 +1334,10 @@ internal sealed partial class BookingSheetPage
 		if (deltaY != 0)
 		{
 			var newSelectedRow = o.Cell.Row;
-			if (newSelectedRow >= 0 && newSelectedRow < bookingListModel.Count && bookingListModel[newSelectedRow] is LocationRow row1)
+			if (newSelectedRow >= 0 && newSelectedRow < bookingListModel.Count && bookingListModel[newSelectedRow] is LocationRow locationRow)
 			{
-				newLocation = row1.GetLocation();
-				newLocationType = row1.GetLocationType();
+				newLocation = locationRow.GetLocation();
+				newLocationType = locationRow.GetLocationType();
 			}
 		}
 

@@ -23,7 +23,7 @@ sealed class FolioItemApplicationChooser : ChooseCheckBoxesBase
 		// least one checked box.
 		return SelectedValues //selected applications
 			.Select(item => (BookingFolioItemApplication)item)
-			.Aggregate((item1, item2) => item1 | item2);
+			.Aggregate((combined, application) => combined | application);
 	}
 
 	#region ChooseCheckBoxes Members

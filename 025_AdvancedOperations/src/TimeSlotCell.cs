@@ -97,9 +97,9 @@ abstract partial class TimeSlotCell : Warehouse.Component.ListView.Cell
 			return;
 		}
 		
-		BookingLocation2 location2 = boundObject as BookingLocation2;
-		if(location2 != null) {
-			RenderLocationOccupancy (location2, context, state, pos);
+		BookingLocation2 occupancyLocation = boundObject as BookingLocation2;
+		if(occupancyLocation != null) {
+			RenderLocationOccupancy (occupancyLocation, context, state, pos);
 		}
 	}
 
