@@ -112,25 +112,25 @@ sealed class OperationNoteEditor : TouchOperationPropertyEditor
 	
 	private void RunDialog()
 	{
-		var t = operation.OperationType;
+		var operationType = operation.OperationType;
 		// Issue notes share the suggestion list of sales orders.
-		if (t == OperationType.IssueNote)
+		if (operationType == OperationType.IssueNote)
 		{
-			t = OperationType.SalesOrder;
+			operationType = OperationType.SalesOrder;
 		}
-		string[] s = OperationProperty.GetStringSuggestions(t, StringResolver.ResolveString(-1290967397)).ToArray();
-		using (var d = new OptionChoiceEditDialog(property.StringValue, s))
+		string[] suggestions = OperationProperty.GetStringSuggestions(operationType, StringResolver.ResolveString(-1290967397)).ToArray();
+		using (var dialog = new OptionChoiceEditDialog(property.StringValue, suggestions))
 		{
-			if (d.Run() == ResponseType.Ok)
+			if (dialog.Run() == ResponseType.Ok)
 			{
-				string v = d.GetSelectedValue();
+				string selectedValue = dialog.GetSelectedValue();
 				// Choosing the same value does not mark the operation as dirty.
-				if (v == property.StringValue)
+				if (selectedValue == property.StringValue)
 				{
 					return;
 				}
-				property.StringValue = v;
-				UpdateLabel(v);
+				property.StringValue = selectedValue;
+				UpdateLabel(selectedValue);
 				operation.IsDirty = true;
 			}
 		}

@@ -101,9 +101,9 @@ sealed class OptionChoiceEditDialog : EditNew
 			_reentrant = true;
 			var button = (ToggleButton) sender;
 			button.Active = true;
-			foreach(ToggleButton button2 in _tags.Keys)
-				if(button2 != button)
-					button2.Active = false;
+			foreach(ToggleButton otherButton in _tags.Keys)
+				if(otherButton != button)
+					otherButton.Active = false;
 
 			// Ordinary tag buttons only become the single active toggle.
 			if(!((bool) button.Data[TAG_IS_NEW]))

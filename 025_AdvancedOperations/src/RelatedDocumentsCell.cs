@@ -181,9 +181,9 @@ internal sealed class RelatedDocumentsCell : CellText
         {
             this.tooltip.AddNoteRow(list.Count - item);
         }
-        bool flag;
-        flag = this.tooltip.HasDetailRows();
-        if (flag)
+        bool hasDetailRows;
+        hasDetailRows = this.tooltip.HasDetailRows();
+        if (hasDetailRows)
         {
             Point point = listView.GetCellPosition(o.Column, o.Row + 1);
             this.tooltip.SetPosition(listView, point);
