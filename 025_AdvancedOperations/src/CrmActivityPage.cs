@@ -1041,8 +1041,8 @@ internal sealed class CrmActivityPage : WbpBase, ITransformTarget
             {
                 if (widget is CheckButton chk)
                 {
-                    long? flag = m_activity.GetIntPropertyValue(field.Id.ToString());
-                    if (flag.HasValue) chk.Active = flag.Value != 0;
+                    long? storedValue = m_activity.GetIntPropertyValue(field.Id.ToString());
+                    if (storedValue.HasValue) chk.Active = storedValue.Value != 0;
                 }
             }
             else

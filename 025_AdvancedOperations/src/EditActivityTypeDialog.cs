@@ -291,7 +291,7 @@ internal sealed class EditActivityTypeDialog : DialogBase
 		FillDocuments();
 	}
 
-	private void OnDocumentsListView_CellStyleQuery(object obj, CellStyleQueryEventArgs args)
+	private void OnDocumentsListView_CellStyleQuery(object sender, CellStyleQueryEventArgs args)
 	{
 		List<DocumentRow> rows = GetSortedDocumentRows();
 		if (args.Cell.Row < 0 || args.Cell.Row >= rows.Count) return;
