@@ -107,11 +107,11 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
         // invoice dialog.
         newInvoicesMenu.SubItems.Add(instance.CreateMenuItem(StringResolver.ResolveString(-1290990627), DelegateCache.Instance.GetText16).SetImage(StringResolver.ResolveString(-1291007242)).OnActivated(delegate(object sender, EventArgs args)
         {
-            bool flag;
+            bool chooseAgain;
             IList<Purchase> purchases;
             do
             {
-                flag = false;
+                chooseAgain = false;
                 using (ChoosePurchase choosePurchase = new ChoosePurchase(DocumentChoiceType.CreateChildDocument))
                 {
                     ((Gtk.Window)choosePurchase.DialogControl).Title = Translator.GetString(StringResolver.ResolveString(-1291000290));
@@ -135,12 +135,12 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
                         ((Gtk.Window)messageOkCancel.DialogControl).Icon = FormHelper.LoadLocalImage(StringResolver.ResolveString(-1290952101)).Pixbuf;
                         if (messageOkCancel.Run() != Gtk.ResponseType.Ok)
                         {
-                            flag = true;
+                            chooseAgain = true;
                         }
                     }
                 }
             }
-            while (flag);
+            while (chooseAgain);
             using (InvoiceDialog invoiceDialog = new InvoiceDialog(purchases.ToArray()))
             {
                 invoiceDialog.Run();
@@ -829,14 +829,14 @@ internal sealed partial class AdvancedOperationsMainMenuLauncher : IMenuLauncher
             // on. If the copy fails, the switch is cancelled before any currency is changed.
             if (!boolValue && LocalConfig.GetBoolValue(StringResolver.ResolveString(-1290976484), false))
             {
-                string stringValue = LocalConfig.GetStringValue(StringResolver.ResolveString(-1290976387), null);
-                bool flag = LocalConfig.GetBoolValue(StringResolver.ResolveString(-1290976422), false);
+                string serverName = LocalConfig.GetStringValue(StringResolver.ResolveString(-1290976387), null);
+                bool incremental = LocalConfig.GetBoolValue(StringResolver.ResolveString(-1290976422), false);
 
                 SyncOptions syncOptions = new SyncOptions();
-                syncOptions.SetServerName(stringValue);
+                syncOptions.SetServerName(serverName);
                 syncOptions.SetSelectedTables(SyncOptions.GetAllTables());
                 syncOptions.SetSourceProvider(BusinessDomain.DataAccessProvider);
-                syncOptions.SetIsIncremental(flag);
+                syncOptions.SetIsIncremental(incremental);
                 // Only the incremental flag read from the settings is used; the sync is never a
                 // full one.
                 syncOptions.SetIsFullSync(false);
