@@ -201,9 +201,9 @@ namespace Warehouse.AdvancedOperations
 			// The banner goes in at offset 15,15 and the placeholder at the origin. Both are shown
 			// explicitly because Put does not show the child.
 			layout.Put(image, 15, 15);
-			Image image2 = ComponentHelper.LoadImage(typeof(CustomizationDialog).Assembly, "placeholder.png");
-			image2.Show();
-			layout.Put(image2, 0, 0);
+			Image placeholderImage = ComponentHelper.LoadImage(typeof(CustomizationDialog).Assembly, "placeholder.png");
+			placeholderImage.Show();
+			layout.Put(placeholderImage, 0, 0);
 			// Captured by every image handler, so all four choosers share and update the same
 			// last-used folder.
 			Configuration addin = Configuration.Addin;
