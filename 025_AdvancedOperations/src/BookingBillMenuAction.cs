@@ -71,16 +71,16 @@ internal sealed class BookingBillMenuAction : EntityMenuActionBase
         {
             try
             {
-                var a = BookingLocationChooser.ChooseBookingDetails(doc, null, null, true, false).Select(d => d.LocationId).ToList();
+                var locationIds = BookingLocationChooser.ChooseBookingDetails(doc, null, null, true, false).Select(d => d.LocationId).ToList();
 
                 // An empty choice, such as a cancelled chooser, skips this booking without
                 // printing.
-                if (a.Count==0)
+                if (locationIds.Count==0)
                 {
                     continue;
                 }
 
-                PrintPreview(doc, a);
+                PrintPreview(doc, locationIds);
             }
             catch (Exception e)
             {

@@ -384,12 +384,12 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
                 if (!ValidateCheckOut(operation, null, bookingProfile))
                     return;
 
-                var l = BookingLocationChooser.ChooseBookingDetails(operation, CanCheckOutDetail, bookingProfile, true, false);
+                var chosenDetails = BookingLocationChooser.ChooseBookingDetails(operation, CanCheckOutDetail, bookingProfile, true, false);
                 // An empty selection leaves the booking and its totals untouched.
-                if( l.Length == 0 )
+                if( chosenDetails.Length == 0 )
                     return;
 
-                foreach (var d in l)
+                foreach (var d in chosenDetails)
                     CheckOutDetail(d, bookingProfile);
 
                 // Totals are recalculated once after all chosen details are checked out, not after
@@ -407,11 +407,11 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
             {
                 // Only details that pass IsPendingStatus are offered, so a detail already checked
                 // in or out cannot be marked as a no-show here.
-                var l = BookingLocationChooser.ChooseBookingDetails(operation, IsPendingStatus, bookingProfile, true, false);
-                if (l.Length == 0)
+                var chosenDetails = BookingLocationChooser.ChooseBookingDetails(operation, IsPendingStatus, bookingProfile, true, false);
+                if (chosenDetails.Length == 0)
                     return;
 
-                foreach (var d in l)
+                foreach (var d in chosenDetails)
                     MarkNoShow(operation, d, bookingProfile);
 
                 UpdateGridView();

@@ -466,11 +466,11 @@ internal sealed partial class BookingSheetPage
 
 	public AutoSavePageState GetCurrentState()
 	{
-		var o = new AutoSavePageState();
+		var pageState = new AutoSavePageState();
 
-		o.ClassName = StringResolver.ResolveString(-1290995430);
+		pageState.ClassName = StringResolver.ResolveString(-1290995430);
 
-		return o;
+		return pageState;
 	}
 
 	public void SetCurrentState(AutoSavePageState o)
@@ -718,7 +718,7 @@ internal sealed partial class BookingSheetPage
 				return;
 			}
 
-			var s = false;
+			var filterCleared = false;
 
 			foreach (var item in bookingListModel.OfType<LocationRow>())
 			{
@@ -726,11 +726,11 @@ internal sealed partial class BookingSheetPage
 				{
 					item.SetFirstFilterId(null);
 
-					s = true;
+					filterCleared = true;
 				}
 			}
 
-			if (s)
+			if (filterCleared)
 			{
 				bookingList.QueueDraw();
 			}

@@ -34,11 +34,11 @@ internal sealed class BookingStatusChooser : Choose<KeyValuePair<int, string>>
 
         var image = FormHelper.LoadLocalImage(ImagesAe.Generic);
 
-        var i0 = FormHelper.LoadLocalImage(ImagesAe.Generic);
-        var i1 = FormHelper.LoadLocalImage(ImagesAe.Room11);
-        var i2 = FormHelper.LoadLocalImage(ImagesAe.Booked);
+        var genericIcon = FormHelper.LoadLocalImage(ImagesAe.Generic);
+        var roomIcon = FormHelper.LoadLocalImage(ImagesAe.Room11);
+        var bookedIcon = FormHelper.LoadLocalImage(ImagesAe.Booked);
 
-        dlgChoose.IconList = new[] { i0.Pixbuf, i1.Pixbuf, i2.Pixbuf };
+        dlgChoose.IconList = new[] { genericIcon.Pixbuf, roomIcon.Pixbuf, bookedIcon.Pixbuf };
 
         algDialogIcon.Add(image);
         image.Show();
