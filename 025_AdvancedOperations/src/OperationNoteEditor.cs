@@ -88,14 +88,14 @@ sealed class OperationNoteEditor : TouchOperationPropertyEditor
 			return;
 		}
 
-		var l1 = new Label { Xalign = 0f, Markup = new PangoStyle { Size = PangoStyle.TextSize.Medium, Text = Translator.GetString("What kind of product is being processed?") } };
+		var questionLabel = new Label { Xalign = 0f, Markup = new PangoStyle { Size = PangoStyle.TextSize.Medium, Text = Translator.GetString("What kind of product is being processed?") } };
 		label = new Label();
 		
 		var box = new HBox { Spacing = 4 };
-		box.PackStart(l1, true, true, 0);
+		box.PackStart(questionLabel, true, true, 0);
 		box.PackStart(label, false, true, 0);
 
-		var a = new Alignment(0f, 0f, 1f, 1f)
+		var alignment = new Alignment(0f, 0f, 1f, 1f)
 		{
 			LeftPadding = 5,
 			RightPadding = 5,
@@ -103,9 +103,9 @@ sealed class OperationNoteEditor : TouchOperationPropertyEditor
 			BottomPadding = 5,
 		};
 		
-		a.Add(box);
+		alignment.Add(box);
 
-		button = new Button(a);
+		button = new Button(alignment);
 		button.ShowAll();
 		button.Clicked += HandleButtonClicked;
 	}

@@ -286,17 +286,17 @@ sealed class SalesOrderPage : WbpOperationWithPriceRules<E.SalesOrder, E.SalesOr
 			// Yes or No for later saves.
 			if (printPromt == AskDialogState.Ask)
 			{
-				using (var m1 = new MessageYesNoRemember(Translator.GetString("Print the document after saving?"), string.Empty, Translator.GetString("Print the sales order?"), "messagebox-question"))
+				using (var printQuestion = new MessageYesNoRemember(Translator.GetString("Print the document after saving?"), string.Empty, Translator.GetString("Print the sales order?"), "messagebox-question"))
 				{
-					var d = (ResponseType)m1.Run();
-					if (d == ResponseType.Yes)
+					var answer = (ResponseType)printQuestion.Run();
+					if (answer == ResponseType.Yes)
 					{
 						printAfterSave = true;
 					}
 
-					if (m1.RememberChoice)
+					if (printQuestion.RememberChoice)
 					{
-						BusinessDomain.AppConfiguration.SetPrintDocument<Warehouse.AdvancedOperations.Business.Documents.SalesOrderReceipt>(d == ResponseType.Yes ? AskDialogState.Yes : AskDialogState.No);
+						BusinessDomain.AppConfiguration.SetPrintDocument<Warehouse.AdvancedOperations.Business.Documents.SalesOrderReceipt>(answer == ResponseType.Yes ? AskDialogState.Yes : AskDialogState.No);
 					}
 				}
 			}
@@ -314,8 +314,8 @@ sealed class SalesOrderPage : WbpOperationWithPriceRules<E.SalesOrder, E.SalesOr
 			{
 				try
 				{
-					var r = new Warehouse.AdvancedOperations.Business.Documents.SalesOrderReceipt(operation);
-					FormHelper.PrintPreviewObject(r);
+					var receipt = new Warehouse.AdvancedOperations.Business.Documents.SalesOrderReceipt(operation);
+					FormHelper.PrintPreviewObject(receipt);
 				}
 				catch (Exception x2)
 				{
