@@ -112,13 +112,13 @@ sealed class CrmActivitySearchProvider : SearchProviderBase
 		var dq = ReportProvider.CreateDataQuery(Array.Empty<Warehouse.Data.DataFilter>());
 		// The row limit is applied after the term filter and sort below, so they see every
 		// fetched row.
-		var c = CrmActivity.GetAll(dq);
-		c.FilterProperties.Add(new[] { "subject", "contact_name" });
-		c.SetFilter(term);
-		c.Sort("subject", Warehouse.Data.SortDirection.Descending);
+		var activities = CrmActivity.GetAll(dq);
+		activities.FilterProperties.Add(new[] { "subject", "contact_name" });
+		activities.SetFilter(term);
+		activities.Sort("subject", Warehouse.Data.SortDirection.Descending);
 		// Partner and user names are looked up only when the description is requested, and come
 		// back null when the id is not in the cache.
-		return c.Take(limit).Select(o =>
+		return activities.Take(limit).Select(o =>
 			new SearchResult(Translator.GetString("CRM Activity") + " - " + o.FormattedOperationNumber + " - " + BusinessDomain.GetFormattedDate(o.Date))
 				.SetAction(Translator.GetString("Print"), () => EntityPrinter.PrintOperations(Warehouse.Data.OperationType.CrmActivity, o.Id))
 				.SetDescription(() => new[]

@@ -139,8 +139,8 @@ internal sealed class CrmActivityTypeChooser : ChooseEdit<CrmActivityTypeDefinit
     var dualityFound = false;
     for (var j = 0; j < grid.Model.Count; j++)
     {
-      var s = (CrmActivityTypeDefinition)grid.Model[j];
-      if (!indexes.Add(s.SortOrder))
+      var definition = (CrmActivityTypeDefinition)grid.Model[j];
+      if (!indexes.Add(definition.SortOrder))
       {
         dualityFound = true;
         break;
@@ -296,14 +296,14 @@ internal sealed class CrmActivityTypeChooser : ChooseEdit<CrmActivityTypeDefinit
 
   protected override void btnExport_Clicked(object sender, EventArgs e)
   {
-    var r = grid.FocusedRow;
-    if (r < 0)
+    var focusedRow = grid.FocusedRow;
+    if (focusedRow < 0)
       return;
 
-    CrmActivityTypeDefinition t;
+    CrmActivityTypeDefinition definition;
     try
     {
-      t = entities[r];
+      definition = entities[focusedRow];
     }
     catch (ArgumentOutOfRangeException)
     {
@@ -316,12 +316,12 @@ internal sealed class CrmActivityTypeChooser : ChooseEdit<CrmActivityTypeDefinit
     string filename = null;
     // The suggested file name is the type's name plus ".json"; if the user cancels the file
     // chooser nothing is written.
-    if (!PresentationDomain.OSIntegration.ChooseFileForSave(Translator.GetString("CrmActivityTypeExportTitleFilePathSelection"), path, $"{t.Name}.json", out filename, filter))
+    if (!PresentationDomain.OSIntegration.ChooseFileForSave(Translator.GetString("CrmActivityTypeExportTitleFilePathSelection"), path, $"{definition.Name}.json", out filename, filter))
       return;
 
     try
     {
-      var json = Newtonsoft.Json.JsonConvert.SerializeObject(t, Newtonsoft.Json.Formatting.Indented);
+      var json = Newtonsoft.Json.JsonConvert.SerializeObject(definition, Newtonsoft.Json.Formatting.Indented);
       System.IO.File.WriteAllText(filename, json, System.Text.Encoding.UTF8);
     }
     catch (Exception ex)
@@ -341,19 +341,19 @@ internal sealed class CrmActivityTypeChooser : ChooseEdit<CrmActivityTypeDefinit
 
     try
     {
-      var t = Newtonsoft.Json.JsonConvert.DeserializeObject<CrmActivityTypeDefinition>(System.IO.File.ReadAllText(filename, System.Text.Encoding.UTF8));
+      var definition = Newtonsoft.Json.JsonConvert.DeserializeObject<CrmActivityTypeDefinition>(System.IO.File.ReadAllText(filename, System.Text.Encoding.UTF8));
 
       // The text "null" or an empty file deserializes to null, which is reported as an invalid
       // file, not as an exception.
-      if (t == null)
+      if (definition == null)
       {
         MessageError.ShowDialog(Translator.GetString("Import file is not valid"), ErrorSeverity.Error, null, MessageButtons.Ok);
         return;
       }
       // A fresh Id makes every import a new record, so importing the same file twice adds two
       // types instead of overwriting one.
-      t.Id = Guid.NewGuid();
-      CrmActivityTypeManager.Save(t);
+      definition.Id = Guid.NewGuid();
+      CrmActivityTypeManager.Save(definition);
       OnEntitiesChanged();
     }
     catch (Exception ex)
