@@ -146,11 +146,11 @@ internal sealed partial class BookingOperationPage: WbpOperationWithPriceRules<B
 
     bool TrySetAdultsCount(ref int index, long value)
     {
-        var e = operation.AdditionalDetails[index];
-        var context = new AdultsCountContext { Owner = this, AdultCount = value, Detail = e };
+        var detail = operation.AdditionalDetails[index];
+        var context = new AdultsCountContext { Owner = this, AdultCount = value, Detail = detail };
         // Setting the same count as the current one is treated as a failure and cancels the edit
         // rather than opening a transaction.
-        if (e.Adults != value && RunInTransaction(context.SetAdults)) return true;
+        if (detail.Adults != value && RunInTransaction(context.SetAdults)) return true;
         grid.CancelCellEdit();
         return false;
     }
@@ -176,8 +176,8 @@ internal sealed partial class BookingOperationPage: WbpOperationWithPriceRules<B
 
     bool TrySetChildrenCount(ref int index, long value)
     {
-        var e = operation.AdditionalDetails[index];
-        var context = new ChildrenCountContext { Owner = this, ChildId = value, Detail = e };
+        var detail = operation.AdditionalDetails[index];
+        var context = new ChildrenCountContext { Owner = this, ChildId = value, Detail = detail };
         // Unlike the adults setter this runs the transaction even when the value is unchanged.
         if (RunInTransaction(context.ApplyChildLink)) return true;
         grid.CancelCellEdit();

@@ -196,16 +196,16 @@ internal sealed partial class BookingOperationPage : WbpOperationWithPriceRules<
 		// The location type id of the edited row is passed to the applier, so every listed rate
 		// type is built for that location type.
 		applier.rateTypeId = this.operation.DetailsByType[this.listView.EditedCell.Row].LocationTypeId;
-		RateTypeSettings t = null;
-		var m = new BindingListModel<RateTypeSettings>(this.bookingProfile.RateTypesSettings
+		RateTypeSettings chosenRateType = null;
+		var rateTypesModel = new BindingListModel<RateTypeSettings>(this.bookingProfile.RateTypesSettings
 			.Select(applier.ApplyBaseRate)
 			.ToArray(), true);
-		m.FilterProperties.Add(new[] { StringResolver.ResolveString(-1290938453) });
-		using (var dialog = new RateTypeChooser(m))
+		rateTypesModel.FilterProperties.Add(new[] { StringResolver.ResolveString(-1290938453) });
+		using (var dialog = new RateTypeChooser(rateTypesModel))
 		{
-			if (dialog.Run() == ResponseType.Ok) t = dialog.SelectedItem;
+			if (dialog.Run() == ResponseType.Ok) chosenRateType = dialog.SelectedItem;
 		}
-		if (t != null && this.EvaluateRateType(this.listView.EditedCell, t))
+		if (chosenRateType != null && this.EvaluateRateType(this.listView.EditedCell, chosenRateType))
 			this.GetGridNavigator().EditNext(this.rateTypeColumn2.Index, this.listView.EditedCell.Row, Gdk.Key.Return);
 		else
 			this.TryEditCell(this.listView.EditedCell.Row, this.rateTypeColumn2.Index);

@@ -51,20 +51,20 @@ sealed class PercentDiscountColumnEditor : OperationPropertyEditor
 		var detail = (OperationDetail)(object)gridNavigator.Grid.Model[cp.Row];
 		
 		// The old value is kept so that a rejected discount restores the row.
-		var o = detail.CumulativeDiscount4;
+		var oldPercent = detail.CumulativeDiscount4;
 		detail.CumulativeDiscount4 = Percent.ParseExpression(v);
 		detail.ManualDiscount = true;
 
-		var d = detail.Discount;
+		var discount = detail.Discount;
 		// The editor may adjust the discount by reference. If it rejects the value, the percent
 		// goes back to its old value, but ManualDiscount stays set.
-		if (editor.CheckDiscountPercent(detail, ref d))
+		if (editor.CheckDiscountPercent(detail, ref discount))
 		{
-			detail.SetDiscount(d);
+			detail.SetDiscount(discount);
 		}
 		else
 		{
-			detail.CumulativeDiscount4 = o;
+			detail.CumulativeDiscount4 = oldPercent;
 		}
 
 		// Always true, so the edit counts as handled even when the value was rolled back.
