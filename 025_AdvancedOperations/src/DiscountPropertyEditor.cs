@@ -77,13 +77,13 @@ internal sealed class DiscountPropertyEditor : OperationPropertyEditor
     {
         bool usePriceIn = presenter.Operation.GetUsePriceIn();
         currentGrid = o;
-        var c = new CellTextCurrency(usePriceIn ? "PriceIn" : "PriceOut",
+        var priceCell = new CellTextCurrency(usePriceIn ? "PriceIn" : "PriceOut",
                                            usePriceIn ? PriceType.PriceIn : PriceType.PriceOut)
         {
             IsEditable = true
         };
 
-        var col = new Column(Translator.GetString("Price"), c, 0.1)
+        var col = new Column(Translator.GetString("Price"), priceCell, 0.1)
         {
             MinWidth = 70
         };

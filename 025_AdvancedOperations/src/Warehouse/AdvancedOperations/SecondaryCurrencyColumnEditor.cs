@@ -100,8 +100,8 @@ namespace Warehouse.AdvancedOperations
 		
 		bool CellEvaluator (CellPosition p, string text)
 		{
-			var v = (OperationDetail) mGridNav.Grid.Model[p.Row];
-			bool usePriceIn = v.GetUsePriceIn();
+			var detail = (OperationDetail) mGridNav.Grid.Model[p.Row];
+			bool usePriceIn = detail.GetUsePriceIn();
 			PriceType pt = usePriceIn ? PriceType.Purchase : PriceType.Sale;
 			
 			// A negative parse result rejects the edit and leaves the stored price untouched.
@@ -112,16 +112,16 @@ namespace Warehouse.AdvancedOperations
 			Currency secondCurrency = Currency.Secondary;
 			// The old price is rounded the same way as the input. Unchanged text then matches and
 			// the stored price is not rewritten, which avoids rounding drift.
-			double oldPrice = Currency.Round ((usePriceIn ? v.PriceIn : v.PriceOut) * v.CurrencyRate / secondCurrency.ExchangeRate, pt);
+			double oldPrice = Currency.Round ((usePriceIn ? detail.PriceIn : detail.PriceOut) * detail.CurrencyRate / secondCurrency.ExchangeRate, pt);
 			if (Number.IsEqualTo (price, oldPrice))
 				return true;
 			
 			// The inverse of the display conversion. Example: with ExchangeRate 2 and CurrencyRate
 			// 1, entering 6 stores 6 * 2 / 1 = 12.
 			if (usePriceIn)
-				v.PriceIn = Currency.Round (price * secondCurrency.ExchangeRate / v.CurrencyRate, pt);
+				detail.PriceIn = Currency.Round (price * secondCurrency.ExchangeRate / detail.CurrencyRate, pt);
 			else
-				v.PriceOut = Currency.Round (price * secondCurrency.ExchangeRate / v.CurrencyRate, pt);
+				detail.PriceOut = Currency.Round (price * secondCurrency.ExchangeRate / detail.CurrencyRate, pt);
 			return true;
 		}
 		
