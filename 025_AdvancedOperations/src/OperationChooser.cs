@@ -138,13 +138,12 @@ internal sealed class OperationChooser : ChooseOperationBase<object>
 		if (actionsMenu == null || !actionsMenu.AvailableForSelection(new List<SourceItemId> { source }))
 			return;
 		BusinessDomain.FeedbackProvider.TrackEvent("BusinessSummary", "OpenDocument", "DocumentModification");
-		var s = source;
-		switch (s.Table)
+		switch (source.Table)
 		{
 			case DbTable.Invoice:
 			case DbTable.Operation:
 			{
-				InitializeInvoice(s);
+				InitializeInvoice(source);
 				RefreshEntities();
 				break;
 			}
