@@ -93,8 +93,8 @@ internal sealed class LocationArranger
         foreach (var free in unusedFreeLocations)
         {
             // rects has exactly one entry per unused location, so indexing by cnt stays in range.
-            var r = rects[cnt];
-            addLocation(free, location, r.X, r.Y, r.Width, r.Height, type, placeEntityIds);
+            var rect = rects[cnt];
+            addLocation(free, location, rect.X, rect.Y, rect.Width, rect.Height, type, placeEntityIds);
             cnt++;
         }
         return true;

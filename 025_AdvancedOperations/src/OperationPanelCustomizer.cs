@@ -352,15 +352,15 @@ sealed partial class OperationPanelCustomizer : EntityBookPage, IOperationScreen
 				continue;
 
 			o.Initialize(_wbpOperationBase, _buttons);
-			var c = o.GetColumn(_currentlyAppliedGridGridNavigator);
-			if (!o.TryCustomAttachColumn(_currentlyAppliedGrid.ColumnController, c))
+			var column = o.GetColumn(_currentlyAppliedGridGridNavigator);
+			if (!o.TryCustomAttachColumn(_currentlyAppliedGrid.ColumnController, column))
 			{
 				if (_currentlyAppliedGridFirstColumn != null)
-					_currentlyAppliedGrid.ColumnController.Insert(_currentlyAppliedGridFirstColumn.Index, c);
+					_currentlyAppliedGrid.ColumnController.Insert(_currentlyAppliedGridFirstColumn.Index, column);
 				else
-					_currentlyAppliedGrid.ColumnController.Add(c);
+					_currentlyAppliedGrid.ColumnController.Add(column);
 			}
-			_currentlyAppliedGridProperties.Add(c, o);
+			_currentlyAppliedGridProperties.Add(column, o);
 		}
 	}
 
@@ -388,15 +388,15 @@ sealed partial class OperationPanelCustomizer : EntityBookPage, IOperationScreen
 				continue;
 
 			o.Initialize(_wbpOperationBase, _buttons);
-			var c = o.GetColumn(_currentlyAppliedTotalsGridGridNavigator);
-			if (!o.TryCustomAttachColumn(_currentlyAppliedTotalsGrid.ColumnController, c))
+			var column = o.GetColumn(_currentlyAppliedTotalsGridGridNavigator);
+			if (!o.TryCustomAttachColumn(_currentlyAppliedTotalsGrid.ColumnController, column))
 			{
 				if (_currentlyAppliedTotalsFirstColumn != null)
-					_currentlyAppliedTotalsGrid.ColumnController.Insert(_currentlyAppliedTotalsFirstColumn.Index, c);
+					_currentlyAppliedTotalsGrid.ColumnController.Insert(_currentlyAppliedTotalsFirstColumn.Index, column);
 				else
-					_currentlyAppliedTotalsGrid.ColumnController.Add(c);
+					_currentlyAppliedTotalsGrid.ColumnController.Add(column);
 			}
-			_currentlyAppliedTotalsProperties.Add(c, o);
+			_currentlyAppliedTotalsProperties.Add(column, o);
 		}
 	}
 

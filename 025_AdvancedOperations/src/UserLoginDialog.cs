@@ -98,13 +98,13 @@ internal sealed class UserLoginDialog: UserLoginBase
 				else OkClick();
 				break;
 			case Gdk.Key.BackSpace:
-				string s = lc.GetPassword();
-				if(!string.IsNullOrEmpty(s))lc.SetPassword(s.Substring(0, s.Length - 1));
+				string password = lc.GetPassword();
+				if(!string.IsNullOrEmpty(password))lc.SetPassword(password.Substring(0, password.Length - 1));
 				break;
 			default:
 				// Keys with no Unicode value (arrows, modifiers) map to 0 and are ignored.
-				char c = (char)Gdk.Keyval.ToUnicode ((uint)key);
-				if (c != 0) lc.SetPassword(lc.GetPassword()+c.ToString());
+				char typedChar = (char)Gdk.Keyval.ToUnicode ((uint)key);
+				if (typedChar != 0) lc.SetPassword(lc.GetPassword()+typedChar.ToString());
 				break;
 		}
 	}
@@ -177,9 +177,9 @@ internal sealed class UserLoginDialog: UserLoginBase
 	{
 		if (loginAction == LoginAction.Login) {
 			BusinessDomain.LoggedInUser = user;
-			var c = BusinessDomain.AppConfiguration;
-			c.LastLoggedInUserId = user.Id;
-			c.SaveSetting(() => c.LastLoggedInUserId);
+			var config = BusinessDomain.AppConfiguration;
+			config.LastLoggedInUserId = user.Id;
+			config.SaveSetting(() => config.LastLoggedInUserId);
 			ApplicationLogEntry.AddNew (Translator.GetString ("Successful login"), user.Id);
 		}
 		SelectedUser = user;
