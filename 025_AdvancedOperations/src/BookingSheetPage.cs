@@ -1011,9 +1011,9 @@ internal sealed partial class BookingSheetPage
 			// The hit area is widened by 8 px on each side, so an edge can be grabbed just outside
 			// the drawn rectangle. Example: a rectangle at X 100 with width 50 is tested over
 			// 92..158.
-			var event32 = new RectangleI(rectangle.X - 8, rectangle.Y, rectangle.Width + 16, rectangle.Height);
+			var hitArea = new RectangleI(rectangle.X - 8, rectangle.Y, rectangle.Width + 16, rectangle.Height);
 
-			if (!event32.Contains(absX, absY))
+			if (!hitArea.Contains(absX, absY))
 			{
 				continue;
 			}
@@ -1109,9 +1109,9 @@ internal sealed partial class BookingSheetPage
 				// tried.
 				foreach (var areaPosition in itemRow.GetRectangles())
 				{
-					var account = areaPosition.Value;
-					var account65 = new RectangleI(account.X - 8, account.Y, account.Width + 16, account.Height);
-					if (account65.Contains((double)x, (double)y))
+					var areaRectangle = areaPosition.Value;
+					var hitArea = new RectangleI(areaRectangle.X - 8, areaRectangle.Y, areaRectangle.Width + 16, areaRectangle.Height);
+					if (hitArea.Contains((double)x, (double)y))
 					{
 						foundPeriodIndex = areaPosition.Key;
 						break;
@@ -1280,14 +1280,14 @@ internal sealed partial class BookingSheetPage
 			return moved;
 		}
 
-		foreach (var booking1 in row.GetBookings())
+		foreach (var rowBooking in row.GetBookings())
 		{
-			foreach (var detail in booking1.AdditionalDetails)
+			foreach (var detail in rowBooking.AdditionalDetails)
 			{
 				if (detail.DetailId == planIndex)
 				{
 					bookingDetail = detail;
-					booking = booking1;
+					booking = rowBooking;
 					break;
 				}
 			}

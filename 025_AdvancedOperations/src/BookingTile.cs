@@ -224,12 +224,12 @@ internal sealed class BookingTile : CustomDrawable
 		// progress runs from 1 at the start of the 150 ms fade to 0 at its end, weighting the old
 		// colour down to the target.
 		var progress = (this.transitionEnd.Value - now).TotalMilliseconds / 150;
-		var color1 = GetTargetBackgroundColor();
-		var color2 = this.fromBackgroundColor.Value;
+		var targetColor = GetTargetBackgroundColor();
+		var fromColor = this.fromBackgroundColor.Value;
 		return new Color(
-			color2.R * progress + color1.R * (1 - progress),
-			color2.G * progress + color1.G * (1 - progress),
-			color2.B * progress + color1.B * (1 - progress));
+			fromColor.R * progress + targetColor.R * (1 - progress),
+			fromColor.G * progress + targetColor.G * (1 - progress),
+			fromColor.B * progress + targetColor.B * (1 - progress));
 	}
 
 	private Color GetTextColor()
@@ -241,12 +241,12 @@ internal sealed class BookingTile : CustomDrawable
 			return GetTargetTextColor();
 
 		var progress = (this.transitionEnd.Value - now).TotalMilliseconds / 150;
-		var color1 = GetTargetTextColor();
-		var color2 = this.fromTextColor.Value;
+		var targetColor = GetTargetTextColor();
+		var fromColor = this.fromTextColor.Value;
 		return new Color(
-			color2.R * progress + color1.R * (1 - progress),
-			color2.G * progress + color1.G * (1 - progress),
-			color2.B * progress + color1.B * (1 - progress));
+			fromColor.R * progress + targetColor.R * (1 - progress),
+			fromColor.G * progress + targetColor.G * (1 - progress),
+			fromColor.B * progress + targetColor.B * (1 - progress));
 	}
 
 	private Color GetTargetBackgroundColor()
