@@ -220,7 +220,7 @@ internal static class CashReceiptImporter
             attr = child.Attribute("name");
             if (attr == null)
                 continue;
-            var name1 = attr.Value;
+            var itemName = attr.Value;
 
             attr = child.Attribute("price");
             if (attr == null)
@@ -246,7 +246,7 @@ internal static class CashReceiptImporter
 
                 // Payment types are looked up by the lowercased name first, then by the lowercased
                 // label. The map's keys must therefore be lowercase.
-                if (!paymentTypes.TryGetValue(name1.ToLowerInvariant(), out var paymentType))
+                if (!paymentTypes.TryGetValue(itemName.ToLowerInvariant(), out var paymentType))
                 {
                     if (!paymentTypes.TryGetValue(attr.Value.ToLowerInvariant(), out paymentType))
                     {
@@ -293,7 +293,7 @@ internal static class CashReceiptImporter
                 var detail = new SaleDetail
                 {
                     ItemId = 1,
-                    ItemName = name1,
+                    ItemName = itemName,
                     Quantity = itemQuantity,
                     OriginalPriceOut = itemPrice,
                     VatGroup = vatGroup

@@ -176,19 +176,19 @@ internal abstract partial class HotelLinkPaymentProcessor : PaymentProcessorBase
 		// The transaction number has the form prefix + code + separator + number, written in
 		// ProcessPayment; the text after the prefix is split on '|', so this only parses if the
 		// separator is that character.
-		var int1 = o.TransactionNumber.Substring(HOTEL_LINK_PREFIX.Length).Split('|');
+		var parts = o.TransactionNumber.Substring(HOTEL_LINK_PREFIX.Length).Split('|');
 
 		// Fewer than two parts means the stored number does not carry both a reservation and a
 		// folio part, so the payment is refused rather than confirmed against a partial
 		// reservation.
-		if (int1.Length < 2)
+		if (parts.Length < 2)
 		{
 			return PaymentProcessorResult.Cancel; // invalid reservation
 		}
 
 		// When confirmation with the hotel fails, the commit is cancelled and no receipt is
 		// printed.
-		if (!ConfirmTransaction(o, int1[0], int1.Length > 1 ? int1[1] : string.Empty))
+		if (!ConfirmTransaction(o, parts[0], parts.Length > 1 ? parts[1] : string.Empty))
 		{
 			return PaymentProcessorResult.Cancel;
 		}

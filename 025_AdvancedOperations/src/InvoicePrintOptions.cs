@@ -358,13 +358,13 @@ internal sealed class InvoicePrintOptions : Gtk.HBox
 			{
 				for (int i = 0; i < this.spnPrintCopy.ValueAsInt; i++)
 				{
-					Warehouse.Business.Documents.InvoiceBase invoiceBase2 = (Warehouse.Business.Documents.InvoiceBase)invoice.Clone();
-					invoiceBase2.PrintOriginal = false;
-					invoiceBase2.PrintCopies = 1;
-					invoiceBase2.PrintInternational = false;
-					invoiceBase2.IsOriginal = new bool?(false);
+					Warehouse.Business.Documents.InvoiceBase invoiceCopy = (Warehouse.Business.Documents.InvoiceBase)invoice.Clone();
+					invoiceCopy.PrintOriginal = false;
+					invoiceCopy.PrintCopies = 1;
+					invoiceCopy.PrintInternational = false;
+					invoiceCopy.IsOriginal = new bool?(false);
 					prepareWrapper();
-					Warehouse.Presentation.FormHelper.PrintPreviewObject(invoiceBase2, printer);
+					Warehouse.Presentation.FormHelper.PrintPreviewObject(invoiceCopy, printer);
 				}
 			}
 			if (this.chkPrintInternational.Active)

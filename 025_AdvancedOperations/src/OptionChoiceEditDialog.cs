@@ -142,11 +142,11 @@ sealed class OptionChoiceEditDialog : EditNew
 			_reentrant = true;
 			foreach(ToggleButton button in _tags.Keys)
 				button.Active = false;
-			foreach(var tag2 in _tags) {
+			foreach(var tagEntry in _tags) {
 				// A tag not in the list falls through to be shown on the new tag button.
-				if(tag2.Value != tag)
+				if(tagEntry.Value != tag)
 					continue;
-				tag2.Key.Active = true;
+				tagEntry.Key.Active = true;
 				return;
 			}
 			// First throws when no such button exists, so the null check below never triggers.

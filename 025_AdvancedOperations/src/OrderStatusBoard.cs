@@ -485,21 +485,21 @@ internal sealed partial class OrderStatusBoard : LayoutBase
     /// </summary>
     static DateTime CalcDate(RestaurantOrder order)
     {
-        var date1 = order.TimeStamp;
+        var latestDate = order.TimeStamp;
         foreach (RestaurantOrderDetail detail in order.Details)
         {
             foreach (var property in detail.Properties)
             {
-                if (date1 < property.Timestamp)
-                    date1 = property.Timestamp;
+                if (latestDate < property.Timestamp)
+                    latestDate = property.Timestamp;
             }
 
-            if (date1 < detail.TimeStamp)
+            if (latestDate < detail.TimeStamp)
             {
-                date1 = detail.TimeStamp;
+                latestDate = detail.TimeStamp;
             }
         }
-        return date1;
+        return latestDate;
     }
 
     private void ChangesCheckMethod()
