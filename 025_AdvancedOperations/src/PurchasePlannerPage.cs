@@ -487,7 +487,7 @@ internal sealed class PurchasePlannerPage : WbpBase
 		if (_lsv.ColumnController is null) { return; }
 
 		// update column header texts
-		var header1 = GetDateColumnModePrefix();
+		var modePrefix = GetDateColumnModePrefix();
 
 		for (var i = 0; i < _lsv.ColumnController.Count; i++)
 		{
@@ -497,7 +497,7 @@ internal sealed class PurchasePlannerPage : WbpBase
 			// relabeled; the spanned columns keep their empty text.
 			if (column.Tag is DateTime date && !string.IsNullOrEmpty(column.Header1Text))
 			{
-				column.Header1Text = header1 + "\n" + date.ToString("MMM yyyy");
+				column.Header1Text = modePrefix + "\n" + date.ToString("MMM yyyy");
 			}
 		}
 
