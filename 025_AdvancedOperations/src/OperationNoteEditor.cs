@@ -88,14 +88,14 @@ sealed class OperationNoteEditor : TouchOperationPropertyEditor
 			return;
 		}
 
-		var l1 = new Label { Xalign = 0f, Markup = new PangoStyle { Size = PangoStyle.TextSize.Medium, Text = Translator.GetString("What kind of product is being processed?") } };
+		var questionLabel = new Label { Xalign = 0f, Markup = new PangoStyle { Size = PangoStyle.TextSize.Medium, Text = Translator.GetString("What kind of product is being processed?") } };
 		label = new Label();
 		
 		var box = new HBox { Spacing = 4 };
-		box.PackStart(l1, true, true, 0);
+		box.PackStart(questionLabel, true, true, 0);
 		box.PackStart(label, false, true, 0);
 
-		var a = new Alignment(0f, 0f, 1f, 1f)
+		var alignment = new Alignment(0f, 0f, 1f, 1f)
 		{
 			LeftPadding = 5,
 			RightPadding = 5,
@@ -103,34 +103,34 @@ sealed class OperationNoteEditor : TouchOperationPropertyEditor
 			BottomPadding = 5,
 		};
 		
-		a.Add(box);
+		alignment.Add(box);
 
-		button = new Button(a);
+		button = new Button(alignment);
 		button.ShowAll();
 		button.Clicked += HandleButtonClicked;
 	}
 	
 	private void RunDialog()
 	{
-		var t = operation.OperationType;
+		var operationType = operation.OperationType;
 		// Issue notes share the suggestion list of sales orders.
-		if (t == OperationType.IssueNote)
+		if (operationType == OperationType.IssueNote)
 		{
-			t = OperationType.SalesOrder;
+			operationType = OperationType.SalesOrder;
 		}
-		string[] s = OperationProperty.GetStringSuggestions(t, StringResolver.ResolveString(-1290967397)).ToArray();
-		using (var d = new OptionChoiceEditDialog(property.StringValue, s))
+		string[] suggestions = OperationProperty.GetStringSuggestions(operationType, StringResolver.ResolveString(-1290967397)).ToArray();
+		using (var dialog = new OptionChoiceEditDialog(property.StringValue, suggestions))
 		{
-			if (d.Run() == ResponseType.Ok)
+			if (dialog.Run() == ResponseType.Ok)
 			{
-				string v = d.GetSelectedValue();
+				string selectedValue = dialog.GetSelectedValue();
 				// Choosing the same value does not mark the operation as dirty.
-				if (v == property.StringValue)
+				if (selectedValue == property.StringValue)
 				{
 					return;
 				}
-				property.StringValue = v;
-				UpdateLabel(v);
+				property.StringValue = selectedValue;
+				UpdateLabel(selectedValue);
 				operation.IsDirty = true;
 			}
 		}
