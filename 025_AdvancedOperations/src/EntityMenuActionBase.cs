@@ -20,39 +20,39 @@ abstract partial class EntityMenuActionBase : IEntityMenuAction
 	/// </summary>
 	protected static bool AnyBookingSelected(List<SourceItemId> l)
 	{
-		foreach (SourceItemId w in l)
+		foreach (SourceItemId row in l)
 		{
-			if(w.Table != DbTable.Operation)
+			if(row.Table != DbTable.Operation)
 			{
 				continue;
 			}
 
 			// Reads the operation or document field, whichever one the row has.
-			object t = w.GetValue(new[] { DataField.OperationType, DataField.DocumentOperationType });
-			if (t == null)
+			object operationType = row.GetValue(new[] { DataField.OperationType, DataField.DocumentOperationType });
+			if (operationType == null)
 			{
 				continue;
 			}
 			
-			object i = w.GetValue(new[] { DataField.OperationNumber, DataField.DocumentOperationNumber });
-			if (i == null)
+			object operationNumber = row.GetValue(new[] { DataField.OperationNumber, DataField.DocumentOperationNumber });
+			if (operationNumber == null)
 			{
 				continue;
 			}
 			
 			try
 			{
-				OperationType r = (OperationType)Enum.ToObject(typeof(OperationType), t);
-				if (r != OperationType.Booking)
+				OperationType type = (OperationType)Enum.ToObject(typeof(OperationType), operationType);
+				if (type != OperationType.Booking)
 				{
 					continue;
 				}
 
 				return true;
 			}
-			catch (Exception x1)
+			catch (Exception ex)
 			{
-				ErrorHandling.LogException(x1);
+				ErrorHandling.LogException(ex);
 			}
 		}
 		
@@ -65,66 +65,66 @@ abstract partial class EntityMenuActionBase : IEntityMenuAction
 	/// </summary>
 	protected static List<E.Booking> GetBookingsFromSelection(List<SourceItemId> l) 
 	{
-		HashSet<long> h = new HashSet<long>();
-		List<E.Booking> r = new List<E.Booking>();
+		HashSet<long> seenNumbers = new HashSet<long>();
+		List<E.Booking> bookings = new List<E.Booking>();
 		// Drops selection entries that are equal before any lookup.
-		foreach (SourceItemId z in l.GroupBy(e => e).Select(es => es.Key))
+		foreach (SourceItemId row in l.GroupBy(e => e).Select(es => es.Key))
 		{
-			DbTable? t = z.Table;
-			if (!(t == DbTable.Operation))
+			DbTable? table = row.Table;
+			if (!(table == DbTable.Operation))
 			{
 				continue;
 			}
 
-			object i = z[DataField.OperationType];
-			if (i == null)
+			object operationType = row[DataField.OperationType];
+			if (operationType == null)
 			{
 				continue;
 			}
 
-			object n = z[DataField.OperationNumber];
-			if (n == null)
+			object operationNumber = row[DataField.OperationNumber];
+			if (operationNumber == null)
 			{
 				continue;
 			}
 
 			try
 			{
-				OperationType ot = (OperationType)Enum.ToObject(typeof(OperationType), i);
+				OperationType ot = (OperationType)Enum.ToObject(typeof(OperationType), operationType);
 				if (ot != OperationType.Booking)
 				{
 					continue;
 				}
 
-				long m = Convert.ToInt64(n);
+				long number = Convert.ToInt64(operationNumber);
 				// Non-positive numbers are skipped, and numbers already seen are skipped, so the
 				// same booking is not loaded twice.
-				if (m <= 0 || h.Contains(m))
+				if (number <= 0 || seenNumbers.Contains(number))
 				{
 					continue;
 				}
-				h.Add(m);
+				seenNumbers.Add(number);
 
-				E.Booking x = E.Booking.GetById(m);
-				if (x == null)
+				E.Booking booking = E.Booking.GetById(number);
+				if (booking == null)
 				{
 					continue;
 				}
 				// Details must be loaded before the additional-detail filter can see them.
-				x.LoadDetails(false);
-				if (x.AdditionalDetails.Any(IsValidAdditionalDetail))
+				booking.LoadDetails(false);
+				if (booking.AdditionalDetails.Any(IsValidAdditionalDetail))
 				{
-					r.Add(x);
+					bookings.Add(booking);
 				}
 			}
-			catch (Exception x1)
+			catch (Exception ex)
 			{
 				// A failure on one row is logged and does not stop processing of the other rows.
-				ErrorHandling.LogException(x1);
+				ErrorHandling.LogException(ex);
 			}
 		}
 
-		return r;
+		return bookings;
 	}
 	
 	#region IEntityMenuAction implementation
