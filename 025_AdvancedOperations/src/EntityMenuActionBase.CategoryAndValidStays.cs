@@ -2,8 +2,8 @@ using Warehouse.AdvancedOperations.Business.Operations;
 using Warehouse.Data;
 
 /// <summary>
-/// The other half of EntityMenuActionBase:
-/// the category the booking actions are tracked under, and which stays of a booking count.
+/// The other half of EntityMenuActionBase: the category the booking actions are tracked under,
+/// and which stays of a booking count.
 /// </summary>
 abstract partial class EntityMenuActionBase
 {
