@@ -19,7 +19,7 @@ internal sealed class EslTagServer : ServerBase
     private Thread monitorThread;
     private Thread httpThread;
     private HttpListener httpListener;
-    private readonly System.Threading.AutoResetEvent stopEvent = new System.Threading.AutoResetEvent(false);
+    private readonly System.Threading.ManualResetEvent stopEvent = new System.Threading.ManualResetEvent(false);
     private string previousState;
     private string previousConfig;
 
@@ -87,6 +87,7 @@ internal sealed class EslTagServer : ServerBase
             };
             this.httpThread.Start();
 
+            this.stopEvent.Reset();
             this.monitorThread = new Thread(this.Loop)
             {
                 IsBackground = true,
