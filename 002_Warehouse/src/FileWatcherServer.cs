@@ -99,6 +99,13 @@ sealed class FileWatcherServer : ServerBase
                 return;
             }
 
+            // A handled file leaves the input folder only by moving to the output or error folder.
+            if (string.IsNullOrEmpty(outputFolder) || string.IsNullOrEmpty(errorFolder))
+            {
+                LastError = Translator.GetString(string.IsNullOrEmpty(outputFolder) ? "OutputFolderIsEmpty" : "ErrorFolderIsEmpty");
+                return;
+            }
+
             if (!string.IsNullOrEmpty(outputFolder) && !Directory.Exists(outputFolder))
             {
                 Directory.CreateDirectory(outputFolder);
@@ -260,8 +267,6 @@ sealed class FileWatcherServer : ServerBase
 
             // process the transaction
 			var finalizer = new ForexOperationFinalizer(bureauLicenseNumber);
-            // With no output or error folder configured the file stays in the input folder and is
-            // picked up again on the next scan.
             return finalizer.ProcessTransaction(request) ? MoveToOutputFolder(filePath) : MoveToErrorFolder(filePath, finalizer.GetLastError());
         }
         catch (Exception ex)

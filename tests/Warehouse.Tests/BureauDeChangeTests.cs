@@ -56,5 +56,24 @@ namespace Warehouse.Tests
                     operationNumbers: null, stringValueExact: null));
             }
         }
+
+        [Fact]
+        public void ABureauWithoutAnOutputFolderDoesNotFinalizeTheSameReceiptFileAgainAndAgain ()
+        {
+            string input = Directory.CreateDirectory (Path.Combine (root, "in")).FullName;
+            using (var printer = new FakeIclPrinter ()) {
+                DeviceManagerTests.AddDevice ("NarrowPaperDriver", DevicePurpose.CashReceiptPrinter, printer.PortSetting);
+                ServerBase server = new ServerEntity { Name = "Bureau", Enabled = true, TypeName = "bureau", InputFolder = input,
+                    ErrorFolder = Path.Combine (root, "error"), FilePattern = "*.xml", BureauLicenseNumber = "B-1" }.CommitChanges ().CreateInstance ();
+                File.WriteAllLines (Path.Combine (input, "BDC3.xml"), new [] { "USD cash 2 TZS 2.5", "I P REF9 John CRDB Dar", "**R-0045" });
+                server.Start ();
+                try {
+                    System.Threading.Thread.Sleep (3000);
+                } finally {
+                    server.Stop ();
+                }
+                Assert.InRange (printer.ReceiptNumber, 0, 1);
+            }
+        }
     }
 }
