@@ -283,9 +283,8 @@ sealed class FileWatcherServer : ServerBase
             if (string.IsNullOrEmpty(outputFolder)) return false;
 
             string fileName = Path.GetFileName(file);
-            // The timestamp prefix keeps repeated file names apart; hh is a 12-hour clock, so
-            // morning and evening moves in the same minute and second produce the same name.
-            string newFile = Path.Combine(outputFolder, string.Format("{0:yyyy-MM-dd_hh.mm.ss}_{1}", DateTime.Now, fileName));
+            // The timestamp prefix keeps repeated file names apart.
+            string newFile = Path.Combine(outputFolder, string.Format("{0:yyyy-MM-dd_HH.mm.ss}_{1}", DateTime.Now, fileName));
             File.Move(file, newFile);
             return true;
         }
@@ -304,7 +303,7 @@ sealed class FileWatcherServer : ServerBase
             if (string.IsNullOrEmpty(errorFolder)) return false;
 
             string fileName = Path.GetFileName(file);
-            string newFile = Path.Combine(errorFolder, string.Format("{0:yyyy-MM-dd_hh.mm.ss}_{1}", DateTime.Now, fileName));
+            string newFile = Path.Combine(errorFolder, string.Format("{0:yyyy-MM-dd_HH.mm.ss}_{1}", DateTime.Now, fileName));
             File.Move(file, newFile);
 
             string extension = Path.GetExtension(newFile);
