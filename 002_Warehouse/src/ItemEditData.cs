@@ -34,4 +34,11 @@ internal sealed class ItemEditData
     public string GetTagValue() => tagValue;
 
     public void SetTagValue(string value) => tagValue = value;
+
+    // What the tag list's columns and filter read: the tag id, the linked item's name and the template's name.
+    public string Name => itemName;
+
+    public string ProductName => tagValue;
+
+    public string Description => categoryName;
 }

@@ -38,6 +38,9 @@ namespace Warehouse.Tests
             using (DialogBase dialog = Open ("ItemPropertyChooseDialog")) {
                 ListView grid = ChooseEditTests.Find<ListView> (dialog.DialogControl, "grid");
                 Assert.Equal (1, grid.Model.Count);
+                Assert.Equal ("AA:BB:CC:00:11:22", grid.ColumnController ["Name"].ListCell.GetValue (0));
+                ((Warehouse.Data.Model.IFilterable) grid.Model).SetFilter ("CC:00");
+                Assert.Equal (1, grid.Model.Count);
 
                 ChooseEditTests.AnswerNext (d => d.Respond (ResponseType.Ok));
                 ChooseEditTests.Find<Button> (dialog.DialogControl, "btnDelete").Click ();
