@@ -223,7 +223,7 @@ internal sealed class ManageDatabasesDialog : DialogBase
 		ServiceResponse response = new ServiceResponse ();
 		// The response must be both successful and carry either no message or exactly "OK";
 		// anything else is shown as an error and the session is kept.
-		response.Execute (new Func<byte[], byte[], byte[], byte[]> (response.CreateClient ().DeleteAccessToken), null, true);
+		response.Execute (new Func<byte[], byte[], byte[], byte[]> (response.CreateClient ().ResetRegistrationPassword), new System.Collections.Generic.Dictionary<string, string> { { "email", ClientConfiguration.LoggedInUserEmail } }, true);
 
 		string error = response.ExtractErrorMessage ();
 		if (response.HasFailed () || error != null && error != "OK")
