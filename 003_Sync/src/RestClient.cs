@@ -80,19 +80,20 @@ internal sealed class RestClient : IDisposable
 
     public void SendLogEntry(byte[] firstPayload, byte[] secondPayload, byte[] thirdPayload)
     {
-        // Waits at most 100 ms and ignores the outcome, so a slow or failed post never blocks the
-        // caller and nothing reports a lost entry.
-        PostAsync(StringResources.GetString(-1678087329), default(CancellationToken), new[] { firstPayload, secondPayload, thirdPayload }).Wait(100);
+        // Waits at most 100 ms and ignores the outcome (the continuation takes a failed post's
+        // exception), so a slow or failed post never blocks or throws into the caller and nothing
+        // reports a lost entry.
+        PostAsync(StringResources.GetString(-1678087329), default(CancellationToken), new[] { firstPayload, secondPayload, thirdPayload }).ContinueWith(post => post.Exception).Wait(100);
     }
 
     public void SendAlert(byte[] firstPayload, byte[] secondPayload, byte[] thirdPayload)
     {
-        PostAsync(StringResources.GetString(-1678087371), default(CancellationToken), new[] { firstPayload, secondPayload, thirdPayload }).Wait(100);
+        PostAsync(StringResources.GetString(-1678087371), default(CancellationToken), new[] { firstPayload, secondPayload, thirdPayload }).ContinueWith(post => post.Exception).Wait(100);
     }
 
     public void SendHeartbeat(byte[] firstPayload, byte[] secondPayload, byte[] thirdPayload)
     {
-        PostAsync(StringResources.GetString(-1678087389), default(CancellationToken), new[] { firstPayload, secondPayload, thirdPayload }).Wait(100);
+        PostAsync(StringResources.GetString(-1678087389), default(CancellationToken), new[] { firstPayload, secondPayload, thirdPayload }).ContinueWith(post => post.Exception).Wait(100);
     }
 
     public void Dispose()
