@@ -112,7 +112,7 @@ namespace Warehouse.Sync.ManageService {
         private bool useDefaultCredentialsSetExplicitly;
 
         public Manage() {
-            Url = Warehouse.Sync.Properties.Settings.Default.Warehouse_Sync_LoginService_Login;
+            Url = Warehouse.Sync.Properties.Settings.Default.Warehouse_Sync_ManageService_Manage;
             if (this.IsLocalFileSystemWebService(this.Url)) {
                 this.UseDefaultCredentials = true;
                 this.useDefaultCredentialsSetExplicitly = false;
