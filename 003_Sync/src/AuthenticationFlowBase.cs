@@ -157,9 +157,10 @@ abstract class AuthenticationFlowBase
             }
             else
             {
-                // Any other status clears the stored token and session; the loop then ends unless
-                // an earlier prompt set retry, and the final result is false because the token is
-                // empty.
+                // Any other status clears the stored token and resets the session
+                // (SyncSettingsHandler shows the sign-in dialog, which stores a new token); the
+                // loop then ends unless an earlier prompt set retry, and the result is whether a
+                // token is stored.
                 SyncConfiguration.GetInstance().ICAccessToken = string.Empty;
                 this.ResetSession();
             }
