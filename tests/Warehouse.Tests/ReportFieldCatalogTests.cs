@@ -62,5 +62,16 @@ namespace Warehouse.Tests
             read.SetDataFilter (data);
             Assert.Equal (1, read.Value);
         }
+
+        [Theory]
+        [InlineData (VisibilityType.AlwaysVisible, true)]
+        [InlineData (VisibilityType.AlwaysInvisible, false)]
+        [InlineData (VisibilityType.SelectableAndVisible, true)]
+        [InlineData (VisibilityType.SelectableAndInvisible, false)]
+        public void AColumnsFilterShowsItsColumnOnlyWhenTheColumnIsSetVisible (VisibilityType visibility, bool shown)
+        {
+            var settings = new ColumnSettings { Type = FilterType.Find, Visibility = visibility, Fields = new DbField [] { DataField.PartnerName } };
+            Assert.Equal (shown, settings.CreateFilter ().GetDataFilter ().ShowColumns);
+        }
     }
 }

@@ -79,14 +79,12 @@ namespace Warehouse.ReportDesigner
 
 		private bool IsInvisible ()
 		{
-			// SelectableAndInvisible is in both lists, so it makes both IsInvisible and IsVisible
-			// true.
 			return Visibility == VisibilityType.SelectableAndInvisible || Visibility == VisibilityType.AlwaysInvisible;
 		}
 
 		private bool IsVisible ()
 		{
-			return Visibility == VisibilityType.SelectableAndInvisible || Visibility == VisibilityType.SelectableAndVisible;
+			return Visibility == VisibilityType.AlwaysVisible || Visibility == VisibilityType.SelectableAndVisible;
 		}
 
 		public SerializableDictionary<DbField,FieldHeaders> Headers {get;set;}
