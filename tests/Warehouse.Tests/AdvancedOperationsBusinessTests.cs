@@ -630,7 +630,7 @@ public class AdvancedOperationsBusinessTests
         var activity = new CrmActivity { ActivityTypeDefinition = type };
         activity.SetFieldValue(field.Id.ToString(), "Servis DOO");
         var mapping = new FiskalSerExportMapping();
-        mapping.FieldLabelMappings["Invoice.IssuerName"] = "issuer";
+        mapping.FieldLabelMappings[FiskalSerExportMapping.SiteName] = "issuer";
         var company = new CompanyRecord { Name = "Firma", Email = "office@firma.rs" };
 
         List<string> lines = FiskalSerFileWriter.GenerateLines(company, new List<CrmActivity> { activity, new CrmActivity { ActivityTypeDefinition = new CrmActivityTypeDefinition() } }, mapping,

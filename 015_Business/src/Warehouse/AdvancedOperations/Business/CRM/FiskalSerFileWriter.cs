@@ -88,43 +88,43 @@ namespace Warehouse.AdvancedOperations.Business.CRM
         private static string BuildInvoiceIssuer(ActivityFieldReader m)
         {
             return "4"
-                + Pad(m.ResolveFieldValue("Invoice.IssuerName"), 50)
-                + Pad(m.ResolveFieldValue("Invoice.IssuerCity"), 25)
-                + Pad(m.ResolveFieldValue("Invoice.IssuerAddress"), 50)
-                + Pad(m.ResolveFieldValue("Invoice.IssuerPhone"), 15);
+                + Pad(m.ResolveFieldValue(FiskalSerExportMapping.SiteName), 50)
+                + Pad(m.ResolveFieldValue(FiskalSerExportMapping.SiteCity), 25)
+                + Pad(m.ResolveFieldValue(FiskalSerExportMapping.SiteAddress), 50)
+                + Pad(m.ResolveFieldValue(FiskalSerExportMapping.SitePhone), 15);
         }
 
         private static string BuildInvoiceRecipient(ActivityFieldReader m)
         {
             return "5"
-                + Pad(m.ResolveFieldValue("Invoice.RecipientName"), 25);
+                + Pad(m.ResolveFieldValue(FiskalSerExportMapping.District), 25);
         }
 
         private static string BuildInvoiceHeader(ActivityFieldReader m)
         {
             return "6"
-                + Pad(m.ResolveFieldValue("Invoice.InvoiceType"), 30)
-                + Pad(m.ResolveFieldValue("Invoice.InvoiceNumber"), 30);
+                + Pad(m.ResolveFieldValue(FiskalSerExportMapping.DeviceModel), 30)
+                + Pad(m.ResolveFieldValue(FiskalSerExportMapping.DeviceSIM), 30);
         }
 
         private static string BuildInvoiceItem(ActivityFieldReader m)
         {
             return "7"
-                + Pad(m.ResolveFieldValue("Invoice.ItemName"), 240);
+                + Pad(m.ResolveFieldValue(FiskalSerExportMapping.ExternalTerminal), 240);
         }
 
         private static string BuildInvoiceTotals(ActivityFieldReader m)
         {
             return "8"
-                + Pad(m.ResolveFieldValue("Invoice.InvoiceTotal"), 6)
-                + FormatDateValue(m.ResolveFieldValue("Invoice.InvoiceDate"));
+                + Pad(m.ResolveFieldValue(FiskalSerExportMapping.CertificateNumber), 6)
+                + FormatDateValue(m.ResolveFieldValue(FiskalSerExportMapping.CertificateDate));
         }
 
         private static string BuildInvoiceVat(ActivityFieldReader m)
         {
             return "9"
-                + Pad(m.ResolveFieldValue("Invoice.VatBase"), 8)
-                + Pad(m.ResolveFieldValue("Invoice.VatAmount"), 8);
+                + Pad(m.ResolveFieldValue(FiskalSerExportMapping.FDNumber), 8)
+                + Pad(m.ResolveFieldValue(FiskalSerExportMapping.FMNumber), 8);
         }
 
         private static string BuildServiceCompanyRecord(CompanyRecord company)
@@ -139,16 +139,16 @@ namespace Warehouse.AdvancedOperations.Business.CRM
         private static string BuildAddressRecord(ActivityFieldReader m)
         {
             return "11"
-                + Pad(m.ResolveFieldValue("Invoice.InvoiceRecipient"), 50);
+                + Pad(m.ResolveFieldValue(FiskalSerExportMapping.TechnicianName), 50);
         }
 
         private static string BuildIdentifiableFields(ActivityFieldReader m)
         {
             return "12"
-                + FormatDateValue(m.ResolveFieldValue("Activity.StartDateTime"))
-                + FormatDateValue(m.ResolveFieldValue("Activity.EndDateTime"))
-                + FormatDateValue(m.ResolveFieldValue("Activity.NextActions"))
-                + Pad(m.ResolveFieldValue("Activity.Description"), 1);
+                + FormatDateValue(m.ResolveFieldValue(FiskalSerExportMapping.ContractStartDate))
+                + FormatDateValue(m.ResolveFieldValue(FiskalSerExportMapping.ContractEndDate))
+                + FormatDateValue(m.ResolveFieldValue(FiskalSerExportMapping.ReregistrationDate))
+                + Pad(m.ResolveFieldValue(FiskalSerExportMapping.ReregistrationType), 1);
         }
 
         private static string BuildFooter()
