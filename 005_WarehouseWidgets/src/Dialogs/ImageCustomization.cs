@@ -441,13 +441,11 @@ namespace Warehouse.Widgets.Dialogs
         /// </summary>
         private void RemoveCustomImage(object sender, EventArgs e)
         {
+            this._dataToSave.Remove(this._itemImage);
             if (_itemImage?.Id > 0)
                 this._imagesIdToDelete.Add(this._itemImage.Id);
             else
-            {
-                this._dataToSave.Remove(this._itemImage);
                 this._itemImage = null;
-            }
 
             AddCustomImage();
         }
