@@ -52,6 +52,27 @@ public class AccountingTests
     }
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void AManualEntryIsReversedOnItsElementAndCostCenter(string kind)
+    {
+        DataProvider provider = ModulesDatabaseCollection.Connect(kind);
+        if (provider == null) return;
+        try {
+            Account rent = NewAccount("602", AccountType.Expense), cash = NewAccount("501", AccountType.Asset);
+            var draft = new ManualJournalDraft { Date = new DateTime(2026, 3, 10), Description = "Rent" };
+            draft.Lines.Add(new ManualJournalLine { AccountId = rent.Id, Debit = 100, ElementCode = "E1", CostCenterId = 4 });
+            draft.Lines.Add(new ManualJournalLine { AccountId = cash.Id, Credit = 100 });
+            ManualJournalService.Save(draft, 1);
+            ManualJournalService.Reverse(provider.GetPostedDocumentEntries(PostingSourceTypes.Manual, draft.Date, draft.Date).Single().Value2, 1);
+
+            ExpenseLineSum cost = Assert.Single(provider.GetExpenseLineSums(draft.Date, draft.Date, new[] { (600, 699) }));
+            Assert.Equal("E1", cost.ElementCode);
+            Assert.Equal(100, cost.Credit);
+        } finally {
+            ModulesDatabaseCollection.Drop(provider);
+        }
+    }
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void SalesArePostedOnceAndTheUnpaidOneStaysOpen(string kind)
     {
         DataProvider provider = ModulesDatabaseCollection.Connect(kind);

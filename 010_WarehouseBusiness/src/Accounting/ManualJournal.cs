@@ -183,12 +183,16 @@ namespace Warehouse.Business.Accounting
 			if (provider.GetManualReversalNumber(entryId) > 0)
 				throw new InvalidOperationException(Translator.GetString("That entry has already been reversed."));
 
-			var lines = provider.GetJournalLines(entryId).Select(line => new ManualJournalLine
+			var lines = provider.ExecuteList<ObjectsContainer<long, double, double, string, string, long>>(
+				"SELECT AccountID, Debit, Credit, Note, ElementCode, CostCenterID FROM acc_journal_lines WHERE EntryID = @id ORDER BY LineNo, ID",
+				new DbParam("id", entryId)).Select(line => new ManualJournalLine
 			{
 				AccountId = line.Value1,
 				Debit = line.Value2,
 				Credit = line.Value3,
-				Note = line.Value4
+				Note = line.Value4,
+				ElementCode = line.Value5,
+				CostCenterId = line.Value6
 			}).ToList();
 			if (lines.Count == 0)
 				throw new InvalidOperationException(Translator.GetString("The entry has no lines."));
