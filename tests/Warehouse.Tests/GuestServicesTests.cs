@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Warehouse.Business;
+using Warehouse.Business.Biometrics;
 using Warehouse.Business.Checkpoint;
 using Warehouse.Business.Display;
 using Warehouse.Business.Entities;
@@ -112,6 +113,22 @@ public class GuestServicesTests
         Assert.NotEqual("GYM0007", number.ToUpperInvariant());
         Assert.Equal(member.Id, Partner.GetByCard(number.ToLowerInvariant()).Id);
         Assert.Equal(number, GymMemberCards.EnsureCardNumber(member.Id, "OTHER"));
+    });
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void RetriedGymReadingsOfAnEarlierDayAreJudgedByThatDay(string kind) => Run(kind, provider => {
+        Partner member = new Partner { Name = "Member" }.CommitChanges();
+        BiometricDevice door = BiometricDevice.Touch("GYM-1", "127.0.0.1", BiometricDeviceKind.ZkAdms);
+        door.Purpose = BiometricPurpose.Gym;
+        door.Enabled = true;
+        door.Save();
+        BiometricIdentity.Assign("7", BiometricPersonKind.Partner, member.Id);
+        DateTime morning = DateTime.Today.AddDays(-1).AddHours(10);
+        foreach (int seconds in new[] { 0, 20, 3600 })
+            new BiometricEvent { DeviceId = door.Id, DeviceUserId = "7", At = morning.AddSeconds(seconds) }.Insert();
+
+        Assert.Equal(2, BiometricRouter.Retry(1));
+        Assert.Equal(new[] { false, true }, CheckIn.GetInRange(morning.Date, DateTime.Today).Select(GymService.IsCheckOut));
     });
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]

@@ -241,7 +241,10 @@ namespace Warehouse.Business.Biometrics
             }
 
             // Same debounce as the rest: a bounce should not read as entrance and exit.
-            CheckIn last = GymService.LastMovementToday(partnerId);
+            // The last movement up to the reading on the reading's own day, so a retried old
+            // reading is compared with that day's movements and not with today's.
+            CheckIn last = CheckIn.GetInRange(at.Date, at.Date.AddDays(1)).Where(c => c.PartnerId == partnerId && c.At <= at)
+                .OrderBy(c => c.At).ThenBy(c => c.Id).LastOrDefault();
             // The at >= last check keeps an older retried reading from being compared against a
             // later movement.
             if (last != null && last.At <= at && at - last.At < Debounce)
@@ -274,7 +277,7 @@ namespace Warehouse.Business.Biometrics
             {
                 // This applies to every mode, so an AlwaysOut terminal also ignores members who
                 // have no open entry.
-                if (GymService.HasOpenEntry(partnerId) == false)
+                if (last == null || GymService.IsCheckOut(last))
                 {
                     message = Translator.GetString("The member has not entered today, or already left.");
                     return BiometricEventResult.Ignored;
