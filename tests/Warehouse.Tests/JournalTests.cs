@@ -38,4 +38,22 @@ public class JournalTests
             ModulesDatabaseCollection.Drop(provider);
         }
     }
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void APartnerPayingInCashAndByCardKeepsEachLinesMethodAndCurrency(string kind)
+    {
+        DataProvider provider = ModulesDatabaseCollection.Connect(kind);
+        if (provider == null) return;
+        try {
+            new JournalAccount { Name = "Repair", PartnerId = 5, Total = 100 }.CommitChanges();
+            JournalSettlementService.SettlePartner(5, new[] {
+                new JournalSettlementLine { AmountReal = 60, CurrencyId = 1, PaymentTypeId = 1 },
+                new JournalSettlementLine { AmountReal = 40, CurrencyId = 2, PaymentTypeId = 3 } }, 3);
+
+            Assert.Equal(new[] { 1L, 3 }, provider.ExecuteList<long>("SELECT PaymentTypeID FROM jr_payments ORDER BY ID"));
+            Assert.Equal(new[] { 1L, 2 }, provider.ExecuteList<long>("SELECT CurrencyID FROM jr_payments ORDER BY ID"));
+        } finally {
+            ModulesDatabaseCollection.Drop(provider);
+        }
+    }
 }

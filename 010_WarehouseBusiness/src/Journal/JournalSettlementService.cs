@@ -101,12 +101,13 @@ namespace Warehouse.Business.Journal
                     : null;
 
                 // Una entrega a cada cuenta, imputando su pedazo exacto.
+                decimal[] spent = new decimal[lines.Count];
                 foreach (SettlementApplication application in plan.Applications)
                 {
-                    // Method, currency, approval and note are taken from the first line whose rate
-                    // and coefficient match the application. Two lines in different currencies
-                    // with the same rate are therefore indistinguishable, and the first one wins.
-                    JournalSettlementLine line = MatchLine(lines, application);
+                    // Method, currency, approval and note are taken from the line that paid the
+                    // application. The plan spends the lines in order, so it is the first line
+                    // whose rate and coefficient match and whose base amount is not spent yet.
+                    JournalSettlementLine line = MatchLine(lines, application, spent);
 
                     JournalPayment payment = new JournalPayment
                     {
@@ -580,13 +581,22 @@ namespace Warehouse.Business.Journal
             return covered;
         }
 
-        /// <summary>La línea de billetes cuya tasa y coeficiente se aplicaron; si no coincide con ninguna, la primera.</summary>
-        private static JournalSettlementLine MatchLine(IList<JournalSettlementLine> lines, SettlementApplication application)
+        /// <summary>
+        /// La línea de billetes que pagó la aplicación: la primera con su tasa y coeficiente cuyo
+        /// importe base aún no se ha gastado del todo (lo gastado se lleva en <paramref name="spent"/>);
+        /// si no coincide con ninguna, la primera.
+        /// </summary>
+        private static JournalSettlementLine MatchLine(IList<JournalSettlementLine> lines, SettlementApplication application, decimal[] spent)
         {
-            foreach (JournalSettlementLine line in lines)
+            for (int i = 0; i < lines.Count; i++)
             {
-                if (line.Rate == application.Rate && line.Coefficient == application.Coefficient)
+                JournalSettlementLine line = lines[i];
+                if (line.Rate == application.Rate && line.Coefficient == application.Coefficient
+                    && spent[i] < JournalMath.ComputeAmountBase(line.AmountReal, line.Rate, line.Coefficient))
+                {
+                    spent[i] += application.AmountBase;
                     return line;
+                }
             }
 
             // When no line matches, the first line is used as the fallback, so its method and
