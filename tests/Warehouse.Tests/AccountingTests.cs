@@ -73,6 +73,30 @@ public class AccountingTests
     }
 
     [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void ARevaluationRunAgainAfterTheRateChangedBooksTheWholeDifference(string kind)
+    {
+        DataProvider provider = ModulesDatabaseCollection.Connect(kind);
+        if (provider == null) return;
+        try {
+            Account cash = NewAccount("102", AccountType.Asset);
+            NewAccount("839", AccountType.Expense);
+            NewAccount("924", AccountType.Income);
+            var dollar = new Warehouse.Business.Entities.Currency { Code = "USD", Name = "Dollar", ExchangeRate = 2 }.CommitChanges();
+            DateTime day = new DateTime(2026, 3, 31);
+            long bought = provider.InsertJournalEntry(1, day, null, "Dollars", PostingSourceTypes.Manual, 0, string.Empty, null, 1);
+            provider.InsertJournalLine(bought, 1, cash.Id, 60, 0, 0, 0, 0, 0, string.Empty, dollar.Id, 1.5, 40);
+            Assert.Equal(20, CurrencyRevaluationService.Post(day, 1).Net);
+
+            dollar.ExchangeRate = 2.5;
+            dollar.CommitChanges();
+            CurrencyRevaluationService.Post(day, 1);
+            Assert.Equal(100, provider.GetCurrencyHoldings(day).Single().Value4);
+        } finally {
+            ModulesDatabaseCollection.Drop(provider);
+        }
+    }
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
     public void SalesArePostedOnceAndTheUnpaidOneStaysOpen(string kind)
     {
         DataProvider provider = ModulesDatabaseCollection.Connect(kind);

@@ -187,6 +187,10 @@ namespace Warehouse.Business.Accounting
                 // previous run.
                 provider.DeleteJournalEntriesBySource(JournalSourceFx, acctId);
                 provider.DeleteJournalEntriesBySource(JournalSourceFxReversal, acctId);
+                // The holdings are read again without the deleted entries, so a re-run after the
+                // rate changed books the whole difference and not only the change since the last run.
+                preview = Look(asOf, policy.Monetary);
+                preview.Treatment = policy.UnrealisedFx;
 
                 long entryId = provider.InsertJournalEntry(
                     provider.GetNextJournalEntryNumber(asOf.Date), asOf.Date,
