@@ -99,7 +99,7 @@ namespace Warehouse.Business
 							
 						// A match by Guid wins. Without one, a record with the same Id is reused
 						// and takes the incoming Guid, and only then is a new group made with the
-						// file's Id.
+						// file's Id and the Guid as its code, the code its children know it by.
 						if (g==null)
 						{
 							g=ItemsGroup.GetById(id);
@@ -107,6 +107,7 @@ namespace Warehouse.Business
 							{
 								g=new ItemsGroup();
 								g.Id=id;
+								g.Code=gu;
 							}
 							g.Guid=gu;
 						}
@@ -207,6 +208,7 @@ namespace Warehouse.Business
 						{
 							g=new ItemsGroup();
 							g.Id=id;
+							g.Code=gui;
 						}
 						g.Guid=gui;
 					}

@@ -249,6 +249,22 @@ namespace Warehouse.Tests
 			Assert.Equal ($"{item.Id};C1;Coffee;pcs;{1.5};2;1;{item.Guid}", Assert.Single (File.ReadAllLines (file)));
 		}
 
+		[Theory, InlineData (".txt"), InlineData (".xml")]
+		public void TheGoodsImporterKeepsTheParentOfTheGroupsItAdds (string ext)
+		{
+			Assert.True (ConnectNewDatabase ("SQLite"));
+			string file = Path.Combine (folder, "goods" + ext);
+			File.WriteAllText (file, ext == ".xml" ? "<head/>" : string.Empty);
+			File.WriteAllText (Path.Combine (folder, "groupgoods" + ext), ext == ".xml"
+				? "<head><blok ID=\"20\"><Name>Drinks</Name><Guid>g-20</Guid><ParentGuid/></blok><blok ID=\"21\"><Name>Hot</Name><Guid>g-21</Guid><ParentGuid>g-20</ParentGuid></blok></head>"
+				: "20;Drinks;g-20;\n21;Hot;g-21;g-20\n");
+
+			new GoodsImporter ().Import (file, out string [][] rows);
+
+			Assert.Equal ("Hot", Assert.Single (ItemsGroup.GetByGuid ("g-20").Children).Name);
+			Assert.DoesNotContain (ItemsGroup.GetAll (), g => g.Name == "Hot" && g.ParentCode == string.Empty);
+		}
+
 		[Theory, MemberData (nameof (Providers))]
 		public void WasteAndStockTakingMoveTheStockAndOrdersDoNot (string kind)
 		{
