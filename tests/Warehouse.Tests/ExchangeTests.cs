@@ -302,8 +302,8 @@ namespace Warehouse.Tests
             foreach (var (name, parent) in new [] { ("Food", 0), ("Dairy", 1), ("Cheese", 2) })
                 provider.ExecuteNonQuery ("INSERT INTO itemstags (Name, ParentID) VALUES (@name, @parent)", new DbParam ("name", name), new DbParam ("parent", parent));
             var shop = new Business.Entities.Location { Name = "Shop 1" }.CommitChanges ();
-            foreach (var (name, tag, type) in new [] { ("Milk", 2, Business.Entities.ItemType.None), ("Brie", 3, Business.Entities.ItemType.None), ("Delivery", 2, Business.Entities.ItemType.Service), ("Bread", 1, Business.Entities.ItemType.None) }) {
-                var item = new Business.Entities.Item { Name = name, Code = name.ToUpper (), RetailPrice = 1.5, Type = type }.CommitChanges ();
+            foreach (var (name, tag, type, barcode) in new [] { ("Milk", 2, Business.Entities.ItemType.None, "3800001"), ("Brie", 3, Business.Entities.ItemType.None, "3800002"), ("Delivery", 2, Business.Entities.ItemType.Service, ""), ("Bread", 1, Business.Entities.ItemType.None, "3800003") }) {
+                var item = new Business.Entities.Item { Name = name, Code = name.ToUpper (), BarCode = barcode, RetailPrice = 1.5, Type = type }.CommitChanges ();
                 provider.ExecuteNonQuery ("INSERT INTO itemstags_items (ItemID, TagID) VALUES (@item, @tag)", new DbParam ("item", item.Id), new DbParam ("tag", tag));
             }
             var promotion = new Business.Operations.Promotion { LocationId = shop.Id, Start = BusinessDomain.Today.AddDays (-1) };
@@ -319,13 +319,14 @@ namespace Warehouse.Tests
             });
 
             // The stored stores come back in the dialog; the root tag itself and the services are
-            // left out; the price with discount is the running promotion's, and none without one.
+            // left out; the barcode column holds the item's barcode, not its code; the price with
+            // discount is the running promotion's, and none without one.
             string file = Export ("Kolkostruva", "prices.csv");
             Assert.Equal (new [] { "Corner", "Food", "Shop 1", "Sofia" }, shown);
             Assert.Equal (new [] {
                 "\"Локация\";\"Магазин\";\"Продукт\";\"Баркод\";\"Категория\";\"Цена\";\"Цена с отстъпка\"",
-                "\"Sofia\";\"Corner\";\"Milk\";\"MILK\";\"Dairy\";\"1.50\";\"1.20\"",
-                "\"Sofia\";\"Corner\";\"Brie\";\"BRIE\";\"Cheese\";\"1.50\";\"\"" }, File.ReadAllLines (file, Encoding.UTF8));
+                "\"Sofia\";\"Corner\";\"Milk\";\"3800001\";\"Dairy\";\"1.50\";\"1.20\"",
+                "\"Sofia\";\"Corner\";\"Brie\";\"3800002\";\"Cheese\";\"1.50\";\"\"" }, File.ReadAllLines (file, Encoding.UTF8));
         }
 
         [Fact]

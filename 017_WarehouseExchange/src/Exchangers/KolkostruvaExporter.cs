@@ -181,7 +181,7 @@ namespace Warehouse.Exchange.Exchangers
 							allRows.Add(BuildKolkostruvaRow(locationConfig.Settlement,
 							                                locationConfig.StoreName,
 							                                item.Name,
-							                                item.Code ?? string.Empty,
+							                                item.BarCode ?? string.Empty,
 							                                tag.Name,
 							                                rString,
 							                                oString));
