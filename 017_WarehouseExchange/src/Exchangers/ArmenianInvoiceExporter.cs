@@ -128,7 +128,7 @@ namespace Warehouse.Exchange.Exchangers
 									new XElement("Name", invoice.SupplierBankName),
 									new XElement("Account", invoice.SupplierBankAccount)
 								),
-								new XElement("TaxNumber", invoice.RecipientEGN)
+								new XElement("TaxNumber", invoice.SupplierTaxNumber)
 							),
 							new XElement("Community", invoice.SupplierCity)
 						),
