@@ -87,7 +87,7 @@ sealed class MarkupLabelButton : CustomDrawButton
 		// The secondary label widens the button only, plus 2 px for the gap between labels; height
 		// stays that of the primary label.
 		var labelToSize = secondaryStyle;
-		if (labelToSize == null && !string.IsNullOrWhiteSpace (secondaryText))
+		if (string.IsNullOrWhiteSpace (labelToSize?.Text) && !string.IsNullOrWhiteSpace (secondaryText))
 			labelToSize = CreateSecondaryStyle (secondaryText);
 		if (!string.IsNullOrWhiteSpace (labelToSize?.Text)) {
 			var ps = (PangoStyle)labelToSize.Clone ();
@@ -132,7 +132,7 @@ sealed class MarkupLabelButton : CustomDrawButton
 
 		var hasPangoLabel = !string.IsNullOrWhiteSpace (markupToDraw?.Text);
 		var labelToDraw = secondaryStyle;
-		if (labelToDraw == null && !string.IsNullOrWhiteSpace (secondaryText))
+		if (string.IsNullOrWhiteSpace (labelToDraw?.Text) && !string.IsNullOrWhiteSpace (secondaryText))
 			labelToDraw = CreateSecondaryStyle (secondaryText);
 
 		var hasLabel = !string.IsNullOrWhiteSpace (labelToDraw?.Text);

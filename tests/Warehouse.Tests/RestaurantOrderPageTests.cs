@@ -92,6 +92,23 @@ namespace Warehouse.Tests
 			Assert.Equal (new object [] { 7L }, chosen.Values);
 		});
 
+		// a detail button's secondary text given on its own, with no style of its own, is measured beside its label
+		[Fact]
+		public void ADetailButtonsSecondaryTextWidensItBesideItsLabel ()
+		{
+			Type type = warehouse.GetType ("MarkupLabelButton");
+			object button = Activator.CreateInstance (type, new Widgets.CustomDraw.EmptyLayout (null, false), "Qty");
+			using (var surface = new Cairo.ImageSurface (Cairo.Format.ARGB32, 200, 50))
+			using (var context = new Cairo.Context (surface))
+			using (Pango.Layout layout = Pango.CairoHelper.CreateLayout (context)) {
+				var dc = new Widgets.CustomDraw.CustomDrawContext (context, layout);
+				int Width () => ((Business.Geometry.SizeI) type.GetMethod ("GetMinimalSize").Invoke (button, new object [] { dc, null })).Width;
+				int alone = Width ();
+				type.GetMethod ("SetSecondaryText").Invoke (button, new object [] { "12.5" });
+				Assert.True (Width () > alone);
+			}
+		}
+
 		// a waiter locked to a partner opens the partner search: the row of that partner is selected
 		[Fact]
 		public void ThePartnerSearchSelectsTheRowOfTheWaitersLockedPartner ()
