@@ -42,7 +42,7 @@ namespace Warehouse.Business.Entities
             set { name = value; }
         }
 
-        [DbColumn(DataField.CashbookTypeName, 255)]
+        [DbColumn(DataField.CashbookTypeName2, 255)]
         public string Name2
         {
             get { return name2; }

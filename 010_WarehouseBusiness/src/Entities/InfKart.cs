@@ -47,7 +47,7 @@ namespace Warehouse.Business.Entities
 		/// that start empty.
 		/// </summary>
 		private string adh;
-		[DbColumn(DataField.GoodsDepartmentName)]
+		[DbColumn(DataField.InfkartPartnerName)]
 		public string PartnerName
 		{
 			get { return adh; }
