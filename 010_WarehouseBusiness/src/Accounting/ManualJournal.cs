@@ -183,9 +183,7 @@ namespace Warehouse.Business.Accounting
 			if (provider.GetManualReversalNumber(entryId) > 0)
 				throw new InvalidOperationException(Translator.GetString("That entry has already been reversed."));
 
-			var lines = provider.ExecuteList<ObjectsContainer<long, double, double, string, string, long>>(
-				"SELECT AccountID, Debit, Credit, Note, ElementCode, CostCenterID FROM acc_journal_lines WHERE EntryID = @id ORDER BY LineNo, ID",
-				new DbParam("id", entryId)).Select(line => new ManualJournalLine
+			var lines = provider.GetJournalLines(entryId).Select(line => new ManualJournalLine
 			{
 				AccountId = line.Value1,
 				Debit = line.Value2,

@@ -243,8 +243,7 @@ namespace Warehouse.Business.Biometrics
             // Same debounce as the rest: a bounce should not read as entrance and exit.
             // The last movement up to the reading on the reading's own day, so a retried old
             // reading is compared with that day's movements and not with today's.
-            CheckIn last = CheckIn.GetInRange(at.Date, at.Date.AddDays(1)).Where(c => c.PartnerId == partnerId && c.At <= at)
-                .OrderBy(c => c.At).ThenBy(c => c.Id).LastOrDefault();
+            CheckIn last = GymService.LastMovement(partnerId, at);
             // The at >= last check keeps an older retried reading from being compared against a
             // later movement.
             if (last != null && last.At <= at && at - last.At < Debounce)

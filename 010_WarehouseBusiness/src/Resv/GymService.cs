@@ -84,7 +84,8 @@ public static class GymService
     /// <summary>The member's last movement of today, null when there is none.</summary>
     public static CheckIn LastMovementToday(long partnerId) => LastMovement(partnerId, DateTime.Now);
 
-    private static CheckIn LastMovement(long partnerId, DateTime at) =>
+    /// <summary>The member's last movement up to the moment on its own day, null when there is none.</summary>
+    public static CheckIn LastMovement(long partnerId, DateTime at) =>
         CheckIn.GetInRange(at.Date, at.Date.AddDays(1)).Where(c => c.PartnerId == partnerId && c.At <= at)
             .OrderBy(c => c.At).ThenBy(c => c.Id).LastOrDefault();
 

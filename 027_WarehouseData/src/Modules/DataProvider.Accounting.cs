@@ -164,10 +164,10 @@ public abstract partial class DataProvider
         ExecuteObject<ObjectsContainer<long, DateTime, int, int, long>>(
             "SELECT ID, Date, Number, SourceOperType, SourceAcct FROM acc_journal_entries WHERE ID = @id", new DbParam("id", entryId));
 
-    /// <summary>The entry's lines in order: account, debit, credit and note.</summary>
-    public List<ObjectsContainer<long, double, double, string>> GetJournalLines(long entryId) =>
-        ExecuteList<ObjectsContainer<long, double, double, string>>(
-            "SELECT AccountID, Debit, Credit, Note FROM acc_journal_lines WHERE EntryID = @id ORDER BY LineNo, ID", new DbParam("id", entryId));
+    /// <summary>The entry's lines in order: account, debit, credit, note, analytical element and cost center.</summary>
+    public List<ObjectsContainer<long, double, double, string, string, long>> GetJournalLines(long entryId) =>
+        ExecuteList<ObjectsContainer<long, double, double, string, string, long>>(
+            "SELECT AccountID, Debit, Credit, Note, ElementCode, CostCenterID FROM acc_journal_lines WHERE EntryID = @id ORDER BY LineNo, ID", new DbParam("id", entryId));
 
     /// <summary>The number of the manual entry that reverses the entry, or 0 when none does.</summary>
     public int GetManualReversalNumber(long entryId) => ExecuteScalar<int>(
