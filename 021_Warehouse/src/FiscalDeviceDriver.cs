@@ -23,10 +23,10 @@ internal sealed class FiscalDeviceDriver : DriverBase<EmptyDeviceConnector>, IAd
     private string _apiUrl;
     private string _authHeader;
     /// <summary>
-    /// One client is shared by all driver instances because the field is static; Disconnect
-    /// disposes it and sets it to null, and Connect creates a new one when it finds null.
+    /// Each driver instance has its own client; Disconnect disposes it and sets it to null, and
+    /// Connect creates a new one when it finds null.
     /// </summary>
-    private static HttpClient _client = new HttpClient();
+    private HttpClient _client = new HttpClient();
 
     private License _license;
     private HashSet<DeviceCommands> _supportedCommands;
@@ -730,7 +730,7 @@ internal sealed class FiscalDeviceDriver : DriverBase<EmptyDeviceConnector>, IAd
     }
 
     /// <summary>
-    /// Disposes the shared client for all instances; the next Connect creates a new one.
+    /// Disposes this instance's client; the next Connect creates a new one.
     /// </summary>
     public override void Disconnect()
     {

@@ -39,6 +39,10 @@ namespace Warehouse.Tests
                     sale.AddNewDetail ().ItemEvaluate (bread);
                     sale.Details [0].Quantity = 2;
                     sale.Commit ();
+                    // a second device of this driver that disconnects leaves this one working
+                    var other = (ISalesDataController) Activator.CreateInstance (driver.GetType (), true);
+                    other.Connect (parameters);
+                    other.Disconnect ();
                     driver.SignSale (sale, new BindList<Payment> ());
 
                     // the item got its code on the service before the receipt named it
