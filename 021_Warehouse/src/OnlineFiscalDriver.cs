@@ -38,10 +38,10 @@ internal sealed class OnlineFiscalDriver : DriverBase<EmptyDeviceConnector>, IAd
 	private HashSet<DeviceCommands> supportedCommands;
 
 	/// <summary>
-	/// One client is shared by every instance of this driver. Disconnect disposes it and sets it to
-	/// null, and Connect creates a new one.
+	/// Each instance of this driver has its own client. Disconnect disposes it and sets it to null,
+	/// and Connect creates a new one.
 	/// </summary>
-	private static HttpClient httpClient = new HttpClient();
+	private HttpClient httpClient = new HttpClient();
 	public override HashSet<DeviceCommands> SupportedCommands
 	{
 		get
@@ -176,7 +176,7 @@ internal sealed class OnlineFiscalDriver : DriverBase<EmptyDeviceConnector>, IAd
 			// carries an invoice number.
 			var operationID = sale.Id > 0 ? sale.Id : Operation.CreateNewFiscalSaleId("FDMS");
 			InvoiceRequest data = new InvoiceRequest {
-				InvoiceDate = sale.Date.ToString("yyyy-MM-dd hh:mm:ss"),
+				InvoiceDate = sale.Date.ToString("yyyy-MM-dd HH:mm:ss"),
 				InvoiceNumber = operationID.ToString(CultureInfo.InvariantCulture),
 				InvoicePin = CompanyRecord.Default.Bulstat,
 				CustomerPin = Partner.Cache.GetById(sale.PartnerId)?.Bulstat ?? string.Empty,
@@ -202,7 +202,7 @@ internal sealed class OnlineFiscalDriver : DriverBase<EmptyDeviceConnector>, IAd
 						if(match?.Success != true) { if(!string.IsNullOrWhiteSpace(item?.Catalog3)) match = regex.Match(item.Catalog3); }
 
 						if(match?.Success == true) {
-							hscode = match.Groups[1].Value;
+							hscode = match.Value;
 						}
 					}
 
