@@ -73,7 +73,7 @@ internal sealed class SharedDocumentsDialog : OperationPreviewChooser<SharedDocu
             new Column(Translator.GetString("Date"), new CellTextDate("Date"), 0.1) { MinWidth = 70 },
             new Column(Translator.GetString("Partner name"), new CellText("PartnerName"), 0.5) { MinWidth = 70 },
             new Column(Translator.GetString("City"), new CellText("City"), 0.5) { MinWidth = 70 },
-            new Column(Translator.GetString("Total"), new CellTextCurrency(BusinessDomain.AppConfiguration.VATIncluded ? "TotalWithoutVAT" : "Total", PriceType.SaleTotal), 0.1) { MinWidth = 70 },
+            new Column(Translator.GetString("Total"), new CellTextCurrency(BusinessDomain.AppConfiguration.VATIncluded ? "TotalPlusVAT" : "Total", PriceType.SaleTotal), 0.1) { MinWidth = 70 },
         };
     }
 
