@@ -523,8 +523,8 @@ internal sealed class SyncGroupsPanel : VBox
 			mp.Show();
 			if (needsDeprovision)
 			{
-				// Sync is stopped before the server request. If the request fails, the code here
-				// does not restart it.
+				// Sync is stopped before the server request and started again below if the request
+				// fails.
 				SyncManager.StopSync();
 			}
 			ServiceResponse response = new ServiceResponse();
@@ -541,6 +541,11 @@ internal sealed class SyncGroupsPanel : VBox
 			}, true);
 			bool failed = response.HasFailed();
 			string text = response.ExtractErrorMessage();
+			// The computer stays in the group when the leave fails, so its sync runs again.
+			if (needsDeprovision && (text != null || failed))
+			{
+				SyncManager.StartSync();
+			}
 			if (ClientSessionHelper.IsUserRegistered(text))
 			{
 				return;
