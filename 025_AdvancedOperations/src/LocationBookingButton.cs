@@ -151,14 +151,14 @@ internal sealed class LocationBookingButton : ButtonEntity<BookingPlanEntity>
         vbox.PackStart(_name, true, true, 0);
 
         hbox = new HBox();
-        hbox.PackStart(_top_middle = new Alignment(0, 0, 1, 1) { WidthRequest = 16, HeightRequest = 16 }, false, true, 0);
+        hbox.PackStart(new Alignment(0, 0, 1, 1) { WidthRequest = 16, HeightRequest = 16 }, false, true, 0);
         hbox.PackStart(new Label() { HeightRequest = 1 }, true, true, 0);
         box = new HBox();
         box.PackStart(_bottom_right = new Alignment(0, 0, 1, 1));
         box.PackStart(_bottom_middle_right = new Alignment(0, 0, 1, 1));
         hbox.PackStart(box, false, true, 0);
         hbox.PackStart(new Label() { HeightRequest = 1 }, true, true, 0);
-        hbox.PackStart(_middle_middle = new Alignment(0, 0, 1, 1) { WidthRequest = 16, HeightRequest = 16 }, false, true, 0);
+        hbox.PackStart(new Alignment(0, 0, 1, 1) { WidthRequest = 16, HeightRequest = 16 }, false, true, 0);
         vbox.PackStart(hbox, false, true, 0);
 
         _event_box = new EventBox

@@ -158,7 +158,7 @@ namespace Warehouse.Tests
 			}
 		});
 
-		// a room's button shows the stay of the booking that holds it, with the nights so far of the stay's nights, and the free look without one;
+		// a room's button shows its type's and action's images in its top row, the stay of the booking that holds it, with the nights so far of the stay's nights, and the free look without one;
 		// asked alone, it reads the room's bookings for the day through the booking list's given statement, which stops on this schema
 		[Theory, MemberData (nameof (ModulesDatabaseCollection.Providers), MemberType = typeof (ModulesDatabaseCollection))]
 		public void ARoomsButtonShowsTheStayThatHoldsItAndIsFreeWithoutOne (string kind) => BusinessServicesTests.Run (kind, provider => {
@@ -168,6 +168,13 @@ namespace Warehouse.Tests
 				object button = Activator.CreateInstance (warehouse.GetType ("LocationBookingButton"), room);
 				Label Shown (string slot) => (Label) ((Alignment) button.GetType ().GetField (slot, BindingFlags.NonPublic | BindingFlags.Instance).GetValue (button)).Child;
 				MethodInfo update = button.GetType ().GetMethod ("UpdateBooking", new [] { typeof (DateTime), typeof (List<Booking>).MakeByRefType () });
+
+				// the room type's and the action's images go to the top row's corners, above the name
+				Widget [] rows = ((Box) ((EventBox) button.GetType ().GetField ("_event_box", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (button)).Child).Children;
+				Image entityImage = new Image (), actionImage = new Image ();
+				Call (button, "SetEntityImage", entityImage);
+				Call (button, "SetActionImage", actionImage);
+				Assert.Equal (new [] { rows [0], rows [0] }, new [] { entityImage.Parent.Parent, actionImage.Parent.Parent });
 
 				var booking = new Booking ();
 				BookingDetail stay = booking.AddNewAdditionalDetail ();
