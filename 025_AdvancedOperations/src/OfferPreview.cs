@@ -48,6 +48,6 @@ sealed class OfferPreview : PreviewOperation<Offer, OfferDetail>, IAdditionalPre
 
     public OperationType OperationType
     {
-        get { return OperationType.ClientOffer; }
+        get { return OperationType.Offer; }
     }
 }
