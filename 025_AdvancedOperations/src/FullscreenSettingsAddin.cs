@@ -211,7 +211,7 @@ internal sealed class FullscreenSettingsAddin : ConfigurationBase, IConfiguratio
 	/// <summary>
 	/// The login screen's colours and images per theme: an image the customization dialog stored
 	/// for this workstation under the theme's profile when its state is Custom (a default image is
-	/// in no file), the colour chosen there once stored (the dialog then sets the state None).
+	/// in no file), the colour chosen there once stored (the dialog then sets the state Custom).
 	/// </summary>
 	public Cairo.Color GetDarkBackgroundColor() => GetBackgroundColor(DarkFullscreenBackgroundColor, () => DarkProfile, new Cairo.Color(0x11 / 255d, 0x11 / 255d, 0x11 / 255d));
 
@@ -240,7 +240,7 @@ internal sealed class FullscreenSettingsAddin : ConfigurationBase, IConfiguratio
 
 	static Cairo.Color GetBackgroundColor(CustomizableImageState state, System.Func<string> profile, Cairo.Color defaultColor)
 	{
-		if (state != CustomizableImageState.None)
+		if (state != CustomizableImageState.Custom)
 			return defaultColor;
 		ColorSetting color = CustomConfig.GetOrNew("Advanced Operations", profile(), "Background Color", string.Empty, null, BusinessDomain.CurrentWorkstation.Id, "Launcher/Windows", false).GetJsonData<ColorSetting>();
 		return new ColorD(color.Red, color.Green, color.Blue);

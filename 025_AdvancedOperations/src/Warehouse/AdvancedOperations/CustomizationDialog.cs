@@ -287,17 +287,17 @@ namespace Warehouse.AdvancedOperations
 						{
 							customConfig.CommitChanges();
 						}
-						// After Ok, the colour is persisted here rather than carried back through
-						// the returned state.
-						backgroundColorState = CustomizableImageState.None;
-						lblBackgroundColorValue.SetMarkup(GetStateStyle(CustomizableImageState.None, CustomizableImageState.Custom));
+						// After Ok, the colour is persisted here and the returned state marks it
+						// set.
+						backgroundColorState = CustomizableImageState.Custom;
+						lblBackgroundColorValue.SetMarkup(GetStateStyle(CustomizableImageState.Custom, CustomizableImageState.Custom));
 						return;
 					}
 					// Any other response, such as Cancel or closing the window, matches neither
 					// case and leaves the state and label untouched.
 					case ResponseType.Reject:
-						backgroundColorState = CustomizableImageState.Custom;
-						lblBackgroundColorValue.SetMarkup(GetStateStyle(CustomizableImageState.Custom, CustomizableImageState.Custom));
+						backgroundColorState = CustomizableImageState.None;
+						lblBackgroundColorValue.SetMarkup(GetStateStyle(CustomizableImageState.None, CustomizableImageState.Custom));
 						return;
 					}
 				}
