@@ -103,5 +103,28 @@ namespace Warehouse.Tests
                 Assert.Equal ("Change 2.00", receipt.Last ());
             }
         }
+
+        [Fact]
+        public void TheSerialReceiptPrinterPrintsCyrillicInCodePage866 ()
+        {
+            using (var printer = new FakeKitchenPrinter ()) {
+                var driver = (ICashReceiptPrinterController) System.Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("SerialReceiptPrinter"), true);
+                driver.Connect (new ConnectParametersCollection {
+                    [ConnectParameters.Port] = printer.PortSetting, [ConnectParameters.OpenCashDrawer] = false, [ConnectParameters.OpenCashDrawerCommand] = "",
+                    [ConnectParameters.InitCommands] = "", [ConnectParameters.CloseCommands] = "", [ConnectParameters.PrintTotalOnly] = false
+                });
+                try {
+                    driver.PrintTextNonFiscal ("Хлеб");
+                    driver.PaperCut ();
+                } finally {
+                    driver.Disconnect ();
+                }
+
+                for (int i = 0; i < 100 && printer.Tickets.Length == 0; i++)
+                    System.Threading.Thread.Sleep (20);
+                // the stand-in reads the bytes as UTF-8, so the text is compared as bytes of code page 866
+                Assert.Contains (System.Text.Encoding.UTF8.GetString (System.Text.Encoding.GetEncoding (866).GetBytes ("Хлеб")), Assert.Single (printer.Tickets).Select (line => line.TrimEnd ('\r')));
+            }
+        }
     }
 }
