@@ -1298,18 +1298,18 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
         var taxCodeAmounts = new SortedDictionary<string, double>();
         var totalDiscountByVatCode = new Dictionary<string, double>();
 
-        // If the total is zero, the rate is forced to 0. This avoids a division by zero, and every
+        // If the lines' sum is zero, the rate is forced to 0. This avoids a division by zero, and every
         // group then keeps its undiscounted amount.
-        var discountRate = Number.IsZero(sale.VAT) ? 0 : (sale.VAT - vatOutTotal) / sale.VAT;
-        var priceWithoutVATDiscountRate = Number.IsZero(sale.Total) ? 0 : (sale.Total - priceOutTotal) / sale.Total;
+        var discountRate = Number.IsZero(vatOutTotal) ? 0 : (sale.VAT - vatOutTotal) / vatOutTotal;
+        var priceWithoutVATDiscountRate = Number.IsZero(priceOutTotal) ? 0 : (sale.Total - priceOutTotal) / priceOutTotal;
 
         // distribute the discount over the VAT groups.
         foreach (var catAmount in totalDiscVatByVatCode)
         {
-            // discountRate is (sale.VAT - sum of undiscounted VAT) / sale.VAT, so it is zero or
-            // negative when there is a discount. Scaling by (1 + rate) spreads the discount
-            // proportionally over each group. Example: undiscounted VAT is 20, sale.VAT is 18, so
-            // the rate is -0.1111 and a group with 12 gets 12 × 0.8889 = 10.67.
+            // discountRate is (sale.VAT - sum of undiscounted VAT) / sum of undiscounted VAT, so it is
+            // zero or negative when there is a discount. Scaling by (1 + rate) spreads the discount
+            // proportionally over each group, and the groups add up to sale.VAT. Example: undiscounted
+            // VAT is 20, sale.VAT is 18, so the rate is -0.1 and a group with 12 gets 12 × 0.9 = 10.8.
             var discountedTaxAmount = (1 + discountRate) * catAmount.Value;
             taxCodeAmounts.Add(catAmount.Key,
                 Currency.Round(discountedTaxAmount, sale.TotalsPriceType));
