@@ -69,14 +69,14 @@ internal abstract class ScaleDriverBase: ElectronicScaleBase<SerialDeviceConnect
     private void UpdateScale(double price)
     {
         Connector.StartDataLogging();
-        byte[] response;
+        byte[] response = null;
         byte[] c = EncodePrice(price);
 
         lock (syncRoot)
         {
             // Two attempts are made. A timeout waits 100 ms before the next try, and a
-            // non-acknowledged reply retries at once. Running out of attempts only logs, and
-            // _weight keeps its old value.
+            // non-acknowledged reply retries at once. Running out of attempts with no reply at all
+            // is an error, so the old _weight is not taken for a reading.
             for (int i = 0; i < 2; i++)
             {
                 try
@@ -124,6 +124,8 @@ internal abstract class ScaleDriverBase: ElectronicScaleBase<SerialDeviceConnect
         }
 
         ErrorHandling.LogError("Number of retries exceeded. " + Connector.FinishDataLogging(), ErrorSeverity.Error);
+        if (response == null)
+            throw new HardwareErrorException(new ErrorState(ErrorText.ConnectionProblem, HardwareErrorSeverity.Error));
     }
 
     private byte[] ReceiveWeight()
