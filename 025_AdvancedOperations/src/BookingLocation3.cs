@@ -55,8 +55,8 @@ internal sealed class BookingLocation3 : Location
                     sale.Payments.AddRange(payments);
                 }
 
-                //Calculate amount due.
-                return Math.Max(sale.TotalPlusVAT - sale.Payments.Sum(_ => _.Quantity), 0);
+                //Calculate amount due: only paid payments lower it, one still owed pays nothing.
+                return Math.Max(sale.TotalPlusVAT - sale.Payments.Where(_ => _.Mode == PaymentMode.Paid).Sum(_ => _.Quantity), 0);
             });
         }
     }

@@ -185,10 +185,14 @@ public class BookingTests
             new Payment(night, PaymentMode.Due) { Quantity = 50 }.CommitChanges();
         booking.ReloadPayments();
         Assert.False(booking.CanCheckOut(stay));
+        // the room chooser's amount due of the room is what its nights' sales were not paid: a payment still owed pays nothing
+        Type chosenRoom = typeof(BusinessDomain).Assembly.GetType("BookingLocation3");
+        double RoomDue() => (double) chosenRoom.GetProperty("AmountDue").GetValue(Activator.CreateInstance(chosenRoom, booking, room, true));
+        Assert.Equal(100, RoomDue());
         foreach (Sale night in booking.AllSales)
             new Payment(night, PaymentMode.Paid) { Quantity = 50 }.CommitChanges();
         booking.ReloadPayments();
-        Assert.Equal((100.0, 100.0), (booking.TotalDue, booking.TotalPaid));
+        Assert.Equal((100.0, 100.0, 0.0), (booking.TotalDue, booking.TotalPaid, RoomDue()));
         Assert.True(booking.CanCheckOut(stay));
 
         // once the first night's sale is invoiced, its line may not be changed
