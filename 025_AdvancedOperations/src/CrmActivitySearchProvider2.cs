@@ -23,10 +23,9 @@ sealed class CrmActivitySearchProvider2 : SearchProviderBase
         if (!CanDoSearchForTerm(item))
             return Array.Empty<SearchResult>();
 
-        // The row limit is set on the query before loading, so at most max activities are fetched
-        // and then filtered by the term.
+        // All activities are fetched and filtered by the term, and the newest max matches are
+        // given, so a match beyond the first max rows is found too.
         var filters = ReportProvider.CreateDataQuery();
-        filters.RowsLimit = max;
         var entities = CrmActivity.GetAll(filters, CrmActivitySearchSources.None, null);
         // The term is matched against these two properties only, and the same first property is
         // then used as the sort key, newest first.
@@ -36,7 +35,7 @@ sealed class CrmActivitySearchProvider2 : SearchProviderBase
 
         // The description runs as a callback, so partner and executor names are only looked up
         // when a result is shown; an unknown id gives a null name.
-        return entities.Select(o => new SearchResult(Translator.GetString("Activity") + " " + o.FormattedOperationNumber + " " + BusinessDomain.GetFormattedDate(o.Date)).SetAction(Translator.GetString("Edit"), () => EntityEditor.EditOperation(OperationType.CrmActivity, o.Id)).SetDescription(() => new[]
+        return entities.Take(max).Select(o => new SearchResult(Translator.GetString("Activity") + " " + o.FormattedOperationNumber + " " + BusinessDomain.GetFormattedDate(o.Date)).SetAction(Translator.GetString("Edit"), () => EntityEditor.EditOperation(OperationType.CrmActivity, o.Id)).SetDescription(() => new[]
         {
             Translator.GetString("Number"), o.FormattedOperationNumber,
             Translator.GetString("Date"), BusinessDomain.GetFormattedDate(o.Date),
