@@ -47,16 +47,15 @@ sealed class ItemPropertyHandler : ItemProperty
         bool changed = false;
         int count = detail.Properties.Count(op => op.Key == StringResolver.ResolveString(-1290943940));
         // Works from the end so RemoveAt does not shift the entries still to be visited. Only
-        // entries with a negative Id are removed, but every matching entry still lowers the count.
-        // For example, quantity 2 with four entries gets trimmed to two by count, whatever the Ids
-        // are.
+        // entries with a negative Id are removed, and only a removed entry lowers the count. For
+        // example, quantity 2 with four unsaved entries gets trimmed to two; saved entries above
+        // the quantity stay.
         for (int i = detail.Properties.Count - 1; i >= 0 && count > detail.Quantity; i--)
         {
             OperationProperty current = detail.Properties[i];
-            if (current.Key == StringResolver.ResolveString(-1290943940))
+            if (current.Key == StringResolver.ResolveString(-1290943940) && current.Id<0)
             {
-                if (current.Id<0)
-                    detail.Properties.RemoveAt(i);
+                detail.Properties.RemoveAt(i);
                 count--;
                 changed = true;
             }
