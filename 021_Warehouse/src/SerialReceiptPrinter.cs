@@ -81,9 +81,9 @@ internal sealed class SerialReceiptPrinter : LicensedDriverBase<SerialDeviceConn
 		if (Connector.IsConnected == false)
 		{
 			Connector.SetPortName(connectParameters);
-			// 115200 baud, text in code page 866.
+			// 115200 baud. The encoding id 866111 is passed through as it stands.
 			Connector.BaudRate = 115200;
-			SetEncoding(866);
+			SetEncoding(866111);
 			try
 			{
 				try

@@ -99,12 +99,13 @@ namespace Warehouse.Business.Devices
 
         /// <summary>
         /// Texts go to the device in this code page; a code page the system does not know leaves
-        /// the encoding as it was.
+        /// the encoding as it was. 866111, code page 866 on the device's table 17 (KitchenPrinterDriver),
+        /// is text in code page 866.
         /// </summary>
         protected virtual void SetEncoding (int codePage)
         {
             try {
-                defaultEnc = Encoding.GetEncoding (codePage);
+                defaultEnc = Encoding.GetEncoding (codePage == 866111 ? 866 : codePage);
             } catch (NotSupportedException) {
             } catch (ArgumentException) {
             }
