@@ -83,6 +83,10 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			ApplicationLogEntry.AddNew (string.Format (Translator.GetString (StringDecoder.Decode (-56744489)),
 				Owner.currentOrder.PartnerName, Owner.currentOrder.Location, SplitCount));
 
+			// Left without Complete (a veto or an error), this rolls back the copies already saved
+			// and gives the current order back its undivided quantities.
+			using var transaction = new DbTransaction (BusinessDomain.DataAccessProvider);
+			transaction.SnapshotObject (Owner.currentOrder);
 			foreach (RestaurantOrderDetail detail in Owner.currentOrder.Details)
 				detail.Quantity = Quantity.Round (detail.Quantity / SplitCount);
 
@@ -98,8 +102,8 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 				order.Id = -1;
 				// TargetEntities must hold at least SplitCount - 1 entries, one per new order.
 				order.PartnerId = TargetEntities [i].EntityId;
-				// A veto from the workflow stops the loop; orders already committed stay saved,
-				// and the current order is left with divided but uncommitted quantities.
+				// A veto from the workflow stops the split as a whole: the orders already committed
+				// are rolled back and the current order keeps its quantities.
 				if (!BusinessDomain.WorkflowManager.OnSaleItemEvaluating (order)) {
 					Aborted = true;
 					return;
@@ -122,6 +126,7 @@ internal sealed partial class RestaurantOrderPage : WbpBase, IAutoSaveablePage, 
 			// The current order is committed last, after all copies, with the same root location
 			// as the copies.
 			Owner.currentOrder.CommitChanges ();
+			transaction.Complete ();
 		}
 	}
 
