@@ -41,4 +41,27 @@ public class ContractsTests
             ModulesDatabaseCollection.Drop(provider);
         }
     }
+
+    [Theory, MemberData(nameof(ModulesDatabaseCollection.Providers), MemberType = typeof(ModulesDatabaseCollection))]
+    public void AnAmendmentApprovedAfterItsContractWasSuspendedIsRejectedNotLeftWaiting(string kind)
+    {
+        DataProvider provider = ModulesDatabaseCollection.Connect(kind);
+        if (provider == null) return;
+        try {
+            var service = new ContractService();
+            var contract = new Contract { Title = "Support", PartnerId = 1, CurrencyId = 1, LocationId = 1, StartDate = DateTime.Today, PeriodCount = 1 };
+            var lines = new List<ContractLine> { new ContractLine { Description = "Support", Quantity = 1, Price = 100 } };
+            Assert.Null(service.Save(contract, lines, new List<ContractScheduleEntry>(), 1));
+            Assert.Null(service.Activate(contract, 1, out bool pending));
+            var amendment = new ContractAmendment { ContractId = contract.Id, Seq = 1, AmendedAt = DateTime.Now, Description = "More hours",
+                After = ContractSnapshot.From(contract, lines).ToJson(), Status = ContractAmendmentStatus.PendingApproval, UserId = 1 }.CommitChanges();
+            Assert.Null(service.Suspend(contract, 1, "Unpaid"));
+
+            service.OnApprovalDecided(new ApprovalInstance { TargetType = "ContractAmendment", TargetId = amendment.Id, Status = ApprovalStatus.Approved }, 1);
+            Assert.Equal(ContractAmendmentStatus.Rejected, ContractAmendment.GetById(amendment.Id).Status);
+            Assert.Equal(ContractStatus.Suspended, Contract.GetById(contract.Id).Status);
+        } finally {
+            ModulesDatabaseCollection.Drop(provider);
+        }
+    }
 }

@@ -360,17 +360,21 @@ namespace Warehouse.Business.Contracts
 			if (amendment == null || amendment.Status != ContractAmendmentStatus.PendingApproval)
 				return;
 
+			string error = null;
 			if (instance.Status == ApprovalStatus.Approved)
 			{
-				ApplyAmendment(amendment, userId);
-				return;
+				// An approved amendment that can no longer apply, because the contract was suspended
+				// or terminated while it waited, is rejected, so it does not block the next one.
+				error = ApplyAmendment(amendment, userId);
+				if (error == null)
+					return;
 			}
-			if (instance.Status == ApprovalStatus.Rejected || instance.Status == ApprovalStatus.Cancelled)
+			if (error != null || instance.Status == ApprovalStatus.Rejected || instance.Status == ApprovalStatus.Cancelled)
 			{
 				amendment.Status = ContractAmendmentStatus.Rejected;
 				amendment.CommitChanges();
 				Note(amendment.ContractId, ContractEventKind.AmendmentRejected, userId, amendment.Description,
-					Newtonsoft.Json.JsonConvert.SerializeObject(new { amendmentId = amendment.Id, seq = amendment.Seq, reason = instance.DefinitionName }));
+					Newtonsoft.Json.JsonConvert.SerializeObject(new { amendmentId = amendment.Id, seq = amendment.Seq, reason = error ?? instance.DefinitionName }));
 			}
 		}
 
