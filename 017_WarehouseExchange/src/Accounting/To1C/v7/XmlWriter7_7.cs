@@ -144,8 +144,8 @@ namespace Warehouse.Exchange.Accounting.To1C.v7
             // which is not checked as a single well-formed element.
             var settings = new XmlWriterSettings {Encoding = Encoding.UTF8, ConformanceLevel = ConformanceLevel.Auto};
             xmlWriter = XmlWriter.Create(file, settings);
-            xmlWriter.WriteStartElement("V8Exch:_1CV8Data");
-            xmlWriter.WriteAttributeString("xmlns:V8Exch", "http://www.1c.ru/V8/Exchange");
+            xmlWriter.WriteStartElement("V8Exch", "_1CV8Data", "http://www.1c.ru/V8/Exchange");
+            xmlWriter.WriteAttributeString("xmlns", "V8Exch", null, "http://www.1c.ru/V8/Exchange");
             xmlWriter.WriteAttributeString("date", DateTime.Now.ToString("s"));
             var filter = exporter.OperationsFilter;
             // Filter values are read as a two-element array of begin and end. A null bound becomes
@@ -857,9 +857,9 @@ namespace Warehouse.Exchange.Accounting.To1C.v7
         }
 
         /// <summary>
-        /// Writes one document and its line table. Any exception, for example a reference key
-        /// missing from a code dictionary, stops this document at that point and the export
-        /// continues with the next one.
+        /// Writes one document and its line table. The document is written to the file only once
+        /// it is complete: any exception, for example a reference key missing from a code
+        /// dictionary, drops the whole document, and the export continues with the next one.
         /// </summary>
         private void WriteDocument(Document1C d)
         {
@@ -869,7 +869,9 @@ namespace Warehouse.Exchange.Accounting.To1C.v7
                 // no COMPLEX_PRODUCTION entry.
                 if (d.DocType == OperationType.COMPLEX_PRODUCTION)
                     d.DocType = OperationType.PRODUCTION;
-                var xmlObjectWritter = new XMLObject(xmlWriter);
+                var buffer = new StringWriter();
+                var documentWriter = XmlWriter.Create(buffer, new XmlWriterSettings {ConformanceLevel = ConformanceLevel.Fragment});
+                var xmlObjectWritter = new XMLObject(documentWriter);
                 // A DocType with no entry in objectTypeByDocumentType throws here and the document
                 // is skipped.
                 xmlObjectWritter.WriteObjectStartElement((++objectsCounter).ToString(CultureInfo.InvariantCulture), objectTypeByDocumentType[d.DocType],
@@ -1119,6 +1121,8 @@ namespace Warehouse.Exchange.Accounting.To1C.v7
                     xmlObjectWritter.WriteProperty("МощностьДенежныхСредств", "Decimal", ModelCodes.DEFAULT_PRICE_CODE, null);
                     xmlObjectWritter.WriteObjectEndElement();
                 }
+                documentWriter.Flush();
+                xmlWriter.WriteRaw(buffer.ToString());
             }
             catch (Exception e)
             {
