@@ -22,6 +22,7 @@ internal sealed class EslTagServer : ServerBase
     private readonly System.Threading.ManualResetEvent stopEvent = new System.Threading.ManualResetEvent(false);
     private string previousState;
     private string previousConfig;
+    private Dictionary<string, long> previousAssignments;
 
     private int httpPort;
     private string ftpHost;
@@ -263,24 +264,26 @@ internal sealed class EslTagServer : ServerBase
 
         string state = provider.GetLocalConfigByKey("INVENTORY_STATE");
         string config = provider.GetLocalConfigByKey("ESL_TEMPLATE_CFGS");
+        Dictionary<string, long> assignments = LoadTagStamps();
 
-        // Both values are compared to what the previous pass saw; when neither has changed since
-        // then, the whole pass is skipped, so edits elsewhere that touch neither key go unnoticed
-        // until one of them changes.
+        // Both values and the assignments store are compared to what the previous pass saw; when
+        // none has changed since then, the whole pass is skipped, so edits elsewhere that touch
+        // none of them go unnoticed until one of them changes.
         bool stateChanged = state != this.previousState;
         bool configChanged = config != this.previousConfig;
+        Dictionary<string, long> previous = this.previousAssignments;
 
-        if (!stateChanged && !configChanged)
+        if (!stateChanged && !configChanged && JsonConvert.SerializeObject(assignments) == JsonConvert.SerializeObject(previous))
         {
             return;
         }
 
         // The new values are recorded before any rendering or pushing, so a failure later in this
-        // pass is not retried until one of the two keys changes again.
+        // pass is not retried until one of them changes again.
         this.previousState = state;
         this.previousConfig = config;
+        this.previousAssignments = assignments;
 
-        Dictionary<string, long> assignments = LoadTagStamps();
         // With no assignments, nothing is rendered or pushed, although the new state and
         // configuration values are already recorded.
         if (assignments.Count == 0)
@@ -314,9 +317,12 @@ internal sealed class EslTagServer : ServerBase
                 if (item != null)
                 {
                     // A tag is skipped only when its last push time is at or after the item's
-                    // timestamp and the template configuration is unchanged; a configuration
-                    // change re-renders every assigned tag even when its item is untouched.
-                    if (tag.DateValue.HasValue && item.TimeStamp <= tag.DateValue.Value && !configChanged)
+                    // timestamp, the template configuration is unchanged and, after the first pass,
+                    // the tag keeps the template it had; a configuration change re-renders every
+                    // assigned tag even when its item is untouched.
+                    long previousTemplate;
+                    if (tag.DateValue.HasValue && item.TimeStamp <= tag.DateValue.Value && !configChanged
+                        && (previous == null || previous.TryGetValue(mac, out previousTemplate) && previousTemplate == kvp.Value))
                     {
                         continue;
                     }

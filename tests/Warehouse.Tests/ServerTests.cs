@@ -307,6 +307,11 @@ namespace Warehouse.Tests
                 BusinessDomain.DataAccessProvider.SetConfiguration ("INVENTORY_STATE", null, "1");
                 var error = Assert.Throws<TargetInvocationException> (() => esl.GetMethod ("Update", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (server, null));
                 Assert.Contains ("FormImageRenderer.LoadTemplate", error.InnerException.StackTrace);
+                // A tag assigned afterwards is rendered on the next pass, though the inventory state
+                // and the template configurations stay as they were.
+                Call ("EslTagServer", "SetTagStamp", "BB22", templateId);
+                error = Assert.Throws<TargetInvocationException> (() => esl.GetMethod ("Update", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (server, null));
+                Assert.Contains ("FormImageRenderer.LoadTemplate", error.InnerException.StackTrace);
             } finally {
                 server.Stop ();
                 File.Delete (image);
