@@ -320,9 +320,8 @@ internal sealed class EslTagServer : ServerBase
                     // timestamp, the template configuration is unchanged and, after the first pass,
                     // the tag keeps the template it had; a configuration change re-renders every
                     // assigned tag even when its item is untouched.
-                    long previousTemplate;
                     if (tag.DateValue.HasValue && item.TimeStamp <= tag.DateValue.Value && !configChanged
-                        && (previous == null || previous.TryGetValue(mac, out previousTemplate) && previousTemplate == kvp.Value))
+                        && (previous == null || previous.TryGetValue(mac, out long previousTemplate) && previousTemplate == kvp.Value))
                     {
                         continue;
                     }
