@@ -137,6 +137,7 @@ namespace Warehouse.Server.TZVFDRest.Controllers
 
 				// The closure is attempted first; registration and receipts are loaded only after
 				// it succeeds, so the saved report can include what the closure produced.
+				bool closed = false;
 				bool printed = BusinessDomain.DeviceManager.TryReceiptPrinterCommand(
 					response =>
 					{
@@ -144,19 +145,21 @@ namespace Warehouse.Server.TZVFDRest.Controllers
 						ICashReceiptPrinterController printer = deviceManager.SalesDataControllerDriver as ICashReceiptPrinterController ?? deviceManager.CashReceiptPrinterDriver;
 						string reportNumber = null;
 						Dictionary<FiscalPrinterTaxGroup, double> taxAmounts = null;
-						// A printer without daily Z-report support is skipped silently inside the
-						// callback, so success here depends only on what TryReceiptPrinterCommand
-						// reports.
+						// Without a printer that supports the daily Z report nothing is closed, and
+						// closed stays false.
 						if (printer != null && printer.SupportedCommands.Contains(DeviceCommands.DailyZReport))
+						{
 							printer.DailyZReport(true, out reportNumber, out taxAmounts);
+							closed = true;
+						}
 					},
 					true,
 					true,
 					MessageButtons.All);
 
-				// A failed printer command is tracked and answered with 500 before any report
-				// lookup happens.
-				if (!printed)
+				// A failed printer command, or a day that no printer closed, is tracked and
+				// answered with 500 before any report lookup happens.
+				if (!printed || !closed)
 				{
 					BusinessDomain.FeedbackProvider.TrackEvent(
 						TrackingCategory,
