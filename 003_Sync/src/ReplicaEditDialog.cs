@@ -190,7 +190,8 @@ internal sealed class ReplicaEditDialog : DialogBase
 				{
 					dialog.Show();
 					// Sync is stopped before the delete request so no sync run touches the
-					// database while it is being removed.
+					// database while it is being removed, and started again below if the request
+					// fails.
 					SyncManager.StopSync();
 
 					var call = new ServiceResponse();
@@ -211,6 +212,8 @@ internal sealed class ReplicaEditDialog : DialogBase
 
 					// any error
 					if (call.HasFailed() || (errorMessage != null)) {
+						// the replica stays, so its sync runs again
+						SyncManager.StartSync();
 						using (var errorDialog = new MessageError(
 							Translator.GetString("Disposing has failed because of communication failure between client and server."),
 							ErrorSeverity.Error))

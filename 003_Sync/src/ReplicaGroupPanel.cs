@@ -425,7 +425,8 @@ internal sealed class ReplicaGroupPanel : Table
             remove_progress.Show();
 
             // Sync for this client's own replica is stopped before the remote removal, so it does
-            // not run against a replica that is being deleted.
+            // not run against a replica that is being deleted, and started again below if the
+            // removal fails.
             if (is_distr_replica) SyncManager.StopSync();
 
             ServiceResponse operation = new ServiceResponse();
@@ -443,6 +444,9 @@ internal sealed class ReplicaGroupPanel : Table
             // listeners unraised.
             if (operation.HasFailed() || operation.ExtractErrorMessage() != null)
             {
+                // The replica stays when the removal fails, so its sync runs again.
+                if (is_distr_replica) SyncManager.StartSync();
+
                 remove_progress.Hide();
 
                 // A timeout gets its own message, separate from other failures.
