@@ -526,11 +526,12 @@ internal sealed class ForexOperationFinalizer
 
 	/// <summary>
 	/// Runs the daily Z report on the sales data controller if there is one, or else on the cash
-	/// receipt printer. If the command does not succeed it throws, so the retry in PrintSale never
-	/// runs and the error reaches ProcessTransaction.
+	/// receipt printer. If the command does not succeed, or no device takes the daily Z report, it
+	/// throws, so the retry in PrintSale never runs and the error reaches ProcessTransaction.
 	/// </summary>
 	private void TryDailyZReport()
 	{
+		bool closed = false;
 		bool result = BusinessDomain.DeviceManager.TryReceiptPrinterCommand((response) => {
 			var dm = BusinessDomain.DeviceManager;
 			var ctrl = dm.SalesDataControllerDriver as ICashReceiptPrinterController ?? dm.CashReceiptPrinterDriver;
@@ -541,10 +542,11 @@ internal sealed class ForexOperationFinalizer
 			if(ctrl != null && ctrl.SupportedCommands.Contains(DeviceCommands.CashReceiptPrinterDailyZReport))
 			{
 				ctrl.DailyZReport(true, out cashier, out vatTotals);
+				closed = true;
 			}
 		}, true, true, MessageButtons.OkCancelWarning);
 
-		if(!result)
+		if(!result || !closed)
 		{
 			BusinessDomain.FeedbackProvider.TrackEvent(FeedbackProvider.Category.Print, StringResolver.Lookup(-1335719823), "operation_creation_failed");
 			throw new HardwareErrorException(new ErrorState(TzErrorState.ZReportWarningOrError, HardwareErrorSeverity.Error), null);
