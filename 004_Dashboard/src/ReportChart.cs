@@ -641,12 +641,14 @@ internal sealed partial class ReportChart: ChartContainer
 				double endValue=Convert.ToDouble(this.valueIndex.Last().Key);
 				
 				newValueIndex=new SortedDictionary<object, double[]>(this.valueIndex);
+				// Added keys take the type of the keys read, as the index compares keys of one type only.
+				Type keyType=this.valueIndex.First().Key.GetType();
 				
 				// Numeric gaps are filled in steps of 1 from the first key up to, but not
 				// including, the last key. For example, keys 3 and 6 add 4 and 5.
 				for(double refValue=startValue;refValue<endValue;refValue++)
-					if(!newValueIndex.ContainsKey(refValue))
-						newValueIndex.Add(refValue, (from f in resultsFieldIndices
+					if(!newValueIndex.ContainsKey(Convert.ChangeType(refValue, keyType)))
+						newValueIndex.Add(Convert.ChangeType(refValue, keyType), (from f in resultsFieldIndices
 							select 0.0).ToArray());
 				
 				return newValueIndex;
