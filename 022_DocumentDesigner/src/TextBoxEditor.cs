@@ -77,7 +77,7 @@ sealed class TextBoxEditor : ComponentBinding<TextBox>
 		
 		cboSourceField.Load(fields, keyValues:true);
 		cboSourceField.SetEllipsize(Pango.EllipsizeMode.End);
-		cboSourceFormat.Load(formats, keyValues: true);
+		cboSourceFormat.Load(fields, keyValues: true);
 
 		// Handlers are detached while controls are set from the component, so loading values does
 		// not write them back; the toggle handler is then run once to sync sensitivity and the
