@@ -73,6 +73,9 @@ namespace Warehouse.Business
 	
 			// Starts empty, so a "No" answer on the missing-group prompt returns no rows.
 			data=new string[0][];
+			// The Guid of each group of a file that GoodsExporter wrote, by the group's Id there: its
+			// files name a group's parent and a product's group by that Id.
+			Dictionary<string,string> groupGuids=new Dictionary<string,string>();
 	
 			if (ext!=".xml")
 			{
@@ -82,10 +85,19 @@ namespace Warehouse.Business
                 	string[] groupLines = File.ReadAllLines(filegroup);
                 	foreach(string str in groupLines)
                 	{
+						string[] arr=str.Split(new char[]{';'});
+						if (arr.Length>3 && int.TryParse(arr[2], out _))
+							groupGuids[arr[0]]=arr[3];
+					}
+                	foreach(string str in groupLines)
+                	{
 						string[] arr=str.Split(new char[]{';'});							
-						// A group line is read as Id;Name;Guid;ParentGuid. A non-numeric Id
-						// throws, and a line with fewer than four fields throws
+						// A group line is read as Id;Name;Guid;ParentGuid; a line that GoodsExporter
+						// wrote, Id;Name;ParentId;Guid, is read as its Guid and its parent's Guid. A
+						// non-numeric Id throws, and a line with fewer than four fields throws
 						// IndexOutOfRangeException.
+						if (int.TryParse(arr[2], out _))
+							arr=new string[]{arr[0],arr[1],arr[3],groupGuids.TryGetValue(arr[2], out string parentGuid) ? parentGuid : ""};
 						int id=int.Parse(arr[0]);
 						string nam=arr[1];
 						string gu=arr[2];
@@ -144,7 +156,11 @@ namespace Warehouse.Business
 		     	for (int i=0;i<records;i++)
 		     	{
 		     		data[i]=lines[i].Split(new char[]{';'});
-		     		// A text row needs at least ten fields, or this index throws.
+		     		// GoodsExporter writes eight fields, Id;Code;Name;MUnit;TradePrice;RegularPrice;GroupId;Guid:
+		     		// they are put in the columns of GetDataHeaders, the group by its Guid. Any other
+		     		// text row needs at least ten fields, or this index throws.
+		     		if (data[i].Length==8)
+		     			data[i]=new string[]{data[i][0],data[i][2],"",data[i][1],data[i][3],"",data[i][4],data[i][5],groupGuids.TryGetValue(data[i][6], out string groupGuid) ? groupGuid : "",data[i][7]};
 		     		string gu=data[i][9];
 					Item g=Item.GetByGuid(gu);
 					if (g!=null)
@@ -179,6 +195,8 @@ namespace Warehouse.Business
                 fs.Close();
                 XmlNodeList bloklist=xdoc.GetElementsByTagName("blok");
                 for (int i=0;i<bloklist.Count;i++)
+                	groupGuids[((XmlElement)bloklist[i]).GetAttribute("ID")]=xdoc.GetElementsByTagName("Guid")[i].InnerText;
+                for (int i=0;i<bloklist.Count;i++)
                 {
                 	// The n-th Name, Guid and ParentGuid elements anywhere in the document are
                 	// paired with the n-th "blok", so each block needs exactly one of each. A
@@ -189,13 +207,13 @@ namespace Warehouse.Business
                                      
                     XmlElement nameelem=(XmlElement)xdoc.GetElementsByTagName("Name")[i];
                  	XmlElement guidelem=(XmlElement)xdoc.GetElementsByTagName("Guid")[i];
-                	// The import reads ParentGuid, but GoodsExporter writes ParentId, so files
-                	// from that exporter make this lookup return null and the cast below throw.
+                	// GoodsExporter writes ParentId, the ID of the parent's block, in place of
+                	// ParentGuid; the parent is then the Guid of that block.
                 	XmlElement pargelem=(XmlElement)xdoc.GetElementsByTagName("ParentGuid")[i];
 
        				string nam=nameelem.InnerText;
                 	string gui=guidelem.InnerText;
-                	string pag=pargelem.InnerText;
+                	string pag=pargelem!=null ? pargelem.InnerText : groupGuids.TryGetValue(xdoc.GetElementsByTagName("ParentId")[i].InnerText, out string parentGuid) ? parentGuid : "";
                 	
                 	int id=int.Parse(_id);
 					ItemsGroup g=ItemsGroup.GetByGuid(gui);
@@ -242,7 +260,9 @@ namespace Warehouse.Business
             goodsStream.Close();
 			XmlNodeList goodsBloklist=goodsXdoc.GetElementsByTagName("blok");
 			// Product XML is matched by position, the same as the groups: each block needs Name,
-			// Name2, Code, MUnit, Quantity, TradePrice, RegularPrice, GroupGuid and Guid.
+			// Name2, Code, MUnit, Quantity, TradePrice, RegularPrice, GroupGuid and Guid. GoodsExporter
+			// writes no Name2 and Quantity, and GroupId, the ID of the group's block, in place of
+			// GroupGuid.
 			data=new string[goodsBloklist.Count][];
             for (int i=0;i<goodsBloklist.Count;i++)
             {
@@ -262,13 +282,13 @@ namespace Warehouse.Business
 				XmlElement guidelem=(XmlElement)goodsXdoc.GetElementsByTagName("Guid")[i];
 				
 				string nam=nameelem.InnerText;
-				string ac=actelem.InnerText;
+				string ac=actelem!=null ? actelem.InnerText : "";
 				string code=codeelem.InnerText;
 				string mu=unitelem.InnerText;
-				string qua=ostatelem.InnerText;
+				string qua=ostatelem!=null ? ostatelem.InnerText : "";
 				string trp=operelem.InnerText;
 				string rep=prodelem.InnerText;
-				string path=groupelem.InnerText;
+				string path=groupelem!=null ? groupelem.InnerText : groupGuids.TryGetValue(goodsXdoc.GetElementsByTagName("GroupId")[i].InnerText, out string groupGuid) ? groupGuid : "";
 				int gidi=0;
 				ItemsGroup gr=ItemsGroup.GetByGuid(path);
 				if (gr!=null)   

@@ -265,6 +265,22 @@ namespace Warehouse.Tests
 			Assert.DoesNotContain (ItemsGroup.GetAll (), g => g.Name == "Hot" && g.ParentCode == string.Empty);
 		}
 
+		[Theory, InlineData (".txt"), InlineData (".xml")]
+		public void TheGoodsImporterReadsTheFilesTheGoodsExporterWrites (string ext)
+		{
+			Assert.True (ConnectNewDatabase ("SQLite"));
+			var drinks = new ItemsGroup { Code = "D", Name = "Drinks" }.CommitChanges ();
+			var hot = new ItemsGroup { Code = "H", Name = "Hot", Parent = drinks }.CommitChanges ();
+			var item = new Item { Code = "C1", Name = "Coffee", MUnit = "pcs", RetailPrice = 2, GroupId = hot.Id }.CommitChanges ();
+			string file = Path.Combine (folder, "goods" + ext);
+			new GoodsExporter ().Export (file, true, null, null, null);
+
+			new GoodsImporter ().Import (file, out string [][] rows);
+
+			Assert.Equal (new [] { item.Id.ToString (), "Coffee", "", "C1", "pcs", "", "0", "2", hot.Id.ToString (), item.Guid }, Assert.Single (rows));
+			Assert.Equal (new [] { "Drinks", "Hot" }, new [] { ItemsGroup.GetByGuid (drinks.Guid).Name, Assert.Single (ItemsGroup.GetByGuid (drinks.Guid).Children).Name });
+		}
+
 		[Theory, MemberData (nameof (Providers))]
 		public void WasteAndStockTakingMoveTheStockAndOrdersDoNot (string kind)
 		{
