@@ -229,6 +229,11 @@ internal sealed class BarcodeSheetPreview : WbpPrintPreview
         LoadLayout();
     }
 
+    public void Print()
+    {
+        btnPrint_Clicked(this, EventArgs.Empty);
+    }
+
     private void UpdatePreview(bool reprint)
     {
         // The edit-sale page can close after this page has been disposed, so late calls are

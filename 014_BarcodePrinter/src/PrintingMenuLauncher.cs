@@ -106,7 +106,7 @@ sealed partial class PrintingMenuLauncher : IMenuLauncher
 
 		miBarcodePrinter.Activated += delegate
 		{
-			((BarcodeSheetPreview)this.mainForm.WorkBook.CurrentPage).ResetLayout();
+			((BarcodeSheetPreview)this.mainForm.WorkBook.CurrentPage).Print();
 		};
 	}
 
