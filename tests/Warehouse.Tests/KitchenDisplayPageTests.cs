@@ -13,7 +13,8 @@ namespace Warehouse.Tests
 {
 	/// <summary>
 	/// The kitchen display (020's KitchenDisplayPage) as its start page opens it, then the polling
-	/// it rests on: the restaurant orders and their values saved since the last look.
+	/// it rests on: the restaurant orders and their values saved since the last look; and its tickets'
+	/// split into the display's columns.
 	/// </summary>
 	[Collection ("ModulesDatabase")]
 	public class KitchenDisplayPageTests
@@ -61,6 +62,27 @@ namespace Warehouse.Tests
 			Assert.Equal (1L, after.Value2);
 			Assert.True ((OperationProperty.GetById (status.Id).Timestamp - after.Value1).Duration () < TimeSpan.FromSeconds (1));
 
+		});
+
+		// a ticket split for a column too low for one row shows no rows, and all of them again once its split is undone; a column lower than its header splits it the same way
+		[Fact]
+		public void AnUndoneSplitShowsEveryRowOfTheTicketAgain () => BusinessServicesTests.Run ("SQLite", provider => {
+			var order = new RestaurantOrder ();
+			foreach (string name in new [] { "Soup", "Bread" }) {
+				RestaurantOrderDetail line = order.AddNewDetail ();
+				line.ItemEvaluate (new Item { Name = name, RetailPrice = 4 }.CommitChanges ());
+				line.Quantity = 1;
+			}
+			order.Commit ();
+			Type type = typeof (BusinessDomain).Assembly.GetType ("Warehouse.TouchScreen.OrderTicket");
+			object ticket = type.GetMethod ("Create").Invoke (null, new [] { order, Activator.CreateInstance (typeof (BusinessDomain).Assembly.GetType ("OrderDisplaySettings")), null });
+			System.Collections.IList Lines () => (System.Collections.IList) type.GetMethod ("GetLines").Invoke (ticket, null);
+			foreach (int height in new [] { 80, 30 }) {
+				Assert.Empty ((Array) type.GetMethod ("Split").Invoke (ticket, new object [] { height, 68, 30 }));
+				Assert.Empty (Lines ());
+				type.GetMethod ("Collapse").Invoke (ticket, null);
+				Assert.Equal (2, Lines ().Count);
+			}
 		});
 	}
 }

@@ -470,7 +470,7 @@ namespace Warehouse.TouchScreen
             var rows = (height - headerHeight) / (itemHeight + 2);
 
 			// When not even one row fits, this ticket is left empty and no extra tickets are made.
-			if (rows == 0)
+			if (rows <= 0)
 			{
 				return new OrderTicket[0];
 			}
@@ -496,7 +496,7 @@ namespace Warehouse.TouchScreen
 		public OrderTicket[] Collapse()
 		{
 			var result = _overlaysCache.ToArray();
-			if (result.Length == 0)
+			if (result.Length == 0 && _layoutedCache.Count == _displayed.Count)
 			{
 				return result;
 			}
