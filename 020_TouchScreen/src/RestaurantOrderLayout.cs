@@ -1621,6 +1621,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		}
 		// Global device handlers are swapped for this layout's progress handlers only while
 		// printing. The finally block always restores them.
+		finalizeAttempt:
 		PresentationDomain.DetachDeviceManagerHandlers();
 		BusinessDomain.DeviceManager.ReceiptPrintStart += OnReceiptPrintStart;
 		BusinessDomain.DeviceManager.ReceiptPrintEnd += OnReceiptPrintEnd;
@@ -1641,6 +1642,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 			{
 				return;
 			}
+			goto finalizeAttempt;
 		}
 		catch (Exception exception)
 		{
