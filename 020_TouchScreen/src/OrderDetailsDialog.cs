@@ -33,7 +33,7 @@ sealed class OrderDetailsDialog : LayoutDialogBase
 
     /// <summary>
     /// Caption of the pay button in list mode, kept so it can be restored after detail mode swaps
-    /// in the delete caption.
+    /// in the back-to-list caption.
     /// </summary>
     string buttonPayTextBeforeDetail;
 
@@ -259,7 +259,7 @@ sealed class OrderDetailsDialog : LayoutDialogBase
 
         using (new TranslationContext(this.restaurantOrder.GetLanguage()))
         {
-            this.butonPay.Text = TranslatableStrings.Warning + Translator.GetString(TranslatableStrings.DeleteDetail);
+            this.butonPay.Text = Translator.GetString(TranslatableStrings.BackToList);
         }
 
         // Confirm is disabled while an item is being edited, so the order cannot be accepted from

@@ -13,8 +13,7 @@ internal static class TranslatableStrings
 	public const string KitchenPrinterButtons = "Number of kitchen printer buttons:";
 	public const string KitchenPrinterButtonNames = "Names of the kitchen printer buttons";
 	public const string ButtonNumber = "Button {0}";
-	public const string Warning = "Warning: ";
-	public const string DeleteDetail = "Delete the line";
+	public const string BackToList = "Back to the list";
 	public const string NamesDuplicate = "The name \"{0}\" is given twice. Do you want to keep it?";
 	public const string CmdOrderForCustomer = "Order for a customer";
 	public const string CmdInsertCustomer = "Enter the customer's name:";
