@@ -413,19 +413,19 @@ internal abstract class FiscalPrinterBase2 : CashReceiptPrinterBase<SerialDevice
 				this.printerState.PendingAmount = amount;
 				break;
 			case BasePaymentType.Card:
-				this.printerState.VoucherAmount = amount;
+				this.printerState.VoucherAmount += amount;
 				break;
 			case BasePaymentType.BankTransfer:
-				this.printerState.CardAmount = amount;
+				this.printerState.CardAmount += amount;
 				break;
 			default:
-				this.printerState.CashAmount = amount;
+				this.printerState.CashAmount += amount;
 				this.printerState.HasPayment = true;
 				break;
 		}
 
-		// The pending amount is added, not assigned, so CardAmount keeps growing over repeated
-		// cash payments. Other amounts are overwritten by each call.
+		// Every amount is added, not assigned, so each field keeps growing over repeated payments
+		// of its types.
 		this.printerState.CardAmount += this.printerState.PendingAmount;
 
 		this.printerState.PendingAmount = 0;
