@@ -1504,6 +1504,9 @@ internal sealed partial class BookingSheetPage
 		var overrideBlocks = false;
 		bool retry;
 		bool saved;
+		// A saved booking becomes SavedPending, and any other state becomes Pending. The state is
+		// read once, before the first pass changes it.
+		var pendingState = booking.State == OperationState.Saved ? OperationState.SavedPending : OperationState.Pending;
 
 		// The loop repeats only when the user agrees to override an availability limit. The second
 		// pass sets OverrideOutOfServiceBlocks.
@@ -1513,8 +1516,7 @@ internal sealed partial class BookingSheetPage
 			{
 				if (needsStateChange)
 				{
-					// A saved booking becomes SavedPending, and any other state becomes Pending.
-					booking.SetState(booking.State == OperationState.Saved ? OperationState.SavedPending : OperationState.Pending);
+					booking.SetState(pendingState);
 				}
 
 				if (newArrival.HasValue)
