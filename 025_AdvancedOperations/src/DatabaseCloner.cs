@@ -144,6 +144,9 @@ sealed class DatabaseCloner
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Configuration"), "CustomConfiguration", source_database_provider.CustomConfigDefaultFields, "CompanyRecordId", 500, null, null, false);
 			}
 
+			// The Items, Locations, Partners and Users groups name the one Tag table, unfiltered, so it
+			// is copied whole by the first of them chosen.
+			bool tags_copied = false;
 			if (this.database_image.GetSelectedTables().Contains(EntityKind.Items))
 			{
 				setAction(++absolute_step, allSteps);
@@ -151,7 +154,9 @@ sealed class DatabaseCloner
 				setAction(++absolute_step, allSteps);
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Items"), "Item", source_database_provider.ItemDefaultFields, "CompanyRecordId", 500, null, null, true);
 				setAction(++absolute_step, allSteps);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Item"), "Tag", source_database_provider.ItemsTagDefaultFields, "CompanyRecordId", 500, null, null, false);
+				if (!tags_copied)
+					ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Item"), "Tag", source_database_provider.ItemsTagDefaultFields, "CompanyRecordId", 500, null, null, false);
+				tags_copied = true;
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Item"), "ItemBarcode", "ItemBarcodeId, BarcodeNo, ItemId, BarcodeType", "CompanyRecordId", 500, null, null);
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Item"), "ItemUnit", "ItemUnitId, UnitNo, ItemId, Factor, BarcodeNo, BarcodeType", "CompanyRecordId", 500, null, null);
 				setAction(++absolute_step, allSteps);
@@ -167,7 +172,9 @@ sealed class DatabaseCloner
 				setAction(++absolute_step, allSteps);
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Locations"), "Location", source_database_provider.LocationDefaultFields, "CompanyRecordId", 500, null, null, true);
 				setAction(++absolute_step, allSteps);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Location"), "Tag", source_database_provider.LocationsTagDefaultFields, "CompanyRecordId", 500, null, null, true);
+				if (!tags_copied)
+					ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Location"), "Tag", source_database_provider.LocationsTagDefaultFields, "CompanyRecordId", 500, null, null, true);
+				tags_copied = true;
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Location"), "LocationBarcode", "LocationBarcodeId, BarcodeNo, LocationId, BarcodeType", "CompanyRecordId", 500, null, null);
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Location"), "LocationMap", "ItemUnitId, UnitNo, ItemId, Factor, BarcodeNo, BarcodeType", "CompanyRecordId", 500, null, null);
 				setAction(++absolute_step, allSteps);
@@ -201,7 +208,9 @@ sealed class DatabaseCloner
 				setAction(++absolute_step, allSteps);
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Partners"), "Partner", source_database_provider.PartnerDefaultFields, "CompanyRecordId", 500, null, null, true);
 				setAction(++absolute_step, allSteps);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Partner"), "Tag", source_database_provider.PartnersTagDefaultFields, "CompanyRecordId", 500, null, null, true);
+				if (!tags_copied)
+					ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Partner"), "Tag", source_database_provider.PartnersTagDefaultFields, "CompanyRecordId", 500, null, null, true);
+				tags_copied = true;
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Partner"), "PartnerBarcode", "PartnerBarcodeId, BarcodeNo, PartnerId, BarcodeType", "CompanyRecordId", 500, null, null);
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Partner"), "Contacts", "ItemUnitId, UnitNo, ItemId, Factor, BarcodeNo, BarcodeType", "CompanyRecordId", 500, null, null);
 				setAction(++absolute_step, allSteps);
@@ -218,7 +227,9 @@ sealed class DatabaseCloner
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Users"), "UserLevel", source_database_provider.UserLevelDefaultFields, "CompanyRecordId", 500, null, null, true);
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Users"), "User", source_database_provider.UserDefaultFields, "CompanyRecordId", 500, null, null, true);
 				setAction(++absolute_step, allSteps);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("User"), "Tag", source_database_provider.UsersTagDefaultFields, "CompanyRecordId", 500, null, null, true);
+				if (!tags_copied)
+					ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("User"), "Tag", source_database_provider.UsersTagDefaultFields, "CompanyRecordId", 500, null, null, true);
+				tags_copied = true;
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("User"), "UserBarcode", "UserBarcodeId, BarcodeNo, UserId, BarcodeType", "CompanyRecordId", 500, null, null);
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("User"), "UserPrice", "ItemUnitId, UnitNo, ItemId, Factor, BarcodeNo, BarcodeType", "CompanyRecordId", 500, null, null);
 				setAction(++absolute_step, allSteps);
