@@ -422,7 +422,7 @@ internal sealed partial class FidelioOperaPaymentProcessor : HotelLinkPaymentPro
         // with a request or read another request's reply.
         lock (syncRoot)
         {
-            client.Send(encoding.GetBytes(string.Format("{0}AD{0}{1}{2}{0}{3}{0}{0}{0}", StartOfHeader, terminalName, padding, StartOfText, EndOfText, EndOfTransmission)));
+            client.Send(encoding.GetBytes(string.Format("{0}AD{6}{1}{2}{6}{3}{6}{4}{5}", StartOfHeader, terminalName, padding, StartOfText, EndOfText, EndOfTransmission, FieldSeparator)));
             ReadResponse();
         }
     }

@@ -44,15 +44,13 @@ namespace Warehouse.Stubs
             if (frame.Count == 0 && b != SOH)
                 return null;
             frame.Add (b);
-            // A keep-alive is SOH "AD" SOH, the terminal's 25 characters, SOH STX SOH SOH SOH.
+            if (b != EOT)
+                return null;
+            // A keep-alive is SOH "AD" FS, the terminal's 25 characters, FS STX FS ETX EOT.
             if (frame.Count >= 3 && frame [1] == 'A' && frame [2] == 'D') {
-                if (frame.Count < 34)
-                    return null;
                 frame.Clear ();
                 return Frame ("AD");
             }
-            if (b != EOT)
-                return null;
 
             string text = Encoding.GetString (frame.Skip (1).Take (frame.Count - 6).ToArray ());
             string sum = Encoding.GetString (frame.Skip (frame.Count - 5).Take (4).ToArray ());
