@@ -240,9 +240,9 @@ internal sealed class LocationBookingButton : ButtonEntity<BookingPlanEntity>
             bookings = Booking.GetAll(from: fromDate, to: toDate).OrderBy(z => z.Arrival).ToList();
         }
 
-        // Unlike the single-tile overload, cancelled details are not excluded here. The list is
-        // assumed to be sorted by arrival already.
-        var booking = bookings.FirstOrDefault(x => x.AdditionalDetails.Any(y => y.LocationId == location.Id));
+        // As in the single-tile overload, cancelled details are excluded. The list is assumed to be
+        // sorted by arrival already.
+        var booking = bookings.FirstOrDefault(x => x.AdditionalDetails.Any(y => y.LocationId == location.Id && y.BookingStatus != BookingStatus.Cancelled));
 
         SetBookingDate(o, booking);
     }

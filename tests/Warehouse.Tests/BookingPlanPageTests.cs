@@ -191,6 +191,16 @@ namespace Warehouse.Tests
 				update.Invoke (button, new object [] { new DateTime (2026, 3, 2, 12, 0, 0), new List<Booking> { other } });
 				Assert.Null (Shown ("_bottom_middle"));
 
+				// a cancelled stay of the room that arrived earlier is passed over for the stay that holds it
+				var cancelled = new Booking ();
+				BookingDetail gone = cancelled.AddNewAdditionalDetail ();
+				gone.LocationId = room.Id;
+				gone.Arrival = new DateTime (2026, 3, 1, 8, 0, 0);
+				gone.Departure = new DateTime (2026, 3, 1, 10, 0, 0);
+				gone.BookingStatus = BookingStatus.Cancelled;
+				update.Invoke (button, new object [] { new DateTime (2026, 3, 2, 12, 0, 0), new List<Booking> { cancelled, booking } });
+				Assert.Equal ("2/3", Shown ("_bottom_middle").Text);
+
 				Exception stop = Assert.ThrowsAny<Exception> (() => Call (button, "UpdateBooking", new DateTime (2026, 3, 2, 12, 0, 0)));
 				Assert.Contains ("Booking.GetAll", stop.ToString ());
 			} finally {
