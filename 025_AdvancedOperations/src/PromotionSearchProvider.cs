@@ -23,7 +23,7 @@ internal sealed class PromotionSearchProvider : SearchProviderBase
         return operations.Select(o => new SearchResult(Translator.GetString("Promotion") + StringResolver.ResolveString(-1290944155) +
                                                        o.FormattedOperationNumber + StringResolver.ResolveString(-1290944155) +
                                                        BusinessDomain.GetFormattedDate(o.Date))
-                                      .SetAction(Translator.GetString("Open in {0}"),
+                                      .SetAction(Translator.GetString("Print"),
                                                  () => { EntityPrinter.PrintOperations(OperationType.Promotion, o.Id); })
                                       .SetDescription(delegate()
                                                       {
