@@ -241,6 +241,7 @@ namespace Warehouse.Tests
             new CompanyRecord { Code = "C1", Name = "Trade Ltd" }.CommitChanges ();
             Location store = new Location { Code = "S1", Name = "Store" }.CommitChanges ();
             Proekt project = new Proekt { Code = "P1", Name = "Shop" }.CommitChanges ();
+            new Proekt { Id = 257, Code = "P2", Name = "Shop 2" }.CommitChanges ();
             Action<Dialog> pick = chooser => {
                 Find<Entry> (chooser, "txtFilter").Text = chooser.Title == "Locations" ? "Store" : "Shop";
                 Find<ListView> (chooser, "grid").Selection.Select (0);
@@ -255,7 +256,7 @@ namespace Warehouse.Tests
                 AnswerNext (pick);
                 Find<Button> (dialog.DialogControl, "btnSkl").Click ();
                 Assert.Equal ("Store", Find<Entry> (dialog.DialogControl, "txtSkl").Text);
-                AnswerNext (pick);
+                AnswerNext (chooser => { Find<ListView> (chooser, "grid").Selection.Select (1); Find<ListView> (chooser, "grid").Selection.Select (0); Find<Button> (chooser, "btnOK").Click (); });
                 Find<Button> (dialog.DialogControl, "btnvib").Click ();
                 Find<Button> (dialog.DialogControl, "btnOK").Click ();
                 Assert.Equal (new [] { ResponseType.Ok }, responses.ToArray ());
@@ -264,7 +265,7 @@ namespace Warehouse.Tests
             Kassa saved = Kassa.GetByCode ("K1");
             Assert.Equal ((int) store.Id, saved.IdSklad);
             Assert.Equal ((int) CompanyRecord.GetByCode ("C1").Id, saved.IdRegistr);
-            Assert.Equal ((byte) project.Id, saved.Proekts [0]);
+            Assert.Equal (new [] { (byte) project.Id, (byte) 0 }, saved.Proekts.Take (2));
         }
 
         [Fact]

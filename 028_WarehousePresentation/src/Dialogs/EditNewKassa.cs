@@ -312,6 +312,10 @@ namespace Warehouse.Presentation.Dialogs
 			proektsListStore.Clear();
 			proektsid = new byte[20];
 			
+			// A slot holds a project id as one byte, so a project whose id does not fit is left
+			// out rather than linked as another project.
+			vibs = Array.FindAll(vibs, vib => vib.Id <= byte.MaxValue);
+			
 			/* create the new rows */
 			int maxi = vibs.Length;
 			// Only the first 20 picked projects are kept, to match the fixed 20 slots; the rest
@@ -321,7 +325,6 @@ namespace Warehouse.Presentation.Dialogs
 			for( int i = 0; i < maxi; i++)
 			{
 				// Each slot holds one project id cast to a byte, and zero marks an empty slot.
-				// Nothing here checks whether an id fits in a byte.
 				proektsid[i] = (byte)vibs[i].Id;
 				proektsListStore.AppendValues(vibs[i].Name);
 			}
