@@ -575,6 +575,14 @@ namespace Warehouse.Presentation.Dialogs
 				// profile are not committed.
 				ShiftSettingsProfile = ShiftSettingsProfile.GetByName(cmbProfiles.ActiveText);
 				LoadSettingsFromProfile();
+				// The print checks show the new profile's list. Toggled is held off while they are
+				// set, as at start, so the list is not rebuilt from half-set checks.
+				foreach (CheckButton button in allPrints)
+				{
+					button.Toggled -= new System.EventHandler(ChbPrints_Clicked);
+					button.Active = ShiftSettingsProfile.ShiftEnablePrintsAtClose.Contains(button.Data["name"].ToString());
+					button.Toggled += new System.EventHandler(ChbPrints_Clicked);
+				}
 			}
 			// The default profile cannot be removed, so Remove is disabled while it is selected.
 			btnRemove.Sensitive = cmbProfiles.ActiveText != Translator.GetString("Default Profile");
