@@ -101,7 +101,7 @@ internal sealed class TanzaniaVfdDriver : CashReceiptPrinterBase<EmptyDeviceConn
                 hashSet = (supportedCommands = new HashSet<DeviceCommands>
                 {
                     DeviceCommands.DailyReception,
-                    DeviceCommands.ZReport,
+                    DeviceCommands.DailyZReport,
                     DeviceCommands.XReport,
                     DeviceCommands.ShortFMReportByDates,
                     DeviceCommands.HeaderAndFooter,
