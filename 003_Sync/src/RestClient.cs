@@ -58,7 +58,8 @@ internal sealed class RestClient : IDisposable
     public async Task<string> PostForStringAsync(byte[] firstPayload, byte[] secondPayload, byte[] thirdPayload, CancellationToken cancellationToken)
     {
         HttpResponseMessage response = await PostAsync(StringResources.GetString(-1678087321), cancellationToken, new[] { firstPayload, secondPayload, thirdPayload });
-        // The status code is never checked, so an error body is returned as if it were a result.
+        // An error status throws, so the call fails instead of giving the error body as a result.
+        response.EnsureSuccessStatusCode();
         string result = await response.Content.ReadAsStringAsync();
         // Strips surrounding quotes, as a JSON string body arrives quoted.
         return result.Trim('"');
@@ -67,6 +68,7 @@ internal sealed class RestClient : IDisposable
     public async Task<byte[]> PostForBytesAsync(byte[] firstPayload, byte[] secondPayload, byte[] thirdPayload, CancellationToken cancellationToken)
     {
         HttpResponseMessage response = await PostAsync(StringResources.GetString(-1678087026), cancellationToken, new[] { firstPayload, secondPayload, thirdPayload });
+        response.EnsureSuccessStatusCode();
         return await response.Content.ReadAsByteArrayAsync();
     }
 
@@ -75,6 +77,7 @@ internal sealed class RestClient : IDisposable
     public async Task<byte[]> PostBytesAltAsync(byte[] firstPayload, byte[] secondPayload, byte[] thirdPayload, CancellationToken cancellationToken)
     {
         HttpResponseMessage response = await PostAsync(StringResources.GetString(-1678087321), cancellationToken, new[] { firstPayload, secondPayload, thirdPayload });
+        response.EnsureSuccessStatusCode();
         return await response.Content.ReadAsByteArrayAsync();
     }
 
