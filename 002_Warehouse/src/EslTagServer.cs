@@ -166,11 +166,13 @@ internal sealed class EslTagServer : ServerBase
 
     private void HttpServeLoop()
     {
-        while (this.httpListener != null && this.httpListener.IsListening)
+        // The listener is read once per pass, as Stop clears the field from another thread.
+        HttpListener listener;
+        while ((listener = this.httpListener) != null && listener.IsListening)
         {
             try
             {
-                HttpListenerContext context = this.httpListener.GetContext();
+                HttpListenerContext context = listener.GetContext();
                 // Each request is handed to the thread pool so a slow response does not hold up
                 // the accept loop.
                 ThreadPool.QueueUserWorkItem((_) => this.HandleRequest(context));
@@ -181,6 +183,11 @@ internal sealed class EslTagServer : ServerBase
             }
             catch (ObjectDisposedException)
             {
+                break;
+            }
+            catch (InvalidOperationException)
+            {
+                // Stopped between the check and the call.
                 break;
             }
         }
