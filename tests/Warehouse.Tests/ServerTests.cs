@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Web.Http;
 using System.Threading;
 using Newtonsoft.Json;
@@ -30,6 +31,8 @@ namespace Warehouse.Tests
     public class ServerTests : UnlicensedTests
     {
         static readonly Assembly warehouse = typeof (BusinessDomain).Assembly;
+        // a self-signed certificate of the test's own, valid from 2024-03-15 (public part only)
+        const string Certificate = "MIIBWTCB/6ADAgECAhRqejTj5yTLSQnpnsywd2iZU1wNFDAKBggqhkjOPQQDAjAaMRgwFgYDVQQDDA9WRkQgc2VydmVyIHRlc3QwIBcNMjQwMzE1MTIwMDAwWhgPMjEyNDAzMTUxMjAwMDBaMBoxGDAWBgNVBAMMD1ZGRCBzZXJ2ZXIgdGVzdDBZMBMGByqGSM49AgEGCCqGSM49AwEHA0IABDpGFTi0XJGssjt7y3hsV3TS+RVkuQi3z5wr4iCQc8A9J9HXcaCFSlV59MfA1aKjTB4xdTVGWjOyViX9yvIGyAWjITAfMB0GA1UdDgQWBBSRYnQfq2QTeNDtiq0MINeUGSLN9jAKBggqhkjOPQQDAgNJADBGAiEAtz+UVXK+PNlcUE0iW1S4G8OJ6nvv7gDLcX1g0RP0N88CIQDr/xwNIzkUSGW57RIRrhQ27HaPCtvNWIzhUESkWag3lw==";
 
         static void Call (string type, string method, params object [] args)
         {
@@ -181,6 +184,10 @@ namespace Warehouse.Tests
                 new Payment (sale, PaymentMode.Paid) { Quantity = sale.Total, TypeId = (int) BasePaymentType.Cash }.CommitChanges ();
             }
 
+            var certificate = new X509Certificate2 (Convert.FromBase64String (Certificate));
+            var store = new X509Store (StoreName.My, StoreLocation.CurrentUser);
+            store.Open (OpenFlags.ReadWrite);
+            store.Add (certificate);
             int port = FreePort ();
             ServerBase server = StartRestServer (new ServerEntity { Name = "VFD", Enabled = true, TypeName = "tzvfd_rest", Port = port, BasePath = "tzvfd" });
             try {
@@ -194,13 +201,15 @@ namespace Warehouse.Tests
                 Assert.Equal ((118m, 18m), ((decimal) data ["vatRateTotals"] [0] ["totalAmount"], (decimal) data ["vatRateTotals"] [0] ["taxAmount"]));
                 Assert.Equal (248m, (decimal) data ["gross"]);
 
-                // The registration is the answer kept with the default sales data controller.
+                // The registration is the answer kept with the default sales data controller; the
+                // device, known by its certificate's thumbprint, was registered when that became valid.
                 new Device { Name = "VFD", Enabled = true, Driver = Warehouse.Business.Devices.DriverInfo.GetAll ().First ().DriverType.FullName,
                     Purpose = Warehouse.Business.Devices.DevicePurpose.SalesDataController, Parameters = { [Warehouse.Business.Devices.ConnectParameters.Password] =
-                        "<EFDResponse><RegistrationResponse><AckCode>0</AckCode><TIN>101</TIN><VRN>40-0001</VRN><Serial>SER1</Serial></RegistrationResponse></EFDResponse>" }
+                        "<EFDResponse><RegistrationResponse><AckCode>0</AckCode><TIN>101</TIN><VRN>40-0001</VRN><Serial>SER1</Serial></RegistrationResponse></EFDResponse>",
+                        [Warehouse.Business.Devices.ConnectParameters.DeviceSerial] = certificate.Thumbprint }
                 }.CommitChanges ();
                 data = Newtonsoft.Json.Linq.JObject.Parse (Request (HttpMethod.Get, port, "periodic-reports?from=2026-03-01&to=2026-03-31").body) ["data"];
-                Assert.Equal (("101", "40-0001", "SER1"), ((string) data ["tin"], (string) data ["vrn"], (string) data ["efdSerial"]));
+                Assert.Equal (("101", "40-0001", "SER1", "2024-03-15"), ((string) data ["tin"], (string) data ["vrn"], (string) data ["efdSerial"], (string) data ["regDate"]));
 
                 // A day without fiscal receipts of the device has no Z report; a day with them has
                 // its report made again from them, then stops at the answer's hidden status texts.
@@ -215,6 +224,8 @@ namespace Warehouse.Tests
                 Assert.Equal (HttpStatusCode.InternalServerError, Request (HttpMethod.Get, port, "registration").status);
             } finally {
                 server.Stop ();
+                store.Remove (certificate);
+                store.Close ();
             }
             Assert.Throws<AggregateException> (() => Request (HttpMethod.Get, port, "periodic-reports"));
         }

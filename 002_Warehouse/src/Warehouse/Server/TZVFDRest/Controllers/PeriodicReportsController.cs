@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Web.Http;
 using Warehouse.Business;
+using Warehouse.Business.Devices;
 using Warehouse.Business.Entities;
 using Warehouse.Business.Operations;
 using Warehouse.Data;
@@ -61,6 +62,13 @@ namespace Warehouse.Server.TZVFDRest.Controllers
                 // May return null when no registration exists; each field below then falls back to
                 // an empty string, and VRN to "NOT REGISTERED".
                 var registrationResponse = RegistrationResponse.Load();
+                // The device was registered on the day its certificate, whose thumbprint is the
+                // device's serial, became valid; empty when the certificate is not found.
+                string registrationDate = string.Empty;
+                if (registrationResponse != null && Device.GetDefaultSalesDataController().GetParameters().TryGetValue(ConnectParameters.DeviceSerial, out object thumbprint))
+                {
+                    BusinessDomain.DeviceManager.TryFindInstalledX509Certificate(certificate => certificate.Thumbprint == thumbprint as string, certificate => registrationDate = certificate.NotBefore.ToString("yyyy-MM-dd"));
+                }
 
                 var dataQuery = new DataQuery();
                 dataQuery.Filters.Add(new DataFilter(DataFilterLogic.IntervalBetween, DataField.CreateDate)
@@ -194,7 +202,7 @@ namespace Warehouse.Server.TZVFDRest.Controllers
                         EfdSerial = registrationResponse?.Serial ?? string.Empty,
                         Date = DateTime.Now.ToString("yyyy-MM-dd"),
                         Time = DateTime.Now.ToString("HH:mm:ss"),
-                        RegDate = registrationResponse != null ? DateTime.Now.ToString("yyyy-MM-dd") : string.Empty,
+                        RegDate = registrationDate,
                         PaymentTypes = new List<PaymentTypeTotal>
                         {
                             new PaymentTypeTotal { PaymentType = "Cash", Amount = paymentTypes[BasePaymentType.Cash] },
