@@ -328,6 +328,8 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
         // caller's locationTypesIds list is used instead.
         DateTime? dateTo = null;
         List<long> foundLocTypeIds = null;
+        // Set when the product-group names match no location type, so no resource is returned.
+        bool noLocTypeFound = false;
         foreach (var filterChanges in dataQuery.Filters.Where(x => x.IsValid))
         {
             if (filterChanges.FilteredFields.Any(x => x == DataField.BookingCalculatedStatus))
@@ -359,6 +361,7 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
                             FROM location_product_group 
                             WHERE lpg_product_group_id IN ({0})
                         )", filterString), locTypesParams);
+                    noLocTypeFound = foundLocTypeIds.Count == 0;
                 }
                 else
                 {
@@ -396,7 +399,8 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
         }
 
         // An empty list is kept as an empty list, and then no rs_res_type clause is added. Because
-        // of this, a product-group filter with a null value does not narrow the result at all.
+        // of this, a product-group filter with a null value does not narrow the result at all,
+        // while names that match no location type leave no resource.
         if (foundLocTypeIds == null)
             foundLocTypeIds = locationTypesIds;
 
@@ -447,7 +451,7 @@ internal abstract partial class DataAccessExtender : IDataAccessExtender
             fieldTranslations.GetFieldAlias(DataField.BookingLocationName),
             fieldTranslations.GetFieldAlias(DataField.LocationCode),
             fieldTranslations.GetFieldAlias(DataField.LocationProductGroupName),
-            parameteNames.Length > 0 ? string.Format("AND r.rs_res_type IN ({0})", parameteNames) : string.Empty,
+            parameteNames.Length > 0 ? string.Format("AND r.rs_res_type IN ({0})", parameteNames) : noLocTypeFound ? "AND 1 = 0" : string.Empty,
             dateFrom != null ? "AND o.optn_end_date > @BeginDate" : string.Empty,
             dateTo != null ? "AND o.optn_begin_date < @EndDate" : string.Empty,
             dateFrom != null ? "--FILTER_FROM_REPLACEABLE\r\n" : string.Empty,
