@@ -743,6 +743,9 @@ namespace Warehouse.Exchange.Accounting.To1C.v7
                 // with id 42 gives "2_42".
                 var direction = operation.OperationType;
                 var operationNumber = operation.Id;
+                // A transfer's goods enter its target location, which GetAll does not read; the
+                // operation's own location is the one they leave.
+                var target = operation is Transfer ? Location.GetById(Transfer.GetById(operation.Id).TargetLocationId) : null;
                 var doc = new Document1C
                 {
                     Items = new List<DocumentItem>(),
@@ -754,7 +757,7 @@ namespace Warehouse.Exchange.Accounting.To1C.v7
                     IncomingNumber = string.Empty,
                     IncomingOperationType = direction == OperationType.RETURN ? "Возврат товаров поставщиком" : "Реализация товаров и услуг",
                     OutgoingOperationType = direction == OperationType.WASTE ? "Возврат товаров поставщиком" : "Реализация товаров и услуг",
-                    ObjectID = exporter.Prefix + GetCorrectCode(operation.LocationId, operation.LocationCode),
+                    ObjectID = exporter.Prefix + (target != null ? GetCorrectCode(target.Id, target.Code) : GetCorrectCode(operation.LocationId, operation.LocationCode)),
                     PartnerID =
                         (direction == OperationType.TRANSFER_FROM_DIVISION_TO_DIVISION || direction == OperationType.TRANSFER)
                             ? exporter.Prefix + GetCorrectCode(operation.LocationId, operation.LocationCode)

@@ -1066,6 +1066,13 @@ namespace Warehouse.Exchange.Accounting.To1C.v8
                 // This needs Partners, Currencies and Firms to hold these keys. It may also
                 // consume an object number for a new contract.
                 docName.Contract = GetContract(docName.PartnerID, docName.Firm, docType, docName.Currency);
+                // A transfer leaves its own location for its target, which GetAll does not read.
+                var target = documentTypes is Transfer ? Location.GetById(Transfer.GetById(documentTypes.Id).TargetLocationId) : null;
+                if (target != null)
+                {
+                    docName.PartnerID = docName.ObjectID;
+                    docName.ObjectID = GetInternalId(target.Id, target.Code);
+                }
 
                 documentTypes.LoadDetails();
 
