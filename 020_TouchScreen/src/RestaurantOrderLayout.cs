@@ -3028,7 +3028,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 							orderList.WarnDetailStart(validatedDetail, Translator.GetString(StringDecoder.Decode(-56747696)), 1000);
 						}
 					}
-					refreshDebounce.Signal();
+					refreshDebounce?.Signal();
 				}
 				// A null validatedDetail means the whole order is checked against the scale.
 				// Otherwise only the focused detail is checked, and everything else on the scale
@@ -3052,7 +3052,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 		KioskController.NotifyActivity();
 		isValidatingWeight = false;
 		orderList.WarnDetailStop();
-		refreshDebounce.Signal();
+		refreshDebounce?.Signal();
 		validationSignal.Reset();
 		if (statusMessage?.Visible ?? false)
 		{
@@ -3267,7 +3267,7 @@ internal sealed class RestaurantOrderLayout : LayoutBase
 					isAutoWeighing = false;
 					autoWeighDetail = null;
 					orderList.WarnDetailStop();
-					refreshDebounce.Signal();
+					refreshDebounce?.Signal();
 					KioskController.NotifyActivity();
 					if (statusMessage?.Visible ?? false)
 					{

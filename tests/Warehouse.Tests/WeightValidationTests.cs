@@ -233,5 +233,33 @@ namespace Warehouse.Tests
 			RestaurantOrderDetail cake = Line ("Cake", 1, 0.25, 5);
 			Assert.True (Check (OrderScreen (Profile (null), cake), cake));
 		}
+
+		// a check still failing when the screen is closed (its Dispose lets go of its refresh first) ends once the scale is cleared, without an error on its thread
+		[Fact]
+		public void ACheckThatPassesWhileTheScreenClosesEndsWithoutAnError ()
+		{
+			using (var scale = new FakeScale { Weight = 0.2 }) {
+				Device device = DeviceManagerTests.AddDevice ("SerialScaleDriver4", DevicePurpose.ElectronicScale, scale.PortSetting);
+				object screen = OrderScreen (Profile (device.Id));
+				Type type = screen.GetType ();
+				FieldInfo Field (string name) => type.GetField (name, BindingFlags.NonPublic | BindingFlags.Instance);
+				Field ("orderList").SetValue (screen, FormatterServices.GetUninitializedObject (Field ("orderList").FieldType));
+				Field ("validationSignal").SetValue (screen, new ManualResetEvent (false));
+				Field ("refreshDebounce").SetValue (screen, new DebounceHelper (() => { }, 100));
+				Call (screen, "ValidateTotalWeight");
+				var thread = (Thread) Field ("weightValidationThread").GetValue (screen);
+				while (scale.Polls < 1)
+					Thread.Sleep (10);
+				Field ("refreshDebounce").SetValue (screen, null);
+				scale.Weight = 0;
+				for (int i = 0; i < 100 && thread.IsAlive && (bool) Field ("isValidatingWeight").GetValue (screen); i++)
+					Thread.Sleep (50);
+				Assert.True (thread.IsAlive);
+				Assert.False ((bool) Field ("isValidatingWeight").GetValue (screen));
+				Field ("stopWeightValidation").SetValue (screen, true);
+				((ManualResetEvent) Field ("validationSignal").GetValue (screen)).Set ();
+				thread.Join ();
+			}
+		}
 	}
 }
