@@ -150,8 +150,9 @@ namespace Warehouse.Presentation.Dialogs
 		protected override bool DeleteEntity(InfKart entity)
 		{
         	selectedId = entity.Id;
-        	// A Restricted answer shows an error and keeps the card; any other answer deletes it.
-        	if (InfKart.RequestDelete(entity.Id) == DeletePermission.Restricted) 
+        	// A Restricted, Denied or NoPermission answer shows an error and keeps the card; any other answer deletes it.
+        	DeletePermission permission = InfKart.RequestDelete(entity.Id);
+        	if (permission == DeletePermission.Restricted || permission == DeletePermission.Denied || permission == DeletePermission.NoPermission) 
 			{
 				MessageError.ShowDialog(string.Format(Translator.GetString("Cannot delete record \"{0}\"!"), entity.Name) , 
 				                        "Icons.CompanyRecord16.png", ErrorSeverity.Error, null);
