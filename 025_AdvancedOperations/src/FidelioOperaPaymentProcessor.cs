@@ -189,7 +189,7 @@ internal sealed partial class FidelioOperaPaymentProcessor : HotelLinkPaymentPro
         {
             var categoryMap = FindAccountingCategory();
             // There are eight category slots. A category value of N goes into slot N-1, and a
-            // non-numeric value falls back to slot 0.
+            // non-numeric value, or one with no slot (none, 0 or above 8), falls back to slot 0.
             var categoryTotals = new double[8];
             foreach (var detail in sale.Details)
             {
@@ -214,6 +214,11 @@ internal sealed partial class FidelioOperaPaymentProcessor : HotelLinkPaymentPro
                     categoryIndex = Convert.ToInt32(category) - 1;
                 }
                 catch (FormatException)
+                {
+                    categoryIndex = 0;
+                }
+
+                if (categoryIndex < 0 || categoryIndex >= categoryTotals.Length)
                 {
                     categoryIndex = 0;
                 }

@@ -98,6 +98,20 @@ namespace Warehouse.Tests
 			Assert.Equal (new [] { ("5001", 12d) }, hotel.Postings.ToArray ());
 			Assert.Equal ("PID: 1", Payment.GetForOperation (sale, PaymentMode.Paid).Single ().TransactionNumber);
 			Assert.Contains ("Tea", hotel.Receipts.Single ());
+
+			// A sale of a group that the stored map lists with no category is charged all the same.
+			ItemsGroup drinks = new ItemsGroup { Code = "7", Name = "Drinks" }.CommitChanges ();
+			var args = new object [1];
+			var map = (AccountingCategoryItemMap) link.GetType ().GetMethod ("FindAccountingCategory", new [] { typeof (CustomConfig).MakeByRefType () }).Invoke (link, args);
+			map.Categories ["7"] = null;
+			((CustomConfig) args [0]).SetJsonData (map);
+			((CustomConfig) args [0]).CommitChanges ();
+			Item juice = new Item { Name = "Juice", GroupId = drinks.Id }.CommitChanges ();
+			var drink = new Sale { LocationId = 1, UserId = 1, LoggedUserId = 1 };
+			drink.Details.Add (new SaleDetail { ItemId = juice.Id, ItemName = "Juice", Quantity = 1, PriceOut = 3, VATOut = 0 });
+			drink.CommitChanges ();
+			new Payment (drink, PaymentMode.Paid) { TypeId = 1, Quantity = 3, TransactionNumber = "HOTEL:" + room.Item1 + "|0" }.CommitChanges ();
+			Assert.Equal (("5001", 3d), hotel.Postings.Last ());
 		}
 
 		[Fact]
