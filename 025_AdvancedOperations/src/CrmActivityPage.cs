@@ -1265,9 +1265,9 @@ internal sealed class CrmActivityPage : WbpBase, ITransformTarget
         // With no type definition the page can never pass validation.
         if (m_activityTypeDefinition == null) return false;
 
-        // The partner is checked by its text only. Whether the name resolves to a partner is left
-        // to SaveFromWindow.
-        if (m_activityTypeDefinition.RequirePartner && string.IsNullOrWhiteSpace(txtPartner.Text))
+        // A required partner must be named, and by the name of a partner, or SaveFromWindow would
+        // save the activity under the default partner.
+        if (m_activityTypeDefinition.RequirePartner && (string.IsNullOrWhiteSpace(txtPartner.Text) || Partner.GetByName(txtPartner.Text) == null))
         {
             MessageError.ShowDialog(
                Translator.GetString("Договорувач е задолжително поле."),
