@@ -157,8 +157,8 @@ sealed class DatabaseCloner
 				if (!tags_copied)
 					ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Item"), "Tag", source_database_provider.ItemsTagDefaultFields, "CompanyRecordId", 500, null, null, false);
 				tags_copied = true;
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Item"), "ItemBarcode", "ItemBarcodeId, BarcodeNo, ItemId, BarcodeType", "CompanyRecordId", 500, null, null);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Item"), "ItemUnit", "ItemUnitId, UnitNo, ItemId, Factor, BarcodeNo, BarcodeType", "CompanyRecordId", 500, null, null);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Item"), "ItemBarcode", "ItemBarcodeId, BarcodeNo, ItemId, BarcodeType", "ItemBarcodeId", 500, null, null);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Item"), "ItemUnit", "ItemUnitId, UnitNo, ItemId, Factor, BarcodeNo, BarcodeType", "ItemUnitId", 500, null, null);
 				setAction(++absolute_step, allSteps);
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Image"), "ItemImage", source_database_provider.ItemImageDefaultFields, "CompanyRecordId", 500, null, null, true);
 				setAction(++absolute_step, allSteps);
@@ -175,8 +175,8 @@ sealed class DatabaseCloner
 				if (!tags_copied)
 					ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Location"), "Tag", source_database_provider.LocationsTagDefaultFields, "CompanyRecordId", 500, null, null, true);
 				tags_copied = true;
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Location"), "LocationBarcode", "LocationBarcodeId, BarcodeNo, LocationId, BarcodeType", "CompanyRecordId", 500, null, null);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Location"), "LocationMap", "ItemUnitId, UnitNo, ItemId, Factor, BarcodeNo, BarcodeType", "CompanyRecordId", 500, null, null);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Location"), "LocationBarcode", "LocationBarcodeId, BarcodeNo, LocationId, BarcodeType", "LocationBarcodeId", 500, null, null);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Location"), "LocationMap", "ItemUnitId, UnitNo, ItemId, Factor, BarcodeNo, BarcodeType", "ItemUnitId", 500, null, null);
 				setAction(++absolute_step, allSteps);
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Image"), "LocationImage", source_database_provider.LocationImageDefaultFields, "CompanyRecordId", 500, null, null, true);
 				setAction(++absolute_step, allSteps);
@@ -188,7 +188,7 @@ sealed class DatabaseCloner
 			setAction(++absolute_step, allSteps);
 			if (this.database_image.GetSelectedTables().Contains(EntityKind.ItemsAvailability))
 			{
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Locations"), "ItemsAvailable", "ItemId, LocationId, Quantity, PurchaseCurrencyId", "CompanyRecordId", 500, null, null);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Locations"), "ItemsAvailable", "ItemId, LocationId, Quantity, PurchaseCurrencyId, CompanyRecordId", "CompanyRecordId", 500, null, null);
 			}
 			else if (!BusinessDomain.AppConfiguration.ItemsManagementUseLots)
 			{
@@ -211,8 +211,8 @@ sealed class DatabaseCloner
 				if (!tags_copied)
 					ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Partner"), "Tag", source_database_provider.PartnersTagDefaultFields, "CompanyRecordId", 500, null, null, true);
 				tags_copied = true;
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Partner"), "PartnerBarcode", "PartnerBarcodeId, BarcodeNo, PartnerId, BarcodeType", "CompanyRecordId", 500, null, null);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Partner"), "Contacts", "ItemUnitId, UnitNo, ItemId, Factor, BarcodeNo, BarcodeType", "CompanyRecordId", 500, null, null);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Partner"), "PartnerBarcode", "PartnerBarcodeId, BarcodeNo, PartnerId, BarcodeType", "PartnerBarcodeId", 500, null, null);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Partner"), "Contacts", "ItemUnitId, UnitNo, ItemId, Factor, BarcodeNo, BarcodeType", "ItemUnitId", 500, null, null);
 				setAction(++absolute_step, allSteps);
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Image"), "PartnerImage", source_database_provider.PartnerImageDefaultFields, "CompanyRecordId", 500, null, null, true);
 				setAction(++absolute_step, allSteps);
@@ -230,8 +230,8 @@ sealed class DatabaseCloner
 				if (!tags_copied)
 					ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("User"), "Tag", source_database_provider.UsersTagDefaultFields, "CompanyRecordId", 500, null, null, true);
 				tags_copied = true;
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("User"), "UserBarcode", "UserBarcodeId, BarcodeNo, UserId, BarcodeType", "CompanyRecordId", 500, null, null);
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("User"), "UserPrice", "ItemUnitId, UnitNo, ItemId, Factor, BarcodeNo, BarcodeType", "CompanyRecordId", 500, null, null);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("User"), "UserBarcode", "UserBarcodeId, BarcodeNo, UserId, BarcodeType", "UserBarcodeId", 500, null, null);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("User"), "UserPrice", "ItemUnitId, UnitNo, ItemId, Factor, BarcodeNo, BarcodeType", "ItemUnitId", 500, null, null);
 				setAction(++absolute_step, allSteps);
 				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Image"), "UserImage", source_database_provider.UserImageDefaultFields, "CompanyRecordId", 500, null, null, true);
 				setAction(++absolute_step, allSteps);
@@ -388,7 +388,7 @@ sealed class DatabaseCloner
 			// availability group.
 			if (this.database_image.GetSelectedTables().Contains(EntityKind.ItemsAvailability) || this.database_image.GetFromDate() > DateTime.MinValue)
 			{
-				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Locations"), "ItemsAvailability", "ItemId, LocationId, Quantity, PurchaseCurrencyId", "CompanyRecordId", 500, null, null);
+				ExportWithLocalization(source_database_provider, new_database_provider, updateAction, Translator.GetString("Locations"), "ItemsAvailability", "ItemId, LocationId, Quantity, PurchaseCurrencyId, CompanyRecordId", "CompanyRecordId", 500, null, null);
 			}
 
 			// With a start date, the copied availability is rebuilt from stock-taking documents at
