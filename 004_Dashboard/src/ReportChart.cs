@@ -715,7 +715,7 @@ internal sealed partial class ReportChart: ChartContainer
 		DateTime date=(DateTime)key;
 		
 		// Formato de fecha y hora.
-		if(this.keyFieldAggregatesBy==DateUnits.None && date.Hour!=0 && date.Minute!=0 && date.Second!=0)
+		if(this.keyFieldAggregatesBy==DateUnits.None && (date.Hour!=0 || date.Minute!=0 || date.Second!=0))
 			{
 			switch(this.dateFieldAggregatesBy)
 				{

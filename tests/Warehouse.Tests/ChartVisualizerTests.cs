@@ -126,6 +126,26 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void AnUngroupedSaleAtAWholeHourIsLabelledWithItsTimeLikeOneWithMinutes ()
+        {
+            Sell ("Acme", 2, 5, new DateTime (2026, 3, 2, 10, 0, 0));
+            Sell ("Other", 1, 4, new DateTime (2026, 3, 3, 10, 30, 15));
+            var visualizer = new BarVisualizer ();
+            var settings = BarSettings (DataField.RetailDocumentDate, DateUnits.None, DataField.OperationDetailTotalOut);
+            settings.GetSettings<BarVisualizerSettings> ().OverlapBy = DateUnits.Day;
+
+            Draw (visualizer, SalesByPartner (), settings);
+
+            object reportChart = RegisteredDialogsTests.Descendants (visualizer).Single (w => w.GetType ().Name == "ReportChart");
+            object chart = reportChart.GetType ().GetMethod ("GetChart").Invoke (reportChart, null);
+            var titles = ((IEnumerable) chart.GetType ().GetMethod ("GetItemGroups").Invoke (chart, null)).Cast<object> ().ToDictionary (
+                group => ((IEnumerable) group).Cast<object> ().Sum (bar => (double) bar.GetType ().GetProperty ("Weight").GetValue (bar)),
+                group => (string) group.GetType ().GetMethod ("GetTitle").Invoke (group, null));
+            Assert.NotEqual (string.Empty, titles [4]);
+            Assert.Equal (titles [4], titles [10]);
+        }
+
+        [Fact]
         public void AQueryWithoutRowsOrWithoutTheGroupColumnDrawsNoBarsAndSaysSo ()
         {
             Sell ("Acme", 2, 5);
