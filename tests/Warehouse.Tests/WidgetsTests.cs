@@ -768,6 +768,24 @@ namespace Warehouse.Tests
             window.Destroy ();
         }
 
+        [Fact]
+        public void OrderGridViewWithHeightSnapFillsTheViewWithRowsThatDoNotOverlap_AndATapActivatesTheTappedOne ()
+        {
+            var layout = new NumbersLayout ();
+            layout.Grid.ItemHeightSnap = true;
+            layout.Grid.LoadNumbers (Enumerable.Range (1, 12).Select (n => (long) n));
+            Window window = ShowLayout (layout);
+            var first = layout.Grid.Items [0].Allocation;
+            var last = layout.Grid.Items [11].Allocation;
+            Assert.True (last.Y > first.Y);
+            Assert.True (layout.Grid.Items.All (i => i.Allocation.Y == first.Y || i.Allocation.Y >= first.Y + first.Height));
+            Assert.Equal (layout.Grid.Allocation.Y + layout.Grid.Allocation.Height - 4, last.Y + last.Height, 6);
+
+            Click (layout, last);
+            Assert.Equal (12, layout.Grid.FocusedItem.OrderNumber);
+            window.Destroy ();
+        }
+
         public class PriceRow
         {
             public string Name { get; set; }

@@ -15,6 +15,7 @@ namespace Warehouse.Widgets.CustomDraw {
 
 		private SizeI itemMinSize;
 		private int itemColumns;
+		private double itemHeight;
 
 		private readonly Gtk.Widget parent;
 		private int offsetY;
@@ -210,7 +211,7 @@ namespace Warehouse.Widgets.CustomDraw {
 
 					// Snapping stretches rows to fill the viewport only when all items fit on
 					// screen; for a 300 px viewport and 3 rows, each row is 304/3 - 4 = 97 px.
-					var itemHeight = ItemHeightSnap && items.Count > 0 && items.Count <= lines * cols
+					itemHeight = ItemHeightSnap && items.Count > 0 && items.Count <= lines * cols
 								? (alloc.Height + 4) / rows - 4
 								: itemMinSize.Height;
 
@@ -222,11 +223,10 @@ namespace Warehouse.Widgets.CustomDraw {
 							var columnsWidth = (alloc.Width + 4) / cols - 4;
 
 							var item = items[i];
-							// Row position always uses the minimum height, even when itemHeight is
-							// snapped larger.
+							// Rows are spaced by itemHeight, so snapped rows fill the viewport.
 							item.Allocation = new RectangleD(
 										alloc.X + x * (columnsWidth + 4),
-										alloc.Y + y * (itemMinSize.Height + 4) - offsetY,
+										alloc.Y + y * (itemHeight + 4) - offsetY,
 										columnsWidth,
 										itemHeight);
 
@@ -316,7 +316,7 @@ namespace Warehouse.Widgets.CustomDraw {
 				// Converts the press into an item index: the row from Y, using the current scroll
 				// and the 4 px margin and gap, and the column from X over the drawn column width.
 				var cols = Math.Max(1, Math.Min(itemColumns, items?.Count ?? 0));
-				var row = (int)((args.Event.Y - this.Allocation.Y + offsetY - 4) / (itemMinSize.Height + 4));
+				var row = (int)((args.Event.Y - this.Allocation.Y + offsetY - 4) / (itemHeight + 4));
 				var column = Math.Min(cols - 1, (int)((args.Event.X - this.Allocation.X - 4) / ((this.Allocation.Width - 4) / cols)));
 				itemSelected = row * cols + column;
 			}
