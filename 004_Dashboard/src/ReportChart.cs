@@ -714,8 +714,10 @@ internal sealed partial class ReportChart: ChartContainer
 		
 		DateTime date=(DateTime)key;
 		
-		// Formato de fecha y hora.
-		if(this.keyFieldAggregatesBy==DateUnits.None && (date.Hour!=0 || date.Minute!=0 || date.Second!=0))
+		// Formato de fecha y hora. Overlapping by hours moves every key into hour 0, so a key at the
+		// top of an hour carries no time and is labelled here too.
+		if(this.keyFieldAggregatesBy==DateUnits.None && (this.dateFieldAggregatesBy==DateUnits.Hours ||
+				date.Hour!=0 || date.Minute!=0 || date.Second!=0))
 			{
 			switch(this.dateFieldAggregatesBy)
 				{

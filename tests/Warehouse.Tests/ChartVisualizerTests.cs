@@ -146,6 +146,20 @@ namespace Warehouse.Tests
         }
 
         [Fact]
+        public void UngroupedSalesOverlappedByTheHourAreSummedPerMinuteOfTheHour ()
+        {
+            Sell ("Acme", 2, 5, new DateTime (2026, 3, 2, 10, 0, 0));
+            Sell ("Other", 1, 4, new DateTime (2026, 3, 2, 11, 30, 0));
+            var visualizer = new BarVisualizer ();
+            var settings = BarSettings (DataField.RetailDocumentDate, DateUnits.None, DataField.OperationDetailTotalOut);
+            settings.GetSettings<BarVisualizerSettings> ().OverlapBy = DateUnits.Hour;
+
+            Draw (visualizer, SalesByPartner (), settings);
+
+            Assert.Equal (new [] { 10.0, 4.0 }, Bars (visualizer).Values.Select (bar => bar.Sum ()).OrderByDescending (sum => sum));
+        }
+
+        [Fact]
         public void AQueryWithoutRowsOrWithoutTheGroupColumnDrawsNoBarsAndSaysSo ()
         {
             Sell ("Acme", 2, 5);
