@@ -167,7 +167,7 @@ abstract partial class FiscalPrinterDriver5<T0> : ExtendedFiscalPrinterBase<T0> 
 		this.SendCommand(
 			PrinterCommand.ReceiptHeader,
 			DeviceCommands.OpenFiscalUSNAnnul,
-			this.GetTextBytes(string.Format("Курсового пересчета на расчетную цену\x1F0000000000\x1F 0000002000\x1F{0}\x1F{1}{2}", prevUsnNumber.PadOrTrimLeft(10, '0'), prevDate, prevFiscalNumber)));
+			this.GetTextBytes(string.Format("Курсового пересчета на расчетную цену\x1F0000000000\x1F 0000002000\x1F{0}\x1F{1:yyMMdd}{2}", prevUsnNumber.PadOrTrimLeft(10, '0'), prevDate, prevFiscalNumber)));
 	}
 
 	/// <summary>
@@ -189,7 +189,7 @@ abstract partial class FiscalPrinterDriver5<T0> : ExtendedFiscalPrinterBase<T0> 
 		this.SendCommand(
 			PrinterCommand.ReceiptHeader,
 			DeviceCommands.OpenFiscalUSNReturn,
-			this.GetTextBytes(string.Format("Курсового пересчета на расчетную цену\x1F0000000000\x1F 0000002000\x1F{0}\x1F{1}{2}", prevUsnNumber.PadOrTrimLeft(10, '0'), prevDate, prevFiscalNumber)));
+			this.GetTextBytes(string.Format("Курсового пересчета на расчетную цену\x1F0000000000\x1F 0000002000\x1F{0}\x1F{1:yyMMdd}{2}", prevUsnNumber.PadOrTrimLeft(10, '0'), prevDate, prevFiscalNumber)));
 	}
 
 	/// <summary>

@@ -67,7 +67,8 @@ namespace Warehouse.Tests
                     Assert.Equal (new [] { "00000000300" }, printer.Closed [0].Payments);
                     Assert.False (printer.Closed [0].Return);
                     Assert.True (printer.Closed [1].Return);
-                    Assert.EndsWith ("0USN-0001\x1F" + new DateTime (2026, 12, 14) + "FM01", printer.Closed [1].Header);
+                    // The original receipt's date goes out as yyMMdd, the form the protocol takes for dates.
+                    Assert.EndsWith ("0USN-0001\x1F" + "261214" + "FM01", printer.Closed [1].Header);
                     Assert.Equal (new [] { "USN-00021000\x1F" + "150" + "12" + "00Bread" }, printer.Closed [1].Lines);
                 } finally {
                     BusinessDomain.DeviceManager.DisconnectDevice (driver);
